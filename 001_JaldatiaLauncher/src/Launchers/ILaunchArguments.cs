@@ -1,0 +1,10 @@
+namespace Jaldatia.Launcher.Launchers;
+
+/// <summary>
+/// Provides the executable to start and its launch configuration as key-value pairs.
+/// </summary>
+public interface ILaunchArguments
+{
+	string JaldatiaExecutableWithFullPath { get; }
+	public Dictionary<string, string> GetLaunchConfiguration();
+}

@@ -1,0 +1,607 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Blobs;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainInterfaces;
+using Bestmix.Domain.ListObjects;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Blobs
+{
+    public sealed partial class ConfigurationSettings : BlobObject, IImportExportOptions
+    {
+        #region external properties
+
+        /// <summary>
+        /// The short JSON name is the stored key, so renaming the C# property is harmless but
+        /// changing "RelIng" leaves values saved under the old key unread.
+        /// </summary>
+        [JsonProperty("RelIng")]
+        [FieldTokenAttribute("Field_Ingredient")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? IngredientCrossReferenceTableId
+        {
+            get { return sao; }
+            set
+            {
+                // The equality check returns before any notification, so assigning the same value
+                // raises nothing; this also stops change handlers that write back the same value
+                // from looping.
+                if (sao == value) return;
+                sao = value;
+                // IngredientCrossReferenceId depends on the table id, the type name and the
+                // expression id, so each of those three setters raises it; a new input to that id
+                // must notify it too.
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceId)); // if this reference ID is needed outside settings
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceTable));
+                // The id itself is notified last, after the values derived from it, in the same
+                // order the other setters use.
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceTableId));
+            }
+        }
+
+        /// <summary>
+        /// This compares against the enum member's Name, so it holds only while the stored string
+        /// matches that name exactly; a null or differently cased type name gives false.
+        /// </summary>
+        [JsonIgnore]
+        public bool ApplyArticleAsIngredientCrossReference => IngredientCrossReferenceTypeName == BestmixCrossReferenceType.Article.Name;
+
+        [JsonIgnore]
+        public bool ApplyNameSystemAsIngredientCrossReference => IngredientCrossReferenceTypeName == BestmixCrossReferenceType.NameSystem.Name;
+
+
+        /// <summary>
+        /// Resolved on every read from the stored id through GetListObject; only the id is
+        /// persisted, the list object never is.
+        /// </summary>
+        [JsonIgnore]
+        public ListCrossReferenceTable DosingPlaceCrossReferenceTable => GetListObject<ListCrossReferenceTable>(DosingPlaceCrossReferenceTableId);
+
+        [JsonProperty("RelDP")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? DosingPlaceCrossReferenceTableId
+        {
+            get { return sap; }
+            set
+            {
+                if (sap == value) return;
+                sap = value;
+                // No DosingPlaceCrossReferenceId is notified, unlike the ingredient, site, recipe,
+                // ration, product, animal type and nutrient tables; dosing place has no type name
+                // or expression among these settings.
+                NotifyOfPropertyChange(nameof(DosingPlaceCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(DosingPlaceCrossReferenceTableId));
+            }
+        }
+
+        /// <summary>
+        /// EnumNameField ties this string to BestmixCrossReferenceType, so it is meant to hold one
+        /// of that enum's member names.
+        /// </summary>
+        [JsonProperty("IngCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string IngredientCrossReferenceTypeName
+        {
+            get { return saq; }
+            set
+            {
+                // string.Equals treats two nulls as equal and compares ordinally, so a value
+                // differing only in case still counts as a change.
+                if (string.Equals(saq, value)) return;
+                saq = value;
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceId)); // if this reference ID is needed outside settings
+                // Both Apply flags read IngredientCrossReferenceTypeName, so they must be notified
+                // here or bound views keep showing the old flags.
+                NotifyOfPropertyChange(nameof(ApplyArticleAsIngredientCrossReference));
+                NotifyOfPropertyChange(nameof(ApplyNameSystemAsIngredientCrossReference));
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("IngExp")]
+        [DatabaseField]
+        public int? IngredientExpressionId
+        {
+            get { return sar; }
+            set
+            {
+                if (sar == value) return;
+                sar = value;
+                NotifyOfPropertyChange(nameof(IngredientCrossReferenceId)); // if this reference ID is needed outside settings
+                NotifyOfPropertyChange(nameof(IngredientExpression));
+                NotifyOfPropertyChange(nameof(IngredientExpressionId));
+            }
+        }
+
+        /// <summary>
+        /// Returns whatever GetListObject gives for the id; with IngredientExpressionId null there
+        /// is no expression to look up.
+        /// </summary>
+        [JsonIgnore]
+        public ListExpression IngredientExpression => GetListObject<ListExpression>(IngredientExpressionId);
+
+        [JsonIgnore]
+        public ListCrossReferenceTable IngredientCrossReferenceTable => GetListObject<ListCrossReferenceTable>(IngredientCrossReferenceTableId);
+
+        [JsonProperty("SiCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string SiteCrossReferenceTypeName
+        {
+            get { return sas; }
+            set
+            {
+                if (string.Equals(sas, value)) return;
+                sas = value;
+                // SiteCrossReferenceId depends on the site type name, expression id and table id;
+                // all three setters notify it.
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // this id is used only internally
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceTypeName));   
+            }
+        }
+
+        [JsonProperty("SiExp")]
+        [DatabaseField]
+        public int? SiteExpressionId
+        {
+            get { return sat; }
+            set
+            {
+                if (sat == value) return;
+                sat = value;
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // if needed publicly
+                NotifyOfPropertyChange(nameof(SiteExpression));
+                NotifyOfPropertyChange(nameof(SiteExpressionId));
+            }
+        }
+
+        /// <summary>
+        /// Derived from SiteExpressionId and refreshed through the notification in its setter.
+        /// </summary>
+        [JsonIgnore]
+        public  ListExpression SiteExpression => GetListObject<ListExpression>(SiteExpressionId);
+
+        [JsonProperty("RelSite")]
+        [FieldTokenAttribute("Field_Site")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? SiteCrossReferenceTableId
+        {
+            get { return sau; }
+            set
+            {
+                if (sau == value) return;
+                sau = value;
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceId)); // this id is used only internally
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(SiteCrossReferenceTableId));
+
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable SiteCrossReferenceTable => GetListObject<ListCrossReferenceTable>(SiteCrossReferenceTableId);
+
+        [JsonProperty("RelCust")]
+        [FieldTokenAttribute("Field_Customer")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? CustomerCrossReferenceTableId
+        {
+            get { return sav; }
+            set
+            {
+                if (sav == value) return;
+                sav = value;
+                // Customer has only a table id here, no type name or expression, so there is no
+                // combined reference id to notify.
+                NotifyOfPropertyChange(nameof(CustomerCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(CustomerCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable CustomerCrossReferenceTable => GetListObject<ListCrossReferenceTable>(CustomerCrossReferenceTableId);
+
+        [JsonProperty("RecCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string RecipeCrossReferenceTypeName
+        {
+            get { return saw; }
+            set
+            {
+                if (string.Equals(saw, value)) return;
+                saw = value;
+                // RecipeCrossReferenceId draws on the recipe type name, expression id and table
+                // id, and each setter raises it.
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("RecExp")]
+        [DatabaseField]
+        public int? RecipeExpressionId
+        {
+            get { return sax; }
+            set
+            {
+                if (sax == value) return;
+                sax = value;
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceId));
+                NotifyOfPropertyChange(nameof(RecipeExpression));
+                NotifyOfPropertyChange(nameof(RecipeExpressionId));
+            }
+        }
+
+        [JsonIgnore]
+        public  ListExpression RecipeExpression => GetListObject<ListExpression>(RecipeExpressionId);
+
+        [JsonProperty("RelRec")]
+        [FieldTokenAttribute("Field_Recipe")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? RecipeCrossReferenceTableId
+        {
+            get { return say; }
+            set
+            {
+                if (say == value) return;
+                say = value;
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(RecipeCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable RecipeCrossReferenceTable => GetListObject<ListCrossReferenceTable>(RecipeCrossReferenceTableId);
+
+        [JsonProperty("RatCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string RationCrossReferenceTypeName
+        {
+            get { return saz; }
+            set
+            {
+                if (string.Equals(saz, value)) return;
+                saz = value;
+                // RationCrossReferenceId is built from the ration type name, expression id and
+                // table id; keep all three setters notifying it.
+                NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(RationCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("RatExp")]
+        [DatabaseField]
+        public int? RationExpressionId
+        {
+            get { return sba; }
+            set
+            {
+                if (sba == value) return;
+                sba = value;
+                NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(RationExpression));
+                NotifyOfPropertyChange(nameof(RationExpressionId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListExpression RationExpression => GetListObject<ListExpression>(RationExpressionId);
+
+        [JsonProperty("RelRat")]
+        [FieldTokenAttribute("Field_Ration")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? RationCrossReferenceTableId
+        {
+            get { return sbb; }
+            set
+            {
+                if (sbb == value) return;
+                sbb = value;
+                NotifyOfPropertyChange(nameof(RationCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(RationCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(RationCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable RationCrossReferenceTable => GetListObject<ListCrossReferenceTable>(RationCrossReferenceTableId);
+
+        [JsonProperty("PMCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string ProductMasterCrossReferenceTypeName
+        {
+            get { return sbc; }
+            set
+            {
+                if (string.Equals(sbc, value)) return;
+                sbc = value;
+                // ProductMasterCrossReferenceId is built from the product master type name,
+                // expression id and table id, and each setter raises it.
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("PMExp")]
+        [DatabaseField]
+        public int? ProductMasterExpressionId
+        {
+            get { return sbd; }
+            set
+            {
+                if (sbd == value) return;
+                sbd = value;
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(ProductMasterExpression));
+                NotifyOfPropertyChange(nameof(ProductMasterExpressionId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListExpression ProductMasterExpression => GetListObject<ListExpression>(ProductMasterExpressionId);
+
+        [JsonProperty("RelProd")]
+        [FieldTokenAttribute("Field_Product")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? ProductMasterCrossReferenceTableId
+        {
+            get { return sbe; }
+            set
+            {
+                if (sbe == value) return;
+                sbe = value;
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(ProductMasterCrossReferenceTableId));
+            }
+        }
+
+        /// <summary>
+        /// This flag is stored in its own field instead of being derived from
+        /// ProductMasterCrossReferenceTypeName as the ingredient flags are, so setting the type
+        /// name does not change it.
+        /// </summary>
+        public bool ApplyArticleAsProductCrossReference
+        {
+            get => sbf;
+            set
+            {
+                if (sbf == value) return;
+                sbf = value;
+                NotifyOfPropertyChange(nameof(ApplyArticleAsProductCrossReference));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable ProductMasterCrossReferenceTable => GetListObject<ListCrossReferenceTable>(ProductMasterCrossReferenceTableId);
+        
+        [JsonProperty("ATCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string AnimalTypeCrossReferenceTypeName
+        {
+            get { return sbg; }
+            set
+            {
+                if (string.Equals(sbg, value)) return;
+                sbg = value;
+                // AnimalTypeCrossReferenceId depends on the animal type name, expression id and
+                // table id; each setter notifies it.
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("ATExp")]
+        [DatabaseField]
+        public int? AnimalTypeExpressionId
+        {
+            get { return sbh; }
+            set
+            {
+                if (sbh == value) return;
+                sbh = value;
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId)); // if needed outside
+                NotifyOfPropertyChange(nameof(AnimalTypeExpression));
+                NotifyOfPropertyChange(nameof(AnimalTypeExpressionId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListExpression AnimalTypeExpression => GetListObject<ListExpression>(AnimalTypeExpressionId);
+
+        [JsonProperty("RelAT")]
+        [FieldTokenAttribute("Field_AnimalType")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? AnimalTypeCrossReferenceTableId
+        {
+            get { return sbi; }
+            set
+            {
+                if (sbi == value) return;
+                sbi = value;
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceId));
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(AnimalTypeCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable AnimalTypeCrossReferenceTable => GetListObject<ListCrossReferenceTable>(AnimalTypeCrossReferenceTableId);
+
+        [JsonProperty("NutCRTN")]
+        [DatabaseField]
+        [EnumNameField("BestmixCrossReferenceType")]
+        public string NutrientCrossReferenceTypeName
+        {
+            get { return sbj; }
+            set
+            {
+                if (string.Equals(sbj, value)) return;
+                sbj = value;
+                // NutrientCrossReferenceId reads the nutrient type name, expression id and table
+                // id, so all three setters raise it.
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceTypeName));
+            }
+        }
+
+        [JsonProperty("NutExp")]
+        [DatabaseField]
+        public int? NutrientExpressionId
+        {
+            get { return sbk; }
+            set
+            {
+                if (sbk == value) return;
+                sbk = value;
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
+                NotifyOfPropertyChange(nameof(NutrientExpression));
+                NotifyOfPropertyChange(nameof(NutrientExpressionId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListExpression NutrientExpression => GetListObject<ListExpression>(NutrientExpressionId);
+
+        [JsonProperty("RelNutr")]
+        [FieldTokenAttribute("Field_Nutrient")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? NutrientCrossReferenceTableId
+        {
+            get { return sbl; }
+            set
+            {
+                if (sbl == value) return;
+                sbl = value;
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceId));
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(NutrientCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable NutrientCrossReferenceTable => GetListObject<ListCrossReferenceTable>(NutrientCrossReferenceTableId);
+
+        /// <summary>
+        /// Allergen, claim and the declaration set, method and category tables have only a table
+        /// id, so their setters notify just the table and the id.
+        /// </summary>
+        [JsonProperty("RelAl")]
+        [FieldTokenAttribute("Field_Allergen")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? AllergenCrossReferenceTableId
+        {
+            get { return sbm; }
+            set
+            {
+                // An unchanged value returns early here as in every other setter, so a repeated
+                // assignment sends no notification.
+                if (sbm == value) return;
+                sbm = value;
+                NotifyOfPropertyChange(nameof(AllergenCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(AllergenCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable AllergenCrossReferenceTable => GetListObject<ListCrossReferenceTable>(AllergenCrossReferenceTableId);
+
+        [JsonProperty("RelCl")]
+        [FieldTokenAttribute("Field_Claim")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? ClaimCrossReferenceTableId
+        {
+            get { return sbn; }
+            set
+            {
+                if (sbn == value) return;
+                sbn = value;
+                NotifyOfPropertyChange(nameof(ClaimCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(ClaimCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable ClaimCrossReferenceTable => GetListObject<ListCrossReferenceTable>(ClaimCrossReferenceTableId);
+
+        [JsonProperty("RelDeclSet")]
+        [FieldTokenAttribute("Field_DeclarationSet")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? DeclarationSetCrossReferenceTableId
+        {
+            get { return sbo; }
+            set
+            {
+                if (sbo == value) return;
+                sbo = value;
+                NotifyOfPropertyChange(nameof(DeclarationSetCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(DeclarationSetCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable DeclarationSetCrossReferenceTable => GetListObject<ListCrossReferenceTable>(DeclarationSetCrossReferenceTableId);
+
+        [JsonProperty("RelMethSet")]
+        [FieldTokenAttribute("Field_DeclarationMethod")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? DeclarationMethodCrossReferenceTableId
+        {
+            get { return sbp; }
+            set
+            {
+                if (sbp == value) return;
+                sbp = value;
+                NotifyOfPropertyChange(nameof(DeclarationMethodCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(DeclarationMethodCrossReferenceTableId));
+            }
+        }
+
+        [JsonIgnore]
+        public ListCrossReferenceTable DeclarationMethodCrossReferenceTable => GetListObject<ListCrossReferenceTable>(DeclarationMethodCrossReferenceTableId);
+
+        [JsonProperty("RelDeclCateg")]
+        [FieldTokenAttribute("Field_DeclarationCategory")]
+        [DatabaseField]
+        [ProtectedField]
+        public int? DeclarationCategoryCrossReferenceTableId
+        {
+            get { return sbq; }
+            set
+            {
+                if (sbq == value) return;
+                sbq = value;
+                NotifyOfPropertyChange(nameof(DeclarationCategoryCrossReferenceTable));
+                NotifyOfPropertyChange(nameof(DeclarationCategoryCrossReferenceTableId));
+            }
+        }
+
+        /// <summary>
+        /// Like every list-object property here it is JsonIgnore and resolved from its id on each
+        /// read, so it never goes stale against the id.
+        /// </summary>
+        [JsonIgnore]
+        public ListCrossReferenceTable DeclarationCategoryCrossReferenceTable => GetListObject<ListCrossReferenceTable>(DeclarationCategoryCrossReferenceTableId);
+        #endregion
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bestmix.Domain.Blobs.Labels;
+
+/// <summary>
+/// Adds nothing to the common product and version settings.
+/// </summary>
+public class PreviewSettingsText : PreviewSettingsBase
+{
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Bestmix.Domain.Blobs;
+
+
+/// <summary>
+/// Flags: values combine bitwise, e.g. Overlay | Inherited is 3; None (0) means no mode set.
+/// </summary>
+[Flags]
+public enum PriceOverlayMode
+{
+    None = 0,
+    Overlay = 1,
+    Inherited = 2,
+    InheritedBase = 4
+}

@@ -1,0 +1,19 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.DomainObjects.Domainkeys;
+using Norrorel.Framework.Services;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Blobs.Swing.References
+{
+    /// <summary>
+    /// The reference values for one nutrient, identified by NutrientId.
+    /// </summary>
+    public class SwingNutrientReference
+    {
+        public int NutrientId { get; set; }
+
+        public SwingReference SwingReference { get; set; }
+    }
+}

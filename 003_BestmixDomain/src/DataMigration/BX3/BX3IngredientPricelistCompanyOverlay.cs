@@ -1,0 +1,40 @@
+using Bestmix.Domain.DataMigration.Helpers;
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace Bestmix.Domain.DataMigration.BX3
+{
+    public class BX3IngredientPricelistCompanyOverlay : IDataMigrationItem
+    {
+        public long Id { get; set; }
+        public string Code { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public string ModifiedBy { get; set; }
+        public DateTime ModifiedOn { get; set; }
+        public string CompanyCode { get; set; }
+        /// <summary>
+        /// Starts as an empty list so value rows can be added without a null check; Descriptions
+        /// has no initializer and starts out null.
+        /// </summary>
+        public List<BX3IngredientPricelistCompanyOverlayValues> OverlayValues { get; set; } = new List<BX3IngredientPricelistCompanyOverlayValues>();
+        public string GroupCode { get; set; }
+        public List<BX3Description> Descriptions { get; set; }
+        public string DomainKey { get; set; }
+
+        /// <summary>
+        /// GroupCode is never read from the row, so it stays null unless it is assigned elsewhere.
+        /// </summary>
+        public void ReadData(IDataReader reader)
+        {
+            Id = Convert.ToInt64(reader[0]);
+            Code = SqlDataReaderHelper.GetCode(reader, 1);
+            CompanyCode = SqlDataReaderHelper.GetCode(reader, 2);
+            CreatedBy = SqlDataReaderHelper.GetStringWithNullCheck(reader, 3);
+            CreatedOn = reader.GetDateTime(4);
+            ModifiedBy = SqlDataReaderHelper.GetStringWithNullCheck(reader, 5);
+            ModifiedOn = reader.GetDateTime(6);
+        }
+    }
+}

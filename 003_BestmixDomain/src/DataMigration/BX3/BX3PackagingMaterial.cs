@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Bestmix.Domain.DataMigration.Helpers;
+
+namespace Bestmix.Domain.DataMigration.BX3
+{
+    /// <summary>
+    /// Unlike origins and periods, the group code sits at column 4 here, which pushes the modified
+    /// columns to 5 and 6.
+    /// </summary>
+    public class BX3PackagingMaterial : IDataMigrationItem, IDataMigrationMappingMaster
+    {
+        public long Id { get; set; }
+        public string Code { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public string ModifiedBy { get; set; }
+        public DateTime ModifiedOn { get; set; }
+        public string GroupCode { get; set; }
+        public string DomainKey { get; set; }
+        public List<BX3Description> Descriptions { get; set; } = new List<BX3Description>();
+
+        public void ReadData(IDataReader reader)
+        {
+            Id = Convert.ToInt64(reader[0]);
+            Code = SqlDataReaderHelper.GetCode(reader, 1);
+            CreatedBy = SqlDataReaderHelper.GetStringWithNullCheck(reader, 2);
+            CreatedOn = reader.GetDateTime(3);
+            GroupCode = SqlDataReaderHelper.GetCode(reader, 4);
+            ModifiedBy = SqlDataReaderHelper.GetStringWithNullCheck(reader, 5);
+            ModifiedOn = reader.GetDateTime(6);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Bestmix.Domain.DomainInterfaces;
+
+public interface IHasFormattedTextValue
+{
+    /// <summary>
+    /// Plain text of the formatted value.
+    /// </summary>
+    string UnformattedTextValue { get; }        
+}

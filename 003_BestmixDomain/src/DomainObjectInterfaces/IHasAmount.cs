@@ -1,0 +1,9 @@
+namespace Bestmix.Domain.DomainObjectInterfaces;
+
+public interface IHasAmount
+{
+    /// <summary>
+    /// Null means no amount is set.
+    /// </summary>
+    double? Amount { get; }
+}

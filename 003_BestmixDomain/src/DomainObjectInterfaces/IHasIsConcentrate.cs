@@ -1,0 +1,12 @@
+#nullable enable
+
+namespace Bestmix.Domain.DomainObjectInterfaces
+{
+    /// <summary>
+    /// Read-only concentrate flag.
+    /// </summary>
+    public interface IHasIsConcentrate
+    {
+        bool IsConcentrate { get; }
+    }
+}

@@ -1,0 +1,12 @@
+#nullable enable
+
+namespace Bestmix.Domain.DomainObjectInterfaces
+{
+    /// <summary>
+    /// Flags whether the value is printed.
+    /// </summary>
+    public interface IHasPrintValue
+    {
+        bool PrintValue { get; }
+    }
+}

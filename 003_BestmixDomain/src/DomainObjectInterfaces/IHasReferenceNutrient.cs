@@ -1,0 +1,15 @@
+#nullable enable
+
+namespace Bestmix.Domain.DomainObjectInterfaces;
+
+/// <summary>
+/// Reference nutrient with its value; null id means none is set.
+/// </summary>
+public interface IHasReferenceNutrient
+{
+    int? ReferenceNutrientId { get; set; }
+
+    double? ReferenceNutrientValue { get; set; }
+
+    double? VisualReferenceNutrientValue { get; set; }
+}

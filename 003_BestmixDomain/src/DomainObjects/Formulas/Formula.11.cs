@@ -1,0 +1,703 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Linq;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Attributes.ValidationAttributes;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Dtos;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DomainObjects.Common;
+using Norrorel.Framework.DomainObjects.Domainkeys;
+using Norrorel.Framework.DomainObjects.IOToolset;
+using Norrorel.Framework.Helpers;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.ListObjects.Common;
+using Norrorel.Framework.Repository;
+using Norrorel.Framework.Repository.DataBindingTables;
+using Norrorel.Framework.Validation.NorrorelErrorObjects.ErrorObject;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Bestmix.Domain.NorrorelEnums.Statuses.BestmixFormulaStatuses;
+using Bestmix.Domain.NorrorelEnums.WorkbenchDrawerItems;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.Blobs.Prices;
+using Bestmix.Domain.Blobs.Swing.Constraints;
+using Bestmix.Domain.Blobs.TaskStatus;
+using Bestmix.Domain.Blobs.Tasks;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas.Collections;
+using Bestmix.Domain.DomainObjects.Ingredients;
+using Bestmix.Domain.DomainObjects.Products;
+using Bestmix.Domain.DomainObjects.Products.OptimizationData;
+using Bestmix.Domain.DomainObjects.Products.Optimizing.RecalculateProductAnalysis;
+using Bestmix.Domain.DomainObjects.ProductSearch.ProductSearchObjects;
+using Bestmix.Domain.DomainObjects.ProductsMaster;
+using Bestmix.Domain.DomainObjects.Protocol;
+using Bestmix.Domain.DomainObjects.Types;
+using Bestmix.Domain.DomainObjects.Variables;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Dtos.Labeling;
+using Bestmix.Domain.Dtos.Optimization.Enums;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.Events;
+using Bestmix.Domain.Exceptions;
+using Bestmix.Domain.Extensions;
+using Bestmix.Domain.Factories;
+using Bestmix.Domain.FormulateSettings;
+using Bestmix.Domain.Interfaces;
+using Bestmix.Domain.Library;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects.Ingredients;
+using Bestmix.Domain.ListObjects.Ingredients.Setting;
+using Bestmix.Domain.ListObjects.Products;
+using Bestmix.Domain.ListObjects.Settings;
+using Bestmix.Domain.Optimization.Interfaces;
+using Newtonsoft.Json;
+using Action = Bestmix.Domain.ListObjects.Action;
+
+namespace Bestmix.Domain.DomainObjects.Formulas
+{
+    public abstract partial class Formula : DomainObjectWithCodeDescFolder, IHasExtendedDescription, IMaterial, IHasMaterialTypeName, IHasHistoricalPrice, IHasCustomerId, IHasReportCustomer, IHasSite, IHasSiteId, IHasBatchWeightOverride, IHasBatchWeightOnTop, IHasBatchWeight, IHasVersion, IHasDomainSubType, IHasModelAnimalGroup, IHasEquation, IHasParametersFromTemplate, IHasDomainKey, IHasParameterSelectionValuesFromTemplate, IHasParameterValues
+    {
+        public virtual double? VisualInclusionRateDM
+        {
+            get => piq;
+            set
+            {
+                if (Equals(piq, value))
+                    return;
+                piq = value;
+                NotifyOfPropertyChange(() => VisualInclusionRateDM);
+            }
+        }
+
+        [DatabaseField]
+        [FieldToken("Field_SaveAsIngredient")]
+        public int? SaveAsIngredientId
+        {
+            get => pir;
+            set
+            {
+                if (Equals(pir, value))
+                    return;
+                pir = value;
+                // SaveAsIngredient is looked up from this id, so it is re-notified along with the
+                // id.
+                NotifyOfPropertyChange(() => SaveAsIngredient);
+                NotifyOfPropertyChange(() => SaveAsIngredientId);
+            }
+        }
+
+        [JsonIgnore]
+        [FieldToken("Field_SaveAsIngredient")]
+        public ListIngredient SaveAsIngredient => GetListObject<ListIngredient>(SaveAsIngredientId);
+
+        public virtual ListProductMasterTemplate ProductMasterTemplate
+        {
+            get => pis;
+            set
+            {
+                if (Equals(pis, value))
+                    return;
+                pis = value;
+                NotifyOfPropertyChange(() => ProductMasterTemplate);
+            }
+        }
+
+        public virtual ListFolder ProductMasterFolder
+        {
+            get => pit;
+            set
+            {
+                if (Equals(pit, value))
+                    return;
+                pit = value;
+                NotifyOfPropertyChange(() => ProductMasterFolder);
+            }
+        }
+
+        public virtual ListConfiguration ProductMasterConfiguration
+        {
+            get => piu;
+            set
+            {
+                if (Equals(piu, value))
+                    return;
+                piu = value;
+                NotifyOfPropertyChange(() => ProductMasterConfiguration);
+            }
+        }
+
+        [JsonIgnore]
+        [FieldToken("Field_ActiveProductProductMaster")]
+        public virtual ListProductMaster ActiveProductProductMaster { get; }
+
+        [JsonIgnore]
+        [FieldToken("Field_EvaporationMethod")]
+        public BestmixFormulaEvaporationMethod EvaporationMethod =>
+            BestmixFormulaEvaporationMethod.GetByName(EvaporationMethodName);
+
+        public virtual double? Evaporation
+        {
+            get => piv;
+            set
+            {
+                if (Equals(piv, value))
+                    return;
+                piv = value;
+                NotifyOfPropertyChange(() => Evaporation);
+            }
+        }
+
+        public double? VisualEvaporation
+        {
+            get => piw;
+            set
+            {
+                if (Equals(piw, value))
+                    return;
+                piw = value;
+                NotifyOfPropertyChange(() => VisualEvaporation);
+            }
+        }
+
+
+        public virtual double? EvaporationTill
+        {
+            get => pix;
+            set
+            {
+                if (Equals(pix, value))
+                    return;
+                pix = value;
+                // HasEvaporationTill depends on whether this value is null, so it is re-notified
+                // whenever the value changes.
+                NotifyOfPropertyChange(() => HasEvaporationTill);
+                NotifyOfPropertyChange(() => EvaporationTill);
+            }
+        }
+
+        public double? VisualEvaporationTill
+        {
+            get => piy;
+            set
+            {
+                if (Equals(piy, value))
+                    return;
+                piy = value;
+                NotifyOfPropertyChange(() => VisualEvaporationTill);
+            }
+        }
+
+        public virtual double EvaporationFactor
+        {
+            get => piz;
+            set
+            {
+                // Exact double comparison; a value differing only by rounding still counts as a
+                // change and raises notifications.
+                if (piz == value)
+                    return;
+                piz = value;
+                // AnalysisBaseValue and OptimizationEvaporationFactor are derived from this
+                // factor, so their listeners are notified before the factor itself.
+                NotifyOfPropertyChange(() => AnalysisBaseValue);
+                NotifyOfPropertyChange(() => OptimizationEvaporationFactor);
+                NotifyOfPropertyChange(() => EvaporationFactor);
+            }
+        }
+
+        [JsonIgnore]
+        public bool HasEvaporation
+        {
+            get
+            {
+                // True only for the two methods that apply a plain evaporation percentage;
+                // EvaporationFactor is used in optimization only in these cases.
+                return EvaporationMethodName == BestmixFormulaEvaporationMethod.Evaporation.Name ||
+                       EvaporationMethodName == BestmixFormulaEvaporationMethod.MainRecipeEvaporationAndEvaporation.Name;
+            }
+        }
+
+        [JsonIgnore]
+        public bool HasEvaporationTill
+        {
+            get
+            {
+                // For the two "till" methods, evaporation applies only once a target value is set;
+                // a null EvaporationTill means no evaporation till.
+                if (EvaporationMethodName == BestmixFormulaEvaporationMethod.EvaporationTill.Name ||
+                    EvaporationMethodName == BestmixFormulaEvaporationMethod.MainRecipeEvaporationAndEvaporationTill.Name)
+                    return EvaporationTill != null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Falls back to 1 so that, without evaporation, multiplying by this factor leaves
+        /// quantities unchanged. Example: factor 0.9 with an evaporation method gives 0.9,
+        /// otherwise 1.
+        /// </summary>
+        [JsonIgnore]
+        public double OptimizationEvaporationFactor => HasEvaporation ? EvaporationFactor : 1;
+
+        /// <summary>
+        /// Always least cost for this type.
+        /// </summary>
+        [JsonIgnore]
+        public BestmixFormulaOptimizationType OptimizationType => BestmixFormulaOptimizationType.LeastCost;
+        
+        /// <summary>
+        /// Always null for this type, meaning no deviation is allowed.
+        /// </summary>
+        [JsonIgnore]
+        public double? AllowedDeviation => null;
+
+        public virtual bool BlockedRecipe
+        {
+            get => pja;
+            set
+            {
+                if (pja == value)
+                    return;
+                pja = value;
+                NotifyOfPropertyChange(() => BlockedRecipe);
+            }
+        }
+
+        public virtual bool ApplyIngredientPriceWhenIncluded
+        {
+            get => pjb;
+            set
+            {
+                if (pjb == value)
+                    return;
+                pjb = value;
+                NotifyOfPropertyChange(() => ApplyIngredientPriceWhenIncluded);
+            }
+        }
+
+        [JsonIgnore]
+        public OwnMaterialsDictionary OwnMaterialValuesDictionary
+        {
+            get => pjc;
+            set
+            {
+                if (Equals(pjc, value))
+                    return;
+                pjc = value;
+                NotifyOfPropertyChange(() => OwnMaterialValuesDictionary);
+            }
+        }
+
+        [JsonIgnore]
+        [PermissionVersionProperty(0, typeof(HasCustomerPermissionVersion))]
+        [AlwaysAvailableField]
+        public string CustomerPermissionVersionName
+        {
+            get
+            {
+                // CustomerId 0 means no customer and yields null, -1 means the general version,
+                // and any other value means a customer-specific version.
+                if (CustomerId != 0)
+                {
+                    if (CustomerId != -1)
+                    {
+                        return HasCustomerPermissionVersion.Customer.Name;
+                    }
+
+                    return HasCustomerPermissionVersion.General.Name;
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Null when CustomerId is 0, provided GetByName returns null for a null name;
+        /// PermissionVersionName then relies on the null-conditional access.
+        /// </summary>
+        [JsonIgnore]
+        public HasCustomerPermissionVersion CustomerPermissionVersion => HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
+
+        [JsonIgnore]
+        public string PermissionVersionName => CustomerPermissionVersion?.Name;
+
+        [JsonProperty("CM")]
+        public FormulaChangeManagement ChangeManagement
+        {
+            get => pjd;
+            set
+            {
+                if (Equals(pjd, value))
+                    return;
+                pjd = value;
+                NotifyOfPropertyChange(() => ChangeManagement);
+            }
+        }
+
+        public bool HasChangedPrices()
+        {
+            // Prices count as changed if the formula's own price changes are dirty or any included
+            // sub product has a changed overlay price. ChangeManagement must not be null here,
+            // since it is dereferenced without a check.
+            return ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Prices) ||
+                   IncludedSubProducts.Any(x => x.OverlayPriceChanged);
+        }
+
+        public virtual ListIngredientsSettings ListIngredientsSettings
+        {
+            get => pje;
+            set
+            {
+                if(Equals(pje, value))
+                    return;
+                pje = value;
+                NotifyOfPropertyChange(() =>ListIngredientsSettings);
+            }
+        }
+
+        /// <summary>
+        /// Returns null, not an empty list, when no settings are assigned, so callers must tell "no
+        /// settings" apart from "no setting qualifies".
+        /// </summary>
+        public List<ListIngredientsSettingValue> ListIngredientsSettingValuesForOptimization()
+        {
+            var ingredientSettings = ListIngredientsSettings;
+            if (ingredientSettings == null)
+                return null;
+
+            // A setting value is kept only if at least one of its entries is marked for
+            // optimization and has a detail row carrying a constraint; entries without constraints
+            // would add nothing to the optimization.
+            var settingValuesForOptimization = ingredientSettings
+                .Where(x => x.Collection.Any(b => b.Settings.UseForOptimization && b.Details.DetailRows.Any(a => a.HasConstraint())))
+                .ToList();
+
+            return settingValuesForOptimization;
+        }
+
+        [JsonIgnore]
+        public List<DeclarationConstraintSet> DeclarationConstraintSets
+        {
+            get => pjf;
+            set
+            {
+                if (Equals(pjf, value))
+                    return;
+                pjf = value;
+                NotifyOfPropertyChange(() => DeclarationConstraintSets);
+            }
+        }
+
+        public virtual RecipeDeclarationSettings RecipeDeclarationSettings
+        {
+            get => pjg;
+            set
+            {
+                if (Equals(pjg, value))
+                    return;
+                pjg = value;
+                NotifyOfPropertyChange(() => RecipeDeclarationSettings);
+            }
+        }
+
+        public virtual bool FormulaSwingUseConstraints
+        {
+            get => pjh;
+            set
+            {
+                if (pjh == value)
+                    return;
+                pjh = value;
+                // SwingUseConstraints is notified as well because it depends on this flag.
+                NotifyOfPropertyChange(() => SwingUseConstraints);
+                NotifyOfPropertyChange(() => FormulaSwingUseConstraints);
+            }
+        }
+
+        public virtual SwingConstraints SwingConstraints
+        {
+            get => pji;
+            set
+            {
+                if (Equals(pji, value))
+                    return;
+                pji = value;
+                NotifyOfPropertyChange(() => SwingConstraints);
+            }
+        }
+
+        public virtual int? SwingPeriod
+        {
+            get => pjj;
+            set
+            {
+                if (Equals(pjj, value))
+                    return;
+                pjj = value;
+                NotifyOfPropertyChange(() => SwingPeriod);
+            }
+        }
+
+        [DatabaseField]
+        [FieldToken("Field_LibraryValues")]
+        [RefMapId(152)]
+        public LibraryValueCollection LibraryValues
+        {
+            get => pjk;
+            set
+            {
+                if (Equals(pjk, value))
+                    return;
+                pjk = value;
+                NotifyOfPropertyChange(() => LibraryValues);
+            }
+        }
+
+        [DatabaseField]
+        [RefMapId(223)]
+        public LinkValueCollection LinkValues
+        {
+            get => pjl;
+            set
+            {
+                if (Equals(pjl, value))
+                    return;
+                pjl = value;
+                NotifyOfPropertyChange(() => LinkValues);
+            }
+        }
+
+        [JsonIgnore]
+        [IncludeInAutogenerateCodePluginRequest("Site")]
+        public string SiteCode => Site?.Code;
+
+        /// <summary>
+        /// A CustomerId of -1 stands for the general version and gives an empty code rather than
+        /// null, so the code request gets a blank customer part.
+        /// </summary>
+        [JsonIgnore]
+        [IncludeInAutogenerateCodePluginRequest("Customer")]
+        public string CustomerCode => CustomerId == -1 ? string.Empty : Customer?.Code;
+
+        [JsonIgnore]
+        [IncludeInAutogenerateCodePluginRequest("AnimalType")]
+        public string AnimalTypeCode => AnimalType?.Code;
+
+        public virtual ListPushPullFramework PushPullFramework
+        {
+            get => pjm;
+            set
+            {
+                if (Equals(pjm, value))
+                    return;
+                pjm = value;
+                NotifyOfPropertyChange(() => PushPullFramework);
+            }
+        }
+
+        public List<int> UncommittedPullCommandIds
+        {
+            get => pjn;
+            set
+            {
+                if (Equals(pjn, value))
+                    return;
+                pjn = value;
+                NotifyOfPropertyChange(() => UncommittedPullCommandIds);
+            }
+        }
+
+        public virtual MainMaterialInfoCollection MainMaterialInfos
+        {
+            get => pjo;
+            set
+            {
+                if (Equals(pjo, value))
+                    return;
+                pjo = value;
+                NotifyOfPropertyChange(() => MainMaterialInfos);
+            }
+        }
+
+        public virtual ListRecipe ReferenceRecipe
+        {
+            get => pjp;
+            set
+            {
+                if (Equals(pjp, value))
+                    return;
+                pjp = value;
+                NotifyOfPropertyChange(() => ReferenceRecipe);
+            }
+        }
+
+        public bool SkipAnalysisSubEntityLogic
+        {
+            get => pjq;
+            set
+            {
+                if (pjq == value)
+                    return;
+                pjq = value;
+                NotifyOfPropertyChange(() => SkipAnalysisSubEntityLogic);
+            }
+        }
+
+        /// <summary>
+        /// Keeps only parameter values whose ParameterId is in selectedIds. A null ParameterValues
+        /// passes null to the collection constructor, and a null selectedIds throws as soon as the
+        /// sequence is enumerated.
+        /// </summary>
+        private ParameterValueCollection GetSelectedParameters(List<int> selectedIds) => 
+            new ParameterValueCollection(ParameterValues?.Where(x => selectedIds.Contains(x.ParameterId)));
+
+        public Dictionary<int, IngredientDeclarationInfo> IngredientDeclarationInfo
+        {
+            get => pjr;
+            set
+            {
+                if (Equals(pjr, value))
+                    return;
+                pjr = value;
+                NotifyOfPropertyChange(() => IngredientDeclarationInfo);
+            }
+        }
+
+        [DatabaseField]
+        [FieldToken("Field_SensitivityData")]
+        [RefMapIgnore]
+        [RowModelIgnore]
+        public SensitivityData FormulaSensitivityData
+        {
+            get => pjs;
+            set
+            {
+                if (Equals(pjs, value))
+                    return;
+                pjs = value;
+                // SensitivityData is derived from this field when no FormulaDimension overrides
+                // it, so its listeners are told too.
+                NotifyOfPropertyChange(() => SensitivityData);
+                NotifyOfPropertyChange(() => FormulaSensitivityData);
+            }
+        }
+
+        // If this property is uses a FormulaDimension, then this property will be a reference to FormulaDimension.SensitivityData
+        [JsonIgnore]
+        public SensitivityData SensitivityData
+        {
+            get
+            {
+                // When a FormulaDimension is set, its SensitivityData is returned whenever it is
+                // non-null; FormulaSensitivityData is only the fallback, so a value stored on the
+                // formula is hidden while the dimension holds one.
+                return FormulaDimension?.SensitivityData ?? FormulaSensitivityData;
+            }
+            set
+            {
+                // Compares against the effective value (dimension first, then formula), so
+                // assigning the value already shown does nothing even if the other store differs.
+                if (Equals(SensitivityData, value))
+                    return;
+
+                // Writes go to the dimension whenever one exists, leaving FormulaSensitivityData
+                // untouched; reads and writes must agree on this rule or a set value would not be
+                // read back.
+                if (FormulaDimension != null)
+                {
+                    FormulaDimension.SensitivityData = value;
+                }
+                else
+                {
+                    FormulaSensitivityData = value;
+                }
+
+                NotifyOfPropertyChange(() => SensitivityData);
+            }
+        }
+
+        public bool HasMaterialsWithoutPermission
+        {
+            get => pjt;
+            set
+            {
+                if (pjt == value)
+                    return;
+                pjt = value;
+                NotifyOfPropertyChange(() => HasMaterialsWithoutPermission);
+            }
+        }
+
+        [JsonIgnore]
+        public virtual bool HasHistoricalPrice => false;
+
+        [JsonIgnore]
+        public Dictionary<string, int> ProductIdByIngredientSiteKey
+        {
+            get => pju;
+            set
+            {
+                if (Equals(pju, value))
+                    return;
+                pju = value;
+                NotifyOfPropertyChange(() => ProductIdByIngredientSiteKey);
+            }
+        }
+
+        public virtual bool? IgnoreIngredientRehydrationFactor
+        {
+            get => pjv;
+            set
+            {
+                if (Equals(pjv, value))
+                    return;
+                pjv = value;
+                NotifyOfPropertyChange(() => IgnoreIngredientRehydrationFactor);
+            }
+        }
+
+        [DatabaseField]
+        [AlwaysAvailableField]
+        [FieldToken("Field_Status")]
+        public virtual int? StatusId
+        {
+            get => pjw;
+            set
+            {
+                if (Equals(pjw, value))
+                    return;
+                pjw = value;
+                // Status is looked up from this id, so it is re-notified along with the id.
+                NotifyOfPropertyChange(() => Status);
+                NotifyOfPropertyChange(() => StatusId);
+            }
+        }
+
+        [JsonIgnore]
+        [OverviewField(15, new[] { "DescriptionOrNoDescription" })]
+        [LookupEditField(14, new[] { "DescriptionOrNoDescription" })]
+        [FieldToken("Field_Status")]
+        public virtual ListStatus Status => GetListObject<ListStatus>(StatusId);
+
+        public virtual bool LiquidRecipe
+        {
+            get => pjx;
+            set
+            {
+                if (pjx == value)
+                    return;
+                pjx = value;
+                // Notifies by name rather than by expression, which gives the same property name.
+                NotifyOfPropertyChange(nameof(LiquidRecipe));
+            }
+        }
+    }
+}

@@ -1,0 +1,674 @@
+namespace Bestmix.Domain.DomainObjects.Formulas
+{
+    using Norrorel.Framework;
+    using Norrorel.Framework.Attributes;
+    using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+    using Norrorel.Framework.DomainObjectInterfaces;
+    using Norrorel.Framework.DomainObjects.Common;
+    using Norrorel.Framework.DomainObjects.Domainkeys;
+    using Norrorel.Framework.ListObjects;
+    using Norrorel.Framework.Security;
+    using Norrorel.Framework.Utilities;
+    using Bestmix.Domain.NorrorelEnums;
+    using Bestmix.Domain.Blobs;
+    using Bestmix.Domain.Dtos.Formulas;
+    using Bestmix.Domain.DomainObjectInterfaces;
+    using Bestmix.Domain.ListObjects;
+    using Bestmix.Domain.StaticMemoryLookup;
+    using Bestmix.Domain.Tools;
+    using Newtonsoft.Json;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public abstract partial class Formula : DomainObjectWithCodeDescFolder, IHasParameterValues
+    {
+        #region Public fields
+
+        [JsonIgnore]
+        [FieldToken("Field_AnimalType")]
+        [OverviewField(14d, new[] { "DescriptionOrNoDescription" })]
+        [LookupEditField(13d, new[] { "DescriptionOrNoDescription" })]
+        public ListAnimalType AnimalType => GetListObject<ListAnimalType>(AnimalTypeId, true);
+
+        [DatabaseField, FieldToken("Field_Memo")]
+        public string Memo
+        {
+            get { return pbt; }
+            set
+            {
+                // Equal values return early, so repeated assignments raise no change
+                // notifications. The setters below follow the same pattern.
+                if (string.Equals(pbt, value))
+                {
+                    return;
+                }
+
+                pbt = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// The pricelist stored on the formula. Every derived pricelist property is notified here,
+        /// because IngredientPricelistId falls back to this value whenever no override is set.
+        /// </summary>
+        [DatabaseField, FieldToken("Field_Pricelist"), AlwaysAvailableField]
+        public virtual int? FormulaIngredientPricelistId
+        {
+            get { return pbu; }
+            set
+            {
+                if (Nullable.Equals(pbu, value))
+                {
+                    return;
+                }
+
+                pbu = value;
+                NotifyOfPropertyChange(nameof(IngredientPricelistId));
+                NotifyOfPropertyChange(nameof(IngredientPricelist));
+                NotifyOfPropertyChange(nameof(ReportIngredientPricelistId));
+                NotifyOfPropertyChange(nameof(ReportIngredientPricelist));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Resolution order: when the current permission set has ShowPrices off, the id is always
+        /// null, so every price lookup sees no pricelist. Otherwise an override of 0 means no
+        /// pricelist at all, a null override falls back to FormulaIngredientPricelistId, and any
+        /// other override wins. For example, override null with formula value 7 gives 7, override 0
+        /// with formula value 7 gives null, and override 3 gives 3.
+        /// </summary>
+        [JsonIgnore]
+        public int? IngredientPricelistId =>
+            !PermissionSet.Current.ShowPrices ? null : IngredientPricelistIdOverride == 0
+                ? null
+                : IngredientPricelistIdOverride ?? FormulaIngredientPricelistId;
+
+
+        /// <summary>
+        /// A value of 0 here is distinct from null: 0 forces no pricelist, while null defers to
+        /// FormulaIngredientPricelistId.
+        /// </summary>
+        public int? IngredientPricelistIdOverride
+        {
+            get { return pbv; }
+            set
+            {
+                if (Nullable.Equals(pbv, value))
+                {
+                    return;
+                }
+
+                pbv = value;
+                NotifyOfPropertyChange(nameof(IngredientPricelistId));
+                NotifyOfPropertyChange(nameof(IngredientPricelist));
+                NotifyOfPropertyChange(nameof(ReportIngredientPricelistId));
+                NotifyOfPropertyChange(nameof(ReportIngredientPricelist));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        public double? BatchWeightOverride
+        {
+            get { return pbw; }
+            set
+            {
+                if (Nullable.Equals(pbw, value))
+                {
+                    return;
+                }
+
+                pbw = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        public int? AnalysisSiteIdOverride
+        {
+            get { return _analysisSiteIdOverride; }
+            set
+            {
+                if (Nullable.Equals(_analysisSiteIdOverride, value))
+                {
+                    return;
+                }
+
+                // Repeats the equality check above. Beyond the notification, changing the site
+                // also clears IngredientsCache so that it is filled again for the new site.
+                if (_analysisSiteIdOverride != value)
+                {
+                    _analysisSiteIdOverride = value;
+                    NotifyOfPropertyChange();
+                    this.IngredientsCache = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Follows IngredientPricelistId, so it resolves through the null id whenever prices are
+        /// hidden.
+        /// </summary>
+        [JsonIgnore]
+        [FieldToken("Field_Pricelist")] 
+        public ListIngredientPricelist IngredientPricelist => GetListObject<ListIngredientPricelist>(IngredientPricelistId, true);
+
+        #endregion Public fields
+
+        #region Public properties for get/set
+
+        [DatabaseField, FieldToken("Field_InputResultParameters"), RefMapId(RefFieldNo.formula_parameter_values)]
+        public ParameterValueCollection FormulaParameterValues
+        {
+            get { return pbx; }
+            set
+            {
+                if (Equals(pbx, value))
+                {
+                    return;
+                }
+
+                pbx = value;
+                NotifyOfPropertyChange(nameof(ParameterValues));
+                NotifyOfPropertyChange(nameof(TableParameters));
+                // Raised under the explicit interface member's full name as well, so views bound
+                // through IHasParameterValues are refreshed too. This string has to follow any
+                // rename of that interface or its namespace.
+                NotifyOfPropertyChange("Bestmix.Domain.DomainObjectInterfaces.IHasParameterValues.ParameterValues");
+                NotifyOfPropertyChange(nameof(ReportParameterValues));
+                NotifyOfPropertyChange(nameof(ReportInputParameterValues));
+                NotifyOfPropertyChange(nameof(ReportResultParameterValues));
+                NotifyOfPropertyChange(nameof(ReportParameterOnTopValues));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public ParameterValueCollection ParameterValues =>
+            (UseDimensionParameters ? this.FormulaDimension?.ParameterValues : null) ?? FormulaParameterValues;
+
+        /// <summary>
+        /// Always true for a formula.
+        /// </summary>
+        [JsonIgnore]
+        public bool ShowParameterUnitField => true;
+        [JsonIgnore]
+        public ParameterValueCollection TableParameters => ParameterValues;
+
+        [JsonIgnore]
+        ParameterValueCollection IHasParameterValues.ParameterValues => ParameterValues;
+
+        /// <summary>
+        /// A formula always reports its analysis on the product basis.
+        /// </summary>
+        [JsonIgnore]
+        public BestmixAnalysisBase AnalysisBase => BestmixAnalysisBase.OnProduct;
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_analysis)]
+        public AnalysisValueCollection FormulaAnalysis
+        {
+            get { return pby; }
+            set
+            {
+                if (Equals(pby, value))
+                {
+                    return;
+                }
+
+                pby = value;
+                // Every reference-nutrient value, including its report variants, is notified here,
+                // since the setter signals that they change with the analysis collection.
+                NotifyOfPropertyChange(nameof(Analysis));
+                NotifyOfPropertyChange(nameof(ReferenceNutrientAnalysisValue));
+                NotifyOfPropertyChange(nameof(ReferenceNutrientAbsoluteValue));
+                NotifyOfPropertyChange(nameof(ReportReferenceNutrientAbsoluteValue));
+                NotifyOfPropertyChange(nameof(ReferenceNutrientOnDryMatterValue));
+                NotifyOfPropertyChange(nameof(ReportReferenceNutrientOnDryMatterValue));
+                NotifyOfPropertyChange(nameof(ReferenceNutrientOnVolumeValue));
+                NotifyOfPropertyChange(nameof(ReferenceNutrientOnProductValue));
+                NotifyOfPropertyChange(nameof(ReportReferenceNutrientOnProductValue));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_composition)]
+        public CompositionValueCollection FormulaComposition
+        {
+            get { return pbz; }
+            set
+            {
+                if (Equals(pbz, value))
+                {
+                    return;
+                }
+
+                pbz = value;
+                // AnalysisBaseValue is notified alongside the composition, since the setter
+                // signals that it changes with it.
+                NotifyOfPropertyChange(nameof(Composition));
+                NotifyOfPropertyChange(nameof(AnalysisBaseValue));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_material_constraints)]
+        public MaterialConstraintCollection FormulaMaterialConstraints
+        {
+            get { return pca; }
+            set
+            {
+                if (Equals(pca, value))
+                {
+                    return;
+                }
+
+                pca = value;
+                NotifyOfPropertyChange(nameof(MaterialConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_main_material_constraints)]
+        public MainMaterialConstraintCollection FormulaMainMaterialConstraints
+        {
+            get { return pcb; }
+            set
+            {
+                if (Equals(pcb, value))
+                {
+                    return;
+                }
+
+                pcb = value;
+                NotifyOfPropertyChange(nameof(MainMaterialConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_nutrient_constraints)]
+        public NutrientConstraintCollection FormulaNutrientConstraints
+        {
+            get { return pcc; }
+            set
+            {
+                if (Equals(pcc, value))
+                {
+                    return;
+                }
+
+                pcc = value;
+                NotifyOfPropertyChange(nameof(NutrientConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_external_material_constraints)]
+        public ExternalMaterialConstraintCollection FormulaExternalMaterialConstraints
+        {
+            get { return pcd; }
+            set
+            {
+                if (Equals(pcd, value))
+                {
+                    return;
+                }
+
+                pcd = value;
+                NotifyOfPropertyChange(nameof(ExternalMaterialConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_external_material_values)]
+        public ExternalMaterialValueCollection FormulaExternalMaterialValues
+        {
+            get { return pce; }
+            set
+            {
+                if (Equals(pce, value))
+                {
+                    return;
+                }
+
+                pce = value;
+                NotifyOfPropertyChange(nameof(ExternalMaterialValues));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_internal_material_constraints)]
+        public InternalMaterialConstraintCollection FormulaInternalMaterialConstraints
+        {
+            get { return pcf; }
+            set
+            {
+                if (Equals(pcf, value))
+                {
+                    return;
+                }
+
+                pcf = value;
+                NotifyOfPropertyChange(nameof(InternalMaterialConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_material_infos)]
+        public MaterialInfoCollection FormulaMaterialInfos
+        {
+            get { return pcg; }
+            set
+            {
+                if (Equals(pcg, value))
+                {
+                    return;
+                }
+
+                pcg = value;
+                NotifyOfPropertyChange(nameof(MaterialInfos));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public MaterialInfoCollection MaterialInfos => FormulaMaterialInfos;
+
+
+        public virtual MaterialScrapValueCollection MaterialScrapValues
+        {
+            get { return pch; }
+            set
+            {
+                if (Equals(pch, value))
+                {
+                    return;
+                }
+
+                pch = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Lists the ingredients the formula uses: its own constraints in Sequence order, followed
+        /// by the ingredients of the first included concentrate subformula, each wrapped as a new
+        /// MaterialConstraint built from its MaterialTypedId and true.
+        /// </summary>
+        public IEnumerable<MaterialConstraint> MaterialsUsedByMaterialInfos(bool alwaysAddConcentrate)
+        {
+            // The formula's own concentrate entry is dropped only when all three hold: the formula
+            // is formulated as a concentrate, no concentrate recipe is set, and
+            // alwaysAddConcentrate is false. In every other case all constraints are kept.
+            var formMaterials =
+                MaterialConstraints.Where(x => (!x.IsConcentrate || alwaysAddConcentrate) || !FormulateAsConcentrate || ConcentrateRecipeId != null).OrderBy(x => x.Sequence);
+            // The concentrate's ingredients are added only for a concentrate formulation, and then
+            // only when no concentrate recipe is set unless alwaysAddConcentrate forces them. A
+            // missing concentrate subformula, or one whose MaterialConstraints is null, yields an
+            // empty collection, so Concat never receives null.
+            var concMaterials = (FormulateAsConcentrate && (ConcentrateRecipeId == null || alwaysAddConcentrate)
+                ? IncludedSubFormulas.FirstOrDefault(x => x.IsConcentrate)?.MaterialConstraints
+                : null) ?? new MaterialConstraintCollection();
+            return formMaterials.Concat(concMaterials.Select(x => new MaterialConstraint(x.MaterialTypedId, true)));
+        }
+
+
+        [JsonIgnore]
+        public NutrientConstraintForSameTypeCollection AnalysisConstraintsAbsolute
+        {
+            get { return pci; }
+            set
+            {
+                if (Equals(pci, value))
+                {
+                    return;
+                }
+
+                pci = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnProduct
+        {
+            get { return pcj; }
+            set
+            {
+                if (Equals(pcj, value))
+                {
+                    return;
+                }
+
+                pcj = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnDryMatter
+        {
+            get { return pck; }
+            set
+            {
+                if (Equals(pck, value))
+                {
+                    return;
+                }
+
+                pck = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public NutrientConstraintForSameTypeCollection AnalysisConstraintsOnRef
+        {
+            get { return pcl; }
+            set
+            {
+                if (Equals(pcl, value))
+                {
+                    return;
+                }
+
+                pcl = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [JsonIgnore]
+        public NutrientConstraintForSameTypeCollection AnalysisConstraintsInConcentrate
+        {
+            get { return pcm; }
+            set
+            {
+                if (Equals(pcm, value))
+                {
+                    return;
+                }
+
+                pcm = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// A factory rather than a stored value, so ScriptComposition is built again on every read,
+        /// and it is null while no factory is set.
+        /// </summary>
+        [JsonIgnore]
+        public Func<ScriptFormulaComposition> GetScriptComposition
+        {
+            get { return pcn; }
+            set
+            {
+                if (Equals(pcn, value))
+                {
+                    return;
+                }
+
+                pcn = value;
+                NotifyOfPropertyChange(nameof(ScriptComposition));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Calls the factory on every access, so a binding that reads it repeatedly builds a new
+        /// composition each time.
+        /// </summary>
+        [JsonIgnore]
+        public ScriptFormulaComposition ScriptComposition => this.GetScriptComposition?.Invoke();
+
+        [DatabaseField, RefMapId(RefFieldNo.formula_consolidated_material_constraints)]
+        public ConsolidatedMaterialConstraintCollection FormulaConsolidatedMaterialConstraints
+        {
+            get { return pco; }
+            set
+            {
+                if (Equals(pco, value))
+                {
+                    return;
+                }
+
+                pco = value;
+                NotifyOfPropertyChange(nameof(ConsolidatedMaterialConstraints));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        public virtual EntityIngredientOverlaysCollection FormulaIngredientOverlays
+        {
+            get { return pcp; }
+            set
+            {
+                if (Equals(pcp, value))
+                {
+                    return;
+                }
+
+                pcp = value;
+                NotifyOfPropertyChange(nameof(IngredientOverlays));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        public virtual FormulaReferenceValuesOnTop FormulaReferenceValuesOnTop
+        {
+            get { return pcq; }
+            set
+            {
+                if (Equals(pcq, value))
+                {
+                    return;
+                }
+
+                pcq = value;
+                NotifyOfPropertyChange(nameof(ReferenceValuesOnTop));
+                NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalAmount));
+                NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalBatch));
+                NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalWeight));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Only the price report totals are notified here; the quantity totals are handled in
+        /// FormulaReferenceValuesOnTop.
+        /// </summary>
+        public virtual FormulaReferencePricesOnTop ReferencePricesOnTop
+        {
+            get { return pcr; }
+            set
+            {
+                if (Equals(pcr, value))
+                {
+                    return;
+                }
+
+                pcr = value;
+                NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalPriceOnProduct));
+                NotifyOfPropertyChange(nameof(ReportReferenceVisualTotalPrice));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [FieldToken("Field_ValueOnDryMatter")]
+        public double? DryMatterValue
+        {
+            get { return pcs; }
+            set
+            {
+                if (Nullable.Equals(pcs, value))
+                {
+                    return;
+                }
+
+                pcs = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        [DatabaseField, AlwaysAvailableField, FieldToken("Field_BatchWeight")]
+        public double? BatchWeight
+        {
+            get { return pct; }
+            set
+            {
+                if (Nullable.Equals(pct, value))
+                {
+                    return;
+                }
+
+                pct = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+
+        /// <summary>
+        /// Shares the Field_BatchWeight token with BatchWeight but is kept in a separate field that
+        /// carries no DatabaseField attribute.
+        /// </summary>
+        [FieldToken("Field_BatchWeight")]
+        public double? VisualBatchWeight
+        {
+            get { return pcu; }
+            set
+            {
+                if (Nullable.Equals(pcu, value))
+                {
+                    return;
+                }
+
+                pcu = value;
+                NotifyOfPropertyChange();
+            }
+        }
+
+        /// <summary>
+        /// Changing the total weight notifies HasAbsoluteComposition, PerBaseForAnalysisUnit and
+        /// AnalysisBaseValue, since the setter signals that they change with it.
+        /// </summary>
+        public virtual double? TotalWeight
+        {
+            get { return pcv; }
+            set
+            {
+                if (Nullable.Equals(pcv, value))
+                {
+                    return;
+                }
+
+                pcv = value;
+                NotifyOfPropertyChange(nameof(HasAbsoluteComposition));
+                NotifyOfPropertyChange(nameof(PerBaseForAnalysisUnit));
+                NotifyOfPropertyChange(nameof(AnalysisBaseValue));
+                NotifyOfPropertyChange();
+            }
+        }
+
+        #endregion Public properties for get/set
+    }
+}

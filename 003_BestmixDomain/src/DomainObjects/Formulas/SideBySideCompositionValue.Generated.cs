@@ -1,0 +1,749 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using System.Xml.Schema;
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Helpers;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Types;
+using Norrorel.Framework.Utils;
+using Norrorel.Framework.Templates;
+using Norrorel.Framework.DomainObjects;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.BestmixDomainObjects.Formulas.FormulaProjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas.Documents;
+using Bestmix.Domain.DomainObjectSearchResults.Formulas;
+using Bestmix.Domain.NorrorelEnums.Fields;
+using static Bestmix.Domain.NorrorelEnums.BestmixSideBySideCompositionColumn;
+
+namespace Bestmix.Domain.DomainObjects.Formulas
+{
+	public class SideBySideCompositionValue : BlobValue, ITypedValueWithListValues, IHasFormulaCompositionDecoration
+	{
+	    #region Domain Key with field FormulaId
+
+	    private int qjh;
+
+		/// <summary>
+		/// Id of the formulaproject
+		/// </summary>
+        [DomainKeyField(1)]
+		public int FormulaId
+		{
+			get { return qjh; }
+			set
+			{
+				qjh = value;
+				NotifyOfPropertyChange(() => DomainKey);
+				NotifyOfPropertyChange(() => FormulaId);
+			}
+		}
+
+        #endregion
+
+        [JsonIgnore]
+		public override string DomainKey
+		{
+			get 
+            { 
+                // The key depends only on FormulaId, so setting FormulaId also raises DomainKey.
+                return CreateDomainKey(FormulaId);
+			}
+		}
+
+        [JsonIgnore]
+        public bool IsReadOnly
+        {
+            get
+            {
+                // Read-only when the material is absent, or for derived columns (price, status,
+                // dry-matter and reference amounts, on-type, concentrate, rounded weight), which
+                // are never edited in this cell. Enzymes also lock minimum, lower and upper limit.
+                // && binds tighter than ||, so each flag test applies only to its own column name.
+                return !IsPresent ||
+                    CompositionValueTypeName == Price.Name ||
+                    CompositionValueTypeName == Status.Name ||
+                    CompositionValueTypeName == AmountDryMatter.Name ||
+                    CompositionValueTypeName == AmountRef.Name ||
+                    CompositionValueTypeName == OnType.Name ||
+                    CompositionValueTypeName == AbsoluteConcentrate.Name ||
+                    CompositionValueTypeName == AmountConcentrate.Name ||
+                    CompositionValueTypeName == RoundedWeight.Name  ||
+                    IsEnzyme && CompositionValueTypeName == Minimum.Name ||
+                    IsEnzyme && CompositionValueTypeName == LowerLimit.Name ||
+                    IsEnzyme && CompositionValueTypeName == UpperLimit.Name ||
+                    IsAbsolute && !IsPercentual && CompositionValueTypeName == Amount.Name ||
+                    IsAbsolute && !IsPercentual && CompositionValueTypeName == AmountDryMatter.Name ||
+                    IsAbsolute && !IsPercentual && CompositionValueTypeName == AmountRef.Name ||
+                    !(IsAbsolute && !IsPercentual) && CompositionValueTypeName == OnDryMatter.Name ||
+                    !(IsAbsolute && !IsPercentual) && CompositionValueTypeName == OnRef.Name;
+            }
+        }
+
+        #region Property IsPresent
+
+        private bool qji;
+
+        /// <summary>
+        /// The ingredient- or remarkmaterial present in the composition or not.
+        /// </summary>
+        [JsonProperty("P")]
+        public bool IsPresent
+        {
+            get { return qji; }
+            // IsReadOnly is computed from this flag, so the screen is told to re-read it before
+            // the flag itself.
+            set
+            {
+                qji = value;
+                NotifyOfPropertyChange(() => IsReadOnly);
+                NotifyOfPropertyChange(() => IsPresent);
+            }
+        }
+
+        #endregion
+
+        #region Property IsEnzyme
+
+        private bool qjj;
+
+        /// <summary>
+        /// Whether the material is an enzyme.
+        /// </summary>
+        [JsonProperty("E")]
+        public bool IsEnzyme
+        {
+            get { return qjj; }
+            // Enzyme status changes which limit columns are locked, so IsReadOnly is raised too.
+            set
+            {
+                qjj = value;
+                NotifyOfPropertyChange(() => IsReadOnly);
+                NotifyOfPropertyChange(() => IsEnzyme);
+            }
+        }
+
+        #endregion
+
+        #region Property IsAbsolute
+
+        private bool qjk;
+
+        /// <summary>
+        /// Whether the amount is absolute.
+        /// </summary>
+        [JsonProperty("AbsR")]
+        public bool IsAbsolute
+        {
+            get { return qjk; }
+            // Absolute mode swaps which amount columns are editable; IsReadOnly must be re-read.
+            set
+            {
+                qjk = value;
+                NotifyOfPropertyChange(() => IsReadOnly);
+                NotifyOfPropertyChange(() => IsAbsolute);
+            }
+        }
+
+        #endregion
+
+        #region Property IsPercentual
+
+        private bool qjl;
+
+        /// <summary>
+        /// Whether the amount is in percentage.
+        /// </summary>
+        [JsonProperty("IsP")]
+        public bool IsPercentual
+        {
+            get { return qjl; }
+            // Works together with IsAbsolute in IsReadOnly, so both setters raise it.
+            set
+            {
+                qjl = value;
+                NotifyOfPropertyChange(() => IsReadOnly);
+                NotifyOfPropertyChange(() => IsPercentual);
+            }
+        }
+
+        #endregion
+
+        #region Property PossibleConstraintTypesFilterValue
+
+        private string qjm;
+
+        /// <summary>
+        /// The PossibleConstraintTypesFilterValue.
+        /// </summary>
+        [JsonProperty("Cfv")]
+        public string PossibleConstraintTypesFilterValue
+        {
+            get { return qjm; }
+            set
+            {
+                qjm = value;
+                NotifyOfPropertyChange(() => PossibleConstraintTypesFilterValue);
+            }
+        }
+
+        #endregion
+
+        #region Property DataTypeName
+
+        private string qjn;
+
+        /// <summary>
+        /// The Datatype (Type)
+        /// </summary>
+        [EnumNameField("DataType"), JsonProperty("T")]
+        public string DataTypeName
+        {
+            get { return qjn; }
+            set
+            {
+                // DataType is looked up by name on every read, so it is raised whenever the name
+                // changes.
+                qjn = value;
+                NotifyOfPropertyChange(() => DataType);
+                NotifyOfPropertyChange(() => DataTypeName);
+            }
+        }
+
+        [JsonIgnore]
+        public NorrorelDataType DataType
+        {
+            get
+            {
+                return NorrorelDataType.GetByName(DataTypeName);
+            }
+        }
+
+        #endregion
+
+        #region Property NrOfDecimals
+
+        private int? qjo;
+
+        /// <summary>
+        /// Nr of decimals.
+        /// </summary>
+        [JsonProperty("Dec")]
+        public int? NrOfDecimals
+        {
+            get { return qjo; }
+            set
+            {
+                qjo = value;
+                NotifyOfPropertyChange(() => NrOfDecimals);
+            }
+        }
+
+        #endregion
+
+        #region Property ITypedValue.Value
+
+        private object qjp;
+
+        [JsonIgnore]
+        object ITypedValue.Value
+        {
+            // Explicit interface value, kept apart from VisualValue and not written to JSON.
+            get { return qjp; }
+            set
+            {
+                qjp = value;
+                NotifyOfPropertyChange("Norrorel.Framework.Blobs.ITypedValue.Value");
+            }
+        }
+
+        private readonly Helpers.CachedTypedValue _cachedVisualValue = new Helpers.CachedTypedValue();
+
+        [JsonIgnore]
+        public object VisualValue
+        {
+            // In enum mode the value is the constraint type whose Name matches EnumTypeName, or
+            // null when ListValues holds none. Otherwise it comes from the cache, which converts
+            // using this instance.
+            get
+            {
+                if (IsEnum)
+                {
+                    return ListValues?.FirstOrDefault(l => l.Name == EnumTypeName);
+                }
+                return _cachedVisualValue.GetValue(this);
+            }
+            set
+            {
+                // Anything that is not a BestmixFormulaMaterialConstraintType, including null,
+                // clears EnumTypeName in enum mode.
+                if (IsEnum)
+                {
+                    EnumTypeName = (value as BestmixFormulaMaterialConstraintType)?.Name;
+                }
+                else
+                {
+                    _cachedVisualValue.SetValue(value, this);
+                }
+                NotifyOfPropertyChange(() => VisualValue);
+            }
+        }
+
+        #endregion
+
+        #region Property SerializedVisualValue
+        /// <summary>
+        /// Core 'Value'.
+        /// </summary>
+        [JsonProperty("V")]
+        public string SerializedVisualValue
+        {
+            // This is the only JSON carrier of the value ("V"); VisualValue itself is ignored. In
+            // enum mode the enum name is written, so IsEnum must be restored before "V" is read
+            // back or the text is routed to the wrong store.
+            get
+            {
+                if (IsEnum)
+                {
+                    return EnumTypeName.ToJson();
+                }
+                return _cachedVisualValue.GetJson(this);
+            }
+            set
+            {
+                // A null input leaves EnumTypeName null.
+                if (IsEnum)
+                {
+                    EnumTypeName = value?.FromJson<string>();
+                }
+                else
+                {
+                    _cachedVisualValue.SetJson(value);
+                }
+                // VisualValue reads from the same store, so both are raised.
+                NotifyOfPropertyChange(() => VisualValue);
+                NotifyOfPropertyChange(() => SerializedVisualValue);
+            }
+        }
+        #endregion
+
+        #region Property IsEnum
+        private bool qjq;
+        /// <summary>
+        /// Determines whether this instance is enum.
+        /// </summary>
+        /// <value>The is enum.</value>
+        [JsonProperty("ISE")]
+        public bool IsEnum
+        {
+            get { return qjq; }
+            set
+            {
+                // Switching enum mode changes where both value properties read from.
+                qjq = value;
+                NotifyOfPropertyChange(() => VisualValue);
+                NotifyOfPropertyChange(() => SerializedVisualValue);
+                NotifyOfPropertyChange(() => IsEnum);
+            }
+        }
+        #endregion
+
+        #region Property DomainObject: EnumTypeName
+        private string qjr;
+		/// <summary>
+		/// The enum value.
+		/// </summary>
+        [JsonProperty("ET")]
+		public string EnumTypeName
+		{
+			get { return qjr; }
+			set
+			{
+				// In enum mode both value properties are derived from this name.
+				qjr = value;
+                NotifyOfPropertyChange(() => VisualValue);
+                NotifyOfPropertyChange(() => SerializedVisualValue);
+                NotifyOfPropertyChange(() => EnumTypeName);
+			}
+		}
+		#endregion
+
+		#region Property DomainObject: SideBySide 
+		/// <summary>
+		/// Returns or sets the SideBySide
+		/// </summary>
+		private SideBySide qjs;
+		[JsonIgnore]
+		public SideBySide SideBySide
+		{
+			get { return qjs; }
+			set
+			{
+				// The column name, translation key and list values all come from SideBySide, so
+				// every dependent property, IsReadOnly among them, is raised here.
+				qjs = value;
+				NotifyOfPropertyChange(() => TranslatedEnumKey);
+				NotifyOfPropertyChange(() => ListValues);
+				NotifyOfPropertyChange(() => VisualValue);
+				NotifyOfPropertyChange(() => CompositionValueTypeName);
+				NotifyOfPropertyChange(() => IsReadOnly);
+				NotifyOfPropertyChange(() => SideBySide);
+			}
+		}
+        #endregion
+
+        #region Property IHasListValues.ListValues
+        [JsonIgnore]
+        IEnumerable<ITypedListValue> IHasListValues.ListValues => Enumerable.Empty<ITypedListValue>();
+        #endregion
+
+        [JsonIgnore]
+        public List<BestmixFormulaMaterialConstraintType> ListValues => Helpers.FormulaProjectTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintTypes(TranslatedEnumKey).OrderBy(x => x.DisplaySequence).ToList();
+
+        [JsonIgnore]
+        public string TranslatedEnumKey => SideBySide.TranslatedEnumKey;
+
+        [JsonIgnore]
+        public string CompositionValueTypeName => SideBySide?.CompositionValueTypeName;
+
+        #region Property DomainObject: FieldName
+        private string qjt;
+		/// <summary>
+		/// Fieldname of the compositionvalue in the element
+		/// </summary>
+        [JsonProperty("Fn")]
+		public string FieldName
+		{
+			get { return qjt; }
+			set
+			{
+				qjt = value;
+				NotifyOfPropertyChange(() => FieldName);
+			}
+		}
+		#endregion
+
+		#region Property DomainObject: AmountBaseName
+		private string qju;
+		/// <summary>
+		/// The name of the amount base.
+		/// </summary>
+        [JsonProperty("Ab")]
+		public string AmountBaseName
+		{
+			get { return qju; }
+			set
+			{
+				qju = value;
+				NotifyOfPropertyChange(() => AmountBaseName);
+			}
+		}
+		#endregion
+
+		#region Property DomainObject: Not100Percent
+		/// <summary>
+		/// Stored under a JSON name containing "%", which must stay unchanged to read existing
+		/// data.
+		/// </summary>
+		private bool qjv;
+		/// <summary>
+		/// Allow items not to be 100%.
+		/// </summary>
+        [JsonProperty("Not100%")]
+		public bool Not100Percent
+		{
+			get { return qjv; }
+			set
+			{
+				qjv = value;
+				NotifyOfPropertyChange(() => Not100Percent);
+			}
+		}
+		#endregion
+
+		#region Property HasConstraintDefined: HasConstraintDefined
+		private bool qjw;
+		/// <summary>
+		/// HasConstraintDefined.
+		/// </summary>
+		[JsonProperty("ConstrDef")]
+		public bool HasConstraintDefined
+		{
+			get { return qjw; }
+			set
+			{
+				qjw = value;
+				NotifyOfPropertyChange(() => HasConstraintDefined);
+			}
+		}
+		#endregion
+
+        #region Property IsPriceOverlay
+        private bool qjx;
+        /// <summary>
+        /// IsPriceOverlay.
+        /// </summary>
+        [JsonProperty("PO")]
+        public bool IsPriceOverlay
+        {
+            get { return qjx; }
+            set
+            {
+                qjx = value;
+                NotifyOfPropertyChange(() => IsPriceOverlay);
+            }
+        }
+        #endregion
+
+        #region Property IsPriceDefault
+        private bool qjy;
+        /// <summary>
+        /// IsPriceDefault.
+        /// </summary>
+        [JsonProperty("PD")]
+        public bool IsPriceDefault
+        {
+            get { return qjy; }
+            set
+            {
+                qjy = value;
+                NotifyOfPropertyChange(() => IsPriceDefault);
+            }
+        }
+        #endregion
+
+		#region Property IngredientPriceSiteId
+		private int? qjz;
+		/// <summary>
+		/// Ingredient specific Site.
+		/// </summary>        
+        [JsonProperty("IPSId")]
+		public int? IngredientPriceSiteId
+		{
+			get { return qjz; }
+			set
+			{
+				// The site list object is resolved from this id, so it is raised too.
+				qjz = value;
+				NotifyOfPropertyChange(() => IngredientPriceSite);
+				NotifyOfPropertyChange(() => IngredientPriceSiteId);
+			}
+		}
+		#endregion
+
+		#region Property IngredientPriceCustomerId
+		private int? qka;
+		/// <summary>
+		/// Ingredient specific customer.
+		/// </summary>        
+        [JsonProperty("IPCId")]
+		public int? IngredientPriceCustomerId
+		{
+			get { return qka; }
+			set
+			{
+				// The customer list object is resolved from this id, so it is raised too.
+				qka = value;
+				NotifyOfPropertyChange(() => IngredientPriceCustomer);
+				NotifyOfPropertyChange(() => IngredientPriceCustomerId);
+			}
+		}
+		#endregion
+
+		#region Property IngredientPriceSite
+		[JsonIgnore]
+		public ListSite IngredientPriceSite
+		{
+			// Looked up again on every read; nothing is cached here.
+			get { return GetListObject<ListSite>(IngredientPriceSiteId, true); }
+		}
+		#endregion
+
+		#region Property IngredientPriceCustomer
+		[JsonIgnore]
+		public ListCustomer IngredientPriceCustomer
+		{
+			get { return GetListObject<ListCustomer>(IngredientPriceCustomerId, true); }
+		}
+		#endregion
+
+		#region Property VisualAmountOnType
+		private double? qkb;
+		/// <summary>
+		/// The amount of this material in the OnType dimension, if visible to the user.
+		/// </summary>        
+        [JsonProperty("Vaot")]
+		public double? VisualAmountOnType
+		{
+			get { return qkb; }
+			set
+			{
+				qkb = value;
+				NotifyOfPropertyChange(() => VisualAmountOnType);
+			}
+		}
+		#endregion
+
+		#region Property VisualMinimum
+		private double? qkc;
+		/// <summary>
+		/// VisualMinimum.
+		/// </summary>        
+        [JsonProperty("VMin")]
+		public double? VisualMinimum
+		{
+			get { return qkc; }
+			set
+			{
+				qkc = value;
+				NotifyOfPropertyChange(() => VisualMinimum);
+			}
+		}
+		#endregion
+
+		#region Property VisualMaximum
+		private double? qkd;
+		/// <summary>
+		/// VisualMaximum.
+		/// </summary>        
+        [JsonProperty("VMax")]
+		public double? VisualMaximum
+		{
+			get { return qkd; }
+			set
+			{
+				qkd = value;
+				NotifyOfPropertyChange(() => VisualMaximum);
+			}
+		}
+		#endregion
+
+		#region Property VisualLowerLimit
+		private double? qke;
+		/// <summary>
+		/// VisualLowerLimit.
+		/// </summary>        
+        [JsonProperty("VLow")]
+		public double? VisualLowerLimit
+		{
+			get { return qke; }
+			set
+			{
+				qke = value;
+				NotifyOfPropertyChange(() => VisualLowerLimit);
+			}
+		}
+		#endregion
+
+		#region Property VisualUpperLimit
+		private double? qkf;
+		/// <summary>
+		/// VisualUpperLimit.
+		/// </summary>        
+        [JsonProperty("VUp")]
+		public double? VisualUpperLimit
+		{
+			get { return qkf; }
+			set
+			{
+				qkf = value;
+				NotifyOfPropertyChange(() => VisualUpperLimit);
+			}
+		}
+		#endregion
+
+		#region Property VisualRootMinimum
+		private double? qkg;
+		/// <summary>
+		/// The visual (site-) root minimum of an enzym.
+		/// </summary>        
+        [JsonProperty("VRMin")]
+		public double? VisualRootMinimum
+		{
+			get { return qkg; }
+			set
+			{
+				qkg = value;
+				NotifyOfPropertyChange(() => VisualRootMinimum);
+			}
+		}
+		#endregion
+
+		#region Property VisualRootMaximum
+		private double? qkh;
+		/// <summary>
+		/// The visual (site-) root maximum of an enzym.
+		/// </summary>        
+        [JsonProperty("VRMax")]
+		public double? VisualRootMaximum
+		{
+			get { return qkh; }
+			set
+			{
+				qkh = value;
+				NotifyOfPropertyChange(() => VisualRootMaximum);
+			}
+		}
+		#endregion
+
+		#region Property IsAvailable
+		private bool qki;
+		/// <summary>
+		/// Is that element available on the prices.
+		/// </summary>        
+        [JsonProperty("Av")]
+		public bool IsAvailable
+		{
+			get { return qki; }
+			set
+			{
+				// The translated token text depends on this flag.
+				qki = value;
+				NotifyOfPropertyChange(() => AvailableTokenTranslatedValue);
+				NotifyOfPropertyChange(() => IsAvailable);
+			}
+		}
+        #endregion
+        
+        #region Property ConstraintTypeName
+        private string qkj;
+        /// <summary>
+        /// The Constraint Type which the value should adhere to (enzymes)
+        /// </summary>
+        [JsonProperty("CTN")]
+        public string ConstraintTypeName
+        {
+            get { return qkj; }
+            set
+            {
+                qkj = value;
+                NotifyOfPropertyChange(() => ConstraintTypeName);
+            }
+        }
+        #endregion
+
+		#region Property AvailableTokenTranslatedValue
+		/// <summary>
+		/// Returns the translated available or unavailable token.
+		/// </summary>
+		[JsonIgnore]
+		public string AvailableTokenTranslatedValue
+		{
+			// Shows the translated available or unavailable token according to IsAvailable.
+			get { return IsAvailable ? TranslateTokens.BestmixToken.Field_Available.TokenTranslatedValue : TranslateTokens.BestmixToken.Field_UnAvailable.TokenTranslatedValue; }
+		}
+		#endregion
+	}
+}

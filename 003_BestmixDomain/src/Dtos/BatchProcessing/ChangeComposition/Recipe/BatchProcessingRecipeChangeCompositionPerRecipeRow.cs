@@ -1,0 +1,586 @@
+using System;
+using System.Collections.Generic;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe
+{
+    /// <summary>
+    /// One row of the batch composition change, keyed by material and recipe: one ingredient's
+    /// limits, amounts, quantity and unit within one recipe. Setters raise change notifications
+    /// only when the value really differs, and also notify every derived property that reads the
+    /// changed field.
+    /// </summary>
+    public class BatchProcessingRecipeChangeCompositionPerRecipeRow : OverwritableObjectWithListObjects,
+        IRecipeChangeCompositionRow,
+        IFormulaChangeCompositionRow,
+        IHasConstraintTypes,
+        IHasTranslatedConstraintType<BestmixFormulaMaterialConstraintType>,
+        IHasTranslatedConsolidatedConstraintType<BestmixFormulaConsolidatedMaterialConstraintType>,
+        IHasImage,
+        IHasPushPullFrameworkVisualMinMaxLowerUpperLimit,
+        IHasPushPullFrameworkValue
+    {
+        private bool msq;
+        private bool msr;
+
+        /// <summary>
+        /// Copies the values out of the constraint and composition arguments; neither argument is
+        /// kept, so later changes to them do not reach this row. Null constraint, composition or
+        /// typed id arguments throw here.
+        /// </summary>
+        public BatchProcessingRecipeChangeCompositionPerRecipeRow(
+            int formulaId,
+            bool isQuantityCheckedInTemplate,
+            NorrorelTypedId materialTypedId,
+            MaterialConstraint materialConstraint,
+            CompositionValue compositionValue,
+            string translatedEnumKey,
+            string changeCompositionResultName,
+            string possibleConstraintTypesFilterValue,
+            List<BestmixFormulaMaterialConstraintType> constraintTypes,
+            bool isReadOnlyComposition,
+            bool isTargetNotValid)
+        {
+            FormulaId = formulaId;
+            // Id
+            MaterialId = materialTypedId.Id;
+            MaterialTypeName = materialTypedId.DomainTypeName; 
+            ConstraintTypeName = materialConstraint.ConstraintTypeName;
+            Use = materialConstraint.Use;
+            VisualMinimum = materialConstraint.VisualMinimum;
+            VisualMaximum = materialConstraint.VisualMaximum;
+            VisualLowerLimit = materialConstraint.VisualLowerLimit;
+            VisualUpperLimit = materialConstraint.VisualUpperLimit;
+            // Command and status
+            MinMaxCommandId = materialConstraint.MinMaxCommandId;
+            LimitsCommandId = materialConstraint.LimitsCommandId;
+            IsMinMaxFrameworkValueOverwritten = materialConstraint.IsMinMaxFrameworkValueOverwritten;
+            IsLimitsFrameworkValueOverwritten = materialConstraint.IsLimitsFrameworkValueOverwritten;
+            // Composition
+            VisualAmountPercentage = compositionValue.VisualAmountPercentage;
+            VisualAmountAbsolute = compositionValue.VisualAmountAbsolute;
+            QuantityUnitId = compositionValue.QuantityUnitId;
+            VisualQuantity = compositionValue.VisualQuantity;
+            IsQuantityCheckedInTemplate = isQuantityCheckedInTemplate;
+            IsReadOnlyComposition = isReadOnlyComposition;
+            //Translated values.
+            TranslatedEnumKey = translatedEnumKey;
+            ChangeCompositionResultName = changeCompositionResultName;
+            PossibleConstraintTypesFilterValue = possibleConstraintTypesFilterValue;
+            ConstraintTypes = constraintTypes;
+            IsTargetNotValid = isTargetNotValid;
+        }
+
+        // Id
+
+        private int msh, msj;
+        private string msi, msk, msl, msm, msn, mss, mst;
+        private List<BestmixFormulaMaterialConstraintType> mso;
+        private List<BestmixFormulaConsolidatedMaterialConstraintType> msp;
+
+        private bool msu;
+
+        private double? msv, msw, msx, msy, mtd, mte, mtf, mtg, mti;
+
+        private int? msz, mta, mth;
+
+        private bool mtb, mtc, mtj;
+
+        [DomainKeyField(1)]
+        public int MaterialId
+        {
+            get => msh;
+            set
+            {
+                // The early return keeps a bound view from refreshing when the same id is set
+                // again.
+                if (msh == value)
+                    return;
+                msh = value;
+                // The material key feeds the domain key and every material-derived display value,
+                // so all of them are re-announced before the id itself.
+                NotifyOfPropertyChange(nameof(DomainKey));
+                NotifyOfPropertyChange(nameof(MaterialTypedId));
+                NotifyOfPropertyChange(nameof(Material));
+                NotifyOfPropertyChange(nameof(Image));
+                NotifyOfPropertyChange(nameof(Customer));
+                NotifyOfPropertyChange(nameof(Site));
+                NotifyOfPropertyChange(nameof(Version));
+                NotifyOfPropertyChange(nameof(Status));
+                NotifyOfPropertyChange(nameof(MaterialId));
+            }
+        }
+
+        public string MaterialTypeName
+        {
+            get => msi;
+            set
+            {
+                if (string.Equals(msi, value))
+                    return;
+                msi = value;
+                // The type name takes part in resolving the material just like the id, so the same
+                // derived values are re-announced together with MaterialType.
+                NotifyOfPropertyChange(nameof(DomainKey));
+                NotifyOfPropertyChange(nameof(MaterialType));
+                NotifyOfPropertyChange(nameof(Material));
+                NotifyOfPropertyChange(nameof(Image));
+                NotifyOfPropertyChange(nameof(Customer));
+                NotifyOfPropertyChange(nameof(Site));
+                NotifyOfPropertyChange(nameof(Version));
+                NotifyOfPropertyChange(nameof(Status));
+                NotifyOfPropertyChange(nameof(MaterialTypedId));
+                NotifyOfPropertyChange(nameof(MaterialTypeName));
+            }
+        }
+
+        public int FormulaId
+        {
+            get => msj;
+            set
+            {
+                if (msj == value)
+                    return;
+                msj = value;
+                // The recipe id is part of the domain key, so the key and the resolved recipe
+                // change with it.
+                NotifyOfPropertyChange(nameof(DomainKey));
+                NotifyOfPropertyChange(nameof(Recipe));
+                NotifyOfPropertyChange(nameof(FormulaId));
+            }
+        }
+
+        /// <summary>
+        /// The key combines material id, material type name and recipe id, so two rows for the same
+        /// material in different recipes stay distinct.
+        /// </summary>
+        public string DomainKey => CreateDomainKey(MaterialId, MaterialTypeName, FormulaId);
+
+        [JsonIgnore]
+        public ListRecipe Recipe => GetListObject<ListRecipe>(FormulaId, true);
+        [JsonIgnore]
+        public NorrorelDomainType MaterialType => NorrorelDomainType.GetByName(MaterialTypeName);
+
+        [JsonIgnore]
+        public NorrorelTypedId MaterialTypedId =>
+            NorrorelTypedId.Create(MaterialTypeName, MaterialId);
+
+        /// <summary>
+        /// Resolves through the material type; if the resolved object is not an IMaterial this
+        /// yields null, and Customer, Site, Version and Status then also yield null.
+        /// </summary>
+        [JsonIgnore]
+        public IMaterial Material => GetListObject(MaterialType, MaterialId) as IMaterial;
+
+        // Result
+        [JsonIgnore]
+        public string AlternateChangeCompositionResultName
+        {
+            get => msk;
+            set
+            {
+                if (string.Equals(msk, value))
+                    return;
+                msk = value;
+                NotifyOfPropertyChange(nameof(AlternateChangeCompositionResultName));
+            }
+        }
+
+        [JsonIgnore]
+        public string ChangeCompositionResultName
+        {
+            get => msl;
+            set
+            {
+                if (string.Equals(msl, value))
+                    return;
+                msl = value;
+                NotifyOfPropertyChange(nameof(ChangeCompositionResult));
+                NotifyOfPropertyChange(nameof(ChangeCompositionResultName));
+            }
+        }
+
+        [JsonIgnore]
+        public BestmixChangeCompositionResult ChangeCompositionResult =>
+            NorrorelEnum.GetByName<BestmixChangeCompositionResult>(ChangeCompositionResultName);
+
+        [JsonIgnore]
+        public NorrorelImage Image => FormulaMaterialImageHelper.GetFormulaChangeCompositionProcessingRowImage(Material);
+        [JsonIgnore]
+        public ListCustomer Customer => (Material as IHasCustomer)?.Customer;
+        [JsonIgnore]
+        public ListSite Site => (Material as IHasSite)?.Site;
+        [JsonIgnore]
+        public int? Version => (Material as IHasVersion)?.DisplayVersion;
+        [JsonIgnore]
+        public string Status => (Material as IHasStatus)?.Status?.DescriptionOrNoDescription;
+
+        // Possible list
+        public string PossibleConstraintTypesFilterValue
+        {
+            get => msm;
+            set
+            {
+                if (string.Equals(msm, value))
+                    return;
+                msm = value;
+                NotifyOfPropertyChange(nameof(PossibleConstraintTypesFilterValue));
+            }
+        }
+
+        public string TranslatedEnumKey
+        {
+            get => msn;
+            set
+            {
+                if (string.Equals(msn, value))
+                    return;
+                msn = value;
+                // Both translated types are looked up with this key, so both change when it
+                // changes.
+                NotifyOfPropertyChange(nameof(TranslatedConstraintType));
+                NotifyOfPropertyChange(nameof(TranslatedConsolidatedConstraintType));
+                NotifyOfPropertyChange(nameof(TranslatedEnumKey));
+            }
+        }
+        
+
+        //Translated variables
+        [JsonIgnore]
+        public BestmixFormulaMaterialConstraintType TranslatedConstraintType
+        {
+            // Read on every access from the shared tracker using the key and the stored name;
+            // nothing is cached on the row.
+            get => FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintTypeName);
+            set
+            {
+                // Compared against the freshly looked-up value so that setting the current type
+                // triggers no notifications.
+                if (Equals(TranslatedConstraintType, value))
+                    return;
+                // Only the name is stored; setting null clears it. Its setter also notifies
+                // TranslatedConstraintType, so this property is announced twice.
+                ConstraintTypeName = value?.Name;
+                NotifyOfPropertyChange(nameof(TranslatedConstraintType));
+            }
+        }
+
+        [JsonIgnore]
+        public BestmixFormulaConsolidatedMaterialConstraintType TranslatedConsolidatedConstraintType
+        {
+            get => FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(TranslatedEnumKey, ConsolidatedConstraintTypeName);
+            set
+            {
+                if (Equals(TranslatedConsolidatedConstraintType, value))
+                    return;
+                // Same pattern as the plain constraint type: only the consolidated name is stored,
+                // and null clears it.
+                ConsolidatedConstraintTypeName = value?.Name;
+                NotifyOfPropertyChange(nameof(TranslatedConsolidatedConstraintType));
+            }
+        }
+
+        //Constraint types
+        [JsonIgnore]
+        public List<BestmixFormulaMaterialConstraintType> ConstraintTypes
+        {
+            get => mso;
+            set
+            {
+                // Compares list references only, so changing items inside the same list raises no
+                // notification.
+                if (Equals(mso, value))
+                    return;
+                mso = value;
+                NotifyOfPropertyChange(nameof(ConstraintTypes));
+            }
+        }
+
+        [JsonIgnore]
+        public List<BestmixFormulaConsolidatedMaterialConstraintType> ConsolidatedConstraintTypes
+        {
+            get => msp;
+            set
+            {
+                if (Equals(msp, value))
+                    return;
+                msp = value;
+                NotifyOfPropertyChange(nameof(ConsolidatedConstraintTypes));
+            }
+        }
+
+        [JsonIgnore]
+        public bool HasChanges { get;  }
+
+        public bool IsReadOnlyComposition
+        {
+            get => msq;
+            set
+            {
+                if (msq == value)
+                    return;
+                msq = value;
+                // IsReadOnlyQuantity depends on this flag and on IsQuantityCheckedInTemplate, so
+                // both setters announce it.
+                NotifyOfPropertyChange(nameof(IsReadOnlyQuantity));
+                NotifyOfPropertyChange(nameof(IsReadOnlyComposition));
+            }
+        }
+
+        public bool IsQuantityCheckedInTemplate
+        {
+            get => msr;
+            set
+            {
+                if (msr == value)
+                    return;
+                msr = value;
+                NotifyOfPropertyChange(nameof(IsReadOnlyQuantity));
+                NotifyOfPropertyChange(nameof(IsQuantityCheckedInTemplate));
+            }
+        }
+
+        public string ConstraintTypeName
+        {
+            get => mss;
+            set
+            {
+                if (string.Equals(mss, value))
+                    return;
+                mss = value;
+                // TranslatedConstraintType is derived from this name, so it is announced first.
+                NotifyOfPropertyChange(nameof(TranslatedConstraintType));
+                NotifyOfPropertyChange(nameof(ConstraintTypeName));
+            }
+        }
+
+        public string ConsolidatedConstraintTypeName
+        {
+            get => mst;
+            set
+            {
+                if (string.Equals(mst, value))
+                    return;
+                mst = value;
+                NotifyOfPropertyChange(nameof(TranslatedConsolidatedConstraintType));
+                NotifyOfPropertyChange(nameof(ConsolidatedConstraintTypeName));
+            }
+        }
+
+        public bool Use
+        {
+            get => msu;
+            set
+            {
+                if (msu == value)
+                    return;
+                msu = value;
+                NotifyOfPropertyChange(nameof(Use));
+            }
+        }
+        public double? VisualMinimum
+        {
+            get => msv;
+            set
+            {
+                // Equals on boxed nullable doubles treats two nulls as equal and null as different
+                // from any number.
+                if (Equals(msv, value))
+                    return;
+                msv = value;
+                NotifyOfPropertyChange(nameof(VisualMinimum));
+            }
+        }
+        public double? VisualMaximum
+        {
+            get => msw;
+            set
+            {
+                if (Equals(msw, value))
+                    return;
+                msw = value;
+                NotifyOfPropertyChange(nameof(VisualMaximum));
+            }
+        }
+        public double? VisualLowerLimit
+        {
+            get => msx;
+            set
+            {
+                if (Equals(msx, value))
+                    return;
+                msx = value;
+                NotifyOfPropertyChange(nameof(VisualLowerLimit));
+            }
+        }
+        public double? VisualUpperLimit
+        {
+            get => msy;
+            set
+            {
+                if (Equals(msy, value))
+                    return;
+                msy = value;
+                NotifyOfPropertyChange(nameof(VisualUpperLimit));
+            }
+        }
+
+        // Command and status
+
+        public int? MinMaxCommandId
+        {
+            get => msz;
+            set
+            {
+                if (Equals(msz, value))
+                    return;
+                msz = value;
+                NotifyOfPropertyChange(nameof(MinMaxCommandId));
+            }
+        }
+
+        public int? LimitsCommandId
+        {
+            get => mta;
+            set
+            {
+                if (Equals(mta, value))
+                    return;
+                mta = value;
+                NotifyOfPropertyChange(nameof(LimitsCommandId));
+            }
+        }
+
+        public bool IsMinMaxFrameworkValueOverwritten
+        {
+            get => mtb;
+            set
+            {
+                if (mtb == value)
+                    return;
+                mtb = value;
+                NotifyOfPropertyChange(nameof(IsMinMaxFrameworkValueOverwritten));
+            }
+        }
+
+        public bool IsLimitsFrameworkValueOverwritten
+        {
+            get => mtc;
+            set
+            {
+                if (mtc == value)
+                    return;
+                mtc = value;
+                NotifyOfPropertyChange(nameof(IsLimitsFrameworkValueOverwritten));
+            }
+        }
+
+        public double? VisualRootMinimum
+        {
+            get => mtd;
+            set
+            {
+                if (Equals(mtd, value))
+                    return;
+                mtd = value;
+                NotifyOfPropertyChange(nameof(VisualRootMinimum));
+            }
+        }
+        public double? VisualRootMaximum
+        {
+            get => mte;
+            set
+            {
+                if (Equals(mte, value))
+                    return;
+                mte = value;
+                NotifyOfPropertyChange(nameof(VisualRootMaximum));
+            }
+        }
+        public double? VisualAmountPercentage
+        {
+            get => mtf;
+            set
+            {
+                if (Equals(mtf, value))
+                    return;
+                mtf = value;
+                NotifyOfPropertyChange(nameof(VisualAmountPercentage));
+            }
+        }
+        public double? VisualAmountAbsolute
+        {
+            get => mtg;
+            set
+            {
+                if (Equals(mtg, value))
+                    return;
+                mtg = value;
+                NotifyOfPropertyChange(nameof(VisualAmountAbsolute));
+            }
+        }
+        public int? QuantityUnitId
+        {
+            get => mth;
+            set
+            {
+                if (Equals(mth, value))
+                    return;
+                mth = value;
+                // QuantityUnit is resolved from this id, so it is announced along with it.
+                NotifyOfPropertyChange(nameof(QuantityUnit));
+                NotifyOfPropertyChange(nameof(QuantityUnitId));
+            }
+        }
+        public ListUnit QuantityUnit
+        {
+            // Looks the unit up by id on every read; a null id is passed through to the lookup
+            // unchanged.
+            get => GetListObject<ListUnit>(QuantityUnitId, true);
+            set
+            {
+                if (Equals(QuantityUnit, value))
+                    return;
+                // Only the unit's id is stored; setting null clears the unit.
+                QuantityUnitId = value?.Id;
+                NotifyOfPropertyChange(nameof(QuantityUnit));
+            }
+        }
+        public double? VisualQuantity
+        {
+            get => mti;
+            set
+            {
+                if (Equals(mti, value))
+                    return;
+                mti = value;
+                NotifyOfPropertyChange(nameof(VisualQuantity));
+            }
+        }
+
+        [JsonIgnore]
+        public bool IsReadOnlyQuantity => IsReadOnlyComposition || !IsQuantityCheckedInTemplate;
+
+        public bool IsTargetNotValid
+        {
+            get => mtj;
+            set
+            {
+                if (mtj == value)
+                    return;
+                mtj = value;
+                NotifyOfPropertyChange(nameof(IsTargetNotValid));
+            }
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Dtos {
+
+    /// <summary>
+    /// A constraint of a formula that must not be relaxed, found by relax type and domain key.
+    /// </summary>
+    public class FormulaNoRelaxConstraint : OverwritableObjectWithListObjects, IHasRelaxType, IHasDomainKeyConstraint {
+        private int cvj;
+
+        private string cvk;
+
+        private RelaxType cvl;
+
+        private string cvm;
+
+        public FormulaNoRelaxConstraint() { }
+
+        /// <summary>
+        /// Type name and id come from the typed id so the derived properties stay consistent.
+        /// </summary>
+        public FormulaNoRelaxConstraint(NorrorelTypedId formulaTypedId, RelaxType relaxType, string domainKeyConstraint) {
+            FormulaTypeName = formulaTypedId.DomainTypeName;
+            Id = formulaTypedId.Id;
+            RelaxType = relaxType;
+            DomainKeyConstraint = domainKeyConstraint;
+        }
+
+        public int Id {
+            get => cvj;
+            set {
+                if (cvj == value)
+                    return;
+
+                // Only the typed id depends on Id; this class has no formula lookup to refresh.
+                cvj = value;
+                NotifyOfPropertyChange("FormulaTypedId");
+                NotifyOfPropertyChange("Id");
+            }
+        }
+
+        [EnumNameField("FormulaType")]
+        public string FormulaTypeName {
+            get => cvk;
+            set {
+                if (string.Equals(cvk, value))
+                    return;
+
+                // Both the domain type and the typed id are built from this name.
+                cvk = value;
+                NotifyOfPropertyChange("FormulaType");
+                NotifyOfPropertyChange("FormulaTypedId");
+                NotifyOfPropertyChange("FormulaTypeName");
+            }
+        }
+        
+        [JsonIgnore]
+        public NorrorelDomainType FormulaType => NorrorelDomainType.GetByName(FormulaTypeName);
+
+        [JsonIgnore]
+        public NorrorelTypedId FormulaTypedId => NorrorelTypedId.Create(FormulaTypeName, Id);
+
+        public RelaxType RelaxType {
+            get => cvl;
+            set {
+                if (cvl == value)
+                    return;
+
+                cvl = value;
+                NotifyOfPropertyChange("RelaxType");
+            }
+        }
+
+        public string DomainKeyConstraint {
+            get => cvm;
+            set {
+                if (string.Equals(cvm, value))
+                    return;
+
+                cvm = value;
+                NotifyOfPropertyChange("DomainKeyConstraint");
+            }
+        }
+    }
+}

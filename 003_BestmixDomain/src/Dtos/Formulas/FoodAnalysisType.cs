@@ -1,0 +1,10 @@
+namespace Bestmix.Domain.Dtos.Formulas;
+
+/// <summary>
+/// Stored as a byte, so values must stay within 0..255.
+/// </summary>
+public enum FoodAnalysisType : byte
+{
+    Default = 0,
+    Ingoing = 1
+}

@@ -1,0 +1,14 @@
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.View;
+
+namespace Bestmix.Domain.Dtos.Formulas
+{
+    /// <summary>
+    /// Links a ration to the concentrate recipe it uses, by their ids.
+    /// </summary>
+    public class LinkedConcentrateRecipeId
+    {
+        public int RationId { get; set; }
+        public int ConcentrateRecipeId { get; set; }
+    }
+}

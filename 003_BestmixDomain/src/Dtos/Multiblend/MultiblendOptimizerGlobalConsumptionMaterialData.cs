@@ -1,0 +1,65 @@
+using Norrorel.Framework.Core;
+using Bestmix.Optimization.Models;
+using Bestmix.Optimization.Solvers;
+using Bestmix.Optimization.Solvers.AngularJs_Dto;
+using Bestmix.Optimization.Solvers.ObjectiveFunctions;
+using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithoutParameterCauses;
+using Bestmix.Optimization.Solvers.Simplex;
+
+namespace Bestmix.Domain.Dtos.Multiblend
+{
+    /// <summary>
+    /// Consumption entry for the global optimiser that ties a material at a site to its solver
+    /// variable. Equality and hashing are inherited, so two entries with the same material and site
+    /// compare equal whatever their dimensions, variable or type.
+    /// </summary>
+    public class MultiblendOptimizerGlobalConsumptionMaterialData : MultiblendOptimizerGlobalUsedMaterial
+    {
+        /// <summary>
+        /// Null when the entry is not mapped from another dimension; the short constructor always
+        /// leaves it null.
+        /// </summary>
+        public int? MappedFromDimensionId { get; }
+        public int? MappedToDimensionId { get; }
+        public SolverVariable SolverVariable { get; }
+        /// <summary>
+        /// Null means no base price was given; the short constructor always leaves it null.
+        /// </summary>
+        public double? BasePrice { get; }
+        public MultiblendOptimizerGlobalConsumptionMaterialDataType
+            MultiblendOptimizerGlobalConsumptionMaterialDataType
+        { get; }
+
+        public MultiblendOptimizerGlobalConsumptionMaterialData(
+            NorrorelTypedId materialTypedId, 
+            int? mappedFromDimensionId,
+            int? mappedToDimensionId,
+            int siteId, 
+            MultiblendOptimizerGlobalConsumptionMaterialDataType
+                multiblendOptimizerGlobalConsumptionMaterialDataType, 
+            SolverVariable solverVariable,
+            double? basePrice) : base(materialTypedId, siteId)
+        {
+            MappedFromDimensionId = mappedFromDimensionId;
+            MappedToDimensionId = mappedToDimensionId;
+            MultiblendOptimizerGlobalConsumptionMaterialDataType
+                = multiblendOptimizerGlobalConsumptionMaterialDataType;
+            SolverVariable = solverVariable;
+            BasePrice = basePrice;
+        }
+
+        /// <summary>
+        /// Shorthand for entries with no source dimension and no base price.
+        /// </summary>
+        public MultiblendOptimizerGlobalConsumptionMaterialData(
+            NorrorelTypedId materialTypedId, 
+            int? mappedToDimensionId,
+            int siteId, 
+            MultiblendOptimizerGlobalConsumptionMaterialDataType
+                multiblendOptimizerGlobalConsumptionMaterialDataType, 
+            SolverVariable solverVariable) 
+            : this(materialTypedId, null, mappedToDimensionId, siteId, multiblendOptimizerGlobalConsumptionMaterialDataType, solverVariable, null)
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Norrorel.Framework.Attributes;
+
+namespace Bestmix.Domain.Dtos.Projects
+{
+    /// <summary>
+    /// Exposed to scripts as "Ration". DomainSubTypeName is a plain stored value.
+    /// </summary>
+    [ScriptTypeName("Ration")]
+    public class ScriptRationProjectRationValue : ScriptFormulaProjectFormulaValue
+    {
+        public override string DomainSubTypeName { get; set; }
+    }
+}

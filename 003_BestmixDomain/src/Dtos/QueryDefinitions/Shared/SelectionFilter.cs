@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Norrorel.Framework.Attributes;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Dtos.QueryDefinitions.Shared
+{
+    /// <summary>
+    /// Filters by selection membership, combined through the logical operator.
+    /// </summary>
+    public class SelectionFilter: MultiSelectEntityReferenceFilterClause
+    {
+        [DatabaseField, JsonProperty]
+        public string FilterLogicalOperatorName { get; set; }
+
+        [DatabaseField, JsonProperty]
+        public string OperatorName { get; set; }
+
+        [DatabaseField, JsonProperty]
+        public List<int> SelectionIds { get; set; }
+
+        public override IEnumerable<int> GetEntityIds()
+        {
+            // Returns the list itself, which may be null.
+            return SelectionIds;
+        }
+
+        public override string GetDomainTypeName()
+        {
+            return BestmixDomainType.Selection.Name;
+        }
+    }
+}

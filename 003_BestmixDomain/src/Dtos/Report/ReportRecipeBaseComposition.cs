@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using Norrorel.Framework.Attributes.DomainAccessRights;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Attributes.ReportingAttributes;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Formatting;
+using Norrorel.Framework.Reporting;
+using Norrorel.Framework.Visuals;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Materials;
+using Bestmix.Domain.DomainObjects.Products;
+using Bestmix.Domain.DomainSettings;
+using Bestmix.Domain.DomainSettings.TablePresets.Dtos;
+using Bestmix.Domain.Dtos.Formulas;
+using Norrorel.Framework.Serialization;
+using Bestmix.Domain.Dtos.ReportParameters;
+using Bestmix.Domain.Dtos.Templates.Materials;
+using Bestmix.Domain.Dtos.Templates.Products;
+using Bestmix.Domain.Dtos.ReportParameters.ReportBatches;
+using Bestmix.Domain.Helpers;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.Dtos.Report
+{
+    /// <summary>
+    /// Represents Recipe composition for report
+    /// </summary>
+    public class ReportRecipeBaseComposition : ReportValueCollection<ReportRecipeBaseCompositionValue>
+    {
+        /// <summary>
+        /// Create an empty instance
+        /// </summary>
+        public ReportRecipeBaseComposition()
+        {
+        }
+
+        /// <summary>
+        /// Use specified base values
+        /// </summary>
+        /// <param name="blobvalues">List of <see cref="ReportRecipeBaseCompositionValue"/> objects</param>
+        public ReportRecipeBaseComposition(IEnumerable<ReportRecipeBaseCompositionValue> blobvalues)
+            : base(blobvalues)
+        {
+        }
+
+        /// <summary>
+        /// Gets a blob instance based on the given
+        /// </summary>
+        /// <param name="mainFormula">the main product where the composition for</param>
+        /// <param name="formulaTypedId">the formula for the report (can be different than the main product, for cost price report . . . preference or multiple report)</param>
+        /// <param name="expanded">composition should be expanded (concentrate)</param>
+        /// <param name="composition">the composition to enrich</param>
+        /// <param name="productComposition">the product composition</param>
+        /// <param name="materialConstraints">material constraints where linked to the given formula</param>
+        /// <param name="materialScrapValues">material scrap values where linked to the given formula</param>
+        /// <param name="referenceNutrientDisplayFormatter">Reference NutrientDisplayFormatter used for calculating the Reference values. if null, reference nutrient values are not calculated</param>
+        /// <param name="dryMatterValues">the dry matter values</param>
+        /// <param name="dryMatterNutrientId">the presentation nutrient id for dry matter calculation</param>
+        /// <param name="percentageFactor">percentage factor</param>
+        /// <param name="batchFactor">batch factor</param>
+        /// <param name="toBatchWeight">indication of the results should be calculated on batch weight</param>
+        /// <param name="displayTypeName">display type name for value calculations</param>
+        /// <param name="hasReportPricelistAssigned">Indication if report pricelist is assigned</param>
+        /// <param name="compositionRemarks">the composition remarks</param>
+        /// <param name="level1SortingMethod">Level 1 sorting</param>
+        /// <param name="isLevel1SortingAscending">Is level 1 sorted ascending</param>
+        /// <param name="level2SortingMethod">Level 2 sorting</param>
+        /// <param name="isLevel2SortingAscending">Is level 2 sorted ascending</param>
+        /// <param name="reportLangugageId">Report language id</param>
+        /// <param name="unitSystemId">unit system id</param>
+        /// <param name="referenceExternalConstraintName">external constraint name to reference against</param>
+        /// <param name="hasPermissionIgnoreBlockedRecipe">indication if current user has permission to ignore blocked recipes</param>
+        /// <param name="costPerUnitHelper">the cost per unit helper</param>
+        public ReportRecipeBaseComposition(
+            Formula mainFormula,
+            NorrorelTypedId formulaTypedId,
+            bool expanded,
+            CompositionValueCollection composition,
+            List<ProductCompositionValue> productComposition,
+            MaterialConstraintCollection materialConstraints,
+            MaterialScrapValueCollection materialScrapValues,
+            CompositionRemarkValueCollection compositionRemarks,
+            NutrientDisplayFormatter referenceNutrientDisplayFormatter,
+            Dictionary<int, Dictionary<NorrorelTypedId, double?>> dryMatterValues,
+            int? dryMatterNutrientId,
+            Boolean hasReportPricelistAssigned,
+            BestmixCompositionReportSortingMethod level1SortingMethod,
+            Boolean isLevel1SortingAscending,
+            BestmixCompositionReportSortingMethod level2SortingMethod,
+            Boolean isLevel2SortingAscending,
+            Double percentageFactor,
+            Double batchFactor,
+            Boolean toBatchWeight,
+            String displayTypeName,
+            int reportLangugageId,
+            int unitSystemId,
+            String referenceExternalConstraintName,
+            bool hasPermissionIgnoreBlockedRecipe,
+            CostPerUnitHelper costPerUnitHelper = null)
+        {
+            // Rows are collected in a local list first so that consolidation and sorting run
+            // before anything is added to this collection.
+            var reportValues = new List<ReportRecipeBaseCompositionValue>();
+            // Running row index passed by reference into the fill helper; it starts at zero for
+            // this composition.
+            var valueIndex = 0;
+            // This recipe call is the only one that passes scrap values and the cost-per-unit
+            // helper; when costPerUnitHelper is null, the helper's default applies.
+            DomainReportHelper.FillReportComposition(mainFormula, 
+                formulaTypedId,
+                expanded, 
+                composition, 
+                productComposition,
+                materialConstraints, 
+                materialScrapValues, 
+                compositionRemarks, 
+                referenceNutrientDisplayFormatter,
+                dryMatterValues,
+                dryMatterNutrientId,
+                reportValues, 
+                percentageFactor,
+                batchFactor,
+                null,
+                null,
+                toBatchWeight, 
+                displayTypeName, 
+                hasReportPricelistAssigned,
+                reportLangugageId,
+                unitSystemId,
+                referenceExternalConstraintName,
+                hasPermissionIgnoreBlockedRecipe,
+                ref valueIndex,
+                costPerUnitHelper: costPerUnitHelper);
+
+            // consolidate icw than for active ingredients
+            reportValues = DomainReportHelper.ConsolidateToHigherLevel(reportValues);
+            // Sorting runs after consolidation so that the merged higher-level rows are ordered
+            // together with the remaining rows.
+            AddRange(DomainReportHelper.ApplySorting(reportValues, level1SortingMethod,
+                isLevel1SortingAscending, level2SortingMethod, isLevel2SortingAscending));
+        }
+    }
+}

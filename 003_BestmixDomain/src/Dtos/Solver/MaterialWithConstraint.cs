@@ -1,0 +1,8 @@
+namespace Bestmix.Domain.Dtos.Solver;
+
+/// <summary>
+/// Empty subtype; only its type marks the kind of constraint.
+/// </summary>
+public class MaterialWithConstraint : WithConstraint
+{
+}

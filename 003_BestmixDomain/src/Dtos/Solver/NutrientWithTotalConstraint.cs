@@ -1,0 +1,8 @@
+namespace Bestmix.Domain.Dtos.Solver;
+
+/// <summary>
+/// Empty subtype; only its type marks the kind of nutrient constraint.
+/// </summary>
+public class NutrientWithTotalConstraint : NutrientWithConstraint
+{
+}

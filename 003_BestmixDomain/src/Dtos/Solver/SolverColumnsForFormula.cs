@@ -1,0 +1,9 @@
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Domain.Dtos.Solver;
+
+public class SolverColumnsForFormula
+{
+    public NorrorelTypedId FormulaTypedId { get; set; }
+    public List<SolverColumn> SolverColumns { get; set; }
+}

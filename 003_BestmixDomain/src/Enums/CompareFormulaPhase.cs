@@ -1,0 +1,10 @@
+namespace Bestmix.Domain.Enums;
+
+/// <summary>
+/// InitializedForClient comes before FullyInitialized.
+/// </summary>
+public enum CompareFormulaPhase
+{
+    InitializedForClient,
+    FullyInitialized
+}

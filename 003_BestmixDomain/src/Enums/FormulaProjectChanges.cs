@@ -1,0 +1,13 @@
+namespace Bestmix.Domain.Enums;
+
+/// <summary>
+/// Constraints and EntireProject share the value 1; Forecast is 8 and Prices is 16.
+/// </summary>
+public enum FormulaProjectChanges
+{
+	None = 0,
+	Constraints = 1,
+	EntireProject = 1,
+	Forecast = 8,
+	Prices = 16
+}

@@ -1,0 +1,13 @@
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Domain.FunctionArguments.AuditTrail
+{
+  /// <summary>
+  /// Lists the entities for which an audit session is closed.
+  /// </summary>
+  public class StopAuditSessionArg : CustomFunctionArgument
+  {
+    public EntityIdBlobCollection EntityIds { get; set; }
+  }
+}

@@ -1,0 +1,13 @@
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Interfaces.Frameworks.Scripting;
+
+namespace Bestmix.Domain.FunctionArguments
+{
+    /// <summary>
+    /// Argument for a server function; carries one flag for audit jobs.
+    /// </summary>
+    public class EnsurePeriodicJobsAreScheduledArg : CustomFunctionArgument
+    {
+        public bool ScheduleAuditJobs { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Norrorel.Framework.Core;
+using Bestmix.Domain.CustomOperations;
+using Bestmix.Domain.IOC;
+
+namespace Bestmix.Domain.FunctionArguments.Formulas;
+
+/// <summary>
+/// Flags whether template data is being copied for a formula copy rather than a new formula.
+/// </summary>
+public class CopyTemplateDataInNewFormulaArg : CustomFunctionArgument
+{
+    public CopyTemplateDataInNewFormulaArg(bool isCopyFormula)
+    {
+        IsCopyFormula = isCopyFormula;
+    }
+
+    public bool IsCopyFormula { get; set; }
+}

@@ -1,0 +1,18 @@
+using Norrorel.Framework.Core;
+using Bestmix.Domain.CustomOperations;
+using Bestmix.Domain.IOC;
+
+namespace Bestmix.Domain.FunctionArguments.Formulas;
+
+/// <summary>
+/// Tells the caller whether the evaluation equation should run after the formula function.
+/// </summary>
+public class ExecutedFormulaFunctionResult : CustomFunctionArgument
+{
+    public ExecutedFormulaFunctionResult(bool runEvaluationEquation)
+    {
+        RunEvaluationEquation = runEvaluationEquation;
+    }
+
+    public bool RunEvaluationEquation { get; private set; }
+}

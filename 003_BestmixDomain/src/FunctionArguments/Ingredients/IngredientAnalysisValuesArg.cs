@@ -1,0 +1,22 @@
+using Norrorel.Framework.Core;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.CustomOperations;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.IOC;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.FunctionArguments.Ingredients;
+
+/// <summary>
+/// Carries an analysis value collection into an ingredient operation; the constructor stores the
+/// given collection as is.
+/// </summary>
+public class IngredientAnalysisValuesArg : CustomFunctionArgument
+{
+    public IngredientAnalysisValuesArg(AnalysisValueCollection analysis)
+    {
+        Analysis = analysis;
+    }
+
+    public AnalysisValueCollection Analysis { get; set; }
+}

@@ -1,0 +1,25 @@
+using Norrorel.Framework.Core;
+using Bestmix.Domain.CustomOperations;
+using Bestmix.Domain.CustomOperations.IngredientOperations;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Dtos.Copy;
+using Bestmix.Domain.IOC;
+
+namespace Bestmix.Domain.FunctionArguments.Ingredients;
+
+/// <summary>
+/// Result of a selective ingredient copy: the copy argument that was used, paired with the target
+/// ingredient entity.
+/// </summary>
+public class IngredientSelectiveCopyResult : CustomFunctionArgument
+{
+    public IngredientSelectiveCopyResult(CopyIngredientArgument copyIngredientArgument, Ingredient targetEntity)
+    {
+        CopyIngredientArgument = copyIngredientArgument;
+        TargetEntity = targetEntity;
+    }
+
+    public CopyIngredientArgument CopyIngredientArgument { get; set; }
+
+    public Ingredient TargetEntity { get; set; }
+}

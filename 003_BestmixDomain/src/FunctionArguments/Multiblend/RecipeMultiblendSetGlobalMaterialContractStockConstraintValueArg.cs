@@ -1,0 +1,32 @@
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Domain.FunctionArguments.Multiblend;
+
+/// <summary>
+/// Edits one field of a global contract stock limit for a material at a site and dimension, with an
+/// untyped NewValue.
+/// </summary>
+public class RecipeMultiblendSetGlobalMaterialContractStockConstraintValueArg : CustomFunctionArgument
+{
+    public RecipeMultiblendSetGlobalMaterialContractStockConstraintValueArg(NorrorelTypedId materialTypedId,
+        bool isConcentrate,
+        int siteId,
+        int dimensionId,
+        string fieldName,
+        object newValue)
+    {
+        MaterialTypedId = materialTypedId;
+        IsConcentrate = isConcentrate;
+        SiteId = siteId;
+        DimensionId = dimensionId;
+        FieldName = fieldName;
+        NewValue = newValue;
+    }
+
+    public NorrorelTypedId MaterialTypedId { get; }
+    public bool IsConcentrate { get; }
+    public int SiteId { get; }
+    public int DimensionId { get; }
+    public string FieldName { get; }
+    public object NewValue { get; }
+}

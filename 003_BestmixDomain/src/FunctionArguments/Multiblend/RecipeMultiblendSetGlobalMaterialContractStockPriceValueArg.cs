@@ -1,0 +1,29 @@
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Domain.FunctionArguments.Multiblend;
+
+/// <summary>
+/// Sets the contract stock price for a material at a site and dimension. NewValue is nullable, so
+/// the price can be cleared.
+/// </summary>
+public class RecipeMultiblendSetGlobalMaterialContractStockPriceValueArg : CustomFunctionArgument
+{
+    public RecipeMultiblendSetGlobalMaterialContractStockPriceValueArg(NorrorelTypedId materialTypedId,
+        bool isConcentrate,
+        int siteId,
+        int dimensionId,
+        double? newValue)
+    {
+        MaterialTypedId = materialTypedId;
+        IsConcentrate = isConcentrate;
+        SiteId = siteId;
+        DimensionId = dimensionId;
+        NewValue = newValue;
+    }
+
+    public NorrorelTypedId MaterialTypedId { get; }
+    public bool IsConcentrate { get; }
+    public int SiteId { get; }
+    public int DimensionId { get; }
+    public double? NewValue { get; }
+}

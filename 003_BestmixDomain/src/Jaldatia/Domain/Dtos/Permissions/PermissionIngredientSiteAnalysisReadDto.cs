@@ -1,0 +1,14 @@
+using Jaldatia.Domain.DomainObjects.Formulas;
+
+namespace Jaldatia.Domain.Dtos.Permissions
+{
+    /// <summary>
+    /// Permission level a user holds for ingredient analysis on one site.
+    /// </summary>
+    public class PermissionIngredientSiteAnalysisReadDto
+    {
+        public int SiteId { get; set; }
+
+        public Norrorel.Framework.Enums.EntityPermission EntityPermission { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Jaldatia.Domain.DomainObjects.Formulas;
+
+namespace Jaldatia.Domain.Dtos.Permissions
+{
+    /// <summary>
+    /// Permission level a user holds on one site.
+    /// </summary>
+    public class PermissionSiteReadDto
+    {
+        public int SiteId { get; set; }
+
+        public Norrorel.Framework.Enums.EntityPermission EntityPermission { get; set; }
+    }
+}

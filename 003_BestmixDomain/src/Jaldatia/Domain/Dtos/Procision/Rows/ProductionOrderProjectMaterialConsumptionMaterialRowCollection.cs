@@ -1,0 +1,13 @@
+using Norrorel.Framework.Core;
+
+namespace Jaldatia.Domain.Dtos.Procision.Rows;
+
+/// <summary>
+/// Despite its name this collection holds ProductionOrderProjectProductionOrderMaterialRow items.
+/// </summary>
+public class ProductionOrderProjectMaterialConsumptionMaterialRowCollection : NorrorelObservableCollection<ProductionOrderProjectProductionOrderMaterialRow>
+{
+    public ProductionOrderProjectMaterialConsumptionMaterialRowCollection()
+    {
+    }
+}

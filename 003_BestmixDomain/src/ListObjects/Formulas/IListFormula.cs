@@ -1,0 +1,19 @@
+using System;
+using Bestmix.Domain.DomainObjectInterfaces;
+
+namespace Bestmix.Domain.ListObjects.Formulas
+{
+	/// <summary>
+	/// List view of a formula. Evaporation is null when none is set, and the method name tells how
+	/// it is applied.
+	/// </summary>
+	public interface IListFormula : IMaterial, IListMaterial
+	{
+		Nullable<Int32> TemplateId { get; }
+		Boolean FormulateAsConcentrate { get; }
+		Boolean HasAbsoluteComposition { get; }
+		Boolean IsPercentual { get; }
+		String EvaporationMethodName { get; }
+		Nullable<Double> Evaporation { get; }
+	}
+}

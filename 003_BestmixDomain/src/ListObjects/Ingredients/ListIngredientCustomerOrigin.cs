@@ -1,0 +1,83 @@
+namespace Bestmix.Domain.ListObjects.Ingredients
+{
+    using Norrorel.Framework.NorrorelEnums;
+    using Norrorel.Framework.Entities;
+    using Norrorel.Framework.ListObjects;
+    using Bestmix.Domain.NorrorelEnums;
+    using Bestmix.Domain.Core;
+    using Bestmix.Domain.DomainObjects.Ingredients;
+    using Bestmix.Domain.TranslateTokens;
+    using Newtonsoft.Json;
+    using ListViewDisplayToken = Norrorel.Framework.Attributes.ListViewDisplayTokenAttribute;
+    
+    public class ListIngredientCustomerOrigin : ListObject<IngredientCustomerOrigin>
+    {
+        private int ingredientId;
+        private int siteId;
+        private int customerId;
+        
+        [JsonIgnore]
+        public override string DomainKey => CreateDomainKey(IngredientId, SiteId, CustomerId);
+        [JsonIgnore]
+        public override string SecurityKey => CreateSecurityKey(this.CustomerId);
+
+        [JsonIgnore]
+        public override string DisplayValue => this.Ingredient?.Code + " - " + Ingredient?.DescriptionOrNoDescription + " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + this.Customer?.DescriptionOrNoDescription;
+        [JsonIgnore]
+        public override NorrorelImage Image => BestmixImage.SiteAnalysis;
+
+        public int IngredientId { get => this.ingredientId;
+            set
+            {
+                if (this.ingredientId != value)
+                {
+                    this.ingredientId = value;
+                    this.NotifyOfPropertyChange(nameof (DomainKey));
+                    this.NotifyOfPropertyChange(nameof (Ingredient));
+                    this.NotifyOfPropertyChange(nameof (DisplayValue));
+                    this.NotifyOfPropertyChange(nameof (IngredientId));
+                }
+            }
+        }
+        [JsonIgnore]
+        public ListIngredient Ingredient => this.GetListObject<ListIngredient>(this.IngredientId);
+
+        public int SiteId { get => this.siteId;
+            set
+            {
+                if (this.siteId != value)
+                {
+                    this.siteId = value;
+                    // The site is not part of DisplayValue here, so DisplayValue is not announced.
+                    this.NotifyOfPropertyChange(nameof (DomainKey));
+                    this.NotifyOfPropertyChange(nameof (Site));
+                    this.NotifyOfPropertyChange(nameof (SiteId));
+                }
+            }
+        }
+        [JsonIgnore]
+        public ListSite Site => this.GetListObject<ListSite>(this.SiteId);
+
+        public int CustomerId { get => this.customerId;
+            set
+            {
+                if (this.customerId != value)
+                {
+                    customerId = value;
+                    this.NotifyOfPropertyChange(nameof (DomainKey));
+                    this.NotifyOfPropertyChange(nameof (SecurityKey));
+                    this.NotifyOfPropertyChange(nameof (Customer));
+                    this.NotifyOfPropertyChange(nameof (DisplayValue));
+                    this.NotifyOfPropertyChange(nameof (CustomerId));
+                }
+            }
+        }
+        [JsonIgnore]
+        public ListCustomer Customer => this.GetListObject<ListCustomer>(this.CustomerId);
+        
+        [JsonIgnore]
+        public override string CreatedByUserName => GetListObjectByDomainKey<ListUser>(CreateDomainKey(this.CreatedBy))?.Name ?? this.CreatedBy;
+        [JsonIgnore]
+        public override string ModifiedByUserName => GetListObjectByDomainKey<ListUser>(CreateDomainKey(this.ModifiedBy))?.Name ?? this.ModifiedBy;
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.ListObjects;
+using Bestmix.Domain.DomainObjects;
+using Newtonsoft.Json;
+
+namespace Bestmix.Domain.ListObjects
+{
+    /// <summary>
+    /// List entry for a compliance framework. DomainKey comes from Code alone and SecurityKey from
+    /// FolderId alone.
+    /// </summary>
+    [Serializable]
+    public sealed class ListComplianceFramework : ListObjectWithCodeDescFolder<ComplianceFramework>
+    {
+        /// <summary>
+        /// Key value for addressing the ListObject. From OverwritableObject. Returns a string concatenation of Code.
+        /// </summary>
+        [JsonIgnore]
+        public override string DomainKey => CreateDomainKey(Code);
+
+        /// <summary>
+        /// Key value for addressing privileges to one ListObject. From OverwritableObject. Returns FolderId.
+        /// </summary>
+        [JsonIgnore]
+        public override string SecurityKey => CreateSecurityKey(FolderId);
+    }
+}

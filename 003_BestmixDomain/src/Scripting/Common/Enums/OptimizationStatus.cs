@@ -1,0 +1,13 @@
+namespace Bestmix.Domain.Scripting.Common.Enums
+{
+	/// <summary>
+	/// Numbered from 1; 0 is not a valid status.
+	/// </summary>
+	public enum OptimizationStatus
+	{
+		Loaded = 1,
+		Suboptimal = 2,
+		Optimal = 3,
+		Infeasible = 4,
+	}
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel;
+using Bestmix.Domain.DomainObjects;
+using Norrorel.Framework.Scripting.Helpers;
+using Norrorel.Framework.Scripting.Interfaces;
+using Norrorel.Framework.Scripting.Wrappers;
+
+namespace Bestmix.Domain.Scripting.Common.RefLists
+{
+	/// <summary>
+	/// CoefficientSets reflist script class
+	/// </summary>
+	public class CoefficientSets : NorrorelScriptRefList<CoefficientSet>
+	{
+		#region INorrorelScriptObject Members
+
+		[EditorBrowsableAttribute(EditorBrowsableState.Never)]
+		public override void RegisterScriptObject(NorrorelScriptRuntime runtime)
+		{
+			// Registering with a completion callback lets the editor list coefficient sets as
+			// arguments to Get.
+			runtime.AddScriptObjectType(GetType(), PopulateIntellisense);
+		}
+
+		[EditorBrowsableAttribute(EditorBrowsableState.Never)]
+		public static void PopulateIntellisense(NorrorelScriptRuntime runtime, INorrorelScriptEditor editor)
+		{
+			// The codes offered for Get come from the CoefficientSet reference list.
+			editor.AddMethodIntellisense(typeof (CoefficientSets), "Get", runtime.GetIntellisenseValuesForRefList(typeof (CoefficientSet)));
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel;
+using Bestmix.Domain.DomainObjects;
+using Norrorel.Framework.Scripting.Helpers;
+using Norrorel.Framework.Scripting.Interfaces;
+using Norrorel.Framework.Scripting.Wrappers;
+
+namespace Bestmix.Domain.Scripting.Common.RefLists
+{
+	/// <summary>
+	/// Nutrients reflist script class
+	/// </summary>
+	public class Nutrients : NorrorelScriptRefList<Nutrient>
+	{
+		#region INorrorelScriptObject Members
+
+		[EditorBrowsableAttribute(EditorBrowsableState.Never)]
+		public override void RegisterScriptObject(NorrorelScriptRuntime runtime)
+		{
+			// Registering with a completion callback lets the editor list nutrients as arguments
+			// to Get.
+			runtime.AddScriptObjectType(GetType(), PopulateIntellisense);
+		}
+
+		[EditorBrowsableAttribute(EditorBrowsableState.Never)]
+		public static void PopulateIntellisense(NorrorelScriptRuntime runtime, INorrorelScriptEditor editor)
+		{
+			// The codes offered for Get come from the Nutrient reference list.
+			editor.AddMethodIntellisense(typeof (Nutrients), "Get", runtime.GetIntellisenseValuesForRefList(typeof (Nutrient)));
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,46 @@
+using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;
+using Norrorel.Framework.Scripting.Compiling;
+using Norrorel.Framework.Scripting.Helpers;
+using Bestmix.Domain.Scripting.Base.Objects;
+using System.ComponentModel;
+
+namespace Bestmix.Domain.Scripting.RationProjectEquation;
+
+[NorrorelScriptClass(Extends = typeof(FormulaProject), ExtendsInitialization = true)]
+[CompileWithDynamicStubs]
+public sealed partial class RationProject : FormulaProject
+{
+    private DomainObjects.Formulas.RationProject Source => (DomainObjects.Formulas.RationProject)SourceObject!;
+
+    [EditorBrowsableAttribute(EditorBrowsableState.Never)]
+    public override void RegisterScriptObject(NorrorelScriptRuntime runtime)
+    {
+        // Guarded so that base and rations registration run only once per runtime.
+        if (runtime.AddScriptObjectType(GetType(), null))
+        {
+            base.RegisterScriptObject(runtime);
+            Rations.RegisterScriptObjectClass(runtime);
+        }
+    }
+
+    #region Properties
+
+    [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.Int32)]
+    public int Template
+    {
+        [NorrorelScriptPropertyGetter]
+        get => GetProperty(Source.ProjectTemplateId);
+
+        [NorrorelScriptPropertySetter]
+        set => SetProperty(x => Source.ProjectTemplateId = x, value, Source.ProjectTemplateId);
+    }
+
+    [NorrorelScriptPropertyAttribute(Norrorel.Framework.Dtos.NorrorelValueType.ObjectCollection)]
+    public Rations Rations
+    {
+        [NorrorelScriptPropertyGetter]
+        get => LazyGetProperty(ref _scriptRations, Source.ScriptRations);
+    }
+
+    #endregion
+}

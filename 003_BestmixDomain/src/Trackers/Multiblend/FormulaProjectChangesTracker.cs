@@ -1,0 +1,16 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Logging;
+using Norrorel.Framework.Tracing;
+using Bestmix.Domain.Enums;
+
+namespace Bestmix.Domain.Trackers.Multiblend
+{
+    /// <summary>
+    /// Tracks dirty FormulaProjectChanges flags, with all behaviour inherited from the base.
+    /// </summary>
+    public class FormulaProjectChangesTracker : ChangesTrackerBase<FormulaProjectChanges, FormulaProjectChangedEventArgs>, IMetaModelObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Norrorel.Framework.Frontend.Views.Startup
+{
+    public partial class LoginDialogView : NorrorelUserControl { public LoginDialogView() { } }
+    public partial class UpdaterView : NorrorelUserControl { public UpdaterView() { } }
+}

@@ -1,0 +1,21 @@
+namespace Bestmix.Reporting.Common
+{
+  /// <summary>
+  /// Stored as a byte; None is 0 and the order sets every other value, so add new entries at the
+  /// end only.
+  /// </summary>
+  public enum ReportTypeLabel : byte
+  {
+    None,
+    Recipe,
+    Ration,
+    Ingredient,
+    RationProject,
+    RecipeProject,
+    Product,
+    ProductionOrder,
+    OverviewRecipe,
+    OverviewRation,
+    OverviewIngredient
+  }
+}

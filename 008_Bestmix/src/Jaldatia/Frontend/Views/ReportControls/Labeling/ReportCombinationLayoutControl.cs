@@ -1,0 +1,56 @@
+using Norrorel.Framework.Blobs.Common;
+using Norrorel.Framework.Configuration;
+using Norrorel.Framework.Database;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Helpers;
+using Norrorel.Framework.Reporting;
+using Norrorel.Framework.Tracking.Services;
+using Jaldatia.Domain.Blobs;
+using Jaldatia.Domain.Blobs.Labels;
+using Jaldatia.Domain.Dtos.Labeling;
+using Jaldatia.Domain.DomainObjects;
+using Jaldatia.Domain.TranslateTokens;
+using Jaldatia.Reporting.Common;
+using Jaldatia.Reporting.Labeling.Builders.Html;
+using DevExpress.LookAndFeel;
+using DevExpress.XtraReports.UI;
+
+namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+
+[System.ComponentModel.DisplayName("Combination layout control")]
+[System.ComponentModel.ToolboxItem(true)]
+[DevExpress.XtraReports.UserDesigner.XRToolboxSubcategoryAttribute(-1, 25)]
+public class ReportCombinationLayoutControl : ReportLayoutControlBase
+{
+    protected override void OnBeforePrint(System.ComponentModel.CancelEventArgs e)
+    {
+        base.OnBeforePrint(e);
+        try
+        {
+            // A data source of another type skips rendering silently instead of showing the hint.
+            if (Report.DataSource is LabelDataSource dataSource)
+            {
+                // An unset component id becomes 0 here rather than throwing, so a missing id
+                // depends on this call returning null.
+                var layoutComponentCombinationData = dataSource.GetLayoutComponentData<LayoutComponentCombinationData>(LayoutComponentId ?? 0, PrintSettings);
+
+                // No data means the control keeps its current HTML and shows no hint.
+                if (layoutComponentCombinationData == null)
+                    return;
+                var layoutComponent = dataSource.GetLayoutComponent(layoutComponentCombinationData.LayoutComponentId);
+                if (layoutComponent == null)
+                    return;
+                // The combination builder gets the whole component plus lookups for other
+                // components and manual HTML, since it renders nested sections.
+                var labelHtmlBuilder = new LabelHtmlBuilderCombination(layoutComponentCombinationData, layoutComponent, dataSource.GetLayoutComponent, dataSource.GetManualHtml, GetOverrideStyle());
+                var html = labelHtmlBuilder.BuildLabelString(true);
+                SetHtml(html);
+            }
+        }
+        catch
+        {
+            //show something in UI
+            Html = JaldatiaToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using Norrorel.Framework.Blobs.Common;
+using Norrorel.Framework.Configuration;
+using Norrorel.Framework.Database;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Helpers;
+using Norrorel.Framework.Reporting;
+using Norrorel.Framework.Tracking.Services;
+using Jaldatia.Domain.Blobs;
+using Jaldatia.Domain.Blobs.Labels;
+using Jaldatia.Domain.Dtos.Labeling;
+using Jaldatia.Domain.DomainObjects;
+using Jaldatia.Domain.TranslateTokens;
+using Jaldatia.Reporting.Common;
+using Jaldatia.Reporting.Labeling.Builders.Html;
+using DevExpress.LookAndFeel;
+using DevExpress.XtraReports.UI;
+
+namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+
+[System.ComponentModel.DisplayName("Serving layout control")]
+[System.ComponentModel.ToolboxItem(true)]
+[DevExpress.XtraReports.UserDesigner.XRToolboxSubcategoryAttribute(-1, 27)]
+public class ReportServingLayoutControl : ReportLayoutControlBase
+{
+    [System.ComponentModel.Localizable(false)]
+    [System.ComponentModel.Browsable(false)]
+    override public string Text
+    {
+        // Designer caption: layout component and nutrient set descriptions, or "no data" while the
+        // data source, component id or nutrient set id is missing.
+        get
+        {
+            // The cast runs before the null check, so a data source of another type throws here.
+            var report = (LabelDataSource)Report.DataSource;
+            if (Report.DataSource == null || LayoutComponentId == null || NutrientSetId == null)
+                return "no data";
+            var nutrientSet = report.ListObjectRetriever.Get<Jaldatia.Domain.ListObjects.ListNutrientSet>((int)NutrientSetId);
+
+            return LayoutComponent?.DescriptionOrNoDescription + " - " + nutrientSet?.DescriptionOrNoDescription;
+        }
+    }
+
+    protected override void OnBeforePrint(System.ComponentModel.CancelEventArgs e)
+    {
+        base.OnBeforePrint(e);
+        try
+        {
+            var dataSource = Report.DataSource as LabelDataSource;
+            // The nutrient set is the third argument and the RI nutrient set the sixth; the two
+            // nulls fill slots this control does not use. An unset component or nutrient set id
+            // throws here, while a null RI set is passed on as it is.
+            var layoutComponentServingData = dataSource.GetLayoutComponentData<LayoutComponentServingData>((int)LayoutComponentId!, PrintSettings, (int)NutrientSetId!, null, null, NutrientSetForRiId);
+
+            var layoutComponent = dataSource.GetLayoutComponent(layoutComponentServingData.LayoutComponentId);
+            if (layoutComponent == null)
+                return;
+            // Built from the serving data and the component's serving layout settings.
+            var labelHtmlBuilder = new LabelHtmlBuilderServing(layoutComponentServingData, layoutComponent.LayoutSettingsServing, GetOverrideStyle());
+            var html = labelHtmlBuilder.BuildLabelString(true);
+            SetHtml(html);
+        }
+        catch
+        {
+            //show something in UI
+            Html = JaldatiaToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bestmix.Frontend.Views.Common;
+
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+public partial class EditOptimizationSettingsDialogView : NorrorelUserControl
+{
+}

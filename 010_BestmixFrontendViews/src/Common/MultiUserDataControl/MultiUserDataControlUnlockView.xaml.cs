@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Common.MultiUserDataControl
+{
+    /// <summary>
+    /// Interaction logic for MultiUserDataControlUnlockView.xaml
+    /// </summary>
+    public partial class MultiUserDataControlUnlockView : NorrorelUserControl
+    {
+        public MultiUserDataControlUnlockView()
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Common.QueryDefinitionControl
+{
+    /// <summary>
+    /// Interaction logic for QueryDefinitionControlView.xaml
+    /// </summary>
+    public partial class QueryDefinitionControlView : NorrorelUserControl
+    {
+        public QueryDefinitionControlView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Common
+{
+    /// <summary>
+    /// Interaction logic for ReportDesignerFullScreenView.xaml
+    /// </summary>
+    public partial class ReportDesignerFullScreenView : NorrorelUserControl
+    {
+        public ReportDesignerFullScreenView()
+        {
+        }
+    }
+}

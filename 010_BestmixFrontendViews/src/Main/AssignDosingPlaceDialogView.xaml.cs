@@ -1,0 +1,11 @@
+using System.Windows;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main;
+
+public partial class AssignDosingPlaceDialogView : NorrorelWindow
+{
+    public AssignDosingPlaceDialogView()
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.ConfigurationSetting;
+
+public partial class ConfigurationSettingsView : NorrorelUserControl
+{
+    /// <summary>
+    /// The parameterless constructor lets XAML create this settings view; keep it public.
+    /// </summary>
+    public ConfigurationSettingsView()
+    {
+    }
+}

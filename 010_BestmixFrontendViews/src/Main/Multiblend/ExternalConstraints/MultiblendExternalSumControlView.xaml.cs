@@ -1,0 +1,7 @@
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Multiblend.ExternalConstraints;
+
+public partial class MultiblendExternalSumControlView : NorrorelLayoutControl
+{
+}

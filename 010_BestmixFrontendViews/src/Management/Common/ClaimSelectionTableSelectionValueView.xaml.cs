@@ -1,0 +1,11 @@
+using System.Windows;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management.Common;
+
+public partial class ClaimSelectionTableSelectionValueView : NorrorelUserControl
+{
+    public ClaimSelectionTableSelectionValueView()
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Controls;
+
+namespace Bestmix.Frontend.Views.Management.Common;
+
+public partial class EmbeddedParametersView : UserControl
+{
+    public EmbeddedParametersView()
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+using Norrorel.Framework.Logging;
+using Bestmix.Frontend.ViewModels.Management;
+using Bestmix.Frontend.Views.FolderExplorer;
+
+namespace Bestmix.Frontend.Views.Management;
+
+/// <summary>
+/// Interaction logic for CommunicationRouteEditView.xaml
+/// </summary>
+public partial class CommunicationRouteEditView : NorrorelUserControl
+{
+    /// <summary>
+    /// InitializeComponent builds the element tree from the XAML; named elements are null until it
+    /// has run, so any later setup goes after it.
+    /// </summary>
+    public CommunicationRouteEditView()
+    {
+        InitializeComponent();
+    }
+}

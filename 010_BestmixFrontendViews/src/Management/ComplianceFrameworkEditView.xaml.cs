@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Bestmix.Frontend.Views.Management;
+
+public partial class ComplianceFrameworkEditView : UserControl
+{
+    /// <summary>
+    /// Loads the XAML markup; this code-behind sets no DataContext and holds no logic.
+    /// </summary>
+    public ComplianceFrameworkEditView() => InitializeComponent();
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Grid;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management;
+
+/// <summary>
+/// Interaction logic for ContractTemplateEditView.xaml
+/// </summary>
+public partial class ContractTemplateEditView : NorrorelUserControl
+{
+    public ContractTemplateEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

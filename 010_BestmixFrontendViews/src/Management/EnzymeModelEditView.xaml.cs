@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+using DevExpress.Xpf.Editors;
+using DevExpress.Xpf.Grid;
+using Bestmix.Domain.AnimalTypes;
+using Bestmix.Frontend.ViewModels.Management;
+using Bestmix.Frontend.ViewModels.Management.EnzymeModel;
+
+namespace Bestmix.Frontend.Views.Management;
+
+/// <summary>
+/// Interaction logic for EnzymeModelEditView.xaml
+/// </summary>
+public partial class EnzymeModelEditView : NorrorelUserControl
+{
+    public EnzymeModelEditView()
+    {
+        // Builds the element tree from the XAML; the constructor adds nothing else, so any view
+        // behaviour comes from the markup.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+using Bestmix.Frontend.ViewModels.FolderExplorer;
+
+namespace Bestmix.Frontend.Views.Management;
+
+public partial class FolderOverviewView : Norrorel.Framework.Frontend.WpfControls.Controls.NorrorelUserControl
+{
+    /// <summary>
+    /// Loads the XAML markup; this code-behind holds no further logic.
+    /// </summary>
+    public FolderOverviewView() => InitializeComponent();
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+using Bestmix.Frontend.ViewModels.FolderExplorer;
+using DevExpress.Xpf.Grid;
+
+namespace Bestmix.Frontend.Views.Management;
+
+/// <summary>
+/// Interaction logic for LabEditView.xaml
+/// </summary>
+public partial class LabEditView : NorrorelUserControl
+{
+    public LabEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management.SyncTenants;
+
+public partial class SyncConfigurationFieldSelectionView : NorrorelUserControl
+{
+    public SyncConfigurationFieldSelectionView()
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Procision;
+
+public partial class ProductionOrderApprovalDialogView : NorrorelUserControl
+{
+	/// <summary>
+	/// The constructor does no setup of its own beyond what the base class does.
+	/// </summary>
+	public ProductionOrderApprovalDialogView()
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Procision.ProductionOrders;
+
+public partial class ProductionOrderConsolidatedInternalConstraintsView : NorrorelUserControl
+{
+	/// <summary>
+	/// The constructor does no setup of its own beyond what the base class does.
+	/// </summary>
+	public ProductionOrderConsolidatedInternalConstraintsView()
+	{
+	}
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Wrappers;
+
+public partial class ModernShowOnceDialogWrapperView : NorrorelUserControl
+{
+	/// <summary>
+	/// The constructor does no setup of its own beyond what the base class does.
+	/// </summary>
+	public ModernShowOnceDialogWrapperView()
+	{
+	}
+}

@@ -1,0 +1,17 @@
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.Enumerations.Formulas;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.DomainObjects.Customers;
+using Bestmix.Domain.DomainObjects.Projects;
+namespace Bestmix.Business.Helpers.Formulas;
+/// <summary>
+/// Factory that hands out a new RelatedFormulasHelper bound to the given shared business services
+/// on every call.
+/// </summary>
+public static class CreateRelatedFormulasHelper
+{
+    public static RelatedFormulasHelper Create(IBestmixSharedBusinessServices _businessServices) => new(_businessServices);
+}

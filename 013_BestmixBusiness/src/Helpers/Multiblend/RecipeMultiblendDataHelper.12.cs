@@ -1,0 +1,6 @@
+namespace Bestmix.Business.Helpers.Multiblend
+{
+    public partial class RecipeMultiblendDataHelper
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Bestmix.Domain.Dtos.Sustell;
+
+namespace Bestmix.Business.Helpers.Sustell;
+
+public interface ISustellHelper
+{
+    bool Authorize(SustellData sustellData);
+
+    (string Label, string Response) CallAPI(string query);
+}

@@ -1,0 +1,23 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Business.Helpers.Formulas;
+using Bestmix.Domain.DomainObjects.Formulas;
+
+namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
+
+[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateExternalConstraintValues)]
+public class FormulaCalculateExternalConstraintValues : BestmixSharedFunctionExecutor<Formula>
+{
+    /// <summary>
+    /// The formula serves as both arguments, so its external constraint values are computed against
+    /// itself.
+    /// </summary>
+    public override async Task<FunctionResponse> Execute(FunctionArgument args)
+    {
+        FormulaCalculateExternalConstraintValuesHelper helper = new FormulaCalculateExternalConstraintValuesHelper(BusinessServices);
+
+        await helper.Calculate(Entity, Entity);
+
+        return FunctionResponse.Ok();
+    }
+}

@@ -1,0 +1,132 @@
+namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
+using System;
+using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.ExcelImport;
+using Bestmix.Domain.Dtos.ExcelSettings;
+using Bestmix.Domain.Dtos.Contents;
+using Bestmix.Domain.RequestDtos.Names;
+using Bestmix.Domain.RequestDtos.Contents;
+using Bestmix.Domain.RequestDtos.ExcelSettings;
+using Bestmix.Domain.RequestDtos;
+using Bestmix.Domain.DomainRequestDtos;
+using Bestmix.Domain.DomainObjectDtos;
+using Bestmix.Domain.FunctionArguments;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.Validation;
+using Norrorel.Framework.Core;
+using Bestmix.Domain.DomainInterfaces;
+using Bestmix.Domain.Caching;
+using Bestmix.Domain.DomainObjects.Materials;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.ExcelSettings;
+using Bestmix.Domain.DomainObjects.Locations;
+using Bestmix.Domain.DomainObjects.Products;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Attributes;
+using Bestmix.Business.Services.Finance;
+using Bestmix.Business.Calculation;
+using Bestmix.Business.Helpers.Qualities;
+using Norrorel.Framework.Extensions;
+using Bestmix.Business.Dtos;
+using Bestmix.Business.Helpers;
+using Bestmix.Business.Helpers.Logic;
+using Bestmix.Business.Helpers.Names;
+using Bestmix.Business.Helpers.Optimization;
+using Bestmix.Business.Helpers.Formulas;
+using Bestmix.Business.Services.Validation;
+using Bestmix.Domain.Dtos.Settings;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Helpers;
+using Bestmix.Optimization.Model;
+using Bestmix.Domain.GlobalConstants;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.DomainObjects.Configuration;
+using Bestmix.Optimization.Model.Features;
+
+[ExecutesSharedFunction("FormulaSetConcentrateRatioNutrientValue")]
+public class FormulaSetConcentrateRatioNutrientValue : BestmixSharedFunctionExecutor<Formula>
+{
+    /// <summary>
+    /// Sets one limit of a concentrate ratio constraint, storing both the entered display value and
+    /// its converted base value.
+    /// </summary>
+    public override async Task<FunctionResponse> Execute(FunctionArgument args)
+    {
+        var arguments = args.Json.FromJson<FormulaSetConcentrateRatioNutrientValueArg>();
+
+        string constraintTypeName = arguments.ConstraintTypeName;
+        int nutrientId = arguments.NutrientId;
+        int numeratorNutrientId = arguments.NumeratorNutrientId;
+        int denominatorNutrientId = arguments.DenominatorNutrientId;
+        string fieldName = arguments.FieldName;
+        double? value = null;
+        double? displayValue = arguments.NewValue is null ? null : Convert.ToDouble(arguments.NewValue);
+
+        // The calculator is needed only to convert the display value into a value on product for
+        // the given nutrient.
+        AnalysisCalculator analysisCalculator = await AnalysisCalculatorFactory.BuildAnalysisCalculator(
+            this.Entity,
+            this.BusinessServices);
+
+        value = analysisCalculator.ConvertDisplayValueToValue(
+            displayValue, nutrientId, BestmixFormulaNutrientValueType.OnProduct.Name!);
+
+        // These four fields form the domain key; the object doubles as lookup key and as the new
+        // constraint if none exists.
+        ConcentrateRatioConstraint domainKeyObject = new()
+        {
+            ConstraintTypeName = constraintTypeName,
+            NutrientId = nutrientId,
+            NumeratorNutrientId = numeratorNutrientId,
+            DenominatorNutrientId = denominatorNutrientId
+        };
+
+        ConcentrateRatioConstraint? concentrateRatioConstraint =
+            this.Entity.ConcentrateRatioConstraints.GetByDomainKey(domainKeyObject.DomainKey);
+        if (concentrateRatioConstraint is null)
+        {
+            // Clearing a limit that was never set does nothing and does not invalidate the
+            // optimization.
+            if (!displayValue.HasValue)
+            {
+                return FunctionResponse.Ok();
+            }
+
+            this.Entity.ConcentrateRatioConstraints.Add(concentrateRatioConstraint = domainKeyObject);
+        }
+
+        // fieldName must name one of the four visual limits; each pairs a display value with its
+        // base value. An existing constraint is kept even when all limits become null.
+        switch (fieldName)
+        {
+            case nameof(ConcentrateRatioConstraint.VisualMinimum):
+                concentrateRatioConstraint.VisualMinimum = displayValue;
+                concentrateRatioConstraint.Minimum = value;
+                break;
+            case nameof(ConcentrateRatioConstraint.VisualMaximum):
+                concentrateRatioConstraint.VisualMaximum = displayValue;
+                concentrateRatioConstraint.Maximum = value;
+                break;
+            case nameof(ConcentrateRatioConstraint.VisualLowerLimit):
+                concentrateRatioConstraint.VisualLowerLimit = displayValue;
+                concentrateRatioConstraint.LowerLimit = value;
+                break;
+            case nameof(ConcentrateRatioConstraint.VisualUpperLimit):
+                concentrateRatioConstraint.VisualUpperLimit = displayValue;
+                concentrateRatioConstraint.UpperLimit = value;
+                break;
+            default:
+                // Fails for unknown field names; for a new constraint it has already been added by
+                // then.
+                this.RequireCondition(false, "Unsupported fieldName");
+                break;
+        }
+
+        FormulaHelper formulaHelper = new(this.BusinessServices);
+        formulaHelper.SetOptimizationInvalid(this.Entity);
+        return FunctionResponse.Ok();
+    }
+}

@@ -1,0 +1,26 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Exceptions;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.Dtos.Multiblend;
+
+namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
+{
+	[ExecutesSharedFunction("RecipeMultiblendResetProductPrices")]
+	public class RecipeMultiblendResetProductPrices : BestmixSharedFunctionExecutor<RecipeMultiblend>
+	{
+		public override async Task<FunctionResponse> Execute(FunctionArgument args)
+		{
+			Ensure.That(BusinessServices.Context is INorrorelClientContext, "RecipeMultiblendSharedState needs to remain client side and PassThroughObject is NOT serialized over the wire");
+			Ensure.NotNull(args.PassThroughObject, "SharedFunction RecipeMultiblendResetProductPrices requires RecipeMultiblendSharedState");
+			var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject;
+			// The shared state is synced first so that the dimension data fetched below is
+			// current.
+			await sharedState.SyncDataForOptimization();
+			// Only the current dimension's product prices are reset; other dimensions keep theirs.
+			var dimensionData = await sharedState.Dimensions.GetDimensionData(sharedState.CurrentDimensionId);
+			dimensionData.CompareWithProduction.ResetProductPrices();
+			return FunctionResponse.Ok();
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Domain.Core.Domain;
+using Bestmix.Domain.DomainTypes;
+
+namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
+{
+    [ExecutesSharedFunction("ProductionOrderProjectSetUseForProductionOrder")]
+    public class ProductionOrderProjectSetUseForProductionOrder : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    {
+        public override Task<FunctionResponse> Execute(FunctionArgument args)
+        {
+            /* ARGUMENTS */
+            var productionOrderId = args.Int.Value;
+            // Both Int and Bool must be set; reading Value on a missing one throws.
+            var setUse = args.Bool.Value;
+
+            /* SERVER*/
+            var productionOrderTypedId = NorrorelTypedId.Create(BestmixDomainType.ProductionOrderProject, productionOrderId);
+
+            // The typed id is built with the project domain type, and the order is found by it
+            // within this project's orders.
+            Entity.ProductionOrders.Find(productionOrderTypedId).Use = setUse;
+
+            /* RETURN RESULTS */
+            return FunctionResponse.OkTask();
+        }
+    }
+}

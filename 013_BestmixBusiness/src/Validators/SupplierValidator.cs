@@ -1,0 +1,17 @@
+using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Validation;
+using Norrorel.Framework.Validation.RuleSets;
+using Bestmix.Domain.DomainObjects;
+
+namespace Bestmix.Business.Validators;
+
+public class SupplierValidator : Validator<Supplier>
+{
+    public SupplierValidator(ICanExecuteApiFunction canExecuteApiFunction) : base(canExecuteApiFunction)
+    {
+        // Default rules run with throwOnFailingRule set, and they are added before the
+        // supplier-specific rules.
+        AddDefaultRules(throwOnFailingRule: true);
+        this.AddSupplierRules();
+    }
+}

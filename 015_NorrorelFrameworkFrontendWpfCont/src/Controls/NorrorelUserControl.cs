@@ -1,0 +1,43 @@
+using System;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Norrorel.Framework.Frontend.WpfControls.Converters;
+
+namespace Norrorel.Framework.Frontend.WpfControls.Controls;
+
+/// <summary>
+/// Base user control that binds AutomationProperties.AutomationId to the data context's
+/// AutomationId, for UI tests.
+/// </summary>
+public class NorrorelUserControl : UserControl
+{
+    protected override void OnInitialized(EventArgs e)
+    {
+        base.OnInitialized(e);
+        BindAutomationID();
+    }
+
+    private void BindAutomationID()
+    {
+        // Takes the style already set, or a new empty one. Setting the trigger on the existing
+        // style can throw if that style is sealed by use.
+        if ((GetValue(StyleProperty) ?? new Style(typeof(FrameworkElement))) is Style style)
+        {
+            var path = "AutomationId";
+            var trigger = new DataTrigger
+            {
+                Binding = new Binding
+                {
+                    Path = new PropertyPath("."),
+                    Converter = new IsImplementingHasAutomationIdConverter()
+                },
+                Value = true
+            };
+            trigger.Setters.Add(new Setter(AutomationProperties.AutomationIdProperty, new Binding { Path = new PropertyPath(path) }));
+            style.Triggers.Add(trigger);
+            SetValue(StyleProperty, style);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using System.Windows.Media;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Frontend.Classes.Wizard;
+using Norrorel.Framework.Frontend.WpfControls.Helpers;
+
+namespace Norrorel.Framework.Frontend.WpfControls.Controls.Wizard
+{
+    /// <summary>
+    /// Picks the brush for the line below a step: transparent on the last page, disabled when the
+    /// next step cannot be reached, highlight otherwise.
+    /// </summary>
+    public class WizardPageViewModelToLineBeneathColorConverter : IMultiValueConverter
+    {
+        private readonly IWizardContext _wizardContext;
+        private readonly SolidColorBrush _highlightBrush;
+        private readonly SolidColorBrush _disabledBrush;
+
+        public WizardPageViewModelToLineBeneathColorConverter(IWizardContext wizardContext,
+            SolidColorBrush highlightBrush, SolidColorBrush disabledBrush)
+        {
+            _wizardContext = wizardContext;
+            _highlightBrush = highlightBrush;
+            _disabledBrush = disabledBrush;
+        }
+
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The first value must be an IWizardPageViewModel, and its PageIndex must be a valid
+            // index into the context's Pages, or this throws.
+            IWizardPageViewModel viewModel = (IWizardPageViewModel)values[0];
+            if (!viewModel.HasNext)
+            {
+                // The last page has no line below it, so the line is drawn transparent and keeps
+                // its space in the layout.
+                return NorrorelColor.Transparent.ToSolidColorBrush();
+            }
+
+            if (!_wizardContext.Pages[viewModel.PageIndex].ProgressStep.IsNextStepAccessible)
+            {
+                return _disabledBrush;
+            }
+
+            return _highlightBrush;
+        }
+
+        /// <summary>
+        /// One-way only; a two-way binding would throw here.
+        /// </summary>
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,907 @@
+#nullable enable
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.ClientResult;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes.EntityRequest;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using Norrorel.Framework.Frontend.ViewModels.ScreenInput;
+using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
+
+namespace Bestmix.Frontend.ViewModels.Common;
+
+public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
+{
+    /// <summary>
+    /// Builds the maintenance block: a title plus the From and Till times of the daily window in
+    /// which background tasks run. Both time fields are view-only, and each change handler
+    /// re-checks the window so a stale error can be cleared.
+    /// </summary>
+    private NorrorelFormContext<ApplicationSettings> CreateMaintenanceFormContext() {
+        NorrorelFormContext<ApplicationSettings> formContext = new(this);
+
+        formContext.AddFieldTitle(BestmixToken.Field_Maintenance)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Field_TimeslotMaintenance, BestmixToken.UiLabel_TimeslotWillBeUsedToExecuteBackgroundTasks, this));
+
+        formContext.AddFieldLabel(BestmixToken.Field_TimeslotForMaintenance);
+
+        // Changing either end of the window only re-runs the check that removes errors. No error
+        // is added here, so any error on these fields must come from elsewhere.
+        formContext.AddFieldTime(BestmixToken.Field_From,
+                x => x.TimeslotForMaintenanceFromLocalTime,
+                DisplayWidth.General,
+                viewOnly: true,
+                _ =>
+                {
+                    RemoveMaintenanceTimeslotValidator();
+                    return Task.CompletedTask;
+                })
+            .WithIndentation(25)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Field_TimeslotMaintenance, BestmixToken.UiLabel_TimeslotWillBeUsedToExecuteBackgroundTasks, this));
+
+        formContext.AddFieldTime(BestmixToken.Field_Till,
+                x => x.TimeslotForMaintenanceTillLocalTime,
+                DisplayWidth.General,
+                viewOnly: true,
+                _ =>
+                {
+                    RemoveMaintenanceTimeslotValidator();
+                    return Task.CompletedTask;
+                })
+            .WithIndentation(25);
+
+        formContext.Entity = WorkingCopy;
+        return formContext;
+    }
+
+    /// <summary>
+    /// Clears the From/Till field errors once the window is at least six hours long, counting a
+    /// window that runs past midnight. It never adds an error, and when From equals Till neither
+    /// branch matches, so existing errors stay.
+    /// </summary>
+    private void RemoveMaintenanceTimeslotValidator()
+    {
+        // Till minus From, using time of day only. The result is negative when the window runs
+        // past midnight. With From 22:00 and Till 04:00 it is -18h, which stands for a 6-hour
+        // window.
+        TimeSpan timeInterval = WorkingCopy.TimeslotForMaintenanceTillLocalTime.Value.TimeOfDay - WorkingCopy.TimeslotForMaintenanceFromLocalTime.Value.TimeOfDay;
+
+        // For a window past midnight (From later than Till), the real length is 24h plus the
+        // interval, so ">= -18h" means at least 6h. For example, From 23:00 and Till 03:00 gives
+        // -20h, a 4-hour window, and the errors stay. For a same-day window (From earlier than
+        // Till), the interval itself must be at least 6h: 08:00 to 14:00 passes, 08:00 to 13:00
+        // does not.
+        if (WorkingCopy.TimeslotForMaintenanceFromLocalTime.Value.TimeOfDay > WorkingCopy.TimeslotForMaintenanceTillLocalTime.Value.TimeOfDay && timeInterval >= TimeSpan.FromHours(-18) ||
+            WorkingCopy.TimeslotForMaintenanceFromLocalTime.Value.TimeOfDay < WorkingCopy.TimeslotForMaintenanceTillLocalTime.Value.TimeOfDay && timeInterval >= TimeSpan.FromHours(6))
+        {
+            // Both keys are removed together, so an error raised against either end of the window
+            // is cleared by a change to either end.
+            WorkingCopy.FieldErrors.RemoveError("TimeslotForMaintenanceTillLocalTime");
+            WorkingCopy.FieldErrors.RemoveError("TimeslotForMaintenanceFromLocalTime");
+        }
+    }
+
+    /// <summary>
+    /// Builds the single-blend solver block: a linear solver and a non-linear solver, each followed
+    /// by an editable option string. Picking a solver overwrites its option string with the preset
+    /// for that name.
+    /// </summary>
+    private NorrorelFormContext<ApplicationSettings> CreateGeneralSingleblendSolverFormContext(Expression<Func<bool>> areDetailsScreenOpen)
+    {
+        NorrorelFormContext<ApplicationSettings> formContext = new(this);
+        formContext.AddFieldTitle(BestmixToken.Field_EnableSingleblendSolverOptions);
+
+        formContext.AddFieldEnumLookup(BestmixToken.Field_SingleblendLinearSolver, x => x.SingleblendLinearSolverName, BestmixSingleblendLinearSolver.GetAll(), li =>
+        {
+            // Matches on the solver's display name. A name not listed here leaves the current
+            // option string untouched; there is no default branch.
+            switch (li) {
+                case "Simplex":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=s algorithm=s threads=24 timelimit=120";
+                    break;
+                case "Barrier":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=b lpmethod=2 threads=24 timelimit=120";
+                    break;
+                case "Dual":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=d version=2 threads=24 timelimit=120";
+                    break;
+                case "Capacitated":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=g version=2 threads=24 timelimit=120";
+                    break;
+                case "Integer":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=i presolve=3 threads=24 timelimit=120";
+                    break;
+                case "Direct":
+                    WorkingCopy.SingleblendLinearOptimizationSolverOptions = "cplexalg=d advind=1 fixopt threads=24 timelimit=120";
+                    break;
+            }
+
+            return Task.CompletedTask;
+        }, DisplayWidth.TripleWidthField);
+
+        // Free-text box for the linear options. It is filled from the preset on selection, and a
+        // user can still edit it afterwards.
+        formContext.AddFieldText(BestmixApplicationSettingKey.SingleblendOptimizationSolverOptions.TranslateToken, x => x.SingleblendLinearOptimizationSolverOptions, DisplayWidth.GeneralTextBox)
+            .WithIndentation(25)
+            .WithDisplayHeightInPixels(100);
+
+        formContext.AddFieldEnumLookup(BestmixToken.Field_SingleblendNonLinearSolver, x => x.SingleblendNonLinearSolverName, BestmixNonLinearSolver.GetAll(), li =>
+        {
+            // Every non-linear preset differs only in "method", from 0 to 5. The tolerance, round
+            // and time-limit parts are shared.
+            switch (li) {
+                case "BFGS":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=0 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+                case "Conjugate Gradient":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=1 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+                case "PSG":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=2 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+                case "Brent":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=3 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+                case "Nelder Mead":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=4 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+                case "Augmented Lagrangian":
+                    WorkingCopy.SingleblendNonLinearOptimizationSolverOptions = "method=5 linDepFactorEps=1E-15 shadowPriceH=1 rounds=10 timeLimit=120";
+                    break;
+            }
+
+            return Task.CompletedTask;
+        }, DisplayWidth.TripleWidthField);
+
+        // Free-text box for the non-linear options, filled by the preset above and editable
+        // afterwards.
+        formContext.AddFieldText(BestmixApplicationSettingKey.SingleblendNonLinearOptimizationSolverOptions.TranslateToken, x => x.SingleblendNonLinearOptimizationSolverOptions, DisplayWidth.GeneralTextBox)
+            .WithIndentation(25)
+            .WithDisplayHeightInPixels(100);
+
+        formContext.Entity = WorkingCopy;
+        return formContext;
+    }
+
+    /// <summary>
+    /// Builds the large general settings form. Besides adding fields, it has side effects on
+    /// WorkingCopy: it sets the current dispatch method, loads the unit purposes and their current
+    /// units, and adds field errors for missing units or invalid purposes. It awaits two catalog
+    /// requests for units and one for cooling methods.
+    /// </summary>
+    private async Task<NorrorelFormContext<ApplicationSettings>> CreateGeneralFormContext(Expression<Func<bool>> areDetailsScreenOpen)
+    {
+        NorrorelFormContext<ApplicationSettings> formContext = new(this);
+        formContext.AddFieldText(BestmixToken.Field_ReportingDocumentsFolder, x => x.DocumentsFolder, viewOnly: true).WithIndentation(10)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ReportingDocumentsFolder, "", this));
+
+        formContext.AddFieldText(BestmixToken.Field_InsertImagesFolder, x => x.InsertImagesFolder, viewOnly: true).WithIndentation(10)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, "", this));
+        formContext.AddFieldCheckBox(BestmixToken.Field_SaveMarketCorrections, x => x.SaveMarketCorrections).WithIndentation(10).WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SaveMarketCorrections, "", this));
+        formContext.AddFieldDateTime(BestmixToken.Label_Present, x => x.TimeSinceGeneral).WithIndentation(10)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Label_Present, BestmixToken.UiLabel_DateIsOnlyCalculatedIfClickingInControlAndStartingEditing, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_YearsBack, x => x.YearsBackForGeneralUse).WithIndentation(10);
+        formContext.AddFieldTitle(BestmixToken.Field_LastSyncDate)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Field_LastSyncDate, BestmixToken.UiLabel_LastSyncDateComment, this));
+        // Reads LastSyncDate through the null-forgiving operator.
+        formContext.AddFieldDateTime(BestmixToken.Field_LastSynchronizationDate, x => x.LastSyncDate!.Value)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Field_LastSyncDate, BestmixToken.UiLabel_LastSyncDateComment, this));
+        formContext.AddFieldText(BestmixToken.Field_MaxRowTextLength, settings => settings.MaxRowTextLength, DisplayWidth.SingleNumberField);
+
+        formContext.AddFieldTitle(BestmixToken.Field_ViewSettings);
+        formContext.AddFieldLabel(BestmixToken.Field_GridLayout).WithIndentation(15);
+        formContext.AddFieldDecimal(BestmixToken.Field_DataPageSize, settings => settings.DataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_DataPageSize, BestmixToken.UiLabel_NumberOfRowsLoadedAtOnceInGridsUsingPaging, this));
+        formContext.AddFieldCheckBox(BestmixToken.Field_DataPageTemporary, settings => settings.UsePagingValueTemporary).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_DataPageTemporary, BestmixToken.UiLabel_ValueOfPageSizeTemporaryUntilTheSessionIsClosed, this));
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_VisualEntityTree, settings => settings.VisualEntityTree)
+            .WithIndentation(35);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowFullNamesInTrees, x => x.ShowFullNamesInTrees)
+            .WithIndentation(35);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowFullOrganizationNameWithCode, x => x.ShowFullOrganizationNameWithCode)
+            .WithIndentation(35);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowFullProfileNameWithCode, x => x.ShowFullProfileNameWithCode)
+            .WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Field_PropertyGridSettings);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowBestmixExtraProperties, settings => settings.ShowBestmixExtraProperties).WithIndentation(35);
+
+        // Turns "details screen open" into its negation. The expression is compiled on every
+        // evaluation, so it always reflects the state at that moment.
+        Expression<Func<bool>> areDetailsScreenClosedExpression = () => !areDetailsScreenOpen.Compile()();
+        // Read-only while the details screen is closed, so this option can only be changed while
+        // details are open.
+        formContext.AddFieldCheckBox(BestmixToken.Field_AutoCloseOldTabs_InputGridAndDetail, settings => settings.AutoCloseOldDetailTabWhenInputGridClosed)
+            .WithIndentation(35)
+            .WithDynamicIsReadonly(areDetailsScreenClosedExpression);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_AutoCloseOldTabs_InputGridWithoutDetail,
+                settings => settings.AutoCloseOldDetailTabWhenInputGridWithoutDetailClosed)
+            .WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Field_TechnicalSettings);
+
+        formContext.AddFieldText(BestmixToken.Field_DefaultDomainViewTypeName, (ApplicationSettings settings) => settings.DefaultDomainViewTypeName, DisplayWidth.GeneralTextBox)
+            .WithIndentation(35);
+
+        formContext.AddFieldText(BestmixToken.Field_SetCulture, (ApplicationSettings settings) => settings.ClientCulture, DisplayWidth.SingleNumberField)
+            .WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Label_Notifications);
+        formContext.AddFieldText(BestmixToken.Field_NotificationTask_EmailCC, r => r.Settings.NotificationTask_EmailCC.ValueText)
+            .WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_Notifications,
+                BestmixToken.UiLabel_SeperateMultipleEmailsByComma, this))
+            .WithDisplayHeightInPixels(100);
+        formContext.AddFieldText(BestmixToken.Field_NotificationTask_EmailBCC, r => r.Settings.NotificationTask_EmailBCC.ValueText)
+            .WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_Notifications,
+                BestmixToken.UiLabel_SeperateMultipleEmailsByComma, this))
+            .WithDisplayHeightInPixels(100);
+
+        // Resolves the stored dispatch method name to its entry among the available methods. This
+        // gives null when no entry matches.
+        WorkingCopy.CurrentMessageDispatchMethod = WorkingCopy.AvailableMessageDispatchMethods.FirstOrDefault(x => x.DispatchMethod == WorkingCopy.MessageDispatchMethod);
+
+        // The lookup and the details text are added only when a matching method exists, because
+        // the details field dereferences CurrentMessageDispatchMethod.
+        if (WorkingCopy.CurrentMessageDispatchMethod != null)
+        {
+            formContext.AddFieldEnumLookup<ApplicationSettings, BestmixMessageDispatchMethod>(BestmixToken.Field_MessageDispatchMethod, (ApplicationSettings settings) => settings.MessageDispatchMethodName, BestmixMessageDispatchMethod.GetAll(), li =>
+                {
+                    // Re-resolves the current method on every selection, so the details field
+                    // shows the entry for the newly chosen method. A name with no entry makes it
+                    // null.
+                    WorkingCopy.CurrentMessageDispatchMethod = WorkingCopy.AvailableMessageDispatchMethods.FirstOrDefault(x => x.DispatchMethod == li);
+
+                    return Task.CompletedTask;
+                }, DisplayWidth.TripleWidthField, false).WithIndentation(35);
+            formContext.AddFieldText(BestmixToken.Label_DispatchMethodDetails, r => r.CurrentMessageDispatchMethod!.MessageDispatchMethodDetails).WithIndentation(35)
+                .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_DispatchMethodDetails, BestmixToken.UiLabel_ValuesAreDeterminedByDispatchMethod, this))
+                .WithDisplayHeightInPixels(100);
+        }
+
+        // Loads the unit purposes and all units before the purpose grid is built. The grid shows
+        // these same Items instances, so setting CurrentUnit below is visible in the grid.
+        ListUnitPurpose.GetAllResult allResult = await ClientApplication.RequestHandlerService.CatalogData.ListUnitPurposes.GetAll;
+        IList<ListUnit> allListUnit = await ClientApplication.RequestHandlerService.CatalogData.ListUnits.GetAll;
+        WorkingCopy.AllListUnitPurposes = allResult.Items;
+
+        ListUnitPurpose? purpose = allResult.Items.FirstOrDefault(p => p.UnitPurpose == WorkingCopy.MassUnitPurpose);
+        if (purpose != null)
+        {
+            // Uses the unit whose Id equals the stored purpose value. If no unit has that Id, it
+            // falls back to the first unit of type "Mass".
+            purpose.CurrentUnit = allListUnit.FirstOrDefault(x => x.Id == WorkingCopy.MassUnitPurpose) ?? allListUnit.First(u => u.DomainSubTypeName == "Mass");
+        }
+
+        purpose = allResult.Items.FirstOrDefault(p => p.UnitPurpose == WorkingCopy.VolumeUnitPurpose);
+        if (purpose != null)
+        {
+            // Same resolution for the volume purpose, falling back to the first unit of type
+            // "Volume".
+            purpose.CurrentUnit = allListUnit.FirstOrDefault(x => x.Id == WorkingCopy.VolumeUnitPurpose) ?? allListUnit.First(u => u.DomainSubTypeName == "Volume");
+        }
+
+        // Flags the mass purpose field when the catalog has no unit of type "Mass" at all.
+        if (!IsAnyUnitOfTypeAvailable(allListUnit, "Mass"))
+        {
+            WorkingCopy.FieldErrors.AddError(nameof(WorkingCopy.MassUnitPurpose), TranslateTokenIcu.Translate(TranslateTokenIcu.Create(BestmixToken.Validation_UnitNotAvailable), Sessions.Session));
+        }
+
+        if (!IsAnyUnitOfTypeAvailable(allListUnit, "Volume"))
+        {
+            WorkingCopy.FieldErrors.AddError(nameof(WorkingCopy.VolumeUnitPurpose), TranslateTokenIcu.Translate(TranslateTokenIcu.Create(BestmixToken.Validation_UnitNotAvailable), Sessions.Session));
+        }
+
+        // The purpose error is raised only when purposes are defined but not valid. Undefined
+        // purposes give no error here.
+        if (WorkingCopy.AreUnitPurposesDefined && !WorkingCopy.AreUnitPurposesValid)
+        {
+            WorkingCopy.FieldErrors.AddError(nameof(WorkingCopy.UnitPurposeLookupNames), TranslateTokenIcu.Translate(TranslateTokenIcu.Create(BestmixToken.Validation_InvalidUnitPurposes), Sessions.Session));
+        }
+
+        // A compact grid with no paginator, filter footer, search panel or filter panel, showing
+        // every purpose at once.
+        NorrorelGridContext<ListUnitPurpose> unitPurposeGridContext = new NorrorelGridContext<ListUnitPurpose>
+        {
+            IsPaginatorVisible = false,
+            ClientFilterFooterType = NorrorelClientFilterFooterType.None,
+            IsSearchPanelVisible = false,
+            IsFilterPanelVisible = false,
+            Items = allResult.Items
+        };
+
+        unitPurposeGridContext.AddFieldEnumLookup(BestmixToken.Field_UnitPurpose, x => x.UnitPurpose, BestmixUnitPurpose.GetAll(), false);
+        // The unit lookup and its change handler read the settings from Dialog.Content rather than
+        // from WorkingCopy.
+        unitPurposeGridContext.AddFieldLookup(BestmixToken.Field_Unit, x => x.CurrentUnit!.Name, () =>
+        {
+            // Offers units of the current mass purpose's sub-type, or "Mass" when no current mass
+            // purpose is set.
+            NorrorelGridContext<ListUnit> unitLookupCtx = CreateUnitLookupCtx(allListUnit, ((ApplicationSettings)Dialog!.Content).CurrentMassUnitPurpose?.DomainSubTypeName ?? "Mass");
+
+            return Task.FromResult<NorrorelGridContext?>(unitLookupCtx);
+        }, async li =>
+        {
+            ApplicationSettings workingCopy = (ApplicationSettings)Dialog!.Content;
+
+            // After a unit is picked, the dependent values are corrected in this order: mass, then
+            // volume, then the purpose lookup names.
+            await workingCopy.CorrectValueForDependingFieldsAsync(x => x.MassUnitPurpose);
+            await workingCopy.CorrectValueForDependingFieldsAsync(x => x.VolumeUnitPurpose);
+            await workingCopy.CorrectValueForDependingFieldsAsync(x => x.UnitPurposeLookupNames);
+        }, false).With(x => x.ColumnWidthType = NorrorelGridColumnWidthType.SizeToHeaderText);
+        unitPurposeGridContext.SetFilterLayout(new[] { 33.3, 33.3 });
+        formContext.AddFieldGrid(unitPurposeGridContext, BestmixToken.Field_Units, false).WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Field_DevelopmentSettings);
+        formContext.AddFieldCheckBox(BestmixToken.Field_DeveloperWarnings, settings => settings.ShowDeveloperWarnings).WithIndentation(35);
+        formContext.AddFieldCheckBox(BestmixToken.Field_DevelopmentModus, settings => settings.DevelopmentModus).WithIndentation(35);
+        formContext.AddFieldText(BestmixToken.Field_MissingTranslationColor, settings => settings.MissingTranslationColor, DisplayWidth.SingleNumberField).WithIndentation(35);
+        formContext.AddFieldText(BestmixToken.Field_AssortmentCreationTimeout, settings => settings.AssortmentCreationTimeoutInSeconds, DisplayWidth.SingleNumberField).WithIndentation(35);
+
+        // Picking a compute solver replaces the option string with its preset. The default branch
+        // clears the string, unlike the single-blend lookups, which leave it untouched.
+        formContext.AddFieldEnumLookup(BestmixToken.Field_ComputeSolverName, x => x.ComputeSolverName, BestmixComputeSolver.GetAll(), li =>
+        {
+            switch (li) {
+                case "Shadow price":
+                    // Only "Shadow price" uses mode=s and winitial=1; every other preset uses
+                    // mode=o.
+                    WorkingCopy.OptimizationSolverOptions = "alg=z mode=s adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 bmpfactor=2000 winitial=1 verbose=1 time=900";
+                    break;
+                case "Optimized shadow price":
+                    WorkingCopy.OptimizationSolverOptions = "alg=z mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1 time=900";
+                    break;
+                case "Shadow price tree search":
+                    WorkingCopy.OptimizationSolverOptions = "alg=y mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 verbose=1 time=900";
+                    break;
+                case "Local optimum search":
+                    WorkingCopy.OptimizationSolverOptions = "alg=l mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                    break;
+                case "Optimized local optimum search":
+                    WorkingCopy.OptimizationSolverOptions = "alg=l mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1 time=900";
+                    break;
+                case "Local optimum tree search":
+                    WorkingCopy.OptimizationSolverOptions = "alg=l mode=o adds=r tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=200 verbose=1 time=900";
+                    break;
+                case "Grass roots":
+                    WorkingCopy.OptimizationSolverOptions = "alg=m mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                    break;
+                case "Optimized tabu search":
+                    WorkingCopy.OptimizationSolverOptions = "alg=o mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1 time=900";
+                    break;
+                case "Active set":
+                    WorkingCopy.OptimizationSolverOptions = "alg=a mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                    break;
+                default:
+                    WorkingCopy.OptimizationSolverOptions = "";
+
+                    break;
+            }
+
+            return Task.CompletedTask;
+        }, DisplayWidth.TripleWidthField, false).WithIndentation(35);
+        formContext.AddFieldText(BestmixToken.Field_ComputeSolverOptions, x => x.OptimizationSolverOptions, DisplayWidth.GeneralTextBox).WithIndentation(35)
+            .WithDisplayHeightInPixels(100);
+        formContext.AddFieldTitle(BestmixToken.Label_Options).WithIndentation(35);
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowOptionsInsteadOfComputeSolver, settings => settings.ShowOptionsInsteadOfComputeSolver).WithIndentation(50);
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowRunOptimizerCalculationWithTimestamp, settings => settings.ShowRunOptimizerCalculationWithTimestamp).WithIndentation(50);
+
+        // The setup optimizer offers the same solver list as the compute solver and writes its
+        // preset into a separate options string. An unknown name also clears the string.
+        formContext.AddFieldEnumLookup(BestmixToken.Field_SetupOptimizerName, x => x.SetupOptimizerName, BestmixComputeSolver.GetAll(), li =>
+                 {
+                     switch (li) {
+                         case "Shadow price":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=z mode=s adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 bmpfactor=2000 winitial=1 verbose=1 time=900";
+                             break;
+                         case "Optimized shadow price":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=z mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1";
+                             break;
+                         case "Shadow price tree search":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=y mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 verbose=1 time=900";
+                             break;
+                         case "Local optimum search":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=l mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                             break;
+                         case "Optimized local optimum search":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=l mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1 time=900";
+                             break;
+                         case "Local optimum tree search":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=l mode=o adds=r tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=200 verbose=1 time=900";
+                             break;
+                         case "Grass roots":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=m mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                             break;
+                         case "Optimized tabu search":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=o mode=o tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 hstruct=5 bmpfactor=0 verbose=1 time=900";
+                             break;
+                         case "Active set":
+                             WorkingCopy.SetupOptimizationSolverOptions = "alg=a mode=o adds=l tol=1e-10 prjitermax=300 otoler=1e-12 otpoint=2e5 otprice=-1 bmpfactor=2000 verbose=1 time=900";
+                             break;
+                         default:
+                             WorkingCopy.SetupOptimizationSolverOptions = "";
+                             break;
+                     }
+
+                     return Task.CompletedTask;
+                 }, DisplayWidth.TripleWidthField, false)
+            .WithIndentation(35);
+        formContext.AddFieldText(BestmixToken.Field_SetupOptimizerOptions, x => x.SetupOptimizationSolverOptions, DisplayWidth.GeneralTextBox).WithIndentation(35)
+            .WithDisplayHeightInPixels(100);
+        formContext.AddFieldTitle(BestmixToken.Label_Options).WithIndentation(35);
+        formContext.AddFieldCheckBox(BestmixToken.Field_ShowOptionsInsteadOfSetupOptimizer, settings => settings.ShowOptionsInsteadOfSetupOptimizer).WithIndentation(50);
+
+        formContext.AddFieldText(BestmixToken.Field_AssortmentPropertiesCacheTime, (ApplicationSettings settings) => settings.AssortmentPropertiesCacheTimeInSeconds, DisplayWidth.SingleNumberField);
+        formContext.AddFieldText(BestmixToken.Field_AssortmentCamembert, (ApplicationSettings settings) => settings.AssortmentCamembert, DisplayWidth.SingleNumberField);
+
+        formContext.AddFieldTitle(BestmixToken.Field_NutritionSettings);
+        formContext.AddFieldDecimal(BestmixToken.Field_NutritionDataPageSize, settings => settings.NutritionDataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_NutritionDataPageSize, BestmixToken.UiLabel_NumberOfNutritionsLoadedAtOnceInGridsUsingPaging, this));
+        formContext.AddFieldCheckBox(BestmixToken.Field_NutritionDataPageTemporary, settings => settings.UseNutritionPagingValueTemporary).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_NutritionDataPageTemporary, BestmixToken.UiLabel_ValueOfNutritionPageSizeTemporaryUntilTheSessionIsClosed, this));
+        formContext.AddFieldText(BestmixToken.Field_MaxNutritionRowTextLength, settings => settings.MaxNutritionRowTextLength, DisplayWidth.SingleNumberField).WithIndentation(35);
+        formContext.AddFieldEnumLookup(BestmixToken.Field_NutritionDefaultCalculationMethodName, x => x.NutritionDefaultCalculationMethodName,
+            ListNutritionCalculationMethod.GetAll(), DisplayWidth.GeneralTextBox).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_NutritionDefaultCalculationMethodName, BestmixToken.UiLabel_NutritionDefaultCalculationMethodComment, this));
+        formContext.AddFieldEnumLookup(BestmixToken.Field_DigestibilityDefaultCalculationMethodName, x => x.DigestibilityDefaultCalculationMethodName,
+            ListNutritionCalculationMethod.GetAll(), DisplayWidth.GeneralTextBox).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_DigestibilityDefaultCalculationMethodName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MaxNutritionDecimals, settings => settings.MaxNutritionDecimals, DisplayWidth.SingleNumberField).WithIndentation(35);
+
+        formContext.AddFieldLabel(BestmixToken.Label_Data).WithIndentation(15);
+
+        formContext.AddFieldText(BestmixToken.Field_MailDispatchEnvironment, x => x.MailDispatchEnvironment, DisplayWidth.SingleNumberField).WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Int_InputClassifications);
+        formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, string.Empty, "UiLabel_ClassificationKindsChangingComment", this));
+
+        formContext.AddFieldTitle(BestmixToken.Field_TechnicalSettings);
+        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMaxAmountCalculation, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMinAmountCalculation, settings => settings.AdditiveDetailsMinAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMinAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMinAmountCalculation, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmount, settings => settings.IterationCountForAdditiveIndicationAmount, DisplayWidth.SingleNumberField).WithIndentation(20)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
+                BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
+
+        formContext.AddFieldLabel(BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend).WithIndentation(15);
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountBegin, settings => settings.IterationCountForAdditiveIndicationAmountBegin, DisplayWidth.SingleNumberField).WithIndentation(40)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
+                BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountMiddle, settings => settings.IterationCountForAdditiveIndicationAmountMiddle, DisplayWidth.SingleNumberField).WithIndentation(40)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
+                BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountEnd, settings => settings.IterationCountForAdditiveIndicationAmountEnd, DisplayWidth.SingleNumberField).WithIndentation(40)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
+                BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_RefreshConstituentImportDetailAfterExceptionHandling, settings => settings.RefreshConstituentImportDetailAfterExceptionHandling)
+            .WithIndentation(20);
+
+        formContext.AddFieldText(BestmixToken.Field_ValidStageCodes, settings => settings.ValidStageCodes, DisplayWidth.SingleNumberField).WithIndentation(35);
+
+        formContext.AddFieldTitle(BestmixToken.Label_Architecture);
+        formContext.AddFieldCheckBox(BestmixToken.Field_UseNewDomainService, settings => settings.UseNewDomainService).WithIndentation(20);
+
+        formContext.AddFieldTitle(BestmixToken.Field_ClassicFormulationTypeSolver);
+        formContext.AddFieldCheckBox(BestmixToken.Field_EnableClassicFormulationTypeSolverSupport, settings => settings.EnableClassicFormulationTypeSolverSupport).WithIndentation(20);
+
+        formContext.AddFieldTitle(BestmixToken.Field_ContentOfLetterTypes);
+        formContext.AddFieldText(BestmixToken.Label_LetterType_FirstOptimizationAssortment, (ApplicationSettings settings) => settings.TitleLetterType_FirstOptimizationAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+        formContext.AddFieldText(BestmixToken.Label_LetterType_CalculateAssortment, (ApplicationSettings settings) => settings.TitleLetterType_CalculateAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+        formContext.AddFieldText(BestmixToken.Label_LetterType_DefineAssortment, (ApplicationSettings settings) => settings.TitleLetterType_DefineAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+
+        formContext.AddFieldTitle(BestmixToken.Label_AdditionalCosts);
+        formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_EnergyCosts, (ApplicationSettings settings) => settings.AdditionalCosts_EnergyCosts, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
+        formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_BuildingCosts, (ApplicationSettings settings) => settings.AdditionalCosts_BuildingCosts, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
+        formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_MaterialCosts, (ApplicationSettings settings) => settings.AdditionalCosts_MaterialCosts, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
+        formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_HygieneCosts, (ApplicationSettings settings) => settings.AdditionalCosts_HygieneCosts, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
+        formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_Eal, (ApplicationSettings settings) => settings.AdditionalCosts_Eal, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
+
+        formContext.AddFieldTitle(BestmixToken.Int_OnlineOrderDefaults);
+        formContext.AddFieldCheckBox(BestmixToken.Field_IsOnlinealculationDefault, settings => settings.IsOnlineCalculationDefault).WithIndentation(20);
+
+        List<ListCoolingMethod> coolMetRrow = await ClientApplication.RequestHandlerService.CatalogData.ListCoolingMethods.GetAll;
+
+        // The info text lists every cooling method as "code: name", joined by commas and prefixed
+        // with the translated DefineValue label. For example, two methods A and B give "<label>:
+        // A: Name1, B: Name2".
+        formContext.AddFieldText(BestmixToken.Field_CoolingMethodCode, settings => settings.CoolingMethodCode, DisplayWidth.TripleWidthField).WithDisplayHeightInPixels(60).WithIndentation(15)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_CoolingMethodCode,
+                string.Join(", ", coolMetRrow.Select(c => $"{c.CoolingMethodCode}: {c.Name}")).With(c => $"{TranslateToken.Create(BestmixToken.Comment_DefineValue).Translate()}: {c}"), this));
+
+        formContext.AddFieldText(BestmixToken.Field_SegreationCode, settings => settings.SegregationCode, DisplayWidth.TripleWidthField).WithDisplayHeightInPixels(60).WithIndentation(15)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SegreationCode,
+                BestmixToken.UiLabel_SegreationCodeTokenComment, this));
+
+        formContext.AddFieldText(BestmixToken.Field_GrinderName, settings => settings.Grinder, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_SluiceName, settings => settings.Sluice, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SluiceName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerName, settings => settings.Pelletizer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixturePumpName, settings => settings.MixturePump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixturePumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerName, settings => settings.Mixer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_GrinderExcelName, settings => settings.GrinderExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderExcelName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerExcelName, settings => settings.PelletizerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerExcelName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PmaxPumpName, settings => settings.PmaxPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PmaxPumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerPumpName, settings => settings.MixerPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerPumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, "", this));
+
+        formContext.AddFieldTitle(BestmixToken.Int_ScreenInput);
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, "", this));
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ScreenInput_EnableTopScreens, settings => settings.ScreenInputEnableTopScreens).WithIndentation(35);
+
+        formContext.AddFieldDecimal(BestmixToken.UiLabel_PageVisibilityDelta, a => a.PageVisibilityDelta).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.Field_BestmixMobileViewEnabled, settings => settings.BestmixMobileViewEnabled).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.Field_BestmixWebEnabled, settings => settings.BestmixWebEnabled).WithIndentation(20);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_OrderDeliverReportSerialDevicePrint, settings => settings.OrderDeliverReportSerialDevicePrint).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.Field_OrderDeliverReportEmail, settings => settings.OrderDeliverReportEmail).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.Field_OrderDeliverReportPrintPreview, settings => settings.OrderDeliverReportPrintPreview).WithIndentation(20);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_Apple_Test_SkipIOS, settings => settings.Apple_Test_SkipIOS).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.Field_Apple_Test_SkipMacOS, settings => settings.Apple_Test_SkipMacOS).WithIndentation(20);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_DisableAutoMergeRemainingContent, settings => settings.DisableAutoMergeRemainingContent).WithIndentation(20);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ValidateBlendOptimizationRecipeOnUniqueId, settings => settings.ValidateBlendOptimizationRecipeOnUniqueId).WithIndentation(20);
+        formContext.AddFieldText(BestmixToken.Field_MonitorNorrorelMinIntervalTimeInMinutes, settings => settings.MonitorNorrorelMinIntervalTimeInMinutes.ToString(), DisplayWidth.TripleWidthField);
+        formContext.AddFieldCheckBox(BestmixToken.Field_MonitorNorrorelEnabled, settings => settings.MonitorNorrorelEnabled).WithIndentation(20);
+        formContext.AddFieldCheckBox(BestmixToken.UiLabel_MustBeUserOptionally, settings => settings.RequestMustBeUserOptionally).WithIndentation(20);
+
+        formContext.AddFieldText(BestmixToken.Field_IntermediatesInputDefaultVerstuwing, settings => settings.IntermediatesInputFeeders_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(20)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_IntermediatesInputDefaultVerstuwing, "", this));
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_AddIntermediatesToCaliDependency, settings => settings.AddIntermediatesToCaliDependency).WithIndentation(20);
+
+        formContext.AddFieldLabel(BestmixToken.Field_IntermediatesInputPelletizerScreens).WithIndentation(20);
+        formContext.AddFieldText(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputIntermediatesInput_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_ReportFtrFormulaAlsoProductionFtr, settings => settings.ReportFtrFormulaAlsoProductionFtr).WithIndentation(20);
+        formContext.AddFieldDecimal(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr).WithIndentation(20);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_EnableComputeSolverActions, settings => settings.OptimizationSolverActionsEnabled)
+            .WithIndentation(20)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand
+                (NorrorelImage.General, BestmixToken.Field_EnableComputeSolverActions, BestmixToken.UiLabel_EnabledInRecipeSupportTools, this));
+
+        formContext.AddFieldTitle(BestmixToken.Field_EnableSupportTools);
+        formContext.AddFieldCheckBox(BestmixToken.Field_BlendIngredientInformation_Visibility, settings => settings.EnableIngredientSupportTools).WithIndentation(35);
+        formContext.AddFieldCheckBox(BestmixToken.Field_EnableRecipeSupportTools, settings => settings.EnableRecipeSupportTools).WithIndentation(35);
+
+        // The information text is three translated lines separated by CR/LF.
+        formContext.AddFieldText(BestmixToken.Field_UnboundPropertyMargin, settings => settings.UnboundPropertyMargin, DisplayWidth.GeneralTextBox)
+            .WithIndentation(15)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
+            (NorrorelImage.General, BestmixToken.Field_NutritionMarginDiameter,
+                $"{BestmixToken.UiLabel_DefineValWithDelta1}\r\n{BestmixToken.UiLabel_DefineValWithDelta2}\r\n{BestmixToken.UiLabel_DefineValWithDelta3}", this))
+            .WithDisplayHeightInPixels(110);
+
+        formContext.AddFieldTitle(BestmixToken.Int_BlendScreenCreation);
+        formContext.AddFieldText(BestmixToken.Field_UnconstraintedMarginForBlendScreenCreation, x => x.MarginForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarginForBlendScreenCreation, BestmixToken.UiLabel_MarginForBlendScreenCreationComment, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation, x => x.MaxNrOfOptimizationsForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation,
+                BestmixToken.UiLabel_MaxNumberOfOptimizationsForBlendScreenCreationComment, this));
+
+        formContext.AddFieldTitle(BestmixToken.Int_MenuVisibility);
+        formContext.AddFieldCheckBox(BestmixToken.Field_AdvisHistoryVisible, settings => settings.AdvisHistoryVisible).WithIndentation(25)
+            .WithInformationTokenDialogCommand
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_AdvisHistoryVisible, BestmixToken.UiLabel_NeedCompanyRangeManagement, this));
+
+        formContext.Entity = WorkingCopy;
+        return formContext;
+    }
+
+    /// <summary>
+    /// Builds the base-unit block. The gram, kilo and inverse-kilo lookups appear only when the
+    /// catalog and the working copy hold the units each one needs.
+    /// </summary>
+    public async Task<NorrorelFormContext<ApplicationSettings>> CreateBaseUnitsFormContext()
+    {
+        NorrorelFormContext<ApplicationSettings> formContext = new(this);
+
+        formContext.AddFieldTitle(BestmixToken.Field_BaseUnits);
+
+        formContext.AddFieldCheckBox(BestmixToken.Field_PreferBaseUnitForGramKilo, settings => settings.PreferBaseUnitForGramKilo).WithIndentation(35);
+
+        List<ListUnit> listUnits = await ClientApplication.RequestHandlerService.CatalogData.ListUnits.GetAll;
+        // A base unit is found by its factor with no cubic or inverse cubic power: gram has factor
+        // 1 and kilo has factor 1000. FirstOrDefault means the first match wins, and the result is
+        // null when none matches.
+        ListUnit? baseUnitGram = listUnits.FirstOrDefault(u => u.BaseFactor == 1 && u.CubicPower == 0 && u.InverseCubicPower == 0);
+        ListUnit? baseUnitKilo = listUnits.FirstOrDefault(u => u.BaseFactor == 1000 && u.CubicPower == 0 && u.InverseCubicPower == 0);
+
+        // The mass-form gram lookup is used only when both base units exist and UnitGram is not a
+        // volume unit. The volume case is handled by the next block.
+        if (baseUnitGram != null && baseUnitKilo != null && WorkingCopy.UnitGram != null && WorkingCopy.UnitKilo != null && WorkingCopy.UnitGram.DomainSubTypeName != "Volume")
+        {
+            // The lookup offers units of type "Mass" plus, through OR filters, the gram and kilo
+            // base units, marked with HasBaseFactor false.
+            formContext.AddFieldLookup(BestmixToken.Field_UnitGram, settings => settings.UnitGram!.Name, () =>
+            {
+                NorrorelGridContext<ListUnit> unitLookupCtx = CreateUnitLookupCtx(listUnits, "Mass");
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitGram.Id)!.With(u => u.HasBaseFactor = false));
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitKilo.Id)!.With(u => u.HasBaseFactor = false));
+
+                return Task.FromResult<NorrorelGridContext?>(unitLookupCtx);
+            }, e =>
+            {
+                // After a pick, raises a change notification for PreferBaseUnitForGramKilo so
+                // anything bound to it is refreshed.
+                WorkingCopy.NotifyPropertyChanged(r => r.PreferBaseUnitForGramKilo);
+                return Task.CompletedTask;
+            }, viewOnly: true, asEntityRequest: false)
+                .WithIndentation(25)
+                .WithAdditionalGridLink(canEdit: false)
+                .WithEntityRequestOptions<ListUnit>(EntityRequestOptions.DefaultShowMultipleLinkedEntitiesDialog!
+                    .With(Options.NavigateOptions!.With(_ => true).WithResetGridFilter(false).WithNavigateAlways()));
+        }
+
+        // When UnitGram is a volume unit, the gram lookup offers volume units instead. Its label
+        // fills "{0}" with the translated sub-type name.
+        if (baseUnitGram != null && WorkingCopy.UnitGram != null && WorkingCopy.UnitGram.DomainSubTypeName == "Volume")
+        {
+            formContext.AddFieldLookup(BestmixToken.LabelWithParameter_AsUnit, settings => settings.UnitGram!.Name, () =>
+            {
+                NorrorelGridContext<ListUnit> unitLookupCtx = CreateUnitLookupCtx(listUnits, "Volume");
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitGram.Id)!.With(u => u.HasBaseFactor = false));
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitKilo!.Id)!.With(u => u.HasBaseFactor = false));
+                return Task.FromResult<NorrorelGridContext?>(unitLookupCtx);
+            }, e =>
+            {
+                WorkingCopy.NotifyPropertyChanged(r => r.PreferBaseUnitForGramKilo);
+
+                return Task.CompletedTask;
+            }, viewOnly: true, containerText: "Gram", labelText: TranslateToken.CreateDynamic(BestmixToken.LabelWithParameter_AsUnit).Translate().Replace("{0}", TranslateToken.CreateIcuByClient(() => WorkingCopy.UnitGram.DomainSubTypeName).Translate()), asEntityRequest: false)
+                .WithIndentation(25)
+                .WithAdditionalGridLink(canEdit: false)
+                .WithEntityRequestOptions<ListUnit>(EntityRequestOptions.DefaultShowMultipleLinkedEntitiesDialog!
+                    .With(Options.NavigateOptions!.With(_ => true).WithResetGridFilter(false).WithNavigateAlways()));
+        }
+
+        if (baseUnitKilo != null)
+        {
+            formContext.AddFieldLookup(BestmixToken.Field_UnitKilo, settings => settings.UnitKilo!.Name, () =>
+            {
+                NorrorelGridContext<ListUnit> unitLookupCtx = CreateUnitLookupCtx(listUnits, "Mass");
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitGram.Id)!.With(u => u.HasBaseFactor = false));
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitKilo.Id)!.With(u => u.HasBaseFactor = false));
+
+                return Task.FromResult<NorrorelGridContext?>(unitLookupCtx);
+            }, e =>
+            {
+                WorkingCopy.NotifyPropertyChanged(r => r.PreferBaseUnitForGramKilo);
+                // Changing the kilo unit also corrects the fields that depend on IsInverse, which
+                // decides whether the inverse-kilo lookup below applies.
+                WorkingCopy.UnitKilo!.CorrectValueForDependingFields(r => r.IsInverse);
+
+                return Task.CompletedTask;
+            }, viewOnly: true, asEntityRequest: false)
+                .WithIndentation(25)
+                .WithAdditionalGridLink(canEdit: false)
+                .WithEntityRequestOptions<ListUnit>(EntityRequestOptions.DefaultShowMultipleLinkedEntitiesDialog!
+                    .With(Options.NavigateOptions!.With(_ => true).WithResetGridFilter(false).WithNavigateAlways()));
+        }
+
+        // The inverse-kilo lookup is shown only when the chosen kilo unit is inverse.
+        if (baseUnitKilo != null && WorkingCopy.UnitKilo is { IsInverse: true })
+        {
+            formContext.AddFieldLookup(BestmixToken.Field_InverseUnitKilo, settings => settings.InverseUnitKilo!.Name, () =>
+            {
+                NorrorelGridContext<ListUnit> unitLookupCtx = CreateUnitLookupCtx(listUnits, "Mass");
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitGram.Id)!.With(u => u.HasBaseFactor = false));
+                ((NorrorelFilter<ListUnit>)unitLookupCtx.FixedFilter).AddOrFilter(unitLookupCtx.Items.FirstOrDefault(l => l.Id == baseUnitKilo.Id)!.With(u => u.HasBaseFactor = false));
+
+                return Task.FromResult<NorrorelGridContext?>(unitLookupCtx);
+            }, e =>
+            {
+                WorkingCopy.NotifyPropertyChanged(r => r.PreferBaseUnitForGramKilo);
+
+                return Task.CompletedTask;
+            }, viewOnly: true, remainingRightField: false, asEntityRequest: false)
+                .WithIndentation(25)
+                .WithAdditionalGridLink(canEdit: false)
+                .WithEntityRequestOptions<ListUnit>(EntityRequestOptions.DefaultShowMultipleLinkedEntitiesDialog!
+                    .With(Options.NavigateOptions!.With(_ => true).WithResetGridFilter(false).WithNavigateAlways()));
+        }
+
+        // Depends on the catalog's kilo base unit being inverse, not on WorkingCopy.UnitKilo.
+        if (baseUnitKilo is { IsInverse: true })
+        {
+            formContext.AddFieldText(BestmixToken.LabelWithParameter_AsUnit, settings => settings.UnitKilo!.Name, viewOnly: true, containerText: "Kilo").WithIndentation(25);
+        }
+
+        formContext.Entity = WorkingCopy;
+
+        return formContext;
+    }
+
+    /// <summary>
+    /// True when at least one unit carries the given sub-type name. The comparison is exact and
+    /// case-sensitive.
+    /// </summary>
+    private bool IsAnyUnitOfTypeAvailable(IList<ListUnit> allUnits, string unitTypeName)
+    {
+        return allUnits.Any(u => u.DomainSubTypeName == unitTypeName);
+    }
+
+    /// <summary>
+    /// Creates a lookup grid over all units, fixed-filtered to the given sub-type with
+    /// HasBaseFactor true. The same filter instance is stored as FixedFilter, so callers can add OR
+    /// conditions to it.
+    /// </summary>
+    private NorrorelGridContext<ListUnit> CreateUnitLookupCtx(IList<ListUnit> allUnits, string unitTypeName)
+    {
+        NorrorelFilter<ListUnit> fixedFilter = new(x => x.DomainSubTypeName, unitTypeName, x => x.HasBaseFactor, true);
+
+        NorrorelObservableFilteredCollection<ListUnit> obsVoltAdjUpFil = new(fixedFilter, allUnits);
+        NorrorelGridContext<ListUnit> unitLookupCtx =
+            GridContextBuilder.CreateLookupEditContext(obsVoltAdjUpFil);
+        unitLookupCtx.FixedFilter = fixedFilter;
+
+        return unitLookupCtx;
+    }
+
+    public NorrorelGridContext<CodeSettingsValue> CreateCodeSettingsGridContext() {
+        // The rows must exist before the grid is built, because DynamicItems reads the same list.
+        InitializeCodeSettingsGridContextRows();
+
+        var gridCtx = new NorrorelGridContext<CodeSettingsValue>();
+
+        gridCtx.AddFieldText(BestmixToken.Field_Item, x => x.DomainTypeTranslation, isReadonly: false);
+        gridCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.CreationType, CodeCreationType.GetAll(), CodeSettingsCreationTypeChanged, isReadonly: false);
+        gridCtx.AddFieldText(BestmixToken.Field_URL, x => x.Url, true)
+            .WithDynamicIsReadonly<CodeSettingsValue>(x => x.AreApiDetailsNotRequired)
+            .WithDecorator<CodeSettingsValue>(cell => {
+                if (!cell.CurrentRow.AreApiDetailsRequired)
+                    return null;
+                return CommonGridCellDecorators.InputResultValueRequired(cell);
+            }, x => x.Url);
+        gridCtx.AddFieldText(BestmixToken.Field_FlowCode, x => x.FlowCode, true)
+            .WithDynamicIsReadonly<CodeSettingsValue>(x => x.AreApiDetailsNotRequired)
+            .WithDecorator<CodeSettingsValue>(cell => {
+                if (!cell.CurrentRow.AreApiDetailsRequired)
+                    return null;
+                return CommonGridCellDecorators.InputResultValueRequired(cell);
+            }, x => x.Url);
+        // The ApiKey column exists only for admins. The clearing and validation below follow the
+        // same condition.
+        if(HasAdminPermissions)
+            gridCtx.AddFieldText(BestmixToken.Field_ApiKey, x => x.ApiKey, true)
+                .WithDynamicIsReadonly<CodeSettingsValue>(x => x.AreApiDetailsNotRequired)
+                .WithDecorator<CodeSettingsValue>(cell => {
+                    if (!cell.CurrentRow.AreApiDetailsRequired)
+                        return null;
+                    return CommonGridCellDecorators.InputResultValueRequired(cell);
+                }, x => x.Url);
+
+        gridCtx.DynamicItems = () => WorkingCopy.CodeSettingsDetails.SettingValues;
+        gridCtx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditAppSettings_CodeSettings_GridLayout);
+
+        return gridCtx;
+    }
+
+    /// <summary>
+    /// Adds a row with Manual creation for every supporting record type that has none yet. Existing
+    /// rows are kept, and repeated calls add no duplicates.
+    /// </summary>
+    private void InitializeCodeSettingsGridContextRows() {
+        foreach (var domainType in NorrorelDomainType.GetAll().Where(x => x.DomainObjectType.Is<ISupportsAutogeneratedCode>())) {
+            if (WorkingCopy.CodeSettingsDetails.SettingValues.FirstOrDefault(x => x.DomainTypeName == domainType.Name) == null) {
+                var setting = new CodeSettingsValue() {
+                    DomainTypeName = domainType.Name,
+                    CreationTypeName = CodeCreationType.Manual.Name
+                };
+                WorkingCopy.CodeSettingsDetails.SettingValues.Add(setting);
+            }
+        }
+    }
+
+    /// <summary>
+    /// When the new creation type needs no API details, clears Url and FlowCode, and ApiKey too for
+    /// admins, so no stale values stay on the row.
+    /// </summary>
+    private Task CodeSettingsCreationTypeChanged(CodeSettingsValue settingsValue, CodeCreationType creationType) {
+        if (settingsValue.AreApiDetailsNotRequired) {
+            settingsValue.Url = null;
+            settingsValue.FlowCode = null;
+            if (HasAdminPermissions)
+                settingsValue.ApiKey = null;
+        }
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Valid when every row that needs API details has a non-blank Url and FlowCode, plus a
+    /// non-blank ApiKey when the user is an admin. Rows that need no API details are never checked.
+    /// </summary>
+    private bool IsValidCodeSettingsGridContext => !WorkingCopy.CodeSettingsDetails.SettingValues.Where(x => x.AreApiDetailsRequired).Any(x => string.IsNullOrWhiteSpace(x.Url) || string.IsNullOrWhiteSpace(x.FlowCode) || (HasAdminPermissions && string.IsNullOrWhiteSpace(x.ApiKey)));
+}

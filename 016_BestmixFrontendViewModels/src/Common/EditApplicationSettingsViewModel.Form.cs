@@ -1,0 +1,236 @@
+using System.Linq.Expressions;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Backend.Dtos;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using Norrorel.Framework.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
+
+namespace Bestmix.Frontend.ViewModels.Common;
+
+public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
+{
+    /// <summary>
+    /// Builds the main optimisation settings form; the order of the Add calls below is the order
+    /// the fields appear. The form is bound to WorkingCopy only at the end, after every field is
+    /// registered.
+    /// </summary>
+    public async Task<NorrorelFormContext<ApplicationSettings>> GetFormContext()
+    {
+        var formContext = new NorrorelFormContext<ApplicationSettings>();
+
+        // Loaded once and shared by the reference nutrient lookup and the dry-matter-on-report
+        // lookup, so both list the same non-deleted nutrients.
+        var listObjects = await ApiClient.GetListObjects<ListNutrient>( showDeleted: false);
+        var nutrientLookupEditContext = GridContextBuilder.CreateLookupEditContext(
+            listObjects: listObjects,
+            entity2Ids: null,
+            invalidateItems: null,
+            filter: null);
+
+            formContext.AddFieldLookupedit(
+                    BestmixToken.Field_ApplicationSetting_ProcisionReferenceNutrient,
+                    entity => entity.ProcisionReferenceNutrient,
+                    nutrientLookupEditContext,
+                    DisplayWidth.Px300,
+                    async (ListNutrient x) =>
+                    {
+                        // The callback gets null when the lookup is cleared, so the foreign key is
+                        // reset to null rather than left at the previous nutrient.
+                        WorkingCopy.ProcisionReferenceNutrientId = x?.Id;
+                        await Task.FromResult(true);
+                    })
+                .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
+                    .CreateDialogCommand(
+                        image: BestmixImage.Procision,
+                        titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
+                            .Field_ApplicationSetting_ProcisionReferenceNutrient),
+                        infoToken: BestmixToken.Field_ApplicationSetting_ProcisionReferenceNutrientInfo,
+                        viewModel: this));
+
+        // Null when there is no unit system or composition unit; the minimum lot weight field then
+        // gets an empty postfix instead of a unit label.
+        var method = Wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription;
+
+        var procisionMinWeightLotTakenField = formContext
+            .AddFieldNumeric(
+                BestmixToken.Field_ApplicationSetting_ProcisionMinWeightLotTaken,
+                entity => entity.ProcisionMinWeightLotVisualValue, DisplayWidth.Px150,
+                async (double? x) =>
+                {
+                    WorkingCopy.ProcisionMinWeightLotVisualValue = x;
+                    await Task.FromResult(true);
+                })
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
+                .CreateDialogCommand(
+                    image: BestmixImage.Procision,
+                    titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
+                        .Field_ApplicationSetting_ProcisionMinWeightLotTaken),
+                    infoToken: BestmixToken.Field_ApplicationSetting_ProcisionMinWeightLotTakenInfo,
+                    viewModel: this));
+
+        // The postfix shows the composition unit next to the value, so the number is read in that
+        // unit.
+        procisionMinWeightLotTakenField.PostfixToken = NorrorelTranslateToken.FromText(method);
+        procisionMinWeightLotTakenField.NumberOfDecimals = 2;
+
+        var procisionToleranceOnTotalField = formContext
+            .AddFieldNumeric(
+                BestmixToken.Field_ToleranceOnTotalQuantity,
+                entity => entity.ProcisionToleranceOnTotalVisual,
+                DisplayWidth.Px150,
+                async (double? x) =>
+                {
+                    WorkingCopy.ProcisionToleranceOnTotalVisual = x;
+                    await Task.FromResult(true);
+                })
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
+                .CreateDialogCommand(
+                    image: BestmixImage.Procision,
+                    titleToken: BestmixToken.Field_ApplicationSetting_TolerancePercentageOnTotalQuantity,
+                    infoToken: BestmixToken.Field_ApplicationSetting_ThisPercentageIsUsedInOptimizationToAllowTheRealAllocatedQuantityToDeviateFromThePoQuantity,
+                    viewModel: this));
+
+        // The tolerance is entered as a percentage; the "%" postfix is plain text and is not
+        // translated.
+        procisionToleranceOnTotalField.PostfixToken = NorrorelTranslateToken.FromText("%");
+        procisionToleranceOnTotalField.NumberOfDecimals = 2;
+
+        formContext.AddFieldCheckBox(
+            token: BestmixToken.Field_ApplicationSetting_ProcisionReportUnavailableMaterials,
+            expression: x => x.ProcisionReportUnavailableMaterials);
+
+        // Only the Id is written back in the callback; the navigation property on WorkingCopy is
+        // left as it was.
+        formContext.AddFieldForeignKeyLookup(
+            null,
+            this,
+            BestmixApplicationSettingKey.DratavikDryMatterToBePrintedOnReport.TranslateToken,
+            x => x.ProcisionDryMatterToBePrintedOnReport,
+            listObjects,
+            changedCallback: nutrient => { WorkingCopy.ProcisionDryMatterToBePrintedOnReportId = nutrient?.Id; return Task.CompletedTask; });
+
+        formContext.AddFieldEnumLookup(
+            token: BestmixApplicationSettingKey.MinimalStatusForApproval.TranslateToken,
+            expression: x => x.MinimalStatusForApprovalName,
+            collection: BestmixFormulaOptimizationStatus.GetAllForMinimalApproval(),
+            changedCallback: arg => { WorkingCopy.MinimalStatusForApprovalName = arg; return Task.CompletedTask; });
+
+        // Seeds the visibility flag from the stored value before the form is shown, so the
+        // dependent checkbox is visible from the start when validity dates are already selected.
+        ProcisionUseValidityDates = WorkingCopy.DefaultProductVersionForProductionOrderName ==
+                                    BestmixDefaultProductVersion.UseValidityDates.Name;
+
+        formContext.AddFieldEnumLookup(
+                token: BestmixApplicationSettingKey.DefaultProductVersionForProductionOrder.TranslateToken,
+                expression: x => x.DefaultProductVersionForProductionOrderName,
+                collection: NorrorelEnum.GetAll<BestmixDefaultProductVersion>(),
+                changedCallback: arg =>
+                {
+                    WorkingCopy.DefaultProductVersionForProductionOrderName = arg;
+                    // Keeps the flag in step with the lookup so the indented checkbox below shows
+                    // or hides as the user changes the product version.
+                    ProcisionUseValidityDates = arg == BestmixDefaultProductVersion.UseValidityDates.Name;
+                    return Task.CompletedTask;
+                })
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
+                .CreateDialogCommand(
+                    image: BestmixImage.Procision,
+                    titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(
+                        BestmixApplicationSettingKey.DefaultProductVersionForProductionOrder.TranslateToken),
+                    infoToken: BestmixToken.Field_ApplicationSetting_DefaultProductVersionInformation,
+                    viewModel: this));
+
+        // Shown only while the default product version is UseValidityDates; the indentation marks
+        // it as belonging to the lookup above.
+        formContext.AddFieldCheckBox(
+                token: BestmixApplicationSettingKey.ProcisionOnlyAllowValidProductVersions.TranslateToken,
+                expression: x => x.ProcisionOnlyAllowValidProductVersions)
+            .WithIndentation(25)
+            .WithDynamicIsVisible(() => ProcisionUseValidityDates);
+
+        formContext.AddFieldEnumLookup(
+            token: BestmixApplicationSettingKey.LeadingWeightInProductionOrder.TranslateToken,
+            expression: x => x.LeadingWeightInProductionOrderName,
+            collection: NorrorelEnum.GetAll<BestmixLeadingWeight>(),
+            changedCallback: arg => UpdateLeadingWeightInProductionOrderName(arg));
+
+        // Limits both parameter lookups below to parameters of the Bool data type; one filter
+        // instance is shared by both.
+        var dataTypeBool = new NorrorelFilter<ListParameter>(
+            getter: x => x.DataTypeName,
+            filterOperator: NorrorelFilterOperator.Equals,
+            value: NorrorelDataType.Bool.Name);
+
+        // Cleared selections set ParameterForBasalId to null; the same pattern applies to the meat
+        // mix parameter.
+        formContext.AddFieldForeignKeyLookup(
+            null,
+            this,
+            BestmixApplicationSettingKey.ParameterForBasal.TranslateToken,
+            x => x.ParameterForBasal,
+            _allParameters,
+            dataTypeBool,
+            changedCallback: x => { WorkingCopy.ParameterForBasalId = x?.Id; return Task.CompletedTask; });
+
+        formContext.AddFieldForeignKeyLookup(
+            null,
+            this,
+            BestmixApplicationSettingKey.ParameterForMeatMix.TranslateToken,
+            x => x.ParameterForMeatMix,
+            _allParameters,
+            dataTypeBool,
+            changedCallback: x => { WorkingCopy.ParameterForMeatMixId = x?.Id; return Task.CompletedTask; });
+
+        formContext.AddFieldCheckBox(
+                token: BestmixApplicationSettingKey.RemoveUnallocatedLotsWhenApproving.TranslateToken,
+                expression: x => x.RemoveUnallocatedLotsWhenApproving)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
+                image: BestmixImage.Procision,
+                titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixApplicationSettingKey
+                    .RemoveUnallocatedLotsWhenApproving.TranslateToken),
+                infoToken: BestmixToken.Field_ApplicationSetting_RemoveUnallocatedLotsWhenApproving,
+                viewModel: this));
+
+        formContext.AddFieldText(
+                token: BestmixApplicationSettingKey.DratavikOptimizationSolverOptions.TranslateToken,
+                expression: x => x.ProcisionOptimizationSolverOptions,
+                width: DisplayWidth.Px600)
+            .WithDisplayHeightInPixels(100);
+
+        // Assigned after all fields are added, so the fields read their initial values from
+        // WorkingCopy.
+        formContext.Entity = WorkingCopy;
+
+        return formContext;
+    }
+
+    /// <summary>
+    /// Builds the sustainability form: a title, then the base fields, then the LCIA fields, in that
+    /// order. Unlike GetFormContext, this context is created with the view model passed in.
+    /// </summary>
+    private async Task<NorrorelFormContext<ApplicationSettings>> GetSustellFormContext()
+    {
+        var formContext = new NorrorelFormContext<ApplicationSettings>(this);
+
+        formContext.AddFieldTitle(BestmixToken.Navigation_Sustell);
+
+        // Awaited one after the other so the base fields are added before the LCIA fields and keep
+        // that order in the form.
+        await AddSustellBaseFields(formContext);
+        await AddSustellLCIAFields(formContext);
+
+        formContext.Entity = WorkingCopy;
+
+        return formContext;
+    }
+}

@@ -1,0 +1,64 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.DataMigration;
+using Bestmix.DataMigration.BX3DataMigrators;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+
+namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems;
+
+/// <summary>
+/// Migration item for alternative sets; the user must pick a target folder before the migration can
+/// run.
+/// </summary>
+public class AlternativeSetDataMigrationItem : DataMigrationItem<AlternativeSet>
+{
+  /// <summary>
+  /// Required so the form blocks continuing while no folder is picked; the cast in
+  /// CreateDataMigrationOptions depends on this.
+  /// </summary>
+  [RequiredField]
+  public int? FolderId { get; set; }
+
+  public override async Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
+  {
+    NorrorelFormContext<AlternativeSetDataMigrationItem> context = new(otherContextWithValidity: null)
+    {
+      Entity = this,
+    };
+    IList<ListFolder> folders = await viewModel.ApiClient.GetListObjects<ListFolder>(filter: null);
+    NorrorelGridContext<ListFolder> folderGridContext = viewModel.GridContextBuilder
+      .CreateTreeContext(folders, onDoubleClickHandlerAsync: null,
+      contextMenu: null,
+      showExportToExcelButton: true)
+      .WithLookupValueMember(x => x.Id);
+    // Only folders whose domain type is AlternativeSet are offered, so imported sets cannot land
+    // in a folder meant for another type.
+    folderGridContext.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equals, nameof(AlternativeSet));
+    // The callback writes the picked id straight back to FolderId on this item, which is the
+    // form's entity.
+    context.AddFieldLookupedit(NorrorelTranslateToken.Field_Folder, x => x.FolderId, folderGridContext, DisplayWidth.W300, (id) => { return Task.FromResult(FolderId = id); });
+    return context;
+  }
+
+  protected override IDataMigrator<AlternativeSet> CreateDataMigrator(DataMigrationViewModelFacade viewModelFacade)
+  {
+    return new BX3AlternativeSetDataMigrator(viewModelFacade);
+  }
+
+  protected override IDataMigrationOptions<AlternativeSet> CreateDataMigrationOptions(DataMigrationViewModelFacade viewModelFacade)
+  {
+    IDataMigrationOptions<AlternativeSet> dataMigrationOptions = base.CreateDataMigrationOptions(viewModelFacade);
+    // The cast throws when FolderId is still null, so this must only run after the required-field
+    // check has passed.
+    dataMigrationOptions.ImportFolder = new Folder() { Id = (int)FolderId };
+    return dataMigrationOptions;
+  }
+}

@@ -1,0 +1,46 @@
+namespace Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search
+{
+    /// <summary>
+    /// Searchable copy of a parameter history row; old and new values stay object-typed.
+    /// </summary>
+    public class AuditTrailParametersHistorySearchItem : ISearchItem<AuditTrailParametersHistoryGridDataRow>
+    {
+        public string Code { get; set; }
+
+        public string Description { get; set; }
+
+        public string ExtendedDescription { get; set; }
+
+        public string Dimension { get; set; }
+
+        public string Type { get; set; }
+
+        public string Unit { get; set; }
+
+        public string Field { get; set; }
+
+        public object VisualOldValue { get; set; }
+
+        public object VisualNewValue { get; set; }
+
+        public string SubRecipe { get; set; }
+
+        /// <summary>
+        /// Copies each field one to one; a null row throws.
+        /// </summary>
+        public void Initialize(AuditTrailParametersHistoryGridDataRow row)
+        {
+            Code = row.Code;
+            Description = row.Description;
+            ExtendedDescription = row.ExtendedDescription;
+            Dimension = row.Dimension;
+            Type = row.Type;
+            Unit = row.Unit;
+            Field = row.Field;
+            VisualOldValue = row.VisualOldValue;
+            VisualNewValue = row.VisualNewValue;
+            SubRecipe = row.SubRecipe;
+        }
+    }
+
+}

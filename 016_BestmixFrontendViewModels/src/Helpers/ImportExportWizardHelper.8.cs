@@ -1,0 +1,583 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.Wizard;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Session;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.FilterObjects;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.Wms;
+using Bestmix.Frontend.ViewModels.Dtos;
+using Bestmix.Frontend.ViewModels.Dtos.Translations;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Frontend.ViewModels;
+using Bestmix.Frontend.ViewModels.Wizard.Import;
+using Bestmix.Frontend.ViewModels.Wizard.ImportExport;
+using Bestmix.Frontend.ViewModels.Wizard.Import.EquationProject;
+using Bestmix.Frontend.ViewModels.Wizard.Import.ReportDefinitionProject;
+using Bestmix.Frontend.ViewModels.Wizard.Import.RationTemplateProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export.CoefficientSetProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export.RationTemplateProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export.ReportDefinitionProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export.EquationProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export.CompendiumRuleProject;
+using Bestmix.Frontend.ViewModels.Wizard.Export;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ListBased;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.DomainBased;
+using Bestmix.Frontend.ViewModels.Wizard.Translation;
+using Bestmix.Frontend.ViewModels.Wizard.ImportExport.ParentChildObjectSelection;
+using Bestmix.Frontend.ViewModels.Wizard.Export.CommunicationRoute;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Bestmix.DataMigration.Compendium;
+using Newtonsoft.Json;
+using Norrorel.Framework.Frontend.Interfaces.Other;
+using Bestmix.DataMigration.Import.Jobs.Product;
+using Bestmix.Domain.FunctionArguments.MpsExport.Product;
+using Bestmix.ImportExport.Domain.Data;
+using Bestmix.ImportExport.Domain.Interfaces;
+using Bestmix.Launcher.Plugins.MpsExportProducts;
+using Bestmix.Launcher.Settings;
+using Bestmix.Launcher.Shared.Enums;
+using static Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
+using Bestmix.Frontend.ViewModels.Wizard.Export.Product;
+using Bestmix.DataMigration.Import.Jobs.Compendium;
+using Bestmix.DataMigration.Import.Jobs.ProductionRequest;
+using Bestmix.Domain.ApiDto.Import;
+using Bestmix.Domain.ApiDto.Import.ProductionOrder;
+using Bestmix.Domain.FunctionArguments.Import;
+using Bestmix.Domain.FunctionArguments.Import.ProductionRequest;
+using Bestmix.Domain.Import.GenericFile;
+using Bestmix.Domain.Import.GenericFile.ImportDefinitions;
+using Bestmix.Domain.Import.GenericFile.Interfaces;
+using Bestmix.Domain.Other.Products;
+using Bestmix.Business.Import;
+using Bestmix.ImportExport.Business;
+using Bestmix.Domain.FileSourceDestination;
+using Bestmix.DataMigration.Import.Jobs.Production;
+using Bestmix.Domain.FunctionArguments;
+using Bestmix.ImportExport.Business.Data;
+using Bestmix.ImportExport.Business.Interfaces;
+using Bestmix.ImportExport.Contracts.Validation;
+using Bestmix.Frontend.ViewModels.Wizard.Export.CoefficientSet;
+using Bestmix.DataMigration.Import.Jobs.RationTemplateRecipe;
+using Bestmix.Domain.Import.GenericFile.ImportDefinitions.RationTemplateRecipe;
+using Bestmix.Domain.ListObjects.Translation;
+using Bestmix.Domain.FunctionArguments.TranslationDownload;
+using Bestmix.Business.Translation;
+using Bestmix.ImportExport.Domain.Helpers;
+using Bestmix.DataMigration.Export;
+using Norrorel.Framework.Log;
+using System.Runtime.CompilerServices;
+using Bestmix.Business.Dto.Journals;
+using Bestmix.ImportExport.Business.Extensions;
+using Bestmix.Domain.FunctionArguments.ProductCommunications;
+using Bestmix.Domain.FunctionArguments.ImportExport;
+using Bestmix.Domain.FunctionArguments.Journals;
+using Bestmix.ImportExport.Business.Products.CommunicationRequest;
+using Bestmix.Domain.Wms.Api;
+using Bestmix.ApiClient.Helpers;
+
+namespace Bestmix.Frontend.ViewModels.Helpers;
+
+public partial class ImportExportWizardHelper
+{
+    private async Task ShowExportFormulaProjectWizard<TListFormulaProject>(
+        NorrorelTranslateToken displayToken,
+        NorrorelEnum configurationComposedType,
+        string formulaProjectDomainTypeName,
+        INorrorelFilter? additionalFilter = null,
+        SelectedEntitiesForConfiguration? selectedEntitiesForConfiguration = null,
+        bool shouldCloseCurrentWindow = true
+    )
+        where TListFormulaProject : class, IListFormulaProject, new()
+    {
+        // Configurations and formula projects are loaded before the wizard pages are built because
+        // the configuration page needs the default configuration chosen below.
+        var configurations = await ConfigurationHelper.GetConfigurations(configurationComposedType, additionalFilter: additionalFilter);
+        var projects = await ApiClient.GetListObjects<TListFormulaProject>();
+
+        var filter = new NorrorelFilter
+        {
+            ConditionCollection = new FilterConditionCollection
+            {
+                new FilterCondition
+                {
+                    PropertyName = nameof(BestmixNamedDomainObjectWithSubject.SubjectId),
+                    PropertyValue = ClientContext.Session.UserSubjectId,
+                    ComparisonType = ComparisonType.Equal
+                }
+            }
+        };
+
+        // User settings are restricted to the current session's subject so only this user's stored
+        // wizard settings are read.
+        var userSettings = await ApiClient.GetListObjects<ListUserSetting>(filter);
+
+        // An empty or null SelectedIds on the first configuration counts as having no usable
+        // configuration, so the default configuration is loaded instead of using that first entry.
+        if (string.IsNullOrEmpty(configurations.FirstOrDefault()?.SelectedIds))
+        {
+            _defaultConfiguration =
+                await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, additionalFilter: additionalFilter);
+            if (selectedEntitiesForConfiguration != null)
+            {
+                var splittedConfigurationIds = _defaultConfiguration.SelectedIds?.Split(',');
+                if (splittedConfigurationIds?.Length > 1)
+                {
+                    // Only the second comma-separated id is kept when explicit entities are passed
+                    // in, e.g. "12,34,56" becomes "34"; with one id or none the default selection
+                    // is left unchanged.
+                    _defaultConfiguration.SelectedIds = splittedConfigurationIds[1].TrimStart(',');
+                }
+            }
+        }
+        else
+        {
+            // The first configuration is taken as the default whenever it carries selected ids;
+            // the rest stay available in the selection page.
+            _defaultConfiguration = configurations.First();
+        }
+
+        var wizardPages = new List<IWizardPageViewModel>
+        {
+            new SelectConfigurationViewModel(
+                sharedConfigurationState: _sharedState,
+                defaultConfiguration: _defaultConfiguration,
+                configurations: configurations,
+                selectedEntitiesForConfiguration: selectedEntitiesForConfiguration,
+                userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(
+                    isImport: false, domainTypeName: formulaProjectDomainTypeName),
+                tabManager: _providedTabManager),
+            new SettingsViewModel(
+                sharedConfigurationState: _sharedState,
+                tokenToDisplay: BestmixToken.UILabel_SetTheExportSettings)
+        };
+
+        // All merge pages share this prefix, which is passed to every SubObjectMerge page added
+        // below.
+        string mergePrefix = "_MergeExport";
+        // Extra wizard pages depend on which export is being shown, identified only by the display
+        // token, so a new formula-project export gets no extra page unless a branch is added here.
+        if (displayToken == BestmixToken.UiLabel_ExportCoefficientSets)
+        {
+            wizardPages.Add(new SubObjectMerge(_sharedState, new List<Type>() { typeof(ListFormulaCoefficientSet), typeof(ListCoefficientSet) }, mergePrefix) { AddMergeForFormulaProductRelations = true });
+        }
+
+        if (displayToken == BestmixToken.UiLabel_ExportRationTemplates)
+        { 
+            wizardPages.Add(new SelectRationTemplateExportJobViewModel(_sharedState));
+        }
+
+        if (displayToken == BestmixToken.UiLabel_ExportReportDefinitions)
+        {
+            wizardPages.Add(new SubObjectMerge(_sharedState, new List<Type>() { typeof(ListFormulaPropertyRelation), typeof(ListProductProperty) }, mergePrefix));
+        }
+
+        if (displayToken == BestmixToken.UiLabel_ExportEquations)
+        { 
+            wizardPages.Add(new SubObjectMerge(_sharedState, new List<Type>()
+                { typeof(ListFormulaPropertyRelation), typeof(ListProductProperty), typeof(ListCoefficientSet), typeof(ListFormulaCoefficientSet) }, mergePrefix){AddMergeForFormulaProductRelations = true});
+        }
+
+        // Communication routes are fetched for the formula project's domain type only.
+        var commRoutes =
+            await ApiClient.GetListObjects<ListCommunicationRoute>(new NorrorelFilterGroup(
+                NorrorelFilterGroup.AndOr.And,
+                new NorrorelFilter(nameof(ListCommunicationRoute.DomainTypeName),
+                    formulaProjectDomainTypeName)));
+
+        // The route selection page is only added when at least one route opens automatically; it
+        // is skippable and not required, so the export can finish without a route.
+        if (commRoutes.Any(x => x.OpenAutomatically))
+        {
+            // The list is filtered again to routes that open automatically, so routes that do not
+            // open automatically are never offered here.
+            wizardPages.Add(new SelectWithListControlViewModel<ListCommunicationRoute>(
+                    _sharedState,
+                    ConfigurationObjectIndex.CommunicationRoute,
+                    EntityPermission.Write, true, null, null, additionalFilter:
+                    new NorrorelFilterGroup(NorrorelFilterGroup.AndOr.And,
+                        new NorrorelFilter(nameof(ListCommunicationRoute.DomainTypeName), formulaProjectDomainTypeName),
+                        new NorrorelFilter(nameof(ListCommunicationRoute.OpenAutomatically), true)),
+                    canSave: false, isRequired: false)
+                { IsSkippable = true });
+        }
+
+        await ShowWizard(wizardPages, displayToken,
+            UserSettingKey.GetOrCreateKeyForImportExportWizard(false, configurationComposedType.Name), BestmixImage.Export);
+    }
+
+    private async Task<FrontendTaskResult> ExportRationTemplates()
+    {
+        return await Export(BestmixToken.UiLabel_ExportRationTemplates,
+            BestmixToken.UiLabel_RationTemplatesAreSuccessfullyExported,
+            BestmixToken.UiLabel_RationTemplatesAreNotSuccessfullyExported,
+            BestmixToken.UiLabel_RationTemplatesAreSuccessfullyExportedWithComments,
+            "ExportRationTemplates");
+    }
+
+    private async Task ShowExportRationTemplatesWizard()
+    {
+        await ShowExportWizard<ListRationTemplate>(BestmixConfigurationComposedType.ExportRationTemplates,
+            BestmixDomainType.RationTemplate.Name, BestmixToken.UiLabel_ExportRationTemplates,
+            BestmixImage.ExportRationTemplate);
+    }
+
+    private async Task ShowExportReportDefinitionWizard()
+    {
+        await ShowExportWizard<ListReportDefinition>(BestmixConfigurationComposedType.ExportReportDefinitions,
+            BestmixDomainType.ReportDefinition.Name, BestmixToken.UiLabel_ExportReportDefinitions,
+            BestmixImage.ExportReportDefinitions);
+    }
+
+    private async Task<FrontendTaskResult> ExportReportDefinitions()
+    {
+        return await Export(BestmixToken.UiLabel_ExportReportDefinitions,
+            BestmixToken.UiLabel_ReportDefinitionsAreSuccessfullyExported,
+            BestmixToken.UiLabel_ReportDefinitionsAreNotSuccessfullyExported,
+            BestmixToken.UiLabel_ReportDefinitionsAreSuccessfullyExportedWithComments,
+            "ExportReportDefinitions");
+    }
+
+    private async Task ShowExportEquationWizard()
+    {
+        await ShowExportWizard<ListEquation>(BestmixConfigurationComposedType.ExportEquations,
+            BestmixDomainType.Equation.Name, BestmixToken.UiLabel_ExportEquations, BestmixImage.ExportEquations);
+    }
+
+    private async Task<FrontendTaskResult> ExportEquations()
+    {
+        return await Export(BestmixToken.UiLabel_ExportEquations,
+            BestmixToken.UiLabel_EquationsAreSuccessfullyExported,
+            BestmixToken.UiLabel_EquationsAreNotSuccessfullyExported,
+            BestmixToken.UiLabel_EquationsAreSuccessfullyExportedWithComments,
+            "ExportEquations");
+    }
+
+    private async Task ShowExportCoefficientSetWizard()
+    {
+        await ShowExportWizard<ListCoefficientSet>(BestmixConfigurationComposedType.ExportCoefficientSets,
+            BestmixDomainType.CoefficientSet.Name, BestmixToken.UiLabel_ExportCoefficientSets,
+            BestmixImage.ExportCoefficientSets);
+    }
+
+    private async Task<FrontendTaskResult> ExportCoefficientSets()
+    {
+        return await Export(BestmixToken.UiLabel_ExportCoefficientSets,
+            BestmixToken.UiLabel_CoefficientSetsAreSuccessfullyExported,
+            BestmixToken.UiLabel_CoefficientSetsAreNotSuccessfullyExported,
+            BestmixToken.UiLabel_CoefficientSetsAreSuccessfullyExportedWithComments,
+            "ExportCoefficientSets");
+    }
+
+    private async Task ShowExportCompendiumRulesWizard()
+    {
+        await ShowExportWizard<ListCompendiumRule>(BestmixConfigurationComposedType.ExportCompendiumRules,
+            BestmixDomainType.CompendiumRule.Name, BestmixToken.UiLabel_ExportCompendiumRules,
+            BestmixImage.ExportCompendiumRules);
+    }
+
+    private async Task<FrontendTaskResult> ExportCompendiumRules()
+    {
+        return await Export(BestmixToken.UiLabel_ExportCompendiumRules,
+            BestmixToken.UiLabel_CompendiumRulesAreSuccessfullyExported,
+            BestmixToken.UiLabel_CompendiumRulesAreNotSuccessfullyExported,
+            BestmixToken.UiLabel_CompendiumRulesAreSuccessfullyExportedWithComments,
+            "ExportCompendiumRules");
+    }
+
+    private async Task ShowExportIngredientPriceList()
+    {
+        // Only ingredients the user may read are offered for selection.
+        var ingredientVisibleForUser = (await ApiClient.GetListObjects<ListIngredient>()).Where(x => x.HasReadPermission).ToList();
+        var wizardPages = new List<IWizardPageViewModel>
+        {
+            new SelectWithListControlViewModel<ListIngredient>(
+                _sharedState,
+                ConfigurationObjectIndex.Ingredient, isClosable: true, listObjectCollectionToSelectFrom: ingredientVisibleForUser
+                )
+        };
+
+        // The ingredient selection page is handed over as an additional page to the generic export
+        // wizard.
+        await ShowExportWizard<ListIngredientPricelist>(BestmixConfigurationComposedType.ExportIngredientPrices,
+            BestmixDomainType.IngredientPricelist.Name, BestmixToken.UiLabel_ExportIngredientPrices,
+            BestmixImage.ExportIngredientPriceLists, additionalPages: wizardPages);
+    }
+
+    private Task<bool> ShowExportProductionOrdersWizard()
+    {
+        return new ImportExportProductionOrdersHelper(_ownerViewModel, _actionBeforeWizardStart).ShowExportWizard();
+    }
+
+    private Task ShowExportTranslationWizard()
+    {
+        return ShowTranslationExportWizard(BestmixConfigurationComposedType.ExportTranslations,
+            BestmixDomainType.DataLanguage.Name, BestmixToken.UiLabel_ExportTranslations,
+            BestmixImage.ExportTranslations);
+    }
+
+    private async Task<bool> ShowTranslationExportWizard(NorrorelEnum configurationComposedType, string? domainTypeName, NorrorelTranslateToken exportToken, NorrorelImage exportImage, SelectedEntitiesForConfiguration? selectedEntitiesForConfiguration = null)
+    {
+        var configurations = await ConfigurationHelper.GetConfigurations(configurationComposedType);
+        // Every data language id is passed to the default configuration so that, by default, all
+        // languages are selected.
+        var dataLanguageIds = (await Norrorel.Framework.NorrorelEnums.NorrorelApplication.CurrentApplication.ApiClient.GetListObjects<ListDataLanguage>()).Select(i => i.Id).ToList();
+
+        // Unlike the formula-project wizard, the default configuration is always loaded here, even
+        // when stored configurations exist.
+        _defaultConfiguration =
+            await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType,
+                new SelectedEntitiesForConfiguration(dataLanguageIds));
+
+        var wizardPages = new List<IWizardPageViewModel>
+        {
+            new SelectConfigurationViewModel(
+                sharedConfigurationState: _sharedState,
+                defaultConfiguration: _defaultConfiguration,
+                configurations: configurations, selectedEntitiesForConfiguration: selectedEntitiesForConfiguration,
+                userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(isImport: false, domainTypeName: domainTypeName),
+                tabManager: _providedTabManager),
+            new SettingsViewModel(
+                sharedConfigurationState: _sharedState,
+                tokenToDisplay: BestmixToken.UILabel_SetTheExportSettings),
+            new SelectWithListControlViewModel<ListDataLanguage>(
+                _sharedState,
+                ConfigurationObjectIndex.DataLanguage,
+                EntityPermission.Write,
+                false,
+                null,
+                null,
+                multiSelect: true,
+                isSkippable: true),
+            new SelectItemTranslationViewModel(_sharedState),
+            new SelectFieldsTranslationViewModel(_sharedState),
+            new SelectWithDynamicListControlViewModel(_sharedState)
+        };
+
+        return await ShowWizard(wizardPages, exportToken,
+           UserSettingKey.GetOrCreateKeyForImportExportWizard(false, domainTypeName), exportImage);
+    }
+
+    private Task<FrontendTaskResult> ExportTranslations()
+    {
+        // The start time is taken before the export runs so the log header reflects when the
+        // export began.
+        var now = NorrorelDateTime.UtcNow.ToLocalTime();
+        List<string> exportFiles;
+
+        var exportTranslationSettings = new ExportTranslationSettings(_sharedState);
+
+        // The busy indicator is disposed as soon as the file export returns, before the result is
+        // built.
+        using (new BusyIndicator(_ownerViewModel))
+        {
+            exportFiles = TranslationFileSystemHelper.ExportTranslations(exportTranslationSettings);
+        }
+
+        NorrorelTranslateToken exportNumberTranslation = BestmixToken.UiLabel_ExportLogHeader.WithParams(
+            now.ToString(), ClientContext.Session.UserFullname, exportTranslationSettings.ExportFolder, exportFiles.Count.ToString());
+        // The export counts as partly failed when fewer files were written than fields were
+        // selected, e.g. 3 files for 5 fields.
+        bool hasErrors = exportFiles.Count < exportTranslationSettings.Fields.Count();
+
+        return Task.FromResult(CreateResult(
+            BestmixToken.UiLabel_ExportTranslations,
+            BestmixToken.UiLabel_ExportTranslationsSuccess,
+            BestmixToken.UiLabel_ExportTranslationsNoSuccess,
+            BestmixToken.UiLabel_ExportTranslationsNotFullySuccess,
+            "ExportTranslations",
+            now,
+            exportNumberTranslation,
+            exportFiles: exportFiles.ToList(),
+            hasErrors: hasErrors));
+    }
+
+    #region Product
+
+    /// <summary>
+    /// Returns a null token when the route passes; otherwise the token with the route's display
+    /// value and the offending path.
+    /// </summary>
+    public (NorrorelTranslateToken?, string?, string?) ValidateCommunicationRoute(ListCommunicationRoute communicationRoute)
+    {
+        switch (communicationRoute.DomainSubTypeName)
+        {
+            // The subtype names are compared as exact, case-sensitive strings.
+            case "Products":
+                return VerifyFilePath(communicationRoute, communicationRoute.ExportFilePath);
+            case "Labels":
+                return VerifyFilePath(communicationRoute, communicationRoute.ExportLabelFilePath);
+            // Any other subtype checks the product path first and only checks the label path if
+            // that passes, so only the first failure is reported.
+            default:
+                var (exportFileToken, productFilePath, labelFilePath) = VerifyFilePath(communicationRoute, communicationRoute.ExportFilePath);
+                if (exportFileToken is null)
+                {
+                    var (exportLabelToken, productLabelPath, labelLabelPath) = VerifyFilePath(communicationRoute, communicationRoute.ExportLabelFilePath);
+                    exportFileToken = exportLabelToken;
+                    productFilePath = productLabelPath;
+                    labelFilePath = labelLabelPath;
+                }
+                return (exportFileToken, productFilePath, labelFilePath);
+        }
+    }
+
+    /// <summary>
+    /// Routes using the BestmixConnect file or label layout skip every folder check and always
+    /// pass.
+    /// </summary>
+    private static (NorrorelTranslateToken?, string?, string?) VerifyFilePath(ListCommunicationRoute communicationRoute, string exportFilePath)
+    {
+        if (
+            BestmixImportExportFileLayoutType.HasBestmixConnectFileLayout(communicationRoute.FileLayoutName) ||
+            communicationRoute.LabelLayoutName == BestmixFileLayoutType.BestmixConnect.Name)
+        {
+            return (null, null, null);
+        }
+
+        var dir = Path.GetDirectoryName(exportFilePath);
+        // A path with no directory part, including an empty path, is reported as a missing folder.
+        if (dir.IsNullOrEmpty())
+        {
+            return (BestmixToken.UILabel_ExportPathDoesNotExists, communicationRoute.DisplayValue, exportFilePath);
+        }
+        // The placeholder is replaced with the current Windows user name before the folder is
+        // checked; the returned path still contains the placeholder.
+        dir = dir.Replace("%WindowsUser%", Environment.UserName);
+        
+        // A missing folder is reported before write access is tested.
+        if (!Directory.Exists(dir))
+        {
+            return (BestmixToken.UILabel_ExportPathDoesNotExists, communicationRoute.DisplayValue, exportFilePath);
+        }
+
+        if (!FileHelper.HasWritePermissionOnDir(dir))
+        {
+            return (BestmixToken.UILabel_ExportPathNoAccess, communicationRoute.DisplayValue, exportFilePath);
+        }
+
+        return (null, null, null);
+    }
+
+    /// <summary>
+    /// Splits routes into those whose export folders pass validation and log entries for those that
+    /// fail; failing routes are left out of the allowed list.
+    /// </summary>
+    public (List<ListCommunicationRoute> allowedCommunicationRoutes, List<ImportExportLog> log) GetAllowedCommunicationRoutesAndLog(IList<ListCommunicationRoute> communicationRoutes)
+    {
+        List<ListCommunicationRoute> allowedCommunicationRoutes = new List<ListCommunicationRoute>();
+        List<ImportExportLog> log = new List<ImportExportLog>();
+        // An empty input returns two empty lists without showing the wait cursor.
+        if (!communicationRoutes.Any())
+        {
+            return (allowedCommunicationRoutes, log);
+        }
+
+        using (_ownerViewModel.WaitCursor.CreateWaitCursor(false))
+        {
+            foreach (var communicationRoute in communicationRoutes)
+            {
+                var (token, productFilePath, labelFilePath) = ValidateCommunicationRoute(communicationRoute);
+                if (token is not null)
+                {
+                    log.Add(new ImportExportLog
+                    {
+                        DomainTypeName = BestmixDomainType.CommunicationRoute.Name,
+                        DomainKey = communicationRoute.Code,
+                        OverrideToken = (NorrorelTranslateToken)new TokenWithParameters($"{productFilePath}: {labelFilePath} {token.TokenTranslatedValue}")
+                    });
+                    continue;
+                }
+
+                allowedCommunicationRoutes.Add(communicationRoute);
+            }
+        }
+
+        return (allowedCommunicationRoutes, log);
+    }
+
+    /// <summary>
+    /// Does nothing when either the product communication ids or the routes are empty; no result is
+    /// shown in that case.
+    /// </summary>
+    public async Task SendProductsAndLabels(
+        List<int> productCommunicationIds,
+        IList<ListCommunicationRoute> communicationRoutes,
+        INorrorelViewModel viewModel,
+        List<Product>? initializedProducts = null,
+        List<ImportExportLog>? log = null)
+    {
+        if (!productCommunicationIds.Any() || !communicationRoutes.Any())
+        {
+            return;
+        }
+
+        // A log passed in by the caller is appended to, so earlier validation entries appear in
+        // the final result.
+        log ??= new List<ImportExportLog>();
+        var startTime = NorrorelDateTime.UtcNow.ToLocalTime();
+        // This string is passed by value into the send methods, so reassignments inside them are
+        // not visible here.
+        string exportFiles = "";
+        var productCommunicationIdsToBeMarkedAsSent = new HashSet<int>();
+
+        var getProductCommunicationResult = await ApiClient.ExecuteTypedFunction<GetProductCommunicationsForSendingArg, GetProductCommunicationsForSendingResult>(
+            ApiFunction.GetProductCommunicationsForSending,
+            new ProductCommunication(),
+            new GetProductCommunicationsForSendingArg(
+                productCommunicationIds,
+                communicationRoutes.Select(x => x.Id).ToList()
+        ));
+
+        var productCommunications = getProductCommunicationResult.ProductCommunications;
+        // Products are sent before labels; both add to the same set of ids to be marked as sent.
+        var (sendProductsSuccess, sentOnByProductId) = await SendProducts(productCommunications, communicationRoutes, log, exportFiles, productCommunicationIdsToBeMarkedAsSent, initializedProducts); 
+        bool sendLabelsSuccess = await SendLabels(productCommunications, log, exportFiles, productCommunicationIdsToBeMarkedAsSent);
+
+        // Communications are marked as sent after both sends finish, using the ids collected by
+        // them and the sent times per product.
+        await SetProductCommunicationsAsSent(productCommunications, productCommunicationIdsToBeMarkedAsSent, sentOnByProductId); 
+
+        // The result counts as successful only when both products and labels were sent
+        // successfully.
+        bool success = sendProductsSuccess && sendLabelsSuccess;
+
+        var result = CreateResult(
+            BestmixToken.UILabel_SendProducts,
+            BestmixToken.UiLabel_ProductsAreSuccessfullySent,
+            BestmixToken.UiLabel_ProductsAreNotSuccessfullySent,
+            BestmixToken.UiLabel_ProductsAreSuccesfullySentWithComments,
+            nameof(SendProducts),
+            startTime,
+            log,
+            overrideToken: BestmixToken.UiLabel_ExportLogHeader,
+            exportFiles: exportFiles,
+            successOverride: success
+        );
+
+        // The result is always shown to the user, whether the send succeeded or not.
+        ShowMessage(viewModel, result);
+    }
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
+using Bestmix.Frontend.ViewModels.Main.AuditTrail;
+
+namespace Bestmix.Frontend.ViewModels.Interfaces;
+
+/// <summary>
+/// Shows the detail of a chosen history entry.
+/// </summary>
+public interface IAuditTrailViewModel
+{
+    void SetDetailScreen(AuditTrailHistoryEntry historyEntry);
+}

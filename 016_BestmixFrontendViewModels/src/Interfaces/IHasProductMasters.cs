@@ -1,0 +1,11 @@
+using Bestmix.Domain.ListObjects;
+
+namespace Bestmix.Frontend.ViewModels.Interfaces;
+
+/// <summary>
+/// Exposes the product masters available.
+/// </summary>
+public interface IHasProductMasters
+{
+    List<ListProductMaster> ProductMasters { get; }
+}

@@ -1,0 +1,6 @@
+namespace Bestmix.Frontend.ViewModels.Interfaces;
+
+public interface ISupportSampleProcessing
+{
+    Task ProcessSamples();
+}

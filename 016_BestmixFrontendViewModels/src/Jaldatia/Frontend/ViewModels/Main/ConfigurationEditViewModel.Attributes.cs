@@ -1,0 +1,777 @@
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Blobs.Common;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Frontend.Classes.ApiClient;
+using Norrorel.Framework.Frontend.Classes.ContextMenu;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.Classes.Tab;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels.Forms;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Reporting;
+using Jaldatia.Business.Validators;
+using Jaldatia.Domain;
+using Jaldatia.Domain.NorrorelEnums;
+using Jaldatia.Domain.Blobs;
+using Jaldatia.Domain.DomainObjects;
+using Jaldatia.Domain.DomainTypes;
+using Jaldatia.Domain.Enums;
+using Jaldatia.Domain.FunctionNames;
+using Jaldatia.Domain.ListObjects;
+using Jaldatia.Domain.ReportTypes;
+using Jaldatia.Frontend.ViewModels.Helpers;
+using Jaldatia.Frontend.ViewModels.Main.ConfigurationSetting;
+using Jaldatia.Frontend.ViewModels.Main.ConfigurationSetting.SettingsTypes;
+
+namespace Jaldatia.Frontend.ViewModels.Main
+{
+    public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Configuration>, IHasTabIndexValidation
+    {
+        #region SelectionButtons3
+
+        public NorrorelMenuItemCollection SelectionButtons3
+        {
+            get => anel;
+            set
+            {
+                if (Equals(anel, value)) return;
+                anel = value;
+                OnPropertyChanged(nameof(SelectionButtons3));
+            }
+        }
+
+        #endregion
+        #region Item3SelectionFormContext
+
+        public INorrorelFormContext Item3SelectionFormContext
+        {
+            get => anem;
+            private set
+            {
+                if (Equals(anem, value)) return;
+                anem = value;
+                OnPropertyChanged(nameof(Item3SelectionFormContext));
+            }
+        }
+
+        #endregion
+        #region GridContext3
+
+        public INorrorelGridContext GridContext3
+        {
+            get => anen;
+            private set
+            {
+                if (Equals(anen, value)) return;
+                anen = value;
+                OnPropertyChanged(nameof(GridContext3));
+            }
+        }
+
+        #endregion
+        #region DomainType4TranslateToken
+
+        /// <summary>
+        /// The overwrite, when set, takes priority over the plural token of the entity's fourth
+        /// domain type. The value is null when neither exists.
+        /// </summary>
+        public NorrorelTranslateToken DomainType4TranslateToken => DomainType4TranslateTokenOverwrite ?? Entity?.DomainType4?.TranslateTokenPlural;
+
+        #endregion
+        #region DomainType4TranslateTokenOverwrite
+
+        public NorrorelTranslateToken DomainType4TranslateTokenOverwrite
+        {
+            get => aneo;
+            set
+            {
+                if (Equals(aneo, value)) return;
+                aneo = value;
+                // DomainType4TranslateToken is derived from this property, so both names are
+                // notified.
+                OnPropertyChanged(nameof(DomainType4TranslateToken));
+                OnPropertyChanged(nameof(DomainType4TranslateTokenOverwrite));
+            }
+        }
+
+        #endregion
+        #region SelectionButtons4
+
+        public NorrorelMenuItemCollection SelectionButtons4
+        {
+            get => anep;
+            set
+            {
+                if (Equals(anep, value)) return;
+                anep = value;
+                OnPropertyChanged(nameof(SelectionButtons4));
+            }
+        }
+
+        #endregion
+        #region Item4SelectionFormContext
+
+        public INorrorelFormContext Item4SelectionFormContext
+        {
+            get => aneq;
+            private set
+            {
+                if (Equals(aneq, value)) return;
+                aneq = value;
+                OnPropertyChanged(nameof(Item4SelectionFormContext));
+            }
+        }
+
+        #endregion
+        #region GridContext4
+
+        public INorrorelGridContext GridContext4
+        {
+            get => aner;
+            private set
+            {
+                if (Equals(aner, value)) return;
+                aner = value;
+                OnPropertyChanged(nameof(GridContext4));
+            }
+        }
+
+        #endregion
+        #region DomainType5TranslateToken
+
+        /// <summary>
+        /// Same rule as for the fourth type: the overwrite wins, and otherwise the plural token of
+        /// DomainType5 is used.
+        /// </summary>
+        public NorrorelTranslateToken DomainType5TranslateToken => DomainType5TranslateTokenOverwrite ?? Entity?.DomainType5?.TranslateTokenPlural;
+
+        #endregion
+        #region DomainType5TranslateTokenOverwrite
+
+        public NorrorelTranslateToken DomainType5TranslateTokenOverwrite
+        {
+            get => anes;
+            set
+            {
+                if (Equals(anes, value)) return;
+                anes = value;
+                // The derived token depends on this value, so its change is raised as well.
+                OnPropertyChanged(nameof(DomainType5TranslateToken));
+                OnPropertyChanged(nameof(DomainType5TranslateTokenOverwrite));
+            }
+        }
+
+        #endregion
+        #region SelectionButtons5
+
+        public NorrorelMenuItemCollection SelectionButtons5
+        {
+            get => anet;
+            set
+            {
+                if (Equals(anet, value)) return;
+                anet = value;
+                OnPropertyChanged(nameof(SelectionButtons5));
+            }
+        }
+
+        #endregion
+        #region Item5SelectionFormContext
+
+        public INorrorelFormContext Item5SelectionFormContext
+        {
+            get => aneu;
+            private set
+            {
+                if (Equals(aneu, value)) return;
+                aneu = value;
+                OnPropertyChanged(nameof(Item5SelectionFormContext));
+            }
+        }
+
+        #endregion
+        #region GridContext5
+
+        public INorrorelGridContext GridContext5
+        {
+            get => anev;
+            private set
+            {
+                if (Equals(anev, value)) return;
+                anev = value;
+                OnPropertyChanged(nameof(GridContext5));
+            }
+        }
+
+        #endregion
+        #region CustomTypeTranslateToken
+
+        public NorrorelTranslateToken CustomTypeTranslateToken
+        {
+            get
+            {
+                // Looks the custom type up by the entity's CustomTypeName. If no match is found,
+                // type is null and the token returned is null as well.
+                JaldatiaConfigurationCustomType type = JaldatiaConfigurationCustomType.GetByName(Entity?.CustomTypeName);
+                NorrorelTranslateToken translateToken = type?.TranslateToken;
+                return translateToken;
+            }
+        }
+
+        #endregion
+        #region CustomGridContext
+
+        public INorrorelGridContext CustomGridContext
+        {
+            get => anew;
+            private set
+            {
+                if (Equals(anew, value)) return;
+                anew = value;
+                OnPropertyChanged(nameof(CustomGridContext));
+            }
+        }
+
+        #endregion
+        #region FeedingLivestockTranslateToken1
+
+        /// <summary>
+        /// Null-conditional access stops at Entity only. If Selections or the nutrients collection
+        /// is null while Entity is set, this throws, unlike FeedingLivestockNutrients below.
+        /// </summary>
+        public NorrorelTranslateToken FeedingLivestockTranslateToken1 => Entity?.Selections.FeedingLivestockNutrientsCollection.DomainType.TranslateTokenPlural;
+        #endregion
+
+        #region FeedingLivestockSelectionButtons1
+
+        public NorrorelMenuItemCollection FeedingLivestockSelectionButtons1
+        {
+            get => anex;
+            set
+            {
+                if (Equals(anex, value)) return;
+                anex = value;
+                OnPropertyChanged(nameof(FeedingLivestockSelectionButtons1));
+            }
+        }
+
+        #endregion
+        #region FeedingLivestockGridContext1
+
+        public INorrorelGridContext FeedingLivestockGridContext1
+        {
+            get => aney;
+            private set
+            {
+                if (Equals(aney, value)) return;
+                aney = value;
+                OnPropertyChanged(nameof(FeedingLivestockGridContext1));
+            }
+        }
+
+        #endregion
+        #region FeedingLivestockNutrients
+
+        public IList<FeedingLivestockNutrient> FeedingLivestockNutrients => Entity?.Selections?.FeedingLivestockNutrientsCollection;
+
+        #endregion
+
+        #region FeedingLivestockTranslateToken2
+
+        /// <summary>
+        /// Same as above: only Entity is null-guarded here, so Selections and the parameters
+        /// collection must be present when Entity is.
+        /// </summary>
+        public NorrorelTranslateToken FeedingLivestockTranslateToken2 => Entity?.Selections.FeedingLivestockParametersCollection.DomainType.TranslateTokenPlural;
+
+        #endregion
+
+        #region FeedingLivestockSelectionButtons2
+
+        public NorrorelMenuItemCollection FeedingLivestockSelectionButtons2
+        {
+            get => anez;
+            set
+            {
+                if (Equals(anez, value)) return;
+                anez = value;
+                OnPropertyChanged(nameof(FeedingLivestockSelectionButtons2));
+            }
+        }
+        #endregion
+        #region FeedingLivestockGridContext2
+
+        public INorrorelGridContext FeedingLivestockGridContext2
+        {
+            get => anfa;
+            private set
+            {
+                if (Equals(anfa, value)) return;
+                anfa = value;
+                OnPropertyChanged(nameof(FeedingLivestockGridContext2));
+            }
+        }
+        #endregion
+
+        #region CopyToSitesTypeFormContext
+
+        public INorrorelFormContext CopyToSitesTypeFormContext
+        {
+            get => anfb;
+            private set
+            {
+                if (Equals(anfb, value)) return;
+                anfb = value;
+                OnPropertyChanged(nameof(CopyToSitesTypeFormContext));
+            }
+        }
+        #endregion
+
+        #region ItemSelectionGrid
+
+        public INorrorelGridContext ItemSelectionGrid
+        {
+            get => anfc;
+            private set
+            {
+                if (Equals(anfc, value)) return;
+                anfc = value;
+                OnPropertyChanged(nameof(ItemSelectionGrid));
+            }
+        }
+        #endregion
+
+        #region FeedingLivestockParameters
+
+        public IList<FeedingLivestockParameter> FeedingLivestockParameters => Entity?.Selections?.FeedingLivestockParametersCollection;
+
+        #endregion
+        #region FunctionalPermissions
+
+        public IList<FunctionPermission> FunctionalPermissions
+        {
+            get => anfd;
+            private set
+            {
+                if (Equals(anfd, value)) return;
+                anfd = value;
+                OnPropertyChanged(nameof(FunctionalPermissions));
+            }
+        }
+
+        #endregion
+
+        #region ConfigurationSettingsViewModel
+
+        public ConfigurationSettingsViewModel ConfigurationSettingsViewModel
+        {
+            get => anfe;
+            private set
+            {
+                if (Equals(anfe, value)) return;
+                anfe = value;
+                OnPropertyChanged(nameof(ConfigurationSettingsViewModel));
+            }
+        }
+
+        #endregion
+        #region ConfigurationCrossReferenceTableViewModel
+
+        public ConfigurationCrossReferenceTableViewModel ConfigurationCrossReferenceTableViewModel
+        {
+            get => anff;
+            private set
+            {
+                if (Equals(anff, value)) return;
+                anff = value;
+                OnPropertyChanged(nameof(ConfigurationCrossReferenceTableViewModel));
+            }
+        }
+
+        #endregion
+        #region ConfigurationTranslationItemViewModel
+
+        public ConfigurationTranslationItemViewModel ConfigurationTranslationItemViewModel
+        {
+            get => anfg;
+            private set
+            {
+                if (Equals(anfg, value)) return;
+                anfg = value;
+                OnPropertyChanged(nameof(ConfigurationTranslationItemViewModel));
+            }
+        }
+
+        #endregion
+
+        #region TranslatedMaterialEvaluationConstraintTypes
+
+        public List<JaldatiaFormulaMaterialConstraintType> TranslatedMaterialEvaluationConstraintTypes
+        {
+            get => anfh;
+            set
+            {
+                if (Equals(anfh, value)) return;
+                anfh = value;
+                OnPropertyChanged(nameof(TranslatedMaterialEvaluationConstraintTypes));
+            }
+        }
+
+        #endregion
+        #region IsUpdateExistingSubRecipesEnabled
+
+        public bool IsUpdateExistingSubRecipesEnabled
+        {
+            get => anfi;
+            set
+            {
+                // For value-type flags a direct comparison replaces Equals, avoiding boxing.
+                // Assigning an unchanged value raises no notification.
+                if (anfi == value) return;
+                anfi = value;
+                OnPropertyChanged(nameof(IsUpdateExistingSubRecipesEnabled));
+            }
+        }
+        #endregion
+
+        #region Reports
+
+        public NorrorelCompositeReport Reports
+        {
+            get => anfj;
+            set
+            {
+                if (Equals(anfj, value)) return;
+                anfj = value;
+                OnPropertyChanged(nameof(Reports));
+            }
+        }
+        #endregion
+        #region ReportEntity
+
+        public IDomainObject ReportEntity
+        {
+            get => anfk;
+            set
+            {
+                if (Equals(anfk, value)) return;
+                anfk = value;
+                OnPropertyChanged(nameof(ReportEntity));
+            }
+        }
+        #endregion
+        #region ReportWorkingCopyId
+
+        public int? ReportWorkingCopyId
+        {
+            get => anfl;
+            set
+            {
+                if (Equals(anfl, value)) return;
+                anfl = value;
+                OnPropertyChanged(nameof(ReportWorkingCopyId));
+            }
+        }
+        #endregion
+        #region Selections
+
+        public Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> Selections
+        {
+            get => anfm;
+            private set
+            {
+                if (Equals(anfm, value)) return;
+                anfm = value;
+                OnPropertyChanged(nameof(Selections));
+            }
+        }
+        #endregion
+
+        #region MainDomainObjectCollection
+
+        /// <summary>
+        /// The main collection maps to ObjectCollection1, and the numbered collections 2 to 5 map
+        /// to ObjectCollection2 to ObjectCollection5. Each returns null when Entity or its
+        /// Selections is null.
+        /// </summary>
+        public EntityIdBlobCollection MainDomainObjectCollection => Entity?.Selections?.ObjectCollection1;
+        #endregion
+
+        #region DomainObjectCollection2
+
+        public EntityIdBlobCollection DomainObjectCollection2 => Entity?.Selections?.ObjectCollection2;
+        #endregion
+        #region DomainObjectCollection3
+
+        public EntityIdBlobCollection DomainObjectCollection3 => Entity?.Selections?.ObjectCollection3;
+        #endregion
+        #region DomainObjectCollection4
+
+        public EntityIdBlobCollection DomainObjectCollection4 => Entity?.Selections?.ObjectCollection4;
+        #endregion
+        #region DomainObjectCollection5
+
+        public EntityIdBlobCollection DomainObjectCollection5 => Entity?.Selections?.ObjectCollection5;
+        #endregion
+
+        #region IsCreatedForBatchProcessing
+
+        public bool IsCreatedForBatchProcessing
+        {
+            get => anfn;
+            set
+            {
+                if (anfn == value) return;
+                anfn = value;
+
+                // IsCreatedForUse mirrors this flag, so its change must be raised as well, or
+                // bindings to it go stale.
+                OnPropertyChanged(nameof(IsCreatedForUse));
+                OnPropertyChanged(nameof(IsCreatedForBatchProcessing));
+            }
+        }
+
+        /// <summary>
+        /// This is an alias that always equals IsCreatedForBatchProcessing.
+        /// </summary>
+        public bool IsCreatedForUse => IsCreatedForBatchProcessing;
+
+        #endregion
+
+        #region ShouldShow...
+
+        /// <summary>
+        /// True only for the composed types listed here. Each comparison uses the type's Name
+        /// against ConfigurationComposedTypeName, so a null entity or type name yields false.
+        /// </summary>
+        public bool ShouldShowBlockedEntitiesForMainGridCtx
+        {
+            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientBasePrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientSitePrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportCoefficientSets.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportCompendiumRules.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportEquations.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportReportDefinitions.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportIngredients.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportProductionOrders.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRations.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipes.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportIngredients.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportRations.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportRecipes.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.FlashReportRecipes.Name;
+        }
+
+        /// <summary>
+        /// Same matching as for the main grid, but with its own list of types for the second grid.
+        /// </summary>
+        public bool ShouldShowBlockedEntitiesForSecondGridCtx
+        {
+            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportProductPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientsProductionParameters.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingRecipesProductionParameters.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportRecipePrices.Name;
+        }
+
+        /// <summary>
+        /// This flag is phrased as hide rather than show, so true means blocked entities are hidden
+        /// in the third grid for the listed types.
+        /// </summary>
+        public bool ShouldHideBlockedEntitiesForThirdGridCtx
+        {
+            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientsCustomerAnalysis.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportIngredientPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name;
+        }
+
+        /// <summary>
+        /// The fourth grid shows blocked entities only for ration and recipe project exports.
+        /// </summary>
+        public bool ShouldShowBlockedEntitiesForFourthGridCtx
+        {
+            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Runs after a configuration is opened. Order matters: the visibility flag is set before
+        /// the contexts are built, and the validator is created only after the contexts exist, so
+        /// validation sees the grids and forms for the current composed type.
+        /// </summary>
+        public override async Task OnAfterEntityOpened()
+        {
+            await base.OnAfterEntityOpened();
+
+            // Selection forms show only when the composed type name is present and listed in
+            // TypeToAllowedIndices. A new entity with no type yet, or a type with no allowed
+            // indices, keeps them hidden. Checking for null first keeps ContainsKey from being
+            // called with a null key.
+            IsFormSelectionsVisible = Entity != null && Entity.ConfigurationComposedTypeName != null && TypeToAllowedIndices.ContainsKey(Entity.ConfigurationComposedTypeName);
+
+            await CreateContexts();
+            await CreateValidator();
+
+            // Public sharing is read-only once the configuration is already public, or whenever
+            // the user lacks permission to create public configurations. Either condition alone
+            // locks the control.
+            IsPublicReadonly = Entity?.IsPublic == true || !CanCreatePublicConfiguration;
+
+            // This dereferences Entity without a null check, unlike the lines above, so it relies
+            // on the entity being loaded by the time the base open step finishes.
+            ApiClient.RegisterOrUpdateLocalWorkingCopy(Entity.WorkingCopyId, Entity);
+        }
+
+        /// <summary>
+        /// Changes in the settings grid count as pending even when the base entity comparison finds
+        /// none. The grid check runs first and returns early, so the base check only runs when the
+        /// grid is unchanged.
+        /// </summary>
+        public override async Task<bool> HasPendingChanges()
+        {
+            // Expects ConfigurationSettingsViewModel to be assigned already, which happens through
+            // InitializeSettingsTab during CreateContexts.
+            if (ConfigurationSettingsViewModel.HasGridChanges())
+            {
+                return true;
+            }
+
+            return await base.HasPendingChanges();
+        }
+
+        public override Task OnBeforeEntityClosed()
+        {
+            // Hides the selection forms before the base close logic runs, so bindings stop showing
+            // selections of the closing entity.
+            IsFormSelectionsVisible = false;
+
+            return base.OnBeforeEntityClosed();
+        }
+
+        /// <summary>
+        /// After a save the contexts are rebuilt from the saved entity, and the public read-only
+        /// state is evaluated again. A configuration that has just been saved as public becomes
+        /// locked.
+        /// </summary>
+        public override async Task OnAfterEntitySaved()
+        {
+            await base.OnAfterEntitySaved();
+
+            await CreateContexts();
+
+            IsPublicReadonly = Entity?.IsPublic == true || !CanCreatePublicConfiguration;
+        }
+
+        /// <summary>
+        /// Builds every form and grid context for the current entity. Settings must exist before
+        /// the form selections are refreshed, and the references and item tabs are built last.
+        /// Passing false means the form selections are refreshed without the reset done on a type
+        /// change.
+        /// </summary>
+        private async Task CreateContexts()
+        {
+            GeneralFormContext = CreateGeneralFormContext();
+
+            await CreateSelectionButtons();
+            await InitializeSettingsTab();
+
+            RefreshFormSelectionsFormContext(false);
+
+            await InitializeReferencesTab();
+            await InitializeItemTab();
+        }
+
+        /// <summary>
+        /// The folder-choice customization applies only to a configuration that is newly created
+        /// and created for use. Existing configurations keep the base header unchanged.
+        /// </summary>
+        public override async Task CustomizeHeaderFormContext(NorrorelFormContext<Configuration> formContext)
+        {
+            await base.CustomizeHeaderFormContext(formContext);
+
+            if (IsNewlyCreatedEntity && IsCreatedForUse)
+            {
+                // Only folders registered for the Configuration domain type are fetched, so the
+                // header can offer just those folders.
+                IList<ListFolder> listFolders = await ApiClient.GetListObjects<ListFolder>(
+                    ApiFilter.ForDomainType(JaldatiaDomainType.Configuration.Name));
+
+                ConfigurationHelper.CustomizeHeaderFormContext(this, this, formContext, listFolders);
+            }
+        }
+
+        private NorrorelFormContext<Configuration> CreateGeneralFormContext()
+        {
+            NorrorelFormContext<Configuration> formContext = new NorrorelFormContext<Configuration>(null);
+
+            // The general form is treated as the existing or for-use variant unless the entity is
+            // new and not created for use.
+            bool isExistingOrForUse = !IsNewlyCreatedEntity || IsCreatedForUse;
+
+            // The read-only state is passed as a lambda rather than a value, so the form reads
+            // IsPublicReadonly at the time it is evaluated and follows later changes to it.
+            ConfigurationHelper.CreateGeneralFormContext(this, formContext, isExistingOrForUse, ConfigurationComposedTypeChanged,
+                () => IsPublicReadonly, IsPublicChanged, true);
+
+            return formContext;
+        }
+
+        /// <summary>
+        /// Called when the user changes the composed type. It repeats the CreateContexts sequence
+        /// with a reset refresh (true), then recreates the validator, because allowed selections
+        /// and rules depend on the type. The general form context is not rebuilt here, since it is
+        /// the form raising this change.
+        /// </summary>
+        private async Task ConfigurationComposedTypeChanged(JaldatiaConfigurationComposedType composedType)
+        {
+            IsFormSelectionsVisible = Entity != null && Entity.ConfigurationComposedTypeName != null && TypeToAllowedIndices.ContainsKey(Entity.ConfigurationComposedTypeName);
+
+            await CreateSelectionButtons();
+            await InitializeSettingsTab();
+
+            RefreshFormSelectionsFormContext(true);
+
+            await InitializeReferencesTab();
+            await InitializeItemTab();
+            // The validator is rebuilt after the tabs so that it is created against the contexts
+            // for the new type.
+            await CreateValidator();
+
+            // Refresh raises change notification for every bound property. Computed properties
+            // such as the ShouldShow flags and the translate tokens depend on the composed type
+            // and have no setters of their own to notify.
+            Refresh();
+        }
+
+        /// <summary>
+        /// The list parameters are fetched again on every call, so a type change picks up the
+        /// current server list. The third argument is passed as false.
+        /// </summary>
+        private async Task CreateValidator()
+        {
+            IList<ListParameter> listParametersCollection = await ApiClient.GetListObjects<ListParameter>();
+
+            Validator = new ConfigurationValidator(this, listParametersCollection, false);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Jaldatia.Domain.Dtos.Procision.Rows;
+
+namespace Jaldatia.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
+{
+    public class SelectedProductionOrderChangedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// The row is stored as given without a null check, so handlers must allow null.
+        /// </summary>
+        public SelectedProductionOrderChangedEventArgs(ProductionOrderProjectProductionOrderRow productionOrderRow)
+        {
+            ProductionOrderRow = productionOrderRow;
+        }
+
+        public ProductionOrderProjectProductionOrderRow ProductionOrderRow { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Jaldatia.Domain.DomainObjectInterfaces;
+using Jaldatia.Domain.DomainObjects;
+
+namespace Jaldatia.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
+
+/// <summary>
+/// State shared across the evaluation wizard pages; Parametrics is set by the selection page, and
+/// ParametricsNeedsRefresh starts true.
+/// </summary>
+public class SharedEvaluationParametrics:SharedConfiguration, ISharedEvaluationParametrics
+{
+    public Parametrics Parametrics { get; set; }
+    public IHasExtraInformationValues Template { get; set; }
+    public bool IsFormulaProject { get; set; }
+    public bool ParametricsNeedsRefresh { get; set; } = true;
+}

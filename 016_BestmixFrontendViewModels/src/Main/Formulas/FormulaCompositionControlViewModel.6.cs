@@ -1,0 +1,533 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Norrorel.Framework.DynamicQueries;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Exceptions.Common;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Base.Extensions;
+using Norrorel.Framework.Frontend.Blobs;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Helpers;
+using Norrorel.Framework.Frontend.Extensions;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.Helpers.Formulas;
+using Bestmix.Domain;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.BlobValues.ProductProperty;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Custom.Formulas;
+using Bestmix.Frontend.ViewModels.Dtos.Formulas;
+using Bestmix.Frontend.ViewModels.Factories;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using Bestmix.Frontend.ViewModels.Main.Masters;
+using Bestmix.Frontend.ViewModels.Main.MinMaxModels.Formulas;
+using Bestmix.Frontend.ViewModels.ViewData;
+using Bestmix.Shared;
+using Bestmix.Shared.Environment.Services;
+using Caliburn.Micro;
+using Newtonsoft.Json;
+using NorrorelTranslateToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas
+{
+    public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBase, IFormulaCompositionControlViewModel, IHasEntity, IHandle<RecipeSwingHelper.SwingConstraintsChanged>, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>, INorrorelGridPasteContentHandler where TFormula : Formula
+    {
+        #region internal
+
+        /// <summary>
+        /// Builds the set of ingredient ids assigned to the site once and keeps it in the field.
+        /// Later calls return that cached set even if a different siteId is passed.
+        /// </summary>
+        private async Task<HashSet<int>> CacheListOfAssignedIngredients(int siteId)
+        {
+            if (_cachedSetOfAssignedIngredients == null)
+            {
+                // A siteId of -1, or no site filter feature, caches an empty set rather than null,
+                // so callers can test membership without a null check.
+                if (siteId != -1 && FilterHelper.HasFilterOnSiteFeature())
+                {
+                    // Ids that are already loaded are used first, which avoids a server call.
+                    if (IngredientIdsAssignedToSite != null)
+                    {
+                        _cachedSetOfAssignedIngredients = IngredientIdsAssignedToSite.ToHashSet();
+                    }
+                    else
+                    {
+                        var fr = await ExecuteFunction(ApiFunction.GetIngredientsAssignedToSite, new Site(), new FunctionArgument().WithInt(siteId));
+                        // The server answers with a JSON list of ids. ToHashSet drops any
+                        // duplicate ids.
+                        _cachedSetOfAssignedIngredients = fr.Result.Json.FromJson<List<int>>().ToHashSet();
+                    }
+                }
+                else
+                {
+                    _cachedSetOfAssignedIngredients = new HashSet<int>();
+                }
+            }
+            return _cachedSetOfAssignedIngredients;
+        }
+
+        #endregion Internal
+
+        public NorrorelFilter<FormulaListRecipeWrapper> FilterRecipes(Formula formula)
+        {
+            return CommonFilters.CreateBaseAndSpecificCustomerFilter<FormulaListRecipeWrapper>(FormulaForFilter(formula), true);
+        }
+
+        #region CompositionFilterToolTip
+
+        public NorrorelTranslateToken CompositionFilterToolTip
+        {
+            get { return bhiy; }
+            set
+            {
+                if (Equals(bhiy, value))
+                {
+                    return;
+                }
+
+                bhiy = value;
+                OnPropertyChanged(nameof(CompositionFilterToolTip));
+            }
+        }
+
+        #endregion CompositionFilterToolTip
+
+        public async Task<List<FormulaListProductMasterWrapper>> GetFormulaListProductMasterWrappers()
+        {
+            var productMasters = await ApiClient.GetListObjects<ListProductMaster>(includeHistorical: false);
+            // Customer-specific masters come first, because descending order puts true before
+            // false. Masters of the formula's own site follow, since false sorts before true. Ties
+            // are then ordered by site description and finally by code.
+            List<FormulaListProductMasterWrapper> result = productMasters
+                .Select(r => new FormulaListProductMasterWrapper(r.Id))
+                .OrderByDescending(x => x.CustomerId != -1)
+                .ThenBy(x => x.SiteId != Formula.SiteId)
+                .ThenBy(x => x.Site.DescriptionOrNoDescription)
+                .ThenBy(x => x.Code)
+                .ToList();
+            return result;
+        }
+
+        public NorrorelFilter<FormulaListProductMasterWrapper> FilterProductMasters(Formula formula)
+        {
+            return CommonFilters.CreateBaseAndSpecificCustomerFilter<FormulaListProductMasterWrapper>(FormulaForFilter(formula), true);
+        }
+
+        /// <summary>
+        /// Walks up the hierarchy, so a row only counts as available when every ancestor is
+        /// available too. Single throws if a parent key matches no row or more than one row.
+        /// </summary>
+        private bool RowAndParentsAreAvailable(CompositionRow row)
+        {
+            if (row.ParentHierarchicalKey != null)
+            {
+                var parent = Composition.Single(x => x.HierarchicalKey == row.ParentHierarchicalKey);
+                // The ancestors are checked before the row itself. Example: a child that is
+                // available under an unavailable parent yields false.
+                return RowAndParentsAreAvailable(parent) && row.MaterialConstraint.ActualAvailable;
+            }
+
+            return row.MaterialConstraint.ActualAvailable;
+        }
+
+        private void ApplyCompositionFilters()
+        {
+            var filter = new NorrorelFilter<CompositionRow>();
+            // A row shows in this view when either its own composition value or its product
+            // composition value is in the composition.
+            if (MaterialViewName == BestmixRecipeFilterMaterials.InComposition.Name)
+            {
+                filter.AddFilterField(x => x.CompositionValue.InComposition, NorrorelFilterOperator.Equal, true);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.ProductCompositionValue.InComposition, NorrorelFilterOperator.Equal, true);
+            }
+            else if (MaterialViewName == BestmixRecipeFilterMaterials.Rejected.Name)
+            {
+                // The parenthesis modes on these three fields decide how the And and the Or group.
+                // Changing one of them changes which rows count as rejected.
+                filter.AddFilterField(x => x.CompositionValue.Rejected, NorrorelFilterOperator.Equal, true);
+                filter.AddFilterField(NorrorelBooleanOperator.And, x => x.ProductCompositionValue.Rejected, NorrorelFilterOperator.Equal, true, NorrorelFilterFieldParenthesisMode.After);
+                filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.ProductCompositionValue, NorrorelFilterOperator.NotNull, null, NorrorelFilterFieldParenthesisMode.Before);
+            }
+
+            var materialAvailablityFilter = new NorrorelFilter<CompositionRow>();
+            if (MaterialAvailabilityName == BestmixFormulaViewAvailability.Available.Name)
+            {
+                // This flag is stored on each row because the filter below reads it as a plain
+                // property. It must be recomputed before the filter is built, or stale
+                // availability is used. A null Composition is skipped.
+                Composition?.ForEach(row => { row.CurrentRowAndParentsAreAvailable = RowAndParentsAreAvailable(row); });
+
+                materialAvailablityFilter.AddFilterField(x => x.CurrentRowAndParentsAreAvailable, NorrorelFilterOperator.Equal, true);
+            }
+
+            // When the view is All, the inner filters stay empty, and combining them with And
+            // leaves every row visible.
+            CompositionFilter = new NorrorelFilter<CompositionRow>(NorrorelBooleanOperator.And, filter, materialAvailablityFilter);
+        }
+
+        public async Task BuildCompositionGridContext()
+        {
+            using var request = StartRequest($"{GetType().Name}.{nameof(BuildCompositionGridContext)}");
+            // The menu handler is assigned before the grid context is built, so the context menus
+            // it creates can use it.
+            FormulaCompositionViewModel.NorrorelHierarchicalGridMenuHandler = BuildCompositionContextMenuItemsAsync;
+            // Refreshes CompositionFilter before the grid is built.
+            ApplyCompositionFilters();
+
+            FormulaCompositionViewModel.CompositionGridContext = ContextBuilder<CompositionRow>.Create(FormulaCompositionViewModel)
+                .Advanced(advanced =>
+                {
+                    // Without the round-whole right, the grid does not offer its set-value
+                    // function at all.
+                    if (!HasFunctionRight(ApiFunction.BestmixRecipeSetRoundWhole))
+                        advanced.DefaultOptions.OmitFunctions([NorrorelGridFunction.SetValue]);
+                    advanced.ContextMenus.GetCurrentRowProgressHandler = async (ctx) => { await FormulaCompositionViewModel.TriggerFormulaSwing(); };
+                })
+                .Behavior(tracking: true,
+                    editMode: EditMode.Standard,
+                    additionalEditMode: AdditionalEditMode.Row,
+                    requireKeyboardFocus: HasAccessUpdate)
+                .Filter(grouping: HierarchicalRowFilter.TopLevel, filter: AlwaysOnFilter)
+                .Search(labelResult: ViewLabelResult,
+                    customSearchFunction: null)
+                .Events(beforeInitialized: delegate(INorrorelHierarchicalGridContext ctx)
+                    {
+                        // Top-level rows are added to the grid as well. Child rows come from the
+                        // composition row loader.
+                        ctx.CompositionHost = new HierarchicalHostDescription(addTopLevelToGrid: true, rowsLoader: FormulaCompositionViewModel.CompositionRowsLoader);
+                        return Task.CompletedTask;
+                    },
+                    presenterLoaded: async ctx => { await FormulaCompositionViewModel.UpdateAndSendViewState().ConfigureAwait(false); })
+                .AnnotatedIf(HasAccessRead)
+                    .Column(nameof(CompositionRow.RowID), x => x.Index).ReadOnly().VisibleIndex(31).Header(TL.CommonS01("Sequence"))
+                    .Column(nameof(CompositionRow.MaterialPropertyValue), x => x.MaterialPropertyValueOrEmpty).Button(true).Record("MaterialPropertyValue").HeaderImage(b => (BitmapSource)b.FindResource(IconNames.Information)).Width(20).MinWidth(20).MaxWidth(20).ReadOnly().VisibleIndex(10).Header(string.Empty)
+                    .Column(nameof(CompositionRow.Percentage), x => x.Percentage).ReadOnly().VisibleIndex(20).Header(TL.CommonS55("% (Fixed)"))
+                    .Column(nameof(CompositionRow.PercentageMinMax), x => x.PercentageMinMax).ReadOnly().VisibleIndex(30).Header(TL.CommonS56("% (Material)"))
+                    .Column(nameof(CompositionRow.MinKg), x => x.MinKg).ReadOnly().VisibleIndex(50).Header(TL.CommonS50("Min Kg"))
+                    .Column(nameof(CompositionRow.MaxKg), x => x.MaxKg).ReadOnly().VisibleIndex(60).Header(TL.CommonS49("Max Kg"))
+                    .Column(nameof(CompositionRow.DefaultKg), x => x.DefaultKg).ReadOnly().VisibleIndex(100).Header(TL.CommonS53("Default Kg"))
+                    .Column(nameof(CompositionRow.FixedProductionKgValue), x => x.FixedProductionKgValue).ReadOnly().VisibleIndex(110).Header(TL.CommonS133("Fixed"))
+                    .Column(nameof(CompositionRow.MakeProductionKgValue), x => x.MakeProductionKgValue).ReadOnly().VisibleIndex(120).Header(TL.CommonS132("Assigned"))
+                    .Column(nameof(CompositionRow.Balance), x => x.Balance).ReadOnly().VisibleIndex(140).Header(TL.CommonS10("Balance"))
+                    .Column(nameof(CompositionRow.CalculatedMinKg), x => x.CalculatedMinKg).ReadOnly().VisibleIndex(150).Header(TL.CommonS136("CalculatedMinKg"))
+                    .Column(nameof(CompositionRow.CalculatedMaxKg), x => x.CalculatedMaxKg).ReadOnly().VisibleIndex(160).Header(TL.CommonS135("CalculatedMaxKg"))
+                    .Column(nameof(CompositionRow.CalculatedPercentage), x => x.CalculatedPercentage).ReadOnly().VisibleIndex(170).Header(TL.CommonS134("CalculatedPercentage"))
+                .AnnotatedIf(HasAccessUpdate)
+                    .Column(nameof(CompositionRow.Sequence), x => x.Sequence).Spin((int)MinMaxConstraintGlobals.DefaultMinSequence, (int)MinMaxConstraintGlobals.DefaultMaxSequence).Expanded().MinWidth(180).VisibleIndex(32).HeaderImage(StyleNames.Material32).Header(ColumnTextBuilder.Create(header: TL.CommonS01("Sequence")))
+                    .Column(nameof(CompositionRow.CompositionValue.Remark), x => x.CompositionValue.Remark).Edit(ColumnAllowEditing.EditFormCellOnly).Width(80).Header(TL.CommonS36("Remark"))
+                .WhenTrue(!_isUsedInProject)
+                    .Column(nameof(CompositionRow.LimitTypeName), x => x.LimitTypeName).Combo(LimitTypesSource).VisibleIndex(54)
+                    .Column(nameof(CompositionRow.CompositionValue.TargetMinKg), x => x.CompositionValue.TargetMinKg).Edit(ColumnAllowEditing.EditFormCellOnly).VisibleIndex(51).Header(TL.CommonS52("Target Min Kg"))
+                    .Column(nameof(CompositionRow.CompositionValue.TargetMaxKg), x => x.CompositionValue.TargetMaxKg).Edit(ColumnAllowEditing.EditFormCellOnly).VisibleIndex(61).Header(TL.CommonS51("Target Max Kg"))
+                    .Column(nameof(CompositionRow.CompositionValue.TargetKg), x => x.CompositionValue.TargetKg).Edit(ColumnAllowEditing.EditFormCellOnly).VisibleIndex(110).Header(TL.CommonS54("Target Kg"))
+                    .PostProcess(annotationBuilder: annotationBuilder =>
+                    {
+                        // The Fixed and Assigned toggles are only added when the prevent-toggle
+                        // access reason is absent. Both toggles edit the same production-type
+                        // field with different target values.
+                        if (!HasAccessReason(AccessReasonType.PreventToggleFixedAccessReason))
+                        {
+                            annotationBuilder.Column(nameof(CompositionRow.CompositionValue.CompositionValueProductionType), x => x.CompositionValue.CompositionValueProductionType).Toggle(ColumnAllowEditing.EditFormCellOnly, ConcentrateProductionTypes.Fixed, ConcentrateProductionTypes.None).Width(80).Header(TL.CommonS133("Fixed"));
+                            annotationBuilder.Column(nameof(CompositionRow.CompositionValue.CompositionValueProductionType), x => x.CompositionValue.CompositionValueProductionType).ToggleWithValueConverter(ColumnAllowEditing.EditFormCellOnly, ConcentrateProductionTypes.Make, ConcentrateProductionTypes.None, ProductionTypeConverter.Instance).VisibleIndex(121).Header(TL.CommonS132("Assigned"));
+                        }
+
+                        var contextMenu = annotationBuilder.CurrentContextMenuAnnotation();
+                        // The context menu toggles also need the order-create right, which is
+                        // stricter than the grid column toggles above.
+                        if (HasAccessUpdate && !HasAccessReason(AccessReasonType.PreventToggleFixedAccessReason) && HasFunctionRight(ApiFunction.OrderCreate))
+                        {
+                            contextMenu.ColumnToggle(nameof(CompositionRow.CompositionValue.CompositionValueProductionType), x => x.CompositionValue.CompositionValueProductionType, ConcentrateProductionTypes.Fixed, ConcentrateProductionTypes.None).ProcessRowValueChange(ProductionTypeChanged);
+                            contextMenu.ColumnToggle(nameof(CompositionRow.CompositionValue.CompositionValueProductionType), x => x.CompositionValue.CompositionValueProductionType, ConcentrateProductionTypes.Make, ConcentrateProductionTypes.None).ProcessRowValueChange(ProductionTypeChanged);
+                        }
+                        if (HasAccessUpdate)
+                        {
+                            contextMenu.AddHeaderSeparator();
+                            contextMenu.ColumnFunction(
+                                value: TL.CommonF68("Set balance to ingredient"),
+                                processRowValueUpdate: SetBalanceValue,
+                                serverFunction: ApiFunction.FormulaSetBalance);
+                        }
+                    })
+                .AnnotatedIf(HasAccessUpdate && !_isUsedInProject)
+                .AnnotatedIf(_isConcentrate && !FormulateAsConcentrate)
+                    .Column(nameof(CompositionRow.CompositionValue.ConditionMinKg), x => x.CompositionValue.ConditionMinKg).Edit(ColumnAllowEditing.EditFormCellOnly).VisibleIndex(52).Header(TL.CommonS50("Min Kg"))
+                    .Column(nameof(CompositionRow.CompositionValue.ConditionMaxKg), x => x.CompositionValue.ConditionMaxKg).Edit(ColumnAllowEditing.EditFormCellOnly).VisibleIndex(62).Header(TL.CommonS49("Max Kg"))
+                .AnnotatedIf(HasAccessUpdate && HasHistoricalRationCompositionRights())
+                    .PostProcess(annotationBuilder: annotationBuilder =>
+                    {
+                        var contextMenu = annotationBuilder.CurrentContextMenuAnnotation();
+                        // The overrule entry needs the correction function right on top of the
+                        // historical ration composition rights.
+                        if (HasFunctionRight(ApiFunction.BestmixHistoricalRationCompositionCorrection))
+                        {
+                            contextMenu.AddHeaderSeparator();
+                            contextMenu.ColumnFunction(
+                                value: TL.CommonF67("Overrule data"),
+                                processRowValueUpdate: OpenOverruleDataCompositionRowEditForm,
+                                serverFunction: ApiFunction.BestmixHistoricalRationCompositionCorrection);
+                        }
+                    })
+                .AnnotatedIf(HasAccessEditIngredientOverlay)
+                    .Column(nameof(CompositionRow.OwnMaterialValue), x => x.OwnMaterialValue.OwnMaterial).Toggle(ColumnAllowEditing.EditFormCellOnly).VisibleIndexAlways(9).HeaderImage(StyleNames.OwnMaterial).Header(string.Empty)
+                    .PostProcess(annotationBuilder: annotationBuilder => { annotationBuilder.CustomData<OwnMaterialsHelper>(_ownMaterialsHelper); })
+                .AnnotatedIf(HasAccessEditMaterial)
+                    .Column(nameof(CompositionRow.ProductAllergenValues), nameof(CompositionRow.ProductAllergenValuesId)).MultiSelect(via: ids => ids.ResolveListObjectsViaIdFilter<ListAllergen>()).Button(hasMultiSelect: true).MinWidth(100).VisibleIndex(28).HeaderImage(StyleNames.ProductAllergen, FontIcon.Exclamation).Header(string.Empty)
+                    .Column(nameof(CompositionRow.IngredientValuesWithoutTranslation), nameof(CompositionRow.IngredientValuesId)).MultiSelect(via: ids => ids.ResolveListObjectsViaIdFilter<ListIngredient>()).Button(hasMultiSelect: true).MinWidth(100).VisibleIndex(39).HeaderImage(StyleNames.Material32, FontIcon.Leaf).Header(string.Empty)
+                    .Column(nameof(CompositionRow.MaterialAdditiveValues), nameof(CompositionRow.MaterialAdditiveValuesId)).MultiSelect(via: ids => ids.ResolveListObjectsViaIdFilter<ListMaterialAdditive>()).Button(hasMultiSelect: true).MinWidth(100).VisibleIndex(40).HeaderImage(StyleNames.QFMaterialAdditive32, FontIcon.Capsules).Header(string.Empty)
+                .AnnotatedIf(!_isUsedInProject)
+                    .Column(nameof(CompositionRow.Description), x => x.MaterialDescriptionOrMaterialDescriptionFromProductMaterial).Edit(ColumnAllowEditing.Off).VisibleIndexAlways(40).Tooltip(x => x.Description).Header(TL.CommonS60("Description"))
+                .EndIf()
+                    .WithSerializationHint(5)
+                .Build();
+        }
+
+        private async Task LimitTypeChanged(CompositionRow row, ListLimitType type)
+        {
+            if (_isUsedInProject)
+            {
+                // Formulas used in a project call the API function directly. Other formulas go
+                // through the shared function path with the same arguments.
+                await ApiClient.ExecuteFunction(ApiFunction.BestmixRecipeSetLimitType, Formula, new FunctionArgument().WithEnumerable([row.ParentFormulaTypedId]).WithString(row.CompositionValue.DomainKey).WithForeignKey(nameof(ListLimitType), type.Id));
+            }
+            else
+            {
+                await ExecuteSharedFunction(SharedFunction.BestmixRecipeSetLimitType, Formula, new FunctionArgument().WithEnumerable([row.ParentFormulaTypedId]).WithString(row.CompositionValue.DomainKey).WithForeignKey(nameof(ListLimitType), type.Id));
+            }
+        }
+
+        private async Task ScrapValuesChanged(List<RowCellValue> args)
+        {
+            await Controller.CompositionRowScrapValuesChanged(args);
+        }
+
+        private async Task RemarkValueChanged(RowCellValue arg)
+        {
+            var oldValue = (string)arg.OldCellValue;
+            var newValue = (string)arg.CellValue;
+
+            // Nothing is sent for project formulas, or when the remark did not change.
+            if (!_isUsedInProject && oldValue != newValue)
+            {
+                var compositionRow = (CompositionRow)arg.CurrentRow;
+                var argument = new FormulaSetCompositionRemarkValueArg(compositionRow.MaterialTypedId, compositionRow.ParentFormulaTypedId, newValue);
+                await ExecuteSharedFunction(SharedFunction.FormulaSetCompositionRemarkValue, Formula, argument);
+            }
+        }
+
+        private async Task SetBalanceValue(RowCellValue arg)
+        {
+            var boolValue = (bool)arg.CellValue;
+            var compositionRow = (CompositionRow)arg.CurrentRow;
+            // The chosen state is passed as an int, 1 for true and 0 for false. The bool argument
+            // is always false here.
+            await ExecuteSharedFunction(SharedFunction.FormulaSetBalance, Formula, new FunctionArgument().WithTypedId(compositionRow.MaterialTypedId).WithBool(false).WithInt(boolValue ? 1 : 0));
+        }
+
+        public void DetermineCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
+        {
+            // A null context or a held state leaves the current empty state untouched.
+            if (ctx == null || ctx.EmptyStatesManager.HoldCurrentState)
+            {
+                return;
+            }
+
+            // Blocked takes precedence over the filter checks, so a project formula without read
+            // access never shows NoResults.
+            if (_hasProjectSelectedFormula && !HasAccessRead)
+            {
+                ctx.EmptyStatesManager.UpdateState(NorrorelViewEmptyState.Blocked);
+            }
+            else if (gridFiltersActive || MaterialViewName != BestmixRecipeFilterMaterials.All.Name || MaterialAvailabilityName != BestmixFormulaViewAvailability.All.Name)
+            {
+                ctx.EmptyStatesManager.UpdateState(NorrorelViewEmptyState.NoResults);
+            }
+            else
+            {
+                ctx.EmptyStatesManager.UpdateState(NorrorelViewEmptyState.Empty);
+            }
+        }
+
+        public void SetHasProjectSelectedFormula(FormulaProjectFormula arg)
+        {
+            // A null argument, or one without a formula, gives false.
+            _hasProjectSelectedFormula = arg?.Formula != null;
+        }
+
+        private Task OnIsOwnMaterialEdited(RowCellValue arg)
+        {
+            var compositionRow = (CompositionRow)arg.CurrentRow;
+            // The own-material state is keyed by the pair of material id and parent formula id.
+            var valueTuple = (compositionRow.MaterialTypedId, compositionRow.ParentFormulaTypedId);
+            _ownMaterialsHelper.UpdateOwnMaterial(valueTuple, compositionRow.IsOwnMaterial);
+            UpdateOwnMaterialLinkedRows(compositionRow);
+            FormulaCompositionViewModel.RefreshConcentrateCompositionForOwnMaterials(CompositionViewName, _isConcentrate, compositionRow);
+            return Task.CompletedTask;
+        }
+
+        public void UpdateOwnMaterialLinkedRows(CompositionRow updatedRow)
+        {
+            // Rows whose parent formula belongs to the same customer share the own-material state
+            // of the edited row.
+            var customerOfUpdatedRow = Formula.GetSelfOrSubFormula(updatedRow.ParentFormulaTypedId).CustomerId;
+
+            // The edited row itself is excluded, because its value and helper entry are already
+            // set.
+            foreach (var row in Composition.Where(o => o != updatedRow).Except([updatedRow]))
+            {
+                var rowParentFormula = Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId);
+                if (rowParentFormula.CustomerId == customerOfUpdatedRow)
+                {
+                    row.IsOwnMaterial = updatedRow.IsOwnMaterial;
+                    // The helper key uses the edited row's material id with each linked row's
+                    // parent formula id, one entry per sub-formula.
+                    _ownMaterialsHelper.UpdateOwnMaterial((updatedRow.MaterialTypedId, rowParentFormula.GetTypedId()), updatedRow.IsOwnMaterial);
+                }
+            }
+        }
+
+        public List<(int ingredientId, bool value)> GetCustomerOwnMaterialValuesWithIds()
+        {
+            // Returns null when the helper has not been created.
+            return _ownMaterialsHelper?.GetCustomerOwnMaterialValuesWithIds();
+        }
+
+        private Task SelectedItemsChanged(IList<CompositionRow> arg)
+        {
+            // The access flags depend on the current selection, so the bindings are refreshed
+            // before the row colors are applied.
+            NotifyOfPropertyChange(nameof(HasAccessEditMaterial));
+            NotifyOfPropertyChange(nameof(HasAccessEditIngredientOverlay));
+            NotifyOfPropertyChange(nameof(HasAccessRead));
+            NotifyOfPropertyChange(nameof(HasAccessUpdate));
+            SetCompositionRowColors(arg);
+            return Task.CompletedTask;
+        }
+
+        private async Task SetVisualRoundedWeight(List<RowCellValue> rowCellValues)
+        {
+            using var request = StartRequest($"{GetType().Name}.{nameof(SetVisualRoundedWeight)}");
+            // CellValue may be null, which is passed on as a null weight.
+            var rowsToSet = rowCellValues.Select(rowCellValue => ((CompositionRow)rowCellValue.CurrentRow, (double?)rowCellValue.CellValue)).ToList();
+            await Controller.SetVisualRoundedWeight(rowsToSet);
+
+            // Refresh the related rows as there can be linked weights by ratio etc
+            Composition.ForEach(x => x.Notify());
+            await AnalysisChanged();
+
+            // Update the extra row
+            if (Formula is Ration formula && formula.FormulateAsConcentrate)
+            {
+                // Only rations formulated as a concentrate recalculate the general constraint
+                // values that feed the extra row.
+                await ExecuteSharedFunction(SharedFunction.RationCalculateGeneralConstraintValues, Formula, null);
+            }
+            Controller.RefreshExtraInformationOnTop();
+
+            // Update the charts
+            if (Parent is IFormulaHandleNutritionalInfo formulaHandleNutritionalInfo)
+            {
+                await formulaHandleNutritionalInfo.RefreshNutritionalInfoCharts();
+            }
+
+            // Rows are marked as changed only after the totals and charts have been refreshed.
+            foreach (var valueTuple in rowsToSet)
+            {
+                var compositionRow = valueTuple.Item1;
+                ResetNewStateForNewlyAddedMaterial(compositionRow);
+                Controller.SetMaterialHasChanges(compositionRow.MaterialTypedId);
+            }
+        }
+
+        /// <summary>
+        /// Dosing places can only be assigned to ingredients that are top-level or not fixed, and
+        /// only while no dimension is loaded for the formula.
+        /// </summary>
+        private bool CanHaveDosingPlacesAssigned(CompositionRow compositionRow)
+        {
+            if (compositionRow.IsIngredient)
+            {
+                if (compositionRow.IsTopLevel || !compositionRow.IsFixedMaterial)
+                {
+                    if (DosingPlaceHelper.NoDimensionLoaded((RecipeBase)Formula))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        private RecipeBase GetParentRecipeAsRecipeBase(CompositionRow compositionRow)
+        {
+            // Top-level rows use their own formula. Nested rows resolve their parent sub-formula
+            // by id. The result is cast to RecipeBase and throws if it is of another type.
+            return (RecipeBase)(compositionRow.IsTopLevel ? compositionRow.TopLevelFormula : compositionRow.TopLevelFormula.GetSubFormula(compositionRow.ParentFormulaTypedId));
+        }
+
+        private async Task OpenAssignDosingPlaceDialog(CompositionRow compositionRow)
+        {
+            if (CanHaveDosingPlacesAssigned(compositionRow))
+            {
+                var recipeBase = GetParentRecipeAsRecipeBase(compositionRow);
+                await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
+                {
+                    var vmFactory = IOC.Get<AppViewModelFactory>();
+                    var viewData = DosingPlaceAssignmentViewData.Create(recipeBase);
+                    var result = await vmFactory.DialogFromFactory<DosingPlaceAssignmentViewModel>(viewData);
+                    // The analysis is recalculated only when the dialog reports success. A
+                    // cancelled dialog changes nothing.
+                    if (result.Success)
+                    {
+                        await AnalysisChanged();
+                    }
+                });
+            }
+        }
+
+        private async Task OnSequenceEdited(RowCellValue arg)
+        {
+            var compositionRow = (CompositionRow)arg.CurrentRow;
+            // A cleared cell gives a null sequence, which is sent as is.
+            var sequence = (int?)arg.CellValue;
+            // Project formulas call the API function directly, while other formulas use the shared
+            // function. Both receive the same parent id, domain key and sequence.
+            if (_isUsedInProject)
+            {
+                await ExecuteFunction(ApiFunction.FormulaSetCompositionSequence, Formula,
+                    new FunctionArgument()
+                        .WithTypedId(compositionRow.ParentFormulaTypedId)
+                        .WithString(compositionRow.CompositionValue.DomainKey)
+                        .WithInt(sequence));
+            }
+            else
+            {
+                await ExecuteSharedFunction(SharedFunction.FormulaSetCompositionSequence, Formula,
+                    new FunctionArgument()
+                        .WithTypedId(compositionRow.ParentFormulaTypedId)
+                        .WithString(compositionRow.CompositionValue.DomainKey)
+                        .WithInt(sequence));
+            }
+        }
+    }
+}

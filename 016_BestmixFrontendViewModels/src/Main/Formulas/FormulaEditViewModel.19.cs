@@ -1,0 +1,304 @@
+using System.Linq.Expressions;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.BusinessLogic;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Events;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.CustomCommandButton;
+using Norrorel.Framework.Frontend.Classes.Errors;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.Classes.TabCreationArgument;
+using Norrorel.Framework.Frontend.Classes.Validation.Validators;
+using Norrorel.Framework.Frontend.Classes.ViewModel;
+using Norrorel.Framework.Frontend.Delegates;
+using Norrorel.Framework.Frontend.Events;
+using Norrorel.Framework.Frontend.Events.Other;
+using Norrorel.Framework.Frontend.EventSystem;
+using Norrorel.Framework.Frontend.Extensions;
+using Norrorel.Framework.Frontend.Functions.NorrorelExport;
+using Norrorel.Framework.Frontend.Functions.NorrorelExport.NorrorelExportData;
+using Norrorel.Framework.Frontend.Functions.Shortcut;
+using Norrorel.Framework.Frontend.Functions.Validation;
+using Norrorel.Framework.Frontend.Functions.ViewProperty;
+using Norrorel.Framework.Frontend.Interfaces.Dialog;
+using Norrorel.Framework.Frontend.Interfaces.Other;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels.Command;
+using Norrorel.Framework.Frontend.Managers;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Logging;
+using Norrorel.Framework.ModelFactories;
+using Norrorel.Framework.Utilities;
+using Bestmix.Business.Business.CalculationEngine;
+using Bestmix.Business.Business.Data;
+using Bestmix.Business.Business.Data.FormulaLink;
+using Bestmix.Business.Utils;
+using Bestmix.Business.Validation.Formula;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.AuditConstants;
+using Bestmix.Domain.NorrorelEnums.BooleanFormulationJsonKeys;
+using Bestmix.Domain.NorrorelEnums.FileObjectTypes;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.NorrorelEnums.FormulaCalcStatusCheckConstants;
+using Bestmix.Domain.NorrorelEnums.FormulaVersion.MultiblendSubRecipeCleanupFlavors;
+using Bestmix.Domain.NorrorelEnums.FormulationJsonIngredientKeys;
+using Bestmix.Domain.NorrorelEnums.FormulationJsonRootKeys;
+using Bestmix.Domain.NorrorelEnums.FormulationJsonTraceKeys;
+using Bestmix.Domain.NorrorelEnums.LegalLists;
+using Bestmix.Domain.NorrorelEnums.PermissionAttributes;
+using Bestmix.Domain.NorrorelEnums.SyncActionFor;
+using Bestmix.Domain.BoolJsonFormulation.Json;
+using Bestmix.Domain.BoolJsonFormulation.Json.Identity;
+using Bestmix.Domain.Compare;
+using Bestmix.Domain.DomainObjects.FormulaLinks;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Mix;
+using Bestmix.Domain.DomainObjects.OptimizationCriteria;
+using Bestmix.Domain.DomainObjects.RecipeValidation;
+using Bestmix.Domain.DomainObjectVersions;
+using Bestmix.Domain.DomainObjectVersions.Classes;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.DomainTypes.FormulaLink;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.FormulationJson;
+using Bestmix.Domain.FormulationJson.V4.Classes;
+using Bestmix.Domain.FreeTextSearching;
+using Bestmix.Domain.Interfaces;
+using Bestmix.Domain.Interfaces.Formulas;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.Logging;
+using Bestmix.Domain.Trackers;
+using Bestmix.Domain.Trackers.Formula;
+using Bestmix.Domain.Utilities.Exceptions.Calculation;
+using Bestmix.Frontend.ViewModels.BusinessLogic;
+using Bestmix.Frontend.ViewModels.Enums;
+using Bestmix.Frontend.ViewModels.Events.Message;
+using Bestmix.Frontend.ViewModels.Events.Message.Test;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Frontend.ViewModels.List.TestRequest;
+using Bestmix.Frontend.ViewModels.Main.ControlMonitorPlan.Breakpoint;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
+using Bestmix.Frontend.ViewModels.Main.Formulas.ValidationRules;
+using Bestmix.Frontend.ViewModels.Providers;
+using Bestmix.Frontend.ViewModels.Wizard.CalculateAndSimulationWizard;
+using Bestmix.Frontend.ViewModels.Wizard.CalculateAndSimulationWizard.CalcSimulateAndCoverageWizard;
+using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
+using Bestmix.Reporting.FileObjectFunctions;
+using Bestmix.Reporting.FilePath;
+using Bestmix.Reporting.FileReport;
+using Bestmix.Shared.Environment;
+using Caliburn.Micro;
+using DevExpress.Xpo;
+using DevExpress.Xpo.DB.Helpers;
+using Constants = Norrorel.Framework.Constants;
+using Formulation = Bestmix.Domain.FormulationJson.Formulation;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas;
+
+public abstract partial class FormulaEditViewModel<TFormula>
+    : EditViewModelBase<TFormula>, ISharedFormula, IFormulaCompositionViewModelConductor<TFormula>, IFormulaEditViewModel,
+        IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
+    where TFormula : Formula
+{
+    public async Task ApplyTemplateSettings(Norrorel.Framework.Frontend.Classes.Form.NorrorelFormContext<TFormula> formContext)
+    {
+        // Opening from a multiblend main or sub recipe locks the code, description and extended
+        // description fields below.
+        var isCopiedFromSingleFormula =
+            FormulaOpenedFrom.IsAnyOf(FormulaOpenedFrom.Multiblend_MainRecipe, FormulaOpenedFrom.Multiblend_SubRecipe);
+
+        var codeField = formContext.GetField(x => x.Code);
+        codeField.Key = FormulaFormFieldKey.Code;
+
+        // A new formula gets its code elsewhere, so the user may not type or edit it here; the
+        // same applies to copies from a multiblend.
+        if (IsNewlyCreatedEntity || isCopiedFromSingleFormula)
+        {
+            codeField.IsReadOnly = true;
+            codeField.EditButtonIsEnabled = false; // PBI 565 Disable a number of functions
+        }
+
+        await ApplyRevisionCodeSettingsAsync(formContext);
+
+        var descField = (NorrorelFormField<MultiLanguageText>)formContext.GetField(x => x.Description);
+        descField.Key = FormulaFormFieldKey.Descr;
+        descField.IsReadOnly = isCopiedFromSingleFormula;
+        // Editing the description marks the formula as having changed properties, so the change
+        // tracker reports it dirty even when no other tracked property changed.
+        descField.OnFieldUserEdited = (x) =>
+        {
+            ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
+                SingleFormulaChanges.PropertiesChanged);
+            return Task.CompletedTask;
+        };
+
+        var extDescrField = (NorrorelFormField<MultiLanguageText>)formContext.GetField(x => x.ExtendedDescription);
+        extDescrField.Key = FormulaFormFieldKey.ExtDescr;
+        extDescrField.IsReadOnly = isCopiedFromSingleFormula;
+        // Same dirty marking as for the description, so an edited extended description is also
+        // seen as an unsaved change.
+        extDescrField.OnFieldUserEdited = (x) =>
+        {
+            ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
+                SingleFormulaChanges.PropertiesChanged);
+            return Task.CompletedTask;
+        };
+
+        // A new formula binds the Folder object itself, while an existing one binds its display
+        // value; both use the same form key so template settings find the field either way.
+        if (IsNewlyCreatedEntity)
+        {
+            var folderField = formContext.GetField(m => m.Folder);
+            folderField.Key = FormulaFormFieldKey.Folder;
+        }
+        else
+        {
+            // The null-forgiving operator assumes an existing formula always has a folder when
+            // this binding is evaluated.
+            var folderField = formContext.GetField(m => m.Folder!.DisplayValue);
+            folderField.Key = FormulaFormFieldKey.Folder;
+        }
+
+        // Template settings are applied last so they act on the keys set on the fields above.
+        var formSettings = GetPropertySettings();
+        formContext.ApplyTemplateSettings(formSettings!);
+    }
+
+    public async Task<bool> HasChangesGuard()
+    {
+        // View mode never has changes to lose, and this check must stay first so no later check
+        // can ask a read-only screen to save.
+        if (IsViewMode) return false;
+
+        // A formula from the copy wizard has not been stored yet, so closing it always counts as
+        // having changes regardless of what the user edited.
+        if (FormulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving) return true;
+
+        if (Entity is DomainObject { IsNew: true }) return true; // A new formula needs to be saved
+
+        if ((Entity as Formula)?.HasChangedPrices() == true)
+        {
+            // The user has changed costing, sales or other prices, and by exiting the formula with unsaved
+            // changes, he may loose his field selections in costing.
+            return true;
+        }
+
+        // #7579 FLAW : Formula Optimization is triggered even if nothing is changed in simulation  tab.
+        if (IsSavedAsState)
+        {
+            // Constraint changes only count as unsaved while the formula is in the saved-as state;
+            // otherwise they are ignored here.
+            if ((Entity as Formula)?.ChangeManagement.ConstraintsChanged == true)
+            {
+                return true;
+            }
+        }
+
+        if ((Entity as Formula)?.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
+                .RecipeCoverageInformationChanged) == true)
+        {
+            return true;
+        }
+        
+        if ((Entity as Formula)?.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
+                .RecipeCoverageSettingsChanged) == true)
+        {
+            return true;
+        }
+
+        // WB-2317 Supplementary Order: Make checking formula for changes aware of the types formulationType and information level
+        if (FormulaPackagingSetsViewModel is RecipePackagingSetsViewModel { } packagingSetsViewModel &&
+            packagingSetsViewModel.HasChanges())
+        {
+            return true;
+        }
+
+        // This guard comes after the earlier checks on purpose, so a new entity, changed prices,
+        // changed coverage or packaging changes still count as unsaved even when the user lacks
+        // update access.
+        if (Entity == null || (!HasAccessUpdate && !IsInDimensionView) || IsViewMode)
+        {
+            return false;
+        }
+
+        // The checkpoint comparison can be slow, so the busy indicator stays up until it finishes;
+        // disposing it in the using block clears it even if the comparison throws.
+        using (new BusyIndicator(this))
+        {
+            return await AreThereChangesSinceCheckpoint();
+        }
+    }
+
+    public async Task<bool> SaveAsIngredientMenuButton_OnExecute(Func<Task> saveAsExistingIngredient, Func<bool, bool, Task> saveAsNewIngredient, NorrorelTranslateToken displayToken)
+    {
+        /* WB-1810 Recipe Intermediate should be possible even with different internal and external revision */
+        if(FormulaDeclarationViewModel is RecipeDeclarationViewModel formulaDeclarationViewModel)
+        {
+            // The declaration list of ingredients is loaded before the dialog opens so that the
+            // save-as-ingredient choices work with current data.
+            await formulaDeclarationViewModel.InitializeListOfIngredients();
+        }
+
+        // General-version create permission decides whether a new ingredient may be created from
+        // an existing one.
+        var hasCreateNewFromExistingPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient,
+            EntityPermission.Create, false,
+            new HashSet<string>()
+            {
+                PermissionVersions.HasCustomerPermissionVersion.General.Name
+            });
+
+        // Actual permission done in HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey.
+        // Creating from existing is only allowed for the current customer. WB-1929
+
+        // Valid these conditions, in the correct order.
+        // 1. has customer permission
+        // 2. is it a general formula (customerId == -1), we dont validate
+        var hasCreateForCustomerPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient,
+            EntityPermission.Create, false,
+            new HashSet<string>()
+            {
+                PermissionVersions.HasCustomerPermissionVersion.Customer.Name
+            })
+                                             &&
+                                             (Entity.CustomerId == -1 ||
+                                              Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey
+                                              (Entity.Customer, BestmixDomainType.Ingredient, nameof(Formula.CustomerId),
+                                                  Entity.CustomerId.ToString(),
+                                                  EntityPermission.Create, false, false,
+                                                  new HashSet<string>()
+                                                  {
+                                                      PermissionVersions.HasCustomerPermissionVersion.Customer
+                                                          .Name
+                                                  }));
+
+        // The ingredient scenario is picked in a fixed order: an already linked ingredient with a
+        // positive Id wins, so an update is offered even for a general formula; only when no such
+        // link exists does CustomerId decide, with -1 meaning a general ingredient and any other
+        // value a customer ingredient.
+        var scenario = Entity.SaveAsIngredient is { Id: > 0 }
+            ? EProcessToIngredient.UpdateExistingIngredient
+            : Entity.CustomerId == -1
+                ? EProcessToIngredient.NewGeneralIngredient
+                : EProcessToIngredient.NewCustomerIngredient;
+
+        var dialogViewModel = new SaveAsIngredientIntermediateDialogViewModel<TFormula>(true,
+            hasCreateNewFromExistingPermission, hasCreateForCustomerPermission,
+            saveAsExistingIngredient,
+            saveAsNewIngredient,
+            displayToken,
+            Wds.CustomerId > -1,
+            scenario);
+
+        var result = await DialogProvider.ShowDialog(dialogViewModel);
+
+        return result;
+    }
+}

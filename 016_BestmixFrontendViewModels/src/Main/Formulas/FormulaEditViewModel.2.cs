@@ -1,0 +1,803 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.DataAccessInterfaces;
+using Norrorel.Framework.Dataservices;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls;
+using Norrorel.Framework.Helpers;
+using Bestmix.Business.Commands.Evaluation;
+using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Frontend;
+using Norrorel.Framework.Frontend.NorrorelEnums;
+using Norrorel.Framework.Frontend.Helpers.Messages;
+using Norrorel.Framework.Frontend.Http.Messages.Client.CommunicationStatus;
+using Bestmix.Business.Helpers.Formulas;
+using Bestmix.Domain.DataAccessInterfaces.Queries.Ingredients;
+using Bestmix.Domain.DataAccessInterfaces.Queries.Users;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Masters;
+using Bestmix.Domain.Helpers;
+using Bestmix.Frontend.CommandHandlers.Queries.Product;
+using Bestmix.Frontend.Dataservices;
+using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Evaluation;
+using Bestmix.Frontend.Messages.Commands.Dataservices.Events;
+using Bestmix.Frontend.Messages.Commands.Dataservices.Scopes;
+using Bestmix.Frontend.Messages.Commands.Ui;
+using Bestmix.Frontend.Messages.Queries.BusinessLogic;
+using Norrorel.Framework.Frontend.NorrorelEnums.Notification.Refresh;
+using Norrorel.Framework.Frontend.Dataservices.TemplateService;
+using Bestmix.Frontend.Messages.Queries.DataAccess;
+using Norrorel.Framework.Frontend.NorrorelEnums.Query;
+using Norrorel.Framework.Frontend.Interfaces.Delete;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels.Notification;
+using Norrorel.Framework.Frontend.Dataservices.UserSetting;
+using Norrorel.Framework.Frontend.Http.Messages.Local;
+using Norrorel.Framework.Frontend.Mapping.Exceptions;
+using Norrorel.Framework.Frontend.Http.Messages.Server;
+using Bestmix.Business.Commands.Customers;
+using Bestmix.Business.Helpers.Exceptions;
+using Bestmix.Business.Helpers.Requirements;
+using Bestmix.Business.Helpers.UserFilters;
+using Bestmix.Business.Queries.Iput;
+using Bestmix.Constants;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Allergens;
+using Bestmix.Domain.DomainObjects.AllergensAndClaims;
+using Bestmix.Domain.DomainObjects.Formulas.FormulaMeasures;
+using Bestmix.Domain.DomainObjects.Ingredients;
+using Bestmix.Domain.DomainObjects.Requests;
+using Bestmix.Domain.Exceptions.Register;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.CommonPick;
+using Bestmix.Frontend.CommandHandlers.Dataservices.Scope;
+using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Executive;
+using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Masters;
+using Bestmix.Frontend.Messages.Queries.Shared;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
+using Bestmix.Frontend.ViewModels.FrontendMapping.Factories;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Frontend.ViewModels.Main.Allergens;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using Bestmix.Frontend.ViewModels.Main.FormulaTemplates;
+using Bestmix.Frontend.ViewModels.Main.Ingredients.IngredientLists;
+using Bestmix.Frontend.ViewModels.Main.IngredientStockLots;
+using Bestmix.Frontend.ViewModels.Main.IngredientStockLots.IngredientStockLotList;
+using Bestmix.Frontend.ViewModels.Main.Iput;
+using Bestmix.Frontend.ViewModels.Main.Products;
+using Bestmix.Frontend.ViewModels.Main.Requests.DeclarationRequests;
+using Bestmix.Frontend.ViewModels.PrintControl;
+using Bestmix.Frontend.ViewModels.Shared.Templates;
+using Caliburn.Micro;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Norrorel.Framework.Frontend.Http.Messages.Client.Refresh;
+using Norrorel.Framework.Frontend.Http.Messages.Client.Search;
+using Norrorel.Framework.Frontend.Http.Messages.Common;
+using Norrorel.Framework.Http.Messages.Server.Validation.EntityValidation;
+using Bestmix.Domain.DataAccessInterfaces.Queries;
+using Bestmix.Domain.DomainObjects.Specifications;
+using Bestmix.Domain.DomainObjects.AllergensAndClaims;
+using CalveTix.Api.Abstractions;
+using System.Windows.Controls;
+using Norrorel.Framework.DataAccess;
+using Bestmix.Business.Helpers.Templates;
+using Bestmix.Domain.DomainObjects.Formulas.Feeding;
+using Bestmix.Domain.DomainObjects.Master;
+using Bestmix.Domain.DomainObjects.Users;
+using Bestmix.Frontend.ViewModels.Message.Commands.Edit;
+using Bestmix.Frontend.ViewModels.Shared.ProductMaster.Convert;
+using Norrorel.Framework.Validators;
+using System.Collections.Immutable;
+using Norrorel.Framework.CommonEnums;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls.WgSearchBox;
+using Bestmix.Business.Commands.CommunicationStatus;
+using Bestmix.Business.Helpers.CommunicationStatus;
+using Bestmix.Domain.DomainObjectInterfaces.Mapping;
+using Bestmix.Domain.DomainObjects.Excel;
+using Bestmix.Domain.DomainObjects.PriceComparisons;
+using Bestmix.Frontend.ViewModels.Main.MeasureConversions;
+using Bestmix.Frontend.ViewModels.Shared.CommunicationStatus;
+using Bestmix.Frontend.Messages.Queries.Product;
+using Bestmix.Business.Helpers.Formulas.Allergens;
+using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Frontend.Http.Messages.Client.Kendo.DataAccess;
+using Norrorel.Framework.Frontend.Interfaces.Other;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls.KendoList;
+using Norrorel.Framework.Frontend.ViewModels.Kendo.Base.Grid.Columns;
+using Norrorel.Framework.Frontend.ViewModels.Main;
+using Bestmix.Business.Commands.EditLock.UnlockEntityLock;
+using Bestmix.Business.Helpers.Formulas.Allergens.Interfaces;
+using Bestmix.Business.Helpers.FormulaspecificationHelpers.SpecificationViolation;
+using Bestmix.Business.Helpers.FormulaspecificationHelpers.ValidationHelpers;
+using Bestmix.Business.Helpers.Formulas.Claims;
+using Bestmix.Business.Helpers.Formulas.FormulaMeasures;
+using Bestmix.Business.Helpers.Mapping;
+using Bestmix.Business.Queries.EntityLocks;
+using Bestmix.Domain.DomainObjects.AllergensAndClaims.Interfaces;
+using Bestmix.Domain.DomainObjects.Formulas.Interfaces;
+using Bestmix.Domain.DomainObjects.Measurehandling;
+using Bestmix.Domain.DomainObjects.Specifications;
+using Bestmix.Domain.Rendering.Declaration;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.CommandHandlers.Queries.BusinessLogic;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Allergens;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaContexts;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaGeneral;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaWgIngredients;
+using Bestmix.Frontend.ViewModels.Main.Iput.ImportIntoDatabase;
+using Bestmix.Frontend.ViewModels.Main.Links;
+using Bestmix.Frontend.ViewModels.Main.Products.Mapping;
+using Bestmix.Frontend.ViewModels.Main.Requests;
+using Bestmix.Frontend.ViewModels.WgContext;
+using Environment.Constants;
+using CommonTokens = Bestmix.Domain.TranslateTokens.CommonTokens;
+using MessageBoxResult = DevExpress.Xpf.Core.MessageBoxResult;
+using Norrorel.Framework.Frontend.Dataservices.ApplicationSettings;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas
+{
+    public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase<TFormula>, ISharedFormula, IFormulaCompositionViewModelConductor<TFormula>, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
+        where TFormula:Formula
+    {
+        #region SubVariables
+        public FormulaEditViewModelPartBase<TFormula> FormulaConsolidatedInternalConstraintsViewModel
+        {
+            get => bjqo;
+            set
+            {
+                // Every setter returns early when the value is the same, so a view never raises a
+                // property change unless its value actually changed.
+                if (Equals(bjqo, value)) return;
+                bjqo = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaExternalConstraintsViewModel
+        {
+            get => bjqp;
+            set
+            {
+                if (Equals(bjqp, value)) return;
+                bjqp = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaSwingViewModel
+        {
+            get => bjqq;
+            set
+            {
+                if (Equals(bjqq, value)) return;
+                bjqq = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaCostConstraintsViewModel
+        {
+            get => bjqr;
+            set
+            {
+                if (Equals(bjqr, value)) return;
+                bjqr = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaNutrientDeviationViewModel
+        {
+            get => bjqs;
+            set
+            {
+                if (Equals(bjqs, value)) return;
+                bjqs = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaGhsViewModel
+        {
+            get => bjqt;
+            set
+            {
+                if (Equals(bjqt, value)) return;
+                bjqt = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaGeneralConstraintsViewModel
+        {
+            get => bjqu;
+            set
+            {
+                if (Equals(bjqu, value)) return;
+                bjqu = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaServingsViewModel
+        {
+            get => bjqv;
+            set
+            {
+                if (Equals(bjqv, value)) return;
+                bjqv = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaAllergensViewModel
+        {
+            get => bjqw;
+            set
+            {
+                if (Equals(bjqw, value)) return;
+                bjqw = value;
+                // Setting the allergens view also raises a change for FormulaCompositionViewModel
+                // so bindings that reach the allergens through the composition refresh too.
+                OnPropertyChanged(nameof(FormulaCompositionViewModel));
+                OnPropertyChanged(nameof(FormulaAllergensViewModel));
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaClaimsViewModel
+        {
+            get => bjqx;
+            set
+            {
+                if (Equals(bjqx, value)) return;
+                bjqx = value;
+                // Setting the claims view also raises a change for FormulaCompositionViewModel so
+                // bindings that go through the composition refresh as well.
+                OnPropertyChanged(nameof(FormulaCompositionViewModel));
+                OnPropertyChanged(nameof(FormulaClaimsViewModel));
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaProductMastersViewModel
+        {
+            get => bjqy;
+            set
+            {
+                if (Equals(bjqy, value)) return;
+                bjqy = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaDeclarationViewModel
+        {
+            get => bjqz;
+            set
+            {
+                if (Equals(bjqz, value)) return;
+                bjqz = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FormulaPackagingSetsViewModel
+        {
+            get => bjra;
+            set
+            {
+                if (Equals(bjra, value)) return;
+                bjra = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaFeedingSheetViewModel
+        {
+            get => bjrb;
+            set
+            {
+                if (Equals(bjrb, value)) return;
+                bjrb = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaCommunicationStatusViewModel
+        {
+            get => bjrc;
+            set
+            {
+                if (Equals(bjrc, value)) return;
+                bjrc = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public ProductApprovalStatusViewModel ProductApprovalStatusViewModel
+        {
+            get => bjrd;
+            set
+            {
+                if (Equals(bjrd, value)) return;
+                bjrd = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public EditViewModelPartBase<TFormula> MeasuresViewModel
+        {
+            get => bjre;
+            set
+            {
+                if (Equals(bjre, value)) return;
+                bjre = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaLibraryValuesViewModel
+        {
+            get => bjrf;
+            set
+            {
+                if (Equals(bjrf, value)) return;
+                bjrf = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaEditViewModelPartBase<TFormula> FormulaLinkValuesViewModel
+        {
+            get => bjrg;
+            set
+            {
+                if (Equals(bjrg, value)) return;
+                bjrg = value;
+                OnPropertyChanged();
+            }
+        }
+        
+        public FormulaEditViewModelPartBase<TFormula> FrameworkViewModel
+        {
+            get => bjrh;
+            set
+            {
+                if (Equals(bjrh, value)) return;
+                bjrh = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+        
+        #region Classes
+        #region Local Functions
+        public virtual FormulaGeneralViewModel<TFormula> GetFormulaGeneralViewModel()
+        {
+            // The second argument is passed as null here; derived types override this to build the
+            // general tab differently.
+            return new FormulaGeneralViewModel<TFormula>(FormulaOpenedFrom, null);
+        }
+        
+        /// <summary>
+        /// The base returns null, so ProductApprovalStatusViewModel is empty unless a derived type
+        /// supplies one; the pending-changes check allows for that.
+        /// </summary>
+        public virtual ProductApprovalStatusViewModel GetProductApprovalStatusViewModel()
+        {
+            return null;
+        }
+
+        public virtual List<int> IngredientIdsAssignedToSite
+        {
+            get => bjri;
+            set
+            {
+                if (Equals(bjri, value)) return;
+                bjri = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The base has no status choices; derived types supply them.
+        /// </summary>
+        public virtual SelectFromComboFormContext StatusFormContext => SelectFromComboFormContext.Empty;
+
+        public virtual SelectFromComboFormContext VersionFormContext => SelectFromComboFormContext.Empty;
+
+        public virtual bool HasWorkflowAttached => false;
+
+        #endregion
+
+        #region Properties
+        private bool IsProduct => Entity is Product;
+        private bool IsRecipe => Entity is Recipe;
+        private bool IsRation => Entity is Ration;
+
+        /// <summary>
+        /// Equation functions count only with the UseEquations feature and at least one of the
+        /// requirements, evaluation or financial equation functions.
+        /// </summary>
+        protected bool HasEquationFunctions => (Permissions.HasFeature(BestmixFeature.UseEquations) && (HasFunctionRequirementsEquation || HasFunctionEvaluationEquation || HasFunctionFinancialEquation));
+
+        public PriceComparisonViewModel PriceComparisonViewModel
+        {
+            get => bjrj;
+            private set
+            {
+                if (Equals(bjrj, value)) return;
+                bjrj = value;
+                // Setting the price comparison view also raises a change for
+                // FormulaCompositionViewModel so bindings that depend on it refresh.
+                OnPropertyChanged(nameof(FormulaCompositionViewModel));
+                OnPropertyChanged();
+            }
+        }
+
+        public FormulaExtraInformationViewModel<TFormula> ExtraInformationViewModel
+        {
+            get => bjrk;
+            private set
+            {
+                if (Equals(bjrk, value)) return;
+                bjrk = value;
+                // Setting the extra information view also raises a change for
+                // FormulaCompositionViewModel so bindings that depend on it refresh.
+                OnPropertyChanged(nameof(FormulaCompositionViewModel));
+                OnPropertyChanged();
+            }
+        }
+
+        IFormulaExtraInformationViewModel IFormulaEditViewModel.ExtraInformationViewModel => ExtraInformationViewModel;
+
+        IFormulaCompositionViewModel IFormulaEditViewModel.FormulaCompositionViewModel => FormulaCompositionViewModel;
+
+        /// <summary>
+        /// The interface returns null when the allergens tab is not an IFormulaAllergensViewModel,
+        /// because the as cast gives null instead of throwing.
+        /// </summary>
+        IFormulaAllergensViewModel IFormulaEditViewModel.FormulaAllergensViewModel => FormulaAllergensViewModel as IFormulaAllergensViewModel;
+
+        /// <summary>
+        /// As with allergens, a claims tab of another type shows up as null through the interface.
+        /// </summary>
+        IFormulaClaimsViewModel IFormulaEditViewModel.FormulaClaimsViewModel => FormulaClaimsViewModel as IFormulaClaimsViewModel;
+
+        IPriceComparisonViewModel IFormulaEditViewModel.PriceComparisonViewModel => PriceComparisonViewModel;
+
+        /// <summary>
+        /// This is null until the composition view model exists.
+        /// </summary>
+        public FormulaAnalysisControlViewModel<TFormula> FormulaAnalysisControl => FormulaCompositionViewModel?.FormulaAnalysisControl;
+
+        #endregion
+
+
+        /// <summary>
+        /// load the composition and if the composition is null create the overview to get there
+        /// as this is what happens in the desktop as well.
+        /// </summary>
+        /// <returns></returns>
+        public async Task TryLoadCompositionViewModel()
+        {
+            // An already loaded composition is left as it is, so calling this again never reloads
+            // or replaces it.
+            if (FormulaCompositionViewModel != null)
+            {
+                return;
+            }
+            // Load general tab first, so you do not get stuck with the other all allergens.
+            await FormulaGeneralViewModel.LoadDataAsync().ConfigureAwait(continueOnCapturedContext: false);
+            // FormulaCompositionViewModel was null at the guard above and nothing in this method
+            // assigns it, so this call only works if loading the general tab set it as a side
+            // effect; otherwise it throws a NullReferenceException before the null check below is
+            // reached.
+            await FormulaCompositionViewModel.LoadDataAsync();
+            // Registering only when no FormulaCompositionViewModel handler is present keeps
+            // repeated loads from adding a second handler that would receive every message twice.
+            if (FormulaCompositionViewModel != null && !Handlers.Any(p => p is FormulaCompositionViewModel))
+            {
+                Handlers.Add(FormulaCompositionViewModel);
+            }
+        }
+
+        #endregion
+
+        #region Properties
+        #region PropertyHelpers
+        #region FormulaViewModelHelper
+        public FormulaViewModelHelper<TFormula> FormulaViewModelHelper
+        {
+            get => bjrl;
+            set
+            {
+                if (Equals(bjrl, value)) return;
+                bjrl = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+        #endregion
+
+        #region FormulaRelatedTemplate
+        public IFormulaRelatedTemplate FormulaRelatedTemplate => Controller.FormulaRelatedTemplate;
+        #endregion
+
+        #region IsVisibleShowReference
+        public bool IsVisibleShowReference
+        {
+            get => bjrm;
+            private set
+            {
+                if (bjrm == value)
+                {
+                    return;
+                }
+
+                bjrm = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+
+        #region IsVisibleHideReference
+        public bool IsVisibleHideReference
+        {
+            get => bjrn;
+            private set
+            {
+                if (bjrn == value)
+                {
+                    return;
+                }
+
+                bjrn = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+
+        #region ReferenceWasSet
+        public bool ReferenceWasSet
+        {
+            get => bjro;
+            set
+            {
+                if (bjro == value)
+                {
+                    return;
+                }
+
+                bjro = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+
+        #region EnableButtons
+        public bool EnableButtons
+        {
+            get => bjrp;
+            set
+            {
+                if (bjrp == value)
+                {
+                    return;
+                }
+
+                bjrp = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+        #region IsApprovalStatusVisible
+        public virtual bool IsApprovalStatusVisible => false;
+        #endregion
+        
+
+        #region HasAccessSaveInDimension
+        public virtual bool HasAccessSaveInDimension => false;
+        protected virtual bool HasFunctionSaveInDimension => false;
+        #endregion
+        #region  HasFunctionApprove
+        protected virtual bool HasFunctionApprove => false;
+        #endregion
+        #region  HasFunctionReject
+        protected virtual bool HasFunctionReject => false;
+        #endregion
+
+
+        #region AutomaticRunEvaluationEquation
+        public bool AutomaticRunEvaluationEquation
+        {
+            get => bjrq;
+
+            set
+            {
+                if (bjrq == value) return;
+                bjrq = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+        #region AutomaticRunFinancialEquation
+        public bool AutomaticRunFinancialEquation
+        {
+            get => bjrr;
+            set
+            {
+                if (bjrr == value)
+                {
+                    return;
+                }
+
+                bjrr = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+
+        protected override string DetailLine
+        {
+            get
+            {
+                var result = string.Empty;
+                // The result is HTML-like markup: bold code and description, then version, site
+                // and an italic customer part; a null site or customer leaves its description
+                // empty rather than throwing.
+                result += @"<b>" + Entity.Code + @" - " + Entity.DescriptionOrNoDescription + @"</b>" + VersionForDetailLine + $@" | {BestmixToken.Field_Site.TokenTranslatedValue} {Entity.Site?.DescriptionOrNoDescription}" + (Entity.CustomerId != -1
+                    ? $@"<i> ({BestmixToken.Field_Customer.TokenTranslatedValue} {Entity.Customer?.DescriptionOrNoDescription})</i>"
+                    : string.Empty);
+
+                return result;
+            }
+        }
+        /// <summary>
+        /// Only products show a version, and version 0 is treated as no version; for example a
+        /// product at version 3 gets " - Version 3" added.
+        /// </summary>
+        private string VersionForDetailLine => IsProduct && Entity.Version != 0 ? $@" - {NorrorelTranslateToken.Field_Version.TokenTranslatedValue} {Entity.Version}" : string.Empty;
+
+
+        #endregion
+
+        #region Fields
+        protected RecipeSwingHelper RecipeSwingHelper
+        {
+            get => bjrs;
+            private set
+            {
+                if (Equals(bjrs, value)) return;
+                bjrs = value;
+                // Replacing the swing helper changes the inputs of ShowSwingOptimizeWarning and
+                // OptimizeImage, so both are raised along with the property itself.
+                OnPropertyChanged(nameof(ShowSwingOptimizeWarning));
+                OnPropertyChanged(nameof(OptimizeImage));
+                OnPropertyChanged();
+            }
+        }
+
+        protected Product LinkedActiveProduct
+        {
+            get => bjrt;
+            set
+            {
+                if (Equals(bjrt, value)) return;
+                bjrt = value;
+                OnPropertyChanged();
+            }
+        }
+
+        #endregion
+
+        #region ShouldLockEntities
+        public bool ShouldLockEntities
+        {
+            get
+            {
+                // Entities are also locked whenever save-in-dimension access is granted, even if
+                // the lock helper alone would not lock them.
+                return EntityLockHelper.ShouldLockEntities(Entity, Permissions, IsViewMode) || HasAccessSaveInDimension;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// The warning shows only when the helper has swing constraint calculation switched on and
+        /// the formula does not use swing constraints; a null helper or a non-formula entity counts
+        /// as no warning.
+        /// </summary>
+        protected bool ShowSwingOptimizeWarning => (RecipeSwingHelper?.CalculateSwingConstraintsEnabled ?? false) && !( Entity as Formula)?.SwingUseConstraints == true;
+
+        /// <summary>
+        /// Integer constraints apply only with the IntegerOptimization feature; within that, a
+        /// missing Wds counts as on, and only an explicit false turns them off.
+        /// </summary>
+        protected bool OptimizeWithIntegerConstraints => Permissions.HasFeature(BestmixFeature.IntegerOptimization) && Wds?.ApplyIntegerConstraintsDuringOptimization != false;
+
+        #region ReasonForChange
+        public AuditTrailReasonForChange ReasonForChange
+        {
+            get => bjru;
+            set
+            {
+                if (Equals(bjru, value)) return;
+                bjru = value;
+                OnPropertyChanged();
+            }
+        }
+        #endregion
+
+        public override async Task OnInitialized()
+        {
+            FormulaPerformanceTimer.Report($"{GetType().Name}-OnInitialized");
+            // The linked master data is determined before the settings are read, which keeps the
+            // original order of these steps.
+            await DetermineLinkedActiveMasterData();
+
+            // A missing setting falls back to Always, so constraints are saved by default until
+            // the user picks another option.
+            var constraintSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.ConstraintSaving.Name).FromJson<string>()
+                                   ?? BestmixConstraintSaving.Always.Name;
+            AlwaysSaveConstraints = BestmixConstraintSaving.GetByName(constraintSaving) == BestmixConstraintSaving.Always;
+            // For recipes the swing saving choice can only narrow the result, because &= cannot
+            // turn a false from the constraint setting back into true.
+            if (IsRecipe)
+            {
+                // A missing swing setting falls back to UseConstraintSettings, so the swing choice
+                // follows the general constraint setting unless the user sets it separately.
+                var swingSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.SwingSaving.Name).FromJson<string>()
+                                  ?? BestmixSwingSaving.UseConstraintSettings.Name;
+                AlwaysSaveConstraints &= BestmixSwingSaving.SaveAlwaysSwingConstraints(BestmixConstraintSaving.GetByName(constraintSaving), BestmixSwingSaving.GetByName(swingSaving));
+            }
+        }
+
+        #region Override methods
+        
+        #region HasPendingChanges
+        public override async Task<bool> HasPendingChanges()
+        {
+            // Each sub-view is tested with a property pattern, so a tab that was never created
+            // counts as unchanged instead of throwing; the first changed one short-circuits the
+            // rest, and the base check runs last.
+            return ProductApprovalStatusViewModel is { ApprovalStatusChanged: true }
+                || BatchSetViewModel is { DataChanged: true }
+                || PriceComparisonViewModel is { DataChanged: true }
+                || FormulaGeneralViewModel is { DataChanged: true }
+                || FormulaConsolidatedInternalConstraintsViewModel is { DataChanged: true }
+                || FormulaExternalConstraintsViewModel is { DataChanged: true }
+                || FormulaSwingViewModel is { DataChanged: true }
+                || FormulaCostConstraintsViewModel is { DataChanged: true }
+                || FormulaNutrientDeviationViewModel is { DataChanged: true }
+                || FormulaGhsViewModel is { DataChanged: true }
+                || FormulaGeneralConstraintsViewModel is { DataChanged: true }
+                || FormulaServingsViewModel is { DataChanged: true }
+                || FormulaAllergensViewModel is { DataChanged: true }
+                || FormulaClaimsViewModel is { DataChanged: true }
+                || FormulaProductMastersViewModel is { DataChanged: true }
+                || FormulaDeclarationViewModel is { DataChanged: true }
+                || FormulaPackagingSetsViewModel is { DataChanged: true }
+                || FormulaFeedingSheetViewModel is { DataChanged: true }
+                || FormulaCommunicationStatusViewModel is { DataChanged: true }
+                || FormulaLibraryValuesViewModel is { DataChanged: true }
+                || FormulaLinkValuesViewModel is { DataChanged: true }
+                || FormulaCompositionViewModel is { DataChanged: true }
+                || MeasuresViewModel is { DataChanged: true }
+                // last one not null check needed due to FormulaFrameworkViewModel which tries to check hasPendingChanges after lockstuff is done (which has a form with wg needing jsdataservice)
+                || FrameworkViewModel is { DataChanged: true }
+                || (await base.HasPendingChanges());
+        }
+        #endregion
+        #endregion
+    }
+}

@@ -1,0 +1,171 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DataSort;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.DomainObjects.Interfaces;
+using Norrorel.Framework.DomainObjects.Norlalor;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.FetchSettings;
+using Norrorel.Framework.Frontend.Base.Collections;
+using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.FrontendInfos;
+using Norrorel.Framework.Frontend.Interfaces.FetchSettings;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Services;
+using Norrorel.Framework.Frontend.UI;
+using Norrorel.Framework.Frontend.ViewModels;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.Changes;
+using Norrorel.Framework.Frontend.ViewModels.Config;
+using Norrorel.Framework.Frontend.ViewModels.DockPanes;
+using Norrorel.Framework.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.Frontend.ViewModels.ViewModelFunctions;
+using Norrorel.ImportExport.Fields;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs.Performance;
+using Bestmix.Domain.Blobs.Swing.Constraints;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Ingredients;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Prefab;
+using Bestmix.Domain.DomainObjects.RecipeUseConstraints;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Sensitivity;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.Equations.Serialization;
+using Bestmix.Domain.FetchSettings;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.FunctionArguments.Sensitivity;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.Translators;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Frontend.ViewModels.Main.Composition.QuAlAnalyses;
+using Bestmix.Frontend.ViewModels.Main.Documents;
+using Bestmix.Frontend.ViewModels.Main.Forecasts;
+using Bestmix.Frontend.ViewModels.Main.Formulas;
+using Bestmix.Frontend.ViewModels.Main.Ingredients;
+using Bestmix.Frontend.ViewModels.Main.ReportingTools;
+using Bestmix.Frontend.ViewModels.Other;
+using Bestmix.Reporting;
+using DevExpress.Mvvm.Native;
+using DevExpress.Xpo;
+using ww10_wpf.Resources.Bestmix;
+using ww10_wpf.Resources.Common;
+using ww10_wpf.Resources.Bestmix.Formulas;
+using ww10_wpf.Resources.Common.Attachments;
+using ww10_wpf.Resources.Common.Translate;
+using ww10_wpf.UserControls.Commands.Quality;
+using ww10_wpf.ViewInterfaces.Bestmix;
+using ww10_wpf.ViewInterfaces.Common;
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Bestmix.Domain.DomainObjects.Evaluations;
+using Bestmix.Domain.DomainObjects.Financials;
+using Bestmix.Domain.FetchSettings.Bestmix.Selections;
+using Bestmix.Domain.Blobs.Swing.Recipes;
+using Bestmix.Domain.Sps;
+using Bestmix.Frontend.Services;
+using Bestmix.Frontend.Services.ApiClients;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas
+{
+    public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase<TFormula>,
+        ISharedFormula,
+        IFormulaCompositionViewModelConductor<TFormula>,
+        IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
+
+        where TFormula : Domain.DomainObjects.Formulas.Formula
+    {
+        /// <summary>
+        /// Runs the shared FormulaOptimize function on the server for this formula and returns
+        /// whether the call succeeded. An infeasible or suboptimal outcome still returns true;
+        /// those are reported to the user through warning dialogs.
+        /// </summary>
+        public async Task<bool> Optimize()
+        {
+            // Asks the server to accept a suboptimal solution only when no optimal one is found,
+            // so a Suboptimal status below means no optimal solution was available.
+            const SubOptimal SUB_OPTIMAL = SubOptimal.AllowIfNoOptimalSolutionFound;
+
+            // A snapshot is taken automatically only when snapshots are allowed and this editor
+            // was not opened from another entity. The remaining flags come from this view model's
+            // current settings.
+            var response = await this.ExecuteSharedFunction(
+                SharedFunction.FormulaOptimize,
+                Entity,
+                new FormulaOptimizeArg(
+                    SUB_OPTIMAL,
+                    true,
+                    true,
+                    _canTakeAutomaticallySnapshot && !IsOpenedFromOtherEntity,
+                    AutomaticRunEvaluationEquation,
+                    AutomaticRunFinancialEquation,
+                    null,
+                    null,
+                    _alwaysSetPreviousSolution,
+                    _alwaysSavePreviousSolution,
+                    false,
+                    ApplyIntegerConstraints,
+                    ApplyLocalLowerUpperLimits,
+                    ApplySwingConstraintsOverride,
+                    null,
+                    null,
+                    default(OptimizationType))
+            );
+
+            // A failed call skips all refreshing and dialogs and returns false.
+            if (response.Success)
+            {
+                // The result arrives as JSON and is deserialized into FormulaOptimizeResult.
+                var result = response.Result.Json.FromJson<FormulaOptimizeResult>();
+
+                // Passes on whether the evaluation equation ran, so the follow-up handler
+                // refreshes evaluation results to match.
+                var executedFormulaFunctionResult = new ExecutedFormulaFunctionResult(result.RunEvaluationEquation);
+                // This dereferences FormulaCompositionViewModel without a null check, while the
+                // calls below guard against null.
+                await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
+
+                if (FormulaCompositionViewModel != null)
+                {
+                    // Nutrient selection is reapplied after the follow-up refresh, so it works on
+                    // the optimized composition.
+                    await FormulaCompositionViewModel.ApplyNutrientSelection();
+                }
+
+                // Compares status names, not enum instances. Entity is expected to carry the
+                // status written by the optimization at this point.
+                if (Entity.OptimizationStatusName == BestmixFormulaOptimizationStatus.Infeasible.Name)
+                {
+                    DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeInfeasible, NorrorelTranslateToken.NullToken, MsgBoxButton.OK, MsgBoxImage.Warning, false, false, MsgBoxResult.OK);
+                }
+                else if (Entity.OptimizationStatusName == BestmixFormulaOptimizationStatus.Suboptimal.Name)
+                {
+                    // Only a suboptimal result sets the suboptimal option. Infeasible leaves it
+                    // unchanged; every other status clears it.
+                    FormulaCompositionViewModel?.SetSubOptimalOption(true);
+                    DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeSubOptimal, NorrorelTranslateToken.NullToken, MsgBoxButton.OK, MsgBoxImage.Warning, false, false, MsgBoxResult.OK);
+                }
+                else
+                {
+                    FormulaCompositionViewModel?.SetSubOptimalOption(false);
+                }
+
+                // Rebuilds the list of suboptimal formulas from the result, with duplicates
+                // removed. A null list is passed on as null.
+                FormulaCompositionViewModel?.RefreshSubOptimalFormulas(result.SubOptimalFormulas?.ToHashSet());
+            }
+
+            return response.Success;
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.Frontend.Attributes;
+using Bestmix.ApiClient.ServiceProxies;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Frontend.Helpers;
+using Bestmix.Frontend.TranslateLanguages;
+using Bestmix.Frontend.ViewModels.Enums;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Frontend.Classes.Controls;
+using Norrorel.Framework.Frontend.Controls;
+using Norrorel.Framework.Frontend.Views;
+using DevExpress.Xpf.Bars;
+using System.Collections.Generic;
+using System.Windows;
+using Norrorel.Framework.Core.Exceptions;
+using Norrorel.Framework.Core.Extensions;
+using Norrorel.Framework.DomainObjectInterfaces.Identifier;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Contracts.Exceptions;
+using Norrorel.Framework.Frontend.DynamicTabBuilder;
+using Norrorel.Framework.Frontend.DynamicTabBuilder.Enums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Formulas.FormulaTabPages.TabPage_ConsilidatedInternalConstraints;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Materials;
+using Bestmix.Domain.Requests.Formulas;
+using Bestmix.Domain.Requests.Tasks;
+using Bestmix.Domain.Selections.Materials;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Dtos.Materials;
+using Bestmix.Frontend.ViewModels.Enums.Formulas;
+using Bestmix.Frontend.ViewModels.Friendly;
+using Bestmix.Frontend.ViewModels.Grid;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.FormulaCells.SubRecipe;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.PricedItemsDataPresenter;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.Default;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings;
+using Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.Default;
+using Bestmix.Frontend.ViewModels.Helpers.Grid;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Frontend.ViewModels.Selections.Formulas;
+using Bestmix.Frontend.ViewModels.Selections.Tabs.Controller;
+using CallerMemberNameAttribute = System.Runtime.CompilerServices.CallerMemberNameAttribute;
+using CategorySeriesSettingsModel =
+    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.
+    Default.CategorySeriesSettingsModel;
+using CheckAndSaveHelper = Bestmix.Domain.Helpers.CheckAndSaveHelper;
+using ItemsDataPresenterSettingsModel =
+    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.
+    PricedItemsDataPresenter.ItemsDataPresenterSettingsModel;
+using SeriesDataPresenterSettingsModel =
+    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.
+    PricedItemsDataPresenter.SeriesDataPresenterSettingsModel;
+using SeriesSelectionMode = Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.
+    SeriesSelectionMode;
+using SeriesStackedDataPresenterSettingsModel =
+    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.
+    Default.SeriesStackedDataPresenterSettingsModel;
+using DevExpress.Xpf.Grid;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas;
+
+/// <summary>
+/// Represents the view model for displaying the consolidated composition of a ration formula.
+/// </summary>
+/// <remarks>The grid setting key depends on whether the ration has an absolute or a percentage composition.</remarks>
+[UseViewFrom(typeof(FormulaConsolidatedCompositionViewModel<>))]
+public sealed class RationConsolidatedCompositionViewModel : FormulaConsolidatedCompositionViewModel<Ration>
+{
+    /// <summary>
+    /// The template settings list is passed through unchanged; the grid key below chooses which
+    /// stored layout applies.
+    /// </summary>
+    public RationConsolidatedCompositionViewModel(
+        FormulaEditController controller,
+        ISharedFormula sharedFormula,
+        List<NorrorelGridTemplateSetting> consolidatedCompositionGridTemplateSettings,
+        FormulaOpenedFrom formulaOpenedFrom)
+        : base(controller, sharedFormula, consolidatedCompositionGridTemplateSettings, formulaOpenedFrom)
+    {
+    }
+
+    #region Overriden properties
+
+    /// <summary>
+    /// Absolute and percentage compositions keep separate saved grid layouts, since their columns
+    /// differ; toggling the composition type switches the layout used.
+    /// </summary>
+    public override NorrorelUserSettingKey ConsolidatedGridSettingKey =>
+        Entity.HasAbsoluteComposition
+            ? Controller.GetOrCreateUserTemplateKey(UserSettingKey.Formula_Edit_AbsoluteConsolidatedCompositionGrid)
+            : Controller.GetOrCreateUserTemplateKey(UserSettingKey.Formula_Edit_PercentageConsolidatedCompositionGrid);
+
+    #endregion
+
+    #region Function permissions
+
+    /// <summary>
+    /// Limits and price visibility use the same ration permissions as the composition tab, so both
+    /// tabs agree.
+    /// </summary>
+    protected override bool HasFunctionManageLowerAndUpperLimits =>
+        Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_ManageLowerAndUpperLimits);
+
+    protected override bool HasFunctionShowPrices =>
+        Permissions.HasFunctionPermission(
+            BestmixFunctionPermission.RationFunction_ShowPrices);
+
+    /// <summary>
+    /// Root optimisation and the root min/max column are never available for rations.
+    /// </summary>
+    protected override bool HasFunctionOptionRootOptimization => false;
+
+    protected override bool HasFunctionColumnRootMinMax => false;
+
+    #endregion
+}

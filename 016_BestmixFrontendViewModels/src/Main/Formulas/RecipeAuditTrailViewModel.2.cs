@@ -1,0 +1,579 @@
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.DynamicQueries.Helpers;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.BusinessObjects.Queries.Materials;
+using Bestmix.Business.BusinessObjects.Queries.Nutrients;
+using Bestmix.Business.BusinessObjects.Queries.Options;
+using Bestmix.Business.BusinessObjects.Queries.Parameters;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Materials;
+using Bestmix.Domain.DomainObjects.Nutrients;
+using Bestmix.Domain.DomainObjects.Options;
+using Bestmix.Domain.DomainObjects.Parameters;
+using Bestmix.Domain.DomainObjects.Twins;
+using Bestmix.Domain.DomainObjects.ValuesObjects;
+using Bestmix.Domain.Dtos.AuditTrail;
+using Bestmix.Domain.Dtos.AuditTrail.Records;
+using Bestmix.Domain.Dtos.AuditTrail.Records.Recipe;
+using Bestmix.Domain.Dtos.Options;
+using Bestmix.Domain.Dtos.WeeLabItService.InternalNutrientValues;
+using Bestmix.Domain.Dtos.WeeLabItService.Specificities;
+using Bestmix.Domain.Dtos.WeeLabItService.ValueCalculations;
+using Bestmix.Domain.Exceptions;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.Helpers.Composition;
+using Bestmix.Domain.Helpers.Configuration;
+using Bestmix.Domain.Helpers.Declaration;
+using Bestmix.Domain.Helpers.Declaration.DeclarationValueProviders;
+using Bestmix.Domain.Helpers.Formulas;
+using Bestmix.Domain.Helpers.PropertyAccessors.Weelab;
+using Bestmix.Domain.Helpers.Units;
+using Bestmix.Domain.Helpers.Weelab;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
+using Bestmix.Frontend.ViewModels.Dtos.Records;
+using Bestmix.Frontend.ViewModels.Dtos.Records.PropertyChangesObjects;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
+using Bestmix.Frontend.ViewModels.Helpers.Swing;
+using Bestmix.Frontend.ViewModels.Interfaces;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas
+{
+    public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfirm, IAuditTrailViewModel
+    {
+        public bool ShowClaimsNavigation
+        {
+            get => bnxn;
+            private set
+            {
+                if (bnxn == value) return;
+
+                bnxn = value;
+                OnPropertyChanged(nameof(ShowClaimsNavigation));
+            }
+        }
+
+        public AuditTrailFilters Filters
+        {
+            get => bnxo;
+            private set
+            {
+                if (Equals(bnxo, value)) return;
+                bnxo = value;
+                OnPropertyChanged(nameof(Filters));
+            }
+        }
+
+        public List<AuditTrailGeneralInformationHistoryGridDataRow>? GeneralInformationRows
+        {
+            get => bnxp;
+            set
+            {
+                if (Equals(bnxp, value)) return;
+                bnxp = value;
+                OnPropertyChanged(nameof(GeneralInformationRows));
+            }
+        }
+
+        public List<AuditTrailMaterialConstraintsHistoryGridDataRow>? MaterialConstraintsRows
+        {
+            get => bnxq;
+            set
+            {
+                if (Equals(bnxq, value)) return;
+                bnxq = value;
+                OnPropertyChanged(nameof(MaterialConstraintsRows));
+            }
+        }
+
+        public List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? MainMaterialConstraintsRows
+        {
+            get => bnxr;
+            set
+            {
+                if (Equals(bnxr, value)) return;
+                bnxr = value;
+                OnPropertyChanged(nameof(MainMaterialConstraintsRows));
+            }
+        }
+
+        public List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? ConsolidatedMaterialConstraintsRows
+        {
+            get => bnxs;
+            set
+            {
+                if (Equals(bnxs, value)) return;
+                bnxs = value;
+                OnPropertyChanged(nameof(ConsolidatedMaterialConstraintsRows));
+            }
+        }
+
+        public List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? ExtraMaterialConstraintsRows
+        {
+            get => bnxt;
+            set
+            {
+                if (Equals(bnxt, value)) return;
+                bnxt = value;
+                OnPropertyChanged(nameof(ExtraMaterialConstraintsRows));
+            }
+        }
+
+        public List<AuditTrailRecipeAnalysisHistoryGridDataRow>? AnalysisRows
+        {
+            get => bnxu;
+            set
+            {
+                if (Equals(bnxu, value)) return;
+                bnxu = value;
+                OnPropertyChanged(nameof(AnalysisRows));
+            }
+        }
+
+        public List<AuditTrailNutrientConstraintsHistoryGridDataRow>? NutrientConstraintsRows
+        {
+            get => bnxv;
+            set
+            {
+                if (Equals(bnxv, value)) return;
+                bnxv = value;
+                OnPropertyChanged(nameof(NutrientConstraintsRows));
+            }
+        }
+
+        public List<AuditTrailParametersHistoryGridDataRow>? ParametersRows
+        {
+            get => bnxw;
+            set
+            {
+                if (Equals(bnxw, value)) return;
+                bnxw = value;
+                OnPropertyChanged(nameof(ParametersRows));
+            }
+        }
+
+        public List<AuditTrailParameterSettingsHistoryGridDataRow>? ParameterSettingsRows
+        {
+            get => bnxx;
+            set
+            {
+                if (Equals(bnxx, value)) return;
+                bnxx = value;
+                OnPropertyChanged(nameof(ParameterSettingsRows));
+            }
+        }
+
+        public List<AuditTrailSwingHistoryGridDataRow>? SwingRows
+        {
+            get => bnxy;
+            set
+            {
+                if (Equals(bnxy, value)) return;
+                bnxy = value;
+                OnPropertyChanged(nameof(SwingRows));
+            }
+        }
+
+        public List<AuditTrailAllergensHistoryGridDataRow>? AllergenRows
+        {
+            get => bnxz;
+            set
+            {
+                if (Equals(bnxz, value)) return;
+                bnxz = value;
+                OnPropertyChanged(nameof(AllergenRows));
+            }
+        }
+
+        public List<AuditTrailRecipeDeclarationHistoryGridDataRow>? RecipeDeclarationRows
+        {
+            get => bnya;
+            set
+            {
+                if (Equals(bnya, value)) return;
+                bnya = value;
+                OnPropertyChanged(nameof(RecipeDeclarationRows));
+            }
+        }
+
+        public List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? ListOfIngredientsRows
+        {
+            get => bnyb;
+            set
+            {
+                if (Equals(bnyb, value)) return;
+                bnyb = value;
+                OnPropertyChanged(nameof(ListOfIngredientsRows));
+            }
+        }
+
+        public List<AuditTrailProductionParametersHistoryGridDataRow>? ProductionParametersRows
+        {
+            get => bnyc;
+            set
+            {
+                if (Equals(bnyc, value)) return;
+                bnyc = value;
+                OnPropertyChanged(nameof(ProductionParametersRows));
+            }
+        }
+
+        public List<AuditTrailRecipeCompositionHistoryGridDataRow>? CompositionRows
+        {
+            get => bnyd;
+            set
+            {
+                if (Equals(bnyd, value)) return;
+                bnyd = value;
+                OnPropertyChanged(nameof(CompositionRows));
+            }
+        }
+
+        public List<AuditTrailClaimsHistoryGridDataRow>? ClaimRows
+        {
+            get => bnye;
+            set
+            {
+                if (Equals(bnye, value)) return;
+                bnye = value;
+                OnPropertyChanged(nameof(ClaimRows));
+            }
+        }
+
+        public int SelectedSubTab
+        {
+            get => bnyf;
+            set
+            {
+                if (bnyf == value) return;
+                bnyf = value;
+                OnPropertyChanged(nameof(SelectedSubTab));
+            }
+        }
+
+        public bool ShowDetailScreen
+        {
+            get => bnyg;
+            set
+            {
+                if (bnyg == value) return;
+                bnyg = value;
+                OnPropertyChanged(nameof(ShowDetailScreen));
+            }
+        }
+
+        public INorrorelFilter? AnalysisFilter
+        {
+            get => bnyh;
+            set
+            {
+                if (Equals(bnyh, value)) return;
+                bnyh = value;
+                OnPropertyChanged(nameof(AnalysisFilter));
+            }
+        }
+
+        public AuditTrailHistoryViewModel HistoryViewModel
+        {
+            get => bnyi;
+            set
+            {
+                if (Equals(bnyi, value)) return;
+                bnyi = value;
+                OnPropertyChanged(nameof(HistoryViewModel));
+            }
+        }
+
+        /// <summary>
+        /// Only fields and local helpers are set up here. Loading is left to OnInitialized.
+        /// </summary>
+        public RecipeAuditTrailViewModel(Recipe recipe, FormulaTranslatedEnumHelper translatedEnumHelper,
+            RecipeSwingVisualValueHelper swingVisualValueHelper)
+        {
+            // The backing field is set directly, so no change notification is raised while the
+            // view model is still being constructed.
+            bnyg = true;
+            _applicationSettings = new(ClientContext);
+            _recipe = recipe;
+
+            _translatedEnumHelper = translatedEnumHelper;
+            _swingVisualValueHelper = swingVisualValueHelper;
+
+            DialogTitle = BestmixToken.UILabel_AuditTrailTitle.WithParams(recipe.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), recipe.DisplayValue);
+            UseModernStyle = false;
+            // Whether a reason for change is requested comes from the application settings rather
+            // than from any permission.
+            ShowReasonForChange = _applicationSettings.RecipeAuditTrailAskReasonForChange;
+
+            HistoryViewModel = new AuditTrailHistoryViewModel(this, ApiClient);
+        }
+
+        /// <summary>
+        /// The grid contexts and filters are set up first. The loads follow, and filtering is
+        /// applied once they finish.
+        /// </summary>
+        public override async Task OnInitialized()
+        {
+            SetDetailViewGeneralInformationGridContext();
+            SetDetailViewMaterialConstraintsGridContext();
+            SetDetailViewMainMaterialConstraintsGridContext();
+            SetDetailViewConsolidatedMaterialConstraintsGridContext();
+            SetDetailViewExtraMaterialConstraintsGridContext();
+            SetDetailViewAnalysisGridContext();
+            SetDetailViewNutrientConstraintsGridContext();
+            SetDetailViewParametersGridContext();
+            SetDetailViewParameterSettingsGridSettings();
+            SetDetailViewSwingGridContext();
+            SetDetailViewDeclarationGridContext();
+            SetDetailViewListOfIngredientsGridContext();
+            SetDetailViewProductionParametersGridContext();
+            SetDetailViewAllergensGridContext();
+            SetDetailViewCompositionGridContext();
+            SetDetailViewClaimsGridContext();
+
+            InitializeFilters();
+
+            WeelabUnitConverter? unitConverterNutrient = null;
+            WeelabUnitConverter? unitCompositionConverter = null;
+            ParameterValueHelper? parameterValueHelper = null;
+            WeelabUnitConverter? unitConverterWeight = null;
+            // The audit records always load; each converter or helper loads only when a setting
+            // that needs it is on, so the rest stay null.
+            var tasks = new List<Task> { LoadAuditRecordsAsync() };
+
+            if (_applicationSettings.RecipeAuditTrailMaterialConstraints ||
+                _applicationSettings.RecipeAuditTrailNutrientConstraints ||
+                _applicationSettings.RecipeAuditTrailAnalysisValues)
+            {
+                tasks.Add(InitializeUnitConverterNutrient());
+            }
+
+            if (_applicationSettings.RecipeAuditTrailMaterialConstraints ||
+                _applicationSettings.RecipeAuditTrailComposition ||
+                _applicationSettings.RecipeAuditTrailParameterSettings)
+            {
+                tasks.Add(InitializeUnitCompositionConverter());
+            }
+
+            if (_applicationSettings.RecipeAuditTrailParameters)
+            {
+                tasks.Add(InitializeParameterValueHelper());
+            }
+
+            if (_applicationSettings.RecipeAuditTrailAllergens)
+            {
+                tasks.Add(InitializeUnitConverterWeight());
+            }
+
+            // The loads run in parallel, and all of them must finish before the additional data,
+            // which reads the audit records, is fetched.
+            await Task.WhenAll(tasks);
+
+            await LoadAdditionalData();
+
+            // The null-forgiving operators pass on converters that were never loaded when their
+            // settings are off. The row helper is handed them anyway, so a row method that uses
+            // one of them must only be reached when the matching setting is on.
+            _rowHelper = new RecipeAuditTrailRowHelper(
+                _recipe,
+                _applicationSettings,
+                _translatedEnumHelper,
+                unitCompositionConverter!,
+                unitConverterNutrient!,
+                parameterValueHelper!,
+                _swingVisualValueHelper,
+                unitConverterWeight!,
+                ApiClient,
+                ClientContext);
+
+            // Filtering runs last because it needs both the loaded audit records and the row
+            // helper to be in place.
+            ApplyFilters();
+        }
+
+        public void SetDetailScreen(AuditTrailHistoryEntry historyEntry)
+        {
+            // The record is matched on modification time, change type and entity id together. When
+            // no filtered record matches, or the entry is null, the detail screen is hidden rather
+            // than left showing the previous record. This throws if it runs before filtering has
+            // produced _filteredAuditRecords.
+            var auditRecord = _filteredAuditRecords!.Select(x => x.Item2).FirstOrDefault(x => x.ModifiedOn == historyEntry?.AuditModifiedOn &&
+                                                                                              x.ChangeType == historyEntry?.ChangeType &&
+                                                                                              x.EntityId == historyEntry?.EntityId);
+
+            if (auditRecord is not null)
+            {
+                ShowDetailScreen = true;
+
+                // The stored reason is a translate-token code and is shown translated. The
+                // null-forgiving operator assumes FromCode always yields a token for the stored
+                // code.
+                ReasonForChange = $"{BestmixToken.UILabel_ReasonForChange.TokenTranslatedValue}: {NorrorelTranslateToken.FromCode(auditRecord.ReasonForChange)!.TokenTranslatedValue}";
+
+                SetDetailScreenTile(auditRecord);
+                SetCopiedFromHeader(auditRecord);
+
+                // Every row set is rebuilt on each selection, so no rows from a previously
+                // selected record are left behind. The permission flags are passed in so the row
+                // helper can apply them to each category.
+                GeneralInformationRows = _rowHelper.GetGeneralInformationRows(auditRecord);
+                MaterialConstraintsRows = _rowHelper.GetMaterialConstraintsRows(auditRecord, HasCompositionPermission);
+                MainMaterialConstraintsRows = _rowHelper.GetMainMaterialConstraintsRows(auditRecord, HasCompositionPermission);
+
+                ConsolidatedMaterialConstraintsRows = _rowHelper.GetConsolidatedMaterialConstraintsRows(auditRecord, HasConsolidatedCompositionPermission);
+                ExtraMaterialConstraintsRows = _rowHelper.GetExtraMaterialConstraintsRows(auditRecord, HasExternalConstraintsPermission);
+
+                AnalysisRows = _rowHelper.GetAnalysisRows(auditRecord, HasCompositionPermission);
+                NutrientConstraintsRows = _rowHelper.GetNutrientConstraintsRows(auditRecord, HasCompositionPermission);
+
+                ParametersRows = _rowHelper.GetParametersRows(auditRecord, HasParametersPermission);
+                // Parameter settings take the working data set's swing period instead of a
+                // permission flag. That period is only loaded when the parameter-settings setting
+                // is on.
+                ParameterSettingsRows = _rowHelper.GetParameterSettingsRows(auditRecord, _wdsSwingPeriod);
+                SwingRows = _rowHelper.GetSwingRows(auditRecord, HasSwingPermission);
+
+                // The declaration and list-of-ingredients data are only loaded when the
+                // declaration setting and permission are both on; in any other case these fields
+                // keep their initial value.
+                RecipeDeclarationRows = _rowHelper.GetDeclarationRows(auditRecord, HasRecipeDeclarationPermission, _declarationSetDataBySetId);
+                ListOfIngredientsRows = _rowHelper.GetListOfIngredientsRows(auditRecord, HasRecipeDeclarationPermission, _listOfIngredientsRelatedData);
+
+                ProductionParametersRows = _rowHelper.GetProductionParametersRows(auditRecord, HasProductionParametersPermission);
+
+                AllergenRows = _rowHelper.GetAllergenRows(auditRecord, HasAllergensFunctionPermission);
+
+                CompositionRows = _rowHelper.GetCompositionRows(auditRecord, HasCompositionPermission);
+                ClaimRows = _rowHelper.GetClaimRows(auditRecord, HasClaimsFunctionPermission);
+
+                // The sub-tab visibility is set after the rows are filled, so it can reflect the
+                // rows that were just produced.
+                SetSubTabsVisibility();
+            }
+            else
+            {
+                ShowDetailScreen = false;
+            }
+        }
+
+        /// <summary>
+        /// This must run after LoadAuditRecordsAsync has finished, because the declaration helpers
+        /// build their lookups from _auditRecords.
+        /// </summary>
+        private async Task LoadAdditionalData()
+        {
+            var additionalDataHelper = new RecipeAuditTrailAdditionalDataHelper(this);
+            // The same setting-and-permission pair also controls the RecipeDeclaration and
+            // ListOfIngredients sub-tabs in InitializeFilters, so this data is only fetched when
+            // those tabs can be offered.
+            if (_applicationSettings.RecipeAuditTrailDeclaration && HasRecipeDeclarationPermission)
+            {
+                _declarationSetDataBySetId = await additionalDataHelper.InitializeIngredientDeclarationSetData(_auditRecords);
+                _listOfIngredientsRelatedData = await additionalDataHelper.InitializeListOfIngredientsData(_auditRecords);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailParameterSettings)
+            {
+                _wdsSwingPeriod = new WorkingDataSet(ClientContext).SwingPeriod;
+            }
+        }
+
+        /// <summary>
+        /// A sub-tab is offered only when its application setting is on and the user holds the
+        /// matching permission. Several tabs share one setting and differ only in which permission
+        /// they need.
+        /// </summary>
+        private void InitializeFilters()
+        {
+            Filters = new AuditTrailFilters();
+            if (_applicationSettings.RecipeAuditTrailGeneralInformation)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.General);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailParameters && HasParametersPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Parameters);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailParameterSettings && HasParametersPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.ParameterSettings);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailComposition && HasCompositionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Composition);
+            }
+
+            // The material-constraints setting is split into four tabs. The main and plain tabs
+            // need composition permission, while the consolidated and extra tabs each need their
+            // own permission.
+            if (_applicationSettings.RecipeAuditTrailMaterialConstraints && HasCompositionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.MaterialConstraints);
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.MainMaterialConstraints);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailMaterialConstraints && HasConsolidatedCompositionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.ConsolidatedMaterialConstraints);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailMaterialConstraints && HasExternalConstraintsPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.ExtraMaterialConstraints);
+            }
+
+            // The swing tab is offered when either the material or the nutrient constraints
+            // setting is on, and swing permission is held as well.
+            if ((_applicationSettings.RecipeAuditTrailMaterialConstraints ||
+                _applicationSettings.RecipeAuditTrailNutrientConstraints) && HasSwingPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Swing);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailAnalysisValues && HasCompositionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Analysis);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailNutrientConstraints && HasCompositionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.NutrientConstraints);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailAllergens && HasAllergensFunctionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Allergens);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailClaims && HasClaimsFunctionPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.Claims);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailDeclaration && HasRecipeDeclarationPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.RecipeDeclaration);
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.ListOfIngredients);
+            }
+
+            if (_applicationSettings.RecipeAuditTrailProductionParameters && HasProductionParametersPermission)
+            {
+                Filters.RecipeSubtabs.Add(AuditTrailRecipeSubTabs.ProductionParameters);
+            }
+
+            // The filter form is built only after every allowed sub-tab has been added, so it
+            // lists all of them.
+            FilterFormContext = CreateFilterFormContext();
+        }
+    }
+}

@@ -1,0 +1,600 @@
+using System.Diagnostics.CodeAnalysis;
+using CxCommons.Extensions;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Frontend.Attributes;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.Factories;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Caliburn.Micro;
+using Bestmix.Business.XMLActions.Formulas.Exports.Exporters;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Domain.NorrorelEnums.ReferenceModelActions;
+using Bestmix.Domain.NorrorelEnums.XmlExport;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Ingredients;
+using Bestmix.Domain.DomainObjects.Misc;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Constraints;
+using Bestmix.Domain.ListObjects.Dimensions;
+using Bestmix.Domain.ListObjects.Measures;
+using Bestmix.Domain.ListObjects.Ruleset.ProductGroups;
+using Bestmix.Domain.ListObjects.Selections;
+using Bestmix.Domain.ListObjects.Workflows;
+using Bestmix.Domain.NutritionModels;
+using Bestmix.Frontend.ViewModels.Apps.MultiRecipesPostProcessingViewModel;
+using Bestmix.Frontend.ViewModels.Apps.PostProcessingViewModel;
+using Bestmix.Frontend.ViewModels.Apps.RecipeOverview;
+using Bestmix.Frontend.ViewModels.Apps.WebAppViewModels.DocumentActions;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Common;
+using Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Declaration;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Deviations;
+using Bestmix.Frontend.ViewModels.Main.Formulas.ExternalConstraints;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Forecasting;
+using Bestmix.Frontend.ViewModels.Main.Formulas.GeneralConstraints;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Ghs;
+using Bestmix.Frontend.ViewModels.Main.Formulas.InternalConstraints;
+using Bestmix.Frontend.ViewModels.Main.Formulas.LoadingSheet;
+using Bestmix.Frontend.ViewModels.Main.Formulas.PackagingSets;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Parameter;
+using Bestmix.Frontend.ViewModels.Main.Formulas.PriceComparison;
+using Bestmix.Frontend.ViewModels.Main.Formulas.ProductMasters;
+using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Composition;
+using Bestmix.Frontend.ViewModels.Main.Formulas.ConsolidatedComposition;
+using Bestmix.Frontend.ViewModels.Main.Formulas.ConsolidatedInternalConstraints;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaLinkValues;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaLinkValues.Models;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaReferences;
+using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaSnapshot;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Framework;
+using Bestmix.Frontend.ViewModels.Main.Formulas.General;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Parameter.FormulaLibraryValues;
+using Bestmix.Frontend.ViewModels.ScriptRunner;
+using Bestmix.Frontend.ViewModels.ScriptRunner.Model;
+using System;
+using System.Threading.Tasks;
+using Norrorel.Framework.NorrorelEnums.DevExpressContextKeys;
+using Norrorel.Framework.ApiClient;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.ApiModels;
+using Norrorel.Framework.Frontend.ApiModels.Root;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.MessageContent;
+using Norrorel.Framework.Frontend.Classes.Proxy;
+using Norrorel.Framework.Frontend.CustomEventArgs;
+using Norrorel.Framework.Frontend.ExportModels;
+using Norrorel.Framework.Frontend.ExtensionMethods;
+using Norrorel.Framework.Frontend.ExtensionMethods.CollectionExtensions;
+using Norrorel.Framework.Frontend.ExtensionMethods.Lists;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls;
+using Norrorel.Framework.Frontend.ViewModels.Controller;
+using Norrorel.Framework.Frontend.ViewModels.Controller.ControllerInstructions;
+using Norrorel.Framework.Frontend.ViewModels.Controller.FrontendServices.Messages;
+using Norrorel.Framework.Frontend.ViewModels.Models;
+using Norrorel.Framework.Frontend.ViewModels.Root;
+using Autofac;
+using Bestmix.Business.ExtensionMethods;
+using Bestmix.Business.Xml;
+using Bestmix.Domain.CommonEnums;
+using Bestmix.Domain.NutritionModels.Models;
+using Bestmix.EquationKeywordParser;
+using Bestmix.Frontend.ViewModels.Apps.CloudExport.BestmixCloud.Models;
+using Bestmix.Frontend.ViewModels.Classes;
+using Bestmix.Frontend.ViewModels.ContextKeys;
+using Bestmix.Frontend.ViewModels.Controller.ControllerInstructions;
+using Bestmix.Frontend.ViewModels.Controller.FrontendServices;
+using Bestmix.Frontend.ViewModels.ExtensionMethods;
+using Bestmix.Frontend.ViewModels.ExtensionMethods.EnumExtensions;
+using Bestmix.Frontend.ViewModels.ExtensionMethods.ViewModelExtensions;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Helpers.Swing;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Allergens;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Claims;
+using Bestmix.Frontend.ViewModels.Main.Formulas.NutrientDeviations;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Servings;
+using Bestmix.Frontend.ViewModels.Main.Formulas.Swing;
+using Bestmix.Frontend.ViewModels.Models;
+using Bestmix.Frontend.ViewModels.Selection;
+using Bestmix.Frontend.ViewModels.ViewModelFunctions;
+using Bestmix.Frontend.ViewModels.Workflows.Editor;
+using DevExpress.Xpo.Logger;
+using Action = Norrorel.Framework.Frontend.Classes.Menu.Action;
+
+namespace Bestmix.Frontend.ViewModels.Main.Formulas;
+
+public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSaveAs
+{
+    /// <summary>
+    /// Opens the tab named by the recipe template's default tab setting. Every named tab is opened
+    /// only when its visibility flag is true, otherwise the General tab opens instead, so a
+    /// template naming a hidden tab still lands on a usable page. A name that matches no case,
+    /// including an empty one, activates nothing here.
+    /// </summary>
+    protected override async Task ActivateDefaultTab()
+    {
+        switch (RecipeTemplate.TemplateSettings.TabSettings.DefaultTabName)
+        {
+            case "General":
+                await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Parameters":
+                if (IsParametersVisible)
+                    await this.ActivateItemAsync(FormulaParameterViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Composition":
+                if (IsCompositionVisible)
+                    await this.ActivateItemAsync(FormulaCompositionViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Consolidated":
+                if (IsConsolidatedVisible)
+                    await this.ActivateItemAsync(FormulaConsolidatedCompositionViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "InternalConstraints":
+                if (IsInternalConstraintsVisible)
+                    await this.ActivateItemAsync(FormulaInternalConstraintsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "ConsolidatedInternalConstraints":
+                if (IsConsolidatedInternalConstraintsVisible)
+                    await this.ActivateItemAsync(FormulaConsolidatedInternalConstraintsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "ExternalConstraints":
+                if (IsExternalConstraintsVisible)
+                    await this.ActivateItemAsync(FormulaExternalConstraintsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Swing":
+                if (IsSwingVisible)
+                    await this.ActivateItemAsync(FormulaSwingViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "GHS":
+                if (IsGhsVisible)
+                    await this.ActivateItemAsync(FormulaGhsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Servings":
+                if (IsServingsVisible)
+                    await this.ActivateItemAsync(FormulaServingsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Allergens":
+                if (IsAllergensVisible)
+                    await this.ActivateItemAsync(FormulaAllergensViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Claims":
+                if (IsClaimsVisible)
+                    await this.ActivateItemAsync(FormulaClaimsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "ProductMasters":
+                if (IsProductMastersVisible)
+                    await this.ActivateItemAsync(FormulaProductMastersViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Declaration":
+                if (IsDeclarationVisible)
+                    await this.ActivateItemAsync(FormulaDeclarationViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "PackagingSets":
+                if (IsPackagingSetsVisible)
+                    await this.ActivateItemAsync(FormulaPackagingSetsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "LoadingSheet":
+                if (IsLoadingSheetVisible)
+                    await this.ActivateItemAsync(FormulaLoadingSheetViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Measures":
+                if (IsMeasuresVisible)
+                    await this.ActivateItemAsync(MeasuresViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Library":
+                if (IsLibraryVisible)
+                    await this.ActivateItemAsync(FormulaLibraryValuesViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "Links":
+                if (IsLinksVisible)
+                    await this.ActivateItemAsync(FormulaLinkValuesViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            // The Framework tab is the only one whose view model is set up right before
+            // activation, so SetFrameworkViewModel must run before ActivateItemAsync or the
+            // activated item may not be the current framework view model.
+            case "Framework":
+                if (IsFrameworkVisible)
+                {
+                    SetFrameworkViewModel();
+                    await this.ActivateItemAsync(FrameworkViewModel);
+                }
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "CostConstraints":
+                if (IsCostConstraintsVisible)
+                    await this.ActivateItemAsync(FormulaCostConstraintsViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+            case "NutrientDeviation":
+                if (IsNutrientDeviationVisible)
+                    await this.ActivateItemAsync(FormulaNutrientDeviationViewModel);
+                else
+                    await this.ActivateItemAsync(FormulaGeneralViewModel);
+                break;
+        }
+    }
+
+    #region View models
+
+    /// <summary>
+    /// Factory overrides that build one recipe-specific view model per tab. The parameter,
+    /// composition, external constraints, swing and product masters parts share the same
+    /// RecipeSwingHelper instance, so swing state stays consistent across those tabs.
+    /// </summary>
+    public override FormulaGeneralViewModel<Recipe> GetFormulaGeneralViewModel() => new FormulaGeneralViewModel<Recipe>(FormulaOpenedFrom, SetSelectedItemForStatusComboFormContext);
+    public override FormulaParameterViewModel<Recipe> GetFormulaParameterViewModel() => new RecipeParameterViewModel(Controller, this, RecipeSwingHelper, true, _bxSharedBusinessServices);
+
+    /// <summary>
+    /// The controller is cast to IFormulaCompositionController; the cast throws if the controller
+    /// does not implement that interface.
+    /// </summary>
+    public override FormulaCompositionViewModel<Recipe> GetFormulaCompositionViewModel(ISharedFormula sharedFormula) =>
+        new RecipeCompositionViewModel((IFormulaCompositionController)Controller,
+            sharedFormula, FormulaOpenedFrom,
+            RecipeSwingHelper);
+
+    /// <summary>
+    /// The consolidated composition grid takes its column settings from the formula related
+    /// template, keyed by FormulaCompositionGridFieldKey.
+    /// </summary>
+    public override FormulaConsolidatedCompositionViewModel<Recipe> GetFormulaConsolidatedCompositionViewModel() => new RecipeConsolidatedCompositionViewModel(Controller, this, FormulaRelatedTemplate.CompositionGridSettings.GetCompositionGridSettings<FormulaCompositionGridFieldKey>(), FormulaOpenedFrom);
+    public override FormulaLoadingSheetViewModel<Recipe> GetFormulaLoadingSheetViewModel() => new RecipeLoadingSheetViewModel(Controller);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaInternalConstraintsViewModel() => new RecipeInternalConstraintsViewModel(Controller, FormulaOpenedFrom);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaConsolidatedInternalConstraintsViewModel() => new RecipeConsolidatedInternalConstraintsViewModel(Controller, FormulaOpenedFrom);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaExternalConstraintsViewModel() => new RecipeExternalConstraintsViewModel(Controller, FormulaOpenedFrom, RecipeSwingHelper);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaSwingViewModel() => new RecipeSwingViewModel(Controller, RecipeSwingHelper, _swingVisualValueHelper);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaCostConstraintsViewModel() => new RecipeCostConstraintsViewModel(Controller);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaNutrientDeviationViewModel() => new RecipeNutrientDeviationViewModel(Controller);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaGhsViewModel() => new RecipeGhsViewModel(FormulaOpenedFrom);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaServingsViewModel() => new RecipeServingViewModel();
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaAllergensViewModel() => new RecipeAllergensViewModel();
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaClaimsViewModel() => new RecipeClaimsViewModel();
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaProductMastersViewModel() => new RecipeProductMastersViewModel(RecipeSwingHelper, FormulaOpenedFrom);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaDeclarationViewModel() => new RecipeDeclarationViewModel(Controller, FormulaOpenedFrom);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaPackagingSetsViewModel() => new RecipePackagingSetsViewModel(Controller, RecipeTemplate);
+    
+    // Not supported
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaGeneralConstraintsViewModel() => null!;
+    /// <summary>
+    /// These parts return null for recipes, so callers must not dereference the result for a
+    /// recipe.
+    /// </summary>
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaFeedingSheetViewModel() => null!;
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaCommunicationStatusViewModel() => null!;
+
+    public override EditViewModelPartBase<Recipe> GetMeasuresViewModel() => new MeasuresViewModel<Recipe>(isVisible: true, isEditMode: true);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaLibraryValuesViewModel() => new RecipeLibraryValuesViewModel(UserSettingKey.Formula_LibraryValuesGrid, Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel.ViewModelOrigin.Recipe);
+    public override FormulaEditViewModelPartBase<Recipe> GetFormulaLinkValuesViewModel() => new FormulaLinkValuesViewModel<Recipe>();
+    public override FormulaEditViewModelPartBase<Recipe> GetFrameworkViewModel() => new RecipeFrameworkViewModel();
+
+#endregion
+    
+        #region Permissions
+    /// <summary>
+    /// Status and version pickers fall back to the empty combo context when the matching control
+    /// should not be shown, so the bound view never gets a null context.
+    /// </summary>
+    public override SelectFromComboFormContext StatusFormContext => ShouldShowRecipeStatusControl ? RecipeStatusComboFormContext : SelectFromComboFormContext.Empty;
+    public override SelectFromComboFormContext VersionFormContext => ShouldShowRecipeVersionControl ? RecipeVersionsComboFormContext : SelectFromComboFormContext.Empty;
+    
+    protected override bool HasFunctionOptimize => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_Optimize);
+    protected override bool HasFunctionRootOptimization => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_RootOptimization);
+    /// <summary>
+    /// Cost-constraint optimization needs both the licensed feature and the user function
+    /// permission; either one missing hides it.
+    /// </summary>
+    protected override bool HasFunctionOptimizeWithCostConstraints => Permissions.HasFeature(BestmixFeature.CostConstraintOptimization) &&
+                                                                      Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_OptimizeWithCostConstraint);
+    protected override bool HasFunctionRequirementsEquation => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ReqEquation);
+    protected override bool HasFunctionEvaluationEquation => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_EvalEquation);
+    protected override bool HasFunctionFinancialEquation => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_FinanEquation);
+    protected override bool HasFunctionNutrientControl => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_NutrientControl);
+    protected override bool HasFunctionAllergenControl => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_AllergenControl);
+    protected override bool HasFunctionClaimControl => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ClaimControl);
+    protected override bool HasFunctionItemReport => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ItemReport);
+    protected override bool HasFunctionOverviewReport => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_OverviewReport);
+    
+    /// <summary>
+    /// A customer id of -1 marks a recipe that belongs to no customer, so a null entity or -1 both
+    /// count as not customer specific.
+    /// </summary>
+    public bool IsCustomerSpecific => Entity != null && Entity.CustomerId != -1;
+    /// <summary>
+    /// Customer values are offered only for customer-specific recipes, even when the user holds the
+    /// function permission.
+    /// </summary>
+    public override bool HasFunctionCustomerValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_CustomerValues) && IsCustomerSpecific; 
+    protected override bool HasFunctionSnapshotComparison => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SnapshotComparison);
+    protected override bool HasFunctionTakeSnapshot => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetSnapshot);
+    protected override bool HasFunctionSetReference => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetReference);
+    protected override bool HasFunctionShowReference => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ShowReference);
+    protected override bool HasFunctionResetReference => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ResetReference);
+    protected override bool HasFunctionRestoreReference => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_RestoreReference);    
+    protected override bool HasFunctionOptimizationParametrics => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_OptiParametrics);
+    protected override bool HasFunctionEvaluationParametrics => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_EvalParametrics);
+    protected override bool HasFunctionPriceComparison => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_Pricecomparison);
+    protected bool HasFunctionSaveAsIngredient => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SaveAsIngedient);
+    protected override bool HasFunctionSaveInDimension => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SaveInDimension);
+    /// <summary>
+    /// Save as ingredient access depends only on the user not being read-only; the function
+    /// permission is checked separately in the button bar.
+    /// </summary>
+    public bool HasAccessSaveAsIngredient => !Permissions.IsReadOnlyUser;
+    /// <summary>
+    /// Saving into a dimension needs the function permission, a real dimension id (null and -1 both
+    /// exclude it), and change permission on either the recipe itself, checked without
+    /// dependencies, or on the cached dimension list object. The dimension is read from the list
+    /// object cache only when the recipe check fails or the entity is null.
+    /// </summary>
+    public override bool HasAccessSaveInDimension => HasFunctionSaveInDimension && 
+                                                     Wds.DimensionId is not null and not -1 &&
+                                                     ((Entity != null && Permissions.HasDataPermission(Entity, EntityPermission.Changed, withoutDependencies: true)) || 
+                                                      Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(Wds.DimensionId.Value, true), EntityPermission.Changed));
+    /// <summary>
+    /// Both post-processing variants also require the ManageProducts feature, so without that
+    /// license neither menu entry appears whatever the user's permissions.
+    /// </summary>
+    protected bool HasFunctionPostProcessing => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_PostProcessing) && Permissions.HasFeature(BestmixFeature.ManageProducts);
+    protected bool HasFunctionMultipleSitesPostProcessing => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_MultipleSitesPostProcessing) && Permissions.HasFeature(BestmixFeature.ManageProducts);
+    protected bool HasFunctionCreateLabel => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_CreateLabel);
+    protected bool HasFunctionApproveWorkflowStep => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ApproveStep);
+    protected bool HasFunctionRejectWorkflowStep => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_RejectStep);
+    protected bool HasFunctionProceedWorkflowStep => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_Proceed);
+    protected override bool HasFunctionShowResultParameters => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ShowResultParameters);
+    protected override bool HasFunctionShowPrices => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ShowPrices);
+    protected override bool HasFunctionManageResultParameterValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterValues);
+    protected override bool HasFunctionManageResultParameterTargets => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterTargets);
+    protected override bool HasFunctionManageResultParameterMinMax => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax);
+    protected bool HasFunctionCompareRecipe => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_CompareRecipe);
+    protected bool HasFunctionDeviationReport => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_DeviationReport);
+    protected bool HasFunctionPushFrameworkValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_PushFrameworkValues);
+    protected bool HasFunctionPullFrameworkValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_PullFrameworkValues);
+    protected bool HasFunctionForecast => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_Forecast);
+    #endregion
+
+    #region Events
+
+    /// <summary>
+    /// Adds recipe-specific buttons after the base bar is built, so base groups exist before items
+    /// are appended to them. Each group is first gated by a SharedFormulaViewModel capability check
+    /// and then by the matching user permission.
+    /// </summary>
+    public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
+    {
+        await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
+        
+        // Tools
+        if (SharedFormulaViewModel.CanUsePriceBasedMenu(Controller))
+        {
+            if (HasFunctionPriceComparison)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.ToolsGroup].NorrorelMenuItems.Add(PriceCompareAction);
+        }
+
+        // Create
+        if (SharedFormulaViewModel.CanUseSaveInDimension(this))
+        {  // SaveInDimension needs to have Permisson and Dirty objects. 
+            if (HasFunctionSaveInDimension)
+            {
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsDimensionAction);
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsDimensionToReferenceAction);
+            }
+        }
+
+        if (HasFunctionSaveAsIngredient && SharedFormulaViewModel.CanUseSaveAsIngredient(this))
+        { 
+            buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsEntityMenu);
+        }
+        
+        // Watcher
+        if (SharedFormulaViewModel.CanUseForecast(this))
+        {
+            if (HasFunctionForecast)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.WatcherGroup].NorrorelMenuItems.Add(ForecastAction);
+        }
+        
+        // Globalize
+        if (SharedFormulaViewModel.CanUseCloud(this))
+        {
+            // The cloud visibility check is awaited once and cached in CanShowInRecipeCloud; later
+            // rebuilds of the button bar reuse the stored value instead of asking again. The cast
+            // below relies on this assignment having run.
+            if (CanShowInRecipeCloud is null) 
+                CanShowInRecipeCloud = await CheckCanShowInCloud();
+            
+            if (HasFunctionExportToCloud && (bool)CanShowInRecipeCloud)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.GlobalizeGroup].NorrorelMenuItems.Add(ExportToCloudAction);
+            
+            if (HasFunctionOverviewReport)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.GlobalizeGroup].NorrorelMenuItems.Add(ExportAction);
+        }
+        
+        // Print
+        if (SharedFormulaViewModel.CanUsePrint(this))
+        {
+            if (HasFunctionDeviationReport)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PrintGroup].NorrorelMenuItems.Add(OpenDeviationReportDialogAction);
+        }
+        
+        // Post process
+        if ((!IsNew && Entity != null) && 
+            SharedFormulaViewModel.CanUsePostProcessing(this) && 
+            (HasFunctionPostProcessing || HasFunctionMultipleSitesPostProcessing))
+        {
+            // The post-process group is shown as a plain group rather than a settings button
+            // whenever at least one of its entries may be added.
+            buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuProperties.IsSettingsButton = false;
+            
+            if (HasFunctionPostProcessing)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuItems.Add(AddToPostProcessQueueAction);
+            // only enable when formula did produce outputs
+            if (HasFunctionMultipleSitesPostProcessing && ((bool?)OutputParameterResultsViewModel?.AnyOutputParameterValueChosenForDisplay ?? false))
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuItems.Add(AddToMulitPostProcessQueueAction);
+        }
+
+        if (SharedFormulaViewModel.CanUsePackaginFeature(this))
+        {
+            if (HasFunctionCreateLabel)
+                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.ToolsGroup].NorrorelMenuItems.Add(CreateLabelAction);
+        }
+
+        // Runs after all groups are filled so buttons contributed by child grids are included in
+        // the final bar.
+        await OnChildViewModelAdded(this); // For include gird buttons                   
+    }
+
+    /// <summary>
+    /// Opens an editor that creates a proposed ingredient from the current recipe, prefilled with
+    /// the customer, ingredient type, dimension and source type group chosen in Wds. A missing
+    /// dimension id becomes -1.
+    /// </summary>
+    private async Task SaveAsExistingIngredient()
+    {
+        var proposedIngredient = new ProposedIngredient
+        {
+            ListCustomerId = Wds.ChosenListCustomerId,
+            ListIngredientTypeId = Wds.ChosenListIngredientTypeId,
+            ListDimensionId = Wds.DimensionId ?? -1, // Mandatory, should alrways be existing here for the Dimension must exists to create a recipe in it, only checked for cretae mode (not for save as) within new ingredient -1 can be set explicit
+            Description = null,
+            AdditionalDescription = null,
+            ListIngredientSourceTypeGroupId = Wds.ChosenListIngredientSourceTypeGroupId
+        };
+        
+        // Runs only once the proposed ingredient is created. The connectivity check is pushed to a
+        // background task so the creation callback is not held up; the cloud message is shown only
+        // when online, and the interval falls back to "--" when the application settings give
+        // none.
+        var delegateAction = () =>
+        {
+            _ = Task.Run(async () =>
+            {
+                var device = Controller.Launcher.GetService(Bestmix.Launcher.Shared.ApplicationService.InternetStatusMonitor) as Bestmix.Frontend.ViewModels.Services.InternetStatusMonitor;
+                var isOnline = device?.Status == Bestmix.Frontend.ViewModels.Services.InternetStatus.Connected;
+                if (isOnline)
+                    await OnReceiveMessage(null!, $"Formula saved as ingredient done in cloud, an update on the server side may take up to {BestmixCore.GetApplicationSettings(null)?.IngredientDataInterval??"--"}min.");
+            });
+        };
+
+        var createViewModel = BestmixViewModelFactory.GetViewModel<EntityEditViewModel<ProposedIngredient, ListProposedIngredient>>(proposedIngredient);
+        createViewModel.NotifyWhenCreated(this, delegateAction);
+
+        // After saving, the proposed ingredient is moved to the dimension root (-1) and a log is
+        // written linking the recipe and the proposed ingredient as created entities and the
+        // created entity as a new relation. The request flag asks the backend to log the save-as
+        // action as well.
+        createViewModel.AfterSaveAction = async () =>
+        {
+            
+            proposedIngredient.ListDimensionId = -1; // in saveAs mode, the proposedIngredient must be in the DimensionRoot
+            var log = ApiClient.RootStore.AddNewApiModel<Log>();
+            log.AddTarget(Entity, TargetActionEnum.CreatedEntity);
+            log.AddTarget(proposedIngredient, TargetActionEnum.CreatedEntity);
+            log.AddTarget(createViewModel.CreatedEntity, TargetActionEnum.CreateRelation);
+            var request = new RequestEntity
+            {
+                CreateLogOnBackendCreateSaveAsAction = true
+            };
+            log.AddRequestEntity(request);
+
+            await ApiClient.SaveEntityAsync<Log>(log);
+            
+            // The log is removed from the frontend cache by its guid once saved, so it is not
+            // picked up again as a pending change.
+            createViewModel.FrontendObjectCache.DeleteListObjectByGuid(Guid.Parse(log.FrontendObjectGuid));
+            
+            // Mark formula archived when IngredientSubListStatus is accepted
+            if (createViewModel.CreatedEntity.ListIngredientSubListStatusId == (int)IngredientSubListStatusType.Accepted)
+            {
+                // Prefers a pending frontend copy of the formula so unsaved changes are not
+                // overwritten, and falls back to the list object cache. Marking it archived and
+                // retired happens only when the new ingredient's sub-list status is Accepted.
+                var formulaListObject = FrontendObjectCache.GetFromChangedFrontendObjects<ListFormula>(Entity.Id, true);
+                if (formulaListObject == null)
+                    formulaListObject = ApiClient.ListObjectCache.Get<ListFormula>(Entity.Id);
+
+                formulaListObject.ListFormulaStatusId = (int)FormulaStatusType.ArchivedRetired;
+                await FrontendObjectCache.AddListObjectCopyInFrontendRootDataStore(formulaListObject);
+            }
+        };
+
+        // Started before the editor opens and independent of the save: when offline the user is
+        // told the save is local and should be synchronized. The check runs once, at the moment
+        // this method is called.
+        _ = Task.Run(async () =>
+        {
+            var device = Controller.Launcher.GetService(Bestmix.Launcher.Shared.ApplicationService.InternetStatusMonitor) as Bestmix.Frontend.ViewModels.Services.InternetStatusMonitor;
+            var isOnline = device?.Status == Bestmix.Frontend.ViewModels.Services.InternetStatus.Connected;
+            if (!isOnline)
+                await OnReceiveMessage(null!, "Formula saved as ingredient done locally, it is suggested to synchronize your changes with the cloud.");
+        });
+
+        await this.ActivateItemAsync(createViewModel);
+    }
+
+    #endregion
+    
+    /// <summary>
+    /// A customer id of -1 or lower means no specific customer, and creation is then always
+    /// allowed. Otherwise the user needs Added permission on the ingredient's customer security key
+    /// for that customer, checked against the customer permission version.
+    /// </summary>
+    private bool CanUserCreateEntityWithSpecificCustomer(int customerId, ListCustomer listCustomer)
+    {
+        if (customerId > -1) return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer,
+            BestmixDomainType.Ingredient,
+            nameof(IGuardedByListCustomerIngredient.CustomerId),
+            customerId.ToString(),
+            EntityPermission.Added,
+            false,
+            false,
+            [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
+        return true;
+    }
+}

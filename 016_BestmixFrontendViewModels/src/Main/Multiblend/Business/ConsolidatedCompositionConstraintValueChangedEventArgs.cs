@@ -1,0 +1,18 @@
+using System;
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
+
+/// <summary>
+/// Carries the main formula whose consolidated composition constraint value changed; the id must
+/// not be null.
+/// </summary>
+public class ConsolidatedCompositionConstraintValueChangedEventArgs : EventArgs
+{
+    public ConsolidatedCompositionConstraintValueChangedEventArgs(NorrorelTypedId mainFormulaTypedId)
+    {
+        MainFormulaTypedId = mainFormulaTypedId ?? throw new ArgumentNullException(nameof(mainFormulaTypedId));
+    }
+
+    public NorrorelTypedId MainFormulaTypedId { get; }
+}

@@ -1,0 +1,66 @@
+using System;
+using Norrorel.Framework.Core;
+
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
+
+/// <summary>
+/// Market price edit passed to the consumption panel through OnMaterialsMarketPriceValueChanged.
+/// </summary>
+public class GlobalMaterialMarketPriceValueEditedEventArgs : EventArgs
+{
+    public GlobalMaterialMarketPriceValueEditedEventArgs(
+        NorrorelTypedId materialTypedId,
+        bool isConcentrate,
+        int siteId,
+        int dimensionId,
+        int? mappedDimensionId,
+        double? visualPrice,
+        bool isPriceDefault,
+        bool isPriceOverlay,
+        int priceCustomerId,
+        string ingredientPriceCustomer,
+        int priceSiteId,
+        string ingredientPriceSite)
+    {
+        MaterialTypedId = materialTypedId;
+        IsConcentrate = isConcentrate;
+        SiteId = siteId;
+        DimensionId = dimensionId;
+        // MappedDimensionId is nullable and separate from DimensionId.
+        MappedDimensionId = mappedDimensionId;
+        // VisualPrice may be null when no price is shown.
+        VisualPrice = visualPrice;
+        IsPriceDefault = isPriceDefault;
+        IsPriceOverlay = isPriceOverlay;
+        // The customer and the site a price comes from are each carried as an id together with a
+        // display string.
+        PriceCustomerId = priceCustomerId;
+        IngredientPriceCustomer = ingredientPriceCustomer;
+        PriceSiteId = priceSiteId;
+        IngredientPriceSite = ingredientPriceSite;
+    }
+
+    public NorrorelTypedId MaterialTypedId { get; }
+
+    public bool IsConcentrate { get; }
+
+    public int SiteId { get; }
+
+    public int DimensionId { get; }
+
+    public int? MappedDimensionId { get; }
+
+    public double? VisualPrice { get; }
+
+    public bool IsPriceDefault { get; }
+
+    public bool IsPriceOverlay { get; }
+
+    public int PriceCustomerId { get; }
+
+    public string IngredientPriceCustomer { get; }
+
+    public int PriceSiteId { get; }
+
+    public string IngredientPriceSite { get; }
+}

@@ -1,0 +1,486 @@
+using System.Diagnostics;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DomainObjects.Dtos;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Extensions.LinqToDbExtensions;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.Wizard;
+using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.Interfaces.Services;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.Interfaces.Views;
+using Norrorel.Framework.UiFramework;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes.Wizard.PlugIns;
+using Norrorel.Framework.Frontend.ViewModels.Controls.Input.Percentage;
+using Norrorel.Framework.Tracking;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Models;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Dtos.Multiblends;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.FunctionArguments.Ingredients;
+using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.FunctionArguments.Multiblends;
+using Bestmix.Domain.FunctionArguments.PostProcessing;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects.Multiblends;
+using Bestmix.Domain.Search.Dto;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Classes.ConfigurationConnected.Multiblends.Helpers;
+using Bestmix.Frontend.ViewModels.Classes.Search.Dtos;
+using Bestmix.Frontend.ViewModels.Classes.Searching.SearchResults.Multiblend;
+using Bestmix.Frontend.ViewModels.Classes.Wizard.RecipeMultiblendRevision;
+using Bestmix.Frontend.ViewModels.Controls.Input.Hardness;
+using Bestmix.Frontend.ViewModels.Controls.Input.LabRollMill;
+using Bestmix.Frontend.ViewModels.Controls.Input.MeltIndex;
+using Bestmix.Frontend.ViewModels.Controls.Input.MooneyViscosity.AsTmOnly;
+using Bestmix.Frontend.ViewModels.Controls.Input.PhOrPhf;
+using Bestmix.Frontend.ViewModels.Controls.Input.RheoHptConditions;
+using Bestmix.Frontend.ViewModels.Controls.Input.VolumetricDensity;
+using Bestmix.Frontend.ViewModels.Dtos;
+using Bestmix.Frontend.ViewModels.Dtos.Multiblends;
+using Bestmix.Frontend.ViewModels.Dtos.Multiblends.SubTable;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Helpers.Common;
+using Bestmix.Frontend.ViewModels.Helpers.MultiblendConsumptionReport;
+using Bestmix.Frontend.ViewModels.Helpers.Simple;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.Dimension;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.Dtos;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.Exceptions;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.Factories;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.ProductApprovalManagement;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.Services;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubGrid;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubGrid.SubStrategies;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubGrid.SubSubGrid;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubGrid.SubSubGrid.SubSubStrategies;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabCheckConstraints;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabConstraints;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabCosts;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabEquations;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabEquations.Dtos;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabIngredients;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabResults;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabSpreadsheets;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabTags;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SubTable.SubTabTranscription;
+using Bestmix.Frontend.ViewModels.MessageBoxConfirm;
+using Bestmix.Frontend.ViewModels.Searching.SearchResults.Dtos;
+using Bestmix.Frontend.ViewModels.Timing;
+using Bestmix.Frontend.ViewModels.Validation;
+using Bestmix.Frontend.ViewModels.Wizard;
+using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.RecipeMultiblend;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Multiblend;
+using Bestmix.Frontend.ViewModels.Wizard.Multiblend.SetUp;
+using Bestmix.Frontend.ViewModels.Wizard.PostProcessing;
+using Microsoft.ApplicationInsights;
+using Microsoft.Extensions.Configuration;
+using SpreadSheetHelper = Norrorel.Framework.Helpers.SpreadSheetHelper;
+using NorrorelSpreadsheetControl = Norrorel.Framework.Frontend.WpfControls.Controls.NorrorelSpreadsheetControl;
+
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
+
+public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<RecipeMultiblend>, IHasRelatedData
+{
+    private async Task SavePostProcessingToStagingTable(
+        PostProcessQueuedState queuedState,
+        SharedPostProcessingInfo sharedPostProcessingInfo,
+        PostProcessingSettings postProcessingSettings)
+    {
+        // A dimension id of 0 means no dimension, so it is sent as null rather than 0.
+        var formulaDimensionId = _viewModelHelper.CurrentDimensionId == 0 ? null as int? : _viewModelHelper.CurrentDimensionId;
+        // Only extended-database product masters take part in recipe price saving. The list is
+        // fetched once and reused for every batch.
+        var productMasters = (await ApiClient
+            .GetListObjects<ListProductMaster>())
+            .Where(it => it.IsExtendedDatabase)
+            .ToList();
+        // A missing or null user setting counts as false. The same flag feeds both the main and
+        // the sub save-as-ingredient settings.
+        var runCalculation = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_EquationsAlwaysExecute.Name).FromJson<bool?>() ?? false;
+        var mainSaveAsIngredientSettings = new SaveAsIngredientSettings(
+               sharedPostProcessingInfo.MainSaveAsIngredient,
+               sharedPostProcessingInfo.PPMBAnalysisModeName,
+               sharedPostProcessingInfo.PPMBPriceModeName,
+               runCalculation,
+               sharedPostProcessingInfo.MainSaveAsIngredientPrice,
+               sharedPostProcessingInfo.MainSaveAsIngredientPriceListId);
+
+        var subSaveAsIngredientSettings = new SaveAsIngredientSettings(
+                sharedPostProcessingInfo.SubSaveAsIngredient,
+                sharedPostProcessingInfo.PPMBSubAnalysisModeName,
+                sharedPostProcessingInfo.PPMBSubPriceModeName,
+                runCalculation,
+                sharedPostProcessingInfo.SubSaveAsIngredientPrice,
+                sharedPostProcessingInfo.SubSaveAsIngredientPriceListId);
+
+        // Batches are staged one after another, each awaited, all under the same JobId. If one
+        // call throws, the later batches are not sent. The price-list map is rebuilt for every
+        // batch so it only holds that batch's recipes.
+        for (var indexBatch = 0; indexBatch < queuedState.QueuedBatches.Count; ++indexBatch)
+        {
+            var postProcessingBatch = queuedState.QueuedBatches[indexBatch];
+            Dictionary<int, int> priceListRecipeIdsByMasterProductId = new Dictionary<int, int>();
+            // Both the master switch and the per-level switch must be on for a recipe to get a
+            // price-list entry. Otherwise the map goes out empty.
+            if (sharedPostProcessingInfo.SaveRecipePrice)
+            {
+                if (sharedPostProcessingInfo.MainSaveRecipePrice)
+                {
+                    foreach(var recipeId in productMasters
+                        .Where(it => postProcessingBatch.MainRecipeIds.Contains(it.MainRecipeId))
+                        .Select(it => it.MainRecipeId)
+                        .ToList())
+                    {
+                        // Dictionary.Add throws if a MainRecipeId shows up twice among the
+                        // extended-database product masters. Main and sub ids can't collide in
+                        // this map because the sub set excludes the main ids.
+                        priceListRecipeIdsByMasterProductId.Add(recipeId, sharedPostProcessingInfo.MainRecipePriceListId);
+                    }
+                }
+                if (sharedPostProcessingInfo.SubSaveRecipePrice)
+                {
+                    // Sub recipes are the batch recipes that are not main recipes. A HashSet keeps
+                    // the Contains checks cheap for large batches.
+                    var subRecipeIds = postProcessingBatch.RecipeIds
+                        .Except(postProcessingBatch.MainRecipeIds)
+                        .ToHashSet();
+
+                    foreach (var recipeId in productMasters
+                        .Where(it => subRecipeIds.Contains(it.MainRecipeId))
+                        .Select(it => it.MainRecipeId)
+                        .ToList())
+                    {
+                        priceListRecipeIdsByMasterProductId.Add(recipeId, sharedPostProcessingInfo.SubRecipePriceListId);
+                    }
+                }
+            }
+
+            var executeArg = new RecipeMultiblendExecutePostProcessingArg(
+               postProcessingBatch.RecipeIdsWithDefaultConstraintType,
+               postProcessingBatch.MainRecipeIds.ToList(), //Because of somehow dapper has problem with mapping large array of numbers to HashSet<int>, so we must convert it to List<int>
+               formulaDimensionId,
+               postProcessingBatch.OrphanedIncludedRecipeIds.ToList(), //Because of somehow dapper has problem with mapping large array of numbers to HashSet<int>, so we must convert it to List<int>
+               postProcessingBatch.MainRecipeIdByOrphanedIncludedRecipeId,
+               sharedPostProcessingInfo.ValidFrom,
+               sharedPostProcessingInfo.ValidTill,
+               sharedPostProcessingInfo.PostProcessingProductActivationTypeName,
+               sharedPostProcessingInfo.VersionInformation,
+               sharedPostProcessingInfo.MainCanGenerateLabels,
+               sharedPostProcessingInfo.SubCanGenerateLabels,
+               sharedPostProcessingInfo.MainSendProducts,
+               sharedPostProcessingInfo.SubSendProducts,
+               Entity.BatchWeight,
+               Entity.IngredientPricelistId,
+               postProcessingSettings.AutomaticRunEvaluationEquation,
+               postProcessingSettings.AutomaticRunFinancialEquation,
+               postProcessingSettings.HasGhsFeature,
+               priceListRecipeIdsByMasterProductId,
+               sharedPostProcessingInfo.LinkedTags,
+               mainSaveAsIngredientSettings,
+               subSaveAsIngredientSettings,
+               sharedPostProcessingInfo.ReasonForChange!.ReasonForChange,
+               sharedPostProcessingInfo.SetValidTillDateForPreviousProductVersion);
+
+            await _viewModelHelper.ExecuteFunctionPassingSharedState(
+                SharedFunction.RecipeMultiblendSavePostProcessingData,
+                new RecipeMultiblendSavePostProcessingDataArg(
+                    queuedState.JobId,
+                    executeArg,
+                    postProcessingBatch.BatchRootSize));
+        }
+    }
+
+    private void HandlePostProgressNotifications(Guid jobId, SharedPostProcessingInfo sharedPostProcessingInfo, PostProcessingSettings postProcessingSettings)
+    {
+        // Collects elapsed times for this job into the shared timing list. The label includes the
+        // job id so runs can be told apart.
+        var timing = new PerformanceTiming($"Multiblend Post Processing for jobId:{jobId})", _currentPerformanceTimings);
+        // Progress notifications are ignored. Only completion matters: it records the stop time,
+        // writes the totals to debug output and resets the in-progress state.
+        new QueuedFunctionProgressNotificationHandler(
+            QueuedBackendClient,
+            jobId,
+            onProgressCanThrow: async notification => { },
+            onCompletedCanThrow: async notification =>
+            {
+                await timing.RecordTiming("Stop");
+                Debug.WriteLine($"Total timings for MultiblendSavePostProcessingData for JobId: {jobId}");
+                Debug.WriteLine($"{timing.GetFinalResultForAllTiming()}");
+                ResetPostProcessingState();
+            });
+    }
+
+    /// <summary>
+    /// State is reset before the audit write, so the screen leaves the in-progress mode even if the
+    /// audit call is slow or throws.
+    /// </summary>
+    private async Task OnPostProcessingFaulted()
+    {
+        ResetPostProcessingState();
+        // The audit entry is only written when the related user setting is enabled. The reason is
+        // always recorded as Unknown.
+        await DialogProvider.TryExecuteIfUserSettingEnabled(
+            () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                AuditLogType.MultiblendPostProcessing,
+                new AuditTrailLogArgs(
+                    Audit_ServiceId: Entity.Id,
+                    Status: AuditLogStatus.Failed,
+                    ReasonForChange: AuditTrailReasonForChange.Unknown,
+                    AuditRecordDescription: "Post processing failed during batch processing")))());
+    }
+
+    private void ResetPostProcessingState()
+    {
+        // PostProcessingQueuedState must be non-null here. It is set to null just below, so a
+        // second reset without a new queued state throws a NullReferenceException. Every path that
+        // finishes post-processing (completion, fault, finalize) calls this, so only one of them
+        // should run per job.
+        PostProcessingQueuedState!.Reset(this);
+        PostProcessingQueuedState = null;
+        IsPostProcessingInProgress = false;
+        PostProcessingProgressPercentage = 0;
+    }
+
+    private async Task FinalizePostProcessing(
+        Configuration defaultConfiguration,
+        SharedPostProcessingInfo sharedPostProcessingInfo,
+        bool shouldProcessReportForMainRecipes,
+        bool shouldProcessReportForSubs,
+        ProductReportProcessor productReportProcessorForMainRecipes,
+        ProductReportProcessor productReportProcessorForSubs,
+        List<ProductIdWithDomainKey> savedProductIdsWithDomainKey,
+        EntityCreationLog entityCreationLog)
+    {
+        // With nothing created, no tags and no reports to fetch, the job still counts as
+        // succeeded. It writes the success audit entry and resets state without fetching anything.
+        if (entityCreationLog.IsEmpty &&
+            sharedPostProcessingInfo.LinkedTags.Count == 0 &&
+            shouldProcessReportForMainRecipes == false &&
+            shouldProcessReportForSubs == false)
+        {
+            await DialogProvider.TryExecuteIfUserSettingEnabled(
+                () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                    AuditLogType.MultiblendPostProcessing,
+                    new AuditTrailLogArgs(
+                        Audit_ServiceId: Entity.Id,
+                        Status: AuditLogStatus.Succeeded,
+                        ReasonForChange: AuditTrailReasonForChange.Unknown,
+                        AuditRecordDescription: "Post processing executed during batch processing")))());
+
+            ResetPostProcessingState();
+            return;
+        }
+
+        // Allowed auto-print topics are read once from the default configuration and shared by
+        // every document download below.
+        var topics = await GetAllowedAutoPrintTopicsForPostProcessing(defaultConfiguration);
+
+        // Tag PU
+        foreach (var entry in entityCreationLog.ForTags)
+        {
+            await DownloadDocument(entry, topics);
+        }
+
+        // Part
+        if (shouldProcessReportForMainRecipes == false)
+        {
+            if (sharedPostProcessingInfo.SaveIngredient)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                foreach (var entry in entityCreationLog.ForPart)
+                {
+                    await DownloadDocument(entry, topics);
+                }
+            }
+        }
+        else
+        {
+            foreach (var entry in entityCreationLog.ForPart)
+            {
+                await DownloadDocument(entry, topics);
+            }
+        }
+
+        // Subpart
+        if (shouldProcessReportForSubs == false)
+        {
+            if (sharedPostProcessingInfo.SubSaveIngredient)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                foreach (var entry in entityCreationLog.ForSubPart)
+                {
+                    await DownloadDocument(entry, topics);
+                }
+            }
+
+        }
+        else
+        {
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            foreach (var entry in entityCreationLog.ForSubPart)
+            {
+                await DownloadDocument(entry, topics);
+            }
+        }
+
+        // Report
+        var reportGenerationTimeout = 8;
+        // Main-recipe reports are requested whatever shouldProcessReportForMainRecipes says. Only
+        // products of domain type RecipeUmo are passed, and an empty list is passed through as is.
+        await productReportProcessorForMainRecipes.DownloadReportsForProducts(
+            savedProductIdsWithDomainKey.Where(it => it.DomainTypeId == (int)BestmixDomainType.RecipeUmo).ToList(),
+            timeout: TimeSpan.FromSeconds(reportGenerationTimeout));
+
+        if (shouldProcessReportForSubs)
+        {
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            // Subs are matched by domain type RecipeIngredientMaster, so a product saved under
+            // another type gets no report here.
+            await productReportProcessorForSubs.DownloadReportsForProducts(
+                savedProductIdsWithDomainKey.Where(it => it.DomainTypeId == (int)BestmixDomainType.RecipeIngredientMaster).ToList(),
+                timeout: TimeSpan.FromSeconds(reportGenerationTimeout));
+        }
+
+        // Success is logged only after all document and report downloads have been awaited. If one
+        // throws, neither this entry nor the reset happens here.
+        await DialogProvider.TryExecuteIfUserSettingEnabled(
+                () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                    AuditLogType.MultiblendPostProcessing,
+                    new AuditTrailLogArgs(
+                        Audit_ServiceId: Entity.Id,
+                        Status: AuditLogStatus.Succeeded,
+                        ReasonForChange: AuditTrailReasonForChange.Unknown,
+                        AuditRecordDescription: "Post processing executed during batch processing")))());
+        ResetPostProcessingState();
+    }
+
+    /// <summary>
+    /// Wrap the start to end of consumption report in 1 method to simplify using it and passing recipeIds around
+    /// </summary>
+    private async Task MaterialConsumptionReport()
+    {
+        // A fresh helper is made for each wizard run. It is shared through the state object, so
+        // every page works on the same selection.
+        var consumptionReportHelper = _multiblendConsumptionReportHelperFactory();
+        var sharedState = new SharedMultiblendConsumptionReport(consumptionReportHelper);
+
+        // The default selection is derived from the selectable list, so it can only contain
+        // recipes the user could pick.
+        var selectableRecipes = await consumptionReportHelper.GetSelectableRecipes();
+        var defaultSelectedRecipes = consumptionReportHelper.GetDefaultSelectedRecipes(selectableRecipes);
+        var configurations = (await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.MultiblendProjectMaterialConsumptionReport))
+            .ToList();
+        // The default configuration is resolved against the default recipe selection, before the
+        // user changes anything in the wizard.
+        var entity = new SelectedEntitiesForConfiguration(defaultSelectedRecipes, null, false);
+        var defaultConfiguration = await ConfigurationHelper
+            .GetDefaultConfigurationNonWorkingCopy(this, BestmixConfigurationComposedType.MultiblendProjectMaterialConsumptionReport, entity);
+
+        var pageSelectConfigurationPerf = new SelectConfigurationPerfViewModel(
+            sharedState,
+            defaultConfiguration,
+            configurations,
+            entity,
+            UserSettingKey.CreateSelectConfigurationUserSettingKeysForListReports(BestmixDomainType.RecipeMultiblend.Name),
+            TabManager)
+        {
+            Header = BestmixToken.Select_Configuration,
+            DisplayIsPublic = false,
+            ConfigurationNavigationKey = UserSettingKey.ListReportsConfigurationNavigation,
+        };
+        var pageConfigurationSettings = new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings);
+        var pageProducts = new SelectWithListControlPerfViewModel<ListRecipe>(
+            sharedState,
+            addControlToDomainObjectIndex: ConfigurationObjectIndex.ObjectIndex1,
+            selectionPermission: EntityPermission.Read,
+            allowMultiSelect: true,
+            items: selectableRecipes);
+        var pageDefinition = new SpreadsheetControlViewModel<SharedMultiblendConsumptionReport>(sharedState);
+
+        // Page order matters: configuration first, then recipes (if shown), then settings, then
+        // the spreadsheet definition.
+        var pagesInWizard = new List<IWizardPageViewModel>
+        {
+            pageSelectConfigurationPerf,
+        };
+
+        // Don't allow choosing recipes in case of multidimension recipe type
+        if (IsMultiDimensionType == false)
+        {
+            pagesInWizard.Add(pageProducts);
+        }
+
+        pagesInWizard.AddRange(new List<IWizardPageViewModel>
+        {
+            pageConfigurationSettings,
+            pageDefinition
+        });
+
+        // Only pages that expose a selection are handed to the save-configuration plugin, so their
+        // choices are stored with the configuration.
+        var hasSelectionViewModels = pagesInWizard.OfType<IHasSelection>().ToList();
+
+        var pluginSaveConfiguration = new SaveConfigurationPerfPlugin(pageSelectConfigurationPerf, hasSelectionViewModels, 2);
+        // Spreadsheet definitions saved from this wizard are stored under the material consumption
+        // definition type.
+        var pluginSaveDefinition = new SaveSpreadsheetDefinitionConfigurationPlugin<SharedMultiblendConsumptionReport>(pageDefinition, sharedState, BestmixSpreadsheetDefinitionType.MultiblendProjectMaterialConsumption);
+
+        var settings = new WizardSettings(BestmixToken.UILabel_MultiblendProjectsMaterialConsumption.WithParams(Entity.Code, Entity.DescriptionOrNoDescription), BestmixImage.MaterialConsumption, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Multiblend_MaterialConsumption_WizardWindow), UserSettingKey.WizardProgressBarIsCollapsed);
+        var context = new WizardContext(pagesInWizard, new List<IWizardPlugin> {  pluginSaveConfiguration, pluginSaveDefinition  }, settings);
+
+        await DialogProvider.ShowWizard(context, this);
+    }
+
+    private async Task PostProcessingConsumptionReport(Configuration configuration, List<int> recipeIds)
+    {
+        // The layout and data sheets are built before the file checks, so their cost is paid even
+        // when the export is refused.
+        var layout = await GetSpreadSheetLayout(configuration);
+        var sheets = await _multiblendConsumptionReportHelperFactory().CreateDataSheets(recipeIds, configuration.Settings);
+        // Placeholders in the configured path are resolved against the current session before any
+        // checks run.
+        var exportFile = FileHelper.ApplyGeneralPlaceholders(configuration.Settings.ExportFile, ClientContext.Session);
+        // An unwritable path shows a message and stops without exporting.
+        if (FileHelper.CanWrite(exportFile) == false)
+        {
+            var message = BestmixToken.MsgBox_ReportFilePathDoesNotExist.WithParamsToLower(BestmixToken.Field_Consumption.TokenTranslatedValue);
+            ApplicationServices.DialogProvider.ShowMessageBox(this, message);
+            return;
+        }
+
+        // A file that is open elsewhere cannot be overwritten, so the user is told and nothing is
+        // written.
+        var isFileInUse = FileHelper.IsFileInUse(exportFile);
+        if (isFileInUse)
+        {
+            ApplicationServices.DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_CannotSaveReportBecauseIsOpen);
+            return;
+        }
+
+        // A new spreadsheet control is created just for this export, and UI-thread work goes
+        // through the invoker.
+        var helper = new SpreadSheetHelper(new NorrorelSpreadsheetControl(), UiThreadInvoker);
+
+        helper.ExportSpreadSheetReport(layout, sheets, exportFile);
+    }
+}

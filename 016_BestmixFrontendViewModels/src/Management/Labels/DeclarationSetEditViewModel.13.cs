@@ -1,0 +1,68 @@
+using System.Windows.Controls;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.Extensions;
+using Norrorel.Framework.Frontend.Interfaces.Resources;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Interfaces.Visitors;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.Grid;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.Notifications.Interfaces;
+using Norrorel.Framework.UserSettings.Controls;
+using AutoMapper;
+using Bestmix.Business.Consumers.EquationKeywordCalculators;
+using Bestmix.Domain;
+using Bestmix.Domain.Blobs.Declarations;
+using Bestmix.Domain.Blobs.UiSettings;
+using Bestmix.Domain.Consumers;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.NorrorelEnums;
+using Bestmix.Domain.DomainObjects.FunctionParameters;
+using Bestmix.Domain.Labels.DeclarationSets;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Dtos;
+using Bestmix.Frontend.ViewModels.Grid;
+using Bestmix.Frontend.ViewModels.Management.General;
+using DevExpress.Xpf.Grid;
+using Microsoft.VisualBasic;
+using Newtonsoft.Json.Linq;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
+using BestmixToken = Bestmix.Domain.TranslateTokens.BestmixToken;
+
+namespace Bestmix.Frontend.ViewModels.Management.Labels;
+
+public partial class DeclarationSetEditViewModel : EditViewModelBase<DeclarationSet>, IHasTabIndexValidation
+{
+	/// <summary>
+	/// Matches categories to links and recalculates warnings before the tab is chosen, then
+	/// registers the linked-ingredients part last.
+	/// </summary>
+	public async Task OnInitialized()
+	{
+		// The short delay yields once before the matching work starts; removing it changes when
+		// that work runs relative to the caller.
+		await Task.Delay(25);
+		await MatchUpCategoriesAndLinks();
+		await RecalculateWarnings();
+		// A new set, or a user without the declaration-ingredients tab permission, always starts
+		// on the first tab; otherwise the second tab opens.
+		SelectedTabIndex = (IsNewlyCreatedEntity || !Permissions.HasFunctionPermission(BestmixFunctionPermission.DeclarationSet_TabDeclarationIngredients)) ? 0 : 1;
+		// Seeds the previous index so the first tab change is compared against the tab actually
+		// shown.
+		_previousSelectedTabIndex = SelectedTabIndex;
+		// The part list is built on a worker thread; this is the only part registered here.
+		await Task.Run(() => AddEditViewModelParts(new List<IEditViewModelPart>
+		{
+			DeclarationSetLinkedIngredientsViewModel
+		}));
+	}
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes.Command;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Properties;
+using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.Extensions;
+using Norrorel.Framework.Frontend.Helpers;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Mapper;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Text;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Dtos;
+using Bestmix.Frontend.ViewModels.ExportDeclarationSets;
+using Microsoft.Extensions.Logging;
+
+namespace Bestmix.Frontend.ViewModels.Management.Labels;
+
+public partial class DeclarationSetEditViewModel : EditViewModelBase<DeclarationSet>, IHasTabIndexValidation
+{
+    /// <summary>
+    /// Adds one colored grid band per alternative set id in filteredAlternativeSets, holding four
+    /// columns: description, full allergen highlight, threshold and action. Sets missing from
+    /// AvailableAlternativeSets or without read permission get no band, but their overlays are
+    /// still added to the rows.
+    /// </summary>
+    private void BuildBandsForDeclarationIngredientsAlternativeSets(
+        List<int> filteredAlternativeSets,
+        NorrorelGridContext<DeclarationIngredientRow> ctx)
+    {
+        // Add list of dynamic alternative set fields to ingredient rows.
+        filteredAlternativeSets
+            .ForEach(x =>
+            {
+                DeclarationIngredients
+                    .ForEach(y =>
+                    {
+                        // Adds an overlay only when the row has none with this id, so repeated
+                        // calls never create duplicates and existing overlay values are kept.
+                        if (y.AlternativeSetOverlays.All(z => z.Id != x))
+                        {
+                            y.AlternativeSetOverlays.Add(new AlternativeSetOverlaysValue { Id = x });
+                        }
+                    });
+
+                // Add overlays for alternative sets by id to declaration ingredient so we have something to work with when
+                // displaying them as bands
+                Entity.InitialDeclarationIngredients.ForEach(y =>
+                {
+                    // The initial ingredient list gets the same overlays as the editable rows, so
+                    // both lists hold an entry for every id that a column indexes by.
+                    if (y.AlternativeSetOverlays.All(z => z.Id != x))
+                    {
+                        y.AlternativeSetOverlays.Add(new AlternativeSetOverlaysValue { Id = x });
+                    }
+                });
+            });
+
+        // The join keeps only available sets whose id appears in the filter, and ordering by id
+        // fixes the band order from left to right. An empty filter adds no bands.
+        foreach (var alternativeSet in Entity.AvailableAlternativeSets.ListObjects
+                     .Cast<ListAlternativeSet>()
+                     .Join(filteredAlternativeSets, set => set.Id, filtered => filtered,
+                         (set, filtered) => set)
+                     .Where(x => x.HasReadPermission)
+                     .OrderBy(x => x.Id))
+        {
+            // Every column below reads its overlay through this string key, so it must match the
+            // overlay Id added above.
+            var id = alternativeSet.Id.ToString();
+            // The set code is used as the key for the band and column user settings, so widths and
+            // visibility are stored per alternative set.
+            var alternativeSetMnemonic = alternativeSet.Code;
+            var band = new NorrorelGridBand(NorrorelTranslateToken.FromText(alternativeSet.DescriptionOrNoDescription))
+            {
+                BackgroundColor = alternativeSet.ColorObject,
+                Tag = alternativeSet.Id
+            }.WithHasDynamicUserSetting(alternativeSetMnemonic);
+
+            // The header color is set after the builder chain because the chain ends on a property
+            // assignment; every column repeats the band color.
+            ctx.AddFieldMultiLanguage(
+                    BestmixToken.Field_Description,
+                    x => x.AlternativeSetOverlays[id].Description,
+                    isEditable: true)
+                .WithMaxLength(300)
+                .WithFooterText(DescriptionInfoToken)
+                .WithDecorator(DecoratorForHighlight, x => x.AlternativeSetOverlays[id].Description)
+                .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
+                .WithAllowRichTextFormat()
+                .WithUseMultiLanguageTextLabel()
+                .WithIsEditable(true)
+                .WithIsHighlighted(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_Description.Name)
+                .WithBand(band)
+                .HeaderBackgroundColor = alternativeSet.ColorObject;
+
+            ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight,
+                    x => x.AlternativeSetOverlays[id].FullAllergenHighlight,
+                    isEditable: true)
+                .WithDecorator(DecoratorForFullAllergenHighlight, x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_FullAllergenHighlight.Name)
+                .WithBand(band)
+                .HeaderBackgroundColor = alternativeSet.ColorObject;
+
+            ctx.AddFieldNumeric(BestmixToken.Field_ThresholdWithPercent,
+                    x => x.AlternativeSetOverlays[id].Threshold,
+                    isEditable: true,
+                    clarificationButtonDecimalMaxLength: 2,
+                    mainClarificationButtonOnClick: (x) => x.TriggerClarification(BestmixToken.Field_ThresholdWithPercent.Name))
+                .WithDecorator(DecoratorForThreshold, x => x.AlternativeSetOverlays[id].Threshold)
+                .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ThresholdWithPercent.Name)
+                .WithBand(band)
+                .HeaderBackgroundColor = alternativeSet.ColorObject;
+
+            // The action has no meaning without a threshold, so this column stays read-only while
+            // the overlay's threshold is null.
+            ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold,
+                    x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold,
+                    NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>())
+                .WithDynamicIsReadonly(x => x.AlternativeSetOverlays[id].IsThresholdNull)
+                .WithDecorator(DecoratorForActionWhenThreshold, x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
+                .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ActionForThreshold.Name)
+                .WithBand(band)
+                .HeaderBackgroundColor = alternativeSet.ColorObject;
+
+            // The band is registered only after all four of its columns have been attached to it.
+            ctx.GridBands.Add(band);
+        }
+    }
+}

@@ -1,0 +1,711 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Linq.Dynamic.Core;
+using System.Threading.Tasks;
+using Autofac;
+using AutoMapper;
+using Caliburn.Micro;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Constants;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.ExceptionHandling;
+using Norrorel.Framework.Frontend.Classes.AsynchronousProcess;
+using Norrorel.Framework.Frontend.Classes.Control;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Enums.Reporting;
+using Norrorel.Framework.Frontend.Extensions;
+using Norrorel.Framework.Frontend.Interfaces.Reporting;
+using Norrorel.Framework.Frontend.Interfaces.TranslateTokens;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.Dialog;
+using Norrorel.Framework.Frontend.ViewModels.ViewModelFunctions.AdpValidity;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels.ViewModelFunctions;
+using Norrorel.Framework.Frontend.Icons;
+using Norrorel.Framework.Logging;
+using Bestmix.Business;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Government;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.DomainObjects.Procision.ProductionOrders;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.Exceptions;
+using Bestmix.Domain.Extensions;
+using Bestmix.Domain.Interfaces.DomainObjectFunctions;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects.Government;
+using Bestmix.Domain.ListObjects.Procision.ProductionOrders;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Extensions;
+using Bestmix.Frontend.ViewModels.Management.Formulas;
+using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
+using Bestmix.Frontend.ViewModels.Reporting;
+using Bestmix.Frontend.ViewModels.Shared;
+using Bestmix.Reporting.Reporting;
+using Bestmix.Shared.Environment;
+using Bestmix.Domain.TranslateTokens;
+using Microsoft.ApplicationInsights.DataContracts;
+
+namespace Bestmix.Frontend.ViewModels.Management.Labels;
+
+public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation, IHasVersionLinkedToProduct, IHasIncludedProductionOrders
+{
+    #region Compendium properties
+
+    #region Private methods
+
+    /// <summary>
+    /// Prepares the view model for a compendium layout component: it copies the settings from the
+    /// entity, picks the start tab, loads languages and builds the parameter, font and preview
+    /// forms.
+    /// </summary>
+    private async Task InitForCompendiumLayout()
+    {
+        // Setting the settings properties first means the form contexts built below find them
+        // assigned.
+        IsCompendiumLayoutComponent = true;
+        LayoutSettingsCompendium = Entity.LayoutSettingsCompendium;
+        PreviewSettingsCompendium = Entity.PreviewSettingsCompendium;
+
+        // Current culture properties are loaded only for a freshly created entity; existing
+        // entities keep their stored values.
+        if (IsNewlyCreatedEntity)
+        {
+            await LoadCurrentCultureProperties();
+        }
+
+        // Existing entities open on tab index 14 when the compendium parameters tab is visible.
+        // New entities, or users who can't see that tab, start on the first tab.
+        SelectedTabIndex = Entity.IsNew || !IsCompendiumParametersTabVisible ? 0 : 14;
+
+        #region Data sources
+
+        // Loaded and sorted by description before the preview form is built. The main language
+        // lookup and the extra language combo both read AllDataLanguages.
+        IList<ListDataLanguage> dataLanguages = await ApiClient.GetListObjects<ListDataLanguage>(filter: null, showHistoricalChanges: false);
+        AllDataLanguages = dataLanguages.OrderBy(x => x.DescriptionOrNoDescription).ToList();
+
+        #endregion
+
+        #region Parameters
+
+        CompendiumParametersFormContext = BuildCompendiumParametersFormContext();
+
+        #endregion
+
+        #region Font
+
+        CompendiumFontFormContext = BuildBodyFontFormContext();
+
+        CompendiumFontFormContext = this.BuildFontFormContext(LayoutSettingsCompendium);
+
+        #endregion
+
+        #region Preview settings
+
+        // The preview form is built before the versions lookup is filled.
+        CompendiumPreviewSettingsFormContext = await BuildCompendiumPreviewSettingsFormContext();
+
+        await FillVersionsLookup(PreviewSettingsCompendium);
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Builds the compendium parameters form. The indented delimiter, separate columns, alignment
+    /// and width fields show or hide with the chosen format.
+    /// </summary>
+    private INorrorelFormContext BuildCompendiumParametersFormContext()
+    {
+        // No validity context is given, so these fields are not tied to a validation context.
+        NorrorelFormContext<LayoutComponent> ctx = new(validityContext: null);
+
+        ctx.AddFieldEnumLookup(BestmixToken.Field_CompendiumType,
+                               entity => entity.LayoutSettingsCompendium.CompendiumTypeName,
+                               BestmixCompendiumType.GetAll(),
+                               CompendiumTypeChanged,
+                               displayWidth: DisplayWidth.Cm3);
+
+        ctx.AddFieldEnumLookup(BestmixToken.Field_Format,
+                               entity => entity.LayoutSettingsCompendium.Format,
+                               LayoutComponentFormat.GetAll(),
+                               SetCompendiumFormat,
+                               displayWidth: DisplayWidth.Cm3);
+
+        ctx.AddFieldText(BestmixToken.Field_Delimiter,
+                         entity => entity.LayoutSettingsCompendium.Delimiter,
+                         displayWidth: DisplayWidth.Cm3)
+            .WithIndentation(25d)
+            .WithDynamicIsVisible(() => IsCompendiumContinuousFormat);
+
+        ctx.AddFieldCheckBox(BestmixToken.Field_SeparateLanguageColumns,
+                             entity => entity.LayoutSettingsCompendium.SeparateLanguageColumns,
+                             setFunc: SetSeparateLanguageColumns)
+            .WithIndentation(25d)
+            .WithDynamicIsVisible(() => IsCompendiumColumnsFormat);
+
+        ctx.AddFieldEnumLookup(BestmixToken.Field_Alignment,
+                               entity => entity.LayoutSettingsCompendium.Alignment,
+                               NorrorelAlignment.GetGridFieldAlignments(),
+                               SetAlignment,
+                               displayWidth: DisplayWidth.Cm1_5)
+            .WithIndentation(25d)
+            .WithDynamicIsVisible(() => ShowExtraColumnFields);
+
+        ctx.AddFieldNumericInt(BestmixToken.Field_Width,
+                               entity => entity.LayoutSettingsCompendium.Width,
+                               displayWidth: DisplayWidth.Cm1_5)
+            .WithPostfixToken(BestmixToken.Field_Pixels)
+            .WithIndentation(25d)
+            .WithDynamicIsVisible(() => ShowExtraColumnFields);
+
+        // Resolving the entity through a delegate lets the form follow whatever Entity currently
+        // holds rather than the instance present when the context was built.
+        ctx.DynamicEntity = () => Entity;
+
+        return ctx;
+    }
+
+    /// <summary>
+    /// Visibility of the delimiter, alignment and width fields depends on these flags, so each
+    /// setter raises all three after writing the value. Without that, the dynamic visibility would
+    /// keep its old state until something else refreshed it.
+    /// </summary>
+    private Task SetSeparateLanguageColumns(bool arg)
+    {
+        Entity.LayoutSettingsCompendium.SeparateLanguageColumns = arg;
+        NotifyOfPropertyChange(() => IsCompendiumContinuousFormat);
+        NotifyOfPropertyChange(() => IsCompendiumColumnsFormat);
+        NotifyOfPropertyChange(() => ShowExtraColumnFields);
+        
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Switching format toggles which indented fields show, so the same three flags are
+    /// re-notified.
+    /// </summary>
+    private Task SetCompendiumFormat(string arg)
+    {
+        Entity.LayoutSettingsCompendium.Format = arg;
+        NotifyOfPropertyChange(() => IsCompendiumContinuousFormat);
+        NotifyOfPropertyChange(() => IsCompendiumColumnsFormat);
+        NotifyOfPropertyChange(() => ShowExtraColumnFields);
+
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Raises the same three notifications as the other compendium setters, even though alignment
+    /// itself doesn't feed them.
+    /// </summary>
+    private Task SetAlignment(string arg)
+    {
+        Entity.LayoutSettingsCompendium.Alignment = arg;
+        NotifyOfPropertyChange(() => IsCompendiumContinuousFormat);
+        NotifyOfPropertyChange(() => IsCompendiumColumnsFormat);
+        NotifyOfPropertyChange(() => ShowExtraColumnFields);
+
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The compendium type only writes through; no visibility depends on it here.
+    /// </summary>
+    private Task CompendiumTypeChanged(string compendiumType)
+    {
+        Entity.LayoutSettingsCompendium.CompendiumTypeName = compendiumType;
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Builds the compendium preview form: product and version selection, main and extra languages,
+    /// language separator, missing translation marking and decimal sign.
+    /// </summary>
+    private async Task<INorrorelFormContext> BuildCompendiumPreviewSettingsFormContext()
+    {
+        // This context is bound to the view model rather than the entity. Its expressions go
+        // through Entity, and their callbacks can pass PreviewSettingsCompendium to the shared
+        // handlers.
+        NorrorelFormContext2<LayoutComponentEditViewModel> ctx = new(this);
+
+        (await ctx.AddGenericProductSelectionFields(this,
+                                                    x => x.Entity.PreviewSettingsCompendium.ProductMaster,
+                                                    x => ProductMasterSelected(x, PreviewSettingsCompendium),
+                                                    x => VersionSelected(x, PreviewSettingsCompendium))).Item1.DisplayWidth = DisplayWidth.Cm6;
+
+        NorrorelGridContext<ListDataLanguage> listLanguagesContext = GridContextBuilder.CreateLookupEditContext(() => AllDataLanguages);
+
+        ctx.AddFieldLookupedit(BestmixToken.Field_MainLanguage,
+                              x => x.Entity.PreviewSettingsCompendium.Language1,
+                              listLanguagesContext,
+                              displayWidth: DisplayWidth.Cm3,
+                              isMandatory: true,
+                              x => Language1Selected(x,PreviewSettingsCompendium));
+
+        ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages,
+                                        entity => entity.Entity.PreviewSettingsCompendium.ExtraLanguages,
+                                        displayWidth: DisplayWidth.Cm6,
+                                        dataSource: () => AllDataLanguages,
+                                        onItemChanged: x => ExtraLanguagesSelected(x,PreviewSettingsCompendium))
+            .WithDisplayMember("DescriptionOrNoDescription");
+
+        // The separator is stored on the compendium preview settings.
+        ctx.AddFieldText(BestmixToken.Field_LanguageSeparator,
+            x => x.Entity.PreviewSettingsCompendium.LanguageSeparator,
+             displayWidth: DisplayWidth.Cm3);
+
+        // Stored on the compendium preview settings.
+        ctx.AddFieldCheckBox(BestmixToken.Field_MarkMissingTranslations,
+            x => x.Entity.PreviewSettingsCompendium.MarkMissingTranslations);
+
+        // Two-way binding writes the chosen decimal sign back to the preview settings. The field
+        // is shown only when the per-ingredient statement options are visible.
+        ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign,
+            x => x.Entity.PreviewSettingsCompendium.DecimalSign,
+            BestmixDecimalSign.GetOnlyDecimalSigns(),
+            displayWidth: DisplayWidth.Cm3)
+        .WithIsOneWayBinding(false)
+        .WithDynamicIsVisible(() => LabelStatementsPerIngredientOptionsVisible);
+
+        return ctx;
+    }
+
+    #endregion
+
+    #endregion
+
+    /// <summary>
+    /// The composition tab visibility flags all depend on this value, so they are re-notified
+    /// whenever it changes. An unchanged value returns early and raises nothing.
+    /// </summary>
+    public bool IsCompositionLayoutComponent
+    {
+        get => ajiw;
+        set
+        {
+            if (ajiw == value) return;
+
+            ajiw = value;
+            NotifyOfPropertyChange(() => IsCompositionParametersTabVisible);
+            NotifyOfPropertyChange(() => IsCompositionColumnOrderGridVisible);
+            NotifyOfPropertyChange(() => IsCompositionValueSettingsTabVisible);
+            NotifyOfPropertyChange(() => IsCompositionFontTabVisible);
+            NotifyOfPropertyChange(() => IsCompositionLayoutComponent);
+        }
+    }
+
+    /// <summary>
+    /// Replacing the settings object raises change notifications for every flag derived from it, so
+    /// bindings re-read visibility and read-only state. Changing a property inside the same object
+    /// raises none of these, and the setters that edit fields in place notify on their own.
+    /// </summary>
+    public LayoutSettingsComposition LayoutSettingsComposition
+    {
+        get => ajix;
+        set
+        {
+            if (Equals(ajix, value)) return;
+            ajix = value;
+            NotifyOfPropertyChange(() => IsCompositionContinuousFormat);
+            NotifyOfPropertyChange(() => IsCompositionColumnsFormat);
+            NotifyOfPropertyChange(() => IsCompositionColumnOrderGridVisible);
+            NotifyOfPropertyChange(() => IsDeclarationIngredientsAndCategoriesFormatEnabled);
+            NotifyOfPropertyChange(() => IsAllergensOriginsAndParametersFormatFieldReadOnly);
+            NotifyOfPropertyChange(() => IsParametersColumnsFormat);
+            NotifyOfPropertyChange(() => IsFormatAllergensVisible);
+            NotifyOfPropertyChange(() => IsFormatOriginsVisible);
+            NotifyOfPropertyChange(() => IsFormatParametersVisible);
+            NotifyOfPropertyChange(() => IsCompositionSplitCategoryVisible);
+            NotifyOfPropertyChange(() => IsIngoingOverTotalWeight);
+            NotifyOfPropertyChange(() => IsPrintAllergensEnabled);
+            NotifyOfPropertyChange(() => IsAllergensStartAndEndCharacterVisible);
+            NotifyOfPropertyChange(() => IsPrintOriginsEnabled);
+            NotifyOfPropertyChange(() => IsOriginsStartAndEndCharacterVisible);
+            NotifyOfPropertyChange(() => IsPrintParametersEnabled);
+            NotifyOfPropertyChange(() => IsParametersStartAndEndCharacterVisible);
+            NotifyOfPropertyChange(() => IsAllergensInCompositionContinuousFormat);
+            NotifyOfPropertyChange(() => IsOriginsContinuousFormat);
+            NotifyOfPropertyChange(() => IsParametersContinuousFormat);
+            NotifyOfPropertyChange(() => ArePreviewDeclarationFieldsReadOnly);
+            NotifyOfPropertyChange(() => LayoutSettingsComposition);
+        }
+    }
+
+    public PreviewSettingsComposition PreviewSettingsComposition
+    {
+        get => ajiy;
+        set
+        {
+            if (Equals(ajiy, value)) return;
+            ajiy = value;
+            NotifyOfPropertyChange(() => PreviewSettingsComposition);
+        }
+    }
+    /// <summary>
+    /// The permission is checked without an error message because the result only drives tab
+    /// visibility. A missing permission hides the tab silently.
+    /// </summary>
+    public bool IsCompositionParametersTabVisible
+    {
+        get
+        {
+            return IsCompositionLayoutComponent
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, showErrorMessage: false);
+        }
+    }
+
+    public bool IsCompositionValueSettingsTabVisible
+    {
+        get
+        {
+            return IsCompositionLayoutComponent
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, showErrorMessage: false);
+        }
+    }
+
+    public bool IsCompositionFontTabVisible
+    {
+        get
+        {
+            return IsCompositionLayoutComponent 
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, showErrorMessage: false);
+        }
+    }
+
+    /// <summary>
+    /// The column order grid appears only when the parameters tab is visible and the composition
+    /// uses columns format.
+    /// </summary>
+    public bool IsCompositionColumnOrderGridVisible
+    {
+        get
+        {
+            return IsCompositionParametersTabVisible && IsCompositionColumnsFormat;
+        }
+    }
+
+    public INorrorelFormContext CompositionParametersFormContext
+    {
+        get => ajiz;
+        private set
+        {
+            if (Equals(ajiz, value)) return;
+
+            ajiz = value;
+            NotifyOfPropertyChange(() => CompositionParametersFormContext);
+        }
+    }
+    public INorrorelFormContext CompositionValueSettingsFormContext
+    {
+        get => ajja;
+        private set
+        {
+            if (Equals(ajja, value)) return;
+
+            ajja = value;
+            NotifyOfPropertyChange(() => CompositionValueSettingsFormContext);
+        }
+    }
+
+    public INorrorelFormContext CompositionFontFormContext
+    {
+        get => ajjb;
+        private set
+        {
+            if (Equals(ajjb, value)) return;
+
+            ajjb = value;
+            NotifyOfPropertyChange(() => CompositionFontFormContext);
+        }
+    }
+
+    public List<ListParameter>? Parameters
+    {
+        get => ajjc;
+        set
+        {
+            if (Equals(ajjc, value)) return;
+
+            ajjc = value;
+            NotifyOfPropertyChange(() => Parameters);
+        }
+    }
+
+    public INorrorelFormContext CompositionPreviewSettingsFormContext
+    {
+        get => ajjd;
+        private set
+        {
+            if (Equals(ajjd, value)) return;
+
+            ajjd = value;
+            NotifyOfPropertyChange(() => CompositionPreviewSettingsFormContext);
+        }
+    }
+
+    public NorrorelGridContext<LayoutComponentColumnOrder> CompositionColumnOrderGridContext
+    {
+        get => ajje;
+        private set
+        {
+            if (Equals(ajje, value)) return;
+
+            ajje = value;
+            NotifyOfPropertyChange(() => CompositionColumnOrderGridContext);
+        }
+    }
+
+    public NorrorelGridContext<CompositionLayoutRoundingFactor> CompositionRoundingFactorGridContext
+    {
+        get => ajjf;
+        private set
+        {
+            if (Equals(ajjf, value)) return;
+
+            ajjf = value;
+            NotifyOfPropertyChange(() => CompositionRoundingFactorGridContext);
+        }
+    }
+
+    public IList<ListDeclarationSet> AllDeclarationSets
+    {
+        get => ajjg;
+        private set
+        {
+            if (Equals(ajjg, value))
+            {
+                return;
+            }
+            ajjg = value;
+            NotifyOfPropertyChange(() => AllDeclarationSets);
+        }
+    }
+
+    public IList<ListAlternativeSet> AvailableAlternativeSets
+    {
+        get => ajjh;
+        private set
+        {
+            if (Equals(ajjh, value))
+            {
+                return;
+            }
+            ajjh = value;
+            NotifyOfPropertyChange(() => AvailableAlternativeSets);
+        }
+    }
+
+    public bool IsCompositionContinuousFormat
+    {
+        get
+        {
+            // With no settings assigned, the null-conditional yields null, so the comparison gives
+            // false.
+            return LayoutSettingsComposition?.Format == LayoutComponentFormat.Continuous.Name;
+        }
+    }
+
+    public bool IsCompositionColumnsFormat
+    {
+        get
+        {
+            return LayoutSettingsComposition?.Format == LayoutComponentFormat.Columns.Name;
+        }
+    }
+
+    public bool IsCompositionSplitCategoryVisible
+    {
+        get
+        {
+            // The split category field appears only when declaring as declaration ingredients and
+            // categories.
+            return LayoutSettingsComposition?.DeclareAs == LayoutComponentDeclareAs.DeclarationIngredientsAndCategories.Name;
+        }
+    }
+
+    public bool IsIngoingOverTotalWeight
+    {
+        get
+        {
+            return LayoutSettingsComposition?.QuidRule == BestmixQuidRule.IngoingWeightOverTotalWeight.Name;
+        }
+    }
+
+    public bool IsPrintAllergensEnabled
+    {
+        get
+        {
+            // Missing settings count as not printing allergens.
+            return LayoutSettingsComposition?.PrintAllergens ?? false;
+        }
+    }
+
+    public bool IsPrintOriginsEnabled
+    {
+        get
+        {
+            return LayoutSettingsComposition?.PrintOrigins ?? false;
+        }
+    }
+
+    public bool IsPrintParametersEnabled
+    {
+        get
+        {
+            return LayoutSettingsComposition?.PrintParameters ?? false;
+        }
+    }
+
+    /// <summary>
+    /// This format option applies only in columns format, whatever DeclareAs holds.
+    /// </summary>
+    public bool IsDeclarationIngredientsAndCategoriesFormatEnabled
+    {
+        get
+        {
+            if (!IsCompositionColumnsFormat)
+            {
+                return false;
+            }
+
+            return LayoutSettingsComposition?.DeclareAs == LayoutComponentDeclareAs.DeclarationIngredientsAndCategories.Name;
+        }
+    }
+
+    /// <summary>
+    /// Read-only when the ingredients-and-categories format is enabled and set to between start and
+    /// end character. Otherwise it follows the composition's SeparateLanguageColumns setting.
+    /// </summary>
+    public bool IsAllergensOriginsAndParametersFormatFieldReadOnly
+    {
+        get
+        {
+            if (IsDeclarationIngredientsAndCategoriesFormatEnabled
+                && LayoutSettingsComposition?.DeclarationIngredientsAndCategoriesFormat ==
+                LayoutComponentDeclarationIngredientsAndCategoriesFormat.BetweenStartAndEndCharacter.Name)
+            {
+                return true;
+            }
+
+            return LayoutSettingsComposition.SeparateLanguageColumns;
+        }
+    }
+
+    public bool IsAllergensInCompositionContinuousFormat
+    {
+        get
+        {
+            return LayoutSettingsComposition.FormatAllergensName == LayoutComponentFormat.Continuous.Name;
+        }
+    }
+
+    public bool IsAllergensStartAndEndCharacterVisible
+    {
+        get
+        {
+            // Start and end characters matter only when allergens are printed and formatted
+            // continuously; the same rule holds for origins and parameters below.
+            return IsAllergensInCompositionContinuousFormat && IsPrintAllergensEnabled;
+        }
+    }
+
+    public bool IsOriginsContinuousFormat
+    {
+        get
+        {
+            return LayoutSettingsComposition.FormatOriginsName == LayoutComponentFormat.Continuous.Name;
+        }
+    }
+
+    public bool IsOriginsStartAndEndCharacterVisible
+    {
+        get
+        {
+            return IsOriginsContinuousFormat && IsPrintOriginsEnabled;
+        }
+    }
+
+    public bool IsParametersContinuousFormat
+    {
+        get
+        {
+            return LayoutSettingsComposition.FormatParametersName == LayoutComponentFormat.Continuous.Name;
+        }
+    }
+
+    public bool IsParametersStartAndEndCharacterVisible
+    {
+        get
+        {
+            return IsParametersContinuousFormat && IsPrintParametersEnabled;
+        }
+    }
+
+    /// <summary>
+    /// Parameters appear in columns only when they are printed, not set to continuous, and the
+    /// composition itself uses columns. If the composition is continuous, this stays false whatever
+    /// the parameter format is.
+    /// </summary>
+    public bool IsParametersColumnsFormat
+    {
+        get
+        {
+            return !IsParametersContinuousFormat &&
+                IsPrintParametersEnabled && IsCompositionColumnsFormat;
+
+        }
+    }
+
+    /// <summary>
+    /// The allergen, origin and parameter format pickers are offered only in columns format, and
+    /// only for the parts actually printed.
+    /// </summary>
+    public bool IsFormatAllergensVisible
+    {
+        get
+        {
+            return IsPrintAllergensEnabled && IsCompositionColumnsFormat;
+        }
+    }
+
+    public bool IsFormatOriginsVisible
+    {
+        get
+        {
+            return IsPrintOriginsEnabled && IsCompositionColumnsFormat;
+        }
+    }
+
+    public bool IsFormatParametersVisible
+    {
+        get
+        {
+            return IsPrintParametersEnabled && IsCompositionColumnsFormat;
+        }
+    }
+
+    /// <summary>
+    /// Once an overwrite declaration set id is present, the preview declaration fields become
+    /// read-only. With no settings assigned they stay editable.
+    /// </summary>
+    public bool ArePreviewDeclarationFieldsReadOnly
+    {
+        get
+        {
+            return LayoutSettingsComposition?.OverwriteDeclarationSetId.HasValue ?? false;
+        }
+    }
+}

@@ -1,0 +1,222 @@
+using System.Collections.Generic;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.NorrorelEnums.Standard;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Configurations;
+using Norrorel.Framework.Controls;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainObjectExtensions;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjectIdTypes;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.ComboBoxLists;
+using Bestmix.Domain.Messaging;
+using Bestmix.Domain.Procision.Messaging.ProductionOrderMessaging;
+using Bestmix.Domain.Procision.MessagingContext;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Parameters;
+using UserSettingKey = Bestmix.Domain.NorrorelEnums.UserSettingKey;
+
+namespace Bestmix.Frontend.ViewModels.Management.Labels
+{
+    public partial class LayoutComponentEditViewModel
+    {
+        #region Is Serving
+        public bool IsServingLayoutComponent
+        {
+            get => ajkg;
+            set
+            {
+                if (ajkg == value)
+                    return;
+
+                ajkg = value;
+
+                // Each tab and grid visibility flag depends on this value, so all of them are
+                // raised when it changes.
+                OnPropertyChanged(engineInternal.IsServingParametersTabVisible);
+                OnPropertyChanged(engineInternal.IsServingColumnOrderGridVisible);
+                OnPropertyChanged(engineInternal.IsServingValueSettingsTabVisible);
+                OnPropertyChanged(engineInternal.IsServingFontTabVisible);
+                OnPropertyChanged(engineInternal.IsServingLayoutComponent);
+            }
+        }
+        #endregion
+
+        #region Data Bound Properties
+
+        public LayoutSettingsServing LayoutSettingsServing
+        {
+            get => ajkh;
+            set
+            {
+                // Equals skips the notifications when the same settings are assigned again.
+                if (Equals(ajkh, value))
+                    return;
+
+                ajkh = value;
+
+                // These derived flags read from LayoutSettingsServing, so they are raised with it;
+                // a new derived flag must be added here too.
+                OnPropertyChanged(engineInternal.ServingAnalysisVolumeUnitIsVisible);
+                OnPropertyChanged(engineInternal.ShowServingGuaranteedAnalysisOneColumn);
+                OnPropertyChanged(engineInternal.ShowServingGuaranteedAnalysisTwoColumns);
+                OnPropertyChanged(engineInternal.LayoutSettingsServing);
+            }
+        }
+
+        public PreviewSettingsServing PreviewSettingsServing
+        {
+            get => ajki;
+            set
+            {
+                if (Equals(ajki, value))
+                    return;
+
+                ajki = value;
+                OnPropertyChanged(engineInternal.PreviewSettingsServing);
+            }
+        }
+
+        #endregion
+
+        #region Formcontexts
+
+        /// <summary>
+        /// Builds the page-local tab visibility from function permissions.
+        /// </summary>
+        public bool IsServingParametersTabVisible => IsServingLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, false);
+
+        /// <summary>
+        /// Builds the page-local tab visibility from function permissions.
+        /// </summary>
+        public bool IsServingValueSettingsTabVisible => IsServingLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, false);
+
+        /// <summary>
+        /// Builds the page-local tab visibility from function permissions.
+        /// </summary>
+        public bool IsServingFontTabVisible => IsServingLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, false);
+
+        /// <summary>
+        /// Builds the page-local grid visibility from function permissions.
+        /// </summary>
+        public bool IsServingColumnOrderGridVisible => IsServingParametersTabVisible;
+
+        /// <summary>
+        /// Gets the generated parameters form context.
+        /// </summary>
+        public INorrorelFormContext ServingParametersFormContext
+        {
+            get => ajkj;
+            private set
+            {
+                if (Equals(ajkj, value))
+                    return;
+
+                ajkj = value;
+                OnPropertyChanged(engineInternal.ServingParametersFormContext);
+            }
+        }
+
+        /// <summary>
+        /// Gets the generated value settings form context.
+        /// </summary>
+        public INorrorelFormContext ServingValueSettingsFormContext
+        {
+            get => ajkk;
+            private set
+            {
+                if (Equals(ajkk, value))
+                    return;
+
+                ajkk = value;
+                OnPropertyChanged(engineInternal.ServingValueSettingsFormContext);
+            }
+        }
+
+        /// <summary>
+        /// Gets the generated font form context.
+        /// </summary>
+        public INorrorelFormContext ServingFontFormContext
+        {
+            get => ajkl;
+            private set
+            {
+                if (Equals(ajkl, value))
+                    return;
+
+                ajkl = value;
+                OnPropertyChanged(engineInternal.ServingFontFormContext);
+            }
+        }
+
+        /// <summary>
+        /// Gets the generated column order grid context.
+        /// </summary>
+        public NorrorelGridContext<LayoutComponentColumnOrder> ServingColumnOrderGridContext
+        {
+            get => ajkm;
+            private set
+            {
+                if (Equals(ajkm, value))
+                    return;
+
+                ajkm = value;
+                OnPropertyChanged(engineInternal.ServingColumnOrderGridContext);
+            }
+        }
+
+        /// <summary>
+        /// Gets the generated embedded preview settings form context.
+        /// </summary>
+        public INorrorelFormContext ServingPreviewSettingsFormContext
+        {
+            get => ajkn;
+            private set
+            {
+                if (Equals(ajkn, value))
+                    return;
+
+                ajkn = value;
+                OnPropertyChanged(engineInternal.ServingPreviewSettingsFormContext);
+            }
+        }
+
+        /// <summary>
+        /// Gets the available servings.
+        /// </summary>
+        public IList<ListServing> AllServings
+        {
+            get => ajko;
+            private set
+            {
+                if (Equals(ajko, value))
+                    return;
+
+                ajko = value;
+                OnPropertyChanged(engineInternal.AllServings);
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the analysis volume unit is visible.
+        /// </summary>
+        public bool ServingAnalysisVolumeUnitIsVisible => LayoutSettingsServing?.CalculateOnVolumeBase == true;
+
+        /// <summary>
+        /// Gets a value indicating whether the guaranteed analysis is printed in one column.
+        /// </summary>
+        public bool ShowServingGuaranteedAnalysisOneColumn => LayoutSettingsServing?.PrintGuaranteedAnalysis == LayoutComponentPrintGuaranteedAnalysis.InOneColumn.Name;
+
+        /// <summary>
+        /// Gets a value indicating whether the guaranteed analysis is printed in two columns.
+        /// </summary>
+        public bool ShowServingGuaranteedAnalysisTwoColumns => LayoutSettingsServing?.PrintGuaranteedAnalysis == LayoutComponentPrintGuaranteedAnalysis.InTwoColumns.Name;
+
+        #endregion
+    }
+}

@@ -1,0 +1,17 @@
+using System.Linq.Expressions;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.Interfaces.Navigation;
+using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.Tenants;
+
+namespace Bestmix.Frontend.ViewModels.Management;
+
+/// <summary>
+/// Edit screen for origins; all behaviour comes from the generic edit base.
+/// </summary>
+public class OriginEditViewModel : EditViewModelBase<Origin>
+{
+}

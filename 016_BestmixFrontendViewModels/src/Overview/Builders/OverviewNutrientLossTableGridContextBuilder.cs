@@ -1,0 +1,24 @@
+using Norrorel.Framework.Frontend.ViewModels.Builders;
+
+using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+
+namespace Bestmix.Frontend.ViewModels.Overview.Builders;
+
+/// <summary>
+/// Grid columns for nutrient loss tables; only the shared code, description, folder and audit
+/// columns.
+/// </summary>
+public class OverviewNutrientLossTableGridContextBuilder : OverviewGridContextBuilderBase<OverviewNutrientLossTable>
+{
+    public override void AddFields()
+    {
+        Context.AddDefaultCodeField();
+        Context.AddDefaultDescriptionField();
+        Context.AddDefaultExtendedDescriptionField();
+        Context.AddDefaultFolderField();
+        Context.AddDefaultModifiedByField();
+        Context.AddDefaultModifiedOnField();
+        Context.AddDefaultCreatedByField();
+        Context.AddDefaultCreatedOnField();
+    }
+}

@@ -1,0 +1,23 @@
+using Norrorel.Framework.Frontend.ViewModels.Builders;
+
+using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+
+namespace Bestmix.Frontend.ViewModels.Overview.Builders;
+
+/// <summary>
+/// Grid columns for nutrient sets; only the shared code, description, folder and audit columns.
+/// </summary>
+public class OverviewNutrientSetGridContextBuilder : OverviewGridContextBuilderBase<OverviewNutrientSet>
+{
+    public override void AddFields()
+    {
+        Context.AddDefaultCodeField();
+        Context.AddDefaultDescriptionField();
+        Context.AddDefaultExtendedDescriptionField();
+        Context.AddDefaultFolderField();
+        Context.AddDefaultModifiedByField();
+        Context.AddDefaultModifiedOnField();
+        Context.AddDefaultCreatedByField();
+        Context.AddDefaultCreatedOnField();
+    }
+}

@@ -1,0 +1,23 @@
+using Norrorel.Framework.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+
+namespace Bestmix.Frontend.ViewModels.Overview.Builders;
+
+/// <summary>
+/// Columns for the site overview grid in display order, with the audit fields last like the other
+/// overview builders.
+/// </summary>
+public class OverviewSiteGridContextBuilder : OverviewGridContextBuilderBase<OverviewSite>
+{
+    public override void AddFields()
+    {
+        Context.AddDefaultCodeField();
+        Context.AddDefaultDescriptionField();
+        Context.AddDefaultExtendedDescriptionField();
+        Context.AddDefaultFolderField();
+        Context.AddDefaultModifiedByField();
+        Context.AddDefaultModifiedOnField();
+        Context.AddDefaultCreatedByField();
+        Context.AddDefaultCreatedOnField();
+    }
+}

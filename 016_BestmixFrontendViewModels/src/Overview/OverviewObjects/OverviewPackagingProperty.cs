@@ -1,0 +1,34 @@
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using System;
+
+#nullable enable
+
+namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
+{
+	/// <summary>
+	/// Display row for one packaging property in an overview list. Values arrive already formatted,
+	/// so the unit text is held as shown rather than looked up here.
+	/// </summary>
+	public class OverviewPackagingProperty : OverviewObject
+	{
+		public string Code { get; set; }
+
+		public string Description { get; set; }
+
+		public string ExtendedDescription { get; set; }
+
+		public string FolderDisplayValue { get; set; }
+
+		public string UnitDescriptionOrNoDescription { get; set; }
+
+		public string ModifiedByUserName { get; set; }
+
+		public DateTime ModifiedOnLocalTime { get; set; }
+
+		public string CreatedByUserName { get; set; }
+
+		public DateTime CreatedOnLocalTime { get; set; }
+
+		public string DebugValue { get; set; }
+	}
+}

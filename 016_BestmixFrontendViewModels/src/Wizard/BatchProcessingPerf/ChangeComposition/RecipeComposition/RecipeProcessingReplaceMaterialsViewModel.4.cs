@@ -1,0 +1,302 @@
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Classes.Search;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Dynamix;
+using Norrorel.Framework.EquationKeywordParser;
+using Norrorel.Framework.EquationKeywordParser.NorrorelEnums;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Frontend.Classes;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Validation;
+using Norrorel.Framework.Frontend.Classes.Wizard;
+using Norrorel.Framework.Frontend.Interfaces;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Interfaces;
+using Bestmix.Business.Abstract;
+using Bestmix.Business.Factories;
+using Bestmix.Business.FormulaRestrictionsEquationMethods;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.BatchProcessing;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.EquationKeywordParser.Extensions;
+using Bestmix.Domain.Extensions;
+using Bestmix.Domain.Family;
+using Bestmix.Domain.Interfaces;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.Models;
+using Bestmix.Domain.TranslateTokens;
+using System.Collections.Immutable;
+using System.Linq.Dynamic.Core;
+using System.Linq.Expressions;
+using Array = System.Array;
+using MessageType = Norrorel.Framework.Classes.MessageType;
+
+using Bestmix.Business.Classes.BatchProcessing.PullAndPush.Recipe;
+using Bestmix.Business.Core;
+using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
+using Bestmix.Domain.Enum.BatchProcessing.ChangeComposition;
+using Bestmix.Domain.Services.BatchProcessing.ChangeComposition;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Reporting.Business.BestmixReport;
+
+namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
+
+/// <summary>
+/// Handles whole material view where for all retrieved recipes all materials are being displayed.
+/// </summary>
+public partial class RecipeProcessingReplaceMaterialsViewModel
+    : WizardPageViewModelBase, IWizardFinisher, ICanSave
+{
+    #region Private Methods
+
+    /// <summary>
+    /// Sets the grid of the replace materials per material.
+    /// </summary>
+    private void CreateViewPerMaterialGridContext()
+    {
+        // The quantity and quantity-unit columns are only added when this is true and the
+        // FoodOrPetFood feature is licensed; the check runs once, so rows loaded after the grid is
+        // built do not add or remove those columns.
+        var showQuantity = ShouldShowQuantity(ViewPerMaterialRows);
+
+        var gridContext = new NorrorelGridContext<BatchProcessingRecipeChangeCompositionPerMaterialRow>
+        {
+            GridBands = new NorrorelObservableCollection<NorrorelGridBand>(),
+        };
+
+        var notAddedBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken)
+        {
+            AllowMoving = false,
+        };
+        var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken)
+        {
+            AllowMoving = false,
+        };
+
+        gridContext
+            .AddFieldEnumLookup<BatchProcessingRecipeChangeCompositionPerMaterialRow, BestmixChangeCompositionResult>(
+                key: NorrorelTranslateToken.Field_Result,
+                member: x => x.ChangeCompositionResult,
+                BestmixChangeCompositionResult.GetAll())
+            .WithIsEditable(false);
+        gridContext.AddFieldLabel(
+            key: NorrorelTranslateToken.Field_Code,
+            member: x => x.Recipe.Code);
+        gridContext.AddFieldLabel(
+            key: NorrorelTranslateToken.Field_Description,
+            member: x => x.Recipe.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(
+                key: NorrorelTranslateToken.Field_ExtendedDescription,
+                member: x => x.Recipe.ExtendedDescriptionText)
+            .WithIsVisible(false);
+        gridContext.AddFieldLabel(
+                key: BestmixToken.Field_Site,
+                member: x => x.Recipe.Site.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(
+            key: BestmixToken.Field_Customer,
+            member: x => x.Recipe.Customer.DescriptionOrNoDescription);
+        if (_applicationSettings.UseRecipeVersions)
+        {
+            gridContext.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.RecipeVersion);
+        }
+
+        if (_applicationSettings.UseRecipeStatuses)
+        {
+            gridContext
+                .AddFieldLabel(
+                    key: BestmixToken.Field_Status,
+                    member: x => x.Recipe.Status.DescriptionOrNoDescription)
+                .WithIsVisible(false);
+        }
+
+        // Every field added so far is assigned to the empty band; the editable fields added below
+        // are moved to the other band with WithBand, so this must run before them or they would
+        // land in the empty band too.
+        gridContext.GridFields.ForEach(x => x.Band = emptyBand);
+        gridContext.GridBands.Add(emptyBand);
+        // Band order follows insertion: the empty band holding the read-only recipe columns is
+        // added here, and the band with the editable constraint and composition columns is added
+        // last, after all its fields exist.
+        gridContext.AddBandSeparator = true;
+        // Editing one cell can change these values on the same row, so each decorated column lists
+        // them to have its highlighting refreshed whenever any of them changes, not only when its
+        // own value does.
+        Expression<Func<BatchProcessingRecipeChangeCompositionPerMaterialRow, object>>[] dynamicallyUpdatedColumns =
+        [
+            x => x.VisualMinimum,
+            x => x.VisualMaximum,
+            x => x.VisualLowerLimit,
+            x => x.VisualUpperLimit,
+            x => x.IsLimitsFrameworkValueOverwritten,
+            x => x.IsMinMaxFrameworkValueOverwritten,
+            x => x.VisualAmountAbsolute,
+            x => x.VisualAmountPercentage,
+            x => x.VisualQuantity,
+            x => x.QuantityUnit
+        ];
+        // Built once and shared by the constraint type lookup; each row narrows the offered types
+        // further through its own PossibleConstraintTypesFilterValue.
+        var applicableConstraints = new NorrorelFilter<BestmixFormulaMaterialConstraintType>(x => x.FilterCharacters, NorrorelFilterOperator.NotAContainedIn);
+        // The read-only rule is typed against the per-recipe row although this grid holds
+        // per-material rows; the same IsTargetNotValid check locks type, use, min, max and limits.
+        // Replacing a whole column applies to the current selection, read through gridContext when
+        // the replace runs rather than when the column is built.
+        gridContext
+    .AddFieldEnumLookup<BatchProcessingRecipeChangeCompositionPerMaterialRow, BestmixFormulaMaterialConstraintType>(
+        key: GridFieldKeys.FormulaCompositionGridFieldKey.Type,
+        member: x => x.TranslatedConstraintType,
+        memberList: x => x.ConstraintTypes,
+        filter: applicableConstraints,
+        additionalFilter: x => x.PossibleConstraintTypesFilterValue,
+
+        isEditable: true,
+        onFinish: OnConstraintTypeChanged)
+    .WithBand(notAddedBand)
+    .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
+    .OnColumnReplaceValues = x => OnConstraintTypeReplace(x, gridContext.SelectedItems);
+
+        // Use, min, max and limits all go through OnMaterialConstraintChanged with the property
+        // name, so that handler decides per name which dependent values to recalculate.
+        gridContext.AddFieldCheckBox(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.Use,
+                member: x => x.Use,
+                isEditable: true,
+                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.Use)))
+            .WithBand(notAddedBand)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid);
+
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.Min,
+                member: x => x.VisualMinimum,
+                isEditable: true,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum)))
+            .WithBand(notAddedBand)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.Max,
+                member: x => x.VisualMaximum,
+                isEditable: true,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum)))
+            .WithBand(notAddedBand)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+
+        // Lower and upper limits stay visible to everyone but are only editable with the
+        // manage-limits function.
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
+                member: x => x.VisualLowerLimit,
+                isEditable: _hasFunctionManageLowerAndUpperLimits,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit)))
+            .WithBand(notAddedBand)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
+                member: x => x.VisualUpperLimit,
+                isEditable: _hasFunctionManageLowerAndUpperLimits,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit)))
+            .WithBand(notAddedBand)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+
+        // Falls back to an empty string when there is no unit system or composition unit, so the
+        // header is then shown without a unit.
+        var compositionUnit = _wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
+
+        // The amount, percentage and quantity columns use OnCompositionColumnChanged instead of
+        // the constraint handler, and their read-only state comes from the row's composition or
+        // quantity flags rather than IsTargetNotValid.
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.IngoingWeightUnitAbs,
+                member: x => x.VisualAmountAbsolute,
+                isEditable: true,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute)))
+            .WithBand(notAddedBand)
+            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+            .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyComposition)
+            .WithToken(BestmixToken.Field_IngoingWeight_Unit.WithParams(compositionUnit));
+
+        // The header shows percentage only for the InPercent display type; every other display
+        // type shows the batch header.
+        gridContext
+            .AddFieldNumeric(
+                key: GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatch,
+                member: x => x.VisualAmountPercentage,
+                isEditable: true,
+                numericDecimals: _compositionDecimals,
+                onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage)))
+            .WithBand(notAddedBand)
+            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+            .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyComposition)
+            .WithToken(_wds.CompositionDisplayTypeName == BestmixCompositionDisplayType.InPercent.Name ? BestmixToken.Field_Percentage : BestmixToken.Field_Batch);
+
+        // The quantity columns depend on both this build-time check and AreQuantityColumnsVisible;
+        // the latter only toggles visibility of columns that were added here.
+        if (showQuantity && ClientContext.Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
+        {
+            gridContext
+                .AddFieldNumeric(
+                    key: GridFieldKeys.FormulaCompositionGridFieldKey.Quantity,
+                    member: x => x.VisualQuantity,
+                    isEditable: true,
+                    numericDecimals: _compositionDecimals,
+                    onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity)))
+                .WithBand(notAddedBand)
+                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+                .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
+                .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyQuantity);
+            // The unit list is read through a delegate, so the combo box shows the current
+            // contents of _weightUnitList when it opens instead of a copy taken at build time.
+            var unitContext = GridContextBuilder.CreateComboBoxContext(
+                memberList: () => _weightUnitList,
+                element: x => x,
+                display: x => x.DescriptionOrNoDescription);
+            // The decorator checks QuantityUnitId while the column binds QuantityUnit, so
+            // restriction highlighting goes by the unit's id. The clear button lets the unit be
+            // emptied.
+            gridContext
+                .AddFieldLookup(
+                    key: GridFieldKeys.FormulaCompositionGridFieldKey.QuantityUnit,
+                    member: x => x.QuantityUnit,
+                    lookupViewModel: unitContext,
+                    isEditable: true,
+                    onCellValueChanged: OnQuantityUnitChanged)
+                .WithBand(notAddedBand)
+                .WithShowClearButton(true)
+                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.QuantityUnitId), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+                .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
+                .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyQuantity);
+        }
+
+        // Added after all fields are placed so this band follows the empty band.
+        gridContext.GridBands.Add(notAddedBand);
+
+        gridContext.ShowAutoFilterRow = true;
+        gridContext.EnableCustomRowColoring = true;
+        // Items and the fixed filter are delegates, so the grid picks up a replaced
+        // ViewPerMaterialRows or ViewPerMaterialFilter without the context being rebuilt.
+        gridContext.DynamicItems = () => ViewPerMaterialRows;
+        gridContext.DynamicFixedFilter = () => ViewPerMaterialFilter;
+        // The context is published only after it is fully configured, so bindings never see a
+        // partly built grid.
+        ViewPerMaterialGridContext = gridContext;
+    }
+
+    #endregion Private Methods
+}

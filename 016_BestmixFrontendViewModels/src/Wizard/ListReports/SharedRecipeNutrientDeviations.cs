@@ -1,0 +1,28 @@
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+
+namespace Bestmix.Frontend.ViewModels.Wizard.ListReports;
+
+/// <summary>
+/// Shared state passed between the recipe nutrient deviations report pages.
+/// </summary>
+public sealed class SharedRecipeNutrientDeviations : ISharedConfiguration, ISharedPendingChanges, ISpreadsheetState
+{
+    #region Properties
+
+    public bool HasPendingChanges { get; set; }
+
+    public Configuration Configuration { get; set; }
+
+    public string Layout { get; set; }
+
+    public bool IndividualSelectionChanged { get; set; }
+
+    /// <summary>
+    /// Reads through Configuration.Settings and throws while either is null.
+    /// </summary>
+    public int? SpreadsheetDefinitionId => Configuration.Settings.SpreadsheetDefinitionId;
+
+    #endregion
+}

@@ -1,0 +1,9 @@
+namespace Bestmix.Frontend.ViewModels.Wizard.Query
+{
+    public enum ESaveQueryDefinition : byte
+    {
+        None,
+        Create,
+        Update
+    }
+}

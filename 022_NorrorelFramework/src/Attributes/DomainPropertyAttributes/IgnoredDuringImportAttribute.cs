@@ -1,0 +1,12 @@
+using System;
+
+namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class IgnoredDuringImportAttribute : Attribute
+    {
+        public IgnoredDuringImportAttribute()
+        {
+        }
+    }
+}

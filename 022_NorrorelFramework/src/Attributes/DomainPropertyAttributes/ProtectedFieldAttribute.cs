@@ -1,0 +1,10 @@
+using System;
+
+namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ProtectedFieldAttribute : Attribute
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ReadOnlyForExistingEntityAttribute : Attribute
+    {
+    }
+}

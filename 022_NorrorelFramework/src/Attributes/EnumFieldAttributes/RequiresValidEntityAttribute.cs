@@ -1,0 +1,4 @@
+namespace Norrorel.Framework.Attributes.EnumFieldAttributes;
+
+[AttributeUsage(AttributeTargets.Field)]
+public class RequiresValidEntityAttribute : Attribute { }

@@ -1,0 +1,9 @@
+using System;
+
+namespace Norrorel.Framework.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ParticipatesInHasChangesAttribute : Attribute
+    {
+    }
+}

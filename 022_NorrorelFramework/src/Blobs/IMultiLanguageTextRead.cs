@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.Blobs
+{
+    public interface IMultiLanguageTextRead
+    {
+        /// <summary>
+        /// dataLanguage is the numeric id of the wanted data language.
+        /// </summary>
+        string GetText(int dataLanguage);
+    }
+}

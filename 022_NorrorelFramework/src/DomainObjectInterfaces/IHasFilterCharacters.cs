@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.DomainObjectInterfaces
+{
+  /// <summary>
+  /// Characters used when filtering this object.
+  /// </summary>
+  public interface IHasFilterCharacters
+  {
+    string FilterCharacters { get; }
+  }
+}

@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.DomainObjectInterfaces
+{
+  /// <summary>
+  /// Automation identifier of a tab.
+  /// </summary>
+  public interface IHasTabAutomationId
+  {
+    string TabAutomationId { get; }
+  }
+}

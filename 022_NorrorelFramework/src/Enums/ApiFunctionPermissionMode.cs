@@ -1,0 +1,13 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Granted in a role explicitly, or implied by an entity permission.
+/// </summary>
+public enum ApiFunctionPermissionMode
+{
+  ExplicitGrantedInSecurityRole,
+  /// <summary>
+  /// During Design: Requires an available Version for the DomainType of a FP
+  /// </summary>
+  ImplicitGrantedByEntityPermission,
+}

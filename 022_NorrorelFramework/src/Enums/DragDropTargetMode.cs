@@ -1,0 +1,14 @@
+using System;
+
+namespace Norrorel.Framework.Enums
+{
+    [Flags]
+    public enum DragDropTargetMode
+    {
+        Other = 0,
+        Before = 1,
+        On = 2,
+        After = 3,
+        BottomOfGrid = 4
+    }
+}

@@ -1,0 +1,14 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Area a function permission belongs to.
+/// </summary>
+public enum FunctionPermissionCategory
+{
+  System,
+  Navigation,
+  ApiFunction,
+  Data,
+  Tab,
+  Function
+}

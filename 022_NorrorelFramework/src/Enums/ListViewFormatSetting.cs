@@ -1,0 +1,20 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// ListViewFormatSetting is used to indicate a common formatting method for the display of domain data
+/// eg in combboxes
+/// </summary>
+public enum ListViewFormatSetting
+{
+  /// <summary>
+  /// Formatting of domain text in lists.
+  /// </summary>
+  None,
+  WithDash,
+  Bold,
+  Italic,
+  ItalicWithDash,
+  Greyed,
+  Version,
+  WithPipe,
+}

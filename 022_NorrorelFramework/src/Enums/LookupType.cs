@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Kind of lookup control.
+/// </summary>
+public enum LookupType
+{
+  ComboBox,
+  LookupEdit
+}

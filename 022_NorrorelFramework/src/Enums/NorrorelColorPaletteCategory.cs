@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Groups palettes as custom or for charts.
+/// </summary>
+public enum NorrorelColorPaletteCategory
+{
+  Custom,
+  Chart
+}

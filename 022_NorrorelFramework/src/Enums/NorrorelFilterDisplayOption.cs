@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Dropdown can show an image for each option.
+/// </summary>
+public enum NorrorelFilterDisplayOption
+{
+  Default,
+  DropdownOptionImage
+}

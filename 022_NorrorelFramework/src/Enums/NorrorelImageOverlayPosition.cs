@@ -1,0 +1,12 @@
+namespace Norrorel.Framework.Enums;
+
+/// <summary>
+/// Corner where the overlay image is drawn.
+/// </summary>
+public enum NorrorelImageOverlayPosition
+{
+  BottomLeft,
+  TopLeft,
+  TopRight,
+  BottomRight
+}

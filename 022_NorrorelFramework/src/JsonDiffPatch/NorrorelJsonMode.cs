@@ -1,0 +1,14 @@
+namespace Norrorel.Framework.JsonDiffPatch;
+
+/// <summary>
+/// Values are explicit so stored numbers stay fixed.
+/// </summary>
+public enum NorrorelJsonMode
+{
+  Default = 0,
+  OnlyDatabaseFieldsAndParticatesInChanges = 1,
+  OnlyDatabaseFieldsAndFilterEmptyBlobValues = 2,
+  IgnoreDoNotSendToClientFields = 3,
+  LlblGenEntity = 4,
+  IncludeNulls = 5
+}

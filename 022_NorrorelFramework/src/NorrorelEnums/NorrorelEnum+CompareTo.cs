@@ -1,0 +1,34 @@
+using System;
+
+namespace Norrorel.Framework.NorrorelEnums;
+
+public partial class NorrorelEnum
+{
+    #region Methods
+
+    public int CompareTo(object obj)
+    {
+        // Non-enums and values of other runtime types all compare as -1, regardless of order, so
+        // the ordering is not symmetric across types.
+        if (!(obj is NorrorelEnum x))
+        {
+            return -1;
+        }
+
+        if (x.GetType() != this.GetType())
+        {
+            return -1;
+        }
+
+        if (ReferenceEquals(this, obj))
+        {
+            return 0;
+        }
+
+        // The arguments are reversed (other, then this), so names sort in descending ordinal
+        // order.
+        return string.Compare(x.Name, this.Name, StringComparison.Ordinal);
+    }
+
+    #endregion
+}

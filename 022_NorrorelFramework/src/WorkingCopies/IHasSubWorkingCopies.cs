@@ -1,0 +1,6 @@
+namespace Norrorel.Framework.WorkingCopies;
+
+public interface IHasSubWorkingCopies
+{
+    IEnumerable<SubWorkingCopy> SubWorkingCopies { get; }
+}

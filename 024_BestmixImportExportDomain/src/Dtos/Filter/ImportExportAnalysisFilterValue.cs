@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using static Bestmix.ImportExport.Domain.Constants.Constants;
+
+namespace Bestmix.ImportExport.Domain.Dtos.Filter;
+
+/// <summary>
+/// Nutrient conditions combined by the named logical operator.
+/// </summary>
+public class ImportExportAnalysisFilterValue
+{
+    public string FilterLogicalOperatorName { get; set; }
+    public List<ImportExportNutrientCondition> NutrientConditions { get; set; }
+}

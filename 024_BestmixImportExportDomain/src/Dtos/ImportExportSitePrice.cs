@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using static Bestmix.ImportExport.Domain.Constants.Constants;
+
+namespace Bestmix.ImportExport.Domain.Dtos;
+
+/// <summary>
+/// An ingredient price bound to a required site.
+/// </summary>
+public class ImportExportSitePrice: ImportExportIngredientPrice
+{
+    [JsonProperty(Required = Required.Always)]
+    public string SiteCode { get; set; }
+}

@@ -1,0 +1,11 @@
+using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.DomainObjects;
+using Newtonsoft.Json;
+
+namespace Bestmix.ImportExport.Domain.ImportExportData;
+
+public class ImportExportRecipes : IImportExport
+{
+    [JsonProperty(Required = Required.Always)]
+    public List<ImportExportRecipe>? Recipes { get; set; }
+}

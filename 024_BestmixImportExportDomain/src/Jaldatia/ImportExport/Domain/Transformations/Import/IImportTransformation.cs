@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+using Jaldatia.ImportExport.Domain.DomainInterfaces;
+using Jaldatia.ImportExport.Domain.Transformations.Dtos;
+
+namespace Jaldatia.ImportExport.Domain.Transformations.Import
+{
+    /// <summary>
+    /// Turns incoming message data into one import object for the system.
+    /// </summary>
+    public interface IImportTransformation
+    {
+        /// <summary>
+        /// Asynchronous; returns the import object built from the given data.
+        /// </summary>
+        Task<IImportExport> Transform(ImportTransformationData data);
+    }
+}

@@ -1,0 +1,39 @@
+using System.Globalization;
+
+namespace Bestmix.ImportExport.Domain.Transformations.Helpers
+{
+    public class ImportExportTransformationParsingHelper
+    {
+        /// <summary>
+        /// Empty or unparsable input gives null, never an exception; NumberStyles.Any also accepts
+        /// currency symbols and parentheses.
+        /// </summary>
+        public static double? TryParseDouble(string input, CultureInfo cultureInfo)
+        {
+            if (string.IsNullOrWhiteSpace(input))
+            {
+                return null;
+            }
+
+            if (!double.TryParse(input, NumberStyles.Any, cultureInfo, out double value))
+            {
+                return null;
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// Uses the invariant culture and also maps an exact 0 to null.
+        /// </summary>
+        public static double? TryParseDoubleNonZero(string input)
+        {
+            if (string.IsNullOrWhiteSpace(input))
+                return null;
+
+            if (!double.TryParse(input, NumberStyles.Any, CultureInfo.InvariantCulture, out double value) || value == 0.0)
+                return null;
+
+            return value;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using Jaldatia.DataMigration.BX3DataMigrators.Base;
+using Jaldatia.DataMigration.Helpers;
+using Jaldatia.DataMigration.Sql;
+using Jaldatia.Domain.DataMigration.BX3;
+using Jaldatia.Domain.DomainObjects;
+using Jaldatia.Domain.DomainTypes;
+using Jaldatia.Domain.TranslateTokens;
+
+namespace Jaldatia.DataMigration.BX3DataMigrators;
+
+/// <summary>
+/// Migrates measures with their descriptions.
+/// </summary>
+public class BX3MeasureDataMigrator(IDataMigrationSettings importSettings) :
+    DataMigratorBase<Measure, BX3Measure>(importSettings)
+{
+    public override async Task DoDataMigration(IDataMigrationOptions<Measure> options)
+    {
+        var getMeasuresTask = ExportFromSQL<BX3Measure>(BX3SQL.BX3Measure);
+        var getDescriptionsTask = ExportFromSQL<BX3Description>(BX3SQL.BX3MeasureDescription);
+
+        // Measures and descriptions are read at once and joined in memory afterwards.
+        await Task.WhenAll([getMeasuresTask, getDescriptionsTask]);
+
+        var measures = await getMeasuresTask;
+
+        var descriptionsById = (await getDescriptionsTask).ToLookup(x => x.IdOfParent);
+
+        foreach (var measure in measures)
+        {
+            // Descriptions are matched on the measure's id; a measure without any gets an empty
+            // list.
+            measure.Descriptions = [.. descriptionsById.GetValueOrEmpty(measure.Id)];
+        }
+
+        await ImportInJaldatia(measures, options);
+    }
+}

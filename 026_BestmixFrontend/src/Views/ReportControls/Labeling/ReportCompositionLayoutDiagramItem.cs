@@ -1,0 +1,24 @@
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Frontend.Interfaces.Other;
+using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
+using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
+
+namespace Bestmix.Frontend.Views.ReportControls.Labeling;
+
+/// <summary>
+/// Layout block for composition. Icon, services and default size come from the shared layout base.
+/// </summary>
+public class ReportCompositionLayoutDiagramItem(IBuilderServices builderServices, IApplicationServices appServices)
+    : ReportLayoutControlDiagramItemBase(builderServices, appServices, BestmixImage.CompositionLayoutControl)
+{
+    protected override SmartTagViewModelBase GetSmartTagViewModel(XtraReportDiagramItem reportModel)
+    {
+        return new ReportCompositionLayoutSmartTag(reportModel, _builderServices, _appServices);
+    }
+}
+
+/// <summary>
+/// It is set apart from the other layout smart tags only by the composition component type.
+/// </summary>
+public class ReportCompositionLayoutSmartTag(XtraReportDiagramItem reportModel, IBuilderServices builderServices, IApplicationServices appServices)
+    : ReportLayoutControlSmartTagBase(reportModel, builderServices, appServices, BestmixLayoutComponentType.LayoutComponentComposition);

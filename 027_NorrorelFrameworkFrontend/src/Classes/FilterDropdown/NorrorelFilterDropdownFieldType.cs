@@ -1,0 +1,11 @@
+namespace Norrorel.Framework.Frontend.Classes.FilterDropdown;
+
+/// <summary>
+/// The And and Or members differ only in how several bool fields are combined.
+/// </summary>
+public enum NorrorelFilterDropdownFieldType
+{
+    Title,
+    BoolFieldAnd,
+    BoolFieldOr,
+}

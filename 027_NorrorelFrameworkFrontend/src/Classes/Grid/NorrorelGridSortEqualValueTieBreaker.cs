@@ -1,0 +1,10 @@
+namespace Norrorel.Framework.Frontend.Classes.Grid;
+
+/// <summary>
+/// None leaves rows with equal sort values in no defined order; HasId breaks those ties.
+/// </summary>
+public enum NorrorelGridSortEqualValueTieBreaker
+{
+    None,
+    HasId,
+}

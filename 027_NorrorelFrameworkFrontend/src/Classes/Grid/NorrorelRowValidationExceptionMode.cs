@@ -1,0 +1,12 @@
+namespace Norrorel.Framework.Frontend.Classes.Grid;
+
+/// <summary>
+/// DisplayError is the zero value and therefore the default mode.
+/// </summary>
+public enum NorrorelRowValidationExceptionMode
+{
+    DisplayError,
+    ThrowException,
+    NoAction,
+    Ignore,
+}

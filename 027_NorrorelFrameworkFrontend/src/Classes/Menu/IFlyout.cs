@@ -1,0 +1,6 @@
+namespace Norrorel.Framework.Frontend.Classes.Menu;
+
+public interface IFlyout
+{
+    void Close();
+}

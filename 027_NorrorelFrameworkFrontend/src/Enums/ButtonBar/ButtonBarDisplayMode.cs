@@ -1,0 +1,17 @@
+namespace Norrorel.Framework.Frontend.Enums.ButtonBar
+{
+	/// <summary>
+	/// Represents the ButtonBarDisplayMode
+	/// </summary>
+	public enum ButtonBarDisplayMode
+	{
+		/// <summary>
+		/// Glyph
+		/// </summary>
+		Glyph = 0,
+		/// <summary>
+		/// GlyphAndText
+		/// </summary>
+		GlyphAndText = 1
+	}
+}

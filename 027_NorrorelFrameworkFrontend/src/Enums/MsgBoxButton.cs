@@ -1,0 +1,25 @@
+namespace Norrorel.Framework.Frontend.Enums
+{
+	/// <summary>
+	/// Represents the MsgBoxButton
+	/// </summary>
+	public enum MsgBoxButton
+	{
+		/// <summary>
+		/// Ok
+		/// </summary>
+		Ok = 0,
+		/// <summary>
+		/// OkCancel
+		/// </summary>
+		OkCancel = 1,
+		/// <summary>
+		/// YesNo
+		/// </summary>
+		YesNo = 2,
+		/// <summary>
+		/// YesNoCancel
+		/// </summary>
+		YesNoCancel = 3
+	}
+}

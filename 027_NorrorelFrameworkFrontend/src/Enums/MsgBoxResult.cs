@@ -1,0 +1,29 @@
+namespace Norrorel.Framework.Frontend.Enums
+{
+	/// <summary>
+	/// Represents the MsgBoxResult
+	/// </summary>
+	public enum MsgBoxResult
+	{
+		/// <summary>
+		/// None
+		/// </summary>
+		None = 0,
+		/// <summary>
+		/// OK
+		/// </summary>
+		OK = 1,
+		/// <summary>
+		/// Cancel
+		/// </summary>
+		Cancel = 2,
+		/// <summary>
+		/// Yes
+		/// </summary>
+		Yes = 6,
+		/// <summary>
+		/// No
+		/// </summary>
+		No = 7
+	}
+}

@@ -1,0 +1,11 @@
+using Norrorel.Framework.Frontend.Classes.Ribbon;
+
+namespace Norrorel.Framework.Frontend.Interfaces.Ribbon;
+
+/// <summary>
+/// A screen with ribbon items.
+/// </summary>
+public interface IHasRibbon
+{
+    NorrorelRibbonItemCollection RibbonItems { get; }
+}
