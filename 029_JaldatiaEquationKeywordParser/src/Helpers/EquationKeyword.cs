@@ -9,7 +9,7 @@ namespace Jaldatia.EquationKeywordParser.Helpers
     /// </summary>
     public class EquationKeyword : IEquationKeyword
     {
-        public EquationKeyword(string keywordRegex, string domainTypeName, bool useQuotedId, int numberOfExpectedArgs = 1, int numberOfCodeArgs = 1)
+        public EquationKeyword(string keywordRegex, string domainTypeName, bool useQuotedId = false, int numberOfExpectedArgs = 1, int numberOfCodeArgs = 1)
         {
             KeywordRegex = keywordRegex;
             DomainTypeName = domainTypeName;
