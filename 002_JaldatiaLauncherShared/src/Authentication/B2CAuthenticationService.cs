@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Identity.Client;
-using Microsoft.Identity.Client.Desktop;
+using Microsoft.Identity.Client.Broker;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -131,7 +131,7 @@ public class B2CAuthenticationService : IB2CAuthenticationService
         // without it and rely on the cache passed to them.
         var builder = PublicClientApplicationBuilder
             .Create(b2cConfig.ClientId)
-            .WithWindowsDesktopFeatures(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
+            .WithBroker(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
             .WithB2CAuthority(b2cConfig.Authority)
             .WithRedirectUri(b2cConfig.RedirectUri)
             .WithExtraQueryParameters(queryParams);
