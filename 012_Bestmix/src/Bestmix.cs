@@ -107,14 +107,14 @@ namespace Bestmix
                 var configurationBuilder = new ConfigurationBuilder()
                     .SetBasePath(AppContext.BaseDirectory)
                     .AddJsonFile("appsettings.json", optional: true)
-                    .AddEnvironmentVariables("BestmixLauncher_")
+                    .AddEnvironmentVariables("JaldatiaLauncher_")
                     .AddJsonFile(ApplicationPaths.AppSettingsOverrideFilePath, optional: true);
 
                 var configuration = configurationBuilder.Build();
                 startupDump.LogConfiguration(configuration);
 
                 // Detect legacy external installation (no tenant code in appsettings)
-                if (string.IsNullOrEmpty(configuration["BestmixTenantCode"]) && IsExternalLegacyInstallation())
+                if (string.IsNullOrEmpty(configuration["JaldatiaTenantCode"]) && IsExternalLegacyInstallation())
                 {
                     // Inform user about deprecated launch method
                     var launchExe = LauncherPaths.ExternalLauncherExe;
@@ -130,7 +130,7 @@ namespace Bestmix
                 }
 
                 // Bestmix Environment or External legacy.
-                if (string.IsNullOrEmpty(configuration["BestmixEnvironmentCode"]))
+                if (string.IsNullOrEmpty(configuration["JaldatiaEnvironmentCode"]))
                 {
                     // An empty or missing environment code selects the legacy path, which builds
                     // its own configuration from scratch; the configuration built above is only
@@ -138,7 +138,7 @@ namespace Bestmix
                     RunLegacyEnvironment(startupDump);
                 }
                 else
-                { // read config from external EXE Environment variable (BestmixEnvironmentCode).
+                { // read config from external EXE Environment variable (JaldatiaEnvironmentCode).
                     var app = new App(configuration, startupDump);
                     app.InitializeComponent();
                     app.Run();
@@ -187,7 +187,7 @@ namespace Bestmix
             builder.AddJsonFile("appsettings.json");
             builder.AddJsonFile("appsettings.local.json", optional: true);
             builder.AddJsonFile("appsettings.development.json", optional: true);
-            builder.AddEnvironmentVariables("BestmixLauncher_");
+            builder.AddEnvironmentVariables("JaldatiaLauncher_");
 
             // Looks one folder above the executable's folder, so an appsettings.local.json beside
             // a versioned app folder overrides the ones next to the executable. Registered last,

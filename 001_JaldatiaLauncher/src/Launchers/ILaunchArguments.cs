@@ -7,4 +7,6 @@ public interface ILaunchArguments
 {
 	string JaldatiaExecutableWithFullPath { get; }
 	public Dictionary<string, string> GetLaunchConfiguration();
+	Dictionary<string, string> GetPropertiesAsDictionary();
+	string GetPropertiesAsFormattedStringForLogging();
 }

@@ -690,7 +690,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             await OnAfterLogin();
 
-            var hasSlug = !string.IsNullOrEmpty(ConfigurationAppSettings.Get("BestmixTenantCode"));
+            var hasSlug = !string.IsNullOrEmpty(ConfigurationAppSettings.Get("JaldatiaTenantCode"));
             // Startup mode depends on the environment and on whether a tenant code is configured.
             // In a legacy environment the mode is "Launcher-Legacy" with a code and
             // "Direct-Legacy" without one. In a non-legacy environment it is "Launcher", and a

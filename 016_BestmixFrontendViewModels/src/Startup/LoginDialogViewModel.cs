@@ -227,8 +227,8 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
         else
         {
             // is running from bestmix launcher
-            string? tenantGuid = ConfigurationAppSettings.Get("BestmixTenantGuid");
-            string? tenant = ConfigurationAppSettings.Get("BestmixTenantCode");
+            string? tenantGuid = ConfigurationAppSettings.Get("JaldatiaTenantGuid");
+            string? tenant = ConfigurationAppSettings.Get("JaldatiaTenantCode");
             LauncherInitialize(tenantGuid, tenant);
         }
     }
@@ -270,7 +270,7 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             }
 
             LoginSettings? selectedTenant = null;
-            string? tenantGuidPassedByLauncher = ConfigurationAppSettings.Get("BestmixTenantGuid");
+            string? tenantGuidPassedByLauncher = ConfigurationAppSettings.Get("JaldatiaTenantGuid");
             if (!string.IsNullOrEmpty(tenantGuidPassedByLauncher))
             {
                 // A tenant GUID passed by the launcher must match exactly one entry in Tenants,

@@ -20,7 +20,7 @@ public class CloudLoginServer : ILoginServer
     {
         _loginApiClient = loginApiClient;
         _configuration = configuration;
-        Url = ConfigurationAppSettings.Get("bestmixapiurl");
+        Url = ConfigurationAppSettings.Get("JaldatiaEnvironmentUrl");
     }
 
     public string Url { get; }
