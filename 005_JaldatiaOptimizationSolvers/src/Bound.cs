@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// A variable range; Fixed sets Min and Max to the same value, and HasMinimalInclusion and

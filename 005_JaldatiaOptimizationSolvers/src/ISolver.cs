@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Common contract for the solver back ends; a model must be created before matrix, bound,
@@ -51,6 +51,8 @@ namespace Jaldatia.Optimization.Solvers
     public enum SolverStatus
     {
         Optimal,
-        Infeasible
+        Infeasible,
+        Feasible,
+        Unbounded
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Collects variables and constraints before CommitMatrix hands them to the solver.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Helpers to perform scalling on matrix

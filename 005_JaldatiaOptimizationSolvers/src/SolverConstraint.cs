@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Base constraint handle; solver-specific subclasses add their own data.

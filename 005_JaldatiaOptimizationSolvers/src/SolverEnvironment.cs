@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Define solver general parameters

@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Solver option Structure

@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Solver-independent view of one solve result. The sensitivity getters return null when no

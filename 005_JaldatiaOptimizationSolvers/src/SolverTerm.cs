@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// A linked list of coefficient times variable (times variable2) entries, chained through

@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// A variable is also a single term with coefficient 1 whose Variable is itself, so it can be

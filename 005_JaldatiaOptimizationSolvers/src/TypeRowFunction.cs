@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Callback that evaluates one row at point x, writing the result to dReturnValue; the int

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 
-namespace Jaldatia.Optimization.Solvers
+namespace Bestmix.Optimization.Solvers
 {
     /// <summary>
     /// Appends debug text to one fixed file; every write error is swallowed, so logging never

@@ -2,17 +2,17 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Runtime.InteropServices;
-using Jaldatia.Optimization.Solvers.LindoApi;
-using Jaldatia.Optimization.Solvers;
-using SolverSettings = Jaldatia.Optimization.Solvers.LindoApi.SolverSettings;
+using Bestmix.Optimization.Solvers.LindoApi;
+using Bestmix.Optimization.Solvers;
+using SolverSettings = Bestmix.Optimization.Solvers.SolverSettings;
 
 #nullable enable
-namespace Jaldatia.Optimization.Solvers.Gurobi
+namespace Bestmix.Optimization.Solvers.Gurobi
 {
     /// <summary>
     /// Runs the shared solver wrapper in its -1 mode.
     /// </summary>
-    public class Solver_gurobi : Jaldatia.Optimization.Solvers.LindoApi.Solver_lindoApi
+    public class Solver_gurobi : Bestmix.Optimization.Solvers.LindoApi.Solver_lindoApi
     {
         internal override string Caller => "Solver_gurobi";
 

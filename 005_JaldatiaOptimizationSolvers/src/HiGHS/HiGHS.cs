@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace Jaldatia.Optimization.Solvers.HiGHS
+namespace Bestmix.Optimization.Solvers.HiGHS
 {
     internal static class HiGHS
     {

@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers.HiGHS
+namespace Bestmix.Optimization.Solvers.HiGHS
 {
     /// <summary>
     /// Constraint handle that can own a second HiGHS row, used when a ranged constraint is split

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HiGHS;
+using static Bestmix.Optimization.Solvers.HiGHS.HiGHS;
 
-namespace Jaldatia.Optimization.Solvers.HiGHS
+namespace Bestmix.Optimization.Solvers.HiGHS
 {
     class SolverMatrix_HiGHS : ISolverMatrix
     {

@@ -1,10 +1,10 @@
-using Jaldatia.Optimization;
-using HiGHS;
+using Bestmix.Optimization;
+using static Bestmix.Optimization.Solvers.HiGHS.HiGHS;
 using System;
-using static HiGHS.NativeMethods;
+using static Bestmix.Optimization.Solvers.HiGHS.HiGHS.NativeMethods;
 
 #nullable enable
-namespace Jaldatia.Optimization.Solvers.HiGHS
+namespace Bestmix.Optimization.Solvers.HiGHS
 {
     internal class SolverSolution_HiGHS : SolverSolution
     {
@@ -339,7 +339,7 @@ namespace Jaldatia.Optimization.Solvers.HiGHS
             CheckHasModel();
 
             var col = column(solverVariable);
-            int col0;
+            SolverConstraint_HiGHS col0;
             // A variable whose bound is modelled as a constraint reports that constraint's dual
             // instead of its column dual.
             if(solverHiGHS._variableBoundConstraint != null && solverHiGHS._variableBoundConstraint.TryGetValue(col, out col0))

@@ -5,9 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using static Bestmix.Optimization.Solvers.HiGHS.HiGHS;
 
 #nullable enable
-namespace Jaldatia.Optimization.Solvers.HiGHS
+namespace Bestmix.Optimization.Solvers.HiGHS
 {
     /// <summary>
     /// Wraps one native HiGHS model handle. Rows are stored scaled by rowScaleFactor and objective
@@ -325,6 +326,11 @@ namespace Jaldatia.Optimization.Solvers.HiGHS
 
 
         public bool SolveGOP { get; set; }
+
+        public void SetRowFunction(TypeRowFunction rowFunction, params int[] rows)
+        {
+            throw new NotSupportedException("SetRowFunction not supported by HiGHS");
+        }
 
         public void CommitMatrix(ISolverMatrix solverMatrix)
         {

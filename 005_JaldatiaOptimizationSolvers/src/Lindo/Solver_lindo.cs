@@ -1,9 +1,8 @@
 using System;
-using lindo;
 using System.IO;
-using Jaldatia.Optimization.Solvers.LindoApi;
+using Bestmix.Optimization.Solvers.LindoApi;
 
-namespace Jaldatia.Optimization.Solvers.Lindo
+namespace Bestmix.Optimization.Solvers.Lindo
 {
 	/// <summary>
 	/// LINDO adapter; model building and solving come from Solver_lindoApi, and only the caller

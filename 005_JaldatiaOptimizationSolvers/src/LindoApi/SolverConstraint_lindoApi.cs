@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers.LindoApi
+namespace Bestmix.Optimization.Solvers.LindoApi
 {
 	internal class SolverConstraint_lindoApi : SolverConstraint
 	{

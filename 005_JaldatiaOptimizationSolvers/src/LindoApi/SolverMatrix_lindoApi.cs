@@ -1,10 +1,9 @@
-using lindo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace Jaldatia.Optimization.Solvers.LindoApi
+namespace Bestmix.Optimization.Solvers.LindoApi
 {
 	/// <summary>
 	/// Collects the model as arrays: variable columns are 1-based here and stored 0-based, rows

@@ -2,7 +2,7 @@ using System;
 
 using lindoapi;
 
-namespace Jaldatia.Optimization.Solvers.LindoApi
+namespace Bestmix.Optimization.Solvers.LindoApi
 {
     internal class SolverSolution_lindoApi : SolverSolution
     {

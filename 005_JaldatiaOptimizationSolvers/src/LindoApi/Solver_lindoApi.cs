@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace Jaldatia.Optimization.Solvers.LindoApi;
+namespace Bestmix.Optimization.Solvers.LindoApi;
 
 using System;
 using System.Collections.Generic;
@@ -62,6 +62,10 @@ public abstract class Solver_lindoApi : ISolver, IDisposable
     /// <param name="parameters">parameters</param>
     /// <returns>Error code if failed</returns>
     public abstract int SetParameters(string parameters);
+
+    public abstract void CreateModel();
+
+    public abstract void CreateModel(SolverSettings solverSettings);
 
     #region Lindo dll Properties
     /// <summary>

@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers.LpSolve55
+namespace Bestmix.Optimization.Solvers.LpSolve55
 {
     internal class SolverConstraint_lpsolve55 : SolverConstraint
     {

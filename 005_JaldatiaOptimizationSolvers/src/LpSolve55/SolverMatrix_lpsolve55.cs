@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Jaldatia.Optimization.Solvers.LpSolve55
+namespace Bestmix.Optimization.Solvers.LpSolve55
 {
     internal class SolverMatrix_lpsolve55 : ISolverMatrix
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace Jaldatia.Optimization.Solvers.LpSolve55
+namespace Bestmix.Optimization.Solvers.LpSolve55
 {
     internal class SolverSolution_lpsolve55 : SolverSolution
     {

@@ -6,7 +6,7 @@ using lpsolve;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 
-namespace Jaldatia.Optimization.Solvers.LpSolve55
+namespace Bestmix.Optimization.Solvers.LpSolve55
 {
 	/// <summary>
 	/// Adapter over a single lp_solve model handle; CreateModel must run before any other member
@@ -196,6 +196,11 @@ namespace Jaldatia.Optimization.Solvers.LpSolve55
 		}
 		
 		public bool SolveGOP { get; set;}
+		
+		public void SetRowFunction(TypeRowFunction rowFunction, params int[] rows)
+		{
+			throw new NotSupportedException("SetRowFunction not supported by lp_solve");
+		}
 		
 		#endregion Objective
 		

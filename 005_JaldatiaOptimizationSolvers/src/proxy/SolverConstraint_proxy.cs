@@ -1,4 +1,4 @@
-namespace Jaldatia.Optimization.Solvers.proxy;
+namespace Bestmix.Optimization.Solvers.proxy;
 
 /// <summary>
 /// Constraint type

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Optimization.Solvers.proxy
+namespace Bestmix.Optimization.Solvers.proxy
 {
     /// <summary>
     /// Turns model rows and columns into solver text lines, merging duplicate terms, dropping tiny

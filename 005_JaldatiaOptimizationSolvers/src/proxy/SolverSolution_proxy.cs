@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Jaldatia.Optimization.Solvers.proxy
+namespace Bestmix.Optimization.Solvers.proxy
 {
     /// <summary>
     /// Reports a solve result from the proxy. Any value read after the model is cleared throws.

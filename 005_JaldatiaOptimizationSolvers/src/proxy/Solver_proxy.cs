@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
-namespace Jaldatia.Optimization.Solvers.proxy
+namespace Bestmix.Optimization.Solvers.proxy
 {
     public class Solver_proxy : ISolver, IDisposable
     {

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
-namespace Jaldatia.Optimization.Solvers.scip
+namespace Bestmix.Optimization.Solvers.scip
 {
     static class scip
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Jaldatia.Optimization.Solvers.scip
+namespace Bestmix.Optimization.Solvers.scip
 {
     /// <summary>
     /// Mixin Constraint Structure

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static Bestmix.Optimization.Solvers.scip.scip;
 
-namespace Jaldatia.Optimization.Solvers.scip
+namespace Bestmix.Optimization.Solvers.scip
 {
     internal class SolverMatrix_scip : ISolverMatrix
     {

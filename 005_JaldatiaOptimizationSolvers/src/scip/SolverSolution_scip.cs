@@ -1,6 +1,7 @@
 using System;
+using static Bestmix.Optimization.Solvers.scip.scip;
 
-namespace Jaldatia.Optimization.Solvers.scip
+namespace Bestmix.Optimization.Solvers.scip
 {
     internal class SolverSolution_scip : SolverSolution
     {

@@ -1,7 +1,8 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
+using static Bestmix.Optimization.Solvers.scip.scip;
 
-namespace Jaldatia.Optimization.Solvers.scip;
+namespace Bestmix.Optimization.Solvers.scip;
 
 /// <summary>
 /// Implements the SCIP solver interface
@@ -421,6 +422,11 @@ public class Solver_scip : ISolver, IDisposable
 	/// Enable/disable the ability for the solver to detect a Global Optimum Position and end the solve
 	/// </summary>
 	public bool SolveGOP { get; set; }
+
+	public void SetRowFunction(TypeRowFunction rowFunction, params int[] rows)
+	{
+		throw new NotSupportedException("SetRowFunction not supported by scip");
+	}
 
 	/// <summary>
 	/// Sets a new internal matrix that encapsulates all constraints. Not implemented.
