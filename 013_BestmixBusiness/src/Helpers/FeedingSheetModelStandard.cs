@@ -577,7 +577,7 @@ namespace Bestmix.Business.Helpers
                 double basisAmount = 0;
                 CompositionValueCollection composition = new CompositionValueCollection();
                 var analysis = new List<AnalysisResult>();
-                if (solverSolution.Status == SolverStatus.SolverOK)
+                if (solverSolution.Status == SolverStatus.Optimal)
                 {
                     #region Update Amounts
 

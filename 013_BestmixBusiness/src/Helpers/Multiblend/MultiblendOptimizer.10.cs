@@ -354,7 +354,7 @@ public partial class MultiblendOptimizer
         {
             if (useSolution)
             {
-                if (solverSolution != null && solverSolution.Status == SolverStatus.OPTIMAL)
+                if (solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
                 {
                     var total = 0.0;
 

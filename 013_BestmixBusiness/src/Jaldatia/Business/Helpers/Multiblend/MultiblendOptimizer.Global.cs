@@ -12,7 +12,7 @@ using Jaldatia.Domain.Dtos;
 using Jaldatia.Domain.Dtos.Multiblend;
 using Jaldatia.Domain.Dtos.Solver;
 using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Optimization.Solvers;
+using Bestmix.Optimization.Solvers;
 
 namespace Jaldatia.Business.Helpers.Multiblend;
 

@@ -29,7 +29,7 @@ using Jaldatia.Domain.Helpers;
 using Jaldatia.Domain.Trackers;
 using Jaldatia.Domain.Trackers.Multiblend;
 using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Optimization.Solvers;
+using Bestmix.Optimization.Solvers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
