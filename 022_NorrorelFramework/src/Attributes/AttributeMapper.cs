@@ -129,7 +129,7 @@ namespace Norrorel.Framework.Attributes
         {
             // Every attribute in the list has exactly TAttribute as its type, so the cast cannot
             // fail.
-            return dictionary.ToDictionary(pair => pair.Key, pair => pair.Value.Cast<TAttribute>().ToList());
+            return dictionary.ToDictionary(pair => pair.Key, pair => Enumerable.Cast<TAttribute>(pair.Value).ToList());
         }
     }
 

@@ -3,7 +3,6 @@ using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.Domainkeys.StringBasedLogic;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Serialization;
 using Norrorel.Framework.Extensions;

@@ -40,7 +40,7 @@ namespace Norrorel.Framework.Blobs
         public override string DomainKey => OverwritableObject.CreateDomainKey(this.EntityId);
 
         [JsonProperty("Id")]
-        [Attributes.DomainPropertyAttributes.DomainKeyField(sortOrder: 1)]
+        [Attributes.DomainPropertyAttributes.DomainKeyField(sequence: 1)]
         [DatabaseField]
         [ForeignKeyIdVariableType(nameof(DomainTypeName), nameof(ListObject), NorrorelForeignKeyDeleteAction.Custom)]
         [ProtectedField]

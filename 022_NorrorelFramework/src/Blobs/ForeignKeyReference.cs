@@ -32,7 +32,7 @@ namespace Norrorel.Framework.Blobs
 
         [JsonProperty("I")]
         [ProtectedField]
-        [Attributes.DomainPropertyAttributes.DomainKeyField(sortOrder: 1)]
+        [Attributes.DomainPropertyAttributes.DomainKeyField(sequence: 1)]
         [DatabaseField]
         public int DomainObjectId
         {

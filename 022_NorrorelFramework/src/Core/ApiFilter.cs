@@ -16,16 +16,16 @@ namespace Norrorel.Framework.Core
     {
         public static ApiFilter ForDomainType(string domainType)
         {
-            return new ApiFilter { { nameof(INorrorelDomainObject.DomainTypeName), domainType } };
+            return new ApiFilter { { nameof(IHasDomainType.DomainTypeName), domainType } };
         }
 
         public static ApiFilter ForFolderId(int folderid)
         {
-            return new ApiFilter { { nameof(NorrorelObject.FolderId), $"{folderid}" } };
+            return new ApiFilter { { nameof(IHasFolderId.FolderId), $"{folderid}" } };
         }
         public static ApiFilter ForId(int id)
         {
-            return new ApiFilter { { nameof(NorrorelObject.Id), $"{id}" } };
+            return new ApiFilter { { nameof(IHasId.Id), $"{id}" } };
         }
 
         public static ApiFilter ForField(string fieldname, object value)

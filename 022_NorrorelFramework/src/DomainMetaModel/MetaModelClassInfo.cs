@@ -5,15 +5,13 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.BlobAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.BlobInterfaces;
-using Norrorel.Framework.Blobs.BlobTypes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Properties;
+using JetBrains.Annotations;
 using Norrorel.Framework.Security;
-using Bestmix.Shared.Environment;
-using ExceptionFramework;
 
 namespace Norrorel.Framework.DomainMetaModel
 {

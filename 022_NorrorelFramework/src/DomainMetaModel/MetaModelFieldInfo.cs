@@ -11,8 +11,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Security;
-using Bestmix.Shared.Environment;
-using ExceptionFramework;
 
 namespace Norrorel.Framework.DomainMetaModel
 {

@@ -6,6 +6,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainClassAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;

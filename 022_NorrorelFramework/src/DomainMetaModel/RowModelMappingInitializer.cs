@@ -7,14 +7,10 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.BlobAttributes;
 using Norrorel.Framework.BlobInterfaces;
-using Norrorel.Framework.Blobs.BlobTypes;
-using Norrorel.Framework.Converters.JsonConverters.ReadConverters;
-using Norrorel.Framework.Converters.JsonConverters.WriteConverters;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
-using ExceptionFramework;
 
 namespace Norrorel.Framework.DomainMetaModel
 {

@@ -12,4 +12,11 @@ namespace Norrorel.Framework.DomainObjectInterfaces
     String DomainSubTypeName { get; set; }
     NorrorelDomainSubType DomainSubType { get; }
   }
+
+  /// <summary>
+  /// The sub types of the record are the values of TDomainSubType.
+  /// </summary>
+  public interface IHasDomainSubType<TDomainSubType> : IHasDomainSubType where TDomainSubType : NorrorelDomainSubType
+  {
+  }
 }

@@ -12,7 +12,7 @@ namespace Norrorel.Framework.DomainObjects
     /// Base for records identified by a code and described by multilingual texts; the code is the
     /// first key field and the display value joins code and description.
     /// </summary>
-    public abstract class DomainObjectWithCodeDesc : DomainObject, IHasCode, IHasMultiLanguageDescriptions
+    public abstract class DomainObjectWithCodeDesc : DomainObject, IHasCode, IHasMultiLanguageDescriptions, IHasDescription, IHasExtendedDescription
     {
         private MultiLanguageText _description;
         private MultiLanguageText _extendedDescription;

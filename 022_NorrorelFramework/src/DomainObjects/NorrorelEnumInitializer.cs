@@ -431,9 +431,9 @@ namespace Norrorel.Framework.DomainObjects
             var requiredPermissionAttribute = field.GetAttribute<RequiredPermissionAttribute>();
             if (requiredPermissionAttribute != null)
             {
-                // CreateNew gives the function its own token "ApiFunction_<Name>" and an image
+                // An explicitly granted function gets its own token "ApiFunction_<Name>" and an image
                 // that falls back to the field name. A null token is reported as a duplicate name.
-                if (requiredPermissionAttribute.Mode == ApiFunctionPermissionMode.CreateNew)
+                if (requiredPermissionAttribute.Mode == ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)
                 {
                     var defaultTranslationAttribute = field.GetAttribute<DefaultTranslationAttribute>(true); // inherit = true but should almost never be used that way
                     function.TranslateToken = NorrorelTranslateToken.CreateRuntimeToken($"ApiFunction_{function.Name}", defaultTranslationAttribute?.DefaultValue, defaultTranslationAttribute?.DefaultTooltip, defaultTranslationAttribute?.Remark);

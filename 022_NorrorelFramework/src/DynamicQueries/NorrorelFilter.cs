@@ -16,7 +16,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Validation;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using static Norrorel.Framework.Validation.Resources.Messages;
 
 namespace Norrorel.Framework.DynamicQueries
 {
@@ -254,7 +253,7 @@ namespace Norrorel.Framework.DynamicQueries
         /// filterPropertyName may be a dotted path; each segment is resolved on the previous
         /// segment's type to find the field type used when rendering.
         /// </summary>
-        public NorrorelFilterField AddFilterField(NorrorelBooleanOperator andOr, string filterPropertyName, NorrorelFilterOperator operation, object filterValue, NorrorelFilterFieldParenthesisMode parenthesisMode = NorrorelFilterFieldParenthesisMode.None)
+        public NorrorelFilterField AddFilterField(NorrorelBooleanOperator andOr, string filterPropertyName, NorrorelFilterOperator operation, object filterValue = null, NorrorelFilterFieldParenthesisMode parenthesisMode = NorrorelFilterFieldParenthesisMode.None)
         {
 
             string[] properties = filterPropertyName.Split('.');
@@ -312,7 +311,7 @@ namespace Norrorel.Framework.DynamicQueries
             return null;
         }
 
-        public NorrorelFilterField AddFilterField(NorrorelBooleanOperator andOr, Expression<Func<T, object>> filterProperty, NorrorelFilterOperator operation, object filterValue, NorrorelFilterFieldParenthesisMode parenthesisMode = NorrorelFilterFieldParenthesisMode.None)
+        public NorrorelFilterField AddFilterField(NorrorelBooleanOperator andOr, Expression<Func<T, object>> filterProperty, NorrorelFilterOperator operation, object filterValue = null, NorrorelFilterFieldParenthesisMode parenthesisMode = NorrorelFilterFieldParenthesisMode.None)
         {
             // The expression is reduced to its property path and resolved like a name.
             return AddFilterField(andOr, filterProperty.PropertyPath(), operation, filterValue, parenthesisMode);

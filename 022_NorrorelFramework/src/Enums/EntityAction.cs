@@ -9,5 +9,8 @@ namespace Norrorel.Framework.Enums
     Remove,
     Update,
     MovedToFolder,
+    Create,
+    Delete,
+    Discard,
   }
 }

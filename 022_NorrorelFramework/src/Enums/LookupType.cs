@@ -6,5 +6,11 @@ namespace Norrorel.Framework.Enums;
 public enum LookupType
 {
   ComboBox,
-  LookupEdit
+  LookupEdit,
+  None,
+  Default,
+  Entity,
+  Enum,
+  DomainObject,
+  ListObject
 }

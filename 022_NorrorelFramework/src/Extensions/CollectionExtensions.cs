@@ -16,7 +16,7 @@ public static class CollectionExtensions
         }
 
         // Span fast path for array-backed enumerables — no enumerator allocation
-        if (items.TryGetSpan(out var span))
+        if (items is T[] span)
         {
             foreach (var item in span)
                 collection.Add(item);

@@ -118,6 +118,19 @@ public static partial class NumericExtensions
 		return num1 - num2 > tolerance;
 	}
 
+	/// <summary>
+	/// Equal when the difference is within the tolerance relative to the larger value; two nulls
+	/// are equal, a null and a value are not.
+	/// </summary>
+	public static bool EqualsWithinRelativeTolerance(this double? val1, double? val2, double tolerance = 1E-06)
+	{
+		if (!val1.HasValue || !val2.HasValue)
+		{
+			return !val1.HasValue && !val2.HasValue;
+		}
+		return Math.Abs(val1.Value - val2.Value) <= tolerance * Math.Max(Math.Abs(val1.Value), Math.Abs(val2.Value));
+	}
+
 	public static bool GreaterThanWithinRelativeTolerance(this double num1, double num2, double tolerance = 1E-06)
 	{
 		if (((double?)num1).EqualsWithinRelativeTolerance((double?)num2, tolerance))
@@ -236,6 +249,24 @@ public static partial class NumericExtensions
 	public static double ToDouble(this object? value)
 	{
 		return value.ToNullableDouble().GetValueOrDefault();
+	}
+
+	/// <summary>
+	/// Reads a bool, "true"/"false" text or a number (non-zero is true); null for anything else.
+	/// </summary>
+	public static bool? ToNullableBool(this object? value)
+	{
+		if (value is bool b)
+		{
+			return b;
+		}
+		string val = value?.ToString();
+		if (bool.TryParse(val, out bool result))
+		{
+			return result;
+		}
+		double? number = value.ToNullableDouble();
+		return number.HasValue ? number.Value != 0 : null;
 	}
 
 	public static bool ToBool(this object? value)

@@ -500,7 +500,7 @@ namespace Norrorel.Framework.Extensions
                        : NorrorelTranslateToken.NoDescription.TokenTranslatedValue;
         }
 
-        public static string DescriptionOrNoDescriptionWithoutWhiteSpaces(string description)
+        public static string DescriptionOrNoDescriptionWithoutWhiteSpaces(this string description)
         {
             // Null stays null. Only non-null whitespace gets the fallback; other text is returned
             // unchanged.

@@ -6,6 +6,7 @@ using Norrorel.Framework.Exceptions;
 using System.Collections;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Norrorel.Framework.JsonDiffPatch
 {

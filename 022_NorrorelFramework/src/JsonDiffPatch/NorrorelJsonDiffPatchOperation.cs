@@ -10,15 +10,8 @@ using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Core.SecurityInterfaces;
-using Norrorel.Framework.NorrorelModel.OperationRights.Definitions;
-using Norrorel.Framework.ObjectManipulations.Cloning;
-using Norrorel.Framework.NorrorelModel.OperationRights;
 using Norrorel.Framework.Tracking;
-using Norrorel.Framework.Tools.Security.Interfaces;
-using Microsoft.AspNetCore.Addon.Base.Helpers;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.AspNetCore.Addon.Base.JsonConverters;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 
 namespace Norrorel.Framework.JsonDiffPatch

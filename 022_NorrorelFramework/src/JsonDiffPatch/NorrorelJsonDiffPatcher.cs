@@ -3,10 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelModel.OperationRights;
-using Norrorel.Framework.NorrorelModel.OperationRights.Definitions;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.SecurityInterfaces;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
@@ -14,12 +11,8 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.JsonDiffPatch;
-using Norrorel.Framework.ObjectManipulations.Cloning;
 using Norrorel.Framework.Serialization;
-using Norrorel.Framework.Tools.Security.Interfaces;
 using Norrorel.Framework.Tracking;
-using Microsoft.AspNetCore.Addon.Base.Helpers;
-using Microsoft.AspNetCore.Addon.Base.JsonConverters;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -38,6 +31,10 @@ namespace Norrorel.Framework.JsonDiffPatch
 
     internal JsonSerializerSettings DiffPatchSettings { get; }
     private readonly JsonConverter[] _converters;
+
+    public NorrorelJsonDiffPatcher() : this(NorrorelJsonMode.Default, false)
+    {
+    }
 
     public NorrorelJsonDiffPatcher(NorrorelJsonMode mode, bool guardProtectedFieldChanges, bool enableSwapOperations = true)
     {

@@ -210,6 +210,29 @@ public abstract class ListObject : OverwritableObjectWithListObjects, IListObjec
     [JsonIgnore]
     public bool HasCreatePermission => throw new NotSupportedException("Create access does not apply for listobjects. Tried to filter listobjects on create access for a given domaintype? Then you should use FilterForGivenDomainTypeSecurityProperty!");
 
+    /// <summary>
+    /// Blanks the row for a user without access: the data of the concrete list type is cleared,
+    /// the row is marked blocked with no permission, and its domain key and code are kept in the
+    /// Unblocked properties (not for a row made up only to answer a retrieval by id).
+    /// </summary>
+    public virtual void ConvertToObjectWithoutPermissions(bool forRetrievalById = false)
+    {
+        if (!forRetrievalById)
+        {
+            UnblockedDomainKey = DomainKey;
+            UnblockedCode = (this as IHasCode)?.Code;
+        }
+
+        foreach (var property in GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
+                     .Where(p => p.DeclaringType != null && p.DeclaringType.IsSubclassOf(typeof(ListObject)) && p.CanWrite && p.SetMethod!.IsPublic && p.GetIndexParameters().Length == 0))
+        {
+            property.SetValue(this, property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null);
+        }
+
+        Permission = EntityPermission.None;
+        BlockedBySecurity = true;
+    }
+
     #endregion
 
     /// <summary>

@@ -11,7 +11,7 @@ namespace Norrorel.Framework.ListObjects;
 /// <summary>
 /// List row with a code and multilingual description and extended description.
 /// </summary>
-public abstract class ListObjectWithCodeDesc<T> : ListObject<T>, IHasCode, IListObjectWithCodeDesc
+public abstract class ListObjectWithCodeDesc<T> : ListObject<T>, IHasCode, IListObjectWithCodeDesc, IHasDescription, IHasExtendedDescription
 {
     private string _code;
     private MultiLanguageTextDto _description;

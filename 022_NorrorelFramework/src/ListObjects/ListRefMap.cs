@@ -4,6 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.System;
 using Newtonsoft.Json;
+using Norrorel.Framework.Enums;
 
 namespace Norrorel.Framework.ListObjects
 {
@@ -255,13 +256,13 @@ namespace Norrorel.Framework.ListObjects
         }
 
         [JsonIgnore]
-        public bool IsBlockedByDeleteAction => DeleteAction == (byte) RefMapDeleteAction.Blocked;
+        public bool IsBlockedByDeleteAction => DeleteAction == (byte) NorrorelForeignKeyDeleteAction.Blocking;
 
         [JsonIgnore]
         public bool IsBlocked => IsBlockedBySecurity || IsBlockedByDeleteAction;
 
         [JsonIgnore]
-        public bool IsCascadeDeleteAction => DeleteAction == (byte)RefMapDeleteAction.CascadeDelete;
+        public bool IsCascadeDeleteAction => DeleteAction == (byte)NorrorelForeignKeyDeleteAction.CascadeDeleteFullEntity;
 
         [JsonIgnore]
         public string RefMapKey

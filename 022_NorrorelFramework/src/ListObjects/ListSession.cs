@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace Norrorel.Framework.ListObjects
 {
-    public class ListSession : ListObject<Session>
+    public class ListSession : ListObject<DomainObjects.System.Session>
     {
         private string key;
 

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.System;
 using Newtonsoft.Json;
 using System;
-using Norrorel.Framework.DomainObjectInterfaces.Processes;
 
 namespace Norrorel.Framework.ListObjects
 {

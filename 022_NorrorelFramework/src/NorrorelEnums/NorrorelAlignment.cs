@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Utilities.ExtensionMethodes;
 
 namespace Norrorel.Framework.NorrorelEnums;
 

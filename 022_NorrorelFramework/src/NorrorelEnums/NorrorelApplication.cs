@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Shared.Environment;
+using BestmixEnvironment = Jaldatia.Shared.Environment.JaldatiaEnvironment;
+using BestmixEnvironmentConfiguration = Jaldatia.Shared.Environment.JaldatiaEnvironmentConfiguration;
 
 namespace Norrorel.Framework.NorrorelEnums
 {

@@ -7,7 +7,6 @@ using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.ModuleInfo;
 using JsonIgnore = Newtonsoft.Json.JsonIgnoreAttribute;
 using EnumFieldAttribute = Norrorel.Framework.Attributes.EnumFieldAttributes;
 

@@ -1,6 +1,7 @@
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Attributes.EnumFieldAttributes;
 
 // ReSharper disable IdentifierTypo
 

@@ -37,7 +37,7 @@ public class NorrorelTranslateToken : NorrorelEnum
         CurrentUiLanguage = language;
 
         //Update the provider
-        NorrorelTracker.Debug.Log(NorrorelTrackCategory.TranslationProvider, $"Setting provider : '{provider?.GetType()}:{language?.Code}')");
+        NorrorelTracker.Debug.Log(NorrorelTrackCategory.Translation, $"Setting provider : '{provider?.GetType()}:{language?.Code}')");
         // A null provider keeps the one already set. If none was ever set, every token falls back
         // to its default wording or to the "$name$" marker.
         if (provider != null)

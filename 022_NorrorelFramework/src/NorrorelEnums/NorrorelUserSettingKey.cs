@@ -1,7 +1,5 @@
-using Norrorel.Framework.Attributes.DomainObjectAttributes;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainObjects.Base;
 using Norrorel.Framework.DomainObjects;
 
 namespace Norrorel.Framework.NorrorelEnums

@@ -11,6 +11,7 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Properties;
+using JetBrains.Annotations;
 using Norrorel.Framework.Security;
 
 namespace Norrorel.Framework.Reporting

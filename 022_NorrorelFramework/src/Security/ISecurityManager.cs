@@ -1,13 +1,8 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainObjects.Base;
 using Norrorel.Framework.DomainObjects.System;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Features;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.Base;
-using Norrorel.Framework.ListObjects.System;
-using SecurityProperty = Norrorel.Framework.ListObjects.System.SecurityProperty;
 
 namespace Norrorel.Framework.Security
 {

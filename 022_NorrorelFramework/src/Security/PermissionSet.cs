@@ -11,6 +11,7 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Tracking;
+using Norrorel.Framework.Enums;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
@@ -2151,7 +2152,7 @@ namespace Norrorel.Framework.Security
             var hasAccess = hasPermissionOnEntity;
             // For functional permissions the function right replaces the entity result in
             // hasAccess. The entity result is still ANDed in below.
-            if (requiredAuthorization.Mode == FunctionPermissionMode.FunctionalPermission)
+            if (requiredAuthorization.Mode == ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)
             {
                 hasAccess = this.HasFullFunctionPermission || FunctionPermissions.Contains(requiredAuthorization.Name);
             }
@@ -2190,7 +2191,7 @@ namespace Norrorel.Framework.Security
             }
 
             var hasAccess = hasPermissionOnEntity;
-            if (requiredAuthorization.Mode == FunctionPermissionMode.FunctionalPermission)
+            if (requiredAuthorization.Mode == ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)
             {
                 hasAccess = this.HasFullFunctionPermission || FunctionPermissions.Contains(requiredAuthorization.Name);
             }

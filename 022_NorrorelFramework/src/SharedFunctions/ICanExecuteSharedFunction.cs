@@ -1,8 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.BaseClasses;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Providers;
 using Norrorel.Framework.Tracking;
 
 namespace Norrorel.Framework.SharedFunctions

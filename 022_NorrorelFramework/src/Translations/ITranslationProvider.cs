@@ -1,4 +1,3 @@
-using Norrorel.Framework.Core.BaseClasses;
 
 namespace Norrorel.Framework.Translations;
 

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.ModelInterfaces;
-using Norrorel.Framework.Services;
 
 namespace Norrorel.Framework.Validation;
 

@@ -32,6 +32,11 @@ public class MemoryWorkingCopyStore : IWorkingCopyStore
         return wc;
     }
 
+    public virtual Task<bool> HasWorkingCopy(int domainObjectId, string domainTypeName)
+    {
+        return Task.FromResult(_workingCopies.Values.Any(wc => wc.DomainObjectId == domainObjectId && wc.DomainTypeName == domainTypeName));
+    }
+
     public virtual void Set(WorkingCopy workingcopy, bool onlyLatest = false)
     {
         // Counts only ids not yet present. Replacing an existing entry overwrites it without

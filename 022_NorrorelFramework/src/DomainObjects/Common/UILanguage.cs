@@ -26,6 +26,6 @@ namespace Norrorel.Framework.DomainObjects.Common
 		/// Tells you if you need to capitalize nouns in sentences.
 		/// </summary>
 		[JsonIgnore]
-		public bool HasNounCapitalization => string.Equals(Code, "de-DE", System.StringComparison.InvariantCultureIgnoreCase);
+		public bool HasNounCapitalization => string.Equals(Code, "de-DE", StringComparison.InvariantCultureIgnoreCase);
 	}
 }

@@ -3,6 +3,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Properties;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 namespace Norrorel.Framework.DomainObjects.Dtos

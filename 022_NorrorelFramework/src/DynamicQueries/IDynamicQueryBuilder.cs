@@ -1,0 +1,6 @@
+namespace Norrorel.Framework.DynamicQueries
+{
+    public interface IDynamicQueryBuilder
+    {
+    }
+}

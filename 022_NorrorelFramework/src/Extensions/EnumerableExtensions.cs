@@ -1,0 +1,93 @@
+using Norrorel.Framework.Helpers;
+
+namespace Norrorel.Framework.Extensions;
+
+/// <summary>
+/// Helpers on sequences used throughout the framework.
+/// </summary>
+public static class EnumerableExtensions
+{
+    /// <summary>
+    /// True for null or for a sequence without items.
+    /// </summary>
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+    {
+        return source == null || !source.Any();
+    }
+
+    public static bool IsNotNullOrEmpty<T>(this IEnumerable<T> source)
+    {
+        return !source.IsNullOrEmpty();
+    }
+
+    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+    {
+        foreach (var item in source)
+        {
+            action(item);
+        }
+    }
+
+    /// <summary>
+    /// Keys that differ only in case share one entry; the last item wins.
+    /// </summary>
+    public static CaseInsensitiveDictionary<TValue> ToCaseInsensitiveDictionary<T, TValue>(this IEnumerable<T> source, Func<T, string> keySelector, Func<T, TValue> valueSelector)
+    {
+        var result = new CaseInsensitiveDictionary<TValue>();
+        foreach (var item in source)
+        {
+            result[keySelector(item)] = valueSelector(item);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Splits the items, in order, into those that match the predicate and the rest.
+    /// </summary>
+    public static (List<T> Matching, List<T> Others) Partition<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+    {
+        var matching = new List<T>();
+        var rest = new List<T>();
+        foreach (var item in source)
+        {
+            (predicate(item) ? matching : rest).Add(item);
+        }
+
+        return (matching, rest);
+    }
+
+    /// <summary>
+    /// One item for each key that occurs more than once.
+    /// </summary>
+    public static IEnumerable<T> GetDuplicates<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+    {
+        return source.GroupBy(keySelector).Where(g => g.Count() > 1).Select(g => g.First());
+    }
+
+    public static IEnumerable<T> GetDuplicates<T>(this IEnumerable<T> source)
+    {
+        return source.GetDuplicates(x => x);
+    }
+
+    /// <summary>
+    /// Same items in the same order; two nulls are equal, null and a sequence are not.
+    /// </summary>
+    public static bool IsEqualTo<T>(this IEnumerable<T> source, IEnumerable<T> other, IEqualityComparer<T> comparer = null)
+    {
+        if (source == null || other == null)
+        {
+            return source == null && other == null;
+        }
+
+        return source.SequenceEqual(other, comparer);
+    }
+
+    /// <summary>
+    /// True when no two items differ (also for an empty sequence).
+    /// </summary>
+    public static bool AreAllSame<T>(this IEnumerable<T> source)
+    {
+        return source.Distinct().Count() <= 1;
+    }
+}
