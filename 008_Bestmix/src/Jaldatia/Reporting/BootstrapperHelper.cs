@@ -1,9 +1,9 @@
 using Norrorel.Framework.Reporting;
-using Jaldatia.Domain.Dtos.Labeling;
+using Bestmix.Domain.Dtos.Labeling;
 using DevExpress.Drawing;
 using DevExpress.Utils;
 
-namespace Jaldatia.Reporting;
+namespace Bestmix.Reporting;
 
 public static class BootstrapperHelper
 {

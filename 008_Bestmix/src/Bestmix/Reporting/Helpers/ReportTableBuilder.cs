@@ -196,8 +196,9 @@ public class ReportTableBuilder
     }
 
     private void AddHeaderCell(XRTableRow dataRow, string text, int width, Color rowColor, Font? font, BorderSide borders,
-        NorrorelAlignment alignment = NorrorelAlignment.Center)
+        NorrorelAlignment alignment = null)
     {
+        alignment ??= NorrorelAlignment.Center;
         XRTableCell cell = new()
         {
             Text = text,
@@ -219,8 +220,9 @@ public class ReportTableBuilder
 
 
     private void AddValueCell(XRTableRow dataRow, string text, int width, Font font, Color color, BorderSide borders,
-        int rowIndex, NorrorelAlignment alignment = NorrorelAlignment.Center, bool bold = false)
+        int rowIndex, NorrorelAlignment alignment = null, bool bold = false)
     {
+        alignment ??= NorrorelAlignment.Center;
         XRTableCell cell = new()
         {
             Text = text,

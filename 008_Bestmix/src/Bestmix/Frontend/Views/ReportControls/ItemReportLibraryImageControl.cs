@@ -12,7 +12,6 @@ using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.Core;
 using Bestmix.Frontend.Views.ReportControls.Labeling;
 using Bestmix.Reporting;
 using Bestmix.Reporting.Helpers;

@@ -12,7 +12,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.Views.ReportControls.Labeling;
 using Bestmix.Reporting.Helpers;
-using DesignerResources = Bestmix.Reporting.Reports.Resources.Resources;
 
 namespace Bestmix.Frontend.Views.ReportControls;
 

@@ -7,11 +7,8 @@ using Norrorel.Framework.Reporting;
 using DevExpress.XtraReports.UserDesigner;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.Core;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Reporting.Reports.Resources;
 using Bestmix.Reporting.Reports.ReportProperty;
-using Bestmix.Reporting.Resources;
 
 namespace Bestmix.Frontend.Views.ReportControls;
 

@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.Views.ReportControls
 			// rows, the alternating row colour count and the column totals alike.
 			var doNotUseInLoadingSheetHash = new HashSet<string>(Formula.FormulaMaterialInfos.Where(x => !x.LoadingSheetUseInReport).Select(x => x.DomainKey));
 
-			foreach (var material in Materials.Where(x => !doNotUseInLoadingSheetHash.Contains(x.MaterialId.ToValueString())))
+			foreach (var material in Materials.Where(x => !doNotUseInLoadingSheetHash.Contains(x.CompositionValue.DomainKey)))
 			{
 				materialCounter++;
 				var row = new XRTableRow

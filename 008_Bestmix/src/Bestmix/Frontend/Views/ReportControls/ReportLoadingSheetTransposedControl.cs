@@ -111,7 +111,7 @@ namespace Bestmix.Frontend.Views.ReportControls
       // Materials flagged to be left out of the loading sheet are dropped here. All column
       // indexing below works on LoadingSheetMaterials, not on Materials.
       HashSet<string> doNotUseInLoadingSheetHash = new HashSet<string>(Formula.FormulaMaterialInfos.Where(x => !x.LoadingSheetUseInReport).Select(x => x.DomainKey));
-      LoadingSheetMaterials = Materials.Where(x => !doNotUseInLoadingSheetHash.Contains(x.MaterialTypedId)).ToList();
+      LoadingSheetMaterials = Materials.Where(x => !doNotUseInLoadingSheetHash.Contains(x.CompositionValue.DomainKey)).ToList();
 
       // A zero step width turns off the step column.
       ShowSteps = ColumnStepWidth > 0;

@@ -6,10 +6,8 @@ using System.ComponentModel;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
-using Norrorel.Framework.Helpers.Extensions;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Reporting.Helpers;
-using Norrorel.Framework.Utils.Bool;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.TranslateTokens;
@@ -112,9 +110,9 @@ namespace Bestmix.Frontend.Views.ReportControls
 
             // This width is computed before the column and table repeat counts, since both depend
             // on it.
-            ColumnMaterialWidth = ReportControlHelper.GetMaterialHeaderWidth(showCaption: true, columnSpacerWidth: ColumnSpacerWidth,
-                extraColumn1: ColumnMaterialWeightWidthAsFed,
-                extraColumn2: ColumnMaterialWeightWidthDM,
+            ColumnMaterialWidth = ReportControlHelper.GetMaterialHeaderWidth(withColumnSpacerWidth: true, columnSpacerWidth: ColumnSpacerWidth,
+                columnMaterialWeightWidthAsFed: ColumnMaterialWeightWidthAsFed,
+                columnMaterialWeightWidthOnDM: ColumnMaterialWeightWidthDM,
                 columnMaterialCodeWidth: ColumnMaterialCodeWidth,
                 columnMaterialDescriptionWidth: ColumnMaterialDescriptionWidth);
             _columnValuePlusScaleWidth = ColumnValueWidth;
@@ -165,9 +163,9 @@ namespace Bestmix.Frontend.Views.ReportControls
                 // One header cell spans the whole caption block. Its width is computed without the
                 // caption flag, unlike the control width set in Build.
                 ReportControlHelper.AddHeaderCell(headerRow, ReportControlHelper.GetMainHeaderText(CompositionBy),
-                    ReportControlHelper.GetMaterialHeaderWidth(showCaption: false, columnSpacerWidth:ColumnSpacerWidth,
-                        extraColumn1: ColumnMaterialWeightWidthAsFed,
-                        extraColumn2: ColumnMaterialWeightWidthDM,
+                    ReportControlHelper.GetMaterialHeaderWidth(withColumnSpacerWidth: false, columnSpacerWidth:ColumnSpacerWidth,
+                        columnMaterialWeightWidthAsFed: ColumnMaterialWeightWidthAsFed,
+                        columnMaterialWeightWidthOnDM: ColumnMaterialWeightWidthDM,
                         columnMaterialCodeWidth: ColumnMaterialCodeWidth,
                         columnMaterialDescriptionWidth: ColumnMaterialDescriptionWidth), RowHeight, HeaderBackgroundColor, ColumnFont,
                     TextAlignment.MiddleCenter, true, true, showBorders: ShowBorders);
@@ -206,18 +204,18 @@ namespace Bestmix.Frontend.Views.ReportControls
                 compositionRow.Height = (int) RowHeight;
             if (ShowCode)
                 ReportControlHelper.AddHeaderCell(compositionRow, NorrorelTranslateToken.Field_Code.TokenTranslatedValue, ColumnMaterialCodeWidth, RowHeight, HeaderBackgroundColor, ColumnFont, TextAlignment.MiddleLeft,
-                    padding: false, noBorderRight: true, showBorders: ShowBorders, underline: UnderlineHeader);
+                    firstRow: false, firstColumn: true, showBorders: ShowBorders, underlineHeader: UnderlineHeader);
             if (ShowDescription)
                 ReportControlHelper.AddHeaderCell(compositionRow, NorrorelTranslateToken.Field_Description.TokenTranslatedValue, ColumnMaterialDescriptionWidth, RowHeight, HeaderBackgroundColor, ColumnFont,
-                    TextAlignment.MiddleLeft, padding: false, noBorderRight: !ShowCode, showBorders: ShowBorders, underline: UnderlineHeader);
+                    TextAlignment.MiddleLeft, firstRow: false, firstColumn: !ShowCode, showBorders: ShowBorders, underlineHeader: UnderlineHeader);
             // The right-border flag for each caption cell depends on which caption columns come
             // before it.
             if (ColumnMaterialWeightWidthDM > 0)
                 ReportControlHelper.AddHeaderCell(compositionRow, BestmixToken.Report_DM.TokenTranslatedValue, ColumnMaterialWeightWidthDM, RowHeight, HeaderBackgroundColor, ColumnFont,
-                    TextAlignment.MiddleCenter, padding: false, noBorderRight: !ShowCode && !ShowDescription, showBorders: ShowBorders, underline: UnderlineHeader);
+                    TextAlignment.MiddleCenter, firstRow: false, firstColumn: !ShowCode && !ShowDescription, showBorders: ShowBorders, underlineHeader: UnderlineHeader);
             if (ColumnMaterialWeightWidthAsFed > 0)
                 ReportControlHelper.AddHeaderCell(compositionRow, BestmixToken.Report_AsFed.TokenTranslatedValue, ColumnMaterialWeightWidthAsFed, RowHeight, HeaderBackgroundColor, ColumnFont,
-                    TextAlignment.MiddleCenter, padding: false, noBorderRight: !ShowCode && !ShowDescription && !(ColumnMaterialWeightWidthDM > 0), showBorders: ShowBorders, underline: UnderlineHeader);
+                    TextAlignment.MiddleCenter, firstRow: false, firstColumn: !ShowCode && !ShowDescription && !(ColumnMaterialWeightWidthDM > 0), showBorders: ShowBorders, underlineHeader: UnderlineHeader);
             ReportControlHelper.AddSpacerCell(compositionRow, ColumnSpacerWidth, RowHeight);
             for (int exLoop = 0; exLoop < numberOfColumnRepeats; ++exLoop)
             {
@@ -228,8 +226,8 @@ namespace Bestmix.Frontend.Views.ReportControls
                 else
                 {
                     ReportControlHelper.AddHeaderCell(compositionRow, BestmixToken.Report_Amount, 
-                        ColumnValueWidth, RowHeight, HeaderBackgroundColor, ColumnFont, TextAlignment.MiddleCenter, padding: false,
-                        noBorderRight: ColumnSpacerWidth > 0 || !ShowCaptionColumns, showBorders: ShowBorders, underline: UnderlineHeader);
+                        ColumnValueWidth, RowHeight, HeaderBackgroundColor, ColumnFont, TextAlignment.MiddleCenter, firstRow: false,
+                        firstColumn: ColumnSpacerWidth > 0 || !ShowCaptionColumns, showBorders: ShowBorders, underlineHeader: UnderlineHeader);
                 }
                 ReportControlHelper.AddSpacerCell(compositionRow, ColumnSpacerWidth, RowHeight);
             }
@@ -278,10 +276,10 @@ namespace Bestmix.Frontend.Views.ReportControls
                 // block reads as one entry.
                 if (ShowCode)
                     ReportControlHelper.AddHeaderCell(row, loop == 1 ? material.MaterialCode : "", ColumnMaterialCodeWidth, RowHeight, loop, RowColor, AlternateRowColor, RowFont, TextAlignment.MiddleLeft,
-                        padding: false, noBorderRight: true, showBorders: ShowBorders);
+                        firstRow: false, firstColumn: true, showBorders: ShowBorders);
                 if (ShowDescription)
                     ReportControlHelper.AddHeaderCell(row, loop == 1 ? material.MaterialDescription : "", ColumnMaterialDescriptionWidth, RowHeight, loop, RowColor, AlternateRowColor, RowFont, TextAlignment.MiddleLeft,
-                        padding: false, noBorderRight: !ShowCode, showBorders: ShowBorders);
+                        firstRow: false, firstColumn: !ShowCode, showBorders: ShowBorders);
                 if (ColumnMaterialWeightWidthDM > 0)
                     ReportControlHelper.AddValueCell(row, amountsOnDM[loop - 1], NumberOfDecimalsForMaterialWeights, ColumnMaterialWeightWidthDM, RowHeight, RowExtraWhiteSpace, Font,
                         loop == valueInRationStepNumber, loop, RowColor, AlternateRowColor, false, !ShowCode && !ShowDescription, showBorders: ShowBorders);

@@ -1,4 +1,3 @@
-using Norrorel.Framework.Annotations;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;
@@ -8,7 +7,6 @@ using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.Dtos.Report.ProductionOrder;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Reporting.Reports.ReportProperty;
-using DevExpress.XtraReports.Serialization;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 using System;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using Norrorel.Framework.Annotations;
+using JetBrains.Annotations;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
 using Norrorel.Framework.Reporting;
@@ -13,8 +13,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Reporting.Helpers;
 using DevExpress.Utils.Serializing;
 using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Native;
-using DevExpress.XtraReports.Serialization;
 using DevExpress.XtraReports.UI;
 using DXFont = DevExpress.Drawing.DXFont;
 

@@ -1,8 +1,6 @@
-using Norrorel.Framework.Annotations;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;
 using Bestmix.Reporting.Reports.Table;
-using DevExpress.XtraReports.Serialization;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 using System.ComponentModel;

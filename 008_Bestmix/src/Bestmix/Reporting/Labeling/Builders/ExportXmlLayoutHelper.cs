@@ -1,14 +1,13 @@
+using Bestmix.Domain;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.DomainObjects.Security;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.Dtos.Labeling;
-using Bestmix.Domain.Dtos.Logistics;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;

@@ -102,7 +102,7 @@ public abstract class DataColumnsConverter : StringConverter
         // by display name after the regular properties.
         var calculatedFieldsForDatatable = calculatedFields.Where(x => x.DataMember == fieldPath && x.Expression != null);
         foreach (var calculatedField in calculatedFieldsForDatatable)
-            frameworkConversion.Add(new MetaModelFieldInfo(null)
+            frameworkConversion.Add(new MetaModelFieldInfo(null, false)
             {
                 ReportPropertyName = calculatedField.DisplayName
             });

@@ -6,18 +6,18 @@ using System.Linq;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
 using Norrorel.Framework.Reporting;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Dtos.Parametrics;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Reporting.Reports.Parametrics;
-using Jaldatia.Reporting.Reports.Table;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Dtos.Parametrics;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Reporting.Reports.Parametrics;
+using Bestmix.Reporting.Reports.Table;
 using DevExpress.Utils.Serializing;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 
-namespace Jaldatia.Frontend.Views.ReportControls
+namespace Bestmix.Frontend.Views.ReportControls
 {
     [ToolboxItem(true)]
     [DisplayName("Parametrics control")]
@@ -230,10 +230,10 @@ namespace Jaldatia.Frontend.Views.ReportControls
             if (parametricsByDomainTypeNameaxis is null || parameterAxis is null && ingredientAxis is null)
                 return null;
 
-            string inputParametersCodeCaption = !ShowCode ? null : parametricsByDomainTypeNameaxis == JaldatiaDomainType.Parameter.Name ? parameterAxis.Code : ingredientAxis.Code;
-            string inputParametersDescriptionCaption = !ShowDescription ? null : parametricsByDomainTypeNameaxis == JaldatiaDomainType.Parameter.Name ? parameterAxis.DescriptionText : ingredientAxis.DescriptionText;
+            string inputParametersCodeCaption = !ShowCode ? null : parametricsByDomainTypeNameaxis == BestmixDomainType.Parameter.Name ? parameterAxis.Code : ingredientAxis.Code;
+            string inputParametersDescriptionCaption = !ShowDescription ? null : parametricsByDomainTypeNameaxis == BestmixDomainType.Parameter.Name ? parameterAxis.DescriptionText : ingredientAxis.DescriptionText;
             // A unit is shown only for parameters; ingredients never get one.
-            string inputParametersUnitCaption = !ShowUnit ? null : parametricsByDomainTypeNameaxis == JaldatiaDomainType.Parameter.Name ? parameterAxis.Unit?.DescriptionText : null;
+            string inputParametersUnitCaption = !ShowUnit ? null : parametricsByDomainTypeNameaxis == BestmixDomainType.Parameter.Name ? parameterAxis.Unit?.DescriptionText : null;
             // The separator is used only when both parts are shown, giving "CODE - Description
             // unit". A trailing blank from a missing unit is trimmed.
             string inputParametersJoinStringCaption = ShowCode && ShowDescription ? " - " : null;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Reporting.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using System.ComponentModel;

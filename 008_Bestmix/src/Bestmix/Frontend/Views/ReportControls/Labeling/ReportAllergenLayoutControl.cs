@@ -3,7 +3,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Reporting.Labeling.Builders.Html;
 using System.ComponentModel;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Reporting.Utilities;
 using Bestmix.Reporting.Common;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.TranslateTokens;

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.BusinessObjects.LambdaFilters;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Labeling;

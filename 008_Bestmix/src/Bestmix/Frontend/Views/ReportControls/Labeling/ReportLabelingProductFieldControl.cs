@@ -4,7 +4,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.Dtos.Labeling;
 using Bestmix.Domain.Helpers;
-using DevExpress.Utils.Extensions;
 using DevExpress.XtraReports.UserDesigner;
 using DevExpress.Utils.Serializing;
 using Newtonsoft.Json;

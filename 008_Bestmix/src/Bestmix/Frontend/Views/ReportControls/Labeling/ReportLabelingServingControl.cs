@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.BusinessObjects.LambdaFilters;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.NorrorelEnums;

@@ -2,7 +2,6 @@ using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Localization;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;

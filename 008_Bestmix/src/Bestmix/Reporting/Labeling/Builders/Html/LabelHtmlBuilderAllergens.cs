@@ -16,7 +16,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
         private readonly LayoutComponentAllergensData _layoutComponentAllergensData;
         private readonly LayoutSettingsAllergens _layoutSettingsAllergens;
 
-        public LabelHtmlBuilderAllergens(LayoutComponentAllergensData layoutComponentAllergensData, LayoutSettingsAllergens layoutSettingsAllergens, LabelStyle overrideStyle) : base(layoutComponentAllergensData.PrintSettings, overrideStyle)
+        public LabelHtmlBuilderAllergens(LayoutComponentAllergensData layoutComponentAllergensData, LayoutSettingsAllergens layoutSettingsAllergens, LabelStyle overrideStyle = null) : base(layoutComponentAllergensData.PrintSettings, overrideStyle)
         {
             _layoutComponentAllergensData = layoutComponentAllergensData;
             _layoutSettingsAllergens = layoutSettingsAllergens;

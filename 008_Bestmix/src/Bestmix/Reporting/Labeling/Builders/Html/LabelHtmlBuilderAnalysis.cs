@@ -16,7 +16,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
 		private readonly LayoutComponentAnalysisData _layoutComponentAnalysisData;
 		private readonly LayoutSettingsAnalysis _layoutSettingsAnalysis;
 
-		public LabelHtmlBuilderAnalysis(LayoutComponentAnalysisData layoutComponentAnalysisData, LayoutSettingsAnalysis layoutSettingsAnalysis, LabelStyle overrideStyle): base(layoutComponentAnalysisData.PrintSettings, overrideStyle)
+		public LabelHtmlBuilderAnalysis(LayoutComponentAnalysisData layoutComponentAnalysisData, LayoutSettingsAnalysis layoutSettingsAnalysis, LabelStyle overrideStyle = null): base(layoutComponentAnalysisData.PrintSettings, overrideStyle)
 		{
 			_layoutComponentAnalysisData = layoutComponentAnalysisData;
 			_layoutSettingsAnalysis = layoutSettingsAnalysis;
@@ -317,6 +317,12 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
 			int nrOfColumns = count == 1 ? 1 : _layoutSettingsAnalysis.NumberOfColumns;
 			return tableWidth * nrOfColumns;
 		}
+
+		/// <summary>
+		/// A rounded value of zero is shown only when the layout asks for zero values; a missing value
+		/// is shown, as it prints the replacement text.
+		/// </summary>
+		private bool ShouldValueBeShown(double? roundedValue) => roundedValue != 0 || _layoutSettingsAnalysis.ShowNutrientsWithValueZero;
 
 		private string CreateNutrient(LayoutComponentAnalysisData.Nutrient nutrient)
 		{

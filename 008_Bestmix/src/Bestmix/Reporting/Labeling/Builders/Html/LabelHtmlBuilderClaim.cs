@@ -10,7 +10,7 @@ public class LabelHtmlBuilderClaim : LabelHtmlBuilderBase
     private readonly LayoutComponentClaimData _layoutComponentClaimData;
     private readonly LayoutSettingsClaim _layoutSettingsClaim;
 
-    public LabelHtmlBuilderClaim(LayoutComponentClaimData layoutComponentClaimData, LayoutSettingsClaim layoutSettingsClaim, LabelStyle? overrideStyle) : base(layoutComponentClaimData.PrintSettings, overrideStyle)
+    public LabelHtmlBuilderClaim(LayoutComponentClaimData layoutComponentClaimData, LayoutSettingsClaim layoutSettingsClaim, LabelStyle? overrideStyle = null) : base(layoutComponentClaimData.PrintSettings, overrideStyle)
     {
         _layoutComponentClaimData = layoutComponentClaimData;
         _layoutSettingsClaim = layoutSettingsClaim;

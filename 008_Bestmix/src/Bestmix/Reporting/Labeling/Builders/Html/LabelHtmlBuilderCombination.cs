@@ -1,3 +1,4 @@
+using Bestmix.Domain;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +33,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Html
         public HashSet<int> CombinationComponentsIds { get; private set; }
         public bool ParseForTotalXml { get; set; } = false;
 
-        public LabelHtmlBuilderCombination(LayoutComponentCombinationData layoutComponentCombinationData, LayoutComponent layoutComponent, Func<int, LayoutComponent> getLayoutSubComponent, Func<ManualCompositionComponentsKey, string> getManualHtmlComponent, Bestmix.Domain.Blobs.Labels.LabelStyle overrideStyle) : base(layoutComponentCombinationData.PrintSettings, overrideStyle)
+        public LabelHtmlBuilderCombination(LayoutComponentCombinationData layoutComponentCombinationData, LayoutComponent layoutComponent, Func<int, LayoutComponent> getLayoutSubComponent, Func<ManualCompositionComponentsKey, string> getManualHtmlComponent = null, Bestmix.Domain.Blobs.Labels.LabelStyle overrideStyle = null) : base(layoutComponentCombinationData.PrintSettings, overrideStyle)
         {
             _layoutComponentCombinationData = layoutComponentCombinationData;
             _layoutComponent = layoutComponent;

@@ -15,7 +15,7 @@ public class LabelHtmlBuilderCompendium : LabelHtmlBuilderBase
 
   private bool _isContinuous => _layoutSettingsCompendium.Format == LayoutComponentFormat.Continuous.Name;
 
-  public LabelHtmlBuilderCompendium(LayoutComponentCompendiumData layoutComponentCompendiumData, LayoutSettingsCompendium layoutSettingsCompendium, LabelStyle overrideStyle) : base(layoutComponentCompendiumData.PrintSettings, overrideStyle)
+  public LabelHtmlBuilderCompendium(LayoutComponentCompendiumData layoutComponentCompendiumData, LayoutSettingsCompendium layoutSettingsCompendium, LabelStyle overrideStyle = null) : base(layoutComponentCompendiumData.PrintSettings, overrideStyle)
   {
     _layoutComponentCompendiumData = layoutComponentCompendiumData;
     _layoutSettingsCompendium = layoutSettingsCompendium;

@@ -51,7 +51,7 @@ public class LabelHtmlBuilderComposition : LabelHtmlBuilderBase
     /// </summary>
     public Dictionary<int, FootnoteHtmlInfo> FootnoteInfoByLibraryId { get; set; } = new();
 
-    public LabelHtmlBuilderComposition(LayoutComponentCompositionData layoutComponentCompositionData, LayoutSettingsComposition layoutSettingsComposition, LabelStyle overrideStyle) : base(layoutComponentCompositionData.PrintSettings, overrideStyle)
+    public LabelHtmlBuilderComposition(LayoutComponentCompositionData layoutComponentCompositionData, LayoutSettingsComposition layoutSettingsComposition, LabelStyle overrideStyle = null) : base(layoutComponentCompositionData.PrintSettings, overrideStyle)
     {
         _layoutComponentCompositionData = layoutComponentCompositionData;
         _layoutSettingsComposition = layoutSettingsComposition;
@@ -117,7 +117,7 @@ public class LabelHtmlBuilderComposition : LabelHtmlBuilderBase
 
         // The label definition's font is used only when an override style exists. Otherwise the
         // component's own style applies, even if UseFontFrom asks for the label definition.
-        if (_layoutSettingsComposition.UseFontFrom == LabelDefinition.Name && OverrideStyle != null)
+        if (_layoutSettingsComposition.UseFontFrom == Bestmix.Domain.NorrorelEnums.LayoutComponentUseFontFrom.LabelDefinition.Name && OverrideStyle != null)
             result = result.ApplyStyle(OverrideStyle);
         else
             result = result.ApplyStyle(_layoutSettingsComposition.LabelStyle);

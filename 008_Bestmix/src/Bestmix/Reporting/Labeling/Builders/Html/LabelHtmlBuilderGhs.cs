@@ -36,7 +36,7 @@ public class LabelHtmlBuilderGhs : LabelHtmlBuilderBase
     /// <param name="overrideStyle">Defaults to null: not used, use layout component. 
     /// OverrideStyle contains text format passed from the front end through the printserver 
     /// (not from the database as the other items!!!)</param>
-    public LabelHtmlBuilderGhs(LayoutComponentGhsData layoutComponentGhsData, LayoutSettingsGhs layoutSettingsGhs, LabelStyle overrideStyle)
+    public LabelHtmlBuilderGhs(LayoutComponentGhsData layoutComponentGhsData, LayoutSettingsGhs layoutSettingsGhs, LabelStyle overrideStyle = null)
         : base(layoutComponentGhsData.PrintSettings, overrideStyle)
     {
         _layoutComponentGhsData = layoutComponentGhsData;

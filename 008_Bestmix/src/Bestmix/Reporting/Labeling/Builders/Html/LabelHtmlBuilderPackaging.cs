@@ -19,7 +19,7 @@ public class LabelHtmlBuilderPackaging : LabelHtmlBuilderBase
     public LabelHtmlBuilderPackaging(
         LayoutComponentPackagingData layoutComponentPackagingData,
         LayoutSettingsPackaging layoutSettingsPackaging,
-        LabelStyle overrideStyle)
+        LabelStyle overrideStyle = null)
         : base(layoutComponentPackagingData.PrintSettings, overrideStyle)
     {
         _layoutComponentPackagingData = layoutComponentPackagingData;

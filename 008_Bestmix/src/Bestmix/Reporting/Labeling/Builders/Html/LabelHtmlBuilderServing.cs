@@ -14,11 +14,17 @@ public class LabelHtmlBuilderServing : LabelHtmlBuilderBase
     public LabelHtmlBuilderServing(
         LayoutComponentServingData layoutComponentServingData,
         LayoutSettingsServing layoutSettingsServing,
-        LabelStyle? overrideStyle) : base(layoutComponentServingData.PrintSettings, overrideStyle)
+        LabelStyle? overrideStyle = null) : base(layoutComponentServingData.PrintSettings, overrideStyle)
     {
         _layoutComponentServingData = layoutComponentServingData;
         _layoutSettingsServing = layoutSettingsServing;
     }
+    /// <summary>
+    /// A rounded value of zero is shown only when the layout asks for zero values; a missing value
+    /// is shown, as it prints the replacement text.
+    /// </summary>
+    private bool ShouldValueBeShown(double? roundedValue) => roundedValue != 0 || _layoutSettingsServing.ShowNutrientsWithValueZero;
+
     #region Html
     public override string BuildLabelString(bool soloComponent = true)
     {

@@ -166,7 +166,7 @@ public static class LabelHtmlExtensions {
     /// The bracketed temporary tags stand in for real HTML in text that is processed further before
     /// rendering, and must be replaced with real tags afterwards.
     /// </summary>
-    public static string SurroundWithBoldIfNecessary(this string html, bool showBold, bool useTemporaryTag)
+    public static string SurroundWithBoldIfNecessary(this string html, bool showBold, bool useTemporaryTag = false)
     {
 
         if (showBold && useTemporaryTag)

@@ -64,16 +64,16 @@ public class LabelHtmlTableBuilder
         sb.Append($"<th width:{widthInPixels}px' align='{alignment}' valign='top'>{content}</th> ");
     }
 
-    public void AddTableHeader(string content, int widthInPixels, NorrorelAlignment alignment, int colspan)
+    public void AddTableHeader(string content, int widthInPixels, NorrorelAlignment alignment = null, int span = 1)
     {
-        sb.Append($"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{colspan}'>{content}</th> ");
+        sb.Append($"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{span}'>{content}</th> ");
     }
 
-    public void AddTableHeaderWithBottomBorder(string content, int widthInPixels, NorrorelAlignment alignment,
-        int colspan)
+    public void AddTableHeaderWithBottomBorder(string content, int widthInPixels, NorrorelAlignment alignment = null,
+        int span = 1)
     {
         sb.Append(
-            $"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{colspan}' style='border-bottom: 1px solid black;'>{content}</th> ");
+            $"<th width:{widthInPixels}px' align='{alignment}' valign='top' colspan='{span}' style='border-bottom: 1px solid black;'>{content}</th> ");
     }
 
     public void AddTableCell(string content, NorrorelAlignment alignment)

@@ -10,7 +10,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Reporting.Labeling.Helpers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;

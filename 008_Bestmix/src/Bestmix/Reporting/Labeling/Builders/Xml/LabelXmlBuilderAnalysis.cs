@@ -10,7 +10,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Reporting.Labeling.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +31,12 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
         {
             return BuildXmlNode().ToSafeXmlString();
         }
+
+        /// <summary>
+        /// A rounded value of zero is shown only when the layout asks for zero values; a missing value
+        /// is shown, as it prints the replacement text.
+        /// </summary>
+        private bool ShouldValueBeShown(double? roundedValue) => roundedValue != 0 || Component.LayoutSettingsAnalysis.ShowNutrientsWithValueZero;
 
         public override XElement BuildXmlNode(int? sequence = null)
         {

@@ -35,6 +35,12 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
 
         #endregion
 
+        /// <summary>
+        /// A rounded value of zero is shown only when the layout asks for zero values; a missing value
+        /// is shown, as it prints the replacement text.
+        /// </summary>
+        private bool ShouldValueBeShown(double? roundedValue) => roundedValue != 0 || Component.LayoutSettingsServing.ShowNutrientsWithValueZero;
+
         public override XElement BuildXmlNode(int? sequence = null)
         {
             LayoutSettingsServing layoutSettings = Component.LayoutSettingsServing;
@@ -132,7 +138,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
                 // the plain value.
                 var valueRi = valueName == LayoutComponentServingValue.OnProduct.Name && settings.PrintGuaranteedAnalysis != LayoutComponentPrintGuaranteedAnalysis.No.Name && nutrientValue.MinimumGuaranteed.HasValue ?
                     nutrientValue.MinimumGuaranteed : nutrientValue.Value;
-                nutrientNode.Add(new XElement(Ri) { Value = FormatRi(valueRi, nutrientValue.Ri) });
+                nutrientNode.Add(new XElement(Ri) { Value = FormatRi(valueRi, nutrientValue.RiRoundingDatas) });
             }
             if (settings.UnitColumnOrder.Show && nutrientValue.PrintValue)
             {
@@ -171,7 +177,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
                 // Picks the rounding factor of the highest threshold the value reaches, with a
                 // 0.000001 tolerance so 9.9999995 counts as reaching 10; with thresholds 0 and 10,
                 // a value of 12 uses the factor for 10.
-                double? itemThreshold = riRoundingValues
+                string itemThreshold = riRoundingValues
                     .Where(x => x.Threshold is null || valueRi > x.Threshold - 0.000001)
                     .OrderByDescending(x => x.Threshold)
                     .Select(x => x.RoundingFactor)
@@ -179,7 +185,7 @@ namespace Bestmix.Reporting.Labeling.Builders.Xml
 
                 // Null when no threshold matched or the list is empty, and then the replacement
                 // text is printed instead.
-                if (!itemThreshold.HasValue)
+                if (itemThreshold == null)
                     return settings.ReplaceEmptyValuesWith ?? string.Empty;
 
                 var nf = new LabelNumberFormatter("", "");

@@ -1,21 +1,17 @@
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.Configuration;
-using Norrorel.Framework.Database;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Reporting;
-using Norrorel.Framework.Tracking.Services;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.Dtos.Labeling;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Reporting.Common;
-using Jaldatia.Reporting.Labeling.Builders.Html;
-using DevExpress.LookAndFeel;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.Dtos.Labeling;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Reporting.Common;
+using Bestmix.Reporting.Labeling.Builders.Html;
 using DevExpress.XtraReports.UI;
 
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+namespace Bestmix.Frontend.Views.ReportControls.Labeling;
 
 [System.ComponentModel.DisplayName("Conditional text layout control")]
 [System.ComponentModel.ToolboxItem(true)]
@@ -50,7 +46,7 @@ public class ReportConditionalTextLayoutControl : ReportLayoutControlBase
         catch
         {
             //show something in UI
-            Html = JaldatiaToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
+            Html = BestmixToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
         }
     }
 }

@@ -2,19 +2,19 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using Jaldatia.Domain.Blobs.Reporting;
-using Jaldatia.Domain.Dtos.Labeling;
+using Bestmix.Domain.Blobs.Reporting;
+using Bestmix.Domain.Dtos.Labeling;
 using Norrorel.Framework;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
-using Jaldatia.Reporting.Helpers;
+using Bestmix.Reporting.Helpers;
 using DevExpress.Utils;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 using DevExpress.Utils.Serializing;
 
 
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling
+namespace Bestmix.Frontend.Views.ReportControls.Labeling
 {
     [ToolboxItem(true), DisplayName("Table parameter control"), XRToolboxSubcategory(-1, 20)]
     public class ReportLabelingTableParameterControl : XRTable
@@ -269,7 +269,7 @@ namespace Jaldatia.Frontend.Views.ReportControls.Labeling
                 // font and ForeColor.
                 columnParameter.Font = parameter.IsIndex ? IndexFont : (Font)Font;
                 columnParameter.TextColor = parameter.IsIndex ? IndexTextColor : ForeColor;
-                columnParameter.Alignment = NorrorelEnums.NorrorelAlignment.Left;
+                columnParameter.Alignment = Norrorel.Framework.NorrorelEnums.NorrorelAlignment.Left;
 
                 columnParameters.Add(columnParameter);
             }
@@ -286,7 +286,7 @@ namespace Jaldatia.Frontend.Views.ReportControls.Labeling
 
             // Bool columns are detected by data type name and rendered as a check mark instead of
             // their raw text.
-            var isBool = columnParameter.ParameterDataTypeName == NorrorelEnums.NorrorelDataType.Bool.Name;
+            var isBool = columnParameter.ParameterDataTypeName == Norrorel.Framework.NorrorelEnums.NorrorelDataType.Bool.Name;
 
             foreach (var cell in _tableParameter.Cells.Where(x => x.ParameterId == columnParameter.ParameterId).OrderBy(x => x.RowIndex))
             {

@@ -1,25 +1,21 @@
 using System;
 using System.Linq;
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.Configuration;
-using Norrorel.Framework.Database;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;
-using Norrorel.Framework.Tracking.Services;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.Dtos.Labeling;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Reporting.Common;
-using Jaldatia.Reporting.Labeling.Builders.Html;
-using DevExpress.LookAndFeel;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.Dtos.Labeling;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Reporting.Common;
+using Bestmix.Reporting.Labeling.Builders.Html;
 using DevExpress.Utils.Serializing;
 using DevExpress.XtraReports.UI;
 
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+namespace Bestmix.Frontend.Views.ReportControls.Labeling;
 
 [System.ComponentModel.DisplayName("Library text label formatted")]
 [System.ComponentModel.ToolboxItem(true)]
@@ -34,7 +30,7 @@ public class ReportLibraryFormattedTextControl : ReportLayoutControlBase, IRepor
     public int LibraryId { get; set; }
 
     [System.ComponentModel.Browsable(false)]
-    public Jaldatia.Domain.ListObjects.ListLibrary? Library
+    public Bestmix.Domain.ListObjects.ListLibrary? Library
     {
         get
         {
@@ -43,7 +39,7 @@ public class ReportLibraryFormattedTextControl : ReportLayoutControlBase, IRepor
             // LibraryId 0 means no library has been chosen.
             if (Report.DataSource == null || LibraryId == 0)
                 return null;
-            return report.ListObjectRetriever.Get<Jaldatia.Domain.ListObjects.ListLibrary>(LibraryId);
+            return report.ListObjectRetriever.Get<Bestmix.Domain.ListObjects.ListLibrary>(LibraryId);
         }
     }
 
@@ -82,7 +78,7 @@ public class ReportLibraryFormattedTextControl : ReportLayoutControlBase, IRepor
         catch
         {
             //show something in UI
-            Html = JaldatiaToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
+            Html = BestmixToken.UiLabel_FillAllPreviewSettingsInOrderToPreview.TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Jaldatia.Domain.Dtos.Labeling;
+using Bestmix.Domain.Dtos.Labeling;
 using DevExpress.Utils.Serializing;
 using DevExpress.XtraPrinting.BarCode;
 using DevExpress.XtraPrinting.BarCode.Native;
@@ -9,7 +9,7 @@ using DevExpress.XtraReports.UI;
 using DevExpress.XtraReports.UserDesigner;
 
 
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling
+namespace Bestmix.Frontend.Views.ReportControls.Labeling
 {
     [DisplayName("Barcode control")]
     [ToolboxItem(true)]

@@ -13,6 +13,8 @@ using Norrorel.Framework.Reporting;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.Dtos.Report;
+using Bestmix.Reporting.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Reporting.Reports.Table;
 using DevExpress.Data.Filtering;
@@ -94,7 +96,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
                     return BorderSide.Right | BorderSide.Bottom;
         }
 
-        public static void AddSpacerCell(this XRTableRow datarow, int width, int? height, bool underline = false)
+        public static void AddSpacerCell(this XRTableRow datarow, int width, int? height = null, bool underline = false)
         {
             // Don't add spacer cell when width is 0
             if (width == 0)
@@ -333,6 +335,24 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             return band!.Height;
         }
 
+        /// <summary>
+        /// A sheet prints only with its materials, its step values and a range from, till and step;
+        /// without them one message row tells that the data binding is missing.
+        /// </summary>
+        public static bool ValidateData<T>(ReportFormulaComposition? materials, ValuesContainer<T>? stepValues, XRTableRowCollection rows, double? from, double? till, double? step) where T : StepValuesKey
+        {
+            if (materials != null && stepValues != null && from.HasValue && till.HasValue && step.HasValue)
+                return true;
+
+            var row0 = new XRTableRow();
+            row0.Cells.Add(new XRTableCell
+            {
+                Text = NorrorelTranslateToken.Report_DataBindingMissing.TokenTranslatedValue
+            });
+            rows.Add(row0);
+            return false;
+        }
+
         public static bool ValidateData(List<object>? reportDataTable, XRTableRowCollection rows, IEnumerable<TableFieldInfo> mandatoryFields, IEnumerable<TableFieldInfo> optionalFields, List<CalculatedField> calculatedFields)
         {
             if (reportDataTable == null)
@@ -402,7 +422,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             return true;
         }
 
-        public static string? GetCaptionText<TText>(IList<TText> texts, int? captionId, int languageId) where TText : ListObjects.IListObjectWithCodeDesc
+        public static string? GetCaptionText<TText>(this IList<TText> texts, int? captionId, int languageId) where TText : ListObjects.IListObjectWithCodeDesc
         {
             var caption = texts.FirstOrDefault(x => x.Id == captionId);
             return caption?.Description.GetText(languageId);
@@ -484,7 +504,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             return colFound;
         }
 
-        public static IEnumerable<object>? GetReportData(NorrorelReportDataSource ds, string? bindingPath)
+        public static IEnumerable<object>? GetReportData(this NorrorelReportDataSource ds, string? bindingPath)
         {
             if (ds == null || bindingPath.IsNullOrEmpty())
                 return null;
@@ -773,7 +793,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             return retval.Value;
         }
 
-        public static int GetReportLanguageId(XtraReportBase report)
+        public static int GetReportLanguageId(this XtraReportBase report)
         {
             // Language id 1 is used when the data source does not carry its own language.
             return (report.DataSource as IHasLanguageId)?.LanguageId ?? 1;
@@ -799,7 +819,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers
             return columnWidth + (columnValueWidth + columnSpacerWidth) * numberOfColumnRepeats;
         }
 
-        public static void CheckHeaderRepeating(XRTable subTable, int currentAvailableVerticalSpace, int? rowHeight, int? columnHeight, int columnSpacerWidth, bool repeatHeaders, Action resetCurrentAvailableVerticalSpace, Action buildHeader)
+        public static void CheckHeaderRepeating(this XRTable subTable, int currentAvailableVerticalSpace, int? rowHeight, int? columnHeight, int columnSpacerWidth, bool repeatHeaders, Action resetCurrentAvailableVerticalSpace, Action buildHeader)
         {
             // A comparison with a null rowHeight is false, so nothing happens when the height is
             // unknown. When the next row will not fit, the leftover space is filled with a spacer
