@@ -257,4 +257,7 @@ public abstract class OverwritableObject : IOverwritable, INotifyPropertyChanged
         }
     }
 
+    public void NotifyOfPropertyChange<TProperty>(System.Linq.Expressions.Expression<Func<TProperty>> property) =>
+        NotifyOfPropertyChange(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
 }

@@ -8,5 +8,8 @@ public enum DisplayWidth
   Auto,
   Small = 150, 
   Medium = 300,
-  Large = 600
+  Large = 600,
+  None = Auto,
+  _0 = Auto,
+  _600 = Large
 }

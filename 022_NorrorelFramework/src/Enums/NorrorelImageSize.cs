@@ -14,5 +14,8 @@ public enum NorrorelImageSize
   ExtraLarge = 64,
   Size100 = 100,
   BackgroundSmall = 128,
-  BackgroundLarge = 256
+  BackgroundLarge = 256,
+  Image32 = Large,
+  Size128 = BackgroundSmall,
+  Size256 = BackgroundLarge
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using Norrorel.Framework.Helpers;
 
 namespace Norrorel.Framework.Extensions;
@@ -89,5 +90,18 @@ public static class EnumerableExtensions
     public static bool AreAllSame<T>(this IEnumerable<T> source)
     {
         return source.Distinct().Count() <= 1;
+    }
+
+    /// <summary>
+    /// Copies the items of an untyped sequence into a new TCollection, returned as TResult; null stays null.
+    /// </summary>
+    public static TResult ConvertTo<TResult, TCollection, TItem>(this IEnumerable source) where TCollection : TResult, ICollection<TItem>, new()
+    {
+        if (source == null)
+            return default;
+        var result = new TCollection();
+        foreach (var item in source)
+            result.Add((TItem)item);
+        return result;
     }
 }

@@ -3494,6 +3494,9 @@ public class NorrorelTranslateToken : NorrorelEnum
     [DefaultTranslation("Following user will be deactivated")] 
     public static NorrorelTranslateToken UILabel_UsersToBeDeactivated;
 
+    [DefaultTranslation("A self-referencing loop was detected in the labels.")]
+    public static NorrorelTranslateToken CriticalExc_StackOverflow_SelfReferencingLoopDetectedForLabels;
+
     #endregion
 
     #endregion

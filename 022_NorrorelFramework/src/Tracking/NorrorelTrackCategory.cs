@@ -40,5 +40,6 @@ public enum NorrorelTrackCategory
     TestAutomation,
     Progress,
     Audit,
-    Migration
+    Migration,
+    VeryHigh
 }

@@ -97,11 +97,11 @@ public class TaskManager : ITaskManager
     {
         try
         {
-            await backgroundTask.TaskWrapper;
+            await backgroundTask.MainTask;
         }
         catch (NorrorelException e)
         {
-            if (e.MessageToken == NorrorelTranslateToken.CriticalExc_StackOverflow_SelfReferencingLoopDetectedForLabels)
+            if (e.MessageToken?.Token == NorrorelTranslateToken.CriticalExc_StackOverflow_SelfReferencingLoopDetectedForLabels.Name)
             {
                 // The message box runs on the UI thread, and the consumer waits until the box is
                 // closed.

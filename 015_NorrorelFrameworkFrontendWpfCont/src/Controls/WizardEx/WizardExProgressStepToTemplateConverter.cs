@@ -39,7 +39,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.WizardEx
                 WizardExStepState wizardExStepState = (WizardExStepState)value;
                 switch (wizardExStepState)
                 {
-                    case WizardExStepState.NotAccessible:
+                    case WizardExStepState.Unaccessible:
                         result = _unaccessibleItemTemplate;
                         break;
                     case WizardExStepState.Accessible:

@@ -4,7 +4,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
-using Norrorel.Framework.Interfaces;
 using Newtonsoft.Json;
 using PropertyChanged;
 

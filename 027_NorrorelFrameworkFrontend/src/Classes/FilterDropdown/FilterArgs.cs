@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Core.Exceptions;
 using Autofac;
 using Newtonsoft.Json;
 using PropertyChanged;

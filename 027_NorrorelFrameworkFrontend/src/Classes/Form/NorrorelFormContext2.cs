@@ -12,18 +12,15 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions.Expressions;
 using Core;
-using Core.Utils;
 using DomainMetaModel;
 using DomainObjects;
 using DomainObjectInterfaces;
-using DomainObjectInterfaces.Data;
 using Extensions;
 using Grid;
 using Interfaces.ViewModels;
 using Interfaces.ViewModelFunctions;
 using PropertyChanged;
 using System.Collections.Concurrent;
-using FilterField;
 
 /// <summary>
 /// Form context bound to one view model; fields are added in call order (or at forcePosition) and
@@ -772,7 +769,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
             OnlyIndicateFailure = true,
             ItemsSource = itemsSource,
             IsOneWayBinding = true,
-            DisplayMember = nameof(ProviderClientDataInterface.DisplayValue)
+            DisplayMember = nameof(NorrorelEnum.DisplayValue)
         };
         // This field kind takes no forcePosition and is always appended at the end.
         FormFields!.Add(field);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelInterfaces.NorrorelProperties;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
@@ -13,7 +12,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Utility;
 using PropertyChanged;
 
 namespace Norrorel.Framework.Frontend.Classes.Form
@@ -153,7 +151,7 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 		/// Changing IsRequired, IsReadOnly and similar flags therefore takes effect until a With*
 		/// call replaces the expression.
 		/// </summary>
-		public NorrorelFormField(INorrorelFormContext parentcontext, NorrorelFormFieldType fieldType, NorrorelTranslateToken token, string valuebinding, DisplayWidth displayWidth, bool isRequired, Func<T, System.Threading.Tasks.Task> onFieldUserEdited, Func<T, System.Threading.Tasks.Task> onFieldUserEditing)
+		public NorrorelFormField(INorrorelFormContext parentcontext, NorrorelFormFieldType fieldType, NorrorelTranslateToken token, string valuebinding, DisplayWidth displayWidth, bool isRequired = false, Func<T, System.Threading.Tasks.Task> onFieldUserEdited = null, Func<T, System.Threading.Tasks.Task> onFieldUserEditing = null)
 		{
 			this.FieldType = fieldType;
 			this.TranslateToken = token;

@@ -52,7 +52,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         {
             var result = new NorrorelGridContext<AutoRowFilterBooleanSelectionValue>();
             result.
-                AddFieldLabel(NorrorelTranslateToken.Value, x => x.DisplayValue, labelGroupIndex: null).
+                AddFieldLabel(NorrorelTranslateToken.Value, x => x.DisplayValue).
                 WithWidthInStars(1);
 
             // A fresh option list for each grid context, so selections are not shared between

@@ -13,7 +13,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         {
             var result = new NorrorelGridContext<NorrorelEnum>();
             result.
-                AddFieldLabel(NorrorelTranslateToken.Value, x => x.DisplayValue, labelGroupIndex: null).
+                AddFieldLabel(NorrorelTranslateToken.Value, x => x.DisplayValue).
                 WithWidthInStars(1);
 
             // The list passed in becomes the grid's items as given.

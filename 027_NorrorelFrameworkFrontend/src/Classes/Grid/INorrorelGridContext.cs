@@ -8,13 +8,11 @@ using System.Windows.Media;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainObjectInterfaces.Users;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.Services;
 using Norrorel.Framework.UserSettings.Controls;
 
 namespace Norrorel.Framework.Frontend.Classes.Grid;
@@ -23,7 +21,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid;
 /// Untyped base of the grid context; many actions are delegates that stay null until the grid
 /// control assigns them.
 /// </summary>
-public interface INorrorelGridContext : ICanBeBusy
+public interface INorrorelGridContext : ICanBeBusy, IDisposable
 {
     /// <summary>
     /// Items and DynamicItems are two ways to supply rows; a consumer must decide which of them
@@ -247,7 +245,7 @@ public interface INorrorelGridContext : ICanBeBusy
     /// Returns a validity flag and a message; how failures surface depends on
     /// RowValidationExceptionMode.
     /// </summary>
-    Func<object, Task<(bool, string)>> ValidateRow { get; }
+    Func<object, Task<(bool IsValid, string Message)>> ValidateRow { get; }
 
     bool HideEntitiesBlockedBySecurity { get; set; }
 
@@ -269,7 +267,7 @@ public interface INorrorelGridContext : ICanBeBusy
     /// </summary>
     Func<Task<object>> AddNewItem { get; }
 
-    Func<object, Task<(bool, string)>> CanAddNewItem { get; }
+    Func<object, Task<(bool IsValid, string Message)>> CanAddNewItem { get; }
 
     Func<object, Task> InitNewItem { get; }
 

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.CaliburnMicro.Handlers;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -18,11 +17,7 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.Groups;
-using Norrorel.Framework.Frontend.Classes.Massupdate;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
@@ -37,7 +32,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     /// The parameterless form uses the non-entity empty-state detection with all default states.
     /// </summary>
     public NorrorelGridContext() : this(emptyStatesManager: NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
-        determineCurrentContentEmptyStateCallback: NorrorelGridControlEmptyStatesManager
+        determineCurrentStateCallback: NorrorelGridControlEmptyStatesManager
             .DetermineNonEntityGridCurrentEmptyStateCallback))
     {
     }
@@ -242,7 +237,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     public NorrorelSortedFields? SortedFields { get; set; }
     public bool DisableConditionalFormatting { get; set; }
     public bool AllowSorting { get; set; }
-    public NorrorelGridSortEqualValueTieBreaker? GridSortEqualValueTieBreaker { get; set; }
+    public NorrorelGridSortEqualValueTieBreaker GridSortEqualValueTieBreaker { get; set; }
 
     public bool AllowCopyColumnTo { get; set; }
 

@@ -3,8 +3,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Helpers;
-using Norrorel.Framework.GridDefinitions.Grid;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using System;

@@ -36,7 +36,7 @@ public abstract class NorrorelMenuItem : IHasImageWithToolTip, IDisposable, INot
 	/// </summary>
 	/// <param name="token"></param>
 	/// <param name="image"></param>
-	protected NorrorelMenuItem(NorrorelTranslateToken token, NorrorelImage image) : this()
+	protected NorrorelMenuItem(NorrorelTranslateToken token, NorrorelImage image = null) : this()
 	{
 		// Name is taken from the token on the next line, so a null token cannot be allowed past
 		// this point.

@@ -3,7 +3,6 @@ namespace Norrorel.Framework.Frontend.Classes.Navigation;
 using System;
 using System.Linq.Expressions;
 using NorrorelEnums;
-using NorrorelEnums.Text;
 using PropertyChanged;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System;
 using System.ComponentModel;
 using Norrorel.Framework.Extensions;
 using NorrorelEnums;
-using NorrorelEnums.Text;
 using Exceptions;
 using PropertyChanged;
 
@@ -16,8 +15,12 @@ using PropertyChanged;
 /// <seealso cref="INotifyPropertyChanged" />
 /// <seealso cref="IDisposable" />
 [AddINotifyPropertyChangedInterface]
-public abstract class NorrorelNavigationItemBase : IDisposable
+public abstract class NorrorelNavigationItemBase : IDisposable, INotifyPropertyChanged
 {
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
     /// <summary>
     /// Gets or sets the name.
     /// </summary>
@@ -58,7 +61,7 @@ public abstract class NorrorelNavigationItemBase : IDisposable
     /// <exception cref="NorrorelException">
     /// throws Norrorel Exception when it has been incorrectly instanciated
     /// </exception>
-    protected NorrorelNavigationItemBase(NorrorelTranslateToken token, NorrorelImage image, Func<NorrorelNavigationItemBase, Task>? onSelected, object? tag = null)
+    protected NorrorelNavigationItemBase(NorrorelTranslateToken token, NorrorelImage image, Func<NorrorelNavigationItemBase, Task>? onSelected = null, object? tag = null)
     {
         // A token is required because both the lookup key and Name are derived from it.
         if (token == null)

@@ -2,7 +2,6 @@ namespace Norrorel.Framework.Frontend.Classes.Navigation;
 
 using System;
 using NorrorelEnums;
-using NorrorelEnums.Text;
 using Grid;
 
 /// <summary>

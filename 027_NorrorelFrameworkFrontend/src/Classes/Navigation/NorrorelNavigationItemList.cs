@@ -3,7 +3,6 @@ namespace Norrorel.Framework.Frontend.Classes.Navigation;
 using System;
 using System.Collections.Generic;
 using NorrorelEnums;
-using NorrorelEnums.Text;
 
 /// <summary>
 /// Class NorrorelNavigationItemList.

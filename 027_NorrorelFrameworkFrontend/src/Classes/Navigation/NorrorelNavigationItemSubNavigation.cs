@@ -2,7 +2,6 @@ namespace Norrorel.Framework.Frontend.Classes.Navigation
 {
     using System.Collections.Generic;
     using NorrorelEnums;
-    using Interfaces.Factories;
 
     /// <summary>
     /// Navigation entry that shows a header and a nested collection of child navigation items.

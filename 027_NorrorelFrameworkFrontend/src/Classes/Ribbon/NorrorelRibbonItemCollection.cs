@@ -2,10 +2,8 @@ namespace Norrorel.Framework.Frontend.Classes.Ribbon;
 
 using System.Linq;
 using NorrorelEnums;
-using NorrorelEnums.Text;
 using Core;
 using Exceptions;
-using Helpers.Localization;
 using Menu;
 using PropertyChanged;
 

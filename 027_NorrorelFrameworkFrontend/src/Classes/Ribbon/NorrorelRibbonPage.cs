@@ -1,7 +1,6 @@
 namespace Norrorel.Framework.Frontend.Classes.Ribbon;
 
 using NorrorelEnums;
-using NorrorelEnums.Text;
 using Menu;
 
 /// <summary>

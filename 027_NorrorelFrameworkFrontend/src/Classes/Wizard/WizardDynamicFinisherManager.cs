@@ -1,5 +1,4 @@
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Wizard;
 
 namespace Norrorel.Framework.Frontend.Classes.Wizard
 {

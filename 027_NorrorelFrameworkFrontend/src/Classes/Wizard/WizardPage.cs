@@ -1,5 +1,3 @@
-using Norrorel.Framework.Frontend.Classes.Base;
-using Norrorel.Framework.Frontend.Interfaces.Base;
 using PropertyChanged;
 using System.Runtime.CompilerServices;
 

@@ -1,5 +1,3 @@
-using Norrorel.Framework.Frontend.Classes.Base;
-using Norrorel.Framework.Frontend.Interfaces.Base;
 using PropertyChanged;
 
 namespace Norrorel.Framework.Frontend.Classes.Wizard

@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Interfaces.Wizard;
 using Norrorel.Framework.UserSettings.Controls;
 
 namespace Norrorel.Framework.Frontend.Classes.Wizard

@@ -1,4 +1,3 @@
-using Norrorel.Framework.Frontend.Interfaces.WizardEx;
 
 namespace Norrorel.Framework.Frontend.Classes.WizardEx
 {

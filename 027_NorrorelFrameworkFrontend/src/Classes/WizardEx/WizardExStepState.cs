@@ -16,6 +16,7 @@ namespace Norrorel.Framework.Frontend.Classes.WizardEx
 		/// <summary>
 		/// Indicates a step which is fulfilled and therefore the step can be finished.
 		/// </summary>
-		Fulfilled = 2
+		Fulfilled = 2,
+		NotAvailable = 3
 	}
 }

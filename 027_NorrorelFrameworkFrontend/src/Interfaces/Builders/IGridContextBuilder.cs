@@ -105,7 +105,7 @@ public interface IGridContextBuilder
     /// <summary>
     /// Create an entity selection context
     /// </summary>
-    NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.None,
+    NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.OverviewField,
                                                                                  Func<TSelection, Task> selectedItemChanged = null,
                                                                                  NorrorelMenuItemCollection contextMenuItems = null,
                                                                                  INorrorelGridContext<TList> overrideGridContext = null)

@@ -3,8 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Notifications;
-using Norrorel.Framework.Notifications.DomainModel.ControllerActions;
-using Norrorel.Framework.Notifications.DomainModel.NotificationActions;
 
 namespace Norrorel.Framework.Frontend.Interfaces.Dialog;
 

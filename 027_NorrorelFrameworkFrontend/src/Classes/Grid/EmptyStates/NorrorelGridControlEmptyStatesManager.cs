@@ -4,8 +4,8 @@ using System.Runtime.CompilerServices;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Annotations;
+using JetBrains.Annotations;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
-using Norrorel.Framework.Frontend.Interfaces.Grid.EmptyStates;
 
 namespace Norrorel.Framework.Frontend.Classes.Grid.EmptyStates
 {

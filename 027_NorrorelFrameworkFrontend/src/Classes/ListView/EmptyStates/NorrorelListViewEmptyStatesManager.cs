@@ -7,6 +7,7 @@ using Norrorel.Framework.Extensions;
 using PropertyChanged;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Annotations;
+using JetBrains.Annotations;
 
 namespace Norrorel.Framework.Frontend.Classes.ListView.EmptyStates
 {
