@@ -11,7 +11,7 @@ public static class FendalinScriptExecutorExtensions
 {
     public static void RunThisCode(this INorrorelFendaLinExecutor executor, string name, ref string code)
     {
-        using var dep = NorrorelTracker.StartDependency(NorrorelTrackDependencyType.Equation, "Equation: " + name);
+        using var dep = NorrorelTracker.StartDependency(NorrorelTrackDependencyType.FendaLin, "Equation: " + name);
         executor.RunThis(code);
     }
 

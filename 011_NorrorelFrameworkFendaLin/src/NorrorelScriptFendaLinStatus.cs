@@ -22,7 +22,7 @@ namespace Norrorel.Framework.FendaLin
         /// </summary>
         public static ScriptFendaLinStatus Get(out string message)
         {
-            NorrorelTracker.TrackTrace(NorrorelTrackCategory.Certification, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Get)} = {_message}");
+            NorrorelTracker.TrackTrace(NorrorelTrackCategory.FendaLin, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Get)} = {_message}");
 
             message = _message;
             return _status;
@@ -34,7 +34,7 @@ namespace Norrorel.Framework.FendaLin
         /// </summary>
         public static void Initialize(string script, Func<Action, NorrorelScriptRuntime> runtimeBuilder)
         {
-            NorrorelTracker.TrackTrace(NorrorelTrackCategory.Certification, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Initialize)}");
+            NorrorelTracker.TrackTrace(NorrorelTrackCategory.FendaLin, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Initialize)}");
 
             ExecuteValidationScript(script, runtimeBuilder);
         }
@@ -43,17 +43,17 @@ namespace Norrorel.Framework.FendaLin
         {
             _status = status;
 
-            // Any status other than Success, NotInitialized or CertificateError is reported as
-            // Error, so the stored status is always one of those four.
+            // Any status other than Ok, NotInitialized or LicenseError is reported as
+            // ExecutionError, so the stored status is always one of those four.
             switch (_status)
             {
-                case ScriptFendaLinStatus.Success:
+                case ScriptFendaLinStatus.Ok:
                     _message = "Ok";
                     break;
                 case ScriptFendaLinStatus.NotInitialized:
                     _message = "FendaLin not initialized";
                     break;
-                case ScriptFendaLinStatus.CertificateError:
+                case ScriptFendaLinStatus.LicenseError:
                     _message = "FendaLin license invalid (" + errorMessage + ")";
                     break;
                 default:
@@ -64,11 +64,11 @@ namespace Norrorel.Framework.FendaLin
                         : "unknown";
 
                     _message = "FendaLin execution error (" + errorMsg + ")";
-                    _status = ScriptFendaLinStatus.Error;
+                    _status = ScriptFendaLinStatus.ExecutionError;
                     break;
             }
 
-            NorrorelTracker.TrackTrace(NorrorelTrackCategory.Certification, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Set)} = {_message}");
+            NorrorelTracker.TrackTrace(NorrorelTrackCategory.FendaLin, $"{nameof(NorrorelScriptFendaLinStatus)}.{nameof(Set)} = {_message}");
         }
 
         private static void ExecuteValidationScript(string script, Func<Action, NorrorelScriptRuntime> runtimeBuilder)
@@ -84,7 +84,7 @@ namespace Norrorel.Framework.FendaLin
             {
                 // A missing or false RunsInCloud setting selects the WPF executor; only a true
                 // value selects the ASP executor. A value that is not a boolean throws and lands
-                // in the catch as Error.
+                // in the catch as ExecutionError.
                 var fendaLinExecutor = !Convert.ToBoolean(ConfigurationAppSettings.Get("RunsInCloud"))
                     ? (INorrorelFendaLinExecutor) new NorrorelScriptFendaLinWpfExecutor(true)
                     : new NorrorelScriptFendaLinAspExecutor();
@@ -93,7 +93,7 @@ namespace Norrorel.Framework.FendaLin
 
                 executor.Initialize();
                 // The script proves it ran by calling back into the runtime; without that callback
-                // the run counts as Error even when no script error occurred.
+                // the run counts as ExecutionError even when no script error occurred.
                 executor.Runtime = runtimeBuilder.Invoke(() => validationResult = true);
                 executor.Execute("ValidationScript", script);
 
@@ -105,8 +105,8 @@ namespace Norrorel.Framework.FendaLin
                 }
 
                 status = validationResult
-                    ? ScriptFendaLinStatus.Success
-                    : ScriptFendaLinStatus.Error;
+                    ? ScriptFendaLinStatus.Ok
+                    : ScriptFendaLinStatus.ExecutionError;
             }
             catch (Exception ex)
             {
@@ -115,8 +115,8 @@ namespace Norrorel.Framework.FendaLin
                 // Classification is by text only: any message containing "certificate", in any
                 // case, counts as a licence problem.
                 status = ex.Message.ToLower().Contains("certificate")
-                    ? ScriptFendaLinStatus.CertificateError
-                    : ScriptFendaLinStatus.Error;
+                    ? ScriptFendaLinStatus.LicenseError
+                    : ScriptFendaLinStatus.ExecutionError;
 
                 // With no inner exception this leaves a trailing space, e.g. "boom ".
                 errorMessage = ex.Message + " " + ex.InnerException?.Message;

@@ -383,6 +383,7 @@ internal class _ImportDefs {
                 // Add it to the aliases collection (if not already there)
                 if (!(aliases_.Contains(import))) {
                     aliases_.Add(import);
+                    revaliases_ = null;
                 }
             } else {
                 // Add it to the import collection (if not already there)
@@ -399,8 +400,7 @@ internal class _ImportDefs {
 
     public void Add(_ImportDefs importdefs) {
         AddMultiple(importdefs.AsString());
-        // Reverse aliases are rebuilt on the next UseAlias call. Add(string) does not reset them,
-        // so aliases added that way are missed once the table exists.
+        // Reverse aliases are rebuilt on the next UseAlias call.
         revaliases_ = null;
     }
 
@@ -432,7 +432,7 @@ internal class _ImportDefs {
             if (!String.IsNullOrEmpty(item)) {
 
                 if (item.Length < name.Length) {
-                    if (String.Compare(name.Substring(0, item.Length) + ".", item + ".", true) == 0) {
+                    if (String.Compare(name.Substring(0, item.Length + 1), item + ".", true) == 0) {
                         string tmp = name.Substring(item.Length + 1);
                         if (!String.IsNullOrEmpty(tmp)) {
                             // A shortened name is used only when the callback does not report it
@@ -565,10 +565,10 @@ internal class _LineMap {
 
         while (left <= right) {
             int diff = index - line_starts_[line_hint];
-            // A hit is an index at a line start or strictly before the next start. This reads
-            // line_hint + 1, so the last entry is reached only through the final branch, which
-            // returns it for any index past its start.
-            if (diff == 0 || (diff > 0 && index < line_starts_[line_hint + 1])) {
+            // A hit is an index at a line start or strictly before the next start. The last
+            // candidate has no next start to read, so it is reached through the final branch,
+            // which returns it for any index past its start.
+            if (diff == 0 || (diff > 0 && line_hint < right && index < line_starts_[line_hint + 1])) {
                 line_hint_ = line_hint;
                 return line_hint;
             } else if (diff < 0) {
