@@ -38,7 +38,7 @@ namespace Norrorel.Framework.DomainMetaModel
         }
 
 
-        public static MetaModelClassInfo GetClassInfo( System.Type t )
+        public static MetaModelClassInfo GetClassInfo( this System.Type t )
         {
             // List objects are looked up through their mapped domain type; every other type is
             // looked up by its plain class name.

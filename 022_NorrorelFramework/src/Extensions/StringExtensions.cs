@@ -704,7 +704,7 @@ namespace Norrorel.Framework.Extensions
             return structuredXml?.Replace(zws, string.Empty);
         }
 
-        public static string SurroundWithExtractedStyleSpan(string styleString, string textToWrap)
+        public static string SurroundWithExtractedStyleSpan(this string styleString, string textToWrap)
         {
             // With either argument blank, the text is returned without a span.
             if (string.IsNullOrWhiteSpace(styleString) || string.IsNullOrWhiteSpace(textToWrap))

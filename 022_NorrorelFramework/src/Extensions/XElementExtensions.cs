@@ -37,7 +37,7 @@ namespace Norrorel.Framework.Extensions
         /// Mutates the element in place: attributes, leaf text, then all descendants. Text of an
         /// element that has child elements is left as is.
         /// </summary>
-        public static void CleanXElement(XElement element)
+        public static void CleanXElement(this XElement element)
         {
             foreach (var attr in element.Attributes().ToList())
             {

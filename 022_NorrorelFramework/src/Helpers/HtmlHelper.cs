@@ -4,7 +4,7 @@ using HtmlAgilityPack;
 
 namespace Norrorel.Framework.Helpers
 {
-    public class HtmlHelper
+    public static class HtmlHelper
     {
         /// <summary>
         /// This field is static, so Initialize affects every caller in the process. It is null
@@ -20,7 +20,7 @@ namespace Norrorel.Framework.Helpers
             _innerHelper = innerhelper;
         }
 
-        public static string GetTextFromHtml(string html)
+        public static string GetTextFromHtml(this string html)
         {
             if (string.IsNullOrWhiteSpace(html))
             {

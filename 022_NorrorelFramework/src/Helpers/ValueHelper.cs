@@ -10,7 +10,7 @@ namespace Norrorel.Framework.Helpers
         /// Checks run in this order, so a value that implements several interfaces is handled by
         /// the first one that matches.
         /// </summary>
-        public static string GetVisualValue(object value, int languageId, string textFormatString = null)
+        public static string GetVisualValue(this object value, int languageId, string textFormatString = null)
         {
             if (value is IMultiLanguageTextRead item)
             {

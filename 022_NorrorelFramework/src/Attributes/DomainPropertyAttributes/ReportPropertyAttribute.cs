@@ -12,7 +12,12 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
             None = 0,
             InFieldList = 1,
             InSmartTag = 2,
-            AllAreas = InFieldList | InSmartTag
+            AllAreas = InFieldList | InSmartTag,
+            IsRow = InFieldList,
+            IsColumn = InSmartTag,
+            IsRowOrColumn = AllAreas,
+            NORMAL = InFieldList,
+            UNITS = InSmartTag
         }
 
         public string ReportPropertyName { get; set; }
