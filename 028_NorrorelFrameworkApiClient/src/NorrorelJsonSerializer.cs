@@ -56,5 +56,7 @@ namespace Norrorel.Framework.ApiClient
         public string Namespace { get; set; }
 
         public RestSharp.ContentType ContentType { get; set; }
+
+        public RestSharp.DataFormat DataFormat => RestSharp.DataFormat.Json;
     }
 }

@@ -15,7 +15,6 @@ using Norrorel.Framework.Security;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.SharedFunctions;
 using Norrorel.Framework.Tracking;
-using Norrorel.Framework.ValidationObjects;
 using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.Helpers;

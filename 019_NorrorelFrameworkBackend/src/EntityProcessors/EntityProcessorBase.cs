@@ -7,7 +7,6 @@ using Norrorel.Framework.Backend.Interfaces;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Objects.Events;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;

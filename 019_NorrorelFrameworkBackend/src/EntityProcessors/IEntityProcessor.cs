@@ -1,4 +1,3 @@
-using Norrorel.Framework.ApiObjects;
 using Norrorel.Framework.Backend.Interfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;

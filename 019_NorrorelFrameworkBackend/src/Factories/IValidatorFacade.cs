@@ -2,7 +2,6 @@ using Norrorel.Framework.Backend.Interfaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Norrorel.Framework.ValidationObjects;
 
 namespace Norrorel.Framework.Backend.Factories
 {
@@ -11,7 +10,7 @@ namespace Norrorel.Framework.Backend.Factories
         /// <summary>
         /// isBatch tells validators whether the entity is part of a batch operation.
         /// </summary>
-        Task Validate<T>(IBackendServices backendServices, T entity, bool isBatch) where T : class, IDomainObject, new();
+        Task Validate<T>(IBackendServices backendServices, T entity, bool isBatch = false) where T : class, IDomainObject, new();
         Task Validate<T>(IBackendServices backendServices, IList<T> entities, bool isBatch) where T : class, IDomainObject, new(); // coreValidator...
     }
 

@@ -62,7 +62,7 @@ namespace Norrorel.Framework.Backend.Factories
             }
         }
 
-        public async Task Validate<T>(IBackendServices backendServices, T entity, bool isBatch) where T : class, IDomainObject, new() => await Validate<T>(backendServices, new List<T>() { entity }, isBatch);
+        public async Task Validate<T>(IBackendServices backendServices, T entity, bool isBatch = false) where T : class, IDomainObject, new() => await Validate<T>(backendServices, new List<T>() { entity }, isBatch);
 
         public async Task Validate<T>(IBackendServices backendServices, IList<T> entities, bool isBatch) where T : class, IDomainObject, new()
         {

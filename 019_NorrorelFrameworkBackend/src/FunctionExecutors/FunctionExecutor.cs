@@ -26,7 +26,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
 	/// </summary>
 	public abstract class FunctionExecutor<T> : IFunctionExecutor<T>, ICanExecuteApiFunction
     {
-        protected Common.ProgressNotifier _notifier;
+        protected Backend.Common.ProgressNotifier _notifier;
 
         private NorrorelApiFunction _executesApiFunction = null;
 
@@ -54,7 +54,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
         public void Init(IBackendServices backendServices)
         {
             BackendServices = backendServices;
-            _notifier = new Common.ProgressNotifier(backendServices);
+            _notifier = new Backend.Common.ProgressNotifier(backendServices);
         }
 
         protected Task<FunctionResponse> ExecuteFunction<TDomain>(NorrorelApiFunction apiFunction, TDomain entity, FunctionArgument functionArgument = null) => BackendServices.ExecuteFunction(apiFunction, (IDomainObject)(object)entity, functionArgument);
@@ -63,7 +63,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
         /// The progress handler passed through the interface is not forwarded; progress only goes
         /// through _notifier.
         /// </summary>
-        Task<FunctionResponse> ICanExecuteApiFunction.ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument, Notifications.Interfaces.IProgressNotificationHandler progressHandler) => ExecuteFunction(apiFunction, domainObject, functionArgument);
+        Task<FunctionResponse> ICanExecuteApiFunction.ExecuteFunction(NorrorelApiFunction apiFunction, IDomainObject domainObject, FunctionArgument functionArgument, Framework.Notifications.Interfaces.IProgressNotificationHandler progressHandler) => ExecuteFunction(apiFunction, domainObject, functionArgument);
 
 
         protected Task<FunctionResponse> ExecuteSharedFunction(NorrorelSharedFunction sharedFunction, object entity, FunctionArgument functionArgument = null) => BackendServices.ExecuteSharedFunction(sharedFunction, entity, functionArgument);
@@ -79,18 +79,18 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
                 throw new NorrorelException(NorrorelExceptionCode.ApiFunction, message ?? "");
         }
 
-        protected async Task RequireEntityPermission<TDomain>(int entityId, EntityPermission requiredPermission = EntityPermission.Modify) 			where TDomain: IDomainObject
+        protected async Task RequireEntityPermission<TDomain>(int entityId, EntityPermission requiredPermission = EntityPermission.Update) 			where TDomain: IDomainObject
         {
             await BackendServices.SecurityManager.RequireEntityPermission(typeof(TDomain), entityId, requiredPermission);
         }
 
-        protected async Task RequireEntityPermission(Type entitytype, int entityId, EntityPermission requiredPermission = EntityPermission.Modify)
+        protected async Task RequireEntityPermission(Type entitytype, int entityId, EntityPermission requiredPermission = EntityPermission.Update)
 		{
             await BackendServices.SecurityManager.RequireEntityPermission(entitytype, entityId, requiredPermission);
         }
 
         
-        protected async Task RequireEntityPermission(IDomainObject entity, EntityPermission requiredPermission = EntityPermission.Modify, bool checkFeature = true)
+        protected async Task RequireEntityPermission(IDomainObject entity, EntityPermission requiredPermission = EntityPermission.Update, bool checkFeature = true)
         {
 			// The final true is passed positionally, so its meaning depends on the SecurityManager
 			// signature.
@@ -141,8 +141,8 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
             var entityType = Entity.GetType();
             var fieldInfo = NorrorelMetaModel.GetClassInfo(entityType)?.GetFieldInfo(foreignKeyIdPropertyName);
             Ensure.NotNull(fieldInfo, $"Couldn't find property '{entityType.Name}.{foreignKeyIdPropertyName}'");
-            var isFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKey;
-            var isVariableFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.VariableTypeForeignKey;
+            var isFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyId;
+            var isVariableFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyIdVariableType;
             RequireCondition(isFk || isVariableFk, $"Tried to set foreignkey for '{entityType}.{foreignKeyIdPropertyName}' but couldn't find ForeignKeyInfo in de MetaModel  !");
             // Fields marked read-only for existing entities may only be set while the entity is
             // new.
@@ -166,7 +166,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
                 // Only always-available fields are loaded, which is enough for the permission
                 // check and keeps the read small.
                 fkEntity = await repo.GetById(foreignKeyId.Value, EntityFieldMode.OnlyAlwaysAvailableFieldsWithoutDescriptions);
-                await RequireEntityPermission(fkEntity, EntityPermission.Modify, checkFeature: true);
+                await RequireEntityPermission(fkEntity, EntityPermission.Update, checkFeature: true);
             }
 
             // The value is written only after the permission check has passed, so a failed check
@@ -192,8 +192,8 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
 
             var fieldInfo = NorrorelMetaModel.GetClassInfo(blobtype)?.GetFieldInfo(foreignKeyIdPropertyName);
             Ensure.NotNull(fieldInfo, $"Couldn't find property '{blobtype.Name}.{foreignKeyIdPropertyName}'");
-            var isFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKey;
-            var isVariableFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.VariableTypeForeignKey;
+            var isFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyId;
+            var isVariableFk = fieldInfo.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyIdVariableType;
             RequireCondition(isFk || isVariableFk, $"Tried to set foreignkey for '{blobtype}.{foreignKeyIdPropertyName}' but couldn't find ForeignKeyInfo in de MetaModel  !");
 
             IDomainObject fkEntity = null;
@@ -209,7 +209,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors
 
                 var repo = BackendServices.RepoFactory.GetRepository(foreignkeyDomainType);
                 fkEntity = await repo.GetById(foreignKeyId.Value, EntityFieldMode.OnlyAlwaysAvailableFieldsWithoutDescriptions);
-                await RequireEntityPermission(fkEntity, EntityPermission.Modify, checkFeature: true);
+                await RequireEntityPermission(fkEntity, EntityPermission.Update, checkFeature: true);
             }
 
             blobvalue.SetPropertyValue(foreignKeyIdPropertyName, foreignKeyId);

@@ -88,11 +88,11 @@ public class CopyService
 
         // Single throws if a saved record has no list object or matches more than one, so every
         // inserted or updated entity must be loadable through its repository.
-        insertedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Inserted, allListEntities.Single(x => x.GetTypedId().Equals(entity.GetTypedId())), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
-        updatedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Updated, allListEntities.Single(x => x.GetTypedId().Equals(entity.GetTypedId())), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
+        insertedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Add, allListEntities.Single(x => x.GetTypedId().Equals(entity.GetTypedId())), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
+        updatedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Update, allListEntities.Single(x => x.GetTypedId().Equals(entity.GetTypedId())), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
         // Deleted rows can no longer be loaded, so their list objects are built from the entities
         // the commit returned.
-        deletedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Deleted, entity.ConvertToListObject(), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
+        deletedList.ForEach(entity => entityNotifications.Add(new EntityNotification(EntityAction.Remove, entity.ConvertToListObject(), _services.ServerContext.Session.Username, _services.ServerContext.Session.SessionToken, _services.ServerContext.Session.Tenant)));
 
         _services.NotificationApiProxy.SendEntityNotificationBatch(_services.ServerContext, entityNotifications);
 
@@ -212,7 +212,7 @@ public class CopyService
                 copyTarget.SetPropertyValue("CreatedOn", copyToExistingEntityFromDb.CreatedOn);
             }
 
-            if (createWorkingCopy) _services.WorkingCopyManager.Create(copyTarget);
+            if (createWorkingCopy) _services.WorkingCopyManager.Create(copyTarget, true);
         }
 
         return copyTarget;

@@ -55,13 +55,13 @@ public class RefMapService
       // Without a source type, the fields of every class in the meta model are scanned.
       var fks = (sourceEntityTypeName == null ? NorrorelMetaModel.GetAllClassInfos().SelectMany(x => x.GetAllFieldInfos()).ToList() : NorrorelMetaModel.GetClassInfo(NorrorelDomainType.GetByName(sourceEntityTypeName)).GetAllFieldInfos().ToList());
 
-      var foreignKeys = fks.Where(x => x.IsForeignKey && x.ForeignKeyType == NorrorelForeignKeyType.Single &&
+      var foreignKeys = fks.Where(x => x.IsForeignKey && x.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyId &&
                                          x is { IsDomainObjectField: true } && x.ForeignObjectType == targetEntityType.ListObjectType).ToList();
 
       
       // A variable-type field only counts when the target's list object type is among its possible
       // types; a null list matches nothing.
-      var variableForeignKeys = fks.Where(x => x.IsForeignKey && x.ForeignKeyType == NorrorelForeignKeyType.WithNamedVariableObjectType &&
+      var variableForeignKeys = fks.Where(x => x.IsForeignKey && x.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyIdVariableType &&
                                                x is { IsDomainObjectField: true } && x.ForeignObjectPossibleVariableTypes?.Contains(targetEntityType.ListObjectType) == true).ToList();
 
       var filteredItems = foreignKeys.Union(variableForeignKeys).ToList();
@@ -81,7 +81,7 @@ public class RefMapService
          // The field is matched against the target id as text; variable fields must also name the
          // target type, so the same id on another type is not a match.
          var filter = new ApiFilter { { info.FieldName, targetEntityId.ToString() } };
-         if (info.ForeignKeyType == NorrorelForeignKeyType.WithNamedVariableObjectType)
+         if (info.ForeignKeyType == NorrorelForeignKeyType.ForeignKeyIdVariableType)
          {
             filter.Add(info.ForeignTypeNamePropertyName, targetEntityType.Name);
          }
@@ -123,7 +123,7 @@ public class RefMapService
             SourceId = targetEntityId,
             IsDatabaseForeignKey = true,
             IsBlockedBySecurity = false,
-            DeleteAction = (byte)NorrorelForeignKeyDeleteAction.BlockedByForeignKey
+            DeleteAction = (byte)NorrorelForeignKeyDeleteAction.Blocking
          });
       return referentialMappings;
    }
@@ -158,7 +158,7 @@ public class RefMapService
          switch (refmap.DeleteAction)
          {
             case (byte)NorrorelForeignKeyDeleteAction.SetNullVariable:
-            case (byte)NorrorelForeignKeyDeleteAction.SetNull:
+            case (byte)NorrorelForeignKeyDeleteAction.Nullable:
                
                   // Records whose source type has the Hidden category skip the update check and
                   // stay unblocked; this throws KeyNotFoundException if the source type is marked
@@ -166,7 +166,7 @@ public class RefMapService
                   if (domainTypes[refmap.SourceDomainType].Category != NorrorelDomainCategory.Hidden)         //we want to suppress security check for extension tables
                      refmap.IsBlockedBySecurity = !allowUpdatePermissionDict.GetValueForKey(refmap.SourceId);
                break;
-            case (byte)NorrorelForeignKeyDeleteAction.ForeignKeyEntityCascade:
+            case (byte)NorrorelForeignKeyDeleteAction.CascadeDeleteFullEntity:
                refmap.IsBlockedBySecurity = !allowDeletePermissionDict.GetValueForKey(refmap.SourceId);
                break;
             case (byte)NorrorelForeignKeyDeleteAction.Ignorevariable:

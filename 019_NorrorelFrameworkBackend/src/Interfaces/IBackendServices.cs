@@ -15,7 +15,7 @@ namespace Norrorel.Framework.Backend.Interfaces
 	/// Combines the service bag with the three execution capabilities, so one object can run
 	/// direct, shared and queued functions.
 	/// </summary>
-	public interface IBackendServices : ICanExecuteApiFunction, ICanExecuteSharedFunction, ICanExecuteQueuedFunction
+	public interface IBackendServices : ICanExecuteTypedApiFunction, ICanExecuteSharedFunction, ICanExecuteQueuedFunction
 	{
 
 		INorrorelServerContext ServerContext { get; }

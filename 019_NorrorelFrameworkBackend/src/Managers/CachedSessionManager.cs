@@ -1,6 +1,7 @@
 using Norrorel.Framework.Backend.Interfaces;
 using Norrorel.Framework.Backend.ManagerInterfaces;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.Tracking;

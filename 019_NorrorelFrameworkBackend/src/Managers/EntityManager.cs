@@ -143,7 +143,7 @@ namespace Norrorel.Framework.Backend.Managers
         /// <returns>All entities.</returns>
         public async Task<List<IListObject>> GetListObjects()
         {
-            var result = await _entityRepository.GetListObjects(filter: ServerContext.ApiFilter, entityFieldMode: EntityFieldMode.OnlyAlwaysAvailableFields);
+            var result = await _entityRepository.GetListObjects(filter: ServerContext.ApiFilter, fetchmode: EntityFieldMode.OnlyAlwaysAvailableFields);
             // A null or empty result returns a new empty list and skips the after-list hook.
             if (result.IsNullOrEmpty())
             {

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Backend.EntityProcessors;
 using Norrorel.Framework.Backend.ManagerInterfaces;
 using Norrorel.Framework.Backend.Repositories;
-using Norrorel.Framework.Backend.Repositories.Primitives;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Tracking;

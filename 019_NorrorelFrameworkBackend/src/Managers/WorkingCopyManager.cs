@@ -10,6 +10,7 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.System;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Cloning;
 
 namespace Norrorel.Framework.Backend.Managers;
 

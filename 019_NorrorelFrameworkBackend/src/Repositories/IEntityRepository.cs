@@ -10,7 +10,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys; 
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Logging;
 
 namespace Norrorel.Framework.Backend.Repositories;
 

@@ -243,12 +243,12 @@ public class InvalidRepository : IEntityRepository
         throw Ex;
     }
 
-    public Task<IEnumerable<(NorrorelDomainKey domainKey, DateTime modifiedOn)>> GetDomainKeysAndModifiedOn(List<string> codes, bool useCollate = false)
+    public Task<IEnumerable<(NorrorelDomainKey DomainKey, DateTime ModifiedOn)>> GetDomainKeysAndModifiedOn(List<string> codes, bool useCollate = false)
     {
         throw Ex;
     }
 
-    public Task<IEnumerable<(NorrorelDomainKey domainKey, int id)>> GetAllDomainKeysAndIds()
+    public Task<IEnumerable<(NorrorelDomainKey DomainKey, int domainObjectId)>> GetAllDomainKeysAndIds()
     {
         throw Ex;
     }

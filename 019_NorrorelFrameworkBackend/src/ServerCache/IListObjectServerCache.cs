@@ -5,8 +5,8 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Logging;
 
 namespace Norrorel.Framework.Backend.ServerCache;
 

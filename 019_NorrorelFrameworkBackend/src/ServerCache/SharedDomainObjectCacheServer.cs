@@ -45,7 +45,7 @@ public class SharedDomainObjectCacheServer : ISharedDomainObjectCache
     /// A null id list is passed through to request all cached objects of type T.
     /// </summary>
     public async Task<List<T>> Cache<T>(bool shouldFetchLatestVersion) where T : class, IDomainObject, new()
-        => (await _serverCache.Cache<T>(null, shouldFetchLatestVersion)).ToList();
+        => (await _serverCache.Cache<T>((IEnumerable<int>)null, shouldFetchLatestVersion)).ToList();
 
     /// <summary>
     /// Always false, so callers never treat the server as holding a complete list of a type.

@@ -1,10 +1,8 @@
-using Norrorel.Framework.ApiClient.Constants;
 using Norrorel.Framework.ApiClient.Proxies;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.ApiClient.ProxyInterfaces;

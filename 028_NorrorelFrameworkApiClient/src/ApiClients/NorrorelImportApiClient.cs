@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.ApiClient.ProxyInterfaces;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Norrorel.Framework.ApiClient.Cache;
-using Norrorel.Framework.ApiClient.Constants;
 using Norrorel.Framework.ApiClient.Proxies;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.NorrorelEnums;
@@ -10,14 +9,12 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.JsonDiffPatch;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.LogMessage;
 using Norrorel.Framework.Delete;
 using Norrorel.Framework.Notifications;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.ApiClient.ProxyInterfaces;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Serialization;
 
 namespace Norrorel.Framework.ApiClient.ApiClients;

@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Norrorel.Framework.WorkingCopies;
+using Norrorel.Framework.Cloning;
 
 namespace Norrorel.Framework.ApiClient.ApiClients
 {
@@ -252,7 +253,7 @@ namespace Norrorel.Framework.ApiClient.ApiClients
             _apiClientSharedState.PendingChangesCheckpoints[domainObject.WorkingCopyId] = (IDomainObject)domainObject.CloneWithoutRelatedData<T>();
         }
 
-        public virtual NorrorelJsonDiffPatch.NorrorelJsonDiffPatch GetChangesFromLastCheckpoint<T>(T domainObject) 
+        public virtual JsonDiffPatch.NorrorelJsonDiffPatch GetChangesFromLastCheckpoint<T>(T domainObject) 
             where T : class, IDomainObject
         {
             Ensure.NotNull(domainObject, "The entity cannot be null");
@@ -262,7 +263,7 @@ namespace Norrorel.Framework.ApiClient.ApiClients
                 if (domainObject.WorkingCopyId == 0)
                 {
                     // this object does not have a workingcopy yet, or was not opened through NorrorelClient and properly registered, so return no changes
-                    return new NorrorelJsonDiffPatch.NorrorelJsonDiffPatch();
+                    return new JsonDiffPatch.NorrorelJsonDiffPatch();
                 }
 
                 // A checkpoint set by ResetPendingChangesCheckpoint takes precedence over the
@@ -367,7 +368,7 @@ namespace Norrorel.Framework.ApiClient.ApiClients
 
                         var responsePayload = rawResponse.FromJson<NorrorelApiPayload>();
 
-                        var responsePatch = responsePayload.JsonPatch.FromJson<NorrorelJsonDiffPatch.NorrorelJsonDiffPatch>();
+                        var responsePatch = responsePayload.JsonPatch.FromJson<JsonDiffPatch.NorrorelJsonDiffPatch>();
                         var response = responsePayload.FunctionResponse;
 
                         diffpatcher.ApplyPatch(latestWorkingCopy, responsePatch);

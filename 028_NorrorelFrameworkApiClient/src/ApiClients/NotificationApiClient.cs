@@ -12,7 +12,6 @@ using Norrorel.Framework.Notifications;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.Tracking.Monitor;
-using Bestmix.Shared.Environment;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Collections.Generic;

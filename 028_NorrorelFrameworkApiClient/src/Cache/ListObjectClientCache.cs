@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainClassAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Extensions;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
@@ -544,7 +543,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 
 							switch (notification.Action)
 							{
-								case EntityAction.Added:
+								case EntityAction.Add:
 									// Hierarchical types are always refetched completely, because
 									// a single change can affect other nodes.
 									if (listObjectType.Is<IHierarchical>())
@@ -570,7 +569,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 
 										// A NoAccess entity is added as a stripped object only
 										// when its type allows that; otherwise it is skipped.
-										if (entity.Permission == EntityPermission.NoAccess)
+										if (entity.Permission == EntityPermission.None)
 										{
 											if (entity is IPermissionNoneAllowed)
 											{
@@ -592,7 +591,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 										}
 									}
 									break;
-								case EntityAction.Removed:
+								case EntityAction.Remove:
 									if (listObjectType.Is<IHierarchical>())
 									{
 										await this.ReplaceList(listObjectType);
@@ -618,7 +617,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 										}
 									}
 									break;
-								case EntityAction.Updated:
+								case EntityAction.Update:
 									if (listObjectType.Is<IApplicationSetting>())
 									{
 										await this.UpdateAplicationSettings(listObjectType);
@@ -662,7 +661,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 										}
 									}
 									break;
-								case EntityAction.Moved:
+								case EntityAction.MovedToFolder:
 									if (oldListObject == null)
 										return;
 
@@ -679,7 +678,7 @@ namespace Norrorel.Framework.ApiClient.Cache
 									oldListObject.ModifiedBy = entity!.ModifiedBy;
 									oldListObject.ModifiedOn = entity!.ModifiedOn;
 									oldListObject.Permission = entity.Permission;
-									if (oldListObject.Permission == EntityPermission.NoAccess)
+									if (oldListObject.Permission == EntityPermission.None)
 									{
 										if (oldListObject is IPermissionNoneAllowed)
 										{

@@ -88,7 +88,7 @@ internal abstract class NorrorelApiProxyBase
             resourceQueryParametersRemoved = resourceSingleParams.Aggregate((x, y) => x + "/" + y);
         }
 
-        using (var trackRequest = NorrorelTracker.StartDependency(NorrorelTrackDependencyType.Api, $"{request.Method} {resourceQueryParametersRemoved}"))
+        using (var trackRequest = NorrorelTracker.StartDependency(NorrorelTrackDependencyType.API, $"{request.Method} {resourceQueryParametersRemoved}"))
         {
             // Headers, query and body must all be set before ExecuteAsync; the tracking scope
             // wraps them so their time counts toward the dependency.

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
-using Bestmix.Shared.Environment;
 using RestSharp;
 using System.Net.Http.Headers;
 

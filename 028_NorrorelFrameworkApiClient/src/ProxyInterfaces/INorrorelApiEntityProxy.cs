@@ -13,9 +13,9 @@ public interface INorrorelApiEntityProxy
     /// Raised with the expected and received version strings when a response's version does not
     /// match.
     /// </summary>
-    event Action<(string expected, string given)>? ResponseWithMismatchingVersionReceived;
+    event Action<(string AppVersion, string SrvVersion)>? ResponseWithMismatchingVersionReceived;
 
-    (string expected, string given)? MismatchingVersions { get; }
+    (string AppVersion, string SrvVersion)? MismatchingVersions { get; }
 
     Task<string> GetListObjects(NorrorelDomainType domainType, IApiFilter filter);
 

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.ListObjects.Core;
 using Norrorel.Framework.Backend.EntityValidators;
 using Norrorel.Framework.Backend.Interfaces;
 using Norrorel.Framework.Backend.Repositories;
@@ -27,7 +26,7 @@ public class BatchSave : FunctionExecutor<IDomainObject>
 		bool saveAuditFieldsAsIs = batchSaveArgs.SaveAuditFieldsAsIs;
 
 		// Determine entity field save mode
-		EntityFieldSaveMode entityFieldSaveMode = fieldsToSave.Any() ? EntityFieldSaveMode.Defined : EntityFieldSaveMode.Default;
+		EntityFieldSaveMode entityFieldSaveMode = fieldsToSave.Any() ? EntityFieldSaveMode.SpecifiedFields : EntityFieldSaveMode.Default;
 
 
 		// Notify of batch save start (e.g. Starting SaveList.BatchSave<Organization>)

@@ -22,7 +22,7 @@ public class CreateCopy : FunctionExecutor<IDomainObject>
 		int sourceEntityId = args.Int.Value;
 		NorrorelDomainType sourceEntityType = NorrorelDomainType.GetByName(args.String);
 
-		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(sourceEntityType, EntityPermission.Save);
+		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(sourceEntityType, EntityPermission.Update);
 
 		CopyService copyHelper = new CopyService(BackendServices);
 		IDomainObject copy = await copyHelper.CreateCopy(sourceEntityId, sourceEntityType.DomainObjectType, needsVisualization: true);

@@ -18,7 +18,7 @@ public class CreateCopyForSaveAs : FunctionExecutor<IDomainObject>
 {
 	public override async Task<FunctionResponse> Execute(FunctionArgument args)
 	{
-		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(Entity.GetMappedDomainType(), EntityPermission.Save);
+		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(Entity.GetMappedDomainType(), EntityPermission.Update);
 
 		IDomainObject entity = (IDomainObject)args.Json.FromJson(Entity.GetType());
 

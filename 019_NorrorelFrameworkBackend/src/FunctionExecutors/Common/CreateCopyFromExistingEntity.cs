@@ -26,7 +26,7 @@ public class CreateCopyFromExistingEntity : FunctionExecutor<IDomainObject>
 		bool isSelectiveCopy = customArgs.IsSelectiveCopy;
 		bool exactCopy = customArgs.ExactCopy;
 
-		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(domainType, EntityPermission.Save);
+		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(domainType, EntityPermission.Update);
 
 		CopyService copyHelper = new CopyService(BackendServices);
 		IDomainObject copy = await copyHelper.CreateCopy(
@@ -34,7 +34,7 @@ public class CreateCopyFromExistingEntity : FunctionExecutor<IDomainObject>
 			domainType.DomainObjectType,
 			exactCopy: exactCopy,
 			needsVisualization: true,
-			targetEntityId: targetEntityId,
+			copyToId: targetEntityId,
 			createWorkingCopy: true,
 			isSelectiveCopy: isSelectiveCopy);
 

@@ -27,14 +27,14 @@ public class CreateCopyFromWorkingCopy : FunctionExecutor<IDomainObject>
 		bool needsVisualization = false;
 		bool createWorkingCopy = customArg.CreateWorkingCopy;
 
-		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(domainType, EntityPermission.Save);
+		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(domainType, EntityPermission.Update);
 
 		CopyService copyHelper = new CopyService(BackendServices);
 		IDomainObject copy = await copyHelper.CreateCopy(
 			Entity,
 			exactCopy: exactCopy,
 			needsVisualization: needsVisualization,
-			targetEntityId: targetEntityId,
+			copyToId: targetEntityId,
 			createWorkingCopy: createWorkingCopy,
 			isSelectiveCopy: isSelectiveCopy);
 

@@ -27,7 +27,7 @@ public class CreateMultipleCopies : FunctionExecutor<IDomainObject>
 
 		NorrorelDomainType sourceEntityType = NorrorelDomainType.GetByName(args.String);
 
-		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(sourceEntityType, EntityPermission.Save);
+		BackendServices.ServerContext.Permissions.HasAccessCrudOrAccessFeature(sourceEntityType, EntityPermission.Update);
 
 		List<IDomainObject> sourceEntities = await BackendServices.RepoFactory.GetRepository(sourceEntityType).GetByIds(args.IntListNonNullable, EntityFieldMode.AllFields);
 

@@ -23,7 +23,7 @@ using Norrorel.Framework.Notifications;
 
 namespace Norrorel.Framework.Backend.FunctionExecutors.Common;
 
-[ExecutesFunction(NorrorelApiFunction.Delete)]
+[ExecutesFunction(nameof(NorrorelApiFunction.Delete))]
 public class DeleteExecutor : FunctionExecutor<IDomainObject>
 {
     private DeleteProgressInfo _deleteProgressInfo = null;

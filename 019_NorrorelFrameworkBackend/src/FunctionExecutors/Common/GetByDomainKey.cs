@@ -6,7 +6,7 @@ using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using System.Threading.Tasks;
-using static Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Norrorel.Framework.Backend.FunctionExecutors.Common
 {
@@ -30,9 +30,9 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.Common
             // ApiFunction error.
             if (domainKey == null) throw new NorrorelException(NorrorelExceptionCode.ApiFunction, "Missing domainKey argument for the function executor!");
             var fields = args.StringList;
-            // Any non-empty field list switches to IncludeSelected; a null or empty list loads
+            // Any non-empty field list switches to SpecifiedFields; a null or empty list loads
             // every field.
-            EntityFieldMode mode = fields.IsNotNullOrEmpty() ? EntityFieldMode.IncludeSelected : EntityFieldMode.All;
+            EntityFieldMode mode = fields.IsNotNullOrEmpty() ? EntityFieldMode.SpecifiedFields : EntityFieldMode.AllFields;
             var repository = GetRepository(DomainType);
             var result = await repository.GetByDomainKey(domainKey, mode, fields?.ToArray());
             // A record that is not found gives an empty Ok response, not an error.

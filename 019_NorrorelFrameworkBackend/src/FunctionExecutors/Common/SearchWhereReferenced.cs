@@ -3,7 +3,7 @@ using Norrorel.Framework.Backend.Helpers;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using System.Threading.Tasks;
-using static Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Norrorel.Framework.Backend.FunctionExecutors.Common
 {

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelExceptions.Common;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Backend.Functions.Users;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;

@@ -30,7 +30,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
 
             var helper = new SecurityRoleHelper(ListObjectServerCache);
 
-            await helper.AddMissingSecurityPropertyPermissions(Entity, NorrorelSecurityRolePermissionOption.NoRights, toSaveDomainOnly: true, index);
+            await helper.AddMissingSecurityPropertyPermissions(Entity, NorrorelSecurityRolePermissionOption.NoRights, applyDependsOnForeignObjectPermissionsDefault: true, index);
 
             return FunctionResponse.Ok();                     
         }

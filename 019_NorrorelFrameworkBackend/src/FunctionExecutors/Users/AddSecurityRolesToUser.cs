@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelExceptions.Common;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Backend.Functions.Users;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;
@@ -30,7 +28,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.Users
 			var newRoles = (await roleRepo.GetByIds(roleIds, EntityFieldMode.AllFields)).ToDictionary(x => x.Id, x => x);
 			
 			// Permision check for all added roles to make sure a user can't assign roles with more permissions than the user has.
-			RequireCondition(newRoles.Values.All(x => Permissions.HasDataPermission(x, EntityPermission.Modify)), "No permission to assign one or more of the given roles");
+			RequireCondition(newRoles.Values.All(x => Permissions.HasDataPermission(x, EntityPermission.Update)), "No permission to assign one or more of the given roles");
 
 			// The set also absorbs duplicate ids within roleIds, so each role is added at most
 			// once.

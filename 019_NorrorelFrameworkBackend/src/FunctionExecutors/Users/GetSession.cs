@@ -1,7 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelExceptions.Common;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Backend.Functions.Users;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Extensions;

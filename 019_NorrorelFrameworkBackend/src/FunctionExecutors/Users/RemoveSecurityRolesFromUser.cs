@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelExceptions.Common;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Core;

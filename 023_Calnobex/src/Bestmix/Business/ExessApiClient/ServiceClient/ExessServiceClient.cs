@@ -181,7 +181,7 @@ public class ExessServiceClient : IExessServiceClient, IDisposable
     /// CallerMemberName fills in the public method's name, so the dependency is recorded as e.g.
     /// "ExessServiceClient.GetLanguages" with no name passed at the call site.
     /// </summary>
-    private NorrorelTrackDependency StartDependency([System.Runtime.CompilerServices.CallerMemberName] string? memberName = null) => NorrorelTracker.StartDependency(NorrorelTrackDependencyType.WebRequest, $"ExessServiceClient.{memberName}");
+    private NorrorelTrackDependency StartDependency([System.Runtime.CompilerServices.CallerMemberName] string? memberName = null) => NorrorelTracker.StartDependency(NorrorelTrackDependencyType.Exess, $"ExessServiceClient.{memberName}");
     
     private void CloseClient(ICommunicationObject client)
     {

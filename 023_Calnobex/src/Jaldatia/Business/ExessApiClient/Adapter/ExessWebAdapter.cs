@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.ExessApiClient.Adapter.Dto;
-using Jaldatia.Business.ExessApiClient.Adapter.Helpers;
-using Jaldatia.Business.ExessApiClient.ServiceClient;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Business.ExessApiClient.Adapter.Dto;
+using Bestmix.Business.ExessApiClient.Adapter.Helpers;
+using Bestmix.Business.ExessApiClient.ServiceClient;
+using Bestmix.Domain.NorrorelEnums;
 using Calnobex.Exess.Services;
 using ValueType = Calnobex.Exess.Services.ValueType;
 
-namespace Jaldatia.Business.ExessApiClient.Adapter
+namespace Bestmix.Business.ExessApiClient.Adapter
 {
     /// <summary>
     /// Adapter over the chemical-regulatory service client. Each call sends one request and checks
@@ -300,7 +300,7 @@ namespace Jaldatia.Business.ExessApiClient.Adapter
             return resultData.Entities[0].Id;
         }
 
-        public CalculateGhsClassificationResult CalculateGhsClassification(int exessProductId, JaldatiaGhsVersion ghsVersion)
+        public CalculateGhsClassificationResult CalculateGhsClassification(int exessProductId, BestmixGhsVersion ghsVersion)
         {
             var param = new CalculateGhsClassificationParams
             {
@@ -541,7 +541,7 @@ namespace Jaldatia.Business.ExessApiClient.Adapter
         {
             var entityDataItems = new List<EntityDataItem>();
 
-            foreach (var libType in JaldatiaLibraryType.GetGhs())
+            foreach (var libType in BestmixLibraryType.GetGhs())
             {
                 var entity = new EntityDataItem
                 {
@@ -641,7 +641,7 @@ namespace Jaldatia.Business.ExessApiClient.Adapter
         /// Only the CLP and Canada GHS versions are supported. Matching is on the exact,
         /// case-sensitive name.
         /// </summary>
-        private GhsVersion MapGhsVersion(JaldatiaGhsVersion ghsVersion)
+        private GhsVersion MapGhsVersion(BestmixGhsVersion ghsVersion)
         {
             switch (ghsVersion.Name)
             {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Jaldatia.Business.ExessApiClient.ServiceClient
+namespace Bestmix.Business.ExessApiClient.ServiceClient
 {
     using Calnobex.Exess.Services;
 

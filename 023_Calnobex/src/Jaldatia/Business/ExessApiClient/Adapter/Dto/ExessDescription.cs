@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Dto
+namespace Bestmix.Business.ExessApiClient.Adapter.Dto
 {
     /// <summary>
     /// A product name in one language. An entry with an empty language identifier is not sent.

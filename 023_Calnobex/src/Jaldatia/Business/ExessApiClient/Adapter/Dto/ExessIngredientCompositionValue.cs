@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Dto
+namespace Bestmix.Business.ExessApiClient.Adapter.Dto
 {
     /// <summary>
     /// One ingredient code with its concentration.

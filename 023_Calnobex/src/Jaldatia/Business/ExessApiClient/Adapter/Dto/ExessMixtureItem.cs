@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Dto
+namespace Bestmix.Business.ExessApiClient.Adapter.Dto
 {
     /// <summary>
     /// A material code with its physical state, CAS number and concentration.

@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Dto
+namespace Bestmix.Business.ExessApiClient.Adapter.Dto
 {
     /// <summary>
     /// The EXESS physical state option set translated.

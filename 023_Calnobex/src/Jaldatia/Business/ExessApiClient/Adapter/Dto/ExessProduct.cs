@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Jaldatia.Business.ExessApiClient.Adapter.Dto;
+namespace Bestmix.Business.ExessApiClient.Adapter.Dto;
 
 /// <summary>
 /// Exess product data returned from the API.

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
 
-namespace Jaldatia.Business.ExessApiClient.Adapter.Helpers
+namespace Bestmix.Business.ExessApiClient.Adapter.Helpers
 {
     /// <summary>
     /// Maps internal GHS text types and numeric list ids to the service's string identifiers.
@@ -16,10 +16,10 @@ namespace Jaldatia.Business.ExessApiClient.Adapter.Helpers
         /// <summary>
         /// Dictionary.Add throws if GetGhs returns a type twice.
         /// </summary>
-        public static Dictionary<JaldatiaLibraryType, string> GetJaldatiaIdentifier()
+        public static Dictionary<BestmixLibraryType, string> GetJaldatiaIdentifier()
         {
-            var jaldatiaIdentifier = new Dictionary<JaldatiaLibraryType, string>();
-            var libTypes = JaldatiaLibraryType.GetGhs();
+            var jaldatiaIdentifier = new Dictionary<BestmixLibraryType, string>();
+            var libTypes = BestmixLibraryType.GetGhs();
 
             foreach (var libType in libTypes)
             {
@@ -33,7 +33,7 @@ namespace Jaldatia.Business.ExessApiClient.Adapter.Helpers
         /// Unknown types throw here, so adding a GHS library type needs a case both here and in the
         /// service.
         /// </summary>
-        public static string MapGhsTextTypeToExessIdentifier(JaldatiaLibraryType ghsLibraryType)
+        public static string MapGhsTextTypeToExessIdentifier(BestmixLibraryType ghsLibraryType)
         {
             switch (ghsLibraryType.Name)
             {

@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Helpers
+namespace Bestmix.Business.ExessApiClient.Adapter.Helpers
 {
     /// <summary>
     /// Identifier strings as the service expects them. They all start with an underscore and are

@@ -1,4 +1,4 @@
-namespace Jaldatia.Business.ExessApiClient.Adapter.Helpers
+namespace Bestmix.Business.ExessApiClient.Adapter.Helpers
 {
     /// <summary>
     /// The possible Product Form Ids
