@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Bestmix.ImportExport.Domain.DomainInterfaces;
 using Bestmix.ImportExport.Domain.Dtos;
 using Newtonsoft.Json;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.DomainObjects;
 

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Serialization;
 using Newtonsoft.Json;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos;
 

@@ -1,4 +1,3 @@
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos
 {

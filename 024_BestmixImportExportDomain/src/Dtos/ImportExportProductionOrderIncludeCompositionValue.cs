@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos;
 

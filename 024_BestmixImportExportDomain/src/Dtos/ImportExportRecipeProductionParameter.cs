@@ -1,6 +1,5 @@
 using Bestmix.ImportExport.Domain.DomainInterfaces;
 using Newtonsoft.Json;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos;
 

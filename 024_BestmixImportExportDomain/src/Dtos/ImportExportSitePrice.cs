@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos;
 

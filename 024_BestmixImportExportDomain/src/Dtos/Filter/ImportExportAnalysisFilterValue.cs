@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static Bestmix.ImportExport.Domain.Constants.Constants;
 
 namespace Bestmix.ImportExport.Domain.Dtos.Filter;
 

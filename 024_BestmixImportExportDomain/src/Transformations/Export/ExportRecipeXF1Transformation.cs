@@ -110,6 +110,6 @@ public class ExportRecipeXF1Transformation : IExportTransformation
     /// </summary>
     private static string MapDomainSubTypeName(string domainSubType)
     {
-        return domainSubType.Equals(BestmixRecipeSubType.PercentualRecipe) ? "1   " : " .01";
+        return domainSubType.Equals(BestmixRecipeSubType.PercentualRecipe.Name) ? "1   " : " .01";
     }
 }

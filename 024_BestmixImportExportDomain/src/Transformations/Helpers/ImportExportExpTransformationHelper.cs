@@ -9,7 +9,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
         /// The line at index holds a count of lines to skip; if it is missing or not numeric,
         /// nothing is skipped.
         /// </summary>
-        public static int SkipAndMoveIndex(string[] lines, int index)
+        public static int SkipAndMoveIndex(this string[] lines, int index)
         {
             index += lines.GetIntValueAtIndex(index, 0) ?? 0;
 
@@ -20,7 +20,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
         /// index. The index ends past the count line and the memo lines; the result is null when N
         /// is 0 or missing.
         /// </summary>
-        public static string GetMemoAddMoveIndex(string[] lines, ref int index)
+        public static string GetMemoAddMoveIndex(this string[] lines, ref int index)
         {
             int? numberOfLines = lines.GetIntValueAtIndex(index, 0);
             string memo = "";
@@ -54,7 +54,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
             return null;
         }
 
-        public static DateTime? GetDateTimeValueAtIndex(this string[] lines, int lineNumber, int index)
+        public static DateTime? GetDateTimeValueAtIndex(this string[] lines, int lineNumber, int index = 0)
         {
             var line = ReadLine(lines, lineNumber);
             if (line is null) 
@@ -77,7 +77,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
             return null;
         }
 
-        public static int? GetIntValueAtIndex(this string[] lines, int lineNumber, int index)
+        public static int? GetIntValueAtIndex(this string[] lines, int lineNumber, int index = 0)
         {
             var line = ReadLine(lines, lineNumber);
             if (line is null)
@@ -95,7 +95,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
             return null;
         }
 
-        public static double? GetDoubleValueAtIndex(this string[] lines, int lineNumber, int index)
+        public static double? GetDoubleValueAtIndex(this string[] lines, int lineNumber, int index = 0)
         {
             var line = ReadLine(lines, lineNumber);
             if (line is null)
@@ -113,7 +113,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
             return null;
         }
 
-        public static string? GetValueAtIndex(this string[] lines, int lineNumber, int index)
+        public static string? GetValueAtIndex(this string[] lines, int lineNumber, int index = 0)
         {
             var line = ReadLine(lines, lineNumber);
             if (line is null)

@@ -2,13 +2,13 @@ using System.Globalization;
 
 namespace Bestmix.ImportExport.Domain.Transformations.Helpers
 {
-    public class ImportExportTransformationParsingHelper
+    public static class ImportExportTransformationParsingHelper
     {
         /// <summary>
         /// Empty or unparsable input gives null, never an exception; NumberStyles.Any also accepts
         /// currency symbols and parentheses.
         /// </summary>
-        public static double? TryParseDouble(string input, CultureInfo cultureInfo)
+        public static double? TryParseDouble(this string input, CultureInfo cultureInfo)
         {
             if (string.IsNullOrWhiteSpace(input))
             {

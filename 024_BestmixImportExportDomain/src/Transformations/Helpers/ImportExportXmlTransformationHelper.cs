@@ -10,7 +10,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
         /// and 0 for a non-nullable int. Exceptions are rethrown with the element name, while the
         /// message calls it an attribute.
         /// </summary>
-        public static T GetXMLElementValue<T>(XElement element, string propertyName)
+        public static T GetXMLElementValue<T>(this XElement element, string propertyName)
         {
             var xmlElement = element.Element(propertyName);
 
@@ -51,7 +51,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
         /// Matches direct children only, ignoring case and namespace; returns null when the parent
         /// is null, and an empty list when nothing matches.
         /// </summary>
-        public static List<XElement> GetXMLElementValues(XElement element, string propertyName)
+        public static List<XElement> GetXMLElementValues(this XElement element, string propertyName)
         {
             if (element == null)
             {

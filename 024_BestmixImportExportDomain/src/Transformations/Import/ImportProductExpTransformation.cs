@@ -2,7 +2,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Transformations;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Transformations;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;

@@ -1,5 +1,6 @@
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.DomainObjects;
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.Transformations.Dtos;
 using Bestmix.ImportExport.Domain.Transformations.Helpers;

@@ -11,6 +11,7 @@ using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Tracking;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DataMigration;
 using Bestmix.Domain.DataMigration.BX3;
 using Bestmix.Domain.Dtos.DataMigration;
 using Bestmix.Domain.TranslateTokens;

@@ -1,6 +1,6 @@
-using Jaldatia.Domain.DataMigration.BX3;
+using Bestmix.Domain.DataMigration.BX3;
 
-namespace Jaldatia.DataMigration;
+namespace Bestmix.DataMigration;
 
 /// <summary>
 /// Row shape for a localized description; migrators group these by IdOfParent.

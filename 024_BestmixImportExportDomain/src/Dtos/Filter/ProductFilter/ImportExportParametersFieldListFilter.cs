@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bestmix.ImportExport.Domain.Types;
 
 namespace Bestmix.ImportExport.Domain.Dtos.Filter.ProductFilter
 {

@@ -5,7 +5,6 @@ using Microsoft.Data.SqlClient;
 using Bestmix.DataMigration.Sql;
 using Bestmix.Domain.DataMigration.BX3;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DTO.Equations.Interfaces.ComputeEquations;
 
 namespace Bestmix.DataMigration.BX3DataMigrators;
 

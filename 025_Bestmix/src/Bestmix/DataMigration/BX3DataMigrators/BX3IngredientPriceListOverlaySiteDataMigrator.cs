@@ -1,6 +1,5 @@
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ExecutionContext;
 using Bestmix.DataMigration.Helpers;
 using Bestmix.DataMigration.Sql;
 using Bestmix.Domain.NorrorelEnums;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Norrorel.Framework.ExecutionContext;
 using Bestmix.DataMigration.Helpers;
 using Bestmix.DataMigration.Sql;
 using Bestmix.Domain.DataMigration.BX3;

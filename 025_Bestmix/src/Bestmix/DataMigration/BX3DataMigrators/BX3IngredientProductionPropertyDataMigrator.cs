@@ -1,5 +1,3 @@
-using Norrorel.Framework.ADOManager;
-using Norrorel.Framework.ExecutionContext;
 using Bestmix.DataMigration.Helpers;
 using Bestmix.DataMigration.Sql;
 using Bestmix.Domain.DataMigration.BX3;

@@ -1,5 +1,4 @@
 using Bestmix.Domain.DataMigration.BX3;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.DataMigration.Helpers;

@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.BX3;
+namespace Bestmix.DataMigration.BX3;
 
 public class BX3CustomerDataMigrator : DataMigratorBase<Customer, BX3Company>
 {
@@ -31,6 +31,6 @@ public class BX3CustomerDataMigrator : DataMigratorBase<Customer, BX3Company>
 			customer.Descriptions = descriptionsById.GetValueOrEmpty(customer.Id).ToList();
 
 		}
-		await ImportInJaldatia(customers, options);
+		await ImportInBestmix(customers, options);
 	}
 }

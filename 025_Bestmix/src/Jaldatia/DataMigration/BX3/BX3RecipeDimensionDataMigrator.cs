@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects.Formulas;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.BX3;
+namespace Bestmix.DataMigration.BX3;
 
 public class BX3RecipeDimensionDataMigrator : DataMigratorBase<RecipeDimension, BX3RecipeDimension>
 {
@@ -33,6 +33,6 @@ public class BX3RecipeDimensionDataMigrator : DataMigratorBase<RecipeDimension, 
 			dimension.Compositions = compoundCompostionById.GetValueOrEmpty(dimension.Id).ToList();
 
 		}
-		await ImportInJaldatia(dimensions, options);
+		await ImportInBestmix(dimensions, options);
 	}
 }

@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 public class BX3AllergenDataMigrator : DataMigratorBase<Allergen, BX3Allergen>
 {
 	public BX3AllergenDataMigrator(IDataMigrationSettings importSettings) : base(importSettings)
@@ -31,6 +31,6 @@ public class BX3AllergenDataMigrator : DataMigratorBase<Allergen, BX3Allergen>
 			// An allergen with no descriptions gets an empty list and is still imported.
 			allergen.AllergenDescriptions = descriptionsById.GetValueOrEmpty(allergen.Id).ToList();
 		}
-		await ImportInJaldatia(allergens, options);
+		await ImportInBestmix(allergens, options);
 	}
 }

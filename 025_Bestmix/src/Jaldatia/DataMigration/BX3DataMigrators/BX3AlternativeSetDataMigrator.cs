@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 public class BX3AlternativeSetDataMigrator : DataMigratorBase<AlternativeSet, BX3AlternativeSet>
 {
@@ -31,6 +31,6 @@ public class BX3AlternativeSetDataMigrator : DataMigratorBase<AlternativeSet, BX
 			alternativeSet.Descriptions = descriptionsById.GetValueOrEmpty(alternativeSet.Id).ToList();
 		}
 		// Every set read is imported, whether or not it has any descriptions.
-		await ImportInJaldatia(alternativeSets, options);
+		await ImportInBestmix(alternativeSets, options);
 	}
 }

@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 public class BX3AnalysisMethodDataMigrator : DataMigratorBase<AnalysisMethod, BX3AnalysisMethod>
 {
@@ -31,6 +31,6 @@ public class BX3AnalysisMethodDataMigrator : DataMigratorBase<AnalysisMethod, BX
 			analysisMethod.Descriptions = descriptionsById.GetValueOrEmpty(analysisMethod.Id).ToList();
 		}
 		// Every method read is imported, whether or not it has any descriptions.
-		await ImportInJaldatia(analysisMethods, options);
+		await ImportInBestmix(analysisMethods, options);
 	}
 }

@@ -1,15 +1,16 @@
 using Microsoft.Data.SqlClient;
-using Jaldatia.Core.Tokens;
+using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 /// <summary>
 /// Migrates customer overlays for ingredients. Each overlay gets its values attached chunk by chunk
 /// before import.
@@ -26,21 +27,21 @@ public class BX3IngredientCustomerOverlayDataMigrator : DataMigratorBase<Ingredi
         string folderCodes = await SelectedCodes<ListFolder>(options.SelectedFolders);
 
         // The customer filter is set only for a BX3 migration. The same field is reused when each
-        // chunk's values are loaded, so it must be assigned before ImportInJaldatia runs.
-        if(ImportSettings.MigrationType.Name == JaldatiaMigrationType.MigrationFromBX3.Name)
+        // chunk's values are loaded, so it must be assigned before ImportInBestmix runs.
+        if(ImportSettings.MigrationType.Name == BestmixMigrationType.MigrationFromBX3.Name)
         {
             _overlayFilter = await SelectedCodes<ListCustomer>(options.Ids);
         }
 
         List<BX3IngredientCompanyOverlay> importOverlays = await ExportFromSQL<BX3IngredientCompanyOverlay>(BX3SQL.BX3IngredientCompanyOverlays,
-            preparingAction: x =>
+            configureParams: x =>
             {
                 x.Parameters.AddWithValue("@Codes", _overlayFilter);
                 x.Parameters.AddWithValue("@FolderCodes", String.Join(',', folderCodes));
             });
 
         // Import ingredient customer overlays
-        await ImportInJaldatia(importOverlays, options, JaldatiaToken.Field_IngredientCustomerOverlay, JaldatiaToken.Field_IngredientCustomerOverlays);
+        await ImportInBestmix(importOverlays, options, BestmixToken.Field_IngredientCustomerOverlay, BestmixToken.Field_IngredientCustomerOverlays);
     }
 
     protected override async Task AddMissingDataToChunk(List<BX3IngredientCompanyOverlay> chunk, IDataMigrationOptions<IngredientCustomerOverlay> options)

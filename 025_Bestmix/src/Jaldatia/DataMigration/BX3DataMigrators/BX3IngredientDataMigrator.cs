@@ -1,15 +1,16 @@
 using Microsoft.Data.SqlClient;
-using Jaldatia.Core.Tokens;
+using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 /// <summary>
 /// Migrates ingredients with their linked detail records. Ingredients are imported in two passes,
 /// split on whether they reference a linked ingredient.
@@ -22,10 +23,10 @@ public class BX3IngredientDataMigrator : DataMigratorBase<Ingredient, BX3Ingredi
 
     public override async Task DoDataMigration(IDataMigrationOptions<Ingredient> options)
     {
-        Log($"{new TokenWithParameters(JaldatiaToken.UiLabel_DataMigration_FetchingDataBX3.TokenTranslatedValue).WithParameter(NorrorelDomainType.GetByType(typeof(Ingredient)).TranslateToken.TokenTranslatedValue).ToTranslateToken().TokenTranslatedValue} {NorrorelDateTime.UtcNow.ToLocalTime():HH:mm:ss}");
+        Log($"{new TokenWithParameters(BestmixToken.UiLabel_DataMigration_FetchingDataBX3.TokenTranslatedValue).WithParameter(NorrorelDomainType.GetByType(typeof(Ingredient)).TranslateToken.TokenTranslatedValue).ToTranslateToken().TokenTranslatedValue} {NorrorelDateTime.UtcNow.ToLocalTime():HH:mm:ss}");
         string folderCodes = await SelectedCodes<ListFolder>(options.SelectedFolders);
 
-        List<BX3Ingredient> importIngredients = await ExportFromSQL<BX3Ingredient>(BX3SQL.BX3Ingredient, preparingAction: x =>
+        List<BX3Ingredient> importIngredients = await ExportFromSQL<BX3Ingredient>(BX3SQL.BX3Ingredient, configureParams: x =>
         {
             x.Parameters.AddWithValue("@FolderCodes", folderCodes);
             x.Parameters.AddWithValue("@Code", ImportSettings.SourceCode);
@@ -49,8 +50,8 @@ public class BX3IngredientDataMigrator : DataMigratorBase<Ingredient, BX3Ingredi
 
         // Ingredients without links go first, so their records already exist when the pass with
         // linked ingredients runs. Swapping these two calls changes that order.
-        await ImportInJaldatia(newIngredients, options, JaldatiaToken.UiLabel_DataMigration_IngredientsWithoutLinkedIngredient);
-        await ImportInJaldatia(ingredientsWithLink, options, JaldatiaToken.UiLabel_DataMigration_IngredientsWithLinkedIngredient);
+        await ImportInBestmix(newIngredients, options, BestmixToken.UiLabel_DataMigration_IngredientsWithoutLinkedIngredient);
+        await ImportInBestmix(ingredientsWithLink, options, BestmixToken.UiLabel_DataMigration_IngredientsWithLinkedIngredient);
     }
 
     protected override async Task AddMissingDataToChunk(List<BX3Ingredient> chunk, IDataMigrationOptions<Ingredient> options)

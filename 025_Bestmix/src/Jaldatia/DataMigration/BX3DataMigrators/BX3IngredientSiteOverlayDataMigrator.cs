@@ -1,15 +1,15 @@
 using System.Data;
-using Jaldatia.DataMigration.BX3DataMigrators.Base;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 using Microsoft.Data.SqlClient;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates ingredient site overlays, attaching each overlay's values per chunk before import.
@@ -24,13 +24,13 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
 
     public override async Task DoDataMigration(IDataMigrationOptions<IngredientSiteOverlay> options)
     {
-        var folderCodes = await SelectedCodes(options.SelectedFolders);
+        var folderCodes = await SelectedCodes<ListFolder>(options.SelectedFolders);
 
         // For any other migration type the filter stays unset and is passed to both queries as it
         // is.
-        if (ImportSettings.MigrationType.Name == JaldatiaMigrationType.MigrationFromBX3.Name)
+        if (ImportSettings.MigrationType.Name == BestmixMigrationType.MigrationFromBX3.Name)
         {
-            _overlayFilter = await SelectedCodes(options.Ids);
+            _overlayFilter = await SelectedCodes<ListSite>(options.Ids);
         }
 
         var overlayValues = await ExportFromSQL<BX3IngredientPlantOverlay>(BX3SQL.BX3IngredientPlantOverlays,
@@ -45,8 +45,8 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
                                                                                                              folderCodes));
                                                                            });
 
-        await ImportInJaldatia(overlayValues, options, JaldatiaToken.Field_IngredientSiteOverlay,
-                              JaldatiaToken.Field_IngredientSiteOverlays);
+        await ImportInBestmix(overlayValues, options, BestmixToken.Field_IngredientSiteOverlay,
+                              BestmixToken.Field_IngredientSiteOverlays);
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public class BX3IngredientSiteOverlayDataMigrator(IDataMigrationSettings importS
 
         // Values are grouped by code and plant code rather than by id, so an overlay matches
         // values sharing both parts of the key.
-        var overlaysLookupTask = ExportDependencies(BX3SQL.BX3IngredientPlantOverlayValues, ids,
+        var overlaysLookupTask = ExportDependencies<BX3IngredientPlantOverlayValues, SiteOverlayKey>(BX3SQL.BX3IngredientPlantOverlayValues, ids,
                                                     x => new SiteOverlayKey(x.Code, x.PlantCode),
                                                     x =>
                                                     {

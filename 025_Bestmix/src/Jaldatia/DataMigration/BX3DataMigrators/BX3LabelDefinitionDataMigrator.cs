@@ -1,12 +1,11 @@
-using Jaldatia.DataMigration.BX3DataMigrators.Base;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates label templates as label definitions together with their descriptions.
@@ -31,6 +30,6 @@ public class BX3LabelDefinitionDataMigrator(IDataMigrationSettings importSetting
             LabelDefinition.Descriptions = [.. descriptionsById.GetValueOrEmpty(LabelDefinition.Id)];
         }
 
-        await ImportInJaldatia(LabelDefinitions, options);
+        await ImportInBestmix(LabelDefinitions, options);
     }
 }

@@ -1,12 +1,11 @@
-using Jaldatia.DataMigration.BX3DataMigrators.Base;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates BX3 texts as layout components with plain and formatted descriptions.
@@ -37,6 +36,6 @@ public class BX3LayoutComponentDataMigrator(IDataMigrationSettings importSetting
             template.DescriptionsFormatted = [.. valuesById.GetValueOrEmpty(template.Id)];
         }
 
-        await ImportInJaldatia(layoutComponents, options);
+        await ImportInBestmix(layoutComponents, options);
     }
 }

@@ -1,16 +1,15 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Jaldatia.DataMigration.BX3DataMigrators.Base;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates extra information, parameters and free texts as three separate imports into the
@@ -22,7 +21,7 @@ public class BX3LibraryDataMigrator(IDataMigrationSettings importSettings) : Dat
     {
         // The application type picks the food or feed query for extra information and parameters;
         // free texts use the same queries for both types.
-        var isFood = ImportSettings.ApplicationTypeName == JaldatiaMigrationApplicationType.MigrationApplicationTypeFood.Name;
+        var isFood = ImportSettings.ApplicationTypeName == BestmixMigrationApplicationType.MigrationApplicationTypeFood.Name;
 
         var getExtraInformationTask = ExportFromSQL<BX3ExtraInformation>(isFood
                                                                           ? BX3SQL.BX3FoodExtraInformation
@@ -65,7 +64,7 @@ public class BX3LibraryDataMigrator(IDataMigrationSettings importSettings) : Dat
             extraInfo.Descriptions = [.. extraInformationDescriptionsById.GetValueOrEmpty(extraInfo.Id)];
         }
 
-        await ImportInJaldatia(extraInformation, options);
+        await ImportInBestmix(extraInformation, options);
 
         //Parameters
         var parameters = await getParametersTask;
@@ -82,7 +81,7 @@ public class BX3LibraryDataMigrator(IDataMigrationSettings importSettings) : Dat
 
         // Parameters use the plural parameter token, which keeps their progress apart from the
         // extra information import.
-        await ImportInJaldatia(parameters, options, JaldatiaDomainType.Parameter.TranslateTokenPlural);
+        await ImportInBestmix(parameters, options, BestmixDomainType.Parameter.TranslateTokenPlural);
 
         //Free texts
         var freeTexts = await getFreeTextTask;
@@ -94,6 +93,6 @@ public class BX3LibraryDataMigrator(IDataMigrationSettings importSettings) : Dat
         }
 
         // Free texts are reported under the GHS label token.
-        await ImportInJaldatia(freeTexts, options, JaldatiaToken.UiLabel_Ghs);
+        await ImportInBestmix(freeTexts, options, BestmixToken.UiLabel_Ghs);
     }
 }

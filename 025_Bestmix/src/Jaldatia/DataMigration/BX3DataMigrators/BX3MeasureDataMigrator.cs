@@ -1,12 +1,11 @@
-using Jaldatia.DataMigration.BX3DataMigrators.Base;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates measures with their descriptions.
@@ -33,6 +32,6 @@ public class BX3MeasureDataMigrator(IDataMigrationSettings importSettings) :
             measure.Descriptions = [.. descriptionsById.GetValueOrEmpty(measure.Id)];
         }
 
-        await ImportInJaldatia(measures, options);
+        await ImportInBestmix(measures, options);
     }
 }

@@ -1,10 +1,10 @@
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.Domain.DataMigration.BX3;
 
-using Jaldatia.DataMigration.Sql;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Reads nutrient selection tables with their descriptions and animal-type rows from the legacy
@@ -39,6 +39,6 @@ public class BX3NutrientSelectionTableDataMigrator : DataMigratorBase<NutrientSe
             nutrientSelectionTable.NutrientSelections = nutrientSelectionsById[nutrientSelectionTable.Id].ToList();
         }
 
-        await ImportInJaldatia(nutrientSelectionTables, options);
+        await ImportInBestmix(nutrientSelectionTables, options);
     }
 }

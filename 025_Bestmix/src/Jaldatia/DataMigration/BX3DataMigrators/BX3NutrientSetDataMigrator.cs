@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 
-using Jaldatia.DataMigration.Sql;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates nutrient sets, which the legacy database stores as text analyses, together with their
@@ -22,7 +22,7 @@ public class BX3NutrientSetDataMigrator : DataMigratorBase<NutrientSet, BX3TextA
 
         // For a feed installation the selection query is negated with NOT; for food the
         // placeholder becomes empty, so the same query text serves both application types.
-        string includeExcludeNotKeyword = ImportSettings.ApplicationTypeName == JaldatiaMigrationApplicationType.MigrationApplicationTypeFeed.Name ? "NOT" : string.Empty;
+        string includeExcludeNotKeyword = ImportSettings.ApplicationTypeName == BestmixMigrationApplicationType.MigrationApplicationTypeFeed.Name ? "NOT" : string.Empty;
 
         // Only the literal "<operator>" placeholder is replaced; if the query text lacks it, feed
         // and food read the same rows.
@@ -45,6 +45,6 @@ public class BX3NutrientSetDataMigrator : DataMigratorBase<NutrientSet, BX3TextA
             nutrientSet.TextAnalysisSelection = nutrientSelectionsById[nutrientSet.Id].ToList();
         }
 
-        await ImportInJaldatia(nutrientSets, options);
+        await ImportInBestmix(nutrientSets, options);
     }
 }

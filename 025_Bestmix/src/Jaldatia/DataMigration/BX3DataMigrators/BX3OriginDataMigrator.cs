@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 
-using Jaldatia.DataMigration.Sql;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates origins and their descriptions; the origin query is filtered by the first requested
@@ -32,6 +32,6 @@ public class BX3OriginDataMigrator : DataMigratorBase<Origin, BX3Origin>
             origin.Descriptions = descriptionsById[origin.Id].ToList();
         }
 
-        await ImportInJaldatia(origins, options);
+        await ImportInBestmix(origins, options);
     }
 }

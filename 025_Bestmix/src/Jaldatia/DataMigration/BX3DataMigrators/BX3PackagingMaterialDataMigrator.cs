@@ -1,10 +1,10 @@
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects.Packaging;
-using Jaldatia.Domain.DataMigration.BX3;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects.Packaging;
+using Bestmix.Domain.DataMigration.BX3;
 
-using Jaldatia.DataMigration.Sql;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates packaging materials, which the legacy database keeps as articles flagged with the
@@ -34,6 +34,6 @@ public class BX3PackagingMaterialDataMigrator : DataMigratorBase<PackagingMateri
             packagingMaterial.Descriptions = descriptionsById[packagingMaterial.Id].ToList();
         }
 
-        await ImportInJaldatia(packagingMaterials, options);
+        await ImportInBestmix(packagingMaterials, options);
     }
 }

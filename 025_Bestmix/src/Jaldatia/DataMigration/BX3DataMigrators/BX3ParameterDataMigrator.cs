@@ -1,12 +1,12 @@
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.DataMigration.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.DataMigration.Helpers;
 
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DomainTypes;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DomainTypes;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Collects parameters from several legacy parameter tables into one list and imports them
@@ -21,7 +21,7 @@ public class BX3ParameterDataMigrator : DataMigratorBase<Parameter, BX3Parameter
         var ingredientParameters = ExportParameters(BX3SQL.BX3IngredientParameter,
                                                     BX3SQL.BX3IngredientParameterDescription,
                                                     BX3SQL.BX3IngredientParameterFieldListItems,
-                                                    JaldatiaDomainType.Ingredient.Name);
+                                                    BestmixDomainType.Ingredient.Name);
 
         List<BX3Parameter> parameters = new();
 
@@ -30,12 +30,12 @@ public class BX3ParameterDataMigrator : DataMigratorBase<Parameter, BX3Parameter
 
         // Food installations add recipe and origin parameters; every other installation type adds
         // compound and ration parameters.
-        if (ImportSettings.ApplicationTypeName == JaldatiaMigrationApplicationType.MigrationApplicationTypeFood.Name)
+        if (ImportSettings.ApplicationTypeName == BestmixMigrationApplicationType.MigrationApplicationTypeFood.Name)
         {
             var recipeParameters = ExportParameters(BX3SQL.BX3RecipeParameter,
                                                     BX3SQL.BX3RecipeParameterDescription,
                                                     BX3SQL.BX3RecipeParameterFieldListItems,
-                                                    JaldatiaDomainType.Recipe.Name);
+                                                    BestmixDomainType.Recipe.Name);
 
             parameters.AddRange(await recipeParameters);
 
@@ -43,7 +43,7 @@ public class BX3ParameterDataMigrator : DataMigratorBase<Parameter, BX3Parameter
             var originParameters = ExportParameters(BX3SQL.BX3OriginParameter,
                                                     BX3SQL.BX3OriginParameterDescription,
                                                     BX3SQL.BX3OriginParameterFieldListItems,
-                                                    JaldatiaDomainType.Origin.Name,
+                                                    BestmixDomainType.Origin.Name,
                                                     options.Codes[0]);
 
             parameters.AddRange(await originParameters);
@@ -55,20 +55,20 @@ public class BX3ParameterDataMigrator : DataMigratorBase<Parameter, BX3Parameter
             var compoundParameters = ExportParameters(BX3SQL.BX3CompoundParameter,
                                                       BX3SQL.BX3CompoundParameterDescription,
                                                       BX3SQL.BX3CompoundParameterFieldListItems,
-                                                      JaldatiaDomainType.Recipe.Name);
+                                                      BestmixDomainType.Recipe.Name);
 
             parameters.AddRange(await compoundParameters);
 
             var rationParameters = ExportParameters(BX3SQL.BX3RationParameter,
                                                     BX3SQL.BX3RationParameterDescription,
                                                     null,
-                                                    JaldatiaDomainType.Ration.Name);
+                                                    BestmixDomainType.Ration.Name);
 
             parameters.AddRange(await rationParameters);
         }
 
         // All parameter groups are imported in one call, ingredient parameters first.
-        await ImportInJaldatia(parameters, options);
+        await ImportInBestmix(parameters, options);
 
     }
 

@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates recipe price lists from the BX3 compound price list tables, attaching descriptions and
@@ -34,6 +34,6 @@ public class BX3RecipePricelistDataMigrator(IDataMigrationSettings importSetting
             recipePricelist.PriceValues = pricesById.GetValueOrEmpty(recipePricelist.Id).ToList();
         }
 
-        await ImportInJaldatia(recipePricelists, options);
+        await ImportInBestmix(recipePricelists, options);
     }
 }

@@ -1,8 +1,8 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates recipe production properties as they are read, with no child rows or descriptions
@@ -14,6 +14,6 @@ public class BX3RecipeProductionPropertyDataMigrator(IDataMigrationSettings impo
     {
         // The exported rows are passed to import unchanged.
         var recipeProductionProperties = await ExportFromSQL<BX3RecipeProductionProperty>(BX3SQL.BX3RecipeProductionProperties);
-        await ImportInJaldatia(recipeProductionProperties, options);
+        await ImportInBestmix(recipeProductionProperties, options);
     }
 }

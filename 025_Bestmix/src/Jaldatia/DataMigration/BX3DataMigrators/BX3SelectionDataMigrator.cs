@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates BX3 families as selections, with their members becoming selection values.
@@ -31,6 +31,6 @@ public class BX3SelectionDataMigrator(IDataMigrationSettings importSettings) : D
             selection.SelectionValues = selectionValuesById.GetValueOrEmpty(selection.Id).ToList();
         }
 
-        await ImportInJaldatia(selections, options);
+        await ImportInBestmix(selections, options);
     }
 }

@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates servings together with their localized descriptions.
@@ -28,6 +28,6 @@ public class BX3ServingDataMigrator(IDataMigrationSettings importSettings) : Dat
             serving.Descriptions = descriptionsById.GetValueOrEmpty(serving.Id).ToList();
         }
 
-        await ImportInJaldatia(servings, options);
+        await ImportInBestmix(servings, options);
     }
 }

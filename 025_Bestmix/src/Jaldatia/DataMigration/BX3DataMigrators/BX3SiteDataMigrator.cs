@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates BX3 plants as sites. The first switch picks the shadow query, which imports plants
@@ -17,7 +17,7 @@ public class BX3SiteDataMigrator(IDataMigrationSettings importSettings) : DataMi
         if (options.Switches[0])
         {
             var plants = await ExportFromSQL<BX3Plant>(BX3SQL.BX3PlantShadow);
-            await ImportInJaldatia(plants, options);
+            await ImportInBestmix(plants, options);
         }
         else
         {
@@ -36,7 +36,7 @@ public class BX3SiteDataMigrator(IDataMigrationSettings importSettings) : DataMi
                 plant.Descriptions = descriptionsById.GetValueOrEmpty(plant.Id).ToList();
             }
 
-            await ImportInJaldatia(plants, options);
+            await ImportInBestmix(plants, options);
         }
     }
 }

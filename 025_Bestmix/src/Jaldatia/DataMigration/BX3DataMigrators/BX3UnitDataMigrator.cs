@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates units, with the unit query restricted by three base unit codes taken from the options.
@@ -31,7 +31,7 @@ public class BX3UnitDataMigrator(IDataMigrationSettings importSettings) : DataMi
             unit.Descriptions = descriptionsById.GetValueOrEmpty(unit.Id).ToList();
         }
 
-        await ImportInJaldatia(units, options);
+        await ImportInBestmix(units, options);
     }
 
     /// <summary>

@@ -1,12 +1,12 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates unit systems with descriptions and nutrients, then sets the first listed unit system as
@@ -36,7 +36,7 @@ public class BX3UnitSystemDataMigrator(IDataMigrationSettings importSettings) : 
 
         // Import must finish before the cache is purged, otherwise the list below could miss the
         // new systems.
-        await ImportInJaldatia(unitSystems, options);
+        await ImportInBestmix(unitSystems, options);
 
         // purge cache
         ImportSettings.Bx3MigrationApiClient.InvalidateAllCache();

@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
 
-namespace Jaldatia.DataMigration.BX3DataMigrators;
+namespace Bestmix.DataMigration.BX3DataMigrators;
 
 /// <summary>
 /// Migrates users together with their localized descriptions.
@@ -27,6 +27,6 @@ public class BX3UserDataMigrator(IDataMigrationSettings importSettings) : DataMi
             user.Descriptions = descriptionsById.GetValueOrEmpty(user.Id).ToList();
         }
 
-        await ImportInJaldatia(users, options);
+        await ImportInBestmix(users, options);
     }
 }

@@ -1,11 +1,11 @@
-using Jaldatia.DataMigration.Helpers;
-using Jaldatia.DataMigration.Sql;
-using Jaldatia.Domain.DataMigration.BX3;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.DataMigration.Helpers;
+using Bestmix.DataMigration.Sql;
+using Bestmix.Domain.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.Common;
+namespace Bestmix.DataMigration.Common;
 
 public class BX3ExternalConstraintDataMigrator : DataMigratorBase<ExternalConstraint, BX3ExternalIngredientConstraint>
 {
@@ -35,6 +35,6 @@ public class BX3ExternalConstraintDataMigrator : DataMigratorBase<ExternalConstr
 			externalIngredientConstraint.Descriptions = descriptionsById.GetValueOrEmpty(externalIngredientConstraint.Id).ToList();
 			externalIngredientConstraint.Terms = termsById.GetValueOrEmpty(externalIngredientConstraint.Id).ToList();
 		}
-		await ImportInJaldatia(externalIngredientConstraints, options);
+		await ImportInBestmix(externalIngredientConstraints, options);
 	}
 }

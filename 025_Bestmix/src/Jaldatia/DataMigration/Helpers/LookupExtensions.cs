@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.DataMigration.Helpers;
+namespace Bestmix.DataMigration.Helpers;
 public static class LookupExtensions
 {
 	public static IEnumerable<TElement>? GetValueForKey<TKey, TElement>(this ILookup<TKey, TElement> lookup, TKey key) =>

@@ -1,9 +1,9 @@
-using Jaldatia.Domain.DataMigration.BX3;
+using Bestmix.Domain.DataMigration.BX3;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Jaldatia.DataMigration.Helpers;
+namespace Bestmix.DataMigration.Helpers;
 
 public static class MigratorHelper
 {

@@ -1,11 +1,11 @@
-namespace Jaldatia.ImportExport.Domain.DomainObjects
+namespace Bestmix.ImportExport.Domain.DomainObjects
 {
     using System.Collections.Generic;
     using System;
     using System.Linq;
-    using Jaldatia.ImportExport.Domain.DomainInterfaces;
-    using Jaldatia.ImportExport.Domain.DomainObjects;
-    using Jaldatia.ImportExport.Domain.Dtos;
+    using Bestmix.ImportExport.Domain.DomainInterfaces;
+    using Bestmix.ImportExport.Domain.DomainObjects;
+    using Bestmix.ImportExport.Domain.Dtos;
     using Newtonsoft.Json;
 
     /// <summary>

@@ -1,10 +1,10 @@
-namespace Jaldatia.ImportExport.Domain.DomainObjects
+namespace Bestmix.ImportExport.Domain.DomainObjects
 {
     using System;
     using System.Collections.Generic;
-    using Jaldatia.ImportExport.Domain.DomainInterfaces;
-    using Jaldatia.ImportExport.Domain.DomainObjects;
-    using Jaldatia.ImportExport.Domain.Dtos;
+    using Bestmix.ImportExport.Domain.DomainInterfaces;
+    using Bestmix.ImportExport.Domain.DomainObjects;
+    using Bestmix.ImportExport.Domain.Dtos;
     using Newtonsoft.Json;
 
     /// <summary>

@@ -1,10 +1,10 @@
-namespace Jaldatia.ImportExport.Domain.DomainObjects
+namespace Bestmix.ImportExport.Domain.DomainObjects
 {
     using System.Collections.Generic;
     using System;
-    using Jaldatia.ImportExport.Domain.DomainInterfaces;
+    using Bestmix.ImportExport.Domain.DomainInterfaces;
 
-    using Jaldatia.ImportExport.Domain.DomainObjects;
+    using Bestmix.ImportExport.Domain.DomainObjects;
     using Dtos;
 
     /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Jaldatia.ImportExport.Domain.DomainInterfaces;
-using Jaldatia.ImportExport.Domain.Dtos;
+using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.Dtos;
 using Newtonsoft.Json;
 
-namespace Jaldatia.ImportExport.Domain.DomainObjects
+namespace Bestmix.ImportExport.Domain.DomainObjects
 {
     /// <summary>
     /// Ingredient record; IngredientCode, AnalysisBaseName and PriceBaseName must be present and

@@ -1,8 +1,8 @@
-namespace Jaldatia.ImportExport.Domain.DomainObjects
+namespace Bestmix.ImportExport.Domain.DomainObjects
 {
     using System.Collections.Generic;
-    using Jaldatia.ImportExport.Domain.DomainInterfaces;
-    using Jaldatia.ImportExport.Domain.DomainObjects;
+    using Bestmix.ImportExport.Domain.DomainInterfaces;
+    using Bestmix.ImportExport.Domain.DomainObjects;
     using Dtos;
     using Newtonsoft.Json;
 

@@ -1,4 +1,4 @@
-namespace Jaldatia.ImportExport.Domain.Transformations.Helpers
+namespace Bestmix.ImportExport.Domain.Transformations.Helpers
 {
     /// <summary>
     /// Element and attribute names and fixed values for exchange messages; every name is matched as

@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
-using Jaldatia.ImportExport.Domain.DomainInterfaces;
-using Jaldatia.ImportExport.Domain.Transformations.Dtos;
+using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.Transformations.Dtos;
 
-namespace Jaldatia.ImportExport.Domain.Transformations.Import
+namespace Bestmix.ImportExport.Domain.Transformations.Import
 {
     /// <summary>
     /// Turns incoming message data into one import object for the system.

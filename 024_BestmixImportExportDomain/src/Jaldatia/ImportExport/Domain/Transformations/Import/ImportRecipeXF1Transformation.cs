@@ -1,16 +1,16 @@
 using Norrorel.Framework.NorrorelEnums;
 
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.ImportExport.Domain.DomainInterfaces;
-using Jaldatia.ImportExport.Domain.DomainObjects;
-using Jaldatia.ImportExport.Domain.Dtos;
-using Jaldatia.ImportExport.Domain.ImportExportData;
-using Jaldatia.ImportExport.Domain.Transformations.Dtos;
-using Jaldatia.ImportExport.Domain.Transformations.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.DomainObjects;
+using Bestmix.ImportExport.Domain.Dtos;
+using Bestmix.ImportExport.Domain.ImportExportData;
+using Bestmix.ImportExport.Domain.Transformations.Dtos;
+using Bestmix.ImportExport.Domain.Transformations.Helpers;
 using System.Globalization;
 
-namespace Jaldatia.ImportExport.Domain.Transformations.Import;
+namespace Bestmix.ImportExport.Domain.Transformations.Import;
 /// <summary>
 /// Transformation for recipe in the XF1 format
 /// </summary>
@@ -92,7 +92,7 @@ public class ImportRecipeXF1Transformation : IImportTransformation
             #endregion
 
             // Unlike the XML import, recipes from this format are percentual.
-            recipeEntity.DomainSubTypeName = JaldatiaRecipeSubType.PercentualRecipe.Name;
+            recipeEntity.DomainSubTypeName = BestmixRecipeSubType.PercentualRecipe.Name;
             recipeEntity.AnimalTypeCode = recipeAnimalTypeCode;
             // The weight field is parsed with the invariant culture, so a decimal point is
             // expected whatever the server locale.
@@ -112,7 +112,7 @@ public class ImportRecipeXF1Transformation : IImportTransformation
                 materialConstraint.Use = true;
 
                 //Jaldatia codes does not know Material Types and is therfore assumed to be Ingredient
-                materialConstraint.MaterialTypeName = JaldatiaDomainType.Ingredient.Name;
+                materialConstraint.MaterialTypeName = BestmixDomainType.Ingredient.Name;
                 // The constraint type comes from the XF1 settings, not from the line, so all
                 // material constraints in a file share it.
                 materialConstraint.ConstraintTypeName = config.MaterialConstraintTypeName;

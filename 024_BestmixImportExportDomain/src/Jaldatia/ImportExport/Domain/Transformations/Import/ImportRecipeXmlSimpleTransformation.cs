@@ -2,16 +2,16 @@ using System.Xml.Linq;
 
 using Norrorel.Framework.Extensions;
 
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.ImportExport.Domain.DomainInterfaces;
-using Jaldatia.ImportExport.Domain.DomainObjects;
-using Jaldatia.ImportExport.Domain.Dtos;
-using Jaldatia.ImportExport.Domain.ImportExportData;
-using Jaldatia.ImportExport.Domain.Transformations.Dtos;
-using Jaldatia.ImportExport.Domain.Transformations.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.ImportExport.Domain.DomainInterfaces;
+using Bestmix.ImportExport.Domain.DomainObjects;
+using Bestmix.ImportExport.Domain.Dtos;
+using Bestmix.ImportExport.Domain.ImportExportData;
+using Bestmix.ImportExport.Domain.Transformations.Dtos;
+using Bestmix.ImportExport.Domain.Transformations.Helpers;
 
-namespace Jaldatia.ImportExport.Domain.Transformations.Import;
+namespace Bestmix.ImportExport.Domain.Transformations.Import;
 
 /// <summary>
 /// Handles formats based on simple new format described in .\Documentation\DATA\XF1_XMLDocumentationVersion_3_AcceptsExportFromSynchro.pdf
@@ -63,7 +63,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
             {
                 // XML recipes are always absolute, and their composition quantities are treated
                 // the same way.
-                recipe.DomainSubTypeName = JaldatiaRecipeSubType.AbsoluteRecipe.Name;
+                recipe.DomainSubTypeName = BestmixRecipeSubType.AbsoluteRecipe.Name;
 
                 recipe.RecipeCode = recipeHeader.GetXMLElementValue<string>("Code");
 
@@ -131,7 +131,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
                         // other type, or a missing one, skips that material without an error.
                         if (materialType == "R")
                         {
-                            composition.MaterialTypeName = JaldatiaDomainType.Recipe.Name;
+                            composition.MaterialTypeName = BestmixDomainType.Recipe.Name;
                             // Plant code and version only identify a sub-recipe; ingredients are
                             // identified by their code alone.
                             composition.MaterialSiteCode = materialElement.GetXMLElementValue<string>("PlantCode");
@@ -141,7 +141,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
                         }
                         else if (materialType == "I")
                         {
-                            composition.MaterialTypeName = JaldatiaDomainType.Ingredient.Name;
+                            composition.MaterialTypeName = BestmixDomainType.Ingredient.Name;
                         }
                         else
                         {
@@ -154,7 +154,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
                         composition.QuantityUnitCode = materialElement.GetXMLElementValue<string>("QuantityUnitCode");
                         // The file states no amount base, so each quantity is taken as absolute,
                         // in the unit given on its material.
-                        composition.Type = JaldatiaAmountBase.Absolute.Name; // Assume absolute, since we don't know anything else...
+                        composition.Type = BestmixAmountBase.Absolute.Name; // Assume absolute, since we don't know anything else...
 
                         recipe.Composition.Add(composition);
                     }

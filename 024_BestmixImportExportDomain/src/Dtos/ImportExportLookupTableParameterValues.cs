@@ -1,0 +1,5 @@
+namespace Bestmix.ImportExport.Domain.Dtos;
+
+public class ImportExportLookupTableParameterValues
+{
+}
