@@ -1,0 +1,17 @@
+// Stand-in for DevExpress WPF (DevExpress.Mvvm.Native), not served: only the members the project calls.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Automation.Peers;
+
+namespace DevExpress.Mvvm.Native
+{
+    // Stand-in for DevExpress DevExpress.Mvvm.Native.DelegateCommandFactory.
+    public static class DelegateCommandFactory
+    {
+        public static dynamic Create(params object[] args) => null;
+    }
+}

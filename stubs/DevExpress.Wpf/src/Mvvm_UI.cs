@@ -1,0 +1,45 @@
+// Stand-in for DevExpress WPF (DevExpress.Mvvm.UI), not served: only the members the project calls.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Automation.Peers;
+
+namespace DevExpress.Mvvm.UI
+{
+    // Stand-in for DevExpress DevExpress.Mvvm.UI.LayoutTreeHelper: walks the visual tree.
+    public static class LayoutTreeHelper
+    {
+        public static IEnumerable<DependencyObject> GetVisualChildren(this DependencyObject parent)
+        {
+            var count = VisualTreeHelper.GetChildrenCount(parent);
+            for (var i = 0; i < count; i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                yield return child;
+                foreach (var descendant in GetVisualChildren(child))
+                    yield return descendant;
+            }
+        }
+    }
+
+    // Stand-in for DevExpress DevExpress.Mvvm.UI.NotificationService.
+    public class NotificationService
+    {
+        public dynamic ApplicationId { get; set; }
+        public dynamic CreatePredefinedNotification(params object[] args) => null;
+        public NotificationTemplate PredefinedNotificationTemplate { get; set; }
+        public bool UseWin8NotificationsIfAvailable { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Mvvm.UI.NotificationTemplate.
+    public enum NotificationTemplate { LongHeaderAndShortText }
+
+    // Stand-in for DevExpress DevExpress.Mvvm.UI.ToastNotificationActivator.
+    public class ToastNotificationActivator
+    {
+        public virtual void OnActivate(string arguments, Dictionary<string, string> data) { }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for DevExpress WPF (DevExpress.Mvvm.UI.Native), not served: only the members the project calls.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Automation.Peers;
+
+namespace DevExpress.Mvvm.UI.Native
+{
+}

@@ -1,0 +1,236 @@
+// Stand-in for DevExpress WPF (DevExpress.Xpf.Core), not served: only the members the project calls.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Automation.Peers;
+
+namespace DevExpress.Xpf.Core
+{
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ApplicationThemeHelper.
+    public static class ApplicationThemeHelper
+    {
+        public static string ApplicationThemeName { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.BoolInverseConverter.
+    public class BoolInverseConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is bool b ? !b : value;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is bool b ? !b : value;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.BoolToVisibilityInverseConverter.
+    public class BoolToVisibilityInverseConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is true ? Visibility.Collapsed : Visibility.Visible;
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => value is Visibility v && v != Visibility.Visible;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ControlControllerBase.
+    public class ControlControllerBase
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DXMessageBox.
+    public static class DXMessageBox
+    {
+        public static dynamic Show(params object[] args) => null;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DXMouseEventArgs.
+    public class DXMouseEventArgs : EventArgs
+    {
+        public dynamic GetPosition(params object[] args) => null;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DXTabControl.
+    public class DXTabControl : TabControl
+    {
+        protected virtual DXTabItem CreateContainer() => default;
+        protected virtual void OnLoaded(object sender, RoutedEventArgs e) { }
+        protected virtual void OnUnloaded(object sender, RoutedEventArgs e) { }
+        public DataTemplate BackgroundTemplate { get; set; }
+        public DataTemplate ControlBoxLeftTemplate { get; set; }
+        public event EventHandler NewTabbedWindow;
+        public dynamic TabContentCacheMode { get; set; }
+        public event EventHandler TabHiding;
+        public event EventHandler TabInserted;
+        public event EventHandler TabRemoved;
+        public event EventHandler TabRemoving;
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TabControlViewBase), typeof(DXTabControl), new PropertyMetadata(null));
+        public TabControlViewBase View { get => (TabControlViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DXTabItem.
+    public class DXTabItem : TabItem
+    {
+        public DataTemplate FocusedBackgroundTemplate { get; set; }
+        public DataTemplate HoverBackgroundTemplate { get; set; }
+        public DataTemplate NormalBackgroundTemplate { get; set; }
+        public DataTemplate SelectedBackgroundTemplate { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DependencyPropertyHelper2.
+    public static class DependencyPropertyHelper2
+    {
+        public static dynamic IsMetadataOverriden(params object[] args) => null;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.DropDownButton.
+    public class DropDownButton : SimpleButton
+    {
+        public dynamic ArrowGlyph { get; set; }
+        public dynamic ArrowPadding { get; set; }
+        public double PopupAutoWidth { get; set; }
+        public dynamic PopupContent { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.FloatingMode.
+    public enum FloatingMode { Popup, Window }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.HeaderLocation.
+    public enum HeaderLocation { Top }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.HideButtonShowMode.
+    public enum HideButtonShowMode { InAllTabs, NoWhere }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.IDragElement.
+    public interface IDragElement
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.IndependentMouseEventArgs.
+    public class IndependentMouseEventArgs : EventArgs
+    {
+        public dynamic RoutedEvent { get; set; }
+        public dynamic Source { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.PanelBase.
+    public class PanelBase : Panel
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.PopupBorderControl.
+    public class PopupBorderControl : ContentControl
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.Side.
+    public enum Side { Bottom, None, Right }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.SimpleButton.
+    public class SimpleButton : Button
+    {
+        public dynamic AddFieldControl(params object[] args) => null;
+        public dynamic CheckEdit_EditValueChanged { get; set; }
+        public event EventHandler Click;
+        public ICommand Command { get; set; }
+        public dynamic GlyphAlignment { get; set; }
+        public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register("Glyph", typeof(ImageSource), typeof(SimpleButton), new PropertyMetadata(null));
+        public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabBackgroundMode.
+    public enum TabBackgroundMode { Normal }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabBorder.
+    public static class TabBorder
+    {
+        public static readonly DependencyProperty BackgroundModeProperty = DependencyProperty.Register("BackgroundMode", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderBackgroundProperty = DependencyProperty.Register("BorderBackground", typeof(Brush), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderCornerRadiusProperty = DependencyProperty.Register("BorderCornerRadius", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderMarginProperty = DependencyProperty.Register("BorderMargin", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderModeProperty = DependencyProperty.Register("BorderMode", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty HoldBorderMarginProperty = DependencyProperty.Register("HoldBorderMargin", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+        public static readonly DependencyProperty HoldBorderThicknessProperty = DependencyProperty.Register("HoldBorderThickness", typeof(object), typeof(TabBorder), new PropertyMetadata(null));
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabBorderMode.
+    public enum TabBorderMode { Around }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabContentCacheMode.
+    public enum TabContentCacheMode { CacheAllTabs }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlDragDropMode.
+    public enum TabControlDragDropMode { Full, None, ReorderOnly }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlNewTabbedWindowEventArgs.
+    public class TabControlNewTabbedWindowEventArgs : EventArgs
+    {
+        public dynamic NewTabControl { get; set; }
+        public dynamic NewWindow { get; set; }
+        public dynamic SourceData { get; set; }
+        public dynamic SourceWindow { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlScrollView.
+    public class TabControlScrollView : TabControlViewBase
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlStretchView.
+    public class TabControlStretchView : TabControlViewBase
+    {
+        public dynamic TabNormalSize { get; set; }
+        public dynamic SelectedTabMinSize { get; set; }
+        public dynamic DragDropMode { get; set; }
+        public static dynamic SetPinMode(params object[] args) => null;
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlTabHidingEventArgs.
+    public class TabControlTabHidingEventArgs : EventArgs
+    {
+        public bool Cancel { get; set; }
+        public dynamic Item { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlTabInsertedEventArgs.
+    public class TabControlTabInsertedEventArgs : EventArgs
+    {
+        public dynamic Item { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlViewBase.
+    public class TabControlViewBase : DependencyObject
+    {
+        public dynamic HeaderLocation { get; set; }
+        public dynamic HideButtonShowMode { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.TabPinMode.
+    public enum TabPinMode { Left, None }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ThemeManager.
+    public static class ThemeManager
+    {
+        public static readonly DependencyProperty ThemeNameProperty = DependencyProperty.Register("ThemeName", typeof(object), typeof(ThemeManager), new PropertyMetadata(null));
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ThemedWindow.
+    public class ThemedWindow : Window
+    {
+        public dynamic DialogButtonResult { get; set; }
+        public dynamic GetChild(params object[] args) => null;
+        public dynamic InitializeComponent(params object[] args) => null;
+        public dynamic TitleAlignment { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.WinUIDialogWindow.
+    public class WinUIDialogWindow : Window
+    {
+        public dynamic Close(params object[] args) => null;
+        public dynamic DialogResult { get; set; }
+        public WinUIDialogWindow() { }
+        public WinUIDialogWindow(string title) { Title = title; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.WindowTitleAlignment.
+    public enum WindowTitleAlignment { Center }
+
+}

@@ -1,0 +1,31 @@
+// Stand-in for DevExpress WPF (DevExpress.Xpf.WindowsUI), not served: only the members the project calls.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Automation.Peers;
+
+namespace DevExpress.Xpf.WindowsUI
+{
+    // Stand-in for DevExpress DevExpress.Xpf.WindowsUI.AnimationType.
+    public enum AnimationType { Fade }
+
+    // Stand-in for DevExpress DevExpress.Xpf.WindowsUI.NavigationFrame.
+    public class NavigationFrame : ContentControl
+    {
+        public dynamic AnimationType { get; set; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.WindowsUI.PageAdornerControl.
+    public class PageAdornerControl : HeaderedContentControl
+    {
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.WindowsUI.WinUIMessageBox.
+    public static class WinUIMessageBox
+    {
+        public static dynamic Show(params object[] args) => null;
+    }
+}
