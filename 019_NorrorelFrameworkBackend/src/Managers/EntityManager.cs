@@ -199,7 +199,7 @@ namespace Norrorel.Framework.Backend.Managers
             // Entities without IHasPassword, and null, always pass this check.
             if (entity is IHasPassword entityWithPassword && !entityWithPassword.VerifyPassword(entityPassword))
             {
-                throw new NorrorelException(NorrorelExceptionCode.WrongItemPassword, "This entity is password protected. No or wrong password was set in the api call header '" + Constants.Api.RequestHeader.EntityPassword.ToString() + "'");
+                throw new NorrorelException(NorrorelExceptionCode.WrongItemPassword, "This entity is password protected. No or wrong password was set in the api call header '" + ApiHeader.EntityPassword + "'");
             }
         }
 

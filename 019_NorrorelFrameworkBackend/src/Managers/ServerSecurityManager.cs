@@ -79,11 +79,11 @@ public class ServerSecurityManager : ISecurityManager, IManager
 		
 	}
 	/// <summary>
-	/// Loads the foreign records that security properties with default mode AllAllowed refer to, so
+	/// Loads the foreign records that security properties with default mode DependsOnForeignObjectPermissions refer to, so
 	/// the permission set can decide without further lookups. Properties in any other mode are
 	/// skipped. Each property batches its distinct ids into one cache call, then recurses on the
 	/// returned foreign list objects so their own security properties are cached as well. The
-	/// recursion stops only when a type has no AllAllowed security properties.
+	/// recursion stops only when a type has no DependsOnForeignObjectPermissions security properties.
 	/// </summary>
 	private async Task EnsureRequiredForeignObjectsAreCached(NorrorelDomainType domaintype, IEnumerable<object> entitylist , bool worksOnListObjects = false)
 	{
@@ -91,7 +91,7 @@ public class ServerSecurityManager : ISecurityManager, IManager
 
 		foreach (var secprop in metaModelInfo.GetSecurityProperties())
 		{
-			if (secprop.SecurityPropertyDefaultMode != SecurityPropertyMode.AllAllowed)
+			if (secprop.SecurityPropertyDefaultMode != SecurityPropertyMode.DependsOnForeignObjectPermissions)
 				continue;
 
 			// A HashSet keeps each foreign id once, so entities sharing a foreign record trigger a

@@ -101,7 +101,7 @@ public class WorkingCopyManager : IWorkingCopyManager
     /// </summary>
     public void Create(IDomainObject domainObject, bool includeFullJson)
     {
-        domainObject.NotNull();
+        Ensure.NotNull(domainObject);
         int workingCopyId = 0;
         if (UsesMemoryCache)
         {
@@ -249,7 +249,7 @@ public class WorkingCopyManager : IWorkingCopyManager
 
     public void Update(IDomainObject domainObject)
     {
-        domainObject.NotNull();
+        Ensure.NotNull(domainObject);
         if (UsesMemoryCache)
         {
             var referenceCacheForCurrentTenant = MemoryWorkingCopyCache.GetValueForKey(_tenant);

@@ -68,7 +68,7 @@ public interface IEntityRepository : IRepository
 			/// </summary>
 			Task Save(IEnumerable<IDomainObject> domainObjects, bool refetchAfterSave, bool saveAuditFieldsAsIs);
 			Task Save(IEnumerable<IDomainObject> domainObjects, bool refetchAfterSave = true, bool saveAuditFieldsAsIs = false, EntityFieldSaveMode fieldMode = EntityFieldSaveMode.Default, params string[] fields);
-			Task SaveSingleField(IDomainObject domainObject, string fieldName, bool updateAuditFields);
+			Task SaveSingleField(IDomainObject domainObject, string fieldName, bool updateAuditFields = true);
 			/// <summary>
 			/// Deletes by id from every read table, separate from the Delete overloads.
 			/// </summary>

@@ -15,7 +15,7 @@ namespace Norrorel.Framework.DomainObjectInterfaces
   /// members.
   /// </summary>
   public interface IDomainObject : IHasId, IHasDisplayValue, IHasDisplayToken, IOverwritable, IHasImage, IHasAuditUIFields,
-    IHasAuditFields, INorrorelErrorInfo, IHasDomainKey, IHasFieldErrors, IMapsToDomainType, IMetaModelObject, IHasSecurityKey
+    IHasAuditFields, INorrorelErrorInfo, IHasDomainKey, IHasFieldErrors, IMapsToDomainType, IMetaModelObject, IHasSecurityKey, IHasRelatedData
   {
     bool IsNew { get;}
     /// <summary>

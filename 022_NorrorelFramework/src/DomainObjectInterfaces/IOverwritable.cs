@@ -8,7 +8,7 @@ namespace Norrorel.Framework.DomainObjectInterfaces
   public interface IOverwritable
   {
     Boolean NeedsOverwriting(Object newObject);
-    Object OverwriteFrom(Object newObject, Boolean protectFields);
+    Object OverwriteFrom(Object newObject, Boolean protectFields = false);
     Object OverwriteTo(Object newObject, Boolean protectFields);
   } 
 }

@@ -12,7 +12,7 @@ namespace Norrorel.Framework.DomainObjects
     /// One validation error on one field; its domain key combines the field name and the error
     /// token, so the same field with a different error gives a different key.
     /// </summary>
-    public class NorrorelFieldError : OverwritableObject, IHasDomainKey
+    public class NorrorelFieldError : OverwritableObject, IHasDomainKey, IMetaModelObject
     {
         [UsedImplicitly]
         public NorrorelFieldError() { }

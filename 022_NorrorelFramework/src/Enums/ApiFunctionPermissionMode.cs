@@ -10,4 +10,5 @@ public enum ApiFunctionPermissionMode
   /// During Design: Requires an available Version for the DomainType of a FP
   /// </summary>
   ImplicitGrantedByEntityPermission,
+  FunctionalityDescribesQuery,
 }

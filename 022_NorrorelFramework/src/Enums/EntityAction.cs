@@ -9,8 +9,8 @@ namespace Norrorel.Framework.Enums
     Remove,
     Update,
     MovedToFolder,
-    Create,
-    Delete,
     Discard,
+    Create = Add,
+    Delete = Remove,
   }
 }

@@ -47,5 +47,9 @@ public enum NorrorelForeignKeyDeleteAction
   /// In this case however we intend to fully delete the full entity in stead of only
   /// the relationship to the entity.
   /// </summary>
-  CascadeDeleteFullEntity
+  CascadeDeleteFullEntity,
+
+  SetNullVariable,
+
+  Ignorevariable
 }

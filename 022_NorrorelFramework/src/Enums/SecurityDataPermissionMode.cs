@@ -23,5 +23,7 @@ namespace Norrorel.Framework.Enums
     /// Use both modes to check for securitieproperty and entity id
     /// </summary>
     AllModes = 3,
+
+    DomainTypeId = EntityId,
   };
 }

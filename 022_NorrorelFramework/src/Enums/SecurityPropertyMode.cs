@@ -12,6 +12,8 @@ namespace Norrorel.Framework.Enums
     [Obsolete("DependsOnUserMyselfOtherSystem is deprecated", true)]
     DependsOnUserMyselfOtherSystem,
     DependsOnForeignObjectPermissions,
-    PerEnumValue
+    PerEnumValue,
+    Explicit = PerInstanceForeignKeyId,
+    ImplicitFixed = ForAllInstances
   }
 }

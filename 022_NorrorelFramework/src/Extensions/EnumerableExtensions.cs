@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using Norrorel.Framework.Helpers;
 
 namespace Norrorel.Framework.Extensions;
@@ -103,5 +105,68 @@ public static class EnumerableExtensions
         foreach (var item in source)
             result.Add((TItem)item);
         return result;
+    }
+
+    /// <summary>
+    /// Splits the items, in order, into lists of chunkSize items; the last list holds the rest. An
+    /// empty sequence gives no lists, whatever the size (a size below one gives lists of one).
+    /// </summary>
+    public static IEnumerable<List<T>> ChunkList<T>(this IEnumerable<T> source, int chunkSize)
+    {
+        var result = new List<List<T>>();
+        var chunk = new List<T>();
+        foreach (var item in source)
+        {
+            chunk.Add(item);
+            if (chunk.Count >= chunkSize)
+            {
+                result.Add(chunk);
+                chunk = new List<T>();
+            }
+        }
+        if (chunk.Count > 0)
+            result.Add(chunk);
+        return result;
+    }
+
+    public static ReadOnlyCollection<T> ToReadOnlyCollection<T>(this IEnumerable<T> source)
+    {
+        return new ReadOnlyCollection<T>(source.ToList());
+    }
+
+    /// <summary>
+    /// Every combination of one value from source and one from each of the others, in order,
+    /// joined by the separator: A,B with X,Y gives A|X, A|Y, B|X, B|Y.
+    /// </summary>
+    public static List<string> CartesianStringJoin(this IEnumerable<string> source, string separator, params IEnumerable<string>[] others)
+    {
+        var result = source.ToList();
+        foreach (var other in others)
+        {
+            var values = other.ToList();
+            result = result.SelectMany(x => values.Select(y => x + separator + y)).ToList();
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Starts the action for every item at once and completes when all have completed.
+    /// </summary>
+    public static Task ForEachAsync<T>(this IEnumerable<T> source, Func<T, Task> action)
+    {
+        return Task.WhenAll(source.Select(action));
+    }
+
+    /// <summary>
+    /// Like ToDictionary, a duplicate key throws.
+    /// </summary>
+    public static ConcurrentDictionary<TKey, T> ToConcurrentDictionary<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+    {
+        return source.ToConcurrentDictionary(keySelector, x => x);
+    }
+
+    public static ConcurrentDictionary<TKey, TValue> ToConcurrentDictionary<T, TKey, TValue>(this IEnumerable<T> source, Func<T, TKey> keySelector, Func<T, TValue> valueSelector, IEqualityComparer<TKey> comparer = null)
+    {
+        return new ConcurrentDictionary<TKey, TValue>(source.ToDictionary(keySelector, valueSelector, comparer), comparer);
     }
 }

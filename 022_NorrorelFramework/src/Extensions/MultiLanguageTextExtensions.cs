@@ -31,7 +31,7 @@ namespace Norrorel.Framework.Extensions
             }
         }
 
-        public static void RecurseCheckMultiLanguageFields(object entity)
+        public static void RecurseCheckMultiLanguageFields(this object entity)
         {
             if (entity == null)
                 return;

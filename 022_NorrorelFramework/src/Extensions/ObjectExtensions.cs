@@ -17,6 +17,14 @@ public static class ObjectExtensions
         return (T)obj;
     }
 
+    /// <summary>
+    /// Soft cast: null when obj is null or not a T.
+    /// </summary>
+    public static T As<T>(this object obj) where T : class
+    {
+        return obj as T;
+    }
+
     public static object InvokeGenericMethod(this object obj,  string methodName, Type[] genericTypes, object[] arguments = null)
     {
         // GetMethod looks up public members by name only, so an overloaded name throws

@@ -114,7 +114,7 @@ namespace Norrorel.Framework.Helpers
             return result;
         }
 
-        public static List<T> GetChildrenRecursive<T>(T root, Dictionary<int, List<T>> valuesLookupByImmediateParent) where T : IHierarchical
+        public static List<T> GetChildrenRecursive<T>(this T root, Dictionary<int, List<T>> valuesLookupByImmediateParent) where T : IHierarchical
         {
             return GetChildrenRecursive([root], valuesLookupByImmediateParent);
         }

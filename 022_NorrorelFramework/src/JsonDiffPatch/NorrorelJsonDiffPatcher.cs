@@ -82,6 +82,7 @@ namespace Norrorel.Framework.JsonDiffPatch
         // or list diffing needs both sides.
         if (originalOrDirtyIsNull)
         {
+          if (_mode == NorrorelJsonMode.SkipDefaultValues && HoldsOnlyDefaultValues(value1 ?? value2)) continue;
           diffPatch.AddReplaceOperation(path + "/" + fieldinfo.FieldName, JsonConvert.SerializeObject(value2, DiffPatchSettings));
           continue;
         }
@@ -111,6 +112,13 @@ namespace Norrorel.Framework.JsonDiffPatch
             throw new NorrorelException(NorrorelExceptionCode.DiffPatchException, $"Unknown MetaModelJsonValueKind in DiffPatcher : {fieldinfo.JsonValueKind} ");
         }
       }
+    }
+
+    private bool HoldsOnlyDefaultValues(object value)
+    {
+      var type = value.GetType();
+      if (type.IsValueType) return value.Equals(Activator.CreateInstance(type));
+      return JsonConvert.SerializeObject(value, DiffPatchSettings) == "{}";
     }
 
     /// <summary>

@@ -10,5 +10,11 @@ public enum NorrorelJsonMode
   OnlyDatabaseFieldsAndFilterEmptyBlobValues = 2,
   IgnoreDoNotSendToClientFields = 3,
   LlblGenEntity = 4,
-  IncludeNulls = 5
+  IncludeNulls = 5,
+  /// <summary>
+  /// As Default, but a field going between null and a value that holds only default values is no
+  /// change.
+  /// </summary>
+  SkipDefaultValues = 6,
+  ClientSide = IgnoreDoNotSendToClientFields
 }

@@ -47,6 +47,11 @@ namespace Norrorel.Framework.ListObjects
         /// Setting this replaces the image that IHasImage would normally give for this row.
         /// </summary>
         NorrorelEnums.NorrorelImage OverrideImage { get; set; }
+
+        /// <summary>
+        /// Blanks the row for a user without access to it.
+        /// </summary>
+        void ConvertToObjectWithoutPermissions(bool forRetrievalById = false);
     }
 
     /// <summary>

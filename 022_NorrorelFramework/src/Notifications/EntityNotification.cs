@@ -26,6 +26,11 @@ public class EntityNotification : NotificationBase
     public uint Sequence { get; set; }
 
     /// <summary>
+    /// The target folder of a MovedToFolder notification.
+    /// </summary>
+    public int? FolderId { get; set; }
+
+    /// <summary>
     /// Set on notifications the client fetches again itself (not received through the hub).
     /// </summary>
     public bool IsBackup { get; set; }

@@ -42,6 +42,7 @@ public class NorrorelJsonSettings
         switch (mode)
         {
             case NorrorelJsonMode.Default:
+            case NorrorelJsonMode.SkipDefaultValues:
                 return Default;
             case NorrorelJsonMode.LlblGenEntity:
                 return LlblGenEntity;

@@ -41,5 +41,19 @@ public enum NorrorelTrackCategory
     Progress,
     Audit,
     Migration,
-    VeryHigh
+    VeryHigh,
+    HubConnection,
+    WebApi,
+    WarmCache,
+    Notification,
+    DiffProcessing,
+    BackEndServiceCall,
+    Repository,
+    RefMap,
+    Import,
+    ExecuteSharedFunction,
+    General,
+    ClientStartup,
+    ServiceclientExecute = ApiClient,
+    Session = SessionCaching
 }

@@ -186,14 +186,14 @@ namespace Norrorel.Framework.ApiClient.ApiClients
         {
             Ensure.NotNull(domainObject, "The entity cannot be null");
 
-            using var sw = new StopWatchTimer("ApiClient: Close " + domainObject.DebugValue, NorrorelTrackCategory.Uncategorized);
+            using var sw = new StopWatchTimer("ApiClient: Close " + domainObject.DebugValue, NorrorelTrackCategory.None);
             // No semaphore means the copy was already closed or never registered here (this
             // includes WorkingCopyId 0), so there is nothing to close on the server.
             if (!_apiClientSharedState.Semaphores.TryGetValue(domainObject.WorkingCopyId, out SemaphoreSlim semaphore))
             {
                 // A Save call after a Close call, for instance. Nothing to release anyway. 
                 if (domainObject.WorkingCopyId != 0)
-                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.Uncategorized,
+                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.None,
                         $"WorkingCopyId: {domainObject.WorkingCopyId} of DomainObject {domainObject.GetMappedDomainType().Name} : {domainObject.Id} wasn't available in the Semaphore Dictionary anymore.");
                 return;
             }

@@ -1,5 +1,7 @@
+using Norrorel.Framework.Backend.Common;
 using Norrorel.Framework.Backend.Factories;
 using Norrorel.Framework.Backend.FunctionExecutors.Common;
+using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.NorrorelEnums;
 using Xunit;
@@ -9,8 +11,14 @@ namespace Bestmix.Tests.Backend;
 /// <summary>
 /// The server finds the executor of an API function by the [ExecutesFunction] on its class.
 /// </summary>
+// The framework's catalogues and meta model are process-wide and filled once, as at program
+// start; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
 public class FunctionExecutorFactoryTests
 {
+    // The host reads its settings through ConfigurationAppSettings; none are set here.
+    public FunctionExecutorFactoryTests() => ConfigurationAppSettings.Initialize(_ => null);
+
     static FunctionExecutorFactory CreateFactory()
     {
         NorrorelEnumInitializer.InitEnum<NorrorelExceptionCode, NorrorelExceptionCode>("Framework");
@@ -20,14 +28,20 @@ public class FunctionExecutorFactoryTests
         return new FunctionExecutorFactory();
     }
 
+    // The executors are initialised with the server's services, which hold the factory.
+    static BackendServices Services(FunctionExecutorFactory factory) =>
+        new(null, null, null, null, null, factory, null, null, null, null, null, null, null, null, null);
+
     [Fact]
     public void ExecutorIsFoundByTheFunctionItsAttributeNames()
     {
         var factory = CreateFactory();
 
-        Assert.IsType<DeleteExecutor>(factory.GetFunctionExecutor(NorrorelApiFunction.Delete, null));
-        Assert.IsType<Save>(factory.GetFunctionExecutor(NorrorelApiFunction.Save, null));
-        Assert.IsType<Validate>(factory.GetFunctionExecutor(NorrorelApiFunction.Validate, null));
+        var services = Services(factory);
+
+        Assert.IsType<DeleteExecutor>(factory.GetFunctionExecutor(NorrorelApiFunction.Delete, services));
+        Assert.IsType<Save>(factory.GetFunctionExecutor(NorrorelApiFunction.Save, services));
+        Assert.IsType<Validate>(factory.GetFunctionExecutor(NorrorelApiFunction.Validate, services));
     }
 
     [Fact]
@@ -43,6 +57,8 @@ public class FunctionExecutorFactoryTests
     {
         var factory = CreateFactory();
 
-        Assert.NotSame(factory.GetFunctionExecutor(NorrorelApiFunction.Save, null), factory.GetFunctionExecutor(NorrorelApiFunction.Save, null));
+        var services = Services(factory);
+
+        Assert.NotSame(factory.GetFunctionExecutor(NorrorelApiFunction.Save, services), factory.GetFunctionExecutor(NorrorelApiFunction.Save, services));
     }
 }

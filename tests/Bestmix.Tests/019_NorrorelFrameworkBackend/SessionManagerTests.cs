@@ -1,4 +1,5 @@
 using Norrorel.Framework.Backend.Managers;
+using Norrorel.Framework.Core;
 using Norrorel.Framework.KeyValueStore;
 using Norrorel.Framework.Session;
 using Xunit;
@@ -11,6 +12,9 @@ namespace Bestmix.Tests.Backend;
 /// </summary>
 public class SessionManagerTests
 {
+    // The host reads SESSION_TTL_HOURS through ConfigurationAppSettings; not set here.
+    public SessionManagerTests() => ConfigurationAppSettings.Initialize(_ => null);
+
     [Fact]
     public async Task CreatedSession_IsReadBackByItsToken_WithAnExpiry()
     {
@@ -18,7 +22,7 @@ public class SessionManagerTests
         var token = Guid.NewGuid().ToString();
         var before = DateTime.UtcNow;
 
-        await manager.CreateSession(new NorrorelSession { SessionToken = token, Username = "anna" });
+        await manager.CreateSession(new NorrorelSession { SessionToken = token, Username = "anna", TenantGuid = "tenant-1" });
         var session = await manager.GetSession(token);
 
         Assert.NotNull(session);
@@ -33,7 +37,7 @@ public class SessionManagerTests
     {
         var manager = new SessionManager<NorrorelSession>(new MemoryKeyValueStore());
         var token = Guid.NewGuid().ToString();
-        await manager.CreateSession(new NorrorelSession { SessionToken = token, Username = "anna" });
+        await manager.CreateSession(new NorrorelSession { SessionToken = token, Username = "anna", TenantGuid = "tenant-1" });
 
         await manager.DeleteSession(token);
 

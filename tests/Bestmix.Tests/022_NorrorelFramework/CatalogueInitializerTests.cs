@@ -26,6 +26,9 @@ public class PresetSharedFunctionCatalogue : NorrorelSharedFunction
     public static NorrorelSharedFunction Preset = new NorrorelSharedFunction();
 }
 
+// The framework's catalogues and meta model are process-wide and filled once, as at program
+// start; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
 public class CatalogueInitializerTests
 {
     [Fact]

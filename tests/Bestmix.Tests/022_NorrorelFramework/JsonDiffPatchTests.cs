@@ -19,6 +19,9 @@ public class DiffPatchTestPart : IMetaModelObject
     public int Amount { get; set; }
 }
 
+// The framework's catalogues and meta model are process-wide and filled once, as at program
+// start; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
 public class JsonDiffPatchTests
 {
     static JsonDiffPatchTests()
@@ -70,5 +73,24 @@ public class JsonDiffPatchTests
     {
         var patch = new NorrorelJsonDiffPatcher(NorrorelJsonMode.Default, false).GetChanges(Original(), Original());
         Assert.Empty(patch);
+    }
+
+    [Fact]
+    public void SkipDefaultValues_IgnoresAFieldGoingFromNullToAnEmptyValue_ButNotToARealOne()
+    {
+        // The client counts its pending changes in this mode (a control filling an empty value is
+        // no change for the user); saves send the Default patch.
+        var original = Original();
+        original.Price = null;
+        original.Part = null;
+        var dirty = Original();
+        dirty.Price = 0;
+        dirty.Part = new DiffPatchTestPart();
+
+        Assert.Empty(new NorrorelJsonDiffPatcher(NorrorelJsonMode.SkipDefaultValues, false).GetChanges(original, dirty));
+        Assert.Equal(2, new NorrorelJsonDiffPatcher(NorrorelJsonMode.Default, false).GetChanges(original, dirty).Count);
+
+        dirty.Price = 2;
+        Assert.Single(new NorrorelJsonDiffPatcher(NorrorelJsonMode.SkipDefaultValues, false).GetChanges(original, dirty));
     }
 }

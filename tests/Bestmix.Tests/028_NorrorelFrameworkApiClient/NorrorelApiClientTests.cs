@@ -16,6 +16,9 @@ namespace Bestmix.Tests.ApiClient;
 /// <summary>
 /// Logon, logoff and tenant calls of the API client base, against a listener on 127.0.0.1.
 /// </summary>
+// The framework's catalogues and meta model are process-wide and filled once, as at program
+// start; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
 public class NorrorelApiClientTests
 {
     /// <summary>The client base with the domain a program supplies.</summary>

@@ -2,6 +2,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Backend.Repositories;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -33,7 +34,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.Common
             {
                 if (!entityWithPassword.VerifyPassword(entityPassword))
                     throw new NorrorelException(NorrorelExceptionCode.WrongItemPassword,
-                                                $"This entity is password protected. No or wrong password was set in the api call header '{NorrorelHttpHeader.EntityPassword}'");
+                                                $"This entity is password protected. No or wrong password was set in the api call header '{ApiHeader.EntityPassword}'");
             }
             return Core.FunctionResponse.Ok();
         }

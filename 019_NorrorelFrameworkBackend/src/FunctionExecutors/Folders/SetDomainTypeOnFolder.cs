@@ -1,5 +1,6 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;
+using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using System.Threading.Tasks;
@@ -11,7 +12,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.Folders
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {
-            RequireCondition(Entity.IsNew, "An already existing folder cannot have its type changed.");
+            RequireCondition(((IDomainObject)Entity).IsNew, "An already existing folder cannot have its type changed.");
             RequireCondition(NorrorelDomainType.GetByName(args.String) != null, "The DomainType passed as argument is not valid.");
 
             Entity.DomainTypeName = args.String;

@@ -297,7 +297,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                                     role.SecurityPropertyPermissions.Insert(startIndex, secprop);
                             }
                         }
-                        else if (mode == SecurityPropertyMode.ExplicitEnum)
+                        else if (mode == SecurityPropertyMode.PerEnumValue)
                         {
                             var enumValues = NorrorelEnum.GetAll(fieldInfo.SecurityPropertyEnumType);
 
@@ -305,7 +305,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                             {
                                 var secprop = new SecurityPropertyPermission()
                                 {
-                                    Mode = SecurityPropertyMode.ExplicitEnum,
+                                    Mode = SecurityPropertyMode.PerEnumValue,
                                     SecurityPropertyValue = enumValue.Name,
                                     SecurityPropertyFieldName = fieldInfo.FieldName,
                                     DomainTypeName = domainType.Name,

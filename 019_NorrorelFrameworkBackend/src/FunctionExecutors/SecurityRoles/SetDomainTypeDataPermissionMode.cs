@@ -20,7 +20,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
 
             var permissionsToRemove = Entity.SecurityPropertyPermissions
                 .Where(x => x.DomainTypeName == customArgs.DomainTypeName   && 
-                            x.SecurityPropertyFieldName == SecurityDataPermissionMode.Data.ToString())
+                            x.SecurityPropertyFieldName == SecurityDataPermissionMode.EntityId.ToString())
                 .ToList();
 
             var index = permissionsToRemove.Any() ? Entity.SecurityPropertyPermissions.IndexOf(permissionsToRemove.FirstOrDefault()) : 0;    

@@ -27,7 +27,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                 secPropPerm.Permission = permission;
 
                 if (secPropPerm.SecurityPropertyDomainType?.DomainObjectType?.Is<IFolder>() == true  &&
-                    secPropPerm.Mode == SecurityPropertyMode.DomainType)
+                    secPropPerm.Mode == SecurityPropertyMode.PerInstanceForeignKeyId)
                 {
                     if (permission == EntityPermission.None)
                     {

@@ -48,12 +48,25 @@ namespace Calnobex.Exess.Services {
     public partial class Entity : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string EntityTypeIdentifier { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int Id { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public EntityDataItemValue[] EntityData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public RelationshipDataItemValue[] RelationshipData { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="EntityDataItemValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
-    public partial class EntityDataItemValue : object, System.Runtime.Serialization.IExtensibleDataObject {
+    public partial class EntityDataItemValue : EntityDataItem {
 
-        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public Value Value { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="EntityValidationMessages", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -102,6 +115,9 @@ namespace Calnobex.Exess.Services {
     public partial class GetProductUfiResult : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public UfiResult[] UfiResults { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="GhsSettingValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -150,6 +166,9 @@ namespace Calnobex.Exess.Services {
     public partial class ItemBase : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Name { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="Language", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -162,6 +181,12 @@ namespace Calnobex.Exess.Services {
     public partial class ListItem : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int Id { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Identifier { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="LoliMatchDetail", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -177,9 +202,10 @@ namespace Calnobex.Exess.Services {
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="RelationshipDataItemValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
-    public partial class RelationshipDataItemValue : object, System.Runtime.Serialization.IExtensibleDataObject {
+    public partial class RelationshipDataItemValue : RelationshipDataItem {
 
-        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public Entity[] RelatedEntities { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="RsaCalculationLog", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -192,6 +218,9 @@ namespace Calnobex.Exess.Services {
     public partial class SearchEntitiesResult : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public Entity[] Entities { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="SearchProductLibraryMatchResult", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -207,15 +236,22 @@ namespace Calnobex.Exess.Services {
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="TranslationValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
-    public partial class TranslationValue : object, System.Runtime.Serialization.IExtensibleDataObject {
+    public partial class TranslationValue : Value {
 
-        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public KeyValuePair[] Value { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="UfiInfo", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
     public partial class UfiInfo : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int FormulationNb { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int OrganisationId { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="UfiResult", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -234,12 +270,69 @@ namespace Calnobex.Exess.Services {
     public partial class KeyValuePair : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Key { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Value { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="Value", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(StringValue))]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(IntValue))]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(ListItemListValue))]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(TranslationValue))]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(CompositionValue))]
     public partial class Value : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+    }
+
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="StringValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
+    public partial class StringValue : Value {
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Value { get; set; }
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="IntValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
+    public partial class IntValue : Value {
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int Value { get; set; }
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="ListItemListValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
+    public partial class ListItemListValue : Value {
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ListItem[] Value { get; set; }
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="CompositionValue", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
+    public partial class CompositionValue : Value {
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Code { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public Component[] Components { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool IsBom { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool IsDefault { get; set; }
+    }
+
+    /// <summary>
+    /// Side of a relationship as the service numbers it (the proxy carries it as an int).
+    /// </summary>
+    public static class RelationshipSide {
+
+        public const int Outgoing = 0;
     }
 
 }

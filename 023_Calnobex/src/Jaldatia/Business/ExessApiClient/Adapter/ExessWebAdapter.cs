@@ -9,6 +9,7 @@ using Bestmix.Business.ExessApiClient.ServiceClient;
 using Bestmix.Domain.NorrorelEnums;
 using Calnobex.Exess.Services;
 using ValueType = Calnobex.Exess.Services.ValueType;
+using KeyValuePair = Calnobex.Exess.Services.KeyValuePair;
 
 namespace Bestmix.Business.ExessApiClient.Adapter
 {
