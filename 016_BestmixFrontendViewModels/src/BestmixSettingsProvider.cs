@@ -1,11 +1,8 @@
-using Norrorel.Framework.BusinessObjectsServerInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Frontend.ViewModels.Services.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.EntitySettings;
 using System.Threading.Tasks;
-using Bestmix.Domain.Entities;
 using Microsoft.IdentityModel.Tokens;
+using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels
 {

@@ -10,7 +10,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.ListObjects;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.ProductionOrders;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.PushPull;
 using Bestmix.Domain.Enums;

@@ -13,7 +13,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings.Controls;
-using Norrorel.Framework.Windows.Helpers;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain;
 using Bestmix.Domain.ApiFunctions;

@@ -4,7 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Attributes.Form;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Navigation;
 using Norrorel.Framework.Frontend.Enums;
@@ -16,18 +15,9 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Locations;
-using Bestmix.Domain.DomainObjects.Orders;
-using Bestmix.Domain.DomainObjects.Premises;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DomainTypes.Products;
-using Bestmix.Domain.FormKeys;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Common.Components;
-using Bestmix.Frontend.ViewModels.FormDataProviders;
-using Bestmix.Frontend.ViewModels.Grids;
-using Bestmix.Frontend.ViewModels.Grids.GridConfigurations;
 using System;
 using System.Buffers;
 using System.CodeDom.Compiler;
@@ -48,7 +38,7 @@ using System.Security.Claims;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 
 
 namespace Bestmix.Frontend.ViewModels.Common

@@ -3,8 +3,6 @@ using Norrorel.Framework;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.DataTypes;
-using Norrorel.Framework.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;

@@ -26,9 +26,8 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Classes;
 using Bestmix.Frontend.ViewModels.Startup.Tools;
-using Bestmix.Shared.Environment;
+using Jaldatia.Shared.Environment;
 
 namespace Bestmix.Frontend.ViewModels.Common
 {
@@ -126,6 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             ConfigSettings = ctx;
         }
 
+        private NorrorelFormContext<EditApplicationSettingsViewModel> dlto;
         public NorrorelFormContext<EditApplicationSettingsViewModel> ConfigSettings
         {
             get => dlto;
@@ -137,6 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 OnPropertyChanged();
             }
         }
+        private NorrorelFormContext<ApplicationSettings> dltp;
         public NorrorelFormContext<ApplicationSettings> MonitorContext
         {
             get => dltp;
@@ -162,6 +163,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx.Entity = WorkingCopy;
             return ctx;
         }
+        private NorrorelFormContext<ApplicationSettings> dltq;
         public NorrorelFormContext<ApplicationSettings> ParallelizationContext
         {
             get => dltq;

@@ -9,6 +9,7 @@ namespace Bestmix.Frontend.ViewModels.Common
     {
         #region Properties
 
+        private bool dlpw;
         /// <summary>
         /// Visibility and mode flags are read-only to bindings: each has a private setter, so only
         /// this class decides when a section appears. Every setter returns early when the value is
@@ -28,6 +29,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlpx;
         public bool OnPremiseVisible
         {
             get => dlpx;
@@ -40,6 +42,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlpy;
         public bool ConnectorsVisible
         {
             get => dlpy;
@@ -52,6 +55,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlpz;
         public bool HelpdeskVisible
         {
             get => dlpz;
@@ -64,6 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqa;
         public bool SystemInfoVisible
         {
             get => dlqa;
@@ -76,6 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqb;
         /// <summary>
         /// The environment and scope flags follow the same pattern: they change only from inside
         /// this class and notify on a real change only.
@@ -92,6 +98,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqc;
         public bool IsInternalScope
         {
             get => dlqc;
@@ -104,6 +111,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqd;
         /// <summary>
         /// The two recipe swing flags are separate properties, so each can be shown or hidden on
         /// its own.
@@ -120,6 +128,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqe;
         public bool RecipeSwingBasedOnVisible
         {
             get => dlqe;
@@ -132,6 +141,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqf;
         /// <summary>
         /// Mandatory flags for the audit trail retention fields, one each for ingredients, recipes
         /// and production orders. They have no effect on the combined validation notifications.
@@ -149,6 +159,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqg;
         public bool RecipeAuditTrailKeepInformationForIsMandatory
         {
             get => dlqg;
@@ -161,6 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqh;
         public bool ProductionOrderAuditTrailKeepInformationForIsMandatory
         {
             get => dlqh;
@@ -173,6 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqi;
         /// <summary>
         /// Checked state for the recipe audit trail analysis values option. It is private to set
         /// like the visibility flags, so the view can read it but not write it through this
@@ -190,6 +203,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool dlqj;
         /// <summary>
         /// A single flag governs both whether the default tag folder is shown and whether it is
         /// required. The two cannot be set apart through this property.
@@ -206,6 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqk;
         /// <summary>
         /// Form context for the general section, bound to ApplicationSettings. It is one of the
         /// sections whose replacement also changes the combined validation state. Assigning a new
@@ -234,6 +249,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlql;
         public NorrorelFormContext<ApplicationSettings> GeneralAdditionalFormContext
         {
             get => dlql;
@@ -248,6 +264,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqm;
         public NorrorelFormContext<ApplicationSettings> MaintenanceFormContext
         {
             get => dlqm;
@@ -262,6 +279,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqn;
         public NorrorelFormContext<ApplicationSettings> GeneralSingleblendSolverFormContext
         {
             get => dlqn;
@@ -276,6 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqo;
         public NorrorelFormContext<ApplicationSettings> BaseUnitsFormContext
         {
             get => dlqo;
@@ -290,6 +309,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqp;
         /// <summary>
         /// This section's setter raises only its own name. Swapping this context does not tell
         /// bindings on HasValidationErrors or ValidationErrors to re-evaluate. The same holds for
@@ -307,6 +327,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqq;
         /// <summary>
         /// Recipe option sections raise only their own name when replaced. They are not part of the
         /// combined validation notifications.
@@ -323,6 +344,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqr;
         public NorrorelFormContext<ApplicationSettings> RecipeActionWhenNoIngredientPriceFormContext
         {
             get => dlqr;
@@ -335,6 +357,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqs;
         public NorrorelFormContext<ApplicationSettings> RecipeUseProductionParametersAsConstraintsFormContext
         {
             get => dlqs;
@@ -347,6 +370,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqt;
         public NorrorelFormContext<ApplicationSettings> RecipeCostConstraintOptimizationFormContext
         {
             get => dlqt;
@@ -359,6 +383,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqu;
         /// <summary>
         /// Ingredient sections, like the recipe ones, notify only their own property on
         /// replacement.
@@ -375,6 +400,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqv;
         public NorrorelFormContext<ApplicationSettings> SaveAsIngredientFormContext
         {
             get => dlqv;
@@ -387,6 +413,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqw;
         public NorrorelFormContext<ApplicationSettings> IngredientsPriceListsSettingsFormContext
         {
             get => dlqw;
@@ -399,6 +426,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqx;
         public NorrorelFormContext<ApplicationSettings> CalculateIngredientSettingsFormContext
         {
             get => dlqx;
@@ -411,6 +439,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqy;
         public NorrorelFormContext<ApplicationSettings> MultiblendSettingsFormContext
         {
             get => dlqy;
@@ -423,6 +452,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlqz;
         /// <summary>
         /// Validating section: replacing it raises the combined validation notifications as well as
         /// its own name.
@@ -441,6 +471,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlra;
         public NorrorelFormContext<ApplicationSettings> ProcisionSettingsFormContext
         {
             get => dlra;
@@ -453,6 +484,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrb;
         /// <summary>
         /// Ration sections notify only their own property and leave the validation summary
         /// untouched.
@@ -469,6 +501,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrc;
         public NorrorelFormContext<ApplicationSettings> RationSavingOptionsForIngredientPricesFormContext
         {
             get => dlrc;
@@ -481,6 +514,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrd;
         public NorrorelFormContext<ApplicationSettings> RationActionWhenNoIngredientPriceFormContext
         {
             get => dlrd;
@@ -493,6 +527,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlre;
         public NorrorelFormContext<ApplicationSettings> RationUseProductionParametersAsConstraintsFormContext
         {
             get => dlre;
@@ -505,6 +540,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrf;
         /// <summary>
         /// Connector section that counts toward the combined validation state, so its setter raises
         /// HasValidationErrors and ValidationErrors before its own name.
@@ -523,6 +559,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrg;
         public NorrorelFormContext<ApplicationSettings> ImportSamplesFormContext
         {
             get => dlrg;
@@ -535,6 +572,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrh;
         /// <summary>
         /// Raises the combined validation notifications along with its own change, like the
         /// connector sections.
@@ -553,6 +591,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlri;
         public NorrorelFormContext<ApplicationSettings> SustellFormContext
         {
             get => dlri;
@@ -567,6 +606,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<object> dlrj;
         /// <summary>
         /// The only context typed on object rather than ApplicationSettings. It does not take part
         /// in the validation notifications.
@@ -583,6 +623,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrk;
         public NorrorelFormContext<ApplicationSettings> HelpdeskFormContext
         {
             get => dlrk;
@@ -599,6 +640,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrl;
         public NorrorelFormContext<ApplicationSettings> MyAfzConnectorFormContext
         {
             get => dlrl;
@@ -613,6 +655,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrm;
         public NorrorelFormContext<ApplicationSettings> MyCvbConnectorFormContext
         {
             get => dlrm;
@@ -627,6 +670,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrn;
         public NorrorelFormContext<ApplicationSettings> MyLivestockConnectorFormContext
         {
             get => dlrn;
@@ -641,6 +685,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlro;
         public NorrorelFormContext<ApplicationSettings> MyFeedPrintFormContext
         {
             get => dlro;
@@ -655,6 +700,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrp;
         /// <summary>
         /// These connector contexts raise only their own name. Unlike the other connector sections,
         /// they do not update the combined validation state.
@@ -671,6 +717,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrq;
         public NorrorelFormContext<ApplicationSettings> BestmixConnectFormContext
         {
             get => dlrq;
@@ -683,6 +730,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrr;
         /// <summary>
         /// The three audit trail contexts all raise the combined validation notifications. Their
         /// mandatory flags above are separate properties and do not raise these notifications
@@ -702,6 +750,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrs;
         public NorrorelFormContext<ApplicationSettings> AuditTrailRecipeFormContext
         {
             get => dlrs;
@@ -716,6 +765,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private NorrorelFormContext<ApplicationSettings> dlrt;
         public NorrorelFormContext<ApplicationSettings> AuditTrailProductionOrderFormContext
         {
             get => dlrt;

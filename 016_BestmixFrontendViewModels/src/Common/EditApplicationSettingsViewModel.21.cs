@@ -4,19 +4,15 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Events;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Base.Events;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

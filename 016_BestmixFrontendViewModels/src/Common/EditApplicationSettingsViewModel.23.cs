@@ -4,22 +4,16 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Shared.Constants;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Extensions;
-using Bestmix.ImportExport.Domain.Providers.Aquarium;
-using Bestmix.ImportExport.Domain.Providers.Aquarium.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

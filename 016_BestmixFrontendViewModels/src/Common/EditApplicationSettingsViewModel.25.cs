@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.SharedModels;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Common

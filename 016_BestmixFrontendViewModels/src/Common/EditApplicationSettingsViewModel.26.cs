@@ -1,6 +1,5 @@
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Serialize;
 
 using Norrorel.Framework.Core;
 
@@ -10,13 +9,11 @@ using Norrorel.Framework.Enums;
 
 using Norrorel.Framework.Extensions;
 
-using Norrorel.Framework.Frontend.ApiClient;
 
 using Norrorel.Framework.Frontend.Classes.Form;
 
 using Norrorel.Framework.Frontend.Classes.Grid;
 
-using Norrorel.Framework.Frontend.Classes.Tab;
 
 using Norrorel.Framework.Frontend.Enums;
 
@@ -30,9 +27,7 @@ using Bestmix.Domain;
 
 using Bestmix.Domain.NorrorelEnums;
 
-using Bestmix.Domain.Business;
 
-using Bestmix.Domain.GenericObjects;
 
 using Bestmix.Domain.Helpers;
 
@@ -42,7 +37,7 @@ using Bestmix.Domain.TranslateTokens;
 
 using Bestmix.Frontend.ViewModels.Builders;
 
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 
 using Caliburn.Micro;
 

@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.Equations;
 using Bestmix.Domain.Helpers;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;

@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.DevExpress;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;

@@ -15,12 +15,10 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Design;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.MessageBoxes;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
@@ -9,12 +8,10 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Business;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Navigation;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 
@@ -101,6 +98,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         return formContext;
     }
 
+    private bool dltm;
     public bool IsVisibleRecipeNoIngredientPricePrice
     {
         get { return dltm; }
@@ -171,6 +169,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         return formContext;
     }
 
+    private bool dltn;
     /// <summary>
     /// This value is bound to the default price field of the ration form. It is set through
     /// SetIsVisibleRationNoIngredientPricePrice and is not meant to be set directly from that form.

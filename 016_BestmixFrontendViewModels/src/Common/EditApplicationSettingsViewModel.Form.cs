@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Backend.Dtos;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;

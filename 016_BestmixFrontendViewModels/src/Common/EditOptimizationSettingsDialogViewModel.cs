@@ -1,9 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions.Status;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Layout;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;

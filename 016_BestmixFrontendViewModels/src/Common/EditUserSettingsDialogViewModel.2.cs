@@ -2,25 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Tokens;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;
-using Norrorel.Framework.Frontend.Classes.Buttons;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.Frontend.UiMessage;
-using Norrorel.Framework.Frontend.UiMessage.Messages;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Buttons;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Root;
-using Bestmix.Domain.Utilities;
 using Bestmix.Frontend.ViewModels.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Common

@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.UserSettings;
-using Bestmix.Domain.NorrorelDomain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;

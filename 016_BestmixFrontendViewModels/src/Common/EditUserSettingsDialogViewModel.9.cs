@@ -2,23 +2,16 @@
 
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Business;
-using Norrorel.Framework.Events.EventArgs;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Common;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Business;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Service;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Launcher.Shared.Messaging;
 using Newtonsoft.Json;
 using WorkingDataSet = Bestmix.Domain.Helpers.WorkingDataSet;
 

@@ -20,7 +20,6 @@ using Bestmix.Frontend.ViewModels.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Bestmix.Shared.Commands.ActionRequests;
 using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Common

@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Parameters;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Common;

@@ -11,7 +11,6 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos.Labeling;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
-using Bestmix.Frontend.ViewModels.Base;
 using System;
 using System.Threading.Tasks;
 

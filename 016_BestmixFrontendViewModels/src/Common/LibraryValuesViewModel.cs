@@ -7,8 +7,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Mvvm;
-using Norrorel.Framework.Frontend.Classes.Mvvm.DialogResults;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels;

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Common;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
@@ -19,7 +18,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.Wrappers;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings.Controls;

@@ -2,7 +2,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Bestmix.DataMigration;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Frontend.ViewModels.DataMigration.DataMigrationWizard;
 using Bestmix.Frontend.ViewModels.Helpers.QueuedBackend;
 using Norrorel.Framework.ApiInterfaces;
 

@@ -1,22 +1,16 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Dtos.IndividualFormulaSettings;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.RepositoryInterfaces;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Interfaces.Dialogs;
 using Bestmix.Frontend.ViewModels.Main;
-using Bestmix.Frontend.ViewModels.Other;
 
 namespace Bestmix.Frontend.ViewModels.Dialogs;
 

@@ -6,7 +6,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.RepositoryInterfaces;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Dialogs;

@@ -7,7 +7,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using PropertyChanged;

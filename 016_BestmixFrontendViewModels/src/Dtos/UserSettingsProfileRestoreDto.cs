@@ -6,7 +6,6 @@ using Norrorel.Framework.Security;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Data;
 using Bestmix.Domain;
-using Bestmix.Domain.Businesses;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using System;

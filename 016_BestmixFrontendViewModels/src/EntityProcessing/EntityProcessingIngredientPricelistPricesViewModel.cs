@@ -1,13 +1,10 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.FilterSettings;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Static;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;

@@ -11,7 +11,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.ApiEndpointViewModels;
 using System.Collections.Generic;
 using System.Linq;
 

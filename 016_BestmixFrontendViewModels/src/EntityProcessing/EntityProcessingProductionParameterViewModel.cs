@@ -7,7 +7,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.CommonEnums;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
@@ -16,8 +15,8 @@ using Bestmix.Domain.FunctionArguments.BatchProcessing;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.ApiEndpointViewModels;
 using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.DomainObjects.Common;
 
 namespace Bestmix.Frontend.ViewModels.EntityProcessing;
 

@@ -1,13 +1,11 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.DynamicQueryBuilder;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos.BatchProcessing;
-using Bestmix.Domain.DtoTransmitters.Requests.BatchProcessing;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;

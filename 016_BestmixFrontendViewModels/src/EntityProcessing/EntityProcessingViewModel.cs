@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ButtonBar;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.Interfaces.Services;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;

@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.FormObjects;
 using Bestmix.Domain.FunctionArguments.ApprovalRoles;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;

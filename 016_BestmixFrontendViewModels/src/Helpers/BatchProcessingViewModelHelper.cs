@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Repositories;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;

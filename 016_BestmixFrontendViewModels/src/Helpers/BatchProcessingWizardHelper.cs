@@ -40,13 +40,10 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Adapters.Norrorel;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main;
-using Bestmix.Frontend.ViewModels.Overviews.Costprice;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
-using Bestmix.Frontend.ViewModels.Wizard.Comparer;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Caliburn.Micro;
 

@@ -6,14 +6,10 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
-using Bestmix.Domain.Configuration;
-using Bestmix.Domain.DomainObjectDtos.DomainObjectRelationships;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Nutrition;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Nutrition;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.Helpers;
 

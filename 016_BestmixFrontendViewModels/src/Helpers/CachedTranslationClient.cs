@@ -4,7 +4,7 @@ using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
 using System.IO;
 using Norrorel.Framework.Tracking;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {

@@ -5,7 +5,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using System.Collections.ObjectModel;
-using Bestmix.Domain.QueryDefinitions;
 using Norrorel.Framework.ApiInterfaces;
 
 

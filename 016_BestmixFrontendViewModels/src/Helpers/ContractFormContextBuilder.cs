@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiInfo;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -19,7 +18,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Types;
 using Bestmix.Frontend.ViewModels.Builders;
 
 namespace Bestmix.Frontend.ViewModels.Helpers

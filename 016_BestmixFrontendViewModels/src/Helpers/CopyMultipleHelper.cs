@@ -12,7 +12,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Controls;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -29,7 +28,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Builders.CommonGridContexts;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
 
 #endregion

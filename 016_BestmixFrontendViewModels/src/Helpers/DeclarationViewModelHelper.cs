@@ -1,3 +1,9 @@
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.ListObjects;
+using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Frontend.Classes.Grid;
 namespace Bestmix.Frontend.ViewModels.Helpers;
 
 /// <summary>

@@ -39,7 +39,7 @@ using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels;
-using Bestmix.EquationKeywordParser.KeywordParser;
+using Jaldatia.EquationKeywordParser.KeywordParser;
 using ScriptIngredient = Bestmix.Domain.Scripting.IngredientEquation.Ingredient;
 using ScriptProductionOrder = Bestmix.Domain.Scripting.ProductionOrderEquation.ProductionOrder;
 using ScriptRationProject = Bestmix.Domain.Scripting.RationProjectEquation.RationProject;

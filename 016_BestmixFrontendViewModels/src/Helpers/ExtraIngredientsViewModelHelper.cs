@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataGridProvider;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
@@ -9,7 +8,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Domain.NorrorelEnums;
@@ -39,11 +37,7 @@ using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
-using Bestmix.Domain.DomainObjects.Base;
-using Norrorel.Framework.Entities;
-using Norrorel.Framework.Frontend.ViewModels.CommonControls.GridControl;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Bestmix.Domain.Helpers.Top100Nutrients;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Extensions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Frontend.Classes.Form;

@@ -21,7 +21,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;

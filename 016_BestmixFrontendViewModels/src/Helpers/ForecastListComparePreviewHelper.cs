@@ -13,7 +13,6 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Entities;
 using Bestmix.Domain.FunctionArguments.Report;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;

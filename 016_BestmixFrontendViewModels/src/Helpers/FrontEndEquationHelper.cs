@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Tracking;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;

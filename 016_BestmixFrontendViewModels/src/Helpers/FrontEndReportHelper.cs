@@ -46,7 +46,6 @@ using System.Linq;
 // ReSharper disable InconsistentNaming
 
 using System.Threading.Tasks;
-using Bestmix.Domain.ApiFunctionArguments;
 using Norrorel.Framework.Helpers;
 using System.Reflection;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;

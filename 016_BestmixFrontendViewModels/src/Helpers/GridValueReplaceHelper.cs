@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using Norrorel.Framework.Dto.LookUp;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

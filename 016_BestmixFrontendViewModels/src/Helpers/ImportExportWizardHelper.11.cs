@@ -10,7 +10,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Helpers;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using System.Collections.Generic;

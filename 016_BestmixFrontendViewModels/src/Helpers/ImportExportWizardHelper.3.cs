@@ -26,15 +26,12 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ImportExport;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Ration;
-using Bestmix.Domain.Ration.Interfaces;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Bestmix.Frontend.ViewModels.Wizard;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Bestmix.Frontend.ViewModels.Wizard.Generic.TableBased;
 using Bestmix.Frontend.ViewModels.Wizard.ImportExport;
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
@@ -45,7 +42,6 @@ using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.Business;
 using Newtonsoft.Json;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.Interfaces.Grid;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

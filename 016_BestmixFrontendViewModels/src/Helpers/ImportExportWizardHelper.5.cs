@@ -7,21 +7,19 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Interfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Calvaria;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Bestmix.Frontend.ViewModels.Wizard;
 using Bestmix.Frontend.ViewModels.Wizard.ImportExport;
-using Bestmix.ImportExport.Domain.Common;
 using Bestmix.ImportExport.Domain.DomainObjects;
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
+using Bestmix.Domain.ListObjects.Procision;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

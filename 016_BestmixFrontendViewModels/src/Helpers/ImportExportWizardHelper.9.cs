@@ -2,37 +2,29 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.MessageNotification;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
 using Bestmix.Business.Helpers.Labeling;
-using Bestmix.Core;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.Alarms;
 using Bestmix.Domain.Dtos.ProductCommunications;
 using Bestmix.Domain.FunctionArguments.ImportExport;
 using Bestmix.Domain.FunctionArguments.ProductCommunications;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.AppendHelpers.Factories;
 using Bestmix.ImportExport.Domain.Helpers;
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 using System.Collections.Concurrent;
 using Bestmix.Domain.NorrorelEnums;
 using static Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Core.Interfaces;
-using Norrorel.Framework.Extensions.Encryption;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
-using Bestmix.Launcher.MetaHandlers.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {

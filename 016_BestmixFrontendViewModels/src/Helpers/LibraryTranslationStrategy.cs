@@ -2,12 +2,9 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Libraries;
 using Bestmix.ImportExport.Domain.Dtos;
-using Bestmix.ImportExport.Domain.Dtos.Translations;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Properties.MultiLanguageProperties;
 using Bestmix.Frontend.ViewModels.Dtos.Translations;
 using CsvHelper;
 

@@ -9,7 +9,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding;
-using Bestmix.Frontend.ViewModels.Wizard.Rations;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -1,6 +1,6 @@
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.UserSettings;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 using System.IO;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;

@@ -1,6 +1,4 @@
-using Bestmix.Domain.Dtos.Potjie;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Common.ErrorMessages;
 using System.Collections.Generic;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.NorrorelEnums;

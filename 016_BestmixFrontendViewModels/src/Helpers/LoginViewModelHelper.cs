@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
-using Bestmix.Business.Network;
 using Bestmix.Domain.ListObjects;
 using System.Threading.Tasks;
 

@@ -23,6 +23,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using System.Collections;
+using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.SelectionList.SelectionListBase;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;

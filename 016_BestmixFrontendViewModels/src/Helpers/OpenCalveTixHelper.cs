@@ -4,7 +4,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Services;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;

@@ -5,10 +5,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.ImportExport.Domain.Dtos;
-using Bestmix.ImportExport.Domain.Dtos.Translations;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
-using Bestmix.Domain.Properties;
-using Bestmix.Domain.Properties.MultiLanguageProperties;
 using Bestmix.Frontend.ViewModels.Dtos.Translations;
 using CsvHelper;
 

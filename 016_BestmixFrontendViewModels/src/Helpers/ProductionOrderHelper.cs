@@ -2,7 +2,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Frontend.ViewModels.Grid.ProductionOrders;
 using System.Threading.Tasks;
 
 namespace Bestmix.Frontend.ViewModels.Helpers

@@ -18,7 +18,6 @@ using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.ViewModelObjects.Data.LivestockFeeding;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;

@@ -9,8 +9,6 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Copy;
-using Bestmix.Domain.Dtos.ImportExport.Exports;
-using Bestmix.Domain.ListObjects.Reporting;
 using Bestmix.Frontend.ViewModels.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Reporting;

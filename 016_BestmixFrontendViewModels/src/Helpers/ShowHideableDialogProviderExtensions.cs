@@ -15,7 +15,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.Dtos;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Interfaces.Dialog;
-using Bestmix.Frontend.ViewModels.Wrappers;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.WindowsUI;
 using System;

@@ -2,7 +2,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.MasterData;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 

@@ -6,7 +6,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.System;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Rd;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework;

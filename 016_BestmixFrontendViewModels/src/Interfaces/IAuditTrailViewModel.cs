@@ -1,5 +1,4 @@
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
-using Bestmix.Frontend.ViewModels.Main.AuditTrail;
 
 namespace Bestmix.Frontend.ViewModels.Interfaces;
 

@@ -16,7 +16,6 @@ using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Translate.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -25,7 +24,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.CommonControls;
 using Bestmix.Frontend.ViewModels.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Main;

@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Interfaces.Validation;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Business;

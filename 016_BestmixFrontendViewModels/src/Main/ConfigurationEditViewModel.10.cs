@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects;
-using Norrorel.Framework.Frontend.Classes.Validation;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;

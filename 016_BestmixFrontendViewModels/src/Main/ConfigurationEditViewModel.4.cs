@@ -286,6 +286,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
         return filteredPermissions;
     }
 
+    private IList anfo;
     public IList VisibleFunctionPermissions
     {
         get => anfo;

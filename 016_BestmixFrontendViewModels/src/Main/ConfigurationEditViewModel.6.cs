@@ -5,7 +5,6 @@ using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Notifications;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Bestmix.Domain.DomainObjects;
 using System.Collections;

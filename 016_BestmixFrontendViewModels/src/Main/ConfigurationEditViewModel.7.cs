@@ -7,12 +7,8 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Commands;
-using Norrorel.Framework.Frontend.EventArgs;
-using Norrorel.Framework.Frontend.Interfaces.Generic.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.TranslatedToken;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
@@ -30,7 +26,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
-using Bestmix.Domain.ListObjects.Filters;
 
 namespace Bestmix.Frontend.ViewModels.Main
 {
@@ -223,6 +218,6 @@ namespace Bestmix.Frontend.ViewModels.Main
         /// <summary>
         /// The translations tab reads its validation fields from this instance.
         /// </summary>
-        ConfigurationTranslationItemViewModel ConfigurationTranslationItemViewModel = new();
+        private ConfigurationTranslationItemViewModel anfg = new();
     }
 }

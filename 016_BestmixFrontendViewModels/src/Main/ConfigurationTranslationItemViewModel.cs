@@ -9,10 +9,10 @@ using Norrorel.Framework.Frontend.Annotations;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Builders;
+using JetBrains.Annotations;
 using BestmixToken = Bestmix.Domain.TranslateTokens.BestmixToken;
 
 namespace Bestmix.Frontend.ViewModels.Main;

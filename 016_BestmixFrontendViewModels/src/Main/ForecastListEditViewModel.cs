@@ -46,17 +46,13 @@ using Bestmix.Domain.FunctionArguments.Stocklists;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ParameterObjects.StockList;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using Bestmix.Frontend.ViewModels.Common.Replace;
-using Bestmix.Frontend.ViewModels.Common.Selection;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.StockList.Validators;
-using Bestmix.Frontend.ViewModels.Shell;
 using JetBrains.Annotations;
 
 namespace Bestmix.Frontend.ViewModels.Main

@@ -1,7 +1,5 @@
 using System.Text.Json;
-using Norrorel.Framework.Addins.Common.Enums;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.DataTypes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
@@ -11,8 +9,6 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Common.OverviewViewModel;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
 using Bestmix.Domain.NorrorelEnums;

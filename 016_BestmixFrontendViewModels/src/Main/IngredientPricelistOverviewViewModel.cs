@@ -7,7 +7,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Binding;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;

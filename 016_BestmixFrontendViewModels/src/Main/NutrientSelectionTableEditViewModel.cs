@@ -15,13 +15,11 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Properties.Translations;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.DomainObjectAnalyzers;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
@@ -29,7 +27,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.DomainObjectPermissions;
 using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 using BestmixImage = Bestmix.Domain.NorrorelEnums.BestmixImage;
 using BestmixToken = Bestmix.Domain.TranslateTokens.BestmixToken;
@@ -37,8 +34,6 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.MainWindow;
-using Bestmix.Frontend.ViewModels.MainWindow.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Main
 {

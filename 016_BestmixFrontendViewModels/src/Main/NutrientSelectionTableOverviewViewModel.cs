@@ -1,15 +1,11 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Classes.Startup;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Security.Permissions.BestmixFunctionPermissions._CommonFunctionPermissions;
-using Bestmix.Domain.Security.Permissions.BestmixFunctionPermissions._Entities;
 using Bestmix.Frontend.ViewModels.Common;
-using Bestmix.Frontend.ViewModels.Main.NutrientSelectionTable;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Common;
 using System.Linq;
 using System.Threading.Tasks;

@@ -17,7 +17,6 @@ using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Selection;
 using Norrorel.Framework.Frontend.Enums.Dialog;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Domain;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 using System;

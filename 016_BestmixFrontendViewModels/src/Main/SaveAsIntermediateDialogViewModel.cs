@@ -13,7 +13,6 @@ using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Bestmix.Domain.Domain;
 using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main

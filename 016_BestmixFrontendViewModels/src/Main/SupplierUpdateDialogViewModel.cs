@@ -13,7 +13,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.ApiFilters;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -22,7 +21,6 @@ using Bestmix.Domain.FunctionArguments.HasSuppliers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Utils;
 
 namespace Bestmix.Frontend.ViewModels.Main
 {

@@ -20,10 +20,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Copy.Common;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Environment;
-using Norrorel.Framework.Frontend.WpfControls.Base;
 using Norrorel.Framework.Frontend.Classes.Form;
-using System.Linq.Dynamic.Common;
 using Norrorel.Framework.Frontend.WpfControls;
 
 namespace Bestmix.Frontend.ViewModels.Main

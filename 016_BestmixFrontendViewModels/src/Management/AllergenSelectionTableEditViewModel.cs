@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Norrorel.Framework.Frontend.ViewModels.Dashboard;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;

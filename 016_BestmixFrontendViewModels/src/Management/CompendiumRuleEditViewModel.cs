@@ -1,6 +1,5 @@
 using AutoMapper;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Frontend.Classes.Commands;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Notifications.Interfaces;
@@ -33,12 +32,10 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers;
-using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.ViewModelToDto;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Db.Entities;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

@@ -10,7 +10,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Resources.Translations;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators;
@@ -25,7 +24,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories;
-using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.ViewModelToDtoMappers;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

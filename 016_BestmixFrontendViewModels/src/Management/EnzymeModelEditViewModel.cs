@@ -15,7 +15,6 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Models;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;

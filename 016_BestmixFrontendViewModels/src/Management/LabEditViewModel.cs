@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ApiExtensions;
 using Bestmix.Frontend.ViewModels.Builders;
 
 using System.Threading.Tasks;

@@ -24,7 +24,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Lookup.Base;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.FunctionArguments.LookupTable;
 using Bestmix.Domain.Helpers;
@@ -33,6 +32,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.LookupTables;
 using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

@@ -5,16 +5,12 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Interfaces.Tab;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Dialogs;
-using Norrorel.Framework.Localization;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators;
 using Bestmix.Domain;
@@ -32,6 +28,7 @@ using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Management.Common;
+using Norrorel.Framework.UserSettings.Controls;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

@@ -1,8 +1,6 @@
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes;
-using Norrorel.Framework.Classes.Navigator;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
@@ -23,10 +21,8 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.FunctionArguments.NutrientToleranceTables;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Reports;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
-using Bestmix.Frontend.ViewModels.Wizard.ImportMasterImport;
 using Bestmix.Frontend.ViewModels.Wizard.NutrientToleranceTables;
 
 namespace Bestmix.Frontend.ViewModels.Management;

@@ -1,11 +1,9 @@
 using System.Linq.Expressions;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Interfaces.Navigation;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Tenants;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

@@ -3,11 +3,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Classes.Menu;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
@@ -16,6 +14,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
+using Norrorel.Framework.Frontend.Classes.Menu;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

@@ -3,20 +3,15 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.AccessDenied;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Enums;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Management;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Launcher.Shared.Bestmix.Domain.DomainProperties;
-using Bestmix.ImportExport.Shared.Domain.DomainProperties.Constants;
 using Bestmix.Domain.Helpers;
-using Bestmix.Shared.Environment;
+using Jaldatia.Shared.Environment;
 using Bestmix.Frontend.ViewModels.Common;
 
 namespace Bestmix.Frontend.ViewModels.Management

@@ -3,16 +3,11 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Figure;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Management;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.TranslateTokens;
-using Norrorel.Framework.Frontend.ViewModels.TranslateTokens;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Launcher.Shared.Bestmix.Domain.DomainProperties;
 using Bestmix.Frontend.ViewModels.Common;
 
 namespace Bestmix.Frontend.ViewModels.Management

@@ -10,7 +10,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Enums;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
@@ -22,7 +21,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Classes.WaitCursor;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Tokens;
 using Norrorel.Framework.Translations;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;

@@ -2,10 +2,8 @@ using System.Reflection;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Grids;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
-using Bestmix.Frontend.ViewModels.Widgets.Processes.Overview;
 
 namespace Bestmix.Frontend.ViewModels.Overview;
 

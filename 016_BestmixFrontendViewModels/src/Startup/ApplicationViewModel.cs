@@ -11,7 +11,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Authentication;
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
@@ -22,7 +21,6 @@ using Norrorel.Framework.Frontend.Classes.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Messages;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Wrappers;
 using Norrorel.Framework.Helpers;
@@ -43,10 +41,8 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Mains;
-using Bestmix.Frontend.ViewModels.Procision.Lot;
 using Bestmix.Frontend.ViewModels.Startup.Authentication;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 using DevExpress.Mvvm.UI;
 
 namespace Bestmix.Frontend.ViewModels.Startup

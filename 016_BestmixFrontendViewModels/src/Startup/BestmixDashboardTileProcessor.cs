@@ -20,7 +20,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.ListObjects.LINQ;
 
 namespace Bestmix.Frontend.ViewModels.Startup
 {

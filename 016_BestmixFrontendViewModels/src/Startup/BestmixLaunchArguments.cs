@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Norrorel.Framework.Frontend.Annotations;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications;
+using JetBrains.Annotations;
 
 namespace Bestmix.Frontend.ViewModels.Startup;
 

@@ -10,7 +10,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Data;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Common.ApplicationSetttings;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers;

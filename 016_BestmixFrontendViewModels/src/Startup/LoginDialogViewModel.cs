@@ -29,8 +29,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Startup.Authentication;
-using Bestmix.ImportExport.Business.EquationParser;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 using Caliburn.Micro;
 
 namespace Bestmix.Frontend.ViewModels.Startup;

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Utilities.ViewModelBuilder;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Main.ProductCommunications;
 using System;

@@ -10,7 +10,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Commands;
 using Norrorel.Framework.Session;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;

@@ -9,7 +9,6 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Base.ViewModelBase.Builders;
 using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Common.FilterControl

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Extensions;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.FilterControl;

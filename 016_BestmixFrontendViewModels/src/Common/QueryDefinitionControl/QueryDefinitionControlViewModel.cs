@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Models.QueryDefinitions;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;

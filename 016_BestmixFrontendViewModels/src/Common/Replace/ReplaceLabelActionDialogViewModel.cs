@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Enums.Dialog;
-using Norrorel.Framework.Frontend.Enums.Grid;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Attributes;
@@ -10,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Enums.Dialog;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Common;
 using Norrorel.Framework.Frontend.ViewModels.Validation;
 using Norrorel.Framework.Validation;
 using System;

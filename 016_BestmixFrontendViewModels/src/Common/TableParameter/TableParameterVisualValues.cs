@@ -2,7 +2,6 @@ using System.Linq;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Blobs;
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.Domain.Enums.Designer;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;

@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.DataMigration;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Blobs.DataMigration;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.ImportSettings;
 

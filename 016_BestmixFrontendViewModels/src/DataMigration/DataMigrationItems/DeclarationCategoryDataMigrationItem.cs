@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
-using Bestmix.Domain.Norrorel;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;

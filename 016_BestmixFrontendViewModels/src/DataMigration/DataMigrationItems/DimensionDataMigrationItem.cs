@@ -1,4 +1,3 @@
-using Norrorel.Framework.NorrorelDomainCore;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.Validation;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.DataMigration;

@@ -17,7 +17,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.UserSettings;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DataMigration.BX3;
 using Bestmix.Domain.DomainObjects;

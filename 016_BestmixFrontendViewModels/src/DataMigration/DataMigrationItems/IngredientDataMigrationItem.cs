@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.UserSettings;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes.Grid;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
@@ -17,7 +16,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Helper;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.ApiFilterDynamic;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -12,13 +11,11 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Business;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
-using Bestmix.DataMigration.DataMigrationTypes;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Helper;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
 {

@@ -13,7 +13,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.Helper;
 using Bestmix.Frontend.ViewModels.Builders;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems

@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.Dtos.CreateCopyModifyDtos;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 

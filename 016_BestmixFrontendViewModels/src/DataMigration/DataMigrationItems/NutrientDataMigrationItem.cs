@@ -1,6 +1,5 @@
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Frontend.ViewModels.Dtos.CreateCopyModifyDtos;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 

@@ -5,7 +5,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.DomainObjects;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
@@ -13,7 +12,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Dtos.CreateCopyModifyDtos;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 

@@ -19,7 +19,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
-using Bestmix.Frontend.ViewModels.Builders.CommonGridContexts;
 using Bestmix.Frontend.ViewModels.Dtos.ImportSettings;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems;

@@ -1,7 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Classes.NorrorelObjects;
-using Norrorel.Framework.Context;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;

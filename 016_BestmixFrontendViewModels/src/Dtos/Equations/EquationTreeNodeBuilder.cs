@@ -1,12 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.Indexing;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity.Builders;
-using Norrorel.Framework.Frontend.ViewModels.Controls.FindAndReplace;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;

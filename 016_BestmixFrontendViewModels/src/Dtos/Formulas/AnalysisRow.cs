@@ -5,7 +5,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ViewModels.Controls.Interfaces;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
@@ -16,8 +15,6 @@ using Norrorel.Framework.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using System.Linq;
-using Bestmix.Business.FormulaLogic;
-using Bestmix.Domain.Helpers.NutrientSpecific;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
 {

@@ -2,9 +2,7 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Analysis;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Frontend.ViewModels.Dtos.ComponentFractions;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.Formulas;
 

@@ -24,7 +24,6 @@ using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Norrorel.Framework.DomainObjects;
-using Bestmix.Domain.Extentions;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.Formulas
 {

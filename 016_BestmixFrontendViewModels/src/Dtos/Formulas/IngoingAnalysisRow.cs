@@ -5,7 +5,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.WpfControls.Framework;
 using Newtonsoft.Json;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;

@@ -9,7 +9,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.LogResults;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.Formulas;
 

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments;
 using Bestmix.Domain.FunctionArguments.Recipes;
 using Bestmix.Domain.ListObjects;

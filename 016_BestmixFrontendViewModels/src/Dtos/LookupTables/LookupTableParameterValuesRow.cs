@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjectInterfaces.LookupTables;
-using Bestmix.Domain.ListObjects.LookupTables;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.LookupTables;
 

@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjects.Domainkeys;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.Services.Uofw;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.PostProcessing;

@@ -1,4 +1,3 @@
-using Norrorel.Framework.ApiWrapper.Services.ApiContracts.ResponseObjects.Services.Default;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;

@@ -3,7 +3,6 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.TabKeys;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Collections;
 using Caliburn.Micro;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.TemplateSettings

@@ -13,7 +13,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Dtos.Grid;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
 

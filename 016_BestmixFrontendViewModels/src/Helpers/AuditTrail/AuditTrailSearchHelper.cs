@@ -1,6 +1,4 @@
 using Bestmix.Domain.Dtos.AuditTrail.Records;
-using Bestmix.Frontend.ViewModels.Areas.Common.UserControls.GridOrganizer.Dtos;
-using Bestmix.Frontend.ViewModels.Areas.Common.UserControls.GridOrganizer.Dtos.Requests;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search;
 using System;
 using System.Collections.Generic;

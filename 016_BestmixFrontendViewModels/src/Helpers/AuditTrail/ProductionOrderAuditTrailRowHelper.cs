@@ -19,7 +19,6 @@ using Bestmix.Domain.Dtos.AuditTrail.Records.ProductionOrder.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
-using Bestmix.Domain.ListObjects.Volume;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Newtonsoft.Json;
 

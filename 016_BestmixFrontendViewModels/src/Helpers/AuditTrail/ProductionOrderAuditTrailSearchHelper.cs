@@ -1,5 +1,4 @@
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Serialization;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.AuditTrail.Records;

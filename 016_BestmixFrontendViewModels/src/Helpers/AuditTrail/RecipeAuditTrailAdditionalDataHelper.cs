@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Business.DomainObjectCache;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;

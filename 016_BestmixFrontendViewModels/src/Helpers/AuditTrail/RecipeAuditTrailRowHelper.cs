@@ -20,7 +20,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
-using Bestmix.Frontend.ViewModels.Dtos.Formulas.ListIngredientsSettings;
 using Bestmix.Frontend.ViewModels.Helpers.Swing;
 using Newtonsoft.Json;
 using Norrorel.Framework.Blobs;

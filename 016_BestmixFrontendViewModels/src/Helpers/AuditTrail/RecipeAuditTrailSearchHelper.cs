@@ -3,7 +3,6 @@ using Bestmix.Domain.Dtos.AuditTrail.Records;
 using Bestmix.Domain.Dtos.AuditTrail.Records.Recipe;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search;
-using Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search.Base;
 using System.Collections.Generic;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.AuditTrail

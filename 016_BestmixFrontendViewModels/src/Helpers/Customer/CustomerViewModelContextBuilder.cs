@@ -7,22 +7,16 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Bestmix.Business.Business;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.DomainObjectEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjectWrappers;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Validators;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.CommonDialogs.Customer;
 using Bestmix.Frontend.ViewModels.Enums.Customer;
-using Bestmix.Frontend.ViewModels.ViewModels.CommonDialogs;
-using Bestmix.Shared;
+using Jaldatia.Shared;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.Customer;
 

@@ -10,7 +10,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Base;
 using Bestmix.Domain.FunctionArguments.Report;
 using Bestmix.Domain.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;

@@ -5,7 +5,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Helpers.GenericExtensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.NorrorelEnums;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Dtos;
-using Norrorel.Framework.DomainObjects.Interfaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -12,9 +11,7 @@ using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis;
-using Bestmix.Business.Helpers.BatchProcessing.OverlayDataHandlers;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.SummeryFactories;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Cloning;
-using Norrorel.Framework.Converters;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business;
@@ -16,13 +15,10 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Optimization;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Frontend.ViewModels.Helpers.CompositionDeclaration;
-using Bestmix.Resources.General;
 using Newtonsoft.Json.Linq;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.MultiblendItemReport;

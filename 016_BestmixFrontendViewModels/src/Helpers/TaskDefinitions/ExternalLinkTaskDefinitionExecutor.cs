@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using Bestmix.Domain.Blobs;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 

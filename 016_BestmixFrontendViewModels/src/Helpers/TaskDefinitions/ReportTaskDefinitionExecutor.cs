@@ -1,3 +1,8 @@
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
+using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

@@ -1,4 +1,6 @@
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 

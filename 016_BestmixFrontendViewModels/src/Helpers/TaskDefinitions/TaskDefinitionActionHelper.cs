@@ -1,3 +1,6 @@
+using Bestmix.Domain.DomainObjects;
+using Norrorel.Framework.Frontend.Interfaces.Dialog;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

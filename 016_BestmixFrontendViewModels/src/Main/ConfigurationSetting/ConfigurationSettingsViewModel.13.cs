@@ -5,14 +5,9 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.Fields.FieldTypes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Grid.Columns;
-using Norrorel.Framework.Frontend.Commands;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.Enums;
-using Norrorel.Framework.Frontend.ViewModels.Messaging;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -21,8 +16,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dialogs;
-using Bestmix.Frontend.ViewModels.ListObjectDialogs;
-using Bestmix.Frontend.ViewModels.Wizard.ProductAnalysis;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 
 
@@ -30,76 +23,6 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {
     public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
     {
-        /// <summary>
-        /// Holds the UseTags switch and the default product tag folder id used when the user has no
-        /// folder setting of their own.
-        /// </summary>
-        private readonly ApplicationSettings _appSettings;
-
-        #region Properties
-
-        public bool IsOpenedFromWizard { get; set; }
-
-        public bool RecursiveUpdateRecalculateRecipePricesVisible
-        {
-            get => IsOpenedFromWizard || EntityOrListObject.IsRecursiveUpdateRecalculateRecipePrices;
-        }
-
-        public bool UpdateIngredientPriceListVisible
-        {
-            get => IsOpenedFromWizard || EntityOrListObject.IsUpdateIngredientPrices;
-        }
-
-        public bool RecursiveUpdateSaveIngredientPriceVisible
-        {
-            // Shown either with the recursive settings or, from the wizard, once ingredient prices
-            // are being updated.
-            get => RecursiveUpdateSettingsVisible || (IsOpenedFromWizard && EntityOrListObject.IsUpdateIngredientPrices);
-        }
-
-        public bool UpdateIsSaveIngredientPricesEnabled { get; set; }
-
-        public bool UpdateIngredientPricelistRequiredFromWizard
-        {
-            get => IsOpenedFromWizard && EntityOrListObject.IsUpdateIngredientPrices;
-        }
-
-        public bool RecursiveUpdateRecalculateRecipePricesRequiredFromWizard
-        {
-            // Required only when the field is visible from the wizard and recipe price
-            // recalculation is ticked, so a hidden field never blocks saving.
-            get => IsOpenedFromWizard && UpdateIngredientPriceListVisible &&
-                   EntityOrListObject.IsRecursiveUpdateRecalculateRecipePrices;
-        }
-
-        public bool RecursiveUpdatePostProcessingRequiredFromWizard
-        {
-            // From the wizard a post-processing configuration must be chosen as soon as recipe
-            // prices or analyses are recalculated.
-            get => IsOpenedFromWizard &&
-                   (EntityOrListObject.IsRecursiveUpdateRecalculateRecipePrices || UpdateAnalysisFieldsVisible);
-        }
-
-        public bool RecursiveUpdatePostProcessingVisible
-        {
-            get => IsOpenedFromWizard || UpdateAnalysisFieldsVisible;
-        }
-
-        public bool UpdateAnalysisFieldsVisible
-        {
-            // Unlike the price flags this is false outside the wizard, so the analysis save option
-            // and refresh checkbox are hidden there.
-            get => IsOpenedFromWizard && EntityOrListObject.IsUpdateAnalysis;
-        }
-
-        public bool RecursiveUpdateSettingsVisible { get; set; }
-
-        public NorrorelFilter<ListIngredientPricelist> UpdateIngredientPricelistsFilter { get; set; }
-
-        public SharedProductTagsViewModelHelper SharedProductTags { get; set; }
-
-        #endregion
-
         #region Init
 
         /// <summary>

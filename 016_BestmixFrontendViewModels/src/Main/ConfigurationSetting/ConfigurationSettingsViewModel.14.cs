@@ -28,25 +28,6 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
     /// </summary>
     public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
     {
-        public bool IsOpenedFromWizard { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether the field to save ingredient prices is enabled.
-        /// </summary>
-        public bool UpdateIsSaveIngredientPricesEnabled { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether the field RecursiveUpdatePostProcessingRequired is required.
-        /// </summary>
-        public bool RecursiveUpdatePostProcessingRequired { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether the field UpdateAnalysisFieldsRequired is required.
-        /// </summary>
-        public bool UpdateAnalysisFieldsRequired { get; set; }
-
-        public NorrorelFilter<ListIngredientPricelist> UpdateIngredientPricelistsFilter { get; set; } = null!;
-
         /// <summary>
         /// Builds the action settings form. Price fields appear only when prices are shown. Each
         /// save-type lookup is visible only while its recalculation option makes it required.

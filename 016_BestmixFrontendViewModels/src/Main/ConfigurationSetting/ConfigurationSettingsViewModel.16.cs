@@ -19,13 +19,6 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {
     public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
     {
-        /// <summary>
-        /// Flags read by the dynamic visibility of the site lookups; both start hidden until a mode
-        /// handler sets them.
-        /// </summary>
-        public bool PostProcessingAnalysisSiteVisible { get; set; } = false;
-        public bool PostProcessingPriceSiteVisible { get; set; } = false;
-
         private async Task CreateAndSetPostProcessingReportConfigurationSettingsFormContext()
         {
             // All three conditions are ANDed: only item-report configurations whose domain type is

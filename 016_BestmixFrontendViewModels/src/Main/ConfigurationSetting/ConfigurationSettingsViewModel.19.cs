@@ -1,15 +1,10 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Dialogs;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Commands;
-using Norrorel.Framework.Frontend.ViewModels.Main.Taskbar;
-using Norrorel.Framework.Frontend.ViewModels.MessageBoxes;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
@@ -18,7 +13,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Launcher.Shared.CrossDomainObject;
 using Caliburn.Micro;
 using System.Linq.Expressions;
 

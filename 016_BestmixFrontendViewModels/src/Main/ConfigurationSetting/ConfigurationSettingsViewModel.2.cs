@@ -4,37 +4,20 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjectViews;
-using Bestmix.Domain.DomainObjectViews.Export;
-using Bestmix.Domain.DomainObjectViews.Import;
-using Bestmix.Domain.DomainObjectViews.Report;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.DomainObjectConstants;
-using Bestmix.Domain.DomainObjectServices.LanguageDataProvider;
-using Bestmix.Domain.DomainObjectServices.TaskServices;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.Base;
 using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
-using Norrorel.Framework.Business.Services.Services.LanguageDataProvider;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Frontend.Properties;
-using Bestmix.Frontend.ViewModels.Entities;
-using Bestmix.Frontend.ViewModels.Helpers.DynamicQueries;
-using Bestmix.Frontend.ViewModels.Main.DynamicQueries.PostProcessingSettingsRows;
-using Bestmix.Frontend.ViewModels.Main.Reports.Analysis.Site.Mineral;
 using System.Collections.Generic;
 using Size = System.Windows.Size;
-using Norrorel.Framework.Frontend.Classes.TabSettings;
 using static System.Net.Mime.MediaTypeNames;
-using Norrorel.Framework.Frontend.Classes.NumericInput;
-using Bestmix.Frontend.ViewModels.Main.DomainObjectDetailView;
-using Bestmix.Frontend.ViewModels.Main.ConfigurationSetting.DetailViewModels;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
 public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
 {
+    private NorrorelGridContext<TabSettingRow>? bycv;
     public NorrorelGridContext<TabSettingRow>? PostProcessingProductTabsGridContext
     {
         get => bycv;
@@ -50,6 +33,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bycw;
     public bool PriceModeIsEnabled
     {
         get => bycw;
@@ -65,6 +49,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bycx;
     public bool PostProcessingAnalysisSiteVisible
     {
         get => bycx;
@@ -80,6 +65,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bycy;
     public bool PostProcessingPriceSiteVisible
     {
         get => bycy;
@@ -95,6 +81,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private INorrorelFilter? bycz;
     public INorrorelFilter? PostProcessingActionsFilter
     {
         get => bycz;
@@ -110,6 +97,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byda;
     public bool IsPPMBMainGenerateRecipeItemReportsChecked
     {
         get => byda;
@@ -125,6 +113,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydb;
     public bool IsPPMBSubGenerateRecipeItemReportsChecked
     {
         get => bydb;
@@ -140,6 +129,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydc;
     public bool IsPPMBGenerateRecipePricesReportsChecked
     {
         get => bydc;
@@ -155,6 +145,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydd;
     public bool IsPPMBGenerateConsumptionReportsChecked
     {
         get => bydd;
@@ -170,6 +161,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byde;
     public bool IsPPMBSaveAsIngredientPriceChecked
     {
         get => byde;
@@ -185,6 +177,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydf;
     public bool IsPPMBSubSaveAsIngredientPriceChecked
     {
         get => bydf;
@@ -200,6 +193,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydg;
     public bool IsPPMBSaveRecipePriceChecked
     {
         get => bydg;
@@ -215,6 +209,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydh;
     public bool IsPPMBSaveSubRecipePriceChecked
     {
         get => bydh;
@@ -230,6 +225,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydi;
     public bool IsPPMBSaveAsIngredientChecked
     {
         get => bydi;
@@ -245,6 +241,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydj;
     public bool IsPPMBSubSaveAsIngredientChecked
     {
         get => bydj;
@@ -260,6 +257,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydk;
     public bool IsPPMBExportMultiblendProjectChecked
     {
         get => bydk;
@@ -275,6 +273,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private List<BestmixIngredientSaveAs>? bydl;
     public List<BestmixIngredientSaveAs>? AnalysisModes
     {
         get => bydl;
@@ -290,6 +289,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private List<BestmixIngredientSaveAs>? bydm;
     public List<BestmixIngredientSaveAs>? PriceModes
     {
         get => bydm;
@@ -305,6 +305,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydn;
     /// <summary>
     /// Settings about export configuration of importing MB
     /// </summary>
@@ -338,6 +339,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
     /// </summary>
     public bool FieldIsRequiredWizard => FieldIsRequired && IsOpenedFromWizard;
 
+    private bool bydo;
     public bool FieldIsRequired
     {
         get => bydo;
@@ -365,6 +367,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydp;
     public bool SecondFieldIsRequired
     {
         get => bydp;
@@ -383,6 +386,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydq;
     public bool LanguageIsRequired
     {
         get => bydq;
@@ -421,6 +425,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool AbsoluteRecipeTemplateIsRequired => FieldIsRequired && IsXmlSimpleLayout && IsOpenedFromWizard;
 
+    private bool bydr;
     public bool IsUpdateDescriptionsNotAvailable
     {
         get => bydr;
@@ -436,6 +441,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byds;
     public bool UpdateSubDescriptionsUncheckedManually
     {
         get => byds;
@@ -470,6 +476,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool LanguageIsReadOnly => !LanguageIsRequired;
 
+    private bool bydt;
     public bool DeleteParametersIsEnabled
     {
         get => bydt;
@@ -547,6 +554,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool IsJsonOrBestmixConnectExportLayout => IsJsonExportLayout || IsBestmixConnectLayout;
 
+    private bool bydu;
     public bool ShowProductConstraintsImport
     {
         get => bydu;
@@ -614,6 +622,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
     /// </summary>
     public bool ImportForecastOnIsReadOnly => Entity.Settings?.MergeForecastsInRecipe ?? false;
 
+    private bool bydv;
     public bool IsGenerateReportChecked
     {
         get => bydv;
@@ -629,6 +638,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydw;
     public bool IsExportChecked
     {
         get => bydw;
@@ -644,6 +654,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydx;
     public bool IsGeneralReportReadOnly    
     {
         get => bydx;
@@ -659,6 +670,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydy;
     public bool IsExportReadOnly
     {
         get => bydy;
@@ -674,6 +686,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool bydz;
     public bool ConsumptionSettingsFormVisible
     {
         get => bydz;
@@ -689,6 +702,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private IConfigurationSettingTabViewModel byea;
     public IConfigurationSettingTabViewModel SettingsViewModel
     {
         get => byea;
@@ -704,6 +718,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private INorrorelFormContext byeb;
     public INorrorelFormContext ConsumptionSettingsFormContext
     {
         get => byeb;
@@ -727,6 +742,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool ShowProductPrices => ShowPrices && Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_ShowPrices);
 
+    private bool byec;
     public bool IsUpdateRecipesWithExceedingDeviationsChecked
     {
         get => byec;
@@ -747,6 +763,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool IsSelectionRequired => IsUpdateRecipesWithExceedingDeviationsChecked && IsOpenedFromWizard;
 
+    private bool byed;
     public bool BatchWeightNumericInputVisible
     {
         get => byed;
@@ -762,6 +779,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private ListSite? byee;
     public ListSite? Site
     {
         get => byee;
@@ -777,6 +795,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byef;
     public bool RecursiveUpdateRecalculateRecipePricesRequired
     {
         get => byef;
@@ -798,6 +817,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool RecursiveUpdateRecalculateRecipePricesVisible => RecursiveUpdateSettingsVisible && RecursiveUpdateRecalculateRecipePricesRequired;
 
+    private bool byeg;
     public bool UpdateIngredientPricelistRequired
     {
         get => byeg;
@@ -818,6 +838,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool UpdateIngredientPriceListVisible => RecursiveUpdateSettingsVisible && UpdateIngredientPricelistRequired;
 
+    private bool byeh;
     public bool RecursiveUpdateSaveIngredientPriceRequired
     {
         get => byeh;
@@ -839,6 +860,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     public bool RecursiveUpdateSaveIngredientPriceVisible => RecursiveUpdateSettingsVisible && RecursiveUpdateSaveIngredientPriceRequired;
 
+    private bool byei;
     public bool UpdateIsSaveIngredientPricesEnabled
     {
         get => byei;

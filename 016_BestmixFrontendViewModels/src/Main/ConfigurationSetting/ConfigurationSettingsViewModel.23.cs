@@ -1,3 +1,6 @@
+using Bestmix.Domain.DomainObjects;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
 public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>

@@ -1,13 +1,10 @@
 using System.Linq.Expressions;
 
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Dialog;
 using Norrorel.Framework.Frontend.Enums.Dialog;
-using Norrorel.Framework.Frontend.Interfaces.Authentication;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Security;
@@ -16,18 +13,12 @@ using Autofac;
 
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Commands.LinearIngredients;
-using Bestmix.Domain.Converters;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Wrappers;
-using Bestmix.Domain.Settings;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Main.Search;
-using Bestmix.Frontend.ViewModels.Main.Search.Wrappers;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 
 using Caliburn.Micro;
 

@@ -12,7 +12,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Norrorel.Framework.Frontend.Classes.Wizard.Page;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
@@ -20,7 +19,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.Builders;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;
@@ -34,44 +32,8 @@ using Caliburn.Micro;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {
-    public sealed class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
+    public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
     {
-        private readonly WorkingDataSet _wds;
-        private readonly INorrorelViewModel _parentViewModel;
-        private readonly ISharedConfiguration _sharedState;
-
-        private NorrorelFormField<ListUnit> _exportCurrency;
-        private NorrorelFormField<ListUnit> _exportPriceWeightUnit;
-
-        public bool IsOpenedFromWizard { get; set; }
-        public bool OnlyJson { get; set; }
-        public bool IsCSVLayout => Entity?.Settings?.ImportFileLayoutName == BestmixImportExportFileLayoutType.CSV.Name;
-        public bool IsExpLayout => Entity?.Settings?.ImportFileLayoutName == BestmixImportExportFileLayoutType.Export.Name;
-        public bool IsXmlLayout => Entity?.Settings?.ImportFileLayoutName == BestmixImportExportFileLayoutType.XML.Name;
-        public bool IsXF1Layout => Entity?.Settings?.ImportFileLayoutName == BestmixImportExportFileLayoutType.XF1.Name;
-
-        public bool IsBestmixConnectLayout => BestmixImportExportFileLayoutType.HasBestmixConnectFileLayout(Entity?.Settings?.ImportFileLayoutName) ||
-                                              BestmixImportExportFileLayoutType.HasBestmixConnectFileLayout(Entity?.Settings?.ExportFileLayoutName);
-
-        public bool IsNotBestmixConnectLayout => BestmixImportExportFileLayoutType.IsNotBestmixConnectFileLayout(Entity?.Settings?.ImportFileLayoutName) ||
-                                                 BestmixImportExportFileLayoutType.IsNotBestmixConnectFileLayout(Entity?.Settings?.ExportFileLayoutName);
-
-
-        public bool ShowExportLanguage => IsOpenedFromWizard ||
-                                          IsExportCSVLayout ||
-                                          IsExpLayout ||
-                                          IsXmlLayout ||
-                                          IsXF1Layout;
-
-        public bool IsXF1ExportLayout => Entity?.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.XF1.Name;
-
-        public bool IsJsonExportLayout => Entity?.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.BestmixJSON.Name;
-
-        public bool ShowSiteAnalysisValuesExport { get; set; }
-        public bool ShowCustomerAnalysisValuesExport { get; set; }
-
-        public bool IsExportCSVLayout => Entity?.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.CSV.Name;
-
         private async Task AddExportUnitSystemLookupField(NorrorelFormContext<Configuration> ctx)
         {
             var unitSystemsThatCanBeRead = await ApiClient.GetListObjects<ListUnitSystem>();

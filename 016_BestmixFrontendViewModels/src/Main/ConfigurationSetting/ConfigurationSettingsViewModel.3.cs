@@ -1,20 +1,13 @@
-using Norrorel.Framework.Core.Models.Client;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Notifications;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using ApplicationInsights.Core.Services;
-using Bestmix.Business.SecurityEntityOperations;
-using Bestmix.Business.SecurityEntityOperations.Interfaces.Wrappers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Common.TagFramework.Extensions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.Main.ArticleConfiguration;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 
@@ -30,6 +23,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     #region Recursive parameters and bool methods
 
+    private bool byej;
     public bool RecursiveUpdatePostProcessingRequired
     {
         get => byej;
@@ -74,6 +68,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         get => RecursiveUpdateSettingsVisible && RecursiveUpdatePostProcessingRequired;
     }
 
+    private bool byek;
     public bool UpdateAnalysisFieldsRequired
     {
         get => byek;
@@ -98,6 +93,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         get => RecursiveUpdateSettingsVisible && UpdateAnalysisFieldsRequired;
     }
 
+    private bool byel;
     public bool RecursiveUpdateSettingsVisible
     {
         get => byel;
@@ -123,6 +119,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     #endregion
 
+    private bool byem;
     public bool UpdateRecipeForSubstitutionEnabled
     {
         get => byem;
@@ -139,6 +136,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private NorrorelFilter<ListIngredientPricelist> byen;
     public NorrorelFilter<ListIngredientPricelist> UpdateIngredientPricelistsFilter
     {
         get => byen;
@@ -155,6 +153,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byeo;
     public bool AreMultiplePricelistsVisible
     {
         get => byeo;
@@ -190,6 +189,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byeq;
     public bool ShowSiteAnalysisValuesExport
     {
         get => byeq;
@@ -206,6 +206,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byer;
     public bool ShowCustomerAnalysisValuesExport
     {
         get => byer;
@@ -222,6 +223,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byes;
     public bool HideCustomerAnalysisValuesExport
     {
         get => byes;
@@ -244,6 +246,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             Entity.Settings?.ExportFileLayoutName == BestmixImportExportFileLayoutType.Csv.Name;
     }
 
+    private bool byet;
     public bool ShowCompositionValues
     {
         get => byet;
@@ -260,6 +263,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byeu;
     public bool ShowConsolidatedCompositionValues
     {
         get => byeu;
@@ -276,6 +280,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byev;
     public bool ShowAnalysisValues
     {
         get => byev;
@@ -292,6 +297,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byew;
     public bool ShowInputParametersValues
     {
         get => byew;
@@ -308,6 +314,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byex;
     public bool ShowResultParametersValues
     {
         get => byex;
@@ -324,6 +331,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byey;
     public bool ShowExternalConstraints
     {
         get => byey;
@@ -340,6 +348,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byez;
     public bool ShowExternalSumValues
     {
         get => byez;
@@ -356,6 +365,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfa;
     public bool ShowExternalRatioValues
     {
         get => byfa;
@@ -372,6 +382,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfb;
     public bool ShowExternalCombinationValues
     {
         get => byfb;
@@ -388,6 +399,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfc;
     public bool ShowRoundedBatch
     {
         get => byfc;
@@ -404,6 +416,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfd;
     public bool ShowCompositionSwingMinMax
     {
         get => byfd;
@@ -420,6 +433,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfe;
     public bool ShowAnalysisSwingMinMax
     {
         get => byfe;
@@ -436,6 +450,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byff;
     public bool ShowDeviationRecalculateAnalysis
     {
         get => byff;
@@ -452,6 +467,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfg;
     public bool ShowDeclarationValues
     {
         get => byfg;
@@ -468,6 +484,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfh;
     public bool CreateProductMaster
     {
         get => byfh;
@@ -484,6 +501,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private NorrorelGridContext<RecipeLabelSettingsValue> byfi;
     public NorrorelGridContext<RecipeLabelSettingsValue> DefaultLabelSelectionGridContext
     {
         get => byfi;
@@ -500,6 +518,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfj;
     public bool BatchProcessingRecipesAssignLabelSettingsVisible
     {
         get => byfj;
@@ -516,6 +535,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private NorrorelMenuItemCollection byfk;
     public NorrorelMenuItemCollection LabelButtons
     {
         get => byfk;
@@ -532,6 +552,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private int? byfl;
     /// <summary>
     /// Used for purpose of recipe query and recalculation in background
     /// </summary>
@@ -551,6 +572,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfm;
     public bool PostProcessingMultiblendGridSettingsContextVisible
     {
         get => byfm;
@@ -567,6 +589,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private NorrorelGridContext<PostProcessingMultiblendProductSettings> byfn;
     public NorrorelGridContext<PostProcessingMultiblendProductSettings> PostProcessingMultiblendGridSettingsContext
     {
         get => byfn;
@@ -610,6 +633,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfo;
     /// <summary>
     /// Internal Function properties - Printing and Export ---> Ingredient
     /// </summary>
@@ -632,6 +656,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
     }
 
+    private bool byfp;
     public bool IsIngredientPrintValueCustomer
     {
         get => byfp;

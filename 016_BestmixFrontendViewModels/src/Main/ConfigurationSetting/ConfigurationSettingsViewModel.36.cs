@@ -6,8 +6,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.Editor.ViewFieldAndListing;
-using Norrorel.Framework.Wording;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -16,6 +14,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

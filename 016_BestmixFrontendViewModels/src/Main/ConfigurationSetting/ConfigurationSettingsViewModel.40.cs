@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Messaging;
-using Norrorel.Framework.Frontend.Controls;
-using Norrorel.Framework.Frontend.Services;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;

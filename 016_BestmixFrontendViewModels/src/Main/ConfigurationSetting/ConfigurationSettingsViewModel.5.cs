@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Resources;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain.NorrorelEnums;

@@ -4,10 +4,7 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Communication;
-using Norrorel.Framework.Frontend.Classes.DialogHandling;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.ValueItem;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels;
@@ -25,7 +22,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
-using Bestmix.Frontend.ViewModels.Wizard.Reporting;
 using System.Linq.Expressions;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;

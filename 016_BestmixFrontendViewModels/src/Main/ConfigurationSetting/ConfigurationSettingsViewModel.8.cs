@@ -6,27 +6,17 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEvents;
-using Norrorel.Framework.Frontend.NorrorelMessaging.Messaging;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Services.Evaluation.Interfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Bestmix.Business.Bootstrap;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.NorrorelEvents;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Main.CommonDialogs;
-using Bestmix.Frontend.ViewModels.Main.RecipeSelectors;
-using ww.wpf.wwframe;
-using ww.wpf.wwframe.control.commandmenu;
-using ww.wpf.wwframe.nodeparts;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

@@ -1,25 +1,17 @@
 using System.Collections.Generic;
-using Norrorel.Framework.BusinessObjects;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.NorrorelQueryInfo;
-using Norrorel.Framework.ExceptionHandling;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Messages;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Equations;
-using Bestmix.Domain.Filters;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.DimensionHelpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Settings;
 using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
-using Bestmix.Frontend.ViewModels.Main.Ingredient;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using NorrorelValidationResult = Norrorel.Framework.Validation.NorrorelValidationResult;
 

@@ -8,11 +8,11 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Wizard.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

@@ -12,7 +12,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers.MultiblendPricesReport;
-using Bestmix.Frontend.ViewModels.Wizard.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiClient.ClientDomainObjects;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -40,6 +39,7 @@ using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Microsoft.VisualStudio.Services.Common;
+using JetBrains.Annotations;
 
 namespace Bestmix.Frontend.ViewModels.Main.Contracts;
 

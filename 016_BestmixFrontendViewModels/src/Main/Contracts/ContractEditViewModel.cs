@@ -7,7 +7,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Other;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Helpers.Contracts;
 using Bestmix.Business.SharedFunctionExecutors;

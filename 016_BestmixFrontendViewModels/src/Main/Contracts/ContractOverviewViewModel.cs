@@ -1,11 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.ViewModels.Base.Overview;
 using Norrorel.Framework.ListObjects;
 using AutoMapper;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;

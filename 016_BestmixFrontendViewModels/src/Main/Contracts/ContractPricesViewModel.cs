@@ -15,7 +15,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.Contracts;
-using Bestmix.Frontend.ViewModels.Main.Sites;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

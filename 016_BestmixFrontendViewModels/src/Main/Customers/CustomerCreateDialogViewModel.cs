@@ -16,7 +16,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Enums.Customer;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.Function;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -20,7 +19,6 @@ using Bestmix.Business.Validators;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.BusinessObjects;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -31,9 +29,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.Customer;
-using Bestmix.Frontend.ViewModels.Main.Common;
-using Bestmix.Frontend.ViewModels.Main.Customers.Tabs.ContactInfo;
-using Bestmix.Frontend.ViewModels.Main.Intermediate;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers;
 

@@ -11,7 +11,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Extensions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;

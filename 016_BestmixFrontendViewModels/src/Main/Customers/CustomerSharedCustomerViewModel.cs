@@ -16,9 +16,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using System.Windows.Input;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.ApiClient.Models;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
 

@@ -1,10 +1,6 @@
 using Autofac;
-using Bestmix.Business.Enums;
-using Bestmix.Domain.ConnectivityManagers;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Dtos.VisualProperties;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.ListObjectFactories;
 using Bestmix.Domain.Dtos;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects

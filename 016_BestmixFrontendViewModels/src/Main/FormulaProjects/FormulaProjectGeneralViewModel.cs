@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Calculation;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
@@ -16,11 +15,8 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.NutriumExtensions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Main.ImportDefaultDesign;
-using Bestmix.Frontend.ViewModels.Main.Undo;
 using System.Linq.Expressions;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects

@@ -5,7 +5,6 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Other;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.Other;
@@ -38,13 +37,11 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using System.Collections;
 using System.Collections.Generic;
-using Bestmix.Frontend.ViewModels.Classes;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 {			

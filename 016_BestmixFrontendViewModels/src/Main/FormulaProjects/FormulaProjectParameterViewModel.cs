@@ -24,7 +24,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common;
-using Bestmix.Frontend.ViewModels.Common.ParametersFromTemplateViewModel;
 using Caliburn.Micro;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.ViewModels.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
@@ -7,7 +6,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
-using Bestmix.Frontend.ViewModels.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjectTypes;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;

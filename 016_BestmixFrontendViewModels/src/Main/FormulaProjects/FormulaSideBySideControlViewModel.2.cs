@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
-using Bestmix.Domain.Actions.Other;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
@@ -19,13 +18,10 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.Dtos.Projects;
-using Bestmix.Domain.SubDomainObjects.Formulas.Entities;
-using Bestmix.Domain.SubDomainObjects.Formulas.SideBySides.Entities;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.Other.Communication;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

@@ -12,13 +12,11 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
-using Bestmix.Business.Helpers.GroupHelpers;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Customers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;
@@ -28,11 +26,9 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
-using Bestmix.Frontend.ViewModels.Components.CompositionChecker;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.SelectEntityEvents;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects

@@ -3,36 +3,25 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiClient.Interfaces.Ifaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend;
-using Norrorel.Framework.Frontend.Classes.ApplicationController;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.EntityFormContext;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Controller;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Events;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Services.Launcher;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
-using Norrorel.Framework.MarshalByRefModels.ForDetailForm;
 using Norrorel.Framework.Serialization;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.MarshalByRef;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.NutrientSelectionTables;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 {

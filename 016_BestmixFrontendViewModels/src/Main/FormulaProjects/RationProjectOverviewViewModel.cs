@@ -4,12 +4,10 @@ using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.DomainObjectCopies;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Helpers.CustomerSupplierGroup;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

@@ -4,7 +4,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Dialog;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;

@@ -5,7 +5,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.ViewModels.Actions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
@@ -20,7 +19,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using CommonServiceLocator;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

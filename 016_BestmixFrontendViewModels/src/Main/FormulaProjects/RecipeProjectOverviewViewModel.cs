@@ -3,8 +3,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Norrorel.Framework.Notifications.Attributes;
-using Norrorel.Framework.Notifications.Notifications;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
@@ -18,13 +16,10 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.QueryRequestObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Configuration;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using CommonServiceLocator;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Instructions;
 using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;

@@ -3,38 +3,21 @@
 using System.Linq.Expressions;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.BaseClasses.Interfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Environment;
-using Norrorel.Framework.Environment.Interfaces;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using Bestmix.Business.Business;
-using Bestmix.Business.Business.Formulas.Calculation;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.FormulaRequirements;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.SqlObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Business.ViewModels;
-using Bestmix.Frontend.Environment.Interfaces;
-using Bestmix.Frontend.ViewModels.Dtos.CompositeKeys;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Dtos.Nutrients;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.Bases;
-using Bestmix.Frontend.ViewModels.Main.SqlObjects.Queries;
-using Bestmix.Frontend.ViewModels.ObjectSetters.Formulas;
-using Bestmix.Frontend.ViewModels.Shared;
-using Bestmix.Frontend.ViewModels.Shared.Initialize;
-using Bestmix.Shared.Environment.Domain;
 
 #endregion
 

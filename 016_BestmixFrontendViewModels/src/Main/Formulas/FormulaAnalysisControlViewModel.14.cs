@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Norrorel.Framework.ApiClient.ClientHelpers;
-using Norrorel.Framework.ApiClient.Exceptions;
-using Norrorel.Framework.ApiClient.Messages;
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.Application.ApiServices.ApiServiceInterfaces;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -15,17 +11,12 @@ using Caliburn.Micro;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainServices;
-using Bestmix.Domain.DomainServices.DomainServiceImpls.FormulaServiceHelpers;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Events;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.Modules.DetailsModule.FormulaDetails;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -3,11 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Collections;
-using Norrorel.Framework.Frontend.Events;
-using Norrorel.Framework.Frontend.EventArguments;
-using Norrorel.Framework.Frontend.Exceptions;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers;
@@ -18,13 +13,9 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Frontend.ViewModels.Collections;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Handlers;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Helpers.Formulas;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Stores;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -5,40 +5,31 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Comparers;
-using Norrorel.Framework.DynamicQueries.Convertors;
-using Norrorel.Framework.DynamicQueries.Enums;
-using Norrorel.Framework.DynamicQueries.MetaData;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.Frontend.Settings;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Enums.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Statics.Repositories;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Dtos;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
-using Bestmix.Frontend.ViewModels.Main.Preferences;
 using Caliburn.Micro;
-using Norrorel.Framework.Frontend.Classes.Grid.EventArgs;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, IFormulaAnalysisControlViewModel, IHasEntity, IHasNutrientSelectionTable,
         IHandle<RecipeSwingHelper.SwingConstraintsChanged>, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged> where TFormula : Formula
     {
+        private NorrorelGridContext<AnalysisRow> bgiq;
         public NorrorelGridContext<AnalysisRow> ServingOnProductContext
         {
             get => bgiq;
@@ -50,6 +41,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelGridContext<AnalysisRow> bgir;
         public NorrorelGridContext<AnalysisRow> PerServingContext
         {
             get => bgir;
@@ -61,6 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelGridContext<AnalysisRow> bgis;
         public NorrorelGridContext<AnalysisRow> PerDayContext
         {
             get => bgis;
@@ -72,6 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelFilter<AnalysisRow> bgit;
         public NorrorelFilter<AnalysisRow> AnalysisFilter
         {
             get => bgit;
@@ -83,6 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelFilter<AnalysisRow> bgiu;
         public NorrorelFilter<AnalysisRow> ServingsFilter
         {
             get => bgiu;
@@ -94,6 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelFilter<AnalysisRow> bgiv;
         public NorrorelFilter<AnalysisRow> ServingsOnProductFilter
         {
             get => bgiv;
@@ -105,6 +101,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelFilter<IngoingAnalysisRow> bgiw;
         public NorrorelFilter<IngoingAnalysisRow> IngoingAnalysisFilter
         {
             get => bgiw;
@@ -116,6 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelSequencer<AnalysisRow, int> bgix;
         public NorrorelSequencer<AnalysisRow, int> AnalysisContextSequencer
         {
             get => bgix;
@@ -127,6 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private NorrorelSequencer<AnalysisRow, int> bgiy;
         public NorrorelSequencer<AnalysisRow, int> BasisAnalysisContextSequencer
         {
             get => bgiy;
@@ -138,6 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private NorrorelSequencer<AnalysisRow, int> bgiz;
         public NorrorelSequencer<AnalysisRow, int> ConcentrateAnalysisContextSequencer
         {
             get => bgiz;
@@ -149,6 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelSequencer<IngoingAnalysisRow, int> bgja;
         public NorrorelSequencer<IngoingAnalysisRow, int> IngoingAnalysisContextSequencer
         {
             get => bgja;
@@ -162,6 +163,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public Formula Formula => Controller.Formula;
 
+        private int? bgjb;
         public int? DryMatterId
         {
             get => bgjb;
@@ -173,6 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<int> bgjc;
         public List<int> NutrientWithConstraintsSequence
         {
             get => bgjc;
@@ -183,6 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<int> bgjd;
         public List<int> IngoingNutrientWithConstraintsSequence
         {
             get => bgjd;
@@ -194,6 +198,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<int> bgje;
         public List<int> BasisNutrientWithConstraintsSequence
         {
             get => bgje;
@@ -205,6 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<int> bgjf;
         public List<int> ConcentrateNutrientWithConstraintsSequence
         {
             get => bgjf;
@@ -216,6 +222,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private ListNutrientSelectionTable bgjg;
         public ListNutrientSelectionTable NutrientSelectionTable
         {
             get => bgjg;
@@ -227,6 +234,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool bgjh;
         public bool MandatoryNST
         {
             get => bgjh;
@@ -237,6 +245,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 OnPropertyChanged();
             }
         }
+        private NorrorelFormContext2<FormulaAnalysisControlViewModel<TFormula>> bgji;
         public NorrorelFormContext2<FormulaAnalysisControlViewModel<TFormula>> UpdateConstraintsForm
         {
             get => bgji;
@@ -250,6 +259,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private string _analysisView = BestmixRecipeViewAnalysis.All.Name;
         private List<BestmixFormulaNutrientValueType> _enabledFilters = new List<BestmixFormulaNutrientValueType>();
+        private bool bgjj;
         public bool ShowValuesOnEndProduct
         {
             get => bgjj;
@@ -268,6 +278,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private Func<bool> _hasFunctionManageNutrientTargets = () => true;
         private Func<bool> _hasFunctionOptionRootOptimization = () => true;
         private Func<bool> _hasFunctionColumnRootMinMax = () => true;
+        private string bgjk;
         public string UpdateConstraintsOption
         {
             get => bgjk;
@@ -281,6 +292,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelUserSettingKey bgjl;
         public NorrorelUserSettingKey ShowValuesOnEndProductKey
         {
             get => bgjl;
@@ -292,6 +304,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private NorrorelUserSettingKey bgjm;
         public NorrorelUserSettingKey UpdateConstraintsOptionKey
         {
             get => bgjm;
@@ -324,6 +337,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public bool HasServingsPerDay => HasServings && SelectedServing?.ServingsPerDay != null;
 
+        private ListServing bgjn;
         public ListServing SelectedServing
         {
             get => bgjn;
@@ -338,6 +352,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private int? bgjo;
         public int? NutrientSelectionTableIdOverride
         {
             get => bgjo;
@@ -355,6 +370,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         IDomainObject IHasEntity.Entity => Formula;
 
+        private bool bgjp;
         public bool IsNewlyCreatedEntity
         {
             get => bgjp;

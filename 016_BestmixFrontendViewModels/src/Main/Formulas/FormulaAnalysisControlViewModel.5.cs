@@ -5,16 +5,11 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using AutoMapper;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.DataMigration.Base;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DynamicQueries;
-using Bestmix.Domain.DynamicQueries.Filters;
-using Bestmix.Domain.DynamicQueries.Operators;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.Container;
 using Caliburn.Micro;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas

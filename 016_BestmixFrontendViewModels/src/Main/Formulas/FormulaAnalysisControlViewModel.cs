@@ -3,8 +3,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Api;
-using Norrorel.Framework.Frontend.Classes.ExportGrid;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
@@ -15,26 +13,17 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Income;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Raw;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Feed;
-using Bestmix.Domain.ListObjects.Products;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Extensions;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Interfaces.Formulas.Analysis;
-using Bestmix.Frontend.ViewModels.Main.AddCommodity;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.IngredientCriteriaLibraryChart;
-using Bestmix.Frontend.ViewModels.Main.NutritionAndMineralAnalysis.Chart;
 using Caliburn.Micro;
 using Microsoft.VisualStudio.Services.Common;
 using Microsoft.IdentityModel.Tokens;
@@ -43,10 +32,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Bestmix.Frontend.ViewModels.Main.Myfeed;
-using Bestmix.Frontend.ViewModels.Main.NutritionAndMineralAnalysis;
-using Bestmix.Shared.Environment;
-using Bestmix.Frontend.ViewModels.Programs;
+using Jaldatia.Shared.Environment;
 using System.Linq.Expressions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
@@ -418,6 +404,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
+    private string bgib;
     public string NutrientViewName
     {
         get => bgib;
@@ -435,6 +422,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
+    private List<BestmixFormulaNutrientValueType> bgic;
     public List<BestmixFormulaNutrientValueType> SelectedNutrientTypeValues
     {
         // The backing field is set only through the private setter, so the selected nutrient types
@@ -482,6 +470,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> :
         }
     }
 
+    private string bgif;
     public string AnalysisViewName
     {
         get => bgif;

@@ -7,7 +7,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Deviations;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;

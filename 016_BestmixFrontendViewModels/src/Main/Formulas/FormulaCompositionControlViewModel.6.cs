@@ -10,14 +10,9 @@ using System.Windows.Threading;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Exceptions.Common;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Base.Extensions;
-using Norrorel.Framework.Frontend.Blobs;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Helpers;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers.Formulas;
@@ -25,24 +20,17 @@ using Bestmix.Domain;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.BlobValues.ProductProperty;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Custom.Formulas;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Factories;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.Masters;
-using Bestmix.Frontend.ViewModels.Main.MinMaxModels.Formulas;
-using Bestmix.Frontend.ViewModels.ViewData;
-using Bestmix.Shared;
-using Bestmix.Shared.Environment.Services;
+using Jaldatia.Shared;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using NorrorelTranslateToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
@@ -95,6 +83,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         #region CompositionFilterToolTip
 
+        private NorrorelTranslateToken bhiy;
         public NorrorelTranslateToken CompositionFilterToolTip
         {
             get { return bhiy; }
@@ -483,26 +472,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Top-level rows use their own formula. Nested rows resolve their parent sub-formula
             // by id. The result is cast to RecipeBase and throws if it is of another type.
             return (RecipeBase)(compositionRow.IsTopLevel ? compositionRow.TopLevelFormula : compositionRow.TopLevelFormula.GetSubFormula(compositionRow.ParentFormulaTypedId));
-        }
-
-        private async Task OpenAssignDosingPlaceDialog(CompositionRow compositionRow)
-        {
-            if (CanHaveDosingPlacesAssigned(compositionRow))
-            {
-                var recipeBase = GetParentRecipeAsRecipeBase(compositionRow);
-                await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
-                {
-                    var vmFactory = IOC.Get<AppViewModelFactory>();
-                    var viewData = DosingPlaceAssignmentViewData.Create(recipeBase);
-                    var result = await vmFactory.DialogFromFactory<DosingPlaceAssignmentViewModel>(viewData);
-                    // The analysis is recalculated only when the dialog reports success. A
-                    // cancelled dialog changes nothing.
-                    if (result.Success)
-                    {
-                        await AnalysisChanged();
-                    }
-                });
-            }
         }
 
         private async Task OnSequenceEdited(RowCellValue arg)

@@ -199,6 +199,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private bool bhhd;
     protected bool ApplyMaterialAvailability
     {
         get => bhhd;
@@ -214,6 +215,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private bool bhhe;
     protected bool AutomaticRunEvaluationEquation
     {
         get => bhhe;
@@ -229,6 +231,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private bool bhhf;
     protected internal bool AutomaticRunFinancialEquation
     {
         get => bhhf;
@@ -508,6 +511,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
 
     public bool IsViewMode => Controller.IsViewMode;
 
+    private string bhhu;
     public string MaterialViewName
     {
         get => bhhu;
@@ -622,6 +626,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
     /// </summary>
     public override NorrorelTranslateToken DisplayToken => CompositionToken;
 
+    private Func<bool> bhhy;
     /// <summary>
     /// The HasFunction members are delegates, not values; callers evaluate them each time, so the
     /// answer can follow later state without a property change.
@@ -641,6 +646,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhhz;
     public Func<bool> HasFunctionMakeMaterialAvailable
     {
         get => bhhz;
@@ -656,6 +662,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhia;
     public Func<bool> HasFunctionMakeMaterialUnAvailable
     {
         get => bhia;
@@ -671,13 +678,16 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhib;
     /// <summary>
     /// The same pattern as the other function hooks, written on one line.
     /// </summary>
     public Func<bool> HasFunctionNutrientControl { get => bhib; private set { if (Equals(bhib, value)) { return; } bhib = value; OnPropertyChanged("HasFunctionNutrientControl"); } }
 
+    private Func<bool> bhic;
     public Func<bool> HasFunctionEnzymeEvaluation { get => bhic; private set { if (Equals(bhic, value)) { return; } bhic = value; OnPropertyChanged("HasFunctionEnzymeEvaluation"); } }
 
+    private Func<bool> bhid;
     public Func<bool> HasFunctionCreateRecipe
     {
         get => bhid;
@@ -693,6 +703,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhie;
     public Func<bool> HasFunctionCreateCustomerSpecificSubRecipe
     {
         get => bhie;
@@ -708,6 +719,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhif;
     public Func<bool> HasFunctionUpdateRecipe
     {
         get => bhif;
@@ -723,6 +735,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhig;
     public Func<bool> HasFunctionMergeToNewSubRecipe
     {
         get => bhig;
@@ -738,6 +751,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhih;
     public Func<bool> HasFunctionMergeToCustomerSpecificSubRecipe
     {
         get => bhih;
@@ -753,6 +767,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhii;
     public Func<bool> HasFunctionMergeToExistingSubRecipe
     {
         get => bhii;
@@ -768,6 +783,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhij;
     public Func<bool> HasFunctionEditMaterial
     {
         get => bhij;
@@ -783,6 +799,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhik;
     public Func<bool> HasFunctionEditIngredientOverlay
     {
         get => bhik;
@@ -798,6 +815,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhil;
     public Func<bool> HasFunctionReplaceByIngredient
     {
         get => bhil;
@@ -813,6 +831,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         }
     }
 
+    private Func<bool> bhim;
     public Func<bool> HasFunctionReplaceByRecipe
     {
         get => bhim;

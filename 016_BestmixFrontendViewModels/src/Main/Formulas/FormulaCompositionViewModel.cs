@@ -5,14 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjects.Interfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Notifications;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Interfaces.Mappers;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
@@ -25,12 +23,10 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Extensions;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
-using Bestmix.Frontend.ViewModels.Utils;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

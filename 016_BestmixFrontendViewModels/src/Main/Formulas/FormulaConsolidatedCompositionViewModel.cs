@@ -27,7 +27,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.Analysis;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;

@@ -5,17 +5,12 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Events;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
@@ -25,6 +20,7 @@ using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Domain.SharedFunctions;
 using Norrorel.Framework.Enums;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -2,29 +2,21 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Interfaces.Logging;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.SharedFunctions;
 using Norrorel.Framework.Tracking;
 using AutoMapper;
 using Bestmix.Business.Equations;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.ExtensionMethods.DomainExtensionMethods;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Nutritional;
-using Bestmix.Domain.DomainObjects.Prices;
-using Bestmix.Domain.Dto;
-using Bestmix.Domain.Dto.Composition;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Equations;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Main.Export.Report;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using BestmixDomainSharedFunction = Bestmix.Domain.SharedFunctions.SharedFunction;
@@ -34,12 +26,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase<TFormula>, ISharedFormula, IFormulaCompositionViewModelConductor<TFormula>, IFormulaEditViewModel, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
           where TFormula : Formula
     {
-        #region Composition tab
-        public FormulaCompositionViewModel<TFormula> FormulaCompositionViewModel { get; set; }
-
-        public FormulaConsolidatedCompositionViewModel<TFormula> FormulaConsolidatedCompositionViewModel { get; set; }
-        #endregion
-
         /// <summary>
         /// The order matters here. Solution tracking and the concentrate constraint values are set
         /// before the UI refresh so that the refreshed tabs show current values.

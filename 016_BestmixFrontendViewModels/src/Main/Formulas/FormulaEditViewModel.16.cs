@@ -9,63 +9,28 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Batches;
-using Norrorel.Framework.Frontend.Classes.Data;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Grid.Interactivity;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Timeline;
-using Norrorel.Framework.Frontend.Commanding;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Utilities.Extensions;
-using Bestmix.Business.Api.Clients;
-using Bestmix.Business.Caches;
-using Bestmix.Business.CommandSequences;
-using Bestmix.Business.Commands.Formulas;
-using Bestmix.Business.Commands.Ingredients;
-using Bestmix.Business.DataProviders.Formulas;
-using Bestmix.Business.DataProviders.Ingredients;
-using Bestmix.Business.DataProviders.Products;
-using Bestmix.Business.Mapping;
-using Bestmix.Business.QueryBuilders.GridQueries.Formulas;
-using Bestmix.Business.Reporting;
-using Bestmix.Business.Services;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.FormulaStructure;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.GridRows;
 using Bestmix.Domain.Dtos.Ingredients;
-using Bestmix.Domain.Events;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments.Formulas;
-using Bestmix.Domain.ResultSets;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.Trackers.FormulaChangeSets;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Main.Formulas.CanAddIngredientsFormula;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Composition;
-using Bestmix.Frontend.ViewModels.Main.Formulas.ExpectedYield;
-using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaModePermissions;
-using Bestmix.Frontend.ViewModels.Main.Formulas.ProductMaster;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Recipe;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Bestmix.Frontend.ViewModels.Main.Products;
-using Bestmix.Frontend.ViewModels.Main.Services.Reporting;
-using Bestmix.Frontend.ViewModels.Redux;
 using Bestmix.Frontend.ViewModels.Reporting;
-using Bestmix.Frontend.ViewModels.Shared.ContinueIngredientSearch;
-using Bestmix.Frontend.ViewModels.Tools.Import;
 using ConstraintColumn = Bestmix.Frontend.ViewModels.Tools.Import.CellConfiguration.ConstraintColumn;
 
 
@@ -81,31 +46,6 @@ public abstract partial class FormulaEditViewModel<TFormula> :
     Caliburn.Micro.IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
     where TFormula : Formula
 {
-    protected abstract Task ShowReportWizard(bool isItemReport);
-    public ProductApprovalStatusViewModel ProductApprovalStatusViewModel { get; set; }
-
-    /// <summary>
-    /// The three Optimize* properties below all switch on the same swing-use-constraints check, so
-    /// HandleAsync raises change notifications for all three together. When the constraints are
-    /// applied, the optimise action shows "with cost constraints" and its companion action becomes
-    /// Clear Results.
-    /// </summary>
-    public NorrorelTranslateToken OptimizeToken => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
-        ? NorrorelTranslateToken.Optimize_With_Cost_Constraints_
-        : NorrorelTranslateToken.Optimize;
-
-    public NorrorelTranslateToken OptimizeWithCostConstraintsToken => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
-        ? NorrorelTranslateToken.Clear_Results
-        : NorrorelTranslateToken.Optimize_With_Cost_Constraints_;
-
-    public NorrorelImage OptimizeImage => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
-        ? NorrorelImage.Clear
-        : NorrorelImage.OptimizeFormula;
-
-    private FormulaResultParametersViewModel<TFormula> _resultParametersWindow;
-
-    private FormulaInfeasibleConstraintsDialogViewModel FormulaInfeasibleConstraintsDialogViewModel { get; set; }
-
     /// <summary>
     /// These are the grid field names, for both composition and analysis grids, that are treated as
     /// parameterizable: min, max, lower and upper limits, plus price on the composition grid only.

@@ -1,7 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.DataAccessInterfaces;
-using Norrorel.Framework.Dataservices;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
@@ -9,140 +7,35 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Helpers;
-using Bestmix.Business.Commands.Evaluation;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend;
-using Norrorel.Framework.Frontend.NorrorelEnums;
-using Norrorel.Framework.Frontend.Helpers.Messages;
-using Norrorel.Framework.Frontend.Http.Messages.Client.CommunicationStatus;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Domain.DataAccessInterfaces.Queries.Ingredients;
-using Bestmix.Domain.DataAccessInterfaces.Queries.Users;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Masters;
 using Bestmix.Domain.Helpers;
-using Bestmix.Frontend.CommandHandlers.Queries.Product;
-using Bestmix.Frontend.Dataservices;
-using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Evaluation;
-using Bestmix.Frontend.Messages.Commands.Dataservices.Events;
-using Bestmix.Frontend.Messages.Commands.Dataservices.Scopes;
-using Bestmix.Frontend.Messages.Commands.Ui;
-using Bestmix.Frontend.Messages.Queries.BusinessLogic;
-using Norrorel.Framework.Frontend.NorrorelEnums.Notification.Refresh;
-using Norrorel.Framework.Frontend.Dataservices.TemplateService;
-using Bestmix.Frontend.Messages.Queries.DataAccess;
-using Norrorel.Framework.Frontend.NorrorelEnums.Query;
-using Norrorel.Framework.Frontend.Interfaces.Delete;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.Notification;
-using Norrorel.Framework.Frontend.Dataservices.UserSetting;
-using Norrorel.Framework.Frontend.Http.Messages.Local;
-using Norrorel.Framework.Frontend.Mapping.Exceptions;
-using Norrorel.Framework.Frontend.Http.Messages.Server;
-using Bestmix.Business.Commands.Customers;
-using Bestmix.Business.Helpers.Exceptions;
-using Bestmix.Business.Helpers.Requirements;
-using Bestmix.Business.Helpers.UserFilters;
-using Bestmix.Business.Queries.Iput;
-using Bestmix.Constants;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Allergens;
-using Bestmix.Domain.DomainObjects.AllergensAndClaims;
-using Bestmix.Domain.DomainObjects.Formulas.FormulaMeasures;
 using Bestmix.Domain.DomainObjects.Ingredients;
-using Bestmix.Domain.DomainObjects.Requests;
-using Bestmix.Domain.Exceptions.Register;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.CommonPick;
-using Bestmix.Frontend.CommandHandlers.Dataservices.Scope;
-using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Executive;
-using Bestmix.Frontend.Dataservices.BestmixListObjectService.Scope.Masters;
-using Bestmix.Frontend.Messages.Queries.Shared;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
-using Bestmix.Frontend.ViewModels.FrontendMapping.Factories;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Main.Allergens;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.FormulaTemplates;
-using Bestmix.Frontend.ViewModels.Main.Ingredients.IngredientLists;
-using Bestmix.Frontend.ViewModels.Main.IngredientStockLots;
-using Bestmix.Frontend.ViewModels.Main.IngredientStockLots.IngredientStockLotList;
-using Bestmix.Frontend.ViewModels.Main.Iput;
 using Bestmix.Frontend.ViewModels.Main.Products;
-using Bestmix.Frontend.ViewModels.Main.Requests.DeclarationRequests;
-using Bestmix.Frontend.ViewModels.PrintControl;
-using Bestmix.Frontend.ViewModels.Shared.Templates;
 using Caliburn.Micro;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Norrorel.Framework.Frontend.Http.Messages.Client.Refresh;
-using Norrorel.Framework.Frontend.Http.Messages.Client.Search;
-using Norrorel.Framework.Frontend.Http.Messages.Common;
-using Norrorel.Framework.Http.Messages.Server.Validation.EntityValidation;
-using Bestmix.Domain.DataAccessInterfaces.Queries;
-using Bestmix.Domain.DomainObjects.Specifications;
-using Bestmix.Domain.DomainObjects.AllergensAndClaims;
-using CalveTix.Api.Abstractions;
 using System.Windows.Controls;
-using Norrorel.Framework.DataAccess;
-using Bestmix.Business.Helpers.Templates;
-using Bestmix.Domain.DomainObjects.Formulas.Feeding;
-using Bestmix.Domain.DomainObjects.Master;
-using Bestmix.Domain.DomainObjects.Users;
-using Bestmix.Frontend.ViewModels.Message.Commands.Edit;
-using Bestmix.Frontend.ViewModels.Shared.ProductMaster.Convert;
-using Norrorel.Framework.Validators;
 using System.Collections.Immutable;
-using Norrorel.Framework.CommonEnums;
-using Norrorel.Framework.Frontend.ViewModels.CommonControls.WgSearchBox;
-using Bestmix.Business.Commands.CommunicationStatus;
-using Bestmix.Business.Helpers.CommunicationStatus;
-using Bestmix.Domain.DomainObjectInterfaces.Mapping;
-using Bestmix.Domain.DomainObjects.Excel;
-using Bestmix.Domain.DomainObjects.PriceComparisons;
-using Bestmix.Frontend.ViewModels.Main.MeasureConversions;
-using Bestmix.Frontend.ViewModels.Shared.CommunicationStatus;
-using Bestmix.Frontend.Messages.Queries.Product;
-using Bestmix.Business.Helpers.Formulas.Allergens;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Frontend.Http.Messages.Client.Kendo.DataAccess;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.ViewModels.CommonControls.KendoList;
-using Norrorel.Framework.Frontend.ViewModels.Kendo.Base.Grid.Columns;
-using Norrorel.Framework.Frontend.ViewModels.Main;
-using Bestmix.Business.Commands.EditLock.UnlockEntityLock;
-using Bestmix.Business.Helpers.Formulas.Allergens.Interfaces;
-using Bestmix.Business.Helpers.FormulaspecificationHelpers.SpecificationViolation;
-using Bestmix.Business.Helpers.FormulaspecificationHelpers.ValidationHelpers;
-using Bestmix.Business.Helpers.Formulas.Claims;
-using Bestmix.Business.Helpers.Formulas.FormulaMeasures;
-using Bestmix.Business.Helpers.Mapping;
-using Bestmix.Business.Queries.EntityLocks;
-using Bestmix.Domain.DomainObjects.AllergensAndClaims.Interfaces;
-using Bestmix.Domain.DomainObjects.Formulas.Interfaces;
-using Bestmix.Domain.DomainObjects.Measurehandling;
-using Bestmix.Domain.DomainObjects.Specifications;
-using Bestmix.Domain.Rendering.Declaration;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.CommandHandlers.Queries.BusinessLogic;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Allergens;
-using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaContexts;
-using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaGeneral;
-using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaWgIngredients;
-using Bestmix.Frontend.ViewModels.Main.Iput.ImportIntoDatabase;
-using Bestmix.Frontend.ViewModels.Main.Links;
-using Bestmix.Frontend.ViewModels.Main.Products.Mapping;
-using Bestmix.Frontend.ViewModels.Main.Requests;
-using Bestmix.Frontend.ViewModels.WgContext;
-using Environment.Constants;
+using Norrorel.Framework.DomainObjects.Dtos;
 using CommonTokens = Bestmix.Domain.TranslateTokens.CommonTokens;
 using MessageBoxResult = DevExpress.Xpf.Core.MessageBoxResult;
-using Norrorel.Framework.Frontend.Dataservices.ApplicationSettings;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
@@ -150,6 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         where TFormula:Formula
     {
         #region SubVariables
+        private FormulaEditViewModelPartBase<TFormula> bjqo;
         public FormulaEditViewModelPartBase<TFormula> FormulaConsolidatedInternalConstraintsViewModel
         {
             get => bjqo;
@@ -163,6 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqp;
         public FormulaEditViewModelPartBase<TFormula> FormulaExternalConstraintsViewModel
         {
             get => bjqp;
@@ -174,6 +69,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjqq;
         public FormulaEditViewModelPartBase<TFormula> FormulaSwingViewModel
         {
             get => bjqq;
@@ -185,6 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjqr;
         public FormulaEditViewModelPartBase<TFormula> FormulaCostConstraintsViewModel
         {
             get => bjqr;
@@ -196,6 +93,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqs;
         public FormulaEditViewModelPartBase<TFormula> FormulaNutrientDeviationViewModel
         {
             get => bjqs;
@@ -207,6 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqt;
         public FormulaEditViewModelPartBase<TFormula> FormulaGhsViewModel
         {
             get => bjqt;
@@ -218,6 +117,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqu;
         public FormulaEditViewModelPartBase<TFormula> FormulaGeneralConstraintsViewModel
         {
             get => bjqu;
@@ -229,6 +129,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjqv;
         public FormulaEditViewModelPartBase<TFormula> FormulaServingsViewModel
         {
             get => bjqv;
@@ -240,6 +141,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjqw;
         public FormulaEditViewModelPartBase<TFormula> FormulaAllergensViewModel
         {
             get => bjqw;
@@ -254,6 +156,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjqx;
         public FormulaEditViewModelPartBase<TFormula> FormulaClaimsViewModel
         {
             get => bjqx;
@@ -268,6 +171,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqy;
         public FormulaEditViewModelPartBase<TFormula> FormulaProductMastersViewModel
         {
             get => bjqy;
@@ -279,6 +183,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjqz;
         public FormulaEditViewModelPartBase<TFormula> FormulaDeclarationViewModel
         {
             get => bjqz;
@@ -290,6 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjra;
         public FormulaEditViewModelPartBase<TFormula> FormulaPackagingSetsViewModel
         {
             get => bjra;
@@ -301,6 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjrb;
         public FormulaEditViewModelPartBase<TFormula> FormulaFeedingSheetViewModel
         {
             get => bjrb;
@@ -312,6 +219,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjrc;
         public FormulaEditViewModelPartBase<TFormula> FormulaCommunicationStatusViewModel
         {
             get => bjrc;
@@ -323,6 +231,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private ProductApprovalStatusViewModel bjrd;
         public ProductApprovalStatusViewModel ProductApprovalStatusViewModel
         {
             get => bjrd;
@@ -334,6 +243,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private EditViewModelPartBase<TFormula> bjre;
         public EditViewModelPartBase<TFormula> MeasuresViewModel
         {
             get => bjre;
@@ -345,6 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjrf;
         public FormulaEditViewModelPartBase<TFormula> FormulaLibraryValuesViewModel
         {
             get => bjrf;
@@ -356,6 +267,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaEditViewModelPartBase<TFormula> bjrg;
         public FormulaEditViewModelPartBase<TFormula> FormulaLinkValuesViewModel
         {
             get => bjrg;
@@ -367,6 +279,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
         
+        private FormulaEditViewModelPartBase<TFormula> bjrh;
         public FormulaEditViewModelPartBase<TFormula> FrameworkViewModel
         {
             get => bjrh;
@@ -397,6 +310,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             return null;
         }
 
+        private List<int> bjri;
         public virtual List<int> IngredientIdsAssignedToSite
         {
             get => bjri;
@@ -430,6 +344,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         protected bool HasEquationFunctions => (Permissions.HasFeature(BestmixFeature.UseEquations) && (HasFunctionRequirementsEquation || HasFunctionEvaluationEquation || HasFunctionFinancialEquation));
 
+        private PriceComparisonViewModel bjrj;
         public PriceComparisonViewModel PriceComparisonViewModel
         {
             get => bjrj;
@@ -444,6 +359,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private FormulaExtraInformationViewModel<TFormula> bjrk;
         public FormulaExtraInformationViewModel<TFormula> ExtraInformationViewModel
         {
             get => bjrk;
@@ -516,6 +432,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #region Properties
         #region PropertyHelpers
         #region FormulaViewModelHelper
+        private FormulaViewModelHelper<TFormula> bjrl;
         public FormulaViewModelHelper<TFormula> FormulaViewModelHelper
         {
             get => bjrl;
@@ -534,6 +451,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region IsVisibleShowReference
+        private bool bjrm;
         public bool IsVisibleShowReference
         {
             get => bjrm;
@@ -551,6 +469,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region IsVisibleHideReference
+        private bool bjrn;
         public bool IsVisibleHideReference
         {
             get => bjrn;
@@ -568,6 +487,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region ReferenceWasSet
+        private bool bjro;
         public bool ReferenceWasSet
         {
             get => bjro;
@@ -585,6 +505,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region EnableButtons
+        private bool bjrp;
         public bool EnableButtons
         {
             get => bjrp;
@@ -618,6 +539,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
 
         #region AutomaticRunEvaluationEquation
+        private bool bjrq;
         public bool AutomaticRunEvaluationEquation
         {
             get => bjrq;
@@ -631,6 +553,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         }
         #endregion
         #region AutomaticRunFinancialEquation
+        private bool bjrr;
         public bool AutomaticRunFinancialEquation
         {
             get => bjrr;
@@ -672,6 +595,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region Fields
+        private RecipeSwingHelper bjrs;
         protected RecipeSwingHelper RecipeSwingHelper
         {
             get => bjrs;
@@ -687,6 +611,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private Product bjrt;
         protected Product LinkedActiveProduct
         {
             get => bjrt;
@@ -726,6 +651,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         protected bool OptimizeWithIntegerConstraints => Permissions.HasFeature(BestmixFeature.IntegerOptimization) && Wds?.ApplyIntegerConstraintsDuringOptimization != false;
 
         #region ReasonForChange
+        private AuditTrailReasonForChange bjru;
         public AuditTrailReasonForChange ReasonForChange
         {
             get => bjru;

@@ -10,26 +10,17 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Tracking;
 using Autofac;
 using Bestmix.ApiClient;
-using Bestmix.Business.Constants;
-using Bestmix.Business.Helpers.Enums;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Managers.Formulas;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Formulas.Dialogs;
-using Bestmix.Domain.Dtos.Formulas.FormulaSaving;
-using Bestmix.Domain.Dtos.Formulas.FormulaSaving.Formulas;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.EquationKeywordParser.ResourceContainers;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Main.Common;
-using Bestmix.Frontend.ViewModels.Main.Terminal;
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.POCO;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

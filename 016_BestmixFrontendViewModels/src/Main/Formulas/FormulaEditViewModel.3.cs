@@ -13,12 +13,9 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Messages;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Validation;
 using Norrorel.Framework.JsonDiffPatch;
-using Norrorel.Framework.Lockings;
-using Norrorel.Framework.TranslateTokens;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Business.Helpers.Formulas;
@@ -49,6 +46,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 	IHandle<RecipeSwingHelper.SwingUseConstraintsChanged>
 	where TFormula : Domain.DomainObjects.Formulas.Formula
 {
+    private FormulaBackupConstraintsManager? bjrv;
     public FormulaBackupConstraintsManager? Backup
     {
         get => bjrv;
@@ -63,6 +61,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
         }
     }
 
+    private Task<FormulaBackupConstraintsManager>? bjrw;
     public Task<FormulaBackupConstraintsManager>? BackupTask
     {
         get => bjrw;

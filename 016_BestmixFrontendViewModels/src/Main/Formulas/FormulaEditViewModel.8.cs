@@ -9,14 +9,11 @@ using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Dtos;
-using Norrorel.Framework.DomainObjects.Dtos.Enums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Exceptions.Messages;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.ViewModels.Messages;
 using Norrorel.Framework.JsonDiffPatch;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings;
@@ -27,20 +24,18 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos.Formulas.Dialogs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Recipes;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.EquationKeywordParser.Helpers;
+using Jaldatia.EquationKeywordParser.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.Recipes.Dimensions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
-    public interface IFormulaEditViewModel
+    public partial interface IFormulaEditViewModel
     {
         public Task<(bool continueSave, FormulaSaveDialogArg formulaSaveDialogArg)> CheckDimensionChanges(bool showConstraints = true, bool showReasonForChange = true, bool canCancel = true);
     }

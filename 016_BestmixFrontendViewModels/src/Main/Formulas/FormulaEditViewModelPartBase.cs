@@ -3,12 +3,9 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Dtos.Formulas.FormulaSaving;
-using Bestmix.Domain.Dtos.Formulas.FormulaSaving.Formulas;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Caliburn.Micro;
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.POCO;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DevExpress.GwcGridView;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;

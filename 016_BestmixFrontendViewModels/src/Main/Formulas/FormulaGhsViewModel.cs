@@ -4,7 +4,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels;
-using Norrorel.Framework.Frontend.ViewModels.Main;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;

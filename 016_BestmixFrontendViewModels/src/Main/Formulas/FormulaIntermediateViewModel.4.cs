@@ -2,22 +2,15 @@ using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Frontend.Attributes.Storage;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Applied;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.CodeGenerationRules;
-using Norrorel.Framework.Frontend.Classes.Form.CodeGenerationRules.ComparingRules;
-using Norrorel.Framework.Frontend.Classes.Form.FieldValidationRules;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Business;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Wpf;
 using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas

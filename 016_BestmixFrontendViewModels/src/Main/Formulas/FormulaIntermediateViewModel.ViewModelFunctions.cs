@@ -7,15 +7,9 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Enum.NorrorelPermission;
-using Norrorel.Framework.Frontend.Enums.NorrorelMvvm;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Services.NorrorelMvvm;
 using Norrorel.Framework.Tracking;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Copy;
-using Bestmix.Domain.DomainEntities;
-using Bestmix.Domain.DomainEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -28,7 +22,6 @@ using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Caliburn.Micro;
-using Framework.Frontend.Extensions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -5,8 +5,6 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.ViewAction;
-using Norrorel.Framework.Frontend.Interfaces.ResultMessageHandling;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
@@ -22,7 +20,6 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Translations;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 

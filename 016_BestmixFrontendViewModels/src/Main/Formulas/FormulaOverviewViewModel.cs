@@ -13,9 +13,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Wizard;
-using Bestmix.Frontend.ViewModels.Wizard.HandleBackup;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
-using Bestmix.Frontend.Views.Main.ListReports.References;
 using Newtonsoft.Json.Linq;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas

@@ -21,7 +21,6 @@ using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfWindowManager.InternalSettings;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
 using Newtonsoft.Json;

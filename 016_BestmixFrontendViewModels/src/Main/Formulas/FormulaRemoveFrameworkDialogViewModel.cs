@@ -18,7 +18,6 @@ using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.DynamicQueries.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

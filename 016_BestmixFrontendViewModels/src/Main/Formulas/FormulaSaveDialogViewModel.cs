@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.SettingsPage.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Formulas.Dialogs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;

@@ -7,7 +7,6 @@ using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.InformationPascal;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;

@@ -33,10 +33,8 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Notifications.Interfaces;
-using Bestmix.Frontend.ViewModels.Settings;
 using System.Linq.Expressions;
 using System.Windows.Input;
-using Norrorel.Framework.Frontend.ViewModels.Base.DialogViewModel;
 using Norrorel.Framework.Cloning;
 using Newtonsoft.Json;
 

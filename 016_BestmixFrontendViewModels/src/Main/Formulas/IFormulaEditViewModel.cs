@@ -11,7 +11,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     /// Edit screen of one formula, combining composition, price comparison, allergen, claim and
     /// extra information views.
     /// </summary>
-    public interface IFormulaEditViewModel : INorrorelViewModel,
+    public partial interface IFormulaEditViewModel : INorrorelViewModel,
                                              IHasImageWithToolTip,
                                              IHasValidity,
                                              ITabProperties,

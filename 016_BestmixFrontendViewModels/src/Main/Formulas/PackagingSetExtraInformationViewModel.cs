@@ -1,4 +1,3 @@
-using Norrorel.Framework.Frontend.ViewModels.TypedValuePropertyGrid;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
@@ -13,7 +12,6 @@ using Bestmix.Domain.Dtos.ExtraInformationValues;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.QlikAnalysis;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.HasExtraInformation;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;

@@ -18,7 +18,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.MessageBus;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;

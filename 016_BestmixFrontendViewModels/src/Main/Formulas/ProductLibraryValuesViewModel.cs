@@ -2,7 +2,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

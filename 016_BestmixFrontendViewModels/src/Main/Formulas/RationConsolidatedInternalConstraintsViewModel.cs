@@ -1,20 +1,13 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
-using Bestmix.ApiClient.ServiceProxies;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.TabKeys;
-using Bestmix.Domain.Blobs.Formulas.FormulaTabPages.TabPage_ConsilidatedInternalConstraints;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Helpers;
-using Bestmix.Frontend.TranslateLanguages;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Enums.Formulas;
-using Bestmix.Frontend.ViewModels.Friendly;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Selections.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

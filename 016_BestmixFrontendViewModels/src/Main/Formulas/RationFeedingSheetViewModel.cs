@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Bestmix.Domain.NorrorelEnums;
@@ -19,7 +18,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Common.Field;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
@@ -30,13 +28,11 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Collections;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Screens;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Bestmix.Domain.Helpers;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using System.Diagnostics.CodeAnalysis;
-using Bestmix.Frontend.ViewModels.Filters;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -10,7 +10,6 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.TranslateTokens;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
@@ -23,7 +22,6 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.Query;
-using Bestmix.Reporting.ReportDefinitions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

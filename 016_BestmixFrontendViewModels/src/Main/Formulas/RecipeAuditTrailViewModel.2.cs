@@ -1,44 +1,19 @@
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Helpers;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Business.BusinessObjects.Queries.Materials;
-using Bestmix.Business.BusinessObjects.Queries.Nutrients;
-using Bestmix.Business.BusinessObjects.Queries.Options;
-using Bestmix.Business.BusinessObjects.Queries.Parameters;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.DomainObjects.Nutrients;
-using Bestmix.Domain.DomainObjects.Options;
-using Bestmix.Domain.DomainObjects.Parameters;
-using Bestmix.Domain.DomainObjects.Twins;
-using Bestmix.Domain.DomainObjects.ValuesObjects;
 using Bestmix.Domain.Dtos.AuditTrail;
 using Bestmix.Domain.Dtos.AuditTrail.Records;
 using Bestmix.Domain.Dtos.AuditTrail.Records.Recipe;
-using Bestmix.Domain.Dtos.Options;
-using Bestmix.Domain.Dtos.WeeLabItService.InternalNutrientValues;
-using Bestmix.Domain.Dtos.WeeLabItService.Specificities;
-using Bestmix.Domain.Dtos.WeeLabItService.ValueCalculations;
 using Bestmix.Domain.Exceptions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.Composition;
-using Bestmix.Domain.Helpers.Configuration;
-using Bestmix.Domain.Helpers.Declaration;
-using Bestmix.Domain.Helpers.Declaration.DeclarationValueProviders;
-using Bestmix.Domain.Helpers.Formulas;
-using Bestmix.Domain.Helpers.PropertyAccessors.Weelab;
-using Bestmix.Domain.Helpers.Units;
-using Bestmix.Domain.Helpers.Weelab;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
-using Bestmix.Frontend.ViewModels.Dtos.Records;
-using Bestmix.Frontend.ViewModels.Dtos.Records.PropertyChangesObjects;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.Swing;
@@ -48,6 +23,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfirm, IAuditTrailViewModel
     {
+        private bool bnxn;
         public bool ShowClaimsNavigation
         {
             get => bnxn;
@@ -60,6 +36,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private AuditTrailFilters bnxo;
         public AuditTrailFilters Filters
         {
             get => bnxo;
@@ -71,6 +48,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailGeneralInformationHistoryGridDataRow>? bnxp;
         public List<AuditTrailGeneralInformationHistoryGridDataRow>? GeneralInformationRows
         {
             get => bnxp;
@@ -82,6 +60,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailMaterialConstraintsHistoryGridDataRow>? bnxq;
         public List<AuditTrailMaterialConstraintsHistoryGridDataRow>? MaterialConstraintsRows
         {
             get => bnxq;
@@ -93,6 +72,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? bnxr;
         public List<AuditTrailMainMaterialConstraintsHistoryGridDataRow>? MainMaterialConstraintsRows
         {
             get => bnxr;
@@ -104,6 +84,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? bnxs;
         public List<AuditTrailConsolidatedMaterialConstraintsHistoryGridDataRow>? ConsolidatedMaterialConstraintsRows
         {
             get => bnxs;
@@ -115,6 +96,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? bnxt;
         public List<AuditTrailExtraMaterialConstraintsHistoryGridDataRow>? ExtraMaterialConstraintsRows
         {
             get => bnxt;
@@ -126,6 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailRecipeAnalysisHistoryGridDataRow>? bnxu;
         public List<AuditTrailRecipeAnalysisHistoryGridDataRow>? AnalysisRows
         {
             get => bnxu;
@@ -137,6 +120,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailNutrientConstraintsHistoryGridDataRow>? bnxv;
         public List<AuditTrailNutrientConstraintsHistoryGridDataRow>? NutrientConstraintsRows
         {
             get => bnxv;
@@ -148,6 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailParametersHistoryGridDataRow>? bnxw;
         public List<AuditTrailParametersHistoryGridDataRow>? ParametersRows
         {
             get => bnxw;
@@ -159,6 +144,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailParameterSettingsHistoryGridDataRow>? bnxx;
         public List<AuditTrailParameterSettingsHistoryGridDataRow>? ParameterSettingsRows
         {
             get => bnxx;
@@ -170,6 +156,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailSwingHistoryGridDataRow>? bnxy;
         public List<AuditTrailSwingHistoryGridDataRow>? SwingRows
         {
             get => bnxy;
@@ -181,6 +168,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailAllergensHistoryGridDataRow>? bnxz;
         public List<AuditTrailAllergensHistoryGridDataRow>? AllergenRows
         {
             get => bnxz;
@@ -192,6 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailRecipeDeclarationHistoryGridDataRow>? bnya;
         public List<AuditTrailRecipeDeclarationHistoryGridDataRow>? RecipeDeclarationRows
         {
             get => bnya;
@@ -203,6 +192,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? bnyb;
         public List<AuditTrailRecipeListOfIngredientsHistoryGridDataRow>? ListOfIngredientsRows
         {
             get => bnyb;
@@ -214,6 +204,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailProductionParametersHistoryGridDataRow>? bnyc;
         public List<AuditTrailProductionParametersHistoryGridDataRow>? ProductionParametersRows
         {
             get => bnyc;
@@ -225,6 +216,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailRecipeCompositionHistoryGridDataRow>? bnyd;
         public List<AuditTrailRecipeCompositionHistoryGridDataRow>? CompositionRows
         {
             get => bnyd;
@@ -236,6 +228,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<AuditTrailClaimsHistoryGridDataRow>? bnye;
         public List<AuditTrailClaimsHistoryGridDataRow>? ClaimRows
         {
             get => bnye;
@@ -247,6 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private int bnyf;
         public int SelectedSubTab
         {
             get => bnyf;
@@ -258,6 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool bnyg;
         public bool ShowDetailScreen
         {
             get => bnyg;
@@ -269,6 +264,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private INorrorelFilter? bnyh;
         public INorrorelFilter? AnalysisFilter
         {
             get => bnyh;
@@ -280,6 +276,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private AuditTrailHistoryViewModel bnyi;
         public AuditTrailHistoryViewModel HistoryViewModel
         {
             get => bnyi;

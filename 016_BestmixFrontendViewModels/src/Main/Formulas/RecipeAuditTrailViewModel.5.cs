@@ -1,3 +1,11 @@
+using Bestmix.Domain.Dtos.AuditTrail.Records;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfirm, IAuditTrailViewModel

@@ -3,8 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Grid.GridColumns;
-using Norrorel.Framework.Frontend.WpfControls.Grid.GridControl;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Interfaces;

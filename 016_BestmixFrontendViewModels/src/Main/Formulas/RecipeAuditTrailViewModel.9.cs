@@ -3,8 +3,6 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Interfaces.DialogViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModelBases;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers;
@@ -19,19 +17,10 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Common.FormulaShared;
 using Bestmix.Frontend.ViewModels.Common.TableParameter;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
-using Bestmix.Frontend.ViewModels.Main.Nutrients;
-using Bestmix.Frontend.ViewModels.Main.Rework.Companies;
-using Bestmix.Frontend.ViewModels.Main.Rework.Compositions;
-using Bestmix.Frontend.ViewModels.Main.Rework.Labels;
-using Bestmix.Frontend.ViewModels.Main.Rework.Packaging;
-using Bestmix.Frontend.ViewModels.Main.Rework.Recipes;
-using Bestmix.Frontend.ViewModels.Main.Rework.Resources;
-using Bestmix.Frontend.ViewModels.Main.Rework.Units;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

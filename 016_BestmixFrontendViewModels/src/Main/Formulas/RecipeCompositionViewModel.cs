@@ -1,15 +1,10 @@
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces.Grid;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.GridElementKeys;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.Rules;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
-using Bestmix.Frontend.ViewModels.Dtos.Grid;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;

@@ -1,16 +1,13 @@
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.GridElementKeys;
 using Bestmix.Domain.NorrorelEnums.TabKeys;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Formulas.MaterialsWithPercentage;
-using Bestmix.Domain.DomainObjects.Materials;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Dtos.Grid;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

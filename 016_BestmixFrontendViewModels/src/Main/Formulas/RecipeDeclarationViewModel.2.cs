@@ -8,12 +8,9 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.ViewModels.Base.Data;
-using Bestmix.Business.DomainExtensions.FormulaExtensions;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.DomainExtensions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
@@ -23,22 +20,7 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.Trackers.Formula;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.DomainObjects.Formulas;
-using Bestmix.Frontend.ViewModels.DomainObjects.Interfaces;
-using Bestmix.Frontend.ViewModels.TreeObjects.Formulas;
-using Bestmix.Frontend.WpfControls.DragDrop;
-using Bestmix.Frontend.ViewModels.DialogViewModels.Formulas;
-using Norrorel.Framework.Frontend.ViewModels.Base.Dialog;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Norrorel.Framework.Frontend.WpfControls.FormulaActions;
-using Norrorel.Framework.Frontend.WpfControls.Grid.Interfaces;
-using Bestmix.Domain.DomainExtensions.Formulas;
-using Bestmix.Domain.Dtos.Labels;
-using Bestmix.Domain.Enums.DesignerModels.Labels;
-using Bestmix.Domain.Enums.DesignerModels.Labelss;
-using Bestmix.Domain.DomainExtensions.Labels;
-using Bestmix.Frontend.ViewModels.Menu.Context.Grid;
-using Bestmix.Frontend.WpfControls.Grid.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
@@ -342,6 +324,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool boop;
         public bool IsRecalculated
         {
             get => boop;

@@ -2,26 +2,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.CaliburnMicroWrapper;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.UserSettings.Traits;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Enums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Labels;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.ControlUserSettings.Main.Formulas;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Shared;
 using Bestmix.Domain.Enums;
-using Norrorel.Framework.Frontend.Enums.Grid;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -1,15 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Events;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Messages;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Messengers;
-using Norrorel.Framework.Frontend.ViewModels.Core;
 using Norrorel.Framework.UserSettings.Controls;
-using Bestmix.Business.Enums.Documents;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
@@ -18,15 +12,9 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Services.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.ValueObjects;
-using Bestmix.EquationKeywordParser;
-using Bestmix.Frontend.ViewModels.Core.ViewModel.ViewModels;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Factories;
-using Bestmix.Frontend.ViewModels.Main.Shell;
+using Jaldatia.EquationKeywordParser;
 using Caliburn.Micro;
 using System;
 using System.Collections.Generic;
@@ -39,6 +27,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
   {
     #region Properties
 
+    private NorrorelUserSettingKey booq;
     protected NorrorelUserSettingKey ViewModeUserSettingsKey
     {
       get => booq;
@@ -54,6 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
     public IControlUserSetting RecipeDeclarationViewUserSettings => UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_RecipeDeclarationView);
 
+    private INorrorelGridContext boor;
     public INorrorelGridContext DeclarationSetGridContext
     {
       get => boor;
@@ -65,6 +55,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       }
     }
 
+    private INorrorelFormContext boos;
     public INorrorelFormContext SelectDeclarationViewModeFormContext 
     {
       get => boos;
@@ -76,6 +67,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       }
     }
 
+    private string boot;
     public string ViewModeName 
     {
       get => boot;
@@ -87,6 +79,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       } 
     }
 
+    private NorrorelGridContext<RecipeDeclarationConsolidatedCompositionRow> boou;
     public NorrorelGridContext<RecipeDeclarationConsolidatedCompositionRow> ConsolidatedDeclarationCompositionGridContext
     {
       get => boou;
@@ -98,6 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       }
     }
 
+    private IList<RecipeDeclarationConsolidatedCompositionRow> boov;
     public IList<RecipeDeclarationConsolidatedCompositionRow> ConsolidatedCompositionRows
     {
       get => boov;
@@ -109,6 +103,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       }
     }
 
+    private bool boow;
     public bool ShowConsolidatedView 
     {
       get => boow;
@@ -123,6 +118,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     public bool IsMultiLevelFormula => Entity?.IncludedSubFormulas.IsNotNullOrEmpty() == true;
 
     //same code as ConsolidatedDeclarationCompositionGridContext
+    private NorrorelGridContext<RecipeDeclarationCompositionValue> boox;
     public NorrorelGridContext<RecipeDeclarationCompositionValue> DeclarationCompositionGridContext
     {
       get => boox;

@@ -10,7 +10,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Assests;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
@@ -20,25 +19,17 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Formulas.Calculation;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.System;
 using Bestmix.Domain.Dtos.User;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Accounting;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Formula;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Composition;
 using Bestmix.Frontend.ViewModels.Dialogs;
-using Bestmix.Frontend.ViewModels.Dialogs.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Helpers.Accounting;
-using Bestmix.Frontend.ViewModels.Main.Formulas.FormulaDeclarationViewModelSubs;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 
@@ -46,6 +37,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBase<Recipe>
 {
+    private IList<ListDeclarationSet> booy;
     public IList<ListDeclarationSet> DeclarationSets
     {
         get => booy;
@@ -63,6 +55,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         }
     }
 
+    private ListDeclarationSet booz;
     public ListDeclarationSet SelectedDeclarationSet
     {
         get => booz;
@@ -78,6 +71,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         }
     }
 
+    private IList<RecipeDeclarationCompositionValue> bopa;
     public IList<RecipeDeclarationCompositionValue> VisualRowsPerDeclarationSet
     {
         get => bopa;

@@ -1,6 +1,5 @@
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Collections;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -9,16 +8,9 @@ using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.Grid.UserSettings;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Reports;
-using Norrorel.Framework.Frontend.Classes.Resource.ApiClient;
-using Norrorel.Framework.Frontend.Classes.TabControl;
-using Norrorel.Framework.Frontend.Classes.View;
-using Norrorel.Framework.Frontend.Interfaces.Command;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels;
-using Norrorel.Framework.Helper;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -31,21 +23,11 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Ingredients;
 using Bestmix.Domain.Dtos.Labeling;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.FormulaEntities.Interfaces;
 using Bestmix.Domain.FunctionArguments.Formulas;
-using Bestmix.Domain.FunctionArguments.Reporting;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Models.Reporting;
-using Bestmix.Domain.Permissions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.Replace;
-using Bestmix.Frontend.ViewModels.Common.Replace.ReplaceMethods;
-using Bestmix.Frontend.ViewModels.Exceptions;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Ingredients;
-using Bestmix.Frontend.ViewModels.Main.GlobalSearch;
-using Bestmix.Frontend.ViewModels.Main.RecipeElements;
 using Bestmix.Reporting.Helpers;
 using Newtonsoft.Json;
 using System;
@@ -265,6 +247,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     #region Recipe labels
 
+    private INorrorelGridContext bopb;
     public INorrorelGridContext RecipeLabelsGridContext
     {
         get => bopb;
@@ -281,6 +264,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         }
     }
 
+    private IList<RecipeLabel> bopc;
     public IList<RecipeLabel> RecipeLabels
     {
         get => bopc;

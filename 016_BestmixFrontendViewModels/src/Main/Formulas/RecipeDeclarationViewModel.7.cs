@@ -1,17 +1,13 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Auth.Shared.Models.Permissions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.ExportImport.Core.Interfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Notifications;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Utilities;
 using Bestmix.Business.Helpers.Formulas;
@@ -24,18 +20,12 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Rules;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.OrderingInterfaces;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.SearchView;
-using Bestmix.Frontend.ViewModels.Printouts;
-using Bestmix.Frontend.ViewModels.Shared.Grid.Hologram;
-using Bestmix.Frontend.ViewModels.Shared.Helpers;
 using System.Linq.Expressions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
@@ -54,6 +44,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       private string blockingReasons = BestmixRecipeDeclarationViewMode.Composition.Name;
       private NorrorelObservableCollection<ProductMasterLabelDefinitionRow> productMasterLabelDefinitionRows = [];
 
+      private bool bopd;
       public bool IsInitializingListOfIngredients
       {
             get => bopd;
@@ -69,6 +60,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private bool bope;
       public bool IsBlocked
       {
             get => bope;
@@ -84,6 +76,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private NorrorelTranslateToken bopf;
       public NorrorelTranslateToken BlockedToken
       {
             get => bopf;
@@ -102,6 +95,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       public bool IsNotOpenedFromMultiblend => _formulaOpenedFrom.IsNoneOf(FormulaOpenedFrom.Multiblend_MainRecipe, FormulaOpenedFrom.Multiblend_SubRecipe);
       public bool IsPreviewVisible => IsNotOpenedFromMultiblend;
 
+      private bool bopg;
       public bool HasAccessCompendiumRules
       {
             get => bopg;
@@ -123,6 +117,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       /// </summary>
       public bool ShowProductMastersContext => ProductMasters?.Count > 1;
 
+      private NorrorelMenuItemCollection boph;
       public NorrorelMenuItemCollection ProductMasterButtons
       {
             get => boph;
@@ -142,6 +137,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       public NorrorelTranslateToken SelectionsToken => BestmixToken.Navigation_Selections;
       public NorrorelTranslateToken CompendiumRulesToken => BestmixDomainType.CompendiumRule.TranslateTokenPlural;
 
+      private ListProductMaster bopi;
       public ListProductMaster SelectedProductMaster
       {
             get => bopi;
@@ -157,6 +153,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private NorrorelTranslateToken bopj;
       public NorrorelTranslateToken SelectedProductMastersDisplayValue
       {
             get => bopj;
@@ -172,6 +169,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private IControlUserSetting? bopk;
       public IControlUserSetting? DeclarationGridUserSettings
       {
             get => bopk;
@@ -187,6 +185,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private IControlUserSetting? bopl;
       public IControlUserSetting? CompendiumRulesGridUserSettings
       {
             get => bopl;
@@ -202,6 +201,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private string? bopm;
       public string? DeclarationGridRows
       {
             get => bopm;
@@ -217,6 +217,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private string? bopn;
       public string? CompendiumRulesGridColumns
       {
             get => bopn;
@@ -237,6 +238,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
       /// </summary>
       public bool CanEditSelections => !IsViewMode;
 
+      private NorrorelGridContext<ProductMasterLabelDefinitionRow> bopo;
       public NorrorelGridContext<ProductMasterLabelDefinitionRow> ProductMasterLabelDefinitionsContext
       {
             get => bopo;
@@ -252,6 +254,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private INorrorelGridContext bopp;
       public INorrorelGridContext ProductMastersContext
       {
             get => bopp;
@@ -267,6 +270,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private INorrorelGridContext bopq;
       public INorrorelGridContext CompendiumRulesContext
       {
             get => bopq;
@@ -282,6 +286,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private NorrorelFilter<ProductMasterCompendiumRuleRow> bopr;
       public NorrorelFilter<ProductMasterCompendiumRuleRow> ProductMasterFilter
       {
             get => bopr;
@@ -312,6 +317,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private NorrorelObservableCollection<ProductMasterCompendiumRuleRow> bopt;
       public NorrorelObservableCollection<ProductMasterCompendiumRuleRow> ProductMasterCompendiumRules
       {
             get => bopt;
@@ -327,6 +333,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private IList<ListProductMaster>? bopu;
       public IList<ListProductMaster>? ProductMasters
       {
             get => bopu;
@@ -345,6 +352,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private int bopv;
       public int SelectedTabIndex
       {
             get => bopv;
@@ -360,6 +368,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             }
       }
 
+      private int bopw;
       public int PreviousSelectedTabIndex
       {
             get => bopw;

@@ -38,6 +38,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions.ICanSaveAs
     {
+        private bool bpfe;
         public bool IsManageRecipeVersionsShown
         {
             get => bpfe;
@@ -151,6 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public NorrorelTranslateToken WorkflowButtonToken => Entity?.Status.DescriptionOrNoDescription.AsToken();
 
+        private ICommand bpff;
         public ICommand WorkflowButtonCommand
         {
             get => bpff;
@@ -162,6 +164,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private WorkflowVisualizationViewModel bpfg;
         public WorkflowVisualizationViewModel WorkflowVisualizationViewModel
         {
             get => bpfg;
@@ -208,6 +211,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public override bool HasWorkflowAttached => Entity?.HasWorkflowAttached ?? false;
 
+        private WorkflowViewModelHelper bpfh;
         public WorkflowViewModelHelper WorkflowHelper
         {
             get => bpfh;
@@ -220,6 +224,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private List<int> bpfi;
         public List<int> UserWorkflowStepApprovalRoles
         {
             get => bpfi;
@@ -232,6 +237,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool bpfj;
         public bool CanApproveStep
         {
             get => bpfj;
@@ -244,6 +250,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool bpfk;
         public bool CanRejectStep
         {
             get => bpfk;
@@ -256,6 +263,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
+        private bool bpfl;
         public bool CanProceedStep
         {
             get => bpfl;

@@ -8,10 +8,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Api;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.Composition;
-using Norrorel.Framework.Frontend.Classes.Form.MultiEdit;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
@@ -21,12 +18,10 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
-using Bestmix.Domain.ApiMessages;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Ingredients;
-using Bestmix.Domain.DomainObjects.PlugIns;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
@@ -36,22 +31,13 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Ingredients;
-using Bestmix.Domain.ListObjects.PlugIns;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Formula;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Helpers.ApiFunctions;
-using Bestmix.Frontend.ViewModels.ListViewModels.Common;
-using Bestmix.Frontend.ViewModels.ListViewModels.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
-using Bestmix.Frontend.ViewModels.Modals.Common;
-using Bestmix.Frontend.ViewModels.Services;
-using Bestmix.Frontend.ViewModels.Services.Interfaces;
-using Bestmix.Frontend.ViewModels.SharedViewModels.ViewModelFunctions;
-using Bestmix.Frontend.ViewModels.ViewModelFunctions.CalculationBases;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
@@ -232,19 +218,6 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 	    }
     }
 
-    public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
-    {
-        await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
-    }
-
-    private async Task SaveAsIngredient()
-    {
-        await OpenSaveAsIngredientModalScreen(
-            saveAsExistingIngredient: SaveAsExistingIngredient,
-            saveAsNewIngredient: SaveAsNewIngredient,
-            BestmixToken.UiLabel_SaveAsIngredient);
-    }
-
     private bool CanSaveAsIngredient() => CanSave;
     private bool CanSaveAsIngredientDimension() => CanSaveInDimension;
 
@@ -257,20 +230,4 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
     private Task CopyToNewVersionAlternative() => RecipeVersionsSwitchState.CopyRecipeToNewVersion(Entity, true);
     private bool CanCopyToNewVersionAlternative() => CanVersionExecute;
-
-    public override async Task<bool> Save()
-    {
-		bool firstVersionOfRecipeSaveResult = await base.Save();
-	    // Optimisation runs only when the recipe has a dimension with a positive id, the
-	    // per-dimension setting is on, and the configured dimension id equals this recipe's
-	    // dimension.
-	    if (Entity.RecipeDimension?.DimensionId > 0
-	        && _appSettings.ExecuteEvaluationOptimizationWhenSavingPerDimension == true
-	        && _appSettings.ExecuteEvaluationOptimizationWhenSavingDimensionId == Entity.RecipeDimension?.DimensionId
-		    && await ApplyEvaluationOptimization())
-	    {
-		    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.TargetsControlDirty);
-	    }
-	    return firstVersionOfRecipeSaveResult;
-    }
 }

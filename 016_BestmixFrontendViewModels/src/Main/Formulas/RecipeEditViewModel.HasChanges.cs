@@ -10,7 +10,6 @@ using Bestmix.Domain.Exceptions;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Exceptions.Dialog;
 
 #endregion
 

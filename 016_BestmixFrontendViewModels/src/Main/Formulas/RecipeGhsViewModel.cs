@@ -11,7 +11,6 @@ using Bestmix.Business.Helpers.Exess;
 using Bestmix.Business.Helpers.Exess.Dto;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domain.Tokens;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
@@ -21,7 +20,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Optimization.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -4,7 +4,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.TabKeys;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Domains.Exess.Interfaces;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 

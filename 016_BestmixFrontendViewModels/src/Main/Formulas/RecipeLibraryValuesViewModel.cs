@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

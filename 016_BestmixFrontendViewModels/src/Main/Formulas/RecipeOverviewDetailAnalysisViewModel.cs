@@ -16,7 +16,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DtoHeaderCollections;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.FunctionArguments.Recipes;
 using Bestmix.Domain.Helpers;

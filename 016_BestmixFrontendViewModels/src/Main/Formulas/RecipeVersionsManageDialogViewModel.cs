@@ -21,7 +21,6 @@ using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Runs;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Main.Formulas;

@@ -6,8 +6,6 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Interfaces.ViewModels;
-using Bestmix.Frontend.ViewModels.CommonControls;
 using Bestmix.Frontend.ViewModels.CommonEventArgs.Formulas;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;

@@ -1,6 +1,5 @@
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.NorrorelEnums;
 using Bestmix.Frontend.ViewModels.Enums;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes;

@@ -1,26 +1,18 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.DindValidation;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.Frontend.NorrorelHelpers.UserInterfaceMessages;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Validators.NumberValidators;
-using Norrorel.Framework.Validators.TextValidators;
 using Autofac;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ReportingObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Main.Foundation;
-using Bestmix.Frontend.ViewModels.Main.Labeling;
-using Bestmix.Frontend.ViewModels.Main.Legislation;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -1,8 +1,5 @@
-using Norrorel.Framework.NorrorelValues;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Validators.NumberValidators;
-using Norrorel.Framework.Validators.TextValidators;
 using Autofac;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainInterfaces;
@@ -10,6 +7,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

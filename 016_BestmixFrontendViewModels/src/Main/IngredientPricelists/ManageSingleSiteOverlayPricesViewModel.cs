@@ -23,7 +23,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.ViewModels.Common.ViewModelFunctions;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
@@ -38,9 +37,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
-using Bestmix.Frontend.ViewModels.Extensions;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientPricelistOverlayPrices;
-using Bestmix.Frontend.ViewModels.Main.Common;
 using Newtonsoft.Json;
 using AutomationIdHelper = Norrorel.Framework.Helpers.AutomationIdHelper;
 

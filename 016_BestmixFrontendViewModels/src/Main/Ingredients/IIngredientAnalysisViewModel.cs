@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.NutrientSelectionTables;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Interfaces;
 

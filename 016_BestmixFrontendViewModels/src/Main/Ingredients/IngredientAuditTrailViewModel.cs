@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes.Session;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
@@ -16,8 +15,6 @@ using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.ViewModels.FunctionNavigator;
-using Norrorel.Framework.Frontend.ViewModels.Main.CommonMenu;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Business.Calculation;

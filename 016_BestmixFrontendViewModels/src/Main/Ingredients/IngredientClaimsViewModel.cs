@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.ProxyClasses;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;

@@ -14,7 +14,6 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.Generic;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;

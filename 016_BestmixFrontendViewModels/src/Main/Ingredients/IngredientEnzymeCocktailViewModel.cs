@@ -12,11 +12,9 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.Grid.Lookup;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Grpc.Generated;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.UserSettings.Controls;
@@ -30,7 +28,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.VisualObjects.Includes;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

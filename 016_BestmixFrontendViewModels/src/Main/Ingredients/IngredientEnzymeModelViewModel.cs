@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Validation.Elements;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects;

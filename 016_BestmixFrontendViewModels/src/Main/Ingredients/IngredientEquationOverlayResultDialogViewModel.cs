@@ -8,7 +8,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Sorting;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;

@@ -6,14 +6,12 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.AppContext;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
-using System.Ext;
 using Entity = Bestmix.Domain.DomainObjects.Ingredient;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;

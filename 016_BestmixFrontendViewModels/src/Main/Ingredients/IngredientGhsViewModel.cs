@@ -38,7 +38,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.Cloning;
-using Bestmix.Business.Helpers.Translations;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

@@ -31,7 +31,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Builders;
 using Newtonsoft.Json;
-using Norrorel.Framework.Frontend.ViewModels.CommandInterface;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Enums;
-using Bestmix.Domain.NorrorelComparers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -13,7 +12,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnalysis;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientOverlayAnalysis;
-using Bestmix.Frontend.WpfControls.UserSettings;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

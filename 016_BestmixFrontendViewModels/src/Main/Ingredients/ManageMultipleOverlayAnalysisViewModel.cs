@@ -17,7 +17,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Selection;
-using Norrorel.Framework.Frontend.Classes.UserSettings;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ButtonBar;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
@@ -45,6 +44,7 @@ using Caliburn.Micro;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnalysis;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Helpers;
+using Norrorel.Framework.ListObjects;
 
 #nullable enable
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;

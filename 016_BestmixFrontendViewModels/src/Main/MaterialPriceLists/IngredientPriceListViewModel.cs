@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.MaterialPriceLists;
+using Bestmix.Domain.ListObjects;
+using Norrorel.Framework.Frontend.Attributes;
+using Norrorel.Framework.Frontend.Classes.Grid;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists;
 

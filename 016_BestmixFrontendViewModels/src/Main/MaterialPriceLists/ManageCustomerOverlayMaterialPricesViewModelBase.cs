@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Grid.RowFiltering;
 using Norrorel.Framework.Frontend.Interfaces.FilterControl;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;

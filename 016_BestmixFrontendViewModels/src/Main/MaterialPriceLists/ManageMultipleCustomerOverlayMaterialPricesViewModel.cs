@@ -26,6 +26,7 @@ using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using Bestmix.Frontend.ViewModels.Main.Products.Helpers;
 using Caliburn.Micro;
+using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 {

@@ -2,8 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Base;
-using Norrorel.Framework.Frontend.Classes.Tab;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.ListObjects;

@@ -1,10 +1,8 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.CultureSettings;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates.CountHelper;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.MaterialPriceLists;

@@ -14,7 +14,6 @@ using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Enums.NorrorelGrid;
 using Norrorel.Framework.Frontend.Enums.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.FilterControl;
 using Norrorel.Framework.Frontend.ViewModels.Base;

@@ -18,7 +18,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.SearchProfiles;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Extensions;
@@ -9,12 +8,10 @@ using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Formula;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Library;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Multiblend;
@@ -383,6 +380,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             return Task.FromResult(true);
         }
 
+        private bool ashm;
         public bool IsPostProcessingInProgress
         {
             get
@@ -413,6 +411,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private int ashn;
         public int PostProcessingProgressPercentage
         {
             get
@@ -431,6 +430,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private PostProcessQueuedState asho;
         private PostProcessQueuedState PostProcessingQueuedState
         {
             get
@@ -449,6 +449,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private bool ashp;
         private bool IsFinalizingPostProcessing
         {
             get

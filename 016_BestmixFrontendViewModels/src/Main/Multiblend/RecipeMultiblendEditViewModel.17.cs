@@ -17,8 +17,6 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Main.Dialogs;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaMaterial.AlternativeSolutions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

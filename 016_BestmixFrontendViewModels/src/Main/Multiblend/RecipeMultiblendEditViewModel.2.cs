@@ -42,6 +42,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             NotifyOfPropertyChange(() => DisplayTokenWithEntityState);
         }
         
+        private RecipeMultiblendMaterialsViewModel asgn;
         public RecipeMultiblendMaterialsViewModel FormulaMultiblendMaterialsViewModel
         {
             get => asgn;
@@ -55,6 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 this.OnPropertyChanged(nameof(FormulaMultiblendMaterialsViewModel));
             }
         }
+        private RecipeMultiblendConsolidatedMaterialsViewModel asgo;
         public RecipeMultiblendConsolidatedMaterialsViewModel FormulaMultiblendConsolidatedMaterialsViewModel
         {
             get => asgo;
@@ -66,6 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 this.OnPropertyChanged(nameof(FormulaMultiblendConsolidatedMaterialsViewModel));
             }
         }
+        private RecipeMultiblendNutrientsViewModel asgp;
         public RecipeMultiblendNutrientsViewModel FormulaMultiblendNutrientsViewModel
         {
             get => asgp;
@@ -78,6 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             }
         }
+        private RecipeMultiblendExternalConstraintsViewModel asgq;
         public RecipeMultiblendExternalConstraintsViewModel FormulaMultiblendExternalConstraintsViewModel
         {
             get => asgq;
@@ -90,6 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             }
         }
+        private RecipeMultiblendParametersOverviewViewModel asgr;
         public RecipeMultiblendParametersOverviewViewModel FormulaMultiblendParametersOverviewViewModel
         {
             get => asgr;
@@ -102,6 +107,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             }
         }
+        private RecipeMultiblendExtraInformationViewModel asgs;
         public RecipeMultiblendExtraInformationViewModel FormulaMultiblendExtraInformationViewModel
         {
             get => asgs;
@@ -173,6 +179,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Overview.Name) ??
                    false;
         }
+        private IRelatedData asgt;
         public IRelatedData RelatedData
         {
             get => asgt;
@@ -184,6 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 this.OnPropertyChanged(nameof(RelatedData));
             }
         }
+        private WorkingDataSet asgu;
         public WorkingDataSet Wds
         {
             get => asgu;
@@ -221,6 +229,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private bool asgv;
         public bool DataAvailable
         {
             get => asgv;
@@ -244,6 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             return Task.CompletedTask;
         }
 
+        private bool asgw;
         public bool SolutionAvailable
         {
             get => asgw;
@@ -261,6 +271,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private bool asgx;
         public bool CanLoadResults
         {
             get => asgx;
@@ -334,6 +345,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     && !ClientContext.Session.PermissionInfo.LicenseInfo.SubscriptionPlanReadonly);
         }
 
+        private bool asgy;
         public bool CanLoadConstraints
         {
             get => asgy;
@@ -346,6 +358,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private bool asgz;
         public bool CompareWithProduction
         {
             get => asgz;
@@ -358,6 +371,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private bool asha;
         public bool CompareAnalysisWithProduction
         {
             get => asha;
@@ -415,6 +429,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 ? BestmixImage.OptimizeWarning
                 : BestmixImage.Optimize;
 
+        private bool ashb;
         public bool IsConsolidatedTabSelected
         {
             get => ashb;
@@ -429,6 +444,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
         public NorrorelObservableCollection<ListSite> SitesForFilter { get; }
 
+        private ListSite ashc;
         public ListSite SelectedSiteForFilter
         {
             get => ashc;
@@ -457,6 +473,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private NorrorelTranslateToken ashd;
         public NorrorelTranslateToken SiteFilterToken
         {
             get => ashd;
@@ -471,6 +488,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
         public NorrorelObservableCollection<ListDimension> DimensionsForFilter { get; }
 
+        private ListDimension ashe;
         public ListDimension SelectedDimensionForFilter
         {
             get => ashe;
@@ -498,6 +516,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
         }
 
+        private NorrorelTranslateToken ashf;
         public NorrorelTranslateToken DimensionFilterToken
         {
             get => ashf;

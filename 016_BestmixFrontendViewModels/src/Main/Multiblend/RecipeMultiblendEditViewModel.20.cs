@@ -1,10 +1,8 @@
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers.Multiblend;
-using Bestmix.Business.Managers.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.RelatedEntityValues;
 using Bestmix.Domain.Exceptions;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 

@@ -9,18 +9,14 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Caching;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Notifications.Interfaces;
 using AutoMapper;
-using Bestmix.Business.Base;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.QualityBased;
-using Bestmix.Domain.Blobs.RecipeBuilders;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjectInterfaces;
@@ -28,11 +24,9 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
-using Bestmix.Frontend.ViewModels.Other;
 using Microsoft.ApplicationInsights;
 using CacheControlOperation = Norrorel.Framework.Frontend.Caching.CacheControlOperation;
 
@@ -42,6 +36,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 {
     #region Properties
 
+    private bool ashg;
     /// <summary>
     /// Each change also notifies IsProcessingNotInProgress, because CanClose and the UI read that
     /// combined flag.
@@ -60,6 +55,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         }
     }
 
+    private bool ashh;
     /// <summary>
     /// Same pattern as result processing; the derived flag must be raised together with this one.
     /// </summary>

@@ -1,24 +1,15 @@
 using System.Windows;
 
 using Norrorel.Framework;
-using Norrorel.Framework.ApiClient.V3;
-using Norrorel.Framework.BaseControllerParts;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Interfaces;
-using Bestmix.Business.IsLowerQualityMaterialFormula.V1;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.Message;
-using Bestmix.Domain.Query.FormulaMultiblend;
-using Bestmix.Domain.Services.DecisionMultiblends.V1;
-using Bestmix.Domain.Services.FormulaMultiblends.V2;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Materials;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters.Tabs;
 using Bestmix.Reporting;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend

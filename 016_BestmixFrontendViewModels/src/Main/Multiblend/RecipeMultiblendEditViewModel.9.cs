@@ -5,8 +5,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Wpf.CustomEventArgs;
-using Norrorel.Framework.GraphQl;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
@@ -16,12 +14,9 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
-using Bestmix.Domain.FunctionResults;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Ribbon;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.Solver;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Frontend.ViewModels.Helpers;
@@ -237,6 +232,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
     #region Optimize progress indicator
 
+    private double ashi;
     public double OptimizeProgressPercentage
     {
         get
@@ -254,6 +250,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         }
     }
 
+    private string ashj;
     public string OptimizeProgressInfo
     {
         get
@@ -270,6 +267,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         }
     }
 
+    private string ashk;
     public string OptimizeProgressTaskId
     {
         get
@@ -286,6 +284,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         }
     }
 
+    private bool ashl;
     public bool ShowOptimizeProgress
     {
         get

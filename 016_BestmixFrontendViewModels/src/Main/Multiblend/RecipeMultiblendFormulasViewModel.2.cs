@@ -4,27 +4,16 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Messaging;
-using Norrorel.Framework.Frontend.Messaging.Client;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Windows.ConfirmationWindow;
-using Norrorel.Framework.Frontend.WpfControls.Grid;
-using Norrorel.Framework.Views;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Extensions;
 using AutoMapper;
-using Bestmix.Business.CacheObjects.Formula;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.Observers.FilterObservers;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Frontend.ViewModels.DialogWindows.Main.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
-using Bestmix.Frontend.ViewModels.Messaging;
-using Bestmix.Frontend.ViewModels.Messaging.FormulaEditing;
-using Bestmix.Frontend.ViewModels.Messaging.Site;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend {

@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.GridViewModels;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
@@ -26,14 +25,12 @@ using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Validation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Bestmix.Domain.Settings.UserSetting;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

@@ -10,7 +10,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Multiblend;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Main.Formula.HasTemplateOverview;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

@@ -18,7 +18,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Dialogs;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Resources;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 

@@ -14,25 +14,14 @@ using System;
 using System.IO;
 using Norrorel.Framework;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Frontend.Commands.Contexts;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Services;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Other;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.DataTransferObjects.Sampler.Packaging;
-using Bestmix.Domain.DataTransferObjects.Sampler.Packaging.Filter;
-using Bestmix.Domain.DomainObjects.Base;
-using Bestmix.Domain.DomainObjects.Files;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjects.Substances;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Main.Products.Dialogs;
-using Bestmix.Frontend.ViewModels.Main.Substances;
 
 namespace Bestmix.Frontend.ViewModels.Main.Packaging
 {

@@ -13,7 +13,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
-using Norrorel.Framework.Common.Translation.Interfaces;
 
 namespace  Bestmix.Frontend.ViewModels.Main.Packaging
 {

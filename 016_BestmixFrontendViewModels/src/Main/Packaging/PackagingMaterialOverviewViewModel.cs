@@ -3,17 +3,13 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Classes.Dialog.WpfControl;
 using Norrorel.Framework.ListObjects;
-using Bestmix.Business.CommandBuilders.Materials;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Packaging;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.ListObjects.Materials;
 using Bestmix.Domain.ListObjects.Packaging;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Main.Materials;
 
 namespace Bestmix.Frontend.ViewModels.Main.Packaging;
 

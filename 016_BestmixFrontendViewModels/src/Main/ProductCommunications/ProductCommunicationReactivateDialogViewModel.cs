@@ -10,7 +10,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.Dtos.ProductCommunications;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Extensions;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications;

@@ -4,19 +4,13 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Classes.Grid.Columns;
-using Norrorel.Framework.Classes.Initialization;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.Query;
-using Norrorel.Framework.DomainObjectsQuery.Criteria.ValueCriteria;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.UiControl.Form;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjectsQuery.Criteria.ValueCriteria;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators.Common;
@@ -31,7 +25,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.WpfControls.TemplateSettings;
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
 {

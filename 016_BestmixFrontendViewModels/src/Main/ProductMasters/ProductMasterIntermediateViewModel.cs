@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.UserSettingKeys;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.UserSettingKeys;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;

@@ -13,7 +13,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf;
-using Bestmix.Frontend.ViewModels.Wizard.DialogueViewModels;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

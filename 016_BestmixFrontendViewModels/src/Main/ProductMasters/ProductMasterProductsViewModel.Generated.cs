@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Frontend.Exceptions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;

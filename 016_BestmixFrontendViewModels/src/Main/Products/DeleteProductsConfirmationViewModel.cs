@@ -24,8 +24,6 @@ using Bestmix.Domain.TranslateTokens;
 using System.Collections.Generic;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Formulas.Cluster;
-using Bestmix.Domain.ListObjects.Formulas.FormulaLayer;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products;
 

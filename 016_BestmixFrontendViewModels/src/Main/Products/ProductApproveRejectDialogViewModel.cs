@@ -10,23 +10,17 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.CommandHandlers;
-using Norrorel.Framework.Frontend.ViewModels.Helpers.RecipeSwing.Commands;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Recipes.Human;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dynamic;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Recipes.Human;
-using Bestmix.Domain.Reporting;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products

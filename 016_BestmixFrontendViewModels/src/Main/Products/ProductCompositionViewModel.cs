@@ -1,14 +1,7 @@
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.DomainObjects.Human;
-using Bestmix.Domain.DomainObjects.Recipes.Human;
-using Bestmix.Domain.DomainObjects.Techno;
-using Bestmix.Domain.DomainObjects.Formulas.Human;
-using Bestmix.Domain.DomainObjects.Formulas.Techno;
-using Bestmix.Domain.DomainObjects.Recipes.Techno;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Classes.Environment;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;

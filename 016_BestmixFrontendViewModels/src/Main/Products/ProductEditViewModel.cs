@@ -55,19 +55,16 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.EntityProcessing;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Family.Ingredients;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
-using Bestmix.Frontend.ViewModels.Properties;
 using Bestmix.Frontend.ViewModels.Wizard.CreateLabels;
 using Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient;
 using Caliburn.Micro;
 using Newtonsoft.Json;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products
 {

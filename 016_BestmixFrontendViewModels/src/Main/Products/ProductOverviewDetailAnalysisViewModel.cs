@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ClientContext;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
@@ -22,7 +21,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Business.Calculation;

@@ -19,6 +19,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Linq.Expressions;
+using Norrorel.Framework.DomainObjectInterfaces;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products;
 

@@ -35,9 +35,7 @@ using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories;
 using Bestmix.Frontend.ViewModels.Helpers;
 
-using DevExpress.Data.Extensions;
 
-using globaldotnet;
 using Bestmix.Domain.NorrorelEnums;
 
 /// <summary>

@@ -1,11 +1,8 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.SpecialValues;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Classes.CustomAttributes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjectFunctionPermissions;

@@ -1,3 +1,14 @@
+using Bestmix.Domain.Dtos.Stocklists;
+using Bestmix.Domain.ListObjects;
+using Norrorel.Framework.DomainObjects.Common;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Frontend.Classes.FilterDropdown;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.UserSettings.Controls;
 namespace Bestmix.Frontend.ViewModels.Main.Stocklists;
 
 public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Domain.DomainObjects.Stocklist>, IStocklistStockControlViewModel

@@ -21,8 +21,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Management.Products;
-using Bestmix.Frontend.ViewModels.Management.ProductViewSelections;
-using Bestmix.Frontend.ViewModels.Management.ProductViewSelections.ProductViewMaster;
 using JetBrains.Annotations;
 using Bestmix.Domain.ApiFunctions;
 

@@ -31,7 +31,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
-using Norrorel.Framework.UserSettings.Grid;
 
 #region DefaultLabelSelectionViewModel
 

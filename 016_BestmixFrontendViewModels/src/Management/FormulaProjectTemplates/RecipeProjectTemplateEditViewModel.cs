@@ -22,7 +22,6 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Domain.ApiFunctions;
 using System;
 using System.Collections.Generic;
-using Norrorel.Framework.NorrorelEnums.FormFieldKeys;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators;

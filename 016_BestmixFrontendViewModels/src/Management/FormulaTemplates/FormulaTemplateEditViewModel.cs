@@ -25,7 +25,6 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Frontend.WpfControls;
 using Norrorel.Framework.UserSettings.Controls;
-using NorrorelTranslate;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
@@ -34,7 +33,6 @@ using Bestmix.Domain.NorrorelEnums.TabKeys;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.DomainObjectInterfaces.Base;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
@@ -47,8 +45,6 @@ using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Management.Common;
-using Bestmix.Frontend.ViewModels.Management.FormulaTemplates.TemplateComponents;
-using Bestmix.Frontend.ViewModels.Management.FormulaTemplates.TemplateComponents.ExtraInformationOnTop;
 using Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues;
 
 namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates

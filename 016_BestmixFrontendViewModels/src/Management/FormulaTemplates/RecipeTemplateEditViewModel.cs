@@ -7,7 +7,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Extensions;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Navigation;

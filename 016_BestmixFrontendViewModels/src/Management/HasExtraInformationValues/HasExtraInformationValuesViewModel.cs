@@ -17,7 +17,6 @@ using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Management.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.FunctionArguments.Parameters;

@@ -3,7 +3,6 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using AutoMapper;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Annotations;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;

@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Attributes.UiControlFields;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
@@ -24,6 +23,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos;
+using System.ComponentModel.DataAnnotations;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
 
@@ -247,6 +247,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
 
     #region Parameters
 
+    private NorrorelGridContext<ListParameter> aiez;
     [Display(Tab = 1)]
     public NorrorelGridContext<ListParameter> ParametersGridContext
     {
@@ -263,6 +264,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
         }
     }
 
+    private List<ListParameter>? aifa;
     public List<ListParameter>? Parameters
     {
         get => aifa;

@@ -1,4 +1,3 @@
-using Norrorel.Business.Interfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -6,26 +5,14 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Messages;
-using Norrorel.Framework.Services;
 using AutoMapper;
-using Bestmix.Business.Managers.Labels;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Management;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Management;
 using Bestmix.Frontend.ViewModels.Dtos;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Helpers.MemberPathMappers;
-using Bestmix.Frontend.ViewModels.Interfaces.Settings;
-using Bestmix.Frontend.ViewModels.LookUpProviders;
-using Bestmix.Frontend.ViewModels.MainSuites;
-using DevExpress.Xpf.Core.HiddenParameters;
-using DevExpress.Xpf.EditForm;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.PropertyGrid;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
 

@@ -262,6 +262,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
         }
     }
 
+    private DeclarationSetLinkedIngredientsViewModel aiew;
     public DeclarationSetLinkedIngredientsViewModel DeclarationSetLinkedIngredientsViewModel
     {
         get => aiew;

@@ -1,11 +1,8 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Shared.Extensions;
 using Norrorel.Framework.UserSettings.Controls;
 using AutoMapper;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.NorrorelEnums;
-using Bestmix.Frontend.ViewModels.Management.General;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
 

@@ -1,6 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes.Validation;
-using Norrorel.Framework.Classes.Value;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
@@ -9,7 +7,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Properties;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
@@ -17,7 +14,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.Notifications.Interfaces;
-using Norrorel.Framework.Tokens;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
@@ -44,8 +40,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Norrorel.Framework.Frontend.ViewModels.Classes.ValidationTab;
-using Norrorel.Framework.Frontend.Classes.Validation;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {

@@ -1,24 +1,17 @@
 using Autofac;
-using Bestmix.Business.Services.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Enums;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.BestmixExceptions;
-using Bestmix.Domain.ProcisionMessages;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.SystemItemUsageObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Extensions;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DatabaseQuery;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
@@ -33,10 +26,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.Management;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Notifications.Classes;
-using Norrorel.Framework.Notifications.Extensions;
 using Norrorel.Framework.Notifications.Interfaces;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,13 +35,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
-using Norrorel.Framework.Frontend.ViewModels.Wysiwyg;
 using System.Collections;
-using Norrorel.Framework.Frontend.ViewModels.Management.DeclarationProducts;
-using Bestmix.Frontend.ViewModels.Production;
 using System.Windows.Threading;
-using Bestmix.Domain.DomainObjects.DomainObjectExtensions;
-using Norrorel.Framework.Frontend.ViewModels.CommonDialogs.ListDialog.ExcelImport;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
@@ -64,8 +49,6 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         private INorrorelFormContext _compendiumFontFormContext;
         private INorrorelFormContext _compendiumPreviewSettingsFormContext;
 
-        public LayoutSettingsCombination LayoutSettingsCombination { get; set; }
-        public PreviewSettingsCombination PreviewSettingsCombination { get; set; }
         /// <summary>
         /// Builds the toolbar above the combination grid: add, move up and move down.
         /// </summary>

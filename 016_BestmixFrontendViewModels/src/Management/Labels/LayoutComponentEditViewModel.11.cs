@@ -9,52 +9,29 @@ using Autofac;
 using AutoMapper;
 using Caliburn.Micro;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.ExceptionHandling;
-using Norrorel.Framework.Frontend.Classes.AsynchronousProcess;
-using Norrorel.Framework.Frontend.Classes.Control;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Enums.Reporting;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Reporting;
-using Norrorel.Framework.Frontend.Interfaces.TranslateTokens;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Dialog;
-using Norrorel.Framework.Frontend.ViewModels.ViewModelFunctions.AdpValidity;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.ViewModelFunctions;
-using Norrorel.Framework.Frontend.Icons;
-using Norrorel.Framework.Logging;
 using Bestmix.Business;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Government;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Procision.ProductionOrders;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Interfaces.DomainObjectFunctions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Government;
-using Bestmix.Domain.ListObjects.Procision.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Extensions;
-using Bestmix.Frontend.ViewModels.Management.Formulas;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Reporting;
-using Bestmix.Frontend.ViewModels.Shared;
-using Bestmix.Reporting.Reporting;
-using Bestmix.Shared.Environment;
+using Jaldatia.Shared.Environment;
 using Bestmix.Domain.TranslateTokens;
 using Microsoft.ApplicationInsights.DataContracts;
 
@@ -287,6 +264,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
     #endregion
 
+    private bool ajiw;
     /// <summary>
     /// The composition tab visibility flags all depend on this value, so they are re-notified
     /// whenever it changes. An unchanged value returns early and raises nothing.
@@ -307,6 +285,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private LayoutSettingsComposition ajix;
     /// <summary>
     /// Replacing the settings object raises change notifications for every flag derived from it, so
     /// bindings re-read visibility and read-only state. Changing a property inside the same object
@@ -344,6 +323,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private PreviewSettingsComposition ajiy;
     public PreviewSettingsComposition PreviewSettingsComposition
     {
         get => ajiy;
@@ -397,6 +377,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private INorrorelFormContext ajiz;
     public INorrorelFormContext CompositionParametersFormContext
     {
         get => ajiz;
@@ -408,6 +389,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
             NotifyOfPropertyChange(() => CompositionParametersFormContext);
         }
     }
+    private INorrorelFormContext ajja;
     public INorrorelFormContext CompositionValueSettingsFormContext
     {
         get => ajja;
@@ -420,6 +402,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private INorrorelFormContext ajjb;
     public INorrorelFormContext CompositionFontFormContext
     {
         get => ajjb;
@@ -432,6 +415,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private List<ListParameter>? ajjc;
     public List<ListParameter>? Parameters
     {
         get => ajjc;
@@ -444,6 +428,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private INorrorelFormContext ajjd;
     public INorrorelFormContext CompositionPreviewSettingsFormContext
     {
         get => ajjd;
@@ -456,6 +441,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private NorrorelGridContext<LayoutComponentColumnOrder> ajje;
     public NorrorelGridContext<LayoutComponentColumnOrder> CompositionColumnOrderGridContext
     {
         get => ajje;
@@ -468,6 +454,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private NorrorelGridContext<CompositionLayoutRoundingFactor> ajjf;
     public NorrorelGridContext<CompositionLayoutRoundingFactor> CompositionRoundingFactorGridContext
     {
         get => ajjf;
@@ -480,6 +467,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private IList<ListDeclarationSet> ajjg;
     public IList<ListDeclarationSet> AllDeclarationSets
     {
         get => ajjg;
@@ -494,6 +482,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
     }
 
+    private IList<ListAlternativeSet> ajjh;
     public IList<ListAlternativeSet> AvailableAlternativeSets
     {
         get => ajjh;

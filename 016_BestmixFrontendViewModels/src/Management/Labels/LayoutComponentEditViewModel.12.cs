@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.ViewModels.Activities;
 using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
@@ -16,10 +15,8 @@ using Bestmix.Domain.Blobs.Labels;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
-    public class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation, IHasVersionLinkedToProduct, IHasIncludedProductionOrders
+    public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation, IHasVersionLinkedToProduct, IHasIncludedProductionOrders
     {
-        public LayoutSettingsComposition LayoutSettingsComposition { get; set; } = null!;
-
         private NorrorelGridCellDecoration DecorateRfDecimals(RowCellValue arg)
         {
             // Non-int values, such as an empty cell, get an empty decoration without any checks.

@@ -1,15 +1,10 @@
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Auth;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Classes.Property;
-using Norrorel.Framework.Classes.Validation;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Exceptions;
-using Norrorel.Framework.Frontend.FrontendObjects;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
@@ -19,9 +14,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Card;
-using Bestmix.Frontend.ViewModels.CommonDialogs;
-using Bestmix.Frontend.ViewModels.Lists;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels

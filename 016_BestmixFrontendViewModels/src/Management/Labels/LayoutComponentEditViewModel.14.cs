@@ -12,20 +12,13 @@ using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Management.Buildings;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Caliburn.Micro;
-using Bestmix.Frontend.ViewModels.Navigation;
-using Norrorel.Framework.Classes.Key;
 using Bestmix.Domain.DomainTypes;
 using System.Linq.Dynamic.Core;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Bestmix.Business.DomainLogic.SelectionSource;
-using Norrorel.Framework.Frontend.Classes.FileDialogs;
 using System.Linq;
-using Norrorel.Framework.Frontend.ViewModels.Grids;
-using Bestmix.Domain.Blobs.Procision;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {

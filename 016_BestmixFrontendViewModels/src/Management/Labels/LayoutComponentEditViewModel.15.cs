@@ -1,14 +1,11 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiClient.Helpers;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjects.PromisedProperty;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Helper;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -16,7 +13,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.CommandBarStyles;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
@@ -26,8 +22,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl;
-using Bestmix.Frontend.ViewModels.Common.ReportEditor;
-using Bestmix.Frontend.ViewModels.Common.ReportEditor.EmbeddedParameters;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Management.Common;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
@@ -39,6 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComponent>, IHasTabIndexValidation,
         IHasVersionLinkedToProduct, IHasIncludedProductionOrders
     {
+        private bool ajji;
         /// <summary>
         /// Switching the conditional-text mode also raises the tab-visibility and command-bar
         /// properties, because their values depend on this flag.
@@ -191,6 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
+        private INorrorelFormContext? ajjj;
         public INorrorelFormContext? ConditionalTextLanguageFormContext
         {
             get => ajjj;
@@ -204,6 +200,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelGridContext? ajjk;
         public INorrorelGridContext? UsedEntitiesGridContext
         {
             get => ajjk;
@@ -217,6 +214,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private QueryDefinitionControlViewModel? ajjl;
         public QueryDefinitionControlViewModel? ConditionsQueryDefinitionControlViewModel
         {
             get => ajjl;
@@ -230,6 +228,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext? ajjm;
         public INorrorelFormContext? ConditionalTextPreviewSettingsFormContext
         {
             get => ajjm;
@@ -243,6 +242,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private LayoutSettingsConditionalText? ajjn;
         /// <summary>
         /// CommandBarStyleType depends on these settings, so it is raised together with this
         /// property.
@@ -261,6 +261,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsConditionalText? ajjo;
         public PreviewSettingsConditionalText? PreviewSettingsConditionalText
         {
             get => ajjo;
@@ -274,6 +275,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private EmbeddedParametersViewModel? ajjp;
         public EmbeddedParametersViewModel? EmbeddedParametersViewModel
         {
             get => ajjp;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Attributes.Validation;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
@@ -139,6 +138,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
     #region GHS Type Field
 
+    private bool ajjq;
     public bool IsGhsLayoutComponent
     {
       get => ajjq;
@@ -186,6 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
     #endregion
 
+    private LayoutSettingsGhs ajjr;
     /// <summary>
     /// Returns what has been stored in database (not changed by view)
     /// </summary>
@@ -214,6 +215,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private PreviewSettingsGhs ajjs;
     /// <summary>
     /// Returns what has been stored in database (not changed by view)
     /// </summary>
@@ -233,6 +235,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private INorrorelFormContext ajjt;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
@@ -251,6 +254,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private INorrorelFormContext ajju;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
@@ -269,6 +273,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private NorrorelGridContext<LayoutComponentColumnOrder> ajjv;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
@@ -287,6 +292,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private INorrorelFormContext ajjw;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
@@ -305,6 +311,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private INorrorelFormContext ajjx;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>
@@ -323,6 +330,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private INorrorelFormContext ajjy;
     /// <summary>
     /// Values can be changed by view (so MUST NOT be used for current state of database!)
     /// </summary>

@@ -27,6 +27,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         IHasVersionLinkedToProduct,
         IHasIncludedProductionOrders
     {
+        private bool ajjz;
         /// <summary>
         /// Switching to packaging mode changes which tabs and grids are visible, so every property
         /// derived from this flag is re-notified here.
@@ -46,6 +47,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private LayoutSettingsPackaging? ajka;
         /// <summary>
         /// The format flags and the column-order grid visibility are computed from this value, so
         /// replacing it re-notifies all of them.
@@ -65,6 +67,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsPackaging? ajkb;
         public PreviewSettingsPackaging? PreviewSettingsPackaging
         {
             get => ajkb;
@@ -92,6 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         public bool IsPackagingColumnOrderGridVisible =>
             IsPackagingParametersTabVisible && IsPackagingColumnsFormat;
 
+        private INorrorelFormContext? ajkc;
         public INorrorelFormContext? PackagingParametersFormContext
         {
             get => ajkc;
@@ -104,6 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext? ajkd;
         public INorrorelFormContext? PackagingFontFormContext
         {
             get => ajkd;
@@ -116,6 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private NorrorelGridContext<LayoutComponentColumnOrder>? ajke;
         public NorrorelGridContext<LayoutComponentColumnOrder>? PackagingColumnOrderGridContext
         {
             get => ajke;
@@ -128,6 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext? ajkf;
         public INorrorelFormContext? PackagingPreviewSettingsFormContext
         {
             get => ajkf;

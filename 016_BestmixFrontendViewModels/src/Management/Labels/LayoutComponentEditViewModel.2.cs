@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Collections;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -9,45 +8,25 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Collections;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.Navigation;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.CustomFieldLibrary;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.Mappers;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.WpfControls.Collections;
-using Norrorel.Framework.Frontend.WpfControls.Navigation;
-using Norrorel.Framework.Frontend.WpfControls.ViewModelFunctions.Enums;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.Notifications.Interfaces;
-using Norrorel.Framework.UI.Interaction;
-using Bestmix.Business.OtherSupport;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.Blobs.Procision;
-using Bestmix.Domain.CloneFunctions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjectSupport.DetailClasses;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
-using Bestmix.Domain.ListObjects.Products;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Extensions;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Management.Matrices;
-using Bestmix.Frontend.ViewModels.Mappers;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
-using Bestmix.Frontend.ViewModels.Products;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -64,8 +43,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     {
         #region Public Properties
 
+        private IList<ListNutrientSet> ajhd;
         public IList<ListNutrientSet> AllNutrientSets { get => ajhd; private set { if (Equals(ajhd, value)) { return; } ajhd = value; OnPropertyChanged(() => AllNutrientSets); } }
 
+		private List<ListProduct> ajhe;
 		/// <summary>
 		/// Product is derived from this list, so both properties are raised whenever the list is
 		/// replaced.
@@ -83,6 +64,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         /// </summary>
         public bool IsVersionSelectionReadOnly => Entity?.PreviewSettings == null || Entity.PreviewSettings.ProductMasterId == 0;
 
+        private NorrorelFilter<ListProduct> ajhf;
         public NorrorelFilter<ListProduct> ProductsFilter
         {
             get => ajhf;
@@ -149,6 +131,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
 		#region Support for grid ColumnOrders
 
+		private NorrorelObservableCollection<LayoutComponentColumnOrder> ajhg;
 		public NorrorelObservableCollection<LayoutComponentColumnOrder> ColumnOrders
 		{
 			get => ajhg;
@@ -211,6 +194,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			return Task.FromResult(true);
 		}
 
+		private NorrorelMenuItemCollection ajhh;
 		public NorrorelMenuItemCollection ColumnOrderButtons
 		{
 			get => ajhh;

@@ -3,33 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiEndpoint;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.CoreInterface;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Functions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
-using Bestmix.Shared.Comm.ApiFilters.Formulas;
-using Bestmix.Shared.Comm.ApiFilters.Management.Labels;
-using Bestmix.Shared.Comm.ApiFilters.Management.ValueMaster;
-using Bestmix.Shared.Comm.ApiFilters.Procision.ProductionOrders;
-using Bestmix.Shared.Comm.ApiFilters.Registration;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
@@ -106,6 +97,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
+        private bool ajkp;
         public bool IsTextLayoutComponent
         {
             get => ajkp;
@@ -135,6 +127,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return Task.CompletedTask;
         }
 
+        private INorrorelFormContext ajkq;
         public INorrorelFormContext TextLanguageFormContext
         {
             get => ajkq;
@@ -174,6 +167,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             TextPreviewSettingsFormContext = BuildTextPreviewSettingsFormContext();
         }
 
+        private LayoutSettingsText ajkr;
         public LayoutSettingsText LayoutSettingsText 
         {
             get => ajkr;
@@ -186,6 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsText ajks;
         public PreviewSettingsText PreviewSettingsText 
         {
             get => ajks;
@@ -215,6 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             return context;
         }
 
+        private INorrorelFormContext ajkt;
         public INorrorelFormContext TextPreviewSettingsFormContext 
         {
             get => ajkt;

@@ -4,40 +4,29 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Excel;
-using Bestmix.Domain.Interfaces.Labels.LabelVariables;
-using Bestmix.Domain.Interfaces.Labels.MarkingDocument;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using System.Linq.Expressions;
-using Bestmix.Domain.QueryFilters;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Tiles;
-using Norrorel.Framework.Frontend.Dialogs.Messages;
-using Norrorel.Framework.Frontend.Dialogs.Prompt;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Interfaces.Preview;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Reporting;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Launcher.Shared;
+using Jaldatia.Launcher.Shared;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.ApiClient.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Bestmix.Domain.Interfaces.Threading;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
@@ -73,6 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         // ── Analysis-Format ──────────────────────────────────────────────────────
 
+        private bool ajhr;
         public bool IsAnalysisLayoutComponent
         {
             // Changing this flag re-raises every tab flag that depends on it, because the getters
@@ -90,6 +80,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private LayoutSettingsAnalysis ajhs;
         public LayoutSettingsAnalysis LayoutSettingsAnalysis
         {
             get => ajhs;
@@ -110,6 +101,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsAnalysis ajht;
         public PreviewSettingsAnalysis PreviewSettingsAnalysis
         {
             get => ajht;
@@ -150,6 +142,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get => IsAnalysisParametersTabVisible && IsAnalysisColumnsFormat;
         }
 
+        private List<ListUnit> ajhu;
         public List<ListUnit> FilteredUnits
         {
             get => ajhu;
@@ -161,6 +154,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajhv;
         public INorrorelFormContext AnalysisParametersFormContext
         {
             get => ajhv;
@@ -172,6 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajhw;
         public INorrorelFormContext AnalysisValueSettingsFormContext
         {
             get => ajhw;
@@ -183,6 +178,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajhx;
         public INorrorelFormContext AnalysisFontFormContext
         {
             get => ajhx;
@@ -194,6 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private NorrorelGridContext<LayoutComponentColumnOrder> ajhy;
         public NorrorelGridContext<LayoutComponentColumnOrder> AnalysisColumnOrderGridContext
         {
             get => ajhy;
@@ -205,6 +202,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajhz;
         public INorrorelFormContext AnalysisPreviewSettingsFormContext
         {
             get => ajhz;

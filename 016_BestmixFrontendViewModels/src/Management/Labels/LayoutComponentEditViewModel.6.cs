@@ -4,7 +4,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Blobs.FormulaAnalysis;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
@@ -102,6 +101,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         #region Claim
 
+        private bool ajia;
         public bool IsClaimLayoutComponent
         {
             get => ajia;
@@ -120,6 +120,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private LayoutSettingsClaim ajib;
         public LayoutSettingsClaim LayoutSettingsClaim
         {
             get => ajib;
@@ -141,6 +142,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsClaim ajic;
         public PreviewSettingsClaim PreviewSettingsClaim
         {
             get => ajic;
@@ -189,6 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get { return IsClaimParametersTabVisible && IsClaimColumnsFormat; }
         }
 
+        private INorrorelFormContext ajid;
         public INorrorelFormContext ClaimParametersFormContext
         {
             get => ajid;
@@ -200,6 +203,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajie;
         public INorrorelFormContext ClaimValueSettingsFormContext
         {
             get => ajie;
@@ -211,6 +215,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajif;
         public INorrorelFormContext ClaimFontFormContext
         {
             get => ajif;
@@ -222,6 +227,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private NorrorelGridContext<LayoutComponentColumnOrder> ajig;
         public NorrorelGridContext<LayoutComponentColumnOrder> ClaimColumnOrderGridContext
         {
             get => ajig;
@@ -233,6 +239,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajih;
         public INorrorelFormContext ClaimPreviewSettingsFormContext
         {
             get => ajih;
@@ -281,6 +288,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             get { return PrintClaimStatus && LayoutSettingsClaim?.PrintClaimWhenUnknown == true; }
         }
 
+        private IEnumerable<ListClaimSet> ajii;
         public IEnumerable<ListClaimSet> AllClaimSets
         {
             get => ajii;

@@ -2,40 +2,25 @@ using System.Runtime.CompilerServices;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Dtos;
-using Norrorel.Framework.Dtos.Classes;
-using Norrorel.Framework.Dtos.Query;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Classes.DataAnnotations;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Logging;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.PrintPreview.CommandButtons;
-using Norrorel.Framework.Frontend.Classes.PrintPreview.CommandButtons.SimpleCommandButtons;
-using Norrorel.Framework.Frontend.CodeFirst;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Interfaces.FormContexts;
-using Norrorel.Framework.Frontend.Interfaces.Grid;
-using Norrorel.Framework.Frontend.Interfaces.Grid.ExcelExport;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.ListObjects;
 using AutoMapper;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.CacheKeyGenerators.Exceptions;
-using Bestmix.Domain.CacheKeyGenerators.Helpers;
-using Bestmix.Domain.ClaimsPermissions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Interfaces.ViewModels.BestmixEditVm;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Helpers.OpenForEdit;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using DevExpress.Data;
 using DevExpress.Xpf.Grid;
@@ -94,6 +79,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion Preview Settings control
 
     #region Combination property
+    private bool ajij;
     public bool IsCombinationLayoutComponent
     {
       get => ajij;
@@ -120,6 +106,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region CombinationPreviewSettings control
+    private INorrorelFormContext ajik;
     public INorrorelFormContext CombinationPreviewSettingsFormContext
     {
         get => ajik;
@@ -136,6 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region CombinationButtonBar
+    private NorrorelMenuItemCollection ajil;
     public NorrorelMenuItemCollection CombinationButtonBar
     {
       get => ajil;
@@ -152,6 +140,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion CombinationButtonBar
 
     #region LayoutSettingCombinationValues Grid control
+    private NorrorelGridContext<LayoutSettingCombinationValue> ajim;
     public NorrorelGridContext<LayoutSettingCombinationValue> CombinationGridContext
     {
       get => ajim;
@@ -168,6 +157,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region LayoutSettingsCombination Control
+    private LayoutSettingsCombination ajin;
     public LayoutSettingsCombination LayoutSettingsCombination
     {
       get => ajin;
@@ -184,6 +174,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region PreviewSettingsCombination Control 
+    private PreviewSettingsCombination ajio;
     public PreviewSettingsCombination PreviewSettingsCombination
     {
       get => ajio;
@@ -200,6 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     #endregion
 
     #region LayoutSettingCombinationValues control
+    private NorrorelObservableCollection<LayoutSettingCombinationValue> ajip;
     public NorrorelObservableCollection<LayoutSettingCombinationValue> LayoutSettingCombinationValues
     {
       get => ajip;

@@ -2,25 +2,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Standard;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.DomainObjectExtensions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.DomainObjectIdTypes;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.ComboBoxLists;
-using Bestmix.Domain.Messaging;
-using Bestmix.Domain.Procision.Messaging.ProductionOrderMessaging;
-using Bestmix.Domain.Procision.MessagingContext;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Parameters;
 using UserSettingKey = Bestmix.Domain.NorrorelEnums.UserSettingKey;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels

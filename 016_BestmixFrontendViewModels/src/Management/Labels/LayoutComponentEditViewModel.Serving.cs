@@ -1,24 +1,14 @@
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Standard;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Configurations;
-using Norrorel.Framework.Controls;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.DomainObjectExtensions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
-using Bestmix.Domain.DomainObjectIdTypes;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.ComboBoxLists;
-using Bestmix.Domain.Messaging;
-using Bestmix.Domain.Procision.Messaging.ProductionOrderMessaging;
-using Bestmix.Domain.Procision.MessagingContext;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Parameters;
 using UserSettingKey = Bestmix.Domain.NorrorelEnums.UserSettingKey;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
@@ -26,6 +16,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     public partial class LayoutComponentEditViewModel
     {
         #region Is Serving
+        private bool ajkg;
         public bool IsServingLayoutComponent
         {
             get => ajkg;
@@ -49,6 +40,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
         #region Data Bound Properties
 
+        private LayoutSettingsServing ajkh;
         public LayoutSettingsServing LayoutSettingsServing
         {
             get => ajkh;
@@ -69,6 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private PreviewSettingsServing ajki;
         public PreviewSettingsServing PreviewSettingsServing
         {
             get => ajki;
@@ -106,6 +99,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         /// </summary>
         public bool IsServingColumnOrderGridVisible => IsServingParametersTabVisible;
 
+        private INorrorelFormContext ajkj;
         /// <summary>
         /// Gets the generated parameters form context.
         /// </summary>
@@ -122,6 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajkk;
         /// <summary>
         /// Gets the generated value settings form context.
         /// </summary>
@@ -138,6 +133,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajkl;
         /// <summary>
         /// Gets the generated font form context.
         /// </summary>
@@ -154,6 +150,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private NorrorelGridContext<LayoutComponentColumnOrder> ajkm;
         /// <summary>
         /// Gets the generated column order grid context.
         /// </summary>
@@ -170,6 +167,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private INorrorelFormContext ajkn;
         /// <summary>
         /// Gets the generated embedded preview settings form context.
         /// </summary>
@@ -186,6 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
         }
 
+        private IList<ListServing> ajko;
         /// <summary>
         /// Gets the available servings.
         /// </summary>

@@ -7,28 +7,19 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Preview;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Common;
-using Norrorel.Framework.Frontend.ViewModels.Edit;
-using Norrorel.Framework.Frontend.WpfControls.Enums;
-using Norrorel.Framework.LogServer;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.Security.Authorizations;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl;
-using Bestmix.Frontend.ViewModels.Helpers.Shared;
 using Bestmix.Frontend.ViewModels.Management.Common;
-using Bestmix.Frontend.ViewModels.Preview;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
@@ -98,6 +89,7 @@ public partial class LayoutComponentEditViewModel
         }
     }
 
+    private bool ajgz;
     public bool ShowPreviewPane
     {
         get => ajgz;

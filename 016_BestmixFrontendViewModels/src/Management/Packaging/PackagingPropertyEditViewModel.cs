@@ -6,7 +6,6 @@ using Bestmix.Domain.DomainObjects.Packaging;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Constants;
 
 namespace Bestmix.Frontend.ViewModels.Management.Packaging;
 

@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Controls;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.UserSettings.Controls;

@@ -20,7 +20,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.UserSettings.Controls;
-using Bestmix.Business.Factories;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;

@@ -6,9 +6,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Basics.Attributes;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Wrappers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainTypes;
@@ -16,7 +14,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
-using DevExpress.Utils.Extensions;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 

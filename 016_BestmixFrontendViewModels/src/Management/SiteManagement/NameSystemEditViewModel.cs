@@ -14,7 +14,6 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.WpfControls.WpfControls.Validation;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;

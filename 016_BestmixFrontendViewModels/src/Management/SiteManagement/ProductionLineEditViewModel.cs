@@ -22,7 +22,6 @@ using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.IHasTabs;
 using System.Linq;
 
 namespace Bestmix.Frontend.ViewModels.Management.SiteManagement;

@@ -5,7 +5,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.ListObjectCache;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories;

@@ -12,8 +12,6 @@ using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Business;
-using Bestmix.Frontend.Interfaces;
 
 using PropertyChanged;
 

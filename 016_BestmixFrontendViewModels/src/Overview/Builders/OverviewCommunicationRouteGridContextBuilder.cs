@@ -1,6 +1,5 @@
 namespace Bestmix.Frontend.ViewModels.Overview.Builders;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Classes.Components.Locators;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
 using Bestmix.Domain;
 using Bestmix.Domain.TranslateTokens;

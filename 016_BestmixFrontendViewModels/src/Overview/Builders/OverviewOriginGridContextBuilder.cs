@@ -1,12 +1,8 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Entity;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Grid.Layouts;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;

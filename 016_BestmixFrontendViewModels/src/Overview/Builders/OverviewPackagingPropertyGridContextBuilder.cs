@@ -1,9 +1,6 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Entity;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Builders;

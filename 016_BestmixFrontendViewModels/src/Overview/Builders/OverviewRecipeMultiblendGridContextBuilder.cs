@@ -1,7 +1,6 @@
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
-using Norrorel.Framework.Frontend.ViewModels.Prism;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
 

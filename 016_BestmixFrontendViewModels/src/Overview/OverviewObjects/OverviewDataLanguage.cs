@@ -1,4 +1,3 @@
-using Norrorel.Framework.Frontend.ViewModels.Attributes;
 using Bestmix.Frontend.ViewModels.Common;
 using System;
 

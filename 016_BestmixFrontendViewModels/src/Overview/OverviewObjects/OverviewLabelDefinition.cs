@@ -1,8 +1,4 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.PresentationModels.ControlArea;
-using Bestmix.Domain.Objects.DataEntities;
-using Bestmix.Domain.Objects.DataEntities.ControlArea;
-using Bestmix.Domain.Objects.PresentationEntities.ControlArea;
 using System;
 
 namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects

@@ -1,9 +1,4 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Grids;
-using Norrorel.Framework.Frontend.WpfControls.Grids.ColumnTypes;
-using Norrorel.Framework.FrontendAbstractions.Enums;
-using Norrorel.Framework.FrontendAbstractions.Infrastructure;
-using Norrorel.Framework.Shared.Localization;
 using System;
 
 namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Domain.Keys;
 
 namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 {

@@ -1,6 +1,4 @@
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Domain.Keys;
-using Bestmix.Domain.Overview.Interfaces;
 using System.Linq.Expressions;
 
 namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects

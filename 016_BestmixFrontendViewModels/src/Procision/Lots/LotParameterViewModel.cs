@@ -9,7 +9,6 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Procision.Lots.ScenarioSimulation;
 
 namespace Bestmix.Frontend.ViewModels.Procision.Lots;
 

@@ -9,12 +9,9 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Frontend.Classes.Controls;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Misc;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.ButtonBar;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.UserSettings.Controls;
@@ -29,7 +26,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.LookupViewModels;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 {

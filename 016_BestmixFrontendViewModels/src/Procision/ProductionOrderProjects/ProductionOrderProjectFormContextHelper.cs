@@ -7,8 +7,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.OperationResults;
-using Bestmix.Business.Procision;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.ListObjects;

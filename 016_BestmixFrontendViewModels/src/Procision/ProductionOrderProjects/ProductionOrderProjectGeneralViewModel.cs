@@ -7,7 +7,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
@@ -17,7 +16,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
-using CaliburnViewResolver.Attributes;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects;
 

@@ -1,11 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Extentions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extentions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.TranslateTokens;

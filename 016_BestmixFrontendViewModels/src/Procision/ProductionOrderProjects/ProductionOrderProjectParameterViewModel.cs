@@ -11,7 +11,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
-using CaliburnViewResolver.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
-using Bestmix.Domain.DialogArguments;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects.Formulas;
 

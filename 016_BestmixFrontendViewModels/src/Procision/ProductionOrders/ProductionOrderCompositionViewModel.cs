@@ -5,34 +5,23 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Enums;
-using Bestmix.Frontend.ViewModels.Extensions;
-using Bestmix.Frontend.ViewModels.Implementation.Mixer;
-using Bestmix.Frontend.ViewModels.Implementation.Procision.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Interfaces.Procision;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
-using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Analysis;
-using Bestmix.Frontend.ViewModels.Shared.Business.ProductionOrders;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
-using Bestmix.Domain.FunctionArguments.ProductionOrders.Composition;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
-using Bestmix.Shared.Domain.NorrorelEnums;
-using Bestmix.Shared.Helpers.PiperDescriptions;
-using Bestmix.Shared.Helpers.Values;
-using Bestmix.Shared.Transactions;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.MixerOperations;
 using Caliburn.Micro;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 {

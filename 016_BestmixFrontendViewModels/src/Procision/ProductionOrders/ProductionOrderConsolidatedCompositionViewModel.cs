@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Tracking;

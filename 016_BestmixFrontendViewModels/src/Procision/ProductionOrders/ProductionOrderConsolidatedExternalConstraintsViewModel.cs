@@ -13,8 +13,6 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Caliburn.Micro;
-using Bestmix.Frontend.ViewModels.Interfaces.Main;
-using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Commands;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.ConsolidatedExternalConstraints;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
 using Bestmix.Domain.TranslateTokens;

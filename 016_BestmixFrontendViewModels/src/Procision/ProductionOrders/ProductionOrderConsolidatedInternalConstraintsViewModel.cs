@@ -4,7 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Business.SyncComposition;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Helpers;

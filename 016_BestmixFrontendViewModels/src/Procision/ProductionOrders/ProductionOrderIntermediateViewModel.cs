@@ -8,13 +8,9 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Extensions.Widgets;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.UserControls.Form;
 using Norrorel.Framework.Validation;
-using Bestmix.Business.Calculations.EvaporationFactors.Transformation.Procision;
-using Bestmix.Business.Normalising;
 using Bestmix.Business.Validators;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -22,7 +18,6 @@ using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Restrictions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
@@ -30,8 +25,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Product.Ingredients;
-using Bestmix.Frontend.ViewModels.Product.Products;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 {

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Helpers.Oidc.FrontendConfiguration;
 using Norrorel.Framework.Tracking;
 using Microsoft.Identity.Client;
-using Microsoft.Identity.Client.Desktop;
 using System.IdentityModel.Tokens.Jwt;
 using System.Windows;
 using System.Windows.Interop;

@@ -2,7 +2,7 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Authentication;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Tracking;
-using Bestmix.Launcher.Shared.Authentication;
+using Jaldatia.Launcher.Shared.Authentication;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Identity.Client;
 

@@ -8,6 +8,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Extensions;
+using System.IO;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Tools;
 

@@ -19,6 +19,7 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
+using Bestmix.Domain;
 using Key = System.Windows.Input.Key;
 using ModifierKeys = System.Windows.Input.ModifierKeys;
 

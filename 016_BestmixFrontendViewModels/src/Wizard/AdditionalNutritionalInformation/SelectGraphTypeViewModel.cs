@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.KeywordParser;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.AdditionalNutritionalInformation;
 

@@ -13,7 +13,6 @@ using Bestmix.Domain.Blobs.FormulaTemplate;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.KeywordParser;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation;
 

@@ -12,7 +12,6 @@ using Norrorel.Framework.UserSettings.Controls;
 
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Report;

@@ -1,12 +1,10 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes.Extensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Performance;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;

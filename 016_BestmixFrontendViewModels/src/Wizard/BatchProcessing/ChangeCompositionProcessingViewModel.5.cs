@@ -1,6 +1,5 @@
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.FunctionArguments;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
@@ -8,7 +7,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;

@@ -1,20 +1,16 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Database;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Constants;
-using Bestmix.Frontend.ViewModels.HelperClasses;
 using System.Collections;
 using System.Linq.Expressions;
 

@@ -7,7 +7,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Interfaces.BusinessServices;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -28,6 +27,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
+using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 

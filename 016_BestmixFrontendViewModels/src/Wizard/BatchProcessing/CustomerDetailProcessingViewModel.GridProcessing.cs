@@ -4,7 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Interfaces.Events;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain;
 using Bestmix.Domain.ApiFunctions;

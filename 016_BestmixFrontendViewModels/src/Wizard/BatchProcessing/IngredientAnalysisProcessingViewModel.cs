@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.WpfControls.Controls.Generic;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;

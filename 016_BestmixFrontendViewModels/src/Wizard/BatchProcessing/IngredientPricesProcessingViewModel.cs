@@ -11,15 +11,11 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Classes.Controls;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Bestmix.Business.Services.Interfaces.Main;
-using Bestmix.Business.Services.Interfaces.Others;
-using Bestmix.Business.Exceptions;
 using Bestmix.Domain;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.NorrorelEnums;
@@ -31,12 +27,8 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.BatchProcessing;
-using Bestmix.Domain.Dtos.BatchProcessing.Notifications;
-using Bestmix.Domain.Models.Plugin;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Bestmix.Frontend.ViewModels.Validations;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Plugins;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 {

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Base.ApiClient.Base;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain;

@@ -4,7 +4,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Classes.Data;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;

@@ -1,3 +1,20 @@
+using Bestmix.Domain.Dtos.BatchProcessing;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
+using Bestmix.Frontend.ViewModels.Enums;
+using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Frontend.ViewModels.CommonControls;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 
 public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBase

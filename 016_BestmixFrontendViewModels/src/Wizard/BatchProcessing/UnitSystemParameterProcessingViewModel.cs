@@ -9,8 +9,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.Business;
-using Bestmix.Domain.Business.IntegrityCheckObjects;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.BatchProcessing;

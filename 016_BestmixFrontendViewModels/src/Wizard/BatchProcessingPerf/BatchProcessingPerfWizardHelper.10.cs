@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Tools;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.ListObjects;
@@ -17,7 +16,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Sampling;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Copy;
@@ -35,7 +33,6 @@ using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.FormulasEquationExecuti
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Bestmix.Frontend.ViewModels.Wizard.Generic.PV;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using System.Linq.Expressions;
 

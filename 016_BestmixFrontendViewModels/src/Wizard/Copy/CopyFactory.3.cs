@@ -4,14 +4,12 @@ using Tasks = System.Threading.Tasks;
 
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Services;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Wizard;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 

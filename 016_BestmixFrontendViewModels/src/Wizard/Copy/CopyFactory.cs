@@ -14,13 +14,11 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extension.DomainObjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos.Copy;
-using Bestmix.Frontend.ViewModels.Wizard.Copy.ChangeCustomerDialog;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy;
 

@@ -1,3 +1,6 @@
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Frontend.Classes.Wizard;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Norrorel.Framework.DomainObjectInterfaces;
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy;
 
 /// <summary>

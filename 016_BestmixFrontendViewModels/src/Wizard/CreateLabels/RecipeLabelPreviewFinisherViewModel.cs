@@ -10,7 +10,6 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
-using Bestmix.Frontend.ViewModels.Wizard.Generic.ProductDefinitionValidation;
 using Product = Bestmix.Domain.DomainObjects.Formulas.Product;
 using Recipe = Bestmix.Domain.DomainObjects.Formulas.Recipe;
 using RecipeLabel = Bestmix.Domain.DomainObjects.RecipeLabel;

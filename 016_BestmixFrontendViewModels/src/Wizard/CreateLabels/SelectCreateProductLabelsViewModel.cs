@@ -17,7 +17,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.Products;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Products;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateLabels

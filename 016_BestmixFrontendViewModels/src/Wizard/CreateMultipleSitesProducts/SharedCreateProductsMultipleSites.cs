@@ -5,7 +5,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
-using Bestmix.Domain.DomainObjects.Copy;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Attributes;

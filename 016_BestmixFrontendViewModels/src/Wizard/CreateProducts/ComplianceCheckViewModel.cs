@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.WizardEx;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.SharedFunctionExecutors;

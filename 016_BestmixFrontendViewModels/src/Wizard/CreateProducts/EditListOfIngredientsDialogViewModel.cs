@@ -2,7 +2,6 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.EventTypes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -14,6 +13,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Reporting.Labeling.Builders.Html;
+using Bestmix.Domain;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 

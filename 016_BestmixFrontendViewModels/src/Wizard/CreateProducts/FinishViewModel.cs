@@ -1,13 +1,11 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.Blobs.Dtos;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
-using Norrorel.Framework.Frontend.Classes.WizardEx.Abstract;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -17,7 +15,6 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Reporting;
 using Norrorel.Framework.Session;
-using Norrorel.Framework.Utilities.Attributes;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
@@ -37,7 +34,6 @@ using Bestmix.Frontend.ViewModels.Dtos.PostProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.CreateMultipleSitesProducts;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
-using Bestmix.Frontend.ViewModels.Wizard.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 

@@ -19,7 +19,6 @@ using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Definitions.CreateProducts;
 using Bestmix.Frontend.ViewModels.Dtos.PostProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;

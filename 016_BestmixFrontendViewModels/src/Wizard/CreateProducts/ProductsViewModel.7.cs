@@ -1,30 +1,21 @@
 using System.Collections;
 using System.Runtime.CompilerServices;
-using Norrorel.Caliburn.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
-using Norrorel.Framework.Frontend.Dialogs;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Exess;
 using Bestmix.Business.Helpers.Exess.Dto;
-using Bestmix.Business.Helpers.Exess.Dto.ClassifyFormulaArg;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Helpers.InheritedSettings;
-using Bestmix.Business.Helpers.MixIns;
-using Bestmix.Business.Helpers.Operations;
-using Bestmix.Constants;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
-using Bestmix.Domain.NorrorelEnums.RecipeTypeClassifications;
 using Bestmix.Domain.NorrorelEnums.TabKeys;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
@@ -36,11 +27,8 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Ingredients;
-using Bestmix.Domain.ListObjects.PostProcessing;
-using Bestmix.Frontend.ViewModels.Base;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.UserControls.FormulaComposition.Calculation;
 using Bestmix.Frontend.ViewModels.Wizard.CreateMultipleSitesProducts;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 
@@ -327,6 +315,7 @@ public partial class ProductsViewModel :
     private bool MainLevelLabelFilterPredicate(PostProcessingActionRow x) =>
         x.ProductMasterId == SelectedProduct.ProductMasterId && !x.IsSubProduct;
 
+    private string ciur;
     public string CurrentView
     {
         get => ciur;

@@ -8,7 +8,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Frontend.ViewModels.Helpers.FlashReports;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Domain.TranslateTokens;
-using Norrorel.Framework.Frontend.ViewModels.Converters;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Bestmix.Frontend.ViewModels.Dtos.FlashReports;

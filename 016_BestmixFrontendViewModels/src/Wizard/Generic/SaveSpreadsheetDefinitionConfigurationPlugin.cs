@@ -2,24 +2,15 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.NorrorelDialogTranslateTokens;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.TPL_Configuration;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.DomainObjects.Interfaces;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Wizard;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
-using Bestmix.Frontend.ViewModels.Wizard.Generic.SelectClassAssignment;
 using Bestmix.Frontend.ViewModels.Wizard;
-using Bestmix.Frontend.ViewModels.Wizard.Inventory.Inventory;
-using Bestmix.Frontend.ViewModels.Wizard.Inventory.Sales;
-using Bestmix.Frontend.ViewModels.Wizard.Inventory.Stocktaking;
-using Bestmix.Frontend.ViewModels.Wizard.SalesTransactions;
 using System.Threading.Tasks;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Generic

@@ -7,7 +7,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
-using Norrorel.Framework.Frontend.Reporting.UserSettings.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.ListObjects;

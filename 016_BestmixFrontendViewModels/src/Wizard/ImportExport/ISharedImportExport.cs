@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.ImportExport.Domain.DomainInterfaces;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
-using Bestmix.Domain.ListObjects.Spreadsheets;
 using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ImportExport

@@ -4,7 +4,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Operations.Interfaces;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
@@ -17,6 +16,7 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.ApproveProductionOrder;
+using Norrorel.Framework.Frontend.Classes.Wizard;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation;
 

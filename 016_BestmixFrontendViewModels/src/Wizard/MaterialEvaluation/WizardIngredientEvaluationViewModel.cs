@@ -15,7 +15,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.MaterialEvaluation;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Ui;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Bestmix.Domain.DomainConstants;

@@ -35,7 +35,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.NorrorelEnums.TranslateTokens;
 
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend

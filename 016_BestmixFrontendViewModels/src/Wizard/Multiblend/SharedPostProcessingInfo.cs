@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjects.Dtos;
-using Norrorel.Framework.Frontend.ViewModels.CrudTableViewModel;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;

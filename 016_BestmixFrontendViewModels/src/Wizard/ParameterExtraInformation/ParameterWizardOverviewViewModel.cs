@@ -14,7 +14,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Norrorel.Framework.Frontend.ViewModels.Wizard;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ParameterExtraInformation
 {

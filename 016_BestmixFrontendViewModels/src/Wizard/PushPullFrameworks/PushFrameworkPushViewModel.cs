@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.CommonExtensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Enums;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.CustomConfigField;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;

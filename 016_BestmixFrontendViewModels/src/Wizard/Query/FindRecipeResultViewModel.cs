@@ -5,20 +5,16 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.ViewModels.Controls.ControlParameters;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.QueryDefinitions.Recipe;
-using Bestmix.Domain.FunctionArguments.ListObjects;
 using Bestmix.Domain.FunctionArguments.QueryDefinitions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Controls;
-using Norrorel.Framework.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Query
 {

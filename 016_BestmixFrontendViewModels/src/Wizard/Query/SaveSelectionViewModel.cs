@@ -20,15 +20,14 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.LogicObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Query;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Norrorel.Framework.Frontend.ViewModels.Commanding;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Validation;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Query
 {

@@ -1,17 +1,13 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.ValueObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.ApplicationStrategy;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Norrorel.Framework.Frontend.UserSettings;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.ListObjects;

@@ -7,7 +7,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ObjectWrappers;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -19,7 +18,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Paged;
 using Bestmix.Domain.TranslateTokens;
 
 

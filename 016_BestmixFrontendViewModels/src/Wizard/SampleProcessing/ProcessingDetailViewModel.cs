@@ -15,7 +15,6 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.WpfControls.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.Blobs;
@@ -31,7 +30,6 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
-using Bestmix.Frontend.ViewModels.Wizard.Messages;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;

@@ -31,7 +31,6 @@ using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.Dtos.SampleProcessing;
 using Bestmix.Domain.FunctionArguments.Ingredients;
 using Bestmix.Domain.FunctionArguments.QueryDefinitions;
-using Bestmix.Domain.FunctionArguments.Samples;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;

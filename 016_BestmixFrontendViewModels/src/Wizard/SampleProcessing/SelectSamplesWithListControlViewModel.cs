@@ -1,13 +1,11 @@
 using System.Windows.Input;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.ApiFilters;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Configuration;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;

@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Notifications.Interfaces;
-using Norrorel.Framework.Operations.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -23,6 +22,7 @@ using Bestmix.Frontend.ViewModels.Wizard;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.SendProducts;
 

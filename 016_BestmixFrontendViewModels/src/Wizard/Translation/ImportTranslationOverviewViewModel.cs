@@ -1,8 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DependencyInjection;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Classes.Form.Configuration;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Enums;

@@ -3,8 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.Configuration;
-using Norrorel.Framework.Frontend.Classes.Form.Validity;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;

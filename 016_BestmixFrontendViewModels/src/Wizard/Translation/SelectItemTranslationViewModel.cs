@@ -10,9 +10,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Enums;
-using Bestmix.Business.Ports;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.TranslateTokens;
 using Microsoft.VisualStudio.Services.Common;
 

@@ -7,7 +7,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Localization;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Core.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;

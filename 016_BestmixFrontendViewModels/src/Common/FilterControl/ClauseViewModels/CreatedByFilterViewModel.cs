@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
-using Bestmix.Frontend.Interfaces;
 using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using PropertyChanged;
 

@@ -9,7 +9,6 @@ using Norrorel.Framework.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
-using Bestmix.Frontend.Interfaces;
 using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using PropertyChanged;
 

@@ -12,7 +12,6 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Interfaces;
 using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using PropertyChanged;
 

@@ -6,7 +6,6 @@ using Norrorel.Framework.Helpers;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Interfaces;
 using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using PropertyChanged;
 

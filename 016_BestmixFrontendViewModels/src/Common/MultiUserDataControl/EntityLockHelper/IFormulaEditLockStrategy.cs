@@ -2,7 +2,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.Dialogs.MdcIssues;
 
 namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 

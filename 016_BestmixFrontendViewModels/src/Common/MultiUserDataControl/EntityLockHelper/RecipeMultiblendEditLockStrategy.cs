@@ -3,29 +3,18 @@ using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Datafiles;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjectsFactory;
-using Bestmix.Domain.Factories;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Common;
-using Bestmix.Frontend.Common.DomainObjectApiGateways;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
-using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.Views;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Norrorel.Framework.Base;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.Dtos;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.ViewModels.Common.DetailControl;
-using Norrorel.Framework.Frontend.ViewModels.Common.DetailControl.Interfaces;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Message;
 
 namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper
 {

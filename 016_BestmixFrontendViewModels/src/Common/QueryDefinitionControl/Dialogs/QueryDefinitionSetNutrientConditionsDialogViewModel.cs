@@ -16,14 +16,11 @@ using Norrorel.Framework.Frontend.Classes.Selection;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
-using Norrorel.Framework.Frontend.ViewModels.Functions;
-using Norrorel.Framework.Models;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
-using Norrorel.Framework.Frontend.Builders;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
@@ -33,7 +30,6 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Newtonsoft.Json;
 using DialogLogicalOperator = Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums.DialogLogicalOperator;
-using Norrorel.Framework.Frontend.Library.Extensions;
 using NutrientRequirement = Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis.Enums.NutrientRequirement;
 
 namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs

@@ -1,4 +1,3 @@
-using Bestmix.Business.Bl.HistoryEntries.Implementations;
 using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search

@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Business.Bl.HistoryEntries.Implementations;
 using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search

@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Business.Bl.HistoryEntries.Implementations;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.AuditTrail.Search
 {

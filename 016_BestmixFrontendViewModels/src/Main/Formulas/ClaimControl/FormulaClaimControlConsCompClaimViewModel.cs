@@ -9,7 +9,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.FileImportExport;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;

@@ -5,16 +5,10 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.ViewModels.Common;
-using Norrorel.Framework.Frontend.ViewModels.Common.BaseViewModels.List;
-using Bestmix.Domain.NorrorelObjects.ContainerObjects;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
-using Bestmix.Domain.NorrorelObjects;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Layouts;
-using Bestmix.Frontend.ViewModels.Common.NorrorelExtensions;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;
 using Bestmix.Domain.TranslateTokens;
 

@@ -12,7 +12,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums.UserSettings;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Form;
@@ -47,9 +46,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
     using Bestmix.Domain.Blobs;
     using Bestmix.Domain.DomainObjectFunctionPermissions;
     using Bestmix.Domain.DomainObjectInterfaces;
-    using Bestmix.Domain.Enums.UserSettings;
-    using Bestmix.Domain.Extensions;
-    using Bestmix.Domain.Interfaces.DomainObjects;
     using Bestmix.Domain.SharedFunctions;
 
     public class CompareRecipeDialogViewModel : ViewModelBase, IHasWindowUserSetting

@@ -4,7 +4,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.UserSettings.ClientSettings.Global;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;

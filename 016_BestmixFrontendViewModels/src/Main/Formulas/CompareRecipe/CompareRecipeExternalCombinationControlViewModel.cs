@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Factories.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.TranslateTokens;
 using System;
 using System.Linq.Expressions;

@@ -4,9 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Controls.Grid;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.UserSettings.Controls;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe

@@ -6,15 +6,10 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Controls.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Logging;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Dtos.Exporting.Recipes;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Main.Controls.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 {

@@ -1,3 +1,6 @@
+using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 
 /// <summary>

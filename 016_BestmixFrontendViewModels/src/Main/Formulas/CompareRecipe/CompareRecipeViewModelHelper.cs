@@ -23,7 +23,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers;
 using Bestmix.Domain.Trackers.Formula;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Detail.FormulaDetail;
 using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;

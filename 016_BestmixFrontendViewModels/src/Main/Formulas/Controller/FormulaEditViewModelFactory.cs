@@ -1,7 +1,6 @@
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
-using Bestmix.Frontend.ViewModels.Dtos.FormulaOverview;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.Controller

@@ -4,7 +4,6 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Interfaces.MainInterfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.ListObjectCustomFields;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
@@ -17,7 +16,6 @@ using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
@@ -29,10 +27,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Business.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.Controller.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using Bestmix.Frontend.ViewModels.Main.Formulas.Tables;
-using Bestmix.Frontend.ViewModels.Main.MasterData;
 using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints

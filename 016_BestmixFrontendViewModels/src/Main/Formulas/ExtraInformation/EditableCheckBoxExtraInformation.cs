@@ -2,7 +2,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.Frontend.Interfaces.Workflow;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.Dtos.ExtraInformationValues;

@@ -34,7 +34,6 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
-using DevExpress.Xpf.Controls;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.ManageSubRecipes;
 

@@ -12,7 +12,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.NorrorelCell;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Formula = Bestmix.Domain.DomainObjects.Formulas.Formula;
 

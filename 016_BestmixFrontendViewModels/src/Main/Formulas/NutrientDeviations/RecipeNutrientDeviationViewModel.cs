@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Norrorel.Framework.Core.ApplicationServices;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;

@@ -6,6 +6,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.Swing;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using System.Threading.Tasks;
+using Norrorel.Framework.NorrorelEnums;
 using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 using Helpers = Bestmix.Domain.Helpers;
 

@@ -6,7 +6,6 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.DomainObjects.Base;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Enums;

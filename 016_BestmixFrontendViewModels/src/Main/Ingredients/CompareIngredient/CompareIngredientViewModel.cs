@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.BridgeApi.Dtos.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;

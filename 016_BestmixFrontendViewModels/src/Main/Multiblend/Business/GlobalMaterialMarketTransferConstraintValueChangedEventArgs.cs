@@ -1,3 +1,4 @@
+using Norrorel.Framework.Core;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 /// <summary>
 /// Represents the event arguments when any value of any material market transfer constraint has been changed.

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Core;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 
 /// <summary>

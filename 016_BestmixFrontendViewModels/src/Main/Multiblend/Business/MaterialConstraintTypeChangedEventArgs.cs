@@ -1,3 +1,5 @@
+using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
+using Norrorel.Framework.Core;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 
 /// <summary>

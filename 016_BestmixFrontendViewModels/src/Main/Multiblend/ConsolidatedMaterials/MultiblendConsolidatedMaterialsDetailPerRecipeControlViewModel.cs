@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;

@@ -7,9 +7,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Tracking;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Dtos.Concentrate;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
-using Bestmix.Domain.Dtos.Multiblend.Rows.FormulaDataGridRows;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
@@ -31,7 +29,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using System.Linq;
 using System;
-using Norrorel.Framework.NorrorelEnums.EnumTranslationTokens.Translation;
 using Norrorel.Framework;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints

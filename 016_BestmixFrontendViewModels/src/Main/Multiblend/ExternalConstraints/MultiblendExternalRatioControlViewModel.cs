@@ -6,7 +6,6 @@ using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
-using Bestmix.Domain.Entities.Multiblend;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;

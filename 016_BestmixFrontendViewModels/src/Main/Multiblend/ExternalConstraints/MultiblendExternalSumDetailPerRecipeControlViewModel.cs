@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Business;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Images;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Commands;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.DynamicQueries;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.ViewModels.ControlViewModels;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects;

@@ -2,13 +2,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 {
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.DynamicQueries;
-    using Norrorel.Framework.ExpressionBuilding;
     using Norrorel.Framework.Extensions;
     using Norrorel.Framework.Frontend.Classes.FilterDropdown;
     using Norrorel.Framework.Frontend.Classes.Form;
     using Norrorel.Framework.Frontend.Classes.Grid;
     using Norrorel.Framework.Frontend.Classes.Menu;
-    using Norrorel.Framework.Frontend.Helpers;
     using Norrorel.Framework.Frontend.ViewModels.Base;
     using Norrorel.Framework.ListObjects;
     using Bestmix.Domain.NorrorelEnums;
@@ -21,7 +19,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
     using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
     using Bestmix.Domain.Helpers;
     using Bestmix.Domain.ListObjects;
-    using Bestmix.Domain.Tokens;
     using Bestmix.Domain.TranslateTokens;
     using Bestmix.Frontend.ViewModels.Builders;
     using Bestmix.Frontend.ViewModels.Helpers;

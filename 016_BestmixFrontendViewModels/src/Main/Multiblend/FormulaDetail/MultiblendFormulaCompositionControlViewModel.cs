@@ -15,9 +15,7 @@ using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Dialog;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.NorrorelEnums;
@@ -31,8 +29,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.Replace;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.Interfaces;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.Rows;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail

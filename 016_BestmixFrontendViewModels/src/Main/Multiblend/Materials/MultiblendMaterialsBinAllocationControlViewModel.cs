@@ -18,7 +18,6 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Services;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;

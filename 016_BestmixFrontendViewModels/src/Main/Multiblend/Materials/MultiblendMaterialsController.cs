@@ -19,7 +19,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
 using Bestmix.Domain.Helpers;

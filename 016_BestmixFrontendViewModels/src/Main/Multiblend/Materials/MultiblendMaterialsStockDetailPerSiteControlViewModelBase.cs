@@ -14,8 +14,6 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerSite;
 using System;
 using Bestmix.Domain.Enums;
-using Norrorel.Framework.Classes;
-using Bestmix.Domain.Structs;
 using Norrorel.Framework.DynamicQueries;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials;

@@ -1,7 +1,6 @@
 using System;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;

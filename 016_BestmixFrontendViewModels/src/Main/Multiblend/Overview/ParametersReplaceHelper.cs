@@ -15,7 +15,6 @@ using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Projects;
-using Bestmix.Frontend.ViewModels.Common.Frontend;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Overview;

@@ -16,15 +16,11 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Recipe;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Recipe;
-using Bestmix.Domain.NorrorelFeatures;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Frontend.ViewModels.Function.Multiblend.Optimization;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters;
 

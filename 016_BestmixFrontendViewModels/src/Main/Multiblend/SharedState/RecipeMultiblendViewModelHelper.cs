@@ -7,7 +7,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Dialog;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;

@@ -5,11 +5,9 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.UserSettings;
-using Norrorel.Framework.WpfApp;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
-using Bestmix.Domain.Dtos.Reporting;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;
 

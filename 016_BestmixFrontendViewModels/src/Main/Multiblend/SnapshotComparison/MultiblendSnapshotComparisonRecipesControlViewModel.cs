@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Classes.Context;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.UserSettings;
@@ -14,7 +13,6 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.Snapshots;
 using Newtonsoft.Json;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SnapshotComparison;

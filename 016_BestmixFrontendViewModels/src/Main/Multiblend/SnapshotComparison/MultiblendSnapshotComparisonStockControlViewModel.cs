@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -10,7 +9,6 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common.GridSortHandlers;
-using Bestmix.Frontend.ViewModels.Main.SnapshotComparison;
 using System.Linq;
 using System.Threading.Tasks;
 

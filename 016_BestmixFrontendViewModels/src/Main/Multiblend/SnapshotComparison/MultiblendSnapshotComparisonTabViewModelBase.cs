@@ -1,11 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Frontend.ViewModels.Main.SnapshotComparison;
 using System;
 using System.Threading.Tasks;
 

@@ -1,3 +1,7 @@
+using Bestmix.Domain.Dtos.Procision.Rows;
+using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.ViewModels.Base;
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ConsolidatedMaterials;
 
 /// <summary>

@@ -1,3 +1,9 @@
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Procision.Rows;
+using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business;
+using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ConsolidatedMaterials;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
@@ -19,7 +18,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using xFrontendResources;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Materials
 {

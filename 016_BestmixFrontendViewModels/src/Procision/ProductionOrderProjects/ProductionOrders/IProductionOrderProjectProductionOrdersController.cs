@@ -12,6 +12,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ProductionOrders;
 

@@ -12,7 +12,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Analysis;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
@@ -35,6 +34,7 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ProductionOrders;
 

@@ -12,7 +12,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Domain.Dtos.Procision.Shared;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;

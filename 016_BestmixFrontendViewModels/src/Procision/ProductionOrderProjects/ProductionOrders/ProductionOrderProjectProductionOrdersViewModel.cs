@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.DataControllerInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Interfaces.Other;

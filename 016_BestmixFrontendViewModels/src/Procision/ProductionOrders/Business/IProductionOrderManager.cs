@@ -8,6 +8,7 @@ using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business
 {

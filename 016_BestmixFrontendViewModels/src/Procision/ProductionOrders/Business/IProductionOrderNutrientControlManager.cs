@@ -1,6 +1,5 @@
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
-using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.CompositionComponents.CompositionGrid;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

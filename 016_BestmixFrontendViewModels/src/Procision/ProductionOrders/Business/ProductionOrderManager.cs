@@ -10,7 +10,7 @@ using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Analysis;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business;
 

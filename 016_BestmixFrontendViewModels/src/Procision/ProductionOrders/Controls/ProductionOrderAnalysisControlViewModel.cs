@@ -1,6 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.DefaultEnums;
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
@@ -11,11 +9,9 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.DataBinding.MixControl;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.DefaultListObjects;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.UserSettings.Data;
@@ -24,7 +20,6 @@ using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Equations;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
@@ -40,6 +35,7 @@ using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
 using System.Collections;
 using System.Linq.Expressions;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
 

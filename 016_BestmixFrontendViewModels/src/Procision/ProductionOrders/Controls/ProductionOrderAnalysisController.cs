@@ -6,7 +6,6 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.CommonEventArgs.Projects;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Business;
-using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Base;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;

@@ -1,13 +1,11 @@
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 {
     using Norrorel.Framework.NorrorelEnums;
-    using Norrorel.Framework.Commands;
     using Norrorel.Framework.Core;
     using Norrorel.Framework.Extensions;
     using Norrorel.Framework.Frontend.ViewModels.Base;
     using Norrorel.Framework.UserSettings;
     using Norrorel.Framework.UserSettings.Controls;
-    using Bestmix.Business.ExtensionMethods;
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.Blobs;
     using Bestmix.Domain.DomainObjects;

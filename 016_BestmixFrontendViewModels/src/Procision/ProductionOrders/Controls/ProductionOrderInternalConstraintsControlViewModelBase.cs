@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.UserSettings.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
 

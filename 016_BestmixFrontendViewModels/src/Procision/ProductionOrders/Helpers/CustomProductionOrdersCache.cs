@@ -8,7 +8,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
 using Norrorel.Framework.SharedFunctions;
-using Norrorel.Framework.Metadata;
 using Bestmix.Business.Helpers.HasQuantity;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.ApiFunctions;

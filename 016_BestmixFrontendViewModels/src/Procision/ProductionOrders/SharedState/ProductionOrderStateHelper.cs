@@ -31,7 +31,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.Trackers.Procision;
-using Bestmix.Frontend.ViewModels.Base;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.ImportExport.Export;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;

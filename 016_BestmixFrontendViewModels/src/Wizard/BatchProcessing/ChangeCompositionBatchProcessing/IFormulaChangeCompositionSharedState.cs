@@ -1,6 +1,7 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ public interface IFormulaChangeCompositionSharedState : ISharedPendingChanges, I
     /// <summary>
     /// Null when no ingredient's constraints are to be reused.
     /// </summary>
+    ListIngredient UseConstraintsOfIngredient { get; set; }
     int? UseConstraintsOfIngredientId { get; set; }
     List<NorrorelTypedId> MaterialTypedIds { get; set; }
     bool TakeOverAmountGeneral { get; set; }
@@ -30,4 +32,6 @@ public interface IFormulaChangeCompositionSharedState : ISharedPendingChanges, I
     string ActionName { get; set; }
     bool ReplaceDeclaration { get; set; }
     bool ReplaceToNewVersion { get; set; }
+
+    Dictionary<int, int> ProductMasterIdByActiveProductId { get; set; }
 }

@@ -1,6 +1,7 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.BatchProcessing;
+using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using System.Collections.Generic;
 
@@ -13,6 +14,7 @@ public interface IRecipeChangeNutrientConstraintsSharedState : ISharedPendingCha
 {
     List<int> CustomerIdsFromSelectedRecipe { get; set; }
     NorrorelObservableCollection<BatchProcessingChangeNutrientConstraintsRow> NutrientConstraintsRows { get; set; }
+    ListNutrient UseConstraintsOfNutrient { get; set; }
     /// <summary>
     /// Null when no nutrient's constraints are to be reused.
     /// </summary>

@@ -10,25 +10,6 @@ using System.Collections.Generic;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 
-/// <summary>
-/// Contract shared by the wizard steps that edit material composition across many recipes; the
-/// steps read and write these members instead of holding their own copies.
-/// </summary>
-public interface IFormulaChangeCompositionSharedState
-{
-    List<int> CustomerIdsFromSelectedFormula { get; set; }
-
-    string ChangeConstraintsFor { get; set; }
-
-    ListIngredient UseConstraintsOfIngredient { get; set; }
-    int? UseConstraintsOfIngredientId { get; set; }
-    NorrorelObservableCollection<BatchProcessingChangeCompositionMaterialRow> CompositionRows { get; set; }
-    NorrorelObservableCollection<BatchProcessingChangeConsolidatedCompositionMaterialRow> ConsolidatedCompositionRows { get; set; }
-    List<NorrorelTypedId> MaterialTypedIds { get; set; }
-
-    Dictionary<int, int> ProductMasterIdByActiveProductId { get; set; }
-}
-
 public class RecipeChangeCompositionSharedState : IFormulaChangeCompositionSharedState, ISharedPendingChanges, ISharedConfiguration
 {
 

@@ -9,25 +9,6 @@ using System.Collections.Generic;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 
-/// <summary>
-/// Contract for the steps that change nutrient constraints across the selected recipes.
-/// </summary>
-public interface IRecipeChangeNutrientConstraintsSharedState
-{
-    Configuration Configuration { get; set; }
-
-    List<int> CustomerIdsFromSelectedRecipe { get; set; }
-
-    ListNutrient UseConstraintsOfNutrient { get; set; }
-    bool HasPendingChanges { get; set; }
-
-    NorrorelObservableCollection<BatchProcessingChangeNutrientConstraintsRow> NutrientConstraintsRows { get; set; }
-
-    int? UseConstraintsOfNutrientId { get; set; }
-
-    bool ShowValuesOnEndProduct { get; set; }
-}
-
 public class RecipeChangeNutrientConstraintsSharedState : ISharedConfiguration, ISharedPendingChanges, IRecipeChangeNutrientConstraintsSharedState
 {
     /// <summary>

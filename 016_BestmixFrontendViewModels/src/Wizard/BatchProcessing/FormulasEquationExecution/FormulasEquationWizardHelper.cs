@@ -10,7 +10,6 @@ using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
 using Bestmix.Domain.ApiFunctions;
 using System.Linq;
-using Bestmix.Domain.Ffl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.FormulasEquationExecution

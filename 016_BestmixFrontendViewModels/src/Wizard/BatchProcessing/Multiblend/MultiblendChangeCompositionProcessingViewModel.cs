@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Commands;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Exceptions;
 using Newtonsoft.Json;

@@ -9,7 +9,6 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
-using Bestmix.Domain.FunctionArguments.RecipeMultiblend;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.Multiblend;

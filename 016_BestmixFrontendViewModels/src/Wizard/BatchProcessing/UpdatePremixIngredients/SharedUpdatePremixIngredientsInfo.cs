@@ -1,5 +1,4 @@
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.Import;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 

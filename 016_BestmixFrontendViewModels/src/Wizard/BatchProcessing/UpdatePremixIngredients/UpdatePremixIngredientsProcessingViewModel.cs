@@ -1,8 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Wizard;
-using Bestmix.Domain.Dtos.Import;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.UpdatePremixIngredients;

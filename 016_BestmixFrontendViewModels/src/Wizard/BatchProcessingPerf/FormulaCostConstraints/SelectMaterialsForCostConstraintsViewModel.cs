@@ -33,7 +33,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.FormulaCostConstraints;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaCostConstraints;
 

@@ -21,7 +21,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import;
 using Bestmix.Frontend.ViewModels.Interfaces;
-using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Formulas;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -24,8 +24,6 @@ using Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Newtonsoft.Json;
 
-using Bestmix.Business.Calculation.Rounding;
-using Bestmix.Domain.ApiDto;
 
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrientConstraints

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Environment.Interfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Form;

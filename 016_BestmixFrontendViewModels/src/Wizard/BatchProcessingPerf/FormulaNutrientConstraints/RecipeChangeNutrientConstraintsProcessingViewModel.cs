@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
-using Norrorel.Framework.DomainObjects.Interfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -32,11 +31,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.CommonProperties.GridProperties;
-using Bestmix.Frontend.ViewModels.SpecificProperties.RawMaterial;
-using Bestmix.Frontend.ViewModels.Wizard.RecipeChange.Data.NutrientConstraints.ChangeNutrientConstraints;
-using Bestmix.Frontend.ViewModels.Wizard.RecipeChange.SharedState;
-using Bestmix.Frontend.ViewModels.Wizard.RecipeChange.Views.NutrientConstraints;
 
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrientConstraints;

@@ -5,7 +5,6 @@ using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
-using Bestmix.Domain.FunctionResults;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using System.Threading.Tasks;
 using Norrorel.Framework.Notifications.Interfaces;

@@ -21,7 +21,6 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Bestmix.Frontend.ViewModels.Wizard.LaunchpadConfiguration.Ingredient;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientDetail;
 

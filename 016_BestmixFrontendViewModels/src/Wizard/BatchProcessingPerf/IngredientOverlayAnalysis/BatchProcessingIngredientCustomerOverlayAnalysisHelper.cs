@@ -12,12 +12,10 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.AnalysisOverlay;
-using Bestmix.Domain.Dtos.Reasons;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnalysis;
-using Bestmix.Shared.Resources;
 using Bestmix.Domain.Dtos.Equations;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientOverlayAnalysis;

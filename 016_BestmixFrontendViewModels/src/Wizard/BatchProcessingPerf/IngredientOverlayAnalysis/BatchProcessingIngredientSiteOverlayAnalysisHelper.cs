@@ -8,7 +8,6 @@ using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.CommonViewModels;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;

@@ -21,7 +21,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.Dtos.AnalysisOverlay;
-using Bestmix.Domain.Dtos.RowExtensions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
 using Bestmix.Domain.ListObjects;

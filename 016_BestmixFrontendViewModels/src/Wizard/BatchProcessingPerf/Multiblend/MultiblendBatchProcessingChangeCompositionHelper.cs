@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.FunctionFactory;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;

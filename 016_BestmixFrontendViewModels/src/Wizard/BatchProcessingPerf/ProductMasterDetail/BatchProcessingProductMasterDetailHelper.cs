@@ -6,7 +6,6 @@ using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Dtos.BatchProcessing.ProductMasterDetail;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Norrorel.Framework.Frontend.Services;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ProductMasterDetail
 {

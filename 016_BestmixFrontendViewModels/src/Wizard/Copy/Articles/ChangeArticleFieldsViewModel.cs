@@ -1,18 +1,16 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.ViewModelExtensions;
 using Caliburn.Micro;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Articles
 {

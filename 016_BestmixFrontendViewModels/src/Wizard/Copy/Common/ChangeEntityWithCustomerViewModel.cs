@@ -1,6 +1,5 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using System.Linq.Expressions;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using System.Linq.Expressions;

@@ -1,14 +1,8 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Classes.Common;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Notifications;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
-using Norrorel.Framework.Frontend.ViewModels.Notifications;
-using Norrorel.Framework.Notifications.Classes.NotificationArgument;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -17,6 +11,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Caliburn.Micro;
 using System.Threading.Tasks;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
 {

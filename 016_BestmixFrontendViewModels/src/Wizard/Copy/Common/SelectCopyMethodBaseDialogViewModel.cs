@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Commands;
 using Norrorel.Framework.Frontend.Enums;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Domain.DomainTypes;

@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.TranslateTokens;

@@ -1,11 +1,8 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.FormFieldAttributes;
-using Norrorel.Framework.Frontend.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;

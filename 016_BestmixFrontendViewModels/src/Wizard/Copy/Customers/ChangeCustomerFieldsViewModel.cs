@@ -5,11 +5,11 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Customers;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Enums.Customer;
 using Bestmix.Frontend.ViewModels.Main.Customers;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Customers;
 

@@ -9,7 +9,6 @@ using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.Dtos.Customers;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;

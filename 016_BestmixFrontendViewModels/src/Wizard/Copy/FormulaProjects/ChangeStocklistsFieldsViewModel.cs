@@ -11,15 +11,12 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Customers;
-using Bestmix.Domain.DomainObjects.CustomerStables;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.FunctionArguments.Stocklists;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Classes;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Common;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.FormulaProjects;

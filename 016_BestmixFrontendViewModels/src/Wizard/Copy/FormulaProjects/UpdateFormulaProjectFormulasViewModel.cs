@@ -13,7 +13,6 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos.Copy;
-using Bestmix.Domain.DomainObjects.Customers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;
 using Bestmix.Domain.ListObjects;

@@ -17,7 +17,6 @@ using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListTypes;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;

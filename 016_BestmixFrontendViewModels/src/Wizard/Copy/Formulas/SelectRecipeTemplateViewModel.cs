@@ -9,7 +9,6 @@ using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Animal;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Copy;
 using Bestmix.Domain.Enums;

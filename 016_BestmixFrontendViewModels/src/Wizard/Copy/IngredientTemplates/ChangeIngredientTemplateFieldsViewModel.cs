@@ -1,14 +1,8 @@
-using Norrorel.Framework.NorrorelAttributes;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Attributes;
-using Norrorel.Framework.Frontend.Containers;
-using Norrorel.Framework.Frontend.Interfaces.ApiClients;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.Windows;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Views.Forms;
-using Norrorel.Framework.Licensing;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;

@@ -18,7 +18,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Builders.CommonGridContexts;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Common;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Ingredients;

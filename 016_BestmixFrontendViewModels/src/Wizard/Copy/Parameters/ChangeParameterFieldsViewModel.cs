@@ -11,7 +11,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Wizard.Controls.Pages;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Parameters
 {

@@ -17,8 +17,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.ProductMasters;
-using Bestmix.Frontend.ViewModels.Wizard.Controls.Pages;
-using Bestmix.Frontend.ViewModels.Wizard.Controls.PageTemplates;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.ProductMasters
 {

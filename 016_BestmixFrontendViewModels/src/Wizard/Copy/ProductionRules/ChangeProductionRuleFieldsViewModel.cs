@@ -9,7 +9,6 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Wizard.Controls.Pages;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.ProductionRules
 {

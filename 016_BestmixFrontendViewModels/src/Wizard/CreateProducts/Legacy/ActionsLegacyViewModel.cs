@@ -20,7 +20,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Products;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.PostProcessing;

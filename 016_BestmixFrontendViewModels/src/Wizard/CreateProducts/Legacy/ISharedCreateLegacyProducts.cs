@@ -1,11 +1,9 @@
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Frontend.Classes.Core;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.PostProcessing;
-using Bestmix.Domain.Dtos.Rest.ProductMasters;
 using Bestmix.Domain.Dtos.ProductMasters;
 using Bestmix.Domain.FunctionArguments.ProductMasters;
 using Bestmix.Domain.ListObjects;

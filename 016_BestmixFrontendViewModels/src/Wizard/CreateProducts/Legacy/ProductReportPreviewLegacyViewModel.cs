@@ -12,7 +12,6 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.WizardExSteps;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Reporting;
 using Norrorel.Framework.UserSettings.Controls;
@@ -25,7 +24,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.PostProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Newtonsoft.Json;
-using Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Numbered;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiClient;
-using Norrorel.Framework.ComponentModel.DomainObjects.Interfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
@@ -14,48 +13,29 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.RecipeBuilding;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.Interfaces;
-using Norrorel.Framework.QueryDefinitions.Attributes;
 using Autofac;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.DomainObjectProcessing;
 using Bestmix.Business.Helpers.Exess;
 using Bestmix.Business.Helpers.Exess.Dto;
-using Bestmix.Business.Helpers.Files;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Helpers.PostProcessing;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Converters;
-using Bestmix.Domain.Cpl;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.Formulas.IntrinsicProperties.CacheE;
-using Bestmix.Domain.Dtos.IngredientProperties;
 using Bestmix.Domain.Dtos.PostProcessing;
 using Bestmix.Domain.Dtos.QueryDefinitions.ComplianceFramework;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Simulations;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
-using Bestmix.Frontend.ViewModels.Interfaces.ListObjects;
-using Bestmix.Frontend.ViewModels.Interfaces.Products;
-using Bestmix.Frontend.ViewModels.Models.ListCheckBox;
-using Bestmix.Frontend.ViewModels.Models.ProductComplianceScreen;
-using Bestmix.Frontend.ViewModels.ShowDialogForQuery;
-using Bestmix.Frontend.ViewModels.States.CreateProducts;
 using Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy;
-using Bestmix.Frontend.ViewModels.Wizard.Formulas;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
-using Bestmix.Frontend.ViewModels.Wizard.Products;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 
@@ -87,6 +67,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             return base.OnLeave(direction);
         }
 
+        private string ckvc;
         public string CurrentView
         {
             get => ckvc;

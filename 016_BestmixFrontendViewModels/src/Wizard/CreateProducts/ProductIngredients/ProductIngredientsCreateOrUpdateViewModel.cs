@@ -11,7 +11,6 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
-using Norrorel.Framework.Services.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -21,7 +20,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
-using Bestmix.Shared.Environment.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
 {

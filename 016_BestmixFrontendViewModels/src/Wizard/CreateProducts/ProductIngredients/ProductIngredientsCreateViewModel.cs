@@ -13,7 +13,6 @@ using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Base.ListItemViewModelTemplates;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Validators;

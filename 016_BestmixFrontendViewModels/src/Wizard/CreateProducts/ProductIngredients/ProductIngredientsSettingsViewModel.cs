@@ -23,6 +23,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
+using Bestmix.Domain.NorrorelEnums;
 using Formula = Bestmix.Domain.DomainObjects.Formulas.Formula;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients;

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.Categories.Plugin;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;

@@ -7,7 +7,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Selection;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Norrorel.Framework.Core.Helpers;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;

@@ -10,14 +10,10 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Base.Interface;
-using Norrorel.Framework.Frontend.WpfControls.Windows;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.MetaData.ConfigTranslate;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Builders.LauncherWizards;
 using Bestmix.Frontend.ViewModels.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;

@@ -5,14 +5,11 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Base.Interface;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.ViewModels.Builders.CommonGridContexts;
-using Bestmix.Frontend.ViewModels.Builders.LauncherWizards;
 using Bestmix.Frontend.ViewModels.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;

@@ -3,8 +3,6 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.StronglyTypedTokens;
-using Bestmix.Business.Managers.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects.Formulas;

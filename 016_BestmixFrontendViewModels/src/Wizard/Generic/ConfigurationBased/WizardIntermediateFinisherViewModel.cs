@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Converters;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Bestmix.Business.Extensions;
 using Bestmix.Domain.NorrorelEnums;

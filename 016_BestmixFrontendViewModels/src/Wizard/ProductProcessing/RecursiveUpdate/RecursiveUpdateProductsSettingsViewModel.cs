@@ -3,7 +3,6 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Ext;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;

@@ -6,8 +6,6 @@ using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.WizardEx;
-using Norrorel.Framework.Frontend.Constants;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Builders;
 using Norrorel.Framework.Frontend.Interfaces.Builders;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;

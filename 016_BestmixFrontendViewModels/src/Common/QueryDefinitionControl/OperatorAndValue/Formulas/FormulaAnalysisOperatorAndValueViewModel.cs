@@ -2,7 +2,6 @@ using PropertyChanged;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;

@@ -11,7 +11,6 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis; // NutrientCondition
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums; // DialogLogicalOperator
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Validators;
 using Bestmix.Frontend.ViewModels.Builders; // fluent syntax
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs; // QueryDefinitionSetNutrientConditionsDialogViewModel
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndValue.Shared; // AnalysisValueViewModel

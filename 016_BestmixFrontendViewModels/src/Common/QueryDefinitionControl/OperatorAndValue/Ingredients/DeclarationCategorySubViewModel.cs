@@ -8,7 +8,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Validators;
 using Bestmix.Frontend.ViewModels.Builders;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

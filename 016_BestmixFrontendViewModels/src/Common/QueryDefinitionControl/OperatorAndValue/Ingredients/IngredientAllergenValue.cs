@@ -4,6 +4,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Annotations;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
+using JetBrains.Annotations;
 
 namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndValue.Ingredients
 {

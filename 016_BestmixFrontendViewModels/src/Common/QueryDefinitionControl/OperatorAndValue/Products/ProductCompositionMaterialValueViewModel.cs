@@ -1,14 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ApiFilter;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.Checks;
-using Norrorel.Framework.Common;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Reflection;
-using Bestmix.Domain.Constants.Entities.ListObjects;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Product.Composition.Enums;
 using Bestmix.Domain.ListObjects;

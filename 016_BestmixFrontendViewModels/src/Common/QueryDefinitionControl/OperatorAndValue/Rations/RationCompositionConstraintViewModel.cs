@@ -11,7 +11,6 @@ using Norrorel.Framework.UserSettings;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
-using Bestmix.Domain.Extensions.QueryDefinitions;
 using Bestmix.Domain.Helpers;
 
 public partial class RationCompositionConstraintViewModel : IRationCompositionSubViewModel, INotifyPropertyChanged

@@ -1,4 +1,3 @@
-using Bestmix.Shared.Translation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -10,7 +10,6 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.Helpers;
-using Bestmix.Shared.Translation;
 
 namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndValue.Rations
 {

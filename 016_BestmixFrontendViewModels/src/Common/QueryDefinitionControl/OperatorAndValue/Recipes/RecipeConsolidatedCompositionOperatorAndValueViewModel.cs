@@ -12,7 +12,6 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Formula.Enums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Recipe.Enums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.QueryDefinitions;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories;
 using Bestmix.Frontend.ViewModels.Helpers;

@@ -19,6 +19,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndValue.Shared;
 using Bestmix.Frontend.ViewModels.Helpers;
+using JetBrains.Annotations;
 
 public partial class RecipeToApproveByViewModel : IOperatorAndValueViewModel, INotifyPropertyChanged
 {

@@ -17,6 +17,7 @@ using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs;
+using JetBrains.Annotations;
 
 namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndValue.Shared;
 

@@ -12,7 +12,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bestmix.Domain.InputObjects;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainTypes;
 

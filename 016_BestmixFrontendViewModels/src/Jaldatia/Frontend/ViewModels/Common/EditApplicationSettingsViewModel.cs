@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.DomainObjects.Common;
-using Norrorel.Framework.DomainObjects.Product;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Navigation;
 using Norrorel.Framework.Frontend.Interfaces.Other;
@@ -13,66 +12,20 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings;
-using Jaldatia.Business.API;
-using Jaldatia.Business.BusinessObjects.BaseUnits;
-using Jaldatia.Business.BusinessObjects.Books;
-using Jaldatia.Business.BusinessObjects.Compendium.FunctionalLimits;
-using Jaldatia.Business.BusinessObjects.Connectors.DairySim;
-using Jaldatia.Business.BusinessObjects.Connectors.Weeda;
-using Jaldatia.Business.BusinessObjects.Classifications;
-using Jaldatia.Business.BusinessObjects.DigitalPackaging;
-using Jaldatia.Business.BusinessObjects.DigitalPackaging.PackagingCalculationSheetMappings;
-using Jaldatia.Business.BusinessObjects.DigitalPackaging.PackagingMaterials;
-using Jaldatia.Business.BusinessObjects.Formulas;
-using Jaldatia.Business.BusinessObjects.GlobalReporting;
-using Jaldatia.Business.BusinessObjects.Helpdesk;
-using Jaldatia.Business.BusinessObjects.Ingredients;
-using Jaldatia.Business.BusinessObjects.IngredientSorting;
-using Jaldatia.Business.BusinessObjects.MaterialPriceList;
-using Jaldatia.Business.BusinessObjects.Parameters;
-using Jaldatia.Business.BusinessObjects.Recipes;
-using Jaldatia.Business.BusinessObjects.Wfs;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Parameters;
-using Jaldatia.Domain.Blobs.ProductMasterDetails;
-using Jaldatia.Domain.Blobs.ProductVersion.Variables;
-using Jaldatia.Domain.Blobs.Settings;
-using Jaldatia.Domain.Blobs.Settings.FormulaSettings;
-using Jaldatia.Domain.Blobs.Settings.ListSettings;
-using Jaldatia.Domain.Blobs.Settings.UISettings;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Compendiums;
-using Jaldatia.Domain.ListObjects.Helpers;
-using Jaldatia.Domain.ListObjects.Packaging;
-using Jaldatia.Domain.ListObjects.Recipes;
-using Jaldatia.Domain.ListObjects.Wfs;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.Calculations;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.ImportExport;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.Maintenance;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.Maintenance.DataMigration;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.PackagingMaterials;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.Reporting;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.Reporting.GlobalReporting.ReferenceData;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.ReferenceData;
-using Jaldatia.Frontend.ViewModels.DialogsAndWindows.ReferenceData.CompanyInformation;
-using Jaldatia.Frontend.ViewModels.Explorer.Ribbons.Tab.Shared;
-using Jaldatia.Frontend.ViewModels.Helpers;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Packaging;
+using Bestmix.Domain.Helpers;
+using Bestmix.Frontend.ViewModels.Helpers;
 using Jaldatia.Launcher.Shared;
-using Jaldatia.Launcher.Shared.Actions.API;
-using Jaldatia.Launcher.Shared.Actions.IMS;
-using Jaldatia.Launcher.Shared.Actions.Parameter;
-using Jaldatia.Launcher.Shared.Actions.Recipe;
-using Jaldatia.Launcher.Shared.Actions.Recalculate;
-using Jaldatia.Launcher.Shared.Actions.WFS;
 using Jaldatia.Shared.Environment;
 using DevExpress.Xpf.Grid;
 using Newtonsoft.Json;
 using SystemColors = System.Windows.SystemColors;
 using DxTheme = DevExpress.Xpf.Core.Theme;
-using ApplicationSetting = Jaldatia.Domain.DomainObjects.ApplicationSetting;
+using ApplicationSetting = Bestmix.Domain.DomainObjects.ApplicationSetting;
 using DevExpress.Xpf.Editors.Helpers;
 using Microsoft.Win32;
 using System;
@@ -83,10 +36,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using NorrorelKeyboardSettings = Norrorel.Framework.KeyboardSettings.KeyboardSettings;
-using Norrorel.Framework.Frontend.WpfControls.DevExpress;
-using Norrorel.Framework.Frontend.WpfControls.DevExpress.Grid;
 
-namespace Jaldatia.Frontend.ViewModels.Common;
+namespace Bestmix.Frontend.ViewModels.Common;
 
 public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
 {
@@ -142,7 +93,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // The last regenerate date is read from a fresh ApplicationSettings over the client
         // context, not from the working copy. When no date is stored, " - " is passed to the text
         // instead.
-        this.LastRefMapGenerateDate = (string)JaldatiaApplicationSettingKey.LastRefMapRegenerateDate.TranslateToken.WithParams(new ApplicationSettings((INorrorelContext)ClientContext).LastRefMapRegenerateDate?.ToString() ?? " - ");
+        this.LastRefMapGenerateDate = (string)BestmixApplicationSettingKey.LastRefMapRegenerateDate.TranslateToken.WithParams(new ApplicationSettings((INorrorelContext)ClientContext).LastRefMapRegenerateDate?.ToString() ?? " - ");
         // This is the only command built synchronously, and its lambda ignores the command
         // parameter.
         this.ActivateGurobiCommand = this.CommandBuilder.Create(_ => this.ActivateGurobiClicked());
@@ -217,8 +168,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // Recipe statuses and the other statuses are locked separately, split by whether a status
         // has the recipe status subtype. Each lock needs its own option enabled and at least one
         // status of its kind.
-        this.UseRecipeStatusesReadOnly = this.WorkingCopy.UseRecipeStatuses && statusTypes.Where(x => x.DomainSubTypeName == JaldatiaStatusType.RecipeStatus.Name).Any();
-        this.UseStatusesReadOnly = this.WorkingCopy.UseStatuses && statusTypes.Where(x => x.DomainSubTypeName != JaldatiaStatusType.RecipeStatus.Name).Any();
+        this.UseRecipeStatusesReadOnly = this.WorkingCopy.UseRecipeStatuses && statusTypes.Where(x => x.DomainSubTypeName == BestmixStatusType.RecipeStatus.Name).Any();
+        this.UseStatusesReadOnly = this.WorkingCopy.UseStatuses && statusTypes.Where(x => x.DomainSubTypeName != BestmixStatusType.RecipeStatus.Name).Any();
 
         var packagingMaterials = await this.ApiClient.GetListObjects<ListPackagingMaterial>();
         var packagingTemplates = await this.ApiClient.GetListObjects<ListPackagingMaterialTemplate>();
@@ -256,19 +207,19 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         // The multiblend settings form is created for either the silver or the gold feature.
         // Without either, MultiblendSettingsFormContext is never assigned by this method.
-        if (this.Permissions.HasFeature(JaldatiaFeature.MultiblendSilver) ||
-            this.Permissions.HasFeature(JaldatiaFeature.MultiblendGold))
+        if (this.Permissions.HasFeature(BestmixFeature.MultiblendSilver) ||
+            this.Permissions.HasFeature(BestmixFeature.MultiblendGold))
         {
             this.MultiblendSettingsFormContext = await this.CreateMultiblendSettingsFormContext();
         }
 
-        if (this.Permissions.HasFeature(JaldatiaFeature.EvaluationOptimization))
+        if (this.Permissions.HasFeature(BestmixFeature.EvaluationOptimization))
         {
             this.EvaluationOptimizationSettingsFormContext = await this.CreateEvaluationOptimizationSettingsFormContext();
             await this.CreateEvaluationOptimizationSettingsGridContext();
         }
 
-        if (this.Permissions.HasFeature(JaldatiaFeature.Procision))
+        if (this.Permissions.HasFeature(BestmixFeature.Procision))
         {
             this.ProcisionSettingsFormContext = await this.CreateProcisionSettingsFormContext();
         }
@@ -277,7 +228,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         // Product master, version, tag and details settings are built only with the ManageProducts
         // feature, and the same holds for evaluation optimization and Procision above.
-        if (this.Permissions.HasFeature(JaldatiaFeature.ManageProducts))
+        if (this.Permissions.HasFeature(BestmixFeature.ManageProducts))
         {
             this.CreateProductMasterFormContext();
             this.CreateProductVersionFormContext();

@@ -12,13 +12,13 @@ using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Session;
-using Jaldatia.Business.Helpers;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Frontend.ViewModels.DataMigration.DataMigrationItems;
-using Jaldatia.Frontend.ViewModels.Helpers;
+using Bestmix.Business.Helpers;
+using Bestmix.Domain.Blobs;
+using Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems;
+using Bestmix.Frontend.ViewModels.Helpers;
 using Caliburn.Micro;
 
-namespace Jaldatia.Frontend.ViewModels.DataMigration;
+namespace Bestmix.Frontend.ViewModels.DataMigration;
 
 public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardFinisher, IHasProgressNotification
 {
@@ -162,10 +162,10 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
         decryptedClientContext.CurrentTimeZoneId = this.ClientContext.CurrentTimeZoneId;
         decryptedClientContext.WorkingDataset = this.ClientContext.WorkingDataset;
 
-        // Create JaldatiaApiClient for migration source jaldatia3
+        // Create BestmixApiClient for migration source jaldatia3
         var environmentTarget= new Norrorel.Framework.ApiClient.Proxies.EnvironmentTarget(dataMigrationSettings.MigrationApiUrl, dataMigrationSettings.MigrationEnvironmentCode, NorrorelApplication.CurrentApplication.IsLegacyEnvironment);
 
-        var bx3MigrationApiClient = new global::Jaldatia.ApiClient.JaldatiaApiClient(decryptedClientContext, new(), new(), null, null, environmentTarget);
+        var bx3MigrationApiClient = new global::Bestmix.ApiClient.BestmixApiClient(decryptedClientContext, new(), new(), null, null, environmentTarget);
 
         // Signs in under the current tenant with the Windows user name.
         var session = await bx3MigrationApiClient.Logon(new Norrorel.Framework.Authentication.LoginContext(this.ClientContext.Session.Tenant, this.ClientContext.Session.TenantGuid, null, Environment.UserName));

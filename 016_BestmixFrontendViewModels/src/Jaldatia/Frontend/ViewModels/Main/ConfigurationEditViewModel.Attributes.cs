@@ -8,36 +8,30 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Frontend.Classes.ApiClient;
-using Norrorel.Framework.Frontend.Classes.ContextMenu;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Tab;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Interfaces.ViewModels.Forms;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Reporting;
-using Jaldatia.Business.Validators;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.FunctionNames;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ReportTypes;
-using Jaldatia.Frontend.ViewModels.Helpers;
-using Jaldatia.Frontend.ViewModels.Main.ConfigurationSetting;
-using Jaldatia.Frontend.ViewModels.Main.ConfigurationSetting.SettingsTypes;
+using Bestmix.Business.Validators;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
-namespace Jaldatia.Frontend.ViewModels.Main
+namespace Bestmix.Frontend.ViewModels.Main
 {
     public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Configuration>, IHasTabIndexValidation
     {
         #region SelectionButtons3
 
+        private NorrorelMenuItemCollection anel;
         public NorrorelMenuItemCollection SelectionButtons3
         {
             get => anel;
@@ -52,6 +46,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region Item3SelectionFormContext
 
+        private INorrorelFormContext anem;
         public INorrorelFormContext Item3SelectionFormContext
         {
             get => anem;
@@ -66,6 +61,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region GridContext3
 
+        private INorrorelGridContext anen;
         public INorrorelGridContext GridContext3
         {
             get => anen;
@@ -89,6 +85,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region DomainType4TranslateTokenOverwrite
 
+        private NorrorelTranslateToken aneo;
         public NorrorelTranslateToken DomainType4TranslateTokenOverwrite
         {
             get => aneo;
@@ -106,6 +103,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region SelectionButtons4
 
+        private NorrorelMenuItemCollection anep;
         public NorrorelMenuItemCollection SelectionButtons4
         {
             get => anep;
@@ -120,6 +118,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region Item4SelectionFormContext
 
+        private INorrorelFormContext aneq;
         public INorrorelFormContext Item4SelectionFormContext
         {
             get => aneq;
@@ -134,6 +133,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region GridContext4
 
+        private INorrorelGridContext aner;
         public INorrorelGridContext GridContext4
         {
             get => aner;
@@ -157,6 +157,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region DomainType5TranslateTokenOverwrite
 
+        private NorrorelTranslateToken anes;
         public NorrorelTranslateToken DomainType5TranslateTokenOverwrite
         {
             get => anes;
@@ -173,6 +174,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region SelectionButtons5
 
+        private NorrorelMenuItemCollection anet;
         public NorrorelMenuItemCollection SelectionButtons5
         {
             get => anet;
@@ -187,6 +189,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region Item5SelectionFormContext
 
+        private INorrorelFormContext aneu;
         public INorrorelFormContext Item5SelectionFormContext
         {
             get => aneu;
@@ -201,6 +204,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region GridContext5
 
+        private INorrorelGridContext anev;
         public INorrorelGridContext GridContext5
         {
             get => anev;
@@ -221,7 +225,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
             {
                 // Looks the custom type up by the entity's CustomTypeName. If no match is found,
                 // type is null and the token returned is null as well.
-                JaldatiaConfigurationCustomType type = JaldatiaConfigurationCustomType.GetByName(Entity?.CustomTypeName);
+                BestmixConfigurationCustomType type = BestmixConfigurationCustomType.GetByName(Entity?.CustomTypeName);
                 NorrorelTranslateToken translateToken = type?.TranslateToken;
                 return translateToken;
             }
@@ -230,6 +234,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region CustomGridContext
 
+        private INorrorelGridContext anew;
         public INorrorelGridContext CustomGridContext
         {
             get => anew;
@@ -253,6 +258,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region FeedingLivestockSelectionButtons1
 
+        private NorrorelMenuItemCollection anex;
         public NorrorelMenuItemCollection FeedingLivestockSelectionButtons1
         {
             get => anex;
@@ -267,6 +273,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region FeedingLivestockGridContext1
 
+        private INorrorelGridContext aney;
         public INorrorelGridContext FeedingLivestockGridContext1
         {
             get => aney;
@@ -297,6 +304,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region FeedingLivestockSelectionButtons2
 
+        private NorrorelMenuItemCollection anez;
         public NorrorelMenuItemCollection FeedingLivestockSelectionButtons2
         {
             get => anez;
@@ -310,6 +318,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region FeedingLivestockGridContext2
 
+        private INorrorelGridContext anfa;
         public INorrorelGridContext FeedingLivestockGridContext2
         {
             get => anfa;
@@ -324,6 +333,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region CopyToSitesTypeFormContext
 
+        private INorrorelFormContext anfb;
         public INorrorelFormContext CopyToSitesTypeFormContext
         {
             get => anfb;
@@ -338,6 +348,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region ItemSelectionGrid
 
+        private INorrorelGridContext anfc;
         public INorrorelGridContext ItemSelectionGrid
         {
             get => anfc;
@@ -357,6 +368,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region FunctionalPermissions
 
+        private IList<FunctionPermission> anfd;
         public IList<FunctionPermission> FunctionalPermissions
         {
             get => anfd;
@@ -372,6 +384,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region ConfigurationSettingsViewModel
 
+        private ConfigurationSettingsViewModel anfe;
         public ConfigurationSettingsViewModel ConfigurationSettingsViewModel
         {
             get => anfe;
@@ -386,6 +399,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region ConfigurationCrossReferenceTableViewModel
 
+        private ConfigurationCrossReferenceTableViewModel anff;
         public ConfigurationCrossReferenceTableViewModel ConfigurationCrossReferenceTableViewModel
         {
             get => anff;
@@ -415,7 +429,8 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region TranslatedMaterialEvaluationConstraintTypes
 
-        public List<JaldatiaFormulaMaterialConstraintType> TranslatedMaterialEvaluationConstraintTypes
+        private List<BestmixFormulaMaterialConstraintType> anfh;
+        public List<BestmixFormulaMaterialConstraintType> TranslatedMaterialEvaluationConstraintTypes
         {
             get => anfh;
             set
@@ -429,6 +444,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region IsUpdateExistingSubRecipesEnabled
 
+        private bool anfi;
         public bool IsUpdateExistingSubRecipesEnabled
         {
             get => anfi;
@@ -445,6 +461,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region Reports
 
+        private NorrorelCompositeReport anfj;
         public NorrorelCompositeReport Reports
         {
             get => anfj;
@@ -458,6 +475,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region ReportEntity
 
+        private IDomainObject anfk;
         public IDomainObject ReportEntity
         {
             get => anfk;
@@ -471,6 +489,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region ReportWorkingCopyId
 
+        private int? anfl;
         public int? ReportWorkingCopyId
         {
             get => anfl;
@@ -484,6 +503,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         #endregion
         #region Selections
 
+        private Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> anfm;
         public Dictionary<NorrorelTranslateToken, ConfigurationObjectIndex> Selections
         {
             get => anfm;
@@ -525,6 +545,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
 
         #region IsCreatedForBatchProcessing
 
+        private bool anfn;
         public bool IsCreatedForBatchProcessing
         {
             get => anfn;
@@ -555,25 +576,25 @@ namespace Jaldatia.Frontend.ViewModels.Main
         /// </summary>
         public bool ShouldShowBlockedEntitiesForMainGridCtx
         {
-            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientBasePrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientSitePrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportCoefficientSets.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportCompendiumRules.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportEquations.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportReportDefinitions.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportIngredients.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportProductionOrders.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRationProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRations.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipeProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipes.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportIngredients.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportRations.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.OverviewReportRecipes.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.FlashReportRecipes.Name;
+            get => Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientBasePrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientSitePrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportCoefficientSets.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportCompendiumRules.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportEquations.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportReportDefinitions.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportIngredients.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportProductionOrders.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRations.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRecipes.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.OverviewReportIngredients.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.OverviewReportRations.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.OverviewReportRecipes.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.FlashReportRecipes.Name;
         }
 
         /// <summary>
@@ -581,12 +602,12 @@ namespace Jaldatia.Frontend.ViewModels.Main
         /// </summary>
         public bool ShouldShowBlockedEntitiesForSecondGridCtx
         {
-            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportProductPrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientsProductionParameters.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingRecipesProductionParameters.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRationProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ItemReportRecipeProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportRecipePrices.Name;
+            get => Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ListReportProductPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientsProductionParameters.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipesProductionParameters.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ItemReportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ListReportRecipePrices.Name;
         }
 
         /// <summary>
@@ -595,12 +616,12 @@ namespace Jaldatia.Frontend.ViewModels.Main
         /// </summary>
         public bool ShouldHideBlockedEntitiesForThirdGridCtx
         {
-            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingIngredientsCustomerAnalysis.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ListReportIngredientPrices.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name;
+            get => Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingIngredientsCustomerAnalysis.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRecipeProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ListReportIngredientPrices.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name;
         }
 
         /// <summary>
@@ -608,8 +629,8 @@ namespace Jaldatia.Frontend.ViewModels.Main
         /// </summary>
         public bool ShouldShowBlockedEntitiesForFourthGridCtx
         {
-            get => Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRationProjects.Name ||
-                   Entity?.ConfigurationComposedTypeName == JaldatiaConfigurationComposedType.ExportRecipeProjects.Name;
+            get => Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRationProjects.Name ||
+                   Entity?.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRecipeProjects.Name;
         }
 
         #endregion
@@ -714,7 +735,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
                 // Only folders registered for the Configuration domain type are fetched, so the
                 // header can offer just those folders.
                 IList<ListFolder> listFolders = await ApiClient.GetListObjects<ListFolder>(
-                    ApiFilter.ForDomainType(JaldatiaDomainType.Configuration.Name));
+                    ApiFilter.ForDomainType(BestmixDomainType.Configuration.Name));
 
                 ConfigurationHelper.CustomizeHeaderFormContext(this, this, formContext, listFolders);
             }
@@ -742,7 +763,7 @@ namespace Jaldatia.Frontend.ViewModels.Main
         /// and rules depend on the type. The general form context is not rebuilt here, since it is
         /// the form raising this change.
         /// </summary>
-        private async Task ConfigurationComposedTypeChanged(JaldatiaConfigurationComposedType composedType)
+        private async Task ConfigurationComposedTypeChanged(BestmixConfigurationComposedType composedType)
         {
             IsFormSelectionsVisible = Entity != null && Entity.ConfigurationComposedTypeName != null && TypeToAllowedIndices.ContainsKey(Entity.ConfigurationComposedTypeName);
 

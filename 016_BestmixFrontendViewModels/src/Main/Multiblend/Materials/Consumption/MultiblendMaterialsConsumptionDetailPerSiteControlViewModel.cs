@@ -6,7 +6,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend.Rows;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain;
 using Bestmix.Domain.Dtos.Multiblend;

@@ -8,11 +8,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Dtos.Multiblend.Base;
-using Bestmix.Frontend.ViewModels.Events.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsControl;
-using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetail;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Caliburn.Micro;
 

@@ -6,6 +6,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
     using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
     using System.Collections.Generic;
     using System.Threading.Tasks;
+    using Norrorel.Framework.DynamicQueries;
+    using Norrorel.Framework.Frontend.Classes.Grid;
+    using Bestmix.Domain.Blobs;
+    using Bestmix.Domain.Dtos.Multiblend.Rows;
+    using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerSite;
 
     /// <summary>
     /// Market tab. It refreshes on market constraint and price edits, and on solution, filter and
@@ -33,22 +38,20 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
 
         Task OnAfterDimensionChange();
 
-        void RefreshOnNextActivate();
-
         /// <summary>
-        /// Clears sum extrema, as on the consumption tab. The stock and contract stock tabs have no
-        /// such member.
+        /// The mapped dimension id is nullable because a price edit need not be tied to a dimension.
         /// </summary>
-        void ClearSumExtrema();
+        Task OnAfterMaterialMarketPriceValueChanged(Norrorel.Framework.Core.NorrorelTypedId materialTypedId, int siteId, int? mappedDimensionId);
+
+        void RefreshOnNextActivate();
 
         void ClearSensitivity();
 
         void ClearPreviousSolution();
 
         /// <summary>
-        /// Constraints are matched to rows by domain key, and their visual min/max values are
-        /// shown.
+        /// Replaces the screen's constraints with those from the given project collection.
         /// </summary>
-        void LoadConstraints<TMaterialConstraint>(IEnumerable<TMaterialConstraint> formulaProjectMaterialConstraints) where TMaterialConstraint : class, IHasDomainKey, IHasVisualMinMax;
+        void LoadConstraints(FormulaProjectMaterialMarketConstraintCollection formulaProjectMaterialConstraints);
     }
 }

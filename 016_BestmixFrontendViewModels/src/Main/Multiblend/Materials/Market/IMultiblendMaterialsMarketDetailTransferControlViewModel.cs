@@ -1,5 +1,6 @@
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
 {
+    using System.Threading.Tasks;
     using Bestmix.Domain.Dtos.Multiblend.Rows;
     using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;
 
@@ -9,6 +10,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market
     public interface IMultiblendMaterialsMarketDetailTransferControlViewModel : IMultiblendMaterialsDetailTransferViewModel<RecipeMultiblendMaterialMarketDetailTransferRow, RecipeMultiblendMaterialMarketDetailTransferRowCollection>
     {
         bool IsVisible { get; }
+
+        /// <summary>
+        /// Settable header, set by the owner when the selected material changes.
+        /// </summary>
+        Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken MaterialDetailHeader { get; set; }
+
+        Task SolutionAvailabilityChanged(bool available);
 
         void SetTabVisibility();
     }

@@ -43,15 +43,3 @@ public interface IMultiblendMaterialsMarketWrapperViewModel
 
     void LoadConstraints(FormulaProjectMaterialMarketConstraintCollection formulaProjectMaterialConstraints);
 }
-
-/// <summary>
-/// Byte-backed list of the market tab sections that can hold focus. None means no section has
-/// focus.
-/// </summary>
-public enum MaterialsMarketTabFocusedScreenSection : byte
-{
-    None,
-    Overview,
-    DetailPerSite,
-    DetailTransfer
-}

@@ -5,7 +5,6 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;
-using Norrorel.Framework.Frontend.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market;
 

@@ -5,6 +5,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
     using Bestmix.Domain.DomainObjects;
     using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
     using System.Collections.Generic;
+    using Norrorel.Framework.Frontend.Classes.Grid;
+    using Bestmix.Domain.Blobs;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -35,19 +37,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
 
         Task OnAfterDimensionChange();
 
-        Task ApplyMaterialPrices();
-
         void RefreshOnNextActivate();
 
         void ClearSensitivity();
 
         void ClearPreviousSolution();
 
-        /// <summary>
-        /// Constraints are matched to rows by domain key, and their visual min/max values are
-        /// shown.
-        /// </summary>
-        void LoadConstraints<TMaterialConstraint>(IEnumerable<TMaterialConstraint> formulaProjectMaterialConstraints) where TMaterialConstraint : class, IHasDomainKey, IHasVisualMinMax;
+        void LoadConstraints(FormulaProjectMaterialStockConstraintCollection formulaProjectMaterialConstraints);
 
     }
 }

@@ -45,14 +45,3 @@ public interface IMultiblendMaterialsStockOverviewControlViewModel
 
     void LoadConstraints(FormulaProjectMaterialStockConstraintCollection formulaProjectMaterialConstraints);
 }
-
-/// <summary>
-/// Byte-backed list of the stock tab sections that can hold focus. None means no section has focus.
-/// </summary>
-public enum MaterialsStockTabFocusedScreenSection : byte
-{
-    None,
-    Overview,
-    DetailPerSite,
-    DetailTransfer
-}

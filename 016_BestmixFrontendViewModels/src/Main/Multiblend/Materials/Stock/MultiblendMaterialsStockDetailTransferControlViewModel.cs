@@ -1,12 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Helpers;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Dtos.Multiblend.Records;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend;
-using Bestmix.Domain.Shared.Interfaces.Dtos;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerSite;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;

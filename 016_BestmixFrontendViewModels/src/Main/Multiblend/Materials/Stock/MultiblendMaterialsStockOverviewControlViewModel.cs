@@ -17,8 +17,6 @@ using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Helpers;
-using Bestmix.Domain.IDomainObjects;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.Blobs;
@@ -30,7 +28,6 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.Shared.Constants;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock

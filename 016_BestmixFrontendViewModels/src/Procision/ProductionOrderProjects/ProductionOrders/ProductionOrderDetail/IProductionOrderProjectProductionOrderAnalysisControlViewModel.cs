@@ -3,6 +3,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ProductionOrders.ProductionOrderDetail;
 

@@ -7,8 +7,6 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Consol
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.DynamicQueries;
     using Norrorel.Framework.Frontend.Classes.Grid;
-    using Norrorel.Framework.Frontend.Controller;
-    using Norrorel.Framework.Frontend.Controller.Contract;
     using Norrorel.Framework.UserSettings.Controls;
 
     using Bestmix.Domain;

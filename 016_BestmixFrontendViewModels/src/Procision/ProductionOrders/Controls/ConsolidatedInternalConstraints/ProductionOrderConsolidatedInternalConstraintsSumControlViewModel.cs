@@ -1,7 +1,6 @@
 using Bestmix.Domain.Dtos.Formulas;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Translate;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;

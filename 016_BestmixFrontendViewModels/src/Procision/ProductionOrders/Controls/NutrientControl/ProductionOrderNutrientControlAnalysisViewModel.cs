@@ -4,12 +4,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Caliburn.Frontend.Services;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.DynamicQueries.Static;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.ClassExtensions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
@@ -18,6 +15,7 @@ using Bestmix.Domain.Dtos.NutrientControl;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.TranslateTokens;
 using Caliburn.Micro;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl;
 

@@ -17,6 +17,7 @@ using Bestmix.Domain.Dtos.NutrientControl;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl
 {

@@ -19,6 +19,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 using BestmixUserSettingKey = Bestmix.Domain.NorrorelEnums.UserSettingKey;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl

@@ -23,9 +23,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Norrorel.Framework;
-using Norrorel.Framework.NorrorelObjects.Setup;
-using Norrorel.Framework.Frontend.NorrorelObjects;
-using Norrorel.Framework.Frontend.Wpf.Behaviours;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl;
 

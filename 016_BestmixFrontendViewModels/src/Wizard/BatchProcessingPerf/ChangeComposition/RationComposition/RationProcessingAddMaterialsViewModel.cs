@@ -1,33 +1,23 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Events;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Extensions.Core.Comparables;
-using Norrorel.Framework.Frontend.Classes.Constants;
-using Norrorel.Framework.Frontend.Classes.Events;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.I18n.SpecializedTranslations;
-using Norrorel.Framework.Frontend.Classes.Services.Navigation;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Components.Base;
-using Norrorel.Framework.Frontend.ViewModels.Grids.Base;
-using Norrorel.Framework.Frontend.ViewModels.Grids.Common;
 using Norrorel.Framework.UserSettings;
-using Norrorel.Framework.Utilities.Reflection;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Ration;
-using Bestmix.Frontend.ViewModels.Components.Grids;
 using Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposition.RationComposition;
-using Bestmix.Frontend.ViewModels.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 using Caliburn.Micro;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Threading.Tasks;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RationComposition;
 public class RationProcessingAddMaterialsViewModel : RationProcessingChangeCompositionViewModel

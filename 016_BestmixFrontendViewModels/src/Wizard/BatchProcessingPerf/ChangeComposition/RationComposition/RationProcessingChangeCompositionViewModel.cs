@@ -19,7 +19,6 @@ using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Ration;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Builders;

@@ -1,4 +1,3 @@
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes;
 using Bestmix.Domain.NorrorelEnums;

@@ -4,15 +4,12 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Bestmix.Domain.BestmixExceptions;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Enums.BatchProcesses;
 using Bestmix.Domain.TranslateTokens;
 using System.Linq;
 using System.Threading.Tasks;
-using Norrorel.Framework.Core.NorrorelExceptions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 

@@ -1,33 +1,18 @@
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes.Search;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
-using Norrorel.Framework.Dynamix;
-using Norrorel.Framework.EquationKeywordParser;
-using Norrorel.Framework.EquationKeywordParser.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.Validation;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Interfaces;
-using Bestmix.Business.Abstract;
-using Bestmix.Business.Factories;
-using Bestmix.Business.FormulaRestrictionsEquationMethods;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.BatchProcessing;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.EquationKeywordParser.Extensions;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Family;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Models;
 using Bestmix.Domain.TranslateTokens;
 using System.Collections.Immutable;
 using System.Linq.Dynamic.Core;
@@ -35,13 +20,8 @@ using System.Linq.Expressions;
 using Array = System.Array;
 using MessageType = Norrorel.Framework.Classes.MessageType;
 
-using Bestmix.Business.Classes.BatchProcessing.PullAndPush.Recipe;
-using Bestmix.Business.Core;
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
-using Bestmix.Domain.Enum.BatchProcessing.ChangeComposition;
-using Bestmix.Domain.Services.BatchProcessing.ChangeComposition;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Reporting.Business.BestmixReport;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 

@@ -1,3 +1,10 @@
+using Bestmix.Domain.Dtos.BatchProcessing;
+using Bestmix.Domain.ListObjects.Formulas;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 
 public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : WizardPageViewModelBase

@@ -1,15 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Classes.I18n.SpecializedTranslations;
-using Norrorel.Framework.Frontend.Classes.Module;
-using Norrorel.Framework.Frontend.Classes.Services.Navigation;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Utilities.String;
 using Bestmix.Domain;
-using Bestmix.Domain.Commands.BatchProcessing;
-using Bestmix.Domain.Commands.Supply;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;

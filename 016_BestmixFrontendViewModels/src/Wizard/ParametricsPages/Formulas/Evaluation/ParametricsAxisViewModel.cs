@@ -17,18 +17,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
-using Bestmix.Frontend.ViewModels.Controllers;
-using Bestmix.Frontend.ViewModels.Forms.TemplateBuilder;
 using Bestmix.Frontend.ViewModels.Helpers;
-using Bestmix.Frontend.ViewModels.Wizard.MeasuringPage;
-using Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation.ParametricsFunctionality;
-using Bestmix.Business.Template;
-using Bestmix.Business.FunctionEngines.BestmixFunctionEngine;
-using Bestmix.Business.HelperObjects;
-using Bestmix.Business.MeasureParameters;
-using Bestmix.Business.Parametrics;
-using Bestmix.Business.SharedTemplateObjects;
-using Bestmix.Domain.DomainObjects.Dashboard;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain;
 

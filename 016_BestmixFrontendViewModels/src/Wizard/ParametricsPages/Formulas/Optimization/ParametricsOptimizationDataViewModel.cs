@@ -6,11 +6,9 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.ModelQueries.Datasource.ViewModels.View;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DiacriticInsensitiveSort;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -22,11 +20,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Linq.Expressions;
 using Norrorel.Framework.UserSettings;
-using Bestmix.Business.ModelDefaults.Formulas.Parametrics.Optimizations;
-using Norrorel.Framework.Frontend.Classes.Info.Tooltip;
 using Bestmix.Business.Helpers;
-using Bestmix.Frontend.ViewModels.Wizard.Calculations.Formulas.Optimization.Dialogs.SanityCheck;
-using Bestmix.Frontend.ViewModels.Wizard.Calculations.Formulas.Optimization.Helpers;
 using System.Linq;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimization

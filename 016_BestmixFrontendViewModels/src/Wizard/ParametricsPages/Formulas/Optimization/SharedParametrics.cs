@@ -5,7 +5,6 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
-using Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.FormulaGrid;
 using Bestmix.Domain.Dtos.Parametrics;
 using Norrorel.Framework.Core;
 

@@ -7,7 +7,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Classes.Form.Fields;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;

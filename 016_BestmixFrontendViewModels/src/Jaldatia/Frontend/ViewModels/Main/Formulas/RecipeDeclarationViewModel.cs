@@ -4,29 +4,28 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Dtos.Formulas;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.Trackers.Formula;
-using Jaldatia.Frontend.ViewModels.Builders;
-using Jaldatia.Frontend.ViewModels.Dtos.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.Trackers.Formula;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using Jaldatia.Domain.DomainInterfaces;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Exports;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.DomainInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 
 
-namespace Jaldatia.Frontend.ViewModels.Main.Formulas;
+namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBase<Recipe>
 {
@@ -37,8 +36,8 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.CompositionValue.MaterialDescription);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
                         .WithIsVisible(false);
-            gridContext.AddFieldLabel(JaldatiaToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
-            gridContext.AddFieldLabel(JaldatiaToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
+            gridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
+            gridContext.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
             gridContext.AddFieldLabel(x => x.Version);
 
             var settings = new ApplicationSettings(ClientContext);
@@ -46,7 +45,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             // The status column is added only when statuses are in use, and it starts hidden.
             if (settings.UseRecipeStatuses || settings.UseStatuses)
             {
-                gridContext.AddFieldLabel(JaldatiaToken.Field_Status, x => x.Status).WithIsVisible(false);
+                gridContext.AddFieldLabel(BestmixToken.Field_Status, x => x.Status).WithIsVisible(false);
             }
 
             gridContext.AddFieldNumeric(
@@ -60,7 +59,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                         false,
                         RecipeEditViewModel.Controller.CompositionDecimals);
         gridContext.AddFieldCommandEdit(
-                    JaldatiaToken.Field_DeclarationIngredientOrCategory, x => x.DeclarationIngredientOrCategoryDisplayValue,
+                    BestmixToken.Field_DeclarationIngredientOrCategory, x => x.DeclarationIngredientOrCategoryDisplayValue,
                     CommandBuilder.CreateAsync(EditDeclaration, CanExecuteEditDeclaration),
                     isReadonly: false)
                 .WithDynamicCommandButtonImage<RecipeDeclarationCompositionValue>(x => x.DeclarationIngredientOrCategoryImage)
@@ -68,11 +67,11 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
                 .WithIsOneWayBinding(true);
 
-        gridContext.AddFieldEnumLookup(JaldatiaToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, isReadonly: false)
+        gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, isReadonly: false)
                     .WithShowClearButton(true)
                     .WithDynamicIsReadonly<RecipeDeclarationCompositionValue>(x => x.IsDeclareAsReadonly);
 
-        gridContext.AddFieldEnumLookup(JaldatiaToken.Field_CalculationOfPercentage, x => x.CalculationOfPercentage,
+        gridContext.AddFieldEnumLookup(BestmixToken.Field_CalculationOfPercentage, x => x.CalculationOfPercentage,
                         RecipeDeclarationCalculationOfPercentage.GetAll(),
                         CalculationOfPercentageChanged,
                         isReadonly: false)
@@ -80,7 +79,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
         // Bulk column replacement for the method column acts on the rows currently selected in
         // this grid.
-        gridContext.AddFieldLabel(JaldatiaToken.Field_Method, x => x.DeclarationMethodDescription)
+        gridContext.AddFieldLabel(BestmixToken.Field_Method, x => x.DeclarationMethodDescription)
                    .OnColumnReplaceValues = x => DeclarationMethodReplace(x, gridContext.SelectedItems);
 
         // The grid always reads the current list, so callers replace VisualRowsPerDeclarationSet
@@ -157,8 +156,8 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             if (!declarationIngredients.Any())
             {
                  await Task.Run(() => DialogProvider.ShowMessageBox(this,
-                     JaldatiaToken.MsgBox_ThereAreNoDeclarationIngredientsInDeclarationSet.WithParams(SelectedDeclarationSet.Code, SelectedDeclarationSet.DescriptionOrNoDescription),
-                     JaldatiaDomainType.DeclarationSet.DisplayToken, MsgBoxButton.Ok, MsgBoxImage.Information));
+                     BestmixToken.MsgBox_ThereAreNoDeclarationIngredientsInDeclarationSet.WithParams(SelectedDeclarationSet.Code, SelectedDeclarationSet.DescriptionOrNoDescription),
+                     BestmixDomainType.DeclarationSet.DisplayToken, MsgBoxButton.Ok, MsgBoxImage.Information));
                 // A null return means no dialog is shown. Both callers treat it as "nothing
                 // selected".
                 return null;
@@ -330,7 +329,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     private async Task LoadDeclarationSetData()
     {
-        var ingredientRows = VisualRowsPerDeclarationSet.Where(x => x.MaterialTypeName == JaldatiaDomainType.Ingredient.Name)
+        var ingredientRows = VisualRowsPerDeclarationSet.Where(x => x.MaterialTypeName == BestmixDomainType.Ingredient.Name)
                                                         .ToList();
 
 

@@ -26,42 +26,42 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Validation;
-using Jaldatia.Business.Helpers;
-using Jaldatia.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Business.Validators;
-using Jaldatia.Business.Validators.Common;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.NorrorelEnums.FormFieldKeys;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectFunctionPermissions;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos.Equations;
-using Jaldatia.Domain.FunctionArguments.Equations;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.SharedFunctions;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.ViewModels.Builders;
-using Jaldatia.Frontend.ViewModels.EntityProcessing;
-using Jaldatia.Frontend.ViewModels.Helpers;
-using Jaldatia.Frontend.ViewModels.Helpers.AuditTrail;
-using Jaldatia.Frontend.ViewModels.Helpers.IngredientAnalysis;
-using Jaldatia.Frontend.ViewModels.Interfaces;
-using Jaldatia.Frontend.ViewModels.Main.Ingredients.Business;
-using Jaldatia.Frontend.ViewModels.Main.Ingredients.CompareIngredient;
-using Jaldatia.Frontend.ViewModels.Wizard.Copy;
-using Jaldatia.Frontend.ViewModels.Wizard.ListReports;
-using Jaldatia.Frontend.ViewModels.Wizard.PushPullFrameworks.Ingredient;
-using Jaldatia.Frontend.ViewModels.Wizard.SampleProcessing;
+using Bestmix.Business.Helpers;
+using Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Business.Validators;
+using Bestmix.Business.Validators.Common;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.Equations;
+using Bestmix.Domain.FunctionArguments.Equations;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.EntityProcessing;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
+using Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis;
+using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Frontend.ViewModels.Main.Ingredients.Business;
+using Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient;
+using Bestmix.Frontend.ViewModels.Wizard.Copy;
+using Bestmix.Frontend.ViewModels.Wizard.ListReports;
+using Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks.Ingredient;
+using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 using Caliburn.Micro;
-using static Jaldatia.Domain.DomainObjectFunctionPermissions.JaldatiaFunctionPermission;
+using static Bestmix.Domain.DomainObjectFunctionPermissions.JaldatiaFunctionPermission;
 using MsgBoxButton = Norrorel.Framework.Frontend.Enums.MsgBoxButton;
 
-namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
+namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 {
     public class IngredientEditViewModel : EditViewModelBase<Ingredient>, ISupportSampleProcessing, ICanSaveAs
     {
@@ -114,7 +114,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                     Entity.CustomerId != -1
                         ? string.Concat(
                             "<i>",
-                            $" ({JaldatiaToken.Field_Customer.TokenTranslatedValue} {Entity.Customer?.DescriptionOrNoDescription})",
+                            $" ({BestmixToken.Field_Customer.TokenTranslatedValue} {Entity.Customer?.DescriptionOrNoDescription})",
                             "</i>")
                         : string.Empty);
                 return value;
@@ -157,10 +157,10 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         /// ingredient is neither a model nor a cocktail.
         /// </summary>
         public bool IsEnzymeModel => Entity?.EnzymeType != null &&
-                                     Entity?.EnzymeTypeName != JaldatiaEnzymeType.Cocktail.Name;
+                                     Entity?.EnzymeTypeName != BestmixEnzymeType.Cocktail.Name;
 
         public bool IsEnzymeCocktail => Entity?.EnzymeType != null &&
-                                        Entity?.EnzymeTypeName == JaldatiaEnzymeType.Cocktail.Name;
+                                        Entity?.EnzymeTypeName == BestmixEnzymeType.Cocktail.Name;
 
         private bool _isOpenedFromWithinFormula;
 
@@ -250,7 +250,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         {
             return TemplateSettingsHelper.GetFormTemplateSettingsForEdit<IngredientFormFieldKey>(IngredientTemplate
                 .TemplateSettings.IntermediateScreenSettings,
-                JaldatiaDomainType.Ingredient);
+                BestmixDomainType.Ingredient);
         }
 
         public IControlUserSetting UserSettingParametersGrid
@@ -275,7 +275,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             // dictionary keyed by id. They are built once and kept across reopens of the entity.
             if (_siteOverlayAnalysisManager == null || _customerOverlayAnalysisManager == null)
             {
-                var jaldatiaSharedBusinessServices = new JaldatiaSharedBusinessServices(SharedBusinessServices);
+                var jaldatiaSharedBusinessServices = new BestmixSharedBusinessServices(SharedBusinessServices);
                 var calculator = new IngredientOverlayCalculator(jaldatiaSharedBusinessServices);
 
                 var unitSystem = new WorkingDataSet(jaldatiaSharedBusinessServices.Context).UnitSystem;
@@ -439,8 +439,8 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 if (declarationChanges)
                 {
                     var result = DialogProvider.ShowMessageBox(this,
-                        JaldatiaToken.MsgBox_PendingDeclarationChanges.WithParams(Entity),
-                        JaldatiaToken.UiLabel_SaveDeclarationChanges,
+                        BestmixToken.MsgBox_PendingDeclarationChanges.WithParams(Entity),
+                        BestmixToken.UiLabel_SaveDeclarationChanges,
                         MsgBoxButton.YesNoCancel, MsgBoxImage.None);
                     if (result == null) return;
                     if (result == true)
@@ -469,8 +469,8 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 if (declarationChanges)
                 {
                     var result = DialogProvider.ShowMessageBox(this,
-                        JaldatiaToken.MsgBox_PendingDeclarationChanges.WithParams(Entity),
-                        JaldatiaToken.UiLabel_SaveDeclarationChanges,
+                        BestmixToken.MsgBox_PendingDeclarationChanges.WithParams(Entity),
+                        BestmixToken.UiLabel_SaveDeclarationChanges,
                         MsgBoxButton.YesNoCancel, MsgBoxImage.None);
                     // A null answer means Cancel and keeps the tab open. No continues without
                     // saving the declaration.
@@ -597,7 +597,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         private async Task ExecuteEquationBeforeSave()
         {
             if (AlreadyExecutedEquation ||
-                !Permissions.HasFeature(JaldatiaFeature.UseEquations) || !HasAccessUpdate)
+                !Permissions.HasFeature(BestmixFeature.UseEquations) || !HasAccessUpdate)
                 return;
 
             var equationsAlwaysExecute = UserSettingsService.Data
@@ -922,7 +922,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         /// </summary>
         internal NorrorelUserSettingKey GetOrCreateUserTemplateKey(NorrorelUserSettingKey userSettingKey)
         {
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Ingredient,
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Ingredient,
                 $"{userSettingKey.Name}_{TemplateTypedId.Id}_{TemplateTypedId.DomainTypeName}");
         }
 
@@ -992,18 +992,18 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             Permissions.HasFunctionPermission(IngredientEdit_Tab_EnzymeInfo) &&
             IngredientTemplate?.TemplateSettings?.TabSettings?.IsTabVisible(
                 TabKeys.IngredientTabKey.EnzymeInformation.Name)
-            == true && Permissions.HasFeature(JaldatiaFeature.Enzymes);
+            == true && Permissions.HasFeature(BestmixFeature.Enzymes);
 
         public bool IsGhsVisible =>
             Permissions.HasFunctionPermission(IngredientEdit_Tab_GHS) &&
             IngredientTemplate?.TemplateSettings?.TabSettings?.IsTabVisible(TabKeys.IngredientTabKey.GHS.Name) ==
-            true && Permissions.HasFeature(JaldatiaFeature.GHS);
+            true && Permissions.HasFeature(BestmixFeature.GHS);
 
         public bool IsDeclarationVisible =>
             Permissions.HasFunctionPermission(IngredientEdit_Tab_Declaration) == true &&
             IngredientTemplate?.TemplateSettings?.TabSettings?.IsTabVisible(
                 TabKeys.IngredientTabKey.Declaration.Name) ==
-            true && Permissions.HasFeature(JaldatiaFeature.UseDeclaration);
+            true && Permissions.HasFeature(BestmixFeature.UseDeclaration);
 
         public bool IsAllergensVisible =>
             Permissions.HasFunctionPermission(IngredientEdit_Tab_Allergens) == true &&
@@ -1028,7 +1028,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             Entity.PushPullFrameworkId.HasValue;
 
         public bool IsMeasuresVisible =>
-            Permissions.HasFeature(JaldatiaFeature.Food) &&
+            Permissions.HasFeature(BestmixFeature.Food) &&
             Permissions.HasFunctionPermission(IngredientEdit_Tab_Measures) == true &&
             IngredientTemplate?.TemplateSettings?.TabSettings?.IsTabVisible(
                 TabKeys.IngredientTabKey.Measures.Name) ==
@@ -1393,18 +1393,18 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
 
         public bool ShowSitePricesButton =>
             IsNotCustomerSpecific &&
-            Permissions.HasFeature(JaldatiaFeature.ManageSites) && Permissions.HasFunctionPermission(
-                JaldatiaFunctionPermission.IngredientFunction_SitePrices);
+            Permissions.HasFeature(BestmixFeature.ManageSites) && Permissions.HasFunctionPermission(
+                BestmixFunctionPermission.IngredientFunction_SitePrices);
 
         public bool ShowCustomerPricesButton =>
             IsNotCustomerSpecific &&
-            Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_CustomerPrices);
+            Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_CustomerPrices);
 
         public bool HasFunctionPushFrameworkValues =>
-            Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_PushFrameworkValues);
+            Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_PushFrameworkValues);
 
         public bool HasFunctionCompareIngredient =>
-            Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_CompareIngredient);
+            Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_CompareIngredient);
 
         /// <summary>
         /// The overlay dropdowns are created here and stored in fields. RemoveUnnecessaryButtons
@@ -1422,16 +1422,16 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             var existingCustomers = customers.Any(x => x.Id != -1);
 
             buttonGroupsCollection.AddToSpecificGroup(40,
-                new NorrorelMenuButton(JaldatiaToken.Button_Equation_Calculate, JaldatiaImage.Equation,
+                new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation,
                         CommandBuilder.CreateAsync(async () => await ExecuteEquation(false),
                             () => HasAccessRunEquation, autoToolTip: true),
                         () => HasAccessRunEquation, 170)
                     .WithIsVisible(
-                        Permissions.HasFeature(JaldatiaFeature.UseEquations) &&
-                        Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_Calculate)));
+                        Permissions.HasFeature(BestmixFeature.UseEquations) &&
+                        Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_Calculate)));
 
-            var pushFrameworkButton = new NorrorelMenuButton(JaldatiaToken.Button_Push,
-                JaldatiaImage.PushIngredient, CommandBuilder.CreateAsync(ShowPushFrameworkWizard, autoToolTip: true),
+            var pushFrameworkButton = new NorrorelMenuButton(BestmixToken.Button_Push,
+                BestmixImage.PushIngredient, CommandBuilder.CreateAsync(ShowPushFrameworkWizard, autoToolTip: true),
                 () => true, 190);
 
             // The push button is always enabled. The checks on the framework and rights run inside
@@ -1440,147 +1440,147 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
 
             var configurationButtonCreator = new ConfigurationButtonCreator();
 
-            if (Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_ItemReport))
+            if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_ItemReport))
                 buttonGroupsCollection.AddToSpecificGroup(70,
-                    new NorrorelMenuButton(JaldatiaToken.UILabel_ItemReport, JaldatiaImage.Report,
+                    new NorrorelMenuButton(BestmixToken.UILabel_ItemReport, BestmixImage.Report,
                         CommandBuilder.CreateAsync(async () => await ShowReportWizard(true), null, Key.R,
                             ModifierKeys.Control, autoToolTip: true),
                         () => true, 210));
 
-            if (Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_OverviewReport))
+            if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_OverviewReport))
                 buttonGroupsCollection.AddToSpecificGroup(70,
-                    new NorrorelMenuButton(JaldatiaToken.UILabel_OverviewReport, JaldatiaImage.OverviewReports,
+                    new NorrorelMenuButton(BestmixToken.UILabel_OverviewReport, BestmixImage.OverviewReports,
                         CommandBuilder.CreateAsync(async () => await ShowReportWizard(false), null, Key.D,
                             ModifierKeys.Control, autoToolTip: true),
                         () => true, 220));
 
-            if (Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_AuditTrail))
+            if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_AuditTrail))
                 buttonGroupsCollection.AddToSpecificGroup(70,
                     new NorrorelMenuButton(NorrorelTranslateToken.UILabel_AuditTrail, NorrorelImage.AuditTrail,
                         CommandBuilder.CreateAsync(ShowAuditTrail, () => Entity != null, autoToolTip: true),
                         () => true, 220));
 
             buttonGroupsCollection.AddToSpecificGroup(100,
-                new NorrorelMenuButton(JaldatiaToken.UILabel_SampleProcessing, JaldatiaImage.Sample,
+                new NorrorelMenuButton(BestmixToken.UILabel_SampleProcessing, BestmixImage.Sample,
                         CommandBuilder.CreateAsync(ProcessSamples, () => !IsViewMode, autoToolTip: true),
                         () => HasAccessRead, 221)
                     .WithIsVisible(
-                        Permissions.HasFeature(JaldatiaFeature.SampleProcessing) &&
+                        Permissions.HasFeature(BestmixFeature.SampleProcessing) &&
                         Permissions.HasFunctionPermission(
-                            JaldatiaFunctionPermission.IngredientFunction_SpBasis)));
+                            BestmixFunctionPermission.IngredientFunction_SpBasis)));
 
             if (HasFunctionCompareIngredient)
                 buttonGroupsCollection.AddToSpecificGroup(100,
-                    new NorrorelMenuButton(JaldatiaToken.UiLabel_CompareIngredient,
-                        JaldatiaImage.CompareReport,
+                    new NorrorelMenuButton(BestmixToken.UiLabel_CompareIngredient,
+                        BestmixImage.CompareReport,
                         CommandBuilder.CreateAsync(ShowCompareIngredientModal, () => true, autoToolTip: true),
                         () => HasAccessRead, 221));
 
             // The parent button has no command of its own. It only holds the per-site and
             // multiple-sites entries.
-            _siteOverlayButton = new NorrorelMenuButton(JaldatiaToken.BatchProcessing_IngredientSiteOverlayAnalysis,
-                JaldatiaImage.SiteAnalysis, null, () => HasAccessRead)
+            _siteOverlayButton = new NorrorelMenuButton(BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis,
+                BestmixImage.SiteAnalysis, null, () => HasAccessRead)
             {
                 Type = NorrorelMenuButton.ButtonType.Dropdown
             };
 
             _siteOverlayButton.Add(
                 new NorrorelMenuButton(
-                        JaldatiaToken.Button_OverlayPerEntity.WithParams(JaldatiaDomainType.Site.TranslateToken
+                        BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Site.TranslateToken
                             .TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), null,
                         CommandBuilder.CreateAsync(
                             async () =>
                                 await ShowIngredientOverlay<ListSite, IngredientSiteOverlay,
-                                    ListIngredientSiteOverlay>(JaldatiaDomainType.Site,
-                                    JaldatiaToken.BatchProcessing_IngredientSiteOverlayAnalysis),
+                                    ListIngredientSiteOverlay>(BestmixDomainType.Site,
+                                    BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis),
                             () => IsNotCustomerSpecific,
                             autoToolTip: true),
                         () => HasAccessRead)
                     {
-                        AutomationTokenParams = new List<NorrorelTranslateToken> { JaldatiaDomainType.Site.TranslateToken }
+                        AutomationTokenParams = new List<NorrorelTranslateToken> { BestmixDomainType.Site.TranslateToken }
                     }
-                    .WithIsVisible(Permissions.HasFeature(JaldatiaFeature.ManageSites) &&
-                                   Permissions.HasFunctionPermission(JaldatiaFunctionPermission
+                    .WithIsVisible(Permissions.HasFeature(BestmixFeature.ManageSites) &&
+                                   Permissions.HasFunctionPermission(BestmixFunctionPermission
                                        .IngredientFunction_SiteAnalysis)));
 
-            var siteOverlayButtonAll = new NorrorelMenuButton(JaldatiaToken.Button_OverlayMultipleSites, null,
+            var siteOverlayButtonAll = new NorrorelMenuButton(BestmixToken.Button_OverlayMultipleSites, null,
                 CommandBuilder.CreateAsync(async () =>
-                        await ShowOverlaysMultipleSites(JaldatiaDomainType.Site,
-                            JaldatiaToken.BatchProcessing_IngredientSiteOverlayAnalysis), () => IsNotCustomerSpecific,
+                        await ShowOverlaysMultipleSites(BestmixDomainType.Site,
+                            BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis), () => IsNotCustomerSpecific,
                     autoToolTip: true),
                 () => HasAccessRead);
 
             _siteOverlayButton.Add([
                 siteOverlayButtonAll.WithIsVisible(
-                    Permissions.HasFeature(JaldatiaFeature.ManageSites) &&
+                    Permissions.HasFeature(BestmixFeature.ManageSites) &&
                     Permissions.HasFunctionPermission(
-                        JaldatiaFunctionPermission.IngredientFunction_SiteAnalysis))
+                        BestmixFunctionPermission.IngredientFunction_SiteAnalysis))
             ]);
 
             _siteOverlayButton.Priority = 172;
 
             rightSideMenu.Add(_siteOverlayButton.WithIsVisible(
-                Permissions.HasFeature(JaldatiaFeature.ManageSites) && Permissions.HasFunctionPermission(
-                    JaldatiaFunctionPermission.IngredientFunction_SiteAnalysis)));
+                Permissions.HasFeature(BestmixFeature.ManageSites) && Permissions.HasFunctionPermission(
+                    BestmixFunctionPermission.IngredientFunction_SiteAnalysis)));
 
-            _customerOverlayButton = new NorrorelMenuButton(JaldatiaToken.BatchProcessing_IngredientCustomerOverlayAnalysis,
-                JaldatiaImage.CustomerAnalysis, null, () => HasAccessRead)
+            _customerOverlayButton = new NorrorelMenuButton(BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis,
+                BestmixImage.CustomerAnalysis, null, () => HasAccessRead)
             {
                 Type = NorrorelMenuButton.ButtonType.Dropdown
             };
 
             _customerOverlayButton.Add(
                 new NorrorelMenuButton(
-                        JaldatiaToken.Button_OverlayPerEntity.WithParams(JaldatiaDomainType.Customer.TranslateToken
+                        BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Customer.TranslateToken
                             .TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), null,
                         CommandBuilder.CreateAsync(async () => await ShowIngredientOverlay<ListCustomer,
-                                IngredientCustomerOverlay, ListIngredientCustomerOverlay>(JaldatiaDomainType.Customer,
-                                JaldatiaToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
+                                IngredientCustomerOverlay, ListIngredientCustomerOverlay>(BestmixDomainType.Customer,
+                                BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
                             () => IsNotCustomerSpecific && existingCustomers,
                             autoToolTip: true),
                         () => HasAccessRead)
                     {
                         AutomationTokenParams =
-                            new List<NorrorelTranslateToken> { JaldatiaDomainType.Customer.TranslateToken }
+                            new List<NorrorelTranslateToken> { BestmixDomainType.Customer.TranslateToken }
                     }
                     .WithIsVisible(Permissions.HasFunctionPermission(
-                        JaldatiaFunctionPermission.IngredientFunction_CustomerAnalysis)));
+                        BestmixFunctionPermission.IngredientFunction_CustomerAnalysis)));
 
-            var customerOverlayButtonAll = new NorrorelMenuButton(JaldatiaToken.Button_OverlayMultipleCustomers,
+            var customerOverlayButtonAll = new NorrorelMenuButton(BestmixToken.Button_OverlayMultipleCustomers,
                 null,
                 CommandBuilder.CreateAsync(async () =>
-                        await ShowOverlaysMultipleCustomers(JaldatiaDomainType.Customer,
-                            JaldatiaToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
+                        await ShowOverlaysMultipleCustomers(BestmixDomainType.Customer,
+                            BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
                     () => IsNotCustomerSpecific,
                     autoToolTip: true),
                 () => HasAccessRead);
 
             _customerOverlayButton.Add([
                 customerOverlayButtonAll.WithIsVisible(Permissions.HasFunctionPermission(
-                    JaldatiaFunctionPermission.IngredientFunction_CustomerAnalysis))
+                    BestmixFunctionPermission.IngredientFunction_CustomerAnalysis))
             ]);
 
             _customerOverlayButton.Priority = 173;
 
             rightSideMenu.Add(_customerOverlayButton.WithIsVisible(Permissions.HasFunctionPermission(
-                JaldatiaFunctionPermission.IngredientFunction_CustomerAnalysis)));
+                BestmixFunctionPermission.IngredientFunction_CustomerAnalysis)));
 
             // Price buttons are left out when the screen is opened from a formula.
             if (!IsOpenedFromWithinFormula)
             {
                 var pricelistButton = configurationButtonCreator
                     .CreateNewButtonForDetailSubTypeWithImmediateProcessing<Ingredient>(this,
-                        JaldatiaDomainType.IngredientPricelist, JaldatiaImage.IngredientPriceList,
-                        JaldatiaDomainType.Ingredient, null, null, () => true);
+                        BestmixDomainType.IngredientPricelist, BestmixImage.IngredientPriceList,
+                        BestmixDomainType.Ingredient, null, null, () => true);
                 pricelistButton.Priority = 174;
 
                 rightSideMenu.Add(pricelistButton.WithIsVisible(Permissions.HasFunctionPermission(
-                    JaldatiaFunctionPermission.IngredientFunction_BasePrices)));
+                    BestmixFunctionPermission.IngredientFunction_BasePrices)));
 
                 var sitePricesButton = configurationButtonCreator
                     .CreateNewButtonForDetailSubTypeWithImmediateProcessing<Ingredient>(this,
-                        JaldatiaDomainType.IngredientPricelist, JaldatiaImage.SitePrice,
-                        JaldatiaDomainType.Ingredient, JaldatiaDomainType.Site, null, () => IsNotCustomerSpecific);
+                        BestmixDomainType.IngredientPricelist, BestmixImage.SitePrice,
+                        BestmixDomainType.Ingredient, BestmixDomainType.Site, null, () => IsNotCustomerSpecific);
                 sitePricesButton.Priority = 175;
                 sitePricesButton.WithDynamicIsVisible(() => ShowSitePricesButton);
 
@@ -1588,8 +1588,8 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
 
                 var customerPricesButton = configurationButtonCreator
                     .CreateNewButtonForDetailSubTypeWithImmediateProcessing<Ingredient>(this,
-                        JaldatiaDomainType.IngredientPricelist, JaldatiaImage.CustomerPrice,
-                        JaldatiaDomainType.Ingredient, JaldatiaDomainType.Customer, null,
+                        BestmixDomainType.IngredientPricelist, BestmixImage.CustomerPrice,
+                        BestmixDomainType.Ingredient, BestmixDomainType.Customer, null,
                         () => IsNotCustomerSpecific && existingCustomers);
                 customerPricesButton.Priority = 176;
                 customerPricesButton.WithDynamicIsVisible(() => ShowCustomerPricesButton);
@@ -1599,17 +1599,17 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
 
             var ingredientEditConfigSetting = configurationButtonCreator
                 .CreateNewButtonForDetailMainTypeWithImmediateProcessing<Ingredient>(this,
-                    JaldatiaDomainType.Ingredient, JaldatiaImage.ProductionParameters, JaldatiaDomainType.Site,
-                    null, JaldatiaConfigurationCustomType.ProductionProperties, () => true);
+                    BestmixDomainType.Ingredient, BestmixImage.ProductionParameters, BestmixDomainType.Site,
+                    null, BestmixConfigurationCustomType.ProductionProperties, () => true);
             ingredientEditConfigSetting.Priority = 171;
 
             rightSideMenu.Add(ingredientEditConfigSetting.WithIsVisible(Permissions.HasFunctionPermission(
-                JaldatiaFunctionPermission.IngredientFunction_ProdParameters)));
+                BestmixFunctionPermission.IngredientFunction_ProdParameters)));
 
-            if (Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_SiteOrigins))
+            if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_SiteOrigins))
             {
-                var editSiteOriginsButton = new NorrorelMenuButton(JaldatiaToken.Button_SiteOrigins,
-                    JaldatiaDomainType.IngredientSiteOrigin.Image,
+                var editSiteOriginsButton = new NorrorelMenuButton(BestmixToken.Button_SiteOrigins,
+                    BestmixDomainType.IngredientSiteOrigin.Image,
                     CommandBuilder.CreateAsync(EditIngredientSiteOrigins,
                         () => Entity?.CustomerId == -1,
                         autoToolTip: true),
@@ -1620,11 +1620,11 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 rightSideMenu.Add(editSiteOriginsButton);
             }
 
-            if (Permissions.HasFunctionPermission(JaldatiaFunctionPermission.IngredientFunction_CustomerOrigins))
+            if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_CustomerOrigins))
             {
                 var editCustomerOriginsButton = new NorrorelMenuButton(
-                    JaldatiaToken.Button_CustomerOrigins,
-                    JaldatiaDomainType.IngredientCustomerOrigin.Image,
+                    BestmixToken.Button_CustomerOrigins,
+                    BestmixDomainType.IngredientCustomerOrigin.Image,
                     CommandBuilder.CreateAsync(EditIngredientCustomerOrigins, CanEditCustomerOrigin,
                         autoToolTip: true),
                     () => HasAccessRead, 178);
@@ -1688,7 +1688,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             if (Entity != null)
                 return Entity.CustomerId == -1 || this.Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(
                     Entity.Customer,
-                    JaldatiaDomainType.IngredientCustomerOrigin, nameof(Entity.CustomerId),
+                    BestmixDomainType.IngredientCustomerOrigin, nameof(Entity.CustomerId),
                     Entity.CustomerId.ToString());
             return false;
         }
@@ -1740,14 +1740,14 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 // off. A manual run shows a plain warning every time.
                 if (isAutomaticallyCalled)
                 {
-                    DialogProvider.ShowHideableDialog(this, JaldatiaDomainType.Ingredient.TranslateToken,
-                        JaldatiaToken.MsgBox_NoEquationRun,
-                        JaldatiaToken.MsgBox_NoEquationTitle, MsgBoxButton.Ok, MsgBoxImage.Information);
+                    DialogProvider.ShowHideableDialog(this, BestmixDomainType.Ingredient.TranslateToken,
+                        BestmixToken.MsgBox_NoEquationRun,
+                        BestmixToken.MsgBox_NoEquationTitle, MsgBoxButton.Ok, MsgBoxImage.Information);
                 }
                 else
                 {
-                    DialogProvider.ShowMessageBox(this, JaldatiaToken.MsgBox_NoEquationSelected,
-                        JaldatiaToken.MsgBox_TitleWarning, MsgBoxButton.Ok, MsgBoxImage.Hand);
+                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoEquationSelected,
+                        BestmixToken.MsgBox_TitleWarning, MsgBoxButton.Ok, MsgBoxImage.Hand);
                 }
 
                 return;
@@ -1844,8 +1844,8 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                     // closing meanwhile. In that case the analysis view is not refreshed.
                     if (IsClosing || IsClosed) return;
 
-                    AnalysisViewModel.RefreshOverlayAnalysis(JaldatiaOverlayType.Site);
-                    AnalysisViewModel.RefreshOverlayAnalysis(JaldatiaOverlayType.Customer);
+                    AnalysisViewModel.RefreshOverlayAnalysis(BestmixOverlayType.Site);
+                    AnalysisViewModel.RefreshOverlayAnalysis(BestmixOverlayType.Customer);
 
                     if (AnalysisViewModel?.OverlayAnalysisManager?.CurrentOverlay != null)
                     {
@@ -1915,7 +1915,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 return new IngredientEquationOverlayResultDialogViewModel(Entity,
                     results[Entity], selectedNutrientSelectionTable, AnalysisViewModel.NutrientViewName,
                     withCancelButton,
-                    JaldatiaToken.UiLabel_CalculatedResultWithEquationForIngredient.WithParams(
+                    BestmixToken.UiLabel_CalculatedResultWithEquationForIngredient.WithParams(
                         equation.Code, equation.DescriptionOrNoDescription, Entity.DisplayValue));
             }
             else
@@ -1924,7 +1924,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                     AnalysisViewModel.OverlayListObject,
                     results[Entity], results[AnalysisViewModel.OverlayAnalysisManager.CurrentOverlay],
                     selectedNutrientSelectionTable, AnalysisViewModel.NutrientViewName, withCancelButton,
-                    JaldatiaToken.UiLabel_CalculatedResultWithEquationForIngredient.WithParams(
+                    BestmixToken.UiLabel_CalculatedResultWithEquationForIngredient.WithParams(
                         equation.Code, equation.DescriptionOrNoDescription, Entity.DisplayValue));
             }
         }
@@ -1973,7 +1973,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
 
         public async Task ProcessSamples()
         {
-            if (!await CanStartProcess(JaldatiaToken.UILabel_SampleProcessing)) return;
+            if (!await CanStartProcess(BestmixToken.UILabel_SampleProcessing)) return;
 
             // The sample wizard reads analysis state, so an uninitialised analysis part is
             // initialised first.
@@ -2070,12 +2070,12 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 {
                     if (hasCommonSiteIds)
                     {
-                        await AnalysisViewModel.RefreshCachedIngredientOverlays(JaldatiaOverlayType.Site);
+                        await AnalysisViewModel.RefreshCachedIngredientOverlays(BestmixOverlayType.Site);
                     }
 
                     if (hasCommonConnectedSiteIds)
                     {
-                        await AnalysisViewModel.RefreshCachedIngredientOverlays(JaldatiaOverlayType.Customer);
+                        await AnalysisViewModel.RefreshCachedIngredientOverlays(BestmixOverlayType.Customer);
                     }
                 }
             }
@@ -2111,7 +2111,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                     // was among those processed.
                     if (mgmtViewModel.ShouldUpdateParentAnalysis & hasCommonCustomerIds)
                     {
-                        await AnalysisViewModel.RefreshCachedIngredientOverlays(JaldatiaOverlayType.Customer);
+                        await AnalysisViewModel.RefreshCachedIngredientOverlays(BestmixOverlayType.Customer);
                     }
                 }
             }
@@ -2166,12 +2166,12 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
                 {
                     if (shouldRefreshSiteOverlay)
                     {
-                        await AnalysisViewModel.RefreshCachedIngredientOverlays(JaldatiaOverlayType.Site);
+                        await AnalysisViewModel.RefreshCachedIngredientOverlays(BestmixOverlayType.Site);
                     }
 
                     if (hasCommonConnectedSiteIds || shouldRefreshCustomerOverlay)
                     {
-                        await AnalysisViewModel.RefreshCachedIngredientOverlays(JaldatiaOverlayType.Customer);
+                        await AnalysisViewModel.RefreshCachedIngredientOverlays(BestmixOverlayType.Customer);
                     }
                 }
 
@@ -2213,9 +2213,9 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             if (Entity.IsNew)
             {
                 DialogProvider.ShowMessageBox(this,
-                    JaldatiaToken.MsgBox_SaveItemBeforeAction_Message.WithParams(actionTopicToken
+                    BestmixToken.MsgBox_SaveItemBeforeAction_Message.WithParams(actionTopicToken
                         .TokenTranslatedValue),
-                    JaldatiaToken.MsgBox_SaveItemBeforeAction_Title.WithParams(actionTopicToken.TokenTranslatedValue));
+                    BestmixToken.MsgBox_SaveItemBeforeAction_Title.WithParams(actionTopicToken.TokenTranslatedValue));
                 IsCheckingProcess = false;
                 return false;
             }
@@ -2244,19 +2244,19 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         /// </summary>
         private bool IsLockedAnalysis(NorrorelDomainType domainType)
         {
-            var lockAnalysis = domainType.Name == JaldatiaDomainType.Site.Name
+            var lockAnalysis = domainType.Name == BestmixDomainType.Site.Name
                 ? Entity.LockSiteAnalysis
                 : Entity.LockCustomerAnalysis;
-            var functionPermission = domainType.Name == JaldatiaDomainType.Site.Name
-                ? JaldatiaFunctionPermission.IngredientFunction_IgnoreLockSiteAnalysis
-                : JaldatiaFunctionPermission.IngredientFunction_IgnoreLockCustomerAnalysis;
+            var functionPermission = domainType.Name == BestmixDomainType.Site.Name
+                ? BestmixFunctionPermission.IngredientFunction_IgnoreLockSiteAnalysis
+                : BestmixFunctionPermission.IngredientFunction_IgnoreLockCustomerAnalysis;
 
             var functionArg = Permissions.HasFunctionPermission(functionPermission);
             if (lockAnalysis && functionArg == false)
             {
                 DialogProvider.ShowMessageBox(this,
-                    JaldatiaToken.MsgBox_LockOverlays.WithParams(domainType.TranslateToken),
-                    JaldatiaToken.MsgBox_LockOverlaysTitle, MsgBoxButton.Ok, MsgBoxImage.Warning);
+                    BestmixToken.MsgBox_LockOverlays.WithParams(domainType.TranslateToken),
+                    BestmixToken.MsgBox_LockOverlaysTitle, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 return true;
             }
 
@@ -2377,7 +2377,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             if (AnalysisViewModel?.OverlayListObject == null) return;
             if (AnalysisViewModel?.HasPendingOverlayChanges == true)
             {
-                var warningAnswer = DialogProvider.ShowMessageBox(this, JaldatiaToken.MsgBox_SaveOverlays,
+                var warningAnswer = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SaveOverlays,
                     NorrorelTranslateToken.MsgBox_SavePendingChangesTitle,
                     MsgBoxButton.YesNo, MsgBoxImage.Question);
 
@@ -2466,19 +2466,19 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
         {
             if (!Entity.PushPullFrameworkId.HasValue)
             {
-                DialogProvider.ShowMessageBox(this, JaldatiaToken.ErrMsg_IngredientPushFrameworkNotSelected,
-                    JaldatiaToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_IngredientPushFrameworkNotSelected,
+                    BestmixToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 return;
             }
 
             if (!Entity.PushPullFramework.HasReadPermission)
             {
-                DialogProvider.ShowMessageBox(this, JaldatiaToken.ErrMsg_PushFrameworkNoRights,
-                    JaldatiaToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_PushFrameworkNoRights,
+                    BestmixToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 return;
             }
 
-            if (!await CanStartProcess(JaldatiaToken.UiLabel_PushFramework)) return;
+            if (!await CanStartProcess(BestmixToken.UiLabel_PushFramework)) return;
 
             var sharedState = new PushFrameworkSharedState();
 
@@ -2489,9 +2489,9 @@ namespace Jaldatia.Frontend.ViewModels.Main.Ingredients
             };
 
             var wizardSettings = new WizardExSettings(
-                JaldatiaToken.UiLabel_PushFrameworkValues.WithParams(Entity.GetMappedDomainType().TranslateToken
+                BestmixToken.UiLabel_PushFrameworkValues.WithParams(Entity.GetMappedDomainType().TranslateToken
                     .TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue),
-                JaldatiaImage.PushIngredient,
+                BestmixImage.PushIngredient,
                 UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
                     UserSettingKey.Ingredient_PushFramework_Wizard_Window, 1400, 800),
                 UserSettingKey.WizardProgressBarIsCollapsed);

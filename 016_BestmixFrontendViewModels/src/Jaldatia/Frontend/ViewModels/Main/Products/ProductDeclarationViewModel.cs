@@ -14,23 +14,23 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.UserSettings.Controls;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos.Formulas;
-using Jaldatia.Domain.FunctionArguments.Formulas;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.ViewModels.Main.Formulas;
-using Jaldatia.Frontend.ViewModels.Main.Labels;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Main.Formulas;
+using Bestmix.Frontend.ViewModels.Main.Labels;
 using Newtonsoft.Json;
-using LabelingListOfIngredientDetailRow = Jaldatia.Domain.Blobs.Labels.LabelingListOfIngredientDetailRow;
+using LabelingListOfIngredientDetailRow = Bestmix.Domain.Blobs.Labels.LabelingListOfIngredientDetailRow;
 using static Norrorel.Framework.Extensions.EnumerableExtensions;
 
-namespace Jaldatia.Frontend.ViewModels.Main.Products
+namespace Bestmix.Frontend.ViewModels.Main.Products
 {
     public class ProductDeclarationViewModel : FormulaDeclarationViewModelBase<DomainObjects.Formulas.Product>
     {
@@ -104,12 +104,12 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_Description, x => x.DescriptionText);
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText)
                 .WithIsVisible(false);
-            ctx.AddFieldLabel(JaldatiaToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
-            ctx.AddFieldLabel(JaldatiaToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
+            ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
+            ctx.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_Version, x => x.Version);
-            ctx.AddFieldLabel(JaldatiaToken.Field_MainLanguage, x => x.Language.DescriptionOrNoDescription);
-            ctx.AddFieldLabel(JaldatiaToken.UiLabel_LabelDefinition, x => x.LabelDefinition.DescriptionOrNoDescription);
-            ctx.AddFieldLabel(JaldatiaToken.Field_ProductMaster, x => x.ProductMaster.DisplayValue);
+            ctx.AddFieldLabel(BestmixToken.Field_MainLanguage, x => x.Language.DescriptionOrNoDescription);
+            ctx.AddFieldLabel(BestmixToken.UiLabel_LabelDefinition, x => x.LabelDefinition.DescriptionOrNoDescription);
+            ctx.AddFieldLabel(BestmixToken.Field_ProductMaster, x => x.ProductMaster.DisplayValue);
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_ModifiedBy, x => x.ModifiedByUserName);
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOnLocalTime);
             ctx.AddFieldLabel(Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Field_CreatedBy, x => x.CreatedByUserName)
@@ -139,7 +139,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
                 return;
 
             var id = label.Id;
-            var type = JaldatiaDomainType.Label.DomainObjectType;
+            var type = BestmixDomainType.Label.DomainObjectType;
             // Id 0 is a label that has not been saved yet, so no existing edit tab is looked up
             // for it.
             IEditViewModel? vm = id != 0 ?
@@ -164,7 +164,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             vm = new LabelEditViewModel
                 { TabManager = TabManager };
 
-            await TabManager.OpenTab(vm, JaldatiaDomainType.Label, id);
+            await TabManager.OpenTab(vm, BestmixDomainType.Label, id);
             // A security failure while loading closes the tab that was just opened and shows the
             // error. Any other exception propagates.
             try
@@ -180,7 +180,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             }
         }
         
-        public override NorrorelTranslateToken DisplayToken => JaldatiaToken.Navigation_Declaration;
+        public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_Declaration;
 
         public Dictionary<int, List<DomainObjects.DeclarationIngredient>>
             DeclarationIngredientsByDeclarationSetId
@@ -213,7 +213,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             get
             {
                 if (!TreeViewRows.IsNullOrEmpty())
-                    return JaldatiaToken.Field_ProductClickInTheLeftPaneOnCompositionComponent.WithParamsToLower(JaldatiaDomainType.LabelDefinition.TranslateToken);
+                    return BestmixToken.Field_ProductClickInTheLeftPaneOnCompositionComponent.WithParamsToLower(BestmixDomainType.LabelDefinition.TranslateToken);
 
                 return NorrorelTranslateToken.Empty;
             }
@@ -306,7 +306,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             
             ListOfIngredientsViewUserSettings =
                 UserSettingsService.Controls.GetOrCreateUserSetting(
-                    NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Product, Product_ListOfIngredientsViewKey.Name));
+                    NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Product, Product_ListOfIngredientsViewKey.Name));
             
             // The order matters: the navigation context reads TreeViewRows, the lookup
             // dictionaries need the tree rows, and selecting the initial row relies on both the
@@ -453,7 +453,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
                 
                 // The RehydratedWeightOverTotalRehydratedWeight rule uses the banded grid; every
                 // other rule uses the plain one.
-                if (SelectedLabelingComponent.QuidRule !=JaldatiaQuidRule.RehydratedWeightOverTotalRehydratedWeight.Name)
+                if (SelectedLabelingComponent.QuidRule !=BestmixQuidRule.RehydratedWeightOverTotalRehydratedWeight.Name)
                     DetailsGridContext = CreateDetailsGridContext();
                 else
                     DetailsGridContextWithGridBands = CreateDetailsGridContext();
@@ -528,7 +528,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
                     .ToHashSet();
 
             var recipeDeclarationValue =
-                ((Jaldatia.Domain.DomainObjects.Formulas.Formula)this.Entity).RecipeDeclarationSettings
+                ((Bestmix.Domain.DomainObjects.Formulas.Formula)this.Entity).RecipeDeclarationSettings
                 .FirstOrDefault(x => x.DeclarationSetId == SelectedTreeViewRow.DeclarationSetId);
             
             foreach (var row in rows)
@@ -549,7 +549,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             
             // Extra-constraint rows are not added under the IngoingWeightOverEvaporatedWeight
             // rule.
-            if (SelectedLabelingComponent.QuidRule != JaldatiaQuidRule.IngoingWeightOverEvaporatedWeight.Name)
+            if (SelectedLabelingComponent.QuidRule != BestmixQuidRule.IngoingWeightOverEvaporatedWeight.Name)
             {
                 var extraConstraints = currentLabelingListOfIngredientDetails.ExtraConstraints
                     .OrderByDescending(x => x.PriorityId).ToList();
@@ -578,7 +578,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             // The column reads Priorities by key, so every row bound to this grid must contain
             // priorityId or the lookup throws.
             var gridField = ctx.AddFieldVariableType(PriorityColumnNameIdentifier,
-                JaldatiaToken.Field_PriorityWithId.WithParams(priorityId),
+                BestmixToken.Field_PriorityWithId.WithParams(priorityId),
                 row => row.Priorities[priorityId].Value,
                 row => row.Priorities[priorityId].DataType,
                 numberOfDecimals: row => row.Priorities[priorityId].NumberOfDecimals);
@@ -625,7 +625,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
                     row.Priorities.Add(extraConstraint.PriorityId,
                         new PriorityData { DataType = NorrorelDataType.Numeric, NumberOfDecimals = 4, IsReadOnly = true});
 
-                    if (row.ExtraConstraintTypeName == JaldatiaToken.Field_MinimumDifferencePerc.TokenDefaultValue)
+                    if (row.ExtraConstraintTypeName == BestmixToken.Field_MinimumDifferencePerc.TokenDefaultValue)
                     {
                         row.Priorities[extraConstraint.PriorityId].IsReadOnly = false;
                         extraConstraint.VisualMinimumDifferencePerc ??= 0;
@@ -658,7 +658,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
 
                 // Only the minimum-difference dummy row gets priority cells here. First throws if
                 // that row is missing.
-                var row = extraConstraintDetailRows.First(x => x.AlternativeSetDescription == JaldatiaToken.Field_MinimumDifferencePerc);
+                var row = extraConstraintDetailRows.First(x => x.AlternativeSetDescription == BestmixToken.Field_MinimumDifferencePerc);
                 
                 row.Priorities.Add(priorityId,
                     new PriorityData { DataType = NorrorelDataType.Numeric, NumberOfDecimals = 4, IsReadOnly = true});
@@ -681,8 +681,8 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
             List<ListOfIngredientDetailRow> rows = new List<ListOfIngredientDetailRow>();
             
             var extraConstraintTypes = new List<NorrorelTranslateToken>() {
-                new JaldatiaToken() { TokenTranslatedValue = string.Empty },
-                JaldatiaToken.Field_MinimumDifferencePerc
+                new BestmixToken() { TokenTranslatedValue = string.Empty },
+                BestmixToken.Field_MinimumDifferencePerc
             };
 
             foreach (var extraConstraintType in extraConstraintTypes)
@@ -715,7 +715,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
         protected override void ApplyOverlaysForDeclarationIngredients()
         {
             foreach (var ingredientRow in ListOfIngredientDetailRows.Where(x =>
-                         x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name &&
+                         x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name &&
                          !x.IsExtraConstraintInformationRow &&
                          !x.CompositionRow))
             {
@@ -754,7 +754,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Products
         protected override void ApplyOverlaysForDeclarationCategories()
         {
             foreach (var categoryRow in ListOfIngredientDetailRows.Where(x =>
-                         x.MaterialTypeName == JaldatiaDomainType.DeclarationCategory.Name &&
+                         x.MaterialTypeName == BestmixDomainType.DeclarationCategory.Name &&
                          !x.IsExtraConstraintInformationRow && !x.CompositionRow))
             {
                 var category = _declarationCategoriesByDeclarationSetId

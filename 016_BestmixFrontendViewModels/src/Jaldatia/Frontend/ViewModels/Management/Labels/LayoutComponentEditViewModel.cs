@@ -8,25 +8,21 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.ViewModels.Base.Customizations.Permission;
-using Norrorel.Framework.Frontend.ViewModels.Base.Forms;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Helpers;
-using Jaldatia.Business.DomainObjects.v2.Management.Labels;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.ContextTranslationTokens;
-using Jaldatia.Domain.DomainObjectFunctionPermissions;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.ViewModels.Procision.ProductionOrders;
-using Jaldatia.Reporting.Labeling.Builders.Html;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
+using Bestmix.Reporting.Labeling.Builders.Html;
+using Bestmix.Domain.ListObjects;
 using Microsoft.Extensions.Logging;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.DataContracts;
 
-namespace Jaldatia.Frontend.ViewModels.Management.Labels
+namespace Bestmix.Frontend.ViewModels.Management.Labels
 {
   public partial class LayoutComponentEditViewModel
       : EditViewModelBase<LayoutComponent>,
@@ -163,13 +159,14 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
       {
         // The message names the block type in lower case, taken from the translated sub type token
         // of the entity.
-        PreviewText = Jaldatia.Domain.TranslateTokens.JaldatiaToken.UiLabel_NoResultingDataToPreviewForThisLayout.WithParamsToLower(Entity.DomainSubType.TranslateToken.TokenTranslatedValue).TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
+        PreviewText = Bestmix.Domain.TranslateTokens.BestmixToken.UiLabel_NoResultingDataToPreviewForThisLayout.WithParamsToLower(Entity.DomainSubType.TranslateToken.TokenTranslatedValue).TokenTranslatedValue.ApplyStyle(LabelStyle.DefaultStyle);
         return;
       }
 
       PreviewText = previewText;
     }
 
+    private bool ajhi;
     public bool IsAllergensLayoutComponent
     {
       get => ajhi;
@@ -190,6 +187,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private LayoutSettingsAllergens ajhj;
     public LayoutSettingsAllergens LayoutSettingsAllergens
     {
       get => ajhj;
@@ -214,6 +212,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
       }
     }
 
+    private PreviewSettingsAllergens ajhk;
     public PreviewSettingsAllergens PreviewSettingsAllergens
     {
       get => ajhk;
@@ -230,15 +229,16 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
     /// Each allergen tab needs both an allergens block and the matching function permission. addLog
     /// is false because these getters run on every binding refresh.
     /// </summary>
-    public bool IsAllergensParametersTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(JaldatiaFunctionPermission.LayoutComponent_Tab_Parameters, addLog: false);
-    public bool IsAllergensValueSettingsTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(JaldatiaFunctionPermission.LayoutComponent_Tab_ValueSettings, addLog: false);
-    public bool IsAllergensFontTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(JaldatiaFunctionPermission.LayoutComponent_Tab_Font, addLog: false);
+    public bool IsAllergensParametersTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, addLog: false);
+    public bool IsAllergensValueSettingsTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, addLog: false);
+    public bool IsAllergensFontTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, addLog: false);
     /// <summary>
     /// The column order grid only makes sense for the columns format and lives on the parameters
     /// tab, so it inherits that tab's permission check.
     /// </summary>
     public bool IsAllergensColumnOrderGridVisible => IsAllergensParametersTabVisible && IsAllergensColumnsFormat;
 
+    private INorrorelFormContext ajhl;
     public INorrorelFormContext AllergensParametersFormContext
     {
       get => ajhl;
@@ -251,6 +251,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
         OnPropertyChanged(nameof(AllergensParametersFormContext));
       }
     }
+    private INorrorelFormContext ajhm;
     public INorrorelFormContext AllergensValueSettingsFormContext
     {
       get => ajhm;
@@ -263,6 +264,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
         OnPropertyChanged(nameof(AllergensValueSettingsFormContext));
       }
     }
+    private INorrorelFormContext ajhn;
     public INorrorelFormContext AllergensFontFormContext
     {
       get => ajhn;
@@ -275,6 +277,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
         OnPropertyChanged(nameof(AllergensFontFormContext));
       }
     }
+    private NorrorelGridContext<LayoutComponentColumnOrder> ajho;
     public NorrorelGridContext<LayoutComponentColumnOrder> AllergensColumnOrderGridContext
     {
       get => ajho;
@@ -287,6 +290,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
         OnPropertyChanged(nameof(AllergensColumnOrderGridContext));
       }
     }
+    private INorrorelFormContext ajhp;
     public INorrorelFormContext AllergensPreviewSettingsFormContext
     {
       get => ajhp;
@@ -316,6 +320,7 @@ namespace Jaldatia.Frontend.ViewModels.Management.Labels
     public bool IsAbsentStatusRequired => PrintAllergenStatus && (LayoutSettingsAllergens?.PrintAllergenWhenAbsent ?? false);
     public bool IsUnknownStatusRequired => PrintAllergenStatus && (LayoutSettingsAllergens?.PrintAllergenWhenUnknown ?? false);
 
+    private IEnumerable<ListAllergenSet> ajhq;
     public IEnumerable<ListAllergenSet> AllAllergenSets
     {
       get => ajhq;

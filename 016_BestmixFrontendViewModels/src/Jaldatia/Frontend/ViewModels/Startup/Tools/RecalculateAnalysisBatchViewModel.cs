@@ -6,13 +6,13 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.Frontend.ViewModels.Startup.Tools;
+namespace Bestmix.Frontend.ViewModels.Startup.Tools;
 
 /// <summary>
 /// Dialog view model that recalculates recipe analysis on the server in batches, one grid row per
@@ -242,7 +242,7 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 			}
 		}
 		
-		DialogProvider.ShowMessageBox(this, "Copy to column only valid for start Id, End Id, Batch size and Number of threads".AsToken(), JaldatiaToken.MsgBox_Failed, MsgBoxButton.OK,MsgBoxImage.Error);
+		DialogProvider.ShowMessageBox(this, "Copy to column only valid for start Id, End Id, Batch size and Number of threads".AsToken(), BestmixToken.MsgBox_Failed, MsgBoxButton.OK,MsgBoxImage.Error);
     }
 
     private void SelectAll()
@@ -265,8 +265,8 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 	{
 		RecalculateAnalysisUpdateInfoContext.BusyStatus.IsBusy = false;
 		List<RecalculateAnalysisUpdateInfo> result = [];
-		var recipes= (await ApiClient.GetListObjects(JaldatiaDomainType.Recipe.ListObjectType)).ToList();
-		result.Add(new RecalculateAnalysisUpdateInfo(JaldatiaDomainType.Recipe, recipes){IsChecked = true, BatchSize = 50, NumberOfThreads = 1});
+		var recipes= (await ApiClient.GetListObjects(BestmixDomainType.Recipe.ListObjectType)).ToList();
+		result.Add(new RecalculateAnalysisUpdateInfo(BestmixDomainType.Recipe, recipes){IsChecked = true, BatchSize = 50, NumberOfThreads = 1});
 		
 		RecalculateAnalysisUpdateInfoContext.Items = result;
 	}
@@ -316,7 +316,7 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 					// clears the task id so Start becomes available again.
 					if (!response.Success)
 					{
-						DialogProvider.ShowMessageBox(this, response.ReasonFailure.AsToken(), JaldatiaToken.MsgBox_Failed, MsgBoxButton.OK, MsgBoxImage.Error);
+						DialogProvider.ShowMessageBox(this, response.ReasonFailure.AsToken(), BestmixToken.MsgBox_Failed, MsgBoxButton.OK, MsgBoxImage.Error);
 						LongRunningTaskId = null;
 						return;
 					}

@@ -1,15 +1,15 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
-using Jaldatia.Domain.Blobs.Customer;
+using Bestmix.Domain.Blobs.Customer;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.LivestockFeeding;
+namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding;
 
 /// <summary>
 /// Reuses the base settings view, so no separate view exists for this step.
 /// </summary>
 [UseViewFromAttribute(typeof(Wizard.WizardExtended.SettingsExtViewModel))]
-public class LivestockFeedingSettingsViewModel : Jaldatia.Frontend.ViewModels.Wizard.WizardExtended.SettingsExtViewModel
+public class LivestockFeedingSettingsViewModel : Bestmix.Frontend.ViewModels.Wizard.WizardExtended.SettingsExtViewModel
 {
     public LivestockFeedingSettingsViewModel(ISharedLivestockFeeding sharedState, NorrorelTranslateToken headerToken, NorrorelUserSettingKey? settingsKey = null)
                 : base(sharedState, headerToken, settingsKey)

@@ -5,31 +5,30 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.FunctionArguments.Formulas;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Frontend.ViewModels.Builders;
-using Jaldatia.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
-using Jaldatia.Frontend.ViewModels.Helpers;
-using Jaldatia.Frontend.ViewModels.PopupMessageHandling;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
+using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Enums;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Enums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Jaldatia.Domain;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Jaldatia.Frontend.ViewModels.Wizard.PushPullFrameworks;
+using Bestmix.Domain;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects.Formulas;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.PushPullFrameworks;
+namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks;
 
 /// <summary>
 /// Wizard page that lets the user pick one recipes framework, loads the full framework and shows
@@ -42,7 +41,7 @@ public class PushFrameworkSettingsViewModel : WizardPageViewModelBase
 	private ListPushPullFramework _selectedListPushPullFramework;
 	private PushPullFramework _selectedPushPullFramework;
 
-	public override NorrorelTranslateToken DisplayToken { get; } = JaldatiaToken.UiLabel_Settings;
+	public override NorrorelTranslateToken DisplayToken { get; } = BestmixToken.UiLabel_Settings;
 
 	public NorrorelFormContext<PushFrameworkSettingsViewModel> PushFrameworkSelectionFormContext
 	{
@@ -103,7 +102,7 @@ public class PushFrameworkSettingsViewModel : WizardPageViewModelBase
 		PushFrameworkSharedState sharedState)
 	{
 		// Page Title
-		Header = JaldatiaToken.UiLabel_Settings;
+		Header = BestmixToken.UiLabel_Settings;
 
 		SelectedListPushPullFramework = defaultPushPullFramework;
 		SharedState = sharedState;
@@ -134,11 +133,11 @@ public class PushFrameworkSettingsViewModel : WizardPageViewModelBase
 
 		// Only frameworks of the recipes subtype that the user can read are offered in the lookup.
 		var filter = new NorrorelFilter<ListPushPullFramework>(x => x.DomainSubTypeName,
-			NorrorelFilterOperator.IsEqualTo, JaldatiaPushPullFrameworkType.Recipes.Name);
+			NorrorelFilterOperator.IsEqualTo, BestmixPushPullFrameworkType.Recipes.Name);
 		filter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.IsEqualTo, true);
 
 		ctx.AddFieldForeignKeyLookup(null, this,
-			JaldatiaToken.Field_PushPullFramework, x => x.SelectedListPushPullFramework, pushPullFrameworks,
+			BestmixToken.Field_PushPullFramework, x => x.SelectedListPushPullFramework, pushPullFrameworks,
 			filter,
 			onValueSelected: SelectedPushPullFrameworkChanged)
 			.WithAllowNullInput(false)

@@ -1,11 +1,10 @@
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.FunctionArguments.Formulas;
-using Jaldatia.Domain.ListObjects.Formulas;
-using Jaldatia.Frontend.ViewModels.Wizard.BatchProcessing.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.PushPullFrameworks;
+namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks;
 
 /// <summary>
 /// State passed between the push wizard pages; a page that changes the selection sets
@@ -17,7 +16,7 @@ public class PushFrameworkSharedState : ISharedConfiguration, ISharedPendingChan
 	{
 	}
 
-	public PushFrameworkSharedState(Jaldatia.Domain.DomainObjects.Configuration configuration)
+	public PushFrameworkSharedState(Bestmix.Domain.DomainObjects.Configuration configuration)
 	{
 		Configuration = configuration;
 	}
@@ -36,7 +35,7 @@ public class PushFrameworkSharedState : ISharedConfiguration, ISharedPendingChan
 	public Dictionary<int, PushPullFramework> PushPullFrameworksByRecipeId { get; set; }
 	public Dictionary<int, ListRecipe> SelectedFrameworkRecipesById { get; set; }
 
-	public Jaldatia.Domain.DomainObjects.Configuration Configuration { get; set; }
+	public Bestmix.Domain.DomainObjects.Configuration Configuration { get; set; }
 
 	public bool HasPendingChanges { get; set; }
 	public bool CanStartPush { get; set; }

@@ -5,21 +5,20 @@ using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Jaldatia.Domain;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
-using Jaldatia.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.BatchProcessing.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Jaldatia.Domain.ApiFunctions;
+using Bestmix.Domain;
+using Bestmix.Domain.Enums;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
+using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.Core;
-using Jaldatia.Frontend.ViewModels.Wizard.BatchProcessing;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.Helpers;
+using Bestmix.Domain.Helpers;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.PushPullFrameworks;
+namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks;
 
 /// <summary>
 /// Recipe selection page that loads the frameworks of the chosen recipes into the shared state when

@@ -3,17 +3,17 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Dtos.Projects;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.FunctionArguments.Multiblend.FormulaData;
-using Jaldatia.Domain.SharedFunctions;
-using Jaldatia.Frontend.ViewModels.Main.Multiblend.SharedState;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Dtos.Projects;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using System.Collections;
 using System.Threading.Tasks;
 
-namespace Jaldatia.Frontend.ViewModels.Main.Multiblend.Overview
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Overview
 {
     /// <summary>
     /// Loads, edits and bulk-replaces overview parameter values per formula, and marks each edited

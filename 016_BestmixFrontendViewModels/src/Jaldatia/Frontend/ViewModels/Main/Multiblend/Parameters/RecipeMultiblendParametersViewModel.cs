@@ -1,4 +1,4 @@
-using Jaldatia.Domain.Enums;
+using Bestmix.Domain.Enums;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
@@ -8,15 +8,15 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Dtos.Projects;
-using Jaldatia.Domain.DomainObjects.Multiblend;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.SharedFunctions;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.ViewModels.Main.Multiblend.SharedState;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Dtos.Projects;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 
-namespace Jaldatia.Frontend.ViewModels.Main.Multiblend.Parameters
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters
 {
     /// <summary>
     /// Parameters screen of a multiblend recipe, made of a settings tab and a dimensions tab that
@@ -44,7 +44,7 @@ namespace Jaldatia.Frontend.ViewModels.Main.Multiblend.Parameters
         private MultiblendParametersSettingsControlViewModel? _settingsControl;
         private int _selectedParameterTab;
 
-        public override NorrorelTranslateToken DisplayToken => JaldatiaToken.Navigation_Parameters;
+        public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_Parameters;
 
         public RecipeMultiblendParametersViewModel(RecipeMultiblendViewModelHelper viewModelHelper)
         {

@@ -1,11 +1,11 @@
 using System;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
 
-namespace Jaldatia.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
+namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
 {
     public class OptimizationStatusChangedEventArgs : EventArgs
     {
-        public OptimizationStatusChangedEventArgs(JaldatiaFormulaOptimizationStatus optimizationStatus, double? totalPrice, double? totalPricePerWeightUnit)
+        public OptimizationStatusChangedEventArgs(BestmixFormulaOptimizationStatus optimizationStatus, double? totalPrice, double? totalPricePerWeightUnit)
         {
             // Only the status is required; a null status throws here, while either price may stay
             // null.
@@ -14,7 +14,7 @@ namespace Jaldatia.Frontend.ViewModels.Procision.ProductionOrderProjects.Busines
             TotalPricePerWeightUnit = totalPricePerWeightUnit;
         }
 
-        public JaldatiaFormulaOptimizationStatus OptimizationStatus { get; }
+        public BestmixFormulaOptimizationStatus OptimizationStatus { get; }
         /// <summary>
         /// Nullable, so a status can be raised without any total price.
         /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace Jaldatia.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
+namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
 {
     public class ProductionOrderOverviewRowsRefreshedEventArgs : EventArgs
     {

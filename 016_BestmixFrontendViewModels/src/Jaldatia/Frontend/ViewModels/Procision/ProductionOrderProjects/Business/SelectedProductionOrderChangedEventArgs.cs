@@ -1,7 +1,7 @@
 using System;
-using Jaldatia.Domain.Dtos.Procision.Rows;
+using Bestmix.Domain.Dtos.Procision.Rows;
 
-namespace Jaldatia.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
+namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business
 {
     public class SelectedProductionOrderChangedEventArgs : EventArgs
     {

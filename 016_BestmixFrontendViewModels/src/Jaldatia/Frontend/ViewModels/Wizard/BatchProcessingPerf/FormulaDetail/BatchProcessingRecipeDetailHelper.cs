@@ -5,23 +5,23 @@ using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
-using Jaldatia.Business.Helpers.UnitConverter;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.Dtos.BatchProcessing.FormulaDetail;
-using Jaldatia.Domain.FunctionArguments.BatchProcessing;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail;
+using Bestmix.Domain.FunctionArguments.BatchProcessing;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
+namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
 {
     public partial class BatchProcessingRecipeDetailHelper
     {
         private readonly ISharedConfiguration _sharedState;
-        private readonly JaldatiaSharedBusinessServices _jaldatiaSharedBusinessServices;
+        private readonly BestmixSharedBusinessServices _jaldatiaSharedBusinessServices;
         private readonly UnitConverter _unitConverter;
         private readonly UnitConverterNutrient _unitConverterNutrient;
         private readonly UnitConverterComposition _unitConverterComposition;
@@ -33,7 +33,7 @@ namespace Jaldatia.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
         public BatchProcessingRecipeDetailHelper(ISharedBusinessServices sharedBusinessServices, ISharedConfiguration sharedState, UnitConverter unitConverter, UnitConverterNutrient unitConverterNutrient, UnitConverterComposition unitConverterComposition)
         {
             _sharedState = sharedState;
-            _jaldatiaSharedBusinessServices = new JaldatiaSharedBusinessServices(sharedBusinessServices);
+            _jaldatiaSharedBusinessServices = new BestmixSharedBusinessServices(sharedBusinessServices);
             _unitConverter = unitConverter;
             _unitConverterNutrient = unitConverterNutrient;
             _unitConverterComposition = unitConverterComposition;

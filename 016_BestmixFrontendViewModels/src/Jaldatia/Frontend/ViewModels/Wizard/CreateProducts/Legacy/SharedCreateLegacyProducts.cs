@@ -11,29 +11,27 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Security;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelTypedIds;
-using Jaldatia.Domain.ApiFunctions;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Dtos.Formulas;
-using Jaldatia.Domain.Dtos.Labeling;
-using Jaldatia.Domain.Dtos.PostProcessing;
-using Jaldatia.Domain.Dtos.ProductMasters;
-using Jaldatia.Domain.FunctionArguments.Ingredients;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Frontend.ViewModels.Dtos.PostProcessing;
-using Jaldatia.Frontend.ViewModels.Extension;
-using Jaldatia.Frontend.ViewModels.Wizard.CreateLabels;
-using Jaldatia.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Jaldatia.Frontend.ViewModels.Wizard.ProductProcessing;
+using Bestmix.Domain;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Dtos.Labeling;
+using Bestmix.Domain.Dtos.PostProcessing;
+using Bestmix.Domain.Dtos.ProductMasters;
+using Bestmix.Domain.FunctionArguments.Ingredients;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Frontend.ViewModels.Dtos.PostProcessing;
+using Bestmix.Frontend.ViewModels.Wizard.CreateLabels;
+using Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients;
+using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.CreateProducts.Legacy;
+namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy;
 
 public class SharedCreateLegacyProducts : SharedConfiguration, ISharedCreateLegacyProducts
 {
@@ -769,7 +767,7 @@ public class SharedCreateLegacyProducts : SharedConfiguration, ISharedCreateLega
 
             // Without permission to create ingredients the product is still listed with a null
             // ingredient, so later steps see it but have nothing to edit.
-            if (!this._permissions.HasPermissionForGivenDomainType(JaldatiaDomainType.Ingredient, EntityPermission.Create))
+            if (!this._permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Create))
             {
                 this.ProductsWithIngredients.Add(product.DomainKey, null);
 

@@ -2,22 +2,21 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Selection;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Norrorel.Framework.DomainObjects;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
 using System.Collections.Generic;
-using Jaldatia.Frontend.ViewModels.Builders.CommonGridContexts;
 using System;
 using System.Linq;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
 using System.Threading.Tasks;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
+namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
 
 /// <summary>
 /// Wizard page choosing between one saved parametrics set and the default; the choice persists in
@@ -79,7 +78,7 @@ public class SelectParametricsViewModel:WizardPageViewModelBase
         _parametrics = parametrics;
         _defaultParametrics = defaultParametrics;
         _useExistingConfigurationUserSettingKey = useExistingConfigurationUserSettingKey;
-        Header =JaldatiaToken.Select_DomainType( NorrorelDomainType.GetByType<ListConfiguration>());
+        Header =BestmixToken.Select_DomainType( NorrorelDomainType.GetByType<ListConfiguration>());
         HasParametrics = !_parametrics.IsNullOrEmpty();
         ParametricsSelectionValues = new NorrorelObservableCollection<SelectionValue<ListParametrics>>();
     }
@@ -260,7 +259,7 @@ public class SelectParametricsViewModel:WizardPageViewModelBase
         var canContinue = !UseParametrics || _selectedParametrics != null;
         if (!canContinue)
         {
-            Errors.Add(JaldatiaToken.UILabel_YouNeedToSelectAConfiguration);
+            Errors.Add(BestmixToken.UILabel_YouNeedToSelectAConfiguration);
         }
         await Task.CompletedTask;
         return canContinue;

@@ -1,8 +1,8 @@
-using Jaldatia.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
 
-namespace Jaldatia.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
+namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
 
 /// <summary>
 /// State shared across the evaluation wizard pages; Parametrics is set by the selection page, and
