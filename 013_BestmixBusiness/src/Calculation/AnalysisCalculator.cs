@@ -1,4 +1,3 @@
-using Norrorel.Framework.Backend.WebApp.Model.Services;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;

@@ -6,7 +6,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Helpers;
 using System.CodeDom;
-using Bestmix.Domain.Calculation;
 using Bestmix.Domain.Enums;
 
 namespace Bestmix.Business.Calculation;

@@ -6,7 +6,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domain;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
@@ -80,7 +79,7 @@ namespace Bestmix.Business.Calculation
 		/// The default parameter type applies only when the caller passes none; expressions are
 		/// always recalculated here.
 		/// </summary>
-		public void SetVisualValue(ParameterValue parameterValue, object visualValue, ParameterType parameterType = ParameterType.TextCompany)
+		public void SetVisualValue(ParameterValue parameterValue, object visualValue, ParameterType parameterType = ParameterType.Value)
 		{
 			SetVisualValue(parameterValue, visualValue, calculateExpressions: true, out _, parameterType);
 		}
@@ -90,7 +89,7 @@ namespace Bestmix.Business.Calculation
 			SetVisualValue(parameterValue, visualValue, calculateExpressions: true, out calculatedParametersByExpressions, parameterType);
 		}
 
-		public void SetVisualValue(ParameterValue parameterValue, object visualValue, bool calculateExpressions, ParameterType parameterType = ParameterType.TextCompany)
+		public void SetVisualValue(ParameterValue parameterValue, object visualValue, bool calculateExpressions, ParameterType parameterType = ParameterType.Value)
 		{
 			SetVisualValue(parameterValue, visualValue, calculateExpressions, out _, parameterType);
 		}

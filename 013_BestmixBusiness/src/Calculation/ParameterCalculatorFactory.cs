@@ -4,7 +4,6 @@ using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domain;
 using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.Calculation

@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Equations;
 using static Bestmix.Business.Helpers.FeedingSheetModelStandard;
 using Bestmix.Domain.DomainObjects;
+using Bestmix.Business.Helpers.UnitConverter;
 
 namespace Bestmix.Business.Equations;
 
@@ -23,7 +24,7 @@ public class EquationFeedingSheetExecutor : NorrorelScriptFunctionExecutor, IEqu
     public EquationFeedingSheetExecutor(
 		IBestmixSharedBusinessServices services,
 		ParameterCalculator parameterCalculator,
-		UnitConverter.UnitConverterComposition unitConverterComposition,
+		UnitConverterComposition unitConverterComposition,
 		Ration ration,
 		bool feedingSheet,
 		NutrientSelectionFeedingSheetValueCollection nutrientSelectionFeedingSheet,

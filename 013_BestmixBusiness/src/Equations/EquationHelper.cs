@@ -9,8 +9,8 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.EquationKeywordParser.Enums;
-using Bestmix.EquationKeywordParser.KeywordParser;
+using Jaldatia.EquationKeywordParser.Enums;
+using Jaldatia.EquationKeywordParser.KeywordParser;
 using Newtonsoft.Json;
 
 namespace Bestmix.Business.Equations;

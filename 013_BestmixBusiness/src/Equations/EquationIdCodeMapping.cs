@@ -10,9 +10,9 @@ using Norrorel.Framework.Session;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.EquationKeywordParser.Enums;
-using Bestmix.EquationKeywordParser.Helpers;
-using Bestmix.EquationKeywordParser.Interfaces;
+using Jaldatia.EquationKeywordParser.Enums;
+using Jaldatia.EquationKeywordParser.Helpers;
+using Jaldatia.EquationKeywordParser.Interfaces;
 
 namespace Bestmix.Business.Equations;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http.Formatting;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
@@ -37,7 +36,7 @@ using Bestmix.Domain.Exceptions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.EquationKeywordParser.Enums;
+using Jaldatia.EquationKeywordParser.Enums;
 
 namespace Bestmix.Business.Equations
 {

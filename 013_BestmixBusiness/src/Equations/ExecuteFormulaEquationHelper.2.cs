@@ -7,7 +7,7 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.SharedFunctions;
-using BestMix.Domain.TranslateTokens;
+using Bestmix.Domain.TranslateTokens;
 using Bestmix.Business.Equations.DairySim;
 using Bestmix.Business.Equations.UpHPrediction;
 using Bestmix.Business.Helpers;

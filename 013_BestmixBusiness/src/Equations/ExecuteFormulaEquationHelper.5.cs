@@ -3,23 +3,19 @@ using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Notifications.Threads;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Equations.AmountInformation;
 using Bestmix.Business.Equations.ScriptValueConverters;
-using Bestmix.Business.Equations.Sustell;
 using Bestmix.Business.Equations.UpHPrediction;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.AmountCalculation;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.RationTemplate;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -54,7 +50,7 @@ namespace Bestmix.Business.Equations
         /// when the script throws. Any exception is held until that restore is done and is then
         /// rethrown with its original stack trace.
         /// </summary>
-        public async Task<FormulaEquationResultWrapper> ExecuteFormulaEquation(Domain.DomainObjects.Equation equation, Domain.DomainObjects.Formulas.Formula formula, bool feedingSheet = false, bool recalculateAnalysis = true, List<FeedingSheetModelIndividualAnimalResult> rationIndividualAnimalFeedingRows = null, List<Domain.Dtos.Parametrics.Parametrics> parametrics = null, bool runsInEditor = false, bool simulation = false, EquationIdContext equationIdWithEquationContext = null, bool recalculateTotal = false, List<Domain.Blobs.RationTemplate.NutrientSelectionFeedingSheetValue> nutrientSelectionFeedingSheet = null)
+        public async Task<FormulaEquationResultWrapper> ExecuteFormulaEquation(Domain.DomainObjects.Formulas.Formula formula, Domain.DomainObjects.Equation equation, bool runsInEditor, bool simulation, bool feedingSheet, NutrientSelectionFeedingSheetValueCollection nutrientSelectionFeedingSheet, bool recalculateTotal, List<RationIndividualAnimalFeedingRow> rationIndividualAnimalFeedingRows = null, Domain.DomainObjects.Parametrics parametrics = null, EquationIdContext equationIdWithEquationContext = null, bool recalculateAnalysis = true)
         {
             // A null equation gives an empty result without touching the working data set or the
             // formula.

@@ -20,7 +20,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Interfaces.SharedFunctions;
 using Bestmix.Domain.Scripting.RecipeEquation;
 using Bestmix.Domain.TranslateTokens;
 using System;
@@ -74,7 +73,7 @@ namespace Bestmix.Business.Equations
             _unitConverterWeightOrVolumeOrOther = unitConverterWeightOrVolumeOrOther;
         }
 
-        public async Task<FormulaAnalysisEquationResultWrapper> ExecuteFormulaEquation(RecipeBase formula, INorrorelScriptExecutor scriptExecutor, NorrorelScriptRuntime dr, Recipe recipeScriptObject)
+        public async Task<FormulaAnalysisEquationResultWrapper> ExecuteFormulaEquation(RecipeBase formula, INorrorelScriptExecutor scriptExecutor, NorrorelScriptRuntime dr, Bestmix.Domain.Scripting.RecipeEquation.Recipe recipeScriptObject)
         {
             _formula = formula;
             _changes = false;

@@ -8,9 +8,8 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.SharedFunctions;
-using Bestmix.Business.Helpers.Equation;
-using Bestmix.EquationKeywordParser.Interfaces;
-using Bestmix.EquationKeywordParser.KeywordParser;
+using Jaldatia.EquationKeywordParser.Interfaces;
+using Jaldatia.EquationKeywordParser.KeywordParser;
 
 namespace Bestmix.Business.Equations
 {

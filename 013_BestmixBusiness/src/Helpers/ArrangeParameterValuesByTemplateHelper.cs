@@ -7,7 +7,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjects.Templates;
 using Bestmix.Domain.DomainObjectInterfaces;
 
 namespace Bestmix.Business.Helpers;

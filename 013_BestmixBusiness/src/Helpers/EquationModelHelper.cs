@@ -3,6 +3,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Equations;
+using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Business.Helpers;
 

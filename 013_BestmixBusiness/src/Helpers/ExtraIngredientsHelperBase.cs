@@ -1,3 +1,16 @@
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.FunctionArguments.PostProcessing;
+using Norrorel.Framework.Core;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+
 namespace Bestmix.Business.Helpers;
 public abstract class ExtraIngredientsHelperBase<TFormula>
     where TFormula : IHasAddIngredientsFromProductMaster

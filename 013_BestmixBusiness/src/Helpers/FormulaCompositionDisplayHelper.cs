@@ -5,7 +5,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ValueObjects;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

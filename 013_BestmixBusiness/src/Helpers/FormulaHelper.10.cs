@@ -5,13 +5,10 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.SharedFunctions;
-using Bestmix.Business.BusinessLogic.Formulas;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Helpers.QueryOptimization;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Prices;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Helpers;
 

@@ -1,10 +1,8 @@
 using Norrorel.Framework.Cloning;
-using Norrorel.Framework.Data;
+using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Localization;
-using Norrorel.Framework.Log.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
@@ -13,8 +11,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Ingredients;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Infrastructure;
-using Bestmix.Business.Models.Production;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain;
 using Bestmix.Domain.ListObjects.Formulas;
@@ -198,7 +194,7 @@ namespace Bestmix.Business.Helpers
         /// Returns the one model whose Id matches typedId and which has an EnzymeUseIngredientId.
         /// SingleOrDefault throws if more than one matches.
         /// </summary>
-        private EnzymeModel? GetEnzymeModelForIngredientRaise(IEnumerable<EnzymeModel> enzymeModels, TypedId typedId)
+        private EnzymeModel? GetEnzymeModelForIngredientRaise(IEnumerable<EnzymeModel> enzymeModels, NorrorelTypedId typedId)
         {
             // Both dictionaries start empty on every call, so lookups see only what GetValueForKey
             // itself yields.

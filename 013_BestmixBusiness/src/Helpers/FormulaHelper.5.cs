@@ -1,13 +1,10 @@
 using System;
-using Norrorel.Framework.Domain;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Optimization;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using MethodTimer;
 using Bestmix.Domain.NorrorelEnums;
 using System.Collections.Generic;
 using Norrorel.Framework.Extensions;
@@ -15,7 +12,6 @@ using System.Linq;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
-using Norrorel.Framework.Brokers;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Business.Helpers.Formulas;
 

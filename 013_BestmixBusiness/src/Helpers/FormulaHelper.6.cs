@@ -8,6 +8,7 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Equations;

@@ -1,19 +1,14 @@
-using Norrorel.Enums;
-using Norrorel.Framework.Business;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.QueryableFunctions;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.WebHosting;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Business.Helpers

@@ -4,30 +4,16 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Optimization;
 using Bestmix.Domain.FunctionArguments.Formulas;
-using Bestmix.Domain.FunctionArguments.Optimization;
-using Bestmix.Domain.SiloModel;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.DomainObjects.Factory;
 using Bestmix.Domain.DomainTypes;
 using Norrorel.Framework;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.BusinessServices.Reporting;
 using System.Collections.Concurrent;
-using Bestmix.Business.Helpers.Optimization;
 using Bestmix.Reporting;
-using Bestmix.Reporting.Printing;
-using Bestmix.Business.Helpers.Feeding;
-using Bestmix.Business.Functions.Exess;
-using Bestmix.Domain.SiloModel.NutritionPlanSilo;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.FormulaCalculator;
-using Bestmix.Business.Helpers.FormulaTemplateCalculator;
-using Bestmix.Domain.FunctionArguments.Feeding;
-using Bestmix.Domain.DomainObjects.Feeding;
 
 namespace Bestmix.Business.Helpers
 {

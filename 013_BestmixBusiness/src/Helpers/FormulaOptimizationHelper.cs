@@ -1,17 +1,14 @@
-using Norrorel.Framework.Adapters;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.ModificationRecorders;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Dtos.SubDomainObjects.Parameters;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Blobs;
@@ -25,7 +22,6 @@ using System.Collections.Concurrent;
 using Bestmix.Business.SharedFunctionExecutors;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Domain.Blobs.CalculatedColumnValues;
 using System.Threading.Tasks;
 
 namespace Bestmix.Business.Helpers

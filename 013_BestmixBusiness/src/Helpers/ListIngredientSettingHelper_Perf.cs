@@ -2,7 +2,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.EnumAndFlags;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Reporting.Helpers;

@@ -1,13 +1,7 @@
 using Norrorel.Framework.Backend;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.FilterCriteria;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Calculation.ScriptFunctions;
-using Bestmix.Business.Compositions;
-using Bestmix.Business.Compositions.Models;
-using Bestmix.Business.Formulation;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Business.Optimization;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
@@ -19,14 +13,11 @@ using Bestmix.Domain.Dtos.Parametrics;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Sharedlogic;
-using Bestmix.Optimization.Jagged;
-using Bestmix.Optimization.MultiDimensional;
 using Bestmix.Reporting;
-using Bestmix.Reporting.Engines.PowerPoint;
 using Microsoft.Extensions.Logging;
 using CalveTix.ApiClient;
 using System.Data;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Business.Helpers;
 

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Backend.Interfaces;
-using Bestmix.Business.Managers.Packaging;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Packaging;

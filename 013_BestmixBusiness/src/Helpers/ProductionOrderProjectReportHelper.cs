@@ -5,6 +5,7 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Dtos.Report;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Business.Helpers;
 

@@ -6,7 +6,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Optimization.OptimizationModels;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Primitives;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;

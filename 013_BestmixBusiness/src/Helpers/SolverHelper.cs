@@ -27,8 +27,8 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DtoModels.Multiblend;
 using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.Helpers;
 

@@ -1,5 +1,4 @@
 using Bestmix.Domain.ApiFunctions;
-using Bestmix.Domain.Dtos.Stocklist;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.FunctionArguments.Stocklists;
 using System;
@@ -10,7 +9,6 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;

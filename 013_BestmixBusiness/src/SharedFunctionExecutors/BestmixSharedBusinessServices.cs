@@ -7,7 +7,6 @@ using Norrorel.Framework.Scripting.Interfaces;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Optimization.Helper;
 
 namespace Bestmix.Business.SharedFunctionExecutors
 {

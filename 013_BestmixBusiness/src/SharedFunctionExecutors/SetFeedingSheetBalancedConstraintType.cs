@@ -12,7 +12,7 @@ using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Business.SharedFunctionExecutors;
 
-[ExecutesSharedFunction(nameof(SetFeedingSheetBalancedConstraintType), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(SetFeedingSheetBalancedConstraintType))]
 public class SetFeedingSheetBalancedConstraintType : BestmixSharedFunctionExecutor<IHasFeedingSheet>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -5,10 +5,11 @@ using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Calculation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Business.SharedFunctionExecutors;
 
-[ExecutesSharedFunction(nameof(SetFeedingSheetBalancedRestriction), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(SetFeedingSheetBalancedRestriction))]
 public class SetFeedingSheetBalancedRestriction : BestmixSharedFunctionExecutor<IHasFeedingSheet>
 {
 

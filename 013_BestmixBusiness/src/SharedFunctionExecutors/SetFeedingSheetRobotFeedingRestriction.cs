@@ -5,10 +5,11 @@ using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Calculation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Business.SharedFunctionExecutors;
 
-[ExecutesSharedFunction(nameof(SetFeedingSheetRobotFeedingRestriction), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(SetFeedingSheetRobotFeedingRestriction))]
 public class SetFeedingSheetRobotFeedingRestriction : BestmixSharedFunctionExecutor<IHasFeedingSheet>
 {
 

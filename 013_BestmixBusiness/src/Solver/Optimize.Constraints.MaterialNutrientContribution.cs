@@ -5,7 +5,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Entities;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Optimization.Solvers;

@@ -1,12 +1,10 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.ImportExport.Domain;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 using System;

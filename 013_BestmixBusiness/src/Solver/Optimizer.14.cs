@@ -1,7 +1,5 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Utilities;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Bl;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;

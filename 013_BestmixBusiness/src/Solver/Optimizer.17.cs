@@ -6,8 +6,8 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Model;
 using Bestmix.Optimization.Solvers;
+using Bestmix.Domain.DomainObjects.Formulas;
 
 
 namespace Bestmix.Business.Solver;

@@ -7,7 +7,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Solver;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.Extensions;
 
 namespace Bestmix.Business.Solver
 {

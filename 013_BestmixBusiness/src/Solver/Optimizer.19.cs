@@ -1,12 +1,9 @@
 using Norrorel.Framework;
-using Norrorel.Framework.Backend.FrameworkServices;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Cache;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.Solver.OptimizationParts;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
@@ -17,7 +14,6 @@ using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Optimization.Solvers;
 using System.Collections.Concurrent;
-using Bestmix.Business.Optimizations;
 
 namespace Bestmix.Business.Solver
 {

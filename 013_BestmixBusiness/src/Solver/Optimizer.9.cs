@@ -3,21 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework;
-using Norrorel.Framework.Assemblies;
-using Norrorel.Framework.Collections;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Errors;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Caches;
 using Bestmix.Business.Equations;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.LinearProgrammingOptimization;
-using Bestmix.Domain.LinearProgrammingOptimization.Operators;
-using Bestmix.Domain.Translation;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse
 // ReSharper disable HeuristicUnreachableCode

@@ -5,7 +5,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.Blobs.Swing.Deviations;
-using Bestmix.Domain.Common;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -13,7 +12,6 @@ using Bestmix.Domain.Dtos.Solver;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norrorel.Framework.Common;
 using Norrorel.Framework.Core;
 
 namespace Bestmix.Business.Solver;

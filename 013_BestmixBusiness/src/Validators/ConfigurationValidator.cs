@@ -10,7 +10,6 @@ using Norrorel.Framework.Session;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Projects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -29,7 +28,6 @@ namespace Bestmix.Business.Validators
     using System.Linq.Expressions;
     using Norrorel.Framework.Core;
     using Norrorel.Framework.Enums;
-    using Norrorel.Framework.Validation.Rule;
     using Bestmix.Business.Helpers.Formulas;
     using Bestmix.Domain.ListObjects;
     using Helpers;

@@ -18,7 +18,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Translation;
 
 namespace Bestmix.Business.Validators;
 public class CustomerValidator : Validator<Customer>

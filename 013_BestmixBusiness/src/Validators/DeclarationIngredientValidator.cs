@@ -4,7 +4,6 @@ using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Translation;
 using Norrorel.Framework.Validation;
 
 

@@ -7,9 +7,7 @@ using Norrorel.Framework.Validation;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Settings;
 using Bestmix.Domain.TranslateTokens;
-using ExpressionHelper = Bestmix.Domain.Helpers.ExpressionHelper;
 
 namespace Bestmix.Business.Validators
 {

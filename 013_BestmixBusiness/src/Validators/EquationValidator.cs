@@ -4,8 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Settings;
-using ExpressionHelper = Bestmix.Domain.Helpers.ExpressionHelper;
 
 namespace Bestmix.Business.Validators
 {

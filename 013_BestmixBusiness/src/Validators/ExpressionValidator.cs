@@ -4,9 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Settings;
 using RoslynHelper = Bestmix.Business.Helpers.RoslynExpressionHelper;
-using ExpressionHelper = Bestmix.Domain.Helpers.ExpressionHelper;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Business.Validators

@@ -5,18 +5,14 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.NHibernate;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.TemplateSettings;
-using Bestmix.Domain.Contracts;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Settings;
 using Bestmix.Business.Validators.Common;
 
 namespace Bestmix.Business.Validators

@@ -10,7 +10,6 @@ using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.TemplateSettings;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Business.Validators.Common;
 

@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Validation;
-using Bestmix.Business.Utilities.Physical;
 using Bestmix.Business.Validators.QueryDefinitions.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;

@@ -5,7 +5,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Validators.Common;
-using Bestmix.Domain.DomainMaintenance;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Packaging;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;

@@ -3,14 +3,11 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Translate.TranslateServiceProvider;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 

@@ -10,6 +10,7 @@ using Bestmix.Business.Validators.Common;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Business.Validators
 {

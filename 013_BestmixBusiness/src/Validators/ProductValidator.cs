@@ -9,6 +9,7 @@ using Bestmix.Business.Validators.Common;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Business.Validators
 {

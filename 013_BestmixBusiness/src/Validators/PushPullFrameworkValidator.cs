@@ -10,6 +10,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Business.Validators
 {

@@ -6,8 +6,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Business.Validators.Common;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.RationCalculation;
-using Bestmix.Domain.ExtensionMethods;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;

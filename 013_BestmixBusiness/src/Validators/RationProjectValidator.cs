@@ -6,7 +6,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Business.Validators.Common;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Bestmix.Domain.DomainObjects.RationCalculation;
 using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Business.Validators

@@ -8,7 +8,6 @@ using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Sampling;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 

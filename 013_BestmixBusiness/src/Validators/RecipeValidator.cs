@@ -9,11 +9,9 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Validation;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
-using Bestmix.Domain.ApiInterfaces;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.RuleSets;
 using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Business.Validators;

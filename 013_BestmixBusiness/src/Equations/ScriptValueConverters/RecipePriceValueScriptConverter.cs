@@ -3,7 +3,6 @@ using Norrorel.Framework.Scripting.Converters;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Claims;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Equations.Converters;
 

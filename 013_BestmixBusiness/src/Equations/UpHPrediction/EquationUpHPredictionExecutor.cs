@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Norrorel.Framework.Data.Extensions;
 using Norrorel.Framework.Scripting.Wrappers;
 using System;
 using System.Linq;

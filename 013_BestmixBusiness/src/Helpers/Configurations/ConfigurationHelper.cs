@@ -11,7 +11,6 @@ namespace Bestmix.Business.Helpers.Configurations
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.NorrorelEnums.TabKeys;
     using Bestmix.Domain.ApiFunctions;
-    using Bestmix.Domain.AssociationObjects;
     using Bestmix.Domain.Blobs;
     using Bestmix.Domain.DomainObjects;
     using Bestmix.Domain.DomainTypes;

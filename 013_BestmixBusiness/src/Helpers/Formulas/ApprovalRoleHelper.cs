@@ -8,7 +8,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.QueryDefinitions.Product;
 using Bestmix.Business.Helpers.QueryDefinitions.PredicateMappers;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects.Formulas;
 using System.Threading.Tasks;
 

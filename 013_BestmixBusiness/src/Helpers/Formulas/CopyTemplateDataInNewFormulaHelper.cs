@@ -4,7 +4,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Security;
-using Bestmix.Domain.ApiFunctions.FunctionArguments;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -13,7 +12,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.FunctionArguments;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,8 +20,8 @@ using Bestmix.Business.SharedFunctionExecutors;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Backend.DataAccess;
 using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

@@ -1,11 +1,8 @@
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Enumerations.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.DomainObjects.Customers;
-using Bestmix.Domain.DomainObjects.Projects;
 namespace Bestmix.Business.Helpers.Formulas;
 /// <summary>
 /// Factory that hands out a new RelatedFormulasHelper bound to the given shared business services

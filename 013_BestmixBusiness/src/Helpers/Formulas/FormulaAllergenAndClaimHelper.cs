@@ -8,11 +8,8 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Enumerations.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.DomainObjects.Customers;
-using Bestmix.Domain.DomainObjects.Projects;
 
 public class FormulaAllergenAndClaimHelper
 {

@@ -2,25 +2,13 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.DomainObjects.Core;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Business.Calculation.Lp;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Extensions;
-using Bestmix.Business.Helpers.DataCacheHelpers;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Domain.Dtos.Materials;
-using Bestmix.Reporting.Composition;
 using Newtonsoft.Json;
-using Bestmix.Business.Comparer;
-using Bestmix.Business.NutritionRequirementHelpers;
-using Bestmix.Optimization.Logging;
 using Bestmix.Domain;
-using Bestmix.Domain.Blobs.Constraints;
-using Bestmix.Domain.Dtos.Optimization;
-using Bestmix.Business.EquationParsing;
 
 namespace Bestmix.Business.Helpers.Formulas;
 

@@ -11,8 +11,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Nutrients;
 using Bestmix.Domain.Helpers;
-using Bestmix.Reporting.ReportDefinitions.Formulas;
-using CalveTix.ApiClient.Helpers;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

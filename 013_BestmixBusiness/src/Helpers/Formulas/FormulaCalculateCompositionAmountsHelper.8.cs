@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.Recipes;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;

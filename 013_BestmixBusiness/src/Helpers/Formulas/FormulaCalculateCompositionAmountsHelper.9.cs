@@ -6,13 +6,11 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.FunctionArguments.Materials;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.DomainObjects.Dynamics;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 

@@ -4,7 +4,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Converters;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;

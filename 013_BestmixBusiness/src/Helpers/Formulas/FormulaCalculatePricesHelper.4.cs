@@ -1,7 +1,6 @@
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Upload;
 using Bestmix.Domain.Helpers;
 using System;
 using System.Collections.Generic;

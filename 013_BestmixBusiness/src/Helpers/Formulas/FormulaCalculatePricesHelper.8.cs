@@ -11,17 +11,11 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.Dtos.PriceDatasChanges;
 using Bestmix.Domain.Dtos.ProductMasters;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Enums.Units;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.Overlay;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Logging.LogMessageHelpers;
-using Bestmix.Domain.Structs;
 using Bestmix.Domain.Trackers.Formula;
-using Bestmix.ImportExport.Domain.DomainObjects.SharedTypes;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

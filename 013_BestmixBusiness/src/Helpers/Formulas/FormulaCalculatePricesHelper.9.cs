@@ -1,7 +1,6 @@
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DataGateway;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using System.Linq;

@@ -1,21 +1,14 @@
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.Business.Businesses.Calculation;
-using Bestmix.Business.Businesses.PriceCalculation;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Calculation.DtoHandlers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Enums.NorrorelEnum;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Enums.General;
 using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.Helpers.Formulas;
@@ -31,7 +24,7 @@ public partial class FormulaCalculatePricesHelper
     readonly int? _overridePriceWeightUnitId;
 
     UnitConverterPrice? _priceConverter;
-    UnitConverter? _unitConverter;
+    UnitConverter.UnitConverter? _unitConverter;
     HierarchyHelper? _hierarchyHelper;
 
     bool? _recipeNoIngredientPriceApplyNotAvailable;
@@ -51,7 +44,7 @@ public partial class FormulaCalculatePricesHelper
         return _priceConverter;
     }
 
-    public async Task<UnitConverter?> GetUnitConverter()
+    public async Task<UnitConverter.UnitConverter?> GetUnitConverter()
     {
         if (_unitConverter == null)
             _unitConverter = await UnitConverterFactory.BuildUnitConverter(_businessServices);

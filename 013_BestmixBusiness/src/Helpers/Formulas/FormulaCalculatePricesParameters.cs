@@ -1,4 +1,3 @@
-using Bestmix.Domain.DataGateway;
 
 namespace Bestmix.Business.Helpers.Formulas;
 

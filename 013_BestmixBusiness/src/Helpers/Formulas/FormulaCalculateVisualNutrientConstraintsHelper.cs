@@ -9,7 +9,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.UnitSystems;
 using Bestmix.Domain.Dtos.Multiblend;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;

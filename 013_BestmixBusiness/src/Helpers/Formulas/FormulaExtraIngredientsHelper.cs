@@ -7,13 +7,10 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Optimization.Dto;
-using Bestmix.Optimization.Proxy;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

@@ -1,7 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataAccess.Interfaces;
-using Norrorel.Framework.DataAccess.Visitor;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;

@@ -16,7 +16,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
-using Bestmix.Optimization.Core;
 using Bestmix.Optimization.Solvers;
 using Bestmix.Domain.Blobs;
 using Bestmix.Business.Calculation;
@@ -39,7 +38,7 @@ public sealed class FormulaOptimizer
     /// <summary>
     /// ToDictionary throws if two constraints or two nutrients share an Id.
     /// </summary>
-    public async Task<TokenWithParameters?> Optimize(ISolver solver, Formula mainFormula, SubOptimal subOptimal, bool relative, List<ExternalConstraint> externalConstraints, List<Nutrient> nutrients, OverwritableCollection<PriceData> prices, List<IngredientAnalysisValues> analysis, int? overrideCurrencyId = null, int? overridePriceWeightUnitId = null, List<Optimizer.SlackMaterialConstraint>? slackMaterialConstraints = null, List<NorrorelTypedId>? subOptimalFormulas = null, List<SubOptimalConstraint>? subOptimalConstraints = null, string optimizationSolverOptions = "", List<FormulaNoRelaxConstraint>? formulaNoRelaxConstraints = null, bool useIntegerRestrictions = true, bool applyProductionParameters = true, bool applyMaterialMinMaxRestrictions = true, int? excludedLimitTypeId = null, bool? useLocalLowerUpperLimits = null, bool? useSwingConstraintsOverride = null, MaterialDiscountsCollection? materialDiscounts = null, OptimizationType optimizationType = OptimizationType.Default, Dictionary<int, List<Contract>>? contractsByIngredientId = null)
+    public async Task<TokenWithParameters?> Optimize(ISolver solver, Formula mainFormula, SubOptimal subOptimal, bool relative, List<ExternalConstraint> externalConstraints, List<Nutrient> nutrients, OverwritableCollection<PriceData> prices, List<IngredientAnalysisValues> analysis, int? overrideCurrencyId = null, int? overridePriceWeightUnitId = null, List<Optimizer.SlackMaterialConstraint>? slackMaterialConstraints = null, List<NorrorelTypedId>? subOptimalFormulas = null, List<SubOptimalConstraint>? subOptimalConstraints = null, string optimizationSolverOptions = "", List<FormulaNoRelaxConstraint>? formulaNoRelaxConstraints = null, bool useIntegerRestrictions = true, bool applyProductionParameters = true, bool applyMaterialMinMaxRestrictions = true, int? excludedLimitTypeId = null, bool? useLocalLowerUpperLimits = null, bool? useSwingConstraintsOverride = null, MaterialDiscountsCollection? materialDiscounts = null, OptimizationType optimizationType = OptimizationType.Standard, Dictionary<int, List<Contract>>? contractsByIngredientId = null)
     {
         return await Optimize(solver, mainFormula, subOptimal, relative,
             externalConstraints.ToDictionary(x => x.Id),
@@ -64,7 +63,7 @@ public sealed class FormulaOptimizer
             contractsByIngredientId);
     }
 
-    public async Task<TokenWithParameters?> Optimize(ISolver solver, Formula mainFormula, SubOptimal subOptimal, bool relative, IDictionary<int, ExternalConstraint> externalConstraintsById, Dictionary<int, Nutrient> nutrientsById, OverwritableCollection<PriceData> prices, List<IngredientAnalysisValues> analysis, int? overrideCurrencyId = null, int? overridePriceWeightUnitId = null, List<Optimizer.SlackMaterialConstraint>? slackMaterialConstraints = null, List<NorrorelTypedId>? subOptimalFormulas = null, List<SubOptimalConstraint>? subOptimalConstraints = null, string optimizationSolverOptions = "", List<FormulaNoRelaxConstraint>? formulaNoRelaxConstraints = null, bool useIntegerRestrictions = true, bool applyProductionParameters = true, bool applyMaterialMinMaxRestrictions = true, int? excludedLimitTypeId = null, bool? useLocalLowerUpperLimits = null, bool? useSwingConstraintsOverride = null, MaterialDiscountsCollection? materialDiscounts = null, OptimizationType optimizationType = OptimizationType.Default, Dictionary<int, List<Contract>>? contractsByIngredientId = null)
+    public async Task<TokenWithParameters?> Optimize(ISolver solver, Formula mainFormula, SubOptimal subOptimal, bool relative, IDictionary<int, ExternalConstraint> externalConstraintsById, Dictionary<int, Nutrient> nutrientsById, OverwritableCollection<PriceData> prices, List<IngredientAnalysisValues> analysis, int? overrideCurrencyId = null, int? overridePriceWeightUnitId = null, List<Optimizer.SlackMaterialConstraint>? slackMaterialConstraints = null, List<NorrorelTypedId>? subOptimalFormulas = null, List<SubOptimalConstraint>? subOptimalConstraints = null, string optimizationSolverOptions = "", List<FormulaNoRelaxConstraint>? formulaNoRelaxConstraints = null, bool useIntegerRestrictions = true, bool applyProductionParameters = true, bool applyMaterialMinMaxRestrictions = true, int? excludedLimitTypeId = null, bool? useLocalLowerUpperLimits = null, bool? useSwingConstraintsOverride = null, MaterialDiscountsCollection? materialDiscounts = null, OptimizationType optimizationType = OptimizationType.Standard, Dictionary<int, List<Contract>>? contractsByIngredientId = null)
     {
         using var sw = new StopWatchTimer($"{nameof(FormulaOptimizer)}.{nameof(Optimize)} END");
         sw.IntermediateResult($"{nameof(FormulaOptimizer)}.{nameof(Optimize)} START");

@@ -2,7 +2,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Cachable;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
 using System.Collections.Generic;

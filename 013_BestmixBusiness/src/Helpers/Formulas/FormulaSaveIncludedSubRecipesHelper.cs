@@ -1,6 +1,5 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataAccessInterfaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
@@ -15,16 +14,11 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.FunctionArguments.DomainObjectActions;
 using Bestmix.Domain.FunctionArguments.EntityLocks;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Migrations;
-using Bestmix.Domain.Services;
 using Bestmix.Domain.SharedFunctions;
 using Newtonsoft.Json;
 using System;
@@ -32,8 +26,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
-using static Bestmix.Business.Helpers.CreateRelatedFormulasHelper;
-using static Bestmix.Domain.Enums.ApplicationSettingIdentities;
+using static Bestmix.Business.Helpers.Formulas.CreateRelatedFormulasHelper;
 
 namespace Bestmix.Business.Helpers.Formulas;
 

@@ -10,7 +10,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.References;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Norrorel.Framework.Core;

@@ -10,6 +10,7 @@ using Bestmix.Domain.Trackers.Formula;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 
 namespace Bestmix.Business.Helpers.Formulas;

@@ -8,7 +8,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Formulas.ListObjectsById;
 using Bestmix.Business.Helpers.QueryDefinitions.PredicateMappers;
 
 namespace Bestmix.Business.Helpers.Formulas;

@@ -5,11 +5,7 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Bootstrap;
-using Bestmix.Domain.DomainObjects.Combinations;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.DomainObjects.Units;
 using System.Collections.Generic;
 using System.Linq;
 

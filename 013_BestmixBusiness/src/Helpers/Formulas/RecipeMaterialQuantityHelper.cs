@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Norrorel.Framework.Serialization.Json;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;

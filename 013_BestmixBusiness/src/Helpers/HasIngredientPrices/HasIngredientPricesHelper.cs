@@ -11,7 +11,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.IngredientPricelists;
 using Bestmix.Domain.Dtos.QueryDefinitions.Product;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;

@@ -1,4 +1,3 @@
-using Norrorel.Framework.ApiCore.Functions;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;

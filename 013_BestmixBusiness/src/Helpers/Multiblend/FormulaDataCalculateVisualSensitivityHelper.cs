@@ -1,21 +1,15 @@
-using Norrorel.Framework.NorrorelVersion;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Abstractions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.ObjectProperty;
 using Norrorel.Framework.Core;
 
-using Norrorel.Framework.Validate;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Collections;
 
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Models.Industry;
 
 using System;
 using System.Linq;

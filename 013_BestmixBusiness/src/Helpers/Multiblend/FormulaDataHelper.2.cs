@@ -13,20 +13,14 @@ using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Caches;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Base;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjectReferences;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Forecast;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Help;
 using Bestmix.Domain.Trackers;
-using Norrorel.Framework.Backend.Dal.GenericRepositoryObjects;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

@@ -12,11 +12,9 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.DomainObjectInterfaces.MaterialTree;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjectInterfaces.Multiblend;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {
@@ -336,9 +334,9 @@ namespace Bestmix.Business.Helpers.Multiblend
             return hasEvaporation.EvaporationFactor;
         }
 
-        public async Task SetEvaporationFactor(RecipeMultiblend recipeMultiblend, FormulaData mainFormula, RecipeMultiblendFormulaRelatedData globalFormulaRelatedData, RecipeMultiblendDimensionFormulaRelatedData dimensionFormulaRelatedData, IDictionary<NorrorelTypedId, FormulaData> formulasByTypedId, Dictionary<int, INutrient> nutrientsById)
+        public async Task SetEvaporationFactor(RecipeMultiblend entity, FormulaData currentFormula, RecipeMultiblendFormulaRelatedData globalFormulaRelatedData, RecipeMultiblendDimensionFormulaRelatedData dimensionFormulaRelatedData, IDictionary<NorrorelTypedId, FormulaData> formulasByTypedId, Dictionary<int, INutrient> nutrientsById)
         {
-            var tree = dimensionFormulaRelatedData.MaterialTreeByMainFormulaTypedId.GetValueForKey(mainFormula.Model.TypedId);
+            var tree = dimensionFormulaRelatedData.MaterialTreeByMainFormulaTypedId.GetValueForKey(currentFormula.Model.TypedId);
             List<IngredientAnalysisValues> ingredientsAnalysisValuesList = null;
             int? dryMatterNutrientId = null;
 
@@ -348,7 +346,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             {
                 // Evaporation factors are not derived inside this call, because
                 // CalculateEvaporationFactor below does that.
-                ingredientsAnalysisValuesList = await GetIngredientAnalysisFromComposition(recipeMultiblend, mainFormula, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById, calculateEvaporationFactorsFromTo: false);
+                ingredientsAnalysisValuesList = await GetIngredientAnalysisFromComposition(entity, currentFormula, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById, calculateEvaporationFactorsFromTo: false);
             }
 
             if (ingredientsAnalysisValuesList != null)
@@ -356,7 +354,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 dryMatterNutrientId = new ApplicationSettings(_businessServices.Context).SystemNutrientDryMatterId;
             }
 
-            CalculateEvaporationFactor(mainFormula, tree, ingredientsAnalysisValuesList, dryMatterNutrientId, dimensionFormulaRelatedData, formulasByTypedId);
+            CalculateEvaporationFactor(currentFormula, tree, ingredientsAnalysisValuesList, dryMatterNutrientId, dimensionFormulaRelatedData, formulasByTypedId);
         }
     }
 }

@@ -19,25 +19,13 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Repositories;
 using Bestmix.Domain.Trackers.Multiblend;
-using Bestmix.Business.Exess;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.Formulate;
-using Bestmix.Business.Services.Multiblend;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.StoredProcedures;
-using Bestmix.Business.StoredProcedures.UnitOfWork;
-using Norrorel.Framework.Helpers.Exceptions;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Business.Resources;
-using Bestmix.Optimization.OptimizationParams;
 using Norrorel.Framework;
-using Bestmix.EquationKeywordParser;
-using Bestmix.Domain.Dtos.Formulate;
-using Bestmix.Business.StoredProcedures.Input;
+using Jaldatia.EquationKeywordParser;
 using Bestmix.Reporting.Reports;
-using Bestmix.Domain.Blobs.Calculator;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

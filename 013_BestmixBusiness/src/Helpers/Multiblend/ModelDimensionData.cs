@@ -1,12 +1,6 @@
 using Norrorel.Framework.Core;
-using Bestmix.Business.Interfaces.Calculations;
-using Bestmix.Business.Interfaces.Calculations.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Common;
-using Bestmix.Domain.DomainObjects.ContractObjects;
-using Bestmix.Domain.Interfaces.Common;
-using Bestmix.Domain.Interfaces.Contracts;
 using System.Collections.Generic;
 
 namespace Bestmix.Business.Helpers.Multiblend;

@@ -1,33 +1,18 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Errors;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Messages;
-using Norrorel.Framework.Persister;
-using Norrorel.Framework.Resources;
-using Norrorel.Framework.Services;
-using Bestmix.Business.CostMaterialPriceCalculation;
 using Bestmix.Business.Extensions;
-using Bestmix.Business.Helpers.Multiblend.ReceptureMapping;
-using Bestmix.Business.JavaScriptSerializationModule.JSonDto;
-using Bestmix.Business.JavaScriptSerializationModule.JSonDto.FormulaCalculation;
-using Bestmix.Business.ParallelismLimit;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.SharedFunctionExecutors.StaticExecutors;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
-using Bestmix.EquationKeywordParser.KeywordParser;
-using Bestmix.Optimization.Model;
+using Jaldatia.EquationKeywordParser.KeywordParser;
 using Bestmix.Optimization.Solvers;
 using Bestmix.Reporting.Reports;
 using System.Collections.Concurrent;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Business.Multiblend.Extensions;
-using Bestmix.Domain.Core;
-using static Bestmix.Business.Multiblend.MultiblendCostAndBlendInfoResultCalculator;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

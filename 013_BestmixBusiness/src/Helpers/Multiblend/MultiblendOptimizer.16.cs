@@ -7,14 +7,12 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Dimension;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Math;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

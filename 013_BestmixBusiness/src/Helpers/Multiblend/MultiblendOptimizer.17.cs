@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Core;
-using Bestmix.Business.Helpers.Solver;
-using Bestmix.Business.Selectors.Solver;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Enum;
-using Bestmix.Domain.FrontendViewModels.ViewModels.FormulaProject;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Business.FormulaProjects.Multiblend;
 using Bestmix.Business.Solver;
-using Bestmix.Domain.Dtos.FormulaProject;
-using Bestmix.Domain.Dtos.ShipmentRequestInput;
-using Bestmix.Domain.Settings;
 
 
 namespace Bestmix.Business.Helpers.Multiblend

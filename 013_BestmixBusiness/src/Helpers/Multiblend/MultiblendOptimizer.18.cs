@@ -1,17 +1,13 @@
 using System.Collections.Concurrent;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Contract.Helpers.Formulaproject;
-using Bestmix.Business.Contract.Helpers.Multiblend;
 using Bestmix.Business.Extensions;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domain.Helpers.Formulaproject;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Optimization.Solvers;
-using Constraints = Bestmix.Business.Solver.Constraints;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

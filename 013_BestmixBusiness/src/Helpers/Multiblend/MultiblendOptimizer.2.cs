@@ -2,13 +2,10 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Core;
-using Bestmix.Domain.Core.Multiblend.Optimization;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Entities;
 using Bestmix.Domain.Helpers;
 using System.Collections.Concurrent;
 

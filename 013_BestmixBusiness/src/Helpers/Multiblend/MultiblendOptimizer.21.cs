@@ -1,16 +1,12 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Helpers.ReadModel;
-using Bestmix.Business.Managers;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Services;
 using Bestmix.Optimization;
 using System;
 using System.Collections.Concurrent;

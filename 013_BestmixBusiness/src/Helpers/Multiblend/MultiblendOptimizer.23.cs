@@ -7,7 +7,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.MultiblendUnitConvert;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -15,7 +14,6 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.Trackers.Multiblend;
-using Bestmix.Domain.Trackers.SequenceStepTracker;
 using Bestmix.Optimization.Solvers;
 using System;
 using System.Collections.Concurrent;
@@ -25,7 +23,6 @@ using System.Linq.Expressions;
 using System.Runtime;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
-using EquationKeywordParser;
 using Bestmix.Business.Solver;
 
 namespace Bestmix.Business.Helpers.Multiblend

@@ -24,8 +24,6 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.Exceptions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Reporting.Compare;
-using Bestmix.Reporting.Dtos;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

@@ -1,21 +1,17 @@
 using System.Collections.Concurrent;
 using Norrorel.Framework;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Business;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.DimensionMapping;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.Solver;
-using Bestmix.Business.Solver.CoreSolverModel;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelTypesWithMetadata;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -24,14 +20,11 @@ using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Optimization.Solvers;
 using Bestmix.Reporting.Helpers;
 using FormulaProjectMaterialConstraint = Bestmix.Domain.Blobs.FormulaProjectMaterialConstraint;
 using FormulaProjectMaterialMarketConstraint = Bestmix.Domain.Blobs.FormulaProjectMaterialMarketConstraint;
-using MaterialConstraintBase = Bestmix.Domain.Dtos.Solver.MaterialConstraintBase;
-using MaterialMarketConstraintBase = Bestmix.Domain.Dtos.Solver.MaterialMarketConstraintBase;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

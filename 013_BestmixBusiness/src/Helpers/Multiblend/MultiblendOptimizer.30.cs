@@ -1,13 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Extensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Helpers.Multiblend.MultiblendOptimizerExtensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Optimizer;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Exceptions;
 using Bestmix.Optimization.Solvers;

@@ -1,21 +1,13 @@
 using System.Collections.Concurrent;
-using Norrorel.Framework.Backend.FormulaProject;
-using Norrorel.Framework.Backend.FormulaProject.Builder.Blocks.Constraints;
-using Norrorel.Framework.Backend.FormulaProject.Builder.Blocks.Formula;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Helpers;
-using Bestmix.Business.AsyncAction;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Comparers;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Dtos.Subscriptions;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Expressions;
-using Bestmix.Domain.Extentions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Optimization.Solvers;
 

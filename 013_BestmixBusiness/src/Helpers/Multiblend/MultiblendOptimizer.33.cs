@@ -16,10 +16,10 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization;
-using Bestmix.Optimization.Model;
 using Bestmix.Optimization.Solvers;
 using System;
 using System.Threading.Tasks;
+using Norrorel.Framework.Exceptions;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

@@ -12,9 +12,6 @@ namespace Bestmix.Business.Helpers.Multiblend;
 
 public partial class MultiblendOptimizer
 {
-    private RecipeMultiblend _recipeMultiblend;
-    private readonly IBestmixSharedBusinessServices _businessServices;
-
     private Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, NotAvailableMaterial>
         DetermineNotToUseMaterialsMultiDimension()
     {

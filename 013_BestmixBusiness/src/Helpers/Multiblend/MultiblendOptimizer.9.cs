@@ -2,37 +2,19 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Norrorel.Framework.Business;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Query;
-using Bestmix.Business.Queries;
-using Bestmix.Business.Queries.Dimensions;
-using Bestmix.Business.Queries.Formulas;
-using Bestmix.Business.Queries.Multiblend;
-using Bestmix.Business.Queries.Pricings;
-using Bestmix.Business.Queries.Projects;
-using Bestmix.Business.Queries.Recipes;
-using Bestmix.Business.Queries.Warehouses;
-using Bestmix.Business.Services;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Compression;
-using Bestmix.Domain.Blobs.Nutrients;
 using Bestmix.Domain.Blobs.Swing.Deviations;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.MaterialAnalysis;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Projects.Formulas;
-using Bestmix.Domain.Dtos.Queries.PriceLists;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Stepwise;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

@@ -1,15 +1,11 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Helpers.Utilities;
 using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.Extensions;
-using Bestmix.Optimization.Parsers;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Solvers.HiGHS.SolverInterfaces;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,11 +1,8 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataModel;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Site;
-using Bestmix.Domain.Consts;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Helpers;

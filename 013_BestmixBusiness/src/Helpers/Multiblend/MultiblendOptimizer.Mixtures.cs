@@ -7,13 +7,11 @@ using Bestmix.Business.Solver;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.SetupData;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Solvers.GLOP;
 using System.Collections.Concurrent;
 
 namespace Bestmix.Business.Helpers.Multiblend;

@@ -1,15 +1,10 @@
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Formatting;
-using Norrorel.Framework.Utils;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.CalculationHelpers;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Business.Helpers.Web;
-using Bestmix.Business.Resources.Csharp;
 using Bestmix.Business.Solver;
 using Bestmix.Business.SharedFunctionExecutors.Multiblend;
 using Bestmix.Domain.Blobs;
@@ -19,23 +14,17 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Parametrics;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.DomainObjectExtensions;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Solvers.Cplex;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Bestmix.Domain.Helpers.SolverFormulaNameProvider;
-using Norrorel.Framework.Backend.Linq.Extensions;
-using Bestmix.Domain.Extensions.Collections;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

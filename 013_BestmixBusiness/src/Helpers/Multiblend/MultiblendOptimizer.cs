@@ -9,14 +9,9 @@ using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Reporting;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Domain.DomainObjects.Material;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Project;
 using Bestmix.Domain.Enums;
-using Bestmix.Optimization.Models;
-using Bestmix.Optimization.Models.HelperClasses;
 using Bestmix.Optimization.Solvers;
 using Bestmix.Optimization.Solvers.Gurobi;
 

@@ -10,24 +10,13 @@ using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Dtos.Product;
-using Bestmix.Domain.DomainObjects.FormulaProject;
-using Bestmix.Domain.DomainObjects.Ingredient;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.KpiData;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Product;
-using Bestmix.Domain.DomainObjects.Recipe;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Dtos.RecipeCosts;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Services.Formula.Multiblend;
-using Bestmix.Optimization.Dtos;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.SDK;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Collections;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Properties;
-using Bestmix.Domain.Blobs.Properties.SystemProperties;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Multiblend.V4;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Optimization.Solvers;
 

@@ -2,24 +2,17 @@ using System.Collections.Concurrent;
 
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Business.SpLib;
 using Bestmix.Business.Solver;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.CMS;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Optimization;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Helpers.Converters;
-using Bestmix.Domain.Reporting.BusinessServices;
-using Bestmix.Domain.StaticHelpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 using Norrorel.Framework;
@@ -29,8 +22,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Tracking;
-using Bestmix.Domain.Cms.Sections;
-using Bestmix.Business.Cms.Helpers;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

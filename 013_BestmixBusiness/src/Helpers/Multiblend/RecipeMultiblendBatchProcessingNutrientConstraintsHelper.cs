@@ -7,7 +7,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Extensions;
 
 using JetBrains.Annotations;
 

@@ -7,7 +7,6 @@ using Norrorel.Framework.Tracking;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Contracts;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Business.PermissionExecutors;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;

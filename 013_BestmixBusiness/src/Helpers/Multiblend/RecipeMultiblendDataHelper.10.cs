@@ -1,11 +1,9 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.FunctionInterfaces;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.ExtensionMethods;
 using Bestmix.Business.Helpers.Contracts;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.ApiFunctions;

@@ -21,6 +21,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
+using DomainObjects = Bestmix.Domain.DomainObjects;
 namespace Bestmix.Business.Helpers.Multiblend;
 
 public partial class RecipeMultiblendDataHelper

@@ -7,7 +7,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.IntegratedFunction.Interfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Business.SharedFunctionExecutors;

@@ -9,7 +9,7 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Models;
 using Bestmix.Domain.ListObjects;
-using Bestmix.EquationKeywordParser;
+using Jaldatia.EquationKeywordParser;
 using System.Collections.Concurrent;
 
 namespace Bestmix.Business.Helpers.Multiblend;

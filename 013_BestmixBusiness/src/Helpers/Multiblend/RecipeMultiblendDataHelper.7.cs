@@ -15,7 +15,7 @@ using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {
-    public class RecipeMultiblendDataHelper
+    public partial class RecipeMultiblendDataHelper
     {
         #region Visual amounts calculation
         #region CalculateVisualMaterialConsumption

@@ -1,7 +1,5 @@
 using Norrorel.Framework;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.NorrorelEnums.SimpleEnums;
-using Norrorel.Framework.Business.Configurations;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -9,7 +7,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DBCommands.CommandsForTable;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
@@ -23,7 +20,7 @@ using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 
-public class RecipeMultiblendDataHelper
+public partial class RecipeMultiblendDataHelper
 {
     private readonly IBestmixSharedBusinessServices _businessServices;
     private readonly RecipeMultiblendSharedState _sharedState;

@@ -4,7 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjects.Common;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Helpers;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Helpers.Multiblend.Nodes;
-using Bestmix.Business.Logic.Multiblend;
 using Bestmix.Business.Extensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Container.Collections;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain;

@@ -1,11 +1,9 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Services;
 using Bestmix.Domain;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Models.ViewModels.Multiblend;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

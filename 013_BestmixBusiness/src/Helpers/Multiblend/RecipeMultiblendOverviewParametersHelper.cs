@@ -2,10 +2,8 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Projects;
-using Bestmix.Domain.Dtos.Shared;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Models.ViewModels.Multiblend;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

@@ -21,11 +21,8 @@ using Bestmix.Domain.Blobs.Swing.References;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Swing;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.Multiblend;
-using Bestmix.Domain.Helpers.Multiblend.Steps;
 
 namespace Bestmix.Business.Helpers.Multiblend;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.RationProjectTreeItems;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;

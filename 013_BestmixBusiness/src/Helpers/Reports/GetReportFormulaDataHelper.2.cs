@@ -18,20 +18,14 @@ using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Parametrics;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Dtos.Search.Requests;
-using Bestmix.Domain.Dtos.Search.Results;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.Dtos.System;
 using Bestmix.Domain.Helpers;
-using Bestmix.Reporting.ExpressionBuilder;
-using Bestmix.Reporting.Languages.Dutch;
-using Bestmix.Reporting.Parameters;
-using Bestmix.Reporting.Wrappers;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.NorrorelEnums;
 
 #pragma warning disable BESTMIX001 // Restricted API usage for Bestmix
 
@@ -147,7 +141,7 @@ namespace Bestmix.Business.Helpers.Reports
         /// </summary>
         private static double? CalculatePriceContribution(double? price,
             ReportRecipeBaseCompositionValue reportCompositionValue, Formula formula,
-            UnitConverter unitConverter, WorkingDataSet wds)
+            UnitConverter.UnitConverter unitConverter, WorkingDataSet wds)
         {
             var visualPrice = price;
 
@@ -179,7 +173,7 @@ namespace Bestmix.Business.Helpers.Reports
         /// </summary>
         private static double? CalculatePriceContribution(double? price,
             ReportRationCompositionValue reportCompositionValue, Formula formula,
-            UnitConverter unitConverter, WorkingDataSet wds)
+            UnitConverter.UnitConverter unitConverter, WorkingDataSet wds)
         {
             var visualPrice = price;
 

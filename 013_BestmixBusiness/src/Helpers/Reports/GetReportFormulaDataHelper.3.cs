@@ -19,7 +19,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.FunctionArguments.NutrientSelectionTables;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Reporting;
 using Newtonsoft.Json;
 using System.Data;
 using System.Threading.Tasks;

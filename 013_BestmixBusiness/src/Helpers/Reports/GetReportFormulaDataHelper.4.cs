@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Norrorel.Framework.NorrorelBlobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
@@ -14,7 +13,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using System.Linq;
-using Norrorel.Framework.DomainTypes;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
@@ -25,17 +23,16 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ApiFunctions;
 using Newtonsoft.Json;
-using NorrorelBlobs = Norrorel.Framework.NorrorelBlobs;
 using Bestmix.Business.Calculation;
 
 namespace Bestmix.Business.Helpers.Reports;
 
 public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
 {
-    public async Task FillObjectExtraData(IBestmixReportSettings settings, Formula formula, FormulaHelper formulaHelper,
-        double percentageFactor, double batchFactor, bool toBatchWeight, List<int>? filteredNutrientIds,
-        List<int>? filteredIngredientNutrientIds, List<int> nutrientPropertyLabelNutrientIds,
-        bool addMaterialAnalysis = false, bool isOverviewReport = false, List<string> excludedDataSourceCategories = null)
+    public async Task FillFormulaCompositionAndAnalysis(Formula formula, List<int>? filteredNutrientIds,
+        List<int>? filteredIngredientNutrientIds, ConfigurationSettings settings, List<int> nutrientPropertyLabelNutrientIds,
+        double percentageFactor, double batchFactor, bool toBatchWeight, FormulaHelper formulaHelper,
+        bool addMaterialAnalysis = false, HashSet<string> excludedDataSourceCategories = null, bool isOverviewReport = false)
     {
         // Without both analysis and composition no report table can be filled, so the formula is
         // left untouched and no concentrate conversion is attempted.

@@ -8,16 +8,14 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Business.SharedFunctions;
-using Bestmix.Business.ApiFunctions;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Helpers.FormulaSetReportNutrientPropertyLabels;
 using Bestmix.Business.Helpers.IngredientOverlays;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.FunctionArguments.Report;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
@@ -40,7 +38,7 @@ namespace Bestmix.Business.Helpers.Reports
 		/// recipe production properties and allergen tables; Ration gets constraints and a feeding
 		/// sheet.
 		/// </summary>
-		private async Task FillReportData(BusinessServicesReportArguments getReportDataArg, Formula formula, FormulaGetReportDataResult? formulaReportData)
+		private async Task GetReportFormulaData(GetReportDataArg getReportDataArg, Formula formula, FormulaGetReportDataResult? formulaReportData)
 		{
 			string formulaAnalysisBaseName = getReportDataArg.Settings.AnalysisBaseName;
 			// Taken before the type checks below; the loading and moisture sheets are skipped only

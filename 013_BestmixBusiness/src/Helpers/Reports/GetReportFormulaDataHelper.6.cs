@@ -1,7 +1,5 @@
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Helpers.Expression;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Entities;
 using Bestmix.Domain.Enums;
 
 namespace Bestmix.Business.Helpers.Reports

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.QueryObject.MainMenu.Livestocks;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs.Customer;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Entities;
 
 namespace Bestmix.Business.Helpers.Reports
 {

@@ -6,5 +6,5 @@ public interface ISustellHelper
 {
     bool Authorize(SustellData sustellData);
 
-    (string Label, string Response) CallAPI(string query);
+    (string Result, string Errors) CallAPI(string query);
 }

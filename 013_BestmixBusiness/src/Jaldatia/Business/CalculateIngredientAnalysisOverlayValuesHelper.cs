@@ -1,14 +1,14 @@
-using Jaldatia.Business.Calculation;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.Blobs;
+using Bestmix.Business.Calculation;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Blobs;
 using System.Collections.Generic;
 using System.Linq;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Enums;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Enums;
 
-namespace Jaldatia.Business
+namespace Bestmix.Business
 {
     public static class CalculateIngredientAnalysisOverlayValuesHelper
     {
@@ -26,7 +26,7 @@ namespace Jaldatia.Business
             CalculateIHasAnalysisOverlayValues(ingredient, dryMatterNutrientId, moistureNutrientId, ingredient.AnalysisBase, analysisCalculatorData, nutrientExpressionsCalculator, parentAnalysis, hasOverlayOnProduct, hasOverlayOnDryMatter, overlay);
         }
 
-        private static void CalculateIHasAnalysisOverlayValues(IHasAnalysis hasAnalysis, int dryMatterNutrientId, int moistureNutrientId, JaldatiaAnalysisBase analysisBase, AnalysisCalculatorData analysisCalculatorData, NutrientExpressionsCalculator nutrientExpressionsCalculator, AnalysisValueCollection parentAnalysis, HashSet<int> hasOverlayOnProduct, HashSet<int> hasOverlayOnDryMatter, IHasAnalysis overlay)
+        private static void CalculateIHasAnalysisOverlayValues(IHasAnalysis hasAnalysis, int dryMatterNutrientId, int moistureNutrientId, BestmixAnalysisBase analysisBase, AnalysisCalculatorData analysisCalculatorData, NutrientExpressionsCalculator nutrientExpressionsCalculator, AnalysisValueCollection parentAnalysis, HashSet<int> hasOverlayOnProduct, HashSet<int> hasOverlayOnDryMatter, IHasAnalysis overlay)
         {
             // ToDictionary throws on a duplicate nutrient id, so the overlay analysis must hold at
             // most one value per nutrient.
@@ -58,7 +58,7 @@ namespace Jaldatia.Business
             overlayAnalysisCalculator.CalculateAnalysisDisplayValues();
         }
 
-        private static void ApplyOverlay(IHasAnalysis overlay, Dictionary<int, AnalysisValue> analysisValuesByNutrientId, AnalysisValue analysisValue, HashSet<int> hasOverlayOnProduct, HashSet<int> hasOverlayOnDryMatter, bool hasDryMatterOverlay, JaldatiaAnalysisBase analysisBase, Dictionary<int, INutrient> nutrientsById, int dryMatterNutrientId, int moistureNutrientId)
+        private static void ApplyOverlay(IHasAnalysis overlay, Dictionary<int, AnalysisValue> analysisValuesByNutrientId, AnalysisValue analysisValue, HashSet<int> hasOverlayOnProduct, HashSet<int> hasOverlayOnDryMatter, bool hasDryMatterOverlay, BestmixAnalysisBase analysisBase, Dictionary<int, INutrient> nutrientsById, int dryMatterNutrientId, int moistureNutrientId)
         {
             // Throws if the nutrient id is missing from NutrientsById, so every analysed nutrient
             // must be known to the calculator data.
@@ -89,7 +89,7 @@ namespace Jaldatia.Business
                 copiedOverlayAnalysisValue.DisplayValueOnDryMatter.OverlayMode = hasOverlayOnDryMatter.Contains(analysisValue.NutrientId) ? AnalysisOverlayMode.MergedWithResult : AnalysisOverlayMode.FullOverlay;
                 if (overlay is IHasAnalysisOrigin)
                 {
-                    copiedOverlayAnalysisValue.DisplayValueOnProduct.AnalysisOriginName = copiedOverlayAnalysisValue.DisplayValueOnDryMatter.AnalysisOriginName = copiedOverlayAnalysisValue.AnalysisOriginName = (JaldatiaAnalysisOrigin.Jaldatia).Name;
+                    copiedOverlayAnalysisValue.DisplayValueOnProduct.AnalysisOriginName = copiedOverlayAnalysisValue.DisplayValueOnDryMatter.AnalysisOriginName = copiedOverlayAnalysisValue.AnalysisOriginName = (BestmixAnalysisOrigin.Bestmix).Name;
                 }
                 if (hasDryMatterOverlay)
                 {
@@ -99,7 +99,7 @@ namespace Jaldatia.Business
                     {
                         // The side opposite the analysis base is the one recalculated from the new
                         // dry matter; for an on-dry-matter base that is the on-product value.
-                        if (analysisBase == JaldatiaAnalysisBase.OnDryMatter)
+                        if (analysisBase == BestmixAnalysisBase.OnDryMatter)
                         {
                             copiedOverlayAnalysisValue.DisplayValueOnProduct.OverlayMode = AnalysisOverlayMode.PartialOverlay;
                             hasOverlayOnProduct.Add(analysisValue.NutrientId);

@@ -3,7 +3,6 @@ using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Aggregates;
 
 namespace Bestmix.Business.SharedFunctionExecutors.AllergenSets;
 

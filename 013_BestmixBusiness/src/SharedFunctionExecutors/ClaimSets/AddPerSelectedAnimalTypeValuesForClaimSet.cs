@@ -1,9 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Business.Services.BusinessServices;
-using Bestmix.Business.Services.ExecutionContext;
-using Bestmix.Business.Utilities;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.NutrientSelectionTables;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Configurations;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Exceptions;
 using Bestmix.Domain.FunctionArguments.Configurations;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.ItemReports;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Configurations;
 

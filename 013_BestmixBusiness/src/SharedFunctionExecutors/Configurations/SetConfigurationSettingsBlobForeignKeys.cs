@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.ItemReports;
 using Bestmix.Domain.FunctionArguments.Configurations;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Configurations;

@@ -5,7 +5,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.FunctionArguments.Configurations;
-using Bestmix.Domain.FunctionArguments.Research;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Configurations
 {

@@ -1,3 +1,8 @@
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 [ExecutesSharedFunction(nameof(AssignDosingPlacesToFormula))]

@@ -1,3 +1,10 @@
+using Bestmix.Domain.DomainObjects.Formulas;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Business.Helpers;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 [ExecutesSharedFunction(nameof(CalculateProductsVisualAmountPercentage))]

@@ -1,3 +1,13 @@
+using Bestmix.Domain.DomainObjects.Formulas;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Business.Helpers.Formulas;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Swing.Constraints;
+using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Exceptions;
+
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 [ExecutesSharedFunction(nameof(CompareFormulaDimensionGetRowsForExternalConstraintTabs))]

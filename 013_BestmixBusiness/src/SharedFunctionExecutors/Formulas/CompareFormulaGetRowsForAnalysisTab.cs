@@ -20,7 +20,7 @@ using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction("CompareFormulaGetRowsForAnalysisTab", disableOverhead: false)]
+[ExecutesSharedFunction("CompareFormulaGetRowsForAnalysisTab")]
 public class CompareFormulaGetRowsForAnalysisTab : BestmixSharedFunctionExecutor<Formula>
 {
     private CompareRecipeHelper _compareRecipeHelper;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.AssemblyBaseClasses;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;

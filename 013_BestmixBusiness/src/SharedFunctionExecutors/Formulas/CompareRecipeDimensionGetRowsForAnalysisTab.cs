@@ -14,7 +14,7 @@ using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction("CompareRecipeDimensionGetRowsForAnalysisTab", ensureTransaction: false)]
+[ExecutesSharedFunction("CompareRecipeDimensionGetRowsForAnalysisTab")]
 public class CompareRecipeDimensionGetRowsForAnalysisTab : BestmixSharedFunctionExecutor<Formula>
 {
     private CompareRecipeHelper _compareRecipeHelper;

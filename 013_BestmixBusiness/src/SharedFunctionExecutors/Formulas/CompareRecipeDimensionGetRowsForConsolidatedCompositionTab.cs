@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Formulas.ConsolidatedCompositions;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.DomainObjects.Formulas;

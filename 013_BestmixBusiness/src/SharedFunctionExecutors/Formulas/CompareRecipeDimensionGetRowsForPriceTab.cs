@@ -3,7 +3,6 @@ using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.ListObjects;

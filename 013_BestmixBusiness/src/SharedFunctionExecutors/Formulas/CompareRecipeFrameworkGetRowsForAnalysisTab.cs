@@ -21,13 +21,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Cloning;
-using Norrorel.Framework.Core.FormulaExtensions;
 using Norrorel.Framework.Extensions;
 
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction("CompareRecipeFrameworkGetRowsForAnalysisTab", executeServerSide: false)]
+[ExecutesSharedFunction("CompareRecipeFrameworkGetRowsForAnalysisTab")]
 public class CompareRecipeFrameworkGetRowsForAnalysisTab : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

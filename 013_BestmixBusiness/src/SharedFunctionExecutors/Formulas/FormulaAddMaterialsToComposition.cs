@@ -11,8 +11,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Customisation.Fieldnames;
-using Bestmix.Domain.Customisation.ObjectViews;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -20,11 +18,11 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.ValueLists;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
-    [ExecutesSharedFunction(ApiFunction.FormulaAddMaterialsToComposition)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaAddMaterialsToComposition))]
     public class FormulaAddMaterialsToComposition : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

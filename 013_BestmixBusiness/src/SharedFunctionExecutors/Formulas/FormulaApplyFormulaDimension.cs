@@ -4,6 +4,7 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
@@ -11,7 +12,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Shared function that applies a dimension to the formula, with optional overrides for the
 /// formula, its parameter values and the dimension id.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaApplyFormulaDimension))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaApplyFormulaDimension))]
 public class FormulaApplyFormulaDimension : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -6,13 +6,14 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 /// <summary>
 /// Full recalculation of a formula: amounts, rounded weights, analysis and prices, in that order.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculate))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculate))]
 public class FormulaCalculate : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

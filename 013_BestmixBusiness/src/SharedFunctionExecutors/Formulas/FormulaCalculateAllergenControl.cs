@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Returns, for each ingredient, what share of each recipe allergen value it contributes, both for
 /// concentration and for maximum cross contamination.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculateAllergenControl))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateAllergenControl))]
 public class FormulaCalculateAllergenControl : BestmixSharedFunctionExecutor<RecipeBase>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -14,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Recalculates the recipe's allergen and claim values from its ingredients, then its allergen
 /// display values.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculateAllergensAndClaims))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateAllergensAndClaims))]
 public class FormulaCalculateAllergensAndClaims : BestmixSharedFunctionExecutor<RecipeBase>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -10,7 +10,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// <summary>
 /// Recalculates only the composition amounts of the formula, without analysis or prices.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculateAmounts))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateAmounts))]
 public class FormulaCalculateAmounts : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

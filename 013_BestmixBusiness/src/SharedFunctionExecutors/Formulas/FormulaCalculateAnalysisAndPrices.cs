@@ -4,13 +4,14 @@ using Bestmix.Business.Helpers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Norrorel.Framework.Extensions;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 /// <summary>
 /// Recalculates analysis and prices, optionally running the evaluation and financial equations.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculateAnalysisAndPrices))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateAnalysisAndPrices))]
 public class FormulaCalculateAnalysisAndPrices : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

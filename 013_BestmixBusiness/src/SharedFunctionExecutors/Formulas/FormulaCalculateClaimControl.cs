@@ -8,13 +8,14 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 /// <summary>
 /// Returns the calculated claim status of each ingredient, as translated text, for every claim.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.FormulaCalculateClaimControl))]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateClaimControl))]
 public class FormulaCalculateClaimControl : BestmixSharedFunctionExecutor<RecipeBase>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

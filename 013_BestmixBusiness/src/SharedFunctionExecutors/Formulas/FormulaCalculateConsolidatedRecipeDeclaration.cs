@@ -7,10 +7,11 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateConsolidatedRecipeDeclaration)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateConsolidatedRecipeDeclaration))]
 public class FormulaCalculateConsolidatedRecipeDeclaration : BestmixSharedFunctionExecutor<Formula>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

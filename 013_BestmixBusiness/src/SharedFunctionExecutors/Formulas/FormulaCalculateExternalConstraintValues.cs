@@ -2,10 +2,11 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateExternalConstraintValues)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateExternalConstraintValues))]
 public class FormulaCalculateExternalConstraintValues : BestmixSharedFunctionExecutor<Formula>
 {
     /// <summary>

@@ -7,12 +7,12 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.Formulas.ConsolidatedCompositions;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.MaterialTypes.Constraints;
 using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateInternalConstraintValues)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateInternalConstraintValues))]
 public sealed class FormulaCalculateInternalConstraintValues : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -3,10 +3,11 @@ using Norrorel.Framework.Core;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateLoadingSheetComposition)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateLoadingSheetComposition))]
 public class FormulaCalculateLoadingSheetComposition : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -7,10 +7,11 @@ using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunctionConstants.FormulaCalculateLoadingSheetCompositionWeights)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaCalculateLoadingSheetCompositionWeights))]
 public class FormulaCalculateLoadingSheetCompositionWeights : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

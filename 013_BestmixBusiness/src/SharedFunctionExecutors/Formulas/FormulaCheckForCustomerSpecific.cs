@@ -6,7 +6,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.Formulas;

@@ -19,7 +19,7 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
-    [ExecutesSharedFunction(SharedFunction.FormulaComposePriceComparisonRows, isConfigurable: false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaComposePriceComparisonRows))]
     public class FormulaComposePriceComparisonRows : BestmixSharedFunctionExecutor<Formula>
     {
         private Formula _entity;

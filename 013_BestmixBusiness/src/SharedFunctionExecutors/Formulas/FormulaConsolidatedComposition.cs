@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
-using Bestmix.Domain.DomainObjects.Blobs;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.Formulas.ConsolidatedCompositions;
 using Bestmix.Domain.Dtos.Formulas;
@@ -12,9 +11,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Extensions;
-using Bestmix.Business.SharedFunctionExecutors.Base;
-using Norrorel.Framework.DomainObjects.Interfaces;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

@@ -11,9 +11,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Extensions;
-using Bestmix.Business.SharedFunctionExecutors.Base;
-using Norrorel.Framework.DomainObjects.Interfaces;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

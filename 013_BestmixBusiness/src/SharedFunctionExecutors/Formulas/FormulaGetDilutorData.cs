@@ -1,7 +1,6 @@
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainEvents.Responses.Formulas;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;

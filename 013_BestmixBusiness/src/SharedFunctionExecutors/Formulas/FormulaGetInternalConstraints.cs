@@ -2,7 +2,6 @@ using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Formulas.Optimization;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

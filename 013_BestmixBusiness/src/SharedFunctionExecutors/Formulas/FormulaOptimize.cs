@@ -1,18 +1,14 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain.Service;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Equations;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.DomainObjectCacheUtil;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Business.Report;
-using Bestmix.Business.Solver.Optimizer;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Customer;
@@ -20,9 +16,6 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Material;
-using Bestmix.Domain.DomainObjectViewPermissions;
-using Bestmix.Domain.DomainObjectWritePermissions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.Dtos.Formulas;
@@ -33,14 +26,12 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Optimization.Optimizer;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Reporting.Report.DataObjects.Analysis;
 using Bestmix.Business.SharedFunctionExecutors.Common;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunction.FormulaOptimize)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaOptimize))]
 public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
 {
     /// <inheritdoc />

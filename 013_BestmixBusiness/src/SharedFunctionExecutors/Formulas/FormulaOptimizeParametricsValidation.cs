@@ -11,7 +11,7 @@ using Norrorel.Framework.Core;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunction.FormulaOptimizeParametricsValidation)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaOptimizeParametricsValidation))]
 public class FormulaOptimizeParametricsValidation : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -9,7 +9,7 @@ using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(SharedFunction.FormulaRefreshResultsIncludedSubRecipe)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaRefreshResultsIncludedSubRecipe))]
 public class FormulaRefreshResultsIncludedSubRecipe : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -11,7 +11,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
-using Bestmix.Business.Properties;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.BatchProcessing;
@@ -28,7 +27,7 @@ using Recipe = Bestmix.Domain.DomainObjects.Formulas.Recipe;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
-    [ExecutesSharedFunction(SharedFunction.FormulaRemoveMaterials, false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaRemoveMaterials), false)]
     public class FormulaRemoveMaterials : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -20,7 +20,7 @@ using System.Linq;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
-    [ExecutesSharedFunction(SharedFunction.FormulaReplaceMaterial)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaReplaceMaterial))]
     public class FormulaReplaceMaterial : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -17,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Restores a formula's stored reference state (composition, rounded weights, analysis, parameters,
 /// prices) and then recalculates analysis, prices and equations from it.
 /// </summary>
-[ExecutesSharedFunction("FormulaRestoreReference", usesPermission: false)]
+[ExecutesSharedFunction("FormulaRestoreReference")]
 public class FormulaRestoreReference : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

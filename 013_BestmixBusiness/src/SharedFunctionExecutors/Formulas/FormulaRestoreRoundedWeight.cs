@@ -13,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// <summary>
 /// Restores the rounded weights alone, then invalidates the optimization and reruns the equations.
 /// </summary>
-[ExecutesSharedFunction("FormulaRestoreRoundedWeight", usesPermission: false)]
+[ExecutesSharedFunction("FormulaRestoreRoundedWeight")]
 public class FormulaRestoreRoundedWeight : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction("FormulaRevertIngredientPrices", usesPermission: false)]
+[ExecutesSharedFunction("FormulaRevertIngredientPrices")]
 public class FormulaRevertIngredientPrices : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

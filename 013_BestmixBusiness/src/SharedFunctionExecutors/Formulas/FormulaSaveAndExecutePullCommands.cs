@@ -28,7 +28,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Applies framework recipes to this formula through pull commands, saving one command per
 /// framework, then refreshes visual constraints, sub-recipes and composition.
 /// </summary>
-[ExecutesSharedFunction("FormulaSaveAndExecutePullCommands", usesPermission: false)]
+[ExecutesSharedFunction("FormulaSaveAndExecutePullCommands")]
 public class FormulaSaveAndExecutePullCommands : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

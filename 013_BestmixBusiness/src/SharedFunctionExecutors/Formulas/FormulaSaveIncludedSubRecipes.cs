@@ -8,7 +8,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// <summary>
 /// Saves the formula's included sub-recipes through a helper built with the caller's permissions.
 /// </summary>
-[ExecutesSharedFunction("FormulaSaveIncludedSubRecipes", usesPermission: false)]
+[ExecutesSharedFunction("FormulaSaveIncludedSubRecipes")]
 public class FormulaSaveIncludedSubRecipes : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction("FormulaSaveIngredientPrices", usesPermission: false)]
+[ExecutesSharedFunction("FormulaSaveIngredientPrices")]
 public class FormulaSaveIngredientPrices : BestmixSharedFunctionExecutor<Domain.DomainObjects.Formulas.Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -1,8 +1,6 @@
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 using System.Threading.Tasks;
-using Bestmix.Business.Helpers.Optimization;
-using Bestmix.Business.Services.Optimization;
 using Norrorel.Framework.Attributes;
 using Bestmix.Business.Helpers;
 using Norrorel.Framework.Core;

@@ -1,9 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Filter;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.OptionSetting;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;

@@ -14,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 	/// Sets one constraint bound from a value entered in display units and stores both the shown
 	/// value and the stored value it maps to.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.FormulaSetInternalConstraintValue, mustBeSaved: false)]
+	[ExecutesSharedFunction(nameof(SharedFunction.FormulaSetInternalConstraintValue))]
 	public class FormulaSetInternalConstraintValue : BestmixSharedFunctionExecutor<Formula>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     /// Adds or removes a material in a combination constraint with a fixed factor of 1; only the
     /// combination type is accepted.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.FormulaSetInternalMaterialConstraintComb, mustBeSaved: false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaSetInternalMaterialConstraintComb))]
     public class FormulaSetInternalMaterialConstraintComb : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     /// Like the combination setter but with a caller-chosen factor for any constraint type; a null
     /// value removes the material.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.FormulaSetInternalMaterialConstraintFactor, mustBeSaved: false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaSetInternalMaterialConstraintFactor))]
     public sealed class FormulaSetInternalMaterialConstraintFactor : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

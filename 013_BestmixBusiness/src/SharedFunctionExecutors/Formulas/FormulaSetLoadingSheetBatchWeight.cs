@@ -10,7 +10,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Stores the batch weight in base units and then rebuilds the loading-sheet weights, which depend
 /// on it.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.FormulaSetLoadingSheetBatchWeight, mustBeSaved: false)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaSetLoadingSheetBatchWeight))]
 public class FormulaSetLoadingSheetBatchWeight : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

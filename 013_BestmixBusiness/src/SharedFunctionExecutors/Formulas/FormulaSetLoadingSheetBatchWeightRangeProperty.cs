@@ -9,7 +9,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// <summary>
 /// Sets the from, till or step of the batch-weight range in base units, chosen by property name.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.FormulaSetLoadingSheetBatchWeightRangeProperty, mustBeSaved: false)]
+[ExecutesSharedFunction(nameof(SharedFunction.FormulaSetLoadingSheetBatchWeightRangeProperty))]
 public class FormulaSetLoadingSheetBatchWeightRangeProperty : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -11,7 +11,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     /// <summary>
     /// Switches how the loading-sheet composition is given and recalculates its weights.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.FormulaSetLoadingSheetCompositionBy, mustBeSaved: false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaSetLoadingSheetCompositionBy))]
     public class FormulaSetLoadingSheetCompositionBy : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

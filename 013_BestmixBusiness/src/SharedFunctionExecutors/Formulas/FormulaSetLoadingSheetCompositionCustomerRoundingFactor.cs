@@ -17,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     /// Saves a customer rounding factor for one material and brings the amounts and rounded weights
     /// up to date.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.FormulaSetLoadingSheetCompositionCustomerRoundingFactor, mustBeSaved: false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.FormulaSetLoadingSheetCompositionCustomerRoundingFactor))]
     public class FormulaSetLoadingSheetCompositionCustomerRoundingFactor : BestmixSharedFunctionExecutor<Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -1,10 +1,8 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.CoreQuery;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Exceptions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain;
@@ -15,7 +13,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Queries;
 using System.Text.Json;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;

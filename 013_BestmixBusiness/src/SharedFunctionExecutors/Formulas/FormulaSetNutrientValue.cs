@@ -8,7 +8,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using System.Linq;
-using Norrorel.Framework.NorrorelExceptions;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Formulas;

@@ -2,7 +2,6 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Components.Extensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;

@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
 using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas

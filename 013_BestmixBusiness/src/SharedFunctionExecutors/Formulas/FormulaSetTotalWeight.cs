@@ -12,6 +12,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 

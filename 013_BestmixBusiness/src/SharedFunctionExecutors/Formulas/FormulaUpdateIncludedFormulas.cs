@@ -4,7 +4,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Functions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Functions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;

@@ -7,7 +7,7 @@ using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(Domain.SharedFunctions.SharedFunction.FormulaUpdateRelatedData)]
+[ExecutesSharedFunction(nameof(Domain.SharedFunctions.SharedFunction.FormulaUpdateRelatedData))]
 public class FormulaUpdateRelatedData : BestmixSharedFunctionExecutor<Formula>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

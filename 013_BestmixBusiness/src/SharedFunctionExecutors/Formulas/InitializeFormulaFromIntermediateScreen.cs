@@ -9,11 +9,8 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Projects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Equations;
-using Bestmix.Domain.Equations.Variables;
-using Bestmix.Domain.FunctionArguments.AnalysisSet;
 using Bestmix.Domain.FunctionArguments.Equations;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.FunctionArguments.Parameters;
@@ -28,7 +25,7 @@ using DomainObjectType = Bestmix.Domain.DomainTypes.BestmixDomainType;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
-    [ExecutesSharedFunction(SharedFunction.InitializeFormulaFromIntermediateScreen)]
+    [ExecutesSharedFunction(nameof(SharedFunction.InitializeFormulaFromIntermediateScreen))]
     public class InitializeFormulaFromIntermediateScreen : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Formulas.Formula>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -8,8 +8,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.RestClient;
-using Norrorel.Framework.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.RestClient;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
@@ -20,7 +19,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     /// Calculates the Analysis result for IndividualAnimalFeeding
     /// Works differently from other executors - has a Ration input object
     /// </summary>
-    [ExecutesSharedFunction(Domain.SharedFunctions.SharedFunction.RationIndividualAnimalCalculateAnalysis, false)]
+    [ExecutesSharedFunction(nameof(Domain.SharedFunctions.SharedFunction.RationIndividualAnimalCalculateAnalysis), false)]
     public class RationIndividualAnimalCalculateAnalysis : BestmixSharedFunctionExecutor<Ration>
     {
         /// <summary>

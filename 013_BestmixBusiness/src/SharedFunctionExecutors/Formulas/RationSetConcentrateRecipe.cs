@@ -5,22 +5,16 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Concentrates;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.DomainObjects.Prices;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DomainTypes.Formulas;
-using Bestmix.Domain.Dtos.Concentrates;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Materials;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.MapResults;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using System.Linq.Expressions;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

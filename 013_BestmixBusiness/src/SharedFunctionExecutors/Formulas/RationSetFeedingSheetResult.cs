@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainTypes.Formulas;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Equations;

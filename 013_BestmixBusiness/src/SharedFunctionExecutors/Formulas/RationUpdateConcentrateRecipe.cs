@@ -18,9 +18,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.NutrientCompositions;
-using Bestmix.Domain.Blobs.NutrientCompositions.Ratios.BuildingBlocks;
-using Bestmix.Domain.Blobs.Parameters;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
@@ -28,7 +25,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
@@ -37,7 +33,7 @@ using Nutrient = Bestmix.Domain.DomainObjects.Nutrient;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
-[ExecutesSharedFunction(BestmixSharedFunctionName.RationUpdateConcentrateRecipe)]
+[ExecutesSharedFunction(nameof(SharedFunction.RationUpdateConcentrateRecipe))]
 public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

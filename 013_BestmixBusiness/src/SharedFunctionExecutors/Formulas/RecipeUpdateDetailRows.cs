@@ -7,6 +7,7 @@ using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
@@ -14,7 +15,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Shared function that clears and recalculates the detail rows of one layout component within the
 /// ingredient-list setting selected by label definition, declaration set and alternative set.
 /// </summary>
-[ExecutesSharedFunction(ApiFunction.RecipeUpdateDetailRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeUpdateDetailRows))]
 public class RecipeUpdateDetailRows : BestmixSharedFunctionExecutor<Recipe>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -9,7 +9,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Services;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 
@@ -17,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 /// Shared function that refreshes ingredient-list settings for the chosen label definitions and all
 /// layout components their layouts use.
 /// </summary>
-[ExecutesSharedFunction(ApiFunction.RecipeUpdateLabelDefinitionCompositionComponents)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeUpdateLabelDefinitionCompositionComponents))]
 public class RecipeUpdateLabelDefinitionCompositionComponents : BestmixSharedFunctionExecutor<RecipeBase>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

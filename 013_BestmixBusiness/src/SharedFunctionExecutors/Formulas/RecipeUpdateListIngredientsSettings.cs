@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
@@ -12,7 +11,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Reporting.Helpers;
-using Bestmix.Reporting.Parsing;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

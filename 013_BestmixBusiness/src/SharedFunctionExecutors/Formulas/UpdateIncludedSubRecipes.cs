@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Functions;
 using Bestmix.Business.Helpers.Formulas;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;

@@ -1,3 +1,10 @@
+using Bestmix.Domain.DomainObjectInterfaces;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Business.Calculation;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework;
+
 namespace Bestmix.Business.SharedFunctionExecutors.HasAllergens;
 
 [ExecutesSharedFunction(nameof(CalculateAllergenDisplayValues))]

@@ -7,7 +7,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.FunctionArguments.HasDeclarationSettings;
 
 namespace Bestmix.Business.SharedFunctionExecutors.HasDeclarationSettings;
 

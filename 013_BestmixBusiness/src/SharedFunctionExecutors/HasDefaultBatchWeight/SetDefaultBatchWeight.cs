@@ -1,6 +1,5 @@
 namespace Bestmix.Business.SharedFunctionExecutors.HasDefaultBatchWeight
 {
-	using Norrorel.Framework.ApiInterfaces.ApiObjects;
 	using Norrorel.Framework.Attributes;
 	using Norrorel.Framework.Core;
 	using Norrorel.Framework.Extensions;

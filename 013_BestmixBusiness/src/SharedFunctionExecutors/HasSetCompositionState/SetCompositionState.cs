@@ -2,7 +2,6 @@ namespace Bestmix.Business.SharedFunctionExecutors.HasSetCompositionState
 {
 	using global::Bestmix.Domain.NorrorelEnums;
 	using global::Bestmix.Domain.DomainObjectInterfaces;
-	using Norrorel.Framework.ApiInterfaces.ApiObjects;
 	using Norrorel.Framework.Attributes;
 	using Norrorel.Framework.Core;
 	using Norrorel.Framework.Exceptions;

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Extensions;
 using System.Linq;
 using System.Threading.Tasks;
 

@@ -4,8 +4,6 @@ using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domainobjects.Multiblend;
-using Bestmix.Domain.Domainobjects.Multiblend.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;

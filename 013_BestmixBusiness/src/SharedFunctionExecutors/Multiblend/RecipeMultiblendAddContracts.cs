@@ -23,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Adds the requested contracts to the blend as site -1 constraints, then copies each
     /// contract's non-dimension limits onto per-site constraints.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendAddContracts)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendAddContracts))]
     public sealed class RecipeMultiblendAddContracts : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -9,7 +9,7 @@ using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendAddDimensions)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendAddDimensions))]
     public class RecipeMultiblendAddDimensions : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.CalculateAndApply;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Multiblend;

@@ -6,7 +6,6 @@ using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Services;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

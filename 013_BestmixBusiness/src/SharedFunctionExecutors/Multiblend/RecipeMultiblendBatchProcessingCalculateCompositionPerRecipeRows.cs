@@ -26,7 +26,7 @@ using Bestmix.Business.Helpers.Multiblend;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
-    [ExecutesSharedFunction("RecipeMultiblendBatchProcessingCalculateCompositionPerRecipeRows", cached: false)]
+    [ExecutesSharedFunction("RecipeMultiblendBatchProcessingCalculateCompositionPerRecipeRows")]
     public class RecipeMultiblendBatchProcessingCalculateCompositionPerRecipeRows : BestmixSharedFunctionExecutor<Configuration>
     {
         private RecipeMultiblendBatchProcessingChangeCompositionHelper _batchProcessingHelper;

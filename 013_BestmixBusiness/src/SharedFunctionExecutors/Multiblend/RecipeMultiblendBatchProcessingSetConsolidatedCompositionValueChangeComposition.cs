@@ -8,7 +8,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Blobs;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Business.Data;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;
 using Bestmix.Domain.Enums;
@@ -17,6 +16,7 @@ using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Business.Helpers.Multiblend;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -24,7 +24,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Rebuilds the consolidated constraint rows for every recipe named in the overwrite list, applying
 /// either the restored framework values or the new user value, and returns them as JSON.
 /// </summary>
-[ExecutesSharedFunction(SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition))]
 public class RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition : BestmixSharedFunctionExecutor<Configuration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
@@ -32,10 +32,10 @@ public class RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChang
         // The shared state travels as an in-memory pass-through object that is not serialized, so
         // this only works when running in the client context.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, "RecipeMultiblendSharedState needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition} requires RecipeMultiblendSharedState");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition} requires RecipeMultiblendSharedState");
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeCompositionArg customArgs = args.Json.FromJson<RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeCompositionArg>()!;
-        Ensure.That(customArgs != null, $"SharedFunction {SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition} requires RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeCompositionArg");
+        Ensure.That(customArgs != null, $"SharedFunction {SharedFunction.RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeComposition} requires RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChangeCompositionArg");
 
         List<BatchProcessingChangeConsolidatedCompositionPerRecipeRow> recipeRows = customArgs.BatchProcessingRows;
         // The recipe and material sets come from the overwrite list, not from the table rows; a

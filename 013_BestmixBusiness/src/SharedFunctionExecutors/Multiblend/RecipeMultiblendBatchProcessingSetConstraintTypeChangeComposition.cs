@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
-using Bestmix.Business.Data;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;
@@ -13,6 +12,7 @@ using Newtonsoft.Json;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Business.Helpers.Multiblend;
 using Norrorel.Framework.Exceptions;
+using Bestmix.Domain.SharedFunctions;
 
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
@@ -21,7 +21,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Recomputes stored constraint values from the displayed ones after a constraint type change,
 /// because the display factor depends on the type.
 /// </summary>
-[ExecutesSharedFunction(SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition))]
 public class RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition : BestmixSharedFunctionExecutor<Configuration>
 {
     private RecipeMultiblendBatchProcessingChangeCompositionHelper _batchProcessingHelper;
@@ -31,10 +31,10 @@ public class RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition :
         // The shared state is passed in memory and is not serialized, so this must run client
         // side.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, "RecipeMultiblendSharedState needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition} requires RecipeMultiblendSharedState");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition} requires RecipeMultiblendSharedState");
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         RecipeMultiblendBatchProcessingSetConstraintTypeChangeCompositionArg customArgs = args.Json.FromJson<RecipeMultiblendBatchProcessingSetConstraintTypeChangeCompositionArg>()!;
-        Ensure.That(customArgs != null, $"SharedFunction {SharedFunctionDefinitions.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition} requires RecipeMultiblendBatchProcessingSetConstraintTypeChangeCompositionArg");
+        Ensure.That(customArgs != null, $"SharedFunction {SharedFunction.RecipeMultiblendBatchProcessingSetConstraintTypeChangeComposition} requires RecipeMultiblendBatchProcessingSetConstraintTypeChangeCompositionArg");
 
         _batchProcessingHelper = new RecipeMultiblendBatchProcessingChangeCompositionHelper(BusinessServices);
 

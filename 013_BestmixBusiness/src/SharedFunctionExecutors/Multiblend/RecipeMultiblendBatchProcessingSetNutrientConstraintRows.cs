@@ -14,10 +14,11 @@ using Bestmix.Domain.Dtos.Nutrients;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.BatchProcessing;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
-[ExecutesSharedFunction(Configuration.RecipeMultiblendBatchProcessingSetNutrientConstraintRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBatchProcessingSetNutrientConstraintRows))]
 public class RecipeMultiblendBatchProcessingSetNutrientConstraintRows : BestmixSharedFunctionExecutor<Configuration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

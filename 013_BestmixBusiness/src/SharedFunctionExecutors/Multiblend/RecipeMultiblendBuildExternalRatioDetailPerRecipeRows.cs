@@ -28,7 +28,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// amount, plus one row per sub-formula that directly supplies a numerator material of that
 /// constraint.
 /// </summary>
-[ExecutesSharedFunction(nameof(RecipeMultiblendBuildExternalRatioDetailPerRecipeRows), useConnectionPerformanceScope: false)]
+[ExecutesSharedFunction(nameof(RecipeMultiblendBuildExternalRatioDetailPerRecipeRows))]
 public class RecipeMultiblendBuildExternalRatioDetailPerRecipeRows : BestmixSharedFunctionExecutor<RecipeMultiblend> {
 	public override async Task<FunctionResponse> Execute(FunctionArgument args) {
 		// The shared state travels only as a pass-through object, so this must run in the client

@@ -19,7 +19,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// <summary>
 /// Builds one overview row per ratio-type constraint in the shared state.
 /// </summary>
-[ExecutesSharedFunction(nameof(RecipeMultiblendBuildExternalRatioOverviewRows), useConnectionPerformanceScope: false)]
+[ExecutesSharedFunction(nameof(RecipeMultiblendBuildExternalRatioOverviewRows))]
 public class RecipeMultiblendBuildExternalRatioOverviewRows : BestmixSharedFunctionExecutor<RecipeMultiblend> {
 	public override async Task<FunctionResponse> Execute(FunctionArgument args) {
 		// The shared state exists only in the client process, because the pass-through object is

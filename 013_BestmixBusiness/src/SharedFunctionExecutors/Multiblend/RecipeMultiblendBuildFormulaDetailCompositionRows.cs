@@ -19,24 +19,15 @@ using Bestmix.Domain.Dtos.Multiblend.Nodes;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs.Swing.Constraints;
-using Bestmix.Domain.Blobs.Swing.Requirements;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjectInterfaces.Schedule;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extensions.DomainObjectExtensions;
-using Bestmix.Domain.Extensions.ListObjectExtensions;
-using Bestmix.Domain.Helpers.Schedule;
-using Bestmix.Domain.Helpers.SolutionFormula;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.SolutionFormula;
-using Bestmix.Domain.ICollections;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

@@ -14,6 +14,7 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {

@@ -7,7 +7,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Multiblend;
-using Bestmix.Business.Helpers.Tables;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Multiblend;

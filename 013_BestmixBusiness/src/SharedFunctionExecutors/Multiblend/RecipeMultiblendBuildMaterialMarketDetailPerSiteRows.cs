@@ -11,9 +11,9 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.CalculationSolver.UnitConversion;
 using Bestmix.Business.Helpers.Multiblend;
 using Norrorel.Framework.Exceptions;
+using Bestmix.Business.Helpers.UnitConverter;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

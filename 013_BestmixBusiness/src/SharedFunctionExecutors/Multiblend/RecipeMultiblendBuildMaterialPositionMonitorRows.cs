@@ -17,7 +17,6 @@ using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
-using Bestmix.Domain.Dtos.Multiblend.Collections;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.Helpers;
 

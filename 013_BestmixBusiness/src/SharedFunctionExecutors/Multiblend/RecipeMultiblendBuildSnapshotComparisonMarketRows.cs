@@ -10,6 +10,7 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -21,7 +22,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Builds the market value comparison table: a status row first, then one row per material, sorted
 /// by the value in the first snapshot.
 /// </summary>
-[ExecutesSharedFunction(BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonMarketRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBuildSnapshotComparisonMarketRows))]
 public class RecipeMultiblendBuildSnapshotComparisonMarketRows : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
@@ -29,10 +30,10 @@ public class RecipeMultiblendBuildSnapshotComparisonMarketRows : BestmixSharedFu
         // The shared state only reaches this executor as a pass-through object, so it must run in
         // the client context where that object exists in memory.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, $"{nameof(RecipeMultiblendSharedState)} needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonMarketRows} requires {nameof(RecipeMultiblendSharedState)}");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonMarketRows} requires {nameof(RecipeMultiblendSharedState)}");
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         var buildRowsArg = args.Json.FromJson<RecipeMultiblendBuildSnapshotComparisonMarketRowsArg>();
-        Ensure.That(buildRowsArg is not null, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonMarketRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonMarketRowsArg)}");
+        Ensure.That(buildRowsArg is not null, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonMarketRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonMarketRowsArg)}");
 
         var comparisonRows = new MultiblendSnapshotComparisonMarketRowCollection();
         var snapshotContexts = sharedState.Snapshots.SnapshotContexts;

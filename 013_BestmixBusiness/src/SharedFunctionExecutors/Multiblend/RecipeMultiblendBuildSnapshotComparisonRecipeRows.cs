@@ -6,12 +6,12 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.Multiblend.FilterOptions;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -23,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Builds the recipe price comparison table: a status row first, then one row per formula on the
 /// recipes tab, sorted by the price in the first snapshot.
 /// </summary>
-[ExecutesSharedFunction(BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonRecipeRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBuildSnapshotComparisonRecipeRows))]
 public class RecipeMultiblendBuildSnapshotComparisonRecipeRows : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
@@ -31,10 +31,10 @@ public class RecipeMultiblendBuildSnapshotComparisonRecipeRows : BestmixSharedFu
         // The shared state is passed in memory and is not serialized, so this must run client
         // side.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, $"{nameof(RecipeMultiblendSharedState)} needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonRecipeRows} requires {nameof(RecipeMultiblendSharedState)}");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonRecipeRows} requires {nameof(RecipeMultiblendSharedState)}");
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         var buildRowsArg = args.Json.FromJson<RecipeMultiblendBuildSnapshotComparisonRecipeRowsArg>();
-        Ensure.That(buildRowsArg is not null, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonRecipeRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonRecipeRowsArg)}");
+        Ensure.That(buildRowsArg is not null, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonRecipeRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonRecipeRowsArg)}");
 
         var comparisonRows = new MultiblendSnapshotComparisonRecipeRowCollection();
         var snapshotContexts = sharedState.Snapshots.SnapshotContexts;

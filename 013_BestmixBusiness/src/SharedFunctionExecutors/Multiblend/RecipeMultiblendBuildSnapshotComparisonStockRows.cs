@@ -12,6 +12,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using System.Linq;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -24,7 +25,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// StockType. It opens with a status row and then has one row per material, sorted by the value in
 /// the first snapshot.
 /// </summary>
-[ExecutesSharedFunction(BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonStockRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendBuildSnapshotComparisonStockRows))]
 public class RecipeMultiblendBuildSnapshotComparisonStockRows : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
@@ -32,11 +33,11 @@ public class RecipeMultiblendBuildSnapshotComparisonStockRows : BestmixSharedFun
         // Only the client context has the shared state as an in-memory pass-through object, so
         // running anywhere else is rejected.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, $"{nameof(RecipeMultiblendSharedState)} needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonStockRows} requires {nameof(RecipeMultiblendSharedState)}");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonStockRows} requires {nameof(RecipeMultiblendSharedState)}");
 
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         var buildRowsArg = args.Json.FromJson<RecipeMultiblendBuildSnapshotComparisonStockRowsArg>();
-        Ensure.That(buildRowsArg is not null, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendBuildSnapshotComparisonStockRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonStockRowsArg)}");
+        Ensure.That(buildRowsArg is not null, $"SharedFunction {SharedFunction.RecipeMultiblendBuildSnapshotComparisonStockRows} requires {nameof(RecipeMultiblendBuildSnapshotComparisonStockRowsArg)}");
         var stockType = buildRowsArg.StockType;
 
         var comparisonRows = new MultiblendSnapshotComparisonStockRowCollection();

@@ -7,6 +7,7 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -18,13 +19,13 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Rebuilds the recipe models for the current dimension so their analysis values are recalculated
 /// from the latest shared state.
 /// </summary>
-[ExecutesSharedFunction(BestmixSharedFunctions.RecipeMultiblendCalculateAnalysisValues)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendCalculateAnalysisValues))]
 public class RecipeMultiblendCalculateAnalysisValues : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
     {
         Ensure.That(BusinessServices.Context is INorrorelClientContext, $"{nameof(RecipeMultiblendSharedState)} needs to remain client side and PassThroughObject is NOT serialized over the wire");
-        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {BestmixSharedFunctions.RecipeMultiblendCalculateAnalysisValues} requires {nameof(RecipeMultiblendSharedState)}");
+        Ensure.NotNull(args.PassThroughObject, $"SharedFunction {SharedFunction.RecipeMultiblendCalculateAnalysisValues} requires {nameof(RecipeMultiblendSharedState)}");
 
         var sharedState = (RecipeMultiblendSharedState)args.PassThroughObject!;
         // Data is synced first so the dimension data and formulas used below are current.

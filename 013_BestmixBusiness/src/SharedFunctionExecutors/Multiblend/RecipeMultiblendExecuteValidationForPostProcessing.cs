@@ -6,7 +6,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.SecurityObjects.Permission;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;

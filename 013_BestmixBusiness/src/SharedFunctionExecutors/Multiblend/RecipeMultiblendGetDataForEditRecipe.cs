@@ -22,11 +22,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.SharedFunctions;
 
 // ReSharper disable once CheckNamespace
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
-[ExecutesSharedFunction(ApiFunction.RecipeMultiblendGetDataForEditRecipe, false)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendGetDataForEditRecipe), false)]
 public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunctionExecutor<Domain.DomainObjects.Multiblend.RecipeMultiblend>
 {
     private const int ActualPricesForecastListId = -3;

@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// as loaded, reapplies template parameter values, sets customer ingredient descriptions and
     /// builds the visual data.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendInitialize, false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendInitialize), false)]
     public class RecipeMultiblendInitialize : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -5,7 +5,6 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Nutrients;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
@@ -23,7 +22,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Fills forecast, price, stock and contract stock data for each dimension held in the
     /// client-side shared state, then clears the pricelist and stock dirty flag.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendInitializeDimensionLists, false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendInitializeDimensionLists), false)]
     public class RecipeMultiblendInitializeDimensionLists : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

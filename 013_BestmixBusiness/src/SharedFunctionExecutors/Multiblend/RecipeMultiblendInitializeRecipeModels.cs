@@ -12,7 +12,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Builds recipe models from the main formulas of the given recipes in the current dimension,
     /// using the client-side shared state.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendInitializeRecipeModels, false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendInitializeRecipeModels), false)]
     public class RecipeMultiblendInitializeRecipeModels : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Builds recipe models from consumption data fetched from the API, together with the serving
     /// basis of each recipe, for the current dimension.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendInitializeRecipeModelsConsumption, false)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendInitializeRecipeModelsConsumption), false)]
     public class RecipeMultiblendInitializeRecipeModelsConsumption : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

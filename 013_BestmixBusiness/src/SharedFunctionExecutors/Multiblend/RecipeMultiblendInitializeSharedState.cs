@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain.Services.SharedFunctions;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;

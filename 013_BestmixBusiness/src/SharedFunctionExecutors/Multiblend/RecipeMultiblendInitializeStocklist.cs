@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain.Services.SharedFunctions;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;

@@ -20,9 +20,6 @@ using Bestmix.Domain.Dtos.Multiblend.PreviousSolution;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.ModelCode;
-using Bestmix.Domain.ModelCode.Models.Ingredients;
-using Bestmix.Business.FactoryMethods;
 
 #endregion
 

@@ -16,6 +16,7 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Models;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.SharedFunctions;
 using Newtonsoft.Json;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 using TranslateTokens = Bestmix.Domain.TranslateTokens;
@@ -26,7 +27,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Executes on the client in server mode after a Calculate or Optimize operation has been performed.
     /// Loads calculated formulas from server.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendLoadStoredResults)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendLoadStoredResults))]
     public class RecipeMultiblendLoadStoredResults : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -8,7 +8,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Cloning;
-using Norrorel.Framework.Facets.DataProviders;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
@@ -33,7 +32,7 @@ using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendOptimize)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendOptimize))]
     public sealed class RecipeMultiblendOptimize : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         private const int GlobalSiteId = -1;

@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using Norrorel.Framework;
-using Norrorel.Framework.Backend.Business;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Abstraction.Interfaces;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;

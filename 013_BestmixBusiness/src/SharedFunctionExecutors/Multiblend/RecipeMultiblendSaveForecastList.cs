@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Business.Core;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;

@@ -2,14 +2,12 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Formulas;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using System.Collections.Generic;
 
@@ -19,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Gathers the price changes of every selected dimension (or only the current one), fills in
     /// visual prices and stores them in a single call.
     /// </summary>
-    [ExecutesSharedFunction("RecipeMultiblendSaveIngredientPrices", useSyncPart: false)]
+    [ExecutesSharedFunction("RecipeMultiblendSaveIngredientPrices")]
     public class RecipeMultiblendSaveIngredientPrices : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

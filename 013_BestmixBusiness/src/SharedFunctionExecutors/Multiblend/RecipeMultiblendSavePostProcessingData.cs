@@ -4,7 +4,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Tracking;
-using Bestmix.Business.Interfaces;
 using Bestmix.Domain;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
@@ -14,7 +13,6 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
-using Bestmix.Domain.Interfaces;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
@@ -22,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Builds the merge arguments for edited main recipes and orphaned included recipes plus the
     /// recipes they include, then stages them under the caller's job id.
     /// </summary>
-    [ExecutesSharedFunction(nameof(RecipeMultiblendSavePostProcessingData), useSyncPart: false)]
+    [ExecutesSharedFunction(nameof(RecipeMultiblendSavePostProcessingData))]
     public class RecipeMultiblendSavePostProcessingData : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -5,7 +5,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Tracking;
 using Bestmix.Business.Helpers.Multiblend;
-using Bestmix.Business.Interfaces;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
@@ -14,7 +13,6 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments;
 using Bestmix.Domain.FunctionArguments.Multiblend;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
@@ -23,7 +21,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Stages the recipe batches under a new job id, then queues the final save for the current
     /// dimension or for no dimension.
     /// </summary>
-    [ExecutesSharedFunction("RecipeMultiblendSaveRecipes", useSyncPart: false)]
+    [ExecutesSharedFunction("RecipeMultiblendSaveRecipes")]
     public class RecipeMultiblendSaveRecipes : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

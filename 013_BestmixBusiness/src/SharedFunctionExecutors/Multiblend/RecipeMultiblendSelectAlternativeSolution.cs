@@ -8,7 +8,6 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Optimization.Results;
 using Bestmix.Domain.TranslateTokens;
 using System.Threading.Tasks;
 

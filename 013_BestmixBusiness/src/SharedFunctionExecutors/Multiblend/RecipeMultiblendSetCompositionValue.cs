@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.LinqExtensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.NorrorelEnums.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -22,7 +21,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Handles setting the visual minimum or maximum of a consolidated material constraint, keeping
     /// the base-unit limit in step with the entered value.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValue))]
     public class RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         /// <summary>

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.NorrorelEnums.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -20,7 +19,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Sets the minimum, maximum or use flag of a material consumption constraint for one site and
     /// dimension.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialConsumptionConstraintValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialConsumptionConstraintValue))]
     public class RecipeMultiblendSetGlobalMaterialConsumptionConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

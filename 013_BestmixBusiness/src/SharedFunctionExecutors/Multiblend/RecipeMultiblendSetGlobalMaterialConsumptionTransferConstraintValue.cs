@@ -18,7 +18,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Forwards a transfer constraint edit to the executor for its transfer kind; nothing is
     /// converted or stored here.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialConsumptionTransferConstraintValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialConsumptionTransferConstraintValue))]
     public class RecipeMultiblendSetGlobalMaterialConsumptionTransferConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

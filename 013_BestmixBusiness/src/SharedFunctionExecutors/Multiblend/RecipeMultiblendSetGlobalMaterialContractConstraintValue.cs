@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.NorrorelEnums.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -19,7 +18,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// <summary>
     /// Sets the minimum, maximum or use flag of a contract constraint for one site and dimension.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialContractConstraintValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialContractConstraintValue))]
     public class RecipeMultiblendSetGlobalMaterialContractConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

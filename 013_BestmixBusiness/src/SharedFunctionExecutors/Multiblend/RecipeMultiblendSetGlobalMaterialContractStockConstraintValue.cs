@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.NorrorelEnums.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -20,7 +19,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// <summary>
     /// Sets the minimum, maximum or use flag of a stock constraint of the contract sub type.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialContractStockConstraintValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialContractStockConstraintValue))]
     public class RecipeMultiblendSetGlobalMaterialContractStockConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -23,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     /// Changes the contract stock price of a material and reports the resulting price and which
     /// price records were touched.
     /// </summary>
-    [ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetGlobalMaterialContractStockPriceValue)]
+    [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetGlobalMaterialContractStockPriceValue))]
     public class RecipeMultiblendSetGlobalMaterialContractStockPriceValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
     {
         /// <summary>

@@ -12,7 +12,6 @@ using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;
-using Bestmix.Domain.Blobs.Multiblend;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using System.Linq;

@@ -10,7 +10,6 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.Dtos.Constraints;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;

@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Dtos.UnitSystem;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
 using Bestmix.Domain.Helpers;
 

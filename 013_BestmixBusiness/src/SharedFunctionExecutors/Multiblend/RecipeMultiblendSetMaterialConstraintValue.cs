@@ -29,7 +29,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// optimization, then copies the edit to other dimensions that share the formula and clears stale
 /// sensitivity and analysis caches.
 /// </summary>
-[ExecutesSharedFunction("RecipeMultiblendSetMaterialConstraintValue", isMainTypeFunction: false)]
+[ExecutesSharedFunction("RecipeMultiblendSetMaterialConstraintValue")]
 public class RecipeMultiblendSetMaterialConstraintValue : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     /// <summary>

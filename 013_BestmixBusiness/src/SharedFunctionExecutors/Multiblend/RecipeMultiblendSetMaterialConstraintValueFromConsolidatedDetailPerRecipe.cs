@@ -1,4 +1,18 @@
 using System.Globalization;
+using Bestmix.Business.Helpers.Multiblend;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.Dtos.Multiblend;
+using Norrorel.Framework.Attributes;
+using Norrorel.Framework.Core;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Exceptions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

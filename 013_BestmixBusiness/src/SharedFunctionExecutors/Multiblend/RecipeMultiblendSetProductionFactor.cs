@@ -5,14 +5,13 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.SharedFunctions;
 
-using Task = Bestmix.Domain.DomainObjects.Task;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
 /// <summary>
 /// Stores a percentage as a fraction on the entity, then refreshes its visualization.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetProductionFactor)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetProductionFactor))]
 
 public class RecipeMultiblendSetProductionFactor : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {

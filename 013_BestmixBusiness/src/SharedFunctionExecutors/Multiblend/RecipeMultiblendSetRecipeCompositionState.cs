@@ -14,10 +14,8 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Business.Calculation.Multiblend;
 using Bestmix.Domain.Helpers;
 using DomainObjects_Multiblend = Bestmix.Domain.DomainObjects.Multiblend;
-using Task = Bestmix.Domain.DomainObjects.Task;
 
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
@@ -26,7 +24,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Switches main recipes between manual and free composition in every dimension of the shared
 /// state.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetRecipeCompositionState)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetRecipeCompositionState))]
 public class RecipeMultiblendSetRecipeCompositionState : BestmixSharedFunctionExecutor<DomainObjects_Multiblend.RecipeMultiblend>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -13,7 +13,6 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Business.Calculation;
 
-using Task = Bestmix.Domain.DomainObjects.Task;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 
@@ -21,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Writes forecast volumes from overview rows into the current dimension and records them as
 /// changed.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetRecipeForecasts)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetRecipeForecasts))]
 public class RecipeMultiblendSetRecipeForecasts : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

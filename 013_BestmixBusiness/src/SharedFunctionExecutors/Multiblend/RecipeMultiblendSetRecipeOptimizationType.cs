@@ -18,7 +18,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// Sets the optimization type of main recipes in the current dimension and keeps the user-set
 /// markers in step.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.RecipeMultiblendSetRecipeOptimizationType)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSetRecipeOptimizationType))]
 public class RecipeMultiblendSetRecipeOptimizationType : BestmixSharedFunctionExecutor<DomainObject.Multiblend.RecipeMultiblend>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

@@ -13,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 /// <summary>
 /// Returns the current dimension and its ingredient price list after syncing optimization data.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.RecipeMultiblendSwitchDimension)]
+[ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendSwitchDimension))]
 public class RecipeMultiblendSwitchDimension : BestmixSharedFunctionExecutor<RecipeMultiblend>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -15,6 +15,7 @@ using Bestmix.Domain.Dtos.Multiblend.Snapshot;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

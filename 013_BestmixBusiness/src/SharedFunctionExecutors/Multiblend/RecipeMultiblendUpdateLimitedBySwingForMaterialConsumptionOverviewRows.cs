@@ -9,7 +9,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Rows;
-using Bestmix.Domain.Extensions.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.DomainObjects.Multiblend;

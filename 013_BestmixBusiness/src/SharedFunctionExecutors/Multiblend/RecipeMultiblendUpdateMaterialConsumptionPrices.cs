@@ -9,7 +9,6 @@ using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Multiblend;
-using Bestmix.Domain.Extensions.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.DomainObjects.Multiblend;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Interfaces.DomainObjectInterfaces;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 
@@ -15,7 +15,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 /// Adds one per-animal-type value for each nutrient id to the nutrient set, for the animal type
 /// given in args.Int.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.AddPerSelectedAnimalTypeValues))]
+[ExecutesSharedFunction(nameof(SharedFunction.AddPerSelectedAnimalTypeValues))]
 public class AddPerSelectedAnimalTypeValues : BestmixSharedFunctionExecutor<NutrientSet>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

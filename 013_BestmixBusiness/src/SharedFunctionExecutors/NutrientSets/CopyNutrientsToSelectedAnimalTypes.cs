@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Interfaces.DomainObjectInterfaces;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 
@@ -14,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 /// Replaces the values of the selected animal types with clones of the values held by the animal
 /// type in args.Int.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.CopyNutrientsToSelectedAnimalTypes))]
+[ExecutesSharedFunction(nameof(SharedFunction.CopyNutrientsToSelectedAnimalTypes))]
 public class CopyNutrientsToSelectedAnimalTypes : BestmixSharedFunctionExecutor<NutrientSet>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

@@ -3,7 +3,7 @@ using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects;
 using System.Threading.Tasks;
-using Bestmix.Domain.Interfaces.DomainObjectInterfaces;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 
@@ -11,7 +11,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets;
 /// Duplicates each value named by a domain key within its own animal type, giving it the next free
 /// instance number.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.CopyPerSelectedAnimalTypeValues))]
+[ExecutesSharedFunction(nameof(SharedFunction.CopyPerSelectedAnimalTypeValues))]
 public class CopyPerSelectedAnimalTypeValues : BestmixSharedFunctionExecutor<NutrientSet>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

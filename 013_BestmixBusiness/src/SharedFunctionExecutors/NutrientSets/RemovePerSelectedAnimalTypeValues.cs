@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Domainobjects;
 using Bestmix.Domain.DomainObjects;
 using System.Collections.Generic;
 using System.Linq;

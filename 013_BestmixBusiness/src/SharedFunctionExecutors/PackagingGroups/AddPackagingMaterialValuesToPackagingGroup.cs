@@ -1,11 +1,11 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers;
-using Bestmix.BusinessInterfaces.Business;
 using Bestmix.Domain.Blobs.Packaging;
 using Bestmix.Domain.DomainObjects.Packaging;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.PackagingGroups;
 
@@ -13,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.PackagingGroups;
 /// Adds one material value to the packaging group for each id in the list. Ids that are already
 /// present are left as they are, and the visualization is then refreshed.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.AddPackagingMaterialValuesToPackagingGroup))]
+[ExecutesSharedFunction(nameof(SharedFunction.AddPackagingMaterialValuesToPackagingGroup))]
 public class AddPackagingMaterialValuesToPackagingGroup : BestmixSharedFunctionExecutor<PackagingGroup>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -2,11 +2,11 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.ResultObjects;
 using Bestmix.Domain.Blobs.Packaging;
 using Bestmix.Domain.DomainObjects.Packaging;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.PackagingGroups;
 
@@ -14,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.PackagingGroups;
 /// Soft-deletes the packaging material values whose DomainKey is in the list. Keys that match
 /// nothing are ignored, and nothing is physically removed.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.RemovePackagingMaterialValuesFromPackagingGroup))]
+[ExecutesSharedFunction(nameof(SharedFunction.RemovePackagingMaterialValuesFromPackagingGroup))]
 public class RemovePackagingMaterialValuesFromPackagingGroup : BestmixSharedFunctionExecutor<PackagingGroup>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

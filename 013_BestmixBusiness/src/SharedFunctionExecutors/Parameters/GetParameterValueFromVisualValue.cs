@@ -8,6 +8,7 @@ using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
 using System;
 using System.Threading.Tasks;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 
@@ -16,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 /// without changing any entity. The parameter id comes from args.Int and the data type name from
 /// args.EnumName.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.GetParameterValueFromVisualValue))]
+[ExecutesSharedFunction(nameof(SharedFunction.GetParameterValueFromVisualValue))]
 public class GetParameterValueFromVisualValue : BestmixSharedFunctionExecutor<object>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

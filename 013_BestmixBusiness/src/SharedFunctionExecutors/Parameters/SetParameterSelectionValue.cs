@@ -6,13 +6,13 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
-using Bestmix.BusinessInterfaces.Business;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.FunctionArguments.Parameters;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 
@@ -20,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 /// Sets one entry in the entity's parameter selections from a visual value and lets the parameter
 /// calculator write the dependent values.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.SetParameterSelectionValue))]
+[ExecutesSharedFunction(nameof(SharedFunction.SetParameterSelectionValue))]
 public class SetParameterSelectionValue : BestmixSharedFunctionExecutor<IHasParameterSelectionValues>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

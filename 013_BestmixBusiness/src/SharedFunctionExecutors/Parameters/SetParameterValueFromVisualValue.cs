@@ -6,7 +6,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas.PushPull;
-using Bestmix.BusinessInterfaces.Business;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Enums;
@@ -16,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 
@@ -23,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 /// Sets a parameter value on an entity from either a framework value or a visual value, then
 /// refreshes the other parameter values whose expressions read from the changed ones.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.SetParameterValueFromVisualValue))]
+[ExecutesSharedFunction(nameof(SharedFunction.SetParameterValueFromVisualValue))]
 public class SetParameterValueFromVisualValue : BestmixSharedFunctionExecutor<IHasParameterValues>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

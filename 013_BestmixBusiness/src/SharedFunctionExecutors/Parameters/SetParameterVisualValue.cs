@@ -5,10 +5,10 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;
-using Bestmix.BusinessInterfaces.Business;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.FunctionArguments.Parameters;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 
@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Parameters;
 /// Sets the visual value directly on a Parameter entity through the value helper, with no
 /// recalculation of other parameters.
 /// </summary>
-[ExecutesSharedFunction(nameof(BestmixSharedFunctions.SetParameterVisualValue))]
+[ExecutesSharedFunction(nameof(SharedFunction.SetParameterVisualValue))]
 public class SetParameterVisualValue : BestmixSharedFunctionExecutor<Parameter>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

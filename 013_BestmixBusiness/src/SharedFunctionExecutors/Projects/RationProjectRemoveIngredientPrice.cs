@@ -3,7 +3,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Business.Helpers.RationProjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;

@@ -3,12 +3,10 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.QueryDefinitions.Shared;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
 using Bestmix.Domain.TranslateTokens;
 

@@ -4,17 +4,14 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.QueryDefinitions.Shared;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ValueObjects;
 
 namespace Bestmix.Business.SharedFunctionExecutors.QueryDefinitions;
 

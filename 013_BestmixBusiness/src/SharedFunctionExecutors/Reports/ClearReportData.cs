@@ -3,7 +3,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Domain.DomainObjectInterfaces;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Reports;

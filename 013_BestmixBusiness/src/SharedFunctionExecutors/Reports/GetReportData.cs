@@ -4,7 +4,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Business.Helpers.Reports;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;

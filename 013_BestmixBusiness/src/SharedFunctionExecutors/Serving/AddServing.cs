@@ -3,11 +3,9 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Business.NorrorelEnumExtensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.FunctionArguments.Serving;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Serving;
 

@@ -10,7 +10,7 @@ using Bestmix.Domain.Dtos.SyncTenants;
 
 namespace Bestmix.Business.SharedFunctionExecutors.SyncTenants;
 
-[ExecutesSharedFunction(nameof(CreateSyncConfigurationExclusions), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(CreateSyncConfigurationExclusions))]
 public class CreateSyncConfigurationExclusions : BestmixSharedFunctionExecutor<SyncConfiguration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -14,7 +14,7 @@ using Bestmix.Domain.FunctionArguments.SyncTenants;
 
 namespace Bestmix.Business.SharedFunctionExecutors.SyncTenants;
 
-[ExecutesSharedFunction(nameof(CreateSyncConfigurationSelectionRows), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(CreateSyncConfigurationSelectionRows))]
 public class CreateSyncConfigurationSelectionRows : BestmixSharedFunctionExecutor<SyncConfiguration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

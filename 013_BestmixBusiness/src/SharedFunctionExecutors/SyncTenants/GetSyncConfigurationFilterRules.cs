@@ -9,7 +9,7 @@ using Bestmix.Domain.Dtos.SyncTenants;
 
 namespace Bestmix.Business.SharedFunctionExecutors.SyncTenants;
 
-[ExecutesSharedFunction(nameof(GetSyncConfigurationFilterRules), generateTemplate: false)]
+[ExecutesSharedFunction(nameof(GetSyncConfigurationFilterRules))]
 public class GetSyncConfigurationFilterRules : BestmixSharedFunctionExecutor<SyncConfiguration>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -5,7 +5,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Validation;
 using Bestmix.Business.Validators.QueryDefinitions.Helpers;
-using Bestmix.Domain.NorrorelEnums.Bestmix;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Ingredient;
 using Bestmix.Domain.Dtos.QueryDefinitions.Label;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Notifications.Interfaces;
-using Norrorel.Framework.ScriptReferenceLists.Storage.KeyProperties;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Equations;
 using Bestmix.Business.Equations.ScriptValueConverters;
@@ -16,10 +15,8 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Scripting.Extensions;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Business.Helpers.BatchProcessing;
-using Bestmix.Business.Helpers.FormulaCalculation;
 using Bestmix.Business.Helpers.Ingredients;
 using Bestmix.Business.Helpers.UnitConverter;
 using Norrorel.Framework.SharedFunctions;
@@ -44,7 +41,6 @@ using Bestmix.Domain.TranslateTokens;
 using IngredientEquation = Bestmix.Domain.Scripting.IngredientEquation;
 using ParameterFieldLists = Bestmix.Domain.Scripting.Common.RefLists.ParameterFieldLists;
 using Microsoft.CodeAnalysis.Text;
-using Norrorel.Framework.Scripting.DataProviders;
 
 namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
 {

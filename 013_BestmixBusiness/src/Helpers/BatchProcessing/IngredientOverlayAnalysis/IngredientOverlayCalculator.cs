@@ -1,6 +1,5 @@
 #nullable disable
 using System.Collections.Concurrent;
-using Norrorel.Framework.Business;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;

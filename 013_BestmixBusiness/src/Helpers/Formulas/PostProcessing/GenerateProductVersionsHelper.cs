@@ -3,11 +3,7 @@ using System.Linq;
 using Norrorel.Framework.Core;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Master;
-using Bestmix.Domain.DomainObjects.Setting;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Master;
-using Bestmix.Domain.Settings;
 
 namespace Bestmix.Business.Helpers.Formulas.PostProcessing;
 

@@ -1,5 +1,3 @@
-using Norrorel.Framework.Core.Context;
-using Norrorel.Framework.DomainFunctions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Formulas.PostProcessing;
 using Bestmix.Business.SharedFunctionExecutors;
@@ -7,7 +5,6 @@ using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.FunctionArguments.Formula;
 using Bestmix.Domain.Helpers;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.ExceptionLogging;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Domain;
@@ -13,10 +12,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Services;
-using Bestmix.Domain.Services.Optional;
 using Bestmix.Optimization;
-using Bestmix.Optimization.BO;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,21 @@
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Enums;
+using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.SharedFunctions;
+using Bestmix.Business.Calculation;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Cloning;
+
 namespace Bestmix.Business.Helpers.Formulas.PushPull;
 
 /// <summary>

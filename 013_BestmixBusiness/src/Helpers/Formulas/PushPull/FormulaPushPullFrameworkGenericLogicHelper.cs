@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Administrations.PushPulls;
-using Bestmix.Domain.DomainObjects.Administrations.SpecCategories;
 using Bestmix.Domain.Enums;
 
 namespace Bestmix.Business.Helpers.Formulas.PushPull;

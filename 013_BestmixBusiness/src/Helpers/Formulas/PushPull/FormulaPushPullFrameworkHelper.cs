@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.ThirdParty.Extensions.Linq;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.Formulas.PushPull.Cloning;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.PushPull;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 
-using Bestmix.Domain.DomainObjects.Masters;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.DomainObjects.Measurements;
 using Bestmix.Domain.Enums;
 using static Bestmix.Domain.DomainObjects.Formulas.Formula;
 namespace Bestmix.Business.Helpers.Formulas.PushPull;

@@ -15,7 +15,6 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Optimization.ProductLinkData.RecipeModel.BaseModel;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Multiblend;
@@ -23,6 +22,7 @@ using Bestmix.Domain.Dtos.Multiblend.Models;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Business.SharedFunctionExecutors;
 
 namespace Bestmix.Business.Helpers.Multiblend.PricesReport;
 

@@ -3,6 +3,7 @@ using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Extensions;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders;
 

@@ -1,5 +1,4 @@
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Exceptions;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;

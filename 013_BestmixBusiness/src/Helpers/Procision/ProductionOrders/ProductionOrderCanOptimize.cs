@@ -18,7 +18,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
     public partial class ProductionOrderCanOptimize : ICanOptimize
     {
-        public ProductionOrderCanOptimize(ProductionOrder productionOrder, Product product, int ingredientPricelistId, BestmixFormulaOptimizationType optimizationType, double? allowedDeviation, string leadingWeightName)
+        public ProductionOrderCanOptimize(ProductionOrder productionOrder, Product product, int ingredientPricelistId, BestmixFormulaOptimizationType optimizationType, double? allowedDeviation, string leadingWeightName = null)
         {
             this.ProductionOrder = productionOrder;
             this.Product = product;

@@ -15,13 +15,11 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Business.Helpers.Formulas.Formula;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.ApiInterfaces;
-using Norrorel.Framework.Core.MethodLogging;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.SharedFunctions;
 using System;
@@ -31,8 +29,6 @@ using System.Threading.Tasks;
 using Bestmix.Domain.Dtos.Ingredients;
 using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.Domain.Dtos.Formulas.FormulaProductSearchList;
-using Bestmix.Domain.Dtos.Formulas.FormulaLinkedIngredientList;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders;
 

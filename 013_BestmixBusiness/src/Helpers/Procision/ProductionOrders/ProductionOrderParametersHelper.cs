@@ -1,8 +1,6 @@
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Blobs;
-using Norrorel.Framework.Services.Repository;
-using Norrorel.Framework.Services.Result;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 {

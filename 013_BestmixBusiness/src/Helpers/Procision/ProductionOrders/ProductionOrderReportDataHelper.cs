@@ -19,6 +19,7 @@ using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 {

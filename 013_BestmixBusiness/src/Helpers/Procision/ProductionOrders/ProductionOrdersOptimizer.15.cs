@@ -11,32 +11,27 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Tracking;
 using Bestmix.Business.Helpers.Procision.Lots;
-using Bestmix.Business.Types.Procision.ProductionOrders;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Business.Solver;
-using Bestmix.Business.Services;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.BatchProcessing;
-using Bestmix.Domain.Dtos.Imports.Exceptions;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Solvers.Enums;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders;
@@ -59,7 +54,7 @@ public partial class ProductionOrdersOptimizer
       List<ProductionRule> productionRules,
       ISolver solver,
       FormulaCache formulaCache,
-      ProductionOrdersOptimizeResult productionOrdersOptimizeResult,
+      ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizeResult,
       Dictionary<int, DeclarationIngredient>
       declarationIngredientsByIdByDeclarationSetId = null,
       Dictionary<int, DeclarationCategory>
@@ -70,7 +65,7 @@ public partial class ProductionOrdersOptimizer
       MaterialConstraintCollection? productionOrderMaterialConstraints = null,
       ConsolidatedMaterialConstraintCollection? productionOrderConsolidatedMaterialConstraints = null,
       double? allowedDeviation = null,
-      OptimizerSettings? optimizerSettings = null,
+      ProductionOrdersOptimizerSettings? optimizerSettings = null,
       Action<SolverModel, SolverSubModel, Dictionary<int, List<SolverColumn>>>? createExtraConstraints = null)
     {
         // Product customer ids are set to -1 for the whole run and put back at the end from this

@@ -6,7 +6,6 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Norrorel.Framework.Backend.Essentials;
     using Norrorel.Framework.Blobs;
     using Norrorel.Framework.Core;
     using Norrorel.Framework.DomainObjects;
@@ -15,11 +14,9 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.Blobs;
     using Bestmix.Domain.Blobs.Labels;
-    using Bestmix.Domain.ConstraintBuilder;
     using Bestmix.Domain.DomainObjects;
     using Bestmix.Domain.DomainObjects.Procision;
     using Bestmix.Domain.Dtos.Solver;
-    using Bestmix.Optimization.Exceptions;
     using Bestmix.Optimization.Solvers;
 
     public partial class ProductionOrdersOptimizer

@@ -13,7 +13,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Microsoft.Extensions.Logging;
-using Norrorel.Framework.Logging;
 using Bestmix.Domain.DomainObjects.Formulas;
 #nullable enable
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders;

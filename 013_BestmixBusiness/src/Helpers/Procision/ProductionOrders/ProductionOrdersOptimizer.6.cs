@@ -4,23 +4,13 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Domain.Dtos.Reporting.Logistics;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Models.Procision;
-using Bestmix.Domain.Resources;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Scenario;
-using Bestmix.Domain.Enum.Procision;
-using Bestmix.Domain.Persistent.DAO;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Terminal;
-using Bestmix.Domain.Models.Reporting.Impact;
 using System.Linq;
-using Bestmix.Optimization.Pooling;
-using Bestmix.Business.Mapper.Procision.LotMappers;
 using System;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders {

@@ -2,7 +2,6 @@ using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain.Blobs;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.SharedFunctionExecutors;
@@ -14,7 +13,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Optimization.Exceptions;
 using Bestmix.Optimization.Solvers;
 using System.Threading.Tasks;
 

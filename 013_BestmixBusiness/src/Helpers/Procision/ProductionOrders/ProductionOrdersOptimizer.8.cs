@@ -1,19 +1,13 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.Dto;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Helpers.Procision.Lots.UnloadingHelper;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
-using Bestmix.Domain.Blobs.Declarations;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Constraints;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Dtos.Formulation;
-using Bestmix.Domain.Dtos.Optimizer.DecisionTreeOptimizer;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Dtos;
@@ -25,6 +19,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Business.Solver;
+using static Bestmix.Business.Helpers.Procision.Lots.UnloadingHelper;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders;
 

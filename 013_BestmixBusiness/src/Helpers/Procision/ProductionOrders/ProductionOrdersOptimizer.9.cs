@@ -7,32 +7,18 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Scripting;
-using Norrorel.Framework.Services;
-using Bestmix.Business.Extensions.Formulas;
-using Bestmix.Business.Extensions.Procision;
 using Bestmix.Business.Helpers.Procision.Lots;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.CompositionSwitches;
-using Bestmix.Domain.DomainObjectBehaviours;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Logistics;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Reporting;
-using Bestmix.Domain.DomainObjects.Reporting.Splits;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.Catalog;
-using Bestmix.Domain.Extensions.ExternalMills;
-using Bestmix.Domain.Extensions.Formulas;
-using Bestmix.Domain.Extensions.Procision;
-using Bestmix.Domain.Extensions.Sales;
 using Bestmix.Optimization;
-using Bestmix.Optimization.DataTypes;
-using Bestmix.Optimization.Optimizers;
 using Bestmix.Optimization.Solvers;
+using Bestmix.Domain.Dtos.Procision;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 {
@@ -204,7 +190,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         }
 
         private void CreateInternalMaterialConstraintsWithIncludes(ProductionOrderCanOptimize productionOrderCanOptimizeCurrent, ProductionOrderCanOptimize productionOrderCanOptimize,
-            List<Lot> lots, Dictionary<int, MaterialTypedId> lotIdToLinkedMaterialTypedIdMapper, ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizerOptimizeResult,
+            List<Lot> lots, Dictionary<int, NorrorelTypedId> lotIdToLinkedMaterialTypedIdMapper, ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizerOptimizeResult,
             bool subOptimal, int? procisionReferenceNutrientId, bool reportUnavailableMaterials, bool recalculateDryMatter, int? referenceExternalConstraintId, double? minTotalWeight)
         {
             CreateInternalMaterialConstraintsFromMaterialConstraints(productionOrderCanOptimizeCurrent, lots, lotIdToLinkedMaterialTypedIdMapper, productionOrdersOptimizerOptimizeResult,

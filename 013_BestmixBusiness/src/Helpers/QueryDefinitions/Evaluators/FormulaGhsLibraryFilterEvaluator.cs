@@ -1,5 +1,6 @@
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Formula;
+using Norrorel.Framework.Exceptions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

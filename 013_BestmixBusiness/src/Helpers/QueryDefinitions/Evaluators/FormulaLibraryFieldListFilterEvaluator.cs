@@ -1,6 +1,7 @@
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Formula;
+using Norrorel.Framework.Exceptions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

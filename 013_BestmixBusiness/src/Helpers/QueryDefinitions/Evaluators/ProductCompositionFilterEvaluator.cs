@@ -4,6 +4,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Formula.Enums;
 using Bestmix.Domain.Dtos.QueryDefinitions.Product.Composition;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

@@ -9,17 +9,19 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Scripting.Wrappers;
 using Norrorel.Framework.Tracking;
-using Jaldatia.Business.Helpers.MyFeedPrint;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Dtos.MyFeedPrint;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects.Ingredients;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Equations;
+using Bestmix.Business.Helpers.MyFeedPrint;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Dtos.MyFeedPrint;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects.Ingredients;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Equations;
 using Newtonsoft.Json.Linq;
+using JetBrains.Annotations;
+using NotNullAttribute = System.Diagnostics.CodeAnalysis.NotNullAttribute;
 
-namespace Jaldatia.Business.Equations
+namespace Bestmix.Business.Equations
 {
 	/// <summary>
 	/// Runs the environmental-footprint request for one ingredient and writes the returned values
@@ -256,7 +258,7 @@ namespace Jaldatia.Business.Equations
 				return;
 			}
 
-			// The ingredient must map to a service code, because that code becomes JaldatiaCode in
+			// The ingredient must map to a service code, because that code becomes BestmixCode in
 			// the request.
 			if (!_ingredientRelationsDic.ContainsKey(_ingredient.Id))
 			{
@@ -345,7 +347,7 @@ namespace Jaldatia.Business.Equations
 				// becomes 89 and -0.5 becomes -1.
 				_queryParameters = new MyFeedPrintQueryParameters()
 				{
-					JaldatiaCode = _ingredientRelationsDic.GetValueForKey(_ingredient.Id),
+					BestmixCode = _ingredientRelationsDic.GetValueForKey(_ingredient.Id),
 					DryMatter = ApplyFactor(dryMatterAv, false).Round(0, MidpointRounding.AwayFromZero),
 					OriginGeographyIso2Alpha = _originRelationsDic.GetValueForKey(_siteOrigin.OriginValues.First().OriginId),
 					DestinationGeographyIso2Alpha = _siteRelationsDic.GetValueForKey(_site.Id),
@@ -581,7 +583,7 @@ namespace Jaldatia.Business.Equations
 		{
 			return new NorrorelTrackProperties
 			{
-				["JaldatiaCode"] = queryParameters.JaldatiaCode,
+				["JaldatiaCode"] = queryParameters.BestmixCode,
 				["DryMatter"] = queryParameters.DryMatter.ToString(),
 				["OriginGeographyIso2Alpha"] = queryParameters.OriginGeographyIso2Alpha.ToString(),
 				["DestinationGeographyIso2Alpha"] = queryParameters.DestinationGeographyIso2Alpha.ToString(),

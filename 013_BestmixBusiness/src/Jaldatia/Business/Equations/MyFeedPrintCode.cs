@@ -1,6 +1,6 @@
 using System;
 
-namespace Jaldatia.Business.Equations
+namespace Bestmix.Business.Equations
 {
 	/// <summary>
 	/// User-facing prefixes and messages. The prefix is joined to the message with a single space

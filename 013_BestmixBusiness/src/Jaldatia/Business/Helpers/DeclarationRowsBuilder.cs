@@ -4,19 +4,18 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.Helpers.Procision.ProductionOrders;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.Common;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos.Formulas;
-using Jaldatia.Domain.Dtos.Solver;
+using Bestmix.Business.Helpers.Procision.ProductionOrders;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Dtos.Solver;
 
-namespace Jaldatia.Business.Helpers
+namespace Bestmix.Business.Helpers
 {
     public static class DeclarationRowsBuilder
     {
@@ -94,7 +93,7 @@ namespace Jaldatia.Business.Helpers
             // Under the evaporated-weight rule, amounts come from the evaporated percentage
             // divided by 100; otherwise AmountOnBase is used. The same choice is made per item
             // below, so each share and the total stay on the same basis.
-            double totalCompositionAmount = quidRuleName == JaldatiaQuidRule.IngoingWeightOverEvaporatedWeight.Name
+            double totalCompositionAmount = quidRuleName == BestmixQuidRule.IngoingWeightOverEvaporatedWeight.Name
                 ? formula.Composition.Sum(x => x.VisualAmountPercentageEvaporatedMain / 100 ?? 0)
                 : formula.Composition.Sum(x => x.AmountOnBase ?? 0);
 
@@ -114,7 +113,7 @@ namespace Jaldatia.Business.Helpers
 
             foreach (var compValue in compositionValues)
             {
-                var currentAmount = quidRuleName == JaldatiaQuidRule.IngoingWeightOverEvaporatedWeight.Name
+                var currentAmount = quidRuleName == BestmixQuidRule.IngoingWeightOverEvaporatedWeight.Name
                     ? compValue.VisualAmountPercentageEvaporatedMain / 100
                     : compValue.AmountOnBase;
                 var currentAverage = currentAmount ?? 0;
@@ -142,7 +141,7 @@ namespace Jaldatia.Business.Helpers
                     {
                         DetermineRecipeDeclarationInputRecursive(
                             mainRecipe,
-                            NorrorelTypedId.Create(JaldatiaDomainType.Product, productId),
+                            NorrorelTypedId.Create(BestmixDomainType.Product, productId),
                             currentAmountForCalculation,
                             recipeDeclarationInputByDomainKey,
                             declarationSet,
@@ -340,7 +339,7 @@ namespace Jaldatia.Business.Helpers
         /// </summary>
         public static void HydrateDeclarationCollection(Dictionary<string, RecipeDeclarationInputDto> recipeDeclarationsByDomainKey, int declarationSetId, Dictionary<int, Ingredient> ingredientsById)
         {
-            var recipeDeclarations = recipeDeclarationsByDomainKey.Values.Where(x => x.MaterialTypeName == JaldatiaDomainType.Ingredient.Name && x.Declaration.IsNullOrEmpty());
+            var recipeDeclarations = recipeDeclarationsByDomainKey.Values.Where(x => x.MaterialTypeName == BestmixDomainType.Ingredient.Name && x.Declaration.IsNullOrEmpty());
             foreach (var recipeDeclaration in recipeDeclarations)
             {
                 // Cloned so that changes made later to the rows do not write back into the
@@ -376,7 +375,7 @@ namespace Jaldatia.Business.Helpers
                     // which matches how the key and the hierarchy are built.
                     var productId = subProduct.DatabaseId == 0 ? compValue.Id : subProduct.DatabaseId;
                     materialTypedId =
-                        NorrorelTypedId.Create(JaldatiaDomainType.Product.Name, productId);
+                        NorrorelTypedId.Create(BestmixDomainType.Product.Name, productId);
                 }
                 else if (compValue.IsProduct)
                 {
@@ -386,12 +385,12 @@ namespace Jaldatia.Business.Helpers
                 else if (compValue.IsRecipe || compValue.IsProductionOrder)
                 {
                     var subRecipe = mainRecipe.GetSelfOrSubFormula(compValue.MaterialTypedId);
-                    materialTypedId = NorrorelTypedId.Create(compValue.IsProductionOrder ? JaldatiaDomainType.ProductionOrder.Name : JaldatiaDomainType.Recipe.Name, subRecipe.DatabaseId);
+                    materialTypedId = NorrorelTypedId.Create(compValue.IsProductionOrder ? BestmixDomainType.ProductionOrder.Name : BestmixDomainType.Recipe.Name, subRecipe.DatabaseId);
                     recipeDeclarationInputDto.Id = subRecipe.DatabaseId;
                 }
                 else
                 {
-                    materialTypedId = NorrorelTypedId.Create(mainRecipe is ProductionOrderCanOptimize ? JaldatiaDomainType.ProductionOrder.Name : JaldatiaDomainType.Recipe.Name, compValue.Id);
+                    materialTypedId = NorrorelTypedId.Create(mainRecipe is ProductionOrderCanOptimize ? BestmixDomainType.ProductionOrder.Name : BestmixDomainType.Recipe.Name, compValue.Id);
                     recipeDeclarationInputDto.Id = compValue.Id;
                 }
 
@@ -529,7 +528,7 @@ namespace Jaldatia.Business.Helpers
             if (isActiveProduct)
             {
                 var subProduct = mainRecipe.GetSelfOrSubFormula(compositionValue.MaterialTypedId);
-                return NorrorelTypedId.Create(JaldatiaDomainType.ProductMaster.Name, subProduct.ProductMasterId);
+                return NorrorelTypedId.Create(BestmixDomainType.ProductMaster.Name, subProduct.ProductMasterId);
             }
 
             var subFormula = mainRecipe.GetSelfOrSubFormula(compositionValue.MaterialTypedId);
@@ -556,8 +555,8 @@ namespace Jaldatia.Business.Helpers
 
             // Processing aid values and allergen flags are collected again on every run, so they
             // are reset first; otherwise they would add up across runs.
-            existingRows.Where(x => x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name).ForEach(x => x.ProcessingAidValues.Clear());
-            existingRows.Where(x => x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name).ForEach(x => x.HasAllergens = false);
+            existingRows.Where(x => x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name).ForEach(x => x.ProcessingAidValues.Clear());
+            existingRows.Where(x => x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name).ForEach(x => x.HasAllergens = false);
             if (determineMaterialParticipations)
             {
                 foreach (var acc in existingRows)
@@ -668,7 +667,7 @@ namespace Jaldatia.Business.Helpers
                                 var row = new LabelingListOfIngredientDetailRow
                                 {
                                     MaterialId = ingredientDeclaration.DeclarationIngredientId,
-                                    MaterialTypeName = JaldatiaDomainType.DeclarationIngredient.Name,
+                                    MaterialTypeName = BestmixDomainType.DeclarationIngredient.Name,
                                     Parent = recipeDeclarationInput.ConsolidationParent,
                                 };
                                 // An input with zero share adds no processing aid or allergen
@@ -696,7 +695,7 @@ namespace Jaldatia.Business.Helpers
                                         var declarationIngredientConsolidationParent = recipeDeclarationInput.IsIngredientDeclaredAsProduct
                                             ? new HierarchicalCompositionItem(recipeDeclarationInput.MaterialTypedId, recipeDeclarationInput.ConsolidationParent, recipeDeclarationInput.DeclarationIngredientId)
                                             : null;
-                                        var declarationCategoryTypedId = NorrorelTypedId.Create(JaldatiaDomainType.DeclarationCategory.Name, ingredientDeclaration.DefaultCategoryId);
+                                        var declarationCategoryTypedId = NorrorelTypedId.Create(BestmixDomainType.DeclarationCategory.Name, ingredientDeclaration.DefaultCategoryId);
                                         var parent = new HierarchicalCompositionItem(declarationCategoryTypedId, declarationIngredientConsolidationParent ?? recipeDeclarationInput.ConsolidationParent);
 
                                         row.Parent = parent;
@@ -942,7 +941,7 @@ namespace Jaldatia.Business.Helpers
                         var row = new LabelingListOfIngredientDetailRow
                         {
                             MaterialId = declarationCategory.Id,
-                            MaterialTypeName = JaldatiaDomainType.DeclarationCategory.Name,
+                            MaterialTypeName = BestmixDomainType.DeclarationCategory.Name,
                             DeclarationCategoryId = declarationCategory.Id,
                             Value = itemGroupedByParent.Sum(x => x.Value),
                             NonHydratedValue = itemGroupedByParent.Sum(x => x.NonHydratedValue),
@@ -1021,7 +1020,7 @@ namespace Jaldatia.Business.Helpers
                 }
             }
 
-            if (quidRuleName == JaldatiaQuidRule.RehydratedWeightOverTotalRehydratedWeight.Name)
+            if (quidRuleName == BestmixQuidRule.RehydratedWeightOverTotalRehydratedWeight.Name)
             {
                 CalculateNonWaterValues(existingRows, availableRowsDict);
             }
@@ -1102,7 +1101,7 @@ namespace Jaldatia.Business.Helpers
             }
 
             var normalizedParent = parent;
-            if (normalizedParent.DomainTypeName == JaldatiaDomainType.DeclarationCategory.Name)
+            if (normalizedParent.DomainTypeName == BestmixDomainType.DeclarationCategory.Name)
             {
                 normalizedParent = normalizedParent.Parent;
             }
@@ -1188,10 +1187,10 @@ namespace Jaldatia.Business.Helpers
                 {
                     // The && binds tighter than ||, so rows that show this ingredient through
                     // VisualMaterialId match whatever their type.
-                    var foundMatch = existingRows.Where(x => x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name && x.MaterialId == meatDeclarationIngredient.Id ||
+                    var foundMatch = existingRows.Where(x => x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name && x.MaterialId == meatDeclarationIngredient.Id ||
                                                              x.VisualMaterialId == meatDeclarationIngredient.Id);
                     var existedInAvailableRows = availableRows.Values
-                        .Where(x => x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name && x.MaterialId == meatDeclarationIngredient.Id ||
+                        .Where(x => x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name && x.MaterialId == meatDeclarationIngredient.Id ||
                                     x.VisualMaterialId == meatDeclarationIngredient.Id);
                     if (foundMatch.Any() && existedInAvailableRows.Any())
                     {
@@ -1213,7 +1212,7 @@ namespace Jaldatia.Business.Helpers
                         {
                             var categoryId = meatDeclarationIngredient.Categories.EntityIds.First();
                             var declarationCategoryTypedId =
-                                NorrorelTypedId.Create(JaldatiaDomainType.DeclarationCategory.Name, categoryId);
+                                NorrorelTypedId.Create(BestmixDomainType.DeclarationCategory.Name, categoryId);
                             var parent = new HierarchicalCompositionItem(declarationCategoryTypedId, null, null);
                             if (foundMatch.First()?.Parent?.Equals(parent) != true)
                             {
@@ -1275,7 +1274,7 @@ namespace Jaldatia.Business.Helpers
             var declarationIngredientRow = new LabelingListOfIngredientDetailRow
             {
                 MaterialId = meatDeclarationIngredient.Id,
-                MaterialTypeName = JaldatiaDomainType.DeclarationIngredient.Name,
+                MaterialTypeName = BestmixDomainType.DeclarationIngredient.Name,
                 Value = nutrientValue,
                 ValueDerivedFromNutrient = true
             };
@@ -1284,7 +1283,7 @@ namespace Jaldatia.Business.Helpers
             {
                 var categoryId = meatDeclarationIngredient.Categories.EntityIds.First();
                 var declarationCategoryTypedId =
-                    NorrorelTypedId.Create(JaldatiaDomainType.DeclarationCategory.Name, categoryId);
+                    NorrorelTypedId.Create(BestmixDomainType.DeclarationCategory.Name, categoryId);
                 declarationIngredientRow.Parent = new HierarchicalCompositionItem(declarationCategoryTypedId, null, null);
                 declarationIngredientRow.DeclarationCategoryId = categoryId;
             }
@@ -1330,7 +1329,7 @@ namespace Jaldatia.Business.Helpers
                 case "RehydratedWeightOverTotalRehydratedWeight":
                     // The check is "== false", so a null ignoreIngredientRehydrationFactor also
                     // skips the factor, the same as true.
-                    if (recipeDeclarationInput.MaterialTypeName == JaldatiaDomainType.Ingredient.Name && ignoreIngredientRehydrationFactor == false)
+                    if (recipeDeclarationInput.MaterialTypeName == BestmixDomainType.Ingredient.Name && ignoreIngredientRehydrationFactor == false)
                     {
                         rehydrationFactorNA = ingredientsById.GetValueForKey(recipeDeclarationInput.Id).FunctionalRehydrationFactorNA;
                     }
@@ -1392,7 +1391,7 @@ namespace Jaldatia.Business.Helpers
             }
 
             var waterRows = existingRows
-                .Where(x => x.MaterialId == waterDeclarationIngredient.Id && x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name ||
+                .Where(x => x.MaterialId == waterDeclarationIngredient.Id && x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name ||
                             x.VisualMaterialId == waterDeclarationIngredient.Id).ToList();
             // A total of zero becomes 1 so the fractions below never divide by zero; every
             // fraction is then 0 and the water rows stay unchanged.
@@ -1423,7 +1422,7 @@ namespace Jaldatia.Business.Helpers
             // the corrected water. Example: water totals 24 and a row has 38, so
             // NonWaterHydratedValue is 38 / 76 * 100 = 50.
             totalWeighedValues = waterRows.Sum(x => x.Value);
-            foreach (var row in existingRows.Where(x => x.MaterialTypeName != JaldatiaDomainType.DeclarationCategory.Name))
+            foreach (var row in existingRows.Where(x => x.MaterialTypeName != BestmixDomainType.DeclarationCategory.Name))
             {
                 if (!row.Water)
                 {
@@ -1453,7 +1452,7 @@ namespace Jaldatia.Business.Helpers
             // The non-water total is the top-level non-hydrated sum minus the water. Each
             // non-water row then becomes a percentage of it, and water rows get 0.
             var nonWaterTotalAmount = existingRows.Where(x => x.Parent == null).Sum(x => x.NonHydratedValue);
-            var nonwaterTotal = existingRows.Where(x => x.Water && x.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name).Sum(x => x.NonHydratedValue);
+            var nonwaterTotal = existingRows.Where(x => x.Water && x.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name).Sum(x => x.NonHydratedValue);
             var total = nonWaterTotalAmount - nonwaterTotal;
             foreach (var row in existingRows)
             {
@@ -1651,7 +1650,7 @@ namespace Jaldatia.Business.Helpers
         private static bool FilterDeclareAs(LabelingListOfIngredientDetailRow row, string declareAs, bool splitCategory)
         {
             var include = false;
-            if (row.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name && row.Parent == null)
+            if (row.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name && row.Parent == null)
             {
                 if (declareAs == LayoutComponentDeclareAs.DeclarationIngredients.Name || (declareAs != LayoutComponentDeclareAs.DeclarationCategories.Name && splitCategory) ||
                     (declareAs == LayoutComponentDeclareAs.DeclarationIngredientsAndCategories.Name && splitCategory == false))
@@ -1659,14 +1658,14 @@ namespace Jaldatia.Business.Helpers
                     include = true;
                 }
             }
-            else if (row.MaterialTypeName == JaldatiaDomainType.DeclarationCategory.Name)
+            else if (row.MaterialTypeName == BestmixDomainType.DeclarationCategory.Name)
             {
                 if (declareAs != LayoutComponentDeclareAs.DeclarationIngredients.Name)
                 {
                     include = true;
                 }
             }
-            else if (row.MaterialTypeName == JaldatiaDomainType.DeclarationIngredient.Name && row.DeclarationCategoryId.HasValue)
+            else if (row.MaterialTypeName == BestmixDomainType.DeclarationIngredient.Name && row.DeclarationCategoryId.HasValue)
             {
                 if (splitCategory || declareAs == LayoutComponentDeclareAs.DeclarationIngredients.Name)
                 {

@@ -3,20 +3,20 @@ using System.Threading.Tasks;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Jaldatia.Business.Validators.QueryDefinitions.Helpers;
-using Jaldatia.Domain.Dtos.QueryDefinitions;
-using QueryDefinitionRightsHelper = Jaldatia.Business.Validators.QueryDefinitions.Helpers.QueryDefinitionRightsHelper;
+using Bestmix.Business.Validators.QueryDefinitions.Helpers;
+using Bestmix.Domain.Dtos.QueryDefinitions;
+using QueryDefinitionRightsHelper = Bestmix.Business.Validators.QueryDefinitions.Helpers.QueryDefinitionRightsHelper;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Jaldatia.Domain.Blobs;
+using Bestmix.Domain.Blobs;
 using System.Linq;
 
-namespace Jaldatia.Business.Validators
+namespace Bestmix.Business.Validators
 {
     /// <summary>
     /// Validates an approval role: a complete filter, rights to the selected recipes, and at least
@@ -58,7 +58,7 @@ namespace Jaldatia.Business.Validators
         public async Task<bool> ValidateSelectedItemsRights(IFilterGroup filterGroup)
         {
             return await _queryDefinitionRightsHelper.ValidateSelectedItemsRights(filterGroup,
-                JaldatiaDomainType.Recipe);
+                BestmixDomainType.Recipe);
         }
 
         private async Task<TokenWithParameters> ValidateFilter(ApprovalRole approvalRole)
@@ -66,14 +66,14 @@ namespace Jaldatia.Business.Validators
             // The ?. guards only approvalRole; a null Filter still throws here.
             if (!ValidateFilterGroupIsComplete(approvalRole?.Filter.FilterGroup))
             {
-                return new TokenWithParameters(JaldatiaToken.UILabel_TheQueryYouBuiltIsNotComplete);
+                return new TokenWithParameters(BestmixToken.UILabel_TheQueryYouBuiltIsNotComplete);
             }
 
             // Runs only once the filter is complete, so rights are checked against a finished
             // filter group; selected items are checked as recipes.
             if (!await ValidateSelectedItemsRights(approvalRole?.Filter.FilterGroup))
             {
-                return new TokenWithParameters(JaldatiaToken.UiLabel_SaveApprovalRoleFilterEntitiesInsufficientRights);
+                return new TokenWithParameters(BestmixToken.UiLabel_SaveApprovalRoleFilterEntitiesInsufficientRights);
             }
 
             return null;
@@ -81,12 +81,12 @@ namespace Jaldatia.Business.Validators
 
         private TokenWithParameters ValidateUsers(ApprovalRole approvalRole)
         {
-                if (approvalRole.DomainSubTypeName == JaldatiaApprovalRoleType.RecipeWorkflowType.Name)
+                if (approvalRole.DomainSubTypeName == BestmixApprovalRoleType.RecipeWorkflowType.Name)
                 {
                     // Users flagged IsDeleted do not count, so a role whose users are all deleted
                     // is rejected.
                     if (approvalRole.ApprovalRoleUserValues.Count(x => !x.IsDeleted) == 0)
-                        return new TokenWithParameters(JaldatiaToken.UILabel_CannotSaveApprovalRoleNoUserSelected);
+                        return new TokenWithParameters(BestmixToken.UILabel_CannotSaveApprovalRoleNoUserSelected);
                 }
 
             return null;

@@ -3,12 +3,12 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.Extensions;
 
-namespace Jaldatia.Business.Validators
+namespace Bestmix.Business.Validators
 {
     public class CoefficientValidator : Validator<Coefficient>
     {

@@ -2,14 +2,14 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.TranslateTokens;
 using System.Linq;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Validator for ContractTemplate domain object.
@@ -36,7 +36,7 @@ public sealed class ContractTemplateValidator : Validator<ContractTemplate>
     {
         // && binds tighter than ||, so a template with no default tab setting is rejected whatever
         // its selection type or MandatoryNST.
-        if (entity.NstSelectionTypeName == JaldatiaNstSelectionType.PerFolder.Name
+        if (entity.NstSelectionTypeName == BestmixNstSelectionType.PerFolder.Name
             && entity.MandatoryNST
             && !entity.DefaultNutrientSelectionTableId.HasValue
             || !entity.TemplateSettings.TabSettings.Any(x => x.IsDefault))
@@ -57,10 +57,10 @@ public sealed class ContractTemplateValidator : Validator<ContractTemplate>
 
         // Per-table selection needs a selected default in NutrientSelectionTables; per-folder
         // selection needs DefaultNutrientSelectionTableId instead.
-        if (entity.NstSelectionTypeName == JaldatiaNstSelectionType.PerNutrientSelectionTable.Name && entity.NutrientSelectionTables.HasSelectedDefault() == false
-            || entity.NstSelectionTypeName == JaldatiaNstSelectionType.PerFolder.Name && entity.DefaultNutrientSelectionTableId.HasValue == false)
+        if (entity.NstSelectionTypeName == BestmixNstSelectionType.PerNutrientSelectionTable.Name && entity.NutrientSelectionTables.HasSelectedDefault() == false
+            || entity.NstSelectionTypeName == BestmixNstSelectionType.PerFolder.Name && entity.DefaultNutrientSelectionTableId.HasValue == false)
         {
-            return new TokenWithParameters(JaldatiaToken.Field_MandatorySelectionTableNST);
+            return new TokenWithParameters(BestmixToken.Field_MandatorySelectionTableNST);
         }
 
         return null;

@@ -1,14 +1,14 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums.FormFieldKeys;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
 using System.Linq;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Validator for <see cref="Contract"/> domain object.
@@ -48,9 +48,9 @@ public sealed class ContractValidator : Validator<Contract>
         var intermediateScreenSettings = template.TemplateSettings.IntermediateScreenSettings.Where(x => x.IsUserMandatory).ToList();
         // Maps each foreign-object property to its key field so a required object reference is
         // checked on the stored key field.
-        var fkByFormFieldName = NorrorelMetaModel.GetClassInfo(JaldatiaDomainType.Contract)
+        var fkByFormFieldName = NorrorelMetaModel.GetClassInfo(BestmixDomainType.Contract)
             .GetRegularForeignKeys()
-            .Concat(NorrorelMetaModel.GetClassInfo(JaldatiaDomainType.Contract).GetVariableForeignKeys())
+            .Concat(NorrorelMetaModel.GetClassInfo(BestmixDomainType.Contract).GetVariableForeignKeys())
             .ToDictionary(fk => fk.ForeignObjectPropertyName, fk => fk.FieldName);
 
         foreach (var state in intermediateScreenSettings)

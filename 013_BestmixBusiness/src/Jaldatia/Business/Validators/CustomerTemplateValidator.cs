@@ -1,18 +1,16 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjects.Collections;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjectValidators;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Validator for customer template domain object.

@@ -1,20 +1,17 @@
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Validation;
-using Jaldatia.Business.Validators;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs.Common;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataAccessInterfaces;
-using Norrorel.Framework.DataAccessInterfaces.QueryDefinitions;
-using Norrorel.Framework.Domain;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Rules depend on TypeName: an external-link action needs only a link, and any other typed action

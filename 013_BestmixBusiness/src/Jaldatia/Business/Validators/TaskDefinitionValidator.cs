@@ -2,12 +2,12 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
-using Jaldatia.Business.Validators;
-using Jaldatia.Domain;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Validators;
+using Bestmix.Domain;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Adds the default rules, ties UserId to IsPublic through AddSynchronization, and reports an error

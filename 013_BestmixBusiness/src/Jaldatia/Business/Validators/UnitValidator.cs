@@ -1,7 +1,7 @@
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 public class UnitValidator : Validator<Unit>
 {
@@ -9,6 +9,6 @@ public class UnitValidator : Validator<Unit>
     {
         AddDefaultRules();
         // A zero factor is rejected, though negative factors pass this rule.
-        AddRule(x => x.Factor, x => x.Factor != 0, Jaldatia.Domain.TranslateTokens.JaldatiaToken.ErrMsg_FactorCannotBeZero);
+        AddRule(x => x.Factor, x => x.Factor != 0, Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_FactorCannotBeZero);
     }
 }

@@ -2,16 +2,15 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Validation;
-using Jaldatia.Business.Validators;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 public class UserValidator : Validator<User>
 {
@@ -20,7 +19,7 @@ public class UserValidator : Validator<User>
         AddDefaultRules();
 
         // The user's Code must be a valid e-mail address, so an empty Code fails.
-        AddRule(x => x.Code, x => ValidationHelper.IsEmailValid(x.Code), JaldatiaToken.ErrMsg_InvalidEmail);
+        AddRule(x => x.Code, x => ValidationHelper.IsEmailValid(x.Code), BestmixToken.ErrMsg_InvalidEmail);
         AddRule(x => x.Name, x => x.Name.IsNotNullOrEmpty(), NorrorelTranslateToken.RequiredValue);
     }
     

@@ -6,26 +6,22 @@ using System.Linq.Expressions;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Contexts;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataAccessInterfaces.QueryDefinitions;
-using Norrorel.Framework.Domain;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Tenant;
 using Norrorel.Framework.Validation;
-using Jaldatia.Business.Validators;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.TranslateTokens;
 using Microsoft.CodeAnalysis;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 public static class ValidatorExtensions
 {
@@ -37,9 +33,9 @@ public static class ValidatorExtensions
     {
         return validator
             .AddRule("Email", entity => string.IsNullOrWhiteSpace(entity.Email) || ValidationHelper.IsEmailValid(entity.Email),
-                JaldatiaToken.ErrMsg_InvalidEmail)
+                BestmixToken.ErrMsg_InvalidEmail)
             .AddRule("RepresentativeEmail", entity => string.IsNullOrWhiteSpace(entity.RepresentativeEmail) || ValidationHelper.IsEmailValid(entity.RepresentativeEmail),
-                JaldatiaToken.ErrMsg_InvalidEmail);
+                BestmixToken.ErrMsg_InvalidEmail);
     }
     
     /// <summary>

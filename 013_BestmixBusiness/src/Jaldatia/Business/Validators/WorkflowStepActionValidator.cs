@@ -3,13 +3,13 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Blobs.Common;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
 using System;
 using System.Linq;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Checks status changes of a step action against the parent step and the whole workflow, both

@@ -2,12 +2,12 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Validation;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
 using System.Linq;
 
-namespace Jaldatia.Business.Validators;
+namespace Bestmix.Business.Validators;
 
 /// <summary>
 /// Validates one workflow step against its parent workflow, passed in so status uniqueness can be

@@ -5,6 +5,7 @@ using Bestmix.Domain.Trackers.Procision;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ListProductionOrders
 {
@@ -12,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ListProductionOrder
 	/// Recomputes the list order's display quantities in the user's units; the leading weight
 	/// setting is passed through to the helper.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.ListProductionOrderCalculateVisualQuantities)]
+	[ExecutesSharedFunction(nameof(SharedFunction.ListProductionOrderCalculateVisualQuantities))]
 	public sealed class ListProductionOrderCalculateVisualQuantities : BestmixSharedFunctionExecutor<ListProductionOrder>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -3,13 +3,14 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Business.Helpers.Procision.Lots;
 using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.Lots
 {
 	/// <summary>
 	/// Links the lot to a product master and returns the linked product versions as JSON.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.LotSetProductMaster)]
+	[ExecutesSharedFunction(nameof(SharedFunction.LotSetProductMaster))]
 	public class LotSetProductMaster : BestmixSharedFunctionExecutor<Lot>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

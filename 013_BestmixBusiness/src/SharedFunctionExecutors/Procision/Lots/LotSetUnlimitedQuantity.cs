@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.Lots
 {
@@ -9,7 +10,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.Lots
 	/// True makes stock unlimited: no available quantity and infinite display values. False sets
 	/// zero stock and recomputes display values; null changes nothing.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.LotSetUnlimitedQuantity)]
+	[ExecutesSharedFunction(nameof(SharedFunction.LotSetUnlimitedQuantity))]
 	public class LotSetUnlimitedQuantity : BestmixSharedFunctionExecutor<Lot>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -7,6 +7,7 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.Trackers.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.Lots
 {
@@ -14,7 +15,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.Lots
 	/// Recomputes the lot's display quantities in the user's units from a working data set built
 	/// for the current context.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.VisualizeLotQuantities)]
+	[ExecutesSharedFunction(nameof(SharedFunction.VisualizeLotQuantities))]
 	public class VisualizeLotQuantities : BestmixSharedFunctionExecutor<Lot>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

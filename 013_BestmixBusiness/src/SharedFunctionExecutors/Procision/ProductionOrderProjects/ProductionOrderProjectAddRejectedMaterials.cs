@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Exchange;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Procision;

@@ -5,7 +5,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Framework;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
@@ -15,6 +14,7 @@ using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 

@@ -8,7 +8,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business;
 using Bestmix.Business.Calculation;
-using Bestmix.Business.Framework;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
@@ -18,6 +17,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 

@@ -20,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Builds one detail row per participating production order for a single nutrient and constraint
 /// type; orders that cannot carry that constraint type are left out.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildNutrientDetailRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildNutrientDetailRows))]
 public class ProductionOrderProjectBuildNutrientDetailRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override Task<Norrorel.Framework.Core.FunctionResponse> Execute(Norrorel.Framework.Core.FunctionArgument args)

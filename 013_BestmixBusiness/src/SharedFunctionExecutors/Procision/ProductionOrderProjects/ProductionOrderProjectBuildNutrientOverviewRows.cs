@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// <summary>
 /// Builds one overview row for every pairing of nutrient and non-concentrate constraint type.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildNutrientOverviewRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildNutrientOverviewRows))]
 public class ProductionOrderProjectBuildNutrientOverviewRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

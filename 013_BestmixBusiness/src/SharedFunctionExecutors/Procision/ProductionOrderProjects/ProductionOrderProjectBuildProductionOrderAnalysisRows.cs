@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Builds the analysis rows for one main production order, comparing them with its product and its
 /// previous order.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildProductionOrderAnalysisRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildProductionOrderAnalysisRows))]
 public class ProductionOrderProjectBuildProductionOrderAnalysisRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -15,7 +15,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Fills the composition state in the shared state for one main production order; the response
 /// itself carries no data.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildProductionOrderCompositionState)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildProductionOrderCompositionState))]
 public class ProductionOrderProjectBuildProductionOrderCompositionState : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -21,7 +21,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Builds the project's production order rows in the template's sort order, with quantities in the
 /// user's unit system, approval summary flags and combination-constraint flags.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildProductionOrderOverviewRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildProductionOrderOverviewRows))]
 public class ProductionOrderProjectBuildProductionOrderOverviewRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

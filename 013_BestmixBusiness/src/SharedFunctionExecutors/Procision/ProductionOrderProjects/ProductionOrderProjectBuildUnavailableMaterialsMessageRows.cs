@@ -15,7 +15,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Turns each reported unavailable material into one message row for its production order, using
 /// the client-side shared state to resolve orders by id.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildUnavailableMaterialsMessageRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildUnavailableMaterialsMessageRows))]
 public class ProductionOrderProjectBuildUnavailableMaterialsMessageRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

@@ -14,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Builds one message row per constraint result that could not be applied from the product, passing
 /// the reported error text through unchanged.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectBuildUnsupportedConstraintsMessageRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectBuildUnsupportedConstraintsMessageRows))]
 public class ProductionOrderProjectBuildUnsupportedConstraintsMessageRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

@@ -20,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Recalculates analysis and nutrient constraint display values for one main-level order and, when
 /// its consumption values are also dirty, for the order before it.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectCalculateAnalysisForProductionOrder)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectCalculateAnalysisForProductionOrder))]
 public class ProductionOrderProjectCalculateAnalysisForProductionOrder : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

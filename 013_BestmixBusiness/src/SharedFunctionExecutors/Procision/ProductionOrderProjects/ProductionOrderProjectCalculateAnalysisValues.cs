@@ -10,7 +10,7 @@ using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectCalculateAnalysisValues)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectCalculateAnalysisValues))]
 public class ProductionOrderProjectCalculateAnalysisValues : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     /// <summary>

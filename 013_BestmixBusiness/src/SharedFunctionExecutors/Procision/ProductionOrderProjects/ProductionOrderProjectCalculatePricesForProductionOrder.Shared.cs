@@ -17,7 +17,7 @@ using System.Linq;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectCalculatePricesForProductionOrder)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectCalculatePricesForProductionOrder))]
 public class ProductionOrderProjectCalculatePricesForProductionOrder : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

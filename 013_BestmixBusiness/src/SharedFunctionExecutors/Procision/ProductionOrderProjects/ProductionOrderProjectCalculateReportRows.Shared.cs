@@ -18,10 +18,11 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectCalculateReportRows)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectCalculateReportRows))]
 public sealed class ProductionOrderProjectCalculateReportRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

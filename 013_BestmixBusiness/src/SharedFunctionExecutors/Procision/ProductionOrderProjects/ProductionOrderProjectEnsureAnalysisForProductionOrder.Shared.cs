@@ -8,7 +8,7 @@ using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectEnsureAnalysisForProductionOrder)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectEnsureAnalysisForProductionOrder))]
 public class ProductionOrderProjectEnsureAnalysisForProductionOrder :
     BestmixSharedFunctionExecutor<ProductionOrderProject>
 {

@@ -23,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// pass-through object, which is never serialized to the server.
 /// </summary>
 [ExecutesSharedFunction(nameof(ProductionOrderProjectEnsureDataForOptimize))]
-public class ProductionOrderProjectEnsureDataForOptimize : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectEnsureDataForOptimize : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
     {

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Cache;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -14,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// returns that order or null.
 /// </summary>
 [ExecutesSharedFunction(nameof(ProductionOrderProjectEnsureInitializedProductionOrder))]
-public class ProductionOrderProjectEnsureInitializedProductionOrder : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectEnsureInitializedProductionOrder : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
     {

@@ -11,7 +11,7 @@ using Bestmix.Domain.NorrorelEnums;
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
 [ExecutesSharedFunction(nameof(ProductionOrderProjectExecuteEquation))]
-public class ProductionOrderProjectExecuteEquation : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectExecuteEquation : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     /// <summary>
     /// Overlays results of the analysis values from the Equation (only changed LotOverlayAnalyses) for each MainProductionOrder (which travels over the wire)

@@ -13,7 +13,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Client-only lookup of the product linked to a loaded order in the shared state.
 /// </summary>
 [ExecutesSharedFunction(nameof(ProductionOrderProjectGetProductLinkedToProductionOrder))]
-public class ProductionOrderProjectGetProductLinkedToProductionOrder : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectGetProductLinkedToProductionOrder : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
     {

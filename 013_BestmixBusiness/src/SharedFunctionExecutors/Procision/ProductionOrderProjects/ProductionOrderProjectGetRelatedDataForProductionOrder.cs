@@ -16,7 +16,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// shared state without remote calls.
 /// </summary>
 [ExecutesSharedFunction(nameof(ProductionOrderProjectGetRelatedDataForProductionOrder))]
-public class ProductionOrderProjectGetRelatedDataForProductionOrder : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectGetRelatedDataForProductionOrder : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)
     {

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Cache;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -9,11 +8,9 @@ using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
-using Bestmix.Domain.FunctionArguments.Procision;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.SharedFunctions.Factories;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects;
 
@@ -21,7 +18,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 /// Returns an empty rules-and-settings object when no production line id is given.
 /// </summary>
 [ExecutesSharedFunction(nameof(ProductionOrderProjectGetRulesAndSettingsForProductionLine))]
-public class ProductionOrderProjectGetRulesAndSettingsForProductionLine : BestmixSharedFunctionExecutor<DomainObjects.Procision.ProductionOrderProject>
+public class ProductionOrderProjectGetRulesAndSettingsForProductionLine : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
     {

@@ -5,8 +5,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Core;
-using Bestmix.Domain.Core.Domain;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
@@ -14,7 +12,7 @@ using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
     [ExecutesSharedFunction("ProductionOrderProjectSetOptimizationStatus")]
-    public class ProductionOrderProjectSetOptimizationStatus : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    public class ProductionOrderProjectSetOptimizationStatus : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {

@@ -1,11 +1,10 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Core.Domain;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
     [ExecutesSharedFunction("ProductionOrderProjectSetPricelist")]
-    public class ProductionOrderProjectSetPricelist : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    public class ProductionOrderProjectSetPricelist : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {

@@ -1,12 +1,11 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Core.Domain;
 using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
     [ExecutesSharedFunction("ProductionOrderProjectSetUseForProductionOrder")]
-    public class ProductionOrderProjectSetUseForProductionOrder : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    public class ProductionOrderProjectSetUseForProductionOrder : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
     {
         public override Task<FunctionResponse> Execute(FunctionArgument args)
         {

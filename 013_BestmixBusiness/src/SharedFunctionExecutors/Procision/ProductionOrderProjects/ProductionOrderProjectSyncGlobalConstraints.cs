@@ -7,13 +7,12 @@ using Bestmix.Business.Helpers.Procision;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Core.Domain;
 using Bestmix.Domain.Dtos.Procision;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
     [ExecutesSharedFunction(nameof(ProductionOrderProjectSyncGlobalConstraints))]
-    public class ProductionOrderProjectSyncGlobalConstraints : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    public class ProductionOrderProjectSyncGlobalConstraints : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
     {
         public override Task<FunctionResponse> Execute(FunctionArgument args)
         {
@@ -81,7 +80,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
         /// Several lots may link to the same material; the hash set keeps one constraint per
         /// material.
         /// </summary>
-        private static void SyncMaterialConstraints(List<int> lotIds, Dictionary<int, BestmixDomain.Procision.Lot> allLotsById, MaterialConstraintCollection materialConstraints)
+        private static void SyncMaterialConstraints(List<int> lotIds, Dictionary<int, Bestmix.Domain.DomainObjects.Procision.Lot> allLotsById, MaterialConstraintCollection materialConstraints)
         {
             var materials = lotIds.Select(lotId => allLotsById.GetValueForKey(lotId).LinkedMaterialTypedId).Distinct().ToHashSet();
 

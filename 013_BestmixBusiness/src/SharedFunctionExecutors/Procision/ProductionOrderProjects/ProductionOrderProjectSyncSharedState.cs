@@ -3,14 +3,13 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
-using Bestmix.Domain.Core.Domain;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
     [ExecutesSharedFunction(nameof(ProductionOrderProjectSyncSharedState))]
-    public class ProductionOrderProjectSyncSharedState : BestmixSharedFunctionExecutor<BestmixDomain.Procision.ProductionOrderProject>
+    public class ProductionOrderProjectSyncSharedState : BestmixSharedFunctionExecutor<Bestmix.Domain.DomainObjects.Procision.ProductionOrderProject>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {

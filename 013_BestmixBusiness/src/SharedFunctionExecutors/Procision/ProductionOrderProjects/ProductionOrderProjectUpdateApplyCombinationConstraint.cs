@@ -4,6 +4,7 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
@@ -11,7 +12,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 	/// Adds or removes the chosen orders in the shared state's set of orders whose combination
 	/// constraint is ignored, keeping it in step with each order's ApplyCombinationConstraint flag.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectUpdateApplyCombinationConstraint)]
+	[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectUpdateApplyCombinationConstraint))]
 	public class ProductionOrderProjectUpdateApplyCombinationConstraint : BestmixSharedFunctionExecutor<ProductionOrderProject>
 	{
 		public override Task<FunctionResponse> Execute(FunctionArgument args)

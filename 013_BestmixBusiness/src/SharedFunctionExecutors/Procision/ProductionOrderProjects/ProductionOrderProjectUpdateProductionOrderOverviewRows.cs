@@ -12,6 +12,7 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.ListObjects.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
@@ -19,7 +20,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 	/// Fills status, display quantities and price on the overview rows sent as JSON and returns the
 	/// same rows.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectUpdateProductionOrderOverviewRows)]
+	[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectUpdateProductionOrderOverviewRows))]
 	public class ProductionOrderProjectUpdateProductionOrderOverviewRows : BestmixSharedFunctionExecutor<ProductionOrderProject>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

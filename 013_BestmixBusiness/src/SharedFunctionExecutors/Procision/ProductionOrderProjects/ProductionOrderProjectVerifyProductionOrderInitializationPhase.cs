@@ -6,6 +6,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProjects
 {
@@ -13,7 +14,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrderProj
 	/// Returns true when the order is not in the shared state, or when it is a main order whose
 	/// initialization phase is not dirty for the given phase.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.ProductionOrderProjectVerifyProductionOrderInitializationPhase)]
+	[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderProjectVerifyProductionOrderInitializationPhase))]
 	public class ProductionOrderProjectVerifyProductionOrderInitializationPhase : BestmixSharedFunctionExecutor<ProductionOrderProject>
 	{
 		public override Task<FunctionResponse> Execute(FunctionArgument args)

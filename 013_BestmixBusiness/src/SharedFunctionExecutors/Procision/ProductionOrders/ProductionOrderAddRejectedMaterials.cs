@@ -14,7 +14,7 @@ using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderAddRejectedMaterials)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderAddRejectedMaterials))]
 public class ProductionOrderAddRejectedMaterials : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -15,7 +15,7 @@ using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderApplyConstraintsFromProduct)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderApplyConstraintsFromProduct))]
 public class ProductionOrderApplyConstraintsFromProduct : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     /// <summary>

@@ -6,7 +6,7 @@ using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction(SharedFunction.ProductionOrderApplyParameterValuesFromProduct)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderApplyParameterValuesFromProduct))]
 public sealed class ProductionOrderApplyParameterValuesFromProduct : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     /// <summary>

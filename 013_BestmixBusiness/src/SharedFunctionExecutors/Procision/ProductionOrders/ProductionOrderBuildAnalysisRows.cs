@@ -17,6 +17,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.BusinessInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
@@ -17,10 +16,10 @@ using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.SharedProcisionInterfaces;
 using Bestmix.Domain.TranslateTokens;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
+using Norrorel.Framework.NorrorelEnums;
 using static Bestmix.Business.Helpers.DeclarationOptimizationHelper;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders

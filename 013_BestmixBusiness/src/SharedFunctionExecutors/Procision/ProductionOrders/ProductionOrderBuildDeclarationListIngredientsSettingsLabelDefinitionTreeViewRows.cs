@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction("ProductionOrderBuildDeclarationListIngredientsSettingsLabelDefinitionTreeViewRows", needsDBContext: false)]
+[ExecutesSharedFunction("ProductionOrderBuildDeclarationListIngredientsSettingsLabelDefinitionTreeViewRows")]
 public class ProductionOrderBuildDeclarationListIngredientsSettingsLabelDefinitionTreeViewRows : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

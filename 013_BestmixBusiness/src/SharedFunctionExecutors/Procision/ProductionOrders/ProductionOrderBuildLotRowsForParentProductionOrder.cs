@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 {
-    [ExecutesSharedFunction("ProductionOrderBuildLotRowsForParentProductionOrder", needsDBContext: false)]
+    [ExecutesSharedFunction("ProductionOrderBuildLotRowsForParentProductionOrder")]
     public class ProductionOrderBuildLotRowsForParentProductionOrder : BestmixSharedFunctionExecutor<ProductionOrder>
     {
         public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction("ProductionOrderBuildMaterialTree", needsDBContext: false)]
+[ExecutesSharedFunction("ProductionOrderBuildMaterialTree")]
 public class ProductionOrderBuildMaterialTree : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

@@ -9,10 +9,11 @@ using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.ListObjects;
 using System.Threading.Tasks;
+using Norrorel.Framework.Exceptions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
-[ExecutesSharedFunction(name: nameof(ProductionOrderBuildSnapshotComparisonAnalysisRows), needsDBContext: false)]
+[ExecutesSharedFunction(nameof(ProductionOrderBuildSnapshotComparisonAnalysisRows))]
 public class ProductionOrderBuildSnapshotComparisonAnalysisRows : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -1,4 +1,3 @@
-using Norrorel.Framework.NorrorelEnums.Extensions;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
@@ -9,7 +8,6 @@ using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Domain.Dtos.Procision.DtoInterfaces;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Procision;

@@ -18,6 +18,7 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.Trackers.Procision;
+using Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 {
@@ -25,7 +26,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 	/// Runs one equation on a main production order and its included orders, then folds changed lot
 	/// analysis values and the change flag back into the shared state.
 	/// </summary>
-	[ExecutesSharedFunction(SharedFunction.ProductionOrderExecuteEquation)]
+	[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderExecuteEquation))]
 	public class ProductionOrderExecuteEquation : BestmixSharedFunctionExecutor<ProductionOrder>
 	{
 		public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -6,9 +6,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Arguments.Procision;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Validation.Procision;
 
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Tracking;
@@ -16,8 +14,6 @@ using Norrorel.Framework.Validation;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Validation.Rules;
-using Norrorel.Framework.Dependency.Attribute;
 using Norrorel.Framework.DomainObjectInterfaces;
 
 using Bestmix.Domain.DomainObjects.Procision;
@@ -27,7 +23,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 /// <summary>
 /// Moves lots within a production order's lot composition to a given display sequence.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderMoveLotsInComposition)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderMoveLotsInComposition))]
 public class ProductionOrderMoveLotsInComposition : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

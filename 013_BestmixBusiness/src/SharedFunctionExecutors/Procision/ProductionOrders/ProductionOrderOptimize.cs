@@ -7,7 +7,6 @@ using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Arguments.Procision;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 
@@ -15,13 +14,10 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Tracking;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Helpers.Text;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Validation;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Dependency.Attribute;
 
-using Enum = Norrorel.Framework.NorrorelEnums.Enum;
 using Bestmix.Domain.DomainObjects.Procision;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
@@ -29,7 +25,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 /// <summary>
 /// Optimizes a production order formula.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderOptimize)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderOptimize))]
 public class ProductionOrderOptimize : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

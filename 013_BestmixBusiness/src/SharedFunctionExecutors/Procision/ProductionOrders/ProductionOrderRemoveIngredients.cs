@@ -3,13 +3,11 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Arguments.Procision;
 
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Dependency.Attribute;
 
 using Enum = System.Enum;
 using Bestmix.Domain.DomainObjects.Procision;
@@ -19,7 +17,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 /// <summary>
 /// Removes Ingredients from a ProductionOrders ProductionOrderAddedMaterialConstraints. For display purpose
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderRemoveIngredients)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderRemoveIngredients))]
 public class ProductionOrderRemoveIngredients : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override Task<FunctionResponse> Execute(FunctionArgument args)

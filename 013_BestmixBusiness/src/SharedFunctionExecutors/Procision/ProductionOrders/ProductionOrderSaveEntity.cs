@@ -6,24 +6,19 @@ using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Dtos.Pricing;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
-using Bestmix.Domain.ListObjects.Draft;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
 using Bestmix.Domain.SharedFunctions;
-using Bestmix.Domain.SharedFunctions.Arguments.Procision;
 
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Dependency.Attribute;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-using DateOnlyExtensions = Norrorel.Framework.Extensions.DateOnlyExtensions;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainObjects.Formulas;
 
@@ -33,7 +28,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 /// Executes the saving of a <see cref="ProductionOrder"/> entity and any included production orders.
 /// Calculates included production order prices and delegates persistence via the API function.
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderSaveEntity)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderSaveEntity))]
 public partial class ProductionOrderSaveEntity : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

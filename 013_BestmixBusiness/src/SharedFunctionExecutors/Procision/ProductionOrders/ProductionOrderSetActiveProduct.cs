@@ -1,11 +1,9 @@
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
-using Bestmix.Domain.SharedFunctions.Arguments.Procision;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Blobs;
 
-using Norrorel.Framework.Dependency.Attribute;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Extensions;
@@ -23,7 +21,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 /// It selects the active version
 /// and runs the formula shared function
 /// </summary>
-[ExecutesSharedFunction(SharedFunction.ProductionOrderSetActiveProduct)]
+[ExecutesSharedFunction(nameof(SharedFunction.ProductionOrderSetActiveProduct))]
 public class ProductionOrderSetActiveProduct : BestmixSharedFunctionExecutor<ProductionOrder>
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)

@@ -1,10 +1,8 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.CarrierObjects;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
-using Bestmix.DAL.Contracts;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
@@ -17,7 +15,6 @@ using Norrorel.Framework.Extensions;
 
 using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.ApiInterfaces;
-using Bestmix.Domain.ApiFunctions.CustomExtensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 

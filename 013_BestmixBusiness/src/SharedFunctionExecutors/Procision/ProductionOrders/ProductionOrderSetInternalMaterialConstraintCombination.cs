@@ -14,6 +14,7 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.SharedFunctions;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 

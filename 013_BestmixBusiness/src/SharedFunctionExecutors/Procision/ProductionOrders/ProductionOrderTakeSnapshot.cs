@@ -10,7 +10,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.NutrientSelection;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;

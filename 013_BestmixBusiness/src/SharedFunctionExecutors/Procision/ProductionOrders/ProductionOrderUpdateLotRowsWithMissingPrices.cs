@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Exchange;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Procision;

@@ -16,8 +16,6 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Recipe;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Enums;
-using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Input;
-using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Output;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain;

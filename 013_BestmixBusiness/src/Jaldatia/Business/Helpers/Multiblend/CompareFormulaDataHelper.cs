@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Domain;
-using Jaldatia.Domain.Dtos.Multiblend;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain;
+using Bestmix.Domain.Dtos.Multiblend;
 
-namespace Jaldatia.Business.Helpers.Multiblend;
+namespace Bestmix.Business.Helpers.Multiblend;
 
 /// <summary>
 /// Builds a diff tree for two formulas by cloning the source material tree and appending the nodes
@@ -16,9 +16,9 @@ namespace Jaldatia.Business.Helpers.Multiblend;
 /// </summary>
 public class CompareFormulaDataHelper
 {
-    private readonly IJaldatiaSharedBusinessServices _businessServices;
+    private readonly IBestmixSharedBusinessServices _businessServices;
 
-    public CompareFormulaDataHelper(IJaldatiaSharedBusinessServices businessServices)
+    public CompareFormulaDataHelper(IBestmixSharedBusinessServices businessServices)
     {
         _businessServices = businessServices;
     }

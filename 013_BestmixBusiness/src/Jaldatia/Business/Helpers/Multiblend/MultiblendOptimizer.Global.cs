@@ -1,20 +1,20 @@
 using System.Collections.Concurrent;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.Solver;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Dtos.Multiblend;
-using Jaldatia.Domain.Dtos.Solver;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Solver;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 
-namespace Jaldatia.Business.Helpers.Multiblend;
+namespace Bestmix.Business.Helpers.Multiblend;
 
 public partial class MultiblendOptimizer
 {
@@ -50,13 +50,13 @@ public partial class MultiblendOptimizer
         if (sums.Any(x => !x.ExternalConstraint.HasReadPermission))
         {
             subModel.Error =
-                new TokenWithParameters(JaldatiaToken.ErrMsg_OptimizeExternalConstraintsInsufficientPermissions);
+                new TokenWithParameters(BestmixToken.ErrMsg_OptimizeExternalConstraintsInsufficientPermissions);
             return;
         }
 
         // Only constraints of the Sum subtype are handled here. Limits come from the filtered
         // entry, and the material terms come from the stored original.
-        var relevantConstraints = sums.Select(x => (ExternalConstraint: x, ExternalConstraintOriginal: externalConstraintsById[x.Id])).Where(x => x.ExternalConstraintOriginal.DomainSubTypeName == JaldatiaExternalMaterialConstraintType.Sum.Name).ToList();
+        var relevantConstraints = sums.Select(x => (ExternalConstraint: x, ExternalConstraintOriginal: externalConstraintsById[x.Id])).Where(x => x.ExternalConstraintOriginal.DomainSubTypeName == BestmixExternalMaterialConstraintType.Sum.Name).ToList();
 
         foreach (var externalIngredientSumConstraint in relevantConstraints)
         {
@@ -120,7 +120,7 @@ public partial class MultiblendOptimizer
             // The new absolute sum variable is registered so later steps can look it up by
             // constraint id, dimension and site.
             globalConsumptionMaterialDatas.Add(new MultiblendOptimizerGlobalConsumptionMaterialData(
-                NorrorelTypedId.Create(JaldatiaDomainType.ExternalConstraint, externalIngredientSumConstraint.ExternalConstraintOriginal.Id),
+                NorrorelTypedId.Create(BestmixDomainType.ExternalConstraint, externalIngredientSumConstraint.ExternalConstraintOriginal.Id),
                 mappedDimensionId, siteId, MultiblendOptimizerGlobalConsumptionMaterialDataType.ExternalConstraintSumAbsolute,
                 solverVariable));
         }
@@ -258,11 +258,11 @@ public partial class MultiblendOptimizer
                             // taken as is.
                             if (selfOrInclude.HasEvaporationTill && (selfOrInclude.HasFixedComposition ||
                                                                      selfOrInclude.CompositionStateIncName ==
-                                                                     JaldatiaFormulaCompositionState.Product.Name ||
+                                                                     BestmixFormulaCompositionState.Product.Name ||
                                                                      selfOrInclude.CompositionStateIncName ==
-                                                                     JaldatiaFormulaCompositionState.Manual.Name ||
+                                                                     BestmixFormulaCompositionState.Manual.Name ||
                                                                      selfOrInclude.CompositionStateIncName ==
-                                                                     JaldatiaFormulaCompositionState.Fixed.Name ||
+                                                                     BestmixFormulaCompositionState.Fixed.Name ||
                                                                      selfOrInclude.AllowManualAnalysis))
                             {
                                 evaporation = selfOrInclude.EvaporationFactor;

@@ -4,39 +4,33 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Tracking;
-using Jaldatia.Business.Calculation;
-using Jaldatia.Business.Helpers.Formula;
-using Jaldatia.Business.Helpers.UnitConverter;
-using Jaldatia.Business.Helpers.UnitConverter.Queries;
-using Jaldatia.Business.Old.Function.Optimization;
-using Jaldatia.Business.Repositories.Queries;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Business.Solver;
-using Jaldatia.Business.Solver.Public;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Dtos.External;
-using Jaldatia.Domain.Dtos.Multiblend;
-using Jaldatia.Domain.Dtos.Solver;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.Exceptions;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.Trackers;
-using Jaldatia.Domain.Trackers.Multiblend;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Calculation;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Business.Solver;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.Exceptions;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.Trackers;
+using Bestmix.Domain.Trackers.Multiblend;
+using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Norrorel.Framework.NorrorelEnums;
 
-namespace Jaldatia.Business.Helpers.Multiblend;
+namespace Bestmix.Business.Helpers.Multiblend;
 
 // ReSharper disable BitwiseOperatorOnEnumWithoutFlags
 public partial class MultiblendOptimizer
@@ -177,7 +171,7 @@ public partial class MultiblendOptimizer
                         // The error is only recorded and preparation continues. Building sub
                         // models and solving are skipped later because every such step checks that
                         // GlobalResult is still null.
-                        result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_MultiblendOptimizeDimensionsHaveDifferentUseFlags);
+                        result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_MultiblendOptimizeDimensionsHaveDifferentUseFlags);
                     }
                 }
                 else
@@ -195,7 +189,7 @@ public partial class MultiblendOptimizer
                 var templateDimensionHelper = new RecipeMultiblendDimensionHelper(_recipeMultiblend);
 
                 // ReSharper restore PossibleMultipleEnumeration
-                var hasFeatureIntegerOptimization = _businessServices.Context.Permissions.HasFeature(JaldatiaFeature.IntegerOptimization);
+                var hasFeatureIntegerOptimization = _businessServices.Context.Permissions.HasFeature(BestmixFeature.IntegerOptimization);
 
                 ClearPreviousGlobalData();
 
@@ -208,7 +202,7 @@ public partial class MultiblendOptimizer
                     // and is rejected.
                     if ((_recipeMultiblend.MinimumAmountForBinAllocation ?? 0) <= 0)
                     {
-                        result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_MultiblendOptimizeMinimumAmountForBinAllocation);
+                        result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_MultiblendOptimizeMinimumAmountForBinAllocation);
                     }
                 }
 
@@ -246,7 +240,7 @@ public partial class MultiblendOptimizer
                 {
                     if (transferPricelistId == 0)
                     {
-                        result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_MultiblendOptimizeTransferNoPricelist);
+                        result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_MultiblendOptimizeTransferNoPricelist);
                     }
                 }
 
@@ -279,7 +273,7 @@ public partial class MultiblendOptimizer
                     // Only formulas that are not production-optimized, not fixed and not manual
                     // are optimized. Everything else is treated as fully fixed and contributes its
                     // composition as it stands.
-                    var (formulasToBeOptimized, formulasFullyFixed) = formulasDimension.Partition(x => (x.FormulaProjectFormula.OptimizationTypeName != JaldatiaMultiblendOptimizationType.Production.Name) && !x.FormulaData.IsFixed && !x.FormulaData.IsManual);
+                    var (formulasToBeOptimized, formulasFullyFixed) = formulasDimension.Partition(x => (x.FormulaProjectFormula.OptimizationTypeName != BestmixMultiblendOptimizationType.Production.Name) && !x.FormulaData.IsFixed && !x.FormulaData.IsManual);
 
                     //Get all not fixed/not production optimized materials, we need this for the calculation of consolidated consumptions
                     optimizedMaterials.AddRange(
@@ -376,7 +370,7 @@ public partial class MultiblendOptimizer
                                               formulasDimensionIndexes,
                                               formulaResultDataMaterialDicMax,
                                               null,
-                                              filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Stock.Name)
+                                              filter: (x => x.DomainSubTypeName == BestmixStockSubType.Stock.Name)
                             );
                         }
 
@@ -395,7 +389,7 @@ public partial class MultiblendOptimizer
                                               formulasDimensionIndexes,
                                               formulaResultDataMaterialDicEqual,
                                               null,
-                                              filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Contract.Name)
+                                              filter: (x => x.DomainSubTypeName == BestmixStockSubType.Contract.Name)
                             );
                         }
                     }
@@ -449,7 +443,7 @@ public partial class MultiblendOptimizer
                                                                                        false,
                                                                                        null,
                                                                                        null,
-                                                                                       filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Stock.Name)
+                                                                                       filter: (x => x.DomainSubTypeName == BestmixStockSubType.Stock.Name)
                             );
                         }
 
@@ -463,7 +457,7 @@ public partial class MultiblendOptimizer
                                                                                                false,
                                                                                                null,
                                                                                                null,
-                                                                                               filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Contract.Name));
+                                                                                               filter: (x => x.DomainSubTypeName == BestmixStockSubType.Contract.Name));
                         }
                     }
 
@@ -494,7 +488,7 @@ public partial class MultiblendOptimizer
                     // In a multi-dimension recipe, stock constraints are only applied to the first
                     // dimension. Other dimensions get null here.
                     modelDimensionData.StockDataByMaterialTypedIdAndSiteIdAndDimensionId = DetermineStockData(
-                        JaldatiaStockSubType.Stock,
+                        BestmixStockSubType.Stock,
                         modelDimensionData.DimensionId,
                         modelDimensionData.MappedDimensionId,
                         modelDimensionData.MaterialConsumptionConstraints,
@@ -505,10 +499,10 @@ public partial class MultiblendOptimizer
                         priceFactor,
                         unitUnitPriceConverter,
                         modelDimensionData.RecipeMultiblendMaterialPricesHelper,
-                        _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == JaldatiaDomainType.Ingredient.Name));
+                        _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == BestmixDomainType.Ingredient.Name));
 
                     modelDimensionData.ContractStockDataByMaterialTypedIdAndSiteIdAndDimensionId = DetermineStockData(
-                        JaldatiaStockSubType.Contract,
+                        BestmixStockSubType.Contract,
                         modelDimensionData.DimensionId,
                         modelDimensionData.MappedDimensionId,
                         modelDimensionData.MaterialConsumptionConstraints,
@@ -519,13 +513,13 @@ public partial class MultiblendOptimizer
                         priceFactor,
                         unitUnitPriceConverter,
                         modelDimensionData.RecipeMultiblendMaterialPricesHelper,
-                        _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == JaldatiaDomainType.Ingredient.Name));
+                        _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == BestmixDomainType.Ingredient.Name));
 
                     // Materials found not available by the singleblend step are merged into the
                     // newly determined set. TryAdd keeps the new entry when both hold the same
                     // key.
                     var availabilitiesLoaded = modelDimensionData.NotAvailableMaterials;
-                    modelDimensionData.NotAvailableMaterials = DetermineNotToUseMaterials(unitUnitPriceConverter, modelDimensionData.RecipeMultiblendMaterialPricesHelper, modelDimensionData.MaterialConsumptionConstraints, modelDimensionData.MaterialMarketConstraints, multiblendFormulas, dimensionData.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId, modelDimensionData.IngredientPricelistId, mappedDimensionId, notToUseMaterialsMultiDimension, _recipeMultiblend.MaterialMarketTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == JaldatiaDomainType.Ingredient.Name), _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == JaldatiaDomainType.Ingredient.Name));
+                    modelDimensionData.NotAvailableMaterials = DetermineNotToUseMaterials(unitUnitPriceConverter, modelDimensionData.RecipeMultiblendMaterialPricesHelper, modelDimensionData.MaterialConsumptionConstraints, modelDimensionData.MaterialMarketConstraints, multiblendFormulas, dimensionData.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId, modelDimensionData.IngredientPricelistId, mappedDimensionId, notToUseMaterialsMultiDimension, _recipeMultiblend.MaterialMarketTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == BestmixDomainType.Ingredient.Name), _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.ParentRecipeMultiblendFormulaId == 0 && x.ParentMaterialTypedId == null && x.MaterialTypedId.DomainTypeName == BestmixDomainType.Ingredient.Name));
                     if (availabilitiesLoaded != null)
                     {
                         foreach (var kvp in availabilitiesLoaded)
@@ -601,7 +595,7 @@ public partial class MultiblendOptimizer
                         var optimizableFormulasForContractNotAvailable =
                             contractsPerIngredientIdFromConstraints
                                 .Where(x => x != null)
-                                .Join(modelDimensionData.NotAvailableMaterials.Where(x => x.Key.MaterialTypedId.DomainTypeName == JaldatiaDomainType.Ingredient.Name && x.Value.NotAvailableMarket), x => x.IngredientId, x => x.Key.MaterialTypedId.Id, (contract, material) => (material.Key, material.Value))
+                                .Join(modelDimensionData.NotAvailableMaterials.Where(x => x.Key.MaterialTypedId.DomainTypeName == BestmixDomainType.Ingredient.Name && x.Value.NotAvailableMarket), x => x.IngredientId, x => x.Key.MaterialTypedId.Id, (contract, material) => (material.Key, material.Value))
                                 .ToList();
                         if (optimizableFormulasForContractNotAvailable.Any())
                         {
@@ -614,8 +608,8 @@ public partial class MultiblendOptimizer
                     #endregion //Contract
 
                     RemoveUnusedTransfer(modelDimensionData, mappedDimensionId, transferMaterialsConstraintsMarket, _recipeMultiblend.MaterialMarketTransferConstraints, modelDimensionData.MaterialMarketConstraints, CreateMarketConstraint, true);
-                    RemoveUnusedTransfer(modelDimensionData, mappedDimensionId, transferMaterialsConstraintsMaterialStock, _recipeMultiblend.MaterialStockTransferConstraints, modelDimensionData.MaterialStockConstraints, CreateStockConstraint, false, modelDimensionData.StockDataByMaterialTypedIdAndSiteIdAndDimensionId, null, filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Stock.Name));
-                    RemoveUnusedTransfer(modelDimensionData, mappedDimensionId, transferMaterialsConstraintsMaterialContractStock, _recipeMultiblend.MaterialStockTransferConstraints, modelDimensionData.MaterialContractStockConstraints, CreateContractStockConstraint, false, null, modelDimensionData.ContractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, filter: (x => x.DomainSubTypeName == JaldatiaStockSubType.Contract.Name));
+                    RemoveUnusedTransfer(modelDimensionData, mappedDimensionId, transferMaterialsConstraintsMaterialStock, _recipeMultiblend.MaterialStockTransferConstraints, modelDimensionData.MaterialStockConstraints, CreateStockConstraint, false, modelDimensionData.StockDataByMaterialTypedIdAndSiteIdAndDimensionId, null, filter: (x => x.DomainSubTypeName == BestmixStockSubType.Stock.Name));
+                    RemoveUnusedTransfer(modelDimensionData, mappedDimensionId, transferMaterialsConstraintsMaterialContractStock, _recipeMultiblend.MaterialStockTransferConstraints, modelDimensionData.MaterialContractStockConstraints, CreateContractStockConstraint, false, null, modelDimensionData.ContractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, filter: (x => x.DomainSubTypeName == BestmixStockSubType.Contract.Name));
 
                     // Sub models are only built while no global error and no formula error has
                     // been recorded. After a failure, the remaining dimensions are still prepared
@@ -703,8 +697,8 @@ public partial class MultiblendOptimizer
                         timer.IntermediateResult("MultiblendOptimizer.OptimizeMultiblend creating global objective done");
                     }
                     CreateTotalTransfer(solverModel, formulas, _recipeMultiblend.MaterialMarketTransferConstraints, MultiblendOptimizerGlobalConsumptionMaterialDataType.Composition, MultiblendOptimizerGlobalConsumptionMaterialDataType.Market, "Market");
-                    CreateTotalTransfer(solverModel, formulas, _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.DomainSubTypeName == JaldatiaStockSubType.Stock.Name), MultiblendOptimizerGlobalConsumptionMaterialDataType.Stock, MultiblendOptimizerGlobalConsumptionMaterialDataType.Consumption, "Stock");
-                    CreateTotalTransfer(solverModel, formulas, _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.DomainSubTypeName == JaldatiaStockSubType.Contract.Name), MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractStock, MultiblendOptimizerGlobalConsumptionMaterialDataType.Contract, "ContractStock");
+                    CreateTotalTransfer(solverModel, formulas, _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.DomainSubTypeName == BestmixStockSubType.Stock.Name), MultiblendOptimizerGlobalConsumptionMaterialDataType.Stock, MultiblendOptimizerGlobalConsumptionMaterialDataType.Consumption, "Stock");
+                    CreateTotalTransfer(solverModel, formulas, _recipeMultiblend.MaterialStockTransferConstraints.Where(x => x.DomainSubTypeName == BestmixStockSubType.Contract.Name), MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractStock, MultiblendOptimizerGlobalConsumptionMaterialDataType.Contract, "ContractStock");
 
                     optimizer.SetObjective(solverModel);
 
@@ -735,7 +729,7 @@ public partial class MultiblendOptimizer
                     // objective values are cleared and the singleblend status is marked clean.
                     if (solverSolution != null && solverSolution.Status == SolverStatus.Infeasible)
                     {
-                        result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_Multiblend_OptimizeSingleblendInfeasible);
+                        result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_Multiblend_OptimizeSingleblendInfeasible);
                         result.SingleblendObjectiveValue = result.MultiblendObjectiveValue = result.MultiblendPrice = null;
                         _sharedState.ChangeManagement.SolverStatus.ClearDirty(MultiblendSolverStatus.Singleblend);
                     }
@@ -826,7 +820,7 @@ public partial class MultiblendOptimizer
                             _sharedState.SolverSolution = solverSolution;
                             if (solverSolution.Status == SolverStatus.Infeasible)
                             {
-                                result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_Multiblend_OptimizeInfeasible);
+                                result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_Multiblend_OptimizeInfeasible);
                                 result.MultiblendObjectiveValue = result.MultiblendPrice = null;
                             }
                             else
@@ -842,7 +836,7 @@ public partial class MultiblendOptimizer
 
                     // A run that only carries the suboptimal token still counts as optimal. Any
                     // formula error makes it not optimal.
-                    isOptimal = (result != null) && (result.GlobalResult == null || result.GlobalResult.Token == JaldatiaToken.ErrMsg_OptimizeSubOptimal.Name) && !result.FormulaErrors.Any();
+                    isOptimal = (result != null) && (result.GlobalResult == null || result.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSubOptimal.Name) && !result.FormulaErrors.Any();
                 }
 
                 // Solution prices are only read for a single solution. Alternative solution runs
@@ -855,7 +849,7 @@ public partial class MultiblendOptimizer
                     // later sets the project status to Suboptimal.
                     if (ignoreBinAllocation && result.GlobalResult == null)
                     {
-                        result.GlobalResult = new TokenWithParameters(JaldatiaToken.ErrMsg_OptimizeSubOptimal);
+                        result.GlobalResult = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeSubOptimal);
                     }
                 }
 
@@ -897,7 +891,7 @@ public partial class MultiblendOptimizer
                             {
                                 // Formula is not optimized --> status: FormulaOptimizationStatus.Infeasible
                                 GetMultiblendFormulas(projectFormulas)
-                                    .ForEach(x => x.FormulaProjectFormula.OptimizationStatusName = JaldatiaFormulaOptimizationStatus.Infeasible.Name);
+                                    .ForEach(x => x.FormulaProjectFormula.OptimizationStatusName = BestmixFormulaOptimizationStatus.Infeasible.Name);
                             }
                         }
                     }
@@ -924,7 +918,7 @@ public partial class MultiblendOptimizer
 
                 if (isOptimal)
                 {
-                    _sharedState.ProjectOptimizationStatus = result.GlobalResult?.Token == JaldatiaToken.ErrMsg_OptimizeSubOptimal.Name ? JaldatiaFormulaOptimizationStatus.Suboptimal : JaldatiaFormulaOptimizationStatus.Optimal;
+                    _sharedState.ProjectOptimizationStatus = result.GlobalResult?.Token == BestmixToken.ErrMsg_OptimizeSubOptimal.Name ? BestmixFormulaOptimizationStatus.Suboptimal : BestmixFormulaOptimizationStatus.Optimal;
                     _sharedState.ChangeManagement.SolverStatus.ClearDirty(MultiblendSolverStatus.Multiblend);
                     // After an optimal run, the solver is only released on request, and never
                     // while alternative solutions are shown.
@@ -935,7 +929,7 @@ public partial class MultiblendOptimizer
                 }
                 else
                 {
-                    _sharedState.ProjectOptimizationStatus = JaldatiaFormulaOptimizationStatus.Infeasible;
+                    _sharedState.ProjectOptimizationStatus = BestmixFormulaOptimizationStatus.Infeasible;
                     // A non-optimal run always forces the solver status to be rebuilt.
                     EnsureSolverStatusRebuild();
                 }

@@ -1,24 +1,22 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.ExtensionMethods;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Linq;
 using Norrorel.Framework.Security;
-using Jaldatia.Business.Helpers;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects.Multiblend;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Dtos.Analysis;
-using Jaldatia.Domain.Dtos.Multiblend;
+using Bestmix.Business.Helpers;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Multiblend;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
+using Bestmix.Domain.DomainObjects.Formulas;
 
-namespace Jaldatia.Business.Helpers.Multiblend;
+namespace Bestmix.Business.Helpers.Multiblend;
 
 /// <summary>
 /// Encapsulates logic to populated data for RecipeMultiBlend
@@ -81,7 +79,7 @@ public partial class RecipeMultiblendDataHelper
                 }
 
                 x.FormulaId = activeTypedId.Id;
-                x.FormulaTypeName = JaldatiaDomainType.Product.Name;
+                x.FormulaTypeName = BestmixDomainType.Product.Name;
                 changes = true;
             }
         );
@@ -238,7 +236,7 @@ public partial class RecipeMultiblendDataHelper
                     NorrorelTypedId productMasterTypedId = productMasterTypedIdByActiveProductId.GetValueForKey(x.FormulaId);
 
                     x.FormulaId = productMasterTypedId.Id;
-                    x.FormulaTypeName = JaldatiaDomainType.ProductMaster.Name;
+                    x.FormulaTypeName = BestmixDomainType.ProductMaster.Name;
                     changes = true;
                 }
             );
@@ -409,7 +407,7 @@ public partial class RecipeMultiblendDataHelper
                     if (compositionValue.MaterialTypedId.IsIngredient())
                     {
                         double? priceOnProduct = pricesByTypedIdOnProduct.GetValueForKey(compositionValue.MaterialTypedId)?.VisualPriceOnProduct;
-                        (double? pricOnProductWithFallback, bool _) = costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(ingredientPricelistId!.GetValueOrDefault(), priceOnProduct, JaldatiaDomainType.Recipe.Name);
+                        (double? pricOnProductWithFallback, bool _) = costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(ingredientPricelistId!.GetValueOrDefault(), priceOnProduct, BestmixDomainType.Recipe.Name);
 
                         materialPrice = pricOnProductWithFallback.GetValueOrDefault();
                     }
@@ -468,11 +466,11 @@ public partial class RecipeMultiblendDataHelper
     {
         // Comparing with production needs both the products feature and the flag on the
         // multiblend; a null flag counts as false.
-        return permissions.HasFeature(JaldatiaFeature.UseProducts) && recipeMultiblend.CompareWithProduction == true;
+        return permissions.HasFeature(BestmixFeature.UseProducts) && recipeMultiblend.CompareWithProduction == true;
     }
 
     public static bool CheckCompareAnalysisWithProduction(PermissionSet permissions, RecipeMultiblend recipeMultiblend)
     {
-        return permissions.HasFeature(JaldatiaFeature.UseProducts) && recipeMultiblend.CompareAnalysis == true;
+        return permissions.HasFeature(BestmixFeature.UseProducts) && recipeMultiblend.CompareAnalysis == true;
     }
 }

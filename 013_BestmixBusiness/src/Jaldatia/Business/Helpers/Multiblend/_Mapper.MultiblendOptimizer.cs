@@ -3,19 +3,19 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
-using Jaldatia.Business.Solver;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects.Multiblend;
-using Jaldatia.Domain.Dtos;
-using Jaldatia.Domain.Dtos.Multiblend;
-using Jaldatia.Domain.Dtos.Solver;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Solver;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.Dtos.Solver;
+using Bestmix.Domain.TranslateTokens;
 using Bestmix.Optimization.Solvers;
 
-namespace Jaldatia.Business.Helpers.Multiblend;
+namespace Bestmix.Business.Helpers.Multiblend;
 
 public partial class MultiblendOptimizer
 {
@@ -185,7 +185,7 @@ public partial class MultiblendOptimizer
                     // active relaxation marks the result suboptimal.
                     result.MultiblendObjectiveValue = result.MultiblendObjectiveValue - maxCost * variableValue;
                     result.GlobalResult = new TokenWithParameters(
-                        JaldatiaToken.ErrMsg_OptimizeSubOptimal);
+                        BestmixToken.ErrMsg_OptimizeSubOptimal);
                 }
             }
 
@@ -308,8 +308,8 @@ public partial class MultiblendOptimizer
                     multiblendFormula.FormulaData.MultiblendPrice = price * priceFactor;
                     multiblendFormula.FormulaProjectFormula.OptimizationStatusName =
                         solverSolution.Status == SolverStatus.Optimal
-                            ? JaldatiaFormulaOptimizationStatus.Optimal.Name
-                            : JaldatiaFormulaOptimizationStatus.Infeasible.Name;
+                            ? BestmixFormulaOptimizationStatus.Optimal.Name
+                            : BestmixFormulaOptimizationStatus.Infeasible.Name;
                 });
             sw.IntermediateResult("MultiblendOptimizer.Result retrieving prices done");
         }

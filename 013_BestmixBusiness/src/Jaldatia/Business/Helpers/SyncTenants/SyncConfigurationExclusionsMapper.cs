@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Jaldatia.Domain.Blobs.SyncTenants;
-using Jaldatia.Domain.Dtos.SyncTenants;
+using Bestmix.Domain.Blobs.SyncTenants;
+using Bestmix.Domain.Dtos.SyncTenants;
 
-namespace Jaldatia.Business.Helpers.SyncTenants;
+namespace Bestmix.Business.Helpers.SyncTenants;
 
 /// <summary>
 /// Converts between stored tenant sync exclusions and flat selection rows, with one table row

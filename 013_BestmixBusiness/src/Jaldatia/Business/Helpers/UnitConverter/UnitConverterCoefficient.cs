@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework;
-using Jaldatia.Domain;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     /// <summary>
     /// Converts coefficient values using the unit that each coefficient id maps to in the list

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Jaldatia.Domain;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain;
+using Bestmix.Domain.DomainObjectInterfaces;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     /// <summary>
     /// Converts composition values to and from the composition unit of the user's unit system.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjectInterfaces;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     /// <summary>
     /// Converts consumption values using a weight unit passed in by the caller rather than one read

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjectInterfaces;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     /// <summary>
     /// Converts nutrient values using the weight-based, absolute or volume-based unit that the unit

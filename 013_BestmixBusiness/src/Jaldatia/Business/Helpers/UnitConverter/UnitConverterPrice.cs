@@ -3,11 +3,11 @@ using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectInterfaces;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     /// <summary>
     /// Converts prices in two steps: first between currencies, then optionally per price weight
@@ -30,7 +30,7 @@ namespace Jaldatia.Business.Helpers.UnitConverter
             {
                 // A unit is accepted only when the unit map lists it as a currency unit. A unit id
                 // missing from the map also fails this check.
-                Ensure.That(UnitMap.GetValueForKey(hasUnit.UnitId)?.UnitTypeName == JaldatiaUnitType.CurrencyUnit.Name,"Can only use the UnitPriceConverter for Currency unittypes");
+                Ensure.That(UnitMap.GetValueForKey(hasUnit.UnitId)?.UnitTypeName == BestmixUnitType.CurrencyUnit.Name,"Can only use the UnitPriceConverter for Currency unittypes");
             }
 
             // When hasUnit is null, a null source unit is passed. overrideCurrencyId takes
@@ -50,7 +50,7 @@ namespace Jaldatia.Business.Helpers.UnitConverter
         {
             if (hasUnit != null)
             {
-                Ensure.That(UnitMap.GetValueForKey(hasUnit.UnitId)?.UnitTypeName == JaldatiaUnitType.CurrencyUnit.Name,"Can only use the UnitPriceConverter for Currency unittypes");
+                Ensure.That(UnitMap.GetValueForKey(hasUnit.UnitId)?.UnitTypeName == BestmixUnitType.CurrencyUnit.Name,"Can only use the UnitPriceConverter for Currency unittypes");
             }
             // Source and target are swapped compared with ConvertValueFromBaseToUnitSystem.
             var convertedValue = ConvertFromUnitToUnit(value, overrideCurrencyId ?? _currencyId, hasUnit?.UnitId);

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using Norrorel.Framework;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectInterfaces;
 
-namespace Jaldatia.Business.Helpers.UnitConverter
+namespace Bestmix.Business.Helpers.UnitConverter
 {
     
     /// <summary>
@@ -24,8 +24,8 @@ namespace Jaldatia.Business.Helpers.UnitConverter
         {
             // A null hasunit throws before the check is made. A unit missing from the map or of
             // any other type fails the check.
-            Ensure.That(UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.WeightUnit.Name || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.OtherUnit.Name
-                || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.VolumeUnit.Name,
+            Ensure.That(UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.WeightUnit.Name || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.OtherUnit.Name
+                || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.VolumeUnit.Name,
                 "Can only use this converter for Weight/Volume/Other unittypes");
 
           return ConvertValueFromBaseToUnitSystem(value, hasunit.UnitId);
@@ -34,8 +34,8 @@ namespace Jaldatia.Business.Helpers.UnitConverter
         public double? ConvertWeightOrVolumeOrOtherFromUnitSystemToBase(double? value, IHasUnit hasunit)
         {
             // This applies the same unit type rule as the conversion from base.
-            Ensure.That(UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.WeightUnit.Name ||  UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.OtherUnit.Name
-                        || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == JaldatiaUnitType.VolumeUnit.Name, "Can only use this converter for Weight/Volume/Other unittypes");
+            Ensure.That(UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.WeightUnit.Name ||  UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.OtherUnit.Name
+                        || UnitMap.GetValueForKey(hasunit.UnitId)?.UnitTypeName == BestmixUnitType.VolumeUnit.Name, "Can only use this converter for Weight/Volume/Other unittypes");
 
             return ConvertValueFromUnitSystemToBase(value, hasunit.UnitId);
         }

@@ -2,27 +2,26 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.Helpers.Procision.ProductionOrders;
-using Jaldatia.Domain.Blobs.Textiles;
-using Jaldatia.Domain.Constants;
-using Jaldatia.Domain.DomainObjects.Procision;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Dtos.Procision;
-using Jaldatia.Domain.Dtos.Procision.Rows;
-using Jaldatia.Domain.FunctionArguments.ProductionOrders;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Business.Helpers.Procision.ProductionOrders;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.Dtos.Procision.Rows;
+using Bestmix.Domain.FunctionArguments.ProductionOrders;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.Business.SharedFunctionExecutors.Procision.ProductionOrders;
+namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
 /// <summary>
 /// Builds the consolidated composition grid: a status row, an optional price row, then one row per
 /// ingredient with its values summed across composition nodes for each snapshot.
 /// </summary>
 [ExecutesSharedFunction(FunctionNameUsedInSource, false)]
-public class ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows : JaldatiaSharedFunctionExecutor<ProductionOrder>
+public class ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows : BestmixSharedFunctionExecutor<ProductionOrder>
 {
+    private const string FunctionNameUsedInSource = nameof(ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows);
     private const int _priceRowDisplayOrderInGrid = -2;
 
     /// <summary>
@@ -107,7 +106,7 @@ public class ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows :
 
         return new ProductionOrderSnapshotComparisonConsolidatedCompositionRow
         {
-            Description = JaldatiaToken.Field_Price.TokenTranslatedValue,
+            Description = BestmixToken.Field_Price.TokenTranslatedValue,
             DisplaySequence = _priceRowDisplayOrderInGrid,
             IsTopRow = true,
             SnapshotValues = snapshotValues,
@@ -141,7 +140,7 @@ public class ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows :
             var materialGroupedValues = snapshotCompositionData
                 .SnapshotCompositionDataByNodeId
                 .GroupBy(x => NorrorelTypedId.Create(x.Value.DomainTypeName, x.Value.MaterialId))
-                .Where(g => g.Key.DomainTypeName == JaldatiaDomainType.Ingredient.Name)
+                .Where(g => g.Key.DomainTypeName == BestmixDomainType.Ingredient.Name)
                 .ToDictionary(g => g.Key, g => CalculateCompositionSum(g, buildSnapshotRowsArg.CompositionValueTypeName));
 
 

@@ -2,23 +2,25 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.Helpers.Procision.ProductionOrders;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects.Procision;
-using Jaldatia.Domain.Dtos.Procision;
-using Jaldatia.Domain.Dtos.Procision.Rows;
-using Jaldatia.Domain.FunctionArguments.ProductionOrders;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Business.Helpers.Procision.ProductionOrders;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.Dtos.Procision.Rows;
+using Bestmix.Domain.FunctionArguments.ProductionOrders;
+using Bestmix.Domain.ListObjects;
 
-namespace Jaldatia.Business.SharedFunctionExecutors.Procision.ProductionOrders;
+namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
 /// <summary>
 /// Builds the parameter grid: a status row, then one row per template extra parameter entry, in
 /// Sequence order, for each parameter that appears in any snapshot.
 /// </summary>
 [ExecutesSharedFunction(FunctionNameUsedInSource, false)]
-public class ProductionOrderBuildSnapshotComparisonParameterValueRows : JaldatiaSharedFunctionExecutor<ProductionOrder>
+public class ProductionOrderBuildSnapshotComparisonParameterValueRows : BestmixSharedFunctionExecutor<ProductionOrder>
 {
+    private const string FunctionNameUsedInSource = nameof(ProductionOrderBuildSnapshotComparisonParameterValueRows);
+
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
     {
         // The shared state is only available in-process, so this must run client side, where
