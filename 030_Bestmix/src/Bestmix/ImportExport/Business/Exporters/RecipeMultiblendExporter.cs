@@ -14,7 +14,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
-using Bestmix.Domain.DomainObjects.Recipes;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Helpers;
@@ -27,7 +26,6 @@ using Bestmix.ImportExport.Domain.DomainObjects;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
-using Bestmix.Domain.DomainObjects.Nutrients;
 using Bestmix.Domain.FunctionArguments.ImportExport;
 using Bestmix.Domain.TranslateTokens;
 

@@ -11,7 +11,6 @@ using Bestmix.Business.Helpers;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.CustomAttributes;
 using Bestmix.ImportExport.Business.Mappers.Export;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.Domain.DomainInterfaces;

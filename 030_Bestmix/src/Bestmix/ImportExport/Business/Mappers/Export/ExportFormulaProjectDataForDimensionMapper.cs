@@ -5,7 +5,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.SharedFunctions;
 using Norrorel.Framework.Tracking;
 using Bestmix.Business.Helpers;
-using Bestmix.Business.Helpers.Formula;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;

@@ -8,7 +8,6 @@ using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Domain.Enumerations;
 using Bestmix.ImportExport.Business.Exporters;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.ImportExportDtos;

@@ -3,18 +3,18 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Business.Helpers;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainInterfaces;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.ImportExport.Business.Helpers;
-using Jaldatia.ImportExport.Domain.Dtos;
+using Bestmix.Business.Helpers;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainInterfaces;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects;
+using Bestmix.ImportExport.Business.Helpers;
+using Bestmix.ImportExport.Domain.Dtos;
 
-namespace Jaldatia.ImportExport.Business.Mappers.Export;
+namespace Bestmix.ImportExport.Business.Mappers.Export;
 
 /// <summary>
 /// Maps stored parameter values to the exchange format; every Map returns null as soon as any code,

@@ -1,18 +1,17 @@
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.Blobs.MultiLanguage;
-using Jaldatia.Business.Helpers.UnitConverter;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjects.Procision;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Procision;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Procision;
 using System;
-using Jaldatia.ImportExport.Business.Helpers;
+using Bestmix.ImportExport.Business.Helpers;
 using System.Linq;
 using System.Threading.Tasks;
-using Jaldatia.ImportExport.Domain.Dtos;
-using Jaldatia.Domain.DomainTypes;
+using Bestmix.ImportExport.Domain.Dtos;
+using Bestmix.Domain.DomainTypes;
 
-namespace Jaldatia.ImportExport.Business.Mappers.Export;
+namespace Bestmix.ImportExport.Business.Mappers.Export;
 
 /// <summary>
 /// Builds one composition export record per lot, or null when any referenced code is rejected by

@@ -1,19 +1,19 @@
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Business.Helpers.Multiblend;
-using Jaldatia.Business.Helpers.UnitConverter;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Swing.Constraints;
-using Jaldatia.Domain.Dtos.Multiblend;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.ImportExport.Business.Helpers;
-using Jaldatia.ImportExport.Domain.Dtos;
+using Bestmix.Business.Helpers.Multiblend;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Swing.Constraints;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.Helpers;
+using Bestmix.ImportExport.Business.Helpers;
+using Bestmix.ImportExport.Domain.Dtos;
 using System;
 using System.Threading.Tasks;
 
-namespace Jaldatia.ImportExport.Business.Mappers.Export;
+namespace Bestmix.ImportExport.Business.Mappers.Export;
 
 /// <summary>
 /// Maps one composition value of a formula to its export record, or returns null when the material

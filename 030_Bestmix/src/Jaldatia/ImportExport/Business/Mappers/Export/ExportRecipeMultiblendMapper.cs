@@ -1,22 +1,22 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Jaldatia.Business.Helpers.Multiblend;
-using Jaldatia.Business.Helpers.UnitConverter;
-using Jaldatia.Business.SharedFunctionExecutors;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Dtos.Multiblend;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjects.Multiblend;
-using Jaldatia.Domain.FunctionArguments.Multiblend;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.ImportExport.Business.Helpers;
-using Jaldatia.ImportExport.Domain.Dtos;
-using Jaldatia.ImportExport.Domain.DomainObjects;
+using Bestmix.Business.Helpers.Multiblend;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.Helpers;
+using Bestmix.ImportExport.Business.Helpers;
+using Bestmix.ImportExport.Domain.Dtos;
+using Bestmix.ImportExport.Domain.DomainObjects;
 using System;
 using System.Threading.Tasks;
 
-namespace Jaldatia.ImportExport.Business.Mappers.Export;
+namespace Bestmix.ImportExport.Business.Mappers.Export;
 
 /// <summary>
 /// Builds the export record of a multi-blend project: project properties, info-on-top totals, an
