@@ -6,7 +6,6 @@ using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Extensions;
 using System.Windows.Data;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls
 {

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.WpfControls.Classes;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using DevExpress.Xpf.Docking;
 using System.Windows;

@@ -15,10 +15,8 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Behaviors;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Behaviors;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
@@ -28,7 +26,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.UserSettings.Controls;
 using Binding = System.Windows.Data.Binding;
 using BindingExtension = Norrorel.Framework.Frontend.WpfControls.Helpers.BindingExtension;
-using DoEvents = Norrorel.Framework.Frontend.Behaviors.DoEvents;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls
 {

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using PropertyChanged;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Xpf.Core.Native;

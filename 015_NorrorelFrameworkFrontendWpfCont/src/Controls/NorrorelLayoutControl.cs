@@ -6,7 +6,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Controls.LayoutControl;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.LayoutControl;

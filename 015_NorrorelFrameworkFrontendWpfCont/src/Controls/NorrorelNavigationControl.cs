@@ -4,7 +4,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Navigation;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Navigation;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Xpf.NavBar;
 using System;

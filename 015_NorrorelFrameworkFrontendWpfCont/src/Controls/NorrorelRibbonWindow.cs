@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls;
 

@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.WpfControls.Classes;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Buttons.RoundedButton;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using DevExpress.Xpf.Editors.Helpers;

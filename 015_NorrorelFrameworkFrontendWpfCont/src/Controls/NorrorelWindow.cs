@@ -8,11 +8,9 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Newtonsoft.Json;
 using System.Windows.Input;
 using System.Windows.Controls;
-using Norrorel.Framework.Frontend.Settings;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls;
 

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Norrorel.Framework.Frontend.Helpers;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Helpers
 {

@@ -16,7 +16,6 @@ using Norrorel.Framework.Frontend.WpfControls.Behaviors;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications;
-using Norrorel.Framework.Translation;
 using DevExpress.Data;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;

@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Resources;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 using DevExpress.Xpf.Core.Native;
 using System.IO;
@@ -72,7 +71,7 @@ public static class ResourceExtensions
         return imageControl;
     }
 
-    public static ImageSource ToImageSource(this NorrorelImage image, NorrorelImageSize size)
+    public static ImageSource ToImageSource(this NorrorelImage image, NorrorelImageSize size = NorrorelImageSize.Medium)
     {
         return new ImageSourceGetter().ToImageSource(image, size);
     }

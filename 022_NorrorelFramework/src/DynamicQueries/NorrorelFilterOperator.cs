@@ -18,5 +18,6 @@ public enum NorrorelFilterOperator
   /// <summary>
   /// In compares against a set of values.
   /// </summary>
-  In
+  In,
+  InList = In
 }

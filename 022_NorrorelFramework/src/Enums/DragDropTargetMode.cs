@@ -9,6 +9,11 @@ namespace Norrorel.Framework.Enums
         Before = 1,
         On = 2,
         After = 3,
-        BottomOfGrid = 4
+        BottomOfGrid = 4,
+        DropBeforeRow = Before,
+        DropIntoRow = On,
+        DropAfterRow = After,
+        DropOutOfRow = BottomOfGrid,
+        None = Other
     }
 }

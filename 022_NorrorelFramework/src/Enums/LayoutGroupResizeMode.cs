@@ -8,6 +8,8 @@ namespace Norrorel.Framework.Enums
         NotSet,
         Horizontal,
         Vertical,
-        HorizontalAndVertical
+        HorizontalAndVertical,
+        None = NotSet,
+        Both = HorizontalAndVertical
     }
 }

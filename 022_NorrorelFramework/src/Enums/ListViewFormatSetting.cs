@@ -17,4 +17,9 @@ public enum ListViewFormatSetting
   Greyed,
   Version,
   WithPipe,
+  NormalWithDash = WithDash,
+  Header = Bold,
+  Footer = Italic,
+  NormalWithDashAndItalic = ItalicWithDash,
+  BrackedFooter = Greyed
 }

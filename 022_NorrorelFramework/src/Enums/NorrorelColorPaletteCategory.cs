@@ -6,5 +6,6 @@ namespace Norrorel.Framework.Enums;
 public enum NorrorelColorPaletteCategory
 {
   Custom,
-  Chart
+  Chart,
+  System
 }

@@ -6,5 +6,6 @@ namespace Norrorel.Framework.Enums;
 public enum NorrorelFilterDisplayOption
 {
   Default,
-  DropdownOptionImage
+  DropdownOptionImage,
+  DropDown = DropdownOptionImage
 }

@@ -8,5 +8,6 @@ public enum NorrorelImageOverlayPosition
   BottomLeft,
   TopLeft,
   TopRight,
-  BottomRight
+  BottomRight,
+  Right = BottomRight
 }

@@ -9,6 +9,8 @@ namespace Norrorel.Framework.Helpers
     ApplicationNavigationTopLevel,
     OverviewAndEntityEditLevel,
     TabLevel,
-    SubTabLevel
+    SubTabLevel,
+    Tab = TabLevel,
+    SubTab = SubTabLevel
   }
 }

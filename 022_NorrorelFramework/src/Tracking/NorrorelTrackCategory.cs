@@ -55,5 +55,6 @@ public enum NorrorelTrackCategory
     General,
     ClientStartup,
     ServiceclientExecute = ApiClient,
-    Session = SessionCaching
+    Session = SessionCaching,
+    XamlBinding = WpfBinding
 }

@@ -10,4 +10,10 @@ public enum ButtonColorStyle
     Primary,
     SecondaryRed,
     PrimaryRed,
+    PrimaryBlue0 = Primary,
+    SecondaryBlue0 = Secondary,
+    PrimaryRed1 = PrimaryRed,
+    SecondaryRed1 = SecondaryRed,
+    Transparent = Secondary,
+    Gradient = Primary
 }

@@ -24,6 +24,10 @@ namespace Norrorel.Framework.Frontend.Enums
 		/// <summary>
 		/// No
 		/// </summary>
-		No = 7
+		No = 7,
+		/// <summary>
+		/// No explicit default button: the dialog picks OK or Yes from its buttons
+		/// </summary>
+		Default = None
 	}
 }

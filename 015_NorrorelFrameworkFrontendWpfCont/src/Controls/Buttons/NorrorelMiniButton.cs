@@ -6,8 +6,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Frontend.WpfControls.Controls.Dialogs;
-using Norrorel.Framework.Frontend.WpfControls.Controls.Pictures;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls.Buttons;

@@ -16,7 +16,7 @@ using Trigger = System.Windows.Trigger;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls.Dashboard;
 
-public class NorrorelDashboardTileGridControl : ListView
+public class NorrorelDashboardTileGridControl : System.Windows.Controls.ListView
 {
     private System.Windows.Controls.GridViewColumnHeader _lastHeaderClicked;
     private System.ComponentModel.ListSortDirection _lastDirection;

@@ -9,8 +9,6 @@ using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.ListView.EmptyStates;
-using Norrorel.Framework.Frontend.WpfControls.Converter;
-using Norrorel.Framework.Frontend.WpfControls.EventArguments;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls.ListView;

@@ -2,8 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Wizard;
-using Norrorel.Framework.Frontend.Commands;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.Builders;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;

@@ -54,8 +54,45 @@ namespace Norrorel.Framework.Reporting.Charting
         SemiHexagonPie3D,
         SemiPentagonPie3D,
         SemiRectanglePie3D,
-        SemiRoundedRectanglePie3D
+        SemiRoundedRectanglePie3D,
         #endregion
+        BorderlessFlatPie2DModel = BorderlessFlatPie2D,
+        BorderlessGradientBar2DModel = BorderlessGradientBar2D,
+        BorderlessSimpleBar2DModel = BorderlessSimpleBar2D,
+        BoxBar3DModel = BoxBar3D,
+        CirclePie3DModel = CirclePie3D,
+        ConeBar3DModel = ConeBar3D,
+        CupidPie2DModel = CupidPie2D,
+        CustomBar2DModel = CustomBar2D,
+        CustomBar3DModel = CustomBar3D,
+        CustomPie2DModel = CustomPie2D,
+        CustomPie3DModel = CustomPie3D,
+        CylinderBar3DModel = CylinderBar3D,
+        FlatBar2DModel = FlatBar2D,
+        FlatGlassBar2DModel = FlatGlassBar2D,
+        FlatPie2DModel = FlatPie2D,
+        GlarePie2DModel = GlarePie2D,
+        GlassCylinderBar2DModel = GlassCylinderBar2D,
+        GlassPie2DModel = GlassPie2D,
+        GlossyPie2DModel = GlossyPie2D,
+        GradientBar2DModel = GradientBar2D,
+        HexagonBar3DModel = HexagonBar3D,
+        HexagonPie3DModel = HexagonPie3D,
+        OutsetBar2DModel = OutsetBar2D,
+        PentagonPie3DModel = PentagonPie3D,
+        PyramidBar3DModel = PyramidBar3D,
+        Quasi3DBar2DModel = Quasi3DBar2D,
+        RectanglePie3DModel = RectanglePie3D,
+        RoundedRectanglePie3DModel = RoundedRectanglePie3D,
+        SemiCirclePie3DModel = SemiCirclePie3D,
+        SemiHexagonPie3DModel = SemiHexagonPie3D,
+        SemiPentagonPie3DModel = SemiPentagonPie3D,
+        SemiRectanglePie3DModel = SemiRectanglePie3D,
+        SemiRoundedRectanglePie3DModel = SemiRoundedRectanglePie3D,
+        SimpleBar2DModel = SimpleBar2D,
+        SimplePie2DModel = SimplePie2D,
+        SteelColumnBar2DModel = SteelColumnBar2D,
+        TransparentBar2DModel = TransparentBar2D
     }
 
     /// <summary>
@@ -76,7 +113,13 @@ namespace Norrorel.Framework.Reporting.Charting
         VerticalBar3D,
         Line,
         Funnel,
-        Spline
+        Spline,
+        Bar2D = HorizontalBar,
+        Column2D = VerticalBar,
+        Bar3D = HorizontalBar3D,
+        Column3D = VerticalBar3D,
+        Pie2D = Pie,
+        Donut2D = Donut
     }
 
     /// <summary>
@@ -91,7 +134,8 @@ namespace Norrorel.Framework.Reporting.Charting
         Numerical,          // Probably the most useful one (qty,cost,etc)
         DateTime,           // Second most useful
         TimeSpan,           // TimeSpan like hh:mm:ss
-        Auto                // Sample data after strings, try and parse as either int, decimal or datetime, if unsucceful fallback to string
+        Auto,                // Sample data after strings, try and parse as either int, decimal or datetime, if unsucceful fallback to string
+        TimeInterval = TimeSpan
     }
 
     /// <summary>
@@ -104,6 +148,8 @@ namespace Norrorel.Framework.Reporting.Charting
         // Corresponds to NumericCategoryDisplayMode.Item
         Numeric,
         // Corresponds to CategoryDateTimeDisplayMode.AutoCustom
-        DateTime
+        DateTime,
+        String = Text,
+        Double = Numeric
     }
 }

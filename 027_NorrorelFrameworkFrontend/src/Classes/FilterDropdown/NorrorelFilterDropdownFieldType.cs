@@ -8,4 +8,7 @@ public enum NorrorelFilterDropdownFieldType
     Title,
     BoolFieldAnd,
     BoolFieldOr,
+    TextInput = Title,
+    BoolInput = BoolFieldAnd,
+    RadioButton = BoolFieldOr
 }

@@ -9,4 +9,5 @@ namespace Norrorel.Framework.Frontend.Classes.Grid;
 public enum NorrorelGridDragDropMode
 {
     None = 0, Drag = 1, Drop = 2, IndicateDropPosition = 4,
+    DropIntoRootAllowed = 8
 }

@@ -599,7 +599,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="showHeaderCheckBox">Show checkbox in header or not</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithShowHeaderCheckBox(bool showHeaderCheckBox)
+        public NorrorelGridField WithShowHeaderCheckBox(bool showHeaderCheckBox = true)
         {
             ShowHeaderCheckBox = showHeaderCheckBox;
             return this;

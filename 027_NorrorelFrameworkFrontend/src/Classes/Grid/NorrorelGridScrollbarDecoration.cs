@@ -9,7 +9,10 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             Left,
             Center,
             Right,
-            Full
+            Full,
+            Bottom = Left,
+            Middle = Center,
+            Top = Right
         }
 
         /// <summary>

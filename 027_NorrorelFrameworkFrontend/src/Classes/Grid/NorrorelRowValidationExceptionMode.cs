@@ -9,4 +9,7 @@ public enum NorrorelRowValidationExceptionMode
     ThrowException,
     NoAction,
     Ignore,
+    Alert = ThrowException,
+    Continue = NoAction,
+    Display = DisplayError
 }

@@ -411,7 +411,11 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             Split,
             Dropdown,
             Toggle,
-            ToggleTwoWay
+            ToggleTwoWay,
+            SplitButton = Split,
+            DropdownButton = Dropdown,
+            CheckButton = Toggle,
+            RadioButton = ToggleTwoWay
         }
 
         /// <summary>

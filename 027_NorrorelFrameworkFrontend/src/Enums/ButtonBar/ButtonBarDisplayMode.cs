@@ -12,6 +12,8 @@ namespace Norrorel.Framework.Frontend.Enums.ButtonBar
 		/// <summary>
 		/// GlyphAndText
 		/// </summary>
-		GlyphAndText = 1
+		GlyphAndText = 1,
+		OnlyText = GlyphAndText,
+		TextBelow = 2
 	}
 }

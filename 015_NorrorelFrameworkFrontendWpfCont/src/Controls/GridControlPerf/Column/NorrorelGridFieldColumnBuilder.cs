@@ -12,11 +12,8 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Menu;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControl;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Templates;
-using Norrorel.Framework.Frontend.WpfControls.Controls.RichTextContainer;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Messages.Column;
-using Norrorel.Framework.Frontend.WpfControls.Services.Language;
 using DevExpress.Data;
 using DevExpress.Utils;
 using DevExpress.Xpf.Editors;
@@ -552,7 +549,7 @@ public class NorrorelGridFieldColumnBuilder
                 }
 
                 break;
-            case NorrorelGridFieldType.MultiGridContext:
+            case NorrorelGridFieldType.Variable:
             {
                 column.UnboundType = UnboundColumnType.Object;
 
@@ -605,7 +602,7 @@ public class NorrorelGridFieldColumnBuilder
                 if (gridField.IsOneWayBinding)
                     binding.Converter = new RichTextDisplayWithoutCustomTagsConverter();
                 break;
-            case NorrorelGridFieldType.MultiGridContextDynamic:
+            case NorrorelGridFieldType.MultiGridContext:
             {
                 column.UnboundType = UnboundColumnType.Object;
                 column.CellTemplateSelector = new MultiGridContextCellTemplateSelector(gridField, gridContext);

@@ -7,8 +7,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControl;
 using DevExpress.Xpf.Grid;
 using System.Windows.Controls;
-using Norrorel.Framework.Frontend.Extensions;
-using Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Templates.Helpers;
 using Norrorel.Framework.Utilities;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Templates
