@@ -257,6 +257,8 @@ public abstract class OverwritableObject : IOverwritable, INotifyPropertyChanged
         }
     }
 
+    public static string GetPropertyName<T>(System.Linq.Expressions.Expression<Func<T, object>> property) => property.PropertyPath();
+
     public void NotifyOfPropertyChange<TProperty>(System.Linq.Expressions.Expression<Func<TProperty>> property) =>
         NotifyOfPropertyChange(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
 
