@@ -40,7 +40,7 @@ public abstract class DialogViewModelBase : ViewModelBase, IDialogWrappable, INo
     {
         // Window size is stored per dialog type, defaulting to 800 by 600 to match the field
         // defaults, so each dialog class reopens with its last saved size.
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.GetOrCreateKeyForDialog(GetType()), width: 800, height: 600);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.GetOrCreateKeyForDialog(GetType()), 800, 600);
     }
 
     /// <summary>

@@ -7,8 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
-using Norrorel.Framework.Caching;
-using Norrorel.Framework.Context;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
@@ -17,12 +15,10 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
 using Norrorel.Framework.Notifications.Interfaces;
-using Norrorel.Framework.Services;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Validation;
 using Norrorel.Framework.Frontend.Classes;
-using Norrorel.Framework.Frontend.Classes.BindingTranslators;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Navigation;
 using Norrorel.Framework.Frontend.Interfaces.ButtonBar;
@@ -37,14 +33,13 @@ using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
-using Norrorel.Framework.Localization;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Base
 {
     public abstract class EditViewModelBase<T>
         : ViewModelBase,
             IEditViewModel,
-            IManagesEntity<T>,
+            IManagesEntity,
             IHasEntity<T>,
             IHandle<EntityNotification>,
             IHandle<NorrorelWorkingDatasetKey>
@@ -357,7 +352,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
         /// </summary>
         private async void FieldErrorsChanged(object sender, NotifyCollectionChangedEventArgs e) {
             if (e.Action is not NotifyCollectionChangedAction.Remove) return;
-            await TabValidator.ValidateAllTabs(setFocus: true);
+            await TabValidator.ValidateAllTabs(true);
         }
 
         protected void AddEditViewModelParts(params ICollection<IEditViewModelPart> editViewModelParts) {
@@ -462,7 +457,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             await Task.WhenAll(EditViewModelParts.Select(x => x.BeforeEntityOpen()));
 
             if (functionsWithArguments.IsNullOrEmpty()) {
-                Entity = await ApiClient.Create<T>();
+                Entity = await ApiClient.Create<T>(null);
             } else {
                 var argument = new ApiFunctionWithArgumentCollection(functionsWithArguments).ComposeChainedFunctionArgument();
                 Entity = await ApiClient.Create<T>(argument);
@@ -739,7 +734,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             if (IsNewlyCreatedEntity && showPendingChangesMessage) {
                 DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_CannotRefreshIfNewItem,
                     NorrorelTranslateToken.MsgBox_CannotRefreshIfNewEntityTitle,
-                    icon: MsgBoxImage.Warning);
+                    image: MsgBoxImage.Warning);
 
                 return;
             }
@@ -790,7 +785,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
         /// </summary>
         public virtual async Task<bool> OnBeforeEntitySave() {
             if (this is IHasTabIndexValidation || !Items.IsNullOrEmpty()) {
-                await TabValidator.ValidateAllTabs(setFocus: false);
+                await TabValidator.ValidateAllTabs(false);
             }
 
             await Validator.Validate(Entity);
@@ -812,7 +807,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
 
         public virtual async Task OnAfterEntityRefreshed() {
             if (this is IHasTabIndexValidation || !Items.IsNullOrEmpty()) {
-                await TabValidator.ValidateAllTabs(setFocus: false);
+                await TabValidator.ValidateAllTabs(false);
             }
         }
 
@@ -901,7 +896,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             var title = NorrorelTranslateToken.MsgBox_SavePendingChangesTitle;
 
             return DialogProvider.ShowMessageBox(this, token, title, SavePendingChangesButtons,
-                MsgBoxImage.YellowQuestion, result: MsgBoxResult.Cancel);
+                MsgBoxImage.Question, defaultButton: MsgBoxResult.Cancel);
         }
 
         private MsgBoxButton _savePendingChangesButtons = MsgBoxButton.YesNoCancel;
@@ -981,12 +976,12 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             switch (entityNotification.Action) {
                 case EntityAction.Delete:
                     DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_ConcurrentDelete.WithParams(entityNotification.CreatedBy),
-                        NorrorelTranslateToken.MsgBox_ConcurrentDeleteTitle, icon: MsgBoxImage.Error);
+                        NorrorelTranslateToken.MsgBox_ConcurrentDeleteTitle, image: MsgBoxImage.Error);
                     break;
 
                 case EntityAction.Update:
                     DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_ConcurrentEdit.WithParams(entityNotification.CreatedBy),
-                        NorrorelTranslateToken.MsgBox_ConcurrentEditTitle, icon: MsgBoxImage.Error);
+                        NorrorelTranslateToken.MsgBox_ConcurrentEditTitle, image: MsgBoxImage.Error);
                     break;
             }
             return Task.CompletedTask;

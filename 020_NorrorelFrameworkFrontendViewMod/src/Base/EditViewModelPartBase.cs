@@ -10,6 +10,7 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Notifications;
 using Caliburn.Micro;
 
@@ -71,8 +72,8 @@ public abstract class EditViewModelPartBase<T> : ViewModelBase, IEditViewModelPa
     /// <summary>
     /// Throws while Entity is null, so bindings must not read these before a record is set.
     /// </summary>
-    public virtual bool HasAccessRead => Entity.HasDataPermission(EntityPermission.Read);
-    public virtual bool HasAccessUpdate => Entity.HasDataPermission(EntityPermission.Update);
+    public virtual bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read);
+    public virtual bool HasAccessUpdate => Permissions.HasDataPermission(Entity, EntityPermission.Update);
     public virtual bool HasAccessDelete => false;
 
     #endregion Base Properties

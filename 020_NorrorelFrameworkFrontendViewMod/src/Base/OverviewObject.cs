@@ -8,7 +8,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base {
     /// Fody weaves change notification into every auto-property setter.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class OverviewObject : IHasId, IHasAutomationId {
+    public class OverviewObject : IHasId, IHasAutomationId, ISelectCheckBox {
         public int Id { get; set; }
         public NorrorelDomainType DomainType { get; set; }
         public object SelectionValue { get; set; }

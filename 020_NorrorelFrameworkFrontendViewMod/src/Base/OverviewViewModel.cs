@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
-using Norrorel.Framework.DomainObjects.Concrete.Root;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
@@ -37,7 +36,6 @@ using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.UserSettings.Data;
 using Caliburn.Micro;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
-using static Norrorel.Framework.DomainObjectInterfaces.DomainObjectHelper;
 using static Norrorel.Framework.Extensions.TypeExtensions;
 using static Norrorel.Framework.Extensions.EnumerableExtensions;
 
@@ -333,7 +331,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
       {
         GridLayoutUserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(NorrorelEnums.NorrorelUserSettingKey.CommonOverview_GridLayout);
         // Registers the CurrentFolderChanged
-        var folderNavigation = new FolderNavigationViewModel<TList>(Entities, async (token, folder, subFolderIds) => await CurrentFolderChanged(token, folder, subFolderIds), lastSelectedFolderId: LastSelectedFolderId);
+        var folderNavigation = new FolderNavigationViewModel<TList>(Entities, async (token, folder, subFolderIds) => await CurrentFolderChanged(token, folder, subFolderIds), selectedFolderId: LastSelectedFolderId);
         folderNavigation.SetParentConductor(this);
         folderNavigation.EnableUserSettings(NorrorelEnums.NorrorelUserSettingKey.GetOrCreateKey(DomainType.UserSettingCategory, NorrorelEnums.NorrorelUserSettingKey.FolderNavigationViewFolderContext.Name));
         FolderNavigation = folderNavigation;
@@ -439,7 +437,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
 
     foreach (var featureName in subType.RequiredFeatures)
     {
-      if (!Permissions.HasFeature(featureName, includeDemoMode: false))
+      if (!Permissions.HasFeature(featureName, false))
         return false;
     }
 
@@ -552,7 +550,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
 
     if ((typeof(TList)).Is<IHasFolderId>() && CurrentFolder != null && CurrentFolder.HierarchicalId != -1)
     {
-      filter.AddFilterField(operator_: NorrorelBooleanOperator.And, filterExpression: CreateFieldExpression<TList>((IHasFolderId x) => x.FolderId), filterOperator: NorrorelFilterOperator.Equals, value: CurrentFolderId, mode: NorrorelFilterFieldParenthesisMode.Default);
+      filter.AddFilterField(NorrorelBooleanOperator.And, nameof(IHasFolderId.FolderId), NorrorelFilterOperator.Equals, CurrentFolderId, NorrorelFilterFieldParenthesisMode.None);
     }
 
     return filter;
@@ -770,7 +768,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
         this,
         NorrorelEnums.NorrorelTranslateToken.MsgBox_PleaseSelectItems,
         NorrorelEnums.NorrorelTranslateToken.MsgBox_NoItemsSelected,
-        MsgBoxButton.OK_continue,
+        MsgBoxButton.Ok,
         MsgBoxImage.Information);
       return false;
     }
@@ -875,7 +873,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
     catch (NorrorelException ex) when (ex.Code == NorrorelEnums.NorrorelExceptionCode.Security)
     {
       NorrorelTracker.TrackException(ex);
-      DialogProvider.ShowMessageBox(vm, ex.DescriptionToken, ex.MessageToken, MsgBoxButton.OK_continue, MsgBoxImage.Warning);
+      DialogProvider.ShowMessageBox(vm, ex.DescriptionToken, ex.MessageToken, MsgBoxButton.Ok, MsgBoxImage.Warning);
 
       await vm.TryCloseAsync();
     }
@@ -896,7 +894,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
     catch (NorrorelException ex) when (ex.Code == NorrorelEnums.NorrorelExceptionCode.Security)
     {
       NorrorelTracker.TrackException(ex);
-      DialogProvider.ShowMessageBox(vm, ex.DescriptionToken, ex.MessageToken, MsgBoxButton.OK_continue, MsgBoxImage.Warning);
+      DialogProvider.ShowMessageBox(vm, ex.DescriptionToken, ex.MessageToken, MsgBoxButton.Ok, MsgBoxImage.Warning);
 
       await vm.TryCloseAsync();
     }
@@ -1051,7 +1049,7 @@ public abstract class OverviewViewModel<TList> : ViewModelBase, IOverviewViewMod
     if (items.Any(x => x.IsSelfOriginated))
     {
       // Re-execute the filter query so that self-originated changes (for example a released document) are shown
-      FilterControlViewModel?.ExecuteQuery(selectFolderTreeRootNode: false);
+      FilterControlViewModel?.ExecuteQuery(false);
     }
 
     return Task.CompletedTask;

@@ -35,7 +35,7 @@ using Newtonsoft.Json;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Base;
 
-public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, INorrorelViewModel
+public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, INorrorelViewModel, IHandle<UiLanguageChanged>, ICanExecuteApiFunction, IHasProgressNotification
 {
     private static int _counter = 0;
     private static IApplicationServices? _applicationServices;
@@ -495,6 +495,11 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
         }
     }
 
+    protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+    {
+        OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+    }
+
     public override async Task TryCloseAsync(bool? dialogResult = null)
     {
         using IDisposable disposable = ClosingTracker.BeginClosing();
@@ -698,7 +703,7 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
         return NorrorelTracker.StartRequest(GetType().NameWithGeneric() + "." + memberName);
     }
 
-    protected async Task ExecuteWithLogging(Func<Task> execute, string memberName)
+    protected async Task ExecuteWithLogging(Func<Task> execute, [CallerMemberName] string memberName = "")
     {
         using NorrorelTrackRequest? trackRequest =
             NorrorelTracker.StartRequest(GetType().NameWithGeneric() + "." + memberName);
@@ -710,7 +715,7 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
         await task;
     }
 
-    protected async Task<T> ExecuteWithLogging<T>(Func<Task<T>> execute, string memberName)
+    protected async Task<T> ExecuteWithLogging<T>(Func<Task<T>> execute, [CallerMemberName] string memberName = "")
     {
         using NorrorelTrackRequest? trackRequest =
             NorrorelTracker.StartRequest(GetType().NameWithGeneric() + "." + memberName);

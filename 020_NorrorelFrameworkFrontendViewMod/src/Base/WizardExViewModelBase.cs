@@ -85,7 +85,7 @@ public abstract class WizardExViewModelBase : ViewModelBase, IDialog, INorrorelV
             if (index == WizardContext.CurrentPage.PageIndex)
                 return true;
 
-            var direction = index < WizardContext.CurrentPage.PageIndex ? WizardExPageDirection.Backwards : WizardExPageDirection.Forwards;
+            var direction = index < WizardContext.CurrentPage.PageIndex ? WizardExPageDirection.Backward : WizardExPageDirection.Forward;
             // The current page can refuse to be left; the move is dropped and the progress bar is
             // not updated.
             if (!await WizardContext.CurrentPage.OnLeave(direction))
@@ -112,7 +112,7 @@ public abstract class WizardExViewModelBase : ViewModelBase, IDialog, INorrorelV
                 index = WizardContext.Finisher.PageIndex;
             }
 
-            if (direction == WizardExPageDirection.Backwards)
+            if (direction == WizardExPageDirection.Backward)
             {
                 // Going back hides user messages, so errors are shown again only when moving
                 // forward or finishing.

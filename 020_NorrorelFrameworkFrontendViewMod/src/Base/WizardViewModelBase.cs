@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Base.Interfaces;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
@@ -213,7 +212,7 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
             return true;
         }
 
-        var direction = index < WizardContext.CurrentPage.PageIndex ? WizardPageDirection.Previous : WizardPageDirection.Next;
+        var direction = index < WizardContext.CurrentPage.PageIndex ? WizardPageDirection.Backward : WizardPageDirection.Forward;
 
         // The current page may veto leaving, in either direction; then nothing moves and the
         // progress bar is not refreshed.
@@ -226,7 +225,7 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
         // exist or are valid before the target is checked.
         await WizardContext.SyncPages(true);
 
-        if (direction == WizardPageDirection.Previous)
+        if (direction == WizardPageDirection.Backward)
         {
             // Moving backwards hides user messages so errors from later pages are not shown on an
             // earlier one.
@@ -308,7 +307,7 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
             // finisher page itself.
             var isFinisher = WizardContext.CurrentPage.IsFinisher;
 
-            IWizardFinisher finisher = WizardContext.Finisher;
+            IWizardFinisher finisher = (IWizardFinisher)WizardContext.Finisher;
             var importPreviewFinisher = WizardContext.Finisher as IWizardImportPreview;
 
             if (WizardContext.CurrentPage.IsFinisher)

@@ -89,8 +89,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 			// save, close, save-as and view do not.
 			ICommand command = CommandBuilder.CreateAsync(async delegate (object o)
 			{
-				await vm.RefreshData(reactivate: true, reselectRows: true);
-			}, (object o) => vm.CanRefreshData, Key.F2, ModifierKeys.None, critical: true);
+				await vm.RefreshData();
+			}, (object o) => vm.CanRefreshData, Key.F2, ModifierKeys.None, true);
 			return new NorrorelMenuButton(NorrorelTranslateToken.Button_Refresh, NorrorelImage.Refresh, command, hasAccess, priority);
 		}
 
@@ -100,7 +100,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 			ICommand command = CommandBuilder.CreateAsync(async delegate (object o)
 			{
 				await vm.Copy();
-			}, (object o) => vm.CanCopy, Key.C, ModifierKeys.Control, critical: true);
+			}, (object o) => vm.CanCopy, Key.C, ModifierKeys.Control, true);
 			return new NorrorelMenuButton(NorrorelTranslateToken.Button_Copy, NorrorelImage.Copy, command, hasAccess, priority);
 		}
 
@@ -112,7 +112,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 			ICommand command = CommandBuilder.CreateAsync(async delegate (object o)
 			{
 				await vm.Edit();
-			}, (object o) => vm.CanEdit, Key.Enter, ModifierKeys.None, critical: true);
+			}, (object o) => vm.CanEdit, Key.Enter, ModifierKeys.None, true);
 			return new NorrorelMenuButton(NorrorelTranslateToken.Button_Edit, NorrorelImage.Edit, command, hasAccess, priority);
 		}
 
@@ -122,7 +122,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 			ICommand command = CommandBuilder.CreateAsync(async delegate (object o)
 			{
 				await vm.Delete();
-			}, (object o) => vm.CanDelete, Key.Delete, ModifierKeys.None, critical: true);
+			}, (object o) => vm.CanDelete, Key.Delete, ModifierKeys.None, true);
 			return new NorrorelMenuButton(NorrorelTranslateToken.Button_Delete, NorrorelImage.Delete, command, hasAccess, priority);
 		}
 
@@ -146,7 +146,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 			ICommand command = CommandBuilder.Create(null, (o) => vm.CanCreateNew);
 			NorrorelMenuButton createButton = new NorrorelMenuButton(NorrorelTranslateToken.Button_CreateNew, NorrorelImage.CreateNew, command, hasAccess, priority)
 			{
-				Type = NorrorelMenuButton.ButtonType.Group
+				Type = NorrorelMenuButton.ButtonType.Dropdown
 			};
 			foreach (NorrorelDomainSubType norrorelDomainType in possibleSubtypes)
 			{

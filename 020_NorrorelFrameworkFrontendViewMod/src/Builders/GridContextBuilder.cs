@@ -79,7 +79,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                 }
                 else if (type.Is<DateTime>() || type.Is<DateTime?>())
                 {
-                    grid.AddFieldDate(token, bindingPath, showFullDateTime: bindingpath.Value.Item2.DisplayFullDateTime)
+                    grid.AddFieldDate(token, bindingPath, false, showFullDateTime: bindingpath.Value.Item2.DisplayFullDateTime)
                         .WithIsVisible(token != NorrorelTranslateToken.Field_CreatedOn);
                 }
                 else if (type.Is<NorrorelEnum>() && type.Is<IHasTranslateToken>())
@@ -94,12 +94,12 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                     // double, float) uses the decimals configured in the metamodel.
                     if (type.Is<long>() || type.Is<int>() || type.Is<short>() || type.Is<byte>())
                     {
-                        grid.AddFieldNumericInt(token, bindingPath).WithAlignment(NorrorelGridFieldAlignment.Right);
+                        grid.AddFieldNumericInt(token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right);
                     }
                     else
                     {
                         var decimals = bindingpath.Value.Item2.NumericDecimals;
-                        grid.AddFieldNumeric(token, bindingPath, numericDecimals: decimals).WithAlignment(NorrorelGridFieldAlignment.Right);
+                        grid.AddFieldNumeric(token, bindingPath, false, decimals).WithAlignment(NorrorelGridFieldAlignment.Right);
                     }
                 }
                 else if (type.Is<string>() && !string.IsNullOrEmpty(bindingpath.Value.Item2.LabelImageField))
@@ -174,25 +174,25 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                 }
                 else if (type.Is<MultiLanguageText>())
                 {
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Field, token, bindingPath + ".Text", false));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Label, token, bindingPath + ".Text", false));
                 }
                 else if (type.Is<NorrorelEnum>() && type.Is<IHasTranslateToken>())
                 {
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Field, token, $"{bindingPath}.{nameof(IHasTranslateToken.TranslateToken)}.{nameof(NorrorelTranslateToken.TokenTranslatedValue)}", false));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Label, token, $"{bindingPath}.{nameof(IHasTranslateToken.TranslateToken)}.{nameof(NorrorelTranslateToken.TokenTranslatedValue)}", false));
                 }
                 else if (type.IsNumeric())
                 {
                     // All numeric types, decimals included, use the integer column type in merged
                     // grids.
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.NumericInt, token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right));
                 }
                 else if (token == NorrorelTranslateToken.Field_ExtendedDescription)
                 {
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Field, token, bindingPath, false).WithIsVisible(false));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Label, token, bindingPath, false).WithIsVisible(false));
                 }
                 else
                 {
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Field, token, bindingPath, false));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Label, token, bindingPath, false));
                 }
             }
             return gridFields;
@@ -209,7 +209,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             gridContext.AddFieldLabel(NorrorelTranslateToken.Value, displaymember).WidthInStars = 1;
             gridContext.Items = fixedList;
             gridContext.SelectedItemChanged = selectedItemChanged;
-            gridContext.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
+            gridContext.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Large;
             gridContext.FixedFilter = filter ?? new NorrorelFilter<T>();
             gridContext.LookupDisplayMember = displaymember;
             gridContext.LookupValueMember = valuemember;
@@ -258,8 +258,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged = null, NorrorelGridContextItemsInvalidator<T> invalidator = null, NorrorelFilter<T> filter = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
-            context.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
+            context.EmptyStatesManager.ViewSize = Classes.EmptyStatesView.EEmptyStatesViewSize.Large;
 
             // A null list leaves DynamicItems unset; otherwise the list is wrapped so that fixed
             // and dynamic sources share one code path.
@@ -270,13 +270,13 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(Expression<Func<IEnumerable<T>>> entities, Func<T, Task> selectedItemChanged = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
             return HydrateLookupEditContext(context, entities, selectedItemChanged);
         }
 
         public NorrorelGridContext<T> CreateLookupEditContext<T>(Func<T, Task> selectedItemChanged = null) where T : class, IListObject
         {
-            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditGridLayout);
+            var context = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.LookupEditField);
             return HydrateLookupEditContext(context, null, selectedItemChanged);
         }
 
@@ -346,7 +346,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             var gridContext = new NorrorelGridContext<T>();
             // The instance created just above is discarded; the returned context comes from the
             // metamodel field infos for the overview layout.
-            gridContext = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.OverviewGridLayout);
+            gridContext = CreateContextFromMetaModelFieldInfos<T>(MetaModelGridFieldType.OverviewField);
 
             // The debug column is only added in internal scope and is never part of the metamodel
             // layout.
@@ -397,7 +397,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
             return CreateOverviewContext<T>((IEnumerable<T>)null, selectedItemChanged, contextMenuItems);
         }
 
-        public NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.OverviewGridLayout, Func<TSelection, Task> selectedItemChanged = null, NorrorelMenuItemCollection contextMenuItems = null, INorrorelGridContext<TList> overrideGridContext = null) where TList : class, IListObject where TSelection : OverwritableObject
+        public NorrorelGridContext<TSelection> CreateEntitySelectionContext<TSelection, TList>(MetaModelGridFieldType gridFieldType = MetaModelGridFieldType.OverviewField, Func<TSelection, Task> selectedItemChanged = null, NorrorelMenuItemCollection contextMenuItems = null, INorrorelGridContext<TList> overrideGridContext = null) where TList : class, IListObject where TSelection : OverwritableObject
         {
             // An override context supplies the columns instead of the metamodel; its fields are
             // rebased and reused by the selection grid.
@@ -500,7 +500,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
         /// </summary>
         public NorrorelGridContext<T> CreateListContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged = null, NorrorelGridContextItemsInvalidator<T> invalidator = null) where T : class, IListObject
         {
-            var bindingpaths = NorrorelMetaModel.GetClassInfo(typeof(T)).GetGridFieldInfos(MetaModelGridFieldType.List);
+            var bindingpaths = NorrorelMetaModel.GetClassInfo(typeof(T)).GetGridFieldInfos(MetaModelGridFieldType.ListviewField);
 
             var gridContext = new NorrorelGridContext<T>();
             foreach (var bindingpath in bindingpaths)

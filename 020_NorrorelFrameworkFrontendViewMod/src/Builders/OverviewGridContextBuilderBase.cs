@@ -11,7 +11,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders;
 /// Base for builders that configure an overview grid context; BuildContext must run before any
 /// other member, since they all write into Context.
 /// </summary>
-public abstract class OverviewGridContextBuilderBase<TOverview> : IOverviewGridContextBuilderBase<TOverview>
+public abstract class OverviewGridContextBuilderBase<TOverview> : IOverviewGridContextBuilder
 {
     protected NorrorelGridContext<TOverview> Context;
 
@@ -118,7 +118,7 @@ public abstract class OverviewGridContextBuilderBase<TOverview> : IOverviewGridC
     /// </summary>
     public void EnabledDragAndDrop(Func<Task<bool>> canDragItems)
     {
-        Context.DragDropMode = NorrorelGridDragDropMode.Simple;
+        Context.DragDropMode = NorrorelGridDragDropMode.Drag;
         Context.CanDragItems = canDragItems;
     }
 

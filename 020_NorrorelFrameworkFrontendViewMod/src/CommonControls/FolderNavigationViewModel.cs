@@ -1,10 +1,6 @@
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.AppUserSettings;
-using Norrorel.Framework.Caliburn.EventAggregator;
-using Norrorel.Framework.Classes.Api;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.CustomFields;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
@@ -20,18 +16,12 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Selection;
-using Norrorel.Framework.Frontend.Helpers;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Routing;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Dtos;
-using Norrorel.Framework.Frontend.ViewModels.Grid;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Models.File;
 using Norrorel.Framework.Notifications;
-using Norrorel.Framework.ObservableCollections;
-using Norrorel.Framework.Tools.WpfNavigation.ApplicationNavigation;
 using Norrorel.Framework.UserSettings.Controls;
 using Caliburn.Micro;
 using System;
@@ -315,7 +305,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
             SelectedFolderChanged(f);
             return Task.CompletedTask;
         };
-        context.DragDropMode = NorrorelGridDragDropMode.DragAndDrop;
+        context.DragDropMode = NorrorelGridDragDropMode.Drag | NorrorelGridDragDropMode.Drop;
         context.ItemsDropped = MoveToFolder;
         context.ItemsDropping = CanMoveToTargetFolder;
 
@@ -328,7 +318,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
             context.NodeCheckHandler = OnFolderCheckStateEdited;
         }
 
-        context.EmptyStatesManager.ViewSize = EEmptyStatesViewSize.SMALL;
+        context.EmptyStatesManager.ViewSize = EEmptyStatesViewSize.Small;
         context.AutomationId = AutomationIdHelper.GetAutomationIdForFolderNavigationFolderGrid();
         return context.WithCustomDetermineStateCallback(DetermineCurrentEmptyStateCallback);
     }
@@ -370,7 +360,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                 // check covers each of them.
                 HashSet<string> domainPermissionVersionNames = new HashSet<string>(selectedEntities.Cast<IHasPermissionVersion>().Select(i => i.PermissionVersionName));
                 return selectedEntities.All(i => i.HasUpdatePermission) &&
-                       Permissions.HasDataPermissionForGivenDomainTypeAndSecurityProperty(DomainType, nameof(IHasFolderId.FolderId), dropTarget.EntityId.ToString(), EntityPermission.Update, domainPermissionVersionNames: domainPermissionVersionNames);
+                       Permissions.HasDataPermissionForGivenDomainTypeAndSecurityProperty(DomainType, nameof(IHasFolderId.FolderId), dropTarget.EntityId.ToString(), EntityPermission.Update, specificVersionsToCheck: domainPermissionVersionNames);
             }
 
             return selectedEntities.All(i => i.HasUpdatePermission) && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityProperty(DomainType, nameof(IHasFolderId.FolderId), dropTarget.EntityId.ToString(), EntityPermission.Update);
@@ -1237,7 +1227,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
         // Notifications are paused while folders are added one by one, so bound grids refresh
         // once.
         FolderSelectionValues.DisableNotification();
-        var folders = (await ApiClient.GetListObjects(NorrorelDomainType.GetByName(Constants.FOLDERDOMAINTYPENAME).ListObjectType, skipSecurityFilter: false)).OfType<IFolder>().Where(f => f.DomainTypeName == DomainType.Name).ToList();
+        var folders = (await ApiClient.GetListObjects(NorrorelDomainType.GetByName(Constants.FOLDERDOMAINTYPENAME).ListObjectType)).OfType<IFolder>().Where(f => f.DomainTypeName == DomainType.Name).ToList();
         Folders = Permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty(folders.ToList(), DomainType, EntityPermission.Read, listObjectCache: ApiClient.ListObjectCache).ToList();
         if (ShowEmptyFolders)
         {
@@ -1262,7 +1252,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                     .ForEach(s => FolderSelectionValues.Add(s));
             }
         }
-        FolderSelectionValues.EnableNotification();
+        FolderSelectionValues.EnableNotification(true);
 
         // Keeps the current folder selected after a reload if it still exists; otherwise selection
         // falls back to the root.
@@ -1283,8 +1273,8 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
 
         if (IsMultiSelect)
         {
-            _folderIdByEntityId = _filteredEntities.ToDictionary(entity => entity.Id, entity => entity.FolderId);
-            _entityIdsByFolderId = _filteredEntities.GroupBy(x => x.FolderId).ToDictionary(grouping => grouping.Key, grouping => grouping.Select(e => e.Id).ToList());
+            _folderIdByEntityId = _filteredEntities.ToDictionary(entity => entity.Id, entity => ((IHasFolderId)entity).FolderId);
+            _entityIdsByFolderId = _filteredEntities.GroupBy(x => ((IHasFolderId)x).FolderId).ToDictionary(grouping => grouping.Key, grouping => grouping.Select(e => e.Id).ToList());
             // Top-level means there is no parent or the parent is -1. The root checkbox is derived
             // from these folders.
             _topMostFolders = FolderSelectionValues.Where(x => !x.ParentId.HasValue || x.ParentId == -1).ToList();
@@ -1320,7 +1310,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
         if (IsHierarchicalEnabled && typeof(TList).Is<IDisplayHierarchical>())
         {
             // Databind to all entities
-            IList<TList> allEntities = await ApiClient.GetListObjects<TList>(skipSecurityFilter: false);
+            IList<TList> allEntities = await ApiClient.GetListObjects<TList>();
             Hierarchy = allEntities.OfType<IDisplayHierarchical>().ToList();
 
             var actualEntitiesHash = _filteredEntities.Select(e => e.Id).ToHashSet();
@@ -1383,7 +1373,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                 // are supplied. SyncFolderCheckStates reads _entitySelectionValuesById.
                 _entitySelectionValuesById = filteredEntitySelectionValues.ToDictionary(selectionValue => selectionValue.Value.Id);
                 _entitySelectionValuesByFolderId = filteredEntitySelectionValues
-                    .GroupBy(x => x.Value.FolderId)
+                    .GroupBy(x => ((IHasFolderId)x.Value).FolderId)
                     .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
             }
             else
@@ -1392,7 +1382,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                 {
                     // Used instead to decide which folders have entities when no selection values
                     // are given.
-                    _entityByFoldersId = filteredEntities.GroupBy(x => x.FolderId).ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
+                    _entityByFoldersId = filteredEntities.GroupBy(x => ((IHasFolderId)x).FolderId).ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
                 }
             }
         }
@@ -1413,7 +1403,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                 await PopulateNavigationCollections();
             }
         }
-        else if (notification.Action == EntityAction.Inserted)
+        else if (notification.Action == EntityAction.Add)
         {
             SelectedFolderChanged(SelectedFolder);
         }

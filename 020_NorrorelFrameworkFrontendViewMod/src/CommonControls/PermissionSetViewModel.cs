@@ -5,12 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Dtos;
-using Norrorel.Framework.Prelude;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.UserSettings.Controls;
 
@@ -189,24 +189,24 @@ public class PermissionSetViewModel : ViewModelBase
 	{
 		var decoration = new NorrorelGridCellDecoration();
 		var row = rowCellValue.CurrentRow as SecurityPropertyPermissionRow;
-		if (row?.MaxPermission.HasFlag(Enums.EntityPermission.Read) == true)
+		if (row?.MaxPermission.HasFlag(EntityPermission.Read) == true)
 		{
 			decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.View, NorrorelTranslateToken.Security_Read));
 		}
 
-		if (row?.MaxPermission.HasFlag(Enums.EntityPermission.Update) == true)
+		if (row?.MaxPermission.HasFlag(EntityPermission.Update) == true)
 		{
 			decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Save, NorrorelTranslateToken.Security_Update));
 		}
 
-		if (row?.MaxPermission.HasFlag(Enums.EntityPermission.Create) == true)
+		if (row?.MaxPermission.HasFlag(EntityPermission.Create) == true)
 		{
 			decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.PermissionCreate, NorrorelTranslateToken.Security_Create));
 		}
 
 		// Each flag is tested separately, so a row may show several icons, for example read,
 		// update and create together.
-		if (row?.MaxPermission.HasFlag(Enums.EntityPermission.Full) == true)
+		if (row?.MaxPermission.HasFlag(EntityPermission.Full) == true)
 		{
 			decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.FullRights, NorrorelTranslateToken.Security_Full));
 		}
@@ -239,10 +239,10 @@ public class PermissionSetViewModel : ViewModelBase
 			// logo, and it skips the category sub-grouping.
 			if (domaintype == null)
 			{
-				permissions.Add(new FunctionalCategoryRow(groupCategoryIndex, null, NorrorelTranslateToken.Security_SystemFunctions, NorrorelImage.JaldatiaLogo));
+				permissions.Add(new FunctionalCategoryRow(groupCategoryIndex, null, NorrorelTranslateToken.Security_SystemFunctions, NorrorelImage.BestmixLogo));
 				foreach (var permission in group)
 				{
-					permissions.Add(new FunctionalPermissionRow(seq++, groupCategoryIndex, new Blobs.Common.FunctionPermission { PermissionName = permission.Name }, NorrorelImage.JaldatiaLogo));
+					permissions.Add(new FunctionalPermissionRow(seq++, groupCategoryIndex, new Blobs.Common.FunctionPermission { PermissionName = permission.Name }, NorrorelImage.BestmixLogo, null));
 				}
 
 				continue;
@@ -305,7 +305,7 @@ public class PermissionSetViewModel : ViewModelBase
 									// A placeholder with no permission and a cancel image marks a
 									// security property that has no value configured for this
 									// role; int.MinValue is its marker value.
-									perms.Add(new Blobs.Common.SecurityPropertyPermission { DomainTypeName = entityName, Mode = secpropFieldInfo.SecurityPropertyDefaultMode, SecurityPropertyFieldName = secpropFieldInfo.FieldName, SecurityPropertyValue = int.MinValue.ToString(), Permission = Enums.EntityPermission.None, OverrideImage = NorrorelImage.Cancel });
+									perms.Add(new Blobs.Common.SecurityPropertyPermission { DomainTypeName = entityName, Mode = secpropFieldInfo.SecurityPropertyDefaultMode, SecurityPropertyFieldName = secpropFieldInfo.FieldName, SecurityPropertyValue = int.MinValue.ToString(), Permission = EntityPermission.None, OverrideImage = NorrorelImage.Cancel });
 								}
 							}
 						}

@@ -57,7 +57,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls
             ReasonForChange = reasonForChange;
             // Captured after assignment so a cancel can restore the text the caller passed in.
             _oldReasonForChange = reasonForChange.ReasonForChange;
-            WindowUserSetting = UserSettingsService!.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.ReasonForChange_Dialog, width: 800, height: 300);
+            WindowUserSetting = UserSettingsService!.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.ReasonForChange_Dialog, 800, 300);
             AudiTrailMessage = audiTrailMessage;
         }
 

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Windows.Data;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Classes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -18,19 +17,13 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.ListView.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Classes.Selector;
 using Norrorel.Framework.Frontend.Enums;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
-using Norrorel.Framework.Frontend.Managers.CommandAndView;
-using Norrorel.Framework.Frontend.Managers.Dialog;
-using Norrorel.Framework.Frontend.Security;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications;
 using Bestmix.Domain.NorrorelEnums;
@@ -319,7 +312,7 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
         ListContext = listContext;
         ListContext.SearchTextChanged = SearchTextChangedMethod;
 
-        ListViewFieldInfos = NorrorelMetaModel.GetClassInfo(typeof(TList)).GetGridFieldInfos(MetaModelGridFieldType.List);
+        ListViewFieldInfos = NorrorelMetaModel.GetClassInfo(typeof(TList)).GetGridFieldInfos(MetaModelGridFieldType.ListviewField);
 
         // The view is refreshed so the current search text is applied to the newly filled list.
         CollectionView.Refresh();
@@ -370,7 +363,7 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
         // other permission is kept.
         var resultList = (IList<TList>)Activator.CreateInstance(listObjects.GetType())!;
 
-        resultList.AddRange(listObjects.Where(x => x.Permission != EntityPermission.NoAccess));
+        resultList.AddRange(listObjects.Where(x => x.Permission != EntityPermission.None));
 
         return resultList;
     }
@@ -494,7 +487,7 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
             FixedFilter = (_fixedFilter != null && _flyoutFilter != null)
                               ? new NorrorelFilter<TList>(NorrorelBooleanOperator.And, _fixedFilter, _flyoutFilter)
                               : _flyoutFilter ??
-                                (INorrorelFilter)_fixedFilter ??
+                                _fixedFilter ??
                                 new NorrorelFilter<TList>(),
             SelectedItemChanged = ListViewSelectedItemChanged,
             SelectFromListCommand = CreateSelectFromListCommand(listItems),
@@ -515,11 +508,11 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
             }
 
             var selections = (await _selectionsProvider())
-                .Where(x => x.DomainType == domainType && x.HasReadPermission)
+                .Where(x => x.DomainType == domainType && ((ISecurityItem)x).HasReadPermission)
                 .ToList();
 
             var queryDefinitions = (await _queryDefinitionsProvider())
-                .Where(x => x.DomainType == domainType && x.HasReadPermission)
+                .Where(x => x.DomainType == domainType && ((ISecurityItem)x).HasReadPermission)
                 .ToList();
 
             // Empty lists are passed on as null.
@@ -537,19 +530,13 @@ public class SelectModelsFromSearchableFlyoutViewModel<TList> :
                              : _selectFromListFilter ?? (INorrorelFilter)_fixedFilter;
 
             var selectFromListModel = new SelectFromListDialogViewModel<TList>(
-                multiSelect: true,
-                filter: filter,
-                rowClickListener: null,
-                dataSource: (IList<TList>)listItems,
+                multiSelectMode: true,
+                dynamicFilter: () => filter,
+                itemsOverride: (IList<TList>)listItems,
                 selections: selections,
                 queryDefinitions: queryDefinitions,
                 queryExecutor: _queryExecutor,
-                populateAsync: null,
-                semanticFilterExpression: null,
-                withSelections: false,
-                withQueryDefinitions: false,
-                indexResults: null,
-                options: _selectGridOptions);
+                selectContext: new SelectFromListContext<TList> { GridOptions = _selectGridOptions });
 
             // The flyout closes whether the dialog is confirmed or cancelled. SetFlyoutProvider
             // must have been called before this command runs.

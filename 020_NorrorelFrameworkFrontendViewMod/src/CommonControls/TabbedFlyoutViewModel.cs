@@ -16,7 +16,7 @@ public class TabbedFlyoutViewModel : ViewModelBase, IFlyoutAware
         Tabs.AddRange(tabViewModels);
 
         // Each activation reopens the first tab, so a tab chosen earlier is not kept.
-        Activated += OnActivated;
+        Activated += (sender, e) => { OnActivated(sender, e); return Task.CompletedTask; };
     }
 
     public NorrorelObservableCollection<IScreen> Tabs { get; }

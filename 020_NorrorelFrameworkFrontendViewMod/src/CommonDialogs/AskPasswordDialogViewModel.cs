@@ -1,6 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -42,7 +43,7 @@ public class AskPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         set
         {
             _passwordContext = value;
-            OnPropertyChanged(_ => PasswordContext);
+            this.OnPropertyChanged(_ => PasswordContext);
         }
     }
 
@@ -77,7 +78,7 @@ public class AskPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         set
         {
             _windowSetting = value;
-            OnPropertyChanged(_ => WindowSetting);
+            this.OnPropertyChanged(_ => WindowSetting);
         }
     }
     #endregion
@@ -98,7 +99,7 @@ public class AskPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         set
         {
             _password = value;
-            OnPropertyChanged(_ => Password);
+            this.OnPropertyChanged(_ => Password);
         }
     }
 
@@ -112,7 +113,7 @@ public class AskPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         {
             Entity = this,
         };
-        passwordContext.AddFieldPassword(NorrorelTranslateToken.Field_Password, x => x.Password, DisplayWidth.Width300);
+        passwordContext.AddFieldPassword(NorrorelTranslateToken.Field_Password, x => x.Password, DisplayWidth.Medium);
         PasswordContext = passwordContext;
 
         // Focus goes straight to the password field so the user can type at once.

@@ -7,6 +7,7 @@ using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Domainkeys;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
@@ -61,7 +62,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
         set
         {
             _fieldErrors = value;
-            OnPropertyChanged(_ => FieldErrors);
+            this.OnPropertyChanged(_ => FieldErrors);
         }
     }
 
@@ -73,7 +74,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
         set
         {
             _formContext = value;
-            OnPropertyChanged(_ => FormContext);
+            this.OnPropertyChanged(_ => FormContext);
         }
     }
 
@@ -85,7 +86,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
         set
         {
             _oldCode = value;
-            OnPropertyChanged(_ => OldCode);
+            this.OnPropertyChanged(_ => OldCode);
         }
     }
 
@@ -98,8 +99,8 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
         {
             _newCode = value;
             // Confirm becomes available or unavailable as soon as the new code changes.
-            OnPropertyChanged(_ => CanConfirm);
-            OnPropertyChanged(_ => NewCode);
+            this.OnPropertyChanged(_ => CanConfirm);
+            this.OnPropertyChanged(_ => NewCode);
         }
     }
 
@@ -121,7 +122,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
         set
         {
             _entity = value;
-            OnPropertyChanged(_ => Entity);
+            this.OnPropertyChanged(_ => Entity);
         }
     }
 
@@ -153,7 +154,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
 
         // Codes shorter than 50 characters get a narrow field, for example 20 gives 150 and 60
         // gives 600.
-        var displayWidth = maxLength < 50 ? DisplayWidth.Width150 : DisplayWidth.Width600;
+        var displayWidth = maxLength < 50 ? DisplayWidth.Small : DisplayWidth.Large;
 
         formContext.AddFieldText(NorrorelTranslateToken.Field_OldCode, x => x.OldCode, displayWidth).WithIsReadOnly(true);
         formContext.AddFieldText(NorrorelTranslateToken.Field_NewCode, x => x.NewCode, displayWidth).WithMaxLength(maxLength);

@@ -1,5 +1,6 @@
 #nullable enable
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Dtos;
@@ -10,15 +11,12 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
-using Norrorel.Framework.Frontend.Dtos;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
-using Norrorel.Framework.Frontend.ViewModels.Interfaces;
-using Norrorel.Framework.Frontend.Properties;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings.Controls;
@@ -34,8 +32,6 @@ using System.Windows;
 using Velopack; 
 using DevExpress.Xpf.Grid;
 using Newtonsoft.Json;
-using Norrorel.Framework.DynamicQueries.Enums;
-using Norrorel.Framework.UserSettings.Settings;
 
 
 namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
@@ -253,7 +249,7 @@ public class DeleteConfirmationViewModel : ViewModelBase
         EntitiesToDeleteDict = entities.Select(x => new EntityToDeleteRow(x)).ToDictionary(x => x.Entity.Id);
         TabManager = tabmanager;
 
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.DeleteConfirmation_Window, width: 800, height: 600);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.DeleteConfirmation_Window, 800, 600);
 
         _appSettings = new ApplicationSettings(ApplicationServices.ClientContext);
     }
@@ -340,7 +336,7 @@ public class DeleteConfirmationViewModel : ViewModelBase
         var ctx = new NorrorelGridContext<RefMapRelationDto>();
         ctx.AddFieldImage(NorrorelTranslateToken.Field_Result, x => x.StatusImage, x => x.StatusToken).WithWidthInPixels(60);
         ctx.AddFieldImage(NorrorelTranslateToken.Field_Relation, x => x.Image, x => x.SourceDomainTypeName).WithWidthInPixels(60);
-        ctx.AddFieldText(NorrorelTranslateToken.Field_Reason, x => x.Reason, istaborder: false);
+        ctx.AddFieldText(NorrorelTranslateToken.Field_Reason, x => x.Reason, false);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_DetailInfo, x => x.RelationDisplay);
@@ -355,7 +351,7 @@ public class DeleteConfirmationViewModel : ViewModelBase
         var key = NorrorelUserSettingKey.GetOrCreateKey(EntityUserSettingCategory, EntityDomainType.Name + "_" + NorrorelUserSettingKey.DeleteConfirmationRelationsGrid.Name);
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(key);
 
-        ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(NorrorelTranslateToken.Button_Delete, NorrorelImage.Delete, CommandBuilder.CreateAsync(DeleteReference, _ => ctx.SelectedItem?.CanDeleteViaSubDialog == true)));
+        ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(NorrorelTranslateToken.Button_Delete, NorrorelImage.Delete, CommandBuilder.CreateAsync(DeleteReference, _ => ctx.SelectedItem?.CanDeleteViaSubDialog == true), null));
         ReferencesContext = ctx;
         ReferencedByToken = NorrorelTranslateToken.UILabel_EntityIsReferencedBy.WithParams(EntityDomainType.DisplayValue, CurrentRow.Entity.DisplayValue);
     }
@@ -392,7 +388,7 @@ public class DeleteConfirmationViewModel : ViewModelBase
         var ctx = new NorrorelFormContext<DeleteConfirmationViewModel>();
 
         var relationtypectx = GridContextBuilder.CreateComboBoxContext(() => NorrorelDeleteRelationType.GetAll(), null, x => x.DisplayValue, x => x.Name);
-        ctx.AddFieldLookupedit<string?>(NorrorelTranslateToken.UILabel_Show, vm => vm.SelectedRelationTypeName, relationtypectx, 300, RelationTypeChanged)
+        ctx.AddFieldLookupedit<string?>(NorrorelTranslateToken.UILabel_Show, vm => vm.SelectedRelationTypeName, relationtypectx, DisplayWidth.Medium, RelationTypeChanged)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.BestmixLogo, NorrorelTranslateToken.Field_ShowRelations,
@@ -421,16 +417,16 @@ public class DeleteConfirmationViewModel : ViewModelBase
         // each filter has at most one field.
         if (SelectedRelationTypeName == NorrorelDeleteRelationType.CascadeDelete.Name)
         {
-            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsCascadeDelete, NorrorelFilterOperator.Equal, true);
+            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsCascadeDelete, NorrorelFilterOperator.Equals, true);
         }
 
         if (SelectedRelationTypeName == NorrorelDeleteRelationType.Blocking.Name)
         {
-            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsBlocked, NorrorelFilterOperator.Equal, true);
+            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsBlocked, NorrorelFilterOperator.Equals, true);
         }
         else if (SelectedRelationTypeName == NorrorelDeleteRelationType.NonBlocking.Name)
         {
-            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsBlocked, NorrorelFilterOperator.Equal, false);
+            filt.AddFilterField(NorrorelBooleanOperator.And, x => x.IsBlocked, NorrorelFilterOperator.Equals, false);
         }
 
         RelationTypeFilter = filt;
@@ -686,7 +682,7 @@ public class DeleteConfirmationViewModel : ViewModelBase
     {
         return DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_DeleteMultiConfirmation.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
             NorrorelTranslateToken.MsgBox_DeleteEntityConfirmationTitle.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
-             MsgBoxButton.OKCancel, MsgBoxImage.Warning) == true;
+             MsgBoxButton.OkCancel, MsgBoxImage.Warning) == true;
     }
 
     public virtual async Task DeleteAll()

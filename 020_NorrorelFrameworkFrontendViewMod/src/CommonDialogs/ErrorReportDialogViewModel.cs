@@ -9,7 +9,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Dtos;
-using Bestmix.CustomerService.Freshdesk;
+using Jaldatia.CustomerService.Freshdesk;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -134,17 +134,17 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
         {
             var formCtx = new NorrorelFormContext<SupportTicket>();
             formCtx.AddFieldTitle(NorrorelTranslateToken.UILabel_ErrorReportWindowCaption);
-            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Extra);
+            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Large);
             // Title length is capped at 255 characters.
             titleField.MaxLength = 255;
             titleField.ShowFailureIndicator = false;
-            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Extra);
+            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Large);
             messageField.DisplayHeightInPixels = 200;
             messageField.ShowFailureIndicator = false;
-            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Normal)
+            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Medium)
                    .WithIsReadOnly(true);
 
-            var priorityField = formCtx.AddFieldLookupedit(NorrorelTranslateToken.UILabel_ErrorReportPriority, x => x.TicketPriority, CreateTicketPriorityContext());
+            var priorityField = formCtx.AddFieldLookupedit(NorrorelTranslateToken.UILabel_ErrorReportPriority, x => x.TicketPriority, CreateTicketPriorityContext(), DisplayWidth.Medium);
             // Clearing is hidden and null is refused, so a priority is always set; the constructor
             // starts it at Low.
             priorityField.WithHideClear(true).WithAllowNullInput(false);

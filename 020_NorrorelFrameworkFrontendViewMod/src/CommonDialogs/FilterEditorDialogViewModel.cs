@@ -56,7 +56,7 @@ public class FilterEditorDialogViewModel : DialogViewModelBase, ICanCancel, ICan
 
         // Window size is remembered per user under the filter editor key, defaulting to 800 by
         // 600.
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.FilterEditor_Dialog, defaultWindowWidth: 800, defaultWindowHeight: 600);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.FilterEditor_Dialog, 800, 600);
     }
 
     public override async Task<bool> Confirm()

@@ -47,7 +47,7 @@ public class FormDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel,
     public FormDialogViewModel(NorrorelTranslateToken title, NorrorelUserSettingKey? windowSettingsKey = null, NorrorelImage? overrideImage = null, double defaultwidth = 800d, double defaultheight = 600d)
     {
         DisplayToken = title;
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(windowSettingsKey ?? NorrorelUserSettingKey.NoSetting, defaultWindowWidth: defaultwidth, defaultWindowHeight: defaultheight);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(windowSettingsKey ?? NorrorelUserSettingKey.NoSetting, defaultwidth, defaultheight);
         _image = overrideImage;
     }
 

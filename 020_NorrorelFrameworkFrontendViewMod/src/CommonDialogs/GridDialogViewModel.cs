@@ -33,7 +33,7 @@ public class GridDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
     {
         DisplayToken = title;
         UseModernStyle = false;
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(windowSettingsKey ?? NorrorelUserSettingKey.NoSetting, defaultWindowWidth: defaultwidth, defaultWindowHeight: defaultheight);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(windowSettingsKey ?? NorrorelUserSettingKey.NoSetting, defaultwidth, defaultheight);
         _image = overrideImage;
 
         // Private memory in bytes divided twice by 1024 gives megabytes, truncated by the int
@@ -50,11 +50,9 @@ public class GridDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
         var gridContext = new NorrorelGridContext<PerformanceTiming>();
 
         gridContext.AddFieldLabel("Description".AsToken(), x => x.Description).WithWidthInPixels(600);
-        // Timing values whose kind is unspecified are treated as UTC so they are not shifted as
-        // local times.
-        gridContext.AddFieldDate("Start".AsToken(), x => x.StartTimeUtc, setDateTimeUnspecifiedToUtc: true).WithWidthInPixels(150);
-        gridContext.AddFieldDate("Stop".AsToken(), x => x.StopTimeUtc, setDateTimeUnspecifiedToUtc: true).WithWidthInPixels(150);
-        gridContext.AddFieldNumeric("Duration (secs.)".AsToken(), x => x.Duration, minDecimals: 2).WithWidthInPixels(100);
+        gridContext.AddFieldDate("Start".AsToken(), x => x.StartTimeUtc, false).WithWidthInPixels(150);
+        gridContext.AddFieldDate("Stop".AsToken(), x => x.StopTimeUtc, false).WithWidthInPixels(150);
+        gridContext.AddFieldNumeric("Duration (secs.)".AsToken(), x => x.Duration, false, 2).WithWidthInPixels(100);
         // ToList copies the sequence, so later changes to the source do not reach the grid.
         gridContext.Items = timings.ToList();
         vm.GridContext = gridContext;

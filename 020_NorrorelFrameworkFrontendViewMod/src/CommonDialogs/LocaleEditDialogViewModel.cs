@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.Cashing;
-using Norrorel.Framework.Entities;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
@@ -90,7 +88,7 @@ public class LocaleEditDialogViewModel : DialogViewModelBase, ICanCancel, ICanCo
 
 
         DisplayToken = NorrorelTranslateToken.MsgBox_SetTranslationsTitle;
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.LocaleEdit_Dialog, defaultWindowWidth: 800, defaultWindowHeight: 300);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.LocaleEdit_Dialog, 800, 300);
         // A read-only dialog can never be confirmed and gets no Set all button.
         CanConfirm = isEditable;
 
@@ -177,6 +175,6 @@ public class LocaleEditDialogViewModel : DialogViewModelBase, ICanCancel, ICanCo
     {
         // The prompt names the edited field and defaults to No, so an accidental Enter discards
         // the edits.
-        return DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_KeepPendingChanges_WithArgumentProperty.WithParams(_textField.Token.TokenTranslatedValue), NorrorelTranslateToken.MsgBox_KeepPendingChangesTitle, MsgBoxButton.YesNo, MsgBoxImage.Question, defaultAccept: false);
+        return DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_KeepPendingChanges_WithArgumentProperty.WithParams(_textField.Token.TokenTranslatedValue), NorrorelTranslateToken.MsgBox_KeepPendingChangesTitle, MsgBoxButton.YesNo, MsgBoxImage.Question, defaultButton: MsgBoxResult.No);
     }
 }

@@ -42,7 +42,7 @@ public class SearchWhereReferencedDialogViewModel : DialogViewModelBase
     {
         _entity = entity;
         History = new ObservableCollection<IListObject>();
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.ShowWhereReferenced_Dialog, defaultWidth: 800, defaultHeight: 600);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.ShowWhereReferenced_Dialog, 800, 600);
         UseModernStyle = false;
 
         // The command parameter is cast to IListObject, so binding it to anything else throws at

@@ -10,8 +10,6 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
-using Norrorel.Framework.Frontend.Services.Api;
-using Norrorel.Framework.Frontend.Services.Other;
 using Norrorel.Framework.Frontend.ViewModels.Factories;
 using Norrorel.Framework.ListObjects;
 
@@ -113,7 +111,7 @@ public class SelectFromListDialogViewModel<TList> : DialogViewModelBase, IViewMo
         }
 
         AlwaysCanConfirm = alwaysCanConfirm;
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.SelectFromList_Dialog, defaultWidth: 800, defaultHeight: 600);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.SelectFromList_Dialog, 800, 600);
         UseModernStyle = false;
         IsMultiSelectMode = multiSelectMode;
     }

@@ -1,5 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.CustomerService.Tfs;
+using Jaldatia.CustomerService.Tfs;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Dtos;
 

@@ -182,8 +182,12 @@ namespace Norrorel.Framework.Frontend.ViewModels.Dtos
         public override string DisplayValue => Permission.Enum.TranslateToken.TokenTranslatedValue;
         public override string Description => Permission.Enum.TranslateToken.TokenTranslatedTooltip;
         /// <summary>
-        /// Read-only: the selection state comes from Permission.Allowed.
+        /// The selection state is Permission.Allowed.
         /// </summary>
-        public override bool IsSelected => Permission.Allowed;
+        public override bool IsSelected
+        {
+            get => Permission.Allowed;
+            set => Permission.Allowed = value;
+        }
     }
 }

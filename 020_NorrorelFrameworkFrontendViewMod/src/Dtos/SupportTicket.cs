@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Bestmix.CustomerService.Freshdesk;
+using Jaldatia.CustomerService.Freshdesk;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Dtos
 {
@@ -23,8 +23,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Dtos
             // checks until the user fills it in.
             Message = string.Empty;
             IncludeScreenshot = true;
-            TicketPriority = TicketPriority.MEDIUM;
-            TicketType = TicketType.IssueOrBug;
+            TicketPriority = TicketPriority.Medium;
+            TicketType = TicketType.Bug;
         }
 
         [RequiredField]

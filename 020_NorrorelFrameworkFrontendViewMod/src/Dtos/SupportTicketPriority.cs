@@ -1,5 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.CustomerService.Freshdesk;
+using Jaldatia.CustomerService.Freshdesk;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Dtos;
 

@@ -4,8 +4,6 @@ using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.ApplicationClasses;
-using Norrorel.Framework.Frontend.Interfaces.Context;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;

@@ -2,8 +2,8 @@ using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Exceptions.ExceptionClasses;
 using Norrorel.Framework.Frontend.Enums.Dialog;
+using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Validation;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Validation;
@@ -24,21 +24,21 @@ public class ReplaceNumericalDialogInputFieldsValidator : Validator<ReplaceNumer
            
         // Only these four input types get numeric rules; any other type is checked by the default
         // rules alone.
-        if (_inputType == ReplaceInputType.NumericalIntInputWithOtherOptions)
+        if (_inputType == ReplaceInputType.Int)
         {
             AddRule(x => x.NumericIntInput, ValidateIntInput);
             AddRule(x => x.NumericIntOldValue, ValidateIntOldValue);
         }
-        else if (_inputType == ReplaceInputType.NumericalNullableIntInputWithOtherOptions)
+        else if (_inputType == ReplaceInputType.NullableInt)
         {
             AddRule(x => x.NumericIntInput, ValidateNullableIntInput);
         }
-        else if (_inputType == ReplaceInputType.NumericalDoubleInputWithOtherOptions)
+        else if (_inputType == ReplaceInputType.Double)
         {
             AddRule(x => x.NumericDoubleInput, ValidateDoubleInput);
             AddRule(x => x.NumericDoubleOldValue, ValidateDoubleOldValue);
         }
-        else if (_inputType == ReplaceInputType.NumericalNullableDoubleInputWithOtherOptions)
+        else if (_inputType == ReplaceInputType.NullableDouble)
         {
             AddRule(x => x.NumericDoubleInput, ValidateNullableDoubleInput);
         }

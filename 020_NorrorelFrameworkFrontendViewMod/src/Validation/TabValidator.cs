@@ -218,7 +218,7 @@ public class TabValidator<T> where T : class, IDomainObject
     /// </summary>
     protected void AddForeignKeys(List<string> fieldsToValidate)
     {
-        IEnumerable<string> foreignKeyPropertyNames = Entity.GetType().GetPropertiesWithAttribute<DomainPropertyAttributes.ForeignKeyIdAttribute>().Select(x => x.Key);
+        IEnumerable<string> foreignKeyPropertyNames = Entity.GetType().GetPropertiesWithAttribute<Norrorel.Framework.Attributes.DomainPropertyAttributes.ForeignKeyIdAttribute>().Select(x => x.Key);
         foreach (string property in foreignKeyPropertyNames)
         {
             string foreignObjectPropertyName = ValidatorHelper.GetForeignObjectPropertyName(ValidatorHelper.GetPropertyInfo<T>(property));

@@ -41,6 +41,21 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
         private Dictionary<int, List<SelectionValue<TRow>>> _rowSelectionValuesByEntityId;
         private INorrorelFilter _rowFilter;
         private bool HasCanBeBlockedBySecurity { get; }
+
+        public SelectCustomFromListControlViewModel(
+            bool multiSelectMode,
+            Func<TRow, TList> rowToEntity,
+            SelectFromListContext<TRow> selectContext,
+            IEnumerable<ISelection> selections = null,
+            IEnumerable<IQueryDefinition> queryDefinitions = null,
+            Func<int, Task<IEnumerable<int>>> queryExecutor = null,
+            INorrorelFilter filter = null)
+            : base(multiSelectMode, rowToEntity, row => row.DomainKey, selections, queryDefinitions, queryExecutor, filter,
+                selectContext?.HideFolderNavigationPane ?? false, selectContext?.HideSelectedItemsPane ?? false, true)
+        {
+            _selectContext = selectContext;
+            HasCanBeBlockedBySecurity = typeof(TRow).Is<ICanBeBlockedBySecurity>();
+        }
         
 
         public async override Task OnInitialized()
@@ -68,7 +83,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 ItemsContext = gridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
                     .WithAllDefaultStatesConfigured(
                         DetermineCurrentEmptyStateCallback,
-                        EEmptyStatesViewSize.Medium
+                        EEmptyStatesViewSize.Large
                         )
                     );
                 
@@ -135,7 +150,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 // re-queried.
                 if (Equals(_rowFilter, value)) return;
                 _rowFilter = value;
-                OnPropertyChanged(x => x.RowFilter);
+                this.OnPropertyChanged(x => x.RowFilter);
             }
         }
 
@@ -159,7 +174,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.All,
+                NorrorelBooleanOperator.And,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -181,7 +196,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.All,
+                NorrorelBooleanOperator.And,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -208,7 +223,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.All,
+                NorrorelBooleanOperator.And,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -233,7 +248,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             );
 
             return new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.All,
+                NorrorelBooleanOperator.And,
                 FixedSelectionValueFilter,
                 filterByDomainKeys
             );

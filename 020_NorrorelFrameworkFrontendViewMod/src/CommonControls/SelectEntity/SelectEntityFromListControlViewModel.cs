@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DynamicQueries;
@@ -14,15 +15,12 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
-using Norrorel.Framework.Frontend.Classes.PropertyManager;
 using Norrorel.Framework.Frontend.Classes.Selection;
-using Norrorel.Framework.Frontend.Interfaces.ApplicationControls;
 using Norrorel.Framework.Frontend.Interfaces.Builders;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Server.Client;
 using Caliburn.Micro;
 
 namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
@@ -93,6 +91,35 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 readonlySelectionIds);
         }
 
+        protected SelectEntityFromListControlViewModel(
+            bool multiSelectMode,
+            INorrorelFilter? filter,
+            IEnumerable<ISelection>? selections,
+            IEnumerable<IQueryDefinition>? queryDefinitions,
+            Func<int, Task<IEnumerable<int>>>? queryExecutor,
+            Expression<Func<List<object>>>? dynamicFilterValues,
+            SelectFromListContext<TList>? selectContext,
+            bool initializeOnEmptyList = false,
+            bool defaultSelected = false,
+            IEnumerable<int>? preselectedIds = null,
+            string? focusedAutoFilterCell = null,
+            bool hideSystemEntities = false,
+            IEnumerable<int>? readonlySelectionIds = null)
+            : base(multiSelectMode, entity => entity, entity => entity.Id, selections, queryDefinitions, queryExecutor, filter,
+                selectContext?.HideFolderNavigationPane ?? false, selectContext?.HideSelectedItemsPane ?? false, true)
+        {
+            DynamicFilterValues = dynamicFilterValues;
+            _selectContext = selectContext;
+            _initializeOnEmptyList = initializeOnEmptyList;
+            _defaultSelected = defaultSelected;
+            _preselectedIds = preselectedIds ?? Enumerable.Empty<int>();
+            _readonlySelectionIds = readonlySelectionIds ?? Enumerable.Empty<int>();
+            _hideSystemEntities = hideSystemEntities;
+            _hasReadRightsForDomainType = DomainType == null || Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Read);
+            _entityBaseFilter = FixedFilter;
+            FocusedAutoFilterCell = focusedAutoFilterCell;
+        }
+
 
 
         /// <summary>
@@ -111,7 +138,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 SelectionValues = EntitySelectionValues;
 
                 var gridContextBuilder = GridContextBuilder.CreateEntitySelectionContext<SelectionValue<TList>, TList>(
-                    MetaModelGridFieldType.None,
+                    MetaModelGridFieldType.OverviewField,
                     null,
                     null,
                     _selectContext?.CustomContext);
@@ -147,7 +174,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 }
 
                 ItemsContext = gridContextBuilder.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
-                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Middle));
+                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Large));
 
                 if (IsFolderNavigationShown)
                 {
@@ -318,7 +345,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 !typeof(TList).Is<IQueryDefinition>(false))
                { // Does not Apply to Selections and Folders.
                filter.AddFilterField(NorrorelBooleanOperator.And, x => ((IHasDomainType)x).DomainTypeName,
-                    NorrorelFilterOperator.Equal, DomainType.Name);
+                    NorrorelFilterOperator.Equals, DomainType.Name);
                }
             return filter;
         }
@@ -337,14 +364,14 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 // Folder ids are joined with Or, so rows in the folder or in any of its subfolders
                 // match. Example: a folder 5 with subfolders 7 and 9 gives FolderId == 5 or 7 or
                 // 9.
-                folderIdFilter.AddFilterField(NorrorelBooleanOperator.Or, x => ((IHasFolderId)x).FolderId, NorrorelFilterOperator.Equal, selectedFolder.Id);
+                folderIdFilter.AddFilterField(NorrorelBooleanOperator.Or, x => ((IHasFolderId)x).FolderId, NorrorelFilterOperator.Equals, selectedFolder.Id);
 
                 //Subfolders if any
                 if (!subFolderIds.IsNullOrEmpty())
                 {
                     subFolderIds.ForEach((folderId) =>
                     {
-                        folderIdFilter.AddFilterField(NorrorelBooleanOperator.Or, x => ((IHasFolderId)x).FolderId, NorrorelFilterOperator.Equal, folderId);
+                        folderIdFilter.AddFilterField(NorrorelBooleanOperator.Or, x => ((IHasFolderId)x).FolderId, NorrorelFilterOperator.Equals, folderId);
                     });
                 }
             }
@@ -368,7 +395,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
         protected override void CurrentSelectionChanged(ISelection selection)
         {
             // A null selection gives a null id list for the Id filter.
-            var baseFilter = new NorrorelFilter<TList>(x => ((IHasId)x).Id, selection?.EntityIds, isIncluded: true);
+            var baseFilter = new NorrorelFilter<TList>(x => ((IHasId)x).Id, selection?.EntityIds, true);
 
             //Set base filter and also merge with custom filter (or nothing)
             _entityBaseFilter = new NorrorelFilter<TList>(NorrorelBooleanOperator.And, FixedFilter, baseFilter);
@@ -407,7 +434,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
 
             var baseFilter = new NorrorelFilter<TList>(
                 x => ((IHasId)x).Id,
-                filteredUnderlyingEntityIds, isIncluded: true);
+                filteredUnderlyingEntityIds, true);
 
             //Set base filter and also merge with custom filter (or nothing)
             _entityBaseFilter = new NorrorelFilter<TList>(NorrorelBooleanOperator.And, FixedFilter, baseFilter);

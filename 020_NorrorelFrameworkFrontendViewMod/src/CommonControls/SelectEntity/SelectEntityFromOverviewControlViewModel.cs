@@ -20,8 +20,6 @@ using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Selection;
-using Norrorel.Framework.Frontend.Classes.Settings;
-using Norrorel.Framework.Frontend.Commands;
 using Norrorel.Framework.Frontend.Interfaces.FilterControl;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
@@ -218,7 +216,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
 
         // The layout key includes the pane visibility flags so each layout variant keeps its own
         // saved widths.
-        var key = NorrorelUserSettingKey.GetOrCreateKeyForSelectFromOverviewGridLayout<TList>(isMultiSelect, hideFolderNavigation: hideFolderNavigation, hideSelectedItemsPane: hideSelectedItemsPane);
+        var key = NorrorelUserSettingKey.GetOrCreateKeyForSelectFromOverviewGridLayout<TList>(isMultiSelect, folderNavHidden: hideFolderNavigation, selectedItemsHidden: hideSelectedItemsPane);
         GridLayoutSetting = UserSettingsService.Controls.GetOrCreateUserSetting(key);
 
         DeselectCommand = CommandBuilder.CreateAsync(o => ExecuteDeselectCommand(((SelectionValue<TList>)o).Value));
@@ -267,7 +265,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
     private FolderNavigationViewModel<TList> CreateFolderNavigationViewModel()
     {
         FolderNavigationViewModel<TList> folderNavigation;
-        var showHierarchicalNavigation = typeof(TList).Is<IDisplayHierarchical>() && Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)));
+        var showHierarchicalNavigation = typeof(TList).Is<IDisplayHierarchical>() && Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.Full);
         // Selections or query definitions take priority over the hierarchical tree; the plain
         // folder view is the fallback.
         if (_selections != null || _queryDefinitions != null)
@@ -280,9 +278,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
                 _queryDefinitions,
                 CurrentQueryDefinitionChanged,
                 _entitySelectionValues.Values,
-                showSystemEntities: false,
                 isMultiSelect: _isMultiSelect,
-                showFlatList: false,
                 singleSelectWithLists: _singleSelectWithLists);
         }
         else if (showHierarchicalNavigation)
@@ -292,9 +288,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
                 CurrentFolderChanged,
                 CurrentHierarchicalChanged,
                 _entitySelectionValues.Values,
-                showSystemEntities: false,
                 isMultiSelect: _isMultiSelect,
-                showFlatList: false,
                 singleSelectWithLists: _singleSelectWithLists);
         }
         else
@@ -303,9 +297,7 @@ public class SelectEntityFromOverviewControlViewModel<TList> : ViewModelBase, IS
                 Entities,
                 CurrentFolderChanged,
                 _entitySelectionValues.Values,
-                showSystemEntities: false,
                 isMultiSelect: _isMultiSelect,
-                showFlatList: false,
                 singleSelectWithLists: _singleSelectWithLists);
         }
 

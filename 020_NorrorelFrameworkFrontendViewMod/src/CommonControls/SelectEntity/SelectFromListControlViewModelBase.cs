@@ -9,25 +9,16 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Extensions.ForEntityInfo;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Classes.Selection;
-using Norrorel.Framework.Frontend.ContentControls;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Views.Interfaces.ViewModelComponents;
-using Norrorel.Framework.HelperObjects;
-using Norrorel.Framework.Identity.Infrastructure;
-using Norrorel.Framework.Identity.Model.Component;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
-using Norrorel.Framework.UserSettings.Vault;
 using Caliburn.Micro;
-using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid.Native;
 using Newtonsoft.Json;
@@ -36,7 +27,6 @@ using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Windows.Input;
-using LazyCacheService = Norrorel.Framework.Frontend.CacheServices.LazyCacheService;
 
 namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : ViewModelBase,
@@ -217,7 +207,7 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
         gridContext.ShowTotalOnFooter = false;
         gridContext.EnableCustomRowColoring = true;
         gridContext.DynamicItems = () => this.SelectionValues;
-        gridContext.GridFields.Add(new NorrorelGridField(NorrorelGridFieldType.NumericValue, NorrorelTranslateToken.NullToken, nameof(IHasId.Id),
+        gridContext.GridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, NorrorelTranslateToken.NullToken, nameof(IHasId.Id),
                                                       false)
                                               .WithName("Id"));
         NorrorelMenuItemCollection menuItems = new();
@@ -225,13 +215,13 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
         {
             menuItems.Add(new NorrorelMenuButton(NorrorelTranslateToken.Select,
                                               NorrorelImage.CreateNew,
-                                              this.CommandBuilder.Create(_ => this.Select(), null, Key.Space, ModifierKeys.None), () => true, IsToggleButton: false));
+                                              this.CommandBuilder.Create(_ => this.Select(), null, Key.Space, ModifierKeys.None), () => true));
             if (IsPreviousSelectionSupported)
                 menuItems.Add(new NorrorelMenuButton(NorrorelTranslateToken.Button_LoadPreviousSelection,
                                                   NorrorelImage.None,
-                                                  this.CommandBuilder.CreateAsync(this.ExecuteLoadPreviousSelectionCommand), () => true, IsToggleButton: false));
-            gridContext.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, this.RowSelected, isReadonly: false, writeCallback: null,
-                                          columnHeaderVisibleIndex: 0)
+                                                  this.CommandBuilder.CreateAsync(this.ExecuteLoadPreviousSelectionCommand), () => true));
+            gridContext.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, this.RowSelected, false, null,
+                                          0)
                        .WithWidthInPixels(60)
                        .WithShowHeaderCheckBox(true)
                        .WithHeaderCheckboxChanged(this.HeaderCheckBoxChanged)
@@ -322,7 +312,7 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
     protected void InitializeFolderNavigation()
     {
         var IsFolderNavigationTypeHierarchical = typeof(TList).Is<IDisplayHierarchical>()
-                                                 && this.Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.CrudNotManageDistribution);
+                                                 && this.Permissions.HasAccessCrudOrAccessFeature(NorrorelDomainType.ListObjectTypeMapper.GetValueForKey(typeof(TList)), EntityPermission.Full);
         var isExpanded = this.MultiSelectMode;
         // Selections or queries take priority over the hierarchical navigation. Hierarchical
         // navigation is used only for IDisplayHierarchical lists the user may manage, and a plain
@@ -333,18 +323,18 @@ public abstract class SelectFromListControlViewModelBase<TList, TRow, TKey> : Vi
                                         this.CurrentFolderChanged,
                                         this.Selections, this.CurrentSelectionChanged, this.QueryDefinitions, this.CurrentQueryDefinitionChanged,
                                         this.EntitySelectionValues, null,
-                                        isExpanded: isExpanded)
+                                        isMultiSelect: isExpanded)
                                     : IsFolderNavigationTypeHierarchical
                                         ? new FolderNavigationViewModel<TList>(
                                             this.Entities,
                                             this.CurrentFolderChanged,
                                             this.SyncCurrentItemOnCurrentHierarchicalChanged,
                                             this.EntitySelectionValues, null,
-                                            isExpanded: isExpanded)
+                                            isMultiSelect: isExpanded)
                                         : new FolderNavigationViewModel<TList>(this.Entities,
                                                                                this.CurrentFolderChanged,
                                                                                this.EntitySelectionValues, null,
-                                                                               isExpanded: isExpanded);
+                                                                               isMultiSelect: isExpanded);
         this.FolderNavigation.SetParentConductor(this);
         this.FolderNavigation.EntityCheckStateChanged = this.EntityCheckStateChanged;
     }
