@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 
-namespace Bestmix.Frontend.Views.Common
+namespace Bestmix.Frontend.Views.Reporting
 {
     /// <summary>
     /// Interaction logic for FlashReportDesignerFullScreenView.xaml

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using Bestmix.Domain.Workflows;
 using Bestmix.Frontend.ViewModels.Common;
 
 namespace Bestmix.Frontend.Views.Common

@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using Norrorel.Framework.Extensions;
 using Bestmix.Frontend.Reporting;
 using DevExpress.Xpf.Reports.UserDesigner.Toolbox;
-using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 
 public class FlashReportDesignerToolboxItemVisibilityConverter : MarkupExtension, IValueConverter

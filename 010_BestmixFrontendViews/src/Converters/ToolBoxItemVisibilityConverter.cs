@@ -10,7 +10,6 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Frontend.Reporting;
 using Bestmix.Reporting.Common;
 using DevExpress.Xpf.Reports.UserDesigner.Toolbox;
-using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 
 public class ToolBoxItemVisibilityConverter : IValueConverter

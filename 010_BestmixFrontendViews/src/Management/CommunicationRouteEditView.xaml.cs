@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using Norrorel.Framework.Logging;
 using Bestmix.Frontend.ViewModels.Management;
-using Bestmix.Frontend.Views.FolderExplorer;
 
 namespace Bestmix.Frontend.Views.Management;
 

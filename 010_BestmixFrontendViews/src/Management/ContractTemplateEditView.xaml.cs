@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Grid;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 
 namespace Bestmix.Frontend.Views.Management;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Bestmix.Frontend.ViewModels.Management;
-using DevExpress.Xpf.Grid;
 
 namespace Bestmix.Frontend.Views.Management;
 

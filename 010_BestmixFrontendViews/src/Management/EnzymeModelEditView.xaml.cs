@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid;
-using Bestmix.Domain.AnimalTypes;
 using Bestmix.Frontend.ViewModels.Management;
-using Bestmix.Frontend.ViewModels.Management.EnzymeModel;
 
 namespace Bestmix.Frontend.Views.Management;
 

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using Norrorel.Framework.Frontend.WpfControls.Views;
 using Bestmix.Frontend.ViewModels.Management;
-using DevExpress.Xpf.Core;
 
 namespace Bestmix.Frontend.Views.Management;
 

@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Bestmix.Frontend.ViewModels.Management;
-using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.LookUp;
 
 namespace Bestmix.Frontend.Views.Management;
 

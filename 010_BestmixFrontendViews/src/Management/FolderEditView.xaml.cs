@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Bestmix.Frontend.ViewModels.FolderExplorer;
 
 namespace Bestmix.Frontend.Views.Management;
 

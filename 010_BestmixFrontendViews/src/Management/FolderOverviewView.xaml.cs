@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Bestmix.Frontend.ViewModels.FolderExplorer;
 
 namespace Bestmix.Frontend.Views.Management;
 

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using Bestmix.Frontend.ViewModels.FolderExplorer;
-using DevExpress.Xpf.Grid;
 
 namespace Bestmix.Frontend.Views.Management;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using Bestmix.Domain.Customers;
 using Bestmix.Frontend.ViewModels.Management;
 
 namespace Bestmix.Frontend.Views.Management;

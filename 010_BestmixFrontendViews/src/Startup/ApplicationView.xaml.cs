@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Editors.Settings;
 using Bestmix.Frontend.Reporting;
 using Bestmix.Frontend.ViewModels;
 using Norrorel.Framework;

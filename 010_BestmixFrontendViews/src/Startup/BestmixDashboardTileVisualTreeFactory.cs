@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Editors;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.PdfViewer;

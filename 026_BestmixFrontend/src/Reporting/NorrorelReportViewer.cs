@@ -1,13 +1,10 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Dictionaries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.Helpers;
-using Norrorel.Framework.Frontend.WpfControls.Settings;
 using Norrorel.Framework.Reporting;
 using Norrorel.Framework.UserSettings.Controls;
-using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Printing.PreviewControl;
 using DevExpress.XtraPrinting;

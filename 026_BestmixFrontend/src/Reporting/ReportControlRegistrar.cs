@@ -1,30 +1,22 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.DataServices;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Frontend.Bootstrapping;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Views.Base;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.ReportLabel;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DataServices;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Labeling;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.Dtos.Report.ProductionOrder;
-using Bestmix.Domain.Enums.Nutrition;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ReportBase.Common;
-using Bestmix.Domain.ReportBase.Labeling;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.Reporting.Helpers;
-using Bestmix.Frontend.Reporting.Reporting.Base;
 using Bestmix.Frontend.Reporting.Reporting.Chart;
 using Bestmix.Frontend.Reporting.Reporting.GeneralConstraints;
 using Bestmix.Frontend.Reporting.Reporting.LoadingSheet;
@@ -33,24 +25,18 @@ using Bestmix.Frontend.Reporting.Reporting.ReportLabel;
 using Bestmix.Frontend.Reporting.Reporting.ReportProperty;
 using Bestmix.Frontend.Reporting.Reporting.ReportTable;
 using Bestmix.Frontend.Reporting.Reporting.TableParameter;
-using Bestmix.Frontend.Reporting.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.Views;
 using Bestmix.Frontend.Views.ReportControls;
 using Bestmix.Frontend.Views.ReportControls.GeneralConstraints;
 using Bestmix.Frontend.Views.ReportControls.Labeling;
+using Bestmix.Frontend.Views.ReportControls.Library;
 using Bestmix.Frontend.Views.ReportControls.TableParameter;
 using Bestmix.Reporting.Common;
-using Bestmix.Reporting.Diagram;
-using Bestmix.Reporting.Reports.Chart;
 using Bestmix.Reporting.Reports.ReportProperty;
 using Bestmix.Reporting.Reports.Table;
-using Bestmix.Services;
-using DevExpress.Utils.Extensions;
 using DevExpress.Xpf.Reports.UserDesigner;
-using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using DevExpress.XtraReports.Expressions;
-using DevExpress.XtraReports.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -189,12 +175,12 @@ namespace Bestmix.Frontend.Reporting
 
             // Only an explicit true keeps the compendium block. A missing setting, a null value or
             // false all remove it.
-            if (ViewModelBase.ApplicationServices.ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.UseCompendiumRules.Name)?.Value != true)
+            if ((bool?)ViewModelBase.ApplicationServices.ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.UseCompendiumRules.Name)?.Value != true)
                 list.Remove(x => x == ReportCompendiumLayoutControlType);
 
             // Same rule as the compendium setting: the packaging block stays only when the setting
             // exists and its value is true.
-            if (ViewModelBase.ApplicationServices.ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.EnablePackaging.Name)?.Value != true)
+            if ((bool?)ViewModelBase.ApplicationServices.ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.EnablePackaging.Name)?.Value != true)
                 list.Remove(x => x == ReportPackagingLayoutControlType);
 
             // Without the GHS licence feature, both the GHS layout and the GHS pictogram blocks

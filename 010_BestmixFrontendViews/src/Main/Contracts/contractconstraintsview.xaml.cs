@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
-using NorrorelToolbars = Norrorel.Framework.Frontend.WpfControls.Controls.NorrorelToolbars;
 
 namespace Bestmix.Frontend.Views.Main.Contracts;
 

@@ -4,7 +4,6 @@ using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
 using Bestmix.Frontend.ViewModels.Main.Formulas.ExtraInformation;
-using NorrorelToolbars = Norrorel.Framework.Frontend.WpfControls.Controls.NorrorelToolbars;
 using System;
 using System.Windows;
 using System.Windows.Automation;

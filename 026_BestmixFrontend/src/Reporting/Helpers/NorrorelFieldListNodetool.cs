@@ -5,13 +5,11 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Reporting;
-using Bestmix.Reporting.Services;
 using DevExpress.Data.Browsing.Design;
 using DevExpress.Xpf.Diagram;
 using DevExpress.Xpf.Reports.UserDesigner.FieldList;
 using DevExpress.Xpf.Reports.UserDesigner.FieldList.Native;
 using DevExpress.Xpf.Reports.UserDesigner.Native;
-using DevExpress.Xpf.Reports.UserDesigner.Native.ReportExtension;
 using DevExpress.Xpf.Reports.UserDesigner.Toolbox;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using DevExpress.XtraReports.UI;
@@ -19,7 +17,6 @@ using Norrorel.Framework;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
-using Bestmix.Domain.FormulaComposition;
 
 namespace Bestmix.Frontend.Reporting.Helpers;
 

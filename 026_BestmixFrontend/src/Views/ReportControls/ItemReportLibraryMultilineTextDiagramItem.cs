@@ -6,6 +6,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.Reporting.Common;
 using Bestmix.Frontend.Views.ReportControls.Labeling;
+using Bestmix.Frontend.Views.ReportControls.Library;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using System.Windows;

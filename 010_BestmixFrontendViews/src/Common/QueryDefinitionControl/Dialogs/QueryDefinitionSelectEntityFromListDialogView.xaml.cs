@@ -1,4 +1,3 @@
-using Bestmix.Frontend.ViewModels.OrganizationManagement.RepertoireVariety.Dialogs;
 using System.Windows;
 
 namespace Bestmix.Frontend.Views.Common.QueryDefinitionControl.Dialogs;

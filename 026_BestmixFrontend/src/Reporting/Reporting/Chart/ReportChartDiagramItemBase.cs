@@ -3,7 +3,6 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Bestmix.Frontend.Reporting.Common;
-using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using System.Windows;
 using System.Windows.Controls;

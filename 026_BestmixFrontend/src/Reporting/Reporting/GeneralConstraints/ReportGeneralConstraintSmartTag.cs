@@ -1,23 +1,18 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Common;
-using Norrorel.Framework.Consts;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
-using Norrorel.Framework.Frontend.Common.Fields;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Reporting.Helpers;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Reporting;
-using Norrorel.Framework.Reporting.Reports;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.Reporting.Reporting.ReportProperty;
 using Bestmix.Reporting.Helpers;
-using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using System.Linq.Expressions;
 

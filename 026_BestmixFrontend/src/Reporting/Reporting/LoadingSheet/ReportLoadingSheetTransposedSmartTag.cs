@@ -1,11 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
-using Norrorel.Framework.Frontend.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.Reporting.Helpers;
-using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 namespace Bestmix.Frontend.Reporting.Reporting.LoadingSheet;

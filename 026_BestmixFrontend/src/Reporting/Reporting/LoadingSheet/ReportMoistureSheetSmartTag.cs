@@ -4,7 +4,6 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Reporting.Classes.Other;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 namespace Bestmix.Frontend.Reporting.Reporting.LoadingSheet

@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Frontend.Reporting.Classes.Other;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 namespace Bestmix.Frontend.Reporting.Reporting.LoadingSheet;

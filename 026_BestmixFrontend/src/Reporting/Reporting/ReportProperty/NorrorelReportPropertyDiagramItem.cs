@@ -1,6 +1,5 @@
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjects.Common;
-using Norrorel.Framework.DomainObjects.MetaData;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;

@@ -14,7 +14,6 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Frontend.Reporting.Helpers;
-using Bestmix.Reporting.Reporting;
 using Norrorel.Framework.Reporting;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;

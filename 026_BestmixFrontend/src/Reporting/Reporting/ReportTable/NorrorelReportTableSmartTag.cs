@@ -10,7 +10,6 @@ using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Frontend.NorrorelCRUD.Grid;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Grid;

@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;

@@ -1,5 +1,3 @@
-using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Reports.UserDesigner.ReportModel;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using Norrorel.Framework.ApiInterfaces;
@@ -7,9 +5,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Bestmix.Domain.Dtos.Labeling;
 using Bestmix.Frontend.Reporting.Common;
-using DevExpress.Diagram.Core;
-using DevExpress.XtraPrinting.Native;
-using DevExpress.XtraReports.UI;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using System.Windows;
 

@@ -1,7 +1,3 @@
-using DevExpress.Xpf.Data;
-using DevExpress.Xpf.DocumentViewer;
-using DevExpress.Xpf.Printing.PreviewControls;
-using DevExpress.Xpf.Reports.UserDesigner.ReportModel;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using Norrorel.Framework;

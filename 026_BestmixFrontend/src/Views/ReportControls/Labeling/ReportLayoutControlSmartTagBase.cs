@@ -9,7 +9,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
-using Norrorel.Framework.Frontend.ViewModels.Grid;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain;

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Bestmix.Domain.NorrorelEnums;
-using DevExpress.Xpf.Reports.UserDesigner;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 namespace Bestmix.Frontend.Views.ReportControls.Labeling;

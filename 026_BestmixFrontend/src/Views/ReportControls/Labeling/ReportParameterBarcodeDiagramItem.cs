@@ -2,9 +2,6 @@ using System.Windows;
 using Norrorel.Framework;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Bestmix.Frontend.Reporting.Common;
-using DevExpress.Utils;
-using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Diagram;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 

@@ -10,10 +10,9 @@ using Norrorel.Framework.Frontend.ViewModels.Builders;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
-using DevExpress.XtraPrinting.BarCode.Native;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
-using Norrorel.Framework.NorrorelEnums.Dictionaries;
+using DevExpress.XtraPrinting.BarCode;
 
 namespace Bestmix.Frontend.Views.ReportControls.Labeling
 {

@@ -1,6 +1,5 @@
 using Norrorel.Framework;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.Interfaces.Wpf;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Frontend.Reporting.Common;

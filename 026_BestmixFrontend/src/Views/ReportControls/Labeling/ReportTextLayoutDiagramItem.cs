@@ -1,5 +1,4 @@
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Norrorel.Framework.Frontend.Interfaces.Wpf;
 using Bestmix.Domain.NorrorelEnums;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;

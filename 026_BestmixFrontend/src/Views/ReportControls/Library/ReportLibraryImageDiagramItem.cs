@@ -12,7 +12,6 @@ using System.Windows.Media;
 using static Norrorel.Framework.Frontend.WpfControls.Helpers.ResourceExtensions;
 using Bestmix.Domain.DomainTypes;
 using Norrorel.Framework.Frontend.Classes.Form;
-using DevExpress.XtraReports.UI;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Domain.ListObjects;
 

@@ -2,7 +2,7 @@ using Norrorel.Framework.Frontend.WpfControls.Controls;
 using System.Windows;
 using System.Xaml;
 
-namespace Jaldatia.Frontend.Views.Main.Formulas
+namespace Bestmix.Frontend.Views.Main.Formulas
 {
     /// <summary>
     /// Interaction logic for ExtraIngredientsView.xaml

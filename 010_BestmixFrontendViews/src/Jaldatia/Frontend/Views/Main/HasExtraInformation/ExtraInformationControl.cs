@@ -3,12 +3,10 @@ using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.Helpers;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Contracts.Models.ExtraInformation;
-using Jaldatia.Domain.Dtos.ExtraInformationValues;
-using Jaldatia.Frontend.ViewModels.Main.Formulas;
-using Jaldatia.Frontend.Views.Converters;
-using Jaldatia.Frontend.Views.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Dtos.ExtraInformationValues;
+using Bestmix.Frontend.ViewModels.Main.Formulas;
+using Bestmix.Frontend.Views.Converters;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -17,7 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 
-namespace Jaldatia.Frontend.Views.Main.HasExtraInformation;
+namespace Bestmix.Frontend.Views.Main.HasExtraInformation;
 
 /// <summary>
 /// Panel that lays out labels, values and reference values into columns of a given height.
@@ -358,7 +356,7 @@ public class ExtraInformationControl : Panel
             VerticalAlignment = VerticalAlignment.Center,
             VerticalContentAlignment = VerticalAlignment.Center,
             ContentTemplateSelector = _referenceValueTemplateSelector,
-            Foreground = JaldatiaColor.TextMutedDisabled.ToSolidColorBrush()
+            Foreground = BestmixColor.TextMutedDisabled.ToSolidColorBrush()
         };
 
         valueContent.SetBinding(ContentControl.ContentProperty, new Binding
@@ -394,7 +392,7 @@ public class ExtraInformationControl : Panel
 			HorizontalContentAlignment = HorizontalAlignment.Left,
 			VerticalAlignment = VerticalAlignment.Center,
 			VerticalContentAlignment = VerticalAlignment.Center,
-			Foreground = JaldatiaColor.TextMutedDisabled.ToSolidColorBrush()
+			Foreground = BestmixColor.TextMutedDisabled.ToSolidColorBrush()
         };
 
         unitTextBlock.SetBinding(NorrorelTextBox.EditValueProperty, new Binding(nameof(ExtraInformationTypedValue.UnitDescriptionOrNoDescription))

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace Jaldatia.Frontend.Views.Main.HasExtraInformation;
+namespace Bestmix.Frontend.Views.Main.HasExtraInformation;
 
 /// <summary>
 /// Interaction logic for ExtraInformationVerticalLayout.xaml

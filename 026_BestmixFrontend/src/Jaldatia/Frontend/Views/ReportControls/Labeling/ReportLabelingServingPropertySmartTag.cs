@@ -1,4 +1,4 @@
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+namespace Bestmix.Frontend.Views.ReportControls.Labeling;
 
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
@@ -7,12 +7,11 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Helpers.Properties;
-using Jaldatia.Domain.Dtos.Labeling;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
-using Jaldatia.Frontend.Reporting.Helpers;
-using Jaldatia.Frontend.Reporting.Reporting.ReportProperty;
+using Bestmix.Domain.Dtos.Labeling;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.Reporting.Helpers;
+using Bestmix.Frontend.Reporting.Reporting.ReportProperty;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
 /// <summary>
@@ -78,7 +77,7 @@ public class ReportLabelingServingPropertySmartTag : NorrorelReportPropertySmart
 
     ctx.AddFieldTitle(NorrorelTranslateToken.Report_ChooseProperty);
 
-    ctx.AddFieldLabel(JaldatiaToken.Field_Serving)
+    ctx.AddFieldLabel(BestmixToken.Field_Serving)
        .WithIndentation(25)
        .WithShowLabelAsBold();
 
@@ -96,7 +95,7 @@ public class ReportLabelingServingPropertySmartTag : NorrorelReportPropertySmart
          .WithIndentation(25);
     }
 
-    ctx.AddFieldLabel(JaldatiaToken.Field_Nutrient)
+    ctx.AddFieldLabel(BestmixToken.Field_Nutrient)
        .WithIndentation(25)
        .WithShowLabelAsBold();
 

@@ -1,8 +1,8 @@
-namespace Jaldatia.Frontend.Views.ReportControls.Labeling;
+namespace Bestmix.Frontend.Views.ReportControls.Labeling;
 
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using Jaldatia.Frontend.Reporting.Reporting.LoadingSheet;
+using Bestmix.Frontend.Reporting.Reporting.LoadingSheet;
 using DevExpress.Xpf.Reports.UserDesigner.SmartTags;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 
