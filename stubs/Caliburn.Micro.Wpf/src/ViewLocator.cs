@@ -79,8 +79,16 @@ namespace Caliburn.Micro
                 // Not registered in the container: created directly below.
             }
 
-            return view ?? (UIElement)Activator.CreateInstance(viewType);
+            view ??= (UIElement)Activator.CreateInstance(viewType);
+            InitializeComponent(view);
+            return view;
         };
+
+        /// <summary>Loads the view's XAML when its code-behind does not do so itself.</summary>
+        public static void InitializeComponent(object element)
+        {
+            element.GetType().GetMethod("InitializeComponent", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance, Type.EmptyTypes)?.Invoke(element, null);
+        }
 
         public static Func<Type, DependencyObject, object, UIElement> LocateForModelType = (modelType, displayLocation, context) =>
         {
