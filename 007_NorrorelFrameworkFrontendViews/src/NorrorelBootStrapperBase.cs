@@ -44,9 +44,6 @@ using Caliburn.Micro;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
-using DevExpress.Xpf.ReportDesigner;
-using DevExpress.Xpf.ReportDesigner.Commands;
-using DevExpress.Xpf.ReportDesigner.UserControls;
 using DevExpress.Xpf.Reports.UserDesigner.XRDiagram;
 using System.Windows.Media;
 using Autofac;
@@ -62,7 +59,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
-using NorrorelViewLocatorConfigurator = Norrorel.Framework.Frontend.Classes.NorrorelViewLocatorConfigurator;
+using NorrorelViewLocatorConfigurator = Norrorel.Framework.Frontend.Views.NorrorelViewLocatorConfigurator;
 
 namespace Norrorel.Framework.Frontend.Views
 {

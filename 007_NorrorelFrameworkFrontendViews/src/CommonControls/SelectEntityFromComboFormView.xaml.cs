@@ -193,7 +193,7 @@ public partial class SelectEntityFromComboFormView : NorrorelUserControl, IDispo
     {
         // Both the command body and the enabled check read Context at call time, so a later
         // context swap is followed.
-        return new CommandBuilder().Create(() => Context.OnFormButtonPressed(), virtualExecute: true);
+        return new CommandBuilder().Create(() => Context.OnFormButtonPressed());
     }
 
     private bool OnFormButtonEnabled()

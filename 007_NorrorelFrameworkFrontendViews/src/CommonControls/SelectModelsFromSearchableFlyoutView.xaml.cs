@@ -43,6 +43,15 @@ public partial class SelectModelsFromSearchableFlyoutView : NorrorelUserControl
     }
 
     /// <summary>
+    /// Clears the search text each time the screen deactivates, so it opens empty next time.
+    /// </summary>
+    private Task OnDeactivated(object sender, DeactivationEventArgs e)
+    {
+        EntitySearchBar.Clear();
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
     /// Skips grabbing focus when the tab was entered backwards, letting the button take it instead.
     /// </summary>
     private void SearchBox_OnLoaded(object sender, RoutedEventArgs e)

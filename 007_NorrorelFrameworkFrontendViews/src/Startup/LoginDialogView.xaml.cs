@@ -4,6 +4,6 @@ using System.Windows.Controls;
 
 namespace Norrorel.Framework.Frontend.Views.Startup
 {
-    public partial class LoginDialogView : NorrorelUserControl { public LoginDialogView() { } }
-    public partial class UpdaterView : NorrorelUserControl { public UpdaterView() { } }
+    public partial class LoginDialogView : NorrorelUserControl { public LoginDialogView() { InitializeComponent(); } }
+    public partial class UpdaterView : NorrorelUserControl { public UpdaterView() { InitializeComponent(); } }
 }

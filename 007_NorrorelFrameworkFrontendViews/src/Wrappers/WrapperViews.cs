@@ -7,14 +7,13 @@ namespace Norrorel.Framework.Frontend.Views.Wrappers
     public partial class ClassicDialogWrapperView : NorrorelWindow
     {
         /// <summary>
-        /// Empty constructor: XAML content is not loaded here, so ActiveItem is not created by this
-        /// code.
+        /// Loads the XAML, whose ActiveItem content control shows the wrapped dialog.
         /// </summary>
-        public ClassicDialogWrapperView() { }
+        public ClassicDialogWrapperView() { InitializeComponent(); }
     }
     
-    public partial class ClassicDialogWindowWrapperView : NorrorelWindow { public ClassicDialogWindowWrapperView() { } }
-    public partial class ModernDialogWrapperView : NorrorelUserControl { public ModernDialogWrapperView() { } }
-    public partial class WizardDialogWrapperView : NorrorelWindow { public WizardDialogWrapperView() { } }
-    public partial class WizardExDialogWrapperView : NorrorelWindow { public WizardExDialogWrapperView() { } }
+    public partial class ClassicDialogWindowWrapperView : NorrorelWindow { public ClassicDialogWindowWrapperView() { InitializeComponent(); } }
+    public partial class ModernDialogWrapperView : NorrorelUserControl { public ModernDialogWrapperView() { InitializeComponent(); } }
+    public partial class WizardDialogWrapperView : NorrorelWindow { public WizardDialogWrapperView() { InitializeComponent(); } }
+    public partial class WizardExDialogWrapperView : NorrorelWindow { public WizardExDialogWrapperView() { InitializeComponent(); } }
 }

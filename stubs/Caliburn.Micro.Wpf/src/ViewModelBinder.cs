@@ -86,6 +86,13 @@ namespace Caliburn.Micro
         private static void ApplyPropertyConvention(FrameworkElement element, PropertyInfo property, Type modelType)
         {
             var path = property.Name;
+            var convention = ConventionManager.GetElementConvention(element.GetType());
+            if (convention != null)
+            {
+                SetBindingIfFree(element, convention.BindableProperty, path, property.CanWrite ? BindingMode.TwoWay : BindingMode.OneWay);
+                return;
+            }
+
             switch (element)
             {
                 case Selector selector:
