@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Utils (DefaultBoolean, DeserializationSettings) and DevExpress.Utils.Serializing (XtraSerializableProperty): only the members the project calls.
+// Stand-in for DevExpress.Utils (DefaultBoolean, DeserializationSettings), DevExpress.Utils.Extensions (collection helpers) and DevExpress.Utils.Serializing (XtraSerializableProperty): only the members the project calls.
 using System.Reflection;
 
 namespace DevExpress.Utils
@@ -35,6 +35,19 @@ namespace DevExpress.Utils
                     return true;
             lock (TrustedClasses)
                 return TrustedClasses.Contains(type);
+        }
+    }
+}
+
+namespace DevExpress.Utils.Extensions
+{
+    public static class CollectionExtensions
+    {
+        /// <summary>Removes every item the predicate matches.</summary>
+        public static void Remove<T>(this ICollection<T> source, Func<T, bool> predicate)
+        {
+            foreach (var item in source.Where(predicate).ToList())
+                source.Remove(item);
         }
     }
 }

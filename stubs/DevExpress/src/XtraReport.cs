@@ -1,7 +1,6 @@
-// Stand-in for DevExpress.XtraReports.UI.XtraReport: page setup, calculated fields, a layout loader for the XML the project stores, and a document pass that runs each control's before-print code; it renders no pages.
+// Stand-in for DevExpress.XtraReports.UI.XtraReport: page setup, calculated fields, a layout loader for the XML the project stores, a document pass that runs each control's before-print code, and saving/exporting the texts it printed; it renders no layout and prints nothing.
 using System.ComponentModel;
 using System.Globalization;
-using System.IO.Compression;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
@@ -26,9 +25,8 @@ namespace DevExpress.XtraReports.UI
         public int Bottom { get; set; }
     }
 
-    public class XtraReport : XtraReportBase
+    public partial class XtraReport : XtraReportBase
     {
-        private List<XRControl> _printed;
 
         public ReportUnit ReportUnit { get; set; } = ReportUnit.HundredthsOfAnInch;
         public int PageWidth { get; set; } = 850;
@@ -39,13 +37,24 @@ namespace DevExpress.XtraReports.UI
         /// <summary>The right edge of the printable area, measured from its left edge.</summary>
         public new int Right => PageWidth - Margins.Left - Margins.Right;
 
-        /// <summary>Runs the before-print pass over all bands and their controls.</summary>
+        /// <summary>Holds the created document's pages.</summary>
+        public PrintingSystemBase PrintingSystem { get; } = new();
+
+        public PageList Pages => PrintingSystem.Pages;
+
+        /// <summary>Runs the before-print pass over all bands and their controls; the texts of the printed controls make the document's one page.</summary>
         public void CreateDocument()
         {
-            _printed = [];
+            var printed = new List<XRControl>();
             foreach (var band in Bands)
-                band.Print(_printed);
+                band.Print(printed);
+            var dpi = ReportUnit.ToDpi();
+            Pages.Clear();
+            Pages.Add(new Page(printed.Where(x => x is not XtraReportBase && !string.IsNullOrEmpty(x.Text)).Select(x => x.Text),
+                PageWidth * 100f / dpi, PageHeight * 100f / dpi));
         }
+
+        public void CreateDocument(bool buildPagesInBackground) => CreateDocument();
 
         /// <summary>Reads a layout: every element with a ControlType attribute becomes a control of that type under the control of its nearest such ancestor; its other attributes set the like-named properties.</summary>
         public void LoadLayoutFromXml(Stream stream, bool throwOnError = true)
@@ -106,54 +115,55 @@ namespace DevExpress.XtraReports.UI
             }
         }
 
-        /// <summary>Writes the printed document: one line per printed control with text, gzip-compressed when asked.</summary>
+        /// <summary>Writes the created document (created first if it has no pages) as the native document.</summary>
         public void SaveDocument(Stream stream, NativeFormatOptions options = null)
         {
-            var text = Encoding.UTF8.GetBytes(string.Join("\n", PrintedTexts()));
-            if (options?.Compressed ?? true)
-            {
-                using var gzip = new GZipStream(stream, CompressionLevel.Optimal, leaveOpen: true);
-                gzip.Write(text);
-            }
-            else
-                stream.Write(text);
+            EnsureDocument();
+            PrintingSystem.SaveDocument(stream, options);
         }
 
-        /// <summary>Writes a one-page PDF listing the texts of the printed controls.</summary>
+        /// <summary>Writes the created document as a PDF listing the texts of the printed controls.</summary>
         public void ExportToPdf(Stream stream)
         {
-            var content = new StringBuilder("BT /F1 10 Tf 50 800 Td 12 TL\n");
-            foreach (var line in PrintedTexts())
-                content.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '\n");
-            content.Append("ET");
-            string[] objects =
-            [
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-                "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
-                $"<< /Length {Encoding.Latin1.GetByteCount(content.ToString())} >>\nstream\n{content}\nendstream",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"
-            ];
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            for (int i = 0; i < objects.Length; i++)
-            {
-                offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-                pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-            }
-            var xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-            pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-            foreach (var offset in offsets)
-                pdf.Append($"{offset:D10} 00000 n \n");
-            pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-            stream.Write(Encoding.Latin1.GetBytes(pdf.ToString()));
+            EnsureDocument();
+            PrintingSystem.ExportToPdf(stream);
         }
 
-        private IEnumerable<string> PrintedTexts()
+        public void ExportToPdf(string path)
         {
-            if (_printed == null)
+            EnsureDocument();
+            PrintingSystem.ExportToPdf(path);
+        }
+
+        public Task ExportToPdfAsync(string path) => Task.Run(() => ExportToPdf(path));
+
+        public void ExportToText(string path)
+        {
+            EnsureDocument();
+            PrintingSystem.ExportToText(path);
+        }
+
+        public Task ExportToTextAsync(string path) => Task.Run(() => ExportToText(path));
+
+        public void ExportToDocx(string path)
+        {
+            EnsureDocument();
+            PrintingSystem.ExportToDocx(path);
+        }
+
+        public Task ExportToDocxAsync(string path) => Task.Run(() => ExportToDocx(path));
+
+        /// <summary>The stand-in has no print engine: printing fails with <see cref="PlatformNotSupportedException"/>; export the report instead.</summary>
+        public void Print(string printerName = "") =>
+            throw new PlatformNotSupportedException("Printing is not available: the report stand-in has no print engine. Export the report instead.");
+
+        /// <summary>The stand-in has no print engine: the task fails with <see cref="PlatformNotSupportedException"/>.</summary>
+        public Task PrintAsync(string printerName = "") => Task.Run(() => Print(printerName));
+
+        private void EnsureDocument()
+        {
+            if (Pages.Count == 0)
                 CreateDocument();
-            return _printed.Where(x => x is not XtraReportBase && !string.IsNullOrEmpty(x.Text)).Select(x => x.Text);
         }
     }
 }

@@ -23,6 +23,7 @@ namespace DevExpress.XtraReports.UI
         {
             Controls = new XRControlCollection(this);
             ExpressionBindings = new ExpressionBindingCollection();
+            DataBindings = new XRBindingCollection();
         }
 
         public string Name { get; set; }
@@ -31,6 +32,7 @@ namespace DevExpress.XtraReports.UI
         public XRControl Parent { get; internal set; }
         public XRControlCollection Controls { get; }
         public ExpressionBindingCollection ExpressionBindings { get; }
+        public XRBindingCollection DataBindings { get; }
 
         public virtual DXFont Font
         {
@@ -125,6 +127,18 @@ namespace DevExpress.XtraReports.UI
 
         public new bool DesignMode => base.DesignMode;
 
+        /// <summary>Units per inch of the report this control lies in.</summary>
+        public float Dpi => (RootReport?.ReportUnit ?? ReportUnit.HundredthsOfAnInch).ToDpi();
+
+        /// <summary>Puts the binding in place of any expression binding of the same property.</summary>
+        public void SetExpressionBindingAndInvalidate(ExpressionBinding binding, string propertyName)
+        {
+            foreach (var existing in ExpressionBindings.Where(x => x.PropertyName == propertyName).ToList())
+                ExpressionBindings.Remove(existing);
+            binding.PropertyName = propertyName;
+            ExpressionBindings.Add(binding);
+        }
+
         public event EventHandler SizeChanged;
         public event CancelEventHandler BeforePrint;
 
@@ -133,7 +147,7 @@ namespace DevExpress.XtraReports.UI
         protected virtual void OnBeforePrint(CancelEventArgs e) => BeforePrint?.Invoke(this, e);
 
         /// <summary>Runs the before-print pass on this control and, unless it cancels, on its children.</summary>
-        internal void Print(List<XRControl> printed)
+        internal virtual void Print(List<XRControl> printed)
         {
             var e = new CancelEventArgs();
             OnBeforePrint(e);

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.XtraReports (designer attributes, expression bindings) and DevExpress.XtraReports.UI.XRChart/XRGauge: only the members the project calls.
+// Stand-in for DevExpress.XtraReports (designer attributes and settings, expression and data bindings, script permissions, gallery extensions) and DevExpress.XtraReports.UI.XRChart/XRGauge/XRCheckBox/XRSubreport: only the members the project calls.
 using System.Collections.ObjectModel;
 using DevExpress.XtraCharts;
 using DevExpress.XtraGauges.Core.Customization;
@@ -87,6 +87,60 @@ namespace DevExpress.XtraReports.UI
     {
     }
 
+    /// <summary>How the designer binds dropped fields: legacy data bindings or expression bindings.</summary>
+    public enum DataBindingMode
+    {
+        Bindings,
+        Expressions,
+        ExpressionsAdvanced
+    }
+
+    public enum PromptBoolean
+    {
+        Prompt,
+        True,
+        False
+    }
+
+    /// <summary>A legacy data binding: the property takes the value of the data member of the data source.</summary>
+    public class XRBinding
+    {
+        public XRBinding(string propertyName, object dataSource, string dataMember)
+        {
+            PropertyName = propertyName;
+            DataSource = dataSource;
+            DataMember = dataMember;
+        }
+
+        public string PropertyName { get; }
+        public object DataSource { get; }
+        public string DataMember { get; }
+    }
+
+    public class XRBindingCollection : Collection<XRBinding>
+    {
+    }
+
+    public class XRCheckBox : XRControl
+    {
+    }
+
+    /// <summary>Places another report inside a band; the document pass prints the source report's bands in its place.</summary>
+    public class XRSubreport : XRControl
+    {
+        public XtraReport ReportSource { get; set; }
+
+        internal override void Print(List<XRControl> printed)
+        {
+            var count = printed.Count;
+            base.Print(printed);
+            if (printed.Count == count || ReportSource == null)
+                return;
+            foreach (var band in ReportSource.Bands)
+                band.Print(printed);
+        }
+    }
+
     public class XRChart : XRControl
     {
         public XRChart()
@@ -114,5 +168,62 @@ namespace DevExpress.XtraReports.UI
         public float? ActualValue { get; set; }
         public float? TargetValue { get; set; }
         public IGauge Gauge { get; } = new DashboardGauge();
+    }
+}
+
+namespace DevExpress.XtraReports.Configuration
+{
+    /// <summary>Process-wide reporting settings.</summary>
+    public class Settings
+    {
+        public static Settings Default { get; } = new();
+
+        public UserDesignerOptions UserDesignerOptions { get; } = new();
+    }
+
+    /// <summary>How the report designer binds data.</summary>
+    public class UserDesignerOptions
+    {
+        public DevExpress.XtraReports.UI.DataBindingMode DataBindingMode { get; set; } = DevExpress.XtraReports.UI.DataBindingMode.Bindings;
+        public DevExpress.XtraReports.UI.PromptBoolean ConvertBindingsToExpressions { get; set; } = DevExpress.XtraReports.UI.PromptBoolean.Prompt;
+    }
+}
+
+namespace DevExpress.XtraReports.Extensions
+{
+    /// <summary>Where the report designer keeps its gallery of reusable report parts; one extension is registered for the whole process.</summary>
+    public class ReportGalleryExtension
+    {
+        private static ReportGalleryExtension _global;
+
+        public static void RegisterExtensionGlobal(ReportGalleryExtension extension) => _global = extension;
+    }
+
+    /// <summary>Keeps the report gallery in a folder.</summary>
+    public class ReportGalleryDirectoryExtension : ReportGalleryExtension
+    {
+    }
+}
+
+namespace DevExpress.XtraReports.Security
+{
+    public enum ExecutionMode
+    {
+        Unrestricted,
+        Restricted,
+        Deny
+    }
+
+    /// <summary>Decides how far report scripts may run. The report stand-in runs no scripts, so the mode is only kept.</summary>
+    public class ScriptPermissionManager
+    {
+        public ScriptPermissionManager(ExecutionMode executionMode)
+        {
+            ExecutionMode = executionMode;
+        }
+
+        public static ScriptPermissionManager GlobalInstance { get; set; }
+
+        public ExecutionMode ExecutionMode { get; }
     }
 }

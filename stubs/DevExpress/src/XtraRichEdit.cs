@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.XtraRichEdit (RichEditDocumentServer and the document API the project calls): keeps the loaded text as paragraphs and writes it as plain RTF; no layout or formatting engine.
+// Stand-in for DevExpress.XtraRichEdit (RichEditDocumentServer and the document API the project calls): keeps the loaded text as paragraphs and writes it as plain RTF, text or a Word document; no layout or formatting engine.
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -20,9 +20,35 @@ namespace DevExpress.XtraRichEdit
     {
         public Document Document { get; private set; } = new([]);
 
-        /// <summary>Reads the document text; HTML loses its tags, a paragraph starts at each block element or line break.</summary>
+        /// <summary>Reads a file, its format told by its extension (.docx, .htm/.html, .txt).</summary>
+        public void LoadDocument(string fileName)
+        {
+            var format = Path.GetExtension(fileName).ToLowerInvariant() switch
+            {
+                ".docx" => DocumentFormat.OpenXml,
+                ".htm" or ".html" => DocumentFormat.Html,
+                ".txt" => DocumentFormat.PlainText,
+                var extension => throw new NotSupportedException($"The document stand-in cannot read '{extension}' files.")
+            };
+            using var stream = File.OpenRead(fileName);
+            LoadDocument(stream, format);
+        }
+
+        /// <summary>Reads the document text; HTML loses its tags, a paragraph starts at each block element or line break; a Word document gives its paragraphs and compatibility mode.</summary>
         public void LoadDocument(Stream stream, DocumentFormat format)
         {
+            if (format == DocumentFormat.OpenXml)
+            {
+                var (paragraphs, mode) = DevExpress.XtraPrinting.OpenXmlPackages.ReadDocx(stream);
+                Document = new Document(paragraphs.Select(x => new Paragraph(x)).ToList());
+                Document.CompatibilitySettings.CompatibilityMode = mode switch
+                {
+                    15 => CompatibilityMode.Word2013,
+                    14 => CompatibilityMode.Word2010,
+                    _ => CompatibilityMode.Word2007
+                };
+                return;
+            }
             using var reader = new StreamReader(stream, Encoding.UTF8, true, 1024, leaveOpen: true);
             var text = reader.ReadToEnd();
             if (format == DocumentFormat.Html)
@@ -34,12 +60,38 @@ namespace DevExpress.XtraRichEdit
             Document = new Document(text.Replace("\r\n", "\n").Split('\n').Select(x => new Paragraph(x)).ToList());
         }
 
+        /// <summary>Writes the paragraphs as a Word document (with its compatibility mode), RTF or plain text.</summary>
+        public void SaveDocument(string fileName, DocumentFormat format)
+        {
+            switch (format)
+            {
+                case DocumentFormat.OpenXml:
+                    using (var stream = File.Create(fileName))
+                        DevExpress.XtraPrinting.OpenXmlPackages.WriteDocx(stream, [Document.Paragraphs.Select(x => x.Text)], 850, 1100,
+                            Document.CompatibilitySettings.CompatibilityMode switch
+                            {
+                                CompatibilityMode.Word2013 => 15,
+                                CompatibilityMode.Word2010 => 14,
+                                _ => 12
+                            });
+                    break;
+                case DocumentFormat.Rtf:
+                    File.WriteAllText(fileName, RtfText);
+                    break;
+                case DocumentFormat.PlainText:
+                    File.WriteAllLines(fileName, Document.Paragraphs.Select(x => x.Text));
+                    break;
+                default:
+                    throw new NotSupportedException($"The document stand-in cannot write {format}.");
+            }
+        }
+
         /// <summary>The paragraphs as RTF, each character outside ASCII written as a Unicode escape.</summary>
         public string RtfText
         {
             get
             {
-                var rtf = new StringBuilder(@"{\rtf1\ansi\deff0{\fonttbl{\f0 Arial;}}");
+                var rtf = new StringBuilder(@"{\rtf1\ansi\deff0{\fonttbl{\f0 " + Document.DefaultCharacterProperties.FontName + ";}}");
                 foreach (var paragraph in Document.Paragraphs)
                 {
                     rtf.Append(@"\pard");
@@ -84,6 +136,24 @@ namespace DevExpress.XtraRichEdit.API.Native
         Auto,
         Fixed,
         FiftiethsOfPercent
+    }
+
+    /// <summary>The Word version whose layout rules a document keeps.</summary>
+    public enum CompatibilityMode
+    {
+        Word2007,
+        Word2010,
+        Word2013
+    }
+
+    public class DocumentCompatibilitySettings
+    {
+        public CompatibilityMode CompatibilityMode { get; set; } = CompatibilityMode.Word2013;
+    }
+
+    public class CharacterProperties
+    {
+        public string FontName { get; set; } = "Arial";
     }
 
     public enum TableLayoutType
@@ -151,5 +221,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public IReadOnlyList<Paragraph> Paragraphs { get; }
         public List<Table> Tables { get; } = [];
+        public DocumentCompatibilitySettings CompatibilitySettings { get; } = new();
+        public CharacterProperties DefaultCharacterProperties { get; } = new();
     }
 }
