@@ -35,6 +35,7 @@ using Bestmix.Frontend.Views.ReportControls.TableParameter;
 using Bestmix.Reporting.Common;
 using Bestmix.Reporting.Reports.ReportProperty;
 using Bestmix.Reporting.Reports.Table;
+using DevExpress.Utils.Extensions;
 using DevExpress.Xpf.Reports.UserDesigner;
 using DevExpress.XtraReports.Expressions;
 using System;
