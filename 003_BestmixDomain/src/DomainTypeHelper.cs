@@ -1,4 +1,3 @@
-using Norrorel.Framework.NorrorelTypedIds;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -78,22 +77,22 @@ namespace Bestmix.Domain
 	/// </summary>
 	public static class DomainTypeHelper
 	{
-		public static bool IsIngredient(string domainTypeName)
+		public static bool IsIngredient(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Ingredient.Name;
 		}
 
-		public static bool IsRecipe(string domainTypeName)
+		public static bool IsRecipe(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Recipe.Name;
 		}
 
-		public static bool IsProduct(string domainTypeName)
+		public static bool IsProduct(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Product.Name;
 		}
 
-		public static bool IsProductMaster(string domainTypeName)
+		public static bool IsProductMaster(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.ProductMaster.Name;
 		}
@@ -102,39 +101,39 @@ namespace Bestmix.Domain
 		/// Include covers recipe, product, product master and production order. RecipeBase is the
 		/// same set without production order, so keep the two in step when adding a type.
 		/// </summary>
-		public static bool IsInclude(string domainTypeName)
+		public static bool IsInclude(this string domainTypeName)
 		{
 			return IsRecipe(domainTypeName) || IsProduct(domainTypeName) || IsProductMaster(domainTypeName) || IsProductionOrder(domainTypeName);
 		}
-		public static bool IsRecipeBase(string domainTypeName)
+		public static bool IsRecipeBase(this string domainTypeName)
 		{
 			return IsRecipe(domainTypeName) || IsProduct(domainTypeName) || IsProductMaster(domainTypeName);
 		}
 
-		public static bool IsRation(string domainTypeName)
+		public static bool IsRation(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Ration.Name;
 		}
-		public static bool IsProductionOrder(string domainTypeName)
+		public static bool IsProductionOrder(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.ProductionOrder.Name;
 		}
-		public static bool IsLot(string domainTypeName)
+		public static bool IsLot(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Lot.Name;
 		}
 		/// <summary>
 		/// The packaging checks have no typed-id counterpart in NorrorelTypedIdExt.
 		/// </summary>
-		public static bool IsPackagingMaterial(string domainTypeName)
+		public static bool IsPackagingMaterial(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.PackagingMaterial.Name;
 		}
-		public static bool IsPackagingGroup(string domainTypeName)
+		public static bool IsPackagingGroup(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.PackagingGroup.Name;
 		}
-		public static bool IsContract(string domainTypeName)
+		public static bool IsContract(this string domainTypeName)
 		{
 			return domainTypeName == BestmixDomainType.Contract.Name;
 		}

@@ -57,7 +57,9 @@ namespace Bestmix.Domain
 
 			if (LanguageIds != null)
 			{
-				foreach (var languageId in LanguageIds)
+				// Equals compares the ids as a set, so the hash must not depend on the order the
+				// set hands them out in: {1,2} and {2,1} must hash alike.
+				foreach (var languageId in LanguageIds.OrderBy(x => x))
 				{
 					hashCode = (hashCode * 397) ^ languageId;
 				}

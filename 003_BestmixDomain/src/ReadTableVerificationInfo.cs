@@ -4,12 +4,8 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainSupport;
-using Norrorel.Framework.DomainSupport.ClassAttributes;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.CodeGenerated.BusinessContracts;
-using Bestmix.Domain.CodeGenerated.DomainObjectContracts.Primitives;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain

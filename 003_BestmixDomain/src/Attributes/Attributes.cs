@@ -1,4 +1,3 @@
-using Norrorel.Framework.PatternedPropertykey;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Domain.Attributes;
@@ -6,7 +5,7 @@ namespace Bestmix.Domain.Attributes;
 /// <summary>
 /// Marker attribute applied to classes; it carries no data.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field)]
 public class DomainOnlyConfigurationComposedTypeAttribute : Attribute
 {
 }
@@ -15,7 +14,7 @@ public class DomainOnlyConfigurationComposedTypeAttribute : Attribute
 /// Mandatory and availability settings for a form field, for new and for edit; a class may carry
 /// several.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = true)]
 public class FormFieldSettingAttribute : Attribute
 {
     public FormFieldSettingAttribute(MandatorySetting mandatory, AvailabilitySetting availabilityForNew, AvailabilitySetting availabilityForEdit, params string[] alsoApplyCheckedForFieldNames)
@@ -38,13 +37,13 @@ public class FormFieldSettingAttribute : Attribute
     public List<string> AlsoApplyCheckedForFieldNames { get; set; }
 }
 
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = true)]
 public class GridFieldConcentrateAttribute : Attribute
 {
     public GridFieldConcentrateAttribute() { }
 }
 
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = true)]
 public class GridFieldSettingAttribute : Attribute
 {
     public GridFieldSettingAttribute(string domainTypeName)
@@ -59,7 +58,7 @@ public class GridFieldSettingAttribute : Attribute
 /// Stores override values next to the base values; the override is used whenever it differs from
 /// the base value.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = true)]
 public class OverridableFormFieldSettingAttribute : FormFieldSettingAttribute
 {
     /// <summary>
@@ -99,7 +98,7 @@ public class OverridableFormFieldSettingAttribute : FormFieldSettingAttribute
     }
 }
 
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = false)]
 public class ParentTabAttribute : Attribute
 {
     public ParentTabAttribute(string parentTabKeyName)
@@ -154,7 +153,7 @@ public class RuntimeFormFieldSettingOverrideAttribute : FormFieldSettingAttribut
     }
 }
 
-[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Field, AllowMultiple = true)]
 public class TabSettingAttribute : Attribute
 {
     public TabSettingAttribute(string domainTypeName)

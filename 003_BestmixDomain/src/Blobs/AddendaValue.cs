@@ -3,11 +3,11 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.IoC;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -42,9 +42,9 @@ namespace Bestmix.Domain.Blobs
 
                 // Library and DomainKey both derive from TextId, so bindings to them are told of
                 // the change as well.
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.Library));
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DomainKey));
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.TextId));
+                this.NotifyOfPropertyChange(() => this.Library);
+                this.NotifyOfPropertyChange(() => this.DomainKey);
+                this.NotifyOfPropertyChange(() => this.TextId);
             }
         }
 
@@ -70,8 +70,8 @@ namespace Bestmix.Domain.Blobs
                 _displayOption = value;
 
                 // The typed option derives from the name, so both are notified.
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOption));
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOptionName));
+                this.NotifyOfPropertyChange(() => this.DisplayOption);
+                this.NotifyOfPropertyChange(() => this.DisplayOptionName);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 // A null option stores a null name.
                 this.DisplayOptionName = value?.Name;
-                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOption));
+                this.NotifyOfPropertyChange(() => this.DisplayOption);
             }
         }
 

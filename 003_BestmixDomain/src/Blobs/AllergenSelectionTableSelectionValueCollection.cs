@@ -31,7 +31,7 @@ namespace Bestmix.Domain.Blobs
                 .Where(x => x.IsDefault)
                 .Select(x => x.AllergenSelectionTableId)
                 .Distinct(),
-              NorrorelForeignKeyDeleteAction.Cascade));
+              NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
 
             collection.Merge(new EntityBlobReferenceCollection(
               blobFieldName,
@@ -40,7 +40,7 @@ namespace Bestmix.Domain.Blobs
                 .Where(x => !x.IsDefault)
                 .Select(x => x.AllergenSelectionTableId)
                 .Distinct(),
-              NorrorelForeignKeyDeleteAction.SetNull));
+              NorrorelForeignKeyDeleteAction.Nullable));
 
             return collection;
         }

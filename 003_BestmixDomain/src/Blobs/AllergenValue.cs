@@ -78,7 +78,7 @@ namespace Bestmix.Domain.Blobs
 
 
         [JsonIgnore]
-        [ReportProperty("Allergen", ReportPropertyAttribute.ShowReportProperty.LookUp)]
+        [ReportProperty("Allergen", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListAllergen Allergen => GetListObject<ListAllergen>(AllergenId, true);
 
         [JsonIgnore]

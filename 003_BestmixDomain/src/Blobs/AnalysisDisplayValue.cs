@@ -7,7 +7,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.Enums;
 using Newtonsoft.Json;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.GlobalInstances;
 
 namespace Bestmix.Domain.Blobs
 {

@@ -37,7 +37,7 @@ namespace Bestmix.Domain.Blobs
         [RequiredField]
         [ProtectedField]
         [AlwaysAvailableField]
-        [DomainKeyField(DomainKeyPosition.One)]
+        [DomainKeyField(1)]
         [FieldToken("Field_Claim")]
         public int ClaimId
         {

@@ -29,7 +29,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [ns.JsonProperty("Id")]
         [DatabaseField]
-		[DomainKeyField(DomainKeyPosition.One)]
+		[DomainKeyField(1)]
         public int ClaimId
         {
 			get
@@ -75,7 +75,7 @@ namespace Bestmix.Domain.Blobs
 		{
 			get
 			{
-				return this.CreateDomainKey(this.ClaimId);
+				return CreateDomainKey(this.ClaimId);
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace Bestmix.Domain.Blobs
         
         [JsonProperty("DTN")]
         [DatabaseField]
-        [DomainKeyField(DomainKeyPosition.One)]
+        [DomainKeyField(1)]
 		public string DomainTypeName
 		{
 			get

@@ -22,7 +22,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("C")]
         [DatabaseField]
-        [DomainKeyField(DomainKeyPosition.One)]
+        [DomainKeyField(1)]
         [FieldToken("Field_Code")]
         public string Code
         {

@@ -9,15 +9,13 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Interfaces;
-using Norrorel.Framework.Linguistic;
-using Norrorel.Framework.Linguistic.Tokens;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Validation;
+using Norrorel.Framework.Validation;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -47,7 +45,7 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         [DomainKeyField(1)]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_ConstraintType))]
+        [FieldToken(nameof(BestmixToken.Field_ConstraintType))]
         public string ConstraintTypeName
         {
             get { return this.constraintTypeName; }
@@ -97,7 +95,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("Id")]
         [RequiredField]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_Nutrient))]
+        [FieldToken(nameof(BestmixToken.Field_Nutrient))]
         public int NutrientId
         {
             get { return this.nutrientId; }
@@ -197,7 +195,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IdNum")]
         [RequiredField]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_Nutrient))]
+        [FieldToken(nameof(BestmixToken.Field_Nutrient))]
         public int NumeratorNutrientId
         {
             get { return this.numeratorNutrientId; }
@@ -232,7 +230,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("IdDen")]
         [RequiredField]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_Nutrient))]
+        [FieldToken(nameof(BestmixToken.Field_Nutrient))]
         public int DenominatorNutrientId
         {
             get { return this.denominatorNutrientId; }
@@ -384,7 +382,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("Min")]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_Min))]
+        [FieldToken(nameof(BestmixToken.Field_Min))]
         public double? Minimum
         {
             get
@@ -434,7 +432,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("Max")]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_Max))]
+        [FieldToken(nameof(BestmixToken.Field_Max))]
         public double? Maximum
         {
             get
@@ -480,7 +478,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("LL")]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_LowerLimit))]
+        [FieldToken(nameof(BestmixToken.Field_LowerLimit))]
         public double? LowerLimit
         {
             get
@@ -526,7 +524,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("UL")]
         [DatabaseField]
-        [FieldToken(nameof(Bestmix_DomainTokenEnum.Field_UpperLimit))]
+        [FieldToken(nameof(BestmixToken.Field_UpperLimit))]
         public double? UpperLimit
         {
             get

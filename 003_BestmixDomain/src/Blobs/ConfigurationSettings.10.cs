@@ -6,7 +6,6 @@ using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Objects;
 using Newtonsoft.Json;
 using ProtectedFieldAttribute = Norrorel.Framework.Attributes.DomainPropertyAttributes.ProtectedFieldAttribute;
 using EnumNameFieldAttribute = Norrorel.Framework.Attributes.DomainPropertyAttributes.EnumNameFieldAttribute;

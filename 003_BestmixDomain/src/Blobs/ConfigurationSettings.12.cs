@@ -3,6 +3,7 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.DomainInterfaces;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -1027,7 +1028,7 @@ namespace Bestmix.Domain.Blobs
     [JsonProperty("Delim")]
     [DatabaseField]
     [FieldToken("Field_Delimiter")]
-    [DomainPropertyAttributes.EnumNameField("ImportExportDelimiter")]
+    [EnumNameField("ImportExportDelimiter")]
     public string ImportExportDelimiter
     {
       get
@@ -1054,7 +1055,7 @@ namespace Bestmix.Domain.Blobs
     [JsonProperty("DecSign")]
     [DatabaseField]
     [FieldToken("Field_DecimalSign")]
-    [DomainPropertyAttributes.EnumNameField("ImportExportDecimalSign")]
+    [EnumNameField("ImportExportDecimalSign")]
     public string ImportExportDecimalSign
     {
       get
@@ -1080,7 +1081,7 @@ namespace Bestmix.Domain.Blobs
     [JsonProperty("Sep")]
     [DatabaseField]
     [FieldToken("Field_ThousandSeparator")]
-    [DomainPropertyAttributes.EnumNameField("ImportExportThousandSeparator")]
+    [EnumNameField("ImportExportThousandSeparator")]
     public string ImportExportThousandSeparator
     {
       get

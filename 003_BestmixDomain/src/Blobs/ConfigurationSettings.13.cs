@@ -7,6 +7,9 @@ using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects.Multiblend;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -199,7 +202,7 @@ namespace Bestmix.Domain.Blobs
         /// ItemReportIngredientsPrintValue is worked out from this name, which is why the setter
         /// raises a change for both properties.
         /// </summary>
-        [JsonProperty("IPVN"), DatabaseField, DomainPropertyAttributes.EnumNameField(nameof(ItemReportIngredientsPrintValue))]
+        [JsonProperty("IPVN"), DatabaseField, EnumNameField(nameof(ItemReportIngredientsPrintValue))]
         public string ItemReportIngredientsPrintValueName
         {
             get => sag;
@@ -257,7 +260,7 @@ namespace Bestmix.Domain.Blobs
         /// <summary>
         /// A protected field. Its Site value is resolved from this id each time it is read.
         /// </summary>
-        [JsonProperty("Sid"), DatabaseField, DomainPropertyAttributes.ProtectedField, FieldToken("Field_Site")]
+        [JsonProperty("Sid"), DatabaseField, ProtectedField, FieldToken("Field_Site")]
         public int? SiteId
         {
             get => saj;
@@ -466,7 +469,7 @@ namespace Bestmix.Domain.Blobs
         /// Ingredient price lists always use the cross reference table type, so only this id
         /// matters for them, with no expression option.
         /// </summary>
-        [JsonProperty("RelIP"), DatabaseField, FieldToken("Field_Pricelist"), DomainPropertyAttributes.ProtectedField]
+        [JsonProperty("RelIP"), DatabaseField, FieldToken("Field_Pricelist"), ProtectedField]
         public int? IngredientPricelistCrossReferenceTableId
         {
             get => san;

@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.ListObjects;
-using Norrorel.Framework.Validation.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainInterfaces;
 

@@ -2,16 +2,9 @@ using System;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.Models;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Collections;
-using Norrorel.Framework.Common;
-using Norrorel.Framework.Common.Extensions;
-using Norrorel.Framework.Components;
-using Norrorel.Framework.Interfaces;
 using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Models;
 using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;
 

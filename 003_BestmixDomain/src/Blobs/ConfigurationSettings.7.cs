@@ -2,7 +2,6 @@ using System;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Caching;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainInterfaces;

@@ -53,7 +53,7 @@ namespace Bestmix.Domain.Blobs
 		/// Site Id
 		/// </summary>
 		[RequiredField]
-		[DomainKeyField(sequenceNumber: 1)]
+		[DomainKeyField(1)]
 		[ProtectedField]
 		[DatabaseField]
 		[Norrorel.Framework.Attributes.FieldToken("Field_Site")]
@@ -94,7 +94,7 @@ namespace Bestmix.Domain.Blobs
 		/// Dimension Id
 		/// </summary>
 		[RequiredField]
-		[DomainKeyField(sequenceNumber: 2)]
+		[DomainKeyField(2)]
 		[ProtectedField]
 		[DatabaseField]
 		[Norrorel.Framework.Attributes.FieldToken("Field_Dimension")]

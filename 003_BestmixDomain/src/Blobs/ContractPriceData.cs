@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -28,7 +28,7 @@ namespace Bestmix.Domain.Blobs
 		/// <summary>
 		/// Site
 		/// </summary>
-		[DomainKeyField(sequenceNumber: 1)]
+		[DomainKeyField(1)]
 		[ProtectedField]
 		[JsonProperty("SiteId")]
 		[RequiredField]

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Bestmix.Domain.Interfaces;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs

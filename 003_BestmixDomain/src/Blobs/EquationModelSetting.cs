@@ -6,7 +6,6 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Interfaces;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs

@@ -1,3 +1,4 @@
+using Jaldatia.EquationKeywordParser.KeywordParser;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
@@ -6,7 +7,6 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Bestmix.Domain.Dtos;
-using Bestmix.EquationKeywordParser.KeywordParser;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs
@@ -51,7 +51,7 @@ namespace Bestmix.Domain.Blobs
             if (string.IsNullOrWhiteSpace(EquationScriptText))
                 return returnValue;
             
-            var keywordParser = new KeywordParser(DomainTypeName, keywordList: null, isService: true);
+            var keywordParser = new KeywordParser(DomainTypeName);
             var returnList = keywordParser.GetUsedEntitiesFromEquationWithIds(EquationScriptText);
 
             if (returnList.Any())
@@ -63,7 +63,7 @@ namespace Bestmix.Domain.Blobs
                     returnValue.Merge(new EntityBlobReferenceCollection(blobFieldName,
                         NorrorelDomainType.GetByName(group.Key),
                         group.Select(x => x.Item2),
-                        NorrorelForeignKeyDeleteAction.None));
+                        NorrorelForeignKeyDeleteAction.Ignore));
                 }
             }
 

@@ -9,9 +9,9 @@ using Norrorel.Framework.DomainObjects.Domainkeys;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -391,7 +391,7 @@ namespace Bestmix.Domain.Blobs
       {
         // Depends on TranslatedEnumKey as well as the type, which is why changing the key also
         // notifies this property.
-        return TranslatedEnumTracker.GetTranslatedExternalMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name);
+        return FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedExternalMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name);
       }
       set
       {

@@ -4,6 +4,7 @@ using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -22,7 +23,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public ExternalMaterialConstraint Find(int externalConstraintId)
         {
-            return GetByDomainKey(CreateDomainKey(externalConstraintId));
+            return GetByDomainKey(OverwritableObject.CreateDomainKey(externalConstraintId));
         }
 
         public override BlobValueCollection<ExternalMaterialConstraint> WithoutEmpty()

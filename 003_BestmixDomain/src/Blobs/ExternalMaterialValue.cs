@@ -222,7 +222,7 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         public ExternalMaterialValue Find(int externalConstraintId)
         {
-            return GetByDomainKey(CreateDomainKey(externalConstraintId));
+            return GetByDomainKey(OverwritableObject.CreateDomainKey(externalConstraintId));
         }
     }
 }

@@ -2,7 +2,7 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domain;
+using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;
 

@@ -1,8 +1,6 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.TreeUtils;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Utils;
 
 namespace Bestmix.Domain.Blobs
 {

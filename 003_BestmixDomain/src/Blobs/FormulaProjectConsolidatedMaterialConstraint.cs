@@ -135,7 +135,7 @@ namespace Bestmix.Domain.Blobs;
         /// is null.
         /// </summary>
         [JsonIgnore, FieldToken("Field_Site")]
-        public ListSite Site => GetListObject<ListSite>(SiteId, useEmpty: true);
+        public ListSite Site => GetListObject<ListSite>(SiteId);
 
         [DomainKeyField(4), ProtectedField, DatabaseField, FieldToken("Field_Dimension"), JsonProperty("Dim")]
         public int? DimensionId
@@ -154,7 +154,7 @@ namespace Bestmix.Domain.Blobs;
         }
 
         [JsonIgnore, FieldToken("Field_Dimension")]
-        public ListDimension Dimension => GetListObject<ListDimension>(DimensionId, useEmpty: true);
+        public ListDimension Dimension => GetListObject<ListDimension>(DimensionId);
 
         /// <summary>
         ///     This property may not be reset

@@ -11,6 +11,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.Blobs
 {

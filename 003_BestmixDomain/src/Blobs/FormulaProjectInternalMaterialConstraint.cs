@@ -6,10 +6,10 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Constants;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -91,8 +91,8 @@ namespace Bestmix.Domain.Blobs
         /// NIET null Foreign key
         /// </summary>
         [JsonProperty(PropertyName = "Id")]
-        [DomainPropertyAttributes.DomainKeyField(1)]
-        [DomainPropertyAttributes.ProtectedField]
+        [DomainKeyField(1)]
+        [ProtectedField]
         [DatabaseField]
         public int Id
         {
@@ -116,13 +116,13 @@ namespace Bestmix.Domain.Blobs
         }
 
         [FieldToken("Field_Type")] //affects error message
-        [DomainPropertyAttributes.RequiredField]
-        [DomainPropertyAttributes.DomainKeyField(2)]
-        [DomainPropertyAttributes.ProtectedField]//SHOULD be protected (we want to be able to detect used/not used! rule)
-        [DomainPropertyAttributes.ReadOnlyForExistingEntity] //do not allow type changes on existing entities!
+        [RequiredField]
+        [DomainKeyField(2)]
+        [ProtectedField]//SHOULD be protected (we want to be able to detect used/not used! rule)
+        [ReadOnlyForExistingEntity] //do not allow type changes on existing entities!
         [DatabaseField]
-        [DomainPropertyAttributes.AlwaysAvailableField] //not NULL Foreign key
-        [DomainPropertyAttributes.EnumNameField(nameof(DomainSubType))]
+        [AlwaysAvailableField] //not NULL Foreign key
+        [EnumNameField(nameof(DomainSubType))]
         [JsonProperty(PropertyName = "ET")]
         public string DomainSubTypeName
         {
@@ -159,7 +159,7 @@ namespace Bestmix.Domain.Blobs
         /// Type Paramater FieldToken => Type
         /// </summary>
         [FieldToken("Field_Type")] //affects error message
-        [DomainPropertyAttributes.OverviewField(10.0)]
+        [OverviewField(10.0)]
         [JsonIgnore]
         public NorrorelDomainSubType DomainSubType
         {
@@ -173,9 +173,9 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty(PropertyName = "SI")]
         [FieldToken("Field_Site")]
-        [DomainPropertyAttributes.RequiredField]
-        [DomainPropertyAttributes.DomainKeyField(3)]
-        [DomainPropertyAttributes.ProtectedField]
+        [RequiredField]
+        [DomainKeyField(3)]
+        [ProtectedField]
         [DatabaseField]
         public int SiteId
         {
@@ -212,8 +212,8 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonProperty(PropertyName = "Dim")]
         [FieldToken("Field_Dimension")]
-        [DomainPropertyAttributes.DomainKeyField(4)]
-        [DomainPropertyAttributes.ProtectedField]
+        [DomainKeyField(4)]
+        [ProtectedField]
         [DatabaseField]
         public int? DimensionId
         {

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Blobs;
-using Bestmix.Domain.FormulaAlgorithms;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,13 +2,8 @@ using System;
 using Norrorel.Framework;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Contracts;
-using Norrorel.Framework.Cryptography;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Interfaces;
-using Norrorel.Framework.Sql;
 using Bestmix.Domain;
-using Bestmix.Domain.Registry;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,13 +1,10 @@
 using System;
 
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.NorrorelAttributes;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.ClientServerCommunication.DataTransferObjects.Domain;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DataTransferObjects.Query;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 

@@ -5,7 +5,7 @@ using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
-using NorrorelDatabaseField = Bestmix.Domain.NorrorelEnums.NorrorelDatabaseField;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -36,7 +36,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("USYS")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.UnitSystem)]
+        [FieldToken(nameof(BestmixToken.UnitSystem))]
         public int? UnitSystemId
         {
             get { return unitSystemId; }
@@ -67,7 +67,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("LANG")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.Language)]
+        [FieldToken(nameof(BestmixToken.Language))]
         public int? LanguageId
         {
             get { return languageId; }
@@ -91,7 +91,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("CURR")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.Currency)]
+        [FieldToken(nameof(BestmixToken.Currency))]
         public int? CurrencyId
         {
             get { return currencyId; }
@@ -117,7 +117,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("PWU")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.PriceWeightUnit)]
+        [FieldToken(nameof(BestmixToken.PriceWeightUnit))]
         public int? PriceWeightUnitId
         {
             get { return priceWeightUnitId; }
@@ -140,7 +140,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("CWU")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.CompositionWeightUnit)]
+        [FieldToken(nameof(BestmixToken.CompositionWeightUnit))]
         public int? CompositionWeightUnitId
         {
             get { return compositionWeightUnitId; }
@@ -163,7 +163,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("DIM")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.Dimension)]
+        [FieldToken(nameof(BestmixToken.Dimension))]
         public int? DimensionId
         {
             get { return dimensionId; }
@@ -186,7 +186,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("SITE")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.Site)]
+        [FieldToken(nameof(BestmixToken.Site))]
         public int? SiteId
         {
             get { return siteId; }
@@ -212,7 +212,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("AT")]
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(NorrorelDatabaseField.Site)]
+        [FieldToken(nameof(BestmixToken.Site))]
         public int? AnimalTypeId
         {
             get { return animalTypeId; }

@@ -2,8 +2,8 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Q;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -49,15 +49,15 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("CAS")]
         [DatabaseField]
-        [FieldToken(NorrorelDatabaseField.CasNumber)]
+        [FieldToken(nameof(BestmixToken.CasNumber))]
         public string CasNumber
         {
             get { return casNumber; }
             set
             {
-                // Comparison follows GlobalSettings.StringComparison, so a value differing only in
-                // a way that setting ignores is not stored and raises no notification.
-                if (string.Equals(casNumber, value, GlobalSettings.StringComparison))
+                // Only an identical value counts as unchanged: it is not stored and raises no
+                // notification.
+                if (string.Equals(casNumber, value, StringComparison.Ordinal))
                 {
                     return;
                 }
@@ -69,7 +69,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("Conc")]
         [DatabaseField]
-        [FieldToken(NorrorelDatabaseField.Concentration)]
+        [FieldToken(nameof(BestmixToken.Concentration))]
         public double? Concentration
         {
             get { return concentration; }

@@ -6,6 +6,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.Blobs
 {
@@ -32,7 +33,7 @@ namespace Bestmix.Domain.Blobs
         [DomainKeyField(1)]
         [ProtectedField]
         [DatabaseField]
-        [FieldToken(NorrorelDatabaseField.Ingredient)]
+        [FieldToken(nameof(BestmixToken.Ingredient))]
         public int IngredientId
         {
             get { return ingredientId; }

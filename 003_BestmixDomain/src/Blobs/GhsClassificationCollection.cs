@@ -24,13 +24,13 @@ namespace Bestmix.Domain.Blobs
                 var texts = this.Select(x => x.Texts).SelectMany(x => x.EntityIds).Distinct();
                 if (texts.Any())
                 {
-                    result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Library, item: texts, norrorelForeignKeyDeleteAction: NorrorelForeignKeyDeleteAction.Nullify));
+                    result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Library, texts, NorrorelForeignKeyDeleteAction.Nullable));
                 }
             }
 
             // Ingredient references are always merged, even when the collection is empty;
             // duplicates are removed with Distinct.
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, item: this.Select(x => x.IngredientId).Distinct(), norrorelForeignKeyDeleteAction: NorrorelForeignKeyDeleteAction.Nullify));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, this.Select(x => x.IngredientId).Distinct(), NorrorelForeignKeyDeleteAction.Nullable));
 
             return result;
         }

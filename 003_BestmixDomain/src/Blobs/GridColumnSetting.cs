@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Q;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs
@@ -32,9 +31,9 @@ namespace Bestmix.Domain.Blobs
             get { return columnName; }
             set
             {
-                // Names equal under GlobalSettings.StringComparison count as unchanged, so the key
+                // Names equal under an ordinal comparison count as unchanged, so the key
                 // and its notification stay the same.
-                if (string.Equals(columnName, value, GlobalSettings.StringComparison))
+                if (string.Equals(columnName, value, StringComparison.Ordinal))
                 {
                     return;
                 }

@@ -1,6 +1,4 @@
 using Norrorel.Framework.Blobs;
-using Bestmix.Domain.Q;
-using Bestmix.Domain.Q.Blobs;
 using System.Collections.Generic;
 
 namespace Bestmix.Domain.Blobs

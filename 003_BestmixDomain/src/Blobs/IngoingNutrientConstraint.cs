@@ -1,7 +1,6 @@
 using System;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Attributes.DomainPropertyAttributes.DestinationDomains;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.NorrorelEnums;
@@ -13,7 +12,6 @@ using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Domains;
 
 namespace Bestmix.Domain.Blobs
 {

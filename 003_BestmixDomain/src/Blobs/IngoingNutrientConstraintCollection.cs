@@ -35,7 +35,7 @@ namespace Bestmix.Domain.Blobs
                 }
 
                 _formulaId = value;
-                OnPropertyChanged(nameof(FormulaId));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
             }
         }
 

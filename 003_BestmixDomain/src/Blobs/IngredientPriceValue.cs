@@ -79,6 +79,12 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <summary>
+        /// A value differs from its saved copy in any of the four price fields.
+        /// </summary>
+        [JsonIgnore]
+        public override bool IsDirty => !Nullable.Equals(this.Value, this.ValueInDb) || !Nullable.Equals(this.FixedCostValue, this.FixedCostValueInDb) || !Nullable.Equals(this.Minimum, this.MinimumInDb) || !Nullable.Equals(this.Maximum, this.MaximumInDb);
+
+        /// <summary>
         /// <see cref="ChildDomainObject.MarkAsDeleted" />
         /// </summary>
         public override void MarkAsDeleted()

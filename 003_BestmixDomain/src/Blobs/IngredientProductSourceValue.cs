@@ -4,6 +4,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Attributes;
 
 namespace Bestmix.Domain.Blobs
 {

@@ -1,8 +1,6 @@
 using System;
-using Norrorel.Framework.Attributes.DatabaseAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Attributes.ClassAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
@@ -12,7 +10,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ModelHelpers;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

@@ -5,7 +5,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Common;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
@@ -212,7 +211,7 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         [FieldToken(nameof(BestmixToken.Field_MaterialType))]
         [JsonProperty("MTN")]
-        [EnumNameField(nameof(BestmixDomainType.MaterialType))]
+        [EnumNameField(nameof(MaterialType))]
         public string MaterialTypeName
         {
             get => materialTypeName;

@@ -92,7 +92,7 @@ namespace Bestmix.Domain.Blobs
 
         /// <inheritdoc />
         [JsonIgnore]
-        public override string DomainKey => this.CreateDomainKey(this.MaterialId, this.MaterialTypeName);
+        public override string DomainKey => CreateDomainKey(this.MaterialId, this.MaterialTypeName);
 
         /// <summary>
         /// Gets or sets the material id.
@@ -132,7 +132,7 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField, ProtectedField]
         [FieldToken("Field_MaterialType")]
         [JsonProperty("MTN")]
-        [EnumNameField(nameof(NorrorelEnums.MaterialType))]
+        [EnumNameField(nameof(MaterialType))]
         public string MaterialTypeName
         {
             get =>
@@ -175,6 +175,13 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonIgnore]
         public IListObject Material => this.GetListObject(this.MaterialType.ListObjectType, this.MaterialId);
+
+        /// <summary>
+        /// Only the four database-backed limits count: the entry is empty while none of them has a
+        /// value.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsNotEmptyOrDefault => DeviationMinimum.HasValue || DeviationMaximum.HasValue || MaximalCostMinimum.HasValue || MaximalCostMaximum.HasValue;
 
         /// <summary>
         /// Gets or sets the minimum value for the deviation constraint.

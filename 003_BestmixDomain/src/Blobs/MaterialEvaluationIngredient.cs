@@ -63,7 +63,7 @@ namespace Bestmix.Domain.Blobs
 
         ///<inheritdoc />
         [JsonIgnore]
-        public override string DomainKey => this.CreateDomainKey(this.MaterialId);
+        public override string DomainKey => CreateDomainKey(this.MaterialId);
 
         /// <summary>
         /// Gets or sets the MaterialId value.

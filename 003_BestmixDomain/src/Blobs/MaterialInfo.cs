@@ -7,7 +7,6 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Newtonsoft.Json;
 

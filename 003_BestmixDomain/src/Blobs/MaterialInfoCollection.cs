@@ -15,7 +15,7 @@ namespace Bestmix.Domain.Blobs
     {
         public MaterialInfoCollection() { }
 
-        public MaterialInfoCollection(IEnumerable<MaterialInfo> content) => AddRange(blobValues: content);
+        public MaterialInfoCollection(IEnumerable<MaterialInfo> content) => AddRange(content);
 
         /// <summary>
         /// Returns a new collection holding only the entries whose IsNotEmpty is true; this

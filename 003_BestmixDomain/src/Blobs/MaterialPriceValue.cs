@@ -9,7 +9,6 @@ namespace Bestmix.Domain.Blobs
     using Norrorel.Framework.DomainObjectInterfaces;
     using Norrorel.Framework.DomainObjects;
     using Norrorel.Framework.Enums;
-    using Norrorel.Framework.Helper;
     using Norrorel.Framework.ListObjects;
 
     using Bestmix.Domain.DomainObjectInterfaces;
@@ -124,6 +123,12 @@ namespace Bestmix.Domain.Blobs
         /// </summary>
         [JsonIgnore]
         public override bool IsDeleted => !this.Value.HasValue && !this.FixedCostValue.HasValue && !this.Minimum.HasValue && !this.Maximum.HasValue;
+
+        /// <summary>
+        /// A value differs from its saved copy in any of the four price fields.
+        /// </summary>
+        [JsonIgnore]
+        public override bool IsDirty => !Nullable.Equals(this.Value, this.ValueInDb) || !Nullable.Equals(this.FixedCostValue, this.FixedCostValueInDb) || !Nullable.Equals(this.Minimum, this.MinimumInDb) || !Nullable.Equals(this.Maximum, this.MaximumInDb);
 
         /// <summary>
         /// Deletion only clears the four values. The saved copies stay, so the entry still differs

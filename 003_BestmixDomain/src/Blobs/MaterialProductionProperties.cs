@@ -10,7 +10,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DomainTypes.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
@@ -89,7 +88,7 @@ public class MaterialProductionProperties : BlobValue, IHasIngredientOverlayDesc
     private string _materialTypeName;
     [RequiredField, DomainKeyField(2), ProtectedField, DatabaseField, FieldToken("Field_MaterialType")]
     [JsonProperty(PropertyName = "MTN")]
-    [EnumNameField(nameof(BestmixDomainType.MaterialType))]
+    [EnumNameField(nameof(MaterialType))]
     public string MaterialTypeName
     {
         get => _materialTypeName;

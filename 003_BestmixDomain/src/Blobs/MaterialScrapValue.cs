@@ -8,7 +8,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DomainTypes.Extensions;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs;
@@ -83,7 +82,7 @@ public class MaterialScrapValue : BlobValue, IHasIsRecipeBase, IHasSetMaterial, 
     string _materialTypeName;
     [RequiredField, DomainKeyField(2), ProtectedField, DatabaseField, FieldToken("Field_MaterialType")]
     [JsonProperty(PropertyName = "MTN")]
-    [EnumNameField(nameof(BestmixDomainType.MaterialType))]
+    [EnumNameField(nameof(MaterialType))]
     public string MaterialTypeName
     {
         get => _materialTypeName;

@@ -51,7 +51,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("Id")]
         [ProtectedField]
         [DatabaseField]
-        [DomainKeyField(DomainKeySequence.First)]
+        [DomainKeyField(1)]
         public int Id
         {
             get { return _id; }
@@ -73,7 +73,7 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         [DatabaseField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.Second)]
+        [DomainKeyField(2)]
         [FieldToken("Field_MaterialType")]
         [EnumNameField("MaterialType")]
         public string MaterialTypeName
@@ -83,7 +83,7 @@ namespace Bestmix.Domain.Blobs
             {
                 // A string comparer is used so that values equal by that comparer do not raise
                 // redundant notifications.
-                if (StringComparer.Equals(_materialTypeName, value)) return;
+                if (StringComparer.Ordinal.Equals(_materialTypeName, value)) return;
                 _materialTypeName = value;
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(MaterialType));
@@ -99,7 +99,7 @@ namespace Bestmix.Domain.Blobs
         [ProtectedField]
         [DatabaseField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.Third)]
+        [DomainKeyField(3)]
         [FieldToken("Field_Concentrate")]
         public bool IsConcentrate
         {

@@ -20,7 +20,7 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("Id")]
         [DatabaseField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.First)]
+        [DomainKeyField(1)]
         public int MeasureId
         {
             get { return _measureId; }

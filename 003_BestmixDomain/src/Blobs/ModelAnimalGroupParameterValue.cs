@@ -27,14 +27,14 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("PropName")]
         [DatabaseField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.First)]
+        [DomainKeyField(1)]
         [EnumNameField("ModelAnimalGroupProperty")]
         public string ModelAnimalGroupPropertyName
         {
             get { return _modelAnimalGroupPropertyName; }
             set
             {
-                if (StringComparer.Equals(_modelAnimalGroupPropertyName , value)) return;
+                if (StringComparer.Ordinal.Equals(_modelAnimalGroupPropertyName , value)) return;
                 _modelAnimalGroupPropertyName = value;
                 // The key includes the property name, so renaming moves this entry to a different
                 // key within its collection.
@@ -49,7 +49,7 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         [RequiredField]
         [ProtectedField]
-        [DomainKeyField(DomainKeySequence.Second)]
+        [DomainKeyField(2)]
         public int ParameterId
         {
             get { return _parameterId; }

@@ -19,14 +19,14 @@ namespace Bestmix.Domain.Blobs
         [JsonProperty("PropName")]
         [DatabaseField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.First)]
+        [DomainKeyField(1)]
         [EnumNameField("ModelAnimalGroupProperty")]
         public string ModelAnimalGroupPropertyName
         {
             get { return _modelAnimalGroupPropertyName; }
             set
             {
-                if (StringComparer.Equals(_modelAnimalGroupPropertyName , value)) return;
+                if (StringComparer.Ordinal.Equals(_modelAnimalGroupPropertyName , value)) return;
                 _modelAnimalGroupPropertyName = value;
                 NotifyOfPropertyChange(nameof(DomainKey));
                 NotifyOfPropertyChange(nameof(ModelAnimalGroupProperty));

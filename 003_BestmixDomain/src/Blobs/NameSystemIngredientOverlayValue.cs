@@ -70,7 +70,7 @@ namespace Bestmix.Domain.Blobs
         [DatabaseField]
         [ProtectedField]
         [RequiredField]
-        [DomainKeyField(DomainKeySequence.First)]
+        [DomainKeyField(1)]
         public int IngredientId
         {
             get { return _ingredientId; }
@@ -102,7 +102,7 @@ namespace Bestmix.Domain.Blobs
             get { return _nameSystemCode; }
             set
             {
-                if (StringComparer.Equals(_nameSystemCode, value)) return;
+                if (StringComparer.Ordinal.Equals(_nameSystemCode, value)) return;
                 // Trailing spaces are removed before storing, so a code and the same code padded
                 // with spaces are treated as one.
                 _nameSystemCode = value?.TrimEnd();

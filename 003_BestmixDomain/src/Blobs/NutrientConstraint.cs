@@ -178,7 +178,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt das Minimum des Nährstoffes an.
         /// </summary>
         [JsonProperty("Min"), DatabaseField, FieldToken("Field_Min")]
-        public double? Minimum => _minimum;
+        public double? Minimum
+        {
+            get => _minimum;
+            set
+            {
+                if (Equals(_minimum, value))
+                {
+                    return;
+                }
+                _minimum = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         bool? _minimumFromEquation;
         [JsonProperty("MinEq"), DatabaseField]
@@ -219,7 +231,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt das Maximum des Nährstoffes an.
         /// </summary>
         [JsonProperty("Max"), DatabaseField, FieldToken("Field_Max")]
-        public double? Maximum => _maximum;
+        public double? Maximum
+        {
+            get => _maximum;
+            set
+            {
+                if (Equals(_maximum, value))
+                {
+                    return;
+                }
+                _maximum = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         bool? _maximumFromEquation;
         [JsonProperty("MaxEq"), DatabaseField]
@@ -260,7 +284,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt die untere Grenze des Nährstoffes an.
         /// </summary>
         [JsonProperty("LL"), DatabaseField, FieldToken("Field_LowerLimit")]
-        public double? LowerLimit => _lowerLimit;
+        public double? LowerLimit
+        {
+            get => _lowerLimit;
+            set
+            {
+                if (Equals(_lowerLimit, value))
+                {
+                    return;
+                }
+                _lowerLimit = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         bool? _lowerLimitFromEquation;
         [JsonProperty("LLEq"), DatabaseField]
@@ -301,7 +337,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt die obere Grenze des Nährstoffes an.
         /// </summary>
         [JsonProperty("UL"), DatabaseField, FieldToken("Field_UpperLimit")]
-        public double? UpperLimit => _upperLimit;
+        public double? UpperLimit
+        {
+            get => _upperLimit;
+            set
+            {
+                if (Equals(_upperLimit, value))
+                {
+                    return;
+                }
+                _upperLimit = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         bool? _upperLimitFromEquation;
         [JsonProperty("ULEq"), DatabaseField]
@@ -342,7 +390,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt das Minimum der Wurzel des Nährstoffes an.
         /// </summary>
         [JsonProperty("RMin"), DatabaseField, FieldToken("Field_RootMin")]
-        public double? RootMinimum => _rootMinimum;
+        public double? RootMinimum
+        {
+            get => _rootMinimum;
+            set
+            {
+                if (Equals(_rootMinimum, value))
+                {
+                    return;
+                }
+                _rootMinimum = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         double? _visualRootMinimum;
         [JsonProperty("VisRMin")]
@@ -366,7 +426,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt das Maximum der Wurzel des Nährstoffes an.
         /// </summary>
         [JsonProperty("RMax"), DatabaseField, FieldToken("Field_RootMax")]
-        public double? RootMaximum => _rootMaximum;
+        public double? RootMaximum
+        {
+            get => _rootMaximum;
+            set
+            {
+                if (Equals(_rootMaximum, value))
+                {
+                    return;
+                }
+                _rootMaximum = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         double? _visualRootMaximum;
         [JsonProperty("VisRMax")]
@@ -390,7 +462,19 @@ namespace Bestmix.Domain.Blobs
         /// Gibt das Ziel des Nährstoffgehaltes an.
         /// </summary>
         [JsonProperty("Target"), DatabaseField, FieldToken("Field_Target")]
-        public double? Target => _target;
+        public double? Target
+        {
+            get => _target;
+            set
+            {
+                if (Equals(_target, value))
+                {
+                    return;
+                }
+                _target = value;
+                NotifyOfPropertyChange();
+            }
+        }
 
         bool? _targetFromEquation;
         [JsonProperty("TargetEq"), DatabaseField]

@@ -37,7 +37,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _formulaId = value;
-                OnPropertyChanged(NorrorelPropertyNames.FormulaId);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _constraintType = value;
-                OnPropertyChanged(NorrorelPropertyNames.ConstraintType);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(ConstraintType)));
             }
         }
 
@@ -50,7 +50,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _formulaId = value;
-                OnPropertyChanged(NorrorelPropertyNames.FormulaId);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
             }
         }
 

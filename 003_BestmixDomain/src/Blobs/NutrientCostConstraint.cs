@@ -114,6 +114,13 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public BestmixFormulaNutrientValueType ConstraintType => BestmixFormulaNutrientValueType.GetByName(ConstraintTypeName);
 
+        /// <summary>
+        /// Only the four database-backed limits count: the entry is empty while none of them has a
+        /// value.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsNotEmptyOrDefault => DeviationMinimum.HasValue || DeviationMaximum.HasValue || MaximalCostMinimum.HasValue || MaximalCostMaximum.HasValue;
+
         [JsonProperty("DMin")]
         [DatabaseField]
         public double? DeviationMinimum

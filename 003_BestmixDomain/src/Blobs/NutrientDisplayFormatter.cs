@@ -6,6 +6,7 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes;
 
 namespace Bestmix.Domain.Blobs;
 

@@ -8,6 +8,7 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes;
 
 namespace Bestmix.Domain.Blobs;
 
@@ -45,7 +46,7 @@ public class NutrientExpression : BlobObject, IHasCustomBlobReferences
             if (ids.Any())
                 result.Merge(new EntityBlobReferenceCollection(
                     blobFieldName, BestmixDomainType.Nutrient, ids,
-                    NorrorelForeignKeyDeleteAction.RestrictDelete));
+                    NorrorelForeignKeyDeleteAction.Blocking));
         }
 
         return result;

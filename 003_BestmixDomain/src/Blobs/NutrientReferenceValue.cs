@@ -4,6 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes;
 
 namespace Bestmix.Domain.Blobs;
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Norrorel.Framework.Attributes.DatabaseEntityAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DatabaseEntities;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain.DomainTypes;
@@ -14,14 +12,9 @@ using Newtonsoft.Json;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Utils.Extension;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.ListObjects.NutritionTables;
-using Bestmix.Domain.LookupObjects;
-using Bestmix.Domain.Properties;
-using Bestmix.Domain.PsqlDatabaseEntities;
+using Norrorel.Framework.Properties;
 using System.Collections.Concurrent;
-using Norrorel.Framework.DatabaseEntities.Collections;
 
 
 namespace Bestmix.Domain.Blobs
@@ -138,10 +131,10 @@ namespace Bestmix.Domain.Blobs
             // Default tables are referenced with Restrict, so deleting a default table is blocked
             // while this collection links it; non-default links use Cascade and are removed along
             // with the table.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Restrict));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Blocking));
             // A table can appear in both groups only if duplicate entries with different IsDefault
             // flags exist; Distinct removes repeats within one group only.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Cascade));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
             return references;
         }
 

@@ -2,26 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Attributes.DatabaseEntityAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.LookupEntityAttributes;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DatabaseEntities;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
-using Norrorel.Framework.Interfaces;
-using Norrorel.Framework.LookupEntities;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.LookupObjects.ProductLookup;
-using Bestmix.Domain.LookupObjects.ProductLookup.SortHelpers;
 using Newtonsoft.Json;
-using Norrorel.Framework.Utils.Extension;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Managers;
-using Bestmix.Domain.ParserObjects;
 
 namespace Bestmix.Domain.Blobs
 {

@@ -164,14 +164,14 @@ namespace Bestmix.Domain.Blobs
                 blobFieldName,
                 BestmixDomainType.Nutrient,
                 this.Select(x => x.NutrientId).Distinct(),
-                NorrorelForeignKeyDeleteAction.SetNull));
+                NorrorelForeignKeyDeleteAction.Nullable));
 
             // add blob references for the animal types
             blobReferences.Merge(new EntityBlobReferenceCollection(
                 blobFieldName,
                 BestmixDomainType.AnimalType,
                 animalTypes,
-                NorrorelForeignKeyDeleteAction.SetNull));
+                NorrorelForeignKeyDeleteAction.Nullable));
 
             return blobReferences;
         }

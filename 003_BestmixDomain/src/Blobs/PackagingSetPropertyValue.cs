@@ -38,6 +38,12 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public override bool IsDeleted => Value == null;
 
+        /// <summary>
+        /// The value differs from its saved copy.
+        /// </summary>
+        [JsonIgnore]
+        public override bool IsDirty => !Nullable.Equals(Value, ValueInDb);
+
         public override void MarkAsDeleted()
         {
             // Clearing the value is what makes IsDeleted true.

@@ -35,7 +35,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public override string DomainKey => OverwritableObject.CreateDomainKey(Code, DomainTypeName, FormulaId);
 
-        [DomainKeyField(Order = 1)]
+        [DomainKeyField(1)]
         [JsonProperty("C")]
         [DatabaseField]
         [FieldToken("Field_Code")]
@@ -56,7 +56,7 @@ namespace Bestmix.Domain.Blobs
         }
 
         [ProtectedField]
-        [DomainKeyField(Order = 3)]
+        [DomainKeyField(3)]
         [JsonProperty("R")]
         [DatabaseField]
         [FieldToken("Field_Recipe")]
@@ -78,7 +78,7 @@ namespace Bestmix.Domain.Blobs
         }
 
         [RequiredField]
-        [DomainKeyField(Order = 2)]
+        [DomainKeyField(2)]
         [ProtectedField]
         [DatabaseField]
         [FieldToken("Field_FormulaType")]

@@ -43,7 +43,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public override string DomainKey => OverwritableObject.CreateDomainKey(Code);
 
-        [DomainKeyField(Order = 1)]
+        [DomainKeyField(1)]
         [JsonProperty("C")]
         [DatabaseField]
         [FieldToken("Field_Code")]

@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Localization;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System.Linq;

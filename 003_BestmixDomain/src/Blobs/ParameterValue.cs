@@ -7,7 +7,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.Core.Blob;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Helpers;
@@ -17,7 +16,6 @@ using Norrorel.Framework.Helpers;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Interfaces;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs

@@ -22,7 +22,7 @@ namespace Bestmix.Domain.Blobs
 		[DomainKeyField(1)]
 		[ProtectedField]
 		[RequiredField]
-		[ForeignKeyId("Product", NorrorelForeignKeyDeleteAction.LeaveForeignKeyValueAsIs)]
+		[ForeignKeyId("Product", NorrorelForeignKeyDeleteAction.Ignore)]
 		public Int32 ProductId
 		{
 			get

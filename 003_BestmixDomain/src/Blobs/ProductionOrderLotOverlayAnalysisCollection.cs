@@ -9,12 +9,17 @@ namespace Bestmix.Domain.Blobs
 	public class ProductionOrderLotOverlayAnalysisCollection : BlobValueCollection<int, ProductionOrderLotOverlayAnalysis>
 	{
 		/// <summary>
-		/// Never assigned in the constructor shown, and it is what the lookup methods and
-		/// GetObservableCollectionMap read.
+		/// Keyed by LotId; the lookup methods and GetObservableCollectionMap read it.
 		/// </summary>
 		private readonly ObservableCollectionMap<int, ProductionOrderLotOverlayAnalysis> _lotIdMap;
 
+		public ProductionOrderLotOverlayAnalysisCollection()
+		{
+			_lotIdMap = new ObservableCollectionMap<int, ProductionOrderLotOverlayAnalysis>(x => x.LotId, this);
+		}
+
 		public ProductionOrderLotOverlayAnalysisCollection(IEnumerable<CoefficientValue> content)
+			: this()
 		{
 			// The cast to the non-generic IEnumerable lets CoefficientValue items reach AddRange
 			// although this collection is keyed to ProductionOrderLotOverlayAnalysis.

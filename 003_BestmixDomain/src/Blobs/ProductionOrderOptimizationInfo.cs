@@ -142,6 +142,12 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public NorrorelDomainType DomainType => BestmixDomainType.Lot;
 
+        /// <summary>
+        /// An entry holds something to store once any of its options is set.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsNotEmpty => IgnoreCompletePackaging || IgnoreLotAnalysis || FunnelQuantity.HasValue || FunnelOrder.HasValue;
+
         #endregion
 
         #region POLA PRYWATNE

@@ -13,10 +13,8 @@ using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.ListDeclarationHelperResult;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

@@ -109,7 +109,7 @@ namespace Bestmix.Domain.Blobs
                 // null.
                 if (value.IsEmpty() && value is not null)
                 {
-                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.Code, "Description was attempted to set as empty for LabelSettings!", NorrorelTrackSeverity.Warning);
+                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.Domain, "Description was attempted to set as empty for LabelSettings!", NorrorelTrackSeverity.Warning);
                     _description = null;
                     NotifyOfPropertyChange(nameof(Description));
                 }
@@ -135,7 +135,7 @@ namespace Bestmix.Domain.Blobs
                 // description is stored as null.
                 if (value.IsEmpty() && value is not null)
                 {
-                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.Code, "ExtendedDescription was attempted to set as empty for LabelSettings!", NorrorelTrackSeverity.Warning);
+                    NorrorelTracker.TrackTrace(NorrorelTrackCategory.Domain, "ExtendedDescription was attempted to set as empty for LabelSettings!", NorrorelTrackSeverity.Warning);
                     _extendedDescription = null;
                     NotifyOfPropertyChange(nameof(ExtendedDescription));
                 }

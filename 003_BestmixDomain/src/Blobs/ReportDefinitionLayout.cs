@@ -7,7 +7,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Fields;
 using Bestmix.Domain.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
@@ -42,7 +41,7 @@ namespace Bestmix.Domain.Blobs
 				list.Merge(new EntityBlobReferenceCollection(blobFieldName,
 					NorrorelDomainType.GetByName(entityCollection.Key),
 					entityCollection.Select(x => x.Id),
-					NorrorelForeignKeyDeleteAction.ExecuteOnParent));
+					NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
 			}
 			return list;
 		}

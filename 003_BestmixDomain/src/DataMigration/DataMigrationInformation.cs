@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Bestmix.Domain.DataMigration.BX3;
 
 namespace Bestmix.Domain.DataMigration
 {

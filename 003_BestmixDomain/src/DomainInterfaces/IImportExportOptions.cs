@@ -11,7 +11,7 @@ public interface IImportExportOptions
     int? SiteId { get; }
 
     bool ShouldSkipSetCode(Type listObjectType);
-    (string, int?) GetCorrespondingCrossReferenceData(Type listObjectType);
+    (string TableName, int? TableId) GetCorrespondingCrossReferenceData(Type listObjectType);
     //Export
     HashSet<string> AllowExportWithoutPermissionAndLogTypes { get; set; }
     /// <summary>

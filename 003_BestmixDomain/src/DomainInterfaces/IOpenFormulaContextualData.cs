@@ -5,12 +5,8 @@ using Bestmix.Domain.Dtos;
 using System.Collections.Generic;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Internal;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.UnitSystems;
-using Bestmix.Domain.Materials;
-using Bestmix.Domain.Repository;
 using Bestmix.Domain.Dtos.Formulas;
 
 namespace Bestmix.Domain.DomainInterfaces;

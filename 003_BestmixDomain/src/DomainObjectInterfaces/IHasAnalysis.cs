@@ -5,20 +5,6 @@ using System.Collections.Generic;
 namespace Bestmix.Domain.DomainObjectInterfaces;
 
 /// <summary>
-/// Optional reference nutrient, stored by id and resolved on read.
-/// </summary>
-public interface IHasReferenceNutrient
-{
-    int? ReferenceNutrientId { get; }
-    ListDataEntityComputed? ReferenceNutrient { get; }
-}
-
-public interface IHasDensity
-{
-    double? Density { get; }
-}
-
-/// <summary>
 /// Analysis data; DryMatterValue is settable while the base is read-only here.
 /// </summary>
 public interface IHasAnalysis : IHasReferenceNutrient, IHasDensity

@@ -1,5 +1,4 @@
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.TextDecorators;
 
 namespace Bestmix.Domain.DomainObjectInterfaces;
 

@@ -1,4 +1,3 @@
-using Bestmix.Domain.Dtos.HistoricalFormula.HistoricalDisplayObject;
 
 #nullable enable
 

@@ -6,9 +6,8 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Domain.ComponentInterfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 

@@ -14,9 +14,7 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Serialization;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.ComponentInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 

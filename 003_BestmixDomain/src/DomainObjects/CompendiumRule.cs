@@ -27,9 +27,6 @@ namespace Bestmix.Domain.DomainObjects
     /// ordered list of compendium libraries; everything its filters, folder and libraries reference
     /// is reported as blocking so those entities cannot be deleted while in use.
     /// </summary>
-    [DomainType(BestmixDomainType.CompendiumRule)]
-    [ExcludeOfGenericDbOperations(typeof(IBestmixRestDriverOperations))]
-    [ExcludeOfGenericDbOperations(typeof(NorrorelDataStructureDbDriver))]
     [Serializable]
     public class CompendiumRule : DomainObjectWithCodeDescFolder, ICanBeBlockedBySecurity, IHasCustomBlobReferences
     {
@@ -251,12 +248,12 @@ namespace Bestmix.Domain.DomainObjects
             var conditionsUsedEntities = FilterReferenceHelper.GetUsedEntities(ConditionsFilterJson, BestmixQueryDefinitionType.ProductQueryDefinition.Name);
             foreach (var group in conditionsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
+                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
             }
 
             // The folder reference is recorded under the ConditionsFilterJson field name, not
             // FolderId.
-            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
+            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
 
             blobRefs.Merge(CompendiumLibraries.GetCustomBlobReferences(nameof(CompendiumLibraries)));
 

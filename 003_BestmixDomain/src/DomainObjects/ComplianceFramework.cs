@@ -28,9 +28,6 @@ namespace Bestmix.Domain.DomainObjects
     /// plus an active flag, a compliance level and a settings object; both filters and the folder
     /// are reported as blocking references.
     /// </summary>
-    [DomainType(BestmixDomainType.ComplianceFramework)]
-    [ExcludeOfGenericDbOperations(typeof(IBestmixRestDriverOperations))]
-    [ExcludeOfGenericDbOperations(typeof(NorrorelDataStructureDbDriver))]
     [Serializable]
     public sealed class ComplianceFramework : DomainObjectWithCodeDescFolder, ICanBeBlockedBySecurity, IHasCustomBlobReferences
     {
@@ -288,17 +285,17 @@ namespace Bestmix.Domain.DomainObjects
             // domain type gives one id collection per type and field.
             foreach (var group in settingsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("SettingsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
+                blobRefs.Merge(new EntityBlobReferenceCollection("SettingsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
             }
 
             foreach (var group in conditionsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
+                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
             }
 
             // The folder reference is attributed to the ConditionsFilterJson field. No compendium
             // libraries exist on this type, so only filter entities and the folder block deletion.
-            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
+            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
 
 
             return blobRefs;

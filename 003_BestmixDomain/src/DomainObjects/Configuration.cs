@@ -4,13 +4,12 @@ using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Authorization.Objects;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Newtonsoft.Json;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Enums;
-using static Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
@@ -413,7 +412,7 @@ public sealed class Configuration
     }
   }
 
-  [DomainKeyField(order:2)]
+  [DomainKeyField(2)]
   [ProtectedField]
   [DatabaseField]
   [AlwaysAvailableField]

@@ -4,20 +4,14 @@ using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Attributes.AssociationAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.RuleAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.NorrorelExceptions;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.PluginInterface;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Exceptions.DomainRuleExceptions;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Utility;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.DomainObjects

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.AttributesExtensions;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -8,7 +7,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.CustomerTemplate;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Extensions;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.Extensions;
@@ -24,16 +22,6 @@ namespace Bestmix.Domain.DomainObjects
 	/// model animal groups and livestock data. Every collection is created in the constructor, so a
 	/// new template never starts with a null collection.
 	/// </summary>
-	[Root]
-	[Subdomain(ApplicationRootSubdomain.Values)]
-	[History(HistoryType.CreatedModified)]
-	[Clone]
-	[Compare]
-	[Remark]
-	[RootDisplayName("Title_CustomerTemplate")]
-	[Credential("Role_CustomerTemplate_Edit")]
-	[DomainObjectEnablement(DomainObjectEnablementType.BeforeUserRoleDefinition)]
-	[PropertyMaxClusterOrder(310000)]
 	public sealed class CustomerTemplate : DomainObjectWithCodeDescFolder, IHasParameterValues
 	{
 		/// <summary>

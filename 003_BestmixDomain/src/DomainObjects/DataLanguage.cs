@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.AttributesExtensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
@@ -9,6 +8,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Newtonsoft.Json;
 using System;
+using Norrorel.Framework;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -16,16 +16,6 @@ namespace Bestmix.Domain.DomainObjects
     /// <b>Entity:</b> A data language. This object provides a flexible way to translate descriptions for objects (like example parameter descriptions) to different languages.
     /// In order to do this, the Data Language has to be assigned to the object.
     /// </summary>
-    [Root]
-    [Subdomain(ApplicationRootSubdomain.Values)]
-    [History(HistoryType.CreatedModified)]
-    [Clone]
-    [Compare]
-    [DefaultOrderLegacy(nameof(DisplaySequence))]
-    [Remark(Constants.Remark.DataLanguage)]
-    [RootDisplayName(Constants.DomainKeys.DataLanguage)]
-    [Credential(Constants.Role.DataLanguageEdit)]
-    [PropertyMaxClusterOrder(1000)]
     public sealed class DataLanguage : DomainObjectWithCodeDescFolder, IDataLanguage
     {
 	    /// <summary>

@@ -1,11 +1,9 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.AttributesExtensions;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects;
 using System;
 using DeclarationCategoryType = Bestmix.Domain.NorrorelEnums.DeclarationCategoryType;
@@ -16,21 +14,13 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Newtonsoft.Json;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework;
 
 namespace Bestmix.Domain.DomainObjects
 {
     /// <summary>
     /// <b>Entity:</b> A declaration category contains a collection of certain ingredients (like raw material, commodity group, ...)
     /// </summary>
-    [Root]
-    [Subdomain(ApplicationRootSubdomain.Values)]
-    [History(HistoryType.CreatedModified)]
-    [Compare]
-    [Remark(Constants.Remark.DeclarationCategory)]
-    [RootDisplayName(Constants.DomainKeys.DeclarationCategory)]
-    [Credential(Constants.Role.DeclarationCategoryEdit)]
-    [PropertyMaxClusterOrder(3000)]
-    [Realm(nameof(DeclarationSetId))]
     public sealed class DeclarationCategory : DomainObject, IHasCode, IHasFolder, IHasPrintValue, IHasThreshold
 	{
 	    /// <summary>

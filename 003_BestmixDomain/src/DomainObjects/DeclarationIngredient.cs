@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -407,7 +408,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [DatabaseField]
         [FieldToken("Field_Categories")]
-        [RefMapId((short)DomainRefMapType.DeclarationIngredientCategory)]
+        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientCategory)]
         [AlwaysAvailableField]
         public EntityIdBlobCollection Categories
         {
@@ -434,7 +435,7 @@ namespace Bestmix.Domain.DomainObjects
         public string CategoriesDisplayValue => string.Join(", ", Categories.ListObjects.Select(x => RichTextParser.WithoutCustomFormatTags((x as ListDeclarationCategory).DescriptionOrNoDescription)));
 
         [DatabaseField]
-        [RefMapId((short)DomainRefMapType.AlternativeSetOverlays)]
+        [RefMapId((short)RefMappingIdentifier.AlternativeSetOverlays)]
         public AlternativeSetOverlaysCollection AlternativeSetOverlays
         {
             get => _AlternativeSetOverlays;
@@ -453,7 +454,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [DatabaseField]
         [FieldToken("Field_Allergens")]
-        [RefMapId((short)DomainRefMapType.DeclarationIngredientAllergen)]
+        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientAllergen)]
         [AlwaysAvailableField]
         public EntityIdBlobCollection Allergens
         {
@@ -498,7 +499,7 @@ namespace Bestmix.Domain.DomainObjects
         [DatabaseField]
         [AlwaysAvailableField]
         [FieldToken("Field_Origins")]
-        [RefMapId((short)DomainRefMapType.DeclarationIngredientOrigin)]
+        [RefMapId((short)RefMappingIdentifier.DeclarationIngredientOrigin)]
         public EntityIdBlobCollection Origins
         {
             get => _Origins;
@@ -517,7 +518,7 @@ namespace Bestmix.Domain.DomainObjects
         private EntityIdBlobCollection _Origins;
 
         [DatabaseField]
-        [RefMapId((short)DomainRefMapType.ParameterDeclarationValue)]
+        [RefMapId((short)RefMappingIdentifier.ParameterDeclarationValue)]
         [AlwaysAvailableField]
         public ParameterDeclarationValueCollection ParameterDeclarationValues
         {

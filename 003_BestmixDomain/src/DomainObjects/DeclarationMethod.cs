@@ -4,10 +4,10 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.DomainObjects.AccessRights;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects;
 
@@ -43,7 +43,7 @@ public sealed class DeclarationMethod : DomainObject, IHasCode, IHasDescription
     /// Changing this moves the method under another set's security key, so SecurityKey is
     /// re-announced along with the property.
     /// </summary>
-    [FieldToken(nameof(DomainAccessRightNames.Field_DeclarationSet))]
+    [FieldToken(nameof(BestmixToken.Field_DeclarationSet))]
     [DatabaseField]
     public int DeclarationSetId
     {
@@ -84,7 +84,7 @@ public sealed class DeclarationMethod : DomainObject, IHasCode, IHasDescription
     [LookupEditField(1)]
     [ListviewField(1)]
     [AlwaysAvailableField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_Code))]
+    [FieldToken(nameof(BestmixToken.Field_Code))]
     [IncludeInAutogenerateCodePluginRequest("UID")]
     public string Code
     {
@@ -108,7 +108,7 @@ public sealed class DeclarationMethod : DomainObject, IHasCode, IHasDescription
         }
     }
 
-    [FieldToken(nameof(DomainAccessRightNames.Field_Description))]
+    [FieldToken(nameof(BestmixToken.Field_Description))]
     [DatabaseField]
     [MaxLength(100)]
     [AlwaysAvailableField]
@@ -157,7 +157,7 @@ public sealed class DeclarationMethod : DomainObject, IHasCode, IHasDescription
     [JsonIgnore]
     [OverviewField(2)]
     [LookupEditField(2)]
-    [FieldToken(nameof(DomainAccessRightNames.Field_Description))]
+    [FieldToken(nameof(BestmixToken.Field_Description))]
     public string DescriptionText => Description?.Text;
 
     [JsonIgnore]

@@ -7,10 +7,9 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.JsonDiffPatch;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjects.AccessRights;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Json.Converters;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects;
 
@@ -62,7 +61,7 @@ public sealed class DeclarationSet : DomainObjectWithCodeDescFolder
     [RequiredField]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_Folder))]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public override int FolderId
     {
         get => base.FolderId;
@@ -131,7 +130,7 @@ public sealed class DeclarationSet : DomainObjectWithCodeDescFolder
         }
     }
 
-    [FieldToken(nameof(DomainAccessRightNames.Field_DeclarationIngredients))]
+    [FieldToken(nameof(BestmixToken.Field_DeclarationIngredients))]
     public OverwritableCollection<DeclarationIngredient> DeclarationIngredients
     {
         get => _declarationIngredients;
@@ -271,7 +270,7 @@ public sealed class DeclarationSet : DomainObjectWithCodeDescFolder
     {
         var changedDeclarationCategories = new List<DeclarationCategory>();
         // The same diff settings are used for ingredients below, so keep both methods in step.
-        var jsonDiffPatcher = new NorrorelJsonDiffPatcher(NorrorelJsonMode.CombinedByModifyAndDeletion, false, true);
+        var jsonDiffPatcher = new NorrorelJsonDiffPatcher(NorrorelJsonMode.OnlyDatabaseFieldsAndParticatesInChanges, false, true);
 
         foreach (var initialDeclarationCategory in InitialDeclarationCategories)
         {
@@ -300,7 +299,7 @@ public sealed class DeclarationSet : DomainObjectWithCodeDescFolder
     public IList<DeclarationIngredient> GetDeclarationIngredientsWithChanges()
     {
         var changedDeclarationIngredients = new List<DeclarationIngredient>();
-        var jsonDiffPatcher = new NorrorelJsonDiffPatcher(NorrorelJsonMode.CombinedByModifyAndDeletion, false, true);
+        var jsonDiffPatcher = new NorrorelJsonDiffPatcher(NorrorelJsonMode.OnlyDatabaseFieldsAndParticatesInChanges, false, true);
 
         foreach (var initialDeclarationIngredient in InitialDeclarationIngredients)
         {

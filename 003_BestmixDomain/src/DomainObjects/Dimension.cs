@@ -2,11 +2,10 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Bestmix.Domain.DomainObjects.AccessRights;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Json.Converters;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects;
 
@@ -88,7 +87,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     /// Nullable Equals treats two nulls as equal, so clearing an already empty link raises nothing.
     /// </summary>
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_Pricelist))]
+    [FieldToken(nameof(BestmixToken.Field_Pricelist))]
     public int? PricelistId
     {
         get => _pricelistId;
@@ -108,11 +107,11 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_Pricelist))]
+    [FieldToken(nameof(BestmixToken.Field_Pricelist))]
     public ListIngredientPricelist Pricelist => GetListObject<ListIngredientPricelist>(PricelistId);
 
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ForecastList))]
+    [FieldToken(nameof(BestmixToken.Field_ForecastList))]
     public int? ForecastId
     {
         get => _forecastId;
@@ -130,11 +129,11 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ForecastList))]
+    [FieldToken(nameof(BestmixToken.Field_ForecastList))]
     public ListForecastList Forecast => GetListObject<ListForecastList>(ForecastId);
 
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_StockList))]
+    [FieldToken(nameof(BestmixToken.Field_StockList))]
     public int? StocklistId
     {
         get => _stocklistId;
@@ -152,7 +151,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_StockList))]
+    [FieldToken(nameof(BestmixToken.Field_StockList))]
     public ListStocklist Stocklist => GetListObject<ListStocklist>(StocklistId);
 
     /// <summary>
@@ -160,7 +159,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     /// never changes the other.
     /// </summary>
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_StockPricelist))]
+    [FieldToken(nameof(BestmixToken.Field_StockPricelist))]
     public int? StockPricelistId
     {
         get => _stockPricelistId;
@@ -178,7 +177,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_StockPricelist))]
+    [FieldToken(nameof(BestmixToken.Field_StockPricelist))]
     public ListIngredientPricelist StockPricelist => GetListObject<ListIngredientPricelist>(StockPricelistId);
 
     /// <summary>
@@ -186,7 +185,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     /// way.
     /// </summary>
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ContractStockList))]
+    [FieldToken(nameof(BestmixToken.Field_ContractStockList))]
     public int? ContractStocklistId
     {
         get => _contractStocklistId;
@@ -204,7 +203,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ContractStockList))]
+    [FieldToken(nameof(BestmixToken.Field_ContractStockList))]
     public ListStocklist ContractStocklist => GetListObject<ListStocklist>(ContractStocklistId);
 
     /// <summary>
@@ -212,7 +211,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     /// hidden or shown together.
     /// </summary>
     [DatabaseField]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ContractStockPricelist))]
+    [FieldToken(nameof(BestmixToken.Field_ContractStockPricelist))]
     public int? ContractStockPricelistId
     {
         get => _contractStockPricelistId;
@@ -230,7 +229,7 @@ public sealed class Dimension : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(nameof(DomainAccessRightNames.Field_ContractStockPricelist))]
+    [FieldToken(nameof(BestmixToken.Field_ContractStockPricelist))]
     public ListIngredientPricelist ContractStockPricelist => GetListObject<ListIngredientPricelist>(ContractStockPricelistId);
     #endregion
 }

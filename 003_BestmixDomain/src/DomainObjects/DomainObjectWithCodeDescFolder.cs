@@ -77,7 +77,7 @@ namespace Bestmix.Domain.DomainObjects
 
 			// Field errors are carried over so the copy shows the same validation state as the
 			// source.
-			domainObject.FieldErrors.OverwriteFrom(FieldErrors);
+			domainObject.FieldErrors.OverwriteFrom(FieldErrors, false);
 		}
 		
 		// ReSharper disable RedundantOverriddenMember

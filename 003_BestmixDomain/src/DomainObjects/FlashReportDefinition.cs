@@ -9,7 +9,7 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Domain;
+using Bestmix.Domain;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Reporting;
 
@@ -17,7 +17,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.DynamicExpressions;
 
 namespace Bestmix.Domain.DomainObjects
 {

@@ -1,3 +1,4 @@
+using Bestmix.Domain.DomainObjectInterfaces;
 namespace Bestmix.Domain.DomainObjects
 {
   using Norrorel.Framework.Attributes;

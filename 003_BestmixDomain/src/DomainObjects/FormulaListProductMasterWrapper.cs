@@ -6,7 +6,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.Shared;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
@@ -37,7 +36,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         [JsonIgnore]
-        [DomainKeyField(domainKeyOrder: 1)]
+        [DomainKeyField(1)]
         public int ProductMasterId => Id;
 
         [JsonIgnore]
@@ -144,15 +143,15 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_Code")]
-        [OverviewField(order: 1.0)]
-        [ListviewField(order: 1.0)]
-        [LookupEditField(order: 1.0)]
+        [OverviewField(1.0)]
+        [ListviewField(1.0)]
+        [LookupEditField(1.0)]
         public string Code => ProductMaster.Code;
 
         [JsonIgnore]
         [FieldToken("Field_Description")]
-        [OverviewField(order: 2.0)]
-        [LookupEditField(order: 2.0)]
+        [OverviewField(2.0)]
+        [LookupEditField(2.0)]
         public string Description => ProductMaster.DescriptionText;
 
         [JsonIgnore]
@@ -160,8 +159,8 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_ExtendedDescription")]
-        [OverviewField(order: 3.0)]
-        [LookupEditField(order: 3.0)]
+        [OverviewField(3.0)]
+        [LookupEditField(3.0)]
         public string ExtendedDescription => ProductMaster.ExtendedDescriptionText;
 
         [JsonIgnore]
@@ -185,7 +184,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_Folder")]
-        [OverviewField(order: 4.0, overviewMembers: new[] {nameof(DisplayValue)})]
+        [OverviewField(4.0, nameof(DisplayValue))]
         public ListFolder Folder => GetListObject<ListFolder>(FolderId);
 
         [JsonIgnore]
@@ -193,12 +192,12 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_Site")]
-        [OverviewField(order: 11.0, overviewMembers: new[] {nameof(DescriptionOrNoDescription)})]
-        [LookupEditField(order: 11.0, displayMemberNames: new[] {nameof(DescriptionOrNoDescription)})]
+        [OverviewField(11.0, nameof(DescriptionOrNoDescription))]
+        [LookupEditField(11.0, nameof(DescriptionOrNoDescription))]
         public ListSite Site => ProductMaster.Site;
 
         [JsonIgnore]
-        [ListviewField(order: 11.0, listViewFormat: ListViewFormatSetting.ShortText)]
+        [ListviewField(11.0, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]
@@ -220,8 +219,8 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_Customer")]
-        [OverviewField(order: 12.0, overviewMembers: new[] {nameof(DescriptionOrNoDescription)})]
-        [LookupEditField(order: 12.0, displayMemberNames: new[] {nameof(DescriptionOrNoDescription)})]
+        [OverviewField(12.0, nameof(DescriptionOrNoDescription))]
+        [LookupEditField(12.0, nameof(DescriptionOrNoDescription))]
         public ListCustomer Customer => ProductMaster.Customer;
 
         /// <summary>
@@ -253,44 +252,44 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken("Field_AnimalType")]
-        [OverviewField(order: 13.0, overviewMembers: new[] {nameof(DescriptionOrNoDescription)})]
-        [LookupEditField(order: 13.0, displayMemberNames: new[] {nameof(DescriptionOrNoDescription)})]
+        [OverviewField(13.0, nameof(DescriptionOrNoDescription))]
+        [LookupEditField(13.0, nameof(DescriptionOrNoDescription))]
         public ListAnimalType AnimalType => ProductMaster.AnimalType;
 
         [JsonIgnore]
         [FieldToken("Field_ArticleCode")]
-        [LookupEditField(order: 14.0)]
-        [OverviewField(order: 14.0)]
+        [LookupEditField(14.0)]
+        [OverviewField(14.0)]
         public string ArticleCode => ProductMaster?.ArticleCode;
 
         [JsonIgnore]
         [FieldToken("Field_ArticleDescription")]
-        [LookupEditField(order: 15)]
-        [OverviewField(order: 15)]
+        [LookupEditField(15)]
+        [OverviewField(15)]
         public string ArticleDescription => ProductMaster?.ArticleDescription;
         
         [JsonIgnore]
         [FieldToken("Field_ModifiedBy")]
-        [OverviewField(order: 96)]
-        [LookupEditField(order: 96)]
+        [OverviewField(96)]
+        [LookupEditField(96)]
         public override string ModifiedByUserName => ProductMaster.ModifiedByUserName;
 
         [JsonIgnore]
         [FieldToken("Field_ModifiedOn")]
-        [OverviewField(order: 97)]
-        [LookupEditField(order: 97)]
+        [OverviewField(97)]
+        [LookupEditField(97)]
         public override System.DateTime ModifiedOnLocalTime => ProductMaster.ModifiedOnLocalTime;
 
         [JsonIgnore]
         [FieldToken("Field_CreatedBy")]
-        [OverviewField(order: 98)]
-        [LookupEditField(order: 98)]
+        [OverviewField(98)]
+        [LookupEditField(98)]
         public override string CreatedByUserName => ProductMaster.CreatedByUserName;
 
         [JsonIgnore]
         [FieldToken("Field_CreatedOn")]
-        [OverviewField(order: 99)]
-        [LookupEditField(order: 99)]
+        [OverviewField(99)]
+        [LookupEditField(99)]
         public override System.DateTime CreatedOnLocalTime => ProductMaster.CreatedOnLocalTime;
 
         [JsonIgnore]
@@ -324,6 +323,23 @@ namespace Bestmix.Domain.DomainObjects
         {
             get => base.OverrideImage;
             set => base.OverrideImage = value;
+        }
+
+        /// <summary>
+        /// Blanks the row for a user without access: it is marked blocked with no permission, and its
+        /// domain key and code are kept in the Unblocked properties (not for a row made up only to
+        /// answer a retrieval by id).
+        /// </summary>
+        void IListObject.ConvertToObjectWithoutPermissions(bool forRetrievalById)
+        {
+            if (!forRetrievalById)
+            {
+                UnblockedDomainKey = DomainKey;
+                UnblockedCode = Code;
+            }
+
+            Permission = Norrorel.Framework.Enums.EntityPermission.None;
+            BlockedBySecurity = true;
         }
     }
 }

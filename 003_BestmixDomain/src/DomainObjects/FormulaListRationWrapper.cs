@@ -217,7 +217,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => Ration.Site;
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.Tertiary)]
+        [ListviewField(11, ListViewFormatSetting.Greyed)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]
@@ -357,6 +357,23 @@ namespace Bestmix.Domain.DomainObjects
         {
             get => base.OverrideImage;
             set => base.OverrideImage = value;
+        }
+
+        /// <summary>
+        /// Blanks the row for a user without access: it is marked blocked with no permission, and its
+        /// domain key and code are kept in the Unblocked properties (not for a row made up only to
+        /// answer a retrieval by id).
+        /// </summary>
+        void IListObject.ConvertToObjectWithoutPermissions(bool forRetrievalById)
+        {
+            if (!forRetrievalById)
+            {
+                UnblockedDomainKey = DomainKey;
+                UnblockedCode = Code;
+            }
+
+            Permission = Norrorel.Framework.Enums.EntityPermission.None;
+            BlockedBySecurity = true;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.DomainTypeAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
@@ -15,15 +14,14 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.NorrorelEnums.FormulaClasses;
 using System.Linq;
 using Norrorel.Framework.DomainObjects.Common;
-using Bestmix.Domain.DomainObjects.RecipeIngredient;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Newtonsoft.Json;
+using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -224,7 +222,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => Recipe.Site;
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.RightBorder)]
+        [ListviewField(11, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]
@@ -400,6 +398,23 @@ namespace Bestmix.Domain.DomainObjects
         {
             get => OverrideImage;
             set => OverrideImage = value;
+        }
+
+        /// <summary>
+        /// Blanks the row for a user without access: it is marked blocked with no permission, and its
+        /// domain key and code are kept in the Unblocked properties (not for a row made up only to
+        /// answer a retrieval by id).
+        /// </summary>
+        void IListObject.ConvertToObjectWithoutPermissions(bool forRetrievalById)
+        {
+            if (!forRetrievalById)
+            {
+                UnblockedDomainKey = DomainKey;
+                UnblockedCode = Code;
+            }
+
+            Permission = Norrorel.Framework.Enums.EntityPermission.None;
+            BlockedBySecurity = true;
         }
     }
 }

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using System;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.ViewModelBases;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
@@ -126,7 +125,7 @@ namespace Bestmix.Domain.DomainObjects
         [OverviewField(12, "DescriptionOrNoDescription")]
         [LookupEditField(12, "DescriptionOrNoDescription")]
         [FieldToken(nameof(BestmixToken.Field_Currency))]
-        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.ForAllLib)]
+        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListUnit Unit => GetListObject<ListUnit>(UnitId);
 
         /// <summary>

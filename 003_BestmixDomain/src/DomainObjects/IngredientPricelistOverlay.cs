@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Utils;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects;

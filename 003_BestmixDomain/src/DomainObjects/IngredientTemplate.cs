@@ -11,6 +11,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -99,7 +100,7 @@ namespace Bestmix.Domain.DomainObjects
     private NutrientSelectionTableSelectionValueCollection nutrientSelectionTables;
 
     [DatabaseField()]
-    [RefMapId(RefMapType.NutrientSelectionTables)]
+    [RefMapId(RefMappingIdentifier.NutrientSelectionTables)]
     public NutrientSelectionTableSelectionValueCollection NutrientSelectionTables
     {
       get
@@ -126,7 +127,7 @@ namespace Bestmix.Domain.DomainObjects
     private EntityIdBlobCollection nutrientSelectionTableFolders;
 
     [DatabaseField()]
-    [RefMapId(RefMapType.NutrientSelectionTableFolders)]
+    [RefMapId(RefMappingIdentifier.NutrientSelectionTableFolders)]
     public EntityIdBlobCollection NutrientSelectionTableFolders
     {
       get
@@ -150,7 +151,7 @@ namespace Bestmix.Domain.DomainObjects
     private ParameterSelectionValueCollection parameterSelections;
 
     [DatabaseField()]
-    [RefMapId(RefMapType.ParameterSelections)]
+    [RefMapId(RefMappingIdentifier.ParameterSelections)]
     public ParameterSelectionValueCollection ParameterSelections
     {
       get
@@ -217,7 +218,7 @@ namespace Bestmix.Domain.DomainObjects
     private IngredientTemplateSettings templateSettings;
 
     [DatabaseField()]
-    [RefMapId(RefMapType.IngredientTemplateSettings)]
+    [RefMapId(RefMappingIdentifier.IngredientTemplateSettings)]
     public IngredientTemplateSettings TemplateSettings
     {
       get
@@ -241,7 +242,7 @@ namespace Bestmix.Domain.DomainObjects
     private ReportDefinitionSelectionValueCollection reportDefinitionSelections;
 
     [DatabaseField()]
-    [RefMapId(RefMapType.ReportDefinitionSelections)]
+    [RefMapId(RefMappingIdentifier.ReportDefinitionSelections)]
     public ReportDefinitionSelectionValueCollection ReportDefinitionSelections
     {
       get
@@ -506,7 +507,7 @@ namespace Bestmix.Domain.DomainObjects
     private AllergenSelectionTableSelectionValueCollection allergenSelectionTables;
 
     [DatabaseField()]
-    [RefMapId(BestmixRefMapType.AllergenSelectionTables)]
+    [RefMapId(RefMappingIdentifier.AllergenSelectionTables)]
     public AllergenSelectionTableSelectionValueCollection AllergenSelectionTables
     {
       get { return this.allergenSelectionTables; }
@@ -544,7 +545,7 @@ namespace Bestmix.Domain.DomainObjects
     /// Gets or sets the ClaimSelectionTables
     /// </summary>
     [DatabaseField()]
-    [RefMapId(BestmixRefMapType.ClaimSelectionTables)]
+    [RefMapId(RefMappingIdentifier.ClaimSelectionTables)]
     public ClaimSelectionTableSelectionValueCollection ClaimSelectionTables
     {
       get { return this.claimSelectionTables; }

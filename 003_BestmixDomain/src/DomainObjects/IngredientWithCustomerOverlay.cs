@@ -13,7 +13,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
-using Bestmix.Domain.Providers;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects;
@@ -134,13 +133,13 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     [JsonIgnore]
     [OverviewField(1)]
     [LookupEditField(1)]
-    [FieldToken(BestmixToken.Field_Code)]
+    [FieldToken(nameof(BestmixToken.Field_Code))]
     public string Code => Ingredient.Code!;
 
     [JsonIgnore]
     [OverviewField(2)]
     [LookupEditField(2)]
-    [FieldToken(BestmixToken.Field_Description)]
+    [FieldToken(nameof(BestmixToken.Field_Description))]
     public string Description => IngredientOverlayDescription ?? Ingredient.DescriptionText!;
 
     private string? ingredientOverlayDescription;
@@ -169,11 +168,11 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     [JsonIgnore]
     [OverviewField(3)]
     [LookupEditField(3)]
-    [FieldToken(BestmixToken.Field_ExtendedDescription)]
+    [FieldToken(nameof(BestmixToken.Field_ExtendedDescription))]
     public string? ExtendedDescription => Ingredient.ExtendedDescriptionText;
 
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_Folder)]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public int FolderId
     {
         get
@@ -191,7 +190,7 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
 
     [JsonIgnore]
     [OverviewField(4, nameof(ListObject.DisplayValue))]
-    [FieldToken(BestmixToken.Field_Folder)]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public ListFolder? Folder => GetListObject<ListFolder>(FolderId);
 
 
@@ -212,13 +211,13 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     [JsonIgnore]
     [OverviewField(11, nameof(DescriptionOrNoDescription))]
     [LookupEditField(11, nameof(DescriptionOrNoDescription))]
-    [FieldToken(BestmixToken.Field_Customer)]
+    [FieldToken(nameof(BestmixToken.Field_Customer))]
     public ListCustomer? Customer => Ingredient.Customer;
 
     [JsonIgnore]
     [OverviewField(12)]
     [LookupEditField(12)]
-    [FieldToken(BestmixToken.Field_Status)]
+    [FieldToken(nameof(BestmixToken.Field_Status))]
     public string? Status => Ingredient.Status?.DescriptionOrNoDescription;
 
     /// <summary>
@@ -226,7 +225,7 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     /// customer description would give.
     /// </summary>
     [JsonIgnore]
-    public string CustomerDescription => CustomerId == EmptyEntity.DEFAULTINVALIDID ? "" : Customer?.DescriptionOrNoDescription ?? "";
+    public string CustomerDescription => CustomerId == Constants.SYSTEM_ID ? "" : Customer?.DescriptionOrNoDescription ?? "";
 
     [JsonIgnore]
     public string? EnzymeTypeName => Ingredient.EnzymeTypeName;
@@ -234,11 +233,11 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     [JsonIgnore]
     [OverviewField(96)]
     [LookupEditField(96)]
-    [FieldToken(BestmixToken.Field_ModifiedBy)]
+    [FieldToken(nameof(BestmixToken.Field_ModifiedBy))]
     public override string ModifiedByUserName => Ingredient.ModifiedByUserName;
     
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_ModifiedOn)]
+    [FieldToken(nameof(BestmixToken.Field_ModifiedOn))]
     [OverviewField(97)]
     [LookupEditField(97)]
     public override DateTime ModifiedOnLocalTime => Ingredient.ModifiedOnLocalTime;
@@ -246,11 +245,11 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
     [JsonIgnore]
     [OverviewField(98)]
     [LookupEditField(98)]
-    [FieldToken(BestmixToken.Field_CreatedBy)]
+    [FieldToken(nameof(BestmixToken.Field_CreatedBy))]
     public override string CreatedByUserName => Ingredient.CreatedByUserName;
     
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_CreatedOn)]
+    [FieldToken(nameof(BestmixToken.Field_CreatedOn))]
     [OverviewField(99)]
     [LookupEditField(99)]
     public override DateTime CreatedOnLocalTime => Ingredient.CreatedOnLocalTime;
@@ -267,7 +266,7 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
             [
                 Code,
                 IngredientOverlayDescription != null ? " - " + IngredientOverlayDescription : " - " + DescriptionOrNoDescription,
-                CustomerId is not EmptyEntity.DEFAULTINVALIDID ? " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription : string.Empty,
+                CustomerId is not Constants.SYSTEM_ID ? " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription : string.Empty,
             ];
             return string.Join(delimiter, tokens);
         }
@@ -286,7 +285,7 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
                 Code,
                 " - " + DescriptionOrNoDescription,
                 IngredientOverlayDescription != null ? " - " + IngredientOverlayDescription : string.Empty,
-                CustomerId is not EmptyEntity.DEFAULTINVALIDID ? " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription : string.Empty,
+                CustomerId is not Constants.SYSTEM_ID ? " - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription : string.Empty,
             ];
             return string.Join(delimiter, tokens);
         }
@@ -310,5 +309,22 @@ public class IngredientWithCustomerOverlay : DomainObject, IListObject, IHasId, 
         // same value.
         get => base.OverrideImage;
         set => base.OverrideImage = value;
+    }
+
+    /// <summary>
+    /// Blanks the row for a user without access: it is marked blocked with no permission, and its
+    /// domain key and code are kept in the Unblocked properties (not for a row made up only to
+    /// answer a retrieval by id).
+    /// </summary>
+    void IListObject.ConvertToObjectWithoutPermissions(bool forRetrievalById)
+    {
+        if (!forRetrievalById)
+        {
+            UnblockedDomainKey = DomainKey;
+            UnblockedCode = Code;
+        }
+
+        Permission = Norrorel.Framework.Enums.EntityPermission.None;
+        BlockedBySecurity = true;
     }
 }

@@ -34,7 +34,7 @@ public sealed class Lab : DomainObjectWithCodeDescFolder
     [RequiredField]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.Field_Folder)]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public override int FolderId
     {
         get { return base.FolderId; }
@@ -50,7 +50,7 @@ public sealed class Lab : DomainObjectWithCodeDescFolder
 
     [ProtectedField]
     [DatabaseField]
-    [FieldToken(BestmixToken.Field_CustomerCrossReferenceTable)]
+    [FieldToken(nameof(BestmixToken.Field_CustomerCrossReferenceTable))]
     public int? CrossReferenceTableId
     {
         get => crossReferenceTableId;
@@ -67,7 +67,7 @@ public sealed class Lab : DomainObjectWithCodeDescFolder
     }
 
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_CustomerCrossReferenceTable)]
+    [FieldToken(nameof(BestmixToken.Field_CustomerCrossReferenceTable))]
     public ListCrossReferenceTable? CrossReferenceTable => GetListObject<ListCrossReferenceTable>(CrossReferenceTableId);
 
     private int? crossReferenceTableId;

@@ -197,7 +197,7 @@ namespace Bestmix.Domain.DomainObjects
         [DomainKeyField(4)]
         [RequiredField]
         [JsonProperty("LabelDefinitionId")]
-        [FieldToken(nameof(UiLabel.UiLabel_LabelDefinition))]
+        [FieldToken(nameof(BestmixToken.UiLabel_LabelDefinition))]
         public int LabelDefinitionId
         {
             get => _labelDefinitionId;
@@ -219,9 +219,9 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [RequiredField]
-        [OverviewField(15, nameof(ListDomainObject.DescriptionOrNoDescription))]
-        [LookupEditField(15, nameof(ListDomainObject.DescriptionOrNoDescription))]
-        [FieldToken(nameof(UiLabel.UiLabel_LabelDefinition))]
+        [OverviewField(15, nameof(ListLabelDefinition.DescriptionOrNoDescription))]
+        [LookupEditField(15, nameof(ListLabelDefinition.DescriptionOrNoDescription))]
+        [FieldToken(nameof(BestmixToken.UiLabel_LabelDefinition))]
         public ListLabelDefinition LabelDefinition => GetListObject<ListLabelDefinition>(LabelDefinitionId, true);
 
         [DatabaseField]
@@ -251,12 +251,12 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken(nameof(BestmixToken.Field_Site))]
-        [OverviewField(11, nameof(ListDomainObject.DescriptionOrNoDescription))]
-        [LookupEditField(11, nameof(ListDomainObject.DescriptionOrNoDescription))]
+        [OverviewField(11, nameof(ListSite.DescriptionOrNoDescription))]
+        [LookupEditField(11, nameof(ListSite.DescriptionOrNoDescription))]
         public ListSite Site => GetListObject<ListSite>(SiteId, true);
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.Normal)]
+        [ListviewField(11, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         /// <summary>
@@ -294,8 +294,8 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [FieldToken(nameof(BestmixToken.Field_Customer))]
-        [OverviewField(12, nameof(ListDomainObject.DescriptionOrNoDescription))]
-        [LookupEditField(12, nameof(ListDomainObject.DescriptionOrNoDescription))]
+        [OverviewField(12, nameof(ListCustomer.DescriptionOrNoDescription))]
+        [LookupEditField(12, nameof(ListCustomer.DescriptionOrNoDescription))]
         public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId, true);
 
         /// <summary>
@@ -323,8 +323,8 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [RequiredField]
-        [OverviewField(14, nameof(ListDomainObject.DescriptionOrNoDescription))]
-        [LookupEditField(14, nameof(ListDomainObject.DescriptionOrNoDescription))]
+        [OverviewField(14, nameof(ListDataLanguage.DescriptionOrNoDescription))]
+        [LookupEditField(14, nameof(ListDataLanguage.DescriptionOrNoDescription))]
         [FieldToken("Field_MainLanguage")]
         public ListDataLanguage Language => GetListObject<ListDataLanguage>(LanguageId, true);
 

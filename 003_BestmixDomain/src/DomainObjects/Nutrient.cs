@@ -1,3 +1,4 @@
+using Bestmix.Domain.TranslateTokens;
 namespace Bestmix.Domain.DomainObjects;
 
 using System;
@@ -12,8 +13,6 @@ using Dtos;
 using Dtos.Nutrients;
 using Newtonsoft.Json;
 using NorrorelEnums;
-using Field_Token = Resources.Language.Fields;
-using General_Msg = Resources.Language.General_Messages;
 using ListObjects;
 
 /// <summary>
@@ -111,7 +110,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	[ReadOnlyForExistingEntity]
 	[DatabaseField]
 	[AlwaysAvailableField]
-	[FieldToken(Field_Token.Field_UnitType)]
+	[FieldToken(nameof(BestmixToken.Field_UnitType))]
 	[EnumNameField(nameof(UnitType))]
 	public string UnitTypeName
 	{
@@ -138,7 +137,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Type: ListObject
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_UnitType)]
+	[FieldToken(nameof(BestmixToken.Field_UnitType))]
 	[OverviewField(10.0d)]
 	public BestmixUnitType UnitType => UnitTypeName != null ? BestmixUnitType.GetByName(UnitTypeName) : null;
 
@@ -165,7 +164,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets NutrientType.
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_NutrientType)]
+	[FieldToken(nameof(BestmixToken.Field_NutrientType))]
 	public BestmixNutrientType NutrientType => BestmixNutrientType.GetByName(DomainSubTypeName);
 
 	#region Calculation
@@ -198,7 +197,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	[AlwaysAvailableField]
 	[OverviewField(12.0d, nameof(HasExpression))]
 	[RefMapId(79)]
-	[FieldToken(General_Msg.Field_Expressions)]
+	[FieldToken(nameof(BestmixToken.Field_Expressions))]
 	public NutrientExpression UserExpressionStored
 	{
 		get => _userExpressionStored;
@@ -275,7 +274,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets or sets the UserExpression.
 	/// </summary>
 	[ParticipatesInHasChanges]
-	[FieldToken(General_Msg.Field_Expressions)]
+	[FieldToken(nameof(BestmixToken.Field_Expressions))]
 	public string UserExpression
 	{
 		get => _userexpression;
@@ -429,7 +428,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets the Unit.
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_Unit)]
+	[FieldToken(nameof(BestmixToken.Field_Unit))]
 	public ListUnit Unit => GetListObject<ListUnit>(UnitId, true);
 
 	/// <summary>
@@ -442,7 +441,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	[DatabaseField]
 	[MaxLength(255)]
 	[AlwaysAvailableField]
-	[FieldToken(Field_Token.Field_EquationDisplayName)]
+	[FieldToken(nameof(BestmixToken.Field_EquationDisplayName))]
 	public string EquationCode
 	{
 		get => _equationcode;
@@ -463,7 +462,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Type: string
 	/// </summary>
 	[DatabaseField]
-	[FieldToken(Field_Token.Field_Memo)]
+	[FieldToken(nameof(BestmixToken.Field_Memo))]
 	public string Memo
 	{
 		get => _memo;
@@ -481,7 +480,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets or sets the RecalculateInEndProduct.
 	/// </summary>
 	[DatabaseField]
-	[FieldToken(Field_Token.Field_RecalculateInEndProduct)]
+	[FieldToken(nameof(BestmixToken.Field_RecalculateInEndProduct))]
 	[AlwaysAvailableField]
 	public bool RecalculateInEndProduct
 	{
@@ -500,7 +499,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets or sets the IsInverse.
 	/// </summary>
 	[DatabaseField]
-	[FieldToken(Field_Token.Field_InverseNutrient)]
+	[FieldToken(nameof(BestmixToken.Field_InverseNutrient))]
 	[AlwaysAvailableField]
 	public bool IsInverse
 	{
@@ -527,7 +526,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	[ReadOnlyForExistingEntity]
 	[DatabaseField]
 	[AlwaysAvailableField]
-	[FieldToken(Field_Token.Field_NutrientType)]
+	[FieldToken(nameof(BestmixToken.Field_NutrientType))]
 	[EnumNameField(nameof(DomainSubType))]
 	public string DomainSubTypeName
 	{
@@ -558,7 +557,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Type: ListObject
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_NutrientType)]
+	[FieldToken(nameof(BestmixToken.Field_NutrientType))]
 	[OverviewField(11.0d)]
 	[LookupEditField(10.0d)]
 	public NorrorelDomainSubType DomainSubType => NorrorelDomainSubType.GetByName(DomainSubTypeName);
@@ -587,7 +586,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Type: ListObject
 	/// </summary>
 	[DatabaseField]
-	[FieldToken(Field_Token.Field_AnalysisMethod)]
+	[FieldToken(nameof(BestmixToken.Field_AnalysisMethod))]
 	public int? AnalysisMethodId
 	{
 		get => _analysisMethodId;
@@ -608,7 +607,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets the ListObject AnalysisMethod based on the identity set in AnalysisMethodId.
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_AnalysisMethod)]
+	[FieldToken(nameof(BestmixToken.Field_AnalysisMethod))]
 	public ListAnalysisMethod AnalysisMethod => GetListObject<ListAnalysisMethod>(AnalysisMethodId, true);
 
 	/// <summary>
@@ -647,7 +646,7 @@ public sealed class Nutrient : DomainObjectWithCodeDescFolder, INutrient, IHasUs
 	/// Gets or sets the Sequence.
 	/// </summary>
 	[DatabaseField]
-	[FieldToken(Field_Token.Field_Sequence)]
+	[FieldToken(nameof(BestmixToken.Field_Sequence))]
 	[AlwaysAvailableField]
 	public int? Sequence
 	{

@@ -1,3 +1,4 @@
+using Bestmix.Domain.TranslateTokens;
 namespace Bestmix.Domain.DomainObjects;
 
 using Norrorel.Framework.Attributes;
@@ -7,7 +8,6 @@ using Blobs;
 using DomainObjectInterfaces;
 using Newtonsoft.Json;
 using ListObjects;
-using Field_Token = Resources.Language.Fields;
 
 /// <summary>
 /// The NutrientSelectionTable.
@@ -102,7 +102,7 @@ public sealed class NutrientSelectionTable : DomainObjectWithCodeDescFolder, IHa
 	/// Gets the IsPublic.
 	/// </summary>
 	[JsonIgnore]
-	[FieldToken(Field_Token.Field_Public)]
+	[FieldToken(nameof(BestmixToken.Field_Public))]
 	[OverviewField(10)]
 	public bool IsPublic => !IsPrivate;
 }

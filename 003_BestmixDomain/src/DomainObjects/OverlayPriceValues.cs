@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.Utils;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;

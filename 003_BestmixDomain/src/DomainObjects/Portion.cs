@@ -5,7 +5,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.ValidationRules;
 using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Domain.DomainObjects

@@ -6,14 +6,11 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ValidationRules;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.BusinessLogic.Rules.ProductCommunication;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ValidationRules.ProductCommunication;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -65,7 +62,7 @@ namespace Bestmix.Domain.DomainObjects
 		/// <summary>Column: ProductId</summary>
 		[DatabaseField()]
 		[DomainKeyField(1)]
-		[ForeignKeyId( nameof(Product), NorrorelForeignKeyDeleteAction.Cascade )]
+		[ForeignKeyId( nameof(Product), NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild )]
 		[AlwaysAvailableField()]
 		[RequiredField()]
 		[FieldToken( "Field_Product" )]

@@ -17,6 +17,9 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DomainObjects.System;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -841,7 +844,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.Field_InputResultParameters))]
-		[RefMapId((short) RefMap.PRODUCT_MASTER_INPUT_RESULT_PARAMETER)]
+		[RefMapId((short) RefMappingIdentifier.PRODUCT_MASTER_INPUT_RESULT_PARAMETER)]
 		public ParameterValueCollection ParameterValues
 		{
 			get { return parameterValues; }
@@ -913,7 +916,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.UiLabel_ExtraIngredients))]
-		[RefMapId((short) RefMap.PRODUCT_MASTER_EXTRA_INGREDIENT)]
+		[RefMapId((short) RefMappingIdentifier.PRODUCT_MASTER_EXTRA_INGREDIENT)]
 		public ExtraIngredientValueCollection ExtraIngredientValues
 		{
 			get { return extraIngredientValues; }
@@ -968,7 +971,7 @@ namespace Bestmix.Domain.DomainObjects
 		private RecipeLabelSettingsValueCollection recipeLabelSettings;
 
 		[DatabaseField]
-		[RefMapId((short) RefMap.RECIPE_LABELS)]
+		[RefMapId((short) RefMappingIdentifier.RECIPE_LABELS)]
 		public RecipeLabelSettingsValueCollection RecipeLabelSettings
 		{
 			get { return recipeLabelSettings; }
@@ -1190,7 +1193,7 @@ namespace Bestmix.Domain.DomainObjects
 		private BlockingEntityIdBlobCollection usedCompendiumRuleBlob;
 
 		[DatabaseField]
-		[RefMapId((short) RefMap.USED_COMPENDIUM_RULE)]
+		[RefMapId((short) RefMappingIdentifier.USED_COMPENDIUM_RULE)]
 		public BlockingEntityIdBlobCollection UsedCompendiumRules
 		{
 			get { return usedCompendiumRuleBlob; }
@@ -1212,7 +1215,7 @@ namespace Bestmix.Domain.DomainObjects
 		private NutrientConstraintCollection nutrientConstraints;
 
 		[DatabaseField]
-		[RefMapId((short) RefMap.NUTRIENT_CONSTRAINT_PRODUCT_MASTER)]
+		[RefMapId((short) RefMappingIdentifier.NUTRIENT_CONSTRAINT_PRODUCT_MASTER)]
 		public NutrientConstraintCollection NutrientConstraints
 		{
 			get { return nutrientConstraints; }
@@ -1299,7 +1302,7 @@ namespace Bestmix.Domain.DomainObjects
 
 		[DatabaseField]
 		[FieldToken(nameof(BestmixToken.Field_LibraryValues))]
-		[RefMapId((short) RefMap.ProductMaster_LibraryValue)]
+		[RefMapId((short) RefMappingIdentifier.ProductMaster_LibraryValue)]
 		public LibraryValueCollection LibraryValues
 		{
 			get { return libraryValues; }
@@ -1319,7 +1322,7 @@ namespace Bestmix.Domain.DomainObjects
 		private MeasuresCollection measureValues;
 
 		[DatabaseField]
-		[RefMapId((short)RefMap.ProductMaster_Measures)]
+		[RefMapId((short)RefMappingIdentifier.ProductMaster_Measures)]
 		public MeasuresCollection MeasureValues
 		{
 			get { return measureValues; }

@@ -42,7 +42,7 @@ namespace Bestmix.Domain.DomainObjects
         /// delete.
         /// </summary>
         [ProtectedField]
-        [ForeignKeyId(nameof(Product), NorrorelForeignKeyDeleteAction.Delete)]
+        [ForeignKeyId(nameof(Product), NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild)]
         [DomainKeyField(1)]
         [RequiredField]
         [DatabaseField]

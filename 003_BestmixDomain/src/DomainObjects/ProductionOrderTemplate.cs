@@ -17,8 +17,9 @@ using System.Linq;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.Specials;
 using Norrorel.Framework.ListObjects;
+using Bestmix.Domain.DomainConstants;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -135,7 +136,7 @@ namespace Bestmix.Domain.DomainObjects
         [RequiredField]
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(FieldTokens.Field_Folder)]
+        [FieldToken(nameof(BestmixToken.Field_Folder))]
         public override int FolderId
         {
             get => base.FolderId;
@@ -157,7 +158,7 @@ namespace Bestmix.Domain.DomainObjects
         [ReadOnlyForExistingEntity]
         [AlwaysAvailableField]
         [EnumNameField(nameof(DomainSubType))]
-        [FieldToken(FieldTokens.Field_Type)]
+        [FieldToken(nameof(BestmixToken.Field_Type))]
         public string DomainSubTypeName
         {
             get => _domainSubType;
@@ -176,7 +177,7 @@ namespace Bestmix.Domain.DomainObjects
 
         /// <inheritdoc />
         [JsonIgnore]
-        [FieldToken(FieldTokens.Field_Type)]
+        [FieldToken(nameof(BestmixToken.Field_Type))]
         [OverviewField(10)]
         public NorrorelDomainSubType DomainSubType => NorrorelDomainSubType.GetByName(DomainSubTypeName);
 
@@ -192,7 +193,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </value>
         [ProtectedField]
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_ProductionLine)]
+        [FieldToken(nameof(BestmixToken.Field_ProductionLine))]
         public int? ProductionLineId
         {
             get => _productionLineId;
@@ -226,7 +227,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </value>
         [ProtectedField]
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_Pricelist)]
+        [FieldToken(nameof(BestmixToken.Field_Pricelist))]
         public int? IngredientPricelistId
         {
             get => _ingredientPricelistId;
@@ -287,7 +288,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The composition view.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_CompositionView)]
+        [FieldToken(nameof(BestmixToken.Field_CompositionView))]
         [RequiredField]
         [EnumNameField(nameof(CompositionView))]
         public string CompositionViewName
@@ -328,7 +329,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The composition view.
         /// </value>
         [JsonIgnore]
-        [FieldToken(FieldTokens.Field_CompositionView)]
+        [FieldToken(nameof(BestmixToken.Field_CompositionView))]
         public BestmixProductionOrderCompositionView CompositionView => BestmixProductionOrderCompositionView.GetByName(CompositionViewName);
         #endregion DomainSubType
 
@@ -343,7 +344,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrient selection tables.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionNutTableSelection)]
+        [RefMapId((short)RefMappingIdentifier.ProductionNutTableSelection)]
         public NutrientSelectionTableSelectionValueCollection NutrientSelectionTables
         {
             get => _visualNutrientSelectionTables;
@@ -364,7 +365,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrient selection table folders.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionNutTableFolderCriteria)]
+        [RefMapId((short)RefMappingIdentifier.ProductionNutTableFolderCriteria)]
         public EntityIdBlobCollection NutrientSelectionTableFolders
         {
             get => _visualNutrientSelectionTableFolders;
@@ -419,7 +420,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The nutrients.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateNutrients)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateNutrients)]
         public NutrientSelectionValueCollection NutrientSelectionValues
         {
             get => _visualNutrientSelectionValues;
@@ -448,7 +449,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The production order template settings.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateSettings)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateSettings)]
         public ProductionOrderTemplateSettings TemplateSettings
         {
             get => _visualProductionOrderTemplateSettings;
@@ -475,7 +476,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The report selections.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateReports)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateReports)]
         public ReportDefinitionSelectionValueCollection ReportDefinitionSelections
         {
             get => _visualReportDefinitionSelectionValueCollection;
@@ -494,7 +495,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateExtraGeneralParameterValues)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraGeneralParameterValues)]
         public ExtraGeneralParameterInformationValueCollection ExtraGeneralParameterInformationValues
         {
             get => _visualExtraGeneralParameterInformationValues;
@@ -516,7 +517,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra nutrient information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateExtraNutrientValues)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraNutrientValues)]
         public ExtraNutrientInformationValueCollection ExtraNutrientInformationValues
         {
             get => _visualExtraNutrientInformationValues;
@@ -538,7 +539,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The extra parameter information.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateExtraParameterValues)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateExtraParameterValues)]
         public ExtraParameterInformationValueCollection ExtraParameterInformationValues
         {
             get => _visualExtraParameterInformationValues;
@@ -560,7 +561,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The parameters.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateParameters)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateParameters)]
         public ParameterSelectionValueCollection ParameterSelections
         {
             get => _visualParameterSelections;
@@ -696,7 +697,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </value>
         [ProtectedField]
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_Equation)]
+        [FieldToken(nameof(BestmixToken.Field_Equation))]
         public int? EquationId
         {
             get => _equationId;
@@ -726,7 +727,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The name of the equation execution trigger.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_ExecuteEquationUponOptimization)]
+        [FieldToken(nameof(BestmixToken.Field_ExecuteEquationUponOptimization))]
         public string ExecuteEquationTriggerName
         {
             get => _executeEquationTrigger;
@@ -757,7 +758,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The tolerance on total quantity.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_ToleranceOnTotalQuantity)]
+        [FieldToken(nameof(BestmixToken.Field_ToleranceOnTotalQuantity))]
         public double? ToleranceOnTotalQuantity
         {
             get => _toleranceOnTotalQuantity;
@@ -803,7 +804,7 @@ namespace Bestmix.Domain.DomainObjects
         ///   <c>true</c> if [assign product version manually]; otherwise, <c>false</c>.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_AssignProductVersionManually)]
+        [FieldToken(nameof(BestmixToken.Field_AssignProductVersionManually))]
         public bool AssignProductVersionManually
         {
             get => _assignProductVersionManually;
@@ -822,7 +823,7 @@ namespace Bestmix.Domain.DomainObjects
         ///   <c>true</c> if [use product composition as constraints]; otherwise, <c>false</c>.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_UseProductCompositionAsConstraints)]
+        [FieldToken(nameof(BestmixToken.Field_UseProductCompositionAsConstraints))]
         public bool UseProductCompositionAsConstraints
         {
             get => _useProductCompositionAsConstraints;
@@ -841,7 +842,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The type of the optimization.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_OptimizationType)]
+        [FieldToken(nameof(BestmixToken.Field_OptimizationType))]
         [RequiredField]
         [EnumNameField(nameof(OptimizationType))]
         public string OptimizationTypeName
@@ -864,7 +865,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The type of the optimization.
         /// </value>
         [JsonIgnore]
-        [FieldToken(FieldTokens.Field_OptimizationType)]
+        [FieldToken(nameof(BestmixToken.Field_OptimizationType))]
         public BestmixFormulaOptimizationType OptimizationType =>
             BestmixFormulaOptimizationType.GetByName(OptimizationTypeName);
 
@@ -875,7 +876,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The name of the leading weight.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_LeadingWeightInProductionOrder)]
+        [FieldToken(nameof(BestmixToken.Field_LeadingWeightInProductionOrder))]
         [RequiredField]
         [EnumNameField(nameof(LeadingWeight))]
         public string LeadingWeightName
@@ -908,7 +909,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The production parameter constraints in INCLUDE.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_ProductionParameterConstraintsInInclude)]
+        [FieldToken(nameof(BestmixToken.Field_ProductionParameterConstraintsInInclude))]
         [RequiredField]
         [EnumNameField(nameof(ProductionParameterConstraintsInInclude))]
         public string ProductionParameterConstraintsInIncludeName
@@ -942,7 +943,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The allowed deviation.
         /// </value>
         [DatabaseField]
-        [FieldToken(FieldTokens.Field_AllowedDeviation)]
+        [FieldToken(nameof(BestmixToken.Field_AllowedDeviation))]
         public double? AllowedDeviation
         {
             get => _allowedDeviation;
@@ -961,7 +962,7 @@ namespace Bestmix.Domain.DomainObjects
         /// <value>
         /// The allowed deviation visual.
         /// </value>
-        [FieldToken(FieldTokens.Field_AllowedDeviation)]
+        [FieldToken(nameof(BestmixToken.Field_AllowedDeviation))]
         [JsonIgnore]
         public double? VisualAllowedDeviation
         {
@@ -1115,7 +1116,7 @@ namespace Bestmix.Domain.DomainObjects
         /// The product master folder selections.
         /// </value>
         [DatabaseField]
-        [RefMapId((short)MapTypes.ProductionOrderTemplateProductFolderCriteria)]
+        [RefMapId((short)RefMappingIdentifier.ProductionOrderTemplateProductFolderCriteria)]
         public ProductMasterFolderSelectionValueCollection ProductMasterFolderSelections
         {
             get => _productMasterFolderSelections;

@@ -22,7 +22,6 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Recipe.Enums;
 using Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Norrorel.Framework.DomainInterfaces;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -70,7 +69,7 @@ namespace Bestmix.Domain.DomainObjects
                 _folderId = value;
                 NotifyOfPropertyChange(() => Folder);
                 NotifyOfPropertyChange(() => SecurityKey);
-                NotifyOfPropertyChange<int>();
+                NotifyOfPropertyChange();
             }
         }
 
@@ -106,7 +105,7 @@ namespace Bestmix.Domain.DomainObjects
                 NotifyOfPropertyChange(() => User);
                 NotifyOfPropertyChange(() => IsPrivate);
                 NotifyOfPropertyChange(() => IsPublic);
-                NotifyOfPropertyChange<int?>();
+                NotifyOfPropertyChange();
             }
         }
 
@@ -281,17 +280,17 @@ namespace Bestmix.Domain.DomainObjects
             foreach (var groupByEntityType in groups)
                 returnObj.Merge(new EntityBlobReferenceCollection(nameof(FilterJson),
                     NorrorelDomainType.GetByName(groupByEntityType.Key),
-                    groupByEntityType.Select(x => x.Id)));
+                    groupByEntityType.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
 
             // The folder is reported on every call, so a query definition always counts as
             // referencing its folder.
-            returnObj.Merge(new EntityBlobReferenceCollection(nameof(FilterJson), BestmixDomainType.Folder, new[] { FolderId }));
+            returnObj.Merge(new EntityBlobReferenceCollection(nameof(FilterJson), BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.Blocking));
 
             // Only private definitions reference a user. The cascade action means deleting that
             // user is expected to delete the definition, not block the deletion.
             if (UserId.HasValue)
                 returnObj.Merge(new EntityBlobReferenceCollection(nameof(FilterJson), BestmixDomainType.User,
-                    new[] { UserId.Value }, NorrorelForeignKeyDeleteAction.Cascade));
+                    new[] { UserId.Value }, NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
 
             return returnObj;
         }

@@ -14,7 +14,6 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
-using Bestmix.Domain.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
@@ -145,7 +144,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// Returns / holds the permission for the object 
     /// </summary>
     [JsonIgnore]
-    public Enums.EntityPermission Permission 
+    public Norrorel.Framework.Enums.EntityPermission Permission 
     {
         get => Recipe.Permission;
         set
@@ -227,7 +226,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(1), LookupEditField(1), ListviewField(1)] 
-    [FieldToken(BestmixToken.Field_Code)]
+    [FieldToken(nameof(BestmixToken.Field_Code))]
     public string Code => Recipe.Code;
     #endregion
 
@@ -238,7 +237,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(2), LookupEditField(2)]
-    [FieldToken(BestmixToken.Field_Description)]
+    [FieldToken(nameof(BestmixToken.Field_Description))]
     public string Description => Recipe.DescriptionText;
 
     /// <summary>
@@ -256,7 +255,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(3), LookupEditField(3)]
-    [FieldToken(BestmixToken.Field_ExtendedDescription)]
+    [FieldToken(nameof(BestmixToken.Field_ExtendedDescription))]
     public string ExtendedDescription => Recipe.ExtendedDescriptionText;
     #endregion
 
@@ -265,7 +264,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     ///   Gets or sets the FolderId for the Domain Object
     /// </summary>
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_Folder)]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public int FolderId
     {
         get => Recipe.FolderId;
@@ -288,7 +287,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(4, new[] {nameof(ListFolder.DisplayValue)})]
-    [FieldToken(BestmixToken.Field_Folder)]
+    [FieldToken(nameof(BestmixToken.Field_Folder))]
     public ListFolder Folder => GetListObject<ListFolder>(FolderId);
     #endregion
 
@@ -307,7 +306,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(11, new[] { nameof(ListSite.DescriptionOrNoDescription) }), LookupEditField(11, new[] { nameof(ListSite.DescriptionOrNoDescription) })]
-    [FieldToken(BestmixToken.Field_Site)]  
+    [FieldToken(nameof(BestmixToken.Field_Site))]  
     public ListSite Site => Recipe.Site;
 
     /// <summary>
@@ -315,7 +314,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// lookup fields.
     /// </summary>
     [JsonIgnore] 
-    [ListviewField(11, Enums.ListViewFormatSetting.Auto)] 
+    [ListviewField(11, Norrorel.Framework.Enums.ListViewFormatSetting.None)] 
     public string? SiteDescription => Site?.DescriptionOrNoDescription;
     #endregion
 
@@ -325,7 +324,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// Returns the ForecastValue for the Domain Object as a display value
     /// </summary>
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_Forecast)]
+    [FieldToken(nameof(BestmixToken.Field_Forecast))]
     [LookupEditField(17)]
     [OverviewField(17)]
     public string DisplayForecastValue => ForecastValue.HasValue ? ForecastValue.Value.ToString($"N{_forecastValueDecimals}", System.Globalization.CultureInfo.CurrentCulture) : string.Empty;
@@ -378,7 +377,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(13, new[] { nameof(ListCustomer.DescriptionOrNoDescription) }), LookupEditField(13, new[] { nameof(ListCustomer.DescriptionOrNoDescription) })]
-    [FieldToken(BestmixToken.Field_Customer)] 
+    [FieldToken(nameof(BestmixToken.Field_Customer))] 
     public ListCustomer Customer => Recipe.Customer;
 
     /// <summary>
@@ -396,7 +395,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(14, new[] { nameof(ListAnimalType.DescriptionOrNoDescription) }), LookupEditField(14, new[] { nameof(ListAnimalType.DescriptionOrNoDescription) })]
-    [FieldToken(BestmixToken.Field_AnimalType)] 
+    [FieldToken(nameof(BestmixToken.Field_AnimalType))] 
     public ListAnimalType AnimalType => Recipe.AnimalType;
     #endregion
    
@@ -407,7 +406,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(14.1, new[] { nameof(ListStatus.DescriptionOrNoDescription) }), LookupEditField(14.1, new[] { nameof(ListStatus.DescriptionOrNoDescription) })]
-    [FieldToken(BestmixToken.Field_Status)] 
+    [FieldToken(nameof(BestmixToken.Field_Status))] 
     public ListStatus Status => Recipe.Status;
 
     /// <summary>
@@ -424,7 +423,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     ///   Gets the Sequence for the Domain Object 
     /// </summary>
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_Sequence)]
+    [FieldToken(nameof(BestmixToken.Field_Sequence))]
     [LookupEditField(15), OverviewField(15)]
     public int? Sequence => Recipe.Sequence;
     #endregion
@@ -436,7 +435,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [LookupEditField(16), OverviewField(16)]
-    [FieldToken(BestmixToken.Field_ArticleCode)]
+    [FieldToken(nameof(BestmixToken.Field_ArticleCode))]
     public string? ArticleCode => Recipe?.ArticleCode;
     #endregion
     
@@ -447,7 +446,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [LookupEditField(17), OverviewField(17)]
-    [FieldToken(BestmixToken.Field_ArticleDescription)]
+    [FieldToken(nameof(BestmixToken.Field_ArticleDescription))]
     public string? ArticleDescription => Recipe?.ArticleDescription;
     #endregion
 
@@ -458,7 +457,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(96), LookupEditField(96)]
-    [FieldToken(BestmixToken.Field_ModifiedBy)]
+    [FieldToken(nameof(BestmixToken.Field_ModifiedBy))]
     public override string? ModifiedByUserName => Recipe.ModifiedByUserName;
     #endregion
     #region DomainProperty ModifiedOn
@@ -467,7 +466,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     ///   Gets the ModifiedOn for the Domain Object 
     /// </summary>
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_ModifiedOn)]
+    [FieldToken(nameof(BestmixToken.Field_ModifiedOn))]
     [OverviewField(97), LookupEditField(97)]
     public override DateTime ModifiedOnLocalTime => Recipe.ModifiedOnLocalTime;
     #endregion
@@ -479,7 +478,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// </summary>
     [JsonIgnore]
     [OverviewField(98), LookupEditField(98)]
-    [FieldToken(BestmixToken.Field_CreatedBy)]
+    [FieldToken(nameof(BestmixToken.Field_CreatedBy))]
     public override string? CreatedByUserName => Recipe.CreatedByUserName;
 
     #endregion
@@ -490,7 +489,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     ///   Gets the CreatedOn for the Domain Object 
     /// </summary>
     [JsonIgnore]
-    [FieldToken(BestmixToken.Field_CreatedOn)]
+    [FieldToken(nameof(BestmixToken.Field_CreatedOn))]
     [OverviewField(99), LookupEditField(99)]
     public override DateTime CreatedOnLocalTime => Recipe.CreatedOnLocalTime;
     #endregion
@@ -498,7 +497,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     #region DomainProperty Version
     [JsonIgnore]
     [OverviewField(13.5), LookupEditField(13.5)]
-    [FieldToken(BestmixToken.Field_Version)]
+    [FieldToken(nameof(BestmixToken.Field_Version))]
     public int? Version => Recipe.Version;
 
     /// <summary>
@@ -566,4 +565,21 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// Routes the IListObject member to the base class's OverrideImage property.
     /// </summary>
     NorrorelImage? IListObject.OverrideImage { get => base.OverrideImage; set => base.OverrideImage = value; }
+
+    /// <summary>
+    /// Blanks the row for a user without access: it is marked blocked with no permission, and its
+    /// domain key and code are kept in the Unblocked properties (not for a row made up only to
+    /// answer a retrieval by id).
+    /// </summary>
+    void IListObject.ConvertToObjectWithoutPermissions(bool forRetrievalById)
+    {
+        if (!forRetrievalById)
+        {
+            UnblockedDomainKey = DomainKey;
+            UnblockedCode = Code;
+        }
+
+        Permission = Norrorel.Framework.Enums.EntityPermission.None;
+        BlockedBySecurity = true;
+    }
 }

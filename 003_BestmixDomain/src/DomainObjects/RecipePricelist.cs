@@ -49,7 +49,7 @@ public sealed class RecipePricelist : DomainObjectWithCodeDescFolder, IHasUnit
     [ProtectedField]
     [AlwaysAvailableField]
     [ReadOnlyForExistingEntity]
-    [FieldToken(BestmixToken.Field_Unit)]
+    [FieldToken(nameof(BestmixToken.Field_Unit))]
     public int UnitId
     {
         get => _unitId;
@@ -73,7 +73,7 @@ public sealed class RecipePricelist : DomainObjectWithCodeDescFolder, IHasUnit
     /// </summary>
     [JsonIgnore]
     [OverviewField(12, new[] { nameof(ListUnit.DescriptionOrNoDescription) }), LookupEditField(12, new[] { nameof(ListUnit.DescriptionOrNoDescription) })]
-    [FieldToken(BestmixToken.Field_Currency)]
+    [FieldToken(nameof(BestmixToken.Field_Currency))]
     public ListUnit? Unit => GetListObject<ListUnit>(UnitId);
     #endregion
 

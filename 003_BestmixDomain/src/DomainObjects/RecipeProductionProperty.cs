@@ -46,7 +46,7 @@ public sealed class RecipeProductionProperty :
     [DomainKeyField(1)]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldTokenAttribute(BestmixToken.TOKEN_CONSTANT_Field_Recipe)]
+    [FieldTokenAttribute(nameof(BestmixToken.Field_Recipe))]
     [ProtectedField]
     public int RecipeId
     {
@@ -69,7 +69,7 @@ public sealed class RecipeProductionProperty :
         }
     }
 
-    [FieldTokenAttribute(BestmixToken.TOKEN_CONSTANT_Field_Recipe)]
+    [FieldTokenAttribute(nameof(BestmixToken.Field_Recipe))]
     [JsonIgnore]
     public ListRecipe Recipe => GetListObject<ListRecipe>(RecipeId);
 
@@ -80,7 +80,7 @@ public sealed class RecipeProductionProperty :
     [DomainKeyField(2)]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Site)]
+    [FieldToken(nameof(BestmixToken.Field_Site))]
     [ProtectedField]
     public int SiteId
     {
@@ -104,7 +104,7 @@ public sealed class RecipeProductionProperty :
         }
     }
 
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Site)]
+    [FieldToken(nameof(BestmixToken.Field_Site))]
     [AlwaysAvailableField]
     [JsonIgnore]
     public ListSite Site => GetListObject<ListSite>(SiteId);
@@ -143,7 +143,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Available)]
+    [FieldToken(nameof(BestmixToken.Field_Available))]
     public bool IsAvailable
     {
         get => isAvailable;
@@ -163,7 +163,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Threshold)]
+    [FieldToken(nameof(BestmixToken.Field_Threshold))]
     public double? Threshold
     {
         get => threshold;
@@ -207,7 +207,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Capacity)]
+    [FieldToken(nameof(BestmixToken.Field_Capacity))]
     public double? Capacity
     {
         get => capacity;
@@ -248,7 +248,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_RoundingFactor)]
+    [FieldToken(nameof(BestmixToken.Field_RoundingFactor))]
     public string RoundingFactor
     {
         get => roundingFactor;
@@ -291,7 +291,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Scale)]
+    [FieldToken(nameof(BestmixToken.Field_Scale))]
     public string Scale
     {
         get => scale;
@@ -314,7 +314,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_DosingOrder)]
+    [FieldToken(nameof(BestmixToken.Field_DosingOrder))]
     public int? DosingOrder
     {
         get => dosingOrder;
@@ -334,7 +334,7 @@ public sealed class RecipeProductionProperty :
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Bin)]
+    [FieldToken(nameof(BestmixToken.Field_Bin))]
     public int? Bin
     {
         get => bin;
@@ -357,7 +357,7 @@ public sealed class RecipeProductionProperty :
     private string reasonForChange;
 
     [DatabaseField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_ReasonForChange)]
+    [FieldToken(nameof(BestmixToken.Field_ReasonForChange))]
     public string ReasonForChange
     {
         get => reasonForChange;

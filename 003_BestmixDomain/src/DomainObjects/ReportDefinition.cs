@@ -1,3 +1,4 @@
+using Bestmix.Domain.DomainConstants;
 namespace Bestmix.Domain.DomainObjects;
 
 using System;
@@ -56,7 +57,7 @@ public sealed class ReportDefinition :
     [RequiredField]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Folder)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_Folder))]
     public override int FolderId
     {
         get => base.FolderId;
@@ -76,7 +77,7 @@ public sealed class ReportDefinition :
 
     /// <inheritdoc />
     [DatabaseField]
-    [RefMapId((short)RefMapType.ReportDefinition)]
+    [RefMapId((short)RefMappingIdentifier.ReportDefinition)]
     public ReportDefinitionLayout Layout
     {
         get => layout;
@@ -119,18 +120,18 @@ public sealed class ReportDefinition :
     private int? previewEntityId;
 
     [NonDatabaseField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_MainType)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_MainType))]
     [EnumNameField(nameof(ReportType))]
     [JsonIgnore]
     public string ReportTypeName => ReportType?.Name;
 
     [JsonIgnore]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_MainType)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_MainType))]
     public BestmixReportDefinitionType ReportType => BestmixReportDefinitionType.GetByName(DomainSubTypeName);
 
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_PreviewItem)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_PreviewItem))]
     [ProtectedField]
     public int? PreviewEntityId
     {
@@ -211,7 +212,7 @@ public sealed class ReportDefinition :
     /// </summary>
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_PreviewItem)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_PreviewItem))]
     [ProtectedField]
     public int? OverviewPreviewEntityId
     {
@@ -242,9 +243,9 @@ public sealed class ReportDefinition :
     [EnumNameField(nameof(DomainType))]
     public string DomainTypeName => DomainType.Name;
 
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_SubType)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_SubType))]
     [JsonIgnore]
-    public NorrorelDomainType DomainType => ReportType;
+    public NorrorelDomainType DomainType => (NorrorelDomainType)ReportType;
 
     private int reportLanguageId;
 
@@ -252,7 +253,7 @@ public sealed class ReportDefinition :
     /// Not serialized to JSON and carries no database field attribute, so it holds only for the
     /// life of the object.
     /// </summary>
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_ReportLanguage)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_ReportLanguage))]
     [JsonIgnore]
     public int ReportLanguageId
     {
@@ -388,7 +389,7 @@ public sealed class ReportDefinition :
     [RequiredField]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Type)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_Type))]
     [EnumNameField(nameof(DomainSubType))]
     [ReadOnlyForExistingEntity]
     [ProtectedField]
@@ -428,7 +429,7 @@ public sealed class ReportDefinition :
 
     [OverviewField(10)]
     [JsonIgnore]
-    [FieldToken(BestmixToken.TOKEN_CONSTANT_Field_Type)]
+    [FieldToken(nameof(BestmixToken.TOKEN_CONSTANT_Field_Type))]
     public NorrorelDomainSubType DomainSubType => NorrorelDomainSubType.GetByName(DomainSubTypeName);
 
     #endregion

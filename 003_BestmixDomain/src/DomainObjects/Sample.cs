@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.CalculatedObjects;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 

@@ -1,6 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.AppLogic.Base;
-using Norrorel.Framework.AppLogic.Services.Auth;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs.Common;
@@ -11,13 +9,8 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.ListObjects;
-using Bestmix.Domain.AppLogic.Report;
-using Bestmix.Domain.AppLogic.Task;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.QueryObjects;
-using Bestmix.Domain.Services;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -178,18 +171,18 @@ namespace Bestmix.Domain.DomainObjects
 
 		public void ProcessDefaultPermissions(String domainTypeName)
 		{
-			// Site-bypass entries whose value is -1 get DownwardsAndCreate; entries with any other
+			// Per-site entries whose value is -1 get list, read and create; entries with any other
 			// value keep their permission.
 			foreach (SecurityPropertyPermission securityPropertyPermission in (
 				from x in SecurityPropertyPermissions
-				where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "SiteId" && x.Mode == SecurityPropertyMode.Bypass
+				where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "SiteId" && x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId
 				select x))
 			{
 				if (securityPropertyPermission.SecurityPropertyValueAsInt != -1)
 				{
 					continue;
 				}
-				securityPropertyPermission.Permission = EntityPermission.DownwardsAndCreate;
+				securityPropertyPermission.Permission = EntityPermission.ListAndUse | EntityPermission.Read | EntityPermission.Create;
 			}
 			// Only the two customer-overlay types also get the -1 CustomerId bypass raised, and
 			// that one only to Create.
@@ -197,7 +190,7 @@ namespace Bestmix.Domain.DomainObjects
 			{
 				foreach (SecurityPropertyPermission securityPropertyPermission1 in (
 					from x in SecurityPropertyPermissions
-					where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "CustomerId" && x.Mode == SecurityPropertyMode.Bypass
+					where x.DomainTypeName == domainTypeName && x.SecurityPropertyFieldName == "CustomerId" && x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId
 					select x))
 				{
 					if (securityPropertyPermission1.SecurityPropertyValueAsInt != -1)
@@ -240,7 +233,7 @@ namespace Bestmix.Domain.DomainObjects
 		}
 
 
-		public (SecurityPropertyMode securityPropertyMode, Boolean isNonDefault) GetSecurityPropertyMode(NorrorelDomainType domainType, String storedVersionName, String fieldName)
+		public (SecurityPropertyMode mode, Boolean inherited) GetSecurityPropertyMode(NorrorelDomainType domainType, String storedVersionName, String fieldName)
 		{
 			SecurityPropertyMode? value;
 			// Override key is "DomainType.StoredVersion.Field". SetSecurityPropertyMode builds the
@@ -272,13 +265,13 @@ namespace Bestmix.Domain.DomainObjects
 			{
 				SecurityPropertyModeValue securityPropertyModeValue = new SecurityPropertyModeValue();
 				securityPropertyModeValue.Key = str;
-				securityPropertyModeValue.Value = new SecurityPropertyMode?(mode);
+				securityPropertyModeValue.Value = mode;
 				item = securityPropertyModeValue;
 				// The new entry is added before the existing-permission check below, so it stays
 				// in the collection even if that check throws.
 				NonDefaultPropertyModes.Add(item);
 			}
-			item.Value = new SecurityPropertyMode?(mode);
+			item.Value = mode;
 			// Every stored permission for this type, version and field must already carry the
 			// requested mode. Otherwise an exception is raised, leaving the mode override changed
 			// but the permissions inconsistent.
@@ -301,7 +294,7 @@ namespace Bestmix.Domain.DomainObjects
 			}
 		}
 
-		public (SecurityDataPermissionMode securityDataPermissionMode, Boolean isNonDefault) GetDomainTypeDataPermissionMode(NorrorelDomainType domainType)
+		public (SecurityDataPermissionMode permissionMode, Boolean inherited) GetDomainTypeDataPermissionMode(NorrorelDomainType domainType)
 		{
 			SecurityDataPermissionMode? value;
 			// Overrides are keyed by the bare domain type name, unlike property modes.
@@ -327,14 +320,14 @@ namespace Bestmix.Domain.DomainObjects
 			{
 				DataPermissionType dataPermissionType = new DataPermissionType();
 				dataPermissionType.Key = domainType.Name;
-				dataPermissionType.Value = new SecurityDataPermissionMode?(permissionMode);
+				dataPermissionType.Value = permissionMode;
 				item = dataPermissionType;
 				NonDefaultDomainTypePermissionModes.Add(item);
 				// A new entry already holds permissionMode, so the assignment below is only for
 				// existing entries.
 				return;
 			}
-			item.Value = new SecurityDataPermissionMode?(permissionMode);
+			item.Value = permissionMode;
 		}
 	}
 }

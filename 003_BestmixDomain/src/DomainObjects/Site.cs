@@ -6,10 +6,7 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Documents.Primitives;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Rules;
-using Bestmix.Domain.DomainObjects.Helpers;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 

@@ -3,13 +3,10 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Data.Interfaces.Querybuilder;
-using Norrorel.Framework.Data.Querybuilder.Criteria;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 

@@ -5,6 +5,7 @@ using System;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 
 namespace Bestmix.Domain.DomainObjects
@@ -34,7 +35,7 @@ namespace Bestmix.Domain.DomainObjects
         /// All four address lines share the one address token, so they are labelled alike and
         /// differ only by position.
         /// </summary>
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_Address))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_Address))]
         public string Address1
         {
             get { return _address1; }
@@ -52,7 +53,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _address2;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_Address))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_Address))]
         public string Address2
         {
             get { return _address2; }
@@ -66,7 +67,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _address3;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_Address))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_Address))]
         public string Address3
         {
             get { return _address3; }
@@ -80,7 +81,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _address4;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_Address))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_Address))]
         public string Address4
         {
             get { return _address4; }
@@ -98,12 +99,12 @@ namespace Bestmix.Domain.DomainObjects
         /// screens bound to it are not told when one address line changes.
         /// </summary>
         [JsonIgnore]
-        [FieldToken(nameof(Resources.Tokens.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         public string FullAddress => SupplierHelper.FullAddress(this);
 
         private string _city;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_City))]
+        [FieldToken(nameof(BestmixToken.Field_City))]
         public string City
         {
             get { return _city; }
@@ -118,7 +119,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _state;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_State))]
+        [FieldToken(nameof(BestmixToken.Field_State))]
         public string State
         {
             get { return _state; }
@@ -133,7 +134,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _country;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_Country))]
+        [FieldToken(nameof(BestmixToken.Field_Country))]
         public string Country
         {
             get { return _country; }
@@ -148,7 +149,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _zipCode;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_ZipCode))]
+        [FieldToken(nameof(BestmixToken.Field_ZipCode))]
         public string ZipCode
         {
             get { return _zipCode; }
@@ -163,7 +164,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _phoneNumber;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_PhoneNumber))]
+        [FieldToken(nameof(BestmixToken.Field_PhoneNumber))]
         public string PhoneNumber
         {
             get { return _phoneNumber; }
@@ -180,7 +181,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _mobilePhoneNumber;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_MobilePhoneNumber))]
+        [FieldToken(nameof(BestmixToken.Field_MobilePhoneNumber))]
         public string MobilePhoneNumber
         {
             get { return _mobilePhoneNumber; }
@@ -195,7 +196,7 @@ namespace Bestmix.Domain.DomainObjects
 
         private string _email;
         [DatabaseField]
-        [FieldToken(nameof(Resources.Tokens.Field_Email))]
+        [FieldToken(nameof(BestmixToken.Field_Email))]
         public string Email
         {
             get { return _email; }
@@ -209,7 +210,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _website;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_Website))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_Website))]
         public string Website
         {
             get { return _website; }
@@ -227,7 +228,7 @@ namespace Bestmix.Domain.DomainObjects
         /// place here.
         /// </summary>
         private string _representativeName;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_RepresentativeName))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_RepresentativeName))]
         public string RepresentativeName
         {
             get { return _representativeName; }
@@ -241,7 +242,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _representativeEmail;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_RepresentativeEmail))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_RepresentativeEmail))]
         public string RepresentativeEmail
         {
             get { return _representativeEmail; }
@@ -255,7 +256,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         private string _representativePhoneNumber;
-        [DatabaseField][FieldToken(nameof(Resources.Tokens.Field_RepresentativePhoneNumber))]
+        [DatabaseField][FieldToken(nameof(BestmixToken.Field_RepresentativePhoneNumber))]
         public string RepresentativePhoneNumber
         {
             get { return _representativePhoneNumber; }

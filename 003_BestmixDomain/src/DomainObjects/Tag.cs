@@ -9,6 +9,7 @@ using System;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -33,7 +34,7 @@ namespace Bestmix.Domain.DomainObjects
         [OverviewField(1)][LookupEditField(1)]
         [ListviewField(1)]
         [AlwaysAvailableField]
-        [FieldToken(nameof(Resources.Tokens.Field_Code))]
+        [FieldToken(nameof(BestmixToken.Field_Code))]
         public string Code
         {
             get { return _code; }
@@ -58,7 +59,7 @@ namespace Bestmix.Domain.DomainObjects
         [RequiredField]
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(nameof(Resources.Tokens.Field_Folder))]
+        [FieldToken(nameof(BestmixToken.Field_Folder))]
         public int FolderId
         {
             get { return _folder; }
@@ -78,7 +79,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [OverviewField(4, nameof(DisplayValue))]
-        [FieldToken(nameof(Resources.Tokens.Field_Folder))]
+        [FieldToken(nameof(BestmixToken.Field_Folder))]
         public ListFolder Folder => GetListObject<ListFolder>(FolderId);
 
         #endregion

@@ -7,9 +7,10 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Resources;
 using Newtonsoft.Json;
 using System.Linq;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -61,7 +62,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         [JsonIgnore]
-        [FieldToken(nameof(Resources.Tokens.Navigation_User))]
+        [FieldToken(nameof(BestmixToken.Navigation_User))]
         public ListUser User => GetListObject<ListUser>(UserId);
 
         [JsonIgnore]
@@ -72,7 +73,7 @@ namespace Bestmix.Domain.DomainObjects
 
         TaskDefinitionActionCollection _actions;
         [DatabaseField]
-        [RefMapId(((short)BestmixRefMapResource.TaskDefinitionActionList))]
+        [RefMapId(((short)RefMappingIdentifier.TaskDefinitionActionList))]
         public TaskDefinitionActionCollection TaskDefinitionActions
         {
             get => _actions;

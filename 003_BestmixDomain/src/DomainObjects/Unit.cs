@@ -6,9 +6,9 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Resources;
 using Newtonsoft.Json;
 using System;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -29,7 +29,7 @@ namespace Bestmix.Domain.DomainObjects
         [RequiredField]
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(nameof(Tokens.Field_Factor))]
+        [FieldToken(nameof(BestmixToken.Field_Factor))]
         [OverviewField(11)]
         public double? Factor
         {
@@ -49,7 +49,7 @@ namespace Bestmix.Domain.DomainObjects
         bool _useWeightBase;
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(nameof(Tokens.Field_UseWeightBase))]
+        [FieldToken(nameof(BestmixToken.Field_UseWeightBase))]
         public bool UseWeightBase
         {
             get { return _useWeightBase; }
@@ -63,7 +63,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         [JsonIgnore]
-        [FieldToken(nameof(Resources.Tokens.Field_UnitType))]
+        [FieldToken(nameof(BestmixToken.Field_UnitType))]
         public BestmixUnitType UnitType => BestmixUnitType.GetByName(DomainSubTypeName);
 
         string IHasUnitType.UnitTypeName => DomainSubTypeName;
@@ -72,7 +72,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Carries no DatabaseField attribute, so this flag is not stored with the unit.
         /// </summary>
         bool _isBaseUnit;
-        [FieldToken(nameof(Resources.Tokens.Field_BaseUnit))]
+        [FieldToken(nameof(BestmixToken.Field_BaseUnit))]
         [OverviewField(12)]
         public bool IsBaseUnit
         {
@@ -101,7 +101,7 @@ namespace Bestmix.Domain.DomainObjects
         [RequiredField][ProtectedField][ReadOnlyForExistingEntity]
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(nameof(Resources.Tokens.Field_UnitType))]
+        [FieldToken(nameof(BestmixToken.Field_UnitType))]
         [EnumNameField(nameof(DomainSubType))]
         public string DomainSubTypeName
         {
@@ -121,7 +121,7 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         [JsonIgnore]
-        [FieldToken(nameof(Resources.Tokens.Field_UnitType))]
+        [FieldToken(nameof(BestmixToken.Field_UnitType))]
         [OverviewField(10)]
         public NorrorelDomainSubType DomainSubType => NorrorelDomainSubType.GetByName(DomainSubTypeName);
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
@@ -10,7 +9,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Attributes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Blobs;
-using Norrorel.Framework.Formatters;
 using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Domain.DomainObjects

@@ -11,19 +11,18 @@ using System.ComponentModel;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Localize;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects
 {
 	/// <summary>
 	/// Class <see cref="User"/> contains all data for an user who can use this system
 	/// </summary>
-    [DatabaseTable(@"S_USER", NorrorelSite.Supply, DatabaseBundle.Secondary, DataBaseRefType.User, ListObjectNames.User, AuditType.ForeignKeyForCreatedAndModified)]
-    [Translate]
     public sealed class User : DomainObject,
         IUserWithSecurityRoles,
         IHasFolder,
@@ -187,7 +186,7 @@ namespace Bestmix.Domain.DomainObjects
 		/// </summary>
 		[Browsable(false)]
         [ProtectedField, ReadOnlyForExistingEntity, RequiredField, DatabaseField, AlwaysAvailableField]
-        [FieldToken(nameof(Labels.Field_Folder))]
+        [FieldToken(nameof(BestmixToken.Field_Folder))]
         public int FolderId
         {
             get { return opv; }
@@ -208,7 +207,7 @@ namespace Bestmix.Domain.DomainObjects
 
         [JsonIgnore]
         [OverviewField(4, nameof(DisplayValue))]
-        [FieldToken(nameof(Labels.Field_Folder))]
+        [FieldToken(nameof(BestmixToken.Field_Folder))]
         public ListFolder Folder => GetListObject<ListFolder>(FolderId);
 
         /// <summary>
@@ -216,7 +215,7 @@ namespace Bestmix.Domain.DomainObjects
         /// </summary>
         [DomainKeyField(1)]
         [RequiredField, MaxLength(255), DatabaseField, AlwaysAvailableField]
-        [FieldToken(nameof(Labels.Field_Login))]
+        [FieldToken(nameof(BestmixToken.Field_Login))]
         public string Code
         {
             get { return opw; }
@@ -257,7 +256,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Name or description  of the user
         /// </summary>
         [RequiredField, MaxLength(255), DatabaseField, AlwaysAvailableField]
-        [FieldToken(nameof(Labels.Field_Name))]
+        [FieldToken(nameof(BestmixToken.Field_Name))]
         [OverviewField(2)]
         [LookupEditField(2)]
         public string Name
@@ -279,7 +278,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Organization of the user
         /// </summary>
         [DatabaseField, AlwaysAvailableField]
-        [FieldToken(nameof(Labels.Field_Organization))]
+        [FieldToken(nameof(BestmixToken.Field_Organization))]
         [OverviewField(10)]
         public string Organisation
         {
@@ -367,7 +366,7 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
-        [DatabaseField, RefMapId((short)DataBaseRefType.UserBelongsToApprovalRole)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToApprovalRole)]
         public BelongsToApprovalRoleValueCollection BelongsToApprovalRoles
         {
             get { return oqd; }
@@ -411,7 +410,7 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
-        [DatabaseField, RefMapId((short)DataBaseRefType.UserBelongsToSecurityRole)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.UserBelongsToSecurityRole)]
         public BelongsToSecurityRoleValueCollection BelongsToSecurityRoles
         {
             get { return oqe; }
@@ -468,7 +467,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Address line 1
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         [AlwaysAvailableField]
         public string Address1
         {
@@ -487,7 +486,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Address line 2
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         [AlwaysAvailableField]
         public string Address2
         {
@@ -506,7 +505,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Address line 3
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         [AlwaysAvailableField]
         public string Address3
         {
@@ -525,7 +524,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Address line 4
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         [AlwaysAvailableField]
         public string Address4
         {
@@ -544,7 +543,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Whole address in one string
         /// </summary>
         [JsonIgnore]
-        [FieldToken(nameof(Labels.Field_Address))]
+        [FieldToken(nameof(BestmixToken.Field_Address))]
         [AlwaysAvailableField]
         public string FullAddress => SupplierHelper.FullAddress(this);
 
@@ -552,7 +551,7 @@ namespace Bestmix.Domain.DomainObjects
         /// City
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_City))]
+        [FieldToken(nameof(BestmixToken.Field_City))]
         [AlwaysAvailableField]
         public string City
         {
@@ -571,7 +570,7 @@ namespace Bestmix.Domain.DomainObjects
         /// State
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_State))]
+        [FieldToken(nameof(BestmixToken.Field_State))]
         [AlwaysAvailableField]
         public string State
         {
@@ -590,7 +589,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Country
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Country))]
+        [FieldToken(nameof(BestmixToken.Field_Country))]
         [AlwaysAvailableField]
         public string Country
         {
@@ -609,7 +608,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Zip code
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_ZipCode))]
+        [FieldToken(nameof(BestmixToken.Field_ZipCode))]
         [AlwaysAvailableField]
         public string ZipCode
         {
@@ -628,7 +627,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Phone number
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_PhoneNumber))]
+        [FieldToken(nameof(BestmixToken.Field_PhoneNumber))]
         [AlwaysAvailableField]
         public string PhoneNumber
         {
@@ -647,7 +646,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Mobile phone number
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_MobilePhoneNumber))]
+        [FieldToken(nameof(BestmixToken.Field_MobilePhoneNumber))]
         [AlwaysAvailableField]
         public string MobilePhoneNumber
         {
@@ -666,7 +665,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Email address
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Email))]
+        [FieldToken(nameof(BestmixToken.Field_Email))]
         [AlwaysAvailableField]
         public string Email
         {
@@ -685,7 +684,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Website
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_Website))]
+        [FieldToken(nameof(BestmixToken.Field_Website))]
         [AlwaysAvailableField]
         public string Website
         {
@@ -704,7 +703,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Representative name
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_RepresentativeName))]
+        [FieldToken(nameof(BestmixToken.Field_RepresentativeName))]
         [AlwaysAvailableField]
         public string RepresentativeName
         {
@@ -723,7 +722,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Representative email
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_RepresentativeEmail))]
+        [FieldToken(nameof(BestmixToken.Field_RepresentativeEmail))]
         [AlwaysAvailableField]
         public string RepresentativeEmail
         {
@@ -742,7 +741,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Representative phone number
         /// </summary>
         [DatabaseField]
-        [FieldToken(nameof(Labels.Field_RepresentativePhoneNumber))]
+        [FieldToken(nameof(BestmixToken.Field_RepresentativePhoneNumber))]
         [AlwaysAvailableField]
         public string RepresentativePhoneNumber
         {
@@ -761,7 +760,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Name of status
         /// </summary>
         [DatabaseField, AlwaysAvailableField]
-        [FieldToken(nameof(Labels.Field_Status))]
+        [FieldToken(nameof(BestmixToken.Field_Status))]
         public string StatusName
         {
             get { return oqu; }
@@ -782,7 +781,7 @@ namespace Bestmix.Domain.DomainObjects
         /// Status of this item
         /// </summary>
         [JsonIgnore]
-        [FieldToken(nameof(Labels.Field_Status))]
+        [FieldToken(nameof(BestmixToken.Field_Status))]
         public UserStatus Status
         {
             // Status is not stored; it is looked up from StatusName on every read, so StatusName

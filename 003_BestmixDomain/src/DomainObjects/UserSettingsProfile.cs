@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Data;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.Blobs;
 using Newtonsoft.Json;

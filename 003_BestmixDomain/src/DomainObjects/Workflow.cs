@@ -13,7 +13,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.DomainTypes;
-using Norrorel.Framework.Data;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Workflow;
 using Bestmix.Domain.Dtos.QueryDefinitions.Recipe.Enums;
@@ -237,7 +236,7 @@ public class Workflow : DomainObjectWithCodeDescFolder, IHasDomainSubType<Bestmi
 
         EntityBlobReferenceCollection blobReferences = new();
         var nonBlobReferences = BlobReferenceHelper.GetBlobReferences(new List<Workflow>() { this }
-            , BestmixDomainType.Workflow, preloadDomainTypes: null);
+            , BestmixDomainType.Workflow, null);
 
         // One workflow is passed in, so the first entry holds its ordinary references.
         blobReferences.Merge(nonBlobReferences.First().Value);
@@ -246,11 +245,11 @@ public class Workflow : DomainObjectWithCodeDescFolder, IHasDomainSubType<Bestmi
         // entities while this workflow refers to them.
         foreach (var grouped in UsedEntities.GroupBy(x => x.DomainTypeName))
         {
-            blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), NorrorelDomainType.GetByName(grouped.Key), grouped.Select(x => x.Id), NorrorelForeignKeyDeleteAction.NoAction));
+            blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), NorrorelDomainType.GetByName(grouped.Key), grouped.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
         }
 
         // Add a blocked blob reference to the FolderId
-        blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), BestmixDomainType.Folder, [FolderId], NorrorelForeignKeyDeleteAction.NoAction));
+        blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), BestmixDomainType.Folder, [FolderId], NorrorelForeignKeyDeleteAction.Blocking));
 
         return blobReferences;
     }

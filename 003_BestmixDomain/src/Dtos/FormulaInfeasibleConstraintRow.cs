@@ -9,6 +9,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Procision;
 using Newtonsoft.Json;
+using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Domain.Dtos {
 

@@ -231,7 +231,7 @@ namespace Bestmix.Domain.Dtos
         public string ExtraDescriptionOrNoDescription => (DefaultCategory?.Description?.Text).DescriptionOrNoDescription();
 
         [JsonIgnore]
-        public string ExtraUnformattedTextValue => ExtraDescriptionOrNoDescription.WithoutCustomFormatTags();
+        public string ExtraUnformattedTextValue => RichTextParser.WithoutCustomFormatTags(ExtraDescriptionOrNoDescription);
 
         public EntityIdBlobCollection Addenda
         {
@@ -293,7 +293,7 @@ namespace Bestmix.Domain.Dtos
         public string DescriptionOrNoDescription => (DeclarationIngredient?.Description?.Text).DescriptionOrNoDescription();
         
         [JsonIgnore]
-        public string UnformattedTextValue => DescriptionOrNoDescription.WithoutCustomFormatTags();
+        public string UnformattedTextValue => RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription);
 
         private bool _processingAid;
 

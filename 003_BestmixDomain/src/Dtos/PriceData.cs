@@ -330,7 +330,7 @@ public class PriceData : OverwritableObject, IHasDomainKey, IMetaModelObject
                 {
                     // The loop runs from the end of this list to its start. A dry-matter value
                     // found there overrides one from an entry earlier in the list.
-                    var parents = hierarchyHelper.GetParentsWithoutBase(siteIdForOverlay.Value, includeCurrentSite: true, includeBase: true);
+                    var parents = hierarchyHelper.GetParentsWithoutBase(siteIdForOverlay.Value, includingMe: true);
 
                     for (var i = parents.Count - 1; i >= 0; i--)
                     {

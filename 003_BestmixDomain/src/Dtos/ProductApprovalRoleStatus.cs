@@ -8,6 +8,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 using System;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Domain.Dtos
 {
@@ -32,7 +33,7 @@ namespace Bestmix.Domain.Dtos
 
 
         [DatabaseField]
-        [ForeignKeyId(nameof(Product))]
+        [ForeignKeyId(nameof(Product), NorrorelForeignKeyDeleteAction.Blocking)]
         public int ProductId
         {
             get
@@ -57,7 +58,7 @@ namespace Bestmix.Domain.Dtos
         public ListProduct Product => GetListObject<ListProduct>(ProductId);
 
         [DatabaseField]
-        [ForeignKeyId(nameof(ApprovalRole))]
+        [ForeignKeyId(nameof(ApprovalRole), NorrorelForeignKeyDeleteAction.Blocking)]
         public int ApprovalRoleId
         {
             get => _approvalRoleId;

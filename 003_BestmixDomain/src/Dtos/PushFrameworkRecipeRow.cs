@@ -2,6 +2,7 @@ using System;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
+using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Domain.Dtos
 {
@@ -55,7 +56,7 @@ namespace Bestmix.Domain.Dtos
                     _isReadOnly = value;
                     // IsPartOfCascadeTree depends on this flag and on TopLevelFrameworkFormulaId,
                     // so both setters notify it.
-                    NotifyOfPropertyChange(nameof(IsPartOfCascadeTree));
+                    NotifyOfPropertyChange("IsPartOfCascadeTree");
                     NotifyOfPropertyChange(nameof(IsReadOnly));
                 }
             }
@@ -127,6 +128,13 @@ namespace Bestmix.Domain.Dtos
         [JsonIgnore]
         public string PushPullFrameworkDescriptionOrNoDescription => PushPullFramework?.DescriptionOrNoDescription;
 
+        /// <summary>
+        /// A row belongs to a cascade tree when it is locked or pushed from a top-level framework
+        /// formula.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsPartOfCascadeTree => IsReadOnly || TopLevelFrameworkFormulaId.HasValue;
+
         public int? TopLevelFrameworkFormulaId
         {
             get => _topLevelFrameworkFormulaId;
@@ -136,7 +144,7 @@ namespace Bestmix.Domain.Dtos
                 {
                     _topLevelFrameworkFormulaId = value;
                     // Notified along with IsReadOnly, since both feed the cascade state.
-                    NotifyOfPropertyChange(nameof(IsPartOfCascadeTree));
+                    NotifyOfPropertyChange("IsPartOfCascadeTree");
                     NotifyOfPropertyChange(nameof(TopLevelFrameworkFormulaId));
                 }
             }

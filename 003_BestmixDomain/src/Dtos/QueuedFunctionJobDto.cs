@@ -1,10 +1,6 @@
 using System;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainSupport;
-using Norrorel.Framework.DomainSupport.ClassAttributes;
-using Bestmix.Domain.CodeGenerated.BusinessContracts;
-using Bestmix.Domain.CodeGenerated.DomainObjectContracts.Primitives;
 
 namespace Bestmix.Domain.Dtos
 {

@@ -1,6 +1,4 @@
 using System;
-using Norrorel.Framework.ListObjects.FkMainFilters;
-using Norrorel.Framework.ListObjects.FkMainFilters.Exceptions;
 using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Domain.Dtos

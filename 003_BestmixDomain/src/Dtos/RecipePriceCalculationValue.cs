@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.ServiceStack.Attributes;
 using System;
 
 namespace Bestmix.Domain.Dtos

@@ -1,4 +1,3 @@
-using Norrorel.Framework.ListObjects.FkMainFilters.Exceptions;
 using System;
 using System.Collections.Generic;
 

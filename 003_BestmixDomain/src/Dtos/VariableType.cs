@@ -10,6 +10,7 @@ using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using PropertyChanged;
+using Bestmix.Domain.DomainObjectInterfaces;
 
 #endregion
 

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.Interfaces.Formulas;
 
 namespace Bestmix.Domain.Enums
 {

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Interfaces.Formulas;
 
 namespace Bestmix.Domain.Enums
 {

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Interfaces.Frameworks.Scripting;
 
 namespace Bestmix.Domain.FunctionArguments
 {

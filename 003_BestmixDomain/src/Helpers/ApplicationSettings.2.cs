@@ -1,13 +1,9 @@
 using System;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjectHelpers;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.SharedAspects.LocalValidations;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.AegisEnums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.WrappedObjects;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Helpers

@@ -1,6 +1,5 @@
 using System;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Blobs.Settings;
 using Bestmix.Domain.Blobs.SyncSettings;
 using Bestmix.Domain.ListObjects;
 

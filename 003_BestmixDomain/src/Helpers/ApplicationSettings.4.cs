@@ -5,13 +5,10 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.StringInfo;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.SyncSettings;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Localization;
-using Bestmix.Domain.Services;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Helpers

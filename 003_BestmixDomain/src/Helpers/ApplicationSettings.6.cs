@@ -1,8 +1,6 @@
 using Bestmix.Domain.NorrorelEnums;
 using System;
-using Bestmix.Domain.AbstractModels;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Models;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.ListObjects;

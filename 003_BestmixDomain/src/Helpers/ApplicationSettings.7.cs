@@ -5,13 +5,9 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Dantran;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Organisations;
-using Bestmix.Domain.DomainObjects.Packagings;
 using Bestmix.Domain.Dtos.UpHPredictionData;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Factories;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 

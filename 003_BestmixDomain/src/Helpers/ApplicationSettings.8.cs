@@ -1,17 +1,12 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Bootstrap;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.ConnectorSettings;
 using Bestmix.Domain.Dtos.DairySim;
-using Bestmix.Domain.IntegrationObjects.Api.Livestock;
-using Bestmix.Domain.IntegrationObjects.Api.MyLivestock;
-using Bestmix.Domain.IntegrationObjects.Xml;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;

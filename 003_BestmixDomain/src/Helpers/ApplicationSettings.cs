@@ -9,9 +9,7 @@ using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.SyncSettings;
-using Bestmix.Domain.ConsoleInUse;
 using Bestmix.Domain.ListObjects;
-using OuputLanguage = Bestmix.Domain.NorrorelEnums.OuputLanguage;
 
 namespace Bestmix.Domain.Helpers
 {

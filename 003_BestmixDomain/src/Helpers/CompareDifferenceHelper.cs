@@ -46,7 +46,7 @@ namespace Bestmix.Domain.Helpers
             return null;
         }
 
-        public static (double? diff, double? diffPerc) CalculateDifferences(double? valueSource, double? valueTarget)
+        public static (double? DifferenceValue, double? DifferencePerc) CalculateDifferences(double? valueSource, double? valueTarget)
         {
             double? resultDiff;
             double? resultDiffPerc;
@@ -91,7 +91,7 @@ namespace Bestmix.Domain.Helpers
         // https://docs.oracle.com/cd/E19957-01/806-3568/ncg_goldberg.html
         private const double ConstEpsilon = 0.000001;
 
-        public static (double? diff, double? diffPerc) CalculateConstraintDifferences(
+        public static (double? DifferenceValue, double? DifferencePerc) CalculateConstraintDifferences(
             double? valueSource, string typeSource, double? valueTarget, string typeTarget)
         {
             // Missing constraint types are treated as comparable; differing types make the values
@@ -107,6 +107,13 @@ namespace Bestmix.Domain.Helpers
 
             return CalculateDifferences(valueSource, valueTarget);
         }
+
+        /// <summary>
+        /// A difference counts only in a visible column and only when it is not zero once rounded
+        /// to the given number of decimals; a null difference never counts.
+        /// </summary>
+        public static bool HasDifferenceValue(bool isVisible, double? difference, int decimals) =>
+            isVisible && difference.HasValue && Math.Round(difference.Value, decimals) != 0;
 
         /// <summary>
         /// Null counts as zero; values within 1e-6 of zero also count as zero.

@@ -124,7 +124,7 @@ namespace Bestmix.Domain.Helpers
             var result = new List<ConfigurationCustomData>();
             // Permissions only for additional information are left out.
             var permissions = NorrorelFunctionPermission.GetAll()
-                .Where(x => x.Mode != ApiFunctionPermissionMode.AdditionalInformationOnly)
+                .Where(x => x.Mode != ApiFunctionPermissionMode.FunctionalityDescribesQuery)
                 .Select(x => x.Name);
             // Several permissions may share a name; the set keeps one entry per name, in no
             // guaranteed order.

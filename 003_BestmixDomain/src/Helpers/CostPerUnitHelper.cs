@@ -1,12 +1,8 @@
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.OptimizationParameters;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.IngredientComposition;
-using Bestmix.Domain.DomainObjects.ProductionMix;
-using Bestmix.Optimization.Optimization.Elements;
 using System.Linq;
 
 namespace Bestmix.Domain.Helpers

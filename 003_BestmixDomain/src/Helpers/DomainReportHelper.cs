@@ -5,20 +5,14 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.AnalysisCertificate;
-using Bestmix.Domain.DomainObjectDrafts.Drafting;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.SiteCompositionCalculation;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Customers;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Customers;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Materials;
-using Bestmix.Domain.Services.Interfaces.DataCenter;
 using Bestmix.Domain.TranslateTokens;
 using System;
 using System.Collections.Generic;
@@ -501,7 +495,7 @@ namespace Bestmix.Domain.Helpers
             reportFormulaCompositionDosingPlace.Add(reportDataRow);
         }
 
-        public static bool CompareControlType(XElement control, string controlType2)
+        public static bool CompareControlType(this XElement control, string controlType2)
         {
             var controlType1 = control.Attribute("ControlType")?.Value;
 

@@ -1,13 +1,10 @@
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.BaseDomainObjectInterfaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.ChangeObjects.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Equipments;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;

@@ -5,10 +5,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjects.Analysis;
-using Bestmix.Domain.DomainObjects.Nutrients;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ListObjects.Analysis;
 
 namespace Bestmix.Domain.Helpers
 {
@@ -98,7 +95,7 @@ namespace Bestmix.Domain.Helpers
             return NorrorelEnum.GetAll<BestmixFormulaNutrientValueType>().Where(x => x == BestmixFormulaNutrientValueType.OnDM || x == BestmixFormulaNutrientValueType.OnProduct).ToList();
         }
 
-        public static ListUnit? GetUnit(BestmixFormulaNutrientValueType constraintType, NutrientDisplayFormatter formatter)
+        public static ListUnit? GetUnit(this BestmixFormulaNutrientValueType constraintType, NutrientDisplayFormatter formatter)
         {
             // Absolute and volume bases have their own units; every other base falls back to the
             // weight-based unit.
@@ -108,7 +105,7 @@ namespace Bestmix.Domain.Helpers
             return formatter.WeightBaseUnit;
         }
 
-        public static AnalysisDisplayValue? GetDisplayValueOnType(AnalysisValue? analysisValue, BestmixFormulaNutrientValueType constraintType)
+        public static AnalysisDisplayValue? GetDisplayValueOnType(this AnalysisValue? analysisValue, BestmixFormulaNutrientValueType constraintType)
         {
             // A null analysis value, or a base with no matching property, yields null.
             if (constraintType == BestmixFormulaNutrientValueType.Absolute) return analysisValue?.DisplayValueAbsolute;
@@ -121,7 +118,7 @@ namespace Bestmix.Domain.Helpers
             return null;
         }
 
-        public static double? GetDisplaySupplyValueOnType(AnalysisValue? analysisValue, BestmixFormulaNutrientValueType constraintType)
+        public static double? GetDisplaySupplyValueOnType(this AnalysisValue? analysisValue, BestmixFormulaNutrientValueType constraintType)
         {
             // Mirrors GetDisplayValueOnType, returning the raw supply number for the same base.
             if (constraintType == BestmixFormulaNutrientValueType.Absolute) return analysisValue?.DisplaySupplyValueAbsoluteValue;
@@ -134,7 +131,7 @@ namespace Bestmix.Domain.Helpers
             return null;
         }
 
-        public static int GetNumberOfDecimals(BestmixFormulaNutrientValueType constraintType, NutrientDisplayFormatter? formatter)
+        public static int GetNumberOfDecimals(this BestmixFormulaNutrientValueType constraintType, NutrientDisplayFormatter? formatter)
         {
             // Without a formatter, two decimals are used for every base.
             if (formatter == null) return 2;

@@ -269,17 +269,17 @@ namespace Bestmix.Domain.Helpers
                 }
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.Amount), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDMMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDM), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchDMToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRefMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRef), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchRefToken;
             }
@@ -508,17 +508,17 @@ namespace Bestmix.Domain.Helpers
                 constraint.TranslateToken = BestmixToken.Field_UnitDM.WithParams(UnitDescription);
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.Amount), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDMMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDM), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchDMToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRefMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRef), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchRefToken;
             }
@@ -629,17 +629,17 @@ namespace Bestmix.Domain.Helpers
                 constraint.TranslateToken = BestmixToken.Field_AbsoluteRefRatio;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.Amount), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDMMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountDM), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchDMToken;
             }
 
-            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRefMain), out constraint))
+            if (materialConstraintTypesDict.TryGetValue(nameof(BestmixFormulaMaterialConstraintType.AmountRef), out constraint))
             {
                 constraint.TranslateToken = FieldPercOrBatchRefToken;
             }

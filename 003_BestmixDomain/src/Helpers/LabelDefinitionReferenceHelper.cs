@@ -194,7 +194,7 @@ namespace Bestmix.Domain.Helpers
                     var overrideLanguageId = paramControl.Attribute("LanguageId")?.Value.ToNullableInt();
                     // A fixed language on the control limits formatting to that single language.
                     // Otherwise every language of the print settings is used.
-                    var languageIds = overrideLanguageId == null ? printSettings.GetLanguageIds() : new[] { overrideLanguageId.Value };
+                    var languageIds = overrideLanguageId == null ? printSettings.GetLanguageIds() : new HashSet<int> { overrideLanguageId.Value };
                     // Missing decimals and rounding factor default to 0.
                     var minDecimals = paramControl.Attribute("MinDecimals")?.Value.ToNullableInt() ?? 0;
                     var maxDecimals = paramControl.Attribute("MaxDecimals")?.Value.ToNullableInt() ?? 0;

@@ -35,6 +35,35 @@ namespace Bestmix.Domain.Helpers
 			return Round(number.Value, GetRoundingFactorNumericValue(roundingFactor), GetRoundingMethodEnum(roundingFactor));
 		}
 
+		/// <summary>
+		/// Rounds to a multiple of the rounding factor: up, down, or to the nearest multiple (halves
+		/// away from zero). A factor of 0 leaves the number as it is. Example: 12.3 with factor 0.5
+		/// gives 12.5 up, 12 down and 12.5 to the nearest.
+		/// </summary>
+		public double Round(double number, double roundingFactor, BestmixRoundingMethod roundingMethod)
+		{
+			if (roundingFactor == 0)
+			{
+				return number;
+			}
+
+			var steps = number / roundingFactor;
+			if (roundingMethod == BestmixRoundingMethod.Up)
+			{
+				steps = Math.Ceiling(steps);
+			}
+			else if (roundingMethod == BestmixRoundingMethod.Down)
+			{
+				steps = Math.Floor(steps);
+			}
+			else
+			{
+				steps = Math.Round(steps, MidpointRounding.AwayFromZero);
+			}
+
+			return steps * roundingFactor;
+		}
+
 		public string ConvertDoubleToString(double? number, int minDecimals, int maxDecimals)
 		{
 			if (!number.HasValue)

@@ -18,6 +18,21 @@ namespace Bestmix.Domain.Helpers
         }
 
         /// <summary>
+        /// Returns recipe minus product as a percentage of the product, for example 12.5 and 10 give
+        /// 25. Without a product value (or a product value of zero) a recipe value counts as a full
+        /// shortage or surplus; without a recipe value the result is null.
+        /// </summary>
+        public static double? CalculateProductDiffPercent(double? recipeValue, double? productValue)
+        {
+            if (productValue is null || productValue == 0)
+            {
+                return CalculateResultForEmptyProductValue(recipeValue);
+            }
+
+            return CalculateProductDiffAbs(recipeValue, productValue) * 100 / productValue;
+        }
+
+        /// <summary>
         /// Gives -100 for a negative recipe value, 100 for a positive one, and null for zero or
         /// null.
         /// </summary>

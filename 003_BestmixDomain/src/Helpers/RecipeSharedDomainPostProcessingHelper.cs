@@ -66,8 +66,8 @@ public static class RecipeSharedDomainPostProcessingHelper
                 var originalFormulaId = EnsureOriginalFormulaId(typedId.Id, cloneFormulaIdsByOriginalFormulaId);
                 // A child not found in the parent's composition gets a dummy value, which is
                 // treated as not rejected here.
-                var compositionValue = currentNodeParent.Composition.Find(typedId)
-                    ?? new CompositionValue(typedId); // Make a dummy value.
+                var compositionValue = currentNodeParent.Composition.Find(typedId, false)
+                    ?? new CompositionValue(typedId, false); // Make a dummy value.
                 
                 if (processRecipe(originalFormulaId)
                     && !compositionValue.RejectedOnBase)
@@ -156,8 +156,8 @@ public static class RecipeSharedDomainPostProcessingHelper
                 var originalProductId = EnsureOriginalFormulaId(typedId.Id, cloneProductIdsByOriginalProductId);
                 // A product missing from the parent's composition gets a dummy value, treated as
                 // not rejected.
-                var compositionValue = currentNodeParent.Composition.Find(typedId)
-                    ?? new CompositionValue(typedId); // Make a dummy value.
+                var compositionValue = currentNodeParent.Composition.Find(typedId, false)
+                    ?? new CompositionValue(typedId, false); // Make a dummy value.
 
                 if (processProduct(originalProductId)
                     && !compositionValue.RejectedOnBase)

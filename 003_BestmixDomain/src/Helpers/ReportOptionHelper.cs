@@ -18,6 +18,10 @@ namespace Bestmix.Domain.Helpers
             return GetReportOptionValue(analysisBaseName, reportAbsoluteUnformatted, reportOnProductUnformatted, reportOnDryMatterUnformatted, null, null, null);
         }
 
+        internal static double? GetReportOptionValue(string analysisBaseName, double? reportAbsoluteUnformatted, double? reportOnProductUnformatted, double? reportOnDryMatterUnformatted, double? reportOnReferenceNutrientUnformatted)
+        {
+            return GetReportOptionValue(analysisBaseName, reportAbsoluteUnformatted, reportOnProductUnformatted, reportOnDryMatterUnformatted, reportOnReferenceNutrientUnformatted, null, null);
+        }
         internal static double? GetReportOptionValue(string analysisBaseName, double? reportAbsoluteUnformatted, double? reportOnProductUnformatted, double? reportOnDryMatterUnformatted, double? reportOnReferenceNutrientUnformatted, double? reportOnVolumeUnformatted)
         {
             return GetReportOptionValue(analysisBaseName, reportAbsoluteUnformatted, reportOnProductUnformatted, reportOnDryMatterUnformatted, reportOnReferenceNutrientUnformatted, reportOnVolumeUnformatted, null);
@@ -69,6 +73,10 @@ namespace Bestmix.Domain.Helpers
             return GetReportOptionValue(analysisBaseName, reportAbsoluteFormatted, reportOnProductFormatted, reportOnDryMatterFormatted, null, null, null);
         }
 
+        internal static string GetReportOptionValue(string analysisBaseName, string reportAbsoluteFormatted, string reportOnProductFormatted, string reportOnDryMatterFormatted, string reportOnReferenceNutrientFormatted)
+        {
+            return GetReportOptionValue(analysisBaseName, reportAbsoluteFormatted, reportOnProductFormatted, reportOnDryMatterFormatted, reportOnReferenceNutrientFormatted, null, null);
+        }
         internal static string GetReportOptionValue(string analysisBaseName, string reportAbsoluteFormatted, string reportOnProductFormatted, string reportOnDryMatterFormatted, string reportOnReferenceNutrientFormatted, string reportOnVolumeFormatted)
         {
             return GetReportOptionValue(analysisBaseName, reportAbsoluteFormatted, reportOnProductFormatted, reportOnDryMatterFormatted, reportOnReferenceNutrientFormatted, reportOnVolumeFormatted, null);

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.BusinessObjects;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjectPresentation;
-using Bestmix.Domain.DomainObjectRoot;
-using Norrorel.Framework.Dal;
 
 namespace Bestmix.Domain.Helpers
 {

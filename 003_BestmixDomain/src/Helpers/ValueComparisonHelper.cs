@@ -18,6 +18,23 @@ namespace Bestmix.Domain.Helpers
             return (current - previous);
         }
 
+        /// <summary>
+        /// The difference as a value, or as a percentage of the previous value.
+        /// </summary>
+        public static double? CalculateDifference(double? previous, double? current, bool asPercentage) =>
+            asPercentage ? CalculateDifferencePercentage(previous, current) : CalculateDifference(previous, current);
+
+        /// <summary>
+        /// The difference as a percentage of the previous value, for example 4 and 5 give 25. Null
+        /// when either value is missing or the previous value is zero.
+        /// </summary>
+        public static double? CalculateDifferencePercentage(double? previous, double? current)
+        {
+            if (!previous.HasValue || !current.HasValue || System.Math.Abs(previous.Value) < 0.000001) { return null; }
+
+            return (current - previous) * 100 / previous;
+        }
+
         public static bool CalculateIsDifferent(double? previous, double? current, double? difference)
         {
             //SKYNC-307

@@ -1,21 +1,17 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelEnums.Abstract;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Common;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.SessionMessaging;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Pages;
 using Newtonsoft.Json;
-using Error = Norrorel.Framework.DomainObjects.Error;
 using Norrorel.Framework.UserSettings.Data;
 using Norrorel.Framework.UserSettings;
+using Norrorel.Framework;
 
 namespace Bestmix.Domain.Helpers
 {
@@ -39,7 +35,7 @@ namespace Bestmix.Domain.Helpers
         [JsonIgnore] public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
         [JsonIgnore]
-        [ReportPropertyAttribute("Unit system", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
+        [ReportPropertyAttribute("Unit system", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListUnitSystem UnitSystem => GetListObject<ListUnitSystem>(UnitSystemId);
         [JsonIgnore] public ListUnit ConsumptionWeightUnit => GetListObject<ListUnit>(ConsumptionWeightUnitId);
         [JsonIgnore] public ListForecastList ForecastList => GetListObject<ListForecastList>(ForecastListId);
@@ -53,7 +49,7 @@ namespace Bestmix.Domain.Helpers
             get
             {
                 ListDimension? dimension = this.Dimension;
-                if (dimension == null || dimension.Id == GlobalConstants.ListObjectIdAll || dimension.ForecastId.HasValue == false)
+                if (dimension == null || dimension.Id == Constants.ALL_ENTITIES_ID || dimension.ForecastId.HasValue == false)
                 {
                     return ForecastListId;
                 }
@@ -65,7 +61,7 @@ namespace Bestmix.Domain.Helpers
         [JsonIgnore] public ListDataLanguage DataLanguage => GetListObject<ListDataLanguage>(DataLanguageId);
         [JsonIgnore] public ListNutrientSelectionTable NutrientSelectionTable => GetListObject<ListNutrientSelectionTable>(NutrientSelectionTableId);
         [JsonIgnore]
-        [ReportPropertyAttribute("Currency", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
+        [ReportPropertyAttribute("Currency", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListUnit Currency => GetListObject<ListUnit>(CurrencyId);
         [JsonIgnore] public ListUnit UserSettingsCurrency => GetListObject<ListUnit>(UserSettingsCurrencyId);
         [JsonIgnore] public ListUnit? CustomerCurrency => GetListObject<ListUnit>(CustomerCurrencyId);
@@ -73,14 +69,14 @@ namespace Bestmix.Domain.Helpers
 
 
         [JsonIgnore]
-        [ReportPropertyAttribute("Price weight unit", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
+        [ReportPropertyAttribute("Price weight unit", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListUnit PriceWeightUnit => GetListObject<ListUnit>(PriceWeightUnitId);
         [JsonIgnore] public ListUnit CustomerPriceWeightUnit => GetListObject<ListUnit>(CustomerPriceWeightUnitId);
         [JsonIgnore] public ListUnit SitePriceWeightUnit => GetListObject<ListUnit>(SitePriceWeightUnitId);
         [JsonIgnore] public ListUnit UserSettingsPriceWeightUnit => GetListObject<ListUnit>(UserSettingsPriceWeightUnitId);
         [JsonIgnore] public ListDimension Dimension => GetListObject<ListDimension>(DimensionId);
 
-        [ForeignKeyId("Site", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("Site", NorrorelForeignKeyDeleteAction.Blocking)]
         public int SiteId
         {
             get
@@ -93,7 +89,7 @@ namespace Bestmix.Domain.Helpers
                     return (int)_context?.WorkingDataset[BestmixWorkingDatasetKey.SiteId];
                 }
 
-                return GlobalConstants.ListObjectIdEmpty;
+                return Constants.NONE;
             }
             set
             {
@@ -111,7 +107,7 @@ namespace Bestmix.Domain.Helpers
         }
 
      
-        [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Blocking)]
         public int CustomerId
         {
             get
@@ -122,7 +118,7 @@ namespace Bestmix.Domain.Helpers
                     return (int)_context?.WorkingDataset[BestmixWorkingDatasetKey.CustomerId];
                 }
 
-                return GlobalConstants.ListObjectIdEmpty;
+                return Constants.NONE;
             }
             set
             {
@@ -138,7 +134,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("UnitSystem", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("UnitSystem", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? UnitSystemId
         {
             get
@@ -160,7 +156,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("ConsumptionWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("ConsumptionWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? ConsumptionWeightUnitId
         {
             get
@@ -181,7 +177,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("DataLanguage", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("DataLanguage", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? DataLanguageId
         {
             get
@@ -202,7 +198,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("InterfaceLanguageCode", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("InterfaceLanguageCode", NorrorelForeignKeyDeleteAction.Blocking)]
         public string? InterfaceLanguageCode
         {
             get
@@ -221,7 +217,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("NutrientSelectionTable", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("NutrientSelectionTable", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? NutrientSelectionTableId
         {
             get
@@ -242,7 +238,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [JsonIgnore]
-        [ForeignKeyId("Currency", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("Currency", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? CurrencyId
         {
             // Effective currency falls back customer, then site, then the user-settings value
@@ -252,7 +248,7 @@ namespace Bestmix.Domain.Helpers
             get => CustomerCurrencyId ?? SiteCurrencyId ?? (int?)_context?.WorkingDataset[BestmixWorkingDatasetKey.CurrencyId];
         }
 
-        [ForeignKeyId("UserSettingsCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("UserSettingsCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? UserSettingsCurrencyId
         {
             get
@@ -275,7 +271,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("CustomerCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("CustomerCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? CustomerCurrencyId
         {
             get
@@ -299,7 +295,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("SiteCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("SiteCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? SiteCurrencyId
         {
             get
@@ -325,7 +321,7 @@ namespace Bestmix.Domain.Helpers
 
 
         [JsonIgnore]
-        [ForeignKeyId("PriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("PriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? PriceWeightUnitId
         {
             // Effective price weight unit uses the same customer, site, user-settings fallback as
@@ -333,7 +329,7 @@ namespace Bestmix.Domain.Helpers
             get => CustomerPriceWeightUnitId ?? SitePriceWeightUnitId ?? (int?)_context?.WorkingDataset[BestmixWorkingDatasetKey.PriceWeightUnitId];
         }
 
-        [ForeignKeyId("UserSettingsPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("UserSettingsPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? UserSettingsPriceWeightUnitId
         {
             get
@@ -355,7 +351,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? CustomerPriceWeightUnitId
         {
             get
@@ -380,7 +376,7 @@ namespace Bestmix.Domain.Helpers
         }
 
 
-        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? SitePriceWeightUnitId
         {
             get
@@ -403,7 +399,7 @@ namespace Bestmix.Domain.Helpers
         }
 
 
-        [ForeignKeyId("Dimension", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("Dimension", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? DimensionId
         {
             get
@@ -449,7 +445,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("ForecastList", NorrorelForeignKeyDeleteAction.Restrict)]
+        [ForeignKeyId("ForecastList", NorrorelForeignKeyDeleteAction.Blocking)]
         public int? ForecastListId
         {
             get
@@ -724,12 +720,12 @@ namespace Bestmix.Domain.Helpers
         {
             // A missing or unparsable value falls back to ListObjectIdEmpty so the non-nullable id
             // can still be assigned.
-            SiteId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SiteId)).FromJson<int>(NorrorelDataType.NumericInt) ?? GlobalConstants.ListObjectIdEmpty;
-            CustomerId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CustomerId)).FromJson<int>(NorrorelDataType.NumericInt) ?? GlobalConstants.ListObjectIdEmpty;
+            SiteId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SiteId)).FromJson<int>(NorrorelDataType.NumericInt) ?? Constants.NONE;
+            CustomerId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CustomerId)).FromJson<int>(NorrorelDataType.NumericInt) ?? Constants.NONE;
             // Nullable ids take null when the setting is absent, which clears the current value.
             UnitSystemId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.UnitSystemId)).FromJson<int>(NorrorelDataType.NumericInt);
             DataLanguageId = settingsVault.GetValueForKey(CreateUserSettingKey(NorrorelWorkingDatasetKey.CurrentDataLanguageId)).FromJson<int>(NorrorelDataType.NumericInt);
-            InterfaceLanguageCode = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CurrentInterfaceLanguageCode)).FromJson<string>(NorrorelDataType.Text);
+            InterfaceLanguageCode = (string)settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CurrentInterfaceLanguageCode)).FromJson(NorrorelDataType.Text);
             NutrientSelectionTableId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.NutrientSelectionTableId)).FromJson<int>(NorrorelDataType.NumericInt);
             UserSettingsCurrencyId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CurrencyId)).FromJson<int>(NorrorelDataType.NumericInt);
             UserSettingsPriceWeightUnitId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.PriceWeightUnitId)).FromJson<int>(NorrorelDataType.NumericInt);
@@ -745,8 +741,8 @@ namespace Bestmix.Domain.Helpers
             BatchWeightOverride = (double?)settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.BatchWeightOverride)).FromJson<double>(NorrorelDataType.Numeric);
             CompositionDisplayTypeNameOverride = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.CompositionDisplayTypeNameOverride));
             ApplyIntegerConstraintsDuringOptimization = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.ApplyIntegerConstraintsDuringOptimization)).FromJson<bool>(NorrorelDataType.Bool);
-            SwingTypeName = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SwingTypeName)).FromJson<string>(NorrorelDataType.Text);
-            SwingBasedOnTypeName = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SwingBasedOnTypeName)).FromJson<string>(NorrorelDataType.Text);
+            SwingTypeName = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SwingTypeName)).FromJson(NorrorelDataType.Text) as string;
+            SwingBasedOnTypeName = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SwingBasedOnTypeName)).FromJson(NorrorelDataType.Text) as string;
             SwingPeriod = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.SwingPeriod)).FromJson<int>(NorrorelDataType.NumericInt);
 
             ForecastListId = settingsVault.GetValueForKey(CreateUserSettingKey(BestmixWorkingDatasetKey.ForecastListId)).FromJson<int>(NorrorelDataType.NumericInt);

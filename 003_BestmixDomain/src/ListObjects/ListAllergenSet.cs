@@ -1,4 +1,3 @@
-using Norrorel.Framework.Results;
 using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Domain.ListObjects

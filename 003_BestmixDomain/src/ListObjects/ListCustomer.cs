@@ -1,4 +1,3 @@
-using Norrorel.Framework.BaseObjects;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -284,6 +283,58 @@ namespace Bestmix.Domain.ListObjects
 
         [JsonIgnore]
         public string ListViewDescription => DescriptionOrNoDescription;
+
+        #endregion
+
+        #region Property setters
+
+        /// <summary>
+        /// Stores the value and notifies the calling property, unless the value is unchanged.
+        /// </summary>
+        private void SetProperty<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            if (Equals(field, value)) return;
+            field = value;
+            NotifyOfPropertyChange(propertyName);
+        }
+
+        /// <summary>
+        /// Stores the value and runs the given notifications in order, unless the value is
+        /// unchanged.
+        /// </summary>
+        private void SetProperty<T>(ref T field, T value, params Action<string>[] notifications)
+        {
+            SetProperty(ref field, value, null, notifications);
+        }
+
+        /// <summary>
+        /// Stores the value, runs afterChange, then the given notifications in order, unless the
+        /// value is unchanged.
+        /// </summary>
+        private void SetProperty<T>(ref T field, T value, Action afterChange, params Action<string>[] notifications)
+        {
+            if (Equals(field, value)) return;
+            field = value;
+            afterChange?.Invoke();
+            foreach (var notification in notifications)
+            {
+                notification(null);
+            }
+        }
+
+        /// <summary>
+        /// For a property stored elsewhere: runs the setter, then the given notifications, unless
+        /// the value equals the current one.
+        /// </summary>
+        private void SetProperty<T>(T currentValue, T value, Action setter, params Action[] notifications)
+        {
+            if (Equals(currentValue, value)) return;
+            setter();
+            foreach (var notification in notifications)
+            {
+                notification();
+            }
+        }
 
         #endregion
     }

@@ -1,4 +1,3 @@
-using Norrorel.Framework.BaseObjects;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Common;

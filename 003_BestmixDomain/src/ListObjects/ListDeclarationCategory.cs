@@ -223,7 +223,7 @@ namespace Bestmix.Domain.ListObjects
         {
             get
             {
-                return DescriptionOrNoDescription.WithoutCustomFormatTags();
+                return RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Bestmix.Domain.ListObjects
         /// so Description must be set before it is read.
         /// </summary>
         [JsonIgnore]
-        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : Description.GetCurrentDataLanguageText().WithFullHighlight();
+        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description.GetCurrentDataLanguageText());
 
         [JsonIgnore]
         public string PluralDescriptionText => PluralDescription.GetCurrentDataLanguageText();
@@ -242,7 +242,7 @@ namespace Bestmix.Domain.ListObjects
         /// tagged description gives "C1 - " followed by the untagged text.
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Code} - {DescriptionOrNoDescription.WithoutCustomFormatTags()}";
+        public override string DisplayValue => $"{Code} - {RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription)}";
 
         /// <summary>
         /// Cast to ListObject so the DisplayValue implementation is reached through the base type.

@@ -206,17 +206,17 @@ namespace Bestmix.Domain.ListObjects
         public string DescriptionOrNoDescription => (Description?.GetCurrentDataLanguageText()).DescriptionOrNoDescription();
 
         [JsonIgnore]
-        public string DescriptionOrNoDescriptionWithoutTags => DescriptionOrNoDescription.WithoutCustomFormatTags();
+        public string DescriptionOrNoDescriptionWithoutTags => RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription);
 
         /// <summary>
         /// Description is dereferenced without a null check here, unlike in
         /// DescriptionOrNoDescription.
         /// </summary>
         [JsonIgnore]
-        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : Description.GetCurrentDataLanguageText().WithFullHighlight();
+        public string DescriptionText => !FullAllergenHighlight ? Description.GetCurrentDataLanguageText() : RichTextParser.WithFullHighlight(Description.GetCurrentDataLanguageText());
 
         [JsonIgnore]
-        public override string DisplayValue => $"{Code} - {DescriptionOrNoDescription.WithoutCustomFormatTags()}";
+        public override string DisplayValue => $"{Code} - {RichTextParser.WithoutCustomFormatTags(DescriptionOrNoDescription)}";
 
         [JsonIgnore]
         public override string ListViewDisplayValue => ((ListObject)this).DisplayValue;

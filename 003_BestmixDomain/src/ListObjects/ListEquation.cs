@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;

@@ -53,7 +53,7 @@ public sealed class ListForecastList : ListObjectWithCodeDescFolder<ForecastList
 	}
 
 	[JsonIgnore]
-	public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId, throwExceptionIfNotFound: true);
+	public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
 	[JsonIgnore]
 	public string CustomerPermissionVersionName => (CustomerId != 0) ? ((CustomerId == -1) ? HasCustomerPermissionVersion.General.Name : HasCustomerPermissionVersion.Customer.Name) : null;
@@ -73,7 +73,7 @@ public sealed class ListForecastList : ListObjectWithCodeDescFolder<ForecastList
 			// shown; otherwise the translated customer label and the customer description are
 			// appended after it.
 			string providedValue = Code + " - " + DescriptionOrNoDescription + ((CustomerId == -1 || string.IsNullOrEmpty(Customer?.DescriptionOrNoDescription)) ? string.Empty : (" - " + BestmixToken.Field_Customer.TokenTranslatedValue + " " + Customer?.DescriptionOrNoDescription));
-			return Norrorel.Framework.TranslateTokens.TranslatedStringHelper.PublicNorrorelTokenHandler.TranslateToken(className: Norrorel.Framework.TranslateTokens.ClassNameTokens.ClassName_ListObject, name: Norrorel.Framework.TranslateTokens.ObjectNameTokens.Label_DisplayValue, providedValue: providedValue);
+			return providedValue;
 		}
 	}
 

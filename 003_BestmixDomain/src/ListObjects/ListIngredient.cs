@@ -14,7 +14,6 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
@@ -27,7 +26,7 @@ namespace Bestmix.Domain.ListObjects
     /// shared name-system overlays, and CustomerId uses -1 for a general ingredient that belongs to
     /// no customer.
     /// </summary>
-    public sealed class ListIngredient : ListObjectWithCodeDescFolder<Ingredient>, IMaterial
+    public sealed class ListIngredient : ListObjectWithCodeDescFolder<Ingredient>, IMaterial, IHasCustomer, IHasCustomerId, IHasStatus
     {
         /// <summary>
         /// Static and shared by every instance, keyed by ingredient Id. While it is null or has no
@@ -440,7 +439,7 @@ namespace Bestmix.Domain.ListObjects
 
         [JsonIgnore]
         [AlwaysAvailableField]
-        public string EquationCode => CustomerId == -1 ? Code : string.Join(EquableKeywordConstants.EQUATIONKEYSEPARATOR, Code, Customer?.Code);
+        public string EquationCode => CustomerId == -1 ? Code : string.Join(Norrorel.Framework.Constants.EQUATIONKEYSEPARATOR, Code, Customer?.Code);
 
         private bool _evaporate;
         public bool Evaporate

@@ -116,9 +116,9 @@ namespace Bestmix.Domain.ListObjects
         /// other id yields the customer version.
         /// </summary>
         [JsonIgnore]
-        public string CustomerPermissionVersionName => CustomerId == 0 ? null : CustomerId == -1 ? PermissionVersions.HasCustomerPermissionVersion.General.Name : PermissionVersions.HasCustomerPermissionVersion.Customer.Name;
+        public string CustomerPermissionVersionName => CustomerId == 0 ? null : CustomerId == -1 ? NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.General.Name : NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.Customer.Name;
         [JsonIgnore]
-        public PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion => PermissionVersions.HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
+        public NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion => NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
         [JsonIgnore]
         public string PermissionVersionName => CustomerPermissionVersionName;
         /// <summary>

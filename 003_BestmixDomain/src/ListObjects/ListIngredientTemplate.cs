@@ -50,7 +50,7 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        public bool HasCreatePermission => Permission.HasFlag(EntityPermission.CanCreate);
+        public bool HasCreatePermission => Permission.HasFlag(EntityPermission.Create);
 
         [JsonIgnore]
         public BestmixProductSourceType ProductSourceType => BestmixProductSourceType.GetByName(ProductSourceTypeName);

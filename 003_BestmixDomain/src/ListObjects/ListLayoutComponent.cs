@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.NorrorelEnums.LayoutComponentDetails;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjects;
 using Newtonsoft.Json;

@@ -6,9 +6,7 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Models;
 using Newtonsoft.Json;
 using System;
 
@@ -131,17 +129,17 @@ namespace Bestmix.Domain.ListObjects
 		/// </summary>
 		public static void FilterOnFeaturePermissions(NorrorelFilter<ListLibrary> libraryFilter, PermissionSet permissionSet)
 		{
-			if (!permissionSet.HasFeature(BestmixFeature.ManageDeclaration, showMessageBox: false))
+			if (!permissionSet.HasFeature(BestmixFeature.ManageDeclaration))
 			{
-				libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEqual, BestmixLibraryType.Compendium.Name, NorrorelFilterFieldParenthesisMode.None);
+				libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEquals, BestmixLibraryType.Compendium.Name, NorrorelFilterFieldParenthesisMode.None);
 			}
-			if (!permissionSet.HasFeature(BestmixFeature.GHS, showMessageBox: false))
+			if (!permissionSet.HasFeature(BestmixFeature.GHS))
 			{
 				// One NotEqual condition is added per GHS type, so each one is excluded on its
 				// own.
 				foreach (BestmixLibraryType ghs in BestmixLibraryType.GetGhs())
 				{
-					libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEqual, ghs.Name, NorrorelFilterFieldParenthesisMode.None);
+					libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEquals, ghs.Name, NorrorelFilterFieldParenthesisMode.None);
 				}
 			}
 		}

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
 using Newtonsoft.Json;
 

@@ -2,8 +2,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Newtonsoft.Json;
-using Bestmix.Domain.Models;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Domain.ListObjects

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
 using Newtonsoft.Json;
 using System;

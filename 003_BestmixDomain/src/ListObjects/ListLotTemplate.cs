@@ -5,9 +5,7 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Models;
 using Newtonsoft.Json;
 using System;
 

@@ -1,15 +1,14 @@
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Models;
 using Newtonsoft.Json;
 using System.Linq;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.ListObjects
 {

@@ -4,11 +4,9 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.CACHE;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Models;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

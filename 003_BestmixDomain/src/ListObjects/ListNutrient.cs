@@ -6,7 +6,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.ViewInterfaces;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

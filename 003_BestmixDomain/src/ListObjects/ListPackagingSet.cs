@@ -95,7 +95,7 @@ namespace Bestmix.Domain.ListObjects
         public string DescriptionOrNoDescription => (Description?.GetCurrentDataLanguageText()).DescriptionOrNoDescription();
 
         [JsonIgnore]
-        public string DescriptionOrNoDescriptionWithoutTags => this.DescriptionOrNoDescription.WithoutCustomFormatTags();
+        public string DescriptionOrNoDescriptionWithoutTags => RichTextParser.WithoutCustomFormatTags(this.DescriptionOrNoDescription);
 
         [JsonIgnore]
         public string DescriptionText => Description?.Text;

@@ -16,19 +16,11 @@ using Bestmix.Domain.Attributes;
 using System.ComponentModel.DataAnnotations;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
-using Norrorel.Framework.ListObjects.ListObjectInterfaces;
-using Bestmix.Domain.ListObjects.Formulas.Interfaces;
-using Bestmix.Domain.Services;
 using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.DomainObjects;
 
 namespace Bestmix.Domain.ListObjects
 {
-    [DomainObject("ListProductMaster", "NorrorelProductMaster", NorrorelDomainBaseType.Bestmix, RetrieveServiceType = typeof(ProductMasterService),
-        DefaultSearchOrder = "Folder.Description ASC,Code ASC", DefaultViewType = DefaultViewSetting.Defaultview_TiledView, ParentListObjectType = typeof(ListFolder),
-        BrowseCombinationItemsType = typeof(NorrorelBrowseCombinationItem),
-        DefaultClientFilterOptions = DefaultClientFilterOption.ShowCustomerToUsers)]
-    [ListObject("P49CEE14D-C1C1-4F2B-A58C-E7CE09A5A066")]
-    [BrowseCombination(typeof(ListProductMasterAdvancedSearchFilter))]
     public sealed class ListProductMaster : ListObjectWithCodeDescFolder<Bestmix.Domain.DomainObjects.ProductMaster>, IMaterial, IListProductMaster, IHasDomainSubType<BestmixProductMasterSubType>,
         IHasSite, IHasCustomer, IHasHistoricalPrice, IHasPermissionVersion, IHasCustomerIdDescription, IHasSiteDescription, IHasArticle, IPermissionNoneAllowed, IHasScrap, ISupportPreviousSelection
     {
@@ -67,9 +59,6 @@ namespace Bestmix.Domain.ListObjects
         public string DisplayProductMasterDetails => string.Join("_", new[] { Code, Site.Code }) + (CustomerId == -1 ? string.Empty : "_" + Customer.Code) + "_" + DescriptionOrNoDescription;
 
         [Required]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_DomainSubType")]
-        [TableColumnWidth(50)]
         public string DomainSubTypeName
         {
             get => domainSubTypeName;
@@ -93,15 +82,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int customerId;
 
-        [BmxForeignKey(typeof(ListCustomer))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_Customer")]
-        [ApplyToProperties("ListCustomerId")]
-        [ShowCheckBox]
-        [ShowCheckBoxes(false)]
-        [SortOrder(1002)]
-        [SetterParameters(SetValueAlways = true)]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int CustomerId
         {
             get =>customerId;
@@ -134,9 +114,6 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListCustomer))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
-        [SortOrder(1003)]
         public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
         [JsonIgnore]
@@ -148,11 +125,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? reportCustomerId;
 
-        [BmxForeignKey(typeof(ListCustomer))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_CustomerForReport")]
-        [ClientOnlyEditControl(ClientOnlyEditValue.HideWhenNoCustomer)]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? ReportCustomerId
         {
             get => reportCustomerId;
@@ -172,12 +144,9 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListCustomer))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListCustomer ReportCustomer => GetListObject<ListCustomer>(ReportCustomerId);
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public ListCustomer CustomerForReport => DomainReportHelper.GetCustomerForReport(ReportCustomer ?? Customer);
 
         #endregion
@@ -187,15 +156,6 @@ namespace Bestmix.Domain.ListObjects
         private int siteId;
 
         [Required]
-        [BmxForeignKey(typeof(ListSite))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_Site")]
-        [ApplyToProperties("ListSiteId")]
-        [ShowCheckBox]
-        [ShowCheckBoxes(false)]
-        [SortOrder(1001)]
-        [SetterParameters(SetValueAlways = true)]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int SiteId
         {
             get => siteId;
@@ -221,14 +181,10 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListSite))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
-        [SortOrder(1003)]
         public ListSite Site => GetListObject<ListSite>(SiteId);
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
-        [ListviewField(11, ListViewFormatSetting.AutomizedAsReferenceField_DontShowIfZero)]
+        [ListviewField(11, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         #endregion
@@ -237,10 +193,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? templateId;
 
-        [BmxForeignKey(typeof(ListProductMasterTemplate))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_ProductMasterTemplate")]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? TemplateId
         {
             get => templateId;
@@ -257,14 +209,10 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListProductMasterTemplate))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListProductMasterTemplate ProductMasterTemplate => GetListObject<ListProductMasterTemplate>(TemplateId);
 
         private int? animalTypeId;
 
-        [BmxForeignKey(typeof(ListAnimalType))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public int? AnimalTypeId
         {
             get => animalTypeId;
@@ -281,8 +229,6 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListAnimalType))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListAnimalType AnimalType => GetListObject<ListAnimalType>(AnimalTypeId);
 
         #endregion
@@ -291,7 +237,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? ingredientPricelistId;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public int? IngredientPricelistId
         {
             get => ingredientPricelistId;
@@ -306,11 +251,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? productMasterConfigurationMainId;
 
-        [BmxForeignKey(typeof(ListConfiguration))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_ProductMasterConfigurationMain")]
-        [DomainFieldTooltip("Field_Domain_ProductMasterConfigurationMain_Tooltip")]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? ProductMasterConfigurationMainId
         {
             get => productMasterConfigurationMainId;
@@ -325,17 +265,10 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListConfiguration))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListConfiguration ProductMasterConfigurationMain => GetListObject<ListConfiguration>(ProductMasterConfigurationMainId);
 
         private int? productMasterConfigurationSubId;
 
-        [BmxForeignKey(typeof(ListConfiguration))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_ProductMasterConfigurationSub")]
-        [DomainFieldTooltip("Field_Domain_ProductMasterConfigurationSub_Tooltip")]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? ProductMasterConfigurationSubId
         {
             get => productMasterConfigurationSubId;
@@ -350,8 +283,6 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListConfiguration))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListConfiguration ProductMasterConfigurationSub => GetListObject<ListConfiguration>(ProductMasterConfigurationSubId);
 
         #endregion
@@ -360,12 +291,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? recipeId;
 
-        [BmxForeignKey(typeof(ListRecipe))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldName("Base")]
-        [DomainFieldDisplayName("Field_Domain_Recipe")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Recipe")]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? RecipeId
         {
             get => recipeId; 
@@ -382,12 +307,9 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListRecipe), LookUpRequestType = typeof(ListProductMaster), LookUpOperator = Operators.GreaterOrEqual)]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListRecipe Recipe => RecipeId.HasValue ? GetListObject<ListRecipe>(RecipeId) : null;
 
         private List<int> recipeIds;
-        [DomainPropertyType(NorrorelDomainPropertyType.Dummy)]
         public List<int> RecipeIds
         {
             get => recipeIds;
@@ -402,9 +324,6 @@ namespace Bestmix.Domain.ListObjects
             }
         }
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Delivered)]
-        [DomainFieldDisplayName("Field_Domain_Recipe")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Recipe")]
         [JsonIgnore]
         public string RecipeDisplayValue => Recipe?.DisplayValue;
 
@@ -416,10 +335,6 @@ namespace Bestmix.Domain.ListObjects
         private string usePriceOptionName;
 
         [Required]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [TableColumnWidth(300)]
-        [DomainFieldDisplayName("Field_Domain_ProductMaster_UsePriceOption")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_UsePriceOption_Tooltip")]
         public string UsePriceOptionName
         {
             get => usePriceOptionName;
@@ -439,10 +354,6 @@ namespace Bestmix.Domain.ListObjects
         private string useAnalysisOptionName;
 
         [Required]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [TableColumnWidth(300)]
-        [DomainFieldDisplayName("Field_Domain_ProductMaster_UseAnalysisOption")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_UseAnalysisOption_Tooltip")]
         public string UseAnalysisOptionName
         {
             get => useAnalysisOptionName;
@@ -463,13 +374,10 @@ namespace Bestmix.Domain.ListObjects
 
         #region IHasCustomerPermissionVersion
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public string CustomerPermissionVersionName => CustomerId == 0 ? null : CustomerId == -1 ? HasCustomerPermissionVersion.General.Name : HasCustomerPermissionVersion.Customer.Name;
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public HasCustomerPermissionVersion CustomerPermissionVersion => HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public string PermissionVersionName => CustomerPermissionVersionName;
         #endregion IHasCustomerPermissionVersion
 
@@ -477,7 +385,6 @@ namespace Bestmix.Domain.ListObjects
 
         private bool performGhsClassification;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public bool PerformGhsClassification
         {
             get => performGhsClassification;
@@ -493,11 +400,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? articleId;
 
-        [BmxForeignKey(typeof(ListArticle))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_Article")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Article")]
-        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = BestmixToken.Field_Site)]
         public int? ArticleId
         {
             get => articleId;
@@ -516,16 +418,12 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListArticle))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListArticle Article => GetListObject<ListArticle>(ArticleId);
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string ArticleCode => Article?.Code;
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string ArticleDescription => Article?.Description?.ToString();
             #endregion
 
@@ -533,8 +431,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? statusId;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [BmxForeignKey(typeof(ListStatus), LookUpRequestType = typeof(ListProductMaster), LookUpUserIdPropertyName = nameof(CustomerId))]
         public int? StatusId
         {
             get => statusId;
@@ -551,19 +447,14 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListStatus), LookUpRequestType = typeof(ListProductMaster), LookUpUserIdPropertyName = nameof(CustomerId))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListStatus Status => GetListObject<ListStatus>(StatusId);
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string StatusDescription => Status?.DescriptionOrNoDescription;
         #endregion
 
         private int? sequence;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [TableColumnWidth(80)]
         public int? Sequence
         {
             get => sequence;
@@ -576,15 +467,10 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
-        [DomainFieldHidden]
         public string MaterialTypeName => GetTypedId().DomainTypeName;
 
         private bool hasHistoricalPrice;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_HasHistoricalPrice")]
-        [DomainFieldTooltip("Field_Domain_HasHistoricalPrice_Tooltip")]
         public bool HasHistoricalPrice
         {
             get => hasHistoricalPrice;
@@ -598,11 +484,6 @@ namespace Bestmix.Domain.ListObjects
 
         private  double? scrap;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_ProductMaster_Scrap")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_Scrap_Tooltip")]
-        [Double5Format]
-        [DomainPropertyBaseStructureAttribute("Float")]
         [Range(0, 1)]
         public double? Scrap
         {
@@ -621,17 +502,9 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [DomainPropertyType(NorrorelDomainPropertyType.Delivered)]
-        [DomainFieldDisplayName("Field_Domain_ProductMaster_Scrap")]
-        [DomainFieldTooltip("Field_Domain_ProductMaster_Scrap_Tooltip")]
-        [Double0Format]
-        [TableColumnWidth(120)]
         public double? VisualScrap => Scrap * 100;
 
         private double? batchWeight;
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainPropertyBaseStructure("Float")]
-        [Double5Format()]
 
         public double? BatchWeight
         {
@@ -650,9 +523,6 @@ namespace Bestmix.Domain.ListObjects
 
         private bool activateNewProduct;
 
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_ActivateNewProduct")]
-        [DomainFieldTooltip("Field_Domain_ActivateNewProduct_Tooltip")]
         public bool ActivateNewProduct
         {
             get => activateNewProduct;
@@ -668,9 +538,6 @@ namespace Bestmix.Domain.ListObjects
 
         private int? packagingSetId;
 
-        [BmxForeignKey(typeof(ListPackagingSet))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
-        [DomainFieldDisplayName("Field_Domain_PackagingSet")]
         public int? PackagingSetId
         {
             get => packagingSetId;
@@ -686,8 +553,6 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
-        [BmxObject(typeof(ListPackagingSet))]
-        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListPackagingSet PackagingSet => GetListObject<ListPackagingSet>(PackagingSetId);
 
         #endregion PackagingSet

@@ -1,5 +1,4 @@
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.ClientServerInterface;
 using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;

@@ -10,7 +10,6 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 using System;
-using Bestmix.Domain.ListObjectInterfaces;
 
 namespace Bestmix.Domain.ListObjects
 {

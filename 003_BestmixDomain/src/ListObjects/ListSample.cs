@@ -6,11 +6,11 @@ using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.ListObjects.Equation;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 using System;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.ListObjects
 {
@@ -437,14 +437,14 @@ namespace Bestmix.Domain.ListObjects
         /// </summary>
         [JsonIgnore]
         public string CustomerPermissionVersionName
-            => CustomerId != 0 ? (CustomerId != -1 ? PermissionVersions.HasCustomerPermissionVersion.Customer : PermissionVersions.HasCustomerPermissionVersion.General).Name : null;
+            => CustomerId != 0 ? (CustomerId != -1 ? NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.Customer : NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.General).Name : null;
 
         /// <summary>
         /// The permission version
         /// </summary>
         [JsonIgnore]
-        public PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion
-            => PermissionVersions.HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
+        public NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion
+            => NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
 
         /// <summary>
         /// The name of the permission version

@@ -5,10 +5,9 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Sampling;
-using Bestmix.Domain.ListObjects.Sampling;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.ListObjects
 {

@@ -5,13 +5,10 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.Sampling;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.EntityBlobs.Serving;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Ingredients.ReferenceData;
-using Bestmix.Domain.ListObjects.Sampling;
 using Newtonsoft.Json;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.ListObjects
 {

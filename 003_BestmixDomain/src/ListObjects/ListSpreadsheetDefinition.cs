@@ -9,7 +9,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.NavigationNodeProperties;
 using Newtonsoft.Json;
 
 #endregion

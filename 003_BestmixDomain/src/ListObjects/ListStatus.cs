@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.NavigationNodeProperties;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

@@ -1,3 +1,7 @@
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Newtonsoft.Json;
+using Bestmix.Domain.Blobs;
 namespace Bestmix.Domain.ListObjects;
 
 /// <summary>

@@ -1,10 +1,17 @@
+using Bestmix.Domain.DomainObjectInterfaces;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.DomainObjects.Common;
+using Newtonsoft.Json;
+using Norrorel.Framework.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Helpers;
 namespace Bestmix.Domain.ListObjects;
 
 /// <summary>
 /// User list entry, looked up by its code and secured by its folder. It holds contact details and a
 /// status that is stored by name.
 /// </summary>
-public class ListUser : ListObject<DomainObjects.User>, IUser
+public class ListUser : ListObject<DomainObjects.User>, IUser, IHasSupplier
 {
 	private string _code;
 	public string Code

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Norrorel.Framework.ListObjects;
 namespace Bestmix.Domain.ListObjects;
 
 /// <summary>

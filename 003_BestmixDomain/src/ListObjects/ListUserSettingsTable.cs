@@ -1,3 +1,7 @@
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Newtonsoft.Json;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Domain.ListObjects;
 
 /// <summary>

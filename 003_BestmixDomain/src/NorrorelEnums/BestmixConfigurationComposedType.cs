@@ -1428,8 +1428,8 @@ public sealed class BestmixConfigurationComposedType : NorrorelEnum, IHasTransla
         [nameof(LivestockFeedingRations)] = new ConfigurationType(
             configurationComposedTypeName: nameof(LivestockFeedingRations),
             configurationTypeName: BestmixConfigurationType.LivestockFeeding.Name,
-            mainTypeName: BestmixDomainType.LivestockFeeding.Name,
-            isUserDefined: true),
+            mainTypeName: BestmixDomainType.Ration.Name,
+            isTypeFeedingLivestock: true),
         [nameof(ApproveProductionOrders)] = new ConfigurationType(
             configurationComposedTypeName: nameof(ApproveProductionOrders),
             configurationTypeName: BestmixConfigurationType.Approve.Name,

@@ -238,7 +238,7 @@ namespace Bestmix.Domain.NorrorelEnums
                 return null;
             }
             // Reached for any name not handled above, including null.
-            throw new NorrorelException(NorrorelExceptionCode.Enums, null, null, null, null);
+            throw new NorrorelException(NorrorelExceptionCode.Enums, (string)null, null, null, null);
         }
     }
 }

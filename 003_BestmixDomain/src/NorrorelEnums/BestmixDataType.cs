@@ -13,10 +13,10 @@ namespace Bestmix.Domain.NorrorelEnums
         /// Database field type for audit fields (created by, updated date...). This means changes to this item,
         /// will not influence items related dates.
         /// </summary>
-        [DefaultTranslation]
+        [DefaultTranslation("Audit field")]
         public new static NorrorelDataType AuditField;
 
-        [DefaultTranslation]
+        [DefaultTranslation("Entity type")]
         public new static NorrorelDataType EntityType;
     }
 }

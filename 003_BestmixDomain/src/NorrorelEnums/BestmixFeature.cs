@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
-using Norrorel.Framework.General.Licence;
 
 namespace Bestmix.Domain.NorrorelEnums
 {

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Tools.Extensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.Scripting.Common.Enums;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace Bestmix.Domain.NorrorelEnums
 {
     using System.Collections.Generic;
     using System.ComponentModel;
-    using Norrorel.Framework.Abstracts;
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.Attributes.EnumFieldAttributes;
     using Norrorel.Framework.DomainObjectInterfaces;

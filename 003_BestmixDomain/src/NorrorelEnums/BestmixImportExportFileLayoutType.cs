@@ -1,7 +1,6 @@
 namespace Bestmix.Domain.NorrorelEnums
 {
     using System.Collections.Generic;
-    using Norrorel.Framework.Abstracts;
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.Attributes.EnumFieldAttributes;
     using Norrorel.Framework.DomainObjectInterfaces;

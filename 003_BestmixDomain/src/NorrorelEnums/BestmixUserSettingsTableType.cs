@@ -1,9 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.Security;
-using Bestmix.Domain.NorrorelEnumLib;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.SecurityDom;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

@@ -5,7 +5,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
-using Norrorel.Framework.Attributes.ClassAttributes;
 using Norrorel.Framework.DomainObjects;
 
 namespace Bestmix.Domain.NorrorelEnums

@@ -3,8 +3,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using System.Collections.Generic;
 
-using Bestmix.EquationKeywordParser;
-
 namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>

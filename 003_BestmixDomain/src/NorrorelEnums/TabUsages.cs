@@ -1,6 +1,4 @@
 using Norrorel.Framework.NorrorelEnums;
-using Bestmix.EquationKeywordParser.UserDetails;
-using Bestmix.Optimization;
 
 namespace Bestmix.Domain.NorrorelEnums;
 

@@ -15,8 +15,8 @@ public class LivestockAnimalParameterValue : Norrorel.Framework.Blobs.BlobValue,
     private string animalIdentifier;
     private int currentLivestockStageId;
     private int? previousLivestockStageId;
-    private Bestmix.Domain.Blobs.Customer.ParameterValueCollection parameterValues;
-    private Bestmix.Domain.Blobs.Customer.ParameterValueCollection originalParameterValues;
+    private Bestmix.Domain.Blobs.ParameterValueCollection parameterValues;
+    private Bestmix.Domain.Blobs.ParameterValueCollection originalParameterValues;
     private System.DateTime? modifiedOn;
     private string modifiedBy;
     private System.Collections.Generic.List<int> parameterIdsWithBoundaryApplied;
@@ -33,7 +33,7 @@ public class LivestockAnimalParameterValue : Norrorel.Framework.Blobs.BlobValue,
     public LivestockAnimalParameterValue()
         : base()
     {
-        ParameterValues = new Bestmix.Domain.Blobs.Customer.ParameterValueCollection();
+        ParameterValues = new Bestmix.Domain.Blobs.ParameterValueCollection();
         ParameterIdsWithBoundaryApplied = new System.Collections.Generic.List<int>();
         // OriginalParameterValues is not created here and stays null until assigned.
         AnimalValuesForLiveStock = new System.Collections.Generic.List<Bestmix.Domain.Blobs.Customer.LivestockAnimalParameterValue>();
@@ -139,7 +139,7 @@ public class LivestockAnimalParameterValue : Norrorel.Framework.Blobs.BlobValue,
 
     [Norrorel.Framework.Attributes.DatabaseField]
     [Newtonsoft.Json.JsonProperty("PV")]
-    public Bestmix.Domain.Blobs.Customer.ParameterValueCollection ParameterValues
+    public Bestmix.Domain.Blobs.ParameterValueCollection ParameterValues
     {
         get { return parameterValues; }
         set
@@ -156,7 +156,7 @@ public class LivestockAnimalParameterValue : Norrorel.Framework.Blobs.BlobValue,
     /// Not a DatabaseField, so it is serialised to Json but not stored as a database field.
     /// </summary>
     [Newtonsoft.Json.JsonProperty("OGPV")]
-    public Bestmix.Domain.Blobs.Customer.ParameterValueCollection OriginalParameterValues
+    public Bestmix.Domain.Blobs.ParameterValueCollection OriginalParameterValues
     {
         get { return originalParameterValues; }
         set

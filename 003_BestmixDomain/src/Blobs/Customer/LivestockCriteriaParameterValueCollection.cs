@@ -49,7 +49,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityRequired = value;
-        OnPropertyChanged("ValidationPriorityRequired");
+        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityRequired"));
       }
     }
 
@@ -68,7 +68,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityUnique = value;
-        OnPropertyChanged("ValidationPriorityUnique");
+        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityUnique"));
       }
     }
   }

@@ -29,7 +29,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityRequired = value;
-        OnPropertyChanged("ValidationPriorityRequired");
+        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityRequired"));
       }
     }
 
@@ -48,7 +48,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityUnique = value;
-        OnPropertyChanged("ValidationPriorityUnique");
+        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityUnique"));
       }
     }
   }

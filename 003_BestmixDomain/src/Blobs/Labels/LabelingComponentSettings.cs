@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.Attributes.MetaDataAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using System;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.MetaDataAttributes;
 using Norrorel.Framework.Blobs;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;

@@ -4,12 +4,8 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.BlobInterfaces;
-using Norrorel.Framework.BlobInterfaces.LabelLayout.LayoutElements;
-using Norrorel.Framework.DomainSerializer;
 using Norrorel.Framework.Exceptions;
 using Newtonsoft.Json;
-using Bestmix.Domain.Annotations;
-using Bestmix.Domain.LabelLayout;
 
 namespace Bestmix.Domain.Blobs.Labels
 {

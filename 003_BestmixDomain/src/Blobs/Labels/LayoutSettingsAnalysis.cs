@@ -1,6 +1,5 @@
 using System;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Blobs.Contract;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
@@ -800,12 +799,12 @@ namespace Bestmix.Domain.Blobs.Labels
 
             // UnitId is always added, even when it is 0. Only the nutrient below is skipped when
             // unset.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new[] { UnitId }, NorrorelForeignKeyDeleteAction.Block));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new[] { UnitId }, NorrorelForeignKeyDeleteAction.Blocking));
 
             // A null or 0 NutrientId means no nutrient is chosen, so no reference is added and no
             // nutrient deletion is blocked.
             if(NutrientId.HasValue && NutrientId != 0)
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, new[] { NutrientId.Value }, NorrorelForeignKeyDeleteAction.Block));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, new[] { NutrientId.Value }, NorrorelForeignKeyDeleteAction.Blocking));
 
             return references;
         }

@@ -6,8 +6,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.BlobService;
-using Norrorel.Framework.Compare;
 
 namespace Bestmix.Domain.Blobs.Labels
 {

@@ -10,7 +10,6 @@ namespace Bestmix.Domain.Blobs.Labels
     using Norrorel.Framework.Extensions;
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.DomainTypes;
-    using Bestmix.Domain.Interfaces;
     using Bestmix.Domain.ListObjects;
     using Newtonsoft.Json;
     using System.Collections.Generic;
@@ -1737,7 +1736,7 @@ namespace Bestmix.Domain.Blobs.Labels
 
             if (this.OverwriteDeclarationSetId.HasValue)
             {
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { this.OverwriteDeclarationSetId.Value }, NorrorelForeignKeyDeleteAction.SetToNull));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { this.OverwriteDeclarationSetId.Value }, NorrorelForeignKeyDeleteAction.Nullable));
             }
 
             return references;

@@ -4,16 +4,12 @@ using System.Data.Common;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Norrorel.Framework;
-using Norrorel.Framework.ADO;
 using Norrorel.Framework.BlobInterfaces;
-using Norrorel.Framework.Configuration;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Drawing;
 using Norrorel.Framework.Properties;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Interfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Attributes;
@@ -24,21 +20,11 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.Dtos.QueryDefinitions;
 using Bestmix.Domain.Dtos.QueryDefinitions.Product;
-using Bestmix.Domain.Dtos.QueryDefinitions.Coupon;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjects.CollectionInfo;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.DomainCollections;
-using Bestmix.Domain.DataObjects.Product;
-using Bestmix.Domain.Reporting;
-using Bestmix.Domain.Services;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Data;
-using Bestmix.Domain.Admin.Splitting;
-using Bestmix.Domain.Admin.Stacking;
-using Bestmix.Domain.Admin.Charts;
+using Norrorel.Framework.Reporting;
 
 namespace Bestmix.Domain.Blobs.Labels
 {
@@ -291,7 +277,7 @@ namespace Bestmix.Domain.Blobs.Labels
             {
 				// NoAction makes each reference block deletion of the entity it names.
 				// RemoveCustomBlobReference refuses to drop such a link.
-				references.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(type.Key), type.Select(x => x.Id), NorrorelForeignKeyDeleteAction.NoAction));
+				references.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(type.Key), type.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
             }
 
 			if (!this.EmbeddedParameterSettings.IsNullOrEmpty())
@@ -303,21 +289,21 @@ namespace Bestmix.Domain.Blobs.Labels
 				// Empty id lists are skipped so that no empty reference collection is merged.
 				if (parameterIds.Any())
 				{
-					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, parameterIds, NorrorelForeignKeyDeleteAction.NoAction));
+					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, parameterIds, NorrorelForeignKeyDeleteAction.Blocking));
 				}
 
 				// Unit ids are filtered the same way as parameter ids, with 0 meaning no unit.
 				var unitIds = this.EmbeddedParameterSettings.Select(x => x.UnitId).Where(x => x != 0).Distinct();
 				if (unitIds.Any())
 				{
-					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, unitIds, NorrorelForeignKeyDeleteAction.NoAction));
+					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, unitIds, NorrorelForeignKeyDeleteAction.Blocking));
 				}
 			}
 			
 			if (this.QueryDefinitionId.HasValue)
 			{
 				references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.QueryDefinition,
-					new[] { this.QueryDefinitionId.Value }, NorrorelForeignKeyDeleteAction.NoAction));
+					new[] { this.QueryDefinitionId.Value }, NorrorelForeignKeyDeleteAction.Blocking));
 			}
 
 			return references;

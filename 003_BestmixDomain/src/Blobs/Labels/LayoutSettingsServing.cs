@@ -5,7 +5,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.BlobInterfaces;
-using Norrorel.Framework.Blobs.EntityBlobExtensions;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.NorrorelEnums;
@@ -858,7 +857,7 @@ namespace Bestmix.Domain.Blobs.Labels
             // The single unit reference uses a Cancel delete action, so deleting the referenced
             // unit is refused while this layout is stored. The analysis volume unit is not
             // registered here and carries no such guard.
-            rc.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new int[] { UnitId }, NorrorelForeignKeyDeleteAction.Cancel));
+            rc.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new int[] { UnitId }, NorrorelForeignKeyDeleteAction.Blocking));
             return rc;
         }
 

@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.MetaDataAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.ObjectValues.LayoutComponents;
 
 namespace Bestmix.Domain.Blobs.Labels
 {

@@ -101,6 +101,12 @@ namespace Bestmix.Domain.Blobs.Packaging
         }
 
         /// <summary>
+        /// The quantity differs from its saved copy.
+        /// </summary>
+        [JsonIgnore]
+        public override bool IsDirty => !Nullable.Equals(Quantity, QuantityInDb);
+
+        /// <summary>
         /// Marks as deleted.
         /// </summary>
         public override void MarkAsDeleted()

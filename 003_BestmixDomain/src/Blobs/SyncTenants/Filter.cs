@@ -18,7 +18,7 @@ namespace Bestmix.Domain.Blobs.SyncTenants
         private string vba;
 
         [DatabaseField]
-        [DomainKeyField(priority:1)]
+        [DomainKeyField(1)]
         [JsonProperty]
             public string Table
         {
@@ -69,7 +69,7 @@ namespace Bestmix.Domain.Blobs.SyncTenants
         private string vbc;
 
         [DatabaseField]
-        [DomainKeyField(priority: 1)]
+        [DomainKeyField(1)]
         [JsonProperty]
         public string Table
         {
@@ -109,7 +109,7 @@ namespace Bestmix.Domain.Blobs.SyncTenants
     {
         private string vbe;
         [DatabaseField]
-        [DomainKeyField(priority: 1)]
+        [DomainKeyField(1)]
         [JsonProperty]
         public string Column
         {

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Bestmix.Domain.DataMigration.Attributes;
 using Bestmix.Domain.DataMigration.Helpers;
 using System;
 using System.Data;

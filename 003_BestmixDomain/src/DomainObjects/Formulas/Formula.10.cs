@@ -4,8 +4,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.MoreDomainObjects;
-using Norrorel.Framework.DomainObjects.TracebackObjects.InputSettings;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos;

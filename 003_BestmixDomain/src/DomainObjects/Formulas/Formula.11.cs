@@ -4,62 +4,31 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.ValidationAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Dtos;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.IOToolset;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.Common;
-using Norrorel.Framework.Repository;
-using Norrorel.Framework.Repository.DataBindingTables;
-using Norrorel.Framework.Validation.NorrorelErrorObjects.ErrorObject;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
-using Bestmix.Domain.NorrorelEnums.Statuses.BestmixFormulaStatuses;
-using Bestmix.Domain.NorrorelEnums.WorkbenchDrawerItems;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.Blobs.Prices;
 using Bestmix.Domain.Blobs.Swing.Constraints;
-using Bestmix.Domain.Blobs.TaskStatus;
-using Bestmix.Domain.Blobs.Tasks;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Formulas.Collections;
 using Bestmix.Domain.DomainObjects.Ingredients;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjects.Products.OptimizationData;
-using Bestmix.Domain.DomainObjects.Products.Optimizing.RecalculateProductAnalysis;
-using Bestmix.Domain.DomainObjects.ProductSearch.ProductSearchObjects;
-using Bestmix.Domain.DomainObjects.ProductsMaster;
-using Bestmix.Domain.DomainObjects.Protocol;
-using Bestmix.Domain.DomainObjects.Types;
-using Bestmix.Domain.DomainObjects.Variables;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Labeling;
-using Bestmix.Domain.Dtos.Optimization.Enums;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Events;
+using Norrorel.Framework.Events;
 using Bestmix.Domain.Exceptions;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Factories;
-using Bestmix.Domain.FormulateSettings;
-using Bestmix.Domain.Interfaces;
-using Bestmix.Domain.Library;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Ingredients;
-using Bestmix.Domain.ListObjects.Ingredients.Setting;
-using Bestmix.Domain.ListObjects.Products;
-using Bestmix.Domain.ListObjects.Settings;
-using Bestmix.Domain.Optimization.Interfaces;
 using Newtonsoft.Json;
-using Action = Bestmix.Domain.ListObjects.Action;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
@@ -194,6 +163,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 NotifyOfPropertyChange(() => VisualEvaporationTill);
             }
         }
+
+        /// <summary>
+        /// A missing evaporation factor means no evaporation, which is a factor of 1.
+        /// </summary>
+        public static double NotNullableEvaporationFactor(double? evaporationFactor) => evaporationFactor ?? 1;
 
         public virtual double EvaporationFactor
         {

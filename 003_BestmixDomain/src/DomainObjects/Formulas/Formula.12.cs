@@ -5,12 +5,8 @@ using System.Linq;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.Blobs.Material;
-using Bestmix.Domain.Blobs.Neaa;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjectLists;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.Extensions;
 using Newtonsoft.Json;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
@@ -99,7 +95,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         public CompositionRemarkValueCollection CompositionRemark => FormulaDimension?.CompositionRemark ?? FormulaCompositionRemark;
 
         [FieldToken("Field_AllowManualAnalysis")]
-        public virtual bool AllowManualAnalysis => false;
+        public virtual bool AllowManualAnalysis { get => false; set { } }
 
         [JsonIgnore]
         public bool HasTotalOnSub => false;

@@ -4,8 +4,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjectHelpers.DomainInterfaceImplementation;
-using Norrorel.Framework.DomainObjectHelpers.DomainParameters;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
@@ -13,31 +11,22 @@ using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.JsonConvert;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.BusinessLogic;
-using Bestmix.Domain.BusinessLogicInterfaces;
-using Bestmix.Domain.Data;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Dtos.Report.ReportEnums;
-using Bestmix.Domain.DomainObjectHelpers;
-using Bestmix.Domain.DomainObjectHelpers.DomainInterfaceImplementation;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Materials;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.Domain.Validation;
+using Norrorel.Framework.Validation;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Norrorel.Framework.JsonConvert.JsonSingleLineCollectionConverter;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
@@ -193,7 +182,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
                 RelatedData = value;
                 NotifyOfPropertyChange(nameof(ParameterSelectionValues));
-                NotifyOfPropertyChange(nameof(HasFeedingRate));
+                NotifyOfPropertyChange("HasFeedingRate");
                 NotifyOfPropertyChange(nameof(PerBaseForAnalysisUnit));
                 NotifyOfPropertyChange(nameof(AnalysisBaseValue));
                 NotifyOfPropertyChange(nameof(IngredientProductionPropertiesForFormulaSite));
@@ -316,7 +305,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 feedingRate = value;
                 // Changing the feeding rate can switch AnalysisBaseValue between the feeding-rate
                 // branch and null.
-                NotifyOfPropertyChange(nameof(HasFeedingRate));
+                NotifyOfPropertyChange("HasFeedingRate");
                 NotifyOfPropertyChange(nameof(PerBaseForAnalysisUnit));
                 NotifyOfPropertyChange(nameof(AnalysisBaseValue));
                 NotifyOfPropertyChange(nameof(FeedingRate));
@@ -324,6 +313,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         #endregion
+
+        /// <summary>
+        /// A feeding rate applies when one is set and the analysis is not entered by hand.
+        /// </summary>
+        [JsonIgnore]
+        public bool HasFeedingRate => FeedingRate.HasValue && !AllowManualAnalysis;
 
         /// <summary>
         /// True exactly when AnalysisBaseValue returns null.
@@ -356,7 +351,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                     // zero total does not throw with double division; it yields infinity, or NaN
                     // when the rate is also 0.
                     result = FeedingRate;
-                    var denominator = Total();
+                    var denominator = Total(this);
                     return result / denominator;
                 }
                 else
@@ -436,7 +431,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region SiteDescription
         [JsonIgnore]
-        [ListviewField(11, displayFormat: ListViewFormatSetting.ToStringOrHtmlRender)]
+        [ListviewField(11, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
         #endregion
 

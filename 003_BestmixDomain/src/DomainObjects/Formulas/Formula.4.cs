@@ -1,3 +1,4 @@
+using Bestmix.Domain.DomainConstants;
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
     using Norrorel.Framework;
@@ -14,8 +15,6 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     using Bestmix.Domain.Dtos.Formulas;
     using Bestmix.Domain.DomainObjectInterfaces;
     using Bestmix.Domain.ListObjects;
-    using Bestmix.Domain.StaticMemoryLookup;
-    using Bestmix.Domain.Tools;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
@@ -158,7 +157,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region Public properties for get/set
 
-        [DatabaseField, FieldToken("Field_InputResultParameters"), RefMapId(RefFieldNo.formula_parameter_values)]
+        [DatabaseField, FieldToken("Field_InputResultParameters"), RefMapId(RefMappingIdentifier.formula_parameter_values)]
         public ParameterValueCollection FormulaParameterValues
         {
             get { return pbx; }
@@ -205,7 +204,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public BestmixAnalysisBase AnalysisBase => BestmixAnalysisBase.OnProduct;
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_analysis)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_analysis)]
         public AnalysisValueCollection FormulaAnalysis
         {
             get { return pby; }
@@ -232,7 +231,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_composition)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_composition)]
         public CompositionValueCollection FormulaComposition
         {
             get { return pbz; }
@@ -252,7 +251,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_material_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_material_constraints)]
         public MaterialConstraintCollection FormulaMaterialConstraints
         {
             get { return pca; }
@@ -269,7 +268,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_main_material_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_main_material_constraints)]
         public MainMaterialConstraintCollection FormulaMainMaterialConstraints
         {
             get { return pcb; }
@@ -286,7 +285,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_nutrient_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_nutrient_constraints)]
         public NutrientConstraintCollection FormulaNutrientConstraints
         {
             get { return pcc; }
@@ -303,7 +302,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_external_material_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_external_material_constraints)]
         public ExternalMaterialConstraintCollection FormulaExternalMaterialConstraints
         {
             get { return pcd; }
@@ -320,7 +319,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_external_material_values)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_external_material_values)]
         public ExternalMaterialValueCollection FormulaExternalMaterialValues
         {
             get { return pce; }
@@ -337,7 +336,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_internal_material_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_internal_material_constraints)]
         public InternalMaterialConstraintCollection FormulaInternalMaterialConstraints
         {
             get { return pcf; }
@@ -354,7 +353,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             }
         }
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_material_infos)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_material_infos)]
         public MaterialInfoCollection FormulaMaterialInfos
         {
             get { return pcg; }
@@ -521,7 +520,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         [JsonIgnore]
         public ScriptFormulaComposition ScriptComposition => this.GetScriptComposition?.Invoke();
 
-        [DatabaseField, RefMapId(RefFieldNo.formula_consolidated_material_constraints)]
+        [DatabaseField, RefMapId(RefMappingIdentifier.formula_consolidated_material_constraints)]
         public ConsolidatedMaterialConstraintCollection FormulaConsolidatedMaterialConstraints
         {
             get { return pco; }

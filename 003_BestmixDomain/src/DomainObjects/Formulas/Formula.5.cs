@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
@@ -13,17 +14,12 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     using Norrorel.Framework.DomainObjects.Common;
     using Norrorel.Framework.DomainObjects.Domainkeys;
     using Norrorel.Framework.Extensions;
-    using Norrorel.Framework.Extensions.StyleCop;
     using Norrorel.Framework.ListObjects;
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.Blobs;
-    using Bestmix.Domain.Constants;
     using Bestmix.Domain.DomainObjectInterfaces;
-    using Bestmix.Domain.DomainObjects.NorrorelResource;
     using Bestmix.Domain.ListObjects;
-    using Framework.Extensions;
     using Enums;
-    using GetMany;
 
     public abstract partial class Formula : DomainObjectWithCodeDescFolder
         , IHasHistoricalPrice
@@ -64,7 +60,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         , IDeclarationMainFormula
         , IHasLiquidRecipe
     {
-        [FieldToken(nameof(DomainLabelsResource.Field_TotalWeight))]
+        [FieldToken(nameof(BestmixToken.Field_TotalWeight))]
         public double? VisualTotalWeight
         {
             get
@@ -87,7 +83,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         }
 
-        [FieldToken(nameof(DomainLabelsResource.Field_TotalWeightDM))]
+        [FieldToken(nameof(BestmixToken.Field_TotalWeightDM))]
         public double? VisualTotalWeightDM
         {
             get
@@ -106,7 +102,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [FieldTokenAttribute(nameof(DomainLabelsResource.Field_ReferenceNutrient))]
+        [FieldTokenAttribute(nameof(BestmixToken.Field_ReferenceNutrient))]
         [AlwaysAvailableField]
         public int? ReferenceNutrientId
         {
@@ -141,7 +137,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         }
 
-        [FieldTokenAttribute(nameof(DomainLabelsResource.Field_ReferenceNutrient))]
+        [FieldTokenAttribute(nameof(BestmixToken.Field_ReferenceNutrient))]
         [JsonIgnore]
         public ListNutrient ReferenceNutrient
         {
@@ -152,7 +148,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [FieldTokenAttribute(nameof(DomainLabelsResource.Field_ReferenceNutrientValue))]
+        [FieldTokenAttribute(nameof(BestmixToken.Field_ReferenceNutrientValue))]
         [AlwaysAvailableField]
         public double? ReferenceNutrientValue
         {
@@ -175,7 +171,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         }
 
-        [FieldTokenAttribute(nameof(DomainLabelsResource.Field_ReferenceNutrientValue))]
+        [FieldTokenAttribute(nameof(BestmixToken.Field_ReferenceNutrientValue))]
         public double? VisualReferenceNutrientValue
         {
             get
@@ -288,7 +284,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [FieldTokenAttribute(nameof(DomainLabelsResource.Field_OptimizeMinPricePerRefNutr))]
+        [FieldTokenAttribute(nameof(BestmixToken.Field_OptimizeMinPricePerRefNutr))]
         [AlwaysAvailableField]
         public virtual bool OptimizeMinPricePerRefNutr
         {
@@ -308,7 +304,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [JsonIgnore]
-        [FieldToken(nameof(DomainLabelsResource.Field_OptimizeMinPricePerRefNutr))]
+        [FieldToken(nameof(BestmixToken.Field_OptimizeMinPricePerRefNutr))]
         public bool OptimizeMinPricePerRefNutrFrontEnd
         {
             get { return OptimizeMinPricePerRefNutr; }
@@ -742,12 +738,21 @@ namespace Bestmix.Domain.DomainObjects.Formulas
             GetSubRecipeDimensionsToLock(subRecipesToSave, includeFixed).Select(x => x.GetTypedId()).Distinct().ToList();
 
         /// <summary>
+        /// The current dimension of this formula when it is a recipe that is about to be saved; a
+        /// fixed recipe only when includeFixed is set.
+        /// </summary>
+        public List<RecipeDimension> GetRecipeDimensionsToLock(HashSet<NorrorelTypedId> subRecipesToSave, bool includeFixed = false) =>
+            this is Recipe recipe && recipe.RecipeDimension != null && subRecipesToSave.Contains(GetTypedId()) && (includeFixed || !recipe.IsFixed)
+                ? new List<RecipeDimension> { recipe.RecipeDimension }
+                : new List<RecipeDimension>();
+
+        /// <summary>
         /// Gathers the dimensions to lock for each included formula and then for its own includes,
         /// recursing down the whole tree. subRecipesToSave and includeFixed are passed down
         /// unchanged to every level.
         /// </summary>
         public List<RecipeDimension> GetSubRecipeDimensionsToLock(HashSet<NorrorelTypedId> subRecipesToSave, bool includeFixed = false) => Includes
-            .SelectMany(inclFormula => Enumerable.Concat<RecipeDimension>(inclFormula.GetRecipeDimensionsToLock(subRecipesToSave, includeFixed), ((Formula)inclFormula).GetSubRecipeDimensionsToLock(subRecipesToSave, includeFixed)))
+            .SelectMany(inclFormula => Enumerable.Concat<RecipeDimension>(((Formula)inclFormula).GetRecipeDimensionsToLock(subRecipesToSave, includeFixed), ((Formula)inclFormula).GetSubRecipeDimensionsToLock(subRecipesToSave, includeFixed)))
             .Distinct().ToList();
     }
 }

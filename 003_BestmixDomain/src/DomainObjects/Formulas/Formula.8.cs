@@ -7,37 +7,21 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Composites;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Database;
-using Norrorel.Framework.Core.DatabaseMapping;
-using Norrorel.Framework.Core.DatabaseMapping.RefObjects;
-using Norrorel.Framework.Core.StringValueParser;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.Sitekeys;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.Logging;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Utilities;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.BestmixKeywords.Parsers;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.ConversationPlans;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.CodeMatrices;
-using Bestmix.Domain.DomainObjects.Services;
-using Bestmix.Domain.DomainObjects.Variables;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.LookUpLists;
-using Bestmix.Domain.Optimization.Algorithms;
-using Bestmix.Domain.Optimization.Interfaces.Results;
-using Bestmix.Domain.Optimization.Optimizables;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
@@ -115,7 +99,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // UseDimensionParameters and has to be refreshed when it flips.
                 NotifyOfPropertyChange(() => ParameterValues);
                 NotifyOfPropertyChange(() => TableParameters);
-                NotifyOfPropertyChange(() => IHasParameterValues_ParameterValues);
+                NotifyOfPropertyChange("Bestmix.Domain.DomainObjectInterfaces.IHasParameterValues.ParameterValues");
                 NotifyOfPropertyChange(() => ReportParameterValues);
                 NotifyOfPropertyChange(() => ReportInputParameterValues);
                 NotifyOfPropertyChange(() => ReportResultParameterValues);
@@ -457,7 +441,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // Everything forwarded from ReportData is announced here because those properties
                 // have no setters of their own to raise changes.
                 NotifyOfPropertyChange(() => ReportMainParameterValues);
-                NotifyOfPropertyChange(() => IHasReportData_ReportData);
+                NotifyOfPropertyChange("Bestmix.Domain.DomainObjectInterfaces.IHasReportData.ReportData");
 
                 NotifyOfPropertyChange(() => ReportLoadingSheet);
                 NotifyOfPropertyChange(() => ReportMoistureSheet);
@@ -493,7 +477,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // The "as" cast turns any IReportData that is not a ReportFormulaData into null,
                 // which clears ReportData.
                 ReportData = value as ReportFormulaData;
-                NotifyOfPropertyChange(() => IHasReportData_ReportData);
+                NotifyOfPropertyChange("Bestmix.Domain.DomainObjectInterfaces.IHasReportData.ReportData");
             }
         }
 

@@ -4,33 +4,19 @@ using System.ComponentModel;
 using Norrorel.Framework;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.DomainObjects.Fields;
-using Norrorel.Framework.DomainObjects.Messages;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.InfrastructureInterfaces;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainObjectExtensions;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Blocks;
-using Bestmix.Domain.DomainObjects.DataCollections;
-using Bestmix.Domain.DomainObjects.Operations;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjects.Users;
-using Bestmix.Domain.DomainObjects.Values;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.FormulaItems;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
-using SimpleArithmeticExpressionParser;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.EquationKeywordParser.Equations;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {

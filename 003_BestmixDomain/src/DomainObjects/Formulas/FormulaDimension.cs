@@ -1,24 +1,13 @@
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelExceptions;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.GeneralClasses;
-using Norrorel.Framework.RuleSupport;
-using Bestmix.Domain.ApplicationLevelImplementations;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.CustomExceptions;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.ListObjectInterfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Weighings;
 using System;
-using Bestmix.Domain.GeneralClasses;
-using Bestmix.Domain.ListObjectsCode.MainMaterialCode;
 using Newtonsoft.Json;
-using Bestmix.Domain.ListObjectsCode;
-using Bestmix.Domain.UtilityAndExtensionMethodsCode;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {

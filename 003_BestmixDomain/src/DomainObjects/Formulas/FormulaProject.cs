@@ -16,12 +16,11 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.Dtos.Optimization;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.Dtos.FormulaStorage;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Enums;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
@@ -377,7 +376,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         ParameterValueCollection formulaParameterValues;
         [DatabaseField]
-        [RefMapId(RefMapIndexType.FormulaProjectFormulaParameterValue)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectFormulaParameterValue)]
         [FieldToken(nameof(BestmixToken.Field_InputResultParameters))]
         public ParameterValueCollection FormulaParameterValues 
         {
@@ -488,7 +487,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         FormulaProjectFormulaCollection formulas;
         [DatabaseField]
-        [RefMapId(RefMapIndexType.FormulaProjectFormula)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectFormula)]
         public FormulaProjectFormulaCollection Formulas
         {
             get => formulas;
@@ -521,7 +520,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         FormulaProjectMaterialCollection materials;
         [DatabaseField]
-        [RefMapId(RefMapIndexType.FormulaProjectMaterial)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectMaterial)]
         public FormulaProjectMaterialCollection Materials
         {
             get => materials;

@@ -5,23 +5,19 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Controllers;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Security;
-using Norrorel.Framework.Utility;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.LookupObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.Querying;
-using Bestmix.FormulaClient;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
@@ -315,7 +311,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     private NutrientSelectionTableSelectionValueCollection _NutrientSelectionTables;
 
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_NutrientSelectionTableSelection_NutrientSelectionTables)]
+    [RefMapId(RefMappingIdentifier.Bm_NutrientSelectionTableSelection_NutrientSelectionTables)]
     public NutrientSelectionTableSelectionValueCollection NutrientSelectionTables
     {
       get => _NutrientSelectionTables;
@@ -333,7 +329,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
     [DatabaseField]
     [RowModelIgnore]
-    [RefMapId(RefMapId.Bm_NutrientSelectionTableSelection_NutrientSelectionTableFolders)]
+    [RefMapId(RefMappingIdentifier.Bm_NutrientSelectionTableSelection_NutrientSelectionTableFolders)]
     public EntityIdBlobCollection NutrientSelectionTableFolders
     {
       get => _NutrientSelectionTableFolders;
@@ -348,7 +344,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     private NutrientSelectionValueCollection _NutrientSelectionValues;
 
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_NutrientSelections)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_NutrientSelections)]
     public NutrientSelectionValueCollection NutrientSelectionValues
     {
       get => _NutrientSelectionValues;
@@ -396,7 +392,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     private ParameterSelectionValueCollection _ParameterSelections;
 
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ParameterSelections)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ParameterSelections)]
     public ParameterSelectionValueCollection ParameterSelections
     {
       get => _ParameterSelections;
@@ -597,7 +593,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     private ParameterRecipeTemplateConstraintValueCollection _ParameterConstraints;
 
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ParameterConstraints)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ParameterConstraints)]
     public ParameterRecipeTemplateConstraintValueCollection ParameterConstraints
     {
       get => _ParameterConstraints;
@@ -617,7 +613,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
     [DatabaseField]
     [RowModelIgnore]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_TemplateSettings)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_TemplateSettings)]
     public FormulaTemplateSettings TemplateSettings
     {
       get => _TemplateSettings;
@@ -642,7 +638,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
     [DatabaseField]
     [RowModelIgnore]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ReportDefinitionSelections)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ReportDefinitionSelections)]
     public ReportDefinitionSelectionValueCollection ReportDefinitionSelections
     {
       get => _ReportDefinitionSelections;
@@ -664,7 +660,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     /// the order in which each block fo the calculated / user defined information is calculated, I.e.minerals/EL/dryMatter etc.
     /// </summary>
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ExtraGeneralInformationValues)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ExtraGeneralInformationValues)]
     public ExtraGeneralParameterInformationValueCollection ExtraGeneralParameterInformationValues
     {
       get => _ExtraGeneralParameterInformationValues;
@@ -680,7 +676,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     private ExtraNutrientInformationValueCollection _ExtraNutrientInformationValues;
 
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ExtraNutrientInformationValues)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ExtraNutrientInformationValues)]
     public ExtraNutrientInformationValueCollection ExtraNutrientInformationValues
     {
       get => _ExtraNutrientInformationValues;
@@ -700,7 +696,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     /// the order in which each block fo the calculated / user defined information is calculated, I.e.minerals/EL/dryMatter etc.
     /// </summary>
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_ExtraParameterInformationValues)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_ExtraParameterInformationValues)]
     public ExtraParameterInformationValueCollection ExtraParameterInformationValues
     {
       get => _ExtraParameterInformationValues;
@@ -753,7 +749,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     /// Settings regarding the formula tab on the recipe: Dairy OUtput, Live weight gain etc.
     /// </summary>
     [DatabaseField]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_NutritionalInfoSettings)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_NutritionalInfoSettings)]
     public FormulaTemplateNutritionalInfoSettings NutritionalInfoSettings
     {
       get => _NutritionalInfoSettings;
@@ -879,7 +875,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
     [DatabaseField]
     [FieldToken("Field_LibraryValues")]
-    [RefMapId(RefMapId.Bm_FormulaTemplate_LibraryValues)]
+    [RefMapId(RefMappingIdentifier.Bm_FormulaTemplate_LibraryValues)]
     public LibraryValueCollection LibraryValues
     {
       get => _LibraryValues;

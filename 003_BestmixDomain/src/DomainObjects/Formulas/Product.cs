@@ -5,43 +5,15 @@ using System.Collections.Immutable;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.ChangeTracking;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.BusinessLogic.CustomRules;
-using Bestmix.Domain.BusinessLogic.Datasource.Formulas;
-using Bestmix.Domain.BusinessLogic.Extensions;
-using Bestmix.Domain.BusinessLogic.Properties;
-using Bestmix.Domain.BusinessLogic.Providers;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.Ces;
-using Bestmix.Domain.Dtos.Ces.NutrientPlan;
-using Bestmix.Domain.Dtos.Ces.NutrientPlan.NutrientDisplay;
-using Bestmix.Domain.Dtos.Ces.NutrientPlan.Templates;
-using Bestmix.Domain.Dtos.Ces.NutritionCalculation;
-using Bestmix.Domain.Dtos.Ces.NutritionCalculation.NutritionOutcome;
-using Bestmix.Domain.Dtos.Ces.RecipeDetails;
-using Bestmix.Domain.Dtos.Ces.RecipeDetails.DetailGroups;
-using Bestmix.Domain.Dtos.Ces.RecipeDetails.DetailGroups.DetailGroupItems;
-using Bestmix.Domain.Dtos.Ces.RecipeHistory;
-using Bestmix.Domain.Dtos.Ces.RecipeHistory.HistoryItems;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.Dtos.FormulaIngredients;
-using Bestmix.Domain.Dtos.Presentation.ConstraintsTable;
-using Bestmix.Domain.Dtos.Presentation.ConstraintsTable.DetailGroups;
-using Bestmix.Domain.Dtos.Presentation.ConstraintsTable.DetailGroups.DetailGroupItems;
-using Bestmix.Domain.Dtos.Presentation.OnTheFlyConstraintsTable;
-using Bestmix.Domain.Dtos.QualityCheck;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Dtos.Rules;
-using Bestmix.Domain.Dtos.Settings;
-using Bestmix.Domain.Dtos.Settings.ApplicationSettings;
-using Bestmix.Domain.Dtos.Settings.ApplicationSettings.Base;
-using Bestmix.Domain.Dtos.Ui;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Norrorel.Framework.Blobs;
@@ -454,11 +426,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         #region Report recipe version
 
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(nameof(ApplicationSettingType.Key.UseRecipeVersions))]
+        [ReportPropertyApplicationSettingKey(nameof(BestmixApplicationSettingKey.UseRecipeVersions))]
         public int? ReportRecipeVersion => this.Recipe?.DisplayVersion;
 
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(nameof(ApplicationSettingType.Key.UseRecipeVersions))]
+        [ReportPropertyApplicationSettingKey(nameof(BestmixApplicationSettingKey.UseRecipeVersions))]
         public MultiLanguageText ReportRecipeVersionInformation => this.PostProcessingReportRecipeVersionInformation ?? new MultiLanguageText(this.Recipe?.VersionInformation);
 
         public MultiLanguageText PostProcessingReportRecipeVersionInformation
@@ -1094,11 +1066,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         }
 
         [JsonIgnore]
-        [ReportDataSourceCategory(nameof(BestmixDataSourceCategory.SubProducts))]
+        [ReportDataSourceCategory("SubProducts")]
         public List<ReportSubFormula> ReportSubProducts => this.ReportData.ReportSubFormulas;
 
         [JsonIgnore]
-        [ReportDataSourceCategory(nameof(BestmixDataSourceCategory.Parameters))]
+        [ReportDataSourceCategory("Parameters")]
         public List<ProductProductionProperty> ReportProductProductionProperties => this.ReportData.ReportProductProductionProperties;
 
         /// <summary>

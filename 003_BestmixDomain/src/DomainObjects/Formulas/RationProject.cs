@@ -6,11 +6,9 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Dtos.Pricing;
 using Bestmix.Domain.Dtos.Projects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.ScriptContext;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.DomainObjects.Formulas

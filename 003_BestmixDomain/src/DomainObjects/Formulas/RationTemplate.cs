@@ -18,63 +18,12 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
 #endregion
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {
-    [ProtectedField("IsProduction")]
-    [ProtectedField("WithdrawalLimit")]
-    [ProtectedField("EnableFormulaSearchField")]
-    [ProtectedField("StopAllCalculationWhenError")]
-    [ProtectedField("ForceCreateRationDocuments")]
-    [BrowsableField("IsProduction", false)]
-    [BrowsableField("WithdrawalLimit", false)]
-    [BrowsableField("TempPriority", false)]
-    [BrowsableField("IsForExport", false)]
-    [BrowsableField("EnableFormulaSearchField", false)]
-    [BrowsableField("ReOrganizeFormulaName", false)]
-    [BrowsableField("UsePreviousConnections", false)]
-    [BrowsableField("FolderId", false)]
-    [BrowsableField("StopAllCalculationWhenError", false)]
-    [BrowsableField("ForceCreateRationDocuments", false)]
-    [BrowsableField("Level", false)]
-    [AlwaysAvailableField("ValueToOptimize")]
-    [AlwaysAvailableField("DomainSubTypeName")]
-    [AlwaysAvailableField("Code")]
-    [AlwaysAvailableField("Name")]
-    [AlwaysAvailableField("Description")]
-    [AlwaysAvailableField("SetOptimizationOn")]
-    [AlwaysAvailableField("UnitIdentifier")]
-    [AlwaysAvailableField("MaximumNumberOfIterations")]
-    [AlwaysAvailableField("MaximumPercentageViolationEquationalConstraint")]
-    [AlwaysAvailableField("OutputPrecision")]
-    [AlwaysAvailableField("OutputDecimalSeparator")]
-    [AlwaysAvailableField("Language")]
-    [AlwaysAvailableField("Price")]
-    [AlwaysAvailableField("PricePerUnitIdentifierName")]
-    [AlwaysAvailableField("PricePerUnitProductIdentifierName")]            
-    [RefMapId(RefMapEnum.NutrientSelectionFeedingSheet)]
-    [RefMapId(RefMapEnum.ParameterSelectionFeedingSheet)]
-    [AlwaysAvailableField("NutrientSelectionFeedingSheet")]
-    [AlwaysAvailableField("ParameterSelectionFeedingSheet")]
-    [AlwaysAvailableField("UndefinedParameterValueFormulaId")]
-    [AlwaysAvailableField("FeedingSheetMaxComplementMaterials")]
-    [AlwaysAvailableField("TotalBalancedMinimum")]
-    [AlwaysAvailableField("TotalBalancedMaximum")]
-    [AlwaysAvailableField("TotalBalancedConstraintTypeName")]
-    [AlwaysAvailableField("RobotFeedingMinimum")]
-    [AlwaysAvailableField("RobotFeedingMaximum")]
-    [AlwaysAvailableField("RobotFeedingTotalMinimum")]
-    [AlwaysAvailableField("RobotFeedingTotalMaximum")]
-    [AlwaysAvailableField("FormulateRationsAsConcentrates")]
-    [AlwaysAvailableField("CompositionViewName")]
-    [AlwaysAvailableField("AnalysisViewName")]
-    [AlwaysAvailableField("OptimizationOnName")]
-    [AlwaysAvailableField("ApplyFactor100ToComposition")]
-    [AlwaysAvailableField("DisplayDomainPosition")]
-    [AlwaysAvailableField("ImageId")]
-    [AlwaysAvailableField("UseProduct")]
     [Serializable]
     public sealed class RationTemplate : FormulaTemplate, IHasDomainSubType<BestmixRationSubType>, IHasFeedingSheet
     {
@@ -208,7 +157,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         [DatabaseField]
         [AlwaysAvailableField]
-        [RefMapId(RefMapEnum.NutrientSelectionFeedingSheet)]
+        [RefMapId(RefMappingIdentifier.NutrientSelectionFeedingSheet)]
         public NutrientSelectionFeedingSheetValueCollection NutrientSelectionFeedingSheet
         {
             get => _nutrientSelectionFeedingSheet;
@@ -231,7 +180,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         [DatabaseField]
         [AlwaysAvailableField]
-        [RefMapId(RefMapEnum.ParameterSelectionFeedingSheet)]
+        [RefMapId(RefMappingIdentifier.ParameterSelectionFeedingSheet)]
         public ParameterSelectionFeedingSheetValueCollection ParameterSelectionFeedingSheet
         {
             get => _parameterSelectionFeedingSheet;

@@ -6,10 +6,8 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Dtos;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Extenders;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
@@ -21,11 +19,12 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
-using Bestmix.Domain.Extenders;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json.Linq;
+using Bestmix.Domain.DomainConstants;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
 {

@@ -12,12 +12,8 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Report;
-using Bestmix.Domain.Dtos.ReportData;
-using Bestmix.Domain.DynamicPropertySets.Formula;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Settings;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -243,10 +239,10 @@ public abstract class RecipeBase : Formula, IHasDomainSubType<BestmixRecipeSubTy
     }
 
     [JsonIgnore]
-    public override bool FormulateAsConcentrate => false;
+    public override bool FormulateAsConcentrate { get => false; set { } }
 
     [JsonIgnore]
-    public override int? ConcentrateRecipeId => null;
+    public override int? ConcentrateRecipeId { get => null; set { } }
 
     [JsonIgnore]
     [FieldToken("Field_ConcentrateRecipe")]
@@ -293,10 +289,10 @@ public abstract class RecipeBase : Formula, IHasDomainSubType<BestmixRecipeSubTy
     /// instance are lost.
     /// </summary>
     [JsonIgnore]
-    public override AnalysisValueCollection BasisAnalysis => new();
+    public override AnalysisValueCollection BasisAnalysis { get => new(); set { } }
 
     [JsonIgnore]
-    public override AnalysisValueCollection ConcentrateAnalysis => new();
+    public override AnalysisValueCollection ConcentrateAnalysis { get => new(); set { } }
 
     [JsonIgnore]
     public override NutrientConstraintCollection BasisNutrientConstraints => new();

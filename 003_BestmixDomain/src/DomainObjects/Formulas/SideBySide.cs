@@ -2,12 +2,10 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.WorkingCopies;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Formulas.Base;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using Bestmix.Domain.DomainObjects.MetaDatas;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 

@@ -11,21 +11,14 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Types;
-using Norrorel.Framework.Utils;
-using Norrorel.Framework.Templates;
 using Norrorel.Framework.DomainObjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.BestmixDomainObjects.Formulas.FormulaProjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Formulas.Documents;
-using Bestmix.Domain.DomainObjectSearchResults.Formulas;
-using Bestmix.Domain.NorrorelEnums.Fields;
 using static Bestmix.Domain.NorrorelEnums.BestmixSideBySideCompositionColumn;
 
 namespace Bestmix.Domain.DomainObjects.Formulas
@@ -74,7 +67,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 // && binds tighter than ||, so each flag test applies only to its own column name.
                 return !IsPresent ||
                     CompositionValueTypeName == Price.Name ||
-                    CompositionValueTypeName == Status.Name ||
+                    CompositionValueTypeName == BestmixSideBySideCompositionColumn.Status.Name ||
                     CompositionValueTypeName == AmountDryMatter.Name ||
                     CompositionValueTypeName == AmountRef.Name ||
                     CompositionValueTypeName == OnType.Name ||

@@ -180,7 +180,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
                 $"New SubRecipesToSave: '{string.Join("', '", newSubRecipesToSave)}'. " +
                 $"Caller info: {memberName} in {sourceFilePath}:line {sourceLineNumber}.";
 
-            NorrorelTracker.TrackTrace(NorrorelTrackCategory.Log, message_, NorrorelTrackSeverity.Trace);
+            NorrorelTracker.TrackTrace(NorrorelTrackCategory.Domain, message_, NorrorelTrackSeverity.Verbose);
         }
     }
 }

@@ -139,7 +139,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_ForecastList)]
+        [FieldToken(nameof(BestmixToken.Field_ForecastList))]
         public int? ForecastListId
         {
             get { return oyb; }
@@ -160,7 +160,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region ForecastList
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_ForecastList)]
+        [FieldToken(nameof(BestmixToken.Field_ForecastList))]
         public ListForecastList ForecastList => GetListObject<ListForecastList>(ForecastListId);
 
         #endregion
@@ -172,7 +172,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private bool oyc;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateWithStock)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateWithStock))]
         public bool CalculateWithStock
         {
             get { return oyc; }
@@ -190,7 +190,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region StocklistId
 
         private int? oyd;
-        [DatabaseField, ProtectedField, FieldToken(BestmixToken.StringsToken.Field_StockList)]
+        [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_StockList))]
         public int? StocklistId
         {
             get { return oyd; }
@@ -207,7 +207,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region Stocklist
 
-        [JsonIgnore, FieldToken(BestmixToken.StringsToken.Field_StockList)]
+        [JsonIgnore, FieldToken(nameof(BestmixToken.Field_StockList))]
         public ListStocklist Stocklist => GetListObject<ListStocklist>(StocklistId);
 
         #endregion
@@ -219,7 +219,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region StockPricelistId
 
         private int? oye;
-        [DatabaseField, ProtectedField, FieldToken(BestmixToken.StringsToken.Field_StockPricelist)]
+        [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_StockPricelist))]
         public int? StockPricelistId
         {
             get { return oye; }
@@ -248,7 +248,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyf;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateWithContractStock)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateWithContractStock))]
         public bool CalculateWithContractStock
         {
             get { return oyf; }
@@ -266,7 +266,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region ContractStocklistId
 
         private int? oyg;
-        [DatabaseField, ProtectedField, FieldToken(BestmixToken.StringsToken.Field_ContractStockList)]
+        [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_ContractStockList))]
         public int? ContractStocklistId
         {
             get { return oyg; }
@@ -283,7 +283,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         #region ContractStocklist
 
-        [JsonIgnore, FieldToken(BestmixToken.StringsToken.Field_ContractStockList)]
+        [JsonIgnore, FieldToken(nameof(BestmixToken.Field_ContractStockList))]
         public ListStocklist ContractStocklist => GetListObject<ListStocklist>(ContractStocklistId);
 
         #endregion
@@ -296,7 +296,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region ContractStockPricelistId
 
         private int? oyh;
-        [DatabaseField, ProtectedField, FieldToken(BestmixToken.StringsToken.Field_ContractStockPricelist)]
+        [DatabaseField, ProtectedField, FieldToken(nameof(BestmixToken.Field_ContractStockPricelist))]
         public int? ContractStockPricelistId
         {
             get { return oyh; }
@@ -325,7 +325,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyi;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateWithContract)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateWithContract))]
         public bool CalculateWithContract
         {
             get { return oyi; }
@@ -343,7 +343,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyj;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CompareWithProduction)]
+        [FieldToken(nameof(BestmixToken.Field_CompareWithProduction))]
         public bool CompareWithProduction
         {
             get { return oyj; }
@@ -361,7 +361,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyk;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CompareAnalysis)]
+        [FieldToken(nameof(BestmixToken.Field_CompareAnalysis))]
         public bool CompareAnalysis
         {
             get { return oyk; }
@@ -379,7 +379,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyl;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_UseLocalIntegerRestrictions)]
+        [FieldToken(nameof(BestmixToken.Field_UseLocalIntegerRestrictions))]
         public bool UseLocalIntegerRestrictions
         {
             get { return oyl; }
@@ -397,7 +397,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oym;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_UseLocalLowerUpperLimits)]
+        [FieldToken(nameof(BestmixToken.Field_UseLocalLowerUpperLimits))]
         public bool UseLocalLowerUpperLimits
         {
             get { return oym; }
@@ -414,7 +414,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region ExecuteSingleBlendOptimization
         private bool oyn;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_ExecuteSingleblendOptimization)]
+        [FieldToken(nameof(BestmixToken.Field_ExecuteSingleblendOptimization))]
         public bool ExecuteSingleBlendOptimization
         {
             get { return oyn; }
@@ -432,7 +432,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyo;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_UsePriorityRule)]
+        [FieldToken(nameof(BestmixToken.Field_UsePriorityRule))]
         public bool UsePriorityRule
         {
             get { return oyo; }
@@ -450,7 +450,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool oyp;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateSensitivity)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateSensitivity))]
         public bool CalculateSensitivity
         {
             get { return oyp; }
@@ -468,7 +468,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private double? oyq;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_MinimumForecast)]
+        [FieldToken(nameof(BestmixToken.Field_MinimumForecast))]
         public double? MinimumForecast
         {
             get { return oyq; }
@@ -496,7 +496,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private double? oyr;
 
 
-        [FieldToken(BestmixToken.StringsToken.Field_MinimumForecast)]
+        [FieldToken(nameof(BestmixToken.Field_MinimumForecast))]
         public double? VisualMinimumForecast
         {
             get { return oyr; }
@@ -518,7 +518,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private string oys;
         [DatabaseField]
         [EnumNameField(nameof(MinimumForecastAction))]
-        [FieldToken(BestmixToken.StringsToken.Field_MinimumForecastAction)]
+        [FieldToken(nameof(BestmixToken.Field_MinimumForecastAction))]
         public string MinimumForecastActionName
         {
             get { return oys; }
@@ -534,7 +534,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         }
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_MinimumForecastAction)]
+        [FieldToken(nameof(BestmixToken.Field_MinimumForecastAction))]
         public BestmixMinimumForecastActionType MinimumForecastAction => BestmixMinimumForecastActionType.GetByName(MinimumForecastActionName);
         #endregion
 
@@ -581,7 +581,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [AuthorizeValueForVersionExclude(-1, "General")]
         [DatabaseField]
         [AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_Customer)]
+        [FieldToken(nameof(BestmixToken.Field_Customer))]
         public int CustomerId
         {
             get { return oyu; }
@@ -613,7 +613,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [JsonIgnore]
         [LookupEditField(10, nameof(DescriptionOrNoDescription))]
         [OverviewField(10, nameof(DescriptionOrNoDescription))]
-        [FieldToken(BestmixToken.StringsToken.Field_Customer)]
+        [FieldToken(nameof(BestmixToken.Field_Customer))]
         public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
 
@@ -685,7 +685,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_AnimalType)]
+        [FieldToken(nameof(BestmixToken.Field_AnimalType))]
         public int? AnimalTypeId
         {
             get { return oyy; }
@@ -700,7 +700,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region AnimalType
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_AnimalType)]
+        [FieldToken(nameof(BestmixToken.Field_AnimalType))]
         public ListAnimalType AnimalType => GetListObject<ListAnimalType>(AnimalTypeId);
         #endregion
         #endregion
@@ -709,7 +709,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private int? oyz;
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(BestmixToken.StringsToken.Field_AnalysisSite)]
+        [FieldToken(nameof(BestmixToken.Field_AnalysisSite))]
         public int? AnalysisSiteId
         {
             get { return oyz; }
@@ -725,7 +725,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region AnalysisSite
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_AnalysisSite)]
+        [FieldToken(nameof(BestmixToken.Field_AnalysisSite))]
         public ListSite AnalysisSite => GetListObject<ListSite>(AnalysisSiteId);
 
         #endregion
@@ -737,7 +737,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private bool oza;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_TransferPricelist)]
+        [FieldToken(nameof(BestmixToken.Field_TransferPricelist))]
         public bool CalculateWithTransfer
         {
             get { return oza; }
@@ -753,7 +753,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private int? ozb;
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(BestmixToken.StringsToken.Field_TransferPricelist)]
+        [FieldToken(nameof(BestmixToken.Field_TransferPricelist))]
         public int? TransferPricelistId
         {
             get { return ozb; }
@@ -771,7 +771,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region TransferPricelist
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_TransferPricelist)]
+        [FieldToken(nameof(BestmixToken.Field_TransferPricelist))]
         public ListIngredientPricelist TransferPricelist => GetListObject<ListIngredientPricelist>(TransferPricelistId);
 
         #endregion
@@ -784,7 +784,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_Pricelist)]
+        [FieldToken(nameof(BestmixToken.Field_Pricelist))]
         public int? IngredientPricelistId
         {
             get { return ozc; }
@@ -802,7 +802,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region IngredientPricelist
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_Pricelist)]
+        [FieldToken(nameof(BestmixToken.Field_Pricelist))]
         public ListIngredientPricelist IngredientPricelist => GetListObject<ListIngredientPricelist>(IngredientPricelistId);
 
         #endregion
@@ -813,7 +813,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [DatabaseField]
         [RequiredField]
         [ProtectedField, AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_Template)]
+        [FieldToken(nameof(BestmixToken.Field_Template))]
         public int ProjectTemplateId
         {
             get { return ozd; }
@@ -834,7 +834,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private double? oze;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_BatchWeight)]
+        [FieldToken(nameof(BestmixToken.Field_BatchWeight))]
         [AlwaysAvailableField]
         public double? BatchWeight
         {
@@ -855,7 +855,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// </summary>
         private string ozf = "Recipe";
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_UseBatchWeightFrom)]
+        [FieldToken(nameof(BestmixToken.Field_UseBatchWeightFrom))]
         [EnumNameField(nameof(BatchWeightSource))]
         public string BatchWeightSourceName
         {
@@ -883,7 +883,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// with BatchWeight by this class.
         /// </summary>
         private double? ozg;
-        [FieldToken(BestmixToken.StringsToken.Field_BatchWeight)]
+        [FieldToken(nameof(BestmixToken.Field_BatchWeight))]
         public double? VisualBatchWeight
         {
             get { return ozg; }
@@ -899,7 +899,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private ParameterValueCollection ozh;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_InputResultParameters)]
+        [FieldToken(nameof(BestmixToken.Field_InputResultParameters))]
         [RefMapId(31)]
         public ParameterValueCollection FormulaParameterValues
         {
@@ -1234,7 +1234,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [ProtectedField]
         [ReadOnlyForExistingEntity]
         [EnumNameField(nameof(DomainSubType))]
-        [FieldToken(BestmixToken.StringsToken.Field_Type)]
+        [FieldToken(nameof(BestmixToken.Field_Type))]
         public string DomainSubTypeName
         {
             get { return ozy; }
@@ -1253,7 +1253,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region OptimizationSolverOptions
         private string ozz;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_OptimizationSolverOptions)]
+        [FieldToken(nameof(BestmixToken.Field_OptimizationSolverOptions))]
         public string OptimizationSolverOptions
         {
             get { return ozz; }
@@ -1297,7 +1297,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         [JsonIgnore]
         [OverviewField(13, nameof(DescriptionOrNoDescription))]
-        [FieldToken(BestmixToken.StringsToken.Field_Template)]
+        [FieldToken(nameof(BestmixToken.Field_Template))]
         public ListRecipeProjectTemplate RecipeProjectTemplate => GetListObject<ListRecipeProjectTemplate>(ProjectTemplateId);
 
         public NorrorelTypedId GetTemplateTypedId()
@@ -1382,7 +1382,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private string pac;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_Memo)]
+        [FieldToken(nameof(BestmixToken.Field_Memo))]
         public string Memo
         {
             get { return pac; }
@@ -1403,7 +1403,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         [DatabaseField]
         [ProtectedField]
-        [FieldToken(BestmixToken.StringsToken.Field_ReportCustomer)]
+        [FieldToken(nameof(BestmixToken.Field_ReportCustomer))]
         public int? ReportCustomerId
         {
             get { return pad; }
@@ -1424,7 +1424,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region ReportCustomer
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_ReportCustomer)]
+        [FieldToken(nameof(BestmixToken.Field_ReportCustomer))]
         public ListCustomer ReportCustomer => GetListObject<ListCustomer>(ReportCustomerId);
 
         #endregion
@@ -1522,7 +1522,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         [DatabaseField]
         [ProtectedField]
         [AlwaysAvailableField]
-        [FieldToken(BestmixToken.StringsToken.Field_Site)]
+        [FieldToken(nameof(BestmixToken.Field_Site))]
         public int? SiteId
         {
             get { return paf; }
@@ -1538,7 +1538,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region Site
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_Site)]
+        [FieldToken(nameof(BestmixToken.Field_Site))]
         public ListSite Site => GetListObject<ListSite>(SiteId);
 
         #endregion
@@ -1550,7 +1550,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private string pag;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_UseListsFrom)]
+        [FieldToken(nameof(BestmixToken.Field_UseListsFrom))]
         [EnumNameField(nameof(ListsSource))]
         public string ListsSourceName
         {
@@ -1567,7 +1567,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
             }
         }
 
-        [FieldToken(BestmixToken.StringsToken.Field_UseListsFrom)]
+        [FieldToken(nameof(BestmixToken.Field_UseListsFrom))]
         [JsonIgnore]
         public BestmixMultiblendListsSource ListsSource => NorrorelEnum.GetByName<BestmixMultiblendListsSource>(ListsSourceName);
 
@@ -1578,7 +1578,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private int? pah;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_Dimension)]
+        [FieldToken(nameof(BestmixToken.Field_Dimension))]
         public int? DimensionId
         {
             get { return pah; }
@@ -1594,7 +1594,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region Dimension
 
         [JsonIgnore]
-        [FieldToken(BestmixToken.StringsToken.Field_Dimension)]
+        [FieldToken(nameof(BestmixToken.Field_Dimension))]
         public ListDimension Dimension => GetListObject<ListDimension>(DimensionId);
 
         #endregion
@@ -1634,7 +1634,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool paj;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_OnlySaveDimensionChanges)]
+        [FieldToken(nameof(BestmixToken.Field_OnlySaveDimensionChanges))]
         public bool OnlySaveDimensionChanges
         {
             get { return paj; }
@@ -1654,7 +1654,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private bool pak;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateWithBinAllocation)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateWithBinAllocation))]
         public bool CalculateWithBinAllocation
         {
             get { return pak; }
@@ -1673,7 +1673,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool pal;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CompareWithPreviousSolution)]
+        [FieldToken(nameof(BestmixToken.Field_CompareWithPreviousSolution))]
         public bool CompareWithPreviousSolution
         {
             get { return pal; }
@@ -1693,7 +1693,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private double? pam;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_MinimumAmountForBinAllocation)]
+        [FieldToken(nameof(BestmixToken.Field_MinimumAmountForBinAllocation))]
         public double? MinimumAmountForBinAllocation
         {
             get { return pam; }
@@ -1735,7 +1735,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private bool pao;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_ShowAlternativeSolutions)]
+        [FieldToken(nameof(BestmixToken.Field_ShowAlternativeSolutions))]
         public bool ShowAlternativeSolutions
         {
             get { return pao; }
@@ -1757,7 +1757,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         [DatabaseField]
         [EnumNameField(nameof(ApplySwingConstraintsSetting))]
-        [FieldToken(BestmixToken.StringsToken.Field_ApplySwingConstraints)]
+        [FieldToken(nameof(BestmixToken.Field_ApplySwingConstraints))]
         public string ApplySwingConstraintsSettingName
         {
             get { return pap; }
@@ -1776,7 +1776,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
 
         private bool paq;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_AutoLoadConstraintsBeforeOptimization)]
+        [FieldToken(nameof(BestmixToken.Field_AutoLoadConstraintsBeforeOptimization))]
         public bool AutoLoadConstraintsBeforeOptimization
         {
             get { return paq; }
@@ -1791,7 +1791,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         #region EnforceSavingBeforePostProcessing
         private bool par;
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_EnforceSavingBeforePostProcessing)]
+        [FieldToken(nameof(BestmixToken.Field_EnforceSavingBeforePostProcessing))]
         public bool EnforceSavingBeforePostProcessing
         {
             get { return par; }
@@ -1813,7 +1813,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private bool pas;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_CalculateWithSwingConstraints)]
+        [FieldToken(nameof(BestmixToken.Field_CalculateWithSwingConstraints))]
         public bool CalculateWithSwingConstraints
         {
             get { return pas; }
@@ -1838,7 +1838,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         private double pat;
 
         [DatabaseField]
-        [FieldToken(BestmixToken.StringsToken.Field_ProductionFactor)]
+        [FieldToken(nameof(BestmixToken.Field_ProductionFactor))]
         public double ProductionFactor
         {
             get { return pat; }
@@ -1858,7 +1858,7 @@ namespace Bestmix.Domain.DomainObjects.Multiblend
         /// </summary>
         private double? pau;
 
-        [FieldToken(BestmixToken.StringsToken.Field_ProductionFactor)]
+        [FieldToken(nameof(BestmixToken.Field_ProductionFactor))]
         public double? VisualProductionFactor
         {
             get { return pau; }

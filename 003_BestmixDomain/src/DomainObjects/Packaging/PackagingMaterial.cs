@@ -8,6 +8,8 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Packaging;
+using Norrorel.Framework.DomainObjects.System;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Packaging
 {
@@ -198,7 +200,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         }
 
         [FieldToken("UiLabel_ParameterValues")]
-        [DatabaseField, RefMapId((short)RefMap.EntityParameters)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.EntityParameters)]
         public ParameterValueCollection ParameterValues
         {
             get
@@ -226,7 +228,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMap.PackagingPropertyValues)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingPropertyValues)]
         public PackagingPropertyValueCollection PackagingPropertyValues
         {
             get

@@ -6,6 +6,8 @@ using Bestmix.Domain.Blobs.Packaging;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
 using System.ComponentModel;
+using Norrorel.Framework.DomainObjects.System;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Packaging
 {
@@ -66,7 +68,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMap.PackagingMaterialTemplateParameterSelections)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplateParameterSelections)]
         public ParameterSelectionValueCollection ParameterSelections
         {
             get
@@ -86,7 +88,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         /// The settings reuse the ingredient template settings type, stored under a
         /// packaging-specific reference map.
         /// </summary>
-        [DatabaseField, RefMapId((short)RefMap.PackagingMaterialTemplateSettings)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplateSettings)]
         public IngredientTemplateSettings TemplateSettings
         {
             get
@@ -102,7 +104,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             }
         }
 
-        [DatabaseField, RefMapId((short)RefMap.PackagingMaterialTemplatePackagingPropertySelections)]
+        [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplatePackagingPropertySelections)]
         public PackagingPropertySelectionValueCollection PackagingPropertySelections
         {
             get

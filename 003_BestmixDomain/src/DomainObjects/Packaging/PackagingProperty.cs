@@ -4,9 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Services;
 using System.ComponentModel;
 
 namespace Bestmix.Domain.DomainObjects.Packaging

@@ -15,6 +15,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Procision
 {
@@ -85,6 +86,12 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
     #endregion constructors
 
+    /// <summary>
+    /// The security key is computed from FolderId, TemplateId and SiteId, so listeners are told to
+    /// read it again.
+    /// </summary>
+    private void RefreshCurrentClientSecurityKey() => NotifyOfPropertyChange(nameof(SecurityKey));
+
     #region extra properties
     [JsonIgnore]
     public override string SecurityKey
@@ -132,7 +139,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [RequiredField]
     [DatabaseField]
     [AlwaysAvailableField]
-    [FieldToken(NorrorelCodeToken.Field_Template)]
+    [FieldToken(nameof(BestmixToken.Field_Template))]
     public int TemplateId
     {
       get
@@ -158,7 +165,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_Template)]
+    [FieldToken(nameof(BestmixToken.Field_Template))]
     [OverviewField(13, "DescriptionOrNoDescription")]
     public ListLotTemplate LotTemplate
     {
@@ -175,7 +182,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [DatabaseField]
     [DomainKeyField(4)]
     [AlwaysAvailableField]
-    [FieldToken(NorrorelCodeToken.Field_Site)]
+    [FieldToken(nameof(BestmixToken.Field_Site))]
     public int? SiteId
     {
       get
@@ -241,7 +248,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     [ProtectedField]
     [RequiredField]
-    [FieldToken(NorrorelCodeToken.UiLabel_Materials)]
+    [FieldToken(nameof(BestmixToken.UiLabel_Materials))]
     [AlwaysAvailableField]
     [DatabaseField]
     [ReadOnlyForExistingEntity]
@@ -282,7 +289,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.UiLabel_Materials)]
+    [FieldToken(nameof(BestmixToken.UiLabel_Materials))]
     [OverviewField(11)]
     public IMaterial LinkedMaterial
     {
@@ -295,7 +302,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [DatabaseField]
     [ReadOnlyForExistingEntity]
     [AlwaysAvailableField]
-    [FieldToken(NorrorelCodeToken.Field_MaterialType)]
+    [FieldToken(nameof(BestmixToken.Field_MaterialType))]
     [MaxLength(50)]
     public string LinkedMaterialTypeName
     {
@@ -370,7 +377,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [DatabaseField]
     [ReadOnlyForExistingEntity]
     [AlwaysAvailableField]
-    [FieldToken(NorrorelCodeToken.Field_ProductMaster)]
+    [FieldToken(nameof(BestmixToken.Field_ProductMaster))]
     public int? ProductMasterId
     {
       get
@@ -391,7 +398,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_ProductMaster)]
+    [FieldToken(nameof(BestmixToken.Field_ProductMaster))]
     public ListProductMaster ProductMaster
     {
       get
@@ -447,7 +454,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_Site)]
+    [FieldToken(nameof(BestmixToken.Field_Site))]
     [OverviewField(11, "DescriptionOrNoDescription")]
     [LookupEditField(10, "DescriptionOrNoDescription")]
     [AlwaysAvailableField]
@@ -472,7 +479,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     [ProtectedField]
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_Status)]
+    [FieldToken(nameof(BestmixToken.Field_Status))]
     [AlwaysAvailableField]
     public int? StatusId
     {
@@ -494,7 +501,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_Status)]
+    [FieldToken(nameof(BestmixToken.Field_Status))]
     [OverviewField(20, "DescriptionOrNoDescription")]
     public ListStatus Status
     {
@@ -547,7 +554,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     [ProtectedField]
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_LotPackaging)]
+    [FieldToken(nameof(BestmixToken.Field_LotPackaging))]
     [AlwaysAvailableField]
     public int? LotPackagingId
     {
@@ -569,7 +576,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_Packaging)]
+    [FieldToken(nameof(BestmixToken.Field_Packaging))]
     public ListLotPackaging LotPackaging
     {
       get
@@ -591,7 +598,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     [ProtectedField]
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_Currency)]
+    [FieldToken(nameof(BestmixToken.Field_Currency))]
     [AlwaysAvailableField]
     public int? CurrencyId
     {
@@ -612,7 +619,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_Currency)]
+    [FieldToken(nameof(BestmixToken.Field_Currency))]
     public ListUnit Currency
     {
       get
@@ -622,7 +629,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_Memo)]
+    [FieldToken(nameof(BestmixToken.Field_Memo))]
     public string Memo
     {
       get
@@ -641,7 +648,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [RefMapId((short) BestmixRefType.Lot)]
+    [RefMapId((short) RefMappingIdentifier.Lot)]
     public AnalysisValueCollection Analysis
     {
       get
@@ -659,7 +666,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_AveragePackagingSize)]
+    [FieldToken(nameof(BestmixToken.Field_AveragePackagingSize))]
     public double? AveragePackagingWeight
     {
       get
@@ -677,7 +684,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     #region visual properties
-    [FieldToken(NorrorelCodeToken.Field_AveragePackagingSize)]
+    [FieldToken(nameof(BestmixToken.Field_AveragePackagingSize))]
     public double? VisualPackagingSize
     {
       get
@@ -696,7 +703,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     #endregion visual properties
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_Version)]
+    [FieldToken(nameof(BestmixToken.Field_Version))]
     public int? Version
     {
       get
@@ -714,7 +721,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_AddressType)]
+    [FieldToken(nameof(BestmixToken.Field_AddressType))]
     [MaxLength(50)]
     public string AddressType
     {
@@ -733,7 +740,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_AddressNumber)]
+    [FieldToken(nameof(BestmixToken.Field_AddressNumber))]
     [MaxLength(50)]
     public string AddressNumber
     {
@@ -752,7 +759,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_InternalReference)]
+    [FieldToken(nameof(BestmixToken.Field_InternalReference))]
     [OverviewField(21)]
     [AlwaysAvailableField]
     [MaxLength(50)]
@@ -773,7 +780,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_ExternalReference)]
+    [FieldToken(nameof(BestmixToken.Field_ExternalReference))]
     [OverviewField(22)]
     [AlwaysAvailableField]
     [MaxLength(50)]
@@ -793,7 +800,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
     }
 
-    [FieldToken(NorrorelCodeToken.Field_IntakeDate)]
+    [FieldToken(nameof(BestmixToken.Field_IntakeDate))]
     [DatabaseField]
     [AlwaysAvailableField]
     public DateTime? IntakeDate
@@ -815,7 +822,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     #region visual properties
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_IntakeDate)]
+    [FieldToken(nameof(BestmixToken.Field_IntakeDate))]
     [OverviewField(14)]
     public DateTime? IntakeDateLocal
     {
@@ -840,7 +847,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
     #endregion visual properties
 
-    [FieldToken(NorrorelCodeToken.Field_AvailableDate)]
+    [FieldToken(nameof(BestmixToken.Field_AvailableDate))]
     [DatabaseField]
     [AlwaysAvailableField]
     public DateTime? Available
@@ -862,7 +869,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     #region visual properties
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_AvailableDate)]
+    [FieldToken(nameof(BestmixToken.Field_AvailableDate))]
     [OverviewField(15)]
     public DateTime? AvailableDateLocal
     {
@@ -882,7 +889,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
     #endregion visual properties
 
-    [FieldToken(NorrorelCodeToken.Field_ShelflifeDate)]
+    [FieldToken(nameof(BestmixToken.Field_ShelflifeDate))]
     [DatabaseField]
     [AlwaysAvailableField]
     public DateTime? ShelflifeDate
@@ -904,7 +911,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     #region visual properties
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_ShelflifeDate)]
+    [FieldToken(nameof(BestmixToken.Field_ShelflifeDate))]
     [OverviewField(16)]
     public DateTime? ShelflifeDateLocal
     {
@@ -924,7 +931,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
     #endregion visual properties
 
-    [FieldToken(NorrorelCodeToken.Field_UnlimitedQuantity)]
+    [FieldToken(nameof(BestmixToken.Field_UnlimitedQuantity))]
     [AlwaysAvailableField]
     [JsonIgnore]
     public bool HasUnlimitedQuantity
@@ -937,7 +944,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
     }
 
-    [FieldToken(NorrorelCodeToken.Field_AvailableQuantity)]
+    [FieldToken(nameof(BestmixToken.Field_AvailableQuantity))]
     [AlwaysAvailableField]
     [DatabaseField]
     public double? AvailableQuantity
@@ -963,7 +970,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     #region visual properties
-    [FieldToken(NorrorelCodeToken.Field_AvailableQuantity)]
+    [FieldToken(nameof(BestmixToken.Field_AvailableQuantity))]
     [OverviewField(2, 17)]
     public double VisualAvailableQuantity
     {
@@ -982,7 +989,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
     #endregion visual properties
 
-    [FieldToken(NorrorelCodeToken.Field_AllocatedQuantity)]
+    [FieldToken(nameof(BestmixToken.Field_AllocatedQuantity))]
     [AlwaysAvailableField]
     [DatabaseField]
     public double? AllocatedQuantity
@@ -1008,7 +1015,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     #region visual properties
-    [FieldToken(NorrorelCodeToken.Field_AllocatedQuantity)]
+    [FieldToken(nameof(BestmixToken.Field_AllocatedQuantity))]
     [OverviewField(2, 18)]
     public double VisualAllocatedQuantity
     {
@@ -1078,7 +1085,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
     }
 
-    [FieldToken(NorrorelCodeToken.Field_Quantity)]
+    [FieldToken(nameof(BestmixToken.Field_Quantity))]
     [AlwaysAvailableField]
     [JsonIgnore]
     public double? Quantity
@@ -1099,7 +1106,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     #region visual properties
-    [FieldToken(NorrorelCodeToken.Field_Quantity)]
+    [FieldToken(nameof(BestmixToken.Field_Quantity))]
     [OverviewField(19)]
     public double VisualQuantity
     {
@@ -1193,7 +1200,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     public NorrorelTranslateToken CustomDeleteMessage => BestmixToken.ErrMsg_Lot_CannotDeleteLotWithAllocatedQuantity;
     #endregion RelationShips
 
-    [FieldToken(NorrorelCodeToken.Field_Price)]
+    [FieldToken(nameof(BestmixToken.Field_Price))]
     [DatabaseField]
     public double? Price
     {
@@ -1212,7 +1219,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     #region visual properties
-    [FieldToken(NorrorelCodeToken.Field_Price)]
+    [FieldToken(nameof(BestmixToken.Field_Price))]
     public double? VisualPrice
     {
       get
@@ -1233,7 +1240,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [JsonIgnore]
     public bool HasHistoricalPrice { get { return false; } }
 
-    [FieldToken(NorrorelCodeToken.Field_ArticleType)]
+    [FieldToken(nameof(BestmixToken.Field_ArticleType))]
     [DatabaseField]
     [MaxLength(50)]
     public string ArticleType
@@ -1252,7 +1259,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
     }
 
-    [FieldToken(NorrorelCodeToken.Field_StorageLocation)]
+    [FieldToken(nameof(BestmixToken.Field_StorageLocation))]
     [DatabaseField]
     [AlwaysAvailableField]
     [OverviewField(12)]
@@ -1296,7 +1303,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
 
     [ProtectedField]
     [DatabaseField]
-    [FieldToken(NorrorelCodeToken.Field_ValueOnDryMatter)]
+    [FieldToken(nameof(BestmixToken.Field_ValueOnDryMatter))]
     public double? DryMatterValue
     {
       get
@@ -1509,7 +1516,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     [DatabaseField]
     [DomainKeyField(2)]
     [AlwaysAvailableField]
-    [FieldToken(NorrorelCodeToken.Field_StorageBin)]
+    [FieldToken(nameof(BestmixToken.Field_StorageBin))]
     public int? StorageBinId
     {
       get
@@ -1532,7 +1539,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_StorageBin)]
+    [FieldToken(nameof(BestmixToken.Field_StorageBin))]
     public ListStorageBin StorageBinEntity
     {
       get
@@ -1542,7 +1549,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
     }
 
     [JsonIgnore]
-    [FieldToken(NorrorelCodeToken.Field_StorageBin)]
+    [FieldToken(nameof(BestmixToken.Field_StorageBin))]
     [OverviewField(11)]
     [LookupEditField(12)]
     public string StorageBinDescription

@@ -9,12 +9,10 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
-using Norrorel.Framework.Tokens;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.Trackers.Procision;
@@ -23,10 +21,12 @@ using Bestmix.Domain.Dtos.Report.ProductionOrder;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.NorrorelEnums;
 using ListObject = Norrorel.Framework.ListObjects.ListObject;
+using Norrorel.Framework.DomainObjects.System;
+using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Procision
 {
-    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow
+    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow, IHasReportData, IHasCustomerId, IUsesClientSideBusinessLogic, IHasDeclarationSettings
     {
         private int _templateId;
         private int _poNumber;
@@ -324,7 +324,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         public ListSite Site => GetListObject<ListSite>(SiteId);
 
         [Newtonsoft.Json.JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.GroupNames)]
+        [ListviewField(11, ListViewFormatSetting.None)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         /// <summary>
@@ -575,7 +575,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         /* Composition and Constraints */
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderAnalysis)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderAnalysis)]
         public AnalysisValueCollection ProductionOrderAnalysis
         {
             // Collection setters compare with Equals(object, object), which compares references
@@ -592,7 +592,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderLotOverlayAnalysis)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderLotOverlayAnalysis)]
         public ProductionOrderLotOverlayAnalysisCollection ProductionOrderLotOverlayAnalysis
         {
             get => _productionOrderLotOverlayAnalysis;
@@ -620,7 +620,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderLotComposition)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderLotComposition)]
         public CompositionValueCollection ProductionOrderLotComposition
         {
             get => _productionOrderLotComposition;
@@ -644,7 +644,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
             ProductionOrderLotComposition.Concat(ProductionOrderIncludeComposition);
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderLotConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderLotConstraints)]
         public MaterialConstraintCollection ProductionOrderLotConstraints
         {
             get => _productionOrderLotConstraints;
@@ -657,7 +657,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderMaterialConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderMaterialConstraints)]
         public MaterialConstraintCollection ProductionOrderMaterialConstraints
         {
             get => _productionOrderMaterialConstraints;
@@ -670,7 +670,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderAddedMaterialConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderAddedMaterialConstraints)]
         public MaterialConstraintCollection ProductionOrderAddedMaterialConstraints
         {
             get => _productionOrderAddedMaterialConstraints;
@@ -691,7 +691,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
             ProductionOrderMaterialConstraints.Union(ProductionOrderAddedMaterialConstraints);
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderNutrientConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderNutrientConstraints)]
         public NutrientConstraintCollection ProductionOrderNutrientConstraints
         {
             get => _productionOrderNutrientConstraints;
@@ -704,7 +704,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderOptimizationInfos)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderOptimizationInfos)]
         public ProductionOrderOptimizationInfoCollection ProductionOrderOptimizationInfos
         {
             get => _productionOrderOptimizationInfo;
@@ -717,7 +717,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderExternalMaterialConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderExternalMaterialConstraints)]
         public ExternalMaterialConstraintCollection ProductionOrderExternalMaterialConstraints
         {
             get => _productionOrderExternalMaterialConstraints;
@@ -730,7 +730,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderInternalMaterialConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderInternalMaterialConstraints)]
         public InternalMaterialConstraintCollection ProductionOrderInternalMaterialConstraints
         {
             get => _productionOrderInternalMaterialConstraints;
@@ -743,7 +743,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderConsolidatedMaterialConstraints)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderConsolidatedMaterialConstraints)]
         public ConsolidatedMaterialConstraintCollection ProductionOrderConsolidatedMaterialConstraints
         {
             get => _productionOrderConsolidatedMaterialConstraints;
@@ -756,7 +756,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         }
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderListIngredientsSettings)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderListIngredientsSettings)]
         public ListIngredientsSettings ProductionOrderListIngredientsSettings
         {
             get => _productionOrderListIngredientsSettings;
@@ -776,7 +776,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         ListIngredientsSettings IHasDeclarationSettings.ListIngredientsSettings => ProductionOrderListIngredientsSettings;
 
         [DatabaseField]
-        [RefMapId(RefMap.ProductionOrderRecipeDeclarationSettings)]
+        [RefMapId(RefMappingIdentifier.ProductionOrderRecipeDeclarationSettings)]
         public RecipeDeclarationSettings ProductionOrderRecipeDeclarationSettings
         {
             get => _productionOrderRecipeDeclarationSettings;
@@ -1103,7 +1103,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         // Parameters
         [FieldToken(nameof(BestmixToken.UiLabel_ParameterValues))]
         [DatabaseField]
-        [RefMapId(RefMap.ParameterValues1)]
+        [RefMapId(RefMappingIdentifier.ParameterValues1)]
         public ParameterValueCollection ParameterValues
         {
             get => _parameters;

@@ -3,7 +3,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Data;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.Blobs.SyncTenants;
 using Bestmix.Domain.NorrorelEnums;

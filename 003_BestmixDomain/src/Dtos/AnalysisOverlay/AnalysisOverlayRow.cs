@@ -7,11 +7,8 @@ namespace Bestmix.Domain.Dtos.AnalysisOverlay
     using Norrorel.Framework.Core;
     using Norrorel.Framework.DomainObjectInterfaces;
     using Norrorel.Framework.Enums;
-    using Annotations;
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.DomainObjects;
-    using Bestmix.Domain.DomainObjectsStatic;
-    using Bestmix.Domain.DomainObjectsStatic.StaticExtendedMethods;
     using Bestmix.Domain.DomainObjectInterfaces;
     using Bestmix.Domain.ListObjects;
     using Newtonsoft.Json;

@@ -3,9 +3,7 @@ namespace Bestmix.Domain.Dtos.AnalysisOverlay
     using System;
     using System.Runtime.CompilerServices;
     using Norrorel.Framework.Core;
-    using Initialization;
     using Enums;
-    using DomainObjectsStatic.StaticExtendedMethods;
 
     /// <summary>
     /// One overlay value, held both on dry matter and on product, each with its own overlay mode.

@@ -854,7 +854,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
             {
                 return Error.ToTranslateToken();
             }
-            else if (ProductMasterStatus == ProductMasterStatus.Existing && !ProductMaster!.HasUpdatePermission)
+            else if (ProductMasterStatus == ProductMasterStatus.ExistingLink && !ProductMaster!.HasUpdatePermission)
             {
                 return BestmixToken.Tooltip_NoUpdateRightsOn.WithParamsToLower(BestmixToken.Field_ProductMaster);
             }

@@ -4,7 +4,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Interfaces;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;

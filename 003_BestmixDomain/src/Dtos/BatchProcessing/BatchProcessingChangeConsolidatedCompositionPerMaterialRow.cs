@@ -2,7 +2,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;
-using Norrorel.Framework.Attributes.ColumnAttributes;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;

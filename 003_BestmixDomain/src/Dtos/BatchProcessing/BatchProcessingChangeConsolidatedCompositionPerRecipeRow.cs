@@ -2,7 +2,6 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Dtos.BatchProcessing.Base;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;

@@ -4,14 +4,10 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Dtos.BatchProcessing.Base;
-using Bestmix.Domain.Factories;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper.Enums;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using Formula = Bestmix.Domain.Entities.Formula;
 
 namespace Bestmix.Domain.Dtos.BatchProcessing;
 

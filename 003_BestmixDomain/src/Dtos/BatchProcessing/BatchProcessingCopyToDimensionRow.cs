@@ -2,7 +2,7 @@ using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Extensions;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;

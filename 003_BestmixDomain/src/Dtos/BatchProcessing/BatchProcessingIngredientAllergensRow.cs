@@ -1,7 +1,6 @@
 namespace Bestmix.Domain.Dtos.BatchProcessing
 {
     using Blobs;
-    using Core;
     using Norrorel.Framework.Core;
     using Norrorel.Framework.NorrorelEnums;
     using Newtonsoft.Json;

@@ -3,7 +3,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;
     using Bestmix.Domain.NorrorelEnums;
-    using Core;
     using Blobs;
     using ListObjects;
     using Newtonsoft.Json;

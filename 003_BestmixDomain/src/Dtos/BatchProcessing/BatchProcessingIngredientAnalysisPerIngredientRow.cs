@@ -2,7 +2,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
 {
     using System.Collections.Generic;
     using Norrorel.Framework.NorrorelEnums;
-    using Core;
     using Blobs;
     using ListObjects;
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;

@@ -3,7 +3,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
     using System.Collections.Generic;
     using System.Linq;
     using Norrorel.Framework.NorrorelEnums;
-    using Core;
     using Blobs;
     using ListObjects;
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;

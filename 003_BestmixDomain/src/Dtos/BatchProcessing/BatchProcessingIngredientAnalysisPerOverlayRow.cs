@@ -3,7 +3,6 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
     using System.Collections.Generic;
     using Norrorel.Framework.NorrorelEnums;
     using Norrorel.Framework.ListObjects;
-    using Core;
     using ListObjects;
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;
     using Bestmix.Domain.NorrorelEnums;

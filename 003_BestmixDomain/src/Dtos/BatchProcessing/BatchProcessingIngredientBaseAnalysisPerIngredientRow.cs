@@ -1,7 +1,6 @@
 namespace Bestmix.Domain.Dtos.BatchProcessing
 {
     using System.Collections.Generic;
-    using Core;
     using ListObjects;
     using Newtonsoft.Json;
 

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.ListObjectLogic;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;

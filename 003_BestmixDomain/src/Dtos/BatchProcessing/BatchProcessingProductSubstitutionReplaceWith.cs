@@ -5,7 +5,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using StringExtensions;
 
 /// <summary>
 /// One replacement material in a product substitution, with a quantity whose shown value is scaled

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 namespace Bestmix.Domain.Dtos.BatchProcessing;
 
 using Bestmix.Domain.Blobs;
@@ -11,7 +12,6 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Blobs;
-using StringExtensions;
 
 /// <summary>
 /// One parameter of one recipe, holding value, target, minimum and maximum, each both as stored and

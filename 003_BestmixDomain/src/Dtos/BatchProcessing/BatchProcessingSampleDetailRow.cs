@@ -21,7 +21,7 @@ public class BatchProcessingSampleDetailRow : BatchProcessingRowBase
     [JsonIgnore] 
     public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
-    [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.DoNotInclude)]
+    [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Ignore)]
     public int CustomerId { get; set; }
 
     /// <summary>

@@ -3,7 +3,6 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ListObjects.Formulas.Key;
 using System.Collections.Generic;
 using System.Linq;
 

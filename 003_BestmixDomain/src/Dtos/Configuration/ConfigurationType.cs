@@ -28,24 +28,24 @@ public sealed class ConfigurationType : OverwritableObject
     public ConfigurationType(
         string configurationComposedTypeName,
         string configurationTypeName,
-        string type1Name,
-        string type2Name,
-        string type3Name,
-        string type4Name,
-        string type5Name,
-        string customTypeName,
+        string mainTypeName,
+        string type2Name = null,
+        string type3Name = null,
+        string type4Name = null,
+        string type5Name = null,
+        string customName = null,
         bool isTypeFeedingLivestock = false)
     {
         // Assigning through the setters raises a notification for each property whose value
         // differs from the field's default.
         ConfigurationComposedTypeName = configurationComposedTypeName;
         ConfigurationTypeName = configurationTypeName;
-        MainTypeName = type1Name;
+        MainTypeName = mainTypeName;
         Type2Name = type2Name;
         Type3Name = type3Name;
         Type4Name = type4Name;
         Type5Name = type5Name;
-        CustomTypeName = customTypeName;
+        CustomTypeName = customName;
         IsTypeFeedingLivestock = isTypeFeedingLivestock;
     }
 

@@ -1,5 +1,4 @@
 using Norrorel.Framework.DomainObjectInterfaces;
-using Bestmix.Domain.Resources;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -1102,7 +1102,7 @@ namespace Bestmix.Domain.Dtos.Copy
         /// <summary>
         /// The key positions 0–2 follow the argument order used in DomainKey.
         /// </summary>
-        [DomainKeyField(Position = 0)]
+        [DomainKeyField(0)]
         public int RecipeId
         {
             get { return recipeId; }
@@ -1120,7 +1120,7 @@ namespace Bestmix.Domain.Dtos.Copy
         }
 
         private int? parentId;
-        [DomainKeyField(Position = 1)]
+        [DomainKeyField(1)]
         public int? ParentId
         {
             get { return parentId; }
@@ -1138,7 +1138,7 @@ namespace Bestmix.Domain.Dtos.Copy
         }
 
         private int? mainRecipeId;
-        [DomainKeyField(Position = 2)]
+        [DomainKeyField(2)]
         public int? MainRecipeId
         {
             get { return mainRecipeId; }

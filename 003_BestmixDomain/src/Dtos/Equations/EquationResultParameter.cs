@@ -9,6 +9,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainObjectInterfaces;
 
 namespace Bestmix.Domain.Dtos.Equations
 {

@@ -5,7 +5,6 @@ using Norrorel.Framework.Core;
 
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Enums;
-using Bestmix.Domain.Expressions.NutrientInformation;
 
 using Newtonsoft.Json;
 

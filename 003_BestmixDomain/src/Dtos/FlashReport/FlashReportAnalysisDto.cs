@@ -4,10 +4,8 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Resources;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.SpecialQuantities;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.FlashReport;

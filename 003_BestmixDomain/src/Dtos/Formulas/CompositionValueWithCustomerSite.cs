@@ -1,7 +1,6 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Interfaces;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Formulas

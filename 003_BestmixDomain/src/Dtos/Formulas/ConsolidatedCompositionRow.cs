@@ -10,7 +10,6 @@ namespace Bestmix.Domain.Dtos.Formulas
     using Blobs;
     using Bestmix.Domain.DomainObjectInterfaces;
     using DomainTypes;
-    using EntityMapping;
     using global::Newtonsoft.Json;
     using Helpers;
     using ListObjects;

@@ -7,6 +7,7 @@ using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using PropertyChanged;
+using Bestmix.Domain.DomainObjectInterfaces;
 
 namespace Bestmix.Domain.Dtos.Formulas
 {

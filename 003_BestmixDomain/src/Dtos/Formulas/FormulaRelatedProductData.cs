@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Norrorel.Framework.DomainObjects;
-using Bestmix.Domain.Blobs.ProductMaster;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Newtonsoft.Json;

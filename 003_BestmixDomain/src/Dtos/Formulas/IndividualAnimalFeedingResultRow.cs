@@ -186,7 +186,7 @@ namespace Bestmix.Domain.Dtos.Formulas
         /// a new row.
         /// </summary>
         [JsonIgnore]
-        public ListLivestockStage CurrentLivestockStage => GetListObject<ListLivestockStage>(CurrentLivestockStageId, allowNull: true);
+        public ListLivestockStage CurrentLivestockStage => GetListObject<ListLivestockStage>(CurrentLivestockStageId);
 
         /// <summary>
         /// The short JSON name "PV" is the stored name of this property. The field starts as an
@@ -623,14 +623,14 @@ namespace Bestmix.Domain.Dtos.Formulas
             public int? NutrientDecimals => Absolute ? FeedingSheetNutrientDisplayFormatter?.AbsoluteNumberOfDecimals : FeedingSheetNutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
 
             [JsonIgnore]
-            public ListNutrient ReportNutrient => GetListObject<ListNutrient>(NutrientId, allowNull: true);
+            public ListNutrient ReportNutrient => GetListObject<ListNutrient>(NutrientId);
 
             /// <summary>
             /// The formatter depends on both UnitSystemId and NutrientId, so both setters notify
             /// it.
             /// </summary>
             [JsonIgnore]
-            public NutrientDisplayFormatter FeedingSheetNutrientDisplayFormatter => GetListObject<ListUnitSystem>(UnitSystemId, allowNull: true)?.GetFormatter(NutrientId);
+            public NutrientDisplayFormatter FeedingSheetNutrientDisplayFormatter => GetListObject<ListUnitSystem>(UnitSystemId)?.GetFormatter(NutrientId);
 
             [JsonIgnore]
             public ListUnit NutrientUnit => Absolute ? FeedingSheetNutrientDisplayFormatter?.AbsoluteUnit : FeedingSheetNutrientDisplayFormatter?.WeightBaseUnit;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Norrorel.Framework.NorrorelDateTime;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
@@ -11,7 +10,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.MaterialTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;

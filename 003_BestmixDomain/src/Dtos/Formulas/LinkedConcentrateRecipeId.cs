@@ -1,5 +1,4 @@
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.View;
 
 namespace Bestmix.Domain.Dtos.Formulas
 {

@@ -584,7 +584,7 @@ public class LoadingSheetCompositionRow : BlobValue, IHasDisplaySequence
         // sub-formulas present, the recipe is converted from the in-memory sub-formula.
         return TopLevelFormula?.IncludedSubFormulas == null
             ? (formulaTypedId.Id < 0 ? null : GetListObject(formulaTypedId.DomainType.ListObjectType, formulaTypedId.Id) as IMaterial)
-            : GetRecipeFromIncludedFormulas(formulaTypedId).ConvertToListObject();
+            : GetRecipeFromIncludedFormulas(formulaTypedId).ConvertToListObject() as IMaterial;
     }
 
     private RecipeBase GetRecipeFromIncludedFormulas(NorrorelTypedId formulaTypedId)

@@ -7,18 +7,10 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainErrors;
 using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.MaterialParameters;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.Dtos.Formulas.CompatMatrix;
 using Bestmix.Domain.Dtos.Ingredients;
-using Bestmix.Domain.Dtos.MinMaxes;
-using Bestmix.Domain.Dtos.ProductCatalog;
-using Bestmix.Domain.Dtos.Units;
-using Bestmix.Domain.MaterialTypes;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Formulas;

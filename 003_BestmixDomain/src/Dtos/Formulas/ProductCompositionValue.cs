@@ -2,10 +2,7 @@ using System;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Bestmix.Domain.ApiDataDtos;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.ListObjects;
-using Bestmix.Domain.DomainValidator.DataHandlers;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Formulas

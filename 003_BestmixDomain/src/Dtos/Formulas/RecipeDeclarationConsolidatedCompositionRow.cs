@@ -5,7 +5,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extensions.DomainExtensions;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;

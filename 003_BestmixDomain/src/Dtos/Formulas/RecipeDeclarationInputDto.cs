@@ -1,15 +1,11 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Collections;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Rendering.RenderObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DomainModels;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Extensions.DomainExtensions;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 

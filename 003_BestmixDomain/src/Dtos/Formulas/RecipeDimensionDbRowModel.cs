@@ -2,7 +2,6 @@ using System;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainInterfaces;
-using Bestmix.Domain.Extensions.DomainExtensions;
 
 namespace Bestmix.Domain.Dtos.Formulas
 {

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.QueryObjects;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Formulas

@@ -12,6 +12,11 @@ public partial class ScriptFormulaIngredientOverlayCollection : BlobValueCollect
     /// </summary>
     private readonly ObservableCollectionMap<int, ScriptFormulaIngredientOverlay> _nutrientIdMap;
 
+    public ScriptFormulaIngredientOverlayCollection()
+    {
+        _nutrientIdMap = new ObservableCollectionMap<int, ScriptFormulaIngredientOverlay>(x => x.Id, this);
+    }
+
     public ScriptFormulaIngredientOverlayCollection(
         IEnumerable<INutrient> nutrients,
         Func<int, BestmixAnalysisBase, double?> getAnalysisValue,

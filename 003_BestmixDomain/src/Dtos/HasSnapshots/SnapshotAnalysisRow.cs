@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.CodeGenerationAttributes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using JetBrains.Annotations;
@@ -88,7 +87,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [DomainKeyField(2)]
-        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string NutrientTypeName
         {
             get
@@ -118,7 +116,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int UnitId
         {
             get
@@ -146,7 +143,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [CanBeNull]
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public int? NrOfDecimals
         {
             get
@@ -165,7 +161,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool HasConstraints
         {
             get
@@ -182,7 +177,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool ToggleDecoration
         {
             get
@@ -199,7 +193,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool IsOptimizationStatusRow
         {
             get
@@ -229,7 +222,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
-        [CodeGeneration(NorrorelDataType.BlobValueCollection, DefaultPropertyValue = "collection")]
         public List<SnapshotAnalysisValue> AnalysisValues
         {
             get
@@ -251,7 +243,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [JsonIgnore]
-        [CodeGeneration(NorrorelDataType.Boolean, DefaultPropertyValue = "true")]
         public bool BlockedBySecurity
         {
             get
@@ -283,7 +274,6 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
         
         [CanBeNull]
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? DisplaySequence
         {
             get

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
@@ -10,7 +9,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.DomainObjectInterfaces.Formulas;
 using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Domain.Dtos.HasSnapshots

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.ListObjects.Materials;
 
 namespace Bestmix.Domain.Dtos.HasSnapshots
 {

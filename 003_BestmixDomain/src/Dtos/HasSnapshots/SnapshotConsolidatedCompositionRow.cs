@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.NorrorelHelpers;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjectInterfaces;

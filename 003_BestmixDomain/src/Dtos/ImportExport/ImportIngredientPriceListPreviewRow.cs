@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Domain.CodeGenerationAttributes;
 using Bestmix.Domain.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
@@ -73,7 +72,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string IngredientPriceListCode
         {
             get
@@ -92,7 +90,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.MultiLanguageText, DefaultPropertyValue = "new MultiLanguageText()")]
         public MultiLanguageText IngredientPriceListDescription
         {
             get
@@ -111,7 +108,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CustomerId
         {
             get
@@ -190,7 +186,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int OverlaySiteId
         {
             get
@@ -217,7 +212,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int OverlayCustomerId
         {
             get
@@ -244,7 +238,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CurrencyUnitId
         {
             get
@@ -274,7 +267,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int PriceWeightUnitId
         {
             get
@@ -316,7 +308,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
         }
 
         [CanBeNull]
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? NewValue
         {
             get
@@ -340,7 +331,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
         }
 
         [CanBeNull]
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? Value
         {
             get

@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Domain.CodeGenerationAttributes;
 using Bestmix.Domain.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
@@ -67,7 +66,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string StockListCode
         {
             get
@@ -85,7 +83,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string StockListDescription
         {
             get
@@ -102,7 +99,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CustomerId
         {
             get
@@ -157,7 +153,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int UnitId
         {
             get
@@ -188,7 +183,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
         /// The attribute sets no default here, unlike the price row, which marks null as the
         /// default.
         /// </summary>
-        [CodeGeneration(NorrorelDataType.Numeric)]
         public double? NewValue
         {
             get
@@ -211,7 +205,6 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
-        [CodeGeneration(NorrorelDataType.Numeric)]
         public double? Value
         {
             get

@@ -249,7 +249,7 @@ namespace Bestmix.Domain.Dtos.Ingredients
         [JsonIgnore]
         public EntityPermission Permission
         {
-            get { return IsTopRow ? EntityPermission.All : (Nutrient?.Permission ?? EntityPermission.None); }
+            get { return IsTopRow ? EntityPermission.Full : (Nutrient?.Permission ?? EntityPermission.None); }
             set
             {
                 if (Permission == value)

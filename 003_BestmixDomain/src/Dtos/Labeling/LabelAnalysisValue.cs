@@ -363,7 +363,7 @@ namespace Bestmix.Domain.Dtos.Labeling
         /// <summary>
         /// The report attribute makes this property always show in report layouts.
         /// </summary>
-        [ReportProperty("Unit on weight base", ReportPropertyAttribute.ShowReportProperty.Always)]
+        [ReportProperty("Unit on weight base", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         [JsonProperty("UWB")]
         public LabelLocaleValues UnitOnWeightBaseDescription
         {

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norrorel.Framework.Attributes.DomainObjectAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Blobs.Common;
-using Norrorel.Framework.CoreInterfaces.CacheManagement;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs.Labels;
 using Bestmix.Domain.Dtos.Labeling.ExportData;
-using Bestmix.Domain.Dtos.Labeling.Parameters;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects.Formulas;

@@ -1,10 +1,5 @@
 using Norrorel.Framework.Core;
-using Bestmix.Optimization.Models;
 using Bestmix.Optimization.Solvers;
-using Bestmix.Optimization.Solvers.AngularJs_Dto;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithoutParameterCauses;
-using Bestmix.Optimization.Solvers.Simplex;
 
 namespace Bestmix.Domain.Dtos.Multiblend
 {

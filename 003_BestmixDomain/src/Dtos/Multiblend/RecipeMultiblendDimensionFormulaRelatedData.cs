@@ -3,11 +3,7 @@ using Bestmix.Domain.Blobs.Swing.Deviations;
 using Bestmix.Domain.Blobs.Swing.References;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend.Nodes;
-using Bestmix.Domain.Dtos.Prices;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithParameterVariables;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithoutParameterCauses;
-using Bestmix.Optimization.Solvers.Simplex;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 

@@ -1,8 +1,5 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Dtos.Solver;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithParameterVariables;
-using Bestmix.Optimization.Solvers.ObjectiveFunctions.WithoutParameterCauses;
-using Bestmix.Optimization.Solvers.Simplex;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 

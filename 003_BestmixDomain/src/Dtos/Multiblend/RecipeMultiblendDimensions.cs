@@ -150,6 +150,21 @@ public partial class RecipeMultiblendDimensions
         return GetMainFormulasByRecipeIdsWithoutSyncData(entity, dimensionId, mainRecipeIds);
     }
 
+    /// <summary>
+    /// The main formula of each recipe, in the order given; recipes without a valid main formula
+    /// are left out.
+    /// </summary>
+    public List<FormulaData> GetMainFormulasByRecipeIdsWithoutSyncData(
+        RecipeMultiblend entity,
+        int dimensionId,
+        IEnumerable<int> mainRecipeIds)
+    {
+        return mainRecipeIds
+            .Select(mainRecipeId => GetMainFormulaByRecipeIdWithoutSyncData(entity, dimensionId, mainRecipeId))
+            .Where(formulaData => formulaData != null)
+            .ToList()!;
+    }
+
     public async Task<List<FormulaData>> GetMainFormulas(
         RecipeMultiblend entity,
         int dimensionId)

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Extensions;
@@ -70,7 +71,7 @@ namespace Bestmix.Domain.Dtos.Nutrients {
         /// Drops nutrients the permission set gives no data permission for.
         /// </summary>
         public static IEnumerable<NutrientSelectionValue> FilterNutrientSelectionValues(NutrientSelectionValueCollection nutrientSelectionValues, PermissionSet permissions) {
-            return nutrientSelectionValues.Where(x => permissions.HasDataPermission(x.Nutrient));
+            return nutrientSelectionValues.Where(x => permissions.HasDataPermission(x.Nutrient, EntityPermission.Read));
         }
     }
 }

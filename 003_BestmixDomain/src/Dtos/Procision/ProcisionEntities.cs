@@ -8,7 +8,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainPresenters;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
@@ -18,9 +17,6 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Dtos.Finance;
-using Bestmix.Domain.Extensions;
-using Bestmix.Optimization.Configuration;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Procision

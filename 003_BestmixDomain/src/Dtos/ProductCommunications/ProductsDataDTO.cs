@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Products;
 using Bestmix.Domain.FunctionArguments.ImportExport;
 
 namespace Bestmix.Domain.Dtos.ProductCommunications

@@ -3,7 +3,6 @@ using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.LocalObjects;
 using Bestmix.Domain.Dtos.Formulas;
 
 namespace Bestmix.Domain.Dtos.Projects;

@@ -7,13 +7,8 @@ using Norrorel.Framework.Security;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Reporting;
-using Bestmix.Domain.Data;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Data.Objects;
-using Bestmix.Domain.DaoInterfaces;
-using Bestmix.Domain.Core;
-using Bestmix.Domain.Daos;
 using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Domain.Dtos.Report

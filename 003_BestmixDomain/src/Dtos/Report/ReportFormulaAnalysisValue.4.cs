@@ -1,12 +1,7 @@
 using Norrorel.Framework.Blobs;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Equations;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.FormulaAnalyses.Formulas.Report;
-using Bestmix.Domain.Ingredients;
-using Bestmix.Domain.Interfaces.Report;
-using Bestmix.Domain.Models;
-using Bestmix.Domain.Nutrients;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.Dtos.Report
 {

@@ -2,10 +2,8 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Newtonsoft.Json;
-using Bestmix.Domain.Data.Interfaces;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Models;
 
 namespace Bestmix.Domain.Dtos.Report
 {
@@ -17,28 +15,28 @@ namespace Bestmix.Domain.Dtos.Report
         /// Upper limit value on dry matter (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualUpperLimit;
 
         /// <summary>
         /// Upper limit value on reference nutrient (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Upper limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportUpperLimitOnReferenceNutrientFormatted => ReportUpperLimitOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Upper limit value on reference nutrient (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Upper limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOnReferenceNutrientUnformatted => NutrientConstraintOnReferenceNutrient?.VisualUpperLimit;
 
         /// <summary>
         /// Upper limit value (option) (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportUpperLimitOptionFormatted =>  ReportOptionHelper.GetReportOptionValue(AnalysisBaseName,
                                                                 ReportUpperLimitAbsoluteFormatted,
                                                                 ReportUpperLimitOnProductFormatted,
@@ -50,7 +48,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Upper limit value (option) (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName,
                                                                 ReportUpperLimitAbsoluteUnformatted,
                                                                 ReportUpperLimitOnProductUnformatted,
@@ -62,14 +60,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Calculated minimum value on product (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Calculated minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Calculated minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportCalculatedMinimumOnProductFormatted => ReportCalculatedMinimumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Calculated minimum value on product (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Calculated minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
+        [ReportProperty("Calculated minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportCalculatedMinimumOnProductUnformatted => CalculatedMinMaxNutrientConstraintOnProduct?.CalculatedMinimum;
 
         #endregion
@@ -80,14 +78,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Calculated Minimum on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public string ReportCalculatedMinimumOnEndProductFormatted => ReportCalculatedMinimumOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Report Calculated Minimum on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportCalculatedMinimumOnEndProductUnformatted => ReportCalculatedMinimumOnProductUnformatted * InclusionRate;
 
         #endregion
@@ -115,14 +113,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Calculated Maximum on end product
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public string ReportCalculatedMaximumOnEndProductFormatted => ReportCalculatedMaximumOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Report Calculated Maximum on end product
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportCalculatedMaximumOnEndProductUnformatted => ReporCalculatedtMaximumOnProductUnformatted * InclusionRate;
 
         #endregion
@@ -164,14 +162,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Difference Absolute on end product(formating)
         /// </summary> 
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public string ReportDifferenceAbsOnEndProductFormatted => ReportDifferenceAbsOnEndProductUnformatted?.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         ///  Report Difference Absolute on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportDifferenceAbsOnEndProductUnformatted => ReportValueOnEndProductUnformatted - ReportTargetOnEndProductUnformatted;
         #endregion
 
@@ -265,7 +263,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// The Difference on Percentage on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? DifferencePercentageOnEndProduct => DifferencePercentageOnProduct;
 
         /// <summary>
@@ -355,7 +353,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Cost per unit on-end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? CostPerUnitOnEndProduct => CostPerUnitOnProduct * InclusionRate;
 
         /// <summary>
@@ -439,7 +437,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report From on end  product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? FromOnEndProduct => FromOnProduct * InclusionRate;
 
         /// <summary>
@@ -482,7 +480,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Till on end  product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
+        [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? TillOnEndProduct => TillOnProduct * InclusionRate;
 
         /// <summary>

@@ -2,7 +2,6 @@ using Bestmix.Domain.Blobs;
 using Norrorel.Framework;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Bestmix.Domain.Contracts;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Dtos.Formulas;
 using Newtonsoft.Json;

@@ -6,10 +6,7 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Reporting;
-using Bestmix.Domain.Daos;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.DaoInterfaces;
-using Bestmix.Domain.Data.Views;
 using Bestmix.Domain.ListObjects;
 
 namespace Bestmix.Domain.Dtos.Report

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Localization;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.Blobs;
 

@@ -2,8 +2,6 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Report;
-using Bestmix.Domain.DomainObjects.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using System.Collections.Generic;

@@ -6,10 +6,8 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Linq;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.BusinessLogic;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -17,6 +15,7 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 
 namespace Bestmix.Domain.Dtos.Report
 {
@@ -373,7 +372,7 @@ namespace Bestmix.Domain.Dtos.Report
 		[JsonIgnore]
 		public ListIngredient Material => MaterialEvaluationIngredient.Ingredient;
 
-		[DomainPropertyAttributes.DomainKeyField(1)]
+		[DomainKeyField(1)]
 		[JsonIgnore]
 		public int MaterialId => Material.Id;
 		

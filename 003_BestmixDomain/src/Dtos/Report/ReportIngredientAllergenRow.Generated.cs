@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Norrorel.Framework.Abstractions.ListObjects;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Norrorel.Framework.Abstractions.ListObjects;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Newtonsoft.Json;
 

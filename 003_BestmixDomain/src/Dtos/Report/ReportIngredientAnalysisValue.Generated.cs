@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Norrorel.Framework.Abstractions.ListObjects;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Extensions;
@@ -129,7 +128,7 @@ namespace Bestmix.Domain.Dtos.Report
 		/// Reference from: NutrientId
 		/// </summary>
 		[JsonIgnore]
-		[ReportProperty(@"Nutrient", ReportPropertyAttribute.ShowReportProperty.YesTableOnly)]
+		[ReportProperty(@"Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
 		public Bestmix.Domain.ListObjects.ListNutrient Nutrient
 		{
 			get
@@ -230,7 +229,7 @@ namespace Bestmix.Domain.Dtos.Report
 		/// NutrientDisplayFormatter
 		/// </summary>
 		[JsonIgnore]
-		[ReportProperty(@"Notation", ReportPropertyAttribute.ShowReportProperty.YesTableOnly)]
+		[ReportProperty(@"Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
 		public Bestmix.Domain.Blobs.NutrientDisplayFormatter NutrientDisplayFormatter
 		{
 			get

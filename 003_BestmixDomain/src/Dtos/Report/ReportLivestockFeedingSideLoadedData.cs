@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using Norrorel.Framework.Attributes.PropertyAttributes;
 using Bestmix.Domain.Blobs.Customer;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Reports;
-using Bestmix.Domain.Services;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Report

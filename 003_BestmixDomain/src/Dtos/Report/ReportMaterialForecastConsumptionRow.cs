@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Attributes.RepoAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjectInterfaces;

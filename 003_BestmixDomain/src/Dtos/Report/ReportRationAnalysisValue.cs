@@ -1,13 +1,8 @@
 using System;
-using Norrorel.Framework.Dto;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Blobs.Scripting;
-using Bestmix.Domain.Common;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Options.Application;
 using Newtonsoft.Json;
-using ReportValueType = Bestmix.Domain.Blobs.Scripting.ReportValueType;
 
 namespace Bestmix.Domain.Dtos.Report
 {

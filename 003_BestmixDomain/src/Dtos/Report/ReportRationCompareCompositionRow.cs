@@ -1,5 +1,4 @@
 using System;
-using Norrorel.Framework.Attributes.ReportingAttributes;
 
 namespace Bestmix.Domain.Dtos.Report
 {

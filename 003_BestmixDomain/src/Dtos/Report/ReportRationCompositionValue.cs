@@ -1,14 +1,9 @@
-using Norrorel.Framework.Attributes.DomainAccessRights;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.ReportingAttributes;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjects.Users;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Materials;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Report

@@ -1,4 +1,3 @@
-using Norrorel.Framework.Attributes.ReportingAttributes;
 
 namespace Bestmix.Domain.Dtos.Report
 {

@@ -1,27 +1,15 @@
 using System;
 using System.Collections.Generic;
-using Norrorel.Framework.Attributes.DomainAccessRights;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.ReportingAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.Formatting;
 using Norrorel.Framework.Reporting;
-using Norrorel.Framework.Visuals;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Materials;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainSettings;
-using Bestmix.Domain.DomainSettings.TablePresets.Dtos;
 using Bestmix.Domain.Dtos.Formulas;
 using Norrorel.Framework.Serialization;
-using Bestmix.Domain.Dtos.ReportParameters;
-using Bestmix.Domain.Dtos.Templates.Materials;
-using Bestmix.Domain.Dtos.Templates.Products;
-using Bestmix.Domain.Dtos.ReportParameters.ReportBatches;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 

@@ -1,12 +1,7 @@
-using Norrorel.Framework.Attributes.DomainAccessRights;
-using Norrorel.Framework.Attributes.ReportingAttributes;
 using Norrorel.Framework.Reporting;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.Products;
-using Bestmix.Domain.DomainObjects.Users;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Dtos.Materials;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;

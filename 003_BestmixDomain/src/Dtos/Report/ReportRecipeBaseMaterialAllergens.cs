@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Norrorel.Framework.Attributes.DomainAccessRights;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Reporting;
 

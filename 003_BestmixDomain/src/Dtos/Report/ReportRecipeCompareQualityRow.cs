@@ -1,7 +1,6 @@
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.ListObjects.Nutrients;
 
 namespace Bestmix.Domain.Dtos.Report
 {

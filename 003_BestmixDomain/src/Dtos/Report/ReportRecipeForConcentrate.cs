@@ -1,5 +1,5 @@
+using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.ReportPropertyAttributes;
 using Norrorel.Framework.Security;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
@@ -9,19 +9,19 @@ namespace Bestmix.Domain.Dtos.Report
 {
     /// <summary>
     /// Figures for a concentrate recipe; each one is null when the material is not a
-    /// BestmixDomainObject.
+    /// Formula.
     /// </summary>
     public class ReportRecipeForConcentrate : ReportMaterial
     {
         [JsonIgnore]
-        public double? VisualMargin => (Material as BestmixDomainObject)?.VisualMargin;
+        public double? VisualMargin => (Material as Formula)?.VisualMargin;
 
         [JsonIgnore]
         public double? VisualProductionCost
         {
             get {
                 // Costs are hidden as null unless the current user may see prices.
-                return !PermissionSet.Current.ShowPrices ? null : (Material as BestmixDomainObject)?.VisualProductionCost; 
+                return !PermissionSet.Current.ShowPrices ? null : (Material as Formula)?.VisualProductionCost; 
             }
         }
         
@@ -29,11 +29,11 @@ namespace Bestmix.Domain.Dtos.Report
         public double? VisualAddedCost
         {
             get {
-                return !PermissionSet.Current.ShowPrices ? null : (Material as BestmixDomainObject)?.VisualAddedCost; 
+                return !PermissionSet.Current.ShowPrices ? null : (Material as Formula)?.VisualAddedCost; 
             }
         }
         
         [JsonIgnore]
-        public double? VisualEvaporation => (Material as BestmixDomainObject)?.VisualEvaporation;
+        public double? VisualEvaporation => (Material as Formula)?.VisualEvaporation;
     }
 }

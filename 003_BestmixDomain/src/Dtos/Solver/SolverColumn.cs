@@ -1,4 +1,3 @@
-using Norrorel.Framework.Cache;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;

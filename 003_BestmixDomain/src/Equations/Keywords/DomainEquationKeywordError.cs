@@ -2,7 +2,7 @@ using System;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.TranslateTokens;
-using Bestmix.EquationKeywordParser.Interfaces;
+using Jaldatia.EquationKeywordParser.Interfaces;
 
 namespace Bestmix.Domain.Equations.Keywords
 {

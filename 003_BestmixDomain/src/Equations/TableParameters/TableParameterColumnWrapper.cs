@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Scripting.Interfaces;
 using Norrorel.Framework.Scripting.Wrappers;
 using Norrorel.Framework.Exceptions;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Equations.TableParameters
 {

@@ -4,6 +4,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Properties;
 using Norrorel.Framework.Scripting.Interfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
+using JetBrains.Annotations;
 
 namespace Bestmix.Domain.Equations.TableParameters
 {

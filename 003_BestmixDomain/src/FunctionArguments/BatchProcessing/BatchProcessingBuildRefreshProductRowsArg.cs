@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjects.DataListHandling;
 
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects.Formulas;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Bestmix.Domain.Dtos.BatchProcessing.BatchProcessingChangeNutrientConstraintsRow;
+using Bestmix.Domain.Dtos.BatchProcessing;
 
 namespace Bestmix.Domain.FunctionArguments.BatchProcessing
 {
@@ -14,12 +14,12 @@ namespace Bestmix.Domain.FunctionArguments.BatchProcessing
         /// optional multiblend percent, the raw material conversion flag and the material
         /// constraints for that recipe.
         /// </summary>
-        public Dictionary<int, (int portion, bool isMultiblendSubFormula, int? lotId, double? multiblendPercent, bool convertToRawMaterial, List<ChangeNutrientMaterialConstraint> materialConstraints)> FormulaDataFieldsByRecipeId;
+        public Dictionary<int, (int portion, bool isMultiblendSubFormula, int? lotId, double? multiblendPercent, bool convertToRawMaterial, List<BatchProcessingChangeNutrientConstraintsRow.ChangeNutrientMaterialConstraint> materialConstraints)> FormulaDataFieldsByRecipeId;
 
         /// <summary>
         /// The framework constraint is required here, while it is optional on the base class.
         /// </summary>
-        public MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg(List<RecipeNutrientWithFrameworkValueOverwritten> recipeNutrientsWithFrameworkValueOverwritten, string fieldName, double? newValue, bool showValuesOnEndProduct, Blobs.NutrientConstraint frameworkNutrientConstraint, Dictionary<int, (int portion, bool isMultiblendSubFormula, int? lotId, double? multiblendPercent, bool convertToRawMaterial, List<ChangeNutrientMaterialConstraint> materialConstraints)> formulaDataFieldsByRecipeId) : base(recipeNutrientsWithFrameworkValueOverwritten, fieldName, newValue, showValuesOnEndProduct, frameworkNutrientConstraint)
+        public MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg(List<RecipeNutrientWithFrameworkValueOverwritten> recipeNutrientsWithFrameworkValueOverwritten, string fieldName, double? newValue, bool showValuesOnEndProduct, Blobs.NutrientConstraint frameworkNutrientConstraint, Dictionary<int, (int portion, bool isMultiblendSubFormula, int? lotId, double? multiblendPercent, bool convertToRawMaterial, List<BatchProcessingChangeNutrientConstraintsRow.ChangeNutrientMaterialConstraint> materialConstraints)> formulaDataFieldsByRecipeId) : base(recipeNutrientsWithFrameworkValueOverwritten, fieldName, newValue, showValuesOnEndProduct, frameworkNutrientConstraint)
         {
             FormulaDataFieldsByRecipeId = formulaDataFieldsByRecipeId;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Norrorel.Framework.Core;
 
 using Bestmix.Domain.Dtos.MaterialEvaluation;
-using Bestmix.Domain.DomainObjects.Logistics;
 
 using Newtonsoft.Json;
 

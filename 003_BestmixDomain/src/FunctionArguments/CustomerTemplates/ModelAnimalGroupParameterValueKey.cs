@@ -1,7 +1,6 @@
 using System;
 
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjects.DataListHandling;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 
 namespace Bestmix.Domain.FunctionArguments.CustomerTemplates

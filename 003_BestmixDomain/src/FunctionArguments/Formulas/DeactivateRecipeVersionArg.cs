@@ -1,7 +1,5 @@
 using System;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Formulas;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Formulas;
 

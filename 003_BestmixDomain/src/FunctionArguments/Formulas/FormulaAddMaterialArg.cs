@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.BaseClasses.FormulaMaterials;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
-using Norrorel.Framework.FunctionArguments;
 using Bestmix.Domain.Dtos.Copy;
 using Newtonsoft.Json;
 using System;

@@ -1,5 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Dtos.Subrecipes;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.Formulas

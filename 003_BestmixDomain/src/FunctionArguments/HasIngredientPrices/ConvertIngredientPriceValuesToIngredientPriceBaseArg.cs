@@ -1,7 +1,5 @@
 using System;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.HasIngredientPrices;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.IOC;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.HasIngredientPrices;

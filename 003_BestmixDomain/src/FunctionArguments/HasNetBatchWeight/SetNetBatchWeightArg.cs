@@ -1,6 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.HasNetBatchWeight;

@@ -1,9 +1,6 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.BaseClasses;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.IOC;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.HasNutrientConstraints;

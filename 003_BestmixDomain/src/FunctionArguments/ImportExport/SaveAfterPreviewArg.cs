@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.ImportExport;
 

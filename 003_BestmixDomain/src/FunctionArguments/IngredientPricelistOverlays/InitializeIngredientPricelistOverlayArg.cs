@@ -1,7 +1,4 @@
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainEvents;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.IngredientPricelistOverlays;

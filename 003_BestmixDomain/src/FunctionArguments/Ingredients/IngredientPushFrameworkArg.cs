@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.PushPull;
-using Bestmix.Domain.IOC;
-using Bestmix.Domain.ModelState;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.FunctionArguments.Ingredients;

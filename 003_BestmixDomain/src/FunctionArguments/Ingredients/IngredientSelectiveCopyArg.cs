@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Copy;
 

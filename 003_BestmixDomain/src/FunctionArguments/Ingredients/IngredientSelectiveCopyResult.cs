@@ -1,9 +1,6 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.CustomOperations.IngredientOperations;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Copy;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Ingredients;
 

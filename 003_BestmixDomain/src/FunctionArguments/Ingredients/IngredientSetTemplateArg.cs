@@ -1,7 +1,5 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Ingredients;
 

@@ -1,6 +1,4 @@
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Ingredients;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.CustomOperations;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Labeling;
-using Bestmix.Domain.IOC;
 
 namespace Bestmix.Domain.FunctionArguments.Ingredients;
 

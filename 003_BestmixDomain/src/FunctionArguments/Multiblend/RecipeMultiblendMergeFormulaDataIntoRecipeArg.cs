@@ -23,7 +23,7 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
         /// Copies references from formulaData rather than cloning them, so the collections are
         /// shared with the source. formulaData must not be null, because it is read straight away.
         /// </summary>
-        public RecipeMultiblendMergeFormulaDataIntoRecipeArg(FormulaData formulaData, SwingDeviations swingDeviations, ParameterValueCollection parameterValues)
+        public RecipeMultiblendMergeFormulaDataIntoRecipeArg(Dtos.Multiblend.FormulaData formulaData, SwingDeviations swingDeviations, ParameterValueCollection parameterValues)
         {
             RecipeId = formulaData.RecipeId;
             Composition = formulaData.Composition;

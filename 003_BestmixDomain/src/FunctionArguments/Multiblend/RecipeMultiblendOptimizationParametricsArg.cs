@@ -24,19 +24,19 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
             // null or a local target, throws ArgumentOutOfRangeException before any field is set.
             switch (parametricsTargetName)
             {
-                case nameof(BestmixMultiblendParametricsTargets.GlobalMarketPrice):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalStockPrice):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalContractStockPrice):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalMarketMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalMarketMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalStockMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalStockMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalContractStockMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalContractStockMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalConsumptionMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalConsumptionMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalConsolidatedMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.GlobalConsolidatedMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalMarketPrice):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalStockPrice):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockPrice):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMaximum):
                     CurrentValue = currentValue;
                     FromTillStep = fromTillStep;
                     // dimensionId may be null; the shorter overload passes null. The main formula,
@@ -70,10 +70,10 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
             // limit. SiteId stays 0 and DimensionId stays null here.
             switch (parametricsTargetName)
             {
-                case nameof(BestmixMultiblendParametricsTargets.LocalMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalMaterialLowerLimit):
-                case nameof(BestmixMultiblendParametricsTargets.LocalMaterialUpperLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalMaterialLowerLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalMaterialUpperLimit):
                     CurrentValue = currentValue;
                     FromTillStep = fromTillStep;
                     MainFormulaTypedId = mainFormulaTypedId;
@@ -95,10 +95,10 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
             // MaterialParentFormulaTypedId null.
             switch (parametricsTargetName)
             {
-                case nameof(BestmixMultiblendParametricsTargets.LocalConsolidatedMaterialMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalConsolidatedMaterialMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalConsolidatedMaterialLowerLimit):
-                case nameof(BestmixMultiblendParametricsTargets.LocalConsolidatedMaterialUpperLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
                     CurrentValue = currentValue;
                     FromTillStep = fromTillStep;
                     MainFormulaTypedId = mainFormulaTypedId;
@@ -119,10 +119,10 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
         {
             switch (parametricsTargetName)
             {
-                case nameof(BestmixMultiblendParametricsTargets.LocalNutrientMinimum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalNutrientMaximum):
-                case nameof(BestmixMultiblendParametricsTargets.LocalNutrientLowerLimit):
-                case nameof(BestmixMultiblendParametricsTargets.LocalNutrientUpperLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMinimum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMaximum):
+                case nameof(BestmixMultiblendParametricsTarget.LocalNutrientLowerLimit):
+                case nameof(BestmixMultiblendParametricsTarget.LocalNutrientUpperLimit):
                     CurrentValue = currentValue;
                     FromTillStep = fromTillStep;
                     MainFormulaTypedId = mainFormulaTypedId;

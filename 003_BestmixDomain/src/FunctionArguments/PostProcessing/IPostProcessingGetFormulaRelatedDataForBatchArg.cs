@@ -1,5 +1,4 @@
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.DataSource;
 using Bestmix.Domain.FunctionArguments.Ingredients;
 
 namespace Bestmix.Domain.FunctionArguments.PostProcessing

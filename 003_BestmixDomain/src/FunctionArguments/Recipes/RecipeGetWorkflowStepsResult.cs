@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Dtos;
-using Bestmix.Domain.Dtos.Report.Base;
 
 namespace Bestmix.Domain.FunctionArguments.Recipes
 {

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Interfaces.Frameworks.Scripting;
 
 namespace Bestmix.Domain.FunctionArguments.Report
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Interfaces.Frameworks.Scripting;
 
 namespace Bestmix.Domain.FunctionArguments.User
 {

@@ -1,4 +1,4 @@
-namespace Jaldatia.Domain
+namespace Bestmix.Domain
 {
     /// <summary>
     /// Values here are compile-time constants, so they are copied into every assembly that uses

@@ -4,18 +4,14 @@ using System.ComponentModel;
 using Norrorel.Framework.Attributes.DomainClassAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Caches;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
-using Bestmix.Domain.AmountCalculators.DTOs.Formula;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Extensions;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.ListObjectCache;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

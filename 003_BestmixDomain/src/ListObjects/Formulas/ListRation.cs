@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.QueryParameters;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Newtonsoft.Json;

@@ -5,13 +5,9 @@ using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.ListObjectHandler;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.DomainObjects.Database;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Ingredients;
-using Bestmix.Domain.DomainObjects.Items;
-using Bestmix.Domain.Wrappers.Formulas;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.ListObjects.Formulas

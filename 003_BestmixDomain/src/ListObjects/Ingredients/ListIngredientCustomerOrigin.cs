@@ -1,14 +1,12 @@
 namespace Bestmix.Domain.ListObjects.Ingredients
 {
     using Norrorel.Framework.NorrorelEnums;
-    using Norrorel.Framework.Entities;
     using Norrorel.Framework.ListObjects;
     using Bestmix.Domain.NorrorelEnums;
-    using Bestmix.Domain.Core;
+    using Norrorel.Framework.Core;
     using Bestmix.Domain.DomainObjects.Ingredients;
     using Bestmix.Domain.TranslateTokens;
     using Newtonsoft.Json;
-    using ListViewDisplayToken = Norrorel.Framework.Attributes.ListViewDisplayTokenAttribute;
     
     public class ListIngredientCustomerOrigin : ListObject<IngredientCustomerOrigin>
     {

@@ -5,16 +5,13 @@ namespace Bestmix.Domain.ListObjects.Multiblend
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;
     using Norrorel.Framework.DomainObjectInterfaces;
     using Bestmix.Domain.NorrorelEnums;
-    using Bestmix.Domain.Core;
+    using Norrorel.Framework.Core;
     using Bestmix.Domain.DomainObjectInterfaces;
     using Bestmix.Domain.DomainObjects.Multiblend;
     using Bestmix.Domain.Helpers;
-    using Bestmix.Domain.Interfaces;
     using Bestmix.Domain.ListObjects.Formulas;
     using Bestmix.Domain.TranslateTokens;
     using Newtonsoft.Json;
-    using ListViewDisplayName = Norrorel.Framework.Attributes.ListViewDisplayNameAttribute;
-    using ListViewDisplayToken = Norrorel.Framework.Attributes.ListViewDisplayTokenAttribute;
 
     public sealed class ListRecipeMultiblend : ListObjectWithCodeDescFolder<RecipeMultiblend>, IListFormulaProject, IHasReportCustomer
     {
@@ -189,9 +186,9 @@ namespace Bestmix.Domain.ListObjects.Multiblend
         [JsonIgnore]
         public NorrorelDomainSubType DomainSubType => NorrorelDomainSubType.GetByName(this.DomainSubTypeName);
         [JsonIgnore]
-        public string CustomerPermissionVersionName => this.CustomerId != 0 && this.CustomerId != -1 ? PermissionVersions.HasCustomerPermissionVersion.Customer.Name : (this.CustomerId == -1 ? PermissionVersions.HasCustomerPermissionVersion.General.Name : null);
+        public string CustomerPermissionVersionName => this.CustomerId != 0 && this.CustomerId != -1 ? NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.Customer.Name : (this.CustomerId == -1 ? NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.General.Name : null);
         [JsonIgnore]
-        public PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion => PermissionVersions.HasCustomerPermissionVersion.GetByName(this.CustomerPermissionVersionName);
+        public NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion CustomerPermissionVersion => NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.GetByName(this.CustomerPermissionVersionName);
         [JsonIgnore]
         public string PermissionVersionName => this.CustomerPermissionVersionName;
 

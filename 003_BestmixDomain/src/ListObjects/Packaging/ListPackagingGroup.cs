@@ -1,6 +1,4 @@
 using Bestmix.Domain.DomainObjects.Packaging;
-using Bestmix.Domain.ListObjects.Common;
-using Norrorel.Framework.Core.Utilities;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.ListObjects.Packaging

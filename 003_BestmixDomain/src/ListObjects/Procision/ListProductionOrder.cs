@@ -6,11 +6,9 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.ListObjects.Common;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using System;
-using Norrorel.Framework.Core.Utilities;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.ListObjects.Procision
@@ -56,7 +54,7 @@ namespace Bestmix.Domain.ListObjects.Procision
         [JsonIgnore] public override string SecurityKey => CreateSecurityKey(FolderId, TemplateId, SiteId);
 
         public int TemplateId { get => _templateId; set { if (_templateId == value) { return; } _templateId = value; NotifyOfPropertyChange(nameof(SecurityKey)); NotifyOfPropertyChange(nameof(ProductionOrderTemplate)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_Template)] public ListProductionOrderTemplate ProductionOrderTemplate => GetListObject<ListProductionOrderTemplate>(TemplateId);
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_Template))] public ListProductionOrderTemplate ProductionOrderTemplate => GetListObject<ListProductionOrderTemplate>(TemplateId);
         [JsonIgnore] public string MaterialTypeName => BestmixDomainType.ProductionOrder.Name;
         public int PONumber { get => _poNumber; set { if (_poNumber == value) { return; } _poNumber = value; NotifyOfPropertyChange(); } }
         public string DomainSubTypeName { get => _domainSubTypeName; set { if (string.Equals(_domainSubTypeName, value, StringComparison.Ordinal)) { return; } _domainSubTypeName = value; NotifyOfPropertyChange(nameof(DomainSubType)); NotifyOfPropertyChange(); } }
@@ -67,22 +65,22 @@ namespace Bestmix.Domain.ListObjects.Procision
         /// fields.
         /// </summary>
         public int ProductMasterId { get => _productMasterId; set { if (_productMasterId == value) { return; } _productMasterId = value; NotifyOfPropertyChange(nameof(ProductMaster)); NotifyOfPropertyChange(nameof(ProductCode)); NotifyOfPropertyChange(nameof(ProductDescriptionOrNoDescription)); NotifyOfPropertyChange(nameof(Customer)); NotifyOfPropertyChange(nameof(CustomerDescription)); NotifyOfPropertyChange(nameof(DisplayValue)); NotifyOfPropertyChange(nameof(CustomerId)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_Product)] public ListProductMaster ProductMaster => GetListObject<ListProductMaster>(ProductMasterId);
-        [JsonIgnore][FieldToken(BestmixToken.Field_ProductCode)] public string ProductCode => ProductMaster?.Code;
-        [JsonIgnore][FieldToken(BestmixToken.Field_ProductDescription)] public string ProductDescriptionOrNoDescription => ProductMaster?.DescriptionOrNoDescription;
-        [FieldToken(BestmixToken.Field_ProductSite)] public int SiteId { get => _siteId; set { if (_siteId == value) { return; } _siteId = value; NotifyOfPropertyChange(nameof(SecurityKey)); NotifyOfPropertyChange(nameof(Site)); NotifyOfPropertyChange(nameof(SiteDescription)); NotifyOfPropertyChange(nameof(ListViewDisplayValue)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_ProductSite)] public ListSite Site => GetListObject<ListSite>(SiteId);
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_Product))] public ListProductMaster ProductMaster => GetListObject<ListProductMaster>(ProductMasterId);
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_ProductCode))] public string ProductCode => ProductMaster?.Code;
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_ProductDescription))] public string ProductDescriptionOrNoDescription => ProductMaster?.DescriptionOrNoDescription;
+        [FieldToken(nameof(BestmixToken.Field_ProductSite))] public int SiteId { get => _siteId; set { if (_siteId == value) { return; } _siteId = value; NotifyOfPropertyChange(nameof(SecurityKey)); NotifyOfPropertyChange(nameof(Site)); NotifyOfPropertyChange(nameof(SiteDescription)); NotifyOfPropertyChange(nameof(ListViewDisplayValue)); NotifyOfPropertyChange(); } }
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_ProductSite))] public ListSite Site => GetListObject<ListSite>(SiteId);
         /// <summary>
         /// A missing product master or a customer id of -1 both mean no customer, and this returns
         /// null without a lookup.
         /// </summary>
-        [JsonIgnore][FieldToken(BestmixToken.Field_ProductCustomer)] public ListCustomer Customer => (ProductMaster?.CustomerId ?? -1) == -1 ? null : GetListObject<ListCustomer>(ProductMaster?.CustomerId);
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_ProductCustomer))] public ListCustomer Customer => (ProductMaster?.CustomerId ?? -1) == -1 ? null : GetListObject<ListCustomer>(ProductMaster?.CustomerId);
         /// <summary>
         /// Despite its name, ProductId selects the product version, which is why it carries the
         /// Version field token and notifies ProductVersion and VersionAbbreviation.
         /// </summary>
-        [FieldToken(BestmixToken.Field_Version)] public int ProductId { get => _productId; set { if (_productId == value) { return; } _productId = value; NotifyOfPropertyChange(nameof(Product)); NotifyOfPropertyChange(nameof(ProductVersion)); NotifyOfPropertyChange(nameof(VersionAbbreviation)); NotifyOfPropertyChange(nameof(ListViewDisplayValue)); NotifyOfPropertyChange(nameof(ProductEvaporationFactor)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_Version)] public ListProduct Product => GetListObject<ListProduct>(ProductId);
+        [FieldToken(nameof(BestmixToken.Field_Version))] public int ProductId { get => _productId; set { if (_productId == value) { return; } _productId = value; NotifyOfPropertyChange(nameof(Product)); NotifyOfPropertyChange(nameof(ProductVersion)); NotifyOfPropertyChange(nameof(VersionAbbreviation)); NotifyOfPropertyChange(nameof(ListViewDisplayValue)); NotifyOfPropertyChange(nameof(ProductEvaporationFactor)); NotifyOfPropertyChange(); } }
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_Version))] public ListProduct Product => GetListObject<ListProduct>(ProductId);
         [JsonIgnore] public int? ProductVersion => Product?.Version;
         [JsonIgnore] public double? ProductEvaporationFactor => Product?.FormulaEvaporationFactor;
         public bool IsInclude { get => _isInclude; set { if (_isInclude == value) { return; } _isInclude = value; NotifyOfPropertyChange(); } }
@@ -90,8 +88,8 @@ namespace Bestmix.Domain.ListObjects.Procision
         /// Approval is stored only as a timestamp, so IsApproved and DeleteRelationsAreOverruled
         /// must be notified whenever it changes.
         /// </summary>
-        [FieldToken(BestmixToken.Field_ApprovedOn)] public DateTime? ApprovedOn { get => _approvedOn; set { if (_approvedOn == value) { return; } _approvedOn = value; NotifyOfPropertyChange(nameof(IsApproved)); NotifyOfPropertyChange(nameof(DeleteRelationsAreOverruled)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_Approved)] public bool IsApproved => ApprovedOn != null;
+        [FieldToken(nameof(BestmixToken.Field_ApprovedOn))] public DateTime? ApprovedOn { get => _approvedOn; set { if (_approvedOn == value) { return; } _approvedOn = value; NotifyOfPropertyChange(nameof(IsApproved)); NotifyOfPropertyChange(nameof(DeleteRelationsAreOverruled)); NotifyOfPropertyChange(); } }
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_Approved))] public bool IsApproved => ApprovedOn != null;
         /// <summary>
         /// An approved order overrules its delete relations and shows CustomDeleteMessage instead.
         /// </summary>

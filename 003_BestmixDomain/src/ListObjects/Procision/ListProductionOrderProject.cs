@@ -3,10 +3,8 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.ListObjects.Common;
 using Bestmix.Domain.TranslateTokens;
 using System;
-using Norrorel.Framework.Core.Utilities;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.ListObjects.Procision
@@ -30,7 +28,7 @@ namespace Bestmix.Domain.ListObjects.Procision
         [JsonIgnore] public Norrorel.Framework.NorrorelEnums.NorrorelDomainSubType DomainSubType => Norrorel.Framework.NorrorelEnums.NorrorelDomainSubType.GetByName(DomainSubTypeName);
 
         public int TemplateId { get => _templateId; set { if (_templateId == value) { return; } _templateId = value; NotifyOfPropertyChange(nameof(SecurityKey)); NotifyOfPropertyChange(nameof(ProductionOrderProjectTemplate)); NotifyOfPropertyChange(); } }
-        [JsonIgnore][FieldToken(BestmixToken.Field_Template)] public ListProductionOrderProjectTemplate ProductionOrderProjectTemplate => GetListObject<ListProductionOrderProjectTemplate>(TemplateId);
+        [JsonIgnore][FieldToken(nameof(BestmixToken.Field_Template))] public ListProductionOrderProjectTemplate ProductionOrderProjectTemplate => GetListObject<ListProductionOrderProjectTemplate>(TemplateId);
 
         /// <summary>
         /// With no description, this shows the DescriptionOrNoDescription placeholder after the

@@ -2,9 +2,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.ListObjects.Common;
 using System;
-using Norrorel.Framework.Core.Utilities;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.ListObjects.Procision

@@ -5,7 +5,7 @@ using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Extensions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.NorrorelEnums.FormFieldKeys
 {

@@ -3,13 +3,10 @@ using System.ComponentModel;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.Attributes;
-using Norrorel.Framework.Localization;
 using Norrorel.Framework.DomainObjects;
-using Bestmix.Domain.DomainObjects.Recipe;
 using System.Collections.Generic;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Stocking;
 
 namespace Bestmix.Domain.NorrorelEnums.FormFieldKeys {
     /// <summary>

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.Attributes;
-using Norrorel.Framework.Localization;
 using Norrorel.Framework.DomainObjects;
 using System.Collections.Generic;
 using Bestmix.Domain.DomainTypes;

@@ -23,12 +23,12 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Description))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey Descr;
 
     [DefaultTranslation("Extended description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ExtendedDescription))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey ExtDescr;
 
     [DefaultTranslation("Folder")]
@@ -74,22 +74,22 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Memo")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Memo))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey Memo;
 
     [DefaultTranslation("Price list")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.IngredientPricelist))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey Pricelist;
 
     [DefaultTranslation("Production line")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ProductionLine))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey ProductionLine;
 
     [DefaultTranslation("Production date")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ProductionDate))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey ProductionDate;
 
     /// <summary>
@@ -99,7 +99,7 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
     /// </summary>
     [DefaultTranslation("Basal quantity")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.BasalQuantity))]
-    [FormFieldSetting(MandatorySetting.Disabled, AvailabilitySetting.Disabled, AvailabilitySetting.Enabled, DefaultAvailabilityForNew = false, DomainTypeName = nameof(DomainObjects.Procision.ProductionOrder), DomainSubTypeName = nameof(DomainObjects.Procision.ProductionOrder.Types.AllLevelsOptimization))]
+    [FormFieldSetting(MandatorySetting.Disabled, AvailabilitySetting.Disabled, AvailabilitySetting.Enabled, DefaultAvailabilityForNew = false, DomainTypeName = nameof(DomainObjects.Procision.ProductionOrder), DomainSubTypeName = nameof(BestmixProductionOrderSubType.AllLevelsOptimization))]
     public static ProductionOrderFormFieldKey BasalQuantity;
 
     /// <summary>
@@ -108,7 +108,7 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
     /// </summary>
     [DefaultTranslation("Ingoing quantity")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.IngoingQuantity))]
-    [OverridableFormFieldSetting(MandatorySetting.Enabled)]
+    [OverridableFormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey IngoingQuantity;
 
     /// <summary>
@@ -132,12 +132,12 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Internal reference")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.InternalReference))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey InternalReference;
 
     [DefaultTranslation("Sequence")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Sequence))]
-    [FormFieldSetting(MandatorySetting.Enabled)]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderFormFieldKey Sequence;
 
     [DefaultTranslation("Reference nutrient")]

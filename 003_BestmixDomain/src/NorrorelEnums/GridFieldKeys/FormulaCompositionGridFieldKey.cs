@@ -45,7 +45,7 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("Concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey IsConcentrate;
 
     /// <summary>
@@ -53,14 +53,14 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// adding a kind means adding one more line, not editing a list.
     /// </summary>
     [DefaultTranslation("Floater")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey IsFloater;
 
     [DefaultTranslation("Extra constraint")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey ExtraConstraint;
 
     /// <summary>
@@ -90,24 +90,24 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// down, names Recipe only.
     /// </summary>
     [DefaultTranslation("Swing min")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey SwingMin;
 
     [DefaultTranslation("Swing max")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey SwingMax;
 
     /// <summary>
     /// The root limits name Recipe only.
     /// </summary>
     [DefaultTranslation("Root min")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RootMin;
 
     [DefaultTranslation("Root max")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RootMax;
 
     [DefaultTranslation("Threshold")]
@@ -120,7 +120,7 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     public static FormulaCompositionGridFieldKey StepValue;
 
     [DefaultTranslation("Limit type")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey LimitType;
 
     /// <summary>
@@ -129,46 +129,46 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// this split: the Abs weight names Ration, and the ingoing weight names Recipe.
     /// </summary>
     [DefaultTranslation("Weight")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey OnWeightUnitAbs;
 
     /// <summary>
     /// This is the IW column for recipe and product. Its Ref and PrevSol mirrors name Recipe alone.
     /// </summary>
     [DefaultTranslation("IW")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey IngoingWeightUnitAbs;
 
     [DefaultTranslation("Measure")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Measure;
 
     /// <summary>
     /// DM columns name Recipe and Ration. They are not shown for products.
     /// </summary>
     [DefaultTranslation("DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey OnWeightUnitDm;
 
     [DefaultTranslation("On ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey OnRef;
 
     [DefaultTranslation("%/batch")]
     public static FormulaCompositionGridFieldKey PercentBatch;
 
     [DefaultTranslation("Quantity unit")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey QuantityUnit;
 
     [DefaultTranslation("Quantity")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Quantity;
 
     /// <summary>
@@ -177,8 +177,8 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("Product")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey Product;
 
     /// <summary>
@@ -187,32 +187,32 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("Diff product (%)")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey DiffProductPercent;
 
     [GridFieldConcentrate]
     [DefaultTranslation("Diff product (abs)")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey DiffProductAbs;
 
     [DefaultTranslation("%/batch DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PercentBatchDm;
 
     [DefaultTranslation("%/batch ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PercentBatchRef;
 
     /// <summary>
     /// The evaporated percentage names Recipe and Product, matching the Evaporate key.
     /// </summary>
     [DefaultTranslation("%/batch evaporated")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey PercentBatchEvaporated;
 
     /// <summary>
@@ -220,25 +220,25 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// only Recipe and Ration.
     /// </summary>
     [DefaultTranslation("IW in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey WeightSubRecipe;
 
     [DefaultTranslation("%/batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey PercentBatchSubRecipe;
 
     [DefaultTranslation("%/batch DM in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PercentBatchDmSubRecipe;
 
     [DefaultTranslation("%/batch ref in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PercentBatchRefSubRecipe;
 
     /// <summary>
@@ -246,35 +246,35 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("IW in concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey WeightConcentrate;
 
     [GridFieldConcentrate]
     [DefaultTranslation("%/batch concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PercentConcentrate;
 
     [DefaultTranslation("Rounded batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey RoundedWeight;
 
     /// <summary>
     /// The rounded sub recipe key names Recipe only, while RoundedWeight names all three kinds.
     /// </summary>
     [DefaultTranslation("Rounded batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RoundedWeightSubRecipe;
 
     [DefaultTranslation("Scrap (%)")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey ScrapPercent;
 
     [DefaultTranslation("Dosing place")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey DosingPlace;
 
     /// <summary>
@@ -282,11 +282,11 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// them does the same.
     /// </summary>
     [DefaultTranslation("Feeding rate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey FeedingRate;
 
     [DefaultTranslation("Feeding rate on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey FeedingRateDM;
 
     [DefaultTranslation("Type")]
@@ -296,22 +296,22 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     public static FormulaCompositionGridFieldKey OnType;
 
     [DefaultTranslation("Price on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PriceDm;
 
     [DefaultTranslation("Price % DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PricePercentDm;
 
     [DefaultTranslation("Price")]
     public static FormulaCompositionGridFieldKey Price;
 
     [DefaultTranslation("Cost/unit")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey CostPerUnit;
 
     /// <summary>
@@ -319,34 +319,34 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// "Standardized cost/unit". What the second string is used for depends on the attribute.
     /// </summary>
     [DefaultTranslation("Std. cost/unit", "Standardized cost/unit")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey StdCostPerUnit;
 
     /// <summary>
     /// The keys From, Till, LowerPrice and UpperPrice each name all three kinds.
     /// </summary>
     [DefaultTranslation("From")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey From;
 
     [DefaultTranslation("Till")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Till;
 
     [DefaultTranslation("Lower price")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey LowerPrice;
 
     [DefaultTranslation("Upper price")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey UpperPrice;
 
     /// <summary>
@@ -354,14 +354,14 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// header.
     /// </summary>
     [DefaultTranslation("New %/batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey New;
 
     [DefaultTranslation("Sequence")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Sequence;
 
     /// <summary>
@@ -371,18 +371,18 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     public static FormulaCompositionGridFieldKey Overlay;
 
     [DefaultTranslation("Evaporate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Evaporate;
 
     [DefaultTranslation("Mix")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey Mix;
 
     [DefaultTranslation("DM material")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey DMMaterial;
 
     /// <summary>
@@ -391,19 +391,19 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// to supply one.
     /// </summary>
     [DefaultTranslation(null)]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey __DynamicColumn;
 
     /// <summary>
     /// The keys OwnMaterial and Balance are ration-only.
     /// </summary>
     [DefaultTranslation("Own material")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey OwnMaterial;
 
     [DefaultTranslation("Balance")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey Balance;
 
     /// <summary>
@@ -411,20 +411,20 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// lines is not relied on anywhere in this file.
     /// </summary>
     [DefaultTranslation("Print option")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey MaterialPrintOption;
 
     [DefaultTranslation("Remark")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Product))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product))]
     public static FormulaCompositionGridFieldKey Remark;
 
     // Reference data
 
     [DefaultTranslation("Reference weight")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefOnWeightUnitAbs;
 
     /// <summary>
@@ -432,7 +432,7 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// Product from the key it mirrors.
     /// </summary>
     [DefaultTranslation("Reference IW")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefIngoingWeightUnitAbs;
 
     /// <summary>
@@ -440,71 +440,71 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// RefOnWeightUnitDm names Recipe and Ration, the same as OnWeightUnitDm.
     /// </summary>
     [DefaultTranslation("Reference DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefOnWeightUnitDm;
 
     [DefaultTranslation("Reference on ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefOnRef;
 
     [DefaultTranslation("Reference %/batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatch;
 
     [DefaultTranslation("Reference %/batch DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatchDm;
 
     [DefaultTranslation("Reference %/batch ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatchRef;
 
     [DefaultTranslation("Reference %/batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatchSubRecipe;
 
     [DefaultTranslation("Reference %/batch DM in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatchDmSubRecipe;
 
     [DefaultTranslation("Reference %/batch ref in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentBatchRefSubRecipe;
 
     [DefaultTranslation("Reference IW in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefIwSubRecipe;
 
     [DefaultTranslation("Reference feeding rate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefFeedingRate;
 
     [DefaultTranslation("Reference feeding rate on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefFeedingRateDM;
 
     [DefaultTranslation("Reference IW in concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefIwConcentrate;
 
     [DefaultTranslation("Reference %/batch concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefPercentConcentrate;
 
     /// <summary>
     /// SwingReference names Recipe only, while the swing min and max keys also name Product.
     /// </summary>
     [DefaultTranslation("Reference value")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey SwingReference;
 
     /// <summary>
@@ -512,138 +512,138 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// Keep the two families in step when adding a column.
     /// </summary>
     [DefaultTranslation("Reference diff weight")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffOnWeightUnitAbs;
 
     [DefaultTranslation("Reference diff IW")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefDiffIngoingWeightUnitAbs;
 
     [DefaultTranslation("Reference diff DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffOnWeightUnitDm;
 
     [DefaultTranslation("Reference diff on ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffOnRef;
 
     [DefaultTranslation("Reference diff %/batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatch;
 
     [DefaultTranslation("Reference diff %/batch DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatchDm;
 
     [DefaultTranslation("Reference diff %/batch ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatchRef;
 
     [DefaultTranslation("Reference diff %/batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatchSubRecipe;
 
     [DefaultTranslation("Reference diff %/batch DM in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatchDmSubRecipe;
 
     [DefaultTranslation("Reference diff %/batch ref in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentBatchRefSubRecipe;
 
     [DefaultTranslation("Reference diff IW in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffIwSubRecipe;
 
     [DefaultTranslation("Reference diff feeding rate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefDiffFeedingRate;
 
     [DefaultTranslation("Reference diff feeding rate on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey RefDiffFeedingRateDM;
 
     [DefaultTranslation("Reference diff IW in concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffIwConcentrate;
 
     [DefaultTranslation("Reference diff %/batch concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey RefDiffPercentConcentrate;
 
     // Previous solution data
 
     [DefaultTranslation("Previous solution weight")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolOnWeightUnitAbs;
 
     /// <summary>
     /// The previous solution family uses the same kinds per key as the reference family.
     /// </summary>
     [DefaultTranslation("Previous solution IW")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolIngoingWeightUnitAbs;
 
     [DefaultTranslation("Previous solution DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolOnWeightUnitDm;
 
     [DefaultTranslation("Previous solution on ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolOnRef;
 
     [DefaultTranslation("Previous solution %/batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatch;
 
     [DefaultTranslation("Previous solution %/batch DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatchDm;
 
     [DefaultTranslation("Previous solution %/batch ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatchRef;
 
     [DefaultTranslation("Previous solution %/batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatchSubRecipe;
 
     [DefaultTranslation("Previous solution %/batch DM in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatchDmSubRecipe;
 
     [DefaultTranslation("Previous solution %/batch ref in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentBatchRefSubRecipe;
 
     [DefaultTranslation("Previous solution IW in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolWeightSubRecipe;
 
     [DefaultTranslation("Previous solution feeding rate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolFeedingRate;
 
     [DefaultTranslation("Previous solution feeding rate on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolFeedingRateDM;
 
     /// <summary>
@@ -653,12 +653,12 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("Previous solution IW in concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolWeightInConcentrate;
 
     [GridFieldConcentrate]
     [DefaultTranslation("Previous solution %/batch concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolPercentInConcentrate;
 
     /// <summary>
@@ -666,64 +666,64 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// at the end carry GridFieldConcentrate.
     /// </summary>
     [DefaultTranslation("Previous solution diff weight")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffOnWeightUnitAbs;
 
     [DefaultTranslation("Previous solution diff IW")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolDiffIngoingWeightUnitAbs;
 
     [DefaultTranslation("Previous solution diff DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffOnWeightUnitDm;
 
     [DefaultTranslation("Previous solution diff on ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffOnRef;
 
     [DefaultTranslation("Previous solution diff %/batch")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatch;
 
     [DefaultTranslation("Previous solution diff %/batch DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatchDm;
 
     [DefaultTranslation("Previous solution diff %/batch ref")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatchRef;
 
     [DefaultTranslation("Previous solution diff %/batch in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatchSubRecipe;
 
     [DefaultTranslation("Previous solution diff %/batch DM in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatchDmSubRecipe;
 
     [DefaultTranslation("Previous solution diff %/batch ref in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentBatchRefSubRecipe;
 
     [DefaultTranslation("Previous solution diff IW in sub recipe")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffWeightSubRecipe;
 
     [DefaultTranslation("Previous solution diff feeding rate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolDiffFeedingRate;
 
     [DefaultTranslation("Previous solution diff feeding rate on DM")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Recipe))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe))]
     public static FormulaCompositionGridFieldKey PrevSolDiffFeedingRateDM;
 
     /// <summary>
@@ -731,12 +731,12 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     [GridFieldConcentrate]
     [DefaultTranslation("Previous solution diff IW in concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffWeightInConcentrate;
 
     [GridFieldConcentrate]
     [DefaultTranslation("Previous solution diff %/batch concentrate")]
-    [GridFieldSetting(nameof(DomainTypes.BestmixDomainType.Ration))]
+    [GridFieldSetting(nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration))]
     public static FormulaCompositionGridFieldKey PrevSolDiffPercentInConcentrate;
 
     /// <summary>
@@ -757,7 +757,7 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     public static new List<FormulaCompositionGridFieldKey> GetAllForRation()
     {
-        return GetAllForDomainType<FormulaCompositionGridFieldKey>(DomainTypes.BestmixDomainType.Ration);
+        return GetAllForDomainType<FormulaCompositionGridFieldKey>(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration);
     }
 
     /// <summary>
@@ -767,7 +767,7 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     public static new List<FormulaCompositionGridFieldKey> GetAllForRecipe()
     {
-        return GetAllForDomainType<FormulaCompositionGridFieldKey>(DomainTypes.BestmixDomainType.Recipe);
+        return GetAllForDomainType<FormulaCompositionGridFieldKey>(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe);
     }
 
     /// <summary>
@@ -777,6 +777,6 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     /// </summary>
     public static new List<FormulaCompositionGridFieldKey> GetAllForProduct()
     {
-        return GetAllForDomainType<FormulaCompositionGridFieldKey>(DomainTypes.BestmixDomainType.Product);
+        return GetAllForDomainType<FormulaCompositionGridFieldKey>(Bestmix.Domain.DomainTypes.BestmixDomainType.Product);
     }
 }

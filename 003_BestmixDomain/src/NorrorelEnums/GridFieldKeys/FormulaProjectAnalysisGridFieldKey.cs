@@ -41,28 +41,28 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// and does not depend on a RecipeBase value.
         /// </summary>
         [DefaultTranslation("Product value")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey ProductValue;
 
         /// <summary>
         /// Difference between product value and target in percentages, can be calculated by the Broken Ball
         /// </summary>
         [DefaultTranslation("Diff product (%)")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey ProductDiffPerc;
 
         /// <summary>
         /// Absolute difference between product value and target, can be calculated by the Broken Ball
         /// </summary>
         [DefaultTranslation("Diff product (abs)")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey ProductDiffAbs;
 
         /// <summary>
         /// Product historical value is similar to the normal product value, but for the historical calculation
         /// </summary>
         [DefaultTranslation("Historical product value")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey HistoricalProductValue;
 
         [DefaultTranslation("Use")]
@@ -88,23 +88,23 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// plain recipe project lists.
         /// </summary>
         [DefaultTranslation("Swing active")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey SwingActive;
 
         [DefaultTranslation("Swing min")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey SwingMin;
 
         [DefaultTranslation("Swing max")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey SwingMax;
 
         [DefaultTranslation("Root min")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey RootMin;
 
         [DefaultTranslation("Root max")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey RootMax;
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// GetAllForRecipeMultiblend includes RecipeProject.
         /// </summary>
         [DefaultTranslation("Analysis method")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeProject))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeProject))]
         public static FormulaProjectAnalysisGridFieldKey AnalysisMethod;
 
         [DefaultTranslation("Difference abs")]
@@ -128,7 +128,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// The second caption is a longer form of the short header "Std. cost/unit".
         /// </summary>
         [DefaultTranslation("Std. cost/unit", "Standardized cost/unit")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey StdCostPerUnit;
 
         [DefaultTranslation("From")]
@@ -142,11 +142,11 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// historical columns above.
         /// </summary>
         [DefaultTranslation("Previous solution value")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey PreviousSolutionValue;
 
         [DefaultTranslation("Previous solution diff value")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectAnalysisGridFieldKey PreviousSolutionDiffValue;
 
         public static FormulaProjectAnalysisGridFieldKey GetByName(string name)

@@ -15,7 +15,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// Is the material stored in the database property. Users often refer using the name usage
         /// </summary>
         [DefaultTranslation("Consumption")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey Consumption;
 
         #region Product and raw materials
@@ -50,7 +50,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// projects only.
         /// </summary>
         [DefaultTranslation("Concentrate")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
 		public static FormulaProjectCompositionGridFieldKey IsConcentrate;
 
         [DefaultTranslation("Floater")]
@@ -75,23 +75,23 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
 		public static FormulaProjectCompositionGridFieldKey UpperLimit;
 
         [DefaultTranslation("Swing active")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey SwingActive;
 
         [DefaultTranslation("Swing min")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey SwingMin;
 
         [DefaultTranslation("Swing max")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey SwingMax;
 
         [DefaultTranslation("Root min")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey RootMin;
 
         [DefaultTranslation("Root max")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey RootMax;
 
         /// <summary>
@@ -112,14 +112,14 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// below; both show a weight but under different captions.
         /// </summary>
         [DefaultTranslation("Weight")]
-        [GridFieldSetting(nameof(RecipeBase.RationProject))]
+        [GridFieldSetting(nameof(BestmixDomainType.RationProject))]
         public static FormulaProjectCompositionGridFieldKey OnWeightUnitAbs;
 
         /// <summary>
         /// Tagged RecipeProject, so it also appears in multiblend lists through the combined query.
         /// </summary>
         [DefaultTranslation("IW")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeProject))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeProject))]
         public static FormulaProjectCompositionGridFieldKey IngoingWeightUnitAbs;
 
         [DefaultTranslation("DM")]
@@ -136,27 +136,27 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// RecipeMultiblend only.
         /// </summary>
         [DefaultTranslation("Product")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey Product;
 
         [DefaultTranslation("Diff product %/batch")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey DiffProductPercentBatch;
 
         [DefaultTranslation("Product IW")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey ProductIW;
 
         [DefaultTranslation("Diff product IW")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey DiffProductIW;
 
         [DefaultTranslation("Product consumption")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey ProductConsumption;
 
         [DefaultTranslation("Diff product consumption")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey DiffProductConsumption;
 
         [DefaultTranslation("%/batch DM")]
@@ -178,11 +178,11 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
 		public static FormulaProjectCompositionGridFieldKey PercentBatchRefSubRecipe;
 
 		[DefaultTranslation("IW in concentrate")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
 		public static FormulaProjectCompositionGridFieldKey WeightConcentrate;
 
         [DefaultTranslation("% concentrate")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
 		public static FormulaProjectCompositionGridFieldKey PercentConcentrate;
 
         [DefaultTranslation("Rounded batch")]
@@ -193,7 +193,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// above carries no setting.
         /// </summary>
         [DefaultTranslation("Rounded batch in sub recipe")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeProject))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeProject))]
         public static FormulaProjectCompositionGridFieldKey RoundedWeightSubRecipe;
 
         [DefaultTranslation("Type")]
@@ -218,7 +218,7 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
         /// The second caption is a longer form of the short header "Std. cost/unit".
         /// </summary>
         [DefaultTranslation("Std. cost/unit", "Standardized cost/unit")]
-        [GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+        [GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
         public static FormulaProjectCompositionGridFieldKey StdCostPerUnit;
 
         [DefaultTranslation("From")]
@@ -250,24 +250,24 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
 		/// combined query also for multiblend.
 		/// </summary>
 		[DefaultTranslation("DM material")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
-		[GridFieldSetting(nameof(RecipeBase.RecipeProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeProject))]
 		public static FormulaProjectCompositionGridFieldKey DMMaterial;
 
 		[DefaultTranslation("Own material")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
 		public static FormulaProjectCompositionGridFieldKey OwnMaterial;
 
         [DefaultTranslation("Balance")]
-        [GridFieldSetting(nameof(RecipeBase.RationProject))]
+        [GridFieldSetting(nameof(BestmixDomainType.RationProject))]
         public static FormulaProjectCompositionGridFieldKey Balance;
 
 		/// <summary>
 		/// Like DMMaterial, tagged for both ration and recipe projects.
 		/// </summary>
 		[DefaultTranslation("Print option")]
-		[GridFieldSetting(nameof(RecipeBase.RationProject))]
-		[GridFieldSetting(nameof(RecipeBase.RecipeProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RationProject))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeProject))]
 		public static FormulaProjectCompositionGridFieldKey MaterialPrintOption;
 
 		/// <summary>
@@ -275,27 +275,27 @@ namespace Bestmix.Domain.NorrorelEnums.GridFieldKeys
 		/// product columns.
 		/// </summary>
 		[DefaultTranslation("Previous solution consumption")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionConsumption;
 
 		[DefaultTranslation("Previous solution IW")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionIngoingWeight;
 
 		[DefaultTranslation("Previous solution %/batch")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionPercOrBatch;
 
 		[DefaultTranslation("Previous solution diff consumption")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionDiffConsumption;
 
 		[DefaultTranslation("Previous solution diff IW")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionDiffIngoingWeight;
 
 		[DefaultTranslation("Previous solution diff %/batch ")]
-		[GridFieldSetting(nameof(RecipeBase.RecipeMultiblend))]
+		[GridFieldSetting(nameof(BestmixDomainType.RecipeMultiblend))]
 		public static FormulaProjectCompositionGridFieldKey PreviousSolutionDiffPercOrBatch;
 
         #endregion

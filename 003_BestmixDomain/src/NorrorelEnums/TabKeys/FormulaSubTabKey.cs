@@ -23,115 +23,115 @@ public sealed class FormulaSubTabKey : BestmixTabKey
     /// DisplaySequence runs 1 to 27 across all parent tabs, so the order within one parent tab
     /// follows the order of the whole list.
     /// </summary>
-    [EnumField(DisplaySequence = 1, TitleTranslations = @"Input parameters"), ParentTab(Name_FormulaTabKey.Parameters)]
+    [DefaultTranslation(@"Input parameters"), DisplaySequence(1), ParentTab(nameof(FormulaTabKey.Parameters))]
     public static FormulaSubTabKey InputParameters;
 
-    [EnumField(DisplaySequence = 2, TitleTranslations = @"Result parameters"), ParentTab(Name_FormulaTabKey.Parameters)]
+    [DefaultTranslation(@"Result parameters"), DisplaySequence(2), ParentTab(nameof(FormulaTabKey.Parameters))]
     public static FormulaSubTabKey ResultParameters;
 
-    [EnumField(DisplaySequence = 3, TitleTranslations = @"Settings"), ParentTab(Name_FormulaTabKey.Parameters)]
+    [DefaultTranslation(@"Settings"), DisplaySequence(3), ParentTab(nameof(FormulaTabKey.Parameters))]
     public static FormulaSubTabKey ParameterSettings;
     #endregion
     
     #region InternalConstraints
 
-    [EnumField(DisplaySequence = 4, TitleTranslations = @"Sum"), ParentTab(Name_FormulaTabKey.InternalConstraints)]
+    [DefaultTranslation(@"Sum"), DisplaySequence(4), ParentTab(nameof(FormulaTabKey.InternalConstraints))]
     public static FormulaSubTabKey InternalConstraintsSum;
 
-    [EnumField(DisplaySequence = 5, TitleTranslations = @"Ratio"), ParentTab(Name_FormulaTabKey.InternalConstraints)]
+    [DefaultTranslation(@"Ratio"), DisplaySequence(5), ParentTab(nameof(FormulaTabKey.InternalConstraints))]
     public static FormulaSubTabKey InternalConstraintsRatio;
 
-    [EnumField(DisplaySequence = 6, TitleTranslations = @"Combination"), ParentTab(Name_FormulaTabKey.InternalConstraints)]
+    [DefaultTranslation(@"Combination"), DisplaySequence(6), ParentTab(nameof(FormulaTabKey.InternalConstraints))]
     public static FormulaSubTabKey InternalConstraintsCombination;
 
-    [EnumField(DisplaySequence = 7, TitleTranslations = @"Nutrient contribution"), ParentTab(Name_FormulaTabKey.InternalConstraints)]
+    [DefaultTranslation(@"Nutrient contribution"), DisplaySequence(7), ParentTab(nameof(FormulaTabKey.InternalConstraints))]
     public static FormulaSubTabKey InternalConstraintsNutrientContribution;
     #endregion
 
     #region ConsolidatedInternalConstraints
 
-    [EnumField(DisplaySequence = 8, TitleTranslations = @"Sum"), ParentTab(Name_FormulaTabKey.ConsolidatedInternalConstraints)]
+    [DefaultTranslation(@"Sum"), DisplaySequence(8), ParentTab(nameof(FormulaTabKey.ConsolidatedInternalConstraints))]
     public static FormulaSubTabKey ConsolidatedInternalConstraintsSum;
 
-    [EnumField(DisplaySequence = 9, TitleTranslations = @"Ratio"), ParentTab(Name_FormulaTabKey.ConsolidatedInternalConstraints)]
+    [DefaultTranslation(@"Ratio"), DisplaySequence(9), ParentTab(nameof(FormulaTabKey.ConsolidatedInternalConstraints))]
     public static FormulaSubTabKey ConsolidatedInternalConstraintsRatio;
     #endregion
     
     #region ExternalConstraints
 
-    [EnumField(DisplaySequence = 10, TitleTranslations = @"Sum"), ParentTab(Name_FormulaTabKey.ExternalConstraints)]
+    [DefaultTranslation(@"Sum"), DisplaySequence(10), ParentTab(nameof(FormulaTabKey.ExternalConstraints))]
     public static FormulaSubTabKey ExternalConstraintsSum;
 
-    [EnumField(DisplaySequence = 11, TitleTranslations = @"Ratio"), ParentTab(Name_FormulaTabKey.ExternalConstraints)]
+    [DefaultTranslation(@"Ratio"), DisplaySequence(11), ParentTab(nameof(FormulaTabKey.ExternalConstraints))]
     public static FormulaSubTabKey ExternalConstraintsRatio;
 
-    [EnumField(DisplaySequence = 12, TitleTranslations = @"Combination"), ParentTab(Name_FormulaTabKey.ExternalConstraints)]
+    [DefaultTranslation(@"Combination"), DisplaySequence(12), ParentTab(nameof(FormulaTabKey.ExternalConstraints))]
     public static FormulaSubTabKey ExternalConstraintsCombination;
     #endregion
     
     #region Swing
 
-    [EnumField(DisplaySequence = 13, TitleTranslations = @"Materials"), ParentTab(Name_FormulaTabKey.Swing)]
+    [DefaultTranslation(@"Materials"), DisplaySequence(13), ParentTab(nameof(FormulaTabKey.Swing))]
     public static FormulaSubTabKey Materials;
 
-    [EnumField(DisplaySequence = 14, TitleTranslations = @"Nutrients"), ParentTab(Name_FormulaTabKey.Swing)]
+    [DefaultTranslation(@"Nutrients"), DisplaySequence(14), ParentTab(nameof(FormulaTabKey.Swing))]
     public static FormulaSubTabKey Nutrients;
 
-    [EnumField(DisplaySequence = 15, TitleTranslations = @"Ingredients sum"), ParentTab(Name_FormulaTabKey.Swing)]
+    [DefaultTranslation(@"Ingredients sum"), DisplaySequence(15), ParentTab(nameof(FormulaTabKey.Swing))]
     public static FormulaSubTabKey IngredientsSum;
     #endregion
     
     #region Declaration
 
-    [EnumField(DisplaySequence = 16, TitleTranslations = @"Settings"), ParentTab(Name_FormulaTabKey.Declaration)]
+    [DefaultTranslation(@"Settings"), DisplaySequence(16), ParentTab(nameof(FormulaTabKey.Declaration))]
     public static FormulaSubTabKey DeclarationSettings;
 
-    [EnumField(DisplaySequence = 17, TitleTranslations = @"Recipe declaration"), ParentTab(Name_FormulaTabKey.Declaration)]
+    [DefaultTranslation(@"Recipe declaration"), DisplaySequence(17), ParentTab(nameof(FormulaTabKey.Declaration))]
     public static FormulaSubTabKey RecipeDeclaration;
 
-    [EnumField(DisplaySequence = 18, TitleTranslations = @"List of ingredients"), ParentTab(Name_FormulaTabKey.Declaration)]
+    [DefaultTranslation(@"List of ingredients"), DisplaySequence(18), ParentTab(nameof(FormulaTabKey.Declaration))]
     public static FormulaSubTabKey ListOfIngredients;
 
     /// <summary>
     /// Only this sub-tab carries its own TabSetting, so it is limited to recipes on top of the
     /// limit that comes from its Declaration parent.
     /// </summary>
-    [EnumField(DisplaySequence = 19, TitleTranslations = @"Recipe labels"), ParentTab(Name_FormulaTabKey.Declaration), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Recipe labels"), DisplaySequence(19), ParentTab(nameof(FormulaTabKey.Declaration)), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaSubTabKey RecipeLabels;
     #endregion
 
     #region LoadingSheet
 
-    [EnumField(DisplaySequence = 20, TitleTranslations = @"Options"), ParentTab(Name_FormulaTabKey.LoadingSheet)]
+    [DefaultTranslation(@"Options"), DisplaySequence(20), ParentTab(nameof(FormulaTabKey.LoadingSheet))]
     public static FormulaSubTabKey LoadingSheetOptions;
 
-    [EnumField(DisplaySequence = 21, TitleTranslations = @"Composition"), ParentTab(Name_FormulaTabKey.LoadingSheet)]
+    [DefaultTranslation(@"Composition"), DisplaySequence(21), ParentTab(nameof(FormulaTabKey.LoadingSheet))]
     public static FormulaSubTabKey LoadingSheetComposition;
     #endregion
     
     #region FeedingSheet
 
-    [EnumField(DisplaySequence = 22, TitleTranslations = @"Options"), ParentTab(Name_FormulaTabKey.FeedingSheet)]
+    [DefaultTranslation(@"Options"), DisplaySequence(22), ParentTab(nameof(FormulaTabKey.FeedingSheet))]
     public static FormulaSubTabKey FeedingSheetOptions;
 
-    [EnumField(DisplaySequence = 23, TitleTranslations = @"Composition"), ParentTab(Name_FormulaTabKey.FeedingSheet)]
+    [DefaultTranslation(@"Composition"), DisplaySequence(23), ParentTab(nameof(FormulaTabKey.FeedingSheet))]
     public static FormulaSubTabKey FeedingSheetComposition;
     #endregion
     
     #region CostConstraints
 
-    [EnumField(DisplaySequence = 24, TitleTranslations = @"Materials"), ParentTab(Name_FormulaTabKey.CostConstraints)]
+    [DefaultTranslation(@"Materials"), DisplaySequence(24), ParentTab(nameof(FormulaTabKey.CostConstraints))]
     public static FormulaSubTabKey CostConstraintsMaterials;
 
-    [EnumField(DisplaySequence = 25, TitleTranslations = @"Nutrients"), ParentTab(Name_FormulaTabKey.CostConstraints)]
+    [DefaultTranslation(@"Nutrients"), DisplaySequence(25), ParentTab(nameof(FormulaTabKey.CostConstraints))]
     public static FormulaSubTabKey CostConstraintsNutrients;
     #endregion
     
     #region PackagingSets
-    [EnumField(DisplaySequence = 26, TitleTranslations = @"General"), ParentTab(Name_FormulaTabKey.PackagingSets)]
+    [DefaultTranslation(@"General"), DisplaySequence(26), ParentTab(nameof(FormulaTabKey.PackagingSets))]
     public static FormulaSubTabKey PackagingSetsGeneral;
     
-    [EnumField(DisplaySequence = 27, TitleTranslations = @"Packaging"), ParentTab(Name_FormulaTabKey.PackagingSets)]
+    [DefaultTranslation(@"Packaging"), DisplaySequence(27), ParentTab(nameof(FormulaTabKey.PackagingSets))]
     public static FormulaSubTabKey Packaging;
     #endregion
 
@@ -171,17 +171,17 @@ public sealed class FormulaSubTabKey : BestmixTabKey
     {
         return new Dictionary<string, string>
         {
-            { Name_FormulaTabKey.Parameters, InputParameters.Name },
-            { Name_FormulaTabKey.InternalConstraints, InternalConstraintsSum.Name },
-            { Name_FormulaTabKey.ConsolidatedInternalConstraints, ConsolidatedInternalConstraintsSum.Name },
-            { Name_FormulaTabKey.ExternalConstraints, ExternalConstraintsSum.Name },
-            { Name_FormulaTabKey.Swing, Materials.Name },
-            { Name_FormulaTabKey.Declaration, DeclarationSettings.Name },
-            { Name_FormulaTabKey.LoadingSheet, LoadingSheetComposition.Name },
-            { Name_FormulaTabKey.FeedingSheet, FeedingSheetComposition.Name },
-            { Name_FormulaTabKey.CostConstraints, CostConstraintsMaterials.Name },
-            { Name_FormulaTabKey.PackagingSets, Packaging.Name },
-            { Name_FormulaTabKey.Packaging, Packaging.Name },
+            { nameof(FormulaTabKey.Parameters), InputParameters.Name },
+            { nameof(FormulaTabKey.InternalConstraints), InternalConstraintsSum.Name },
+            { nameof(FormulaTabKey.ConsolidatedInternalConstraints), ConsolidatedInternalConstraintsSum.Name },
+            { nameof(FormulaTabKey.ExternalConstraints), ExternalConstraintsSum.Name },
+            { nameof(FormulaTabKey.Swing), Materials.Name },
+            { nameof(FormulaTabKey.Declaration), DeclarationSettings.Name },
+            { nameof(FormulaTabKey.LoadingSheet), LoadingSheetComposition.Name },
+            { nameof(FormulaTabKey.FeedingSheet), FeedingSheetComposition.Name },
+            { nameof(FormulaTabKey.CostConstraints), CostConstraintsMaterials.Name },
+            { nameof(FormulaTabKey.PackagingSets), Packaging.Name },
+            { nameof(FormulaTabKey.Packaging), Packaging.Name },
         };
     }
 

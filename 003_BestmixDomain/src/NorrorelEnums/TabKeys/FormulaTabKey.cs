@@ -17,93 +17,92 @@ namespace Bestmix.Domain.NorrorelEnums.TabKeys;
 /// </summary>
 public class FormulaTabKey : BestmixTabKey
 {
-    [EnumField(DisplaySequence = 1, TitleTranslations = @"General")]
+    [DefaultTranslation(@"General"), DisplaySequence(1)]
     public static FormulaTabKey General;
 
-    [EnumField(DisplaySequence = 2, TitleTranslations = @"Parameters")]
+    [DefaultTranslation(@"Parameters"), DisplaySequence(2)]
     public static FormulaTabKey Parameters;
 
-    [EnumField(DisplaySequence = 3, TitleTranslations = @"Composition")]
+    [DefaultTranslation(@"Composition"), DisplaySequence(3)]
     public static FormulaTabKey Composition;
 
-    [EnumField(DisplaySequence = 4, TitleTranslations = @"Consolidated composition")]
+    [DefaultTranslation(@"Consolidated composition"), DisplaySequence(4)]
     public static FormulaTabKey Consolidated;
 
-    [EnumField(DisplaySequence = 5, TitleTranslations = @"Internal constraints")]
+    [DefaultTranslation(@"Internal constraints"), DisplaySequence(5)]
     public static FormulaTabKey InternalConstraints;
 
-    [EnumField(DisplaySequence = 6, TitleTranslations = @"Consolidated internal constraints")]
+    [DefaultTranslation(@"Consolidated internal constraints"), DisplaySequence(6)]
     public static FormulaTabKey ConsolidatedInternalConstraints;
 
-    [EnumField(DisplaySequence = 7, TitleTranslations = @"Consolidated external constraints")]
+    [DefaultTranslation(@"Consolidated external constraints"), DisplaySequence(7)]
     public static FormulaTabKey ExternalConstraints;
 
-    [EnumField(DisplaySequence = 8, TitleTranslations = @"Swing"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Swing"), DisplaySequence(8), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey Swing;
 
-    [EnumField(DisplaySequence = 9, TitleTranslations = @"Cost constraints"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Cost constraints"), DisplaySequence(9), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey CostConstraints;
 
-    [EnumField(DisplaySequence = 10, TitleTranslations = @"Nutrient deviation"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Nutrient deviation"), DisplaySequence(10), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey NutrientDeviation;
 
-    [EnumField(DisplaySequence = 11, TitleTranslations = @"GHS"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"GHS"), DisplaySequence(11), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey GHS;
 
-    [EnumField(DisplaySequence = 12, TitleTranslations = @"Servings"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Servings"), DisplaySequence(12), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Servings;
 
-    [EnumField(DisplaySequence = 13, TitleTranslations = @"General constraints"), TabSetting(Name_BestmixDomainType.Ration)]
+    [DefaultTranslation(@"General constraints"), DisplaySequence(13), TabSetting(nameof(BestmixDomainType.Ration))]
     public static FormulaTabKey GeneralConstraints;
 
-    [EnumField(DisplaySequence = 14, TitleTranslations = @"Allergens"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Allergens"), DisplaySequence(14), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Allergens;
 
-    [EnumField(DisplaySequence = 15, TitleTranslations = @"Claims"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Claims"), DisplaySequence(15), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Claims;
 
-    [EnumField(DisplaySequence = 16, TitleTranslations = @"Product masters"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Product masters"), DisplaySequence(16), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey ProductMasters;
 
-    [EnumField(DisplaySequence = 17, TitleTranslations = @"Declaration"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product, Name_BestmixDomainType.Configuration)]
+    [DefaultTranslation(@"Declaration"), DisplaySequence(17), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product)), TabSetting(nameof(BestmixDomainType.Configuration))]
     public static FormulaTabKey Declaration;
 
     /// <summary>
     /// Fractional sequences place these two tabs between Declaration (17) and Framework (18)
     /// without renumbering the tabs after them.
     /// </summary>
-    [EnumField(DisplaySequence = 17.1, TitleTranslations = @"Packaging sets"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Packaging sets"), DisplaySequence(17.1), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey PackagingSets;
 
-    [EnumField(DisplaySequence = 17.2, TitleTranslations = @"Packaging"), TabSetting(Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Packaging"), DisplaySequence(17.2), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Packaging;
 
-    [EnumField(DisplaySequence = 18, TitleTranslations = @"Framework"), TabSetting(Name_BestmixDomainType.Recipe)]
+    [DefaultTranslation(@"Framework"), DisplaySequence(18), TabSetting(nameof(BestmixDomainType.Recipe))]
     public static FormulaTabKey Framework;
 
-    [EnumField(DisplaySequence = 19, TitleTranslations = @"Loading sheet"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Ration)]
+    [DefaultTranslation(@"Loading sheet"), DisplaySequence(19), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Ration))]
     public static FormulaTabKey LoadingSheet;
 
-    [EnumField(DisplaySequence = 20, TitleTranslations = @"Feeding sheet"), TabSetting(Name_BestmixDomainType.Ration)]
+    [DefaultTranslation(@"Feeding sheet"), DisplaySequence(20), TabSetting(nameof(BestmixDomainType.Ration))]
     public static FormulaTabKey FeedingSheet;
 
-    [EnumField(DisplaySequence = 21, TitleTranslations = @"Communication status"), TabSetting(Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Communication status"), DisplaySequence(21), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey CommunicationStatus;
 
-    [EnumField(DisplaySequence = 22, TitleTranslations = @"Approval status"), TabSetting(Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Approval status"), DisplaySequence(22), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey ApprovalStatus;
 
-    [EnumField(DisplaySequence = 23, TitleTranslations = @"Measures"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Measures"), DisplaySequence(23), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Measures;
 
-    [EnumField(DisplaySequence = 24, TitleTranslations = @"Library"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product)]
+    [DefaultTranslation(@"Library"), DisplaySequence(24), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product))]
     public static FormulaTabKey Library;
 
     /// <summary>
     /// Links is the only tab that lists Configuration as well as Recipe, Product and Ration.
     /// </summary>
-    [EnumField(DisplaySequence = 25, TitleTranslations = @"Links"), TabSetting(Name_BestmixDomainType.Recipe, Name_BestmixDomainType.Product, Name_BestmixDomainType.Ration,
-    Name_BestmixDomainType.Configuration)]
+    [DefaultTranslation(@"Links"), DisplaySequence(25), TabSetting(nameof(BestmixDomainType.Recipe)), TabSetting(nameof(BestmixDomainType.Product)), TabSetting(nameof(BestmixDomainType.Ration)), TabSetting(nameof(BestmixDomainType.Configuration))]
     public static FormulaTabKey Links;
 
     public static FormulaTabKey GetByName(string name)

@@ -9,43 +9,43 @@ namespace Bestmix.Domain.NorrorelEnums.TabKeys;
 /// </summary>
 public class IngredientTabKey : BestmixTabKey
 {
-    [EnumField(DisplaySequence = 1, TitleTranslations = @"General")]
+    [DefaultTranslation(@"General"), DisplaySequence(1)]
     public static IngredientTabKey General;
 
-    [EnumField(DisplaySequence = 2, TitleTranslations = @"Analysis")]
+    [DefaultTranslation(@"Analysis"), DisplaySequence(2)]
     public static IngredientTabKey Analysis;
 
-    [EnumField(DisplaySequence = 3, TitleTranslations = @"Parameters")]
+    [DefaultTranslation(@"Parameters"), DisplaySequence(3)]
     public static IngredientTabKey Parameters;
 
-    [EnumField(DisplaySequence = 4, TitleTranslations = @"Coefficients")]
+    [DefaultTranslation(@"Coefficients"), DisplaySequence(4)]
     public static IngredientTabKey Coefficients;
 
-    [EnumField(DisplaySequence = 5, TitleTranslations = @"Enzyme information")]
+    [DefaultTranslation(@"Enzyme information"), DisplaySequence(5)]
     public static IngredientTabKey EnzymeInformation;
 
-    [EnumField(DisplaySequence = 6, TitleTranslations = @"GHS")]
+    [DefaultTranslation(@"GHS"), DisplaySequence(6)]
     public static IngredientTabKey GHS;
 
-    [EnumField(DisplaySequence = 7, TitleTranslations = @"Allergens")]
+    [DefaultTranslation(@"Allergens"), DisplaySequence(7)]
     public static IngredientTabKey Allergens;
 
-    [EnumField(DisplaySequence = 8, TitleTranslations = @"Claims")]
+    [DefaultTranslation(@"Claims"), DisplaySequence(8)]
     public static IngredientTabKey Claims;
 
-    [EnumField(DisplaySequence = 9, TitleTranslations = @"Declaration")]
+    [DefaultTranslation(@"Declaration"), DisplaySequence(9)]
     public static IngredientTabKey Declaration;
 
-    [EnumField(DisplaySequence = 10, TitleTranslations = @"Framework")]
+    [DefaultTranslation(@"Framework"), DisplaySequence(10)]
     public static IngredientTabKey Framework;
 
-    [EnumField(DisplaySequence = 11, TitleTranslations = @"Measures")]
+    [DefaultTranslation(@"Measures"), DisplaySequence(11)]
     public static IngredientTabKey Measures;
 
-    [EnumField(DisplaySequence = 12, TitleTranslations = @"Sources")]
+    [DefaultTranslation(@"Sources"), DisplaySequence(12)]
     public static IngredientTabKey Sources;
 
-    [EnumField(DisplaySequence = 13, TitleTranslations = @"Links")]
+    [DefaultTranslation(@"Links"), DisplaySequence(13)]
     public static IngredientTabKey Links;
 
     /// <summary>

@@ -13,13 +13,13 @@ namespace Bestmix.Domain.NorrorelEnums.TabKeys;
 /// </summary>
 public class LotTabKey : BestmixTabKey
 {
-    [EnumField(DisplaySequence = 1, TitleTranslations = @"General")]
+    [DefaultTranslation(@"General"), DisplaySequence(1)]
     public static LotTabKey General;
 
-    [EnumField(DisplaySequence = 2, TitleTranslations = @"Parameters")]
+    [DefaultTranslation(@"Parameters"), DisplaySequence(2)]
     public static LotTabKey Parameters;
 
-    [EnumField(DisplaySequence = 3, TitleTranslations = @"Analysis")]
+    [DefaultTranslation(@"Analysis"), DisplaySequence(3)]
     public static LotTabKey Analysis;
 
     public static LotTabKey GetByName(string name)

@@ -3,7 +3,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Scripting.Base.Objects;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using Bestmix.Domain.Scripting.Common.Enums;
-using Bestmix.EquationKeywordParser.Constants;
 using Norrorel.Framework.Scripting.Helpers;
 
 namespace Bestmix.Domain.Scripting.IngredientEquation
@@ -11,7 +10,7 @@ namespace Bestmix.Domain.Scripting.IngredientEquation
 	/// <summary>
 	/// Ingredient script class
 	/// </summary>
-	public sealed class Ingredient : DomainObjectWithCodeDescFolder
+	public sealed class Ingredient : Base.Objects.DomainObjectWithCodeDescFolder
 	{
 		#region Variables
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.Scripting.Base.Objects;
 using Bestmix.Domain.Scripting.Common.Blobs;

@@ -2,11 +2,11 @@ using System.ComponentModel;
 using System.Linq;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.Equations.Converters;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Interfaces;
 using Norrorel.Framework.Scripting.Wrappers;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.LabelEquation
 {

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Bestmix.Domain.Blobs;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Resources;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Interfaces;
 using Norrorel.Framework.Scripting.Wrappers;

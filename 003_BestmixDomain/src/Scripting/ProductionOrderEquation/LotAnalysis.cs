@@ -1,6 +1,5 @@
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Procision;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.Scripting.Base.Blobs;
 using Bestmix.Domain.Scripting.Common.Dtos;
 using Norrorel.Framework.Blobs;
@@ -11,6 +10,7 @@ using Norrorel.Framework.Scripting.Wrappers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 {

@@ -20,67 +20,64 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		}
 
 		public double? AllocatedQuantity {
-			get { return GetProperty<double?>(this.Source.AllocatedQuantity); }
+			get { return GetProperty<double?>(this.Source.AllocatedQuantity, "AllocatedQuantity"); }
 		}
 
 		private LotAnalysis _scriptAnalysisValues;
 		public LotAnalysis Analysis {
 			// The wrapper is created once and cached in the field; later reads reuse it for the
 			// same source.
-			get { return LazyGetProperty(lazyGetter: () => new LotAnalysis(), fieldForCaching: ref _scriptAnalysisValues, propertyValue: this.Source.Analysis); }
+			get { return LazyGetProperty(ref _scriptAnalysisValues, "Analysis", this.Source.Analysis); }
 		}
 
 		public DateTime? DateAvailable {
-			get { return GetProperty<DateTime?>(this.Source.DateAvailable); }
+			get { return GetProperty<DateTime?>(this.Source.DateAvailable, "DateAvailable"); }
 		}
 
 		public DateTime? DateIntake {
-			get { return GetProperty<DateTime?>(this.Source.DateIntake); }
+			get { return GetProperty<DateTime?>(this.Source.DateIntake, "DateIntake"); }
 		}
 
 		public DateTime? DateShelfLife {
-			get { return GetProperty<DateTime?>(this.Source.DateShelfLife); }
+			get { return GetProperty<DateTime?>(this.Source.DateShelfLife, "DateShelfLife"); }
 		}
 
 		public string LotCode {
-			get { return GetProperty<string>(this.Source.LotCode); }
+			get { return GetProperty<string>(this.Source.LotCode, "LotCode"); }
 		}
 		public string LotDescription {
-			get { return GetProperty<string>(this.Source.LotDescription); }
+			get { return GetProperty<string>(this.Source.LotDescription, "LotDescription"); }
 		}
 		public int? LotSite {
-			get { return GetProperty<int?>(this.Source.LotSite); }
+			get { return GetProperty<int?>(this.Source.LotSite, "LotSite"); }
 		}
 		public string MaterialCode {
-			get { return GetProperty<string>(this.Source.MaterialCode); }
+			get { return GetProperty<string>(this.Source.MaterialCode, "MaterialCode"); }
 		}
 		public string MaterialDescription {
-			get { return GetProperty<string>(this.Source.MaterialDescription); }
+			get { return GetProperty<string>(this.Source.MaterialDescription, "MaterialDescription"); }
 		}
 		public int? MaterialSite {
-			get { return GetProperty<int?>(this.Source.MaterialSite); }
+			get { return GetProperty<int?>(this.Source.MaterialSite, "MaterialSite"); }
 		}
 		public int? MaterialVersion {
-			get { return GetProperty<int?>(this.Source.MaterialVersion); }
+			get { return GetProperty<int?>(this.Source.MaterialVersion, "MaterialVersion"); }
 		}
 
 		private ParameterValues _scriptParameterValues;
 		public ParameterValues Parameters {
 			get {
 				return
-					LazyGetProperty(
-						lazyGetter: () => new ParameterValues(),
-						fieldForCaching: ref _scriptParameterValues,
-						propertyValue: this.Source.ParameterValues);
+					LazyGetProperty(ref _scriptParameterValues, "Parameters", this.Source.ParameterValues);
 			}
 		}
 
 		public double? QuantityBatch {
-			get { return GetProperty<double?>(this.Source.QuantityBatch); }
+			get { return GetProperty<double?>(this.Source.QuantityBatch, "QuantityBatch"); }
 		}
 
 		public string Status {
-			get { return GetProperty<string>(this.Source.Status); }
+			get { return GetProperty<string>(this.Source.Status, "Status"); }
 		}
 	}
 }

@@ -50,65 +50,57 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 
 
 		public int Template {
-			get { return GetProperty<int>(Source.TemplateId); }
-			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId); }
+			get { return GetProperty<int>(Source.TemplateId, "Template"); }
+			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId, "Template"); }
 		}
 
 		public int PONumber {
-			get { return GetProperty<int>(this.Source.PONumber); }
+			get { return GetProperty<int>(this.Source.PONumber, "PONumber"); }
 		}
 
 		public int Site {
-			get { return GetProperty<int>(Source.SiteId); }
-			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId); }
+			get { return GetProperty<int>(Source.SiteId, "Site"); }
+			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId, "Site"); }
 		}
 
 		public int? ProductionLine {
-			get { return GetProperty<int?>(Source.ProductionLineId); }
-			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId); }
+			get { return GetProperty<int?>(Source.ProductionLineId, "ProductionLine"); }
+			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId, "ProductionLine"); }
 		}
 
 		public double? BatchWeight {
-			get { return GetProperty<double?>(this.Source.VisualBatchWeight); }
+			get { return GetProperty<double?>(this.Source.VisualBatchWeight, "BatchWeight"); }
 		}
 
 		public string InternalReference {
-			get { return GetProperty<string>(this.Source.InternalReference); }
+			get { return GetProperty<string>(this.Source.InternalReference, "InternalReference"); }
 		}
 
 		public OptimizationStatus? OptimizationStatus {
 			// The enum is stored by name on the source, and a name that does not parse leaves the
 			// value to GetEnum.
-			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName); }
-			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName); }
+			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName, "OptimizationStatus"); }
+			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName, "OptimizationStatus"); }
 		}
 
 		private ParameterValues _scriptParameters;
 		public ParameterValues Parameters {
-			get { return LazyGetProperty(lazyGetter: () => new ParameterValues(),
-                    fieldForCaching: ref _scriptParameters,
-                    propertyValue: Source.ParameterValues); }
+			get { return LazyGetProperty(ref _scriptParameters, "Parameters", Source.ParameterValues); }
 		}
 
 		private AnalysisValues _scriptAnalysisValue;
 		public AnalysisValues Analysis {
-			get { return LazyGetProperty(lazyGetter: () => new AnalysisValues(),
-                fieldForCaching: ref _scriptAnalysisValue,
-                propertyValue: Source.Analysis); }
+			get { return LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis); }
 			}
 
 		private LotComposition _scriptLotComposition;
 		public LotComposition LotComposition {
-			get { return LazyGetProperty(lazyGetter: () => new LotComposition(),
-                fieldForCaching: ref _scriptLotComposition,
-                propertyValue: Source.ScriptLotComposition); }
+			get { return LazyGetProperty(ref _scriptLotComposition, "LotComposition", Source.ScriptLotComposition); }
 		}
 
 		private NutrientConstraintsForSameType _scriptAnalysisOnProduct;
 		public NutrientConstraintsForSameType AnalysisConstraintsOnProduct {
-			get { return LazyGetProperty(lazyGetter: () => new NutrientConstraintsForSameType(),
-                fieldForCaching: ref _scriptAnalysisOnProduct,
-                propertyValue: Source.AnalysisConstraintsOnProduct); }
+			get { return LazyGetProperty(ref _scriptAnalysisOnProduct, "AnalysisConstraintsOnProduct", Source.AnalysisConstraintsOnProduct); }
 		}
 
 		private TableParameters _scriptTableParameters;
@@ -118,9 +110,7 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		/// </summary>
 		public TableParameters TableParameters {
 			get {
-				return LazyGetProperty(lazyGetter: () => new TableParameters(),
-					fieldForCaching: ref _scriptTableParameters,
-					propertyValue: Source.ParameterValues);
+				return LazyGetProperty(ref _scriptTableParameters, "TableParameters", Source.ParameterValues);
 			}
 		}
 	}

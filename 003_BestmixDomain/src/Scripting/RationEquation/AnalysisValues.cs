@@ -1,7 +1,7 @@
-using Norrorel.Framework.Demystification;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Domain.Scripting.Base.Blobs;
 using System.ComponentModel;
+using Norrorel.Framework.Demystification;
 
 namespace Bestmix.Domain.Scripting.RationEquation
 {

@@ -1,9 +1,9 @@
 using Bestmix.Domain.Scripting.Base.Dtos;
-using Norrorel.Framework.Demystification;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using System.ComponentModel;
 using Bestmix.Domain.Dtos.Formulas;
+using Norrorel.Framework.Demystification;
 
 namespace Bestmix.Domain.Scripting.RationEquation
 {

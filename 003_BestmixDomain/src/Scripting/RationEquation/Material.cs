@@ -1,6 +1,6 @@
 using System;
-using Norrorel.Framework.Demystification;
 using Bestmix.Domain.Scripting.Base.Dtos;
+using Norrorel.Framework.Demystification;
 
 namespace Bestmix.Domain.Scripting.RationEquation
 {

@@ -4,18 +4,16 @@ using Bestmix.Domain.Scripting.Common.Dtos;
 using Bestmix.Domain.Scripting.Base.Objects;
 using Bestmix.Domain.Scripting.Common.Enums;
 using Bestmix.Domain.Scripting.Common.Blobs;
-
-using Norrorel.Framework.Demystification;
 using Norrorel.Framework.Scripting.Helpers;
 using System.Linq;
 using System.ComponentModel;
 using Norrorel.Framework.Core;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.DomainObjects.Formulas.Equations;
 using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Demystification;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationEquation
 {
@@ -25,7 +23,7 @@ namespace Bestmix.Domain.Scripting.RationEquation
 	/// limits can be set.
 	/// </summary>
 	[Demystify]
-	public sealed class Ration : Formula
+	public sealed class Ration : Base.Objects.Formula
     {
         private ITotalWeightScriptConverter _scriptConverter;
         private AnalysisValues _scriptAnalysisValue;

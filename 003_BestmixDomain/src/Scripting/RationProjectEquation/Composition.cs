@@ -1,8 +1,8 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos.Formulas;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RationProjectEquation;
 
@@ -32,12 +32,12 @@ public sealed class Material : Base.Dtos.Material
     /// </summary>
     public double? AmountConcentrate
     {
-        get => GetProperty(Source.AmountConcentrate);
+        get => GetProperty(Source.AmountConcentrate, "AmountConcentrate");
     }
 
     public bool OwnMaterial
     {
-        get => GetProperty(Source.IsOwnMaterial);
+        get => GetProperty(Source.IsOwnMaterial, "OwnMaterial");
     }
 
     #endregion

@@ -1,14 +1,14 @@
 using System;
 using Bestmix.Domain.Scripting.Base.Objects;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Norrorel.Framework.Demystification;
 using Norrorel.Framework.Scripting.Helpers;
 using System.ComponentModel;
+using Norrorel.Framework.Demystification;
 
 namespace Bestmix.Domain.Scripting.RationProjectEquation
 {
     [Demystify]
-    public sealed class RationProject : FormulaProject
+    public sealed class RationProject : Base.Objects.FormulaProject
     {
         private Rations _scriptRations;
 

@@ -1,10 +1,10 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos.Projects;
 using Bestmix.Domain.Scripting.Base.Dtos;
 using Bestmix.Domain.Scripting.Common.Enums;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RationProjectEquation;
 

@@ -1,8 +1,8 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using System;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipeEquation;
 
@@ -56,43 +56,43 @@ public sealed class Recipe : Base.Objects.RecipeBase
 
     public AnalysisValues Analysis
     {
-        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
     }
 
     public Composition Composition
     {
-        get => LazyGetProperty(ref _scriptComposition, Source.ScriptComposition);
+        get => LazyGetProperty(ref _scriptComposition, "Composition", Source.ScriptComposition);
     }
 
     public int Template
     {
-        get => GetProperty(Source.TemplateId);
+        get => GetProperty(Source.TemplateId, "Template");
     }
 
     public DateTime? ValidFrom
     {
         // Only a Product carries validity dates; for any other recipe the value reads as null.
-        get => GetProperty(Source is Product product ? product.ValidFrom : null);
+        get => GetProperty(Source is Product product ? product.ValidFrom : null, "ValidFrom");
 
         set
         {
             // On a non-product recipe, setting this is silently ignored.
             if (Source is Product productSource)
             {
-                SetProperty(x => productSource.ValidFrom = x, value, productSource.ValidFrom);
+                SetProperty(x => productSource.ValidFrom = x, value, productSource.ValidFrom, "ValidFrom");
             }
         }
     }
 
     public DateTime? ValidTill
     {
-        get => GetProperty(Source is Product product ? product.ValidTill : null);
+        get => GetProperty(Source is Product product ? product.ValidTill : null, "ValidTill");
 
         set
         {
             if (Source is Product productSource)
             {
-                SetProperty(x => productSource.ValidTill = x, value, productSource.ValidTill);
+                SetProperty(x => productSource.ValidTill = x, value, productSource.ValidTill, "ValidTill");
             }
         }
     }

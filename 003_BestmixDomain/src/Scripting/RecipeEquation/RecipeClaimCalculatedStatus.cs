@@ -1,5 +1,5 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Bestmix.Domain.Scripting.Common.Blobs;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipeEquation;
 

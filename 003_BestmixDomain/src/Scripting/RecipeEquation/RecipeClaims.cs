@@ -1,8 +1,7 @@
 using Bestmix.Domain.Scripting.Common.Blobs;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipeEquation;
-
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Interfaces;
 using System.ComponentModel;
@@ -39,7 +38,7 @@ public sealed class RecipeClaims : ClaimsBase<ClaimStatus>
     {
         // The concrete status types are passed in so that the editor lists their members instead
         // of the base ones.
-        PopulateIntellisenseCore(runtime, editor, typeof(RecipeClaimCalculatedStatus), typeof(RecipeClaimDeclarationStatus));
+        PopulateIntellisenseCore(runtime, editor, new[] { typeof(RecipeClaimCalculatedStatus), typeof(RecipeClaimDeclarationStatus) });
     }
 
     #region Properties

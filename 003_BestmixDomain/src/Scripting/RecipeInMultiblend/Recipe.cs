@@ -1,11 +1,11 @@
-using Norrorel.Framework.Dtos;
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using Bestmix.Domain.Scripting.Common.Enums;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
+using Norrorel.Framework.Dtos;
 
 namespace Bestmix.Domain.Scripting.RecipeInMultiblend;
 
@@ -49,12 +49,12 @@ public sealed class Recipe : NorrorelScriptObject
     public ReadOnlyParameterValues Parameters
     {
         // Parameters come from the formula's model, not from the formula data itself.
-        get => LazyGetProperty(ref _scriptParameters, Source.Model.ParameterValues);
+        get => LazyGetProperty(ref _scriptParameters, "Parameters", Source.Model.ParameterValues);
     }
 
     public AnalysisValues Analysis
     {
-        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.String)]
@@ -62,31 +62,31 @@ public sealed class Recipe : NorrorelScriptObject
     {
         // The code, folder, type, template, version and active flag all come from the list formula
         // on the model.
-        get => GetProperty(Source.Model.ListFormula.Code);
+        get => GetProperty(Source.Model.ListFormula.Code, "Code");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Site
     {
-        get => GetProperty(Source.SiteId);
+        get => GetProperty(Source.SiteId, "Site");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Customer
     {
-        get => GetProperty(Source.CustomerId);
+        get => GetProperty(Source.CustomerId, "Customer");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Folder
     {
-        get => GetProperty(Source.Model.ListFormula.FolderId);
+        get => GetProperty(Source.Model.ListFormula.FolderId, "Folder");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int AnimalType
     {
-        get => GetProperty(Source.AnimalTypeId);
+        get => GetProperty(Source.AnimalTypeId, "AnimalType");
     }
 
     /// <summary>
@@ -96,50 +96,50 @@ public sealed class Recipe : NorrorelScriptObject
     [NorrorelScriptEnumProperty(NorrorelValueType.Subtype, typeof(RecipeType))]
     public RecipeType? Type
     {
-        get => GetEnum<RecipeType>(Source.Model.ListFormula.DomainSubTypeName);
+        get => GetEnum<RecipeType>(Source.Model.ListFormula.DomainSubTypeName, "Type");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int? Template
     {
-        get => GetProperty(Source.Model.ListFormula.TemplateId);
+        get => GetProperty(Source.Model.ListFormula.TemplateId, "Template");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Version
     {
-        get => GetProperty(Source.Model.ListFormula.Version);
+        get => GetProperty(Source.Model.ListFormula.Version, "Version");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Bool)]
     public bool ActiveVersion
     {
-        get => GetProperty(Source.Model.ListFormula.ActiveVersion);
+        get => GetProperty(Source.Model.ListFormula.ActiveVersion, "ActiveVersion");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int? ReferenceNutrient
     {
-        get => GetProperty(Source.ReferenceNutrientId);
+        get => GetProperty(Source.ReferenceNutrientId, "ReferenceNutrient");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? ReferenceNutrientValue
     {
         // These come from the visual values, not from the raw stored ones.
-        get => GetProperty(Source.VisualReferenceNutrientValue);
+        get => GetProperty(Source.VisualReferenceNutrientValue, "ReferenceNutrientValue");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? BatchWeight
     {
-        get => GetProperty(Source.VisualBatchWeight);
+        get => GetProperty(Source.VisualBatchWeight, "BatchWeight");
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? InclusionRate
     {
-        get => GetProperty(Source.InclusionRate);
+        get => GetProperty(Source.InclusionRate, "InclusionRate");
     }
 
     #endregion

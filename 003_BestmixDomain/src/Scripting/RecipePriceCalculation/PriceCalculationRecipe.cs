@@ -1,9 +1,9 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipePriceCalculation;
 
@@ -44,7 +44,7 @@ public sealed class PriceCalculationRecipe : NorrorelScriptObject
     {
         // The cache is reset only through ResetSourceObject, so it stays bound to the recipe that
         // was set then.
-        get => LazyGetProperty(ref _scriptParameters, Source.ParameterValues);
+        get => LazyGetProperty(ref _scriptParameters, "Parameters", Source.ParameterValues);
     }
 
     #endregion

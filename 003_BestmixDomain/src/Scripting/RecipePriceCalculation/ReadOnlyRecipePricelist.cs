@@ -1,9 +1,9 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipePriceCalculation;
 
@@ -44,7 +44,7 @@ public sealed class ReadOnlyRecipePricelist : NorrorelScriptObject
     {
         // While the same source stays in place, the first wrapper is returned even if
         // RecipePriceValues is replaced later.
-        get => LazyGetProperty(ref _scriptRecipePriceValue, Source.RecipePriceValues);
+        get => LazyGetProperty(ref _scriptRecipePriceValue, "Price", Source.RecipePriceValues);
     }
 
     #endregion

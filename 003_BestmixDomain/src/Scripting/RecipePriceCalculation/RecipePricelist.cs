@@ -1,9 +1,9 @@
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipePriceCalculation;
 
@@ -46,7 +46,7 @@ public sealed class RecipePricelist : NorrorelScriptObject
                 _scriptRecipePriceValue = null;
             }
 
-            return LazyGetProperty(ref _scriptRecipePriceValue, _recipePriceValues);
+            return LazyGetProperty(ref _scriptRecipePriceValue, "Price", _recipePriceValues);
         }
     }
 

@@ -1,20 +1,18 @@
-using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Dtos.Projects;
 using Bestmix.Domain.Scripting.Base.Dtos;
 using Bestmix.Domain.Scripting.Common.Enums;
+using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipeProjectEquation;
 
 /// <summary>
-/// ExtendsInitialization and Deconstruction tie this script class to its base formula type and to
-/// the deconstruction of recipe values.
+/// ExtendsInitialization ties this script class to its base formula type.
 /// </summary>
-[NorrorelScriptClass(Extends = typeof(FormulaProjectFormula<ScriptRecipeProjectRecipeValue>), ExtendsInitialization = true,
-                  Deconstruction = typeof(RecipeProjectRecipeDeconstruction))]
+[NorrorelScriptClass(Extends = typeof(FormulaProjectFormula<ScriptRecipeProjectRecipeValue>), ExtendsInitialization = true)]
 [CompileWithDynamicStubs]
 public sealed class Recipe : FormulaProjectFormula<ScriptRecipeProjectRecipeValue>
 {
@@ -34,26 +32,26 @@ public sealed class Recipe : FormulaProjectFormula<ScriptRecipeProjectRecipeValu
         // GetEnum parses the stored subtype name into the enum; a script reads null when the parse
         // gives no value.
         [NorrorelScriptPropertyGetter]
-        get => GetEnum<RecipeType>(Source.DomainSubTypeName);
+        get => GetEnum<RecipeType>(Source.DomainSubTypeName, "Type");
 
         // SetEnum receives the current name as well as the new value, so it can compare the two
         // before it writes back.
         [NorrorelScriptPropertySetter]
-        set => SetEnum(x => Source.DomainSubTypeName = x, value, Source.DomainSubTypeName);
+        set => SetEnum(x => Source.DomainSubTypeName = x, value, Source.DomainSubTypeName, "Type");
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.BlobObject)]
     public AnalysisValues Analysis
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.ObjectCollection)]
     public Composition Composition
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptComposition, Source.ScriptComposition);
+        get => LazyGetProperty(ref _scriptComposition, "Composition", Source.ScriptComposition);
     }
 
     #endregion

@@ -1,8 +1,7 @@
-using Norrorel.Framework.Dtos.Blobs.DefaultValueProperties;
-using Norrorel.Framework.Scripting.Compiling;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Domain.Scripting.Base.Objects;
 using System.ComponentModel;
+using Norrorel.Framework.Scripting.Compiling;
 
 namespace Bestmix.Domain.Scripting.RecipeProjectEquation;
 
@@ -38,19 +37,19 @@ public sealed class RecipeProject : FormulaProject
     public int Template
     {
         [NorrorelScriptPropertyGetter]
-        get => GetProperty(Source.ProjectTemplateId);
+        get => GetProperty(Source.ProjectTemplateId, "Template");
 
         // The current template id is passed along with the new value so that SetProperty can
         // compare them before it assigns.
         [NorrorelScriptPropertySetter]
-        set => SetProperty(x => Source.ProjectTemplateId = x, value, Source.ProjectTemplateId);
+        set => SetProperty(x => Source.ProjectTemplateId = x, value, Source.ProjectTemplateId, "Template");
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.ObjectCollection)]
     public Recipes Recipes
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptRecipes, Source.ScriptRecipes);
+        get => LazyGetProperty(ref _scriptRecipes, "Recipes", Source.ScriptRecipes);
     }
 
     #endregion

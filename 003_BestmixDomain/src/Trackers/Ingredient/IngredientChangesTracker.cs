@@ -1,8 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework.Logging;
-using Norrorel.Framework.Tracing;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Ingredients;
 using Bestmix.Domain.Enums;

@@ -5,9 +5,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.CdmTenant;
 using Bestmix.Domain.ListObjects;
-using Bestmix.EquationKeywordParser;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs.Swing.Deviations
@@ -21,7 +19,7 @@ namespace Bestmix.Domain.Blobs.Swing.Deviations
         private int vcc;
         [JsonProperty("ECId")]
         [DatabaseField]
-        [DomainKeyField(priority: 1)]
+        [DomainKeyField(1)]
         public int ExternalConstraintId
         {
             get { return vcc; }

@@ -1,7 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Services;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs.Swing.References

@@ -3,7 +3,6 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.Services;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Domain.DomainObjects.AuditTrail;
 
 namespace Bestmix.Domain.Dtos.AuditTrail.Records;
 

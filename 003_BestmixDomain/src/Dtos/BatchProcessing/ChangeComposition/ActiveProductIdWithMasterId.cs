@@ -1,4 +1,3 @@
-using Norrorel.Framework.ObjectRelations;
 
 namespace Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition;
 

@@ -2,14 +2,11 @@ using System;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.ObjectRelations;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.JsonConverter;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
-using Bestmix.Domain.ObjectRelations.Sites;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 

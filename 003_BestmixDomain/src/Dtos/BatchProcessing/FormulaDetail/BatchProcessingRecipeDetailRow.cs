@@ -39,11 +39,11 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _recipeId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Recipe));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DomainKey));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => IsAbsoluteRecipe));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => HasWorkflow));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeId));
+                NotifyOfPropertyChange(() => Recipe);
+                NotifyOfPropertyChange(() => DomainKey);
+                NotifyOfPropertyChange(() => IsAbsoluteRecipe);
+                NotifyOfPropertyChange(() => HasWorkflow);
+                NotifyOfPropertyChange(() => RecipeId);
             }
         }
 
@@ -69,9 +69,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _siteId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DomainKey));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Site));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => SiteId));
+                NotifyOfPropertyChange(() => DomainKey);
+                NotifyOfPropertyChange(() => Site);
+                NotifyOfPropertyChange(() => SiteId);
             }
         }
 
@@ -91,8 +91,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _animalTypeId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AnimalType));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AnimalTypeId));
+                NotifyOfPropertyChange(() => AnimalType);
+                NotifyOfPropertyChange(() => AnimalTypeId);
             }
         }
 
@@ -112,8 +112,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _templateId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeTemplate));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => TemplateId));
+                NotifyOfPropertyChange(() => RecipeTemplate);
+                NotifyOfPropertyChange(() => TemplateId);
             }
         }
 
@@ -137,8 +137,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _priceListId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => PriceList));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => PriceListId));
+                NotifyOfPropertyChange(() => PriceList);
+                NotifyOfPropertyChange(() => PriceListId);
             }
         }
 
@@ -161,7 +161,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _formulaMasterGuid = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => FormulaMasterGuid));
+                NotifyOfPropertyChange(() => FormulaMasterGuid);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 EvaporationMethodName = value?.Name;
                 EvaporationTill = null;
                 EvaporationPercent = null;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethod));
+                NotifyOfPropertyChange(() => EvaporationMethod);
             }
         }
 
@@ -206,10 +206,10 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationMethodName = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethod));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationPercentReadOnly));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationTillReadOnly));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethodName));
+                NotifyOfPropertyChange(() => EvaporationMethod);
+                NotifyOfPropertyChange(() => EvaporationPercentReadOnly);
+                NotifyOfPropertyChange(() => EvaporationTillReadOnly);
+                NotifyOfPropertyChange(() => EvaporationMethodName);
             }
         }
 
@@ -226,7 +226,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationPercent = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationPercent));
+                NotifyOfPropertyChange(() => EvaporationPercent);
             }
         }
 
@@ -243,7 +243,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationTill = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationTill));
+                NotifyOfPropertyChange(() => EvaporationTill);
             }
         }
 
@@ -268,8 +268,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _typeWhenUsedInMultiblendName = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WhenUsedInMultiblend));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => TypeWhenUsedInMultiblendName));
+                NotifyOfPropertyChange(() => WhenUsedInMultiblend);
+                NotifyOfPropertyChange(() => TypeWhenUsedInMultiblendName);
             }
         }
 
@@ -286,7 +286,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 TypeWhenUsedInMultiblendName = value?.Name;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WhenUsedInMultiblend));
+                NotifyOfPropertyChange(() => WhenUsedInMultiblend);
             }
         }
 
@@ -303,7 +303,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _batchWeight = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => BatchWeight));
+                NotifyOfPropertyChange(() => BatchWeight);
             }
         }
 
@@ -324,11 +324,11 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _referenceNutrientId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrient));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientUnitDescription));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientDisplayFormatter));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientValueReadOnly));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientId));
+                NotifyOfPropertyChange(() => ReferenceNutrient);
+                NotifyOfPropertyChange(() => ReferenceNutrientUnitDescription);
+                NotifyOfPropertyChange(() => ReferenceNutrientDisplayFormatter);
+                NotifyOfPropertyChange(() => ReferenceNutrientValueReadOnly);
+                NotifyOfPropertyChange(() => ReferenceNutrientId);
             }
         }
 
@@ -351,7 +351,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _referenceNutrientValue = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientValue));
+                NotifyOfPropertyChange(() => ReferenceNutrientValue);
             }
         }
 
@@ -368,8 +368,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _unitSystemId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientDisplayFormatter));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => UnitSystemId));
+                NotifyOfPropertyChange(() => ReferenceNutrientDisplayFormatter);
+                NotifyOfPropertyChange(() => UnitSystemId);
             }
         }
 
@@ -393,7 +393,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _productionCost = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ProductionCost));
+                NotifyOfPropertyChange(() => ProductionCost);
             }
         }
 
@@ -410,7 +410,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _margin = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Margin));
+                NotifyOfPropertyChange(() => Margin);
             }
         }
 
@@ -427,7 +427,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _addedCost = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AddedCost));
+                NotifyOfPropertyChange(() => AddedCost);
             }
         }
 
@@ -444,7 +444,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _blockedRecipe = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => BlockedRecipe));
+                NotifyOfPropertyChange(() => BlockedRecipe);
             }
         }
 
@@ -461,8 +461,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _compositionStateName = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateName));
+                NotifyOfPropertyChange(() => CompositionState);
+                NotifyOfPropertyChange(() => CompositionStateName);
             }
         }
 
@@ -479,7 +479,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 CompositionStateName = value?.Name;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionState));
+                NotifyOfPropertyChange(() => CompositionState);
             }
         }
 
@@ -496,8 +496,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _compositionStateIncName = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateInc));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateIncName));
+                NotifyOfPropertyChange(() => CompositionStateInc);
+                NotifyOfPropertyChange(() => CompositionStateIncName);
             }
         }
 
@@ -514,7 +514,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 CompositionStateIncName = value?.Name;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateInc));
+                NotifyOfPropertyChange(() => CompositionStateInc);
             }
         }
 
@@ -531,7 +531,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _defaultVersion = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DefaultVersion));
+                NotifyOfPropertyChange(() => DefaultVersion);
             }
         }
 
@@ -548,8 +548,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _statusId = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Status));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => StatusId));
+                NotifyOfPropertyChange(() => Status);
+                NotifyOfPropertyChange(() => StatusId);
             }
         }
 
@@ -637,9 +637,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnProduct = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnProduct));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NoUpdateRightsOnProduct);
             }
         }
 
@@ -656,9 +656,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _notUnique = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NotUnique));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NotUnique);
             }
         }
 
@@ -675,9 +675,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _productMasterNotUnique = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ProductMasterNotUnique));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => ProductMasterNotUnique);
             }
         }
 
@@ -694,9 +694,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnProductMaster = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnProductMaster));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NoUpdateRightsOnProductMaster);
             }
         }
 
@@ -713,9 +713,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRights = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRights));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NoUpdateRights);
             }
         }
 
@@ -732,9 +732,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noChangedFields = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoChangedFields));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NoChangedFields);
             }
         }
 
@@ -751,9 +751,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _labelNotUnique = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => LabelNotUnique));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => LabelNotUnique);
             }
         }
 
@@ -770,9 +770,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnLabel = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnLabel));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => NoUpdateRightsOnLabel);
             }
         }
 
@@ -789,9 +789,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _hasProductsInRecipe = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => HasProductsInRecipe));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => HasProductsInRecipe);
             }
         }
 
@@ -808,9 +808,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _wrongTemplate = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WrongTemplate));
+                NotifyOfPropertyChange(() => ValidationState);
+                NotifyOfPropertyChange(() => ValidationStateImage);
+                NotifyOfPropertyChange(() => WrongTemplate);
             }
         }
 
@@ -830,7 +830,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _recipeChanges = value;
-                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeChanges));
+                NotifyOfPropertyChange(() => RecipeChanges);
             }
         }
 

@@ -8,9 +8,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Nutrients;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Resources;
 using Newtonsoft.Json;
-using Resx = Bestmix.Resources.ResBestmixBusiness;
 
 namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaNutrientDeviation;
 

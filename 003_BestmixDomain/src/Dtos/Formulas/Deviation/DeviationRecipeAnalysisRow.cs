@@ -508,7 +508,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(NutrientValue, Minimum, Maximum, false);
                 PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(NutrientValue, Minimum, Maximum, true);
             }
-            else if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLowerUpperLimit)
+            else if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
             {
                 LowerLimit = frameworkNutrientConstraint.VisualLowerLimit;
                 UpperLimit = frameworkNutrientConstraint.VisualUpperLimit;

@@ -920,7 +920,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 return;
             }
 
-            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLowerUpper)
+            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
             {
                 LowerLimit =
                     frameworkNutrientConstraint.LowerLimit * factor;

@@ -1,12 +1,9 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Norrorel.Framework.Attributes.ListPropertyAttributes;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
-using Bestmix.Domain.Dtos.Formulas.Report;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
@@ -15,6 +12,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Norrorel.Framework;
 
 namespace Bestmix.Domain.Dtos.Formulas.Deviation
 {

@@ -56,7 +56,7 @@ public class RecipeChangeCompositionProportionallyMaterialRow : OverwritableObje
         }
     }
 
-    [EnumNameField(nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.MaterialType))]
+    [EnumNameField(nameof(MaterialType))]
     public string MaterialTypeName
     {
         get => field;
@@ -133,7 +133,7 @@ public class RecipeChangeCompositionProportionallyMaterialRow : OverwritableObje
     [JsonIgnore]
     public ListSite? Site => (Material as IHasSite)?.Site;
 
-    [EnumNameField(nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.MaterialType))]
+    [EnumNameField(nameof(ChangeCompositionResult))]
     public string ChangeCompositionResultName
     {
         get => field;
@@ -152,7 +152,7 @@ public class RecipeChangeCompositionProportionallyMaterialRow : OverwritableObje
     public BestmixChangeCompositionResult ChangeCompositionResult =>
         NorrorelEnum.GetByName<BestmixChangeCompositionResult>(ChangeCompositionResultName);
 
-    [EnumNameField(nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.MaterialType))]
+    [EnumNameField(nameof(ChangeCompositionValueType))]
     public string ChangeCompositionValueTypeName
     {
         get => field;

@@ -17,7 +17,7 @@ public class CustomerExportData : IMetaModelObject
     /// customer, printSettings and both description lists must be non-null. user and template are
     /// passed straight to the nested records.
     /// </summary>
-    public CustomerExportData(Customer customer, LabelPrintSettings printSettings, User user,
+    public CustomerExportData(Customer customer, LabelPrintSettings printSettings, DomainObjects.User user,
         CustomerTemplate template)
     {
         Id = customer.Id;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Helpers;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;

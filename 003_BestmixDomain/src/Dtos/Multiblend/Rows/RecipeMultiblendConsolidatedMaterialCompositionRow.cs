@@ -9,9 +9,9 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Multiblend.Nodes;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {
@@ -498,7 +498,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         {
             // The translated value depends on both TranslatedEnumKey and the constraint name. Both
             // setters notify this property. With a null ConstraintType, a null name is passed on.
-            get { return TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name); }
+            get { return FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name); }
             set
             {
                 if (Equals(TranslatedConstraintType, value))
@@ -740,7 +740,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
                 // flags. All of them are notified before the property itself.
                 NotifyOfPropertyChange(() => VisualAmountPercentageDiff);
                 NotifyOfPropertyChange(() => VisualAmountOnType);
-                NotifyOfPropertyChange(() => HasCompositionValue);
+                NotifyOfPropertyChange("HasCompositionValue");
                 NotifyOfPropertyChange(() => InComposition);
                 NotifyOfPropertyChange(() => Rejected);
                 NotifyOfPropertyChange(() => VisualAmountPercentage);
@@ -889,11 +889,14 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         }
 
         [JsonIgnore]
+        public bool HasCompositionValue => VisualAmountPercentage is > 0;
+
+        [JsonIgnore]
         public bool InComposition
         {
-            // HasCompositionValue is defined in another part of this partial class; InComposition
-            // and Rejected both rest on it. VisualAmountPercentage and AlwaysShow raise change
-            // notifications for them, so any other input to HasCompositionValue must do the same.
+            // InComposition and Rejected both rest on HasCompositionValue. VisualAmountPercentage
+            // and AlwaysShow raise change notifications for them, so any other input to
+            // HasCompositionValue must do the same.
             get { return HasCompositionValue || AlwaysShow; }
         }
         

@@ -12,7 +12,6 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Multiblend.Nodes;
 using Bestmix.Domain.Dtos.Multiblend.PreviousSolution;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
@@ -868,7 +867,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         [JsonIgnore]
         public BestmixFormulaMaterialConstraintType TranslatedConstraintType
         {
-            get { return TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name); }
+            get { return FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name); }
             set
             {
                 if (Equals(TranslatedConstraintType, value))

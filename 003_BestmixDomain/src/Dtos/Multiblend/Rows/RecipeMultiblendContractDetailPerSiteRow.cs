@@ -3,11 +3,11 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.StringExtensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {

@@ -9,7 +9,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {

@@ -12,14 +12,9 @@ using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Multiblend.Nodes;
 using Bestmix.Domain.Dtos.Multiblend.PreviousSolution;
-using Bestmix.Domain.Dtos.WeightCheck.Rows;
-using Bestmix.Domain.Entities;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
-using Bestmix.Domain.Helpers.VisualApi;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
-using Utils = Norrorel.Framework.Utils;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {
@@ -884,7 +879,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         {
             get
             {
-                return TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey,
+                return FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey,
                     ConstraintType?.Name);
             }
             set

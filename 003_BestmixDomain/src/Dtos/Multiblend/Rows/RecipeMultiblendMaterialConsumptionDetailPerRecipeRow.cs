@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.Core.Extensions;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
@@ -14,9 +13,9 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Multiblend.Nodes;
 using Bestmix.Domain.Dtos.Multiblend.PreviousSolution;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows;
 
@@ -343,7 +342,7 @@ public class RecipeMultiblendMaterialConsumptionDetailPerRecipeRow : Overwritabl
 		/// formula id and formula type. The same material can therefore appear once per recipe or
 		/// product.
 		/// </summary>
-		[DomainKeyField(DomainKeyFieldOrder.First)]
+		[DomainKeyField(1)]
 		public int MaterialId
 		{
 			get => materialId;
@@ -357,7 +356,7 @@ public class RecipeMultiblendMaterialConsumptionDetailPerRecipeRow : Overwritabl
 			}
 		}
 
-		[DomainKeyField(DomainKeyFieldOrder.Second)]
+		[DomainKeyField(2)]
 		public string MaterialTypeName
 		{
 			get => materialTypeName;
@@ -378,7 +377,7 @@ public class RecipeMultiblendMaterialConsumptionDetailPerRecipeRow : Overwritabl
 		[JsonIgnore]
 		public NorrorelTypedId MaterialTypedId => NorrorelTypedId.Create(MaterialTypeName, MaterialId);
 
-		[DomainKeyField(DomainKeyFieldOrder.Third)]
+		[DomainKeyField(3)]
 		public int Id
 		{
 			get => id;
@@ -392,7 +391,7 @@ public class RecipeMultiblendMaterialConsumptionDetailPerRecipeRow : Overwritabl
 			}
 		}
 		
-		[DomainKeyField(DomainKeyFieldOrder.Fourth)]
+		[DomainKeyField(4)]
 		public string FormulaTypeName
 		{
 			get => formulaTypeName;
@@ -711,7 +710,7 @@ public class RecipeMultiblendMaterialConsumptionDetailPerRecipeRow : Overwritabl
 		{
 			// The displayed type depends on both TranslatedEnumKey and the type name. That is why
 			// the setters of both raise TranslatedConstraintType.
-			get => TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name);
+			get => FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintType?.Name);
 			set
 			{
 				if (Equals(TranslatedConstraintType, value))

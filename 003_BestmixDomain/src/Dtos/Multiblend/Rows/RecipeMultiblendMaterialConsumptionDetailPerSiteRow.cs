@@ -228,7 +228,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         /// MaterialId, MaterialTypeName, SiteId and DimensionId are the ordered domain key fields,
         /// so each setter also notifies DomainKey.
         /// </summary>
-        [DomainKeyField(DomainKeyFieldOrder.FirstDomainKey)]
+        [DomainKeyField(1)]
         public int MaterialId
         {
             get { return _materialId; }
@@ -242,7 +242,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
             }
         }
 
-        [DomainKeyField(DomainKeyFieldOrder.SecondDomainKey)]
+        [DomainKeyField(2)]
         public string MaterialTypeName
         {
             get { return _materialTypeName; }
@@ -265,7 +265,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
         [JsonIgnore]
         public NorrorelTypedId MaterialTypedId => NorrorelTypedId.Create(MaterialTypeName, MaterialId);
 
-        [DomainKeyField(DomainKeyFieldOrder.ThirdDomainKey)]
+        [DomainKeyField(3)]
         public int SiteId
         {
             get { return _siteId; }
@@ -289,7 +289,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
             }
         }
 
-        [DomainKeyField(DomainKeyFieldOrder.FourthDomainKey)]
+        [DomainKeyField(4)]
         public int DimensionId
         {
             get { return _dimensionId; }
@@ -452,7 +452,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 
         {
             if (materialConstraint == null) throw new ArgumentNullException(nameof(materialConstraint));
-            MaterialId = materialConstraint.Id;
+            MaterialId = ((IHasId)materialConstraint).Id;
             MaterialTypeName = materialConstraint.MaterialTypeName;
 
             Use = materialConstraint.Use;

@@ -285,7 +285,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
                 throw new ArgumentNullException(nameof(transferConstraint));
             }
 
-            MaterialId = transferConstraint.Id;
+            MaterialId = ((IHasId)transferConstraint).Id;
             MaterialTypeName = transferConstraint.MaterialTypeName;
             Use = transferConstraint.Use;
             VisualPrice = transferConstraint.VisualPrice;

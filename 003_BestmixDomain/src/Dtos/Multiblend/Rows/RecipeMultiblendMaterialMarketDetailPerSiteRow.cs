@@ -4,7 +4,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Newtonsoft.Json;
-using Bestmix.Domain.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;

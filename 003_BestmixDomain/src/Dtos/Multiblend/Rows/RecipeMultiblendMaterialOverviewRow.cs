@@ -124,7 +124,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 		}
 
 		[ProtectedField]
-		[DomainKeyField( order: 1 )]
+		[DomainKeyField(1)]
 		public int Id
 		{
 			get => id;
@@ -144,7 +144,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 
 		[ProtectedField]
 		[RequiredField]
-		[DomainKeyField( order: 2 )]
+		[DomainKeyField(2)]
 		public string MaterialTypeName
 		{
 			get => materialTypeName;
@@ -173,7 +173,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 
 		[ProtectedField]
 		[RequiredField]
-		[DomainKeyField( order: 3 )]
+		[DomainKeyField(3)]
 		public int SiteId
 		{
 			get => siteId;
@@ -202,7 +202,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 		}
 
 		[ProtectedField]
-		[DomainKeyField( order: 5 )]
+		[DomainKeyField(5)]
 		[JsonProperty( PropertyName = "Dim" )]
 		public int? DimensionId
 		{
@@ -691,7 +691,7 @@ namespace Bestmix.Domain.Dtos.Multiblend.Rows
 
 		[ProtectedField]
 		[RequiredField]
-		[DomainKeyField( order: 4 )]
+		[DomainKeyField(4)]
 		public string ConstraintTypeName
 		{
 			get => constraintTypeName;

@@ -7,7 +7,6 @@ using Norrorel.Framework.ListObjects;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Scenarios.MaterialsDetailsPerSite;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Multiblend.Rows;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Enums.TranslationTokens;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain.NorrorelEnums;

@@ -67,7 +67,7 @@ namespace Bestmix.Domain.Dtos.Parametrics.Formulas
       /// Gets Nutrient.
       /// </summary>
       [JsonIgnore]
-      public ListNutrient Nutrient { get { return this.GetListObject<ListNutrient>(this.NutrientId, exceptionOnFailure: true); } }
+      public ListNutrient Nutrient { get { return this.GetListObject<ListNutrient>(this.NutrientId); } }
 
       private string _nutrientTypeName;
 
@@ -125,7 +125,7 @@ namespace Bestmix.Domain.Dtos.Parametrics.Formulas
       /// Gets Unit.
       /// </summary>
       [JsonIgnore]
-      public ListUnit Unit { get { return this.GetListObject<ListUnit>(this.UnitId, exceptionOnFailure: true); } }
+      public ListUnit Unit { get { return this.GetListObject<ListUnit>(this.UnitId); } }
 
       private int? _nrOfDecimals;
 

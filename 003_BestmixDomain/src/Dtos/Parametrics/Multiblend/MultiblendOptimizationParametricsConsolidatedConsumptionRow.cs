@@ -9,7 +9,6 @@ namespace Bestmix.Domain.Dtos.Parametrics.Multiblend
     using Norrorel.Framework.Attributes.DomainPropertyAttributes;
     using Norrorel.Framework.Core;
     using Norrorel.Framework.DomainObjectInterfaces;
-    using Norrorel.Framework.DomainObjectInterfaces.Collections;
     using Bestmix.Domain;
     using Bestmix.Domain.NorrorelEnums;
     using Bestmix.Domain.DomainObjectInterfaces;

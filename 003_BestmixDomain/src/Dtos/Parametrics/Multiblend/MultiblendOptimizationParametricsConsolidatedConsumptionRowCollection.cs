@@ -1,7 +1,6 @@
 namespace Bestmix.Domain.Dtos.Parametrics.Multiblend
 {
     using Norrorel.Framework.Core;
-    using Norrorel.Framework.DomainObjectInterfaces.Collections;
 
     /// <summary>
     /// Dto class for optimization_multi_blend_index_consolidated_consumptions_collection

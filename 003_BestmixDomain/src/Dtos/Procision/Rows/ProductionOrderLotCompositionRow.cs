@@ -421,7 +421,7 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
                 // refreshing with it.
                 NotifyOfPropertyChange(nameof(NumberOfPackagings));
                 NotifyOfPropertyChange(nameof(NumberOfPackagingsPerBatch));
-                NotifyOfPropertyChange(nameof(IsAveragePackagingWeightEmpty));
+                NotifyOfPropertyChange("IsAveragePackagingWeightEmpty");
                 NotifyOfPropertyChange(nameof(AveragePackagingWeight));
             }
         }
@@ -690,8 +690,8 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
         {
             Use                 = materialConstraint?.Use ?? false;
             ConstraintTypeName  = materialConstraint?.ConstraintTypeName ?? BestmixFormulaMaterialConstraintType.Absolute.Name;
-            lotMaterialConstraintHelper.SetVisualMinimumQuantity(materialConstraint?.VisualMinimum, this);
-            lotMaterialConstraintHelper.SetVisualMaximumQuantity(materialConstraint?.VisualMaximum, this);
+            lotMaterialConstraintHelper.SetVisualMinimum(materialConstraint?.VisualMinimum, this);
+            lotMaterialConstraintHelper.SetVisualMaximum(materialConstraint?.VisualMaximum, this);
 
             return this;
         }
@@ -787,6 +787,12 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
 
             return this;
         }
+
+        /// <summary>
+        /// No average packaging weight, or one of zero, gives no packaging count.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsAveragePackagingWeightEmpty => !AveragePackagingWeight.HasValue || AveragePackagingWeight == 0;
 
         [JsonIgnore]
         public double? NumberOfPackagings => IsAveragePackagingWeightEmpty ? null : AllocatedQuantity / AveragePackagingWeight;

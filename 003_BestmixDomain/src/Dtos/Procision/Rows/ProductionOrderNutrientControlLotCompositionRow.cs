@@ -6,7 +6,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.DomainObjects.Miscellaneous;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;

@@ -7,7 +7,6 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Procision;
-using Bestmix.Domain.DomainObjects.Stock;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.EnumerationObjects;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;

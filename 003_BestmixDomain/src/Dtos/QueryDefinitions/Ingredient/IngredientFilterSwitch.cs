@@ -24,7 +24,7 @@ public class IngredientFilterSwitch
             // check because only the other properties are tested.
             if (!ValidateFilterAssignment(nameof(FilterGroup)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _filterGroup = value;
         } 
@@ -40,7 +40,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(StringFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _stringFilter = value;
         }
@@ -56,7 +56,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(ForeignKeyFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _foreignKeyFilter = value;
         }
@@ -72,7 +72,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(AnalysisFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _analysisFilter = value;
         }
@@ -88,7 +88,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(IngredientFormulaFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _ingredientFormulaFilter = value;
         }
@@ -104,7 +104,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(IngredientAvailabilityFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _ingredientAvailabilityFilter = value;
         }
@@ -120,7 +120,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(ParametersFieldListFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _parametersFieldListFilter = value;
         }
@@ -137,7 +137,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(StatusFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _statusFilter = value;
         }
@@ -153,7 +153,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(CustomerFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _customerFilter = value;
         }
@@ -169,7 +169,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(WithValuesFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _withValuesFilter = value;
         }
@@ -185,7 +185,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(IngredientDeclarationFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _ingredientDeclarationFilter = value;
         }
@@ -201,7 +201,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(IngredientDeclarationOriginOrAllergenFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _ingredientDeclarationOriginOrAllergenFilter = value;
         }
@@ -217,7 +217,7 @@ public class IngredientFilterSwitch
         {
             if (!ValidateFilterAssignment(nameof(IngredientAllergenValueFilter)))
             {
-                throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
             }
             _ingredientAllergenValueFilter = value;
         }

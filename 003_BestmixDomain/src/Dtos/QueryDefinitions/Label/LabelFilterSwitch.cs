@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			{
 				// Only the other slots are checked, so a slot can always be re-set or cleared.
 				if (!ValidateFilterAssignment(nameof(FilterGroup)))
-					throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_filterGroup = value;
 			}
 		}
@@ -40,7 +40,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			set
 			{
 				if (!ValidateFilterAssignment(nameof(CustomerFilter)))
-					throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_customerFilter = value;
 			}
 		}
@@ -53,7 +53,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.Label
 			set
 			{
 				if (!ValidateFilterAssignment(nameof(VersionFilter)))
-					throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_versionFilter = value;
 			}
 		}

@@ -31,7 +31,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.PackagingMaterial
 				// Only the other slots are checked, so re-assigning this slot, including to null,
 				// is always allowed.
 				if (!ValidateFilterAssignment(nameof(FilterGroup)))
-					throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_filterGroup = value;
 			}
 		}
@@ -44,7 +44,7 @@ namespace Bestmix.Domain.Dtos.QueryDefinitions.PackagingMaterial
 			set
 			{
 				if (!ValidateFilterAssignment(nameof(WithValuesFilter)))
-					throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
+					throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Internal, "You cannot assign multiple filters");
 				_withValuesFilter = value;
 			}
 		}

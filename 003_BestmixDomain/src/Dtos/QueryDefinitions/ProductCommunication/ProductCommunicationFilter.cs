@@ -1,6 +1,5 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Interfaces;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Newtonsoft.Json;
 

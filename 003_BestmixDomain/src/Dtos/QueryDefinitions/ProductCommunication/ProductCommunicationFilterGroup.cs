@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Norrorel.Framework.Interfaces;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.QueryDefinitions.ProductCommunication

@@ -1,7 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Exceptions;
-using Norrorel.Framework.Interfaces;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Newtonsoft.Json;
 using System;

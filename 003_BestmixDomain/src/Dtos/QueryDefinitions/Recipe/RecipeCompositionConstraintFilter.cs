@@ -1,15 +1,9 @@
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
-using Norrorel.Framework.BestMixLibs;
-using Norrorel.Framework.ConfigurationFile;
-using Norrorel.Framework.ConfigurationFile.StaticConfiguration;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Localization;
 using Bestmix.Domain.NorrorelEnums;
-using Bestmix.Domain.Base;
-using Bestmix.Domain.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Newtonsoft.Json;

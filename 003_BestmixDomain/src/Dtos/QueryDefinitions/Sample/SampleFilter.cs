@@ -9,10 +9,8 @@ using System.Linq;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using Bestmix.Domain.Dtos.QueryDefinitions.Ration;
-using Bestmix.Domain.Dtos.QueryDefinitions.Compliance;
 using Bestmix.Domain.Dtos.QueryDefinitions.Recipe;
 using Bestmix.Domain.Dtos.QueryDefinitions.Ingredient;
-using Bestmix.Domain.Dtos.QueryDefinitions.PremixRule;
 
 namespace Bestmix.Domain.Dtos.QueryDefinitions.Sample
 {

@@ -7,7 +7,7 @@ using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe;
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Norrorel.Framework.Exceptions;
-using Bestmix.Domain.Extensions;
-using Bestmix.Domain.Queries;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Domain.Dtos.QueryDefinitions.UsedInRecipe
 {

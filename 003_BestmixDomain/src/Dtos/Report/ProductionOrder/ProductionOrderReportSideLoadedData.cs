@@ -3,6 +3,7 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Newtonsoft.Json;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Domain.Dtos.Report.ProductionOrder
 {

@@ -7,6 +7,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Domain.Dtos.Report.ProductionOrder
 {

@@ -437,7 +437,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         }
 
         [JsonIgnore]
-        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.OnlyDescription)]
+        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListNutrient? Nutrient => GetListObject<ListNutrient>(NutrientId, true);
 
         /// <summary>
@@ -446,19 +446,19 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// FormatWithNumberOfDecimals.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.OnlyDescription)]
+        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public NutrientDisplayFormatter? NutrientDisplayFormatter => GetListObject<ListUnitSystem>(UnitSystemId, true)?.GetFormatter(NutrientId, AnalysisBaseName);
 
         [JsonIgnore]
-        [ReportProperty("Code", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
+        [ReportProperty("Code", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? NutrientCode => Nutrient?.Code;
 
         [JsonIgnore]
-        [ReportProperty("Description", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
+        [ReportProperty("Description", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public IMultiLanguageTextRead? NutrientDescription => Nutrient?.Description;
 
         [JsonIgnore]
-        [ReportProperty("Extended description", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
+        [ReportProperty("Extended description", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public IMultiLanguageTextRead? NutrientExtendedDescription => Nutrient?.ExtendedDescription;
 
         [JsonIgnore]
@@ -613,123 +613,123 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         public double? DifferencePercentageOption => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), DifferencePercentageOnProduct, DifferencePercentageOnDryMatter);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportLowerLimitOnProductFormatted => ReportLowerLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportLowerLimitOnProductUnformatted => NutrientConstraintOnProduct?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportLowerLimitOnDryMatterFormatted => ReportLowerLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportLowerLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportLowerLimitOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportLowerLimitOnProductFormatted, ReportLowerLimitOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportLowerLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportLowerLimitOnProductUnformatted, ReportLowerLimitOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportUpperLimitOnProductFormatted => ReportUpperLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOnProductUnformatted => NutrientConstraintOnProduct?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportUpperLimitOnDryMatterFormatted => ReportUpperLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportUpperLimitOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportUpperLimitOnProductFormatted, ReportUpperLimitOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportUpperLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportUpperLimitOnProductUnformatted, ReportUpperLimitOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMinimumOnProductFormatted => ReportMinimumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMinimumOnProductUnformatted => NutrientConstraintOnProduct?.VisualMinimum;
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMinimumOnDryMatterFormatted => ReportMinimumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMinimumOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualMinimum;
 
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMinimumOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportMinimumOnProductFormatted, ReportMinimumOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMinimumOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportMinimumOnProductUnformatted, ReportMinimumOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMaximumOnProductFormatted => ReportMaximumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMaximumOnProductUnformatted => NutrientConstraintOnProduct?.VisualMaximum;
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMaximumOnDryMatterFormatted => ReportMaximumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMaximumOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualMaximum;
 
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportMaximumOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportMaximumOnProductFormatted, ReportMaximumOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportMaximumOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportMaximumOnProductUnformatted, ReportMaximumOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportTargetOnProductFormatted => ReportTargetOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportTargetOnProductUnformatted => NutrientConstraintOnProduct?.VisualTarget;
 
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportTargetOnDryMatterFormatted => ReportTargetOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportTargetOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualTarget;
 
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportTargetOnReferenceNutrientFormatted => ReportTargetOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportTargetOnReferenceNutrientUnformatted => NutrientConstraintOnReferenceNutrient?.VisualTarget;
 
         /// <summary>
@@ -738,7 +738,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// slot yields null.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string? ReportTargetOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportTargetOnProductFormatted, ReportTargetOnDryMatterFormatted, ReportTargetOnReferenceNutrientFormatted, (string?)null);
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// must stay the same as in the formatted version so both pick the same basis.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
+        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportTargetOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportTargetOnProductUnformatted, ReportTargetOnDryMatterUnformatted, ReportTargetOnReferenceNutrientUnformatted, default(double?));
 
         [JsonIgnore]

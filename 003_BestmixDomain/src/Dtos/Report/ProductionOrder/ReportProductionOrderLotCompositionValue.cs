@@ -2,33 +2,19 @@ using System;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.Utils;
 using Newtonsoft.Json;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Security;
-using Norrorel.Framework.Utils.ObservableMirroring;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Conventions;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Attributes;
-using Bestmix.Domain.Services.Interfaces;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
-using Bestmix.Domain.Dtos.Report.Formulation;
-using Norrorel.Framework.Dependency.IoC;
-using Bestmix.Domain.Nutrition;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
-using Bestmix.Domain.Nutrition.NutrientBalance;
-using Bestmix.Domain.Services.Contracts;
-
-using Bestmix.Domain.Logging;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.DomainObjectInterfaces;
-using Bestmix.Domain.Nutrition.NutrientMassBalance;
-using Bestmix.Domain.Permission;
-using Bestmix.Domain.Tools;
 
 
 

@@ -10,13 +10,13 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Blobs {
+namespace Bestmix.Domain.Blobs {
     public class AnalysisValue : BlobValue, ISecurityItem, ICanBeBlockedBySecurity {
         public AnalysisValue() {
         }
@@ -77,7 +77,7 @@ namespace Jaldatia.Domain.Blobs {
         public override string DomainKey => CreateDomainKey(NutrientId);
 
         [JsonIgnore]
-        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.Both)]
+        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public ListNutrient Nutrient => GetListObject<ListNutrient>(NutrientId, true);
 
         #region Supply
@@ -1408,7 +1408,7 @@ namespace Jaldatia.Domain.Blobs {
             /// The change callback lives in the same lazily allocated block. Setting it therefore
             /// allocates the block even when no other inner value is present.
             /// </summary>
-            public Action<int, JaldatiaFormulaNutrientValueType> NotifyChange { get; set; }
+            public Action<int, BestmixFormulaNutrientValueType> NotifyChange { get; set; }
 
             public double? DisplayValueAbsoluteSupplyEquation { get; set; }
 
@@ -1738,7 +1738,7 @@ namespace Jaldatia.Domain.Blobs {
         #endregion
 
         [JsonIgnore]
-        public Action<int, JaldatiaFormulaNutrientValueType> NotifyChange {
+        public Action<int, BestmixFormulaNutrientValueType> NotifyChange {
             // Excluded from JSON, so a deserialized value has no callback until one is attached
             // again.
             get => InnerClassHelper.LazyGet(_innerAnalysisValues, x => x.NotifyChange);
@@ -1925,7 +1925,7 @@ namespace Jaldatia.Domain.Blobs {
         /// Used to show value on dry matter formatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportValueOnDryMatterFormatted =>
             DisplayValueOnDryMatter?.Value
                 .FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -1934,14 +1934,14 @@ namespace Jaldatia.Domain.Blobs {
         /// Used to show value on dry matter unformatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportValueOnDryMatterUnformatted => DisplayValueOnDryMatter?.Value;
 
         /// <summary>
         /// Used to show value on product formatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportValueOnProductFormatted =>
             DisplayValueOnProduct?.Value
                 .FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -1950,7 +1950,7 @@ namespace Jaldatia.Domain.Blobs {
         /// Used to show value on product unformatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportValueOnProductUnformatted => DisplayValueOnProduct?.Value;
 
         /// <summary>
@@ -1971,7 +1971,7 @@ namespace Jaldatia.Domain.Blobs {
         /// unit system does not resolve.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.Both)]
+        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public NutrientDisplayFormatter NutrientDisplayFormatter =>
             GetListObject<ListUnitSystem>(UnitSystemId, true)?
                 .GetFormatter(NutrientId, ReportAnalysisBaseName);
@@ -1980,29 +1980,17 @@ namespace Jaldatia.Domain.Blobs {
         /// Used to show value formatted (option) in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public string ReportValueOptionFormatted =>
-            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName,
-                valueOnProduct: ReportValueOnProductFormatted,
-                supplyValueOnProduct: ReportValueOnProductFormatted,
-                valueOnDryMatter: ReportValueOnDryMatterFormatted,
-                displayValueOnProduct: ReportValueOnProductFormatted,
-                displayValueOnProductOriginal: ReportValueOnProductFormatted,
-                valueOnProductIngoing: ReportValueIngoingOnProductFormatted);
+            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductFormatted, ReportValueOnDryMatterFormatted, null, null, ReportValueIngoingOnProductFormatted);
 
         /// <summary>
         /// Used to show value unformatted (option) in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
+        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
         public double? ReportValueOptionUnformatted =>
-            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName,
-                valueOnProduct: ReportValueOnProductUnformatted,
-                supplyValueOnProduct: ReportValueOnProductUnformatted,
-                valueOnDryMatter: ReportValueOnDryMatterUnformatted,
-                displayValueOnProduct: ReportValueOnProductUnformatted,
-                displayValueOnProductOriginal: ReportValueOnProductUnformatted,
-                valueOnProductIngoing: ReportValueIngoingOnProductUnformatted);
+            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductUnformatted, ReportValueOnDryMatterUnformatted, null, null, ReportValueIngoingOnProductUnformatted);
 
         /// <summary>
         /// Dereferences DisplayValueOnProduct directly, which is safe only because its getter
@@ -2030,11 +2018,11 @@ namespace Jaldatia.Domain.Blobs {
         }
 
         /// <summary>
-        /// Get the <see cref="JaldatiaAnalysisOrigin"/> type for value.
+        /// Get the <see cref="BestmixAnalysisOrigin"/> type for value.
         /// </summary>
-        /// <value>The <see cref="JaldatiaAnalysisOrigin"/> type for value.</value>
+        /// <value>The <see cref="BestmixAnalysisOrigin"/> type for value.</value>
         [JsonIgnore]
-        public JaldatiaAnalysisOrigin AnalysisOrigin => JaldatiaAnalysisOrigin.GetByName(AnalysisOriginName);
+        public BestmixAnalysisOrigin AnalysisOrigin => BestmixAnalysisOrigin.GetByName(AnalysisOriginName);
 
         /// <summary>
         /// Gets the analysis method id for nutrient.

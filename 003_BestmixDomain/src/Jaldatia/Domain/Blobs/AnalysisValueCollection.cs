@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     public partial class AnalysisValueCollection : BlobValueCollection<int, AnalysisValue>
     {
@@ -34,11 +34,16 @@ namespace Jaldatia.Domain.Blobs
                 _formulaId = value;
                 // Raised under the field name of GpiAnalysis rather than this class's own property
                 // name.
-                OnPropertyChanged(GpiAnalysis.Fields.FormulaId);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
             }
         }
 
         #endregion
+        public AnalysisValueCollection()
+        {
+            _nutrientIdMap = new ObservableCollectionMap<int, AnalysisValue>(x => x.NutrientId, this);
+        }
+
         public AnalysisValueCollection(IEnumerable<AnalysisValue> content)
             : this()
         {

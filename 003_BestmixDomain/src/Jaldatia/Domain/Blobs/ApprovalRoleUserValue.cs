@@ -6,9 +6,10 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Newtonsoft.Json;
 using System;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// One user assigned to an approval role for a site and animal type. The role id also records
@@ -97,7 +98,7 @@ namespace Jaldatia.Domain.Blobs
         [DomainKeyField(1)]
         [JsonProperty("UserId")]
         [DatabaseField]
-        [FieldToken(nameof(JaldatiaTokenNames.Field_User))]
+        [FieldToken(nameof(BestmixToken.Field_User))]
         [ProtectedField]
         public int UserId
         {
@@ -129,7 +130,7 @@ namespace Jaldatia.Domain.Blobs
         [DomainKeyField(2)]
         [JsonProperty("SiteId")]
         [DatabaseField]
-        [FieldToken(nameof(JaldatiaTokenNames.Field_Site))]
+        [FieldToken(nameof(BestmixToken.Field_Site))]
         public int SiteId
         {
             get
@@ -151,7 +152,7 @@ namespace Jaldatia.Domain.Blobs
         [DomainKeyField(3)]
         [JsonProperty("AnimalTypeId")]
         [DatabaseField]
-        [FieldToken(nameof(JaldatiaTokenNames.Field_AnimalType))]
+        [FieldToken(nameof(BestmixToken.Field_AnimalType))]
         public int AnimalTypeId
         {
             get

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     [UsedImplicitly(ImplicitUseTargetFlags.WithMembers)]
     public class ApprovalRoleUserValueCollection : BlobValueCollection<ApprovalRoleUserValue>, ICloneable

@@ -9,9 +9,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     public class AssignedIngredientsCollection : BlobValueCollection<AssignedIngredientsIngredientValue>
     {

@@ -2,11 +2,11 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Base for entries tied to one animal type and ordered by Sequence.

@@ -1,7 +1,7 @@
 using Norrorel.Framework.Blobs;
 using JetBrains.Annotations;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Members are used only through reflection or serialisation, not by direct calls.

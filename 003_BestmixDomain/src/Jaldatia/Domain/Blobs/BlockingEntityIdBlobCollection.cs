@@ -4,7 +4,7 @@ using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using System.Collections.Generic;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Id list whose references block deletion of the referenced entities.
@@ -33,7 +33,7 @@ namespace Jaldatia.Domain.Blobs
 		{
 			// Yields no references when the type is unknown or the list is null or empty;
 			// otherwise every id is reported with delete action Block.
-			return DomainType is null || EntityIds.IsNullOrEmpty() ? null : new EntityBlobReferenceCollection(blobfieldname, DomainType, EntityIds, NorrorelForeignKeyDeleteAction.Block);
+			return DomainType is null || EntityIds.IsNullOrEmpty() ? null : new EntityBlobReferenceCollection(blobfieldname, DomainType, EntityIds, NorrorelForeignKeyDeleteAction.Blocking);
 		}
 
 		public override int RemoveCustomBlobReference(NorrorelDomainType domaintype, int id)

@@ -5,7 +5,7 @@ using Norrorel.Framework.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Sequenced id list whose references block deletion of the referenced entities.
@@ -33,7 +33,7 @@ namespace Jaldatia.Domain.Blobs
             // Yields no references when the type is unknown or the list is empty; only the entity
             // ids are reported, and sequence is ignored.
             return DomainType is null || this.IsNullOrEmpty() ? null :
-                new EntityBlobReferenceCollection(blobfieldname, DomainType, this.Select(x => x.EntityId), NorrorelForeignKeyDeleteAction.Block);
+                new EntityBlobReferenceCollection(blobfieldname, DomainType, this.Select(x => x.EntityId), NorrorelForeignKeyDeleteAction.Blocking);
         }
 
         public override int RemoveCustomBlobReference(NorrorelDomainType domaintype, int id)

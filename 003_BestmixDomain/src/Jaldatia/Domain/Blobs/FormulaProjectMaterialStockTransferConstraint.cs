@@ -5,21 +5,21 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// One limit on moving a material's stock of one sub type from one dimension to another at a
     /// site. It holds the optional bounds together with result figures from the optimisation.
     /// </summary>
-    public class FormulaProjectMaterialStockTransferConstraint : BlobValue, IHasDomainSubType<JaldatiaStockSubType>, IHasMaterialTypedId, IHasSite, IHasConsumption, IHasUseMinMaxLowerUpperLimit, IHasVisualMinMax, IHasRestrictionSensitivity, IHasCostSensitivity, IHasValue, IHasTransfer
+    public class FormulaProjectMaterialStockTransferConstraint : BlobValue, IHasDomainSubType<BestmixStockSubType>, IHasMaterialTypedId, IHasSite, IHasConsumption, IHasUseMinMaxLowerUpperLimit, IHasVisualMinMax, IHasRestrictionSensitivity, IHasCostSensitivity, IHasValue, IHasTransfer
     {
         #region fields
         private int _id;
@@ -71,7 +71,7 @@ namespace Jaldatia.Domain.Blobs
         /// Sets every key field, so DomainKey is complete once construction returns. Find relies on
         /// this.
         /// </summary>
-        public FormulaProjectMaterialStockTransferConstraint(string materialTypeName, int id, int siteId, JaldatiaStockSubType stockType, int fromDimensionId, int toDimensionId)
+        public FormulaProjectMaterialStockTransferConstraint(string materialTypeName, int id, int siteId, BestmixStockSubType stockType, int fromDimensionId, int toDimensionId)
         {
             // SetMaterial assigns Id before the name. Between the two calls the key mixes the new
             // Id with the old type name, and listeners may see that mix.
@@ -566,7 +566,7 @@ namespace Jaldatia.Domain.Blobs
         #endregion
 
         #region methods
-        public FormulaProjectMaterialStockTransferConstraint Find(NorrorelTypedId materialTypedId, int siteId, JaldatiaStockSubType stockType, int fromDimensionId, int toDimensionId)
+        public FormulaProjectMaterialStockTransferConstraint Find(NorrorelTypedId materialTypedId, int siteId, BestmixStockSubType stockType, int fromDimensionId, int toDimensionId)
         {
             // A throwaway record is built so the lookup key is made by the same CreateDomainKey
             // call, with the same field order, as the stored records. Building the key by hand

@@ -4,11 +4,11 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.ListObjects.Packaging;
+using Bestmix.Domain.ListObjects.Packaging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 /// <summary>
 /// Packaging quantity for one material or packaging group, keyed by material id and type name, with
@@ -61,6 +61,12 @@ public class PackagingValue : ChildDomainObject, ICloneable
     public override bool IsDeleted => ShouldBeDeleted;
 
     private bool shouldBeDeleted;
+
+    /// <summary>
+    /// The quantity differs from its saved copy.
+    /// </summary>
+    [JsonIgnore]
+    public override bool IsDirty => !Nullable.Equals(Quantity, QuantityInDb);
 
     public override void MarkAsDeleted() => ShouldBeDeleted = true;
 

@@ -2,7 +2,7 @@ using Norrorel.Framework.Blobs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 public class PackagingValueCollection : BlobValueCollection<PackagingValue>, ICloneable
 {

@@ -4,10 +4,10 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 /// <summary>
 /// Decimal display settings for one parameter; security answers are taken from the referenced

@@ -1,7 +1,7 @@
 using Norrorel.Framework.Blobs;
 using System.Collections.Generic;
 using System.Linq;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 public class ParameterDecimalsValueCollection : BlobValueCollection<ParameterDecimalsValue> 
 {

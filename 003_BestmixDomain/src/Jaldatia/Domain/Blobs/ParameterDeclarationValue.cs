@@ -1,13 +1,13 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Enums;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 /// <summary>
 /// Declaration field list codes stored for one parameter, keyed by parameter id.

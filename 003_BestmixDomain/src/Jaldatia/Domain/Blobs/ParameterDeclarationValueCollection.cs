@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Extensions;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 public class ParameterDeclarationValueCollection : BlobValueCollection<ParameterDeclarationValue> 
 {

@@ -5,13 +5,13 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Helpers;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
-namespace Jaldatia.Domain.Blobs;
+namespace Bestmix.Domain.Blobs;
 
 /// <summary>
 /// Formula stored as text; the parameters it uses are reported as references of the owning blob
@@ -57,7 +57,7 @@ public class ParameterExpression : BlobObject, IHasCustomBlobReferences
             // A formula that uses no parameters adds no reference set at all.
             if (parameterIdentifiers.Any())
             {
-                result.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.Parameter, parameterIdentifiers));
+                result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, parameterIdentifiers, NorrorelForeignKeyDeleteAction.Blocking));
             }
         }
 
@@ -68,9 +68,9 @@ public class ParameterExpression : BlobObject, IHasCustomBlobReferences
     /// These references come from the formula text and cannot be removed one by one, so every call
     /// throws.
     /// </summary>
-    public int RemoveCustomBlobReference(NorrorelEnums.NorrorelDomainType domainType, int id)
+    public int RemoveCustomBlobReference(Norrorel.Framework.NorrorelEnums.NorrorelDomainType domainType, int id)
     {
         // This one cannot be removed
-        throw new NorrorelException(NorrorelEnums.NorrorelExceptionCode.Database, "Cannot remove a blocking relation on ParameterExpression");
+        throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Database, "Cannot remove a blocking relation on ParameterExpression");
     }
 }

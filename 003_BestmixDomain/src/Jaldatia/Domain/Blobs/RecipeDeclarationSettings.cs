@@ -6,9 +6,9 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
 using Newtonsoft.Json;
-using Jaldatia.Domain.DomainTypes;
+using Bestmix.Domain.DomainTypes;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     public class RecipeDeclarationSettings : BlobValueCollection<RecipeDeclarationValue>, IHasCustomBlobReferences
     {
@@ -58,7 +58,7 @@ namespace Jaldatia.Domain.Blobs
             {
                 // Each declaration set entry is registered with DoNothing, so the set cannot be
                 // deleted while this blob still points to it.
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationSet, new[] { recipeDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.DoNothing));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { recipeDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.Ignore));
 
                 foreach (RecipeDeclarationCompositionValue compositionValue in recipeDeclarationValue.RecipeDeclarationCompositionValues)
                 {
@@ -68,23 +68,23 @@ namespace Jaldatia.Domain.Blobs
                     switch (compositionValue.MaterialTypeName)
                     {
                         case "Ingredient":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.Ingredient, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
                             break;
                         case "Recipe":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.Recipe, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Recipe, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
                             break;
                         case "Product":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.Product, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Product, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
                             break;
                         case "ProductMaster":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.ProductMaster, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ProductMaster, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
                             break;
                     }
 
                     // Add a reference towards declaration ingredients
                     if (compositionValue.DeclarationIngredientId != null && compositionValue.DeclarationIngredientId != 0)
                     {
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationIngredient, new[] { compositionValue.DeclarationIngredientId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { compositionValue.DeclarationIngredientId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
                     }
 
 
@@ -92,22 +92,22 @@ namespace Jaldatia.Domain.Blobs
                     foreach (IngredientDeclarationValue ingredientDeclarationValue in compositionValue.OverwrittenDeclarationValues ?? new List<IngredientDeclarationValue>())
                     {
                         // Add a reference towards declaration ingredients
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationIngredient, new[] { ingredientDeclarationValue.DeclarationIngredientId }, NorrorelForeignKeyDeleteAction.DoNothing));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { ingredientDeclarationValue.DeclarationIngredientId }, NorrorelForeignKeyDeleteAction.Ignore));
 
 
                         if (ingredientDeclarationValue.DefaultCategoryId != null)
                         {
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationCategory, new[] { ingredientDeclarationValue.DefaultCategoryId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationCategory, new[] { ingredientDeclarationValue.DefaultCategoryId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
                         }
 
                         if (ingredientDeclarationValue.DeclarationMethodId != null)
                         {
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationMethod, new[] { ingredientDeclarationValue.DeclarationMethodId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationMethod, new[] { ingredientDeclarationValue.DeclarationMethodId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
                         }
 
                         // An overwritten value can name a declaration set other than its parent
                         // entry, so it is registered separately.
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, JaldatiaDomainType.DeclarationSet, new[] { ingredientDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.DoNothing));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { ingredientDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.Ignore));
                     }
                 }
             }

@@ -2,10 +2,10 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     public class RecipeDeclarationValue : BlobValue
     {

@@ -4,7 +4,7 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Visibility and default flag of one tab, keyed by tab name.

@@ -2,9 +2,9 @@ using System.Linq;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Blobs;
 using System.Collections.Generic;
-using Jaldatia.Domain.NorrorelEnums.TabKeys;
+using Bestmix.Domain.NorrorelEnums.TabKeys;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     public class TabSettingCollection : BlobValueCollection<TabSetting>
     {

@@ -4,14 +4,14 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Exceptions;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Table cell holding one parameter's value; type, unit, decimals, list values and folder all

@@ -1,7 +1,7 @@
 using Norrorel.Framework.Blobs;
 using System.Collections.Generic;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Cell values of one table row, keyed by parameter id.

@@ -5,7 +5,7 @@ using Norrorel.Framework.Core;
 using Newtonsoft.Json;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// One row of a table parameter, keyed by its Index.

@@ -2,7 +2,7 @@ using Norrorel.Framework.Blobs;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// Rows of one table parameter value.

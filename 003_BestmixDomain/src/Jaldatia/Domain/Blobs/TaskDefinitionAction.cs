@@ -3,10 +3,10 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Blobs
+namespace Bestmix.Domain.Blobs
 {
     /// <summary>
     /// One step of a task definition, keyed and ordered by Sequence, with its validation errors

@@ -1,22 +1,21 @@
 using System;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
-using Jaldatia.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjectInterfaces;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Blobs;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Blobs;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Blobs;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.Security;
 
-namespace Jaldatia.Domain.DomainObjects
+namespace Bestmix.Domain.DomainObjects
 {
     using Norrorel.Framework.Core;
-    using Norrorel.Framework.Json;
-    using Jaldatia.Domain.Blobs.Customer;
-    using Jaldatia.Domain.Helpers;
-    using Jaldatia.Domain.ListObjects;
+    using Bestmix.Domain.Blobs.Customer;
+    using Bestmix.Domain.Helpers;
+    using Bestmix.Domain.ListObjects;
     using Newtonsoft.Json;
     using System.ComponentModel.DataAnnotations;
     using System.Runtime.Serialization;
@@ -65,7 +64,7 @@ namespace Jaldatia.Domain.DomainObjects
             MaterialProductionProperties = new MaterialProductionPropertiesCollection();
             // Own materials are restricted to ingredient entities through the domain type passed
             // here.
-            OwnMaterials = new EntityIdBlobCollection(JaldatiaDomainType.Ingredient);
+            OwnMaterials = new EntityIdBlobCollection(BestmixDomainType.Ingredient);
             LivestockData = new CustomerLiveStockData();
             MaterialDiscounts = new MaterialDiscountsCollection();
         }

@@ -1,13 +1,13 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;
 using PropertyChanged;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-namespace Jaldatia.Domain.Dtos;
+namespace Bestmix.Domain.Dtos;
 
 /// <summary>
 /// Fody weaves change notifications into the setters. The equality guards keep unchanged values
@@ -220,8 +220,8 @@ public class RecalculateAnalysisUpdateInfo : IHasCustomRowColor
         CurrentId = BeginId;
         // Orange marks an in-progress row. The alternate row colour is slightly more opaque, so
         // striping stays visible.
-        RowColor = JaldatiaColor.Orange.WithOpacity(0.3);
-        AlternateRowColor = JaldatiaColor.Orange.WithOpacity(0.4);
+        RowColor = BestmixColor.Orange.WithOpacity(0.3);
+        AlternateRowColor = BestmixColor.Orange.WithOpacity(0.4);
     }
     public void FinishProcessing()
     {
@@ -231,7 +231,7 @@ public class RecalculateAnalysisUpdateInfo : IHasCustomRowColor
         // The final duration is fixed from the recorded end time rather than the current clock.
         Duration = (EndTime - StartTime).TotalSeconds;
         // Green marks a finished row, again with a darker alternate stripe.
-        RowColor = JaldatiaColor.Green.WithOpacity(0.3);
-        AlternateRowColor = JaldatiaColor.Green.WithOpacity(0.4);
+        RowColor = BestmixColor.Green.WithOpacity(0.3);
+        AlternateRowColor = BestmixColor.Green.WithOpacity(0.4);
     }
 }

@@ -1,27 +1,24 @@
 using System;
 using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Constants;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainObjectInterfaces.Permissions;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.Constraints.ValueType;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.ListObjects
+namespace Bestmix.Domain.ListObjects
 {
     /// <summary>
     /// List version of <see cref="ProductMasterTemplate"/>
     /// See <see cref="ProductMasterTemplate"/> for documentation.
     /// </summary>
-    public sealed class ListProductMasterTemplate : ListObjectWithCodeDescFolder<ProductMasterTemplate>, IHasDomainSubType<JaldatiaProductMasterSubType>, IListFormulaTemplate
+    public sealed class ListProductMasterTemplate : ListObjectWithCodeDescFolder<ProductMasterTemplate>, IHasDomainSubType<BestmixProductMasterSubType>, IListFormulaTemplate
     {
         /// <summary>
         /// Backing fields hold only the persisted values; the linked records and the sub type are
@@ -93,7 +90,7 @@ namespace Jaldatia.Domain.ListObjects
         /// See <see cref="ProductMasterTemplate.CompositionView"/>
         /// </summary>
         [JsonIgnore]
-        public JaldatiaFormulaCompositionView CompositionView
+        public BestmixFormulaCompositionView CompositionView
         {
             // A list record carries no composition view, so this always returns null; callers
             // going through IListFormulaTemplate must handle that.

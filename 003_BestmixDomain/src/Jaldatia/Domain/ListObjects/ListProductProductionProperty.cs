@@ -3,20 +3,17 @@ using System.Linq.Expressions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Norrorel.Framework.DomainObjectInterfaces.Permissions;
 using Norrorel.Framework.DomainObjects.Common;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.ListObjects;
-using Norrorel.Framework.ListObjects.Constraints;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.Constraints.SecurityKeyBased;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.ListObjects.Formulas;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.ListObjects
+namespace Bestmix.Domain.ListObjects
 {
     /// <summary>
     /// List version of <see cref="ProductProductionProperty"/>
@@ -61,7 +58,7 @@ namespace Jaldatia.Domain.ListObjects
         /// See <see cref="ProductProductionProperty.DisplayValue"/>
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Product.Code} - {Product.DescriptionOrNoDescription} - {JaldatiaToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Product.Code} - {Product.DescriptionOrNoDescription} - {BestmixToken.Field_Site.TokenTranslatedValue} {Site?.DescriptionOrNoDescription}";
 
         /// <summary>
         /// See <see cref="ProductProductionProperty.DomainKey"/>
@@ -284,7 +281,7 @@ namespace Jaldatia.Domain.ListObjects
                 // depends on the site alone, so ProductId does not feed it even though the
                 // ProductId setter still announces it.
                 return Site != null 
-                    ? $"{JaldatiaDomainType.Site.DisplayValue} - {Site.DisplayValue}" 
+                    ? $"{BestmixDomainType.Site.DisplayValue} - {Site.DisplayValue}" 
                     : string.Empty;
             }
         }

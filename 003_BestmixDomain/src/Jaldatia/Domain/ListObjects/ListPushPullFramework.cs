@@ -1,25 +1,22 @@
 using System;
 using System.Linq.Expressions;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.NorrorelEnums;
-using Norrorel.Framework.Constants;
+using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.Constraints.ValueType;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjectInterfaces.Permissions;
 
-namespace Jaldatia.Domain.ListObjects
+namespace Bestmix.Domain.ListObjects
 {
     /// <summary>
     /// List version of <see cref="PushPullFramework"/>
     /// See <see cref="PushPullFramework"/> for documentation.
     /// </summary>
-    public sealed class ListPushPullFramework : ListObjectWithCodeDescFolder<PushPullFramework>, IPermissionNoneAllowed, ICanBeBlockedBySecurity, IHasDomainSubType<JaldatiaPushPullFrameworkType>
+    public sealed class ListPushPullFramework : ListObjectWithCodeDescFolder<PushPullFramework>, IPermissionNoneAllowed, ICanBeBlockedBySecurity, IHasDomainSubType<BestmixPushPullFrameworkType>
     {
         private string domainSubTypeName;
 
@@ -64,6 +61,6 @@ namespace Jaldatia.Domain.ListObjects
         /// See <see cref="PushPullFramework.DomainSubType"/>
         /// </summary>
         [JsonIgnore]
-        public JaldatiaPushPullFrameworkType DomainSubType => JaldatiaPushPullFrameworkType.GetByName(DomainSubTypeName);
+        public BestmixPushPullFrameworkType DomainSubType => BestmixPushPullFrameworkType.GetByName(DomainSubTypeName);
     }
 }

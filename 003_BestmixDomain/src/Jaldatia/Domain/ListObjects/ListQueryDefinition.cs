@@ -1,27 +1,23 @@
 using System;
 using System.Linq.Expressions;
-using Jaldatia.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.NorrorelEnums;
-using Norrorel.Framework.Constants;
+using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Norrorel.Framework.Json;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Validation;
-using Norrorel.Framework.Validation.Constraints.ValueType;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.DomainObjectInterfaces.Permissions;
 
-namespace Jaldatia.Domain.ListObjects
+namespace Bestmix.Domain.ListObjects
 {
     /// <summary>
     /// List version of <see cref="QueryDefinition"/>
     /// See <see cref="QueryDefinition"/> for documentation.
     /// </summary>
-    public sealed class ListQueryDefinition : ListObjectWithCodeDescFolder<QueryDefinition>, IHasIsPrivate, IHasDomainSubType<JaldatiaQueryDefinitionType>, IQueryDefinition
+    public sealed class ListQueryDefinition : ListObjectWithCodeDescFolder<QueryDefinition>, IHasIsPrivate, IHasDomainSubType<BestmixQueryDefinitionType>, IQueryDefinition
     {
         private int? userId;
         private string domainSubTypeName;
@@ -105,7 +101,7 @@ namespace Jaldatia.Domain.ListObjects
         /// See <see cref="IHasDomainSubType.DomainSubType"/>
         /// </summary>
         [JsonIgnore]
-        public JaldatiaQueryDefinitionType QueryDefinitionType => JaldatiaQueryDefinitionType.GetByName(DomainSubTypeName);
+        public BestmixQueryDefinitionType QueryDefinitionType => BestmixQueryDefinitionType.GetByName(DomainSubTypeName);
         
         /// <inheritdoc/>
         [JsonIgnore]

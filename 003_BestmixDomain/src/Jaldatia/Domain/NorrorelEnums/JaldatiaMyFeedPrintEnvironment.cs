@@ -3,36 +3,36 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Options for the print environment. Each static field is one option, and its attribute gives
     /// the default display text.
     /// </summary>
-    public class JaldatiaMyFeedPrintEnvironment: NorrorelEnum, IHasTranslateToken
+    public class BestmixMyFeedPrintEnvironment: NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("Production")]
-        public static JaldatiaMyFeedPrintEnvironment Production;
+        public static BestmixMyFeedPrintEnvironment Production;
 
         [DefaultTranslation("Test")]
-        public static JaldatiaMyFeedPrintEnvironment Test;
+        public static BestmixMyFeedPrintEnvironment Test;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
         
         /// <summary>
         /// Hides the base lookup so callers get this type back without a cast.
         /// </summary>
-        public new static JaldatiaMyFeedPrintEnvironment GetByName(string name)
+        public new static BestmixMyFeedPrintEnvironment GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaMyFeedPrintEnvironment>(name);
+            return NorrorelEnum.GetByName<BestmixMyFeedPrintEnvironment>(name);
         }
 
         /// <summary>
         /// Hides the base list so callers get a typed list of every option.
         /// </summary>
-        public new static List<JaldatiaMyFeedPrintEnvironment> GetAll()
+        public new static List<BestmixMyFeedPrintEnvironment> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaMyFeedPrintEnvironment>();
+            return NorrorelEnum.GetAll<BestmixMyFeedPrintEnvironment>();
         }
     }
 }

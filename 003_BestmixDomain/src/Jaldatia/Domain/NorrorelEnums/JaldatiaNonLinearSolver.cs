@@ -3,35 +3,35 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Solver choices for non-linear problems. The default texts are lowercase solver names.
     /// </summary>
-    public class JaldatiaNonLinearSolver: NorrorelEnum, IHasTranslateToken
+    public class BestmixNonLinearSolver: NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("scip")]
-        public static JaldatiaNonLinearSolver Scip;
+        public static BestmixNonLinearSolver Scip;
 
         [DefaultTranslation("gurobi")]
-        public static JaldatiaNonLinearSolver Gurobi;
+        public static BestmixNonLinearSolver Gurobi;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
         
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaNonLinearSolver GetByName(string name)
+        public new static BestmixNonLinearSolver GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNonLinearSolver>(name);
+            return NorrorelEnum.GetByName<BestmixNonLinearSolver>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns every solver option.
         /// </summary>
-        public new static List<JaldatiaNonLinearSolver> GetAll()
+        public new static List<BestmixNonLinearSolver> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNonLinearSolver>();
+            return NorrorelEnum.GetAll<BestmixNonLinearSolver>();
         }
     }
 }

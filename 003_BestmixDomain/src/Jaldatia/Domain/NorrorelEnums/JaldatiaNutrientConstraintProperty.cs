@@ -4,68 +4,68 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Properties a nutrient constraint can carry. The two filtered lists below each leave out one
     /// of them.
     /// </summary>
-    public class JaldatiaNutrientConstraintProperty : NorrorelEnum, IHasTranslateToken
+    public class BestmixNutrientConstraintProperty : NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("Target")]
-        public static JaldatiaNutrientConstraintProperty Target;
+        public static BestmixNutrientConstraintProperty Target;
 
         [DefaultTranslation("Minimum")]
-        public static JaldatiaNutrientConstraintProperty Minimum;
+        public static BestmixNutrientConstraintProperty Minimum;
 
         [DefaultTranslation("Maximum")]
-        public static JaldatiaNutrientConstraintProperty Maximum;
+        public static BestmixNutrientConstraintProperty Maximum;
 
         [DefaultTranslation("Value")]
-        public static JaldatiaNutrientConstraintProperty Value;
+        public static BestmixNutrientConstraintProperty Value;
 
         [DefaultTranslation("Product value")]
-        public static JaldatiaNutrientConstraintProperty ProductValue;
+        public static BestmixNutrientConstraintProperty ProductValue;
 
         [DefaultTranslation("Lower limit")]
-        public static JaldatiaNutrientConstraintProperty LowerLimit;
+        public static BestmixNutrientConstraintProperty LowerLimit;
 
         [DefaultTranslation("Upper limit")]
-        public static JaldatiaNutrientConstraintProperty UpperLimit;
+        public static BestmixNutrientConstraintProperty UpperLimit;
 
         [DefaultTranslation("Use")]
-        public static JaldatiaNutrientConstraintProperty Use;
+        public static BestmixNutrientConstraintProperty Use;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
 
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaNutrientConstraintProperty GetByName(string name)
+        public new static BestmixNutrientConstraintProperty GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNutrientConstraintProperty>(name);
+            return NorrorelEnum.GetByName<BestmixNutrientConstraintProperty>(name);
         }
 
-        public new static List<JaldatiaNutrientConstraintProperty> GetAll()
+        public new static List<BestmixNutrientConstraintProperty> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientConstraintProperty>();
+            return NorrorelEnum.GetAll<BestmixNutrientConstraintProperty>();
         }
 
         /// <summary>
         /// Every property except ProductValue, in the order GetAll returns them. Except also drops
         /// duplicates from the result.
         /// </summary>
-        public static List<JaldatiaNutrientConstraintProperty> GetAllExceptProductValue()
+        public static List<BestmixNutrientConstraintProperty> GetAllExceptProductValue()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientConstraintProperty>().Except(new List<JaldatiaNutrientConstraintProperty> { ProductValue }).ToList();
+            return NorrorelEnum.GetAll<BestmixNutrientConstraintProperty>().Except(new List<BestmixNutrientConstraintProperty> { ProductValue }).ToList();
         }
 
         /// <summary>
         /// Every property except Use. Unlike the list above, ProductValue stays in.
         /// </summary>
-        public static List<JaldatiaNutrientConstraintProperty> GetAllForNutrientNutritionalInfo()
+        public static List<BestmixNutrientConstraintProperty> GetAllForNutrientNutritionalInfo()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientConstraintProperty>().Except(new List<JaldatiaNutrientConstraintProperty> { Use }).ToList();
+            return NorrorelEnum.GetAll<BestmixNutrientConstraintProperty>().Except(new List<BestmixNutrientConstraintProperty> { Use }).ToList();
         }
     }
 }

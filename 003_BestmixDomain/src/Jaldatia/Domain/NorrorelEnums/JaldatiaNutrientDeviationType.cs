@@ -4,24 +4,24 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Ways a nutrient deviation can be expressed. DisplaySequence fixes their order as 1 to 3.
     /// </summary>
-    public class JaldatiaNutrientDeviationType: NorrorelEnum, IHasTranslateToken
+    public class BestmixNutrientDeviationType: NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("Absolute")]
         [DisplaySequence(1)]
-        public static JaldatiaNutrientDeviationType Absolute;
+        public static BestmixNutrientDeviationType Absolute;
 
         [DefaultTranslation("Percentual")]
         [DisplaySequence(2)]
-        public static JaldatiaNutrientDeviationType Percentual;
+        public static BestmixNutrientDeviationType Percentual;
 
         [DefaultTranslation("Fixed value")]
         [DisplaySequence(3)]
-        public static JaldatiaNutrientDeviationType FixedValue;
+        public static BestmixNutrientDeviationType FixedValue;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
 
@@ -29,17 +29,17 @@ namespace Jaldatia.Domain.NorrorelEnums
         /// Hidden from editor completion but still public and callable.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public new static JaldatiaNutrientDeviationType GetByName(string name)
+        public new static BestmixNutrientDeviationType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNutrientDeviationType>(name);
+            return NorrorelEnum.GetByName<BestmixNutrientDeviationType>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns every deviation type.
         /// </summary>
-        public new static List<JaldatiaNutrientDeviationType> GetAll()
+        public new static List<BestmixNutrientDeviationType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientDeviationType>();
+            return NorrorelEnum.GetAll<BestmixNutrientDeviationType>();
         }
     }
 }

@@ -3,35 +3,35 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Choices between general and animal-type nutrient selection.
     /// </summary>
-    public class JaldatiaNutrientSelectionType: NorrorelEnum, IHasTranslateToken
+    public class BestmixNutrientSelectionType: NorrorelEnum, IHasTranslateToken
     {
 	[DefaultTranslation("Use general")]
-	public static JaldatiaNutrientSelectionType UseGeneral;
+	public static BestmixNutrientSelectionType UseGeneral;
 	
 	[DefaultTranslation("Use animal type")]
-	public static JaldatiaNutrientSelectionType UseAnimalType;
+	public static BestmixNutrientSelectionType UseAnimalType;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
 
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaNutrientSelectionType GetByName(string name)
+        public new static BestmixNutrientSelectionType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNutrientSelectionType>(name);
+            return NorrorelEnum.GetByName<BestmixNutrientSelectionType>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns every selection option.
         /// </summary>
-        public new static List<JaldatiaNutrientSelectionType> GetAll()
+        public new static List<BestmixNutrientSelectionType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientSelectionType>();
+            return NorrorelEnum.GetAll<BestmixNutrientSelectionType>();
         }
     }
 }

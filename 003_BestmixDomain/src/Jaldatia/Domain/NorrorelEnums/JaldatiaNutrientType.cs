@@ -2,42 +2,42 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Nutrient subtypes. All three show the same image and are ordered 1 to 3.
     /// </summary>
-    public class JaldatiaNutrientType: NorrorelDomainSubType
+    public class BestmixNutrientType: NorrorelDomainSubType
     {
 	[DefaultTranslation("Quantitative")]
     [DisplaySequence(1)]
 	[ImageName("Nutrient")]
-	public static JaldatiaNutrientType QuantitativeNutrient;
+	public static BestmixNutrientType QuantitativeNutrient;
 	
 	[DefaultTranslation("Sum")]
     [DisplaySequence(2)]
 	[ImageName("Nutrient")]
-	public static JaldatiaNutrientType SumNutrient;
+	public static BestmixNutrientType SumNutrient;
 
 	[DefaultTranslation("Ratio")]
     [DisplaySequence(3)]
 	[ImageName("Nutrient")]
-	public static JaldatiaNutrientType RatioNutrient;
+	public static BestmixNutrientType RatioNutrient;
 
         /// <summary>
         /// No new modifier is used here, unlike the NorrorelEnum types.
         /// </summary>
-        public static JaldatiaNutrientType GetByName(string name)
+        public static BestmixNutrientType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNutrientType>(name);
+            return NorrorelEnum.GetByName<BestmixNutrientType>(name);
         }
 
         /// <summary>
         /// Typed list of all nutrient subtypes.
         /// </summary>
-        public static List<JaldatiaNutrientType> GetAll()
+        public static List<BestmixNutrientType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientType>();
+            return NorrorelEnum.GetAll<BestmixNutrientType>();
         }
     }
 }

@@ -3,44 +3,44 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Sealed, so no subclass can add further view types.
     /// </summary>
-    public sealed class JaldatiaNutrientViewType: NorrorelEnum, IHasTranslateToken
+    public sealed class BestmixNutrientViewType: NorrorelEnum, IHasTranslateToken
     {
         /// <summary>
         /// Each field below is one nutrient view choice.
         /// </summary>
         [DefaultTranslation("All")]
-        public static JaldatiaNutrientViewType All;
+        public static BestmixNutrientViewType All;
 
         [DefaultTranslation("With constraints")]
-        public static JaldatiaNutrientViewType WithConstraints;
+        public static BestmixNutrientViewType WithConstraints;
 
         [DefaultTranslation("With values")]
-        public static JaldatiaNutrientViewType WithValues;
+        public static BestmixNutrientViewType WithValues;
 
         [DefaultTranslation("Limited by swing")]
-        public static JaldatiaNutrientViewType LimitedBySwing;
+        public static BestmixNutrientViewType LimitedBySwing;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
 
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaNutrientViewType GetByName(string name)
+        public new static BestmixNutrientViewType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaNutrientViewType>(name);
+            return NorrorelEnum.GetByName<BestmixNutrientViewType>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns every view type.
         /// </summary>
-        public new static List<JaldatiaNutrientViewType> GetAll()
+        public new static List<BestmixNutrientViewType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaNutrientViewType>();
+            return NorrorelEnum.GetAll<BestmixNutrientViewType>();
         }
     }
 }

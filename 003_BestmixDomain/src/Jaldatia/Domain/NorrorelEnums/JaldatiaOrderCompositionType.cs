@@ -3,35 +3,35 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Ways to order a composition: by material code or by descending percentage.
     /// </summary>
-    public class JaldatiaOrderCompositionType: NorrorelEnum, IHasTranslateToken
+    public class BestmixOrderCompositionType: NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("Material code")]
-        public static JaldatiaOrderCompositionType MaterialCode;
+        public static BestmixOrderCompositionType MaterialCode;
 
         [DefaultTranslation("Percentage (descending)")]
-        public static JaldatiaOrderCompositionType Percentage;
+        public static BestmixOrderCompositionType Percentage;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
         
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaOrderCompositionType GetByName(string name)
+        public new static BestmixOrderCompositionType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaOrderCompositionType>(name);
+            return NorrorelEnum.GetByName<BestmixOrderCompositionType>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns both ordering modes.
         /// </summary>
-        public new static List<JaldatiaOrderCompositionType> GetAll()
+        public new static List<BestmixOrderCompositionType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaOrderCompositionType>();
+            return NorrorelEnum.GetAll<BestmixOrderCompositionType>();
         }
     }
 }

@@ -2,18 +2,18 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Which description text to show. There are no typed helpers, so callers use the base methods.
     /// </summary>
-    public class JaldatiaOriginDescription: NorrorelEnum, IHasTranslateToken
+    public class BestmixOriginDescription: NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("Description")]
-        public static JaldatiaOriginDescription Description;
+        public static BestmixOriginDescription Description;
 
         [DefaultTranslation("Extended description")]
-        public static JaldatiaOriginDescription ExtendedDescription;
+        public static BestmixOriginDescription ExtendedDescription;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
     }

@@ -3,41 +3,41 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Overlay modes, with None ordered first so it leads any sorted display.
     /// </summary>
-    public class JaldatiaOverlayType : NorrorelEnum, IHasTranslateToken
+    public class BestmixOverlayType : NorrorelEnum, IHasTranslateToken
     {
         [DefaultTranslation("None")]
         [DisplaySequence(1)]
-        public static JaldatiaOverlayType None;
+        public static BestmixOverlayType None;
 
         [DefaultTranslation("Site")]
         [DisplaySequence(2)]
-        public static JaldatiaOverlayType Site;
+        public static BestmixOverlayType Site;
 
         [DefaultTranslation("Customer")]
         [DisplaySequence(3)]
-        public static JaldatiaOverlayType Customer;
+        public static BestmixOverlayType Customer;
 
         public NorrorelTranslateToken TranslateToken { get; set; }
 
         /// <summary>
         /// Typed wrapper over the base lookup by name.
         /// </summary>
-        public new static JaldatiaOverlayType GetByName(string name)
+        public new static BestmixOverlayType GetByName(string name)
         {
-            return NorrorelEnum.GetByName<JaldatiaOverlayType>(name);
+            return NorrorelEnum.GetByName<BestmixOverlayType>(name);
         }
 
         /// <summary>
         /// Typed wrapper that returns every overlay mode.
         /// </summary>
-        public new static List<JaldatiaOverlayType> GetAll()
+        public new static List<BestmixOverlayType> GetAll()
         {
-            return NorrorelEnum.GetAll<JaldatiaOverlayType>();
+            return NorrorelEnum.GetAll<BestmixOverlayType>();
         }
     }
 }

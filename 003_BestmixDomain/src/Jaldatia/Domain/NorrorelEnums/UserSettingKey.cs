@@ -4,11 +4,11 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Helpers;
-using Jaldatia.Domain.Dtos.BatchProcessing;
-using Jaldatia.Domain.Dtos.Selections;
+using Bestmix.Domain.Dtos.BatchProcessing;
+using Bestmix.Domain.Dtos.Selections;
 using System;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     public partial class UserSettingKey : NorrorelUserSettingKey
     {
@@ -16,28 +16,28 @@ namespace Jaldatia.Domain.NorrorelEnums
         /// The static fields are left unassigned here, so the shown code never gives them a value;
         /// the attribute only files each key under a setting category.
         /// </summary>
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.BatchProcessing))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))]
         public static NorrorelUserSettingKey BatchProcessing;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.ListReports))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.ListReports))]
         public static NorrorelUserSettingKey ListReports;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey Main_EntityManagement_Navigation;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey Management_EntityManagement_Navigation;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey Dratavik_EntityManagement_Navigation;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey MostRecentEntityTypeMainApplication;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey MostRecentEntityTypeManagementApplication;
 
-        [UserSettingCategory(nameof(JaldatiaUserSettingCategory.General))]
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))]
         public static NorrorelUserSettingKey MostRecentEntityTypeDratavikApplication;
 
         // region ItemReport
@@ -46,7 +46,7 @@ namespace Jaldatia.Domain.NorrorelEnums
         {
             // Key name is "<mainTypeName>_<suffix>", e.g. "Recipe" and "ItemReports_Settings" give
             // "Recipe_ItemReports_Settings" under the ItemReports category.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.ItemReports, mainTypeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.ItemReports, mainTypeName + "_" + keySuffix);
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForItemReportsUseExistingConfiguration(string mainTypeName)
@@ -164,21 +164,21 @@ namespace Jaldatia.Domain.NorrorelEnums
         {
             // Unlike most keys here, the suffix is appended directly with its own leading
             // underscore rather than through a helper.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Sample, mainTypeName + "_SampleProcessing_ParametersConfiguration");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Sample, mainTypeName + "_SampleProcessing_ParametersConfiguration");
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForConfigurationGrid(Type type)
         {
             // Only the short type name is used, so two types with the same name in different
             // namespaces map to the same key.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Configuration, type.Name + "_Configuration_Grid");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Configuration, type.Name + "_Configuration_Grid");
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForEntityProcessingGrid(string mainTypeName, string subTypeName)
         {
             // With mainTypeName "Recipe" and subTypeName "Ration" this gives
             // "Recipe_Ration_EntityProcessing_Grid".
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.BatchProcessing, mainTypeName + "_" + subTypeName + "_EntityProcessing_Grid");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.BatchProcessing, mainTypeName + "_" + subTypeName + "_EntityProcessing_Grid");
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace Jaldatia.Domain.NorrorelEnums
         private static NorrorelUserSettingKey GetOrCreateKeyWithBatchProcessingSuffix(string keySuffix, string mainTypeName, string subTypeName, string overlayTypeName = null, string customTypeName = null)
         {
             // Every batch processing key, whatever its suffix, goes into this one category.
-            var category = JaldatiaUserSettingCategory.BatchProcessing;
+            var category = BestmixUserSettingCategory.BatchProcessing;
 
             // Null overlay or custom names are written as the literal text "null", so omitting
             // them and passing "null" produce the same key; e.g. ("Recipe", "Ration") with suffix
@@ -243,7 +243,7 @@ namespace Jaldatia.Domain.NorrorelEnums
         private static NorrorelUserSettingKey GetOrCreateKeyWithMaterialEvaluationSuffix(string keySuffix, string mainTypeName)
         {
             // Key name is "<mainTypeName>_<suffix>" under the MaterialEvaluation category.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.MaterialEvaluation, mainTypeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.MaterialEvaluation, mainTypeName + "_" + keySuffix);
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForMaterialEvaluationUseExistingConfiguration(string mainTypeName)
@@ -286,7 +286,7 @@ namespace Jaldatia.Domain.NorrorelEnums
             // separator, e.g. (true, "Recipe") and "ImportExport_Wizard" give
             // "TrueRecipe_ImportExport_Wizard". This keeps import and export settings for one type
             // apart.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.ImportExport, isImport + typeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.ImportExport, isImport + typeName + "_" + keySuffix);
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForImportExportUseExistingConfiguration(bool isImport, string typeName)
@@ -317,7 +317,7 @@ namespace Jaldatia.Domain.NorrorelEnums
         {
             // The template id is part of the name, so each template gets its own settings, e.g.
             // "P_Recipe_12_Parametrics_Wizard".
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Parametrics, $"{parametricsTypeName}_{templateDomainTypeName}_{templateId}_{keySuffix}");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Parametrics, $"{parametricsTypeName}_{templateDomainTypeName}_{templateId}_{keySuffix}");
         }
 
         public static NorrorelUserSettingKey GetOrCreateKeyForParametricsWizard(string parametricsTypeName, string templateDomainTypeName, int templateId)
@@ -351,14 +351,14 @@ namespace Jaldatia.Domain.NorrorelEnums
         {
             // Shared by list reports, item report chosen configuration, compare and prices, all in
             // the ListReports category.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.ListReports, mainTypeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.ListReports, mainTypeName + "_" + keySuffix);
         }
 
         private static NorrorelUserSettingKey GetOrCreateKeyWithQueryDefinitionFindSuffix(string keySuffix, string queryDefinitionTypeName)
         {
             // This builds the same format and category as GetOrCreateKeyForQueryDefinitionSuffix
             // below, so keys made by either helper with the same inputs coincide.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.QueryDefinition, queryDefinitionTypeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.QueryDefinition, queryDefinitionTypeName + "_" + keySuffix);
         }
 
         /// <summary>
@@ -366,16 +366,16 @@ namespace Jaldatia.Domain.NorrorelEnums
         /// </summary>
         public static NorrorelUserSettingKey GetEntityManagementNavigationSettingsForCategory(NorrorelDomainCategory category)
         {
-            if (category == JaldatiaDomainCategory.Main)
+            if (category == BestmixDomainCategory.Main)
             {
                 return Main_EntityManagement_Navigation;
             }
-            if (category == JaldatiaDomainCategory.Management)
+            if (category == BestmixDomainCategory.Management)
             {
                 return Management_EntityManagement_Navigation;
             }
             // The Procision category maps to the field named Dratavik.
-            if (category == JaldatiaDomainCategory.Procision)
+            if (category == BestmixDomainCategory.Procision)
             {
                 return Dratavik_EntityManagement_Navigation;
             }
@@ -398,7 +398,7 @@ namespace Jaldatia.Domain.NorrorelEnums
 
         private static NorrorelUserSettingKey GetOrCreateKeyForQueryDefinitionSuffix(string keySuffix, string queryDefinitionTypeName)
         {
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.QueryDefinition, queryDefinitionTypeName + "_" + keySuffix);
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.QueryDefinition, queryDefinitionTypeName + "_" + keySuffix);
         }
 
         public static NorrorelUserSettingKey GetProductMasterSelectionsFilterKey(string prefix, int entityId)
@@ -407,7 +407,7 @@ namespace Jaldatia.Domain.NorrorelEnums
             // key.
             Ensure.That(entityId != 0, "The entity should have a meaningful id.");
             // e.g. prefix "Main" and id 42 give "Main_RecipeSelections_Filter_42".
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.Selection, $"{prefix}_RecipeSelections_Filter_{entityId}");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.Selection, $"{prefix}_RecipeSelections_Filter_{entityId}");
         }
 
         /// <summary>
@@ -416,15 +416,15 @@ namespace Jaldatia.Domain.NorrorelEnums
         /// </summary>
         public static NorrorelUserSettingKey GetUserSettingForCategory(NorrorelDomainCategory category)
         {
-            if (category == JaldatiaDomainCategory.Main)
+            if (category == BestmixDomainCategory.Main)
             {
                 return MostRecentEntityTypeMainApplication;
             }
-            if (category == JaldatiaDomainCategory.Management)
+            if (category == BestmixDomainCategory.Management)
             {
                 return MostRecentEntityTypeManagementApplication;
             }
-            if (category == JaldatiaDomainCategory.Procision)
+            if (category == BestmixDomainCategory.Procision)
             {
                 return MostRecentEntityTypeDratavikApplication;
             }
@@ -436,7 +436,7 @@ namespace Jaldatia.Domain.NorrorelEnums
             // An id of 0 is rejected so keys stay per entity; e.g. prefix "Main" and id 7 give
             // "Main_Edit_7".
             Ensure.That(entityId != 0, "The entity should have a meaningful id.");
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.DeclarationSet, $"{prefix}_Edit_{entityId}");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.DeclarationSet, $"{prefix}_Edit_{entityId}");
         }
 
         public static NorrorelUserSettingKey GetDeclarationSetAvailableAlternativeSetsFilterKey(string prefix, int entityId)
@@ -444,7 +444,7 @@ namespace Jaldatia.Domain.NorrorelEnums
             Ensure.That(entityId != 0, "The entity should have a meaningful id.");
             // This shares the DeclarationSet category with the edit key but gets a different
             // suffix, so the two never collide for one id.
-            return NorrorelUserSettingKey.GetOrCreateKey(JaldatiaUserSettingCategory.DeclarationSet, $"{prefix}_AvailableAlternativeSets_Filter_{entityId}");
+            return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.DeclarationSet, $"{prefix}_AvailableAlternativeSets_Filter_{entityId}");
         }
     }
 }

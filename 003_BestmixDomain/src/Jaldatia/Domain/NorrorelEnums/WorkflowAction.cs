@@ -3,7 +3,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Translated workflow actions; the only value shown here is changing the status of other

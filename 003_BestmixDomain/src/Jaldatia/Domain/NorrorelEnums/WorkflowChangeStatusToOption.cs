@@ -3,7 +3,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums
+namespace Bestmix.Domain.NorrorelEnums
 {
     /// <summary>
     /// Where a workflow status change leads: back to the previous step or to a step the user picks.

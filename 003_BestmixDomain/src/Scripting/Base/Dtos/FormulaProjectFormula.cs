@@ -2,12 +2,9 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Equations;
 using Bestmix.Domain.Scripting.Common.Blobs;
 using Bestmix.Domain.Scripting.Common.Enums;
-using Bestmix.Domain.Scripting.Objects;
 using Bestmix.Domain.Dtos.Projects;
-using Bestmix.Domain.DetailedValues;
 using Norrorel.Framework.Scripting.Wrappers;
 using System;
-using Norrorel.Framework.Scripting.ListObjects;
 using Norrorel.Framework.Scripting.Helpers;
 using System.ComponentModel;
 

@@ -1,8 +1,6 @@
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
-using Bestmix.Domain.Scripting.Dtos.Folders;
-using Norrorel.Framework.Scripting.ListObjects;
 
 namespace Bestmix.Domain.Scripting.Base.Objects
 {

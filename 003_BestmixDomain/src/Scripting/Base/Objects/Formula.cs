@@ -7,8 +7,6 @@ using Norrorel.Framework.Scripting.Wrappers;
 using System;
 using Norrorel.Framework.Scripting.Helpers;
 using System.ComponentModel;
-using Norrorel.Framework.Scripting.ListObjects;
-using Bestmix.Domain.Scripting.Dtos.X2X;
 
 namespace Bestmix.Domain.Scripting.Base.Objects
 {

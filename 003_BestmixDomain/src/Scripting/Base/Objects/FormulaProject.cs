@@ -5,7 +5,6 @@ using Bestmix.Domain.Scripting.Common.Blobs;
 using Bestmix.Domain.Scripting.Common.Enums;
 using Norrorel.Framework.Scripting.Wrappers;
 using Norrorel.Framework.Scripting.Helpers;
-using Norrorel.Framework.Scripting.ListObjects;
 using System.ComponentModel;
 
 namespace Bestmix.Domain.Scripting.Base.Objects

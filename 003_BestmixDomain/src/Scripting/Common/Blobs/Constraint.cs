@@ -6,8 +6,8 @@ using Norrorel.Framework.Scripting.Helpers;
 using Norrorel.Framework.Scripting.Interfaces;
 using Norrorel.Framework.Scripting.Wrappers;
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Equations.Converters;
 using JetBrains.Annotations;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.Common.Blobs
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Norrorel.Framework.DomainInterfaces;
 using Norrorel.Framework.Scripting.Interfaces;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Equations.TableParameters;

@@ -12,14 +12,14 @@ public sealed class FeedingSheetNutrient
 	: NorrorelScriptListObject<ScriptFormulaFeedingSheetNutrient>
 {
 	public int Nutrient =>
-		GetProperty<int>(Source!.Id);
+		GetProperty<int>(Source!.Id, "Nutrient");
 
 	public bool Show =>
-		GetProperty<bool>(Source!.Show);
+		GetProperty<bool>(Source!.Show, "Show");
 
 	/// <summary>
 	/// The constraint is converted from its stored name into the script enum.
 	/// </summary>
 	public FeedingSheetNutrientConstraint? ConstraintType =>
-		GetEnum<FeedingSheetNutrientConstraint>(Source!.BestmixFeedingSheetNutrientConstraintName);
+		GetEnum<FeedingSheetNutrientConstraint>(Source!.BestmixFeedingSheetNutrientConstraintName, "ConstraintType");
 }

@@ -8,6 +8,6 @@ namespace Bestmix.Domain.Scripting.RationEquation.CNCPS
 	/// </summary>
 	public interface ICNCPSExecutor
 	{
-		void Execute(NorrorelScriptRuntime runtime, Ration ration);
+		void Execute(NorrorelScriptRuntime runtime, Bestmix.Domain.DomainObjects.Formulas.Ration ration);
 	}
 }

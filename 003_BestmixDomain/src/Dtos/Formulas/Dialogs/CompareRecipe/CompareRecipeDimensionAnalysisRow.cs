@@ -43,97 +43,97 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         [JsonIgnore]
         public bool HasAnyTargetValue
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasValue); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintValue.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetTarget
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasTarget); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintTarget.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetMinimum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasMinimum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintMinimum.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetMaximum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasMaximum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintMaximum.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetLowerLimit
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasLowerLimit); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintLowerLimit.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetUpperLimit
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasUpperLimit); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintUpperLimit.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetSwingMinimum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasSwingMinimum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintSwingMinimum.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyTargetSwingMaximum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasSwingMaximum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintSwingMaximum.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceValue
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceValue); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintValueDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceTarget
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceTarget); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintTargetDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceMinimum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceMinimum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintMinimumDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceMaximum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceMaximum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintMaximumDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceLowerLimit
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceLowerLimit); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintLowerLimitDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceUpperLimit
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceUpperLimit); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintUpperLimitDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceSwingMinimum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceSwingMinimum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintSwingMinimumDifference.HasValue); }
         }
 
         [JsonIgnore]
         public bool HasAnyDifferenceSwingMaximum
         {
-            get { return TargetAnalysisValues.Values.Any(value => value.HasDifferenceSwingMaximum); }
+            get { return TargetAnalysisValues.Values.Any(value => value.ConstraintSwingMaximumDifference.HasValue); }
         }
 
         /// <summary>

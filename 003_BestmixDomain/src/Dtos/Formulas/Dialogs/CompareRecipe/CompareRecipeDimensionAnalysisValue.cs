@@ -1,7 +1,6 @@
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
-using Bestmix.Domain.Blobs.Transients;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using System;

@@ -32,52 +32,52 @@ public partial class CompareRecipeDimensionCompositionRow : OverwritableObject, 
     /// dictionary is null until it is assigned, so these properties must not be read before then.
     /// </summary>
     [JsonIgnore]
-    public bool HasAnyTargetAbsoluteMain => TargetCompositionValues.Values.Any(x => x.AbsoluteRecipeTotalWeightMain.HasValue);
+    public bool HasAnyTargetAbsoluteMain => TargetCompositionValues.Values.Any(x => x.VisualAmountAbsoluteMain.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetPercentageMain => TargetCompositionValues.Values.Any(x => x.PercentageMain.HasValue);
+    public bool HasAnyTargetPercentageMain => TargetCompositionValues.Values.Any(x => x.VisualAmountPercentageMain.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetMinimum => TargetCompositionValues.Values.Any(x => x.Minimum.HasValue);
+    public bool HasAnyTargetMinimum => TargetCompositionValues.Values.Any(x => x.VisualMinimum.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetMaximum => TargetCompositionValues.Values.Any(x => x.Maximum.HasValue);
+    public bool HasAnyTargetMaximum => TargetCompositionValues.Values.Any(x => x.VisualMaximum.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetLowerLimit => TargetCompositionValues.Values.Any(x => x.LowerLimit.HasValue);
+    public bool HasAnyTargetLowerLimit => TargetCompositionValues.Values.Any(x => x.VisualLowerLimit.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetUpperLimit => TargetCompositionValues.Values.Any(x => x.UpperLimit.HasValue);
+    public bool HasAnyTargetUpperLimit => TargetCompositionValues.Values.Any(x => x.VisualUpperLimit.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetSwingMinimum => TargetCompositionValues.Values.Any(x => x.SwingMinimum.HasValue);
+    public bool HasAnyTargetSwingMinimum => TargetCompositionValues.Values.Any(x => x.VisualSwingMinimum.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyTargetSwingMaximum => TargetCompositionValues.Values.Any(x => x.SwingMaximum.HasValue);
+    public bool HasAnyTargetSwingMaximum => TargetCompositionValues.Values.Any(x => x.VisualSwingMaximum.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceAbsoluteMain => TargetCompositionValues.Values.Any(x => x.AbsoluteRecipeTotalWeightMainDifference.HasValue);
+    public bool HasAnyDifferenceAbsoluteMain => TargetCompositionValues.Values.Any(x => x.VisualAmountAbsoluteMainDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferencePercentageMain => TargetCompositionValues.Values.Any(x => x.PercentageMainDifference.HasValue);
+    public bool HasAnyDifferencePercentageMain => TargetCompositionValues.Values.Any(x => x.VisualAmountPercentageMainDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceMinimum => TargetCompositionValues.Values.Any(x => x.MinimumDifference.HasValue);
+    public bool HasAnyDifferenceMinimum => TargetCompositionValues.Values.Any(x => x.VisualMinimumDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceMaximum => TargetCompositionValues.Values.Any(x => x.MaximumDifference.HasValue);
+    public bool HasAnyDifferenceMaximum => TargetCompositionValues.Values.Any(x => x.VisualMaximumDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceLowerLimit => TargetCompositionValues.Values.Any(x => x.LowerLimitDifference.HasValue);
+    public bool HasAnyDifferenceLowerLimit => TargetCompositionValues.Values.Any(x => x.VisualLowerLimitDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceUpperLimit => TargetCompositionValues.Values.Any(x => x.UpperLimitDifference.HasValue);
+    public bool HasAnyDifferenceUpperLimit => TargetCompositionValues.Values.Any(x => x.VisualUpperLimitDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceSwingMinimum => TargetCompositionValues.Values.Any(x => x.SwingMinimumDifference.HasValue);
+    public bool HasAnyDifferenceSwingMinimum => TargetCompositionValues.Values.Any(x => x.VisualSwingMinimumDifference.HasValue);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceSwingMaximum => TargetCompositionValues.Values.Any(x => x.SwingMaximumDifference.HasValue);
+    public bool HasAnyDifferenceSwingMaximum => TargetCompositionValues.Values.Any(x => x.VisualSwingMaximumDifference.HasValue);
 
     private bool _isValuesParentShown;
 
@@ -460,4 +460,48 @@ public partial class CompareRecipeDimensionCompositionRow : OverwritableObject, 
 
         return parents;
     }
+
+    /// <summary>
+    /// Each source check returns false when its column is hidden; otherwise it is true when the
+    /// source has a value in that column.
+    /// </summary>
+    private bool HasSourceAbsoluteValue(bool isVisible) => isVisible && SourceCompositionValue?.VisualAmountAbsoluteMain.HasValue == true;
+    private bool HasSourcePercentageValue(bool isVisible) => isVisible && SourceCompositionValue?.VisualAmountPercentageMain.HasValue == true;
+    private bool HasSourceMinimum(bool isVisible) => isVisible && SourceCompositionValue?.VisualMinimum.HasValue == true;
+    private bool HasSourceMaximum(bool isVisible) => isVisible && SourceCompositionValue?.VisualMaximum.HasValue == true;
+    private bool HasSourceLowerLimit(bool isVisible) => isVisible && SourceCompositionValue?.VisualLowerLimit.HasValue == true;
+    private bool HasSourceUpperLimit(bool isVisible) => isVisible && SourceCompositionValue?.VisualUpperLimit.HasValue == true;
+    private bool HasSourceSwingMinimum(bool isVisible) => isVisible && SourceCompositionValue?.VisualSwingMinimum.HasValue == true;
+    private bool HasSourceSwingMaximum(bool isVisible) => isVisible && SourceCompositionValue?.VisualSwingMaximum.HasValue == true;
+
+    #region Property setters
+
+    /// <summary>
+    /// Stores the value and notifies the calling property, unless the value is unchanged.
+    /// </summary>
+    private void SetSpecial<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value)) return;
+        field = value;
+        NotifyOfPropertyChange(propertyName);
+    }
+
+    /// <summary>
+    /// Strings compare ordinally, so a change in casing alone is stored and notified.
+    /// </summary>
+    private void SetComparableString(ref string field, string value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+    {
+        if (string.Equals(field, value, StringComparison.Ordinal)) return;
+        field = value;
+        NotifyOfPropertyChange(propertyName);
+    }
+
+    private void SetNullableStruct<T>(ref T? field, T? value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) where T : struct
+    {
+        if (Nullable.Equals(field, value)) return;
+        field = value;
+        NotifyOfPropertyChange(propertyName);
+    }
+
+    #endregion
 }

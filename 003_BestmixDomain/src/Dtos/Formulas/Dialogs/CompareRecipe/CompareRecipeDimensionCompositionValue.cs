@@ -5,7 +5,6 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
@@ -77,7 +76,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// </summary>
         [JsonIgnore]
         public string TranslatedConstraintType
-            => TranslatedEnumTracker
+            => FormulaTranslatedEnumHelper.TranslatedEnumTracker
                 .GetTranslatedFormulaMaterialConstraintType(TranslatedEnumKey, ConstraintTypeName)?
                 .DisplayValue;
 

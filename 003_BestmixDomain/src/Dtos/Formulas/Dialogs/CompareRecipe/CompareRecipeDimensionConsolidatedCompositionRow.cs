@@ -57,40 +57,40 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe {
         /// replacing the whole dictionary raises their change notifications.
         /// </summary>
         [JsonIgnore]
-        public bool HasAnyDifferenceAbsoluteMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferenceAbsoluteMain);
+        public bool HasAnyDifferenceAbsoluteMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualAmountAbsoluteMainDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyDifferencePercentageMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferencePercentageMain);
+        public bool HasAnyDifferencePercentageMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualAmountPercentageMainDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyDifferenceMinimum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferenceMinimum);
+        public bool HasAnyDifferenceMinimum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualMinimumDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyDifferenceMaximum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferenceMaximum);
+        public bool HasAnyDifferenceMaximum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualMaximumDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyDifferenceLowerLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferenceLowerLimit);
+        public bool HasAnyDifferenceLowerLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualLowerLimitDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyDifferenceUpperLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasDifferenceUpperLimit);
+        public bool HasAnyDifferenceUpperLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualUpperLimitDifference.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetAbsoluteMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetAbsoluteMain);
+        public bool HasAnyTargetAbsoluteMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualAmountAbsoluteMain.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetPercentageMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetPercentageMain);
+        public bool HasAnyTargetPercentageMain => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualAmountPercentageMain.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetMinimum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetMinimum);
+        public bool HasAnyTargetMinimum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualMinimum.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetMaximum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetMaximum);
+        public bool HasAnyTargetMaximum => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualMaximum.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetLowerLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetLowerLimit);
+        public bool HasAnyTargetLowerLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualLowerLimit.HasValue);
 
         [JsonIgnore]
-        public bool HasAnyTargetUpperLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasTargetUpperLimit);
+        public bool HasAnyTargetUpperLimit => TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualUpperLimit.HasValue);
 
         /// <summary>
         /// A null source counts as zero, and zero means no limit, so a source limit of exactly 0 is
@@ -98,10 +98,10 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe {
         /// </summary>
         [JsonIgnore]
         public bool HasAnyLowerLimit => (SourceConsolidatedCompositionValue?.VisualLowerLimit ?? 0d) != 0d
-                                        || TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasLowerLimit);
+                                        || TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualLowerLimit.HasValue);
         [JsonIgnore]
         public bool HasAnyUpperLimit => (SourceConsolidatedCompositionValue?.VisualUpperLimit ?? 0d) != 0d
-                                        || TargetConsolidatedCompositionValues.Values.Any(cver => cver.HasUpperLimit);
+                                        || TargetConsolidatedCompositionValues.Values.Any(cver => cver.VisualUpperLimit.HasValue);
 
         [DomainKeyField(1)]
         [ProtectedField]

@@ -7,12 +7,9 @@ using System.Linq;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.Blobs.Labels;
-using Bestmix.Domain.Core;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
-using Bestmix.EquationKeywordParser;
-using Bestmix.EquationKeywordParser.Core;
-using Bestmix.EquationKeywordParser.Enums;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 
@@ -534,37 +531,37 @@ public class CompareRecipeDimensionDeclarationRow : OverwritableObjectWithListOb
     /// These flags do the same for the difference figures of each compared recipe.
     /// </summary>
     [JsonIgnore]
-    public bool HasAnyDifferenceValue => TargetDeclarationValues.Values.Any(x => x.DifferenceValue != null);
+    public bool HasAnyDifferenceValue => TargetDeclarationValues.Values.Any(x => x.ValueDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceTarget => TargetDeclarationValues.Values.Any(x => x.DifferenceTarget != null);
+    public bool HasAnyDifferenceTarget => TargetDeclarationValues.Values.Any(x => x.TargetDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceMinimum => TargetDeclarationValues.Values.Any(x => x.DifferenceMinimum != null);
+    public bool HasAnyDifferenceMinimum => TargetDeclarationValues.Values.Any(x => x.MinimumDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceMaximum => TargetDeclarationValues.Values.Any(x => x.DifferenceMaximum != null);
+    public bool HasAnyDifferenceMaximum => TargetDeclarationValues.Values.Any(x => x.MaximumDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceNonWater => TargetDeclarationValues.Values.Any(x => x.DifferenceNonWater != null);
+    public bool HasAnyDifferenceNonWater => TargetDeclarationValues.Values.Any(x => x.NonWaterDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceRehydratedValue => TargetDeclarationValues.Values.Any(x => x.DifferenceRehydratedValue != null);
+    public bool HasAnyDifferenceRehydratedValue => TargetDeclarationValues.Values.Any(x => x.RehydratedValueDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceRehydratedMinimum => TargetDeclarationValues.Values.Any(x => x.DifferenceRehydratedMinimum != null);
+    public bool HasAnyDifferenceRehydratedMinimum => TargetDeclarationValues.Values.Any(x => x.RehydratedMinimumDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceRehydratedMaximum => TargetDeclarationValues.Values.Any(x => x.DifferenceRehydratedMaximum != null);
+    public bool HasAnyDifferenceRehydratedMaximum => TargetDeclarationValues.Values.Any(x => x.RehydratedMaximumDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceNonWaterValue => TargetDeclarationValues.Values.Any(x => x.DifferenceNonWaterValue != null);
+    public bool HasAnyDifferenceNonWaterValue => TargetDeclarationValues.Values.Any(x => x.NonWaterValueDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceNonWaterValueMinimum => TargetDeclarationValues.Values.Any(x => x.DifferenceNonWaterValueMinimum != null);
+    public bool HasAnyDifferenceNonWaterValueMinimum => TargetDeclarationValues.Values.Any(x => x.NonWaterValueMinimumDifference != null);
 
     [JsonIgnore]
-    public bool HasAnyDifferenceNonWaterValueMaximum => TargetDeclarationValues.Values.Any(x => x.DifferenceNonWaterValueMaximum != null);
+    public bool HasAnyDifferenceNonWaterValueMaximum => TargetDeclarationValues.Values.Any(x => x.NonWaterValueMaximumDifference != null);
 
     private bool _isDifferenceParentShown;
 

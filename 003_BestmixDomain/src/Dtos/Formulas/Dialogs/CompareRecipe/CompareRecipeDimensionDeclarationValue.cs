@@ -293,8 +293,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesValue(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			ValueDifference = differences.valueDifference;
-			ValueDifferencePerc = differences.valueDifferencePerc;
+			ValueDifference = differences.DifferenceValue;
+			ValueDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _targetDifference;
@@ -329,8 +329,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesTarget(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			TargetDifference = differences.valueDifference;
-			TargetDifferencePerc = differences.valueDifferencePerc;
+			TargetDifference = differences.DifferenceValue;
+			TargetDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _minimumDifference;
@@ -366,8 +366,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesMinimum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			MinimumDifference = differences.valueDifference;
-			MinimumDifferencePerc = differences.valueDifferencePerc;
+			MinimumDifference = differences.DifferenceValue;
+			MinimumDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _maximumDifference;
@@ -403,8 +403,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesMaximum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			MaximumDifference = differences.valueDifference;
-			MaximumDifferencePerc = differences.valueDifferencePerc;
+			MaximumDifference = differences.DifferenceValue;
+			MaximumDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _nonWaterDifference;
@@ -439,8 +439,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesNonWater(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			NonWaterDifference = differences.valueDifference;
-			NonWaterDifferencePerc = differences.valueDifferencePerc;
+			NonWaterDifference = differences.DifferenceValue;
+			NonWaterDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _rehydratedValueDifference;
@@ -475,8 +475,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesRehydratedValue(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			RehydratedValueDifference = differences.valueDifference;
-			RehydratedValueDifferencePerc = differences.valueDifferencePerc;
+			RehydratedValueDifference = differences.DifferenceValue;
+			RehydratedValueDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _rehydratedMinimumDifference;
@@ -512,8 +512,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesRehydratedMinimum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			RehydratedMinimumDifference = differences.valueDifference;
-			RehydratedMinimumDifferencePerc = differences.valueDifferencePerc;
+			RehydratedMinimumDifference = differences.DifferenceValue;
+			RehydratedMinimumDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _rehydratedMaximumDifference;
@@ -549,8 +549,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesRehydratedMaximum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			RehydratedMaximumDifference = differences.valueDifference;
-			RehydratedMaximumDifferencePerc = differences.valueDifferencePerc;
+			RehydratedMaximumDifference = differences.DifferenceValue;
+			RehydratedMaximumDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _nonWaterValueDifference;
@@ -585,8 +585,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesNonWaterValue(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			NonWaterValueDifference = differences.valueDifference;
-			NonWaterValueDifferencePerc = differences.valueDifferencePerc;
+			NonWaterValueDifference = differences.DifferenceValue;
+			NonWaterValueDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _nonWaterValueMinimumDifference;
@@ -622,8 +622,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesNonWaterValueMinimum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			NonWaterValueMinimumDifference = differences.valueDifference;
-			NonWaterValueMinimumDifferencePerc = differences.valueDifferencePerc;
+			NonWaterValueMinimumDifference = differences.DifferenceValue;
+			NonWaterValueMinimumDifferencePerc = differences.DifferencePerc;
 		}
 
 		private double? _nonWaterValueMaximumDifference;
@@ -659,8 +659,8 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 		private void SetDifferencesNonWaterValueMaximum(double? valueSource, double? valueTarget)
 		{
 			var differences = CompareDifferenceHelper.CalculateDifferences(valueSource, valueTarget);
-			NonWaterValueMaximumDifference = differences.valueDifference;
-			NonWaterValueMaximumDifferencePerc = differences.valueDifferencePerc;
+			NonWaterValueMaximumDifference = differences.DifferenceValue;
+			NonWaterValueMaximumDifferencePerc = differences.DifferencePerc;
 		}
 	}
 }

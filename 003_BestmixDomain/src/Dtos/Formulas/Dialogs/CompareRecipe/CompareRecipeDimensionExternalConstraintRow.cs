@@ -55,7 +55,7 @@ public class CompareRecipeDimensionExternalConstraintRow : OverwritableObject
     public int Id
     {
         get => _id;
-        set => this.SetAndNotifyIfDifferent(ref _id, value);
+        set => this.SetAndNotifyIfChanged(nameof(Id), ref _id, value);
     }
 
     private string _code;
@@ -139,11 +139,11 @@ public class CompareRecipeDimensionExternalConstraintRow : OverwritableObject
     /// false.
     /// </summary>
     [JsonIgnore]
-    public bool HasAnyTargetAbsoluteMain => TargetExternalConstraintValues.Values.Any(v => v.AbsoluteMain != null);
+    public bool HasAnyTargetAbsoluteMain => TargetExternalConstraintValues.Values.Any(v => v.VisualAmountAbsolute != null);
 
     [JsonIgnore]
     public bool HasAnyTargetPercentageMain =>
-        TargetExternalConstraintValues.Values.Any(v => v.PercentageMain != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualAmountPercentage != null);
 
     /// <summary>
     /// Unlike the other flags, a zero count is treated the same as no count. For example, values 0
@@ -154,30 +154,30 @@ public class CompareRecipeDimensionExternalConstraintRow : OverwritableObject
         TargetExternalConstraintValues.Values.Any(v => v.IngredientsUsed is not null and not 0);
 
     [JsonIgnore]
-    public bool HasAnyTargetMinimum => TargetExternalConstraintValues.Values.Any(v => v.Minimum != null);
+    public bool HasAnyTargetMinimum => TargetExternalConstraintValues.Values.Any(v => v.VisualMinimum != null);
 
     [JsonIgnore]
-    public bool HasAnyTargetMaximum => TargetExternalConstraintValues.Values.Any(v => v.Maximum != null);
+    public bool HasAnyTargetMaximum => TargetExternalConstraintValues.Values.Any(v => v.VisualMaximum != null);
 
     [JsonIgnore]
-    public bool HasAnyTargetLowerLimit => TargetExternalConstraintValues.Values.Any(v => v.LowerLimit != null);
+    public bool HasAnyTargetLowerLimit => TargetExternalConstraintValues.Values.Any(v => v.VisualLowerLimit != null);
 
     [JsonIgnore]
-    public bool HasAnyTargetUpperLimit => TargetExternalConstraintValues.Values.Any(v => v.UpperLimit != null);
+    public bool HasAnyTargetUpperLimit => TargetExternalConstraintValues.Values.Any(v => v.VisualUpperLimit != null);
 
     [JsonIgnore]
-    public bool HasAnyTargetSwingMinimum => TargetExternalConstraintValues.Values.Any(v => v.SwingMinimum != null);
+    public bool HasAnyTargetSwingMinimum => TargetExternalConstraintValues.Values.Any(v => v.VisualSwingMinimum != null);
 
     [JsonIgnore]
-    public bool HasAnyTargetSwingMaximum => TargetExternalConstraintValues.Values.Any(v => v.SwingMaximum != null);
+    public bool HasAnyTargetSwingMaximum => TargetExternalConstraintValues.Values.Any(v => v.VisualSwingMaximum != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceAbsoluteMain =>
-        TargetExternalConstraintValues.Values.Any(v => v.AbsoluteMainDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualAmountAbsoluteDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferencePercentageMain =>
-        TargetExternalConstraintValues.Values.Any(v => v.PercentageMainDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualAmountPercentageDifference != null);
 
     /// <summary>
     /// The difference is checked only for null, so a difference of 0 still shows the column.
@@ -188,25 +188,25 @@ public class CompareRecipeDimensionExternalConstraintRow : OverwritableObject
 
     [JsonIgnore]
     public bool HasAnyDifferenceMinimum =>
-        TargetExternalConstraintValues.Values.Any(v => v.MinimumDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualMinimumDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceMaximum =>
-        TargetExternalConstraintValues.Values.Any(v => v.MaximumDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualMaximumDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceLowerLimit =>
-        TargetExternalConstraintValues.Values.Any(v => v.LowerLimitDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualLowerLimitDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceUpperLimit =>
-        TargetExternalConstraintValues.Values.Any(v => v.UpperLimitDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualUpperLimitDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceSwingMinimum =>
-        TargetExternalConstraintValues.Values.Any(v => v.SwingMinimumDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualSwingMinimumDifference != null);
 
     [JsonIgnore]
     public bool HasAnyDifferenceSwingMaximum =>
-        TargetExternalConstraintValues.Values.Any(v => v.SwingMaximumDifference != null);
+        TargetExternalConstraintValues.Values.Any(v => v.VisualSwingMaximumDifference != null);
 }

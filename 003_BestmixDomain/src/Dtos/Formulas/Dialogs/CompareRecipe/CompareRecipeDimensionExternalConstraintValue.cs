@@ -1,7 +1,6 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Helpers;
-using Bestmix.Domain.Helpers.FormulaTranslatedEnumHelper;
 using Newtonsoft.Json;
 using System;
 
@@ -59,7 +58,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             {
                 // Returns null when the tracker finds no match for the key and type name, so the
                 // screen shows an empty cell instead of failing.
-                var type = TranslatedEnumTracker
+                var type = FormulaTranslatedEnumHelper.TranslatedEnumTracker
                     .GetTranslatedExternalMaterialConstraintType(TranslatedEnumKey, ConstraintTypeName);
                 return type?.DisplayValue;
             }

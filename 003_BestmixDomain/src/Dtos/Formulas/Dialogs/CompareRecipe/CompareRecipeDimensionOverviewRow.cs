@@ -832,49 +832,49 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// difference in that field.
         /// </summary>
         [JsonIgnore]
-        public bool HasAnyDifferenceAbsoluteMain => TargetOverviewValues?.Values.Any(x => x.DifferenceAbsoluteMain.HasValue) == true;
+        public bool HasAnyDifferenceAbsoluteMain => TargetOverviewValues?.Values.Any(x => x.VisualAmountAbsoluteMainDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceAbsoluteRatio => TargetOverviewValues?.Values.Any(x => x.DifferenceAbsoluteRatio.HasValue) == true;
+        public bool HasAnyDifferenceAbsoluteRatio => TargetOverviewValues?.Values.Any(x => x.VisualAmountAbsoluteRatioDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferencePercentageMain => TargetOverviewValues?.Values.Any(x => x.DifferencePercentageMain.HasValue) == true;
+        public bool HasAnyDifferencePercentageMain => TargetOverviewValues?.Values.Any(x => x.VisualAmountPercentageMainDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceMinimum => TargetOverviewValues?.Values.Any(x => x.DifferenceMinimum.HasValue) == true;
+        public bool HasAnyDifferenceMinimum => TargetOverviewValues?.Values.Any(x => x.VisualMinimumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceMaximum => TargetOverviewValues?.Values.Any(x => x.DifferenceMaximum.HasValue) == true;
+        public bool HasAnyDifferenceMaximum => TargetOverviewValues?.Values.Any(x => x.VisualMaximumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceLowerLimit => TargetOverviewValues?.Values.Any(x => x.DifferenceLowerLimit.HasValue) == true;
+        public bool HasAnyDifferenceLowerLimit => TargetOverviewValues?.Values.Any(x => x.VisualLowerLimitDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceUpperLimit => TargetOverviewValues?.Values.Any(x => x.DifferenceUpperLimit.HasValue) == true;
+        public bool HasAnyDifferenceUpperLimit => TargetOverviewValues?.Values.Any(x => x.VisualUpperLimitDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceSwingMinimum => TargetOverviewValues?.Values.Any(x => x.DifferenceSwingMinimum.HasValue) == true;
+        public bool HasAnyDifferenceSwingMinimum => TargetOverviewValues?.Values.Any(x => x.VisualSwingMinimumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceSwingMaximum => TargetOverviewValues?.Values.Any(x => x.DifferenceSwingMaximum.HasValue) == true;
+        public bool HasAnyDifferenceSwingMaximum => TargetOverviewValues?.Values.Any(x => x.VisualSwingMaximumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceValue => TargetOverviewValues?.Values.Any(x => x.DifferenceValue.HasValue) == true;
+        public bool HasAnyDifferenceValue => TargetOverviewValues?.Values.Any(x => x.ValueDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceTarget => TargetOverviewValues?.Values.Any(x => x.DifferenceTarget.HasValue) == true;
+        public bool HasAnyDifferenceTarget => TargetOverviewValues?.Values.Any(x => x.TargetDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceNonWater => TargetOverviewValues?.Values.Any(x => x.DifferenceNonWater.HasValue) == true;
+        public bool HasAnyDifferenceNonWater => TargetOverviewValues?.Values.Any(x => x.NonWaterDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceRehydratedValue => TargetOverviewValues?.Values.Any(x => x.DifferenceRehydratedValue.HasValue) == true;
+        public bool HasAnyDifferenceRehydratedValue => TargetOverviewValues?.Values.Any(x => x.RehydratedValueDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceRehydratedMinimum => TargetOverviewValues?.Values.Any(x => x.DifferenceRehydratedMinimum.HasValue) == true;
+        public bool HasAnyDifferenceRehydratedMinimum => TargetOverviewValues?.Values.Any(x => x.RehydratedMinimumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceRehydratedMaximum => TargetOverviewValues?.Values.Any(x => x.DifferenceRehydratedMaximum.HasValue) == true;
+        public bool HasAnyDifferenceRehydratedMaximum => TargetOverviewValues?.Values.Any(x => x.RehydratedMaximumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceNonWaterValue => TargetOverviewValues?.Values.Any(x => x.DifferenceNonWaterValue.HasValue) == true;
+        public bool HasAnyDifferenceNonWaterValue => TargetOverviewValues?.Values.Any(x => x.NonWaterValueDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceNonWaterValueMinimum => TargetOverviewValues?.Values.Any(x => x.DifferenceNonWaterValueMinimum.HasValue) == true;
+        public bool HasAnyDifferenceNonWaterValueMinimum => TargetOverviewValues?.Values.Any(x => x.NonWaterValueMinimumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceNonWaterValueMaximum => TargetOverviewValues?.Values.Any(x => x.DifferenceNonWaterValueMaximum.HasValue) == true;
+        public bool HasAnyDifferenceNonWaterValueMaximum => TargetOverviewValues?.Values.Any(x => x.NonWaterValueMaximumDifference.HasValue) == true;
         [JsonIgnore]
-        public bool HasAnyDifferenceIngredientsUsed => TargetOverviewValues?.Values.Any(x => x.DifferenceIngredientsUsed.HasValue) == true;
+        public bool HasAnyDifferenceIngredientsUsed => TargetOverviewValues?.Values.Any(x => x.IngredientsUsedDifference.HasValue) == true;
         /// <summary>
         /// This is the only difference flag that reads the price totals rather than the overview
         /// values.
         /// </summary>
         [JsonIgnore]
-        public bool HasAnyDifferenceTotalPrice => TargetTotalPrices?.Values.Any(x => x.DifferencePrice.HasValue) == true;
+        public bool HasAnyDifferenceTotalPrice => TargetTotalPrices?.Values.Any(x => x.TotalPriceDifference.HasValue) == true;
         /// <summary>
         /// Takes the same visibility flags as HasAnyValues but looks only at differences. A column
         /// counts when it is visible and at least one compared recipe has a difference for it. No

@@ -1,6 +1,5 @@
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects.Formulas;
-using Bestmix.Domain.DomainObjects.RecipeDimensions;
 using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
 using System;

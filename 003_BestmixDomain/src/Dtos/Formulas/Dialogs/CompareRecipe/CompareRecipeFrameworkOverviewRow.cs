@@ -8,6 +8,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Bestmix.Domain.NorrorelEnums;
 using Newtonsoft.Json;
+using static Bestmix.Domain.Helpers.CompareDifferenceHelper;
 
 namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 

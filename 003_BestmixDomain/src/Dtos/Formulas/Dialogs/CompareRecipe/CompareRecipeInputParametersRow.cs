@@ -1,6 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
-using Norrorel.Framework.ExtensionMethods;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Enums;
@@ -525,7 +524,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             else if(IsPriceParameter)
             {
                 differencePercentage = CompareDifferenceHelper.
-                    CalculateDifferencePercentage(sourceValue: CastToDouble(sourceValue, targetValue).sourceValue, difference);
+                    CalculateDifferencePercentage(valueSource: CastToDouble(sourceValue, targetValue).sourceValue, difference);
             }
 
             return differencePercentage;

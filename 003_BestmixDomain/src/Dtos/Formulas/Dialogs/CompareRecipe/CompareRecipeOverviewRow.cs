@@ -12,6 +12,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
+using static Bestmix.Domain.Helpers.CompareDifferenceHelper;
 
 namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Jaldatia.Domain.DataMigration.Helpers;
+using Bestmix.Domain.DataMigration.Helpers;
 
 
-namespace Jaldatia.Domain.DataMigration.BX3;
+namespace Bestmix.Domain.DataMigration.BX3;
 
 // BX3 corresponds product.
 public class BX3Product : IDataMigrationItem, IDataMigrationMappingMaster

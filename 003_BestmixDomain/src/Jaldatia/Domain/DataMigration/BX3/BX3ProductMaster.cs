@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System;
 using System.Data;
-using Jaldatia.Domain.DataMigration.Helpers;
+using Bestmix.Domain.DataMigration.Helpers;
 
-namespace Jaldatia.Domain.DataMigration.BX3;
+namespace Bestmix.Domain.DataMigration.BX3;
 
 // BX3 corresponds majorrawmaterial.
 public class BX3ProductMaster : IDataMigrationItem, IDataMigrationMappingMaster

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
-using Jaldatia.Domain.DataMigration.Helpers;
+using Bestmix.Domain.DataMigration.Helpers;
 
-namespace Jaldatia.Domain.DataMigration.BX3;
+namespace Bestmix.Domain.DataMigration.BX3;
 
 public class BX3RationMaterialConstraint : IDataMigrationMappingMaster
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Norrorel.ModelDataFramework;
-using Jaldatia.Domain.DataMigration.Helpers;
-using Jaldatia.Domain.DataMigration.Mapping.Utilities;
-using static Jaldatia.Domain.DataMigration.Helpers.SqlDataReaderHelper;
+using Bestmix.Domain.DataMigration.Helpers;
+using static Bestmix.Domain.DataMigration.Helpers.SqlDataReaderHelper;
 
-namespace Jaldatia.Domain.DataMigration.BX3;
+namespace Bestmix.Domain.DataMigration.BX3;
 
 #region data migration descriptions
 
@@ -250,47 +248,47 @@ public class BX3Recipe : IDataMigrationItem, IDataMigrationMappingMaster
         // later field without any compile-time error. ReadData fills only the scalar fields. The
         // lists keep their initial empty values, and DomainKey is not assigned here.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CreatedBy = GetStringWithNullCheck(reader, 2);
+        this.Code = reader.GetCode(1);
+        this.CreatedBy = reader.GetStringWithNullCheck(2);
         // GetDateTime throws on a null column, so CreatedOn and ModifiedOn require non-null audit
         // dates in the source rows.
         this.CreatedOn = reader.GetDateTime(3);
-        this.ModifiedBy = GetStringWithNullCheck(reader, 4);
+        this.ModifiedBy = reader.GetStringWithNullCheck(4);
         this.ModifiedOn = reader.GetDateTime(5);
-        this.GroupCode = GetCode(reader, 6);
+        this.GroupCode = reader.GetCode(6);
         // Plant comes before company here, the reverse of the property order, because the indexes
         // follow the query's column order.
-        this.PlantCode = GetCode(reader, 7);
-        this.CompanyCode = GetCode(reader, 8);
+        this.PlantCode = reader.GetCode(7);
+        this.CompanyCode = reader.GetCode(8);
         // GetInt32 needs a non-null column whose type is exactly a 32-bit integer. A null version
         // or a column of another type throws instead of being converted.
         this.Version = reader.GetInt32(9);
-        this.IngredientPricelistCode = GetCode(reader, 10);
-        this.IngredientPricelistCompanyCode = GetCode(reader, 11);
-        this.BatchWeight = GetDoubleWithNullCheck(reader, 12);
-        this.ReferenceNutrientCode = GetCode(reader, 13);
-        this.ReferenceNutrientValue = GetDoubleWithNullCheck(reader, 14);
-        this.Memo = GetStringWithNullCheck(reader, 15);
-        this.CurrencyCode = GetCode(reader, 16);
-        this.ProductionCost = GetDoubleWithNullCheck(reader, 17);
-        this.SaveAsCode = GetCode(reader, 18);
-        this.SaveAsCompanyCode = GetCode(reader, 19);
-        this.Evaporation = GetDoubleWithNullCheck(reader, 20);
-        this.EvaporationTill = GetDoubleWithNullCheck(reader, 21);
+        this.IngredientPricelistCode = reader.GetCode(10);
+        this.IngredientPricelistCompanyCode = reader.GetCode(11);
+        this.BatchWeight = reader.GetDoubleWithNullCheck(12);
+        this.ReferenceNutrientCode = reader.GetCode(13);
+        this.ReferenceNutrientValue = reader.GetDoubleWithNullCheck(14);
+        this.Memo = reader.GetStringWithNullCheck(15);
+        this.CurrencyCode = reader.GetCode(16);
+        this.ProductionCost = reader.GetDoubleWithNullCheck(17);
+        this.SaveAsCode = reader.GetCode(18);
+        this.SaveAsCompanyCode = reader.GetCode(19);
+        this.Evaporation = reader.GetDoubleWithNullCheck(20);
+        this.EvaporationTill = reader.GetDoubleWithNullCheck(21);
         // The column holds a byte that is widened to short. A null state becomes 0, so a missing
         // value cannot be told apart from a stored 0 after reading.
-        this.PhysicalState = GetByteWithNullCheck(reader, 22) ?? default(short);
-        this.ArticleCode = GetCode(reader, 23);
-        this.EvaporationFactor = GetDoubleWithNullCheck(reader, 24);
-        this.EndWeight = GetDoubleWithNullCheck(reader, 25);
-        this.RecIdentifier = GetStringWithNullCheck(reader, 26);
+        this.PhysicalState = reader.GetByteWithNullCheck(22) ?? default(short);
+        this.ArticleCode = reader.GetCode(23);
+        this.EvaporationFactor = reader.GetDoubleWithNullCheck(24);
+        this.EndWeight = reader.GetDoubleWithNullCheck(25);
+        this.RecIdentifier = reader.GetStringWithNullCheck(26);
         // ActiveVersion and Level stay null when the column is null. Unlike Version, they may be
         // missing.
-        this.ActiveVersion = GetIntWithNullCheck(reader, 27);
-        this.Level = GetIntWithNullCheck(reader, 28);
-        this.ProductionLineCode = GetCode(reader, 29);
-        this.Scrap = GetDoubleWithNullCheck(reader, 30);
-        this.ConsumptionSize = GetDoubleWithNullCheck(reader, 31);
+        this.ActiveVersion = reader.GetIntWithNullCheck(27);
+        this.Level = reader.GetIntWithNullCheck(28);
+        this.ProductionLineCode = reader.GetCode(29);
+        this.Scrap = reader.GetDoubleWithNullCheck(30);
+        this.ConsumptionSize = reader.GetDoubleWithNullCheck(31);
     }
 }
 
@@ -380,19 +378,19 @@ public class BX3RecipeDeclarationValue : IDataMigrationMappingMaster
         // Only the declared indexes are read. Code, DomainKey and Descriptions are left as
         // initialised, with Descriptions staying null.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.DeclarationSetCode = GetCode(reader, 1);
-        this.IngredientCode = GetCode(reader, 2);
-        this.IngredientCompanyCode = GetCode(reader, 3);
-        this.RecipeCode = GetCode(reader, 4);
-        this.RecipeCompanyCode = GetCode(reader, 5);
-        this.RecipePlantCode = GetCode(reader, 6);
-        this.RecipeVersion = GetIntWithNullCheck(reader, 7);     
-        this.DeclarationIngredientCode = GetCode(reader, 8);
+        this.DeclarationSetCode = reader.GetCode(1);
+        this.IngredientCode = reader.GetCode(2);
+        this.IngredientCompanyCode = reader.GetCode(3);
+        this.RecipeCode = reader.GetCode(4);
+        this.RecipeCompanyCode = reader.GetCode(5);
+        this.RecipePlantCode = reader.GetCode(6);
+        this.RecipeVersion = reader.GetIntWithNullCheck(7);     
+        this.DeclarationIngredientCode = reader.GetCode(8);
         this.Percentage = reader.GetDouble(9);
         // A null flag becomes false. ProcessingAid and Warning are therefore always set after
         // reading, even when the source row has no value.
-        this.ProcessingAid = GetBooleanWithNullCheck(reader, 10, false);
-        this.Warning = GetBooleanWithNullCheck(reader, 11, false);
+        this.ProcessingAid = reader.GetBooleanWithNullCheck(10, false);
+        this.Warning = reader.GetBooleanWithNullCheck(11, false);
     }
 }
 
@@ -482,18 +480,18 @@ public class BX3RecipeDimension : IDataMigrationItem, IDataMigrationMappingMaste
         // Code columns come from GetCode, while the user columns come from GetStringWithNullCheck.
         // Keep that split when adding columns so values are read the same way as their neighbours.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CreatedBy = GetStringWithNullCheck(reader, 2);
+        this.Code = reader.GetCode(1);
+        this.CreatedBy = reader.GetStringWithNullCheck(2);
         // As in the recipe holder, the audit dates must be non-null or GetDateTime throws.
         this.CreatedOn = reader.GetDateTime(3);
-        this.ModifiedBy = GetStringWithNullCheck(reader, 4);
+        this.ModifiedBy = reader.GetStringWithNullCheck(4);
         this.ModifiedOn = reader.GetDateTime(5);
         // Positions 6 to 9 are the recipe key and factor. GroupCode and RecipeVersion have no
         // column here and keep their default values.
-        this.RecipeCode = GetCode(reader, 6);
-        this.RecipeCompanyCode = GetCode(reader, 7);
-        this.RecipePlantCode = GetCode(reader, 8);
-        this.EvaporationFactor = GetDoubleWithNullCheck(reader, 9);
+        this.RecipeCode = reader.GetCode(6);
+        this.RecipeCompanyCode = reader.GetCode(7);
+        this.RecipePlantCode = reader.GetCode(8);
+        this.EvaporationFactor = reader.GetDoubleWithNullCheck(9);
     }
 }
 
@@ -579,17 +577,17 @@ public class BX3RecipeLabelSettings : IDataMigrationMappingMaster
         // may have any integral type.
         this.Id = System.Convert.ToInt64(reader[0]);
         this.IdLink = System.Convert.ToInt64(reader[1]);
-        this.LabelTemplateCode = GetCode(reader, 2);
-        this.LabelGroupCode = GetCode(reader, 3);
+        this.LabelTemplateCode = reader.GetCode(2);
+        this.LabelGroupCode = reader.GetCode(3);
         // A null selection flag reads as false, so a label without a stored value counts as not
         // selected.
-        this.Select = GetBooleanWithNullCheck(reader, 4, false);
+        this.Select = reader.GetBooleanWithNullCheck(4, false);
         // Only the single language code column is read. The Languages list stays empty after
         // ReadData.
-        this.LanguageCode1 = GetCode(reader, 5);
-        this.LabelCode = GetCode(reader, 6);
-        this.LabelPlantCode = GetCode(reader, 7);
-        this.LabelCompanyCode = GetCode(reader, 8);
+        this.LanguageCode1 = reader.GetCode(5);
+        this.LabelCode = reader.GetCode(6);
+        this.LabelPlantCode = reader.GetCode(7);
+        this.LabelCompanyCode = reader.GetCode(8);
     }
 }
 
@@ -674,21 +672,21 @@ public class BX3RecipeMaterialConstraint : IDataMigrationMappingMaster
         // Columns 3 to 6 form the recipe key: code, company, plant and version. RecipeVersion
         // stays null when the column is null.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.IngredientCode = GetCode(reader, 1);
-        this.IngredientCompanyCode = GetCode(reader, 2);
-        this.RecipeCode = GetCode(reader, 3);
-        this.RecipeCompanyCode = GetCode(reader, 4);
-        this.RecipePlantCode = GetCode(reader, 5);
-        this.RecipeVersion = GetIntWithNullCheck(reader, 6);
+        this.IngredientCode = reader.GetCode(1);
+        this.IngredientCompanyCode = reader.GetCode(2);
+        this.RecipeCode = reader.GetCode(3);
+        this.RecipeCompanyCode = reader.GetCode(4);
+        this.RecipePlantCode = reader.GetCode(5);
+        this.RecipeVersion = reader.GetIntWithNullCheck(6);
         // Minimum, Maximum, Amount, Quantity and Scrap each stay null when their column is null.
         // This keeps "no limit" distinct from a limit of 0.
-        this.Minimum = GetDoubleWithNullCheck(reader, 7);     
-        this.Maximum = GetDoubleWithNullCheck(reader, 8);
-        this.Amount = GetDoubleWithNullCheck(reader, 9);
-        this.MeasureCode = GetCode(reader, 10);
-        this.Quantity = GetDoubleWithNullCheck(reader, 11);
-        this.QuantityUnitCode = GetCode(reader, 12);
-        this.Scrap = GetDoubleWithNullCheck(reader, 13);
+        this.Minimum = reader.GetDoubleWithNullCheck(7);     
+        this.Maximum = reader.GetDoubleWithNullCheck(8);
+        this.Amount = reader.GetDoubleWithNullCheck(9);
+        this.MeasureCode = reader.GetCode(10);
+        this.Quantity = reader.GetDoubleWithNullCheck(11);
+        this.QuantityUnitCode = reader.GetCode(12);
+        this.Scrap = reader.GetDoubleWithNullCheck(13);
     }
 }
 
@@ -737,15 +735,15 @@ public class BX3RecipeNutrientConstraint : IDataMigrationMappingMaster
     {
         // Columns 2 to 5 are minimum, maximum, target and value, each nullable on its own.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.NutrientCode = GetCode(reader, 1);
-        this.Minimum = GetDoubleWithNullCheck(reader, 2);     
-        this.Maximum = GetDoubleWithNullCheck(reader, 3);
-        this.Target = GetDoubleWithNullCheck(reader, 4);
-        this.Value = GetDoubleWithNullCheck(reader, 5);
+        this.NutrientCode = reader.GetCode(1);
+        this.Minimum = reader.GetDoubleWithNullCheck(2);     
+        this.Maximum = reader.GetDoubleWithNullCheck(3);
+        this.Target = reader.GetDoubleWithNullCheck(4);
+        this.Value = reader.GetDoubleWithNullCheck(5);
         // The stored type is a byte. Reading it as nullable and casting only when present keeps
         // null apart from 0. For example, a stored 3 becomes (short)3, and a null stays null
         // rather than becoming 0.
-        var byteValue = GetByteWithNullCheck(reader, 6);
+        var byteValue = reader.GetByteWithNullCheck(6);
         this.TypeRes = byteValue == null ? null : (short)byteValue;
     }
 }
@@ -841,25 +839,25 @@ public class BX3RecipeProductionProperty : IDataMigrationItem, IDataMigrationMap
         // The plant columns are read in a fixed order: compound plant at 3 and plant at 8. Both
         // are codes from GetCode, so swapping the indexes silently swaps the two plants.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CompanyCode = GetCode(reader, 2);
-        this.CompoundPlantCode = GetCode(reader, 3);
-        this.CreatedBy = GetStringWithNullCheck(reader, 4);
+        this.Code = reader.GetCode(1);
+        this.CompanyCode = reader.GetCode(2);
+        this.CompoundPlantCode = reader.GetCode(3);
+        this.CreatedBy = reader.GetStringWithNullCheck(4);
         // CreatedOn is at 5, after CreatedBy at 4, matching the query order rather than the
         // property order. Both audit dates must be non-null.
         this.CreatedOn = reader.GetDateTime(5);      
-        this.ModifiedBy = GetStringWithNullCheck(reader, 6);
+        this.ModifiedBy = reader.GetStringWithNullCheck(6);
         this.ModifiedOn = reader.GetDateTime(7);
-        this.PlantCode = GetCode(reader, 8); 
+        this.PlantCode = reader.GetCode(8); 
         // GetBoolean is used directly here, so a null Available column throws. The other flags in
         // this file use the null-checked reader with a false default.
         this.Available = reader.GetBoolean(9); 
         // Threshold and RoundingFactor stay null when absent.
-        this.Threshold = GetDoubleWithNullCheck(reader, 10);
-        this.RoundingFactor = GetDoubleWithNullCheck(reader, 11);
+        this.Threshold = reader.GetDoubleWithNullCheck(10);
+        this.RoundingFactor = reader.GetDoubleWithNullCheck(11);
         // The byte is handled the same way as TypeRes: a present value is widened to short, and
         // null is kept as null. For example, a stored 1 becomes (short)1.
-        var byteValue = GetByteWithNullCheck(reader, 12);
+        var byteValue = reader.GetByteWithNullCheck(12);
         this.RoundingFactorSign = byteValue == null ? null : (short)byteValue;
     }
 }
@@ -900,10 +898,10 @@ public class BX3FamilyMember : IDataMigrationMappingMaster
         // Columns 1 to 4 form the member's key: code, company, plant and version. The version is
         // nullable.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CompanyCode = GetCode(reader, 2);
-        this.PlantCode = GetCode(reader, 3);
-        this.Version = GetIntWithNullCheck(reader, 4);
+        this.Code = reader.GetCode(1);
+        this.CompanyCode = reader.GetCode(2);
+        this.PlantCode = reader.GetCode(3);
+        this.Version = reader.GetIntWithNullCheck(4);
     }
 }
 
@@ -1013,21 +1011,21 @@ public class BX3Serving : IDataMigrationItem, IDataMigrationMappingMaster
         // After the key, the columns follow the query order, which puts PortionUnitCode last at
         // 11, after the two flags. Its position does not follow the property order.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.Dilutor = GetDoubleWithNullCheck(reader, 2);
+        this.Code = reader.GetCode(1);
+        this.Dilutor = reader.GetDoubleWithNullCheck(2);
         // The ingredient code and company are read as plain strings instead of through GetCode, so
         // they do not get whatever processing GetCode applies to the other code columns.
-        this.IngredientCode = GetStringWithNullCheck(reader, 3);
-        this.IngredientCompanyCode = GetStringWithNullCheck(reader, 4);
-        this.DilutorUnitCode = GetCode(reader, 5);
-        this.NutrientReferenceTableCode = GetCode(reader, 6);
+        this.IngredientCode = reader.GetStringWithNullCheck(3);
+        this.IngredientCompanyCode = reader.GetStringWithNullCheck(4);
+        this.DilutorUnitCode = reader.GetCode(5);
+        this.NutrientReferenceTableCode = reader.GetCode(6);
         // ServingsPerDay and Portion stay null when absent, so 0 remains a real stored value.
-        this.ServingsPerDay = GetIntWithNullCheck(reader, 7);
-        this.Portion = GetDoubleWithNullCheck(reader, 8);
+        this.ServingsPerDay = reader.GetIntWithNullCheck(7);
+        this.Portion = reader.GetDoubleWithNullCheck(8);
         // Null flags read as false for both UseTotal and UseRefNutr.
-        this.UseTotal = GetBooleanWithNullCheck(reader, 9, false);
-        this.UseRefNutr = GetBooleanWithNullCheck(reader, 10, false);
-        this.PortionUnitCode = GetCode(reader, 11);
+        this.UseTotal = reader.GetBooleanWithNullCheck(9, false);
+        this.UseRefNutr = reader.GetBooleanWithNullCheck(10, false);
+        this.PortionUnitCode = reader.GetCode(11);
     }
 }
 
@@ -1102,15 +1100,15 @@ public class BX3Text : IDataMigrationItem, IDataMigrationMappingMaster
         // GroupCode, DomainKey and both description lists are not filled here. The lists stay null
         // after ReadData.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CreatedBy = GetStringWithNullCheck(reader, 2);
+        this.Code = reader.GetCode(1);
+        this.CreatedBy = reader.GetStringWithNullCheck(2);
         this.CreatedOn = reader.GetDateTime(3);
-        this.ModifiedBy = GetStringWithNullCheck(reader, 4);
+        this.ModifiedBy = reader.GetStringWithNullCheck(4);
         this.ModifiedOn = reader.GetDateTime(5);
         // Convert.ToInt32 accepts a byte, smallint or int column. It throws on DBNull and on
         // values outside the int range.
         this.Type = System.Convert.ToInt32(reader[6]);
-        var value = GetShortWithNullCheck(reader, 7);
+        var value = reader.GetShortWithNullCheck(7);
         this.Font = (value != 0);
     }
 }
@@ -1177,11 +1175,11 @@ public class BX3TextAnalysis : IDataMigrationItem, IDataMigrationMappingMaster
         // Only the key and audit columns are read. Descriptions and TextAnalysisSelection stay as
         // empty lists, and GroupCode and DomainKey are not assigned.
         this.Id = System.Convert.ToInt64(reader[0]);
-        this.Code = GetCode(reader, 1);
-        this.CreatedBy = GetStringWithNullCheck(reader, 2);
+        this.Code = reader.GetCode(1);
+        this.CreatedBy = reader.GetStringWithNullCheck(2);
         // The audit dates must be non-null, because GetDateTime throws on a null column.
         this.CreatedOn = reader.GetDateTime(3);
-        this.ModifiedBy = GetStringWithNullCheck(reader, 4);
+        this.ModifiedBy = reader.GetStringWithNullCheck(4);
         this.ModifiedOn = reader.GetDateTime(5);
     }
 }

@@ -2,12 +2,13 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.DomainObjects;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
-namespace Jaldatia.Domain.DomainObjects.Formulas
+namespace Bestmix.Domain.DomainObjects.Formulas
 {
     /// <summary>
     /// Links one dimension and its parameter values to a formula project. The project is located by
@@ -53,7 +54,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.ParameterValue)]
+        [RefMapId(RefMappingIdentifier.ParameterValue)]
         public ParameterValueCollection ParameterValues
         {
             get => _parameterValues;

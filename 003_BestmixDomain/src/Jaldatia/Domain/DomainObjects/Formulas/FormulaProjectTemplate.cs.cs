@@ -6,17 +6,18 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainConstants;
 
-namespace Jaldatia.Domain.DomainObjects.Formulas
+namespace Bestmix.Domain.DomainObjects.Formulas
 {
     // ReSharper disable once InconsistentNaming
-    public abstract class FormulaProjectTemplate : DomainObjectWithCodeDescFolder, IHasBatchWeight, IHasNutrientSelectionTableSelection, IHasReportDefinitionSelections, IHasExtraInformationValues, IHasParameterSelectionValues, IHasDomainSubType<JaldatiaFormulaProjectType>, IHasDomainSubType
+    public abstract class FormulaProjectTemplate : DomainObjectWithCodeDescFolder, IHasBatchWeight, IHasNutrientSelectionTableSelection, IHasReportDefinitionSelections, IHasExtraInformationValues, IHasParameterSelectionValues, IHasDomainSubType<BestmixFormulaProjectType>, IHasDomainSubType
     {
         private int? _animalTypeId;
         private int? _ingredientPricelistId;
@@ -45,7 +46,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         {
             NutrientSelectionTables = new NutrientSelectionTableSelectionValueCollection();
             // The folder collection is typed to folders and starts with no ids.
-            NutrientSelectionTableFolders = new EntityIdBlobCollection(JaldatiaDomainType.Folder, Array.Empty<int>());
+            NutrientSelectionTableFolders = new EntityIdBlobCollection(BestmixDomainType.Folder, Array.Empty<int>());
             ParameterSelections = new ParameterSelectionValueCollection();
             TemplateSettings = new ProjectTemplateSettings();
             ReportDefinitionSelections = new ReportDefinitionSelectionValueCollection();
@@ -159,7 +160,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_NutrientSelectionTable)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_NutrientSelectionTable)]
         public NutrientSelectionTableSelectionValueCollection NutrientSelectionTables
         {
             get => _nutrientSelectionTables;
@@ -172,7 +173,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.NutrientSelectionTableFolders)]
+        [RefMapId(RefMappingIdentifier.NutrientSelectionTableFolders)]
         public EntityIdBlobCollection NutrientSelectionTableFolders
         {
             get => _nutrientSelectionTableFolders;
@@ -185,7 +186,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_ParameterSelection)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_ParameterSelection)]
         public ParameterSelectionValueCollection ParameterSelections
         {
             get => _parameterSelections;
@@ -198,7 +199,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_TemplateSettings)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_TemplateSettings)]
         public ProjectTemplateSettings TemplateSettings
         {
             get => _templateSettings;
@@ -211,7 +212,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_ReportDefinitionSelection)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_ReportDefinitionSelection)]
         public ReportDefinitionSelectionValueCollection ReportDefinitionSelections
         {
             get => _reportDefinitionSelections;
@@ -236,7 +237,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_ExtraGeneralParameterInformationValue)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_ExtraGeneralParameterInformationValue)]
         public ExtraGeneralParameterInformationValueCollection ExtraGeneralParameterInformationValues
         {
             get => _extraGeneralParameterInformationValues;
@@ -259,7 +260,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         public ExtraNutrientInformationValueCollection ExtraNutrientInformationValues => null;
 
         [DatabaseField]
-        [RefMapId(RefMapIdList.FormulaProjectTemplate_ExtraParameterInformationValue)]
+        [RefMapId(RefMappingIdentifier.FormulaProjectTemplate_ExtraParameterInformationValue)]
         public ExtraParameterInformationValueCollection ExtraParameterInformationValues
         {
             get => _extraParameterInformationValues;
@@ -338,7 +339,7 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         /// subtype name also yields true.
         /// </summary>
         [JsonIgnore]
-        public bool HasExtraParameterInformation => DomainSubTypeName != JaldatiaFormulaProjectType.MultiblendProject.Name;
+        public bool HasExtraParameterInformation => DomainSubTypeName != BestmixFormulaProjectType.MultiblendProject.Name;
 
         [DatabaseField]
         public bool MandatoryNST { get => _mandatoryNst;
@@ -366,10 +367,10 @@ namespace Jaldatia.Domain.DomainObjects.Formulas
         }
 
         [JsonIgnore]
-        public JaldatiaNstSelectionType NstSelectionType
+        public BestmixNstSelectionType NstSelectionType
         {
             // The enum is looked up by the stored name on every read; nothing is cached.
-            get => NorrorelEnum.GetByName<JaldatiaNstSelectionType>(NstSelectionTypeName);
+            get => NorrorelEnum.GetByName<BestmixNstSelectionType>(NstSelectionTypeName);
             set
             {
                 // Setting the enum writes through to the name, which already raises both

@@ -1,10 +1,10 @@
-namespace Jaldatia.Domain.Dtos.BatchProcessing
+namespace Bestmix.Domain.Dtos.BatchProcessing
 {
   using Norrorel.Framework.Attributes.DomainPropertyAttributes;
   using Norrorel.Framework.Blobs;
   using Norrorel.Framework.Core;
-  using Jaldatia.Domain.Blobs;
-  using Jaldatia.Domain.ListObjects;
+  using Bestmix.Domain.Blobs;
+  using Bestmix.Domain.ListObjects;
   using Newtonsoft.Json;
 
   /// <summary>

@@ -1,11 +1,11 @@
-namespace Jaldatia.Domain.Dtos.BatchProcessing
+namespace Bestmix.Domain.Dtos.BatchProcessing
 {
   using System;
   using System.Collections.Generic;
   using Norrorel.Framework.Attributes.DomainPropertyAttributes;
   using Norrorel.Framework.Blobs;
   using Norrorel.Framework.Core;
-  using Jaldatia.Domain.ListObjects;
+  using Bestmix.Domain.ListObjects;
   using Newtonsoft.Json;
 
   /// <summary>

@@ -1,6 +1,6 @@
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.BatchProcessing
+namespace Bestmix.Domain.Dtos.BatchProcessing
 {
     /// <summary>
     /// One editable row per product in a bulk product update; each property setter raises change

@@ -1,4 +1,4 @@
-namespace Jaldatia.Domain.Dtos.BatchProcessing
+namespace Bestmix.Domain.Dtos.BatchProcessing
 {
     /// <summary>
     /// Flat, text-only record of one formula equation error, used for reporting.

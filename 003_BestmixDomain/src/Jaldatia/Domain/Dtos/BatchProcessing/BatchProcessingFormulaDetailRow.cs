@@ -1,13 +1,13 @@
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 using System.Collections.Generic;
 using System.Linq;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.NorrorelEnums;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.BatchProcessing
+namespace Bestmix.Domain.Dtos.BatchProcessing
 {   
     /// <summary>
     /// Row for one formula or recipe in a batch update. Only ids and flags are serialized; the list
@@ -24,7 +24,7 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         public BatchProcessingFormulaDetailRow() => _isRecipe = typeof(TListFormula) == typeof(ListRecipe);
 
         [JsonIgnore]
-        private bool IsAbsoluteRecipe => (Formula as ListRecipe)?.DomainSubType == JaldatiaRecipeSubType.AbsoluteRecipe;
+        private bool IsAbsoluteRecipe => (Formula as ListRecipe)?.DomainSubType == BestmixRecipeSubType.AbsoluteRecipe;
         [JsonIgnore]
         public readonly int NumberOfDecimals = 2;
 
@@ -154,7 +154,7 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         /// Only the can-be-updated status shows the OK image; every other status shows Cancel.
         /// </summary>
         [JsonIgnore]
-        public NorrorelImage StatusImage => StatusToken == JaldatiaToken.UILabel_CanBeUpdated ? NorrorelImage.Ok : NorrorelImage.Cancel;
+        public NorrorelImage StatusImage => StatusToken == BestmixToken.UILabel_CanBeUpdated ? NorrorelImage.Ok : NorrorelImage.Cancel;
         [JsonIgnore]
         public NorrorelTranslateToken StatusToken => GetStatusToken();
 
@@ -166,15 +166,15 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         public NorrorelTranslateToken GetStatusToken()
         {
             if (m_NotUnique) return NorrorelTranslateToken.NotUnique;
-            if (m_ProductMasterNotUnique || m_LabelNotUnique) return JaldatiaToken.UILabel_ProductMasterAndOrLabelNotUnique;
+            if (m_ProductMasterNotUnique || m_LabelNotUnique) return BestmixToken.UILabel_ProductMasterAndOrLabelNotUnique;
             // For recipes without products, and for non-recipe formulas, the product and label
             // rights flags are ignored.
             if (_isRecipe && !m_NoProductsInRecipe)
             {
-                if (m_NoUpdateRightsOnProductMaster || m_NoUpdateRightsOnLabel || m_NoUpdateRightsOnProduct) return JaldatiaToken.UILabel_NoUpdateRightsOnProductAndOrLabel;
+                if (m_NoUpdateRightsOnProductMaster || m_NoUpdateRightsOnLabel || m_NoUpdateRightsOnProduct) return BestmixToken.UILabel_NoUpdateRightsOnProductAndOrLabel;
             }       
-            if (m_NoUpdateRights) return JaldatiaToken.UILabel_NoUpdateRights;
-            return JaldatiaToken.UILabel_CanBeUpdated;
+            if (m_NoUpdateRights) return BestmixToken.UILabel_NoUpdateRights;
+            return BestmixToken.UILabel_CanBeUpdated;
         }
 
         public bool NotUnique
@@ -272,9 +272,9 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         /// and percent values, so values entered for the old method are not kept.
         /// </summary>
         [JsonIgnore]
-        public JaldatiaFormulaEvaporationMethod EvaporationMethod
+        public BestmixFormulaEvaporationMethod EvaporationMethod
         {
-            get { return JaldatiaFormulaEvaporationMethod.GetByName(EvaporationMethodName); }
+            get { return BestmixFormulaEvaporationMethod.GetByName(EvaporationMethodName); }
             set
             {
                 if (Equals(EvaporationMethod, value)) return;
@@ -332,8 +332,8 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         /// Throws if EvaporationMethodNames is null.
         /// </summary>
         [JsonIgnore]
-        public List<JaldatiaFormulaEvaporationMethod> EvaporationMethods =>
-            EvaporationMethodNames.Select(JaldatiaFormulaEvaporationMethod.GetByName).ToList();
+        public List<BestmixFormulaEvaporationMethod> EvaporationMethods =>
+            EvaporationMethodNames.Select(BestmixFormulaEvaporationMethod.GetByName).ToList();
 
         public List<string> EvaporationMethodNames
         {
@@ -353,9 +353,9 @@ namespace Jaldatia.Domain.Dtos.BatchProcessing
         /// only for EvaporationTill, so at most one of the two is ever editable.
         /// </summary>
         [JsonIgnore]
-        public bool EvaporationPercentReadOnly => EvaporationMethodName != JaldatiaFormulaEvaporationMethod.Evaporation.Name;
+        public bool EvaporationPercentReadOnly => EvaporationMethodName != BestmixFormulaEvaporationMethod.Evaporation.Name;
         
         [JsonIgnore]
-        public bool EvaporationTillReadOnly => EvaporationMethodName != JaldatiaFormulaEvaporationMethod.EvaporationTill.Name;
+        public bool EvaporationTillReadOnly => EvaporationMethodName != BestmixFormulaEvaporationMethod.EvaporationTill.Name;
     }
 }

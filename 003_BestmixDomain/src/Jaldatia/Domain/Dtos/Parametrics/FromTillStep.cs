@@ -4,7 +4,7 @@ using System.Linq;
 using Norrorel.Framework.Extensions;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Parametrics
+namespace Bestmix.Domain.Dtos.Parametrics
 {
     /// <summary>
     /// A parametric range from From to Till in steps of Step, with an optional second ingredient

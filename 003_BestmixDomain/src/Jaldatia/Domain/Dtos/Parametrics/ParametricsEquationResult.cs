@@ -2,7 +2,7 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.Domain.Dtos.Parametrics
+namespace Bestmix.Domain.Dtos.Parametrics
 {
     /// <summary>
     /// Z-axis slice of a parametric result grid; it holds rows keyed by Y-axis step and cells keyed

@@ -1,8 +1,8 @@
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
-using Jaldatia.Domain.Blobs;
+using Bestmix.Domain.Blobs;
 
-namespace Jaldatia.Domain.Dtos.Parametrics
+namespace Bestmix.Domain.Dtos.Parametrics
 {
     /// <summary>
     /// One grid cell: the parameter value at one X-axis step within a row.

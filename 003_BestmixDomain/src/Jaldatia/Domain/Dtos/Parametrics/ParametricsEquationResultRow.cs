@@ -3,7 +3,7 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Parametrics
+namespace Bestmix.Domain.Dtos.Parametrics
 {
     /// <summary>
     /// One Y-axis row of a parametric result slice, holding its cells in the order they were added.

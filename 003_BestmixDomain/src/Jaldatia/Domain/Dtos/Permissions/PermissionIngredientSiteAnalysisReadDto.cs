@@ -1,6 +1,6 @@
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Formulas;
 
-namespace Jaldatia.Domain.Dtos.Permissions
+namespace Bestmix.Domain.Dtos.Permissions
 {
     /// <summary>
     /// Permission level a user holds for ingredient analysis on one site.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Formulas;
 
-namespace Jaldatia.Domain.Dtos.Permissions
+namespace Bestmix.Domain.Dtos.Permissions
 {
     /// <summary>
     /// Permissions of one user: per-site entity permissions and per-site ingredient analysis

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.Core;
-using Jaldatia.Domain.DomainInterfaces;
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas;
 
-namespace Jaldatia.Domain.Dtos.PostProcessing
+namespace Bestmix.Domain.Dtos.PostProcessing
 {
     /// <summary>
     /// Resolves products for batch post-processing from two maps: products that already existed and

@@ -3,12 +3,12 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Helpers;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.PostProcessing
+namespace Bestmix.Domain.Dtos.PostProcessing
 {
     /// <summary>
     /// One row of post-processing choices for an optimized formula, shown in a hierarchical tree
@@ -24,7 +24,7 @@ namespace Jaldatia.Domain.Dtos.PostProcessing
         private bool _generateReports;
         private bool _saveProducts;
         private string _productLabelActionName;
-        private List<JaldatiaProductLabelAction> _productLabelActions;
+        private List<BestmixProductLabelAction> _productLabelActions;
         private bool _sendProducts;
         private bool _saveAsIngredient;
         private bool _saveProductPrice;
@@ -108,19 +108,19 @@ namespace Jaldatia.Domain.Dtos.PostProcessing
         /// Only product rows can be sub-products; a recipe row stays false even when IsSubFormula
         /// is set.
         /// </summary>
-        public bool IsSubProduct => IsSubFormula && FormulaTypeName == JaldatiaDomainType.Product.Name;
+        public bool IsSubProduct => IsSubFormula && FormulaTypeName == BestmixDomainType.Product.Name;
 
         public NorrorelImage Image
         {
             get
             {
                 // Any type name other than recipe gets the product image.
-                if (FormulaTypeName == JaldatiaDomainType.Recipe.Name)
+                if (FormulaTypeName == BestmixDomainType.Recipe.Name)
                 {
-                    return JaldatiaImage.Recipe;
+                    return BestmixImage.Recipe;
                 }
 
-                return JaldatiaImage.Product;
+                return BestmixImage.Product;
             }
         }
 
@@ -229,9 +229,9 @@ namespace Jaldatia.Domain.Dtos.PostProcessing
         /// Only the name is serialized; the object is resolved by name on every get.
         /// </summary>
         [JsonIgnore]
-        public JaldatiaProductLabelAction ProductLabelAction
+        public BestmixProductLabelAction ProductLabelAction
         {
-            get => JaldatiaProductLabelAction.GetByName(ProductLabelActionName);
+            get => BestmixProductLabelAction.GetByName(ProductLabelActionName);
             set
             {
                 if (Equals(ProductLabelAction, value))
@@ -246,7 +246,7 @@ namespace Jaldatia.Domain.Dtos.PostProcessing
             }
         }
 
-        public List<JaldatiaProductLabelAction> ProductLabelActions
+        public List<BestmixProductLabelAction> ProductLabelActions
         {
             get => _productLabelActions;
             set
@@ -316,7 +316,7 @@ namespace Jaldatia.Domain.Dtos.PostProcessing
         /// True when a label action other than NoAction is chosen or any send, ingredient or price
         /// saving is on. A null label action name also differs from NoAction and counts as true.
         /// </summary>
-        public bool ShouldDisableSaveProducts => ProductLabelActionName != JaldatiaProductLabelAction.NoAction.Name || SendProducts || SaveAsIngredient || SaveProductPrice;
+        public bool ShouldDisableSaveProducts => ProductLabelActionName != BestmixProductLabelAction.NoAction.Name || SendProducts || SaveAsIngredient || SaveProductPrice;
 
         /// <summary>
         /// A product must be produced when it is saved, reported on, or needed by any action

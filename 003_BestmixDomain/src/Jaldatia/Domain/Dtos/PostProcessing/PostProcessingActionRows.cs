@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Jaldatia.Domain.Dtos.PostProcessing
+namespace Bestmix.Domain.Dtos.PostProcessing
 {
     /// <summary>
     /// Post-processing rows grouped into main-level and sub-level lists.

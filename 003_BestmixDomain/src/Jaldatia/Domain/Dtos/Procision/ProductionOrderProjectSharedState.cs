@@ -1,4 +1,4 @@
-namespace Jaldatia.Domain.Dtos.Procision;
+namespace Bestmix.Domain.Dtos.Procision;
 
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,15 +6,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjects;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainObjects.Procision;
-using Jaldatia.Domain.Dtos.Formulas;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Procision;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Formulas;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Procision;
 
 /// <summary>
 /// Shared working state of one production order project; it caches lookups so the project's phases
@@ -45,7 +45,7 @@ public class ProductionOrderProjectSharedState : IProcisionSharedState
         this.ChangeManagement = new ProductionOrderProjectChangeManagement();
         this.ReasonForChange = new AuditTrailReasonForChange();
         this.OnlyExtraMaterialsChangedByProductionOrderId = new Dictionary<int, bool?>();
-        this.ProjectOptimizationStatus = JaldatiaFormulaOptimizationStatus.Loaded;
+        this.ProjectOptimizationStatus = BestmixFormulaOptimizationStatus.Loaded;
         this.ProductionOrderIdsWithIgnoredCombinationConstraints = new HashSet<int>();
         // The formula cache starts with empty maps that Reset clears in place, so the cache object
         // and its hierarchy helper stay the same instance across resets.
@@ -53,7 +53,7 @@ public class ProductionOrderProjectSharedState : IProcisionSharedState
             ingredientsById: new Dictionary<int, Ingredient>(),
             customerOverlayByCustomerId: new Dictionary<int, Dictionary<int, IngredientCustomerOverlay>>(),
             siteOverlayBySiteId: new Dictionary<int, Dictionary<int, IngredientSiteOverlay>>(),
-            hierarchyHelper: HierarchyHelper.Create(listSites),
+            siteHierarchyHelper: HierarchyHelper.Create(listSites),
             siteIdForOverlayValuesByCustomerId: new Dictionary<int, int>());
     }
 
@@ -120,7 +120,7 @@ public class ProductionOrderProjectSharedState : IProcisionSharedState
 
     public Dictionary<int, bool?> OnlyExtraMaterialsChangedByProductionOrderId { get; private set; }
 
-    public JaldatiaFormulaOptimizationStatus ProjectOptimizationStatus { get; set; }
+    public BestmixFormulaOptimizationStatus ProjectOptimizationStatus { get; set; }
 
     public void OnAfterProductionOrdersAdded(ProductionOrderProject entity)
     {
@@ -166,7 +166,7 @@ public class ProductionOrderProjectSharedState : IProcisionSharedState
     /// </summary>
     public Task Reset()
     {
-        this.ProjectOptimizationStatus = JaldatiaFormulaOptimizationStatus.Loaded;
+        this.ProjectOptimizationStatus = BestmixFormulaOptimizationStatus.Loaded;
         this.ProductionOrdersById.Clear();
         this.ProductionOrderTemplatesById.Clear();
         this.ProductsById.Clear();

@@ -1,4 +1,4 @@
-namespace Jaldatia.Domain.Dtos.Procision;
+namespace Bestmix.Domain.Dtos.Procision;
 
 using Norrorel.Framework.Core;
 

@@ -1,13 +1,13 @@
-namespace Jaldatia.Domain.Dtos.Procision;
+namespace Bestmix.Domain.Dtos.Procision;
 
 using System;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Labels;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Labels;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Procision;
 using Newtonsoft.Json;
 
 public class ProductionOrderRowModel : IProductionOrderRow

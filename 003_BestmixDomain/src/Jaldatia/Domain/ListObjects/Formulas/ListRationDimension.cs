@@ -3,13 +3,13 @@ using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
 //Date of formatting: 08-12-2017
-namespace Jaldatia.Domain.ListObjects.Formulas
+namespace Bestmix.Domain.ListObjects.Formulas
 {
     // ## User Template Instructions:
     // All unreserved text within methods and constructors can be replaced with custom business logic.  All reserved comments are used to programmatically
@@ -93,7 +93,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// resolve; Ration may be missing and then leaves only an empty trailing part.
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Dimension.Code} - {Dimension.DescriptionOrNoDescription} - {JaldatiaToken.Field_Ration.TokenTranslatedValue} {Ration?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Dimension.Code} - {Dimension.DescriptionOrNoDescription} - {BestmixToken.Field_Ration.TokenTranslatedValue} {Ration?.DescriptionOrNoDescription}";
 
         #endregion
 
@@ -126,8 +126,8 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         [JsonIgnore]
         public override string DisplayValueAsRelation =>
             BlockedBySecurity
-                ? $"{JaldatiaDomainType.Dimension.DisplayValue} - {NorrorelTranslateToken.Security_Blocked.TokenTranslatedValue}"
-                : $"{JaldatiaDomainType.Dimension.DisplayValue} - {DisplayValue}";
+                ? $"{BestmixDomainType.Dimension.DisplayValue} - {NorrorelTranslateToken.Security_Blocked.TokenTranslatedValue}"
+                : $"{BestmixDomainType.Dimension.DisplayValue} - {DisplayValue}";
 
         #endregion
 

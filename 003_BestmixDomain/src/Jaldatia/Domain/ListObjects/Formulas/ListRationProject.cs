@@ -5,17 +5,17 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.NorrorelEnums.PermissionVersions;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
 //Date of formatting: 08-12-2017
-namespace Jaldatia.Domain.ListObjects.Formulas
+namespace Bestmix.Domain.ListObjects.Formulas
 {
     // ## User Template Instructions:
     // All unreserved text within methods and constructors can be replaced with custom business logic.  All reserved comments are used to programmatically
@@ -25,7 +25,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
     //  -comment-: Class variable comments and documentation
     //  -type-: Class type names for initializing HasMany and BelongsTo relationships
     //  -package-: Namespace of current object being generated; this can be optionally used in place of -type- definitions.
-    public sealed class ListRationProject : ListObjectWithCodeDescFolder<RationProject>, IHasDomainSubType<JaldatiaFormulaProjectType>, IListFormulaProject,
+    public sealed class ListRationProject : ListObjectWithCodeDescFolder<RationProject>, IHasDomainSubType<BestmixFormulaProjectType>, IListFormulaProject,
         IHasCustomer, IHasReportCustomer, IHasPermissionVersion, IHasCustomerIdDescription
     {
         #region IHasDomainKey
@@ -59,7 +59,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// </summary>
         [JsonIgnore]
         public override string DisplayValue => Code + @" - " + DescriptionOrNoDescription +
-                                               (CustomerId == -1 ? string.Empty : @" - " + JaldatiaToken.Field_Customer.TokenTranslatedValue + @" " + Customer?.DescriptionOrNoDescription);
+                                               (CustomerId == -1 ? string.Empty : @" - " + BestmixToken.Field_Customer.TokenTranslatedValue + @" " + Customer?.DescriptionOrNoDescription);
 
         #endregion
 
@@ -68,7 +68,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         private string _compositionType;
 
         // ## Field Attribute
-        // The value for this attribute is the name of a JaldatiaCompositionDisplayType
+        // The value for this attribute is the name of a BestmixCompositionDisplayType
 
         [EnumNameField(nameof(CompositionType))]
         public string CompositionTypeName
@@ -88,10 +88,10 @@ namespace Jaldatia.Domain.ListObjects.Formulas
 
 
         [JsonIgnore]
-        public JaldatiaCompositionDisplayType CompositionType
+        public BestmixCompositionDisplayType CompositionType
         {
             // The stored value is the type name; an unknown or null name is resolved by GetByName.
-            get => JaldatiaCompositionDisplayType.GetByName(CompositionTypeName);
+            get => BestmixCompositionDisplayType.GetByName(CompositionTypeName);
             set
             {
                 // Comparing before assigning stops a repeated set from raising change
@@ -348,7 +348,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// Resolves the same stored name as DomainSubType, but as the formula project type.
         /// </summary>
         [JsonIgnore]
-        public JaldatiaFormulaProjectType ProjectType => JaldatiaFormulaProjectType.GetByName(DomainSubTypeName);
+        public BestmixFormulaProjectType ProjectType => BestmixFormulaProjectType.GetByName(DomainSubTypeName);
 
 
 

@@ -2,12 +2,12 @@ using System;
 using Norrorel.Framework;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.DomainObjects.Formulas;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
 //Date of formatting: 08-12-2017
-namespace Jaldatia.Domain.ListObjects.Formulas
+namespace Bestmix.Domain.ListObjects.Formulas
 {
     // ## User Template Instructions:
     // All unreserved text within methods and constructors can be replaced with custom business logic.  All reserved comments are used to programmatically
@@ -89,7 +89,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// leaves only an empty trailing part.
         /// </summary>
         [JsonIgnore]
-        public override string DisplayValue => $"{Dimension.Code} - {Dimension.DescriptionOrNoDescription} - {JaldatiaToken.Field_RationProject.TokenTranslatedValue} {RationProject?.DescriptionOrNoDescription}";
+        public override string DisplayValue => $"{Dimension.Code} - {Dimension.DescriptionOrNoDescription} - {BestmixToken.Field_RationProject.TokenTranslatedValue} {RationProject?.DescriptionOrNoDescription}";
 
         #endregion
 
@@ -120,8 +120,8 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         [JsonIgnore]
         public override string DisplayValueAsRelation =>
             BlockedBySecurity
-                ? $"{Jaldatia.Domain.DomainTypes.JaldatiaDomainType.Dimension.DisplayValue} - {Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Security_Blocked.TokenTranslatedValue}"
-                : $"{Jaldatia.Domain.DomainTypes.JaldatiaDomainType.Dimension.DisplayValue} - {DisplayValue}";
+                ? $"{Bestmix.Domain.DomainTypes.BestmixDomainType.Dimension.DisplayValue} - {Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken.Security_Blocked.TokenTranslatedValue}"
+                : $"{Bestmix.Domain.DomainTypes.BestmixDomainType.Dimension.DisplayValue} - {DisplayValue}";
 
         #endregion
 

@@ -5,12 +5,12 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjects.Formulas;
 using Newtonsoft.Json;
 
 //Date of formatting: 08-12-2017
-namespace Jaldatia.Domain.ListObjects.Formulas
+namespace Bestmix.Domain.ListObjects.Formulas
 {
     // ## User Template Instructions:
     // All unreserved text within methods and constructors can be replaced with custom business logic.  All reserved comments are used to programmatically
@@ -20,7 +20,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
     //  -comment-: Class variable comments and documentation
     //  -type-: Class type names for initializing HasMany and BelongsTo relationships
     //  -package-: Namespace of current object being generated; this can be optionally used in place of -type- definitions.
-    public sealed class ListRationProjectTemplate : ListObjectWithCodeDescFolder<RationProjectTemplate>, IListFormulaProjectTemplate, IHasDomainSubType<JaldatiaFormulaProjectType>
+    public sealed class ListRationProjectTemplate : ListObjectWithCodeDescFolder<RationProjectTemplate>, IListFormulaProjectTemplate, IHasDomainSubType<BestmixFormulaProjectType>
     {
         #region IHasDomainKey
 
@@ -149,7 +149,7 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         private string _compositionType;
 
         // ## Field Attribute
-        // The value for this attribute is the name of a JaldatiaCompositionDisplayType
+        // The value for this attribute is the name of a BestmixCompositionDisplayType
         [EnumNameField(nameof(CompositionType))]
         public string CompositionTypeName
         {
@@ -168,10 +168,10 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         }
 
         [JsonIgnore]
-        public JaldatiaCompositionDisplayType CompositionType
+        public BestmixCompositionDisplayType CompositionType
         {
             // The stored value is the type name; an unknown or null name is resolved by GetByName.
-            get => JaldatiaCompositionDisplayType.GetByName(CompositionTypeName);
+            get => BestmixCompositionDisplayType.GetByName(CompositionTypeName);
             set
             {
                 // Comparing before assigning stops a repeated set from raising change

@@ -1,17 +1,18 @@
 using System;
 using System.Linq;
-using Jaldatia.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Formulas;
 using Newtonsoft.Json;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.NorrorelEnums;
-using Jaldatia.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.ListObjects.Formulas
+namespace Bestmix.Domain.ListObjects.Formulas
 {
     /// <summary>
     /// Class for Formulerings mall.
     /// </summary>
-    public sealed class ListRationTemplate : ListObjectWithCodeDescFolder<Jaldatia.Domain.DomainObjects.Formulas.RationTemplate>, Norrorel.Framework.DomainObjectInterfaces.IHasDomainSubType<Jaldatia.Domain.NorrorelEnums.JaldatiaRationSubType>, IListFormulaTemplate
+    public sealed class ListRationTemplate : ListObjectWithCodeDescFolder<Bestmix.Domain.DomainObjects.Formulas.RationTemplate>, Norrorel.Framework.DomainObjectInterfaces.IHasDomainSubType<Bestmix.Domain.NorrorelEnums.BestmixRationSubType>, IListFormulaTemplate
     {
         #region Properties
 
@@ -69,11 +70,11 @@ namespace Jaldatia.Domain.ListObjects.Formulas
             }
         }
 
-        private Jaldatia.Domain.Blobs.RationTemplate.NutrientSelectionFeedingSheetValueCollection _NutrientSelectionFeedingSheet;
+        private Bestmix.Domain.Blobs.RationTemplate.NutrientSelectionFeedingSheetValueCollection _NutrientSelectionFeedingSheet;
         /// <summary>
         /// Hämtar eller ställer in[NutrientSelectionFeedingSheet]
         /// </summary>
-        public Jaldatia.Domain.Blobs.RationTemplate.NutrientSelectionFeedingSheetValueCollection NutrientSelectionFeedingSheet
+        public Bestmix.Domain.Blobs.RationTemplate.NutrientSelectionFeedingSheetValueCollection NutrientSelectionFeedingSheet
         {
             get { return _NutrientSelectionFeedingSheet; }
             set
@@ -87,11 +88,11 @@ namespace Jaldatia.Domain.ListObjects.Formulas
                 NotifyOfPropertyChange("NutrientSelectionFeedingSheet");
             }
         }
-        private Jaldatia.Domain.Blobs.RationTemplate.ParameterSelectionFeedingSheetValueCollection _ParameterSelectionFeedingSheet;
+        private Bestmix.Domain.Blobs.RationTemplate.ParameterSelectionFeedingSheetValueCollection _ParameterSelectionFeedingSheet;
         /// <summary>
         /// Hämtar eller ställer in[ParameterSelectionFeedingSheet]
         /// </summary>
-        public Jaldatia.Domain.Blobs.RationTemplate.ParameterSelectionFeedingSheetValueCollection ParameterSelectionFeedingSheet
+        public Bestmix.Domain.Blobs.RationTemplate.ParameterSelectionFeedingSheetValueCollection ParameterSelectionFeedingSheet
         {
             get { return _ParameterSelectionFeedingSheet; }
             set
@@ -413,10 +414,10 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// Hämtar eller ställer in[ModelAnimalGroup]
         /// </summary>
         /// <remarks>
-        /// Represents the value of the ModelAnimalGroupName-property as a specific JaldatiaModelAnimalGroup. If no value is applied  
+        /// Represents the value of the ModelAnimalGroupName-property as a specific BestmixModelAnimalGroup. If no value is applied  
         /// a .NET- ArgumentOutOfRangeException or InvalidCastException might be thrown. If an unexpected value is applied to the 
-        /// ModelAnimalGroup-property (i.e. from the database), JaldatiaModelAnimalGroup.None is retrieved. If 
-        /// JaldatiaModelAnimalGroup.None is assigned to this property, the ModelAnimalGroupName-property will be null.
+        /// ModelAnimalGroup-property (i.e. from the database), BestmixModelAnimalGroup.None is retrieved. If 
+        /// BestmixModelAnimalGroup.None is assigned to this property, the ModelAnimalGroupName-property will be null.
         /// </remarks>
         public String ModelAnimalGroupName
         {
@@ -437,10 +438,10 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         /// Hämtar eller ställer in[CompositionView]
         /// </summary>
         /// <remarks>
-        /// Represents the value of the CompositionViewName-property as a specific JaldatiaFormulaCompositionView. If no value is applied  
+        /// Represents the value of the CompositionViewName-property as a specific BestmixFormulaCompositionView. If no value is applied  
         /// a .NET- ArgumentOutOfRangeException or InvalidCastException might be thrown. If an unexpected value is applied to the 
-        /// CompositionView-property (i.e. from the database), JaldatiaFormulaCompositionView.None is retrieved. If 
-        /// JaldatiaFormulaCompositionView.None is assigned to this property, the CompositionViewName-property will be null.
+        /// CompositionView-property (i.e. from the database), BestmixFormulaCompositionView.None is retrieved. If 
+        /// BestmixFormulaCompositionView.None is assigned to this property, the CompositionViewName-property will be null.
         /// </remarks>
         public String CompositionViewName
         {
@@ -487,30 +488,30 @@ namespace Jaldatia.Domain.ListObjects.Formulas
         }
 
         /// <summary>
-        /// Represents the value of the ModelAnimalGroupName-property as a specific JaldatiaModelAnimalGroup. If no value is applied  
+        /// Represents the value of the ModelAnimalGroupName-property as a specific BestmixModelAnimalGroup. If no value is applied  
         /// a .NET- ArgumentOutOfRangeException or InvalidCastException might be thrown. If an unexpected value is applied to the 
-        /// ModelAnimalGroup-property (i.e. from the database), JaldatiaModelAnimalGroup.None is retrieved. If 
-        /// JaldatiaModelAnimalGroup.None is assigned to this property, the ModelAnimalGroupName-property will be null.
+        /// ModelAnimalGroup-property (i.e. from the database), BestmixModelAnimalGroup.None is retrieved. If 
+        /// BestmixModelAnimalGroup.None is assigned to this property, the ModelAnimalGroupName-property will be null.
         /// </summary>
         [JsonIgnore()]
-        public JaldatiaModelAnimalGroup ModelAnimalGroup
+        public BestmixModelAnimalGroup ModelAnimalGroup
         {
             // The group is computed from ModelAnimalGroupName on every read and is never stored.
             // Only the name is serialized.
-            get { return JaldatiaModelAnimalGroup.GetByName(this.ModelAnimalGroupName); }
+            get { return BestmixModelAnimalGroup.GetByName(this.ModelAnimalGroupName); }
         }
         /// <summary>
-        /// Represents the value of the CompositionViewName-property as a specific JaldatiaFormulaCompositionView. If no value is 
+        /// Represents the value of the CompositionViewName-property as a specific BestmixFormulaCompositionView. If no value is 
         /// applied  a .NET- ArgumentOutOfRangeException or InvalidCastException might be thrown. If an unexpected value is 
-        /// applied to the CompositionView-property (i.e. from the database), JaldatiaFormulaCompositionView.None is retrieved. 
-        /// If JaldatiaFormulaCompositionView.None is assigned to this property, the CompositionViewName-property will be null.
+        /// applied to the CompositionView-property (i.e. from the database), BestmixFormulaCompositionView.None is retrieved. 
+        /// If BestmixFormulaCompositionView.None is assigned to this property, the CompositionViewName-property will be null.
         /// </summary>
         [JsonIgnore()]
-        public JaldatiaFormulaCompositionView CompositionView
+        public BestmixFormulaCompositionView CompositionView
         {
             // The view is computed from CompositionViewName on every read and is never stored.
             // Only the name is serialized.
-            get { return JaldatiaFormulaCompositionView.GetByName(this.CompositionViewName); }
+            get { return BestmixFormulaCompositionView.GetByName(this.CompositionViewName); }
         }
 
         private Int32? _UserSettingsTableId;

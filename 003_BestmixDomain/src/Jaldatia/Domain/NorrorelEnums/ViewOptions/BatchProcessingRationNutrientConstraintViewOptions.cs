@@ -3,7 +3,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
 
-namespace Jaldatia.Domain.NorrorelEnums.ViewOptions
+namespace Bestmix.Domain.NorrorelEnums.ViewOptions
 {
     /// <summary>
     /// View modes for batch processing ration nutrient constraints: grouped by nutrient, by ration,

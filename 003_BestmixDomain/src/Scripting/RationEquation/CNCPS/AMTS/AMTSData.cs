@@ -8,9 +8,9 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json.Linq;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationEquation.CNCPS.AMTS;
 
@@ -20,7 +20,7 @@ namespace Bestmix.Domain.Scripting.RationEquation.CNCPS.AMTS;
 /// </summary>
 public class AMTSData
 {
-    private readonly Ration _source;
+    private readonly Bestmix.Domain.DomainObjects.Formulas.Ration _source;
     private readonly EquationModel _equationModel;
     private readonly IAnalysisValueScriptConverter _analysisConverter;
     private readonly Dictionary<string, int?> _nutrientIdByAMTSCode;
@@ -31,7 +31,7 @@ public class AMTSData
     private List<AMTSParameterValue> _amtsResultParameterValueMapping;
     private List<AMTSIngredient> _amtsIngredients;
 
-    public AMTSData(Ration source, EquationModel equationModel, IAnalysisValueScriptConverter analysisConverter)
+    public AMTSData(Bestmix.Domain.DomainObjects.Formulas.Ration source, EquationModel equationModel, IAnalysisValueScriptConverter analysisConverter)
     {
         _source = source;
         _equationModel = equationModel;
@@ -155,7 +155,7 @@ public class AMTSData
                 var ingredientOverlay = ingredientOverlays.GetByNutrientId(nutrientId);
 
                 // Nutrient values are always sent on a dry-matter basis.
-                var overlayValue = _analysisConverter.ConvertGet(null, "ValueOnDryMatter", ingredientOverlay.ValueOnDryMatter);
+                var overlayValue = _analysisConverter.ConvertGet(null, "ValueOnDryMatter", ingredientOverlay.ValueOnDryMatter, null);
                 var amtsObject = new AMTSIngredientOverlay(amtsCode, overlayValue, nutrientId, ingredientOverlay);
                 
                 amtsIngredient.Add(amtsObject);

@@ -17,9 +17,9 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.AMTS;
 using Bestmix.Domain.Dtos.Formulas;
-using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json.Linq;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationEquation.CNCPS.AMTS;
 
@@ -45,7 +45,7 @@ public class AMTSExecutor : ICNCPSExecutor
         _services = services;
     }
 
-    public void Execute(NorrorelScriptRuntime runtime, Ration ration)
+    public void Execute(NorrorelScriptRuntime runtime, Bestmix.Domain.DomainObjects.Formulas.Ration ration)
     {
         FunctionResponse response = null;
         CNCPSConnectorAMTSData amtsData = null;
@@ -118,7 +118,7 @@ public class AMTSExecutor : ICNCPSExecutor
         return response["access_token"].ToString();
     }
 
-    private void Evaluate(CNCPSConnectorAMTSData amtsData, NorrorelScriptRuntime runtime, Ration ration, string accessToken)
+    private void Evaluate(CNCPSConnectorAMTSData amtsData, NorrorelScriptRuntime runtime, Bestmix.Domain.DomainObjects.Formulas.Ration ration, string accessToken)
     {
         var analysisConverter = (IAnalysisValueScriptConverter)runtime.GetConverter(typeof(IAnalysisValueScriptConverter));
         var parameterConverter = (IParameterValueScriptConverter)runtime.GetConverter(typeof(IParameterValueScriptConverter));

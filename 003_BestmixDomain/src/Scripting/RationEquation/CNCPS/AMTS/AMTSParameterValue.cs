@@ -1,9 +1,9 @@
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Equations.Converters;
 using Norrorel.Framework.NorrorelEnums;
 using System;
 using System.Collections.Frozen;
 using System.Collections.Generic;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationEquation.CNCPS.AMTS
 {

@@ -1,6 +1,6 @@
 using Bestmix.Domain.Blobs;
-using Bestmix.Domain.Equations.Converters;
 using System;
+using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationEquation.CNCPS.AMTS
 {

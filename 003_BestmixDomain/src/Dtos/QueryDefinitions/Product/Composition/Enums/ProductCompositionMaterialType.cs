@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Bestmix.Domain.Constants.CompositionMaterialTypes;
-using Bestmix.Domain.Constants.Units;
 
 namespace Bestmix.Domain.Dtos.QueryDefinitions.Product.Composition.Enums
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.Domain.Dtos.Formulas.Deviation
+namespace Bestmix.Domain.Dtos.Formulas.Deviation
 {
     /// <summary>
     /// Observable list of DeviationRecipeCompositionRow items for binding in the deviation report.

@@ -5,14 +5,14 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainTypes;
-using Jaldatia.Domain.Enums;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Formulas.Deviation
+namespace Bestmix.Domain.Dtos.Formulas.Deviation
 {
     /// <summary>
     /// One report row for a consolidated ingredient: its amount, its min/max and lower/upper
@@ -66,7 +66,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Deviation
             Id = ingredient.Id;
             // The material type is always the ingredient domain type here, so MaterialTypedId
             // combines that name with the ingredient id.
-            MaterialTypeName = JaldatiaDomainType.Ingredient.Name;
+            MaterialTypeName = BestmixDomainType.Ingredient.Name;
             SetMaterial(ingredient);
             Description = sourceRow.MaterialDescription;
             VisualAmountAbsolute = sourceRow.VisualAmountAbsolute;
@@ -375,7 +375,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Deviation
         /// Looked up by name on each read; not serialized, only ConstraintTypeName is.
         /// </summary>
         [JsonIgnore]
-        public JaldatiaFormulaConsolidatedMaterialConstraintType ConstraintType => JaldatiaFormulaConsolidatedMaterialConstraintType.GetByName(ConstraintTypeName);
+        public BestmixFormulaConsolidatedMaterialConstraintType ConstraintType => BestmixFormulaConsolidatedMaterialConstraintType.GetByName(ConstraintTypeName);
 
         /// <summary>
         /// Example output shape: the typed id followed by " - " and the code.
@@ -506,7 +506,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Deviation
                 return;
             }
 
-            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreUpperLower)
+            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
             {
                 // Same scaling as above for the lower and upper limits; min/max and their
                 // deviations are kept.

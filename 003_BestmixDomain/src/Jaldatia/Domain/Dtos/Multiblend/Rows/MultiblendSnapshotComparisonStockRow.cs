@@ -5,13 +5,13 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.ListObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Multiblend.Rows
+namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {
 	/// <summary>
 	/// One comparison row per stock item, keyed by Id, material type, site, stock type and
@@ -190,15 +190,15 @@ namespace Jaldatia.Domain.Dtos.Multiblend.Rows
 			// ListProduct, ListIngredient or ListRecipe, or the cast throws.
 			ActiveVersion = IsProduct && ((ListProduct) material).ActiveVersion;
 			PriceBaseName = IsIngredient ? ((ListIngredient)material).PriceBaseName : default(string);
-			IsFixedRecipe = IsRecipe && ((ListRecipe)material).CompositionStateIncName == JaldatiaFormulaCompositionState.Fixed.Name;
-			IsManualRecipe = IsRecipe && ((ListRecipe)material).CompositionStateIncName == JaldatiaFormulaCompositionState.Manual.Name;
+			IsFixedRecipe = IsRecipe && ((ListRecipe)material).CompositionStateIncName == BestmixFormulaCompositionState.Fixed.Name;
+			IsManualRecipe = IsRecipe && ((ListRecipe)material).CompositionStateIncName == BestmixFormulaCompositionState.Manual.Name;
 			MaterialDomainKey = (material as IHasDomainKey)?.DomainKey;
 
 			// IsEnzyme is only ever set for ingredients; for any other material it keeps its
 			// default of false, as does PriceBaseName's null.
 			if (IsIngredient)
 			{
-				var enzymeType = EnzymeType.EnzymeTypeFromJaldatiaEnzymeType(((ListIngredient)material).EnzymeType);
+				var enzymeType = EnzymeType.EnzymeTypeFromBestmixEnzymeType(((ListIngredient)material).EnzymeType);
 				IsEnzyme = EnzymeType.IsEnzyme(enzymeType);
 			}
 		}
@@ -394,10 +394,10 @@ namespace Jaldatia.Domain.Dtos.Multiblend.Rows
 				// Order matters: the enzyme flag beats the product, fixed and manual recipe flags,
 				// and only when none is set does the image fall back to the material type's own
 				// image, which is null when MaterialTypeName maps to no type.
-				if (IsEnzyme) return JaldatiaImage.Enzyme;
-				if (IsProduct) return ActiveVersion ? JaldatiaImage.ActiveProduct : JaldatiaImage.Product;
-				if (IsFixedRecipe) return JaldatiaImage.FixedRecipe;
-				if (IsManualRecipe) return JaldatiaImage.RecipeManual;
+				if (IsEnzyme) return BestmixImage.Enzyme;
+				if (IsProduct) return ActiveVersion ? BestmixImage.ActiveProduct : BestmixImage.Product;
+				if (IsFixedRecipe) return BestmixImage.FixedRecipe;
+				if (IsManualRecipe) return BestmixImage.RecipeManual;
 
 				return MaterialType?.Image;
 			}

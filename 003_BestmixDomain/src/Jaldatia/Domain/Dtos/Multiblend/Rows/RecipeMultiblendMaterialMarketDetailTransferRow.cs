@@ -4,11 +4,11 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.ListObjects;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Multiblend.Rows
+namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {
     /// <summary>
     /// One editable transfer row, identified by material, site, from-dimension and to-dimension.

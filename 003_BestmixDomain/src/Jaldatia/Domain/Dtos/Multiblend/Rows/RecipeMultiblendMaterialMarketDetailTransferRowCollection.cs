@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.Domain.Dtos.Multiblend.Rows
+namespace Bestmix.Domain.Dtos.Multiblend.Rows
 {
     /// <summary>
     /// Observable list of transfer rows bound to the screen.

@@ -2,7 +2,7 @@ using Norrorel.Framework.Core;
 
 using System.Collections.Generic;
 
-namespace Jaldatia.Domain.Dtos.Multiblend.Rows;
+namespace Bestmix.Domain.Dtos.Multiblend.Rows;
 
 public class RecipeMultiblendMaterialMarketOverviewRowCollection : OverwritableCollection<RecipeMultiblendMaterialMarketOverviewRow>
 {

@@ -1,19 +1,18 @@
 using System;
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.AliasAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Domainkeys;
 using Norrorel.Framework.Extensions;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.ListObjects;
-using Jaldatia.Domain.TranslateTokens;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Procision.Rows;
+namespace Bestmix.Domain.Dtos.Procision.Rows;
 
 /// <summary>
 /// One row per material in the consolidated overview; the row's identity is the pair of Id and
@@ -83,7 +82,7 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
 
             return MaterialCustomer.IsNullOrEmpty()
                 ? displayText.AsToken()
-                : (displayText + $" - {JaldatiaToken.Field_Customer.TokenTranslatedValue} {MaterialCustomer}").AsToken();
+                : (displayText + $" - {BestmixToken.Field_Customer.TokenTranslatedValue} {MaterialCustomer}").AsToken();
         }
     }
 

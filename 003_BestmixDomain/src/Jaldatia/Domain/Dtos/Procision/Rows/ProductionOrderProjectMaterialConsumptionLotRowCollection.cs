@@ -1,6 +1,6 @@
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.Domain.Dtos.Procision.Rows;
+namespace Bestmix.Domain.Dtos.Procision.Rows;
 
 /// <summary>
 /// Despite its name this collection holds ProductionOrderProjectProductionOrderLotRow items.

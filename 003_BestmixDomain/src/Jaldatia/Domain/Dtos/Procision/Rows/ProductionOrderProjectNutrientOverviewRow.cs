@@ -9,12 +9,12 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.ListObjects;
 using Newtonsoft.Json;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
 
-namespace Jaldatia.Domain.Dtos.Procision.Rows;
+namespace Bestmix.Domain.Dtos.Procision.Rows;
 
 /// <summary>
 /// One row of the nutrient overview, keyed by nutrient id plus value type name; security state is
@@ -38,7 +38,7 @@ public class ProductionOrderProjectNutrientOverviewRow : OverwritableObjectWithL
   [JsonConstructor]
   public ProductionOrderProjectNutrientOverviewRow() { }
 
-  public ProductionOrderProjectNutrientOverviewRow(ListNutrient nutrient, JaldatiaFormulaNutrientValueType nutrientValueType, ListUnitSystem listUnitSystem)
+  public ProductionOrderProjectNutrientOverviewRow(ListNutrient nutrient, BestmixFormulaNutrientValueType nutrientValueType, ListUnitSystem listUnitSystem)
   {
     // The nutrient is applied before the display value; both read the same nutrient, but the id
     // must be set for the row's key.
@@ -87,7 +87,7 @@ public class ProductionOrderProjectNutrientOverviewRow : OverwritableObjectWithL
   public ListNutrient Nutrient => GetListObject<ListNutrient>(NutrientId);
 
   [JsonIgnore]
-  public JaldatiaFormulaNutrientValueType NutrientValueType => JaldatiaFormulaNutrientValueType.GetByName(NutrientValueTypeName);
+  public BestmixFormulaNutrientValueType NutrientValueType => BestmixFormulaNutrientValueType.GetByName(NutrientValueTypeName);
 
   [ProtectedField, DomainKeyField(2)]
   [JsonProperty("NVT")]
@@ -185,7 +185,7 @@ public class ProductionOrderProjectNutrientOverviewRow : OverwritableObjectWithL
     }
   }
 
-  public void SetDisplayValue(ListNutrient nutrient, JaldatiaFormulaNutrientValueType nutrientValueType, ListUnitSystem listUnitSystem)
+  public void SetDisplayValue(ListNutrient nutrient, BestmixFormulaNutrientValueType nutrientValueType, ListUnitSystem listUnitSystem)
   {
     // The formatter is looked up by nutrient id, so the unit text follows the given unit system
     // rather than the nutrient's own unit.
@@ -194,7 +194,7 @@ public class ProductionOrderProjectNutrientOverviewRow : OverwritableObjectWithL
     // Label is "<nutrient> - <unit> - <value type>", using the absolute unit only for the Absolute
     // value type and the weight-base unit otherwise.
     DisplayValue = nutrient.DisplayValue + " - " +
-                   (nutrientValueType.Name == JaldatiaFormulaNutrientValueType.Absolute.Name ? f.AbsoluteUnit : f.WeightBaseUnit).DescriptionOrNoDescription + " - " +
+                   (nutrientValueType.Name == BestmixFormulaNutrientValueType.Absolute.Name ? f.AbsoluteUnit : f.WeightBaseUnit).DescriptionOrNoDescription + " - " +
                    nutrientValueType.TranslateToken.TokenTranslatedValue;
   }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Norrorel.Framework.Core;
 
-namespace Jaldatia.Domain.Dtos.Procision.Rows;
+namespace Bestmix.Domain.Dtos.Procision.Rows;
 
 /// <summary>
 /// Observable collection of overview rows.

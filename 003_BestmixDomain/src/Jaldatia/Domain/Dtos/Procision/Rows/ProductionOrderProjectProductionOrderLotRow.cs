@@ -6,11 +6,11 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.DomainObjects.Procision;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects.Procision;
 using Newtonsoft.Json;
 
-namespace Jaldatia.Domain.Dtos.Procision.Rows
+namespace Bestmix.Domain.Dtos.Procision.Rows
 {
     public partial class ProductionOrderProjectProductionOrderLotRow : BlobValue, IHasCustomRowColor
     {
@@ -376,6 +376,12 @@ namespace Jaldatia.Domain.Dtos.Procision.Rows
 
         [JsonIgnore]
         public bool Available => AvailableQuantity > 0;
+
+        /// <summary>
+        /// No average packaging weight, or one of zero, gives no packaging count.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsAveragePackagingWeightEmpty => !AveragePackagingWeight.HasValue || AveragePackagingWeight == 0;
 
         [JsonIgnore]
         public double? NumberOfPackagings => !IsAveragePackagingWeightEmpty ? AllocatedQuantity / AveragePackagingWeight : null;

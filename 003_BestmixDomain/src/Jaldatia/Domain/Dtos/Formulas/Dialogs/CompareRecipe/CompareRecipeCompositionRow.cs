@@ -2,18 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norrorel.Framework.NorrorelEnums;
-using Norrorel.Framework.Annotations.PropertyAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Blobs.Swing.Constraints;
-using Jaldatia.Domain.DomainObjectInterfaces;
-using Jaldatia.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Blobs.Swing.Constraints;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.Helpers;
 using Newtonsoft.Json;
+using JetBrains.Annotations;
+using static Bestmix.Domain.Helpers.CompareDifferenceHelper;
 
-namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
+namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 {
     public partial class CompareRecipeCompositionRow : OverwritableObject, IHierarchical
     {
@@ -500,13 +501,13 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         [JsonIgnore]
         public NorrorelImage Image =>
             this.IsSourceEnzyme || this.IsTargetEnzyme
-                ? JaldatiaImage.Enzyme
+                ? BestmixImage.Enzyme
                 : ActiveProductFromMaster
-                    ? JaldatiaImage.ActiveProduct
+                    ? BestmixImage.ActiveProduct
                     : IsFixedRecipe
-                        ? JaldatiaImage.FixedRecipe
+                        ? BestmixImage.FixedRecipe
                         : IsManualRecipe
-                            ? JaldatiaImage.RecipeManual
+                            ? BestmixImage.RecipeManual
                             : MaterialType.Image;
 
         private void SetHierarchical(NorrorelTreeNode treeNode)
@@ -589,7 +590,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
                 // the difference helpers always receive a type name whenever a source constraint
                 // exists.
                 this.SourceConstraintTypeName = constraint.ConstraintTypeName ??
-                                                JaldatiaFormulaMaterialConstraintType.AmountRecipe.Name;
+                                                BestmixFormulaMaterialConstraintType.AmountRecipe.Name;
                 this.SourceVisualMinimum = constraint.VisualMinimum;
                 this.SourceVisualMaximum = constraint.VisualMaximum;
                 this.SourceVisualLowerLimit = constraint.VisualLowerLimit;
@@ -733,7 +734,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
                 // A missing type name falls back to the amount-in-recipe type, matching the source
                 // side so both sides compare on the same footing.
                 this.TargetConstraintTypeName = constraint.ConstraintTypeName ??
-                                                JaldatiaFormulaMaterialConstraintType.AmountRecipe.Name;
+                                                BestmixFormulaMaterialConstraintType.AmountRecipe.Name;
                 this.TargetVisualMinimum = constraint.VisualMinimum;
                 this.TargetVisualMaximum = constraint.VisualMaximum;
                 this.TargetVisualLowerLimit = constraint.VisualLowerLimit;
@@ -856,7 +857,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             {
                 this.SourceVisualAmountAbsoluteMain = null;
                 this.SourceVisualAmountPercentageMain = null;
-                this.SourceAmountBaseName = JaldatiaAmountBase.Percentage.Name;
+                this.SourceAmountBaseName = BestmixAmountBase.Percentage.Name;
             }
             else
             {
@@ -864,7 +865,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
                 this.SourceVisualAmountPercentageMain = sourceCompositionValue.VisualAmountPercentageMainFE;
                 // A value without an amount base name also falls back to percentage.
                 this.SourceAmountBaseName = sourceCompositionValue.AmountBaseName
-                                            ?? JaldatiaAmountBase.Percentage.Name;
+                                            ?? BestmixAmountBase.Percentage.Name;
             }
         }
 
@@ -903,7 +904,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         }
 
         [JsonIgnore]
-        public JaldatiaAmountBase SourceAmountBase => JaldatiaAmountBase.GetByName(SourceAmountBaseName);
+        public BestmixAmountBase SourceAmountBase => BestmixAmountBase.GetByName(SourceAmountBaseName);
 
         private void SetTargetCompositionValue([CanBeNull] CompositionValue targetCompositionValue)
         {
@@ -913,7 +914,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             {
                 this.TargetVisualAmountAbsoluteMain = null;
                 this.TargetVisualAmountPercentageMain = null;
-                this.TargetAmountBaseName = JaldatiaAmountBase.Percentage.Name;
+                this.TargetAmountBaseName = BestmixAmountBase.Percentage.Name;
             }
             else
             {
@@ -921,7 +922,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
                 this.TargetVisualAmountPercentageMain = targetCompositionValue.VisualAmountPercentageMainFE;
                 // A target value without an amount base name also falls back to percentage.
                 this.TargetAmountBaseName = targetCompositionValue.AmountBaseName
-                                            ?? JaldatiaAmountBase.Percentage.Name;
+                                            ?? BestmixAmountBase.Percentage.Name;
             }
         }
 
@@ -960,7 +961,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         }
 
         [JsonIgnore]
-        public JaldatiaAmountBase TargetAmountBase => JaldatiaAmountBase.GetByName(TargetAmountBaseName);
+        public BestmixAmountBase TargetAmountBase => BestmixAmountBase.GetByName(TargetAmountBaseName);
 
         public double? VisualAmountAbsoluteMainDifference
         {

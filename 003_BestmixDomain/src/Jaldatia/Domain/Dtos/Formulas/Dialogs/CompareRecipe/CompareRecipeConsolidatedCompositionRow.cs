@@ -1,14 +1,14 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Core;
-using Jaldatia.Domain.NorrorelEnums;
-using Jaldatia.Domain.Blobs;
-using Jaldatia.Domain.Helpers;
-using Jaldatia.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.ListObjects;
 using Newtonsoft.Json;
 using System;
 
-namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
+namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 {
     /// <summary>
     /// One row per ingredient comparing the source and target recipe. Call the source and target
@@ -48,7 +48,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         )
         {
             Id = ingredient.Id;
-            MaterialTypeName = DomainTypes.JaldatiaDomainType.Ingredient.Name;
+            MaterialTypeName = DomainTypes.BestmixDomainType.Ingredient.Name;
             SetMaterial(ingredient);
 
             // The key chooses which translation set supplies the constraint type names shown for
@@ -144,7 +144,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         /// <summary>
         /// Id and MaterialTypeName together form the domain key, in that member order.
         /// </summary>
-        [DomainKeyField(KeyPosition.MemberOne)]
+        [DomainKeyField(1)]
         [ProtectedField]
         public int Id
         {
@@ -171,7 +171,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
         private string MyMaterialTypeName;
 
         [RequiredField]
-        [DomainKeyField(KeyPosition.MemberTwo)]
+        [DomainKeyField(2)]
         [ProtectedField]
         public string MaterialTypeName
         {
@@ -350,7 +350,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             }
 
             // A constraint with no type name is treated as an AmountRecipe constraint.
-            SourceConstraintTypeName = sourceMaterialConstraint.ConstraintTypeName ?? JaldatiaFormulaMaterialConstraintType.AmountRecipe.Name;
+            SourceConstraintTypeName = sourceMaterialConstraint.ConstraintTypeName ?? BestmixFormulaMaterialConstraintType.AmountRecipe.Name;
             SourceVisualMinimum = sourceMaterialConstraint.VisualMinimum;
             SourceVisualMaximum = sourceMaterialConstraint.VisualMaximum;
             SourceVisualLowerLimit = sourceMaterialConstraint.VisualLowerLimit;
@@ -460,7 +460,7 @@ namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
             }
 
             // A missing type name defaults to AmountRecipe, the same as on the source side.
-            TargetConstraintTypeName = targetMaterialConstraint.ConstraintTypeName ?? JaldatiaFormulaMaterialConstraintType.AmountRecipe.Name;
+            TargetConstraintTypeName = targetMaterialConstraint.ConstraintTypeName ?? BestmixFormulaMaterialConstraintType.AmountRecipe.Name;
             TargetVisualMinimum = targetMaterialConstraint.VisualMinimum;
             TargetVisualMaximum = targetMaterialConstraint.VisualMaximum;
             TargetVisualLowerLimit = targetMaterialConstraint.VisualLowerLimit;

@@ -1,7 +1,7 @@
 using Norrorel.Framework.Core;
 using System.Collections.Generic;
 
-namespace Jaldatia.Domain.Dtos.Formulas.Dialogs.CompareRecipe
+namespace Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe
 {
     /// <summary>
     /// Observable collection of consolidated comparison rows, so a bound view follows adds and

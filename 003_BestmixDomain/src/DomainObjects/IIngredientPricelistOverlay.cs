@@ -1,0 +1,9 @@
+namespace Bestmix.Domain.DomainObjects
+{
+    /// <summary>
+    /// An overlay on an ingredient price list.
+    /// </summary>
+    public interface IIngredientPricelistOverlay
+    {
+    }
+}

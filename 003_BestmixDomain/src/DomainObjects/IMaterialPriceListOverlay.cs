@@ -1,0 +1,9 @@
+namespace Bestmix.Domain.DomainObjects
+{
+    /// <summary>
+    /// An overlay on a material price list.
+    /// </summary>
+    public interface IMaterialPriceListOverlay
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bestmix.Domain.Dtos.QueryDefinitions;
+
+/// <summary>
+/// One filter condition of a filter group.
+/// </summary>
+public interface IFilterClause
+{
+}
