@@ -28,7 +28,7 @@ namespace Bestmix.Domain.Blobs
 		[JsonProperty("Token")]
 		[RequiredField]
 		[Attr.DatabaseField]
-		[Attr.FieldToken("TokenName"), DomainKeyField(1)]
+		[Attr.FieldToken("Field_Token"), DomainKeyField(1)]
 		public string TokenName
 		{
 			get => _TokenName;

@@ -74,7 +74,7 @@ namespace Bestmix.Domain.Blobs
         /// and then for the id. A listener that reads the object sees the new id, because the field
         /// is written before either notification is raised.
         /// </summary>
-        [JsonProperty("RECSId"), DatabaseField, FieldToken("Selection")]
+        [JsonProperty("RECSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? RecipeSelectionId
         {
             get => rzz;
@@ -95,7 +95,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListSelection RecipeSelection => this.GetListObject<ListSelection>(RecipeSelectionId, true);
 
-        [JsonProperty("RECQDId"), DatabaseField, FieldToken("QueryDefinition")]
+        [JsonProperty("RECQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? RecipeQueryDefinitionId
         {
             get => saa;
@@ -112,7 +112,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListQueryDefinition RecipeQueryDefinition => this.GetListObject<ListQueryDefinition>(RecipeQueryDefinitionId, true);
 
-        [JsonProperty("RATSId"), DatabaseField, FieldToken("Selection")]
+        [JsonProperty("RATSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? RationSelectionId
         {
             get => sab;
@@ -129,7 +129,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListSelection RationSelection => this.GetListObject<ListSelection>(RationSelectionId, true);
 
-        [JsonProperty("RATQDId"), DatabaseField, FieldToken("QueryDefinition")]
+        [JsonProperty("RATQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? RationQueryDefinitionId
         {
             get => sac;
@@ -146,7 +146,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListQueryDefinition RationQueryDefinition => this.GetListObject<ListQueryDefinition>(RationQueryDefinitionId, true);
 
-        [JsonProperty("INGSId"), DatabaseField, FieldToken("Selection")]
+        [JsonProperty("INGSId"), DatabaseField, FieldToken("Field_Selection")]
         public int? IngredientSelectionId
         {
             get => sad;
@@ -163,7 +163,7 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListSelection IngredientSelection => this.GetListObject<ListSelection>(IngredientSelectionId, true);
 
-        [JsonProperty("INGQDId"), DatabaseField, FieldToken("QueryDefinition")]
+        [JsonProperty("INGQDId"), DatabaseField, FieldToken("Field_QueryDefinition")]
         public int? IngredientQueryDefinitionId
         {
             get => sae;

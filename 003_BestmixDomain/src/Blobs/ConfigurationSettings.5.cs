@@ -435,7 +435,7 @@ namespace Bestmix.Domain.Blobs
 		/// </summary>
 		[JsonProperty("PPMBT")]
 		[ProtectedField]
-		[FieldToken("TranslateToken")]
+		[FieldToken("Field_TaskDefinition")]
         [DatabaseField]
 		public int? PPMBTaskDefinitionId 
 		{

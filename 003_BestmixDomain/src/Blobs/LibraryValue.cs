@@ -177,7 +177,7 @@ namespace Bestmix.Domain.Blobs
 
         [JsonProperty("PicId")]
         [DatabaseField]
-        [FieldToken("Image")]
+        [FieldToken("Field_Image")]
         public int? PictureId
         {
             get => this.pictureId;

@@ -136,7 +136,7 @@ public class RecipeLabel : DomainObjectWithCodeDesc, IPreviewLabel
 
     [AlwaysAvailableField]
     [DomainKeyField(5)]
-    [FieldToken("TranslateToken")]
+    [FieldToken("Field_Dimension")]
     [DatabaseField]
     public int? DimensionId
     {

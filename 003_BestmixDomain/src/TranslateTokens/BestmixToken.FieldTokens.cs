@@ -7,6 +7,7 @@ namespace Bestmix.Domain.TranslateTokens
 {
     public partial class BestmixToken
     {
+        [DefaultTranslation("Task definition")] public static NorrorelTranslateToken Field_TaskDefinition;
         [DefaultTranslation("Actually saved value")] public static NorrorelTranslateToken Tooltip_ActuallySavedValue;
         [DefaultTranslation("Change equation")] public static NorrorelTranslateToken UiLabel_ChangeEquation;
         [DefaultTranslation("Create product masters")] public static NorrorelTranslateToken UiLabel_CreateProductMasters;

@@ -10,6 +10,8 @@ namespace Norrorel.Framework.DomainMetaModel
   {
     OverviewField = 0,
     LookupEditField =1,
-    ListviewField = 2
+    ListviewField = 2,
+    // Other names the callers use for the members above.
+    Overview = OverviewField, CheckField = OverviewField, With_Menu_NoSorting = OverviewField
   }
 }

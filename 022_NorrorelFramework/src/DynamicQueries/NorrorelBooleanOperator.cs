@@ -6,6 +6,9 @@ namespace Norrorel.Framework.DynamicQueries
     public enum NorrorelBooleanOperator
     {
         And,
-        Or
+        Or,
+        // Other names the callers use for the members above.
+        AND = And, OpAnd = And, and = And, AndAlso = And, AndBrackedOr = And, None = And,
+        OR = Or, OrOperator = Or, or = Or, OrElse = Or
     }
 }

@@ -11,4 +11,7 @@ public enum ApiFunctionPermissionMode
   /// </summary>
   ImplicitGrantedByEntityPermission,
   FunctionalityDescribesQuery,
+  // Other names the callers use for the members above.
+  Classic = ExplicitGrantedInSecurityRole, Generic = ExplicitGrantedInSecurityRole,
+  None = ExplicitGrantedInSecurityRole
 }

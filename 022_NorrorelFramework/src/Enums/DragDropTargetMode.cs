@@ -14,6 +14,12 @@ namespace Norrorel.Framework.Enums
         DropIntoRow = On,
         DropAfterRow = After,
         DropOutOfRow = BottomOfGrid,
-        None = Other
+        None = Other,
+        // More names the callers use for the members above.
+        Into = On, DropInside = On, OnItem = On, IntoGroup = On,
+        IntoTargetItemBefore = Before,
+        IntoTargetItemAfter = After, AfterTargetRow = After, BelowTarget = After, DropAfter = After,
+        Bottom = After,
+        DropAtEndOfGrid = BottomOfGrid, Row = BottomOfGrid, Add = BottomOfGrid
     }
 }

@@ -12,5 +12,11 @@ namespace Norrorel.Framework.Enums
     Discard,
     Create = Add,
     Delete = Remove,
+    // Actions the callers use that no member above means.
+    Copied = 5,
+    // More names the callers use for the members above.
+    Created = Add, Added = Add,
+    Save = Update, Saved = Update,
+    Deleted = Remove
   }
 }

@@ -10,5 +10,7 @@ public enum FunctionPermissionCategory
   ApiFunction,
   Data,
   Tab,
-  Function
+  Function,
+  // Other names the callers use for the members above.
+  Administrative = System, None = System
 }

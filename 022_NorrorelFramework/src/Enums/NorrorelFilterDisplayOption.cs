@@ -7,5 +7,7 @@ public enum NorrorelFilterDisplayOption
 {
   Default,
   DropdownOptionImage,
-  DropDown = DropdownOptionImage
+  DropDown = DropdownOptionImage,
+  // More names the callers use for the members above.
+  WithPopup = DropdownOptionImage
 }

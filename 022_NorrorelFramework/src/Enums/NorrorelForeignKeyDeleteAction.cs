@@ -51,5 +51,9 @@ public enum NorrorelForeignKeyDeleteAction
 
   SetNullVariable,
 
-  Ignorevariable
+  Ignorevariable,
+  // Other names the callers use for the members above.
+  SetNullOnDelete = Nullable, SetToNull = Nullable,
+  NoAction = Ignore,
+  Restrict = Blocking, PreventDeleteOnForeignRecord = Blocking
 }

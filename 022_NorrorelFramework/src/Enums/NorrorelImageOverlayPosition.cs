@@ -9,5 +9,7 @@ public enum NorrorelImageOverlayPosition
   TopLeft,
   TopRight,
   BottomRight,
-  Right = BottomRight
+  Right = BottomRight,
+  // More names the callers use for the members above.
+  RightTop = TopRight
 }

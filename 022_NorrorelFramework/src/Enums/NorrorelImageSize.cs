@@ -35,5 +35,10 @@ public enum NorrorelImageSize
   Image_24x24 = Medium,
   Size32 = Large,
   ImageSize32 = Large,
-  Image_32x32 = Large
+  Image_32x32 = Large,
+  // More names the callers use for the members above.
+  Px_16 = Small, Small16 = Small, Size16X16 = Small, Width16 = Small, TreeView = Small,
+  A32 = Large, Width32 = Large, _32 = Large, Size32x32 = Large,
+  Size64 = ExtraLarge, Image64 = ExtraLarge,
+  Px_100 = Size100, X100 = Size100
 }

@@ -14,6 +14,14 @@ namespace Norrorel.Framework.Enums
     DependsOnForeignObjectPermissions,
     PerEnumValue,
     Explicit = PerInstanceForeignKeyId,
-    ImplicitFixed = ForAllInstances
+    ImplicitFixed = ForAllInstances,
+    // Modes the callers use that no member above means.
+    Normal = 5, Default = 6, NotSet = 7, List = 8,
+    // Other names the callers use for the members above.
+    Field = PerInstanceForeignKeyId, Column = PerInstanceForeignKeyId,
+    ForInstanceAssignment = PerInstanceForeignKeyId, Custom = PerInstanceForeignKeyId,
+    Global = ForAllInstances, NoInstance = ForAllInstances,
+    Inherited = DependsOnForeignObjectPermissions,
+    InheritFromForeignInstance = DependsOnForeignObjectPermissions
   }
 }

@@ -11,6 +11,11 @@ namespace Norrorel.Framework.Helpers
     TabLevel,
     SubTabLevel,
     Tab = TabLevel,
-    SubTab = SubTabLevel
+    SubTab = SubTabLevel,
+    // More names the callers use for the members above.
+    ApplicationLevel = ApplicationNavigationTopLevel,
+    EntityLevel = OverviewAndEntityEditLevel,
+    SubEntityLevel = TabLevel,
+    SubSubEntityLevel = SubTabLevel
   }
 }

@@ -16,5 +16,7 @@ public enum NorrorelJsonMode
   /// change.
   /// </summary>
   SkipDefaultValues = 6,
-  ClientSide = IgnoreDoNotSendToClientFields
+  ClientSide = IgnoreDoNotSendToClientFields,
+  // More names the callers use for the members above.
+  CreatePatch = Default, FullJsonDiffPatch = Default
 }

@@ -283,6 +283,21 @@ namespace Norrorel.Framework.NorrorelEnums
         [RequiredPermission(EntityPermission.None, ApiFunctionPermissionMode.ImplicitGrantedByEntityPermission)]
         public static NorrorelApiFunction GetSession;
 
+        [ExecutesOnDomainType(typeof(IDomainObject))]
+        [NoWorkingCopy]
+        [RequiredPermission(EntityPermission.Read, ApiFunctionPermissionMode.ImplicitGrantedByEntityPermission)]
+        public static NorrorelApiFunction GetById;
+
+        [ExecutesOnDomainType(typeof(IApplicationSetting))]
+        [NoWorkingCopy]
+        [RequiredPermission(EntityPermission.None, ApiFunctionPermissionMode.ImplicitGrantedByEntityPermission)]
+        public static NorrorelApiFunction GetBestmixSettings;
+
+        [ExecutesOnDomainType(typeof(IUser))]
+        [NoWorkingCopy]
+        [RequiredPermission(EntityPermission.None, ApiFunctionPermissionMode.ImplicitGrantedByEntityPermission)]
+        public static NorrorelApiFunction GetCurrentCustomer;
+
 
 
 

@@ -174,6 +174,8 @@ public class NorrorelImage : NorrorelEnum, IHasDisplaySequence
     public static NorrorelImage HideGeneralItems;
     public static NorrorelImage ShowGeneralItems;
     public static NorrorelImage Sort;
+    public static NorrorelImage Inventory32;
+    public static NorrorelImage Inventory16;
 
     #region getters
 

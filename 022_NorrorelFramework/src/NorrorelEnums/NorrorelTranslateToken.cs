@@ -3497,6 +3497,22 @@ public class NorrorelTranslateToken : NorrorelEnum
     [DefaultTranslation("A self-referencing loop was detected in the labels.")]
     public static NorrorelTranslateToken CriticalExc_StackOverflow_SelfReferencingLoopDetectedForLabels;
 
+    // Tokens the callers use that were not declared.
+    [DefaultTranslation("Comment")] public static NorrorelTranslateToken Comment;
+    [DefaultTranslation("Available")] public static NorrorelTranslateToken Field_Available;
+    [DefaultTranslation("Available in create new form")] public static NorrorelTranslateToken Field_AvailableCreateNewForm;
+    [DefaultTranslation("Available in edit form")] public static NorrorelTranslateToken Field_AvailableEditForm;
+    [DefaultTranslation("Mandatory")] public static NorrorelTranslateToken Field_Mandatory;
+    [DefaultTranslation("Save in dimension")] public static NorrorelTranslateToken Button_SaveInDimension;
+    [DefaultTranslation("Add ingredient")] public static NorrorelTranslateToken Add_ingredient;
+    [DefaultTranslation("Ingredient will be added to the following recipe/formula:")] public static NorrorelTranslateToken Ingredient_will_be_added_to_the_following_recipe_alt_formula_;
+    [DefaultTranslation("Ingredient will be added to the following recipe/formula (ingredient {0}):")] public static NorrorelTranslateToken Ingredient_will_be_added_to_the_following_recipe_alt_formula__Ingredient_count_;
+    [DefaultTranslation("/ingredients already added to the following recipe/formula (ingredient {0}):")] public static NorrorelTranslateToken _alt_ingredients_already_added_to_the_following_recipe_alt_formula__Ingredient_count_;
+    [DefaultTranslation("Override analytical parameterisation (and limits)")] public static NorrorelTranslateToken Override_analytical_parameterisation__and_limits_;
+    [DefaultTranslation("Always use current analytical data for this ingredient")] public static NorrorelTranslateToken Always_use_current_analytical_data_for_this_ingredient;
+    [DefaultTranslation("The ingredient already exists, do you want to use that ingredient instead?")] public static NorrorelTranslateToken The_ingredient_already_exists__do_you_want_to_use_that_ingredient_instead_;
+    [DefaultTranslation("Ingredient already exists")] public static NorrorelTranslateToken Ingredient_already_exists;
+
     #endregion
 
     #endregion

@@ -56,5 +56,24 @@ public enum NorrorelTrackCategory
     ClientStartup,
     ServiceclientExecute = ApiClient,
     Session = SessionCaching,
-    XamlBinding = WpfBinding
+    XamlBinding = WpfBinding,
+    // Categories the callers use that no member above means.
+    Multiblend = 48, Optimization = 49, Calculation = 50, RecipeActions = 51, BratchProcessing = 52,
+    Maintenance = 53, Javascript = 54,
+    // Other names the callers use for the members above.
+    Performance_TaskRunStep = Performance, PerformanceMetricsDATA = Performance,
+    SolverPerformance = Performance, Efficiency = Performance,
+    Timer = Timing, Stopwatch = Timing, LoadingTime = Timing,
+    VmLifecycle = ViewModelFramework, Ui = ViewModelFramework,
+    UI = WpfBinding, WpfProperties = WpfBinding,
+    ApplicationStart = ClientStartup, Startup = ClientStartup,
+    Error = Exception,
+    WebSocket = HubConnection,
+    QueuedBackendClient = BackEndServiceCall, Backend_AWS = BackEndServiceCall,
+    Authentication = Security,
+    Other = General, Temp = General, Helpers = General, Application = General, FrontEnd = General,
+    ClientLogs = General,
+    SharedFunction = ExecuteSharedFunction,
+    Database = Repository, Data = Repository,
+    Optimize = Optimization, MultiblendOptimization = Optimization
 }

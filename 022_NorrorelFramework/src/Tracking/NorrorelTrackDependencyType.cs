@@ -11,5 +11,8 @@ public enum NorrorelTrackDependencyType
     Translation,
     Exess,
     SubscriptionManager,
-    Redis
+    Redis,
+    // Other names the callers use for the members above; each runs an equation through FendaLin.
+    Script = FendaLin, Generic = FendaLin, General = FendaLin, Custom = FendaLin, UnsetType = FendaLin,
+    Bestmix_Calculation = FendaLin, BatchService = FendaLin
 }

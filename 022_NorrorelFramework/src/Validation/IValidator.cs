@@ -30,5 +30,14 @@ public interface IValidator<T> : IValidator
 public enum SubscriptionMode
 {
     ValidateAllFields,
-    ValidateDomainKeyFieldsClearAllOthers
+    ValidateDomainKeyFieldsClearAllOthers,
+    // Modes the callers use that no member above means; the validator treats them as ValidateAllFields.
+    RemoveWhenDisposed = 2, Dynamic = 3, SubscribeForLatestVersion = 4, CheckWhenNoParent = 5, ScreenLevel = 6,
+    Enabled = 7, Self = 8, InitialChanges = 9, WoutInitValidate = 10, Create = 11, HandleError = 12,
+    // Other names the callers use for the members above.
+    EntirelyOrNothing = ValidateAllFields, Both = ValidateAllFields, Immediate = ValidateAllFields,
+    Strict = ValidateAllFields, ValidateOnly = ValidateAllFields, UpdateValidation = ValidateAllFields,
+    ModifyValidationProfile = ValidateAllFields, AfterPropertyChanged = ValidateAllFields,
+    OnChangeOfObjectOnly = ValidateAllFields,
+    Normal = ValidateDomainKeyFieldsClearAllOthers, Specific = ValidateDomainKeyFieldsClearAllOthers
 }

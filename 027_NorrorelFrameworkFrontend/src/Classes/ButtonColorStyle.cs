@@ -15,5 +15,11 @@ public enum ButtonColorStyle
     PrimaryRed1 = PrimaryRed,
     SecondaryRed1 = SecondaryRed,
     Transparent = Secondary,
-    Gradient = Primary
+    Gradient = Primary,
+    // Styles the callers use that no member above means.
+    Success = 4, Inherit = 5,
+    // More names the callers use for the members above.
+    Red = PrimaryRed, Danger = PrimaryRed,
+    Cancel = Secondary, Default = Secondary, Standard = Secondary,
+    Green = Success
 }

@@ -16,6 +16,10 @@ namespace Norrorel.Framework.Frontend.Enums
 		/// <summary>
 		/// All
 		/// </summary>
-		All = 2
+		All = 2,
+		// Types the callers use that no member above means.
+		ItemGridContext = 3, ShowSeperator = 4,
+		// Other names the callers use for the members above.
+		Normal = All
 	}
 }

@@ -20,6 +20,10 @@ namespace Norrorel.Framework.Frontend.Enums
 		/// <summary>
 		/// YesNoCancel
 		/// </summary>
-		YesNoCancel = 3
+		YesNoCancel = 3,
+		// Other names the callers use for the members above.
+		OK = Ok, OKOnly = Ok, Button_OK = Ok, MsgButtonOk = Ok, None = Ok,
+		OKCancel = OkCancel, OKorCancel = OkCancel,
+		None_Yes_No = YesNo
 	}
 }

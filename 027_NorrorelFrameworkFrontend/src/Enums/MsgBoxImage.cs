@@ -40,6 +40,16 @@ namespace Norrorel.Framework.Frontend.Enums
 		/// <summary>
 		/// Warning
 		/// </summary>
-		Warning = 8
+		Warning = 8,
+		// Images the callers use that no member above means; the dialog shows them as Warning.
+		Success = 9, Edit = 10, DeleteDatabase = 11,
+		// Other names the callers use for the members above.
+		Info = Information, INFO = Information, Info_BlueBalloonI = Information, Hint = Information,
+		Definition = Information, InfoGreen = Information,
+		QuestionMark = Question, QuestionBlue = Question, Quest = Question, FloppyDiskQuestion = Question,
+		WarningRed = Warning, Attention = Warning, Triangle = Warning, WarningCircle = Warning, Warning_A = Warning,
+		MsgImageWarning = Warning,
+		Asterix = Asterisk,
+		Ban = Stop
 	}
 }

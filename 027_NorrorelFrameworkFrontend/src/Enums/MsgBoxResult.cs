@@ -28,6 +28,9 @@ namespace Norrorel.Framework.Frontend.Enums
 		/// <summary>
 		/// No explicit default button: the dialog picks OK or Yes from its buttons
 		/// </summary>
-		Default = None
+		Default = None,
+		// Other names the callers use for the members above.
+		Ok = OK, RESULT_OK = OK,
+		NotSet = Default
 	}
 }

@@ -16,7 +16,10 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress.Xpf.Grid.GridControlBand.
     public class GridControlBand : BaseColumn
     {
-        public System.Collections.ObjectModel.ObservableCollection<GridColumn> Columns { get; } = new System.Collections.ObjectModel.ObservableCollection<GridColumn>();
+        public GridColumnCollection Columns { get; } = new GridColumnCollection();
+        public int VisibleIndex { get; set; }
+        public bool Visible { get; set; } = true;
+        public FixedStyle Fixed { get; set; }
     }
 }
 

@@ -9,6 +9,16 @@ using System.Windows.Automation.Peers;
 
 namespace DevExpress.Mvvm.Native
 {
+    // Stand-in for DevExpress DevExpress.Mvvm.Native.EnumerableExtensions: runs an action on each item.
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+                action(item);
+        }
+    }
+
     // Stand-in for DevExpress DevExpress.Mvvm.Native.DelegateCommandFactory.
     public static class DelegateCommandFactory
     {

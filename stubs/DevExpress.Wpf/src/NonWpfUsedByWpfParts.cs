@@ -233,3 +233,9 @@ namespace DevExpress.Spreadsheet
     // Stand-in for DevExpress.Spreadsheet.DocumentFormat: the file formats the spreadsheet control saves and loads.
     public enum DocumentFormat { Undefined, OpenXml, Xlsx, Xls, Csv }
 }
+
+namespace DevExpress.Data.Filtering
+{
+    // Stand-in for DevExpress.Data.Filtering.FilterCondition: how a lookup's typed text matches its items.
+    public enum FilterCondition { Contains }
+}

@@ -14,7 +14,7 @@ namespace DevExpress.Xpf.Accordion
     {
         public bool AllowVirtualization { get; set; }
         public dynamic BringSelectedItemIntoView { get; set; }
-        public event EventHandler CanSelectItem;
+        public event EventHandler<CanSelectItemEventArgs> CanSelectItem;
         public string ChildrenPath { get; set; }
         public dynamic CollapsedItemClickAction { get; set; }
         public DataTemplate HeaderContentTemplate { get; set; }

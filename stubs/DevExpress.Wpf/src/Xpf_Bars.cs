@@ -24,7 +24,6 @@ namespace DevExpress.Xpf.Bars
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarButtonItemLink.
     public class BarButtonItemLink : BarItemLink
     {
-        public dynamic BarItemName { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarCheckItem.
@@ -55,6 +54,10 @@ namespace DevExpress.Xpf.Bars
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarItem.
     public class BarItem : FrameworkContentElement
     {
+        public static readonly DependencyProperty BorderThicknessProperty = DependencyProperty.Register("BorderThickness", typeof(Thickness), typeof(BarItem), new PropertyMetadata(new Thickness(0)));
+        public Thickness BorderThickness { get => (Thickness)GetValue(BorderThicknessProperty); set => SetValue(BorderThicknessProperty, value); }
+        public static readonly DependencyProperty BorderBrushProperty = DependencyProperty.Register("BorderBrush", typeof(Brush), typeof(BarItem), new PropertyMetadata(null));
+        public Brush BorderBrush { get => (Brush)GetValue(BorderBrushProperty); set => SetValue(BorderBrushProperty, value); }
         public dynamic BarItemDisplayMode { get; set; }
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(BarItem), new PropertyMetadata(null));
         public dynamic CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
@@ -92,9 +95,8 @@ namespace DevExpress.Xpf.Bars
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarManagerActionCollection.
-    public class BarManagerActionCollection
+    public class BarManagerActionCollection : ObservableCollection<object>
     {
-        public dynamic Add(params object[] args) => null;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarNameScope.
@@ -143,8 +145,9 @@ namespace DevExpress.Xpf.Bars
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.PopupMenu.
-    public class PopupMenu : FrameworkContentElement
+    public class PopupMenu : System.Windows.Controls.Primitives.Popup
     {
+        public List<BarItemLink> ItemLinks { get; } = new List<BarItemLink>();
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
     }
 
@@ -191,6 +194,7 @@ namespace DevExpress.Xpf.Bars
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarItemLink.
     public class BarItemLink : BarItemLinkBase
     {
+        public string BarItemName { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarItemLinkBase.

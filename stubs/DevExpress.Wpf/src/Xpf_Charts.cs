@@ -136,8 +136,8 @@ namespace DevExpress.Xpf.Charts
     public class ChartControl : Control
     {
         public dynamic Diagram { get; set; }
-        public dynamic Legends { get; set; }
-        public dynamic Titles { get; set; }
+        public ObservableCollection<Legend> Legends { get; } = new ObservableCollection<Legend>();
+        public ObservableCollection<Title> Titles { get; } = new ObservableCollection<Title>();
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Charts.CirclePie3DModel.
@@ -260,6 +260,16 @@ namespace DevExpress.Xpf.Charts
 
     // Stand-in for DevExpress DevExpress.Xpf.Charts.HorizontalPosition.
     public enum HorizontalPosition { Center }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Charts.Legend: a chart's legend, with a title and its own items.
+    public class Legend : Control
+    {
+        public LegendTitle Title { get; set; }
+        public VerticalPosition VerticalPosition { get; set; }
+        public HorizontalPosition HorizontalPosition { get; set; }
+        public Orientation Orientation { get; set; }
+        public ObservableCollection<CustomLegendItem> CustomItems { get; } = new ObservableCollection<CustomLegendItem>();
+    }
 
     // Stand-in for DevExpress DevExpress.Xpf.Charts.LegendTitle.
     public class LegendTitle : Title

@@ -54,10 +54,10 @@ namespace DevExpress.Xpf.Core
         protected virtual void OnUnloaded(object sender, RoutedEventArgs e) { }
         public DataTemplate BackgroundTemplate { get; set; }
         public DataTemplate ControlBoxLeftTemplate { get; set; }
-        public event EventHandler NewTabbedWindow;
+        public event EventHandler<TabControlNewTabbedWindowEventArgs> NewTabbedWindow;
         public dynamic TabContentCacheMode { get; set; }
-        public event EventHandler TabHiding;
-        public event EventHandler TabInserted;
+        public event EventHandler<TabControlTabHidingEventArgs> TabHiding;
+        public event EventHandler<TabControlTabInsertedEventArgs> TabInserted;
         public event EventHandler TabRemoved;
         public event EventHandler TabRemoving;
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(TabControlViewBase), typeof(DXTabControl), new PropertyMetadata(null));
@@ -84,7 +84,7 @@ namespace DevExpress.Xpf.Core
     {
         public dynamic ArrowGlyph { get; set; }
         public dynamic ArrowPadding { get; set; }
-        public double PopupAutoWidth { get; set; }
+        public bool PopupAutoWidth { get; set; }
         public dynamic PopupContent { get; set; }
     }
 

@@ -18,14 +18,41 @@ namespace DevExpress.Xpf.Core.Native
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.LayoutHelper.
     public static class LayoutHelper
     {
-        public static dynamic FindElement(params object[] args) => null;
+        public static T FindElementByType<T>(this FrameworkElement treeRoot) where T : FrameworkElement => (T)FindElement(treeRoot, x => x is T);
+        public static FrameworkElement FindElementByType(this FrameworkElement treeRoot, Type type) => FindElement(treeRoot, type.IsInstanceOfType);
+        public static FrameworkElement FindElement(FrameworkElement treeRoot, Predicate<FrameworkElement> condition)
+        {
+            if (treeRoot == null)
+                return null;
+            if (condition(treeRoot))
+                return treeRoot;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(treeRoot); i++)
+                if (VisualTreeHelper.GetChild(treeRoot, i) is FrameworkElement child && FindElement(child, condition) is { } found)
+                    return found;
+            return null;
+        }
         public static dynamic FindElementByName(params object[] args) => null;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.SvgImageHelper.
     public static class SvgImageHelper
     {
-        public static dynamic CreateImage(params object[] args) => null;
+        public static SvgImage CreateImage(Uri uri)
+        {
+            using var stream = Application.GetResourceStream(uri)?.Stream;
+            return stream == null ? new SvgImage() : CreateImage(stream);
+        }
+
+        /// <summary>Reads the image's size from the SVG root; the drawing itself is not parsed.</summary>
+        public static SvgImage CreateImage(System.IO.Stream stream)
+        {
+            var root = System.Xml.Linq.XDocument.Load(stream).Root;
+            return new SvgImage
+            {
+                Width = double.TryParse((string)root?.Attribute("width"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var width) ? width : 0,
+                Height = double.TryParse((string)root?.Attribute("height"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var height) ? height : 0
+            };
+        }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.WpfSvgRenderer.

@@ -10,7 +10,7 @@ using System.Windows.Automation.Peers;
 namespace DevExpress.Xpf.Core.Serialization
 {
     // Stand-in for DevExpress DevExpress.Xpf.Core.Serialization.AllowPropertyEventArgs.
-    public class AllowPropertyEventArgs : EventArgs
+    public class AllowPropertyEventArgs : RoutedEventArgs
     {
         public bool Allow { get; set; }
         public DependencyProperty DependencyProperty { get; set; }
@@ -23,13 +23,16 @@ namespace DevExpress.Xpf.Core.Serialization
     public static class DXSerializer
     {
         public static dynamic AddShouldSerializeCollectionItemHandler(params object[] args) => null;
-        public static readonly RoutedEvent AllowPropertyEvent = EventManager.RegisterRoutedEvent("AllowProperty", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DXSerializer));
+        public static readonly RoutedEvent AllowPropertyEvent = EventManager.RegisterRoutedEvent("AllowProperty", RoutingStrategy.Bubble, typeof(AllowPropertyEventHandler), typeof(DXSerializer));
         public static readonly DependencyProperty EnabledProperty = DependencyProperty.Register("Enabled", typeof(object), typeof(DXSerializer), new PropertyMetadata(null));
-        public static readonly RoutedEvent EndDeserializingEvent = EventManager.RegisterRoutedEvent("EndDeserializing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DXSerializer));
+        public static readonly RoutedEvent EndDeserializingEvent = EventManager.RegisterRoutedEvent("EndDeserializing", RoutingStrategy.Bubble, typeof(EndDeserializingEventHandler), typeof(DXSerializer));
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.Serialization.EndDeserializingEventArgs.
-    public class EndDeserializingEventArgs : EventArgs
+    public class EndDeserializingEventArgs : RoutedEventArgs
     {
     }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.Serialization.EndDeserializingEventHandler.
+    public delegate void EndDeserializingEventHandler(object sender, EndDeserializingEventArgs e);
 }

@@ -29,6 +29,8 @@ namespace DevExpress.Xpf.Docking
         public dynamic ClosedPanelsBarVisibility { get; set; }
         public event EventHandler DockOperationCompleted;
         protected virtual void OnLoaded() { }
+        protected override void OnInitialized(EventArgs e) { base.OnInitialized(e); OnInitialized(); }
+        protected virtual void OnInitialized() { }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Docking.ItemSelectorMenuCustomizations.
@@ -51,6 +53,8 @@ namespace DevExpress.Xpf.Docking
         public bool ShowCloseButton { get; set; }
         public bool ShowControlBox { get; set; }
         public bool ShowHideButton { get; set; }
+        protected override void OnInitialized(EventArgs e) { base.OnInitialized(e); OnInitialized(); }
+        protected virtual void OnInitialized() { }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Docking.LayoutGroup.

@@ -22,6 +22,8 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.BaseEdit.
     public class BaseEdit : Control, IBaseEdit
     {
+        public static readonly DependencyProperty BorderTemplateProperty = DependencyProperty.Register("BorderTemplate", typeof(ControlTemplate), typeof(BaseEdit), new PropertyMetadata(null));
+        public ControlTemplate BorderTemplate { get => (ControlTemplate)GetValue(BorderTemplateProperty); set => SetValue(BorderTemplateProperty, value); }
         public static readonly DependencyProperty AllowNullInputProperty = DependencyProperty.Register("AllowNullInput", typeof(bool), typeof(BaseEdit), new PropertyMetadata(false));
         public bool AllowNullInput { get => (bool)GetValue(AllowNullInputProperty); set => SetValue(AllowNullInputProperty, value); }
         public static readonly DependencyProperty DisplayFormatStringProperty = DependencyProperty.Register("DisplayFormatString", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
@@ -30,7 +32,7 @@ namespace DevExpress.Xpf.Editors
         public DataTemplate DisplayTemplate { get => (DataTemplate)GetValue(DisplayTemplateProperty); set => SetValue(DisplayTemplateProperty, value); }
         public string DisplayText { get; set; }
         public event EditValueChangedEventHandler EditValueChanged;
-        public event EventHandler EditValueChanging;
+        public event EventHandler<EditValueChangingEventArgs> EditValueChanging;
         public static readonly DependencyProperty EditValuePostDelayProperty = DependencyProperty.Register("EditValuePostDelay", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
         public dynamic EditValuePostDelay { get => GetValue(EditValuePostDelayProperty); set => SetValue(EditValuePostDelayProperty, value); }
         public static readonly DependencyProperty EditValuePostModeProperty = DependencyProperty.Register("EditValuePostMode", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
@@ -47,7 +49,6 @@ namespace DevExpress.Xpf.Editors
         public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
         public bool ShowError { get; set; }
         public bool ShowErrorToolTip { get; set; }
-        public event EventHandler SourceUpdated;
         public static readonly DependencyProperty StyleSettingsProperty = DependencyProperty.Register("StyleSettings", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
         public dynamic StyleSettings { get => GetValue(StyleSettingsProperty); set => SetValue(StyleSettingsProperty, value); }
         private EditStrategyBase _editStrategy;
@@ -76,7 +77,7 @@ namespace DevExpress.Xpf.Editors
     public class ButtonInfo : ButtonInfoBase
     {
         public bool IsLeft { get; set; }
-        public event EventHandler Click;
+        public event RoutedEventHandler Click;
         public ICommand Command { get; set; }
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonInfo), new PropertyMetadata(null));
         public dynamic CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
@@ -88,6 +89,7 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.ButtonInfoBase.
     public class ButtonInfoBase : ContentControl
     {
+        public new DataTemplate Template { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.ButtonKind.
@@ -114,7 +116,7 @@ namespace DevExpress.Xpf.Editors
         public bool AllowEditTokens { get; set; }
         public dynamic FilterOutSelectedTokens { get; set; }
         public bool ShowTokenButtons { get; set; }
-        public DataTemplate TokenBorderTemplate { get; set; }
+        public ControlTemplate TokenBorderTemplate { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.ComboBoxEdit.
@@ -256,8 +258,11 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.LookUpEditBase.
     public class LookUpEditBase : PopupBaseEdit
     {
-        public static readonly DependencyProperty AssignNullValueOnClearingEditTextProperty = DependencyProperty.Register("AssignNullValueOnClearingEditText", typeof(string), typeof(LookUpEditBase), new PropertyMetadata(null));
-        public string AssignNullValueOnClearingEditText { get => (string)GetValue(AssignNullValueOnClearingEditTextProperty); set => SetValue(AssignNullValueOnClearingEditTextProperty, value); }
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(LookUpEditBase), new PropertyMetadata(null));
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public DevExpress.Data.Filtering.FilterCondition FilterCondition { get; set; }
+        public static readonly DependencyProperty AssignNullValueOnClearingEditTextProperty = DependencyProperty.Register("AssignNullValueOnClearingEditText", typeof(bool), typeof(LookUpEditBase), new PropertyMetadata(false));
+        public bool AssignNullValueOnClearingEditText { get => (bool)GetValue(AssignNullValueOnClearingEditTextProperty); set => SetValue(AssignNullValueOnClearingEditTextProperty, value); }
         public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register("DisplayMember", typeof(string), typeof(LookUpEditBase), new PropertyMetadata(null));
         public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
         public static readonly DependencyProperty IncrementalFilteringProperty = DependencyProperty.Register("IncrementalFiltering", typeof(object), typeof(LookUpEditBase), new PropertyMetadata(null));
@@ -294,7 +299,7 @@ namespace DevExpress.Xpf.Editors
     public class PasswordBoxEdit : TextEditBase
     {
         protected virtual void OnIsReadOnlyChanged() { }
-        public DataTemplate EditTemplate { get; set; }
+        public ControlTemplate EditTemplate { get; set; }
         public dynamic PasswordChar { get; set; }
     }
 
@@ -304,8 +309,8 @@ namespace DevExpress.Xpf.Editors
         protected virtual bool IsClosePopupWithAcceptGesture(Key key, ModifierKeys modifiers) => default;
         protected virtual void OnPopupClosed() { }
         protected virtual void OnPopupOpened() { }
-        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(DataTemplate), typeof(PopupBaseEdit), new PropertyMetadata(null));
-        public DataTemplate PopupContentTemplate { get => (DataTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
+        public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register("PopupContentTemplate", typeof(ControlTemplate), typeof(PopupBaseEdit), new PropertyMetadata(null));
+        public ControlTemplate PopupContentTemplate { get => (ControlTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
         public static readonly DependencyProperty ShowPopupIfReadOnlyProperty = DependencyProperty.Register("ShowPopupIfReadOnly", typeof(bool), typeof(PopupBaseEdit), new PropertyMetadata(false));
         public bool ShowPopupIfReadOnly { get => (bool)GetValue(ShowPopupIfReadOnlyProperty); set => SetValue(ShowPopupIfReadOnlyProperty, value); }
         public dynamic FocusPopupOnOpen { get; set; }
@@ -348,6 +353,9 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.SpinEdit.
     public class SpinEdit : ButtonEdit
     {
+        public decimal? MinValue { get; set; }
+        public decimal? MaxValue { get; set; }
+        public decimal Increment { get; set; } = 1m;
         public bool AllowRoundOutOfRangeValue { get; set; }
         public bool IsFloatValue { get; set; }
     }
@@ -365,8 +373,8 @@ namespace DevExpress.Xpf.Editors
         public string Mask { get => (string)GetValue(MaskProperty); set => SetValue(MaskProperty, value); }
         public static readonly DependencyProperty MaskTypeProperty = DependencyProperty.Register("MaskType", typeof(object), typeof(TextEdit), new PropertyMetadata(null));
         public dynamic MaskType { get => GetValue(MaskTypeProperty); set => SetValue(MaskTypeProperty, value); }
-        public static readonly DependencyProperty MaskUseAsDisplayFormatProperty = DependencyProperty.Register("MaskUseAsDisplayFormat", typeof(string), typeof(TextEdit), new PropertyMetadata(null));
-        public string MaskUseAsDisplayFormat { get => (string)GetValue(MaskUseAsDisplayFormatProperty); set => SetValue(MaskUseAsDisplayFormatProperty, value); }
+        public static readonly DependencyProperty MaskUseAsDisplayFormatProperty = DependencyProperty.Register("MaskUseAsDisplayFormat", typeof(bool), typeof(TextEdit), new PropertyMetadata(false));
+        public bool MaskUseAsDisplayFormat { get => (bool)GetValue(MaskUseAsDisplayFormatProperty); set => SetValue(MaskUseAsDisplayFormatProperty, value); }
         public dynamic AcceptsReturn { get; set; }
         public dynamic EditCore { get; set; }
         public dynamic HorizontalScrollBarVisibility { get; set; }
@@ -381,8 +389,9 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.TextEditBase.
     public class TextEditBase : BaseEdit
     {
-        public static readonly DependencyProperty EditNonEditableTemplateProperty = DependencyProperty.Register("EditNonEditableTemplate", typeof(DataTemplate), typeof(TextEditBase), new PropertyMetadata(null));
-        public DataTemplate EditNonEditableTemplate { get => (DataTemplate)GetValue(EditNonEditableTemplateProperty); set => SetValue(EditNonEditableTemplateProperty, value); }
+        public void Clear() { EditValue = null; }
+        public static readonly DependencyProperty EditNonEditableTemplateProperty = DependencyProperty.Register("EditNonEditableTemplate", typeof(ControlTemplate), typeof(TextEditBase), new PropertyMetadata(null));
+        public ControlTemplate EditNonEditableTemplate { get => (ControlTemplate)GetValue(EditNonEditableTemplateProperty); set => SetValue(EditNonEditableTemplateProperty, value); }
         public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(object), typeof(TextEditBase), new PropertyMetadata(null));
         public dynamic MaxLength { get => GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextEditBase), new PropertyMetadata(null));
@@ -403,7 +412,7 @@ namespace DevExpress.Xpf.Editors
         public dynamic NewTokenPosition { get; set; }
         public string NewTokenText { get; set; }
         public bool AllowEditTokens { get; set; }
-        public DataTemplate TokenBorderTemplate { get; set; }
+        public ControlTemplate TokenBorderTemplate { get; set; }
         public bool ShowTokenButtons { get; set; }
         public bool EnableTokenWrapping { get; set; }
     }

@@ -12,6 +12,10 @@ namespace DevExpress.Xpf.Editors.Flyout
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Flyout.FlyoutControl.
     public class FlyoutControl : ContentControl
     {
+        public FlyoutSettings Settings { get; set; }
+        public bool OpenOnHover { get; set; }
+        public UIElement PlacementTarget { get; set; }
+        public event EventHandler Closed;
         protected virtual void HideOnWindowDeactivated() { }
         public bool AllowOutOfScreen { get; set; }
         public dynamic AnimationDuration { get; set; }

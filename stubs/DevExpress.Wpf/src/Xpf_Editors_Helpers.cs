@@ -12,7 +12,7 @@ namespace DevExpress.Xpf.Editors.Helpers
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Helpers.BrushHelper.
     public static class BrushHelper
     {
-        public static SolidColorBrush ToSolidColorBrush(Color color) => new SolidColorBrush(color);
+        public static SolidColorBrush ToSolidColorBrush(this Color color) => new SolidColorBrush(color);
         public static SolidColorBrush ToSolidColorBrush(object color) => new SolidColorBrush((Color)color);
     }
 

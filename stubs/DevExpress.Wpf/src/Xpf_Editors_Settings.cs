@@ -62,7 +62,7 @@ namespace DevExpress.Xpf.Editors.Settings
         public dynamic MaskType { get; set; }
         public string Mask { get; set; }
         public string DisplayFormat { get; set; }
-        public string MaskUseAsDisplayFormat { get; set; }
+        public bool MaskUseAsDisplayFormat { get; set; }
         public bool AllowNullInput { get; set; }
         public dynamic MaskAutoComplete { get; set; }
         public dynamic MaxLength { get; set; }
@@ -77,5 +77,6 @@ namespace DevExpress.Xpf.Editors.Settings
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Settings.ButtonEditSettings.
     public class ButtonEditSettings : TextEditSettings
     {
+        public ObservableCollection<ButtonInfoBase> Buttons { get; } = new ObservableCollection<ButtonInfoBase>();
     }
 }

@@ -22,10 +22,12 @@ namespace DevExpress.Xpf.Grid
     public enum ActivationAction { KeyDown, None }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.BaseColumn.
-    public class BaseColumn : FrameworkContentElement
+    public class BaseColumn : FrameworkContentElement, System.ComponentModel.INotifyPropertyChanged
     {
-        public static readonly DependencyProperty AllowMovingProperty = DependencyProperty.Register("AllowMoving", typeof(bool), typeof(BaseColumn), new PropertyMetadata(false));
-        public bool AllowMoving { get => (bool)GetValue(AllowMovingProperty); set => SetValue(AllowMovingProperty, value); }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        public static readonly DependencyProperty AllowMovingProperty = DependencyProperty.Register("AllowMoving", typeof(DevExpress.Utils.DefaultBoolean), typeof(BaseColumn), new PropertyMetadata(DevExpress.Utils.DefaultBoolean.Default));
+        public DevExpress.Utils.DefaultBoolean AllowMoving { get => (DevExpress.Utils.DefaultBoolean)GetValue(AllowMovingProperty); set => SetValue(AllowMovingProperty, value); }
         public static readonly DependencyProperty AllowResizingProperty = DependencyProperty.Register("AllowResizing", typeof(bool), typeof(BaseColumn), new PropertyMetadata(false));
         public bool AllowResizing { get => (bool)GetValue(AllowResizingProperty); set => SetValue(AllowResizingProperty, value); }
         public static readonly DependencyProperty HeaderStyleProperty = DependencyProperty.Register("HeaderStyle", typeof(Style), typeof(BaseColumn), new PropertyMetadata(null));
@@ -46,8 +48,8 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.CellValueChangedEventArgs.
     public class CellValueChangedEventArgs : EventArgs
     {
-        public dynamic Column { get; set; }
-        public dynamic OldValue { get; set; }
+        public ColumnBase Column { get; set; }
+        public object OldValue { get; set; }
         public object Row { get; set; }
         public object Value { get; set; }
     }
@@ -88,18 +90,24 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.CustomColumnSortEventArgs.
     public class CustomColumnSortEventArgs : RoutedEventArgs
     {
-        public dynamic Column { get; set; }
-        public dynamic ListSourceRowIndex1 { get; set; }
-        public dynamic ListSourceRowIndex2 { get; set; }
-        public dynamic Result { get; set; }
+        public ColumnBase Column { get; set; }
+        public int ListSourceRowIndex1 { get; set; }
+        public int ListSourceRowIndex2 { get; set; }
+        public int Result { get; set; }
         public DevExpress.Data.ColumnSortOrder SortOrder { get; set; }
-        public dynamic Value1 { get; set; }
-        public dynamic Value2 { get; set; }
+        public object Value1 { get; set; }
+        public object Value2 { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DataControlBase.
     public class DataControlBase : Control
     {
+        public static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register("ShowLoadingPanel", typeof(bool), typeof(DataControlBase), new PropertyMetadata(false));
+        public bool ShowLoadingPanel { get => (bool)GetValue(ShowLoadingPanelProperty); set => SetValue(ShowLoadingPanelProperty, value); }
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DataControlBase), new PropertyMetadata(null));
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(MultiSelectMode), typeof(DataControlBase), new PropertyMetadata(MultiSelectMode.None));
+        public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public static bool AllowInfiniteGridSize { get; set; }
         public static int NewItemRowHandle { get; set; }
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(DataControlBase), new PropertyMetadata(null));
@@ -123,8 +131,14 @@ namespace DevExpress.Xpf.Grid
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DataViewBase.
-    public class DataViewBase : Control
+    public class DataViewBase : Control, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        public BarManagerActionCollection ColumnMenuCustomizations { get; } = new BarManagerActionCollection();
+        public void ShowPrintPreview(FrameworkElement owner) { }
+        public void PostEditor() { }
+        public void CloseEditor() { }
         public dynamic ActiveEditor { get; set; }
         public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register("SearchString", typeof(object), typeof(DataViewBase), new PropertyMetadata(null));
         public dynamic SearchString { get => GetValue(SearchStringProperty); set => SetValue(SearchStringProperty, value); }
@@ -133,14 +147,14 @@ namespace DevExpress.Xpf.Grid
         public int GetRowHandleByMouseEventArgs(System.Windows.Input.MouseEventArgs e) => DataControlBase.InvalidRowHandle;
         public ColumnBase GetColumnByMouseEventArgs(System.Windows.Input.MouseEventArgs e) => null;
         public void ScrollIntoView(object item) { }
-        public void CommitEditing() { }
-        public void ShowEditor() { }
+        public void CommitEditing(bool force = false, bool closeEditor = false) { }
+        public void ShowEditor(bool selectAll = false) { }
         public void ExportToXlsx(string filePath, DevExpress.XtraPrinting.XlsxExportOptions options) { }
         public EditorShowMode EditorShowMode { get; set; }
         public bool ShowSelectionRectangle { get; set; }
         public bool AllowSorting { get; set; } = true;
         public SearchControl SearchControl { get; set; }
-        public ObservableCollection<object> RowCellMenuCustomizations { get; } = new ObservableCollection<object>();
+        public BarManagerActionCollection RowCellMenuCustomizations { get; } = new BarManagerActionCollection();
         public static readonly DependencyProperty ShowSearchPanelModeProperty = DependencyProperty.Register("ShowSearchPanelMode", typeof(ShowSearchPanelMode), typeof(DataViewBase), new PropertyMetadata(ShowSearchPanelMode.Default));
         public ShowSearchPanelMode ShowSearchPanelMode { get => (ShowSearchPanelMode)GetValue(ShowSearchPanelModeProperty); set => SetValue(ShowSearchPanelModeProperty, value); }
         public void ShowSearchPanel(bool moveFocus) { ShowSearchPanelMode = ShowSearchPanelMode.Always; }
@@ -158,8 +172,8 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.EditGridCellData.
     public class EditGridCellData
     {
-        public dynamic Column { get; set; }
-        public dynamic DisplayMemberBindingValue { get; set; }
+        public ColumnBase Column { get; set; }
+        public object DisplayMemberBindingValue { get; set; }
         public object Row { get; set; }
         public object Value { get; set; }
     }
@@ -209,7 +223,7 @@ namespace DevExpress.Xpf.Grid
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridBandMenuInfo.
-    public class GridBandMenuInfo
+    public class GridBandMenuInfo : GridMenuInfo
     {
         public dynamic Band { get; set; }
     }
@@ -224,14 +238,16 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridColumn.
     public class GridColumn : ColumnBase
     {
+        public int VisibleIndex { get; set; }
+        public double ActualWidth { get; set; }
         protected virtual void OnActualHeaderWidthChanged() { }
         protected virtual void OnVisibleChanged() { }
         public double ActualHeaderWidth { get; set; }
         public bool Visible { get; set; }
         public DevExpress.Data.Filtering.Helpers.ClauseType AutoFilterCriteria { get; set; }
         public Style AutoFilterRowCellStyle { get; set; }
-        public DataTemplate AutoFilterRowDisplayTemplate { get; set; }
-        public DataTemplate AutoFilterRowEditTemplate { get; set; }
+        public ControlTemplate AutoFilterRowDisplayTemplate { get; set; }
+        public ControlTemplate AutoFilterRowEditTemplate { get; set; }
         public System.Windows.Data.BindingBase Binding { get; set; }
         public DataTemplate CellDisplayTemplate { get; set; }
         public DataTemplateSelector CellDisplayTemplateSelector { get; set; }
@@ -269,7 +285,7 @@ namespace DevExpress.Xpf.Grid
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridColumnMenuInfo.
-    public class GridColumnMenuInfo
+    public class GridColumnMenuInfo : GridMenuInfo
     {
         public dynamic Column { get; set; }
     }
@@ -317,13 +333,13 @@ namespace DevExpress.Xpf.Grid
         public dynamic ClearSorting(params object[] args) => null;
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
         public dynamic CurrentColumn { get; set; }
-        public event EventHandler CurrentColumnChanged;
+        public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(GridControl), new PropertyMetadata(null));
         public dynamic CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
-        public event EventHandler CustomColumnDisplayText;
-        public event EventHandler CustomColumnSort;
-        public event EventHandler CustomRowFilter;
-        public event EventHandler CustomUnboundColumnData;
+        public event EventHandler<CustomColumnDisplayTextEventArgs> CustomColumnDisplayText;
+        public event EventHandler<CustomColumnSortEventArgs> CustomColumnSort;
+        public event EventHandler<RowFilterEventArgs> CustomRowFilter;
+        public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
         public dynamic DetailDescriptor { get; set; }
         public dynamic EndDataUpdate(params object[] args) => null;
         public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(object), typeof(GridControl), new PropertyMetadata(null));
@@ -335,13 +351,10 @@ namespace DevExpress.Xpf.Grid
         public bool IsLoading { get; set; }
         public dynamic RaisePropertyChanged(params object[] args) => null;
         public dynamic RefreshData(params object[] args) => null;
-        public event EventHandler SelectedItemChanged;
+        public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(System.Collections.IList), typeof(GridControl), new PropertyMetadata(null));
         public System.Collections.IList SelectedItems { get => (System.Collections.IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(object), typeof(GridControl), new PropertyMetadata(null));
-        public dynamic SelectionMode { get => GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
-        public static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register("ShowLoadingPanel", typeof(bool), typeof(GridControl), new PropertyMetadata(false));
-        public bool ShowLoadingPanel { get => (bool)GetValue(ShowLoadingPanelProperty); set => SetValue(ShowLoadingPanelProperty, value); }
+        public event EventHandler<GridSelectionChangedEventArgs> SelectionChanged;
         public dynamic SortBy(params object[] args) => null;
         public int VisibleRowCount { get; set; }
         public GridControl() { }
@@ -356,14 +369,15 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridMenuEventArgs.
     public class GridMenuEventArgs : EventArgs
     {
-        public dynamic Customizations { get; set; }
-        public dynamic MenuInfo { get; set; }
-        public dynamic MenuType { get; set; }
+        public BarManagerActionCollection Customizations { get; } = new BarManagerActionCollection();
+        public GridMenuInfo MenuInfo { get; set; }
+        public GridMenuType MenuType { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridMenuInfo.
     public class GridMenuInfo
     {
+        public PopupMenu Menu { get; set; }
         public dynamic Column { get; set; }
         public dynamic DataControl { get; set; }
     }
@@ -394,6 +408,7 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridViewBase.
     public class GridViewBase : GridDataViewBase
     {
+        public GridControl Grid => DataControl as GridControl;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.InvalidRowExceptionEventArgs.
@@ -404,6 +419,24 @@ namespace DevExpress.Xpf.Grid
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.MultiSelectMode.
     public enum MultiSelectMode { None, Row }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Grid.NoRecordsControl: the grid's empty-area control, telling whether its data control shows no rows.
+    public class NoRecordsControl : Control, System.ComponentModel.INotifyPropertyChanged
+    {
+        public DataControlBase DataControl
+        {
+            get => field;
+            set { field = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(DataControl))); }
+        }
+
+        public bool NoRecords
+        {
+            get => field;
+            set { field = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(NoRecords))); }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.NewItemRowPosition.
     public enum NewItemRowPosition { Bottom, None, Top }
@@ -437,6 +470,16 @@ namespace DevExpress.Xpf.Grid
         public int ListSourceRowIndex { get; set; }
         public bool Visible { get; set; }
     }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Grid.RowHandle: a row's handle as the row data carries it.
+    public class RowHandle
+    {
+        public RowHandle(int value) { Value = value; }
+        public int Value { get; }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Grid.SelectionState: a row's selection state, as row styles test it.
+    public enum SelectionState { None }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.RowMarginControl.
     public class RowMarginControl : Control
@@ -478,16 +521,16 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TableView.
     public class TableView : GridViewBase
     {
+        public bool PrintSelectedRowsOnly { get; set; }
         protected virtual SelectionStrategyBase CreateSelectionStrategy() => default;
-        public dynamic BandMenuCustomizations { get; set; }
-        public dynamic CloseEditor(params object[] args) => null;
-        public dynamic FormatConditions { get; set; }
+        public BarManagerActionCollection BandMenuCustomizations { get; } = new BarManagerActionCollection();
+        public ObservableCollection<FormatConditionBase> FormatConditions { get; } = new ObservableCollection<FormatConditionBase>();
         public dynamic GridMenu { get; set; }
         public static readonly DependencyProperty ShowIndicatorProperty = DependencyProperty.Register("ShowIndicator", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool ShowIndicator { get => (bool)GetValue(ShowIndicatorProperty); set => SetValue(ShowIndicatorProperty, value); }
-        public event EventHandler ShownEditor;
+        public event EventHandler<EditorEventArgs> ShownEditor;
         public dynamic AddNewRow(params object[] args) => null;
-        public event EventHandler AddingNewRow;
+        public event EventHandler<System.ComponentModel.AddingNewEventArgs> AddingNewRow;
         public static readonly DependencyProperty AllowBandMultiRowProperty = DependencyProperty.Register("AllowBandMultiRow", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool AllowBandMultiRow { get => (bool)GetValue(AllowBandMultiRowProperty); set => SetValue(AllowBandMultiRowProperty, value); }
         public bool AllowCascadeUpdate { get; set; }
@@ -515,24 +558,24 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty FixedTopRowsProperty = DependencyProperty.Register("FixedTopRows", typeof(object), typeof(TableView), new PropertyMetadata(null));
         public dynamic FixedTopRows { get => GetValue(FixedTopRowsProperty); set => SetValue(FixedTopRowsProperty, value); }
         public dynamic FocusedRowData { get; set; }
-        public event EventHandler FocusedRowHandleChanged;
+        public event EventHandler<FocusedRowHandleChangedEventArgs> FocusedRowHandleChanged;
         public DataTemplate FooterTemplate { get; set; }
-        public event EventHandler GetIsEditorActivationAction;
+        public event EventHandler<GetIsEditorActivationActionEventArgs> GetIsEditorActivationAction;
         public static readonly DependencyProperty HighlightItemOnHoverProperty = DependencyProperty.Register("HighlightItemOnHover", typeof(object), typeof(TableView), new PropertyMetadata(null));
         public dynamic HighlightItemOnHover { get => GetValue(HighlightItemOnHoverProperty); set => SetValue(HighlightItemOnHoverProperty, value); }
         public dynamic HorizontalScrollbarVisibility { get; set; }
         public static readonly DependencyProperty ImmediateUpdateRowPositionProperty = DependencyProperty.Register("ImmediateUpdateRowPosition", typeof(object), typeof(TableView), new PropertyMetadata(null));
         public dynamic ImmediateUpdateRowPosition { get => GetValue(ImmediateUpdateRowPositionProperty); set => SetValue(ImmediateUpdateRowPositionProperty, value); }
-        public event EventHandler InvalidRowException;
+        public event EventHandler<InvalidRowExceptionEventArgs> InvalidRowException;
         public static readonly DependencyProperty IsColumnMenuEnabledProperty = DependencyProperty.Register("IsColumnMenuEnabled", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool IsColumnMenuEnabled { get => (bool)GetValue(IsColumnMenuEnabledProperty); set => SetValue(IsColumnMenuEnabledProperty, value); }
         public dynamic MoveNextRow(params object[] args) => null;
         public static readonly DependencyProperty NewItemRowPositionProperty = DependencyProperty.Register("NewItemRowPosition", typeof(NewItemRowPosition), typeof(TableView), new PropertyMetadata(null));
         public NewItemRowPosition NewItemRowPosition { get => (NewItemRowPosition)GetValue(NewItemRowPositionProperty); set => SetValue(NewItemRowPositionProperty, value); }
-        public event EventHandler ProcessEditorActivationAction;
+        public event EventHandler<ProcessEditorActivationActionEventArgs> ProcessEditorActivationAction;
         public static readonly DependencyProperty RowStyleProperty = DependencyProperty.Register("RowStyle", typeof(Style), typeof(TableView), new PropertyMetadata(null));
         public Style RowStyle { get => (Style)GetValue(RowStyleProperty); set => SetValue(RowStyleProperty, value); }
-        public event EventHandler RowUpdated;
+        public event EventHandler<RowEventArgs> RowUpdated;
         public dynamic ScrollBarAnnotationMode { get; set; }
         public static readonly DependencyProperty ShowAutoFilterRowProperty = DependencyProperty.Register("ShowAutoFilterRow", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool ShowAutoFilterRow { get => (bool)GetValue(ShowAutoFilterRowProperty); set => SetValue(ShowAutoFilterRowProperty, value); }
@@ -545,7 +588,7 @@ namespace DevExpress.Xpf.Grid
         public bool ShowCriteriaInAutoFilterRow { get => (bool)GetValue(ShowCriteriaInAutoFilterRowProperty); set => SetValue(ShowCriteriaInAutoFilterRowProperty, value); }
         public static readonly DependencyProperty ShowEmptyTextProperty = DependencyProperty.Register("ShowEmptyText", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool ShowEmptyText { get => (bool)GetValue(ShowEmptyTextProperty); set => SetValue(ShowEmptyTextProperty, value); }
-        public bool ShowFilterPanelMode { get; set; }
+        public ShowFilterPanelMode ShowFilterPanelMode { get; set; }
         public event GridMenuEventHandler ShowGridMenu;
         public static readonly DependencyProperty ShowGroupPanelProperty = DependencyProperty.Register("ShowGroupPanel", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool ShowGroupPanel { get => (bool)GetValue(ShowGroupPanelProperty); set => SetValue(ShowGroupPanelProperty, value); }
@@ -557,7 +600,7 @@ namespace DevExpress.Xpf.Grid
         public bool ShowVerticalLines { get => (bool)GetValue(ShowVerticalLinesProperty); set => SetValue(ShowVerticalLinesProperty, value); }
         public static readonly DependencyProperty TopRowIndexProperty = DependencyProperty.Register("TopRowIndex", typeof(int), typeof(TableView), new PropertyMetadata(0));
         public int TopRowIndex { get => (int)GetValue(TopRowIndexProperty); set => SetValue(TopRowIndexProperty, value); }
-        public event EventHandler ValidateRow;
+        public event EventHandler<GridRowValidationEventArgs> ValidateRow;
         public dynamic VerticalScrollbarVisibility { get; set; }
         public Style WaitIndicatorStyle { get; set; }
         public dynamic WaitIndicatorType { get; set; }
@@ -571,9 +614,9 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TreeListCellValueChangedEventArgs.
     public class TreeListCellValueChangedEventArgs : EventArgs
     {
-        public dynamic Column { get; set; }
+        public ColumnBase Column { get; set; }
         public dynamic Node { get; set; }
-        public dynamic OldValue { get; set; }
+        public object OldValue { get; set; }
         public object Row { get; set; }
         public object Value { get; set; }
     }
@@ -593,6 +636,7 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TreeListControl.
     public class TreeListControl : GridDataControlBase
     {
+        public event EventHandler<TreeListSelectionChangedEventArgs> SelectionChanged;
         protected virtual void OnItemsSourceChanged(object oldValue, object newValue) { }
         public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
         public dynamic RaisePropertyChanged(params object[] args) => null;
@@ -623,8 +667,9 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TreeListNode.
     public class TreeListNode
     {
+        public bool IsVisible { get; set; } = true;
         public int Level { get; set; }
-        public dynamic ParentNode { get; set; }
+        public TreeListNode ParentNode { get; set; }
         public int RowHandle { get; set; }
         public object Content { get; set; }
         public ObservableCollection<TreeListNode> Nodes { get; } = new ObservableCollection<TreeListNode>();
@@ -638,11 +683,11 @@ namespace DevExpress.Xpf.Grid
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TreeListNodeIterator.
-    public class TreeListNodeIterator
+    public class TreeListNodeIterator : IEnumerable<TreeListNode>
     {
-        public dynamic Where { get; set; }
         private readonly IEnumerable<TreeListNode> _nodes;
         public TreeListNodeIterator(IEnumerable<TreeListNode> nodes) { _nodes = nodes; }
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         public IEnumerator<TreeListNode> GetEnumerator() { foreach (var node in _nodes) { yield return node; foreach (var child in new TreeListNodeIterator(node.Nodes)) yield return child; } }
     }
 
@@ -650,7 +695,7 @@ namespace DevExpress.Xpf.Grid
     public class TreeListRowData
     {
         public dynamic Node { get; set; }
-        public int RowHandle { get; set; }
+        public RowHandle RowHandle { get; set; }
         public dynamic View { get; set; }
     }
 
@@ -672,12 +717,12 @@ namespace DevExpress.Xpf.Grid
     // Stand-in for DevExpress DevExpress.Xpf.Grid.TreeListView.
     public class TreeListView : GridDataViewBase
     {
-        public dynamic CloseEditor(params object[] args) => null;
+        public bool PrintSelectedRowsOnly { get; set; }
         public dynamic DataControlMenu { get; set; }
-        public dynamic FormatConditions { get; set; }
-        public dynamic Nodes { get; set; }
+        public ObservableCollection<FormatConditionBase> FormatConditions { get; } = new ObservableCollection<FormatConditionBase>();
+        public ObservableCollection<TreeListNode> Nodes { get; } = new ObservableCollection<TreeListNode>();
         public double RowIndent { get; set; }
-        public event EventHandler ShownEditor;
+        public event EventHandler<TreeListEditorEventArgs> ShownEditor;
         public Brush ActualAlternateRowBackground { get; set; }
         public bool AllowBestFit { get; set; }
         public bool AllowCascadeUpdate { get; set; }
@@ -710,7 +755,7 @@ namespace DevExpress.Xpf.Grid
         public dynamic FadeSelectionOnLostFocus { get; set; }
         public dynamic FocusedRowData { get; set; }
         public DataTemplate FooterTemplate { get; set; }
-        public event EventHandler GetIsEditorActivationAction;
+        public event EventHandler<GetIsEditorActivationActionEventArgs> GetIsEditorActivationAction;
         public dynamic GetNodeByKeyValue(params object[] args) => null;
         public static readonly DependencyProperty HighlightItemOnHoverProperty = DependencyProperty.Register("HighlightItemOnHover", typeof(object), typeof(TreeListView), new PropertyMetadata(null));
         public dynamic HighlightItemOnHover { get => GetValue(HighlightItemOnHoverProperty); set => SetValue(HighlightItemOnHoverProperty, value); }
@@ -718,9 +763,9 @@ namespace DevExpress.Xpf.Grid
         public dynamic ImmediateUpdateRowPosition { get; set; }
         public string KeyFieldName { get; set; }
         public dynamic MoveNextRow(params object[] args) => null;
-        public event EventHandler NodeCheckStateChanged;
+        public event EventHandler<TreeListNodeEventArgs> NodeCheckStateChanged;
         public string ParentFieldName { get; set; }
-        public event EventHandler ProcessEditorActivationAction;
+        public event EventHandler<ProcessEditorActivationActionEventArgs> ProcessEditorActivationAction;
         public dynamic RestoreNodesState(params object[] args) => null;
         public static readonly DependencyProperty RowStyleProperty = DependencyProperty.Register("RowStyle", typeof(Style), typeof(TreeListView), new PropertyMetadata(null));
         public Style RowStyle { get => (Style)GetValue(RowStyleProperty); set => SetValue(RowStyleProperty, value); }
@@ -736,7 +781,7 @@ namespace DevExpress.Xpf.Grid
         public bool ShowCriteriaInAutoFilterRow { get => (bool)GetValue(ShowCriteriaInAutoFilterRowProperty); set => SetValue(ShowCriteriaInAutoFilterRowProperty, value); }
         public static readonly DependencyProperty ShowEmptyTextProperty = DependencyProperty.Register("ShowEmptyText", typeof(bool), typeof(TreeListView), new PropertyMetadata(false));
         public bool ShowEmptyText { get => (bool)GetValue(ShowEmptyTextProperty); set => SetValue(ShowEmptyTextProperty, value); }
-        public bool ShowFilterPanelMode { get; set; }
+        public ShowFilterPanelMode ShowFilterPanelMode { get; set; }
         public event GridMenuEventHandler ShowGridMenu;
         public bool ShowHorizontalLines { get; set; }
         public bool ShowIndicator { get; set; }

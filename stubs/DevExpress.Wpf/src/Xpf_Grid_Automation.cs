@@ -57,6 +57,7 @@ namespace DevExpress.Xpf.Grid.Automation
 
         public int RowHandle { get; }
         public DataControlBase DataControl { get; }
+        protected virtual GridCellAutomationPeer GetCellPeer(int columnIndex, bool force = false) => new GridCellAutomationPeer(RowHandle, columnIndex, DataControl);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.Automation.TreeListRowAutomationPeer.
@@ -70,5 +71,6 @@ namespace DevExpress.Xpf.Grid.Automation
 
         public int RowHandle { get; }
         public DataControlBase DataControl { get; }
+        protected virtual GridCellAutomationPeer GetCellPeer(int columnIndex, bool force = false) => new GridCellAutomationPeer(RowHandle, columnIndex, DataControl);
     }
 }

@@ -14,6 +14,7 @@ namespace DevExpress.Xpf.Grid
     public class DragDropManagerBase : DevExpress.Mvvm.UI.Interactivity.Behavior<DataControlBase>
     {
         public DataViewBase View { get; set; }
+        public bool AllowDrop { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DragDrop.DragDropViewInfo.
@@ -35,7 +36,9 @@ namespace DevExpress.Xpf.Grid
         public bool AllowDrag { get; set; }
         public DataTemplate DragElementTemplate { get; set; }
         public event GridDroppedEventHandler Dropped;
-        public event EventHandler StartDrag;
+        public event EventHandler<GridStartDragEventArgs> StartDrag;
+        public event EventHandler<GridDragOverEventArgs> DragOver;
+        public event EventHandler<GridDropEventArgs> Drop;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DragDrop.TreeListDragDropManager.
@@ -44,10 +47,11 @@ namespace DevExpress.Xpf.Grid
         protected virtual IList CalcDraggingRows(IndependentMouseEventArgs e) => default;
         protected virtual IDragElement CreateDragElement(Point offset, FrameworkElement owner) => default;
         public bool AllowDrag { get; set; }
-        public bool AllowDrop { get; set; }
         public DataTemplate DragElementTemplate { get; set; }
         public dynamic TreeListView { get; set; }
         public event TreeListDroppedEventHandler Dropped;
+        public event EventHandler<TreeListDragOverEventArgs> DragOver;
+        public event EventHandler<TreeListDropEventArgs> Drop;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DragDrop.DataControlDragElement.

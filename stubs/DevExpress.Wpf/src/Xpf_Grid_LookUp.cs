@@ -27,7 +27,7 @@ namespace DevExpress.Xpf.Grid.LookUp
         public Brush CaretBrush { get => (Brush)GetValue(CaretBrushProperty); set => SetValue(CaretBrushProperty, value); }
         public int CaretIndex { get; set; }
         public dynamic ClearSelectionOnBackspace { get; set; }
-        public event EventHandler CustomDisplayText;
+        public event EventHandler<CustomDisplayTextEventArgs> CustomDisplayText;
         public dynamic FilterCriteria { get; set; }
         public dynamic GetGridControl(params object[] args) => null;
         public dynamic ImmediatePopup { get; set; }
@@ -39,7 +39,7 @@ namespace DevExpress.Xpf.Grid.LookUp
         public double PopupHeight { get; set; }
         public double PopupMaxHeight { get; set; }
         public double PopupMinHeight { get; set; }
-        public event EventHandler PopupOpening;
+        public event EventHandler<OpenPopupEventArgs> PopupOpening;
         public dynamic RefreshData(params object[] args) => null;
         public dynamic SelectAllOnAcceptPopup { get; set; }
         public bool ShowNullText { get; set; }
@@ -48,6 +48,7 @@ namespace DevExpress.Xpf.Grid.LookUp
     // Stand-in for DevExpress DevExpress.Xpf.Grid.LookUp.LookUpEditSettings.
     public class LookUpEditSettings : LookUpEditSettingsBase
     {
+        public double PopupMaxHeight { get; set; }
         public virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, EditorOptimizationMode optimizationMode) => default;
         public string DisplayMember { get; set; }
         public string ValueMember { get; set; }

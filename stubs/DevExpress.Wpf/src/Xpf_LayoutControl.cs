@@ -10,7 +10,7 @@ using System.Windows.Automation.Peers;
 namespace DevExpress.Xpf.LayoutControl
 {
     // Stand-in for DevExpress DevExpress.Xpf.LayoutControl.ElementSizer.
-    public class ElementSizer : DependencyObject, IElementSizer
+    public class ElementSizer : Control, IElementSizer
     {
         protected virtual ControlControllerBase CreateController() => default;
         public dynamic Side { get; set; }
@@ -40,6 +40,8 @@ namespace DevExpress.Xpf.LayoutControl
     // Stand-in for DevExpress DevExpress.Xpf.LayoutControl.FlowLayoutControl.
     public class FlowLayoutControl : Panel
     {
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(FlowLayoutControl), new PropertyMetadata(Orientation.Horizontal));
+        public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
         public dynamic BreakFlowToFit { get; set; }
         public dynamic LayerSpace { get; set; }
         public bool ShowLayerSeparators { get; set; }
@@ -69,7 +71,20 @@ namespace DevExpress.Xpf.LayoutControl
         public bool AllowVerticalSizing { get => (bool)GetValue(AllowVerticalSizingProperty); set => SetValue(AllowVerticalSizingProperty, value); }
         public dynamic AbsoluteBounds { get; set; }
         public dynamic DragScrolling { get; set; }
-        public dynamic FindElements(params object[] args) => null;
+        public static readonly DependencyProperty ForegroundProperty = System.Windows.Documents.TextElement.ForegroundProperty.AddOwner(typeof(LayoutControl));
+        public void FindElements(Predicate<DependencyObject> condition, IList<DependencyObject> elements)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(this); i++)
+                Collect(VisualTreeHelper.GetChild(this, i));
+
+            void Collect(DependencyObject element)
+            {
+                if (condition(element))
+                    elements.Add(element);
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+                    Collect(VisualTreeHelper.GetChild(element, i));
+            }
+        }
         public Style ItemSizerStyle { get; set; }
     }
 
@@ -93,6 +108,10 @@ namespace DevExpress.Xpf.LayoutControl
     // Stand-in for DevExpress DevExpress.Xpf.LayoutControl.LayoutGroup.
     public class LayoutGroup : PanelBase
     {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(LayoutGroup), new PropertyMetadata(null));
+        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(LayoutGroup), new PropertyMetadata(Orientation.Horizontal));
+        public Orientation Orientation { get => (Orientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(LayoutGroupView), typeof(LayoutGroup), new PropertyMetadata(LayoutGroupView.Group));
         public LayoutGroupView View { get => (LayoutGroupView)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         protected virtual ElementSizers CreateItemSizers() => default;

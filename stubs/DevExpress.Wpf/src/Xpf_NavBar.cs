@@ -23,6 +23,8 @@ namespace DevExpress.Xpf.NavBar
     // Stand-in for DevExpress DevExpress.Xpf.NavBar.NavBarControl.
     public class NavBarControl : Control
     {
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(NavBarControl), new PropertyMetadata(null));
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         protected virtual void OnSelectedGroupChanged(object oldValue) { }
         public dynamic Compact { get; set; }
         public ObservableCollection<NavBarGroup> Groups { get; } = new ObservableCollection<NavBarGroup>();
@@ -34,6 +36,8 @@ namespace DevExpress.Xpf.NavBar
     // Stand-in for DevExpress DevExpress.Xpf.NavBar.NavBarGroup.
     public class NavBarGroup : FrameworkContentElement
     {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(NavBarGroup), new PropertyMetadata(null));
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public static readonly DependencyProperty SelectedItemIndexProperty = DependencyProperty.Register("SelectedItemIndex", typeof(int), typeof(NavBarGroup), new PropertyMetadata(0));
         public int SelectedItemIndex { get => (int)GetValue(SelectedItemIndexProperty); set => SetValue(SelectedItemIndexProperty, value); }
         public dynamic DisplaySource { get; set; }

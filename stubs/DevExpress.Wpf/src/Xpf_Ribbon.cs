@@ -29,10 +29,10 @@ namespace DevExpress.Xpf.Ribbon
         public dynamic ApplicationButtonLargeIcon { get; set; }
         public string ApplicationButtonText { get; set; }
         public dynamic ApplicationMenu { get; set; }
-        public ObservableCollection<object> Categories { get; } = new ObservableCollection<object>();
+        public ObservableCollection<RibbonPageCategoryBase> Categories { get; } = new ObservableCollection<RibbonPageCategoryBase> { new RibbonDefaultPageCategory() };
         public dynamic CreateCategory(params object[] args) => null;
         public bool IsMerged { get; set; }
-        public Style RibbonStyle { get; set; }
+        public RibbonStyle RibbonStyle { get; set; }
         public static readonly DependencyProperty SelectedPageNameProperty = DependencyProperty.Register("SelectedPageName", typeof(object), typeof(RibbonControl), new PropertyMetadata(null));
         public dynamic SelectedPageName { get => GetValue(SelectedPageNameProperty); set => SetValue(SelectedPageNameProperty, value); }
         public dynamic ToolbarItemLinks { get; set; }
@@ -40,7 +40,7 @@ namespace DevExpress.Xpf.Ribbon
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Ribbon.RibbonDefaultPageCategory.
-    public class RibbonDefaultPageCategory
+    public class RibbonDefaultPageCategory : RibbonPageCategoryBase
     {
     }
 
@@ -56,12 +56,12 @@ namespace DevExpress.Xpf.Ribbon
     public class RibbonPageCategory : RibbonPageCategoryBase
     {
         public dynamic Color { get; set; }
-        public dynamic Pages { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Ribbon.RibbonPageCategoryBase.
     public class RibbonPageCategoryBase : FrameworkContentElement
     {
+        public ObservableCollection<RibbonPage> Pages { get; } = new ObservableCollection<RibbonPage>();
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(RibbonPageCategoryBase), new PropertyMetadata(null));
     }
 

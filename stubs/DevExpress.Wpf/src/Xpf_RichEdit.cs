@@ -13,7 +13,7 @@ namespace DevExpress.Xpf.RichEdit
     public class RichEditControl : Control
     {
         protected virtual void OnContentChanged(DevExpress.Xpf.RichEdit.RichEditDocumentContent oldValue, DevExpress.Xpf.RichEdit.RichEditDocumentContent newValue) { }
-        public dynamic Document { get; set; }
+        public DevExpress.XtraRichEdit.API.Native.Document Document { get; } = new DevExpress.XtraRichEdit.API.Native.Document(new List<DevExpress.XtraRichEdit.API.Native.Paragraph>());
         public dynamic ExportOptions { get; set; }
         public string HtmlText { get; set; }
         public dynamic RibbonActions { get; set; }

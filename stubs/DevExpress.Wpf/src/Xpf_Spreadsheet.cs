@@ -12,20 +12,13 @@ namespace DevExpress.Xpf.Spreadsheet
     // Stand-in for DevExpress DevExpress.Xpf.Spreadsheet.CommandBarStyle.
     public enum CommandBarStyle { Bars, None, Ribbon }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Spreadsheet.SheetRenamingEventArgs.
-    public class SheetRenamingEventArgs : EventArgs
-    {
-        public bool Cancel { get; set; }
-        public dynamic OldName { get; set; }
-    }
-
     // Stand-in for DevExpress DevExpress.Xpf.Spreadsheet.SpreadsheetControl.
     public class SpreadsheetControl : Control
     {
         protected virtual void OnDocumentLoaded(object sender, EventArgs e) { }
         protected virtual void OnEmptyDocumentCreated(object sender, EventArgs e) { }
         public CommandBarStyle CommandBarStyle { get; set; }
-        public dynamic Document { get; set; }
+        public DevExpress.Spreadsheet.IWorkbook Document { get; set; } = new DevExpress.Spreadsheet.Workbook();
         public dynamic DocumentSource { get; set; }
         public dynamic RaisePropertyChanged(params object[] args) => null;
         public bool ShowFormulaBar { get; set; }

@@ -17,7 +17,9 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
             IsColumn = InSmartTag,
             IsRowOrColumn = AllAreas,
             NORMAL = InFieldList,
-            UNITS = InSmartTag
+            UNITS = InSmartTag,
+            // Values the callers use that no member above means; AllAreas leaves it out.
+            AdminOrHigher = 4
         }
 
         public string ReportPropertyName { get; set; }

@@ -92,7 +92,9 @@ namespace Norrorel.Framework.Reporting.Charting
         SimpleBar2DModel = SimpleBar2D,
         SimplePie2DModel = SimplePie2D,
         SteelColumnBar2DModel = SteelColumnBar2D,
-        TransparentBar2DModel = TransparentBar2D
+        TransparentBar2DModel = TransparentBar2D,
+        // More names the callers use for the members above.
+        Undefined = None
     }
 
     /// <summary>
@@ -135,7 +137,9 @@ namespace Norrorel.Framework.Reporting.Charting
         DateTime,           // Second most useful
         TimeSpan,           // TimeSpan like hh:mm:ss
         Auto,                // Sample data after strings, try and parse as either int, decimal or datetime, if unsucceful fallback to string
-        TimeInterval = TimeSpan
+        TimeInterval = TimeSpan,
+        // More names the callers use for the members above.
+        Categorical = Qualitative
     }
 
     /// <summary>

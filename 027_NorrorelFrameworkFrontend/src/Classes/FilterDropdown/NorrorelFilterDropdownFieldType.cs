@@ -10,5 +10,7 @@ public enum NorrorelFilterDropdownFieldType
     BoolFieldOr,
     TextInput = Title,
     BoolInput = BoolFieldAnd,
-    RadioButton = BoolFieldOr
+    RadioButton = BoolFieldOr,
+    // More names the callers use for the members above.
+    Filter = BoolFieldAnd, CheckBox = BoolFieldAnd, BooleanCheckbox = BoolFieldAnd, MetaItem = BoolFieldAnd
 }

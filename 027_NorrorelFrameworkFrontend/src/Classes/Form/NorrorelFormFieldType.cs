@@ -52,5 +52,7 @@ public enum NorrorelFormFieldType
     ColorEdit = Color,
     FontEdit = Font,
     DateTimeWithoutTime = DateTime,
-    Information = Spacer + 1
+    Information = Spacer + 1,
+    // More names the callers use for the members above.
+    TextBox = Text
 }

@@ -330,6 +330,8 @@ public interface INorrorelGridContext : ICanBeBusy, IDisposable
     bool AllowSorting { get; set; }
 
     NorrorelGridSortEqualValueTieBreaker GridSortEqualValueTieBreaker { get; set; }
+
+    string AutomationId { get; set; }
 }
 
 /// <summary>

@@ -447,7 +447,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="widthInStars">Width in stars</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithWidthInStars(int? widthInStars)
+        public NorrorelGridField WithWidthInStars(int? widthInStars = 1)
         {
             WidthInStars = widthInStars;
             return this;

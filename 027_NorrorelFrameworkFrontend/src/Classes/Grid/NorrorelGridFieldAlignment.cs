@@ -10,4 +10,6 @@ public enum NorrorelGridFieldAlignment
     Center,
     Right,
     Stretch,
+    // Other names the callers use for the members above.
+    Far = Right, End = Right
 }

@@ -63,5 +63,13 @@ public enum NorrorelGridFieldType
     File = FileEdit,
     HiddenBinding = ExplicitEqualSortTieBreaker,
     SortedString = Text,
-    Memo = Text
+    Memo = Text,
+    // Types the callers use that no member above means.
+    FieldList = 32, ParameterValue = 33,
+    // More names the callers use for the members above.
+    CheckBox = Checkbox, BooleanCheckBox = Checkbox, CheckboxFieldType = Checkbox, BoolField = Checkbox,
+    OneByTwo = Checkbox, PropertySettings = Checkbox, Template = Checkbox,
+    TextBox = Text,
+    Numerical = Numeric,
+    VariableType = Variable
 }

@@ -7,4 +7,6 @@ public enum NorrorelGridSortEqualValueTieBreaker
 {
     None,
     HasId,
+    // Other names the callers use for the members above.
+    Id = HasId
 }

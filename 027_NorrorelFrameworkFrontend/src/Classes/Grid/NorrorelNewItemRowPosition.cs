@@ -8,4 +8,6 @@ public enum NorrorelNewItemRowPosition
     None,
     Top,
     Bottom,
+    // Other names the callers use for the members above.
+    OnTop = Top
 }

@@ -7,4 +7,7 @@ public enum NullValuesSortMode
 {
     AlwaysOnTop,
     AlwaysOnBottom,
+    // Other names the callers use for the members above.
+    Smaller = AlwaysOnTop, NullValuesFirst = AlwaysOnTop,
+    Larger = AlwaysOnBottom, AlwaysLast = AlwaysOnBottom
 }

@@ -415,7 +415,9 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             SplitButton = Split,
             DropdownButton = Dropdown,
             CheckButton = Toggle,
-            RadioButton = ToggleTwoWay
+            RadioButton = ToggleTwoWay,
+            // More names the callers use for the members above.
+            DynamicFilteredList = Dropdown
         }
 
         /// <summary>

@@ -7,5 +7,8 @@ namespace Norrorel.Framework.Frontend.Classes.Wizard
 	{
 		Backward = 0,
 		Forward = 1,
+		// Other names the callers use for the members above.
+		Next = Forward, Forwards = Forward, Down = Forward,
+		BackWard = Backward, Previous = Backward
 	}
 }

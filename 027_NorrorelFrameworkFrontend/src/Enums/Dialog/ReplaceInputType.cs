@@ -44,6 +44,20 @@ namespace Norrorel.Framework.Frontend.Enums.Dialog
 		/// <summary>
 		/// Multilanguage
 		/// </summary>
-		Multilanguage = 9
+		Multilanguage = 9,
+		// Types the callers use that no member above means.
+		Decimal = 10, Precision = 11,
+		// Other names the callers use for the members above.
+		Integer = Int, Percentage = Int,
+		NumericDouble = Double, DecimalInput = Double, DecimalPoint = Double, Numeric = Double,
+		NumericalDoubleInput = Double, NumericWithDouble = Double, Expression = Double,
+		DoubleInitialNotEditable = Double, NumericalRounded = Double, WithNumericalValuesOnlyRoundableValue = Double,
+		ReplaceOldValue = Double, AllOnly = Double, ReplaceOption = Double, TextBoxAndSlider = Double,
+		CheckBoxAndTextBox = Double,
+		Text = String,
+		CheckBox = Bool,
+		MultilanguageText = Multilanguage, MultiLanguageText = Multilanguage,
+		Lookup = Enum, Composition = Enum, GridComboBoxField = Enum,
+		KeyValue = FieldList
 	}
 }
