@@ -881,7 +881,16 @@ public sealed class BestmixConfigurationComposedType : NorrorelEnum, IHasTransla
     /// for example, recipe production parameters and recipe copy to sites both have Recipe and
     /// Site.
     /// </summary>
-    private static readonly FrozenDictionary<string, ConfigurationType> s_configurationTypesByName = new System.Collections.Generic.Dictionary<string, ConfigurationType>
+    /// <remarks>
+    /// Built on first use rather than in the type initializer: the entries read other catalogues
+    /// (BestmixConfigurationType, BestmixDomainType), and the enum initializer touches this type's
+    /// fields before it has filled those catalogues, which left them null here.
+    /// </remarks>
+    private static FrozenDictionary<string, ConfigurationType> s_configurationTypesByName => s_lazyConfigurationTypesByName.Value;
+
+    private static readonly Lazy<FrozenDictionary<string, ConfigurationType>> s_lazyConfigurationTypesByName = new(CreateConfigurationTypesByName);
+
+    private static FrozenDictionary<string, ConfigurationType> CreateConfigurationTypesByName() => new System.Collections.Generic.Dictionary<string, ConfigurationType>
     {
         [nameof(BatchProcessingUnitSystemsNutrients)] = new ConfigurationType(
             configurationComposedTypeName: nameof(BatchProcessingUnitSystemsNutrients),

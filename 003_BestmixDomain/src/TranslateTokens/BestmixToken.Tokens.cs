@@ -1485,9 +1485,13 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Ingredient code")] public static NorrorelTranslateToken Field_IngredientCode;
         [DefaultTranslation("Ingredient customer")] public static NorrorelTranslateToken Field_IngredientCustomer;
         [DefaultTranslation("Ingredient customer description")] public static NorrorelTranslateToken Field_IngredientCustomerDescription;
+        [DefaultTranslation("Ingredient customer overlay")] public static NorrorelTranslateToken Field_IngredientCustomerOverlay;
+        [DefaultTranslation("Ingredient customer overlays")] public static NorrorelTranslateToken Field_IngredientCustomerOverlays;
         [DefaultTranslation("Ingredient description")] public static NorrorelTranslateToken Field_IngredientDescription;
         [DefaultTranslation("Ingredient extended description")] public static NorrorelTranslateToken Field_IngredientExtendedDescription;
         [DefaultTranslation("Ingredient pricelist")] public static NorrorelTranslateToken Field_IngredientPricelist;
+        [DefaultTranslation("Ingredient site overlay")] public static NorrorelTranslateToken Field_IngredientSiteOverlay;
+        [DefaultTranslation("Ingredient site overlays")] public static NorrorelTranslateToken Field_IngredientSiteOverlays;
         [DefaultTranslation("Ingredient to be replaced")] public static NorrorelTranslateToken Field_IngredientToBeReplaced;
         [DefaultTranslation("Ingredients default site availability")] public static NorrorelTranslateToken Field_IngredientsDefaultSiteAvailability;
         [DefaultTranslation("Ingredients used")] public static NorrorelTranslateToken Field_IngredientsUsed;
@@ -4052,7 +4056,10 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Dashboard add tile")] public static NorrorelTranslateToken UiLabel_DashboardAddTile;
         [DefaultTranslation("Dashboard edit tile")] public static NorrorelTranslateToken UiLabel_DashboardEditTile;
         [DefaultTranslation("Data migration animal type swing information")] public static NorrorelTranslateToken UiLabel_DataMigration_AnimalTypeSwingInformation;
+        [DefaultTranslation("Data migration fetching data BX3")] public static NorrorelTranslateToken UiLabel_DataMigration_FetchingDataBX3;
         [DefaultTranslation("Data migration import has been split up")] public static NorrorelTranslateToken UiLabel_DataMigration_ImportHasBeenSplitUp;
+        [DefaultTranslation("Data migration ingredients with linked ingredient")] public static NorrorelTranslateToken UiLabel_DataMigration_IngredientsWithLinkedIngredient;
+        [DefaultTranslation("Data migration ingredients without linked ingredient")] public static NorrorelTranslateToken UiLabel_DataMigration_IngredientsWithoutLinkedIngredient;
         [DefaultTranslation("Data migration loaded batch")] public static NorrorelTranslateToken UiLabel_DataMigration_LoadedBatch;
         [DefaultTranslation("Data migration no paging")] public static NorrorelTranslateToken UiLabel_DataMigration_NoPaging;
         [DefaultTranslation("Data migration no parallelism")] public static NorrorelTranslateToken UiLabel_DataMigration_NoParallelism;

@@ -87,7 +87,7 @@ public sealed partial class FormulaHelper
             concentrateRecipesById ??= await GetConcentrateRecipes(activeProductFormulas.OfType<Ration>().ToList());
             // Only products the user may view are joined below; a formula whose product is not
             // allowed gets no ProductData.
-            var allowedProducts = await _businessServices.SecurityManager.FilterAllowedDomainObjects(activeProducts, EntityPermission.CanView);
+            var allowedProducts = await _businessServices.SecurityManager.FilterAllowedDomainObjects(activeProducts, EntityPermission.Read);
 
             // Two left joins: first on the formula's own product master, then on the reference
             // recipe's product master. The own product wins; the reference product is only a

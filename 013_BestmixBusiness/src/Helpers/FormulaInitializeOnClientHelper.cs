@@ -41,7 +41,7 @@ public class FormulaInitializeOnClientHelper(
         FormulaCache formulaCache = mainRecipe.FormulaRelatedData.FormulaCache;
 
         Dimension? dimension = recipeInitializationData.Dimension;
-        bool applyDimension = dimension is not null && await businessServices.SecurityManager.HasEntityPermission(dimension.Id, BestmixDomainType.Dimension, Norrorel.Framework.Enums.EntityPermission.Write);
+        bool applyDimension = dimension is not null && await businessServices.SecurityManager.HasEntityPermission(dimension.Id, BestmixDomainType.Dimension, Norrorel.Framework.Enums.EntityPermission.Update);
 
         List<Formula> mainFormulaWithActiveProduct = [mainRecipe];
         List<Formula>? activeProductFormulas = null;
@@ -162,7 +162,7 @@ public class FormulaInitializeOnClientHelper(
         FormulaCache formulaCache = mainRation.FormulaRelatedData.FormulaCache;
 
         Dimension? dimension = rationInitializationData.Dimension;
-        bool applyDimension = dimension is not null && await businessServices.SecurityManager.HasEntityPermission(dimension.Id, BestmixDomainType.Dimension, Norrorel.Framework.Enums.EntityPermission.Write);
+        bool applyDimension = dimension is not null && await businessServices.SecurityManager.HasEntityPermission(dimension.Id, BestmixDomainType.Dimension, Norrorel.Framework.Enums.EntityPermission.Update);
 
         List<Formula> mainFormulaWithActiveProduct = [mainRation];
         List<Formula>? activeProductFormulas = null;
@@ -668,7 +668,7 @@ public class FormulaInitializeOnClientHelper(
     public static async Task CheckReferenceNutrientAccess(Formula formula, Norrorel.Framework.Security.ISecurityManager securityManager)
     {
         bool referenceNutrientAccessDenied = formula.ReferenceNutrientId.HasValue
-            && !await securityManager.HasEntityPermission(formula.ReferenceNutrientId.Value, BestmixDomainType.Nutrient, Norrorel.Framework.Enums.EntityPermission.Write);
+            && !await securityManager.HasEntityPermission(formula.ReferenceNutrientId.Value, BestmixDomainType.Nutrient, Norrorel.Framework.Enums.EntityPermission.Update);
 
         if (referenceNutrientAccessDenied)
         {

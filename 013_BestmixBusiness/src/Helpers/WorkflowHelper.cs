@@ -73,7 +73,7 @@ public class WorkflowHelper
 
                 // Checked after assignment because the permission is evaluated against the recipe
                 // with its new workflow and status.
-                var permission = await _services.SecurityManager.HasEntityPermission(recipe, EntityPermission.Recall);
+                var permission = await _services.SecurityManager.HasEntityPermission(recipe, EntityPermission.Update);
 
                 //Remove the status if there is not permission
                 if (!permission)

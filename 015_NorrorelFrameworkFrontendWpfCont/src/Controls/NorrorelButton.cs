@@ -47,7 +47,7 @@ public class NorrorelButton : SimpleButton, IHasTranslateToken
         // or image.
         this.BindTo(ContentProperty, () => TranslateToken.TokenTranslatedValue);
         this.BindTo(ToolTipProperty, () => TranslateToken.TokenTranslatedTooltip);
-        this.BindTo(GlyphProperty, () => Image, new ConvertNorrorelImageToImageSource());
+        this.BindTo(GlyphProperty, () => Image, converter: new ConvertNorrorelImageToImageSource());
         base.OnInitialized(e);
     }
 

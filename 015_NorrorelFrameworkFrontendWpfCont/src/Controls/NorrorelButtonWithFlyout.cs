@@ -10,6 +10,7 @@ using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.Helpers;
 using Caliburn.Micro;
 using RelayCommand = Norrorel.Framework.Frontend.WpfControls.Helpers.RelayCommand;
+using AsyncHelpers = Norrorel.Framework.Helpers.AsyncHelpers;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls;
 

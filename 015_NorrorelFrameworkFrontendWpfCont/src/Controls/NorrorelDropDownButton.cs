@@ -65,7 +65,7 @@ public class NorrorelDropDownButton : DropDownButton, Framework.DomainObjectInte
     {
         // Bound before base initialization so the tooltip follows the translated text of whatever
         // token is set, including later changes.
-        BindTo(ToolTipProperty, () => TranslateToken.TokenTranslatedValue);
+        this.BindTo(ToolTipProperty, () => TranslateToken.TokenTranslatedValue);
         base.OnInitialized(e);
     }
 

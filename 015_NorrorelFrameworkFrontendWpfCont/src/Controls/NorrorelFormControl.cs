@@ -535,7 +535,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
             SubscribeToFieldErrors();
             // The whole form is validated without pushing results to individual fields, which
             // keeps fresh fields from showing errors before the user has touched them.
-            FormContext.CalculateValidity(reportValidityToFormFields: false);
+            FormContext.CalculateValidity(false);
         }
 
         private TextBlock CreateIsRequiredAsteriskLabel(INorrorelFormField field)
@@ -1392,7 +1392,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
             // ValueEdited runs after the binding has written the source, so the entity already
             // holds the new value when the form is re-validated.
             field.ValueEdited((sender as BaseEdit).EditValue);
-            FormContext.CalculateValidity(reportValidityToFormFields: false);
+            FormContext.CalculateValidity(false);
         }
 
         void OnLostFocus(object sender, RoutedEventArgs args)

@@ -28,7 +28,6 @@ using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.TreeList;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Utils;
 using DevExpress.Xpf.Bars;

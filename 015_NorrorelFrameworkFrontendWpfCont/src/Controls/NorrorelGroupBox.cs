@@ -25,7 +25,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 			// Loaded and Unloaded can fire more than once, for example when moved in the tree;
 			// each unload unregisters and deletes the stored settings, each load registers again.
 			Loaded += (s, e) => UserSettings?.Register(this);
-			Unloaded += (s, e) => UserSettings?.Unregister(this, deleteExistingSettings: true);
+			Unloaded += (s, e) => UserSettings?.Unregister(this, true);
 			// Caps the height at 2160 so an auto-sized box cannot grow without bound.
 			MaxHeight = 2160;
 			// OverrideMetadata may only be called once per property and type, so the check keeps
@@ -240,7 +240,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls
 		{
 			var label = (NorrorelGroupBox)d;
 			// A null or non-colour value passes on as a null NorrorelColor? to ToSolidColorBrush.
-			var newBackgroundColor = e.NewValue as NorrorelEnums.NorrorelColor?;
+			var newBackgroundColor = e.NewValue as NorrorelEnums.NorrorelColor;
 			label.Background = newBackgroundColor.ToSolidColorBrush();
 		}
 

@@ -295,7 +295,7 @@ public class NorrorelLookUpEditControl : LookUpEdit, IHasBackgroundColors, ISupp
         instance.GridField = null;
         // Unregisters but keeps the stored setting so the layout can be reapplied when the control
         // is shown again.
-        instance.UserSettings?.Unregister(this, keepUserSetting:true);
+        instance.UserSettings?.Unregister(this, true);
         (ItemsSource as IDisposable)?.Dispose();
     }
 
@@ -992,7 +992,7 @@ public class NorrorelLookUpEditControl : LookUpEdit, IHasBackgroundColors, ISupp
     {
         var control = (NorrorelLookUpEditControl)d;
         // Cleanup old subscription
-        (e.OldValue as IControlUserSetting)?.Unregister(control, keepUserSetting:true);
+        (e.OldValue as IControlUserSetting)?.Unregister(control, true);
         // Setup new subscription
         (e.NewValue as IControlUserSetting)?.Register(control);
     }

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Views;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Popups;
 using DevExpress.Xpf.Grid;

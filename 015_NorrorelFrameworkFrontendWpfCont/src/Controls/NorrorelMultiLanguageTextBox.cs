@@ -9,7 +9,6 @@ using Norrorel.Framework.Utilities;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.EditStrategy;
 using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.Validation;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;

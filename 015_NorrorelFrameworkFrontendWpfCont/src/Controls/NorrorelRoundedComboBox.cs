@@ -3,7 +3,6 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Extensions;
 using Caliburn.Micro;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Popups.Native;
 using PropertyChanged;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Validation;
 using System.Windows;
 
 namespace Norrorel.Framework.Frontend.WpfControls.Controls;

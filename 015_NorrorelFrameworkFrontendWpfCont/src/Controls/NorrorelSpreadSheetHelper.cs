@@ -1,5 +1,4 @@
 using Norrorel.Framework.Reporting;
-using DevExpress.Utils.About;
 using DevExpress.XtraRichEdit.API.Native;
 using System.Runtime;
 using System.Text;

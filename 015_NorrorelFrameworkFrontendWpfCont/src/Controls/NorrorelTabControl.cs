@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
@@ -262,7 +263,7 @@ public class NorrorelTabControl : DXTabControl
 
         // The bindings take the item's view model as their source, because the container's
         // DataContext is the bound item.
-        item.SetBinding(NorrorelTabItem.HasValidationErrorProperty, new Binding(nameof(INorrorelViewModel.HasTabValidationErrors)));
+        item.SetBinding(NorrorelTabItem.HasValidationErrorProperty, new Binding("HasTabValidationErrors"));
         item.SetBinding(NorrorelTabItem.IsPinnedProperty, new Binding(nameof(INorrorelViewModel.IsPinned)));
         item.SetBinding(NorrorelTabItem.TranslateTokenProperty, new Binding(nameof(IHasDisplayToken.DisplayToken)));
         item.SetBinding(NorrorelTabItem.ImageProperty, new Binding(nameof(INorrorelViewModel.Image)) { Mode = BindingMode.OneWay });

@@ -66,6 +66,41 @@ public partial class ImageSourceGetter
         return ToImageSourceWithCustomOverlay(image, overlayImage, (int)size, overlayPosition);
     }
 
+    public ImageSource ToImageSourceWithPadlockOverlay(NorrorelImage image, double size)
+    {
+        return ToImageSourceWithCustomOverlay(image, NorrorelImage.Padlock, size, NorrorelImageOverlayPosition.BottomLeft);
+    }
+
+    /// <summary>
+    /// Draws the image at the given size with the overlay image at half that size in the chosen
+    /// corner. Without an overlay the plain image is returned.
+    /// </summary>
+    public ImageSource ToImageSourceWithCustomOverlay(NorrorelImage image, NorrorelImage overlayImage, double size, NorrorelImageOverlayPosition overlayPosition = NorrorelImageOverlayPosition.BottomLeft)
+    {
+        var baseImage = ToImageSource(image, size);
+        var overlay = ToImageSource(overlayImage, size / 2);
+        if (baseImage is null || overlay is null)
+        {
+            return baseImage;
+        }
+
+        var half = size / 2;
+        var overlayOrigin = overlayPosition switch
+        {
+            NorrorelImageOverlayPosition.TopLeft => new Point(0, 0),
+            NorrorelImageOverlayPosition.TopRight => new Point(half, 0),
+            NorrorelImageOverlayPosition.BottomRight => new Point(half, half),
+            _ => new Point(0, half)
+        };
+
+        var drawing = new DrawingGroup();
+        drawing.Children.Add(new ImageDrawing(baseImage, new Rect(0, 0, size, size)));
+        drawing.Children.Add(new ImageDrawing(overlay, new Rect(overlayOrigin, new Size(half, half))));
+        var result = new DrawingImage(drawing);
+        result.Freeze();
+        return result;
+    }
+
     public ImageSource ToImageSource(Stream image, NorrorelImageSize size)
     {
         return ToImageSource(image, (int)size);

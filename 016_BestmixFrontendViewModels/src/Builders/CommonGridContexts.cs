@@ -69,7 +69,7 @@ public static class CommonGridContexts
         // The read permission is evaluated once, when the context is built, and captured by the
         // empty-state callback. A permission change after this point is not reflected until the
         // context is rebuilt.
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
 
         var ctx = GridContextBuilder
             .CreateLookupEditContext(
@@ -123,7 +123,7 @@ public static class CommonGridContexts
         where T : class, IListObject
     {
         var domainType = NorrorelDomainType.GetByType<T>();
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
 
         var ctx = GridContextBuilder
             .CreateLookupEditContext(
@@ -149,7 +149,7 @@ public static class CommonGridContexts
         where TList : class, IListObject
     {
         var domainType = NorrorelDomainType.GetByType<TList>();
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
 
         var ctx = GridContextBuilder
             .CreateOverviewContext(selectedItemChanged, contextMenuItems);
@@ -248,7 +248,7 @@ public static class CommonGridContexts
         }
 
         var domainType = NorrorelDomainType.GetByType(listObjectType);
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
 
         var ctx = new NorrorelGridContext<IListObject>();
         // Columns are derived from the list object type at runtime, which is why the context is
@@ -303,7 +303,7 @@ public static class CommonGridContexts
         }
 
         var domainType = NorrorelDomainType.GetByType(listObjectType);
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
 
         var ctx = new NorrorelGridContext<IListObject>();
         ctx.AddEntityLookupEditOverviewFieldsWithAudit(listObjectType);
@@ -570,7 +570,7 @@ public static class CommonGridContexts
         where TContext : IHasDisplayValue, IMapsToDomainType
     {
         var domainType = NorrorelDomainType.GetByType<TContext>();
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
         // The empty-states manager is attached before columns are added, so the callback sees the
         // permission captured at creation.
         var ctx = new NorrorelGridContext<TContext>()
@@ -607,7 +607,7 @@ public static class CommonGridContexts
         where TContext : IHasDisplayValueWithUnit, IMapsToDomainType
     {
         var domainType = NorrorelDomainType.GetByType<TContext>();
-        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.AllowRead);
+        var hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(domainType, EntityPermission.Read);
         var ctx = new NorrorelGridContext<TContext>()
             .WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
                 .WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>

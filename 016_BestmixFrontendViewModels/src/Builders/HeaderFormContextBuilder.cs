@@ -131,7 +131,7 @@ public sealed class HeaderFormContextBuilder : IHeaderFormContextBuilder
                 // list.
                 if (NorrorelMetaModel.GetClassInfo(entityType).GetFieldInfo("FolderId").IsSecurityProperty)
                 {
-                    allFolders = (ClientContext.Permissions.FilterForGivenDomainTypeSecurityProperty<ListFolder>(allFolders, domainType, "FolderId", EntityPermission.Use));
+                    allFolders = (ClientContext.Permissions.FilterForGivenDomainTypeSecurityProperty<ListFolder>(allFolders, domainType, "FolderId", EntityPermission.Read));
                     // A new entity whose folder is not in the permitted list has its folder
                     // cleared, so it cannot be saved under a folder the user may not use.
                     if ((((IHasEntity<TEntity>)viewModel).Entity)?.IsNew == true && allFolders.All(x => x.Id != ((IHasFolderId)((IHasEntity<TEntity>)viewModel).Entity).FolderId))
@@ -272,7 +272,7 @@ public sealed class HeaderFormContextBuilder : IHeaderFormContextBuilder
                 {
                     allFolders = (ClientContext.Permissions
                             .FilterForGivenDomainTypeSecurityProperty<ListFolder>(allFolders, domainType, "FolderId",
-                                    EntityPermission.Use));
+                                    EntityPermission.Read));
                     // Clears the folder of a new entity when its current folder is not among the
                     // permitted ones.
                     if ((entityContainer.Entity)?.IsNew == true && allFolders.All(x => x.Id != ((IHasFolderId)entityContainer.Entity).FolderId))

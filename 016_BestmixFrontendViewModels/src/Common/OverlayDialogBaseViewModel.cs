@@ -436,7 +436,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             // CachedListObjects keeps the entries the user may view, and it is the source for both
             // the lookup field and the default selection.
             CachedListObjects = Permissions.FilterForGivenDomainTypeSecurityProperty(cachedListObjects, OverlayEntityDomainType,
-                OverlaySecurityPropertyName, EntityPermission.View);
+                OverlaySecurityPropertyName, EntityPermission.Read);
 
             // The update filter runs on the view-filtered list, so every id with update rights is
             // also a viewable one.

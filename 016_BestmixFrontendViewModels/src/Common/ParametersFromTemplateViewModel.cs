@@ -251,7 +251,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 
             // The empty state shows a permission message when the user cannot read parameters at
             // all.
-            var anyPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Parameter, Norrorel.Framework.Enums.EntityPermission.AnyRead);
+            var anyPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Parameter, Norrorel.Framework.Enums.EntityPermission.Read);
             builder.WithEmptyStatesManager(_ => NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(anyPermission));
             ParameterValuesGridContext = builder;
         }

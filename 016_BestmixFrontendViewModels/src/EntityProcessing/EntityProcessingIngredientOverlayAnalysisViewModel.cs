@@ -351,12 +351,12 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
         // type.
         if (typeof(TList) == typeof(ListSite))
         {
-            List<TList> visibleSites = (await ApiClient.GetListObjects<TList>()).Where(s => s.Permission.HasFlag(EntityPermission.ReadPermission) && s.Id != -1).ToList();
-            visibleSites = Permissions.FilterForGivenDomainTypeSecurityProperty(visibleSites, BestmixDomainType.IngredientSiteOverlay, nameof(IngredientSiteOverlay.SiteId), EntityPermission.ReadPermission).ToList();
+            List<TList> visibleSites = (await ApiClient.GetListObjects<TList>()).Where(s => s.Permission.HasFlag(EntityPermission.Read) && s.Id != -1).ToList();
+            visibleSites = Permissions.FilterForGivenDomainTypeSecurityProperty(visibleSites, BestmixDomainType.IngredientSiteOverlay, nameof(IngredientSiteOverlay.SiteId), EntityPermission.Read).ToList();
             return visibleSites;
         }
-        List<TList> visibleCustomers = (await ApiClient.GetListObjects<TList>()).Where(s => s.Permission.HasFlag(EntityPermission.ReadPermission) && s.Id != -1).ToList();
-        visibleCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(visibleCustomers, BestmixDomainType.IngredientCustomerOverlay, nameof(IngredientCustomerOverlay.CustomerId), EntityPermission.ReadPermission).ToList();
+        List<TList> visibleCustomers = (await ApiClient.GetListObjects<TList>()).Where(s => s.Permission.HasFlag(EntityPermission.Read) && s.Id != -1).ToList();
+        visibleCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(visibleCustomers, BestmixDomainType.IngredientCustomerOverlay, nameof(IngredientCustomerOverlay.CustomerId), EntityPermission.Read).ToList();
         return visibleCustomers;
 
 

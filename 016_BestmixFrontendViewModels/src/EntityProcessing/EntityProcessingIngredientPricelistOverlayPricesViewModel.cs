@@ -322,14 +322,14 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
 		{
 			if (typeof(TList) == typeof(ListSite))
 			{
-				var sites = (await ApiClient.GetListObjects<TList>(null)).Where(s => s.Permission.HasFlag(EntityPermission.Edit) && s.Id != -1).ToList();
-				sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.Edit);
+				var sites = (await ApiClient.GetListObjects<TList>(null)).Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1).ToList();
+				sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.Update);
 
 				return sites;
 			}
 
-			var customers = (await ApiClient.GetListObjects<TList>(null)).Where(s => s.Permission.HasFlag(EntityPermission.Edit) && s.Id != -1).ToList();
-			customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Edit);
+			var customers = (await ApiClient.GetListObjects<TList>(null)).Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1).ToList();
+			customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update);
 
 			return customers;
 		}

@@ -105,7 +105,7 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
         // production parameters from another site.
         var allowedSites = (await ApiClient
                 .GetListObjects<ListSite>(skipCountQuery: false))!
-            .Where(s => s.Permission.HasFlag(EntityPermission.Edit) && s.Id != Norrorel.Framework.Static.NorrorelStatic.SystemUserEntityId && !s.UseProductionParametersFromSiteId.HasValue)
+            .Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != Norrorel.Framework.Static.NorrorelStatic.SystemUserEntityId && !s.UseProductionParametersFromSiteId.HasValue)
             .ToList();
 
         // With a customer the site list skips the production-property permission check. Without
@@ -118,7 +118,7 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
         allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(allowedSites,
             BestmixDomainType.IngredientProductionProperty,
             nameof(IngredientProductionProperty.SiteId),
-            EntityPermission.Edit);
+            EntityPermission.Update);
 
         return allowedSites;
     }

@@ -61,14 +61,14 @@ public sealed class EntityProcessingProductProductionParameterViewModel : Entity
         // Excludes the -1 entry and sites that take their production parameters from another site,
         // since those cannot be edited here.
         var visibleSites = (await ApiClient.GetListObjects<ListSite>())
-            .Where(s => s.Permission.HasFlag(EntityPermission.Visible) && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue).ToList();
+            .Where(s => s.Permission.HasFlag(EntityPermission.Read) && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue).ToList();
 
         // only sites visible through the product production property security
         visibleSites = Permissions.FilterForGivenDomainTypeSecurityProperty(
             visibleSites,
             BestmixDomainType.ProductProductionProperty,
             nameof(Data.ProductProductionProperty.SiteId),
-            EntityPermission.Visible);
+            EntityPermission.Read);
 
         // Result is the intersection of site visibility and product production property
         // visibility.

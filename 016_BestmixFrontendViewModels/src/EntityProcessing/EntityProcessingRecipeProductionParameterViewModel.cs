@@ -87,7 +87,7 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
         {
             // Only readable sites are offered, excluding the id -1 entry and sites that take their
             // production parameters from another site, since those have none of their own to edit.
-            var allowedSites = (await ApiClient.GetListObjects<ListSite>(null, false)).Where(s => s.Permission.HasFlag(Norrorel.Framework.Enums.EntityPermission.READ) && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue).ToList();
+            var allowedSites = (await ApiClient.GetListObjects<ListSite>(null, false)).Where(s => s.Permission.HasFlag(Norrorel.Framework.Enums.EntityPermission.Read) && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue).ToList();
 
             // Site-level security for recipe production properties narrows the list further, keyed
             // on the row's SiteId.

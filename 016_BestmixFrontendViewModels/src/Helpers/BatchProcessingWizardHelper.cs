@@ -177,7 +177,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsBaseAnalysis, selectedEntitiesForConfiguration);
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.ReadForUpdate);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
@@ -188,8 +188,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name),
                     _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientAnalysisProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name))
@@ -207,20 +207,20 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsSiteAnalysis, selectedEntitiesForConfiguration);
-            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.ReadForSelection);
+            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.Read);
             // Id -1 is excluded from the site list here as in the other wizards; the shown code
             // does not say what -1 stands for.
             var sites = (await ApiClient!.GetListObjects<ListSite>()).Where(s => s.HasReadPermission && s.Id != -1).ToList();
             // Narrows the sites to those whose site overlay the user may update, checked through
             // the SiteId security property.
-            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.ReadForUpdate);
+            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Site, EntityPermission.ReadForSelection, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name))
@@ -240,18 +240,18 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             List<ListCustomer> allowedCustomers = customers.Where(x => x.HasReadPermission && x.Id != -1).ToList();
             // Keeps only customers whose ingredient customer overlay the user may update, checked
             // through the CustomerId security property.
-            allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.ReadForUpdate);
+            allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
 
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsCustomerAnalysis, selectedEntitiesForConfiguration);
-            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.ReadForSelection);
+            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.Read);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Customer, EntityPermission.ReadForSelection, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.ReadForSelection, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name))
@@ -266,14 +266,14 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingIngredientsParameterValues);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsParameterValues, selectedEntitiesForConfiguration);
 
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.ReadForUpdate);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Parameter.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
 
                 new IngredientParameterProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Parameter.Name))
             };
@@ -287,7 +287,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingIngredientsProductionParameters);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsProductionParameters, selectedEntitiesForConfiguration);
 
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.ReadForSelection);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Read);
             // Only sites without UseProductionParametersFromSiteId are offered, because sites that
             // take their production parameters from another site are left out of this wizard.
             var mainSites = (await ApiClient!.GetListObjects<ListSite>()).Where(s => s.HasReadPermission && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue).ToList();
@@ -296,8 +296,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, customType: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, entities: mainSites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SelectProductionParametersViewModel(_sharedState),
                 new ProductionParametersProcessingViewModel<Ingredient>(_sharedState)
@@ -358,12 +358,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
 
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientsDetail, selectedEntitiesForConfiguration);
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.ReadForUpdate);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new IngredientDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name))
@@ -384,8 +384,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var selectedEntitiesForConfiguration = CreateSelectedEntitiesForIngredient(calledFromIngredientPricelist);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientBasePrices, selectedEntitiesForConfiguration);
 
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.ReadForSelection);
-            var ingredientPricelistFilter = FilterHelper.CreateFilter<ListIngredientPricelist>(EntityPermission.ReadForUpdate);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Read);
+            var ingredientPricelistFilter = FilterHelper.CreateFilter<ListIngredientPricelist>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>();
 
@@ -393,9 +393,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
                                                                                         selectGridOptions: new SelectGridOptions().WithOnlyHeaders(NorrorelTranslateToken.Field_Code, NorrorelTranslateToken.Field_Description, NorrorelTranslateToken.Field_ExtendedDescription, BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: ingredientFilter));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter));
             wizardPages.Add(new IngredientPricesProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name)));
 
             NorrorelTranslateToken displayToken = calledFromIngredientPricelist ? BestmixToken.UILabel_BatchProcessingIngredientPricelistPrices : BestmixToken.UILabel_BatchProcessingIngredientPrices;
@@ -414,9 +414,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var selectedEntitiesForConfiguration = CreateSelectedEntitiesForIngredient(calledFromIngredientPricelist);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientSitePrices, selectedEntitiesForConfiguration);
 
-            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.ReadForSelection);
+            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.Read);
             var sites = (await ApiClient!.GetListObjects<ListSite>()).Where(s => s.HasReadPermission && s.Id != -1).ToList();
-            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.ReadForUpdate);
+            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>();
 
@@ -424,10 +424,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, entities: modifiableMainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, entities: modifiableMainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
                                                                                selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name)));
 
@@ -445,12 +445,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             IList<ListCustomer> customer = await ApiClient!.GetListObjects<ListCustomer>();
             List<ListCustomer> allowedCustomers = customer.Where(x => x.HasReadPermission && x.Id != -1).ToList();
-            allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedCustomers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.ReadForUpdate);
+            allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedCustomers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Update);
 
             var selectedEntitiesForConfiguration = CreateSelectedEntitiesForIngredient(calledFromIngredientPricelist);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingIngredientPricelistsIngredientCustomerPrices, selectedEntitiesForConfiguration);
 
-            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.ReadForSelection);
+            var ingredientFilter = CreateIngredientFilter<ListIngredient>(_viewModelBase, EntityPermission.Read);
 
             var wizardPages = new List<IWizardPageViewModel>();
 
@@ -458,10 +458,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, entities: mainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, entities: mainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
                                                                                selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.ReadForSelection, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name)));
 
@@ -499,13 +499,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingCustomersDetail, selectedEntitiesForConfiguration);
 
             var mainCustomers = (await ApiClient!.GetListObjects<ListCustomer>()).Where(x => x.Id != -1).ToList();
-            var customerFilter = FilterHelper.CreateFilter<ListCustomer>(EntityPermission.ReadForUpdate);
+            var customerFilter = FilterHelper.CreateFilter<ListCustomer>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Customer.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, entities: mainCustomers, filter: customerFilter),
+                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, entities: mainCustomers, filter: customerFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new CustomerDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(customerDomainType.Name))
@@ -588,14 +588,14 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingUnitSystemsNutrients);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingUnitSystemsNutrients, selectedEntitiesForConfiguration);
 
-            var unitSystemFilter = FilterHelper.CreateFilter<ListUnitSystem>(EntityPermission.ReadForUpdate);
+            var unitSystemFilter = FilterHelper.CreateFilter<ListUnitSystem>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Nutrient.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: unitSystemFilter),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true),
+                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: unitSystemFilter),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true),
 
                 new UnitSystemNutrientProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Nutrient.Name))
             };
@@ -619,7 +619,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingUnitSystemsParameters);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingUnitSystemsParameters, selectedEntitiesForConfiguration);
 
-            var unitSystemFilter = FilterHelper.CreateFilter<ListUnitSystem>(EntityPermission.ReadForUpdate);
+            var unitSystemFilter = FilterHelper.CreateFilter<ListUnitSystem>(EntityPermission.Update);
 
             var parameterFilter = new NorrorelFilter<ListParameter>(x => x.IsNumeric, true);
 
@@ -627,8 +627,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Parameter.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: unitSystemFilter),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: parameterFilter),
+                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: unitSystemFilter),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: parameterFilter),
 
                 new UnitSystemParameterProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Parameter.Name))
             };
@@ -653,13 +653,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
             var defaultConfiguration = ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingLotsDetail, selectedEntitiesForConfiguration);
 
-            var mainFilter = FilterHelper.CreateFilter<ListLot>(EntityPermission.ReadForUpdate);
+            var mainFilter = FilterHelper.CreateFilter<ListLot>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, await defaultConfiguration, await configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Lot.Name, BestmixDomainType.Status.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: mainFilter),
+                new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: mainFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new LotDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Lot.Name, BestmixDomainType.Status.Name))
@@ -685,7 +685,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, await defaultConfiguration, await configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.SecurityRole.Name, null, null, null), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListSecurityRole>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForUpdate, forceAlwaysOk: true, filter: mainFilter),
+                new SelectWithListControlViewModel<ListSecurityRole>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: mainFilter),
                 new SelectFunctionPermissionViewModel(_sharedState),
 
                 new SecurityRoleFunctionalProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.SecurityRole.Name))
@@ -702,13 +702,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingSamplesDetail);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingSamplesDetail, selectedEntitiesForConfiguration);
 
-            var mainSamples = FilterHelper.CreateFilter<ListSample>(EntityPermission.ReadForUpdate);
+            var mainSamples = FilterHelper.CreateFilter<ListSample>(EntityPermission.Update);
 
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Sample.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListSample>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: mainSamples),
+                new SelectWithListControlViewModel<ListSample>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: mainSamples),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new SampleDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(sampleDomainType.Name))
@@ -725,7 +725,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingProductionOrdersDetail);
             Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingProductionOrdersDetail, selectedEntitiesForConfiguration);
 
-            var mainProductionOrders = FilterHelper.CreateFilter<ListProductionOrder>(EntityPermission.ReadForUpdate);
+            var mainProductionOrders = FilterHelper.CreateFilter<ListProductionOrder>(EntityPermission.Update);
             // Only production orders that are neither approved nor archived can be chosen.
             mainProductionOrders.AddFilterField(NorrorelBooleanOperator.And, "IsApproved", NorrorelFilterOperator.EqualTo, false);
             mainProductionOrders.AddFilterField(NorrorelBooleanOperator.And, "IsArchived", NorrorelFilterOperator.EqualTo, false);
@@ -734,7 +734,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ProductionOrder.Name, null, null, null), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListProductionOrder>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.ReadForSelection, forceAlwaysOk: true, filter: mainProductionOrders),
+                new SelectWithListControlViewModel<ListProductionOrder>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: mainProductionOrders),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new ProductionOrderDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(productionOrderDomainType.Name))

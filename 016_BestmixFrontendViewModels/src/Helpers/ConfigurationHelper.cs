@@ -68,7 +68,7 @@ public static class ConfigurationHelper
             folders: folders,
             domainType: BestmixDomainType.Configuration,
             securityPropertyName: nameof(ListFolder.FolderId),
-            requiredPermission: EntityPermission.WriteAndRead);
+            requiredPermission: EntityPermission.Update);
         
         // Re-add the Folder field to the form context as a lookup field
         formContext.AddFieldForeignKeyLookup<Configuration, ListFolder>(

@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // without a context. Otherwise CopyToNew checks the General permission version and
             // every other copy method checks Customer.
             HashSet<string> contextPermissions = (typeof(TDomain).Is<IHasPermissionVersion>() ? new HashSet<string>() {(copyMethod == CopyMethod.CopyToNew) ? PermissionVersions.HasCustomerPermissionVersion.General.Name : PermissionVersions.HasCustomerPermissionVersion.Customer.Name} : null);
-            folders = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(folders, NorrorelDomainType.GetByType<TDomain>(), nameof(ListStockingRoute.FolderId), EntityPermission.AccessAll, contextPermissions, true);
+            folders = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(folders, NorrorelDomainType.GetByType<TDomain>(), nameof(ListStockingRoute.FolderId), EntityPermission.Full, contextPermissions, true);
 
             thisGrid.AddFieldForeignKeyLookup(null,
                     NorrorelTranslateToken.Field_Folder,
@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var columnTemplates = await
                              _viewModelBase.ApiClient.GetListObjects<TListFormulaTemplate>(null, false);
-            columnTemplates = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(columnTemplates, domainType, nameof(ListStockingRoute.TemplateId), EntityPermission.AccessAll, contextPermissions, true);
+            columnTemplates = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(columnTemplates, domainType, nameof(ListStockingRoute.TemplateId), EntityPermission.Full, contextPermissions, true);
             // The dynamic filters limit the template lookup per row to templates whose
             // DomainSubTypeName and FormulateRationsAsConcentrates match the row's entity. A
             // template of another subtype cannot be picked for that row.
@@ -151,7 +151,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             IList<ListAnimalType> animalTypes = await
                 _viewModelBase.ApiClient.GetListObjects<ListAnimalType>(null, false);
-            animalTypes = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(animalTypes, domainType, nameof(Formula.AnimalTypeId), EntityPermission.AccessAll, contextPermissions, true);
+            animalTypes = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(animalTypes, domainType, nameof(Formula.AnimalTypeId), EntityPermission.Full, contextPermissions, true);
 
             thisGrid.AddFieldForeignKeyLookup(
                     null, BestmixToken.Field_AnimalType,
@@ -161,7 +161,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             IList<ListSite> sites = await
                 _viewModelBase.ApiClient.GetListObjects<ListSite>(null, false);
-            sites = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(sites, domainType, nameof(Formula.SiteId), EntityPermission.AccessAll, contextPermissions, true);
+            sites = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(sites, domainType, nameof(Formula.SiteId), EntityPermission.Full, contextPermissions, true);
 
             // Sites with Id -1 are never offered in the lookup.
             NorrorelFilter<ListSite> siteFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.NotEquals, -1);
@@ -174,7 +174,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             IList<ListCustomer> customers = await
                 _viewModelBase.ApiClient.GetListObjects<ListCustomer>(null, false);
-            customers = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(customers, domainType, nameof(Formula.CustomerId), EntityPermission.AccessAll, contextPermissions, true);
+            customers = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(customers, domainType, nameof(Formula.CustomerId), EntityPermission.Full, contextPermissions, true);
 
 
             // Editability of the customer column comes from the caller. CanSetAll uses the same
@@ -199,14 +199,14 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
                 if (isRecipe)
                 {
-                    statuses = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(statuses, domainType, nameof(Formula.StatusId), EntityPermission.AccessAll, contextPermissions, true);
+                    statuses = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(statuses, domainType, nameof(Formula.StatusId), EntityPermission.Full, contextPermissions, true);
                 }
                 else
                 {
                     // Non-recipe statuses are filtered by plain access rights rather than the
                     // security property. Only statuses for this domain type are kept, ordered by
                     // Sequence.
-                    statuses = _viewModelBase.Permissions.FilterAllowedListObjects(statuses, EntityPermission.AccessAll).Where(x => x.ForDomainTypeName == domainType.Name).OrderBy(x => x.Sequence).ToList();
+                    statuses = _viewModelBase.Permissions.FilterAllowedListObjects(statuses, EntityPermission.Full).Where(x => x.ForDomainTypeName == domainType.Name).OrderBy(x => x.Sequence).ToList();
                 }
                 thisGrid.AddFieldForeignKeyLookup(
                     null, BestmixToken.Field_Status,

@@ -346,7 +346,7 @@ public static class FilterHelper
         // Only read and update permissions map to a filter field, and every other value throws.
         switch (requiredEntityPermission)
         {
-            case EntityPermission.ReadItem:
+            case EntityPermission.Read:
                 filtersToJoin.Add(
                     new NorrorelFilter<TSecurityItem>(
                         x => x.HasReadPermission,
@@ -354,7 +354,7 @@ public static class FilterHelper
                         true));
                 break;
 
-            case EntityPermission.UpdateItem:
+            case EntityPermission.Update:
                 filtersToJoin.Add(
                     new NorrorelFilter<TSecurityItem>(
                         x => x.HasUpdatePermission,

@@ -160,7 +160,7 @@ public partial class ImportExportWizardHelper
             wizardPages.Add(new SelectWithListControlViewModel<ListCommunicationRoute>(
                     _sharedState,
                     ConfigurationObjectIndex.CommunicationRoute,
-                    EntityPermission.Write, true, null, null, additionalFilter:
+                    EntityPermission.Update, true, null, null, additionalFilter:
                     new NorrorelFilterGroup(NorrorelFilterGroup.AndOr.And,
                         new NorrorelFilter(nameof(ListCommunicationRoute.DomainTypeName), formulaProjectDomainTypeName),
                         new NorrorelFilter(nameof(ListCommunicationRoute.OpenAutomatically), true)),
@@ -309,7 +309,7 @@ public partial class ImportExportWizardHelper
             new SelectWithListControlViewModel<ListDataLanguage>(
                 _sharedState,
                 ConfigurationObjectIndex.DataLanguage,
-                EntityPermission.Write,
+                EntityPermission.Update,
                 false,
                 null,
                 null,

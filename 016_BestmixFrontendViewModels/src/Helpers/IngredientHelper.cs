@@ -138,7 +138,7 @@ public static class IngredientHelper
                         allCustomers,
                         BestmixDomainType.Ingredient,
                         nameof(ListIngredient.CustomerId),
-                        EntityPermission.EditExistingEntities,
+                        EntityPermission.Update,
                         [
                             PermissionVersions.HasCustomerPermissionVersion.Customer.Name
                         ], filterPropertiesAreForeignKeys: true);

@@ -74,7 +74,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         /// </summary>
         private bool PushIsAllowed(Ingredient sourceIngredient, ListIngredient targetIngredient)
         {
-            if (!_viewModel.Permissions.HasDataPermission(targetIngredient, EntityPermission.IsEditable))
+            if (!_viewModel.Permissions.HasDataPermission(targetIngredient, EntityPermission.Update))
                 return false;
 
             if (sourceIngredient.Id == targetIngredient.Id)

@@ -190,7 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 .WithIsOneWayBinding(true)
                 .WithIsReadOnly(true);
 
-            var permission = isForCreate ? EntityPermission.CanCreate : EntityPermission.CanEdit;
+            var permission = isForCreate ? EntityPermission.Create : EntityPermission.Update;
             var sites = (await viewmodel.ApiClient.GetListObjects<ListSite>())
                 .Where(x => !x.SystemSite && x.HasReadPermission).ToList();
             

@@ -186,7 +186,7 @@ public class SiteOverlayAnalysisManager : IManageOverlaysData
                 // Without the InitialCalculation permission, the created overlay is also flagged
                 // as a dummy in the same chained call.
                 var colls = _permissions.HasDataPermission(dummyIngredientOverlay,
-                    EntityPermission.InitialCalculation)
+                    EntityPermission.Update)
                     ?
                     new ApiFunctionWithArgumentCollection(variableObj)
                     :

@@ -83,7 +83,7 @@ public class CoefficientSetOverviewViewModel : BestmixOverviewViewModel<ListCoef
                 new SelectWithListControlPerfViewModel<ListCoefficientSet>(sharedState,
                     ConfigurationObjectIndex.CoefficientSets, permission, true, null, filter),
                 new SelectWithListControlPerfViewModel<ListCoefficient>(sharedState,
-                    ConfigurationObjectIndex.Coefficients, EntityPermission.Execute),
+                    ConfigurationObjectIndex.Coefficients, EntityPermission.Read),
                 new CoefficientSetProcessingViewModel(sharedState)
             };
 

@@ -482,11 +482,11 @@ namespace Bestmix.Frontend.ViewModels.Main
         /// The entity's own permission version takes precedence. The version based on
         /// customer-specific is used only while the entity has none.
         /// </summary>
-        public override bool HasAccessCreate => Permissions.HasDataPermission(Entity, EntityPermission.C, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
+        public override bool HasAccessCreate => Permissions.HasDataPermission(Entity, EntityPermission.Create, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
 
-        public override bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.R, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
+        public override bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
 
-        public override bool HasAccessUpdate => Permissions.HasDataPermission(Entity, EntityPermission.U, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
+        public override bool HasAccessUpdate => Permissions.HasDataPermission(Entity, EntityPermission.Update, false, Entity?.PermissionVersionName ?? this.PermissionVersionName);
 
         /// <summary>
         /// The order of steps matters here. The grid contexts must exist before the folder
@@ -827,7 +827,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             allFolders = [.. allFolders.Where(x => x.DomainTypeName == BestmixDomainType.ForecastList.Name)];
 
             allFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allFolders, BestmixDomainType.ForecastList,
-                nameof(ForecastValue.Formula.FolderId), EntityPermission.C, [this.Entity.PermissionVersionName ?? this.PermissionVersionName]);
+                nameof(ForecastValue.Formula.FolderId), EntityPermission.Create, [this.Entity.PermissionVersionName ?? this.PermissionVersionName]);
 
             AllowedFolders = [.. allFolders.OrderBy(x => x.DisplayValue)];
 
@@ -895,7 +895,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                 // The customers offered are limited to those for which the user may create
                 // forecast lists under the customer permission version.
                 List<ListCustomer> allAllowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(
-                    allCustomers, BestmixDomainType.ForecastList, nameof(ForecastValue.Formula.CustomerId), EntityPermission.C,
+                    allCustomers, BestmixDomainType.ForecastList, nameof(ForecastValue.Formula.CustomerId), EntityPermission.Create,
                     [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer,
                     x => x.Customer,
@@ -1007,7 +1007,7 @@ namespace Bestmix.Frontend.ViewModels.Main
         /// </summary>
         private void DetermineRecipeCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
         {
-            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.R);
+            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.Read);
             if (ctx.EmptyStatesManager.HoldCurrentState)
             {
                 return;
@@ -1029,7 +1029,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
         private void DetermineRationCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
         {
-            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ration, EntityPermission.R);
+            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ration, EntityPermission.Read);
             if (ctx.EmptyStatesManager.HoldCurrentState)
             {
                 return;
@@ -1250,7 +1250,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
             // Selections pointing to lists the user may not read are hidden.
             ctx.HideEntitiesBlockedBySecurity = true;
-            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.ForecastList, EntityPermission.R);
+            bool permissionToLoadData = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.ForecastList, EntityPermission.Read);
             ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(permissionToLoadData));
             ctx.DynamicItems = () => this.Entity.ForecastListSelections;
             ctx.DynamicFixedFilter = () => this.ForecastSelectionFilter;

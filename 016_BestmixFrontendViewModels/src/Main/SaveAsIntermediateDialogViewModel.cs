@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Main
           domainTypeOfDataObjectToCheck: _domainType,
           securityPropertyName: nameof(DomainObjectWithCustomerSecurity.CustomerId),
           securityPropertyValue: listCustomer.Id.ToString(),
-          permissionRequired: EntityPermission.Write,
+          permissionRequired: EntityPermission.Update,
           applyPermissionToIntegration: false,
           applyPermissionToSuppliers: false,
           additionalPermissionVersions:

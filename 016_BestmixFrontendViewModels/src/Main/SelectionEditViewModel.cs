@@ -266,7 +266,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // Items the user may not see are hidden instead of being shown as blocked rows.
             ctx.HideEntitiesBlockedBySecurity = true;
 
-            var userHasWritePermissions = Permissions.HasPermissionForGivenDomainType(collection?.DomainType, EntityPermission.Write);
+            var userHasWritePermissions = Permissions.HasPermissionForGivenDomainType(collection?.DomainType, EntityPermission.Update);
             // Empty-state hints only offer adding when the user has write permission for the item
             // type.
             ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(userHasWritePermissions));

@@ -708,7 +708,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
             // Sub-formulas with Id -1 are skipped in the permission check.
             var anyRecipeWithoutConsolidatedPermissions = Entity.IncludedSubFormulas.Where(x => !(x.Id == -1)).Any(subFormula =>
-                !Permissions.HasDataPermission(subFormula, EntityPermission.Constraints));
+                !Permissions.HasDataPermission(subFormula, EntityPermission.Read));
 
             return !blockedRecipeCheckRequired && !anyRecipeWithoutConsolidatedPermissions;
         }

@@ -808,7 +808,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			recipeFolderApiFilter.Add("DomainTypeName", BestmixDomainType.Recipe.Name);
 			var recipeFolders = await ApiClient.GetListObjects<ListFolder>(recipeFolderApiFilter, false);
 			// Only folders where the user may add recipes, or products below, can be chosen.
-			var recipeFolderIds = ClientContext.Permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(recipeFolders, BestmixDomainType.Recipe, EntityPermission.Add, ApiClient.ListObjectCache).Select(x => x.Id).ToList();
+			var recipeFolderIds = ClientContext.Permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(recipeFolders, BestmixDomainType.Recipe, EntityPermission.Create, ApiClient.ListObjectCache).Select(x => x.Id).ToList();
 			var recipeFolderFilter = new NorrorelFilter<ListFolder>(x => x.Id, recipeFolderIds, false);
 			RecipeFolderPlusButton = CreatePlusButton<ListFolder>(BestmixDomainType.Folder, CommunicationRouteSelectionType.RecipeFolder, recipeFolderFilter);
 			RecipeFolderGridContext = await CreateGridContext(() => RecipeFolderObjectCollection.ListObjects, BestmixDomainType.Folder, CommunicationRouteSelectionType.RecipeFolder);
@@ -818,7 +818,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			var productFolderApiFilter = new ApiFilter();
 			productFolderApiFilter.Add("DomainTypeName", BestmixDomainType.ProductMaster.Name);
 			var productFolders = await ApiClient.GetListObjects<ListFolder>(productFolderApiFilter, false);
-			var productFolderIds = ClientContext.Permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(productFolders, BestmixDomainType.ProductMaster, EntityPermission.Add, ApiClient.ListObjectCache).Select(x => x.Id).ToList();
+			var productFolderIds = ClientContext.Permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(productFolders, BestmixDomainType.ProductMaster, EntityPermission.Create, ApiClient.ListObjectCache).Select(x => x.Id).ToList();
 			var productFolderFilter = new NorrorelFilter<ListFolder>(x => x.Id, productFolderIds, false);
 			ProductFolderPlusButton = CreatePlusButton<ListFolder>(BestmixDomainType.Folder, CommunicationRouteSelectionType.ProductFolder, productFolderFilter);
 			ProductFolderGridContext = await CreateGridContext(() => ProductFolderObjectCollection.ListObjects, BestmixDomainType.Folder, CommunicationRouteSelectionType.ProductFolder);

@@ -274,7 +274,7 @@ public abstract class WorkflowStepActionViewModelBase : ViewModelBase
             Id = -2,
             Code = BestmixToken.UiLabel_AllStatuses.TokenTranslatedValue,
             DomainSubTypeName = BestmixStatusType.RecipeStatus.Name,
-            Permission = EntityPermission.ReadOnly
+            Permission = EntityPermission.Read
         };
 
         // Copied so that inserting the placeholder at index 0 does not alter the To list; "all

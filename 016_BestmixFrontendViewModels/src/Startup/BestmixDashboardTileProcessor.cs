@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                     return true;
                 }
 
-                if (!_clientContext.Permissions.HasDataPermission(taskDefinitionAction.Configuration, EntityPermission.Select))
+                if (!_clientContext.Permissions.HasDataPermission(taskDefinitionAction.Configuration, EntityPermission.Read))
                 {
                     return false;
                 }
@@ -203,7 +203,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
         {
             // Looks up the cached list object for the query and requires select permission on it.
             var listQueryDefinition = GetListObject<ListQueryDefinition>(queryDefinitionId);
-            if (!_clientContext.Permissions.HasDataPermission(listQueryDefinition, EntityPermission.Select))
+            if (!_clientContext.Permissions.HasDataPermission(listQueryDefinition, EntityPermission.Read))
             {
                 return false;
             }
@@ -258,7 +258,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                 var listOfQueryIds = executeQueryResponse.Ids.ToHashSet();
 
                 var recipes = await _apiClient.GetListObjects<ListRecipe>();
-                return recipes.Where(x => listOfQueryIds.Contains(x.Id)).Where(x => x.Permission != EntityPermission.NoAccess).ToList();
+                return recipes.Where(x => listOfQueryIds.Contains(x.Id)).Where(x => x.Permission != EntityPermission.None).ToList();
             }
 
             return new List<ListRecipe>();

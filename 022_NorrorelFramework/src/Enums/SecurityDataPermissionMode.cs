@@ -24,11 +24,7 @@ namespace Norrorel.Framework.Enums
     /// </summary>
     AllModes = 3,
 
-    DomainTypeId = EntityId,
     // Bits the callers use that no member above means; AllModes leaves them out.
-    NoDataPermission = 4, ReadWriteDelete = 8,
-    // Other names the callers use for the members above.
-    EntityLevel = EntityId, ListingOnly = EntityId,
-    ViaTarget = SecurityProperty
+    NoDataPermission = 4, ReadWriteDelete = 8
   };
 }

@@ -54,26 +54,12 @@ public enum NorrorelTrackCategory
     ExecuteSharedFunction,
     General,
     ClientStartup,
-    ServiceclientExecute = ApiClient,
-    Session = SessionCaching,
-    XamlBinding = WpfBinding,
-    // Categories the callers use that no member above means.
+    // Categories the callers use that no member above has; each logs under its own name.
     Multiblend = 48, Optimization = 49, Calculation = 50, RecipeActions = 51, BratchProcessing = 52,
-    Maintenance = 53, Javascript = 54,
-    // Other names the callers use for the members above.
-    Performance_TaskRunStep = Performance, PerformanceMetricsDATA = Performance,
-    SolverPerformance = Performance, Efficiency = Performance,
-    Timer = Timing, Stopwatch = Timing, LoadingTime = Timing,
-    VmLifecycle = ViewModelFramework, Ui = ViewModelFramework,
-    UI = WpfBinding, WpfProperties = WpfBinding,
-    ApplicationStart = ClientStartup, Startup = ClientStartup,
-    Error = Exception,
-    WebSocket = HubConnection,
-    QueuedBackendClient = BackEndServiceCall, Backend_AWS = BackEndServiceCall,
-    Authentication = Security,
-    Other = General, Temp = General, Helpers = General, Application = General, FrontEnd = General,
-    ClientLogs = General,
-    SharedFunction = ExecuteSharedFunction,
-    Database = Repository, Data = Repository,
-    Optimize = Optimization, MultiblendOptimization = Optimization
+    Maintenance = 53, Javascript = 54, Timer = 55, Performance_TaskRunStep = 56, PerformanceMetricsDATA = 57,
+    SolverPerformance = 58, Efficiency = 59, Stopwatch = 60, LoadingTime = 61, VmLifecycle = 62, Ui = 63,
+    UI = 64, WpfProperties = 65, ApplicationStart = 66, Startup = 67, Error = 68, WebSocket = 69,
+    QueuedBackendClient = 70, Backend_AWS = 71, Authentication = 72, Other = 73, Temp = 74, Helpers = 75,
+    Application = 76, FrontEnd = 77, ClientLogs = 78, SharedFunction = 79, Database = 80, Data = 81,
+    Optimize = 82, MultiblendOptimization = 83, ServiceclientExecute = 84, Session = 85, XamlBinding = 86
 }

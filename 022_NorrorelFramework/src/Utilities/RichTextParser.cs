@@ -165,7 +165,7 @@ namespace Norrorel.Framework.Utilities {
             return richText.Replace("<u>", "[#U#]").Replace("</u>", "[/#U#]");
         }
 
-        public static string ReApplyAllergenStyling(string richText) {
+        public static string ReApplyAllergenStyling(this string richText) {
             if (string.IsNullOrEmpty(richText)) {
                 return richText;
             }

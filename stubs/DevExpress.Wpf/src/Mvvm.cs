@@ -9,6 +9,12 @@ using System.Windows.Automation.Peers;
 
 namespace DevExpress.Mvvm
 {
+    // Stand-in for DevExpress DevExpress.Mvvm.INotification.
+    public interface INotification
+    {
+        Task<NotificationResult> ShowAsync();
+    }
+
     // Stand-in for DevExpress DevExpress.Mvvm.NotificationResult.
     public enum NotificationResult { Activated }
 }

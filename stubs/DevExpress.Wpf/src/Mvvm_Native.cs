@@ -22,6 +22,23 @@ namespace DevExpress.Mvvm.Native
     // Stand-in for DevExpress DevExpress.Mvvm.Native.DelegateCommandFactory.
     public static class DelegateCommandFactory
     {
-        public static dynamic Create(params object[] args) => null;
+        public static ICommand Create(Action execute, bool useCommandManager) => new ActionCommand(_ => execute());
+
+        // The command the factory makes: runs its action, can always execute.
+        internal sealed class ActionCommand : ICommand
+        {
+            private readonly Action<object> _execute;
+
+            public ActionCommand(Action<object> execute)
+            {
+                _execute = execute;
+            }
+
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+
+            public bool CanExecute(object parameter) => true;
+
+            public void Execute(object parameter) => _execute(parameter);
+        }
     }
 }

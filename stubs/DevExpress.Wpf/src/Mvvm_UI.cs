@@ -29,7 +29,13 @@ namespace DevExpress.Mvvm.UI
     public class NotificationService
     {
         public dynamic ApplicationId { get; set; }
-        public dynamic CreatePredefinedNotification(params object[] args) => null;
+        public INotification CreatePredefinedNotification(string text1, string text2, string text3, ImageSource image, object userData) => new PredefinedNotification();
+
+        // The stand-in has no toast host: showing a notification is not supported.
+        private sealed class PredefinedNotification : INotification
+        {
+            public Task<NotificationResult> ShowAsync() => throw new NotSupportedException("The DevExpress stand-in shows no toast notifications.");
+        }
         public NotificationTemplate PredefinedNotificationTemplate { get; set; }
         public bool UseWin8NotificationsIfAvailable { get; set; }
     }

@@ -166,9 +166,6 @@ namespace DevExpress.XtraGrid
 
 namespace DevExpress.XtraPrinting
 {
-    // Stand-in for DevExpress.XtraPrinting.CompatibilityMode.
-    public enum CompatibilityMode { Word2007, Word2010, Word2013 }
-
     // Stand-in for DevExpress.XtraPrinting.ExportFormat.
     public enum ExportFormat { Pdf, Docx, Xlsx, Image }
 

@@ -10,15 +10,16 @@ using System.Windows.Automation.Peers;
 namespace DevExpress.Xpf.Accordion
 {
     // Stand-in for DevExpress DevExpress.Xpf.Accordion.AccordionControl.
-    public class AccordionControl : ItemsControl
+    public class AccordionControl : ItemsControl, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         public bool AllowVirtualization { get; set; }
         public dynamic BringSelectedItemIntoView { get; set; }
         public event EventHandler<CanSelectItemEventArgs> CanSelectItem;
         public string ChildrenPath { get; set; }
         public dynamic CollapsedItemClickAction { get; set; }
         public DataTemplate HeaderContentTemplate { get; set; }
-        public dynamic RaisePropertyChanged(params object[] args) => null;
         public dynamic SelectionUnit { get; set; }
         public bool ShowHeader { get; set; }
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(AccordionControl), new PropertyMetadata(null));

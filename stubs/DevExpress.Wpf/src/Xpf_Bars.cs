@@ -91,7 +91,9 @@ namespace DevExpress.Xpf.Bars
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarManager.
     public static class BarManager
     {
-        public static dynamic SetShowGlyphsInPopupMenus(params object[] args) => null;
+        public static readonly DependencyProperty ShowGlyphsInPopupMenusProperty = DependencyProperty.RegisterAttached("ShowGlyphsInPopupMenus", typeof(bool), typeof(BarManager), new PropertyMetadata(true));
+        public static bool GetShowGlyphsInPopupMenus(DependencyObject d) => (bool)d.GetValue(ShowGlyphsInPopupMenusProperty);
+        public static void SetShowGlyphsInPopupMenus(DependencyObject d, bool value) => d.SetValue(ShowGlyphsInPopupMenusProperty, value);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.BarManagerActionCollection.

@@ -37,13 +37,17 @@ namespace DevExpress.Xpf.Core
     // Stand-in for DevExpress DevExpress.Xpf.Core.DXMessageBox.
     public static class DXMessageBox
     {
-        public static dynamic Show(params object[] args) => null;
+        /// <summary>Shown as the system message box; the floating mode has no counterpart there.</summary>
+        public static MessageBoxResult Show(FrameworkElement owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options, FloatingMode floatingMode) =>
+            Window.GetWindow(owner) is { } window
+                ? MessageBox.Show(window, messageBoxText, caption, button, icon, defaultResult, options)
+                : MessageBox.Show(messageBoxText, caption, button, icon, defaultResult, options);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.DXMouseEventArgs.
     public class DXMouseEventArgs : EventArgs
     {
-        public dynamic GetPosition(params object[] args) => null;
+        public Point GetPosition(IInputElement relativeTo) => Mouse.GetPosition(relativeTo);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.DXTabControl.
@@ -76,7 +80,7 @@ namespace DevExpress.Xpf.Core
     // Stand-in for DevExpress DevExpress.Xpf.Core.DependencyPropertyHelper2.
     public static class DependencyPropertyHelper2
     {
-        public static dynamic IsMetadataOverriden(params object[] args) => null;
+        public static bool IsMetadataOverriden(DependencyProperty property, Type forType) => forType.BaseType != null && property.GetMetadata(forType) != property.GetMetadata(forType.BaseType);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.DropDownButton.
@@ -180,7 +184,9 @@ namespace DevExpress.Xpf.Core
         public dynamic TabNormalSize { get; set; }
         public dynamic SelectedTabMinSize { get; set; }
         public dynamic DragDropMode { get; set; }
-        public static dynamic SetPinMode(params object[] args) => null;
+        public static readonly DependencyProperty PinModeProperty = DependencyProperty.RegisterAttached("PinMode", typeof(TabPinMode), typeof(TabControlStretchView), new PropertyMetadata(TabPinMode.None));
+        public static TabPinMode GetPinMode(DependencyObject d) => (TabPinMode)d.GetValue(PinModeProperty);
+        public static void SetPinMode(DependencyObject d, TabPinMode value) => d.SetValue(PinModeProperty, value);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.TabControlTabHidingEventArgs.
@@ -224,7 +230,6 @@ namespace DevExpress.Xpf.Core
     // Stand-in for DevExpress DevExpress.Xpf.Core.WinUIDialogWindow.
     public class WinUIDialogWindow : Window
     {
-        public dynamic Close(params object[] args) => null;
         public dynamic DialogResult { get; set; }
         public WinUIDialogWindow() { }
         public WinUIDialogWindow(string title) { Title = title; }

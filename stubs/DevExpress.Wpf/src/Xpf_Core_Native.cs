@@ -12,7 +12,8 @@ namespace DevExpress.Xpf.Core.Native
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.ImageHelper.
     public static class ImageHelper
     {
-        public static dynamic CreateImageFromStream(params object[] args) => null;
+        public static ImageSource CreateImageFromStream(System.IO.Stream stream) =>
+            System.Windows.Media.Imaging.BitmapFrame.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.LayoutHelper.
@@ -31,7 +32,7 @@ namespace DevExpress.Xpf.Core.Native
                     return found;
             return null;
         }
-        public static dynamic FindElementByName(params object[] args) => null;
+        public static FrameworkElement FindElementByName(FrameworkElement treeRoot, string name) => FindElement(treeRoot, x => x.Name == name);
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.SvgImageHelper.
@@ -58,6 +59,12 @@ namespace DevExpress.Xpf.Core.Native
     // Stand-in for DevExpress DevExpress.Xpf.Core.Native.WpfSvgRenderer.
     public static class WpfSvgRenderer
     {
-        public static dynamic CreateImageSource(params object[] args) => null;
+        /// <summary>The stand-in renders no SVG drawing: the image is an empty one of the available size.</summary>
+        public static ImageSource CreateImageSource(SvgImage image, Size availableSize, object palette, object state, object svgOptions, bool autoSize)
+        {
+            var empty = new DrawingImage(new GeometryDrawing(Brushes.Transparent, null, new RectangleGeometry(new Rect(availableSize))));
+            empty.Freeze();
+            return empty;
+        }
     }
 }

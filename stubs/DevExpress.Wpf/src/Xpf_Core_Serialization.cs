@@ -22,7 +22,8 @@ namespace DevExpress.Xpf.Core.Serialization
     // Stand-in for DevExpress DevExpress.Xpf.Core.Serialization.DXSerializer.
     public static class DXSerializer
     {
-        public static dynamic AddShouldSerializeCollectionItemHandler(params object[] args) => null;
+        /// <summary>The stand-in serializes no layouts, so the handler is never asked.</summary>
+        public static void AddShouldSerializeCollectionItemHandler(DependencyObject d, EventHandler<DevExpress.Utils.XtraShouldSerailizeCollectionItemEventArgs> handler) { }
         public static readonly RoutedEvent AllowPropertyEvent = EventManager.RegisterRoutedEvent("AllowProperty", RoutingStrategy.Bubble, typeof(AllowPropertyEventHandler), typeof(DXSerializer));
         public static readonly DependencyProperty EnabledProperty = DependencyProperty.Register("Enabled", typeof(object), typeof(DXSerializer), new PropertyMetadata(null));
         public static readonly RoutedEvent EndDeserializingEvent = EventManager.RegisterRoutedEvent("EndDeserializing", RoutingStrategy.Bubble, typeof(EndDeserializingEventHandler), typeof(DXSerializer));

@@ -15,15 +15,13 @@ namespace DevExpress.Xpf.Docking
     // Stand-in for DevExpress DevExpress.Xpf.Docking.ClosedPanelsBarVisibility.
     public enum ClosedPanelsBarVisibility { Manual }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Docking.ContextMenuCustomizations.
-    public static class ContextMenuCustomizations
-    {
-        public static dynamic Add(params object[] args) => null;
-    }
-
     // Stand-in for DevExpress DevExpress.Xpf.Docking.DockLayoutManager.
     public class DockLayoutManager : Control
     {
+        public BarManagerActionCollection ContextMenuCustomizations { get; } = new BarManagerActionCollection();
+        public BarManagerActionCollection ItemSelectorMenuCustomizations { get; } = new BarManagerActionCollection();
+        /// <summary>Hides the group's view: the stand-in collapses the group.</summary>
+        public void HideView(LayoutGroup group) { group.Visibility = Visibility.Collapsed; }
         public static readonly DependencyProperty FloatingModeProperty = DependencyProperty.Register("FloatingMode", typeof(DevExpress.Xpf.Docking.FloatingMode), typeof(DockLayoutManager), new PropertyMetadata(DevExpress.Xpf.Docking.FloatingMode.Window));
         public DevExpress.Xpf.Docking.FloatingMode FloatingMode { get => (DevExpress.Xpf.Docking.FloatingMode)GetValue(FloatingModeProperty); set => SetValue(FloatingModeProperty, value); }
         public dynamic ClosedPanelsBarVisibility { get; set; }
@@ -31,12 +29,6 @@ namespace DevExpress.Xpf.Docking
         protected virtual void OnLoaded() { }
         protected override void OnInitialized(EventArgs e) { base.OnInitialized(e); OnInitialized(); }
         protected virtual void OnInitialized() { }
-    }
-
-    // Stand-in for DevExpress DevExpress.Xpf.Docking.ItemSelectorMenuCustomizations.
-    public static class ItemSelectorMenuCustomizations
-    {
-        public static dynamic Add(params object[] args) => null;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Docking.LayoutPanel.
@@ -49,7 +41,15 @@ namespace DevExpress.Xpf.Docking
         public bool AllowMinimize { get; set; }
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(LayoutPanel), new PropertyMetadata(null));
         public object Caption { get => (object)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
-        public dynamic GetRoot(params object[] args) => null;
+        /// <summary>The outermost layout group that holds this panel; null when it is in none.</summary>
+        public LayoutGroup GetRoot()
+        {
+            LayoutGroup root = null;
+            for (var parent = LogicalTreeHelper.GetParent(this); parent != null; parent = LogicalTreeHelper.GetParent(parent))
+                if (parent is LayoutGroup group)
+                    root = group;
+            return root;
+        }
         public bool ShowCloseButton { get; set; }
         public bool ShowControlBox { get; set; }
         public bool ShowHideButton { get; set; }
@@ -60,6 +60,13 @@ namespace DevExpress.Xpf.Docking
     // Stand-in for DevExpress DevExpress.Xpf.Docking.LayoutGroup.
     public class LayoutGroup : Panel
     {
+        public DockLayoutManager GetDockLayoutManager()
+        {
+            for (var parent = LogicalTreeHelper.GetParent(this); parent != null; parent = LogicalTreeHelper.GetParent(parent))
+                if (parent is DockLayoutManager manager)
+                    return manager;
+            return null;
+        }
         protected virtual ElementSizers CreateItemSizers() => default;
         protected virtual void OnCollapsed() { }
         public bool AllowBringChildIntoView { get; set; }

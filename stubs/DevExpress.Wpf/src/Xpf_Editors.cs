@@ -54,7 +54,7 @@ namespace DevExpress.Xpf.Editors
         private EditStrategyBase _editStrategy;
         protected internal EditStrategyBase EditStrategy => _editStrategy ??= CreateEditStrategy();
         protected virtual EditStrategyBase CreateEditStrategy() => new EditStrategyBase(this);
-        public dynamic SelectAll(params object[] args) => null;
+        public virtual void SelectAll() { }
         public static readonly RoutedEvent EditValueChangedEvent = EventManager.RegisterRoutedEvent("EditValueChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BaseEdit));
     }
 
@@ -128,7 +128,6 @@ namespace DevExpress.Xpf.Editors
         public dynamic ClearSelectionOnBackspace { get; set; }
         public dynamic ImmediatePopup { get; set; }
         public bool IsCaseSensitiveFilter { get; set; }
-        public bool IsPopupOpen { get; set; }
         public dynamic PopupElement { get; set; }
         public double PopupMaxHeight { get; set; }
         public double PopupMinHeight { get; set; }
@@ -171,8 +170,6 @@ namespace DevExpress.Xpf.Editors
         protected virtual bool IsClosePopupWithAcceptGesture(Key key, ModifierKeys modifiers) => default;
         protected virtual void OnIsReadOnlyChanged() { }
         public dynamic ClosePopupOnLostFocus { get; set; }
-        public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(DateEdit), new PropertyMetadata(false));
-        public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.DateEditNavigatorWithTimePickerStyleSettings.
@@ -237,7 +234,7 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.IBaseEdit.
     public interface IBaseEdit
     {
-        dynamic SelectAll(params object[] args);
+        void SelectAll();
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.ImageCheckEditStyleSettings.
@@ -306,6 +303,9 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.PopupBaseEdit.
     public class PopupBaseEdit : ButtonEdit
     {
+        public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(PopupBaseEdit), new PropertyMetadata(false));
+        public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
+        public ICommand OpenPopupCommand => new DevExpress.Mvvm.Native.DelegateCommandFactory.ActionCommand(_ => IsPopupOpen = true);
         protected virtual bool IsClosePopupWithAcceptGesture(Key key, ModifierKeys modifiers) => default;
         protected virtual void OnPopupClosed() { }
         protected virtual void OnPopupOpened() { }
@@ -324,6 +324,7 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.PopupColorEdit.
     public class PopupColorEdit : PopupBaseEdit
     {
+        public ObservableCollection<Palette> Palettes { get; } = new ObservableCollection<Palette>();
         public double PopupMaxHeight { get; set; }
     }
 
@@ -379,7 +380,7 @@ namespace DevExpress.Xpf.Editors
         public dynamic EditCore { get; set; }
         public dynamic HorizontalScrollBarVisibility { get; set; }
         public dynamic MaskCulture { get; set; }
-        public dynamic Select(params object[] args) => null;
+        public void Select(int start, int length) => EditBox.Select(start, length);
         public dynamic SelectAllOnGotFocus { get; set; }
         public dynamic SelectAllOnMouseUp { get; set; }
         public dynamic SelectionStart { get; set; }
@@ -389,6 +390,7 @@ namespace DevExpress.Xpf.Editors
     // Stand-in for DevExpress DevExpress.Xpf.Editors.TextEditBase.
     public class TextEditBase : BaseEdit
     {
+        public override void SelectAll() => EditBox.SelectAll();
         public void Clear() { EditValue = null; }
         public static readonly DependencyProperty EditNonEditableTemplateProperty = DependencyProperty.Register("EditNonEditableTemplate", typeof(ControlTemplate), typeof(TextEditBase), new PropertyMetadata(null));
         public ControlTemplate EditNonEditableTemplate { get => (ControlTemplate)GetValue(EditNonEditableTemplateProperty); set => SetValue(EditNonEditableTemplateProperty, value); }
@@ -433,12 +435,6 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Editors.OpenPopupCommand.
-    public static class OpenPopupCommand
-    {
-        public static dynamic Execute(params object[] args) => null;
-    }
-
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Palette.
     public abstract class Palette
     {
@@ -451,10 +447,5 @@ namespace DevExpress.Xpf.Editors
     public class SearchControl : Control
     {
         public string SearchText { get; set; }
-    }
-
-    public static class Palettes
-    {
-        public static dynamic Add(params object[] args) => null;
     }
 }

@@ -17,7 +17,7 @@ namespace DevExpress.Xpf.Editors.EditStrategy
         protected virtual bool ShouldSyncWithEditor => default;
         public object EditValue { get; set; }
         public dynamic SetMultiLanguageText(params object[] args) => null;
-        public dynamic SyncWithValueInternal(params object[] args) => null;
+        public void SyncWithValueInternal() => SyncWithEditorInternal();
         public TextEditStrategy(TextEdit editor) : base(editor) { }
         public virtual void OnLostFocus() { }
         protected TextBox EditBox => (Editor as TextEditBase)?.EditBox;

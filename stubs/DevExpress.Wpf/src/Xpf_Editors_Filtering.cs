@@ -21,7 +21,7 @@ namespace DevExpress.Xpf.Editors.Filtering
     public class FilterControl : Control
     {
         public dynamic ActualFilterCriteria { get; set; }
-        public dynamic ApplyFilter(params object[] args) => null;
+        public void ApplyFilter() { }
         public dynamic FilterColumns { get; set; }
         public static readonly DependencyProperty FilterCriteriaProperty = DependencyProperty.Register("FilterCriteria", typeof(object), typeof(FilterControl), new PropertyMetadata(null));
         public dynamic FilterCriteria { get => GetValue(FilterCriteriaProperty); set => SetValue(FilterCriteriaProperty, value); }

@@ -24,7 +24,7 @@ namespace DevExpress.Xpf.Editors.Helpers
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Helpers.ModifierKeysHelper.
     public static class ModifierKeysHelper
     {
-        public static dynamic NoModifiers(params object[] args) => null;
+        public static bool NoModifiers(ModifierKeys modifiers) => modifiers == ModifierKeys.None;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.Helpers.EditorOptimizationMode.

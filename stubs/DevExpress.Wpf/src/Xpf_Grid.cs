@@ -100,8 +100,10 @@ namespace DevExpress.Xpf.Grid
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.DataControlBase.
-    public class DataControlBase : Control
+    public class DataControlBase : Control, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         public static readonly DependencyProperty ShowLoadingPanelProperty = DependencyProperty.Register("ShowLoadingPanel", typeof(bool), typeof(DataControlBase), new PropertyMetadata(false));
         public bool ShowLoadingPanel { get => (bool)GetValue(ShowLoadingPanelProperty); set => SetValue(ShowLoadingPanelProperty, value); }
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(DataControlBase), new PropertyMetadata(null));
@@ -329,8 +331,16 @@ namespace DevExpress.Xpf.Grid
         protected virtual void OnLoaded(object sender, RoutedEventArgs e) { }
         protected virtual void OnUpdateRowsCore() { }
         public ObservableCollection<GridControlBand> Bands { get; } = new ObservableCollection<GridControlBand>();
-        public dynamic BeginDataUpdate(params object[] args) => null;
-        public dynamic ClearSorting(params object[] args) => null;
+        public void BeginDataUpdate() { }
+        public void ClearSorting()
+        {
+            foreach (var column in Columns)
+            {
+                column.SortOrder = DevExpress.Data.ColumnSortOrder.None;
+                column.SortIndex = -1;
+            }
+            SortInfo.Clear();
+        }
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
         public dynamic CurrentColumn { get; set; }
         public event EventHandler<CurrentColumnChangedEventArgs> CurrentColumnChanged;
@@ -341,21 +351,43 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<RowFilterEventArgs> CustomRowFilter;
         public event EventHandler<GridColumnDataEventArgs> CustomUnboundColumnData;
         public dynamic DetailDescriptor { get; set; }
-        public dynamic EndDataUpdate(params object[] args) => null;
+        public void EndDataUpdate() { }
         public static readonly DependencyProperty FilterStringProperty = DependencyProperty.Register("FilterString", typeof(object), typeof(GridControl), new PropertyMetadata(null));
         public dynamic FilterString { get => GetValue(FilterStringProperty); set => SetValue(FilterStringProperty, value); }
-        public dynamic FindRowByValue(params object[] args) => null;
+        /// <summary>The handle (list index) of the first row whose field has the value; InvalidRowHandle when none has.</summary>
+        public int FindRowByValue(string fieldName, object value)
+        {
+            var rows = VisibleItems;
+            for (int i = 0; i < rows.Count; i++)
+            {
+                object fieldValue = rows[i];
+                foreach (var name in fieldName.Split('.'))
+                    fieldValue = fieldValue?.GetType().GetProperty(name)?.GetValue(fieldValue);
+                if (Equals(fieldValue, value))
+                    return i;
+            }
+            return InvalidRowHandle;
+        }
         public dynamic FixedFilter { get; set; }
-        public dynamic GetRowByListIndex(params object[] args) => null;
+        public object GetRowByListIndex(int listSourceRowIndex) => VisibleItems is { } rows && listSourceRowIndex >= 0 && listSourceRowIndex < rows.Count ? rows[listSourceRowIndex] : null;
         public dynamic IsDataRowHandle(params object[] args) => null;
         public bool IsLoading { get; set; }
-        public dynamic RaisePropertyChanged(params object[] args) => null;
-        public dynamic RefreshData(params object[] args) => null;
+        public void RefreshData() { }
         public event EventHandler<SelectedItemChangedEventArgs> SelectedItemChanged;
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(System.Collections.IList), typeof(GridControl), new PropertyMetadata(null));
         public System.Collections.IList SelectedItems { get => (System.Collections.IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
         public event EventHandler<GridSelectionChangedEventArgs> SelectionChanged;
-        public dynamic SortBy(params object[] args) => null;
+        public void SortBy(GridColumn column, DevExpress.Data.ColumnSortOrder sortOrder = DevExpress.Data.ColumnSortOrder.Ascending, int sortIndex = -1)
+        {
+            column.SortOrder = sortOrder;
+            column.SortIndex = sortIndex < 0 ? SortInfo.Count : sortIndex;
+            SortInfo.Add(new GridSortInfo
+            {
+                FieldName = column.FieldName,
+                SortOrder = sortOrder == DevExpress.Data.ColumnSortOrder.Descending ? System.ComponentModel.ListSortDirection.Descending : System.ComponentModel.ListSortDirection.Ascending,
+                SortIndex = column.SortIndex
+            });
+        }
         public int VisibleRowCount { get; set; }
         public GridControl() { }
         protected GridControl(IDataControlOriginationElement dataControlOriginationElement) { }
@@ -391,7 +423,12 @@ namespace DevExpress.Xpf.Grid
         public bool IsValid { get; set; }
         public object Row { get; set; }
         public int RowHandle { get; set; }
-        public dynamic SetError(params object[] args) => null;
+        public object ErrorContent { get; set; }
+        public void SetError(object errorContent)
+        {
+            ErrorContent = errorContent;
+            IsValid = false;
+        }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Grid.GridSelectionChangedEventArgs.
@@ -529,7 +566,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ShowIndicatorProperty = DependencyProperty.Register("ShowIndicator", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool ShowIndicator { get => (bool)GetValue(ShowIndicatorProperty); set => SetValue(ShowIndicatorProperty, value); }
         public event EventHandler<EditorEventArgs> ShownEditor;
-        public dynamic AddNewRow(params object[] args) => null;
+        public void AddNewRow() { }
         public event EventHandler<System.ComponentModel.AddingNewEventArgs> AddingNewRow;
         public static readonly DependencyProperty AllowBandMultiRowProperty = DependencyProperty.Register("AllowBandMultiRow", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool AllowBandMultiRow { get => (bool)GetValue(AllowBandMultiRowProperty); set => SetValue(AllowBandMultiRowProperty, value); }
@@ -569,7 +606,7 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<InvalidRowExceptionEventArgs> InvalidRowException;
         public static readonly DependencyProperty IsColumnMenuEnabledProperty = DependencyProperty.Register("IsColumnMenuEnabled", typeof(bool), typeof(TableView), new PropertyMetadata(false));
         public bool IsColumnMenuEnabled { get => (bool)GetValue(IsColumnMenuEnabledProperty); set => SetValue(IsColumnMenuEnabledProperty, value); }
-        public dynamic MoveNextRow(params object[] args) => null;
+        public void MoveNextRow() { if (DataControl != null && FocusedRowHandle < DataControl.VisibleItems.Count - 1) FocusedRowHandle++; }
         public static readonly DependencyProperty NewItemRowPositionProperty = DependencyProperty.Register("NewItemRowPosition", typeof(NewItemRowPosition), typeof(TableView), new PropertyMetadata(null));
         public NewItemRowPosition NewItemRowPosition { get => (NewItemRowPosition)GetValue(NewItemRowPositionProperty); set => SetValue(NewItemRowPositionProperty, value); }
         public event EventHandler<ProcessEditorActivationActionEventArgs> ProcessEditorActivationAction;
@@ -639,7 +676,6 @@ namespace DevExpress.Xpf.Grid
         public event EventHandler<TreeListSelectionChangedEventArgs> SelectionChanged;
         protected virtual void OnItemsSourceChanged(object oldValue, object newValue) { }
         public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
-        public dynamic RaisePropertyChanged(params object[] args) => null;
         public dynamic View { get; set; }
     }
 
@@ -741,7 +777,7 @@ namespace DevExpress.Xpf.Grid
         public event TreeListCellValueChangedEventHandler CellValueChanging;
         public static readonly DependencyProperty CheckBoxFieldNameProperty = DependencyProperty.Register("CheckBoxFieldName", typeof(string), typeof(TreeListView), new PropertyMetadata(null));
         public string CheckBoxFieldName { get => (string)GetValue(CheckBoxFieldNameProperty); set => SetValue(CheckBoxFieldNameProperty, value); }
-        public dynamic CollapseAllNodes(params object[] args) => null;
+        public void CollapseAllNodes() { foreach (var node in new TreeListNodeIterator(Nodes)) node.IsExpanded = false; }
         public dynamic ColumnFilterPopupMode { get; set; }
         public dynamic CustomColumnSort { get; set; }
         public dynamic CustomUnboundColumnData { get; set; }
@@ -749,27 +785,41 @@ namespace DevExpress.Xpf.Grid
         public dynamic EditorButtonShowMode { get => GetValue(EditorButtonShowModeProperty); set => SetValue(EditorButtonShowModeProperty, value); }
         public bool EnableDynamicLoading { get; set; }
         public dynamic EndSorting { get; set; }
-        public dynamic ExpandAllNodes(params object[] args) => null;
+        public void ExpandAllNodes() { foreach (var node in new TreeListNodeIterator(Nodes)) node.IsExpanded = true; }
         public dynamic ExpandCollapseNodesOnNavigation { get; set; }
-        public dynamic ExpandNode(params object[] args) => null;
+        public void ExpandNode(int rowHandle) { foreach (var node in new TreeListNodeIterator(Nodes).Where(x => x.RowHandle == rowHandle)) node.IsExpanded = true; }
         public dynamic FadeSelectionOnLostFocus { get; set; }
         public dynamic FocusedRowData { get; set; }
         public DataTemplate FooterTemplate { get; set; }
         public event EventHandler<GetIsEditorActivationActionEventArgs> GetIsEditorActivationAction;
-        public dynamic GetNodeByKeyValue(params object[] args) => null;
+        /// <summary>The node whose row has the key value in its KeyFieldName property; null when none has.</summary>
+        public TreeListNode GetNodeByKeyValue(object keyValue) =>
+            new TreeListNodeIterator(Nodes).FirstOrDefault(x => x.Content != null && Equals(x.Content.GetType().GetProperty(KeyFieldName ?? string.Empty)?.GetValue(x.Content), keyValue));
         public static readonly DependencyProperty HighlightItemOnHoverProperty = DependencyProperty.Register("HighlightItemOnHover", typeof(object), typeof(TreeListView), new PropertyMetadata(null));
         public dynamic HighlightItemOnHover { get => GetValue(HighlightItemOnHoverProperty); set => SetValue(HighlightItemOnHoverProperty, value); }
         public dynamic HorizontalScrollbarVisibility { get; set; }
         public dynamic ImmediateUpdateRowPosition { get; set; }
         public string KeyFieldName { get; set; }
-        public dynamic MoveNextRow(params object[] args) => null;
+        public void MoveNextRow() { if (DataControl != null && FocusedRowHandle < DataControl.VisibleItems.Count - 1) FocusedRowHandle++; }
         public event EventHandler<TreeListNodeEventArgs> NodeCheckStateChanged;
         public string ParentFieldName { get; set; }
         public event EventHandler<ProcessEditorActivationActionEventArgs> ProcessEditorActivationAction;
-        public dynamic RestoreNodesState(params object[] args) => null;
+        private readonly Dictionary<object, bool> _savedNodesState = new Dictionary<object, bool>();
+        public void RestoreNodesState()
+        {
+            foreach (var node in new TreeListNodeIterator(Nodes))
+                if (node.Content != null && _savedNodesState.TryGetValue(node.Content, out var isExpanded))
+                    node.IsExpanded = isExpanded;
+        }
         public static readonly DependencyProperty RowStyleProperty = DependencyProperty.Register("RowStyle", typeof(Style), typeof(TreeListView), new PropertyMetadata(null));
         public Style RowStyle { get => (Style)GetValue(RowStyleProperty); set => SetValue(RowStyleProperty, value); }
-        public dynamic SaveNodesState(params object[] args) => null;
+        public void SaveNodesState()
+        {
+            _savedNodesState.Clear();
+            foreach (var node in new TreeListNodeIterator(Nodes))
+                if (node.Content != null)
+                    _savedNodesState[node.Content] = node.IsExpanded;
+        }
         public dynamic ScrollBarAnnotationMode { get; set; }
         public static readonly DependencyProperty ShowAutoFilterRowProperty = DependencyProperty.Register("ShowAutoFilterRow", typeof(bool), typeof(TreeListView), new PropertyMetadata(false));
         public bool ShowAutoFilterRow { get => (bool)GetValue(ShowAutoFilterRowProperty); set => SetValue(ShowAutoFilterRowProperty, value); }

@@ -21,7 +21,7 @@ namespace DevExpress.Xpf.Grid.LookUp
         protected virtual void OnSelectedItemChanged(object oldValue, object newValue) { }
         public static readonly DependencyProperty AutoPopulateColumnsProperty = DependencyProperty.Register("AutoPopulateColumns", typeof(bool), typeof(LookUpEdit), new PropertyMetadata(false));
         public bool AutoPopulateColumns { get => (bool)GetValue(AutoPopulateColumnsProperty); set => SetValue(AutoPopulateColumnsProperty, value); }
-        public dynamic ShowPopup(params object[] args) => null;
+        public void ShowPopup() { IsPopupOpen = true; }
         public bool AutoComplete { get; set; }
         public static readonly DependencyProperty CaretBrushProperty = DependencyProperty.Register("CaretBrush", typeof(Brush), typeof(LookUpEdit), new PropertyMetadata(null));
         public Brush CaretBrush { get => (Brush)GetValue(CaretBrushProperty); set => SetValue(CaretBrushProperty, value); }
@@ -29,10 +29,10 @@ namespace DevExpress.Xpf.Grid.LookUp
         public dynamic ClearSelectionOnBackspace { get; set; }
         public event EventHandler<CustomDisplayTextEventArgs> CustomDisplayText;
         public dynamic FilterCriteria { get; set; }
-        public dynamic GetGridControl(params object[] args) => null;
+        /// <summary>The stand-in shows no grid in its popup, so there is none to return.</summary>
+        public GridControl GetGridControl() => null;
         public dynamic ImmediatePopup { get; set; }
         public bool IsPopupAutoWidth { get; set; }
-        public bool IsPopupOpen { get; set; }
         public static readonly DependencyProperty NullTextForegroundProperty = DependencyProperty.Register("NullTextForeground", typeof(Brush), typeof(LookUpEdit), new PropertyMetadata(null));
         public Brush NullTextForeground { get => (Brush)GetValue(NullTextForegroundProperty); set => SetValue(NullTextForegroundProperty, value); }
         public dynamic PopupElement { get; set; }
@@ -40,7 +40,7 @@ namespace DevExpress.Xpf.Grid.LookUp
         public double PopupMaxHeight { get; set; }
         public double PopupMinHeight { get; set; }
         public event EventHandler<OpenPopupEventArgs> PopupOpening;
-        public dynamic RefreshData(params object[] args) => null;
+        public void RefreshData() { }
         public dynamic SelectAllOnAcceptPopup { get; set; }
         public bool ShowNullText { get; set; }
     }

@@ -21,21 +21,24 @@ namespace DevExpress.Xpf.NavBar
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.NavBar.NavBarControl.
-    public class NavBarControl : Control
+    public class NavBarControl : Control, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(NavBarControl), new PropertyMetadata(null));
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         protected virtual void OnSelectedGroupChanged(object oldValue) { }
         public dynamic Compact { get; set; }
         public ObservableCollection<NavBarGroup> Groups { get; } = new ObservableCollection<NavBarGroup>();
-        public dynamic RaisePropertyChanged(params object[] args) => null;
         public dynamic SelectedGroup { get; set; }
         public dynamic View { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.NavBar.NavBarGroup.
-    public class NavBarGroup : FrameworkContentElement
+    public class NavBarGroup : FrameworkContentElement, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public void RaisePropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(NavBarGroup), new PropertyMetadata(null));
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public static readonly DependencyProperty SelectedItemIndexProperty = DependencyProperty.Register("SelectedItemIndex", typeof(int), typeof(NavBarGroup), new PropertyMetadata(0));
@@ -44,7 +47,6 @@ namespace DevExpress.Xpf.NavBar
         public dynamic GroupScrollMode { get; set; }
         public dynamic ImageSource { get; set; }
         public dynamic ImageSourceInNavPaneMenu { get; set; }
-        public dynamic RaisePropertyChanged(params object[] args) => null;
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(NavBarGroup), new PropertyMetadata(null));
         public object Header { get => (object)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();

@@ -36,7 +36,7 @@ namespace DevExpress.Xpf.Ribbon
         public static readonly DependencyProperty SelectedPageNameProperty = DependencyProperty.Register("SelectedPageName", typeof(object), typeof(RibbonControl), new PropertyMetadata(null));
         public dynamic SelectedPageName { get => GetValue(SelectedPageNameProperty); set => SetValue(SelectedPageNameProperty, value); }
         public dynamic ToolbarItemLinks { get; set; }
-        public dynamic UnMerge(params object[] args) => null;
+        public void UnMerge() { IsMerged = false; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Ribbon.RibbonDefaultPageCategory.

@@ -11,6 +11,6 @@ namespace DevExpress.Xpf.Utils
     // Stand-in for DevExpress DevExpress.Xpf.Utils.DependencyPropertyManager.
     public static class DependencyPropertyManager
     {
-        public static dynamic Register(params object[] args) => null;
+        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata) => DependencyProperty.Register(name, propertyType, ownerType, typeMetadata);
     }
 }

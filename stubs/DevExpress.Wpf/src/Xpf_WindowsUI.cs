@@ -26,6 +26,10 @@ namespace DevExpress.Xpf.WindowsUI
     // Stand-in for DevExpress DevExpress.Xpf.WindowsUI.WinUIMessageBox.
     public static class WinUIMessageBox
     {
-        public static dynamic Show(params object[] args) => null;
+        /// <summary>Shown as the system message box.</summary>
+        public static MessageBoxResult Show(FrameworkElement owner, string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult) =>
+            Window.GetWindow(owner) is { } window
+                ? MessageBox.Show(window, messageBoxText, caption, button, icon, defaultResult)
+                : MessageBox.Show(messageBoxText, caption, button, icon, defaultResult);
     }
 }

@@ -7,7 +7,9 @@ using Xunit;
 
 namespace Bestmix.Tests.Reporting;
 
-public class LabelHtmlBuilderTests
+// The catalogues are process-wide; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
+public class LabelHtmlBuilderTests : IClassFixture<ReportingCatalogueFixture>
 {
     private static LayoutComponentAllergensData Allergens(params LayoutComponentAllergensData.Allergen[] allergens) =>
         new() { PrintSettings = new LabelPrintSettings(1), Allergens = [.. allergens] };

@@ -1,4 +1,5 @@
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.ImportExport.Domain.DomainObjects;
 using Bestmix.ImportExport.Domain.Dtos;
@@ -6,11 +7,30 @@ using Bestmix.ImportExport.Domain.ImportExportData;
 using Bestmix.ImportExport.Domain.Transformations.Dtos;
 using Bestmix.ImportExport.Domain.Transformations.Export;
 using Bestmix.ImportExport.Domain.Transformations.Import;
+using Norrorel.Framework.DomainMetaModel;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Tracking;
 using Xunit;
 
 namespace Bestmix.Tests.ImportExport;
 
-public class ImportExportTransformationTests : IDisposable
+/// <summary>
+/// Fills the domain's catalogues and meta model as the program does at start-up
+/// (RunFrameworkStartup), once per process: the tracker first, then the enums, then the meta model.
+/// </summary>
+public class ImportExportCatalogueFixture
+{
+    static ImportExportCatalogueFixture()
+    {
+        NorrorelTracker.InitializeForTesting();
+        NorrorelEnumInitializer.InitDomainEnumsForAssembly(typeof(BestmixDomainType).Assembly);
+        NorrorelMetaModelInitializer.InitMetaModelFromAssembly(typeof(BestmixDomainType).Assembly);
+    }
+}
+
+// The catalogues are process-wide; the classes that fill them run one after another.
+[Collection("NorrorelCatalogues")]
+public class ImportExportTransformationTests : IClassFixture<ImportExportCatalogueFixture>, IDisposable
 {
     private readonly string _file = Path.GetTempFileName();
 

@@ -1166,6 +1166,13 @@ public class LoadingSheetCompositionRow : BlobValue, IHasDisplaySequence
     }
 
     /// <summary>
+    /// Gets whether the row is shown in the ration (moisture) sheet: a printed row with a dry
+    /// matter range and step to spread over.
+    /// </summary>
+    [JsonIgnore]
+    public bool? IsVisibleInRationSheet => Print && Math.Abs(DryMatterRange ?? 0) >= 1e-8 && Math.Abs(DryMatterStep ?? 0) >= 1e-8;
+
+    /// <summary>
     /// Gets or sets an ingredient overlay description.
     /// </summary>
     [JsonProperty(PropertyName = "OvlDesc")]

@@ -105,7 +105,7 @@ namespace Bestmix.Domain.Dtos.Labeling {
 		/// Same matching rules as IsAlreadyAddedToCache, but returns the first matching entry, or
 		/// null if none matches.
 		/// </summary>
-		public ILayoutComponentData? GetLabelDataFromCache(int layoutComponentId, string type, IEnumerable<int> languageIds, int? nutrientSetId, int? allergenSetId, int? claimSetId, int? nutrientSetForRiId) {
+		public ILayoutComponentData? GetLabelDataFromCache(int layoutComponentId, string type, IEnumerable<int> languageIds, int? nutrientSetId = null, int? allergenSetId = null, int? claimSetId = null, int? nutrientSetForRiId = null) {
 
 			ILayoutComponentData? cachedLabelData = null;
 

@@ -269,7 +269,7 @@ namespace Bestmix.Business.Helpers.Formulas
 				dimension = await _businessServices.DomainObjectCache.Cache<Dimension>(_wds.DimensionId.Value);
 				if (dimension.PricelistId.HasValue)
 				{
-					pricelistHasReadPermission = await _businessServices.SecurityManager.HasEntityPermission(dimension.PricelistId.Value, BestmixDomainType.IngredientPricelist, EntityPermission.ReadEntity);
+					pricelistHasReadPermission = await _businessServices.SecurityManager.HasEntityPermission(dimension.PricelistId.Value, BestmixDomainType.IngredientPricelist, EntityPermission.Read);
 				}
 			}
 

@@ -336,7 +336,7 @@ namespace Bestmix.Business.Helpers.Formulas
                 && _businessServices.Context.Permissions.HasFeature(BestmixFeature.UseEquations);
 
             if (executeFinancialEquationPossible)
-                executeFinancialEquationPossible = await _businessServices.SecurityManager.HasEntityPermission(entity.FinancialEquationId.Value, BestmixDomainType.Equation, EntityPermission.View);
+                executeFinancialEquationPossible = await _businessServices.SecurityManager.HasEntityPermission(entity.FinancialEquationId.Value, BestmixDomainType.Equation, EntityPermission.Read);
 
             if (executeFinancialEquationPossible)
                 await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaExecuteEquation, entity,

@@ -107,7 +107,7 @@ public class FormulaCalculateProductionPropertiesHelper
         // The concentrate sub-formula replaces the main formula only if the user may view the
         // concentrate recipe. Otherwise the main formula's batch weight and floater are used.
         if (_mainFormula.ConcentrateRecipeId != null 
-            && await _businessServices.SecurityManager.HasEntityPermission(_mainFormula.ConcentrateRecipeId.Value, BestmixDomainType.Recipe, Norrorel.Framework.Enums.EntityPermission.View))
+            && await _businessServices.SecurityManager.HasEntityPermission(_mainFormula.ConcentrateRecipeId.Value, BestmixDomainType.Recipe, Norrorel.Framework.Enums.EntityPermission.Read))
         {
             var concentrateComponent = _mainFormula.Composition.FirstOrDefault(x => x.IsRecipeBase && x.IsConcentrate);
             if (concentrateComponent != null)

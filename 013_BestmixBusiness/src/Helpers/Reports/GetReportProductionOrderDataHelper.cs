@@ -208,7 +208,7 @@ public sealed class GetReportProductionOrderDataHelper : IGetReportEntityDataHel
     {
         // Orders the user may not view are silently left out of the report entities, and no report
         // data is built for them.
-        if (await _businessServices.SecurityManager.HasEntityPermission(reportEntity, EntityPermission.ViewProductionOrder))
+        if (await _businessServices.SecurityManager.HasEntityPermission(reportEntity, EntityPermission.Read))
         {
             await GetReportProductionOrderData(getReportDataArg, reportEntity);
             reportEntities.Add(reportEntity);

@@ -107,7 +107,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
         if (arg.OptimizationType.IsStandard() && Entity.OptimizationEquationId is not null &&
             Permissions.HasFeature(BestmixFeature.UseEquations) &&
             await BusinessServices.SecurityManager.HasEntityPermission(Entity.OptimizationEquationId.Value,
-                BestmixDomainType.Equation, EntityPermission.Edit))
+                BestmixDomainType.Equation, EntityPermission.Update))
         {
             var executeFormulaEquationHelper =
                 await ExecuteFormulaEquationHelper.BuildExecuteFormulaEquationHelper(BusinessServices);
@@ -144,7 +144,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
                  && arg.AutomaticRunEvaluationEquation && Entity.ExecuteEvaluationBeforeOptimize &&
                  Permissions.HasFeature(BestmixFeature.UseEquations) &&
                  await BusinessServices.SecurityManager.HasEntityPermission(Entity.EvaluationEquationId.Value,
-                     BestmixDomainType.Equation, EntityPermission.Edit))
+                     BestmixDomainType.Equation, EntityPermission.Update))
         {
             // Only do this if the formula was not calculated before
             Entity.ExecuteEvaluationBeforeOptimize = false;

@@ -62,7 +62,7 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
         {
             // The edit right is checked only when saving. A recipe that cannot be loaded counts as
             // having no rights.
-            var hasRights = concentrateRecipe != null && await BusinessServices.SecurityManager.HasEntityPermission(concentrateRecipe, EntityPermission.Edit);
+            var hasRights = concentrateRecipe != null && await BusinessServices.SecurityManager.HasEntityPermission(concentrateRecipe, EntityPermission.Update);
             if (!hasRights)
                 return FunctionResponse.Fail(BestmixToken.ErrMsg_UpdateRecipeNoRights);
         }

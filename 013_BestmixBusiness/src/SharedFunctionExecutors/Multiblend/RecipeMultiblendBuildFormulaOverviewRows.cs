@@ -61,7 +61,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             // A missing forecast list counts as not editable, so every row then gets a read-only
             // forecast.
-            bool forecastListIsEditable = forecastList != null && Permissions.HasDataPermission(forecastList, EntityPermission.UpdateData, false, null, true);
+            bool forecastListIsEditable = forecastList != null && Permissions.HasDataPermission(forecastList, EntityPermission.Update, false, null, true);
             // With no project formulas, the response holds an empty collection.
             if (projectRecipesById.Any())
             {

@@ -297,7 +297,7 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
                 await this.BusinessServices.SecurityManager.HasEntityPermission(
                     productMasterTemplateId.Value,
                     BestmixDomainType.ProductMasterTemplate,
-                    EntityPermission.View);
+                    EntityPermission.Read);
 
             if (!productMasterFolderId.HasValue)
             {
@@ -343,7 +343,7 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
             // edit rights.
             if (editedPermissionProductMaster == null)
             {
-                if (!await this.BusinessServices.SecurityManager.HasEntityPermission(productMaster, EntityPermission.Insert))
+                if (!await this.BusinessServices.SecurityManager.HasEntityPermission(productMaster, EntityPermission.Create))
                 {
                     errorMessages.Add(new FormulaMessageRow(
                         NorrorelTypedId.Create(BestmixDomainType.Recipe, cachedRecipe.Id),
@@ -354,7 +354,7 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
             {
                 if (!await this.BusinessServices.SecurityManager.HasEntityPermission(
                     editedPermissionProductMaster,
-                    EntityPermission.Edit))
+                    EntityPermission.Update))
                 {
                     errorMessages.Add(new FormulaMessageRow(
                         NorrorelTypedId.Create(BestmixDomainType.Recipe, cachedRecipe.Id),
@@ -377,7 +377,7 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
 
             if (!await this.BusinessServices.SecurityManager.HasEntityPermission(
                 product,
-                EntityPermission.Insert))
+                EntityPermission.Create))
             {
                 errorMessages.Add(new FormulaMessageRow(
                     NorrorelTypedId.Create(BestmixDomainType.Recipe, cachedRecipe.Id),
@@ -401,7 +401,7 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
 
                 if (!await this.BusinessServices.SecurityManager.HasEntityPermission(
                         product,
-                        EntityPermission.Insert))
+                        EntityPermission.Create))
                 {
                     errorMessages.Add(new FormulaMessageRow(
                         NorrorelTypedId.Create(BestmixDomainType.Recipe, cachedRecipe.Id),

@@ -160,7 +160,7 @@ public class RecipeMultiblendExecuteValidationForPostProcessing : BestmixSharedF
         // A product master without a recipe id is matched against 0.
         enumerable = enumerable.Where(x => recipeIds.Contains(((ListProductMaster)x).RecipeId.GetValueOrDefault()));
 
-        bool isAllowed = await BusinessServices.SecurityManager.HasEntityPermissionForAll(enumerable.Cast<IListObject>().ToList(), EntityPermission.Write);
+        bool isAllowed = await BusinessServices.SecurityManager.HasEntityPermissionForAll(enumerable.Cast<IListObject>().ToList(), EntityPermission.Update);
         if (!isAllowed)
         {
             errorTokenNames.Add(BestmixToken.ErrMsg_MBYouCannotPostProcessBecauseNoPermissionOnSomeProductMasters.Name);

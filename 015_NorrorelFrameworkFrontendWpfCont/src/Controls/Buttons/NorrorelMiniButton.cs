@@ -124,7 +124,7 @@ public class NorrorelMiniButton : NorrorelUserControl
             Child = new NorrorelImageControl()
             {
                 Image = Image,
-                ImageSize = Enums.NorrorelImageSize.Smaller
+                ImageSize = Framework.Enums.NorrorelImageSize.Smaller
             },
             CornerRadius = new CornerRadius(5)
         };

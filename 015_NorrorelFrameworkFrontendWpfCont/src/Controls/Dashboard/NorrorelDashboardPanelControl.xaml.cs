@@ -932,6 +932,28 @@ public partial class NorrorelDashboardPanelControl : NorrorelUserControl, ISuppo
         _autoScrollTimer?.Stop();
     }
 
+    /// <summary>
+    /// Scrolls the enclosing ScrollViewer in the direction set from the mouse position and moves
+    /// the drag preview along, so the drag continues while the mouse rests near an edge.
+    /// </summary>
+    private void AutoScrollTimer_Tick(object? sender, EventArgs e)
+    {
+        if (!_isDragging || (_scrollDirectionX == 0 && _scrollDirectionY == 0))
+        {
+            return;
+        }
+
+        var scrollViewer = FindParentScrollViewer();
+        if (scrollViewer == null)
+        {
+            return;
+        }
+
+        scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + _scrollDirectionX);
+        scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + _scrollDirectionY);
+        UpdateDragPosition(this.PointFromScreen(_lastMouseScreenPos));
+    }
+
     private ScrollViewer? FindParentScrollViewer()
     {
         DependencyObject element = this;
@@ -1037,7 +1059,7 @@ public partial class NorrorelDashboardPanelControl : NorrorelUserControl, ISuppo
     private void DashboardPanel_Unloaded(object sender, RoutedEventArgs e)
     {
         // Unregister from the binding without resetting the UserControl to its default DataContext
-        this.UserSettings?.Unregister(this,resetDataContext:false);
+        this.UserSettings?.Unregister(this, false);
     }
 
     #region UserSetting
@@ -1072,7 +1094,7 @@ public partial class NorrorelDashboardPanelControl : NorrorelUserControl, ISuppo
     private static void OnUserSettingsChanged(DependencyObject s, DependencyPropertyChangedEventArgs e)
     {
         // Unregister from the old setting and register with the new one
-        (e.OldValue as IControlUserSetting)?.Unregister((NorrorelDashboardPanelControl)s, resetDataContext:true);
+        (e.OldValue as IControlUserSetting)?.Unregister((NorrorelDashboardPanelControl)s, true);
         (e.NewValue as IControlUserSetting)?.Register((NorrorelDashboardPanelControl)s);
     }
     #endregion

@@ -8,6 +8,12 @@ public class TileBorder : Border
 {
     public static readonly DependencyProperty ContentClipProperty = DependencyProperty.Register(nameof(ContentClip), typeof(Geometry), typeof(TileBorder), new PropertyMetadata(null));
 
+    public Geometry ContentClip
+    {
+        get => (Geometry)GetValue(ContentClipProperty);
+        set => SetValue(ContentClipProperty, value);
+    }
+
     protected override Size ArrangeOverride(Size finalSize)
     {
         // The clip covers the inner size after subtracting the border thicknesses, and the radius

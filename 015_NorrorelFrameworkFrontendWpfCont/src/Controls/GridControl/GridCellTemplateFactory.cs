@@ -549,7 +549,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.GridControl
                         UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
                         NotifyOnSourceUpdated = true,
                         Converter =
-                        new Converters.ConvertDoubleRoundedWithNumDecimals(
+                        new WpfControls.Converters.ConvertDoubleRoundedWithNumDecimals(
                             gridField.NumberOfDecimals)
                     });
                 
@@ -577,7 +577,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.GridControl
                 // decimals count.
                 binding.Bindings.Add(new NorrorelBinding("Value") { Mode = mode });
                 binding.Bindings.Add(new NorrorelBinding("RowData.Row." + gridField.NumberOfDecimalsBindingPath) { Mode = BindingMode.OneWay });
-                binding.Converter = new Converters.ConvertMultiDoubleRoundedWithNumDecimals();
+                binding.Converter = new WpfControls.Converters.ConvertMultiDoubleRoundedWithNumDecimals();
 
                 numericEdit.SetBinding(BaseEdit.EditValueProperty, binding);
 

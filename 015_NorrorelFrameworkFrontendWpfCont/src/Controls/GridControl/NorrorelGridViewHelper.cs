@@ -20,13 +20,11 @@ using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings;
 using DevExpress.Data;
-using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Grid.Themes;
-using DevExpress.Xpf.Utils.Serializing.Helpers;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
@@ -41,7 +39,7 @@ public static class NorrorelGridViewHelper
     /// because an exception escaping an async void method would reach the dispatcher and could end
     /// the application.
     /// </summary>
-    public static async void OnCellValueChanging<TView>(TView view, ColumnBase? column, object? row, object? oldValue, object? newValue) where TView : GridDataViewBase, INorrorelGridView
+    public static async void OnCellValueChanging<TView>(this TView view, ColumnBase? column, object? row, object? oldValue, object? newValue) where TView : GridDataViewBase, INorrorelGridView
     {
         try
         {
@@ -118,7 +116,7 @@ public static class NorrorelGridViewHelper
 
     public static Task LastCellValueChangedTask = Task.CompletedTask;
 
-    public static void OnCellValueChanged<TView>(TView view, ColumnBase? column, object row, object? oldValue, object? newValue) where TView : GridDataViewBase, INorrorelGridView
+    public static void OnCellValueChanged<TView>(this TView view, ColumnBase? column, object row, object? oldValue, object? newValue) where TView : GridDataViewBase, INorrorelGridView
     {
         // Scan edits are never forwarded to OnGridCellsUserEdited from here, not even the
         // sanitized value. Only the editing callback in OnCellValueChangingAsync sees them.
@@ -209,7 +207,7 @@ public static class NorrorelGridViewHelper
         return newValue;
     }
 
-    public static void OnShowGridMenu<TView>(TView view, GridMenuEventArgs args) where TView : GridDataViewBase, INorrorelGridView
+    public static void OnShowGridMenu<TView>(this TView view, GridMenuEventArgs args) where TView : GridDataViewBase, INorrorelGridView
     {
         // Band menus only toggle freeze and unfreeze visibility. Without a column they then fall
         // through to the null-column return below.
@@ -321,7 +319,7 @@ public static class NorrorelGridViewHelper
 
         // The menu is scaled by the app-wide zoom percentage, so a factor of 125 gives a scale of
         // 1.25.
-        var zoomFactor = Zoomer.GetInstance().ZoomFactor;
+        var zoomFactor = Zoomer.GetInstance(null).ZoomFactor;
         args.MenuInfo.Menu.RenderTransform = new ScaleTransform(zoomFactor / 100, zoomFactor / 100);
     }
 
@@ -447,7 +445,7 @@ public static class NorrorelGridViewHelper
     /// Builds the shared column and band menu items once per view. The early return on a non-empty
     /// collection keeps handlers from being attached twice when the call repeats.
     /// </summary>
-    public static void AddColumnCustomizations<TView>(TView view) where TView : GridDataViewBase, INorrorelGridView
+    public static void AddColumnCustomizations<TView>(this TView view) where TView : GridDataViewBase, INorrorelGridView
     {
         if (view.ColumnMenuCustomizations.Any() is true)
         {
@@ -654,7 +652,7 @@ public static class NorrorelGridViewHelper
     /// Succeeds only when the source is a view whose active editor is a numeric NorrorelTextBox.
     /// Otherwise the out value is null.
     /// </summary>
-    public static bool TryGetNumericTextBox(object? source, out NorrorelTextBox? norrorelTextBox)
+    public static bool TryGetNumericTextBox(this object? source, out NorrorelTextBox? norrorelTextBox)
     {
         if (source is DataViewBase view)
         {

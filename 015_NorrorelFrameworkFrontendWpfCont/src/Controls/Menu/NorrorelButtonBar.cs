@@ -77,7 +77,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Menu
             }
 
             var items = new List<IBarItem>();
-            buttonBar._controlBuilder.AddChildren(items, menuItemCollection, toolBarStyle: ToolBarStyle.ButtonBar);
+            buttonBar._controlBuilder.AddChildren(items, menuItemCollection, style: ToolBarStyle.ButtonBar);
             buttonBar.ItemsSource = items;
         }
 

@@ -67,14 +67,14 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Menu
 
         public static void SetGlyphBindingsForNonButtonBarItem(BarItem barItem, NorrorelMenuItem menuitem, bool hasAccess)
         {
-            barItem.BindTo(BarItem.GlyphProperty, menuitem.DynamicImage, valueConverter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
-            barItem.BindTo(BarItem.LargeGlyphProperty, menuitem.DynamicImage, valueConverter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
+            barItem.BindTo(BarItem.GlyphProperty, menuitem.DynamicImage, converter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
+            barItem.BindTo(BarItem.LargeGlyphProperty, menuitem.DynamicImage, converter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
         }
 
         public static void SetGlyphBindingsForButtonBarItem(BarItem buttonBarItem, NorrorelMenuItem menuitem, bool hasAccess)
         {
-            buttonBarItem.BindTo(BarItem.GlyphProperty, menuitem.DynamicImage, valueConverter: CreateConverter(hasAccess, NorrorelImageSize.Image_24x24));
-            buttonBarItem.BindTo(BarItem.LargeGlyphProperty, menuitem.DynamicImage, valueConverter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
+            buttonBarItem.BindTo(BarItem.GlyphProperty, menuitem.DynamicImage, converter: CreateConverter(hasAccess, NorrorelImageSize.Image_24x24));
+            buttonBarItem.BindTo(BarItem.LargeGlyphProperty, menuitem.DynamicImage, converter: CreateConverter(hasAccess, NorrorelImageSize.Image_32x32));
         }
 
         private static System.Windows.Data.IValueConverter CreateConverter(bool hasAccess, NorrorelImageSize imageSize)

@@ -8,7 +8,6 @@ using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Editors.Validation;
 using System.Collections;
 using System.Globalization;
 using System.Linq.Expressions;

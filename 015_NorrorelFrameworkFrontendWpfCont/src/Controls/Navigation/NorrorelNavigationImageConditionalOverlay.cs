@@ -57,7 +57,7 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.Navigation
                 : new ConvertNorrorelImageToImageSourceWithOverlay(imageControl.ImageSize,
                     imageControl.OverlayImage, overlayPosition);
 
-            imageControl.BindTo(Image.SourceProperty, () => navItem.PostfixImage, valueConverter: valueConverter);
+            imageControl.BindTo(Image.SourceProperty, () => navItem.PostfixImage, converter: valueConverter);
         }
     }
 }

@@ -149,9 +149,9 @@ public class WizardExProgressBar : Selector
             }
         });
         var lineGridColor1 = new MultiBinding();
-        lineGridColor1.Bindings.Add(new Binding(nameof(IWizardExPageViewModel.ViewModel)));
+        lineGridColor1.Bindings.Add(new Binding(nameof(IWizardExPage.ViewModel)));
         // IsDirty is bound only so that the brush is recalculated when the wizard changes.
-        lineGridColor1.Bindings.Add(new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.Wizard)}.{nameof(IWizardExPage.Wizard.IsDirty)}"));
+        lineGridColor1.Bindings.Add(new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPageViewModel.Wizard)}.{nameof(IWizardExPageViewModel.Wizard.IsDirty)}"));
         lineGridColor1.Converter = new WizardExPageViewModelToLineAboveColorConverter(wizardContext, HighlightBrush, DisabledBrush);
         lineAbove1.SetBinding(Shape.StrokeProperty, lineGridColor1);
         lineButtonContainer.AppendChild(lineAbove1);
@@ -185,7 +185,7 @@ public class WizardExProgressBar : Selector
         });
         lineAbove2.SetValue(Shape.StrokeProperty, Brushes.White);
         // The white segment above the circle is shown only when the step is not required.
-        lineAbove2.SetBinding(UIElement.VisibilityProperty, new Binding($"{nameof(IWizardExPageViewModel.ProgressStep)}.{nameof(IWizardExPageViewModel.ProgressStep.IsRequired)}")
+        lineAbove2.SetBinding(UIElement.VisibilityProperty, new Binding($"{nameof(IWizardExPage.ProgressStep)}.{nameof(IWizardExPage.ProgressStep.IsRequired)}")
         {
             Converter = BoolToVisibilityInverseConverter
         });
@@ -218,8 +218,8 @@ public class WizardExProgressBar : Selector
             }
         });
         var lineGridColor2 = new MultiBinding();
-        lineGridColor2.Bindings.Add(new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}"));
-        lineGridColor2.Bindings.Add(new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.Wizard)}.{nameof(IWizardExPage.Wizard.IsDirty)}"));
+        lineGridColor2.Bindings.Add(new Binding($"{nameof(IWizardExPage.ViewModel)}"));
+        lineGridColor2.Bindings.Add(new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPageViewModel.Wizard)}.{nameof(IWizardExPageViewModel.Wizard.IsDirty)}"));
         lineGridColor2.Converter = new WizardExPageViewModelToLineBeneathColorConverter(wizardContext, HighlightBrush, DisabledBrush);
         lineBelow1.SetBinding(Shape.StrokeProperty, lineGridColor2);
         lineButtonContainer.AppendChild(lineBelow1);
@@ -253,7 +253,7 @@ public class WizardExProgressBar : Selector
         var progressBarLineBelowVisibility = new MultiBinding();
         // An empty Binding passes the item itself as values[0] to the converter.
         progressBarLineBelowVisibility.Bindings.Add(new Binding());
-        progressBarLineBelowVisibility.Bindings.Add(new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.Wizard)}.{nameof(IWizardExPage.Wizard.IsDirty)}"));
+        progressBarLineBelowVisibility.Bindings.Add(new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPageViewModel.Wizard)}.{nameof(IWizardExPageViewModel.Wizard.IsDirty)}"));
         progressBarLineBelowVisibility.Converter = new WizardExPageViewModelToCoverLineBeneathConverter(wizardContext);
         lineBelow2.SetBinding(UIElement.VisibilityProperty, progressBarLineBelowVisibility);
         lineButtonContainer.AppendChild(lineBelow2);
@@ -268,7 +268,7 @@ public class WizardExProgressBar : Selector
         ellipse.SetValue(WidthProperty, 36.0);
         ellipse.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
         // The halo is bound through ConvertBoolToVisibilityWithHidden.
-        ellipse.SetBinding(VisibilityProperty, new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.IsCurrentPage)}")
+        ellipse.SetBinding(VisibilityProperty, new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPageViewModel.IsCurrentPage)}")
         {
             Converter = BoolToVisibilityConverter
         });
@@ -279,7 +279,7 @@ public class WizardExProgressBar : Selector
         button.SetValue(WidthProperty, 24.0);
         button.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
         // The circle's look comes from the step State: locked, accessible or fulfilled.
-        button.SetValue(TemplateProperty, new Binding($"{nameof(IWizardExPageViewModel.ProgressStep)}.{nameof(IWizardExPageViewModel.ProgressStep.State)}")
+        button.SetValue(TemplateProperty, new Binding($"{nameof(IWizardExPage.ProgressStep)}.{nameof(IWizardExPage.ProgressStep.State)}")
         {
             Converter = ProgressStepToTemplateConverter
         });
@@ -299,7 +299,7 @@ public class WizardExProgressBar : Selector
         {
             Source = progressBar
         });
-        button.SetBinding(FrameworkElement.ToolTipProperty, new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.ViewModel.DisplayName)}"));
+        button.SetBinding(FrameworkElement.ToolTipProperty, new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPage.ViewModel.DisplayName)}"));
         // Tab stops are turned off here, as they are for the title text.
         button.SetValue(IsTabStopProperty, false);
         lineButtonContainer.AppendChild(button);
@@ -391,7 +391,7 @@ public class WizardExProgressBar : Selector
         var buttonTemplate = new ControlTemplate(typeof(Button));
 
         var clickableText = new FrameworkElementFactory(typeof(TextBlock));
-        clickableText.SetBinding(TextBlock.TextProperty, new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.ViewModel.DisplayName)}"));
+        clickableText.SetBinding(TextBlock.TextProperty, new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPage.ViewModel.DisplayName)}"));
         clickableText.SetValue(StyleProperty, DynamicTextUnderlineStyle);
         clickableText.SetValue(TextBlock.FontSizeProperty, 14.0);
         clickableText.SetValue(TextBlock.BackgroundProperty, Brushes.Transparent);
@@ -413,7 +413,7 @@ public class WizardExProgressBar : Selector
         var dynamicUnderlineStyle = new Style(typeof(TextBlock));
         dynamicUnderlineStyle.Triggers.Add(new DataTrigger
         {
-            Binding = new Binding($"{nameof(IWizardExPageViewModel.ViewModel)}.{nameof(IWizardExPage.IsCurrentPage)}"),
+            Binding = new Binding($"{nameof(IWizardExPage.ViewModel)}.{nameof(IWizardExPageViewModel.IsCurrentPage)}"),
             Value = true,
             Setters =
             {

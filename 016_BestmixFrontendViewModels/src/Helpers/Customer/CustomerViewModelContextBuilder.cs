@@ -65,7 +65,7 @@ public static class CustomerViewModelContextBuilder
             // different candidates in each case.
             var filteredUsers = vmb.Permissions.FilterForGivenDomainTypeSecurityProperty(fullResponsibleList,
                 BestmixDomainType.Customer, "ResponsibleId",
-                iHasEntity.IsNewlyCreatedEntity ? EntityPermission.Insert : EntityPermission.Update);
+                iHasEntity.IsNewlyCreatedEntity ? EntityPermission.Create : EntityPermission.Update);
 
             // Only users who passed the permission filter are offered here. The field is required,
             // so the form cannot be saved without a responsible person.

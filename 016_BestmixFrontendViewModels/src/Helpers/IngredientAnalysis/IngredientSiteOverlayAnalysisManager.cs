@@ -192,7 +192,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
           global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Where(sites, s => SitesSelectedForEdit.Contains(s.Id))),
           BestmixDomainType.IngredientSiteOverlay,
           nameof(IngredientSiteOverlay.SiteId),
-          EntityPermission.ReadUpdate), s => s.Id));
+          EntityPermission.Update), s => s.Id));
       var hierarchy = new Hierarchy<ListSite>(sites);
       _siteIdsWithParent = new Dictionary<int, int>();
       // The general overlay (-1) has no parent, so it is skipped; every other edited site is

@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // #region Setup foreign key lookups
             var customerList = Permissions.FilterForGivenDomainTypeSecurityProperty(
                 await ApiClient.GetListObjects<ListCustomer>(), BestmixDomainType.Sample, "CustomerId",
-                EntityPermission.Change, moveLastItemUpFrontIfNotActive: true);
+                EntityPermission.Update, moveLastItemUpFrontIfNotActive: true);
             // Drops the entry with Id -1 from the customer list; when no such entry exists Find
             // returns null and Remove leaves the list unchanged.
             customerList.Remove(customerList.Find(x => x.Id == -1));

@@ -78,12 +78,12 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // default. If both are null, GetValueOrDefault below checks permission against
                 // folder 0.
                 int? folderId = UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsProduct_ProductTagFolderId.Name).FromJson<int?>() ?? defaultFolderId;
-                bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.CanSaveAndDelete, isFolder: false, null, true);
+                bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false, null, true);
                 tagCodesField = ctx.AddFieldTokenEditComboBox(NorrorelTranslateToken.Field_Value, (Expression<Func<Configuration, object>>)(x => x.Settings.LinkedTagCodes), DisplayWidth._600, (Expression<Func<object>>)(() => allTagCodes), (Func<IEnumerable, Task>)((IEnumerable x) => OnTagEdited(x, allTags, allTagCodes)));
                 // Creating new tags in the combo box needs both the domain-wide tag save
                 // permission and save permission on the resolved folder. The non-short-circuiting
                 // & evaluates both sides, though canSaveInFolder is already computed.
-                tagCodesField.WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.CanSaveAndDelete, isFolder: false) & canSaveInFolder).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoAddTags))
+                tagCodesField.WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false) & canSaveInFolder).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoAddTags))
                     .WithIndentation(25.0);
             }
         }
@@ -111,11 +111,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             SharedProductTags.AllTags = await ApiClient.GetListObjects<ListTag>();
             int? defaultFolderId = _appSettings.DefaultProductTagFolderId;
             int? folderId = UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsProduct_ProductTagFolderId.Name).FromJson<int?>() ?? defaultFolderId;
-            bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.CanSaveAndDelete, isFolder: false, null, true);
+            bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false, null, true);
             ctx.AddFieldTokenEditComboBox(BestmixDomainType.Tag.TranslateTokenPlural, (Expression<Func<Configuration, object>>)(x => x.Settings.SharedLinkedTags), DisplayWidth._600, (Expression<Func<object>>)(() => SharedProductTags.AllTagCodes), (Func<IEnumerable, Task>)((IEnumerable x) =>
             {
                 return SharedProductTagsViewModelHelper.OnTagEdited(x, SharedProductTags.AllTags, Entity.Settings.SharedLinkedTags);
-            })).WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.CanSaveAndDelete, isFolder: false) & canSaveInFolder);
+            })).WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false) & canSaveInFolder);
         }
         // The info dialog image differs by context, showing batch processing in the wizard and
         // configuration otherwise.

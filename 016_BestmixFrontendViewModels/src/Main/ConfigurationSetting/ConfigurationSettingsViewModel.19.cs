@@ -274,7 +274,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             folderForReportDefinitions,
             BestmixDomainType.ReportDefinition,
             nameof(IReportDefinitionEditFields.FolderId),
-            Norrorel.Framework.Enums.EntityPermission.CanEdit);
+            Norrorel.Framework.Enums.EntityPermission.Update);
 
       var filter = new NorrorelFilter<ListFolder>(
          x => x.DomainTypeName, NorrorelFilterOperator.Equals, "ReportDefinition");
@@ -301,7 +301,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             folderForLibraries,
             BestmixDomainType.Library,
             nameof(IReportDefinitionEditFields.FolderId),
-            Norrorel.Framework.Enums.EntityPermission.CanEdit);
+            Norrorel.Framework.Enums.EntityPermission.Update);
 
       var fileterFolderLibraries = new NorrorelFilter<ListFolder>(
          x => x.DomainTypeName, NorrorelFilterOperator.Equals, "Library");

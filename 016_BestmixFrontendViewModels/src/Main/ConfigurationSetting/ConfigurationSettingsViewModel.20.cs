@@ -31,7 +31,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             var equationListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Equation.Name).ToList();
             // Keeps only equation folders the user may add items to, so a folder without Add
             // permission can never be offered as a default.
-            equationListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(equationListFolders, BestmixDomainType.Equation, "FolderId", EntityPermission.Add, null);
+            equationListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(equationListFolders, BestmixDomainType.Equation, "FolderId", EntityPermission.Create, null);
             // The filter compares against the literal "Equation", while the list above matches on
             // BestmixDomainType.Equation.Name, so both must name the same type for the lookup to
             // show any folders.
@@ -41,27 +41,27 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Equation, s => s.Settings.ImportEquationFolder, equationListFolders, equationsFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportEquationFolderId")).WithIndentation(25).WithIsRequired(IsOpenedFromWizard);
 
             var parameterListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Parameter.Name).ToList();
-            parameterListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(parameterListFolders, BestmixDomainType.Parameter, "FolderId", EntityPermission.Add, null);
+            parameterListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(parameterListFolders, BestmixDomainType.Parameter, "FolderId", EntityPermission.Create, null);
             var parametersFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Parameter");
             ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Parameter, s => s.Settings.ImportParameterFolder, parameterListFolders, parametersFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportParameterFolderId")).WithIndentation(25);
 
             var nutrientListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Nutrient.Name).ToList();
-            nutrientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(nutrientListFolders, BestmixDomainType.Nutrient, "FolderId", EntityPermission.Add, null);
+            nutrientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(nutrientListFolders, BestmixDomainType.Nutrient, "FolderId", EntityPermission.Create, null);
             var nutrientListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Nutrient");
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Nutrient, s => s.Settings.ImportNutrientFolder, nutrientListFolders, nutrientListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportNutrientFolderId")).WithIndentation(25);
 
             var coefficientListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Coefficient.Name).ToList();
-            coefficientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(coefficientListFolders, BestmixDomainType.Coefficient, "FolderId", EntityPermission.Add, null);
+            coefficientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(coefficientListFolders, BestmixDomainType.Coefficient, "FolderId", EntityPermission.Create, null);
             var coefficientListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Coefficient");
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Coefficient, s => s.Settings.ImportCoefficientFolder, coefficientListFolders, coefficientListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportCoefficientFolderId")).WithIndentation(25);
 
             var lookupTableListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.LookupTable.Name).ToList();
-            lookupTableListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(lookupTableListFolders, BestmixDomainType.LookupTable, "FolderId", EntityPermission.Add, null);
+            lookupTableListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(lookupTableListFolders, BestmixDomainType.LookupTable, "FolderId", EntityPermission.Create, null);
             var lookupTableListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "LookupTable");
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_LookupTable, s => s.Settings.ImportLookupTableFolder, lookupTableListFolders, lookupTableListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportLookupTableFolderId")).WithIndentation(25);
 
             var unitSystemsListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.UnitSystem.Name).ToList();
-            unitSystemsListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(unitSystemsListFolders, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Add, null);
+            unitSystemsListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(unitSystemsListFolders, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Create, null);
             var unitSystemFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "UnitSystem");
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, s => s.Settings.ImportUnitSystemFolder, unitSystemsListFolders, unitSystemFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation(25);
 
@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // Same narrowing as for equations: sample folders only, then those the user may add
             // to.
             var sampleListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Sample.Name).ToList();
-            sampleListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(sampleListFolders, BestmixDomainType.Sample, "FolderId", EntityPermission.Add, null);
+            sampleListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(sampleListFolders, BestmixDomainType.Sample, "FolderId", EntityPermission.Create, null);
             var folderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Sample");
 
             // CreateNewChanged runs on toggle; both folder lookups follow CreateNew for

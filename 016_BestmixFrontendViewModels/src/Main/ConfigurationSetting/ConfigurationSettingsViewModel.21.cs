@@ -45,7 +45,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Only folders in which the user may insert or update lots are offered, since new lots are
         // created in the chosen folder.
         var newFolders = Permissions.FilterForGivenDomainTypeSecurityProperty<ListFolder>(allFolders,
-            BestmixDomainType.Lot, nameof(IHasFolderId.FolderId), EntityPermission.CanInsertUpdate);
+            BestmixDomainType.Lot, nameof(IHasFolderId.FolderId), EntityPermission.Create);
 
         // Each foreign key lookup writes its selection back through SetSettingsForeignKey under
         // the named id property of Settings, so the id stored in the settings follows the chosen
@@ -66,7 +66,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             await allLotTemplates, 
             BestmixDomainType.Lot, 
             nameof(IHasForTemplateId.TemplateId),
-            EntityPermission.CanInsertUpdate);
+            EntityPermission.Create);
 
         // Templates are split by lot subtype, so the ingredient lookup never offers a product lot
         // template and the product lookup never offers an ingredient lot template.

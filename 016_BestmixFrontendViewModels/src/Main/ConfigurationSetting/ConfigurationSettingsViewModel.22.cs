@@ -46,8 +46,8 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldCheckBox(BestmixToken.UiLabel_CreateIngredient, x => x.Settings.ImportCreateNew, CreateNewChanged);
         // Only folders and templates the user may create ingredients in are offered, so new items
         // cannot be placed where the user lacks create permission.
-        var listFilteredIngredientsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(foldersForNewIngredients, BestmixDomainType.Ingredient, "FolderId", EntityPermission.CreateItem);
-        var listFilteredIngredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(await ingredientTemplatesTask, BestmixDomainType.Ingredient, "TemplateId", EntityPermission.CreateItem);
+        var listFilteredIngredientsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(foldersForNewIngredients, BestmixDomainType.Ingredient, "FolderId", EntityPermission.Create);
+        var listFilteredIngredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(await ingredientTemplatesTask, BestmixDomainType.Ingredient, "TemplateId", EntityPermission.Create);
         // Folder and template are only shown when new ingredients are created, and are only
         // required inside the wizard, so a plain configuration can be saved without them.
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewIngredients, confsettings => confsettings.Settings.ImportNewIngredientsFolder, listFilteredIngredientsFolders, filterForImportIngredientsFolder, null, listFolder => SetSettingsForeignKey(listFolder, "ImportNewIngredientsFolderId", true))
@@ -65,7 +65,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Folders are fetched again here because the list above has already been narrowed to
         // ingredient folders.
         var allNutrientFolders = (await ApiClient.GetListObjects<ListFolder>()).Where(x => x.DomainTypeName == BestmixDomainType.Nutrient.Name).ToList();
-        var acceptedNutrientFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allNutrientFolders, BestmixDomainType.Nutrient, "FolderId", EntityPermission.CreateItem);
+        var acceptedNutrientFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allNutrientFolders, BestmixDomainType.Nutrient, "FolderId", EntityPermission.Create);
         var filterForImportNutrientFolder = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Nutrient");
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewNutrients, x => x.Settings.ImportNutrientFolder, acceptedNutrientFolders, filterForImportNutrientFolder, null, o => SetSettingsForeignKey(o, "ImportNutrientFolderId"))
             .WithIndentation(25);

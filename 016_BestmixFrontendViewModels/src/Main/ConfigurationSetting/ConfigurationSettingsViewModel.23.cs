@@ -18,7 +18,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             allListFolders,
             DomainTypes.BestmixDomainType.ProductionOrder,
             nameof(ListFolder.FolderId),
-            EntityPermission.Select);
+            EntityPermission.Read);
 
         // This filter is applied by the lookup on top of the already filtered list; it compares
         // against the member name of ProductionOrder while the Where above compares against its
@@ -37,7 +37,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             allProductionOrdersTemplates,
             DomainTypes.BestmixDomainType.ProductionOrder,
             "TemplateId",
-            EntityPermission.Select);
+            EntityPermission.Read);
         // Same rule as the folder: a template outside the permitted list is cleared before the
         // lookup is built, so the form never opens on a value the user could not pick.
         if (!listFilteredProductionsOrdersTemplates.Contains(Entity.Settings.ImportNewProductionOrderTemplate))
@@ -124,7 +124,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var listFilteredStocklistsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allListFolders,
             DomainTypes.BestmixDomainType.Stocklist,
             nameof(ListFolder.FolderId),
-            EntityPermission.Select);
+            EntityPermission.Read);
         var filterForStocklist = new NorrorelFilter<ListFolder>(x => x.DomainTypeName,
             NorrorelFilterOperator.EqualOrIsContaining,
             nameof(DomainTypes.BestmixDomainType.Stocklist));
@@ -170,7 +170,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var listFilteredForecastlistsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allListFolders,
             DomainTypes.BestmixDomainType.ForecastList,
             nameof(ListFolder.FolderId),
-            EntityPermission.Select);
+            EntityPermission.Read);
         var filterForForecastlist = new NorrorelFilter<ListFolder>(x => x.DomainTypeName,
             NorrorelFilterOperator.EqualOrIsContaining,
             nameof(DomainTypes.BestmixDomainType.ForecastList));

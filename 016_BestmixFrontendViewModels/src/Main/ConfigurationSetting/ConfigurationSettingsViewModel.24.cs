@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // Only folders where the user holds Change rights are offered, so a new coefficient
             // set can't be placed in a folder the user can't write to.
             coefficientSetFolders = Permissions
-                .FilterForGivenDomainTypeSecurityProperty(coefficientSetFolders, BestmixDomainType.CoefficientSet, "FolderId", EntityPermission.Change).ToList();
+                .FilterForGivenDomainTypeSecurityProperty(coefficientSetFolders, BestmixDomainType.CoefficientSet, "FolderId", EntityPermission.Update).ToList();
 
             // The filter keys on the enum member name through nameof, while the list above
             // compares against the domain type's Name; both must stay equal for the lookup to show
@@ -44,7 +44,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
             var coefficientFolders = lfs.Where(x => x.DomainTypeName == BestmixDomainType.Coefficient.Name).ToList();
             coefficientFolders = Permissions
-                .FilterForGivenDomainTypeSecurityProperty(coefficientFolders, BestmixDomainType.Coefficient, "FolderId",EntityPermission.Change).ToList();
+                .FilterForGivenDomainTypeSecurityProperty(coefficientFolders, BestmixDomainType.Coefficient, "FolderId",EntityPermission.Update).ToList();
 
             var coefficientFoldersFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(BestmixDomainType.Coefficient));
 
@@ -78,7 +78,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // The folder list is narrowed to unit system folders before the rights filter, which
             // expects folders of one domain type.
             lfs = lfs.Where(x => x.DomainTypeName == BestmixDomainType.UnitSystem.Name).ToList();
-            lfs = Permissions.FilterForGivenDomainTypeSecurityProperty(lfs, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Change).ToList();
+            lfs = Permissions.FilterForGivenDomainTypeSecurityProperty(lfs, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Update).ToList();
             var lfFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(BestmixDomainType.UnitSystem)); 
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, x => x.Settings.ImportUnitSystemFolder,
                 lfs, lfFilter, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation().WithDynamicIsVisible(() => ShowUnitSystem);
@@ -106,7 +106,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             var lfss = await ApiClient.GetListObjects<ListFolder>();
             var pricelistFolders = lfss.Where(x => x.DomainTypeName == BestmixDomainType.IngredientPricelist.Name).ToList();
             pricelistFolders = Permissions
-                .FilterForGivenDomainTypeSecurityProperty(pricelistFolders, BestmixDomainType.IngredientPricelist, "FolderId", EntityPermission.Change).ToList();
+                .FilterForGivenDomainTypeSecurityProperty(pricelistFolders, BestmixDomainType.IngredientPricelist, "FolderId", EntityPermission.Update).ToList();
 
             var pricelistFoldersFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(BestmixDomainType.IngredientPricelist));
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewIngredientPriceList, x => x.Settings.ImportIngredientPriceListFolder,

@@ -83,7 +83,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 {
                     var listParameters = (await ApiClient.GetListObjects<ListParameter>()).Where(x => x.HasReadPermission).ToList();
                     var page = new SelectWithListControlViewModel<ListParameter>(_sharedState,
-                        ConfigurationObjectIndex.Parameters, EntityPermission.Write, true, listParameters);
+                        ConfigurationObjectIndex.Parameters, EntityPermission.Update, true, listParameters);
                     // The parameter page is registered at wizard position 4. The site and customer
                     // pages are later placed relative to this page's PageIndex.
                     await wizardPageViewModel.Wizard.RegisterPage(page, 4);
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                     // create page
                     var page = new SelectWithListControlViewModel<TListObject>(_sharedState, index,
-                        EntityPermission.Write, true,
+                        EntityPermission.Update, true,
                         filtered, showExpanded: true);
 
                     if (wizardPageViewModel.Wizard is IWizardContext wizardContext)

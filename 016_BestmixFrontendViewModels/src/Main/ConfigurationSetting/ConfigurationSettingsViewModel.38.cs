@@ -43,7 +43,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Folders need write permission on recipes, not just read, since new recipes are created
         // in them.
         recipeFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(recipeFolders,
-            BestmixDomainType.Recipe, nameof(ListFolder.FolderId), EntityPermission.Write);
+            BestmixDomainType.Recipe, nameof(ListFolder.FolderId), EntityPermission.Update);
 
         // The lookup filter repeats the recipe folder restriction. It compares against
         // nameof(BestmixDomainType.Recipe), while the list above compares against
@@ -55,7 +55,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Templates are checked against the recipe TemplateId security property with write
         // permission, because a template is assigned to each new recipe.
         templates = Permissions.FilterForGivenDomainTypeSecurityProperty(templates,
-            BestmixDomainType.Recipe, nameof(ListRecipe.TemplateId), EntityPermission.Write);
+            BestmixDomainType.Recipe, nameof(ListRecipe.TemplateId), EntityPermission.Update);
 
         // Absolute and percentual templates share one list. The two filters split it so each
         // lookup offers only its own subtype.
@@ -126,7 +126,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             // Only recipe statuses are kept, then those the user may write to a recipe's StatusId.
             statuses = statuses.Where(x => x.DomainSubTypeName == BestmixStatusType.RecipeStatus.Name).ToList();
             statuses = Permissions.FilterForGivenDomainTypeSecurityProperty(statuses, BestmixDomainType.Recipe,
-                nameof(ListRecipe.StatusId), EntityPermission.Write);
+                nameof(ListRecipe.StatusId), EntityPermission.Update);
 
             ctx.AddFieldForeignKeyLookup(nameof(Configuration.Settings.ImportStatus),
                 BestmixToken.Field_Status, statuses)

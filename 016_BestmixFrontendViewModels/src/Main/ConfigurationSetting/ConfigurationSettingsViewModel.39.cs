@@ -47,7 +47,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
             // Only animal types the user may modify, create and read for this entity's domain type
             // are offered as the new default.
-            animalTypes = Permissions.FilterForGivenDomainTypeSecurityProperty<ListAnimalType>(animalTypes, Entity.DomainType, "AnimalTypeId", EntityPermission.ModifyCreateRead);
+            animalTypes = Permissions.FilterForGivenDomainTypeSecurityProperty<ListAnimalType>(animalTypes, Entity.DomainType, "AnimalTypeId", EntityPermission.Create);
 
             formContext.AddFieldCheckBox(BestmixToken.Field_AnimalType, x => x.Settings.DoChangeAnimalType, OnDoChangeAnimalTypeEdited).TriggersOnPropertyChanged = true;
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeAnimalType, animalTypes, null, null, o => SetSettingsForeignKey(o, "ChangeAnimalTypeId")).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeAnimalType);
@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             if (Permissions.HasFeature(BestmixFeature.ManageSites))
             {
                 var sites = await ApiClient.GetListObjects<ListSite>();
-                sites = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, Entity.DomainType, "SiteId", EntityPermission.ModifyCreateRead);
+                sites = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, Entity.DomainType, "SiteId", EntityPermission.Create);
 
                 formContext.AddFieldCheckBox(BestmixToken.Field_Site, x => x.Settings.DoChangeSite, OnDoChangeSiteEdited).TriggersOnPropertyChanged = true;
                 // The filter admits only sites whose Id is greater than -1, which leaves any entry
@@ -103,7 +103,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 var recipeTemplates = await ApiClient.GetListObjects<ListRecipeTemplate>();
                 // Recipe templates are filtered against the Recipe domain type explicitly, not
                 // against Entity.DomainType; both are the same inside this branch.
-                recipeTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty<ListRecipeTemplate>(recipeTemplates, BestmixDomainType.Recipe, "TemplateId", EntityPermission.ModifyCreateRead);
+                recipeTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty<ListRecipeTemplate>(recipeTemplates, BestmixDomainType.Recipe, "TemplateId", EntityPermission.Create);
                 formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeRecipeTemplate, recipeTemplates, null, null, o => SetSettingsForeignKey(o, "ChangeRecipeTemplateId")).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeTemplate);
                 if (_appSettings.UseRecipeStatuses)
                 {
@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     var statuses = rationStatusesTask.Where(status => status.ForDomainTypeName == BestmixDomainType.Recipe.Name).ToList();
                     // Recipe statuses are also filtered by the ModifyCreateRead permission on
                     // StatusId, on top of the read permission filter used in the request.
-                    statuses = Permissions.FilterForGivenDomainTypeSecurityProperty<ListStatus>(statuses, BestmixDomainType.Recipe, "StatusId", EntityPermission.ModifyCreateRead);
+                    statuses = Permissions.FilterForGivenDomainTypeSecurityProperty<ListStatus>(statuses, BestmixDomainType.Recipe, "StatusId", EntityPermission.Create);
 
                     formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeStatus, statuses, null, null, OnStatusValueChanged)
                         .WithIndentation(25)
@@ -131,7 +131,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 var rationTemplates = await ApiClient.GetListObjects<ListRationTemplate>();
                 // Ration templates are filtered against the Ration domain type; the template
                 // lookup below belongs to the shared template checkbox added before the branch.
-                rationTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty<ListRationTemplate>(rationTemplates, BestmixDomainType.Ration, "TemplateId", EntityPermission.ModifyCreateRead);
+                rationTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty<ListRationTemplate>(rationTemplates, BestmixDomainType.Ration, "TemplateId", EntityPermission.Create);
                 formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeRationTemplate, rationTemplates, null, null, o => SetSettingsForeignKey(o, "ChangeRationTemplateId")).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeTemplate);
             }
             else

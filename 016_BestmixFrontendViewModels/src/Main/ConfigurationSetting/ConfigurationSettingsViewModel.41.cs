@@ -47,7 +47,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var changeDefaultTemplates = (IList<ListProductMasterTemplate>)await ApiClient.GetListObjects<ListProductMasterTemplate>();
         // Templates are narrowed by the user's UpdateOwn permission on the product master's
         // TemplateId, so only templates the user may assign are offered as defaults.
-        changeDefaultTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(changeDefaultTemplates, Domain.DomainTypes.BestmixDomainType.ProductMaster, "TemplateId", EntityPermission.UpdateOwn);
+        changeDefaultTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(changeDefaultTemplates, Domain.DomainTypes.BestmixDomainType.ProductMaster, "TemplateId", EntityPermission.Update);
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListProductMasterTemplate>(
             null, this,
             label: BestmixToken.Field_DefaultValue,

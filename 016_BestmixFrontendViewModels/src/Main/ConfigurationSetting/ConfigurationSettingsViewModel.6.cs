@@ -88,7 +88,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             List<ListSite> sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).ToList();
             // Narrows the readable sites to those the user may edit on the ingredient site
             // overlay. A site the user can read but not edit is therefore not offered.
-            var sitesWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Site.SiteId), EntityPermission.Edit);
+            var sitesWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Site.SiteId), EntityPermission.Update);
             
             // Indented under the print-value lookup. It is shown only while site values are
             // selected, and it is required only when IsIngredientPrintValueSiteRequired is true.
@@ -114,7 +114,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             List<ListCustomer> customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter)).ToList();
             // Uses the same edit-rights rule as for sites, applied to the ingredient customer
             // overlay.
-            var customersWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(Customer.CustomerId), EntityPermission.Edit);
+            var customersWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(Customer.CustomerId), EntityPermission.Update);
 
             // Shown only while customer values are selected. The required rule is evaluated
             // dynamically, so switching the print value hides the field and also stops it from
@@ -562,7 +562,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         List<ListSite> sites = (await ApiClient.GetListObjects<ListSite>(filter)).ToList();
                         // Filters on edit permission even though the variable name speaks of read
                         // rights.
-                        var sitesWithReadRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, domainType, nameof(Site.SiteId), EntityPermission.Edit);
+                        var sitesWithReadRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, domainType, nameof(Site.SiteId), EntityPermission.Update);
                         ctx.AddFieldForeignKeyLookup(
                                 this,
                                 BestmixToken.UiLabel_CalculateAnalysisValuesForAlternativeSite,

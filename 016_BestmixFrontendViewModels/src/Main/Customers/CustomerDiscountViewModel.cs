@@ -276,7 +276,7 @@ public class CustomerDiscountViewModel : EditViewModelPartBase<Customer>
             
             // Without write permission on ingredients, the empty-state manager is told removal is
             // not allowed.
-            var canRemove = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, Norrorel.Framework.Enums.EntityPermission.Write);
+            var canRemove = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, Norrorel.Framework.Enums.EntityPermission.Update);
             ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(canRemove));
 
             // The Delete key acts on all selected rows, not just the focused one.

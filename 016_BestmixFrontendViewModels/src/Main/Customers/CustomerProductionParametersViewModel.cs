@@ -305,10 +305,10 @@ public class CustomerProductionParametersViewModel : EditViewModelPartBase<Custo
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(gridSettingKey);
         // The empty-state permission follows the grid's own type: edit rights on Recipe for the
         // recipe grid, and edit rights on Ingredient for every other grid.
-        var emptyStateHasAccess = Permissions.HasPermissionForGivenDomainType(DomainType.Ingredient, EntityPermission.Edit);
+        var emptyStateHasAccess = Permissions.HasPermissionForGivenDomainType(DomainType.Ingredient, EntityPermission.Update);
         if (materialType == DomainType.Recipe)
         {
-            emptyStateHasAccess = Permissions.HasPermissionForGivenDomainType(DomainType.Recipe, EntityPermission.Edit);
+            emptyStateHasAccess = Permissions.HasPermissionForGivenDomainType(DomainType.Recipe, EntityPermission.Update);
         }
         ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(emptyStateHasAccess));
 

@@ -702,7 +702,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
         private void DetermineCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
         {
-            var hasElementsPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient, Norrorel.Framework.Enums.EntityPermission.R);
+            var hasElementsPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient, Norrorel.Framework.Enums.EntityPermission.Read);
 
             // A state pinned by the manager is left untouched.
             if (ctx.EmptyStatesManager.HoldCurrentState)

@@ -105,7 +105,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         {
             // Without write permission on the concentrate recipe, the list stays empty and the
             // preferred id stays null.
-            if (Permissions.HasDataPermission(Formula.ConcentrateRecipe, EntityPermission.Write, false))
+            if (Permissions.HasDataPermission(Formula.ConcentrateRecipe, EntityPermission.Update, false))
             {
                 // TemplateId.Value throws when the concentrate recipe has no template.
                 RecipeTemplate rt2 = await ApiClient.Get<RecipeTemplate>(Formula.ConcentrateRecipe.TemplateId.Value);

@@ -121,7 +121,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
 
             // A sub-recipe without use permission is converted for display and its contents are
             // skipped; concentrates are exempt from this check.
-            if (!subRecipe.IsConcentrate && !Permissions.HasDataPermission(subRecipe, EntityPermission.Use))
+            if (!subRecipe.IsConcentrate && !Permissions.HasDataPermission(subRecipe, EntityPermission.Read))
             {
                 subRecipe.ConvertToObjectWithoutPermissions();
 

@@ -198,25 +198,25 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             get
             {
                 if (CompositionContext?.SelectedItem?.Material is ListIngredient ingredient)
-                    return Permissions.HasDataPermission(Formula, EntityPermission.Write)
-                           && Permissions.HasDataPermission(ingredient, EntityPermission.Write)
-                           && Permissions.HasDataPermission(ingredient.IngredientTemplate, EntityPermission.Write);
+                    return Permissions.HasDataPermission(Formula, EntityPermission.Update)
+                           && Permissions.HasDataPermission(ingredient, EntityPermission.Update)
+                           && Permissions.HasDataPermission(ingredient.IngredientTemplate, EntityPermission.Update);
 
                 if (CompositionContext?.SelectedItem?.Material is ListRecipe listRecipe)
-                    return Permissions.HasDataPermission(listRecipe, EntityPermission.Write)
-                           && Permissions.HasDataPermission(listRecipe.RecipeTemplate, EntityPermission.Write);
+                    return Permissions.HasDataPermission(listRecipe, EntityPermission.Update)
+                           && Permissions.HasDataPermission(listRecipe.RecipeTemplate, EntityPermission.Update);
 
                 if (CompositionContext?.SelectedItem?.Material is Recipe recipe)
-                    return Permissions.HasDataPermission(recipe, EntityPermission.Write)
-                           && Permissions.HasDataPermission(recipe.RecipeTemplate, EntityPermission.Write);
+                    return Permissions.HasDataPermission(recipe, EntityPermission.Update)
+                           && Permissions.HasDataPermission(recipe.RecipeTemplate, EntityPermission.Update);
 
                 // The product null test is redundant after the pattern match. Product editing also
                 // requires that the row's material constraint marks an active product.
                 if (CompositionContext?.SelectedItem?.Material is Product product)
                     return product is not null
                            && CompositionContext.SelectedItem.MaterialConstraint.IsActiveProduct
-                           && Permissions.HasDataPermission(product, EntityPermission.Write)
-                           && Permissions.HasDataPermission(product.FormulaTemplate, EntityPermission.Write);
+                           && Permissions.HasDataPermission(product, EntityPermission.Update)
+                           && Permissions.HasDataPermission(product.FormulaTemplate, EntityPermission.Update);
 
                 return false;
             }
@@ -235,9 +235,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // Overlay editing is offered only for ingredients with no customer (id -1). It
                 // also needs write access to the formula, the ingredient and its template.
                 if (!(ingredientItem.Customer.Id == -1
-                    && Permissions.HasDataPermission(Formula, EntityPermission.Write)
-                    && Permissions.HasDataPermission(ingredientItem, EntityPermission.Write)
-                    && Permissions.HasDataPermission(ingredientItem.IngredientTemplate, EntityPermission.Write)))
+                    && Permissions.HasDataPermission(Formula, EntityPermission.Update)
+                    && Permissions.HasDataPermission(ingredientItem, EntityPermission.Update)
+                    && Permissions.HasDataPermission(ingredientItem.IngredientTemplate, EntityPermission.Update)))
                     return false;
 
                 var parentFormula = Formula.GetSelfOrSubFormula(CompositionContext?.SelectedItem?.ParentFormulaTypedId);
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         SiteId = parentFormula.SiteId,
                         CustomerId = -1,
                     };
-                    return Permissions.HasDataPermission(standardOverlay, EntityPermission.Add);
+                    return Permissions.HasDataPermission(standardOverlay, EntityPermission.Create);
                 }
 
                 if (compositionContextSelectedItem.Customer.Id == -1)
@@ -264,7 +264,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         SiteId = -1,
                         CustomerId = parentFormula.CustomerId,
                     };
-                    return Permissions.HasDataPermission(customerOverlay, EntityPermission.Add);
+                    return Permissions.HasDataPermission(customerOverlay, EntityPermission.Create);
                 }
                 return false;
             }

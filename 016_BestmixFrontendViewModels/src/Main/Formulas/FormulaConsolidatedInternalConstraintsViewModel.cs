@@ -123,7 +123,7 @@ public abstract class FormulaConsolidatedInternalConstraintsViewModel<TFormula>
 	/// from anywhere else editing is always allowed here.
 	/// </summary>
 	public virtual bool							CanEditConstraints => _formulaOpenedFrom != FormulaOpenedFrom.Multiblend_SubRecipe ||
-																	Permissions.HasDataPermission(Entity, Norrorel.Framework.Enums.EntityPermission.Write, onlyExplicitPermissions: true);
+																	Permissions.HasDataPermission(Entity, Norrorel.Framework.Enums.EntityPermission.Update, onlyExplicitPermissions: true);
 
 	private bool								_blockedRecipes;
 	public bool									HasBlockedRecipes

@@ -135,7 +135,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 // Without save permission nothing is sent, yet success becomes true and the
                 // restore and after-save steps below still run.
-                if (Permissions.HasDataPermission(Entity, EntityPermission.Save, false, null, true))
+                if (Permissions.HasDataPermission(Entity, EntityPermission.Update, false, null, true))
                 {
                     var beforeSaveSuccess =
                         await ExecuteWithLogging(OnBeforeEntitySave, "OnBeforeEntitySave");

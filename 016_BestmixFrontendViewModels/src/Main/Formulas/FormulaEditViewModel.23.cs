@@ -91,7 +91,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
 
         // Without write permission nothing is sent to the server, yet the method still reports
         // success and runs the constraint restore below.
-        if (Permissions.HasDataPermission(Entity.FormulaDimension, EntityPermission.Write))
+        if (Permissions.HasDataPermission(Entity.FormulaDimension, EntityPermission.Update))
         {
             if (await ExecuteWithLogging<bool>(OnBeforeEntitySave, nameof(OnBeforeEntitySave)))
             {

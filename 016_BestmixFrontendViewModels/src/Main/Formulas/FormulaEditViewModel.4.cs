@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // Only users without read-write permission on the formula, and not opening with read
             // permission, fall back to locking the dimension alone.
-            var lockDimensionOnly = !withReadPermission && !Permissions.HasDataPermission(Entity, EntityPermission.ReadWriteAccess);
+            var lockDimensionOnly = !withReadPermission && !Permissions.HasDataPermission(Entity, EntityPermission.Update);
 
             LockResultWithViewMode lockResult;
 

@@ -336,7 +336,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Remarks are synced only for non-product formulas, only when the user may write
             // prices, and only when prices changed, so an unchanged price list causes no server
             // call.
-            if (!Entity.IsProduct && Permissions.HasDataPermission(Entity, EntityPermission.PriceWriter) && Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Price))
+            if (!Entity.IsProduct && Permissions.HasDataPermission(Entity, EntityPermission.Update) && Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Price))
             {
                 // The dimension id is passed as null when the formula has no dimension, and the
                 // reason for change is sent with it.

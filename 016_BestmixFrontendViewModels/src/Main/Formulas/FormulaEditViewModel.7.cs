@@ -71,7 +71,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                 .ToList();
             // Only sub-recipes the user may write are offered for saving; if none remain, the
             // sub-recipe part of the dialog stays hidden.
-            changedSubRecipes = Permissions.FilterAllowedDomainObjects(changedSubRecipes, EntityPermission.Write).ToList();
+            changedSubRecipes = Permissions.FilterAllowedDomainObjects(changedSubRecipes, EntityPermission.Update).ToList();
             if (changedSubRecipes.Any())
             {
                 arg.ShowSubRecipesPart = true;

@@ -112,7 +112,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
     /// entity.
     /// </summary>
     protected virtual bool CanEditConstraints => _formulaOpenedFrom != FormulaOpenedFrom.Multiblend_SubRecipe
-                                                 || Permissions.HasDataPermission(Entity, EntityPermission.Edit);
+                                                 || Permissions.HasDataPermission(Entity, EntityPermission.Update);
 
     protected virtual bool HasFunctionManageLowerAndUpperLimits => false;
     protected virtual bool HasFunctionShowPrices => false;

@@ -131,7 +131,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 var permissionFilteredCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers
                     , DomainType
                     , "CustomerId"
-                    , EntityPermission.Add
+                    , EntityPermission.Create
                     , new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name }
                     , true);
 
@@ -207,7 +207,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         // Status is added with Add permission and the copy flag. A copied formula may therefore
         // get different status choices than an edited one.
-        await Helpers.FormulaFormContextHelper.AddStatusField(context, _appSettings, this, EntityPermission.Add, false, false, PermissionVersionName, null, isCopy: _isCalledFromCopy);
+        await Helpers.FormulaFormContextHelper.AddStatusField(context, _appSettings, this, EntityPermission.Create, false, false, PermissionVersionName, null, isCopy: _isCalledFromCopy);
 
         // This tests the context type, not the entity. Recipe-only fields go only on a form typed
         // for Recipe.

@@ -63,7 +63,7 @@ public partial class FormulaIntermediateViewModel<TFormula>
         // The default site is applied only outside copy mode, and only when the user may view it
         // and may create this domain type with that SiteId as security key.
         if (!isCalledFromCopy && siteId != 0 &&
-            Permissions.HasDataPermission(site, EntityPermission.View) &&
+            Permissions.HasDataPermission(site, EntityPermission.Read) &&
             Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListSite>(
                 site,
                 DomainType, "SiteId", siteId.ToString(),

@@ -478,8 +478,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Copying into an existing formula checks the target permission. Creating or copying
             // to a new formula checks insert.
             var requiredPermission = isCopyToExisting
-                ? EntityPermission.TargetPermission
-                : EntityPermission.Insert;
+                ? EntityPermission.Update
+                : EntityPermission.Create;
 
             allFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(
                 allFolders,
@@ -506,8 +506,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             var sites = await ApiClient.GetListObjects<ListSite>();
             var requiredPermission = isCopyToExisting
-                ? EntityPermission.TargetPermission
-                : EntityPermission.Insert;
+                ? EntityPermission.Update
+                : EntityPermission.Create;
 
             var allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty(
                 sites,
@@ -532,8 +532,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
 
             var requiredPermission = isCopyToExisting
-                ? EntityPermission.TargetPermission
-                : EntityPermission.Insert;
+                ? EntityPermission.Update
+                : EntityPermission.Create;
             
             var allowedAnimalTypes = Permissions.FilterForGivenDomainTypeSecurityProperty(
                 animalTypes,

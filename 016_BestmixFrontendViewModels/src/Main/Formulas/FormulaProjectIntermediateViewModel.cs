@@ -169,7 +169,7 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
     {
         var folders = await ApiClient.GetListObjects<ListFolder>();
         folders = folders.Where(x => x.DomainTypeName == DomainType.Name).OrderBy(x => x.DisplayValue).ToList();
-        var permissionLevel = isCopyToExisting ? EntityPermission.Create : EntityPermission.SubmitProcess;
+        var permissionLevel = isCopyToExisting ? EntityPermission.Create : EntityPermission.Create;
         folders = Permissions.FilterForGivenDomainTypeSecurityProperty(folders, DomainType,
             nameof(FormulaProject.FolderId),
             permissionLevel, new HashSet<string>
@@ -273,7 +273,7 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
                 // Only customers the user may submit processes for under the customer permission
                 // version can be picked.
                 var customersSelectable = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, DomainType, "CustomerId",
-                    EntityPermission.SubmitProcess, [PermissionVersions.HasCustomerPermissionVersion.Customer.Name],
+                    EntityPermission.Create, [PermissionVersions.HasCustomerPermissionVersion.Customer.Name],
                     true);
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer, x => x.Customer, 
                         customersSelectable, CustomerFilter, ApiFunction.ProjectSetCustomer, CustomerChanged,

@@ -1226,9 +1226,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public bool CanSaveAs => HasAccessCreateForDomainType && _isInitialized;
 
-        public bool CanSaveAsNewGeneral => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.CREATE, false, [PermissionVersions.HasCustomerPermissionVersion.General.Name]);
+        public bool CanSaveAsNewGeneral => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create, false, [PermissionVersions.HasCustomerPermissionVersion.General.Name]);
 
-        public bool CanSaveAsNewCustomerSpecific => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.CREATE, false, [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
+        public bool CanSaveAsNewCustomerSpecific => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create, false, [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
 
         public bool SaveAsIsVisible => FormulaOpenedFrom != FormulaOpenedFrom.Project &&
                                        FormulaOpenedFrom != FormulaOpenedFrom.UsageInProject;
@@ -1324,7 +1324,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 var ingredient = sharedState.Ingredient!;
 
-                if (Permissions.HasDataPermission(Entity, EntityPermission.UPDATE))
+                if (Permissions.HasDataPermission(Entity, EntityPermission.Update))
                 {
                     // The link to the ingredient is set only once and only with update permission;
                     // a later save-as never replaces it.
@@ -1367,7 +1367,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 var ingredient = sharedState.Ingredient!;
 
-                if (Permissions.HasDataPermission(Entity, EntityPermission.UPDATE))
+                if (Permissions.HasDataPermission(Entity, EntityPermission.Update))
                 {
                     Entity.SaveAsIngredientId ??= ingredient.Id;
                 }
@@ -1397,11 +1397,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var rationCustomer = entity.HasCustomer ? entity.Customer : null;
             
 
-            var canSeeConcentrateSite = concentrateSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateSite, BestmixDomainType.IngredientSiteOverlay, "SiteId", concentrateSite.Id.ToString(), EntityPermission.UPDATE);
-            var canSeeConcentrateCustomer = concentrateCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateCustomer, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", concentrateCustomer.Id.ToString(), EntityPermission.UPDATE);
+            var canSeeConcentrateSite = concentrateSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateSite, BestmixDomainType.IngredientSiteOverlay, "SiteId", concentrateSite.Id.ToString(), EntityPermission.Update);
+            var canSeeConcentrateCustomer = concentrateCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateCustomer, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", concentrateCustomer.Id.ToString(), EntityPermission.Update);
 
-            var canSeeConcentrateSitePricelists = concentrateSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateSite, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", concentrateSite.Id.ToString(), EntityPermission.UPDATE);
-            var canSeeConcentrateCustomerPricelists = concentrateCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", concentrateCustomer.Id.ToString(), EntityPermission.UPDATE);
+            var canSeeConcentrateSitePricelists = concentrateSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateSite, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", concentrateSite.Id.ToString(), EntityPermission.Update);
+            var canSeeConcentrateCustomerPricelists = concentrateCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(concentrateCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", concentrateCustomer.Id.ToString(), EntityPermission.Update);
 
             var siteForPrices = canSeeConcentrateSite ? concentrateSite : null;
             var customerForPrices = canSeeConcentrateCustomer ? concentrateCustomer : null;
@@ -1414,24 +1414,24 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // results if neither passes.
             if (!canSeeConcentrateSite)
             {
-                siteForPrices = rationSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationSite, BestmixDomainType.IngredientSiteOverlay, "SiteId", rationSite.Id.ToString(), EntityPermission.UPDATE) ? rationSite : null;
+                siteForPrices = rationSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationSite, BestmixDomainType.IngredientSiteOverlay, "SiteId", rationSite.Id.ToString(), EntityPermission.Update) ? rationSite : null;
             }
 
             if (!canSeeConcentrateCustomer)
             {
-                canSeeConcentrateCustomer = rationCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationCustomer, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", rationCustomer.Id.ToString(), EntityPermission.UPDATE);
+                canSeeConcentrateCustomer = rationCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationCustomer, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", rationCustomer.Id.ToString(), EntityPermission.Update);
                 customerForPrices = canSeeConcentrateCustomer ? rationCustomer : null;
             }
 
             if (!canSeeConcentrateSitePricelists)
             {
-                canSeeConcentrateSitePricelists = rationSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationSite, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", rationSite.Id.ToString(), EntityPermission.UPDATE);
+                canSeeConcentrateSitePricelists = rationSite != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationSite, BestmixDomainType.IngredientPricelistSiteOverlay, "SiteId", rationSite.Id.ToString(), EntityPermission.Update);
                 defaultSiteForPrices = canSeeConcentrateSitePricelists ? rationSite : null;
             }
 
             if (!canSeeConcentrateCustomerPricelists)
             {
-                canSeeConcentrateCustomerPricelists = rationCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", rationCustomer.Id.ToString(), EntityPermission.UPDATE);
+                canSeeConcentrateCustomerPricelists = rationCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(rationCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", rationCustomer.Id.ToString(), EntityPermission.Update);
                 defaultCustomerForPrices = canSeeConcentrateCustomerPricelists ? rationCustomer : null;
             }
 

@@ -133,7 +133,7 @@ public class RecipeBatchProcessingRefreshDialogViewModel : DialogViewModelBase, 
         // Read permission is evaluated once, in the constructor. It feeds the grid's empty-state
         // message rather than hiding data.
         _hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe,
-            EntityPermission.Select);
+            EntityPermission.Read);
         ConfirmOverrideToken = NorrorelTranslateToken.Button_Refresh;
     }
 

@@ -105,7 +105,7 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
             List<ListStatus> statuses = ((await ApiClient.GetListObjects<ListStatus>(f, false)).Where((ListStatus x) => x.HasUpdatePermission).OrderBy((ListStatus x) => x.Sequence)).ToList();
             // A second filter applies field-level security on StatusId for this recipe's
             // permission version.
-            statuses = Permissions.FilterForGivenDomainTypeSecurityProperty(statuses, Entity!.GetMappedDomainType(), "StatusId", EntityPermission.Data_Update, new HashSet<string> { Entity!.PermissionVersionName });
+            statuses = Permissions.FilterForGivenDomainTypeSecurityProperty(statuses, Entity!.GetMappedDomainType(), "StatusId", EntityPermission.Update, new HashSet<string> { Entity!.PermissionVersionName });
             List<ComboFormItem> items = statuses.Select((ListStatus x) => new ComboFormItem(x.Id, x.ValueOnList, x.DisplayValue, x.SetDefaultVersion)).ToList();
             // StatusId is dereferenced with Value, so a recipe showing the status control must
             // have a status.
@@ -258,7 +258,7 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
     {
         // The linked product is only re-evaluated when the user may use products and read it, it
         // is not taken from a reference, and its evaluation equation is dirty.
-        if (Entity!.CanUseProduct(SharedBusinessServices!.Context.Permissions) && LinkedActiveProduct != null && !ActiveProductIsFromReference && LinkedActiveProduct.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.EvaluationEquation) && Permissions.HasDataPermission(LinkedActiveProduct, EntityPermission.Data_Read))
+        if (Entity!.CanUseProduct(SharedBusinessServices!.Context.Permissions) && LinkedActiveProduct != null && !ActiveProductIsFromReference && LinkedActiveProduct.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.EvaluationEquation) && Permissions.HasDataPermission(LinkedActiveProduct, EntityPermission.Read))
         {
             // The product takes the recipe's evaluation equation before it is evaluated alongside
             // it.

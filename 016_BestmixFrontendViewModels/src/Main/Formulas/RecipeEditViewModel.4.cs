@@ -300,8 +300,8 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     /// </summary>
     public override bool HasAccessSaveInDimension => HasFunctionSaveInDimension && 
                                                      Wds.DimensionId is not null and not -1 &&
-                                                     ((Entity != null && Permissions.HasDataPermission(Entity, EntityPermission.Changed, withoutDependencies: true)) || 
-                                                      Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(Wds.DimensionId.Value, true), EntityPermission.Changed));
+                                                     ((Entity != null && Permissions.HasDataPermission(Entity, EntityPermission.Update, withoutDependencies: true)) || 
+                                                      Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(Wds.DimensionId.Value, true), EntityPermission.Update));
     /// <summary>
     /// Both post-processing variants also require the ManageProducts feature, so without that
     /// license neither menu entry appears whatever the user's permissions.
@@ -515,7 +515,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             BestmixDomainType.Ingredient,
             nameof(IGuardedByListCustomerIngredient.CustomerId),
             customerId.ToString(),
-            EntityPermission.Added,
+            EntityPermission.Create,
             false,
             false,
             [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);

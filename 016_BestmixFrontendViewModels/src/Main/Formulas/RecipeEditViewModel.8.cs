@@ -284,10 +284,10 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
     public bool CanSaveAs => HasAccessCreateForDomainType && _isInitialized;
 
-    public bool CanSaveAsNewGeneral => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.CreateGeneral, false,
+    public bool CanSaveAsNewGeneral => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create, false,
         [PermissionVersions.HasCustomerPermissionVersion.General.Name]);
 
-    public bool CanSaveAsNewCustomerSpecific => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.CreateGeneral, false,
+    public bool CanSaveAsNewCustomerSpecific => Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create, false,
         [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
 
     /// <summary>

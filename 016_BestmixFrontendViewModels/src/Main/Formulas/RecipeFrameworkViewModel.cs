@@ -153,7 +153,7 @@ public class RecipeFrameworkViewModel : FormulaEditViewModelPartBase<Domain.Doma
         // Entities the user cannot see are still listed, so every linked recipe stays visible.
         ctx.HideEntitiesBlockedBySecurity = false;
         bool hasPermissionEditOrAdd = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe,
-            EntityPermission.Edit);
+            EntityPermission.Update);
         // Empty-state hints depend on edit permission for recipes.
         ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(hasPermissionEditOrAdd));
 
@@ -180,7 +180,7 @@ public class RecipeFrameworkViewModel : FormulaEditViewModelPartBase<Domain.Doma
 
         var b = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(dt);
         // Only recipes the user can edit and of the same sub-type as this recipe are offered.
-        b.Filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Edit)
+        b.Filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Update)
             .AddFilterField(x => x.DomainSubTypeName, NorrorelFilterOperator.EqualTo, Entity.DomainSubTypeName);
         // The flyout further shows only the active version of each recipe.
         b.FlyoutFilter = new NorrorelFilter<ListRecipe>(x => x.ActiveVersion, NorrorelFilterOperator.EqualTo, true);

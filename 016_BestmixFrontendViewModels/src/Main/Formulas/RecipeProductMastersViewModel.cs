@@ -391,7 +391,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private bool CanEditProductMaster(ProductMasterRow productMasterToEdit)
         {
-            return productMasterToEdit != null && Permissions.HasDataPermission(productMasterToEdit.ListProductMaster, EntityPermission.Modify, justCheckType: false);
+            return productMasterToEdit != null && Permissions.HasDataPermission(productMasterToEdit.ListProductMaster, EntityPermission.Update, justCheckType: false);
         }
 
         private async Task EditProductMaster(ProductMasterRow productMasterToEdit)

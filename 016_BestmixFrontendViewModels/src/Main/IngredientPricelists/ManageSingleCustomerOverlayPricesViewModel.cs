@@ -485,7 +485,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             // Customers are filtered twice: first by read permission, then by the Use permission
             // on the CustomerId security property of customer overlays.
             var allCustomers = (await this.ApiClient.GetListObjects<ListCustomer>()).Where(x => x.HasReadPermission).ToList();
-            allCustomers = this.Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Use);
+            allCustomers = this.Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, BestmixDomainType.IngredientPricelistCustomerOverlay, "CustomerId", EntityPermission.Read);
             this.CachedListCustomers = allCustomers;
 
             // The general and mandatory cost ids are never chosen as the customer to edit. If the

@@ -545,7 +545,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
         // The site list only holds sites that can be read and whose overlays the user may update.
         var possibleSites = (await ApiClient.GetListObjects<ListSite>()).Where(x => x.HasReadPermission).ToList();
         var possibleSitesFiltered = Permissions.FilterForGivenDomainTypeSecurityProperty(possibleSites, BestmixDomainType.IngredientPricelistSiteOverlay,
-            nameof(SitePriceOverlay.SiteId), EntityPermission.update);
+            nameof(SitePriceOverlay.SiteId), EntityPermission.Update);
         
         CachedListSites = possibleSitesFiltered;
         

@@ -427,7 +427,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         // Id -1 and unreadable customers are excluded; the remaining list is narrowed to customers
         // whose customer origin assignments the user may edit.
         var customers = Customers.Where(s => s.Id != -1 && s.HasReadPermission).ToList();
-        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOrigin, "CustomerId", EntityPermission.Edit, null, true);
+        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOrigin, "CustomerId", EntityPermission.Update, null, true);
 
         var context = new SelectFromListContext<ListCustomer>
         {

@@ -309,7 +309,7 @@ public class EditIngredientSiteOriginViewModel : ViewModelBase, IHasEntity<Ingre
 	private void CreateSiteSelection()
 	{
 		var customItems = Sites.Where(s => s.Id != -1 && s.HasReadPermission).ToList();
-		customItems = Permissions.FilterForGivenDomainTypeSecurityProperty(customItems, BestmixDomainType.IngredientSiteOrigin ,nameof(IngredientOrigin.SiteId), EntityPermission.Edit);
+		customItems = Permissions.FilterForGivenDomainTypeSecurityProperty(customItems, BestmixDomainType.IngredientSiteOrigin ,nameof(IngredientOrigin.SiteId), EntityPermission.Update);
 
 		var entityContext = new SelectFromListContext<ListSite>
 		{

@@ -872,7 +872,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
 		private void DetermineCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
 		{
-			bool hasNutrientReadPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient, EntityPermission.View);
+			bool hasNutrientReadPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient, EntityPermission.Read);
 
 			// A held empty state is left untouched, so another part of the grid can keep its own
 			// state.

@@ -1537,7 +1537,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
             {
                 return false;
             }
-            if (auditRecord.Changes.IngredientOverlayAnalysis.FirstOrDefault(x => x.Nutrient is { HasUpdatePermission: false } || (x.SiteId != -1 && !HasPermissionsIngredientSiteOverlay(x.Site, EntityPermission.FullAccess)) || (x.CustomerId != -1 && !HasPermissionsIngredientCustomerOverlay(x.Customer, EntityPermission.FullAccess))) != null)
+            if (auditRecord.Changes.IngredientOverlayAnalysis.FirstOrDefault(x => x.Nutrient is { HasUpdatePermission: false } || (x.SiteId != -1 && !HasPermissionsIngredientSiteOverlay(x.Site, EntityPermission.Full)) || (x.CustomerId != -1 && !HasPermissionsIngredientCustomerOverlay(x.Customer, EntityPermission.Full))) != null)
             {
                 return false;
             }

@@ -176,7 +176,7 @@ public class IngredientCoefficientsViewModel : EditViewModelPartBase<Ingredient>
     context.HideEntitiesBlockedBySecurity = true;
 
     // The empty-state message depends on View rights on coefficient sets, not on coefficients.
-    var hasPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.CoefficientSet, EntityPermission.View);
+    var hasPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.CoefficientSet, EntityPermission.Read);
     context.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(hasPermission));
 
     return context;

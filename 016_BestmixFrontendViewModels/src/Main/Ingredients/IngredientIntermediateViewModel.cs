@@ -173,7 +173,7 @@ public class IngredientIntermediateViewModel : ViewModelBase, IHasEntity<Ingredi
             .Where(x => x.DomainTypeName == BestmixDomainType.Ingredient.Name).ToList();
 
         var permissionType = isCopyToExisting
-            ? EntityPermission.View
+            ? EntityPermission.Read
             : EntityPermission.Create;
 
         // The entity's own permission version wins; the form-level version is used only when the

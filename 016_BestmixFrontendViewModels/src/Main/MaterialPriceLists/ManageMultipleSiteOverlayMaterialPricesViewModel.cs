@@ -254,10 +254,10 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 	private async Task CreateSiteSelectionViewModel()
 	{
 		// only display sites with correct permission
-		var siteSelectionItems = (await ApiClient.GetListObjects<ListSite>(useCache: false)).Where(s => s.Permission.HasFlag(EntityPermission.Edit) && s.Id != -1).ToList();
+		var siteSelectionItems = (await ApiClient.GetListObjects<ListSite>(useCache: false)).Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1).ToList();
 
 		// filter sites of users domain type permissions
-		siteSelectionItems = Permissions.FilterForGivenDomainTypeSecurityProperty(siteSelectionItems, BestmixDomainType.MaterialPriceListSiteOverlay, nameof(SitePriceOverlayValue.SiteId), EntityPermission.Edit);
+		siteSelectionItems = Permissions.FilterForGivenDomainTypeSecurityProperty(siteSelectionItems, BestmixDomainType.MaterialPriceListSiteOverlay, nameof(SitePriceOverlayValue.SiteId), EntityPermission.Update);
 
 		var validSiteIds = new HashSet<int>(siteSelectionItems.Select(s => s.Id));
 		// Stored site ids are intersected with the currently editable sites, so sites whose

@@ -499,7 +499,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
             customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers,
                 BestmixDomainType.MaterialPriceListCustomerOverlay, nameof(MaterialPriceListCustomerOverlay.CustomerId),
-                EntityPermission.ReadOnly);
+                EntityPermission.Read);
 
             CachedListCustomers = customers;
 

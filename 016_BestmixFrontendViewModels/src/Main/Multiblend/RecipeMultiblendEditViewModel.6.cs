@@ -250,7 +250,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             // Recipe options stay false unless the user has read/write permission on every
             // non-fixed recipe. Fixed recipes are left out of this check.
-            var chechForPermissionResult = Permissions.HasDataPermissionForAll(listRecipes, EntityPermission.ReadWrite);
+            var chechForPermissionResult = Permissions.HasDataPermissionForAll(listRecipes, EntityPermission.Update);
 
             // lists can still be changed even if the formula is fixed
             var changeManagementHasFixedFormulaChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Fixed);
@@ -288,7 +288,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
 
             // Forecast
-            if (Entity.IsMultiDimension || Permissions.HasDataPermission(Entity.ForecastList, EntityPermission.ReadWrite))
+            if (Entity.IsMultiDimension || Permissions.HasDataPermission(Entity.ForecastList, EntityPermission.Update))
             {
                 saveDialogResult.SaveForecasts = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.ForecastList);
             }
@@ -349,7 +349,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             var sites = ApiClient.ListObjectCache.Get<ListSite>().Where(x => siteIds.Contains(x.Id)).ToList();
             sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites,
                 BestmixDomainType.IngredientPricelistSiteOverlay,
-                "SiteId", EntityPermission.ReadWrite);
+                "SiteId", EntityPermission.Update);
 
             // Both sides are distinct site ids, so comparing counts is enough. For example, sites
             // {3, 7} with permission only on 3 gives 1 != 2, which returns false.

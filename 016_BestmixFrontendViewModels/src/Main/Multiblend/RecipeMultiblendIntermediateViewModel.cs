@@ -150,8 +150,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // When copying into an existing project the folder list is filtered on the CopyTo
             // right, otherwise on Write; the same method serves both screens.
             var permission = isCopyToExisting
-                ? EntityPermission.CopyTo
-                : EntityPermission.Write;
+                ? EntityPermission.Update
+                : EntityPermission.Update;
 
             // Customer-specific projects are checked against the customer permission version
             // instead of the entity's own version, so folders writable for the project type can
@@ -271,7 +271,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     // The editable customer lookup only offers customers the user may write to
                     // under the customer permission version, while the report customer below
                     // offers all customers.
-                    var customers = Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, DomainType, "CustomerId", EntityPermission.Write,
+                    var customers = Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, DomainType, "CustomerId", EntityPermission.Update,
                                 new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
 
                     headerFormContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer, x => x.Customer,

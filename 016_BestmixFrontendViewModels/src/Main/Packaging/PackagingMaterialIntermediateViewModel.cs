@@ -166,7 +166,7 @@ public class PackagingMaterialIntermediateViewModel : ViewModelBase, IHasEntity<
 
         var foldersByDomainType = allFolders.Where(x => x.DomainTypeName == BestmixDomainType.PackagingMaterial.Name).ToList();
 
-        var permission = isCopyToExisting ? EntityPermission.ReadWrite : EntityPermission.Insert;
+        var permission = isCopyToExisting ? EntityPermission.Update : EntityPermission.Create;
 
         foldersByDomainType = Permissions.FilterForGivenDomainTypeSecurityProperty(foldersByDomainType, BestmixDomainType.PackagingMaterial, nameof(PackagingMaterial.FolderId), permission, null);
 

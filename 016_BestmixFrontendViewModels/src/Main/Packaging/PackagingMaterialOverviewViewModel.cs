@@ -49,6 +49,6 @@ public class PackagingMaterialOverviewViewModel : HasTemplateOverviewViewModel<L
     /// </summary>
     protected override List<ListPackagingMaterialTemplate> FilterTemplatesOnCreatePermission(List<ListPackagingMaterialTemplate> templates, bool isCustomerSpecific = false)
     {
-        return Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.PackagingMaterial, nameof(PackagingMaterial.TemplateId), EntityPermission.Insert, null);
+        return Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.PackagingMaterial, nameof(PackagingMaterial.TemplateId), EntityPermission.Create, null);
     }
 }

@@ -33,7 +33,7 @@ internal class ProductMasterChangeCodeDialogViewModel<TEntity> : ChangeCodeDialo
         // Get all products linked to this ProductMaster
         var response = await ExecuteFunction(ApiFunction.GetProductsLinkedToMaster, new Product(), new FunctionArgument().WithInt(Entity.Id));
         var data = response.Result.Json.FromJson<List<ListProduct>>();
-        if (!Permissions.HasDataPermissionForAll(data, EntityPermission.Change))
+        if (!Permissions.HasDataPermissionForAll(data, EntityPermission.Update))
         {
             // ErrMsg_ProductMaster_NoUpdateRightsOnLinkedProducts
             DialogProvider.ShowMessageBox(_parent, Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_ProductMaster_NoUpdateRightsOnLinkedProducts, NorrorelEnums.NorrorelTranslateToken.UILabel_ChangeCode, MsgBoxButton.OK, MsgBoxImage.Info);

@@ -263,7 +263,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             // The site is only preset when the user may use the site and also has create
             // permission for product masters on that site id under the chosen permission version;
             // otherwise the entity is created without a site.
-            if (siteId != 0 && Permissions.HasDataPermission(site, Norrorel.Framework.Enums.EntityPermission.Use))
+            if (siteId != 0 && Permissions.HasDataPermission(site, Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 if (Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(site,
                         BestmixDomainType.ProductMaster, nameof(ProductMaster.SiteId), siteId.ToString(),
@@ -337,12 +337,12 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             {
                 var linkedList = templateSelected.RecipeLabelSettings.First();
 
-                if (Permissions.HasDataPermission(linkedList.Folder, Norrorel.Framework.Enums.EntityPermission.Use) && 
-                    Permissions.HasDataPermission(linkedList.LabelDefinition, Norrorel.Framework.Enums.EntityPermission.Use) &&
-                    (linkedList.DeclarationSet == null || Permissions.HasDataPermission(linkedList.DeclarationSet, Norrorel.Framework.Enums.EntityPermission.Use)) &&
-                    Permissions.HasDataPermission(linkedList.Language1, Norrorel.Framework.Enums.EntityPermission.Use) &&
-                    Permissions.HasDataPermissionForAll(linkedList.ExtraLanguages, Norrorel.Framework.Enums.EntityPermission.Use) &&
-                    (linkedList.AlternativeSet != null ? Permissions.HasDataPermission(linkedList.AlternativeSet, Norrorel.Framework.Enums.EntityPermission.Use) : true))
+                if (Permissions.HasDataPermission(linkedList.Folder, Norrorel.Framework.Enums.EntityPermission.Read) && 
+                    Permissions.HasDataPermission(linkedList.LabelDefinition, Norrorel.Framework.Enums.EntityPermission.Read) &&
+                    (linkedList.DeclarationSet == null || Permissions.HasDataPermission(linkedList.DeclarationSet, Norrorel.Framework.Enums.EntityPermission.Read)) &&
+                    Permissions.HasDataPermission(linkedList.Language1, Norrorel.Framework.Enums.EntityPermission.Read) &&
+                    Permissions.HasDataPermissionForAll(linkedList.ExtraLanguages, Norrorel.Framework.Enums.EntityPermission.Read) &&
+                    (linkedList.AlternativeSet != null ? Permissions.HasDataPermission(linkedList.AlternativeSet, Norrorel.Framework.Enums.EntityPermission.Read) : true))
                 {
                     // Check passed
                 }

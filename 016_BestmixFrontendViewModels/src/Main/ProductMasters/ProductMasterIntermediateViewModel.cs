@@ -269,8 +269,8 @@ public class ProductMasterIntermediateViewModel :
             allFoldersList.Where(x => x.DomainTypeName == DomainTypes.BestmixDomainType.ProductMaster.Name).ToList();
 
         var requiredAccess = isCopyToExisting
-                                 ? EntityPermission.SupplementalAccessRequired
-                                 : EntityPermission.EditAccessRequired;
+                                 ? EntityPermission.Update
+                                 : EntityPermission.Update;
 
         folderList = Permissions
                      .FilterForGivenDomainTypeSecurityProperty(
@@ -308,7 +308,7 @@ public class ProductMasterIntermediateViewModel :
                          allSitesList,
                          DomainTypes.BestmixDomainType.ProductMaster,
                          nameof(ProductMaster.SiteId),
-                         EntityPermission.EditAccessRequired,
+                         EntityPermission.Update,
                          new HashSet<string> { Entity.PermissionVersionName ?? PermissionVersionName },
                          true
                      );
@@ -337,7 +337,7 @@ public class ProductMasterIntermediateViewModel :
                          allAnimalTypesList,
                          DomainTypes.BestmixDomainType.ProductMaster,
                          nameof(ProductMaster.AnimalTypeId),
-                         EntityPermission.EditAccessRequired,
+                         EntityPermission.Update,
                          new HashSet<string> { Entity.PermissionVersionName ?? PermissionVersionName },
                          true
                      );

@@ -67,14 +67,14 @@ internal class RecipeChangeCodeDialogViewModel<TEntity> : ChangeCodeDialogViewMo
         var productMaster = listProductMasters.Where(x => x.RecipeId == Entity.Id && Entity.DomainKey.Contains(x.DomainKey)).FirstOrDefault();
         if (productMaster != null)
         {
-            var permissionMaster = Permissions.HasDataPermission(productMaster, EntityPermission.Change);
+            var permissionMaster = Permissions.HasDataPermission(productMaster, EntityPermission.Update);
             if (permissionMaster)
             {
                 // Rights on the master alone are not enough; every product linked to it must also
                 // be changeable.
                 var response = await ExecuteFunction(ApiFunction.GetProductsLinkedToMaster, new Product(), new FunctionArgument().WithInt(productMaster.Id));
                 var data = response.Result.Json.FromJson<List<ListProduct>>();
-                permissionMaster = Permissions.HasDataPermissionForAll(data, EntityPermission.Change);
+                permissionMaster = Permissions.HasDataPermissionForAll(data, EntityPermission.Update);
             }
 
             if (!permissionMaster)

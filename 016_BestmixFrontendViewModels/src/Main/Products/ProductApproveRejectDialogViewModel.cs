@@ -259,7 +259,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             // Loops over a copy because rows are removed from approvalRoleRows during the loop.
             foreach (ProductApprovalRoleStatus row in approvalRoleRows.ToList())
             {
-                if (!Permissions.HasDataPermission(row.Product, EntityPermission.Approval))
+                if (!Permissions.HasDataPermission(row.Product, EntityPermission.Update))
                 {
                     approvalRoleRows.Remove(row);
                 }

@@ -432,7 +432,7 @@ public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Doma
         
     private void DetermineCurrentEmptyStateCallback(INorrorelGridContext ctx, bool gridFiltersActive)
     {
-        var hasIngredientPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Viewing);
+        var hasIngredientPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Read);
 
         // While the manager holds its state, this callback changes nothing.
         if (ctx.EmptyStatesManager.HoldCurrentState)

@@ -131,7 +131,7 @@ public class DeclarationCategoryEditViewModel : DeclarationSetSubEntityEditViewM
 				: new ChangeCodeDeclarationSubEntityDialogViewModel<DeclarationCategory>(Entity, ParentViewModel);
 			dialog.Entity = Entity;
 			ViewModelBase.ApplicationServices.DialogProvider.ShowDialog(dialog);
-		}, () => ClientContext.Permissions.HasDataPermission((IDomainObject)Entity, EntityPermission.Save, false, null, true), Key.None, ModifierKeys.None, true);
+		}, () => ClientContext.Permissions.HasDataPermission((IDomainObject)Entity, EntityPermission.Update, false, null, true), Key.None, ModifierKeys.None, true);
 		codeField.EditButtonIsEnabled = true;
 		codeField.EditButtonIsVisible = base.AllowChangeCode;
 

@@ -115,8 +115,8 @@ public class PermissionRow(SecurityPropertyPermission innerPermission) : Propert
             switch (currentValue)
             {
                 // Nothing and All are composite values and must not be added or masked one by one.
-                case EntityPermission.Nothing:
-                case EntityPermission.All:
+                case EntityPermission.None:
+                case EntityPermission.Full:
                     break;
 
                 default:
@@ -135,7 +135,7 @@ public class PermissionRow(SecurityPropertyPermission innerPermission) : Propert
         // Losing Read leaves nothing usable, so the whole permission is reset.
         if (checkedPermission == EntityPermission.Read && !isChecked)
         {
-            currentPermission = EntityPermission.Nothing;
+            currentPermission = EntityPermission.None;
         }
 
         // Applied after the cascade so create/delete granted by the system for this domain type

@@ -1310,7 +1310,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
         // These checks run from weakest to strongest, so the last flag present wins. Full|View
         // shows the full-rights image, and None leaves the unchecked image.
         NorrorelImage image = NorrorelImage.Unchecked;
-        if (totalEntityPermission.HasFlag(EntityPermission.View))
+        if (totalEntityPermission.HasFlag(EntityPermission.Read))
             image = NorrorelImage.View;
         if (totalEntityPermission.HasFlag(EntityPermission.Update))
             image = NorrorelImage.Save;
@@ -1337,8 +1337,8 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
             var highestPermission = EntityPermission.None;
             // If currentEntityPermission is None, highestPermission stays None, HasFlag(None) is
             // always true, and no overlay is shown.
-            if (currentEntityPermission.HasFlag(EntityPermission.View))
-                highestPermission = EntityPermission.View;
+            if (currentEntityPermission.HasFlag(EntityPermission.Read))
+                highestPermission = EntityPermission.Read;
             if (currentEntityPermission.HasFlag(EntityPermission.Update))
                 highestPermission = EntityPermission.Update;
             if (currentEntityPermission.HasFlag(EntityPermission.Create))
@@ -1379,7 +1379,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
                         .Where(x => x.DomainTypeName == linkedDomainType && x.Mode == SecurityPropertyMode.Normal)
                         .ToList();
 
-                if (totalEntityPermission.HasFlag(EntityPermission.View))
+                if (totalEntityPermission.HasFlag(EntityPermission.Read))
                 {
                     // Show overlay if there is at least one 'Update'
                     if (linkedProtectedSecurityPropertyPermissionsWithValues.Any(p =>
@@ -1390,11 +1390,11 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
                     }
                 }
 
-                if (!totalEntityPermission.HasFlag(EntityPermission.View))
+                if (!totalEntityPermission.HasFlag(EntityPermission.Read))
                 {
                     // Show overlay if there is at least one 'View'
                     if (linkedProtectedSecurityPropertyPermissionsWithValues.Any(p =>
-                            p.Permission.HasFlag(EntityPermission.View)))
+                            p.Permission.HasFlag(EntityPermission.Read)))
                     {
                         navigationItem.ShowImageOverlay = true;
                         break;

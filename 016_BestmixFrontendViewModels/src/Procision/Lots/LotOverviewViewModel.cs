@@ -179,7 +179,7 @@ public sealed class LotOverviewViewModel : HasTemplateOverviewViewModel<ListLot,
             templates,
             BestmixDomainType.Lot,
             "TemplateId",
-            Norrorel.Framework.Enums.EntityPermission.CanCreate);
+            Norrorel.Framework.Enums.EntityPermission.Create);
     }
 
     private NorrorelMenuItemCollection CreateMenuButtons()

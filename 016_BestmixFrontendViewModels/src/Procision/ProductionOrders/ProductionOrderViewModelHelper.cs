@@ -131,7 +131,7 @@ public static class ProductionOrderViewModelHelper
 
                         ViewModelBase.ApplicationServices.DialogProvider.ShowDialog(dialogViewModel);
                     }, () => {
-                        return viewModel.ClientContext.Permissions.HasDataPermission(viewModel.Entity, EntityPermission.Change);
+                        return viewModel.ClientContext.Permissions.HasDataPermission(viewModel.Entity, EntityPermission.Update);
                     });
                     code.EditButtonIsEnabled = true;
                     code.EditButtonDynamicIsVisible = () => hasChangeCode.AllowChangeCode;
@@ -220,7 +220,7 @@ public static class ProductionOrderViewModelHelper
                 folders = viewModel.ClientContext.Permissions.FilterForGivenDomainTypeSecurityProperty<ListFolder>(folders, 
                     domainType, 
                     nameof(DomainObjectWithCodeDescFolder.FolderId), 
-                    EntityPermission.Use, null, true);
+                    EntityPermission.Read, null, true);
                     
                 // A new order whose folder is not among the permitted ones gets FolderId cleared.
                 // An empty list always clears it.
@@ -432,7 +432,7 @@ public static class ProductionOrderViewModelHelper
             sites,
             BestmixDomainType.ProductionOrder,
             nameof(DomainObjectWithCodeDescFolder.SiteId),
-            EntityPermission.Use,
+            EntityPermission.Read,
             null,
             false);
 

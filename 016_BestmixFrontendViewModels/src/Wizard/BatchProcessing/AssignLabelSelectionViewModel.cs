@@ -153,7 +153,7 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
 
         // Only label folders the user can write to are offered, since the saved labels are placed
         // in the chosen folder.
-        foldersWithTypeLabel = Permissions.FilterForGivenDomainTypeSecurityProperty(foldersWithTypeLabel, BestmixDomainType.Label, nameof(BatchProcessingAssignLabelSelectionRow.FolderId), EntityPermission.CanWrite);
+        foldersWithTypeLabel = Permissions.FilterForGivenDomainTypeSecurityProperty(foldersWithTypeLabel, BestmixDomainType.Label, nameof(BatchProcessingAssignLabelSelectionRow.FolderId), EntityPermission.Update);
 
         IList<ListDataLanguage> languages = await ApiClient.GetListObjects<ListDataLanguage>();
         IList<ListLabelDefinition> labelDefinitions = await ApiClient.GetListObjects<ListLabelDefinition>();

@@ -63,7 +63,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         List<ListConfiguration> configurations = await ConfigurationHelper.GetConfigurations(configurationComposedType);
         Configuration defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, selEntitiesForConfiguration);
-        NorrorelFilter<TListFormula> formulaFilter = FilterHelper.CreateFilter<TListFormula>(EntityPermission.AddEdit, true);
+        NorrorelFilter<TListFormula> formulaFilter = FilterHelper.CreateFilter<TListFormula>(EntityPermission.Update, true);
 
         // Must be awaited before the pages are built, because the selection page uses
         // entityLockHelper to drop locks on deselected rows.
@@ -73,7 +73,7 @@ public partial class BatchProcessingPerfWizardHelper
         List<IWizardPageViewModel> pages =
         [
             new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(formulaDomainType.Name), _wizardOwner.TabManager),
-            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.View, 
+            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, 
                 selectedFieldsAreOverridable: true, filter: formulaFilter, removeLockIfRowDeselected: true,  entityLockHelper: entityLockHelper),
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
             new FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate>(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(formulaDomainType.Name))
@@ -141,7 +141,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         PushFrameworkSharedState sharedState = new PushFrameworkSharedState(configuration);
 
-        NorrorelFilter<ListRecipe> recipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.View);
+        NorrorelFilter<ListRecipe> recipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read);
         // Only recipes linked to a push/pull framework can be selected.
         recipeFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.PushPullFrameworkId, NorrorelFilterOperator.IsNotNull, true);
 
@@ -164,7 +164,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         List<IWizardPageViewModel> pages =
         [
-            new SelectFrameworkRecipesViewModel(sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.View, true,
+            new SelectFrameworkRecipesViewModel(sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, true,
                 filter: recipeFilter,
                 removeLockIfRowDeselected: true, 
                 entityLockHelper: entityLockHelper,

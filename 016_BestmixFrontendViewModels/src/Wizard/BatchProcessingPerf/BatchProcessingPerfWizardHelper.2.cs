@@ -86,7 +86,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             // Only ingredients the user may edit are listed, since the detail wizard changes them.
             // The same permission is passed to the list page so it matches the filter.
-            var filter = FilterHelper.CreateFilter<ListIngredient>(Norrorel.Framework.Enums.EntityPermission.EditAllowed);
+            var filter = FilterHelper.CreateFilter<ListIngredient>(Norrorel.Framework.Enums.EntityPermission.Update);
 
             // Page order is the wizard flow: choose a configuration, select ingredients, set
             // actions, then process. The processing page is last and is the type given to
@@ -100,7 +100,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                                                        UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name,
                                                                                                                                   BestmixDomainType.Nutrient.Name),
                                                        _wizardOwner.TabManager),
-                new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.EditAllowed, filter: filter),
+                new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.Update, filter: filter),
                 new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new IngredientDetailProcessingViewModel(_sharedState)
             };
@@ -140,7 +140,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             IEnumerable<int> productSourceIds = (await _viewModelBase.ExecuteFunction(ApiFunction.GetIngredientIdsThatHaveProductSources, new Ingredient(), null)).Result.Json.FromJson<IEnumerable<int>>();
             // Ingredients are offered with ExportAllowed here, while the detail wizard requires
             // EditAllowed.
-            var filter = FilterHelper.CreateFilter<ListIngredient>(Norrorel.Framework.Enums.EntityPermission.ExportAllowed);
+            var filter = FilterHelper.CreateFilter<ListIngredient>(Norrorel.Framework.Enums.EntityPermission.Read);
             var productSourceFilter = new NorrorelFilter<ListIngredient>();
             // The id filter is an OR over the returned ids. With an empty id list, whether the
             // filter matches nothing or everything depends on AddFilterOrFields and its two flags.
@@ -160,7 +160,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                                                                                                                                   null,
                                                                                                                                   BestmixConfigurationCustomType.PremixIngredients.Name),
                                                        _wizardOwner.TabManager),
-                new SelectWithListControlPerfViewModel<ListIngredient>(sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.ExportAllowed, filter: filter),
+                new SelectWithListControlPerfViewModel<ListIngredient>(sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.Read, filter: filter),
                 new UpdatePremixIngredientsSettingsViewModel(sharedState),
                 new UpdatePremixIngredientsProcessingViewModel(sharedState)
             };

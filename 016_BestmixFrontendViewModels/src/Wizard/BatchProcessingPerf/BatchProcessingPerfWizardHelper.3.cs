@@ -42,7 +42,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // of the read permission, because the batch job writes customer overlays.
             allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedCustomers,
                 BestmixDomainType.IngredientCustomerOverlay, "CustomerId",
-                EntityPermission.Modify);
+                EntityPermission.Update);
 
             // The same instance goes to the default configuration lookup and to the first page, so
             // both start from the items selected when the wizard was opened.
@@ -131,7 +131,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // Sites are kept only when the user may modify the site overlay on that site, as the
             // job writes site overlays.
             sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay,
-                "SiteId", EntityPermission.Modify);
+                "SiteId", EntityPermission.Update);
 
             var batchProcessingHelper = new BatchProcessingIngredientSiteOverlayAnalysisHelper(_wizardOwner.SharedBusinessServices);
             var batchProcessingSharedViewModelBase = new SharedBatchProcessingIngredientSiteAnalysis(batchProcessingHelper);
@@ -238,7 +238,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             // The base analysis changes the ingredients themselves, so ingredients need Modify
             // here, where the overlay wizards only need Read.
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Modify);
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>(EntityPermission.Update);
             var batchProcessingSharedViewModelBase =
                 new SharedBatchProcessingIngredientAnalysis(new BatchProcessingIngredientAnalysisHelper(_wizardOwner.SharedBusinessServices));
 
@@ -250,7 +250,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                         BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name),
                     _wizardOwner.TabManager),
                 new SelectWithListControlPerfViewModel<ListIngredient>(batchProcessingSharedViewModelBase,
-                    ConfigurationObjectIndex.Entities, EntityPermission.Modify, true,
+                    ConfigurationObjectIndex.Entities, EntityPermission.Update, true,
                     customFilter: ingredientFilter),
                 new SelectWithListControlPerfViewModel<ListNutrient>(batchProcessingSharedViewModelBase,
                     ConfigurationObjectIndex.Flags1, EntityPermission.Read, false, nutrients,

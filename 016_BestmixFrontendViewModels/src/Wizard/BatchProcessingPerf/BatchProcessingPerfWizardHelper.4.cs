@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
             // The default configuration depends on the currently selected ingredient ids passed in
             // selectedEntitiesForConfiguration.
             var selectedConfig = await ConfigurationHelper.GetDefaultConfigurationNonWorkingCopy( this._viewModelBase, BestmixConfigurationComposedType.BatchProcessingIngredientsAllergens, selectedEntitiesForConfiguration ); // default config when ingredient or recipes are chosen
-            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>( EntityPermission.UpdateWithConflictResolution );
+            var ingredientFilter = FilterHelper.CreateFilter<ListIngredient>( EntityPermission.Update );
             var allergensFilter = FilterHelper.CreateFilter<ListAllergen>( EntityPermission.Read );
 
             // Page order sets the flow: the configuration comes first, then one selection page per
@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                                                      UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Ingredient.Name,
                                                                                                                                 BestmixDomainType.Allergen.Name ), this._wizardOwner.TabManager ),
                                new SelectWithListControlPerfViewModel<ListIngredient>( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject,
-                                                                                            EntityPermission.UpdateWithConflictResolution, true, null, ingredientFilter ),
+                                                                                            EntityPermission.Update, true, null, ingredientFilter ),
                                new SelectWithListControlPerfViewModel<ListAllergen>( _sharedState, ConfigurationObjectIndex.SecondConfigurationObject,
                                                                                             EntityPermission.Read, true, null, allergensFilter ),
                                new IngredientAllergensProcessingViewModel( _sharedState )
@@ -108,7 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration( _selectedItemIds );
             var selectedConfig = await ConfigurationHelper.GetDefaultConfigurationNonWorkingCopy( this._viewModelBase, BestmixConfigurationComposedType.BatchProcessingProductsParameterValues, selectedEntitiesForConfiguration );
             var recipeFilter = FilterHelper.CreateFilter<ListRecipe>( EntityPermission.Read );
-            var productFilter = FilterHelper.CreateFilter<ListProduct>( EntityPermission.UpdateWithConflictResolution );
+            var productFilter = FilterHelper.CreateFilter<ListProduct>( EntityPermission.Update );
             // Parameters must be readable, must not be table parameters and must not be report
             // parameters. All three conditions are combined with And, so a parameter has to meet
             // each one to be listed.
@@ -124,7 +124,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                                                      UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Recipe.Name,
                                                                                                                                                BestmixDomainType.Parameter.Name ), this._wizardOwner.TabManager ),
                                new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject, EntityPermission.Read, null, recipeFilter ),
-                               new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.UpdateWithConflictResolution, null, productFilter, null, null, true, false, null, null, false, true),
+                               new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
                                new SelectWithListControlPerfViewModel<ListParameter>( _sharedState, ConfigurationObjectIndex.ThirdConfigurationObject,
                                                                                             EntityPermission.Read, true, null, parameterFilter ),
                                new ProductParameterValuesProcessingPerfViewModel( _sharedState )
@@ -143,7 +143,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration( _selectedItemIds );
             var selectedConfig = await ConfigurationHelper.GetDefaultConfigurationNonWorkingCopy( this._viewModelBase, BestmixConfigurationComposedType.BatchProcessingProductsDetail, selectedEntitiesForConfiguration );
             var recipeFilter = FilterHelper.CreateFilter<ListRecipe>( EntityPermission.Read );
-            var productFilter = FilterHelper.CreateFilter<ListProduct>( EntityPermission.UpdateWithConflictResolution );
+            var productFilter = FilterHelper.CreateFilter<ListProduct>( EntityPermission.Update );
             // Same first two pages as the parameter values wizard. A settings page takes the place
             // of the parameter selection, before the processing page.
             var pages = new List<IWizardPageViewModel>()
@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                                                   UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Recipe.Name,
                                                                                                                                             BestmixDomainType.Product.Name ), this._wizardOwner.TabManager ),
                             new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject, EntityPermission.Read, null, recipeFilter ),
-                            new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.UpdateWithConflictResolution, null, productFilter, null, null, true, false, null, null, false, true),
+                            new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
                             new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings, null, null, null ),
                             new ProductsDetailProcessingPerfViewModel( _sharedState )
                         };
@@ -194,7 +194,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfigurationNonWorkingCopy( this._viewModelBase, configurationComposedType, selectedEntitiesForConfiguration ); // default config when ration or recipes are chosen
             // The filter limits rations to those the user may update with conflict resolution. The
             // second argument is passed as true for rations.
-            var formulaFilter = FilterHelper.CreateFilter<ListRation>( EntityPermission.UpdateWithConflictResolution, true);
+            var formulaFilter = FilterHelper.CreateFilter<ListRation>( EntityPermission.Update, true);
             // The lock group request is started before the configuration lookups and awaited only
             // here, so both run at the same time. It must finish before the pages are built,
             // because the ration selection page receives the same entityLockHelper.

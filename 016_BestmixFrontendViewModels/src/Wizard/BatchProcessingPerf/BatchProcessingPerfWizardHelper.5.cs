@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             // Limits the selection list to rations the user may write, which matches the Write
             // permission given to the first page.
-            var rationFilter = FilterHelper.CreateFilter<ListRation>(EntityPermission.Write, true);
+            var rationFilter = FilterHelper.CreateFilter<ListRation>(EntityPermission.Update, true);
 
             // Must finish before the pages are built, because the selection page gets
             // entityLockHelper and relies on the lock group existing.
@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new SelectWithListControlPerfViewModel<ListRation>(nutrientConstraintSharedState,
                                                                      ConfigurationObjectIndex.Object,
-                                                                     EntityPermission.Write, true, null, rationFilter,
+                                                                     EntityPermission.Update, true, null, rationFilter,
                                                                      entityLockHelper: entityLockHelper),
 
                 new SelectFormulaNutrientConstraintsToChangeViewModel<Ration, ListRation>(nutrientConstraintSharedState, false, BestmixFormulaNutrientValueType.Absolute),
@@ -200,7 +200,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var configuration = await Bestmix.Frontend.ViewModels.Helpers
                                     .ConfigurationHelper
                                     .GetDefaultConfigurationNonWorkingCopy(_viewModelBase, BestmixConfigurationComposedType.BatchProcessingRationChangeCompositionAddComposition, selectedEntities);
-            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Write, true);
+            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Update, true);
 
             // One shared state carries the configuration and the material choices from page to
             // page. The same instance is also read by the processing page.
@@ -255,7 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var configuration = await Bestmix.Frontend.ViewModels.Helpers
                                     .ConfigurationHelper
                                     .GetDefaultConfigurationNonWorkingCopy(_viewModelBase, BestmixConfigurationComposedType.BatchProcessingRationChangeCompositionAddComposition, selectedEntities);
-            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Write, true);
+            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Update, true);
 
             var sharedState = new SharedBatchProcessingFormulaComposition(configuration);
             var entityLockHelper = new Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper();
@@ -320,7 +320,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var configuration = await Bestmix.Frontend.ViewModels.Helpers
                                     .ConfigurationHelper
                                     .GetDefaultConfigurationNonWorkingCopy(_viewModelBase, BestmixConfigurationComposedType.BatchProcessingRationChangeCompositionAddComposition, selectedEntities);
-            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Write, true);
+            var rationFilter = Bestmix.Frontend.ViewModels.Helpers.FilterHelper.CreateFilter<ListRation>(EntityPermission.Update, true);
 
             var sharedState = new SharedBatchProcessingFormulaComposition(configuration);
             var entityLockHelper = new Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper();
@@ -335,7 +335,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                           {
                               new SelectWithListControlPerfViewModel<ListRation>(sharedState,
                                                                                    ConfigurationObjectIndex.Object,
-                                                                                   EntityPermission.Write, true, null, rationFilter, entityLockHelper: entityLockHelper),
+                                                                                   EntityPermission.Update, true, null, rationFilter, entityLockHelper: entityLockHelper),
                               new SelectRationCompositionMaterialsToReplaceViewModel(sharedState, BestmixToken.UILabel_SelectTheMaterials, entityLockHelper),
 
                               new RationProcessingReplaceMaterialsViewModel(sharedState,

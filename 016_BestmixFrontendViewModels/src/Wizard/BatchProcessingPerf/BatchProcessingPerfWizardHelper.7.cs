@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var commonSharedState = new RecipeChangeSubEntityCompositionSharedState(defaultConfiguration);
             _sharedState = commonSharedState;
 
-            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Export);
+            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read);
             // When a working dimension is active, only recipes whose PushPullFrameworkId field
             // matches true are offered. The same restriction is repeated in each recipe wizard
             // below.
@@ -73,9 +73,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(commonSharedState,
                      ConfigurationObjectIndex.ObjectCollection1,
-                     EntityPermission.Export, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
+                     EntityPermission.Read, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
                 new SelectSubEntityWithListControlPerfViewModel<ListRecipe>(commonSharedState,
-                    ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Export, null, listRecipeFilter,
+                    ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Read, null, listRecipeFilter,
                     null, BestmixToken.Navigation_SubRecipes, true, false, null, null, false,
                     BestmixToken.UILabel_SelectTheItems.WithParamsToLower(BestmixToken.Navigation_SubRecipes), GetSubRecipesFromRecipeSelection),
                 new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection2,
@@ -147,7 +147,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                 selectedEntitiesForConfiguration);
 
             var commonSharedState = new SharedBatchProcessingFormulaComposition(defaultConfiguration);
-            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Export);
+            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read);
             if (_bestmixSharedBusinessServices.WorkingDataSet.DimensionId != null)
             {
                 listRecipeFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListRecipe.PushPullFrameworkId),
@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(commonSharedState,
-                    ConfigurationObjectIndex.ObjectCollection1, EntityPermission.Export, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
+                    ConfigurationObjectIndex.ObjectCollection1, EntityPermission.Read, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
                 new SelectRecipeCompositionMaterialsToReplaceViewModel(commonSharedState, entityLockHelper),
                 new RecipeProcessingReplaceMaterialsViewModel( commonSharedState, new BatchProcessingRecipeReplaceCompositionHelper(_bestmixSharedBusinessServices, commonSharedState, UserSettingsService))
 
@@ -194,7 +194,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // The constructor already receives defaultConfiguration; the assignment sets
             // Configuration explicitly as well.
             commonSharedState.Configuration = defaultConfiguration;
-            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Export);
+            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read);
             if (_bestmixSharedBusinessServices.WorkingDataSet.DimensionId != null)
             {
                 listRecipeFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListRecipe.PushPullFrameworkId),
@@ -208,7 +208,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.ObjectCollection1,
-                    EntityPermission.Export, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
+                    EntityPermission.Read, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
                 new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection1, commonSharedState,
                     entityLockHelper, true, false, false, true, true),
                 new RemoveMaterialsProcessingViewModel(commonSharedState,
@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                 BestmixChangeConstraintsForOption.Composition.Name);
 
 
-            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Export);
+            NorrorelFilter<ListRecipe> listRecipeFilter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read);
             if (_bestmixSharedBusinessServices.WorkingDataSet.DimensionId != null)
             {
                 listRecipeFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListRecipe.PushPullFrameworkId),
@@ -264,7 +264,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.ObjectCollection1,
-                    EntityPermission.Export, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
+                    EntityPermission.Read, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
                 new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection1, commonSharedState,
                    entityLockHelper, true, true, true, false, false, processingManager: processingManager),
                 processingManager.ActiveFinisher

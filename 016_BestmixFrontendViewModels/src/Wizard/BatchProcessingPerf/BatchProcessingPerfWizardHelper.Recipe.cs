@@ -271,7 +271,7 @@ public partial class BatchProcessingPerfWizardHelper
              
              new SelectWithListControlViewModel<ListParameter>(_sharedState,
                  ConfigurationObjectIndex.Parameter,
-                 EntityPermission.ReadParameterValue,
+                 EntityPermission.Read,
                  true, null, ParameterFilterHelper.ParameterFilterNoTableNoReport(), hideExportSelector: true, forBatchProcessing: true),
              
              new RecipeParameterProcessingViewModel(_sharedState,

@@ -138,7 +138,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // the view model. The copy-to-dimensions wizard below uses GetDefaultConfiguration
             // instead.
             Domain.DomainObjects.Configuration configuration = await ConfigurationHelper.GetDefaultConfigurationNonWorkingCopy(_viewModelBase, BestmixConfigurationComposedType.BatchProcessingLotsAnalysis, selectedEntitiesForConfiguration);
-            var filter = FilterHelper.CreateFilter<ListLot>(EntityPermission.ViewList, false);
+            var filter = FilterHelper.CreateFilter<ListLot>(EntityPermission.Read, false);
 
 
             LotAnalysisProcessingPerfViewModel processingPage = new LotAnalysisProcessingPerfViewModel(this._sharedState);
@@ -146,8 +146,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var pages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationPerfViewModel(this._sharedState, configuration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Lot.Name, BestmixDomainType.Nutrient.Name,null), this._wizardOwner.TabManager, null),
-                    new SelectWithListControlPerfViewModel<ListLot>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.ViewList, true, null, filter, null),
-                    new SelectWithListControlPerfViewModel<ListNutrient>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.ViewDocument, true, null, null, null),
+                    new SelectWithListControlPerfViewModel<ListLot>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.Read, true, null, filter, null),
+                    new SelectWithListControlPerfViewModel<ListNutrient>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.Read, true, null, null, null),
                     new ConfigurationSettingsPerfViewModel(this._sharedState, BestmixToken.UILabel_SetTheSettings, null),
                     processingPage
                 };
@@ -218,7 +218,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             SelectedEntitiesForConfiguration selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(this._selectedItemIds);
             Domain.DomainObjects.Configuration configuration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.BatchProcessingRecipesCopyToDimensions, selectedEntitiesForConfiguration);
 
-            var filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.ViewDocument, true);
+            var filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Read, true);
             // When the working data set has a dimension, only recipes with a PushPullFrameworkId
             // are offered for copying.
             if (this._bestmixSharedBusinessServices.WorkingDataSet.DimensionId != null)
@@ -236,8 +236,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var pages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationPerfViewModel(this._sharedState, configuration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Recipe.Name, BestmixDomainType.Dimension.Name, null), this._wizardOwner.TabManager, null),
-                    new SelectWithListControlPerfViewModel<ListRecipe>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.ViewDocument, true, null, filter, null, null, true),
-                    new SelectWithListControlPerfViewModel<ListDimension>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.ViewDocument, true, null, dimFilter, null, null, true, false, null, null, false, false, BestmixToken.UiLabel_SelectDimensionsToCopyRecipesTo),
+                    new SelectWithListControlPerfViewModel<ListRecipe>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.Read, true, null, filter, null, null, true),
+                    new SelectWithListControlPerfViewModel<ListDimension>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.Read, true, null, dimFilter, null, null, true, false, null, null, false, false, BestmixToken.UiLabel_SelectDimensionsToCopyRecipesTo),
                     new ConfigurationSettingsPerfViewModel(this._sharedState, BestmixToken.UiLabel_Settings, null, BestmixToken.UiLabel_CopyToDimensionRestriction),
                     new CopyToDimensionsProcessingViewModel(this._sharedState, BestmixToken.UILabel_Processing)
                 };

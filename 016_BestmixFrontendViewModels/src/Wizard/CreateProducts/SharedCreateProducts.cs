@@ -267,7 +267,7 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
                 // Without write permission on ingredients no new one can be created. The product
                 // still gets a null entry so it appears in ProductsWithIngredients with nothing
                 // linked.
-                if (!_permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Write))
+                if (!_permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Update))
                 {
                     ProductsWithIngredients.Add(product.DomainKey, null);
                     continue;

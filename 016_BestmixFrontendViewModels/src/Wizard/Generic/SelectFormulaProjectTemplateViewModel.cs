@@ -96,7 +96,7 @@ public class SelectFormulaProjectTemplateViewModel<TFormulaProject, TListFormula
             _formulaProject is RecipeProject ? 
                 BestmixDomainType.RecipeProject : BestmixDomainType.RationProject,
             nameof(FormulaProject.ProjectTemplateId), 
-            Norrorel.Framework.Enums.EntityPermission.InsertUpdateDelete,
+            Norrorel.Framework.Enums.EntityPermission.Delete,
             _permissionVersionsForSecurityCheck);
         // A preset template the user may not edit is not in the filtered list, so the foreign key
         // is reset through the API rather than left pointing at a template the lookup cannot show.

@@ -78,7 +78,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
             var templates = await ApiClient.GetListObjects<ListProductMasterTemplate>();
             // Only templates for which the user holds the Updated permission on the product
             // master's TemplateId property remain in the lookup.
-            templates = Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.ProductMaster, "TemplateId", EntityPermission.Updated, _permissionVersionsForSecurityCheck);
+            templates = Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.ProductMaster, "TemplateId", EntityPermission.Update, _permissionVersionsForSecurityCheck);
             var allowedTemplateIds = new HashSet<int>(templates.Select(t => t.Id));
             // A current template the user may not update is cleared, so the page never keeps a
             // choice the lookup cannot show.

@@ -84,7 +84,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
             var templates = await ((ViewModelBase)this).ApiClient.GetListObjects<TListFormulaProjectTemplate>();
             // Filtering uses the RecipeMultiblend domain type and its ProjectTemplateId property
             // with the Updated permission, so only templates the user may set are offered.
-            templates = ((ViewModelBase)this).Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.RecipeMultiblend, "ProjectTemplateId", EntityPermission.Updated, _permissionVersionsForSecurityCheck);
+            templates = ((ViewModelBase)this).Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.RecipeMultiblend, "ProjectTemplateId", EntityPermission.Update, _permissionVersionsForSecurityCheck);
             var allowedTemplateIds = new HashSet<int>(templates.Select(t => t.Id));
             // Membership is tested with TemplateId while the key cleared below is
             // ProjectTemplateId; both names are used as they stand.

@@ -81,8 +81,8 @@ public class ProductProcessingWizardHelper
                     BestmixDomainType.Product.Name,
                     BestmixDomainType.IngredientPricelist.Name),
                 wizardOwner.TabManager),
-            CreateSelectRecipesViewModel(sharedState, EntityPermission.View),
-            CreateSelectProductsViewModel(sharedState, EntityPermission.View),
+            CreateSelectRecipesViewModel(sharedState, EntityPermission.Read),
+            CreateSelectProductsViewModel(sharedState, EntityPermission.Read),
             new RefreshProductsSettingsViewModel(sharedState),
             new RefreshProductsProcessingViewModel(
                 sharedState,
@@ -138,8 +138,8 @@ public class ProductProcessingWizardHelper
                     null,
                     SubstitutionKeyName),
                 wizardOwner.TabManager),
-            CreateSelectRecipesViewModel(sharedState, EntityPermission.View),
-            CreateSelectProductsViewModel(sharedState, EntityPermission.View),
+            CreateSelectRecipesViewModel(sharedState, EntityPermission.Read),
+            CreateSelectProductsViewModel(sharedState, EntityPermission.Read),
             new ProductBatchProcessingCompositionViewModel(sharedState),
             new SubstituteProductsSettingsViewModel(sharedState),
             new SubstituteProductsProcessingViewModel(
@@ -187,7 +187,7 @@ public class ProductProcessingWizardHelper
                 selectedEntitiesForConfiguration,
                 UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(
                     BestmixDomainType.Product.Name, BestmixDomainType.Ingredient.Name), wizardOwner.TabManager),
-            CreateSelectIngredientViewModel(sharedState, EntityPermission.View),
+            CreateSelectIngredientViewModel(sharedState, EntityPermission.Read),
             new RecursiveUpdateProductsSettingsViewModel(sharedState),
             new RecursiveUpdateProductsProcessingViewModel(sharedState),
         };

@@ -414,7 +414,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
                 return null;
             }
 
-            if (!Permissions.HasDataPermission(_queryDefinition, EntityPermission.Select))
+            if (!Permissions.HasDataPermission(_queryDefinition, EntityPermission.Read))
             {
                 return null;
             }

@@ -250,7 +250,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                     return SharedState.ProcessingConfiguration.ProcessingIngredientId.HasValue &&
                            SharedState.ProcessingConfiguration.ProcessingIngredient.HasReadPermission &&
                            Permissions.HasDataPermission(SharedState.IngredientOverlayWorkingCopy,
-                               EntityPermission.ReadData);
+                               EntityPermission.Read);
                 }
                 return SharedState.ProcessingConfiguration.ProcessingIngredientId.HasValue &&
                        SharedState.ProcessingConfiguration.ProcessingIngredient.HasUpdatePermission;

@@ -354,7 +354,7 @@ public abstract class SaveConcentrateSelectEntityPageViewModel<TList>
 
         var allFolders = await ApiClient.GetListObjects<ListFolder>();
         var userAccessibleFolders = permissions.FilterForGivenDomainTypeSecurityProperty(allFolders,
-            BestmixDomainType.Ingredient, "FolderId", EntityPermission.Insert,
+            BestmixDomainType.Ingredient, "FolderId", EntityPermission.Create,
             [ (IsCustomerSpecific ? PermissionVersions.HasCustomerPermissionVersion.Customer : PermissionVersions.HasCustomerPermissionVersion.General).Name ]);
 
         AllowedFolders = userAccessibleFolders.OrderBy(x => x.DisplayValue).ToList();

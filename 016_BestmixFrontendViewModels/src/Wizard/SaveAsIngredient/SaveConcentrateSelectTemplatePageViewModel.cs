@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
             var permissions = Permissions;
             IList< ListIngredientTemplate> listIngredientTemplates = await base.GetAvailableListObjectsForEntitySelection();
             return permissions.FilterForGivenDomainTypeSecurityProperty(listIngredientTemplates,
-                BestmixDomainType.Ingredient, "TemplateId", EntityPermission.Insert, 
+                BestmixDomainType.Ingredient, "TemplateId", EntityPermission.Create, 
                 new HashSet<string>([(IsCustomerSpecific ? PermissionVersions.HasCustomerPermissionVersion.Customer : PermissionVersions.HasCustomerPermissionVersion.General).Name]));
         }
         

@@ -106,7 +106,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                     // one, the type default applies. In that case, the type's field-based
                     // permissions are replaced by one row per object, and the method returns
                     // before ProcessDefaultPermissions.
-                    if (domainType.PossibleDataPermissionModes.HasFlag(SecurityDataPermissionMode.DomainTypeId) && (role.NonDefaultDomainTypePermissionModes[domainType.Name]?.Value ?? domainType.DefaultDataPermissionMode).HasFlag(SecurityDataPermissionMode.DomainTypeId))
+                    if (domainType.PossibleDataPermissionModes.HasFlag(SecurityDataPermissionMode.EntityId) && (role.NonDefaultDomainTypePermissionModes[domainType.Name]?.Value ?? domainType.DefaultDataPermissionMode).HasFlag(SecurityDataPermissionMode.EntityId))
                     {
                         var declaredDataPermissionMode = role.GetDomainTypeDataPermissionMode(domainType);
 
@@ -115,7 +115,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                         if (!declaredDataPermissionMode.Item2) //Set as default - even when default maps to none
                             role.SetDomainTypeDataPermissionMode(domainType, declaredDataPermissionMode.Item1);
 
-                        if (declaredDataPermissionMode.Item1.HasFlag(SecurityDataPermissionMode.DomainTypeId))
+                        if (declaredDataPermissionMode.Item1.HasFlag(SecurityDataPermissionMode.EntityId))
                         {
                             var allOrQualifiedObjectsOfType = await _listObjectServerCache.Cache(domainType.ListObjectType, null,
                                 null, false, EntityFieldMode.OnlyAlwaysAvailableFieldsWithoutDescriptions);
@@ -127,7 +127,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                             // is skipped only when its id is already stored, so user-edited rows
                             // keep their permission level.
                             var existingIds = new HashSet<string>(role.SecurityPropertyPermissions
-                                .Where(x => x.DomainTypeName == domainType.Name && x.SecurityPropertyFieldName == SecurityDataPermissionMode.DomainTypeId.ToString())
+                                .Where(x => x.DomainTypeName == domainType.Name && x.SecurityPropertyFieldName == SecurityDataPermissionMode.EntityId.ToString())
                                 .Select(x => x.SecurityPropertyValue));
 
                             // This loop creates an explicit row for each object, starting at the
@@ -139,7 +139,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                                 {
                                     Mode = SecurityPropertyMode.Explicit,
                                     SecurityPropertyValue = l.Id.ToString(),
-                                    SecurityPropertyFieldName = SecurityDataPermissionMode.DomainTypeId.ToString(),
+                                    SecurityPropertyFieldName = SecurityDataPermissionMode.EntityId.ToString(),
                                     DomainTypeName = domainType.Name,
                                     Permission = defaultPermissionLevel,
                                     PermissionVersionName = SecurityPropertyPermission.NoVersion
@@ -156,7 +156,7 @@ namespace Norrorel.Framework.Backend.FunctionExecutors.SecurityRoles
                             // Rows left from field-based mode are removed. Nothing is removed when
                             // there are none.
                             var existingPermissionsToRemove = role.SecurityPropertyPermissions
-                                .Where(x => x.DomainTypeName == domainType.Name && x.SecurityPropertyFieldName != SecurityDataPermissionMode.DomainTypeId.ToString()).ToList();
+                                .Where(x => x.DomainTypeName == domainType.Name && x.SecurityPropertyFieldName != SecurityDataPermissionMode.EntityId.ToString()).ToList();
                             if(existingPermissionsToRemove.Any())
                                 role.SecurityPropertyPermissions.RemoveRange(existingPermissionsToRemove);
                             return;

@@ -53,7 +53,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 			Product product = sharedState.ProductsById[entity.ProductId];
 
 			// Client-side permission checks on linked lots
-			IEnumerable<Lot> forbiddenLotsCheck = entity.ProductionOrderLotConstraints.Select(x => sharedState.LotsById[x.Id]).Where(lot => !Permissions.HasDataPermission(lot, Norrorel.Framework.Enums.EntityPermission.write, false));
+			IEnumerable<Lot> forbiddenLotsCheck = entity.ProductionOrderLotConstraints.Select(x => sharedState.LotsById[x.Id]).Where(lot => !Permissions.HasDataPermission(lot, Norrorel.Framework.Enums.EntityPermission.Update, false));
 			if (forbiddenLotsCheck.Any())
 			{
 				// This returns before anything on the entity or shared state is changed. The

@@ -237,7 +237,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.Value)
 			.Distinct();
 		IList<ListFolder> foldersUsedInQueryDefinition = await GetListObjects<ListFolder>(folderIds);
-		List<ListFolder> foldersUserHasAccessTo = _permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(foldersUsedInQueryDefinition, domainTypeToFilterOn, EntityPermission.View, _listObjectCache);
+		List<ListFolder> foldersUserHasAccessTo = _permissions.FilterFoldersForGivenDomainTypeFolderSecurityProperty<ListFolder>(foldersUsedInQueryDefinition, domainTypeToFilterOn, EntityPermission.Read, _listObjectCache);
 		// Filtering can only drop folders, so equal counts mean every referenced folder is
 		// viewable. An id that no folder in the cache resolves to drops out of both lists and is
 		// not counted.
@@ -278,7 +278,7 @@ public class QueryDefinitionRightsHelper
 		IList<TEntityListObject> entities = await GetListObjects<TEntityListObject>(ids);
 		// The false argument is passed only on this path. The other checks use the default
 		// overload.
-		return _permissions.HasDataPermissionForAll(entities, EntityPermission.View, false);
+		return _permissions.HasDataPermissionForAll(entities, EntityPermission.Read, false);
 	}
 
 	/// <summary>
@@ -318,15 +318,15 @@ public class QueryDefinitionRightsHelper
 		// for the site-analysis and customer-analysis properties, and only where the id is set.
 		IEnumerable<int> nutrientIds = ingredientAnalysisFilters.SelectMany(x => x.Value.NutrientConditions.Select(n => n.NutrientId)).Distinct();
 		IList<ListNutrient> nutrients = await GetListObjects<ListNutrient>(nutrientIds);
-		bool hasAccessToAllNutrients = _permissions.HasDataPermissionForAll(nutrients, EntityPermission.View);
+		bool hasAccessToAllNutrients = _permissions.HasDataPermissionForAll(nutrients, EntityPermission.Read);
 
 		IEnumerable<int> siteIds = ingredientAnalysisFilters.Where(x => x.PropertyName == QueryProperty.SiteAnalysis.Name && x.SiteId.HasValue).Select(x => x.SiteId!.Value).Distinct();
 		IList<ListSite> sites = await GetListObjects<ListSite>(siteIds);
-		bool hasAccessToAllSites = _permissions.HasDataPermissionForAll(sites, EntityPermission.View);
+		bool hasAccessToAllSites = _permissions.HasDataPermissionForAll(sites, EntityPermission.Read);
 
 		IEnumerable<int> customerIds = ingredientAnalysisFilters.Where(x => x.PropertyName == QueryProperty.CustomerAnalysis.Name && x.CustomerId.HasValue).Select(x => x.CustomerId!.Value).Distinct();
 		IList<ListCustomer> customers = await GetListObjects<ListCustomer>(customerIds);
-		bool hasAccessToAllCustomers = _permissions.HasDataPermissionForAll(customers, EntityPermission.View);
+		bool hasAccessToAllCustomers = _permissions.HasDataPermissionForAll(customers, EntityPermission.Read);
 
 		return hasAccessToAllNutrients && hasAccessToAllSites && hasAccessToAllCustomers;
 	}
@@ -347,7 +347,7 @@ public class QueryDefinitionRightsHelper
 		// cached before HasDataPermissionForAll runs. Swapping these two lines would check against
 		// an incomplete cache.
 		await CacheSecurityPropertiesForRecipes(recipes);
-		bool hasAccessToAllRecipes = _permissions.HasDataPermissionForAll(recipes, EntityPermission.View);
+		bool hasAccessToAllRecipes = _permissions.HasDataPermissionForAll(recipes, EntityPermission.Read);
 
 		IEnumerable<int> productIds = ingredientFormulaFiltersWithSelectedFormulaIds
 			.Where(x => x.FormulaDomainTypeName == QueryProperty.ActiveProduct.Name)
@@ -356,7 +356,7 @@ public class QueryDefinitionRightsHelper
 		IList<ListProductMaster> productMasters = await GetListObjects<ListProductMaster>(productIds);
 		// Same ordering rule as for recipes: cache the related objects first, then check.
 		await CacheSecurityPropertiesForProductMasters(productMasters);
-		bool hasAccessToAllProductMasters = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.View);
+		bool hasAccessToAllProductMasters = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.Read);
 
 		IEnumerable<int> rationIds = ingredientFormulaFiltersWithSelectedFormulaIds
 			.Where(x => x.FormulaDomainTypeName == QueryProperty.Ration.Name)
@@ -365,7 +365,7 @@ public class QueryDefinitionRightsHelper
 		IList<ListRation> rations = await GetListObjects<ListRation>(rationIds);
 		// Same ordering rule as for recipes: cache the related objects first, then check.
 		await CacheSecurityPropertiesForRations(rations);
-		bool hasAccessToAllRations = _permissions.HasDataPermissionForAll(rations, EntityPermission.View);
+		bool hasAccessToAllRations = _permissions.HasDataPermissionForAll(rations, EntityPermission.Read);
 
 		return hasAccessToAllRecipes && hasAccessToAllProductMasters && hasAccessToAllRations;
 	}
@@ -376,10 +376,10 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.Value.SiteIds)
 			.Distinct();
 		IList<ListSite> sites = await GetListObjects<ListSite>(siteIds);
-		bool hasAccessToAllSites = _permissions.HasDataPermissionForAll(sites, EntityPermission.View);
+		bool hasAccessToAllSites = _permissions.HasDataPermissionForAll(sites, EntityPermission.Read);
 		// A site must pass both the general view check and the view check on the ingredient
 		// production property keyed by SiteId.
-		bool hasAccessToAllSitePermissions = _permissions.CheckForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientProductionProperty, "SiteId", EntityPermission.View);
+		bool hasAccessToAllSitePermissions = _permissions.CheckForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientProductionProperty, "SiteId", EntityPermission.Read);
 		return hasAccessToAllSites && hasAccessToAllSitePermissions;
 	}
 
@@ -390,7 +390,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(formulaAnalysisFilter => formulaAnalysisFilter.Value.NutrientConditions.Select(n => n.NutrientId))
 			.Distinct();
 		IList<ListNutrient> nutrients = await GetListObjects<ListNutrient>(formulaIds);
-		return _permissions.HasDataPermissionForAll(nutrients, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(nutrients, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForMaterialsInsideProductCompositionValueFilters(IFilterGroup filterGroup)
@@ -402,7 +402,7 @@ public class QueryDefinitionRightsHelper
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListIngredient> ingredients = await GetListObjects<ListIngredient>(ids);
-		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.View);
+		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.Read);
 
 		IEnumerable<int> productIds = productCompositionValueFilters
 			.Where(x => x.MaterialTypeName == QueryProperty.Product.Name && x.MaterialId.HasValue)
@@ -411,7 +411,7 @@ public class QueryDefinitionRightsHelper
 		IList<ListProductMaster> productMasters = await GetListObjects<ListProductMaster>(productIds);
 		await CacheSecurityPropertiesForProductMasters(productMasters);
 		// Checking the master alone is not enough. Each referenced version is also checked below.
-		bool hasActiveProductPermissions = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.View);
+		bool hasActiveProductPermissions = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.Read);
 
 		// Loads every product, not just the referenced ones, because versions are matched by
 		// master id and version number rather than by product id.
@@ -429,7 +429,7 @@ public class QueryDefinitionRightsHelper
 					  x.ProductMasterId == productVersions.Key &&
 					  productVersions.Value.Contains(x.Version));
 
-				return _permissions.HasDataPermissionForAll(productsUsedInQueryDefinition, EntityPermission.View);
+				return _permissions.HasDataPermissionForAll(productsUsedInQueryDefinition, EntityPermission.Read);
 			});
 
 		// versionExists holds the per-version permission result, not whether the versions exist.
@@ -445,14 +445,14 @@ public class QueryDefinitionRightsHelper
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListRecipe> recipes = await GetListObjects<ListRecipe>(recipeIds);
-		bool hasRecipePermissions = _permissions.HasDataPermissionForAll(recipes, EntityPermission.View);
+		bool hasRecipePermissions = _permissions.HasDataPermissionForAll(recipes, EntityPermission.Read);
 
 		IEnumerable<int> ingredientIds = rationCompositionValueFilters
 			.Where(x => x.MaterialTypeName == QueryProperty.Ingredient.Name && x.MaterialId.HasValue)
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListIngredient> ingredients = await GetListObjects<ListIngredient>(ingredientIds);
-		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.View);
+		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.Read);
 
 		// The ProductMaster material type is looked up as ListProductMaster, unlike ration
 		// recipes, which get no security property caching here.
@@ -461,7 +461,7 @@ public class QueryDefinitionRightsHelper
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListProductMaster> ingredientsMaster = await GetListObjects<ListProductMaster>(ingredientsMasterIds);
-		bool hasIngredientMasterPermissions = _permissions.HasDataPermissionForAll(ingredientsMaster, EntityPermission.View);
+		bool hasIngredientMasterPermissions = _permissions.HasDataPermissionForAll(ingredientsMaster, EntityPermission.Read);
 
 		return hasRecipePermissions && hasIngredientPermissions && hasIngredientMasterPermissions;
 	}
@@ -473,7 +473,7 @@ public class QueryDefinitionRightsHelper
 			.Select(x => x.MaterialId!.Value)
 			.Distinct();
 		IList<ListIngredient> ingredients = await GetListObjects<ListIngredient>(materialIds);
-		return _permissions.HasDataPermissionForAll(ingredients, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(ingredients, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForAllParametersFromParametersFilters(IFilterGroup filterGroup)
@@ -505,7 +505,7 @@ public class QueryDefinitionRightsHelper
 			.ToList();
 
 		IList<ListParameter> parameters = await GetListObjects<ListParameter>(ids);
-		return _permissions.HasDataPermissionForAll(parameters, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(parameters, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForLibraryFilters(IFilterGroup filterGroup)
@@ -514,7 +514,7 @@ public class QueryDefinitionRightsHelper
 			.Where(x => x.LibraryId.HasValue)
 			.Select(x => x.LibraryId!.Value);
 		IList<ListLibrary> libraries = await GetListObjects<ListLibrary>(libraryFilterIds);
-		return _permissions.HasDataPermissionForAll(libraries, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(libraries, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForGhsLibraryFilters(IFilterGroup filterGroup)
@@ -524,7 +524,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.LibraryIds!)
 			.Distinct();
 		IList<ListLibrary> libraries = await GetListObjects<ListLibrary>(libraryFilterIds);
-		return _permissions.HasDataPermissionForAll(libraries, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(libraries, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForSelections(IFilterGroup filterGroup)
@@ -534,7 +534,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.SelectionIds!)
 			.Distinct();
 		IList<ListSelection> selections = await GetListObjects<ListSelection>(selectionsIds);
-		return _permissions.HasDataPermissionForAll(selections, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(selections, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForMaterialsInsideRecipeCompositionFilters(IFilterGroup filterGroup)
@@ -574,7 +574,7 @@ public class QueryDefinitionRightsHelper
 		}
 
 		IList<ListQueryDefinition> queryDefinitions = await GetListObjects<ListQueryDefinition>(subQueryIds);
-		return _permissions.HasDataPermissionForAll(queryDefinitions, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(queryDefinitions, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForMaterialsInsideRecipeComposition(List<(string materialTypeName, List<int> materialIds)> usedMaterials)
@@ -586,14 +586,14 @@ public class QueryDefinitionRightsHelper
 		IList<ListRecipe> recipes = await GetListObjects<ListRecipe>(recipeIds);
 		// Related objects must be cached before the recipe permission check below.
 		await CacheSecurityPropertiesForRecipes(recipes);
-		bool hasRecipePermissions = _permissions.HasDataPermissionForAll(recipes, EntityPermission.View);
+		bool hasRecipePermissions = _permissions.HasDataPermissionForAll(recipes, EntityPermission.Read);
 
 		IEnumerable<int> ingredientIds = usedMaterials
 			.Where(x => x.materialTypeName == QueryProperty.Ingredient.Name && x.materialIds.IsNotNullOrEmpty())
 			.SelectMany(x => x.materialIds)
 			.Distinct();
 		IList<ListIngredient> ingredients = await GetListObjects<ListIngredient>(ingredientIds);
-		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.View);
+		bool hasIngredientPermissions = _permissions.HasDataPermissionForAll(ingredients, EntityPermission.Read);
 
 		IEnumerable<int> productsMasterIds = usedMaterials
 			.Where(x => x.materialTypeName == QueryProperty.ProductMaster.Name && x.materialIds.IsNotNullOrEmpty())
@@ -602,7 +602,7 @@ public class QueryDefinitionRightsHelper
 		IList<ListProductMaster> productMasters = await GetListObjects<ListProductMaster>(productsMasterIds);
 		// Related objects must be cached before the product master permission check below.
 		await CacheSecurityPropertiesForProductMasters(productMasters);
-		bool hasProductMasterPermissions = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.View);
+		bool hasProductMasterPermissions = _permissions.HasDataPermissionForAll(productMasters, EntityPermission.Read);
 
 		return hasRecipePermissions && hasIngredientPermissions && hasProductMasterPermissions;
 	}
@@ -617,7 +617,7 @@ public class QueryDefinitionRightsHelper
 				.Where(x => x.DeclarationSetId.HasValue)
 				.Select(x => x.DeclarationSetId!.Value));
 		IList<ListDeclarationSet> listDeclarationSets = await GetListObjects<ListDeclarationSet>(declarationSetIds);
-		return _permissions.HasDataPermissionForAll(listDeclarationSets, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(listDeclarationSets, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForIngredientAllergenValueFilters(IFilterGroup filterGroup)
@@ -629,7 +629,7 @@ public class QueryDefinitionRightsHelper
 			.ToList();
 
 		IList<ListAllergen> allergens = await GetListObjects<ListAllergen>(ids);
-		return _permissions.HasDataPermissionForAll(allergens, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(allergens, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForFormulaAllergenValueFilters(IFilterGroup filterGroup)
@@ -639,7 +639,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.AllergenIds);
 
 		IList<ListAllergen> allergens = await GetListObjects<ListAllergen>(ids);
-		return _permissions.HasDataPermissionForAll(allergens, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(allergens, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForClaimValueFilters(IFilterGroup filterGroup)
@@ -648,7 +648,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.ClaimIds);
 
 		IList<ListClaim> claims = await GetListObjects<ListClaim>(ids);
-		return _permissions.HasDataPermissionForAll(claims, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(claims, EntityPermission.Read);
 	}
 
 	private async Task<bool> HasPermissionsForUsers(IFilterGroup filterGroup)
@@ -658,7 +658,7 @@ public class QueryDefinitionRightsHelper
 			.SelectMany(x => x.UserIds!)
 			.Distinct();
 		IList<ListUser> users = await GetListObjects<ListUser>(userIds);
-		return _permissions.HasDataPermissionForAll(users, EntityPermission.View);
+		return _permissions.HasDataPermissionForAll(users, EntityPermission.Read);
 	}
 
 	/// <summary>

@@ -150,7 +150,23 @@ public class NorrorelGridColumn: GridColumn, IHasTranslateToken, IDisposable
                 AutoFilterRowDisplayTemplate = AutoFilterRowEditTemplate = GridCellTemplateFactory.EmptyAutoFilterRowTemplate;
                 break;
             case NorrorelGridFieldType.Rtf:
-                // Rtf columns deliberately keep the grid's default filter settings.
+            case NorrorelGridFieldType.ImageLabel:
+            case NorrorelGridFieldType.Variable:
+            case NorrorelGridFieldType.MultiLanguageText:
+            case NorrorelGridFieldType.Calculated:
+            case NorrorelGridFieldType.Table:
+            case NorrorelGridFieldType.MultiSelect:
+            case NorrorelGridFieldType.MultiGridContext:
+            case NorrorelGridFieldType.FileEdit:
+            case NorrorelGridFieldType.HyperLink:
+            case NorrorelGridFieldType.ExplicitEqualSortTieBreaker:
+            case NorrorelGridFieldType.ScanEdit:
+            case NorrorelGridFieldType.KeyProperty:
+            case NorrorelGridFieldType.Object:
+            case NorrorelGridFieldType.FieldList:
+            case NorrorelGridFieldType.ParameterValue:
+                // Rtf and the other column types the builder makes keep the grid's default filter
+                // settings.
                 break;
             default:
                 throw new ArgumentOutOfRangeException();

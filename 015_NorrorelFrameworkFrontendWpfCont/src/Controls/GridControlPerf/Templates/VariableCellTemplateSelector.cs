@@ -54,21 +54,21 @@ public class VariableCellTemplateSelector : ColumnTemplateSelector
         // Same lookup as the plain NumericFieldList, but its numeric column binds its decimal
         // count to NumberOfDecimals. SelectTemplate only uses it when the first list item
         // implements IHasDecimals.
-        _optimizedNumericFieldListWithDecimalsTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, numericListWithDecimalsContext, isEnum: true));
-        _decoratedNumericFieldListWithDecimalsTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, numericListWithDecimalsContext, isEnum: true));
+        _optimizedNumericFieldListWithDecimalsTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, numericListWithDecimalsContext, isNumeric: true));
+        _decoratedNumericFieldListWithDecimalsTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, numericListWithDecimalsContext, isNumeric: true));
 
         // Special case for Enum Lists
         var enumContext = CreateEnumListValuesContext(field);
         // Used for TextFieldList rows whose list holds NorrorelEnum items. The lookup shows
         // DisplayValue and filters through the field's LookupListFilter.
-        _optimizedEnumFieldListTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, enumContext, isEnum: false));
-        _decoratedEnumFieldListTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, enumContext, isEnum: false));
+        _optimizedEnumFieldListTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, enumContext, isNumeric: false));
+        _decoratedEnumFieldListTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, enumContext, isNumeric: false));
 
         var iHasTranslateTokenContext = CreateIHasTranslateTokenListValuesContext(field);
         // Used for TextFieldList rows whose first list item is an IHasTranslateToken. It displays
         // the translated token value.
-        _optimizedHasTranslateTokenFieldListTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, iHasTranslateTokenContext, isEnum: false));
-        _decoratedHasTranslateTokenFieldListTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, iHasTranslateTokenContext, isEnum: false));
+        _optimizedHasTranslateTokenFieldListTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, iHasTranslateTokenContext, isNumeric: false));
+        _decoratedHasTranslateTokenFieldListTemplate = GridCellTemplateFactory.CreateDataTemplateWithDecorations(_field, GridCellTemplateFactory.CreateLookUpEditVisualTree(_field, iHasTranslateTokenContext, isNumeric: false));
 
         // Fallback for rows with no object, no data type, or a data type without a template.
         _emptyTemplate = GridCellTemplateFactory.CreateDataTemplate(GridCellTemplateFactory.CreateEmptyVisualTree());
@@ -100,16 +100,16 @@ public class VariableCellTemplateSelector : ColumnTemplateSelector
         templates.Add(NorrorelDataType.Table, GridCellTemplateFactory.CreateTableEditVisualTree(field));
 
         var textListContext = CreateTypedListValueContext(field, NorrorelDataType.TextFieldList);
-        templates.Add(NorrorelDataType.TextFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, textListContext, isEnum: false));
+        templates.Add(NorrorelDataType.TextFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, textListContext, isNumeric: false));
 
         var numericListContext = CreateTypedListValueContext(field, NorrorelDataType.NumericFieldList);
-        templates.Add(NorrorelDataType.NumericFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, numericListContext, isEnum: true));
+        templates.Add(NorrorelDataType.NumericFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, numericListContext, isNumeric: true));
 
         var priceListContext = CreateTypedListValueContext(field, NorrorelDataType.PriceFieldList);
-        templates.Add(NorrorelDataType.PriceFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, priceListContext, isEnum: true));
+        templates.Add(NorrorelDataType.PriceFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, priceListContext, isNumeric: true));
 
         var multiLanguageTextListContext = CreateTypedListValueContext(field, NorrorelDataType.MultiLanguageTextFieldList);
-        templates.Add(NorrorelDataType.MultiLanguageTextFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, multiLanguageTextListContext, isEnum: false));
+        templates.Add(NorrorelDataType.MultiLanguageTextFieldList, GridCellTemplateFactory.CreateLookUpEditVisualTree(field, multiLanguageTextListContext, isNumeric: false));
 
         return templates;
     }
@@ -129,7 +129,7 @@ public class VariableCellTemplateSelector : ColumnTemplateSelector
         // Multi-language values are objects, so the display member drills into their text.
         if (dataType == NorrorelDataType.MultiLanguageTextFieldList)
         {
-            context.LookupDisplayMember = $"{nameof(ITypedListValue.VisualValue)}.{nameof(IMultiLanguageTextValue.TextOrNoDescription)}";
+            context.LookupDisplayMember = $"{nameof(ITypedListValue.VisualValue)}.{nameof(MultiLanguageText.TextOrNoDescription)}";
         }
         else
         {
@@ -161,7 +161,7 @@ public class VariableCellTemplateSelector : ColumnTemplateSelector
                 }
                 else if (dataType == NorrorelDataType.MultiLanguageTextFieldList)
                 {
-                    context.AddFieldLabel(NorrorelTranslateToken.Field_Value, $"{nameof(ITypedListValue.VisualValue)}.{nameof(IMultiLanguageTextValue.TextOrNoDescription)}");
+                    context.AddFieldLabel(NorrorelTranslateToken.Field_Value, $"{nameof(ITypedListValue.VisualValue)}.{nameof(MultiLanguageText.TextOrNoDescription)}");
                 }
                 else
                 {
@@ -200,7 +200,7 @@ public class VariableCellTemplateSelector : ColumnTemplateSelector
         var context = new NorrorelGridContext<IHasTranslateToken>()
         {
             LookupValueMember = null,
-            LookupDisplayMember = $"{nameof(IHasTranslateToken.TranslateToken)}.{nameof(NorrorelTranslate.TokenTranslatedValue)}"
+            LookupDisplayMember = $"{nameof(IHasTranslateToken.TranslateToken)}.{nameof(NorrorelTranslateToken.TokenTranslatedValue)}"
         };
 
         context.ApplyDefaultsForLookUp(field.SimpleLookUp);

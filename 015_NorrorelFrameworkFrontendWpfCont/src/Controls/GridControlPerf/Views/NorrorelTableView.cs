@@ -376,7 +376,7 @@ public class NorrorelTableView : TableView, INorrorelGridView, IDisposable
         gridView.BindTo(ImmediateUpdateRowPositionProperty, () => gridControl.GridContext.ImmediateUpdateRowPosition);
 
         gridView.BindTo(AlternateRowBackgroundProperty, () => gridControl.GridContext.BackgroundRowColor,
-            valueConverter: new ConvertNorrorelColorToBrush());
+            converter: new ConvertNorrorelColorToBrush());
 
         gridView.BindTo(HighlightItemOnHoverProperty, () => gridControl.GridContext.HighlightItemOnHover);
 
@@ -384,7 +384,7 @@ public class NorrorelTableView : TableView, INorrorelGridView, IDisposable
         // therefore sees the value just bound from the context, provided the context is already
         // set.
         gridView.BindTo(NewItemRowPositionProperty, () => gridControl.GridContext.NewItemRowPosition,
-            valueConverter: new NewItemRowPositionConverter());
+            converter: new NewItemRowPositionConverter());
 
         gridView.BindTo(EnableRowValidationProperty, () => gridControl.GridContext.EnableRowValidation);
 
@@ -402,10 +402,10 @@ public class NorrorelTableView : TableView, INorrorelGridView, IDisposable
             mode: BindingMode.TwoWay);
 
         gridView.BindTo(ShowSearchPanelModeProperty, () => gridControl.GridContext.AllowSearchPanel,
-            valueConverter: new ShowSearchPanelModeConverter());
+            converter: new ShowSearchPanelModeConverter());
 
         gridView.BindTo(EditorButtonShowModeProperty, () => gridControl.GridContext.ShowEditorButtonsAlways,
-            valueConverter: new ShowEditorButtonsAlwaysConverter());
+            converter: new ShowEditorButtonsAlwaysConverter());
 
         // GridContext is tested for null only here. The bindings above use it inside expressions,
         // and the bindings below do as well.
@@ -428,7 +428,7 @@ public class NorrorelTableView : TableView, INorrorelGridView, IDisposable
         // above.
         if(gridView.EnableCustomRowColoring)
             gridView.BindTo(AlternateRowBackgroundProperty, () => gridControl.GridContext.AlternateRowColor,
-                valueConverter: new ConvertNorrorelColorToBrush());
+                converter: new ConvertNorrorelColorToBrush());
         else
         {
             // Without custom colouring, the row style paints the rows that are not alternate, and
@@ -437,7 +437,7 @@ public class NorrorelTableView : TableView, INorrorelGridView, IDisposable
             gridView.BindTo(RowStyleProperty, () => CreateOddRowBackgroundStyle(gridControl));
 
             gridView.BindTo(AlternateRowBackgroundProperty, () => gridControl.GridContext.BackgroundRowColor,
-                valueConverter: new ConvertNorrorelColorToBrush());
+                converter: new ConvertNorrorelColorToBrush());
         }
 
         gridView.BindTo(ShowVerticalLinesProperty, () => gridControl.GridContext.ShowGridLines);

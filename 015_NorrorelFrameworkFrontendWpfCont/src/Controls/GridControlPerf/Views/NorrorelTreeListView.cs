@@ -6,7 +6,6 @@ using Norrorel.Framework.Frontend.WpfControls.Controls.GridControl;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Column;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
-using DevExpress.Data.TreeList;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core.Serialization;
 using System.Windows;

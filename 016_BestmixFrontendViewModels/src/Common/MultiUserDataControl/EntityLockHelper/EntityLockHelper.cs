@@ -276,7 +276,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 		public static bool ShouldLockEntities(IDomainObject entity, PermissionSet permissionSet, bool isViewMode)
 		{
 			return !isViewMode && DomainTypeNeedsToBeLocked(entity.GetTypedId()) &&
-				(entity?.IsNew == true ? permissionSet.HasDataPermission(entity, EntityPermission.New) : permissionSet.HasDataPermission(entity, EntityPermission.Update));
+				(entity?.IsNew == true ? permissionSet.HasDataPermission(entity, EntityPermission.Create) : permissionSet.HasDataPermission(entity, EntityPermission.Update));
 		}
 
 		/// <summary>

@@ -208,7 +208,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.RecipeForecast
             // 7 but not 8.
             var allowedForecastLists = forecastLists
                 .Where(x => x.DomainSubType == BestmixForecastListType.General)
-                .Where(fl => (Entity.CustomerId == -1 || fl.CustomerId == -1 || fl.CustomerId == Entity.CustomerId) && fl.Permission.HasFlag(EntityPermission.IsWritable))
+                .Where(fl => (Entity.CustomerId == -1 || fl.CustomerId == -1 || fl.CustomerId == Entity.CustomerId) && fl.Permission.HasFlag(EntityPermission.Update))
                 .ToList();
             var allowedForecastListIds = allowedForecastLists
                 .Select(fl => fl.Id);

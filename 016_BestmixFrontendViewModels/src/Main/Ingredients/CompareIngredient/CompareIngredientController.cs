@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
         {
             // The permission check comes first, so no reason-for-change dialog is shown to a user
             // who cannot modify the record.
-            if (!_permissions.HasDataPermission(_entity, EntityPermission.Modify))
+            if (!_permissions.HasDataPermission(_entity, EntityPermission.Update))
             {
                 _dialogProvider.ShowMessageBox(_dialogOwner, BestmixToken.ErrMsg_CompareAnalysisSufficientDataPermission);
                 return;

@@ -1128,7 +1128,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
 
                 var filteredList =
                     Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomerUnFiltered, BestmixDomainType.IngredientCustomerOverlay,
-                        nameof(CompareIngredientSelections.CustomerId), EntityPermission.Edit, null, true)
+                        nameof(CompareIngredientSelections.CustomerId), EntityPermission.Update, null, true)
                 .ToList();
 
                 var gridContext = GridContextBuilder.CreateLookupEditContext(filteredList);
@@ -1151,7 +1151,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
                 var listSiteUnFiltered = await ApiClient.GetListObjects<ListSite>();
                 
                 var filteredList = Permissions.FilterForGivenDomainTypeSecurityProperty(listSiteUnFiltered, BestmixDomainType.IngredientSiteOverlay,
-                        nameof(CompareIngredientSelections.SiteId), EntityPermission.Edit, null, true)
+                        nameof(CompareIngredientSelections.SiteId), EntityPermission.Update, null, true)
                     .ToList();
                 
                 var gridContext = GridContextBuilder.CreateLookupEditContext(filteredList);

@@ -281,8 +281,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
                 // row is non-null here because canEditMaterial is only true when the null check
                 // passed.
                 var recipe = _formulaDetailViewModel.SharedBusinessServices.ListObjectCache.Get<ListRecipe>(row!.Id);
-                canEditMaterial = _formulaDetailViewModel.Permissions.HasDataPermission(recipe, EntityPermission.Modify) && 
-                                  _formulaDetailViewModel.Permissions.HasDataPermission(recipe.RecipeTemplate, EntityPermission.Modify);
+                canEditMaterial = _formulaDetailViewModel.Permissions.HasDataPermission(recipe, EntityPermission.Update) && 
+                                  _formulaDetailViewModel.Permissions.HasDataPermission(recipe.RecipeTemplate, EntityPermission.Update);
             }
             
             return canEditMaterial;

@@ -137,7 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
         private bool HasAccessRead => 
             Permissions.HasDataPermission(ProductionOrder,
-                Norrorel.Framework.Enums.EntityPermission.DataAccessRead);
+                Norrorel.Framework.Enums.EntityPermission.Read);
 
         private bool HasFunctionManageLowerAndUpperLimits => 
             Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductionOrderFunction_ManageLowerAndUpperLimits);

@@ -275,7 +275,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         {
             NorrorelFilter<ListRecipe> forecastListCompareRecipeFilter = GetDefaultEntityFilter<ListRecipe>();
             // Recipes are stored in SubSelections, while rations go to ObjectCollection2.
-            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.SubSelections, EntityPermission.Edit, isMultiSelect: true, null, forecastListCompareRecipeFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.SubSelections, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRecipeFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
             {
@@ -285,7 +285,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         else if (!showRecipeSelection && !Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
         {
             NorrorelFilter<ListRation> forecastListCompareRationFilter = GetDefaultEntityFilter<ListRation>();
-            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Edit, isMultiSelect: true, null, forecastListCompareRationFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRationFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRecipe>>())
             {
@@ -377,8 +377,8 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                         List<ListSite> listSites = (await ApiClient!.GetListObjects<ListSite>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();  // Exclude -1, since site -1 doesn't have any analysis values
                         // The list is narrowed further to the sites the user may edit on
                         // ingredient site overlays.
-                        List<ListSite> filteredSites = Permissions!.FilterForGivenDomainTypeSecurityProperty(listSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Edit);
-                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Edit, isMultiSelect: true, filteredSites);
+                        List<ListSite> filteredSites = Permissions!.FilterForGivenDomainTypeSecurityProperty(listSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
+                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Update, isMultiSelect: true, filteredSites);
 
                         if (Wizard is IWizardContext context)
                         {
@@ -427,8 +427,8 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
 
                         // First, get all customers:
                         List<ListCustomer> listCustomers = (await ApiClient!.GetListObjects<ListCustomer>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();
-                        List<ListCustomer> filteredCustomers = Permissions!.FilterForGivenDomainTypeSecurityProperty(listCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Edit);
-                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.CustomerSelections, EntityPermission.Edit, isMultiSelect: true, filteredCustomers);
+                        List<ListCustomer> filteredCustomers = Permissions!.FilterForGivenDomainTypeSecurityProperty(listCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
+                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.CustomerSelections, EntityPermission.Update, isMultiSelect: true, filteredCustomers);
 
                         if (Wizard is IWizardContext context)
                         {

@@ -141,7 +141,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientPrice
             };
 
             return permissions.HasDataPermission(overlay,
-                                                 EntityPermission.UpdateData);
+                                                 EntityPermission.Update);
         }
 
         /// <summary>

@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                 return Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(items,
                                             Bestmix.Domain.DomainTypes.BestmixDomainType.Sample,
                                             "CustomerId",
-                                            Norrorel.Framework.Enums.EntityPermission.CustomerAssignment,
+                                            Norrorel.Framework.Enums.EntityPermission.Create,
                                             new HashSet<string> { Bestmix.Domain.NorrorelEnums.PermissionVersions.HasCustomerPermissionVersion.Customer.Name }, true);
             }
             return items;

@@ -192,7 +192,7 @@ public class ChangeMultipleEntityFieldsViewModel<TDomain> : DialogViewModelBase,
             customers,
             DomainType,
             nameof(IHasCustomer.CustomerId),
-            EntityPermission.Execute);
+            EntityPermission.Read);
 
         var formContext = new NorrorelFormContext<ChangeMultipleEntityFieldsViewModel<TDomain>>();
 

@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Contracts
             
             // Drops templates the user may not browse as a reference for the contract's
             // TemplateId.
-            listContractTemplate = Permissions.FilterForGivenDomainTypeSecurityProperty(listContractTemplate, BestmixDomainType.Contract, nameof(Contract.TemplateId), Norrorel.Framework.Enums.EntityPermission.BrowseReferenceType, new HashSet<string>());
+            listContractTemplate = Permissions.FilterForGivenDomainTypeSecurityProperty(listContractTemplate, BestmixDomainType.Contract, nameof(Contract.TemplateId), Norrorel.Framework.Enums.EntityPermission.Read, new HashSet<string>());
 
             ctx
                 .AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template,

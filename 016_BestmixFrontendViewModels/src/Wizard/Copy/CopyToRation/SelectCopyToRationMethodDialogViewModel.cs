@@ -58,11 +58,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.CopyToRation
             // Copying to new checks the overview's own domain type under the general permission
             // version, while customer-specific checks Ration under the customer version; the two
             // buttons can therefore differ.
-            CanCopyToNew = Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Add,
+            CanCopyToNew = Permissions.HasPermissionForGivenDomainType(DomainType, EntityPermission.Create,
                 false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.General.Name });
             
             CanCopyToCustomerSpecific = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ration,
-                EntityPermission.Add, false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
+                EntityPermission.Create, false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             
             Buttons = CreateButtons();
         }
@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.CopyToRation
             if (customerId > -1)
             {
                 return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer, DomainType, nameof(Customer.CustomerId), customerId.ToString(),
-                    EntityPermission.Add, false, false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
+                    EntityPermission.Create, false, false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             }
 
             return true;

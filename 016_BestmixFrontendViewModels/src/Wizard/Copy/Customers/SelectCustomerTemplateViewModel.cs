@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Customers
             // Only templates the user may use when adding a customer's TemplateId are offered, so
             // the lookup never lists a template the save would reject.
             listCustomerTemplate = Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomerTemplate, 
-                BestmixDomainType.Customer, nameof(Customer.TemplateId), EntityPermission.Add);
+                BestmixDomainType.Customer, nameof(Customer.TemplateId), EntityPermission.Create);
             
             ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.CustomerTemplate, listCustomerTemplate, onEdited: OnTemplateEdited);
             

@@ -322,7 +322,7 @@ public class UpdateFormulaProjectFormulasViewModel<TFormulaProject, TFormula, TL
                 // A row passes if its only errors are uniqueness errors and the user may write it;
                 // uniqueness errors still block when formulas are copied. Any other error or a
                 // missing write permission stops the finish.
-                if (!copiedEntity.Entity.FieldErrors.Any(x => x.ErrorTokenName != NorrorelTranslateToken.CombinationNotUnique.Name) && Permissions.HasDataPermission(copiedEntity.Entity, EntityPermission.Write, false))
+                if (!copiedEntity.Entity.FieldErrors.Any(x => x.ErrorTokenName != NorrorelTranslateToken.CombinationNotUnique.Name) && Permissions.HasDataPermission(copiedEntity.Entity, EntityPermission.Update, false))
                 {
                     if (!CopyFormulas || !copiedEntity.Entity.FieldErrors.Any(x => x.ErrorTokenName == NorrorelTranslateToken.CombinationNotUnique.Name))
                         continue;

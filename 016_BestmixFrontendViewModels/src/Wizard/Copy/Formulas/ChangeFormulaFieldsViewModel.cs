@@ -576,7 +576,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             }
             // The permission check applies only to selected rows, so a deselected row never blocks
             // the copy for lack of rights.
-            if (row.IsSelected && targetRecipe != null && !Permissions.HasDataPermission(targetRecipe, EntityPermission.AllowCreateUpdate))
+            if (row.IsSelected && targetRecipe != null && !Permissions.HasDataPermission(targetRecipe, EntityPermission.Create))
             {
                 row.NoUpdateRightsOnTargetRecipe = isValid = true;
             }
@@ -709,7 +709,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
 
             // Writing to an existing target needs AllowWrite on that target, checked last before
             // the copy so the earlier dialogs have already run.
-            if (CopyContext.CopyMethod == CopyMethod.CopyToExisting && !Permissions.HasDataPermission(CopyContext.TargetEntity, EntityPermission.AllowWrite, false))
+            if (CopyContext.CopyMethod == CopyMethod.CopyToExisting && !Permissions.HasDataPermission(CopyContext.TargetEntity, EntityPermission.Update, false))
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_YouCannotCopyBecauseYouHaveInsufficientPermission, BestmixToken.UiLabel_CopyEntity.WithParamsToLower(NorrorelDomainType.GetByType<TFormula>().TranslateToken.TokenTranslatedValue));
                 return false;

@@ -132,7 +132,7 @@ public class SelectLotTemplateViewModel : WizardPageViewModelBase, IHasEntity<Lo
         }
 
         // Drops templates the user may not set through the secured TemplateId property.
-        getListObjecs = Permissions.FilterForGivenDomainTypeSecurityProperty(getListObjecs.ToList(), BestmixDomainType.Lot, nameof(Lot.TemplateId), EntityPermission.UpdateSecuredProperty, new HashSet<string>(), true);
+        getListObjecs = Permissions.FilterForGivenDomainTypeSecurityProperty(getListObjecs.ToList(), BestmixDomainType.Lot, nameof(Lot.TemplateId), EntityPermission.Update, new HashSet<string>(), true);
         // this will add a control where you can select an existing template
         ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.LotTemplate, getListObjecs, null, null, OnTemplateEdited);
 

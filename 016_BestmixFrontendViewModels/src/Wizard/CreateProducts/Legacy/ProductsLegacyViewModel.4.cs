@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 }
             }
             var compendiumRules = await SharedBusinessServices.DomainObjectCache.Cache<CompendiumRule>(refetchCompendiumRules);
-            compendiumRules = await SharedBusinessServices.SecurityManager.FilterAllowedDomainObjects(compendiumRules, EntityPermission.Select);
+            compendiumRules = await SharedBusinessServices.SecurityManager.FilterAllowedDomainObjects(compendiumRules, EntityPermission.Read);
             // Rules without any filter in use are left out entirely, so they produce no rows.
             var compendiumRulesWithConditions = compendiumRules
                 .Where(x => x.ConditionsFilter.FilterGroup.FiltersToUse.Any())

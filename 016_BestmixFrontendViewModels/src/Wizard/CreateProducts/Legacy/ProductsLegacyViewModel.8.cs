@@ -100,13 +100,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 // The tag write check uses the folder from the user's product settings, falling
                 // back to the application's default product tag folder; if neither is set, a
                 // folder id of 0 is checked.
-                bool tagWritePermission = Permissions.HasDataPermission(new Bestmix.Domain.DomainObjects.Tag { FolderId = (folderId ?? _applicationSettings.DefaultProductTagFolderId).GetValueOrDefault() }, EntityPermission.Write);
+                bool tagWritePermission = Permissions.HasDataPermission(new Bestmix.Domain.DomainObjects.Tag { FolderId = (folderId ?? _applicationSettings.DefaultProductTagFolderId).GetValueOrDefault() }, EntityPermission.Update);
 
                 // New tags may only be created when the user can write the Tag domain type and can
                 // write tags in that folder; otherwise only existing codes can be picked.
                 formContext.AddFieldTokenEditComboBox(Domain.DomainTypes.BestmixDomainType.Tag.TranslateTokenPlural, x => x.SharedState.SharedProductTags.LinkedTagCodes, DisplayWidth.XLarge,
                         () => SharedState.SharedProductTags.AllTagCodes, CreateNewTags)
-                    .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(Domain.DomainTypes.BestmixDomainType.Tag, EntityPermission.Write) && tagWritePermission)
+                    .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(Domain.DomainTypes.BestmixDomainType.Tag, EntityPermission.Update) && tagWritePermission)
                     .WithKey(FormulaFormFieldKey.Tags)
                     .WithIsRequired(TagsMandatory);
             }

@@ -263,7 +263,7 @@ public class ProductIngredientsCreateViewModel : ViewModelBase, IHasEntity<Ingre
             : PermissionVersions.HasCustomerPermissionVersion.General.Name;
         var templatesFiltered =
             Permissions.FilterForGivenDomainTypeSecurityProperty(ingredientTemplates,
-                    Bestmix.Domain.DomainTypes.BestmixDomainType.Ingredient, "TemplateId", EntityPermission.INSERT,
+                    Bestmix.Domain.DomainTypes.BestmixDomainType.Ingredient, "TemplateId", EntityPermission.Create,
                     new HashSet<string>() { customerOrGeneralTemplate }, _isCustomerSpecific);
 
         context

@@ -422,8 +422,8 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                             // Id -1 is excluded from the selectable sites, and the list is then
                             // narrowed to sites with write access on the ingredient site overlay.
                             var userSwitchableListSites = (await ApiClient.GetListObjects<ListSite>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
-                            var finalListSites = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Write);
-                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Configuration_2, EntityPermission.Write, hideIfSingleValue: true, viewModelsForSelection: finalListSites);
+                            var finalListSites = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
+                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Configuration_2, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: finalListSites);
                             await AddSelectionPage(siteSelectionViewModel, pageIndex);
                         }
                     }
@@ -450,8 +450,8 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                                 pageIndex = parametereSelectionViewModel.PageIndex + 1;
                             }
                             var userSwitchableListCustomers = (await ApiClient.GetListObjects<ListCustomer>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
-                            var finalListCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Write);
-                            var customerSelectionViewModel = new SelectWithListControlViewModel<ListCustomer>(SharedState, ConfigurationObjectIndex.Configuration_3, EntityPermission.Write, hideIfSingleValue: true, viewModelsForSelection: finalListCustomers);
+                            var finalListCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
+                            var customerSelectionViewModel = new SelectWithListControlViewModel<ListCustomer>(SharedState, ConfigurationObjectIndex.Configuration_3, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: finalListCustomers);
                             await AddSelectionPage(customerSelectionViewModel, pageIndex);
                         }
                     }
@@ -483,7 +483,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                         if (!hasListSiteSelectionPage)
                         {
                             var userSwitchableListSites = (await ApiClient.GetListObjects<ListSite>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
-                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Configuration_2, EntityPermission.Write, hideIfSingleValue: true, viewModelsForSelection: userSwitchableListSites, isExclusiveSelection: true);
+                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Configuration_2, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: userSwitchableListSites, isExclusiveSelection: true);
                             // Site price export uses a fixed page index of 4 and an exclusive site
                             // selection.
                             await AddSelectionPage(siteSelectionViewModel, 4);
@@ -513,7 +513,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                 else if (!Wizard.HasPage<SelectWithListControlViewModel<ListParameter>>())
                 {
                     var userSwitchableParameter = (await ApiClient.GetListObjects<ListParameter>(null)).Where(x => x.HasReadPermission)!.ToList();
-                    var parameterSelectionViewModel = new SelectWithListControlViewModel<ListParameter>(SharedState, ConfigurationObjectIndex.Configuration_1, EntityPermission.Write, hideIfSingleValue: true, viewModelsForSelection: userSwitchableParameter);
+                    var parameterSelectionViewModel = new SelectWithListControlViewModel<ListParameter>(SharedState, ConfigurationObjectIndex.Configuration_1, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: userSwitchableParameter);
                     await AddSelectionPage(parameterSelectionViewModel, 4);
                 }
             }

@@ -324,7 +324,7 @@ public class SelectWithListControlViewModel<TList> : WizardIntermediateFinisherV
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_sharedState.Configuration,
             ObjectIndex, GetDomainType().Name, ListControlViewModel != null);
 
-        if (_configurationEntitiesDataPermission != EntityPermission.NoAccess)
+        if (_configurationEntitiesDataPermission != EntityPermission.None)
         {
             // Only production orders pass the given entities as selectable items; other types pass
             // null.

@@ -73,7 +73,7 @@ namespace Bestmix.Frontend.Views.ReportControls
             // calls reuse _texts.
             return _texts ??= AsyncHelpers.RunSync(async () => await ApiClient.GetListObjects<ListLibrary>(
                 filter: null,
-                isSynchronizing: false
+                forceRefetch: false
             ));
         }
 

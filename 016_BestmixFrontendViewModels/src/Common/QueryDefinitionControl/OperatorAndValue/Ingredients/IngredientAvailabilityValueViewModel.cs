@@ -91,7 +91,7 @@ public class IngredientAvailabilityValueViewModel
             allowedSites,
             BestmixDomainType.IngredientProductionProperty,
             nameof(ListIngredient.SiteId),
-            EntityPermission.Write);
+            EntityPermission.Update);
 
         siteIds.Clear();
         siteIds.AddRange(allowedSites.Select(x => x.Id));

@@ -238,7 +238,7 @@ public class IngredientDeclarationOperatorAndValueViewModel : IOperatorAndValueV
             Id = -1,
             Code = BestmixToken.Field_DefaultDeclarationMethod.TokenTranslatedValue,
             Description = new Norrorel.Framework.Blobs.MultiLanguageTextDto(BestmixToken.Field_DefaultDeclarationMethod.TokenTranslatedValue),
-            Permission = Norrorel.Framework.Enums.EntityPermission.Write
+            Permission = Norrorel.Framework.Enums.EntityPermission.Update
         };
         declarationMethods.Insert(0, defaultMethod);
 

@@ -805,7 +805,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         var ingredientContext = GridContextBuilder.CreateLookupEditContext(ingredients).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
             (ctx2, gridFiltersActive) =>
                 NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive,
-                    Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Change, false))
+                    Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, EntityPermission.Update, false))
         ));
         var demixableIngredientFilter = new NorrorelFilter<ListIngredient>(x=> x.EnzymeTypeName, NorrorelFilterOperator.IsNull);
         var phytaseOnlyEnzymeFilter = new NorrorelFilter<ListIngredient>(x => x.EnzymeTypeName, NorrorelFilterOperator.EqualTo, BestmixEnzymeType.Phytase.Name);
@@ -817,7 +817,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         var recipeContext = GridContextBuilder.CreateLookupEditContext(recipes).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
             (ctx2, gridFiltersActive) =>
                 NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive,
-                    Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.Change, false))
+                    Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.Update, false))
         ));
         var recipeFilter = GetListFilter<ListRecipe>(_recipeMaterialIds, false); 
         recipeContext.SelectFromListCommand = CommandBuilder.CreateAsync(async arg => await SelectFromListCommand(arg, recipeFilter));
@@ -834,7 +834,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
             var productMasterContext = GridContextBuilder.CreateLookupEditContext(productMasters).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
                 (ctx2, gridFiltersActive) =>
                     NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive,
-                        Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, EntityPermission.Change, false))
+                        Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, EntityPermission.Update, false))
             ));
             var productMasterFilter = GetListFilter<ListProductMaster>(_productMasterMaterialIds, false);
             productMasterContext.FixedFilter = productMasterFilter;
@@ -846,7 +846,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
             var productContext = GridContextBuilder.CreateLookupEditContext(productMasters).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
                 (ctx2, gridFiltersActive) =>
                     NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive,
-                        Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, EntityPermission.Change, false))
+                        Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, EntityPermission.Update, false))
             ));
             productContext.FixedFilter = productMasterFilter;
             productContext.SelectFromListCommand = CommandBuilder.CreateAsync(async arg => await SelectFromListCommand(arg, productMasterFilter));

@@ -209,7 +209,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             var ingredientGridContext = GridContextBuilder.CreateLookupEditContext(ingredients)
                 .WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>
                 {
-                    NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, Norrorel.Framework.Enums.EntityPermission.Edit));
+                    NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, Norrorel.Framework.Enums.EntityPermission.Update));
                 }, EEmptyStatesViewSize.Normal));
 
             // This filter takes no operator or value; together with the comment below, it serves
@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             var recipeGridContext = GridContextBuilder.CreateLookupEditContext(recipes)
                 .WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>
                 {
-                    NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, Norrorel.Framework.Enums.EntityPermission.Edit));
+                    NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, Norrorel.Framework.Enums.EntityPermission.Update));
                 }, EEmptyStatesViewSize.Normal));
 
             //Fill Material Filter to make sure no removed materials are shown
@@ -270,7 +270,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
                 var activeProdctGridContext = GridContextBuilder.CreateLookupEditContext(productMasters)
                     .WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>
                     {
-                        NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, Norrorel.Framework.Enums.EntityPermission.Edit));
+                        NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, Norrorel.Framework.Enums.EntityPermission.Update));
                     }, EEmptyStatesViewSize.Normal));
                 activeProdctGridContext.FixedFilter = productMasterFilter;
 
@@ -284,7 +284,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
                 var productGridContext = GridContextBuilder.CreateLookupEditContext(productMasters)
                     .WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>
                     {
-                        NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, Norrorel.Framework.Enums.EntityPermission.Edit));
+                        NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive, Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Product, Norrorel.Framework.Enums.EntityPermission.Update));
                     }, EEmptyStatesViewSize.Normal));
                 productGridContext.FixedFilter = productMasterFilter;
 

@@ -92,7 +92,7 @@ public partial class ParametricsOptimizationViewModel : WizardPageViewModelBase,
             {
                 Id = -1,
                 Code = BestmixToken.UiLabel_AllSites.TokenTranslatedValue,
-                Permission = EntityPermission.ReadOnly,
+                Permission = EntityPermission.Read,
             };
         }
         else

@@ -295,7 +295,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
                 {
                     recipeDescriptor.StatusId = r.StatusId;
                 }
-                r.NoUpdateRights = !_jaldatiaSharedBusinessServices.Context.Permissions.HasDataPermission(recipeDescriptor, Norrorel.Framework.Enums.EntityPermission.Write);
+                r.NoUpdateRights = !_jaldatiaSharedBusinessServices.Context.Permissions.HasDataPermission(recipeDescriptor, Norrorel.Framework.Enums.EntityPermission.Update);
             });
         }
 

@@ -1,0 +1,138 @@
+using System.Linq;
+using System.Reflection;
+using Norrorel.Framework.Attributes;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Tracking;
+using Xunit;
+
+namespace Bestmix.Tests.Domain;
+
+/// <summary>
+/// Fills the domain catalogues once, the way the client does at start-up (framework enums first,
+/// then categories, keys, images, tokens, sub types, domain types and functions of Bestmix.Domain).
+/// </summary>
+public class DomainCatalogueFixture
+{
+    static DomainCatalogueFixture()
+    {
+        // Same start-up path as the client (RunFrameworkStartup) and as the import/export tests;
+        // every step skips what an earlier fixture already filled.
+        NorrorelTracker.InitializeForTesting();
+        NorrorelEnumInitializer.InitDomainEnumsForAssembly(typeof(BestmixDomainType).Assembly);
+    }
+}
+
+// The framework's catalogues are process-wide and filled once; the classes that fill them run one
+// after another (same collection as the framework's catalogue tests).
+[Collection("NorrorelCatalogues")]
+public class DomainTypeCatalogueTests : IClassFixture<DomainCatalogueFixture>
+{
+    [Fact]
+    public void Initializer_FillsEveryDomainTypeField()
+    {
+        Assert.NotNull(BestmixDomainType.Ingredient);
+        Assert.Equal("Ingredient", BestmixDomainType.Ingredient.Name);
+        Assert.Same(BestmixDomainType.Ingredient, NorrorelDomainType.GetByName("Ingredient"));
+    }
+
+    [Fact]
+    public void Initializer_TakesCategoryAndSequenceFromTheAttributes()
+    {
+        Assert.Equal("Main", BestmixDomainType.Ingredient.CategoryName);
+        Assert.Equal(5, BestmixDomainType.Ingredient.DisplaySequence);
+        Assert.True(BestmixDomainType.Ingredient.ShowInNavigation);
+        Assert.Equal((short)23, BestmixDomainType.Ingredient.RefMapId);
+    }
+
+    [Fact]
+    public void Initializer_KeepsHiddenTypesOutOfTheNavigationAndRecordsTheirFeatures()
+    {
+        var declarationIngredient = BestmixDomainType.DeclarationIngredient;
+
+        Assert.False(declarationIngredient.ShowInNavigation);
+        Assert.Equal("Management", declarationIngredient.CategoryName);
+        Assert.True(declarationIngredient.Features.ContainsKey("UseDeclaration"));
+    }
+
+    [Fact]
+    public void Initializer_DomainOnlyTypesGetNoNavigationEntry()
+    {
+        Assert.Equal("DomainOnly", BestmixDomainType.SideBySide.CategoryName);
+        Assert.False(BestmixDomainType.SideBySide.ShowInNavigation);
+    }
+
+    [Fact]
+    public void CustomerRelatedType_MapsToItsDomainType()
+    {
+        Assert.Same(BestmixDomainType.Recipe,
+            BestmixCustomerRelatedDomainType.GetNorrorelDomainTypeByCustomerRelatedDomainType(BestmixCustomerRelatedDomainType.Recipes.Name));
+        Assert.Same(BestmixDomainType.Ingredient,
+            BestmixCustomerRelatedDomainType.GetNorrorelDomainTypeByCustomerRelatedDomainType(BestmixCustomerRelatedDomainType.Ingredients.Name));
+    }
+
+    [Fact]
+    public void CustomerRelatedType_WithoutADomainTypeGivesNull()
+    {
+        Assert.Null(BestmixCustomerRelatedDomainType.GetNorrorelDomainTypeByCustomerRelatedDomainType(BestmixCustomerRelatedDomainType.Finalize.Name));
+        Assert.Null(BestmixCustomerRelatedDomainType.GetNorrorelDomainTypeByCustomerRelatedDomainType(BestmixCustomerRelatedDomainType.Livestock.Name));
+    }
+
+    [Theory]
+    [InlineData("NoSuchRelatedType")]
+    [InlineData("recipes")]
+    [InlineData(null)]
+    public void CustomerRelatedType_UnknownNameIsAnError(string name)
+    {
+        var error = Assert.Throws<NorrorelException>(() => BestmixCustomerRelatedDomainType.GetNorrorelDomainTypeByCustomerRelatedDomainType(name));
+
+        Assert.Same(NorrorelExceptionCode.Enums, error.Code);
+    }
+
+    [Fact]
+    public void EveryFieldToken_NamesARegisteredToken()
+    {
+        // Field captions and validation messages look the token up by the name in [FieldToken].
+        var missing = typeof(BestmixDomainType).Assembly.GetTypes()
+            .SelectMany(t => t.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly))
+            .Select(p => (Property: p, Attribute: p.GetCustomAttribute<FieldTokenAttribute>()))
+            .Where(x => x.Attribute != null && x.Attribute.FieldToken == null)
+            .Select(x => $"{x.Property.DeclaringType!.Name}.{x.Property.Name}: {x.Attribute!.FieldTokenName}")
+            .ToList();
+
+        Assert.True(missing.Count == 0, string.Join("\n", missing));
+    }
+
+    [Fact]
+    public void EveryNavigatedDomainType_HasItsAllEntitiesToken()
+    {
+        var missing = NorrorelEnum.GetAll<NorrorelDomainType>()
+            .Where(x => x.ShowInNavigation && x.AllEntitiesToken == null)
+            .Select(x => x.Name)
+            .ToList();
+
+        Assert.Empty(missing);
+    }
+
+    [Fact]
+    public void UserSettingKeys_AreFiledUnderTheCategoryTheirNameStartsWith()
+    {
+        Assert.Equal("AllergenSet", UserSettingKey.AllergenSet_AnimalTypesGrid.UserSettingCategory.Name);
+        Assert.Equal("BatchProcessing", UserSettingKey.BatchProcessing.UserSettingCategory.Name);
+        Assert.Equal("General", UserSettingKey.Main_EntityManagement_Navigation.UserSettingCategory.Name);
+    }
+
+    [Fact]
+    public void EveryUserSettingKey_HasACategory()
+    {
+        var missing = NorrorelEnum.GetAll<NorrorelUserSettingKey>()
+            .Where(x => x.UserSettingCategory == null)
+            .Select(x => x.Name)
+            .ToList();
+
+        Assert.Empty(missing);
+    }
+}
