@@ -154,8 +154,19 @@ namespace Bestmix.Domain.Blobs
         [FieldToken("Field_Target")]
         public double? Target
         {
-            // Read-only here; Use and the has-constraint flags read whatever this field holds.
+            // Use and the has-constraint flags read whatever this field holds. The setter is what
+            // lets the stored "Target" be read back from the blob.
             get => _target;
+            set
+            {
+                if (Equals(_target, value))
+                {
+                    return;
+                }
+                _target = value;
+                NotifyOfPropertyChange(nameof(Target));
+                NotifyOfPropertyChange(nameof(IsNotEmptyOrDefault));
+            }
         }
 
         public double? VisualTarget

@@ -43,6 +43,7 @@ namespace Bestmix.Domain.DomainObjects
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
 
         private int _unitid;

@@ -44,6 +44,7 @@ namespace Bestmix.Domain.DomainObjects
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
 
         private AllergenSelectionValueCollection _allergenselectionvalues;

@@ -53,6 +53,7 @@ namespace Bestmix.Domain.DomainObjects
             // Overridden only to apply the attributes above; the value still comes from the base
             // class.
             get { return base.FolderId; }
+            set { base.FolderId = value; }
         }
 
         [DatabaseField]

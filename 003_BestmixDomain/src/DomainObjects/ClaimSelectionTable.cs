@@ -55,6 +55,7 @@ namespace Bestmix.Domain.DomainObjects
             // Overridden only for the attributes, which make the folder required and fixed once
             // the table exists.
             get { return base.FolderId; }
+            set { base.FolderId = value; }
         }
 
         [DatabaseField]

@@ -33,13 +33,15 @@ namespace Bestmix.Domain.DomainObjects
 
     /// <summary>
     /// The persisted collections and selections start empty so the child-marking methods can
-    /// iterate them without null checks; ForecastValues is left null.
+    /// iterate them without null checks. ForecastValues starts empty too: the meta model requires
+    /// every blob collection of a domain type to be an empty collection after construction.
     /// </summary>
     public ForecastList()
     {
       this.PersistedRecipeForecastListValues = new ForecastValueCollection();
       this.PersistedRationForecastListValues = new ForecastValueCollection();
       this.ForecastListSelections = new ForecastListSelectionCollection();
+      this.ForecastValues = new ForecastValueCollection();
     }
 
     [JsonIgnore]

@@ -27,7 +27,7 @@ using Newtonsoft.Json;
 
 namespace Bestmix.Domain.DomainObjects
 {
-    public class Label : DomainObjectWithCodeDescFolder, IHasVersion, IHasCustomer, IHasSite, IPreviewLabel
+    public class Label : DomainObjectWithCodeDescFolder, IHasVersion, IHasCustomer, IHasSite, IPreviewLabel, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion
     {
         private int _version;
         private int _labelDefinitionId;

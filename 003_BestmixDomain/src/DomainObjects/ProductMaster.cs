@@ -47,7 +47,7 @@ namespace Bestmix.Domain.DomainObjects
 		IHasLibraryValues,
 		IHasArticle,
 		IHasMeasures,
-		IHasScrap
+		IHasScrap, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion
 	{
 		/// <summary>
 		/// Every collection starts empty rather than null, so bindings and persistence can

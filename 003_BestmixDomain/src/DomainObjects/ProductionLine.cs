@@ -59,7 +59,11 @@ namespace Bestmix.Domain.DomainObjects
         [ProtectedField()]
         [FieldToken("Field_Folder")]
 		[Browsable(false)]
-		public override int FolderId => base.FolderId;
+		public override int FolderId
+		{
+			get => base.FolderId;
+			set => base.FolderId = value;
+		}
 
 		/// <summary>Column: ProductionRuleSelections</summary>
 		[DatabaseField()]

@@ -18,7 +18,7 @@ namespace Bestmix.Domain.DomainObjects
     /// Sample record; each setter returns early when the value is unchanged, so change
     /// notifications fire only on real changes.
     /// </summary>
-    public sealed class Sample : DomainObjectWithCodeDescFolder, IHasAnalysisAndCanChangeBase, IHasReferenceNutrient, IHasDensity, IDependsOnWorkingDataSet, IHasCustomer
+    public sealed class Sample : DomainObjectWithCodeDescFolder, IHasAnalysisAndCanChangeBase, IHasReferenceNutrient, IHasDensity, IDependsOnWorkingDataSet, IHasCustomer, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion
     {
         private int? _advisorId;
         private int _customerId;

@@ -20,7 +20,7 @@ namespace Bestmix.Domain.DomainObjects
 	/// A saved list of entity ids of one selection type. It is private to a user when UserId is set
 	/// and public otherwise.
 	/// </summary>
-	public sealed class Selection : DomainObjectWithCodeDescFolder, IHasIsPrivate, ISelection
+	public sealed class Selection : DomainObjectWithCodeDescFolder, IHasIsPrivate, ISelection, IHasDomainSubType<BestmixSelectionType>
 	{
 		private Int32? userId;
 		private EntityIdBlobCollection selections;

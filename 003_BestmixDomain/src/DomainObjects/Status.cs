@@ -91,6 +91,7 @@ namespace Bestmix.Domain.DomainObjects
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
         #endregion
 

@@ -53,6 +53,7 @@ namespace Bestmix.Domain.DomainObjects
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
 		#endregion
 

@@ -7,5 +7,11 @@ public enum BlendOptimizationMethod
 {
 	EqualAmounts = 1,
 	EqualRatios,
-	Default = 2
+	Default = 2,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	Indicator = 3,
+	FixedCompositionScaled = 4,
+	Square = 5,
+	Linear = 6,
+	None = 0,
 }

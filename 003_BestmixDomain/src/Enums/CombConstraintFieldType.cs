@@ -10,4 +10,6 @@ public enum CombConstraintFieldType: byte
     Minimum = 2,
     Maximum = 3,
     NumberUsed = 4,
+    // Names the business layer uses for these members (aliases of the members above) and its further kinds.
+    InternalConstraintUsage = 5,
 }

@@ -7,5 +7,7 @@ public enum FormulaProjectPhase
 {
 	DataNotInSync,
 	DataForOptimization,
-	Solution
+	Solution,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	OptimizeAddBlend = 3,
 }

@@ -8,5 +8,21 @@ public enum FormulaPushPullRestoreMode
 	RestoreLimits,
 	RestoreMinMax,
 	RestoreMinMaxGuaranteed,
-	None
+	None,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	Amounts = 4,
+	Minimum = 5,
+	Bound = 6,
+	TakeLowerThanBoth = 7,
+	PushMinMax = 8,
+	Target = 9,
+	Combination = 10,
+	Limits = RestoreLimits,
+	Limit = RestoreLimits,
+	MinMax = RestoreMinMax,
+	MinMaxGuaranteed = RestoreMinMaxGuaranteed,
+	Min_Max = RestoreMinMax,
+	Upper_Lower = RestoreLimits,
+	LowerUpperLimit = RestoreLimits,
+	Guaranteed = RestoreMinMaxGuaranteed,
 }

@@ -8,5 +8,10 @@ public enum OptimizationType
 	Standard,
 	Root,
 	CostConstraints,
-	EvaluationConstraints
+	EvaluationConstraints,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	Diet = 4,
+	ProductionOrder = 5,
+	NutrientMinimalRoots = Root,
+	ConstraintSatisfaction = EvaluationConstraints,
 }

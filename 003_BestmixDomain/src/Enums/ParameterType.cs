@@ -9,5 +9,15 @@ public enum ParameterType
 	Value,
 	TargetValue,
 	MinimumValue,
-	MaximumValue
+	MaximumValue,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	Exess = 5,
+	VisualValue = 6,
+	Target = TargetValue,
+	Minimum = MinimumValue,
+	Min = MinimumValue,
+	Maximum = MaximumValue,
+	Max = MaximumValue,
+	Normal = Value,
+	SetValue = Value,
 }

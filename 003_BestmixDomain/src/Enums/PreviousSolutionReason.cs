@@ -6,5 +6,7 @@ namespace Bestmix.Domain.Enums;
 public enum PreviousSolutionReason
 {
 	Optimization,
-	Forecast
+	Forecast,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	None = 2,
 }

@@ -7,5 +7,7 @@ public enum ProductionMinimumMethod
 {
 	BinaryVariables = 1,
 	Default = 1,
-	FirstRelaxedIntegerThenFixed = 4
+	FirstRelaxedIntegerThenFixed = 4,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	MethodPreSolve = 5,
 }

@@ -7,5 +7,8 @@ public enum ProductionOrderProjectPhase
 {
 	DataNotInitialized,
 	DataForOptimization,
-	Synced
+	Synced,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	InverseCalculationInitialized = 3,
+	Simulation = 4,
 }

@@ -10,6 +10,16 @@ namespace Bestmix.Domain.Enums
 		Lindo = 2,
 		Gurobi = 3,
 		HiGHS = 4,
-		Scip = 5
+		Scip = 5,
+		// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+		CPLEX = 6,
+		ORTools = 7,
+		lpsolve = Lpsolve,
+		LpSolve55 = Lpsolve,
+		lindo = Lindo,
+		gurobi = Gurobi,
+		highs = HiGHS,
+		scip = Scip,
+		SCIP = Scip,
 	}
 }

@@ -11,7 +11,7 @@ namespace Bestmix.Domain.ListObjects;
 /// User list entry, looked up by its code and secured by its folder. It holds contact details and a
 /// status that is stored by name.
 /// </summary>
-public class ListUser : ListObject<DomainObjects.User>, IUser, IHasSupplier
+public class ListUser : ListObject<DomainObjects.User>, IUser, IHasSupplier, Norrorel.Framework.DomainObjectInterfaces.IHasFolderId
 {
 	private string _code;
 	public string Code

@@ -1,5 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes.EnumFieldAttributes;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Domain.NorrorelEnums
 {
@@ -12,9 +13,11 @@ namespace Bestmix.Domain.NorrorelEnums
         /// Codes for failures raised by the API connection and by ExESS; the captions are only
         /// fallbacks for translation.
         /// </summary>
+        [ExceptionCodeType(ExceptionCodeType.Error)]
         [DefaultTranslation("Public API connection error")]
         public static BestmixExceptionCode PublicApiConnectionError;
 
+        [ExceptionCodeType(ExceptionCodeType.Error)]
         [DefaultTranslation("ExESS Error")]
         public static BestmixExceptionCode ExessError;
     }

@@ -169,38 +169,9 @@ namespace DevExpress.XtraPrinting
     // Stand-in for DevExpress.XtraPrinting.ExportFormat.
     public enum ExportFormat { Pdf, Docx, Xlsx, Image }
 
-    // Stand-in for DevExpress.XtraPrinting.XlsxExportMode.
-    public enum XlsxExportMode { SingleFile, SingleFilePageByPage, DifferentFiles }
-
-    // Stand-in for DevExpress.XtraPrinting.ExportOptionsBase.
-    public class ExportOptionsBase
-    {
-    }
-
-    // Stand-in for DevExpress.XtraPrinting.DocxExportOptions.
-    public class DocxExportOptions : ExportOptionsBase
-    {
-        public int RasterizationResolution { get; set; } = 96;
-    }
-
-    // Stand-in for DevExpress.XtraPrinting.ImageExportOptions.
-    public class ImageExportOptions : ExportOptionsBase
-    {
-        public object Format { get; set; }
-        public int Resolution { get; set; } = 96;
-    }
-
     // Stand-in for DevExpress.XtraPrinting.PdfExportOptions.
     public class PdfExportOptions : ExportOptionsBase
     {
-    }
-
-    // Stand-in for DevExpress.XtraPrinting.XlsxExportOptions.
-    public class XlsxExportOptions : ExportOptionsBase
-    {
-        public XlsxExportMode ExportMode { get; set; }
-        public int RasterizationResolution { get; set; } = 96;
-        public bool ShowGridLines { get; set; }
     }
 
     // Stand-in for DevExpress.XtraPrinting.XlsxExportOptionsEx.
@@ -217,12 +188,6 @@ namespace DevExpress.XtraRichEdit.Export.Html
 
     // Stand-in for DevExpress.XtraRichEdit.Export.Html.ExportRootTag.
     public enum ExportRootTag { Html, Body }
-}
-
-namespace DevExpress.Drawing
-{
-    // Stand-in for DevExpress.Drawing.DXImageFormat.
-    public enum DXImageFormat { Png, Jpeg, Bmp, Tiff }
 }
 
 namespace DevExpress.Spreadsheet

@@ -1456,5 +1456,8 @@ public abstract class RecipeBase : Formula, IHasDomainSubType<BestmixRecipeSubTy
     /// </summary>
     protected RecipeBase()
     {
+        // Stored settings blobs start empty, as the meta model requires of every blob field.
+        _formulaListIngredientsSettings = new ListIngredientsSettings();
+        _formulaRecipeDeclarationSettings = new RecipeDeclarationSettings();
     }
 }

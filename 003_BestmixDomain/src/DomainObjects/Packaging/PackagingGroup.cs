@@ -49,6 +49,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
         public override int FolderId
         {
             get { return base.FolderId; }
+            set { base.FolderId = value; }
         }
         #endregion
 

@@ -66,6 +66,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
 
         [DatabaseField, RefMapId((short)RefMappingIdentifier.PackagingMaterialTemplateParameterSelections)]

@@ -49,6 +49,7 @@ namespace Bestmix.Domain.DomainObjects.Packaging
             {
                 return base.FolderId;
             }
+            set { base.FolderId = value; }
         }
 
         /// <summary>

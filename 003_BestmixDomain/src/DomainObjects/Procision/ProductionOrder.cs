@@ -26,7 +26,7 @@ using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Procision
 {
-    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow, IHasReportData, IHasCustomerId, IUsesClientSideBusinessLogic, IHasDeclarationSettings
+    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow, IHasReportData, IHasCustomerId, IUsesClientSideBusinessLogic, IHasDeclarationSettings, IHasDomainSubType<BestmixProductionOrderSubType>
     {
         private int _templateId;
         private int _poNumber;

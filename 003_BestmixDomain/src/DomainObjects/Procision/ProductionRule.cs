@@ -60,6 +60,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         public override int FolderId
         {
             get { return base.FolderId; }
+            set { base.FolderId = value; }
         }
         #endregion
 

@@ -6,5 +6,8 @@ namespace Bestmix.Domain.Dtos.Formulas;
 public enum FoodAnalysisType : byte
 {
     Default = 0,
-    Ingoing = 1
+    Ingoing = 1,
+    // Names the business layer uses for these members (aliases of the members above) and its further kinds.
+    full = Default,
+    ingoing = Ingoing,
 }

@@ -8,5 +8,10 @@ public enum ReasonMaterialUnavailable : byte
 {
 	NoLots,
 	InsufficientAmounts,
-	UseUnchecked
+	UseUnchecked,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	OrderToffStopGelegd = 3,
+	NoAvailableQuantity = InsufficientAmounts,
+	OrderToffNietAanwezig = NoLots,
+	OrderToffNietBeschikbaar = InsufficientAmounts,
 }

@@ -94,7 +94,14 @@ public class SolverColumn
     {
         No,
         NormalConstraint,
-        FixedConstraint
+        FixedConstraint,
+        // Names the business layer uses for these members (aliases of the members above) and its further kinds.
+        LB = 3,
+        None = No,
+        Na = No,
+        EQ = FixedConstraint,
+        LowerUpper = NormalConstraint,
+        Bound = NormalConstraint,
     }
 
     public SolverColumn(ICanOptimize mainEntity, NorrorelTypedId firstLevelEntityTypedId,

@@ -32,5 +32,28 @@ public enum SubOptimal
 	/// ProcisionExtended combines five families: 1|4|0x40|0x80|0x100, which is 0x1C5 (453).
 	/// </summary>
 	ProcisionExtended = NutrientConstraints | MaterialConstraints | ConsolidatedMaterialConstraints |
-	                    InternalMaterialConstraints | ExternalMaterialConstraints
+	                    InternalMaterialConstraints | ExternalMaterialConstraints,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	AllBatchesInGreenSolutionInformation = 0x400,
+	AllowInputSwing = 0x800,
+	Calibrate = 0x1000,
+	Constraint = 0x2000,
+	Continue = 0x4000,
+	DealerSelection = 0x8000,
+	EvaporationIngredientEqualsEvaporationIngredientOfFormula = 0x10000,
+	FixedAmountBinaries = 0x20000,
+	IfSubOptimalReturnIt = 0x40000,
+	Quadratic = 0x80000,
+	Relax = 0x100000,
+	RelaxPowderConstraintIfNoSolutionFound = 0x200000,
+	RelaxStepColumnConstraintIfNoSolutionFound = 0x400000,
+	RelaxationBased = 0x800000,
+	RemoveMathematicalInfeasibility = 0x1000000,
+	OptimizeSensitivity = 0x2000000,
+	No = None,
+	Off = None,
+	Na = None,
+	Normal = None,
+	All = FormulaExtended,
+	True = FormulaExtended,
 }

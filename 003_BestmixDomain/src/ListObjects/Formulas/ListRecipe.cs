@@ -23,7 +23,7 @@ public sealed class ListRecipe : ListObjectWithCodeDescFolder<Recipe>,
     IHasDomainSubType<BestmixRecipeSubType>,
     IListFormula,
     IMultiblendListFormula,
-    IHasArticle
+    IHasArticle, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion
 {
     private string _domainSubTypeName;
     private int _customerId;

@@ -1092,7 +1092,13 @@ namespace Bestmix.Domain.Blobs {
         public enum eCalculated : byte {
             No = 0,
             SumRatio = 2,
-            InfluencedByEnzyme = 3
+            InfluencedByEnzyme = 3,
+            // Names the business layer uses for these members (aliases of the members above) and its further kinds.
+            Yes = 1,
+            Absolute = 4,
+            Manually = 5,
+            Original = 6,
+            Undefined = No,
         }
 
         public eCalculated Calculated {

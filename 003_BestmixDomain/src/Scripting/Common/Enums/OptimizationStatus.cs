@@ -9,5 +9,7 @@ namespace Bestmix.Domain.Scripting.Common.Enums
 		Suboptimal = 2,
 		Optimal = 3,
 		Infeasible = 4,
+		// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+		Successful = Optimal,
 	}
 }
