@@ -64,5 +64,32 @@ namespace Norrorel.Framework.Frontend.WpfControls.Helpers
 
             return FindParent<T>(parent);
         }
+
+        public static readonly DependencyProperty SuppressMouseEventsProperty =
+            DependencyProperty.RegisterAttached("SuppressMouseEvents", typeof(bool), typeof(NorrorelVisualTreeHelper), new PropertyMetadata(false, OnSuppressMouseEventsChanged));
+
+        public static bool GetSuppressMouseEvents(DependencyObject element) => (bool)element.GetValue(SuppressMouseEventsProperty);
+
+        public static void SetSuppressMouseEvents(DependencyObject element, bool value) => element.SetValue(SuppressMouseEventsProperty, value);
+
+        /// <summary>
+        /// An element that suppresses mouse events ignores the mouse wheel, so scrolling over it scrolls its container
+        /// instead of changing its value.
+        /// </summary>
+        private static void OnSuppressMouseEventsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is not UIElement element)
+                return;
+            element.PreviewMouseWheel -= SuppressMouseWheel;
+            if ((bool)e.NewValue)
+                element.PreviewMouseWheel += SuppressMouseWheel;
+        }
+
+        private static void SuppressMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+        {
+            e.Handled = true;
+            var parent = VisualTreeHelper.GetParent((DependencyObject)sender) as UIElement;
+            parent?.RaiseEvent(new System.Windows.Input.MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta) { RoutedEvent = UIElement.MouseWheelEvent });
+        }
     }
 }

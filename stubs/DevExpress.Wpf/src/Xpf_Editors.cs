@@ -31,6 +31,7 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty DisplayTemplateProperty = DependencyProperty.Register("DisplayTemplate", typeof(DataTemplate), typeof(BaseEdit), new PropertyMetadata(null));
         public DataTemplate DisplayTemplate { get => (DataTemplate)GetValue(DisplayTemplateProperty); set => SetValue(DisplayTemplateProperty, value); }
         public string DisplayText { get; set; }
+        public event EventHandler<CustomDisplayTextEventArgs> CustomDisplayText;
         public event EditValueChangedEventHandler EditValueChanged;
         public event EventHandler<EditValueChangingEventArgs> EditValueChanging;
         public static readonly DependencyProperty EditValuePostDelayProperty = DependencyProperty.Register("EditValuePostDelay", typeof(object), typeof(BaseEdit), new PropertyMetadata(null));
@@ -253,6 +254,16 @@ namespace DevExpress.Xpf.Editors
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Editors.LookUpEditBase.
+    // Stand-in for DevExpress.Xpf.Editors.ListItemCollection: the items of a list editor.
+    public class ListItemCollection : ObservableCollection<object>
+    {
+        public void AddRange(object[] items)
+        {
+            foreach (var item in items)
+                Add(item);
+        }
+    }
+
     public class LookUpEditBase : PopupBaseEdit
     {
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(LookUpEditBase), new PropertyMetadata(null));
@@ -268,7 +279,7 @@ namespace DevExpress.Xpf.Editors
         public string ValueMember { get => (string)GetValue(ValueMemberProperty); set => SetValue(ValueMemberProperty, value); }
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(LookUpEditBase), new PropertyMetadata(null));
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
-        public ObservableCollection<object> Items { get; } = new ObservableCollection<object>();
+        public ListItemCollection Items { get; } = new ListItemCollection();
         public event RoutedEventHandler SelectedIndexChanged;
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(LookUpEditBase), new PropertyMetadata(-1, (d, e) => ((LookUpEditBase)d).SelectedIndexChanged?.Invoke(d, new RoutedEventArgs())));
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
@@ -305,6 +316,7 @@ namespace DevExpress.Xpf.Editors
     {
         public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register("IsPopupOpen", typeof(bool), typeof(PopupBaseEdit), new PropertyMetadata(false));
         public bool IsPopupOpen { get => (bool)GetValue(IsPopupOpenProperty); set => SetValue(IsPopupOpenProperty, value); }
+        public void ClosePopup() => IsPopupOpen = false;
         public ICommand OpenPopupCommand => new DevExpress.Mvvm.Native.DelegateCommandFactory.ActionCommand(_ => IsPopupOpen = true);
         protected virtual bool IsClosePopupWithAcceptGesture(Key key, ModifierKeys modifiers) => default;
         protected virtual void OnPopupClosed() { }

@@ -27,7 +27,6 @@ namespace DevExpress.Xpf.Grid.LookUp
         public Brush CaretBrush { get => (Brush)GetValue(CaretBrushProperty); set => SetValue(CaretBrushProperty, value); }
         public int CaretIndex { get; set; }
         public dynamic ClearSelectionOnBackspace { get; set; }
-        public event EventHandler<CustomDisplayTextEventArgs> CustomDisplayText;
         public dynamic FilterCriteria { get; set; }
         /// <summary>The stand-in shows no grid in its popup, so there is none to return.</summary>
         public GridControl GetGridControl() => null;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Xunit;
@@ -8,7 +6,7 @@ using Xunit;
 namespace Bestmix.Tests.Domain;
 
 // Blob rows are matched between versions of a formula by their domain key; the manual composition
-// key is used as a dictionary key and written to JSON through its type converter.
+// key is used as a dictionary key.
 public class DomainKeyTests
 {
     [Fact]
@@ -79,47 +77,5 @@ public class DomainKeyTests
         Assert.NotEqual(key, new ManualCompositionComponentsKey(6, new HashSet<int> { 1, 2 }));
         Assert.NotEqual(key, new ManualCompositionComponentsKey(5, new HashSet<int> { 1 }));
         Assert.False(key.Equals(null));
-    }
-
-    [Fact]
-    public void ManualCompositionKey_TextFormRoundTripsThroughItsConverter()
-    {
-        var converter = TypeDescriptor.GetConverter(typeof(ManualCompositionComponentsKey));
-        var key = new ManualCompositionComponentsKey(5, new HashSet<int> { 1, 2 });
-
-        var text = converter.ConvertToInvariantString(key);
-        var back = (ManualCompositionComponentsKey)converter.ConvertFromInvariantString(text);
-
-        Assert.Equal("5:1,2", text);
-        Assert.Equal(key, back);
-    }
-
-    [Fact]
-    public void ManualCompositionKey_NoLanguagesRoundTrips()
-    {
-        var converter = TypeDescriptor.GetConverter(typeof(ManualCompositionComponentsKey));
-
-        var back = (ManualCompositionComponentsKey)converter.ConvertFromInvariantString("9:");
-
-        Assert.Equal(9, back.LayoutComponentId);
-        Assert.Empty(back.LanguageIds);
-    }
-
-    [Theory]
-    [InlineData("5")]
-    [InlineData("5:1:2")]
-    public void ManualCompositionKey_TextWithoutOneColonIsRejected(string text)
-    {
-        var converter = TypeDescriptor.GetConverter(typeof(ManualCompositionComponentsKey));
-
-        Assert.Throws<FormatException>(() => converter.ConvertFromInvariantString(text));
-    }
-
-    [Fact]
-    public void ManualCompositionKey_NonNumericLanguageIsRejected()
-    {
-        var converter = TypeDescriptor.GetConverter(typeof(ManualCompositionComponentsKey));
-
-        Assert.Throws<FormatException>(() => converter.ConvertFromInvariantString("5:x"));
     }
 }

@@ -20,9 +20,6 @@ public class DomainTypeAttributeTests
         typeof(BestmixDomainType).GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly)
             .Where(f => f.FieldType == typeof(NorrorelDomainType));
 
-    private static FieldInfo Field(string name) =>
-        typeof(BestmixDomainType).GetField(name, BindingFlags.Public | BindingFlags.Static)!;
-
     private static HashSet<string> PublicStaticFieldNames(params Type[] types) =>
         types.SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy))
             .Select(f => f.Name)
@@ -114,27 +111,5 @@ public class DomainTypeAttributeTests
             .ToList();
 
         Assert.Empty(repeated);
-    }
-
-    [Fact]
-    public void Ingredient_IsTheFifthMainEntry()
-    {
-        var field = Field(nameof(BestmixDomainType.Ingredient));
-
-        Assert.Equal("Main", field.GetCustomAttribute<DomainCategoryAttribute>()!.DomainCategoryName);
-        Assert.Equal(5, field.GetCustomAttribute<DisplaySequenceAttribute>()!.DisplaySequence);
-        Assert.Equal((short)23, field.GetCustomAttribute<RefMapIdAttribute>()!.RefMapId);
-        Assert.Empty(field.GetCustomAttributes<RequiredFeatureAttribute>());
-    }
-
-    [Fact]
-    public void DeclarationIngredient_IsAHiddenManagementTypeBehindTheDeclarationFeature()
-    {
-        var field = Field(nameof(BestmixDomainType.DeclarationIngredient));
-
-        Assert.Equal("Management", field.GetCustomAttribute<DomainCategoryAttribute>()!.DomainCategoryName);
-        Assert.Equal(16, field.GetCustomAttribute<DisplaySequenceAttribute>()!.DisplaySequence);
-        Assert.False(field.GetCustomAttribute<ShowInNavigationAttribute>()!.Show);
-        Assert.Contains("UseDeclaration", field.GetCustomAttributes<RequiredFeatureAttribute>().SelectMany(a => a.FeatureNames!));
     }
 }

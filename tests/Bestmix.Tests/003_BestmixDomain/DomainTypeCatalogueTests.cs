@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Reflection;
 using Norrorel.Framework.Attributes;
+using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.DomainMetaModel;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.NorrorelEnums;
@@ -13,7 +15,8 @@ namespace Bestmix.Tests.Domain;
 
 /// <summary>
 /// Fills the domain catalogues once, the way the client does at start-up (framework enums first,
-/// then categories, keys, images, tokens, sub types, domain types and functions of Bestmix.Domain).
+/// then categories, keys, images, tokens, sub types, domain types and functions of Bestmix.Domain,
+/// then the meta model, whose rules every domain and list object must pass).
 /// </summary>
 public class DomainCatalogueFixture
 {
@@ -23,6 +26,7 @@ public class DomainCatalogueFixture
         // every step skips what an earlier fixture already filled.
         NorrorelTracker.InitializeForTesting();
         NorrorelEnumInitializer.InitDomainEnumsForAssembly(typeof(BestmixDomainType).Assembly);
+        NorrorelMetaModelInitializer.InitMetaModelFromAssembly(typeof(BestmixDomainType).Assembly);
     }
 }
 
@@ -118,10 +122,10 @@ public class DomainTypeCatalogueTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
-    public void UserSettingKeys_AreFiledUnderTheCategoryTheirNameStartsWith()
+    public void UserSettingKeys_AreFiledUnderTheirAttributeCategory()
     {
-        Assert.Equal("AllergenSet", UserSettingKey.AllergenSet_AnimalTypesGrid.UserSettingCategory.Name);
         Assert.Equal("BatchProcessing", UserSettingKey.BatchProcessing.UserSettingCategory.Name);
+        Assert.Equal("ListReports", UserSettingKey.ListReports.UserSettingCategory.Name);
         Assert.Equal("General", UserSettingKey.Main_EntityManagement_Navigation.UserSettingCategory.Name);
     }
 
@@ -134,5 +138,26 @@ public class DomainTypeCatalogueTests : IClassFixture<DomainCatalogueFixture>
             .ToList();
 
         Assert.Empty(missing);
+    }
+
+    [Fact]
+    public void MetaModel_ReadsTheDomainKeyOfABlobFromItsAttributes()
+    {
+        var keyFields = typeof(NutrientConstraint).GetClassInfo().GetDomainKeyFields()
+            .OrderBy(x => x.DomainKeySequence)
+            .Select(x => x.FieldName)
+            .ToList();
+
+        Assert.Equal(new[] { nameof(NutrientConstraint.ConstraintTypeName), nameof(NutrientConstraint.NutrientId) }, keyFields);
+    }
+
+    [Fact]
+    public void MetaModel_KnowsTheStoredFieldsOfABlob()
+    {
+        var databaseFields = typeof(NutrientConstraint).GetClassInfo().GetDatabaseFields().Select(x => x.FieldName).ToList();
+
+        Assert.Contains(nameof(NutrientConstraint.Minimum), databaseFields);
+        Assert.Contains(nameof(NutrientConstraint.Maximum), databaseFields);
+        Assert.DoesNotContain(nameof(NutrientConstraint.VisualMinimum), databaseFields);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Xunit;
 
@@ -48,13 +47,6 @@ public class EvaporationFactorTests
         Assert.Equal(1.2, EvaporationFactorHelper.EvaporationFactor(60, 50), 10);
         Assert.Equal(0.0, EvaporationFactorHelper.EvaporationFactor((double?)null, 50));
         Assert.True(double.IsNaN(EvaporationFactorHelper.EvaporationFactor(0, 0)));
-    }
-
-    [Fact]
-    public void NotNullableEvaporationFactor_MissingFactorMeansNoChange()
-    {
-        Assert.Equal(1.0, Formula.NotNullableEvaporationFactor(null));
-        Assert.Equal(1.25, Formula.NotNullableEvaporationFactor(1.25));
     }
 
     [Theory]

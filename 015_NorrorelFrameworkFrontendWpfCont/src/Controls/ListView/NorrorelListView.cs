@@ -25,6 +25,19 @@ public class NorrorelListView : System.Windows.Controls.ListView
     /// </summary>
     private bool mouseOrEnterClicked;
 
+    public static readonly DependencyProperty BorderBrushTypeProperty =
+        DependencyProperty.Register(nameof(BorderBrushType), typeof(NorrorelBorderBrushType), typeof(NorrorelListView),
+            new PropertyMetadata(NorrorelBorderBrushType.MainSeparator, (d, e) => ((NorrorelListView)d).BorderBrush = NorrorelSeparator.ToBrush((NorrorelBorderBrushType)e.NewValue)));
+
+    /// <summary>
+    /// The brush of the list's border, as one of the separator brushes.
+    /// </summary>
+    public NorrorelBorderBrushType BorderBrushType
+    {
+        get => (NorrorelBorderBrushType)GetValue(BorderBrushTypeProperty);
+        set => SetValue(BorderBrushTypeProperty, value);
+    }
+
     /// <summary>
     /// DependencyProperty for controlling the visibility of the empty state content.
     /// </summary>
