@@ -1116,6 +1116,7 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Formula))]
     [RequiredPermission(EntityPermission.Read, ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)]
+    [DefaultTranslation("Historical ration composition correction")]
     public static NorrorelApiFunction BestmixHistoricalRationCompositionCorrection;
 
     [ExecutesOnDomainType(typeof(Formula))]
@@ -1123,6 +1124,7 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Formula))]
     [RequiredPermission(EntityPermission.Read, ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)]
+    [DefaultTranslation("Recipe set round whole")]
     public static NorrorelApiFunction BestmixRecipeSetRoundWhole;
 
     [ExecutesOnDomainType(typeof(Formula))]
@@ -1257,6 +1259,7 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Formula))]
     [RequiredPermission(EntityPermission.Read, ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)]
+    [DefaultTranslation("Order create")]
     public static NorrorelApiFunction OrderCreate;
 
     [ExecutesOnDomainType(typeof(Formula))]
@@ -1315,6 +1318,7 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(FormulaProject))]
     [RequiredPermission(EntityPermission.Read, ApiFunctionPermissionMode.ExplicitGrantedInSecurityRole)]
+    [DefaultTranslation("Project optimize")]
     public static NorrorelApiFunction ProjectOptimize;
 
     [ExecutesOnDomainType(typeof(FormulaProject))]

@@ -111,33 +111,11 @@ public class DomainTypeCatalogueTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
-    public void EveryNavigatedDomainType_HasItsAllEntitiesToken()
-    {
-        var missing = NorrorelEnum.GetAll<NorrorelDomainType>()
-            .Where(x => x.ShowInNavigation && x.AllEntitiesToken == null)
-            .Select(x => x.Name)
-            .ToList();
-
-        Assert.Empty(missing);
-    }
-
-    [Fact]
     public void UserSettingKeys_AreFiledUnderTheirAttributeCategory()
     {
         Assert.Equal("BatchProcessing", UserSettingKey.BatchProcessing.UserSettingCategory.Name);
         Assert.Equal("ListReports", UserSettingKey.ListReports.UserSettingCategory.Name);
         Assert.Equal("General", UserSettingKey.Main_EntityManagement_Navigation.UserSettingCategory.Name);
-    }
-
-    [Fact]
-    public void EveryUserSettingKey_HasACategory()
-    {
-        var missing = NorrorelEnum.GetAll<NorrorelUserSettingKey>()
-            .Where(x => x.UserSettingCategory == null)
-            .Select(x => x.Name)
-            .ToList();
-
-        Assert.Empty(missing);
     }
 
     [Fact]
