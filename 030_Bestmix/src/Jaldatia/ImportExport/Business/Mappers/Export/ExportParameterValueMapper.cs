@@ -297,7 +297,7 @@ public static class ExportParameterValueMapper
                 // Rounding applies only to product exports with a unit system configured; other
                 // exports keep full precision. Minimum and maximum are rounded the same way as
                 // value and target.
-                if (valueDouble is not null && configuration.DomainTypeName == JaldatiaDomainType.Product.Name
+                if (valueDouble is not null && configuration.DomainTypeName == BestmixDomainType.Product.Name
                     && configuration.Settings.UnitSystemId is not null)
                 {
                     var unitSystem = await exportHelper.GetConfigurationUnitSystem(configuration);

@@ -97,7 +97,7 @@ public static class ExportProductionOrderCompositionValueMapper
 
         // Only product and ingredient lots are exported; any other material type name throws
         // instead of returning null, so it is not handled as an invalid code.
-        if (exportCompositionValue.MaterialTypeName == JaldatiaDomainType.Product.Name)
+        if (exportCompositionValue.MaterialTypeName == BestmixDomainType.Product.Name)
         {
             if (!await exportHelper.SetFormulaCodes<ListProductMaster>(
                     code => exportCompositionValue.MaterialCode = code,
@@ -113,7 +113,7 @@ public static class ExportProductionOrderCompositionValueMapper
             exportCompositionValue.ProductBatchWeight = unitConverterComposition
                 .ConvertValueFromBaseToUnitSystem(lot.Product?.BatchWeight ?? 0);
         }
-        else if (exportCompositionValue.MaterialTypeName == JaldatiaDomainType.Ingredient.Name)
+        else if (exportCompositionValue.MaterialTypeName == BestmixDomainType.Ingredient.Name)
         {
             if (!await exportHelper.SetCode<ListIngredient>(
                     code => exportCompositionValue.MaterialCode = code,

@@ -107,7 +107,7 @@ public static class ExportRecipeMultiblendFormulaDataCompositionValueMapper
                 // siteId may still be null after the lookup; isValidAndLog then logs it and
                 // MaterialSiteCode stays unset.
                 if (isValidAndLog(new CodeInfo(siteId, "No Site")))
-                    await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListSite>(code => exportCompositionValue.MaterialSiteCode = code, siteId);
+                    await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListSite>(code => exportCompositionValue.MaterialSiteCode = code, siteId);
             }
 
 

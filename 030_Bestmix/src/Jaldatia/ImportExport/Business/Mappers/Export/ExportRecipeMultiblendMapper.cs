@@ -34,7 +34,7 @@ public static class ExportRecipeMultiblendMapper
 
         // The project code must be resolved first because every dimension mapping below receives
         // RecipeMultiblendProjectCode.
-        if (!await exportHelper.SetCodeAndCustomerCode<Jaldatia.Domain.ListObjects.Multiblend.ListRecipeMultiblend>(
+        if (!await exportHelper.SetCodeAndCustomerCode<Bestmix.Domain.ListObjects.Multiblend.ListRecipeMultiblend>(
             code => exportRecipeMultiblend.RecipeMultiblendProjectCode = code,
             customerCode => exportRecipeMultiblend.RecipeMultiblendProjectCustomerCode = customerCode,
             recipeMultiblend.Id,
@@ -47,7 +47,7 @@ public static class ExportRecipeMultiblendMapper
             return null;
         }
 
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.Formulas.ListRecipeProjectTemplate>(code => exportRecipeMultiblend.RecipeProjectTemplateCode = code, recipeMultiblend.TemplateId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.Formulas.ListRecipeProjectTemplate>(code => exportRecipeMultiblend.RecipeProjectTemplateCode = code, recipeMultiblend.TemplateId, isValidAndLog, configuration.Settings))
         {
             return null;
         }
@@ -192,9 +192,9 @@ public static class ExportRecipeMultiblendMapper
             await ExportHelper.MapDescription(exportRecipeMultiblend.DescriptionExtended, configuration, exportHelper, isValidAndLog, text);
         }
 
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListFolder>(code => exportRecipeMultiblend.FolderCode = code, recipeMultiblend.FolderId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListFolder>(code => exportRecipeMultiblend.FolderCode = code, recipeMultiblend.FolderId, isValidAndLog, configuration.Settings))
             return false;
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListSite>(code => exportRecipeMultiblend.RecipeMultiblendProjectSiteCode = code, recipeMultiblend.SiteId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListSite>(code => exportRecipeMultiblend.RecipeMultiblendProjectSiteCode = code, recipeMultiblend.SiteId, isValidAndLog, configuration.Settings))
             return false;
 
         exportRecipeMultiblend.DomainSubTypeName = recipeMultiblend.DomainSubTypeName;
@@ -210,17 +210,17 @@ public static class ExportRecipeMultiblendMapper
         }
         exportRecipeMultiblend.MinimumForecast = recipeMultiblend.VisualMinimumForecast;
 
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.WeightUnitCode = code, compositionUnitId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.WeightUnitCode = code, compositionUnitId, isValidAndLog, configuration.Settings))
             return false;
 
         // The currency id is resolved as a unit code, the same as the weight units.
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.PriceUnitCode = code, currencyId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.PriceUnitCode = code, currencyId, isValidAndLog, configuration.Settings))
             return false;
 
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.PriceWeightUnitCode = code, priceWeightUnitId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.PriceWeightUnitCode = code, priceWeightUnitId, isValidAndLog, configuration.Settings))
             return false;
 
-        if (!await exportHelper.SetCode<Jaldatia.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.ConsumptionWeightUnitCode = code, consumptionWeightUnitId, isValidAndLog, configuration.Settings))
+        if (!await exportHelper.SetCode<Bestmix.Domain.ListObjects.ListUnit>(code => exportRecipeMultiblend.ConsumptionWeightUnitCode = code, consumptionWeightUnitId, isValidAndLog, configuration.Settings))
             return false;
 
         return true;
