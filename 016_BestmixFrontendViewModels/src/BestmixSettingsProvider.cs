@@ -3,6 +3,7 @@ using Bestmix.Domain.NorrorelEnums;
 using System.Threading.Tasks;
 using Microsoft.IdentityModel.Tokens;
 using Bestmix.Domain.DomainObjects;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels
 {

@@ -17,5 +17,21 @@ public enum FormulaChanges : short
 	MaterialSwing = 0x10,
 	NutrientSwing = 0x20,
 	EntireModel = 0xF,
-	SwingDeviations = 0x30
+	SwingDeviations = 0x30,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	CompositionState = 0x40,
+	SaveInfo = 0x80,
+	SolutionFound = 0x100,
+	VisualExpressions = 0x200,
+	Ingredients = 0x400,
+	Nutrients = 0x800,
+	MarkedAsMain = 0x1000,
+	FormulaValues = 0x2000,
+	Constraint = MaterialConstraints | NutrientConstraints,
+	Constraints = MaterialConstraints | NutrientConstraints,
+	MaterialConstraint = MaterialConstraints,
+	NutrientConstraint = NutrientConstraints,
+	MaterialSwingInfo = MaterialSwing,
+	NutrientSwingInfo = NutrientSwing,
+	ParameterValue = Parameters,
 }

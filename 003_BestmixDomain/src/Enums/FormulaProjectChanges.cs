@@ -9,5 +9,9 @@ public enum FormulaProjectChanges
 	Constraints = 1,
 	EntireProject = 1,
 	Forecast = 8,
-	Prices = 16
+	Prices = 16,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	PricelistAndStockChanged = 17,
+	IngredientPrices = Prices,
+	MaterialPrice = Prices,
 }

@@ -16,5 +16,13 @@ public enum ProductionOrderChanges
 	Composition = 8,
 	NutrientConstraints = 0x10,
 	ParameterValues = 0x20,
-	LinkedProduct = 0x40
+	LinkedProduct = 0x40,
+	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+	Analysis = 0x80,
+	ProductionOrderNutrientConstraints = NutrientConstraints,
+	MaterialConstraint = MaterialConstraints,
+	LotConstraint = LotConstraints,
+	NutrientConstraint = NutrientConstraints,
+	MaterialValue = Composition,
+	MaterialLinkedChangeType = LinkedProduct,
 }

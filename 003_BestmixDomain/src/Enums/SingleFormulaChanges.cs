@@ -97,6 +97,12 @@ namespace Bestmix.Domain.Enums
 		/// <summary>
 		/// Nutrient deviations
 		/// </summary>
-		NutrientDeviations = 65536
+		NutrientDeviations = 65536,
+		// Names the business layer uses for these members (aliases of the members above) and its further kinds.
+		Data = 0x20000,
+		Changed = 0x40000,
+		CALCULATE_PRICES = Prices,
+		FormulaPrices = Prices,
+		OwnMaterialValueChanged = OwnMaterials,
 	}
 }

@@ -267,19 +267,19 @@ namespace Bestmix.Business.Equations
             {
                 switch (propName)
                 {
-                    case nameof(IAnalysisValue.ValueAbsolute):
+                    case nameof(AnalysisValue.ValueAbsolute):
                         overlayValue = av.SupplyValueAbsolute;
                         break;
-                    case nameof(IAnalysisValue.ValueOnProduct):
+                    case nameof(AnalysisValue.ValueOnProduct):
                         overlayValue = av.SupplyValueOnProduct;
                         break;
-                    case nameof(IAnalysisValue.ValueOnDryMatter):
+                    case nameof(AnalysisValue.ValueOnDryMatter):
                         overlayValue = av.SupplyValueOnDryMatter;
                         break;
-                    case nameof(IAnalysisValue.ValueOnReferenceNutrient):
+                    case nameof(AnalysisValue.ValueOnReferenceNutrient):
                         overlayValue = av.SupplyValueOnReferenceNutrient;
                         break;
-                    case nameof(IAnalysisValue.ValueInConcentrate):
+                    case nameof(AnalysisValue.ValueInConcentrate):
                         overlayValue = av.SupplyValueInConcentrate;
                         break;
                 }
@@ -303,19 +303,19 @@ namespace Bestmix.Business.Equations
 
             switch (propName)
             {
-                case nameof(IAnalysisValue.ValueAbsolute):
+                case nameof(AnalysisValue.ValueAbsolute):
                     constraintType = BestmixFormulaNutrientValueType.Absolute;
                     break;
-                case nameof(IAnalysisValue.ValueOnProduct):
+                case nameof(AnalysisValue.ValueOnProduct):
                     constraintType = BestmixFormulaNutrientValueType.OnProduct;
                     break;
-                case nameof(IAnalysisValue.ValueOnDryMatter):
+                case nameof(AnalysisValue.ValueOnDryMatter):
                     constraintType = BestmixFormulaNutrientValueType.OnDM;
                     break;
-                case nameof(IAnalysisValue.ValueOnReferenceNutrient):
+                case nameof(AnalysisValue.ValueOnReferenceNutrient):
                     constraintType = BestmixFormulaNutrientValueType.OnRef;
                     break;
-                case nameof(IAnalysisValue.ValueInConcentrate):
+                case nameof(AnalysisValue.ValueInConcentrate):
                     constraintType = BestmixFormulaNutrientValueType.InConcentrate;
                     break;
             }

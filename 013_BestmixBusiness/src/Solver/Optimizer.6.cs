@@ -79,11 +79,11 @@ namespace Bestmix.Business.Solver
             // otherwise it is AmountRecipe.
             var lowerBound = isFixed
                 ? mainEntity.HasAbsoluteComposition && mainEntity.FormulateAsConcentrate && mainEntity.IsMain(entity) ? BestmixFormulaMaterialConstraintType.Absolute : BestmixFormulaMaterialConstraintType.AmountRecipe
-                : materialConstraint.Constraint.ConstraintType;
+                : hasMaterialConstraint.ConstraintType;
 
             var uomTypeName = isFixed
                 ? lowerBound.Name
-                : materialConstraint.Constraint.ConstraintTypeName;
+                : hasMaterialConstraint.ConstraintTypeName;
 
             double? actualMinimum;
             double? actualMaximum;
@@ -140,9 +140,9 @@ namespace Bestmix.Business.Solver
             }
             else
             {
-                actualMinimum = _hasMaterialMinMaxLowerUpperLimit.ActualMinimum(materialConstraint.Constraint);
+                actualMinimum = _hasMaterialMinMaxLowerUpperLimit.ActualMinimum(hasMaterialConstraint);
 
-                actualMaximum = _hasMaterialMinMaxLowerUpperLimit.ActualMaximum(materialConstraint.Constraint);
+                actualMaximum = _hasMaterialMinMaxLowerUpperLimit.ActualMaximum(hasMaterialConstraint);
 
                 // The key identifies the row by main entity, entity and material. An infeasible
                 // run can then find this constraint again and retry it.
@@ -157,7 +157,7 @@ namespace Bestmix.Business.Solver
                 if (swingMaterialConstraintsByMaterialTypedId != null &&
                     uomTypeName == BestmixFormulaMaterialConstraintType.Amount.Name)
                 {
-                    if (swingMaterialConstraintsByMaterialTypedId.GetValueForKey(materialConstraint.MaterialConstraint.MaterialTypedId) is SwingMaterialConstraint swingMaterialConstraint)
+                    if (swingMaterialConstraintsByMaterialTypedId.GetValueForKey(materialConstraint.MaterialTypedId) is SwingMaterialConstraint swingMaterialConstraint)
                     {
                         // The original swing limits are stored before they are merged, and only
                         // when at least one of them is set.
@@ -172,7 +172,7 @@ namespace Bestmix.Business.Solver
 
                         // Removing the entry marks the swing constraint as consumed, so it is not
                         // handled again for this material. This changes the caller's dictionary.
-                        swingMaterialConstraintsByMaterialTypedId.Remove(materialConstraint.MaterialConstraint.MaterialTypedId);
+                        swingMaterialConstraintsByMaterialTypedId.Remove(materialConstraint.MaterialTypedId);
                     }
                 }
             }
@@ -190,37 +190,37 @@ namespace Bestmix.Business.Solver
                     return;
                 }
 
-                var materialType = materialConstraint.Constraint.MaterialType.GetRefDefinition();
+                var materialType = hasMaterialConstraint.MaterialType.GetRefDefinition();
 
-                var materialCode = materialConstraint.MaterialConstraint.IsIngredient
+                var materialCode = materialConstraint.IsIngredient
                     ? "Ing"
-                    : materialConstraint.MaterialConstraint.IsLot
+                    : materialConstraint.IsLot
                     ? "Lot"
                     : "RC";
 
                 // The id concatenates prefix, entity id, postfix, material kind, constraint type
                 // and constraint id. Any of these parts may change the id, so the parts and their
                 // order must stay the same for ids to match.
-                var constraintId = $"{prefix}RC{entity.Id}{postfix}{materialCode}{uomTypeName}{materialConstraint.MaterialConstraint.Id}";
+                var constraintId = $"{prefix}RC{entity.Id}{postfix}{materialCode}{uomTypeName}{materialConstraint.Id}";
 
                 IEnumerable<SolverColumn> variableNames;
 
                 // Ingredient and lot columns are matched by foreign object type and id. Raw
                 // material columns are matched by RawMaterialId.
-                if (materialConstraint.MaterialConstraint.IsIngredient || materialConstraint.MaterialConstraint.IsLot)
+                if (materialConstraint.IsIngredient || materialConstraint.IsLot)
                 {
-                    variableNames = solverColumns.Where(x => x.ObjectForeignName == materialType && x.ObjectForeignId == materialConstraint.Constraint.MaterialId);
+                    variableNames = solverColumns.Where(x => x.ObjectForeignName == materialType && x.ObjectForeignId == hasMaterialConstraint.MaterialId);
                 }
                 else
                 {
-                    variableNames = solverColumns.Where(x => x.RawMaterialId == materialConstraint.Constraint.MaterialId);
+                    variableNames = solverColumns.Where(x => x.RawMaterialId == hasMaterialConstraint.MaterialId);
                 }
 
                 // Main-type constraints are measured against all columns of the entity, not only
                 // the columns passed for this level.
                 var solverColumnForConstraint = lowerBound.IsMainConstraint() ? allSolverColumnsForEntity : solverColumns;
 
-                var slackMaterialConstraint = slackMaterialConstraintsDic?.GetValueForKey(materialConstraint.MaterialConstraint);
+                var slackMaterialConstraint = slackMaterialConstraintsDic?.GetValueForKey(materialConstraint);
 
                 // Slack takes priority over input swing. Without either, the row cannot be relaxed
                 // by default.
@@ -275,12 +275,12 @@ namespace Bestmix.Business.Solver
                             defaultRelaxType,
                             dontRelaxByFormulaTypedId,
                             materialConstraint.GetConstraintDetailInfo,
-                            ReferenceEquals(materialConstraint.Constraint, materialConstraint.MaterialConstraint) && !entity.IsConcentrate ? entity : mainEntity,
+                            ReferenceEquals(hasMaterialConstraint, materialConstraint) && !entity.IsConcentrate ? entity : mainEntity,
                             materialConstraint.DomainKey,
                             null,
                             variableNames,
                             invEvaporationFactorAction,
-                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            restrictionSensitivity: materialConstraint,
                             false,
                             false);
                     }
@@ -321,7 +321,7 @@ namespace Bestmix.Business.Solver
                             defaultRelaxType,
                             dontRelaxByFormulaTypedId,
                             materialConstraint.GetConstraintDetailInfo,
-                            ReferenceEquals(materialConstraint.Constraint, materialConstraint.MaterialConstraint) ? entity : mainEntity,
+                            ReferenceEquals(hasMaterialConstraint, materialConstraint) ? entity : mainEntity,
                             materialConstraint.DomainKey,
                             null,
                             variableNames,
@@ -330,7 +330,7 @@ namespace Bestmix.Business.Solver
                             solverColumnForConstraint,
                             ResolveInvEvaporationFactor,
                             rebalanceNutrientValues: rebalanceNutrientValues,
-                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            restrictionSensitivity: materialConstraint,
                             null,
                             null,
                             false,
@@ -369,7 +369,7 @@ namespace Bestmix.Business.Solver
                             referenceNutrientId.ToString(),
                             variableNames,
                             ResolveNutrientValueFactor,
-                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            restrictionSensitivity: materialConstraint,
                             false,
                             false);
                     }
@@ -422,7 +422,7 @@ namespace Bestmix.Business.Solver
                             solverColumnForConstraint,
                             ResolveNutrientValueFactor,
                             rebalanceNutrientValues: false,
-                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            restrictionSensitivity: materialConstraint,
                             null,
                             null,
                             false,
@@ -460,7 +460,7 @@ namespace Bestmix.Business.Solver
                         solverColumnForConstraint,
                         ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels,
                         rebalanceNutrientValues: false,
-                        restrictionSensitivity: materialConstraint.MaterialConstraint,
+                        restrictionSensitivity: materialConstraint,
                         null,
                         null,
                         false,

@@ -18,6 +18,10 @@ using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Windows.Input;
 using Key = System.Windows.Input.Key;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Frontend.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

@@ -14,6 +14,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Common
 {

@@ -25,6 +25,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Builders;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

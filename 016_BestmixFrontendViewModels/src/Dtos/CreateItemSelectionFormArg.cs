@@ -5,6 +5,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Dtos;
 

@@ -29,6 +29,8 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Norrorel.Framework.UserSettings;
 
 #endregion
 

@@ -23,6 +23,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
 using System.Windows.Input;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {

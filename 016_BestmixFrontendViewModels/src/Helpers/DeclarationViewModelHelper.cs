@@ -4,6 +4,11 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Classes.Grid;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Helpers;
 
 /// <summary>

@@ -7,6 +7,7 @@ using Bestmix.ImportExport.Domain.ImportExportDtos;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Dtos.Translations;
 using CsvHelper;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 /// <summary>

@@ -41,6 +41,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Bestmix.Business.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {

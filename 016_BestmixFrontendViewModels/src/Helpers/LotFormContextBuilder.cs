@@ -26,6 +26,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Procision.Lots;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {

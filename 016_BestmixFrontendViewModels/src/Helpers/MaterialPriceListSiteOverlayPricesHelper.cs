@@ -24,6 +24,7 @@ using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using System.Collections;
 using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -7,6 +7,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos.Nutrients;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

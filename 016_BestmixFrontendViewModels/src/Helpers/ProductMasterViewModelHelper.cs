@@ -17,6 +17,8 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 // ReSharper disable once CheckNamespace
 namespace Bestmix.Frontend.ViewModels.Helpers;

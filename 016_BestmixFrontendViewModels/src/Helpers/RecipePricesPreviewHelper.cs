@@ -13,6 +13,7 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using Newtonsoft.Json;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
+using ApiFunctions = Bestmix.Domain.ApiFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -26,6 +26,7 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Query;
 using Newtonsoft.Json;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

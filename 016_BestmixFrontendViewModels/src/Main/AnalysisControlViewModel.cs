@@ -21,6 +21,9 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Main;
 

@@ -8,6 +8,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.Dtos.IngredientPricelists;
 
 namespace Bestmix.Frontend.ViewModels.Main;
 

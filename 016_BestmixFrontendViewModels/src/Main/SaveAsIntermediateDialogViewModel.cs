@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Bestmix.Domain.DomainObjects;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main
 {

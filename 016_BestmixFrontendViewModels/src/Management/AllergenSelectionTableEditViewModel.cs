@@ -30,6 +30,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

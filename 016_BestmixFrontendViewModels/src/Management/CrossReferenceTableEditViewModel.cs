@@ -36,6 +36,7 @@ using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

@@ -43,6 +43,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.Report;
 using Bestmix.Reporting.Common;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Reporting;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

@@ -33,6 +33,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.LookupTables;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.ListObjects;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

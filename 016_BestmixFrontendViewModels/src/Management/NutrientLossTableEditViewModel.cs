@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

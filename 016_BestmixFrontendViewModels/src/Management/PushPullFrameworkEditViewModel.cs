@@ -23,6 +23,7 @@ using Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factorie
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.QueryDefinitions;
+using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Management
 {

@@ -17,6 +17,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

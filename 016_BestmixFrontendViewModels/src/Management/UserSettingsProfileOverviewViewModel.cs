@@ -15,6 +15,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using BestmixOverviewViewModel = Bestmix.Frontend.ViewModels.Common.BestmixOverviewViewModel<Bestmix.Domain.ListObjects.ListUserSettingsProfile>;
 using Task = System.Threading.Tasks.Task;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Management;
 

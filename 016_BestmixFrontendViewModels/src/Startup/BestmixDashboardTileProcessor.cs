@@ -20,6 +20,7 @@ using System.Threading.Tasks;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Norrorel.Framework.Extensions;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Startup
 {

@@ -41,6 +41,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using DomainTypes = Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Startup
 {

@@ -19,8 +19,8 @@ public interface ISharedDomainObjectCache
     /// The flag asks for the latest stored version instead of returning whatever copy is already
     /// cached.
     /// </summary>
-    Task<T> Cache<T>(int id, bool shouldFetchLatestVersion ) where T : class, IDomainObject, new();
-    Task<List<T>> Cache<T>(IEnumerable<int> ids, bool shouldFetchLatestVersion ) where T : class, IDomainObject, new();
-    Task<List<T>> Cache<T>(bool shouldFetchLatestVersion) where T : class, IDomainObject, new();
+    Task<T> Cache<T>(int id, bool shouldFetchLatestVersion = false) where T : class, IDomainObject, new();
+    Task<List<T>> Cache<T>(IEnumerable<int> ids, bool shouldFetchLatestVersion = false) where T : class, IDomainObject, new();
+    Task<List<T>> Cache<T>(bool shouldFetchLatestVersion = false) where T : class, IDomainObject, new();
     bool ContainsFullList(Type type);
 }

@@ -11,6 +11,11 @@ namespace Bestmix.Domain.Dtos.Multiblend
     public class MultiblendOptimizerGlobalConsumptionMaterialData : MultiblendOptimizerGlobalUsedMaterial
     {
         /// <summary>
+        /// Site id of the entries that take up consumption no real site covers; -1 is the global site.
+        /// </summary>
+        public const int ExcessDummySiteId = -2;
+
+        /// <summary>
         /// Null when the entry is not mapped from another dimension; the short constructor always
         /// leaves it null.
         /// </summary>

@@ -55,7 +55,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // Site -1 and dimension -1 select the plant-wide entry; both the material
                         // Id and TypeId must match, since Id alone can collide across material
                         // types.
-                        globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId
+                        globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                             && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.PriorityGlobal);
                     }
 
@@ -85,7 +85,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                         // Only one plant-wide market constraint per material is expected;
                         // FirstOrDefault takes the first if duplicates exist.
-                        var globalMaterialMarketConstraints = materialMarketConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId && p.DimensionId == -1).ToList();
+                        var globalMaterialMarketConstraints = materialMarketConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName && p.DimensionId == -1).ToList();
                         var materialMarketConstraint = globalMaterialMarketConstraints.FirstOrDefault();
                         if (materialMarketConstraint == null)
                         {
@@ -231,7 +231,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         //Recherche des contraintes globales global pour ce materialTypedId (avec nouvelle priorité) pour ce siteId global
                         if (globalConsumptionIngredientData == null)
                         {
-                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId
+                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                                 && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.GlobalMarket);
                         }
 
@@ -259,7 +259,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                             // Unlike the market variant, this filter does not test DimensionId, so
                             // any plant-wide stock constraint for the material matches.
-                            var globalMaterialStockConstraints = materialStockConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId).ToList();
+                            var globalMaterialStockConstraints = materialStockConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName).ToList();
                             var materialStockConstraint = globalMaterialStockConstraints.FirstOrDefault();
                             if (materialStockConstraint == null)
                             {
@@ -387,7 +387,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         //Recherche des contraintes globales global pour ce materialTypedId (avec nouvelle priorité) pour ce siteId global
                         if (globalConsumptionIngredientData == null)
                         {
-                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId
+                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                                 && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.PriorityContractGlobalStock);
                         }
 
@@ -415,7 +415,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                             // Shares the stock constraint collection with the plain stock method
                             // and filters it the same way, without a DimensionId test.
-                            var globalMaterialStockConstraints = materialStockConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.TypeId == materialTypedId.TypeId).ToList();
+                            var globalMaterialStockConstraints = materialStockConstraints.Where(p => p.SiteId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName).ToList();
                             var materialStockConstraint = globalMaterialStockConstraints.FirstOrDefault();
                             if (materialStockConstraint == null)
                             {

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {
@@ -38,19 +39,19 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // no scrap or batch weight work happens.
             switch (productMaster.ExtraIngredientActionName)
             {
-                case nameof(ExtraIngredientAction.AddOnTopBatchWeightIsAdjusted):
+                case nameof(BestmixExtraIngredientAction.AddOnTopBatchWeightIsAdjusted):
                     await formulaExtraIngredientsHelper.AddOnTopBatchWeightIsAdjusted();
                     break;
-                case nameof(ExtraIngredientAction.AddAsPartHighestAmountMaterialIsAdjusted):
+                case nameof(BestmixExtraIngredientAction.AddAsPartHighestAmountMaterialIsAdjusted):
                     await formulaExtraIngredientsHelper.AddAsPartHighestAmountMaterialIsAdjusted();
                     break;
-                case nameof(ExtraIngredientAction.AddAsPartMaterialsAreProportionallyAdjusted):
+                case nameof(BestmixExtraIngredientAction.AddAsPartMaterialsAreProportionallyAdjusted):
                     await formulaExtraIngredientsHelper.AddAsPartMaterialsAreProportionallyAdjusted();
                     break;
-                case nameof(ExtraIngredientAction.AddAsPartFloaterMaterialIsAdjusted):
+                case nameof(BestmixExtraIngredientAction.AddAsPartFloaterMaterialIsAdjusted):
                     await formulaExtraIngredientsHelper.AddAsPartFloaterMaterialIsAdjusted();
                     break;
-                case nameof(ExtraIngredientAction.AddAsPartSelectedIngredientIsAdjusted):
+                case nameof(BestmixExtraIngredientAction.AddAsPartSelectedIngredientIsAdjusted):
                     await formulaExtraIngredientsHelper.AddAsPartSelectedIngredientIsAdjusted();
                     break;
                 default:

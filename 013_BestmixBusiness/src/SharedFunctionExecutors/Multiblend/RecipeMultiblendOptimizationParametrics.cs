@@ -16,6 +16,7 @@ using Bestmix.Domain.Dtos.Parametrics.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
 
 /// <summary>
 /// Runs a parametric sweep on a multiblend recipe after a standard optimization. It returns the
@@ -50,45 +51,45 @@ public class RecipeMultiblendOptimizationParametrics : BestmixSharedFunctionExec
         // case here, and so does a change to the name.
         switch (passThroughObject.ParametricsTarget.Name)
         {
-            case nameof(RecipeMultiblendParametricsTarget.GlobalMarketMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalMarketMaterialMaximum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalStockMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalStockMaterialMaximum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalContractStockMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalContractStockMaterialMaximum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalConsumptionMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalConsumptionMaterialMaximum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalConsolidatedMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalConsolidatedMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMaximum):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsGlobalMaterialConstraint(passThroughObject.MaterialTypedId, passThroughObject.DimensionId, passThroughObject.SiteId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalConsolidatedMaterial(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalMaterialMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.LocalMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMaximum):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalMaterial(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalNutrientMinimum):
-            case nameof(RecipeMultiblendParametricsTarget.LocalNutrientMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMaximum):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalNutrient(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.GlobalMarketPrice):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalStockPrice):
-            case nameof(RecipeMultiblendParametricsTarget.GlobalContractStockPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockPrice):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsGlobalMaterialPrice(passThroughObject.MaterialTypedId, passThroughObject.SiteId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalMaterialLowerLimit):
-            case nameof(RecipeMultiblendParametricsTarget.LocalMaterialUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialUpperLimit):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalMaterial(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalNutrientLowerLimit):
-            case nameof(RecipeMultiblendParametricsTarget.LocalNutrientUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientUpperLimit):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalNutrient(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
-            case nameof(RecipeMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
-            case nameof(RecipeMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
                 recipeMultiblendParametricsResults = await optimizer.ParametricsLocalConsolidatedMaterial(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
                 break;
             default:

@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
@@ -40,7 +41,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             string fieldName = arg.FieldName;
             // Only the two root fields pick NutrientMinimalRoots; every other field, including
             // Use, builds the optimizer for Diet.
-            OptimizationType optimizationType = fieldName == nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualRootMaximum) || fieldName == nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualRootMinimum)
+            OptimizationType optimizationType = fieldName == nameof(ConsolidatedMaterialConstraint.VisualRootMaximum) || fieldName == nameof(ConsolidatedMaterialConstraint.VisualRootMinimum)
                 ? OptimizationType.NutrientMinimalRoots
                 : OptimizationType.Diet;
             // The optimizer is built after the field name is known because the optimization type
@@ -51,17 +52,17 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             bool optimize = Entity.ExecuteSingleBlendOptimization || Entity.IsBatchProject;
             switch (fieldName)
             {
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.Use):
+                case nameof(ConsolidatedMaterialConstraint.Use):
                     // No new value is passed; the optimizer takes the edited Use state from the
                     // shared state and entity.
                     optimizer.SetLocalConsolidatedMaterialUse(mainFormulaTypedId, materialTypedId);
                     break;
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualMinimum):
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualMaximum):
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualLowerLimit):
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualUpperLimit):
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualRootMaximum):
-                case nameof(RecipeMultiblendMainFormulaConsolidatedMaterial.VisualRootMinimum):
+                case nameof(ConsolidatedMaterialConstraint.VisualMinimum):
+                case nameof(ConsolidatedMaterialConstraint.VisualMaximum):
+                case nameof(ConsolidatedMaterialConstraint.VisualLowerLimit):
+                case nameof(ConsolidatedMaterialConstraint.VisualUpperLimit):
+                case nameof(ConsolidatedMaterialConstraint.VisualRootMaximum):
+                case nameof(ConsolidatedMaterialConstraint.VisualRootMinimum):
                     // Each limit field takes the same path; the optimizer reads the edited values
                     // itself rather than from the argument.
                     await optimizer.SetLocalConsolidatedMaterialConstraint(mainFormulaTypedId, materialTypedId, optimize);

@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
@@ -42,10 +43,10 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // rebuild branch.
             switch (fieldName)
             {
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualMinimum):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualMaximum):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualLowerLimit):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualUpperLimit):
+                case nameof(MaterialConstraint.VisualMinimum):
+                case nameof(MaterialConstraint.VisualMaximum):
+                case nameof(MaterialConstraint.VisualLowerLimit):
+                case nameof(MaterialConstraint.VisualUpperLimit):
                     // Not awaited: this call is synchronous, and optimisation is requested only
                     // for single-blend or batch projects.
                     optimizer.SetLocalExternalMaterialConstraint(

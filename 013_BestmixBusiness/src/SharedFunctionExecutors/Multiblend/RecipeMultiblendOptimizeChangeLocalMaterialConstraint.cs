@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
@@ -40,7 +41,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             string fieldName = arg.FieldName;
             // Only the root limits use NutrientMinimalRoots; all other fields build a Diet
             // optimizer.
-            OptimizationType optimizationType = fieldName == nameof(RecipeMultiblendMainFormulaMaterial.VisualRootMaximum) || fieldName == nameof(RecipeMultiblendMainFormulaMaterial.VisualRootMinimum)
+            OptimizationType optimizationType = fieldName == nameof(MaterialConstraint.VisualRootMaximum) || fieldName == nameof(MaterialConstraint.VisualRootMinimum)
                 ? OptimizationType.NutrientMinimalRoots
                 : OptimizationType.Diet;
             // Built after the field check because the optimization type is fixed at construction.
@@ -49,17 +50,17 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             bool optimize = Entity.ExecuteSingleBlendOptimization || Entity.IsBatchProject;
             switch (fieldName)
             {
-                case nameof(RecipeMultiblendMainFormulaMaterial.Use):
+                case nameof(MaterialConstraint.Use):
                     // The new Use value is read by the optimizer from shared state, not from the
                     // argument.
                     optimizer.SetLocalMaterialUse(materialParentFormulaTypedId, materialTypedId);
                     break;
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualMinimum):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualMaximum):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualLowerLimit):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualUpperLimit):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualRootMaximum):
-                case nameof(RecipeMultiblendMainFormulaMaterial.VisualRootMinimum):
+                case nameof(MaterialConstraint.VisualMinimum):
+                case nameof(MaterialConstraint.VisualMaximum):
+                case nameof(MaterialConstraint.VisualLowerLimit):
+                case nameof(MaterialConstraint.VisualUpperLimit):
+                case nameof(MaterialConstraint.VisualRootMaximum):
+                case nameof(MaterialConstraint.VisualRootMinimum):
                     // All limit fields go through one call keyed by formula and material; the
                     // values themselves are not passed.
                     await optimizer.SetLocalMaterialConstraint(materialParentFormulaTypedId, materialTypedId, optimize);

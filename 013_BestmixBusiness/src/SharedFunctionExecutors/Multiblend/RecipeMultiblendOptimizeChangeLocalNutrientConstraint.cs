@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
@@ -40,7 +41,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             string constraintTypeName = arg.ConstraintTypeName;
             string fieldName = arg.FieldName;
             // Only the root limits switch to NutrientMinimalRoots; every other field uses Diet.
-            OptimizationType optimizationType = fieldName == nameof(RecipeMultiblendNutrient.VisualRootMaximum) || fieldName == nameof(RecipeMultiblendNutrient.VisualRootMinimum)
+            OptimizationType optimizationType = fieldName == nameof(NutrientConstraint.VisualRootMaximum) || fieldName == nameof(NutrientConstraint.VisualRootMinimum)
                 ? OptimizationType.NutrientMinimalRoots
                 : OptimizationType.Diet;
             MultiblendOptimizer optimizer = new MultiblendOptimizer(BusinessServices, Entity, sharedState, optimizationType);
@@ -49,15 +50,15 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             switch (fieldName)
             {
-                case nameof(RecipeMultiblendNutrient.Use):
+                case nameof(NutrientConstraint.Use):
                     optimizer.SetLocalNutrientUse(formulaTypedId, nutrientId, constraintTypeName);
                     break;
-                case nameof(RecipeMultiblendNutrient.VisualMinimum):
-                case nameof(RecipeMultiblendNutrient.VisualMaximum):
-                case nameof(RecipeMultiblendNutrient.VisualLowerLimit):
-                case nameof(RecipeMultiblendNutrient.VisualUpperLimit):
-                case nameof(RecipeMultiblendNutrient.VisualRootMaximum):
-                case nameof(RecipeMultiblendNutrient.VisualRootMinimum):
+                case nameof(NutrientConstraint.VisualMinimum):
+                case nameof(NutrientConstraint.VisualMaximum):
+                case nameof(NutrientConstraint.VisualLowerLimit):
+                case nameof(NutrientConstraint.VisualUpperLimit):
+                case nameof(NutrientConstraint.VisualRootMaximum):
+                case nameof(NutrientConstraint.VisualRootMinimum):
                     // Limit values are read by the optimizer from shared state; only the keys and
                     // the optimise flag are passed.
                     await optimizer.SetLocalNutrientConstraint(formulaTypedId, nutrientId, constraintTypeName, optimize);

@@ -41,7 +41,7 @@ public class RecipeMultiblendSetGlobalMaterialStockTransferConstraintValue
         // Parse value
         double? value = default;
         bool use = false;
-        if (fieldName == nameof(ConstraintMinMaxUnit.Use))
+        if (fieldName == nameof(MaterialConstraint.Use))
         {
             // A direct cast, so a null or non-boolean value for Use throws here.
             use = (bool)constraintValueArg.NewValue;
@@ -77,17 +77,17 @@ public class RecipeMultiblendSetGlobalMaterialStockTransferConstraintValue
 
         switch (fieldName)
         {
-            case nameof(ConstraintMinMaxUnit.VisualMinimum):
+            case nameof(MaterialConstraint.VisualMinimum):
                 materialConstraintOverride.VisualMinimum = value;
                 // The visual value is in the user's unit system; dividing by the factor for 1 base
                 // unit stores it in base units. With a factor of 1000, a visual 500 stores 0.5.
                 materialConstraintOverride.Minimum = value / MaterialConstraintFactor(unitConverterConsumption);
                 break;
-            case nameof(ConstraintMinMaxUnit.VisualMaximum):
+            case nameof(MaterialConstraint.VisualMaximum):
                 materialConstraintOverride.VisualMaximum = value;
                 materialConstraintOverride.Maximum = value / MaterialConstraintFactor(unitConverterConsumption);
                 break;
-            case nameof(ConstraintMinMaxUnit.Use):
+            case nameof(MaterialConstraint.Use):
                 materialConstraintOverride.Use = use;
                 break;
             default:

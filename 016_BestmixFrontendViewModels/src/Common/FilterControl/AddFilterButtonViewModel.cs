@@ -10,6 +10,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.Frontend.WpfControls.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Common.FilterControl
 {

@@ -1,3 +1,4 @@
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Common.TableParameter
 {
   using System;

@@ -17,6 +17,8 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
 using Norrorel.Framework.Core;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
+using Bestmix.DataMigration;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
 {

@@ -20,6 +20,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
 using Bestmix.Frontend.ViewModels.Dtos.ImportSettings;
+using Norrorel.Framework.UserSettings;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems;
 

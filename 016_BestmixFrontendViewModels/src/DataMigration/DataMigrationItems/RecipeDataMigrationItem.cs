@@ -21,6 +21,7 @@ using Bestmix.DataMigration;
 using System.Threading.Tasks;
 using Bestmix.DataMigration.BX3DataMigrators;
 using Bestmix.DataMigration.BX3;
+using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems;
 

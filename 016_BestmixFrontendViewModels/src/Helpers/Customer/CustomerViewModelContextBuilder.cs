@@ -17,6 +17,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Enums.Customer;
 using Jaldatia.Shared;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.Customer;
 

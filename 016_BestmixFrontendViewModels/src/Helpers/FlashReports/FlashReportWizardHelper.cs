@@ -20,6 +20,9 @@ using Bestmix.Frontend.ViewModels.Wizard.FlashReport;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Helpers;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.FlashReports;
 

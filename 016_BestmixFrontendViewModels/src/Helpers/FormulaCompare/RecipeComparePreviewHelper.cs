@@ -14,6 +14,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Report;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
+using Norrorel.Framework.DomainObjectInterfaces;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.FormulaCompare
 {

@@ -4,6 +4,13 @@ using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using Bestmix.Domain.Blobs;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 

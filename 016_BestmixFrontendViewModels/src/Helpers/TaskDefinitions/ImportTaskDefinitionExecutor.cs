@@ -3,6 +3,11 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using Norrorel.Framework.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

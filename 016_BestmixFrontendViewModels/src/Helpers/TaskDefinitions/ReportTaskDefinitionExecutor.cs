@@ -3,6 +3,9 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.Validators;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.TranslateTokens;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

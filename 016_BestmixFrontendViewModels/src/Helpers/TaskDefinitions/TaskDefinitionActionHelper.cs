@@ -1,6 +1,9 @@
 using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 
 /// <summary>

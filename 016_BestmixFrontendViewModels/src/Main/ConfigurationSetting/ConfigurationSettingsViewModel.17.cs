@@ -13,6 +13,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

@@ -15,6 +15,8 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Builders;
 using Caliburn.Micro;
 using System.Linq.Expressions;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

@@ -1,6 +1,12 @@
 using Bestmix.Domain.DomainObjects;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using DomainTypes = Bestmix.Domain.DomainTypes;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.ListObjects;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
 public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>

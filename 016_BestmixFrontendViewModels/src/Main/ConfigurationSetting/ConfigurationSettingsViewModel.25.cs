@@ -23,6 +23,7 @@ using Jaldatia.Launcher.Shared;
 using Caliburn.Micro;
 
 using PropertyChanged;
+using Bestmix.Domain.ListObjects.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

@@ -10,6 +10,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using System.Linq.Expressions;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

@@ -29,6 +29,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Caliburn.Micro;
+using Bestmix.Domain.Blobs;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

@@ -14,6 +14,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
+using Norrorel.Framework.Frontend.WpfControls.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

@@ -32,6 +32,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Newtonsoft.Json;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Contracts;
 

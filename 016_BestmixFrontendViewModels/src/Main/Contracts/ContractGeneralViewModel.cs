@@ -11,6 +11,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Contracts;
 

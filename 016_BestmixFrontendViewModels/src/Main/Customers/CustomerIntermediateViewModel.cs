@@ -33,6 +33,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.Customer;
 using Bestmix.Frontend.ViewModels.Builders;
 using Newtonsoft.Json;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers;
 

@@ -6,6 +6,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.ExtraInformationValues;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.HasExtraInformation;
+using Norrorel.Framework.NorrorelEnums;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers;

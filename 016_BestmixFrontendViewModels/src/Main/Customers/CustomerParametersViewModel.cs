@@ -24,6 +24,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers;
 
@@ -142,7 +143,7 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
         // drives both the value filter and the folder navigation.
         var parameterIds = ParentEditViewModel.CustomerTemplate.ParameterValuesCustomerExtended.Where(p => p.InputByUser).Select(pm => pm.ParameterId).ToList();
 
-        GridLayoutUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(NorrorelEnums.UserSettingKey.Customer_Edit_ParametersGridLayout));
+        GridLayoutUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.Customer_Edit_ParametersGridLayout));
 
         // Parameters are fetched in full and narrowed locally to the template's ids, so folder
         // navigation only offers folders that hold at least one shown parameter.
@@ -178,9 +179,9 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
 
         gridContext.AddSubEntityLookupEditFields(pmValue => pmValue.Parameter);
 
-        var pmListParameterValueSelectionGridLayout = UserSettingsService.Controls.GetOrCreateUserSetting(NorrorelEnums.UserSettingKey.ParameterListValueSelection_GridLayout);
+        var pmListParameterValueSelectionGridLayout = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout);
 
-        var pmListParameterValueSelectionLookupGridLayout = UserSettingsService.Controls.GetOrCreateUserSetting(NorrorelEnums.UserSettingKey.ParameterListValueSelection_Lookup);
+        var pmListParameterValueSelectionLookupGridLayout = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup);
 
         gridContext.
             AddFieldVariableType("paramvalue", NorrorelEnums.NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited,
@@ -195,7 +196,7 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
             .AddFieldLabel(NorrorelEnums.NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, order: 0)
             .AddFieldLabel(BestmixToken.Field_AnalysisMethod, x => x.AnalysisMethodDescription);
 
-        gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(NorrorelEnums.UserSettingKey.Customer_Edit_ParametersGrid));
+        gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.Customer_Edit_ParametersGrid));
 
         gridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback));
 

@@ -29,6 +29,8 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using FilterHelper = Bestmix.Frontend.ViewModels.Helpers.FilterHelper;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers;
 

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Enums;
 namespace Bestmix.Frontend.ViewModels.Main.Customers;
 
 using System.Collections.Generic;

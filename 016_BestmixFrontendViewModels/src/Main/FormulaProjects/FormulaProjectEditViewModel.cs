@@ -41,6 +41,8 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Enums;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

@@ -52,6 +52,7 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.WorkingCopies;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 

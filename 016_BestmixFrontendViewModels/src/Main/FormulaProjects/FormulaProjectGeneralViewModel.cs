@@ -18,6 +18,7 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using System.Linq.Expressions;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 {

@@ -42,6 +42,7 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using System.Collections;
 using System.Collections.Generic;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 {			

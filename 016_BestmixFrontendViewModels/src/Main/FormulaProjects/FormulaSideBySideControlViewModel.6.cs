@@ -26,6 +26,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects;
 // ReSharper disable ExplicitCallerInfoArgument

@@ -32,6 +32,7 @@ using Bestmix.Domain.SharedFunctions;
 using Norrorel.Framework.Tracking;
 using Bestmix.Domain.Helpers;
 using Caliburn.Micro;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -43,6 +43,8 @@ using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Business.Helpers.Formulas.ConsolidatedCompositions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

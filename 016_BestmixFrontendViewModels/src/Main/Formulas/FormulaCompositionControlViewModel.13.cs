@@ -28,6 +28,8 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.SharedFunctions;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Business.SharedFunctionExecutors.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -31,6 +31,8 @@ using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
 using Bestmix.Domain.ListObjects.Ingredients;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.Classes.EmptyStatesView;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Domain.Dtos.BatchProcessing;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -32,6 +32,7 @@ using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.ImportExport.Domain.Dtos;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -32,6 +32,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

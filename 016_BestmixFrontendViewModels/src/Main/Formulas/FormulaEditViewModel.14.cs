@@ -36,6 +36,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using System.Data;
+using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

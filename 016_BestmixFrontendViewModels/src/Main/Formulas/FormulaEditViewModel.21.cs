@@ -37,6 +37,7 @@ using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Bestmix.Domain.FunctionArguments;
 using Bestmix.Domain.Dtos.Report;
 using Swing = Bestmix.Frontend.ViewModels.Main.Formulas.Swing;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 
 #pragma warning disable TUD1700 // The Type name should not contain 'Entity'

@@ -35,6 +35,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -18,6 +18,7 @@ using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Swing;
 using Caliburn.Micro;
+using Bestmix.Domain.DomainObjectInterfaces;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas

@@ -42,6 +42,7 @@ using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Jaldatia.Shared.Environment;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

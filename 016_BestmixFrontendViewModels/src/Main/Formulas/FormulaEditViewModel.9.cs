@@ -32,6 +32,8 @@ using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl;
 using Newtonsoft.Json;
 using Wds = Bestmix.Domain.WebDefinitionSettings;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

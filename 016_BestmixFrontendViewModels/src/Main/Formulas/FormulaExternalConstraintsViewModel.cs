@@ -29,6 +29,7 @@ using System.Collections;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

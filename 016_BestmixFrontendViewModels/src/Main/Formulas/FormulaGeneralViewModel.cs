@@ -34,6 +34,8 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Customers;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 using Caliburn.Micro;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

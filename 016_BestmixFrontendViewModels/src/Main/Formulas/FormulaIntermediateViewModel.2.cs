@@ -30,6 +30,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Helpers;
 using Bestmix.Domain;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

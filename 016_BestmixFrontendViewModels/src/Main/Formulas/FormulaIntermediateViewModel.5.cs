@@ -27,6 +27,9 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Bestmix.Business.SharedFunctionExecutors.HasDensity;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -30,6 +30,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Bestmix.Domain.FunctionArguments.Formulas;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;

@@ -30,6 +30,7 @@ using Bestmix.Frontend.ViewModels.Interfaces;
 using Jaldatia.Shared;
 using Norrorel.Framework.ListObjects;
 using Microsoft.IdentityModel.Tokens;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -60,6 +60,7 @@ using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

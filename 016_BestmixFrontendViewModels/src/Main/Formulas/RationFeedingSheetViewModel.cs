@@ -33,6 +33,8 @@ using Bestmix.Domain.Helpers;
 using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using System.Diagnostics.CodeAnalysis;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

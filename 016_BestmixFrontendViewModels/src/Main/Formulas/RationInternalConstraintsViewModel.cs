@@ -5,6 +5,7 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

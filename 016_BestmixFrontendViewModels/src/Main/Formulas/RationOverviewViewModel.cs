@@ -22,6 +22,8 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.Query;
+using DomainTypes = Bestmix.Domain.DomainTypes;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -18,6 +18,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.Swing;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using Bestmix.Business.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -6,6 +6,11 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.Dtos.AuditTrail.Records.Recipe;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Classes.Grid;
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
 public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfirm, IAuditTrailViewModel

@@ -24,6 +24,7 @@ using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework.NorrorelEnums;
 using Support = Bestmix.Domain.DomainTypes.Support;
+using Norrorel.Framework.Enums;
 
 #endregion
 

@@ -40,6 +40,7 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Frontend.ViewModels.Wizard;
 using Bestmix.Frontend.ViewModels.Main.Customers;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -6,6 +6,7 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

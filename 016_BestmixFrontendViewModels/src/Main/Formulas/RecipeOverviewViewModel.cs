@@ -43,6 +43,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Query;
 using Newtonsoft.Json;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using System.Linq;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -12,6 +12,8 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using ApiFunctions = Bestmix.Domain.ApiFunctions;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -28,6 +28,7 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Frontend.ViewModels.Formulas.Popups;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -19,6 +19,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using Bestmix.Frontend.ViewModels.Formulas.Popups;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

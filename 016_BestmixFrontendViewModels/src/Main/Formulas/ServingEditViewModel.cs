@@ -18,6 +18,7 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using DomainObjects = Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -57,6 +57,7 @@ using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.EntityProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 {

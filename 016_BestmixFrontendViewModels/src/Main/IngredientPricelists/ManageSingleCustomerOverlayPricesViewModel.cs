@@ -38,6 +38,7 @@ using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientPricelistOverlayPrices;
 using System.Collections;
 using System.Linq.Expressions;
+using DomainTypes = Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 {

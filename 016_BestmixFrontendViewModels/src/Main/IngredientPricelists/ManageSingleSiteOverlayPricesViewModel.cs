@@ -40,6 +40,7 @@ using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientPricelistOverlayPrices;
 using Newtonsoft.Json;
 using AutomationIdHelper = Norrorel.Framework.Helpers.AutomationIdHelper;
+using Bestmix.Domain.Dtos.BatchProcessing;
 
 namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists;
 

@@ -16,6 +16,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

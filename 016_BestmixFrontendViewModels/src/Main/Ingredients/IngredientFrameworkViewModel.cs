@@ -17,6 +17,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using System.Collections;
 using System.Windows.Input;
 using Entity = Bestmix.Domain.DomainObjects.Ingredient;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

@@ -20,6 +20,8 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

@@ -16,6 +16,7 @@ using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using Bestmix.Frontend.ViewModels.Wizard.Query;
 using System.Windows.Input;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 {

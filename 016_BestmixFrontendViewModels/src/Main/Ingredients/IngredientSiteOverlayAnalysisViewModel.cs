@@ -28,6 +28,8 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 

@@ -45,6 +45,7 @@ using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnalysis;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
 
 #nullable enable
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients;

@@ -4,6 +4,13 @@ using Bestmix.Domain.Dtos.MaterialPriceLists;
 using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists;
 

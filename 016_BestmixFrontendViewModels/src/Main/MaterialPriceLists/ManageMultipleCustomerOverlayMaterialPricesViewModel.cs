@@ -27,6 +27,7 @@ using Bestmix.Frontend.ViewModels.Dtos.PriceOverlay;
 using Bestmix.Frontend.ViewModels.Main.Products.Helpers;
 using Caliburn.Micro;
 using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.Frontend.Enums.Dialog;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 {

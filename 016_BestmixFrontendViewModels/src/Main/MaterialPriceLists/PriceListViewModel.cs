@@ -40,6 +40,7 @@ using Bestmix.Frontend.ViewModels.Common.FilterControl;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Main.Products.Helpers;
 using Newtonsoft.Json;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists;
 

@@ -24,6 +24,7 @@ using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Common.FilterControl.ClauseViewModels;
 using DevExpress.Mvvm;
 using Microsoft.Extensions.Configuration;
+using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
 
 namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists;
 

@@ -21,6 +21,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Frontend.ViewModels.Dtos.ItemReports;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainObjects.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

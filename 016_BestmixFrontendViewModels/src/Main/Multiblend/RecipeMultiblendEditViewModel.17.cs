@@ -17,6 +17,7 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

@@ -22,6 +22,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SharedFunctions = Bestmix.Domain.SharedFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

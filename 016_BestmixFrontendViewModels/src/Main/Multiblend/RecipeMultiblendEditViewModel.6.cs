@@ -37,6 +37,7 @@ using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

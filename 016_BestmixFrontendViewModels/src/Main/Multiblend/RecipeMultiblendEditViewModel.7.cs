@@ -11,6 +11,7 @@ using Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Materials;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters;
 using Bestmix.Reporting;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

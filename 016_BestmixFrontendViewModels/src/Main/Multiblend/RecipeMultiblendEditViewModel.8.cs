@@ -32,6 +32,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Business.Validators.Common;
 using TabKeys=Bestmix.Domain.NorrorelEnums.TabKeys;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

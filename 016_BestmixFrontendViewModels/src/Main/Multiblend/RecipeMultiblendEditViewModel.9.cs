@@ -31,6 +31,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

@@ -31,6 +31,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Multiblend;
 using Bestmix.Domain.TranslateTokens;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

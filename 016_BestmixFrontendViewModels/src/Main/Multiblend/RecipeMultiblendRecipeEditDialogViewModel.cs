@@ -25,6 +25,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Bestmix.Domain.DomainObjectInterfaces;
 using XDocumentExtensions = Bestmix.Frontend.ViewModels.Common.XDocumentExtensions;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

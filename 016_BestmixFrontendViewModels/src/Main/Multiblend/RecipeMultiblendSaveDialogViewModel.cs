@@ -20,6 +20,7 @@ using Bestmix.Domain.Dtos.Multiblend.Dialogs;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

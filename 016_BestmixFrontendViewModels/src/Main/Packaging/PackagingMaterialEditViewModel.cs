@@ -13,6 +13,7 @@ using Norrorel.Framework.Core;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace  Bestmix.Frontend.ViewModels.Main.Packaging
 {

@@ -21,6 +21,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Norrorel.Framework.Extensions;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.Core;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Packaging
 {

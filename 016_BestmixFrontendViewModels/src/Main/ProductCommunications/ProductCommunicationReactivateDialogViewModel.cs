@@ -10,6 +10,9 @@ using Bestmix.Domain;
 using Bestmix.Domain.Dtos.ProductCommunications;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Enums;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications;

@@ -6,6 +6,7 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Products;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductMasters;
 

@@ -10,6 +10,7 @@ using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.ListObjects.Formulas;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductMasters;
 

@@ -15,6 +15,7 @@ using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
 {

@@ -14,6 +14,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.ProductMasters;
 

@@ -65,6 +65,8 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Norrorel.Framework.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products
 {

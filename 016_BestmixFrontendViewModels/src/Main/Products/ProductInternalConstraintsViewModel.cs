@@ -7,6 +7,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products;
 

@@ -21,6 +21,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static Norrorel.Framework.Frontend.ActiveViewOffstate.UIVisualStateManager;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.Products

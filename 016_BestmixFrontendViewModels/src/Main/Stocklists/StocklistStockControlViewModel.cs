@@ -9,6 +9,17 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.FunctionArguments.Stocklists;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Common.Replace;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Classes.Grid.EmptyStates;
+using Norrorel.Framework.Frontend.Enums.Dialog;
 namespace Bestmix.Frontend.ViewModels.Main.Stocklists;
 
 public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Domain.DomainObjects.Stocklist>, IStocklistStockControlViewModel

@@ -23,6 +23,7 @@ using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Management.Products;
 using JetBrains.Annotations;
 using Bestmix.Domain.ApiFunctions;
+using Norrorel.Framework.Frontend.Enums;
 
 
 namespace Bestmix.Frontend.ViewModels.Management.Common;

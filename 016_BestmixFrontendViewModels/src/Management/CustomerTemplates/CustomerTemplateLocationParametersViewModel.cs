@@ -24,6 +24,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates;
 

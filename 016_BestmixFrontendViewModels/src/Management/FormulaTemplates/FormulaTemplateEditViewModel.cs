@@ -46,6 +46,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Management.Common;
 using Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
 {

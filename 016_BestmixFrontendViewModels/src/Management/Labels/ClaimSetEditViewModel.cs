@@ -9,6 +9,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels
 {

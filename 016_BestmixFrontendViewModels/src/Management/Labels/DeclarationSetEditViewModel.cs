@@ -26,6 +26,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Frontend.ViewModels.Builders;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
 

@@ -14,6 +14,7 @@ using static Norrorel.Framework.Frontend.Enums.MsgBoxButton;
 using static System.Windows.Input.Key;
 using static System.Windows.Input.ModifierKeys;
 using static Bestmix.Frontend.ViewModels.Management.SiteManagement.ProductionRuleEditViewModel;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
 {

@@ -14,6 +14,7 @@ using static System.Windows.Input.Key;
 using static System.Windows.Input.ModifierKeys;
 using static Bestmix.Frontend.ViewModels.Management.SiteManagement.ProductionRuleEditViewModel;
 using Norrorel.Framework.Extensions;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
 {

@@ -35,6 +35,9 @@ using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.Validation;
 using System.Globalization;
+using ApiFunctions = Bestmix.Domain.ApiFunctions;
+using DomainTypes = Bestmix.Domain.DomainTypes;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Management.Users;
 

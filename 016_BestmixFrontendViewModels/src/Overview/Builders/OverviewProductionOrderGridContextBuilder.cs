@@ -8,6 +8,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
+using Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {

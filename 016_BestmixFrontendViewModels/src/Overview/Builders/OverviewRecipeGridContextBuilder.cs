@@ -9,6 +9,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+using Norrorel.Framework.Frontend.Classes;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {

@@ -1,3 +1,4 @@
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 namespace Bestmix.Frontend.ViewModels.Procision.Lots
 {
     using System;

@@ -49,6 +49,7 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Helpers;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Bestmix.Frontend.ViewModels.CommonEventArgs.Projects;
+using Bestmix.Optimization.Solvers;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 {

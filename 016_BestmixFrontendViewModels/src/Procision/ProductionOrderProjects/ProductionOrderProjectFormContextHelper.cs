@@ -17,6 +17,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using static Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 {

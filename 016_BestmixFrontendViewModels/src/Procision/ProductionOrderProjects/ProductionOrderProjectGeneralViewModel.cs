@@ -16,6 +16,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects;
 

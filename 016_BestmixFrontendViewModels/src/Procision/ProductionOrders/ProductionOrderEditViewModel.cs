@@ -75,6 +75,7 @@ using Bestmix.Frontend.ViewModels.Procision.Business;
 using Bestmix.Frontend.ViewModels.Wizard.ApproveProductionOrder;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Lots;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsLot;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders

@@ -42,6 +42,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
 using Newtonsoft.Json;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 

@@ -4,6 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Session;
 using Norrorel.Framework.Tracking;
 using System.IdentityModel.Tokens.Jwt;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Authentication;
 

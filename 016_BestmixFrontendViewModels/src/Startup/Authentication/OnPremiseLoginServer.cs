@@ -12,6 +12,7 @@ using Norrorel.Framework.UserSettings;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Authentication;
 

@@ -12,6 +12,8 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.ListObjects;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Tools;
 

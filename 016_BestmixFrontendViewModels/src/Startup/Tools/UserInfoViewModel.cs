@@ -4,6 +4,8 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Bestmix.Domain;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Tools;
 

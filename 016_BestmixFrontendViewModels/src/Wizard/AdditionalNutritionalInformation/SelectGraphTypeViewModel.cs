@@ -7,6 +7,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.AdditionalNutritionalInformation;
 

@@ -12,6 +12,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ApproveProductionOrder
 {

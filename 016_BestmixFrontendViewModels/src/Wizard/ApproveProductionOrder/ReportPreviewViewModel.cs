@@ -17,6 +17,7 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ApproveProductionOrder;
 

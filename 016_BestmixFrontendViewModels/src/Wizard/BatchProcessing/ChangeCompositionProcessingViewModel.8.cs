@@ -14,6 +14,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Caliburn.Micro;
 using ListObject = Norrorel.Framework.ListObjects.ListObject;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 {

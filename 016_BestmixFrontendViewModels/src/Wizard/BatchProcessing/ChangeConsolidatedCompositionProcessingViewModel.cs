@@ -36,6 +36,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework.Frontend.Attributes;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 

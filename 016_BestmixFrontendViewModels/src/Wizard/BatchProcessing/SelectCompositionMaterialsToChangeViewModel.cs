@@ -15,6 +15,21 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainObjectFunctionPermissions;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition;
+using Bestmix.Domain.FunctionArguments.BatchProcessing;
+using Bestmix.Domain.Helpers;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
+using Bestmix.Frontend.ViewModels.Helpers;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Enums;
+using Bestmix.Domain.DomainObjects.Formulas;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 
 public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBase

@@ -30,6 +30,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
+using Bestmix.Domain.DomainObjects.Formulas;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 {

@@ -36,6 +36,7 @@ using DynamicQueries = Norrorel.Framework.DynamicQueries;
 using Formulas = Bestmix.Domain.DomainObjects.Formulas;
 using FunctionArguments = Bestmix.Domain.FunctionArguments;
 using SharedFunctions = Bestmix.Domain.SharedFunctions;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy;
 

@@ -27,6 +27,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy
 {

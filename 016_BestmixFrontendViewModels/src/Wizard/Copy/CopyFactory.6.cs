@@ -32,6 +32,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy
 {

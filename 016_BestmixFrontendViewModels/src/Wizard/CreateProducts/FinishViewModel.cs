@@ -34,6 +34,8 @@ using Bestmix.Frontend.ViewModels.Dtos.PostProcessing;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.CreateMultipleSitesProducts;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
+using Bestmix.Domain.ApiFunctions;
+using Norrorel.Framework.Blobs;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 

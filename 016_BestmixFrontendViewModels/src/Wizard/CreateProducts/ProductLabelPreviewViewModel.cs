@@ -46,6 +46,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 

@@ -32,6 +32,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Products;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 #endregion
 

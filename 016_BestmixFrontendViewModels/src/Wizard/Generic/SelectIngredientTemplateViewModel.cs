@@ -22,6 +22,7 @@ using Norrorel.Framework.Frontend.Classes.Wizard;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Business.Validators;
 using Bestmix.Frontend.ViewModels.Builders;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Generic
 {

@@ -10,6 +10,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Common;
+using Bestmix.Domain.DomainTypes;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ListReports;
 

@@ -4,6 +4,7 @@ using Bestmix.Domain;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.SharedFunctions;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation;
 

@@ -35,6 +35,8 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Frontend.ViewModels.Dialogs;
 
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend

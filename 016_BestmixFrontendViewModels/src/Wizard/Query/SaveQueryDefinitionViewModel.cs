@@ -26,6 +26,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Linq.Expressions;
 using Norrorel.Framework.ApiInterfaces;
+using Norrorel.Framework.Frontend.Classes;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Query
 {

@@ -41,6 +41,9 @@ using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Bestmix.Frontend.ViewModels.Wizard.Copy;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Newtonsoft.Json;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Norrorel.Framework;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
 {

@@ -15,6 +15,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 
 

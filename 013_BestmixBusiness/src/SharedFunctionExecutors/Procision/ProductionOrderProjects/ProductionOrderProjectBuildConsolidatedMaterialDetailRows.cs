@@ -2,6 +2,7 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
+using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.DomainObjects.Procision;

@@ -21,6 +21,7 @@ using Bestmix.ImportExport.Domain.ImportExportDtos;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.ImportExport.Domain.Helpers;
 using Bestmix.ImportExport.Domain.ImportExportDtos.ImportPreviewDtos;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import
 {

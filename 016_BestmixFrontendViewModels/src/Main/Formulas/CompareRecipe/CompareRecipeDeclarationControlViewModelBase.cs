@@ -15,6 +15,7 @@ using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.ApiFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 

@@ -12,6 +12,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using System.Linq.Expressions;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 

@@ -12,6 +12,7 @@ using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 {

@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 

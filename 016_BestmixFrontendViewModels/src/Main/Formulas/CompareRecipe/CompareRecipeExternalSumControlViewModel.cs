@@ -8,6 +8,7 @@ using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 {

@@ -1,6 +1,10 @@
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.DynamicQueries;
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 
 /// <summary>

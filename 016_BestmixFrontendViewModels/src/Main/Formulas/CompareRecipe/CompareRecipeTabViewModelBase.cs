@@ -8,6 +8,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Helpers;
+using Bestmix.Business.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 

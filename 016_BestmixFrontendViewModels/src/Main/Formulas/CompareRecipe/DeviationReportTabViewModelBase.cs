@@ -4,6 +4,7 @@ using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Business.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 

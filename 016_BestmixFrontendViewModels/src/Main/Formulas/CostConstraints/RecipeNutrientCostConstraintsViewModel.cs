@@ -29,6 +29,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Domain.SharedFunctions;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
 {

@@ -1,4 +1,5 @@
 using Norrorel.Framework.Core;
+using Bestmix.Domain.NorrorelEnums;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 
 /// <summary>

@@ -18,6 +18,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerRecipe;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 {

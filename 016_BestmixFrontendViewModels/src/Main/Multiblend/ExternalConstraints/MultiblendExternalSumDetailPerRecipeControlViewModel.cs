@@ -19,6 +19,7 @@ using Norrorel.Framework.UserSettings;
 using Norrorel.Framework.UserSettings.Controls;
 using System.Linq.Expressions;
 using System.Linq;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 {

@@ -1,3 +1,4 @@
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 {
     using Norrorel.Framework.NorrorelEnums;

@@ -26,6 +26,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Newtonsoft.Json;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerRecipe;
 

@@ -21,6 +21,10 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Bestmix.Domain.ApiFunctions;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Parameters;
 

@@ -21,6 +21,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Caliburn.Micro;
 using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SnapshotComparison;
 

@@ -7,6 +7,8 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
 using Bestmix.Frontend.ViewModels.Builders;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ConsolidatedMaterials

@@ -2,6 +2,10 @@ using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Frontend.ViewModels.Builders;
+using Norrorel.Framework.Extensions;
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ConsolidatedMaterials;
 
 /// <summary>

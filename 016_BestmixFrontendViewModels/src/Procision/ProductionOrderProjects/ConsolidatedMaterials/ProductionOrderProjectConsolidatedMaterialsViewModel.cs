@@ -4,6 +4,8 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Frontend.Classes;
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ConsolidatedMaterials;
 
 /// <summary>

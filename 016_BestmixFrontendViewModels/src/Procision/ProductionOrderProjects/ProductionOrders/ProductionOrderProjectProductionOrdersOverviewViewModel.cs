@@ -23,6 +23,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Frontend.ViewModels.Interfaces.Procision;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ProductionOrders
 {

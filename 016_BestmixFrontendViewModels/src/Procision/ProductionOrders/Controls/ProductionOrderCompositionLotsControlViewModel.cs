@@ -26,6 +26,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Procision;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Enums;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 {

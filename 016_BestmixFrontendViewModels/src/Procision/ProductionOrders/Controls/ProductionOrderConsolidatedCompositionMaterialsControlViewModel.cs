@@ -22,6 +22,7 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 {

@@ -11,6 +11,7 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 {

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotComparison
 {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using Norrorel.Framework.Extensions;
 using System.Linq;
 using System.Linq.Expressions;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotComparison;
 

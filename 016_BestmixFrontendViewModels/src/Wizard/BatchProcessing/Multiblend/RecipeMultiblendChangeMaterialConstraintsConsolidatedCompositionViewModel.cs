@@ -41,6 +41,7 @@ using Bestmix.Frontend.ViewModels.Main.Multiblend;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Multiblend;
 using Newtonsoft.Json;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend;
 

@@ -23,6 +23,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Newtonsoft.Json;
+using Bestmix.Domain.DomainObjectInterfaces;
 
 
 

@@ -23,6 +23,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using System.Linq.Expressions;
 using System.Windows.Input;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrientConstraints;
 

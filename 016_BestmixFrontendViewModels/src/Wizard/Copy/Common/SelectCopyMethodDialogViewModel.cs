@@ -24,6 +24,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.Copy;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
 {

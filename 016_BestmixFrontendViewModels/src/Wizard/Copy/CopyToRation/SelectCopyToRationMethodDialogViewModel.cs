@@ -25,6 +25,7 @@ using Bestmix.Frontend.ViewModels.Main.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Common;
 using Newtonsoft.Json;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.CopyToRation
 {

@@ -21,6 +21,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Customers
 {

@@ -34,6 +34,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas;
 

@@ -19,6 +19,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Newtonsoft.Json;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas;
 

@@ -31,6 +31,8 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.DomainObjectInterfaces;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Norrorel.Framework.Validation;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Lots;
 

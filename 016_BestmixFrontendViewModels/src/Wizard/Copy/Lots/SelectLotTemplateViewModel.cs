@@ -16,6 +16,8 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsLot;
 using System.Threading.Tasks;
+using Bestmix.Domain.DomainTypes;
+using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Lots;
 

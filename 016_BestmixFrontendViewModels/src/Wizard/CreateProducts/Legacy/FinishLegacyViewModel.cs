@@ -37,6 +37,7 @@ using System.Windows;
 using System.Threading.Tasks;
 using Bestmix.Domain.DomainObjects.Formulas;
 using System.Dynamic;
+using Norrorel.Framework.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {

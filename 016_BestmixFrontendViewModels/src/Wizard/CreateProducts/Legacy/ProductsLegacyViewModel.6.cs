@@ -38,6 +38,7 @@ using Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy;
 using Bestmix.Frontend.ViewModels.Wizard.ProductProcessing;
 using Caliburn.Micro;
 using Newtonsoft.Json;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {

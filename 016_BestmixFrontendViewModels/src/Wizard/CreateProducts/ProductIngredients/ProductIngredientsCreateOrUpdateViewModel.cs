@@ -20,6 +20,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
 {

@@ -29,6 +29,7 @@ using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.Ingredients;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients;
 

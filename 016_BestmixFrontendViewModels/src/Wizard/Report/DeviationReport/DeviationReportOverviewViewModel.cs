@@ -29,6 +29,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.TranslateTokens;
 using Newtonsoft.Json;
 using Bestmix.Domain.DomainTypes;
+using DomainObjects = Bestmix.Domain.DomainObjects;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 {

@@ -16,6 +16,7 @@ using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.TranslateTokens;
 using Caliburn.Micro;
 using Bestmix.Domain.Dtos.Calvaria.Rows;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl;
 

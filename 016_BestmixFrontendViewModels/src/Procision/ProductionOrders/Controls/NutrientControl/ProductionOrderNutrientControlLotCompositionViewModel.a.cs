@@ -21,6 +21,7 @@ using System.Threading.Tasks;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Domain.Dtos.Calvaria.Rows;
 using BestmixUserSettingKey = Bestmix.Domain.NorrorelEnums.UserSettingKey;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl
 {

@@ -24,6 +24,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Norrorel.Framework;
 using Bestmix.Domain.Dtos.Calvaria.Rows;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.NutrientControl;
 

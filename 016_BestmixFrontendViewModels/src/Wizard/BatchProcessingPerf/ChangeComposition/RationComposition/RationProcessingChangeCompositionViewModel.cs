@@ -31,6 +31,7 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.Dtos.BatchProcessing;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RationComposition;
 

@@ -26,6 +26,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 using Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposition;
 using Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposition.RationComposition;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RationComposition;
 

@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
 using System.Linq;
 using System.Threading.Tasks;
+using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 

@@ -22,6 +22,7 @@ using MessageType = Norrorel.Framework.Classes.MessageType;
 
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
 using Bestmix.Frontend.ViewModels.Builders;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 

@@ -16,6 +16,7 @@ using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 

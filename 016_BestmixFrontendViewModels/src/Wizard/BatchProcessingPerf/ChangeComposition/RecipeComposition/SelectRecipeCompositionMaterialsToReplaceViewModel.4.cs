@@ -5,6 +5,17 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.Enums;
+using Norrorel.Framework.Frontend.Classes.Form;
+using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using Bestmix.Domain.DomainObjects.Formulas;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 
 public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : WizardPageViewModelBase

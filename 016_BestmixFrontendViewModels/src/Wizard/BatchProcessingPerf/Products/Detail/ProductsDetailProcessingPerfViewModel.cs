@@ -30,6 +30,8 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
 {

@@ -18,6 +18,7 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Caliburn.Micro;
 using System;
 using System.Threading.Tasks;
+using TranslateTokens = Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimization
 {

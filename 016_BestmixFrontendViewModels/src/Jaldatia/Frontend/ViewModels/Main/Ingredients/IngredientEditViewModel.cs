@@ -60,6 +60,8 @@ using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 using Caliburn.Micro;
 using static Bestmix.Domain.DomainObjectFunctionPermissions.JaldatiaFunctionPermission;
 using MsgBoxButton = Norrorel.Framework.Frontend.Enums.MsgBoxButton;
+using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
 
 namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 {

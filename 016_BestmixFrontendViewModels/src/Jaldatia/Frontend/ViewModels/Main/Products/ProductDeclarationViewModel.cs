@@ -29,6 +29,10 @@ using Bestmix.Frontend.ViewModels.Main.Labels;
 using Newtonsoft.Json;
 using LabelingListOfIngredientDetailRow = Bestmix.Domain.Blobs.Labels.LabelingListOfIngredientDetailRow;
 using static Norrorel.Framework.Extensions.EnumerableExtensions;
+using ApiFunctions = Bestmix.Domain.ApiFunctions;
+using DomainObjects = Bestmix.Domain.DomainObjects;
+using SharedFunctions = Bestmix.Domain.SharedFunctions;
+using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Products
 {
