@@ -40,6 +40,13 @@ namespace Bestmix.Domain.Blobs
         IHasValue,
         IHasVisualSumExtrema
     {
+        /// <summary>
+        /// Field names the value-setting functions receive for the use flag and the limits.
+        /// </summary>
+        public const string PropertyUse = nameof(Use);
+        public const string PropertyVisualMinimum = nameof(VisualMinimum);
+        public const string PropertyVisualMaximum = nameof(VisualMaximum);
+
         #region // Domain key.
 
         [JsonIgnore]

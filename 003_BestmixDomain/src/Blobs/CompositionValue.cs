@@ -87,7 +87,7 @@ namespace Bestmix.Domain.Blobs
         /// <summary>
         /// Erstellt eine neue CompositionValue-Instanz
         /// </summary>
-        public CompositionValue(NorrorelTypedId materialTypedId, bool isConcentrate)
+        public CompositionValue(NorrorelTypedId materialTypedId, bool isConcentrate = false)
             : this(materialTypedId.DomainTypeName, materialTypedId.Id, isConcentrate)
         {
         }

@@ -25,7 +25,7 @@ namespace Bestmix.Domain.Blobs
             return new CompositionValueCollection(this.Where(x => x.AmountOnBase.HasValue));
         }
 
-        public CompositionValue Find(NorrorelTypedId materialTypedId, bool isConcentrate)
+        public CompositionValue Find(NorrorelTypedId materialTypedId, bool isConcentrate = false)
         {
             // Builds a throwaway value only to get the same domain key an inserted entry would
             // have.

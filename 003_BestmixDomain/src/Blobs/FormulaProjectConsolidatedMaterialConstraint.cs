@@ -13,6 +13,13 @@ namespace Bestmix.Domain.Blobs;
 
     public class FormulaProjectConsolidatedMaterialConstraint : BlobValue, IHasUseMinMaxLowerUpperLimit, IHasSite, IHasDimension, IHasRestrictionSensitivity
     {
+        /// <summary>
+        /// Field names the value-setting functions receive for the use flag and the limits.
+        /// </summary>
+        public const string PropertyUse = nameof(Use);
+        public const string PropertyVisualMinimum = nameof(VisualMinimum);
+        public const string PropertyVisualMaximum = nameof(VisualMaximum);
+
         private int id;
         private string materialTypeName;
         private int siteId;

@@ -21,6 +21,13 @@ namespace Bestmix.Domain.Blobs
     /// </summary>
     public class FormulaProjectContractMaterialConstraint : BlobValue, IHasUseMinMaxLowerUpperLimit, IHasMinMaxLowerUpperLimit, IHasMinMax, IHasMaterialTypedId, IHasMaterialTypeName, IHasId, IHasSite, IHasSiteId, IHasDimension, IHasNullableDimensionId, IHasConsumption, IHasRestrictionSensitivity, IHasCostSensitivity, IHasDomainKey, IHasVisualMinMax, IHasLowerUpperPrice
     {
+        /// <summary>
+        /// Field names the value-setting functions receive for the use flag and the limits.
+        /// </summary>
+        public const string PropertyUse = nameof(Use);
+        public const string PropertyVisualMinimum = nameof(VisualMinimum);
+        public const string PropertyVisualMaximum = nameof(VisualMaximum);
+
         #region Overrides of BlobValue
 
         [JsonIgnore]

@@ -19,6 +19,13 @@ namespace Bestmix.Domain.Blobs
 	/// </summary>
 	public class FormulaProjectMaterialStockConstraint : BlobValue, IHasDomainSubType<BestmixStockSubType>, IHasDomainSubType, IHasMaterialTypedId, IHasMaterialTypeName, IHasId, IHasDimension, IHasNullableDimensionId, IHasSite, IHasSiteId, IHasConsumption, IVisualProductConsumption, IHasUseMinMaxLowerUpperLimit, IHasMinMaxLowerUpperLimit, IHasMinMax, IHasVisualMinMax, IHasRestrictionSensitivity, IHasCostSensitivity, IHasDomainKey, IHasLowerUpperPrice, IHasValue
 	{
+		/// <summary>
+		/// Field names the value-setting functions receive for the use flag and the limits.
+		/// </summary>
+		public const string PropertyUse = nameof(Use);
+		public const string PropertyVisualMinimum = nameof(VisualMinimum);
+		public const string PropertyVisualMaximum = nameof(VisualMaximum);
+
 		[JsonIgnore]
 		public override string DomainKey
 		{

@@ -59,7 +59,7 @@ namespace Bestmix.Domain.Blobs
         /// <returns>
         /// The <see cref="MaterialConstraint"/>.
         /// </returns>
-        public MaterialConstraint Find(NorrorelTypedId materialTypedId, bool isConcentrate)
+        public MaterialConstraint Find(NorrorelTypedId materialTypedId, bool isConcentrate = false)
         {
             // A throwaway constraint is built only to reuse its DomainKey, so a lookup key always
             // matches the key the stored items produce for the same material and concentrate flag.

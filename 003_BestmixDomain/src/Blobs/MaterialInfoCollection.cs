@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Blobs
         /// Builds a throwaway MaterialInfo only to compute the key, so the lookup key always
         /// matches how stored entries build theirs.
         /// </summary>
-        public MaterialInfo Find(NorrorelTypedId materialTypedId, bool isConcentrate)
+        public MaterialInfo Find(NorrorelTypedId materialTypedId, bool isConcentrate = false)
             => ((OverwritableCollection<MaterialInfo>)this).GetByDomainKey(domainKey: new MaterialInfo(materialTypedId: materialTypedId, isConcentrate: isConcentrate).DomainKey);
     }
 }

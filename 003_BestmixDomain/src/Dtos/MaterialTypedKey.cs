@@ -10,7 +10,7 @@ namespace Bestmix.Domain.Dtos
     public class MaterialTypedKey
     {
         [JsonConstructor]
-        public MaterialTypedKey(NorrorelTypedId typedId, bool isConcentrate)
+        public MaterialTypedKey(NorrorelTypedId typedId, bool isConcentrate = false)
         {
             TypedId = typedId;
             IsConcentrate = isConcentrate;

@@ -7,12 +7,15 @@ namespace Bestmix.Domain.Helpers
 {
     public class ProductionOrderMaterialConstraintHelper
     {
-        /// <summary>
-        /// Never assigned in the code shown, so it stays 0 and every computed quantity is 0 here.
-        /// </summary>
         private readonly double _productionOrderVisualAllocatedQuantity;
 
         public int NumberOfBatches { get; }
+
+        public ProductionOrderMaterialConstraintHelper(int numberOfBatches, double productionOrderVisualAllocatedQuantity)
+        {
+            NumberOfBatches = numberOfBatches;
+            _productionOrderVisualAllocatedQuantity = productionOrderVisualAllocatedQuantity;
+        }
 
         /// <summary>
         /// The value is a percentage of the allocated quantity, spread over NumberOfBatches.
@@ -53,6 +56,29 @@ namespace Bestmix.Domain.Helpers
                 constraint.VisualMaximumQuantity = (constraint.VisualMaximum / 100) * _productionOrderVisualAllocatedQuantity;
                 constraint.VisualMaximumBatch = constraint.VisualMaximumQuantity / NumberOfBatches;
             }
+        }
+
+        /// <summary>
+        /// The quantity is the edited value; the percentage and the per-batch value follow from it.
+        /// </summary>
+        public void SetVisualMinimumQuantity(double? value, IHasVisualMinMaxBatchQuantity constraint)
+        {
+            SetVisualMinimum(value / _productionOrderVisualAllocatedQuantity * 100, constraint);
+        }
+
+        public void SetVisualMinimumBatch(double? value, IHasVisualMinMaxBatchQuantity constraint)
+        {
+            SetVisualMinimumQuantity(value * NumberOfBatches, constraint);
+        }
+
+        public void SetVisualMaximumQuantity(double? value, IHasVisualMinMaxBatchQuantity constraint)
+        {
+            SetVisualMaximum(value / _productionOrderVisualAllocatedQuantity * 100, constraint);
+        }
+
+        public void SetVisualMaximumBatch(double? value, IHasVisualMinMaxBatchQuantity constraint)
+        {
+            SetVisualMaximumQuantity(value * NumberOfBatches, constraint);
         }
 
         /// <summary>

@@ -51,6 +51,33 @@ namespace Bestmix.Business.Calculation
 
 		public UnitConverterNutrient UnitConverterNutrient => _unitConverterNutrient;
 		#region constructors
+		/// <summary>
+		/// Calculator on an entity with the shared data of one unit system; the dry matter and moisture
+		/// nutrients are the system nutrients of the application settings.
+		/// </summary>
+		public AnalysisCalculator(IHasAnalysis hasAnalysis, AnalysisCalculatorData analysisCalculatorData, bool perBaseForAnalysisUnit)
+			: this(hasAnalysis,
+				analysisCalculatorData.UnitConverterNutrient,
+				analysisCalculatorData.NutrientsById,
+				analysisCalculatorData.UnitsById,
+				analysisCalculatorData.ApplicationSettings.SystemNutrientDryMatterId ?? throw new InvalidOperationException("DryMatter not set"),
+				analysisCalculatorData.ApplicationSettings.SystemNutrientMoistureId ?? throw new InvalidOperationException("Moisture not set"),
+				null,
+				analysisCalculatorData.LazyNutrientExpressionsCalculator,
+				perBaseForAnalysisUnit)
+		{
+		}
+
+		/// <summary>
+		/// Calculator on an entity (or an overlay of it) with the lookups of another calculator.
+		/// </summary>
+		public AnalysisCalculator(IHasAnalysis context, UnitConverterNutrient unitConverterNutrient, Dictionary<int, INutrient> nutrientsById, Dictionary<int, IUnit> unitsById,
+			int dryMatterNutrientId, int moistureNutrientId, int? baseUnitVolumeId, Lazy<NutrientExpressionsCalculator> lazyNutrientExpressionsCalculator, bool perBaseForAnalysisUnit)
+			: this(new MutableAnalysisContext(context, dryMatterNutrientId, moistureNutrientId, nutrientsById, unitsById), unitConverterNutrient, lazyNutrientExpressionsCalculator, baseUnitVolumeId)
+		{
+			_perBaseForAnalysisUnit = perBaseForAnalysisUnit;
+		}
+
 		public AnalysisCalculator(IAnalysisCalculatorContext context,
 			UnitConverterNutrient unitConverterNutrient, Lazy<NutrientExpressionsCalculator> lazyNutrientExpressionsCalculator, int? baseUnitVolumeId = null)
 		{

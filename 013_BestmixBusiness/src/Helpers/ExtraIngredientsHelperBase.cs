@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers;
 public abstract class ExtraIngredientsHelperBase<TFormula>

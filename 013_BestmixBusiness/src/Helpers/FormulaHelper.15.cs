@@ -82,7 +82,7 @@ public sealed partial class FormulaHelper
                     // If the ration has no recipe constraint for its concentrate yet, the existing
                     // sub-recipe is emptied so it can be rebuilt from the ration. Its old
                     // constraints are kept so the enzyme settings can be carried over.
-                    if (!ration.MaterialConstraints.Any(x => x.DomainKey == BestmixDomainType.Recipe.Name && x.MaterialId == includeConcentrateRecipe.Id))
+                    if (!ration.MaterialConstraints.Any(x => x.DomainKey == BestmixDomainType.Recipe.Name && x.Id == includeConcentrateRecipe.Id))
                     {
                         originalConstraints = new List<MaterialConstraint>(includeConcentrateRecipe.MaterialConstraints);
                         includeConcentrateRecipe.Composition.Clear();
@@ -95,7 +95,7 @@ public sealed partial class FormulaHelper
 
                 // A recipe constraint for the concentrate shows the split has already been done,
                 // so constraints and composition are moved only once.
-                if (!ration.MaterialConstraints.Any(x => x.DomainKey == BestmixDomainType.Recipe.Name && x.MaterialId == includeConcentrateRecipe.Id))
+                if (!ration.MaterialConstraints.Any(x => x.DomainKey == BestmixDomainType.Recipe.Name && x.Id == includeConcentrateRecipe.Id))
                 {
                     SetIngredientPricelistForConcentrate(ration);
 
@@ -190,7 +190,7 @@ public sealed partial class FormulaHelper
                     {
                         if (x.IsIngredient)
                         {
-                            IngredientAnalysisValues? ingredientAnalysisValues = ratioIngredientAnalysisValuesList?.FirstOrDefault(y => y.Ingredient.TypedId.DomainKey == x.MaterialDomainKey && y.Ingredient.TypedId.EntityId == x.MaterialId);
+                            IngredientAnalysisValues? ingredientAnalysisValues = ratioIngredientAnalysisValuesList?.FirstOrDefault(y => y.Ingredient.TypedId.DomainKey == x.MaterialDomainKey && y.Ingredient.TypedId.EntityId == x.Id);
                             var nutrientId = onDm(x) ? _businessServices.ApplicationSettings.SystemNutrientDryMatterId : ration.ReferenceNutrientId;
                             var denominator = ingredientAnalysisValues?.Analysis.GetByNutrientId(nutrientId.GetValueOrDefault())?.ValueAbsolute ?? 0;
 

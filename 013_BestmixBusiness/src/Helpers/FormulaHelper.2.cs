@@ -438,18 +438,18 @@ namespace Bestmix.Business.Helpers
                             // Fixed components, non-material rows and empty slots keep their
                             // material even without permission. Fixed rows are handled by
                             // ReplaceFillerMaterialWithFixedMaterial instead.
-                            if (cmp.IsMaterial == false || cmp.IsFixed || cmp.MaterialId == 0) continue;
+                            if (cmp.IsMaterial == false || cmp.IsFixed || cmp.Id == 0) continue;
 
                             Dictionary<int, bool> materials = materialPermissions.GetValueForKey(cmp.MaterialTypeName); // Get the materials for this domain type
 
                             // A material type with no permission entry at all counts as denied.
                             // The component is emptied rather than deleted, which keeps its
                             // position in the composition.
-                            if (materials == null || materials.GetValueForKey(cmp.MaterialId) == false)
+                            if (materials == null || materials.GetValueForKey(cmp.Id) == false)
                             {
                                 cmp.Amount = 0;
                                 cmp.PreviousAmount = 0;
-                                cmp.MaterialId = 0;
+                                cmp.Id = 0;
                                 cmp.PremixTypeName = null;
                                 cmp.MaterialTypeName = null;
 
@@ -469,7 +469,7 @@ namespace Bestmix.Business.Helpers
                         if (!fixedMaterialsFormerlyFillerMaterial.Any()) return;
 
                         // Get any allowed material.
-                        var allowedComposition = bunch.Composition.Where(m => m.MaterialId > 0 && !m.IsFixed).ToList();
+                        var allowedComposition = bunch.Composition.Where(m => m.Id > 0 && !m.IsFixed).ToList();
                         if (!allowedComposition.Any()) return;
 
                         // Order the allowed materials on weight ascending and select first in line.

@@ -267,25 +267,24 @@ namespace Bestmix.Business.Helpers
         // from this list gets the concentrate's value.
         var savedProperties = new NorrorelSavedSettings(mainFormula, "Name", "CodeInFolder", "CodeFull", "Description1", "Description2", "DomainSubTypeName", "YearIndex", "YearIndexDisplaySequence",
                     "ProductionYearFrom", "ProductionYearTill", "DisplaySequence", "Calculate", "IsActive", "LastCalculationDateTime", "LastCalculationErpOrderId", "NutritionistUserId",
-                    "IsDummyConcentrate", nameof(mainFormula.ProductionMinimumFactor), nameof(mainFormula.ProductionMaximumFactor), nameof(mainFormula.CalculationWeight), nameof(mainFormula.TotalWeight),
-                    nameof(mainFormula.AnalysisBase), nameof(mainFormula.AnalysisAbsolute), nameof(mainFormula.PerBaseForAnalysisUnit), nameof(mainFormula.ReferenceNutrientBase),
-                    nameof(mainFormula.IngredientsCache), nameof(mainFormula.FormulaRelatedData), nameof(mainFormula.FormulateAsConcentrate), nameof(mainFormula.IsOriginalFormula),
-                    nameof(mainFormula.OriginalFormulaId), nameof(mainFormula.FormulaIngredientPricelistId),
-                    nameof(mainFormula.IngredientPricelistIdOverride), nameof(mainFormula.NotIncludeAvoidCombxGroup), nameof(mainFormula.OptimizationTypeOption),
-                    nameof(mainFormula.Analysis), nameof(mainFormula.OperatorAreFixed), nameof(mainFormula.OperatorAreFixedOption), nameof(mainFormula.Evaporation),
+                    "IsDummyConcentrate", "ProductionMinimumFactor", "ProductionMaximumFactor", "CalculationWeight", nameof(mainFormula.TotalWeight),
+                    nameof(mainFormula.AnalysisBase), "AnalysisAbsolute", nameof(mainFormula.PerBaseForAnalysisUnit), nameof(mainFormula.ReferenceNutrientBase),
+                    nameof(mainFormula.IngredientsCache), nameof(mainFormula.FormulaRelatedData), nameof(mainFormula.FormulateAsConcentrate), "IsOriginalFormula",
+                    "OriginalFormulaId", nameof(mainFormula.FormulaIngredientPricelistId),
+                    nameof(mainFormula.IngredientPricelistIdOverride), "NotIncludeAvoidCombxGroup", "OptimizationTypeOption",
+                    nameof(mainFormula.Analysis), "OperatorAreFixed", "OperatorAreFixedOption", nameof(mainFormula.Evaporation),
                     nameof(mainFormula.VisualEvaporationOnTop), nameof(mainFormula.EvaporationFactor), nameof(mainFormula.VisualConcentrateEvaporationOnTop), nameof(mainFormula.ApplyFactor100ToComposition),
-                    nameof(mainFormula.AddAdditionalWaterByTemperature), nameof(mainFormula.TemperatureProduct), nameof(mainFormula.TemperatureConcentrate),
-                    nameof(mainFormula.ProductionMinimum), nameof(mainFormula.ProductionMaximum), nameof(mainFormula.CapacityAll), nameof(mainFormula.StepValuesAll), nameof(mainFormula.UseRoundingFactorAsStepValue),
-                    nameof(mainFormula.UseThresholdAsProductionMinimum), nameof(mainFormula.MinimumProductionForJob), nameof(mainFormula.MaximumBinSize), nameof
-                        (mainFormula.ExceedLimitIngredientId), nameof(mainFormula.ExceedLimitIngredientDescription), nameof(mainFormula.ExceedLimitThreshold), nameof(mainFormula.ExceedLimitMaxOfProduction),
-            nameof(mainFormula.IsTemporary), nameof(mainFormula.OptimizationZoneOption), nameof(mainFormula.UseMaximumDosingForConcentrate), nameof(mainFormula.VisualOptimizationModel),
-            nameof(mainFormula.IsOptimizing), nameof(mainFormula.NutrientsMaximizerId), nameof(mainFormula.MaximumCostPerFeedUnit), nameof(mainFormula.MinimumCostReductionPercentage),
-            nameof(mainFormula.IncludedSubFormulasOnAnalysis), nameof(mainFormula.AddLocalWaterByPerBaseCalculation), nameof(mainFormula.AbsolutePerBase), nameof(NorrorelTypedEntity.TypedId)
-            , nameof(mainFormula.ManualCapacityAndStepValue), nameof(mainFormula.AnalysisUnitOption), nameof(mainFormula.PerBaseForAnalysisUnitOption));
+                    "AddAdditionalWaterByTemperature", "TemperatureProduct", "TemperatureConcentrate",
+                    "ProductionMinimum", "ProductionMaximum", "CapacityAll", "StepValuesAll", "UseRoundingFactorAsStepValue",
+                    "UseThresholdAsProductionMinimum", "MinimumProductionForJob", "MaximumBinSize", "ExceedLimitIngredientId", "ExceedLimitIngredientDescription", "ExceedLimitThreshold", "ExceedLimitMaxOfProduction",
+            "IsTemporary", "OptimizationZoneOption", "UseMaximumDosingForConcentrate", "VisualOptimizationModel",
+            "IsOptimizing", "NutrientsMaximizerId", "MaximumCostPerFeedUnit", "MinimumCostReductionPercentage",
+            "IncludedSubFormulasOnAnalysis", "AddLocalWaterByPerBaseCalculation", "AbsolutePerBase", nameof(NorrorelTypedEntity.TypedId)
+            , "ManualCapacityAndStepValue", "AnalysisUnitOption", "PerBaseForAnalysisUnitOption");
 
         // Order matters. The copy must run after the snapshot, and the snapshot must be reapplied
         // before anything reads those properties again.
-        mainFormula.CopyPropertiesFrom(includeRecipeDto);
+        mainFormula.OverwriteFrom(includeRecipeDto, false);
         savedProperties.ReapplyPropertyValuesOnInstance();
         savedProperties.Clear();
 

@@ -33,7 +33,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Norrorel.Framework.Frontend.Interfaces.Other;
-using static Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Bestmix.ImportExport.Business;
 using Bestmix.Domain.FunctionArguments;
 using Bestmix.ImportExport.Domain.Helpers;

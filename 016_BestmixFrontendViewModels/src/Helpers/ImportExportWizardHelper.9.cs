@@ -21,7 +21,7 @@ using Bestmix.ImportExport.Domain.ImportExportDtos;
 using Jaldatia.Launcher.Shared;
 using System.Collections.Concurrent;
 using Bestmix.Domain.NorrorelEnums;
-using static Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;

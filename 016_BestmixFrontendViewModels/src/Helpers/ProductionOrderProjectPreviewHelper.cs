@@ -15,7 +15,6 @@ using Bestmix.Domain.Dtos.Report;
 using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
-using LotAvailableTypeEnum = Bestmix.Domain.DomainObjects.Procision.LotAvailableTypeEnum;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -25,6 +25,7 @@ using System.Windows;
 using static System.Windows.HorizontalAlignment;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
+using Bestmix.Frontend.ViewModels.Wrappers;
 
 namespace Bestmix.Frontend.ViewModels.Helpers;
 

@@ -30,7 +30,7 @@ using System.Threading.Tasks;
 using Norrorel.Framework.DynamicQueries;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.SharedFunctions;
-using Constants = Bestmix.Frontend.ViewModels.Builders.Constants;
+using Constants = Norrorel.Framework.Constants;
 
 namespace Bestmix.Frontend.ViewModels.Main
 {

@@ -39,7 +39,6 @@ using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.ApplicationInsights;
-using static Norrorel.Framework.Frontend.ViewModels.FieldValidationPackage.ViewModelConstraintAdjusterHelper;
 
 namespace Bestmix.Frontend.ViewModels.Main;
 

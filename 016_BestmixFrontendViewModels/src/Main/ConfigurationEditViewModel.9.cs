@@ -37,7 +37,7 @@ namespace Bestmix.Frontend.ViewModels.Main;
 /// <summary>
 /// ViewModel for editing Configuration entities with custom grid management
 /// </summary>
-public sealed partial class ConfigurationEditViewModel(IViewModelServices viewModelServices) : EditViewModelBase<Configuration>(viewModelServices), IHasTabIndexValidation
+public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Configuration>, IHasTabIndexValidation
 {
     /// <summary>
     /// Builds the selection forms, menu buttons and grids for the current configuration kind, then

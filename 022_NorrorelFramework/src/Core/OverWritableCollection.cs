@@ -53,7 +53,7 @@ namespace Norrorel.Framework.Core
             this.RemoveRange(domainKeylist.Select(GetByDomainKey).ToList());
         }
 
-        public new IOverwritableCollection<T> OverwriteFrom(IOverwritableCollection<T> other, bool protectFields)
+        public new IOverwritableCollection<T> OverwriteFrom(IOverwritableCollection<T> other, bool protectFields = false)
         {
             return (IOverwritableCollection<T>) base.OverwriteFrom(other, protectFields);
         }
@@ -118,7 +118,7 @@ namespace Norrorel.Framework.Core
             return NeedsOverwriting((OverwritableCollection<TKey, T>) newObject);
         }
 
-        public object OverwriteFrom(object newObject, bool protectFields)
+        public object OverwriteFrom(object newObject, bool protectFields = false)
         {
             EnsureCompatibleTypes(newObject);
             return OverwriteFrom((OverwritableCollection<TKey, T>) newObject, protectFields);

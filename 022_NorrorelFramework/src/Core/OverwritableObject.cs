@@ -129,7 +129,7 @@ public abstract class OverwritableObject : IOverwritable, INotifyPropertyChanged
     /// Copies every public instance property of other onto this, except those marked JsonIgnore.
     /// Nested IOverwritable values are overwritten in place, so their references stay the same.
     /// </summary>
-    public object OverwriteFrom(object other, bool protectFields)
+    public object OverwriteFrom(object other, bool protectFields = false)
     {
         var otherType = other.GetType();
         if (otherType != GetType())

@@ -11,7 +11,7 @@ public enum ReasonMaterialUnavailable : byte
 	UseUnchecked,
 	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
 	OrderToffStopGelegd = 3,
-	NoAvailableQuantity = InsufficientAmounts,
+	NoAvailableQuantity = NoLots,
 	OrderToffNietAanwezig = NoLots,
 	OrderToffNietBeschikbaar = InsufficientAmounts,
 }

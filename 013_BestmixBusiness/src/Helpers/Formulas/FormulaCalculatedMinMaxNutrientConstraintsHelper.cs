@@ -6,6 +6,7 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Enums;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.Formulas;
 

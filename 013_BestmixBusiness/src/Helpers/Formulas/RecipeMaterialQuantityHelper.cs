@@ -26,7 +26,7 @@ namespace Bestmix.Business.Helpers.Formulas
 
         public async Task<double?> CalculateVisualQuantityForQuantityUnit(double? visualAmountAbsoluteMain, int? quantityUnitId, double? factor)
         {
-            var unitConverter = await _services.BuildUnitCompositionConverter();
+            var unitConverter = await UnitConverterFactory.BuildUnitCompositionConverter(_services);
             // Dividing by the factor undoes the display scaling; a null factor makes the whole
             // result null, and a zero factor yields infinity or NaN.
             var valueInQuantityUnit = visualAmountAbsoluteMain / factor;
@@ -40,7 +40,7 @@ namespace Bestmix.Business.Helpers.Formulas
         /// </summary>
         public async Task<double?> CalculateVisualAmountAbsoluteMainForQuantityUnit(double? quantity, int? quantityUnitId, double? factor)
         {
-            var unitConverter = await _services.BuildUnitCompositionConverter();
+            var unitConverter = await UnitConverterFactory.BuildUnitCompositionConverter(_services);
             var valueInBaseUnit = unitConverter.ConvertFromUnitToUnit(quantity, quantityUnitId);
             var valueInQuantityUnit = unitConverter.ConvertValueFromBaseToUnitSystem(valueInBaseUnit);
             return valueInQuantityUnit * factor;
@@ -48,7 +48,7 @@ namespace Bestmix.Business.Helpers.Formulas
         
         public async Task<double?> CalculateVisualQuantityForMeasure(double? visualAmountAbsoluteMain, MeasureValue measureValue, double? density, double? factor)
         {
-            var unitConverter =  await _services.BuildUnitCompositionConverter();
+            var unitConverter =  await UnitConverterFactory.BuildUnitCompositionConverter(_services);
             var valueInBaseUnit = unitConverter.ConvertValueFromUnitSystemToBase(visualAmountAbsoluteMain / factor);
             // Computed before the null checks below, so it runs even when the method then returns
             // null.
@@ -68,7 +68,7 @@ namespace Bestmix.Business.Helpers.Formulas
 
         public async Task<double?> CalculateVisualAmountAbsoluteMainForMeasure(double?quantity, MeasureValue measureValue, double? density, double? factor)
         {
-            var unitConverter =  await _services.BuildUnitCompositionConverter();
+            var unitConverter =  await UnitConverterFactory.BuildUnitCompositionConverter(_services);
 
             if ((measureValue.IsLiquid && density == null) || unitConverter.CompositionUnitId == null) return null;
             var weightOfBaseUnitInMeasureUnit = !measureValue.IsLiquid

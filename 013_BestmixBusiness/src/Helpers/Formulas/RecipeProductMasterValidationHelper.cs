@@ -3,6 +3,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.Formulas
 {

@@ -31,6 +31,7 @@ using System.Net.Mime;
 using System.Web;
 using System.Data.SqlTypes;
 using Bestmix.Business.Calculation;
+using Bestmix.Domain;
 
 namespace Bestmix.Business.Helpers.Multiblend
 {

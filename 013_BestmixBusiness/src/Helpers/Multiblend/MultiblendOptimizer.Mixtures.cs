@@ -52,7 +52,7 @@ public partial class MultiblendOptimizer
             if (exitIfNullConstraint) return null;
 
             //Constraint
-            var selectedConstraints = consolidatedMaterialConstraints.Where(p => p.MaterialType == materialTypedId.DomainTypeName && p.MaterialId == materialTypedId.Id
+            var selectedConstraints = consolidatedMaterialConstraints.Where(p => p.MaterialType == materialTypedId.DomainTypeName && p.Id == materialTypedId.Id
                 && (siteId != -1 ? p.SiteId == siteId : (p.SiteId == siteId || p.SiteId == null)) && p.MappedDimensionId == mappedDimensionId).ToList();
             var selectedConstraint = selectedConstraints.FirstOrDefault();
 

@@ -37,7 +37,7 @@ public abstract class UnitConverterBase
     /// <param name="unitId"></param>
     /// <param name="perBaseForAnalysisUnit"></param>
     /// <returns></returns>
-    protected double? ConvertValueFromBaseToUnitSystem(double? value, int? unitId, bool perBaseForAnalysisUnit)
+    protected double? ConvertValueFromBaseToUnitSystem(double? value, int? unitId, bool perBaseForAnalysisUnit = false)
     {
         // Null and zero are returned unchanged.
         if (value.HasValue && value != 0)
@@ -58,7 +58,7 @@ public abstract class UnitConverterBase
     /// <param name="unitId"></param>
     /// <param name="perBaseForAnalysisUnit"></param>
     /// <returns></returns>
-    public double? ConvertValueFromUnitSystemToBase(double? value, int? unitId, bool perBaseForAnalysisUnit)
+    public double? ConvertValueFromUnitSystemToBase(double? value, int? unitId, bool perBaseForAnalysisUnit = false)
     {
         if (value.HasValue && value != 0)
         {

@@ -2,6 +2,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 

@@ -7,6 +7,7 @@ using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas;
 

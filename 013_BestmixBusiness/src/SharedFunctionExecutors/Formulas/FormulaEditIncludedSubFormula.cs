@@ -6,6 +6,7 @@ using Bestmix.Business.Helpers;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects.Formulas;
 using System.Linq;
+using Bestmix.Domain;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

@@ -11,6 +11,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
     using Bestmix.Domain.DomainObjects.Formulas;
     using Bestmix.Domain.Enums;
     using Bestmix.Domain.FunctionArguments.Formulas;
+    using Bestmix.Optimization.Solvers;
 
     [ExecutesSharedFunction("FormulaSetExternalConstraintValue", false)]
     public class FormulaSetExternalConstraintValue : BestmixSharedFunctionExecutor<Formula>

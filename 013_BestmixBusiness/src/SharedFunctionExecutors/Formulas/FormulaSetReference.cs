@@ -5,6 +5,7 @@ using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 {

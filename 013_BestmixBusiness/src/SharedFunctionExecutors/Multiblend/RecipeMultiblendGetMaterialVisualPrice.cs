@@ -4,6 +4,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects.Multiblend;
+using Norrorel.Framework.Extensions;
 
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;

@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

@@ -18,6 +18,7 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.SharedFunctions;
 using Newtonsoft.Json;
+using Norrorel.Framework.Extensions;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
 using TranslateTokens = Bestmix.Domain.TranslateTokens;
 

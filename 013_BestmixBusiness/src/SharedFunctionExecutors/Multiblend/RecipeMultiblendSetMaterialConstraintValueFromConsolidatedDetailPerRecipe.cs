@@ -13,6 +13,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
 

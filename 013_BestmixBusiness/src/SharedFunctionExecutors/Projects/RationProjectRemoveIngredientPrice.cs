@@ -6,6 +6,7 @@ using Norrorel.Framework.Exceptions;
 using Bestmix.Business.Helpers.RationProjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.FunctionArguments.FormulaProjects;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Projects;
 

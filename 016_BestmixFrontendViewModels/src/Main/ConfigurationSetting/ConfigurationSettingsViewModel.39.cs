@@ -26,15 +26,11 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Newtonsoft.Json;
-using EmailSettings = Norrorel.Framework.ValueObjects.EmailSettings;
-using IdProvider = Norrorel.Framework.Misc.IdGeneration.IdProvider;
-using IHasOwner = Bestmix.Domain.DomainObjectInterfaces.IHasOwner;
 using ItemType = Bestmix.Domain.DomainObjects.Ingredient.ItemType;
 using JsonSerializerSettings = Newtonsoft.Json.JsonSerializerSettings;
-using ListCustomer = Bestmix.Domain.ListObjects.Ingredient.ListCustomer;
-using ListIngredient = Bestmix.Domain.ListObjects.Ingredient.ListIngredient;
+using ListCustomer = Bestmix.Domain.ListObjects.ListCustomer;
+using ListIngredient = Bestmix.Domain.ListObjects.ListIngredient;
 using BestmixToken = Bestmix.Domain.TranslateTokens.BestmixToken;
-using NorrorelComponentType = Bestmix.Domain.NorrorelEnums.NorrorelComponentType;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

@@ -5,8 +5,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Caliburn.Micro;
-using RelayCommand = Norrorel.Framework.Frontend.Classes.Commands.RelayCommand;
-using MessageBox = Norrorel.Framework.Frontend.Controls.MessageBox;
+using RelayCommand = Norrorel.Framework.Frontend.WpfControls.Helpers.RelayCommand;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 

@@ -13,7 +13,6 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
-using NorrorelValidationResult = Norrorel.Framework.Validation.NorrorelValidationResult;
 
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {

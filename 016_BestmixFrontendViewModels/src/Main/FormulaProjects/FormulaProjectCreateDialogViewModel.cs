@@ -24,7 +24,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
-using ActionExtensions = Norrorel.Framework.Frontend.ViewModels.Helpers.ActionExtensions;
 
 namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 {

@@ -17,6 +17,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
+using Calnobex.Exess.Services;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

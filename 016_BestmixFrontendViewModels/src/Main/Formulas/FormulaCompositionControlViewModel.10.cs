@@ -29,7 +29,6 @@ using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Caliburn.Micro;
 using Newtonsoft.Json;
-using JsonSerializer = Bestmix.Domain.Serialization.Json.JsonSerializer;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -45,6 +45,7 @@ using Bestmix.Business.Helpers.Formulas.ConsolidatedCompositions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using Bestmix.Business.SharedFunctionExecutors.Formulas;
+using Bestmix.Frontend.ViewModels.Interfaces;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -36,6 +36,7 @@ using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Formulas;
+using static Bestmix.Frontend.ViewModels.Helpers.RecipeSwingHelper;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

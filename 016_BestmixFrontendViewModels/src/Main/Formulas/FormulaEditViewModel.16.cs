@@ -31,7 +31,6 @@ using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
 using Bestmix.Frontend.ViewModels.Main.Products;
 using Bestmix.Frontend.ViewModels.Reporting;
-using ConstraintColumn = Bestmix.Frontend.ViewModels.Tools.Import.CellConfiguration.ConstraintColumn;
 using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Calnobex.Exess.Services;
 using Bestmix.Domain.DomainObjects;

@@ -17,7 +17,7 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Enums;
 using Caliburn.Micro;
 using DevExpress.Xpf.Grid;
-using DtoFormulaData = Bestmix.Domain.Dtos.FormulaData;
+using DtoFormulaData = Bestmix.Domain.Dtos.Multiblend.FormulaData;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -31,7 +31,6 @@ using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 using Jaldatia.Shared.Environment;
 using Caliburn.Micro;
 using Constants = Norrorel.Framework.Constants;
-using Formulation = Bestmix.Domain.FormulationJson.Formulation;
 using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;

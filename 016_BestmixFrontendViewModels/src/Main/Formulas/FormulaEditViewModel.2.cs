@@ -34,8 +34,6 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.DomainObjects.Dtos;
-using CommonTokens = Bestmix.Domain.TranslateTokens.CommonTokens;
-using MessageBoxResult = DevExpress.Xpf.Core.MessageBoxResult;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

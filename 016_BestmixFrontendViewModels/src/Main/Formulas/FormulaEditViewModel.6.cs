@@ -43,6 +43,7 @@ using Jaldatia.Shared.Environment;
 using Caliburn.Micro;
 using Newtonsoft.Json;
 using Bestmix.Frontend.ViewModels.Helpers;
+using static Bestmix.Frontend.ViewModels.Helpers.RecipeSwingHelper;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {

@@ -30,8 +30,6 @@ using Microsoft.IdentityModel.Tokens;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
 using Formula = Bestmix.Domain.DomainObjects.Formulas.Formula;
-using MessageBox = Bestmix.Frontend.ViewModels.Helpers.MessageBox;
-using Rules = Bestmix.Domain.Dtos.Formulas.Rules;
 using Size = System.Drawing.Size;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;

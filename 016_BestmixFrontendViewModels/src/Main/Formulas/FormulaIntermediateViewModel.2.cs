@@ -1,11 +1,9 @@
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Norrorel.Framework.Tracking;
-using NorrorelValidationResult = Norrorel.Framework.Validation.ValidationResult;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
-using FormulaCategory = Bestmix.Domain.NorrorelEnums.FormulaCategory;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Bestmix.Domain.Blobs.Customer;

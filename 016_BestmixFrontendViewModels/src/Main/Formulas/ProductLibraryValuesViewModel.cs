@@ -2,6 +2,7 @@ using Bestmix.Domain.DomainObjectFunctionPermissions;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
+using ViewModelOrigin = Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel.ViewModelOrigin;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -22,7 +22,6 @@ using CallerMemberNameAttribute = System.Runtime.CompilerServices.CallerMemberNa
 using CategorySeriesSettingsModel =
     Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.
     Default.CategorySeriesSettingsModel;
-using CheckAndSaveHelper = Bestmix.Domain.Helpers.CheckAndSaveHelper;
 using ItemsDataPresenterSettingsModel =
     Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.
     PricedItemsDataPresenter.ItemsDataPresenterSettingsModel;

@@ -18,7 +18,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Caliburn.Micro;
-using NorrorelApiClient = Norrorel.Framework.ApiClient.ApiClient;
 
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas

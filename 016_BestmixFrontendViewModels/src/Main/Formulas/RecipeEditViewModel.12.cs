@@ -23,7 +23,6 @@ using Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient;
 using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 using Norrorel.Framework.NorrorelEnums;
-using Support = Bestmix.Domain.DomainTypes.Support;
 using Norrorel.Framework.Enums;
 
 #endregion

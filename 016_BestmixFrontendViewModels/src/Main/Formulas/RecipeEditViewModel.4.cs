@@ -32,7 +32,6 @@ using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Frontend.ViewModels.Main.Formulas.NutrientDeviations;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Servings;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Swing;
-using Action = Norrorel.Framework.Frontend.Classes.Menu.Action;
 using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;

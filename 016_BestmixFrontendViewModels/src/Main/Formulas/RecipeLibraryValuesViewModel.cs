@@ -1,6 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Attributes;
 using Bestmix.Domain.DomainObjects.Formulas;
+using ViewModelOrigin = Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel.ViewModelOrigin;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -37,7 +37,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Domain;
-using Port = Bestmix.Domain.FunctionArguments.In.Catalogs.Port;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 {

@@ -11,7 +11,6 @@ using Bestmix.Domain.Enums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
-using Bestmix.Frontend.Views.Main.Multiblend;
 using Newtonsoft.Json;
 
 

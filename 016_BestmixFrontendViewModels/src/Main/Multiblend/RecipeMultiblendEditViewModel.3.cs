@@ -17,8 +17,8 @@ using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Materials;
-using ACC = Norrorel.Framework.Core.Constants;
-using ADC = Norrorel.Framework.DataType.Constants;
+using ACC = Norrorel.Framework.Constants;
+using ADC = Norrorel.Framework.Constants;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

@@ -28,7 +28,6 @@ using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.Trackers.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using Microsoft.ApplicationInsights;
-using CacheControlOperation = Norrorel.Framework.Frontend.Caching.CacheControlOperation;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 

@@ -24,7 +24,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Bestmix.Domain.DomainObjectInterfaces;
-using XDocumentExtensions = Bestmix.Frontend.ViewModels.Common.XDocumentExtensions;
 using NorrorelEnums = Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;

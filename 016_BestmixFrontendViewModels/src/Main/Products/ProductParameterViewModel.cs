@@ -20,7 +20,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Norrorel.Framework.Frontend.ActiveViewOffstate.UIVisualStateManager;
 using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 

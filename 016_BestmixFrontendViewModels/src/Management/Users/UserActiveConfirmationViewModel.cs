@@ -15,7 +15,6 @@ using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
-using BMEntities=Bestmix.Domain.Entities;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Delete;

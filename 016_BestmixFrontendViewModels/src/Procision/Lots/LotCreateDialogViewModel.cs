@@ -36,7 +36,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Procision.Lots

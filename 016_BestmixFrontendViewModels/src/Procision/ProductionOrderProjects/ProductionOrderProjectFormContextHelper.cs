@@ -16,7 +16,7 @@ using Bestmix.Frontend.ViewModels.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 

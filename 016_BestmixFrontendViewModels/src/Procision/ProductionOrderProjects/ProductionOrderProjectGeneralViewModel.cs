@@ -24,7 +24,6 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects;
 /// Edit part showing the project's general header form. Its lists of animal types and production
 /// lines are loaded once per opened entity and are dropped again on close.
 /// </summary>
-[ViewResolverAttribute(typeof(ProductionOrderProjectGeneralView), NorrorelFormPosition.Right, true)]
 public class ProductionOrderProjectGeneralViewModel :
     EditViewModelPartBase<ProductionOrderProject>,
     IHasAnimalTypes,

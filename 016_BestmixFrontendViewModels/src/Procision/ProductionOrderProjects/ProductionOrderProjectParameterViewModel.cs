@@ -23,7 +23,6 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects;
 /// Edit part showing the project's parameter form. It loads price lists and production lines, and
 /// its fields depend on the template's optimization type.
 /// </summary>
-[ViewResolver(typeof(ProductionOrderProjectParameterView), NorrorelFormPosition.Right, true)]
 public class ProductionOrderProjectParameterViewModel : EditViewModelPartBase<ProductionOrderProject>, ICanHaveMultipleViews, IHasFieldErrors,
     IHasPricelists, IHasProductionLines, IHasAllowedDeviation
 {

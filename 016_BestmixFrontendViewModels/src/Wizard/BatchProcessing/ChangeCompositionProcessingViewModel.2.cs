@@ -18,7 +18,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
-using FormulaManagement = Bestmix.Business.FormulaManagement;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 

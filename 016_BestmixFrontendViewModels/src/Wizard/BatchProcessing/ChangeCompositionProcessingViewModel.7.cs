@@ -28,7 +28,6 @@ using Jaldatia.Shared;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 using DevExpress.Xpf.Grid;
-using math = Bestmix.EquationKeywordParser.Elements.Calculators.math;
 using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing

@@ -30,6 +30,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.Enums;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 
 public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBase

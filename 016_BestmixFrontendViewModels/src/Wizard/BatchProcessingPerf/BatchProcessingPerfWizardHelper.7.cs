@@ -36,7 +36,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Bestmix.Domain;
-using static Bestmix.Domain.Enums.Constants;
+using static Norrorel.Framework.Constants;
 
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf

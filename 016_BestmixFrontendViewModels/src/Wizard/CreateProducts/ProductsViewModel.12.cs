@@ -35,7 +35,6 @@ using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Bestmix.Frontend.ViewModels.Main.Products;
 using Caliburn.Micro;
 using Formula = Bestmix.Domain.DomainObjects.Formulas.Formula;
-using IngredientListItem = Bestmix.Domain.ListObjects.IngredientListItem;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 

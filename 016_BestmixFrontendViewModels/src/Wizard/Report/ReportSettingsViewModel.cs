@@ -23,7 +23,6 @@ using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Caliburn.Micro;
 using System.Linq;
 using Bestmix.Domain.Dtos;
-using Capabilities = Bestmix.Domain.Capabilities;
 using Norrorel.Framework.UserSettings.Controls;
 using DevExpress.Data;
 

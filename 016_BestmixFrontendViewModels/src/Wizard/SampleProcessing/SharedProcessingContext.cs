@@ -14,7 +14,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 /// State shared by all pages of the sample processing wizard. Each setter raises a change
 /// notification only when the value really changes.
 /// </summary>
-public class SharedProcessingContext : PropertyChangedBase, ISharedProcessingContext, ISharedPendingChanges
+public class SharedProcessingContext : PropertyChangedBase, ISharedPendingChanges
 {
     private bool _hasPendingChanges;
     private SampleProcessingWizardOpenedFrom _openedFrom;

@@ -95,7 +95,7 @@ public class LotAnalysisCalculator
     public async Task<List<Bestmix.Domain.DomainObjects.Procision.Lot>> InitializeAnalysisAndReturnLots(List<int> lotIds)
     {
         // Load lots
-        List<Lot> lots = await _sharedBusinessServices.DomainObjectCache.Cache<Lot>(lotIds, refresh: false);
+        List<Lot> lots = await _sharedBusinessServices.DomainObjectCache.Cache<Lot>(lotIds, shouldFetchLatestVersion: false);
         // Lots with no linked material (id 0) have no parent analysis to inherit and are left out
         // of both the calculation and the result.
         var lotsWithLinkedMaterial = lots.Where(l => l.LinkedMaterialId != 0).ToList();
@@ -148,7 +148,7 @@ public class LotAnalysisCalculator
             // calculate analysis for the products
             var productIds = new HashSet<int>(productLots.Select(l => l.LinkedMaterialId));
             List<Product> products =
-                await _sharedBusinessServices.DomainObjectCache.Cache<Product>(productIds, refresh: false);
+                await _sharedBusinessServices.DomainObjectCache.Cache<Product>(productIds, shouldFetchLatestVersion: false);
             var formulaHelper = new FormulaHelper(_sharedBusinessServices);
             foreach (Product product in products)
             {
@@ -194,7 +194,7 @@ public class LotAnalysisCalculator
             {
                 List<Ingredient> ingredientsForLotsWithoutSite =
                     await _sharedBusinessServices.DomainObjectCache.Cache<Ingredient>(ingredientIdsForLotsWithoutSite,
-                        refresh: false);
+                        shouldFetchLatestVersion: false);
 
                 // Calculate the parentAnalysis for the ingredients
                 // NOTE: We already calculated the overlays once, this extra calculation of the parent analysis
@@ -227,7 +227,7 @@ public class LotAnalysisCalculator
             {
                 List<Ingredient> ingredientsForLotsWithSite =
                     await _sharedBusinessServices.DomainObjectCache.Cache<Ingredient>(ingredientIdsForLotsWithSite, 
-                        refresh: false);
+                        shouldFetchLatestVersion: false);
 
                 // Idem for the dito as in ingredientsForLotsWithoutSite
                 foreach (Ingredient ingredient in ingredientsForLotsWithSite)
@@ -339,12 +339,12 @@ public class LotAnalysisCalculator
             if (lot.LinkedMaterialTypeName == BestmixDomainType.Ingredient.Name)
             {
                 hasAnalysis = await _sharedBusinessServices.DomainObjectCache.Cache<Ingredient>(
-                    lot.LinkedMaterialId, refresh: false);
+                    lot.LinkedMaterialId, shouldFetchLatestVersion: false);
             }
             else if (lot.LinkedMaterialTypeName == BestmixDomainType.Product.Name)
             {
                 Product product = await _sharedBusinessServices.DomainObjectCache.Cache<Product>(
-                    lot.LinkedMaterialId, refresh: false);
+                    lot.LinkedMaterialId, shouldFetchLatestVersion: false);
                 hasAnalysis = product;
                 // Products carry their own analysis base value. Ingredient lots keep the 1.0 set
                 // above.
@@ -784,7 +784,7 @@ public class LotAnalysisCalculator
 
     private async Task<SitesForOverlayCalculation> DetermineSitesForOverlayCalculation(List<int> siteIds)
     {
-        IEnumerable<Site> allSites = await _sharedBusinessServices.DomainObjectCache.Cache<Site>(refresh: false);
+        IEnumerable<Site> allSites = await _sharedBusinessServices.DomainObjectCache.Cache<Site>(shouldFetchLatestVersion: false);
         var hierarchyGenerator = new Hierarchy<Site>(allSites);
 
         if (siteIds != null)

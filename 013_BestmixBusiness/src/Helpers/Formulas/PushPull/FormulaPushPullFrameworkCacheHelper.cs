@@ -15,6 +15,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.Cloning;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.Formulas.PushPull;
 

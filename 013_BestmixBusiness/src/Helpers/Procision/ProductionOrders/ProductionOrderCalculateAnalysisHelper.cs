@@ -237,7 +237,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 				analysis.Add(lotAnalysis);
 			}
 
-			analysis.EnableNotification(callListChangedEvent: true);
+			analysis.EnableNotification(forceCollectionChangedNotification: true);
 		}
 
 		public async Task<List<IngredientAnalysisValues>> GetAnalysisFromConstraints(
@@ -259,17 +259,8 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 			var calculator = new CompositionAnalysisCalculator(_businessServices);
 			var ingredientsAnalysisResult = await calculator.GetIngredientAnalysis(
 				composition: compositionToMatch,
-				cache: cache,
-				nutrientBaseIdsToRecalculate: null,
-				subtractOnDryMatter: false,
-				calculateMatchScore: true,
-				printing: false,
-				valueMinimalDifference: null,
-				analysisIdToOrdinal: null,
-				dryMatterToOmit: null,
-				entityWithAnalysisOverlays: ingredientAnalysisOverlays,
-				calculateMatchScoreWithCurrentAnalysis: true,
-				includeLotIdInResult: true);
+				formulaCache: cache,
+				entityIngredientOverlaysCollection: ingredientAnalysisOverlays);
 			// The report dry-matter nutrient takes precedence. Otherwise the system dry-matter id
 			// is used, which falls back to 0 when it is unset.
 			var dryMatterNutrientId = _businessServices.ApplicationSettings.ProcisionDryMatterToBePrintedOnReportId ?? _businessServices.ApplicationSettings.SystemNutrientDryMatterId.GetValueOrDefault();
@@ -289,7 +280,9 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 							x.lot.SiteId ?? -1,
 							BestmixAnalysisBase.OnProduct.Name,
 							x.ingredientAnalysisValue.Analysis,
-							dryMatterValue));
+							dryMatterValue,
+							false,
+							false));
 				});
 			return analysis;
 		}

@@ -201,7 +201,7 @@ public sealed class ProductionOrderCalculatePricesHelper
         // A lot with no price found, including a null lot, gets the missing-price fallback for a
         // product with id -1, and added cost is not applied to it. Found prices get the product's
         // added cost when addAddedCost is true.
-        if (result == null) result = costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(-1, result, BestmixDomainType.Product.Name).price;
+        if (result == null) result = costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(-1, result, BestmixDomainType.Product.Name).visualPrice;
         else result = result + (addAddedCost ? product.VisualAddedCost ?? 0 : 0);
         return result;
     }

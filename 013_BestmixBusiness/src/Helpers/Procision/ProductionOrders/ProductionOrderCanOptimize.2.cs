@@ -14,13 +14,13 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
     /// The state the constructor fills and the production order optimizer reads and sets while it
     /// builds and solves the model.
     /// </summary>
-    public partial class ProductionOrderCanOptimize : IDeclarationFormula
+    public partial class ProductionOrderCanOptimize : IDeclarationMainFormula
     {
-        public ProductionOrder ProductionOrder { get; }
+        public ProductionOrder ProductionOrder { get; set; }
 
         public Product Product { get; }
 
-        public NorrorelTypedId TypedId { get; }
+        public NorrorelTypedId TypedId { get; set; }
 
         public int? IngredientPricelistId { get; }
 
@@ -32,7 +32,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         IEnumerable<ICanOptimize> ICanOptimize.Includes => this.Includes;
 
-        public CompositionValueCollection Composition { get; }
+        public CompositionValueCollection Composition { get; set; }
 
         public MaterialConstraintCollection MaterialConstraints { get; }
 
@@ -46,7 +46,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         public Dictionary<int, IEnumerable<UnloadingHelper.LotPart>> LotPartsPerStorageBinId { get; }
 
-        public int CloneFromId { get; }
+        public int CloneFromId { get; set; }
 
         /// <summary>
         /// The quantity the optimizer works with; it sets and restores it around its steps.

@@ -293,7 +293,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                     x => x.Analysis
                 );
 
-            var unitConverterNutrient = await businessServices.BuildUnitNutrientConverter();
+            var unitConverterNutrient = await UnitConverterFactory.BuildUnitNutrientConverter(businessServices);
             // The total is taken over the main order's composition only and is used as the
             // denominator for every level, so dry matter shares of nested lots are relative to the
             // main order.
@@ -1175,11 +1175,11 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         public static CompositionValue GetProductCompositionValue(NorrorelTypedId materialTypedId, Product product, bool withRejectedMaterials)
         {
-            CompositionValue? material = product.Composition.Find(materialTypedId);
+            CompositionValue? material = product.Composition.Find(materialTypedId, false);
 
             if (material == null || (!withRejectedMaterials && material.RejectedOnBase))
             {
-                material = new CompositionValue(materialTypedId);
+                material = new CompositionValue(materialTypedId, false);
             }
 
             return material;
@@ -1191,7 +1191,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         /// </summary>
         private static MaterialConstraint GetProductionOrderMaterialConstraint(NorrorelTypedId materialTypedId, ProductionOrder productionOrder, bool isMainLevel, Dictionary<NorrorelTypedId, MaterialConstraint> productionOrderAddedMaterialConstraintByTypedId)
         {
-            var constraint = productionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId);
+            var constraint = productionOrder.ProductionOrderMaterialConstraints.Find(materialTypedId, false);
 
             if (constraint == null)
             {
@@ -1201,7 +1201,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                 }
                 else
                 {
-                    constraint = new MaterialConstraint(materialTypedId)
+                    constraint = new MaterialConstraint(materialTypedId, false)
                     {
                         ConstraintTypeName = isMainLevel ? BestmixFormulaMaterialConstraintType.Amount.Name : BestmixFormulaMaterialConstraintType.AmountRecipe.Name
                     };
@@ -1215,11 +1215,11 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         private static ConsolidatedMaterialConstraint GetProductionOrderConsolidatedMaterialConstraint(NorrorelTypedId materialTypedId, ProductionOrder productionOrder)
         {
             // A missing consolidated constraint is replaced by a new AmountMain one.
-            var constraint = productionOrder.ProductionOrderConsolidatedMaterialConstraints.Find(materialTypedId.Id);
+            var constraint = productionOrder.ProductionOrderConsolidatedMaterialConstraints.Find(materialTypedId.Id, false);
 
             if (constraint == null)
             {
-                constraint = new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id)
+                constraint = new ConsolidatedMaterialConstraint(materialTypedId.DomainTypeName, materialTypedId.Id, false)
                 {
                     ConstraintTypeName = BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name
                 };
@@ -1231,7 +1231,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         private static MaterialInfo GetProductMaterialInfo(NorrorelTypedId materialTypedId, Product product)
         {
             // A product without info for the material gets an empty info for that id.
-            return product.MaterialInfos.Find(materialTypedId) ?? new MaterialInfo(materialTypedId);
+            return product.MaterialInfos.Find(materialTypedId, false) ?? new MaterialInfo(materialTypedId, false);
         }
 
         /// <summary>

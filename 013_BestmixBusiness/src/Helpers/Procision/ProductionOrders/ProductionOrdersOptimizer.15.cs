@@ -40,10 +40,10 @@ public partial class ProductionOrdersOptimizer
 {
     public async Task Optimize(
       int? ingredientPricelistId,
-      Dictionary<int, Product> productsById,
-      Dictionary<int, ProductionOrder> productionOrdersById,
+      IDictionary<int, Product> productsById,
+      ConcurrentDictionary<int, ProductionOrder> productionOrdersById,
       Dictionary<int, Lot> allLotsById,
-      Dictionary<int, ProductionOrderTemplate> productionOrderTemplatesById,
+      IDictionary<int, ProductionOrderTemplate> productionOrderTemplatesById,
       BestmixFormulaOptimizationType optimizationType,
       Dictionary<int, ExternalConstraint> originalExternalConstraintsById,
       Dictionary<int, Nutrient> nutrientsById,
@@ -55,9 +55,9 @@ public partial class ProductionOrdersOptimizer
       ISolver solver,
       FormulaCache formulaCache,
       ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizeResult,
-      Dictionary<int, DeclarationIngredient>
+      Dictionary<int, Dictionary<int, DeclarationIngredient>>
       declarationIngredientsByIdByDeclarationSetId = null,
-      Dictionary<int, DeclarationCategory>
+      Dictionary<int, Dictionary<int, DeclarationCategory>>
       declarationCategoriesByIdByDeclarationSetId = null,
       Dictionary<int, DeclarationSet> declarationSetsById = null,
       Dictionary<int, LayoutComponent> layoutComponentsById = null,

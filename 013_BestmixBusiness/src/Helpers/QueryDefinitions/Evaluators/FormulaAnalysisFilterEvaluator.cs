@@ -3,6 +3,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Formula;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared.Analysis;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

@@ -2,6 +2,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Formula;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

@@ -1,5 +1,6 @@
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

@@ -1,6 +1,7 @@
 using Bestmix.Business.Helpers.QueryDefinitions.Helpers;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.QueryDefinitions.Shared;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.QueryDefinitions.Evaluators;
 

@@ -48,7 +48,7 @@ public class ProductionOrderProjectBuildMaterialConsumptionLotRows : BestmixShar
       Lot lot = sharedState.LotsById.GetValueForKey(lotTypedId.Id);
       bool hasAccess = Permissions.HasDataPermission(lot, Norrorel.Framework.Enums.EntityPermission.Read, false);
       // Production order Lot row
-      var row = new ProductionOrderProjectProductionOrderLotRow(lotTypedId.Id).SetLot(lot, hasAccess: hasAccess);
+      var row = new ProductionOrderProjectProductionOrderLotRow(lotTypedId.Id).SetLot(lot, hasReadPermission: hasAccess);
       // Lots that appear in a constraint but in no order's composition keep a row without an
       // optimization result.
       if (lotConsumptionsById.TryGetValue(lotTypedId.Id, out ProductionOrderLotOptimizationResult? optimizationResult))

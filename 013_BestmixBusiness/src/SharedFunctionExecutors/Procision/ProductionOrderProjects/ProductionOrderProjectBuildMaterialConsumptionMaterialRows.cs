@@ -85,7 +85,7 @@ public class ProductionOrderProjectBuildMaterialConsumptionMaterialRows : Bestmi
       IGrouping<NorrorelTypedId, IGrouping<int, Bestmix.Domain.Blobs.CompositionValue>> materialGroup,
       Dictionary<int, Lot> allLotsById
   ) {
-    var result = new ProductionOrderMaterialOptimizationResult();
+    var result = new ProductionOrderMaterialOptimizationResult(materialGroup.Key.Id, materialGroup.Key.DomainTypeName);
     // The allocation adds up all absolute amounts across all lots of the material, treating null
     // as 0. For example, lot A with 2 and 3 and lot B with 5 gives 10.
     result.Amount = materialGroup.Sum(lotGroup => lotGroup.Sum(cv => cv.AmountAbsolute ?? 0));

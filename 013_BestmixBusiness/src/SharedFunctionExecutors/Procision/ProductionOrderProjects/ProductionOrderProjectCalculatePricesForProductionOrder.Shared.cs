@@ -37,7 +37,7 @@ public class ProductionOrderProjectCalculatePricesForProductionOrder : BestmixSh
 
         var productionOrderId = argInt.Value;
 
-        var formulaCalculatePricesHelper = new FormulaCalculatePricesHelper(BusinessServices, productionOrderPriceRequestDate: null);
+        var formulaCalculatePricesHelper = new FormulaCalculatePricesHelper(BusinessServices);
 
         var productionOrder = sharedState.ProductionOrdersById[productionOrderId];
         // An order with no previous entry yields 0, which later means no previous price is

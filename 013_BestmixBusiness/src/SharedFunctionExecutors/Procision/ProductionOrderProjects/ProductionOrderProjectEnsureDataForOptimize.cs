@@ -83,7 +83,7 @@ public class ProductionOrderProjectEnsureDataForOptimize : BestmixSharedFunction
                     var initializeResult = JsonExtensions.FromJson<ProductionOrderInitializeOnClientResult>(
                         (await ExecuteSharedFunction(
                             SharedFunction.ProductionOrderInitializeOnClient,
-                            new DomainObjects.Procision.ProductionOrder(),
+                            new Domain.DomainObjects.Procision.ProductionOrder(),
                             new FunctionArgument()
                                 .WithJsonObject(new ProductionOrderInitializeOnClientArg(productionOrderId, false))
                                 .WithPassThroughObject(sharedState)))

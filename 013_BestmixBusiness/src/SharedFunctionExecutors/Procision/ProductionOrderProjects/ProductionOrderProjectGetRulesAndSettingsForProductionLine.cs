@@ -41,7 +41,7 @@ public class ProductionOrderProjectGetRulesAndSettingsForProductionLine : Bestmi
             // rule ids would make ToDictionary throw.
             var productionRulesById = productionRules.ToDictionary(x => x.Id);
             rulesAndSettingsForProductionLine = new RulesAndSettingsForProductionLine(
-                productionRulesById: orderedProductionRuleIds
+                productionRules: orderedProductionRuleIds
                     .Select(id => productionRulesById.GetValueForKey(id)).ToList(),
                 allowConstraintRelaxation: productionLine.AllowConstraintRelaxation);
         }

@@ -4,6 +4,7 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainObjects.Procision;

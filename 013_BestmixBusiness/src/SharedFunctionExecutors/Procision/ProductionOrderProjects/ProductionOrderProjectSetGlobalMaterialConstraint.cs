@@ -21,7 +21,7 @@ public sealed class ProductionOrderProjectSetGlobalMaterialConstraint : BestmixS
 
     // Lots and other materials are kept in separate lists, chosen by the typed id's domain type
     // name.
-    var constraints = materialTypedId.DomainTypeName == nameof(Domain.DomainObjects.Lots.Lot) ? Entity.ProductionOrderLotConstraints : Entity.ProductionOrderMaterialConstraints;
+    var constraints = materialTypedId.DomainTypeName == nameof(Domain.DomainObjects.Procision.Lot) ? Entity.ProductionOrderLotConstraints : Entity.ProductionOrderMaterialConstraints;
     
     var materialConstraint = constraints.Find(materialTypedId, false);
     if (materialConstraint is null) {

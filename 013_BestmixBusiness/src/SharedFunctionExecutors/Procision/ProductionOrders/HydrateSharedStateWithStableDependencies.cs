@@ -25,7 +25,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
             var sharedState = (IProcisionSharedState)args.PassThroughObject;
 
             var nutrients = await BusinessServices.DomainObjectCache.Cache<Nutrient>();
-            var nutrientSelectionTables = await BusinessServices.DomainObjectCache.Cache<NutrientSelectionTable>(shouldHandleNested: true);
+            var nutrientSelectionTables = await BusinessServices.DomainObjectCache.Cache<NutrientSelectionTable>();
             var externalConstraints = await BusinessServices.DomainObjectCache.Cache<ExternalConstraint>(true);
 
             // ToDictionary throws on a duplicate Id, so each cached list is expected to hold

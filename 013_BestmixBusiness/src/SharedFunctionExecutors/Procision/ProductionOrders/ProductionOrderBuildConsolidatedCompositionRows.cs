@@ -23,7 +23,7 @@ public sealed class ProductionOrderBuildConsolidatedCompositionRows : BestmixSha
         // The shared state travels only as PassThroughObject, which is not serialized, so on a
         // server context it would be absent.
         Ensure.That(BusinessServices.Context is INorrorelClientContext, 
-            $"{nameof(ProductionOrderSharedState)} needs to remain client side and {nameof(SharedEntityFunctionArgument.PassThroughObject)} is NOT serialized over the wire");
+            $"{nameof(ProductionOrderSharedState)} needs to remain client side and {nameof(FunctionArgument.PassThroughObject)} is NOT serialized over the wire");
 
         Ensure.NotNull(args.PassThroughObject, $"SharedFunction {nameof(ProductionOrderBuildConsolidatedCompositionRows)} requires {nameof(ProductionOrderSharedState)}");
 

@@ -193,14 +193,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 
 
                         // rows of extra data:
-                        var row = new ProductionOrderDeclarationListIngredientsRow(++i, 0)
+                        var row = new ProductionOrderDeclarationListIngredientsRow(++i, 0, null)
                         {
                             DisplaySequence = 1,
                         };
 
                         rows.Add(row);
 
-                        row = new ProductionOrderDeclarationListIngredientsRow(++i, 0)
+                        row = new ProductionOrderDeclarationListIngredientsRow(++i, 0, null)
                         {
                             DisplaySequence = 2,
                         };

@@ -45,7 +45,7 @@ public class ProductionOrderBuildDeclarationListIngredientsSettingsLabelDefiniti
         // Only child rows carry a layout component id, so root rows never trigger a cache lookup
         // and never receive a quid rule name.
         Dictionary<int, Domain.DomainObjects.LayoutComponent> layoutComponentProductsById =
-            (await BusinessServices.DomainObjectCache.Cache(result.Where(x => x.LayoutComponentId.HasValue).Select(x => x.LayoutComponentId!.Value))).ToDictionary(x=>x.Id);
+            (await BusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.LayoutComponent>(result.Where(x => x.LayoutComponentId.HasValue).Select(x => x.LayoutComponentId!.Value))).ToDictionary(x=>x.Id);
         
         foreach (var row in result.Where(x => x.LayoutComponentId.HasValue))
         {

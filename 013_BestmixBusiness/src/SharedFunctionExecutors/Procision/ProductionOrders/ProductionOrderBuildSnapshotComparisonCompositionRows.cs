@@ -6,6 +6,7 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Domain.NorrorelEnums;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;

@@ -48,29 +48,20 @@ public sealed class ProductionOrderCalculateNutrientControl : BestmixSharedFunct
                 sharedState.ProductsById,
                 productionOrderCache);
 
-            // Rate 1 keeps contributions unscaled. Overlays, constraints and pricing data are
-            // included so the nutrient control rows get the full picture.
+            // The order's overlays are included; the inclusion rate factor of 1 below keeps
+            // contributions unscaled.
             var ingredientAnalysis = await compositionAnalysisCalculator.GetIngredientAnalysis(
                 composition,
                 formulaCache,
-                customizedProductDefinitionCache: null,
-                onlyExternal: false, 
-                includeIngredientProperties: true,
-                includeConstraints: true, 
-                rate: 1, 
-                Entity.ReferenceNutrientId,
-                Entity.ReferenceNutrientBase,
-                Entity.Density,
-                entityIngredientOverlaysCollection,
-                entityIsProduct: true,
-                hasAnyDefinition: false,
-                includeDefinitionInChildData: true,
-                includeOverlays: true,
-                includeCalculationPricingData: true);
+                referenceNutrientId: Entity.ReferenceNutrientId,
+                referenceNutrientBase: Entity.ReferenceNutrientBase,
+                density: Entity.Density,
+                entityIngredientOverlaysCollection: entityIngredientOverlaysCollection);
             var nutrientControlCompositionAnalysis = NutrientControlAnalysisCalculator.CalculateNutrientControlAnalysis(
                 null,
                 composition,
-                ingredientAnalysis);
+                ingredientAnalysis,
+                1);
 
             // assign material type name & material id
             foreach (var row in nutrientControlCompositionAnalysis)

@@ -28,10 +28,10 @@ public sealed class ProductionOrderCalculatePrices : BestmixSharedFunctionExecut
 
 
         ProductionOrderCalculatePricesHelper productionOrderCalculatePricesHelper = new(BusinessServices);
-        // The flag makes the helper keep adjusted pricing data for this order.
+        // Priced as a main order, so previous, per-reference-nutrient and historical prices are included.
         return FunctionResponse.Ok(await productionOrderCalculatePricesHelper.CalculateProductionOrderPrices(
             Entity,
             product,
-            sharedState, saveTemporaryAdjustedPricingData: true));
+            sharedState, isMain: true));
     }
 }

@@ -76,7 +76,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 			try
 			{
 				var helper = await ExecuteProcisionEquationHelper.BuildExecuteProcisionEquationHelper(BusinessServices, sharedState.NutrientsById);
-				equationResultsWrapper = await helper.Execute([mainProductionOrder], includesByMainProductionOrderId, [mainProductionOrderTemplate], lotsById, equation, doUpdateProducingProductionOrders: false);
+				equationResultsWrapper = await helper.Execute([mainProductionOrder], includesByMainProductionOrderId, [mainProductionOrderTemplate], lotsById, equation, runsInEditor: false, simulation: false);
 			}
 			finally
 			{

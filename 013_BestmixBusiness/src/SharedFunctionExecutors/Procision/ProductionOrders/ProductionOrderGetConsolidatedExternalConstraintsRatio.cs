@@ -59,6 +59,6 @@ public sealed class ProductionOrderGetConsolidatedExternalConstraintsRatio : Bes
             constraintCollection,
             dictionary,
             sharedState.ExternalConstraintsById,
-            total: totalPercentage));
+            parentProductionOrderVisualAmountPercentageMain: totalPercentage));
     }
 }

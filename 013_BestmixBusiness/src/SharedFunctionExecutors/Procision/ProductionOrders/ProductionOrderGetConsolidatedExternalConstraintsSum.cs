@@ -56,6 +56,6 @@ public sealed class ProductionOrderGetConsolidatedExternalConstraintsSum : Bestm
             constraintCollection,
             dictionary,
             sharedState.ExternalConstraintsById,
-            total: totalPercentage));
+            parentProductionOrderVisualAmountPercentageMain: totalPercentage));
     }
 }

@@ -1,3 +1,4 @@
+using Norrorel.Framework.DomainObjectInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -313,7 +314,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 			{
 				product.MaterialConstraints.Select(y => y.MaterialTypedId)
 					.Except(product.Composition.Select(y => y.MaterialTypedId))
-					.ForEach(y => product.Composition.Add(new(y)
+					.ForEach(y => product.Composition.Add(new(y, false)
 					{
 						AmountOnBase = 0d,
 						AmountBaseName = BestmixAmountBase.Absolute.Name
@@ -333,8 +334,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 
 			// This is the factor for one unit, applied to every price below. For example, a cost
 			// of 2 per base unit with a factor of 1000 shows as 2000.
-			double? priceWeightUnitFactor = unitConverter.ConvertValueFromUnitToBase(1);
-			int? currencyId = unitConverter.CurrencyId;
+			double? priceWeightUnitFactor = unitConverter.ConvertValueFromUnitToBase(1, WorkingDataSet.PriceWeightUnitId);
+			int? currencyId = WorkingDataSet.CurrencyId;
 
 			async Task InitializeProductHeader(Product product)
 			{
@@ -416,6 +417,36 @@ namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders
 			// The headers of all products are initialized concurrently. Each header changes only
 			// its own product.
 			await Task.WhenAll(productsToInitialize.Select(InitializeProductHeader));
+		}
+
+		/// <summary>
+		///     Approved orders keep the lots of their lot composition; other orders are linked to the
+		///     unarchived lots in the shared state of their own materials at their site. A sync entry
+		///     is added when these differ from the lots in the composition. Returns the linked lot ids.
+		/// </summary>
+		private static List<int> ProcessProductionOrderForLotSync(ProductionOrder productionOrder, IProcisionSharedState sharedState, List<ProductionOrderSynchronizeLotsArgItem> synchronizeLotsArgItems)
+		{
+			HashSet<int> lotIdsInComposition = productionOrder.ProductionOrderLotComposition.Select(x => x.Id).ToHashSet();
+			List<Lot> persistedLots = lotIdsInComposition.Where(x => sharedState.LotsById.ContainsKey(x)).Select(x => sharedState.LotsById[x]).ToList();
+			List<int> linkedLotIds;
+			if (productionOrder.IsApproved)
+			{
+				linkedLotIds = persistedLots.Select(x => x.Id).ToList();
+			}
+			else
+			{
+				HashSet<NorrorelTypedId> ownMaterialTypedIds = ProductionOrderInitializationHelper.GetOwnMaterialTypedIds(productionOrder).ToHashSet();
+				linkedLotIds = sharedState.LotsById.Values
+					.Where(x => x.SiteId == productionOrder.SiteId && !x.IsArchived && ownMaterialTypedIds.Contains(x.LinkedMaterialTypedId))
+					.Select(x => x.Id).ToList();
+			}
+
+			if (ProductionOrderInitializationHelper.CalculateIfLotsNeedSynchronizing(persistedLots, lotIdsInComposition, linkedLotIds))
+			{
+				synchronizeLotsArgItems.Add(new ProductionOrderSynchronizeLotsArgItem(productionOrder, linkedLotIds));
+			}
+
+			return linkedLotIds;
 		}
 
 		private static void CopyAnalysisConfigFromProduct(ProductionOrder productionOrder, Product product)

@@ -39,7 +39,7 @@ public class ProductionOrderOptimize : BestmixSharedFunctionExecutor<ProductionO
         Ensure.That(functionArgument != null, "SharedFunction ProductionOrderOptimize requires ProductionOrderOptimizeArg");
 
         var productionOrderOptimizer = new ProductionOrdersOptimizer(BusinessServices);
-        using var sw = new StopWatchTimer("ProductionOrderOptimize END", category: NorrorelTrackCategory.Timing);
+        using var sw = new StopWatchTimer("ProductionOrderOptimize END", overrideCategory: NorrorelTrackCategory.Timing);
         sw.IntermediateResult("ProductionOrderOptimize START");
 
         // Only these five solver kinds are supported; any other value throws before optimization

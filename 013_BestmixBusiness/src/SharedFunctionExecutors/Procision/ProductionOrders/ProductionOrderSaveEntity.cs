@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Business.Helpers.Procision;
@@ -71,5 +73,21 @@ public partial class ProductionOrderSaveEntity : BestmixSharedFunctionExecutor<P
         }
 
         return response;
+    }
+
+    /// <summary>
+    /// Prices every included order as a sub order (no previous or historical price) and writes the
+    /// prices onto the order, as ProductionOrderUpdatePrices does for the main order.
+    /// </summary>
+    private async Task CalculateIncludedProductionOrderPrices(List<ProductionOrder> includedProductionOrders, ProductionOrderSharedState sharedState)
+    {
+        var pricesHelper = new ProductionOrderCalculatePricesHelper(BusinessServices);
+        var unitConverter = await UnitConverterFactory.BuildUnitConverter(BusinessServices);
+        foreach (var includedProductionOrder in includedProductionOrders)
+        {
+            var product = sharedState.ProductsById[includedProductionOrder.ProductId];
+            var prices = await pricesHelper.CalculateProductionOrderPrices(includedProductionOrder, product, sharedState, false);
+            ProductionOrderCalculatePricesHelper.UpdateEntityPrices(includedProductionOrder, prices, unitConverter, WorkingDataSet);
+        }
     }
 }

@@ -48,12 +48,12 @@ public sealed class ProductionOrderSetInternalMaterialConstraintCombination : Be
         if (internalMaterialCombinationConstraint is null)
             return FunctionResponse.Ok();
 
-        var valueBlob = internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.GetByDomainKey(new ExtraConstraintValue(materialTypeName, materialId).DomainKey);
+        var valueBlob = internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.GetByDomainKey(new ExtraConstraintValue(materialTypeName, materialId, false).DomainKey);
 
         // Turning a material on adds it only when missing, so duplicates are never created.
         if (valueBlob is null && value)
         {
-            valueBlob = new ExtraConstraintValue(materialTypeName, materialId);
+            valueBlob = new ExtraConstraintValue(materialTypeName, materialId, false);
             internalMaterialCombinationConstraint.Constraints.NumeratorConstraints.Add(valueBlob);
         }
 
@@ -90,7 +90,7 @@ public sealed class ProductionOrderSetInternalMaterialConstraintCombination : Be
         else
         {
             rootNodeId = 0;
-            amount = Constants._100;
+            amount = 100;
         }
 
         await helper.CalculateInternalCombinationMaterialConstraintValues(

@@ -27,9 +27,7 @@ using Norrorel.Framework.Frontend.Classes.FilterDropdown;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using NorrorelTranslateToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
-using BestmixExtensions = Bestmix.Domain.NorrorelEnums.BestmixExtensions;
 using BestmixFormulaNutrientValueType = Bestmix.Domain.NorrorelEnums.BestmixFormulaNutrientValueType;
-using BestmixNutrientConstraintType = Bestmix.Domain.NorrorelEnums.BestmixNutrientConstraintType;
 using BestmixNutrientDeviationType = Bestmix.Domain.NorrorelEnums.BestmixNutrientDeviationType;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientDeviations;

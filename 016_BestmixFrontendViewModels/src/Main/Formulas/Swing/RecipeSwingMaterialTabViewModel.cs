@@ -28,6 +28,7 @@ using System.Threading.Tasks;
 using static Norrorel.Framework.Extensions.DictionaryExtensions;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
 using static Bestmix.Frontend.ViewModels.Helpers.RecipeSwingHelper;
+using static Bestmix.Frontend.ViewModels.Helpers.RecipeSwingHelper;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.Swing
 {

@@ -32,7 +32,6 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.ChangeCompositionBatchProcessing;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Multiblend;
-using Color = Bestmix.Frontend.Shared.Classes.Color;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Builders;
 

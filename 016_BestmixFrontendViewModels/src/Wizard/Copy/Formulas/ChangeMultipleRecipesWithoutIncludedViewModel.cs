@@ -29,7 +29,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using static Bestmix.Domain.Helpers.SharedFunctionsHelper;
 using static Bestmix.Frontend.ViewModels.Helpers.CodeGenerationHelper;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas;

@@ -35,7 +35,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Norrorel.Framework.Frontend.Interfaces.ViewModels.ISharedStateInFunctionValidationOrderCalculation;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {

@@ -104,7 +104,7 @@ public class MultiblendConsumptionCompositionRowFactory
             var materialFormulas = _multiblendSharedState.Dimensions.GetMainFormulasByRecipeIdsWithoutSyncData(_multiblend, dimensionId, materialFormulaIds);
             await InitializeFormulasConsumption(materialFormulas, dimensionId, dimensionData, calculateConsumptionActiveProduct);
 
-            var unitComposition = await _businessServices.BuildUnitCompositionConverter();
+            var unitComposition = await UnitConverterFactory.BuildUnitCompositionConverter(_businessServices);
             // The unit-system value 0.01 converted to base gives the grams of material equal to
             // one percent, used for percentual consumption.
             var gramsOfMaterialProvidingOnePercentOfTypedMaterial = unitComposition.ConvertValueFromUnitSystemToBase(0.01);

@@ -306,7 +306,7 @@ public partial class RecipeMultiblendDataHelper
         }
 
         // Uitzoeken welke relevante formula objecten en objecten gerelateerd aan die formula binnen de relevante recipes
-        HashSet<NorrorelTypedId> relatedRecipeTypedIds = relatedRecipes.Select(x => x.TypedId).ToHashSet();
+        HashSet<NorrorelTypedId> relatedRecipeTypedIds = relatedRecipes.Select(x => x.GetTypedId()).ToHashSet();
         // Formulas are limited to those that are both in a related recipe and one of the requested
         // main formulas.
         var relatedFormulaTypedIds =

@@ -23,7 +23,7 @@ namespace Bestmix.Business.Helpers.UnitConverter
             _coefficientsDic = coefficients.ToDictionary(x => x.Id, x => x.UnitId);
         }
 
-        public double? ConvertValueFromBaseToUnitSystem(double? value, int coefficientId, bool perBaseForAnalysisUnit)
+        public double? ConvertValueFromBaseToUnitSystem(double? value, int coefficientId, bool perBaseForAnalysisUnit = false)
         {
             if (value.HasValue)
             {

@@ -13,7 +13,7 @@ namespace Bestmix.Business.Helpers.UnitConverter
         {
         }
 
-        public double? ConvertValueFromBaseToUnitSystemWeightBase(double? value, int nutrientId, bool perBaseForAnalysisUnit)
+        public double? ConvertValueFromBaseToUnitSystemWeightBase(double? value, int nutrientId, bool perBaseForAnalysisUnit = false)
         {
             // Null and zero are returned as they are, so no formatter lookup is done for them.
             if (value.HasValue && value != 0)
@@ -26,7 +26,7 @@ namespace Bestmix.Business.Helpers.UnitConverter
             return value;
         }
 
-        public double? ConvertValueFromUnitSystemWeightBaseToBase(double? value, int nutrientId, bool perBaseForAnalysisUnit)
+        public double? ConvertValueFromUnitSystemWeightBaseToBase(double? value, int nutrientId, bool perBaseForAnalysisUnit = false)
         {
             if (value.HasValue && value != 0)
             {

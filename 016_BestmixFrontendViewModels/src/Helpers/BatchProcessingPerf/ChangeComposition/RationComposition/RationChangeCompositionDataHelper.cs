@@ -18,7 +18,6 @@ using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.Helpers;
-using static Bestmix.Business.Constants.FunctionHandlerParameters;
 using Norrorel.Framework.Blobs;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

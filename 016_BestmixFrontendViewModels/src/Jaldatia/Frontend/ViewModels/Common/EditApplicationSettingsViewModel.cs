@@ -24,7 +24,6 @@ using Jaldatia.Shared.Environment;
 using DevExpress.Xpf.Grid;
 using Newtonsoft.Json;
 using SystemColors = System.Windows.SystemColors;
-using DxTheme = DevExpress.Xpf.Core.Theme;
 using ApplicationSetting = Bestmix.Domain.DomainObjects.ApplicationSetting;
 using DevExpress.Xpf.Editors.Helpers;
 using Microsoft.Win32;
@@ -35,7 +34,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using NorrorelKeyboardSettings = Norrorel.Framework.KeyboardSettings.KeyboardSettings;
 
 namespace Bestmix.Frontend.ViewModels.Common;
 

@@ -11,7 +11,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market;
 /// Contract for the market detail of one selected material, split into optional per-site and
 /// transfer tabs.
 /// </summary>
-public interface IMultiblendMaterialsMarketDetailControlViewModel : ICanBeMultipleControl, ICanHaveMultipleViews
+public interface IMultiblendMaterialsMarketDetailControlViewModel : ICanHaveMultipleViews
 {
     bool HasPerSite { get; }
     bool HasTransfer { get; }

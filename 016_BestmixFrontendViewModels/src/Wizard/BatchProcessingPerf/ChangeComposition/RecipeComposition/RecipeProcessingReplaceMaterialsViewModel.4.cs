@@ -18,7 +18,6 @@ using System.Collections.Immutable;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using Array = System.Array;
-using MessageType = Norrorel.Framework.Classes.MessageType;
 
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
 using Bestmix.Frontend.ViewModels.Builders;

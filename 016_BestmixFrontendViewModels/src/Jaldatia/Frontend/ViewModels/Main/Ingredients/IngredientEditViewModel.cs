@@ -58,7 +58,6 @@ using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks.Ingredient;
 using Bestmix.Frontend.ViewModels.Wizard.SampleProcessing;
 using Caliburn.Micro;
-using static Bestmix.Domain.DomainObjectFunctionPermissions.JaldatiaFunctionPermission;
 using MsgBoxButton = Norrorel.Framework.Frontend.Enums.MsgBoxButton;
 using PermissionVersions = Bestmix.Domain.NorrorelEnums.PermissionVersions;
 using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
