@@ -162,7 +162,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             }
 
             // Get the export result
-            var exportResult = await exportJob.GetResult<ImportExport.Domain.ImportExportDtos.ExportResult>(
+            var exportResult = await exportJob.GetResult<Bestmix.ImportExport.Domain.ImportExportDtos.ExportResult>(
                 ImportExportSettings.EntitySettings);
 
             // The data language code is fetched once, before the loop, and shared by every file
@@ -262,7 +262,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             return await ShowWizard(wizardPages, exportToken, UserSettingKey.GetOrCreateKeyForImportExportWizard(false, domainTypeName), exportImage);
         }
 
-        public string ToExportJson(ImportExport.Domain.DomainInterfaces.IImportExport importExport)
+        public string ToExportJson(Bestmix.ImportExport.Domain.DomainInterfaces.IImportExport importExport)
         {
             // Exports always serialise with ExportSettings, while reading back the job result
             // above uses EntitySettings.

@@ -6,6 +6,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Frontend.ViewModels.Interfaces.Dialog;
+using Caliburn.Micro;
 
 namespace Bestmix.Frontend.ViewModels.Wrappers;
 

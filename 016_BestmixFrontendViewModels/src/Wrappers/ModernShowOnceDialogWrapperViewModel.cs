@@ -1,7 +1,10 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.UserSettings.Controls;
+using Caliburn.Micro;
 using Bestmix.Frontend.ViewModels.Interfaces.Dialog;
 
 namespace Bestmix.Frontend.ViewModels.Wrappers;
@@ -10,12 +13,20 @@ namespace Bestmix.Frontend.ViewModels.Wrappers;
 /// Hosts a message that can be hidden for good ("do not show again") in the modern dialog window;
 /// the wrapped view model is the active item, the buttons follow the message box style.
 /// </summary>
-public sealed class ModernShowOnceDialogWrapperViewModel : ViewModelBase, IShowOnceDialogWrapper
+public sealed class ModernShowOnceDialogWrapperViewModel : ViewModelBase, IDialog, IShowOnceDialogWrapper
 {
     private IShowHideableDialogWrappable _wrappedViewModel;
     private Func<bool, Task> _closeDialog;
 
     public List<DialogButton> DialogButtons { get; }
+
+    public bool DialogResult { get; set; }
+
+    public bool IsResizable { get; set; }
+
+    public NorrorelImage Icon { get; set; } = NorrorelImage.BestmixLogo;
+
+    public WindowUserSetting WindowUserSetting => WrappedViewModel?.WindowUserSetting;
 
     public IShowHideableDialogWrappable WrappedViewModel
     {

@@ -42,7 +42,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             IManagesEntity,
             IHasEntity<T>,
             IHandle<EntityNotification>,
-            IHandle<NorrorelWorkingDatasetKey>
+            IHandle<NorrorelWorkingDatasetKey>,
+            IHasAccessProperties
         where T : class, IDomainObject {
         
         #region Lifecycle and Publics

@@ -101,7 +101,7 @@ namespace Bestmix.Business.Helpers.RationProjects
         {
             var pricelists = await _businessServices.ExecuteFunction(ApiFunction.RationProjectGetPricelistsForIngredients, _entity,
                 new RationProjectGetPricelistsForIngredientsArg(
-                    pricelistIds: new HashSet<int> { _entity.IngredientPricelistId!.Value },
+                    priceListIds: new HashSet<int> { _entity.IngredientPricelistId!.Value },
                     ingredientIds: new HashSet<int> { _ingredient.Id }))!
                     .Result.Json.FromJson<List<IngredientPricelist>>()!;
 

@@ -116,7 +116,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                                                                                                   null,
                                                                                                   null);
 
-                var stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockSubType: BestmixStockSubType.Stock,
+                var stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Stock,
                                                                                                 materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                 siteId: -1,
                                                                                                 dimensionId: mappedDimensionId,
@@ -126,7 +126,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
 
                 var visualStockForEntireSetup = RecipeMultiblendStockHelper.GetVisualStock(projectMaterial.MaterialTypedId, -1, stocklistSiteValuesBySiteId);
 
-                var contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockSubType: BestmixStockSubType.Contract,
+                var contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Contract,
                                                                                                    materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                    siteId: -1,
                                                                                                    dimensionId: mappedDimensionId,
@@ -176,7 +176,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                                                                                                   null,
                                                                                                   null);
 
-                    stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockSubType: BestmixStockSubType.Stock,
+                    stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Stock,
                                                                                                 materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                 siteId: siteId,
                                                                                                 dimensionId: mappedDimensionId,
@@ -186,7 +186,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
 
                     var visualStockForLocalSite = RecipeMultiblendStockHelper.GetVisualStock(projectMaterial.MaterialTypedId, siteId, stocklistSiteValuesBySiteId);
 
-                    contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockSubType: BestmixStockSubType.Contract,
+                    contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Contract,
                                                                                                    materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                    siteId: siteId,
                                                                                                    dimensionId: mappedDimensionId,

@@ -288,7 +288,7 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
                     var visualQuantityOnBatchAbsRow = selectedNodeValue.VisualAmountAbsoluteMain * convertQuantity * rowToRowConversionFactor;
                     var visualQuantityOnBatchPct = selectedNodeValue.VisualAmountPercentageMain / convertPercent * rowToRowConversionFactor;
                     var selectedComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
-                        ParentFormulaTypedId: parentFormulaTypedId,
+                        parentFormulaTypedId: parentFormulaTypedId,
                         MaterialTypedId: materialTypedId,
                         AmountAbsolute: visualQuantityOnBatchAbsRow,
                         AmountPercentage: visualQuantityOnBatchPct);
@@ -311,7 +311,7 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
                         : selectedNodeValue.VisualAmountAbsoluteMain / parentRecipeValue.VisualAmountAbsoluteMain;
 
                     var grandChildComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
-                        ParentFormulaTypedId: parentFormulaTypedId,
+                        parentFormulaTypedId: parentFormulaTypedId,
                         MaterialTypedId: materialTypedId,
                         AmountAbsolute: null,
                         AmountPercentage: visualAmountPercentage);

@@ -32,7 +32,7 @@ using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 namespace Bestmix.Frontend.ViewModels.Main.Contracts;
 
 public sealed class ContractCreateDialogViewModel
-    : ViewModelBase, IEntityCreateDialogViewModel<Contract>, ICanSaveAndClose
+    : ViewModelBase, IEntityCreateDialogViewModel<Contract>, IHasEntity, ICanSaveAndClose
 {
     #region CTOR & READONLY PRIVATE PROPERTIES
 

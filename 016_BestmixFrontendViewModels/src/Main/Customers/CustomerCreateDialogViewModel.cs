@@ -20,7 +20,7 @@ using Bestmix.Domain.ApiFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers
 {
-    public class CustomerCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<Customer>
+    public class CustomerCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<Customer>, IHasEntity
     {
         public override NorrorelTranslateToken DisplayToken => BestmixToken.UiLabel_CreateNew.WithParams(BestmixDomainType.Customer.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization());
         public override NorrorelImage Image => BestmixImage.Customer;

@@ -29,7 +29,6 @@ using Norrorel.Framework.Enums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
-[UseViewFromAttribute(typeof(FormulaEditViewModel<>))]
 public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSaveAs
 {
     /// <summary>

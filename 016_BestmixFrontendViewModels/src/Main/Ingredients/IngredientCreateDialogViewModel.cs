@@ -28,7 +28,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 /// saving. If it closes without a successful save path, the server entity is closed again in
 /// CanClose.
 /// </summary>
-public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSetting, IEntityCreateDialogViewModel<Ingredient>
+public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSetting, IEntityCreateDialogViewModel<Ingredient>, IHasEntity
 {
   private bool _keepEntityOpenAfterClose;
   // ReSharper disable once InconsistentNaming

@@ -27,7 +27,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 
-public class RecipeMultiblendCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<RecipeMultiblend>
+public class RecipeMultiblendCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<RecipeMultiblend>, IHasEntity
 {
 	#region Private References
 	private readonly WorkingDataSet _wds;

@@ -1,3 +1,4 @@
+using IViewModelFactory = Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories.IViewModelFactory;
 namespace Bestmix.Frontend.ViewModels.Main.QueryDefinitions;
 
 using System;

@@ -38,6 +38,7 @@ using System.Globalization;
 using ApiFunctions = Bestmix.Domain.ApiFunctions;
 using DomainTypes = Bestmix.Domain.DomainTypes;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
+using PermissionSetViewModel = Bestmix.Frontend.ViewModels.Management.SecurityRoles.PermissionSetViewModel;
 
 namespace Bestmix.Frontend.ViewModels.Management.Users;
 

@@ -50,6 +50,8 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Bestmix.Frontend.ViewModels.CommonEventArgs.Projects;
 using Bestmix.Optimization.Solvers;
+using OptimizationStatusChangedEventArgs = Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business.OptimizationStatusChangedEventArgs;
+using ConsolidatedMaterialConstraintValueChangedEventArgs = Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business.ConsolidatedMaterialConstraintValueChangedEventArgs;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 {

@@ -31,7 +31,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
     /// since Save and the key helpers use Entity and ProductionOrderIntermediate.
     /// </summary>
     public class ProductionOrderCreateDialogViewModel : ViewModelBase,
-        IEntityCreateDialogViewModel<ProductionOrder>,
+        IEntityCreateDialogViewModel<ProductionOrder>, IHasEntity,
         ICanSaveAndClose, IHasButtonBar
     {
         private ProductionOrder entity; 

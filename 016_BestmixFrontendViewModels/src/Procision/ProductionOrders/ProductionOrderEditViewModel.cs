@@ -76,6 +76,7 @@ using Bestmix.Frontend.ViewModels.Wizard.ApproveProductionOrder;
 using Bestmix.Frontend.ViewModels.Wizard.Copy.Lots;
 using Bestmix.Frontend.ViewModels.Wizard.SaveAsLot;
 using TabKeys = Bestmix.Domain.NorrorelEnums.TabKeys;
+using ConsolidatedMaterialConstraintValueChangedEventArgs = Bestmix.Frontend.ViewModels.Procision.Business.ConsolidatedMaterialConstraintValueChangedEventArgs;
 
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders

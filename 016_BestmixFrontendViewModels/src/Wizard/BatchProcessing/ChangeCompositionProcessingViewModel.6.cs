@@ -18,7 +18,6 @@ using Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 
-[UseViewFrom(typeof(BatchProcessingBaseViewModel<>))]
 public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseViewModel<BatchProcessingChangeCompositionPerRecipeRow>
 {
     public NorrorelGridContext<BatchProcessingChangeCompositionPerRecipeRow> CreateRecipeProcessingGridContext(

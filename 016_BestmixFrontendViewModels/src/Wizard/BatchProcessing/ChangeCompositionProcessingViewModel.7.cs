@@ -35,7 +35,6 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
     /// <summary>
     /// Batchverwerking - Wijzigen samenstelling
     /// </summary>
-    [UseViewFrom(typeof(BatchProcessingBaseViewModel<>))]
     public partial class
         ChangeCompositionProcessingViewModel : BatchProcessingBaseViewModel<
             BatchProcessingChangeCompositionPerRecipeRow>

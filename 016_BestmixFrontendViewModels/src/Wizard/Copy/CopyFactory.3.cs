@@ -146,7 +146,7 @@ public partial class CopyFactory
     /// Returns true when the copy must be stopped, after an error box has already been shown, so
     /// callers read true as "cancel", not as "allowed".
     /// </summary>
-    private async Task<bool> CheckIfCopyAllowed<TFormula>(CopyContext<TFormula> copyContext, bool? containsOnlyCustomerBaseMaterials) where TFormula : Formulas.Formula, new()
+    private async Task<bool> CheckIfCopyAllowed<TFormula>(CopyContext<TFormula> copyContext, bool? containsOnlyCustomerBaseMaterials) where TFormula : Domain.DomainObjects.Formulas.Formula, new()
     {
         if (copyContext.CopyMethod == CopyMethod.CopyToNew || copyContext.CopyMethod == CopyMethod.SaveAs)
         {
@@ -186,7 +186,7 @@ public partial class CopyFactory
     }
 
     // Copy from recipeProject
-    private Tasks.Task<List<IWizardPageViewModel>> CreateCopyPagesForRecipeProject<TDomain, TList>(FormulaProjectCopyContext<Formulas.RecipeProject, Formulas.Recipe> copyContext) where TDomain : class, IDomainObject, new() where TList : class, IListObject, IHasCustomer
+    private Tasks.Task<List<IWizardPageViewModel>> CreateCopyPagesForRecipeProject<TDomain, TList>(FormulaProjectCopyContext<Domain.DomainObjects.Formulas.RecipeProject, Domain.DomainObjects.Formulas.Recipe> copyContext) where TDomain : class, IDomainObject, new() where TList : class, IListObject, IHasCustomer
     {
         List<IWizardPageViewModel> pages = new List<IWizardPageViewModel>();
 
@@ -197,7 +197,7 @@ public partial class CopyFactory
             // have a customer through its constraint. The targets are limited to records with the
             // same CustomerId as the source.
             DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, copyContext.SourceEntity.CustomerId);
-            pages.Add(new SelectEntityToCopyToViewModel<Formulas.RecipeProject, TList>(copyContext, ViewModel.TabManager, recipeFilter));
+            pages.Add(new SelectEntityToCopyToViewModel<Domain.DomainObjects.Formulas.RecipeProject, TList>(copyContext, ViewModel.TabManager, recipeFilter));
         }
 
         // The customer filter is made once and shared by the field page and the formula-update
@@ -208,13 +208,13 @@ public partial class CopyFactory
             // Only CopyToNew selects general templates here; save as and every other method that
             // is not copy-to-existing select customer templates.
             HashSet<string> specificCustomersOnly = new HashSet<string>() { copyContext.CopyMethod == CopyMethod.CopyToNew ? PermissionVersions.HasCustomerPermissionVersion.General.Name : PermissionVersions.HasCustomerPermissionVersion.Customer.Name };
-            pages.Add(new SelectFormulaProjectTemplateViewModel<Formulas.RecipeProject, ListRecipeProjectTemplate>(copyContext.TargetEntity, x => x.RecipeProjectTemplate, specificCustomersOnly));
+            pages.Add(new SelectFormulaProjectTemplateViewModel<Domain.DomainObjects.Formulas.RecipeProject, ListRecipeProjectTemplate>(copyContext.TargetEntity, x => x.RecipeProjectTemplate, specificCustomersOnly));
         }
 
-        pages.Add(new ChangeFormulaProjectFieldsViewModel<Formulas.RecipeProject, Formulas.Recipe>(copyContext, customerPageFilter));
+        pages.Add(new ChangeFormulaProjectFieldsViewModel<Domain.DomainObjects.Formulas.RecipeProject, Domain.DomainObjects.Formulas.Recipe>(copyContext, customerPageFilter));
         // This page runs after the project fields page and updates the project's member formulas,
         // using each entity's template.
-        pages.Add(new UpdateFormulaProjectFormulasViewModel<Formulas.RecipeProject, Formulas.Recipe, ListRecipeTemplate>(copyContext, x => x.Entity.RecipeTemplate, customerPageFilter));
+        pages.Add(new UpdateFormulaProjectFormulasViewModel<Domain.DomainObjects.Formulas.RecipeProject, Domain.DomainObjects.Formulas.Recipe, ListRecipeTemplate>(copyContext, x => x.Entity.RecipeTemplate, customerPageFilter));
 
         return Tasks.Task.FromResult(pages);
     }
@@ -245,7 +245,7 @@ public partial class CopyFactory
         return Tasks.Task.FromResult(pages);
     }
 
-    private Tasks.Task<List<IWizardPageViewModel>> CreateCopyPagesForRationProject<TDomain, TList>(FormulaProjectCopyContext<Domain.DomainObjects.Formulas.RationProject, Formulas.Ration> copyContext) where TDomain : class, IDomainObject, new() where TList : class, IListObject, IHasCustomer
+    private Tasks.Task<List<IWizardPageViewModel>> CreateCopyPagesForRationProject<TDomain, TList>(FormulaProjectCopyContext<Domain.DomainObjects.Formulas.RationProject, Domain.DomainObjects.Formulas.Ration> copyContext) where TDomain : class, IDomainObject, new() where TList : class, IListObject, IHasCustomer
     {
         List<IWizardPageViewModel> pages = new List<IWizardPageViewModel>();
 
@@ -265,9 +265,9 @@ public partial class CopyFactory
             pages.Add(new SelectFormulaProjectTemplateViewModel<Domain.DomainObjects.Formulas.RationProject, ListRationProjectTemplate>(copyContext.TargetEntity, x => x.RationProjectTemplate, specificCustomersOnly));
         }
 
-        pages.Add(new ChangeFormulaProjectFieldsViewModel<Domain.DomainObjects.Formulas.RationProject, Formulas.Ration>(copyContext, customerPageFilter));
+        pages.Add(new ChangeFormulaProjectFieldsViewModel<Domain.DomainObjects.Formulas.RationProject, Domain.DomainObjects.Formulas.Ration>(copyContext, customerPageFilter));
         // Ration project copies end by updating the member rations through the ration template.
-        pages.Add(new UpdateFormulaProjectFormulasViewModel<Domain.DomainObjects.Formulas.RationProject, Formulas.Ration, ListRationTemplate>(copyContext, x => x.Entity.RationTemplate, customerPageFilter));
+        pages.Add(new UpdateFormulaProjectFormulasViewModel<Domain.DomainObjects.Formulas.RationProject, Domain.DomainObjects.Formulas.Ration, ListRationTemplate>(copyContext, x => x.Entity.RationTemplate, customerPageFilter));
 
         return Tasks.Task.FromResult(pages);
     }

@@ -34,7 +34,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy;
 
 public class CopyMultipleFactory
 {
-    private readonly Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper _entityLockHelper;
+    private readonly ViewModels.Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper _entityLockHelper;
     private ViewModelBase ViewModel { get; set; }
     private IEnumerable<IListObject> SourceEntities { get; set; }
 
@@ -46,7 +46,7 @@ public class CopyMultipleFactory
     {
         ViewModel = origin;
         SourceEntities = sourceEntities;
-        _entityLockHelper = new Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper();
+        _entityLockHelper = new ViewModels.Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper();
     }
 
     public async Task<IEnumerable<IDomainObject>> GenericCopy<TDomain, TList>(CopyMethod copyMethod)

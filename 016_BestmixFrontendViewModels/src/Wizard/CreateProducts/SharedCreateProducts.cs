@@ -151,7 +151,6 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
     public Dictionary<string, bool> AddRecipeLinksPerProduct { get; set; } = [];
 
     [AlsoNotifyFor(nameof(ValidFromLocal))]
-    [AlsoNotifyFor(nameof(ValidFrom))]
     public DateTime? ValidFrom { get; set; }
 
     /// <summary>
@@ -169,7 +168,6 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
     }
 
     [AlsoNotifyFor(nameof(ValidTillLocal))]
-    [AlsoNotifyFor(nameof(ValidTill))]
     public DateTime? ValidTill { get; set; }
 
     /// <summary>

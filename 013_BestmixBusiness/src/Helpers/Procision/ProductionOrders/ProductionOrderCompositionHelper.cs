@@ -1071,6 +1071,55 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
         }
 
         /// <summary>
+        /// One row per consolidated material of the order (ingredients, or products when given in
+        /// the product map): the consolidated node amounts, the available quantity of the lots
+        /// linked to the material and the order's consolidated constraint for it. Amounts on type
+        /// follow the constraint type: absolute shows the allocated quantity, otherwise the
+        /// percentage.
+        /// </summary>
+        public static ProductionOrderConsolidatedMaterialCompositionRowCollection BuildConsolidatedMaterialComposition(
+            Dictionary<NorrorelTypedId, ProductionOrderMaterialNodeData> consolidatedNodeDataByTypedId,
+            int productionOrderId,
+            ConcurrentDictionary<int, ProductionOrder> productionOrdersById,
+            IDictionary<int, Product> productsById,
+            Dictionary<int, Lot> lotsById,
+            ProductionOrdersRelatedData productionOrdersRelatedData,
+            Dictionary<NorrorelTypedId, IMaterial> materialsByTypedId)
+        {
+            var productionOrder = productionOrdersById[productionOrderId];
+            var materialConstraintHelper = new ProductionOrderMaterialConstraintHelper(productionOrder.NrOfBatches.GetValueOrDefault(), productionOrder.VisualAllocatedQuantity.GetValueOrDefault());
+            var rows = new ProductionOrderConsolidatedMaterialCompositionRowCollection();
+
+            foreach (var (materialTypedId, nodeData) in consolidatedNodeDataByTypedId)
+            {
+                var material = materialsByTypedId.GetValueForKey(materialTypedId)
+                    ?? (materialTypedId.IsProduct() ? productsById.GetValueForKey(materialTypedId.Id) : null);
+                if (material == null)
+                {
+                    continue;
+                }
+
+                var materialConstraint = productionOrder.ProductionOrderConsolidatedMaterialConstraints.Find(materialTypedId.Id, false);
+                var isAbsolute = materialConstraint?.ConstraintTypeName == BestmixFormulaConsolidatedMaterialConstraintType.Absolute.Name;
+
+                var row = new ProductionOrderConsolidatedMaterialCompositionRow(material, productionOrder.IsApproved)
+                {
+                    AllocatedQuantity = nodeData.VisualAllocatedQuantity,
+                    AvailableQuantity = lotsById.Values.Where(x => x.LinkedMaterialTypedId == materialTypedId).Sum(x => x.VisualAvailableQuantity),
+                    ProductionOrderVisualAmountPercentage = nodeData.ProductionOrderVisualAmountPercentageMain,
+                    ProductionOrderVisualAmountOnType = isAbsolute ? nodeData.VisualAllocatedQuantity : nodeData.ProductionOrderVisualAmountPercentageMain
+                }
+                .SetNumberOfBatches(materialConstraintHelper.NumberOfBatches)
+                .SetConsolidatedMaterialConstraint(materialConstraint, materialConstraintHelper)
+                .SetProductCompositionValues(nodeData.ProductVisualAmountPercentage, isAbsolute ? nodeData.ProductVisualAmountAbsolute : nodeData.ProductVisualAmountPercentage, false);
+
+                rows.Add(row);
+            }
+
+            return rows;
+        }
+
+        /// <summary>
         /// Collects lot ids recursively: linked production orders are expanded into their own lots,
         /// and a null lot list counts as empty. A cycle between orders would not end.
         /// </summary>

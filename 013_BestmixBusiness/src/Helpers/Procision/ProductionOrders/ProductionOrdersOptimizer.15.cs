@@ -301,7 +301,7 @@ public partial class ProductionOrdersOptimizer
 
                                     bool IsMaterialWhichIsNotUsableInDependantFormula(MaterialConstraint materialConstraint)
                                     {
-                                        return !(materialConstraint.IsProduction() || materialConstraint.IsProductionOrder);
+                                        return !(materialConstraint.IsProduct || materialConstraint.IsProductionOrder);
                                     }
                                 }
                             }
@@ -410,7 +410,7 @@ public partial class ProductionOrdersOptimizer
                                     solverSubModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeMaterialValidationError);
                                     break;
                                 }
-                                else if (productionOrderCanOptimize.Includes.OfType<ProductionOrderCanOptimize>().Append(productionOrderCanOptimize).SelectMany(x => x.ProductionOrder.Lots).Any(x => !x.HasUnlimitedQuantity))
+                                else if (productionOrderCanOptimize.Includes.OfType<ProductionOrderCanOptimize>().Append(productionOrderCanOptimize).SelectMany(x => GetLots(x.ProductionOrder, allLotsById, productionOrdersById)).Any(x => !x.HasUnlimitedQuantity))
                                 {
                                     solverSubModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeLimitedLotQuantityForNegativeMaterial);
                                     break;
@@ -485,7 +485,7 @@ public partial class ProductionOrdersOptimizer
                                 layoutComponentsById);
                                 productionOrderCanOptimize.DeclarationConstraintSets = declarationConstraintSets;
 
-                                var visualPricesByLotId = new ProductionOrderCalculatePricesHelper(_businessServices).GetVisualPricesByLotId(lots.ToDictionary(x => x.Id), product, unitConverter, unitPriceConverter, _businessServices.WorkingDataSet);
+                                var visualPricesByLotId = new ProductionOrderCalculatePricesHelper(_businessServices).GetVisualPricesByLotId(lots.ToDictionary(x => x.Id), product, unitConverter, unitPriceConverter, _businessServices.WorkingDataSet, true);
                                 var prices = new OverwritableCollection<PriceData>();
                                 lots.ForEach(lot =>
                                 {
@@ -767,7 +767,7 @@ public partial class ProductionOrdersOptimizer
                         productionOrdersOptimizeResult.LotVisualPriceOnProductByLotId = visualPriceOnProductByLotId.ToList();
 
                         var subOptimalConstraints = new List<SubOptimalConstraint>();
-                        if (solverModel.SubOptimal == ConstraintError.Soft)
+                        if (solverModel.SubOptimal != SubOptimal.None)
                         {
                             // Sub-optimal rows are gathered through the first order's object, so
                             // this needs at least one order. First() throws on an empty list.
@@ -775,13 +775,13 @@ public partial class ProductionOrdersOptimizer
                             ConvertRelaxTypesToUser(allowMultilevel, subOptimalConstraints);
                         }
                         ConvertRelaxTypesToUser(allowMultilevel, formulaNoRelaxConstraints);
-                        var infeasibleMessages = new FormulaInfeasibleConstraintsHelper().CreateFormulaInfeasibleConstraintRows(subOptimalConstraints: subOptimalConstraints, formulaNoRelaxConstraints: formulaNoRelaxConstraints);
+                        var infeasibleMessages = new FormulaInfeasibleConstraintsHelper().CreateFormulaInfeasibleConstraintRows(entity: productionOrders.First(), subOptimalConstraints: subOptimalConstraints, formulaNoRelaxConstraints: formulaNoRelaxConstraints);
 
                         var mainProductionOrders = productionOrders.Select(x => x.GetTypedId()).ToHashSet();
                         // Infeasible rows that belong to an included order, rather than a main
                         // one, are pointed at that order's product. An unknown id gives a null
                         // overrule.
-                        foreach (var x in infeasibleMessages.Where(x => !mainProductionOrders.Contains(x.TypedId)))
+                        foreach (var x in infeasibleMessages.Where(x => !mainProductionOrders.Contains(x.FormulaTypedId)))
                         {
                             var productionOrder = productionOrdersById.GetValueForKey(x.Id);
                             x.ProductIdOverrule = productionOrder?.ProductId;
@@ -797,4 +797,17 @@ public partial class ProductionOrdersOptimizer
         foreach (var keyValuePair in originalProductCustomerIdMap)
             productsById[keyValuePair.Key].CustomerId = keyValuePair.Value;
     }
+
+    /// <summary>
+    /// Only lots in a storage bin take part in storage-bin outloading.
+    /// </summary>
+    private static bool IsStockOrderOutloading(Lot lot) => lot.StorageBinId.HasValue;
+
+    /// <summary>
+    /// A bin holds stacked lots when more than one lot lies in it.
+    /// </summary>
+    private static bool HasStackedLotsInStorageBins(IGrouping<int, Lot> lotsInStorageBin) => lotsInStorageBin.Skip(1).Any();
+
+    private bool IsReferenceNutrient(NutrientConstraint nutrientConstraint) =>
+        nutrientConstraint.NutrientId == _businessServices.ApplicationSettings.ProcisionReferenceNutrientId;
 }

@@ -190,12 +190,12 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                         });
                         // One row per lot bounds the sum of all columns drawing from that lot,
                         // across every order sharing the matrix.
-                        solverMatrix.AddConstraint($"|LotCumulativeBalance|{lot.Name}|{lot.Id}|", 0 <= rawMaterialTerm <= availableQuantity);
+                        solverMatrix.AddConstraint($"|LotCumulativeBalance|{lot.Code}|{lot.Id}|", 0 <= rawMaterialTerm <= availableQuantity);
                     }
                 }
                 else
                 {
-                    throw new Exceptions.OperationInvalidException($"The LotId: {allLotQuantity.Key} is unknown");
+                    throw new InvalidOperationException($"The LotId: {allLotQuantity.Key} is unknown");
                 }
             });
         }

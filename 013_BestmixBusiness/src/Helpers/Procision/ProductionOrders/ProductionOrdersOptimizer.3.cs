@@ -5,6 +5,7 @@ using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;

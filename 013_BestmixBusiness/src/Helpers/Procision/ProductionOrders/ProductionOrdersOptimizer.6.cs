@@ -66,7 +66,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders {
                           x => x.Id,
                           x => x.MaterialConstraint.Id,
                           (lot, lotSolverColumn) => (lot, lotSolverColumn))
-                    .GroupBy(x => x.lot.MaterialId)) {
+                    .GroupBy(x => x.lot.LinkedMaterialTypedId)) {
                     List<IGrouping<Lot, SolverColumn>> result = [.. materialGroup
                         .GroupBy(x => x.lot, x => x.lotSolverColumn)];
 
@@ -83,7 +83,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders {
                         // This cumul is taken before this order's binaries are appended, so it
                         // covers earlier orders only.
                         SolverVariable useBinaryPrev = LotUsedInProductionOrdersCumulBinary(solverMatrix, productionOrder, lot, lotUsedInProductionOrdersBinariesExhaustive[lot.Id], "PrevUseCumul");
-                        solverVariableUseCumulBinaryPrevPerLot.AddOrUpdate(lot.Id, useBinaryPrev);
+                        solverVariableUseCumulBinaryPrevPerLot[lot.Id] = useBinaryPrev;
                         List<SolverVariable> useBinaries = lotUsedInProductionOrdersBinariesExhaustive.GetOrAddValueForKey(lot.Id, () => []);
                         if (useBinaries.Any()) {
                             SolverVariable previousUseBinaries = LotUsedInProductionOrdersCumulBinary(solverMatrix, productionOrder, lot, useBinaries, "PrevUseCumulWithMaterial");

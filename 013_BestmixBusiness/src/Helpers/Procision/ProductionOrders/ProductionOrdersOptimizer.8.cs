@@ -232,14 +232,14 @@ public partial class ProductionOrdersOptimizer
         foreach (var t in productionOrderCanOptimizeList)
         {
             var productionOrderCanOptimize = t.productionOrderCanOptimize;
-            optimizer.GetMaterialAmounts(model, null, productionOrderCanOptimize, "", productionOrderCanOptimize, true, solverSolution, 1.0f, _ => { }, _ => { });
+            optimizer.GetMaterialAmounts(model, null, productionOrderCanOptimize, "", productionOrderCanOptimize, true, solverSolution, 1.0f, _ => { }, _ => { }, false);
             double totalQuantity = 0;
             Dictionary<int, double?> totalSubQuantities = null;
             double price = 0;
             var prices = t.prices.ToDictionary(x => x.LotId);
             // Fills totalQuantity, price and the sub-order basal quantities from the amounts
             // GetMaterialAmounts just read.
-            SetNewVariables(productionOrderCanOptimize, 1.0f, false, 0, ref totalQuantity, ref price, ref totalSubQuantities, ref prices);
+            AccumulateAbsoluteComposition(productionOrderCanOptimize, 1.0f, false, 0, productionOrderCanOptimize, prices, ref totalQuantity, ref price, ref totalSubQuantities);
 
             if (productionOrderCanOptimize.HasTotalOnSub)
             {

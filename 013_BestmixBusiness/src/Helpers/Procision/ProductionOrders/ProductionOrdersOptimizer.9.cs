@@ -191,7 +191,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         private void CreateInternalMaterialConstraintsWithIncludes(ProductionOrderCanOptimize productionOrderCanOptimizeCurrent, ProductionOrderCanOptimize productionOrderCanOptimize,
             List<Lot> lots, Dictionary<int, NorrorelTypedId> lotIdToLinkedMaterialTypedIdMapper, ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizerOptimizeResult,
-            bool subOptimal, int? procisionReferenceNutrientId, bool reportUnavailableMaterials, bool recalculateDryMatter, int? referenceExternalConstraintId, double? minTotalWeight)
+            Bestmix.Domain.Dtos.Solver.SubOptimal subOptimal, int? procisionReferenceNutrientId, bool reportUnavailableMaterials, bool recalculateDryMatter, int? referenceExternalConstraintId, double minTotalWeight)
         {
             CreateInternalMaterialConstraintsFromMaterialConstraints(productionOrderCanOptimizeCurrent, lots, lotIdToLinkedMaterialTypedIdMapper, productionOrdersOptimizerOptimizeResult,
                 subOptimal, procisionReferenceNutrientId, reportUnavailableMaterials, recalculateDryMatter, referenceExternalConstraintId, minTotalWeight,

@@ -34,7 +34,7 @@ public interface IFormulaEditLockStrategy
     /// The revision version is carried with each id so a lock can be tied to the version the caller
     /// last saw.
     /// </summary>
-    Task<LockResult> AddLocksToGroupOrShowMdc(EntityLockActionType action, IReadOnlyCollection<(NorrorelTypedId entityId, string revisionVersion)> entitiesToLock, INorrorelViewModel dialogOwner);
+    Task<LockResult> AddLocksToGroupOrShowMdc(EntityLockActionType action, IReadOnlyCollection<(NorrorelTypedId id, string displayName)> entitiesToLock, INorrorelViewModel dialogOwner);
 
     Task RemoveUnneededLocks();
 

@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 			return this._entityLockHelper.AddLocksToGroupOrShowMdc(action, new List<NorrorelTypedId>() { entityToLock }, dialogOwner, true);
 		}
 
-		public Task<LockResult> AddLocksToGroupOrShowMdc(EntityLockActionType action, IReadOnlyCollection<(NorrorelTypedId id, string description)> entitiesToLock, INorrorelViewModel dialogOwner)
+		public Task<LockResult> AddLocksToGroupOrShowMdc(EntityLockActionType action, IReadOnlyCollection<(NorrorelTypedId id, string displayName)> entitiesToLock, INorrorelViewModel dialogOwner)
 		{
 			// The ids are taken in the caller's order; the original id and description pairs are
 			// handed over as well.

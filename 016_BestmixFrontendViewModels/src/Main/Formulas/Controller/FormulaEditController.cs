@@ -478,7 +478,7 @@ public sealed class FormulaEditController : IFormulaCompositionController, INoti
     /// <summary>
     /// Callers must not use this on the formula edit screen; it always throws.
     /// </summary>
-    public Task SetVisualRoundedWeight(List<(CompositionRow Row, double? VisualRoundedWeight)> rowsToSet)
+    public Task SetVisualRoundedWeight(List<(CompositionRow CompositionRow, double? VisualRoundedWeight)> rowsToSet)
     {
         throw new NotSupportedException(
             "Visual rounded weight should not be changed from the formula edit screen");

@@ -117,7 +117,7 @@ public class FormulaManageSubRecipesSelectionController : IFormulaCompositionCon
         throw new NotSupportedException();
     }
 
-    public Task SetVisualRoundedWeight(List<(CompositionRow CompositionRow, double? VisualRoundedDisplayWeight)> rowsToSet)
+    public Task SetVisualRoundedWeight(List<(CompositionRow CompositionRow, double? VisualRoundedWeight)> rowsToSet)
     {
         throw new NotSupportedException();
     }

@@ -212,7 +212,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Controller
             throw new NotSupportedException("Editing included materials not supported");
         }
         
-        public Task SetVisualRoundedWeight(List<(CompositionRow compositionRow, double? visualRoundedWeight)> rowsToSet)
+        public Task SetVisualRoundedWeight(List<(CompositionRow CompositionRow, double? VisualRoundedWeight)> rowsToSet)
         {
             // Visual rounding is owned by another screen, so attempts from the project edit screen
             // fail loudly.

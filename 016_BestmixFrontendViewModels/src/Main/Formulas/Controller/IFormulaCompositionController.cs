@@ -48,7 +48,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Controller
 		/// Each tuple pairs a row with the rounded weight to show; a null weight is part of the
 		/// accepted input, so callers may pass rows without a value.
 		/// </summary>
-		Task SetVisualRoundedWeight(List<(CompositionRow compositionRow, double? visualRounedWeight)> rowsToSet);
+		Task SetVisualRoundedWeight(List<(CompositionRow CompositionRow, double? VisualRoundedWeight)> rowsToSet);
 		void RefreshExtraInformationOnTop();
 		void RefreshPriceComparisonScreen();
 		void RefreshAllergensAndClaims();

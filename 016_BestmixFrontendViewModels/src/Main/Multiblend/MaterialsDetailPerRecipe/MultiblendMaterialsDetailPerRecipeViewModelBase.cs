@@ -892,6 +892,22 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 		return cd;
 	}
 
+	/// <summary>
+	/// Removes the sensitivity shown on every row; nothing happens before the detail is initialized.
+	/// </summary>
+	public void ClearAllSensitivity()
+	{
+		MaterialsDetailRows?.ForEach(ClearSensitivity);
+	}
+
+	/// <summary>
+	/// Removes the previous solution shown on every row (before solving again).
+	/// </summary>
+	public void ClearPreviousSolution()
+	{
+		MaterialsDetailRows?.ForEach(ClearPeviousSolution);
+	}
+
 	protected static void ClearSensitivity(TRow row)
 	{
 	}

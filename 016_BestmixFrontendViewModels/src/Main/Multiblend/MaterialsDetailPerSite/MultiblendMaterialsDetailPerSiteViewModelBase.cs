@@ -165,6 +165,19 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 		Initialized = false;
 	}
 
+	public void ClearAllSensitivity()
+	{
+		MaterialsDetailRows?.ForEach(ClearSensitivity);
+	}
+
+	/// <summary>
+	/// Removes the previous solution shown on every row (before solving again).
+	/// </summary>
+	public void ClearPreviousSolution()
+	{
+		MaterialsDetailRows?.ForEach(row => row.VisualPreviousSolutionConsumption = null);
+	}
+
 	/// <summary>
 	/// Removes the previous solution consumption shown for the row.
 	/// </summary>

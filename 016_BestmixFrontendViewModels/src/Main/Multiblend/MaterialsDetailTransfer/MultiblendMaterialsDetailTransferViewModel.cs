@@ -113,6 +113,11 @@ public abstract class MultiblendMaterialsDetailTransferViewModel<TRow, TCollecti
         ));
     }
 
+    public void ClearAllSensitivity()
+    {
+        MaterialsDetailRows?.ForEach(ClearSensitivity);
+    }
+
     protected static void ClearSensitivity(TRow row)
     {
     }

@@ -35,6 +35,7 @@ using Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Bestmix.Domain.Dtos.Calvaria.Rows;
+using OptimizationStatusChangedEventArgs = Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Business.OptimizationStatusChangedEventArgs;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.ProductionOrders;
 

@@ -369,7 +369,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
         return rows;
     }
 
-    public async Task<(List<EquationPreviewDto> ValuesOnProduct, List<EquationPreviewDto> ValuesOnDryMatter)> EquationPreview(Norrorel.Framework.Frontend.ViewModels.Base.ViewModelBase origin, Configuration configuration)
+    public async Task<(List<EquationPreviewDto>, List<EquationPreviewDto>)> EquationPreview(Norrorel.Framework.Frontend.ViewModels.Base.ViewModelBase origin, Configuration configuration)
     {
         var valuesOnProduct = new List<EquationPreviewDto>();
         var valuesOnDryMatter = new List<EquationPreviewDto>();

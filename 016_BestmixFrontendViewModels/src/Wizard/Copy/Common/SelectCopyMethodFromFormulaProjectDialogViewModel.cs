@@ -95,13 +95,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             Buttons = CreateButtons(canCopyToNew, canCopyToNewCustomerSpecific, canCopyToExisting);
         }
 
-        protected Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection CreateButtons(bool canCopyToNew,
+        protected Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection CreateButtons(bool canCopyToNew,
             bool canCopyToNewCustomerSpecific,
             bool canCopyToExisting)
         {
-            var amc = new Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection();
+            var amc = new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection();
             if (canCopyToNew)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     NorrorelTranslateToken.UiLabel_ToNew,
                     NorrorelImage.Copy,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNew)),
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                 ));
 
             if (canCopyToNewCustomerSpecific)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     NorrorelTranslateToken.UiLabel_ToCustomerSpecific,
                     BestmixImage.CopyToCustomerSpecific,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNewCustomerSpecific)),
@@ -118,7 +118,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     isDefault: true));
 
             if (canCopyToExisting)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     NorrorelTranslateToken.UiLabel_ToExisting,
                     NorrorelImage.CopyToExisting,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToExisting)),

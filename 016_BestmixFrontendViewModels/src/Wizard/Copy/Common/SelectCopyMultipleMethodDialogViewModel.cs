@@ -73,11 +73,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             Buttons = CreateButtons(allowCopyToNew, allowCopyToNewCustomer, allowCopyToAnotherSite);
         }
 
-        protected Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection CreateButtons(bool allowCopyToNew, bool allowCopyToNewCustomer, bool allowCopyToAnotherSite)
+        protected Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection CreateButtons(bool allowCopyToNew, bool allowCopyToNewCustomer, bool allowCopyToAnotherSite)
         {
-            var amc = new Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection();
+            var amc = new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection();
             if (allowCopyToNew)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     NorrorelTranslateToken.UiLabel_ToNew,
                     NorrorelImage.Copy,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNew)),
@@ -86,7 +86,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                 ));
 
             if (allowCopyToNewCustomer)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     NorrorelTranslateToken.UiLabel_ToCustomerSpecific,
                     BestmixImage.CopyToCustomerSpecific,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNewCustomerSpecific)),
@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                 ));
 
             if (allowCopyToAnotherSite)
-                amc.Add(new Framework.Frontend.Classes.Menu.NorrorelMenuButton(
+                amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                     BestmixToken.Button_CopyToSites, BestmixImage.CopyToAnotherSite,
                     CommandBuilder.CreateAsync(o => CopyToAnotherSite()),
                     () => true,

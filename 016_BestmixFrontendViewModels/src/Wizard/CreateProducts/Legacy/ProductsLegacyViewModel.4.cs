@@ -32,7 +32,6 @@ using Bestmix.Business.Validators;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {
-    [UseViewFrom(typeof(ProductsViewModel))]
     public partial class ProductsLegacyViewModel : 
         WizardExPageViewModelBase, IFormulaCompositionViewModelConductor<Product>, ICanHaveMultipleViews, IHasFieldErrors
     {

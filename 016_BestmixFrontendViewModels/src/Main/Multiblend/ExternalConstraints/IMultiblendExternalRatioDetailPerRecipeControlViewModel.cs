@@ -1,0 +1,14 @@
+using Bestmix.Domain.Dtos.Multiblend.Rows;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerRecipe;
+
+namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
+{
+    /// <summary>
+    /// Per-recipe detail of the external ratio constraints view.
+    /// </summary>
+    public interface IMultiblendExternalRatioDetailPerRecipeControlViewModel
+        : IMultiblendMaterialsDetailPerRecipeViewModelBase<RecipeMultiblendExternalRatioDetailPerRecipeRow, RecipeMultiblendExternalRatioDetailPerRecipeRowCollection, BestmixFormulaExtraMaterialConstraintType>
+    {
+    }
+}
