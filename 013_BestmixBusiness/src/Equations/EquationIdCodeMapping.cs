@@ -155,7 +155,7 @@ public class EquationIdCodeMapping : IIdCodeMapping
             // Code may not be
             //
             // !!b->code|c|p|r|h|co|l|f{Name1}$ > _Crystal_p_
-            case CodeMappingDirection.ByCode when useEquationCode:
+            case CodeMappingDirection.FromIdToCode when useEquationCode:
                 // Objects in this list will always be all the same type so checking the first object here is fine
                 if (listObjects.FirstOrDefault() is IHasEquationCode)
                 {

@@ -89,7 +89,7 @@ namespace Bestmix.Business.Equations
             if (runsInEditor && !_isLoggingEnabled)
             {
                 equation = equation.Clone();
-                await new EquationHelper(_businessServices).TranslateIdsCodes(equation, CodeMappingDirection.GuiView);
+                await new EquationHelper(_businessServices).TranslateIdsCodes(equation, CodeMappingDirection.FromIdToCode);
             }
 
             if (foldersName != null)
@@ -174,7 +174,7 @@ namespace Bestmix.Business.Equations
                     if (!string.IsNullOrWhiteSpace(equation?.EquationScript?.EquationScriptText))
                     {
                         equation = equation.Clone();
-                        await new EquationHelper(_businessServices).TranslateIdsCodes(equation, CodeMappingDirection.DbStore);
+                        await new EquationHelper(_businessServices).TranslateIdsCodes(equation, CodeMappingDirection.FromCodeToId);
                     }
                 }
             });

@@ -505,7 +505,7 @@ namespace Bestmix.Business.Helpers
                 {
                     if (cmp.MaterialId > 0)
                     {
-                        var materialType = NorrorelDomainType.FromTypeName(cmp.MaterialTypeName);
+                        var materialType = NorrorelDomainType.GetByName(cmp.MaterialTypeName);
 
                         possibleMaterials.Add(new NorrorelTypedId
                         {

@@ -38,7 +38,7 @@ public sealed partial class EditApplicationSettingsViewModel
         return dialogContext;
     }
 
-    protected override async Task<NorrorelFormContext<ApplicationSettings>> InitializeFormFields()
+    protected async Task<NorrorelFormContext<ApplicationSettings>> InitializeFormFields()
     {
         // Completes synchronously; the awaits that actually reach the server come later and only
         // when the connector section is shown.

@@ -755,4 +755,28 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
     }
 
     IObservableCollection<IScreen> INorrorelViewModel.Items => Items;
+
+    /// <summary>
+    /// Stores the value and raises change notification for the property when the value differs;
+    /// returns whether it changed. The screens call this under the names below as well.
+    /// </summary>
+    protected bool SetField<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<TValue>.Default.Equals(field, value))
+        {
+            return false;
+        }
+
+        field = value;
+        NotifyOfPropertyChange(propertyName);
+        return true;
+    }
+
+    protected bool SetProperty<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null) => SetField(ref field, value, propertyName);
+
+    protected bool SetAndNotify<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null) => SetField(ref field, value, propertyName);
+
+    protected bool SetPropertyValue<TValue>(ref TValue field, TValue value, [CallerMemberName] string propertyName = null) => SetField(ref field, value, propertyName);
+
+    protected void NotifyChanged([CallerMemberName] string propertyName = null) => NotifyOfPropertyChange(propertyName);
 }

@@ -37,6 +37,12 @@ namespace Norrorel.Framework.Core
             return DomainKeyMap.GetValue(domainKey);
         }
 
+        public bool TryGetByDomainKey(string? domainKey, out T value)
+        {
+            value = GetByDomainKey(domainKey)!;
+            return value != null;
+        }
+
         public void ClearDomainKeyMap()
         {
             this.DomainKeyMap.Clear();

@@ -44,7 +44,7 @@ namespace Bestmix.Business.Helpers.Exess{
         public ICollection<Library> FetchLibraries(IEnumerable<CrossReferenceTableMappingValue> languagesCollection)
         {
             Collection<Library> libraries = new Collection<Library>();
-            Dictionary<BestmixLibraryType, string> exessIdentifiersByTextType = ExessIdentifierHelper.GetBestmixIdentifier();
+            Dictionary<BestmixLibraryType, string> exessIdentifiersByTextType = ExessIdentifierHelper.GetJaldatiaIdentifier();
 
 
             foreach (var languageMapping in languagesCollection)

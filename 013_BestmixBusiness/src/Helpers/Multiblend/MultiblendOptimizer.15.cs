@@ -295,7 +295,7 @@ public partial class MultiblendOptimizer
                                             }
                                             else
                                             {
-                                                model.Solver.SetVariableRestrictions(x.SolverVariable!, 0, maximum);
+                                                model.Solver.SetVariableBound(x.SolverVariable!, 0, maximum);
                                             }
                                         });
                                     }

@@ -229,7 +229,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                                 {
                                     // Only an Ok status counts as feasible. Every other solver
                                     // status is treated as infeasible.
-                                    bool feasible = solverSolution.Status == SolverStatus.Ok;
+                                    bool feasible = solverSolution.Status == SolverStatus.Optimal;
                                     allFeasible &= feasible;
 
                                     // BP-2401

@@ -231,7 +231,7 @@ public partial class MultiblendOptimizer(
 
             // Als ingesteld, en de oplossing is optimaal, en het is de eerste optimalisatie, dan doen we hem nog een keer, met aangepaste binaries.
             againIfPreSolveProductionMinimaLevels =
-                solution.Status == SolverStatus.OptimalSolution
+                solution.Status == SolverStatus.Optimal
                 && productionMinimumMethod == (double)ProductionMinimumMethod.MethodPreSolve
                 && counter == 1;
         } while (againIfPreSolveProductionMinimaLevels);

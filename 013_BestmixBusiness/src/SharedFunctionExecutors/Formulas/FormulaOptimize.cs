@@ -493,7 +493,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
         {
             // if there isn't an evaluation optimization setting value.
             // this isn't running the optimization
-            var applicationSettings = new ApplicationSettings(BusinessServices.Context.ApplicationSettings);
+            var applicationSettings = new ApplicationSettings(BusinessServices.Context);
             var evaluationOptimizationPriceUnitWeightId = applicationSettings.EvaluationOptimizationPriceUnitWeightId;
             var unitPriceConverter = await UnitConverterFactory.BuildUnitPriceConverter(BusinessServices);
             var currentSelectedPriceWeightUnit = new WorkingDataSet(BusinessServices.Context);

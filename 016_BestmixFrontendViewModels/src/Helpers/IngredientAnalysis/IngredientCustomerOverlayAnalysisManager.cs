@@ -561,5 +561,21 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
                 ResetChangedOverlays();
             }
         }
+
+        // Members of the overlay analysis before the performance revision; this manager serves the revised
+        // screens only, so they are not supported here.
+        private const string OutOfUse = "Out of use after performance revision.";
+
+        Task IManageOverlaysData.InitializeSiteOverlayAnalysis(IListObjectWithCodeDesc site, Ingredient entity) => throw new NotSupportedException(OutOfUse);
+
+        Task IManageOverlaysData.UpdateOverlayValues() => throw new NotSupportedException(OutOfUse);
+
+        void IManageOverlaysData.UpdateCalculatedValues() => throw new NotSupportedException(OutOfUse);
+
+        Task<List<ListSite>> IManageOverlaysData.GetOverlayListSites() => throw new NotSupportedException(OutOfUse);
+
+        Task IManageOverlaysData.RefreshAnalysis(Ingredient ingredient) => throw new NotSupportedException(OutOfUse);
+
+        Task IManageOverlaysData.CloseCurrentIngredientOverlay() => throw new NotSupportedException(OutOfUse);
     }
 }

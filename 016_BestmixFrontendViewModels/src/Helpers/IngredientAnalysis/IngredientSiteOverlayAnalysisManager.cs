@@ -430,5 +430,21 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
         ResetChangedOverlays();
       }
     }
+
+    // Members of the overlay analysis before the performance revision; this manager serves the revised
+    // screens only, so they are not supported here.
+    private const string OutOfUse = "Out of use after performance revision.";
+
+    Task Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.InitializeSiteOverlayAnalysis(IListObjectWithCodeDesc site, Ingredient entity) => throw new NotSupportedException(OutOfUse);
+
+    Task Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.UpdateOverlayValues() => throw new NotSupportedException(OutOfUse);
+
+    void Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.UpdateCalculatedValues() => throw new NotSupportedException(OutOfUse);
+
+    Task<List<ListSite>> Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.GetOverlayListSites() => throw new NotSupportedException(OutOfUse);
+
+    Task Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.RefreshAnalysis(Ingredient ingredient) => throw new NotSupportedException(OutOfUse);
+
+    Task Bestmix.Frontend.ViewModels.Interfaces.IManageOverlaysData.CloseCurrentIngredientOverlay() => throw new NotSupportedException(OutOfUse);
   }
 }

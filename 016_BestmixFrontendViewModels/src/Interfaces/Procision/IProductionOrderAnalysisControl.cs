@@ -17,17 +17,17 @@ namespace Bestmix.Frontend.ViewModels.Interfaces.Procision
 
         Norrorel.Framework.Frontend.Classes.Form.INorrorelFormContext NutrientSelectionTableFormContext { get; }
 
-        Bestmix.Domain.Dtos.Procision.Rows.ProductionOrderAnalysisRowCollection Analysis { get; }
+        Bestmix.Domain.Dtos.Calvaria.Rows.ProductionOrderAnalysisRowCollection Analysis { get; }
 
-        Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridContext<Bestmix.Domain.Dtos.Procision.Rows.ProductionOrderAnalysisRow> AnalysisContext { get; }
+        Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridContext<Bestmix.Domain.Dtos.Calvaria.Rows.ProductionOrderAnalysisRow> AnalysisContext { get; }
 
-        Norrorel.Framework.DynamicQueries.NorrorelFilter<Bestmix.Domain.Dtos.Procision.Rows.ProductionOrderAnalysisRow> AnalysisFilter { get; }
+        Norrorel.Framework.DynamicQueries.NorrorelFilter<Bestmix.Domain.Dtos.Calvaria.Rows.ProductionOrderAnalysisRow> AnalysisFilter { get; }
 
         /// <summary>
         /// Sequencer over analysis rows keyed by an int, which orders the rows shown in
         /// AnalysisContext.
         /// </summary>
-        Norrorel.Framework.DynamicQueries.NorrorelSequencer<Bestmix.Domain.Dtos.Procision.Rows.ProductionOrderAnalysisRow, int> AnalysisContextSequencer { get; }
+        Norrorel.Framework.DynamicQueries.NorrorelSequencer<Bestmix.Domain.Dtos.Calvaria.Rows.ProductionOrderAnalysisRow, int> AnalysisContextSequencer { get; }
 
         Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.IProductionOrderAnalysisController ProductionOrderAnalysisController { get; }
 
@@ -38,6 +38,6 @@ namespace Bestmix.Frontend.ViewModels.Interfaces.Procision
         System.Threading.Tasks.Task InitializeAnalysis(
             Bestmix.Domain.DomainObjects.Procision.ProductionOrder productionOrder,
             Bestmix.Domain.DomainObjects.Formulas.Product product,
-            Bestmix.Domain.Dtos.Procision.Rows.ProductionOrderAnalysisRowCollection analysis);
+            Bestmix.Domain.Dtos.Calvaria.Rows.ProductionOrderAnalysisRowCollection analysis);
     }
 }

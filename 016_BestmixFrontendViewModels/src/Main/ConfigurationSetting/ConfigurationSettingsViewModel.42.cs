@@ -21,7 +21,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 {
     public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
     {
-        protected override async Task InitializeData(NorrorelFormContext<Configuration> ctx)
+        protected async Task InitializeData(NorrorelFormContext<Configuration> ctx)
         {
             var displayTypes = BestmixCompositionDisplayType.GetAll();
             var sortingMethods = BestmixCompositionReportSortingMethod.GetCompositionSortingMethods();

@@ -47,7 +47,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// what exists. Setting one of these properties back to null is what forces that part to be
         /// rebuilt on the next visit.
         /// </summary>
-        protected override async Task OnPrepareForModelAsync()
+        protected async Task OnPrepareForModelAsync()
         {
             if (SelectedTabIndex == IngoingTabIndex)
             {

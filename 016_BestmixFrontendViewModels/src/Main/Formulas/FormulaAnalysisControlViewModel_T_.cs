@@ -32,7 +32,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
     public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, IFormulaAnalysisControlViewModel, IHasEntity, IHasNutrientSelectionTable, IHandle<RecipeSwingHelper.SwingConstraintsChanged>, IHandle<RecipeSwingHelper.SwingUseConstraintsChanged> where TFormula : Formula
     {
-        protected override async Task ChangeNutrientConstraintLimitType(AnalysisRow row, ListLimitType type, BestmixAnalysisSet bestmixAnalysisSet)
+        protected async Task ChangeNutrientConstraintLimitType(AnalysisRow row, ListLimitType type, BestmixAnalysisSet bestmixAnalysisSet)
         {
             // Nothing happens when the chosen limit type equals the current one; a null type
             // clears the limit type and differs from any set one.
@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        protected override async Task SetNutrientSelectionTable(ListNutrientSelectionTable nutrientSelectionTable)
+        protected async Task SetNutrientSelectionTable(ListNutrientSelectionTable nutrientSelectionTable)
         {
             NutrientSelectionTable = nutrientSelectionTable;
             // Any user sorting is cleared because it belongs to the previous table's rows.
@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// This is async void, so exceptions from the awaited calls are not observed by the caller
         /// and callers cannot wait for the rows to be updated.
         /// </summary>
-        protected override async void SetAllChildrenEditAmounts()
+        protected async void SetAllChildrenEditAmounts()
         {
             if (ShowSwingConstraints)
             {

@@ -41,7 +41,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// cancelled change check, or a failed server save. In dimension view the whole flow is
         /// replaced by SaveInDimension.
         /// </summary>
-        public async Task<bool> Save()
+        public virtual async Task<bool> Save()
         {
             if (IsInDimensionView)
             {

@@ -1,4 +1,3 @@
-using IViewModelFactory = Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories.IViewModelFactory;
 namespace Bestmix.Frontend.ViewModels.Main.QueryDefinitions;
 
 using System;
@@ -38,6 +37,7 @@ using Bestmix.Frontend.ViewModels.Helpers;
 
 
 using Bestmix.Domain.NorrorelEnums;
+using IViewModelFactory = Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories.IViewModelFactory;
 
 /// <summary>
 /// Edit screen for a saved query definition; the filter itself lives in a child control view model

@@ -1,3 +1,4 @@
+using System.Collections;
 using Bestmix.Domain.Dtos.Stocklists;
 using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.DomainObjects.Common;

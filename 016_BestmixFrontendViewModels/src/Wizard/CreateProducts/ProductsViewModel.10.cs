@@ -21,7 +21,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 
 public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaCompositionViewModelConductor<Product>, ICanHaveMultipleViews, IHasFieldErrors
 {
-    protected override async Task Activate()
+    protected async Task Activate()
     {
         var formContext = new NorrorelFormContext<ProductsViewModel>(this)
         {

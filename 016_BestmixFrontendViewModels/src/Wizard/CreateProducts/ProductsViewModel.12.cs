@@ -42,7 +42,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
 {
     #region Overrides of NorrorelViewModel
     
-    public override async Task OnInitializeAsync()
+    public async Task OnInitializeAsync()
     {
         _isInitializing = true;
 

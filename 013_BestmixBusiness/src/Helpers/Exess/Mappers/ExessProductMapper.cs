@@ -164,7 +164,7 @@ public class ExessProductMapper
     {
         return ingredientGhsPhysicalStateName switch
         {
-            "Gas" => ExessPhysicalState.Gaseous,
+            "Gas" => ExessPhysicalState.Gas,
             "Liquid" => ExessPhysicalState.Liquid,
             "Solid" => ExessPhysicalState.Solid,
             null => ExessPhysicalState.Solid,

@@ -19,6 +19,7 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 {

@@ -19,6 +19,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerRecipe;
 using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 {

@@ -20,6 +20,7 @@ using Norrorel.Framework.UserSettings.Controls;
 using System.Linq.Expressions;
 using System.Linq;
 using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 {

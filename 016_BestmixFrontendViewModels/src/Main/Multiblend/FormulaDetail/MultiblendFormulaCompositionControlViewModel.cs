@@ -30,6 +30,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Common.Replace;
 using Newtonsoft.Json;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 {

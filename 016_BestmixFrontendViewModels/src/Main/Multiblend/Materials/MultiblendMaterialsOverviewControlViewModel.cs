@@ -20,6 +20,7 @@ using Bestmix.Frontend.ViewModels.Builders;
 using System.Collections.Generic;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using System;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 {

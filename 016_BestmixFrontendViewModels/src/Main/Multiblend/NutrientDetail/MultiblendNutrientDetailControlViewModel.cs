@@ -18,6 +18,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Newtonsoft.Json;
 using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.NutrientDetail;
 

@@ -7,7 +7,7 @@ public class SelectFormulaNutrientDeviationToChangeViewModel<TDomainObject, TLis
     Bestmix.Domain.DomainObjectInterfaces.IHasSite,
     Bestmix.Domain.DomainObjectInterfaces.IHasCustomer
 {
-    private readonly Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.IFormulaNutrientDeviationSharedState<TDomainObject, TListObject> _nutrientDeviationSharedState;
+    private readonly IFormulaNutrientDeviationSharedState<TDomainObject, TListObject> _nutrientDeviationSharedState;
     private readonly Bestmix.Domain.NorrorelEnums.BestmixFormulaNutrientValueType _defaultConstraintType;
 
     private Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItemCollection? _actionButtons;
@@ -64,7 +64,7 @@ public class SelectFormulaNutrientDeviationToChangeViewModel<TDomainObject, TLis
     public List<Bestmix.Domain.NorrorelEnums.BestmixFormulaNutrientValueType> PossibleNutrientConstraintTypes { get; }
 
     public SelectFormulaNutrientDeviationToChangeViewModel(
-        Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.IFormulaNutrientDeviationSharedState<TDomainObject, TListObject> nutrientDeviationSharedState)
+        IFormulaNutrientDeviationSharedState<TDomainObject, TListObject> nutrientDeviationSharedState)
     {
         _nutrientDeviationSharedState = nutrientDeviationSharedState;
         // New rows always start with the OnProduct constraint type, whatever

@@ -39,7 +39,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
         /// Builds the overview form; fields are added in display order and the context is only
         /// published once complete.
         /// </summary>
-        public override async Task SetOverview()
+        public async Task SetOverview()
         {
             var formContext = new NorrorelFormContext<ProductsLegacyViewModel>(this) { NoValidationRequired = false };
 

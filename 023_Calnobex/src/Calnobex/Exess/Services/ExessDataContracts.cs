@@ -175,6 +175,9 @@ namespace Calnobex.Exess.Services {
     public partial class Language : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Identifier { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="ListItem", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]
@@ -258,6 +261,15 @@ namespace Calnobex.Exess.Services {
     public partial class UfiResult : object, System.Runtime.Serialization.IExtensibleDataObject {
 
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool HasError { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string ErrorMessage { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string UfiCode { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="UpdateInheritanceResult", Namespace="http://schemas.datacontract.org/2004/07/Calnobex.Exess.Services")]

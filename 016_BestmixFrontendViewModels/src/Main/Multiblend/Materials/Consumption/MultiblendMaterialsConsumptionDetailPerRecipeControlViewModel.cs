@@ -7,6 +7,7 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerRecipe;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption;
 

@@ -11,6 +11,7 @@ using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;
 using static Bestmix.Domain.NorrorelEnums.UserSettingKey;
 using static Bestmix.Domain.TranslateTokens.BestmixToken;
 using static Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption;
 

@@ -10,6 +10,7 @@ using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
 {

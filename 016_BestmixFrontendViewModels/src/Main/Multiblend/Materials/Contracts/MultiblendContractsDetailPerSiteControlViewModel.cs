@@ -21,6 +21,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.Business;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerSite;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Contracts;
 

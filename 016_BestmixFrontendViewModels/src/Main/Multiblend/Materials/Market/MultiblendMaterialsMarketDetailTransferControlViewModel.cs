@@ -5,6 +5,7 @@ using Bestmix.Domain.Dtos.Multiblend.Rows;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailTransfer;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Market;
 

@@ -9,6 +9,7 @@ using Bestmix.Frontend.ViewModels.Main.Multiblend.MaterialsDetailPerSite;
 using Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Frontend.ViewModels.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
 {
