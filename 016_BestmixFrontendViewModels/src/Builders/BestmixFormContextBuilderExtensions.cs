@@ -20,7 +20,6 @@ using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
-using Norrorel.Framework.Frontend.Views.Base;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Security;
 using Norrorel.Framework.SharedFunctions;

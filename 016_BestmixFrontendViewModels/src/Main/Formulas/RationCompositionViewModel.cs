@@ -4,7 +4,6 @@ using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels;
-using Norrorel.Framework.Frontend.Views;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using System.Windows;

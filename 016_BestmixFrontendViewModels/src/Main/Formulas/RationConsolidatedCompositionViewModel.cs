@@ -9,7 +9,6 @@ using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Formulas.Controller;
 using Norrorel.Framework.DomainObjects;
-using Norrorel.Framework.Frontend.Views;
 using DevExpress.Xpf.Bars;
 using System.Collections.Generic;
 using System.Windows;
