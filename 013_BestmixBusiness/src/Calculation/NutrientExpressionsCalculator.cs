@@ -70,7 +70,7 @@ namespace Bestmix.Business.Calculation
 
 		public Dictionary<int, List<int>> CalculateFixedExpressionsOnEndProduct(IAnalysisCalculator analysisCalculator, bool calculateRatios = true)
 		{
-			var analysisExpressionValue = new ExpressionsAnalysisValue(analysisCalculator, isEndProductValue: true);
+			var analysisExpressionValue = new ExpressionsAnalysisValue(analysisCalculator, calculateValuesOnEndProduct: true);
 			return CalculateFixedExpressions(analysisExpressionValue, calculateRatios);
 		}
 

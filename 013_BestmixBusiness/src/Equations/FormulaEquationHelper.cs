@@ -83,7 +83,7 @@ namespace Bestmix.Business.Equations
             var cachedIngredientOrigins = false;
 
             var calculatePricesHelper = new FormulaCalculatePricesHelper(_services, overrideCurrencyId, overridePriceWeightUnitId);
-            var unitPriceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_services, currencyId: overrideCurrencyId, priceWeightUnitId: overridePriceWeightUnitId);
+            var unitPriceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_services, overrideCurrencyId: overrideCurrencyId, overridePriceweightUnitId: overridePriceWeightUnitId);
 
             var costsHelper = new CostsHelper(_services, unitPriceConverter, overrideCurrencyId, overridePriceWeightUnitId);
 

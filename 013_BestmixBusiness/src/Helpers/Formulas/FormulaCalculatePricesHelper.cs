@@ -39,7 +39,7 @@ public partial class FormulaCalculatePricesHelper
     async Task<UnitConverterPrice?> GetPriceConverter()
     {
         if (_priceConverter == null)
-            _priceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices, overrideCurrencyId: _overrideCurrencyId, overridePriceWeightUnitId: _overridePriceWeightUnitId);
+            _priceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices, overrideCurrencyId: _overrideCurrencyId, overridePriceweightUnitId: _overridePriceWeightUnitId);
 
         return _priceConverter;
     }

@@ -42,7 +42,7 @@ public sealed partial class FormulaDataHelper
                                                         , Dictionary<int, INutrient>          nutrientsById
                                                          )
    {
-      using (StopWatchTimer timer = new StopWatchTimer(source: nameof(InitializeRecipeModelsPostProcessing), trackCategory: NorrorelTrackCategory.Calculation))
+      using (StopWatchTimer timer = new StopWatchTimer(description: nameof(InitializeRecipeModelsPostProcessing), overrideCategory: NorrorelTrackCategory.Calculation))
       {
          // Both entry points accept main formulas only; one non-main formula in the list aborts
          // the whole call.
@@ -58,7 +58,7 @@ public sealed partial class FormulaDataHelper
          // Post-processing is limited to the recipes that the forecast marks as taking part in the
          // given dimension.
          HashSet<int> recipeIdsThatParticipate = multiblendForecastHelper.GetMainRecipeIdsForPostProcessing(
-                                                            dimensionId: currentDimensionId);
+                                                            currentDimensionId: currentDimensionId);
 
          // Filters on the ModelPrepared4Post_Optimal flag, which is separate from the flag used by
          // InitializeRecipeModels, so both passes can run independently on one formula.
@@ -183,7 +183,7 @@ public sealed partial class FormulaDataHelper
                                           , Dictionary<int, INutrient>           nutrientsById
                                           , bool entityFullyInitialized)
    {
-      using (StopWatchTimer timer = new StopWatchTimer(source: nameof(InitializeRecipeModels), trackCategory: NorrorelTrackCategory.Calculation))
+      using (StopWatchTimer timer = new StopWatchTimer(description: nameof(InitializeRecipeModels), overrideCategory: NorrorelTrackCategory.Calculation))
       {
          if (mainFormulas.Any(x => !x.IsMainFormula))
          {
@@ -485,7 +485,7 @@ public sealed partial class FormulaDataHelper
       // One price converter is built per distinct CurrencyId, not per formula.
       foreach (var formulasByCurrency in formulas.GroupBy(x => x.CurrencyId))
       {
-         UnitConverterPrice unitPriceConverter2 = await Calculation.UnitConverterFactory.BuildUnitPriceConverter(_businessServices, currencyId: formulasByCurrency.Key);
+         UnitConverterPrice unitPriceConverter2 = await Calculation.UnitConverterFactory.BuildUnitPriceConverter(_businessServices, overrideCurrencyId: formulasByCurrency.Key);
 
          double? priceInBaseUnitOfPriceTotal2 = unitPriceConverter2.ConvertValueFromUnitSystemToBase(priceInBaseUnitOfPriceTotal0);
          foreach (FormulaData formula in formulasByCurrency)

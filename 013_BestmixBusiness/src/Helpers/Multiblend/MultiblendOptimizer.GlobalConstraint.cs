@@ -90,7 +90,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         if (materialMarketConstraint == null)
                         {
                             //Création d'une contrainte globale
-                            materialMarketConstraint = CreateMarketConstraint(materialTypedId: materialTypedId, siteId: siteId, dimensionId: mappedDimensionId);
+                            materialMarketConstraint = CreateMarketConstraint(materialTypedId: materialTypedId, siteId: siteId, mappedDimensionId: mappedDimensionId);
 
                             //Ajout de la contrainte global
                             materialMarketConstraints.Add(materialMarketConstraint);
@@ -175,7 +175,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 if (rebuildModel == false)
                 {
                     //Application des limites de la contrainte globale
-                    SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, fieldValue: value);
+                    SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value);
                 }
             }
             else
@@ -264,7 +264,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                             if (materialStockConstraint == null)
                             {
                                 //Création d'une contrainte globale
-                                materialStockConstraint = CreateStockConstraint(materialTypedId: materialTypedId, siteId: siteId, dimensionId: mappedDimensionId);
+                                materialStockConstraint = CreateStockConstraint(materialTypedId: materialTypedId, siteId: siteId, mappedDimensionId: mappedDimensionId);
 
                                 //Ajout de la contrainte global
                                 materialStockConstraints.Add(materialStockConstraint);
@@ -327,11 +327,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                             await GetDimensionData(dimensionId: dimensionId);
                             // The stock is keyed by the material Id as a string within the site's
                             // stock list.
-                            materialStockValue = (_sharedState.GlobalFormulaRelatedData.MultiblendStockCache.StocklistSiteValuesBySiteId.GetValueForKey(key: siteId)?.StockValues?.GetByDomainKey(key: materialTypedId.Id.ToString())?.Value).GetValueOrDefault();
+                            materialStockValue = (_sharedState.GlobalFormulaRelatedData.MultiblendStockCache.StocklistSiteValuesBySiteId.GetValueForKey(key: siteId)?.StockValues?.GetByDomainKey(domainKey: materialTypedId.Id.ToString())?.Value).GetValueOrDefault();
                         }
 
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, fieldValue: value, materialStockValue: materialStockValue);
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: materialStockValue);
                     }
                 }
                 else
@@ -420,7 +420,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                             if (materialStockConstraint == null)
                             {
                                 //Création d'une contrainte globale
-                                materialStockConstraint = CreateContractStockConstraint(materialTypedId: materialTypedId, siteId: siteId, dimensionId: mappedDimensionId);
+                                materialStockConstraint = CreateContractStockConstraint(materialTypedId: materialTypedId, siteId: siteId, mappedDimensionId: mappedDimensionId);
 
                                 //Ajout de la contrainte global
                                 materialStockConstraints.Add(materialStockConstraint);
@@ -478,11 +478,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                             // shared stock cache used by the plain stock method. A missing entry
                             // yields 0.
                             var siteData = await GetDimensionData(dimensionId: dimensionId);
-                            materialStockValue = (siteData.MultiblendContractStockCache.StocklistSiteValuesBySiteId.GetValueForKey(key: siteId)?.StockValues?.GetByDomainKey(key: materialTypedId.Id.ToString())?.Value).GetValueOrDefault();
+                            materialStockValue = (siteData.MultiblendContractStockCache.StocklistSiteValuesBySiteId.GetValueForKey(key: siteId)?.StockValues?.GetByDomainKey(domainKey: materialTypedId.Id.ToString())?.Value).GetValueOrDefault();
                         }
 
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, fieldValue: value, materialStockValue: materialStockValue);
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: materialStockValue);
                     }
                 }
                 else
@@ -574,7 +574,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     if (rebuildModel == false)
                     {
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, fieldValue: value, materialStockValue: contract.Quantity.GetValueOrDefault());
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: contract.Quantity.GetValueOrDefault());
                     }
                 }
                 else

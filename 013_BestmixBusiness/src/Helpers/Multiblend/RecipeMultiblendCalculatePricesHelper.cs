@@ -126,7 +126,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             List<ChangedPriceData> changedPrices)
         {
             _priceConverter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices,
-                overrideCurrencyId: _overrideCurrencyId, overridePriceWeightUnitId: _overridePriceWeightUnitId);
+                overrideCurrencyId: _overrideCurrencyId, overridePriceweightUnitId: _overridePriceWeightUnitId);
             _unitConverter = await UnitConverterFactory.BuildUnitConverter(_businessServices);
             _siteHierarchyHelper = _dimensionData.SiteHierarchyHelper;
             _dataPriceListsById = dataIngredientPricelistById;
@@ -197,7 +197,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         private void UpdatePriceDataFromIngredientPricelist(List<int> ingredientPricelistIds,
             HashSet<NorrorelTypedId> formulaTypedIds = null, bool callFromReports = false)
         {
-            using (new StopWatchTimer(nameof(UpdatePriceDataFromIngredientPricelist), trackTimeCategory: NorrorelTrackCategory.Database))
+            using (new StopWatchTimer(nameof(UpdatePriceDataFromIngredientPricelist), overrideCategory: NorrorelTrackCategory.Database))
             {
                 var materialsForNextDimension = new List<NorrorelTypedId>();
                 var defaultIngredientPrice = _businessServices.ApplicationSettings.DefaultIngredientPriceInReports;

@@ -289,7 +289,7 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
                     var visualQuantityOnBatchPct = selectedNodeValue.VisualAmountPercentageMain / convertPercent * rowToRowConversionFactor;
                     var selectedComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
                         parentFormulaTypedId: parentFormulaTypedId,
-                        MaterialTypedId: materialTypedId,
+                        materialTypedId: materialTypedId,
                         AmountAbsolute: visualQuantityOnBatchAbsRow,
                         AmountPercentage: visualQuantityOnBatchPct);
 
@@ -312,7 +312,7 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
 
                     var grandChildComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
                         parentFormulaTypedId: parentFormulaTypedId,
-                        MaterialTypedId: materialTypedId,
+                        materialTypedId: materialTypedId,
                         AmountAbsolute: null,
                         AmountPercentage: visualAmountPercentage);
 

@@ -871,7 +871,7 @@ public class IngredientOverlayCalculator
         var helper = new ExecuteIngredientOverlayEquationHelper(_sharedBusinessServices);
         var result =
             await helper.Execute(overlay, parentOverlayMergedAnalysis, equation, simulation, includeResults: includeResults,
-                ingredient: ingredientForEquation);
+                ingredientForEquation: ingredientForEquation);
 
         return result;
     }
