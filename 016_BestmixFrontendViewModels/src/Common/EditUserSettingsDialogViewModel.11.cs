@@ -22,7 +22,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Enums;
-using NutrientValue = Norrorel.Framework.Business.ObservableCollections.NutritionalValues.NutrientValue;
 
 namespace Bestmix.Frontend.ViewModels.Common
 {

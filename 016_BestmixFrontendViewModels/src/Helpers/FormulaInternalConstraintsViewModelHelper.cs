@@ -146,26 +146,26 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
         // plain weight.
         var unitToken = Entity is Recipe || Entity is Product ? BestmixToken.Field_IngoingWeight_Unit : BestmixToken.Field_Weight_Unit;
         var weightUnit = WorkingDataSet.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-        ctx.AddFieldNumeric(unitToken.WithParams(weightUnit), x => x.VisualAmountAbsolute, decimalPoints: compositionDecimals);
+        ctx.AddFieldNumeric(unitToken.WithParams(weightUnit), x => x.VisualAmountAbsolute, numberOfDecimals: compositionDecimals);
 
         if (hasFunctionShowPrices)
         {
-            ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightUnit), x => x.VisualAmountAbsoluteDM, decimalPoints: compositionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightUnit), x => x.VisualAmountAbsoluteDM, numberOfDecimals: compositionDecimals);
             var value = Entity.ReferenceNutrientAnalysisValue;
             // The reference column uses absolute decimals when the composition is absolute, and
             // weight-base decimals otherwise. Null falls through when no reference value or
             // formatter exists.
             var nutrientDecimals = Entity.HasAbsoluteComposition ? value?.NutrientDisplayFormatter?.AbsoluteNumberOfDecimals : value?.NutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
-            ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, decimalPoints: nutrientDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, numberOfDecimals: nutrientDecimals)
                 .IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
         }
 
         var hasBatchComposition = IsToBatchWeight();
-        ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, decimalPoints: compositionDecimals);
+        ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimals: compositionDecimals);
         if (hasFunctionShowPrices)
         {
-            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, decimalPoints: compositionDecimals);
-            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, decimalPoints: compositionDecimals)
+            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, numberOfDecimals: compositionDecimals);
+            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimals: compositionDecimals)
                 .IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
         }
 
@@ -173,7 +173,7 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
         // a concentrate.
         if (Entity.FormulateAsConcentrate && BestmixInternalMaterialConstraintType.IsSum(extraConstraintType))
         {
-            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchConcentrate : BestmixToken.Field_AmountConcentrate, x => x.VisualAmountPercentageConcentrate, decimalPoints: compositionDecimals);
+            ctx.AddFieldNumeric(hasBatchComposition ? BestmixToken.Field_BatchConcentrate : BestmixToken.Field_AmountConcentrate, x => x.VisualAmountPercentageConcentrate, numberOfDecimals: compositionDecimals);
         }
 
         // This must run before the constraint columns are added, so only the base material columns

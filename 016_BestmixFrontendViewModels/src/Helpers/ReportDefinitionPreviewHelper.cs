@@ -55,7 +55,7 @@ public class ReportDefinitionPreviewHelper
 
         var overviewDataArgument = new LivestockFeedingRationOverviewData();
 
-        var customer = await _viewModelBase.ApiClient.Get<Customer>(ration.CustomerId);
+        var customer = await _viewModelBase.ApiClient.Get<Bestmix.Domain.DomainObjects.Customer>(ration.CustomerId);
 
         // Only boundary parameters that have a visual minimum or maximum are sent along.
         overviewDataArgument.BoundaryParameterValues =
@@ -124,7 +124,7 @@ public class ReportDefinitionPreviewHelper
     }
 
     private async Task<List<IndividualAnimalFeedingResultRow>> CalculateLivestockFeedingResult(Configuration configuration,
-        List<LivestockAnimalParameterValue> livestockAnimalParameterValues, Customer customer,
+        List<LivestockAnimalParameterValue> livestockAnimalParameterValues, Bestmix.Domain.DomainObjects.Customer customer,
         Ration rationDomainObject)
     {
         // No initialized ration means there is nothing to calculate, so an empty result is

@@ -26,7 +26,6 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Newtonsoft.Json;
-using ItemType = Bestmix.Domain.DomainObjects.Ingredient.ItemType;
 using JsonSerializerSettings = Newtonsoft.Json.JsonSerializerSettings;
 using ListCustomer = Bestmix.Domain.ListObjects.ListCustomer;
 using ListIngredient = Bestmix.Domain.ListObjects.ListIngredient;

@@ -745,9 +745,9 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
                .WithIsVisible(false);
         }
 
-        ctx.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, decimals: Controller.PriceValuesDecimals);
+        ctx.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, numberOfDecimals: Controller.PriceValuesDecimals);
 
-        ctx.AddFieldNumeric(BestmixToken.Field_Weight, x => x.Weight, decimals: Controller.CompositionDecimals);
+        ctx.AddFieldNumeric(BestmixToken.Field_Weight, x => x.Weight, numberOfDecimals: Controller.CompositionDecimals);
 
         ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Sequence, x => x.DisplaySequence)
            .WithCustomSortHandler(new BestmixCustomSortBySequenceHandler(NullValuesSortMode.AlwaysLast));

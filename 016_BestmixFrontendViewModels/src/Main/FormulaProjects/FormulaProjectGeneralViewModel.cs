@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 		where TFormulaProject : FormulaProject, new()
 		where TFormulaProjectTemplate : FormulaProjectTemplate, new()
 		where TFormula : Formula, new()
-		where TFormulaTemplate : BaseDomainObject, IHasParameterSelectionValues, IHasExtraInformationValues, IHasNutrientSelectionTableSelection, new()
+		where TFormulaTemplate : Norrorel.Framework.DomainObjects.DomainObject, IHasParameterSelectionValues, IHasExtraInformationValues, IHasNutrientSelectionTableSelection, new()
 		where TListFormula : class, IListFormula, new()
 
 	{

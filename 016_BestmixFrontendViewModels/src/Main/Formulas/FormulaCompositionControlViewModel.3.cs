@@ -19,7 +19,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Base = Norrorel.Framework.DomainObjects.Base;
 using Caliburn.Micro;
 using Norrorel.Framework.Frontend.Interfaces;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;

@@ -490,7 +490,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
                     .WithContextMenuItems(GenerateContextMenuItems(nameof(ListOfIngredientDetailRow.PrintValue), () => IsRestoreSettingPrintValueAvailable))
                     .WithBand(_rehydratedGridBand);
 
-                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, decimals: 2)
+                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, numberOfDecimals: 2)
                     .WithBand(_rehydratedGridBand);
 
                 context.AddFieldLabel(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold)
@@ -576,7 +576,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
 
                 break;
             case nameof(BestmixQuidRule.IngoingWeightOverTotalWeight):
-                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, decimals: 2);
+                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, numberOfDecimals: 2);
                 context.AddFieldLabel(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold);
                 context.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.VisualMinimum, isEditable, decimals, x => OnConstraintEdited(x, nameof(LabelingListOfIngredientDetailRow.Minimum)))
                     .WithDecorator(x => MinimumMaximumDecorator(x, nameof(ListOfIngredientDetailRow.VisualMinimum)), columnsThatShouldHighlightOnPriorityViolations)
@@ -629,7 +629,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
             // This rule shows no minimum, maximum or priority columns, so _maxPriorityId is left
             // as it was.
             case nameof(BestmixQuidRule.IngoingWeightOverEvaporatedWeight):
-                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, decimals: 2);
+                context.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.Threshold, false, numberOfDecimals: 2);
                 context.AddFieldLabel(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold);
 
                 context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(BestmixEnum.UserSettingKey.Formula_ListOfIngredientDetailsGrid);

@@ -31,7 +31,6 @@ using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl;
 using Newtonsoft.Json;
-using Wds = Bestmix.Domain.WebDefinitionSettings;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 

@@ -489,13 +489,13 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
     {
 	    // Recipes show the absolute weight next to an editable loading weight; rations use
 	    // IncludeTotalWeightColumns instead.
-	    ctx.AddFieldNumeric(BestmixToken.Field_Weight,        x => x.VisualWeightAbsolute,    isEditable: false,                  decimalPlaces: _controller.CompositionDecimals);
+	    ctx.AddFieldNumeric(BestmixToken.Field_Weight,        x => x.VisualWeightAbsolute,    isEditable: false,                  numberOfDecimals: _controller.CompositionDecimals);
 		
 		// The feeding rate column is added only if it was visible when the grid was built;
 		// switching the option afterwards does not add or remove it.
 		if (IsUseFeedingRateOptionVisible && IsNumberOfAnimalsSelected)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_FeedingRate, x => x.VisualFeedingRate, isEditable: false, decimalPlaces: _controller.CompositionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_FeedingRate, x => x.VisualFeedingRate, isEditable: false, numberOfDecimals: _controller.CompositionDecimals);
 		}
 		
 	    ctx.AddFieldNumeric(BestmixToken.Field_LoadingWeight, x => x.VisualWeightCalculated, onEditedCallback: OnWeightEdited, decimalPlaces: _controller.CompositionDecimals);
@@ -503,7 +503,7 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 	
     private void IncludeTotalWeightColumns(NorrorelGridContext<LoadingSheetCompositionRow> ctx)
     {
-	    ctx.AddFieldNumeric(BestmixToken.Field_WeightAbsolute, x => x.VisualWeightAbsolute, isEditable: false, decimalPlaces: _controller.CompositionDecimals);
+	    ctx.AddFieldNumeric(BestmixToken.Field_WeightAbsolute, x => x.VisualWeightAbsolute, isEditable: false, numberOfDecimals: _controller.CompositionDecimals);
 	    ctx.AddFieldNumeric(BestmixToken.Field_Weight,         x => x.VisualWeightCalculated, onEditedCallback: OnWeightEdited, decimalPlaces: _controller.CompositionDecimals);
     }
 	

@@ -214,7 +214,7 @@ where TFormula : Formula
                 // This column exists only when price display is allowed. Its header shows the
                 // currency per price weight unit, and its values use the decimal count from the
                 // user settings.
-                ctx.AddFieldNumeric(BestmixToken.Field_HistoricalPricePerWeightUnit.WithParams($"{_wds.Currency.DescriptionOrNoDescription} / {_wds.PriceWeightUnit?.DescriptionOrNoDescription}"), x => x.VisualTotalPriceOnProduct, false, decimals: _priceValuesDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_HistoricalPricePerWeightUnit.WithParams($"{_wds.Currency.DescriptionOrNoDescription} / {_wds.PriceWeightUnit?.DescriptionOrNoDescription}"), x => x.VisualTotalPriceOnProduct, false, numberOfDecimals: _priceValuesDecimals);
             }
             ctx.AddFieldDate(BestmixToken.Field_ValidFrom, x => x.ValidFromLocal);
             ctx.AddFieldDate(BestmixToken.Field_ValidTill, x => x.ValidTillLocal);

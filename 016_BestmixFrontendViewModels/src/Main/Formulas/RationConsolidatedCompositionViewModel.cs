@@ -18,20 +18,6 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
 using CallerMemberNameAttribute = System.Runtime.CompilerServices.CallerMemberNameAttribute;
-using CategorySeriesSettingsModel =
-    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.
-    Default.CategorySeriesSettingsModel;
-using ItemsDataPresenterSettingsModel =
-    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.
-    PricedItemsDataPresenter.ItemsDataPresenterSettingsModel;
-using SeriesDataPresenterSettingsModel =
-    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.PricedItemsDataPresenter.RecipeGridAppearanceSettings.
-    PricedItemsDataPresenter.SeriesDataPresenterSettingsModel;
-using SeriesSelectionMode = Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.
-    SeriesSelectionMode;
-using SeriesStackedDataPresenterSettingsModel =
-    Bestmix.Frontend.ViewModels.Grid.FormulaGrid.SeriesDataPresenter.RecipeGridAppearanceSettings.SeriesDataPresenter.
-    Default.SeriesStackedDataPresenterSettingsModel;
 using DevExpress.Xpf.Grid;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;

@@ -30,7 +30,6 @@ using Bestmix.Frontend.ViewModels.Wizard.CreateMultipleSitesProducts;
 using Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 using DevExpress.Xpf.Core.Native;
 using Newtonsoft.Json;
-using Wds = Bestmix.Domain.WellknownIds.DimensionSite;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 

@@ -923,8 +923,8 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
         gridContext.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer);
         gridContext.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, false, numberOfDecimalsExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, false, numberOfDecimalsExpression: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
         // The grid reads AnalysisRows and AnalysisFilter through delegates, so later changes to
         // the rows or the filter show up without rebuilding the grid.

@@ -241,7 +241,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                     // This is safe in C# 5 and later.
                     var gridField = ingredientGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        editable: customerIdNotReadonly, decimals: _priceValuesDecimals)
+                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
@@ -325,7 +325,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
                     var gridField = recipeGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        editable: customerIdNotReadonly, decimals: _priceValuesDecimals)
+                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
@@ -399,7 +399,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
                     var gridField = productGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        editable: customerIdNotReadonly, decimals: _priceValuesDecimals)
+                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)

@@ -216,12 +216,12 @@ public class RecipeMultiblendAlternativeSolutionsDialogViewModel : DialogViewMod
         ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.MaterialSite);
         ctx.AddFieldLabel(BestmixToken.Field_Customer, x => x.MaterialCustomer);
         ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.MaterialVersion);
-        ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, decimals: _consumptionDecimals);
+        ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _consumptionDecimals);
 
         if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
         {
-            ctx.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, decimals: _consumptionDecimals);
-            ctx.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, decimals: _consumptionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, numberOfDecimals: _consumptionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, numberOfDecimals: _consumptionDecimals);
         }
 
         // A site missing from the map gives a null list, which produces a grid without allocation

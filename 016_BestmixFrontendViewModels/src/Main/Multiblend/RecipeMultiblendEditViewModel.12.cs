@@ -304,8 +304,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         public PostProcessingSettings(
             bool shouldProcessReportForMainRecipes,
             bool shouldProcessReportForSubs,
-            Helpers.ProductReportProcessor productReportProcessorForMainRecipes,
-            Helpers.ProductReportProcessor productReportProcessorForSubs,
+            ProductReportProcessor productReportProcessorForMainRecipes,
+            ProductReportProcessor productReportProcessorForSubs,
             bool automaticRunEvaluationEquation,
             bool automaticRunFinancialEquation,
             bool hasGhsFeature)
@@ -321,8 +321,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
         public bool ShouldProcessReportForMainRecipes { get; }
         public bool ShouldProcessReportForSubs { get; }
-        public Helpers.ProductReportProcessor ProductReportProcessorForMainRecipes { get; }
-        public Helpers.ProductReportProcessor ProductReportProcessorForSubs { get; }
+        public ProductReportProcessor ProductReportProcessorForMainRecipes { get; }
+        public ProductReportProcessor ProductReportProcessorForSubs { get; }
         public bool AutomaticRunEvaluationEquation { get; }
         public bool AutomaticRunFinancialEquation { get; }
     }

@@ -27,7 +27,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ProductsToImportWarnValidator = Bestmix.Frontend.ViewModels.Main.Multiblend.Validators.ProductsToImportWarnValidator;
 using Task = System.Threading.Tasks.Task;
 using Bestmix.Domain.Dtos.Formulas;
 using System.IO;

@@ -18,7 +18,6 @@ using System.Windows;
 using System.Windows.Input;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.FunctionArguments.Multiblend;
-using Wds=Bestmix.Domain.Derivations.Mapping.MaterialGroup.Definitions.WellKnownDefinition;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels;
 using Newtonsoft.Json;

@@ -972,11 +972,11 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
                     x => x.LivestockStage.ExtendedDescriptionText)
                 .WithIsVisible(false);
             gridContext.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.VisualMinimum, 
-                    editable: true, 
+                    isEditable: true, 
                     x => x.Parameter.NumberOfDecimals, OnLivestockMinEdited)
                 .WithDecorator(x => ParameterLivestockRestrictionsDecorator(x, nameof(LivestockStageValue.VisualMinimum)), decorateList);
             gridContext.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.VisualMaximum, 
-                    editable: true, 
+                    isEditable: true, 
                     x => x.Parameter.NumberOfDecimals, OnLivestockMaxEdited)
                 .WithDecorator(x => ParameterLivestockRestrictionsDecorator(x, nameof(LivestockStageValue.VisualMaximum)), decorateList);
             gridContext.DynamicItems = () => Entity.LivestockParameterValues.ParameterLivestockValues;

@@ -69,7 +69,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
          Context.AddFieldNumeric(BestmixToken.Field_Evaporation, x => x.EvaporationValue).WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
          Context.AddFieldNumeric(BestmixToken.Field_InclusionRate, x => x.InclusionRateForOverview).WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
          // Forecast is the only numeric column that follows the user's decimal setting.
-         Context.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.ForecastValue, decimals: consumptionDecimals).WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
+         Context.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.ForecastValue, numberOfDecimals: consumptionDecimals).WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
          Context.AddFieldDate(BestmixToken.Field_ValidFrom, "ValidFromLocal").WithIsVisible(false);
          Context.AddFieldDate(BestmixToken.Field_ValidTill, "ValidTillLocal").WithIsVisible(false);
 

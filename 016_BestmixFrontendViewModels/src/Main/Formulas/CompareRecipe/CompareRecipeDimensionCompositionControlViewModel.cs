@@ -120,7 +120,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithDynamicIsVisible(() => IsIngoingWeightVisible);
 
             ctx.GridBands.Add(ingoingBand);
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualAmountAbsoluteMain, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualAmountAbsoluteMain, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsIngoingWeightVisible)
@@ -138,7 +138,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
 
             percentBatchBand.WithDynamicIsVisible(() => IsPercentBatchVisible);
             ctx.GridBands.Add(percentBatchBand);
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualAmountPercentageMain, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualAmountPercentageMain, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsPercentBatchVisible)
@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithDynamicIsVisible(() => IsTypeVisible)
                 .WithBand(minimumBand);
 
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualMinimum, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualMinimum, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsMinimumVisible)
@@ -176,7 +176,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithDynamicIsVisible(() => IsTypeVisible)
                 .WithBand(maximumBand);
 
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualMaximum, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualMaximum, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsMaximumVisible)
@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsTypeVisible)
                 .WithBand(lowerBand);
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualLowerLimit, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualLowerLimit, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsLowerLimitVisible)
@@ -210,7 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsTypeVisible)
                 .WithBand(upperBand);
-            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualUpperLimit, decimals: _compositionDecimals)
+            ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualUpperLimit, numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsUpperlimitVisible)
@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithBand(swingMinimumBand);
-                ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualSwingMinimum, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualSwingMinimum, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsSwingMinimumVisible)
@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithBand(swingMaximumBand);
-                ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualSwingMaximum, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceCompositionValue.VisualSwingMaximum, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsSwingMaximumVisible)
@@ -267,7 +267,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 var dimHeaderToken = (dimension.Code + " - " + dimension.DescriptionText).AsToken();
 
                 // Ingoing weight band
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMain, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMain, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
@@ -275,32 +275,32 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithBand(ingoingBand);
                 // The difference columns carry no dimension name in their header. They are told
                 // apart only by their place right after that dimension's value column.
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMainDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMainDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(ingoingBand);
                 // Percentage differences always show 2 decimals, whatever the composition decimals
                 // setting is.
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMainDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualAmountAbsoluteMainDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
                     .WithBand(ingoingBand);
 
                 // Weight per batch band
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMain, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMain, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsPercentBatchVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(percentBatchBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMainDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMainDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(percentBatchBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMainDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualAmountPercentageMainDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -313,18 +313,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(minimumBand);
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualMinimum, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualMinimum, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsMinimumVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(minimumBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualMinimumDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualMinimumDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(minimumBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualMinimumDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualMinimumDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -337,18 +337,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(maximumBand);
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualMaximum, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualMaximum, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsMaximumVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(maximumBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualMaximumDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualMaximumDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(maximumBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualMaximumDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualMaximumDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -361,18 +361,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(lowerBand);
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimit, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimit, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsLowerLimitVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(lowerBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimitDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimitDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(lowerBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimitDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualLowerLimitDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -385,18 +385,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     .WithDynamicIsVisible(() => IsTypeVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(upperBand);
-                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimit, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimit, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsUpperlimitVisible)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(upperBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimitDifference, decimals: _compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimitDifference, numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(upperBand);
-                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimitDifferencePerc, decimals: 2)
+                ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualUpperLimitDifferencePerc, numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -411,18 +411,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         .WithDynamicIsVisible(() => IsTypeVisible)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingMinimumBand);
-                    ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimum, decimals: _compositionDecimals)
+                    ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimum, numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsSwingMinimumVisible)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingMinimumBand);
-                    ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimumDifference, decimals: _compositionDecimals)
+                    ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimumDifference, numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                         .WithBand(swingMinimumBand);
-                    ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimumDifferencePerc, decimals: 2)
+                    ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualSwingMinimumDifferencePerc, numberOfDecimals: 2)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -436,18 +436,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         .WithDynamicIsVisible(() => IsTypeVisible)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingMaximumBand);
-                    ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximum, decimals: _compositionDecimals)
+                    ctx.AddFieldNumeric(dimHeaderToken, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximum, numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsSwingMaximumVisible)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingMaximumBand);
-                    ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximumDifference, decimals: _compositionDecimals)
+                    ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximumDifference, numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                         .WithBand(swingMaximumBand);
-                    ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximumDifferencePerc, decimals: 2)
+                    ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetCompositionValues[dimension.Id].VisualSwingMaximumDifferencePerc, numberOfDecimals: 2)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferencePercentualVisible)

@@ -92,7 +92,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
         resultContext.GridBands.Add(ingoingBand);
 
         resultContext.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceExternalConstraintValue.VisualAmountAbsolute, false,
-                Decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsIngoingWeightVisible)
@@ -114,7 +114,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             .WithBand(minimumBand);
 
         resultContext.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceExternalConstraintValue.VisualMinimum, false,
-                Decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsMinimumVisible)
@@ -134,7 +134,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             .WithBand(maximumBand);
 
         resultContext.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceExternalConstraintValue.VisualMaximum, false,
-                Decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsMaximumVisible)
@@ -155,7 +155,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             .WithBand(lowerLimitBand);
 
         resultContext.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceExternalConstraintValue.VisualLowerLimit, false,
-                Decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsLowerLimitVisible)
@@ -176,7 +176,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
 
 
         resultContext.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken, x => x.SourceExternalConstraintValue.VisualUpperLimit, false,
-                Decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsUpperlimitVisible)
@@ -199,7 +199,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(bandToken,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualAmountAbsolute,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithHeaderImage(BestmixImage.CompareReport)
@@ -208,7 +208,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_Difference,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualAmountAbsoluteDifference,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -219,7 +219,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualAmountAbsoluteDifferencePerc,
                     false,
-                    Decimals: 2)
+                    numberOfDecimals: 2)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -236,7 +236,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(bandToken,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMinimum,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsMinimumVisible)
@@ -246,7 +246,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_Difference,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMinimumDifference,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -255,7 +255,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMinimumDifferencePerc,
                     false,
-                    Decimals: 2)
+                    numberOfDecimals: 2)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -272,7 +272,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(bandToken,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMaximum,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsMaximumVisible)
@@ -282,7 +282,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_Difference,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMaximumDifference,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -291,7 +291,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualMaximumDifferencePerc,
                     false,
-                    Decimals: 2)
+                    numberOfDecimals: 2)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -308,7 +308,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(bandToken,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualLowerLimit,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsLowerLimitVisible)
@@ -318,7 +318,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_Difference,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualLowerLimitDifference,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -327,7 +327,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualLowerLimitDifferencePerc,
                     false,
-                    Decimals: 2)
+                    numberOfDecimals: 2)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -344,7 +344,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(bandToken,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualUpperLimit,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsUpperlimitVisible)
@@ -354,7 +354,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_Difference,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualUpperLimitDifference,
                     false,
-                    Decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -363,7 +363,7 @@ public partial class CompareRecipeDimensionExternalRatioControlViewModel
             resultContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                     x => x.TargetExternalConstraintValues[dimension.Id].VisualUpperLimitDifferencePerc,
                     false,
-                    Decimals: 2)
+                    numberOfDecimals: 2)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible)

@@ -618,7 +618,7 @@ public class
             ctx.GridBands.Add(ingoingWeightUnitBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualAmountAbsoluteMain,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(ingoingWeightUnitBand);
@@ -629,7 +629,7 @@ public class
             ctx.GridBands.Add(percentBatchBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualAmountPercentageMain,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(percentBatchBand);
@@ -643,7 +643,7 @@ public class
             // and prices use the price setting.
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.Value,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(valueBand);
@@ -654,7 +654,7 @@ public class
             ctx.GridBands.Add(targetBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.Target,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(targetBand);
@@ -664,7 +664,7 @@ public class
             ctx.GridBands.Add(ingoingWeightRatioBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualAmountAbsoluteRatio,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(ingoingWeightRatioBand);
@@ -692,7 +692,7 @@ public class
                 .WithBand(minimumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualMinimum,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(minimumBand);
@@ -707,7 +707,7 @@ public class
                 .WithBand(maximumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualMaximum,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(maximumBand);
@@ -722,7 +722,7 @@ public class
                 .WithBand(lowerLimitBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualLowerLimit,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(lowerLimitBand);
@@ -737,7 +737,7 @@ public class
                 .WithBand(upperLimitBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualUpperLimit,
-                    decimals: x => x.NumberOfDecimals)
+                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(upperLimitBand);
@@ -757,7 +757,7 @@ public class
                     .WithBand(swingLimitBand);
                 ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                         x => x.SourceOverviewValue.VisualSwingMinimum,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(swingLimitBand);
@@ -773,7 +773,7 @@ public class
                     .WithBand(swingUpperBand);
                 ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                         x => x.SourceOverviewValue.VisualSwingMaximum,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(swingUpperBand);
@@ -784,7 +784,7 @@ public class
             ctx.GridBands.Add(priceBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceTotalPrice,
-                    decimals: _priceDecimals)
+                    numberOfDecimals: _priceDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(priceBand);
@@ -794,7 +794,7 @@ public class
             ctx.GridBands.Add(percentRehydratedBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.RehydratedValue,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(percentRehydratedBand);
@@ -805,7 +805,7 @@ public class
             ctx.GridBands.Add(percentNonWaterBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.NonWater,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(percentNonWaterBand);
@@ -815,7 +815,7 @@ public class
             ctx.GridBands.Add(nonWaterRehydratedMinimumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.RehydratedMinimum,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(nonWaterRehydratedMinimumBand);
@@ -825,7 +825,7 @@ public class
             ctx.GridBands.Add(nonWaterRehydratedMaximumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.RehydratedMaximum,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(nonWaterRehydratedMaximumBand);
@@ -835,7 +835,7 @@ public class
             ctx.GridBands.Add(percentNonWaterValueBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.NonWaterValue,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(percentNonWaterValueBand);
@@ -845,7 +845,7 @@ public class
             ctx.GridBands.Add(nonWaterValueMinimumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.NonWaterValueMinimum,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(nonWaterValueMinimumBand);
@@ -855,7 +855,7 @@ public class
             ctx.GridBands.Add(nonWaterValueMaximumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.NonWaterValueMaximum,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(nonWaterValueMaximumBand);
@@ -875,7 +875,7 @@ public class
                 // expected to hold an entry for every dimension in ViewModelHelper.Dimensions.
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteMain,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
@@ -885,7 +885,7 @@ public class
                 // rebuild.
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteMainDifference,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -894,7 +894,7 @@ public class
                 // precision.
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteMainDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -905,21 +905,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountPercentageMain,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(percentBatchBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountPercentageMainDifference,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(percentBatchBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountPercentageMainDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -930,21 +930,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].Value,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(valueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].ValueDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(valueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].ValueDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -954,21 +954,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].Target,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(targetBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].TargetDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(targetBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].TargetDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -978,21 +978,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteRatio,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(ingoingWeightRatioBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteRatioDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(ingoingWeightRatioBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteRatioDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1008,14 +1008,14 @@ public class
                     .WithBand(ingredientsUsedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].IngredientsUsedDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(ingredientsUsedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].IngredientsUsedDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1031,21 +1031,21 @@ public class
                     .WithBand(minimumBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualMinimum,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(minimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualMinimumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(minimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualMinimumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1061,21 +1061,21 @@ public class
                     .WithBand(maximumBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualMaximum,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(maximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualMaximumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(maximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualMaximumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1091,21 +1091,21 @@ public class
                     .WithBand(lowerLimitBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualLowerLimit,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(lowerLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualLowerLimitDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(lowerLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualLowerLimitDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1121,21 +1121,21 @@ public class
                     .WithBand(upperLimitBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualUpperLimit,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(upperLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualUpperLimitDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(upperLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].VisualUpperLimitDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1153,21 +1153,21 @@ public class
                         .WithBand(swingLimitBand);
                     ctx.AddFieldNumeric(headerToken,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMinimum,
-                            decimals: x => x.NumberOfDecimals)
+                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingLimitBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMinimumDifference,
-                            decimals: x => x.NumberOfDecimals)
+                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                         .WithBand(swingLimitBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMinimumDifferencePerc,
-                            decimals: 2)
+                            numberOfDecimals: 2)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1184,21 +1184,21 @@ public class
                         .WithBand(swingUpperBand);
                     ctx.AddFieldNumeric(headerToken,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMaximum,
-                            decimals: x => x.NumberOfDecimals)
+                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingUpperBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMaximumDifference,
-                            decimals: x => x.NumberOfDecimals)
+                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                         .WithBand(swingUpperBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMaximumDifferencePerc,
-                            decimals: 2)
+                            numberOfDecimals: 2)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1211,21 +1211,21 @@ public class
                 // be keyed by the same dimension ids.
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetTotalPrices[dimension.Id].TotalPrice,
-                        decimals: _priceDecimals)
+                        numberOfDecimals: _priceDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(priceBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetTotalPrices[dimension.Id].TotalPriceDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(priceBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetTotalPrices[dimension.Id].TotalPriceDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1236,21 +1236,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedValue,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(percentRehydratedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedValueDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(percentRehydratedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedValueDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1261,21 +1261,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].NonWater,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(percentNonWaterBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(percentNonWaterBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1285,21 +1285,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMinimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(nonWaterRehydratedMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMinimumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(nonWaterRehydratedMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMinimumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1310,21 +1310,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMaximum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(nonWaterRehydratedMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMaximumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(nonWaterRehydratedMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMaximumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1334,21 +1334,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValue,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(percentNonWaterValueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(percentNonWaterValueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1358,21 +1358,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMinimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(nonWaterValueMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMinimumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(nonWaterValueMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMinimumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -1382,21 +1382,21 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMaximum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(nonWaterValueMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMaximumDifference,
-                        decimals: x => x.NumberOfDecimals)
+                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
                     .WithBand(nonWaterValueMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMaximumDifferencePerc,
-                        decimals: 2)
+                        numberOfDecimals: 2)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferencePercentualVisible)

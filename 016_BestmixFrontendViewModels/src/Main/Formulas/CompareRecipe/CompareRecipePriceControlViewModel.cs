@@ -83,11 +83,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 .WithHeaderImage(BestmixImage.CompareReport);
             context.AddFieldNumeric(
                     BestmixToken.Field_Difference, x => x.Difference,
-                    false, decimals: _priceDecimals)
+                    false, numberOfDecimals: _priceDecimals)
                 .WithIsSortable(false).WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible);
             // The percentage always shows 2 decimals, independent of the price decimals setting.
-            context.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.DifferencePerc, decimals: 2).WithIsSortable(false)
+            context.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.DifferencePerc, numberOfDecimals: 2).WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithDynamicIsVisible(() => IsDifferencePercentualVisible);
             context.DynamicItems = () => Rows;

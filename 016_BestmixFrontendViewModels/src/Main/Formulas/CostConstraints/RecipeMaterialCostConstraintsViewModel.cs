@@ -322,19 +322,19 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
                 gridContext.AddFieldLabel(BestmixToken.Field_Status, x => x.Status).WithIsVisible(false);
             }
 
-            gridContext.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.MaterialConstraint.VisualMinimum, decimalPlaces: formulaCompositionDecimals);
-            gridContext.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.MaterialConstraint.VisualMaximum, decimalPlaces: formulaCompositionDecimals);
-            gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.MaterialConstraint.VisualLowerLimit, decimalPlaces: formulaCompositionDecimals);
-            gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.MaterialConstraint.VisualUpperLimit, decimalPlaces: formulaCompositionDecimals);
+            gridContext.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.MaterialConstraint.VisualMinimum, numberOfDecimals: formulaCompositionDecimals);
+            gridContext.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.MaterialConstraint.VisualMaximum, numberOfDecimals: formulaCompositionDecimals);
+            gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.MaterialConstraint.VisualLowerLimit, numberOfDecimals: formulaCompositionDecimals);
+            gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.MaterialConstraint.VisualUpperLimit, numberOfDecimals: formulaCompositionDecimals);
             gridContext.AddFieldLabel(BestmixToken.Field_ConstraintType, x => x.TranslatedConstraintType);
 
             // The string passed to CostConstraintsEdited selects which row value is sent. It must
             // match a case label there, or the edit is not applied.
-            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMinimum, x => x.VisualDeviationMinimum, true, decimalPlaces: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMinimum"));
-            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMaximum, x => x.VisualDeviationMaximum, true, decimalPlaces: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMaximum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMinimum, x => x.VisualDeviationMinimum, true, numberOfDecimals: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMinimum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMaximum, x => x.VisualDeviationMaximum, true, numberOfDecimals: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMaximum"));
 
-            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMin, x => x.VisualMaximalCostMinimum, true, decimalPlaces: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMinimum"));
-            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMax, x => x.VisualMaximalCostMaximum, true, decimalPlaces: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMaximum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMin, x => x.VisualMaximalCostMinimum, true, numberOfDecimals: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMinimum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMax, x => x.VisualMaximalCostMaximum, true, numberOfDecimals: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMaximum"));
 
             // The Use column passes nameof so its name stays in step with the case in
             // CostConstraintsEdited.

@@ -42,9 +42,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
         public NorrorelGridContext<NutrientCostConstraintRow> NutrientCostConstraintsGridContext { get => NotifyChanged(); set => NotifyChanged(value); }
         public NorrorelSequencer<NutrientCostConstraintRow, int> GridContextSequencer { get => NotifyChanged(); set => NotifyChanged(value); }
         public NorrorelFilter<NutrientCostConstraintRow> GridFilter { get => NotifyChanged(); set => NotifyChanged(value); }
-        public List<NutrientCostConstraintRow> NutrientCostConstraintRows { get => NotifyChanged(); set => NotifyChanged(value); } = new List<NutrientCostConstraintRow>();
-        public string NutrientViewName { get => NotifyChanged(); set => NotifyChanged(value); } = BestmixRecipeViewAnalysis.All.Name;
-        public List<BestmixFormulaNutrientValueType> SelectedNutrientTypeValues { get => NotifyChanged(); private set => NotifyChanged(value); } = new List<BestmixFormulaNutrientValueType>();
+        public List<NutrientCostConstraintRow> NutrientCostConstraintRows { get => NotifyChanged(); set => NotifyChanged(value); }
+        public string NutrientViewName { get => NotifyChanged(); set => NotifyChanged(value); }
+        public List<BestmixFormulaNutrientValueType> SelectedNutrientTypeValues { get => NotifyChanged(); private set => NotifyChanged(value); }
         public NorrorelEnum NutrientViewToken { get => NotifyChanged(); private set => NotifyChanged(value); }
         public NorrorelEnum NutrientTypeToken { get => NotifyChanged(); private set => NotifyChanged(value); }
         public List<BestmixFormulaNutrientValueType> UserSelectedAnalysisBaseValues { get => NotifyChanged(); set => NotifyChanged(value); }
@@ -57,6 +57,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
 
         public RecipeNutrientCostConstraintsViewModel(IFormulaCompositionController controller)
         {
+            NutrientCostConstraintRows = new List<NutrientCostConstraintRow>();
+            NutrientViewName = BestmixRecipeViewAnalysis.All.Name;
+            SelectedNutrientTypeValues = new List<BestmixFormulaNutrientValueType>();
             _workingDataSet = new WorkingDataSet(ClientContext);
             _controller = controller;
             CreateConstraintsGridContext();

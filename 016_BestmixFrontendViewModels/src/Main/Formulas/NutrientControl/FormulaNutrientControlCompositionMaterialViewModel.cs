@@ -150,18 +150,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             // With no unit system or composition unit the headers get an empty parameter instead
             // of failing.
             string compositionUnit = workingDataSet.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-            context.AddFieldNumeric(BestmixToken.Field_Weight_Unit.WithParams(compositionUnit), x => x.CompositionValue.VisualAmountAbsoluteMainFE, decimals: _compositionDecimals);
-            context.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(compositionUnit), x => x.CompositionValue.VisualAmountAbsoluteDMMainFE, decimals: _compositionDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_Weight_Unit.WithParams(compositionUnit), x => x.CompositionValue.VisualAmountAbsoluteMainFE, numberOfDecimals: _compositionDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(compositionUnit), x => x.CompositionValue.VisualAmountAbsoluteDMMainFE, numberOfDecimals: _compositionDecimals);
             // The absolute reference amount always uses 4 decimals, unlike the other amount
             // columns, which follow the composition decimals.
-            context.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.CompositionValue.VisualAmountAbsoluteRefMainFE, decimals: 4);
+            context.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.CompositionValue.VisualAmountAbsoluteRefMainFE, numberOfDecimals: 4);
 
             // On batch weight the three relative columns keep the same values but take batch
             // headers instead of percentage headers.
             bool isBatchWeight = IsToBatchWeight();
-            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.CompositionValue.VisualAmountPercentageMainFE, decimals: _compositionDecimals);
-            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.CompositionValue.VisualAmountPercentageDMMainFE, decimals: _compositionDecimals);
-            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.CompositionValue.VisualAmountPercentageRefMainFE, decimals: _compositionDecimals);
+            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.CompositionValue.VisualAmountPercentageMainFE, numberOfDecimals: _compositionDecimals);
+            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.CompositionValue.VisualAmountPercentageDMMainFE, numberOfDecimals: _compositionDecimals);
+            context.AddFieldNumeric(isBatchWeight ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.CompositionValue.VisualAmountPercentageRefMainFE, numberOfDecimals: _compositionDecimals);
 
             context.DynamicItems = dynamicRows;
             // Absolute and percentage recipes store their grid layouts under separate keys, so
@@ -280,11 +280,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             context.AddFieldLabel(BestmixToken.Field_ConstraintType, x => x.NutrientValueType.DisplayValue);
             // IsInfluencedByEnzyme is passed as the dependency so the yellow marking updates when
             // SelectMaterial changes that flag.
-            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, decimalsExpression: x => x.NumberOfDecimals).WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
-            context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, decimalsExpression: x => x.NumberOfDecimals);
-            context.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, decimals: 2);
-            context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, decimalsExpression: x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), decoratingFields);
-            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, decimalsExpression: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+            context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, numberOfDecimals: 2);
+            context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), decoratingFields);
+            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
             context.DynamicItems = dynamicAnalysisRows;
             context.DynamicSequencer = dynamicAnalysisSequencer;

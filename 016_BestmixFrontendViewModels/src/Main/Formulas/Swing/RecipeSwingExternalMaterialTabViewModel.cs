@@ -199,11 +199,11 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
             swingDeviationsContext
                 .AddFieldNumeric(
                     BestmixToken.Field_SwingLowerDeviation, x => x.VisualLower, false,
-                    decimals: materialDecimals);
+                    numberOfDecimals: materialDecimals);
             swingDeviationsContext
                 .AddFieldNumeric(
                     BestmixToken.Field_SwingUpperDeviation, x => x.VisualUpper, false,
-                    decimals: materialDecimals);
+                    numberOfDecimals: materialDecimals);
             swingDeviationsContext
                 .AddFieldEnumLookup(
                     BestmixToken.Field_SwingDeviationType,
@@ -238,17 +238,17 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
             swingDeviationsContext
                     .AddFieldNumeric(
                         BestmixToken.Field_ReferenceValue, x => x.VisualreferenceValue, false,
-                        decimals: materialDecimals)
+                        numberOfDecimals: materialDecimals)
                     .Key = swingReferenceKey;
         }
 
         swingDeviationsContext
             .AddFieldNumeric(
-                BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, false, decimals:
+                BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, false, numberOfDecimals:
                 materialDecimals);
         swingDeviationsContext
             .AddFieldNumeric(
-                BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, false, decimals:
+                BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, false, numberOfDecimals:
                 materialDecimals);
 
         swingDeviationsContext

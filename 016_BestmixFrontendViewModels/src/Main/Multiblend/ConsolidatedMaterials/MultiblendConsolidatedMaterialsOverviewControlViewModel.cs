@@ -257,11 +257,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
             }
 
             result.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ConstraintTypeText);
-            result.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, decimals: _consumptionDecimals)
+            result.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _consumptionDecimals)
                   .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualAmountOnType)), decoratorFieldsToCheck);
-            result.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, decimals: _consumptionDecimals, onEditValue: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMinimum), arg))
+            result.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, numberOfDecimals: _consumptionDecimals, onEditValue: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMinimum), arg))
                   .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMinimum)), decoratorFieldsToCheck);
-            result.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, decimals: _consumptionDecimals, onEditValue: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMaximum), arg))
+            result.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, numberOfDecimals: _consumptionDecimals, onEditValue: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMaximum), arg))
                   .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMaximum)), decoratorFieldsToCheck);
 
             // Single selection matches the refresh logic, which saves and restores only one

@@ -127,7 +127,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription)
                 .WithIsVisible(false);
             ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.Site);
-            ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, decimals: consumptionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, numberOfDecimals: consumptionDecimals);
 
             // The amount columns
             var amountConstraintColumns = new Expression<Func<RecipeMultiblendExternalRatioDetailPerRecipeRow, object>>[]
@@ -151,14 +151,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             //Amount in amount base colour (using the template style when in read only mode)
             ctx.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Ratio,
                                 x => x.VisualAmountAbsolute,
-                                decimals: compositionDecimals)
+                                numberOfDecimals: compositionDecimals)
                .WithDecorator(x => AmountBaseDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualAmountAbsolute)),
                               amountPercentageColumns);
 
             //Minimum (blue/yellow)
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, 
                                 x => x.VisualMinimum,
-                                decimals: compositionDecimals,
+                                numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum), arg))
                .WithDynamicIsReadonly(row => row.IsMinimumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum)),
@@ -167,7 +167,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             //Maximum (blue/yellow)
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max,
                                 x => x.VisualMaximum,
-                                decimals: compositionDecimals,
+                                numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum), arg))
                .WithDynamicIsReadonly(row => row.IsMaximumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum)),
@@ -176,7 +176,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             //Lower limit 
             ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit,
                                 x => x.VisualLowerLimit,
-                                decimals: compositionDecimals,
+                                numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit), arg))
                .WithDynamicIsReadonly(row => row.IsLowerLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit)),
@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             //Upper limit
             ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit,
                                 x => x.VisualUpperLimit,
-                                decimals: compositionDecimals,
+                                numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit), arg))
                .WithDynamicIsReadonly(row => row.IsUpperLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit)),
@@ -198,7 +198,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                 // _rootMinMaxEditable fixes editability for the whole column, and
                 // IsRootMinimumReadonly or IsRootMaximumReadonly can still lock individual rows.
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum,
-                                    editable: _rootMinMaxEditable,
+                                    isEditable: _rootMinMaxEditable,
                                     decimals: compositionDecimals,
                                     cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMinimum), arg))
                    .WithDynamicIsReadonly(row => row.IsRootMinimumReadonly)
@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 
                 // Root Maximum
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum,
-                                    editable: _rootMinMaxEditable,
+                                    isEditable: _rootMinMaxEditable,
                                     decimals: compositionDecimals,
                                     cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMaximum), arg))
                    .WithDynamicIsReadonly(row => row.IsRootMaximumReadonly)
@@ -225,7 +225,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 			// Weight on type(percentage, batch or kg)
 			ctx.AddFieldNumeric(BestmixToken.Field_AmountType,
 								x => x.VisualAmountOnType,
-								decimals: compositionDecimals)
+								numberOfDecimals: compositionDecimals)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualAmountOnType)),
                               amountConstraintColumns);
 
@@ -234,17 +234,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
 			// 2.
 			ctx.AddFieldNumeric(BestmixToken.Field_CostUnit,
                                 x => x.VisualCostPerUnit,
-                                decimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+                                numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
 
 			// Standardized cost per unit
             ctx.AddFieldNumeric(GridFieldKeys.FormulaProjectCompositionGridFieldKey.StdCostPerUnit.TranslateToken,
                                 x => x.VisualStdCostPerUnit,
-                                decimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+                                numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
 
 			// Amount
-			ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, decimals: compositionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, numberOfDecimals: compositionDecimals);
 			// From and Till are display-only; no cellValueChanged handler is attached.
-			ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, decimals: compositionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, numberOfDecimals: compositionDecimals);
 
 			// Items and the fixed filter are lambdas, so the grid reads MaterialsDetailRows and
 			// FormulaSiteFilter when it evaluates them. Replacing either collection is picked up

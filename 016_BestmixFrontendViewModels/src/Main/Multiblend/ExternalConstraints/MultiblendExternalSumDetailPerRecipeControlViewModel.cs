@@ -118,7 +118,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
             ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.Site);
-            ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, decimals: consumptionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, numberOfDecimals: consumptionDecimals);
 
             // Passed as the dependent columns of every restriction decorator, so editing any one
             // bound or the amount on type repaints the decoration of all of them.
@@ -131,19 +131,19 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                 x => x.VisualRootMaximum,
                 x => x.VisualAmountOnType
             };
-            ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.Consumption, decimals: consumptionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.Consumption, numberOfDecimals: consumptionDecimals);
             // Each editable bound sends its own property name as the field name, so the controller
             // can tell which value changed.
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, editable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum), arg))
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum), arg))
                 .WithDynamicIsReadonly(row => row.IsMinimumReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum)), boundResultColumns);
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, editable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum), arg))
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum), arg))
                 .WithDynamicIsReadonly(row => row.IsMaximumReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum)), boundResultColumns);
-            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, editable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit), arg))
+            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit), arg))
                 .WithDynamicIsReadonly(row => row.IsLowerLimitReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit)), boundResultColumns);
-            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, editable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit), arg))
+            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit), arg))
                 .WithDynamicIsReadonly(row => row.IsUpperLimitReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit)), boundResultColumns);
 
@@ -152,10 +152,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             // flags still apply on top.
             if (_showRootMinMaxColumns)
             {
-                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, editable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum), arg))
+                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum), arg))
                     .WithDynamicIsReadonly(row => row.IsRootMinimumReadonly)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum)), boundResultColumns);
-                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, editable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum), arg))
+                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum), arg))
                     .WithDynamicIsReadonly(row => row.IsRootMaximumReadonly)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum)), boundResultColumns);
             }
@@ -165,10 +165,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                     .WithDynamicIsReadonly(row => row.IsSwingActiveReadonly);
             // The swing minimum and maximum columns are display only; they have no setter.
             if(showSwingMinConstraintColumn)
-                ctx.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, decimals: compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, numberOfDecimals: compositionDecimals)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualSwingMinimum)), boundResultColumns);
             if(showSwingMaxConstraintColumn)
-                ctx.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, decimals: compositionDecimals)
+                ctx.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, numberOfDecimals: compositionDecimals)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualSwingMaximum)), boundResultColumns);
 
             // The unit name and the absolute and percentage amounts redraw together through the
@@ -179,16 +179,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                 x => x.VisualAmountPercentage, 
             };
             // The weight header gets the unit description as its parameter.
-            ctx.AddFieldNumeric(weightToken.WithParams(unitDescription), x => x.VisualAmountAbsolute, decimals: compositionDecimals)
+            ctx.AddFieldNumeric(weightToken.WithParams(unitDescription), x => x.VisualAmountAbsolute, numberOfDecimals: compositionDecimals)
                 .WithDecorator(x => AmountBaseDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualAmountAbsolute)), boundAmountColumns);
             // DynamicToken lets the header follow a later change of FieldPercOrBatchToken instead
             // of keeping the token it had when the column was built.
-            ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualAmountPercentage, decimals: compositionDecimals)
+            ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualAmountPercentage, numberOfDecimals: compositionDecimals)
                 .WithDecorator(x => AmountBaseDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualAmountPercentage)), boundAmountColumns)
                 .DynamicToken = () => FieldPercOrBatchToken;
             // FieldPercOrBatchDMToken is still the null token when the context is built, so the
             // DynamicToken is what gives this column its real header.
-            ctx.AddFieldNumeric(FieldPercOrBatchDMToken, x => x.VisualAmountPercentageDM, decimals: compositionDecimals)
+            ctx.AddFieldNumeric(FieldPercOrBatchDMToken, x => x.VisualAmountPercentageDM, numberOfDecimals: compositionDecimals)
                 .WithDecorator(x => AmountBaseDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualAmountPercentageDM)), boundAmountColumns)
                 .DynamicToken = () => FieldPercOrBatchDMToken;
 
@@ -197,15 +197,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             var constraintGroupFilter = new NorrorelFilter<BestmixFormulaExtraMaterialConstraintType>(x => x.FilterCharacters, NorrorelFilterOperator.NotEqualValueTo);
             InitializeTypeGridField(ctx, constraintGroupFilter);
 
-            ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, decimals: compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, numberOfDecimals: compositionDecimals)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualAmountOnType)), boundResultColumns);
 
             // Price decimals come from the general user setting stored as JSON; when the setting
             // is absent, 2 decimals are used.
-            ctx.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, decimals: ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
-            ctx.AddFieldNumeric(GridFieldKeys.FormulaProjectCompositionGridFieldKey.StdCostPerUnit.TranslateToken, x => x.VisualStdCostPerUnit, decimals: ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
-            ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, decimals: compositionDecimals);
-            ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, decimals: compositionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, numberOfDecimals: ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+            ctx.AddFieldNumeric(GridFieldKeys.FormulaProjectCompositionGridFieldKey.StdCostPerUnit.TranslateToken, x => x.VisualStdCostPerUnit, numberOfDecimals: ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+            ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, numberOfDecimals: compositionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, numberOfDecimals: compositionDecimals);
             
             // Items and the fixed site filter are read through delegates, so the grid always shows
             // the current rows and filter rather than a copy taken here.

@@ -311,14 +311,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
             if (applicationSettings.UseStatuses || applicationSettings.UseRecipeStatuses)
                 materialsContext.AddFieldLabel(BestmixToken.Field_Status, x => x.MaterialStatus).WithIsVisible(false);
 
-            materialsContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, decimals: _consumptionDecimals);
+            materialsContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _consumptionDecimals);
 
             // Production comparison columns need both the products feature and the caller's
             // opt-in.
             if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
             {
-                materialsContext.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, decimals: _consumptionDecimals);
-                materialsContext.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, decimals: _consumptionDecimals);
+                materialsContext.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, numberOfDecimals: _consumptionDecimals);
+                materialsContext.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, numberOfDecimals: _consumptionDecimals);
             }
 
             // Dynamically generate Bin Allocation columns

@@ -401,7 +401,7 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
             .WithIsEditable(false);
         mcc.AddFieldLabel(BestmixToken.Field_Ingredient, x => x.IngredientCodeAndDescription);
         mcc.AddFieldLabel(BestmixToken.Field_Status, x => x.Status);
-        mcc.AddFieldNumeric(BestmixToken.Field_Quantity, x => x.Quantity, decimals: _consumptionDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_Quantity, x => x.Quantity, numberOfDecimals: _consumptionDecimals);
 
         // Minimum, maximum and consumption decorations depend on all three values, so a change to
         // any one of them redraws the decoration in every such cell.
@@ -412,15 +412,15 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
             x => x.VisualMaximum,
         };
 
-        mcc.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, decimals: _consumptionDecimals)
+        mcc.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _consumptionDecimals)
             .WithDecorator(x => MaterialContractRestrictionsDecorator(x, "VisualAmountOnType"),
                 decorationDependents);
 
         if (_showCompareWithPreviousSolutionColumns)
         {
-            mcc.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, decimals: _consumptionDecimals)
+            mcc.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, numberOfDecimals: _consumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution);
-            mcc.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, decimals: _consumptionDecimals)
+            mcc.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, numberOfDecimals: _consumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution);
         }
 
@@ -438,12 +438,12 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
                     MaterialContractRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialContractRow.VisualMaximum)),
                 decorationDependents);
 
-        mcc.AddFieldNumeric(BestmixToken.Field_ContractPrice, x => x.ContractPrice, decimals: _priceValuesDecimals);
-        mcc.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, decimals: _priceValuesDecimals);
-        mcc.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, decimals: _consumptionDecimals);
-        mcc.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, decimals: _consumptionDecimals);
-        mcc.AddFieldNumeric(BestmixToken.Field_LowerPrice, x => x.VisualLowerPrice, decimals: _priceValuesDecimals);
-        mcc.AddFieldNumeric(BestmixToken.Field_UpperPrice, x => x.VisualUpperPrice, decimals: _priceValuesDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_ContractPrice, x => x.ContractPrice, numberOfDecimals: _priceValuesDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, numberOfDecimals: _priceValuesDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, numberOfDecimals: _consumptionDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, numberOfDecimals: _consumptionDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_LowerPrice, x => x.VisualLowerPrice, numberOfDecimals: _priceValuesDecimals);
+        mcc.AddFieldNumeric(BestmixToken.Field_UpperPrice, x => x.VisualUpperPrice, numberOfDecimals: _priceValuesDecimals);
 
         // Remove and edit act on the grid's current selection at execution time, not at menu
         // creation.

@@ -585,19 +585,19 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 		// Each editable constraint column writes through SetFormulaMaterialConstraintValue using
 		// the row property name as key. The names must match the strings the derived class
 		// expects.
-		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMinimum", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMinimum", arg), decimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsMinimumReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMinimum"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMaximum", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMaximum", arg), decimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsMaximumReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMaximum"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualLowerLimit", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualLowerLimit", arg), decimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsLowerLimitReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualLowerLimit"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualUpperLimit", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualUpperLimit", arg), decimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsUpperLimitReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualUpperLimit"), restrictionsDecoratedFields);
 
@@ -609,38 +609,38 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 
 		if (showSwingMinConstraintColumn)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, numberOfDecimals: compositionDecimals)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualSwingMinimum"), restrictionsDecoratedFields);
 		}
 
 		if (showSwingMaxConstraintColumn)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, numberOfDecimals: compositionDecimals)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualSwingMaximum"), restrictionsDecoratedFields);
 		}
 
 		if (_showRootMinMaxColumns)
 		{
-			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, editable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMinimum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMinimum", arg), decimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsRootMinimumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualRootMinimum"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, editable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMaximum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMaximum", arg), decimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsRootMaximumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualRootMaximum"), restrictionsDecoratedFields);
 		}
 
 		if (Permissions.HasFeature(BestmixFeature.IntegerOptimization))
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.VisualProductionMinimum, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualProductionMinimum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.VisualProductionMinimum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualProductionMinimum", arg), decimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsProductionMinimumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualProductionMinimum"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(BestmixToken.Field_Capacity, x => x.VisualCapacity, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualCapacity", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Capacity, x => x.VisualCapacity, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualCapacity", arg), decimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsCapacityReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualCapacity"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.VisualStepValue, editable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualStepValue", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.VisualStepValue, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualStepValue", arg), decimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsStepValueReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualStepValue"), restrictionsDecoratedFields);
 		}
@@ -653,70 +653,70 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 			x => x.VisualAmountAbsolute,
 			x => x.VisualAmountPercentage
 		};
-		ctx.AddFieldNumeric(weightToken.WithParams(unitDescription), x => x.VisualAmountAbsolute, decimals: compositionDecimals)
+		ctx.AddFieldNumeric(weightToken.WithParams(unitDescription), x => x.VisualAmountAbsolute, numberOfDecimals: compositionDecimals)
 		   .WithDecorator(x => AmountBaseDecorator(x, "VisualAmountAbsolute"), amountVisualNames);
 
 		if (_showCompareWithPreviousSolutionColumns)
 		{
-			ctx.AddFieldNumeric(previousSolutionWeightToken.WithParams(unitDescription), x => x.VisualPreviousSolutionAmountAbsolute, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(previousSolutionWeightToken.WithParams(unitDescription), x => x.VisualPreviousSolutionAmountAbsolute, numberOfDecimals: compositionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution);
-			ctx.AddFieldNumeric(_weightTokenForPreviousSolutionDiff.WithParams(unitDescription), x => x.VisualAmountAbsoluteDiff, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(_weightTokenForPreviousSolutionDiff.WithParams(unitDescription), x => x.VisualAmountAbsoluteDiff, numberOfDecimals: compositionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution);
 		}
 
 		if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
 		{
-			ctx.AddFieldNumeric(_weightTokenForLinkedProduct, x => x.LinkedProductVisualAmountAbsolute, decimals: compositionDecimals);
-			ctx.AddFieldNumeric(_weightTokenForLinkedProductDiff, x => x.LinkedProductVisualAmountAbsoluteDiff, decimals: compositionDecimals);
+			ctx.AddFieldNumeric(_weightTokenForLinkedProduct, x => x.LinkedProductVisualAmountAbsolute, numberOfDecimals: compositionDecimals);
+			ctx.AddFieldNumeric(_weightTokenForLinkedProductDiff, x => x.LinkedProductVisualAmountAbsoluteDiff, numberOfDecimals: compositionDecimals);
 		}
 
 		// The header is fixed when the context is built, but the tokens only get their real values
 		// later in InitializeDetail. DynamicToken lets the header follow the current token instead
 		// of the one captured here.
-		ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualAmountPercentage, decimals: compositionDecimals)
+		ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualAmountPercentage, numberOfDecimals: compositionDecimals)
 		   .WithDecorator(x => AmountBaseDecorator(x, "VisualAmountPercentage"), amountVisualNames)
 		   .DynamicToken = () => FieldPercOrBatchToken;
 
 		if (_showCompareWithPreviousSolutionColumns)
 		{
-			ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualPreviousSolutionAmountPercentage, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(FieldPercOrBatchToken, x => x.VisualPreviousSolutionAmountPercentage, numberOfDecimals: compositionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution)
 			   .DynamicToken = () => FieldPercOrBatchToken;
-			ctx.AddFieldNumeric(FieldDiffPercOrBatchToken, x => x.VisualAmountPercentageDiff, decimals: compositionDecimals)
+			ctx.AddFieldNumeric(FieldDiffPercOrBatchToken, x => x.VisualAmountPercentageDiff, numberOfDecimals: compositionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution)
 			   .DynamicToken = () => FieldDiffPercOrBatchToken;
 		}
 
 		if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_Product, x => x.LinkedProductVisualAmountPercentage, decimals: compositionDecimals);
-			ctx.AddFieldNumeric(BestmixToken.Field_DiffProductAbs, x => x.LinkedProductVisualAmountPercentageDiff, decimals: compositionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_Product, x => x.LinkedProductVisualAmountPercentage, numberOfDecimals: compositionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_DiffProductAbs, x => x.LinkedProductVisualAmountPercentageDiff, numberOfDecimals: compositionDecimals);
 		}
 
-		ctx.AddFieldNumeric(BestmixToken.Field_Batch, x => x.VisualRoundedWeight, decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_Batch, x => x.VisualRoundedWeight, numberOfDecimals: compositionDecimals)
 		   .WithHeaderImage(BestmixImage.Round)
 		   .WithIsSortable(false);
 
 		var typeFilter = new NorrorelFilter<TEnum>(x => x.FilterCharacters, NorrorelFilterOperator.Contains);
 		InitializeTypeGridField(ctx, typeFilter);
 
-		ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, numberOfDecimals: compositionDecimals)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualAmountOnType"), restrictionsDecoratedFields);
 
 		// When no price decimals setting exists, cost per unit shows 2 decimals.
 		var defaultDecimalPlacesForPrices = ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)
 																					  ?.FromJson<int>() ?? 2;
-		ctx.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, decimals: defaultDecimalPlacesForPrices);
+		ctx.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, numberOfDecimals: defaultDecimalPlacesForPrices);
 		if (_showStandardizedCostPerUnitColumn)
 		{
 			var defaultDecimalPlacesForStandardizedPrices = ((IUserSettingsVault)UserSettingsService.Data).GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)
 																						  ?.FromJson<int>() ?? 2;
-			ctx.AddFieldNumeric(GridFieldKeys.FormulaProjectCompositionGridFieldKey.StdCostPerUnit.TranslateToken, x => x.VisualStdCostPerUnit, decimals: defaultDecimalPlacesForStandardizedPrices);
+			ctx.AddFieldNumeric(GridFieldKeys.FormulaProjectCompositionGridFieldKey.StdCostPerUnit.TranslateToken, x => x.VisualStdCostPerUnit, numberOfDecimals: defaultDecimalPlacesForStandardizedPrices);
 
 		}
 
-		ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, decimals: compositionDecimals);
-		ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, decimals: compositionDecimals);
+		ctx.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, numberOfDecimals: compositionDecimals);
+		ctx.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, numberOfDecimals: compositionDecimals);
 
 		// Items and the fixed filter are read through lambdas, so replacing MaterialsDetailRows or
 		// FormulaSiteFilter later is reflected without recreating the context.

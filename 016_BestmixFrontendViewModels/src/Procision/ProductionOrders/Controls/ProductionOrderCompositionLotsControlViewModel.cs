@@ -346,14 +346,14 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.StorageLocation, x => x.StorageLocation);
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Packaging, x => x.LotPackaging);
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AveragePackagingSize, x => x.AveragePackagingSizeWithUnit);
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.NumberPackagings, x => x.NumberOfPackagings, decimals: 2);
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.NumberPackagings, x => x.NumberOfPackagings, numberOfDecimals: 2);
 
             // ParentProductionOrder must not be null when the grid is first built. Its IsMain flag
             // decides once whether the per-batch columns exist; a later parent with a different
             // flag does not add or remove them.
             if (ParentProductionOrder!.IsMain)
             {
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.NumberPackagingsPerBatch, x => x.NumberOfPackagingsPerBatch, decimals: 2);
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.NumberPackagingsPerBatch, x => x.NumberOfPackagingsPerBatch, numberOfDecimals: 2);
             }
 
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Status, x => x.Status);
@@ -362,49 +362,49 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             // them change.
             var restrictionsDecoratorArgs = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimum, x => x.VisualMaximum, x => x.VisualAmountPercentage };
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Minimum, x => x.VisualMinimum, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimum), arg))
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Minimum, x => x.VisualMinimum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimum), arg))
                 .WithDynamicIsReadonly(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimum)), restrictionsDecoratorArgs);
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Maximum, x => x.VisualMaximum, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximum), arg))
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Maximum, x => x.VisualMaximum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximum), arg))
                 .WithDynamicIsReadonly(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximum)), restrictionsDecoratorArgs);
 
             var productionOrderRestrictionsDecoratorArgs = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimumQuantity, x => x.VisualMaximumQuantity, x => x.AllocatedQuantity };
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity), arg))
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity), arg))
                 .WithDynamicIsReadonly(x => x.IsReadonly)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity)), productionOrderRestrictionsDecoratorArgs);
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity), arg))
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity), arg))
                 .WithDynamicIsReadonly(x => x.IsReadonly)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity)), productionOrderRestrictionsDecoratorArgs);
 
             var restrictionsDecoratorArgsBatch = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimumBatch, x => x.VisualMaximumBatch, x => x.QuantityPerBatch };
             if (ParentProductionOrder.IsMain)
             {
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch), arg))
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch), arg))
                     .WithDynamicIsReadonly(x => x.IsReadonly)
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch)), restrictionsDecoratorArgsBatch);
 
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, isEditable: !IsViewMode, decimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch), arg))
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch), arg))
                     .WithDynamicIsReadonly(x => x.IsReadonly)
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch)),
                         restrictionsDecoratorArgsBatch);
             }
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AvailableQuantity, x => x.AvailableQuantity, decimals: CompositionDecimals);
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AvailableQuantity, x => x.AvailableQuantity, numberOfDecimals: CompositionDecimals);
             // The percentage cell is decorated under the VisualAmountOnType name, not under the
             // name of its own bound property.
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, decimals: CompositionDecimals)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, numberOfDecimals: CompositionDecimals)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualAmountOnType)), restrictionsDecoratorArgs);
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, decimals: CompositionDecimals)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, numberOfDecimals: CompositionDecimals)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.AllocatedQuantity)), productionOrderRestrictionsDecoratorArgs);
 
             if (ParentProductionOrder.IsMain)
             {
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, decimals: CompositionDecimals)
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, numberOfDecimals: CompositionDecimals)
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.QuantityPerBatch)), restrictionsDecoratorArgsBatch);
             }
             ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Allocated, x => x.Allocated, isEditable: false);
@@ -412,7 +412,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AvailableDate, x => x.AvailableDateLocal, isEditable: false, withTimeSelection: true);
             ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.ShelfLifeDate, x => x.ShelflifeDateLocal, isEditable: false, withTimeSelection: true);
             // Without a saved setting, prices show 2 decimals.
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Price, x => x.VisualPrice, isEditable: false, decimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Price, x => x.VisualPrice, isEditable: false, numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
             ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreCompletePackaging, x => x.IgnoreCompletePackaging, isEditable: !IsViewMode, gridCellValueChangedCallback: SetIgnoreCompletePackaging)
                 .WithDynamicIsReadonly(x => x.IsReadonly);
             ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreLotAnalysis, x => x.IgnoreLotAnalysis, isEditable: !IsViewMode, gridCellValueChangedCallback: SetIgnoreLotAnalysis)

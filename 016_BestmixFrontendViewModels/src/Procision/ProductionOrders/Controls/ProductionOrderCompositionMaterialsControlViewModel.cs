@@ -465,28 +465,28 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         ctx.AddFieldNumericInt(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Version, x => x.Version);
         // Product weight, previous-order percentage, quantity per batch and the batch bounds exist
         // only for main orders.
-        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(BestmixToken.Field_ProductIW, x => x.ProductVisualAmountAbsolute, decimals: _compositionDecimals).WithFieldKey(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Weight);
+        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(BestmixToken.Field_ProductIW, x => x.ProductVisualAmountAbsolute, numberOfDecimals: _compositionDecimals).WithFieldKey(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Weight);
         ctx.AddFieldLabel(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Type, x => x.ConstraintTypeText);
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.OnType, x => x.ProductVisualAmountOnType, decimals: _compositionDecimals);
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.OnType, x => x.ProductVisualAmountOnType, numberOfDecimals: _compositionDecimals);
 
         // These three columns exist only with the integer-optimization feature. Their values come
         // from the row's production parameters, which MaterialRestrictionsDecorator marks with an
         // icon.
         if (Permissions.HasFeature(BestmixFeature.IntegerOptimization))
         {
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.ProductionMinimum, x => x.VisualProductionMinimum, decimals: decimals)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.ProductionMinimum, x => x.VisualProductionMinimum, numberOfDecimals: decimals)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualProductionMinimum)));
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Capacity, x => x.VisualCapacity, decimals: decimals)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Capacity, x => x.VisualCapacity, numberOfDecimals: decimals)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualCapacity)));
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.StepValue, x => x.VisualStepValue, decimals: decimals)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.StepValue, x => x.VisualStepValue, numberOfDecimals: decimals)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualStepValue)));
         }
 
         // Lower and upper limits also need the manage-limits function permission, on top of edit
         // mode.
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.LowerLimit, x => x.VisualLowerLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.LowerLimit, x => x.VisualLowerLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit), x))
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
@@ -495,7 +495,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.VisualCapacity,
                 x => x.ProductionOrderVisualAmountOnType);
 
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.UpperLimit, x => x.VisualUpperLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.UpperLimit, x => x.VisualUpperLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit), x))
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
@@ -504,9 +504,9 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.VisualCapacity,
                 x => x.ProductionOrderVisualAmountOnType);
 
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Percentage, x => x.ProductionOrderVisualAmountPercentageOnLevel, decimals: _compositionDecimals);
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Percentage, x => x.ProductionOrderVisualAmountPercentageOnLevel, numberOfDecimals: _compositionDecimals);
 
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.OnTypePO, x => x.ProductionOrderVisualAmountOnType, decimals: _compositionDecimals)
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.OnTypePO, x => x.ProductionOrderVisualAmountOnType, numberOfDecimals: _compositionDecimals)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualAmountOnType)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
@@ -514,11 +514,11 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.VisualUpperLimit,
                 x => x.VisualCapacity,
                 x => x.ProductionOrderVisualAmountOnType);
-        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.PercentagePreviousPO, x => x.PreviousProductionOrderVisualAmountPercentage, decimals: _compositionDecimals);
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.PercentageProduct, x => x.ProductVisualAmountPercentage, decimals: _compositionDecimals);
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, decimals: _compositionDecimals);
-        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, decimals: _compositionDecimals);
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.AvailableQuantity, x => x.AvailableQuantity, decimals: _compositionDecimals);
+        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.PercentagePreviousPO, x => x.PreviousProductionOrderVisualAmountPercentage, numberOfDecimals: _compositionDecimals);
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.PercentageProduct, x => x.ProductVisualAmountPercentage, numberOfDecimals: _compositionDecimals);
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, numberOfDecimals: _compositionDecimals);
+        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, numberOfDecimals: _compositionDecimals);
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.AvailableQuantity, x => x.AvailableQuantity, numberOfDecimals: _compositionDecimals);
 
         ctx.AddFieldNumericInt(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Lots, x => x.NumberOfLots);
         ctx.AddFieldNumericInt(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Allocated, x => x.AllocatedLots);
@@ -526,7 +526,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         // Minimum and Maximum can be edited in edit mode, but each row can lock them through
         // IsReadonly. The listed properties make the decorator refresh when any related limit or
         // amount changes.
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Minimum, x => x.VisualMinimum, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimum), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Minimum, x => x.VisualMinimum, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimum), x))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMinimum)),
                 x => x.VisualMinimum,
@@ -536,7 +536,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.VisualCapacity,
                 x => x.ProductionOrderVisualAmountOnType);
 
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Maximum, x => x.VisualMaximum, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximum), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Maximum, x => x.VisualMaximum, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximum), x))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMaximum)),
                 x => x.VisualMinimum,
@@ -549,15 +549,15 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Use, x => x.Use, !IsViewMode, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.Use), x));
 
         // The quantity and batch bounds use the row's IsReadOnlyQuantity, not IsReadonly.
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumQuantity), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumQuantity), x))
             .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
 
-        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumQuantity), x))
+        ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumQuantity), x))
             .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
 
-        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumBatch), x))
+        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumBatch), x))
                 .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
-        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, !IsViewMode, decimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumBatch), x))
+        if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumBatch), x))
             .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
 
         ctx.DynamicItems = () => Composition;

@@ -316,18 +316,18 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             {
                 ctx.AddFieldLabel(BestmixToken.Field_Status, x => x.Status).WithIsVisible(false);
             }
-            ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, decimals: this._compositionDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, numberOfDecimals: this._compositionDecimals);
             if (IsTypeVisible)
             {
                 ctx.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ConstraintType.DisplayValue);
             }
             if (IsPercentBatchValueVisible)
             {
-                ctx.AddFieldNumeric(formulaTranslatedEnumHelper.FieldPercOrBatchToken, x => x.VisualAmountPercentage, decimals: this._compositionDecimals);
+                ctx.AddFieldNumeric(formulaTranslatedEnumHelper.FieldPercOrBatchToken, x => x.VisualAmountPercentage, numberOfDecimals: this._compositionDecimals);
             }
             if (IsIngoingWeightVisible)
             {
-                ctx.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(unitCompositionName), x => x.VisualAmountAbsolute, decimals: this._compositionDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(unitCompositionName), x => x.VisualAmountAbsolute, numberOfDecimals: this._compositionDecimals);
             }
 
             // Fields added up to this point go into a fixed, unlabelled band that cannot be moved.
@@ -345,22 +345,22 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             minMaxBand.WithDynamicIsVisible(() => IsMinimumMaximumVisible);
             ctx.GridBands.Add(minMaxBand);
 
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(minMaxBand)
                 .WithDynamicIsVisible(() => IsMinimumMaximumVisible);
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(minMaxBand)
                 .WithDynamicIsVisible(() => IsMinimumMaximumVisible);
-            ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationMinMax, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationMinMax, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(minMaxBand)
                 .WithDynamicIsVisible(() => IsAbsoluteDeviationMinMaxVisible);
-            ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationMinMax, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationMinMax, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(minMaxBand)
@@ -369,22 +369,22 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             var lowerUpperLimitBand = new NorrorelGridBand(BestmixToken.UiLabel_LowerLimitUpperLimit) { IsDynamic = true }.WithAllowMoving(true);
             lowerUpperLimitBand.WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
             ctx.GridBands.Add(lowerUpperLimitBand);
-            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperLimitBand)
                 .WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
-            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperLimitBand)
                 .WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
-            ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationLowerUpper, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationLowerUpper, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperLimitBand)
                 .WithDynamicIsVisible(() => IsAbsoluteDeviationLimitVisible);
-            ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationLowerUpper, decimals: this._compositionDecimals)
+            ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationLowerUpper, numberOfDecimals: this._compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperLimitBand)

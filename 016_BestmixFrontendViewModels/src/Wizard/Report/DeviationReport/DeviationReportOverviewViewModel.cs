@@ -498,7 +498,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             ctx.AddFieldNumeric(
                     BestmixToken.Field_AmountType,
                     x => x.VisualAmountOnType,
-                    decimals: _compositionDecimals);
+                    numberOfDecimals: _compositionDecimals);
 
             if (IsTypeVisible)
             {
@@ -534,7 +534,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Minimum,
                         x => x.Minimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(minMaxBand)
@@ -542,7 +542,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Maximum,
                         x => x.Maximum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(minMaxBand)
@@ -550,7 +550,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation,
                         x => x.AbsoluteDeviationMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(minMaxBand)
@@ -558,7 +558,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(new object[] { fieldAmountType }),
                         x => x.PercentualDeviationMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(minMaxBand)
@@ -575,7 +575,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit,
                         x => x.LowerLimit,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(lowerUpperBand)
@@ -583,7 +583,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit,
                 x => x.UpperLimit,
-                decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperBand)
@@ -591,7 +591,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation,
                 x => x.AbsoluteDeviationLowerUpper,
-                decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperBand)
@@ -599,7 +599,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(new object[] { fieldAmountType }),
                 x => x.PercentualDeviationLowerUpper,
-                decimals: _compositionDecimals)
+                numberOfDecimals: _compositionDecimals)
                 .WithIsSortable(true)
                 .WithAllowMoving(true)
                 .WithBand(lowerUpperBand)
@@ -616,7 +616,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_SwingMin,
                         x => x.SwingMinimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(swingminmaxband)
@@ -624,7 +624,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_SwingMax,
                     x => x.SwingMaximum,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(true)
                     .WithAllowMoving(true)
                     .WithBand(swingminmaxband)
@@ -632,7 +632,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation,
                     x => x.AbsoluteDeviationSwing,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(true)
                     .WithAllowMoving(true)
                     .WithBand(swingminmaxband)
@@ -640,7 +640,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(new object[] { fieldAmountType }),
                     x => x.PercentualDeviationSwing,
-                    decimals: _compositionDecimals)
+                    numberOfDecimals: _compositionDecimals)
                     .WithIsSortable(true)
                     .WithAllowMoving(true)
                     .WithBand(swingminmaxband)
@@ -656,21 +656,21 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Minimum,
                         x => x.VisualNonHydratedMinimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterCalcBand);
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Maximum,
                         x => x.VisualNonHydratedMaximum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterCalcBand);
 
                 ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation,
                         x => x.AbsoluteDeviationNonWaterHydratedMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterCalcBand)
@@ -678,7 +678,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(new object[] { fieldAmountType }),
                         x => x.PercentualDeviationNonWaterHydratedMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterCalcBand)
@@ -693,21 +693,21 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Minimum,
                         x => x.VisualNonWaterMinimum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterOriginalBand);
 
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Maximum,
                         x => x.VisualNonWaterMaximum,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterOriginalBand);
 
                 ctx.AddFieldNumeric(BestmixToken.UiLabel_Deviation,
                         x => x.AbsoluteDeviationNonWaterMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterOriginalBand)
@@ -715,7 +715,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
 
                 ctx.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(new object[] { fieldAmountType }),
                         x => x.PercentualDeviationNonWaterMinMax,
-                        decimals: _compositionDecimals)
+                        numberOfDecimals: _compositionDecimals)
                         .WithIsSortable(true)
                         .WithAllowMoving(true)
                         .WithBand(nonWaterOriginalBand)

@@ -127,12 +127,12 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
         // VisualPrice and use the same decorator.
         if (_isShowingMarketValues)
         {
-            materialsDetailContext.AddFieldNumeric(BestmixToken.Field_MarketPrice, x => x.VisualPrice, decimals: _priceValuesDecimals)
+            materialsDetailContext.AddFieldNumeric(BestmixToken.Field_MarketPrice, x => x.VisualPrice, numberOfDecimals: _priceValuesDecimals)
                 .WithDecorator(CreateMaterialPriceDecorator, priceDecoratorProperties);
         }
         else
         {
-            materialsDetailContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, decimals: _priceValuesDecimals)
+            materialsDetailContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, numberOfDecimals: _priceValuesDecimals)
                 .WithDecorator(CreateMaterialPriceDecorator, priceDecoratorProperties);
         }
         // These are the properties the restriction decorator watches. Consumption, Min and Max are
@@ -196,7 +196,7 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
         materialsDetailContext.AddFieldNumeric(
                 BestmixToken.Field_CostUnit, 
                 x => x.VisualCostPerUnit,
-                decimals: UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2)
+                numberOfDecimals: UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2)
             .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
         materialsDetailContext.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, false, _compositionDecimals)
             .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);

@@ -191,21 +191,21 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         dto.AddFieldImage(BestmixToken.Field_Availability, x => x.MaterialAvailabilityImage, x => x.StatusTooltip, new ConvertNorrorelImageToImageSourceWithConditionalOverlay(NorrorelImageSize.Size16X16, NorrorelImageOverlayPosition.RightTop));
         // The price cell is redrawn again when the price, its overlay flag, or the site or
         // customer the price came from changes.
-        dto.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, decimals: _priceValuesDecimals)
+        dto.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, numberOfDecimals: _priceValuesDecimals)
             .WithDecorator(CreateMaterialPriceDecorator, x => x.VisualPrice, x => x.IsPriceOverlay, x => x.IngredientPriceSiteId, x => x.IngredientPriceCustomerId, x => x.IsPriceOverlay);
-        dto.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, decimals: _comsumptionDecimals);
+        dto.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _comsumptionDecimals);
         // The purchased cell is checked against the restriction kept under the VisualAmountOnType
         // field name, and is redrawn when purchased, minimum or maximum changes.
-        dto.AddFieldNumeric(BestmixToken.Field_Purchased, x => x.VisualPurchased, decimals: _comsumptionDecimals)
+        dto.AddFieldNumeric(BestmixToken.Field_Purchased, x => x.VisualPurchased, numberOfDecimals: _comsumptionDecimals)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualAmountOnType)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
 
         if (_showCompareWithPreviousSolutionColumns)
         {
             // This second consumption column shares its caption with the current one and is set
             // apart only by the previous solution header image.
-            dto.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, decimals: _comsumptionDecimals)
+            dto.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, numberOfDecimals: _comsumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution);
-            dto.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, decimals: _comsumptionDecimals)
+            dto.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, numberOfDecimals: _comsumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution);
         }
 
@@ -213,8 +213,8 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         // flag.
         if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
         {
-            dto.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, decimals: _comsumptionDecimals);
-            dto.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, decimals: _comsumptionDecimals);
+            dto.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, numberOfDecimals: _comsumptionDecimals);
+            dto.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, numberOfDecimals: _comsumptionDecimals);
         }
 
         dto.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _compositionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMinimum), arg))
@@ -223,11 +223,11 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMaximum)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
         // The price decimals setting is read again each time the grid is built, unlike the other
         // price columns, which use the value read in the constructor.
-        dto.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, decimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
-        dto.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, decimals: _compositionDecimals);
-        dto.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, decimals: _compositionDecimals);
-        dto.AddFieldNumeric(BestmixToken.Field_LowerPrice, x => x.VisualLowerPrice, decimals: _priceValuesDecimals);
-        dto.AddFieldNumeric(BestmixToken.Field_UpperPrice, x => x.VisualUpperPrice, decimals: _priceValuesDecimals);
+        dto.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+        dto.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, numberOfDecimals: _compositionDecimals);
+        dto.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, numberOfDecimals: _compositionDecimals);
+        dto.AddFieldNumeric(BestmixToken.Field_LowerPrice, x => x.VisualLowerPrice, numberOfDecimals: _priceValuesDecimals);
+        dto.AddFieldNumeric(BestmixToken.Field_UpperPrice, x => x.VisualUpperPrice, numberOfDecimals: _priceValuesDecimals);
 
         // Rows and the site filter are read through delegates, so the grid always sees the current
         // collection and filter, not the ones present when it was built.

@@ -748,40 +748,40 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
         ];
 
         // Reads .Value directly, so this column expects DisplayValueOnType to be set on every row.
-        context.AddFieldNumeric(BestmixToken.Field_POValueStar, x => x.DisplayValueOnType.Value, numberOfDecimalsExpression: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(BestmixToken.Field_POValueStar, x => x.DisplayValueOnType.Value, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "DisplayValueOnType"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, numberOfDecimalsExpression: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "CalculatedDisplayValueOnType"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, numberOfDecimalsExpression: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(ProductCalculatedDisplayValueDecorator);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.PreviousPOValue, x => x.PreviousDisplayValueOnType, numberOfDecimalsExpression: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.PreviousPOValue, x => x.PreviousDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
         // Editing needs both the function permission, fixed when the grid is built, and a row that
         // is not read-only; lower and upper limits use a separate permission.
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Minimum, x => x.VisualMinimum, HasFunctionManageNutrientConstraints, numberOfDecimalsExpression: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMinimum), arg))
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Minimum, x => x.VisualMinimum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMinimum), arg))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualMinimum"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Maximum, x => x.VisualMaximum, HasFunctionManageNutrientConstraints, numberOfDecimalsExpression: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMaximum), arg))
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Maximum, x => x.VisualMaximum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMaximum), arg))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualMaximum"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.LowerLimit, x => x.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsExpression: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualLowerLimit), arg))
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.LowerLimit, x => x.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualLowerLimit), arg))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualLowerLimit"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.UpperLimit, x => x.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsExpression: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualUpperLimit), arg))
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.UpperLimit, x => x.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualUpperLimit), arg))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualUpperLimit"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Target, x => x.VisualTarget, HasFunctionManageNutrientConstraints, numberOfDecimalsExpression: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualTarget), arg))
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Target, x => x.VisualTarget, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualTarget), arg))
             .WithDynamicIsReadonly(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualTarget"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferenceAbs, x => x.VisualDifferenceAbsolute, numberOfDecimalsExpression: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferenceAbs, x => x.VisualDifferenceAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
         context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferencePercentage, x => x.VisualDifferencePercentage, false, 2);
 

@@ -536,7 +536,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
@@ -545,7 +545,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
@@ -557,7 +557,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
@@ -566,7 +566,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
@@ -743,7 +743,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
@@ -752,7 +752,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
@@ -762,7 +762,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
@@ -771,7 +771,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
@@ -897,7 +897,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
@@ -906,7 +906,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
-            true, numericDecimalDigits: _compositionDecimals,
+            true, numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
@@ -916,7 +916,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
@@ -925,7 +925,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
-            numericDecimalDigits: _compositionDecimals,
+            numberOfDecimals: _compositionDecimals,
             onCellGotValue:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
