@@ -68,13 +68,13 @@ public class IngredientAnalysisCalculator
             {
                 // Only the ingredient id is checked against the cache, so a cached value is reused
                 // for every lot of that ingredient.
-                var partition = groupingList2.Partition(x => ingredientAnalysisValuesByIngredientId.ContainsKey(x.id));
+                var partition = groupingList2.Partition(x => ingredientAnalysisValuesByIngredientId.ContainsKey(x.Id));
                 var processedIngredientIds = partition.Item1;
                 unprocessedIngredientIds = partition.Item2;
                 
 
                 var analysisValues = processedIngredientIds
-                    .Select(x => ingredientAnalysisValuesByIngredientId[x.id]);
+                    .Select(x => ingredientAnalysisValuesByIngredientId[x.Id]);
 
                 result.AddRange(analysisValues);
             }

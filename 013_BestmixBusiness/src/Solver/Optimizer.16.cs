@@ -219,7 +219,7 @@ public sealed partial class Optimizer
       ICanOptimize entity, bool useSolution, SolverSolution? solverSolution, double total, Action<ICanOptimize>? changedEntity, Action<ICanOptimize>? mainChangedEntity, bool isBlocked)
   {
     var optimizableRecipesThatOccurMultipleTimes = mainEntity.Includes
-      .Where(x => x is { Active: true, IsOptimizable: true, OccursMultipleTimes: true } && (x.IsRecipe || x.IsPreMix)).Select(x => x.GetTypedId()).ToHashSet();
+      .Where(x => x is { Active: true, IsOptimizable: true, OccursMultipleTimes: true } && (x.IsRecipe || x.Premix)).Select(x => x.GetTypedId()).ToHashSet();
     var optimizableRecipesThatOccurMultipleTimesTotalAmount = new ConcurrentDictionary<NorrorelTypedId, double>();
     var optimizableRecipesThatOccurMultipleTimesHavingLargestAmounts = new Dictionary<NorrorelTypedId, NorrorelTypedId>();
     GetMaterialAmounts(model, mappedDimensionId, mainEntity, parentEntityIds,

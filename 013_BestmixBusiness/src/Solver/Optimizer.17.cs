@@ -238,7 +238,7 @@ public sealed partial class Optimizer
                     .Composition.AddRange(entity.MaterialConstraints.Select(x => x.MaterialTypedId).Except(entity.Composition.Select(x => x.MaterialTypedId)).Select(mid => new CompositionValue
                     {
                         Id = mid.Id,
-                        MaterialTypeName = mid.TypeName,
+                        MaterialTypeName = mid.DomainTypeName,
                         AmountBaseName = BestmixAmountBase.Percentage.Name
                     }).ToList());
             }

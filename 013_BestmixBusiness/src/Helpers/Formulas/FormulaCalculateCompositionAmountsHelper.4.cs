@@ -157,7 +157,7 @@ namespace Bestmix.Business.Helpers.Formulas
                 // The analysis must match the formula's customer and site as well as the id,
                 // because the same ingredient can carry different values per site. If none
                 // matches, both results stay 0.
-                var analysis = analyses.FirstOrDefault(x => x.TypedId == materialTypedId
+                var analysis = analyses.FirstOrDefault(x => x.MaterialTypedId == materialTypedId
                                                             && x.CustomerId == formula.CustomerId
                                                             && x.SiteId == formula.SiteId);
                 if (analysis is not null)
@@ -195,7 +195,7 @@ namespace Bestmix.Business.Helpers.Formulas
                 // ToDictionary throws when two analyses share an id for the same customer and
                 // site, so the analysis list must hold one entry per ingredient per site.
                 var analysesDic = analyses.Where(x => x.CustomerId == formula.CustomerId && x.SiteId == formula.SiteId)
-                                          .ToDictionary(x => x.TypedId.Id, x => x.Analysis);
+                                          .ToDictionary(x => x.MaterialTypedId.Id, x => x.Analysis);
                 foreach (var compositionValue in formula.Composition)
                 {
                     double? dryMatterPercentage = null;

@@ -107,7 +107,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // include constraints are built, so those constraints use the new bounds.
                         setConstraint?.Invoke(true, materialConstraint);
 
-                        var (formulaIngredientDatas, allFixedAmountsMaterials) = await GetDataForIncludeConstraint(dimensionId, materialTypedId, x => x.RecipeMultiblendDimensionOptimizationData.FixedGlobalAmountMaterials, true, formulaIngredientDatasIncludes);
+                        var (formulaIngredientDatas, allFixedAmountsMaterials) = await GetDataForIncludeConstraint(dimensionId, materialTypedId, x => x.RecipeMultiblendDimensionOptimizationData.FixedAmountsMaterials, true, formulaIngredientDatasIncludes);
 
                         var materialConstraintCollection = new List<T>();
                         // Each constraint goes into exactly one of the two lists, according to its

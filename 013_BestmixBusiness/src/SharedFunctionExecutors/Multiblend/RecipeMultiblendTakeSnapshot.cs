@@ -318,12 +318,12 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
                 }
                 else if (snapshotsForDimensionBySiteId.ContainsKey(-1))
                 {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId[-1].TypedIdsOfMaterialsForMaterialsTabs!
+                    participatingMainFormulas = snapshotsForDimensionBySiteId[-1].MaterialsForMaterialsTabs!
                         .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
                 }
                 else
                 {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId.Values.SelectMany(x => x.TypedIdsOfMaterialsForMaterialsTabs!)
+                    participatingMainFormulas = snapshotsForDimensionBySiteId.Values.SelectMany(x => x.MaterialsForMaterialsTabs!)
                         .Distinct()
                         .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
                 }
@@ -340,7 +340,7 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
                 }
                 else
                 {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId[siteId].TypedIdsOfMaterialsForMaterialsTabs!
+                    participatingMainFormulas = snapshotsForDimensionBySiteId[siteId].MaterialsForMaterialsTabs!
                         .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
                 }
             }

@@ -146,7 +146,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
             // same snapshot.
             var serializedFormula = formula.ToJsonWithoutRelatedData();
 
-            var templateIds = productMasters.Select(pm => pm.ProductMasterTemplateId).Distinct();
+            var templateIds = productMasters.Select(pm => pm.TemplateId).Distinct();
             // The template cache task starts here so it runs alongside product creation. It is
             // only awaited during recipe post-processing.
             var productMasterTemplatesTask = _services.ListObjectCache.CacheListObjects<ListProductMasterTemplate>(templateIds);

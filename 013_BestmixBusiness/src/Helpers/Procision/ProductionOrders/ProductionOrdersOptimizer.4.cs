@@ -297,8 +297,8 @@ public partial class ProductionOrdersOptimizer
             var solverColumnsCurrent = productionOrderCanOptimizeCurrent == productionOrderCanOptimize
                 ? solverColumns
                 : relative
-                    ? solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.LotCode == x.Code).ProductionOrderInputId == productionOrderCanOptimize.Id).ToList()
-                    : solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.LotCode == x.Code).ProductionOrderInputId != productionOrderCanOptimize.Id).ToList();
+                    ? solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.Code == x.Code).ProductionOrderInputId == productionOrderCanOptimize.Id).ToList()
+                    : solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.Code == x.Code).ProductionOrderInputId != productionOrderCanOptimize.Id).ToList();
             productionOrderCanOptimizeCurrent.ProductionOrder.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints().Where(x => x.Use && x.ProductionMinimum > 0).ForEach(materialConstraint =>
             {
                 var materialTypedId = materialConstraint.MaterialTypedId;
@@ -316,7 +316,7 @@ public partial class ProductionOrdersOptimizer
                         var lotCodes = lotIdToLinkedMaterialTypedIdMapper
                             .Where(y => y.Value == materialConstraint.MaterialTypedId)
                             .Select(y => lots.Single(x => x.Id == y.Key))
-                            .Select(x => new { LotCode = x.LotCode, Lot = x }).Distinct()
+                            .Select(x => new { LotCode = x.Code, Lot = x }).Distinct()
                             .ToList();
 
                         // Lot barcodes of the collected lots can appear as column codes too, so
@@ -389,7 +389,7 @@ public partial class ProductionOrdersOptimizer
                     var lotCodes = filteredLotIdToLinkedMaterialTypedIdMapper
                             .Where(y => y.Value == materialTypedId)
                             .Select(y => lots.Single(x => x.Id == y.Key))
-                            .Select(x => new { LotCode = x.LotCode, Lot = x }).Distinct()
+                            .Select(x => new { LotCode = x.Code, Lot = x }).Distinct()
                             .ToList();
 
                     var barcodesOfLotCodes = (from barcode in lotCodes.SelectMany(x => x.Lot.Barcodes)
