@@ -27,11 +27,11 @@ public partial class FormulaCompositionControlViewModel<TFormula>
 	/// cell-change hook and the toolbar commands. Column order here is the order in which they are
 	/// added to the grid.
 	/// </summary>
-	protected override async Task PostInitialize()
+	protected async Task PostInitialize()
 	{
 		// Base initialization runs first so that Grid and the command infrastructure exist before
 		// they are used here.
-		await base.PostInitialize();
+		await base.OnInitialized();
 
 		// The grid is read once into a local, and all columns and commands share this same
 		// instance.

@@ -40,7 +40,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
     where TFormula : Formula
 {
 
-            public async Task HandlePaste(string pasteContent)
+            public async Task HandlePasteContent(INorrorelGridContext ctx, string pasteContent, System.Collections.IList visibleRows, IEnumerable<string> visibleGridColumnHeaders)
     {
         // Pasting is only accepted into an empty composition; any existing row makes the paste a
         // no-op without a message.

@@ -18,11 +18,11 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
 {
     #region MethodOverrides
 
-    protected override async Task TryCreateButtonGroupsAsync(NorrorelMenuItemCollection buttonGroupsCollection)
+    protected async Task TryCreateButtonGroupsAsync(NorrorelMenuItemGroupCollection buttonGroupsCollection)
     {
         // The base groups must exist first, because the start group is searched below for the item
         // the base class placed at priority 60.
-        await base.TryCreateButtonGroupsAsync(buttonGroupsCollection);
+        await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
         // Group priorities set the left-to-right order of the ribbon groups: start 10, optimize
         // 40, analyze 70, view 90, extra 100.
         var start = buttonGroupsCollection.GetOrCreateGroupWithPriority(10);

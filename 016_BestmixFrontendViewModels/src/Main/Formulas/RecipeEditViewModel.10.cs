@@ -22,11 +22,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// entity. Group numbers (10, 40, 55, 60, 100) pick the target group, and the priority
         /// numbers set the order within it.
         /// </summary>
-        protected override async Task ButtonGroups(NorrorelMenuItemGroupCollection buttonGroupsCollection)
+        protected async Task ButtonGroups(NorrorelMenuItemGroupCollection buttonGroupsCollection)
         {
             // The base groups must exist before this runs, because every later call adds to a
             // group number that the base method is expected to have created.
-            await base.ButtonGroups(buttonGroupsCollection);
+            await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
             if (!IsOpenedFromOtherEntity && HasFunctionSaveAsIngredient)
             {
                 buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuItem[]

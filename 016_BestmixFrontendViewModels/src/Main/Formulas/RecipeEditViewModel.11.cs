@@ -37,7 +37,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     /// Executes the save check.
     /// </summary>
     /// <returns></returns>
-    public override async Task<bool> ExecuteSaveCheck()
+    public async Task<bool> ExecuteSaveCheck()
     {
         // Codes are updated before SavedDomainKey is taken, so the stored key reflects the updated
         // entity.
@@ -60,7 +60,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
         // Every later step runs only when this returns true, except the lock block, which relies
         // on the dimension id having become non-zero.
-        bool saved = await base.ExecuteSaveCheck();
+        bool saved = await base.Save();
 
         if (saved && ShouldShowRecipeVersionControl)
         {

@@ -1274,4 +1274,29 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
     // that is already selected stays selected.
     SiteOverlayEnabled = HasFunctionIgnoreLockSiteAnalysis || !value;
   }
+
+  // This view model holds only the site overlay, so the customer lock and overlay type have no
+  // customer side here.
+  public string OverlayTypeName => BestmixOverlayType.Site.Name;
+
+  public void LockCustomerAnalysisChanged(bool value)
+  {
+  }
+
+  public async void RefreshOverlayAnalysis(BestmixOverlayType overlayType)
+  {
+    if (overlayType == BestmixOverlayType.Site)
+      await OverlayAnalysisManager.UpdateOverlayValues();
+  }
+
+  public Task RevertOverlayChanges()
+  {
+    OverlayAnalysisManager.RevertChanges();
+    return Task.CompletedTask;
+  }
+
+  public Task RefreshCachedIngredientOverlays(BestmixOverlayType overlayType)
+  {
+    return overlayType == BestmixOverlayType.Site ? OverlayAnalysisManager.RefreshCachedIngredientOverlays() : Task.CompletedTask;
+  }
 }

@@ -45,7 +45,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
     public override INorrorelGridContext AnalysisContext => _analysisContext;
 
-    public override IListObjectWithCodeDesc OverlayListObject => CustomerOverlayListObject;
+    public override IListObjectWithCodeDesc OverlayListObject { get => CustomerOverlayListObject; protected set => CustomerOverlayListObject = (ListCustomer)value; }
 
     public List<CustomerAnalysisOverlayRow> ContextRows
     {

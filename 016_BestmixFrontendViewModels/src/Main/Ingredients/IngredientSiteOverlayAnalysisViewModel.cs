@@ -40,7 +40,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
 
     public override BestmixOverlayType OverlayType => BestmixOverlayType.Site;
     public override INorrorelGridContext AnalysisContext => _analysisContext;
-    public override IListObjectWithCodeDesc OverlayListObject => SiteOverlayListObject;
+    public override IListObjectWithCodeDesc OverlayListObject { get => SiteOverlayListObject; protected set => SiteOverlayListObject = (ListSite)value; }
 
     private ListSite _siteOverlayListObject;
 

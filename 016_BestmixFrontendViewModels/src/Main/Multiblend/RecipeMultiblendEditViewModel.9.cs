@@ -146,7 +146,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
     /// <summary>
     /// async void because it is an event handler. Exceptions here are not observed by a caller.
     /// </summary>
-    private async void OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
+    private async Task OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
     {
         IsConsolidatedTabSelected = true;
         await RepopulateSitesForFilter();

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 /// writes a log for the failing ones. The class is generic over the list type and the domain type;
 /// the recipe and ration branches are chosen by comparing DomainType names.
 /// </summary>
-public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPageViewModelBase, IWizardFinisher where TListFormula : class, IListFormula, IHasAnimalType, IHasCopyDescriptions where TFormula : Formula, IDomainObject, new()
+public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPageViewModelBase, IWizardFinisher where TListFormula : class, IListFormula, IHasAnimalType, IHasSite, IHasCopyDescriptions where TFormula : Formula, IDomainObject, new()
 {
     private ISharedConfiguration _sharedConfiguration;
 

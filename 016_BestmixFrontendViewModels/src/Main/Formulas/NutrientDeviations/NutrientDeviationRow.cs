@@ -15,10 +15,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientDeviations
 {
     /// <summary>
     /// Display row for one nutrient's allowed deviation; change notifications for settable
-    /// properties come from PropertyChanged.Fody weaving, since no event is declared here.
+    /// properties come from PropertyChanged.Fody weaving, which raises the event declared here.
     /// </summary>
     public class NutrientDeviationRow : ICanBeBlockedBySecurity, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
         #region Constructor
 
         public NutrientDeviationRow(ListNutrient nutrient, int numberOfDecimals, string unitDescription,

@@ -15,6 +15,6 @@ public interface IMultiblendSnapshotComparisonTabViewModel
     /// <summary>
     /// Activation and deactivation are exposed so owners can react to the tab showing or hiding.
     /// </summary>
-    event EventHandler<Caliburn.Micro.ActivationEventArgs> Activated;
+    event Caliburn.Micro.AsyncEventHandler<Caliburn.Micro.ActivationEventArgs> Activated;
     event Caliburn.Micro.AsyncEventHandler<Caliburn.Micro.DeactivationEventArgs> Deactivated;
 }

@@ -396,7 +396,7 @@ public class RecipeMultiblendSnapshotComparisonDialogViewModel : DialogViewModel
     /// <summary>
     /// The flag is set before repopulating so that GetSiteIds sees the consolidated state.
     /// </summary>
-    private async void OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
+    private async Task OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
     {
         IsConsolidatedTabSelected = true;
         await RepopulateSitesForFilter();

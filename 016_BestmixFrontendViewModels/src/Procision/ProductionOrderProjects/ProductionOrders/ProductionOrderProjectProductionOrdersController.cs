@@ -712,6 +712,22 @@ public sealed class ProductionOrderProjectProductionOrdersController : IProducti
 
 	public event EventHandler<ProductionOrderAddedIngredientsChangedEventArgs> IngredientRemoved;
 
+	public Task AddIngredients(List<int> ingredientIds, ProductionOrder mainProductionOrder)
+	{
+		var productionOrderTypedId = NorrorelTypedId.Create(BestmixDomainType.ProductionOrder, mainProductionOrder.Id);
+		IngredientAdded?.Invoke(this, new ProductionOrderAddedIngredientsChangedEventArgs(ingredientIds));
+		MaterialConstraintValueEdited?.Invoke(this, new MaterialConstraintValueChangedEventArgs(productionOrderTypedId, productionOrderTypedId, null, false, null, null));
+		return Task.CompletedTask;
+	}
+
+	public Task RemoveIngredients(List<int> ingredientIds, ProductionOrder mainProductionOrder)
+	{
+		var productionOrderTypedId = NorrorelTypedId.Create(BestmixDomainType.ProductionOrder, mainProductionOrder.Id);
+		IngredientRemoved?.Invoke(this, new ProductionOrderAddedIngredientsChangedEventArgs(ingredientIds));
+		MaterialConstraintValueEdited?.Invoke(this, new MaterialConstraintValueChangedEventArgs(productionOrderTypedId, productionOrderTypedId, null, false, null, null));
+		return Task.CompletedTask;
+	}
+
 	public async Task EnsureAnalysisForProductionOrder(int productionOrderId)
 	{
 		await _viewModelHelper.ExecuteFunctionPassingSharedState(

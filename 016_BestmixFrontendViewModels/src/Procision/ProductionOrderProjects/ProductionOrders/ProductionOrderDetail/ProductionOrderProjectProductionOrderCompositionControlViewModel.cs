@@ -27,7 +27,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Producti
 /// material to a lots filter, which applies only in the "PerMaterial" view. It also saves and
 /// restores the selected rows.
 /// </summary>
-public sealed class ProductionOrderProjectProductionOrderCompositionControlViewModel : ViewModelBase, IProductionOrderProjectProductionOrderCompositionControlViewModel
+public sealed class ProductionOrderProjectProductionOrderCompositionControlViewModel : ViewModelBase, IProductionOrderProjectProductionOrderCompositionControlViewModel, Norrorel.Framework.Frontend.Interfaces.ViewModels.ICanHaveMultipleViews
 {
     private readonly IProductionOrderProjectProductionOrdersController _productionOrdersController;
 
@@ -180,6 +180,8 @@ public sealed class ProductionOrderProjectProductionOrderCompositionControlViewM
     }
 
     public IProductionOrderShellViewModel Shell { get; }
+
+    public int EntityId => CompositionMaterialsControl?.ProductionOrder?.Id ?? 0;
 
     public Task ReinitializeProductionOrder()
     {

@@ -572,7 +572,7 @@ public partial class ParametricsOptimizationViewModel : WizardPageViewModelBase,
     /// This handler is async void because it is attached to an event; any exception thrown after
     /// the await is not returned to the code that raised the event.
     /// </summary>
-    private async void OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
+    private async Task OnConsolidatedMaterialsTabActivated(object sender, ActivationEventArgs e)
     {
         IsConsolidatedTabSelected = true;
         await RepopulateSitesForFilter();
