@@ -53,6 +53,10 @@ namespace Bestmix.Optimization.Solvers
         Optimal,
         Infeasible,
         Feasible,
-        Unbounded
+        Unbounded,
+        /// <summary>No solution has been computed.</summary>
+        Undefined,
+        /// <summary>Stopped at the maximum relative MIP gap; the values are those of the best solution found.</summary>
+        RelativeGapMaximumReached
     }
 }

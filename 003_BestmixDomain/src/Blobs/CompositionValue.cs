@@ -2224,6 +2224,12 @@ namespace Bestmix.Domain.Blobs
         }
         #endregion
 
+        #region IsValidQuantitiyForMeasure
+        /// <summary>
+        /// The measure value that belongs to this line's measure.
+        /// </summary>
+        public bool IsValidQuantitiyForMeasure(MeasureValue measureValue) => measureValue.MeasureId == MeasureId;
+        #endregion
         #region MeasureId
         [JsonProperty("MID")]
         [ProtectedField, DatabaseField]
@@ -2439,6 +2445,13 @@ namespace Bestmix.Domain.Blobs
             }
         }
         private bool _isPriceDefault;
+        #endregion
+        #region HasPrice
+        /// <summary>
+        /// A default (fallback) price does not count as a price.
+        /// </summary>
+        [JsonIgnore]
+        public bool HasPrice => VisualPrice.HasValue && !IsPriceDefault;
         #endregion
         #region IngredientPriceSiteId
         [JsonProperty("IngPSId")]

@@ -18,7 +18,7 @@ namespace Bestmix.Domain.Blobs
     /// material type name, the id and the concentrate flag, and all three feed DomainKey.
     /// </summary>
     public class ConsolidatedMaterialConstraint : BlobValue, IHasRestriction, IHasUseMinMaxLowerUpperLimit, IHasDomainKey, IHasGetConstraintDetailInfo, IHasPushPullFrameworkMaterialConstraintValue,
-                                                        IHasMaterialConstraintsDecoration
+                                                        IHasMaterialConstraintsDecoration, IHasPushPullFrameworkVisualMinMaxLowerUpperLimit, IHasMaterialTypedId
     {
         [JsonIgnore]
         public override string DomainKey => CreateDomainKey(Id, MaterialTypeName, IsConcentrate);

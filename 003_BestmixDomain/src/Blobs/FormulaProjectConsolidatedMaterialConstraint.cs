@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 
 namespace Bestmix.Domain.Blobs;
 
-    public class FormulaProjectConsolidatedMaterialConstraint : BlobValue, IHasUseMinMaxLowerUpperLimit, IHasSite, IHasDimension, IHasRestrictionSensitivity
+    public class FormulaProjectConsolidatedMaterialConstraint : BlobValue, IHasUseMinMaxLowerUpperLimit, IHasSite, IHasDimension, IHasRestrictionSensitivity, IHasConsumption, IHasVisualMinMax, IHasMaterialTypedId
     {
         /// <summary>
         /// Field names the value-setting functions receive for the use flag and the limits.

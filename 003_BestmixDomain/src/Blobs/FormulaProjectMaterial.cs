@@ -48,6 +48,15 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <summary>
+        /// True for a material that the main recipes of the dimension use (no dimension, or this
+        /// one); a material only carried in from a future dimension does not take part.
+        /// </summary>
+        public bool IsContributingToCalculations(int dimensionId)
+        {
+            return !FromFutureDimension && (DimensionId == null || DimensionId == dimensionId);
+        }
+
+        /// <summary>
         /// Parameterless constructor for JSON deserialization; fields stay at defaults until set.
         /// </summary>
         public FormulaProjectMaterial()

@@ -160,6 +160,29 @@ public class PriceData : OverwritableObject, IHasDomainKey, IMetaModelObject
     }
 
     /// <summary>
+    /// Price of one ingredient of a formula taken from a price list (its site and customer overlays
+    /// already applied). Without a list or a list value the price stays null. The list value is
+    /// multiplied by factor, the converted value of one base unit.
+    /// </summary>
+    public PriceData(Bestmix.Domain.DomainObjects.Formulas.Formula formula,
+                     ListIngredient ingredient,
+                     IngredientPricelist priceList,
+                     Bestmix.Domain.Blobs.IngredientPriceValue value,
+                     Bestmix.Domain.Helpers.ApplicationSettings applicationSettings,
+                     double? factor)
+        : this(priceList?.Id ?? formula.IngredientPricelistId.GetValueOrDefault(), formula.SiteId, formula.CustomerId, ingredient.Id)
+    {
+        VisualPrice = value?.Value * factor;
+        FixedCostValue = applicationSettings.UseFixedCosts ? value?.FixedCostValue * factor : null;
+        IsCustomerIngredient = ingredient.CustomerId != -1;
+        IsCustomerIngredientPricelist = priceList != null && priceList.CustomerId != -1;
+        PriceBaseName = ingredient.PriceBaseName;
+        DryMatterValue = ingredient.DryMatterValue;
+        // Needs PriceBaseName and DryMatterValue, like the Ingredient overload.
+        UpdateVisualPriceOnProduct();
+    }
+
+    /// <summary>
     /// Copies a price but points it at other overlay sources. A null id clears that overlay to -1.
     /// </summary>
     public PriceData(PriceData currentPriceData,
@@ -547,8 +570,7 @@ public class PriceData : OverwritableObject, IHasDomainKey, IMetaModelObject
             _visualPrice = value;
             NotifyOfPropertyChange(nameof(VisualPriceOnDM));
             NotifyOfPropertyChange(nameof(VisualPriceOnPercentDM));
-            // HasPrice is raised by name, with no matching property on this class.
-            NotifyOfPropertyChange("HasPrice");
+            NotifyOfPropertyChange(nameof(HasPrice));
             NotifyOfPropertyChange(nameof(VisualPrice));
         }
     }
@@ -650,6 +672,8 @@ public class PriceData : OverwritableObject, IHasDomainKey, IMetaModelObject
             NotifyOfPropertyChange(nameof(HasChanges));
         }
     }
+
+    public bool HasPrice => VisualPrice.HasValue;
 
     public bool HasAcceptedMissingPrice
     {

@@ -21,7 +21,7 @@ namespace Bestmix.Domain.Enums
         /// <param name="setMinMax">if set to <c>true</c> [set minimum maximum].</param>
         /// <param name="setMinMaxGuaranteed">if set to <c>true</c> [set minimum maximum guaranteed].</param>
         /// <returns></returns>
-        public static FormulaPushPullMode DeterminePushPullMode(bool setLimits, bool setMinMax, bool setMinMaxGuaranteed = false)
+        public static FormulaPushPullMode DeterminePushPullMode(this bool setLimits, bool setMinMax, bool setMinMaxGuaranteed = false)
         {
             // Each true argument adds its own flag, so all false gives None and all true gives all
             // three.
@@ -55,7 +55,7 @@ namespace Bestmix.Domain.Enums
         /// </summary>
         /// <param name="fieldname">The fieldname.</param>
         /// <returns></returns>
-        public static FormulaPushPullRestoreMode DetermineRestoreMode(string fieldname)
+        public static FormulaPushPullRestoreMode DetermineRestoreMode(this string fieldname)
         {
             // Both limit fields of a pair map to the same restore mode; any other field name, null
             // included, gives None.

@@ -10,7 +10,7 @@ namespace Bestmix.Domain.Helpers
     {
         static readonly string s_invalidFileNameCharsPattern = $"[{Regex.Escape(new string(Path.GetInvalidFileNameChars()))}]";
 
-        public static string ApplyPlaceholder(string path, string placeHolder, string value)
+        public static string ApplyPlaceholder(this string path, string placeHolder, string value)
         {
             // Characters that are invalid in file names are stripped from the value; a null value
             // becomes an empty string, so the placeholder is removed from the path.

@@ -536,6 +536,8 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Err msg multiblend optimize missing dimension for simulation")] public static NorrorelTranslateToken ErrMsg_MultiblendOptimizeMissingDimensionForSimulation;
         [DefaultTranslation("Err msg multiblend optimize missing dimension list")] public static NorrorelTranslateToken ErrMsg_MultiblendOptimizeMissingDimensionList;
         [DefaultTranslation("Err msg multiblend optimize missing multiblend list")] public static NorrorelTranslateToken ErrMsg_MultiblendOptimizeMissingMultiblendList;
+        [DefaultTranslation("Err msg multiblend optimize minimum amount for bin allocation")] public static NorrorelTranslateToken ErrMsg_MultiblendOptimizeMinimumAmountForBinAllocation;
+        [DefaultTranslation("Err msg multiblend optimize transfer no pricelist")] public static NorrorelTranslateToken ErrMsg_MultiblendOptimizeTransferNoPricelist;
         [DefaultTranslation("Err msg multiblend optimize infeasible")] public static NorrorelTranslateToken ErrMsg_Multiblend_OptimizeInfeasible;
         [DefaultTranslation("Err msg multiblend optimize infeasible unknown")] public static NorrorelTranslateToken ErrMsg_Multiblend_OptimizeInfeasibleUnknown;
         [DefaultTranslation("Err msg multiblend optimize singleblend infeasible")] public static NorrorelTranslateToken ErrMsg_Multiblend_OptimizeSingleblendInfeasible;
@@ -4774,6 +4776,7 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Save as for")] public static NorrorelTranslateToken UiLabel_SaveAsFor;
         [DefaultTranslation("Save as ingredient")] public static NorrorelTranslateToken UiLabel_SaveAsIngredient;
         [DefaultTranslation("Save as ingredients")] public static NorrorelTranslateToken UiLabel_SaveAsIngredients;
+        [DefaultTranslation("Save approval role filter entities insufficient rights")] public static NorrorelTranslateToken UiLabel_SaveApprovalRoleFilterEntitiesInsufficientRights;
         [DefaultTranslation("Save compendium rule filter entities insufficient rights")] public static NorrorelTranslateToken UiLabel_SaveCompendiumRuleFilterEntitiesInsufficientRights;
         [DefaultTranslation("Save compliance framework filter entities insufficient rights")] public static NorrorelTranslateToken UiLabel_SaveComplianceFrameworkFilterEntitiesInsufficientRights;
         [DefaultTranslation("Save concentrate as ingredient")] public static NorrorelTranslateToken UiLabel_SaveConcentrateAsIngredient;

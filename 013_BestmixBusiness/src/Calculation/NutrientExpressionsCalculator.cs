@@ -93,9 +93,9 @@ namespace Bestmix.Business.Calculation
 					// Custom delegates for double types switch to the nutrient-specific evaluation
 					// path.
 					if (doubleTypesDelegates == null)
-						CalculateExpression(expressionsAnalysisValue, sender: null, fixedNutrientExpression.LhsId, fixedNutrientExpression.Rhs, enableFirer: false, out calculatedExpressions);
+						CalculateExpression(expressionsAnalysisValue, entity: null, fixedNutrientExpression.LhsId, fixedNutrientExpression.Rhs, setNull: false, out calculatedExpressions);
 					else
-						CalculateNutrientExpression(expressionsAnalysisValue, sender: null, fixedNutrientExpression.LhsId, fixedNutrientExpression.Rhs, false, out calculatedExpressions, doubleTypesDelegates);
+						CalculateNutrientExpression(expressionsAnalysisValue, entity: null, fixedNutrientExpression.LhsId, fixedNutrientExpression.Rhs, false, out calculatedExpressions, doubleTypesDelegates);
 					// Add throws on a duplicate key, so each fixed expression's LhsId must be
 					// unique.
 					result.Add(fixedNutrientExpression.LhsId, calculatedExpressions);

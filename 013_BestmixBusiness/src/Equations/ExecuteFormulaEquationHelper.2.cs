@@ -157,13 +157,32 @@ namespace Bestmix.Business.Equations
             // A new helper is created on each build and replaces the stored one, so later calls
             // use the helper from the latest build.
             _formulaEquationHelper = new FormulaEquationHelper(_businessServices, _formulaCache);
-            return await _formulaEquationHelper.BuildFormulaComposition(_formula, runFromEquation, unitSystemNutrientCalculator, () => _nutrientsById, changedAnalysis, overrideCurrencyId, overridePriceWeightUnitId);
+            return await _formulaEquationHelper.BuildFormulaComposition(_formula, runFromEquation, unitSystemNutrientCalculator, () => _nutrientsById, changedAnalysis, overrideCurrencyId, overridePriceWeightUnitId, false);
         }
 
         private async Task<ScriptFormulaFeedingSheetComposition> BuildFormulaFeedingSheetComposition()
         {
             _formulaEquationHelper = new FormulaEquationHelper(_businessServices, _formulaCache);
             return await _formulaEquationHelper.BuildFormulaFeedingSheetComposition(_formula);
+        }
+
+        /// <summary>
+        /// A supply value set for the requested form overrides the analysed value the script reads.
+        /// </summary>
+        private double? ValueGetAction(int nutrientId, string propname, double? value)
+        {
+            var analysisValue = _formula.Analysis.GetByNutrientId(nutrientId);
+            var supplyValue = propname switch
+            {
+                nameof(AnalysisValue.ValueAbsolute) => analysisValue?.SupplyValueAbsolute,
+                nameof(AnalysisValue.ValueOnProduct) => analysisValue?.SupplyValueOnProduct,
+                nameof(AnalysisValue.ValueOnDryMatter) => analysisValue?.SupplyValueOnDryMatter,
+                nameof(AnalysisValue.ValueOnReferenceNutrient) => analysisValue?.SupplyValueOnReferenceNutrient,
+                nameof(AnalysisValue.ValueInConcentrate) => analysisValue?.SupplyValueInConcentrate,
+                _ => null
+            };
+
+            return supplyValue ?? value;
         }
 
         private double? ValueChangeAction(string propname, int nutrientId, double? value)
@@ -252,6 +271,55 @@ namespace Bestmix.Business.Equations
                         // derived value that uses it null rather than throwing.
                         Func<double?> getDMNutrientOnProductValue = () => analysisValueDM?.ValueOnProduct;
                         Func<double?> getRefNutrientOnProductValue = () => analysisValueRef?.ValueOnProduct;
+
+                        void SetValueOnVolume()
+                        {
+                            // A null density gives a null volume value through lifted nullable arithmetic.
+                            valueOnVolume = valueOnProduct * _formula.Density / _baseUnitVolume;
+                        }
+
+                        double? GetDMNutrientOnProductValue()
+                        {
+                            // Uses the equation-supplied dry matter when the script set one, otherwise the analysed
+                            // value.
+                            return analysisValueDM?.SupplyFromEquation == true
+                                ? analysisValueDM.SupplyValueOnProduct
+                                : analysisValueDM?.ValueOnProduct;
+                        }
+
+                        double? GetRefNutrientOnProductValue()
+                        {
+                            return analysisValueRef?.SupplyFromEquation == true
+                                ? analysisValueRef.SupplyValueOnProduct
+                                : analysisValueRef?.ValueOnProduct;
+                        }
+
+                        void SetValueAbsolute()
+                        {
+                            // Example: 0.05 on product with a base value of 200 gives an absolute value of 10.
+                            valueAbsolute = valueOnProduct * analysisBaseValue;
+                        }
+
+                        void SetValueOnDM()
+                        {
+                            valueOnDM = valueOnProduct;
+                            // A missing nutrient counts as needing dry-matter recalculation. Example: 5 on product
+                            // with dry matter 0.88 gives about 5.68 on DM; a null dry matter gives null.
+                            if (nutrient?.RecalculateDryMatter ?? true)
+                            {
+                                valueOnDM /= GetDMNutrientOnProductValue();
+                            }
+                        }
+
+                        void SetValueOnRef()
+                        {
+                            // Without a valid reference the previous valueOnRef is left as it was. Example: 5 on
+                            // product, reference on product 2, reference value 10 gives 25.
+                            if (_formula.HasValidReferenceNutrientAndValue)
+                            {
+                                valueOnRef = valueOnProduct / GetRefNutrientOnProductValue() * _formula.ReferenceNutrientValue;
+                            }
+                        }
 
                         Action updateAbsolute = () =>
                         {

@@ -3,6 +3,7 @@ using Norrorel.Framework.BlobInterfaces;
 using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
+using Norrorel.Framework.Helpers;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Business.Calculation;
@@ -24,6 +25,7 @@ using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Equations;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Parametrics;
+using Bestmix.Domain.Enums;
 using Bestmix.Domain.Equations;
 using Bestmix.Domain.Equations.TableParameters;
 using Bestmix.Domain.Helpers;
@@ -212,7 +214,7 @@ namespace Bestmix.Business.Equations
                 _changes = false;
                 _changedSupplyValues = false;
                 var compositionCalculator = new CompositionAnalysisCalculator(_businessServices);
-                Func<int, string, double?, double?> valueGet = (id, code, quantity) => _formula.GetQuantity(analysisCalculatorEquation.GetUnitConverter(code, id), id, code, quantity);
+                Func<int, string, double?, double?> valueGet = ValueGetAction;
 
                 var customerCurrencyId = wds.CustomerCurrencyId ?? wds.SiteCurrencyId ?? wds.CurrencyId;
                 var customerPriceWeightUnitId = wds.CustomerPriceWeightUnitId ?? wds.PriceWeightUnitId;
@@ -253,7 +255,7 @@ namespace Bestmix.Business.Equations
 
                 // Lookup tables can write constraint values back to the formula through this
                 // callback.
-                executeEquationHelper.AddEquationLookupTableExecutor(dr, _formula.ParameterValues, parameterCalculator, (nutrientId, nutrientType, constraintType, value) => _formula.NutrientConstraints.GetConstraint(nutrientId, nutrientType).SetConstraintValueForType(constraintType, value));
+                executeEquationHelper.AddEquationLookupTableExecutor(dr, _formula.ParameterValues, parameterCalculator, ConstraintChangeAction);
 
                 // Every external service is registered either way. When a service is not
                 // configured, the parameterless overload registers it without its inputs, so
@@ -296,7 +298,7 @@ namespace Bestmix.Business.Equations
 
                 // The optimizer reports its sub-optimal formulas and infeasible constraint rows
                 // through this callback, and both are copied into the result.
-                var equationOptimizeExecutor = new EquationOptimizeExecutor(_businessServices, _formula, (optimizedFormulas, constraintRows) => { _subOptimalFormulas = optimizedFormulas; _formulaInfeasibleConstraintRows = constraintRows; }, overrideCurrencyId, overridePriceWeightUnitId);
+                var equationOptimizeExecutor = new EquationOptimizeExecutor(_businessServices, _formula, RecalculateOptimizationAction, overrideCurrencyId, overridePriceWeightUnitId);
                 dr.AddFunctions(equationOptimizeExecutor);
 
                 ParameterValueHelper parameterValueHelperWds = null;
@@ -335,23 +337,13 @@ namespace Bestmix.Business.Equations
                     if (feedingSheet)
                     {
                         // If feedingSheet is true, nutrientSelectionFeedingSheet must be non-null.
-                        // Each selected nutrient gets a result slot that is reset to zero, and a
-                        // nutrient listed more than once is added only once.
-                        nutrientSelectionFeedingSheet.ForEach(x =>
-                        {
-                            if (!ration.FeedingSheetNutrients.NutrientResultsById.ContainsKey(x.NutrientId))
-                            {
-                                ration.FeedingSheetNutrients.NutrientResultsById.Add(x.NutrientId, new NutrientValue());
-                                ration.FeedingSheetNutrients.NutrientResultsById[x.NutrientId].InitIfNull();
-                            }
-                            ration.FeedingSheetNutrients.NutrientResultsById[x.NutrientId].Quantity = 0;
-
-                        });
+                        // Each selected nutrient is added to the ration's feeding sheet nutrients.
+                        nutrientSelectionFeedingSheet.ForEach(AddFeedingSheetNutrient);
                     }
 
                     var unitConverterComposition = await UnitConverterFactory.BuildUnitCompositionConverter(_businessServices, equation.UnitSystemId);
                     var equationFeedingSheetExecutor = new EquationFeedingSheetExecutor(_businessServices, parameterCalculator, unitConverterComposition, ration, feedingSheet,
-                        nutrientSelectionFeedingSheet, rationIndividualAnimalFeedingRows, ExecuteEquationHelper.AddRowToFeedingSheetValues, ExecuteEquationHelper.AddRowToIndividualAnimalFeedingValues);
+                        nutrientSelectionFeedingSheet, rationIndividualAnimalFeedingRows, SetFeedingSheetResultFunction, SetIndividualAnimalFeedingResultFunction);
                     dr.AddFunctions(equationFeedingSheetExecutor);
                 }
 
@@ -367,7 +359,7 @@ namespace Bestmix.Business.Equations
                 var relatedRecipePricelistIds = new List<int>();
                 if (_formula is Recipe)
                 {
-                    var recipePriceRecipeIds = (await new RecipePricelistEquationHelper(_businessServices).GetRecipePricelistIdsUsedInEquation(equation, _businessServices));
+                    var recipePriceRecipeIds = (await new RecipePricelistEquationHelper(_businessServices, _formula, relatedRecipePricelistIds).GetRecipePricelistIdsUsedInEquation(equation, _businessServices));
                     relatedRecipePricelistIds.AddRange(recipePriceRecipeIds);
                 }
 
@@ -448,9 +440,17 @@ namespace Bestmix.Business.Equations
                 // Both calls register a row creator for parameter values. The second call follows
                 // the first, so it decides how missing parameter rows are created, using default
                 // values based on units.
-                dr.SetMissingRowAdderForCollectionType<ParameterValueCollection>(ExecuteEquationHelper.EquationParameterValueRowCreatorDefaultValue);
-                dr.SetMissingRowAdderForCollectionType<ParameterValueCollection>(parameterValueHelper.EquationParameterValueRowCreatorDefaultValueBasedOnUnits);
-                dr.SetMissingRowAdderForCollectionType<AllergensCollection>(ExecuteEquationHelper.EquationAllergensCollectionRowCreatorDefaultValue);
+                dr.SetMissingRowAdderForCollectionType<ParameterValueCollection>(ParameterValueTryGetValueFunction);
+                dr.SetMissingRowAdderForCollectionType<ParameterValueCollection>(ParameterValueTryGetSupplyValueFunction);
+                dr.SetMissingRowAdderForCollectionType<AllergensCollection>((coll, key) =>
+                {
+                    var obj = new AllergenValue
+                    {
+                        AllergenId = int.Parse(key)
+                    };
+                    ((IList)coll).Add(obj);
+                    return obj;
+                });
 
                 var unitSystemNutrientCalculator = await UnitConverterFactory.BuildUnitNutrientConverter(_businessServices, equation.UnitSystemId);
                 var formulaData = new EquationsFormulaData
@@ -458,16 +458,340 @@ namespace Bestmix.Business.Equations
                     Formula = _formula
                 };
 
+                async Task<ScriptFormulaComposition> BuildScriptFormulaComposition()
+                {
+                    // Caches the built composition on formulaData, so later GetScriptFormulaComposition calls
+                    // reuse it; the callback passed in marks the formula as changed and due for analysis
+                    // recalculation.
+                    return formulaData.ScriptComposition = await BuildFormulaComposition(runsInEditor,
+                        unitSystemNutrientCalculator, () => { _changes = recalculateAnalysis = true; },
+                        overrideCurrencyId ?? wds.CurrencyId, overridePriceWeightUnitId ?? wds.PriceWeightUnitId);
+                }
+
+                async Task<ScriptFormulaFeedingSheetComposition> BuildScriptFeedingSheetComposition()
+                {
+                    return formulaData.ScriptFeedingSheetComposition = await BuildFormulaFeedingSheetComposition();
+                }
+
+                void FormulaChangedAction()
+                {
+                    _changes = recalculateAnalysis = true;
+                }
+
+                void ConstraintChangeAction(int nutrientId, BestmixFormulaNutrientValueType constraintType,
+                    BestmixNutrientConstraintProperty constraintField, object? value)
+                {
+                    // A value that is not a boxed double or null gives null here, which clears the targeted
+                    // field.
+                    var dValue = value as double?;
+                    // A value that is not a bool (including null) counts as true, so setting Use from a
+                    // numeric or null value enables the constraint.
+                    var bValue = value as bool? ?? true;
+                    double? oldDValue = null;
+                    bool? oldBValue = null;
+                    // Constraint types without the data they depend on are ignored silently: absolute needs an
+                    // absolute composition, OnRef a valid reference nutrient and value, OnVolume a density.
+                    // InConcentrate changes are never applied through this callback.
+                    if (constraintType == BestmixFormulaNutrientValueType.Absolute && !_formula.HasAbsoluteComposition)
+                    {
+                        return;
+                    }
+
+                    if (constraintType == BestmixFormulaNutrientValueType.OnRef && !_formula.HasValidReferenceNutrientAndValue)
+                    {
+                        return;
+                    }
+
+                    if (constraintType == BestmixFormulaNutrientValueType.OnVolume && !_formula.Density.HasValue)
+                    {
+                        return;
+                    }
+
+                    if (constraintType == BestmixFormulaNutrientValueType.InConcentrate)
+                    {
+                        return;
+                    }
+
+                    Action<string> logValueMessage = (s =>
+                    {
+                        if (dr.IsLoggingEnabled)
+                        {
+                            // Absolute values and weight-based values are converted from base units with
+                            // different converters before logging, so the log shows values in the user's unit
+                            // system.
+                            var nutrientGetValueFunc = constraintType == BestmixFormulaNutrientValueType.Absolute
+                                ? analysisCalculatorEquation.UnitConverterNutrient.ConvertValueFromBaseToUnitSystemAbsolute
+                                : new Func<double?, int, bool, double?>(
+                                    analysisCalculatorEquation.UnitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase);
+
+                            dr.AppendToOutputLog(
+                                $"> {s}(\"{analysisCalculatorEquation.NutrientsById[nutrientId].Code}\") was set to {nutrientGetValueFunc(dValue, nutrientId, _formula.PerBaseForAnalysisUnit)} (oldvalue: '{nutrientGetValueFunc(oldDValue, nutrientId, _formula.PerBaseForAnalysisUnit)}').");
+                        }
+                    });
+                    Action<string> logBoolMessage = (s =>
+                    {
+                        if (dr.IsLoggingEnabled)
+                        {
+                            dr.AppendToOutputLog(
+                                $"> {s}(\"{analysisCalculatorEquation.NutrientsById[nutrientId].Code}\") was set to {bValue} (oldvalue: '{oldBValue}').");
+                        }
+                    });
+
+                    if (constraintField == BestmixNutrientConstraintProperty.Value)
+                    {
+                        string? loggingFunctionName = null;
+                        if (constraintType == BestmixFormulaNutrientValueType.Absolute)
+                        {
+                            loggingFunctionName = "ValueAbsolute";
+                        }
+                        else if (constraintType == BestmixFormulaNutrientValueType.OnProduct)
+                        {
+                            loggingFunctionName = "ValueOnProduct";
+                        }
+                        else if (constraintType == BestmixFormulaNutrientValueType.OnDM)
+                        {
+                            loggingFunctionName = "ValueOnDryMatter";
+                        }
+                        else if (constraintType == BestmixFormulaNutrientValueType.OnRef)
+                        {
+                            loggingFunctionName = "ValueOnReferenceNutrient";
+                        }
+
+                        if (loggingFunctionName != null)
+                        {
+                            if (dr.IsLoggingEnabled)
+                            {
+                                // The old value is read only when logging is on, since it is used for nothing
+                                // else; NaN is the fallback when no value is found.
+                                oldDValue = valueGet(nutrientId, loggingFunctionName, double.NaN);
+                                // Strips "Value" from the name so the log shows e.g. "Analysis.OnProduct".
+                                logValueMessage($"Analysis.{loggingFunctionName.Replace("Value", "")}");
+                            }
+
+                            // The analysis row must exist before ValueChangeAction writes to it. OnVolume
+                            // falls through with no function name and is not applied here.
+                            if (_formula.Analysis.GetByNutrientId(nutrientId) == null)
+                            {
+                                AddMissingAnalysisValue(_formula.Analysis, nutrientId);
+                            }
+
+                            ValueChangeAction(constraintType, nutrientId, dValue);
+                        }
+                    }
+                    else
+                    {
+                        var nutrientConstraint = GetNutrientConstraint(nutrientId, constraintType);
+                        // A non-null value marks the limit as set by an equation; clearing it with null also
+                        // clears the flag to null rather than false.
+                        var nutrientConstraintFromEquation = dValue != null ? true : (bool?)null;
+                        var loggingFunctionPropertyName =
+                            $"AnalysisConstraints{constraintType.Name.Replace("DM", "DryMatter").Replace("Ref", "ReferenceNutrient")}";
+
+                        if (constraintField == BestmixNutrientConstraintProperty.Minimum)
+                        {
+                            oldDValue = nutrientConstraint.Minimum;
+                            nutrientConstraint.Minimum = dValue;
+                            nutrientConstraint.MinimumFromEquation = nutrientConstraintFromEquation;
+                            logValueMessage($"{loggingFunctionPropertyName}.Minimum");
+                        }
+                        else if (constraintField == BestmixNutrientConstraintProperty.Maximum)
+                        {
+                            oldDValue = nutrientConstraint.Maximum;
+                            nutrientConstraint.Maximum = dValue;
+                            nutrientConstraint.MaximumFromEquation = nutrientConstraintFromEquation;
+                            logValueMessage($"{loggingFunctionPropertyName}.Maximum");
+                        }
+                        else if (constraintField == BestmixNutrientConstraintProperty.LowerLimit)
+                        {
+                            oldDValue = nutrientConstraint.LowerLimit;
+                            nutrientConstraint.LowerLimit = dValue;
+                            nutrientConstraint.LowerLimitFromEquation = nutrientConstraintFromEquation;
+                            logValueMessage($"{loggingFunctionPropertyName}.LowerLimit");
+                        }
+                        else if (constraintField == BestmixNutrientConstraintProperty.UpperLimit)
+                        {
+                            oldDValue = nutrientConstraint.UpperLimit;
+                            nutrientConstraint.UpperLimit = dValue;
+                            nutrientConstraint.UpperLimitFromEquation = nutrientConstraintFromEquation;
+                            logValueMessage($"{loggingFunctionPropertyName}.UpperLimit");
+                        }
+                        else if (constraintField == BestmixNutrientConstraintProperty.Target)
+                        {
+                            oldDValue = nutrientConstraint.Target;
+                            nutrientConstraint.Target = dValue;
+                            nutrientConstraint.TargetFromEquation = nutrientConstraintFromEquation;
+                            logValueMessage($"{loggingFunctionPropertyName}.Target");
+                        }
+                        else if (constraintField == BestmixNutrientConstraintProperty.Use)
+                        {
+                            oldBValue = nutrientConstraint.Use;
+                            nutrientConstraint.Use = bValue;
+                            logBoolMessage($"{loggingFunctionPropertyName}.Use");
+                        }
+                    }
+                }
+
+                /// <summary>
+                /// Recording an optimisation result turns off pending analysis recalculation, since the
+                /// optimiser's result replaces it; call order against FormulaChangedAction therefore matters.
+                /// </summary>
+                void RecalculateOptimizationAction(List<NorrorelTypedId>? subOptimalFormulas,
+                    List<FormulaInfeasibleConstraintRow>? subOptimalConstraints)
+                {
+                    _changes = true;
+                    _subOptimalFormulas = subOptimalFormulas;
+                    _formulaInfeasibleConstraintRows = subOptimalConstraints;
+                    hasOptimized = true;
+                    recalculateAnalysis = false;
+                }
+
+                object ParameterValueTryGetValueFunction(IBlobValueCollection coll, string key)
+                {
+                    // Fetches or adds the parameter value and hooks its change notification so script writes
+                    // are tracked.
+                    var pv = executeEquationHelper.AddParameterValue(parameterValueHelper, (ParameterValueCollection)coll, key);
+                    pv.NotifyChange = parameterChanged;
+                    return pv;
+                }
+
+                object ParameterValueTryGetSupplyValueFunction(IBlobValueCollection coll, string key)
+                {
+                    var pv = executeEquationHelper.AddParameterValue(parameterValueHelper, (ParameterValueCollection)coll, key);
+                    pv.NotifyChange = parameterChanged;
+                    return pv;
+                }
+
+                object AnalysisValueTryGetValueFunction(IBlobValueCollection coll, string key)
+                {
+                    // The key is the nutrient id as text; a non-numeric key throws FormatException.
+                    var nutrientId = int.Parse(key);
+                    var a = AddMissingAnalysisValue(coll, nutrientId);
+                    a.NotifyAnalysisValueChange = analysisValueChanged;
+                    return a;
+                }
+
+                object NutrientConstraintTryGetValueFunction(IBlobValueCollection coll, string key)
+                {
+                    var nutrientId = int.Parse(key);
+                    var constraintCollectionType = ((NutrientConstraintForSameTypeCollection)coll).ConstraintType;
+                    NutrientConstraint nc;
+
+                    // When the formula is not formulated as a concentrate, InConcentrate constraints get a
+                    // detached instance so script writes do not reach the formula's constraints.
+                    if (constraintCollectionType == BestmixFormulaNutrientValueType.InConcentrate &&
+                        !_formula.FormulateAsConcentrate)
+                    {
+                        nc = new NutrientConstraint();
+                        nc.NutrientId = nutrientId;
+                        nc.ConstraintType = constraintCollectionType;
+                    }
+                    else
+                    {
+                        nc = GetNutrientConstraint(nutrientId, constraintCollectionType);
+                    }
+
+                    var vc = new NutrientConstraintForSameType(nc);
+                    ((IList)coll).Add(vc);
+                    nc.NotifyChange = nutrientConstraintChanged;
+                    return vc;
+                }
+
+                void SetAnalysisValueFunction(ListIngredient ingredient, int nutrientId,
+                    BestmixAnalysisBase analysisBase, double? stepValue)
+                {
+                    // Called for its side effect only: ensures the script composition is built before the
+                    // analysis value is set.
+                    GetScriptFormulaComposition();
+                    var evaporationFactor = _formula.GetEvaporationFactor(_formula);
+                    _formulaEquationHelper.SetAnalysisValue(ingredient, _formula.CustomerId, _formula.SiteId,
+                        evaporationFactor, nutrientId, analysisBase, stepValue);
+                }
+
+                void SetParameterValueFunction(int parameterId, double? stepValue)
+                {
+                    var pv = parameterCalculator.GetOrCreateParameterValue(parameterId);
+                    // The false argument and ParameterType.Normal are passed unchanged to SetVisualValue.
+                    parameterCalculator.SetVisualValue(pv, stepValue, false, ParameterType.Normal);
+                }
+
+                void AddFeedingSheetNutrient(NutrientSelectionFeedingSheetValue x)
+                {
+                    ration.FeedingSheetNutrients.Add(new ScriptFormulaFeedingSheetNutrient(x.NutrientId, x.Show,
+                        x.BestmixFeedingSheetNutrientConstraintName));
+                }
+
+                void SetFeedingSheetResultFunction(double step, double basisAmount,
+                    CompositionValueCollection composition,
+                    List<Bestmix.Business.Helpers.FeedingSheetModelStandard.AnalysisResult> analysis)
+                {
+                    SetFeedingSheetResult(
+                        ration,
+                        nutrientSelectionFeedingSheet,
+                        unitSystemIdWds,
+                        parameterValueHelperWds,
+                        unitConverterCompositionWds,
+                        unitSystemNutrientCalculatorWds,
+                        equationResultWrapper,
+                        step,
+                        basisAmount,
+                        composition,
+                        analysis);
+                }
+
+                void SetIndividualAnimalFeedingResultFunction(string animal, string animalIdentifier,
+                    int liveStockStageId, double basisAmount, CompositionValueCollection composition,
+                    List<Bestmix.Business.Helpers.FeedingSheetModelStandard.AnalysisResult> analysis)
+                {
+                    SetIndividualAnimalFeedingResult(
+                        ration,
+                        nutrientSelectionFeedingSheet,
+                        unitSystemIdWds,
+                        unitConverterCompositionWds,
+                        unitSystemNutrientCalculatorWds,
+                        equationResultWrapper,
+                        animal,
+                        animalIdentifier,
+                        liveStockStageId,
+                        basisAmount,
+                        composition,
+                        analysis);
+                }
+
+                ScriptFormulaComposition GetScriptFormulaComposition()
+                {
+                    if (formulaData.ScriptComposition == null)
+                    {
+                        // Blocks on the async build because script callbacks are synchronous; after this call
+                        // ScriptComposition is expected to be set by BuildScriptFormulaComposition's
+                        // assignment.
+                        AsyncHelpers.RunSync(() => BuildScriptFormulaComposition());
+                    }
+
+                    return formulaData.ScriptComposition;
+                }
+
+                ScriptFormulaFeedingSheetComposition GetScriptFeedingSheetComposition()
+                {
+                    if (formulaData.ScriptFeedingSheetComposition == null)
+                    {
+                        // Same synchronous build-on-demand as the formula composition, cached on
+                        // formulaData.ScriptFeedingSheetComposition.
+                        AsyncHelpers.RunSync(() => BuildScriptFeedingSheetComposition());
+                    }
+
+                    return formulaData.ScriptFeedingSheetComposition;
+                }
+
                 // The script composition is read lazily through this delegate, which is cleared
                 // again after the run.
-                _formula.GetScriptComposition = () => formulaData.ScriptComposition;
+                _formula.GetScriptComposition = GetScriptFormulaComposition;
 
                 if (_formula is Ration)
                 {
-                    ((Ration)_formula).GetScriptFeedingSheetComposition = () => formulaData.ScriptFeedingSheetComposition;
+                    ((Ration)_formula).GetScriptFeedingSheetComposition = GetScriptFeedingSheetComposition;
                 }
 
-                dr.SetMissingRowAdderForCollectionType<AnalysisValueCollection>(ExecuteEquationHelper.EquationAnalysisValueCollectionRowCreatorDefaultValue);
+                dr.SetMissingRowAdderForCollectionType<AnalysisValueCollection>(AnalysisValueTryGetValueFunction);
                 // This call sets up the per-type constraint collections that are nulled during
                 // cleanup. The in-concentrate collection holds real constraints only for formulas
                 // formulated as concentrate, and is empty otherwise.
@@ -483,7 +807,7 @@ namespace Bestmix.Business.Equations
                         ConstraintType = BestmixFormulaNutrientValueType.InConcentrate
                     };
                 }
-                dr.SetMissingRowAdderForCollectionType<NutrientConstraintForSameTypeCollection>(ExecuteEquationHelper.EquationNutrientConstraintRowCreatorDefaultValue);
+                dr.SetMissingRowAdderForCollectionType<NutrientConstraintForSameTypeCollection>(NutrientConstraintTryGetValueFunction);
 
                 if (_formula is Ration)
                 {
@@ -536,12 +860,20 @@ namespace Bestmix.Business.Equations
 
                         var hierarchyHelper = await _formulaCalculatePricesHelper.GetHierarchyHelper();
 
+                        void SetVisualPriceAction(Formula mainFormula, Formula formulaWithIngredient, int ingredientId,
+                            double? visualPrice)
+                        {
+                            _formulaCalculatePricesHelper.SetChangedPrice(mainFormula,
+                                formulaWithIngredient, ingredientId, visualPrice, default, "VisualPrice",
+                                hierarchyHelper);
+                        }
+
                         var fdc = new Dictionary<int, EquationsFormulaData>();
                         fdc.Add(_formula.Id, formulaData);
 
                         // Each parametric variation is run in turn on the same runtime. The
                         // results for each variation are collected into parametricResults.
-                        var parametricsEquationEnumerator = parametricsHelper.CreateParametricsEquationEnumerator(equation, _formula, parametrics, fdc, ExecuteEquationHelper.ParametricsValueChangeAction, recalculateCompositionAndAnalysis, SetOptimizationInvalid, parametricResults);
+                        var parametricsEquationEnumerator = parametricsHelper.CreateParametricsEquationEnumerator(equation, _formula, parametrics, fdc, SetAnalysisValueFunction, SetVisualPriceAction, SetParameterValueFunction, parametricResults);
 
                         var parametricsEquationEnumerable = parametricsEquationEnumerator.ToList();
 
@@ -645,10 +977,16 @@ namespace Bestmix.Business.Equations
                         if (!analysisVolumeUnitSame)
                         {
                             var baseUnitVolumeFactor = wds.UnitSystem.AnalysisVolumeUnitId != null ? _businessServices.ListObjectCache.Get<ListUnit>(wds.UnitSystem.AnalysisVolumeUnitId.Value)?.Factor : null;
-                            _formula.Analysis.ForEach(x =>
+                            void UpdateAnalysisValueOnVolume(AnalysisValue analysisValue)
                             {
-                                x.ConvertSupplyDisplayValueToBaseValue(baseUnitVolumeFactor);
-                            });
+                                // Only a volume supply that is already present is refreshed; a null one stays null.
+                                if (analysisValue.SupplyValueOnVolume != null)
+                                {
+                                    analysisValue.SupplyValueOnVolume =
+                                        analysisValue.SupplyValueOnProduct * _formula.Density / baseUnitVolumeFactor;
+                                }
+                            }
+                            _formula.Analysis.ForEach(UpdateAnalysisValueOnVolume);
                         }
                         
                         // When exporting to elite feed and recalculating the formula, we have to calculate the supply values, if we have a ratio
@@ -691,7 +1029,6 @@ namespace Bestmix.Business.Equations
                     }
                 }
 
-                // hasOptimized is never set to true here, so this block does not run.
                 if (hasOptimized && !runsInEditor)
                 {
                     await new FormulaCalculateVisualSensitivityHelper(_businessServices).CalculateVisualSensitivity(_formula);

@@ -109,9 +109,8 @@ public partial class ExecuteFormulaEquationHelper
         }
         var upHPredictionData = await businessServices.ExecuteFunction<UpHPredictionData> (ApiFunction.GetUpHPredictionData, null, Domain.DomainTypes.BestmixDomainType.Recipe);
 
-        // The database configuration is not checked here, and a missing token does not by itself
-        // make this false.
-        var isCalveTixConfigured = businessServices.ApplicationSettings.IsCalveTixConfigured(calveTixData, returnFalseForMissingToken: false, checkDbConfiguration:false);
+        // Only the settings needed without a project or dairy cattle are required here.
+        var isCalveTixConfigured = businessServices.ApplicationSettings.IsCalveTixConfigured(calveTixData, project: false, dairyCattle: false);
         var isUpHPredictionConfigured = businessServices.ApplicationSettings.IsUpHPredictionConfigured(upHPredictionData);
         var executeFormulaEquationHelper = new ExecuteFormulaEquationHelper(businessServices, 
                                                                             isCalveTixConfigured, 
@@ -154,7 +153,7 @@ public partial class ExecuteFormulaEquationHelper
             // Lists fetched in the combined call are added to the cache directly; lists that were
             // already complete are still passed through Cache so the same cached objects are used
             // afterwards.
-            businessServices.DomainObjectCache.AddToCache(relatedData.Nutrients, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.Nutrients, fullList: true);
         }
         else
         {
@@ -163,7 +162,7 @@ public partial class ExecuteFormulaEquationHelper
 
         if (getParameters)
         {
-            businessServices.DomainObjectCache.AddToCache(relatedData.Parameters, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.Parameters, fullList: true);
         }
         else
         {
@@ -172,7 +171,7 @@ public partial class ExecuteFormulaEquationHelper
 
         if (getAnimalTypes)
         {
-            businessServices.DomainObjectCache.AddToCache(relatedData.AnimalTypes, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.AnimalTypes, fullList: true);
         }
         else
         {
@@ -181,7 +180,7 @@ public partial class ExecuteFormulaEquationHelper
 
         if (getCoefficients)
         {
-            businessServices.DomainObjectCache.AddToCache(relatedData.Coefficients, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.Coefficients, fullList: true);
         }
         else
         {
@@ -190,7 +189,7 @@ public partial class ExecuteFormulaEquationHelper
 
         if (getRecipeTemplates)
         {
-            businessServices.DomainObjectCache.AddToCache(relatedData.RecipeTemplates, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.RecipeTemplates, fullList: true);
         }
         else
         {
@@ -199,7 +198,7 @@ public partial class ExecuteFormulaEquationHelper
 
         if (getRationTemplates)
         {
-            businessServices.DomainObjectCache.AddToCache(relatedData.RationTemplates, cacheListObjects: true);
+            businessServices.DomainObjectCache.AddToCache(relatedData.RationTemplates, fullList: true);
         }
         else
         {

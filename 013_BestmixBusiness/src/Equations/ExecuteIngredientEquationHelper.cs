@@ -129,7 +129,7 @@ public class ExecuteIngredientEquationHelper
 			else
 			{
 				// Only lots of the ingredient or product sub type can be mapped to an ingredient.
-				throw new NotImplementedException($"BestmixLotSubType {procisionLot.DomainSubTypeName}");
+				throw new NotImplementedException($"BestmixLotSubType {((IHasDomainSubType)procisionLot).DomainSubTypeName}");
 			}
 
 			ingredient.Analysis = procisionLot.OverlayAnalysisValues.Last().Analysis;
@@ -235,7 +235,7 @@ public class ExecuteIngredientEquationHelper
 
 		// Converterfactory
 		var converterFactory = new ScriptValueConverterFactory(analysisCalculatorEquation, true,
-			parameterCalculatorEquation: parameterCalculator, unitConverterCoefficient: unitConverterEquation);
+			null, null, null, parameterCalculator, unitConverterEquation, null, null);
 
 		var executeEquationHelper = new ExecuteEquationHelper(_sharedBusinessServices, isSimulationInEditor);
 			
@@ -261,7 +261,7 @@ public class ExecuteIngredientEquationHelper
 					var converter = converterFactory.Get(typeof(IAnalysisValueScriptConverter)) as AnalysisValueScriptConverter;
 					if (dr.IsLoggingEnabled)
 					{
-						var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, constraintType.Name, value as double?);
+						var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, constraintType.Name, value as double?, null);
 						// The log uses "DryMatter" in place of "DM" so the line matches the
 						// property name used in scripts.
 						dr.AppendToOutputLog($"> Analysis.{constraintType.Name.Replace("DM", "DryMatter")}(\"{analysisCalculatorEquation.NutrientsById[nutrientId].Code}\") was set to {value as double?} (oldvalue: '{oldValue}').");
@@ -284,7 +284,7 @@ public class ExecuteIngredientEquationHelper
 			var converter = converterFactory.Get(typeof(IAnalysisValueScriptConverter)) as AnalysisValueScriptConverter;
 			if (dr.IsLoggingEnabled)
 			{
-				var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?);
+				var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?, null);
 				dr.AppendToOutputLog($"> Analysis.{BestmixFormulaNutrientValueType.OnProduct.Name.Replace("DM", "DryMatter")}(\"{analysisCalculatorEquation.NutrientsById[nutrientId].Code}\") was set to {value as double?} (oldvalue: '{oldValue}').");
 			}
 			converter.ConvertSet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?, dr.AppendToOutputLog);
@@ -296,7 +296,7 @@ public class ExecuteIngredientEquationHelper
 			var converter = converterFactory.Get(typeof(IAnalysisValueScriptConverter)) as AnalysisValueScriptConverter;
 			if (dr.IsLoggingEnabled)
 			{
-				var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?);
+				var oldValue = converter.ConvertGet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?, null);
 				dr.AppendToOutputLog($"> Analysis.{BestmixFormulaNutrientValueType.OnProduct.Name.Replace("DM", "DryMatter")}(\"{analysisCalculatorEquation.NutrientsById[nutrientId].Code}\") was set to {value as double?} (oldvalue: '{oldValue}').");
 			}
 			converter.ConvertSet(new AnalysisValue() { NutrientId = nutrientId }, BestmixFormulaNutrientValueType.OnProduct.Name, value as double?, dr.AppendToOutputLog);
@@ -546,7 +546,7 @@ public class ExecuteIngredientEquationHelper
 		}
 
 		var result = new MyFeedPrintInputData();
-		AsyncHelpers.RunSync(async () =>
+		Norrorel.Framework.Helpers.AsyncHelpers.RunSync(async () =>
 		{
 			var siteId = _ingredientOverlay.SiteId;
 
@@ -587,7 +587,7 @@ public class ExecuteIngredientEquationHelper
 	{
 		bool isSuccess = true;
 
-		AsyncHelpers.RunSync(async () =>
+		Norrorel.Framework.Helpers.AsyncHelpers.RunSync(async () =>
 		{
 			var functionArguments = new FunctionArgument().WithString(siteCodeForDebug).WithInt(_ingredientId);
 			var functionResponse = await _sharedBusinessServices.ExecuteFunction(ApiFunction.GetIngredientSiteOvlForDebug, new IngredientSiteOverlay(), functionArguments);

@@ -167,7 +167,7 @@ namespace Bestmix.Business.Equations
                         await _batchWeightHelper.VisualizeNetBatchWeight(hasNetBatchWeight);
                     }
 
-                    if (_formula is IHasMaterialWeight hasMaterialWeightWeight)
+                    if (_formula is RecipeBase hasMaterialWeightWeight)
                     {
                         var materialWeightHelper = new MaterialWeightHelper(_businessServices);
                         await materialWeightHelper.CalculateAndVisualizeMaterialWeight(hasMaterialWeightWeight);

@@ -394,17 +394,14 @@ namespace Bestmix.Business.Equations
                     // returns factor 1, avoiding endless recursion.
                     var dryMatter = GetAnalysisValue(ingredient, customerId, siteId, evaporationFactor, _systemNutrientDryMatterId.GetValueOrDefault(), BestmixAnalysisBase.OnProduct);
                     dryMatter = _unitSystemNutrientCalculator.ConvertValueFromUnitSystemWeightBaseToBase(dryMatter, _systemNutrientDryMatterId.GetValueOrDefault());
-                    switch (toAnalysisBase)
+                    if (toAnalysisBase == BestmixAnalysisBase.OnProduct)
                     {
-                        case BestmixAnalysisBase.OnProduct:
                             factor = dryMatter;
-                            break;
-                        default:
+                    }
+                    else
                         {
                             factor = 1d / dryMatter;
-                            break;
                         }
-                    }
                 }
             }
 

@@ -49,6 +49,12 @@ namespace Bestmix.Business.Equations
 
 		}
 
+		public FormulaParam(string parameter, params string[] methods)
+			: this(parameter, [], false, false, methods)
+		{
+
+		}
+
 		public FormulaParam(string parameter, bool required, params string[] methods)
 			: this(parameter, [], required, false, methods)
 		{

@@ -557,7 +557,7 @@ namespace Bestmix.Business.Equations
                 _mainProductionOrder.VisualQuantity = unitConverter.ConvertValueFromBaseToUnitSystem(_mainProductionOrder.Quantity);
             }
 
-            return new ScriptValueConverterFactory(analysisCalculatorEquation, false, valueGetAction, valueChangeAction, changedRestriction, parameterCalculator, _unitConverterCoefficient);
+            return new ScriptValueConverterFactory(analysisCalculatorEquation, false, valueGetAction, valueChangeAction, changedRestriction, parameterCalculator, _unitConverterCoefficient, null, null);
         }
 
 
@@ -588,7 +588,7 @@ namespace Bestmix.Business.Equations
 
             var entities = parser.GetUsedEntitiesFromEquationWithIds(equationText, extractedCommentPositions, lineBreakPositions);
 
-            foreach ((string domainTypeName, int id) in entities.Where(x => x.domainTypeName == BestmixDomainType.Equation.Name))
+            foreach ((string domainTypeName, int id) in entities.Where(x => x.Item1 == BestmixDomainType.Equation.Name))
             {
                 Equation linkedEquation = await _businessServices.DomainObjectCache.Cache<Equation>(id);
 

@@ -132,25 +132,25 @@ namespace Bestmix.Business.Helpers
 
 			var correspondingCrossReferenceData = options.GetCorrespondingCrossReferenceData(typeof(TListObject));
 
-			if (correspondingCrossReferenceData.Id.HasValue)
+			if (correspondingCrossReferenceData.TableId.HasValue)
 			{
-				switch (correspondingCrossReferenceData.DomainType)
+				switch (correspondingCrossReferenceData.TableName)
 				{
 					case nameof(BestmixDomainType.Expression):
 						{
-							var expression = await GetDomainObject(_expressionsById, correspondingCrossReferenceData.Id.Value);
+							var expression = await GetDomainObject(_expressionsById, correspondingCrossReferenceData.TableId.Value);
 							codeInfo.Code = await _expressionHelper.RunExpression(code, expression);
 						}
 						break;
 					case nameof(BestmixDomainType.NameSystem):
 						{
-							var nameSystem = await GetDomainObject(_nameSystemsById, correspondingCrossReferenceData.Id.Value);
+							var nameSystem = await GetDomainObject(_nameSystemsById, correspondingCrossReferenceData.TableId.Value);
 							codeInfo.Code = nameSystem.IngredientOverlays.FirstOrDefault(x => x.IngredientId == (listObject as IListObject)?.Id)?.NameSystemCode;
 						}
 						break;
 					case nameof(BestmixDomainType.CrossReferenceTable):
 						{
-							var crossReferenceTable = await GetDomainObject(_crossReferenceTablesById, correspondingCrossReferenceData.Id.Value);
+							var crossReferenceTable = await GetDomainObject(_crossReferenceTablesById, correspondingCrossReferenceData.TableId.Value);
 							codeInfo.Code = crossReferenceTable.RelationMappings.FirstOrDefault(x => x.EntityId == (listObject as IListObject)?.Id)?.RelationCode;
 							if (codeInfo.Code is null && options.OnlyImportExportWithReferences)
 							{

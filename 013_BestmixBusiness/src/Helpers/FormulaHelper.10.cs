@@ -62,8 +62,8 @@ public sealed partial class FormulaHelper
             // Analysis is only recalculated for product masters that a recipe points at directly,
             // or through its reference recipe when the template takes the product from it.
             var calculateAnalysisForProductMasters = activeProductFormulas.OfType<Recipe>().Select(x => x.ActiveProductProductMasterId)
-                .Union(activeProductFormulas.OfType<Recipe>().Where(x => x.RecipeTemplate?.UseProductFromReferenceRecipe == true && (Formula) x.ReferenceRecipe != null)
-                    .Select(x => ((Formula) x.ReferenceRecipe).ActiveProductProductMasterId))
+                .Union(activeProductFormulas.OfType<Recipe>().Where(x => x.RecipeTemplate?.UseProductFromReferenceRecipe == true && x.ReferenceRecipe != null)
+                    .Select(x => x.ReferenceRecipe.ActiveProductProductMasterId))
                 .ToHashSet();
             // Each product is cast to Formula inside the filter, so every product here is expected
             // to be a Formula; a non-Formula product would throw here, not be filtered out by

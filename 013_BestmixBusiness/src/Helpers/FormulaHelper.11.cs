@@ -166,11 +166,12 @@ namespace Bestmix.Business.Helpers
 
                 // Inner join on product master id: formulas with no matching product are skipped,
                 // and a formula matching several products is processed once per product.
-                foreach ((Formula formula, Product product) in activeProductFormulas!.Join(activeProducts,
+                foreach ((Formula joinedFormula, Product product) in activeProductFormulas!.Join(activeProducts,
                     x => ActiveProductProductMasterId(x, concentrateRecipesById),
                     x => x.ProductMasterId,
                     (formula, product) => (formula, product)))
                 {
+                    var formula = joinedFormula;
                     if (formula is Ration { FormulateAsConcentrate: true } ration && ration.ConcentrateRecipeId.HasValue)
                     {
                         // For a concentrate ration the percentages come from its included
@@ -223,7 +224,7 @@ namespace Bestmix.Business.Helpers
                 formulaRecipe.FormulaRelatedData.ProductData = null;
                 if (formulaRecipe.ActiveProductProductMasterId != null || formulaRecipe.ReferenceActiveProductProductMasterId != null)
                 {
-                    (List<Formula> activeProductFormulas, List<Product> activeProducts) = await DetermineActiveProducts([formula], retainIncludedSubIds: true, useBulkPriceRetrievalHelper: false);
+                    (List<Formula> activeProductFormulas, List<Product> activeProducts) = await DetermineActiveProducts([formula], initialize: false);
                     if (activeProducts?.Any() == true)
                     {
                         // Only one formula is passed in, so only the first active product is

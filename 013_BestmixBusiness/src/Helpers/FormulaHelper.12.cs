@@ -126,7 +126,7 @@ public sealed partial class FormulaHelper
         mainRecipe = mainRecipe.CloneWithoutRelatedData<Recipe>();
         mainRecipe.FormulaRelatedData = formulaRelatedData;
         RelatedFormulasHelper relatedFormulasHelper = new RelatedFormulasHelper(new BestmixSharedBusinessServices(businessServices));
-        relatedFormulasHelper.ChangeAllClonesToBase(mainRecipe, mainRecipe, newChange: true);
+        relatedFormulasHelper.ChangeAllClonesToBase(mainRecipe, mainRecipe, recursive: true);
         // Clones are dropped after they have been changed to their base formulas.
         mainRecipe.IncludedSubRecipes.RemoveAll((Recipe x) => x.CloneFromId != 0);
         mainRecipe.IncludedSubProducts.RemoveAll((Product x) => x.CloneFromId != 0);

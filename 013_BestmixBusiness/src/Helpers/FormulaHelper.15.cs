@@ -190,7 +190,7 @@ public sealed partial class FormulaHelper
                     {
                         if (x.IsIngredient)
                         {
-                            IngredientAnalysisValues? ingredientAnalysisValues = ratioIngredientAnalysisValuesList?.FirstOrDefault(y => y.Ingredient.TypedId.DomainKey == x.MaterialDomainKey && y.Ingredient.TypedId.EntityId == x.Id);
+                            IngredientAnalysisValues? ingredientAnalysisValues = ratioIngredientAnalysisValuesList?.FirstOrDefault(y => y.IngredientId == x.Id);
                             var nutrientId = onDm(x) ? _businessServices.ApplicationSettings.SystemNutrientDryMatterId : ration.ReferenceNutrientId;
                             var denominator = ingredientAnalysisValues?.Analysis.GetByNutrientId(nutrientId.GetValueOrDefault())?.ValueAbsolute ?? 0;
 

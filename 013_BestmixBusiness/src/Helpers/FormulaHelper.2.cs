@@ -96,7 +96,7 @@ namespace Bestmix.Business.Helpers
 
                     // This runs before the constraint cleanups, so constraints referring to
                     // removed materials are cleaned as well.
-                    materialsWithoutPermissionRemoved = RemoveFormulaMaterialsWithoutPermission(mainFormulas, removeFormulaMaterialsWithoutPermission);
+                    materialsWithoutPermissionRemoved = await RemoveFormulaMaterialsWithoutPermission(mainFormulas, removeFormulaMaterialsWithoutPermission);
 
                     sharedFormulaHelper.CleanupReferenceNutrientConstraints(mainFormulas, true);
 
@@ -135,13 +135,13 @@ namespace Bestmix.Business.Helpers
                 {
                     foreach (var mainFormula in mainFormulas)
                     {
-                        await RefreshFormulaRelatedData(mainFormula, fullRefresh: true);
+                        await RefreshFormulaRelatedData(mainFormula);
                     }
                 }
 
                 DosingPlaceHelper.SetDosingPlaceFlagForExistingMaterialConstraints(mainFormulas);
 
-                await ApplyProductionProperties(mainFormulas, isNew: false);
+                await ApplyProductionProperties(mainFormulas);
 
                 FormulaScrapHelper.FillMissingScrapMaterials(mainFormulas);
                 await HydrateListObjectCacheForScrapMaterials(mainFormulas);
@@ -192,15 +192,8 @@ namespace Bestmix.Business.Helpers
                 timer.IntermediateResult("Before VisualizeAllData");
                 // End-product analysis is calculated and reset only when the set contains no
                 // products.
-                await new FormulaVisualizeDataHelper(_businessServices).VisualizeAllData(mainFormulas,
-                    updateProductionPropertiesAlsoOnSubSubFormulas: false,
-                    overwriteMaterialAmounts: false,
-                    resetAmountMaxOnEndProduct: true,
-                    calculateAnalysisOnEndProduct: initializeProducts == false,
-                    resetAnalysisPreBaseOnEndProduct: initializeProducts == false,
-                    preserveFixedMaterialAmounts: true,
-                    overwriteAnalysisConstraintsValues: true,
-                    recalculateAmounts: true);
+                await new FormulaVisualizeDataHelper(_businessServices).VisualizeAllData(mainFormulas, null, null,
+                    calculateAnalysisDisplayValues: initializeProducts == false);
                 timer.IntermediateResult("After VisualizeAllData");
 
                 foreach (var mainFormula in mainFormulas)
@@ -225,9 +218,7 @@ namespace Bestmix.Business.Helpers
                 else
                 {
                     timer.IntermediateResult("Before CalculateAnalysis");
-                    await CalculateAnalysis(mainFormulas, formulaCache, CalculateAnalysisMode.Needed,
-                        calculateFormulasWithNutrientOptimization: true, calculateFormulasWithExternalOptimization: true,
-                        calculateProducts: false, singleIngredientDeviations: null);
+                    await CalculateAnalysis(mainFormulas, formulaCache, CalculateAnalysisMode.Needed);
                     timer.IntermediateResult("After CalculateAnalysis");
                 }
 
@@ -299,7 +290,7 @@ namespace Bestmix.Business.Helpers
                         // The snapshot is taken after every calculation, so it captures the
                         // initialised values.
                         await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaSetSnapshot, mainFormula,
-                            new FormulaSetSnapshotArg(true, false));
+                            new FormulaSetSnapshotArg(true, false, null));
                     }
 
                     // Allergens, claims and measure weights apply only to Recipe.
@@ -318,12 +309,12 @@ namespace Bestmix.Business.Helpers
                 }
 
                 // True only when removal was requested and at least one material was removed.
-                // Without removal the names are prefixed instead, so the result is always false.
+                // Without removal the formulas are only marked, so the result is always false.
                 return removeFormulaMaterialsWithoutPermission == true && materialsWithoutPermissionRemoved;
             }
         }
 
-        private bool RemoveFormulaMaterialsWithoutPermission(List<Formula> mainFormulas,
+        private async Task<bool> RemoveFormulaMaterialsWithoutPermission(List<Formula> mainFormulas,
             bool removeFormulaMaterialsWithoutPermission)
         {
             var materialPermissions = new Dictionary<string, Dictionary<int, bool>>();
@@ -357,24 +348,11 @@ namespace Bestmix.Business.Helpers
                 var domainTypeName = grouping.Key;
                 // Materials are looked up per domain type, because the list-object cache is keyed
                 // by type.
-                var type = NorrorelDomainType.GetByName(domainTypeName).ListObjectType; // Get the type for this domain type
                 var ids = grouping.ToList().Select(m => m.Id).ToList();
 
-                // Collect the materials from the cache
-                _businessServices.ListObjectCache.CacheListObjects(type, ids);
-
-                // Get the materials from the cache
-                var materials = _businessServices.ListObjectCache.Get(type, ids);
-
-                // Create a dictionary for material permissions based on DomainTypeName
-                if (!materialPermissions.ContainsKey(domainTypeName))
-                {
-                    materialPermissions[domainTypeName] = new Dictionary<int, bool>();
-                }
-
-                // Check the permissions for each material and add to the dictionary
-                materials.ForEach(material => materialPermissions[domainTypeName][material.Id] =
-                    _businessServices.Permission.CheckPermission(material));
+                // Check the read permission for each material and add to the dictionary
+                materialPermissions[domainTypeName] = await _businessServices.SecurityManager.GetEntityPermissions(ids,
+                    NorrorelDomainType.GetByName(domainTypeName), Norrorel.Framework.Enums.EntityPermission.Read);
             }
 
             // These are ingredient ids that were checked and denied. The set is empty when no
@@ -388,9 +366,6 @@ namespace Bestmix.Business.Helpers
                     if (formula is Product) continue;
 
                     RemovePermissions(formula);
-                    // This must run after RemovePermissions. Denied rows then have MaterialId 0
-                    // and cannot be picked as the replacement.
-                    ReplaceFillerMaterialWithFixedMaterial(formula);
 
                     //check _active_ concentrate fomula
                     if (formula.FormulateAsConcentrate)
@@ -400,7 +375,6 @@ namespace Bestmix.Business.Helpers
                         if (concentrate != null)
                         {
                             RemovePermissions(concentrate);
-                            ReplaceFillerMaterialWithFixedMaterial(concentrate);
                         }
                     }
 
@@ -427,18 +401,16 @@ namespace Bestmix.Business.Helpers
                     if (!formula.IngredientOverlays.IsNullOrEmpty())
                     {
                         // Only overlays whose ingredient permission resolved to false are removed.
-                        var overlayIngrients = formula.IngredientOverlays.Where(v => materialPermissions.GetValueForKey(v.IngredientTypeName).GetValueForKey(v.IngredientId) == false).ToList();
+                        var overlayIngrients = formula.IngredientOverlays.Where(v => materialPermissions.GetValueForKey(BestmixDomainType.Ingredient.Name).GetValueForKey(v.IngredientId) == false).ToList();
                         formula.IngredientOverlays.RemoveRange(overlayIngrients);
                     }
 
-                    void RemovePermissions(RecipeBase bunch)
+                    void RemovePermissions(Formula bunch)
                     {
                         foreach (var cmp in bunch.Composition)
                         {
-                            // Fixed components, non-material rows and empty slots keep their
-                            // material even without permission. Fixed rows are handled by
-                            // ReplaceFillerMaterialWithFixedMaterial instead.
-                            if (cmp.IsMaterial == false || cmp.IsFixed || cmp.Id == 0) continue;
+                            // Empty slots keep their place.
+                            if (cmp.Id == 0) continue;
 
                             Dictionary<int, bool> materials = materialPermissions.GetValueForKey(cmp.MaterialTypeName); // Get the materials for this domain type
 
@@ -447,10 +419,8 @@ namespace Bestmix.Business.Helpers
                             // position in the composition.
                             if (materials == null || materials.GetValueForKey(cmp.Id) == false)
                             {
-                                cmp.Amount = 0;
-                                cmp.PreviousAmount = 0;
+                                cmp.AmountAbsolute = 0;
                                 cmp.Id = 0;
-                                cmp.PremixTypeName = null;
                                 cmp.MaterialTypeName = null;
 
                                 materialsRemoved = true;
@@ -458,41 +428,13 @@ namespace Bestmix.Business.Helpers
                         }
                     }
 
-                    // Replace the filler material by a fixed material if possible.
-                    void ReplaceFillerMaterialWithFixedMaterial(RecipeBase bunch)
-                    {
-                        // Get any fixed materials that originally were a filler material.
-                        var fixedMaterialsFormerlyFillerMaterial = bunch.Composition.Where(m => !m.IsFillerMaterial && m.IsFixed && m.HasFixedValueFromFillerMaterialOptions());
-                        // The query is lazy and is evaluated again here and in the loop below. It
-                        // still holds the same rows because the loop does not change IsFixed or
-                        // the filler flags.
-                        if (!fixedMaterialsFormerlyFillerMaterial.Any()) return;
-
-                        // Get any allowed material.
-                        var allowedComposition = bunch.Composition.Where(m => m.Id > 0 && !m.IsFixed).ToList();
-                        if (!allowedComposition.Any()) return;
-
-                        // Order the allowed materials on weight ascending and select first in line.
-                        var replacementComposition = allowedComposition.OrderBy(m => m.Weight).First();
-
-                        // Replace material values for all formerly filler materials by the selected material.
-                        foreach (var item in fixedMaterialsFormerlyFillerMaterial)
-                        {
-                            item.Amount = replacementComposition.Amount;
-                            item.MaterialId = replacementComposition.MaterialId;
-                            item.PreviousAmount = replacementComposition.PreviousAmount;
-                            item.PremixTypeName = replacementComposition.PremixTypeName;
-                            item.MaterialTypeName = replacementComposition.MaterialTypeName;
-                        }
-
-                        // Remove the allowed material.
-                        bunch.DeleteComposition(replacementComposition);
-                    }
                 }
             }
             else
             {
-                mainFormulas.ForEach(PrefixMaterialNames);
+                // The materials stay; the formula is marked as holding materials without permission.
+                mainFormulas.ForEach(x => x.HasMaterialsWithoutPermission = x.Composition.Any(cmp =>
+                    materialPermissions.GetValueForKey(cmp.MaterialTypeName)?.GetValueForKey(cmp.Id) == false));
             }
 
             // Keep this code block in here so we always collect all material ids based on domain type type for caching.
@@ -501,16 +443,16 @@ namespace Bestmix.Business.Helpers
             {
                 // Only used components with a real material id are collected. Each typed id is
                 // stored once because of the HashSet.
-                foreach (var cmp in bunch.UsedCompositionComponents)
+                foreach (var cmp in bunch.Composition)
                 {
-                    if (cmp.MaterialId > 0)
+                    if (cmp.Id > 0)
                     {
                         var materialType = NorrorelDomainType.GetByName(cmp.MaterialTypeName);
 
                         possibleMaterials.Add(new NorrorelTypedId
                         {
                             DomainTypeName = materialType.Name,
-                            Id = cmp.MaterialId
+                            Id = cmp.Id
                         });
                     }
                 }

@@ -130,12 +130,12 @@ namespace Bestmix.Business.Helpers
             return (int)(delayMs ?? 0d);
         } 
 
-        public void SetMaterialConstraintsSequence(Formula formula, bool useSequence)
+        public void SetMaterialConstraintsSequence(Formula formula, bool useSequence = true)
         {
             SetMaterialConstraintsSequence(new List<Formula>() { formula }, useSequence);
         }
 
-        public void SetMaterialConstraintsSequence(IEnumerable<Formula> formulas, bool useSequence)
+        public void SetMaterialConstraintsSequence(IEnumerable<Formula> formulas, bool useSequence = true)
         {
             foreach (var formula in formulas)
             {

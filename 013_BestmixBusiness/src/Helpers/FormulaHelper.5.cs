@@ -57,7 +57,7 @@ namespace Bestmix.Business.Helpers
                 Func<Formula, bool> identifyConcentrate;
                 // Only the main formula, and only when analyses are being calculated, may switch
                 // on its basis analysis as a concentrate.
-                if (formula != mainFormula || calculateAnalysisMode == CalculateAnalysisMode.None)
+                if (formula != mainFormula || calculateAnalysisMode == CalculateAnalysisMode.Basis)
                     identifyConcentrate = _ => false;
                 else
                     identifyConcentrate = x => x.FormulateAsConcentrate && !x.CalculateBasisAnalysis;
@@ -98,10 +98,10 @@ namespace Bestmix.Business.Helpers
                         formula.CalculateBasisAnalysis = formula.BasisAnalysisNeededOnTop.Value;
                 }
 
-                // In None mode the basis analysis is calculated only when it was not already
+                // In Basis mode the basis analysis is calculated only when it was not already
                 // flagged; in Needed mode only when it was flagged. Either way the flag is then
                 // set so later passes see it as done.
-                if ((calculateAnalysisMode == CalculateAnalysisMode.None && !formula.CalculateBasisAnalysis) ||
+                if ((calculateAnalysisMode == CalculateAnalysisMode.Basis && !formula.CalculateBasisAnalysis) ||
                     (calculateAnalysisMode == CalculateAnalysisMode.Needed && formula.CalculateBasisAnalysis))
                 {
                     calculateAnalysisCompositionAndAnalysisValueTypesCollection.Add((
@@ -126,7 +126,7 @@ namespace Bestmix.Business.Helpers
                             // of 0.25. This runs once per analysis target on the same list, so a
                             // second target (ingoing after full) is scaled again by the same
                             // factor.
-                            var factor = (formula.FeedingRate / mainFormula.Total());
+                            var factor = (formula.FeedingRate / mainFormula.TotalWeight);
                             compositionValuesWithCustomerSites.ForEach(x =>
                             {
                                 x.Value = x.Value * factor;
@@ -241,15 +241,11 @@ namespace Bestmix.Business.Helpers
                     if (calculatePricePerReferenceNutrient)
                     {
                         var calculatePricesHelper = new FormulaCalculatePricesHelper(_businessServices);
-                        calculatePricesHelper.CalculatePricePerReferenceNutrient(mainFormula, formula, initializing, analysisCalculatorData.UnitConverter, calculateIngredients: true);
+                        calculatePricesHelper.CalculatePricePerReferenceNutrient(mainFormula, formula, initializing, analysisCalculatorData.UnitConverter, updatePricesOnTop: true);
                     }
                     CalculateConcentrateRatios(formula, analysisCalculatorData);
                 }
             }
-
-            // Products two levels down take the main formula's basis unit, so their figures are
-            // expressed in the same unit.
-            mainFormula.IncludedSubProducts.ForEach(x => x.IncludedSubProducts.ForEach(y => y.BasisUnitId = mainFormula.BasisUnitId));
         }
 
         /// <summary>

@@ -89,9 +89,11 @@ namespace Bestmix.Business.Helpers
       {
         // Only concentrate constraints that are recipe bases are loaded.
         var idsToLoad = formulas
-          .SelectMany(f => f.MaterialConstraints.Where(x => x.FactorOrLimit == FactorOrLimitOption.Concentrate && x.IsRecipeBase).Select(x => x.Id))
+          .SelectMany(f => f.MaterialConstraints.Where(x => x.IsConcentrate && x.IsRecipeBase).Select(x => x.Id))
           .ToList();
-        allRecipes = await QueryableMaterialLoader.LoadRecipes(_businessServices, idsToLoad, false, true);
+        allRecipes = idsToLoad.Any()
+          ? await new FormulaGetFormulasHelper(_businessServices).GetFormulas<Recipe>(new Bestmix.Domain.FunctionArguments.Formulas.FormulaGetFormulasArg(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe.Name, idsToLoad, false, true, null))
+          : new List<Recipe>();
       }
 
 
@@ -203,7 +205,7 @@ namespace Bestmix.Business.Helpers
     /// </summary>
     public static int DetermineNewSubRecipeId(Formula formula)
     {
-      var id = (formula.IncludedSubFormulas.Where(x => x.Id < 0).Select(x => x.Id)).MinOrDefault() - 1;
+      var id = (formula.IncludedSubFormulas.Where(x => x.Id < 0).Select(x => x.Id)).DefaultIfEmpty().Min() - 1;
       if (formula.Id <= id)
       {
         id = formula.Id - 1;
@@ -240,21 +242,13 @@ namespace Bestmix.Business.Helpers
         mainFormula.IngredientPricelistIdOverride = dataForInclude.IngredientPricelistIdOverride ?? dataForInclude.FormulaIngredientPricelistId;
       }
 
-      // With no include data this is always false.
-      mainFormula.MaximumDosingByConcentrate = dataForInclude?.UseMaximumDosingForConcentrate ?? false;
-
       if (includeConcentrateRecipe != null)
       {
-        var includeRecipeDto = includeConcentrateRecipe.SimpleClone();
-        mainFormula.CalculationWeight = includeRecipeDto.CalculationWeight;
+        var includeRecipeDto = NorrorelCloner.Clone(includeConcentrateRecipe);
         // The clone takes the main formula's id, totals and analysis settings. Any property the
         // copy does not restore then already matches the main formula.
         includeRecipeDto.Id = mainFormula.Id;
         includeRecipeDto.TotalWeight = mainFormula.TotalWeight;
-        includeRecipeDto.AnalysisBase = mainFormula.AnalysisBase;
-        includeRecipeDto.AnalysisAbsolute = mainFormula.AnalysisAbsolute;
-        includeRecipeDto.PerBaseForAnalysisUnit = mainFormula.PerBaseForAnalysisUnit;
-        includeRecipeDto.ReferenceNutrientBase = mainFormula.ReferenceNutrientBase;
         // The analysis is overwritten with the main formula's values, so the concentrate's own
         // analysis never reaches the main formula.
         includeRecipeDto.Analysis.OverwriteFrom(mainFormula.Analysis, true);
@@ -279,7 +273,7 @@ namespace Bestmix.Business.Helpers
                     "UseThresholdAsProductionMinimum", "MinimumProductionForJob", "MaximumBinSize", "ExceedLimitIngredientId", "ExceedLimitIngredientDescription", "ExceedLimitThreshold", "ExceedLimitMaxOfProduction",
             "IsTemporary", "OptimizationZoneOption", "UseMaximumDosingForConcentrate", "VisualOptimizationModel",
             "IsOptimizing", "NutrientsMaximizerId", "MaximumCostPerFeedUnit", "MinimumCostReductionPercentage",
-            "IncludedSubFormulasOnAnalysis", "AddLocalWaterByPerBaseCalculation", "AbsolutePerBase", nameof(NorrorelTypedEntity.TypedId)
+            "IncludedSubFormulasOnAnalysis", "AddLocalWaterByPerBaseCalculation", "AbsolutePerBase", "TypedId"
             , "ManualCapacityAndStepValue", "AnalysisUnitOption", "PerBaseForAnalysisUnitOption");
 
         // Order matters. The copy must run after the snapshot, and the snapshot must be reapplied
@@ -305,61 +299,11 @@ namespace Bestmix.Business.Helpers
         mainFormula.Composition.OverwriteFrom(includeRecipeDto.Composition, false);
 
 
-        if (mainFormula.MoreContentsForConstraints.SubCompositions != null && dataForInclude != null)
-        {
-          var includedSubComposition =
-            dataForInclude.MoreContentsForConstraints.SubCompositions.FirstOrDefault(x => x.Concentrate);
-          if (includedSubComposition != null)
-          {
-            var refComp = includedSubComposition.Composition;
-            var mainSubComposition = mainFormula.MoreContentsForConstraints.SubCompositions.Find(includedSubComposition.Id, true);
-            if (mainSubComposition != null && refComp != null)
-            {
-              refComp.Id = mainSubComposition.Id;
-              refComp.Concentrate = true;
-
-              mainSubComposition.Composition.OverwriteFrom(refComp, false);
-            }
-          }
-        }
-
         // voor de uitbesteding en het optimaliseren naar formule
         mainFormula.MaterialConstraints.OverwriteFrom(includeRecipeDto.MaterialConstraints, false);
         CorrectConstraints(mainFormula);
 
         mainFormula.CompositionRemark.OverwriteFrom(includeRecipeDto.CompositionRemark, false);
-
-        // The main formula's items are rebuilt from the concentrate. An item is kept only if its
-        // ingredient is in the new composition, its recipe is an included sub-formula, or its
-        // product is an included analysis product. All other items are dropped.
-        if (mainFormula.FormulaItems != null)
-        {
-          mainFormula.FormulaItems.Clear();
-        }
-
-        if (includeRecipeDto.FormulaItems != null)
-        {
-          foreach (var formulaItem in includeRecipeDto.FormulaItems)
-          {
-            if (mainFormula.FormulaItems == null)
-            {
-              mainFormula.FormulaItems = new FormulaItemCollection();
-            }
-            if ((formulaItem is IngredientFormulaItem ing) && mainFormula.Composition.Any(x => x.MaterialTypeName == ing.MaterialTypeName && x.MaterialNumber == ing.MaterialNumber))
-            {
-              mainFormula.FormulaItems.Add(formulaItem);
-            }
-            else if ((formulaItem is RecipeFormulaItem rec) && mainFormula.IncludedSubFormulas.Any(x => x.Id == rec.Id))
-            {
-              mainFormula.FormulaItems.Add(formulaItem);
-            }
-            else if ((formulaItem is ProductFormulaItem pro) && mainFormula.IncludedSubFormulasOnAnalysis.Any(x => x.Id == pro.Id))
-            {
-              mainFormula.FormulaItems.Add(formulaItem);
-            }
-          }
-        }
-
 
         // Cleared after the copy, so the concentrate's price list is not kept. The override set
         // from dataForInclude still applies.
@@ -467,7 +411,7 @@ namespace Bestmix.Business.Helpers
         originalComposition, originalCompositionRemark);
     }
 
-    public async Task RefreshFormulaRelatedData(Formula formula, bool applyProductionProperties, bool processIncludes = true, bool applyDosingPlace = false, bool alsoProducts = false)
+    public async Task RefreshFormulaRelatedData(Formula formula, bool applyProductionProperties = true, bool processIncludes = true, bool applyDosingPlace = false, bool alsoProducts = false)
     {
       var dataList = await FormulaRefreshFormulaRelatedData(formula, applyProductionProperties, processIncludes);
       var formulas = new List<Formula> { formula };

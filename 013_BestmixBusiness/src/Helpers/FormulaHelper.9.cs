@@ -92,7 +92,7 @@ namespace Bestmix.Business.Helpers
                             {
                                 var formulaHelper = new FormulaGetFormulasHelper(_businessServices);
                                 var products = await formulaHelper.GetFormulas<Product>(new FormulaGetFormulasArg(BestmixDomainType.ProductMaster.Name, productMasterIds, false, initialize, recipeGroup.Key));
-                                products = await _businessServices.SecurityManager.FilterAllowedDomainObjects(products);
+                                products = await _businessServices.SecurityManager.FilterAllowedDomainObjects(products, EntityPermission.Read);
                                 activeProducts.AddRange(products);
                             }
                         }

@@ -8,6 +8,7 @@ using Bestmix.Business.Helpers.IngredientOverlays;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Business.SharedFunctionExecutors;
 using Bestmix.Domain.NorrorelEnums;
+using GridFieldKeys = Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.BatchProcessing;

@@ -229,8 +229,9 @@ namespace Bestmix.Business.Helpers
 				true,
 				solverSolution,
 				1,
-				addFormulaIdToChangedSubFormulaIds: delegate (ICanOptimize entity) { mainFormula.SetChangedSubFormula(entity.GetTypedId(), false, "SolutionModel"); },
-				addFormulaIdToParentFormulaIds: delegate (ICanOptimize entity) { mainFormula.SetChangedSubFormula(entity.GetTypedId(), true, "SolutionModel"); });
+				changedEntity: delegate (ICanOptimize entity) { mainFormula.SetChangedSubFormula(entity.GetTypedId(), false, "SolutionModel"); },
+				mainChangedEntity: delegate (ICanOptimize entity) { mainFormula.SetChangedSubFormula(entity.GetTypedId(), true, "SolutionModel"); },
+				isBlocked: false);
 
 			// Changed sub formulas collected by the two delegates are synced here, before amounts
 			// are recalculated, so that the recalculation sees them.
@@ -241,7 +242,7 @@ namespace Bestmix.Business.Helpers
 			// read from the updated formula.
 			await formulaCalculateCompositionAmountsHelper.CalculateAmounts(mainFormula);
 
-			var sensitivityHelper = new SensitivityHelper(_businessServices, optimizer, model, solverSolution, mappedDimensionId, mainFormula);
+			var sensitivityHelper = new SensitivityHelper(_businessServices, optimizer, model, solverSolution, mappedDimensionId, mainFormula, 1);
 			// Sensitivity data is initialised before any of the Set calls, which fill it in.
 			sensitivityHelper.InitSensitivityData();
 			sensitivityHelper.SetMaterialsSensitivity();

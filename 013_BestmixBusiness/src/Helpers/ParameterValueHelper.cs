@@ -109,7 +109,7 @@ public class ParameterValueHelper
   public void SetVisualValue(ParameterListValue parameterListValue, object? visualValue)
   {
     // An override parameter takes precedence, so its units and list values drive the conversion.
-    var p = parameterListValue.OverrideParameter ?? parameterListValue.Parameter;
+    var p = parameterListValue.OverrideParameter ?? _parameterMap[parameterListValue.ParameterId];
     parameterListValue.Value = GetValueForVisualValue(parameterListValue.DataType.Name, visualValue, p);
     // The visual value is recalculated from the stored value, so it reflects the unit conversion
     // and list lookup rather than the raw input.

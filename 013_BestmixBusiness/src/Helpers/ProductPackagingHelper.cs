@@ -71,7 +71,7 @@ public class ProductPackagingHelper
 			.Select(x => x!.Value)
 			.Distinct()
 			.ToList();
-		var priceLists = await _sharedBusinessServices.DomainObjectCache.Cache<MaterialPriceList>(materialPriceListIds, cascadeAssociations: true);
+		var priceLists = await _sharedBusinessServices.DomainObjectCache.Cache<MaterialPriceList>(materialPriceListIds);
 		var priceListsById = priceLists.ToDictionary(x => x.Id);
 		// Sets can come back null from the repository lookup, so nulls are dropped here and every
 		// later lookup by set id checks for null before use.
@@ -84,14 +84,14 @@ public class ProductPackagingHelper
 
 		var allPackagingValues = relevantPackagingSets.SelectMany(set => set.Packaging).ToList();
 		var packagingGroupIds = allPackagingValues.Where(value => value.IsPackagingGroup).Select(value => value.MaterialId);
-		var packagingGroups = await _sharedBusinessServices.DomainObjectCache.Cache<PackagingGroup>(packagingGroupIds, cascadeAssociations: true);
+		var packagingGroups = await _sharedBusinessServices.DomainObjectCache.Cache<PackagingGroup>(packagingGroupIds);
 		var packagingGroupsById = packagingGroups.ToDictionary(group => group.Id);
 		// Materials are gathered both directly from the sets and from inside their groups, so a
 		// single cache call loads every material the flattening and group expansion will need.
 		var materialIds = allPackagingValues.Where(value => value.IsPackagingMaterial).Select(value => value.MaterialId)
 			.Concat(packagingGroupsById.Values.Where(group => group != null).SelectMany(group => group.PackagingMaterialValues)
 				.Select(materialValue => materialValue.PackagingMaterialId));
-		var materialsById = (await _sharedBusinessServices.DomainObjectCache.Cache<PackagingMaterial>(materialIds, cascadeAssociations: true))
+		var materialsById = (await _sharedBusinessServices.DomainObjectCache.Cache<PackagingMaterial>(materialIds))
 			.ToDictionary(material => material.Id);
 
 		// Summaries are keyed by packaging set and price list together, because the same set

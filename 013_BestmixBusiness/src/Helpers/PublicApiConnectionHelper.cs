@@ -1,5 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 using System;
 using System.Net.Http;
@@ -65,7 +66,7 @@ namespace Bestmix.Business.Helpers
                     $"{_errorFromPublicApi}{responseString}");
             }
 
-            var responseObject = await response.Content.ReadAsAsync<T>();
+            var responseObject = (await response.Content.ReadAsStringAsync()).FromJson<T>();
 
             return responseObject;
         }

@@ -434,6 +434,7 @@ public static class SolverHelper
         return solverKind;
     }
 
+    public static BlendOptimizationMethod BlendOptimizationMethodDefault = BlendOptimizationMethod.Default;
     public static int BlendOptimizationScaleFactorDefault = 1;
     public static int FixedCompositionScaleFactorDefault = 1000;
 }

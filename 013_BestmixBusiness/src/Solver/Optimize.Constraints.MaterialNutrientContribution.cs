@@ -165,7 +165,7 @@ public sealed partial class Optimizer
                             var binary = subModel.Binaries.GetValueForKey(binaryName);
                             if (binary == null)
                             {
-                                binary = AddVariable(subModel, $"{prefix}b_{entity.Id}_{suffix}", 0, 1, isBinary: true);
+                                binary = AddVariable(subModel, $"{prefix}b_{entity.Id}_{suffix}", 0, 1, isInteger: true);
 
                                 // Hieronder de formule: term <= dimension->value * binary
                                 // Wordt herleid naar --> term - dimension->value * binary <= 0
@@ -174,7 +174,7 @@ public sealed partial class Optimizer
                                 // to 0, and when it is 1 the material may reach bigM.
                                 AddConstraint(subModel, $"{prefix}RC{entity.Id}x_{suffix}_Rej", term - bigM * binary <= 0, false, true);
 
-                                NarrowToleranceOnBinaryVariable(subModel: subModel, binary: binary, bigM: bigM);
+                                NarrowToleranceOnBinaryVariable(subModel: subModel, bin: binary, bigM: bigM);
                                 // This subtracts 0.00001 times the entity's non-slack total, using
                                 // unit factors, from the material term.
                                 term -= CreateLinearTerm(subModel, entity, null, null, allSolverColumnsForEntity.Where(x => !x.IsSlack), 0.00001, null, ResolveOneFactor);
@@ -221,6 +221,51 @@ public sealed partial class Optimizer
             filterSolverColumns(solverColumns, entity, numeratorMaterials), resolveRestrictionFactorNumerator, resolveRestrictionWithNutrientFactorNumerator,
             denominatorMaterials == null ? null : filterSolverColumns(solverColumns, entity, denominatorMaterials),
             resolveRestrictionFactorDenominator, resolveRestrictionWithNutrientFactorDenominator, ignoreWhenAllMaterialsFixed, false);
+    }
+
+    /// <summary>
+    /// Builds one restriction row on ready column lists. The numerator columns, weighted by their
+    /// factor, must lie between the restriction's actual minimum and maximum; swing values take
+    /// their place when given. An absolute restriction bounds that sum as an amount; any other
+    /// restriction is a share of the denominator columns, or of all non-slack columns of the
+    /// entity when no denominator is given. A limit on dry matter or on the reference nutrient
+    /// weighs every column by that nutrient.
+    /// </summary>
+    private ConstraintResponse CreateMaterialsRestriction<T, U>(SolverSubModel subModel, List<SolverColumn> allSolverColumnsForEntity, ICanOptimize mainEntity, ICanOptimize entity, int? mappedDimensionId,
+        bool relative, RelaxType relaxType, Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId, bool hasAbsoluteComposition, U restriction, double? swingMinimum, double? swingMaximum,
+        string constraintName, bool isSwingOnlyConstraint,
+        List<SolverColumn> numeratorColumns, Func<SolverColumn, ICanOptimize, string, string, object, double> resolveRestrictionFactorNumerator, Func<SolverColumn, ICanOptimize, string, string, object, double> resolveRestrictionWithNutrientFactorNumerator,
+        List<SolverColumn> denominatorColumns, Func<SolverColumn, ICanOptimize, string, string, object, double> resolveRestrictionFactorDenominator, Func<SolverColumn, ICanOptimize, string, string, object, double> resolveRestrictionWithNutrientFactorDenominator,
+        bool ignoreWhenAllNumeratorMaterialsFixed, bool ignoreWhenAllDenominatorMaterialsFixed)
+        where T : WithConstraint, new()
+        where U : IHasRestriction, IHasGetConstraintDetailInfo
+    {
+        var minimum = swingMinimum ?? (isSwingOnlyConstraint ? null : _hasMaterialMinMaxLowerUpperLimit.ActualMinimum(restriction));
+        var maximum = swingMaximum ?? (isSwingOnlyConstraint ? null : _hasMaterialMinMaxLowerUpperLimit.ActualMaximum(restriction));
+        if (minimum == null && maximum == null)
+        {
+            return null;
+        }
+
+        var basisNutrientId = restriction.IsAbsoluteDM || restriction.IsAmountDMMain ? _nutrientDryMatterId
+            : restriction.IsAbsoluteRef || restriction.IsAmountRefMain ? entity.ReferenceNutrientId : null;
+        var domainKeyNutrient = basisNutrientId?.ToString();
+        var resolveNumerator = basisNutrientId != null && resolveRestrictionWithNutrientFactorNumerator != null ? resolveRestrictionWithNutrientFactorNumerator : resolveRestrictionFactorNumerator;
+        var isAmount = restriction.IsAbsolute || restriction.IsAbsoluteDM || restriction.IsAbsoluteRef;
+
+        List<SolverColumn> columnsDenominator = null;
+        Func<SolverColumn, ICanOptimize, string, string, object, double> resolveDenominator = null;
+        if (!isAmount)
+        {
+            columnsDenominator = denominatorColumns ?? allSolverColumnsForEntity.Where(x => !x.IsSlack).ToList();
+            resolveDenominator = denominatorColumns == null
+                ? (basisNutrientId != null ? ResolveNutrientValueFactor : ResolveInvEvaporationFactorLowerLevels)
+                : (basisNutrientId != null && resolveRestrictionWithNutrientFactorDenominator != null ? resolveRestrictionWithNutrientFactorDenominator : resolveRestrictionFactorDenominator ?? ResolveInvEvaporationFactorLowerLevels);
+        }
+
+        return AddConstraintToModel<T>(subModel, mainEntity, mappedDimensionId, constraintName, false, minimum, maximum, 1, 1, true, relaxType,
+            dontRelaxByFormulaTypedId, restriction.GetConstraintDetailInfo, entity, restriction.DomainKey, domainKeyNutrient, numeratorColumns, resolveNumerator,
+            domainKeyNutrient, columnsDenominator, resolveDenominator, false, restriction, null, null, ignoreWhenAllNumeratorMaterialsFixed, ignoreWhenAllDenominatorMaterialsFixed);
     }
     #endregion
 

@@ -24,13 +24,13 @@ namespace Bestmix.Business.Solver
         private void CreateDeclarationPriorityConstraints(SolverModel model, SolverSubModel subModel, ICanOptimize mainEntity, int? mappedDimensionId, List<SolverColumn> solverColumns, double toleranceOnTotal, string prefix, string postfix, List<DeclarationConstraint> declarationConstraints, List<LabelingListOfIngredientDetailExtraConstraint> extraDeclarationConstraints, SubOptimal subOptimal, Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId)
         {
 
-            // Rows with Factor 1 are skipped. The remaining rows are grouped by priority key, so
-            // each group describes one label ordering. A constraint with several priority rows can
-            // appear in more than one group.
+            // Rows without a priority level are skipped. The remaining rows are grouped by priority
+            // id, so each group describes one label ordering. A constraint with several priority
+            // rows can appear in more than one group.
             var declarationConstraintsWithPriority = (from ailod in declarationConstraints
-                                                      from priority in ailod.LabelingDetailRow.PriorityRows
-                                                      where priority.Factor != 1
-                                                      group (LabelingDetailPriorityRow: priority, Constraint: ailod) by priority.Key into g
+                                                      from priority in ailod.Priorities ?? []
+                                                      where priority.Priority != null
+                                                      group (LabelingDetailPriorityRow: priority, Constraint: ailod) by priority.Id into g
                                                       where g.Any()
                                                       select g).ToList();
 
@@ -42,7 +42,7 @@ namespace Bestmix.Business.Solver
                 // are collected into topColumns, and water-bearing columns are collected together
                 // with their summed water participation, so both sets can be referred to in the
                 // priority sums below.
-                var equalCompositionsConstraint = declarationConstraints.FirstOrDefault(e => e.IsThisAnEqualCompositionsConstraint); // make sure that the colums with equalCompositionsConstraint are included
+                var equalCompositionsConstraint = declarationConstraints.FirstOrDefault(e => e.TopLevel); // make sure that the colums with equalCompositionsConstraint are included
                 if (equalCompositionsConstraint != null)
                 {
                     foreach (var solverColumn in solverColumns)
@@ -127,11 +127,11 @@ namespace Bestmix.Business.Solver
                                     }
                                 }
                                 // create sums and constraints if needed:
-                                TermsForSolver term = null;
+                                SolverTerm term = null;
                                 // A null term accumulates through the += operator; the result is
                                 // sum(level n) minus sum(level n+1).
-                                varCol1.ForEach(e => term += e);
-                                varCol2.ForEach(e => term -= e);
+                                varCol1.ForEach(e => term += e.Item1 * e.Item2);
+                                varCol2.ForEach(e => term -= e.Item1 * e.Item2);
                                 var tol = declarationPriorityWithConstraint.MinimumDifferencePerc ?? default;
                                 if (tol != 0)
                                 {
@@ -217,13 +217,13 @@ namespace Bestmix.Business.Solver
                                         // columns, or only those whose key starts with the
                                         // recalculate key plus "|"), and tol is then zeroed so the
                                         // bound stays linear.
-                                        processSolverColumns.ForEach(subSolverColumn => term += (1, subSolverColumn.SolverVariable));
+                                        processSolverColumns.ForEach(subSolverColumn => term += subSolverColumn.SolverVariable);
                                         if (recalculateToHundred && processSolverColumns.Any(topColumns.Contains))
                                         {
                                             // Water is taken back out of the total only when the
                                             // processed set contains a column of the
                                             // equal-compositions constraint.
-                                            columnsWithWater.ForEach(columnWithWater => term += (columnWithWater.Item1 * -1, columnWithWater.Item2.SolverVariable));
+                                            columnsWithWater.ForEach(columnWithWater => term += columnWithWater.Item1 * -1 * columnWithWater.Item2.SolverVariable);
                                         }
                                         tol = 0;
                                     }
@@ -233,7 +233,7 @@ namespace Bestmix.Business.Solver
                                 // evaporation relaxing is on; otherwise null is passed.
                                 AddConstraintToModel<DeclarationPriorityWithConstraint>(subModel, mainEntity, mainEntity, mappedDimensionId, prefix + "RC" + mainEntity.Id + "DeclarationPrio_" + priorityColumn.First().LabelingDetailPriorityRow.DomainKey + "_" + declarationConstraint1.DomainKey + "_" + declarationConstraint2.DomainKey + postfix, tol, null, tol, null,
                                     evaporationDependentMaterials, dontRelaxByFormulaTypedId,
-                                    () => $"Prioriteit {id}/{id + 1} in {mainEntity.GetLabel()}", declarationConstraint1.DomainKey + "|" + declarationConstraint2.DomainKey, term,
+                                    () => $"Prioriteit {id}/{id + 1} in {mainEntity.GetTypedId()}", declarationConstraint1.DomainKey + "|" + declarationConstraint2.DomainKey, term,
                                     (numberOfOccurrences == 2 || evaporationDependentMaterials == (RelaxType.TermInObjectiveFunction | RelaxType.Declaration)) ? declarationPriorityWithConstraint : null,
                                     declarationConstraints, true);
                                 // Each pair's raw term lists are also kept on the model, which is

@@ -35,6 +35,7 @@ public sealed partial class Optimizer
         }
 
         var scaledVariables = new Dictionary<SolverVariable, SolverVariable>();
+        var firstNewConstraint = model.Constraints.Count;
         // When redundant fixed quadratic terms are removed, each fixed tree keeps only the column
         // with the largest fixed amount, ties broken by material id so the choice is repeatable.
         // The quadratic loop leaves out the QUADRATIC_CO term only for these variables; without
@@ -78,7 +79,7 @@ public sealed partial class Optimizer
                 if (solverColumnsForFormula.SolverColumns.Count != minimum)
                 {
                     var informationMessage = $"{solverColumnsForFormula.FormulaTypedId} equalization issue.";
-                    _ = model.InformationMessages.GetFirstOrAdd(InformationMessage.Warning, informationMessage);
+                    model.InformationMessages.TryAdd(informationMessage, InformationMessage.Warning);
                     return;
                 }
 
@@ -87,7 +88,7 @@ public sealed partial class Optimizer
                 for (byte i = 0; i < solverColumnsForFormula.SolverColumns.Count; i++)
                 {
                     var solverColumn = solverColumnsForFormula.SolverColumns[i];
-                    allSolverDataForSameIncludedRecipes[i].Add((solverColumn.EntityIdTree, solverColumn.LocalReference,
+                    allSolverDataForSameIncludedRecipes[i].Add((solverColumn.EntityIdTree?.LastOrDefault()?.Item1, solverColumn.LocalReference,
                         solverColumn.ParentFormulaTypedId, solverColumn.SolverVariable, solverColumn.IsSlack,
                         solverColumn.TopFixedTypedId, solverColumn.MinimumNumberOfOccurrences,
                         solverColumn.ChildConstraints));
@@ -389,6 +390,48 @@ public sealed partial class Optimizer
                         null);
             }
         });
+
+        // The scaled variables and the rows built above are added to the sub-model's matrix.
+        subModel.SolverMatrix.AddVariables(scaledVariables.Values);
+        foreach (var constraint in model.Constraints.Skip(firstNewConstraint))
+        {
+            SolverTerm? term = null;
+            constraint.VariablesWithCoefficients.ForEach(x => SolverTerm.Add(ref term, x.Coefficient * x.Variable));
+            var target = constraint.TargetValue;
+            AddConstraint(subModel, constraint.Name, constraint.Relation == Relation.GE ? target <= term : constraint.Relation == Relation.LE ? term <= target : target <= term <= target, false);
+        }
+    }
+
+    /// <summary>
+    /// Returns the scaled copy of a column variable that the equalization rows use: a variable
+    /// tied to the column by scaled = scale factor * column, made once per column and kept in
+    /// scaledVariables. The bounds, relation and filter arguments describe the second side of a
+    /// pair; the copy itself does not depend on them. A column without a variable gives null.
+    /// </summary>
+    private SolverVariable? FormulaFooter(NorrorelTypedId formulaTypedId, string modelNodeIdTree, SolverModel model, SolverVariable solverVariable,
+        int minimumNumberOfOccurrences, int occurrence, Dictionary<SolverVariable, SolverVariable> scaledVariables, int blendOptimizationScaleFactor,
+        double lowerBound = 0.0, double upperBound = 0.0, Relation relation = Relation.EQ, int sign = -1, string? allWhere = null, bool second = false, bool isSlack = false)
+    {
+        if (solverVariable == null)
+        {
+            return null;
+        }
+
+        if (!scaledVariables.TryGetValue(solverVariable, out var scaledVariable))
+        {
+            scaledVariable = new SolverVariable(ReplaceIllegalCharacters($"{solverVariable.Name}_SC"));
+            var constraint = model.CreateNewConstraint();
+            constraint.Name = $"{Relation.EQ}_SCALE_{formulaTypedId}_{solverVariable.Name}";
+            constraint.Notes = modelNodeIdTree;
+            constraint.VariablesWithCoefficients.Add(scaledVariable, 1);
+            constraint.VariablesWithCoefficients.Add(solverVariable, -blendOptimizationScaleFactor);
+            constraint.Relation = Relation.EQ;
+            constraint.TargetValue = 0;
+            model.Constraints.Add(constraint);
+            scaledVariables.Add(solverVariable, scaledVariable);
+        }
+
+        return scaledVariable;
     }
 
     /// <summary>
@@ -452,8 +495,8 @@ public sealed partial class Optimizer
         return 1;
     }
 
-    public double ResolveInvEvaporationFactor(SolverColumn column, ICanOptimize entity, string domainKeyRow,
-        string domainKeyColumn, object? customData = null)
+    public double ResolveInvEvaporationFactor(SolverColumn column, ICanOptimize entity, string domainKeyRow = null,
+        string domainKeyColumn = null, object? customData = null)
     {
         return ResolveInvEvaporationFactor(entity, column.EvaporationFactors);
     }
@@ -479,8 +522,8 @@ public sealed partial class Optimizer
     /// Resolve the inverse EF for the parts of the model that are not considered fully damped (lower levels)
     /// This means that the Price optimal = Price
     /// </summary>
-    public double ResolveInvEvaporationFactorLowerLevels(SolverColumn column, ICanOptimize entity, string domainKeyRow,
-        string domainKeyColumn, object? customData = null)
+    public double ResolveInvEvaporationFactorLowerLevels(SolverColumn column, ICanOptimize entity, string domainKeyRow = null,
+        string domainKeyColumn = null, object? customData = null)
     {
         // The entity's optimization factor is divided by this column's factor for the entity. The
         // key must exist, or the dictionary indexer throws.

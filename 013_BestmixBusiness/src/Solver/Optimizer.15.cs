@@ -56,7 +56,7 @@ namespace Bestmix.Business.Solver
 				dontRelaxByFormulaTypedId, Func<string> getConstraintDetailInfo,
 			ICanOptimize entity, string domainKeyConstraint, string domainKeyNumerator,
 			IEnumerable<SolverColumn> columnsNumerator, Func<SolverColumn, ICanOptimize, string, string, object, double>
-				resolveFactorNumerator, IHasRestrictionSensitivity restrictionSensitivity,
+				resolveFactorNumerator, IHasRestrictionSensitivity restrictionSensitivity = null,
 			bool ignoreWhenAllNumeratorMaterialsFixed = false, bool ignoreWhenAllDenominatorMaterialsFixed = false)
 			where T : WithConstraint, new()
 		{
@@ -318,7 +318,7 @@ namespace Bestmix.Business.Solver
 				HashSet<(RelaxType relaxType, string domainKeyConstraint)>>
 				dontRelaxByFormulaTypedId, Func<string> getConstraintDetailInfo, string domainKeyConstraint,
 			SolverTerm term,
-			IHasRestrictionSensitivity restrictionSensitivity, object customData = null,
+			IHasRestrictionSensitivity restrictionSensitivity = null, object customData = null,
 			bool transformForObjectiveDenominator = true)
 			where T : WithConstraint, new()
 		{

@@ -93,7 +93,7 @@ public sealed partial class Optimizer
       return factor * relaxVariable;
     }
 
-    public SolverVariable AddVariable(SolverSubModel subModel, string name, double? minimum, double? maximum, double? price = null, bool isInteger = false)
+    public SolverVariable AddVariable(SolverSubModel subModel, string name, double? minimum = null, double? maximum = null, double? price = null, bool isInteger = false)
     {
       // Solver names must not contain '-', '|' or ':', so these are replaced before the variable
       // is added.
@@ -219,7 +219,7 @@ public sealed partial class Optimizer
       ICanOptimize entity, bool useSolution, SolverSolution? solverSolution, double total, Action<ICanOptimize>? changedEntity, Action<ICanOptimize>? mainChangedEntity, bool isBlocked)
   {
     var optimizableRecipesThatOccurMultipleTimes = mainEntity.Includes
-      .Where(x => x is { Active: true, IsOptimizable: true, OccursMultipleTimes: true } && (x.IsRecipe || x.Premix)).Select(x => x.GetTypedId()).ToHashSet();
+      .Where(x => !x.HasFixedComposition && x.CloneFromId != 0 && (x.GetTypedId().IsRecipe() || x.Premix)).Select(x => NorrorelTypedId.Create(x.GetTypedId().DomainType, x.CloneFromId)).ToHashSet();
     var optimizableRecipesThatOccurMultipleTimesTotalAmount = new ConcurrentDictionary<NorrorelTypedId, double>();
     var optimizableRecipesThatOccurMultipleTimesHavingLargestAmounts = new Dictionary<NorrorelTypedId, NorrorelTypedId>();
     GetMaterialAmounts(model, mappedDimensionId, mainEntity, parentEntityIds,
@@ -231,25 +231,25 @@ public sealed partial class Optimizer
     {
       // Maps each include to its first include so that copies of a recipe and the recipe itself
       // join on the same base id.
-      var entityTypedId2BaseEntityTypedId = mainEntity.Includes.Where(x => x.Includes.Any()).ToDictionary(x => x.GetTypedId(), x => x.Includes[0].GetTypedId());
+      var entityTypedId2BaseEntityTypedId = mainEntity.Includes.Where(x => x.Includes.Any()).ToDictionary(x => x.GetTypedId(), x => x.Includes.First().GetTypedId());
       foreach (var occurs in optimizableRecipesThatOccurMultipleTimesHavingLargestAmounts)
       {
         var baseEntityTypedId = occurs.Key;
         var typedId = occurs.Value;
         var entityHavingLargestAmount = mainEntity.GetSelfOrInclude(typedId);
-        // Every other active include of the same base recipe gets the amounts of the occurrence
+        // Every other occurrence of the same base recipe gets the amounts of the occurrence
         // with the largest total.
-        foreach (var other in mainEntity.Includes.Where(x => x.Active && x != entityHavingLargestAmount && (x.IsOptimizable || x.OccursMultipleTimes && baseEntityTypedId == x.Includes[0].GetTypedId())))
+        foreach (var other in mainEntity.Includes.Where(x => x != entityHavingLargestAmount && x.GetTypedId().DomainTypeName == baseEntityTypedId.DomainTypeName && (x.Id == baseEntityTypedId.Id || x.CloneFromId == baseEntityTypedId.Id)))
         {
-          var existingMaterials = other.Composition.Select(x => x.MaterialDomainKey).ToHashSet();
+          var existingMaterials = other.Composition.Select(x => x.DomainKey).ToHashSet();
           // Materials that only appear in constraints are added first so the join below can give
           // them an amount as well.
-          other.Composition.AddRange(other.MaterialConstraints.Select(x => x.MaterialConstraintValue).Where(x => x != null && !existingMaterials.Contains(x.MaterialDomainKey)), null);
+          other.Composition.AddRange(other.MaterialConstraints.Select(x => new CompositionValue(x.MaterialTypeName, x.Id, x.IsConcentrate)).Where(x => x != null && !existingMaterials.Contains(x.DomainKey)), null);
           other.Composition.Join(entityHavingLargestAmount.Composition,
               x => entityTypedId2BaseEntityTypedId.GetValueOrDefault(x.MaterialTypedId, x.MaterialTypedId),
               x => entityTypedId2BaseEntityTypedId.GetValueOrDefault(x.MaterialTypedId, x.MaterialTypedId),
               (x, y) => (x, y))
-            .ForEach(x => x.x.Amount = x.y.Amount);
+            .ForEach(x => x.x.AmountAbsolute = x.y.AmountAbsolute);
         }
       }
     }

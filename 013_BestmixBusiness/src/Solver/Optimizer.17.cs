@@ -90,19 +90,19 @@ public sealed partial class Optimizer
 
         if (!isFixed)
         {
-            var unprocessedCompositionValues = entity.Composition.Where(x => (x as IHasMainConstraint)?.MainConstraintType == MainConstraintType.FixCalcultatedContentOrKeepMainRatio)
+            var unprocessedCompositionValues = entity.Composition.Where(x => x.MaterialTypeName != nameof(Recipe))
                 .ToDictionary(x => x.MaterialTypedId);
 
             var solverColumns = new HashSet<(int MaterialTypedIdId, int? ContractId)>();
             var columnsForEntity = model.ColumnsForMainEntity(mappedDimensionId, mainEntityId);
 
-            foreach (var solverColumnForMaterial in columnsForEntity.Where(x => x.SolverVariable != null).Where(x => x.MaterialTypedId.Id != ((Domain.Domain.DomainModel)model.DomainModel).Recipe.DomainClassId))
+            foreach (var solverColumnForMaterial in columnsForEntity.Where(x => x.SolverVariable != null).Where(x => x.MaterialTypedId.DomainTypeName != nameof(Recipe)))
             {
                 var tpl = (solverColumnForMaterial.MaterialTypedId.Id, solverColumnForMaterial.Contract?.Id);
                 if (!solverColumns.Contains(tpl))
                 {
                     var compositionValue = GetCompositionValue(mainEntity, entity, solverColumnForMaterial.MaterialConstraint,
-                        solverColumnForMaterial.MainMaterialConstraint ?? solverColumnForMaterial.MaterialConstraint,
+                        (IHasMaterialConstraint)solverColumnForMaterial.MainMaterialConstraint ?? solverColumnForMaterial.MaterialConstraint,
                         unprocessedCompositionValues, changedEntity);
 
                     double? amountAbsolute;
@@ -169,11 +169,11 @@ public sealed partial class Optimizer
             // Each recipe constraint is paired with the main entity's matching constraint. When
             // there is none, DefaultIfEmpty makes the entity's own constraint stand in. That
             // substitution is what GetCompositionValue later detects by reference.
-            foreach (var materialConstraintAndConstraint in entity.MaterialConstraints.Where(x => x.MaterialTypeName == nameof(Recipe)).GroupJoin(mainConstraints, x => GetMaterialConstraintId(x.MaterialTypeId, x.ContractId), GetMainMaterialConstraintId,
+            foreach (var materialConstraintAndConstraint in entity.MaterialConstraints.Where(x => x.MaterialTypeName == nameof(Recipe)).GroupJoin(mainConstraints, x => new MainMaterialConstraint(x.MaterialTypeName, x.Id, x.IsConcentrate, entityTypedId.DomainTypeName, entity.Id).DomainKey, y => y.DomainKey,
                 (lhs, rhs) => new { MaterialConstraint = lhs, Constraint = rhs }).SelectMany(x => x.Constraint.DefaultIfEmpty(), (x, y) => new
                 {
                     x.MaterialConstraint,
-                    Constraint = (IHasMaterialConstraint)(y ?? x.MaterialConstraint),
+                    Constraint = (IHasMaterialConstraint)y ?? x.MaterialConstraint,
                 }))
             {
                 var materialTypedId = materialConstraintAndConstraint.MaterialConstraint.MaterialTypedId;

@@ -314,9 +314,9 @@ namespace Bestmix.Business.Solver
 				{
 					var mainEntityTypedId = mainEntity?.GetTypedId();
 					foreach (var (withConstraint, (solverVariable, relaxType)) in (mainEntity == null ? model.WithConstraint : model.WithConstraintForMainEntity(mainEntityTypedId, mappedDimensionId))
-						.Where(x => x.MappedDimensionId == mappedDimensionId && x.RestrictionSensitivity != null && x.ConstraintResponse.SubOptimalPossible)
-						.SelectMany(x => x.SolverVariableRelax.Select(y => (x, y)))
-						.Where(x => x.y.RelaxType != RelaxType.None)
+						.Where(x => x.MappedDimensionId == mappedDimensionId && x.RestrictionSensitivity != null && x.ConstraintResponse.Relax != null)
+						.SelectMany(x => x.ConstraintResponse.Relax.Select(y => (x, y)))
+						.Where(x => x.y.RequestType != RelaxType.None)
 						.ToList())
 					{
 						if (solverSolution.VariableValue(solverVariable) > _tol)

@@ -79,8 +79,8 @@ namespace Bestmix.Business.Solver
                 {
                     // Groups the no-relax entries per formula into a set of (relax type, key)
                     // pairs; stays null when no list is given.
-                    var formulaNoRelaxConstraintDictionary = formulaNoRelaxConstraints?.GroupBy(x => x.FormulaId)
-                        .ToDictionary(g => g.Key, g => g.Select(x => (x.RelaxType, x.ConstraintKey)).ToHashSet());
+                    var formulaNoRelaxConstraintDictionary = formulaNoRelaxConstraints?.GroupBy(x => x.FormulaTypedId)
+                        .ToDictionary(g => g.Key, g => g.Select(x => (x.RelaxType, x.DomainKeyConstraint)).ToHashSet());
 
                     var mainEntityTypedId = mainEntity == null ? null : mainEntity?.GetTypedId();
 

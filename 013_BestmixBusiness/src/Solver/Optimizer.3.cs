@@ -157,7 +157,7 @@ namespace Bestmix.Business.Solver
                 {
                     ICanOptimize model = GetEntity(mainEntity, entities, entityTypedId2);
                     bool applied = false;
-                    visualPriceOnProduct2 = (overlayPriceApplyAddedCosts ? costsHelper.ApplyAddedCost(model, initialCost, measureStockCosts: false, entityTypedId2 != entityTypedId, out applied) : initialCost);
+                    visualPriceOnProduct2 = (overlayPriceApplyAddedCosts ? costsHelper.ApplyAddedCost(model, initialCost, isPriceDefaultSelected: false, entityTypedId2 != entityTypedId, out applied) : initialCost);
                     notAppliedAddedCostBecauseNoPrice |= applied;
                     // At the column's own entity the added cost is taken as is. At higher levels
                     // only the difference is kept and scaled by evaporation, and it is also
@@ -321,7 +321,7 @@ namespace Bestmix.Business.Solver
             foreach (NutrientConstraint constraint in nutrientConstraints.Where(x => x.Use && x.Target.HasValue && (isAbsolute || x.ConstraintTypeName != BestmixFormulaNutrientValueType.Absolute.Name)))
             {
                 double? target = constraint.Target;
-                if (!CreateNutrientConstraint<WithConstraint>(subModel, solverColumns, mainEntity, entity, mappedDimensionId, constraint, target, target, dimensionPrefix, "Target", relative, SubOptimal.No, (string _) => RelaxType.Up).success)
+                if (!CreateNutrientConstraint<WithConstraint>(subModel, solverColumns, mainEntity, entity, mappedDimensionId, constraint, target, target, dimensionPrefix, "Target", relative, SubOptimal.No, (string _) => RelaxType.Up, null, constraint).Success)
                 {
                     return false;
                 }

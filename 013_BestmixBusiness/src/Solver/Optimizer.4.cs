@@ -538,6 +538,56 @@ namespace Bestmix.Business.Solver
                     dontRelaxByFormulaTypedId);
             }
         }
+
+        /// <summary>
+        /// Each used material constraint of the entity with a production minimum gets the
+        /// either-nothing-or-at-least-the-minimum rule on the columns of that material.
+        /// </summary>
+        private void CreateProductionMinimaConstraints(SolverModel model, SolverSubModel subModel, List<SolverColumn> allSolverColumnsForEntity, List<SolverColumn> solverColumns,
+            ICanOptimize mainEntity, string parentEntityIds, ICanOptimize entity, int? mappedDimensionId, string prefix, bool relative, bool isBlocked,
+            Dictionary<MaterialConstraint, SlackMaterialConstraint> slackMaterialConstraintsDic, Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId)
+        {
+            foreach (var materialConstraint in entity.MaterialConstraints.Where(x => x.Use && x.ProductionMinimum > 0))
+            {
+                var productionSolverColumns = allSolverColumnsForEntity.Where(x => !x.IsSlack && x.MaterialConstraint == materialConstraint).ToList();
+                if (productionSolverColumns.Any())
+                    ApplyProductionMinimum(model, subModel, mainEntity, entity, mappedDimensionId, solverColumns, productionSolverColumns, materialConstraint.Minimum, materialConstraint.ConstraintType,
+                        SolverColumn.eConstraintAsBound.No, materialConstraint.ProductionMinimum!.Value, materialConstraint.Capacity, $"{materialConstraint.MaterialTypeName}{materialConstraint.Id}", prefix, relative,
+                        slackMaterialConstraintsDic, materialConstraint.DomainKey, null, dontRelaxByFormulaTypedId);
+            }
+        }
+
+        private void CreateStepValueConstraints(SolverModel model, SolverSubModel subModel, List<SolverColumn> allSolverColumnsForEntity, List<SolverColumn> solverColumns,
+            ICanOptimize mainEntity, string parentEntityIds, ICanOptimize entity, int? mappedDimensionId, string prefix, bool relative, bool isBlocked,
+            Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId)
+        {
+            foreach (var materialConstraint in entity.MaterialConstraints.Where(x => x.Use && x.StepValue > 0))
+            {
+                var stepValueSolverColumns = allSolverColumnsForEntity.Where(x => !x.IsSlack && x.MaterialConstraint == materialConstraint).ToList();
+                if (stepValueSolverColumns.Any())
+                    ApplyStepValue(model, subModel, mainEntity, entity, mappedDimensionId, solverColumns, stepValueSolverColumns, materialConstraint.StepValue!.Value,
+                        $"{materialConstraint.MaterialTypeName}{materialConstraint.Id}", prefix, relative, materialConstraint.DomainKey, null, dontRelaxByFormulaTypedId);
+            }
+        }
+
+        private void CreateCapacityConstraints(SolverModel model, SolverSubModel subModel, List<SolverColumn> allSolverColumnsForEntity, List<SolverColumn> solverColumns,
+            ICanOptimize mainEntity, string parentEntityIds, ICanOptimize entity, int? mappedDimensionId, string prefix, bool relative, bool isBlocked,
+            Dictionary<MaterialConstraint, SlackMaterialConstraint> slackMaterialConstraintsDic, Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId)
+        {
+            foreach (var materialConstraint in entity.MaterialConstraints.Where(x => x.Use && x.Capacity > 0))
+            {
+                var capacitySolverColumns = allSolverColumnsForEntity.Where(x => !x.IsSlack && x.MaterialConstraint == materialConstraint).ToList();
+                if (capacitySolverColumns.Any())
+                    ApplyCapacity(model, subModel, mainEntity, entity, mappedDimensionId, solverColumns, capacitySolverColumns, materialConstraint.Maximum, materialConstraint.ConstraintType,
+                        SolverColumn.eConstraintAsBound.No, materialConstraint.Capacity!.Value, $"{materialConstraint.MaterialTypeName}{materialConstraint.Id}", prefix, relative,
+                        slackMaterialConstraintsDic, materialConstraint.DomainKey, null, dontRelaxByFormulaTypedId);
+            }
+        }
+
+        private static bool HasSwingDeviation(SwingNutrientConstraint swingNutrientConstraint, SwingDeviations swingDeviations)
+        {
+            return swingDeviations.NutrientDeviations?.Any(x => x.NutrientId == swingNutrientConstraint.NutrientId) == true;
+        }
         #endregion
     }
 }

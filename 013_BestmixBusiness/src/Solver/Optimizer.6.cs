@@ -190,8 +190,6 @@ namespace Bestmix.Business.Solver
                     return;
                 }
 
-                var materialType = hasMaterialConstraint.MaterialType.GetRefDefinition();
-
                 var materialCode = materialConstraint.IsIngredient
                     ? "Ing"
                     : materialConstraint.IsLot
@@ -205,16 +203,8 @@ namespace Bestmix.Business.Solver
 
                 IEnumerable<SolverColumn> variableNames;
 
-                // Ingredient and lot columns are matched by foreign object type and id. Raw
-                // material columns are matched by RawMaterialId.
-                if (materialConstraint.IsIngredient || materialConstraint.IsLot)
-                {
-                    variableNames = solverColumns.Where(x => x.ObjectForeignName == materialType && x.ObjectForeignId == hasMaterialConstraint.MaterialId);
-                }
-                else
-                {
-                    variableNames = solverColumns.Where(x => x.RawMaterialId == hasMaterialConstraint.MaterialId);
-                }
+                // Columns are matched by the material of the constraint.
+                variableNames = solverColumns.Where(x => x.MaterialTypedId == materialConstraint.MaterialTypedId);
 
                 // Main-type constraints are measured against all columns of the entity, not only
                 // the columns passed for this level.
@@ -304,7 +294,7 @@ namespace Bestmix.Business.Solver
                             rebalanceNutrientValues = true;
                             // A new list is built so that the Where filter does not change the
                             // list shared with the caller.
-                            solverColumnForConstraint = new List<SolverColumn>(solverColumnForConstraint.Where(x => x.IsOutput));
+                            solverColumnForConstraint = new List<SolverColumn>(solverColumnForConstraint.Where(x => !x.IsSlack));
                         }
 
                         constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
@@ -329,7 +319,7 @@ namespace Bestmix.Business.Solver
                             null,
                             solverColumnForConstraint,
                             ResolveInvEvaporationFactor,
-                            rebalanceNutrientValues: rebalanceNutrientValues,
+                            includeEvapSlack: false,
                             restrictionSensitivity: materialConstraint,
                             null,
                             null,
@@ -421,7 +411,7 @@ namespace Bestmix.Business.Solver
                             referenceNutrientId.ToString(),
                             solverColumnForConstraint,
                             ResolveNutrientValueFactor,
-                            rebalanceNutrientValues: false,
+                            includeEvapSlack: false,
                             restrictionSensitivity: materialConstraint,
                             null,
                             null,
@@ -459,7 +449,7 @@ namespace Bestmix.Business.Solver
                         null,
                         solverColumnForConstraint,
                         ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels,
-                        rebalanceNutrientValues: false,
+                        includeEvapSlack: false,
                         restrictionSensitivity: materialConstraint,
                         null,
                         null,
@@ -474,7 +464,7 @@ namespace Bestmix.Business.Solver
                     {
                         // Each relax variable created for the row becomes a slack variable. Each
                         // one is bounded by the slack constraint's minimum and maximum.
-                        slackMaterialConstraint.SlackSolverVariables = constraintResponse.Relax.Select(x => x.SolverVariable).ToList();
+                        slackMaterialConstraint.SlackSolverVariables = constraintResponse.Relax.Select(x => x.Variable).ToList();
                         foreach (var slackSolverVariable in slackMaterialConstraint.SlackSolverVariables)
                         {
                             subModel.SolverMatrix.SetVariableBound(slackSolverVariable, slackMaterialConstraint.Minimum, slackMaterialConstraint.Maximum);

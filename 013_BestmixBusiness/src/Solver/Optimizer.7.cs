@@ -51,7 +51,7 @@ public sealed partial class Optimizer
             {
                 if (minimum > 0)
                 {
-                    WithConstraint withConstraint = null;
+                    ConstraintResponse withConstraint = null;
 
                     // LSE
                     List<BestmixSolverVariable> lseVariables = slackMaterialConstraintsDic == null ? null : productionSolverColumns
@@ -88,7 +88,7 @@ public sealed partial class Optimizer
                         {
                             withConstraint = AddConstraintToModel<WithConstraint>(subModel, mainEntity, mappedDimensionId, $"{prefix}RC{entity.Id}{name}_Prod",
                                 false, productionMinimum, null, 1, 1, true, lseRelaxType, null, null, entity, null, null, productionSolverColumns,
-                                ResolveOneFactor);
+                                ResolveOneFactor, null);
                         }
                     }
                     else
@@ -96,7 +96,7 @@ public sealed partial class Optimizer
                         withConstraint = AddConstraintToModel<WithConstraint>(subModel, mainEntity, mappedDimensionId, $"{prefix}RC{entity.Id}{name}_Prod",
                             false, originalProductionMinimum, null, 1, 1, true, lseRelaxType,
                             null, null, entity, null, null, productionSolverColumns, ResolveInvEvaporationFactorLowerLevels,
-                            null, solverColumns.Where(x => !x.IsSlack), ResolveInvEvaporationFactor);
+                            null, solverColumns.Where(x => !x.IsSlack), ResolveInvEvaporationFactor, false, null);
                     }
 
                     // Each relax variable of the new constraint is capped by the total of the LSE
@@ -105,7 +105,7 @@ public sealed partial class Optimizer
                     if (lseRelaxType != RelaxType.None && withConstraint != null && withConstraint.Relax.Any())
                     {
                         SolverTerm relaxTerm = null;
-                        withConstraint.Relax.ForEach(x => SolverTerm.Add(ref relaxTerm, x.SolverVariable));
+                        withConstraint.Relax.ForEach(x => SolverTerm.Add(ref relaxTerm, x.Variable));
                         lseVariables.ForEach(x => SolverTerm.Add(ref relaxTerm, -x));
                         AddConstraint(subModel, $"{prefix}RC{entity.Id}{name}_ProdMin_RELAX", relaxTerm <= 0D);
                     }
@@ -176,7 +176,7 @@ public sealed partial class Optimizer
             
             // Binary Constraint
             AddConstraintToModel<WithConstraint>(subModel, mainEntity, entity, mappedDimensionId, prefix + bin.Name + "ProdMin", variableTerm,
-                null, productionMinimum, null, relaxType, dontRelaxByFormulaTypedId, getConstraintDetailInfo, domainKeyConstraint, term);
+                null, productionMinimum, null, relaxType, dontRelaxByFormulaTypedId, getConstraintDetailInfo, domainKeyConstraint, term, null);
 
             // Big-M upper bound: when bin is 0 every production column is forced to 0; when bin is
             // 1 the columns may reach bigM in total. Together with the binary constraint this
@@ -202,7 +202,7 @@ public sealed partial class Optimizer
         }
     }
 
-    private void NarrowToleranceOnBinaryVariable(SolverSubModel subModel, BestmixSolverVariable bin, double bigM)
+    private void NarrowToleranceOnBinaryVariable(SolverSubModel subModel, SolverVariable bin, double bigM)
     {
         // With bigM of 5 or less, tolerance on bin allows only a small amount through, so no extra
         // variable is added.

@@ -45,9 +45,9 @@ public sealed partial class Optimizer
             // if this is unsoluble also modify solvers capacity so it can solve
             ConstraintResponse? constraintResponse = null;
             // relaxColumns stays null only when the slack dictionary is null; otherwise it is the
-            // flattened list of greater-or-equal relax variables from the capacity columns,
+            // flattened list of slack variables of the capacity columns' material constraints,
             // possibly empty.
-            var relaxColumns = slackMaterialConstraintsDic == null ? null : capacitySolverColumns.Select(sc=>sc.SolverVariable.GetRelaxColumnGreaterEqual()).Where(vars=>vars != null).SelectMany(vars=>vars).ToList();
+            var relaxColumns = slackMaterialConstraintsDic == null ? null : capacitySolverColumns.Select(sc=>slackMaterialConstraintsDic.GetValueForKey(sc.MaterialConstraint)?.SlackSolverVariables).Where(vars=>vars != null).SelectMany(vars=>vars).ToList();
             // Existing relax columns take priority: they force BecauseUnsolvable, which routes to
             // the subtraction branch and later to the _RELAX constraint.
             var relax = relaxColumns != null && relaxColumns.Any() ? RelaxType.BecauseUnsolvable : subModel.SubOptimal.Contains(SubOptimal.RelaxPowderConstraintIfNoSolutionFound) ? RelaxType.RelaxImmutable_If_NoSolutionFound_Or_Target_Cost_LT_InputAdvanced : RelaxType.No;
@@ -80,9 +80,9 @@ public sealed partial class Optimizer
                 if (capacitySolverColumns.Count > 1 || subModel.SubOptimal.Contains(SubOptimal.RelaxPowderConstraintIfNoSolutionFound)) // No relajavel con modo estricto & multi materias primas
                 { 
                     constraintResponse = AddConstraintToModel<WithConstraint>(subModel, mainEntity, mappedDimensionId,
-                        $"{prefix}RC{entity.Id}{name}_MaxCap", false, null, capacity, relax: relax, 
-                        dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId, getConstraintDetailInfo: getConstraintDetailInfo, formulaContainedInAuxFormula: entity, solverColumns: capacitySolverColumns,
-                        useToConstraintBounds: ResolveOneFactor);
+                        $"{prefix}RC{entity.Id}{name}_MaxCap", false, null, capacity, factorNumerator: 1, factorDenominator: 1, scale: true, relaxType: relax, 
+                        dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId, getConstraintDetailInfo: getConstraintDetailInfo, entity: entity, domainKeyConstraint: domainKeyConstraint, domainKeyNumerator: null, columnsNumerator: capacitySolverColumns,
+                        resolveFactorNumerator: ResolveOneFactor);
                 }
             }
             else
@@ -93,12 +93,15 @@ public sealed partial class Optimizer
                 // Es decir un soluble maximo 25% no solo limita los mono/di sino tmb el agua.
                 // Para este tipo de capacidades se hace la resta de capacidad con los componentes en lugar de limitar solo el subtotal.
                    constraintResponse = AddConstraintToModel<WithConstraint>(subModel, mainEntity, mappedDimensionId,
-                    $"{prefix}RC{entity.Id}{name}_MaxCap", false, null, nominalCapacity, relax: relax, 
-                    dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId,  getConstraintDetailInfo: getConstraintDetailInfo, formulaContainedInAuxFormula: entity,
-                    solverColumns: capacitySolverColumns,
-                    useToConstraintBounds : ResolveInvEvaporationFactorLowerLevels,
-                    constraintedSolverColumns: solverColumns.Where(x => !x.IsKeptMaterial && x.Mandatory != 1),// Constraint candidates
-                    useAsToConstraintTerm: ResolveInvEvaporationFactor
+                    $"{prefix}RC{entity.Id}{name}_MaxCap", false, null, nominalCapacity, factorNumerator: 1, factorDenominator: 1, scale: true, relaxType: relax, 
+                    dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId,  getConstraintDetailInfo: getConstraintDetailInfo, entity: entity, domainKeyConstraint: domainKeyConstraint, domainKeyNumerator: null,
+                    columnsNumerator: capacitySolverColumns,
+                    resolveFactorNumerator : ResolveInvEvaporationFactorLowerLevels,
+                    domainKeyDenominator: null,
+                    columnsDenominator: solverColumns.Where(x => !x.IsSlack),// Constraint candidates
+                    resolveFactorDenominator: ResolveInvEvaporationFactor,
+                    includeEvapSlack: false,
+                    restrictionSensitivity: null
                     );
             }
             // Only when unsolvability relaxation produced relax variables is a combined limit
@@ -111,8 +114,7 @@ public sealed partial class Optimizer
                 // what the relax columns provide.
                 constraintResponse.Relax.ForEach(cv => term += (cv.Item2 == RelaxType.AbsoluteValueOrZero ? 1D : -1D) * cv.Item1);
                 relaxColumns!.ForEach(cv => term += -1D * cv);
-                AddConstraint(subModel, $"{prefix}RC{entity.Id}{name}_MaxCap_RELAX", term <= 0D,
-                    keepLowerAndUpperBoundZero: false, allowZeroMinus0Dot999: true);
+                AddConstraint(subModel, $"{prefix}RC{entity.Id}{name}_MaxCap_RELAX", term <= 0D);
             }
         }
     }
@@ -142,15 +144,10 @@ public sealed partial class Optimizer
             var integer = AddVariable(subModel, $"{prefix}RC{entity.Id}{name}_Step_int", 0, null, null, true);
 
                 SolverTerm? term = null;
-                // In these cases the integer is folded into each matching column term using the
-                // column's own factor for this entity, so term stays null.
+                // In these cases the step is already in solver units and is not scaled.
                 if (entity.HasEvaporationTill || relative || !mainEntity.IsPercentual)
                 { 
-                        solverColumns
-                            .Where(solverColumn =>
-                                solverColumn.Terms.ContainsKey(
-                                    entity.GetTypedId())) // Both clone on solverF has the same Typedid
-                            .ForEach(solverColumn => solverColumn.SolverVariable.Term += solverColumn.Terms[entity.GetTypedId()] * integer);
+                        term = -stepValue * integer;
                 }
                 else // To increase capacity by 5 percent in the internal the step value is 1+0.05
                 {
@@ -170,18 +167,10 @@ public sealed partial class Optimizer
                     // becomes quantity minus step times integer equal to zero.
                     term = -stepValue * integer;
                 }
-                // Columns feeding other constraints get an unbounded lower side; otherwise the
-                // lower bound is minus the type's upper bound, or minus MaxValue when the variable
-                // has no type.
+                // The quantity of the step columns is added, so the row reads quantity minus step
+                // times integer.
                 stepValueSolverColumns.ForEach(solverColumn =>
-                    // ReSharper disable once PossiblyImpureMethodCallOnReadonlyVariable
-                    solverColumn.SolverVariable.SetColumnBounds(  // We dont know wiwh will bee the bound when "negative" "stepValueColumns" has more than 1 element, for that the lowerbound must be MinValue
-                        solverColumn.BaseConstraintList.Any()
-                        ? double.MinValue 
-                        : 0 - (!solverColumn.SolverVariable.NorrorelType.HasValue
-                            ? double.MaxValue // here is when the "demedant" is dependant, example:  "Dependant formula" if demedant formula has no upper bound, it should have "no upper bound", so the the component lower bound should be 0 and upper bound should be MaxValue
-                            : model.UpperBound.GetValueOrDefaultByNorrorelType(solverColumn.SolverVariable.NorrorelType
-                                .Value))));
+                    SolverTerm.Add(ref term, ResolveInvEvaporationFactorLowerLevels(solverColumn, ActualEntity(entity, mainEntity, solverColumn)) * solverColumn.SolverVariable));
 
                 var relax = subModel.SubOptimal.Contains(SubOptimal.RelaxStepColumnConstraintIfNoSolutionFound)
                     ? RelaxType.RelaxImmutable_If_NoSolutionFound_Or_Target_Cost_LT_InputAdvanced
@@ -189,7 +178,7 @@ public sealed partial class Optimizer
 
                 // Lower and upper bounds are both zero, making this an equality on the step term.
                 AddConstraintToModel<WithConstraint>(subModel, mainEntity, entity, mappedDimensionId, $"{prefix}{integer.Name}Step",
-                    0, 0, stepValue, hasConstraintNameSuffix: false, relax: relax, dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId, getConstraintDetailInfo: getConstraintDetailInfo, domainKeyConstraint : domainKeyConstraint, term: term);
+                    0, 0, stepValue, stepValue, relaxType: relax, dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId, getConstraintDetailInfo: getConstraintDetailInfo, domainKeyConstraint : domainKeyConstraint, term: term);
             }
         }
     }

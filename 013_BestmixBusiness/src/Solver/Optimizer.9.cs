@@ -98,27 +98,29 @@ public sealed partial class Optimizer
 						resolveGeneralConstraintItemFactor = ResolveNutrientValueFactor;
 					}
 
-					CreateMaterialsRestriction(subModelSolver: subModel,
-						solverColumns: solverColumns,
+					CreateMaterialsRestriction<GeneralWithConstraint, GeneralConstraint>(subModel: subModel,
+						allSolverColumnsForEntity: solverColumns,
 						mainEntity: mainEntity,
 						entity: entity,
 						mappedDimensionId: mappedDimensionId,
 						relative: relative,
 						relaxType: RelaxType.None,
-						hasComputedEntities: hasConsolidatedAmountMaterial,
-						constraint: constraint,
-						restrictionOrderKey: null,
-						restrictionName: name,
-						includeRestrictionWithZeroEntity: false,
-						solverColumnsSpec: solverColumnsSpec.ToList(),
+						hasAbsoluteComposition: hasConsolidatedAmountMaterial,
+						restriction: constraint,
+						swingMinimum: null,
+						swingMaximum: null,
+						constraintName: name,
+						isSwingOnlyConstraint: false,
+						numeratorColumns: solverColumnsSpec.ToList(),
 						
-						resolveItemFactor: ResolveInvEvaporationFactorLowerLevels,
-						resolveGeneralConstraintItemFactor: ResolveNutrientValueFactor,
-						solverColumnsTotal: solverColumnsTotal,
-						resolveItemTotalFactor: ResolveInvEvaporationFactorLowerLevels,
-						resolveGeneralConstraintItemTotalFactor: resolveGeneralConstraintItemFactor,
-						allowDontRelaxByFormulaTypedId: false,
-						saveLastConstraintResponses: false);
+						resolveRestrictionFactorNumerator: ResolveInvEvaporationFactorLowerLevels,
+						resolveRestrictionWithNutrientFactorNumerator: ResolveNutrientValueFactor,
+						denominatorColumns: solverColumnsTotal?.ToList(),
+						resolveRestrictionFactorDenominator: ResolveInvEvaporationFactorLowerLevels,
+						resolveRestrictionWithNutrientFactorDenominator: resolveGeneralConstraintItemFactor,
+						dontRelaxByFormulaTypedId: null,
+						ignoreWhenAllNumeratorMaterialsFixed: false,
+						ignoreWhenAllDenominatorMaterialsFixed: false);
 						
 				}
 
@@ -142,20 +144,24 @@ public sealed partial class Optimizer
 						CreateCombConstraint(
 							model: model,
 							subModel: subModel,
-							materialConstraints: matConstraints,
+							combinationMaterials: matConstraints,
 							prefix: prefix,
 							mappedDimensionId: mappedDimensionId,
-							mappedDimensionFilter: FilterSolverColumnsOnGroupOnMain,
-							allColumns: solverColumns,
+							filterSolverColumns: FilterSolverColumnsOnGroupOnMain,
+							allSolverColumnsForEntity: solverColumns,
 							solverColumns: solverColumns,
 							mainEntity: mainEntity,
 							entity: entity,
-							relative: true,
-							minCount: constraint.Minimum == null ? null : (int)(constraint.Minimum + 0.1),
-							maxCount: constraint.Maximum == null ? null : (int)(constraint.Maximum + 0.1),
+							separateBasisComplement: true,
+							minimum: constraint.Minimum == null ? null : (int)(constraint.Minimum + 0.1),
+							maximum: constraint.Maximum == null ? null : (int)(constraint.Maximum + 0.1),
 							name: $"RC{entity.Id}{constraint.GeneralConstraintTypeName}",
-							constraintOrderNumber: "Main",
-							getDescription: () => null);
+							materialName: "Main",
+							ignoreWhenAllMaterialsFixed: false,
+							relaxType: RelaxType.None,
+							dontRelaxByFormulaTypedId: null,
+							domainKeyConstraint: constraint.DomainKey,
+							getConstraintDetailInfo: () => null);
 					}
 				}
 			}
@@ -240,26 +246,27 @@ public sealed partial class Optimizer
 					restartLocalConsolidatedMaterialData = new RestartLocalConsolidatedMaterialData(evaporationFactor);
 				}
 					
-				var emr = CreateMaterialsRestriction(
-					subModelSolver: subModel,
+				var emr = CreateMaterialsRestriction<WithConstraint, ConsolidatedMaterialConstraint>(
+					subModel: subModel,
 					solverColumns: allSolverColumnsForEntity,
 					allSolverColumnsForEntity: allSolverColumnsForEntity.Where(x => IsConcentrate(entity, x) ==  consolidatedMaterialConstraint.IsConcentrate).ToList(),
 					mainEntity: mainEntity,
 					entity: entity,
 					mappedDimensionId: mappedDimensionId,
-					mappedDimensionFilter: FilterSolverColumnsOnGroup,
+					filterSolverColumns: FilterSolverColumnsOnGroup,
 					relative: relative,
 					relaxType: relaxType,
 					dontRelaxByFormulaTypedId: dontRelaxByFormulaTypedId,
-					hasComputedEntities: true,
-					constraint: consolidatedMaterialConstraint,
-					restrictionOrderKey: null,
-					restrictionName: name,
-					materialTypedIds: hashset,
-					resolveItemFactor: ResolveConsolidatedMaterialConstraintFactorWithInvEvaporationFactorLowerLevels,
-					resolveGeneralConstraintItemFactor: ResolveConsolidatedMaterialConstraintWithNutrientFactor,
-					resolveItemTotalFactor: consolidatedMaterialConstraint.ConstraintType.IsAbsoluteConstraint() ? null : ResolveInvEvaporationFactorLowerLevels,
-					includeRestrictionWithZeroEntity: false);
+					hasAbsoluteComposition: true,
+					restriction: consolidatedMaterialConstraint,
+					swingMinimum: null,
+					swingMaximum: null,
+					constraintName: name,
+					numeratorMaterials: hashset,
+					resolveRestrictionFactorNumerator: ResolveConsolidatedMaterialConstraintFactorWithInvEvaporationFactorLowerLevels,
+					resolveRestrictionWithNutrientFactorNumerator: ResolveConsolidatedMaterialConstraintWithNutrientFactor,
+					resolveRestrictionFactorDenominator: consolidatedMaterialConstraint.ConstraintType.IsAbsoluteConstraint() ? null : ResolveInvEvaporationFactorLowerLevels,
+					isSwingOnlyConstraint: false);
 				
 				// Restore values after creation of restriction
 				consolidatedMaterialConstraint.ConstraintTypeName = constraintTypeName;

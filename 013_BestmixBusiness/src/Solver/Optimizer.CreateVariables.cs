@@ -154,12 +154,7 @@ public sealed partial class Optimizer
         }
 
         var materialConstraints = entity.MaterialConstraints
-            .Where(x => (mainEntity.MainMaterialConstraints is not null &&
-                         MaterialConstraintOverlayFilter.ShouldOverlay(
-                             x,
-                             mainEntity.MainMaterialConstraints.GetByDomainKey(x.DomainKey))) ||
-                        UseMixtureTypes(x.ConstraintType, mainEntity.OnlyOptimizeOnMixtureTypes, entity.GetTypedId())
-            )
+            .Where(x => x.Use)
             .ToList();
 
         if (unavailableMaterialsToReport is not null)
@@ -171,16 +166,11 @@ public sealed partial class Optimizer
                 _recipeReportUnavailableMaterials && !mainTypedId.IsRation() && entityTypedId.IsRecipe() ||
                 _productionOrderReportUnavailableMaterials && entityTypedId.IsProductionOrder())
             {
-                // Only constraints filtered out above are considered, and of those only unused
-                // ones or ones whose machinery type cannot be optimized or used for supply.
+                // Only constraints filtered out above are considered, that is the unused ones.
                 // Constraints with Use set get the "with min constraints" warning instead of the
                 // plain one.
                 foreach (var materialConstraint in entity.MaterialConstraints.Except(materialConstraints)
-                             .Where(x => !x.Use
-                                         || !_machineryTypeService.CanOptimize(x.Material.MachineryType)
-                                         || !_machineryTypeService.CanUseForSupplyOptimization(
-                                             x.Material.MachineryType)
-                             )
+                             .Where(x => !x.Use)
                         )
                 {
                     if (materialConstraint.Use)
@@ -529,11 +519,9 @@ public sealed partial class Optimizer
             subModel.Columns.Add(solverColumn);
         }
 
-        // Includes are taken from the unfiltered list with only the mixture-type filter, so the
-        // main-constraint overlay does not remove them.
-        var recipeMaterialConstraints = entity.MaterialConstraints.Where(x => UseMixtureTypes(
-            x.ConstraintType, mainEntity.OnlyOptimizeOnMixtureTypes,
-            entity.GetTypedId()));
+        // Includes are taken from the unfiltered list, so the Use filter above does not remove
+        // them.
+        var recipeMaterialConstraints = entity.MaterialConstraints.Where(x => x.IsInclude);
 
         var newEntityTree = $"{parentEntityIds}|{entityTypedId}";
 
@@ -635,5 +623,21 @@ public sealed partial class Optimizer
         }
 
         return solverColumns;
+    }
+
+    /// <summary>
+    /// A pinned constraint holds the stored absolute amount, so it is always taken as absolute.
+    /// </summary>
+    private static BestmixFormulaMaterialConstraintType ReThinkConstraintType(ref MainMaterialConstraint? mainMaterialConstraint, ref double amount)
+    {
+        return BestmixFormulaMaterialConstraintType.Absolute;
+    }
+
+    /// <summary>
+    /// Every constraint with a type is put on its column, as a bound or as a row.
+    /// </summary>
+    private static bool UseConstraint(BestmixFormulaMaterialConstraintType constraintType, double amount)
+    {
+        return constraintType != null;
     }
 }

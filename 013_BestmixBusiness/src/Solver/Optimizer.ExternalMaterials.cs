@@ -68,11 +68,10 @@ public sealed partial class Optimizer
         var relaxType = subOptimal.Contains(SubOptimal.DealerSelection) ? RelaxType.SubModel0 : RelaxType.NoRelax;
         var externalConstraints = entity.ExternalMaterialConstraints.Where(_hasMinMaxLowerUpperLimit.HasRestriction).ToList();
 
-        // Swing overrides apply only to the main entity and only when swing is enabled. Overrides
-        // that carry ratio terms are left out, so this dictionary holds only sum-style swings,
-        // keyed by external constraint id.
+        // Swing overrides apply only to the main entity and only when swing is enabled. The
+        // dictionary is keyed by external constraint id.
         var swingExternalMaterialConstraintByExternalConstraintId = entity == mainEntity && applySwingConstraints ? entity.SwingConstraints?.ExternalMaterialConstraints
-            ?.Where(x => x.IperBlob.RatioTerms == null)?.ToDictionary(x => x.ExternalConstraintId) : null;
+            ?.ToDictionary(x => x.ExternalConstraintId) : null;
 
         // Absolute amounts line up with swing values only for a percentual, non-relative entity
         // with no evaporation; only then may an Absolute constraint take a swing override.
@@ -147,51 +146,21 @@ public sealed partial class Optimizer
 
         void CreateSumConstraint(ExternalConstraint externalConstraint, ExternalMaterialConstraint externalMaterialConstraint, List<SolverColumn> filterredSolverColumns, double? swingMinimum, double? swingMaximum, bool isSwingConstraint = false)
         {
-            // Variants start from the constraint's own bounds, with a missing minimum read as 0
-            // and a missing maximum as double.MaxValue. Non-variants start with no bounds, so a
-            // swing bound is taken as it is.
-            double? minimumValue = entity is IIsVariant ? externalMaterialConstraint.Minimum ?? 0 : null;
-            double? maximumValue = entity is IIsVariant ? externalMaterialConstraint.Maximum ?? double.MaxValue : null;
-
-            if (swingMinimum != null || swingMaximum != null)
-            {
-                // A swing bound can only tighten. The higher minimum and the lower maximum win:
-                // with a minimum of 5 and a swing minimum of 8, the minimum becomes 8; with a
-                // swing minimum of 3 it stays 5.
-                if (swingMinimum != null && (!minimumValue.HasValue || swingMinimum > minimumValue))
-                {
-                    minimumValue = swingMinimum;
-                }
-
-                if (swingMaximum != null && (!maximumValue.HasValue || swingMaximum < maximumValue))
-                {
-                    maximumValue = swingMaximum;
-                }
-            }
-            else if (externalConstraint.IsVariant && !ApplyRootConstraint(externalMaterialConstraint))
-            {
-                return;
-            }
-
-            this.CreateMaterialsRestriction(subModel, solverColumns, filterredSolverColumns, mainEntity, entity, mappedDimensionId, FilterSolverColumnsOnGroup,
+            // A swing bound takes the place of the constraint's own bound; a swing-only constraint
+            // has no bounds of its own and is never relaxed.
+            this.CreateMaterialsRestriction<ExternalMaterialWithConstraint, ExternalMaterialConstraint>(subModel, solverColumns, filterredSolverColumns, mainEntity, entity, mappedDimensionId, FilterSolverColumnsOnGroup,
                 relative,
-                relaxType,
+                isSwingConstraint ? RelaxType.NoRelax : relaxType,
                 dontRelaxByFormulaTypedId,
                 true,
                 externalMaterialConstraint,
-                isSwingConstraint ? null : externalConstraint.HardSoft?.Value(BestmixDomainType.ExternalConstraint, BestmixExternalConstraintProperty.HardSoftValue),
-                isSwingConstraint ? null : externalConstraint.RelaxValue?.Value(BestmixDomainType.ExternalConstraint, BestmixExternalConstraintProperty.RelaxValue),
+                swingMinimum,
+                swingMaximum,
                 $"RC{entity.Id}ExternalSum{externalMaterialConstraint.ConstraintTypeName}{externalMaterialConstraint.Id}",
-                variantEntity: externalConstraint.IsVariant,
-                externalMaterialConstraint.IsAmountConcentrate ? null : externalConstraint.GetMaterialTypedIds(),
-                resolveNumeratorFactor: ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels,
-                resolveNumeratorNutrientFactor: ResolveExternalMaterialConstraintWithNutrientFactorNumerator,
-                fixedDenominator: !entity.IsPercentual ? 1 : externalMaterialConstraint.IsAmountConcentrate ? ResolveFactorConcentrateTotal(solverColumns) : null, //needed when getting just the lot sum brings more than 100%, when percentualEntity-    
-                resolveDenominatorFactor: ResolveExternalMaterialConstraintFactorDenominatorWithInvEvaporationFactorLowerLevels,
-                resolveDenominatorNutrientFactor: ResolveExternalMaterialConstraintWithNutrientFactorDenominator,
-                externalMaterialConstraint.Minimum ?? externalMaterialConstraint.LowerLimit ?? externalMaterialConstraint.UpperLimit,
-                externalMaterialConstraint.Maximum ?? externalMaterialConstraint.UpperLimit ?? externalMaterialConstraint.LowerLimit,
-                nullValue: false);
+                isSwingConstraint,
+                new HashSet<NorrorelTypedId>(externalConstraint.Constraints.NumeratorConstraints.Select(x => x.MaterialTypedId)),
+                ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels,
+                ResolveExternalMaterialConstraintWithNutrientFactorNumerator);
         }
     }
 
@@ -224,8 +193,8 @@ public sealed partial class Optimizer
                     relaxType = RelaxType.NoRelax;
                 }
 
-                CreateMaterialsRestriction(subModel, solverColumns, solverColumns, mainEntity, entity, mappedDimensionId, FilterSolverColumnsOnGroup, relative,
-                    relaxType, dontRelaxByFormulaTypedId, relaxValueIsSubModel: true, constraint, default, default, prefixConstraintName, false,
+                CreateMaterialsRestriction<ExternalMaterialWithConstraint, ExternalMaterialConstraint>(subModel, solverColumns, solverColumns, mainEntity, entity, mappedDimensionId, FilterSolverColumnsOnGroup, relative,
+                    relaxType, dontRelaxByFormulaTypedId, true, constraint, default, default, prefixConstraintName, false,
                     numeratorMaterialTypedIds, ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels, ResolveExternalMaterialConstraintWithNutrientFactorNumerator,
                     denominatorMaterialTypedIds, ResolveExternalMaterialConstraintFactorDenominatorWithInvEvaporationFactorLowerLevels, ResolveExternalMaterialConstraintWithNutrientFactorDenominator, true);
 

@@ -17,7 +17,7 @@ namespace Bestmix.Business.Validators
     {
         public CommunicationRouteValidator(ICanExecuteApiFunction canExecuteApiFunction) : base(canExecuteApiFunction)
         {
-            AddDefaultRules<CommunicationRoute>();
+            AddDefaultRules();
 
             AddRule(x => x.NutrientSelectionTableId, ValidateNutrientSelectionTableId);
             AddRule(x => x.FileActionName, ValidateFileActionName);

@@ -26,7 +26,7 @@ namespace Bestmix.Business.Validators
         public CompendiumRuleValidator(ICanExecuteApiFunction canExecuteApiFunction, IListObjectCache listObjectCache, PermissionSet permissions) : base(canExecuteApiFunction)
         {
             _queryDefinitionRightsHelper = new QueryDefinitionRightsHelper(listObjectCache, permissions);
-            AddDefaultRules<CompendiumRule>();
+            AddDefaultRules();
             AddRule(x => x.ConditionsFilter, ValidateFilter);
         }
 

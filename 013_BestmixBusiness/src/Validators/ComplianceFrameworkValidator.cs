@@ -28,7 +28,7 @@ namespace Bestmix.Business.Validators
         public ComplianceFrameworkValidator(ICanExecuteApiFunction canExecuteApiFunction, IListObjectCache listObjectCache, PermissionSet permissions) : base(canExecuteApiFunction)
         {
             _queryDefinitionRightsHelper = new QueryDefinitionRightsHelper(listObjectCache, permissions);
-            AddDefaultRules<ComplianceFramework>();
+            AddDefaultRules();
             AddRule(x => x.SettingsFilter, ValidateSettingsFilter);
             AddRule(x => x.ConditionsFilter, ValidateConditionsFilter);
         }

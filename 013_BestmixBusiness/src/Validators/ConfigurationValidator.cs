@@ -305,7 +305,7 @@ namespace Bestmix.Business.Validators
 
             // Placeholders are resolved first, so the file-name, directory and permission checks
             // all see the final path.
-            path = path.ApplyGeneralPlaceholders(session);
+            path = FileHelper.ApplyGeneralPlaceholders(path, session);
 
             // A path that ends in a directory separator has an empty file name and counts as no
             // file selected.
@@ -411,7 +411,7 @@ namespace Bestmix.Business.Validators
                 {
                     var path = entity.Settings?.ExportFile;
                     NorrorelTranslateToken error = null;
-                    path = path.ApplyGeneralPlaceholders(session);
+                    path = FileHelper.ApplyGeneralPlaceholders(path, session);
 
                     if (string.IsNullOrWhiteSpace(path) || Path.GetFileName(path).IsNullOrEmpty())
                     {
@@ -1546,7 +1546,7 @@ namespace Bestmix.Business.Validators
 
         private TokenWithParameters ValidateExportFolder(Configuration entity)
         {
-            return this.ValidateFolderPathRequired(entity, conf => conf.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportTranslations.Name, conf => conf.Settings.ExportFolder);
+            return ValidateFolderPathRequired(entity, conf => conf.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportTranslations.Name, conf => conf.Settings.ExportFolder);
         }
 
         private TokenWithParameters ValidateExportItem(Configuration entity)

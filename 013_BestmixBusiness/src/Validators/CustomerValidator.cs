@@ -38,8 +38,8 @@ public class CustomerValidator : Validator<Customer>
         AddRule(x => x.LivestockData.CriteriaParameterValues.ValidationPriorityRequired, ValidateCriteriaPriorityRequired);
         AddRule(x => x.LivestockData.CriteriaParameterValues.ValidationPriorityUnique, ValidateCriteriaPriorityUnique);
 
-        AddRule(x => x.LivestockData.LivestockStageSelection.ValidationPriorityRequired, ValidateLivestockStagePriorityRequired, (TokenWithParameters)BestmixToken.ErrMsg_LivestockStageMissingPriorities);
-        AddRule(x => x.LivestockData.LivestockStageSelection.ValidationPriorityUnique, ValidateLivestockStagePriorityUnique, (TokenWithParameters)BestmixToken.ErrMsg_LivestockStagePrioritiesNotUnique);
+        AddRule(x => x.LivestockData.LivestockStageSelection.ValidationPriorityRequired, ValidateLivestockStagePriorityRequired, new TokenWithParameters(BestmixToken.ErrMsg_LivestockStageMissingPriorities));
+        AddRule(x => x.LivestockData.LivestockStageSelection.ValidationPriorityUnique, ValidateLivestockStagePriorityUnique, new TokenWithParameters(BestmixToken.ErrMsg_LivestockStagePrioritiesNotUnique));
 
         // Template rules come last, after the default rules, so required fields follow the given
         // template.
@@ -76,7 +76,7 @@ public class CustomerValidator : Validator<Customer>
         AddRule(x => x.ParameterValues, entity =>
         {
             if (!AreRequiredParametersFilled(template, entity.ParameterValues, dataLanguageId))
-                return (TokenWithParameters)NorrorelTranslateToken.RequiredValue;
+                return new TokenWithParameters(NorrorelTranslateToken.RequiredValue);
 
             return null;
         });
@@ -122,7 +122,7 @@ public class CustomerValidator : Validator<Customer>
         {
             if (!(entity.LivestockData.CriteriaParameterValues.All(s => s.Priority.HasValue)))
             {
-                return (TokenWithParameters)BestmixToken.ErrMsg_CustomerLiveStockCriteriaMissingPriority;
+                return new TokenWithParameters(BestmixToken.ErrMsg_CustomerLiveStockCriteriaMissingPriority);
             }
         }
 
@@ -143,7 +143,7 @@ public class CustomerValidator : Validator<Customer>
                 // reports them; two nulls never count as a duplicate.
                 var priorities = group.Where(x => x.Priority != null).Select(x => x.Priority).ToList();
                 if (priorities.Distinct().Count() != priorities.Count)
-                    return (TokenWithParameters)BestmixToken.ErrMsg_LivestockCriteriaPrioritiesNotUnique;
+                    return new TokenWithParameters(BestmixToken.ErrMsg_LivestockCriteriaPrioritiesNotUnique);
             }
         }
 
@@ -183,7 +183,7 @@ public class CustomerValidator : Validator<Customer>
             // Every language entry is checked, and a null Text counts as within the limit.
             if (location.Description != null && location.Description.Any(x => x.Text?.Length > maxLengthDescription))
             {
-                return (TokenWithParameters)NorrorelTranslateToken.MaxLengthExceeded;
+                return new TokenWithParameters(NorrorelTranslateToken.MaxLengthExceeded);
             }
         }
 
@@ -191,7 +191,7 @@ public class CustomerValidator : Validator<Customer>
         {
             if (animalGroup.Description != null && animalGroup.Description.Any(x => x.Text?.Length > maxLengthDescription))
             {
-                return (TokenWithParameters)NorrorelTranslateToken.MaxLengthExceeded;
+                return new TokenWithParameters(NorrorelTranslateToken.MaxLengthExceeded);
             }
         }
 
@@ -211,7 +211,7 @@ public class CustomerValidator : Validator<Customer>
         {
             if (location.ExtendedDescription != null && location.ExtendedDescription.Any(x => x.Text?.Length > maxLengthExtendedDescription))
             {
-                return (TokenWithParameters)NorrorelTranslateToken.MaxLengthExceeded;
+                return new TokenWithParameters(NorrorelTranslateToken.MaxLengthExceeded);
             }
         }
 
@@ -219,7 +219,7 @@ public class CustomerValidator : Validator<Customer>
         {
             if (animalGroup.ExtendedDescription != null && animalGroup.ExtendedDescription.Any(x => x.Text?.Length > maxLengthExtendedDescription))
             {
-                return (TokenWithParameters)NorrorelTranslateToken.MaxLengthExceeded;
+                return new TokenWithParameters(NorrorelTranslateToken.MaxLengthExceeded);
             }
         }
        

@@ -23,7 +23,7 @@ public class DeclarationIngredientValidator : Validator<DeclarationIngredient>
     /// result means the value is valid.
     /// </summary>
     private TokenWithParameters ValidateCategories(DeclarationIngredient entity) => entity.TypeName == DeclarationIngredientType.Additive.Name && !entity.Categories.EntityIds.Any()
-        ? NorrorelTranslateToken.RequiredValue
+        ? new TokenWithParameters(NorrorelTranslateToken.RequiredValue)
         : null!;
 
     /// <summary>
@@ -31,7 +31,7 @@ public class DeclarationIngredientValidator : Validator<DeclarationIngredient>
     /// none.
     /// </summary>
     private TokenWithParameters ValidateEnumber(DeclarationIngredient entity) => entity.TypeName == DeclarationIngredientType.Additive.Name && string.IsNullOrWhiteSpace(entity.Enumber) 
-        ? NorrorelTranslateToken.RequiredValue 
+        ? new TokenWithParameters(NorrorelTranslateToken.RequiredValue) 
         : null!;
 
 }

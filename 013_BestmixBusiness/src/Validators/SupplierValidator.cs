@@ -8,9 +8,8 @@ public class SupplierValidator : Validator<Supplier>
 {
     public SupplierValidator(ICanExecuteApiFunction canExecuteApiFunction) : base(canExecuteApiFunction)
     {
-        // Default rules run with throwOnFailingRule set, and they are added before the
-        // supplier-specific rules.
-        AddDefaultRules(throwOnFailingRule: true);
+        // Default rules are added before the supplier-specific rules.
+        AddDefaultRules();
         this.AddSupplierRules();
     }
 }

@@ -814,6 +814,27 @@ public static class BestmixFormContextBuilderExtensions {
             disableSelectFromList, lookupDisplayMember, hideEditValueWhenNoPermission, setDefaultValue, nullObject, hideSystemEntities);
 
     /// <summary>
+    /// Same as above, with the view model that hosts the form also acting as the owner.
+    /// </summary>
+    public static NorrorelFormField<TForeign>
+        AddFieldForeignKeyLookup<TEntity, TForeign>(
+            this NorrorelFormContext<TEntity> ctx,
+            IHasEntity viewmodel,
+            NorrorelTranslateToken label,
+            Expression<Func<TEntity, TForeign>> foreignKeyObjectProperty,
+            IEnumerable<TForeign> lookupItemList,
+            NorrorelFilter<TForeign>? filter = null,
+            NorrorelApiFunction? overridefunctionToExecute = null,
+            Func<TForeign, Task>? additionalOnSelectItemChanged = null,
+            bool synchronizeSingleSelectFromListWithLookupSelectedItem = false,
+            bool disableSelectFromList = false)
+        where TEntity : class
+        where TForeign : class, IListObject =>
+        AddFieldForeignKeyLookup(ctx, viewmodel, viewmodel as INorrorelViewModel, label, foreignKeyObjectProperty, lookupItemList,
+            filter, overridefunctionToExecute, additionalOnSelectItemChanged,
+            synchronizeSingleSelectFromListWithLookupSelectedItem, disableSelectFromList);
+
+    /// <summary>
     /// Builds a form context that assists the user in linking an entity to foreign key object.
     /// The field's label is taken from the given form field key, which is also attached to the field.
     /// </summary>

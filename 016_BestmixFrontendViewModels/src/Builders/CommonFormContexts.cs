@@ -229,7 +229,7 @@ namespace Bestmix.Frontend.ViewModels.Builders
 
 			var emailField =
 				formContext.AddFieldText(BestmixToken.Field_Email, (T entity) => entity.Email,
-					width: DisplayWidth.Width300, onEmailEdited);
+					displayWidth: DisplayWidth.Width300, onEmailEdited);
 			// The email fields allow 255 characters, while most other text fields stop at 60.
 			emailField.MaxLength = 255;
 			emailField.DynamicIsReadOnly = isReadOnly;
@@ -247,7 +247,7 @@ namespace Bestmix.Frontend.ViewModels.Builders
 
 			var emailField2 =
 				formContext.AddFieldText(BestmixToken.Field_RepresentativeEmail, (T entity) => entity.RepresentativeEmail,
-					width: DisplayWidth.Width300, onRepresentativeEmailEdited);
+					displayWidth: DisplayWidth.Width300, onRepresentativeEmailEdited);
 			emailField2.MaxLength = 255;
 			emailField2.DynamicIsReadOnly = isReadOnly;
 			emailField2.BindingDelayInMilliseconds = 500;

@@ -50,7 +50,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldTime(BestmixToken.Field_From,
                 x => x.TimeslotForMaintenanceFromLocalTime,
                 DisplayWidth.General,
-                viewOnly: true,
+                isRequired: true,
                 _ =>
                 {
                     RemoveMaintenanceTimeslotValidator();
@@ -63,7 +63,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldTime(BestmixToken.Field_Till,
                 x => x.TimeslotForMaintenanceTillLocalTime,
                 DisplayWidth.General,
-                viewOnly: true,
+                isRequired: true,
                 _ =>
                 {
                     RemoveMaintenanceTimeslotValidator();
@@ -195,19 +195,19 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         NorrorelFormContext<ApplicationSettings> formContext = new(this);
         formContext.AddFieldText(BestmixToken.Field_ReportingDocumentsFolder, x => x.DocumentsFolder, viewOnly: true).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ReportingDocumentsFolder, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ReportingDocumentsFolder, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldText(BestmixToken.Field_InsertImagesFolder, x => x.InsertImagesFolder, viewOnly: true).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldCheckBox(BestmixToken.Field_SaveMarketCorrections, x => x.SaveMarketCorrections).WithIndentation(10).WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SaveMarketCorrections, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SaveMarketCorrections, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDateTime(BestmixToken.Label_Present, x => x.TimeSinceGeneral).WithIndentation(10)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Label_Present, BestmixToken.UiLabel_DateIsOnlyCalculatedIfClickingInControlAndStartingEditing, this));
@@ -497,7 +497,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldEnumLookup(BestmixToken.Field_DigestibilityDefaultCalculationMethodName, x => x.DigestibilityDefaultCalculationMethodName,
             ListNutritionCalculationMethod.GetAll(), DisplayWidth.GeneralTextBox).WithIndentation(35)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_DigestibilityDefaultCalculationMethodName, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_DigestibilityDefaultCalculationMethodName, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldText(BestmixToken.Field_MaxNutritionDecimals, settings => settings.MaxNutritionDecimals, DisplayWidth.SingleNumberField).WithIndentation(35);
 
         formContext.AddFieldLabel(BestmixToken.Label_Data).WithIndentation(15);
@@ -505,7 +505,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_MailDispatchEnvironment, x => x.MailDispatchEnvironment, DisplayWidth.SingleNumberField).WithIndentation(35);
 
         formContext.AddFieldTitle(BestmixToken.Int_InputClassifications);
-        formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, string.Empty, "UiLabel_ClassificationKindsChangingComment", this));
+        formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, string.Empty, "UiLabel_ClassificationKindsChangingComment".AsToken(), this));
 
         formContext.AddFieldTitle(BestmixToken.Field_TechnicalSettings);
         formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
@@ -574,38 +574,38 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SegreationCode,
                 BestmixToken.UiLabel_SegreationCodeTokenComment, this));
 
-        formContext.AddFieldText(BestmixToken.Field_GrinderName, settings => settings.Grinder, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_SluiceName, settings => settings.Sluice, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SluiceName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_PelletizerName, settings => settings.Pelletizer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_MixturePumpName, settings => settings.MixturePump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixturePumpName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_MixerName, settings => settings.Mixer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_GrinderExcelName, settings => settings.GrinderExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderExcelName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_PelletizerExcelName, settings => settings.PelletizerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerExcelName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_PmaxPumpName, settings => settings.PmaxPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PmaxPumpName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_MixerPumpName, settings => settings.MixerPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerPumpName, "", this));
-        formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_GrinderName, settings => settings.Grinder, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_SluiceName, settings => settings.Sluice, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SluiceName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerName, settings => settings.Pelletizer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_MixturePumpName, settings => settings.MixturePump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixturePumpName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_MixerName, settings => settings.Mixer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_GrinderExcelName, settings => settings.GrinderExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderExcelName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerExcelName, settings => settings.PelletizerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerExcelName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_PmaxPumpName, settings => settings.PmaxPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PmaxPumpName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_MixerPumpName, settings => settings.MixerPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerPumpName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldTitle(BestmixToken.Int_ScreenInput);
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, "", this));
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ScreenInput_EnableTopScreens, settings => settings.ScreenInputEnableTopScreens).WithIndentation(35);
 
@@ -629,14 +629,14 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         formContext.AddFieldText(BestmixToken.Field_IntermediatesInputDefaultVerstuwing, settings => settings.IntermediatesInputFeeders_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_IntermediatesInputDefaultVerstuwing, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_IntermediatesInputDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_AddIntermediatesToCaliDependency, settings => settings.AddIntermediatesToCaliDependency).WithIndentation(20);
 
         formContext.AddFieldLabel(BestmixToken.Field_IntermediatesInputPelletizerScreens).WithIndentation(20);
         formContext.AddFieldText(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputIntermediatesInput_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ReportFtrFormulaAlsoProductionFtr, settings => settings.ReportFtrFormulaAlsoProductionFtr).WithIndentation(20);
         formContext.AddFieldDecimal(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr).WithIndentation(20);
@@ -833,8 +833,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         var gridCtx = new NorrorelGridContext<CodeSettingsValue>();
 
-        gridCtx.AddFieldText(BestmixToken.Field_Item, x => x.DomainTypeTranslation, isReadonly: false);
-        gridCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.CreationType, CodeCreationType.GetAll(), CodeSettingsCreationTypeChanged, isReadonly: false);
+        gridCtx.AddFieldText(BestmixToken.Field_Item, x => x.DomainTypeTranslation, isEditable: true);
+        gridCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.CreationType, CodeCreationType.GetAll(), CodeSettingsCreationTypeChanged, allowNullInput: false);
         gridCtx.AddFieldText(BestmixToken.Field_URL, x => x.Url, true)
             .WithDynamicIsReadonly<CodeSettingsValue>(x => x.AreApiDetailsNotRequired)
             .WithDecorator<CodeSettingsValue>(cell => {

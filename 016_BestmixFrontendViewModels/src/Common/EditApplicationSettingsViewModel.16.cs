@@ -29,7 +29,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
       BestmixApplicationSettingKey.SustellEnvironment.TranslateToken,
       x => x.SustellEnvironment,
       BestmixSustellEnvironment.GetAll(),
-      onItemSelected: arg =>
+      selectedItemChanged: arg =>
       {
         WorkingCopy.SustellEnvironment = arg;
         // An empty or cleared environment locks the seven dependent lookups and wipes their IDs in

@@ -71,7 +71,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             // The key stays read-only while no environment is chosen. The environment lookup calls
             // RefreshForm on change, so this flag is read again when the form is rebuilt.
             ctx
-                .AddFieldText(BestmixToken.Field_ApiKey, x => x.MyFeedPrintConnectorApiKey, 600)
+                .AddFieldText(BestmixToken.Field_ApiKey, x => x.MyFeedPrintConnectorApiKey, DisplayWidth.Large)
                 .WithMaxLength(256)
                 .WithIsReadOnly(WorkingCopy.MyFeedPrintEnvironment.IsNullOrEmpty())
                 ;
@@ -298,7 +298,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
             var unitSystemsGridCtx = GridContextBuilder.CreateLookupEditContext<ListUnitSystem>(unitSystems, null, null, null);
 
-            ctx.AddFieldLookupedit(BestmixToken.Field_MyFeedPrint_UnitSystem, x => x.MyFeedPrintUnitSystem, unitSystemsGridCtx, 300)
+            ctx.AddFieldLookupedit(BestmixToken.Field_MyFeedPrint_UnitSystem, x => x.MyFeedPrintUnitSystem, unitSystemsGridCtx, DisplayWidth.Medium)
             .WithInformationTokenDialogCommand(
             FieldInformationDialogViewModel.CreateDialogCommand(
             BestmixImage.Connectors,

@@ -291,7 +291,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                                          BestmixToken.Field_DefaultTagFolder,
                                          entity => entity.DefaultProductTagFolder,
                                          folders,
-                                         onSelectedItemChanged: x =>
+                                         additionalOnSelectItemChanged: x =>
                                                                 {
                                                                     WorkingCopy.DefaultProductTagFolderId = x?.Id;
                                                                     return Task.CompletedTask;

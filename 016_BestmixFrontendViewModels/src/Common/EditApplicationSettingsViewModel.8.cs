@@ -357,7 +357,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 DisplayWidth.W150,
                 CostConstraintOptimizationMinimumValue,
                 CostConstraintOptimizationMaximumValue,
-                incrementSteps: 1);  
+                spinIncrement: 1);  
         }
         
         ctx.Entity = WorkingCopy;

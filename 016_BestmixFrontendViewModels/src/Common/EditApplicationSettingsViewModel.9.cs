@@ -289,9 +289,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 formContext.AddFieldEnumLookup(
                     BestmixApplicationSettingKey.PostProcessingMinimalOptimizationStatus.TranslateToken,
                     recipesPostProcessingMinimalOptimizationStatusBinding.Value.Expression,
-                    items: BestmixFormulaOptimizationStatus.GetAllForMinimalApproval(),
+                    enumList: BestmixFormulaOptimizationStatus.GetAllForMinimalApproval(),
                     recipesPostProcessingMinimalOptimizationStatusBinding.Value.OnEditHandler,
-                    width: Norrorel.Framework.Enums.DisplayWidth.Width300);
+                    displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300);
             }
         
             if (postProcessingSortingOrderBinding != null)
@@ -299,9 +299,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 formContext.AddFieldEnumLookup(
                     BestmixApplicationSettingKey.PostProcessingSortingOrder.TranslateToken,
                     postProcessingSortingOrderBinding.Value.Expression,
-                    items: BestmixPostProcessingSortingOrder.GetAll(),
+                    enumList: BestmixPostProcessingSortingOrder.GetAll(),
                     postProcessingSortingOrderBinding.Value.OnEditHandler,
-                    width: Norrorel.Framework.Enums.DisplayWidth.Width300);
+                    displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300);
             }
         }
         
@@ -343,9 +343,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 .AddFieldEnumLookup(
                     BestmixToken.Field_ReferenceRecipeApplicationSettings,
                     referenceRecipeBinding.Value.Expression,
-                    items: BestmixReferenceRecipeType.GetAll(),
+                    enumList: BestmixReferenceRecipeType.GetAll(),
                     referenceRecipeBinding.Value.OnEditHandler,
-                    width: Norrorel.Framework.Enums.DisplayWidth.Width300)
+                    displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(
                         dialogImage,
@@ -362,9 +362,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 .AddFieldEnumLookup(
                     BestmixApplicationSettingKey.CopyFrameworkLink.TranslateToken,
                     copyFrameworkLinkBinding.Value.Expression,
-                    items: BestmixCopyFrameworkLink.GetAll(),
+                    enumList: BestmixCopyFrameworkLink.GetAll(),
                     copyFrameworkLinkBinding.Value.OnEditHandler,
-                    width: Norrorel.Framework.Enums.DisplayWidth.Width300)
+                    displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(
                         dialogImage,

@@ -50,11 +50,11 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                     })
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
                     .CreateDialogCommand(
-                        image: BestmixImage.Procision,
-                        titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
+                        dialogImage: BestmixImage.Procision,
+                        dialogTitleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
                             .Field_ApplicationSetting_ProcisionReferenceNutrient),
-                        infoToken: BestmixToken.Field_ApplicationSetting_ProcisionReferenceNutrientInfo,
-                        viewModel: this));
+                        dialogInfoToken: BestmixToken.Field_ApplicationSetting_ProcisionReferenceNutrientInfo,
+                        owner: this));
 
         // Null when there is no unit system or composition unit; the minimum lot weight field then
         // gets an empty postfix instead of a unit label.
@@ -71,11 +71,11 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 })
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
                 .CreateDialogCommand(
-                    image: BestmixImage.Procision,
-                    titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
+                    dialogImage: BestmixImage.Procision,
+                    dialogTitleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
                         .Field_ApplicationSetting_ProcisionMinWeightLotTaken),
-                    infoToken: BestmixToken.Field_ApplicationSetting_ProcisionMinWeightLotTakenInfo,
-                    viewModel: this));
+                    dialogInfoToken: BestmixToken.Field_ApplicationSetting_ProcisionMinWeightLotTakenInfo,
+                    owner: this));
 
         // The postfix shows the composition unit next to the value, so the number is read in that
         // unit.
@@ -94,10 +94,10 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 })
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
                 .CreateDialogCommand(
-                    image: BestmixImage.Procision,
-                    titleToken: BestmixToken.Field_ApplicationSetting_TolerancePercentageOnTotalQuantity,
-                    infoToken: BestmixToken.Field_ApplicationSetting_ThisPercentageIsUsedInOptimizationToAllowTheRealAllocatedQuantityToDeviateFromThePoQuantity,
-                    viewModel: this));
+                    dialogImage: BestmixImage.Procision,
+                    dialogTitleToken: BestmixToken.Field_ApplicationSetting_TolerancePercentageOnTotalQuantity,
+                    dialogInfoToken: BestmixToken.Field_ApplicationSetting_ThisPercentageIsUsedInOptimizationToAllowTheRealAllocatedQuantityToDeviateFromThePoQuantity,
+                    owner: this));
 
         // The tolerance is entered as a percentage; the "%" postfix is plain text and is not
         // translated.
@@ -106,7 +106,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         formContext.AddFieldCheckBox(
             token: BestmixToken.Field_ApplicationSetting_ProcisionReportUnavailableMaterials,
-            expression: x => x.ProcisionReportUnavailableMaterials);
+            valueBinding: x => x.ProcisionReportUnavailableMaterials);
 
         // Only the Id is written back in the callback; the navigation property on WorkingCopy is
         // left as it was.
@@ -143,17 +143,17 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 })
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
                 .CreateDialogCommand(
-                    image: BestmixImage.Procision,
-                    titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(
+                    dialogImage: BestmixImage.Procision,
+                    dialogTitleToken: BestmixToken.Tooltip_FieldInformation.WithParams(
                         BestmixApplicationSettingKey.DefaultProductVersionForProductionOrder.TranslateToken),
-                    infoToken: BestmixToken.Field_ApplicationSetting_DefaultProductVersionInformation,
-                    viewModel: this));
+                    dialogInfoToken: BestmixToken.Field_ApplicationSetting_DefaultProductVersionInformation,
+                    owner: this));
 
         // Shown only while the default product version is UseValidityDates; the indentation marks
         // it as belonging to the lookup above.
         formContext.AddFieldCheckBox(
                 token: BestmixApplicationSettingKey.ProcisionOnlyAllowValidProductVersions.TranslateToken,
-                expression: x => x.ProcisionOnlyAllowValidProductVersions)
+                valueBinding: x => x.ProcisionOnlyAllowValidProductVersions)
             .WithIndentation(25)
             .WithDynamicIsVisible(() => ProcisionUseValidityDates);
 
@@ -166,8 +166,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // Limits both parameter lookups below to parameters of the Bool data type; one filter
         // instance is shared by both.
         var dataTypeBool = new NorrorelFilter<ListParameter>(
-            getter: x => x.DataTypeName,
-            filterOperator: NorrorelFilterOperator.Equals,
+            filterProperty: x => x.DataTypeName,
+            operation: NorrorelFilterOperator.Equals,
             value: NorrorelDataType.Bool.Name);
 
         // Cleared selections set ParameterForBasalId to null; the same pattern applies to the meat
@@ -179,7 +179,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             x => x.ParameterForBasal,
             _allParameters,
             dataTypeBool,
-            changedCallback: x => { WorkingCopy.ParameterForBasalId = x?.Id; return Task.CompletedTask; });
+            additionalOnSelectItemChanged: x => { WorkingCopy.ParameterForBasalId = x?.Id; return Task.CompletedTask; });
 
         formContext.AddFieldForeignKeyLookup(
             null,
@@ -188,22 +188,22 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             x => x.ParameterForMeatMix,
             _allParameters,
             dataTypeBool,
-            changedCallback: x => { WorkingCopy.ParameterForMeatMixId = x?.Id; return Task.CompletedTask; });
+            additionalOnSelectItemChanged: x => { WorkingCopy.ParameterForMeatMixId = x?.Id; return Task.CompletedTask; });
 
         formContext.AddFieldCheckBox(
                 token: BestmixApplicationSettingKey.RemoveUnallocatedLotsWhenApproving.TranslateToken,
-                expression: x => x.RemoveUnallocatedLotsWhenApproving)
+                valueBinding: x => x.RemoveUnallocatedLotsWhenApproving)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
-                image: BestmixImage.Procision,
-                titleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixApplicationSettingKey
+                dialogImage: BestmixImage.Procision,
+                dialogTitleToken: BestmixToken.Tooltip_FieldInformation.WithParams(BestmixApplicationSettingKey
                     .RemoveUnallocatedLotsWhenApproving.TranslateToken),
-                infoToken: BestmixToken.Field_ApplicationSetting_RemoveUnallocatedLotsWhenApproving,
-                viewModel: this));
+                dialogInfoToken: BestmixToken.Field_ApplicationSetting_RemoveUnallocatedLotsWhenApproving,
+                owner: this));
 
         formContext.AddFieldText(
                 token: BestmixApplicationSettingKey.DratavikOptimizationSolverOptions.TranslateToken,
-                expression: x => x.ProcisionOptimizationSolverOptions,
-                width: DisplayWidth.Px600)
+                valueBinding: x => x.ProcisionOptimizationSolverOptions,
+                displayWidth: DisplayWidth.Px600)
             .WithDisplayHeightInPixels(100);
 
         // Assigned after all fields are added, so the fields read their initial values from

@@ -544,27 +544,27 @@ namespace Bestmix.Frontend.ViewModels.Common
         {
             NorrorelFormContext<GeneralSyncSettings> ctx = new NorrorelFormContext<GeneralSyncSettings>();
             var lookupUnitSystems = await ApiClient.GetListObjects<ListUnitSystem>();
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, e => e.UnitSystem, lookupUnitSystems, onEditValueChanged: UnitSystemChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, e => e.UnitSystem, lookupUnitSystems, additionalOnSelectItemChanged: UnitSystemChanged);
             var lookupDataLanguage = await ApiClient.GetListObjects<ListDataLanguage>();
             // Language has an empty item, so it can be cleared, which stores a null LanguageId.
             ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Language, e => e.Language, lookupDataLanguage, onEditValueChanged: LanguageChanged, hasEmptyItem: true);
             var lookupUnit = await ApiClient.GetListObjects<ListUnit>();
             // One unit list feeds three lookups. The filter on DomainSubTypeName limits this one
             // to currency units and the next two to weight units.
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Currency, e => e.Currency, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.CurrencyUnit.Name), onEditValueChanged: CurrencyChanged);
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_PriceWeightUnit, e => e.PriceWeightUnit, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.WeightUnit.Name), onEditValueChanged: PriceWeightUnitChanged);
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_CompositionWeightUnit, e => e.CompositionWeightUnit, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.WeightUnit.Name), onEditValueChanged: CompositionWeightUnitChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Currency, e => e.Currency, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.CurrencyUnit.Name), additionalOnSelectItemChanged: CurrencyChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_PriceWeightUnit, e => e.PriceWeightUnit, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.WeightUnit.Name), additionalOnSelectItemChanged: PriceWeightUnitChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_CompositionWeightUnit, e => e.CompositionWeightUnit, lookupUnit, new NorrorelFilter<ListUnit>(e => e.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.WeightUnit.Name), additionalOnSelectItemChanged: CompositionWeightUnitChanged);
             // The dimension field and its lookup request exist only when the constructor flag is
             // set. Otherwise DimensionId is left as stored.
             if(_isDimensionLookupVisible) {
                 var lookupDimension = await ApiClient.GetListObjects<ListDimension>();
-                ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Dimension, e => e.Dimension, lookupDimension, onEditValueChanged: DimensionChanged);
+                ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Dimension, e => e.Dimension, lookupDimension, additionalOnSelectItemChanged: DimensionChanged);
             }
             var lookupSite = await ApiClient.GetListObjects<ListSite>();
             // The site lookup is given a filter on Id with SmallerThan -1.
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, e => e.Site, lookupSite, new NorrorelFilter<ListSite>(e => e.Id, NorrorelFilterOperator.SmallerThan, -1), onEditValueChanged: SiteChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, e => e.Site, lookupSite, new NorrorelFilter<ListSite>(e => e.Id, NorrorelFilterOperator.SmallerThan, -1), additionalOnSelectItemChanged: SiteChanged);
             var lookupAnimalType = await ApiClient.GetListObjects<ListAnimalType>();
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_AnimalType, e => e.AnimalType, lookupAnimalType, onEditValueChanged: AnimalTypeChanged);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_AnimalType, e => e.AnimalType, lookupAnimalType, additionalOnSelectItemChanged: AnimalTypeChanged);
             ctx.AddFieldCheckBox(BestmixToken.UiLabel_DataMigration_UseDoubleConversion, e => e.UseCDbl);
             // The form edits WorkingCopy.GeneralSyncSettings directly, and the change handlers
             // below write the selected ids onto the same object.
@@ -674,7 +674,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, recipeTemplates,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RecipeTemplate, WorkingCopy.RecipeFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RecipeTemplate, WorkingCopy.RecipeFolderDefaultTemplates), isRequired: false);
             // The grid reads the items through this delegate, so it always sees the current
             // collection instance.
             ctx.DynamicItems = () => RecipeFolderDefaultTemplateValues;
@@ -733,7 +733,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, rationTemplates, itemFilter, null,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RationTemplate, WorkingCopy.RationFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RationTemplate, WorkingCopy.RationFolderDefaultTemplates), isRequired: false);
             ctx.DynamicItems = () => RationFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_RationFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;
@@ -783,7 +783,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, recipeProjectTemplates,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RecipeProjectTemplate, WorkingCopy.RecipeProjectFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RecipeProjectTemplate, WorkingCopy.RecipeProjectFolderDefaultTemplates), isRequired: false);
             ctx.DynamicItems = () => RecipeProjectFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_RecipeProjectFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;
@@ -835,7 +835,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, rationProjectTemplates,
                 async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.RationProjectTemplate, WorkingCopy.RationProjectFolderDefaultTemplates),
-                hasEmptyItem: false);
+                isRequired: false);
             ctx.DynamicItems = () => RationProjectFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_RationProjectFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;
@@ -885,7 +885,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, customerTemplates,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.CustomerTemplate, WorkingCopy.CustomerFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.CustomerTemplate, WorkingCopy.CustomerFolderDefaultTemplates), isRequired: false);
             ctx.DynamicItems = () => CustomerFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_CustomerFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;
@@ -935,7 +935,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, ingredientTemplates,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.IngredientTemplate, WorkingCopy.IngredientFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.IngredientTemplate, WorkingCopy.IngredientFolderDefaultTemplates), isRequired: false);
             ctx.DynamicItems = () => IngredientFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_IngredientFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;
@@ -988,7 +988,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, w => w.Folder.DisplayValue);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, w => w.Template, productMasterTemplates,
-                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.ProductMasterTemplate, WorkingCopy.ProductMasterFolderDefaultTemplates), hasEmptyItem: false);
+                async (wrapper, template) => await DefaultTemplateForFolderChanged(wrapper, template, BestmixDomainType.ProductMasterTemplate, WorkingCopy.ProductMasterFolderDefaultTemplates), isRequired: false);
             ctx.DynamicItems = () => ProductMasterFolderDefaultTemplateValues;
             ctx.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EditSynchronisationSettings_ProductMasterFoldersDefaultTemplate_GridLayout);
             ctx.IsHierarchical = true;

@@ -200,7 +200,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
     {
         var context = new NorrorelFormContext<WorkingDataSet>();
         context.AddFieldLookupedit(BestmixToken.Field_DataLanguage, x => x.DataLanguage,
-                await CommonGridContexts.CreateGridContextForLookupEdit<ListDataLanguage>(), 300, DataLanguageWasEdited)
+                await CommonGridContexts.CreateGridContextForLookupEdit<ListDataLanguage>(), DisplayWidth.Medium, DataLanguageWasEdited)
             .WithIsRequired()
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
                 NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_DataLanguage),
@@ -233,14 +233,14 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
 
         context.AddFieldTitle(BestmixToken.UiLabel_ColorSettings);
         context.AddFieldColorEdit(BestmixToken.Field_MinimumConstraintsValueEqual,
-                x => x.GridColorMinConstraintsValueEqual, 300).WithInformationTokenDialogCommand(
+                x => x.GridColorMinConstraintsValueEqual, DisplayWidth.Medium).WithInformationTokenDialogCommand(
                 FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
                         .Field_MinimumConstraintsValueEqual),
                     BestmixToken.UiLabel_SelectionChangeNotPossible, this))
             .WithDynamicIsReadOnly(() => AreDetailsScreenOpen);
         context.AddFieldColorEdit(BestmixToken.Field_MaximumConstraintsValueEqual,
-                x => x.GridColorMaxConstraintsValueEqual, 300).WithInformationTokenDialogCommand(
+                x => x.GridColorMaxConstraintsValueEqual, DisplayWidth.Medium).WithInformationTokenDialogCommand(
                 FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken
                         .Field_MaximumConstraintsValueEqual),
@@ -261,21 +261,21 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
         // The even-row and alternate-row colour pickers are shown only while ItemsPerLevel is on,
         // because they only matter when level colouring is active.
         context
-            .AddFieldColorEdit(BestmixToken.Field_EvenRowsColor, x => x.TreeGridColorLevelHighlightEvenRow, 300)
+            .AddFieldColorEdit(BestmixToken.Field_EvenRowsColor, x => x.TreeGridColorLevelHighlightEvenRow, DisplayWidth.Medium)
             .WithIndentation(50).WithInformationTokenDialogCommand(
                 FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_EvenRowsColor),
                     BestmixToken.UiLabel_SelectionChangeNotPossible, this))
             .WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithDynamicIsVisible(() => ItemsPerLevel);
         context.AddFieldColorEdit(BestmixToken.Field_AlternateRowsColor,
-                x => x.TreeGridColorLevelHighlightAlternateRow, 300).WithIndentation(50)
+                x => x.TreeGridColorLevelHighlightAlternateRow, DisplayWidth.Medium).WithIndentation(50)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
                 NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(
                     BestmixToken.Field_AlternateRowsColor),
                 BestmixToken.UiLabel_SelectionChangeNotPossible, this))
             .WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithDynamicIsVisible(() => ItemsPerLevel);
         context
-            .AddFieldColorEdit(BestmixToken.Field_HighLightedValue, x => x.GridColorHighLightedValue, 300)
+            .AddFieldColorEdit(BestmixToken.Field_HighLightedValue, x => x.GridColorHighLightedValue, DisplayWidth.Medium)
             .WithIndentation(25).WithInformationTokenDialogCommand(
                 FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_HighLightedValue),

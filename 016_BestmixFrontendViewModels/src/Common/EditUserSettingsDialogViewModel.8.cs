@@ -214,11 +214,11 @@ namespace Bestmix.Frontend.ViewModels.Common
             formContext.AddFieldTitle(BestmixToken.UiLabel_DefaultConstraintTypeForComposition);
             formContext.AddFieldLabel(BestmixToken.UiLabel_AbsoluteRecipesType);
             formContext
-                .AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RecipeAbsoluteDefaultConstraintTypeName, absoluteOptions, RecipeAbsoluteDefaultConstraintTypeChanged, width: (Norrorel.Framework.Enums.DisplayWidth)300)
+                .AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RecipeAbsoluteDefaultConstraintTypeName, absoluteOptions, RecipeAbsoluteDefaultConstraintTypeChanged, displayWidth: (Norrorel.Framework.Enums.DisplayWidth)300)
                 .WithIndentation(25);
             formContext.AddFieldLabel(BestmixToken.UiLabel_PercentualRecipesType);
             formContext
-                .AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RecipePercentualDefaultConstraintTypeName, percentualOptions, RecipePercentualDefaultConstraintTypeChanged, width: (Norrorel.Framework.Enums.DisplayWidth)300)
+                .AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RecipePercentualDefaultConstraintTypeName, percentualOptions, RecipePercentualDefaultConstraintTypeChanged, displayWidth: (Norrorel.Framework.Enums.DisplayWidth)300)
                 .WithIndentation(25);
             formContext.Entity = this;
             formContext.LabelWidth = 250;

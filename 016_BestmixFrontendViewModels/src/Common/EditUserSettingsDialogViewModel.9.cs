@@ -149,7 +149,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
                     this.SetRecipeSwingBasedOnVisible();
                     this.SetRecipeSwingPeriodVisible();
                 },
-                300)
+                Norrorel.Framework.Enums.DisplayWidth.Medium)
             .WithDynamicIsReadOnly(areDetailsScreenOpen);
         form.AddFieldEnumLookup(BestmixToken.Field_BasedOn, x => x.SwingBasedOnTypeName,
                 BestmixSwingBasedOnType.GetAll(),
@@ -158,7 +158,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
                     this.WdsEdit.SwingBasedOnTypeName = arg;
                     this.SetRecipeSwingPeriodVisible();
                 },
-                300)
+                Norrorel.Framework.Enums.DisplayWidth.Medium)
             .WithDynamicIsVisible(() => this.RecipeSwingBasedOnVisible)
             .WithDynamicIsReadOnly(areDetailsScreenOpen);
         // Visibility and required state share one flag, so a hidden period is never demanded. The
@@ -333,7 +333,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
             DefaultConstraintType.GetAllNonConcentrate().Except([DefaultConstraintType.AbsoluteIngoing]).ToList();
         form.AddFieldLabel(BestmixToken.UiLabel_AbsoluteRationsTypeBasis);
         form.AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RationAbsoluteDefaultConstraintTypeBasisName,
-                defaultConstraintTypesListAbsoluteRation, this.RationAbsoluteDefaultConstraintTypeBasisChanged, 300)
+                defaultConstraintTypesListAbsoluteRation, this.RationAbsoluteDefaultConstraintTypeBasisChanged, Norrorel.Framework.Enums.DisplayWidth.Medium)
             .WithIndentation(25);
         // Entity and LabelWidth are set again after the last field is added. Both assignments
         // target the same form and values.
@@ -345,14 +345,14 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
         form.AddFieldEnumLookup(BestmixToken.Field_Default,
                 x => x.RationAbsoluteDefaultConstraintTypeConcentrateName,
                 defaultConstraintTypesListAbsoluteRationConcentrate,
-                this.RationAbsoluteDefaultConstraintTypeConcentrateChanged, 300)
+                this.RationAbsoluteDefaultConstraintTypeConcentrateChanged, Norrorel.Framework.Enums.DisplayWidth.Medium)
             .WithIndentation(25);
         var defaultConstraintTypesListPercentualRation =
             DefaultConstraintType.GetPercentualSpecific().Except([DefaultConstraintType.AbsoluteIngoing]).ToList();
         form.AddFieldLabel(BestmixToken.UiLabel_PercentualRationsType);
         form.AddFieldEnumLookup(BestmixToken.Field_Default, x => x.RationPercentualDefaultConstraintTypeName,
                 defaultConstraintTypesListPercentualRation,
-                this.RationPercentualDefaultConstraintTypeChanged, 300)
+                this.RationPercentualDefaultConstraintTypeChanged, Norrorel.Framework.Enums.DisplayWidth.Medium)
             .WithIndentation(25);
         form.Entity = this;
         form.LabelWidth = 250;

@@ -550,7 +550,7 @@ public class LibraryValuesViewModel : ViewModelBase
 		// Removing libraries is offered only when the screen comes from a template.
 		if (_origin == ViewModelOrigin.FromTemplate)
 		{
-			ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveLibraryItems, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => await RemoveLibraryValues(), null, System.Windows.Input.Key.Delete), () => true, nonStaticOneItem: false));
+			ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveLibraryItems, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => await RemoveLibraryValues(), null, System.Windows.Input.Key.Delete), () => true, noHintInTooltip: false));
 		}
 		ctx.ShowAutoFilterRow = true;
 		this.LibraryValuesContext = ctx;

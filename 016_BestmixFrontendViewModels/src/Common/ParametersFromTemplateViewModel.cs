@@ -119,7 +119,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 						viewLayout: gridLayout,
 						viewLookup: gridLookup)
                     .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(() => buildReferenceColumns && ShowReferenceFields, OnTableParameterValueEdited))
-                    .WithDynamicIsReadonly(x => x.IsBlocked)
+                    .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked)
                     .WithIsEditable(editPermissions.CanEditValue)
                     .WithDecorator(x => decorator?.Invoke(x) ?? ParameterRestrictionsDecorator(x, "VisualValue"),
                         startingPropertyChains: [
@@ -166,7 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                         (arg) => OnParameterCellValueEdited(arg, ParameterType.TargetValue),
 						viewLayout: gridLayout,
 						viewLookup: gridLookup)
-                    .WithDynamicIsReadonly(datatype => datatype.IsTableParameter)
+                    .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsTableParameter)
                     .WithIsEditable(editPermissions.CanEditTarget)
                     .WithDecorator(x => ParameterRestrictionsDecorator(x, "TargetVisualValue"),
                         startingPropertyChains: [
@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                          (arg) => OnParameterCellValueEdited(arg, ParameterType.MinimumValue),
 						 viewLayout: gridLayout,
 						 viewLookup: gridLookup)
-                    .WithDynamicIsReadonly(datatype => datatype.IsNotNumericOrPriceParameter)   // Minimum is at the moment only allowed to edit for numeric parameters
+                    .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)   // Minimum is at the moment only allowed to edit for numeric parameters
                     .WithIsEditable(editPermissions.CanEditMinimum)
                     .WithDecorator(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue"),
                         startingPropertyChains:
@@ -213,7 +213,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                          (arg) => OnParameterCellValueEdited(arg, ParameterType.MaximumValue),
 						 viewLayout: gridLayout,
 						 viewLookup: gridLookup)
-                    .WithDynamicIsReadonly(datatype => datatype.IsNotNumericOrPriceParameter)   // Maximum is at the moment only allowed to edit for numeric parameters
+                    .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)   // Maximum is at the moment only allowed to edit for numeric parameters
                     .WithIsEditable(editPermissions.CanEditMaximum)
                     .WithDecorator(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue"),
                         startingPropertyChains: [

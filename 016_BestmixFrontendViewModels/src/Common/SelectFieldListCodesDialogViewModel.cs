@@ -176,9 +176,9 @@ public class SelectFieldListCodesDialogViewModel : DialogViewModelBase, ICanConf
     private void CreateGridCtx()
     {
         var ctx = new NorrorelGridContext<ParameterFieldListItem>();
-        ctx.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, canClick: true,
-                onCheckClicked: OnSelectFieldListItem)
-            .WithDynamicIsReadonly(x => x.IsInherited);
+        ctx.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, isEditable: true,
+                onGridCellUserEdited: OnSelectFieldListItem)
+            .WithDynamicIsReadonly<ParameterFieldListItem>(x => x.IsInherited);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.ParameterFieldListCode);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Value, x => x.ParameterFieldListValue);
         

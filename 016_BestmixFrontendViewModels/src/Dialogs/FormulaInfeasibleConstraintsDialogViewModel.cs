@@ -122,7 +122,7 @@ public class FormulaInfeasibleConstraintsDialogViewModel : DialogViewModelBase, 
 
         // SubOptimal is shown as a read-only check box so the user can see which rows belong to a
         // sub-optimal result.
-        context.AddFieldCheckBox(BestmixToken.Field_SubOptimal, x => x.SubOptimal, isReadOnly: true);
+        context.AddFieldCheckBox(BestmixToken.Field_SubOptimal, x => x.SubOptimal, isEditable: false);
         context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Formula.Code, isReadOnly: false);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Formula.DescriptionText);
         // Extended description is added but hidden; the user can show it through the grid column
@@ -155,7 +155,7 @@ public class FormulaInfeasibleConstraintsDialogViewModel : DialogViewModelBase, 
         var buttons = new List<DialogButton>()
         {
             new DialogButton(
-                displayToken: NorrorelTranslateToken.Button_Close,
+                token: NorrorelTranslateToken.Button_Close,
                 command: CommandBuilder.CreateAsync(_ => TryCloseAsync()),
                 colorStyle: ButtonColorStyle.Inherit,
                 false,

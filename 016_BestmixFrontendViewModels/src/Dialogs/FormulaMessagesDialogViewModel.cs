@@ -66,7 +66,7 @@ public sealed class FormulaMessagesDialogViewModel : DialogViewModelBase, Norror
         var apsettings = new ApplicationSettings(ClientContext);
         var context = new NorrorelGridContext<FormulaMessageRow>();
 
-        context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Formula.Code, isReadOnly: false);
+        context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Formula.Code, isEditable: true);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Formula.DescriptionText);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Formula.ExtendedDescriptionText).WithIsVisible(false);
         context.AddFieldLabel(BestmixToken.Field_Site, x => x.Formula.Site.DescriptionOrNoDescription);
@@ -76,7 +76,7 @@ public sealed class FormulaMessagesDialogViewModel : DialogViewModelBase, Norror
         // dialog layout.
         if (apsettings.UseRecipeVersions)
         {
-            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Formula.Version, isReadOnly: false);
+            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Formula.Version, isEditable: true);
         }
 
         // Each row's message is a translate token, shown in the current UI language.

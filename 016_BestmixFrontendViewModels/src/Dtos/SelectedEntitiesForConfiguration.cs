@@ -7,7 +7,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos;
 /// Both id lists are kept as given; null lists are allowed and count as empty in the Contains
 /// checks.
 /// </summary>
-public class SelectedEntitiesForConfiguration(IList<int> mainIds, IList<int> subIds, bool shouldReplaceMainEntitiesFromConfig = false)
+public class SelectedEntitiesForConfiguration(IList<int> mainIds = null, IList<int> subIds = null, bool shouldReplaceMainEntitiesFromConfig = false)
 {
     public IList<int> MainIds { get; } = mainIds;
 

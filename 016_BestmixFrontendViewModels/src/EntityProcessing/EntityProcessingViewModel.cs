@@ -244,9 +244,9 @@ public abstract class EntityProcessingViewModel<TBatchProcessingRow> : ViewModel
     {
         var buttonGroups = new NorrorelMenuItemGroupCollection();
 
-        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateSaveCloseButton(this, () => true, order: 10));
-        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateSaveButton(this, () => true, order: 20));
-        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateCloseButton(this, () => true, order: 50));
+        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateSaveCloseButton(this, () => true, priority: 10));
+        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateSaveButton(this, () => true, priority: 20));
+        buttonGroups.AddToSpecificGroup(10, ButtonBuilder.CreateCloseButton(this, () => true, priority: 50));
 
         return buttonGroups;
     }

@@ -451,7 +451,7 @@ public abstract class MultipleEntitiesBaseViewModel<TListSelection, TListSubEnti
 
         // true is passed as the first factory argument. Changes to the selection call back into
         // OnEntityIsSelectedEdited.
-        ISelectEntityViewModel<TListSelection> selectionViewModel = SelectEntityViewModelFactory.CreateInstance<TListSelection>(true, selectionContext: selectionContext);
+        ISelectEntityViewModel<TListSelection> selectionViewModel = SelectEntityViewModelFactory.CreateInstance<TListSelection>(true, selectContext: selectionContext);
         selectionViewModel.EntitySelectionUpdated = onEntityIsSelectedEdited;
 
         selectionViewModel.SetParentConductor(this);

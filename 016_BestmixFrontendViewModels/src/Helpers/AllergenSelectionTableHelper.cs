@@ -58,7 +58,7 @@ public static class AllergenSelectionTableHelper
         
         // Clearing is hidden when a table is mandatory, and null input is refused either way; the
         // chained setter assigns HideBorder on the returned field.
-        result.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.AllergenSelectionTable, lookupEdit, 300, selectAllergenSelectionTable)
+        result.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.AllergenSelectionTable, lookupEdit, Norrorel.Framework.Enums.DisplayWidth.Medium, selectAllergenSelectionTable)
             .WithWatermarkToken(BestmixToken.Field_AllergenSelectionTable)
             .WithAllowNullInput(false)
             .WithHideClear(viewModel.MandatoryAllergenSelectionTable)

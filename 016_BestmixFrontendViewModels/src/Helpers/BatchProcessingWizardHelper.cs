@@ -188,8 +188,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name),
                     _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientAnalysisProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name))
@@ -218,9 +218,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name))
@@ -249,9 +249,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.SelectedEntities, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name))
@@ -272,8 +272,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Parameter.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
 
                 new IngredientParameterProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Parameter.Name))
             };
@@ -294,16 +294,16 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var wizardPages = new List<IWizardPageViewModel>
             {
-                new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, customType: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
+                new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SelectProductionParametersViewModel(_sharedState),
                 new ProductionParametersProcessingViewModel<Ingredient>(_sharedState)
             };
 
-            await ShowWizard<ProductionParametersProcessingViewModel<Ingredient>>(wizardPages, BestmixToken.UILabel_BatchProcessingIngredientsProductionParameters, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, customType: BestmixConfigurationCustomType.ProductionProperties.Name), defaultConfiguration);
+            await ShowWizard<ProductionParametersProcessingViewModel<Ingredient>>(wizardPages, BestmixToken.UILabel_BatchProcessingIngredientsProductionParameters, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name), defaultConfiguration);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: ingredientFilter),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: ingredientFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new IngredientDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name))
@@ -393,9 +393,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
                                                                                         selectGridOptions: new SelectGridOptions().WithOnlyHeaders(NorrorelTranslateToken.Field_Code, NorrorelTranslateToken.Field_Description, NorrorelTranslateToken.Field_ExtendedDescription, BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ingredientFilter));
             wizardPages.Add(new IngredientPricesProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name)));
 
             NorrorelTranslateToken displayToken = calledFromIngredientPricelist ? BestmixToken.UILabel_BatchProcessingIngredientPricelistPrices : BestmixToken.UILabel_BatchProcessingIngredientPrices;
@@ -424,10 +424,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, entities: modifiableMainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, entities: modifiableMainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
                                                                                selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name)));
 
@@ -458,10 +458,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, entities: mainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, entities: mainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
                                                                                selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.OverlayEntities, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name)));
 
@@ -505,7 +505,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Customer.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, entities: mainCustomers, filter: customerFilter),
+                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, entities: mainCustomers, filter: customerFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new CustomerDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(customerDomainType.Name))
@@ -594,8 +594,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Nutrient.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: unitSystemFilter),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true),
+                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: unitSystemFilter),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true),
 
                 new UnitSystemNutrientProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Nutrient.Name))
             };
@@ -627,8 +627,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Parameter.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: unitSystemFilter),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.IncludedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: parameterFilter),
+                new SelectWithListControlViewModel<ListUnitSystem>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: unitSystemFilter),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, filter: parameterFilter),
 
                 new UnitSystemParameterProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.UnitSystem.Name, BestmixDomainType.Parameter.Name))
             };
@@ -659,7 +659,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, await defaultConfiguration, await configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Lot.Name, BestmixDomainType.Status.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: mainFilter),
+                new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: mainFilter),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new LotDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Lot.Name, BestmixDomainType.Status.Name))
@@ -685,7 +685,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, await defaultConfiguration, await configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.SecurityRole.Name, null, null, null), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListSecurityRole>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Update, forceAlwaysOk: true, filter: mainFilter),
+                new SelectWithListControlViewModel<ListSecurityRole>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: mainFilter),
                 new SelectFunctionPermissionViewModel(_sharedState),
 
                 new SecurityRoleFunctionalProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.SecurityRole.Name))
@@ -708,7 +708,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Sample.Name), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListSample>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: mainSamples),
+                new SelectWithListControlViewModel<ListSample>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: mainSamples),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new SampleDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(sampleDomainType.Name))
@@ -734,7 +734,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ProductionOrder.Name, null, null, null), _wizardOwner.TabManager),
 
-                new SelectWithListControlViewModel<ListProductionOrder>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, forceAlwaysOk: true, filter: mainProductionOrders),
+                new SelectWithListControlViewModel<ListProductionOrder>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: mainProductionOrders),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new ProductionOrderDetailProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(productionOrderDomainType.Name))

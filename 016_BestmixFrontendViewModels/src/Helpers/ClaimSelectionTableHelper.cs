@@ -46,7 +46,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             // Null input is refused, and the clear button is hidden only when the view model marks
             // the table as mandatory.
-            csvFormContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.ClaimSelectionTable, claimSelectionTableContext, 300,
+            csvFormContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.ClaimSelectionTable, claimSelectionTableContext, Norrorel.Framework.Enums.DisplayWidth.Medium,
                 selectClaimSelectionTable).WithWatermarkToken(BestmixToken.Field_ClaimSelectionTable).WithAllowNullInput(false).
                 WithHideClear(viewModel.MandatoryClaimSelectionTable).HideBorder = hideBorder;
             csvFormContext.ShowLabels = false;

@@ -65,19 +65,19 @@ public static class ConfigurationHelper
         
         // Filter folders by permission for the DomainType.Configuration
         IEnumerable<ListFolder> filteredFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(
-            folders: folders,
+            listObjects: folders,
             domainType: BestmixDomainType.Configuration,
             securityPropertyName: nameof(ListFolder.FolderId),
-            requiredPermission: EntityPermission.Update);
+            minimumRequiredPermission: EntityPermission.Update);
         
         // Re-add the Folder field to the form context as a lookup field
         formContext.AddFieldForeignKeyLookup<Configuration, ListFolder>(
-            viewModel: viewmodel,
+            viewmodel: viewmodel,
             owner: owner,
             NorrorelTranslateToken.Field_Folder,
             x => x.Folder,
-            items: filteredFolders,
-            additionalFilter: new NorrorelFilter<ListFolder>(
+            lookupItemList: filteredFolders,
+            filter: new NorrorelFilter<ListFolder>(
                 x => x.DomainTypeName, BestmixDomainType.Configuration.Name)
             );
     }
@@ -110,16 +110,16 @@ public static class ConfigurationHelper
                     NorrorelTranslateToken.Field_Type, // Field_Type	
                     keyPropertyExpression: x => x.ConfigurationComposedTypeName, 
                     items: BestmixConfigurationComposedType.GetAllUserDefinedAllowed(
-                        hasFeatureBatchProcessing: Permissions.HasFeature(BestmixFeature.BatchProcessing),
-                        hasFeatureImport: Permissions.HasFeature(BestmixFeature.Import),
-                        hasFeatureExport: Permissions.HasFeature(BestmixFeature.Export),
-                        hasFeatureProcision: Permissions.HasFeature(BestmixFeature.Procision),
-                        hasFeatureFeed: Permissions.HasFeature(BestmixFeature.Feed),
-                        hasFeatureUseProducts: Permissions.HasFeature(BestmixFeature.UseProducts),
-                        hasFeatureManageLargeProjects: Permissions.HasFeature(BestmixFeature.ManageLargeProjects),
-                        hasFeatureManageProducts: Permissions.HasFeature(BestmixFeature.ManageProducts),
-                        hasFeatureMultiblend: Permissions.HasFeature(BestmixFeature.MultiblendGold) || Permissions.HasFeature(BestmixFeature.MultiblendSilver),
-                        hasFeatureRecipePricelist: Permissions.HasFeature(BestmixFeature.RecipePricelist),
+                        hasBatchProcessingFeature: Permissions.HasFeature(BestmixFeature.BatchProcessing),
+                        hasImportFeature: Permissions.HasFeature(BestmixFeature.Import),
+                        hasExportFeature: Permissions.HasFeature(BestmixFeature.Export),
+                        hasProcisionFeature: Permissions.HasFeature(BestmixFeature.Procision),
+                        hasFeedFeature: Permissions.HasFeature(BestmixFeature.Feed),
+                        hasUseProductsFeature: Permissions.HasFeature(BestmixFeature.UseProducts),
+                        hasManageProjectsFeature: Permissions.HasFeature(BestmixFeature.ManageLargeProjects),
+                        hasManageProductsFeature: Permissions.HasFeature(BestmixFeature.ManageProducts),
+                        hasMultiblendFeature: Permissions.HasFeature(BestmixFeature.MultiblendGold) || Permissions.HasFeature(BestmixFeature.MultiblendSilver),
+                        hasRecipePricelistFeature: Permissions.HasFeature(BestmixFeature.RecipePricelist),
                         useCompendiumRules: useCompendiumRules)
                         .OrderBy(x => x.DisplayValue),
                     tokenSelector: x => x.DisplayValue,
@@ -200,7 +200,7 @@ public static class ConfigurationHelper
         // objects held in the id collection.
         var allowedListEntities = 
             Permissions.FilterAllowedListObjects(
-                listObjects: crudListRecipes, requiredPermission: requiredDataPermission);
+                listObjects: crudListRecipes, minimumRequiredPermission: requiredDataPermission);
         // A HashSet keeps each Contains check constant-time while the ids are scanned.
         var allowedIds = allowedListEntities.Select(l => l.Id).ToHashSet();
         
@@ -262,20 +262,20 @@ public static class ConfigurationHelper
         // The composed type is set first, so the id-adding functions below run on a configuration
         // that already has its type. GetDefaultConfiguration keeps the same order in its chain.
         await sharedFunctionExecutor.ExecuteSharedFunction(SharedFunction.SetConfigurationComposedType, 
-            sourcePoco: configuration, functionArgument: new FunctionArgument().WithEnum(configurationComposedType));
+            domainObject: configuration, arg: new FunctionArgument().WithEnum(configurationComposedType));
         
         // Maingrid!
         if (selectedEntities.ContainsMainEntities)
         {
             await sharedFunctionExecutor.ExecuteSharedFunction(SharedFunction.AddIdsToMainObjectCollection, 
-                sourcePoco: configuration, functionArgument: new FunctionArgument().WithIntList(selectedEntities.MainIds));
+                domainObject: configuration, arg: new FunctionArgument().WithIntList(selectedEntities.MainIds));
         }
                 
         // Subgrid!
         if (selectedEntities.ContainsSubEntities)
         {
             await sharedFunctionExecutor.ExecuteSharedFunction(SharedFunction.AddIdsToObjectCollection2, 
-                sourcePoco: configuration, functionArgument: new FunctionArgument().WithIntList(selectedEntities.SubIds));
+                domainObject: configuration, arg: new FunctionArgument().WithIntList(selectedEntities.SubIds));
         }
         
         // Settings for recipe menu configuration
@@ -357,7 +357,7 @@ public static class ConfigurationHelper
         {
             new ApiFunctionWithArgument(ApiFunction.SetConfigurationComposedType, 
                 new SetConfigurationComposedTypeArg(bestmixConfigurationComposedType?.Name, 
-                    IsConfigurationFunction: true).ToFunctionArgument())
+                    applyNst: true).ToFunctionArgument())
         };
                     
         // Maingrid!

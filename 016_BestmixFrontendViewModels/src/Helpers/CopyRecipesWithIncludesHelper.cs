@@ -48,10 +48,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var gridContext = new NorrorelGridContext<CopyRecipeDto>();
             gridContext
                 .AddFieldCheckBox(BestmixToken.UiLabel_Copy, x => x.Copy, true, OnCopyCheckBoxChanged)
-                .WithDynamicIsReadonly(x => x.IsCopyReadOnly);
+                .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCopyReadOnly);
             gridContext
                 .AddFieldImageBoolean(NorrorelTranslateToken.Field_Result, x => x.IsValid, NorrorelImage.Ok, NorrorelImage.Cancel)
-                .WithDynamicTooltipBindingPath(x => x.Tooltip.TokenTranslatedValue)
+                .WithDynamicTooltipBindingPath<CopyRecipeDto>(x => x.Tooltip.TokenTranslatedValue)
                 .WidthInPixels = 60;
             gridContext
                 .AddFieldLabel(NorrorelTranslateToken.Field_Action, x => x.Action.TranslateToken.TokenTranslatedValue);
@@ -89,7 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         .WithLookupFilter<ListCustomer>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
                         .WithShowClearButton(true).WithAllowNullInput(true).WithIsRequired(false)
                         .WithDecorator(DecorateCustomer)
-                        .WithDynamicIsReadonly(x => x.IsCustomerReadOnly);
+                        .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCustomerReadOnly);
                 }
                 else
                 {
@@ -123,22 +123,22 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         .AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Code, true, OnCodeChanged)
                         .WithDecorator(DecorateRed)
                         .WithMaxLength(20)
-                        .WithDynamicIsReadonly(x => x.IsCopyToNewVersion);
+                        .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCopyToNewVersion);
                 }
                 gridContext
                     .AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Description, true, OnMultiLanguageFieldChanged)
                     .WithMaxLength(100)
-                    .WithDynamicIsReadonly(x => x.IsNotCopy);
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsNotCopy);
                 gridContext
                     .AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription, true, OnMultiLanguageFieldChanged)
                     .WithIsVisible(false)
                     .WithMaxLength(200)
-                    .WithDynamicIsReadonly(x => x.IsNotCopy);
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsNotCopy);
 
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, NorrorelTranslateToken.Field_Folder, x => x.Folder, x => x.PossibleFolders, SetFolder)
                     .WithIsRequired(true)
-                    .WithDynamicIsReadonly(x => x.IsRowReadOnly)
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsRowReadOnly)
                     .WithDecorator(DecorateFolder);
                 if (applicationSettings.UseRecipeStatuses)
                 {
@@ -148,17 +148,17 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Template, x => x.Template, x => x.PossibleTemplates, SetTemplate)
                     .WithDynamicLookupFilter<ListRecipeTemplate, CopyRecipeDto>(NorrorelBooleanOperator.And, x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, x => x.DomainSubTypeName)
-                    .WithDynamicIsReadonly(x => x.IsTemplateReadOnly)
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsTemplateReadOnly)
                     .WithDecorator(DecorateTemplate);
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_AnimalType, x => x.AnimalType, x => x.PossibleAnimalTypes, SetAnimalType)
-                    .WithDynamicIsReadonly(x => x.IsRowReadOnly)
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsRowReadOnly)
                     .WithDecorator(DecorateAnimalType);
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Site, x => x.Site, x => x.PossibleSites, SetSite)
                     .WithLookupFilter<ListSite>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
                     .WithDecorator(DecorateSite)
-                    .WithDynamicIsReadonly(x => x.IsSiteReadOnly);
+                    .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsSiteReadOnly);
                 if (copyRecipesWithIncludesHelperDto.CopyMethod == CopyMethod.CopyToNewCustomerSpecific)
                 {
                     gridContext
@@ -166,7 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         .WithLookupFilter<ListCustomer>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
                         .WithShowClearButton(true).WithAllowNullInput(true).WithIsRequired(false)
                         .WithDecorator(DecorateCustomer)
-                        .WithDynamicIsReadonly(x => x.IsCustomerReadOnly);
+                        .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCustomerReadOnly);
                 }
                 if (applicationSettings.UseRecipeVersions)
                 {

@@ -64,7 +64,7 @@ public static class DeclarationViewModelHelper
             // only a code and no label definition passes this check.
             if (row.LabelDefinitionId.HasValue && row.Code.ContainsAny(Constants.InvalidCodeCharacters))
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: NorrorelTranslateToken.InvalidCharacters);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: NorrorelTranslateToken.InvalidCharacters);
             }
         }
 
@@ -74,7 +74,7 @@ public static class DeclarationViewModelHelper
             // row therefore shows no errors.
             if (row.SiteId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -82,7 +82,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -90,7 +90,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -99,7 +99,7 @@ public static class DeclarationViewModelHelper
             // ProductMasterId is not nullable here, so 0 counts as "not set".
             if (row.ProductMasterId != 0 && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -107,7 +107,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -115,7 +115,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -123,14 +123,14 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         // Reached only when none of the Code error checks matched.
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.Code) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
         }
 
         // The key fields follow the same rule in the other direction. Each one is required once
@@ -139,7 +139,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -147,7 +147,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -155,7 +155,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -163,7 +163,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -171,7 +171,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -179,7 +179,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -187,26 +187,26 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.SiteId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
         }
 
         // CustomerId has no required-value check, only the override highlight.
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.CustomerId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.FolderId) && row.Code.IsNotNullOrEmpty())
         {
             if (!row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -214,7 +214,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -222,7 +222,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -230,7 +230,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -238,7 +238,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -246,7 +246,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -254,7 +254,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -262,7 +262,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -270,7 +270,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -278,7 +278,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -286,7 +286,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -294,7 +294,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -302,7 +302,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -310,7 +310,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -318,7 +318,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -326,7 +326,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -334,7 +334,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -342,7 +342,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -350,7 +350,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -358,7 +358,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -366,20 +366,20 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.DeclarationSetId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.Language1Id) && row.Code.IsNotNullOrEmpty())
         {
             if (!row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -387,7 +387,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -395,7 +395,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -403,7 +403,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -411,7 +411,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -419,7 +419,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -427,7 +427,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -456,17 +456,17 @@ public static class DeclarationViewModelHelper
 
             if (fieldName == nameof(ListOfIngredientDetailRow.PrintValue) && row.HasSetPrintValue)
             {
-                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
             }
 
             if (fieldName == nameof(ListOfIngredientDetailRow.SplitCategory) && row.HasSetSplitCategory)
             {
-                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
             }
 
             if (fieldName == nameof(ListOfIngredientDetailRow.Remove) && row.HasSetRemove)
             {
-                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
             }
         }
 
@@ -475,7 +475,7 @@ public static class DeclarationViewModelHelper
 
     public static NorrorelGridCellDecoration? HighlightOverride(bool isOverridden)
     {
-        return isOverridden ? new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow) : null;
+        return isOverridden ? new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow) : null;
     }
 
     /// <summary>

@@ -96,7 +96,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         // is gated separately by update access.
         ICommand cmdDropdown = _viewModel.CommandBuilder.Create(canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
 
-        var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionState, null, cmdDropdown, canExecute: () => _viewModel.HasAccessUpdate)
+        var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionState, null, cmdDropdown, hasAccess: () => _viewModel.HasAccessUpdate)
         {
             Type = NorrorelMenuButton.ButtonType.Dropdown
         };
@@ -104,7 +104,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeRecipeState(BestmixFormulaCompositionState.Free))
         {
             ICommand cmdChangeToOptimizable = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Free);
                 },
@@ -118,7 +118,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeRecipeState(BestmixFormulaCompositionState.Fixed))
         {
             ICommand cmdChangeToFixed = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Fixed);
                 },
@@ -130,7 +130,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeRecipeState(BestmixFormulaCompositionState.Manual))
         {
             ICommand cmdChangeToFree = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Manual);
                 },
@@ -151,7 +151,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
 
         ICommand cmdDropdown = _viewModel.CommandBuilder.Create(canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
 
-        var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionStateInclSubRecipes, null, cmdDropdown, canExecute: () => _viewModel.HasAccessUpdate)
+        var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionStateInclSubRecipes, null, cmdDropdown, hasAccess: () => _viewModel.HasAccessUpdate)
         {
             Type = NorrorelMenuButton.ButtonType.Dropdown
         };
@@ -159,7 +159,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeMultilevelRecipeState(BestmixFormulaCompositionState.Free))
         {
             ICommand cmdChangeToOptimizable = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeMultilevelCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Free);
                 },
@@ -171,7 +171,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeMultilevelRecipeState(BestmixFormulaCompositionState.Fixed))
         {
             ICommand cmdChangeToFixed = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeMultilevelCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Fixed);
                 },
@@ -183,7 +183,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
         if (HasPermissionForChangeMultilevelRecipeState(BestmixFormulaCompositionState.Manual))
         {
             ICommand cmdChangeToFree = _viewModel.CommandBuilder.CreateAsync(
-                executeAsync: async () =>
+                asyncexecute: async () =>
                 {
                     await ChangeMultilevelCompositionState(ctx.SelectedItem, BestmixFormulaCompositionState.Manual);
                 },

@@ -697,7 +697,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // The value is serialized to JSON here, so the data type name is passed with it for
             // the receiving side to interpret.
             var arg = new ParameterSetValueArg(parameterValue.ParameterId, value.ToJson(), parameterValue.DataType.Name,
-                parameterType, true, frameworkParameterValue: frameworkParameterValue, resetOverwrite: resetOverwrite);
+                parameterType, true, frameworkParameterValue: frameworkParameterValue, isFrameworkValueOverwritten: resetOverwrite);
 
             await viewModel.ExecuteSharedFunction(SharedFunction.SetParameterValueFromVisualValue, entity, arg);
         }
@@ -715,7 +715,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // The handler is not stored. It is only created so that it reacts to the job's
             // completion notification.
             _ = new QueuedFunctionProgressNotificationHandler(viewModelBase.QueuedBackendClient, job.Id,
-                completedNotificationAction: completedNotification =>
+                progressHandleDelegate: completedNotification =>
                 {
 
                     QueuedFunctionResult queuedFunctionResult = completedNotification.Message.FromJson<QueuedFunctionResult>();

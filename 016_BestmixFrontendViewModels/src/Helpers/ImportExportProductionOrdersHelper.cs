@@ -124,12 +124,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     configurations, selectedEntitiesForConfiguration, useExistingConfigurationKeys, _ownerViewModel.TabManager),
                 new ConfigurationSettingsPerfViewModel(_sharedImportExport, BestmixToken.UILabel_SetTheExportSettings),
                 new SelectWithListControlPerfViewModel<ListProductionOrder>(_sharedImportExport,
-                    ConfigurationObjectIndex.One, EntityPermission.Read, true, null, filter, null, null, true, false, null,
-                    dependentFilterRetriever: configuration =>
+                    ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, filter, null, null, true, false, null,
+                    getFilterAfterConfigurationSelected: configuration =>
                         FilterHelper.GetMinimalOptimizationStatusFilter<ListProductionOrder>(
                             configuration.Settings.ExportMimimumOptimizationStatus)),
                 new SelectWithListControlPerfViewModel<ListParameter>(_sharedImportExport,
-                    ConfigurationObjectIndex.Two, EntityPermission.Read, true, listParameters, null, null, null, false),
+                    ConfigurationObjectIndex.Index2, EntityPermission.Read, true, listParameters, null, null, null, false),
                 new CrossReferenceTableViewModel(_sharedImportExport, BestmixToken.UILabel_SelectTheCrossReferences),
             };
 

@@ -163,7 +163,7 @@ public partial class ImportExportWizardHelper
         {
             new SelectConfigurationViewModel(_sharedState, _defaultConfiguration, configurations, UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(true, domainTypeName), _providedTabManager),
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheImportSettings),
-            new CrossReferenceTableViewModel(_sharedState, BestmixToken.UILabel_SelectTheCrossReferences, forcePrivate: true, forPrice: false),
+            new CrossReferenceTableViewModel(_sharedState, BestmixToken.UILabel_SelectTheCrossReferences, isImport: true, useSharedFunctions: false),
             new SelectImportExportEntitiesViewModel<TList>(_sharedState,
                 ConfigurationObjectIndex.Index1,
                 forceMultiSelect: true,

@@ -351,7 +351,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // ignore blocks. All conditions are combined with AND.
             List<INorrorelFilter> filters = new() {
                     new NorrorelFilter<ListRecipe>(
-                        x => x.HasReadPermission, operatorType: NorrorelFilterOperator.Equal,
+                        x => x.HasReadPermission, operation: NorrorelFilterOperator.Equal,
                         value: true)
                 };
 
@@ -365,12 +365,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 filters.Add(
                     new NorrorelFilter<ListRecipe>(
-                        x => x.BlockedRecipe, operatorType: NorrorelFilterOperator.Equal, value: false));
+                        x => x.BlockedRecipe, operation: NorrorelFilterOperator.Equal, value: false));
             }
             var recipeFilter = new NorrorelFilter<ListRecipe>(NorrorelBooleanOperator.And, filters.ToArray());
 
             var productFilter = new NorrorelFilter<ListProductMaster>(
-                x => x.HasReadPermission, operatorType: NorrorelFilterOperator.Equal,
+                x => x.HasReadPermission, operation: NorrorelFilterOperator.Equal,
                 value: true);
 
             // The recipe page fills Index1 and is linked to Index2, which the product selection
@@ -436,7 +436,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         {
             var selectedEntityFilter = new NorrorelFilter<IListFormulaProject>(
                 x => x.Id,
-                operatorType: NorrorelFilterOperator.Equal,
+                operation: NorrorelFilterOperator.Equal,
                 value: selectedEntitiesForConfiguration.MainIds.FirstOrDefault());
 
             if (formulaType == BestmixDomainType.RecipeProject)

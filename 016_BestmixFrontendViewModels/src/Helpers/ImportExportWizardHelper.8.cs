@@ -111,11 +111,11 @@ public partial class ImportExportWizardHelper
                 configurations: configurations,
                 selectedEntitiesForConfiguration: selectedEntitiesForConfiguration,
                 userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(
-                    isImport: false, domainTypeName: formulaProjectDomainTypeName),
+                    isImport: false, typeName: formulaProjectDomainTypeName),
                 tabManager: _providedTabManager),
             new SettingsViewModel(
-                sharedConfigurationState: _sharedState,
-                tokenToDisplay: BestmixToken.UILabel_SetTheExportSettings)
+                sharedState: _sharedState,
+                headerToken: BestmixToken.UILabel_SetTheExportSettings)
         };
 
         // All merge pages share this prefix, which is passed to every SubObjectMerge page added
@@ -267,7 +267,7 @@ public partial class ImportExportWizardHelper
         // wizard.
         await ShowExportWizard<ListIngredientPricelist>(BestmixConfigurationComposedType.ExportIngredientPrices,
             BestmixDomainType.IngredientPricelist.Name, BestmixToken.UiLabel_ExportIngredientPrices,
-            BestmixImage.ExportIngredientPriceLists, additionalPages: wizardPages);
+            BestmixImage.ExportIngredientPriceLists, extraWizardPages: wizardPages);
     }
 
     private Task<bool> ShowExportProductionOrdersWizard()
@@ -298,14 +298,14 @@ public partial class ImportExportWizardHelper
         var wizardPages = new List<IWizardPageViewModel>
         {
             new SelectConfigurationViewModel(
-                sharedConfigurationState: _sharedState,
+                sharedState: _sharedState,
                 defaultConfiguration: _defaultConfiguration,
                 configurations: configurations, selectedEntitiesForConfiguration: selectedEntitiesForConfiguration,
-                userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(isImport: false, domainTypeName: domainTypeName),
+                userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(isImport: false, typeName: domainTypeName),
                 tabManager: _providedTabManager),
             new SettingsViewModel(
-                sharedConfigurationState: _sharedState,
-                tokenToDisplay: BestmixToken.UILabel_SetTheExportSettings),
+                sharedState: _sharedState,
+                headerToken: BestmixToken.UILabel_SetTheExportSettings),
             new SelectWithListControlViewModel<ListDataLanguage>(
                 _sharedState,
                 ConfigurationObjectIndex.DataLanguage,
@@ -354,8 +354,8 @@ public partial class ImportExportWizardHelper
             "ExportTranslations",
             now,
             exportNumberTranslation,
-            exportFiles: exportFiles.ToList(),
-            hasErrors: hasErrors));
+            logLines: exportFiles.ToList(),
+            success: hasErrors));
     }
 
     #region Product
@@ -516,9 +516,9 @@ public partial class ImportExportWizardHelper
             nameof(SendProducts),
             startTime,
             log,
-            overrideToken: BestmixToken.UiLabel_ExportLogHeader,
-            exportFiles: exportFiles,
-            successOverride: success
+            headerToken: BestmixToken.UiLabel_ExportLogHeader,
+            importExportFilePath: exportFiles,
+            success: success
         );
 
         // The result is always shown to the user, whether the send succeeded or not.

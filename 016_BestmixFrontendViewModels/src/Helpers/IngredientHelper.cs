@@ -80,8 +80,8 @@ public static class IngredientHelper
         {
             var allArticles = await viewmodel.ApiClient.GetListObjects<ListArticle>();
             formContext
-                .AddFieldForeignKeyLookup(viewmodel, viewmodel, token: BestmixToken.Field_Article, x => x.Article,
-                    selectionOptions: () => allArticles)
+                .AddFieldForeignKeyLookup(viewmodel, viewmodel, label: BestmixToken.Field_Article, x => x.Article,
+                    lookupItemList: () => allArticles)
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.Article)
                 .WithDisplayWidth(DisplayWidth._600);
         }
@@ -143,7 +143,7 @@ public static class IngredientHelper
                         EntityPermission.Update,
                         [
                             PermissionVersions.HasCustomerPermissionVersion.Customer.Name
-                        ], filterPropertiesAreForeignKeys: true);
+                        ], takePermissionFromList: true);
                 }
 
                 formContext
@@ -193,8 +193,8 @@ public static class IngredientHelper
                 .AddFieldEnumLookup(viewmodel, BestmixToken.Field_AnalysisBase,
                     e => e.AnalysisBaseName,
                     BestmixAnalysisBase.GetAll(),
-                    apiFunction: ApiFunction.SetAnalysisBase,
-                    afterSelectionChanged: async x =>
+                    functionToExecute: ApiFunction.SetAnalysisBase,
+                    additionalOnSelectItemChanged: async x =>
                         await (setAnalysisBase?.Invoke(x) ?? Task.CompletedTask))
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.AnalysisBase);
         }
@@ -238,8 +238,8 @@ public static class IngredientHelper
             formContext
                 .AddFieldEnumLookup(viewmodel, BestmixToken.Field_PriceBase, e => e.PriceBaseName,
                     BestmixPriceBase.GetAll(),
-                    apiFunction: ApiFunction.SetIngredientPriceBase,
-                    afterSelectionChanged: async x => { await (setPriceBase?.Invoke(x) ?? Task.CompletedTask); })
+                    functionToExecute: ApiFunction.SetIngredientPriceBase,
+                    additionalOnSelectItemChanged: async x => { await (setPriceBase?.Invoke(x) ?? Task.CompletedTask); })
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.PriceBase);
         }
 
@@ -312,7 +312,7 @@ public static class IngredientHelper
                     .AddFieldForeignKeyLookup(viewmodel,
                         viewmodel,
                         BestmixToken.Field_EnzymeUseIngredient, x => x.EnzymeUseIngredient,
-                        selectionOptions: ingredients, customerFilter: filter)
+                        lookupItemList: ingredients, filter: filter)
                     .WithCustomHandler(new SiteChangedHelper(viewmodel.EventAggregator,
                         () => viewmodel.Entity.EnzymeUseIngredientId = 0,
                         () => viewmodel.Entity?.EnzymeUseIngredient))

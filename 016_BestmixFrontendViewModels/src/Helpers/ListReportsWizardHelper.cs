@@ -251,7 +251,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                             DisplayIsPublic = false,
                             ConfigurationNavigationKey = UserSettingKey.ListReportsConfigurationNavigation
                     },
-                 new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, null, recipeFilter),
+                 new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter),
                 new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, null, defaultConfiguration),
                 new SpreadsheetControlViewModel<ISharedRecipeConsumption>((ISharedRecipeConsumption)_sharedState)
             };
@@ -281,7 +281,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardSettings = new WizardSettings(
                 displayToken,
                 BestmixImage.MaterialConsumption,
-                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
+                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardContext(wizardPages, new List<IWizardPlugin>
                     {
@@ -328,7 +328,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             NorrorelFilter<ListRecipe> recipeFilter = GetRecipeFilter();
 
-            var selectRecipesPage = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, withSelectionColumn: true, filter: recipeFilter);
+            var selectRecipesPage = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: recipeFilter);
             var settingsConfigurationPage = new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UiLabel_Settings);
             var spreadsheetControlpage =
                 new RecipeNutrientDeviationsSpreadsheetControlViewModel((SharedRecipeNutrientDeviations) _sharedState);
@@ -344,7 +344,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             };
 
             var wizardSettings = new WizardSettings(BestmixToken.UiLabel_NutrientDeviation, BestmixImage.NutrientDeviationReport, _wizardOwner.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
-                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name, BestmixDomainType.Nutrient.Name), defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
+                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name, BestmixDomainType.Nutrient.Name), defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardPages = new List<IWizardPageViewModel>(4) { selectConfigPage, selectRecipesPage, settingsConfigurationPage, spreadsheetControlpage};
 
@@ -442,7 +442,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             filters.Add(FilterHelper.GetIngredientSiteFilters<ListIngredient>());
 
             var ingredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, filters);
-            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true);
+            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true);
 
             var wizardPages = new List<IWizardPageViewModel>
                 {
@@ -451,7 +451,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                             DisplayIsPublic = true,
                             ConfigurationNavigationKey = UserSettingKey.ListReportsConfigurationNavigation
                     },
-                    new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: ingredientFilter),
+                    new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: ingredientFilter),
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, null, defaultConfiguration),
                     selectNutrientPage,
                     new SpreadsheetControlViewModel<SharedIngredientAnalysis>((SharedIngredientAnalysis)_sharedState)
@@ -483,7 +483,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardSettings = new WizardSettings(
                 displayToken,
                 BestmixImage.IngredientAnalysisValues,
-                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
+                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardContext(wizardPages, new List<IWizardPlugin>
                 {
@@ -529,10 +529,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 FilterHelper.GetIngredientSiteFilters<ListIngredient>()
                 );
 
-            var selectIngredientsPage = new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: ingredientFilter);
+            var selectIngredientsPage = new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: ingredientFilter);
             wizardPages.Add(selectIngredientsPage);
 
-            var selectDeclarationSetPage = new SelectWithListControlPerfViewModel<ListDeclarationSet>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListDeclarationSet>());
+            var selectDeclarationSetPage = new SelectWithListControlPerfViewModel<ListDeclarationSet>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListDeclarationSet>());
             wizardPages.Add(selectDeclarationSetPage);
 
             var settingsConfigurationPage = new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UiLabel_Settings, null, null, defaultConfiguration);
@@ -551,7 +551,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 BestmixToken.UILabel_ListReportIngredientDeclaration,
                 BestmixImage.DeclarationSet,
                 _wizardOwner.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
-                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.DeclarationSet.Name), defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed
+                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.DeclarationSet.Name), defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed
                 );
 
             var wizardContext = new WizardContext(wizardPages, wizardPlugins, wizardSettings);
@@ -584,16 +584,16 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 FilterHelper.GetIngredientSiteFilters<ListIngredient>()
                 );
 
-            var selectIngredientsPage = new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: ingredientFilter);
+            var selectIngredientsPage = new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: ingredientFilter);
             wizardPages.Add(selectIngredientsPage);
 
             var settingsConfigurationPage = new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UiLabel_Settings);
             wizardPages.Add(settingsConfigurationPage);
 
-            var selectAllergensPage = new SelectWithListControlPerfViewModel<ListAllergen>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, null, this.GetDefaultEntityFilter<ListAllergen>(), null, null, false);
+            var selectAllergensPage = new SelectWithListControlPerfViewModel<ListAllergen>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, this.GetDefaultEntityFilter<ListAllergen>(), null, null, false);
             wizardPages.Add(selectAllergensPage);
 
-            var selectClaimsPage = new SelectWithListControlPerfViewModel<ListClaim>(_sharedState, ConfigurationObjectIndex.Third, EntityPermission.Read, true, null, this.GetDefaultEntityFilter<ListClaim>(), null, null, false, configuration: defaultConfiguration);
+            var selectClaimsPage = new SelectWithListControlPerfViewModel<ListClaim>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, true, null, this.GetDefaultEntityFilter<ListClaim>(), null, null, false, defaultConfiguration: defaultConfiguration);
             wizardPages.Add(selectClaimsPage);
 
             var spreadsheetControlPage = new SpreadsheetControlViewModel<SharedIngredientAllergensAndClaims>(_sharedState as SharedIngredientAllergensAndClaims);
@@ -608,7 +608,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 BestmixToken.UILabel_ListReportIngredientAllergensAndClaims,
                 BestmixImage.IngredientAllergenValues,
                 _wizardOwner.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
-                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.Allergen.Name), defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed
+                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Ingredient.Name, BestmixDomainType.Allergen.Name), defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed
                 );
 
             var wizardContext = new WizardContext(wizardPages, wizardPlugins, wizardSettings);
@@ -638,9 +638,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, configuration, configurations, UserSettingKey.GetOrCreateKeyForEntityPricesConfigurationStep(BestmixDomainType.Ingredient), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
-                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, filter: ingredientFilter),
-                new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, configuration: configuration),
+                new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
+                new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, filter: ingredientFilter),
+                new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, defaultConfiguration: configuration),
                 new SpreadsheetControlViewModel<SharedIngredientPrices>(_sharedState as SharedIngredientPrices)
             };
 
@@ -701,7 +701,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardSettings = new WizardSettings(
                 displayToken,
                 BestmixImage.Report,
-                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
+                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardContext(wizardPages, new List<IWizardPlugin>
             {
@@ -758,10 +758,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, configurationNavigationKey, _wizardOwner.TabManager),
-                    new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, null, recipeFilter),
-                    new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Third, EntityPermission.Read),
-                    new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
-                    new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, configuration: defaultConfiguration),
+                    new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, null, recipeFilter),
+                    new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read),
+                    new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
+                    new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, defaultConfiguration: defaultConfiguration),
                     new SpreadsheetControlViewModel<SharedProductPrices>((SharedProductPrices)_sharedState)
                 };
 
@@ -787,10 +787,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                             DisplayIsPublic = true,
                             ConfigurationNavigationKey = UserSettingKey.ListReportsConfigurationNavigation
                      },
-                    new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, null, recipeFilter),
-                    new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Third, EntityPermission.Read),                    
+                    new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, null, recipeFilter),
+                    new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read),                    
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings),
-                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),                    
+                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),                    
                     new SpreadsheetControlViewModel<SharedProductCompare>((SharedProductCompare)_sharedState)
                 };
 
@@ -874,7 +874,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardSettings = new WizardSettings(
                 displayToken,
                 wizardIcon,
-                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultWidth: 1400, defaultHeight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
+                _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultwidth: 1400, defaultheight: 800), UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardContext(wizardPages, new List<IWizardPlugin>
                     {
@@ -992,9 +992,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.GetOrCreateKeyForEntityCompareConfigurationStep(domainType), _wizardOwner.TabManager),
-                    new SelectWithListControlViewModel<ListFormula>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListFormula>()),
+                    new SelectWithListControlViewModel<ListFormula>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListFormula>()),
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings),
-                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),
+                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),
                     new SpreadsheetControlViewModel<SharedFormulaCompare>((SharedFormulaCompare)_sharedState)
                 };
 
@@ -1013,9 +1013,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, configuration, configurations, selectedEntitiesForConfiguration, UserSettingKey.GetOrCreateKeyForEntityPricesConfigurationStep(BestmixDomainType.Recipe), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListRecipe>()),
-                new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
-                new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, configuration: configuration),
+                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListRecipe>()),
+                new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListIngredientPricelist>()),
+                new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, defaultConfiguration: configuration),
                 new SpreadsheetControlViewModel<SharedRecipePrices>((SharedRecipePrices)_sharedState)
             };
 
@@ -1032,7 +1032,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.LotAnalysis, selectedEntitiesForConfiguration);
             var configurationNavigationKey = UserSettingKey.CreateSelectConfigurationUserSettingKeysForListReports(BestmixDomainType.Lot.Name);
 
-            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, configuration: defaultConfiguration);
+            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, configuration: defaultConfiguration);
 
             NorrorelFilter<ListLot> lotFilter = this.GetDefaultEntityFilter<ListLot>();
             // Archived lots are excluded from the selection.
@@ -1043,7 +1043,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, configurationNavigationKey, _wizardOwner.TabManager)                 { 
                          ConfigurationNavigationKey = UserSettingKey.ListReportsConfigurationNavigation
                     },
-                    new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, true, filter: lotFilter),
+                    new SelectWithListControlViewModel<ListLot>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: lotFilter),
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings),
                     selectNutrientPage,
                     new SpreadsheetControlViewModel<SharedLotAnalysis>((SharedLotAnalysis)_sharedState)
@@ -1097,17 +1097,17 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             NorrorelFilter<ListForecastList> forecastListFilter = this.GetDefaultEntityFilter<ListForecastList>();
             // Only forecast lists of the General subtype can be chosen.
             forecastListFilter.AddFilterField(NorrorelBooleanOperator.And, nameof(ListForecastList.DomainSubTypeName), NorrorelFilterOperator.Equal, BestmixForecastListType.General.Name);
-            var selectForecastListsPage = new SelectWithListControlPerfViewModel<ListForecastList>(_sharedState, ConfigurationObjectIndex.First, EntityPermission.Read, withSelectionColumn: true, filter: forecastListFilter);
+            var selectForecastListsPage = new SelectWithListControlPerfViewModel<ListForecastList>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: forecastListFilter);
             var settingsConfigurationPage =
                 new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UiLabel_Settings);
 
 
             NorrorelFilter<ListRecipe> recipeFilter = this.GetDefaultEntityFilter<ListRecipe>();
             // The Forecast column header is excluded from the recipe grid in this wizard.
-            var selectRecipesPage = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Second, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, null, null, false, false, null, new SelectGridOptions().WithExcludeHeaders(new NorrorelTranslateToken[] { BestmixToken.Field_Forecast }), configuration: defaultConfiguration);
+            var selectRecipesPage = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, null, null, false, false, null, new SelectGridOptions().WithExcludeHeaders(new NorrorelTranslateToken[] { BestmixToken.Field_Forecast }), defaultConfiguration: defaultConfiguration);
 
             NorrorelFilter<ListRation> rationFilter = this.GetDefaultEntityFilter<ListRation>();
-            var selectRationsPage = new SelectWithListControlPerfViewModel<ListRation>(_sharedState, ConfigurationObjectIndex.Third, EntityPermission.Read, true, filter: rationFilter, configuration: defaultConfiguration);
+            var selectRationsPage = new SelectWithListControlPerfViewModel<ListRation>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, true, filter: rationFilter, defaultConfiguration: defaultConfiguration);
             var spreadsheetControlpage = new SpreadsheetControlViewModel<SharedForecastListCompare>(_sharedState as SharedForecastListCompare);
 
             //Plugins
@@ -1126,7 +1126,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             };
 
             var wizardSettings = new WizardSettings(BestmixToken.UILabel_ListReportForecastListCompare, BestmixImage.CompareForecastList, _wizardOwner.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
-                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.ForecastList.Name, BestmixDomainType.Recipe.Name, BestmixConfigurationType.ListReport.Name), defaultWidth: 1400, defaultHeight: 800), 
+                    UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.ForecastList.Name, BestmixDomainType.Recipe.Name, BestmixConfigurationType.ListReport.Name), defaultwidth: 1400, defaultheight: 800), 
                 UserSettingKey.WizardProgressBarIsCollapsed);
 
             // Only one of the recipe and ration pages is shown: rations when opened from

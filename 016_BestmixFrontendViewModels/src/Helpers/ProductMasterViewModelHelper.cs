@@ -75,7 +75,7 @@ public static class ProductMasterViewModelHelper
                     BestmixToken.Field_Article,
                     x => x.Article,
                     () => allArticles,
-                    learnViewModelForeignKeyApiFunction: NorrorelApiFunction.SetForeignKey)
+                    overridefunctionToExecute: NorrorelApiFunction.SetForeignKey)
                 .WithKey(FormFieldKeys.ProductMasterFormFieldKey.Article)
                 .WithDisplayWidth(DisplayWidth.W600);
         }
@@ -85,12 +85,12 @@ public static class ProductMasterViewModelHelper
         formContext.AddFieldForeignKeyLookup<ProductMaster, ListSite>(viewModel, viewModel,
                 BestmixToken.Field_Site, x => x.Site, allowedSites,
                 () => siteFilter,
-                learnViewModelForeignKeyApiFunction: null,
-                changeEntityFunctionAfterUserChange: _ => viewModel.ExecuteFunction(
+                overridefunctionToExecute: null,
+                additionalOnSelectItemChanged: _ => viewModel.ExecuteFunction(
                     ApiFunction.SetDefaultBatchWeight,
                     viewModel.Entity,
                     new FunctionArgument()),
-                showAllObjectsWhenLearningKey: false)
+                synchronizeSingleSelectFromListWithLookupSelectedItem: false)
             .WithKey(FormFieldKeys.ProductMasterFormFieldKey.Site);
 
         if (isCustomerSpecific)

@@ -25,7 +25,7 @@ public static class RecipeCompendiumRulesViewModelHelper
         var context = new NorrorelGridContext<ListProductMaster>();
 
         context.AddFieldLabel(NorrorelTranslateToken.NullToken, x => x.DisplayProductMasterDetails)
-            .WithDynamicTooltipBindingPath(x => x.DisplayValue)
+            .WithDynamicTooltipBindingPath<ListProductMaster>(x => x.DisplayValue)
             .WithWidthInStars(1);
 
         // The selection callback returns a Task, so whatever handles it can await asynchronous

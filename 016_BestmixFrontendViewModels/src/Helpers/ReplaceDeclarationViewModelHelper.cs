@@ -64,7 +64,7 @@ public class ReplaceDeclarationViewModelHelper(ViewModelBase viewModelBase)
         // formula is passed as Recipe, so a Formula that is not a Recipe arrives as null there.
         if (formula is IHasDeclarationSettings && MaterialToMaterialTypeUpdateDeclarationIsAllowed(
                 outgoingMaterial.MaterialTypeName, ingoingMaterialTypedId.DomainTypeName)
-            && ReplaceDeclarationDomainHelper.TryGetRecipeDeclarationValues(formula: formula as Recipe,
+            && ReplaceDeclarationDomainHelper.TryGetRecipeDeclarationValues(declarationFormula: formula as Recipe,
                 outgoingMaterial.MaterialTypedId, containingFormulaTypedId,
                 out Dictionary<int, List<RecipeDeclarationCompositionValue>>? outgoingRecipeDeclarationValues))
         {
@@ -92,18 +92,18 @@ public class ReplaceDeclarationViewModelHelper(ViewModelBase viewModelBase)
                 {
                     var inputDictionary = new Dictionary<string, RecipeDeclarationInputDto>();
                     DeclarationRowsBuilder.DetermineRecipeDeclarationInputRecursive(
-                        formula: formula,
-                        rootFormulaTypedId: formula.GetTypedId(),
-                        currentMasterBatchWeight: 1.0,
-                        recipeDeclarationInputByRecipeDeclarationSetUid: inputDictionary,
-                        declarationSetSelection: new DeclarationSet { Id = listIngredientsSetting.DeclarationSetId! },
-                        declarationIngredientsOverrides: null,
-                        ingredientRowsInSettingAreEqual: false,
-                        labelCalculationStrategy: BestmixQuidRule.IngoingWeightOverTotalWeight.Name,
-                        detailedInput: null,
-                        sortedDetailedRows: null,
-                        getPreview: false,
-                        preferedRecipeIds: null,
+                        mainRecipe: formula,
+                        parentTypedId: formula.GetTypedId(),
+                        percentageFactor: 1.0,
+                        recipeDeclarationInputByDomainKey: inputDictionary,
+                        declarationSet: new DeclarationSet { Id = listIngredientsSetting.DeclarationSetId! },
+                        declarationIngredientsById: null,
+                        determineMaterialParticipations: false,
+                        quidRuleName: BestmixQuidRule.IngoingWeightOverTotalWeight.Name,
+                        hierarchy: null,
+                        consolidationParent: null,
+                        forCompositionData: false,
+                        recursedFormulas: null,
                         replaceDeclarationInputArgument: ReplaceDeclarationInputArgument
                     );
                 }
@@ -178,7 +178,7 @@ public class ReplaceDeclarationViewModelHelper(ViewModelBase viewModelBase)
                 ReplaceDeclarationInputArgument.OutgoingRecipeDeclarationCompositionValuesByDeclarationSetId,
                 ingoingTypedId,
                 idsAlreadyInCompositionAndConstraints,
-                includedSubFormulasTypedId: formula.IncludedSubFormulas.ToDictionary(x => x.GetTypedId(), x => x),
+                formulasByTypedId: formula.IncludedSubFormulas.ToDictionary(x => x.GetTypedId(), x => x),
                 null,
                 null);
 

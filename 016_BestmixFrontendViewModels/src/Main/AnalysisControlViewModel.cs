@@ -574,7 +574,7 @@ public class AnalysisControlViewModel<TEntity> : ViewModelBase, IHasNutrientSele
 
         // Saved as a JSON array of type names. GetFiltersFromUserSettings reads it back with
         // GetByName, so the names must stay stable across runs.
-        this.UserSettingsService.Data.SetValueForKey(this._showAnalysisValuesKey.Name, SelectedNutrientTypeValues == null ? "" : SelectedNutrientTypeValues.Select(x => x.Name).ToJson(), toJson: false);
+        this.UserSettingsService.Data.SetValueForKey(this._showAnalysisValuesKey.Name, SelectedNutrientTypeValues == null ? "" : SelectedNutrientTypeValues.Select(x => x.Name).ToJson(), notifyControl: false);
 
         // The dropdown's selected values are rebuilt from SelectedNutrientTypeValues, so the
         // dropdown and the grid filter show the same state.

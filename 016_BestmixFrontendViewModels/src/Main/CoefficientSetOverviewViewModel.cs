@@ -81,9 +81,9 @@ public class CoefficientSetOverviewViewModel : BestmixOverviewViewModel<ListCoef
                 new SelectConfigurationPerfViewModel(sharedState, configuration, configurations, selectedEntities, 
                     UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.CoefficientSet.Name, BestmixDomainType.Coefficient.Name), TabManager),
                 new SelectWithListControlPerfViewModel<ListCoefficientSet>(sharedState,
-                    ConfigurationObjectIndex.CoefficientSets, permission, true, null, filter),
+                    ConfigurationObjectIndex.Main, permission, true, null, filter),
                 new SelectWithListControlPerfViewModel<ListCoefficient>(sharedState,
-                    ConfigurationObjectIndex.Coefficients, EntityPermission.Read),
+                    ConfigurationObjectIndex.Index2, EntityPermission.Read),
                 new CoefficientSetProcessingViewModel(sharedState)
             };
 

@@ -114,7 +114,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRecipes.Name)
             {
                 //Selection: ExportRecipes json
-                var jsonSelection = (NorrorelFormField<bool>)result.GetField(x => x.FormSelections[ConfigurationObjectIndex.Type2]);
+                var jsonSelection = (NorrorelFormField<bool>)result.GetField(x => x.FormSelections[ConfigurationObjectIndex.Index2]);
                 // The Type2 field exists only when GridVisible2 added it in GetSelections, so the
                 // lookup may return null.
                 if (jsonSelection != null)
@@ -360,28 +360,28 @@ namespace Bestmix.Frontend.ViewModels.Main
                 }
                 else
                 { 
-					dict.Add(MainTranslateToken, ConfigurationObjectIndex.Main1);
+					dict.Add(MainTranslateToken, ConfigurationObjectIndex.Main);
 				}
             }
 
             if (GridVisible2)
             {
-                dict.Add(DomainType2TranslateToken, ConfigurationObjectIndex.Type2);
+                dict.Add(DomainType2TranslateToken, ConfigurationObjectIndex.Index2);
             }
 
             if (GridVisible3)
             {
-                dict.Add(DomainType3TranslateToken, ConfigurationObjectIndex.Type3);
+                dict.Add(DomainType3TranslateToken, ConfigurationObjectIndex.Index3);
             }
 
             if (GridVisible4)
             {
-                dict.Add(DomainType4TranslateToken, ConfigurationObjectIndex.Type4);
+                dict.Add(DomainType4TranslateToken, ConfigurationObjectIndex.Index4);
             }
 
             if (GridVisible5)
             {
-                dict.Add(DomainType5TranslateToken, ConfigurationObjectIndex.Type5);
+                dict.Add(DomainType5TranslateToken, ConfigurationObjectIndex.Index5);
             }
 
             if (CustomGridVisible)

@@ -152,7 +152,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
         // that are already up to date.
         UpdateChildAndParentPermissions( permissionRow );
         // Required permissions are handled last, after the hierarchy has settled.
-        UpdateRequiredPermissions( permissionRow, alterStartValueIfNeeded: true );
+        UpdateRequiredPermissions( permissionRow, recursive: true );
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // The empty-state messages depend on select permission for the domain type alone;
             // function permission is deliberately not checked here, so an empty grid can show as a
             // normal empty grid even when function rights are narrower.
-            var hasRead = Permissions.HasPermissionForGivenDomainType(domainType, Norrorel.Framework.Enums.EntityPermission.Read, validateFunctionPermission: false);
+            var hasRead = Permissions.HasPermissionForGivenDomainType(domainType, Norrorel.Framework.Enums.EntityPermission.Read, throwExceptionIfNoPermission: false);
             ctx.WithEmptyStatesManager(Norrorel.Framework.Frontend.Classes.Grid.EmptyStates.NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(hasRead));
 
             return Task.FromResult((INorrorelGridContext)ctx);

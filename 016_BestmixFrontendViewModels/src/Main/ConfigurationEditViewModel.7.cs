@@ -103,12 +103,12 @@ namespace Bestmix.Frontend.ViewModels.Main
                 // Production parameter dialogs take no page key. Only the wrapper window key is
                 // built, and it is told apart from other Ingredient/Site keys by the
                 // ProductionProperties custom type.
-                await DialogProvider.ShowWindow(new ProcessingWrapperDialogViewModel(new ProductionParametersProcessingViewModel<Ingredient>(sharedConfiguration), BestmixToken.UILabel_BatchProcessingIngredientsProductionParameters, UserSettingKey.GetOrCreateKeyForBatchProcessingWrapperWindow(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, customType: BestmixConfigurationCustomType.ProductionProperties.Name)), true, this);
+                await DialogProvider.ShowWindow(new ProcessingWrapperDialogViewModel(new ProductionParametersProcessingViewModel<Ingredient>(sharedConfiguration), BestmixToken.UILabel_BatchProcessingIngredientsProductionParameters, UserSettingKey.GetOrCreateKeyForBatchProcessingWrapperWindow(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name)), true, this);
             }
             else if (composedtypename == BestmixConfigurationComposedType.BatchProcessingRecipesProductionParameters.Name)
             {
                 await DialogProvider.ShowWindow(new ProcessingWrapperDialogViewModel(new ProductionParametersProcessingViewModel<Recipe>(sharedConfiguration), BestmixToken.UILabel_BatchProcessingRecipesProductionParameters,
-                UserSettingKey.GetOrCreateKeyForBatchProcessingWrapperWindow(BestmixDomainType.Recipe.Name, BestmixDomainType.Site.Name, customType: BestmixConfigurationCustomType.ProductionProperties.Name)), true, this);
+                UserSettingKey.GetOrCreateKeyForBatchProcessingWrapperWindow(BestmixDomainType.Recipe.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name)), true, this);
             }
             else if (composedtypename == BestmixConfigurationComposedType.BatchProcessingRecipesDetail.Name)
             {

@@ -137,7 +137,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             {
                 Item2SelectionFormContext = await CreateItemSelectionFormContext(new CreateItemSelectionFormArg(Entity.DomainType2, x => x.Settings.SelectViaOption2Name,
                     optionName => Entity.Settings.SelectViaOption2Name = optionName, BestmixSelectionType.GetForDomainType(Entity.DomainType2Name).Name,
-                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType2Name).Name, () => IsSelectViaOption2Selection, () => IsSelectViaOption2QueryDefinition, ConfigurationObjectIndex.Object2));
+                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType2Name).Name, () => IsSelectViaOption2Selection, () => IsSelectViaOption2QueryDefinition, ConfigurationObjectIndex.Index2));
             }
 
             GridContext2 = await CreateGridContext(() => DomainObjectCollection2.ListObjects, DomainObjectCollection2.DomainType, ApiFunction.RemoveIdsFromObjectCollection2, true, false, !ShouldShowBlockedEntitiesForSecondGridCtx);
@@ -158,7 +158,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             {
                 Item3SelectionFormContext = await CreateItemSelectionFormContext(new CreateItemSelectionFormArg(Entity.DomainType3, x => x.Settings.SelectViaOption3Name,
                                                                                     optionName => Entity.Settings.SelectViaOption3Name = optionName, BestmixSelectionType.GetForDomainType(Entity.DomainType3Name).Name,
-                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType3Name).Name, () => IsSelectViaOption3Selection, () => IsSelectViaOption3QueryDefinition, ConfigurationObjectIndex.Object3));
+                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType3Name).Name, () => IsSelectViaOption3Selection, () => IsSelectViaOption3QueryDefinition, ConfigurationObjectIndex.Index3));
             }
 
             SelectionButtons3 = CreateMenuButtons(Entity?.DomainType3, ApiFunction.AddIdsToObjectCollection3);
@@ -174,7 +174,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             {
                 Item4SelectionFormContext = await CreateItemSelectionFormContext(new CreateItemSelectionFormArg(Entity.DomainType4, x => x.Settings.SelectViaOption4Name,
                                                                                     optionName => Entity.Settings.SelectViaOption4Name = optionName, BestmixSelectionType.GetForDomainType(Entity.DomainType4Name).Name,
-                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType4Name).Name, () => IsSelectViaOption4Selection, () => IsSelectViaOption4QueryDefinition, ConfigurationObjectIndex.Object4));
+                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType4Name).Name, () => IsSelectViaOption4Selection, () => IsSelectViaOption4QueryDefinition, ConfigurationObjectIndex.Index4));
             }
 
             SelectionButtons4 = CreateMenuButtons(Entity?.DomainType4, ApiFunction.AddIdsToObjectCollection4);
@@ -187,7 +187,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             {
                 Item5SelectionFormContext = await CreateItemSelectionFormContext(new CreateItemSelectionFormArg(Entity.DomainType5, x => x.Settings.SelectViaOption5Name,
                                                                                     optionName => Entity.Settings.SelectViaOption5Name = optionName, BestmixSelectionType.GetForDomainType(Entity.DomainType5Name).Name,
-                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType5Name).Name, () => IsSelectViaOption5Selection, () => IsSelectViaOption5QueryDefinition, ConfigurationObjectIndex.Object5));
+                    BestmixQueryDefinitionType.GetForDomainType(Entity.DomainType5Name).Name, () => IsSelectViaOption5Selection, () => IsSelectViaOption5QueryDefinition, ConfigurationObjectIndex.Index5));
             }
 
             SelectionButtons5 = CreateMenuButtons(Entity?.DomainType5, ApiFunction.AddIdsToObjectCollection5);

@@ -47,7 +47,7 @@ public class ConfigurationTranslationItemViewModel : EditViewModelPartBase<Confi
             .AddFieldEnumLookup(BestmixToken.UiLabel_SelectAnItem, x => x.Settings.ExportItem,
                 await BestmixTranslationType.GetAllAllowedBySubscriptionAndRights(Permissions),
                 item => AddFields(BestmixTranslationType.GetByName(item)),
-                displayWidth: 300
+                displayWidth: Norrorel.Framework.Enums.DisplayWidth.Medium
             ).WithIsRequired(true).WithIsOneWayBinding(true);
 
         itemSettingsFormContext.AddFieldTitle(BestmixToken.UiLabel_Fields);

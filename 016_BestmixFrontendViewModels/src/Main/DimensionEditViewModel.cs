@@ -41,7 +41,7 @@ public class DimensionEditViewModel : EditViewModelBase<Dimension>
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Pricelist,
                     x => x.Pricelist,
                     () => allIngredientPricelists)
-                .WithDisplayWidth(600);
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
         }
 
         // Forecast and stock list lookups are shown whatever the price visibility.
@@ -50,7 +50,7 @@ public class DimensionEditViewModel : EditViewModelBase<Dimension>
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ForecastList,
                 x => x.Forecast,
                 () => allForecastlists)
-            .WithDisplayWidth(600);
+            .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
 
         // The stock list entries feed both the stock list and contract stock list lookups.
         var allStocklists = GetGeneralCustomerItems(await ApiClient.GetListObjects<ListStocklist>());
@@ -58,27 +58,27 @@ public class DimensionEditViewModel : EditViewModelBase<Dimension>
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_StockList,
                 x => x.Stocklist,
                 () => allStocklists)
-            .WithDisplayWidth(600);
+            .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
 
         if (ShowPrices)
         {
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_StockPricelist,
                     x => x.StockPricelist,
                     () => allIngredientPricelists)
-                .WithDisplayWidth(600);
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
         }
 
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ContractStockList,
                 x => x.ContractStocklist,
                 () => allStocklists)
-            .WithDisplayWidth(600);
+            .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
 
         if (ShowPrices)
         {
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ContractStockPricelist,
                     x => x.ContractStockPricelist,
                     () => allIngredientPricelists)
-                .WithDisplayWidth(600);
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large);
         }
 
         // Every lookup field added above hides its value when the user lacks permission for it.

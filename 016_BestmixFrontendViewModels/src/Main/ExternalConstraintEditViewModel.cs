@@ -231,7 +231,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     SumGridContext.ContextMenuItems = new NorrorelMenuItemCollection(
                         new NorrorelMenuButton(BestmixToken.Button_RemoveIngredient, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => {
                                 await RemoveIngredientFromConstraints(ApiFunction.RemoveIdsFromNumeratorConstraint, SumGridContext);
-                            }, null, Key.Delete), () => HasAccessRead, useInStringResources: false)
+                            }, null, Key.Delete), () => HasAccessRead, noHintInTooltip: false)
                     );
                     // Each grid keeps its own user settings key, so column layouts of the Sum,
                     // numerator, denominator and Comb grids stay separate.
@@ -251,7 +251,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     NumeratorGridContext.ContextMenuItems = new NorrorelMenuItemCollection(
                         new NorrorelMenuButton(BestmixToken.Button_RemoveIngredient, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => {
                                 await RemoveIngredientFromConstraints(ApiFunction.RemoveIdsFromNumeratorConstraint, NumeratorGridContext);
-                            }, null, Key.Delete), () => HasAccessRead, useInStringResources: false)
+                            }, null, Key.Delete), () => HasAccessRead, noHintInTooltip: false)
                     );
                     NumeratorGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ExternalConstraint_Edit_NumeratorGrid);
                     DenominatorGridContext = CreateConstraintGridContext();
@@ -259,7 +259,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     DenominatorGridContext.ContextMenuItems = new NorrorelMenuItemCollection(
                         new NorrorelMenuButton(BestmixToken.Button_RemoveIngredient, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => {
                                 await RemoveIngredientFromConstraints(ApiFunction.RemoveIdsFromDenominatorConstraint, DenominatorGridContext);
-                            }, null, Key.Delete), () => HasAccessRead, useInStringResources: false)
+                            }, null, Key.Delete), () => HasAccessRead, noHintInTooltip: false)
                     );
                     DenominatorGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ExternalConstraint_Edit_DenominatorGrid);
                     break;
@@ -274,7 +274,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     CombGridContext.ContextMenuItems = new NorrorelMenuItemCollection(
                         new NorrorelMenuButton(BestmixToken.Button_RemoveIngredient, NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => {
                                 await RemoveIngredientFromConstraints(ApiFunction.RemoveIdsFromNumeratorConstraint, CombGridContext);
-                            }, null, Key.Delete), () => HasAccessRead, useInStringResources: false)
+                            }, null, Key.Delete), () => HasAccessRead, noHintInTooltip: false)
                     );
                     CombGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ExternalConstraint_Edit_CombGrid);
                     break;
@@ -345,7 +345,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             constraintGridContext.AddSubEntityLookupEditFields(ecValue => ecValue.Ingredient);
             // Comb entries carry no factor column. Sum and Ratio entries get a signed factor with
             // two decimals, so negative factors are allowed.
-            if (Entity.DomainSubTypeName != BestmixExternalMaterialConstraintType.Comb.Name) constraintGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Factor, x => x.Factor, signed: true, precision: 2);
+            if (Entity.DomainSubTypeName != BestmixExternalMaterialConstraintType.Comb.Name) constraintGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Factor, x => x.Factor, isEditable: true, numberOfDecimals: 2);
             return constraintGridContext;
         }
 

@@ -121,7 +121,7 @@ public class ForecastlistOverviewViewModel : BestmixOverviewViewModel<ListForeca
             new NorrorelMenuButton(token: BestmixToken.UILabel_CompareReport,
             image: BestmixImage.CompareForecastList,
             command: CommandBuilder.CreateAsync(async () => await ShowForecastListsCompareWizard()),
-            canExecute: () => true, orderIndex: 120));
+            hasAccess: () => true, priority: 120));
         }
 
         return groupCollection;

@@ -328,7 +328,7 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
             IsCustomerEnabled = WorkingDataSet.CustomerId > -1;
             // A create data permission is required for the working data set customer; when it is
             // missing the user gets a warning and nothing is created.
-            if (WorkingDataSet.CustomerId >= -1 && !Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(workingDataSetCustomer, DomainType, nameof(IHasCustomerId.CustomerId), WorkingDataSet.CustomerId.ToString()!, EntityPermission.Create, addLowerCaseDomainTypeToHashSet: false,ignoreIfDomainTypeNotPresentInDataPermissions: false, additionalAllowedProperties: new HashSet<string>() {PermissionVersions.HasCustomerPermissionVersion.Customer.Name }))
+            if (WorkingDataSet.CustomerId >= -1 && !Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(workingDataSetCustomer, DomainType, nameof(IHasCustomerId.CustomerId), WorkingDataSet.CustomerId.ToString()!, EntityPermission.Create, takePermissionFromForeignObject: false,throwExceptionIfNoPermission: false, specificVersionsToCheck: new HashSet<string>() {PermissionVersions.HasCustomerPermissionVersion.Customer.Name }))
             {
                 return Task.FromResult(DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoCreatePermissionsForSpecificCustomer.WithParams(workingDataSetCustomer.Code, workingDataSetCustomer.DescriptionOrNoDescription), BestmixToken.MsgBox_NoPermissions, MsgBoxButton.Ok, MsgBoxImage.Warning));
             }

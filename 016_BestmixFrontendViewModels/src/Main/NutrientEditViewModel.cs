@@ -637,7 +637,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
         ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
 
         ctx.AddFieldText(BestmixToken.Field_Number, x => x.RecognitionNumber, true)
-            .WithDynamicIsReadonly(x => x.IsRecognitionNumberReadOnly)
+            .WithDynamicIsReadonly<RecognitionNumberValue>(x => x.IsRecognitionNumberReadOnly)
             ;
 
         ctx.DynamicItems = () => Entity.RecognitionNumbers;
@@ -913,7 +913,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
     {
         if (_nutrientExpressionsHelpViewModel == null)
         {
-            _nutrientExpressionsHelpViewModel = new NutrientExpressionsHelpViewModel(closeAction:() => _nutrientExpressionsHelpViewModel = null);
+            _nutrientExpressionsHelpViewModel = new NutrientExpressionsHelpViewModel(closeCallback:() => _nutrientExpressionsHelpViewModel = null);
         }
 
         DialogProvider.ShowWindow(_nutrientExpressionsHelpViewModel);

@@ -64,20 +64,20 @@ namespace Bestmix.Frontend.ViewModels.Main
             }
         }
 
-        public bool IsNutrientsVisible => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableEdit_Tab_Nutrients, silent: false);
+        public bool IsNutrientsVisible => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableEdit_Tab_Nutrients, throwExceptionIfNoPermission: false);
 
-        public bool IsSettingsVisible => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableEdit_Tab_Settings, silent: false);
+        public bool IsSettingsVisible => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableEdit_Tab_Settings, throwExceptionIfNoPermission: false);
 
         /// <summary>
         /// Controls visibility of the sort-on-sequence button.
         /// </summary>
-        public bool HasSortOnSequenceAccess => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableFunction_SortOnSequence, silent: false);
+        public bool HasSortOnSequenceAccess => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableFunction_SortOnSequence, throwExceptionIfNoPermission: false);
 
         /// <summary>
         /// True when the user is allowed to make a nutrient selection table public.
         /// Without it the IsPublic checkbox stays locked.
         /// </summary>
-        public bool CanCreatePublicNst => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableFunction_CreatePublicItem, silent: false);
+        public bool CanCreatePublicNst => Permissions.HasFunctionPermission(BestmixFunctionPermission.NutrientSelectionTableFunction_CreatePublicItem, throwExceptionIfNoPermission: false);
 
         /// <summary>
         /// True when the IsPublic checkbox should be disabled.
@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         o => SelectedTabIndex == TabIndexNutrients && HasItemsSelected(NutrientSelectionContext),
                         key: Key.Delete),
                     () => HasAccessRead,
-                    addSeparator: false
+                    noHintInTooltip: false
                     ),
 
                 new NorrorelMenuButton(
@@ -235,7 +235,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => MoveItemsHelper.MoveItemsUp(NutrientSelectionContext, SequenceCollection, SettingsContext),
                         () => SelectedTabIndex == TabIndexNutrients && NoFilterApplied && MoveItemsHelper.IsAdjacent(NutrientSelectionContext?.SelectedItems)),
                     () => HasAccessRead,
-                    groupSequence: 90));
+                    priority: 90));
 
             buttonGroupsCollection.AddToSpecificGroup(30,
                 new NorrorelMenuButton(
@@ -245,7 +245,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => MoveItemsHelper.MoveItemsDown(NutrientSelectionContext, SequenceCollection, SettingsContext),
                         () => SelectedTabIndex == TabIndexNutrients && NoFilterApplied && MoveItemsHelper.IsAdjacent(NutrientSelectionContext?.SelectedItems)),
                     () => HasAccessRead,
-                    groupSequence: 100));
+                    priority: 100));
 
             buttonGroupsCollection.AddToSpecificGroup(30,
                 new NorrorelMenuButton(
@@ -255,7 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => SortOnNutrienSequence(),
                         () => SelectedTabIndex == 1),
                     () => HasSortOnSequenceAccess, /* Disables button when user has no access to feature */
-                    groupSequence: 300));
+                    priority: 300));
 
             buttonGroupsCollection.AddToSpecificGroup(50,
                 _activeContextMenuItems.ToArray());
@@ -731,7 +731,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
             context.AddFieldText(NorrorelTranslateToken.Field_Folder,
                 x => x.NutrientSelectionValue.Nutrient.Folder.DisplayValue,
-                isSortable: false);
+                isEditable: false);
             // Every field added so far, including the lookup fields, is made unsortable, so the
             // grid order always stays the sequence order.
             context.GridFields.ForEach(f => f.IsSortable = false);
@@ -845,7 +845,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 
             ctx.AddFieldText(NorrorelTranslateToken.Field_Folder,
                 x => x.NutrientSelectionValue.Nutrient.Folder.DisplayValue,
-                isSortable: false);
+                isEditable: false);
             ctx.GridFields.ForEach(f => f.IsSortable = false);
 
             ctx.AddFieldLabel(BestmixToken.Field_Unit,

@@ -319,7 +319,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                             BestmixToken.Field_Currency,
                                 x => x.Unit,
                                 () => _currencies,
-                                afterSelectValueCallback: SetVisualCurrency
+                                additionalOnSelectItemChanged: SetVisualCurrency
                                 )
                 .WithHideClear(true)
                 .WithAllowNullInput(false);
@@ -397,8 +397,8 @@ namespace Bestmix.Frontend.ViewModels.Main
                     NorrorelTranslateToken.Empty,
                     x => x.VisualCurrency,
                     GridContextBuilder.CreateLookupEditContext(_currencies),
-                    width: DisplayWidth.Medium,
-                    afterSelectValueCallback: VisualCurrencyWasChanged)
+                    displayWidth: DisplayWidth.Medium,
+                    onFieldUserEdited: VisualCurrencyWasChanged)
                 .WithHideClear(true)
                 .WithAllowNullInput(false);
             // This is a single unlabeled lookup, so labels are hidden.

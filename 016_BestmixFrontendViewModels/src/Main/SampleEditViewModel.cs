@@ -535,12 +535,12 @@ namespace Bestmix.Frontend.ViewModels.Main
 
 			context.AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.DisplayValueOnProduct.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals,
 					async x => await ValuesEdited(x, BestmixAnalysisBase.OnProduct))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<AnalysisValue>(x => x.IsReadOnly)
 				.WithDynamicIsVisible(() => VisibleColumnOnProduct);
 
 			context.AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.DisplayValueOnDryMatter.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals,
 					async x => await ValuesEdited(x, BestmixAnalysisBase.OnDryMatter))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<AnalysisValue>(x => x.IsReadOnly)
 				.WithDynamicIsVisible(() => VisibleColumnOnDm);
 
 			context.ShowAutoFilterRow = true;

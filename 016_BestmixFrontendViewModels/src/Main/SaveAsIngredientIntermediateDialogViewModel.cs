@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Main
         BestmixToken.Button_UpdateIngredient,
         BestmixImage.UpdateExisting,
         () => IsExistingIngredient,
-        isDefault: false,
+        isTwoWay: false,
         CommandBuilder.CreateAsync(async o =>
         {
           // The dialog closes before the save callback runs, so the callback runs with this dialog
@@ -108,7 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Main
        NorrorelTranslateToken.Button_CreateNew,
        NorrorelImage.CreateNew,
        () => IsNewIngredient,
-       isDefault: false,
+       isTwoWay: false,
        CommandBuilder.CreateAsync(async o =>
        {
          await TryCloseAsync(null);
@@ -121,7 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Main
         BestmixToken.Button_CreateCustomerSpecificIngredient,
         BestmixImage.CreateCustomerSpecific,
         () => IsCustomerSpecificIngredient,
-        isDefault: false,
+        isTwoWay: false,
         CommandBuilder.CreateAsync(async o =>
        {
          await TryCloseAsync(null);

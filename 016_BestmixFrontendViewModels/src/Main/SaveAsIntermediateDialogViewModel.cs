@@ -51,7 +51,7 @@ namespace Bestmix.Frontend.ViewModels.Main
       
       buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
         token: NorrorelTranslateToken.UILabel_AsNew,
-        icon: NorrorelImage.CreateNew,
+        image: NorrorelImage.CreateNew,
         CommandBuilder.CreateAsync(() => CreateNewSaveAsWizard(false)),
         () => CanSaveAsNew)));
 
@@ -104,7 +104,7 @@ namespace Bestmix.Frontend.ViewModels.Main
       var workData = new WorkingDataSet(ClientContext);
       // The customer is taken from the working data set at the moment the button is pressed, not
       // at construction time.
-      var listCustomer = ApiClient.ListObjectCache.Get<ListCustomer>(listObjectId: workData.CustomerId);
+      var listCustomer = ApiClient.ListObjectCache.Get<ListCustomer>(id: workData.CustomerId);
 
       // The customer permission check only applies when saving customer-specific, and a plain save
       // as new never consults it.

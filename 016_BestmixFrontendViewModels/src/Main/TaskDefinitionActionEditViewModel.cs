@@ -279,7 +279,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     x => x.TypeName,
                     NorrorelEnum.GetAll<TaskDefinitionType>(),
                     OnTypeSelected,
-                    300)
+                    Norrorel.Framework.Enums.DisplayWidth.Medium)
                 .WithIsRequired();
 
             return formContext;
@@ -335,7 +335,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         x => x.ItemName,
                         taskDefinitionImportTypes,
                         OnImportItemSelected,
-                        300)
+                        Norrorel.Framework.Enums.DisplayWidth.Medium)
                     .WithIndentation()
                     .WithIsRequired();
             }
@@ -367,7 +367,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         x => x.ItemName,
                         taskDefinitionExportTypes,
                         OnExportItemSelected,
-                        300)
+                        Norrorel.Framework.Enums.DisplayWidth.Medium)
                     .WithIndentation()
                     .WithIsRequired();
             }
@@ -401,7 +401,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         x => x.ItemName,
                         taskDefinitionReportTypes,
                         OnReportItemSelected,
-                        300)
+                        Norrorel.Framework.Enums.DisplayWidth.Medium)
                     .WithIndentation()
                     .WithIsRequired();
             }
@@ -411,7 +411,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         BestmixToken.Field_External_Link,
                         BestmixToken.UiLabel_SelectExternalLink,
                         x => x.ExternalLink,
-                        300)
+                        Norrorel.Framework.Enums.DisplayWidth.Medium)
                     .WithIndentation()
                     .WithIsRequired();
             }
@@ -426,14 +426,14 @@ namespace Bestmix.Frontend.ViewModels.Main
                 Configurations = Entity.ItemName == null ? Array.Empty<ListConfiguration>() : _allConfigurations;
 
                 formContext.AddFieldForeignKeyLookup(
-                        parentViewModel: null,
-                        viewModel: this,
-                        token: BestmixToken.UiLabel_Configuration,
-                        propLambda: x => x.Configuration,
-                        tableListLambda: () => Configurations,
-                        filterPropLambda: () => ConfigurationFilter,
-                        apiFunction: null,
-                        itemSelectedAction: OnConfigurationItemSelected)
+                        viewmodel: null,
+                        owner: this,
+                        label: BestmixToken.UiLabel_Configuration,
+                        foreignKeyObjectProperty: x => x.Configuration,
+                        lookupItemList: () => Configurations,
+                        dynamicFilter: () => ConfigurationFilter,
+                        overridefunctionToExecute: null,
+                        additionalOnSelectItemChanged: OnConfigurationItemSelected)
                     .WithIndentation()
                     .WithIsRequired();
             }

@@ -155,9 +155,9 @@ namespace Bestmix.Frontend.ViewModels.Management
             ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Version);
             ctx.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer);
 
-            ctx.AddFieldNumeric(BestmixToken.Field_SwingLowerDeviation, x => x.VisualLower, isEditable: true, numberOfDecimals: nbrDecimals, onValueApplied: SwingDeviationChanged);
-            ctx.AddFieldNumeric(BestmixToken.Field_SwingUpperDeviation, x => x.VisualUpper, isEditable: true, numberOfDecimals: nbrDecimals, onValueApplied: SwingDeviationChanged);
-            ctx.AddFieldEnumLookup(BestmixToken.Field_SwingDeviationType, x => x.SwingDeviationType, BestmixSwingDeviationType.GetAll(), onValueApplied: SwingDeviationTypeChanged);
+            ctx.AddFieldNumeric(BestmixToken.Field_SwingLowerDeviation, x => x.VisualLower, isEditable: true, numberOfDecimals: nbrDecimals, onGridCellUserEdited: SwingDeviationChanged);
+            ctx.AddFieldNumeric(BestmixToken.Field_SwingUpperDeviation, x => x.VisualUpper, isEditable: true, numberOfDecimals: nbrDecimals, onGridCellUserEdited: SwingDeviationChanged);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_SwingDeviationType, x => x.SwingDeviationType, BestmixSwingDeviationType.GetAll(), selectedItemChanged: SwingDeviationTypeChanged);
             // The grid reads MaterialRows each time through this delegate, so the MaterialRows
             // setter replacing the whole collection still reaches the grid.
             ctx.DynamicItems = () => MaterialRows;

@@ -335,7 +335,7 @@ public class ApprovalRoleUsersViewModel : EditViewModelPartBase<ApprovalRole>
         context.AddFieldMultiSelect(NorrorelTranslateToken.Field_Name, x => x.UsersDisplayValue,
             CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x), check: true),
             CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x), check: true))
-            .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly(x => x.IsReadOnly);
+            .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly<ApprovalRoleRow<ListSite>>(x => x.IsReadOnly);
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ApprovalRole_Edit_SitesGridContext);
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
@@ -357,7 +357,7 @@ public class ApprovalRoleUsersViewModel : EditViewModelPartBase<ApprovalRole>
         context.AddFieldMultiSelect(NorrorelTranslateToken.Field_Name, x => x.UsersDisplayValue,
             CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x), check: true),
             CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x), check: true))
-            .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly(x => x.IsReadOnly);
+            .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly<ApprovalRoleRow<ListAnimalType>>(x => x.IsReadOnly);
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ApprovalRole_Edit_AnimalTypesGridContext);
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {

@@ -40,7 +40,7 @@ public class ClaimEditViewModel : EditViewModelBase<Claim>, IHasTabIndexValidati
     /// Expert mode does not grant the declaration feature to a system owner here; the permission
     /// must be held directly.
     /// </summary>
-    public bool IsDeclarationVisible => Permissions.HasFeature(BestmixFeature.ManageDeclaration, useExpertModeForSystemOwner: false);
+    public bool IsDeclarationVisible => Permissions.HasFeature(BestmixFeature.ManageDeclaration, throwExceptionIfNoPermission: false);
 
     public NorrorelFormContext<Claim> DeclarationFormContext
     {

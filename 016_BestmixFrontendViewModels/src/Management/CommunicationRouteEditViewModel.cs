@@ -968,14 +968,14 @@ namespace Bestmix.Frontend.ViewModels.Management
 
 				var getAllDataLanguagesTask = await ApiClient.GetListObjects<ListDataLanguage>();
 
-				ctx.AddFieldForeignKeyLookup(this, this, NorrorelTranslateToken.Field_Language, x => x.DataLanguage, getAllDataLanguagesTask, filter: new NorrorelFilter<ListDataLanguage>(), setter: NorrorelApiFunction.SetForeignKey)
+				ctx.AddFieldForeignKeyLookup(this, this, NorrorelTranslateToken.Field_Language, x => x.DataLanguage, getAllDataLanguagesTask, filter: new NorrorelFilter<ListDataLanguage>(), overridefunctionToExecute: NorrorelApiFunction.SetForeignKey)
 					.WithDynamicIsVisible(() => IsXf1Layout)
 					.WithDynamicIsRequired(() => IsXf1Layout)
 					.WithIndentation(25);
 
 				var unitSystemList = await getAllUnitSystemsTask;
 
-				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_UnitSystem, x => x.UnitSystem, unitSystemList, filter: new NorrorelFilter<ListUnitSystem>(), setter: NorrorelApiFunction.SetForeignKey)
+				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_UnitSystem, x => x.UnitSystem, unitSystemList, filter: new NorrorelFilter<ListUnitSystem>(), overridefunctionToExecute: NorrorelApiFunction.SetForeignKey)
 					.WithIsRequired(true)
 					.WithIndentation(25);
 
@@ -1050,7 +1050,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 
 				relationTableFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.EqualTo, true);
 
-				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_NutrientSelectionTable, x => x.NutrientSelectionTable, relationTables, filter: relationTableFilter, setter: NorrorelApiFunction.SetForeignKey)
+				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_NutrientSelectionTable, x => x.NutrientSelectionTable, relationTables, filter: relationTableFilter, overridefunctionToExecute: NorrorelApiFunction.SetForeignKey)
 					.WithDynamicIsRequired(() => IsAnalysisChecked)
 					.WithIndentation(50)
 					.WithDynamicIsVisible(() => IsAnalysisChecked);
@@ -1074,7 +1074,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 				var allergenRelationTableFilter = new NorrorelFilter<ListAllergenSelectionTable>();
 				allergenRelationTableFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.EqualTo, true);
 
-				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_AllergenSelectionTable, x => x.AllergenSelectionTable, allergenRelationTables, filter: allergenRelationTableFilter, setter: NorrorelApiFunction.SetForeignKey)
+				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_AllergenSelectionTable, x => x.AllergenSelectionTable, allergenRelationTables, filter: allergenRelationTableFilter, overridefunctionToExecute: NorrorelApiFunction.SetForeignKey)
 					.WithDynamicIsRequired(() => ShowAllergenProperties)
 					.WithIndentation(50)
 					.WithDynamicIsVisible(() => ShowAllergenProperties);
@@ -1091,7 +1091,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 				// The claim selection table is a settings-blob property. The default setter does
 				// nothing, and SetSettingsForeignKey stores the Id by its property name.
 				ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ClaimSelectionTable, x => x.CommunicationRouteSettings.ClaimSelectionTable, claimSelectionTables, filter: claimSelectionTableFilter,
-						setter: NorrorelApiFunction.Nothing, additionalSetter: (o) => SetSettingsForeignKey(o, "ClaimSelectionTableId"))
+						overridefunctionToExecute: NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: (o) => SetSettingsForeignKey(o, "ClaimSelectionTableId"))
 					.WithDynamicIsRequired(() => ShowClaimProperties)
 					.WithIndentation(50)
 					.WithDynamicIsVisible(() => ShowClaimProperties);
@@ -1545,29 +1545,29 @@ namespace Bestmix.Frontend.ViewModels.Management
 
 			var crossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.ProductMasterCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.ProductMasterCrossReferenceTable, allRelationTables, filter: crossRefTableFilter, 
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.ProductMasterCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.ProductMasterCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsProductCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.ProductMasterExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.ProductMasterExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.ProductMasterExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsProductExpressionSelected);
 
 			var customerCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.CustomerCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer, x => x.CustomerCrossReferenceTable, allRelationTables, filter: customerCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.CustomerCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.CustomerCrossReferenceTableId)));
 
 			ctx.AddFieldEnumLookup(BestmixToken.Field_Site, x => x.SiteCrossReferenceTypeName, BestmixCrossReferenceType.GetDefaultTypes(), (o) => SetCrossReferenceType(o, nameof(Entity.SiteCrossReferenceTypeName)), DisplayWidth.Percent50);
 
 			var siteCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.SiteCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.SiteCrossReferenceTable, allRelationTables, filter: siteCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.SiteCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.SiteCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsSiteCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.SiteExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.SiteExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.SiteExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsSiteExpressionSelected);
 
@@ -1575,18 +1575,18 @@ namespace Bestmix.Frontend.ViewModels.Management
 
 			var animalTypeCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.AnimalTypeCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.AnimalTypeCrossReferenceTable, allRelationTables, filter: animalTypeCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.AnimalTypeCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.AnimalTypeCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsAnimalTypeCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.AnimalTypeExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.AnimalTypeExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.AnimalTypeExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsAnimalTypeExpressionSelected);
 
 			var ingredientCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.IngredientPricelistCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_IngredientPricelist, x => x.IngredientPricelistCrossReferenceTable, allRelationTables, filter: ingredientCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.IngredientPricelistCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.IngredientPricelistCrossReferenceTableId)));
 			
 			var ingredientTypes = BestmixCrossReferenceType.GetIngredientTypes();
 			if (!ApplicationSettings.UseArticles)
@@ -1598,12 +1598,12 @@ namespace Bestmix.Frontend.ViewModels.Management
 
 			var ingredientPricelistCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.IngredientCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.IngredientCrossReferenceTable, allRelationTables, filter: ingredientPricelistCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.IngredientCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.IngredientCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsIngredientCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.IngredientExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.IngredientExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.IngredientExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsIngredientExpressionSelected);
 
@@ -1611,52 +1611,52 @@ namespace Bestmix.Frontend.ViewModels.Management
 			// This uses the IngredientCrossReferenceTableId property name as it stands, so
 			// choosing a dosing-place table writes through that key.
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixDomainType.DosingPlace.TranslateToken, x => x.DosingPlaceCrossReferenceTable, allRelationTables, filter: dosingPlaceCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.IngredientCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.IngredientCrossReferenceTableId)));
 
 			ctx.AddFieldEnumLookup(BestmixToken.Field_Nutrient, x => x.NutrientCrossReferenceTypeName, BestmixCrossReferenceType.GetDefaultTypes(), (o) => SetCrossReferenceType(o, nameof(Entity.NutrientCrossReferenceTypeName)), DisplayWidth.Percent50);
 
 			var nutrientCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.NutrientCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.NutrientCrossReferenceTable, allRelationTables, filter: nutrientCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.NutrientCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.NutrientCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsNutrientCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.NutrientExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.NutrientExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.NutrientExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsNutrientExpressionSelected);
 
 			var languageCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.DataLanguageCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, NorrorelTranslateToken.Field_Language, x => x.LanguageCrossReferenceTable, allRelationTables, filter: languageCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.LanguageCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.LanguageCrossReferenceTableId)));
 
 			var unitCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.UnitCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Unit, x => x.UnitCrossReferenceTable, allRelationTables, filter: unitCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.UnitCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.UnitCrossReferenceTableId)));
 
 			ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Parameter, x => x.ParameterCrossReferenceTypeName, BestmixCrossReferenceType.GetDefaultTypes(), (o) => SetCrossReferenceType(o, nameof(Entity.ParameterCrossReferenceTypeName)), DisplayWidth.Percent50);
 
 			var parameterCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.ParameterCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.CrossReferenceTable.TranslateToken, x => x.ParameterCrossReferenceTable, allRelationTables, filter: parameterCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.ParameterCrossReferenceTableId)))
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.ParameterCrossReferenceTableId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsParameterCrossReferenceSelected);
 
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixCrossReferenceType.Expression.TranslateToken, x => x.ParameterExpression, allExpressions,
-				additionalSetter: (o) => ExpressionChanged(o, nameof(Entity.ParameterExpressionId)))
+				additionalOnSelectItemChanged: (o) => ExpressionChanged(o, nameof(Entity.ParameterExpressionId)))
 				.WithIndentation(25)
 				.WithDynamicIsVisible(() => IsParameterExpressionSelected);
 
 			var allergenCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.AllergenCrossReferenceTable.Name);
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Allergens, x => x.AllergenCrossReferenceTable, allRelationTables, filter: allergenCrossRefTableFilter,
-				additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.AllergenCrossReferenceTableId)));
+				additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.AllergenCrossReferenceTableId)));
 
 			var claimCrossRefTableFilter = new NorrorelFilter<ListCrossReferenceTable>(x => x.DomainSubTypeName, BestmixCrossReferenceTableType.ClaimCrossReferenceTable.Name);
 			// The claim table lives in CommunicationRouteSettings, so the standard setter is
 			// turned off (Nothing) and the value is written by RelationTableChanged with
 			// isCommunicationRouteSettings set to true.
 			ctx.AddFieldForeignKeyLookup(this, this, BestmixDomainType.Claim.TranslateTokenPlural, x => x.CommunicationRouteSettings.ClaimCrossReferenceTable, allRelationTables, filter: claimCrossRefTableFilter,
-				setter: NorrorelApiFunction.Nothing, additionalSetter: (o) => RelationTableChanged(o, nameof(Entity.CommunicationRouteSettings.ClaimCrossReferenceTableId), true));
+				overridefunctionToExecute: NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: (o) => RelationTableChanged(o, nameof(Entity.CommunicationRouteSettings.ClaimCrossReferenceTableId), true));
 
 			ctx.Entity = Entity;
 

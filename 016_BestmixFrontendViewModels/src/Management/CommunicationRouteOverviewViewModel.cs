@@ -37,7 +37,7 @@ public class CommunicationRouteOverviewViewModel : BestmixOverviewViewModel<List
                 _ => CanCreateNew,
                 Key.N,
                 ModifierKeys.Control,
-                useCDI: true);
+                useFocusCleanerDuringCommand: true);
 
             return new NorrorelMenuButton(
                 NorrorelTranslateToken.Button_CreateNew,

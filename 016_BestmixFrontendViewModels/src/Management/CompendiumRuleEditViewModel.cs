@@ -182,7 +182,7 @@ public class CompendiumRuleEditViewModel : EditViewModelBase<CompendiumRule>, No
                     NorrorelImage.Delete,
                     CommandBuilder.CreateAsync(
                         async _ => await OnLibrariesRemoved(),
-                        keyGesture: Key.Delete),
+                        key: Key.Delete),
                     () => true)
             },
             UserSettings = (IControlUserSetting)UserSettingsService.Controls

@@ -188,7 +188,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 var query = Entity.FieldErrors.Any(x => x.ErrorTokenName == BestmixToken.UILabel_TheQueryYouBuiltIsNotComplete.Name);
                 if (query)
                 {
-                    DialogProvider.ShowMessageBox(this, translateToken: BestmixToken.UILabel_TheQueryYouBuiltIsNotComplete, NorrorelTranslateToken.MsgBox_SaveFailedTitle, MsgBoxButton.OK, MsgBoxImage.Information);
+                    DialogProvider.ShowMessageBox(this, message: BestmixToken.UILabel_TheQueryYouBuiltIsNotComplete, NorrorelTranslateToken.MsgBox_SaveFailedTitle, MsgBoxButton.OK, MsgBoxImage.Information);
                 }
                 else
                 {

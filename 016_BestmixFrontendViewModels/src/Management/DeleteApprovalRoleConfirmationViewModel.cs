@@ -39,7 +39,7 @@ public class DeleteApprovalRoleConfirmationViewModel : DeleteConfirmationViewMod
             DeleteConfirmed = DialogProvider.ShowMessageBox(this,
                 NorrorelTranslateToken.MsgBox_DeleteMultiConfirmationApprovalRoles.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
                 NorrorelTranslateToken.MsgBox_DeleteEntityConfirmationTitle.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
-                msgBoxButton:MsgBoxButton.YesNo, msgBoxImage:MsgBoxImage.None) ?? false;
+                buttons:MsgBoxButton.YesNo, image:MsgBoxImage.None) ?? false;
 
             // Statuses are cleaned up before any role is deleted, and only after the user agrees;
             // answering No leaves products untouched.
@@ -53,7 +53,7 @@ public class DeleteApprovalRoleConfirmationViewModel : DeleteConfirmationViewMod
             // A closed or cancelled message box yields null, which counts as No.
             DeleteConfirmed = DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_DeleteMultiConfirmation.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
                 NorrorelTranslateToken.MsgBox_DeleteEntityConfirmationTitle.WithParams(EntityDomainType.TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
-                msgBoxButton: MsgBoxButton.YesNo, msgBoxImage: MsgBoxImage.None) ?? false;
+                buttons: MsgBoxButton.YesNo, image: MsgBoxImage.None) ?? false;
         }
 
         if (DeleteConfirmed)

@@ -403,7 +403,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
 
     public override async Task CustomizeHeaderFormContext(NorrorelFormContext<EnzymeModel> formContext)
     {
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, propertyExpression: e => e.DomainSubType.DisplayValue, displayWidth: DisplayWidth.Width30, keyDownAction: null, focusLostAction: null).WithIsReadOnly(true).WithIsOneWayBinding(true);
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, valueBinding: e => e.DomainSubType.DisplayValue, displayWidth: DisplayWidth.Width30, onFieldUserEdited: null, onFieldUserEditing: null).WithIsReadOnly(true).WithIsOneWayBinding(true);
         await Task.FromResult(true);
     }
 
@@ -418,7 +418,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
         var entityFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, _filterBaseIngredients, FilterHelper.GetIngredientSiteFilters<ListIngredient>());
 
         var allIngredients = await getAllIngredientsTask;
-        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_EnzymeIngredientForPreview, entity => entity.PreviewIngredient, allIngredients, entityFilter, onValueChangedAsync: async i => await RefreshEnzyme())
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_EnzymeIngredientForPreview, entity => entity.PreviewIngredient, allIngredients, entityFilter, additionalOnSelectItemChanged: async i => await RefreshEnzyme())
             .WithDisplayWidth(DisplayWidth.Width60)
             .WithCustomHandler(new SiteChangedHelper(EventAggregator, () =>
             {
@@ -428,12 +428,12 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
             }, () => Entity.PreviewIngredient));
 
         var allNutrients = await getAllNutrientsTask;
-        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_EnzymeActivityNutrient, entity => entity.ActivityNutrient, allNutrients, new NorrorelFilter<ListNutrient>(x => x.IsQuantitative, true), onValueChangedAsync: async i => await RefreshEnzyme());
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_EnzymeActivityNutrient, entity => entity.ActivityNutrient, allNutrients, new NorrorelFilter<ListNutrient>(x => x.IsQuantitative, true), additionalOnSelectItemChanged: async i => await RefreshEnzyme());
         var field = ctx.AddFieldNumeric(BestmixToken.Field_EnzymeDefaultValue, entity => entity.DisplayDefaultValue, displayWidth: DisplayWidth.Width15);
         // When there is no activity nutrient formatter, NumberOfDecimals is left null.
         field.NumberOfDecimals = Entity.ActivityNutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
         field.IsReadOnly = true;
-        var unit = ctx.AddFieldText(BestmixToken.Field_Unit, propertyExpression: x => x.ActivityNutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription, displayWidth: DisplayWidth.Width15);
+        var unit = ctx.AddFieldText(BestmixToken.Field_Unit, valueBinding: x => x.ActivityNutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription, displayWidth: DisplayWidth.Width15);
         unit.PostfixToken = BestmixToken.Field_EnzymePer1kgProduct;
         unit.IsOneWayBinding = true;
         unit.IsReadOnly = true;
@@ -477,8 +477,8 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
         ctx.AddFieldLabel(NorrorelTranslateToken.FromText(""), entity => entity.LessThan).IsSortable = false;
         // Both editable columns go through the SetEnzymeInclusionRate API function with the column
         // name. The server decides how GramPerTon and the activity-unit value relate.
-        ctx.AddFieldNumeric(BestmixToken.Field_Enzyme_GramPerTon, entity => entity.GramPerTon, isEditable: true, 2, onValueEditedAsync: x => InclusionRateEdited(x, nameof(EnzymeInclusionRate.GramPerTon))).IsSortable = false;
-        ctx.AddFieldNumeric(NorrorelTranslateToken.FromText(Entity.ActivityNutrientDisplayFormatter?.WeightBaseUnit?.DescriptionOrNoDescription), entity => entity.VisualInclusionRate, true, 2, onValueEditedAsync: x => InclusionRateEdited(x, nameof(EnzymeInclusionRate.VisualInclusionRate))).IsSortable = false;
+        ctx.AddFieldNumeric(BestmixToken.Field_Enzyme_GramPerTon, entity => entity.GramPerTon, isEditable: true, 2, onGridCellUserEdited: x => InclusionRateEdited(x, nameof(EnzymeInclusionRate.GramPerTon))).IsSortable = false;
+        ctx.AddFieldNumeric(NorrorelTranslateToken.FromText(Entity.ActivityNutrientDisplayFormatter?.WeightBaseUnit?.DescriptionOrNoDescription), entity => entity.VisualInclusionRate, true, 2, onGridCellUserEdited: x => InclusionRateEdited(x, nameof(EnzymeInclusionRate.VisualInclusionRate))).IsSortable = false;
         ctx.AddFieldNumeric(BestmixToken.Field_Percentage, entity => entity.Percent, false, 4).IsSortable = false;
 
         ctx.ShowAutoFilterRow = false;
@@ -605,7 +605,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
                 }
                 else
                 {
-                  field = ctx.AddFieldNumeric(headerToken, x => x.IngredientNutritionalRaisesFE[i].VisualPercentRaise, isEditable: true, 4, onValueEditedAsync: (rowcell) => PerIngredientRaiseEdit(rowcell, id, isAbsolute));
+                  field = ctx.AddFieldNumeric(headerToken, x => x.IngredientNutritionalRaisesFE[i].VisualPercentRaise, isEditable: true, 4, onGridCellUserEdited: (rowcell) => PerIngredientRaiseEdit(rowcell, id, isAbsolute));
                 }
                 field.IsSortable = false;
                 field.WithHasDynamicUserSetting(nameof(EnzymeInclusionRateIngredientNutritionalRaise.IngredientId), id.ToString());
@@ -616,7 +616,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
             new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async (o) =>
              {
                  await PerIngredientRemoveNutrients(ctx.SelectedItems);
-             }, null, Key.Delete, ModifierKeys.None, hasAccessToEdit:true), () => HasAccessRead)];
+             }, null, Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand:true), () => HasAccessRead)];
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EnzymeModel_Edit_NutrientContent);
         // The rows stay bound to the inclusion rate captured above. After the user selects another
         // step, the grid only follows once CreateNSPIngredientContentContext builds a new context.
@@ -738,7 +738,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
             new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async (o) =>
                {
                    await PerStepRemoveNutrients(ctx.SelectedItems);
-               }, null, Key.Delete, ModifierKeys.None, hasAccessToEdit: true), () => HasAccessRead)];
+               }, null, Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => HasAccessRead)];
 
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.EnzymeModel_Edit_NutrientContent);
         ctx.DynamicItems = () => _perStepNutrientContentList;

@@ -537,7 +537,7 @@ public class EquationEditViewModel
     {
         var isLabelEquation = EquationType == BestmixEquationType.LabelEquation;
         var descendantSequenceNumberGenerator =
-            new EquationTreeNodeIdGenerator(debugTreeNodeId: 0, sortOrderItemsBelowFunctionName: 20);
+            new EquationTreeNodeIdGenerator(start: 0, step: 20);
 
         var treeItems = new List<EquationIndexTreeNode>();
 
@@ -726,7 +726,7 @@ public class EquationEditViewModel
         var getAllUnitsTask = ApiClient.GetListObjects<ListUnit>();
 
         formContext
-            .AddFieldText(NorrorelTranslateToken.Field_Type, e => e.DomainSubType.DisplayValue, width: DisplayWidth.Custom300)
+            .AddFieldText(NorrorelTranslateToken.Field_Type, e => e.DomainSubType.DisplayValue, displayWidth: DisplayWidth.Custom300)
             .WithIsReadOnly(true)
             .WithIsOneWayBinding(true);
 
@@ -740,7 +740,7 @@ public class EquationEditViewModel
         formContext.AddFieldForeignKeyLookup(
             this, this, BestmixToken.Field_UnitSystem, 
             x => x.UnitSystem, allUnitSystems, 
-            setter: async o => await UnitSystemChanged())
+            additionalOnSelectItemChanged: async o => await UnitSystemChanged())
             .WithIsRequired(true);
 
         var allUnits = await getAllUnitsTask;
@@ -786,8 +786,8 @@ public class EquationEditViewModel
             new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate,
                     BestmixImage.Equation,
                     command: null,
-                    isVisibleDynamicLinq: () => IsCalculateButtonAvailable,
-                    order: 170)
+                    hasAccess: () => IsCalculateButtonAvailable,
+                    priority: 170)
                 {
                     Type = NorrorelMenuButton.ButtonType.DropDown
                 }
@@ -807,20 +807,20 @@ public class EquationEditViewModel
             new NorrorelMenuButton(BestmixToken.Button_Equation_Validate,
                 BestmixImage.SyntaxCheck,
                 command: this.CommandBuilder.CreateAsync(ValidateScript, () => EquationVisible, showBusy: true),
-                isVisibleDynamicLinq: () => HasAccessRead,
-                order: 171));
+                hasAccess: () => HasAccessRead,
+                priority: 171));
 
         buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
             new NorrorelMenuButton(BestmixToken.Button_Equation_SetPassword,
                 BestmixImage.ResetPassword,
                 command: this.CommandBuilder.CreateAsync(SetPassword, showBusy: true),
-                isVisibleDynamicLinq: () => HasAccessUpdate, order: 172));
+                hasAccess: () => HasAccessUpdate, priority: 172));
 
         buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
             new NorrorelMenuButton(BestmixToken.Button_EntityFullScreen,
                 BestmixImage.FullScreen,
                 command: this.CommandBuilder.Create(() => FullScreenEdit(), () => EquationVisible, showBusy: true),
-                isVisibleDynamicLinq: () => HasAccessRead, order: 173));
+                hasAccess: () => HasAccessRead, priority: 173));
 
         return base.CustomizeGroupedButtonBar(buttonGroupsCollection);
     }
@@ -961,7 +961,7 @@ public class EquationEditViewModel
         await FillProductVersionsLookup();
         if (productMaster is not null && !ProductsFromMaster!.Any(p => p.ActiveVersion))
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ProductMasterNoActiveProduct, BestmixToken.UILabel_NoActiveProduct, messageBoxImage: MsgBoxImage.Error);
+            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ProductMasterNoActiveProduct, BestmixToken.UILabel_NoActiveProduct, image: MsgBoxImage.Error);
             SelectedProductMaster = null;    
         }
         await ExecuteFunction(NorrorelApiFunction.SetForeignKey,
@@ -1094,11 +1094,11 @@ public class EquationEditViewModel
 
         if (result)
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_Equation_Validation_Errors, BestmixToken.MsgBox_Failed, messageBoxImage: MsgBoxImage.Error);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_Equation_Validation_Errors, BestmixToken.MsgBox_Failed, image: MsgBoxImage.Error);
         }
         else if (showMessage == ValidateMessages.Always)
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_Equation_NoValidation_Errors, BestmixToken.MsgBox_Success, messageBoxImage: MsgBoxImage.Information);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_Equation_NoValidation_Errors, BestmixToken.MsgBox_Success, image: MsgBoxImage.Information);
         }
 
         // The log is replaced even on success, so an earlier run's output does not stay visible
@@ -1121,7 +1121,7 @@ public class EquationEditViewModel
                 this,
                 BestmixToken.MsgBox_Equation_SelectDebugItemMsg,
                 BestmixToken.MsgBox_Equation_SelectDebugItemTitle,
-                messageBoxImage: MsgBoxImage.Question);
+                image: MsgBoxImage.Question);
             return;
         }
         
@@ -1174,7 +1174,7 @@ public class EquationEditViewModel
     {
         var viewModel = new SetPasswordDialogViewModel(Entity);
 
-        await DialogProvider.ShowDialog(viewModel, parentViewModel: this);
+        await DialogProvider.ShowDialog(viewModel, owner: this);
     }
 
     /// <summary>

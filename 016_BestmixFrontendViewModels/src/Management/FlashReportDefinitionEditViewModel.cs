@@ -318,7 +318,7 @@ public class FlashReportDefinitionEditViewModel
     public override async Task CustomizeHeaderFormContext(NorrorelFormContext<FlashReportDefinition> formContext)
     {
         await base.CustomizeHeaderFormContext(formContext);
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, r => r.DomainSubType.DisplayValue, 300)
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, r => r.DomainSubType.DisplayValue, DisplayWidth.Medium)
             .WithIsReadOnly()
             .WithIsOneWayBinding();
     }
@@ -485,7 +485,7 @@ public class FlashReportDefinitionEditViewModel
 
             ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Recipe, x => (ListRecipe)x.PreviewEntity,
                 recipes, recipeFilter, null,
-                l => CreateReportContext(), false, false, null, true).WithDisplayWidth(600).WithInformationTokenDialogCommand(
+                l => CreateReportContext(), false, false, null, true).WithDisplayWidth(DisplayWidth.Large).WithInformationTokenDialogCommand(
                 FieldInformationDialogViewModel.CreateDialogCommand(Image,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition
                         .TranslateToken),
@@ -556,7 +556,7 @@ public class FlashReportDefinitionEditViewModel
 
 
         var formulaEntityPage = new SelectWithListControlPerfViewModel<ListRecipe>(
-            sharedState, ConfigurationObjectIndex.Primary);
+            sharedState, ConfigurationObjectIndex.Main);
 
         var pages = new List<IWizardPageViewModel>
         {

@@ -244,7 +244,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
 			buttonGroupsCollection.AddToSpecificGroup(100, new NorrorelMenuItem[1]
 			{
-				new NorrorelMenuButton(BestmixToken.Button_GeneratePreview, NorrorelImage.PrintPreview, ((ViewModelBase)this).CommandBuilder.CreateAsync(Preview, null, Key.None, ModifierKeys.None, hasRight: true), () => HasAccessRead).WithDynamicIsVisible(() => HasFormattedTextContent)
+				new NorrorelMenuButton(BestmixToken.Button_GeneratePreview, NorrorelImage.PrintPreview, ((ViewModelBase)this).CommandBuilder.CreateAsync(Preview, null, Key.None, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => HasAccessRead).WithDynamicIsVisible(() => HasFormattedTextContent)
 			});
 		}
 		private Task Preview()
@@ -350,7 +350,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 		public override async Task CustomizeHeaderFormContext(NorrorelFormContext<Library> formContext)
 		{
 			formContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, (Library x) => x.Description, DisplayWidth._600, null, null, 1);
-			formContext.AddFieldText(NorrorelTranslateToken.Field_Type, (Library x) => x.DomainSubType.DisplayValue, DisplayWidth._300).WithIsReadOnly(x: true).WithIsOneWayBinding(x: true);
+			formContext.AddFieldText(NorrorelTranslateToken.Field_Type, (Library x) => x.DomainSubType.DisplayValue, DisplayWidth._300).WithIsReadOnly(isreadonly: true).WithIsOneWayBinding(isonewaybinding: true);
             formContext.AddFieldCheckBox(BestmixToken.Field_RemoveLineSpacing, (Library x) => x.RemoveLineSpacing).WithDynamicIsVisible((Expression<Func<bool>>)(() => HasFormattedTextContent));
             await Task.FromResult(result: true);
 		}
@@ -364,7 +364,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			}
 			if (showCompendiumType)
 			{
-				norrorelFormContext.AddFieldEnumLookup(BestmixToken.Field_CompendiumType, (Library x) => x.CompendiumTypeName, BestmixCompendiumType.GetAll(), CompendiumTypeChanged, DisplayWidth._300, hasNoEntry: false);
+				norrorelFormContext.AddFieldEnumLookup(BestmixToken.Field_CompendiumType, (Library x) => x.CompendiumTypeName, BestmixCompendiumType.GetAll(), CompendiumTypeChanged, DisplayWidth._300, allowNullInput: false);
 			}
 			norrorelFormContext.DynamicEntity = () => Entity;
 			return norrorelFormContext;
@@ -606,12 +606,12 @@ namespace Bestmix.Frontend.ViewModels.Management
 				// HasPendingChanges comparing the entity instead.
 				if (base.Entity != null && value != base.Entity.TextContent.GetText(base.Entity.LanguageId) && ShowRegularTextContent)
 				{
-					base.Entity.TextContent.SetText(base.Entity.LanguageId, value, changed: false);
+					base.Entity.TextContent.SetText(base.Entity.LanguageId, value, forceCopyToOthers: false);
 				}
 				// LanguageId 0 means the item has no language set yet, so nothing is written.
 				if (ShowFieldListRegularTextContent && SelectedListValue != null && SelectedListValue.LanguageId != 0)
 				{
-					SelectedListValue.TextContent.SetText(SelectedListValue.LanguageId, value, changed: false);
+					SelectedListValue.TextContent.SetText(SelectedListValue.LanguageId, value, forceCopyToOthers: false);
 				}
 			}
 		}
@@ -631,7 +631,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 				this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(ContentFormattedText)));
 				if (base.Entity != null && value != base.Entity.TextContent.GetText(base.Entity.LanguageId) && ShowFormattedTextContent)
 				{
-					base.Entity.TextContent.SetText(base.Entity.LanguageId, value, changed: false);
+					base.Entity.TextContent.SetText(base.Entity.LanguageId, value, forceCopyToOthers: false);
 				}
 			}
 		}
@@ -655,7 +655,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 				// When the two are equal, the item is not updated.
 				if (base.Entity != null && value != base.Entity.TextContent.GetText(base.Entity.LanguageId) && ShowFieldListFormattedTextContent && SelectedListValue != null && SelectedListValue.LanguageId != 0)
 				{
-					SelectedListValue.TextContent.SetText(SelectedListValue.LanguageId, value, changed: false);
+					SelectedListValue.TextContent.SetText(SelectedListValue.LanguageId, value, forceCopyToOthers: false);
 				}
 			}
 		}
@@ -672,7 +672,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			NorrorelFormContext<Library> ctx = new NorrorelFormContext<Library>();
             IList<ListDataLanguage> allLanguages = await ((ViewModelBase)this).ApiClient.GetListObjects<ListDataLanguage>(null);
             NorrorelGridContext<ListDataLanguage> gridContext = ((ViewModelBase)this).GridContextBuilder.CreateLookupEditContext(() => allLanguages);
-			ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Language, (Library x) => x.Language, gridContext, DisplayWidth._300, ContentLanguageSelected).WithHideClear(x: true).WithAllowNullInput(x: false);
+			ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Language, (Library x) => x.Language, gridContext, DisplayWidth._300, ContentLanguageSelected).WithHideClear(hideClear: true).WithAllowNullInput(allowNullInput: false);
 			ctx.DynamicEntity = () => Entity;
 			return await Task.FromResult(ctx);
 		}
@@ -719,7 +719,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			{
 				foreach (LibraryListValue item in (Collection<LibraryListValue>)base.Entity.ListValues)
 				{
-					if (!FieldListEmbeddedParametersViewModel.ValidateEmbeddedParameters(item.TextContent, isFieldListValue: true))
+					if (!FieldListEmbeddedParametersViewModel.ValidateEmbeddedParameters(item.TextContent, enableGaps: true))
 					{
 						base.DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ParameterRestrictionsIncorrectMsg, BestmixToken.MsgBox_ParameterSetupIncorrectInFieldListItem.WithParams(item.Code));
 						return false;
@@ -850,7 +850,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			NorrorelFormContext<LibraryListValue> ctx = new NorrorelFormContext<LibraryListValue>();
             IList<ListDataLanguage> allLanguages = await ((ViewModelBase)this).ApiClient.GetListObjects<ListDataLanguage>(null);
             NorrorelGridContext<ListDataLanguage> gridContext = ((ViewModelBase)this).GridContextBuilder.CreateLookupEditContext(() => allLanguages);
-			ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Language, (LibraryListValue x) => x.Language, gridContext, DisplayWidth._300, ContentFieldListLanguageSelected).WithHideClear(x: true).WithAllowNullInput(x: false)
+			ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Language, (LibraryListValue x) => x.Language, gridContext, DisplayWidth._300, ContentFieldListLanguageSelected).WithHideClear(hideClear: true).WithAllowNullInput(allowNullInput: false)
 				.WithDynamicIsEnabled((Expression<Func<bool>>)(() => FieldListValueSectionIsEnabled));
 			ctx.DynamicEntity = () => SelectedListValue;
 			return await Task.FromResult(ctx);
@@ -860,7 +860,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 			// The path is cleared so a file from an earlier item does not appear against this one.
 			PicturePath = null;
 			NorrorelFormContext<LibraryEditViewModel> norrorelFormContext = new NorrorelFormContext<LibraryEditViewModel>();
-			_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Image, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFieldListFileSelected, null, "Pictures|*.jpg;*.jpeg;*.png;*.gif;*.tif;*.svg;*.bmp").WithIsTextEditable(x: false).WithIsRequired(x: true)
+			_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Image, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFieldListFileSelected, null, "Pictures|*.jpg;*.jpeg;*.png;*.gif;*.tif;*.svg;*.bmp").WithIsTextEditable(isTextEditable: false).WithIsRequired(isRequired: true)
 				.WithDynamicIsEnabled((Expression<Func<bool>>)(() => FieldListValueSectionIsEnabled));
 			norrorelFormContext.DynamicEntity = () => this;
 			return norrorelFormContext;
@@ -952,14 +952,14 @@ namespace Bestmix.Frontend.ViewModels.Management
 			norrorelGridContext.ShowAutoFilterRow = false;
 			// Codes are at most 20 characters. Each cell is marked when empty or duplicated, and
 			// it can be read-only per row.
-			NorrorelGridField firstColumn = norrorelGridContext.AddFieldText(NorrorelTranslateToken.Field_Code, (LibraryListValue x) => x.Code, isEdit: true, OnCodeCellEdited).WithMaxLength(20).WithDecorator(CodeDecorator)
+			NorrorelGridField firstColumn = norrorelGridContext.AddFieldText(NorrorelTranslateToken.Field_Code, (LibraryListValue x) => x.Code, isEditable: true, OnCodeCellEdited).WithMaxLength(20).WithDecorator(CodeDecorator)
 				.WithDynamicIsReadonly((LibraryListValue x) => x.IsCodeReadOnly);
-			norrorelGridContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, (LibraryListValue x) => x.Description, isEdit: true, OnDescriptionCellEdited).WithIsRequired(x: true).WithWidthInPixels(200).HorizontalAlignment = NorrorelGridFieldAlignment.Left;
+			norrorelGridContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, (LibraryListValue x) => x.Description, isEditable: true, OnDescriptionCellEdited).WithIsRequired(isRequired: true).WithWidthInPixels(200).HorizontalAlignment = NorrorelGridFieldAlignment.Left;
 			norrorelGridContext.UserSettings = base.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Library_ListValue_Grid);
 			norrorelGridContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveListValue, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate (object o)
 			{
 				await RemoveListValue(norrorelGridContext.CurrentItem);
-			}, null, Key.Delete, ModifierKeys.None, hasRight: true), () => HasAccessRead));
+			}, null, Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => HasAccessRead));
 			norrorelGridContext.DynamicItems = () => ListValuesCopyForEdit;
 			norrorelGridContext.NewItemRowPosition = NorrorelNewItemRowPosition.Bottom;
 			norrorelGridContext.NewItemRowDefaultFocusedColumn = firstColumn.FieldBindingPath.ConvertToSafeName();
@@ -1323,11 +1323,11 @@ namespace Bestmix.Frontend.ViewModels.Management
 			{
 				// Pictograms accept only SVG and always need a file. Other images are optional and
 				// accept common raster formats as well as SVG.
-				_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Pictogram, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFileSelected, null, "Pictures (*.svg)|*.svg").WithIsRequired(x: true).WithIsTextEditable(x: false);
+				_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Pictogram, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFileSelected, null, "Pictures (*.svg)|*.svg").WithIsRequired(isRequired: true).WithIsTextEditable(isTextEditable: false);
 			}
 			else
 			{
-				_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Image, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFileSelected, null, "Pictures|*.jpg;*.jpeg;*.png;*.gif;*.tif;*.svg;*.bmp").WithIsRequired(x: false).WithIsTextEditable(x: false);
+				_picturePathField = norrorelFormContext.AddFieldFileEdit(BestmixToken.Field_Image, NorrorelTranslateToken.UILabel_SelectAFile, (LibraryEditViewModel x) => x.PicturePath, DisplayWidth._300, null, OnFileSelected, null, "Pictures|*.jpg;*.jpeg;*.png;*.gif;*.tif;*.svg;*.bmp").WithIsRequired(isRequired: false).WithIsTextEditable(isTextEditable: false);
 			}
 			// Clearing the field goes through OnFileSelected(null), which also removes the
 			// entity's picture.

@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                     File.WriteAllText(logFilePath, response.Result.String);
 
                     // Ask whether the log file should be opened.
-                    bool? dialogResult = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ImportFromExessNotPossible, BestmixToken.MsgBox_ImportExessTitle, MsgBoxButton.YesNo, icon: MsgBoxImage.Error);
+                    bool? dialogResult = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ImportFromExessNotPossible, BestmixToken.MsgBox_ImportExessTitle, MsgBoxButton.YesNo, image: MsgBoxImage.Error);
                     // A dismissed dialog returns null, which is treated as No, so the log is only
                     // opened on an explicit Yes.
                     if (dialogResult ?? false)
@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 
                     // Now we need to show the log file with the messages. They are Success and errors
                     bool? dialogResult = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ImportFromExessPossibleWithLog,
-                        BestmixToken.MsgBox_ImportExessTitle, MsgBoxButton.YesNo, icon: MsgBoxImage.Error);
+                        BestmixToken.MsgBox_ImportExessTitle, MsgBoxButton.YesNo, image: MsgBoxImage.Error);
                     if (dialogResult ?? false)
                     {
                         NorrorelProcess.Start(logFilePath);

@@ -306,7 +306,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 onValueChanged: x => Task.FromResult(Language1Id = x?.Id ?? 0))
                 .WithIsRequired(true);
 
-            newFormContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages, x => x.ExtraLanguages, 600, () => AllDataLanguages, ExtraLanguagesSelected)
+            newFormContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages, x => x.ExtraLanguages, Norrorel.Framework.Enums.DisplayWidth.Large, () => AllDataLanguages, ExtraLanguagesSelected)
                 .WithDisplayMember(nameof(ListDataLanguage.DescriptionOrNoDescription));
 
             // Writes straight to Library.RemoveLineSpacing, so the setting stays on the library

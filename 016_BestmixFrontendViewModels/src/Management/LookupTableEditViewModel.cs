@@ -723,7 +723,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
             // row's Values must contain an entry for each input and result parameter, or the
             // lookup fails when rendering. Read-only state is decided per cell from IsBlocked. The
             // parameter code is the key for column-specific user settings.
-            var field = ctx.AddFieldVariableType("paramvalue", tokenText, x => x.Values[parameter.Id].VisualValue, x => x.Values[parameter.Id].DataType, x => x.Values[parameter.Id].ListValues, e => e.Values[parameter.Id].NumberOfDecimals, 2000, true, OnGridCellUserEdited, null, null, SettingForParameterListValuesGrid, SettingForParameterListValuesLookup).WithDynamicIsReadonly(row => row.Values[parameter.Id].IsBlocked).WithHasDynamicUserSetting(nameof(Parameter), parameter.Code);
+            var field = ctx.AddFieldVariableType("paramvalue", tokenText, x => x.Values[parameter.Id].VisualValue, x => x.Values[parameter.Id].DataType, x => x.Values[parameter.Id].ListValues, e => e.Values[parameter.Id].NumberOfDecimals, 2000, true, OnGridCellUserEdited, null, null, SettingForParameterListValuesGrid, SettingForParameterListValuesLookup).WithDynamicIsReadonly<LookupTableParameterValuesRow>(row => row.Values[parameter.Id].IsBlocked).WithHasDynamicUserSetting(nameof(Parameter), parameter.Code);
             field.IsSortable = false;
             field.Band = band;
         }

@@ -587,9 +587,9 @@ namespace Bestmix.Frontend.ViewModels.Management
         private void CreateNutrientSelectionTableGridContext()
         {
             NutrientSelectionTableSelectionValueViewModel = NutrientSelectionTableSelectionValueViewModel<LotTemplateEditViewModel>.Build(
-                editVm: this,
-                tableUserSettingKey: UserSettingKey.LotTemplate_Edit_NutrientSelectionTableSelectionGrid,
-                perFolderTableUserSettingKey: UserSettingKey.LotTemplate_Edit_NutrientSelectionTableSelectionPerFolderGrid);
+                viewModel: this,
+                userSettingKeyPerNst: UserSettingKey.LotTemplate_Edit_NutrientSelectionTableSelectionGrid,
+                userSettingKeyPerFolder: UserSettingKey.LotTemplate_Edit_NutrientSelectionTableSelectionPerFolderGrid);
         }
 
         #endregion

@@ -165,7 +165,7 @@ public class NutrientReferenceTableEditViewModel : EditViewModelBase<NutrientRef
 		ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Nutrient.ExtendedDescription)
 			.WithIsVisible(false);
 		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.VisualValue, true, 
-			x => x.NutrientDisplayFormatter.AbsoluteNumberOfDecimals, onCellValueChanged: OnNutrientValueChanged);
+			x => x.NutrientDisplayFormatter.AbsoluteNumberOfDecimals, onGridCellUserEdited: OnNutrientValueChanged);
 		ctx.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientDisplayFormatter.AbsoluteUnit.DescriptionOrNoDescription);
 
 		// This is a lambda, so the grid reads the property each time and picks up the instance
@@ -174,7 +174,7 @@ public class NutrientReferenceTableEditViewModel : EditViewModelBase<NutrientRef
 		ctx.ContextMenuItems = new NorrorelMenuItemCollection(
 			new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete,
 					CommandBuilder.CreateAsync(() => this.RemoveEntities(ctx.SelectedItems)), 
-				visible: () => this.HasAccessRead)
+				hasAccess: () => this.HasAccessRead)
 		);
 		ctx.UserSettings = this.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.NutrientReferenceTable_Edit_NutrientReferenceValuesGrid);
 		return ctx;

@@ -657,7 +657,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                         x => x
                             .MinimumVisualValue, CreateListValuesLookupContext(),
                         DisplayWidth.W300, maxLength: 2000,
-                        defaultValueChanged: (arg) => DefaultValueChanged(arg,
+                        onFieldUserEdited: (arg) => DefaultValueChanged(arg,
                             Entity?.DataType,
                             ParameterType.Minimum));
                     if (minmumDefaultField != null)
@@ -677,7 +677,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                         x => x
                             .MaximumVisualValue, CreateListValuesLookupContext(),
                         DisplayWidth.W300, maxLength: 2000,
-                        defaultValueChanged: (arg) => DefaultValueChanged(arg,
+                        onFieldUserEdited: (arg) => DefaultValueChanged(arg,
                             Entity?.DataType,
                             ParameterType.Maximum));
                     if (maximumDefaultField != null)
@@ -735,7 +735,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                             new NorrorelFilter<ListUnit>(
                                 unit => unit.DomainSubTypeName,
                                 BestmixUnitType.CurrencyUnit.Name),
-                            onValueChanged: CurrencyChanged);
+                            additionalOnSelectItemChanged: CurrencyChanged);
                 }
             }
             else
@@ -1014,7 +1014,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
         var buttonCreator = new ConfigurationButtonCreator();
         var unitSystemButton = buttonCreator.CreateNewButtonForDetailSubTypeWithImmediateProcessing(this,
             BestmixDomainType.UnitSystem, BestmixImage.UnitSystem, BestmixDomainType.Parameter,
-            customButtonToken: null, customDomainType: null, isVisibleFunction: () => Entity?.IsNumeric ?? false);
+            overlayDomainType: null, configurationCustomType: null, canExecute: () => Entity?.IsNumeric ?? false);
         unitSystemButton.Priority = 70;
         buttonGroupsCollection.AddToSpecificGroup(100, 
             unitSystemButton.WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.ParameterFunction_UnitSystem)));
@@ -1142,7 +1142,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                 BestmixToken.Field_ReadOnly,
                 x => x.IsReadOnly,
                 isEditable: true,
-                cellValueChanged: OnIsReadonlyEdited);
+                onGridCellUserEdited: OnIsReadonlyEdited);
         ctx.AddFieldCheckBox(
                 BestmixToken.Field_AllowReference,
                 x => x.AllowReference,
@@ -1154,7 +1154,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                 BestmixToken.Field_IndexParameterCheckbox,
                 x => x.IsIndex,
                 isEditable: true,
-                cellValueChanged: OnIsIndexEdited);
+                onGridCellUserEdited: OnIsIndexEdited);
 
         ctx.ContextMenuItems = new NorrorelMenuItemCollection
         {
@@ -1163,7 +1163,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                 NorrorelImage.Delete,
                 CommandBuilder.CreateAsync(async o =>
                     await RemoveParameter(ctx.SelectedItems)),
-                isEnabled: () => HasAccessRead)
+                hasAccess: () => HasAccessRead)
         };
 
         ctx.UserSettings =

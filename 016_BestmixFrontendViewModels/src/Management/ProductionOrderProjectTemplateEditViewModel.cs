@@ -457,10 +457,10 @@ NorrorelMenuItemCollection GetSelectFunctions()
     {
         return new NorrorelMenuItemCollection
         {
-            new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, CommandBuilder.Create(() => SetSelectRows(true), CanSetSelectRows), () => HasAccessUpdate, sortOrderInGroup: 240),
-            new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, CommandBuilder.Create(() => SetSelectRows(false), CanSetSelectRows), () => HasAccessUpdate, sortOrderInGroup: 250),
-            new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, CommandBuilder.Create(() => SetSelectColumns(true), CanSetSelectColumn), () => HasAccessUpdate, sortOrderInGroup: 260),
-            new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn, CommandBuilder.Create(() => SetSelectColumns(false), CanSetSelectColumn), () => HasAccessUpdate, sortOrderInGroup: 270),
+            new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, CommandBuilder.Create(() => SetSelectRows(true), CanSetSelectRows), () => HasAccessUpdate, priority: 240),
+            new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, CommandBuilder.Create(() => SetSelectRows(false), CanSetSelectRows), () => HasAccessUpdate, priority: 250),
+            new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, CommandBuilder.Create(() => SetSelectColumns(true), CanSetSelectColumn), () => HasAccessUpdate, priority: 260),
+            new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn, CommandBuilder.Create(() => SetSelectColumns(false), CanSetSelectColumn), () => HasAccessUpdate, priority: 270),
         };
     }
 

@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Management
         DialogProvider.ShowMessageBox(this, BestmixToken.UiLabel_OpenPushPullFrameworkFilterEntitiesInsufficientRights,
           BestmixDomainType.PushPullFramework.TranslateToken);
 
-        await TryCloseAsync(cancel: true);
+        await TryCloseAsync(dialogResult: true);
         return;
       }
 

@@ -376,7 +376,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
                 var reportDefinition = Entity;
                 reportDefinition.DataSource = await new FrontEndReportHelper(this).GetReportDataSource(new ReportDefinition(), Entity?.DomainType?.Name,
                     allowedListIds, Entity.IsOverviewReport, ClientContext.Session.LoggedInUserId, settings, new List<int>(), null, Entity.ExcludedDataSourceCategories, reportSideLoadedData, false, Entity.ReportType.Name,
-                    libraryIds: libraryIds);
+                    usedLibraryIds: libraryIds);
             }
             else
             {
@@ -550,14 +550,14 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
 
             var recipes = await ApiClient.GetListObjects<ListRecipe>();
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRecipe.WithParams(Entity.IsOverviewReport ? "1" : ""), x => (ListRecipe)x.PreviewEntity, recipes, recipeFilter,
-                    onSelectionChanged: async l => await CreateReportContext())
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
                 .WithDisplayWidth(Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeToHaveReportData, this));
 
             if (Entity.IsOverviewReport)
             {
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRecipe.WithParams("2"), x => (ListRecipe)x.OverviewPreviewEntity, recipes, recipeFilter,
-                        onSelectionChanged: async l => await CreateReportContext())
+                        additionalOnSelectItemChanged: async l => await CreateReportContext())
                     .WithDisplayWidth(Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeToHaveReportData, this));
             }
@@ -575,14 +575,14 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
 
             var rations = await ApiClient.GetListObjects<ListRation>();
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRation.WithParams(Entity.IsOverviewReport ? "1" : ""), x => (ListRation)x.PreviewEntity, rations, rationReadRightsFilter,
-                    onSelectionChanged: async l => await CreateReportContext())
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
                 .WithDisplayWidth(Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationToHaveReportData, this));
 
             if (Entity.IsOverviewReport)
             {
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRation.WithParams("2"), x => (ListRation)x.OverviewPreviewEntity, rations, rationReadRightsFilter,
-                        onSelectionChanged: async l => await CreateReportContext())
+                        additionalOnSelectItemChanged: async l => await CreateReportContext())
                     .WithDisplayWidth(Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationToHaveReportData, this));
             }
@@ -596,7 +596,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
 
                 var configurations = await ApiClient.GetListObjects<ListConfiguration>();
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.UiLabel_Configuration.WithParams("2"), x => (ListConfiguration)x.OverviewPreviewEntity, configurations, configurationFilter,
-                        onSelectionChanged: async l => await CreateReportContext())
+                        additionalOnSelectItemChanged: async l => await CreateReportContext())
                     .WithDisplayWidth(Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectConfigurationToHaveReportData, this));
             }
@@ -608,7 +608,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var recipeProjectReadRightsFilter = new NorrorelFilter<ListRecipeProject>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             var recipeProjects = await ApiClient.GetListObjects<ListRecipeProject>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListRecipeProject)x.PreviewEntity, recipeProjects, recipeProjectReadRightsFilter,
-                    onSelectionChanged: async l => await CreateReportContext())
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
                 .WithDisplayWidth(Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeProjectToHaveReportData, this));
         }
@@ -619,7 +619,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var rationProjectReadRightsFilter = new NorrorelFilter<ListRationProject>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             var rationProjects = await ApiClient.GetListObjects<ListRationProject>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListRationProject)x.PreviewEntity, rationProjects, rationProjectReadRightsFilter,
-                    onSelectionChanged: async l => await CreateReportContext())
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
                 .WithDisplayWidth(Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationProjectToHaveReportData, this));
         }
@@ -630,7 +630,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             // Product reports select a product master, not a product; it is resolved to its active
             // product when the data source is built.
             formContext.AddFieldForeignKeyLookup(this, this, BestmixDomainType.Product.TranslateToken, x => (ListProductMaster)x.PreviewEntity, productMasters, null,
-                    onSelectionChanged: async l => await CreateReportContext())
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
                 .WithDisplayWidth(Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectProductMasterToHaveReportData, this));
         }

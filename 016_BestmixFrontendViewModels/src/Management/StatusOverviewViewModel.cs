@@ -54,17 +54,17 @@ namespace Bestmix.Frontend.ViewModels.Management
             }
 
             // Missing features are treated as not licensed instead of throwing.
-            if (!this.Permissions.HasFeature(BestmixFeature.UseProducts, exceptionIfFeatureDoesNotExist: false))
+            if (!this.Permissions.HasFeature(BestmixFeature.UseProducts, throwExceptionIfNoPermission: false))
             {
                 allTypes.Remove(BestmixStatusType.ProductStatus);
             }
 
-            if (!this.Permissions.HasFeature(BestmixFeature.Feed, exceptionIfFeatureDoesNotExist: false))
+            if (!this.Permissions.HasFeature(BestmixFeature.Feed, throwExceptionIfNoPermission: false))
             {
                 allTypes.Remove(BestmixStatusType.RationStatus);
             }
 
-            if (!this.Permissions.HasFeature(BestmixFeature.MultiblendGold, exceptionIfFeatureDoesNotExist: false))
+            if (!this.Permissions.HasFeature(BestmixFeature.MultiblendGold, throwExceptionIfNoPermission: false))
             {
                 allTypes.Remove(BestmixStatusType.ContractStatus);
             }

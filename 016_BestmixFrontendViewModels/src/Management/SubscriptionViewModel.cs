@@ -153,7 +153,7 @@ namespace Bestmix.Frontend.ViewModels.Management
         {
             var formContext = new NorrorelFormContext<Bestmix.Domain.DomainObjects.User>();
             var subscriptionPlanLookupContext = GridContextBuilder.CreateComboBoxContext(_availablePlans,
-                onSelectedItemChanged: null,
+                selectedItemChanged: null,
                 x => x.DisplayValue,
                 x => x.Code);
 
@@ -505,7 +505,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 new NorrorelMenuButton(Bestmix.Domain.TranslateTokens.BestmixToken.MsgBox_RemoveSelectedOptionsTitle,
                     NorrorelImage.Delete,
                     CommandBuilder.CreateAsync(RemoveOptions, () => SubscriptionGridContext.SelectedItem != null && IsViewEnabled,
-                        Key.Delete, ModifierKeys.None, operationRequired: true),
+                        Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand: true),
                     () => HasAccessUpdate),
             };
             subscriptionGridContext.ShowAutoFilterRow = false;

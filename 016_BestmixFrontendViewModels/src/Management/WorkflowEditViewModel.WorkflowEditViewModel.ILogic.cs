@@ -111,7 +111,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 		if (hasRightsfilterEntities != true)
 		{
 			DialogProvider.ShowMessageBox(this, BestmixToken.UiLabel_OpenWorkflowFilterEntitiesInsufficientRights, BestmixDomainType.Workflow.TranslateToken);
-			await TryCloseAsync(canClose: true);
+			await TryCloseAsync(dialogResult: true);
 			return;
 		}
 
@@ -184,7 +184,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 		}
 
 		// Runs after the child errors are merged so the tab error markers include them.
-		await TabValidator.ValidateAllTabs(setIsValid: false);
+		await TabValidator.ValidateAllTabs(onlyRefresh: false);
 
 		if (HasValidationErrors)
 		{
@@ -248,7 +248,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 					{
 						Entity.WorkflowSettings.EmailWorkflowStepName = arg;
 						return Task.FromResult(true);
-					}, DisplayWidth.Fixed300, asDialog: true);
+					}, DisplayWidth.Fixed300, allowNullInput: true);
 		formContext.AddFieldCheckBox(BestmixToken.Field_AuditTrailAskReasonForChange, e => e.WorkflowSettings.AskReasonForChange);
 		formContext.AddFieldCheckBox(BestmixToken.Field_ChangeStatusSubRecipesWithoutWorkflow, e => e.WorkflowSettings.ChangeSubRecipeStatus);
 		formContext.Entity = Entity;
@@ -481,7 +481,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 					}
 				}
 			}
-		}, buttonKey: Key.Delete);
+		}, key: Key.Delete);
 		return new NorrorelMenuButton(NorrorelTranslateToken.Button_Delete, NorrorelImage.Delete, dialog);
 	}
 
@@ -583,7 +583,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 
 	private async Task LoadQueryDefinitionControl()
 	{
-		var factory = await QueryViewModelFactory.CreateInstance(this, () => false, _queryDefinitionType, isSearchDialog: false, loadFiltersDro: false);
+		var factory = await QueryViewModelFactory.CreateInstance(this, () => false, _queryDefinitionType, isComplianceSettingsQueryDefinition: false, buildFilterForCompendium: false);
 
 		var viewModelToDtoMapper = factory.CreateViewModelToDtoMapper();
 		QueryDefinitionControlViewModel = new QueryDefinitionControlViewModel(this, factory, viewModelToDtoMapper, _queryDefinitionType, async json =>

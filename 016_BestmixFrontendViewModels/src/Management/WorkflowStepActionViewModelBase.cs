@@ -214,7 +214,7 @@ public abstract class WorkflowStepActionViewModelBase : ViewModelBase
         var formContext = new NorrorelFormContext<WorkflowStepAction>();
         var statusFromContext = BuildStatusFromContext();
         formContext.AddFieldLookupedit(BestmixToken.Field_From, x => x.StatusFrom, statusFromContext,
-                300, OnStatusFromSelected)
+                DisplayWidth.Medium, OnStatusFromSelected)
             .WithIsRequired();
         formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_Workflow_To, x => x.StatusTo,
                 listToStatuses, null, null,

@@ -296,7 +296,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 NotifyOfPropertyChange(() => IsMinimumTotalSelected);
                 NotifyOfPropertyChange(() => IsMinimumPerRoleSelected);
                 await RebuildStepFormContexts();
-            }, width: DisplayWidth.Width300).WithIndentation(25);
+            }, displayWidth: DisplayWidth.Width300).WithIndentation(25);
 
             ctx.AddFieldNumericInt(BestmixToken.Field_Number, x => x.ApprovalSettings.MinimumTotal, DisplayWidth.Width150, val =>
             {
@@ -368,7 +368,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                     Entity.StatusAfterRejectId = null;
 
                 return Task.FromResult(true);
-            }, width: DisplayWidth.Width300).WithIndentation(50);
+            }, displayWidth: DisplayWidth.Width300).WithIndentation(50);
 
             // The status lookup is visible and required only for the specific-step option.
             BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, token: BestmixToken.Field_Status, expr: x => x.StatusAfterReject, objects: availableStatuses, setFormValue: async x =>

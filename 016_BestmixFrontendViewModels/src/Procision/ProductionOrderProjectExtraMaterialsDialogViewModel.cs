@@ -89,7 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
 
             // The header checkbox starts checked and flips every row through
             // SetSelectionForAllPOs, so the header and the rows must be kept in step by hand.
-            ctx.AddFieldCheckBox(BestmixToken.Field_Select, x=> x.IsSelected, isMandatory: true)
+            ctx.AddFieldCheckBox(BestmixToken.Field_Select, x=> x.IsSelected, isEditable: true)
                 .WithShowHeaderCheckBox()
                 .WithHeaderCheckboxDefaultChecked()
                 .WithHeaderCheckboxChanged(SetSelectionForAllPOs);

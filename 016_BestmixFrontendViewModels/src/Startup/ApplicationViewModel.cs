@@ -520,7 +520,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
         public async Task<IOverviewViewModel> ShowApplication(NorrorelDomainCategory category, NorrorelDomainType domainType = null)
         {
             IOverviewViewModel overviewVm = null;
-            using (WaitCursor.CreateWaitCursor(useSpinner: false))
+            using (WaitCursor.CreateWaitCursor(lockApplication: false))
             {
                 switch (category.Name)
                 {
@@ -572,7 +572,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             // stored name.
             async Task OpenMostRecent(EntityManagementViewModel vm, NorrorelUserSettingKey type, NorrorelDomainType defaultDomainType)
             {
-                var mostRecentType = UserSettingsService.Data.CreateDataUserSetting(type, dataType: NorrorelDataType.Text, data: null).Data as string;
+                var mostRecentType = UserSettingsService.Data.CreateDataUserSetting(type, datatype: NorrorelDataType.Text, defaultValue: null).Data as string;
                 var domainType = NorrorelDomainType.GetAll().SingleOrDefault(x =>  x.Name == mostRecentType) ?? defaultDomainType;
                 await vm.OpenEntityOverview(domainType);
             }
@@ -816,9 +816,9 @@ namespace Bestmix.Frontend.ViewModels.Startup
                         // are set silently. The working dataset below reads the data settings
                         // directly.
                         UserSettingsService.Controls.SetAllKeyValues(
-                            userSetting.ControlUserSettings.ToDictionary(x => x.Key, x => x.Value), raisePropertyChangedAndSave: true);
+                            userSetting.ControlUserSettings.ToDictionary(x => x.Key, x => x.Value), notifyControls: true);
                         UserSettingsService.Data.SetAllKeyValues(
-                            userSetting.DataUserSettings.ToDictionary(x => x.Key, x => x.Value), raisePropertyChangedAndSave: false);
+                            userSetting.DataUserSettings.ToDictionary(x => x.Key, x => x.Value), notifyControls: false);
 
                         var dataSet = new WorkingDataSet(ClientContext);
                         dataSet.CopyUserSettingsToWorkingDataset(UserSettingsService.Data);

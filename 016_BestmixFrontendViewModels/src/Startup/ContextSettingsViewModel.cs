@@ -1154,7 +1154,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			};
 			NorrorelImage? valueImage2 = BestmixImage.RefreshUserPermissions;
 			// Refresh permissions becomes read-only while a details screen is open.
-			norrorelFormContext3.AddFieldButton(localize2, toolTip2, displayWidth2, valueLostFocusCommand2, null, valueImage2, NorrorelFormFieldContentAlignment.Stretch, readOnly: false).WithDynamicIsReadOnly(() => IsRefreshPermissionsDisabled).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.Button_RefreshPermissions), BestmixToken.UiLabel_RefreshPermissions_Info, this));
+			norrorelFormContext3.AddFieldButton(localize2, toolTip2, displayWidth2, valueLostFocusCommand2, null, valueImage2, NorrorelFormFieldContentAlignment.Stretch, showExceptionAsFormFieldFailure: false).WithDynamicIsReadOnly(() => IsRefreshPermissionsDisabled).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.Button_RefreshPermissions), BestmixToken.UiLabel_RefreshPermissions_Info, this));
 			if (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.UserSetting_OptimizationSettings))
 			{
                 NorrorelFormContext<ContextSettingsViewModel> norrorelFormContext4 = norrorelFormContext;
@@ -1178,7 +1178,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			DisplayWidth displayWidth3 = DisplayWidth._300;
 			Func<INorrorelFormField, Task> valueLostFocusCommand3 = async delegate
 			{
-				using (base.WaitCursor.CreateWaitCursor(blockUserInput: false))
+				using (base.WaitCursor.CreateWaitCursor(lockApplication: false))
 				{
 					await base.UserSettingsService.LoadUserSettings();
 				}
@@ -1192,7 +1192,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			DisplayWidth displayWidth4 = DisplayWidth._300;
 			Func<INorrorelFormField, Task> valueLostFocusCommand4 = async delegate
 			{
-				using (base.WaitCursor.CreateWaitCursor(blockUserInput: false))
+				using (base.WaitCursor.CreateWaitCursor(lockApplication: false))
 				{
 					await base.UserSettingsService.SaveUserSettings();
 				}
@@ -1205,7 +1205,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			DisplayWidth displayWidth5 = DisplayWidth._300;
 			Func<INorrorelFormField, Task> valueLostFocusCommand5 = async delegate
 			{
-				using (base.WaitCursor.CreateWaitCursor(blockUserInput: false))
+				using (base.WaitCursor.CreateWaitCursor(lockApplication: false))
 				{
 					await DeleteUserSettings();
 				}
@@ -1228,7 +1228,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
 		private async Task RefreshPermissions()
 		{
-			using (base.WaitCursor.CreateWaitCursor(blockUserInput: true))
+			using (base.WaitCursor.CreateWaitCursor(lockApplication: true))
 			{
 				IsUserSettingsFlyoutEnabled = false;
 				if (base.NotificationApiClient.IsConnected)
@@ -1302,7 +1302,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                     NorrorelImage? valueImage = NorrorelImage.LoginAs;
                     // Login-as is offered only when not impersonating; the dynamic read-only state
                     // blocks it while details screens are open.
-                    norrorelFormContext2.AddFieldButton(localize, toolTip, displayWidth, valueLostFocusCommand, null, valueImage, NorrorelFormFieldContentAlignment.Stretch, readOnly: false).WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.Button_LoginAs), BestmixToken.UiLabel_LoginAs_Info, this));
+                    norrorelFormContext2.AddFieldButton(localize, toolTip, displayWidth, valueLostFocusCommand, null, valueImage, NorrorelFormFieldContentAlignment.Stretch, showExceptionAsFormFieldFailure: false).WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.Button_LoginAs), BestmixToken.UiLabel_LoginAs_Info, this));
                 }
             }
 			if (base.ClientContext.Session.IsRunningInImpersonationMode == true)
@@ -1320,7 +1320,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                     NorrorelImage? valueImage = NorrorelImage.MoveLeft;
                     // The original user's full name falls back to a generic label when it is
                     // empty.
-                    norrorelFormContext3.AddFieldButton(localize, toolTip, displayWidth, valueLostFocusCommand, null, valueImage, NorrorelFormFieldContentAlignment.Stretch, readOnly: true).WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.UiLabel_SwitchBackToOriginalUser_InfoTitle), BestmixToken.UiLabel_SwitchBackToOriginalUser_Info, this));
+                    norrorelFormContext3.AddFieldButton(localize, toolTip, displayWidth, valueLostFocusCommand, null, valueImage, NorrorelFormFieldContentAlignment.Stretch, showExceptionAsFormFieldFailure: true).WithDynamicIsReadOnly(() => AreDetailsScreenOpen).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, ((NorrorelTranslateToken)BestmixToken.Tooltip_FieldInformation).WithParams(BestmixToken.UiLabel_SwitchBackToOriginalUser_InfoTitle), BestmixToken.UiLabel_SwitchBackToOriginalUser_Info, this));
                 }
             }
 			NorrorelFormContext<ContextSettingsViewModel> norrorelFormContext4 = norrorelFormContext;
@@ -1350,7 +1350,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			{
 				return;
 			}
-			using (base.WaitCursor.CreateWaitCursor(blockUserInput: false))
+			using (base.WaitCursor.CreateWaitCursor(lockApplication: false))
 			{
 				using (Conductor.Disable())
 				{
@@ -1395,7 +1395,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
 		private async Task SwitchBackToOriginalUser()
 		{
-			using (base.WaitCursor.CreateWaitCursor(blockUserInput: false))
+			using (base.WaitCursor.CreateWaitCursor(lockApplication: false))
 			{
 				using (Conductor.Disable())
 				{
@@ -1455,7 +1455,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             WizardContext context = new WizardContext(pages, wizardSettings);
             // Finish starts disabled; the wizard pages presumably enable it.
             context.IsFinishEnabled = false;
-            await base.DialogProvider.ShowWizard(context, this, keepRunning: true);
+            await base.DialogProvider.ShowWizard(context, this, showModal: true);
         }
 
         private async Task ShowMultiUserDataControl()

@@ -35,7 +35,7 @@ using Newtonsoft.Json;
 
 namespace Norrorel.Framework.Frontend.ViewModels.Base;
 
-public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, INorrorelViewModel, IHandle<UiLanguageChanged>, ICanExecuteApiFunction, IHasProgressNotification
+public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, INorrorelViewModel, IHandle<UiLanguageChanged>, ICanExecuteApiFunction, IHasProgressNotification, ICanExecuteSharedFunction
 {
     private static int _counter = 0;
     private static IApplicationServices? _applicationServices;
@@ -498,6 +498,11 @@ public abstract class ViewModelBase : Conductor<IScreen>.Collection.OneActive, I
     protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
         OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+    }
+
+    protected void OnPropertyChanged<TProperty>(System.Linq.Expressions.Expression<Func<TProperty>> property)
+    {
+        NotifyOfPropertyChange(property);
     }
 
     public override async Task TryCloseAsync(bool? dialogResult = null)

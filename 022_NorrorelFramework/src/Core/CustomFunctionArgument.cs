@@ -7,7 +7,19 @@ namespace Norrorel.Framework.Core
         /// </summary>
         public static implicit operator FunctionArgument(CustomFunctionArgument custom)
         {
-            return new FunctionArgument().WithJsonObject(custom);
+            return new FunctionArgument().WithJsonObject(custom).WithPassThroughObject(custom.PassThroughObject);
+        }
+
+        /// <summary>
+        /// Handed on to the converted FunctionArgument; like there, it is never serialized.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public object? PassThroughObject { get; set; }
+
+        public FunctionArgument WithPassThroughObject(object value)
+        {
+            PassThroughObject = value;
+            return this;
         }
     }
 }

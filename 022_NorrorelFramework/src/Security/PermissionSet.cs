@@ -948,7 +948,7 @@ namespace Norrorel.Framework.Security
 
         }
 
-        public bool CheckForGivenDomainTypeSecurityProperty<TList>(IList<TList> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission, HashSet<string> specificVersionsToCheck, bool takePermissionFromList = false) where TList : IListObject
+        public bool CheckForGivenDomainTypeSecurityProperty<TList>(IList<TList> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission = EntityPermission.Read, HashSet<string> specificVersionsToCheck = null, bool takePermissionFromList = false) where TList : IListObject
         {
             // True only when filtering removes nothing. It relies on the filter returning each
             // allowed record once.
@@ -1656,7 +1656,7 @@ namespace Norrorel.Framework.Security
             return folders.Where(x => allowedIds.Contains(x.Id)).ToList();
         }
 
-        public List<TList> FilterForGivenDomainTypeSecurityProperty<TList>(IList<TList> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission, HashSet<string> specificVersionsToCheck, bool takePermissionFromList = false) where TList : IListObject
+        public List<TList> FilterForGivenDomainTypeSecurityProperty<TList>(IList<TList> listObjects, NorrorelDomainType domainType, string securityPropertyName, EntityPermission minimumRequiredPermission = EntityPermission.Read, HashSet<string> specificVersionsToCheck = null, bool takePermissionFromList = false) where TList : IListObject
         {
             Ensure.NotNull(domainType, "DomainType != null");
 

@@ -9,4 +9,5 @@ public class ImportExportAnalysisValue
     public string NutrientDescription { get; set; }
     public string UnitCode { get; set; }
     public double? Value { get; set; }
+    public bool? SupplyFromEquation { get; set; }
 }

@@ -21,6 +21,7 @@ public class ImportExportProductionOrderCompositionValue : ImportExportCompositi
     public string ExternalReference { get; set; }
     public DateTime? IntakeDate { get; set; }
     public DateTime? ShelflifeDate { get; set; }
+    public double? MaterialPrice { get; set; }
     /// <summary>
     /// The property must be present in the JSON, but Required.Always also rejects an explicit null,
     /// so a value is needed despite the nullable type.

@@ -295,6 +295,11 @@ namespace Bestmix.Domain.DomainObjects.Formulas
         /// </summary>
         [JsonIgnore]
         public Dictionary<int, ProductionProperties> IngredientProductionPropertiesForProductSite;
+        /// <summary>
+        /// Counts the changes an equation script made to the formula during its run.
+        /// </summary>
+        [JsonIgnore]
+        public int LastDomainEventCounter { get; set; }
         private ListPushPullFramework _pushPullFramework;
         private List<int> _pushPullFrameworkIds;
 

@@ -31,7 +31,8 @@ namespace Bestmix.Domain.DomainObjects.Formulas
     IHasNutrientSelectionTableSelection,
     IHasBatchWeight,
     IHasReportDefinitionSelections,
-    IHasLibraryValues
+    IHasLibraryValues,
+    ITemplateWithNutrientSelections
   {
     /// <summary>
     /// Must be called before the collection properties or HasAdditionalExtraInformation,

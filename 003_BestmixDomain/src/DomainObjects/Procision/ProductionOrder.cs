@@ -26,7 +26,7 @@ using Bestmix.Domain.DomainConstants;
 
 namespace Bestmix.Domain.DomainObjects.Procision
 {
-    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow, IHasReportData, IHasCustomerId, IUsesClientSideBusinessLogic, IHasDeclarationSettings, IHasDomainSubType<BestmixProductionOrderSubType>, IHasAnalysis, IHasProductionOrderQuantities, IHasInputResultOnTopParameters, IMaterial
+    public sealed class ProductionOrder : DomainObjectWithCodeDescFolder, IProductionOrderRow, IHasReportData, IHasCustomerId, IUsesClientSideBusinessLogic, IHasDeclarationSettings, IHasDomainSubType<BestmixProductionOrderSubType>, IHasAnalysis, IHasProductionOrderQuantities, IHasInputResultOnTopParameters, IMaterial, IHasCustomerCheck
     {
         private int _templateId;
         private int _poNumber;

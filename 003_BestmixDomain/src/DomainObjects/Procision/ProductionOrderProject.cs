@@ -293,6 +293,13 @@ namespace Bestmix.Domain.DomainObjects.Procision
             }
         }
 
+        /// <summary>
+        /// The materials the project requires, one per global consolidated material constraint.
+        /// </summary>
+        [JsonIgnore]
+        public IEnumerable<Bestmix.Domain.Dtos.Procision.RequiresMaterial> RequiresMaterials =>
+            ProductionOrderConsolidatedMaterialConstraints?.Select(x => new Bestmix.Domain.Dtos.Procision.RequiresMaterial(x)) ?? [];
+
         [DatabaseField]
         [FieldToken("Field_OptimizationType")]
         [RequiredField]

@@ -1,4 +1,6 @@
 using Norrorel.Framework.Attributes;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DomainObjects.Domainkeys;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.ListObjects;
@@ -10,7 +12,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
     /// Price list price row keyed by price list, ingredient, site and customer; short JSON names
     /// keep the serialized batch small.
     /// </summary>
-    public class BatchProcessingIngredientPricelistPricesBaseRow : BatchProcessingRowBase, IHasIngredientPricelistPrice
+    public class BatchProcessingIngredientPricelistPricesBaseRow : BatchProcessingRowBase, IHasIngredientPricelistPrice, IHasDisplayValue, IHasDomainKey
     {
         private int _currencyId;
 

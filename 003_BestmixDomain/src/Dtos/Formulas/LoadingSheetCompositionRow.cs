@@ -1173,6 +1173,14 @@ public class LoadingSheetCompositionRow : BlobValue, IHasDisplaySequence
     public bool? IsVisibleInRationSheet => Print && Math.Abs(DryMatterRange ?? 0) >= 1e-8 && Math.Abs(DryMatterStep ?? 0) >= 1e-8;
 
     /// <summary>
+    /// Gets or sets the analysis name of the row; a concentrate row carries the ingredient info
+    /// analysis name after it.
+    /// </summary>
+    public string AnalysisName { get; set; }
+
+    public string IngredientInfoAnalysisName { get; set; }
+
+    /// <summary>
     /// Gets or sets an ingredient overlay description.
     /// </summary>
     [JsonProperty(PropertyName = "OvlDesc")]

@@ -30,6 +30,21 @@ namespace Bestmix.Domain.Dtos.Multiblend
             MultiblendOptimizerGlobalConsumptionMaterialDataType
         { get; }
 
+        /// <summary>
+        /// Set on the variables the priority rule created; false for all others.
+        /// </summary>
+        public bool IsPriorityRuleSolverVariable { get; init; }
+
+        /// <summary>
+        /// The contract of a contract material entry; null for other entries.
+        /// </summary>
+        public string ContractNumber { get; init; }
+
+        /// <summary>
+        /// The amount the entry stands for, when it has one (a stock or contract quantity); null otherwise.
+        /// </summary>
+        public double? Amount { get; init; }
+
         public MultiblendOptimizerGlobalConsumptionMaterialData(
             NorrorelTypedId materialTypedId, 
             int? mappedFromDimensionId,

@@ -33,6 +33,11 @@ public class ProductionOrdersRelatedData
     public Dictionary<int, Dictionary<NorrorelTypedId, List<int>>> LotIdsByLinkedMaterialTypedIdByProductionOrderId { get; set; }
 
     /// <summary>
+    /// The ids of all main production orders that have a material tree here.
+    /// </summary>
+    public IEnumerable<int> AllInvolvedMainProductionOrderIds => MaterialTreeByMainProductionOrderId.Keys;
+
+    /// <summary>
     /// Full reset also drops the material trees.
     /// </summary>
     public void Reset()

@@ -12,7 +12,7 @@ namespace Bestmix.Domain.Dtos.Solver;
 public class ConstraintResponse
 {
     public List<SolverConstraint> Constraints { get; set; }
-    public List<(SolverVariable, RelaxType)> Relax { get; set; }
+    public List<(SolverVariable Variable, RelaxType RequestType)> Relax { get; set; }
     public List<SolverColumn> ColumnsDenominator { get; set; }
     public double DenominatorBasisValue { get; set; }
     public Func<SolverColumn, ICanOptimize, string, string, object, double> ResolveFactorDenominator { get; set; }

@@ -87,6 +87,15 @@ public class SolverColumn
     public double? AverageInclusion { get; set; }
 
     /// <summary>
+    /// Where the column sits among the occurrences of a recipe that occurs several times, used to
+    /// equalize those occurrences.
+    /// </summary>
+    public string LocalReference { get; set; }
+    public NorrorelTypedId ParentFormulaTypedId { get; set; }
+    public int MinimumNumberOfOccurrences { get; set; }
+    public (NorrorelTypedId formulaTypedId, double? exactTotalAmount, double? minimumAmount, double? maximumAmount, double? factor, int? minimumNumberOfOccurrences) ChildConstraints { get; set; }
+
+    /// <summary>
     /// Whether a limit on this column is placed on the variable instead of a separate row, and if
     /// so, as a normal or a fixed limit.
     /// </summary>

@@ -6,4 +6,5 @@ public class SolverColumnsForFormula
 {
     public NorrorelTypedId FormulaTypedId { get; set; }
     public List<SolverColumn> SolverColumns { get; set; }
+    public int MinimumNumberOfOccurrences { get; set; }
 }

@@ -28,6 +28,16 @@ public class SolverModel : IDisposable
     public SolverTerm Objective { get; set; }
 
     /// <summary>
+    /// Constraints built up row by row (name, coefficients, relation, target) before they are
+    /// added to a sub-model's matrix, and the warnings met while building, each message once.
+    /// </summary>
+    public List<SolverConstraint> Constraints { get; } = new List<SolverConstraint>();
+
+    public SolverConstraint CreateNewConstraint() => new SolverConstraint();
+
+    public ConcurrentDictionary<string, InformationMessage> InformationMessages { get; } = new ConcurrentDictionary<string, InformationMessage>();
+
+    /// <summary>
     /// The index is built once, on the first call, from the columns present at that moment. It is
     /// never reset, so columns committed later are missing from it.
     /// </summary>

@@ -43,6 +43,8 @@ public class SolverSubModel : IDisposable {
     public TokenWithParameters Error { get; set; }
     public bool CalculatedPrices { get; set; } = false;
 
+    public NorrorelTypedId EntityTypedId { get; set; }
+
 
     /// <summary>
     /// objectiveFactor defaults to 1; the matrix is created here, so each sub-model owns a separate

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Norrorel.Framework.Core;
 using Bestmix.Domain.DomainObjects.Formulas;
 
@@ -14,5 +15,7 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend
         }
 
         public Recipe EditedRecipe { get; }
+        public int? ChangedInDimensionId { get; set; }
+        public List<int>? AffectedRecipeIds { get; set; }
     }
 }

@@ -23,7 +23,7 @@ public sealed class ListRecipe : ListObjectWithCodeDescFolder<Recipe>,
     IHasDomainSubType<BestmixRecipeSubType>,
     IListFormula,
     IMultiblendListFormula,
-    IHasArticle, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasAnimalType
+    IHasArticle, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasAnimalType, IHasCopyDescriptions
 {
     private string _domainSubTypeName;
     private int _customerId;

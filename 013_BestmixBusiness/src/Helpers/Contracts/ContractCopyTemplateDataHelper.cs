@@ -1,4 +1,5 @@
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.SharedFunctions;
 using Norrorel.Framework.Session;
 using Bestmix.Domain.DomainObjects;
@@ -19,7 +20,7 @@ public static class ContractCopyTemplateDataHelper
 
         // The template status is copied only when the user may see that status; otherwise the
         // contract keeps its own status.
-        if (template.StatusId is not null && await sharedBusinessServices.SecurityManager.HasEntityPermission(template.StatusId.Value, BestmixDomainType.Status))
+        if (template.StatusId is not null && await sharedBusinessServices.SecurityManager.HasEntityPermission(template.StatusId.Value, BestmixDomainType.Status, EntityPermission.Read))
         {
             // The status is set through the shared SetForeignKey function, not by assigning
             // StatusId directly.

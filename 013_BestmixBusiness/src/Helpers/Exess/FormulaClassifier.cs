@@ -269,7 +269,7 @@ public class FormulaClassifier
         var result = await _canExecuteApiFunction.ExecuteFunction<GetIngredientGhsCasValuesResult>(ApiFunction.GetIngredientGhsCasValues, arg);
 
         // Ingredients not present in the service result get no key in the dictionary.
-        return result.GhsCasValuesByIngredientId.ToDictionary(x => x.ingredientId, x => x.ghsCasValues);
+        return result.GhsCasValuesByIngredientId.ToDictionary(x => x.ingredientId, x => x.values);
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ class LibraryFinder {
         return new(libraryIdByIdentifier, nonEmptyErrors);
     }
 
-    public async Task<(string, int)[]> FetchLibraryIdsByIdentifier(string[] classificationIdentifiers)
+    public async Task<(string identifier, int Id)[]> FetchLibraryIdsByIdentifier(string[] classificationIdentifiers)
     {        
         var result = 
             await _canExecuteApiFunction.ExecuteFunction<GetLibraryIdsByExessIdentifiersResult>(

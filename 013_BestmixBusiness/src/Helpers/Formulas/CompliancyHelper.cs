@@ -8,6 +8,7 @@ using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Notifications.Interfaces;
 using Norrorel.Framework.SharedFunctions;
 using Bestmix.Business.Helpers.QueryDefinitions;
+using Bestmix.Business.Helpers.QueryDefinitions.PredicateMappers;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
@@ -209,6 +210,23 @@ public static partial class CompliancyHelper
     }
 
     /// <summary>
+    /// A framework applies to a formula that meets its conditions filter.
+    /// </summary>
+    private static bool IsComplianceFrameworkApplicable(RecipeBase recipeBase, ComplianceFramework complianceFramework, bool queryAsEmpty)
+    {
+        return ProductFilterToPredicateMapper.ToPredicate(complianceFramework.ConditionsFilter, queryAsEmpty)(recipeBase).Value;
+    }
+
+    /// <summary>
+    /// Checks the formula against the framework's settings filter; a failing result carries the
+    /// clauses the formula does not comply with.
+    /// </summary>
+    private static QueryDefinitionPredicateResult CheckQuery(RecipeBase recipeBase, ComplianceFramework complianceFramework, bool queryAsEmpty)
+    {
+        return ProductFilterToPredicateMapper.ToPredicate(complianceFramework.SettingsFilter, queryAsEmpty)(recipeBase);
+    }
+
+    /// <summary>
     /// Maps a stored requirement name to its translated label; any name outside these seven throws,
     /// so a new requirement kind must be added here before it can be formatted.
     /// </summary>
@@ -264,8 +282,8 @@ public static partial class CompliancyHelper
         {
             case StringFilter stringFilter:
             {
-                ProductProperty productProperty = stringFilter.PropertyName.GetByName<ProductProperty>();
-                StringFilterOperator stringFilterOperator = stringFilter.OperatorName.GetByName<StringFilterOperator>();
+                ProductProperty productProperty = NorrorelEnum.GetByName<ProductProperty>(stringFilter.PropertyName);
+                StringFilterOperator stringFilterOperator = NorrorelEnum.GetByName<StringFilterOperator>(stringFilter.OperatorName);
 
                 sb.Append($"{productProperty.TranslateToken.TokenTranslatedValue}: ");
                 sb.Append($"{stringFilterOperator.TranslateToken.TokenTranslatedValue.ToLower()} {stringFilter.Value}");
@@ -274,8 +292,8 @@ public static partial class CompliancyHelper
             }
             case ForeignKeyFilter foreignKeyFilter:
             {
-                ProductProperty productProperty = foreignKeyFilter.PropertyName.GetByName<ProductProperty>();
-                ForeignKeyFilterOperator foreignKeyFilterOperator = foreignKeyFilter.OperatorName.GetByName<ForeignKeyFilterOperator>();
+                ProductProperty productProperty = NorrorelEnum.GetByName<ProductProperty>(foreignKeyFilter.PropertyName);
+                ForeignKeyFilterOperator foreignKeyFilterOperator = NorrorelEnum.GetByName<ForeignKeyFilterOperator>(foreignKeyFilter.OperatorName);
 
                 sb.Append($"{productProperty.TranslateToken.TokenTranslatedValue}: ");
                 sb.Append(foreignKeyFilterOperator.TranslateToken.TokenTranslatedValue.ToLower());
@@ -437,7 +455,7 @@ public static partial class CompliancyHelper
                 ProductProperty inclusionRateDomainType = ProductProperty.InclusionRate;
                 sb.Append($"{inclusionRateDomainType.DisplayToken.TokenTranslatedValue}: ");
 
-                NumericFilterOperator numericFilterOperator = inclusionRateFilter.OperatorName.GetByName<NumericFilterOperator>();
+                NumericFilterOperator numericFilterOperator = NorrorelEnum.GetByName<NumericFilterOperator>(inclusionRateFilter.OperatorName);
                 // The rate is stored as a fraction and printed as a percentage, for example 0.025
                 // is shown as 2.5%.
                 sb.Append($"{numericFilterOperator.TranslateToken.TokenTranslatedValue.ToLower()} {inclusionRateFilter.Value * 100}%");

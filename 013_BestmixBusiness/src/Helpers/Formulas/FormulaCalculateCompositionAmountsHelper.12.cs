@@ -17,6 +17,35 @@ namespace Bestmix.Business.Helpers.Formulas
 {
     public partial class FormulaCalculateCompositionAmountsHelper
     {
+        /// <summary>
+        /// Sets the visual quantity of each composition line that has a quantity unit or a measure,
+        /// from its visual main amount, as CalculateVisualAmountsMain does for quantity recipes. A
+        /// line whose material has no value for its measure keeps its quantity.
+        /// </summary>
+        public async Task CalculateMaterialsQuantity(Formula formula)
+        {
+            double? system100Factor = _formulaHelper.ApplyFactor100(formula, formula, 1);
+            int? systemNutrientDensityId = new ApplicationSettings(_businessServices.Context).SystemNutrientDensityId;
+            var recipeMaterialQuantityHelper = new RecipeMaterialQuantityHelper(_businessServices);
+            foreach (var compositionValue in formula.Composition.Where(x => x.AmountAbsolute != null))
+            {
+                if (compositionValue.QuantityUnitId != null)
+                {
+                    compositionValue.VisualQuantity = await recipeMaterialQuantityHelper.CalculateVisualQuantityForQuantityUnit(compositionValue.VisualAmountAbsoluteMain, compositionValue.QuantityUnitId, system100Factor);
+                }
+                else if (compositionValue.MeasureId != null)
+                {
+                    IHasMeasures? material = compositionValue.MaterialTypedId.IsIngredient() ? formula.FormulaRelatedData?.FormulaCache?.IngredientsById?.GetValueForKey(compositionValue.MaterialTypedId.Id) : formula.GetSubFormula(compositionValue.MaterialTypedId);
+                    MeasureValue? measureValue = material?.MeasureValues.FirstOrDefault(compositionValue.IsValidQuantitiyForMeasure);
+                    if (measureValue != null)
+                    {
+                        var density = await FormulaDensityHelper.GetMaterialDensityForFormula(_businessServices, formula, material, systemNutrientDensityId, null);
+                        compositionValue.VisualQuantity = await recipeMaterialQuantityHelper.CalculateVisualQuantityForMeasure(compositionValue.VisualAmountAbsoluteMain, measureValue, density, system100Factor);
+                    }
+                }
+            }
+        }
+
         private async Task<FormulaCalculateVisualAmountsMainResult> CalculateVisualAmountsMain(UnitConverterComposition unitConverterComposition, UnitConverterNutrient unitConverterNutrient, Formula mainFormula, Formula formula, Dictionary<int, double?> analysisValues, double? percentageAmountInParentFormula, double? absoluteAmountInParentFormula, List<IngredientAnalysisValues>? analyses, List<CompositionValue> flattenedComposition, double evaporationFactor, bool isMainFormula, DynamicNutrientIterator dynamicNutrients, FormulaCache? formulaCache)
         {
             // With an absolute composition the per-line amounts are already absolute, so the total
@@ -29,10 +58,9 @@ namespace Bestmix.Business.Helpers.Formulas
             double totalAmountMain = formula.HasAbsoluteComposition ? CalculateAmountAbsoluteTotal(mainFormula, formula, null) / formula.EvaporationFactor : 1;
 
             var result = new FormulaCalculateVisualAmountsMainResult(formula.GetTypedId(), totalAmount, dynamicNutrients);
-            // Analyses are keyed by ingredient id. The Eurofins override entry is left out so it
-            // never counts as an ingredient's own analysis. ToDictionary throws if two analyses
-            // share an ingredient id.
-            Dictionary<int, AnalysisValueCollection>? analysisByIngredientId = analyses?.Where(x => x.IngredientId != FormulaCalculateVisualAmountsHelper.EurofinsOverrideIngredientId).ToDictionary(x => x.IngredientId, x => x.Analysis);
+            // Analyses are keyed by ingredient id. ToDictionary throws if two analyses share an
+            // ingredient id.
+            Dictionary<int, AnalysisValueCollection>? analysisByIngredientId = analyses?.ToDictionary(x => x.IngredientId, x => x.Analysis);
             var hasQuantityRecipe = mainFormula as Recipe is { CalculateMaterialsQuantity: true };
             Func<double?, double?> convertReferenceValueFromBase = await ConvertReferenceValueFromBase(mainFormula);
             Func<int, double?, double?> convertNutrientValueFromBase = await ConvertNutrientValueFromBase(mainFormula);

@@ -214,7 +214,7 @@ public partial class FormulaCalculateCompositionAmountsHelper
                 // computed here a second time, after its sub-formulas.
                 async Task CalculateSubFormulasRecursive(Formula formula)
                 {
-                    if (formulaHash.Add(formula.Id.Value))
+                    if (formulaHash.Add(formula.Id))
                     {
                         foreach (var item in formula.IncludedSubFormulas)
                         {

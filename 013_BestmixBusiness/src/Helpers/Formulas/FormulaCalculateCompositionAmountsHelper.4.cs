@@ -62,10 +62,10 @@ namespace Bestmix.Business.Helpers.Formulas
                 var analysis = await GetIngredientAnalysisFromComposition(mainFormula,
                                                                           formulaComposition,
                                                                           mainFormula.FormulaRelatedData.FormulaCache,
-                                                                          quickApproximationForDynamicIngredients: true,
+                                                                          applyEnzymeRaises: true,
                                                                           materialTypedId,
-                                                                          constraintsAsUnmixedIngredients: false,
-                                                                          substituteConstraintsRatio: false);
+                                                                          calculateRatios: false,
+                                                                          calculateSums: false);
                 var calculation = await GetDryMatterAndReference(mainFormula,
                                                                  formulaTypedId,
                                                                  materialTypedId,
@@ -271,7 +271,7 @@ namespace Bestmix.Business.Helpers.Formulas
             var analyses = await GetIngredientAnalysisFromComposition(
                                                                       formula,
                                                                       formulaCache,
-                                                                      quickApproximationForDynamicIngredients: true,
+                                                                      applyEnzymeRaises: true,
                                                                       dynamicNutrients.ContainsRatio,
                                                                       dynamicNutrients.ContainsSum);
 
@@ -292,10 +292,10 @@ namespace Bestmix.Business.Helpers.Formulas
                                              formula,
                                              analysisRawValue,
                                              factorFromDetail,
-                                             factor100: absoluteTotal == 0 || visualAmountPercentageTotal == 0 ? 0 : ((absoluteTotal / visualAmountPercentageTotal) * applyCompositionDisplayFactorMain),
+                                             absoluteAmountInParentFormula: absoluteTotal == 0 || visualAmountPercentageTotal == 0 ? 0 : ((absoluteTotal / visualAmountPercentageTotal) * applyCompositionDisplayFactorMain),
                                              analyses,
                                              flattenedComposition,
-                                             factorFromParent: 1,
+                                             evaporationFactor: 1,
                                              isMainFormula,
                                              dynamicNutrients,
                                              formulaCache);
@@ -333,7 +333,7 @@ namespace Bestmix.Business.Helpers.Formulas
                     // the batch size; otherwise the absolute total is scaled to display amounts.
                     var totalWeight = onBatchWeight && formula.IsPercentual
                         ? unitConverterComposition.ConvertValueFromUnitSystemToBase(_formulaHelper.ApplyCompositionDisplayFactor(formula, formula))
-                        : _formulaHelper.ApplyFactor100(formula, formula, absoluteTotal, byAmountDisplay: true);
+                        : _formulaHelper.ApplyFactor100(formula, formula, absoluteTotal, apply: true);
                     var netWeight = (totalWeight / formula.EvaporationFactor);
                     volume = unitConversionVolume.ConvertValueFromBaseToUnitSystem(netWeight / formula.Density);
                 }
@@ -437,10 +437,10 @@ namespace Bestmix.Business.Helpers.Formulas
                                              mainFormula,
                                              analysisRawValue,
                                              factorFromDetail,
-                                             factor100: absoluteTotal == 0 || visualAmountPercentageTotal == 0 ? 0 : ((absoluteTotal / visualAmountPercentageTotal) * applyCompositionDisplayFactorMain),
+                                             absoluteAmountInParentFormula: absoluteTotal == 0 || visualAmountPercentageTotal == 0 ? 0 : ((absoluteTotal / visualAmountPercentageTotal) * applyCompositionDisplayFactorMain),
                                              analysis,
                                              flattenedComposition,
-                                             factorFromParent: 1,
+                                             evaporationFactor: 1,
                                              isMainFormula: true,
                                              dynamicNutrients,
                                              null);

@@ -202,9 +202,9 @@ namespace Bestmix.Business.Helpers.Formulas
                 await calculatePriceHelper.CalculatePrices(mainFormula, true, false);
 
                 await GetIngredientAnalysisFromComposition(mainFormula, formulaCache);
-                await _formulaHelper.CalculateAnalysis(mainFormula, formulaCache: formulaCache, recalculationMode: FormulaHelper.CalculateAnalysisMode.Needed,
-                    useBatchCalculation: true, doubleTypesDelegates: doubleTypesDelegates);
-                await new FormulaVisualizeDataHelper(_businessServices).VisualizeAllData(mainFormula);
+                await _formulaHelper.CalculateAnalysis(mainFormula, formulaCache: formulaCache, calculateAnalysisMode: FormulaHelper.CalculateAnalysisMode.Needed,
+                    doubleTypesDelegates: doubleTypesDelegates);
+                await new FormulaVisualizeDataHelper(_businessServices).VisualizeAllData(mainFormula, null, null, true);
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace Bestmix.Business.Helpers.Formulas
                     // demand.
                     composition ??= _formulaHelper.UnmixComposition(mainFormula, mainFormula);
                     var compositionAnalysisCalculator = new CompositionAnalysisCalculator(_businessServices);
-                    compositionAnalysisCalculator.ApplyEnzymeRaises(composition, mainFormula.IngredientsCache.IngredientAnalysisValuesCache, mainFormula.ReferenceNutrientId, mainFormula.ReferenceNutrientBase, true, applyToNutrients: false,
+                    compositionAnalysisCalculator.ApplyEnzymeRaises(composition, mainFormula.IngredientsCache.IngredientAnalysisValuesCache, mainFormula.ReferenceNutrientId, mainFormula.ReferenceNutrientBase, true, applyEnzymeRaisesDMRef: false,
                         mainFormula.IngredientsCache.EnzymesApplied && !mainFormula.IngredientsCache.PhytaseEnzymesApplied);
                     // Both flags are set together, so a cache produced by this branch is kept by
                     // the check at the top.

@@ -26,7 +26,7 @@ public sealed class FormulaCalculateExternalConstraintValuesHelper
     {
         var helper = new ConsolidatedCompositionRowHelper<ConsolidatedCompositionRow>(_businessServices);
         List<ConsolidatedCompositionRow> consolidatedCompositionList =
-            await helper.ConsolidateCompositionWithHasExtraConstraints(formula, isExternal: true);
+            await helper.ConsolidateCompositionWithHasExtraConstraints(formula, consolidate: true);
 
         // ToDictionary throws if two consolidated rows share a domain key.
         var consolidatedCompositionDic = consolidatedCompositionList.ToDictionary(x => x.DomainKey);

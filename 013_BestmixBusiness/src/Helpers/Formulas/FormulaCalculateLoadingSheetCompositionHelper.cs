@@ -341,7 +341,7 @@ namespace Bestmix.Business.Helpers.Formulas
 
                 // The lookup uses a temporary row's domain key, so the floater matches on both
                 // type id and concentrate flag. If no row matches, no floater is marked.
-                var floaterRow = formula.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(floaterTypedId, isFloaterConcentrate).DomainKey);
+                var floaterRow = formula.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(floaterTypedId, isFloaterConcentrate, false, false).DomainKey);
 
                 if (floaterRow != null)
                 {

@@ -239,7 +239,7 @@ public partial class FormulaCalculatePricesHelper
 
                             var priceData =
                                 new PriceData(formula, ingredient, result.PriceList, value, applicationSettings,
-                                    factor);
+                                    factor) { SiteId = result.SiteId, CustomerId = result.CustomerId };
 
                             return priceData;
                         }).ToList();

@@ -275,7 +275,7 @@ namespace Bestmix.Business.Helpers.Formulas
 
 			foreach (var recipe in recipes)
 			{
-				var pricelistSource = recipe.PricelistSourceName.GetByName<BestmixPricelistSource>();
+				var pricelistSource = NorrorelEnum.GetByName<BestmixPricelistSource>(recipe.PricelistSourceName);
 				if (pricelistSource.Name == BestmixPricelistSource.Dimension.Name && pricelistHasReadPermission)
 				{
 					recipe.IngredientPricelistIdOverride = dimension.PricelistId;

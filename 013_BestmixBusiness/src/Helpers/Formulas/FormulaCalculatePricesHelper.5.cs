@@ -70,7 +70,7 @@ public partial class FormulaCalculatePricesHelper
     Formula formula = mainFormula.GetSelfOrSubFormula(formulaTypedId);
     Product product = formula as Product;
     await this.ConvertCostPriceUnits(formula,this._wds);
-    await FormulaCalculatePricesHelper.VisualizeCostsWhenCalculatingPrices(this._wds,formula);
+    await this.VisualizeCostsWhenCalculatingPrices(this._wds,formula);
     bool isPriceOverlay = false;
     double? newPrice = new double?();
     double? hierarchyScrapPriceAdder = new double?();
@@ -90,8 +90,8 @@ public partial class FormulaCalculatePricesHelper
       hierarchyScrapPriceAdder = hierarchyScrapPriceAdder1;
     }
     if (parameters.UpdatePricesOnTop)
-      FormulaCalculatePricesHelper.SetVisualPriceOnTop(mainFormula,formula,this._formulaHelper,this._wds,parameters.ExcludePriceDiffs);
-    this.SetReferenceVisualPriceOnTop(formula);
+      this.SetVisualPriceOnTop(mainFormula,formula,this._formulaHelper,this._wds,parameters.ExcludePriceDiffs);
+    FormulaCalculatePricesHelper.SetReferenceVisualPriceOnTop(formula);
     return new Tuple<double?, bool, double?>(newPrice,isPriceOverlay,hierarchyScrapPriceAdder);
   }
   private bool IsProductWithHistoricalPrice(Product? product, HashSet<int> mainProductIds)

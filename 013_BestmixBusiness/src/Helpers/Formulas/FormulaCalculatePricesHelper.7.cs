@@ -342,7 +342,7 @@ namespace Bestmix.Business.Helpers.Formulas
                 await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaExecuteEquation, entity,
                                 new FormulaExecuteEquationArg(new EquationContextMap()
                                     .AddEquationIdWithContext(entity.FinancialEquationId.Value, BestmixEquationContext.Financial.Name),
-                                    executeRestrictions: false, skipTotalPrice: false, formulaRecalculateTotalTo100Percent: entity.RecalculateTotalTo100Percent)
+                                    false, false, entity.RecalculateTotalTo100Percent)
                             );
         }
 

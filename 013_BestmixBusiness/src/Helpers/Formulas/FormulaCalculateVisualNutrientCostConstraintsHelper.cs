@@ -73,21 +73,17 @@ namespace Bestmix.Business.Helpers.Formulas
                 // percentage-scaled values.
                 var convertedMin = priceWeightUnitConverter.ConvertValueFromUnitToBase(
                     nutrientCostConstraint.MaximalCostMinimum,
-                    nutrientCostConstraint.CurrencyId,
-                    applyConvert100: false);
+                    nutrientCostConstraint.CurrencyId);
                 nutrientCostConstraint.MaximalCostMinimum = priceWeightUnitConverter.ConvertValueFromBaseToUnit(
                     convertedMin,
-                    wdsCurrencyId,
-                    applyConvert100: false);
+                    wdsCurrencyId);
 
                 var convertedMax = priceWeightUnitConverter.ConvertValueFromUnitToBase(
                     nutrientCostConstraint.MaximalCostMaximum,
-                    nutrientCostConstraint.CurrencyId,
-                    applyConvert100: false);
+                    nutrientCostConstraint.CurrencyId);
                 nutrientCostConstraint.MaximalCostMaximum = priceWeightUnitConverter.ConvertValueFromBaseToUnit(
                     convertedMax,
-                    wdsCurrencyId,
-                    applyConvert100: false);
+                    wdsCurrencyId);
 
                 // Set only after both limits are converted, since the conversions above read the
                 // old currency.
@@ -146,10 +142,10 @@ namespace Bestmix.Business.Helpers.Formulas
 
                 // Reads the limit in the working dataset's price-weight unit, so it expects the
                 // currency step to have run before.
-                var minBase = priceWeightUnitConverter.ConvertValueFromUnitToBase(nutrientCostConstraint.MaximalCostMinimum, wds.PriceWeightUnitId, applyConvert100: false);
+                var minBase = priceWeightUnitConverter.ConvertValueFromUnitToBase(nutrientCostConstraint.MaximalCostMinimum, wds.PriceWeightUnitId);
                 nutrientCostConstraint.VisualMaximalCostMinimum = minBase / divisor;
 
-                var maxBase = priceWeightUnitConverter.ConvertValueFromUnitToBase(nutrientCostConstraint.MaximalCostMaximum, wds.PriceWeightUnitId, applyConvert100: false);
+                var maxBase = priceWeightUnitConverter.ConvertValueFromUnitToBase(nutrientCostConstraint.MaximalCostMaximum, wds.PriceWeightUnitId);
                 nutrientCostConstraint.VisualMaximalCostMaximum = maxBase / divisor;
             }
         }

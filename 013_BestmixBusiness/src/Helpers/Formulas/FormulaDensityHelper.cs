@@ -27,7 +27,7 @@ public class FormulaDensityHelper
 
         // Keeps only unmixed components from the formula's own site and customer, so ingredients
         // from other sites or customers get no analysis and no density.
-        var unmixComposition = formulaHelper.UnmixComposition(formula, formula, returnBlendComposition: true)
+        var unmixComposition = formulaHelper.UnmixComposition(formula, formula)
             .Where(x => x.SiteId == formula.SiteId && x.CustomerId == formula.CustomerId).ToList();
 
         // The cache passed in by the caller takes precedence over the formula's own cache.
@@ -35,15 +35,10 @@ public class FormulaDensityHelper
         // the formula's own basis.
         var analysis = await compositionAnalysisCalculator.GetIngredientAnalysis(unmixComposition
             , formulaCache ?? formula.FormulaRelatedData.FormulaCache
-            , ingredientAnalysisInCache: null
-            , ruleIngredientsOnFormula: false
-            , onlyDebugIngredientsOnFormula: false
-            , analyzeCandidates: false
-            , quantity: 1
             , referenceNutrientId: formula.ReferenceNutrientId
             , referenceNutrientBase: formula.ReferenceNutrientBase
             , density: formula.Density
-            , overlays: formula.IngredientOverlays);
+            , entityIngredientOverlaysCollection: formula.IngredientOverlays);
 
         // Ingredients take their density from the persisted value of the density nutrient and
         // yield null when no nutrient id is given or the ingredient has no analysis. Recipes use

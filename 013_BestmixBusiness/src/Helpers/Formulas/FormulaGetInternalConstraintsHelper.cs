@@ -209,19 +209,19 @@ public sealed class FormulaGetInternalConstraintsHelper
                                               (isOnBatchWeight ? BestmixToken.Field_BatchDM.Name : BestmixToken.Field_PercentageDM.Name, nameof(InternalMaterialConstraintRow.VisualAmountPercentageDM), NorrorelDataType.Numeric, true),
                                               (isOnBatchWeight ? BestmixToken.Field_BatchRef.Name : BestmixToken.Field_PercentageRef.Name, nameof(InternalMaterialConstraintRow.VisualAmountPercentageRef), NorrorelDataType.Numeric, true),
                                               (isOnBatchWeight ? BestmixToken.Field_BatchConcentrate.Name : BestmixToken.Field_AmountConcentrate.Name, nameof(InternalMaterialConstraintRow.VisualAmountPercentageConcentrate), NorrorelDataType.Numeric, true),
-                                              (NorrorelTranslateToken.Field_Type.Name, nameof(InternalMaterialConstraintRow.ConstraintTypeName), NorrorelDataType.TextFieldList, true),
-                                              (BestmixToken.Field_AmountType.Name, nameof(InternalMaterialConstraintRow.VisualAmountOnType), NorrorelDataType.Numeric, true),
-                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraintRow.VisualMinimum), NorrorelDataType.Numeric, true),
-                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraintRow.VisualMaximum), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_LowerLimit.Name, nameof(InternalMaterialConstraintRow.VisualLowerLimit), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_UpperLimit.Name, nameof(InternalMaterialConstraintRow.VisualUpperLimit), NorrorelDataType.Numeric, true),
+                                              (NorrorelTranslateToken.Field_Type.Name, nameof(InternalMaterialConstraint.ConstraintTypeName), NorrorelDataType.TextFieldList, true),
+                                              (BestmixToken.Field_AmountType.Name, nameof(InternalMaterialConstraint.VisualAmountOnType), NorrorelDataType.Numeric, true),
+                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraint.VisualMinimum), NorrorelDataType.Numeric, true),
+                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraint.VisualMaximum), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_LowerLimit.Name, nameof(InternalMaterialConstraint.VisualLowerLimit), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_UpperLimit.Name, nameof(InternalMaterialConstraint.VisualUpperLimit), NorrorelDataType.Numeric, true),
                                               
-                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraintRow.VisualRootMinimum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
-                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraintRow.VisualRootMaximum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
+                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraint.VisualRootMinimum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
+                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraint.VisualRootMaximum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
                                               
-                                              (BestmixToken.Field_CostUnit.Name, nameof(InternalMaterialConstraintRow.VisualCostUnit), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_From.Name, nameof(InternalMaterialConstraintRow.VisualCostFrom), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_Till.Name, nameof(InternalMaterialConstraintRow.VisualCostTill), NorrorelDataType.Numeric, true)
+                                              (BestmixToken.Field_CostUnit.Name, nameof(InternalMaterialConstraint.VisualCostUnit), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_From.Name, nameof(InternalMaterialConstraint.VisualCostFrom), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_Till.Name, nameof(InternalMaterialConstraint.VisualCostTill), NorrorelDataType.Numeric, true)
                                           }
                 where item.Item4
                 select item).ToList();
@@ -480,7 +480,7 @@ public sealed class FormulaGetInternalConstraintsHelper
         var headerInfoList = new List<(string tokenName, string? propertyName, NorrorelDataType dataType)>
                              {
                                  (NorrorelTranslateToken.Empty.Name, null, NorrorelDataType.None),
-                                 (NorrorelTranslateToken.Field_Type.Name, nameof(InternalMaterialConstraintRow.ConstraintTypeName), NorrorelDataType.TextFieldList)
+                                 (NorrorelTranslateToken.Field_Type.Name, nameof(InternalMaterialConstraint.ConstraintTypeName), NorrorelDataType.TextFieldList)
                              };
 
         var internalMaterialConstraints = _entity.InternalMaterialConstraints
@@ -543,11 +543,11 @@ public sealed class FormulaGetInternalConstraintsHelper
         var headerInfoList = (from item in new[]
                                           {
                                               (NorrorelTranslateToken.Empty.Name, (string?)null, NorrorelDataType.None, true),
-                                              (NorrorelTranslateToken.Field_MaterialsUsed.Name, nameof(InternalMaterialConstraintRow.VisualAmountOnType), NorrorelDataType.NumericInt, true),
-                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraintRow.VisualMinimum), NorrorelDataType.NumericInt, true),
-                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraintRow.VisualMaximum), NorrorelDataType.NumericInt, true),
-                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraintRow.VisualRootMinimum), NorrorelDataType.NumericInt, hasRootOptimizeOptions),
-                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraintRow.VisualRootMaximum), NorrorelDataType.NumericInt, hasRootOptimizeOptions)
+                                              (NorrorelTranslateToken.Field_MaterialsUsed.Name, nameof(InternalMaterialConstraint.VisualAmountOnType), NorrorelDataType.NumericInt, true),
+                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraint.VisualMinimum), NorrorelDataType.NumericInt, true),
+                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraint.VisualMaximum), NorrorelDataType.NumericInt, true),
+                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraint.VisualRootMinimum), NorrorelDataType.NumericInt, hasRootOptimizeOptions),
+                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraint.VisualRootMaximum), NorrorelDataType.NumericInt, hasRootOptimizeOptions)
                                           }
                 where item.Item4
                 select item).ToList();
@@ -624,19 +624,19 @@ public sealed class FormulaGetInternalConstraintsHelper
         var headerInfoList = (from item in new[]
                                           {
                                               (NorrorelTranslateToken.Empty.Name, (string?)null, NorrorelDataType.None, true),
-                                              (BestmixToken.Field_Contribution.Name, nameof(InternalMaterialConstraintRow.VisualAmountOnType), NorrorelDataType.Numeric, true),
-                                              (NorrorelTranslateToken.Field_NutrientContributionType.Name, nameof(InternalMaterialConstraintRow.ConstraintTypeName), NorrorelDataType.Text, true),
-                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraintRow.VisualMinimum), NorrorelDataType.Numeric, true),
-                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraintRow.VisualMaximum), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_LowerLimit.Name, nameof(InternalMaterialConstraintRow.VisualLowerLimit), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_UpperLimit.Name, nameof(InternalMaterialConstraintRow.VisualUpperLimit), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_Contribution.Name, nameof(InternalMaterialConstraint.VisualAmountOnType), NorrorelDataType.Numeric, true),
+                                              (NorrorelTranslateToken.Field_NutrientContributionType.Name, nameof(InternalMaterialConstraint.ConstraintTypeName), NorrorelDataType.Text, true),
+                                              (NorrorelTranslateToken.Field_Min.Name, nameof(InternalMaterialConstraint.VisualMinimum), NorrorelDataType.Numeric, true),
+                                              (NorrorelTranslateToken.Field_Max.Name, nameof(InternalMaterialConstraint.VisualMaximum), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_LowerLimit.Name, nameof(InternalMaterialConstraint.VisualLowerLimit), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_UpperLimit.Name, nameof(InternalMaterialConstraint.VisualUpperLimit), NorrorelDataType.Numeric, true),
 
-                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraintRow.VisualRootMinimum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
-                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraintRow.VisualRootMaximum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
+                                              (NorrorelTranslateToken.Field_RootMin.Name, nameof(InternalMaterialConstraint.VisualRootMinimum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
+                                              (NorrorelTranslateToken.Field_RootMax.Name, nameof(InternalMaterialConstraint.VisualRootMaximum), NorrorelDataType.Numeric, hasRootOptimizeOptions),
 
-                                              (BestmixToken.Field_CostUnit.Name, nameof(InternalMaterialConstraintRow.VisualCostUnit), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_From.Name, nameof(InternalMaterialConstraintRow.VisualCostFrom), NorrorelDataType.Numeric, true),
-                                              (BestmixToken.Field_Till.Name, nameof(InternalMaterialConstraintRow.VisualCostTill), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_CostUnit.Name, nameof(InternalMaterialConstraint.VisualCostUnit), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_From.Name, nameof(InternalMaterialConstraint.VisualCostFrom), NorrorelDataType.Numeric, true),
+                                              (BestmixToken.Field_Till.Name, nameof(InternalMaterialConstraint.VisualCostTill), NorrorelDataType.Numeric, true),
                                           }
                 where item.Item4
                 select item).ToList();

@@ -389,7 +389,7 @@ public sealed class FormulaOptimizer
 
         // The solution is written into mainFormula itself. Every row must be computed right after
         // its own solve, before the next solve overwrites the amounts.
-        optimizer.GetMaterialAmounts(model, null, mainFormula, "", mainFormula, true, solverSolution);
+        optimizer.GetMaterialAmounts(model, null, mainFormula, "", mainFormula, true, solverSolution, 1, _ => { }, _ => { }, false);
 
         // For a concentrate material, amounts and percentages are read from the concentrate
         // sub-recipe. The totals above still come from the main formula.

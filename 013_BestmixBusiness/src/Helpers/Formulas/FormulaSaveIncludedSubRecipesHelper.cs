@@ -181,7 +181,7 @@ public class FormulaSaveIncludedSubRecipesHelper
                     // SubFormulaChanges, so a later pass over the same main formula does not save
                     // them again.
                     var relatedRecipeTypedIds = _relatedFormulasHelper.DetermineRelatedFormulas(mainFormula, recipe.GetTypedId(), false)
-                        .Select(x => x.TypedId)
+                        .Select(x => x.Item1)
                         .ToHashSet();  /* determine the recipes, (and the childs ) */
                     mainFormula.SubFormulaChanges.RemoveChanges(relatedRecipeTypedIds);
                 }

@@ -30,10 +30,10 @@ public class FormulaSetFloaterHelper
 		RelatedFormulasHelper relatedFormulasHelper = CreateRelatedFormulasHelper.Create(_businessServices);
 		// Every parent formula related to the target gets the same floater, so the change is
 		// applied once per related formula.
-		List<(NorrorelTypedId formulaTypedId, bool isConcentrate, bool)> relatedFormulas = relatedFormulasHelper.DetermineRelatedFormulas(mainFormula, parentFormulaTypedId, isConcentrate, useOptionalStructureInstead: true, getParentsInstead: true);
+		List<(NorrorelTypedId formulaTypedId, bool isConcentrate, bool)> relatedFormulas = relatedFormulasHelper.DetermineRelatedFormulas(mainFormula, parentFormulaTypedId, isConcentrate, includeMySelf: true, includeClones: true);
 		// When the floater is a recipe rather than an ingredient, its related formulas are
 		// gathered so each parent can pick whichever of them it actually holds as a constraint.
-		List<(NorrorelTypedId, bool, bool)> relatedMaterials = ((!(originalFloaterTypedId != null) || originalFloaterTypedId.IsIngredient()) ? null : relatedFormulasHelper.DetermineRelatedFormulas(mainFormula, originalFloaterTypedId, isConcentrate, useOptionalStructureInstead: true, getParentsInstead: true));
+		List<(NorrorelTypedId, bool, bool)> relatedMaterials = ((!(originalFloaterTypedId != null) || originalFloaterTypedId.IsIngredient()) ? null : relatedFormulasHelper.DetermineRelatedFormulas(mainFormula, originalFloaterTypedId, isConcentrate, includeMySelf: true, includeClones: true));
 		ExecutedFormulaFunctionResult executedFormulaFunction = null;
 		foreach (var (relatedFormulaTypedId, relatedIsConcentrate, _) in relatedFormulas)
 		{
@@ -92,7 +92,7 @@ public class FormulaSetFloaterHelper
 			{
 				materialConstraint.IsFloater = true;
 			}
-			mainFormula.SetChangedSubFormula(parentFormulaTypedId, addChangeProperty: true);
+			mainFormula.SetChangedSubFormula(parentFormulaTypedId, notifyUserAboutChange: true);
 			floaterFormula.FloaterId = floaterTypedId?.Id;
 			floaterFormula.FloaterTypeName = floaterTypedId?.DomainTypeName;
 			floaterFormula.FloaterIsConcentrate = isConcentrate;
@@ -100,7 +100,7 @@ public class FormulaSetFloaterHelper
 			if (floaterFormula.FloaterId.HasValue)
 			{
 				FormulaCalculateCompositionAmountsHelper formulaCalculateCompositionAmountsHelper = new FormulaCalculateCompositionAmountsHelper(_businessServices);
-				result = await formulaCalculateCompositionAmountsHelper.Correct100Percent(mainFormula, floaterFormula, addChangeProperty: true);
+				result = await formulaCalculateCompositionAmountsHelper.Correct100Percent(mainFormula, floaterFormula, executeAfterChangedComposition: true);
 			}
 			// The main formula's result always wins; a sub-formula's result is used only if
 			// nothing was recorded yet.
@@ -114,7 +114,7 @@ public class FormulaSetFloaterHelper
 			}
 		}
 		// Rounded weights are recalculated once after all formulas are updated, not per iteration.
-		await new FormulaCalculateProductionPropertiesHelper(_businessServices, mainFormula, mainFormula).CalculateRoundedWeights((mainFormula as RecipeBase)?.ApplyProductionParameters, addChangeProperty: false);
-		return executedFormulaFunction ?? new ExecutedFormulaFunctionResult(hasChanged: false);
+		await new FormulaCalculateProductionPropertiesHelper(_businessServices, mainFormula, mainFormula).CalculateRoundedWeights((mainFormula as RecipeBase)?.ApplyProductionParameters);
+		return executedFormulaFunction ?? new ExecutedFormulaFunctionResult(runEvaluationEquation: false);
 	}
 }

@@ -102,8 +102,8 @@ public class FormulaSetReportLoadingSheetHelper
 						{
 							rfValue = roundingFactorConverter.ConvertValueFromSavedToVisual(rfValue, 4);
 						}
-						double? pt = formulaCalculateProductionPropertiesHelper.GetThreshold(item.MaterialTypeName, item.Id);
-						double? rdc = formulaCalculateProductionPropertiesHelper.GetCapacity(item.MaterialTypeName, item.Id);
+						double? pt = formulaCalculateProductionPropertiesHelper.GetThreshold(item.MaterialTypeName, item.Id, item.IsConcentrate, true);
+						double? rdc = formulaCalculateProductionPropertiesHelper.GetCapacity(item.MaterialTypeName, item.Id, item.IsConcentrate, true);
 						amount = FormulaCalculateProductionPropertiesHelper.RoundWeight(amount, rfValue, pt, rdc);
 						totalPerStep[i - 1] += amount.Value;
 					}

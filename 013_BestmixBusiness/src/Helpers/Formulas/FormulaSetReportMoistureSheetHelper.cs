@@ -152,12 +152,10 @@ public class FormulaSetReportMoistureSheetHelper
 
             // threshold / capacity
             var threshold = formulaCalculateProductionPropertiesHelper.GetThreshold(
-              item.CompositionValue.MaterialTypeName, item.CompositionValue.Id, ignoreAdmixtureProperty: false,
-              forceVolatileMixerType: true);
+              item.CompositionValue.MaterialTypeName, item.CompositionValue.Id, item.CompositionValue.IsConcentrate, true);
             var capacity = formulaCalculateProductionPropertiesHelper.GetCapacity(
               item.CompositionValue.MaterialTypeName, item.CompositionValue.Id,
-              ignoreAdmixtureProperty: false,
-              forceVolatileMixerType: true);
+              item.CompositionValue.IsConcentrate, true);
 
             value = FormulaCalculateProductionPropertiesHelper.RoundWeight(value, roundingFactor, threshold, capacity);
 

@@ -135,8 +135,8 @@ public partial class FormulaUpdateIncludedSubRecipesHelper
                 string formulaDomainTypeName = formula.GetMappedDomainType().Name;
                 FormulaGetFormulasArg arg = new FormulaGetFormulasArg(
                     formulaDomainTypeName, new List<int> { formula.Id },
-                    disableAnalyzeIncludesBasedOnPermissions: true, disableCloning: false,
-                    formulaVersion: null, visualizeBatchWeight: true, formula.FormulaDimension
+                    true, false,
+                    null, true, formula.FormulaDimension
                         ?.DimensionId);
                 FormulaGetFormulasHelper helper = new FormulaGetFormulasHelper(_businessServices);
                 if (DomainTypeHelper.IsRecipe(formulaDomainTypeName))
@@ -415,7 +415,7 @@ public partial class FormulaUpdateIncludedSubRecipesHelper
                 true, true);
         }
 
-        sharedFormulaHelper.CleanupReferenceNutrientConstraints(formula);
+        sharedFormulaHelper.CleanupReferenceNutrientConstraints(formula, false);
         formulaHelper.SetMaterialConstraintsSequence(formula);
         formulaHelper.ConvertAmount2AmountRecipe(formula);
 
@@ -515,6 +515,40 @@ public partial class FormulaUpdateIncludedSubRecipesHelper
     private HashSet<FormulaIdAndDimension> GetSubFormulaTypedIds(Formula formula)
     {
         return GetSubFormulaTypedIds(new List<Formula> { formula });
+    }
+
+    /// <summary>
+    /// Sub-formulas of one domain type: those in formulaByTypedId are taken from there, the others
+    /// are loaded through FormulaGetFormulas in the given dimension. Product masters come back as
+    /// their products.
+    /// </summary>
+    private async Task<List<RecipeBase>> GetFormulasForDomainType(string domainTypeName, IEnumerable<Formula> mainFormulas, FormulaDimensionHelper dimensionHelper,
+        HashSet<NorrorelTypedId> formulaTypedIdsToCache, Dictionary<NorrorelTypedId, RecipeBase> formulaByTypedId, int? dimensionId, bool ignorePermissionCheckOnDimension)
+    {
+        var recipeBases = new List<RecipeBase>();
+        var idsToLoad = new List<int>();
+        foreach (var typedId in formulaTypedIdsToCache)
+        {
+            if (formulaByTypedId != null && formulaByTypedId.TryGetValue(typedId, out var recipeBase))
+            {
+                recipeBases.Add(recipeBase);
+            }
+            else
+            {
+                idsToLoad.Add(typedId.Id);
+            }
+        }
+
+        if (idsToLoad.Any())
+        {
+            var helper = new FormulaGetFormulasHelper(_businessServices);
+            var arg = new FormulaGetFormulasArg(domainTypeName, idsToLoad, false, false, null, dimensionId.HasValue, dimensionId, ignorePermissionCheckOnDimension);
+            recipeBases.AddRange(DomainTypeHelper.IsRecipe(domainTypeName)
+                ? await helper.GetFormulas<Recipe>(arg)
+                : await helper.GetFormulas<Product>(arg));
+        }
+
+        return recipeBases;
     }
 
     private async Task<List<RecipeBase>> CacheSubFormulas(IEnumerable<Formula> mainFormulas, Dictionary<NorrorelTypedId, RecipeBase> formulaByTypedId, bool ignorePermissionCheckOnDimension = false)

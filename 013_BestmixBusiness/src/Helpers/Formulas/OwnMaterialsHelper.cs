@@ -78,7 +78,7 @@ namespace Bestmix.Business.Helpers.Formulas
         {
             return _entity.OwnMaterialValuesDictionary
                 .Where(x => _entity.GetSelfOrSubFormula(x.Key.parentFormulaTypedId)?.CustomerId != -1)
-                .Select(x => (x.Key.materialTypedId.Id, x.Value.isOwnMaterial))
+                .Select(x => (x.Key.materialTypedId.Id, x.Value.Item1))
                 .ToList();
         }
 
@@ -271,7 +271,7 @@ namespace Bestmix.Business.Helpers.Formulas
             // does not alter the stored value.
             HasChanges = true;
             _entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.OwnMaterialValueChanged);
-            var mainFormulaOwnMaterialValue = _entity.OwnMaterialValuesDictionary[linkedKey].isMainFormulaOwnMaterial;
+            var mainFormulaOwnMaterialValue = _entity.OwnMaterialValuesDictionary[linkedKey].Item2;
             // Only isOwnMaterial changes here. The isMainFormulaOwnMaterial flag stored with the
             // row is kept as it was.
             _entity.OwnMaterialValuesDictionary[linkedKey] = (isOwnMaterial, mainFormulaOwnMaterialValue);

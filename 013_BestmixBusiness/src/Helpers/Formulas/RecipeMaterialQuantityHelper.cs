@@ -41,7 +41,7 @@ namespace Bestmix.Business.Helpers.Formulas
         public async Task<double?> CalculateVisualAmountAbsoluteMainForQuantityUnit(double? quantity, int? quantityUnitId, double? factor)
         {
             var unitConverter = await UnitConverterFactory.BuildUnitCompositionConverter(_services);
-            var valueInBaseUnit = unitConverter.ConvertFromUnitToUnit(quantity, quantityUnitId);
+            var valueInBaseUnit = unitConverter.ConvertFromUnitToUnit(quantity, quantityUnitId, null);
             var valueInQuantityUnit = unitConverter.ConvertValueFromBaseToUnitSystem(valueInBaseUnit);
             return valueInQuantityUnit * factor;
         }

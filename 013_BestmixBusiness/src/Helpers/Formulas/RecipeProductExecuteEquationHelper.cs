@@ -29,7 +29,7 @@ namespace Bestmix.Business.Helpers.Formulas
         /// productDomainKey is not null. Stops at the first failure and returns that response;
         /// returns Ok when there is nothing to run.
         /// </summary>
-        public async Task<FunctionResponse> ExecuteProductEquation(IEnumerable<Product> products, List<string> equations, string productDomainKey)
+        public async Task<FunctionResponse> ExecuteProductEquation(IEnumerable<Product> products, List<string> equations, string productDomainKey = null)
         {
             FunctionResponse result = FunctionResponse.Ok();
             var productGuidRecalculateProperties = new Dictionary<int, bool>();

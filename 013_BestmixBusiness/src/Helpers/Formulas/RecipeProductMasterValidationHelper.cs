@@ -18,7 +18,7 @@ namespace Bestmix.Business.Helpers.Formulas
         public static bool ValidateProductMasterCreation(int recipeTemplateId, IPermissionSet permissions, ApplicationSettings applicationSettings)
         {
             bool hasPermission = permissions.HasPermissionForGivenDomainType(BestmixDomainType.ProductMaster,
-                loadingForEntityPermissionRequired: Norrorel.Framework.Enums.EntityPermission.Create);
+                minimalEntityPermission: Norrorel.Framework.Enums.EntityPermission.Create);
             // Non-short-circuit &; both operands are plain bools, so the result matches &&.
             if (applicationSettings.AutomaticallyCreateProductMaster & hasPermission)
             {

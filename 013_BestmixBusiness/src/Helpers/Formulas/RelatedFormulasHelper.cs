@@ -426,7 +426,7 @@ public class RelatedFormulasHelper
                     .Concat(includedSubFormulasToKeep)
                     .Concat(new List<Formula> { mainFormula })
                     .Select(y => y.Id)
-                    .MinOrDefault()) - 1;
+                    .DefaultIfEmpty().Min()) - 1;
                 if (clonedFormula is Recipe recipe)
                 {
                     includedSubRecipes.Add(recipe);

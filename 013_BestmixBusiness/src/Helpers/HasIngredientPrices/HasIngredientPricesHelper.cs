@@ -98,7 +98,7 @@ public class HasIngredientPricesHelper
         var priceWeightUnit = _sharedBusinessServices.ListObjectCache.Get<ListUnit>(priceWeightUnitId);
         // The factor for one base unit, applied to every price, so a base price of 2 with ratio
         // 0.5 shows as 1.
-        var ratio = priceConverter.ConvertValueFromBaseToUnitSystem(1, hasIngredientPrices, currency.Id, requireBaseValue: true);
+        var ratio = priceConverter.ConvertValueFromBaseToUnitSystem(1, hasIngredientPrices, currency.Id, applyPriceWeightUnit: true);
         
         foreach (var dto in priceValues)
         {
@@ -120,7 +120,7 @@ public class HasIngredientPricesHelper
         var workingDataSet = new WorkingDataSet(_sharedBusinessServices.Context);
         var settings = new ApplicationSettings(_sharedBusinessServices.Context);
         var priceWeightUnitId = workingDataSet.PriceWeightUnitId ?? settings.BaseUnitWeightId.GetValueOrDefault();
-        var ratio = priceConverter.ConvertValueFromBaseToUnitSystem(1, hasIngredientPrices, hasIngredientPrices.UnitId, requireBaseValue: true);
+        var ratio = priceConverter.ConvertValueFromBaseToUnitSystem(1, hasIngredientPrices, hasIngredientPrices.UnitId, applyPriceWeightUnit: true);
 
         foreach (var dto in priceValues)
         {

@@ -90,7 +90,7 @@ public class HasMaterialPricesHelper<TListObject> : HasMaterialPricesHelper wher
         int priceWeightUnitId = (workingDataSet.PriceWeightUnitId ?? applicationSettings.BaseUnitWeightId) ?? 0;
         ListUnit priceWeightUnit = SharedBusinessServices.ListObjectCache.Get<ListUnit>(priceWeightUnitId);
 
-        double? price = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, currency.Id, forKilo: true);
+        double? price = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, currency.Id, applyPriceWeightUnit: true);
 
         foreach (MaterialPriceValueDto dto in priceValues)
         {

@@ -37,8 +37,8 @@ public class HasMaterialPricesHelper
         int priceWeightUnitId = (workingDataSet.PriceWeightUnitId ?? applicationSettings2.BaseUnitWeightId) ?? 0;
         // Conversion factor for one base unit, so each stored value is scaled by multiplication; a
         // null factor makes every visual price null.
-        double? price = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, hasMaterialsPrices.UnitId, forKilo: true);
-        double? priceByPiece = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, hasMaterialsPrices.UnitId, forKilo: false);
+        double? price = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, hasMaterialsPrices.UnitId, applyPriceWeightUnit: true);
+        double? priceByPiece = converter.ConvertValueFromBaseToUnitSystem(1.0, hasMaterialsPrices, hasMaterialsPrices.UnitId, applyPriceWeightUnit: false);
 
         foreach (MaterialPriceValue i in priceValues)
         {

@@ -1043,7 +1043,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     var formula = FormulaDataMaterialTreeHelper.GetFormulaForNodeId(treeNode.NodeId, materialTree, formulasByTypedId);
                     if (formula.HasValidReferenceNutrientAndValue)
                     {
-                        referenceValue = analysisValuesByNutrientId.GetValueForKeyOrDefault(formula.ReferenceNutrientId.Value);
+                        referenceValue = analysisValuesByNutrientId.GetValueForKey(formula.ReferenceNutrientId.Value);
                     }
 
                     // The sub-recipe's own reference value is reset from the running totals before
@@ -1222,6 +1222,42 @@ namespace Bestmix.Business.Helpers.Multiblend
                 totalAmountExternalSum += amount * referenceExternalConstraintValue.Factor;
             }
             return totalAmountExternalSum;
+        }
+
+        /// <summary>
+        /// With a reference external constraint set and present on the main formula, every
+        /// composition value of the main formula and of its included recipes gets its share, in
+        /// percent, of the weighted sum of the constraint's numerator materials at that node.
+        /// </summary>
+        public void CalculateVisualAmountsExternalSum(RecipeMultiblend entity, FormulaData mainFormula, IDictionary<int, ExternalConstraint> externalConstraintsById,
+            FormulaCache multiblendFormulaCache, RecipeMultiblendDimensionFormulaRelatedData formulaRelatedData, IDictionary<NorrorelTypedId, FormulaData> formulasByTypedId)
+        {
+            // Formulas without the reference constraint keep their previous ExternalSum values.
+            var referenceExternalConstraint = _referenceExternalConstraintId.HasValue ? externalConstraintsById.GetValueForKey(_referenceExternalConstraintId.Value) : null;
+            if (referenceExternalConstraint == null || !mainFormula.ExternalMaterialConstraints.Any(x => x.Id == referenceExternalConstraint.Id))
+            {
+                return;
+            }
+
+            new FormulaDataConsolidatedCompositionHelper(_businessServices).ConsolidateComposition(entity, mainFormula, multiblendFormulaCache, formulaRelatedData, formulasByTypedId,
+                out var visualConsolidatedAmountsByIngredientIdByNodeId);
+            var visualAmountsMainByNodeId = formulaRelatedData.VisualAmountsMainByMainFormulaTypedId.GetValueForKey(mainFormula.Model.TypedId);
+            var materialTree = formulaRelatedData.MaterialTreeByMainFormulaTypedId.GetValueForKey(mainFormula.Model.TypedId);
+
+            var formulaNodeIds = materialTree.TreeNodesWithoutRoot.Where(node => materialTree.GetTypedIdForNodeId(node.NodeId).IsRecipeBase()).Select(node => node.NodeId).Prepend(0);
+            foreach (var formulaNodeId in formulaNodeIds)
+            {
+                var formula = formulaNodeId == 0 ? mainFormula : FormulaDataMaterialTreeHelper.GetFormulaForNodeId(formulaNodeId, materialTree, formulasByTypedId);
+                var totalVisualPercentageExternalSum = CalculateTotalVisualPercentageExternalSum(formulaNodeId, referenceExternalConstraint, visualConsolidatedAmountsByIngredientIdByNodeId);
+                foreach (var childNodeId in materialTree.GetChildNodeIdsForParent(formulaNodeId))
+                {
+                    var compositionValue = formula.Composition.Find(materialTree.GetTypedIdForNodeId(childNodeId));
+                    if (compositionValue != null)
+                    {
+                        SetVisualAmountsExternalSum(childNodeId, compositionValue, totalVisualPercentageExternalSum, visualAmountsMainByNodeId);
+                    }
+                }
+            }
         }
 
         private static void SetVisualAmountsExternalSum(int nodeId, CompositionValue compositionValue, double totalVisualPercentageExternalSum,

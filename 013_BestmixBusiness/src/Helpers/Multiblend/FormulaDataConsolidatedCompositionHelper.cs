@@ -479,7 +479,7 @@ public sealed class FormulaDataConsolidatedCompositionHelper
         var domainKey = new ConsolidatedMaterialConstraint(
             BestmixDomainType.Ingredient.Name,
             ingredient.Id,
-            isConsolidatedConcentrate: false).DomainKey;
+            isConcentrate: false).DomainKey;
 
         ConsolidatedMaterialConstraint consolidatedMaterialConstraint;
         if (consolidatedMaterialConstraintsByDomainKey.TryGetValue(domainKey, out consolidatedMaterialConstraint))

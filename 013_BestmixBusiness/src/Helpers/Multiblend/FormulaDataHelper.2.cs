@@ -147,13 +147,13 @@ public sealed partial class FormulaDataHelper
       await new FormulaDataVisualizeDataHelper(_businessServices).VisualizeAllData(entity: recipeMultiblend
                                                                                  , mainFormulas: mainFormulasToInitialize
                                                                                  , multiblendFormulaCache: globalFormulaRelatedData.MultiblendFormulaCache
-                                                                                 , dimensionFormulaRelatedData: dimensionFormulaRelatedData
+                                                                                 , formulaRelatedData: dimensionFormulaRelatedData
                                                                                  , formulasByTypedId: formulasByTypedId
                                                                                  , externalConstraintsById: externalConstraintsById
-                                                                                 , onlyVisualizeMainFormulaWithIncludedRecipes: false
-                                                                                 , visualizeUnits: true
-                                                                                 , visualizeNutrientsConstraints: false
-                                                                                 , visualizeCosts: false);
+                                                                                 , calculateAnalysisDisplayValues: false
+                                                                                 , calculateVisualAmounts: true
+                                                                                 , calculateVisualNutrientConstraints: false
+                                                                                 , calculateVisualReferenceValues: false);
       timer.IntermediateResult($"After {nameof(FormulaDataVisualizeDataHelper.VisualizeAllData)}");
 
 
@@ -161,11 +161,11 @@ public sealed partial class FormulaDataHelper
       // just set.
       foreach (FormulaData formula in mainFormulasToInitialize)
       {
-         FormulaDataCalculateProductionPropertiesHelper calculateProductionPropertiesHelper = new FormulaDataCalculateProductionPropertiesHelper(currentFormula: formula
-                                                                                                                                               , intermediateFormula: formula
+         FormulaDataCalculateProductionPropertiesHelper calculateProductionPropertiesHelper = new FormulaDataCalculateProductionPropertiesHelper(mainFormula: formula
+                                                                                                                                               , formula: formula
                                                                                                                                                , globalFormulaRelatedData: globalFormulaRelatedData
                                                                                                                                                , visualValuesHelper: _visualValuesHelper);
-         await calculateProductionPropertiesHelper.CalculateRoundedWeights(calculateIntermediateFormulaValues: false);
+         await calculateProductionPropertiesHelper.CalculateRoundedWeights();
       }
 
       // Clearing the flag last means that if any earlier step throws, the formula stays dirty and
@@ -288,35 +288,34 @@ public sealed partial class FormulaDataHelper
             await new FormulaDataVisualizeDataHelper(_businessServices).VisualizeAllData(entity: recipeMultiblend
                                                                                        , mainFormulas: mainFormulasToInitialize
                                                                                        , multiblendFormulaCache: globalFormulaRelatedData.MultiblendFormulaCache
-                                                                                       , dimensionFormulaRelatedData: dimensionFormulaRelatedData
+                                                                                       , formulaRelatedData: dimensionFormulaRelatedData
                                                                                        , formulasByTypedId: formulasByTypedId
                                                                                        , externalConstraintsById: externalConstraintsById
-                                                                                       , onlyVisualizeMainFormulaWithIncludedRecipes: false
-                                                                                       , visualizeUnits: true
-                                                                                       , visualizeNutrientsConstraints: true
-                                                                                       , visualizeCosts: true);
+                                                                                       , calculateAnalysisDisplayValues: false
+                                                                                       , calculateVisualAmounts: true
+                                                                                       , calculateVisualNutrientConstraints: true
+                                                                                       , calculateVisualReferenceValues: true);
             timer.IntermediateResult($"After {nameof(FormulaDataVisualizeDataHelper.VisualizeAllData)}");
 
 
             foreach (FormulaData formula in mainFormulasToInitialize)
             {
-               FormulaDataCalculateProductionPropertiesHelper calculateProductionPropertiesHelper = new FormulaDataCalculateProductionPropertiesHelper(currentFormula: formula
-                                                                                                                                                     , intermediateFormula: formula
+               FormulaDataCalculateProductionPropertiesHelper calculateProductionPropertiesHelper = new FormulaDataCalculateProductionPropertiesHelper(mainFormula: formula
+                                                                                                                                                     , formula: formula
                                                                                                                                                      , globalFormulaRelatedData: globalFormulaRelatedData
                                                                                                                                                      , visualValuesHelper: _visualValuesHelper);
-               await calculateProductionPropertiesHelper.CalculateRoundedWeights(calculateIntermediateFormulaValues: false);
+               await calculateProductionPropertiesHelper.CalculateRoundedWeights();
             }
 
             timer.IntermediateResult($"Before {nameof(CalculateAnalysis)}");
-            // The analysis includes intermediate formula values, unlike the rounded weight
-            // calculation just above it.
+            // The analysis is calculated from the compositions, not taken from historical analyses.
             await CalculateAnalysis(recipeMultiblend: recipeMultiblend
-                                  , formulasToCalculate: mainFormulasToInitialize
+                                  , mainFormulas: mainFormulasToInitialize
                                   , globalFormulaRelatedData: globalFormulaRelatedData
                                   , dimensionFormulaRelatedData: dimensionFormulaRelatedData
                                   , formulasByTypedId: formulasByTypedId
                                   , nutrientsById: nutrientsById
-                                  , calculateIntermediateFormulaValues: true);
+                                  , useHistoricalAnalysis: false);
             timer.IntermediateResult($"After {nameof(CalculateAnalysis)}");
             mainFormulasToInitialize.ForEach(x => x.InitializationPhase.ClearDirty(FormulaInitializationPhase.RecipeModelsInitialized));
          }
@@ -480,7 +479,7 @@ public sealed partial class FormulaDataHelper
       double? priceInBaseUnitOfPriceTotal0 = unitPriceConverter0.ConvertValueFromBaseToUnitSystem(1d);
       // Rounding to whole units drops the fractional part of the conversion. For example, 1 in
       // base that shows as 1000.4 in the unit system becomes 1000.
-      priceInBaseUnitOfPriceTotal0 = unitPriceConverter0.ConvertValueFromBaseToUnitSystem(priceInBaseUnitOfPriceTotal0, decimals: 0)!.Value;
+      priceInBaseUnitOfPriceTotal0 = Math.Round(priceInBaseUnitOfPriceTotal0!.Value, 0);
 
       // One price converter is built per distinct CurrencyId, not per formula.
       foreach (var formulasByCurrency in formulas.GroupBy(x => x.CurrencyId))

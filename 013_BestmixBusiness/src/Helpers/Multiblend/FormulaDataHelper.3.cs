@@ -231,7 +231,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         materialConstraintDomainKeys.AddRange(recipeMaterialConstraintDomainKeys);
                     }
 
-                    materialConstraintDomainKeys.Add(new MaterialConstraint(valueTypedId).DomainKey);
+                    materialConstraintDomainKeys.Add(new MaterialConstraint(valueTypedId, false).DomainKey);
 
                     // Only non-main parents get a MainMaterialConstraint key. It identifies the
                     // child within that particular parent formula.
@@ -346,7 +346,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             {
                 // Evaporation factors are not derived inside this call, because
                 // CalculateEvaporationFactor below does that.
-                ingredientsAnalysisValuesList = await GetIngredientAnalysisFromComposition(entity, currentFormula, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById, calculateEvaporationFactorsFromTo: false);
+                ingredientsAnalysisValuesList = await GetIngredientAnalysisFromComposition(entity, currentFormula, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById);
             }
 
             if (ingredientsAnalysisValuesList != null)

@@ -45,7 +45,8 @@ namespace Bestmix.Business.Helpers.Multiblend {
                     nutrientsById,
                     null,
                     null,
-                    _businessServices.ApplicationSettings
+                    _businessServices.ApplicationSettings,
+                    null
                 );
 
                 List<IngredientAnalysisValues> allIngredientsAnalysis = null;
@@ -61,7 +62,7 @@ namespace Bestmix.Business.Helpers.Multiblend {
                     formulas.AddRange(
                         materialTree.TreeNodesWithoutRoot
                             .Select(
-                                treeNode => materialTree.GetTypedIdForNodeId(treeNode.NodeId, throwExceptionWhenNotFound: false)
+                                treeNode => materialTree.GetTypedIdForNodeId(treeNode.NodeId)
                             )
                             .Where(
                                 materialTypedId => materialTypedId.IsRecipeBase()
@@ -84,8 +85,7 @@ namespace Bestmix.Business.Helpers.Multiblend {
                                 allIngredientsWithCustomerSite,
                                 globalFormulaRelatedData.MultiblendFormulaCache,
                                 analysisCalculatorData,
-                                ingredientOverlays: mainFormula.IngredientOverlays,
-                                showEnzymeActivity: true
+                                entityIngredientOverlaysCollection: mainFormula.IngredientOverlays
                             );
 
                             //Full double foreach loop to calculate the dosing
@@ -231,9 +231,8 @@ namespace Bestmix.Business.Helpers.Multiblend {
                         allIngredientsWithCustomerSite,
                         globalFormulaRelatedData.MultiblendFormulaCache,
                         analysisCalculatorData,
-                        ingredientOverlays: mainFormula.IngredientOverlays,
-                        hasEnzymes: hasEnzymes,
-                        showEnzymeActivity: true
+                        entityIngredientOverlaysCollection: mainFormula.IngredientOverlays,
+                        applyEnzymeRaises: hasEnzymes
                     );
                 } else if(allIngredientsAnalysis == null) {
                     allIngredientsAnalysis = compositionAnalysisCalculator.GetIngredientAnalysis(
@@ -241,9 +240,8 @@ namespace Bestmix.Business.Helpers.Multiblend {
                         globalFormulaRelatedData.MultiblendFormulaCache,
                         analysisCalculatorData,
                         globalFormulaRelatedData.IngredientAnalysisValuesByIngredientIdByCustomerAndSite,
-                        ingredientOverlays: mainFormula.IngredientOverlays,
-                        hasEnzymes: hasEnzymes,
-                        showEnzymeActivity: true
+                        entityIngredientOverlaysCollection: mainFormula.IngredientOverlays,
+                        applyEnzymeRaises: hasEnzymes
                     );
                 }
 
@@ -262,7 +260,7 @@ namespace Bestmix.Business.Helpers.Multiblend {
 
                 // With an analysis site set, the analyses from that site are copied onto every
                 // customer/site combination of the ingredients. Each copy keeps its own SiteId and
-                // is marked as trace. Ingredients with no analysis at the chosen site are dropped.
+                // shares the analysis, which is cloned before any change. Ingredients with no analysis at the chosen site are dropped.
                 if(recipeMultiblend.AnalysisSiteId != null) {
                     var ingredientAnalysisValuesByMaterialTypedId = allIngredientsAnalysis
                         .Where(x => x.SiteId == recipeMultiblend.AnalysisSiteId.GetValueOrDefault())
@@ -270,7 +268,7 @@ namespace Bestmix.Business.Helpers.Multiblend {
                             x => (x.MaterialTypedId, x.CustomerId)
                         );
 
-                    var allIngredientsWithCustomerSiteForSite = GetIngredientsWithCustomerSite(siteId: null, mainFormula, materialTree, formulasByTypedId);
+                    var allIngredientsWithCustomerSiteForSite = GetIngredientsWithCustomerSite(analysisSiteId: null, mainFormula, materialTree, formulasByTypedId);
 
                     allIngredientsAnalysis = allIngredientsWithCustomerSiteForSite
                         .GroupBy(
@@ -284,13 +282,14 @@ namespace Bestmix.Business.Helpers.Multiblend {
                             if(ingredientAnalysisValues != null) {
                                 return new IngredientAnalysisValues(
                                     ingredientId: ingredientAnalysisValues.IngredientId,
+                                    lotId: ingredientAnalysisValues.LotId,
                                     customerId: ingredientAnalysisValues.CustomerId,
                                     siteId: key.SiteId,
                                     analysisBaseName: ingredientAnalysisValues.AnalysisBaseName,
                                     analysis: ingredientAnalysisValues.Analysis,
                                     dryMatterValue: ingredientAnalysisValues.DryMatterValue,
                                     evaporate: ingredientAnalysisValues.Evaporate,
-                                    trace: true
+                                    analysisFromDatabase: true
                                 );
                             }
 

@@ -116,8 +116,8 @@ public sealed partial class FormulaDataHelper
         if (applyEnzymeRaises && (!formulaIngredientsCache.EnzymesApplied || !formulaIngredientsCache.PhytaseEnzymesApplied))
         {
             compositionAnalysisCalculator.ApplyEnzymeRaises(composition, formulaIngredientsCache.IngredientAnalysisValuesCache,
-                mainFormula.ReferenceNutrientId, mainFormula.ReferenceNutrientBase, applyStandardAmino: true, 
-                analyticalizedPhytase: false, onlyPhytase: formulaIngredientsCache.EnzymesApplied && !formulaIngredientsCache.PhytaseEnzymesApplied);
+                mainFormula.ReferenceNutrientId, mainFormula.ReferenceNutrientBase, recalculateFromTotal: true, 
+                applyEnzymeRaisesDMRef: false, applyPhytaseRaiseOnly: formulaIngredientsCache.EnzymesApplied && !formulaIngredientsCache.PhytaseEnzymesApplied);
             formulaIngredientsCache.EnzymesApplied = formulaIngredientsCache.PhytaseEnzymesApplied = true;
         }
         
@@ -173,45 +173,41 @@ public sealed partial class FormulaDataHelper
         throw new NotImplementedException("GetDryMatterAndReferenceMain in Multiblend");
     }
 
+    /// <summary>
+    /// Brings a main formula in line after its composition changed: it is registered in the lookup,
+    /// lacking external constraints are filled in, its analysis is recalculated (unless disabled) and,
+    /// when synchronizeVisualValueToExternalConstraint is set, its visual values, with the external
+    /// sums, and its visual nutrient constraints are recalculated.
+    /// </summary>
     public async Task AfterChangedComposition(RecipeMultiblend entity, FormulaData mainFormula,
         RecipeMultiblendFormulaRelatedData globalFormulaRelatedData,
         RecipeMultiblendDimensionFormulaRelatedData dimensionFormulaRelatedData,
         IDictionary<NorrorelTypedId, FormulaData> formulasByTypedId,
         IDictionary<int, ExternalConstraint> externalConstraintsById, Dictionary<int, INutrient> nutrientsById, bool disableCalculateAnalysisAndPrices = false, bool automaticRunEvaluationEquation = true,
-        bool automaticRunFinancialEquation = true)
+        bool automaticRunFinancialEquation = true, bool synchronizeVisualValueToExternalConstraint = false)
     {
-        var children = mainFormula.Children;
-        var filteredMainFormulas = GetMainFormulasFromChildren(mainFormula, children, formulasByTypedId);
-
-        mainFormula.SetCompositionAndWrapParentCollection(mainFormula.Composition);
+        var mainFormulas = new List<FormulaData> { mainFormula };
         // TryAdd keeps an instance that is already registered under this id, so the dictionary may
         // hold a different object than mainFormula.
         formulasByTypedId.TryAdd(mainFormula.Model.TypedId, mainFormula);
 
-        if (mainFormula.IsProduct)
+        FillMissingExternalConstraints(mainFormula, externalConstraintsById);
+
+        if (!disableCalculateAnalysisAndPrices)
         {
-            // Each call on a product replaces the cache, so external constraints are applied to an
-            // empty cache and none from earlier runs remain.
-            dimensionFormulaRelatedData.MultiblendFormulaCache = new FormulaCache();
-            FormulaDataExternalConstraintHelper.ApplyExternalConstraintsToFormulas(dimensionFormulaRelatedData.MultiblendFormulaCache, externalConstraintsById, dimensionFormulaRelatedData.DimensionId, new[] { mainFormula });
+            await CalculateAnalysis(entity, mainFormulas, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById, false);
         }
 
-        // Constraint updates and per-base units are limited to the product formulas among the main
-        // formulas.
-        var mainFormulasToApplyConstraints = filteredMainFormulas.Where(x => x.IsProduct).ToList();
+        if (synchronizeVisualValueToExternalConstraint)
+        {
+            await new FormulaDataVisualizeDataHelper(_businessServices).VisualizeAllData(entity, mainFormulas, globalFormulaRelatedData.MultiblendFormulaCache,
+                dimensionFormulaRelatedData, formulasByTypedId, externalConstraintsById, calculateAnalysisDisplayValues: !disableCalculateAnalysisAndPrices);
+        }
 
-        var calculationOptions = await _businessServices.SystemSettingService.GetRecipeCalculationOptions();
-        bool isPermissionToUsePrice = _businessServices.Context.Permissions.IsPermittedForType(typeof(RecipeMultiblend), BestmixPermissionAction.UsePrice, ((IBaseWorkingData)entity.SharedState).DepartmentId);
-        ConstraintGeneratorOptions generatorOptions = new(calculationOptions.ObjectiveNutrientShowInRatio,
-            calculationOptions.ObjectiveNutrientShowInRatioNutrientId, applyBackLinkedMaterialConstraints: true, false,
-            isPermissionToUsePrice);
-        await dimensionFormulaRelatedData.UpdateFormulaConstraints(mainFormulasToApplyConstraints, nutrientsById,
-            generatorOptions);
-
-        NutritionalCalculations nutritionalCalculations = new NutritionalCalculations(_businessServices);
-        nutritionalCalculations.EnsurePerBaseForAnalysisUnit(mainFormulasToApplyConstraints);
-
-        await CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation);
+        if (!disableCalculateAnalysisAndPrices)
+        {
+            await CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation);
+        }
     }
 
     public async Task CalculateAnalysisAndPrices(FormulaData mainFormula, bool automaticRunEvaluationEquation, bool automaticRunFinancialEquation)
@@ -330,7 +326,8 @@ public sealed partial class FormulaDataHelper
         // analysis. A manual analysis is returned as is, even when it is empty.
         if (analysis.IsNullOrEmpty() && mainFormula.AllowManualAnalysis == false)
         {
-            await CalculateAnalysis(recipeMultiblend, mainFormula, true, CreateExtendedFormulasByTypedIdDictionary(sharedState), sharedState.GlobalFormulaRelatedData, sharedState.Dimensions.GetDimensionFormulaRelatedData(dimensionId), sharedState.NutrientsById, compositionCalculator);
+            var dimensionData = await sharedState.Dimensions.GetDimensionData(dimensionId);
+            await CalculateAnalysis(recipeMultiblend, mainFormula, true, dimensionData.Formulas, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, sharedState.INutrientsById, compositionCalculator);
         }
 
         return mainFormula.Analysis;

@@ -124,7 +124,7 @@ public sealed partial class FormulaDataHelper
 
     private static CompareFormulaAnalysis CreateCompareAnalysisValue(int nutrientId, string constraintTypeName, double? supplyValue)
     {
-        return new CompareFormulaAnalysis(nutrientId, constraintTypeName)
+        return new CompareFormulaAnalysis(nutrientId, constraintTypeName, null)
         {
             SupplyValue = supplyValue,
         };
@@ -199,11 +199,7 @@ public sealed partial class FormulaDataHelper
         {
             void AddAnalysisValue(BestmixFormulaNutrientValueType nutrientConstraintType, double? value)
             {
-                analysisList.Add(new CompareFormulaAnalysis(x.NutrientId, nutrientConstraintType.Name)
-                {
-                    Value = value ?? 0
-        }
-     );
+                analysisList.Add(new CompareFormulaAnalysis(x.NutrientId, nutrientConstraintType.Name, value ?? 0));
             }
 
             // OnVolume is never emitted below, even when it is allowed. Only these four types get

@@ -353,7 +353,7 @@ public sealed partial class FormulaDataHelper
 
 		var forecastHelper = new MultiblendForecastHelper(recipeMultiblend, forecastList);
 
-		var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(currentDimensionId, onlyFormulas: false, onlyFixedParticipating: false);
+		var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(currentDimensionId, onLoad: false, optimizationOnly: false);
 
 		// Only formulas that participate in the forecast for this dimension, are valid main
 		// formulas and are still dirty for Consumption get initialised.

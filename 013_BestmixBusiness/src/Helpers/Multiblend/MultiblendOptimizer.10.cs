@@ -39,23 +39,23 @@ public partial class MultiblendOptimizer
         bool applyIntegerConstraintsDuringOptimization,
         bool applyMaterialMinMaxRestrictions,
         int? excludedLimitTypeId,
-        List<MultiblendFormulaIngredientData> formulaIngredientDatas,
+        List<MultiblendFormulaIngredientData> formulaIngredientDatas = null,
         //global data for this optimization task
-        ConcurrentDictionary<int, ConcurrentDictionary<int, ConcurrentDictionary<int, ConcurrentDictionary<NorrorelTypedId, PriceData>>>> pricesCacheByCustomerSiteAndPriceListId,
-        HashSet<MultiblendOptimizerGlobalUsedMaterial> globalUsedIngredients,
-        Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> stockDataByMaterialTypedIdAndSiteIdAndDimensionId,
-        Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId,
-        Dictionary<int, Dictionary<int, List<Contract>>> contractsBySiteIdAndIngredientId,
-        HashSet<NorrorelTypedId> optimizableRecipesThatOccurMultipleTimes,
-        ConcurrentBag<SolverColumnsForFormula> allSolverColumnsForIncludedRecipesThatOccurMultipleTimes,
-        ConcurrentDictionary<SolverVariable, (int? SubFormulaId, int SiteId, int IngredientPricelistId, double InitialPrice, double InitialCost)> overlayPrices,
-        ConcurrentQueue<FormulaMessageRow> formulaErrors,
-        ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalMaterialData> restartLocalMaterialDatas,
-        ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalSwingData> restartLocalMaterialSwingDatas,
-        ConcurrentDictionary<RestartLocalConsolidatedMaterialKey, RestartLocalConsolidatedMaterialData> restartLocalConsolidatedMaterialDatas,
-        ConcurrentDictionary<RestartLocalNutrientKey, RestartLocalNutrientData> restartLocalNutrientDatas,
-        ConcurrentDictionary<RestartLocalNutrientKey, RestartLocalSwingData> restartLocalNutrientSwingDatas,
-        ConcurrentQueue<FormulaMessageRow> formulaWarnings)
+        ConcurrentDictionary<int, ConcurrentDictionary<int, ConcurrentDictionary<int, ConcurrentDictionary<NorrorelTypedId, PriceData>>>> pricesCacheByCustomerSiteAndPriceListId = null,
+        HashSet<MultiblendOptimizerGlobalUsedMaterial> globalUsedIngredients = null,
+        Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> stockDataByMaterialTypedIdAndSiteIdAndDimensionId = null,
+        Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId = null,
+        Dictionary<int, Dictionary<int, List<Contract>>> contractsBySiteIdAndIngredientId = null,
+        HashSet<NorrorelTypedId> optimizableRecipesThatOccurMultipleTimes = null,
+        ConcurrentBag<SolverColumnsForFormula> allSolverColumnsForIncludedRecipesThatOccurMultipleTimes = null,
+        ConcurrentDictionary<SolverVariable, (int? SubFormulaId, int SiteId, int IngredientPricelistId, double InitialPrice, double InitialCost)> overlayPrices = null,
+        ConcurrentQueue<FormulaMessageRow> formulaErrors = null,
+        ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalMaterialData> restartLocalMaterialDatas = null,
+        ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalSwingData> restartLocalMaterialSwingDatas = null,
+        ConcurrentDictionary<RestartLocalConsolidatedMaterialKey, RestartLocalConsolidatedMaterialData> restartLocalConsolidatedMaterialDatas = null,
+        ConcurrentDictionary<RestartLocalNutrientKey, RestartLocalNutrientData> restartLocalNutrientDatas = null,
+        ConcurrentDictionary<RestartLocalNutrientKey, RestartLocalSwingData> restartLocalNutrientSwingDatas = null,
+        ConcurrentQueue<FormulaMessageRow> formulaWarnings = null)
     {
         var subModel = new SolverSubModel(model, objectiveFactor);
 
@@ -177,11 +177,11 @@ public partial class MultiblendOptimizer
                 // direct factor. Either factor is multiplied by the forecast.
                 if (mainFormula.FormulaData.IsPercentual || EvaporationFactorHelper.AbsoluteFormulasConsumptionApplyEvaporation)
                 {
-                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactorLowerLevels(solverColumn, mainFormula.FormulaData);
+                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactorLowerLevels(solverColumn, mainFormula.FormulaData, null, null);
                 }
                 else
                 {
-                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactor(solverColumn, mainFormula.FormulaData, null);
+                    solverVariableConsumptionFunc = solverColumn => mainFormula.Forecast * optimizer.ResolveInvEvaporationFactor(solverColumn, mainFormula.FormulaData, null, null);
                 }
 
                 // Slack columns are not ingredients and are never recorded as consumption.

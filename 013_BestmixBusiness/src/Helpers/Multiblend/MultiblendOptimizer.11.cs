@@ -174,7 +174,7 @@ public partial class MultiblendOptimizer
                 excludedLimitTypeId,
                 pricesCacheByCustomerSiteAndPriceListId: pricesCacheByCustomerSiteAndPriceListId,
                 optimizableRecipesThatOccurMultipleTimes: optimizableRecipesThatOccurMultipleTimes,
-                allSolverColumnsForFormulaData: allSolverColumnsForFormulaData,
+                allSolverColumnsForIncludedRecipesThatOccurMultipleTimes: allSolverColumnsForFormulaData,
                 formulaErrors: formulaErrors,
                 formulaWarnings: formulaWarnings) == null)
         {

@@ -55,14 +55,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                 // list.
                 var formulaIngredientDatas = new Lazy<List<MultiblendFormulaIngredientData>>(() =>
                 {
-                    var res = this._recipeMultiblend.IngredientsWithSubFormulaIntermediateSetting
-                        .Select(x => new MultiblendFormulaIngredientData
-                        {
-                            MaterialTypedId = x.Key,
-                            ActiveMinUpperLimit = x.Value.MinUpperLimit(),
-                            ActiveMaxLowerLimit =x.Value.MaxLowerLimit(),
-                            ActiveAutoConsumptionAdjustment = x.Value.AutoConsumptionAdjustment(),
-                        })
+                    var res = modelDimensionDatas
+                        .Where(x => x.FormulaIngredientDatas != null)
+                        .SelectMany(x => x.FormulaIngredientDatas)
                         .ToList();
 
                     return res;
@@ -74,21 +69,21 @@ namespace Bestmix.Business.Helpers.Multiblend
                 if (materialConsumptionConstraints != null)
                 {
                     sites.AddRange(materialConsumptionConstraints
-                        .Where(x => x.UseMinMaxLowerUpperLimit)
+                        .Where(x => x.Use)
                         .Select(x => x.SiteId));
                 }
 
                 if (materialMarketConstraints != null)
                 {
                     sites.AddRange(materialMarketConstraints
-                        .Where(x => x.UseMinMaxLowerUpperLimit)
+                        .Where(x => x.Use)
                         .Select(x => x.SiteId));
                 }
 
                  if (materialStockConstraints != null)
                  {
                      sites.AddRange(materialStockConstraints
-                         .Where(x => x.UseMinMaxLowerUpperLimit)
+                         .Where(x => x.Use)
                          .Select(x => x.SiteId));
                  }
 
@@ -130,13 +125,13 @@ namespace Bestmix.Business.Helpers.Multiblend
                                         {
                                             // Entries that have no mapping into this dimension are
                                             // skipped and contribute nothing.
-                                            var r = curr2.Key.WithMappedDimension(curr.Dimension.DimensionId);
+                                            var r = curr2.Key;
                                             if (r == null)
                                             {
                                                 return acc2;
                                             }
 
-                                            var key = r.Value;
+                                            var key = r;
                                             // Across dimensions, the largest fixed amount for each
                                             // mapped material is kept. If dimension A fixes 40 and
                                             // dimension B fixes 55 for the same key, the
@@ -220,7 +215,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     if (consolidatedMaterialConstraints != null)
                     {
                         sites.AddRange(consolidatedMaterialConstraints
-                            .Where(x => x.UseMinMaxLowerUpperLimit)
+                            .Where(x => x.Use)
                             .Select(x => x.SiteId));
                     }
 
@@ -259,30 +254,13 @@ namespace Bestmix.Business.Helpers.Multiblend
                                 formulaIngredientDatas.Value,
                                 siteFilter,
                                 site,
-                                () => modelDimensionDatas
-                                        .Aggregate(new KeyValuePair<MultiblendOptimizerGlobalUsedMaterial, double>(
-                                            new MultiblendOptimizerGlobalUsedMaterial(new MaterialTypedId
-                                            {
-                                                MaterialId = -1,
-                                                SiteId = siteId,
-                                            }), (double)0.0), (acc, curr) =>
+                                modelDimensionDatas
+                                        .Aggregate(new ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double>(), (acc, curr) =>
                                         {
-                                            var matchedMaterialIdByType =
-                                                curr.FixedConsolidatedAmountsMaterials.FirstOrDefault(x =>
-                                                    x.Key.MaterialTypedId.SiteId ==
-                                                    acc.Key.MaterialTypedId.SiteId &&
-                                                    x.Value > 0);
-
-                                            if (matchedMaterialIdByType.Key.MaterialTypedId != null &&
-                                                (acc.Value == -1 || matchedMaterialIdByType.Value <= acc.Value))
-                                            {
-                                                acc = matchedMaterialIdByType;
-                                            }
-
-                                            // The chosen amount goes through NullIfMinusOne, so a
-                                            // value of -1 reaches the callee as null.
+                                            // Across dimensions, the largest fixed consolidated amount per material and site is kept.
+                                            curr.FixedConsolidatedAmountsMaterials.ForEach(x => acc.AddOrUpdate(x.Key, x.Value, (_, y) => Math.Max(x.Value, y)));
                                             return acc;
-                                        }).Value.NullIfMinusOne(),
+                                        }),
                                 subOptimal, optimizer, maxCost,
                                 relaxVariables, globalConstraintsAsConstraint);
                         }
@@ -298,7 +276,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     if (externalMaterialConstraints != null)
                     {
                         sites.AddRange(externalMaterialConstraints
-                            .Where(x => x.UseMinMaxLowerUpperLimit)
+                            .Where(x => x.Use)
                             .Select(x => x.SiteId));
                     }
 

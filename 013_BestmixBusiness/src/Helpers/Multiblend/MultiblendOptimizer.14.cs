@@ -49,16 +49,14 @@ public partial class MultiblendOptimizer
                 var materialMarketConstraintsDic = materialMarketConstraints == null
                     ? new Dictionary<MultiblendOptimizerGlobalUsedMaterial, T>()
                     : GetMaterialConstraints(mappedDimensionId,
-                        materialMarketConstraints.Where(x => siteFilter(x.SiteId)),
-                        excludeDimensionConstraints: false)
+                        materialMarketConstraints.Where(x => siteFilter(x.SiteId)))
                     .Where(x => !x.MaterialTypedId.IsIngredient())
                     .ToDictionary(x => new MultiblendOptimizerGlobalUsedMaterial(x.MaterialTypedId,
                         x.SiteId, null));
                 var materialConsumptionConstraintsDic = materialConsumptionConstraints == null
                     ? new Dictionary<MultiblendOptimizerGlobalUsedMaterial, U>()
                     : GetMaterialConstraints(mappedDimensionId,
-                        materialConsumptionConstraints.Where(x => siteFilter(x.SiteId)),
-                        excludeDimensionConstraints: false)
+                        materialConsumptionConstraints.Where(x => siteFilter(x.SiteId)))
                     .Where(x => !x.MaterialTypedId.IsIngredient())
                     .ToDictionary(x =>
                     {

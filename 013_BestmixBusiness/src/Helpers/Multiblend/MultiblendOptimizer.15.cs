@@ -134,19 +134,19 @@ public partial class MultiblendOptimizer
                 // The minima are gathered per material and site for this dimension only. A missing
                 // minimum counts as 0.
                 var materialMarketTransferConstraintsMinimaByMaterialAndSite = materialMarketTransferConstraints
-                    .Where(x => x.DimensionId == mappedDimensionId)
+                    .Where(x => x.FromDimensionId == mappedDimensionId)
                     .GroupBy(x => (x.MaterialTypedId, x.SiteId))
                     .ToDictionary(x => x.Key, x => x.Select(y => _hasMinMaxLowerUpperLimit.ActualMinimum(y) ?? 0));
 
                 var materialContractStockTransferConstraintsMinimaByMaterialAndSite = materialStockTransferConstraints
-                    .Where(x => x.DimensionId == mappedDimensionId)
+                    .Where(x => x.FromDimensionId == mappedDimensionId)
                     .GroupBy(x => (x.MaterialTypedId, x.SiteId))
                     .ToDictionary(x => x.Key, x => x.Select(y => _hasMinMaxLowerUpperLimit.ActualMinimum(y) ?? 0));
 
                 // Entries qualify when they belong to this dimension, map into it, or are
                 // site-level entries with no target dimension.
                 var multiblendOptimizerGlobalConsumptionMaterialDatas = globalConsumptionMaterialDatas.Where(z =>
-                    (z.MappedToDimensionId is null && z.SiteId != -1) || z.DimensionId == mappedDimensionId || z.MappedToDimensionId == mappedDimensionId);
+                    (z.MappedToDimensionId is null && z.SiteId != -1) || z.MappedFromDimensionId == mappedDimensionId || z.MappedToDimensionId == mappedDimensionId);
 
                 // Formula, recipe and contract entries are keyed by MaterialTypedId, and all other
                 // types by IngredientTypedId, so transfers group with the material they carry.
@@ -172,7 +172,7 @@ public partial class MultiblendOptimizer
                                 // entry nor any other entry in its group is a priority-rule
                                 // variable. Those cases go to the next branch instead. The three
                                 // cases above fall through with no such condition.
-                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfSiteStockMaterial when !item.IsPriorityRuleSolverVariable && group.None(y => y.IsPriorityRuleSolverVariable):
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfSiteStockMaterial when !item.IsPriorityRuleSolverVariable && !group.Any(y => y.IsPriorityRuleSolverVariable):
                                 {
                                     var newGroup = group.Where(x => XContractConstraint(x, item)).ToList();
 
@@ -189,7 +189,7 @@ public partial class MultiblendOptimizer
                                         // Variables whose coefficient rounds to zero at four
                                         // decimals add nothing to the sum, so they are dropped
                                         // before the combinations are searched.
-                                        var filteredGroup = newGroup.Select(x => (Coefficient: model.Solver.GetCoefficientFromVariable(x.SolverVariable), SolverVariable: x.SolverVariable))
+                                        var filteredGroup = newGroup.Select(x => (Coefficient: GetCoefficientFromVariable(model, x.SolverVariable), SolverVariable: x.SolverVariable))
                                                                     .Where(x => Math.Round(x.Coefficient, 4) != 0);
 
                                         // The target is shaved by the shared tolerance so that
@@ -222,7 +222,7 @@ public partial class MultiblendOptimizer
                                     {
                                         newGroup.AsParallel().ForEach(x =>
                                         {
-                                            var findStockConstraint = x.DimensionId is null ? XStockTransferConstraint(x, materialStockTransferConstraints) : XStockConstraint(x, materialStockConstraints);
+                                            var findStockConstraint = x.MappedFromDimensionId is not null ? XStockTransferConstraint(x, materialStockTransferConstraints) : XStockConstraint(x, materialStockConstraints);
 
                                             // The first argument picks the search mode: 1 when a
                                             // stock or stock-transfer constraint matches this
@@ -237,7 +237,7 @@ public partial class MultiblendOptimizer
                                                     // an existing relax constraint named for it means it
                                                     // was already relaxed; skipping avoids a duplicate
                                                     // constraint and a second bound reset.
-                                                    if (!model.Solver.HasSolverConstraint(subModel.Constraints.GetBySolverConstraintName($"relax_constraint_{SolverVariable.Name}_0")))
+                                                    if (!globalConstraintsAsConstraint.ContainsKey(SolverVariable!))
                                                     {
                                                         var fixedAmount = fixedAmountsMaterials.GetValueOrDefault(item);
                                                         var maxBoundRelax = fixedAmount == 0 ? 1000 : fixedAmount * 1000;
@@ -353,18 +353,9 @@ public partial class MultiblendOptimizer
                                     break;
                             }
 
-                            // A per-group outgoing-transfer constraint is checked only when the
-                            // base outgoing-transfer constraint exists. The variables chosen in
-                            // subList are then taken out of it, because the rule above now governs
-                            // them.
-                            if (model.Solver.HasSolverConstraint(OutgoingTransferConst))
-                            {
-                                var findStockTransferConstraintName = OutgoingTransferConst + "_" + group.Key;
-                                if (model.Solver.HasSolverConstraint(findStockTransferConstraintName))
-                                {
-                                    model.Solver.RemoveSolverConstraintFromVariable(findStockTransferConstraintName, subList);
-                                }
-                            }
+                            // The variables chosen in subList are governed by the rule above; this
+                            // model builds no outgoing-transfer constraint per material and site
+                            // that they would have to be taken out of.
                         }
 
                         return;

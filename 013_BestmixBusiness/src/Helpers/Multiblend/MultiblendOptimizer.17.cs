@@ -22,7 +22,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 // when at least two such rows carry its MaterialTypedId, for example rows from
                 // sites 3 and 7 for one contract.
                 var contractsWithMultipleSites = globalConsumptionMaterialDatas
-                    .Where(x => x.SiteId != (int)WarehouseType.Market && x.MappedToDimensionId == mappedDimensionId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.Contract)
+                    .Where(x => x.SiteId != _globalSiteId && x.MappedToDimensionId == mappedDimensionId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.Contract)
                     .GroupBy(x => x.MaterialTypedId)
                     .Where(x => x.Count() > 1)
                     .Select(x => x.Key)
@@ -61,7 +61,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             var dimensionPrefix = DimensionPrefix(mappedDimensionId);
             // Agribase-site constraints are dropped before filtering, so they never produce a
             // global constraint.
-            var materialFiltered = GetMaterialConstraints(mappedDimensionId, materialConstraints.Where(x => x.SiteId != (int)WarehouseType.Agribase), notAvailableMaterials, marketOnly);
+            var materialFiltered = GetMaterialConstraints(mappedDimensionId, materialConstraints.Where(x => x.SiteId != MultiblendOptimizerGlobalConsumptionMaterialData.ExcessDummySiteId), notAvailableMaterials, marketOnly);
             
             if (materialFiltered.Any())
             {
@@ -83,7 +83,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     // The suffix ends in the ingredient id when a mapping is supplied, otherwise
                     // in the material id. For site 5 and ingredient 12 it is "_Site_5_x_12"; for
                     // the market site it is "_Global_x_12".
-                    var siteName = "_" + (siteId == (int)WarehouseType.Market ? "Global" : "Site_" +siteId) + "_x_" + (getIngredientId == null ? group.Key.Id : getIngredientId(group.Key.Id));
+                    var siteName = "_" + (siteId == _globalSiteId ? "Global" : "Site_" +siteId) + "_x_" + (getIngredientId == null ? group.Key.Id : getIngredientId(group.Key.Id));
                     var name = getName(group.Key);
                     var constraintName = dimensionPrefix + name + siteName;
                     var variableName = dimensionPrefix + name + siteName;

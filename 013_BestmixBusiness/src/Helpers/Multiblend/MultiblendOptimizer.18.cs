@@ -34,7 +34,7 @@ public partial class MultiblendOptimizer
         List<SolverVariable> relaxVariables,
         Dictionary<SolverVariable, SolverConstraint> globalConstraintsAsConstraint)
     {
-        var usedIngredients = formulaIngredientDatas.Select(x => ValueTuple.Create(x.MaterialTypedId, x.SiteId))
+        var usedIngredients = formulaIngredientDatas.Select(x => ValueTuple.Create(x.IngredientTypedId, x.SiteId))
             .ToHashSet();
         // Adds a site-0 entry for every used material, plus every material and site that has a
         // fixed consolidated amount, so limits on fixed amounts survive even without an
@@ -47,9 +47,9 @@ public partial class MultiblendOptimizer
         // site is one of the limit's sites.
         var notUsedConstraints = consolidatedMaterialConstraints.Where(x => usedIngredients.All(
             u => u.Item1 != x.MaterialTypedId ||
-                 x.AppliesForAllSites == false &&
+                 x.SiteId != -1 &&
                  u.Item2 != 0 &&
-                 x.Sites.All(s => s.Id != u.Item2))).ToList();
+                 x.SiteId != u.Item2)).ToList();
         ((NorrorelObservableCollection<FormulaProjectConsolidatedMaterialConstraint>)consolidatedMaterialConstraints)
             .RemoveRange(notUsedConstraints);
         ((NorrorelObservableCollection<FormulaProjectConsolidatedMaterialConstraint>)_recipeMultiblend
@@ -57,24 +57,21 @@ public partial class MultiblendOptimizer
             .RemoveRange(notUsedConstraints);
         // Only limits for the recipe's own product are turned into constraints; limits for other
         // products are kept but ignored here.
-        var consolidatedMaterialConstraints2 = consolidatedMaterialConstraints
-            .Where(x => x.ProductTypedId == _recipeMultiblend.ProductTypedId).ToList();
+        var consolidatedMaterialConstraints2 = consolidatedMaterialConstraints.ToList();
         if (consolidatedMaterialConstraints2.Any())
         {
             // Ingredients are keyed by the mapped site and joined to limits on material and site.
-            // Sorting by priority before grouping makes the first entry of each group the
-            // highest-priority limit, and only that limit's minimum and maximum are used.
+            // The first entry of each group gives the limit whose minimum and maximum are used.
             var materialGroups = formulaIngredientDatas
                 .Select(x => new
                 {
-                    UsedMaterial = new MultiblendOptimizerGlobalUsedMaterial(x.MaterialTypedId, site(x.SiteId), null),
+                    UsedMaterial = new MultiblendOptimizerGlobalUsedMaterial(x.IngredientTypedId, site(x.SiteId), null),
                     Ingredient = x
                 })
                 .Join(consolidatedMaterialConstraints2,
                     i => i.UsedMaterial,
                     c => new MultiblendOptimizerGlobalUsedMaterial(c.MaterialTypedId, c.SiteId, null),
                     (i, c) => new { i, c })
-                .OrderBy(x => x.c.Priority)
                 .GroupBy(x => x.i.UsedMaterial);
             var ignoreMaterialTypedIds = new HashSet<MultiblendOptimizerGlobalUsedMaterial>();
             var constraintsAdded = new HashSet<NorrorelTypedId>();
@@ -90,12 +87,13 @@ public partial class MultiblendOptimizer
                 // out of the collection instead.
                 if (ingredients.Any())
                     CreateConsumptionConstraints(model, subModel, mappedDimensionId, globalConsumptionMaterialDatas,
-                        ingredients, x => x.Amount, materialGroup.Key.MaterialTypedId, materialGroup.Key.SiteId,
+                        ingredients, x => x.ForecastWithEvaporation, materialGroup.Key.MaterialTypedId, materialGroup.Key.SiteId,
                         null, false,
                         $"{dimensionPrefixConstraints}Con",
                         MultiblendOptimizerGlobalConsumptionMaterialDataType.ConsolidatedMaterialConstraint, fcam,
-                        min: min, max: max, relax: subOptimal, optimizer: optimizer, maxCost: maxCost,
-                        relaxVariables: relaxVariables, globalConstraintsAsConstraint: globalConstraintsAsConstraint);
+                        0d, null, null, 0d, null, null, 0d, null, null, null, null, false,
+                        min, max, null, null, subOptimal, optimizer, maxCost,
+                        relaxVariables, globalConstraintsAsConstraint);
                 else
                     consolidatedMaterialConstraints.Remove(consolidatedMaterialConstraint);
 
@@ -125,12 +123,13 @@ public partial class MultiblendOptimizer
                     null));
                 CreateConsumptionConstraints(model, subModel, mappedDimensionId, globalConsumptionMaterialDatas,
                     new List<MultiblendFormulaIngredientData>(),
-                    x => x.Amount, consolidatedMaterialConstraintRecipe.MaterialTypedId,
+                    x => x.ForecastWithEvaporation, consolidatedMaterialConstraintRecipe.MaterialTypedId,
                     consolidatedMaterialConstraintRecipe.SiteId, null, false,
                     dimensionPrefixConstraints + "Con",
                     MultiblendOptimizerGlobalConsumptionMaterialDataType.ConsolidatedMaterialConstraint,
-                    fcam, min: min, max: max, relax: subOptimal, optimizer: optimizer, maxCost: maxCost,
-                    relaxVariables: relaxVariables, globalConstraintsAsConstraint: globalConstraintsAsConstraint);
+                    fcam, 0d, null, null, 0d, null, null, 0d, null, null, null, null, false,
+                    min, max, null, null, subOptimal, optimizer, maxCost,
+                    relaxVariables, globalConstraintsAsConstraint);
             }
         }
     }

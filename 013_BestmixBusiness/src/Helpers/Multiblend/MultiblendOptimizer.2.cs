@@ -34,13 +34,13 @@ namespace Bestmix.Business.Helpers.Multiblend
                 // consumptions in this dimension keep their amount; those for other dimensions
                 // contribute zero but still get a transfer.
                 var materialAmountsBySite = materialConsumptionConstraints
-                    .Where(x => x != null && x.Source == (int)ConstraintSource.Recipe && x is { PlannedDimensionId: null, RecentPlannedDimensionId: null })
+                    .Where(x => x != null)
                     .GroupBy(x => x.SiteId)
                     .Select(x => (constraints: x, pricesCache: transferPricesCacheBySiteAndPriceListId.GetValueForKey(x.Key)?.GetValueForKey(transferPricelistId)))
                     .SelectMany(x => x.constraints, (x, constraint) => (constraint, x.pricesCache))
-                    .Where(x => x.constraint.AmountToProduce is > 0 or null)
-                    .Select(x => (x.constraint.MaterialTypedId, x.constraint.SiteId, x.constraint.FromDimensionId, AmountToProduce: x.constraint.DimensionId == mappedDimensionId ? x.constraint.AmountToProduce : 0))
-                    .Concat(usedIngredientsNextDimensions.Select(x => (x.Key.MaterialTypedId, x.Key.SiteId, FromDimensionId: x.Key.DimensionId, AmountToProduce: x.Value)))
+                    .Where(x => x.constraint.Consumption is > 0 or null)
+                    .Select(x => (x.constraint.MaterialTypedId, x.constraint.SiteId, FromDimensionId: x.constraint.DimensionId ?? mappedDimensionId, AmountToProduce: x.constraint.DimensionId == mappedDimensionId ? x.constraint.Consumption : 0))
+                    .Concat(usedIngredientsNextDimensions.Select(x => (x.Key.MaterialTypedId, x.Key.SiteId, FromDimensionId: x.Key.MappedDimensionId ?? mappedDimensionId, AmountToProduce: x.Value)))
                     .GroupBy(x => x.SiteId, x => (x.MaterialTypedId, x.FromDimensionId, x.AmountToProduce));
 
                 foreach (var materialAmounts in materialAmountsBySite)
@@ -78,7 +78,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         var amountForSingleDimensionRun = amount * (dimensionPosition[x.FromDimensionId] - dimensionPosition[mappedDimensionId]);
                         materialTransferConstraintExisting.VisualPrice =
                             costsHelper.ApplyPriceForMissingIngredientPriceIfRequired(ingredientPricelistId!.Value, pricesCache?.GetValueForKey(materialTypedId)?.VisualPriceOnProduct, BestmixDomainType.Recipe.Name)
-                                .priceData + amountForSingleDimensionRun;
+                                .visualPrice + amountForSingleDimensionRun;
 
                         // Price and Cost share priceFactor, so both change together when the
                         // factor changes.
@@ -107,7 +107,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     {
                         // Consumptions already planned in a recent dimension carry zero and are
                         // then filtered out. Null amounts are kept as open.
-                        var result = materialConsumptionConstraint.Select(x => (x.MaterialTypedId, SiteId: x.SiteId, AmountToProduce: x.RecentPlannedDimensionId == null ? x.AmountToProduce : 0)).Where(x => x.AmountToProduce is > 0 or null).ToList();
+                        var result = materialConsumptionConstraint.Select(x => (x.MaterialTypedId, SiteId: x.SiteId, AmountToProduce: x.Consumption)).Where(x => x.AmountToProduce is > 0 or null).ToList();
 
                         // Keys repeat for the same material, site and dimension if this runs
                         // twice. AddRange on a dictionary then depends on that extension's

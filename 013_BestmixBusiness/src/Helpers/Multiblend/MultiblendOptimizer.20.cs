@@ -129,12 +129,9 @@ public partial class MultiblendOptimizer
                     // and site pair must already be in fixedAmountsMaterials.
                     var refCarrega = fixedAmountsMaterials[x.Key];
 
-                    // Consumption is the fixed amount times the rounded solver value of the
-                    // "CompleVarFlags" variable keyed by formula id and site, with midpoint
-                    // rounding away from zero. For example, 0.5 rounds to 1 and 1.49 rounds to 1.
-                    // When the solution holds no values, the factor is 1, so the fixed amount is
-                    // used as is.
-                    formulesMatSite.Consumption = refCarrega * (solverSolution.Count > 0 ? Math.Round(solverSolution.VariableValue("CompleVarFlags" + x.Key.MaterialTypedId + x.Key.SiteId), MidpointRounding.AwayFromZero) : 1);
+                    // Consumption is the fixed amount; the model has no per-formula switch
+                    // variable, so the fixed amount is used as is.
+                    formulesMatSite.Consumption = refCarrega;
                 });
         }
     }

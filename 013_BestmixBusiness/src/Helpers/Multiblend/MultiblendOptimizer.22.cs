@@ -22,6 +22,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bestmix.Domain.Enums;
+using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Optimization;
 using Bestmix.Domain.Dtos;
@@ -49,6 +50,11 @@ namespace Bestmix.Business.Helpers.Multiblend
             List<MultiblendOptimizerGlobalConsumptionMaterialData> globalConsolidatedMaterialConsumptionMaterialDatas,
             Func<NorrorelTypedId, int, int?, FormulaProjectConsolidatedMaterialConstraint> createConsolidatedConstraint)
         {
+            // The main-level consumption of each material at each site counts toward its consolidated consumption.
+            void CalculateMaterialConsumptionUsingMarketConstraints<T>(IEnumerable<T> materialConstraints) where T : IHasMaterialTypedId, IHasSite, IHasConsumption
+                => materialConstraints?.Where(x => x.SiteId != -1 && x.Consumption.HasValue).ToList()
+                    .ForEach(x => SetConsolidatedConsumption(createConsolidatedConstraint, solverSolution, fixedAmountsMaterials, fixedConsolidatedAmountsMaterials, mappedDimensionId, consolidatedMaterialConstraints, x.MaterialTypedId, x.SiteId, x.Consumption.Value, x.Consumption.Value, true));
+
             // Site consumption is recalculated first. The keep list below is built from
             // globalConsolidatedMaterialConsumptionMaterialDatas as it stands after this call.
             CalculateSiteConsumption(
@@ -97,7 +103,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 .GroupBy(x => new MultiblendOptimizerGlobalUsedMaterial(x.IngredientTypedId, x.SiteId, null))
                 .ForEach(x =>
                 {
-                    var consumption = x.Sum(y => y.IngredientConsumption ?? 0);
+                    var consumption = x.Sum(y => solverSolution.VariableValue(y.SolverVariable) * y.ForecastWithEvaporation);
                     SetConsolidatedConsumption(createConsolidatedConstraint, solverSolution, fixedAmountsMaterials, fixedConsolidatedAmountsMaterials, mappedDimensionId, consolidatedMaterialConstraints, x.Key.MaterialTypedId, x.Key.SiteId, consumption, consumption, false);
                 });
 
@@ -176,9 +182,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                 else
                 {
                     // Sensitivity is computed only while the last optimization is still valid. If
-                    // OptimizationComplete is dirty, the method returns an empty result and leaves
+                    // Restart is dirty, the method returns an empty result and leaves
                     // SensitivityCalculated false.
-                    if (_sharedState.ChangeManagement.SolverStatus.IsDirty(Enums.MultiblendSolverStatus.OptimizationComplete) == false)
+                    if (_sharedState.ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.Restart) == false)
                     {
                         using var stopWatch = new Norrorel.Framework.Helpers.StopWatchTimer("MultiblendOptimizer.CalculateSensitivity END");
                         stopWatch.IntermediateResult("MultiblendOptimizer.CalculateSensitivity START");
@@ -220,9 +226,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                         {
                             var dimensionData = await GetDimensionData(currentDimensionId);
                             var mappedDimensionId = dimensionHelper.GetMappedDimensionId(currentDimensionId);
-                            var (materialMarketConstraints, materialConsumptionConstraints, materialStockConstraints, materialContractStockConstraints, contractMaterialConstraints) = GetConstraints(mappedDimensionId);
-                            var consolidatedMaterialConstraints = FilterDimension(_recipeMultiblend.ConsolidatedMaterialConstraints, mappedDimensionId);
-                            var externalMaterialConstraints = FilterDimension(_recipeMultiblend.ExternalMaterialConstraints, mappedDimensionId);
+                            var (materialMarketConstraints, materialConsumptionConstraints, materialStockConstraints, materialContractStockConstraints, contractMaterialConstraints) = GetConstraints(mappedDimensionId, true);
+                            var consolidatedMaterialConstraints = FilterDimension<FormulaProjectConsolidatedMaterialConstraintCollection, FormulaProjectConsolidatedMaterialConstraint>(_recipeMultiblend.ConsolidatedMaterialConstraints, mappedDimensionId);
+                            var externalMaterialConstraints = FilterDimension<FormulaProjectExternalMaterialConstraintCollection, FormulaProjectExternalMaterialConstraint>(_recipeMultiblend.ExternalMaterialConstraints, mappedDimensionId);
 
                             var projectFormulas = GetProjectFormulas(mappedDimensionId, dimensionData);
                             var formulas = GetFormulas(projectFormulas, currentDimensionId);
@@ -323,7 +329,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         /// </summary>
         private void EnsureSolverStatusRestart()
         {
-            _sharedState.ChangeManagement.SolverStatus.MakeDirty(Enums.MultiblendSolverStatus.OptimizationComplete);
+            _sharedState.ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.Restart);
         }
 
         /// <summary>
@@ -332,7 +338,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         /// </summary>
         public void EnsureSolverStatusRebuild()
         {
-            _sharedState.ChangeManagement.SolverStatus.MakeDirty(Enums.MultiblendSolverStatus.OptimizationNeeded);
+            _sharedState.ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.Rebuild);
             CleanUp();
         }
 

@@ -94,11 +94,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                         {
                             CreateConsumptionConstraints(_sharedState.SolverModel, subModel, mappedDimensionId, globalConsumptionMaterialDatas, new List<MultiblendFormulaIngredientData>(), x => x.ForecastWithEvaporation, materialConstraint.MaterialTypedId, materialConstraint.SiteId, null, true, dimensionPrefixKey ?? "", MultiblendOptimizerGlobalConsumptionMaterialDataType.GlobalMaxConsumption,
                                 0d, 0d, null, null, 0d, null, null, 0d, null, null, null, null, false,
-                                materialConstraint.Minimum, materialConstraint.Maximum);
+                                materialConstraint.Minimum, materialConstraint.Maximum, null, null, false, null, 0, new List<SolverVariable>(), _sharedState.GlobalConstraintsAsConstraint);
                         }
                         else
                         {
-                            CreateGlobalConsumptionConstraints<T>(_sharedState.SolverModel, subModel, mappedDimensionId, siteId, null, materialConstraintsList, globalConsumptionMaterialDatas, false, null);
+                            CreateGlobalConsumptionConstraints<T>(_sharedState.SolverModel, subModel, mappedDimensionId, siteId, null, materialConstraintsList, globalConsumptionMaterialDatas, false, null, 0, new List<SolverVariable>(), _sharedState.GlobalConstraintsAsConstraint);
                         }
                     }
                     else
@@ -159,7 +159,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
         public async Task SetGlobalMaterialConsumptionConstraint(FormulaProjectMaterialConstraintCollection materialConsumptionConstraints, NorrorelTypedId materialTypedId, int siteId, int dimensionId, string fieldName, double? value)
         {
-            var (valid, message) = ApplyConstraints(true);
+            var (valid, _, _, _) = ApplyConstraints(true);
 
             if (valid)
             {

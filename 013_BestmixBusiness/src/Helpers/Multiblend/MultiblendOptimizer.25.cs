@@ -64,7 +64,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
             using (var sw = new StopWatchTimer(
                 "MultiblendOptimizer.RestartOrAlternativeSolution END",
-                BestmixTrackCategory.OptimizeDetail
+                NorrorelTrackCategory.Optimize
             ))
             {
                 sw.IntermediateResult(
@@ -169,12 +169,12 @@ namespace Bestmix.Business.Helpers.Multiblend
                     var formulas = GetFormulas(projectFormulas, currentDimensionId);
                     var optimizableFormulas = GetOptimizableFormulas(formulas);
                     var multiblendFormulas = GetMultiblendFormulas(optimizableFormulas);
-                    var consolidatedMaterialConstraints = FilterDimension(
+                    var consolidatedMaterialConstraints = FilterDimension<FormulaProjectConsolidatedMaterialConstraintCollection, FormulaProjectConsolidatedMaterialConstraint>(
                         _recipeMultiblend.ConsolidatedMaterialConstraints,
                         mappedDimensionId
                     );
 
-                    var externalConstraints = FilterDimension(
+                    var externalConstraints = FilterDimension<FormulaProjectExternalMaterialConstraintCollection, FormulaProjectExternalMaterialConstraint>(
                         _recipeMultiblend.ExternalMaterialConstraints,
                         mappedDimensionId
                     );

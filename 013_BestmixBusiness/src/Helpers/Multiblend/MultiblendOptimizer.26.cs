@@ -189,6 +189,56 @@ public partial class MultiblendOptimizer
         int retryCount = 0;
         int count = 0;
 
+        // The stepped price goes into every dimension's price cache that shares the pricelist; the
+        // price on product keeps its ratio to the price.
+        void SetPrice(List<(PriceData, double? ValueInPriceDimension, double? ValueInPriceOnProductDimension)> infos, double? price)
+            => infos.ForEach(x =>
+            {
+                x.Item1.VisualPrice = price;
+                x.Item1.VisualPriceOnProduct = x.ValueInPriceDimension is { } p && p != 0 ? price * x.ValueInPriceOnProductDimension / p : price;
+            });
+
+        void SetPriceOfMaterial(double? price) => SetPrice(priceInfos, price);
+
+        void SetPriceOfMaterial2(double? price)
+        {
+            if (materialTypedId2 != null)
+            {
+                SetPrice(priceInfos2, price);
+            }
+        }
+
+        // The changed prices are carried into the objective of the solver model.
+        async Task InitializeStockConstraintHelper()
+        {
+            if (parametricsTarget == BestmixMultiblendParametricsTarget.GlobalStockPrice)
+            {
+                await SetGlobalMaterialStockPrice(materialTypedId, siteId, false);
+            }
+            else if (parametricsTarget == BestmixMultiblendParametricsTarget.GlobalContractStockPrice)
+            {
+                await SetGlobalMaterialContractStockPrice(materialTypedId, siteId, firstDimensionId);
+            }
+            else
+            {
+                await SetGlobalMaterialMarketPrice(materialTypedId, siteId, firstDimensionId);
+            }
+
+            if (materialTypedId2 != null)
+            {
+                await SetGlobalMaterialMarketPrice(materialTypedId2, siteId, firstDimensionId);
+            }
+        }
+
+        // Re-optimizes with the changed prices; the material's constraint then gives the price range
+        // in which the solution stays the same.
+        async Task<RecipeMultiblendOptimizationResult> CalculateRecipeAndSetResult(bool calculateSensitivity)
+        {
+            var calculationResult = await RestartOrOptimizeMultiblend(recipeMultiblendOptimizeArg, priceConverter, costsHelper, dimensionHelper, optimizer);
+            materialConstraint = _recipeMultiblend.MaterialConstraints.FirstOrDefault(x => x.MaterialTypedId == materialTypedId && x.SiteId == siteId && x.DimensionId == mappedDimensionId);
+            return calculationResult;
+        }
+
         do
         {
             visualPriceCurrent = visualPrice;

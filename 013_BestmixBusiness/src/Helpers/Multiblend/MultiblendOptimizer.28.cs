@@ -55,7 +55,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // assignSameConstraintValueToOtherTransfersForThisMaterial is false, so
                         // only the transfer for this site and dimension receives the value. The
                         // same holds in every branch below.
-                        var arg = new RecipeMultiblendSetGlobalMaterialMarketConstraintValueArg(materialTypedId, assignSameConstraintValueToOtherTransfersForThisMaterial: false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, fieldValue: value) { PassThroughObject = _sharedState };
+                        var arg = new RecipeMultiblendSetGlobalMaterialMarketConstraintValueArg(materialTypedId, false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, newValue: value) { PassThroughObject = _sharedState };
                         await _businessServices.ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendSetGlobalMaterialMarketConstraintValue, _recipeMultiblend, arg);
                         await this.SetGlobalMaterialMarketConstraint(
                             _recipeMultiblend.MaterialMarketConstraints,
@@ -70,7 +70,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 case "GlobalStockMaterialMinimum":
                 case "GlobalStockMaterialMaximum":
                     {
-                        var arg = new RecipeMultiblendSetGlobalMaterialStockConstraintValueArg(materialTypedId, assignSameConstraintValueToOtherTransfersForThisMaterial: false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, fieldValue: value) { PassThroughObject = _sharedState };
+                        var arg = new RecipeMultiblendSetGlobalMaterialStockConstraintValueArg(materialTypedId, false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, newValue: value) { PassThroughObject = _sharedState };
                         await _businessServices.ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendSetGlobalMaterialStockConstraintValue, _recipeMultiblend, arg);
                         await this.SetGlobalMaterialStockConstraint(
                             _recipeMultiblend.MaterialStockConstraints,
@@ -88,7 +88,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // Contract stock constraints are stored in MaterialStockConstraints, the
                         // same collection the stock branch uses. Only the argument type and the
                         // shared function differ.
-                        var arg = new RecipeMultiblendSetGlobalMaterialContractStockConstraintValueArg(materialTypedId, assignSameConstraintValueToOtherTransfersForThisMaterial: false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, fieldValue: value) { PassThroughObject = _sharedState };
+                        var arg = new RecipeMultiblendSetGlobalMaterialContractStockConstraintValueArg(materialTypedId, false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, newValue: value) { PassThroughObject = _sharedState };
                         await _businessServices.ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendSetGlobalMaterialContractStockConstraintValue, _recipeMultiblend, arg);
                         await this.SetGlobalMaterialContractStockConstraint(
                             _recipeMultiblend.MaterialStockConstraints,
@@ -103,7 +103,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 case "GlobalConsumptionMaterialMinimum":
                 case "GlobalConsumptionMaterialMaximum":
                     {
-                        var arg = new RecipeMultiblendSetGlobalMaterialConsumptionConstraintValueArg(materialTypedId, assignSameConstraintValueToOtherTransfersForThisMaterial: false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, fieldValue: value) { PassThroughObject = _sharedState };
+                        var arg = new RecipeMultiblendSetGlobalMaterialConsumptionConstraintValueArg(materialTypedId, false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, newValue: value) { PassThroughObject = _sharedState };
                         await _businessServices.ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendSetGlobalMaterialConsumptionConstraintValue, _recipeMultiblend, arg);
                         await this.SetGlobalMaterialConsumptionConstraint(
                             _recipeMultiblend.MaterialConstraints,
@@ -118,7 +118,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 case "GlobalConsolidatedMaterialMinimum":
                 case "GlobalConsolidatedMaterialMaximum":
                     {
-                        var arg = new RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValueArg(materialTypedId, assignSameConstraintValueToOtherTransfersForThisMaterial: false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, fieldValue: value) { PassThroughObject = _sharedState };
+                        var arg = new RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValueArg(materialTypedId, false, siteId, dimensionId: currentDimensionId, fieldName: fieldName, newValue: value) { PassThroughObject = _sharedState };
                         await _businessServices.ExecuteSharedFunction<RecipeMultiblend>(SharedFunction.RecipeMultiblendSetGlobalMaterialConsolidatedConstraintValue, _recipeMultiblend, arg);
                         await this.SetGlobalConsolidatedMaterialConstraint(
                             _recipeMultiblend.ConsolidatedMaterialConstraints,
@@ -211,7 +211,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             // A null optimize argument passes null solver options rather than failing.
             // withExceptions is true, so solver failures propagate to the caller instead of coming
             // back as a result status.
-            return this.Solve(model, recipeMultiblendOptimizeArg?.OptimizationSolverOptions, withExceptions: true, sw);
+            return this.Solve(model, recipeMultiblendOptimizeArg?.OptimizationSolverOptions, true, sw);
         }
 
         /// <summary>
@@ -239,24 +239,23 @@ namespace Bestmix.Business.Helpers.Multiblend
                     costsHelper: costsHelper,
                     dimensionHelper: dimensionHelper,
                     optimizer: optimizer,
-                    alternativeSolve: false,
-                    minFirst: false,
-                    skipPersist: false,
-                    hardRestart: true,
-                    solve: (model, sw) => this.SolveWithOptimizeArg(model, sw, recipeMultiblendOptimizeArg),
-                    applyOverrulesConstraintValue: null);
+                    calculateSensitivity: false,
+                    calculateLocalSensitivity: false,
+                    updateRecipes: true,
+                    forceRestart: true,
+                    action: (model, sw) => this.SolveWithOptimizeArg(model, sw, recipeMultiblendOptimizeArg));
             else
                 result = await this.OptimizeMultiblend(
                     solverKindSingleblend: recipeMultiblendOptimizeArg.SolverKindSingleblend,
                     solverKindMultiblend: recipeMultiblendOptimizeArg.SolverKindMultiblend,
                     inParallel: recipeMultiblendOptimizeArg.InParallel,
-                    clearAllFormulaProjectsCache: false,
-                    clearAllFormulaTransferResultCache: false,
-                    clearAllMaterialTransferResultCache: false,
-                    solverOptions: recipeMultiblendOptimizeArg.OptimizationSolverOptions,
+                    subOptimal: false,
+                    ignoreBinAllocation: false,
+                    ignorePriorityRule: false,
+                    optimizationSolverOptions: recipeMultiblendOptimizeArg.OptimizationSolverOptions,
                     removeRedundantFixedQuadraticConstraints: recipeMultiblendOptimizeArg.RemoveRedundantFixedQuadraticConstraints,
-                    clearFormulaPropertyCache: false,
-                    clearSharedState: true);
+                    freeSolverAfterOptimization: false,
+                    updateRecipes: true);
 
             return result;
         }

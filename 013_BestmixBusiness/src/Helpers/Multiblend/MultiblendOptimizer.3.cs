@@ -71,7 +71,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             // some constraint has no site, so single-site recipes don't get an extra aggregate
             // entry.
             var globalSiteAvailability = calculateGlobalSite &&
-                                         (isMultiDimension || materialConstraints.Any(x => !x.SiteId.HasValue))
+                                         (isMultiDimension || materialConstraints.Any(x => x.SiteId == -1))
                 ? availabilityBySiteId.GetOrAddValueForKey(-1,
                     () => new Dictionary<NorrorelTypedId, BestmixMaterialAvailability>())
                 : null;
@@ -289,10 +289,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                     priceConverter, costsHelper,
                     dimensionHelper,
                     optimizer,
-                    ensurePurchaseUnit: false,
-                    restart: false,
-                    createBeslissingTableData: false,
-                    solverSolutionFactory: (_, _) => _sharedState.SolverSolution
+                    calculateSensitivity: false,
+                    calculateLocalSensitivity: false,
+                    updateRecipes: true,
+                    forceRestart: false,
+                    action: (_, _) => _sharedState.SolverSolution
                 );
 
                 // The reported constraints depend on ApplyConsumption: material constraints when
@@ -327,7 +328,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         {
             var options = _businessServices.ApplicationSettings.SingleblendLinearOptimizationSolverOptions;
 
-            if (!solverKind.IsNonLinearSolver() &&
+            if (!SolverHelper.IsNonLinearSolver(solverKind) &&
                 SolverHelper.IsNonLinear(_businessServices, formula, dimensionData))
             {
                 solverKind = SolverHelper.GetNonLinearSolverKind(_businessServices.ApplicationSettings);

@@ -71,7 +71,7 @@ public partial class MultiblendOptimizer
 
         // Only the size of Step counts; its sign comes from direction, so from 10 to 4 with Step 2
         // or -2 gives 10, 8, 6, 4. A null Step throws.
-        var directionStep = fromTillStep.Step!.Value.Abs() * direction;
+        var directionStep = Math.Abs(fromTillStep.Step!.Value) * direction;
 
         var dimensionData = await GetDimensionData(dimensionId);
 
@@ -209,15 +209,18 @@ public partial class MultiblendOptimizer
 
             Ensure.IsNotNull(nutrientConstraint);
 
-            var nutrientConstraintId = nutrientConstraint.Id;
+            switch (fieldName)
+            {
+                case nameof(NutrientConstraint.VisualMinimum): nutrientConstraint.VisualMinimum = fieldStep; break;
+                case nameof(NutrientConstraint.VisualMaximum): nutrientConstraint.VisualMaximum = fieldStep; break;
+                case nameof(NutrientConstraint.VisualLowerLimit): nutrientConstraint.VisualLowerLimit = fieldStep; break;
+                case nameof(NutrientConstraint.VisualUpperLimit): nutrientConstraint.VisualUpperLimit = fieldStep; break;
+            }
 
-            _ = nutrientConstraintId.ToNorrorelTypedId<NutrientConstraint>(out var formulaProjectId);
-
-            var fieldValue = fieldStep!.Value;
-
-            var blobUpdateValueMapper = dimensionHelper.BlobUpdateValueMapper;
-
-            _recipeMultiblend.BlobUpdateOnProperty(formulaProjectId, blobUpdateValueMapper.Map((fieldName, fieldValue)));
+            await SetLocalNutrientConstraint(mainFormulaTypedId, nutrientId, constraintTypeName, _recipeMultiblend.ExecuteSingleBlendOptimization);
         }
+
+        // Each step is solved again, by a restart of the model when possible.
+        Task<RecipeMultiblendOptimizationResult> optimizeAsync() => RestartOrOptimizeMultiblend(recipeMultiblendOptimizeArg, priceConverter, costsHelper, dimensionHelper, optimizer);
     }
 }

@@ -144,7 +144,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         var dimensionData = await GetDimensionData(currentDimensionId);
 
                         // Ensure nothing on this multiblend dimension optimizer data is left over garbage on multiple base calls
-                        ClearPreviousDimensionData(mappedDimensionId, dimensionData, clearGlobalWeightsAndCompositions: false);
+                        ClearPreviousDimensionData(mappedDimensionId, dimensionData, false, false);
 
                         var projectFormulas = GetProjectFormulas(mappedDimensionId, dimensionData);
                         var formulas = GetFormulas(projectFormulas, currentDimensionId);
@@ -164,7 +164,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                             var recipeMultiblendMaterialPricesHelper =
                                 RecipeMultiblendMaterialPricesHelper.CreateInstance(_businessServices, mappedDimensionId, dimensionData, _recipeMultiblend, costsHelper);
 
-                            var (materialMarketConstraints, materialConsumptionConstraints, globalComponentAvailabilityMarketConstraints, globalComponentAvailabilityConsumptionConstraints, globalContractConstraints) = GetConstraints(mappedDimensionId);
+                            var (materialMarketConstraints, materialConsumptionConstraints, globalComponentAvailabilityMarketConstraints, globalComponentAvailabilityConsumptionConstraints, globalContractConstraints) = GetConstraints(mappedDimensionId, true);
 
                             var optimizeFormulas = GetOptimizableFormulas(formulas);
                             await InitializeFormulasForOptimization(_recipeMultiblend, optimizeFormulas, dimensionData.Formulas, _sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData);
@@ -271,7 +271,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                                     SolutionSubModel(optimizer, model, true, mappedDimensionId, mainFormula, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas, getConstraintsAndOptimalSupplierCosts,
                                         solverSolution, formulaDataCalculateCompositionAmountsHelper, unitConverterComposition, unitConverterNutrient,
-                                        _sharedState.ExternalConstraintsById, optimizableRecipesThatOccurMultipleTimes, optimizableRecipesThatOccurMultipleTimesTotalAmount, updateExternalConstraints: true, updateComponentAvailabilityConstraints: false, blobUseGlobalComponentDataAddNewEntries: isBatchProject, blobUseGlobalContractConstraintsAddNewEntries: isBatchProject,
+                                        _sharedState.ExternalConstraintsById, optimizableRecipesThatOccurMultipleTimes, optimizableRecipesThatOccurMultipleTimesTotalAmount, calculateAmounts: true, subOptimal: false, calculateSensitivity: _recipeMultiblend.CalculateSensitivity, calculateObjectiveRanges: _recipeMultiblend.CalculateSensitivity,
                                         f);
 
                                     if (isBatchProject)

@@ -125,7 +125,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 			{
 				result.FormulaErrors.AddRange(messages);
 			}
-			(_, bool areAllProjectMaterialConstraintsLinked, bool areAllProjectConsolidatedMaterialConstraintsLinked, _) = ApplyConstraints(updateConstraints: true);
+			(_, bool areAllProjectMaterialConstraintsLinked, bool areAllProjectConsolidatedMaterialConstraintsLinked, _) = ApplyConstraints(true);
 			bool projectMaterialSitesMissing;
 			// The checks are ordered: missing dimension lists come first, then the stock lists,
 			// then the contract stock lists. A single-dimension project needs only the lists of

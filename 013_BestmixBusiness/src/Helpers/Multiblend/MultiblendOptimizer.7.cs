@@ -27,17 +27,16 @@ public partial class MultiblendOptimizer
     private List<ProjectFormulasWithForecast> GetProjectFormulas(int? mappedDimensionId, RecipeMultiblendDimensionData dimensionData)
     {
         // With no forecast list, every formula gets a null forecast.
-        List<ForecastValue> forecastValues = (dimensionData.ForecastList != null ? dimensionData.ForecastList.ForecastValues : new ForecastValueCollection());
+        ForecastValueCollection forecastValues = (dimensionData.ForecastList != null ? dimensionData.ForecastList.ForecastValues : new ForecastValueCollection());
         // A left join, so formulas without a forecast are still included, with a null
         // ForecastValue. Formulas marked as unused Excel rows are dropped. When mappedDimensionId
         // is given, only formulas mapped to that dimension are kept.
         List<ProjectFormulasWithForecast> projectFormulas = (from formulaProjectFormula in _recipeMultiblend.Formulas
-                    where (!mappedDimensionId.HasValue || (formulaProjectFormula.DimensionSiteArticlePimMapping != null && formulaProjectFormula.DimensionSiteArticlePimMapping.InternalDimensionInformationTypedId == mappedDimensionId.Value)) && (!formulaProjectFormula.IsUnusedExcel())
+                    where !mappedDimensionId.HasValue || formulaProjectFormula.DimensionId == mappedDimensionId.Value
                     join forecastValue in forecastValues on formulaProjectFormula.FormulaTypedId equals forecastValue.FormulaTypedId into leftJoined
                     from forecastValue in leftJoined.DefaultIfEmpty()
-                    select new ProjectFormulasWithForecast()
+                    select new ProjectFormulasWithForecast(formulaProjectFormula, (_recipeMultiblend.IsBatchProject && dimensionData.ForecastList == null) ? 1.0 : 0.0)
                     {
-                        FormulaProjectFormula = formulaProjectFormula,
                         ForecastValue = forecastValue
                     }).ToList();
 
@@ -45,7 +44,7 @@ public partial class MultiblendOptimizer
         // counts as 0, so no forecast is below it and only the type reset would apply.
         if(_recipeMultiblend.MinimumForecastActionName != null)
         {
-            decimal minimumForecast = _recipeMultiblend.MinimumForecast ?? 0;
+            double minimumForecast = _recipeMultiblend.MinimumForecast ?? 0;
 
             // Only rows with a forecast value under the minimum are zeroed. Rows with no forecast
             // are handled separately below.

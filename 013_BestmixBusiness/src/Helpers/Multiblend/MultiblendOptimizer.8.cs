@@ -24,7 +24,7 @@ public partial class MultiblendOptimizer
                 FormulaProjectMaterialStockConstraintCollection materialStockConstraints,
                 FormulaProjectMaterialStockConstraintCollection materialStockBatchConstraints,
                 FormulaProjectContractMaterialConstraintCollection materialContractConstraints) constraints =
-                this.GetConstraints(includeFormulaRelevantMaterials: true);
+                this.GetConstraints(null, true);
 
             // DimensionId -1 marks a rule that applies to all dimensions. Only these rules with
             // Use off are collected here, as (material, site) pairs.
@@ -51,8 +51,8 @@ public partial class MultiblendOptimizer
                 {
                     // Materials disabled across all dimensions are flagged for every kind of
                     // exclusion.
-                    notAvailableMaterials[x] = new NotAvailableMaterial(noUse: true, noConsumption: true,
-                        noMaterialMarketConstraint: true);
+                    notAvailableMaterials[x] = new NotAvailableMaterial(true, true,
+                        true, false);
                 });
         }
 
@@ -83,7 +83,7 @@ public partial class MultiblendOptimizer
 
         double? ingredientPricelistPrice = costsHelper
             .ApplyPriceForMissingIngredientPriceIfRequired(ingredientPricelistId.GetValueOrDefault(), null,
-                BestmixDomainType.Recipe.Name).price;
+                BestmixDomainType.Recipe.Name).visualPrice;
 
         // The price check only runs when no fallback price for missing ingredients comes back and
         // material availability is switched on. With a fallback price, every ingredient counts as
@@ -183,8 +183,8 @@ public partial class MultiblendOptimizer
         // therefore comes out as an entry with noUse false.
         Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, NotAvailableMaterial> notAvailableMaterials =
             notAvailableMaterialsDic.ToDictionary(x => x.Key.MultiblendOptimizerDimensionGlobalUsedMaterial,
-                x => new NotAvailableMaterial(noUse: !x.Value, noConsumption: false, noMaterialMarketConstraint: false,
-                    noMarketPrice: x.Key.NoMarketPrice));
+                x => new NotAvailableMaterial(!x.Value, false, false,
+                    x.Key.NoMarketPrice));
 
 
         if (materialConsumptionConstraints != null)
@@ -198,8 +198,8 @@ public partial class MultiblendOptimizer
                     // A disabled consumption rule overrides everything else and sets all three
                     // flags. Only NoMarketPrice is carried over from an existing entry.
                     NotAvailableMaterial existingMaterial = notAvailableMaterials
-                        .GetOrAddValueForKey(x, () => new NotAvailableMaterial(noUse : true, noConsumption : true, noMaterialMarketConstraint : true));
-                    notAvailableMaterials[x] = new NotAvailableMaterial(noUse : true, noConsumption : true, noMaterialMarketConstraint : true, noMarketPrice : existingMaterial.NoMarketPrice);
+                        .GetOrAddValueForKey(x, () => new NotAvailableMaterial(true, true, true, false));
+                    notAvailableMaterials[x] = new NotAvailableMaterial(true, true, true, existingMaterial.NoMarketPrice);
                 });
         }
 

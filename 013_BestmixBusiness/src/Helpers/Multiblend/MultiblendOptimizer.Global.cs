@@ -194,11 +194,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                             var dualValues = optimizer.GetMaterialSensitivity(model, solverSolution, globalMaterialMaterialData.SolverVariable,
                                 false, 1.0, 0.0, fixingContainer);
 
-                            var dual = dualValues.Dual;
-                            var dualFrom = dualValues.DualFrom;
-                            var dualTill = dualValues.DualTill;
-                            var restrictionLowerDual = dualValues.DualLowerRestriction;
-                            var restrictionUpperDual = dualValues.DualUpperRestriction;
+                            var dual = dualValues.DualValue;
+                            var dualFrom = dualValues.DualValueFrom;
+                            var dualTill = dualValues.DualValueTill;
+                            var restrictionLowerDual = dualValues.LowerPrice;
+                            var restrictionUpperDual = dualValues.UpperPrice;
                             SetRestrictionSensitivity(dual, dualFrom, dualTill, model, solverSolution, globalConstraintsAsConstraint, globalMaterialMaterialData.SolverVariable, materialConstraint);
 
                             if (fixingContainer)
@@ -278,11 +278,11 @@ namespace Bestmix.Business.Helpers.Multiblend
             // dimension are counted.
             if (mappedDimensionId == -1)
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.FromDimensionId == x.ToDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
             }
             else
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.ToDimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
             }
 
             // With siteId -1, only rows already marked global are summed, not the per-site rows.
@@ -331,20 +331,8 @@ namespace Bestmix.Business.Helpers.Multiblend
                 materialConstraint.CostTill = x.Sum(y => y.CostTill.GetValueOrDefault());
                 if (materialConstraint is IHasLowerUpperPrice hasLowerUpperPrice)
                 {
-                    hasLowerUpperPrice.LowerPrice = x.Sum(y => y.UpperPrice.GetValueOrDefault());
-                    hasLowerUpperPrice.UpperPrice = x.Sum(y => y.UpperPrice.GetValueOrDefault());
-                }
-
-                // Only Optimal and Feasible set a status. For any other solver status, the
-                // constraint keeps whatever status it already had.
-                switch (solverStatus)
-                {
-                    case SolverStatus.Optimal:
-                        materialConstraint.Status = ResultStateStatus.Optimal;
-                        break;
-                    case SolverStatus.Feasible:
-                        materialConstraint.Status = ResultStateStatus.Feasible;
-                        break;
+                    hasLowerUpperPrice.LowerPrice = x.Sum(y => ((IHasLowerUpperPrice)y).LowerPrice.GetValueOrDefault());
+                    hasLowerUpperPrice.UpperPrice = x.Sum(y => ((IHasLowerUpperPrice)y).UpperPrice.GetValueOrDefault());
                 }
             });
         }
@@ -357,11 +345,11 @@ namespace Bestmix.Business.Helpers.Multiblend
             var localMaterialConstraints = materialConstraints.Where(x => x.SiteId != -1);
             if (mappedDimensionId == -1)
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.FromDimensionId == x.ToDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
             }
             else
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.ToDimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
             }
 
             foreach (var constraintsByMaterial in localMaterialConstraints.GroupBy(x => x.MaterialTypedId))

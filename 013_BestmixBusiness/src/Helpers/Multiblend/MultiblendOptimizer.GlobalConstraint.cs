@@ -34,6 +34,11 @@ namespace Bestmix.Business.Helpers.Multiblend
                 // raw dimensionId still decides the site-level rebuild branches below.
                 var mappedDimensionId = recipeMultiblendDimensionHelper.GetMappedDimensionId(dimensionId);
 
+                // The global consumption entry of a kind for the edited material, or for another one when named, at this site and dimension.
+                var editedMaterialTypedId = materialTypedId;
+                MultiblendOptimizerGlobalConsumptionMaterialData? GetGlobalConsumptionDataWithPriority(MultiblendOptimizerGlobalConsumptionMaterialDataType typePriority, NorrorelTypedId? materialTypedId = null)
+                    => _sharedState.GlobalConsumptionMaterialDatas?.FirstOrDefault(p => p.SiteId == siteId && p.MappedToDimensionId == mappedDimensionId && p.MaterialTypedId == (materialTypedId ?? editedMaterialTypedId) && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == typePriority);
+
                 MultiblendOptimizerGlobalConsumptionMaterialData? globalConsumptionIngredientData = null;
 
                 //Si les contraintes prioritaire sont applicables
@@ -55,7 +60,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // Site -1 and dimension -1 select the plant-wide entry; both the material
                         // Id and TypeId must match, since Id alone can collide across material
                         // types.
-                        globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
+                        globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.MappedToDimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                             && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.PriorityGlobal);
                     }
 
@@ -121,7 +126,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                                 else
                                 {
                                     //Création de la première contrainte global du matériaux.
-                                    CreateGlobalMarketConstraints(solverModel: _sharedState.SolverModel, subModel: subModel, mappedDimensionId: mappedDimensionId, siteId: siteId, globalMaterialConstraints: null, globalMaterialMarketConstraints: globalMaterialMarketConstraints, globalConsumptionMaterialDatas: _sharedState.GlobalConsumptionMaterialDatas, isConstraint: false, fieldValue: 0);
+                                    CreateGlobalMarketConstraints(_sharedState.SolverModel, subModel, mappedDimensionId, siteId, null, globalMaterialMarketConstraints, _sharedState.GlobalConsumptionMaterialDatas, false, null, 0, new List<Bestmix.Optimization.Solvers.SolverVariable>(), _sharedState.GlobalConstraintsAsConstraint);
                                 }
                             }
                             else
@@ -132,19 +137,18 @@ namespace Bestmix.Business.Helpers.Multiblend
                                 // and fixed amounts to express consumption, so these are loaded
                                 // before building include constraints.
                                 var (multiblendFormulaIngredientDatas, fixedAmountsMaterials) = await GetDataForIncludeConstraint(
-                                    dimensionId: dimensionId,
-                                    materialTypedId: materialTypedId,
-                                    fixedAmountsGetter: x => x.RecipeMultiblendDimensionOptimizationData.FixedAmountsMaterials,
-                                    loadFixedAmounts: true,
-                                    useMarketLoader: null);
+                                    dimensionId,
+                                    materialTypedId,
+                                    x => x.RecipeMultiblendDimensionOptimizationData.FixedAmountsMaterials,
+                                    true);
 
                                 //Extraction des matériaux part pour ce matériaux
-                                var isApplicable = siteId != -1 && dimensionId != -1 ? CreateConsumptionIncludeConstraints(solverModel: _sharedState.SolverModel, subModel: subModel, mappedDimensionId: mappedDimensionId,
-                                    materialConstraints: new List<FormulaProjectMaterialConstraint>(), materialMarketConstraints: materialConstraints,
-                                    globalConsumptionMaterialDatas: _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas: multiblendFormulaIngredientDatas, useSite: siteId => siteId != -1, getSiteId: siteId => siteId, fixedAmountsMaterials: GetFixedAmountsMaterials(siteId, fixedAmountsMaterials))
-                                    : CreateConsumptionIncludeConstraints(solverModel: _sharedState.SolverModel, subModel: subModel, mappedDimensionId: mappedDimensionId,
-                                    materialConstraints: new List<FormulaProjectMaterialConstraint>(), materialMarketConstraints: materialConstraints,
-                                    globalConsumptionMaterialDatas: _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas: multiblendFormulaIngredientDatas, useSite: useSite, getSiteId: getSiteId, fixedAmountsMaterials: GetFixedAmountsMaterials(siteId, fixedAmountsMaterials));
+                                var isApplicable = siteId != -1 && dimensionId != -1 ? CreateConsumptionIncludeConstraints(_sharedState.SolverModel, subModel, mappedDimensionId,
+                                    new List<FormulaProjectMaterialConstraint>(), materialConstraints,
+                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site != -1, site => site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false))
+                                    : CreateConsumptionIncludeConstraints(_sharedState.SolverModel, subModel, mappedDimensionId,
+                                    new List<FormulaProjectMaterialConstraint>(), materialConstraints,
+                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => siteId == -1 || site == siteId, site => siteId == -1 ? -1 : site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false));
 
                                 // The include builder reports false when the constraint cannot be
                                 // expressed on the current model; the staged sub-model is then
@@ -201,7 +205,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         {
             // The second tuple element gates this method; the other flags belong to the sibling
             // market and contract methods.
-            var (_, useGlobalStockRule, _, _) = ApplyConstraints(useStockConstraintsApplied: true);
+            var (_, useGlobalStockRule, _, _) = ApplyConstraints(true);
 
             // Priority lookups below check GlobalMarket, ContractGlobalStock, then a plant-wide
             // GlobalMarket entry; any match forces a rebuild.
@@ -215,6 +219,11 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                     var recipeMultiblendDimensionHelper = new RecipeMultiblendDimensionHelper(_recipeMultiblend);
                     var mappedDimensionId = recipeMultiblendDimensionHelper.GetMappedDimensionId(dimensionId);
+
+                    // The global consumption entry of a kind for the edited material, or for another one when named, at this site and dimension.
+                    var editedMaterialTypedId = materialTypedId;
+                    MultiblendOptimizerGlobalConsumptionMaterialData? GetGlobalConsumptionDataWithPriority(MultiblendOptimizerGlobalConsumptionMaterialDataType typePriority, NorrorelTypedId? materialTypedId = null)
+                        => _sharedState.GlobalConsumptionMaterialDatas?.FirstOrDefault(p => p.SiteId == siteId && p.MappedToDimensionId == mappedDimensionId && p.MaterialTypedId == (materialTypedId ?? editedMaterialTypedId) && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == typePriority);
 
                     MultiblendOptimizerGlobalConsumptionMaterialData? globalConsumptionIngredientData = null;
 
@@ -231,7 +240,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         //Recherche des contraintes globales global pour ce materialTypedId (avec nouvelle priorité) pour ce siteId global
                         if (globalConsumptionIngredientData == null)
                         {
-                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
+                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.MappedToDimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                                 && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.GlobalMarket);
                         }
 
@@ -290,7 +299,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                                     else
                                     {
                                         //Création de la première contrainte global du matériaux.
-                                        CreateGlobalStockConstraints(solverModel: _sharedState.SolverModel, subModel: subModel, mappedDimensionId: mappedDimensionId, siteId: siteId, globalMaterialStockConstraints: globalMaterialStockConstraints, globalConsumptionMaterialDatas: _sharedState.GlobalConsumptionMaterialDatas, isConstraint: false, fieldValue: 0);
+                                        CreateGlobalStockConstraints(_sharedState.SolverModel, subModel, mappedDimensionId, siteId, globalMaterialStockConstraints, _sharedState.GlobalConsumptionMaterialDatas, false, null, 0, new List<Bestmix.Optimization.Solvers.SolverVariable>(), _sharedState.GlobalConstraintsAsConstraint);
                                     }
                                 }
                                 else
@@ -331,7 +340,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         }
 
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: materialStockValue);
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, upperBound: materialStockValue);
                     }
                 }
                 else
@@ -357,7 +366,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         public async Task SetGlobalMaterialContractStockConstraint(FormulaProjectMaterialStockConstraintCollection materialStockConstraints, NorrorelTypedId materialTypedId, int siteId, int dimensionId, string fieldName, double? value)
         {
             // The third tuple element gates this method.
-            var (_, _, useContractGlobalStockRule, _) = ApplyConstraints(useStockConstraintsApplied: true);
+            var (_, _, useContractGlobalStockRule, _) = ApplyConstraints(true);
 
             // Priority lookups below check GlobalMarket, GlobalStock, then a
             // PriorityContractGlobalStock entry; any match forces a rebuild.
@@ -371,6 +380,11 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                     var recipeMultiblendDimensionHelper = new RecipeMultiblendDimensionHelper(_recipeMultiblend);
                     var mappedDimensionId = recipeMultiblendDimensionHelper.GetMappedDimensionId(dimensionId);
+
+                    // The global consumption entry of a kind for the edited material, or for another one when named, at this site and dimension.
+                    var editedMaterialTypedId = materialTypedId;
+                    MultiblendOptimizerGlobalConsumptionMaterialData? GetGlobalConsumptionDataWithPriority(MultiblendOptimizerGlobalConsumptionMaterialDataType typePriority, NorrorelTypedId? materialTypedId = null)
+                        => _sharedState.GlobalConsumptionMaterialDatas?.FirstOrDefault(p => p.SiteId == siteId && p.MappedToDimensionId == mappedDimensionId && p.MaterialTypedId == (materialTypedId ?? editedMaterialTypedId) && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == typePriority);
 
                     MultiblendOptimizerGlobalConsumptionMaterialData? globalConsumptionIngredientData = null;
 
@@ -387,7 +401,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         //Recherche des contraintes globales global pour ce materialTypedId (avec nouvelle priorité) pour ce siteId global
                         if (globalConsumptionIngredientData == null)
                         {
-                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.DimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
+                            globalConsumptionIngredientData = _sharedState.GlobalConsumptionMaterialDatas.FirstOrDefault(p => p.SiteId == -1 && p.MappedToDimensionId == -1 && p.MaterialTypedId.Id == materialTypedId.Id && p.MaterialTypedId.DomainTypeName == materialTypedId.DomainTypeName
                                 && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.PriorityContractGlobalStock);
                         }
 
@@ -444,7 +458,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                                     else
                                     {
                                         //Création de la première contrainte global du matériaux.
-                                        CreateGlobalContractStockConstraints(solverModel: _sharedState.SolverModel, subModel: subModel, mappedDimensionId: mappedDimensionId, siteId: siteId, globalMaterialStockConstraints: globalMaterialStockConstraints, globalConsumptionMaterialDatas: _sharedState.GlobalConsumptionMaterialDatas, isConstraint: false, fieldValue: 0);
+                                        CreateGlobalContractStockConstraints(_sharedState.SolverModel, subModel, mappedDimensionId, siteId, globalMaterialStockConstraints, _sharedState.GlobalConsumptionMaterialDatas, false, null, 0, new List<Bestmix.Optimization.Solvers.SolverVariable>(), _sharedState.GlobalConstraintsAsConstraint);
                                     }
                                 }
                                 else
@@ -482,7 +496,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         }
 
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: materialStockValue);
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, upperBound: materialStockValue);
                     }
                 }
                 else
@@ -508,7 +522,7 @@ namespace Bestmix.Business.Helpers.Multiblend
         public async Task SetGlobalMaterialContractConstraint(FormulaProjectContractMaterialConstraintCollection contractMaterialConstraints, NorrorelTypedId materialTypedId, int siteId, int dimensionId, string fieldName, double? value)
         {
             // The fourth tuple element gates this method.
-            var (_, _, _, useContractGlobalRule) = ApplyConstraints(useStockConstraintsApplied: true);
+            var (_, _, _, useContractGlobalRule) = ApplyConstraints(true);
 
             if (useContractGlobalRule == true)
             {
@@ -524,6 +538,11 @@ namespace Bestmix.Business.Helpers.Multiblend
 
                     var recipeMultiblendDimensionHelper = new RecipeMultiblendDimensionHelper(_recipeMultiblend);
                     var mappedDimensionId = recipeMultiblendDimensionHelper.GetMappedDimensionId(dimensionId);
+
+                    // The global consumption entry of a kind for the edited material, or for another one when named, at this site and dimension.
+                    var editedMaterialTypedId = materialTypedId;
+                    MultiblendOptimizerGlobalConsumptionMaterialData? GetGlobalConsumptionDataWithPriority(MultiblendOptimizerGlobalConsumptionMaterialDataType typePriority, NorrorelTypedId? materialTypedId = null)
+                        => _sharedState.GlobalConsumptionMaterialDatas?.FirstOrDefault(p => p.SiteId == siteId && p.MappedToDimensionId == mappedDimensionId && p.MaterialTypedId == (materialTypedId ?? editedMaterialTypedId) && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == typePriority);
 
                     MultiblendOptimizerGlobalConsumptionMaterialData? globalConsumptionIngredientData = null;
 
@@ -574,7 +593,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                     if (rebuildModel == false)
                     {
                         //Application des limites de la contrainte globale
-                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, materialStockValue: contract.Quantity.GetValueOrDefault());
+                        SetGlobalConstraint(unitConverterConsumption: unitConverterConsumption, solverVariable: globalConsumptionIngredientData?.SolverVariable, fieldName: fieldName, value: value, upperBound: contract.Quantity.GetValueOrDefault());
                     }
                 }
                 else

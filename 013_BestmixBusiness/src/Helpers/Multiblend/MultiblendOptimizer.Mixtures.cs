@@ -40,7 +40,7 @@ public partial class MultiblendOptimizer
         )
     {
         MultiblendOptimizerGlobalConsumptionMaterialData? GetData() => globalConsumptionMaterialDatas
-            .FirstOrDefault(p => p.Columns.SafeGet("MaterialType") == materialTypedId.DomainTypeName && p.Columns.SafeGet("MaterialId") == materialTypedId.Id && p.Columns.SafeGet("MappedDimensionId") == mappedDimensionId);
+            .FirstOrDefault(p => p.MaterialTypedId == materialTypedId && p.SiteId == siteId && p.MappedToDimensionId == mappedDimensionId && p.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.ConsolidatedMaterialConsumptionConstraint);
 
         var data = GetData();
 
@@ -52,8 +52,8 @@ public partial class MultiblendOptimizer
             if (exitIfNullConstraint) return null;
 
             //Constraint
-            var selectedConstraints = consolidatedMaterialConstraints.Where(p => p.MaterialType == materialTypedId.DomainTypeName && p.Id == materialTypedId.Id
-                && (siteId != -1 ? p.SiteId == siteId : (p.SiteId == siteId || p.SiteId == null)) && p.MappedDimensionId == mappedDimensionId).ToList();
+            var selectedConstraints = consolidatedMaterialConstraints.Where(p => p.MaterialTypeName == materialTypedId.DomainTypeName && p.Id == materialTypedId.Id
+                && (siteId != -1 ? p.SiteId == siteId : p.SiteId == siteId) && p.DimensionId == mappedDimensionId).ToList();
             var selectedConstraint = selectedConstraints.FirstOrDefault();
 
             // No stored constraint yet, so one is created and added to the project collection, so
@@ -182,6 +182,12 @@ public partial class MultiblendOptimizer
     public async Task SetGlobalTransferMaterialConstraint(MultiblendOptimizerGlobalConsumptionMaterialDataType multiblendOptimizerGlobalConsumptionMaterialDataType, NorrorelTypedId materialTypedId, int siteId, int fromDimensionId, int toDimensionId, string fieldName, double? value)
     {
         var rebuildModel = false;
+
+        // The global variable of a kind for this material and site in a dimension, optionally only
+        // the one coming from a given source dimension.
+        MultiblendOptimizerGlobalConsumptionMaterialData? GetSetGlobalTransferMaterial(MultiblendOptimizerGlobalConsumptionMaterialDataType type, int dimensionId, int? sourceDimensionId = null)
+            => _sharedState.GlobalConsumptionMaterialDatas?.FirstOrDefault(p => p.MultiblendOptimizerGlobalConsumptionMaterialDataType == type && p.MaterialTypedId == materialTypedId && p.SiteId == siteId
+                && p.MappedToDimensionId == dimensionId && (sourceDimensionId == null || p.MappedFromDimensionId == sourceDimensionId));
 
         if (CanRestart(false))
         {

@@ -199,27 +199,31 @@ namespace Bestmix.Business.Helpers.Multiblend
 
     private class ProjectFormulasWithForecast
     {
+      private readonly double _forecastWithoutValue;
+      private readonly double _evaporationFactor = 1;
       public FormulaProjectFormula FormulaProjectFormula { get; }
-      public double Forecast { get; }
+      public ForecastValue ForecastValue { get; init; }
+      public NorrorelTypedId FormulaTypedId => FormulaProjectFormula.FormulaTypedId;
+      public double Forecast => ForecastValue?.Value ?? _forecastWithoutValue;
       /// <summary>
       /// Forecast stays as given. The evaporation variant is scaled by the formula's evaporation
       /// method, and other methods leave it equal to Forecast.
       /// </summary>
-      public double ForecastWithEvaporation { get; }
+      public double ForecastWithEvaporation => Forecast * _evaporationFactor;
 
       public ProjectFormulasWithForecast(FormulaProjectFormula formulaProjectFormula, double forecast)
       {
         FormulaProjectFormula = formulaProjectFormula;
-        ForecastWithEvaporation = Forecast = forecast;
+        _forecastWithoutValue = forecast;
         switch (formulaProjectFormula.Formula.EvaporationMethodName)
         {
           case "Evaporation":
-            ForecastWithEvaporation *= EvaporationFactorHelper.EvaporationFactor(formulaProjectFormula.Formula.Evaporation);
+            _evaporationFactor = EvaporationFactorHelper.EvaporationFactor(formulaProjectFormula.Formula.Evaporation);
             break;
           case "EvaporationTill":
             // For EvaporationTill the forecast is doubled. For example, a forecast of 100 becomes
             // 200.
-            ForecastWithEvaporation *= 2;
+            _evaporationFactor = 2;
             break;
         }
       }
@@ -327,6 +331,12 @@ namespace Bestmix.Business.Helpers.Multiblend
         default:
           throw new Exception("Unknow parametrics field");
       }
+      // Each stepped value goes into the recipe's global constraint and into the solver model.
+      Task SetVisualConstraintValue(double? value) => SetParametricsGlobalTargetValue(parametricsTargetName, materialTypedId, siteId, currentDimensionId, fieldName, value);
+
+      // Each step is solved again, by a restart of the model when possible.
+      Task<RecipeMultiblendOptimizationResult> SolveOptimization() => RestartOrOptimizeMultiblend(recipeMultiblendOptimizeArg, priceConverter, costsHelper, dimensionHelper, optimizer);
+
       var count = 0;
       double visualConstraintValue = from, visualConstraintValueCurrent = 0;
       do
@@ -375,7 +385,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 
     private static T GetMaterialConstraint<T>(IEnumerable<T> materialConstraints, NorrorelTypedId materialTypedId, int siteId, BestmixMultiblendParametricsTarget parametricsTarget, int? mappedDimensionId)
       where T : IHasVisualMinMax, IHasMaterialTypedId, IHasSite, IHasDimension =>
-      materialConstraints.FirstOrDefault(x => x.MaterialTypedId.Equals(materialTypedId) && x.SiteId == siteId && x.GetMappedDimensionId() == mappedDimensionId);
+      materialConstraints.FirstOrDefault(x => x.MaterialTypedId.Equals(materialTypedId) && x.SiteId == siteId && x.DimensionId == mappedDimensionId);
 
     private static string DimensionPrefix(int? mappedDimensionId)
     {

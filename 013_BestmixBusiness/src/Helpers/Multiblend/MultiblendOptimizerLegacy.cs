@@ -39,6 +39,12 @@ namespace Bestmix.Business.Helpers.Multiblend
 				// Visual prices are multiplied by it to get solver prices. For example, with a
 				// factor of 0.001, a visual price of 250 becomes 0.25.
 				var priceFactor = priceConverter.ConvertValueFromUnitSystemToBase(1).Value;
+				// The objective coefficient of a consumption variable is the material price of its site, plus extra costs, per forecast unit, in base price units.
+				void UpdateSolverVariableCoefficient(SolverVariable solverVariable, int siteIdOfVariable, double forecast, double extraCosts, System.Collections.Concurrent.ConcurrentDictionary<int, System.Collections.Concurrent.ConcurrentDictionary<int, System.Collections.Concurrent.ConcurrentDictionary<NorrorelTypedId, PriceData>>> pricesCacheBySiteAndPriceListId, int pricelistId)
+				{
+					var price = pricesCacheBySiteAndPriceListId.GetValueForKey(siteIdOfVariable)?.GetValueForKey(pricelistId)?.GetValueForKey(materialTypedId)?.VisualPriceOnProduct ?? 0;
+					_sharedState.SolverModel.Solver.SetObjective(solverVariable, (price + extraCosts) * priceFactor * forecast);
+				}
 				// The requested dimension goes first so that ingredientPricelistId is set from it
 				// before any other dimension is compared against it.
 				var dimensionIds = new List<int> { dimensionId };
@@ -81,13 +87,13 @@ namespace Bestmix.Business.Helpers.Multiblend
 						var recipeMultiblendMaterialPricesHelper = RecipeMultiblendMaterialPricesHelper.CreateInstance(_businessServices, mappedDimensionId, dimensionData, _recipeMultiblend, costsHelper);
 						var cachePricesBySiteAndPriceListId = dimensionData.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId;
 						_recipeMultiblend.MaterialMarketTransferConstraints
-											.Where(x => x.ToDimensionId == mappedDimensionId && x.MaterialTypedId == materialTypedId && x.DomainSubTypeName == BestmixStockSubType.MarketTransfer.Name)
+											.Where(x => x.ToDimensionId == mappedDimensionId && x.MaterialTypedId == materialTypedId)
 											.ForEach(x =>
 											{
 												// The indexers throw KeyNotFoundException if the
 												// cache has no entry for this site, price list or
 												// material.
-												x.VisualPrice = recipeMultiblendMaterialPricesHelper.GetVisualPrice(cachePricesBySiteAndPriceListId[x.SiteId][ingredientPricelistId][materialTypedId].VisualPriceOnProduct, (int?)x.ExtraCosts, (double?)x.Cost);
+												x.VisualPrice = GetVisualPrice(cachePricesBySiteAndPriceListId[x.SiteId][ingredientPricelistId][materialTypedId].VisualPriceOnProduct, x.Cost);
 												x.Price = x.VisualPrice * priceFactor;
 											});
 						var parentIncludeTypedIds = _sharedState.GlobalFormulaRelatedData.MultiblendMaterialsCache.ParentIncludeTypedIdsByMaterialTypedIdByDimensionId.GetValueForKey(currentDimensionId)?.GetValueForKey(materialTypedId);
@@ -108,7 +114,7 @@ namespace Bestmix.Business.Helpers.Multiblend
 						// Only site-specific market consumption entries that already have a solver
 						// variable can be updated in place. The all-sites aggregate is excluded.
 						var globalIngredientConsumptionDatas = _sharedState.GlobalConsumptionMaterialDatas
-																		.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId != Bestmix.Optimization.Constants.Constants.AllSitesId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.Market && x.SolverVariable != null)
+																		.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId != _globalSiteId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.Market && x.SolverVariable != null)
 																		.ToList();
 						// This is also true when the list is empty. In that case no solver
 						// variable exists to patch, so a rebuild is requested.
@@ -292,6 +298,12 @@ namespace Bestmix.Business.Helpers.Multiblend
 			{
 				var ingredientPricelistId = 0;
 				var priceFactor = priceConverter.ConvertValueFromUnitSystemToBase(1).Value;
+				// The objective coefficient of a consumption variable is the material price of its site, plus extra costs, per forecast unit, in base price units.
+				void UpdateSolverVariableCoefficient(SolverVariable solverVariable, int siteIdOfVariable, double forecast, double extraCosts, System.Collections.Concurrent.ConcurrentDictionary<int, System.Collections.Concurrent.ConcurrentDictionary<int, System.Collections.Concurrent.ConcurrentDictionary<NorrorelTypedId, PriceData>>> pricesCacheBySiteAndPriceListId, int pricelistId)
+				{
+					var price = pricesCacheBySiteAndPriceListId.GetValueForKey(siteIdOfVariable)?.GetValueForKey(pricelistId)?.GetValueForKey(materialTypedId)?.VisualPriceOnProduct ?? 0;
+					_sharedState.SolverModel.Solver.SetObjective(solverVariable, (price + extraCosts) * priceFactor * forecast);
+				}
 				var dimensionIds = new List<int> { dimensionId };
 				if (_recipeMultiblend.IsMultiDimension)
 				{
@@ -333,13 +345,13 @@ namespace Bestmix.Business.Helpers.Multiblend
 											{
 												// The indexers throw when the cache lacks the site,
 												// price list or material.
-												x.VisualPrice = recipeMultiblendMaterialPricesHelper.GetVisualPrice(cachePricesBySiteAndPriceListId[x.SiteId][ingredientPricelistId][materialTypedId]);
+												x.VisualPrice = GetVisualPrice(cachePricesBySiteAndPriceListId[x.SiteId][ingredientPricelistId][materialTypedId].VisualPriceOnProduct);
 												x.Price = x.VisualPrice * priceFactor;
 											});
 						// This filter keeps entries with a null SolverVariable. Whether they can
 						// be patched depends on CanRestart and UpdateSolverVariableCoefficient.
 						var globalIngredientConsumptionDatas = _sharedState.GlobalConsumptionMaterialDatas
-																		.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId != Bestmix.Optimization.Constants.Constants.AllSitesId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractStock)
+																		.Where(x => x.MaterialTypedId == materialTypedId && x.SiteId != _globalSiteId && x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractStock)
 																		.ToList();
 						if (!globalIngredientConsumptionDatas.Any(CanRestart))
 						{

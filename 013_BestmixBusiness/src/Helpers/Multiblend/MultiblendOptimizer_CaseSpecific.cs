@@ -179,18 +179,18 @@ public partial class MultiblendOptimizer
         Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId,
         AvailabilityData availabilityMainLevelData)
     {
-        DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityConsumptionByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityConsumptionGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialConstraints, true, false, apply: true); // Availabilities are set by module as the usual processing
+        DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityConsumptionByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityConsumptionGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialConstraints, true, false, withOverrules: true); // Availabilities are set by module as the usual processing
         // A null market table means market availability was not initialised for this usage, so
         // both market passes are skipped.
         if (availabilityMainLevelData.AvailabilityMarketByMaterialTypedIdBySiteIdByDimensionId != null)
         {
-            DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityMarketByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityMarketGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialMarketConstraints, true, true, apply: true); // Availabilities are set by module as the usual processing
+            DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityMarketByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityMarketGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialMarketConstraints, true, true, withOverrules: true); // Availabilities are set by module as the usual processing
         }
 
-        DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesConsumptionByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesConsumptionGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialConstraints, true, false, apply: false); // Availabilities are logged for the usage
+        DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesConsumptionByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesConsumptionGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialConstraints, true, false, withOverrules: false); // Availabilities are logged for the usage
         if (availabilityMainLevelData.AvailabilityMarketByMaterialTypedIdBySiteIdByDimensionId != null)
         {
-            DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesMarketByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesMarketGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialMarketConstraints, true, true, apply: false); // Availabilities are logged for the usage
+            DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, stockDataByMaterialTypedIdAndSiteIdAndDimensionId, contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesMarketByMaterialTypedIdBySiteIdByDimensionId, availabilityMainLevelData.AvailabilityWithoutOverrulesMarketGlobalDimensionByMaterialTypedIdBySiteId, _recipeMultiblend.MaterialMarketConstraints, true, true, withOverrules: false); // Availabilities are logged for the usage
         }
     }
 
@@ -201,7 +201,7 @@ public partial class MultiblendOptimizer
     {
         // Included formulas use the consolidated constraints, no stock data and no global slice.
         DetermineMaterialAvailabilities(dimensionId, mappedDimensionId, notAvailableMaterials, null, null, availabilityIncludeLevelData.AvailabilityConsumptionByMaterialTypedIdBySiteIdByDimensionId, null, _recipeMultiblend.ConsolidatedMaterialConstraints,
-            false, true, apply: true); // Availabilities are set by module as the usual processing
+            false, true, withOverrules: true); // Availabilities are set by module as the usual processing
 
         // Determine material availabilities for FormulaProjects
         if (formulas.Values.Any())

@@ -270,10 +270,10 @@ public partial class MultiblendOptimizer
                                                                                                          _sharedState.ExternalConstraintsById,
                                                                                                          optimizableRecipesThatOccurMultipleTimes,
                                                                                                          optimizableRecipesThatOccurMultipleTimesTotalAmount,
-                                                                                                         applyResultsForSingleblends: true,
-                                                                                                         calculateAllConstraintCalculations: false,
-                                                                                                         calculateAllConstraintCalculationsWithResults: calculateSensitivity,
-                                                                                                         calculateNonEmptyConstraintCalculations: calculateSensitivity,
+                                                                                                         calculateAmounts: true,
+                                                                                                         subOptimal: false,
+                                                                                                         calculateSensitivity: calculateSensitivity,
+                                                                                                         calculateObjectiveRanges: calculateSensitivity,
                                                                                                          formulaErrors: formulaErrors);
 
                                                                                         // Composition totals are only collected when a
@@ -324,8 +324,8 @@ public partial class MultiblendOptimizer
                                                 ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double>? globalConsolidatedComposition,
                                                 HashSet<NorrorelTypedId>? usedIngredients = null)
     {
-        int? siteId = mainFormula.FormulaData.SiteId;
-        var calculateGlobalComposition = (IDictionary<MultiblendOptimizerGlobalUsedMaterial, double> globalComposition, MaterialCalculation materialCalculation) =>
+        var siteId = mainFormula.FormulaData.SiteId;
+        var calculateGlobalComposition = (ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double> globalComposition, CompositionValue materialCalculation) =>
         {
             // A null usedIngredients means every ingredient is counted.
             if (usedIngredients is not null && !usedIngredients.Contains(materialCalculation.MaterialTypedId))
@@ -337,26 +337,7 @@ public partial class MultiblendOptimizer
                                                                 siteId,
                                                                 null);
 
-            // The indexer throws if a material calculation refers to a material missing from
-            // MaterialsById, so the two collections must stay in step.
-            var material = mainFormula.FormulaData.MaterialsById[key.MaterialTypedId];
-
-            // The material's cost minus the formula's net price; a null on either side counts as
-            // 0. When the two match there is no adjustment and the raw amount is used.
-            var profitCost = (materialCalculation.Cost ?? 0.0) - (mainFormula.FormulaData.NetPrice ?? 0.0);
-
-            var value = (materialCalculation.Amount ?? 0.0);
-
-            if (profitCost != 0.0)
-            {
-                // Scales the amount by the ratio of effective cost to purchase cost. Example:
-                // purchase cost 200 and profitCost 20 give a factor of 220/200 = 1.1, so an amount
-                // of 5 becomes 5.5. A purchase cost of zero would divide by zero, so this relies
-                // on materials with a non-zero profitCost having a positive purchase cost.
-                value = value * ((material.PriceData!.PurchaseCost!.Value + profitCost) / material.PriceData!.PurchaseCost!.Value);
-            }
-
-            value = value * forecast;
+            var value = (materialCalculation.AmountOnBase ?? 0.0) * forecast;
 
             // Sums this formula's forecast-weighted amount into the shared total per material and
             // site. AddOrUpdate retries the update delegate on contention, so it must stay
@@ -364,7 +345,7 @@ public partial class MultiblendOptimizer
             globalComposition.AddOrUpdate(key, key => { return value; }, (key, oldvalue) => { return value + oldvalue; });
         };
 
-        mainFormula.FormulaData.MaterialCalculations.ForEach(materialCalculation =>
+        mainFormula.FormulaData.Composition.ForEach(materialCalculation =>
         {
             // Optimal solutions feed the primary composition and every other status feeds the
             // consolidated one. The null-forgiving operators mean the caller must pass whichever

@@ -350,7 +350,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             // so the edit is kept.
             if (materialInfo == null)
             {
-                materialInfo = new MaterialInfo(materialConstraint.MaterialTypedId);
+                materialInfo = new MaterialInfo(materialConstraint.MaterialTypedId, materialConstraint.IsConcentrate);
                 materialInfos.Add(materialInfo);
             }
 

@@ -276,7 +276,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         {
                             var dataCustomerPriceList = _dataCustomerPriceListById?.GetValueForKey(ingredientPricelistId);
                             var siteHierarchy =
-                                _siteHierarchyHelper.GetParentsWithoutBase(siteId, inclusive: false, ignoreCustomer: true);
+                                _siteHierarchyHelper.GetParentsWithoutBase(siteId, reverse: false, includingMe: false);
                             var pricesToAdd = new List<PriceData>();
                             foreach (var typedId in typedIds)
                             {
@@ -450,8 +450,8 @@ namespace Bestmix.Business.Helpers.Multiblend
                             priceToAdd.CustomerId != -1);
                         if (priceToUse == null && priceToAdd.IngredientPriceCustomerId == -1)
                         {
-                            foreach (var siteId in _siteHierarchyHelper.GetParents(priceToAdd.SiteId, inclusive: false,
-                                         ignoreCustomer: true))
+                            foreach (var siteId in _siteHierarchyHelper.GetParents(priceToAdd.SiteId, reverse: false,
+                                         includingMe: false))
                             {
                                 priceToUse = existingPrices.FirstOrDefault(x => x.IngredientPriceSiteId == siteId);
                                 if (priceToUse != null)
@@ -547,8 +547,8 @@ namespace Bestmix.Business.Helpers.Multiblend
                         // With site-overlay saving off, the change goes to the nearest parent site
                         // that already has a price, otherwise to the base list.
                         foreach (var siteHierarchyId in _siteHierarchyHelper.GetParentsWithoutBase(siteId,
-                                     inclusive: false,
-                                     ignoreCustomer: true))
+                                     reverse: false,
+                                     includingMe: false))
                         {
                             var dataSpecificPriceList =
                                 _dataSitePriceListsById.GetValueForKey(siteHierarchyId)
@@ -656,7 +656,7 @@ namespace Bestmix.Business.Helpers.Multiblend
             var dataPriceList = _dataPriceListsById[ingredientPricelistId];
             var dataCustomerPriceList = _dataCustomerPriceListById?.GetValueForKey(ingredientPricelistId);
             var siteHierarchy =
-                _siteHierarchyHelper.GetParentsWithoutBase(siteId, inclusive: false, ignoreCustomer: true);
+                _siteHierarchyHelper.GetParentsWithoutBase(siteId, reverse: false, includingMe: false);
             var (priceValue, priceCustomerId, priceSiteId) = FindPrice(ingredientPricelistId, siteHierarchy,
                 materialTypedId, dataPriceList, dataCustomerPriceList);
 

@@ -1,3 +1,5 @@
+using Norrorel.Framework.Blobs;
+using Bestmix.Domain.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
@@ -62,40 +64,22 @@ namespace Bestmix.Business.Helpers.Multiblend
                     {
                         var multiblendContract = new Contract();
                         multiblendContract.Id = rcc.Id;
-                        multiblendContract.Var = rcc.Var;
-                        multiblendContract.ConstraintOrValue = rcc.ConstraintOrValue;
-                        multiblendContract.MinMax = rcc.MinMax;
-                        multiblendContract.ConstraintQuantityId = rcc.ConstraintQuantityId;
-                        multiblendContract.ConstraintQuantityValue = rcc.ConstraintQuantityValue;
-                        multiblendContract.ConstraintTypeId = rcc.ConstraintTypeId;
-                        multiblendContract.ConstraintValue = rcc.ConstraintValue;
-                        multiblendContract.ContractType = rcc.ContractType;
-                        multiblendContract.Date = rcc.Date;
-                        multiblendContract.PriceQuantityId = rcc.PriceQuantityId;
-                        multiblendContract.PriceQuantityValue = rcc.PriceQuantityValue;
-                        multiblendContract.PriceValue = rcc.PriceValue;
-                        multiblendContract.HideInOutput = rcc.HideInOutput;
-                        multiblendContract.Title = rcc.Title;
+                        multiblendContract.Description = rcc.DescriptionJson.FromJson<MultiLanguageText>();
+                        multiblendContract.ExtendedDescription = rcc.ExtendedDescriptionJson.FromJson<MultiLanguageText>();
+                        multiblendContract.IngredientId = rcc.IngredientId;
+                        multiblendContract.ModifiedOn = rcc.ModifiedOn;
+                        multiblendContract.PriceData = rcc.PriceDataJson.FromJson<ContractPriceData>();
+                        multiblendContract.Analysis = rcc.AnalysisValuesJson.FromJson<AnalysisValueCollection>();
+                        multiblendContract.ContractConstraints = rcc.ConstraintsJson.FromJson<ContractConstraintCollection>();
+                        multiblendContract.DryMatterValue = rcc.DryMatterValue;
 
                         var listObject = listContractById[rcc.Id];
 
-                        multiblendContract.Contractor = listObject.Contractor;
-                        multiblendContract.Product = listObject.Product;
-                        multiblendContract.Deliverer = listObject.Deliverer;
-                        multiblendContract.SalesUnit = listObject.SalesUnit;
                         multiblendContract.Code = listObject.Code;
-                        multiblendContract.ExternalId = listObject.ExternalId;
-                        multiblendContract.ContractNo = listObject.ContractNo;
-                        multiblendContract.QuantityUnit = listObject.QuantityUnit;
-                        multiblendContract.QuantitySelection = listObject.QuantitySelection;
-                        multiblendContract.TakenByGroup = listObject.TakenByGroup;
-                        multiblendContract.TakenByLane = listObject.TakenByLane;
-                        multiblendContract.TakenByRecipe = listObject.TakenByRecipe;
+                        multiblendContract.FolderId = listObject.FolderId;
+                        multiblendContract.DomainSubTypeName = listObject.DomainSubTypeName;
+                        multiblendContract.StatusId = listObject.StatusId;
                         multiblendContract.Quantity = listObject.Quantity;
-                        multiblendContract.Unit = listObject.Unit;
-                        multiblendContract.Price = listObject.Price;
-                        multiblendContract.Currency = listObject.Currency;
-                        multiblendContract.ForeignCurrencyPrice = listObject.ForeignCurrencyPrice;
                         contractsById[multiblendContract.Id] = multiblendContract;
                     });
 

@@ -67,10 +67,10 @@ public partial class RecipeMultiblendDataHelper
         // Snapshot of sites, included recipes/products and ingredients before this call, used
         // later to tell which sites and ingredients are new.
         var orgAddedSiteIds = _dimensionData.Formulas.Values.Select(x => x.SiteId).ToHashSet();
-        // Lazy; a site with no entry in DisplayedSiteParentIds stands for itself. Evaluated only
-        // at the Except further down.
+        // Lazy; each site stands for itself and its parent sites. Evaluated only at the Except
+        // further down.
         var allSiteIdsAsParentArray =
-            orgAddedSiteIds.SelectMany(siteId => _sharedState.DisplayedSiteParentIds.GetValueOrDefault(siteId) ?? [siteId]);
+            orgAddedSiteIds.SelectMany(siteId => _dimensionData.SiteHierarchyHelper.GetParentsWithoutBase(siteId, true, true));
 
         var allOrgIncludedRecipeIds = _dimensionData.Formulas.Values
             .SelectMany(x => x.MaterialConstraints.Where(y =>
@@ -110,19 +110,17 @@ public partial class RecipeMultiblendDataHelper
             var result = response.Result.Json.FromJson<RecipeMultiblendGetRecipeDataForOptimizeResult>();
             var loadedRecipeModels = result.Recipes;
 
-            // ToListRecipe fills newSiteIds and newIngredientIds as a side effect; the site and
-            // ingredient deltas computed further down depend on this running first.
-            var listRecipesById = loadedRecipeModels.Select(x => _dimensionData.ToListRecipe(x, newSiteIds, newIngredientIds)).ToDictionary(y => y.Id);
+            var listRecipesById = _businessServices.ListObjectCache.Get<ListRecipe>(loadedRecipeModels.Select(x => x.Id)).ToDictionary(y => y.Id);
 
             await lockRecipesTask;
 
             // The list is reused for the second lock round, so recipes already locked above are
             // not sent again.
             typedIds.Clear();
-            // Lazy query evaluated against ListRecipesById each time it is enumerated. It must be
-            // consumed before the Parallel.ForEach below adds the loaded recipes, or it would
-            // yield nothing.
-            var newRecipeModels = result.Recipes.Where(x => !_dimensionData.ListRecipesById.ContainsKey(x.Id));
+            // Lazy query evaluated against the dimension's formulas each time it is enumerated. It
+            // must be consumed before the Parallel.ForEach below adds the loaded recipes, or it
+            // would yield nothing.
+            var newRecipeModels = result.Recipes.Where(x => !_dimensionData.Formulas.ContainsKey(NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, x.Id)));
             HydrateDimensionData(_dimensionData, newRecipeModels, multiblendLockMode);
             HydrateRecipesToLock(typedIds, newRecipeModels.Select(x => NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, x.Id)), multiblendLockMode);
             HydrateRecipeDimensionsToLock(typedIds, newRecipeModels.Where(x => x.RecipeDimensionId.HasValue).Select(x => NorrorelTypedId.Create(BestmixDomainType.RecipeDimension.Name, x.RecipeDimensionId.Value)), multiblendLockMode);
@@ -136,27 +134,21 @@ public partial class RecipeMultiblendDataHelper
                 await SyncConstraintsIfNeededAfterAddRecipes(loadedRecipeModels);
             }
 
+            // Each recipe becomes a formula of the dimension (a recipe already there keeps its
+            // formula); its site and ingredient ids are collected into newSiteIds and
+            // newIngredientIds, which the deltas further down depend on.
             Parallel.ForEach(loadedRecipeModels, new ParallelOptions(), recipeRowModel =>
-            {
-                // TryAdd keeps an existing entry, so a recipe already in the dimension keeps its
-                // current list object and its master mapping is not overwritten.
-                if (_dimensionData.ListRecipesById.TryAdd(recipeRowModel.Id, listRecipesById[recipeRowModel.Id]))
-                {
-                    _dimensionData.RecipeIdsByActiveRecipeMasterIds.TryAdd(recipeRowModel.ActiveRecipeMasterId, recipeRowModel.Id);
-                }
-            });
+                ParallelAddRecipe(recipeRowModel, _dimensionData, listRecipesById, newSiteIds, newIngredientIds, _sharedState.ExternalConstraintsById, _entity));
 
             loadedRecipeIds = loadedRecipeModels.Select(x => x.Id).ToList();
 
             // Products returned with the recipe data are merged with those from the product call.
             // ToDictionary below throws if the same product id appears in both.
             loadedRMProductModels.AddRange(result.Products);
-            var listProductsById = loadedRMProductModels.Select(x => _dimensionData.ToListProduct(x, newSiteIds, newIngredientIds))
+            var listProductsById = loadedRMProductModels.Select(x => _businessServices.ListObjectCache.Get<ListProduct>(x.Id))
                 .ToDictionary(y => y.Id);
             Parallel.ForEach(loadedRMProductModels, new ParallelOptions(), productRowModel =>
-            {
-                _dimensionData.ListProductsById.TryAdd(productRowModel.Id, listProductsById[productRowModel.Id]);
-            });
+                ParallelAddProduct(productRowModel, _dimensionData, listProductsById, newSiteIds, newIngredientIds, _sharedState.ExternalConstraintsById, _entity));
 
             foreach (var keyValuePair in result.ActiveProductTypedIdByProductMasterId)
             {
@@ -164,9 +156,8 @@ public partial class RecipeMultiblendDataHelper
             }
 
             allSiteWithoutParentIds = newSiteIds.Union(orgAddedSiteIds).ToHashSet();
-            // Same expansion as the snapshot: each site maps to its displayed parents, or to
-            // itself when none are listed. E.g. sites {3,7}, with 3 → [1,2], give {1,2,7}.
-            allSiteWithParentIds = allSiteWithoutParentIds.SelectMany(siteId => _sharedState.DisplayedSiteParentIds.GetValueOrDefault(siteId) ?? [siteId]).ToHashSet();
+            // Same expansion as the snapshot: each site maps to itself and its parent sites.
+            allSiteWithParentIds = allSiteWithoutParentIds.SelectMany(siteId => _dimensionData.SiteHierarchyHelper.GetParentsWithoutBase(siteId, true, true)).ToHashSet();
             addedSiteWithoutParentIds = allSiteWithoutParentIds.Except(orgAddedSiteIds).ToHashSet();
             // Parent-level additions are taken against the expanded snapshot, so a new child whose
             // parent was already present adds nothing here.
@@ -178,5 +169,22 @@ public partial class RecipeMultiblendDataHelper
         await HydrateRelatedMaterialData(mappedDimensionId, addedSiteWithParentIds, orgIngredientIdArray,
             allOrgIncludedRecipeIds, allOrgIncludedProductIds, priceListIds, addedSiteWithoutParentIds,
             addedIngredientIds, allSiteWithParentIds, allSiteWithoutParentIds, loadedRecipeIds, loadedProductIds, addedContractIds);
+    }
+
+    /// <summary>
+    /// Loads the declaration sets and layout components the given recipes' ingredient-list
+    /// settings use, keeping what the shared state already holds.
+    /// </summary>
+    private async Task GetDeclarationData(List<int> recipeIds)
+    {
+        var listIngredientsSettingValues = recipeIds
+            .Select(recipeId => _dimensionData.Formulas.GetValueForKey(NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, recipeId)))
+            .Where(formula => formula != null)
+            .SelectMany(formula => formula.ListIngredientsSettingValuesForOptimization() ?? [])
+            .ToList();
+        var globalFormulaRelatedData = _sharedState.GlobalFormulaRelatedData;
+        await new DeclarationOptimizationHelper(_businessServices).UpdateDeclarationData(listIngredientsSettingValues,
+            globalFormulaRelatedData.DeclarationIngredientsByIdByDeclarationSetId, globalFormulaRelatedData.DeclarationCategoriesByIdByDeclarationSetId,
+            globalFormulaRelatedData.DeclarationSetsById, globalFormulaRelatedData.LayoutComponentsById);
     }
 }

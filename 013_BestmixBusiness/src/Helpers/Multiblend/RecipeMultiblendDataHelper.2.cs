@@ -22,6 +22,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using DomainObjects = Bestmix.Domain.DomainObjects;
+using DomainTypes = Bestmix.Domain.DomainTypes;
 namespace Bestmix.Business.Helpers.Multiblend;
 
 public partial class RecipeMultiblendDataHelper
@@ -135,7 +136,7 @@ public partial class RecipeMultiblendDataHelper
 
         using (new StopWatchTimer("RecipeMultiblendGetRecipeDataForOptimize - Get new production properties for all sites"))
         {
-            await GetProductionProperties(ingredientsToRetrieveDataList, siteIds: allSiteWithoutParentIds);
+            await GetProductionProperties(ingredientsToRetrieveDataList, includedRecipeIds: null, includedProductIds: null, siteIds: allSiteWithoutParentIds);
         }
 
 

@@ -39,7 +39,7 @@ public partial class RecipeMultiblendDataHelper
             {
                 // A failed server call aborts the whole load; rows already merged by other loaders
                 // stay in the shared caches.
-                throw new NorrorelException(response.ReasonFailure);
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
             }
             var rowModelResult = response.Result.Json.FromJson<RecipeMultiblendGetIngredientPricelistForOptimizeResult>();
 
@@ -136,7 +136,7 @@ public partial class RecipeMultiblendDataHelper
                 new RecipeMultiblendGetIngredientPricelistSiteOverlayForOptimizeArg(ingredientPricelistIds, siteIds));
             if (!response.Success)
             {
-                throw new NorrorelException(response.ReasonFailure);
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
             }
             var rowModelResult = response.Result.Json.FromJson<RecipeMultiblendGetIngredientPricelistSiteOverlayForOptimizeResult>();
 
@@ -254,7 +254,7 @@ public partial class RecipeMultiblendDataHelper
                     new RecipeMultiblendGetIngredientSiteOverlayForOptimizeArg(ingredientIds, siteIds));
                 if (!response.Success)
                 {
-                    throw new NorrorelException(response.ReasonFailure);
+                    throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
                 }
                 var rowModelResult = response.Result.Json.FromJson<RecipeMultiblendGetIngredientSiteOverlayForOptimizeResult>();
 
@@ -309,7 +309,7 @@ public partial class RecipeMultiblendDataHelper
                     new RecipeMultiblendGetProductionPropertiesForOptimizeArg(ingredientIds, includedRecipeIds, includedProductIds, siteIds));
             if (!response.Success)
             {
-                throw new NorrorelException(response.ReasonFailure);
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
             }
             var rowModelResult = response.Result.Json.FromJson<RecipeMultiblendGetProductionPropertiesForOptimizeResult>();
 

@@ -8,6 +8,8 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Multiblend.Models;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.ListObjects;
 using Jaldatia.EquationKeywordParser;
 using System.Collections.Concurrent;
@@ -76,47 +78,35 @@ public partial class RecipeMultiblendDataHelper
             forSite[row.Id] = properties;
         }
     }
+    /// <summary>
+    /// Loads the contracts of the project's contract constraints that are not loaded yet into the
+    /// shared multiblend contracts.
+    /// </summary>
     public async Task GetContractsForOptimize()
     {
         var addedContractIds = new HashSet<int>();
-        var multiblendContractsById = new Dictionary<int, Contract>();
-        var tasks = new List<Task>();
-        // One query task is started per formula, and all of them run at the same time against the
-        // same collections.
-        for (int i = 0; i < _formulaCache.Context.OptimizerDataInput.Formulas.Count; i++)
+        HydrateAddedContractIds(addedContractIds);
+        if (addedContractIds.Any())
         {
-            foreach (var component in _formulaCache.Context.OptimizerDataInput.Formulas[i].Components)
-            {
-                if (component.Contract == null || addedContractIds.Contains(component.Contract.Id))
-                {
-                    continue;
-                }
-                addedContractIds.Add(component.Contract.Id);
-                // Contracts taken from the components are stored before the database rows are
-                // loaded; the rows are added later with Add, which throws if the same id is
-                // already present.
-                multiblendContractsById.Add(component.Contract.Id, component.Contract);
-            }
-            // Each pass hands the same shared set and dictionary to a new task, so later tasks see
-            // the contracts added by earlier formulas as well as their own.
-            tasks.Add(GetContract(addedContractIds, multiblendContractsById));
+            await GetContract(addedContractIds, _sharedState.GlobalFormulaRelatedData.MultiblendContractsById);
         }
-        await Task.WhenAll(tasks);
     }
 
     private async Task GetContract(HashSet<int> addedContractIds, Dictionary<int, Contract> multiblendContractsById)
     {
-        var contractsRowModels = await _formulaCache
-                .MultiblendDatabaseServices
-                .GetRecipeMultiblendContractRowsAsync(addedContractIds);
-        var listContractById = contractsRowModels.Results.ToDictionary(x => x.Id, x => new ListContract(x));
+        var response = await _businessServices.ExecuteFunction(ApiFunction.RecipeMultiblendGetContractForOptimize, _entity, new RecipeMultiblendGetContractForOptimizeArg(addedContractIds.ToList()));
+        // A failed call aborts the load instead of returning a partial set of contracts.
+        if (!response.Success)
+            throw new Norrorel.Framework.Exceptions.NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
+        var contractsRowModels = response.Result.Json.FromJson<RecipeMultiblendGetContractForOptimizeResult>().Contracts;
+        var listContractById = _businessServices.ListObjectCache.Get<ListContract>(contractsRowModels.Select(x => x.Id)).ToDictionary(x => x.Id);
         // The parallel loop writes into a concurrent dictionary, and the results are copied into
         // the plain dictionary only after the loop has finished, because a plain Dictionary cannot
         // take parallel writes.
         var multiblendContractsByIdConcurrentDictionary = new ConcurrentDictionary<int, Contract>();
         // Parallel loop
         Parallel.ForEach(
-                contractsRowModels.Results.Where(x => x != null),
+                contractsRowModels.Where(x => x != null),
                 (row) =>
                     ParallelAddContract(row, multiblendContractsByIdConcurrentDictionary, listContractById)
         );
@@ -126,10 +116,10 @@ public partial class RecipeMultiblendDataHelper
         }
         // One calculator data object is shared by every parallel recalculation below.
         var calcualtionData = new AnalysisCalculatorData(
-                _formulaCache,
+                _sharedState.INutrientsById,
                 null,
                 null,
-                false,
+                _businessServices.ApplicationSettings,
                 null);
         // Only contracts with stock get the nutrient values copied from their ingredient and their
         // analysis recalculated.

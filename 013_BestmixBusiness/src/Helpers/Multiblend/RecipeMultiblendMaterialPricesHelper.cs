@@ -90,8 +90,8 @@ public class RecipeMultiblendMaterialPricesHelper
         UpdateMaterialPrices(siteId, pricelistId, projectMaterials);
         foreach (var row in materialRows.Where(x => x.SiteId == siteId))
         {
-            // The lookup ignores the site because the rows were already filtered to this site.
-            FormulaProjectMaterial? projectMaterial = projectMaterials.Find(row.MaterialTypedId, findBySiteId: false, _mappedDimensionId);
+            // The rows were already filtered to this site; the lookup is by material and dimension.
+            FormulaProjectMaterial? projectMaterial = projectMaterials.Find(row.MaterialTypedId, isConcentrate: false, _mappedDimensionId);
             if (projectMaterial != null)
             {
                 row.SetPriceData(projectMaterial);

@@ -6,6 +6,7 @@ using Bestmix.Business.Calculation;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 
 public partial class RecipeMultiblendMaterialsHelper
@@ -57,7 +58,7 @@ public partial class RecipeMultiblendMaterialsHelper
             {
                 var materialTypedId = projectMaterial.MaterialTypedId;
 
-                var recipeIdsWithSiteIdForMainRecipes = projectMaterial.Formulas.Select(recipeId => new RecipeIdWithSiteId(recipeId)).ToHashSet();
+                var recipeIdsWithSiteIdForMainRecipes = projectMaterial.Formulas.Select(recipeId => new RecipeIdWithSiteId(recipeId, siteIdByFormulaTypedId[NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, recipeId)])).ToHashSet();
                 HashSet<FormulaTypedIdWithSiteId>? includeFormulaTypedIdsWithSiteIdForIncludeTypedIds = null;
                 if (cacheMaterialDataForIncludedFormulas && includeMaterialTypedIdsByMaterialTypedId!.TryGetValue(materialTypedId, out var includedFormulaTypedIds))
                 {

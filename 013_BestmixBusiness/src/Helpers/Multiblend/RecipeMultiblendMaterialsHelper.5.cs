@@ -222,14 +222,24 @@ namespace Bestmix.Business.Helpers.Multiblend
                 materialConstraints);
         }
 
+        /// <summary>
+        /// A transfer constraint belongs to the requested row when it is for that material and the
+        /// project holds the material with the requested concentrate flag.
+        /// </summary>
+        public static bool ValidateConstraint(RecipeMultiblend recipeMultiblend, IHasTransfer constraint,
+            NorrorelTypedId materialTypedId, bool isConcentrate)
+        {
+            return constraint.MaterialTypedId == materialTypedId
+                   && recipeMultiblend.Materials.Any(x => x.MaterialTypedId == materialTypedId && x.IsConcentrate == isConcentrate);
+        }
+
         public static FormulaProjectContractMaterialConstraint GetOrCreateContractConstraintForSite(RecipeMultiblend recipeMultiblend,
             NorrorelTypedId contractTypedId, int siteId, int? mappedDimensionId, bool solutionAvailable,
             Dictionary<int, Dictionary<NorrorelTypedId, double?>> visualPreviousSolutionConsumptionByContractTypedIdBySiteId)
         {
-            // The lookup matches on contract and site only, so mappedDimensionId is used only when
-            // a new constraint has to be created.
+            // The lookup matches on contract, site and mapped dimension.
             FormulaProjectContractMaterialConstraint contractConstraint =
-                recipeMultiblend.ContractMaterialConstraints.Find(contractTypedId, siteId);
+                recipeMultiblend.ContractMaterialConstraints.Find(contractTypedId, siteId, mappedDimensionId);
             
             if (contractConstraint == null)
             {

@@ -84,7 +84,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                         List<int> nodeIdSByMaterialTypedId = null;
                         // A material can occur at several nodes of the product tree, so each
                         // node's consumption is added separately.
-                        if (productMaterialsForProduct.TryGetNodeIdsForTypedId(productMaterialsForCurrentProduct, ref nodeIdSByMaterialTypedId))
+                        if (productMaterialsForProduct.TryGetNodeIdsForTypedId(productMaterialsForCurrentProduct, out nodeIdSByMaterialTypedId))
                         {
                             foreach (int nodeId in nodeIdSByMaterialTypedId)
                             {
@@ -114,6 +114,20 @@ namespace Bestmix.Business.Helpers.Multiblend
             // Shares for the requested dimension are returned; the -1 aggregate is built up but is
             // not part of the result.
             return resultByMainRecipeIdByMainRecipeIdByMaterialTypedId.GetValueForKey(currentDimensionId);
+        }
+
+        /// <summary>
+        /// Records that the material is used by the product linked to the main recipe; a pair already
+        /// listed for the material is not added twice.
+        /// </summary>
+        private static void TryAddProductRecipePairs(Dictionary<NorrorelTypedId, List<(NorrorelTypedId MainRecipeTypedId, NorrorelTypedId ProductTypedId)>> productsWithRecipesByMaterialTypedId,
+            NorrorelTypedId materialTypedId, NorrorelTypedId mainRecipeTypedId, NorrorelTypedId productTypedId)
+        {
+            var pairs = productsWithRecipesByMaterialTypedId.GetOrAddValueForKey(materialTypedId, () => []);
+            if (!pairs.Contains((mainRecipeTypedId, productTypedId)))
+            {
+                pairs.Add((mainRecipeTypedId, productTypedId));
+            }
         }
     }
 }

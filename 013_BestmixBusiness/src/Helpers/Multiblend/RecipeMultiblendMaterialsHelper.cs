@@ -177,7 +177,7 @@ public partial class RecipeMultiblendMaterialsHelper
         MultiblendForecastHelper forecastHelper = new MultiblendForecastHelper(_entity, dimensionData.ForecastList);
         // The participating recipe ids are stored per dimension for reuse by the included-formula
         // pass.
-        HashSet<int> mainRecipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(dimensionId, takeOnlyProducts: false, takeIntoAccountDisabled: false);
+        HashSet<int> mainRecipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(dimensionId, onLoad: false, optimizationOnly: false);
         mainRecipeIdsThatParticipateByDimensionId[dimensionId] = mainRecipeIdsThatParticipate;
 
         foreach (FormulaData formula in EnsureFormulasForOptimizationType(dimensionId, mainRecipeIdsThatParticipate))

@@ -42,4 +42,28 @@ public class RecipeMultiblendSnapshotHelper
             ImageOverride = NorrorelImage.None.Name
         };
     }
+
+    /// <summary>
+    /// Same status row as above for any snapshot row type; it has no tree node and no dimension.
+    /// </summary>
+    public static TRow BuildStatusRow<TRow>(List<RecipeMultiblendSnapshotContext> snapshotContexts) where TRow : IMultiblendSnapshotRow, new()
+    {
+        var statusValues = new List<RecipeMultiblendSnapshotValue>();
+        var colors = new List<string>();
+        foreach (var context in snapshotContexts)
+        {
+            var optimizationStatus = context.OptimizationStatus != OptimizationStatus.Successful.ToString() ? context.OptimizationStatus : string.Empty;
+            statusValues.Add(new RecipeMultiblendSnapshotValue() { CreatedOn = context.SnapshotTime }.SetVisualValue(optimizationStatus));
+            colors.Add(BestmixFormulaOptimizationStatus.GetColorByStatusName(optimizationStatus).Name);
+        }
+
+        return new TRow
+        {
+            Description = BestmixToken.Field_OptimizationStatus.TokenTranslatedValue,
+            DisplaySequence = -1,
+            IsTopRow = true,
+            SnapshotValues = statusValues,
+            CustomColors = colors,
+        };
+    }
 }

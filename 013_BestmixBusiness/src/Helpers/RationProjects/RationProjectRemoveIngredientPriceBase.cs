@@ -84,11 +84,11 @@ namespace Bestmix.Business.Helpers.RationProjects
             var parentIds = _hierarchyHelper.GetParentsWithoutBase(currentSiteId, true, true);
             var childrenIds = _hierarchyHelper.GetChildren(currentSiteId, true);
 
-            var overlayPrices = await _businessServices.ExecuteFunction(ApiFunction.RationProjectGetPricelistOverlaysForIngredients, _entity,
+            var overlayPrices = (await _businessServices.ExecuteFunction(ApiFunction.RationProjectGetPricelistOverlaysForIngredients, _entity,
                 new RationProjectGetPricelistOverlaysForIngredientsArg(
                     new HashSet<int> { _entity.IngredientPricelistId!.Value },
                     parentIds.Union(childrenIds).ToHashSet(),
-                    new HashSet<int> { _ingredient.Id }))!
+                    new HashSet<int> { _ingredient.Id })))!
                     .Result.Json.FromJson<List<IngredientPricelistSiteOverlay>>()!;
 
             // Overlays with no price values are skipped. AddRange keeps any overlays cached by
@@ -99,10 +99,10 @@ namespace Bestmix.Business.Helpers.RationProjects
 
         internal async Task CacheGeneralValue()
         {
-            var pricelists = await _businessServices.ExecuteFunction(ApiFunction.RationProjectGetPricelistsForIngredients, _entity,
+            var pricelists = (await _businessServices.ExecuteFunction(ApiFunction.RationProjectGetPricelistsForIngredients, _entity,
                 new RationProjectGetPricelistsForIngredientsArg(
                     priceListIds: new HashSet<int> { _entity.IngredientPricelistId!.Value },
-                    ingredientIds: new HashSet<int> { _ingredient.Id }))!
+                    ingredientIds: new HashSet<int> { _ingredient.Id })))!
                     .Result.Json.FromJson<List<IngredientPricelist>>()!;
 
             // The result is null when the pricelist or the ingredient's value is absent, even
@@ -121,7 +121,7 @@ namespace Bestmix.Business.Helpers.RationProjects
             // result carrying a fixed cost is used as it stands.
             if (result.IsPersistedPrice)
             {
-                price = _priceConverter.ConvertValueFromBaseToUnitSystem(price, isImporting: true);
+                price = _priceConverter.ConvertValueFromBaseToUnitSystem(price);
             }
 
             priceData.FixedCostValue = fixedCost;

@@ -303,7 +303,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
     public async Task<List<IDomainObject>> GetFormulaV2(NorrorelDomainType type, List<int> entityIds)
     {
         var formulas = new List<IDomainObject>();
-        var formulaArg = new FormulaGetFormulasArg(type.Name, entityIds, true, true);
+        var formulaArg = new FormulaGetFormulasArg(type.Name, entityIds, true, true, null);
 
         FormulaGetFormulasHelper formulaGetFormulasHelper = new FormulaGetFormulasHelper(_businessServices);
         bool avoidPriceCalculation = false;
@@ -327,7 +327,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
         {
             await Task.WhenAll(chunk.Select(async localFormula =>
             {
-                await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaInitialize, localFormula, new FunctionArgument().WithJsonObject(new FormulaInitializeArg(true, avoidPriceCalculation: avoidPriceCalculation)));
+                await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaInitialize, localFormula, new FunctionArgument().WithJsonObject(new FormulaInitializeArg(true, false, null, false, avoidPriceCalculation: avoidPriceCalculation)));
                 await hydrateSensitivityInformationHelper.HydrateSensitivityInformation(localFormula);
                 concurrentResult.Add(localFormula);
             }));
@@ -371,7 +371,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
             if (entity is RecipeBase recipe && !recipe.Products.IsNullOrEmpty())
             {
                 Product product = recipe.Products.FirstOrDefault(p => p.Id == entityId) ?? recipe.IncludedSubProducts.First(p => p.Id == entityId);
-                var clone = product.GetClone<Product>();
+                var clone = CloneFactory.GetClone<Product>(product);
                 clone.FormulaParameterValues = product.ReportParameterValues;
                 currentEntity = clone;
                 return currentEntity;
@@ -401,7 +401,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
     {
         IDomainObject? formula = null;
 
-        var formulaArg = new FormulaGetFormulasArg(type.Name, new List<int>() { entityId }, true, true);
+        var formulaArg = new FormulaGetFormulasArg(type.Name, new List<int>() { entityId }, true, true, null);
 
         FormulaGetFormulasHelper formulaGetFormulasHelper = new FormulaGetFormulasHelper(_businessServices);
         if (type == BestmixDomainType.Recipe)
@@ -420,7 +420,7 @@ public class GetReportDataFromEntitySharedHelper(IBestmixSharedBusinessServices 
             formula = products.Single();
         }
 
-        await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaInitialize, formula, new FunctionArgument().WithJsonObject(new FormulaInitializeArg(true)));
+        await _businessServices.ExecuteSharedFunction(SharedFunction.FormulaInitialize, formula, new FunctionArgument().WithJsonObject(new FormulaInitializeArg(true, false, null, false)));
         FormulaHydrateSensitivityInformationHelper hydrateSensitivityInformationHelper = new FormulaHydrateSensitivityInformationHelper(_businessServices);
         await hydrateSensitivityInformationHelper.HydrateSensitivityInformation(formula as Formula);
 

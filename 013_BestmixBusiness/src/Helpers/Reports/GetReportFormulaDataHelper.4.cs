@@ -347,10 +347,10 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                                 // 4. Every other nutrient gets the ingoing value scaled by the
                                 // moisture share added to it. With dry matter 90, an ingoing 20
                                 // and a current 5 give 0.1 * 20 + 5 = 7.
-                                if (a.analysis.NutrientId == formula.DryMatterNutrientId)
-                                    a.analysis.Value = Math.Abs((a.analysis.Value ?? 0) - (a.ingoingAnalaysis.Value ?? 0));
+                                if (a.analysis.NutrientId == systemNutrientDryMatterId)
+                                    a.analysis.ValueOnProduct = Math.Abs((a.analysis.ValueOnProduct ?? 0) - (a.ingoingAnalaysis.ValueOnProduct ?? 0));
                                 else
-                                    a.analysis.Value = (Math.Abs(100 - (formula.DryMatterValue ?? 0)) / 100) * (a.ingoingAnalaysis.Value ?? 0) + (a.analysis.Value ?? 0); 
+                                    a.analysis.ValueOnProduct = (Math.Abs(100 - (formula.DryMatterValue ?? 0)) / 100) * (a.ingoingAnalaysis.ValueOnProduct ?? 0) + (a.analysis.ValueOnProduct ?? 0); 
                                 
                             }
                         );
@@ -374,20 +374,20 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                                 // Minimum and maximum constraints use the same rule as the
                                 // analysis values above. Missing bounds count as 0, so a
                                 // constraint without a bound gets a value after this step.
-                                if (a.nutrientConstraints.NutrientId == formula.DryMatterNutrientId)
+                                if (a.nutrientConstraints.NutrientId == systemNutrientDryMatterId)
                                 {
                                     a.nutrientConstraints.Minimum = Math.Abs((a.nutrientConstraints.Minimum ?? 0) -
-                                                                             (a.ingoingNutrientConstraints.Minimum ?? 0));
+                                                                             (a.ingoingNutrientConstraints.Target ?? 0));
                                     a.nutrientConstraints.Maximum = Math.Abs((a.nutrientConstraints.Maximum ?? 0) -
-                                                                             (a.ingoingNutrientConstraints.Maximum ?? 0));
+                                                                             (a.ingoingNutrientConstraints.Target ?? 0));
                                 }
                                 else
                                 {
                                     a.nutrientConstraints.Minimum = (Math.Abs(100 - (formula.DryMatterValue ?? 0)) / 100) *
-                                                                    (a.ingoingNutrientConstraints.Minimum ?? 0)
+                                                                    (a.ingoingNutrientConstraints.Target ?? 0)
                                                                     + (a.nutrientConstraints.Minimum ?? 0);
                                     a.nutrientConstraints.Maximum = (Math.Abs(100 - (formula.DryMatterValue ?? 0)) / 100) *
-                                                                    (a.ingoingNutrientConstraints.Maximum ?? 0)
+                                                                    (a.ingoingNutrientConstraints.Target ?? 0)
                                                                     + (a.nutrientConstraints.Maximum ?? 0);
                                 }
                             }
@@ -591,12 +591,12 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                     // locally held instances, each domain key kept once.
                     if (!isProduct)
                     {
-                        linkedSubFormula.IncludedSubRecipes.OverwriteFrom(new OverwritableCollection<Bestmix.Domain.DomainObjects.Formulas.Recipe>(linkedSubFormula.IncludedSubRecipes.SelectMany(localSubFormulasByTypedId.Extract).DistinctBy(x => x.DomainKey)), false);
-                        linkedSubFormula.IncludedSubProducts.OverwriteFrom(new OverwritableCollection<Bestmix.Domain.DomainObjects.Formulas.Product>(linkedSubFormula.IncludedSubProducts.SelectMany(localSubFormulasByTypedId.Extract).DistinctBy(x => x.DomainKey)), false);
+                        linkedSubFormula.IncludedSubRecipes.OverwriteFrom(new OverwritableCollection<Bestmix.Domain.DomainObjects.Formulas.Recipe>(linkedSubFormula.IncludedSubRecipes.SelectMany(x => localSubFormulasByTypedId.GetValueOrDefault(x.GetTypedId(), [x]).OfType<Bestmix.Domain.DomainObjects.Formulas.Recipe>()).DistinctBy(x => x.DomainKey)), false);
+                        linkedSubFormula.IncludedSubProducts.OverwriteFrom(new OverwritableCollection<Bestmix.Domain.DomainObjects.Formulas.Product>(linkedSubFormula.IncludedSubProducts.SelectMany(x => localSubFormulasByTypedId.GetValueOrDefault(x.GetTypedId(), [x]).OfType<Bestmix.Domain.DomainObjects.Formulas.Product>()).DistinctBy(x => x.DomainKey)), false);
                     }
 
                     await formulaVisualizeDataHelper.VisualizeAllData(
-                        new List<Formula> {linkedSubFormula}, archiveVersionNo: null, null, true, true,
+                        new List<Formula> {linkedSubFormula}, overrideCurrencyId: null, null, true, true,
                         false, false, false, false, true);
 
                     // Products keep their analysis. Recipes get it recalculated against the main
@@ -651,16 +651,15 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
 
                     // The sub-formula table is scaled by its share in the main formula. Without a
                     // share, the factor is 1. For example, with a share of 0.15, a row of 40
-                    // becomes 6. The percentage is set equal to the scaled amount.
+                    // becomes 6. The batch weight is scaled the same way.
                     var percentageFactorInMainFormula =
                         percentageFactorsInMainFormula.GetValueForKey(
                             (compositionValue.Material as Norrorel.Framework.ListObjects.ListObject).DomainKey) ??
                         1;
                     reportSubFormula.ReportComposition.ForEach(x =>
                     {
-                        x.Amount *= percentageFactorInMainFormula;
-                        x.AmountAsPercentage = x.Amount;
-                        x.VisualBatchWeight *= percentageFactorInMainFormula;
+                        x.PercentageFactor *= percentageFactorInMainFormula;
+                        x.BatchFactor *= percentageFactorInMainFormula;
                     });
                 }
             }
@@ -694,8 +693,8 @@ public partial class GetReportFormulaDataHelper : IGetReportEntityDataHelper
                 {
                     // First throws if a report row has no matching unmixed composition value.
                     var compositionValue =
-                        unmixedComposition.First(x => x.Id == reportMaterialAnalysisValue.Id);
-                    var analysis = ingredientsAnalysis.FirstOrDefault(x => x.CompositionValue == compositionValue)
+                        unmixedComposition.First(x => x.Id == reportMaterialAnalysisValue.MaterialId);
+                    var analysis = ingredientsAnalysis.FirstOrDefault(x => x.IngredientId == compositionValue.Id)
                         ?.Analysis;
                     analysisHelper.FillMissingNutrients(analysis);
                     reportMaterialAnalysisValue.Analysis =

@@ -173,8 +173,8 @@ namespace Bestmix.Business.Helpers.Reports
 					SetMaterialConsumption(product, product, (formula as Recipe)?.ForecastValue ?? 1d, ashPercentageUnitFactor);
 				}
 
-				List<ListAllergen> allergens = _businessServices.ListObjectCache.Get<ListAllergen>();
-				List<ListClaim> claims = _businessServices.ListObjectCache.Get<ListClaim>();
+				List<ListAllergen> allergens = _businessServices.ListObjectCache.Get<ListAllergen>().ToList();
+				List<ListClaim> claims = _businessServices.ListObjectCache.Get<ListClaim>().ToList();
 				// Each table is built only when its list is cached and the fetched selection is
 				// non-empty. A null selection counts as empty.
 				bool includeMaterialAllergens = allergens.Any() && formulaGetReportDataResult.AllergenSelection?.Any() == true;
@@ -193,8 +193,8 @@ namespace Bestmix.Business.Helpers.Reports
 
 					ingredients.ForEach(x =>
 					{
-						allergenHelper.CalculateIngredientAllergenStatus(x);
-						claimHelper.CalculateIngredientClaimStatus(x);
+						allergenHelper.FillMissingAllergens(x.AllergenValues, true);
+						x.ClaimValues?.ForEach(ClaimHelper.CalculateIngredientClaimStatus);
 					});
 
 					// Allergen tables are filled only for a Recipe. Claim tables are filled for
@@ -332,60 +332,6 @@ namespace Bestmix.Business.Helpers.Reports
 						SharedFunction.FormulaCreateFeedingSheetComposition,
 						ration);
 					reportData.ReportFeedingSheetComposition = response.Result.Json.FromJson<FeedingSheetRowCollection>();
-
-					ration.ReportData!.ReportFeedingSheetComposition.ForEach(row =>
-					{
-						// The terminology is worked out when the delegate is called, not here, and
-						// is empty when the row has no product language name.
-						row.TerminologyType = context => FormulaHelper.GetProductLanguageNamesUsed(row).FirstOrDefault() ?? string.Empty;
-					});
-
-					string referenceExternalConstraintName = await GetReferenceExternalConstraintName(getReportDataArg.Settings, ration);
-					IBestmixWorkingDataSet workingDataSet = _businessServices.WorkingDataSet;
-					int unitSystemId = workingDataSet.UnitSystemId ?? 0;
-					ration.ReportData!.ReportFeedingSheetComposition.ForEach(feedingRow =>
-					{
-						feedingRow.ProductConstraints.ForEach(productConstraint =>
-						{
-							// The return value is not used, so this call changes the report only
-							// through side effects inside BuildUnitValueState.
-							UnitStateRebuilder.BuildUnitValueState(
-								productConstraint.UnitValue.BaseValue,
-								Bestmix.Domain.NorrorelEnums.BestmixUnitType.UnitCompositionPercent,
-								productConstraint.UnitValue.DecimalCount,
-								productConstraint.UnitValue.IsLimit,
-								productConstraint.UnitValue.IsReference,
-								unitSystemId,
-								productConstraint.UnitValue.LabelDecimalSeperator ?? ".");
-
-							// Only constraints already marked as a reference or a limit are
-							// remarked.
-							if ((productConstraint.IsInDefinition == true
-								|| productConstraint.IsInsideDefinition == true
-								|| productConstraint.ConstraintValueType?.Type == NutrientPropertyLabelValueType.Kcal.Type
-								|| productConstraint.ConstraintValueType?.Type == NutrientPropertyLabelValueType.Kj.Type)
-								&& (productConstraint.UnitValue.IsReference == true
-									|| productConstraint.UnitValue.IsLimit == true))
-							{
-								// Definition constraints that are not limits become references and
-								// carry the external constraint name as their mark. Definition
-								// constraints that are limits stay unchanged.
-								if ((productConstraint.IsInDefinition == true
-									|| productConstraint.IsInsideDefinition == true)
-									&& productConstraint.UnitValue.IsLimit != true)
-								{
-									productConstraint.UnitValue.IsReference = true;
-									productConstraint.UnitValue.ReferenceMarkSymbol = referenceExternalConstraintName;
-								}
-								else if (productConstraint.ConstraintValueType?.Type == NutrientPropertyLabelValueType.Kcal.Type
-									|| productConstraint.ConstraintValueType?.Type == NutrientPropertyLabelValueType.Kj.Type)
-								{
-									productConstraint.UnitValue.IsReference = false;
-									productConstraint.UnitValue.IsLimit = false;
-								}
-							}
-						});
-					});
 				}
 			}
 		}

@@ -348,8 +348,7 @@ namespace Bestmix.Business.Helpers.Reports
             
             // Restore formula prices
             formula.Prices = formulaPrices;
-            await pricesHelper.CalculatePrices(formula, ignoreSaveIsNotNeeded: true, onlyCalculateForThisRecipeAndSubRecipes: false,
-            force: true, ignoreNullPrices: true, calculatePriceOnProduct: true, calculatePricePerTon: true);
+            await pricesHelper.CalculatePrices(formula);
         }
         #endregion
     }

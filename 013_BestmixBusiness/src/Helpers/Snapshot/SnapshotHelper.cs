@@ -13,7 +13,7 @@ public class SnapshotHelper
 {
     public void SetSnapShot(IHasSnapshot hasSnapshot, bool initialSnapshot)
     {
-        var formulaSetSnapshotArg = new FormulaSetSnapshotArg(initialSnapshot, false);
+        var formulaSetSnapshotArg = new FormulaSetSnapshotArg(initialSnapshot, false, null);
         SetSnapShot(hasSnapshot, null, formulaSetSnapshotArg);
     }
     

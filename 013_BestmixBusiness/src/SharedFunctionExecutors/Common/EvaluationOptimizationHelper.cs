@@ -49,7 +49,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Common
             if (price.HasValue && price != double.MaxValue)
             {
                 price = unitPriceConverter.ConvertValueFromUnitSystemToBase(price);
-                price = unitPriceConverter.ConvertValueFromBaseToUnitSystem(price, currencyIdToUse: parameterValue.Parameter.CurrencyId);
+                price = unitPriceConverter.ConvertValueFromBaseToUnitSystem(price, overrideCurrencyId: parameterValue.Parameter.CurrencyId);
             }
 
             parameterValue.Value = price;

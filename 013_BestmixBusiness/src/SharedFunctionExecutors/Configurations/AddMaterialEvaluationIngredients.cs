@@ -35,7 +35,7 @@ public class AddMaterialEvaluationIngredients : BestmixSharedFunctionExecutor<Co
         var materialEvaluationIngredientIdsHashSet = Entity.Settings.MaterialEvaluationIngredientCollection.Select(x => x.MaterialId).ToHashSet();
 
         var parameterValueHelper = await ParameterValueHelperFactory.Create(BusinessServices);
-        string? storageLossValue;
+        object? storageLossValue;
         double? storageLossVisualValue;
         // The unit factor defaults to 100, treating storage loss as a percentage when no unit is
         // set.

@@ -49,7 +49,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.ForecastLists
                     Entity.ForecastValues.Add(entry);
                 }
 
-                var newValue = entry.VisualValue.Replace(replaceArg.SelectedReplaceOptionName, replaceArg.NumericDoubleInput, replaceArg.NumericDoubleOldValue);
+                var newValue = GridValueReplaceLogicHelper.Replace(entry.VisualValue, replaceArg.SelectedReplaceOptionName, replaceArg.NumericDoubleInput, replaceArg.NumericDoubleOldValue);
 
                 entry.VisualValue = newValue;
                 // The base value is always recomputed from the new visual value, so the two cannot

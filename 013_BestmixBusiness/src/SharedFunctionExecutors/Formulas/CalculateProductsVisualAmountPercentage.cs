@@ -34,7 +34,7 @@ public class CalculateProductsVisualAmountPercentage : BestmixSharedFunctionExec
         var productsTuple = await formulaHelper.DetermineActiveProducts(loadRecipes, true, true);
         var products = productsTuple.Item2;
         var applicationSettings = new ApplicationSettings(BusinessServices.Context);
-        var activeProduct = products.GetActiveProductForRecipe(Entity.ActiveProductProductMasterId, Entity.Id, applicationSettings.UseRecipeVersions);
+        var activeProduct = SharedFormulaHelper.GetActiveProductForRecipe(products, Entity.ActiveProductProductMasterId, Entity.Id, applicationSettings.UseRecipeVersions);
         if (activeProduct == null)
         {
             return FunctionResponse.Ok(new FunctionArgument().WithBool(false));

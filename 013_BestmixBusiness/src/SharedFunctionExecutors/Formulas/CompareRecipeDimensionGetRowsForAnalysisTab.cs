@@ -210,7 +210,7 @@ public class CompareRecipeDimensionGetRowsForAnalysisTab : BestmixSharedFunction
             var row = new CompareRecipeDimensionAnalysisRow(analysisWithConstraint.analysisValue.Nutrient, analysisWithConstraint.nutrientConstraint.ConstraintType);
             row.SourceAnalysisValue.SetAnalysisValues(analysisWithConstraint.analysisValue,
                 analysisWithConstraint.nutrientConstraint, analysisWithConstraint.swingNutrientConstraint,
-                isSourceFormula: true);
+                isSource: true);
             compareAnalysisRows.Add(row);
         }
 
@@ -275,7 +275,7 @@ public class CompareRecipeDimensionGetRowsForAnalysisTab : BestmixSharedFunction
                 matchingRow.TargetAnalysisValues.Add(targetFormula.FormulaDimension.DimensionId,
                     new CompareRecipeDimensionAnalysisValue(matchingRow).SetAnalysisValues(analysisWithConstraints.analysisValue,
                         analysisWithConstraints.nutrientConstraint, analysisWithConstraints.swingNutrientConstraint,
-                        isSourceFormula: false));
+                        isSource: false));
             }
         }
     }

@@ -65,10 +65,7 @@ public class CompareRecipeDimensionGetRowsForCompositionTab : BestmixSharedFunct
 
         foreach (var targetFormula in _sharedState.TargetDimensionFormulas)
         {
-            await formulaHelper.RefreshFormulaRelatedData(targetFormula,
-                loadMaterialConstraints: true,
-                loadMasterDataRelations: true
-            );
+            await formulaHelper.RefreshFormulaRelatedData(targetFormula);
 
             // Recipe amounts on the constraints are turned into plain amounts before the
             // composition is rebuilt, so both use the same amounts.
@@ -82,7 +79,7 @@ public class CompareRecipeDimensionGetRowsForCompositionTab : BestmixSharedFunct
         await formulaCalculateCompositionAmountsHelper.CalculateAmountsAbsolute(_sharedState.TargetDimensionFormulas);
 
         var formulaVisualizeDataHelper = new FormulaVisualizeDataHelper(BusinessServices);
-        await formulaVisualizeDataHelper.VisualizeAllData(_sharedState.TargetDimensionFormulas, calculateAll: false, calculateForecast: true);
+        await formulaVisualizeDataHelper.VisualizeAllData(_sharedState.TargetDimensionFormulas, null, null, calculateAnalysisDisplayValues: false);
     }
 
     private async Task CreateRows(CompareRecipeSharedState sharedState, MaterialTree diffTree,

@@ -63,12 +63,10 @@ public class CompareRecipeDimensionGetRowsForPriceTab : BestmixSharedFunctionExe
             // The override is set on the target formulas in the shared state itself, so it stays
             // on them after this call.
             mainFormula.IngredientPricelistIdOverride = ingredientPricelist.Id;
-            await formulaCalculatePricesHelper.UpdatePriceData(mainFormula, applyPostProcessingRules: true);
+            await formulaCalculatePricesHelper.UpdatePriceData(mainFormula);
         }
         // Price data is updated for each formula before prices are calculated for all of them in a
         // single pass.
-        await formulaCalculatePricesHelper.CalculatePrices(mainFormulas,
-            loadMasterDataRelations: true, refreshAllData: true,
-            useForEconomy: true, recalculateMaterialCosts: true);
+        await formulaCalculatePricesHelper.CalculatePrices(mainFormulas);
     }
 }

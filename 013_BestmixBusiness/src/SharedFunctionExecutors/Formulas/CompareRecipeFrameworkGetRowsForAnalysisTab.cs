@@ -218,7 +218,7 @@ public class CompareRecipeFrameworkGetRowsForAnalysisTab : BestmixSharedFunction
     {
         var nutrientValueTypes = new List<BestmixFormulaNutrientValueType>();
         var sourceFormulaNutrientValueTypeNames = GetNutrientValueTypeNamesForFormula(sourceFormula);
-        var availableNutrientValueTypes = sourceFormula.LiquidRecipe.GetAll();
+        var availableNutrientValueTypes = FormulaNutrientConstraintHelper.GetAll(sourceFormula.LiquidRecipe);
         foreach (var nutrientConstraint in availableNutrientValueTypes)
         {
             if (sourceFormulaNutrientValueTypeNames.Contains(nutrientConstraint.Name))
@@ -249,8 +249,8 @@ public class CompareRecipeFrameworkGetRowsForAnalysisTab : BestmixSharedFunction
     private List<string> GetNutrientValueTypeNamesForFormula(Formula formula)
     {
         return (!formula.HasAbsoluteComposition && !formula.HasFeedingRate
-            ? (formula.FormulateAsConcentrate ? formula.LiquidRecipe.GetAllNonAbsolute() : formula.LiquidRecipe.GetNonAbsolute())
-            : (formula.FormulateAsConcentrate ? formula.LiquidRecipe.GetAll() : formula.LiquidRecipe.GetAllNonConcentrate())).Select(x => x.Name).ToList();
+            ? (formula.FormulateAsConcentrate ? FormulaNutrientConstraintHelper.GetAllNonAbsolute(formula.LiquidRecipe) : FormulaNutrientConstraintHelper.GetNonAbsolute(formula.LiquidRecipe))
+            : (formula.FormulateAsConcentrate ? FormulaNutrientConstraintHelper.GetAll(formula.LiquidRecipe) : FormulaNutrientConstraintHelper.GetAllNonConcentrate(formula.LiquidRecipe))).Select(x => x.Name).ToList();
     }
 
     /// <summary>

@@ -307,9 +307,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 var recipeCalculatePricesHelper = new FormulaCalculatePricesHelper(BusinessServices);
                 await recipeCalculatePricesHelper.UpdatePriceData(Entity);
                 await recipeCalculatePricesHelper.CalculatePrices(
-                    Entity,
-                    updateRecipeRelatedData: true,
-                    allowUpdateMaterialConstraintMinMaxText: false);
+                    Entity);
                 formulaHelper.SetOptimizationInvalid(Entity);
 
                 // fix enzyme inclusion minmax rates. They need to afterwards be fixed to the right steps.
@@ -328,7 +326,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     enzymeConstraintsToFix.ForEach(x =>
                     {
                         x.RootMinimum = x.RootMaximum =
-                            x.Minimum = x.Maximum = FormulaHelper.NearestEnzymeInclusionStep(x);
+                            x.Minimum = x.Maximum = FormulaHelper.NearestEnzymeInclusionStep(x, x.Minimum);
                     });
 
                     await formulaCalculateCompositionAmountsHelper.CalculateVisualAmountsFormulaAndSubRecipes(Entity);

@@ -45,7 +45,7 @@ public class FormulaCalculateAllergenControl : BestmixSharedFunctionExecutor<Rec
         // kg with a factor of 0.8 gives 125.
         var totalWeightRecipe = totalWeight / Entity.EvaporationFactor;
 
-        ingredients.ForEach(x => allergenHelper.FillMissingAllergensInOrder(x.AllergenValues, keepOnlyLabelData: true));
+        ingredients.ForEach(x => allergenHelper.FillMissingAllergensInOrder(x.AllergenValues, initializeStatuses: true));
         var result = new List<AllergenControlConsCompAllergenValue>();
         foreach (var ingredient in ingredients)
         {

@@ -28,8 +28,8 @@ public class FormulaCalculateAllergensAndClaims : BestmixSharedFunctionExecutor<
         var formulaAllergenAndClaimHelper = new RecipeBaseAllergenAndClaimHelper(Entity, BusinessServices);
 
         // Missing allergens and claims are added first so every known one gets a calculated value.
-        allergenHelper.FillMissingAllergensInOrder(Entity.AllergenValues);
-        claimHelper.FillMissingClaimsInOrder(Entity.ClaimValues);
+        allergenHelper.FillMissingAllergensInOrder(Entity.AllergenValues, false);
+        claimHelper.FillMissingClaimsInOrder(Entity.ClaimValues, false);
 
         // Calculation is skipped when the recipe ends up with neither allergens nor claims.
         if (Entity.AllergenValues.IsNotNullOrEmpty() || Entity.ClaimValues.IsNotNullOrEmpty())
@@ -54,8 +54,8 @@ public class FormulaCalculateAllergensAndClaims : BestmixSharedFunctionExecutor<
         ingredients.ForEach(x =>
         {
             // Ingredients keep only label data so only that feeds the recipe's values.
-            allergenHelper.FillMissingAllergensInOrder(x.AllergenValues, keepOnlyLabelData: true);
-            claimHelper.FillMissingClaimsInOrder(x.ClaimValues, keepOnlyLabelData: true);
+            allergenHelper.FillMissingAllergensInOrder(x.AllergenValues, initializeStatuses: true);
+            claimHelper.FillMissingClaimsInOrder(x.ClaimValues, initializeStatuses: true);
         });
 
         foreach (var allergen in Entity.AllergenValues)

@@ -35,7 +35,7 @@ public class FormulaCalculateClaimControl : BestmixSharedFunctionExecutor<Recipe
 
         // Each ingredient gets every claim in list order, keeping only label data, so all
         // ingredients report the same claims.
-        ingredients.ForEach(x => claimHelper.FillMissingClaimsInOrder(x.ClaimValues, keepOnlyLabelData: true));
+        ingredients.ForEach(x => claimHelper.FillMissingClaimsInOrder(x.ClaimValues, initializeStatuses: true));
         var result = new List<ClaimControlConsCompClaimValue>();
         foreach (var ingredient in ingredients)
         {

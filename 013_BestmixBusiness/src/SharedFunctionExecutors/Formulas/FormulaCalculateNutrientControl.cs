@@ -57,9 +57,9 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
         {
             // Composition is unmixed through sub-recipes, filtered by UnmixRecipeBaseValidator, so
             // nested formulas contribute through their own ingredients.
-            var composition = formulaHelper.UnmixComposition(Entity, Entity, true, predicate: FormulaHelper.UnmixRecipeBaseValidator);
+            var composition = formulaHelper.UnmixComposition(Entity, Entity, true, unmixRecipeBaseValidator: FormulaHelper.UnmixRecipeBaseValidator);
 
-            List<IngredientAnalysisValues> ingredientAnalysisValues = await compositionAnalysisCalculator.GetIngredientAnalysis(composition, formulaCache, productValueOverride: 1, referenceNutrientId: Entity.ReferenceNutrientId, referenceNutrientBase: Entity.ReferenceNutrientBase, density: Entity.Density, overlays: Entity.IngredientOverlays);
+            List<IngredientAnalysisValues> ingredientAnalysisValues = await compositionAnalysisCalculator.GetIngredientAnalysis(composition, formulaCache, referenceNutrientId: Entity.ReferenceNutrientId, referenceNutrientBase: Entity.ReferenceNutrientBase, density: Entity.Density, entityIngredientOverlaysCollection: Entity.IngredientOverlays);
             List<IMaterialAnalysisValues> materialAnalysisValues = new List<IMaterialAnalysisValues>(ingredientAnalysisValues);
 
             // Product analysis is only built when the unmixed composition contains a product;

@@ -100,7 +100,7 @@ public class FormulaCheckIngredientPricesPermissions : BestmixSharedFunctionExec
 			// Customer rights are checked against the customer overlay domain type, using its
 			// "CustomerId" security property.
 			listObjects = Permissions.FilterForGivenDomainTypeSecurityProperty(listObjects, BestmixDomainType.IngredientPricelistCustomerOverlay,
-				"CustomerId", minimumRequiredPermission: EntityPermission.Update);
+				"CustomerId", minimumRequiredPermission: EntityPermission.Update, specificVersionsToCheck: null);
 
 			var customerIdsForCiWithUpdateRights = new HashSet<int>(listObjects.Select(c => c.Id));
 
@@ -132,7 +132,7 @@ public class FormulaCheckIngredientPricesPermissions : BestmixSharedFunctionExec
 			.ToList();
 		var allCustomers         = BusinessServices.ListObjectCache.Get<ListCustomer>(customerIds1);
 		var customersWithUpdateRights = Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, BestmixDomainType.IngredientPricelistCustomerOverlay,
-			"CustomerId", minimumRequiredPermission: EntityPermission.Update);
+			"CustomerId", minimumRequiredPermission: EntityPermission.Update, specificVersionsToCheck: null);
 		var customerIdsWithUpdateRights = new HashSet<int>(customersWithUpdateRights.Select(c => c.Id));
 
 		var siteIds = groups
@@ -142,7 +142,7 @@ public class FormulaCheckIngredientPricesPermissions : BestmixSharedFunctionExec
 			.ToList();
 		var allSites         = BusinessServices.ListObjectCache.Get<ListSite>(siteIds);
 		var sitesWithUpdateRights = Permissions.FilterForGivenDomainTypeSecurityProperty(allSites, BestmixDomainType.IngredientPricelistSiteOverlay,
-			"SiteId", minimumRequiredPermission: EntityPermission.Update);
+			"SiteId", minimumRequiredPermission: EntityPermission.Update, specificVersionsToCheck: null);
 		var siteIdsWithUpdateRights = new HashSet<int>(sitesWithUpdateRights.Select(c => c.Id));
 
 		changedOverlays.ForEach(ovl =>

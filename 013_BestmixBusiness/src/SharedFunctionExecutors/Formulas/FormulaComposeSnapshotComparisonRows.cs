@@ -80,7 +80,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas {
                 compositionRows[2].CompositionValues = topRowConcentratePrices.OrderBy(x => x.CreatedOn).ToList();
             }
 
-            ISnapshotComparisonCompositionRowHelper snapshotComparisonCompositionRowHelper = new SnapshotComparisonCompositionRowHelper(Permissions);
+            SnapshotComparisonCompositionRowHelper snapshotComparisonCompositionRowHelper = new SnapshotComparisonCompositionRowHelper(Permissions);
             // The same formula is passed as both arguments. The helper adds the ingredient rows
             // after the summary rows already present.
             snapshotComparisonCompositionRowHelper.AddCompositionRows(formula, formula, compositionRows);
@@ -117,7 +117,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas {
                 compositionRows[2].ConsolidatedCompositionValues = topRowConcentratePrices.OrderBy(x => x.CreatedOn).ToList();
             }
 
-            ISnapshotComparisonConsolidatedCompositionRowHelper snapshotComparisonConsolidatedCompositionRowHelper = new SnapshotComparisonConsolidatedCompositionRowHelper(BusinessServices);
+            SnapshotComparisonConsolidatedCompositionRowHelper snapshotComparisonConsolidatedCompositionRowHelper = new SnapshotComparisonConsolidatedCompositionRowHelper(BusinessServices);
             snapshotComparisonConsolidatedCompositionRowHelper.AddConsolidatedCompositionRows(formula, compositionRows);
             return compositionRows;
         }
@@ -228,7 +228,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas {
             List<SnapshotParameterValue> topRowOptimizationStatus = [];
             parameterRows.Add(new SnapshotParameterRow { IsOptimizationStatusRow = true });
             parameterRows[0].ParameterValues = topRowOptimizationStatus;
-            IParameterValueHelper parameterValueHelper = await ParameterValueHelperFactory.Create(BusinessServices);
+            ParameterValueHelper parameterValueHelper = await ParameterValueHelperFactory.Create(BusinessServices);
             foreach (var snapshot in formula.Snapshots) {
                 var snapshotEntity = (Domain.DomainObjects.Formulas.Formula)snapshot.Entity;
                 topRowOptimizationStatus.Add(new SnapshotParameterValue(snapshotEntity.CreatedOn, snapshotEntity.OptimizationStatusName));

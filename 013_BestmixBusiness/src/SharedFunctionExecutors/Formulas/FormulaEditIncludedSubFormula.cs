@@ -112,7 +112,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 //Existing included formula clones are overwritten by new data of changes (OverwritableObject.OverwriteFrom())
                 ((OverwritableObject)includedFormula.GetSelfOrSubFormula(Entity.GetTypedId())).OverwriteFrom(Entity, false);
                 //TopLevelFormulaPriceListCalculationData is not known in the client, so we must set it
-                includedFormula.TopLevelFormulaPriceListCalculationData = NorrorelCloner.Clone(Entity.TopLevelFormulaPriceListCalculationData);
+                includedFormula.TopLevelFormulaPriceListCalculationData = NorrorelCloner.Clone((Entity as RecipeBase)?.TopLevelFormulaPriceListCalculationData);
             }
             else
             {

@@ -89,7 +89,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // disable
             response = await ExecuteSharedFunction(SharedFunction.FormulaSetMaterialValue, clonedFormula,
                     new FormulaSetMaterialValueArg(new FormulaMaterialArg(NorrorelTypedId.Create(domainTypeName, formulaId), materialTypedId, isConcentrate),
-                    nameof(Bestmix.Domain.Blobs.MaterialConstraint.Use), false));
+                    nameof(Bestmix.Domain.Blobs.MaterialConstraint.Use), false, false, false));
             var setMaterialValueResult = response.Result.Json.FromJson<ExecutedFormulaFunctionResult>();
             // OR-ed across all three steps so the client reruns the evaluation equation if any
             // step asked for it.

@@ -408,13 +408,13 @@ public class FormulaMoveMaterials : BestmixSharedFunctionExecutor<Domain.DomainO
                 // Setting the visual main amount to 0 takes the material's share out of the source
                 // formula's totals before its composition rows are removed.
                 var setParameters = new FormulaSetMaterialValueArg(new FormulaMaterialArg(materialArg.MaterialParentFormulaTypedId, materialArg.MaterialTypedId, materialArg.IsConcentrate),
-                    visualAmountMainKey, 0d, calculateEquations, calculateFinancialEquation, false, sum: false, test: true);
+                    visualAmountMainKey, 0d, calculateEquations, calculateFinancialEquation, false);
                 await ExecuteSharedFunction(SharedFunction.FormulaSetMaterialValue, Entity, setParameters);
                 formula.Composition.RemoveRange(toRemove);
 
                 // The factor -1 takes the removed rows out of the reference values. Setting the
                 // flag makes the matching +1 pass run at the target.
-                correctReferenceValuesHelper.CorrectReferenceValues(Entity, formula, toRemove, toAdd, -1d, unitConverterComposition);
+                correctReferenceValuesHelper.CorrectReferenceValues(Entity, formula, toRemove, toAdd, -1d, unitConverterComposition, false);
                 referenceValuesCorrected = true;
 
                 if (formula is Domain.DomainObjects.Formulas.RecipeBase recipeBase &&
@@ -537,7 +537,7 @@ public class FormulaMoveMaterials : BestmixSharedFunctionExecutor<Domain.DomainO
         {
             var arg = new FormulaSetMaterialValueArg(new FormulaMaterialArg(moveToFormulaTypedId, NorrorelTypedId.Create(compositionValue.MaterialTypeName, compositionValue.Id), compositionValue.IsConcentrate),
                 visualAmountMainKey, visualAmountMainKey == "VisualAmountAbsoluteMain" ? compositionValue.VisualAmountAbsoluteMain : compositionValue.VisualAmountPercentageMain,
-                calculateEquations, calculateFinancialEquation, true, sum: false, test: true);
+                calculateEquations, calculateFinancialEquation, true);
             await ExecuteSharedFunction(SharedFunction.FormulaSetMaterialValue, Entity, arg);
         }
 

@@ -114,7 +114,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
             var formulaEquationResult =
                 await executeFormulaEquationHelper.Execute(Entity,
                     new EquationContextMap().AddEquationIdWithContext(Entity.OptimizationEquationId,
-                        BestmixEquationContext.Optimization.Name));
+                        BestmixEquationContext.Optimization.Name), false, false, false);
 
             if (formulaEquationResult.IsFailed)
                 return FunctionResponse.Fail(formulaEquationResult.FailureReason);
@@ -282,9 +282,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
                 sw.IntermediateResult($"FormulaOptimize CalculateAnalysis done");
 
                 await new FormulaCalculatePricesHelper(BusinessServices, arg.OverrideCurrencyId,
-                    arg.OverridePriceWeightUnitId).CalculatePrices(Entity, force: true, isFromEquation: fromEquation,
-                        updatePriceData: fromEquation == false, updateUseCustomPrice: true,
-                        includeAdditionalPrice: true);
+                    arg.OverridePriceWeightUnitId).CalculatePrices(Entity);
 
                 sw.IntermediateResult($"FormulaOptimize update price data and calculate prices done");
 
@@ -298,7 +296,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
                 }
                 else if (Entity.GetTypedId().IsRecipe())
                 {
-                    FormulaCalculatedMinMaxNutrientConstraintsHelper.SetCalculatedMinMaxToNull<Recipe>(
+                    FormulaCalculatedMinMaxNutrientConstraintsHelper.SetCalculatedMinMaxToNull(
                         Entity as Recipe);
                 }
 
@@ -336,7 +334,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
                     // Reset suboptimal attributes
                     formulaHelper.ResetSubOptimal(new List<Formula>(1) { Entity });
 
-                    formulaOptimizeResult = new FormulaOptimizeResult();
+                    formulaOptimizeResult = new FormulaOptimizeResult(null, null, null);
                     returnOk = FunctionResponse.Ok();
                 }
 
@@ -391,7 +389,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
             {
                 // Just set the snapshot if that is asked for and the formula was not infeasible
                 await ExecuteSharedFunction(SharedFunction.FormulaSetSnapshot, Entity,
-                    new FormulaSetSnapshotArg());
+                    new FormulaSetSnapshotArg(false, false, null));
                 sw.IntermediateResult($"FormulaOptimize FormulaSetSnapshot done");
             }
 
@@ -429,7 +427,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
         {
             var relaxationHelper = new CostConstraintRelaxationHelper(ApplicationSettings, recipe,
                 recipe.MaterialCostConstraintValues, recipe.NutrientCostConstraintValues,
-                WorkingDataSet.PriceWeightUnit.Factor, isCalculationForConstraints: false);
+                WorkingDataSet.PriceWeightUnit.Factor);
 
             int iteration = 0;
             try
@@ -741,7 +739,7 @@ public sealed class FormulaOptimize : BestmixSharedFunctionExecutor<Formula>
         bool applyProductionParameters = true, bool? useSwingConstraintsOverride = default,
         bool applyMaterialMinMaxRestrictions = true, int? excludedLimitTypeId = default)
     {
-        return formulaOptimizer.Optimize(solver, Entity, formulaOptimizeArg.SubOptimal, generateLogFile: false,
+        return formulaOptimizer.Optimize(solver, Entity, formulaOptimizeArg.SubOptimal, relative: false,
             externalConstraints, nutrients,
             Entity.Prices, analysis, formulaOptimizeArg.OverrideCurrencyId,
             formulaOptimizeArg.OverridePriceWeightUnitId,

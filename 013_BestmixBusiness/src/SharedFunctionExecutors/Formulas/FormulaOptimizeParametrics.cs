@@ -122,7 +122,7 @@ public class FormulaOptimizeParametrics : BestmixSharedFunctionExecutor<Domain.D
                     stepMaterialAmount.Add(materialAmount);
                 }
 
-                HasAnalysis hasAnalysis = new HasAnalysis(mainFormula.AnalysisBase, mainFormula.PerBaseForAnalysisUnit,
+                var hasAnalysis = new Domain.DomainObjects.Formulas.HasAnalysis(mainFormula.AnalysisBase, mainFormula.PerBaseForAnalysisUnit,
                     mainFormula.AnalysisBaseValue, mainFormula.ReferenceNutrientBase, mainFormula.ReferenceNutrientId,
                     mainFormula.ReferenceNutrientValue, mainFormula.Density, NorrorelCloner.Clone(mainFormula.Analysis)!);
                 stepAnalysis.Add(hasAnalysis);
@@ -188,7 +188,7 @@ public class FormulaOptimizeParametrics : BestmixSharedFunctionExecutor<Domain.D
                 await ExecuteSharedFunction(setValueExecutor, mainFormula, new FunctionArgument().WithJsonObject(setValueArgument));
 
                 FunctionArgument argument = new FunctionArgument().WithJsonObject(new FormulaOptimizeArg(SubOptimal.Continue, calculateStepsThroughSensitivity, false, false,
-                    parametricsArg.AutomaticRunEvaluationEquation, parametricsArg.AutomaticRunFinancialEquation)).WithPassThroughObject(formulaCache);
+                    parametricsArg.AutomaticRunEvaluationEquation, parametricsArg.AutomaticRunFinancialEquation, null, null)).WithPassThroughObject(formulaCache);
                 // The Bool flag of the result tells the caller whether to loop again. It is true
                 // only while steps remain after this one. Example: with 5 fixed steps, iterations
                 // 0 to 3 continue and iteration 4 stops.
@@ -213,7 +213,7 @@ public class FormulaOptimizeParametrics : BestmixSharedFunctionExecutor<Domain.D
                 await ExecuteSharedFunction(setValueExecutor, mainFormula, new FunctionArgument().WithJsonObject(setValueArgument));
 
                 FunctionArgument argument = new FunctionArgument().WithJsonObject(new FormulaOptimizeArg(SubOptimal.Continue, calculateStepsThroughSensitivity, false, false,
-                    parametricsArg.AutomaticRunEvaluationEquation, parametricsArg.AutomaticRunFinancialEquation)).WithPassThroughObject(formulaCache);
+                    parametricsArg.AutomaticRunEvaluationEquation, parametricsArg.AutomaticRunFinancialEquation, null, null)).WithPassThroughObject(formulaCache);
                 FunctionResponse result = await ExecuteSharedFunction(SharedFunction.FormulaOptimize, mainFormula, argument);
 
                 // The sensitivity bounds are read from the material constraint of the parametrics
@@ -312,7 +312,7 @@ public class FormulaOptimizeParametrics : BestmixSharedFunctionExecutor<Domain.D
 
         CompositionValueCollection firstComposition = stepCompositions.First();
         HashSet<MaterialTypedIdWithIsConcentrate> materialTypedIdWithIsConcentrates = new HashSet<MaterialTypedIdWithIsConcentrate>(
-            firstComposition.Select(x => new MaterialTypedIdWithIsConcentrate(x.MaterialTypedId, x.IsConcentrate)));
+            firstComposition.Select(x => new MaterialTypedIdWithIsConcentrate(x.MaterialTypedId, x.IsConcentrate, false, x.IsActiveProduct)));
         // Materials from the first composition are listed in the stored constraint order. The
         // Union adds any remaining materials at the end, without duplicates, as the set is keyed
         // by material and concentrate flag.

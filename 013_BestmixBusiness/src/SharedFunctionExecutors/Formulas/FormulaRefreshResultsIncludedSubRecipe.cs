@@ -29,7 +29,7 @@ public class FormulaRefreshResultsIncludedSubRecipe : BestmixSharedFunctionExecu
 
         // Calculation must finish before visual sensitivity, which is computed from the
         // recalculated entity.
-        var myArgs = new FormulaCalculateArg(recalculateTotalTo100Percent: Entity.RecalculateTotalTo100Percent);
+        var myArgs = new FormulaCalculateArg(false, Entity.RecalculateTotalTo100Percent);
         await ExecuteSharedFunction(SharedFunction.FormulaCalculate, Entity, myArgs);
 
         FormulaCalculateVisualSensitivityHelper visualSensitivityHelper = new(BusinessServices);

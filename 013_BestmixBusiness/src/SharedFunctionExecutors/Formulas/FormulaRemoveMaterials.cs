@@ -165,20 +165,15 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                             // Zeroing uses the percentage or absolute visual amount to match how
                             // the main formula is expressed; sub-formula calculation, prices and
                             // analysis are deferred to the full recalculation at the end.
-                            var visualPropertyName = Entity.IsPercentual ? nameof(FormulaMaterialAmounts.VisualAmountPercentageMain) : nameof(FormulaMaterialAmounts.VisualAmountAbsoluteMain);
+                            var visualPropertyName = Entity.IsPercentual ? nameof(CompositionValue.VisualAmountPercentageMain) : nameof(CompositionValue.VisualAmountAbsoluteMain);
                             var setMaterialValueArg = new FormulaSetMaterialValueArg(new FormulaMaterialArg(formulaRemoveMaterialArg.MaterialParentFormulaTypedId,
                                     formulaRemoveMaterialArg.MaterialTypedId,
                                     formulaRemoveMaterialArg.IsConcentrate),
                                 visualPropertyName,
                                 0d,
-                                calculateSubFormulas: false,
-                                updatePricesAndProductionproperties: false,
-                                updatePriceData: false,
-                                calculateEstPrice: false,
-                                calculateEstPriceFromPriceList: false,
-                                calculateAnalysis: false,
-                                calculateIngredientDosages: true,
-                                correctVisualAmountsParentFormula: currentFormula != Entity);
+                                false,
+                                false,
+                                disableCalculateAnalysisAndPrices: true);
                             await ExecuteSharedFunction(SharedFunction.FormulaSetMaterialValue, Entity, setMaterialValueArg);
                         }
 

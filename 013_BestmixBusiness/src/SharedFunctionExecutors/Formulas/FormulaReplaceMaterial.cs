@@ -338,8 +338,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         // Amounts are recalculated together for all formulas related to the new
                         // recipe, because they depend on each other's visual values.
                         var allFormulasToCalculateVisualForEachOther = relatedFormulasHelper
-                            .DetermineRelatedFormulas(Entity, newMaterialTypedId)
-                            .Select(x => x.relatedFormula);
+                            .DetermineRelatedFormulas(Entity, newMaterialTypedId, false)
+                            .Select(x => x.Item1);
 
                         await formulaCalculateCompositionAmountsHelper.CalculateAmountsAbsolute(Entity, allFormulasToCalculateVisualForEachOther);
 

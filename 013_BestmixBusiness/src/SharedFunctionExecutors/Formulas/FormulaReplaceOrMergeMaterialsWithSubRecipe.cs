@@ -36,7 +36,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
         {
             var customArg = args.Json.FromJson<FormulaReplaceOrMergeMaterialsWithSubRecipeArg>();
 
-            RequireCondition(customArg != null, $"{nameof(FormulaReplaceMaterialsWithNewSubRecipeArg)} may not be null");
+            RequireCondition(customArg != null, $"{nameof(FormulaReplaceOrMergeMaterialsWithSubRecipeArg)} may not be null");
 
             var isMerge = customArg.IsMerge;
 
@@ -47,7 +47,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // parent for every selected material.
             var formulaTypedIds = customArg.FormulaMaterialsArg.Materials.Select(x => x.MaterialParentFormulaTypedId).Distinct().ToList();
 
-            RequireCondition(formulaTypedIds.Any(), $"{nameof(FormulaReplaceMaterialsWithNewSubRecipeArg.FormulaMaterialsArg)} may not be empty");
+            RequireCondition(formulaTypedIds.Any(), $"{nameof(FormulaReplaceOrMergeMaterialsWithSubRecipeArg.FormulaMaterialsArg)} may not be empty");
             RequireCondition(formulaTypedIds.Count == 1, "All materials must belong to the same recipe");
 
             // The whole selection shares one base/concentrate flag, checked on the next line. The
@@ -539,7 +539,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         .Select(x => x.Id)
                         .ToHashSet();
 
-                    DosingPlaceHelper.MoveDosingPlaces(parent, customArg.SubRecipe, materialIds, true);
+                    DosingPlaceHelper.MoveDosingPlaces(parent, customArg.SubRecipe, materialIds, true, false);
                 }
             }
 

@@ -43,7 +43,7 @@ public class FormulaRestoreReference : BestmixSharedFunctionExecutor<Domain.Doma
         var productionPropertiesHelper = new FormulaCalculateProductionPropertiesHelper(BusinessServices, Entity, Entity);
         // Rounded weights are recalculated after the composition amounts are restored, since they
         // derive from those amounts; non-recipe formulas pass null for the production parameters.
-        await productionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters, skipPushPullIfMasterChanged: false);
+        await productionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters);
 
         var analysisCalculator = await AnalysisCalculatorFactory.BuildAnalysisCalculator(Entity, BusinessServices, Entity.PerBaseForAnalysisUnit);
         analysisCalculator.RestoreAnalysisReferenceValues();

@@ -47,7 +47,7 @@ public class FormulaSetBatchWeight : BestmixSharedFunctionExecutor<Formula>
             if (calculate)
             {
                 FormulaHelper helper = new(this.BusinessServices);
-                helper.ApplyProductionProperties2Integer(new List<Formula>() { this.Entity }, save: true);
+                helper.ApplyProductionProperties2Integer(new List<Formula>() { this.Entity });
                 // Visual amounts are only recalculated when amounts depend on the batch weight,
                 // rounding step or production threshold; the optimization is then marked outdated.
                 if (helper.IsOnBatchWeight(this.Entity) ||

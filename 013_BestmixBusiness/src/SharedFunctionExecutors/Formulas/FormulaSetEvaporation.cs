@@ -35,7 +35,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             var formulaHelper = new FormulaHelper(BusinessServices);
             // Evaporation constraints are cleaned up even when no calculation follows.
-            new SharedFormulaHelper(ApplicationSettings).CleanupEvaporationConstraints(Entity);
+            new SharedFormulaHelper(ApplicationSettings).CleanupEvaporationConstraints(Entity, true);
 
             var equationWasExecuted = false;
             if (arg.Calculate)

@@ -36,7 +36,7 @@ public class FormulaSetExternalConstraintType : BestmixSharedFunctionExecutor<Fo
             // Absolute types take the base-to-unit-system factor for a value of 1.0; the others
             // take the composition display factor.
             double? factor = Bestmix.Domain.NorrorelEnums.BestmixFormulaExtraMaterialConstraintTypeExt.IsAbsoluteConstraint(constraintType)
-                ? await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices).ConvertValueFromBaseToUnitSystem(1.0)
+                ? (await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices)).ConvertValueFromBaseToUnitSystem(1.0)
                 : (double?)formulaParamHelper.ApplyCompositionDisplayFactor(Entity, Entity);
 
             factor = formulaParamHelper.ApplyFactor100(Entity, Entity, factor, BestmixFormulaExtraMaterialConstraintTypeExt.IsAbsOrDmConstraint(constraintType));

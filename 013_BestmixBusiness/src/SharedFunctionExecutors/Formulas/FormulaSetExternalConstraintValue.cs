@@ -103,7 +103,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 Func<ExternalMaterialConstraint, double> externalMaterialConstraintFactor = x =>
                 {
                     double factor = formulaCalculateCompositionAmountsHelper.MaterialConstraintFactor(this.Entity, this.Entity, x.ExtraConstraintTypeName, x.ConstraintType, convertReferenceValueFromBase, unitConverterComposition);
-                    if (x.ExtraConstraintTypeName == BestmixFormulaExtraMaterialConstraintType.Sum.Name)
+                    if (x.ExtraConstraintTypeName == BestmixExternalMaterialConstraintType.Sum.Name)
                     {
                         // Sum constraints get an extra scaling. When ApplyFactor100 yields null,
                         // the factor falls back to 1 and the value is stored unconverted.

@@ -123,7 +123,7 @@ public class FormulaSetInclusionRate : BestmixSharedFunctionExecutor<Formula>
             // results of the one before.
             await formulaHelper.ApplyEnzymes(Entity, Entity.FormulaRelatedData.FormulaCache);
             await new FormulaCalculatePricesHelper(BusinessServices, null, null).CalculatePrices(Entity);
-            await new FormulaVisualizeDataHelper(BusinessServices).VisualizeAllData(Entity);
+            await new FormulaVisualizeDataHelper(BusinessServices).VisualizeAllData(Entity, null, null, true);
             // Recalculates the end-product analysis only for formulas that support the premix
             // option and have it enabled.
             if (Entity is IHasPremixOption premixEnabledFormula && premixEnabledFormula.CalculateAnalysisOnEndProduct)

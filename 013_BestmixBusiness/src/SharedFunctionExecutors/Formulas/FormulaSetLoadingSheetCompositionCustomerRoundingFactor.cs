@@ -61,7 +61,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             await formulaCalculateLoadingSheetCompositionWeightsHelper.CalculateLoadingSheetCompositionWeights(Entity);
 
             var formulaHelper = new FormulaHelper(BusinessServices);
-            formulaHelper.ApplyProductionProperties2Integer(new() { Entity }, windowCalculations: true, pageSelectionChanged: false, ifMissingCalculateOnTheFly: false);
+            formulaHelper.ApplyProductionProperties2Integer(new() { Entity });
             // Visual amounts depend on the rounding factor only when it serves as a step value or
             // threshold, so they are recalculated and the optimization invalidated only then.
             if (formulaHelper.UseRoundingFactorAsStepValue(Entity, Entity) || formulaHelper.UseThresholdAsProductionMinimum(Entity, Entity))
@@ -78,7 +78,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             var formulaCalculateProductionPropertiesHelper = new FormulaCalculateProductionPropertiesHelper(BusinessServices, Entity, Entity);
             // Rounded weights come last so they use the updated amounts; production properties
             // were already applied above, so they are not applied again.
-            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters, execApplyProductionProperties: false);
+            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters);
 
             return FunctionResponse.Ok();
         }

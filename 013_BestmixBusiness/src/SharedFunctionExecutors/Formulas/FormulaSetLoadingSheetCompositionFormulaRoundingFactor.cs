@@ -25,7 +25,7 @@ public class FormulaSetLoadingSheetCompositionFormulaRoundingFactor
 {
     public override async Task<FunctionResponse> Execute(FunctionArgument args)
     {
-        var request = args.FromJson<SetFormulaLoadingSheetRoundingFactorDecimals>();
+        var request = args.Json.FromJson<SetFormulaLoadingSheetRoundingFactorDecimals>();
         Ensure.NotNull(request, "Missing SetFormulaLoadingSheetRoundingFactorDecimals argument for the function executor!");
 
         var unitConvertor = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);

@@ -21,7 +21,7 @@ public class FormulaSetLoadingSheetCompositionWeight : BestmixSharedFunctionExec
         var isConcentrate = args.Bool ?? false;
         var weight = args.Double;
 
-        var materialRow = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate).DomainKey);
+        var materialRow = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate, false, false).DomainKey);
         if (materialRow != null)
         {
             var converter = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);

@@ -33,7 +33,7 @@ public class FormulaSetLoadingSheetDryMatterRange : BestmixSharedFunctionExecuto
         // value is written to both stores below.
         dryMatterRange = converter.ConvertValueFromUnitSystemWeightBaseToBase(dryMatterRange, dryMatterSystemNutrientId!.Value);
 
-        var composition = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate).DomainKey);
+        var composition = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate, false, false).DomainKey);
         if (composition != null)
         {
             composition.DryMatterRange = dryMatterRange;

@@ -33,7 +33,7 @@ public class FormulaSetLoadingSheetDryMatterStep : BestmixSharedFunctionExecutor
         // value is written to both stores below.
         dryMatterStep = converter.ConvertValueFromUnitSystemWeightBaseToBase(dryMatterStep, dryMatterSystemNutrientId!.Value);
 
-        var composition = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate).DomainKey);
+        var composition = Entity.LoadingSheetComposition.GetByDomainKey(new LoadingSheetCompositionRow(materialTypedId, isConcentrate, false, false).DomainKey);
         if (composition != null)
         {
             composition.DryMatterStep = dryMatterStep;

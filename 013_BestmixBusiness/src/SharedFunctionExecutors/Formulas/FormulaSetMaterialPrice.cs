@@ -74,12 +74,12 @@ public class FormulaSetMaterialPrice : BestmixSharedFunctionExecutor<Formula>
     int? ingredientPricelistId = selfOrSubFormula.IngredientPricelistId;
     // Every branch needs a pricelist, so a formula without one fails before anything is changed.
     if (!ingredientPricelistId.HasValue)
-      throw new NorrorelException(NorrorelExceptionCode.ApiFunction, $"No pricelist found for formula {selfOrSubFormula.Code}", baseMethodName: (string) null, innerException: (Exception) null);
+      throw new NorrorelException(NorrorelExceptionCode.ApiFunction, $"No pricelist found for formula {selfOrSubFormula.Code}", innerException: (Exception) null);
     double? priceConverted;
     if (materialTypedId.IsProduct())
     {
       if (fieldName != "VisualPrice")
-        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, "Can only set product overlay price on product base", baseMethodName: (string) null, innerException: (Exception) null);
+        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, "Can only set product overlay price on product base", innerException: (Exception) null);
       WorkingDataSet workingDataSet = new WorkingDataSet(this.Context);
       List<Formula> source = new List<Formula>() { selfOrSubFormula };
       RelatedFormulasHelper formulasHelper = CreateRelatedFormulasHelper.Create(this.BusinessServices);
@@ -101,9 +101,9 @@ public class FormulaSetMaterialPrice : BestmixSharedFunctionExecutor<Formula>
     else if (materialTypedId.IsRecipeBase())
     {
       if (fieldName != "VisualPrice")
-        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, "Can only set recipe overlay price on product base", baseMethodName: (string) null, innerException: (Exception) null);
+        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, "Can only set recipe overlay price on product base", innerException: (Exception) null);
       if (!(selfOrSubFormula is RecipeBase))
-        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, $"invalid 'FormulaMaterialArg' object. Cannot set overlay price for formula {selfOrSubFormula.Code}", baseMethodName: (string) null, innerException: (Exception) null);
+        throw new NorrorelException(NorrorelExceptionCode.ApiFunction, $"invalid 'FormulaMaterialArg' object. Cannot set overlay price for formula {selfOrSubFormula.Code}", innerException: (Exception) null);
       WorkingDataSet workingDataSet = new WorkingDataSet(this.Context);
       List<Formula> source = new List<Formula>() { selfOrSubFormula };
       RelatedFormulasHelper formulasHelper = CreateRelatedFormulasHelper.Create(this.BusinessServices);

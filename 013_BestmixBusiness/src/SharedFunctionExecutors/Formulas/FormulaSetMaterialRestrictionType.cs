@@ -60,9 +60,9 @@ public class FormulaSetMaterialRestrictionType
         {
             // These variables are reused on purpose, so each pass works on the related recipe's
             // own id and concentrate flag.
-            mainParentFormulaTypedId = relatedFormula.Formula;
+            mainParentFormulaTypedId = relatedFormula.Item1;
             var formula = Entity.GetSelfOrSubFormula(mainParentFormulaTypedId);
-            isConcentrate = relatedFormula.Cc;
+            isConcentrate = relatedFormula.IsConcentrate;
 
             // Set the right materialTypedId.
             var materialTypedIdToFind = materialTypedId;
@@ -74,8 +74,8 @@ public class FormulaSetMaterialRestrictionType
                     = formula.MaterialConstraints
                         .Join(relatedMaterials,
                             x => x.MaterialTypedId,
-                            x => x.Formula,
-                            (_, y) => y.Formula)
+                            x => x.Item1,
+                            (_, y) => y.Item1)
                         .FirstOrDefault() ?? materialTypedId;
             }
  

@@ -139,10 +139,10 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             var relatedFormulasHelper = CreateRelatedFormulasHelper.Create(BusinessServices);
             
-            var relatedFormulas = relatedFormulasHelper.DetermineRelatedFormulas(Entity, valueArgmaterialParentFormulaTypedId, valueArgIsConcentrate, includeAdjustToLocalAmounts: true, updateClones: updateClones);
+            var relatedFormulas = relatedFormulasHelper.DetermineRelatedFormulas(Entity, valueArgmaterialParentFormulaTypedId, valueArgIsConcentrate, includeMySelf: true, includeClones: updateClones);
             // Ingredients have no related formulas of their own, so null here means the entered
             // material id is used unchanged in every related formula.
-            var relatedMaterials = valueArgmaterialTypedId.IsIngredient() ? null : relatedFormulasHelper.DetermineRelatedFormulas(Entity, valueArgmaterialTypedId, valueArgIsConcentrate, includeAdjustToLocalAmounts: true, updateClones: updateClones);
+            var relatedMaterials = valueArgmaterialTypedId.IsIngredient() ? null : relatedFormulasHelper.DetermineRelatedFormulas(Entity, valueArgmaterialTypedId, valueArgIsConcentrate, includeMySelf: true, includeClones: updateClones);
 
 
             var unitConverterComposition = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);
@@ -155,7 +155,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 var value = argValue;
 
                 //formula: Effected sub-recipe, inclusive this recipe.
-                var formula = Entity.GetSelfOrSubFormula(formulaTypeAndMaterialTypedId.NorrorelTypedId);
+                var formula = Entity.GetSelfOrSubFormula(formulaTypeAndMaterialTypedId.Item1);
                 valueArgIsConcentrate = formulaTypeAndMaterialTypedId.IsConcentrate;
                 var materialTypedId = valueArgmaterialTypedId;
 
@@ -167,7 +167,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     //if a material with the same identity exits in this recipe, Then use this material, else use the entered material (may be the material of the parent recipe)
                     //This is needed if formula use the same recipe as subrecipe but with different child-components under the same subrecipe (sub-child).
                     materialTypedId = formula.MaterialConstraints
-                        .Join(relatedMaterials, x => x.MaterialTypedId, x => x.NorrorelTypedId, (_, y) => y.NorrorelTypedId)
+                        .Join(relatedMaterials, x => x.MaterialTypedId, x => x.Item1, (_, y) => y.Item1)
                         .FirstOrDefault() ?? valueArgmaterialTypedId;
                 }
 
@@ -207,7 +207,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 {
                     case nameof(FormulaMaterial.VisualAmountAbsoluteDMMain):
                     case nameof(FormulaMaterial.VisualAmountAbsoluteRefMain):
-                        var dryMatterAndReference = await formulaCalculateCompositionAmountsHelper.GetDryMatterAndReference(Entity, formulaTypeAndMaterialTypedId.NorrorelTypedId, materialTypedId);
+                        var dryMatterAndReference = await formulaCalculateCompositionAmountsHelper.GetDryMatterAndReference(Entity, formulaTypeAndMaterialTypedId.Item1, materialTypedId);
                         // Dry-matter input is divided by the dry-matter figure, reference input by
                         // the reference figure scaled by the factor-100 adjustment; e.g. 40
                         // entered at dry matter 0.8 becomes 50.
@@ -611,7 +611,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     // application setting saves main constraints with the sub-recipe.
                     if (constraint is not MainMaterialConstraint || saveMainConstraintsWithSubrecipe)
                     {
-                        Entity.SetChangedSubFormula(formulaTypeAndMaterialTypedId.NorrorelTypedId, !materialConstraintChanged);
+                        Entity.SetChangedSubFormula(formulaTypeAndMaterialTypedId.Item1, !materialConstraintChanged);
                     }
                 }
 
@@ -620,14 +620,14 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                     var formulaProductionPropertiesHelper = new FormulaCalculateProductionPropertiesHelper(BusinessServices, Entity, Entity);
                     // Production settings change the rounded weights, which are recalculated here
                     // without rerunning the analysis.
-                    await formulaProductionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters, runCalculateAnalysis: false);
+                    await formulaProductionPropertiesHelper.CalculateRoundedWeights((Entity as RecipeBase)?.ApplyProductionParameters);
                 }
 
                 if (updateAmounts)
                 {
                     // The related formulas are all updated in one call here, so the loop stops
                     // after the first formula for amount changes.
-                    await relatedFormulasHelper.UpdateRelatedFormulas(Entity, relatedFormulas, includeAdjustToLocalAmounts: false, updateClones: true);
+                    await relatedFormulasHelper.UpdateRelatedFormulas(Entity, relatedFormulas, constraints: false, setChanged: true);
 
                     if (materialConstraint != null && UpdateMaterialInfoOrConstraint(materialConstraint))
                     {

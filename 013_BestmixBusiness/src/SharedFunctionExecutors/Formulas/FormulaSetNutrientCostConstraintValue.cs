@@ -78,22 +78,22 @@ public sealed class FormulaSetNutrientCostConstraintValue : BestmixSharedFunctio
                     // other limit is rebased below to stay in the same currency.
                     nutrientCostConstraint.CurrencyId = Entity.CurrencyId ?? workingDataSet.CurrencyId;
                     nutrientCostConstraint.MaximalCostMinimum = unitConverter.ConvertValueFromBaseToUnit(
-                        nutrientValue.CostConstraintValue !* factorForUnit, workingDataSet.PriceWeightUnitId, exactDays: false);
+                        nutrientValue.CostConstraintValue !* factorForUnit, workingDataSet.PriceWeightUnitId);
                     if (useCurrency && nutrientCostConstraint.MaximalCostMaximum != null)
                         // If currency changed, apply new Exchange Rate and take VisualMaximalCostMaximum as new base
                         nutrientCostConstraint.MaximalCostMaximum = unitConverter.ConvertValueFromBaseToUnit(
                             nutrientCostConstraint.VisualMaximalCostMaximum !* factorForUnit,
-                            workingDataSet.PriceWeightUnitId, exactDays: false);
+                            workingDataSet.PriceWeightUnitId);
                     break;
                 case "MaximalCostMaximum":
                     nutrientCostConstraint.CurrencyId = Entity.CurrencyId ?? workingDataSet.CurrencyId;
                     nutrientCostConstraint.MaximalCostMaximum = unitConverter.ConvertValueFromBaseToUnit(
-                        nutrientValue.CostConstraintValue !* factorForUnit, workingDataSet.PriceWeightUnitId, exactDays: false);
+                        nutrientValue.CostConstraintValue !* factorForUnit, workingDataSet.PriceWeightUnitId);
                     if (useCurrency && nutrientCostConstraint.MaximalCostMinimum != null)
                         // If currency changed, apply new Exchange Rate and take VisualMaximalCostMinimum as new base
                         nutrientCostConstraint.MaximalCostMinimum = unitConverter.ConvertValueFromBaseToUnit(
                             nutrientCostConstraint.VisualMaximalCostMinimum !* factorForUnit,
-                            workingDataSet.PriceWeightUnitId, exactDays: false);
+                            workingDataSet.PriceWeightUnitId);
 
                     break;
                 case "Use":

@@ -29,10 +29,10 @@ public class FormulaSetNutrientLimitType : BestmixSharedFunctionExecutor<Formula
         var modifyUsingParentDataId = Entity.GetTypedId();
         var bestmixAnalysisSetName = paramIn.BestmixAnalysisSetName;
         
-        var relatedItems = CreateRelatedFormulasHelper.Create(BusinessServices).DetermineRelatedFormulas(Entity, modifyUsingParentDataId, isNewCreated: false, isProdDeviationsCompatible: true);
+        var relatedItems = CreateRelatedFormulasHelper.Create(BusinessServices).DetermineRelatedFormulas(Entity, modifyUsingParentDataId, isConcentrate: false, includeMySelf: true);
         foreach (var relatedItem in relatedItems)
         {
-            modifyUsingParentDataId = relatedItem.ItemTypeId;
+            modifyUsingParentDataId = relatedItem.Item1;
             var relatedEntity = Entity.GetSelfOrSubFormula(modifyUsingParentDataId)!;
             
             // The analysis set name picks the list; any name other than basis or concentrate uses

@@ -52,12 +52,12 @@ public class FormulaSetNutrientValue : BestmixSharedFunctionExecutor<Formula>
         var newUse = false;
         var frameworkNutrientConstraint = valueArg.FrameworkNutrientConstraint;
         var isFrameworkValueOverwritten = valueArg.IsFrameworkValueOverwritten;
-        var relatedItems = CreateRelatedFormulasHelper.Create(BusinessServices).DetermineRelatedFormulas(Entity, modifyUsingParentDataId, isNewCreated: false, isProdDeviationsCompatible: true, SyncWithClones: processClones);
+        var relatedItems = CreateRelatedFormulasHelper.Create(BusinessServices).DetermineRelatedFormulas(Entity, modifyUsingParentDataId, isConcentrate: false, includeMySelf: true, includeClones: processClones);
         var formulaHelper = new FormulaHelper(this.BusinessServices);
         var calculateVisualNutrientConstraintsHelper = new FormulaCalculateVisualNutrientConstraintsHelper(BusinessServices);
         foreach (var relatedItem in relatedItems)
         {
-            modifyUsingParentDataId = relatedItem.ItemTypeId;
+            modifyUsingParentDataId = relatedItem.Item1;
             var relatedEntity = Entity.GetSelfOrSubFormula(modifyUsingParentDataId)!;
 
             if (fieldName == "Use")

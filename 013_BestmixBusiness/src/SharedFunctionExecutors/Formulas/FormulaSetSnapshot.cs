@@ -30,7 +30,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             Action<DomainObject> prepareClone = Entity.FormulateAsConcentrate ?
               (entity) =>
               {
-                  var beforeCloneData = FormulaHelper.ConvertSubRecipe2Concentrate(entity as Formula, removeMaterialConstraints: true);
+                  var beforeCloneData = FormulaHelper.ConvertSubRecipe2Concentrate(entity as Formula, returnOriginalCollections: true);
                   originalMaterialConstraints = beforeCloneData.Item1;
                   originalComposition = beforeCloneData.Item2;
                   originalCompositionRemark = beforeCloneData.Item3;

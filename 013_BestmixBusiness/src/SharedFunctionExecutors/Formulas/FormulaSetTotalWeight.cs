@@ -72,7 +72,7 @@ public class FormulaSetTotalWeight : BestmixSharedFunctionExecutor<Formula>
 			var formulaHelper = new FormulaHelper(BusinessServices);
 			// Without a total weight, absolute constraints have no reference, so they are cleaned
 			// up first.
-			if (Entity.TotalWeight == null) sharedFormulaHelper.CleanupAbsoluteConstraints(Entity);
+			if (Entity.TotalWeight == null) sharedFormulaHelper.CleanupAbsoluteConstraints(Entity, true);
 			if (Entity.FormulateAsConcentrate)
 			{
 				var mainFormula = Entity.IncludedSubFormulas.FirstOrDefault(x => x.IsConcentrate);

@@ -75,19 +75,19 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         // loaded as the same formula kind as this entity.
                         if (mappedDomainType.Name.IsRecipe())
                         {
-                            var recipes = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Recipe>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }));
+                            var recipes = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Recipe>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }, false, true, null));
 
                             referenceFormula = recipes.FirstOrDefault();
                         }
                         else if (mappedDomainType.Name.IsRation())
                         {
-                            var rations = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Ration>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }));
+                            var rations = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Ration>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }, false, true, null));
 
                             referenceFormula = rations.FirstOrDefault();
                         }
                         else if (mappedDomainType.Name.IsProduct())
                         {
-                            var products = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Product>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }));
+                            var products = await new FormulaGetFormulasHelper(this.BusinessServices).GetFormulas<Product>(new FormulaGetFormulasArg(mappedDomainType.Name, new List<int>() { referenceFormulaId.Value }, false, true, null));
 
                             referenceFormula = products.FirstOrDefault();
                         }
@@ -159,7 +159,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
                         // The dimension is applied from the reference id, and only when reference
                         // data was actually copied.
-                        await this.ExecuteSharedFunction(SharedFunction.FormulaApplyFormulaDimension, Entity, new FormulaApplyFormulaDimensionArg(referenceFormulaId, calledFromCashFlow: false));
+                        await this.ExecuteSharedFunction(SharedFunction.FormulaApplyFormulaDimension, Entity, new FormulaApplyFormulaDimensionArg(referenceFormulaId, null, null));
                     }
 
                     // This runs whenever the call is not from a recipe and a template exists, so a
@@ -199,7 +199,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                 {
                     // Requirements and financial equations run in one call with their contexts,
                     // using the formula's own RecalculateTotalTo100Percent setting.
-                    var response = await this.ExecuteSharedFunction(SharedFunction.FormulaExecuteEquation, this.Entity, new FormulaExecuteEquationArg(equationContextMap, recalculateTotalTo100Percent: Entity.RecalculateTotalTo100Percent));
+                    var response = await this.ExecuteSharedFunction(SharedFunction.FormulaExecuteEquation, this.Entity, new FormulaExecuteEquationArg(equationContextMap, false, false, Entity.RecalculateTotalTo100Percent));
 
                     if (!response.Success)
                     {
@@ -214,7 +214,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // from a recipe or a project.
             if (!initializeFormulaFromIntermediateScreenArg.CalledFromRecipe && !initializeFormulaFromIntermediateScreenArg.CalledFromProject)
             {
-                new SnapshotHelper().SetSnapShot(Entity);
+                new SnapshotHelper().SetSnapShot(Entity, false);
             }
 
             return FunctionResponse.Ok();

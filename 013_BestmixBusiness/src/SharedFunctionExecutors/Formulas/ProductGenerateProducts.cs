@@ -38,7 +38,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             try
             {
-                Entity.Products = await productGenerateProductsHelper.ProductGenerateProducts(sharedFuncArgs, new ProductBlendPostProcessingSharedState());
+                Entity.Products = await productGenerateProductsHelper.ProductGenerateProducts(sharedFuncArgs, new ProductBlendPostProcessingSharedState(false, null));
             }
             catch (NorrorelException e)
             {

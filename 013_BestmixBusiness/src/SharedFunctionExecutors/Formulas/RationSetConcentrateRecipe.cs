@@ -69,7 +69,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
                         // With no id, or when the lookup finds nothing, the ration itself serves
                         // as the concentrate source.
                         Formula concentrateRecipe = recipeId != null ?
-                            (await new FormulaGetFormulasHelper(BusinessServices).GetFormulas<Recipe>(new FormulaGetFormulasArg(BestmixDomainType.Recipe.Name, [recipeId.Value])))
+                            (Formula)(await new FormulaGetFormulasHelper(BusinessServices).GetFormulas<Recipe>(new FormulaGetFormulasArg(BestmixDomainType.Recipe.Name, [recipeId.Value], false, true, null)))
                             .FirstOrDefault() ?? Entity : Entity;
 
                         // The cast assumes the sub formula behind the concentrate constraint is a
@@ -113,7 +113,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
 
             // required to update sub recipe values in FormulaCalculateProductionPropertiesHelper.
             FormulaCalculateProductionPropertiesHelper formulaCalculateProductionPropertiesHelper = new(BusinessServices, Entity, Entity);
-            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights();
+            await formulaCalculateProductionPropertiesHelper.CalculateRoundedWeights(null);
 
             return result;
         }
@@ -144,7 +144,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             // removed.
             if (materialConstaintsToRemove.Any() || compositionValuesToRemove.Any())
             {
-                mainFormula.CleanupUnusedMaterials(true);
+                SharedFormulaHelper.CleanupUnusedMaterials(mainFormula, true);
 
                 var calculateComposition = new FormulaCalculateCompositionAmountsHelper(BusinessServices, formulaHelper);
                 await new FormulaUpdateIncludedSubRecipesHelper(BusinessServices).UpdateIncludedSubRecipes(Entity);
@@ -157,7 +157,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Formulas
             if (mainFormula.ConcentrateIngredientPricelistId != null)
             {
                 await BusinessServices.ListObjectCache.CacheListObjects<ListIngredientPricelist>([mainFormula.ConcentrateIngredientPricelistId.Value]);
-                List<ListIngredientPricelist> ingredientPricelist = BusinessServices.ListObjectRetriever.Get<ListIngredientPricelist>([mainFormula.ConcentrateIngredientPricelistId.Value]);
+                List<ListIngredientPricelist> ingredientPricelist = BusinessServices.ListObjectCache.Get<ListIngredientPricelist>([mainFormula.ConcentrateIngredientPricelistId.Value]);
                 // A pricelist that cannot be found is left unchanged; only one with a customer id
                 // other than -1 is cleared.
                 if (ingredientPricelist.Any() && ingredientPricelist.First().CustomerId != -1)

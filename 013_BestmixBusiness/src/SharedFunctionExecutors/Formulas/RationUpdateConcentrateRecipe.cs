@@ -56,7 +56,7 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
         var formulaGetFormulasHelper = new FormulaGetFormulasHelper(BusinessServices);
 
         var isReadonly = functionArg.IsReadonly;
-        var concentrateRecipe = (await formulaGetFormulasHelper.GetFormulas<Recipe>(new FormulaGetFormulasArg(BestmixDomainType.Recipe.Name, new List<int> {Entity.ConcentrateRecipeId.Value}))).FirstOrDefault();
+        var concentrateRecipe = (await formulaGetFormulasHelper.GetFormulas<Recipe>(new FormulaGetFormulasArg(BestmixDomainType.Recipe.Name, new List<int> {Entity.ConcentrateRecipeId.Value}, false, true, null))).FirstOrDefault();
 
         if (!isReadonly)
         {
@@ -123,7 +123,7 @@ public class RationUpdateConcentrateRecipe : BestmixSharedFunctionExecutor<Ratio
         List<Nutrient> nutrients = await BusinessServices.DomainObjectCache.Cache<Nutrient>(true);
         var dicNutrients = (from x in nutrients
                             select x).ToDictionary(x => x.Id);
-        var hasMinMaxLowerUpperLimit = new HasMinMaxLowerUpperLimit(BusinessServices);
+        var hasMinMaxLowerUpperLimit = new HasMinMaxLowerUpperLimit(BusinessServices, OptimizationType.Standard);
         // Take this snapshot of the recipe's current limits before ClearData and the Set steps
         // below clear its constraint lists. Creating it later would capture the rebuilt
         // constraints instead of the ones the user kept.

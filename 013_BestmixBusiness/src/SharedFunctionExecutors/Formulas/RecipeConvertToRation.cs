@@ -52,7 +52,7 @@ public class RecipeConvertToRation : BestmixSharedFunctionExecutor<Recipe>
         ration.LibraryValues.Clear();
 
         // Fill missing general constraints for ration
-        ration.FillMissingGeneralConstraints();
+        SharedFormulaHelper.FillMissingGeneralConstraints(ration);
 
         return FunctionResponse.OkTask(ration);
     }

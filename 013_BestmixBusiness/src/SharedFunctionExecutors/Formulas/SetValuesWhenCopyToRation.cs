@@ -1,6 +1,7 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
+using Bestmix.Business.Helpers.Formulas;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects.Formulas;

@@ -27,7 +27,7 @@ public class SetAnalysisValues : BestmixSharedFunctionExecutor<IHasAnalysis>
 
         foreach (var nutrientId in nutrientIds)
         {
-            analysisCalculator.SetAnalysisValue(analysisBase, nutrientId.Key, nutrientId.Value);
+            analysisCalculator.SetAnalysisValue(analysisBase, nutrientId.Key, nutrientId.Value, true);
         }
 
         // Runs once after all values are set rather than per nutrient.

@@ -22,7 +22,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
     {
         public override Task<FunctionResponse> Execute(FunctionArgument args)
         {
-            var funcArgs = args.FromJson<RecipeMultiblendAddMaterialAllocationArg>();
+            var funcArgs = args.Json.FromJson<RecipeMultiblendAddMaterialAllocationArg>();
             Ensure.That(funcArgs != null,
                 "SharedFunction RecipeMultiblendAddBinAllocation requires RecipeMultiblendAddMaterialAllocationArg");
             var siteId = funcArgs.SiteId;

@@ -55,7 +55,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // Each new contract first gets a site -1 constraint with no detail; its limits are
             // filled in by the loop below.
             contractIdsToAdd
-                .Select(contractId => RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, NorrorelTypedId.Create(BestmixDomainType.Contract.Name, contractId), site: -1, detail: null, solutionAvailable, dummyPreviousSolutionDic))
+                .Select(contractId => RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, NorrorelTypedId.Create(BestmixDomainType.Contract.Name, contractId), siteId: -1, mappedDimensionId: null, solutionAvailable, dummyPreviousSolutionDic))
                 .ForEach(Entity.ContractMaterialConstraints.Add);
             
             var dimensionId = sharedState.CurrentDimensionId;
@@ -87,7 +87,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                     .Where(x => x.HasValue && !x.DimensionId.HasValue)
                     .ForEach(x =>
                 {
-                    var constraint = RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, NorrorelTypedId.Create(BestmixDomainType.Contract.Name, contractId), x.SiteId, detail: null, solutionAvailable, dummyPreviousSolutionDic);
+                    var constraint = RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, NorrorelTypedId.Create(BestmixDomainType.Contract.Name, contractId), x.SiteId, mappedDimensionId: null, solutionAvailable, dummyPreviousSolutionDic);
                     constraint.Use = x.Use;
                     constraint.Minimum = x.Minimum;
                     constraint.VisualMinimum = x.VisualMinimum;

@@ -30,7 +30,7 @@ public class RecipeMultiblendApplyDataFromEditIncludedRecipe : BestmixSharedFunc
         Ensure.That(arg != null, "SharedFunction RecipeMultiblendApplyDataFromEditIncludedRecipe requires RecipeMultiblendApplyDataFromEditIncludedRecipeArg");
         await sharedState.SyncDataForOptimization();
 
-        var firstMainRecipeId = sharedState.FirstDimensionData.RecipeId;
+        var firstMainRecipeId = sharedState.FirstDimensionId;
 
         // When the edit did not name a dimension, the first dimension's recipe id is used as the
         // dimension id.
@@ -39,9 +39,9 @@ public class RecipeMultiblendApplyDataFromEditIncludedRecipe : BestmixSharedFunc
 
         // The main recipe is assumed to be present in this dimension's formulas; the
         // null-forgiving operator suppresses the check.
-        var mainRecipe = dimensionData.Formulas.GetValueForKey(NorrorelTypedId.Create(BestmixDomainType.Recipe, arg.MainRecipeId))!;
-        MergeIncludedRecipesIntoSharedState(arg.MainRecipe, mainRecipe, dimensionData);
-        var entity = sharedState.Entity;
+        var mainRecipe = dimensionData.Formulas.GetValueForKey(NorrorelTypedId.Create(BestmixDomainType.Recipe, arg.EditedRecipe.Id))!;
+        MergeIncludedRecipesIntoSharedState(arg.EditedRecipe, mainRecipe, dimensionData);
+        var entity = Entity;
         var formulaHelper = new FormulaDataHelper(BusinessServices);
         var affectedMainFormulas = new List<FormulaData>();
         // A null list of affected ids leaves the list empty, so only the merge takes effect and no
@@ -65,7 +65,7 @@ public class RecipeMultiblendApplyDataFromEditIncludedRecipe : BestmixSharedFunc
             sharedState.GlobalFormulaRelatedData,
             dimensionData.DimensionFormulaRelatedData);
 
-        return FunctionResponse.Ok();
+        return FunctionResponse.Ok(new RecipeMultiblendApplyDataFromEditIncludedRecipeResult(affectedMainFormulas.Select(x => x.Model.TypedId).ToList()));
     }
 
     /// <summary>

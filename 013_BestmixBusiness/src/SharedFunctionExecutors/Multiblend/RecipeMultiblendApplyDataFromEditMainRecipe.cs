@@ -143,8 +143,8 @@ public class RecipeMultiblendApplyDataFromEditMainRecipe : BestmixSharedFunction
         {
             var calculatePricesHelper = new RecipeMultiblendCalculatePricesHelper(
                 BusinessServices, sharedState,
-                dimensionData, Entity, priceCacheFromFuture: null);
-            await calculatePricesHelper.UpdatePriceData(materialTreeForFormula: null);
+                dimensionData, Entity, pricesBySiteAndPriceListIdForNextDimension: null);
+            await calculatePricesHelper.UpdatePriceData(formulaTypedIds: null);
         }
         
         // Unlock recipes
@@ -284,8 +284,8 @@ public class RecipeMultiblendApplyDataFromEditMainRecipe : BestmixSharedFunction
                 
                 var calculatePricesHelper = new RecipeMultiblendCalculatePricesHelper(
                     BusinessServices, sharedState,
-                    dimensionData, Entity, priceCacheFromFuture: priceCacheFromFuture);
-                await calculatePricesHelper.UpdatePriceData(materialTreeForFormula: null);
+                    dimensionData, Entity, pricesBySiteAndPriceListIdForNextDimension: priceCacheFromFuture);
+                await calculatePricesHelper.UpdatePriceData(formulaTypedIds: null);
             }
     }
 }

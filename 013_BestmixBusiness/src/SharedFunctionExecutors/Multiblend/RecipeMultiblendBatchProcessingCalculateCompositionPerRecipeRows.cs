@@ -129,7 +129,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // are handled below as changes.
                 var materialsToAddToCompositionOfNewRecipe = materialsTypedIdsPossibleToAdd
                       .Where(x => formulaData.MaterialConstraints.Find(x) is null)
-                      .Select(x => new MaterialConstraint(x)
+                      .Select(x => new MaterialConstraint(x, false)
                       {
                           Use = true,
                           Sequence = ++sequence,

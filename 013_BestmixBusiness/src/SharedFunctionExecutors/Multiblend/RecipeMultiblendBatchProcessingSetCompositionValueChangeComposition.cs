@@ -82,7 +82,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                         // back to the shared NewValue.
                         if (frameworkConstraint != null)
                         {
-                            if (pushPullRestoreMode == FormulaPushPullRestoreMode.PushMinMax)
+                            if (pushPullRestoreMode == FormulaPushPullRestoreMode.RestoreMinMax)
                             {
                                 materialConstraintConverted.Minimum = frameworkConstraint.Minimum;
                                 materialConstraintConverted.Maximum = frameworkConstraint.Maximum;
@@ -92,7 +92,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                                 materialConstraintConverted.VisualMaximum = frameworkConstraint.Maximum == null ? null : frameworkConstraint.Maximum * materialConstraintFactor;
                             }
 
-                            else if (pushPullRestoreMode == FormulaPushPullRestoreMode.TakeLowerThanBoth)
+                            else if (pushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
                             {
                                 materialConstraintConverted.LowerLimit = frameworkConstraint.LowerLimit;
                                 materialConstraintConverted.UpperLimit = frameworkConstraint.UpperLimit;
@@ -117,10 +117,10 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                         // leaves both flags unchanged.
                         switch (pushPullRestoreMode)
                         {
-                            case FormulaPushPullRestoreMode.TakeLowerThanBoth:
+                            case FormulaPushPullRestoreMode.RestoreLimits:
                                 materialConstraintConverted.IsLimitsFrameworkValueOverwritten = IsOveriden;
                                 break;
-                            case FormulaPushPullRestoreMode.PushMinMax:
+                            case FormulaPushPullRestoreMode.RestoreMinMax:
                                 materialConstraintConverted.IsMinMaxFrameworkValueOverwritten = IsOveriden;
                                 break;
                             case FormulaPushPullRestoreMode.None:

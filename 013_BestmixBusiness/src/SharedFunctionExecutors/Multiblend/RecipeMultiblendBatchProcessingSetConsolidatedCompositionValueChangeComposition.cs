@@ -83,16 +83,16 @@ public class RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChang
                     // and displayed fields are taken from it and no new value is applied.
                     if (frameworkMaterialConstraint != null)
                     {
-                        if (pushPullRestoreMode == FormulaPushPullRestoreMode.Target)
+                        if (pushPullRestoreMode == FormulaPushPullRestoreMode.RestoreMinMax)
                         {
-                            // In Combination mode neither branch runs, so a restore leaves the
+                            // In None mode neither branch runs, so a restore leaves the
                             // constraint values unchanged.
                             consolidatedMaterialConstraint.Minimum = frameworkMaterialConstraint.Minimum;
                             consolidatedMaterialConstraint.Maximum = frameworkMaterialConstraint.Maximum;
                             consolidatedMaterialConstraint.VisualMinimum = frameworkMaterialConstraint.Minimum * factor100;
                             consolidatedMaterialConstraint.VisualMaximum = frameworkMaterialConstraint.Maximum * factor100;
                         }
-                        else if (pushPullRestoreMode == FormulaPushPullRestoreMode.Limit)
+                        else if (pushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
                         {
                             consolidatedMaterialConstraint.LowerLimit = frameworkMaterialConstraint.LowerLimit;
                             consolidatedMaterialConstraint.UpperLimit = frameworkMaterialConstraint.UpperLimit;
@@ -114,19 +114,19 @@ public class RecipeMultiblendBatchProcessingSetConsolidatedCompositionValueChang
 
                     switch (pushPullRestoreMode)
                     {
-                        case FormulaPushPullRestoreMode.Limit:
+                        case FormulaPushPullRestoreMode.RestoreLimits:
                             {
                                 // Only the flag matching the edited field group is updated;
-                                // Combination leaves both flags as they were.
+                                // None leaves both flags as they were.
                                 consolidatedMaterialConstraint.IsLimitsFrameworkValueOverwritten = isFrameworkValueOverwritten;
                                 break;
                             }
-                        case FormulaPushPullRestoreMode.Target:
+                        case FormulaPushPullRestoreMode.RestoreMinMax:
                             {
                                 consolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten = isFrameworkValueOverwritten;
                                 break;
                             }
-                        case FormulaPushPullRestoreMode.Combination:
+                        case FormulaPushPullRestoreMode.None:
                             {
                                 break;
                             }

@@ -28,7 +28,7 @@ public class RecipeMultiblendBatchProcessingSetNutrientConstraintRows : BestmixS
         Ensure.That(BusinessServices.Context is INorrorelClientContext, "RecipeMultiblendSharedState needs to remain client side and PassThroughObject is NOT serialized over the wire");
 
         var passedInArg = args.Json.FromJson<MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg>();
-        Ensure.That(passedInArg != null, $"SharedFunction {Configuration.RecipeMultiblendBatchProcessingSetNutrientConstraintRows} requires MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg");
+        Ensure.That(passedInArg != null, $"SharedFunction {SharedFunction.RecipeMultiblendBatchProcessingSetNutrientConstraintRows} requires MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg");
 
         var recipeNutrientsWithFrameworkValueOverwritten = passedInArg.RecipeNutrientsWithFrameworkValueOverwritten;
         // Every recipe is combined with every chosen nutrient; a nutrient missing from a recipe's
@@ -104,7 +104,7 @@ public class RecipeMultiblendBatchProcessingSetNutrientConstraintRows : BestmixS
 
                     switch (fieldName)
                     {
-                        case nameof(Bestmix.Domain.DomainObjects.RecipeNutrientConstraint.VisualMinimum):
+                        case nameof(Bestmix.Domain.Blobs.NutrientConstraint.VisualMinimum):
                             formulaValuesForNutrient.VisualMinimum = overwrittenConstraintSystemValue;
                             // Visual values are in the display unit system; stored values are in
                             // base units at premix level. Example: visual 2, factor 10 to base,
@@ -113,24 +113,24 @@ public class RecipeMultiblendBatchProcessingSetNutrientConstraintRows : BestmixS
                             formulaValuesForNutrient.Minimum = (overwrittenConstraintSystemValue * frameworkValueInBaseUnit) / applyOnProduct;
                             break;
 
-                        case nameof(Bestmix.Domain.DomainObjects.RecipeNutrientConstraint.VisualMaximum):
+                        case nameof(Bestmix.Domain.Blobs.NutrientConstraint.VisualMaximum):
                             formulaValuesForNutrient.VisualMaximum = overwrittenConstraintSystemValue;
                             formulaValuesForNutrient.Maximum = (frameworkValueInBaseUnit * overwrittenConstraintSystemValue) / applyOnProduct;
 
                             break;
 
-                        case nameof(Bestmix.Domain.DomainObjects.RecipeNutrientConstraint.VisualTarget):
+                        case nameof(Bestmix.Domain.Blobs.NutrientConstraint.VisualTarget):
                             formulaValuesForNutrient.VisualTarget = overwrittenConstraintSystemValue;
                             formulaValuesForNutrient.Target = (overwrittenConstraintSystemValue * frameworkValueInBaseUnit) / applyOnProduct;
                             break;
 
-                        case nameof(Bestmix.Domain.DomainObjects.RecipeNutrientConstraint.VisualLowerLimit):
+                        case nameof(Bestmix.Domain.Blobs.NutrientConstraint.VisualLowerLimit):
                             formulaValuesForNutrient.VisualLowerLimit = overwrittenConstraintSystemValue;
                             formulaValuesForNutrient.LowerLimit = (frameworkValueInBaseUnit * overwrittenConstraintSystemValue) / applyOnProduct;
 
                             break;
 
-                        case nameof(Bestmix.Domain.DomainObjects.RecipeNutrientConstraint.VisualUpperLimit):
+                        case nameof(Bestmix.Domain.Blobs.NutrientConstraint.VisualUpperLimit):
                             formulaValuesForNutrient.VisualUpperLimit = overwrittenConstraintSystemValue;
                             formulaValuesForNutrient.UpperLimit = (overwrittenConstraintSystemValue * frameworkValueInBaseUnit) / applyOnProduct;
 

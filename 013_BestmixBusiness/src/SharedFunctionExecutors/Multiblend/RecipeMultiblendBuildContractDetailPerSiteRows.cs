@@ -50,7 +50,7 @@ public class RecipeMultiblendBuildContractDetailPerSiteRows : BestmixSharedFunct
 
     // Site id -1 is excluded so no contract detail row is built for it.
     var sites = sharedState.Dimensions
-      .GetSiteIds(Entity, currentDimensionId, showComparison: false, useSolution: solutionAvailable)
+      .GetSiteIds(Entity, currentDimensionId, multiLevel: false, solutionAvailable: solutionAvailable)
       .Where(siteId => siteId != -1)
       .ToList();
 
@@ -66,6 +66,6 @@ public class RecipeMultiblendBuildContractDetailPerSiteRows : BestmixSharedFunct
     // Each site reuses or creates the contract constraint for that site, with previous-solution
     // consumption only when comparison is on.
     return FunctionResponse.Ok(ContractDetailPerSiteRowBuilder.Build(contract, listSites,
-      siteId => RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, contract.GetTypedId(), siteId, contextDimensionId: null, solutionAvailable, previousSolutionConsumptionByMaterialTypedIdBySiteId)));
+      siteId => RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, contract.GetTypedId(), siteId, mappedDimensionId: null, solutionAvailable, previousSolutionConsumptionByMaterialTypedIdBySiteId)));
   }
 }

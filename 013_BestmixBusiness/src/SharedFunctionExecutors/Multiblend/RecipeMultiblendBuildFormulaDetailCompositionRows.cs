@@ -481,7 +481,7 @@ public sealed class RecipeMultiblendBuildFormulaDetailCompositionRows
 							materialConstraintMaster, // Master or null
 							constraintTypeFilterToken,
 							ingredientIsAvailable)
-						.SetVisualRoundedWeightInSubRecipe(visualBatchWeight)
+						.SetVisualRoundedWeightInSubRecipe(visualBatchWeight, null, null)
 						.SetLinkedProductCompositionValue(
 							compositionValueWithProduct,
 							visualProductProConsumption)

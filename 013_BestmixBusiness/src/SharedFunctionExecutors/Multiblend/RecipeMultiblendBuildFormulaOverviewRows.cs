@@ -84,7 +84,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                         : BestmixMultiblendOptimizationType.Multiblend;
                 // The minimum is computed once for all rows. The Fx multiblend forecast override
                 // is not applied here.
-                double minimumForecast = MultiblendForecastHelper.GetMinimumForecast(Entity, overrideFxMultiblendForecast: false);
+                double minimumForecast = MultiblendForecastHelper.GetMinimumForecast(Entity, optimizationOnly: false);
                 overviewData.AddRange(projectFormulas
                     .Where(x => listRecipesById.ContainsKey(x.Id))
                     .Select(x =>

@@ -69,9 +69,9 @@ public class
                 // each row.
                 var price = contract.PriceData.VisualPriceForSite(siteId);
                 var contractMaterialConstraint = RecipeMultiblendMaterialsHelper
-                    .GetOrCreateContractConstraintForSite(Entity, contract.GetTypedId(), siteId,
+                    .GetOrCreateContractConstraintForSite(Entity, contract.GetTypedId(), siteId, mappedDimensionId: null,
                         solutionAvailable: solutionAvailable,
-                        previousSolutionConsumptionByContractTypedIdBySiteId:
+                        visualPreviousSolutionConsumptionByContractTypedIdBySiteId:
                         previousSolutionConsumptionByContractTypedIdBySiteId);
                 var contractMaterialRow = new RecipeMultiblendMaterialContractRow(contract, siteId)
                     .SetContractConstraint(contractMaterialConstraint)

@@ -56,7 +56,7 @@ public class RecipeMultiblendBuildMaterialMarketDetailPerSiteRows : BestmixShare
         RecipeMultiblendMaterialsHelper materialsHelper = new RecipeMultiblendMaterialsHelper(BusinessServices, sharedState, Entity);
         bool compareWithProduction = RecipeMultiblendDataHelper.CheckCompareWithProduction(BusinessServices.Context.Permissions, Entity);
 
-        UnitConverter unitCompositionConverter = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);
+        UnitConverterComposition unitCompositionConverter = await UnitConverterFactory.BuildUnitCompositionConverter(BusinessServices);
         unitCompositionConverter.ConvertValueFromUnitSystemToBase(0.01);
 
         int currentDimensionId = sharedState.CurrentDimensionId;

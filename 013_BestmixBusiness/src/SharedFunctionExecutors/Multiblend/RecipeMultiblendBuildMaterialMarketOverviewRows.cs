@@ -111,7 +111,8 @@ public class RecipeMultiblendBuildMaterialMarketOverviewRows : BestmixSharedFunc
                 availabilityOverlaysByFromDimensionId,
                 currentDimensionId,
                 mappedDimensionId,
-                material.MaterialTypedId);
+                material.MaterialTypedId,
+                true);
             // Site id -1 asks for the material's global constraint, which is emitted as the first
             // row before the per-site rows.
             var materialMarketConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(
@@ -136,7 +137,8 @@ public class RecipeMultiblendBuildMaterialMarketOverviewRows : BestmixSharedFunc
                     siteId,
                     currentDimensionId,
                     mappedDimensionId,
-                    material.MaterialTypedId);
+                    material.MaterialTypedId,
+                    true);
                 var materialSiteConstraints = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(
                     material.MaterialTypedId,
                     siteId,

@@ -104,14 +104,14 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                 // contract lookups below.
                 FormulaProjectMaterialConstraint consumptionConstraint = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                                                         siteId: -1,
-                                                                                                                                        dimensionId: mappedDimensionId,
+                                                                                                                                        mappedDimensionId: mappedDimensionId,
                                                                                                                                         solutionAvailable: solutionAvailable,
                                                                                                                                         null,
                                                                                                                                         null);
 
                 var marketConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                   siteId: -1,
-                                                                                                  dimensionId: mappedDimensionId,
+                                                                                                  mappedDimensionId: mappedDimensionId,
                                                                                                   solutionAvailable: solutionAvailable,
                                                                                                   null,
                                                                                                   null);
@@ -119,7 +119,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                 var stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Stock,
                                                                                                 materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                 siteId: -1,
-                                                                                                dimensionId: mappedDimensionId,
+                                                                                                mappedDimensionId: mappedDimensionId,
                                                                                                 solutionAvailable: solutionAvailable,
                                                                                                 null,
                                                                                                 null);
@@ -129,7 +129,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                 var contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Contract,
                                                                                                    materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                    siteId: -1,
-                                                                                                   dimensionId: mappedDimensionId,
+                                                                                                   mappedDimensionId: mappedDimensionId,
                                                                                                    solutionAvailable: solutionAvailable,
                                                                                                    null,
                                                                                                    null);
@@ -164,14 +164,14 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                 {
                     consumptionConstraint = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                             siteId: siteId,
-                                                                                                            dimensionId: mappedDimensionId,
+                                                                                                            mappedDimensionId: mappedDimensionId,
                                                                                                             solutionAvailable: solutionAvailable,
                                                                                                             null,
                                                                                                             null);
 
                     marketConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                   siteId: siteId,
-                                                                                                  dimensionId: mappedDimensionId,
+                                                                                                  mappedDimensionId: mappedDimensionId,
                                                                                                   solutionAvailable: solutionAvailable,
                                                                                                   null,
                                                                                                   null);
@@ -179,7 +179,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                     stockConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Stock,
                                                                                                 materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                 siteId: siteId,
-                                                                                                dimensionId: mappedDimensionId,
+                                                                                                mappedDimensionId: mappedDimensionId,
                                                                                                 solutionAvailable: solutionAvailable,
                                                                                                 null,
                                                                                                 null);
@@ -189,7 +189,7 @@ public class RecipeMultiblendBuildMaterialPositionMonitorRows : BestmixSharedFun
                     contractConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(stockType: BestmixStockSubType.Contract,
                                                                                                    materialTypedId: projectMaterial.MaterialTypedId,
                                                                                                    siteId: siteId,
-                                                                                                   dimensionId: mappedDimensionId,
+                                                                                                   mappedDimensionId: mappedDimensionId,
                                                                                                    solutionAvailable: solutionAvailable,
                                                                                                    null,
                                                                                                    null);

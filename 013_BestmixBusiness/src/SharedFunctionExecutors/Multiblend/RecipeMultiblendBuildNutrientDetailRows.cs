@@ -67,7 +67,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             var mainFormulas = sharedState.Dimensions.GetMainFormulasWithoutSyncData(Entity, currentDimensionId);
 
             var forecastHelper = new MultiblendForecastHelper(Entity, forecastList);
-            var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(currentDimensionId, onlyColoured: false);
+            var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(currentDimensionId, onLoad: false);
             // Only recipes taking part in the forecast for this dimension get a row. Coloured and
             // uncoloured recipes both count because onlyColoured is false.
             mainFormulas.RemoveAll(formula => !recipeIdsThatParticipate.Contains(formula.RecipeId));
@@ -85,7 +85,8 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                     sharedState.GlobalFormulaRelatedData,
                     currentDimensionData.DimensionFormulaRelatedData,
                     sharedState.ExternalConstraintsById,
-                    sharedState.INutrientsById
+                    sharedState.INutrientsById,
+                    false
                 );
             }
 
@@ -229,12 +230,12 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                     row.VisualSwingMinimum = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(
                         swingConstraint.Minimum,
                         nutrientId,
-                        useEmphasis: false
+                        perBaseForAnalysisUnit: false
                     );
                     row.VisualSwingMaximum = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(
                         swingConstraint.Maximum,
                         nutrientId,
-                        useEmphasis: false
+                        perBaseForAnalysisUnit: false
                     );
                 }
 

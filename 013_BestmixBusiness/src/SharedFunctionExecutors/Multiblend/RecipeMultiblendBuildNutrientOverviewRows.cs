@@ -65,7 +65,8 @@ public sealed class RecipeMultiblendBuildNutrientOverviewRows : BestmixSharedFun
             sharedState.GlobalFormulaRelatedData,
             recipeDimensionData.DimensionFormulaRelatedData,
             sharedState.ExternalConstraintsById,
-            sharedState.INutrientsById
+            sharedState.INutrientsById,
+            false
         );
 
         // calculated analysis per main formula, for comparing with production

@@ -44,7 +44,8 @@ public class RecipeMultiblendCalculateAnalysisValues : BestmixSharedFunctionExec
             sharedState.GlobalFormulaRelatedData,
             dimensionData.DimensionFormulaRelatedData,
             sharedState.ExternalConstraintsById,
-            sharedState.INutrientsById);
+            sharedState.INutrientsById,
+            false);
 
         // The results stay in the recipe models and shared state; no payload is returned.
         return FunctionResponse.Ok();

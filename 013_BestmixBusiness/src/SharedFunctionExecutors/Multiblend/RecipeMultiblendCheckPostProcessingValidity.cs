@@ -243,12 +243,10 @@ public class RecipeMultiblendCheckPostProcessingValidity : BestmixSharedFunction
     {
         var errorMessages = new List<FormulaMessageRow>();
 
-        // A blocked recipe is rejected unless the user holds the ignore-blocked permission
-        // directly, because descendants are excluded.
+        // A blocked recipe is rejected unless the user holds the ignore-blocked permission.
         if (cachedRecipe.BlockedRecipe &&
             !this.BusinessServices.Context.Permissions.HasFunctionPermission(
-                BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe,
-                includeDescendants: false))
+                BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
         {
             errorMessages.Add(new FormulaMessageRow(
                 NorrorelTypedId.Create(BestmixDomainType.Recipe, cachedRecipe.Id),

@@ -99,7 +99,7 @@ public class RecipeMultiblendExecuteFormulaDataEquation : BestmixSharedFunctionE
             try
             {
                 equationResultsWrapper = await (await ExecuteFormulaDataEquationHelper.BuildExecuteFormulaDataEquationHelper(BusinessServices, sharedState.ChangeManagement.RecipeChanges, sharedState.INutrientsById))
-                    .Execute(mainFormulas, equation, Entity, allowNotFoundSubrecipeCache: false);
+                    .Execute(mainFormulas, equation, Entity, runsInEditor: false, simulation: false);
             }
             finally
             {

@@ -156,13 +156,13 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
         IEnumerable<NorrorelTreeNode> selectedRecipeTreeNodes)
     {
         var productTreeNodes = selectedRecipeTreeNodes
-            .Where(x => materialTree.GetTypedIdForNodeId(x.NodeId, isMaterialPropDef: true).IsProductMaster());
+            .Where(x => materialTree.GetTypedIdForNodeId(x.NodeId, original: true).IsProductMaster());
 
         foreach (var productTreeNode in productTreeNodes)
         {
             var parentRecipe = GetParentRecipe(materialTree, productTreeNode, result);
 
-            var productTypedId = materialTree.GetTypedIdForNodeId(productTreeNode.NodeId, isMaterialPropDef: false);
+            var productTypedId = materialTree.GetTypedIdForNodeId(productTreeNode.NodeId, original: false);
             var materialConstraint = parentRecipe?.MaterialConstraints.Find(productTypedId);
             if (materialConstraint is not null)
             {
@@ -207,7 +207,7 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
         }
         else
         {
-            var parentTypedId = materialTree.GetTypedIdForNodeId(node.ParentNodeId, isMaterialPropDef: false);
+            var parentTypedId = materialTree.GetTypedIdForNodeId(node.ParentNodeId, original: false);
             parentRecipe = result.InitializedRecipe.IncludedSubRecipes.FirstOrDefault(formula => formula.GetTypedId() == parentTypedId);
         }
 
@@ -272,8 +272,8 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
         foreach (var selectedRecipeTreeNode in selectedRecipeTreeNodes)
         {
             var parentNodeId = selectedRecipeTreeNode.ParentNodeId;
-            var parentFormulaTypedId = materialTree.GetTypedIdForNodeId(parentNodeId, isMaterialPropDef: false);
-            var materialTypedId = materialTree.GetTypedIdForNodeId(selectedRecipeTreeNode.NodeId, isMaterialPropDef: false);
+            var parentFormulaTypedId = materialTree.GetTypedIdForNodeId(parentNodeId, original: false);
+            var materialTypedId = materialTree.GetTypedIdForNodeId(selectedRecipeTreeNode.NodeId, original: false);
             // Nodes without a previous solution value are left out of the result.
             if (!previousSolutionCompositionValues.CompositionValuesByNodeId.TryGetValue(selectedRecipeTreeNode.NodeId, out var selectedNodeValue))
             {
@@ -290,8 +290,8 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
                     var selectedComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
                         parentFormulaTypedId: parentFormulaTypedId,
                         materialTypedId: materialTypedId,
-                        AmountAbsolute: visualQuantityOnBatchAbsRow,
-                        AmountPercentage: visualQuantityOnBatchPct);
+                        amountAbsoluteMain: visualQuantityOnBatchAbsRow,
+                        amountPercentage: visualQuantityOnBatchPct);
 
                     StorePreviousSolutionCompositionValue(
                         selectedComposition,
@@ -313,8 +313,8 @@ public sealed class RecipeMultiblendGetDataForEditRecipe : BestmixSharedFunction
                     var grandChildComposition = new MultiblendRecipeEditPreviousSolutionFormulaComposition(
                         parentFormulaTypedId: parentFormulaTypedId,
                         materialTypedId: materialTypedId,
-                        AmountAbsolute: null,
-                        AmountPercentage: visualAmountPercentage);
+                        amountAbsoluteMain: null,
+                        amountPercentage: visualAmountPercentage);
 
                     StorePreviousSolutionCompositionValue(
                         grandChildComposition,

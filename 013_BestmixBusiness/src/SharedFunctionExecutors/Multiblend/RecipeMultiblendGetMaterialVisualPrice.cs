@@ -30,7 +30,7 @@ public class RecipeMultiblendGetMaterialVisualPrice : BestmixSharedFunctionExecu
         // passed on as is.
         int? targetDimensionId = new Domain.Helpers.RecipeMultiblendDimensionHelper(Entity).GetMappedDimensionId(dimensionId);
 
-        var material = Entity.Materials.Find(materialTypedId, dimensionId: targetDimensionId);
+        var material = Entity.Materials.Find(materialTypedId, isConcentrate: false, dimensionId: targetDimensionId);
 
         var visualPrice = material.VisualPrice;
         return Task.FromResult(FunctionResponse.Ok().WithDouble(visualPrice));

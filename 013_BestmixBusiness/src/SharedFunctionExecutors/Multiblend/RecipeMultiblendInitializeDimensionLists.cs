@@ -109,7 +109,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             {
                 var forecastListResponse = await BusinessServices.ExecuteFunction<List<ForecastList>>(
                     ApiFunction.GetForecastListsByIds,
-                    new FunctionArgument().WithIntList(forecastListId!.Value).WithBool(true));
+                    new FunctionArgument().WithIntList([forecastListId!.Value]).WithBool(true));
                 forecastList = forecastListResponse.SingleOrDefault();
             }
 

@@ -13,8 +13,8 @@ using Bestmix.Domain.SharedFunctions;
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 {
     /// <summary>
-    /// Builds recipe models from consumption data fetched from the API, together with the serving
-    /// basis of each recipe, for the current dimension.
+    /// Builds the consumption stage of the recipe models of the given main recipes for the current
+    /// dimension.
     /// </summary>
     [ExecutesSharedFunction(nameof(SharedFunction.RecipeMultiblendInitializeRecipeModelsConsumption), false)]
     public class RecipeMultiblendInitializeRecipeModelsConsumption : BestmixSharedFunctionExecutor<RecipeMultiblend>
@@ -32,45 +32,29 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // is there that we need for initializing,
             await sharedState.SyncDataForOptimization();
 
-            // The consumption call is given this session-scoped setting key, which is built from
-            // the progress indication template.
-            var userSettingKey = string.Format(BestmixAppUserSettingNames.CommonAppProgressIndicationTemplate,
-                BestmixAppUserSettingTypes.CatchWeightWorkingDataProgress, BestmixAppUserSettingScopes.SessionScope);
-            // Both calls go out in one batch; the responses are read by position, first
-            // consumption and then servings, so this order must stay the same.
-            var responses = await BusinessServices.ExecuteFunctionBatchAsync<string>([
-                string.Format(ApiFunction.RecipeMultiblendInitializeConsumption, userSettingKey),
-                ApiFunction.RecipeGetServingsByRecipeIds
-            ], [
-                args.WithApiFunctionArguments(recipeIds.Select(recipeId =>
-                    NorrorelTypedId.Create(BestmixDomainType.Recipe, recipeId))),
-                args.WithApiFunctionArguments(recipeIds)
-            ]);
-
-            // The consumption result comes as BSON, while the servings come as plain JSON pairs of
-            // ints.
-            var multiblendBsonData = NewtonsoftExtensions.DeserializeAsBson<List<FormulaData>>(
-                responses.First().Json, Enums.JsonNetConvert.BsonSettings);
-
-            var multiblendServingBasisBsonData =
-                responses.Last().Json.FromJson<List<Tuple<int, int>>>();
-
             var currentDimensionId = sharedState.CurrentDimensionId;
             var dimensionData = await sharedState.Dimensions.GetDimensionData(currentDimensionId);
+            var mainFormulas = sharedState.Dimensions.GetMainFormulasByRecipeIdsWithoutSyncData(Entity, currentDimensionId, recipeIds);
 
-            var helper = new FormulaDataHelper(BusinessServices, WorkingDataSet);
-            // Consumption weights are handled in the consumption weight unit of the working data
-            // set.
+            var helper = new FormulaDataHelper(BusinessServices);
+            // Consumption rests on the optimization stage, so that stage is brought up to date
+            // first for the given recipes.
+            await helper.InitializeRecipeModelsForOptimization(
+                Entity,
+                mainFormulas,
+                dimensionData.Formulas,
+                sharedState.GlobalFormulaRelatedData,
+                dimensionData.DimensionFormulaRelatedData);
             await helper.InitializeRecipeModelsConsumption(
                 Entity,
-                multiblendBsonData,
+                currentDimensionId,
+                mainFormulas,
+                dimensionData.ForecastList,
                 dimensionData.Formulas,
-                multiblendServingBasisBsonData,
                 sharedState.GlobalFormulaRelatedData,
                 dimensionData.DimensionFormulaRelatedData,
                 sharedState.ExternalConstraintsById,
-                sharedState.INutrientsById,
-                WorkingDataSet.ConsumptionWeightUnitId);
+                sharedState.INutrientsById);
 
             return FunctionResponse.Ok();
         }

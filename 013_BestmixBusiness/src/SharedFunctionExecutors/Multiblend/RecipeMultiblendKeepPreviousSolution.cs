@@ -384,29 +384,29 @@ public class RecipeMultiblendKeepPreviousSolution : BestmixSharedFunctionExecuto
                 // keeps the first value stored for this site.
                 if (consumptionUsageName == RecipeMultiblendMaterialTabUsage.Consumption.Name && !materialConsumptionValues.ContainsKey(materialTypedId))
                 {
-                    var materialConsumptionConstraint = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId);
+                    var materialConsumptionConstraint = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null);
                     materialConsumptionValues[materialTypedId] = materialConsumptionConstraint.VisualConsumption;
                 }
                 else if (consumptionUsageName == RecipeMultiblendMaterialTabUsage.Market.Name && !marketConsumptionValues.ContainsKey(materialTypedId))
                 {
-                    var marketConsumptionConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId, siteId, mappedDimensionId);
+                    var marketConsumptionConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null);
                     marketConsumptionValues[materialTypedId] = marketConsumptionConstraint.VisualConsumption;
                 }
                 // When the consumption tab already filled market values, this ContainsKey check
                 // skips the second read.
                 if (marketUsageName == RecipeMultiblendMaterialTabUsage.Market.Name && !marketConsumptionValues.ContainsKey(materialTypedId))
                 {
-                    var marketConsumptionConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId, siteId, mappedDimensionId);
+                    var marketConsumptionConstraint = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null);
                     marketConsumptionValues[materialTypedId] = marketConsumptionConstraint.VisualConsumption;
                 }
                 if (stockUsageName == RecipeMultiblendMaterialTabUsage.Stock.Name && !stockConsumptionValues.ContainsKey(materialTypedId))
                 {
-                    var stockConsumptionConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Stock, materialTypedId, siteId, mappedDimensionId);
+                    var stockConsumptionConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Stock, materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null);
                     stockConsumptionValues[materialTypedId] = stockConsumptionConstraint.VisualConsumption;
                 }
                 if (contractStockUsageName == RecipeMultiblendMaterialTabUsage.ContractStock.Name && !contractStockConsumptionValues.ContainsKey(materialTypedId))
                 {
-                    var stockConsumptionConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Contract, materialTypedId, siteId, mappedDimensionId);
+                    var stockConsumptionConstraint = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Contract, materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null);
                     contractStockConsumptionValues[materialTypedId] = stockConsumptionConstraint.VisualConsumption;
                 }
             }
@@ -418,7 +418,7 @@ public class RecipeMultiblendKeepPreviousSolution : BestmixSharedFunctionExecuto
                 {
                     // The contract lookup is static and takes the entity directly, not the helper
                     // instance.
-                    var contractConsumptionConstraint = RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, contractTypedId, siteId, mappedDimensionId);
+                    var contractConsumptionConstraint = RecipeMultiblendMaterialsHelper.GetOrCreateContractConstraintForSite(Entity, contractTypedId, siteId, mappedDimensionId, solutionAvailable: true, null);
                     contractConsumptionValues[contractTypedId] = contractConsumptionConstraint.VisualConsumption;
                 }
             }
@@ -445,7 +445,7 @@ public class RecipeMultiblendKeepPreviousSolution : BestmixSharedFunctionExecuto
             var visualFromInternalUnitFactor = (await UnitConverterFactory.BuildUnitConsumptionConverter(BusinessServices)).ConvertValueFromBaseToUnitSystem(1);
             foreach (var materialTypedId in materialTypedIds)
             {
-                var consolidatedMaterialConsumptionConstraint = materialsHelper.GetOrCreateMaterialConsolidatedConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId);
+                var consolidatedMaterialConsumptionConstraint = materialsHelper.GetOrCreateMaterialConsolidatedConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null);
                 // An assignment rather than Add, so a repeated key overwrites the earlier value
                 // instead of throwing.
                 consolidatedMaterialConsumptionValues[materialTypedId] = consolidatedMaterialConsumptionConstraint.Consumption * visualFromInternalUnitFactor;

@@ -65,15 +65,15 @@ public class RecipeMultiblendOptimizationParametrics : BestmixSharedFunctionExec
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
             case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalConsolidatedMaterial(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeRecipeMultiblendCostsParametrics(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMinimum):
             case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMaximum):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalMaterial(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeRecipeMultiblendMinimumPriceParametrics(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMinimum):
             case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMaximum):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalNutrient(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeParametricsAsync(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             case nameof(BestmixMultiblendParametricsTarget.GlobalMarketPrice):
             case nameof(BestmixMultiblendParametricsTarget.GlobalStockPrice):
@@ -82,15 +82,15 @@ public class RecipeMultiblendOptimizationParametrics : BestmixSharedFunctionExec
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalMaterialLowerLimit):
             case nameof(BestmixMultiblendParametricsTarget.LocalMaterialUpperLimit):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalMaterial(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeRecipeMultiblendMinimumPriceParametrics(passThroughObject.MaterialParentFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalNutrientLowerLimit):
             case nameof(BestmixMultiblendParametricsTarget.LocalNutrientUpperLimit):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalNutrient(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeParametricsAsync(passThroughObject.MainFormulaTypedId, passThroughObject.NutrientId, passThroughObject.ConstraintTypeName, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
             case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
-                recipeMultiblendParametricsResults = await optimizer.ParametricsLocalConsolidatedMaterial(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.ParametricsTarget, passThroughObject.FromTillStep, passThroughObject.RecipeMultiblendOptimizeArg);
+                recipeMultiblendParametricsResults = await optimizer.OptimizeRecipeMultiblendCostsParametrics(passThroughObject.MainFormulaTypedId, passThroughObject.MaterialTypedId, passThroughObject.RecipeMultiblendOptimizeArg, passThroughObject.FromTillStep, passThroughObject.ParametricsTarget);
                 break;
             default:
                 throw new ArgumentOutOfRangeException("This parametrics mode (Name) is not supported");

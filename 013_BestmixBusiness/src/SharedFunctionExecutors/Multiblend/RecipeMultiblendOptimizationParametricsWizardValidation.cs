@@ -74,7 +74,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // dimension has a participating recipe that occurs more than once. The |= keeps
                 // the flag true once it is set, even if a later dimension passes.
                 isBlendOptimization |= !RecipeMultiblendDataHelper.ValidateMultipleOccurrencesOfRecipes(recipeResults,
-                    ensureNoMainRecipeUsedAsSubRecipe: false, ensureRecipesUsedOnce: true, showWarning: false, ensureSameRecipe: false,
+                    hasFeatureMultiblendGold: false, hasFeatureIntegerOptimization: false, isBatchOptimization: true, isMultiDimension: Entity.IsMultiDimension,
                     dimensionData.DimensionFormulaRelatedData,
                     BestmixToken.ErrMsg_OptimizeMainUsedAsSubRecipe, BestmixToken.ErrMsg_OptimizeMultipleTimesSameRecipe, out _);
 

@@ -51,7 +51,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             // A Use edit carries a bool and every other field carries a number, so the field name
             // decides how NewValue is read.
-            if (fieldName == nameof(RecipeMultiblendGlobalConsumptionMarketMaterial.Use))
+            if (fieldName == nameof(Bestmix.Domain.Blobs.FormulaProjectMaterialMarketTransferConstraint.Use))
             {
                 // A direct cast: NewValue must be a boxed bool here, and null or any other type
                 // throws.

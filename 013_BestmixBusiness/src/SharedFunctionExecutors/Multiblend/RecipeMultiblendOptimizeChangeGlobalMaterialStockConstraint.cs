@@ -46,7 +46,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
 
             // Use toggles a material at a site with a bool; all other fields are numeric limits on
             // one dimension.
-            if (fieldName == nameof(RecipeMultiblendGlobalMaterialStockConstraint.Use))
+            if (fieldName == nameof(Bestmix.Domain.Blobs.FormulaProjectMaterialStockConstraint.Use))
             {
                 // NewValue must be a boxed bool; null or another type makes this cast throw.
                 isUsed = (bool)arg.NewValue;

@@ -49,7 +49,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             const MultiblendOptimizerGlobalConsumptionMaterialDataType dataType = MultiblendOptimizerGlobalConsumptionMaterialDataType.StockMaterial;
 
             // The field name selects the parse: Use is a bool, everything else a nullable number.
-            if (fieldName == nameof(RecipeMultiblendGlobalConsumptionMaterial.Use))
+            if (fieldName == nameof(Bestmix.Domain.Blobs.FormulaProjectMaterialStockTransferConstraint.Use))
             {
                 // NewValue must be a boxed bool; null or another type throws here.
                 isUsed = (bool)arg.NewValue;

@@ -9,6 +9,7 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using System.Linq;
 using System.Threading.Tasks;
+using Bestmix.Domain;
 using Bestmix.Domain.Helpers;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Multiblend;
@@ -80,6 +81,69 @@ public partial class RecipeMultiblendPostProcessingCalculateBatches : BestmixSha
         return blendOptimizationIds;
     }
     
+    /// <summary>
+    /// Splits the recipes into staging batches of at most MaxBatchSize recipes. Each main recipe
+    /// goes with its included recipes, and each orphaned included recipe is a root of its own;
+    /// a root is never split over two batches. Recipes that belong to no root go with the last
+    /// batch.
+    /// </summary>
+    private static List<PostProcessingBatch> DetermineQueuedBatches(
+        RecipeMultiblendPostProcessingCalculateBatchesArg batchArg,
+        bool isBlendOptimization,
+        HashSet<int> orphanedIncludedRecipeIds,
+        IDictionary<int, HashSet<int>> mainRecipeIdsForIncludedRecipeId)
+    {
+        var mainRecipeIdByOrphanedIncludedRecipeId = DetermineMainRecipeIdByOrphanedIncludedRecipeId(isBlendOptimization, orphanedIncludedRecipeIds, mainRecipeIdsForIncludedRecipeId);
+        var recipeIds = batchArg.RecipeIds.ToHashSet();
+        var roots = batchArg.MainRecipeIds
+            .Select(mainRecipeId => (RootId: mainRecipeId, IsMain: true, RecipeIds: new[] { mainRecipeId }
+                .Concat(batchArg.IncludedRecipesByMainRecipeId.GetValueForKey(mainRecipeId) ?? [])
+                .Where(recipeIds.Contains).Distinct().ToList()))
+            .Concat(orphanedIncludedRecipeIds.Order().Select(orphanedId => (RootId: orphanedId, IsMain: false, RecipeIds: new List<int> { orphanedId })))
+            .ToList();
+
+        var batches = new List<PostProcessingBatch>();
+        var batchRoots = new List<(int RootId, bool IsMain, List<int> RecipeIds)>();
+        var batchRecipeIds = new List<int>();
+
+        void AddBatch()
+        {
+            var batchRecipeIdSet = batchRecipeIds.ToHashSet();
+            var orphanedIds = batchRoots.Where(x => !x.IsMain).Select(x => x.RootId).ToHashSet();
+            batches.Add(new PostProcessingBatch(
+                batches.Count,
+                batchRecipeIds.ToList(),
+                batchRoots.Where(x => x.IsMain).Select(x => x.RootId).ToHashSet(),
+                orphanedIds,
+                mainRecipeIdByOrphanedIncludedRecipeId.Where(x => orphanedIds.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value),
+                batchArg.RecipeIdsWithDefaultConstraintType.Where(x => batchRecipeIdSet.Contains(x.RecipeId)).ToList()));
+            batchRoots.Clear();
+            batchRecipeIds.Clear();
+        }
+
+        foreach (var root in roots)
+        {
+            var newRecipeIds = root.RecipeIds.Where(x => !batchRecipeIds.Contains(x)).ToList();
+            if (batchRoots.Any() && batchRecipeIds.Count + newRecipeIds.Count > batchArg.MaxBatchSize)
+            {
+                AddBatch();
+                newRecipeIds = root.RecipeIds;
+            }
+
+            batchRoots.Add(root);
+            batchRecipeIds.AddRange(newRecipeIds);
+        }
+
+        var recipeIdsInBatches = batches.SelectMany(x => x.RecipeIds).Concat(batchRecipeIds).ToHashSet();
+        batchRecipeIds.AddRange(batchArg.RecipeIds.Where(x => !recipeIdsInBatches.Contains(x)).Distinct());
+        if (batchRecipeIds.Any())
+        {
+            AddBatch();
+        }
+
+        return batches;
+    }
+
     /// <summary>
     /// Maps each orphaned included recipe to exactly one main recipe. Every orphan needs at least
     /// one main in the lookup, or First() throws.

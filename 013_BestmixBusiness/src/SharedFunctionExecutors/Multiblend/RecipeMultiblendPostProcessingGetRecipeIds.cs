@@ -92,7 +92,7 @@ public class RecipeMultiblendPostProcessingGetRecipeIds : BestmixSharedFunctionE
 				for (var i = 1; i < materialTree.TreeNodes.Count; i++) //start at 1 because we don't want to include the reference to optimized formula
 				{
 					var node = materialTree.TreeNodes[i];
-					var typedId = materialTree.GetTypedIdForNodeId(node.NodeId, throwIfNotFound: false);
+					var typedId = materialTree.GetTypedIdForNodeId(node.NodeId);
 				
 					if (node.ParentNodeId != parentNodeId)
 					{
@@ -105,7 +105,7 @@ public class RecipeMultiblendPostProcessingGetRecipeIds : BestmixSharedFunctionE
 					{
 						// A recipe absent from the parent's composition gets a fresh
 						// CompositionValue, so its Id still identifies it for the sets below.
-						var composition = parentNodeFormula!.Composition.Find(typedId, throwIfNotFound: false) ?? new CompositionValue(typedId);
+						var composition = parentNodeFormula!.Composition.Find(typedId) ?? new CompositionValue(typedId);
 						
 						// A fixed recipe is recorded even if it is later skipped as rejected or
 						// duplicate.

@@ -105,9 +105,9 @@ public class RecipeMultiblendRemoveRecipes :
         var validatedIncludedRecipeTypedIdsToRemove = new List<NorrorelTypedId>();
         foreach (var includedRecipeId in dimensionData.DimensionFormulaRelatedData.MainRecipeIdsForIncludedRecipeId.Keys)
             if (FormulaDataMaterialTreeHelper.RemoveFormulaRelatedDataForIncludedRecipe(
-                include: includedRecipeId,
-                remove: mainRecipeIdsToRemove,
-                recipeFormulaRelatedData: sharedState.GlobalFormulaRelatedData,
+                includedRecipeId: includedRecipeId,
+                mainRecipeIdsToRemove: mainRecipeIdsToRemove,
+                globalFormulaRelatedData: sharedState.GlobalFormulaRelatedData,
                 dimensionFormulaRelatedData: dimensionData.DimensionFormulaRelatedData,
                 dimensionId: dimensionId))
             {
@@ -118,8 +118,8 @@ public class RecipeMultiblendRemoveRecipes :
             }
 
         FormulaDataMaterialTreeHelper.RemoveFormulaRelatedDataForIncludedProducts(
-            remove: mainRecipeIdsToRemove,
-            recipeFormulaRelatedData: sharedState.GlobalFormulaRelatedData,
+            mainRecipeIdsToRemove: mainRecipeIdsToRemove,
+            globalFormulaRelatedData: sharedState.GlobalFormulaRelatedData,
             dimensionFormulaRelatedData: dimensionData.DimensionFormulaRelatedData);
 
         // Union avoids removing or unlocking the same recipe twice when both passes selected it.

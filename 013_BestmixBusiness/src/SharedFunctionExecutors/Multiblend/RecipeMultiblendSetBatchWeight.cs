@@ -93,7 +93,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 mainByParent[formula.Model.TypedId] = await calculateCompositionAmountsHelper.CalculateVisualAmountsMain(formula, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas);
                 calculateCompositionAmountsHelper.CalculateVisualAmountsExternalSum(entity, formula, sharedState.ExternalConstraintsById, sharedState.GlobalFormulaRelatedData.MultiblendFormulaCache, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas);
                 var calculateVisualValuesHelper = new FormulaDataCalculateProductionPropertiesHelper(formula, formula, sharedState.GlobalFormulaRelatedData, visualValuesHelper);
-                await calculateVisualValuesHelper.CalculateRoundedWeights(isForProduct: false);
+                await calculateVisualValuesHelper.CalculateRoundedWeights(roundProduct: false);
             }
         }
     }

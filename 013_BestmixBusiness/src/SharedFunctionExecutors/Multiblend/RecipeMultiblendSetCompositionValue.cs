@@ -2,6 +2,7 @@ using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
+using Bestmix.Business.Calculation;
 using Bestmix.Business.Helpers;
 using Bestmix.Business.Helpers.Multiblend;
 using Bestmix.Business.Helpers.UnitConverter;
@@ -55,7 +56,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             var visualValuesHelper = new FormulaDataVisualValuesHelper(bestmixBusinessServices);
             // sharedState is used here without a null check, so this executor requires the
             // pass-through shared state.
-            var unitConverter = await UnitConverterComposition.Create(sharedState.UnitSystemSettings, sharedState.Dimensions.CurrentDimension.UnitsOfMeasureId);
+            var unitConverter = await UnitConverterFactory.BuildUnitCompositionConverter(bestmixBusinessServices);
 
             var calculateCompositionAmountsHelper = new FormulaDataCalculateCompositionAmountsHelper(bestmixBusinessServices, visualValuesHelper);
 
@@ -71,7 +72,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // component is subtracted and the rest is divided by the percentage factor.
             if (propertyName == "VisualAmountAbsoluteDMMain" || propertyName == "VisualAmountAbsoluteRefMain")
             {
-                var (dryMatter, reference) = await formulaDataHelper.GetDryMatterAndReference(formula, formulaId2, propertyName, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas);
+                var (dryMatter, reference) = await formulaDataHelper.GetDryMatterAndReference(formula, formulaId1, formulaId2, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas);
                 var delta = propertyName == "VisualAmountAbsoluteDMMain" ? reference : dryMatter;
                 // For non-percentual formulas the factor is null, so null != 0 holds and the
                 // division gives null rather than 0.
@@ -119,7 +120,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // This always runs after any set so that nutrients, external constraints and visual
             // values stay consistent; sensitivity data is then cleared because it is no longer
             // valid.
-            await formulaDataHelper.AfterChangedComposition(entity, formula, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas, sharedState.ExternalConstraintsById,  sharedState.INutrientsById, synchronizeVisualValueToExternalConstraint: true);
+            await formulaDataHelper.AfterChangedComposition(entity, formula, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, dimensionData.Formulas, sharedState.ExternalConstraintsById,  sharedState.INutrientsById);
             formulaDataHelper.ClearSensitivity(formula);
             return FunctionResponse.Ok();
         }

@@ -47,7 +47,7 @@ public class RecipeMultiblendSetExternalMaterialSwingActiveValue : BestmixShared
             HashSet<int> dimensionIdsToUpdate = new RecipeMultiblendDimensionHelper(base.Entity).GetSetOfCurrentAndFutureDimensionIds(sharedState.FirstDimensionId);
             if (!RecipeMultiblendDataHelper.ValidateAllDimensionsHaveSameUseFlags(base.BusinessServices, dimensionIdsToUpdate))
             {
-                return FunctionResponse.Fail(new TokenWithParameters(Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_MultiblendOptimizeDimensionsHaveDifferentUseFlags, Array.Empty<string>()), null, null);
+                return FunctionResponse.Fail(new TokenWithParameters(Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_MultiblendOptimizeDimensionsHaveDifferentUseFlags), null, null);
             }
             // With composition constraints in use, each dimension keeps its own swing deviations
             // and the change stays local; otherwise the deviations are shared and must be copied
@@ -105,6 +105,6 @@ public class RecipeMultiblendSetExternalMaterialSwingActiveValue : BestmixShared
         Dictionary<int, int> productRepetitionsBySortIndex = (from x in mainFormula.MaterialConstraints
             where x.IsProduct
             select x.MaterialTypedId).Distinct().Select((NorrorelTypedId typedId) => dimensionData.Formulas.GetValueForKey(typedId)).ToDictionary((FormulaData product) => product.ProductMasterId, (FormulaData product) => product.Id);
-        mainFormula.SwingConstraints = SwingConstraintsCalculations.CalculateConstraints(swingDeviations, swingReferences, productRepetitionsBySortIndex, base.BusinessServices.WorkingDataSet.SwingBasedOnTypeName, consumptionBased, mainFormula.MaterialConstraints, isMultiDimension: true);
+        mainFormula.SwingConstraints = SwingConstraintsCalculations.CalculateConstraints(swingDeviations, swingReferences, productRepetitionsBySortIndex, base.BusinessServices.WorkingDataSet.SwingBasedOnTypeName, consumptionBased, mainFormula.MaterialConstraints, includeNotActiveSwing: true);
     }
 }

@@ -64,10 +64,10 @@ public class RecipeMultiblendSetGlobalInternalMaterialConstraintValue : BestmixS
     private static bool SetConstraint(RecipeMultiblendSetGlobalInternalMaterialConstraintValueArg setInternalConstraintArg, FormulaProjectInternalMaterialConstraint internalMaterialConstraint)
     {
         bool updateOccurred = false;
-        ExtraConstraintValue extraConstraintValue = internalMaterialConstraint.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName);
+        ExtraConstraintValue extraConstraintValue = internalMaterialConstraint.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName, false);
         if (extraConstraintValue == null && setInternalConstraintArg.Value)
         {
-            extraConstraintValue = new ExtraConstraintValue(setInternalConstraintArg.MaterialTypedId.DomainTypeName, setInternalConstraintArg.MaterialTypedId.Id);
+            extraConstraintValue = new ExtraConstraintValue(setInternalConstraintArg.MaterialTypedId.DomainTypeName, setInternalConstraintArg.MaterialTypedId.Id, false);
             internalMaterialConstraint.Constraints.NumeratorConstraints.Add(extraConstraintValue);
         }
         if (extraConstraintValue != null)
@@ -86,7 +86,7 @@ public class RecipeMultiblendSetGlobalInternalMaterialConstraintValue : BestmixS
     }
     private static void RemoveConstraint(RecipeMultiblendSetGlobalInternalMaterialConstraintValueArg setInternalConstraintArg, FormulaProjectInternalMaterialConstraint internalMaterialConstraintToRemove)
     {
-        ExtraConstraintValue extraConstraintValue = internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName);
+        ExtraConstraintValue extraConstraintValue = internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Find(setInternalConstraintArg.MaterialTypedId.Id, setInternalConstraintArg.MaterialTypedId.DomainTypeName, false);
         if (extraConstraintValue != null)
         {
             internalMaterialConstraintToRemove.Constraints.NumeratorConstraints.Remove(extraConstraintValue);

@@ -42,7 +42,7 @@ public class RecipeMultiblendSetMaterialConstraintValueFromConsolidatedDetailPer
         var constraintTypeName = fieldArg.ConstraintTypeName;
 
 		// These three fields live on the material info rather than the constraint itself.
-		bool isMaterialInfoField = fieldName is nameof( MaterialInfo.VisualProductionMinimum ) or nameof( MaterialInfo.VisualCapacity ) or nameof( MaterialInfo.VisualStepValue );
+		bool isMaterialInfoField = fieldName is nameof( MaterialConstraint.VisualProductionMinimum ) or nameof( MaterialConstraint.VisualCapacity ) or nameof( MaterialConstraint.VisualStepValue );
         double? value = null;
         bool use = false;
         if ( fieldName == nameof( MaterialConstraint.Use ) )

@@ -155,6 +155,6 @@ public class RecipeMultiblendSetMaterialSwingActiveValue : BestmixSharedFunction
 			BusinessServices.WorkingDataSet.SwingBasedOnTypeName,
 			calculateProductCumulativeDeviation,
 			formulaData.MaterialConstraints,
-			cumulateDeviationsForProducts: true);
+			includeNotActiveSwing: true);
 	}
 }

@@ -119,6 +119,6 @@ public class RecipeMultiblendSetNutrientSwingActiveValue : BestmixSharedFunction
 			BusinessServices.WorkingDataSet.SwingBasedOnTypeName,
 			calculateProductCumulativeDeviation,
 			formulaData.MaterialConstraints,
-			cumulateDeviationsForProducts: true);
+			includeNotActiveSwing: true);
 	}
 }

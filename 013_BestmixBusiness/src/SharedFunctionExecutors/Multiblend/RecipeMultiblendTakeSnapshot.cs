@@ -131,9 +131,8 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
             await TakeMainSnapshot(Entity, usesLoadedResults, globalDimensionId, dimensionHelper, materialsHelper, snapshotArg, snapshotsForDimensionBySiteId, sharedState);
         }
 
-        // This runs after all per-dimension snapshots have been taken. It appends the
-        // RecipeMultiblendSnapshotData entry that TakeMainSnapshot indexes with Snapshots.Count -
-        // 1, so moving it changes which entry receives the per-site data.
+        // This runs after all per-dimension snapshots have been taken and appends the run's
+        // RecipeMultiblendSnapshotData entry with the project constraints.
         TakeMultiblendConstraintsSnapshot(Entity, snapshotArg, sharedState);
 
         return FunctionResponse.Ok();
@@ -156,12 +155,12 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
             .Where(formula => recipeIdsThatParticipate.Contains(formula.RecipeId))
             .ToList();
 
-        var sitesIdsThatParticipate = sharedState.Dimensions.GetSiteIds(entity, dimensionId, syncDataForDataEditor: false);
+        var sitesIdsThatParticipate = sharedState.Dimensions.GetSiteIds(entity, dimensionId, multiLevel: false, solutionAvailable: true);
         // The global site -1 is always a participating site, so the totals view gets main formulas
         // and materials even when no real site participates.
         sitesIdsThatParticipate.Add(globalSiteId);
 
-        var allSitesIds = sharedState.Dimensions.GetSiteIds(entity, dimensionId, syncDataForDataEditor: true);
+        var allSitesIds = sharedState.Dimensions.GetSiteIds(entity, dimensionId, multiLevel: true, solutionAvailable: true);
         allSitesIds.Add(globalSiteId);
 
         var snapshotsBySiteIds = new Dictionary<int, RecipeMultiblendSnapshotsForDimensionAndSite>();
@@ -272,77 +271,43 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
         IEnumerable<NutrientSelectionValue>? nutrientSelectionValues = null,
         HasMinMaxLowerUpperLimit? hasMinMaxLowerUpperLimit = null)
     {
-        var calculateInfoOnTopArg = new MultiblendCalculateInfoOnTopData
-        {
-            NutrientSelectionValues = nutrientSelectionValues
-        };
+        var calculateInfoOnTopArg = new MultiblendCalculateInfoOnTopData(null, null, null, null, false, 4, recipeMultiblend.CompareWithProduction);
 
-        var extraInfoOnTopHelper = new MultiblendExtraInfoOnTopHelper(BusinessServices, sharedState);
-        var listDimension = (ListDimension?)BusinessServices.DomainObjectFactory.Create(nameof(ListDimension), dimensionId);
+        var extraInfoOnTopHelper = new MultiblendExtraInfoOnTopHelper(recipeMultiblend, BusinessServices);
+        var listDimension = dimensionId == globalDimensionId ? null : BusinessServices.ListObjectCache.Get<ListDimension>(dimensionId);
 
-        var listIngredientPricelist = (ListIngredientPricelist?)BusinessServices.DomainObjectFactory.Create(nameof(ListIngredientPricelist), sharedState.PricelistId);
+        var listIngredientPricelist = dimensionData == null ? null : BusinessServices.ListObjectCache.Get<ListIngredientPricelist>(dimensionData.IngredientPricelistId);
         int? mappedDimensionId = dimensionHelper.GetMappedDimensionId(dimensionId);
 
         foreach (var siteId in snapshotsForDimensionBySiteId.Keys)
         {
             var snapshotsForDimensionAndSiteBySiteId = snapshotsForDimensionBySiteId[siteId];
 
+            // Every site gets an entry for this run, so the comparison rows can read the runs by
+            // the index of their snapshot context.
+            RecipeMultiblendSnapshotDataForDimensionAndSite snapshotForDimensionAndSite = new RecipeMultiblendSnapshotDataForDimensionAndSite();
+            snapshotsForDimensionAndSiteBySiteId.Snapshots.Add(snapshotForDimensionAndSite);
+
             // Sites without main formulas have no recipe results to record and are skipped
             // entirely, including their consolidated materials.
             if (!snapshotsForDimensionAndSiteBySiteId.IsSiteForMainFormula)
                 continue;
 
-            RecipeMultiblendSnapshotDataForDimensionAndSite snapshotForDimensionAndSite = new RecipeMultiblendSnapshotDataForDimensionAndSite();
-            var infoOnTopData = new InfoOnTopData();
-
-            int? mappedSiteId = dimensionData?.DimensionSiteRelatedData.SiteMapping.GetMappedSiteId(siteId);
-
-            // Without dimension data, as for the global dimension, or without a mapped dimension,
-            // the site has no consolidated constraints.
-            var consolidatedMaterialConstraintsForSite = dimensionData == null || mappedDimensionId == null
-                ? new List<FormulaProjectConsolidatedMaterialConstraint>()
-                : Entity.ConsolidatedMaterialConstraints.Where(constraintForOutput => constraintForOutput.DimensionId == mappedDimensionId && constraintForOutput.SiteId == siteId).ToList();
+            // Without dimension data, as for the global dimension, the site has no formulas of its
+            // own; the global recipes tab lists none.
             IEnumerable<FormulaData> participatingMainFormulas;
 
             if (siteId == -1)
             {
-                snapshotForDimensionAndSite.PropertyNamesForInfoOnTop = snapshotsForDimensionAndSiteBySiteId.PropertyNamesForInfoOnTop!;
-                snapshotForDimensionAndSite.TypedIdsOfMaterialsForMaterialsTabs = snapshotsForDimensionAndSiteBySiteId.MaterialsForMaterialsTabs!;
-                snapshotForDimensionAndSite.TypedIdsOfMaterialsForConsolidatedTab = snapshotsForDimensionAndSiteBySiteId.MaterialsForConsolidatedTab!;
-                // Formulas come from the dimension data when it has any. Otherwise they are
-                // rebuilt from the cached material-tab typed ids by formula id, as for the global
-                // dimension.
-                if (dimensionData is { Formulas.Count: > 0 })
-                {
-                    participatingMainFormulas = dimensionData.Formulas.Values.Where(x => x.IsRecipe && !x.IsFixed);
-                }
-                else if (snapshotsForDimensionBySiteId.ContainsKey(-1))
-                {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId[-1].MaterialsForMaterialsTabs!
-                        .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
-                }
-                else
-                {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId.Values.SelectMany(x => x.MaterialsForMaterialsTabs!)
-                        .Distinct()
-                        .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
-                }
+                participatingMainFormulas = dimensionData is { Formulas.Count: > 0 }
+                    ? dimensionData.Formulas.Values.Where(x => x.IsRecipe && !x.IsFixed)
+                    : [];
             }
             else
             {
-                snapshotForDimensionAndSite.PropertyNamesForInfoOnTop = snapshotsForDimensionAndSiteBySiteId.PropertyNamesForInfoOnTop!;
-                snapshotForDimensionAndSite.TypedIdsOfMaterialsForMaterialsTabs = snapshotsForDimensionAndSiteBySiteId.MaterialsForMaterialsTabs!;
-                snapshotForDimensionAndSite.TypedIdsOfMaterialsForConsolidatedTab = snapshotsForDimensionAndSiteBySiteId.MaterialsForConsolidatedTab!;
-
-                if (dimensionData is { Formulas.Count: > 0 })
-                {
-                    participatingMainFormulas = dimensionData.Formulas.Values.Where(x => x.IsRecipe && !x.IsFixed && x.SiteId == siteId);
-                }
-                else
-                {
-                    participatingMainFormulas = snapshotsForDimensionBySiteId[siteId].MaterialsForMaterialsTabs!
-                        .Select(x => new FormulaData(sharedState.GetFormulaById(x.Id), isForPaging: true, null));
-                }
+                participatingMainFormulas = dimensionData is { Formulas.Count: > 0 }
+                    ? dimensionData.Formulas.Values.Where(x => x.IsRecipe && !x.IsFixed && x.SiteId == siteId)
+                    : [];
             }
 
             foreach (var mainFormula in participatingMainFormulas)
@@ -368,7 +333,7 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
 
                 if (!usesLoadedResults)
                 {
-                    foreach (var nutrientConstraint in mainFormula.Analysis.NutrientConstraints)
+                    foreach (var nutrientConstraint in mainFormula.NutrientConstraints)
                     {
                         var nutrientValue = nutrientSelectionValuesByNutrientId.GetValueForKey(nutrientConstraint.NutrientId);
                         if (nutrientValue == null)
@@ -404,7 +369,7 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
                 // A value kind is recorded only if the formula has at least one constraint of that
                 // kind on any nutrient, and only if the nutrient is selected for it and has a
                 // display value.
-                var nutrientConstraintsHash = mainFormula.Analysis.NutrientConstraints.Select(x => x.ConstraintTypeName).ToHashSet();
+                var nutrientConstraintsHash = mainFormula.NutrientConstraints.Select(x => x.ConstraintTypeName).ToHashSet();
 
                 var snapshotAnalysisDataList = new List<SnapshotAnalysisNodeData>();
                 foreach (var nutrientValueSelection in nutrientSelectionValuesByNutrientId.Values)
@@ -458,88 +423,49 @@ public class RecipeMultiblendTakeSnapshot : BestmixSharedFunctionExecutor<Recipe
                 // Nutrients are ordered by their selection Sequence.
                 snapshotAnalysisDataList = snapshotAnalysisDataList.OrderBy(x => nutrientSelectionValuesByNutrientId[x.NutrientId].Sequence).ToList();
 
-                var recipeSnapshotData = new MultiblendRecipeSnapshotData
-                {
-                    Recipe = mainFormula.RecipeConstraints,
-                    Cost = mainFormula.Cost,
-                    AnalysisData = snapshotAnalysisDataList,
-                    FormulaTypedId = mainFormula.Model.TypedId,
-                };
+                var formulaTypedId = mainFormula.Model.TypedId;
+                snapshotForDimensionAndSite.RecipeAnalysisByFormulaTypedId[formulaTypedId] = snapshotAnalysisDataList;
+                snapshotForDimensionAndSite.RecipePricesByFormulaTypedId[formulaTypedId] = mainFormula.VisualMultiblendPrice;
 
-                if (mainFormula.SiteId != null)
-                {
-                    recipeSnapshotData.SiteId = (int) mainFormula.SiteId;
-                }
+                // The composition is kept per node of the formula's material tree.
+                var visualAmountsMainByNodeId = dimensionData!.DimensionFormulaRelatedData.VisualAmountsMainByMainFormulaTypedId.GetValueForKey(formulaTypedId);
+                snapshotForDimensionAndSite.RecipeCompositionByFormulaTypedId[formulaTypedId] = visualAmountsMainByNodeId == null
+                    ? new Dictionary<int, SnapshotCompositionNodeData>()
+                    : visualAmountsMainByNodeId.ToDictionary(x => x.Key, x => new SnapshotCompositionNodeData(x.Value));
+            }
 
-                int? sourceRecipeId = mainFormula.Model.ListFormula.RecipeIdOfCurrentDecision;
-                if (sourceRecipeId != null)
+            // Extra info on top is calculated once per site of the dimension.
+            if (snapshotsForDimensionAndSiteBySiteId.PropertyNamesForInfoOnTop != null)
+            {
+                var infoOnTopResult = await extraInfoOnTopHelper.CalculateInfoOnTopResults(sharedState, calculateInfoOnTopArg, dimensionId, siteId);
+                foreach (var extraInformation in extraInfoOnTopHelper.BuildInfoOnTopTypedValues(infoOnTopResult, listDimension!, listIngredientPricelist!))
                 {
-                    recipeSnapshotData.RecipeNameOfCurrentDecision = ((ListRecipe)BusinessServices.DomainObjectFactory.Create(nameof(ListRecipe), sourceRecipeId))?.ToDisplayValue();
-                    if (mainFormula.SiteId != null)
+                    var propertyName = extraInformation.InformationOnTopProperty?.Name;
+                    if (propertyName != null && snapshotsForDimensionAndSiteBySiteId.PropertyNamesForInfoOnTop.Contains(propertyName))
                     {
-                        recipeSnapshotData.SiteNameOfCurrentDecision = ((ListSite)BusinessServices.DomainObjectFactory.Create(nameof(ListSite), mainFormula.SiteId))?.ToDisplayValue();
+                        snapshotForDimensionAndSite.InfoOnTopValuesByPropertyName[propertyName] = extraInformation;
                     }
                 }
-
-                snapshotForDimensionAndSite.MainFormulaData.Add(recipeSnapshotData);
-
-                // Extra info on top is calculated only when the site maps into the dimension data.
-                // It is always null for the global dimension, so those entries stay empty.
-                if (mappedSiteId != null)
-                {
-                    calculateInfoOnTopArg.FormulaId = mainFormula.Id;
-                    calculateInfoOnTopArg.RecipeId = mainFormula.RecipeId;
-                    calculateInfoOnTopArg.SiteId = siteId;
-                    var calculateInfoOnTopTaskResult = extraInfoOnTopHelper!.CalculateInfoOnTop(calculateInfoOnTopArg);
-                    var extraParToBeShown = await calculateInfoOnTopTaskResult;
-
-                    if (extraParToBeShown!.ExtraGeneralInformationTypedValues != null)
-                    {
-                        foreach (var extraInformation in extraParToBeShown.ExtraGeneralInformationTypedValues)
-                        {
-                            // The shared InfoOnTopData is added once per formula, so every entry
-                            // refers to the same object. A second formula for a site adding the
-                            // same property name makes Dictionary.Add throw.
-                            infoOnTopData.ExtraGeneralInformation.Add(extraInformation.InformationOnTopProperty.Name, extraInformation.ToDisplayValue()?.DisplayValue);
-                        }
-                    }
-                }
-
-                snapshotForDimensionAndSite.InfoOnTop.Add(infoOnTopData);
             }
 
-            foreach (var materialTypedId in snapshotForDimensionAndSite.TypedIdsOfMaterialsForMaterialsTabs)
+            foreach (var materialTypedId in snapshotsForDimensionAndSiteBySiteId.MaterialsForMaterialsTabs ?? new List<NorrorelTypedId>())
             {
-                var material = (ListMaterial)BusinessServices.DomainObjectFactory.Create(materialTypedId)!;
-
-                var snapshotMaterialData = materialsHelper.CreateMaterialSnapshotData(listDimension!, listIngredientPricelist!, material);
-
-                snapshotForDimensionAndSite.MaterialsForMaterialsTabs.Add(snapshotMaterialData);
+                snapshotForDimensionAndSite.ConsumptionValuesByMaterialTypedId[materialTypedId] = materialsHelper.GetOrCreateMaterialConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null).VisualConsumption;
+                snapshotForDimensionAndSite.MarketValuesByMaterialTypedId[materialTypedId] = materialsHelper.GetOrCreateMaterialMarketConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null).VisualConsumption;
+                snapshotForDimensionAndSite.StockValuesByMaterialTypedId[materialTypedId] = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Stock, materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null).VisualConsumption;
+                snapshotForDimensionAndSite.ContractStockValuesByMaterialTypedId[materialTypedId] = materialsHelper.GetOrCreateMaterialStockConstraintForSite(BestmixStockSubType.Contract, materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null, null).VisualConsumption;
             }
 
-            foreach (var materialTypedId in snapshotForDimensionAndSite.TypedIdsOfMaterialsForConsolidatedTab)
+            foreach (var materialTypedId in snapshotsForDimensionAndSiteBySiteId.MaterialsForConsolidatedTab)
             {
-                var material = (ListMaterial)BusinessServices.DomainObjectFactory.Create(materialTypedId.Type, materialTypedId.Id)!;
-
-                var snapshotMaterialData = materialsHelper.CreateMaterialSnapshotData(listDimension!, listIngredientPricelist!, material);
-
-                snapshotForDimensionAndSite.MaterialsForConsolidatedTab.Add(snapshotMaterialData);
+                snapshotForDimensionAndSite.ConsolidatedConsumptionValuesByMaterialTypedId[materialTypedId] = materialsHelper.GetOrCreateMaterialConsolidatedConsumptionConstraintForSite(materialTypedId, siteId, mappedDimensionId, solutionAvailable: true, null).VisualConsumption;
             }
-
-            // TakeMainSnapshot appends to the last entry of Snapshots, and the run's
-            // RecipeMultiblendSnapshotData entry is only added later by
-            // TakeMultiblendConstraintsSnapshot. So the data here goes into the previous run's
-            // entry, or throws ArgumentOutOfRangeException when Snapshots is still empty (index
-            // -1).
-            var dimensionIndex = sharedState.Snapshots.Snapshots.Count - 1;
-            sharedState.Snapshots.Snapshots[dimensionIndex].SnapshotDataForDimensionAndSite.Add(snapshotForDimensionAndSite);
         }
 
-        // In single-dimension mode the material constraint visual values and rankings are also
-        // refreshed here.
+        // In single-dimension mode the material constraint visual values are also refreshed here.
         if (!Entity.IsMultiDimension)
         { // u slucaju single dimension refreshujemo i opterecenje materialnih constraint getter-a
-            sharedState.Dimensions.CalculateMaterialConstraintVisualValuesAndRankings(Entity, dimensionId);
+            await materialsHelper.CalculateMinMaxConsumptionAndSensitivityVisualValues(Entity.MaterialConstraints);
         }
     }
 

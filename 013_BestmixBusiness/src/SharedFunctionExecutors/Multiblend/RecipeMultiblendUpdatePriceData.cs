@@ -26,7 +26,7 @@ public class RecipeMultiblendUpdatePriceData : BestmixSharedFunctionExecutor<Rec
         // before price list data is fetched.
         dimensionData.Formulas.Values.ForEach(x => x.OverrideIngredientPricelistId = dimensionData.IngredientPricelistId);
         RecipeMultiblendDataHelper multiblendDataHelper = new (BusinessServices, sharedState, currentDimensionId, dimensionData, Entity);
-        await multiblendDataHelper.GetPricelistDataForOptimize();
+        await multiblendDataHelper.QueryIngredientPricelistsForOptimize();
         //Update FormulaProjectMaterialCache met priceData
         if (sharedState.GlobalFormulaRelatedData.MultiblendMaterialsCache.TakeFutureDimensionsIntoAccount)
         {

@@ -37,8 +37,8 @@ public class RecipeMultiblendValidateSwingConstraints : BestmixSharedFunctionExe
     {
       var dimData = await sharedState.Dimensions.GetDimensionData(dimensionId);
       var forecastHelper = new Helpers.Multiblend.MultiblendForecastHelper(Entity, dimData.ForecastList);
-      // Participation counts the forecast production percentage but not forecast days.
-      var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(dimensionId, takeIntoAccountForecastDays: false, takeIntoAccountForecastProductionPercentage: true);
+      // Participation counts valid main formulas in use with enough forecast.
+      var recipeIdsThatParticipate = forecastHelper.GetMainRecipeIdsThatParticipate(dimensionId, onLoad: false, optimizationOnly: false);
       // Ignore non-main formulas and non-swing mains in formula loop
       var mainFormulas = (from mainFormula in await sharedState.Dimensions.GetMainFormulas(Entity, dimensionId) where mainFormula.SwingUseConstraints && recipeIdsThatParticipate.Contains(mainFormula.RecipeId) select mainFormula);
       foreach (var mainFormula in mainFormulas)

@@ -27,7 +27,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets
         /// <returns>FunctionResult indicating if execution went ok</returns>
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {
-            SetBaseValueForPerSelectedAnimalTypeValueArg funcArgs = args?.FromJson<SetBaseValueForPerSelectedAnimalTypeValueArg>();
+            SetBaseValueForPerSelectedAnimalTypeValueArg funcArgs = args?.Json?.FromJson<SetBaseValueForPerSelectedAnimalTypeValueArg>();
             Ensure.NotNull(funcArgs, "Missing SetBaseValueForPerSelectedAnimalTypeValueArg argument for the function executor!");
             UnitConverter unitConverter = await UnitConverterFactory.BuildUnitConverter(BusinessServices);
 

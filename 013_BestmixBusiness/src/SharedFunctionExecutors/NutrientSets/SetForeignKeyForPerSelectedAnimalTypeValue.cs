@@ -28,7 +28,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.NutrientSets
         /// <returns>FunctionResult indicating if execution went ok</returns>
         public override async Task<FunctionResponse> Execute(FunctionArgument args)
         {
-            SetForeignKeyForPerSelectedAnimalTypeValueArg funcArgs = args?.FromJson<SetForeignKeyForPerSelectedAnimalTypeValueArg>();
+            SetForeignKeyForPerSelectedAnimalTypeValueArg funcArgs = args?.Json?.FromJson<SetForeignKeyForPerSelectedAnimalTypeValueArg>();
             Ensure.NotNull(funcArgs, "Missing SetForeignKeyForPerSelectedAnimalTypeValueArg argument for the function executor!");
 
             var perSelectedAnimalTypeValue = Entity.PerSelectedAnimalTypeValues.GetByDomainKey(funcArgs.DomainKey);

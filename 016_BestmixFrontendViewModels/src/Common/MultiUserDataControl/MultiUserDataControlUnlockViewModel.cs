@@ -159,17 +159,17 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl
 
 			grid
 				.AddFieldCheckBox(
-					label: NorrorelTranslateToken.Select,
-					propertySelector: x => x.IsSelected,
-					isReadonly: true,
-					checkedChangedFunction: x => SelectAllSubEntities(x),
-					checkedChangedDoAutoSave: false,
-					checkedChangedCleanupAction: null
+					headerToken: NorrorelTranslateToken.Select,
+					fieldBindingPath: x => x.IsSelected,
+					isEditable: false,
+					onGridCellUserEdited: x => SelectAllSubEntities(x),
+					showHeaderCheckbox: false,
+					checkboxChanged: null
 				)
 				.WithShowHeaderCheckBox(true)
 				.WithWidthInPixels(60)
 				.WithHeaderCheckboxChanged(SetIsSelectedForAll)
-				.WithDynamicIsReadonly<EntityLockSelectionRow>(propertySelector: x => x.HasParentId)
+				.WithDynamicIsReadonly<EntityLockSelectionRow>(readonlyExpression: x => x.HasParentId)
 				.WithIsDynamic(true);
 
 			grid.AddFieldLabel(BestmixToken.Field_ByAction, x => x.ByAction.TokenTranslatedValue)

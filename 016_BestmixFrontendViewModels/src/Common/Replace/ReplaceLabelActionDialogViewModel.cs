@@ -78,7 +78,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
     public override async Task<NorrorelFormContext2<BestmixReplaceDialogBaseViewModel<ReplaceInputFields>>> BuildFormContext()
     {
         var context = new NorrorelFormContext2<BestmixReplaceDialogBaseViewModel<ReplaceInputFields>>(this) { BoundParentPath = nameof(InputFields), NoValidationRequired = false}
-            .AddFieldLookupedit(NorrorelTranslateToken.Field_Action, x => x.InputFields.SelectedReplaceOptionName, GridContextBuilder.CreateComboBoxContext(_replaceOptions, null, x => x.DisplayToken.TokenTranslatedValue, x => x.Name), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, onFieldValueChangedMethod: OnReplaceOptionChanged)
+            .AddFieldLookupedit(NorrorelTranslateToken.Field_Action, x => x.InputFields.SelectedReplaceOptionName, GridContextBuilder.CreateComboBoxContext(_replaceOptions, null, x => x.DisplayToken.TokenTranslatedValue, x => x.Name), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, onFieldUserEdited: OnReplaceOptionChanged)
             .WithHideClear()
             .WithAllowNullInput(false)
             .WithIsOneWayBinding(false);

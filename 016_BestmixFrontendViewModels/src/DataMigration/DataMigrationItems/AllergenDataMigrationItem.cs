@@ -34,9 +34,9 @@ public class AllergenDataMigrationItem : DataMigrationItem<Allergen>
     };
     IList<ListFolder> folders = await viewModel.ApiClient.GetListObjects<ListFolder>(filter: null);
     NorrorelGridContext<ListFolder> folderGridContext = viewModel.GridContextBuilder
-      .CreateTreeContext(folders, onDoubleClickHandlerAsync: null,
-      contextMenu: null,
-      showExportToExcelButton: true)
+      .CreateTreeContext(folders, selectedItemChanged: null,
+      contextMenuItems: null,
+      showImage: true)
       .WithLookupValueMember(x => x.Id);
     // Only folders whose domain type is Allergen are offered, so imported allergens cannot land in
     // a folder meant for another type.

@@ -35,9 +35,9 @@ public class AlternativeSetDataMigrationItem : DataMigrationItem<AlternativeSet>
     };
     IList<ListFolder> folders = await viewModel.ApiClient.GetListObjects<ListFolder>(filter: null);
     NorrorelGridContext<ListFolder> folderGridContext = viewModel.GridContextBuilder
-      .CreateTreeContext(folders, onDoubleClickHandlerAsync: null,
-      contextMenu: null,
-      showExportToExcelButton: true)
+      .CreateTreeContext(folders, selectedItemChanged: null,
+      contextMenuItems: null,
+      showImage: true)
       .WithLookupValueMember(x => x.Id);
     // Only folders whose domain type is AlternativeSet are offered, so imported sets cannot land
     // in a folder meant for another type.

@@ -31,7 +31,7 @@ public class CoefficientDataMigrationItem : IDataMigrationItem
   public Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
     // The form has no fields; the coefficient item offers no import options.
-    return Task.FromResult<INorrorelFormContext>(new NorrorelFormContext<CoefficientDataMigrationItem>(otherContextWithValidity: null)
+    return Task.FromResult<INorrorelFormContext>(new NorrorelFormContext<CoefficientDataMigrationItem>(validationListener: null)
     {
       Entity = this,
     });

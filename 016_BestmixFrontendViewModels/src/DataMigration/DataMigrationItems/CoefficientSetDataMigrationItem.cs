@@ -28,7 +28,7 @@ public class CoefficientSetDataMigrationItem : IDataMigrationItem
   public Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
     // The form has no fields; the coefficient set item offers no import options.
-    return Task.FromResult<INorrorelFormContext>(new NorrorelFormContext<CoefficientSetDataMigrationItem>(otherContextWithValidity: null)
+    return Task.FromResult<INorrorelFormContext>(new NorrorelFormContext<CoefficientSetDataMigrationItem>(validationListener: null)
     {
       Entity = this,
     });

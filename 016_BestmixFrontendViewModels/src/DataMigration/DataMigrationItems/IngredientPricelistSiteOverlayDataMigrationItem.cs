@@ -119,7 +119,7 @@ public class IngredientPricelistSiteOverlayDataMigrationItem : IDataMigrationIte
         var context = viewModel.GridContextBuilder.CreateEntitySelectionContext<SelectionValue<ListSite>, ListSite>(MetaModelGridFieldType.CheckField)
             .WithoutAuditFields();
 
-        context.AddFieldCheckBox(BestmixToken.Field_Select, x => x.IsSelected, true, x => SelectedChanged(x, ImportSettings.IngredientPricelistSiteIds), toggleSelectionWhenGroupToggled: false, onFieldValueChanged: null, indexForMenuCommand: 0)
+        context.AddFieldCheckBox(BestmixToken.Field_Select, x => x.IsSelected, true, x => SelectedChanged(x, ImportSettings.IngredientPricelistSiteIds), showHeaderCheckbox: false, checkboxChanged: null, forcePosition: 0)
             .WithShowHeaderCheckBox(true).WithHeaderCheckboxChanged(SetSelectionForAll(context));
         context.Items = Sites;
 

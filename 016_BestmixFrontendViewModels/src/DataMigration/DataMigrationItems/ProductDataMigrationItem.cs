@@ -79,7 +79,7 @@ public class ProductDataMigrationItem : DataMigrationItem<Product>
         context.AddFieldLookupedit(BestmixToken.Field_Site,
             x => x.SiteId,
             gridContextSites,
-            width: Norrorel.Framework.Enums.DisplayWidth.Width_300, valueChangedAction: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width_300, onFieldUserEdited: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
             FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.Import,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.Site.TranslateToken), 
                 BestmixToken.UiLabel_DataMigration_SiteInformation, viewModel));

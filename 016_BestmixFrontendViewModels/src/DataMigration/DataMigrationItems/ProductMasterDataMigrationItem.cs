@@ -64,7 +64,7 @@ public class ProductMasterDataMigrationItem : DataMigrationItem<ProductMaster>
         context.AddFieldLookupedit(NorrorelTranslateToken.Field_Folder,
             x => x.FolderId,
             gridContextFolderMasters,
-            width: Norrorel.Framework.Enums.DisplayWidth.Width_300, valueChangedAction: id => Task.FromResult(FolderId = id));
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width_300, onFieldUserEdited: id => Task.FromResult(FolderId = id));
 
         IList<ListSite> sites = await viewModel.ApiClient.GetListObjects<ListSite>();
         NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites, withMouseDoubleClickCommand: true).WithLookupValueMember(x => x.Id);
@@ -72,7 +72,7 @@ public class ProductMasterDataMigrationItem : DataMigrationItem<ProductMaster>
         context.AddFieldLookupedit(BestmixToken.Field_Site,
             x => x.SiteId,
             gridContextSites,
-            width: Norrorel.Framework.Enums.DisplayWidth.Width_300, valueChangedAction: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width_300, onFieldUserEdited: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
             FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.Import,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.Site.TranslateToken),
                 BestmixToken.UiLabel_DataMigration_SiteInformation, viewModel));

@@ -58,7 +58,7 @@ public class RationDataMigrationItem : DataMigrationItem<Ration>
         context.AddFieldLookupedit(BestmixToken.Field_Site,
             x => x.SiteId,
             gridContextSites,
-            width: Norrorel.Framework.Enums.DisplayWidth.Width_300, valueChangedAction: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width_300, onFieldUserEdited: id => Task.FromResult(SiteId = id)).WithInformationTokenDialogCommand(
             FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.Import,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.Site.TranslateToken),
                 BestmixToken.UiLabel_DataMigration_SiteInformation, viewModel));

@@ -85,8 +85,8 @@ public class RecipeCopyToNewVersionWithIncludesDialogViewModel
         
         WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
             UserSettingKey.Recipe_CopyToNewVersionWithIncludes_Dialog, 
-            width: 800, 
-            height: 600);
+            defaultwidth: 800, 
+            defaultheight: 600);
         
         // Relabels the confirm button as Copy.
         ConfirmOverrideToken = NorrorelTranslateToken.Button_Copy;

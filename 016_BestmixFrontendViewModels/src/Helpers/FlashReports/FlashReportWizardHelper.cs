@@ -63,8 +63,8 @@ public class FlashReportWizardHelper<TList>(ViewModelBase viewModelBase) where T
         var wizardPages = new List<IWizardPageViewModel>
         {
             new SelectConfigurationPerfViewModel(sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationSettings, viewModelBase.TabManager),
-            new SelectWithListControlPerfViewModel<TList>(sharedState, ConfigurationObjectIndex.Objects2, EntityPermission.Read, true, null, entityFilter, null),
-            new SelectWithListControlPerfViewModel<ListFlashReportDefinition>(sharedState, ConfigurationObjectIndex.Objects1, EntityPermission.Read, false, reportDefinitions, reportDefinitionsFilter, null, null, true, false, null, null, false, false, null, new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+            new SelectWithListControlPerfViewModel<TList>(sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, entityFilter, null),
+            new SelectWithListControlPerfViewModel<ListFlashReportDefinition>(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, false, reportDefinitions, reportDefinitionsFilter, null, null, true, false, null, null, false, false, null, new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
             new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings),
             new FlashReportPreviewViewModel(sharedState)
         };

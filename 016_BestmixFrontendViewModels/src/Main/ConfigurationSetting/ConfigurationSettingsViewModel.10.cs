@@ -149,7 +149,7 @@ public sealed partial class ConfigurationSettingsViewModel :
         var ingredientTemplates = await ApiClient.GetListObjects<ListIngredientTemplate>();
         // Templates are limited to those the user may read on the ingredient TemplateId property,
         // so nothing unreadable can be offered as a default.
-        ingredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(ingredientTemplates, BestmixDomainType.Ingredient, nameof(Ingredient.TemplateId), entityPermission: EntityPermission.Read);
+        ingredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(ingredientTemplates, BestmixDomainType.Ingredient, nameof(Ingredient.TemplateId), minimumRequiredPermission: EntityPermission.Read);
 
         var equationList = await ApiClient.GetListObjects<ListEquation>();
         var equationFilter = new NorrorelFilter<ListEquation>(x => x.ForDomainType.Name, NorrorelFilterOperator.Equal, BestmixDomainType.Ingredient.Name);
@@ -204,10 +204,10 @@ public sealed partial class ConfigurationSettingsViewModel :
         var userList = await ApiClient.GetListObjects<ListUser>();
         // Only users the current user may read on the customer ResponsibleId property are offered;
         // the lookup also applies the default user filter.
-        var responsibleList = Permissions.FilterForGivenDomainTypeSecurityProperty(userList, BestmixDomainType.Customer, nameof(Customer.ResponsibleId), entityPermission: EntityPermission.Read);
+        var responsibleList = Permissions.FilterForGivenDomainTypeSecurityProperty(userList, BestmixDomainType.Customer, nameof(Customer.ResponsibleId), minimumRequiredPermission: EntityPermission.Read);
             
         var directoryobjectTemplateList = await ApiClient.GetListObjects<ListCustomerTemplate>();
-        var templateList = Permissions.FilterForGivenDomainTypeSecurityProperty(directoryobjectTemplateList, BestmixDomainType.Customer, nameof(Customer.TemplateId), entityPermission: EntityPermission.Read);
+        var templateList = Permissions.FilterForGivenDomainTypeSecurityProperty(directoryobjectTemplateList, BestmixDomainType.Customer, nameof(Customer.TemplateId), minimumRequiredPermission: EntityPermission.Read);
         var modelFormContext = new NorrorelFormContext<Configuration>(this);
         // Unlike the ingredient form, the default fields here stay visible whatever the checkboxes
         // show.

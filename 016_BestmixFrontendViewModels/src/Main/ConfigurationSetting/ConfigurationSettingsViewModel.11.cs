@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeIntakeDateLocal,
                             DisplayWidth.Width300,
-                            onItemChanged: OnChangeIntakeDateEdited
+                            onFieldUserEdited: OnChangeIntakeDateEdited
                         )
                         .WithIndentation();
                 }
@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeAvailableDateLocal,
                             DisplayWidth.Width300,
-                            onItemChanged: OnChangeAvailableDateEdited
+                            onFieldUserEdited: OnChangeAvailableDateEdited
                         )
                         .WithIndentation();
                 }
@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeShelfLifeDateLocal,
                             DisplayWidth.Width300,
-                            onItemChanged: OnChangeShelfLifeDateEdited
+                            onFieldUserEdited: OnChangeShelfLifeDateEdited
                         )
                         .WithIndentation();
                 }
@@ -344,7 +344,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeProductionDateLocal,
                             DisplayWidth.Width300,
-                            onItemChanged: OnChangeProductionDateEdited
+                            onFieldUserEdited: OnChangeProductionDateEdited
                         )
                         .WithIndentation();
                 }

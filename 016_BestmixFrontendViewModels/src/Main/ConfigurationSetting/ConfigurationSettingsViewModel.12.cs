@@ -51,10 +51,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldMultiLanguage(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, MultiLanguageText>>)(x => x.Settings.VersionInformation), DisplayWidth._600, (Func<MultiLanguageText, Task>)OnVersionInformationEdited).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeVersionInformation))
             .WithIndentation(25.0);
         ctx.AddFieldCheckBox(BestmixToken.Field_ValidFrom, (Expression<Func<Configuration, object>>)(x => x.Settings.DoChangeValidFrom), (Func<bool, Task>)OnDoChangeValidFromEdited).TriggersOnPropertyChanged = true;
-        ctx.AddFieldDateTime(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.ValidFromDateLocal), DisplayWidth._300, willIncludeTimePart: false, (Func<DateTime?, Task>)OnValidFromEdited, null, isToUtcRequired: false).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeValidFrom))
+        ctx.AddFieldDateTime(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.ValidFromDateLocal), DisplayWidth._300, isRequired: false, (Func<DateTime?, Task>)OnValidFromEdited, null, defaultIsEndOfDay: false).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeValidFrom))
             .WithIndentation(25.0);
         ctx.AddFieldCheckBox(BestmixToken.Field_ValidTill, (Expression<Func<Configuration, object>>)(x => x.Settings.DoChangeValidTill), (Func<bool, Task>)OnDoChangeValidTillEdited).TriggersOnPropertyChanged = true;
-        ctx.AddFieldDateTime(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.ValidTillDateLocal), DisplayWidth._300, willIncludeTimePart: false, (Func<DateTime?, Task>)OnValidTillEdited, null, isToUtcRequired: false).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeValidTill))
+        ctx.AddFieldDateTime(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.ValidTillDateLocal), DisplayWidth._300, isRequired: false, (Func<DateTime?, Task>)OnValidTillEdited, null, defaultIsEndOfDay: false).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeValidTill))
             .WithIndentation(25.0);
         if (_appSettings.UseProductTags)
         {
@@ -78,12 +78,12 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // default. If both are null, GetValueOrDefault below checks permission against
                 // folder 0.
                 int? folderId = UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsProduct_ProductTagFolderId.Name).FromJson<int?>() ?? defaultFolderId;
-                bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false, null, true);
+                bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, throwExceptionIfNoPermission: false, null, true);
                 tagCodesField = ctx.AddFieldTokenEditComboBox(NorrorelTranslateToken.Field_Value, (Expression<Func<Configuration, object>>)(x => x.Settings.LinkedTagCodes), DisplayWidth._600, (Expression<Func<object>>)(() => allTagCodes), (Func<IEnumerable, Task>)((IEnumerable x) => OnTagEdited(x, allTags, allTagCodes)));
                 // Creating new tags in the combo box needs both the domain-wide tag save
                 // permission and save permission on the resolved folder. The non-short-circuiting
                 // & evaluates both sides, though canSaveInFolder is already computed.
-                tagCodesField.WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false) & canSaveInFolder).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoAddTags))
+                tagCodesField.WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, throwExceptionIfNoPermission: false) & canSaveInFolder).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoAddTags))
                     .WithIndentation(25.0);
             }
         }
@@ -111,11 +111,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             SharedProductTags.AllTags = await ApiClient.GetListObjects<ListTag>();
             int? defaultFolderId = _appSettings.DefaultProductTagFolderId;
             int? folderId = UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsProduct_ProductTagFolderId.Name).FromJson<int?>() ?? defaultFolderId;
-            bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false, null, true);
+            bool canSaveInFolder = base.Permissions.HasDataPermission(new Tag { FolderId = folderId.GetValueOrDefault() }, Norrorel.Framework.Enums.EntityPermission.Delete, throwExceptionIfNoPermission: false, null, true);
             ctx.AddFieldTokenEditComboBox(BestmixDomainType.Tag.TranslateTokenPlural, (Expression<Func<Configuration, object>>)(x => x.Settings.SharedLinkedTags), DisplayWidth._600, (Expression<Func<object>>)(() => SharedProductTags.AllTagCodes), (Func<IEnumerable, Task>)((IEnumerable x) =>
             {
                 return SharedProductTagsViewModelHelper.OnTagEdited(x, SharedProductTags.AllTags, Entity.Settings.SharedLinkedTags);
-            })).WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, isFolder: false) & canSaveInFolder);
+            })).WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, Norrorel.Framework.Enums.EntityPermission.Delete, throwExceptionIfNoPermission: false) & canSaveInFolder);
         }
         // The info dialog image differs by context, showing batch processing in the wizard and
         // configuration otherwise.
@@ -123,7 +123,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldCheckBox(BestmixToken.UILabel_RecursiveUpdate, (Expression<Func<Configuration, object>>)(x => x.Settings.RecursiveUpdate), (Func<bool, Task>)OnRecursiveUpdateChanged).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(infoDialog, this));
         // Substitution offers a "no recursive update" option, while the pure recursive-update
         // screen does not.
-        await AddRecursiveUpdateSettings(ctx, willAddNoUpdateRecursiveOption: true);
+        await AddRecursiveUpdateSettings(ctx, isSubstitution: true);
         ctx.Entity = Entity;
         GeneralSettingsFormContext = ctx;
     }
@@ -179,7 +179,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // On this screen the recursive settings are always shown, because there is no toggle to
         // reveal them.
         RecursiveUpdateSettingsVisible = true;
-        await AddRecursiveUpdateSettings(ctx, willAddNoUpdateRecursiveOption: false);
+        await AddRecursiveUpdateSettings(ctx, isSubstitution: false);
         ctx.Entity = Entity;
         // This writes to the same ActionsSettingsFormContext as the product detail actions form,
         // so whichever builder runs last decides what is shown.

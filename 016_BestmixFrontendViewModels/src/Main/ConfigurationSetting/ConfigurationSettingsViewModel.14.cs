@@ -88,7 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     x => x.Settings.SaveIngredientPriceTypeName,
                     saveAsOptions,
                     o => SetSettingsEnum(o, "SaveIngredientPriceTypeName"),
-                    width: DisplayWidth.Width300)
+                    displayWidth: DisplayWidth.Width300)
                     .WithIndentation(25)
                     .WithDynamicIsEnabled(() => UpdateIsSaveIngredientPricesEnabled)
                     .WithDynamicIsVisible(() => UpdateIngredientPricelistRequired)
@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 x => x.Settings.SaveIngredientAnalysisTypeName,
                 saveAsOptions,
                 o => SetSettingsEnum(o, "SaveIngredientAnalysisTypeName"),
-                width: DisplayWidth.Width300)
+                displayWidth: DisplayWidth.Width300)
                 .WithIndentation(25)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(informationDialogViewModelAnalysis, this))
                 .WithDynamicIsVisible(() => UpdateAnalysisFieldsRequired);

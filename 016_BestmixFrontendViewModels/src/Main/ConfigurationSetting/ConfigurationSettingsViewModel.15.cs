@@ -256,7 +256,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             generalSettingsFormContext
                 .AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Equation, x => x.Settings.EvaluationEquation,
                     equationsToBin, defaultBinFilter, null,
-                    afterSelected: o => SetSettingsForeignKey(o, "EvaluationEquationId"));
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "EvaluationEquationId"));
         }
 
         // The entity is assigned after all fields are added, then the finished context is
@@ -279,7 +279,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         generalSettingsFormContext
             .AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DimensionToCopyFrom, x => x.Settings.DimensionToCopyFrom,
                 dimensionsToBin, null, null,
-                afterSelected: o => SetSettingsForeignKey(o, "DimensionToCopyFromId"))
+                additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "DimensionToCopyFromId"))
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
                 information,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_DimensionToCopyFrom),
@@ -337,7 +337,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var context = new NorrorelFormContext<Configuration>();
         context.AddFieldEnumLookup(BestmixToken.Field_ActivateNewProduct,
             x => x.Settings.PostProcessingProductActivationTypeName,
-            BestmixProductActivationType.GetAll(), x => SetSettingsEnum(x, "PostProcessingProductActivationTypeName"), width: DisplayWidth.Small, autoSelectFirstItem: false);
+            BestmixProductActivationType.GetAll(), x => SetSettingsEnum(x, "PostProcessingProductActivationTypeName"), displayWidth: DisplayWidth.Small, allowNullInput: false);
         // eigenlijk nodig omdat er geen keyfield aanwezig is -> auto veld wordt gebruikt
         context.DynamicEntity = () => Entity;
         PostProcessingGeneralSettingsFormContext = context;

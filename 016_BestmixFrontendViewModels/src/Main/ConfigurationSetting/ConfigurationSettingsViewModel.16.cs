@@ -46,7 +46,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // "ReportConfigurationId"; the key must match the settings field or the choice is not
             // stored.
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_ReportConfiguration, x => x.Settings.ReportConfiguration,
-                configurationList, configurationFilter, settingsFunction: async o => 
+                configurationList, configurationFilter, additionalOnSelectItemChanged: async o => 
                     await SetSettingsForeignKey(o, "ReportConfigurationId"));
             
             // The entity is bound only after every field is added, and the context is published
@@ -143,7 +143,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // in step with the settings field.
             formContext.AddFieldForeignKeyLookup(null, this,
                 BestmixToken.Field_RecipePricelist, x => x.Settings.PostProcessingRecipePricelist, pricelistList, pricelistFilter,
-                settingsFunction: async o => 
+                additionalOnSelectItemChanged: async o => 
                     await SetSettingsForeignKey(o, "PostProcessingRecipePricelistId"))
                 .WithIndentation(25);
             

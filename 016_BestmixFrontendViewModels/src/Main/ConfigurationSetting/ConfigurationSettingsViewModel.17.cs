@@ -135,9 +135,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 .WithIndentation(25d)
                 .WithDynamicIsVisible(() => IsPPMBSaveAsIngredientChecked);
             formContext.AddFieldEnumLookup(TranslateTokens.BestmixToken.Field_SaveIngredientAnalysis,
-                    propertyExpression: x => x.Settings.PPMBAnalysisModeName,
-                    enumItemsExpression: () => AnalysisModes,
-                    onSelectionChangeAction: SetMBAnalysisMode,
+                    enumNameProperty: x => x.Settings.PPMBAnalysisModeName,
+                    enumList: () => AnalysisModes,
+                    selectedItemChanged: SetMBAnalysisMode,
                     displayWidth: DisplayWidth.TwoThirdsOfTheField)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSaveAsIngredientChecked);
@@ -165,9 +165,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSaveAsIngredientChecked);
             formContext.AddFieldEnumLookup(TranslateTokens.BestmixToken.Field_SaveIngredientPrice,
-                    propertyExpression: x => x.Settings.PPMBPriceModeName,
-                    enumItemsExpression: () => PriceModes,
-                    onSelectionChangeAction: SetMBPriceMode,
+                    enumNameProperty: x => x.Settings.PPMBPriceModeName,
+                    enumList: () => PriceModes,
+                    selectedItemChanged: SetMBPriceMode,
                     displayWidth: DisplayWidth.TwoThirdsOfTheField)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSaveAsIngredientChecked);
@@ -230,9 +230,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 .WithIndentation(25d)
                 .WithDynamicIsVisible(() => IsPPMBSubSaveAsIngredientChecked);
             formContext.AddFieldEnumLookup(TranslateTokens.BestmixToken.Field_SaveIngredientAnalysis,
-                    propertyExpression: x => x.Settings.PPMBSubAnalysisModeName,
-                    enumItemsExpression: () => AnalysisModes,
-                    onSelectionChangeAction: SetMBSubAnalysisMode,
+                    enumNameProperty: x => x.Settings.PPMBSubAnalysisModeName,
+                    enumList: () => AnalysisModes,
+                    selectedItemChanged: SetMBSubAnalysisMode,
                     displayWidth: DisplayWidth.TwoThirdsOfTheField)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSubSaveAsIngredientChecked);
@@ -259,9 +259,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSubSaveAsIngredientChecked);
             formContext.AddFieldEnumLookup(TranslateTokens.BestmixToken.Field_SaveIngredientPrice,
-                    propertyExpression: x => x.Settings.PPMBSubPriceModeName,
-                    enumItemsExpression: () => PriceModes,
-                    onSelectionChangeAction: SetMBSubPriceMode,
+                    enumNameProperty: x => x.Settings.PPMBSubPriceModeName,
+                    enumList: () => PriceModes,
+                    selectedItemChanged: SetMBSubPriceMode,
                     displayWidth: DisplayWidth.TwoThirdsOfTheField)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSubSaveAsIngredientChecked);

@@ -51,10 +51,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
 
         tabSettingsGrid.AddFieldLabel(BestmixToken.Field_Tab, x => x.Key.DisplayValue).WithIsSortable(false);
-        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Available, x => x.Setting.IsVisible).WithIsSortable(false).WithDynamicIsReadonly(tab => tab.IsReadOnly);
+        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Available, x => x.Setting.IsVisible).WithIsSortable(false).WithDynamicIsReadonly<TabSettingRow>(tab => tab.IsReadOnly);
         // The change handler runs SetDefault on the clicked row; the default box is read-only for
         // keys whose IsDefaultReadOnly is set.
-        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Default, x => x.Setting.IsDefault, true, async x => { SetDefault(x.GetRowObject<TabSettingRow>()); }).WithIsSortable(false).WithDynamicIsReadonly(tab => tab.Key.IsDefaultReadOnly);
+        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Default, x => x.Setting.IsDefault, true, async x => { SetDefault(x.GetRowObject<TabSettingRow>()); }).WithIsSortable(false).WithDynamicIsReadonly<TabSettingRow>(tab => tab.Key.IsDefaultReadOnly);
 
         // Rows are shown in the DisplaySequence order of their keys, so every tab key type used
         // here must implement IHasDisplaySequence or the cast throws.
@@ -164,7 +164,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             .WithDynamicIsVisible(() => IsCSVLayout);
 
         // The import file is required only when the screen is opened from the wizard.
-        form.AddFieldFileEdit(BestmixToken.UiLabel_ImportFile, BestmixToken.UiLabel_SelectImportFile, x => x.Settings.ImportFile, displayWidth: DisplayWidth.Col600, onValueChanged: ImportFileChanged)
+        form.AddFieldFileEdit(BestmixToken.UiLabel_ImportFile, BestmixToken.UiLabel_SelectImportFile, x => x.Settings.ImportFile, displayWidth: DisplayWidth.Col600, onFieldUserEdited: ImportFileChanged)
             .WithIsRequired(IsOpenedFromWizard);
 
         // The language field is indented under the update-descriptions box when that box is shown,
@@ -184,7 +184,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // The language list is loaded before the field is built, since the lookup takes its items
         // when it is added.
         var languages = await ApiClient.GetListObjects<ListDataLanguage>();
-        form.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Language, x => x.Settings.Language!, languages, onValueChanged: o => SetSettingsForeignKey(o, nameof(Settings.LanguageId), false))
+        form.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Language, x => x.Settings.Language!, languages, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.LanguageId), false))
             .WithIndentation(indentationLanguageField)
             .WithDynamicIsRequired(() => ShowLanguage)
             .WithDynamicIsReadOnly(() => LanguageIsReadOnly)

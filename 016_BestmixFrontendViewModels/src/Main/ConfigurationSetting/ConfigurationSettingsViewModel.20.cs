@@ -38,32 +38,32 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             var equationsFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Equation");
             // Only the equation folder is marked required, and only when opened from the wizard;
             // the other default folders below may stay empty.
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Equation, s => s.Settings.ImportEquationFolder, equationListFolders, equationsFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportEquationFolderId")).WithIndentation(25).WithIsRequired(IsOpenedFromWizard);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Equation, s => s.Settings.ImportEquationFolder, equationListFolders, equationsFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportEquationFolderId")).WithIndentation(25).WithIsRequired(IsOpenedFromWizard);
 
             var parameterListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Parameter.Name).ToList();
             parameterListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(parameterListFolders, BestmixDomainType.Parameter, "FolderId", EntityPermission.Create, null);
             var parametersFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Parameter");
-            ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Parameter, s => s.Settings.ImportParameterFolder, parameterListFolders, parametersFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportParameterFolderId")).WithIndentation(25);
+            ctx.AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Field_Parameter, s => s.Settings.ImportParameterFolder, parameterListFolders, parametersFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportParameterFolderId")).WithIndentation(25);
 
             var nutrientListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Nutrient.Name).ToList();
             nutrientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(nutrientListFolders, BestmixDomainType.Nutrient, "FolderId", EntityPermission.Create, null);
             var nutrientListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Nutrient");
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Nutrient, s => s.Settings.ImportNutrientFolder, nutrientListFolders, nutrientListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportNutrientFolderId")).WithIndentation(25);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Nutrient, s => s.Settings.ImportNutrientFolder, nutrientListFolders, nutrientListFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportNutrientFolderId")).WithIndentation(25);
 
             var coefficientListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.Coefficient.Name).ToList();
             coefficientListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(coefficientListFolders, BestmixDomainType.Coefficient, "FolderId", EntityPermission.Create, null);
             var coefficientListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "Coefficient");
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Coefficient, s => s.Settings.ImportCoefficientFolder, coefficientListFolders, coefficientListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportCoefficientFolderId")).WithIndentation(25);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Coefficient, s => s.Settings.ImportCoefficientFolder, coefficientListFolders, coefficientListFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportCoefficientFolderId")).WithIndentation(25);
 
             var lookupTableListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.LookupTable.Name).ToList();
             lookupTableListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(lookupTableListFolders, BestmixDomainType.LookupTable, "FolderId", EntityPermission.Create, null);
             var lookupTableListFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "LookupTable");
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_LookupTable, s => s.Settings.ImportLookupTableFolder, lookupTableListFolders, lookupTableListFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportLookupTableFolderId")).WithIndentation(25);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_LookupTable, s => s.Settings.ImportLookupTableFolder, lookupTableListFolders, lookupTableListFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportLookupTableFolderId")).WithIndentation(25);
 
             var unitSystemsListFolders = listFolders.Where(x => x.DomainTypeName == BestmixDomainType.UnitSystem.Name).ToList();
             unitSystemsListFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(unitSystemsListFolders, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Create, null);
             var unitSystemFolderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, "UnitSystem");
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, s => s.Settings.ImportUnitSystemFolder, unitSystemsListFolders, unitSystemFolderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation(25);
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, s => s.Settings.ImportUnitSystemFolder, unitSystemsListFolders, unitSystemFolderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation(25);
 
             ctx.AddFieldLabel(BestmixToken.UiLabel_UpdateExistingItems);
             // The descriptions checkbox turns read-only whenever IsUpdateDescriptionsNotAvailable
@@ -99,10 +99,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // visibility.
             ctx.AddFieldCheckBox(BestmixToken.UiLabel_CreateNewSamples, s => s.Settings.ImportCreateNew, CreateNewChanged);
 
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewSamples, s => s.Settings.ImportNewSampleFolder, sampleListFolders, folderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportNewSampleFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewSamples, s => s.Settings.ImportNewSampleFolder, sampleListFolders, folderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportNewSampleFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
             // New and incomplete samples draw on the same permitted folder list and filter, so
             // they may point to one folder.
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForIncompleteSamples, s => s.Settings.ImportIncompleteSampleFolder, sampleListFolders, folderFilter, setProperty: o => SetSettingsForeignKey(o, "ImportIncompleteSampleFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForIncompleteSamples, s => s.Settings.ImportIncompleteSampleFolder, sampleListFolders, folderFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportIncompleteSampleFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
         }
     }
 }

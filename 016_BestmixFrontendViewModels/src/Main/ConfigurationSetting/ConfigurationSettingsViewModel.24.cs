@@ -52,7 +52,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // Required only while the wizard demands it and visible only while creating new sets;
             // a hidden field is never required.
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_FolderForNewCoefficientSets, x => x.Settings.ImportCoefficientSetsFolder,
-                coefficientSetFolders, coefficientSetFoldersFilter, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportCoefficientSetFolderId")).WithIndentation().WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew);
+                coefficientSetFolders, coefficientSetFoldersFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportCoefficientSetFolderId")).WithIndentation().WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew);
             ctx.AddFieldLabel(BestmixToken.UILabel_Coefficients);
             ctx.AddFieldCheckBox(BestmixToken.UILabel_UpdateExistingCoefficients, x => x.Settings.ImportUpdateCoefficient).WithIndentation();
             ctx.AddFieldCheckBox(BestmixToken.UILabel_UpdateDescriptions, x => x.Settings.ImportUpdateDescriptions, OnUpdateDescriptionsChanged).WithIndentation();
@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // Requirement and visibility follow the same flag, so the folder is mandatory exactly
             // when new coefficients are created.
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_FolderForNewCoefficients, x => x.Settings.ImportCoefficientFolder,
-                coefficientFolders, coefficientFoldersFilter, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportCoefficientFolderId")).WithIndentation().WithDynamicIsRequired(() => CreateSecondNew).WithDynamicIsVisible(() => CreateSecondNew);
+                coefficientFolders, coefficientFoldersFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportCoefficientFolderId")).WithIndentation().WithDynamicIsRequired(() => CreateSecondNew).WithDynamicIsVisible(() => CreateSecondNew);
             ctx.AddFieldCheckBox(BestmixToken.UILabel_DeleteCoefficientValuesBeforeUpdate, x => x.Settings.DeleteCoefficientValuesBeforeUpdate);
         }
 
@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             lfs = Permissions.FilterForGivenDomainTypeSecurityProperty(lfs, BestmixDomainType.UnitSystem, "FolderId", EntityPermission.Update).ToList();
             var lfFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(BestmixDomainType.UnitSystem)); 
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitSystem, x => x.Settings.ImportUnitSystemFolder,
-                lfs, lfFilter, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation().WithDynamicIsVisible(() => ShowUnitSystem);
+                lfs, lfFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportUnitSystemFolderId")).WithIndentation().WithDynamicIsVisible(() => ShowUnitSystem);
 
             //init all fields related to ListUnit
             var units = await ApiClient.GetListObjects<ListUnit>();
@@ -92,13 +92,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
             //fields themselve and form builder
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_CurrencyInFile, x => x.Settings.ImportCurrency,
-                units, currencyUnitfiler, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportCurrencyId")).WithIsRequired();
+                units, currencyUnitfiler, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportCurrencyId")).WithIsRequired();
             // Price weight unit is always required; the consumption unit below is neither required
             // nor always shown and appears only with the price list fields.
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_PriceWeightUnitInFile, x => x.Settings.ImportPriceWeightUnit,
-                units, weightUnitfiler, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportPriceWeightUnitId")).WithIsRequired();
+                units, weightUnitfiler, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportPriceWeightUnitId")).WithIsRequired();
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_ConsumptionWeightUnitInFile, x => x.Settings.ImportConsumptionWeightUnit,
-                units, weightUnitfiler, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportConsumptionWeightUnitId")).WithDynamicIsVisible(() => ShowImportIngredientPricelistFields);
+                units, weightUnitfiler, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportConsumptionWeightUnitId")).WithDynamicIsVisible(() => ShowImportIngredientPricelistFields);
 
             ctx.AddFieldCheckBox(BestmixToken.UiLabel_CreateNewIngredientPriceList, x => x.Settings.ImportCreateNew, CreateNewChanged);
             // Folders are fetched again because the earlier list was reduced to unit system
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
             var pricelistFoldersFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(BestmixDomainType.IngredientPricelist));
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewIngredientPriceList, x => x.Settings.ImportIngredientPriceListFolder,
-                pricelistFolders, pricelistFoldersFilter, onFieldChangedAction: o => SetSettingsForeignKey(o, "ImportIngredientPriceListFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
+                pricelistFolders, pricelistFoldersFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ImportIngredientPriceListFolderId")).WithDynamicIsRequired(() => FieldIsRequiredWizard).WithDynamicIsVisible(() => CreateNew).WithIndentation();
 
             // Each delete-before-update option is offered only when the user holds the matching
             // delete right; without it the stored flag stays as it is and can't be changed here.

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // The field is kept in _exportFile so it can be reached after the form is built. It is
             // required only when opened from the wizard, and it is hidden for the BestmixConnect
             // layout, which uses an endpoint instead.
-            _exportFile = formContext.AddFieldFileEdit(BestmixToken.UiLabel_ExportFile, BestmixToken.UiLabel_SelectExportFile, x => x.Settings.ExportFile, DisplayWidth.DisplayWidth600, changedFunction: ExportFileChanged)
+            _exportFile = formContext.AddFieldFileEdit(BestmixToken.UiLabel_ExportFile, BestmixToken.UiLabel_SelectExportFile, x => x.Settings.ExportFile, DisplayWidth.DisplayWidth600, onFieldUserEdited: ExportFileChanged)
                 .WithInformationTokenDialogCommand(showInformationDialogCommand)
                 .WithIsRequired(IsOpenedFromWizard)
                 .WithDynamicIsVisible(() => IsNotBestmixConnectLayout);
@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     // time.
                     if (ShowPrices)
                     {
-                        formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportPrices, x => x.Settings.ExportPrices, isDirtyAsync: FlagIsDirty);
+                        formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportPrices, x => x.Settings.ExportPrices, onFieldUserEdited: FlagIsDirty);
                     }
 
                     // Product masters apply only to multiblend projects, and only when the
@@ -142,7 +142,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         // The information dialog icon follows the context: the export image in the
                         // wizard, the configuration image elsewhere.
                         NorrorelImage imageType = IsOpenedFromWizard ? NorrorelImage.Export : BestmixImage.Configuration;
-                        formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportProductMasters, x => x.Settings.ExportProductMasters, isDirtyAsync: FlagIsDirty)
+                        formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportProductMasters, x => x.Settings.ExportProductMasters, onFieldUserEdited: FlagIsDirty)
                             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(imageType, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.UiLabel_ExportProductMasters), BestmixToken.UiLabel_ExportProductMastersInfo, this));
                     }
 
@@ -153,13 +153,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level1, x => x.Settings.ExportLevel1SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel1SortingMethodName)))
                         .WithIndentation(25);
 
-                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel1SortingAscending, isDirtyAsync: FlagIsDirty)
+                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel1SortingAscending, onFieldUserEdited: FlagIsDirty)
                         .WithIndentation(50);
 
                     formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level2, x => x.Settings.ExportLevel2SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel2SortingMethodName)))
                         .WithIndentation(25);
 
-                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel2SortingAscending, isDirtyAsync: FlagIsDirty)
+                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel2SortingAscending, onFieldUserEdited: FlagIsDirty)
                         .WithIndentation(50);
                 }
                 else if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRecipes.Name)
@@ -182,7 +182,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                     // The same handler serves as the dirty check and as the user-edit callback, so
                     // a user toggle and a programmatic change both run it.
-                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportSiteAnalysisValues, x => x.Settings.ExportSiteAnalysisValues, isDirtyAsync: OnIsExportAnalysisValuesSelected<ListSite>)
+                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportSiteAnalysisValues, x => x.Settings.ExportSiteAnalysisValues, onFieldUserEdited: OnIsExportAnalysisValuesSelected<ListSite>)
                         .OnFieldUserEdited = OnIsExportAnalysisValuesSelected<ListSite>;
 
                     var exportAnalysisValues = BestmixImportExportAnalysisValues.GetAll();
@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     // checkbox below is visible while this value is true.
                     HideCustomerAnalysisValuesExport = Entity.Settings.ExportFileLayoutName != BestmixImportExportFileLayoutType.XF1.Name && Entity.Settings.ExportFileLayoutName != BestmixImportExportFileLayoutType.Csv.Name;
 
-                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportCustomerAnalysisValues, x => x.Settings.ExportCustomerAnalysisValues, isDirtyAsync: OnIsExportAnalysisValuesSelected<ListCustomer>)
+                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportCustomerAnalysisValues, x => x.Settings.ExportCustomerAnalysisValues, onFieldUserEdited: OnIsExportAnalysisValuesSelected<ListCustomer>)
                         .WithDynamicIsVisible(() => HideCustomerAnalysisValuesExport)
                         .OnFieldUserEdited = OnIsExportAnalysisValuesSelected<ListCustomer>;
 
@@ -203,7 +203,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         .WithDynamicIsVisible(() => ShowCustomerAnalysisValuesExport)
                         .WithIndentation(25);
 
-                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportNutrients, x => x.Settings.ExportNutrients, isDirtyAsync: FlagIsDirty)
+                    formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportNutrients, x => x.Settings.ExportNutrients, onFieldUserEdited: FlagIsDirty)
                         .WithDynamicIsVisible(() => IsJsonOrBestmixConnectExportLayout);
                 }
                 else if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportContracts.Name)
@@ -274,7 +274,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                 // Unlike the other checkboxes, this one runs OnExportFromSitesSelected instead of
                 // FlagIsDirty.
-                formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportSitePrices, x => x.Settings.ExportSitePrices, isDirtyAsync: OnExportFromSitesSelected);
+                formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportSitePrices, x => x.Settings.ExportSitePrices, onFieldUserEdited: OnExportFromSitesSelected);
 
                 // The consumption weight unit is shown only when the multiblend option is present.
                 formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_ConsumptionWeightUnitInFile, x => x.Settings.ExportConsumptionWeightUnit, exportUnitTypes, exportWeightTypeFilter, hasNullValue: false, changedFunction: o => SetSettingsForeignKey(o, "ExportConsumptionWeightUnitId"))

@@ -203,7 +203,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     // The selection list is limited to readable rows, plus the working data set's
                     // site and customer when the list type carries them.
                     var filter = GetDefaultEntityFilter<ListRecipe>();
-                    var selectRecipe = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.SelectRecipes, EntityPermission.Read, true, filter: filter);
+                    var selectRecipe = new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: filter);
                     await wizardPageViewModel.Wizard.RegisterPage(selectRecipe, 4);
                 }
 
@@ -217,7 +217,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 if (!wizardPageViewModel.Wizard.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
                 {
                     var filter = GetDefaultEntityFilter<ListRation>();
-                    var selectRecipe = new SelectWithListControlPerfViewModel<ListRation>(_sharedState, ConfigurationObjectIndex.SelectRations, EntityPermission.Read, true, filter: filter);
+                    var selectRecipe = new SelectWithListControlPerfViewModel<ListRation>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: filter);
                     await wizardPageViewModel.Wizard.RegisterPage(selectRecipe, 4);
                 }
 
@@ -267,7 +267,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // Sites with id -1 and sites without read permission are left out of the
                 // selectable list.
                 var allListSites = (await ApiClient.GetListObjects<ListSite>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();
-                var selectSites = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.SelectSites, items: allListSites);
+                var selectSites = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: allListSites);
 
                 if (wizardPageViewModel.Wizard is IWizardContext wizard)
                 {
@@ -308,7 +308,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // SiteId.
                 var listSitesFilterdByPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(allListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Read);
 
-                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.SelectSites, items: listSitesFilterdByPermission);
+                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: listSitesFilterdByPermission);
                 // The setting is only set to true when the page is actually added. If the page
                 // already exists, the flag is left unchanged and only the dirty flag is raised.
                 Entity.Settings.DoPrintSiteAnalysis = true;
@@ -347,7 +347,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 var allListSites = (await ApiClient.GetListObjects<ListSite>()).Where(s => s.HasReadPermission && s.Id != -1).ToList();
                 var listSitesFilterdByPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(allListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Read);
 
-                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.SelectSites, items: listSitesFilterdByPermission);
+                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: listSitesFilterdByPermission);
                 // As with site analysis, the flag is only set when the page is actually added.
                 Entity.Settings.DoPrintSitePrices = true;
 

@@ -84,20 +84,20 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 		IList<ListLabelDefinition> labelDefinitions = await base.ApiClient.GetListObjects<ListLabelDefinition>();
 		IList<ListDeclarationSet> declarationSets = await base.ApiClient.GetListObjects<ListDeclarationSet>();
 		NorrorelGridContext<RecipeLabelSettingsValue> norrorelGridContext = new NorrorelGridContext<RecipeLabelSettingsValue>();
-		norrorelGridContext.AddFieldForeignKeyLookup(this, NorrorelTranslateToken.Field_Folder, (RecipeLabelSettingsValue x) => x.Folder, list, OnFolderChanged, auth: true).WithDecorator((RowCellValue x) => Decorating(x, "FolderId"));
-		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_LabelDefinition, (RecipeLabelSettingsValue x) => x.LabelDefinition, labelDefinitions, OnLabelDefinitionChanged, auth: true).WithDecorator((RowCellValue x) => Decorating(x, "LabelDefinitionId"));
+		norrorelGridContext.AddFieldForeignKeyLookup(this, NorrorelTranslateToken.Field_Folder, (RecipeLabelSettingsValue x) => x.Folder, list, OnFolderChanged, isRequired: true).WithDecorator((RowCellValue x) => Decorating(x, "FolderId"));
+		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_LabelDefinition, (RecipeLabelSettingsValue x) => x.LabelDefinition, labelDefinitions, OnLabelDefinitionChanged, isRequired: true).WithDecorator((RowCellValue x) => Decorating(x, "LabelDefinitionId"));
 		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_DeclarationSet, (RecipeLabelSettingsValue x) => x.DisplayDeclarationSet, declarationSets, OnDeclarationSetChanged, auth: true).WithDecorator((RowCellValue x) => Decorating(x, "DeclarationSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideDeclarationSet));
 		// The alternative set is optional and can be cleared. Its choices come from the row's own
 		// list, which depends on the declaration set.
-		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AlternativeSet, (RecipeLabelSettingsValue x) => x.DisplayAlternativeSet, (RecipeLabelSettingsValue x) => x.AlternativeSets, OnAlternativeSetChanged, auth: false).WithDecorator((RowCellValue x) => Decorating(x, "AlternativeSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideAlternativeSet)).WithAllowNullInput(true).ShowClearButton = true;
-		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_MainLanguage, (RecipeLabelSettingsValue x) => x.Language1, languages, OnLanguage1Changed, auth: true);
+		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AlternativeSet, (RecipeLabelSettingsValue x) => x.DisplayAlternativeSet, (RecipeLabelSettingsValue x) => x.AlternativeSets, OnAlternativeSetChanged, isRequired: false).WithDecorator((RowCellValue x) => Decorating(x, "AlternativeSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideAlternativeSet)).WithAllowNullInput(true).ShowClearButton = true;
+		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_MainLanguage, (RecipeLabelSettingsValue x) => x.Language1, languages, OnLanguage1Changed, isRequired: true);
 		// The extra language and servings cells are edited through dialogs, so they are one-way
 		// bound and read-only whenever the row says so.
-		norrorelGridContext.AddFieldMultiSelect(BestmixToken.Field_ExtraLanguages, (RecipeLabelSettingsValue x) => x.ExtraLanguagesDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectExtraLanguages(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearExtraLanguages), isReadOnly: false).WithIsOneWayBinding(value: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
+		norrorelGridContext.AddFieldMultiSelect(BestmixToken.Field_ExtraLanguages, (RecipeLabelSettingsValue x) => x.ExtraLanguagesDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectExtraLanguages(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearExtraLanguages), isTextEditable: true).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
 		// The servings column exists only when the food or pet food feature is enabled.
 		if (base.Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
 		{
-			norrorelGridContext.AddFieldMultiSelect(BestmixToken.Navigation_Servings, (RecipeLabelSettingsValue x) => x.ServingsDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectServings(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearServings), isReadOnly: false).WithIsOneWayBinding(value: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
+			norrorelGridContext.AddFieldMultiSelect(BestmixToken.Navigation_Servings, (RecipeLabelSettingsValue x) => x.ServingsDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectServings(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearServings), isTextEditable: true).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
 		}
 		norrorelGridContext.EmptyStatesManager.ViewSize = EEmptyStatesViewSize.Small;
 		norrorelGridContext.ShowEditorButtonsAlways = true;
@@ -161,7 +161,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 		// The label definition's own declaration and alternative set become the row's defaults.
 		// The alternative set list is rebuilt afterwards because the displayed declaration set may
 		// have changed with them.
-		LabelDefinition val = await base.ApiClient.Get<LabelDefinition>(row.LabelDefinitionId, auth: false);
+		LabelDefinition val = await base.ApiClient.Get<LabelDefinition>(row.LabelDefinitionId, onlyAlwaysAvailableFields: false);
 		row.LabelDefinitionDeclarationSetId = val.DeclarationSetId;
 		row.LabelDefinitionAlternativeSetId = val.AlternativeSetId;
 		await InitializeAlternativeSetLists(row);
@@ -219,7 +219,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 			row.AlternativeSets = new List<ListAlternativeSet>();
 			return;
 		}
-		DeclarationSet declSet = await base.ApiClient.Get<DeclarationSet>(row.DisplayDeclarationSetId.Value, auth: false);
+		DeclarationSet declSet = await base.ApiClient.Get<DeclarationSet>(row.DisplayDeclarationSetId.Value, onlyAlwaysAvailableFields: false);
 		IList<ListAlternativeSet> altSets = await base.ApiClient.GetListObjects<ListAlternativeSet>();
 		// Only alternative sets listed as available on the declaration set are offered. The ids go
 		// into a set so each candidate is checked in constant time.

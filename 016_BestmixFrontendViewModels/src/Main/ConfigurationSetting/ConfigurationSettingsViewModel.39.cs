@@ -89,7 +89,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 formContext.AddFieldCheckBox(BestmixToken.Field_Status, x => x.Settings.DoChangeStatus, OnDoChangeStatus).TriggersOnPropertyChanged = true;
                 // allowNull is false, so once the status change is switched on for a ration, a
                 // status value must be chosen.
-                formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeStatus, statuses, null, null, OnStatusValueChanged, allowNull: false).WithDynamicIsVisible(() => Entity.Settings.DoChangeStatus).WithIndentation(25);
+                formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeStatus, statuses, null, null, OnStatusValueChanged, synchronizeSingleSelectFromListWithLookupSelectedItem: false).WithDynamicIsVisible(() => Entity.Settings.DoChangeStatus).WithIndentation(25);
             }
 
             formContext.AddFieldCheckBox(BestmixToken.Field_Template, x => x.Settings.DoChangeTemplate, OnDoChangeEdited).TriggersOnPropertyChanged = true;
@@ -304,7 +304,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                 formContext.AddFieldCheckBox(BestmixToken.Field_TypeWhenUsedInMultiblend, x => x.Settings.DoChangeTypeWhenUsedInMultiblend, OnDoChangeWhenUsedInMultiblendEdited).TriggersOnPropertyChanged = true;
                 // The multiblend type is stored by its name and may be left empty.
-                formContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.TypeWhenUsedInMultiblendName, BestmixMultiblendOptimizationType.GetAll(), OnTypeWhenUsedInMultiblendChanged, DisplayWidth.W300, allowNull: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeTypeWhenUsedInMultiblend);
+                formContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.TypeWhenUsedInMultiblendName, BestmixMultiblendOptimizationType.GetAll(), OnTypeWhenUsedInMultiblendChanged, DisplayWidth.W300, allowNullInput: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeTypeWhenUsedInMultiblend);
             }
 
             // The entity is bound and the context is published only at the end, so the view never

@@ -100,12 +100,12 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldText(
                  BestmixToken.UiLabel_Validate,
                  x => x.Settings.RecipeNutrientDeviationReportValidateTypeDisplayValue,
-                 width: DisplayWidth.W6)
+                 displayWidth: DisplayWidth.W6)
             .WithIsReadOnly(true);
         ctx.AddFieldText(
                  BestmixToken.UILabel_With,
                  x => x.Settings.ValidateWithDisplayValue,
-                 width: DisplayWidth.W6)
+                 displayWidth: DisplayWidth.W6)
             .WithIndentation(25.0)
             .WithIsReadOnly(true);
         

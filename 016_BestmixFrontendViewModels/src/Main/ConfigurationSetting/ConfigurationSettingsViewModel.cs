@@ -197,6 +197,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             }
         }
 
+        /// <summary>
+        /// The settings of the configuration being edited; the form fields bind through it.
+        /// </summary>
+        public ConfigurationSettings Settings => Entity?.Settings;
+
         public bool IsOpenedFromWizard
         {
             get => _isOpenedFromWizard;

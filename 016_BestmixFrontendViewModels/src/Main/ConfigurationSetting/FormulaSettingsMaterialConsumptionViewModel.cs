@@ -200,7 +200,7 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
         ctx.AddFieldLabel(BestmixToken.UiLabel_SortingOptions);
         ctx.AddFieldEnumLookup(BestmixToken.UiLabel_Level, x => x.Settings.SortingOptionsRecipesMethodName,
                 currentSortingOptions, async o => { await _parentViewModel.SetSettingsEnum(o, nameof(Entity.Settings.SortingOptionsRecipesMethodName)); },
-                width: DisplayWidth.Char30)
+                displayWidth: DisplayWidth.Char30)
            .WithIndentation(25d);
         ctx.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.IsSortingOptionsRecipesAscending, _parentViewModel.FlagIsDirty)
            .WithIndentation(50d);
@@ -210,7 +210,7 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
 
         ctx.AddFieldEnumLookup(BestmixToken.Navigation_Composition,
             x => x.Settings.RecipeCompositionDisplayTypeName,
-            currentCompositionMethod, SetComposition, width: DisplayWidth.Char30);
+            currentCompositionMethod, SetComposition, displayWidth: DisplayWidth.Char30);
 
 
         ctx.Entity = Entity;
@@ -238,7 +238,7 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
                         BestmixToken.Field_Pricelist,
                         x => x.Settings.PriceList,
                         await ApiClient.GetListObjects<ListIngredientPricelist>(),
-                        onChangeFunction: OnPriceListChanged)
+                        additionalOnSelectItemChanged: OnPriceListChanged)
                .WithDisplayWidth(DisplayWidth.Char60)
                .WithIndentation(25d)
                .WithDynamicIsVisible(() => _parentViewModel.ShowRecipePrices)
@@ -247,7 +247,7 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
                                 BestmixToken.Field_ForecastList,
                                 x => x.Settings.ForecastList,
                                 await ApiClient.GetListObjects<ListForecastList>(),
-                                onChangeFunction: OnForecastListChanged)
+                                additionalOnSelectItemChanged: OnForecastListChanged)
                         .WithDisplayWidth(DisplayWidth.Char60)
                         .WithIndentation(25d)
                         .WithDynamicIsEnabled(() => EnableForecastList);
@@ -258,13 +258,13 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
                         BestmixToken.Field_Pricelist,
                         x => x.Settings.PriceList,
                         await ApiClient.GetListObjects<ListIngredientPricelist>(),
-                        onChangeFunction: OnPriceListChanged)
+                        additionalOnSelectItemChanged: OnPriceListChanged)
                .WithDynamicIsVisible(() => _parentViewModel.ShowRecipePrices);
             ctx.AddFieldForeignKeyLookup(null, this,
                                 BestmixToken.Field_ForecastList,
                                 x => x.Settings.ForecastList,
                                 await ApiClient.GetListObjects<ListForecastList>(),
-                                onChangeFunction: OnForecastListChanged);
+                                additionalOnSelectItemChanged: OnForecastListChanged);
         }
         ctx.Entity = Entity;
         return ctx;
@@ -365,7 +365,7 @@ public class FormulaSettingsMaterialConsumptionViewModel : EditViewModelPartBase
                 NorrorelTranslateToken.MsgBox_DeleteEntityConfirmationTitle.WithParams(NorrorelDomainType.GetByName(nameof(Dimension)).TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization()),
                 buttons: MsgBoxButton.YesNo,
                 image: MsgBoxImage.Question,
-                defaultResult: MsgBoxResult.No) == true)
+                defaultButton: MsgBoxResult.No) == true)
         {
             // ToList takes a snapshot of the grid selection before removing, so the loop does not
             // enumerate a selection that changes as rows leave the bound collection.

@@ -150,14 +150,14 @@ public class FormulaSettingsRecipePricesViewModel : EditViewModelPartBase<Config
             // Both branches add the same lookup. With dimensions it is indented under the checkbox
             // because its enabled state follows that checkbox.
             ctx.AddFieldForeignKeyLookup<Configuration, ListForecastList>(null, this, BestmixToken.Field_ForecastList, x => x.Settings.ForecastList,
-                    await ApiClient.GetListObjects<ListForecastList>(), onSelectionChanged: OnForecastListChanged)
+                    await ApiClient.GetListObjects<ListForecastList>(), additionalOnSelectItemChanged: OnForecastListChanged)
                 .WithIndentation(25)
                 .WithDynamicIsEnabled(() => EnableForecastList);
         }
         else
         {
             ctx.AddFieldForeignKeyLookup<Configuration, ListForecastList>(null, this, BestmixToken.Field_ForecastList, x => x.Settings.ForecastList,
-                    await ApiClient.GetListObjects<ListForecastList>(), onSelectionChanged: OnForecastListChanged)
+                    await ApiClient.GetListObjects<ListForecastList>(), additionalOnSelectItemChanged: OnForecastListChanged)
                 .WithDynamicIsEnabled(() => EnableForecastList);
         }
         
@@ -257,7 +257,7 @@ public class FormulaSettingsRecipePricesViewModel : EditViewModelPartBase<Config
     private Task OnDimensionsSelectedToRemove()
     {
         if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedDimensions, BestmixToken.MsgBox_RemoveSelectedDimensionsTitle, 
-                yesNoOption: MsgBoxButton.YesNo) == true)
+                buttons: MsgBoxButton.YesNo) == true)
         {
             // The selection is copied with ToList first because removing items from
             // SelectedDimensions can change the grid's SelectedItems while the loop runs.

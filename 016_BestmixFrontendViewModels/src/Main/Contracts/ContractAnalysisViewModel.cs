@@ -750,7 +750,7 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
             context.AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.DisplayValuesOnProduct[index].Value, index == 1, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals,
                     x => OnValuesEdited(x, BestmixAnalysisBase.OnProduct))
                 .WithDecorator(x => GetCellDecoration(x.CurrentRow.DisplayValuesOnProduct[index], index == 1), GetBoundsFieldsForDecorator(index))
-                .WithDynamicIsReadonly(x => x.DisplayValuesOnProduct[index].IsReadonly)
+                .WithDynamicIsReadonly<OverlayAnalysisValue>(x => x.DisplayValuesOnProduct[index].IsReadonly)
                 .WithDynamicIsVisible(() => VisibleColumnOnProduct)
                 .WithAutomationId($"{band.Token?.TokenDefaultValue}.DisplayValuesOnProduct")
                 .Band = band;
@@ -758,7 +758,7 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
             context.AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.DisplayValuesOnDryMatter[index].Value, index == 1, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals,
                     x => OnValuesEdited(x, BestmixAnalysisBase.OnDryMatter))
                 .WithDecorator(x => GetCellDecoration(x.CurrentRow.DisplayValuesOnDryMatter[index], index == 1), GetBoundsFieldsForDecorator(index))
-                .WithDynamicIsReadonly(x => x.DisplayValuesOnDryMatter[index].IsReadonly)
+                .WithDynamicIsReadonly<OverlayAnalysisValue>(x => x.DisplayValuesOnDryMatter[index].IsReadonly)
                 .WithDynamicIsVisible(() => VisibleColumnOnDm)
                 .WithAutomationId($"{band.Token?.TokenDefaultValue}.DisplayValuesOnDryMatter")
                 .Band = band;

@@ -133,7 +133,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
                     NorrorelExceptionCode.Security.TranslateToken, 
                     MsgBoxButton.OK, 
                     MsgBoxImage.Warning, 
-                    resultSetting: MsgBoxResult.None);
+                    defaultButton: MsgBoxResult.None);
                 return false;
             }
         }

@@ -692,7 +692,7 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
 
         if (entityNotification.IsSelfOriginated && entityNotification.DomainObjectType == nameof(Parameter) && entityNotification.Action == EntityAction.Delete)
         {
-            await RefreshData(forceSave: true, triggerNotification: true);
+            await RefreshData(triggeredByNotification: true, showPendingChangesMessage: true);
         }
     }
 
@@ -706,7 +706,7 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
         {
             var commandViewRelationTables = CommandBuilder.CreateAsync(ViewRelationTables,
                                                                        () => true,
-                                                                       modifierKeys: ModifierKeys.Control);
+                                                                       modifier: ModifierKeys.Control);
 
             var buttonViewRelationTables = new NorrorelMenuButton(BestmixToken.Button_ViewRelationTables,
                                                                BestmixImage.CrossReferenceTable,

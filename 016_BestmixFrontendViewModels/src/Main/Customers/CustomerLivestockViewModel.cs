@@ -927,7 +927,7 @@ public class CustomerLivestockViewModel : EditViewModelPartBase<Customer>
                 x => x.ParameterValues[parameterValueIndex].DataType,
                 x => x.ParameterValues[parameterValueIndex].ListValues,
                 x => x.ParameterValues[parameterValueIndex].NumberOfDecimals,
-                onValueChangedXaf: arg => ParameterValueChanged(arg, parameter));
+                onGridCellUserEdited: arg => ParameterValueChanged(arg, parameter));
         }
 
         context.AddFieldDate(NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOnLocalTime, false, true);

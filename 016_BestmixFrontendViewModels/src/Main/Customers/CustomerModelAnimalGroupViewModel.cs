@@ -184,7 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
         /// <summary>
         /// Read permission falls back on the template when the customer has none of its own.
         /// </summary>
-        public bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read, skipUserCheck: false, userEmail: null, fallbackOnTemplate: true);
+        public bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read, throwExceptionIfNoPermission: false, permissionVersionName: null, filterIHasIsPrivate: true);
         public CustomerModelAnimalGroupCollectionViewModel? CollectionViewModel => Parent as CustomerModelAnimalGroupCollectionViewModel;
 
         #endregion
@@ -245,7 +245,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
 
             // The menu entry is shown only while the user may read this customer; Delete triggers
             // it for the selected row.
-            context.ContextMenuItems = new NorrorelMenuItemCollection ( new NorrorelMenuItem[] { new NorrorelMenuButton(BestmixToken.Button_RemoveAnimalGroup, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveAnimalGroupFromCustomer(context.SelectedItem), canExecuteDelegate: null, Key.Delete, ModifierKeys.None), () => HasAccessRead) });
+            context.ContextMenuItems = new NorrorelMenuItemCollection ( new NorrorelMenuItem[] { new NorrorelMenuButton(BestmixToken.Button_RemoveAnimalGroup, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveAnimalGroupFromCustomer(context.SelectedItem), canExecute: null, Key.Delete, ModifierKeys.None), () => HasAccessRead) });
             context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(CollectionViewModel.AnimalGroupsGridSettingKey);
 
             return context;

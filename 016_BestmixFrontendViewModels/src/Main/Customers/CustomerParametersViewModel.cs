@@ -190,10 +190,10 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
             .WithIsSortable(false)
             .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
             .WithDecorator(ParameterValueDecorator)
-            .WithDynamicIsReadonly(x => x.IsBlocked);
+            .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked);
 
         gridContext
-            .AddFieldLabel(NorrorelEnums.NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, order: 0)
+            .AddFieldLabel(NorrorelEnums.NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, forcePosition: 0)
             .AddFieldLabel(BestmixToken.Field_AnalysisMethod, x => x.AnalysisMethodDescription);
 
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.Customer_Edit_ParametersGrid));

@@ -55,7 +55,7 @@ public class DeleteCustomerConfirmationViewModel : DeleteConfirmationViewModel
 				row.NumNonCascadeDeleteRelations = refMapRelations.Count(x => !x.IsCascadeDelete);
 				// A customer can be deleted only with delete permission and when no relation
 				// blocks it; cascaded relations are counted but do not block.
-				row.CanBeDeleted = Permissions.HasDataPermission(row.Entity!, EntityPermission.Delete, showDialog: false) && !refMapRelations.Any(x => x.IsBlocked);
+				row.CanBeDeleted = Permissions.HasDataPermission(row.Entity!, EntityPermission.Delete, throwExceptionIfNoPermission: false) && !refMapRelations.Any(x => x.IsBlocked);
 
 				// A customer that appears twice overwrites its earlier entry instead of throwing.
 				ReferencesPerEntity[customerId] = refMapRelations;

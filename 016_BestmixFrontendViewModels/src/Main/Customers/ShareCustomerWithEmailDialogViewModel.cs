@@ -76,7 +76,7 @@ public class ShareCustomerWithEmailDialogViewModel : DialogViewModelBase, ICanCo
 
         UseModernStyle = false;
         // Defaults are 900 by 250 pixels for a dialog with a single field.
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.SharedCustomer_GetUserWithEmail_Dialog, defaultWidth: 900, defaultHeight: 250);
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.SharedCustomer_GetUserWithEmail_Dialog, defaultwidth: 900, defaultheight: 250);
         HideFooterBusySpinner = true;
     }
 

@@ -1783,7 +1783,7 @@ public abstract class
             dialogResponse = DialogProvider
                 .ShowMessageBox(this, BestmixToken.MsgBox_SavePricesWithNoPermission,
                     BestmixToken.MsgBox_SavePricesTitle,
-                    MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.No)
+                    MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.No)
                 .GetValueOrDefault();
         }
 
@@ -2246,8 +2246,8 @@ public abstract class
             .FromJson<List<int>>();
 
         await ParametricsHelper.ShowEvaluationParametricsWizard(this, ProjectTemplate, TemplateTypedId, Entity,
-            selectedFormulaIds: ids,
-            showIngredientParameters: true, customerId: Entity.CustomerId);
+            ingredientsIds: ids,
+            hasFunctionShowPrices: true, customerId: Entity.CustomerId);
     }
 
     #endregion

@@ -665,7 +665,7 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
         if (customerId > -1) {
             return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer,
                 _domainType, nameof(Entity.CustomerId), customerId.ToString(), EntityPermission.Create, false, false,
-                specificPermissionVersion: new HashSet<string> {
+                specificVersionsToCheck: new HashSet<string> {
                     PermissionVersions.HasCustomerPermissionVersion.Customer.Name
                 });
         }
@@ -723,7 +723,7 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
         NorrorelGridContext<FormulaProjectFormula> ctx = new NorrorelGridContext<FormulaProjectFormula>();
 
         ctx.AddFieldText(BestmixToken.Field_OptimizationStatus, x => x.Status)
-           .WithDecorator(FormulaProjectFormulaDecorator, x => x.OptimizationStatus);
+           .WithDecorator<FormulaProjectFormula>(FormulaProjectFormulaDecorator, x => x.OptimizationStatus);
 
         ctx.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Formula.Code, x => x.Image);
 
@@ -769,7 +769,7 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
             new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(NorrorelDomainType.GetByType<TListFormula>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Delete,
                                 CommandBuilder.CreateAsync(async _ => {
                                     await Remove(ctx.SelectedItems);
-                                }, keyGesture: Key.Delete), () => HasAccessRead) {
+                                }, key: Key.Delete), () => HasAccessRead) {
                 AutomationTokenParams = new List<NorrorelTranslateToken> { NorrorelDomainType.GetByType<TListFormula>().TranslateToken }
             },
             new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(Entity.ForFormulaType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Edit,

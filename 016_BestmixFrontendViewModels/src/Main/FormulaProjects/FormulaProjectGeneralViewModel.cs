@@ -87,7 +87,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			// value shows no customer row.
 			if (Entity.CustomerId != -1)
 			{
-				context.AddFieldText(BestmixToken.Field_Customer, x => x.Customer, 300).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Customer);
+				context.AddFieldText(BestmixToken.Field_Customer, x => x.Customer, DisplayWidth.Medium).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Customer);
 			}
 
 			// The lookup source is a lambda, so the customer's current locations are read each
@@ -98,20 +98,20 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			// Location and animal group are shown only when the entity's customer has an Id above
 			// zero. Entity.Customer is dereferenced here without a null check, unlike the lambda
 			// above.
-			context.AddFieldLookupedit(BestmixToken.Field_Location, x => x.LocationCode, locationListGridContext, 300, SetLocation).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Location).WithIsVisible(Entity.Customer.Id > 0);
+			context.AddFieldLookupedit(BestmixToken.Field_Location, x => x.LocationCode, locationListGridContext, DisplayWidth.Medium, SetLocation).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Location).WithIsVisible(Entity.Customer.Id > 0);
 
 			var animalGroupListGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity?.Customer?.AnimalGroups);
 			animalGroupListGridContext.UserSettings = this.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Project_Intermediate_AnimalGroupLookupGrid);
 			animalGroupListGridContext.UserSettingsForLookupEdit = this.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Project_Intermediate_AnimalGroupLookup);
 
 
-			context.AddFieldLookupedit(BestmixToken.Field_AnimalGroup, x => x.AnimalGroupCode, animalGroupListGridContext, 300, SetAnimalGroup).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.AnimalGroup).WithIsVisible(Entity.Customer.Id > 0);
+			context.AddFieldLookupedit(BestmixToken.Field_AnimalGroup, x => x.AnimalGroupCode, animalGroupListGridContext, DisplayWidth.Medium, SetAnimalGroup).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.AnimalGroup).WithIsVisible(Entity.Customer.Id > 0);
 
 
 
-			context.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.TranslateToken.TokenTranslatedValue, 300).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Type);
-			context.AddFieldText(BestmixToken.Field_Template, x => x.FormulaProjectTemplate, 300).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Template);
-			context.AddFieldText(BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, 300).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.AnimalType);
+			context.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.TranslateToken.TokenTranslatedValue, DisplayWidth.Medium).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Type);
+			context.AddFieldText(BestmixToken.Field_Template, x => x.FormulaProjectTemplate, DisplayWidth.Medium).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Template);
+			context.AddFieldText(BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, DisplayWidth.Medium).WithIsOneWayBinding().WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.AnimalType);
 
 
 
@@ -127,7 +127,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 				listCustomer)
 				.WithKey(FormFieldKeys.FormulaProjectFormFieldKey.ReportCustomer);
 
-			context.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, 600)
+			context.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, DisplayWidth.Large)
 				.WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Memo)
 				.DisplayHeightInPixels = 200;
 

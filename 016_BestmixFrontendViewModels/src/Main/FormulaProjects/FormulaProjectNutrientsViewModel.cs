@@ -818,35 +818,35 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
             visualOverlayDetailCtx.AddFieldCheckBox(BestmixToken.Field_Use, x => x.NutrientConstraint.Use, true,
                     arg => SetFormulaNutrientValue(nameof(NutrientConstraint.Use), arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             visualOverlayDetailCtx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.NutrientConstraint.VisualMinimum, true,
                     x => x.NumberOfDecimals, arg => SetFormulaNutrientValue(nameof(NutrientConstraint.VisualMinimum), arg))
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(NutrientConstraint.VisualMinimum)), toExclude)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             visualOverlayDetailCtx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.NutrientConstraint.VisualMaximum, true,
                     x => x.NumberOfDecimals, arg => SetFormulaNutrientValue(nameof(NutrientConstraint.VisualMaximum), arg))
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(NutrientConstraint.VisualMaximum)), toExclude)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             // Target is editable only when the function for managing nutrient targets is
             // available, and never on read-only rows.
             visualOverlayDetailCtx.AddFieldNumeric(BestmixToken.Field_Target, x => x.NutrientConstraint.VisualTarget, HasFunctionManageNutrientTargets,
                     x => x.NumberOfDecimals, arg => SetFormulaNutrientValue(nameof(NutrientConstraint.VisualTarget), arg))
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(NutrientConstraint.VisualTarget)), toExclude)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             // Lower and upper limits share one function flag.
             visualOverlayDetailCtx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.NutrientConstraint.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits,
                     x => x.NumberOfDecimals, arg => SetFormulaNutrientValue(nameof(NutrientConstraint.VisualLowerLimit), arg))
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(NutrientConstraint.VisualLowerLimit)), toExclude)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             visualOverlayDetailCtx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.NutrientConstraint.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits,
                     x => x.NumberOfDecimals, arg => SetFormulaNutrientValue(nameof(NutrientConstraint.VisualUpperLimit), arg))
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(NutrientConstraint.VisualUpperLimit)), toExclude)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+                .WithDynamicIsReadonly<FormulaProjectNutrientsDetailRow>(x => x.IsReadonly);
 
             visualOverlayDetailCtx.AddFieldNumeric(BestmixToken.Field_DifferenceAbs, x => x.VisualDifferenceAbsolute, false,
                 x => x.NumberOfDecimals);
@@ -900,8 +900,8 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
                 current.NutrientConstraint?.LowerLimitFromEquation, current.NutrientConstraint?.UpperLimitFromEquation,
                 current.NutrientConstraint?.TargetFromEquation, current.SupplyFromEquation,
                 current.CalculatedDisplayValueOnType,
-                hasFunctionManageNutrientTargets: HasFunctionManageNutrientTargets,
-                targetValue: target
+                errorOnRow: HasFunctionManageNutrientTargets,
+                target: target
             );
 
             return CommonGridCellDecorators.RestrictionsDecorator(param);

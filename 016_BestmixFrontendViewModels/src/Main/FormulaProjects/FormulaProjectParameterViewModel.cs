@@ -150,7 +150,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             // from a null text.
             string weightUnitDescriptionOrEmpty = workingDataSet.UnitSystem?.CompositionUnit.DescriptionOrNoDescription;
 
-            ctx.AddFieldNumeric(BestmixToken.Field_BatchWeight, p => p.VisualBatchWeight, width: (DisplayWidth)150, onAfterValueChanged: SetBatchWeight)
+            ctx.AddFieldNumeric(BestmixToken.Field_BatchWeight, p => p.VisualBatchWeight, displayWidth: (DisplayWidth)150, onFieldUserEdited: SetBatchWeight)
                 .WithKey(FormulaProjectFormFieldKey.BatchWeight)
                 .WithPostfixToken(NorrorelTranslateToken.FromText(weightUnitDescriptionOrEmpty))
                 .WithNumberOfDecimals(2);

@@ -83,7 +83,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
                 UserSettingKey.Project_ResultParametersWindow.Name);
 
             // 800 by 600 applies only when no stored setting exists for this key yet.
-            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultWidth: 800, defaultHeight: 600);
+            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(userSettingKey, defaultwidth: 800, defaultheight: 600);
         }
 
         public void Refresh(TFormulaProject entity, InputResultParametersViewModel<TFormulaProject> inputResultParametersViewModel)

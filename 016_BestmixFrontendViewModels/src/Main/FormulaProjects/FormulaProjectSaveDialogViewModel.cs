@@ -108,7 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             // FormulaProject is set first because the change checks and the title below read it.
             FormulaProject = formulaSaveDialogArg.FormulaProject;
             WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.FormulaProject_SaveDialog
-              , defaultWidth: 800, defaultHeight: 600);
+              , defaultwidth: 800, defaultheight: 600);
             UseModernStyle = false;
             FormulaProjectSaveDialogArg = formulaSaveDialogArg;
             // Checked by default only for the two settings that default to saving; any other value

@@ -129,7 +129,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
               return null;
             })
             .WithSimpleLookUp()
-            .WithDynamicTooltipBindingPath(x => x.Values[index].AvailableTokenTranslatedValue)
+            .WithDynamicTooltipBindingPath<SideBySideCompositionRow>(x => x.Values[index].AvailableTokenTranslatedValue)
             .WithIsDynamic()
             .WithIsEditable(!isReadOnlyField)
             .HeaderBackgroundColor = BestmixFormulaOptimizationStatus.GetColorByStatusName(formula.OptimizationStatusName);

@@ -296,7 +296,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
         private NorrorelFilter<IngredientWithCustomerOverlay> GetIngredientFilter()
         {
-            var filterBaseAndSpecific = CommonFilters.CreateBaseAndSpecificCustomerFilter<IngredientWithCustomerOverlay>(Project, useProjectCustomer: true);
+            var filterBaseAndSpecific = CommonFilters.CreateBaseAndSpecificCustomerFilter<IngredientWithCustomerOverlay>(Project, includeBaseCustomer: true);
             var siteFilter = FilterHelper.GetIngredientSiteFilters<ListIngredient>();
             return new NorrorelFilter<IngredientWithCustomerOverlay>(NorrorelBooleanOperator.And, filterBaseAndSpecific, siteFilter);
         }        
@@ -311,7 +311,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             }
             
             var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipe(), useSites: true);
-            var currentFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListRecipe>(Project, useProjectCustomer: true);
+            var currentFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListRecipe>(Project, includeBaseCustomer: true);
             viewModel.Filter = currentFilter;
 
             viewModel.EntitiesSelected += async (sender, args) =>

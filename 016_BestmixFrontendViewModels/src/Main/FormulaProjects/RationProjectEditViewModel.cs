@@ -502,7 +502,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			var helper = new ReportWizardHelper<RationProject, ListRationProject>(this, true, this);
 			// Only report definitions selected in the ration project template are offered.
 			List<int> reportDefinitionIds = ((RationProjectTemplate)ProjectTemplate).ReportDefinitionSelections.Select(rd => rd.ReportDefinitionId).ToList();
-			await helper.ShowReportWizard(Entity, new NorrorelFilter<ListReportDefinition>(target: x => x.Id, reportDefinitionIds), additionalFormulaProjectIds: additionalFormulaProjectIds);
+			await helper.ShowReportWizard(Entity, new NorrorelFilter<ListReportDefinition>(filterProperty: x => x.Id, reportDefinitionIds), additionalFormulaProjectIds: additionalFormulaProjectIds);
 		}
 
 		public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
@@ -537,7 +537,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			// no longer use.
 			if (Entity.HasRemovedMaterials)
 			{
-				DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_FormulaProjectMaterialPermissionsMessage, NorrorelTranslateToken.NullToken, MsgBoxButton.OK, MsgBoxImage.Warning, topMost: false, translateContent: false, defaultResult: MsgBoxResult.Yes);
+				DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_FormulaProjectMaterialPermissionsMessage, NorrorelTranslateToken.NullToken, MsgBoxButton.OK, MsgBoxImage.Warning, showAsPopup: false, disableOwner: false, defaultButton: MsgBoxResult.Yes);
 			}
 
 			// Site flags and prices must be reapplied after each reload, since the reload replaces

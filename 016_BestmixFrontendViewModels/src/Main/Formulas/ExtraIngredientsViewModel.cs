@@ -36,7 +36,7 @@ public class ExtraIngredientsViewModel<TFormula> : DialogViewModelBase, ICanCanc
         _product = product;
         _defaultConstraintTypeName = defaultConstraintTypeName;
         _parentViewModel = parentViewModel;
-        CustomButtons.Add(new DialogButton(BestmixToken.Button_Ok, CommandBuilder.CreateAsync(Save, () => true), style: ButtonColorStyle.Primary));
+        CustomButtons.Add(new DialogButton(BestmixToken.Button_Ok, CommandBuilder.CreateAsync(Save, () => true), colorStyle: ButtonColorStyle.Primary));
         UseModernStyle = false;
     }
 

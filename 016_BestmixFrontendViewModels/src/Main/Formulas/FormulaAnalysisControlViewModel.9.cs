@@ -394,7 +394,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
         // TriggerRecalculateFormula is set so the formula is recalculated as part of this call.
         // The rebind and chart refresh below depend on the recalculated results.
         var arg1 = new FormulaSetNutrientValueArg(bestmixAnalysisSet.Name, fieldName,
-            valueArgs, TriggerRecalculateFormula: true);
+            valueArgs, updateClones: true);
 
         // Project formulas go through the API function and all other formulas through the shared
         // function; both receive the same argument.

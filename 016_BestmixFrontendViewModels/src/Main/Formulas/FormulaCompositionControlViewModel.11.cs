@@ -51,7 +51,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             if (selection.Count != 1)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OneMaterialMustBeSelected, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, checkCancelExecuteDelegate: false);
+                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OneMaterialMustBeSelected, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, showAsPopup: false);
             }
             else
             {
@@ -64,11 +64,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // Check replace allowed
                 if (material.IsProductMaterial)
                 {
-                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NotAllowedReplaceMaterialFromProduct, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, checkCancelExecuteDelegate: false);
+                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NotAllowedReplaceMaterialFromProduct, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, showAsPopup: false);
                 }
                 else if (_formulaOpenedFrom == FormulaOpenedFrom.Multiblend_MainRecipe && !material.IsTopLevel)
                 {
-                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NotAllowedReplaceMaterialInIncludeFromMultiblend, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, checkCancelExecuteDelegate: false);
+                    DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NotAllowedReplaceMaterialInIncludeFromMultiblend, BestmixToken.MsgBox_ReplaceMaterialTitle, MsgBoxButton.OK, MsgBoxImage.Warning, showAsPopup: false);
                 }
                 else
                 {
@@ -234,7 +234,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // instead of copying the first item.
             if (CompositionContext.SelectedItems.Count != 1)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCanOnlySelectOneRecipeToCopy, BestmixToken.Button_CopyAndAddSubRecipe, MsgBoxButton.OK, MsgBoxImage.Exclamation, checkCancelExecuteDelegate: false);
+                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCanOnlySelectOneRecipeToCopy, BestmixToken.Button_CopyAndAddSubRecipe, MsgBoxButton.OK, MsgBoxImage.Exclamation, showAsPopup: false);
                 return;
             }
 
@@ -243,7 +243,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             if (await FormulaCompositionViewModel.FormulaEditViewModel.HasPendingChanges())
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCannotCopyAndAddSaveFirst.WithParams(Formula.GetMappedDomainType().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), BestmixToken.Button_CopyAndAddSubRecipe, MsgBoxButton.OK,
-                    MsgBoxImage.Exclamation, checkCancelExecuteDelegate: false);
+                    MsgBoxImage.Exclamation, showAsPopup: false);
                 return;
             }
 
@@ -266,14 +266,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             if (CompositionContext.SelectedItems.Count != 1)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCanOnlySelectOneRecipeToCopy, BestmixToken.Button_CopyAndReplaceSubRecipe, MsgBoxButton.OK, MsgBoxImage.Exclamation, checkCancelExecuteDelegate: false);
+                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCanOnlySelectOneRecipeToCopy, BestmixToken.Button_CopyAndReplaceSubRecipe, MsgBoxButton.OK, MsgBoxImage.Exclamation, showAsPopup: false);
                 return;
             }
 
             if (await FormulaCompositionViewModel.FormulaEditViewModel.HasPendingChanges())
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_YouCannotCopyAndReplaceSaveFirst.WithParams(Formula.GetMappedDomainType().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), BestmixToken.Button_CopyAndReplaceSubRecipe,
-                    MsgBoxButton.OK, MsgBoxImage.Exclamation, checkCancelExecuteDelegate: false);
+                    MsgBoxButton.OK, MsgBoxImage.Exclamation, showAsPopup: false);
                 return;
             }
 
@@ -397,7 +397,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 throw new ArgumentException("Cannot remove sub-level materials");
             }
 
-            var proceed = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveMaterialsProportionally, BestmixToken.MsgBox_RemoveMaterialsProportionallyTitle, MsgBoxButton.YesNo, MsgBoxImage.Question, checkCancelExecuteDelegate: false);
+            var proceed = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveMaterialsProportionally, BestmixToken.MsgBox_RemoveMaterialsProportionallyTitle, MsgBoxButton.YesNo, MsgBoxImage.Question, showAsPopup: false);
             if (proceed == true)
             {
                 var parentFormulaTypedId = Formula.GetTypedId();

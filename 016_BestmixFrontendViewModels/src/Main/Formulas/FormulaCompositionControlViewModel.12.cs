@@ -93,10 +93,10 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         // the General permission version, the other the Customer one.
         bool shouldShowCustomerTypeRecipeCopy =
             Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.Create,
-                versionsToCheck: new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name });
+                specificVersionsToCheck: new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name });
         bool shouldShowCustomerTypeReplaceRecipeCopy =
             Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Recipe, EntityPermission.Create,
-                versionsToCheck: new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
+                specificVersionsToCheck: new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
 
         CompositionRow selectedItem = CompositionContext.SelectedItem;
         var originalRecipe = Formula.GetSubFormula(CompositionContext.SelectedItem.MaterialTypedId);
@@ -115,7 +115,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         await DialogProvider.ShowDialog(new SelectCopyMethodFromEntityDialogViewModel<FormulaEditViewModel<TFormula>>(
             formEditViewVm,
             originalListObject, shouldShowCustomerTypeRecipeCopy, shouldShowCustomerTypeReplaceRecipeCopy,
-            isCopyActionForLineRecipe: false, isCopyActionForConcentrate: true, isReplaceInDeclarationCase: false,
+            canCopyToExisting: false, allowCopyToNew: true, allowCopyToExisting: false,
             afterCopyAction, afterRecipeCopiedArg), formEditViewVm);
     }
     /// <returns>
@@ -310,7 +310,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             if (_ownMaterialsHelper != null)
                 foreach (CompositionRow row in selection)
                     _ownMaterialsHelper.RemoveIngredientsFromOwnMaterialDictionary(row.MaterialTypedId,
-                        row.ParentFormulaTypedId, newCompositionRowValues: null);
+                        row.ParentFormulaTypedId, removedParentFormulaTypedId: null);
 
 
             var materials = new List<FormulaMaterialArg>();

@@ -320,14 +320,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.SwingMin,
                                                        x => x.VisualSwingMinimum,
-                                                       withIsSummable: false,
+                                                       isEditable: false,
                                                        _compositionDecimals)
                                       .WithDecorator(x => ValueDecoratingSwingMinimum(x),
                                                      limitsBindingExpressions);
 
                     ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.SwingMax,
                                                        x => x.VisualSwingMaximum,
-                                                       withIsSummable: false,
+                                                       isEditable: false,
                                                        _compositionDecimals)
                                       .WithDecorator(x => ValueDecoratingSwingMaximum(x),
                                                      limitsBindingExpressions);
@@ -1352,7 +1352,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                  FormulaOpenedFrom.CreateSubRecipe,
                                                  FormulaOpenedFrom.MergeSubRecipe
                                              ]),
-                                         changedEvent: (x, y) => ConstraintTypeChanged(x, y))
+                                         selectedItemChanged: (x, y) => ConstraintTypeChanged(x, y))
                     .WithDynamicIsReadonly<CompositionRow>(x => x.IsTypeReadOnly);
 
                 if ( _formulaOpenedFrom
@@ -1440,7 +1440,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         ctx.AddFieldNumeric(GridFieldKeys
                                 .FormulaCompositionGridFieldKey.CostPerUnit,
                                 x => x.MaterialConstraint.VisualCostUnit,
-                                withIsSummable: false,
+                                isEditable: false,
                                 _priceValuesDecimals);
 
                         if (_isOpenedFromMultiblend)
@@ -1448,19 +1448,19 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             ctx.AddFieldNumeric(GridFieldKeys
                                     .FormulaCompositionGridFieldKey.StdCostPerUnit,
                                     x => x.MaterialConstraint.VisualStdCostPerUnit,
-                                    withIsSummable: false,
+                                    isEditable: false,
                                     _priceValuesDecimals);
                         }
 
                         ctx.AddFieldNumeric(GridFieldKeys
                                 .FormulaCompositionGridFieldKey.From,
                                 x => x.MaterialConstraint.VisualCostFrom,
-                                withIsSummable: false,
+                                isEditable: false,
                                 _compositionDecimals);
                         ctx.AddFieldNumeric(GridFieldKeys
                                 .FormulaCompositionGridFieldKey.Till,
                                 x => x.MaterialConstraint.VisualCostTill,
-                                withIsSummable: false,
+                                isEditable: false,
                                 _compositionDecimals);
 
                         if (!_isUsedInProject && _formulaOpenedFrom
@@ -1472,12 +1472,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             ctx
                                 .AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.LowerPrice,
                                                  x => x.MaterialConstraint.VisualLowerPrice,
-                                                 withIsSummable: false,
+                                                 isEditable: false,
                                                  _priceValuesDecimals);
                             ctx
                                 .AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.UpperPrice,
                                                  x => x.MaterialConstraint.VisualUpperPrice,
-                                                 withIsSummable: false,
+                                                 isEditable: false,
                                                  _priceValuesDecimals);
                         }
 
@@ -1554,7 +1554,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                     ctx
                         .AddFieldNumeric(BestmixToken.Field_DMMaterial,
-                                         x => x.CompositionValue.VisualDMMaterial, false, withNumberOfDecimals: numberOfDecimalsForDryMatter)
+                                         x => x.CompositionValue.VisualDMMaterial, false, numberOfDecimals: numberOfDecimalsForDryMatter)
                         .Key = GridFieldKeys.FormulaCompositionGridFieldKey.DMMaterial;
                 }
 
@@ -1589,8 +1589,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                             x => x.PrintOptionType,
                                             printOptions, filterPossibilities,
                                             x => x.PossiblePrintOptionsValue, true,
-                                            changedEvent: (x, y) => PrintOptionChanged(x, y),
-                                            hasNoValue: true)
+                                            selectedItemChanged: (x, y) => PrintOptionChanged(x, y),
+                                            allowNullInput: true)
                         .WithDynamicIsReadonly<CompositionRow>(x => x.IsPrintOptionReadonly)
                         .WithIsEditable(!_isReadOnly)
                         .ShowClearButton = true;
@@ -1935,7 +1935,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         }
 
                         var hasContextGUIEnzymesFeature =
-                            Permissions.HasFeature(BestmixFeature.Enzymes, raiseExceptionWhenNot: false);
+                            Permissions.HasFeature(BestmixFeature.Enzymes, throwExceptionIfNoPermission: false);
 
                         if (_formulaOpenedFrom
                            .IsNoneOf([

@@ -54,14 +54,14 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         // backend call.
         if (selectedItem == null || selectedItem.MaterialConstraint.IsEnzyme == false)
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_EnzymeEvaluationNoEnzymeSelected, BestmixToken.Field_EnzymeEvaluation, MsgBoxButton.OK, MsgBoxImage.Information, push: false, pop: false, defaultResult: MsgBoxResult.Ok);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_EnzymeEvaluationNoEnzymeSelected, BestmixToken.Field_EnzymeEvaluation, MsgBoxButton.OK, MsgBoxImage.Information, showAsPopup: false, disableOwner: false, defaultButton: MsgBoxResult.Ok);
             return;
         }
 
         // Product materials cannot be evaluated, so this also stops before the call.
         if (selectedItem.IsProductMaterial)
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_EnzymeEvaluationOnProductMaterialNotPossible, BestmixToken.Field_EnzymeEvaluation, MsgBoxButton.OK, MsgBoxImage.Information, push: false, pop: false, defaultResult: MsgBoxResult.Ok);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_EnzymeEvaluationOnProductMaterialNotPossible, BestmixToken.Field_EnzymeEvaluation, MsgBoxButton.OK, MsgBoxImage.Information, showAsPopup: false, disableOwner: false, defaultButton: MsgBoxResult.Ok);
             return;
         }
 
@@ -91,7 +91,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         // the title parameter is null.
         var ingredients = await ApiClient.GetListObjects<ListIngredient>(ApiFilter.ForField(nameof(Ingredient.Id), materialTypedId.Id));
         var firstIngredient = ingredients.FirstOrDefault();
-        var dialogContext = new FormDialogViewModel(BestmixToken.Field_EnzymeEvaluationFor.WithParams(firstIngredient?.DisplayValue), null, BestmixImage.Enzyme, width: 800, height: 600)
+        var dialogContext = new FormDialogViewModel(BestmixToken.Field_EnzymeEvaluationFor.WithParams(firstIngredient?.DisplayValue), null, BestmixImage.Enzyme, defaultwidth: 800, defaultheight: 600)
         {
             UseModernStyle = false
         };

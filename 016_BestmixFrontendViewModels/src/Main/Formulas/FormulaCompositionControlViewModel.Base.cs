@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 // The old rows and the selection are cleared before a rebuild, so rows from an
                 // earlier formula cannot remain.
-                Clear(clearSelection: true);
+                Clear(initialized: true);
                 IsNewlyCreatedEntity = Formula.IsNew;
 
                 BuildOtherComposition = buildOtherComposition;

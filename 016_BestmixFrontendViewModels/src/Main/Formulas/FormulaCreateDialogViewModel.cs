@@ -286,8 +286,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private NorrorelMenuItemCollection CreateButtons()
         {
             NorrorelMenuItemCollection menuItems = new NorrorelMenuItemCollection();
-            menuItems.Add(ButtonBuilder.CreateSaveOpenButton(this, () => true, order: 10));
-            menuItems.Add(ButtonBuilder.CreateCloseButton(this, () => true, order: 50));
+            menuItems.Add(ButtonBuilder.CreateSaveOpenButton(this, () => true, priority: 10));
+            menuItems.Add(ButtonBuilder.CreateCloseButton(this, () => true, priority: 50));
             return menuItems;
         }
 
@@ -323,14 +323,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // matching CalledFromProject.
             FormulaIntermediate = await new FormulaCreateHelper<TFormula>(this)
                 .CreateNew(type, templateId, CustomerFilter, customerIsReadonly,
-                    isCustomerSpecific, pricelistIsReadOnly, withProjectParameters: projectCustomerId.HasValue, newFormulaHasToBeEdited: false,
-                    createNewFormulaParentData: createNewFormulaParentData);
+                    isCustomerSpecific, pricelistIsReadOnly, isCalledFromProject: projectCustomerId.HasValue, isCalledFromManageSubRecipe: false,
+                    parentData: createNewFormulaParentData);
 
             Entity = FormulaIntermediate.Entity;
             // 1000 by 900 is used for the window when no stored setting exists yet.
             WindowUserSetting =
                 UserSettingsService.Controls.GetOrCreateUserSettingForWindow(GetOrCreateUserTemplateKey(
-                    UserSettingKey.Formula_Create_Dialog), width: 1000, height: 900);
+                    UserSettingKey.Formula_Create_Dialog), defaultwidth: 1000, defaultheight: 900);
 
             CreateNewGridUserSettings =
                 UserSettingsService.Controls.GetOrCreateUserSetting(
@@ -456,7 +456,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     var result = await _entityLockHelper.CheckForLockConflicts(
                         EntityLockActionType.Creating(Entity), formulaTypeIds,
-                        parentEntity: this);
+                        dialogOwner: this);
 
                     // A true result means a conflicting lock was found, so the save is abandoned
                     // and the dialog stays open.
@@ -496,7 +496,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             catch (NorrorelException ex) when (ex.Code == NorrorelExceptionCode.Security)
             {
                 DialogProvider.ShowMessageBox(this,
-                    translateToken: NorrorelTranslateToken.SaveNoCreateRightsOnTemplate,
+                    message: NorrorelTranslateToken.SaveNoCreateRightsOnTemplate,
                     NorrorelExceptionCode.Security.TranslateToken, MsgBoxButton.OK, MsgBoxImage.Error);
                 return false;
             }
@@ -533,7 +533,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         .TokenTranslatedValue);
             }
 
-            DialogProvider.ShowMessageBox(this, translateToken: sb.ToString().AsToken(),
+            DialogProvider.ShowMessageBox(this, message: sb.ToString().AsToken(),
                 NorrorelTranslateToken.MsgBox_SaveFailedTitle, MsgBoxButton.OK, MsgBoxImage.Error);
         }
 

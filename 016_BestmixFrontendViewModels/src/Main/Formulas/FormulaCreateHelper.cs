@@ -95,7 +95,7 @@ public class FormulaCreateHelper<TFormula> where TFormula : Formula, new()
         }
 
         FormulaIntermediateViewModel<TFormula> formulaIntermediate = new FormulaIntermediateViewModel<TFormula>(entity, _viewModel, customerFilter, pricelistIsReadOnly, customerIsReadonly, isCustomerSpecific);
-        await formulaIntermediate.Initialize(isCalledFromProject, forIntermediateSaveHistory: false, isCalledFromManageSubRecipe, forClone: false);
+        await formulaIntermediate.Initialize(isCalledFromProject, isCalledFromCopy: false, isCalledFromManageSubRecipe, isCopyToExisting: false);
 
         return formulaIntermediate;
     }

@@ -420,7 +420,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
 
         string valueFieldBindingPath = GetValueFieldBindingPath(SelectedLabelingComponent.QuidRule);
 
-        NorrorelGridField valueField = context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, valueFieldBindingPath, false, decimals, numericStep: null)
+        NorrorelGridField valueField = context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, valueFieldBindingPath, false, decimals, onGridCellUserEdited: null)
             .WithIsOneWayBinding(true)
             .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.IsRemoved);
 

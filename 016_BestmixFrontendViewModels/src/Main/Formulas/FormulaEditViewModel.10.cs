@@ -214,7 +214,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // Sub-formulas with Id -1 are skipped by the read-permission check; every other
             // included sub-formula must be readable.
-            var hasMissingSubFormulaReadPermissions = Entity.IncludedSubFormulas.Where(x => x.Id != -1).Any(subFormula => Permissions.HasDataPermission(subFormula, EntityPermission.Read, checkInObjectState: false) == false);
+            var hasMissingSubFormulaReadPermissions = Entity.IncludedSubFormulas.Where(x => x.Id != -1).Any(subFormula => Permissions.HasDataPermission(subFormula, EntityPermission.Read, throwExceptionIfNoPermission: false) == false);
 
             return !hasBlockedFormulas && !hasMissingSubFormulaReadPermissions;
         }

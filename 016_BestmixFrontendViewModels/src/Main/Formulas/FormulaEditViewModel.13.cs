@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     // The screens are refreshed whether the equations succeeded or failed, because
                     // an equation may have changed values before it threw.
-                    await RefreshInformationOnTopCompositionAndAnalysis(updateFormulaAnalysisToo: false);
+                    await RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
                     await RefreshNutritionalInfoCharts();
                     RefreshPriceComparisonData();
                     if (FormulaCompositionViewModel is not null)
@@ -190,7 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var response = await ExecuteSharedFunction<TFormula>(
                 _equationExecutor,
                     Entity!,
-                    functionArgument: new FormulaExecuteEquationArg(equationContextMap, recalculateMixerValues: false, updateMixerValues: false, Entity!.RecalculateTotalTo100Percent));
+                    functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
 
             if (_onEquationExecuted is not null)
             {
@@ -220,7 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var response = await ExecuteSharedFunction<TFormula>(
                 _equationExecutor,
                 Entity!,
-                functionArgument: new FormulaExecuteEquationArg(equationContextMap, recalculateMixerValues: false, updateMixerValues: false, Entity!.RecalculateTotalTo100Percent));
+                functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
 
             responses.Add(mainFormulaTypedId, response);
 
@@ -236,7 +236,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     response = await ExecuteSharedFunction(
                         _equationExecutor,
                             formula,
-                            functionArgument: new FormulaExecuteEquationArg(equationContextMap, recalculateMixerValues: false, updateMixerValues: false, formula.RecalculateTotalTo100Percent));
+                            functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
 
                     responses.Add(formula.GetTypedId(), response);
 
@@ -378,7 +378,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     var response = await ExecuteSharedFunction(
                          _equationExecutor,
                              formula,
-                             functionArgument: new FormulaExecuteEquationArg(equationContextMap, recalculateMixerValues: false, updateMixerValues: false, formula.RecalculateTotalTo100Percent));
+                             functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
 
                     OnAfterEvaluationEquationExecuted(response, formula);
                 }
@@ -405,7 +405,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // partway, because earlier formulas may already have changed.
                 if (FormulaCompositionViewModel is not null)
                 {
-                    await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(updateFormulaAnalysisToo: false);
+                    await FormulaCompositionViewModel.RefreshCompositionAndAnalysis(rebuildCompositionGrid: false);
                 }
                 if (FormulaConsolidatedCompositionViewModel is not null)
                 {

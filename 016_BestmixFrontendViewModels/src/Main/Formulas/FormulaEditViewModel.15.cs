@@ -227,7 +227,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 				// alwaysExecute and useDescAndCode make the server refresh descriptions from
 				// description and code each time; a false reply means no update rights on a
 				// product master.
-				var productMasterUpdateArgs = new FormulaUpdateProductMasterDescriptionsArg(lightWeightRecipes, alwaysExecute: true, useDescAndCode: true);
+				var productMasterUpdateArgs = new FormulaUpdateProductMasterDescriptionsArg(lightWeightRecipes, alwaysUpdate: true, isPostProcessing: true);
 				var jsonResp = await ExecuteFunction(ApiFunction.RecipeUpdateProductMasterDescriptionsIfNecessary, recipe, productMasterUpdateArgs);
 				if (!jsonResp.Result.Json.FromJson<bool>())
 				{

@@ -98,7 +98,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 // Nutrients are not rebuilt here; the composition and analysis refresh at the end
                 // covers them.
-                await FormulaCompositionViewModel.BuildComposition(shouldBuildNutrients: false);
+                await FormulaCompositionViewModel.BuildComposition(rebuildGrid: false);
             }
 
             if (FormulaParameterViewModel != null)
@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             //Zet de nutrient extra informatie alleen in beeld als we niet in een product zitten waar het product zijn formulering volgt 
             bool showNutrientExtraInfo = !IsOpenedFromOtherEntity && Controller.ShowReference;
             ExtraInformationViewModel
-                .Initialize(Entity, FormulaRelatedTemplate, hasTimespansPrices: false, isReferenceNutrientVisible: showNutrientExtraInfo);
+                .Initialize(Entity, FormulaRelatedTemplate, initializeCollectionsBeforeExtraInfo: false, showReferenceValues: showNutrientExtraInfo);
         }
 
         public virtual async Task UpdateIncludedRecipes(OverwritableCollection<Recipe> includedSubRecipes, OverwritableCollection<Product> includedSubProducts, Formula formula)

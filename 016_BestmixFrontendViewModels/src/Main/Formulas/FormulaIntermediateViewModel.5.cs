@@ -80,7 +80,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         if (_appSettings.UseRecipeVersions)
         {
-            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Version, displayWidth: DisplayWidth.Width150).WithIsReadOnly(true)
+            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Version, width: DisplayWidth.Width150).WithIsReadOnly(true)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.Version);
         }
 
@@ -210,7 +210,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         // Status is added with Add permission and the copy flag. A copied formula may therefore
         // get different status choices than an edited one.
-        await Helpers.FormulaFormContextHelper.AddStatusField(context, _appSettings, this, EntityPermission.Create, false, false, PermissionVersionName, null, isCopy: _isCalledFromCopy);
+        await Helpers.FormulaFormContextHelper.AddStatusField(context, _appSettings, this, EntityPermission.Create, false, false, PermissionVersionName, null, isCalledFromCopy: _isCalledFromCopy);
 
         // This tests the context type, not the entity. Recipe-only fields go only on a form typed
         // for Recipe.
@@ -243,7 +243,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.LivestockStage);
         }
 
-        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Sequence, x => x.Sequence, displayWidth: DisplayWidth.Width150).WithKey(FormFieldKeys.FormulaFormFieldKey.Sequence);
+        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Sequence, x => x.Sequence, width: DisplayWidth.Width150).WithKey(FormFieldKeys.FormulaFormFieldKey.Sequence);
         // The report customer draws on every customer, with no permission filtering. The editable
         // Customer lookup above is narrowed by permission instead.
         context.AddFieldForeignKeyLookup(this, this, Field_ReportCustomer, x => x.ReportCustomer, allCustomers, null, NorrorelApiFunction.Nothing, OnReportItemChanged, false, false, null, false, false, null, true)
@@ -306,14 +306,14 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         // All types may display Totalweight and Batchweight
         var totalWeight = context.AddFieldNumeric(Field_TotalWeight, x => x.VisualTotalWeight,
-                displayWidth: DisplayWidth.Width150, onItemChanged: SetTotalWeight)
+                displayWidth: DisplayWidth.Width150, onFieldUserEdited: SetTotalWeight)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.TotalWeight)
             .WithIsVisible(Entity is Ration && Entity.IsPercentual);
         totalWeight.PostfixToken = NorrorelTranslateToken.FromText(unit);
         totalWeight.NumberOfDecimals = 2;
 
         var batchWeight = context.AddFieldNumeric(Field_BatchWeight, x => x.VisualBatchWeight,
-                displayWidth: DisplayWidth.Width150, onItemChanged: SetBatchWeight)
+                displayWidth: DisplayWidth.Width150, onFieldUserEdited: SetBatchWeight)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.BatchWeight);
         batchWeight.PostfixToken = NorrorelTranslateToken.FromText(unit);
         batchWeight.NumberOfDecimals = 2;

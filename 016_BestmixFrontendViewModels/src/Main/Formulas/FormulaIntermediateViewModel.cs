@@ -487,7 +487,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 nameof(Formula.FolderId), 
                 requiredPermission,
                 new HashSet<string> { Entity.PermissionVersionName ?? PermissionVersionName },
-                isChildRequired: true);
+                takePermissionFromList: true);
             
             // Only folders are sorted by display value. Sites and animal types keep the order
             // returned by the permission filter.
@@ -515,7 +515,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 nameof(Formula.SiteId), 
                 requiredPermission,
                 new HashSet<string> { Entity.PermissionVersionName ?? PermissionVersionName },
-                isChildRequired: true);
+                takePermissionFromList: true);
             
             AllowedSites = allowedSites;
 
@@ -541,7 +541,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 nameof(Formula.AnimalTypeId), 
                 requiredPermission,
                 new HashSet<string> { Entity.PermissionVersionName ?? PermissionVersionName },
-                isChildRequired: true);
+                takePermissionFromList: true);
             
             AllowedAnimalTypes = allowedAnimalTypes;
 

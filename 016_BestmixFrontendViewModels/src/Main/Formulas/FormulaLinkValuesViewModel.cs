@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Only an explicit Yes removes the links; No, Cancel or closing the box, with Cancel
             // as the default, leaves them.
             if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedLinks, BestmixToken.MsgBox_RemoveSelectedLinksTitle, 
-                MsgBoxButton.YesNoCancel, MsgBoxImage.Exclamation, result: MsgBoxResult.Cancel ) != true)
+                MsgBoxButton.YesNoCancel, MsgBoxImage.Exclamation, defaultButton: MsgBoxResult.Cancel ) != true)
                 return Task.CompletedTask;
 
             foreach (LinkValue linkValue in linksToRemove!)

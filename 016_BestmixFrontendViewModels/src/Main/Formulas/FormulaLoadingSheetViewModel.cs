@@ -478,7 +478,7 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 		ctx.UserSettings = CompositionGridUserSetting;
 		
  		ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
- 		    defaultStatesCallback: (ctx2, gridFiltersActive) => NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive)));   
+ 		    determineCurrentStateCallback: (ctx2, gridFiltersActive) => NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback(ctx2, gridFiltersActive)));   
 		
 		CompositionContext = ctx;
 		

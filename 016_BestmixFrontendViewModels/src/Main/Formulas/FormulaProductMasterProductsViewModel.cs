@@ -296,7 +296,7 @@ where TFormula : Formula
 
                 var productEditViewModelFactory = new FormulaEditViewModelFactory();
 
-                var formulaVm = productEditViewModelFactory.CreateEditLinkedProductDialogViewModel(masterTemplate, id: listObject.Id, _parentIsViewMode, TabManager);
+                var formulaVm = productEditViewModelFactory.CreateEditLinkedProductDialogViewModel(masterTemplate, productId: listObject.Id, _parentIsViewMode, TabManager);
 
                 await DialogProvider.ShowWindow(formulaVm, true, this);
             }

@@ -266,7 +266,7 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
         {
             if (CustomerIsReadOnly)
             {
-                formContext.AddFieldText(BestmixToken.Field_Customer , x => x.Customer, width: DisplayWidth.Normal)
+                formContext.AddFieldText(BestmixToken.Field_Customer , x => x.Customer, displayWidth: DisplayWidth.Normal)
                     .WithIsReadOnly(true).WithIsOneWayBinding(true).WithKey(FormulaProjectFormFieldKey.Customer);
             }
             else
@@ -278,7 +278,7 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
                     true);
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer, x => x.Customer, 
                         customersSelectable, CustomerFilter, ApiFunction.ProjectSetCustomer, CustomerChanged,
-                        allowNullForeignKey: true)
+                        synchronizeSingleSelectFromListWithLookupSelectedItem: true)
                     .WithKey(FormulaProjectFormFieldKey.Customer);
             }
            
@@ -325,14 +325,14 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
 
         formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.TranslateToken.TokenTranslatedValue, DisplayWidth.Normal)
             .WithIsReadOnly(true).WithKey(FormulaProjectFormFieldKey.Type);
-        formContext.AddFieldText(BestmixToken.Field_Template, x => x.FormulaProjectTemplate, width: DisplayWidth.Normal)
+        formContext.AddFieldText(BestmixToken.Field_Template, x => x.FormulaProjectTemplate, displayWidth: DisplayWidth.Normal)
             .WithIsOneWayBinding(true).WithIsReadOnly(true).WithKey(FormulaProjectFormFieldKey.Template);
 
         var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, animalTypes, null, NorrorelApiFunction.SetForeignKey).WithKey(FormulaProjectFormFieldKey.AnimalType);
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportCustomer, x => x.ReportCustomer, customers, null, null, allowNullForeignKey: true).WithKey(FormulaProjectFormFieldKey.ReportCustomer);
 
-        formContext.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, width: DisplayWidth.FillContent).WithKey(FormulaProjectFormFieldKey.Memo).DisplayHeightInPixels = 200;
+        formContext.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, displayWidth: DisplayWidth.FillContent).WithKey(FormulaProjectFormFieldKey.Memo).DisplayHeightInPixels = 200;
         var allIngredientPricelists = await ApiClient.GetListObjects<ListIngredientPricelist>();
         // Price lists are limited to base lists plus those of the project's customer;
         // CustomerChanged rebuilds this filter when the customer changes.
@@ -359,8 +359,8 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
         // postfix text is null.
         var unit = _wds.UnitSystem?.CompositionUnit.DescriptionOrNoDescription;
         var batchWeightField = formContext.AddFieldNumeric(BestmixToken.Field_BatchWeight,
-                x => x.VisualBatchWeight, width: DisplayWidth.Narrow,
-                setFunction: SetBatchWeight)
+                x => x.VisualBatchWeight, displayWidth: DisplayWidth.Narrow,
+                onFieldUserEdited: SetBatchWeight)
             .WithKey(FormulaProjectFormFieldKey.BatchWeight);
         batchWeightField.PostfixToken = NorrorelTranslateToken.FromText(unit);        
         batchWeightField.NumberOfDecimals = 2;

@@ -507,11 +507,11 @@ public class FormulaSaveDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
 		// Constraints start ticked only when the setting is Always, or OnRequestDefaultYes with
 		// changed constraints. The user also needs Change permission on the formula, or on its
 		// dimension in dimension-only mode.
-		_saveConstraints = (object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Always) || (object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.OnRequestDefaultYes) && MainFormula.ChangeManagement.ConstraintsChanged)) && ((dimensionOnly && base.Permissions.HasDataPermission(MainFormula.FormulaDimension, EntityPermission.Update, throwExceptionOnFail: false)) || base.Permissions.HasDataPermission(MainFormula, EntityPermission.Update, throwExceptionOnFail: false));
+		_saveConstraints = (object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Always) || (object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.OnRequestDefaultYes) && MainFormula.ChangeManagement.ConstraintsChanged)) && ((dimensionOnly && base.Permissions.HasDataPermission(MainFormula.FormulaDimension, EntityPermission.Update, throwExceptionIfNoPermission: false)) || base.Permissions.HasDataPermission(MainFormula, EntityPermission.Update, throwExceptionIfNoPermission: false));
 		// The constraint box is locked when nothing changed, when the setting forces Always or
 		// Never, or when Change permission is missing. In dimension-only mode, permission on both
 		// the dimension and the formula is required.
-		CanChangeConstraintSaving = (!MainFormula.ChangeManagement.ConstraintsChanged || object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Always) || object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Never) || (dimensionOnly && !base.Permissions.HasDataPermission(MainFormula.FormulaDimension, EntityPermission.Update, throwExceptionOnFail: false)) || !base.Permissions.HasDataPermission(MainFormula, EntityPermission.Update, throwExceptionOnFail: false)) ? false : true;
+		CanChangeConstraintSaving = (!MainFormula.ChangeManagement.ConstraintsChanged || object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Always) || object.Equals(formulaSaveDialogArg.ConstraintSavingUserSetting, BestmixConstraintSaving.Never) || (dimensionOnly && !base.Permissions.HasDataPermission(MainFormula.FormulaDimension, EntityPermission.Update, throwExceptionIfNoPermission: false)) || !base.Permissions.HasDataPermission(MainFormula, EntityPermission.Update, throwExceptionIfNoPermission: false)) ? false : true;
 		ShowConstraints = formulaSaveDialogArg.ShowConstraints;
 		ShowSwing = formulaSaveDialogArg.ShowSwing;
 		// Swing saving can be changed only when swing values changed and the setting is one of the
@@ -654,7 +654,7 @@ public class FormulaSaveDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
 			base.UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_SaveSubRecipesAsFixedInDialogWindow.Name, arg.ToJson());
 			return Task.FromResult(result: true);
 		}).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(changedSubRecipesTitle), field_UsedWithFixedCompositionManualChangesNotPossible, this))
-			.WithHideClear(hide: true)
+			.WithHideClear(hideClear: true)
 			.WithAllowNullInput(allowNullInput: false)
 			.WithIsVisible(!AllSubRecipesFixed && AllowSaveAsFixedSubRecipes);
 		// The same variable is reused for the manual box's information text. Each
@@ -666,7 +666,7 @@ public class FormulaSaveDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
 			base.UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_SaveSubRecipesAsManualInDialogWindow.Name, arg.ToJson());
 			return Task.FromResult(result: true);
 		}).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(changedSubRecipesTitle), field_UsedWithFixedCompositionManualChangesNotPossible, this))
-			.WithHideClear(hide: true)
+			.WithHideClear(hideClear: true)
 			.WithAllowNullInput(allowNullInput: false)
 			.WithIsVisible(!AllSubRecipesManual && AllowSaveAsManualSubRecipes);
 		norrorelFormContext.Entity = this;
@@ -728,7 +728,7 @@ public class FormulaSaveDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
 		NorrorelTranslateToken token = BestmixToken.MsgBox_FormulaSavePricesNoPermission.WithParams(textArg);
 		// Continuing needs a Yes answer. No, Cancel and the default answer No all abort the
 		// confirm.
-		return base.DialogProvider.ShowMessageBox(this, token, BestmixToken.MsgBox_SavePricesTitle, Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNoCancel, Norrorel.Framework.Frontend.Enums.MsgBoxImage.Question, onlyIfNotSet: false, saveUserAnswer: false, Norrorel.Framework.Frontend.Enums.MsgBoxResult.No) == true;
+		return base.DialogProvider.ShowMessageBox(this, token, BestmixToken.MsgBox_SavePricesTitle, Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNoCancel, Norrorel.Framework.Frontend.Enums.MsgBoxImage.Question, showAsPopup: false, disableOwner: false, Norrorel.Framework.Frontend.Enums.MsgBoxResult.No) == true;
 	}
 
 	public override Task OnDeactivated(bool close)

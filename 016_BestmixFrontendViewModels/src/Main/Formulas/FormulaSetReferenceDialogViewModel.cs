@@ -320,7 +320,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			var answer = DialogProvider.ShowMessageBox(this,
 				BestmixToken.MsgBox_RemoveSelectedEntities.WithParams(_domainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
 				BestmixToken.MsgBox_RemoveSelectedEntitiesTitle.WithParamsToLower(_domainType.TranslateToken.TokenTranslatedValue),
-				MsgBoxButton.YesNo, MsgBoxImage.Question,defaultResult: MsgBoxResult.No);
+				MsgBoxButton.YesNo, MsgBoxImage.Question,defaultButton: MsgBoxResult.No);
 
 			if (answer == false)
 			{

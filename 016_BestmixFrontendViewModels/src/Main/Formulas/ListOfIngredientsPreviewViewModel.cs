@@ -207,7 +207,7 @@ public class ListOfIngredientsPreviewViewModel : ViewModelBase
         layoutSettingsComposition.SplitCategory = layoutComponentCompositionData.SplitCategory;
         // isPreview is passed as true so the builder produces its preview rendering, not final
         // label output.
-        var previewText = new LabelHtmlBuilderComposition(layoutComponentCompositionData, layoutSettingsComposition).BuildLabelString(isPreview: true);
+        var previewText = new LabelHtmlBuilderComposition(layoutComponentCompositionData, layoutSettingsComposition).BuildLabelString(soloComponent: true);
         SetPreviewText(previewText);
     }
 

@@ -949,7 +949,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
             else
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MaterialEvaluationNotPossibleBecauseNoPricelist, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Warning);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MaterialEvaluationNotPossibleBecauseNoPricelist, buttons: MsgBoxButton.OK, image: MsgBoxImage.Warning);
             }
         }
 
@@ -973,7 +973,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             if (IsViewMode)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_UpdateConcentrateNotPossibleInViewMode, BestmixToken.UiLabel_UpdateConcentrate, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Exclamation);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_UpdateConcentrateNotPossibleInViewMode, BestmixToken.UiLabel_UpdateConcentrate, buttons: MsgBoxButton.OK, image: MsgBoxImage.Exclamation);
                 return;
             }
 
@@ -990,7 +990,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // missing concentrate passes this check because the comparison is against true.
             if (Entity.ConcentrateRecipe?.BlockedRecipe == true && !Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_CannotUpdateBlockedRecipe, BestmixToken.Button_UpdateRecipe, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Exclamation);
+                DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_CannotUpdateBlockedRecipe, BestmixToken.Button_UpdateRecipe, buttons: MsgBoxButton.OK, image: MsgBoxImage.Exclamation);
                 return;
             }
 
@@ -1057,7 +1057,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             if (Entity.ConcentrateRecipeId == null)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_RecipeForConcentrateIsRequired, BestmixToken.UILabel_PostProcessing, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Warning);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_RecipeForConcentrateIsRequired, BestmixToken.UILabel_PostProcessing, buttons: MsgBoxButton.OK, image: MsgBoxImage.Warning);
                 return;
             }
 
@@ -1065,7 +1065,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // only guard that it is loaded.
             if (Entity.ConcentrateRecipe.BlockedRecipe == true && !Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_PostProcessingNotPossibleForBlockedRecipeForConcententrate, BestmixToken.UILabel_PostProcessing, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Exclamation);
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_PostProcessingNotPossibleForBlockedRecipeForConcententrate, BestmixToken.UILabel_PostProcessing, buttons: MsgBoxButton.OK, image: MsgBoxImage.Exclamation);
                 return;
             }
 
@@ -1209,7 +1209,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 }
             }
 
-            DialogProvider.ShowMessageBox(this, stringBuilder.ToString().AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle, DialogButton: MsgBoxButton.OK, MsgImage: MsgBoxImage.Warning);
+            DialogProvider.ShowMessageBox(this, stringBuilder.ToString().AsToken(), NorrorelTranslateToken.MsgBox_SaveFailedTitle, buttons: MsgBoxButton.OK, image: MsgBoxImage.Warning);
         }
 
         protected bool HasLivestockErrorType(NorrorelFieldErrors uniqueErrors)
@@ -1453,7 +1453,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             var wizardSettings = new WizardSettings(SaveEntireRationAsIngredient ? BestmixToken.UILabel_SaveRationAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue) :
                 BestmixToken.UILabel_SaveConcentrateAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue),
-                BestmixImage.SaveRecipeAsIngredient, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, 1200, 600), collapsedUserSettingKey: UserSettingKey.WizardProgressBarIsCollapsed);
+                BestmixImage.SaveRecipeAsIngredient, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, 1200, 600), isProgressBarCollapsedKey: UserSettingKey.WizardProgressBarIsCollapsed);
 
             List<IWizardPageViewModel> wizardPages = new();
 

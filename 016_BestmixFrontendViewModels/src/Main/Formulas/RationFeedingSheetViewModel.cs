@@ -488,7 +488,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			// The robot feeding column exists only for rations with absolute composition.
 			if (Entity!.HasAbsoluteComposition)
 			{
-				ctx.AddFieldCheckBox(BestmixToken.Field_RobotFeeding, x => x.RobotFeeding, visibleInCustomFilter: true, showStepperButtons: false, editValueHandler: SetRobotFeedingValue).WithDynamicIsReadonly(x => x.RobotFeedingIsReadOnly);
+				ctx.AddFieldCheckBox(BestmixToken.Field_RobotFeeding, x => x.RobotFeeding, visibleInCustomFilter: true, showStepperButtons: false, editValueHandler: SetRobotFeedingValue).WithDynamicIsReadonly<FeedingSheetRow>(x => x.RobotFeedingIsReadOnly);
 			}
 			ctx.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code, x => x.Image);
 			ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.MaterialDescription);
@@ -509,13 +509,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			}
 
 			ctx.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.VisualMinimum, true, _controller.CompositionDecimals, arg => SetFormulaMaterialValue(nameof(MaterialConstraint.Minimum), arg))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<FeedingSheetRow>(x => x.IsReadOnly)
 				.WithDecorator(x => FeedingSheetRowCellDecorator(x, nameof(FeedingSheetRow.VisualMinimum)), dynamicDescriptions);
 			ctx.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.VisualMaximum, true, _controller.CompositionDecimals, arg => SetFormulaMaterialValue(nameof(MaterialConstraint.Maximum), arg))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<FeedingSheetRow>(x => x.IsReadOnly)
 				.WithDecorator(x => FeedingSheetRowCellDecorator(x, nameof(FeedingSheetRow.VisualMaximum)), dynamicDescriptions);
 			var constraintTypes = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFeedingSheetMaterialConstraintTypes(_controller.TranslatedEnumHelper.Token).OrderBy(c => c.DisplaySequence).ToList();
-			ctx.AddFieldEnumLookup(BestmixToken.Field_ConstraintType, x => x.TranslatedConstraintType, constraintTypes, async (row, dto) => await ConstraintTypeChanged(row, dto)).WithDynamicIsReadonly(x => x.IsReadOnly).OnColumnReplaceValues = async x => await ConstraintTypeReplace(x, ctx.SelectedItems);
+			ctx.AddFieldEnumLookup(BestmixToken.Field_ConstraintType, x => x.TranslatedConstraintType, constraintTypes, async (row, dto) => await ConstraintTypeChanged(row, dto)).WithDynamicIsReadonly<FeedingSheetRow>(x => x.IsReadOnly).OnColumnReplaceValues = async x => await ConstraintTypeReplace(x, ctx.SelectedItems);
 			ctx.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, false, _controller.CompositionDecimals);
 
 			ctx.DynamicItems = () => FeedingSheetComposition;

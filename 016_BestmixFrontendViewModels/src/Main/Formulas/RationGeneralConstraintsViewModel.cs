@@ -154,7 +154,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     x => x.NumberOfDecimals)
                 .WithDecorator(x => GeneralRestrictionsDecorator(x, "VisualAmountOnType"), rowValidationFieldNames)
                 .WithIsSortable(false)
-                .WithDynamicIsReadonly(x => x.IsReadOnly);
+                .WithDynamicIsReadonly<GeneralConstraint>(x => x.IsReadOnly);
 
             context.AddFieldVariableType("VisualMinimum", NorrorelTranslateToken.Field_Min,
                     x => x.VisualMinimum!.VisualValue,

@@ -184,7 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 nameof(ListRationTemplate.TemplateId),
                 EntityPermission.Create,
                 hasCustomerPermissionVersion,
-                multipleSecurityProperties: true);
+                takePermissionFromList: true);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     BestmixImage.FindRation,
                     CommandBuilder.CreateAsync(ShowFindRationsWizard),
                     () => true,
-                    SortingIndex: 81));
+                    priority: 81));
             }
 
             if (HasAccessBatchProcessing)
@@ -212,7 +212,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     BestmixImage.BatchProcessing,
                     CommandBuilder.Create(BatchProcessing),
                     () => true,
-                    SortingIndex: 100));
+                    priority: 100));
             }
 
             if (HasFunctionLivestock)
@@ -222,7 +222,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     BestmixImage.LivestockFeeding,
                     CommandBuilder.CreateAsync(ShowLivestockFeedingWizard),
                     () => true,
-                    SortingIndex: 101));
+                    priority: 101));
             }
 
             // The command can't run while a report wizard is open, so Ctrl+R can't open a second
@@ -235,7 +235,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     CommandBuilder.CreateAsync(() => ShowReportWizard(true), () => !_hasReportWizardOpen,
                         Key.R, ModifierKeys.Control),
                     () => true,
-                    SortingIndex: 110));
+                    priority: 110));
             }
                     
             return groupedMenuItems;

@@ -251,7 +251,7 @@ public sealed class RationParameterViewModel : FormulaParameterViewModel<Ration>
 
         // Order matters: composition and analysis are refreshed first, then the optimize-min-price
         // handling, then the product master.
-        await FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(isDelayed: false);
+        await FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
         await FormulaEditViewModel.OnAfterOptimizeMinPricePerRefNutrEdited();
         await FormulaEditViewModel.HandleActiveProductMasterChanged();
     }

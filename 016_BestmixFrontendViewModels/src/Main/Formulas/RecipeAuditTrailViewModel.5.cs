@@ -167,7 +167,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 		var formContext = new NorrorelFormContext<AuditTrailFilters>();
 
 		// First row of filters
-		formContext.AddFieldDateTime(BestmixToken.Field_From, e => e.FromLocalTime, (DisplayWidth)300, false, onDateLeftChanged: OnFromChanged);
+		formContext.AddFieldDateTime(BestmixToken.Field_From, e => e.FromLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnFromChanged);
 		// newRow puts the Till field on its own line beneath From.
 		formContext.AddFieldDateTime(BestmixToken.Field_Till, e => e.TillLocalTime, (DisplayWidth)300, false, onDateLeftChanged: OnTillChanged, newRow: true);
 

@@ -104,8 +104,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_NewType, x => x.NewType);
         // Thousand separators are off and the decimal count is forced so old and new amounts line
         // up digit for digit.
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, withThousandSeperators: false, forcedDecimals: decimals);
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, withThousandSeperators: false, forcedDecimals: decimals);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, isEditable: false, numberOfDecimals: decimals);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, isEditable: false, numberOfDecimals: decimals);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Action, x => x.Action);
         gridContext.DynamicItems = () => CompositionRows;
 
@@ -143,7 +143,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         
         // Only the list entry is fetched, without children; a null result means the source recipe
         // no longer exists, which gets its own label instead of an empty name.
-        ListRecipe cachedRecipe = ApiClient.ListObjectCache.Get<ListRecipe>(auditRecord.CopiedFromId!.Value, loadChildren: false);
+        ListRecipe cachedRecipe = ApiClient.ListObjectCache.Get<ListRecipe>(auditRecord.CopiedFromId!.Value, createBlockBySecurityIfNotFound: false);
 
         this.CopiedFromHeader = cachedRecipe != null ? BestmixToken.UiLabel_AuditTrailCopiedFrom.WithParams(cachedRecipe.DisplayValue) : BestmixToken.UiLabel_AuditTrailCopiedFromDeletedRecipe;
         this.ShowCopiedFromHeader = true;

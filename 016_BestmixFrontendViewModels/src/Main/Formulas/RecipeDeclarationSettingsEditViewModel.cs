@@ -480,53 +480,53 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			grid.AddFieldCheckBox(BestmixToken.Field_Use,
 					x => x.Use)
 				.WithShowCheckboxAutoFilterOptions()
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldText(NorrorelTranslateToken.Field_Code,
 					x => x.Code, true)
 				.WithMaxLength(20)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.Code), ((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideCode))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description,
 					x => x.Description, true)
 				.WithDecorator(x => DeclarationViewModelHelper.HighlightOverride(((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideDescription))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription,
 					x => x.ExtendedDescription, true)
 				.WithDecorator(x => DeclarationViewModelHelper.HighlightOverride(((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideExtendedDescription))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly)
 				.WithIsVisible(false);
 			grid.AddFieldForeignKeyLookup(this, BestmixDomainType.Site.TranslateToken, x => x.Site, allowedSites, OnSiteChanged, true)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.SiteId), ((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideSite))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldForeignKeyLookup(this, BestmixDomainType.Customer.TranslateToken, x => x.Customer, allowedCustomers, OnCustomerChanged, false)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.CustomerId), ((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideCustomer))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly)
 				.WithShowClearButton(true);
 			grid.AddFieldForeignKeyLookup(this, NorrorelTranslateToken.Field_Folder, x => x.Folder, labelFolders, OnFolderChanged, true)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.FolderId)))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldLabel(BestmixDomainType.ProductMaster.TranslateToken,
 					x => x.ProductMaster.DisplayValue);
 			grid.AddFieldForeignKeyLookup(this, BestmixDomainType.LabelDefinition.TranslateToken, x => x.LabelDefinition, labelDefinitions, OnLabelDefinitionChanged, true)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.LabelDefinitionId)))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldForeignKeyLookup(this, BestmixDomainType.DeclarationSet.TranslateToken, x => x.DeclarationSet, declarationSets, (row, value) => DeclarationViewModelHelper.OnDeclarationSetChanged(row, value, ApiClient), true)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.DeclarationSetId), ((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideDeclarationSet))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldForeignKeyLookup(this, BestmixDomainType.AlternativeSet.TranslateToken, x => x.AlternativeSet, x => x.AlternativeSets, OnAlternativeSetChanged, false)
 				.WithDecorator(x => DeclarationViewModelHelper.HighlightOverride(((ProductMasterLabelDefinitionRow)x.CurrentRow).OverrideAlternativeSet))
-				.WithDynamicIsReadonly(x => x.IsReadOnly)
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly)
 				.WithAllowNullInput()
 				.ShowClearButton = true;
 			grid.AddFieldForeignKeyLookup(this, BestmixToken.Field_MainLanguage, x => x.Language1, languages, OnLanguage1Changed, true)
 				.WithDecorator(x => DeclarationViewModelHelper.Decorating(x, nameof(ProductMasterLabelDefinitionRow.Language1Id)))
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			grid.AddFieldMultiSelect(BestmixToken.Field_ExtraLanguages,
 					x => x.ExtraLanguagesDisplayValue, CommandBuilder.CreateAsync(x => LabelSelectionCommandProvider.SelectExtraLanguages(this, x)),
 					CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearExtraLanguages))
 				.WithIsOneWayBinding(true)
 				.WithWidthInPixels(200)
-				.WithDynamicIsReadonly(x => x.IsReadOnly);
+				.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			// The servings column exists only with the food or pet food feature. Without it,
 			// servings are still compared for pending changes.
 			if (Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
@@ -536,7 +536,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 						CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearServings))
 					.WithIsOneWayBinding(true)
 					.WithWidthInPixels(200)
-					.WithDynamicIsReadonly(x => x.IsReadOnly);
+					.WithDynamicIsReadonly<ProductMasterLabelDefinitionRow>(x => x.IsReadOnly);
 			}
 			grid.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Formula_DeclarationEditGrid);
 			// The grid reads the collection through a delegate, so replacing

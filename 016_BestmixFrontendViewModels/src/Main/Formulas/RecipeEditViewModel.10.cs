@@ -154,14 +154,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     versionButtonGroup.Add(new NorrorelMenuItem[1]
                     {
-                        new NorrorelMenuButton(BestmixDomainType.Recipe.TranslateToken, NorrorelImage.None, CommandBuilder.CreateAsync(() => RecipeVersionsSwitchState.CopyRecipeToNewVersion(Entity, isIncludingSubRecipe: false), () => CanVersionExecute, Key.None, ModifierKeys.None, true), () => HasAccessCreate, false)
+                        new NorrorelMenuButton(BestmixDomainType.Recipe.TranslateToken, NorrorelImage.None, CommandBuilder.CreateAsync(() => RecipeVersionsSwitchState.CopyRecipeToNewVersion(Entity, withSubRecipes: false), () => CanVersionExecute, Key.None, ModifierKeys.None, true), () => HasAccessCreate, false)
                     });
                 }
                 if (HasFunctionCopyRecipeAndSubRecipeToNewVersion)
                 {
                     versionButtonGroup.Add(new NorrorelMenuItem[1]
                     {
-                        new NorrorelMenuButton(BestmixToken.UiLabel_RecipeAndSubRecipes, NorrorelImage.None, CommandBuilder.CreateAsync(() => RecipeVersionsSwitchState.CopyRecipeToNewVersion(Entity, isIncludingSubRecipe: true), () => CanVersionExecute, Key.None, ModifierKeys.None, true), () => HasAccessCreate, false)
+                        new NorrorelMenuButton(BestmixToken.UiLabel_RecipeAndSubRecipes, NorrorelImage.None, CommandBuilder.CreateAsync(() => RecipeVersionsSwitchState.CopyRecipeToNewVersion(Entity, withSubRecipes: true), () => CanVersionExecute, Key.None, ModifierKeys.None, true), () => HasAccessCreate, false)
                     });
                 }
                 buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuItem[1] { versionButtonGroup });

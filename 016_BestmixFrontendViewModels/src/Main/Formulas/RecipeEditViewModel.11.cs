@@ -111,7 +111,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     /// <returns></returns>
     public virtual async Task SaveAs(bool isCustomerSpecific)
     {
-        (bool save, FormulaSaveDialogArg dialogArg) = await CheckEntityChanges(includeSubRecipesCheck: Entity.IncludedSubRecipes.Any(), checkConstraints: true);
+        (bool save, FormulaSaveDialogArg dialogArg) = await CheckEntityChanges(showConstraints: Entity.IncludedSubRecipes.Any(), showReasonForChange: true);
         // Stops when the change check or its dialog declines saving.
         if (!save)
             return;

@@ -113,8 +113,8 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         wizardPages.Add(new SaveAsIngredientDeclarationViewModel(ingredient, false, Entity.VisualTotalPriceOnProduct, pricelistSiteSpecific, pricelistCustomerSpecific, Entity, Entity.IngredientPricelist, createNewIngredientPriceSiteSpecific, Entity.SiteId, crossCustomerMode, analysisViewModel.SaveAnalysis, false));
 
         var wizardSettings = new WizardSettings(BestmixToken.UILabel_SaveAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue), BestmixImage.SaveRecipeAsIngredient,
-            size: UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, 1200d, 600d),
-            progressBarUserSettingKey: UserSettingKey.WizardProgressBarIsCollapsed);
+            windowUserSetting: UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, 1200d, 600d),
+            isProgressBarCollapsedKey: UserSettingKey.WizardProgressBarIsCollapsed);
 
         var wizardContext = new WizardContext(wizardPages, wizardSettings);
 

@@ -94,7 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             if (RecipeVersionsSwitchState.RefreshAfterClosingManageVersions)
             {
                 // The tracker is ignored on this refresh.
-                await RefreshData(refreshDefinedQueries: false,ignoreTracker: true);
+                await RefreshData(triggeredByNotification: false,showPendingChangesMessage: true);
                 RecipeVersionsSwitchState.RefreshAfterClosingManageVersions = false;
             }
         }

@@ -234,7 +234,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaFeedingSheetViewModel() => null!;
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaCommunicationStatusViewModel() => null!;
 
-    public override EditViewModelPartBase<Recipe> GetMeasuresViewModel() => new MeasuresViewModel<Recipe>(isVisible: true, isEditMode: true);
+    public override EditViewModelPartBase<Recipe> GetMeasuresViewModel() => new MeasuresViewModel<Recipe>(showMeasuresInformation: true, isEditable: true);
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaLibraryValuesViewModel() => new RecipeLibraryValuesViewModel(UserSettingKey.Formula_LibraryValuesGrid, Bestmix.Frontend.ViewModels.Common.LibraryValuesViewModel.ViewModelOrigin.Recipe);
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaLinkValuesViewModel() => new FormulaLinkValuesViewModel<Recipe>();
     public override FormulaEditViewModelPartBase<Recipe> GetFrameworkViewModel() => new RecipeFrameworkViewModel();
@@ -300,7 +300,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     /// </summary>
     public override bool HasAccessSaveInDimension => HasFunctionSaveInDimension && 
                                                      Wds.DimensionId is not null and not -1 &&
-                                                     ((Entity != null && Permissions.HasDataPermission(Entity, EntityPermission.Update, withoutDependencies: true)) || 
+                                                     ((Entity != null && Permissions.HasDataPermission(Entity, EntityPermission.Update, throwExceptionIfNoPermission: true)) || 
                                                       Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(Wds.DimensionId.Value, true), EntityPermission.Update));
     /// <summary>
     /// Both post-processing variants also require the ManageProducts feature, so without that

@@ -135,8 +135,8 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
         var helper = new SaveAsIngredientHelper(this, Entity.Site, Entity.Site, Entity.Customer, saveAnalysisSiteSpecific,
                                                     saveSnapshotPrice, true, Entity.VisualTotalPriceOnProduct, Entity, Entity,
-                                                    Entity.IngredientPricelist, Entity.SiteId, includeUi: true,
-                                                    saveCustomerSpecificData: isCustomerSpecific, Entity.Id, "", "", Entity);
+                                                    Entity.IngredientPricelist, Entity.SiteId, isNewIngredient: true,
+                                                    createCustomerSpecific: isCustomerSpecific, Entity.Id, "", "", Entity);
         // All pages share one SharedIngredient, so edits on one page are visible to the others.
         var sharedState = new SharedIngredient(ingredient, helper);
         var saveAsIngredientAnalysisVm = new SaveAsIngredientAnalysisViewModel(sharedState, Entity.SiteId, ingredientSiteOverlaySite, ingredientCustomerOverlayCustomer, saveAnalysisSiteSpecific, true, isCustomerSpecific, Entity);
@@ -152,12 +152,12 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         // The price page only appears when prices are shown.
         if (ShowPrices)
         {
-            pages.Add(new SaveAsIngredientPricesViewModel(sharedState, recalculateTotalForProductCheckBoxChecked: true, Entity.VisualTotalPriceOnProduct, ingredientPricelistSiteOverlaySite, ingredientPricelistCustomerOverlaySite, Entity, Entity.IngredientPricelist, saveSnapshotPrice, Entity.SiteId, saveCustomerSpecificData: isCustomerSpecific));
+            pages.Add(new SaveAsIngredientPricesViewModel(sharedState, isNewIngredient: true, Entity.VisualTotalPriceOnProduct, ingredientPricelistSiteOverlaySite, ingredientPricelistCustomerOverlaySite, Entity, Entity.IngredientPricelist, saveSnapshotPrice, Entity.SiteId, createCustomerSpecific: isCustomerSpecific));
         }
 
         // The declaration page is always added last and receives the analysis page's SaveAnalysis
         // value.
-        pages.Add(new SaveAsIngredientDeclarationViewModel(sharedState, recalculateTotalForProductCheckBoxChecked: true, Entity.VisualTotalPriceOnProduct, ingredientPricelistSiteOverlaySite, ingredientPricelistCustomerOverlaySite, Entity, Entity.IngredientPricelist, saveSnapshotPrice, Entity.SiteId, saveCustomerSpecificData: isCustomerSpecific, saveAsIngredientAnalysisVm.SaveAnalysis));
+        pages.Add(new SaveAsIngredientDeclarationViewModel(sharedState, isNewIngredient: true, Entity.VisualTotalPriceOnProduct, ingredientPricelistSiteOverlaySite, ingredientPricelistCustomerOverlaySite, Entity, Entity.IngredientPricelist, saveSnapshotPrice, Entity.SiteId, createCustomerSpecific: isCustomerSpecific, saveAsIngredientAnalysisVm.SaveAnalysis));
 
         var sharedIngredientTranslateToken = BestmixToken.UILabel_SaveAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue);
         var wizardSettings = new WizardSettings(sharedIngredientTranslateToken, BestmixImage.SaveRecipeAsIngredient, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, 1200d, 600d), UserSettingKey.WizardProgressBarIsCollapsed);

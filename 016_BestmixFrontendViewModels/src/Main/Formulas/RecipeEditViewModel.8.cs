@@ -66,7 +66,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
         IsCompareRecipeShown = true;
         CompareRecipeDialog = new CompareRecipeDialogViewModel(this, Entity, Controller.TranslatedEnumHelper, _applicationSettings, IsParametersVisible, IsCompositionVisible,
-            IsConsolidatedVisible, IsDeclarationVisible, closeAction: () =>
+            IsConsolidatedVisible, IsDeclarationVisible, closeCallback: () =>
             {
                 // Clearing the dialog reference makes the Set* helpers below do nothing once the
                 // window is closed, because they all go through the null-conditional on
@@ -433,7 +433,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         // box.
         if (await WorkflowHelper.IsStepAlreadyApprovedByUser())
         {
-            DialogProvider.ShowHideableDialog(this, BestmixDomainType.Recipe.TranslateToken, BestmixToken.MsgBox_StepAlreadyApproved, icon: MsgBoxImage.Information);
+            DialogProvider.ShowHideableDialog(this, BestmixDomainType.Recipe.TranslateToken, BestmixToken.MsgBox_StepAlreadyApproved, image: MsgBoxImage.Information);
             return;
         }
 

@@ -63,7 +63,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 	    // dimension view no refresh happens here.
 	    if (startsWithReadPermission && !IsInDimensionView)
 	    {
-		    await RefreshData(noLoadingIndicator: false);
+		    await RefreshData(triggeredByNotification: false);
 	    }
 
 	    if (isVersionInformationVisible && !WorkflowHelper.ValidateRequiredVersionInformation(BestmixWorkflowAction.Proceeded))
@@ -109,7 +109,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 	    // Unlike ProceedStep, the refresh here also happens in dimension view.
 	    if (startsWithReadPermission)
 	    {
-		    await RefreshData(noLoadingIndicator: false);
+		    await RefreshData(triggeredByNotification: false);
 	    }
 	    
 	    if (isVersionInformationVisible && !WorkflowHelper.ValidateRequiredVersionInformation(BestmixWorkflowAction.Rejected))
@@ -192,7 +192,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 		    }
 	    }
 
-	    return await TryGetLocks(lockAndNotifyNonEdited: true);
+	    return await TryGetLocks(withReadPermission: true);
     }
 
     public async Task UnlockEntityForWorkflow(bool startsWithReadPermission)
@@ -214,7 +214,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 	    // notifying non-edited entities.
 	    if (ShouldLockEntities)
 	    {
-		    await TryGetLocks(lockAndNotifyNonEdited: false);
+		    await TryGetLocks(withReadPermission: false);
 	    }
     }
 

@@ -51,13 +51,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 [UseViewFrom(typeof(FormulaParameterViewModel<>))]
 public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 {
-	protected override bool HasFunctionShowPrices => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ShowPrices, throwExceptionWhenNoPermission: false);
+	protected override bool HasFunctionShowPrices => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ShowPrices, throwExceptionIfNoPermission: false);
 
-	protected override bool HasFunctionManageResultParameterValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterValues, throwExceptionWhenNoPermission: false);
+	protected override bool HasFunctionManageResultParameterValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterValues, throwExceptionIfNoPermission: false);
 
-	protected override bool HasFunctionManageResultParameterTargets => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterTargets, throwExceptionWhenNoPermission: false);
+	protected override bool HasFunctionManageResultParameterTargets => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterTargets, throwExceptionIfNoPermission: false);
 
-	protected override bool HasFunctionManageResultParameterMinMax => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax, throwExceptionWhenNoPermission: false);
+	protected override bool HasFunctionManageResultParameterMinMax => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax, throwExceptionIfNoPermission: false);
 
 	/// <summary>
 	/// A price list sourced from Dimension makes prices read-only here. The pricelist field handler
@@ -109,7 +109,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 	{
 		get
 		{
-			if (base.Permissions.HasFeature(BestmixFeature.Dimension, throwExceptionWhenNoPermission: false) && _appSettings.UseDimensions)
+			if (base.Permissions.HasFeature(BestmixFeature.Dimension, throwExceptionIfNoPermission: false) && _appSettings.UseDimensions)
 			{
 				return base.FormulaEditViewModel.FormulaOpenedFrom.IsAnyOf(FormulaOpenedFrom.Overview, FormulaOpenedFrom.CopyWizardWithoutSaving);
 			}
@@ -228,7 +228,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		// The evaporation method and its two value fields exist only with the Evaporation feature.
 		// All three share the EvaporationMethod key, and only the value field that matches the
 		// chosen method is visible.
-		if (base.Permissions.HasFeature(BestmixFeature.Evaporation, throwExceptionWhenNoPermission: false))
+		if (base.Permissions.HasFeature(BestmixFeature.Evaporation, throwExceptionIfNoPermission: false))
 		{
 			List<BestmixFormulaEvaporationMethod> allForDropdown = BestmixFormulaEvaporationMethod.GetAllForDropdown();
 			ctx.AddFieldEnumLookup(this, BestmixToken.Field_EvaporationMethod, (Recipe x) => x.EvaporationMethodName, allForDropdown, NorrorelApiFunction.Nothing, async delegate(BestmixFormulaEvaporationMethod key)
@@ -278,7 +278,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		{
 			// Rounded weights are recalculated locally without queueing a formula function. The
 			// recipe is then marked changed.
-			await _calculateProductionPropertiesHelper.CalculateRoundedWeights(x, addAndExecuteFormulaFunction: false);
+			await _calculateProductionPropertiesHelper.CalculateRoundedWeights(x, roundProduct: false);
 			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(base.DomainType.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_ApplyProductionParameters), BestmixToken.Field_ApplyProductionParametersInfo, this))
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.ApplyProductionParameters)
@@ -286,14 +286,14 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		ctx.AddFieldCheckBox(BestmixToken.Field_BlockedRecipe, (Recipe x) => x.BlockedRecipe, async delegate(bool x)
 		{
 			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
-		}).WithIsReadOnly(!base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageBlockedRecipe, throwExceptionWhenNoPermission: false) || IsReadOnly)
+		}).WithIsReadOnly(!base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageBlockedRecipe, throwExceptionIfNoPermission: false) || IsReadOnly)
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.BlockedRecipe);
 		// Each flag holds if the user may switch to that composition state in either its
 		// single-level or multilevel form. The flags limit the states offered in the two lookups
 		// below.
-		bool flag = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableMultilevelRecipe, throwExceptionWhenNoPermission: false);
-		bool flag2 = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualMultilevelRecipe, throwExceptionWhenNoPermission: false);
-		bool flag3 = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedMultilevelRecipe, throwExceptionWhenNoPermission: false);
+		bool flag = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableMultilevelRecipe, throwExceptionIfNoPermission: false);
+		bool flag2 = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualMultilevelRecipe, throwExceptionIfNoPermission: false);
+		bool flag3 = base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedMultilevelRecipe, throwExceptionIfNoPermission: false);
 		if (_workingDataSet.SwingEnabled())
 		{
 			ctx.AddFieldCheckBox(BestmixToken.Field_UseSwingConstraints, (Recipe x) => x.SwingUseConstraints, async delegate(bool x)
@@ -420,8 +420,8 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 	/// </summary>
 	private bool IsRecipeCompositionStateReadOnly()
 	{
-		if (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetCompositionState, throwExceptionWhenNoPermission: false)
-			&& (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionWhenNoPermission: false)))
+		if (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetCompositionState, throwExceptionIfNoPermission: false)
+			&& (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionIfNoPermission: false)))
 		{
 			return IsReadOnly;
 		}
@@ -433,8 +433,8 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 	/// </summary>
 	private bool IsRecipeCompositionStateIncReadOnly()
 	{
-		if (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetCompositionStateInc, throwExceptionWhenNoPermission: false)
-			&& (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualMultilevelRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableMultilevelRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedRecipe, throwExceptionWhenNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedMultilevelRecipe, throwExceptionWhenNoPermission: false)))
+		if (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_SetCompositionStateInc, throwExceptionIfNoPermission: false)
+			&& (base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToManualMultilevelRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToOptimizableMultilevelRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedRecipe, throwExceptionIfNoPermission: false) || base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ChangeToFixedMultilevelRecipe, throwExceptionIfNoPermission: false)))
 		{
 			return IsReadOnly;
 		}
@@ -496,11 +496,11 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 		// The server result carries the executed formula function. It is replayed in the edit view
 		// model before the analysis and composition are refreshed.
-		INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationMethod, base.Entity, new FormulaSetEvaporationMethodArg(evaporationMethod.Name, automaticRunEvaluationEquation, automaticRunFinancialEquation, addAndExecuteFormulaFunction: true))).Result;
+		INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationMethod, base.Entity, new FormulaSetEvaporationMethodArg(evaporationMethod.Name, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true))).Result;
 		ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 		await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 		await base.FormulaEditViewModel.InitializeExtraInformation();
-		await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(refreshCacheEntry: false);
+		await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
 		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 	}
 
@@ -515,11 +515,11 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		{
 			bool automaticRunEvaluationEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticEvaluationEquation.Name : UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 			bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
-			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporation, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, addAndExecuteFormulaFunction: true, integrityValidationFired: true))).Result;
+			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporation, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
 			ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();
-			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(refreshCacheEntry: false);
+			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
 			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}
 	}
@@ -533,11 +533,11 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		{
 			bool automaticRunEvaluationEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticEvaluationEquation.Name : UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 			bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
-			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationTill, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, addAndExecuteFormulaFunction: true, integrityValidationFired: true))).Result;
+			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationTill, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
 			ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();
-			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(refreshCacheEntry: false);
+			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
 			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}
 	}
@@ -548,10 +548,10 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		// confirmation, but turning it off asks first.
 		if (base.Entity.AllowManualAnalysis != arg)
 		{
-			if (arg || DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_AllowManualAnalysisInputMessage, BestmixToken.MsgBox_AllowManualAnalysisInputTitle, MsgBoxButton.OKCancel, MsgBoxImage.Question, showDontShowAgainCheckBox: false, dontShowValue: false) == true)
+			if (arg || DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_AllowManualAnalysisInputMessage, BestmixToken.MsgBox_AllowManualAnalysisInputTitle, MsgBoxButton.OKCancel, MsgBoxImage.Question, showAsPopup: false, disableOwner: false) == true)
 			{
 				await ExecuteSharedFunction<Recipe>(SharedFunction.RecipeSetAllowManualAnalysis, base.Entity, new FunctionArgument().WithBool(arg));
-				await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(refreshCacheEntry: false);
+				await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
 			}
 			else
 			{

@@ -391,7 +391,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private bool CanEditProductMaster(ProductMasterRow productMasterToEdit)
         {
-            return productMasterToEdit != null && Permissions.HasDataPermission(productMasterToEdit.ListProductMaster, EntityPermission.Update, justCheckType: false);
+            return productMasterToEdit != null && Permissions.HasDataPermission(productMasterToEdit.ListProductMaster, EntityPermission.Update, throwExceptionIfNoPermission: false);
         }
 
         private async Task EditProductMaster(ProductMasterRow productMasterToEdit)

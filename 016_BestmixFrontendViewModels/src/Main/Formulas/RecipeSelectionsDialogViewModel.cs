@@ -179,7 +179,7 @@ public class RecipeSelectionsDialogViewModel : ViewModelBase, ICanSaveAndClose, 
 
         // Rows flagged IsReadOnly cannot be ticked, even when CanSave is true for the dialog.
         gridContext.AddFieldCheckBox(BestmixToken.Field_UsedIn, x => x.Selected)
-            .WithDynamicIsReadonly(x => x.IsReadOnly)
+            .WithDynamicIsReadonly<EntitySelectionOverviewRow>(x => x.IsReadOnly)
             .WithShowCheckboxAutoFilterOptions();
 
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_SelectionsOverview_Grid);

@@ -153,7 +153,7 @@ public sealed class RecipeVersionsManageDialogViewModel : DialogViewModelBase, I
     
     public async Task DeleteRecipe() => await Remove(GridContext.SelectedItems);
     
-    public async Task DeleteRecipeWithSubRecipes() => await Remove(GridContext.SelectedItems, withSubRecipes: true);
+    public async Task DeleteRecipeWithSubRecipes() => await Remove(GridContext.SelectedItems, deleteWithSubRecipes: true);
     
     
     private async Task CopyRecipeVersion(bool withSubRecipes)

@@ -117,7 +117,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             var listPortion = await ApiClient.GetListObjects<ListPortion>();
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Portion, entity => entity.Portion, listPortion, PortionFilter,
-                    onChangedHandler: o => SetServingsBlobForeignKey(o!, nameof(Entity.PortionId))).WithDynamicIsRequired(() => true);
+                    additionalOnSelectItemChanged: o => SetServingsBlobForeignKey(o!, nameof(Entity.PortionId))).WithDynamicIsRequired(() => true);
 
             formContext.AddFieldEnumLookup(BestmixToken.Field_DilutorType, entity => entity.DilutorTypeName, BestmixDilutorType.GetAll(),
                 OnDilutorTypeChanged).WithHideClear();
@@ -126,12 +126,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var isGeneralRecipeFilter = new NorrorelFilter<ListRecipe>(field => field.CustomerId, NorrorelFilterOperator.Equal, -1);
             var listRecipe = await ApiClient.GetListObjects<ListRecipe>();
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Dilutor, entity => entity.Recipe, listRecipe, isGeneralRecipeFilter,
-                onChangedHandler: recipe => OnRecipeSelected(recipe)).WithDynamicIsRequired(() => IsDilutorTypeSet).WithDynamicIsVisible(() => IsRecipeDilutorType);
+                additionalOnSelectItemChanged: recipe => OnRecipeSelected(recipe)).WithDynamicIsRequired(() => IsDilutorTypeSet).WithDynamicIsVisible(() => IsRecipeDilutorType);
 
             var isGeneralIngredientFilter = new NorrorelFilter<ListIngredient>(field => field.CustomerId, NorrorelFilterOperator.Equal, -1);
             var listIngredient = await ApiClient.GetListObjects<ListIngredient>();
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Dilutor, entity => entity.Ingredient, listIngredient, isGeneralIngredientFilter,
-                onChangedHandler: _ => SetServingsBlobForeignKey(_!, nameof(Entity.DilutorId))).WithDynamicIsRequired(() => IsDilutorTypeSet).WithDynamicIsVisible(() => IsIngredientDilutorType);
+                additionalOnSelectItemChanged: _ => SetServingsBlobForeignKey(_!, nameof(Entity.DilutorId))).WithDynamicIsRequired(() => IsDilutorTypeSet).WithDynamicIsVisible(() => IsIngredientDilutorType);
 
             formContext.AddFieldNumeric(BestmixToken.Field_WeightDilutor, entity => entity.WeightDilutor).WithDynamicIsRequired(() => IsDilutorTypeSet)
                 .WithDynamicIsVisible(() => IsDilutorTypeSet).WithNumberOfDecimals(NumberOfDecimals);
@@ -140,14 +140,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Units and filter are passed as functions, so a later UnitFilter replacement is
             // picked up without rebuilding the field.
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_UnitDilutor, entity => entity.Unit, () => allUnits, () => UnitFilter,
-                onChangedHandler: async o => await SetServingsBlobForeignKey(o!, nameof(Entity.UnitId))).WithDynamicIsRequired(() => IsDilutorTypeSet)
+                additionalOnSelectItemChanged: async o => await SetServingsBlobForeignKey(o!, nameof(Entity.UnitId))).WithDynamicIsRequired(() => IsDilutorTypeSet)
                 .WithDynamicIsVisible(() => IsDilutorTypeSet);
 
             var nutrientReference = await ApiClient.GetListObjects<ListNutrientReferenceTable>();
 
             GridContextBuilder.CreateLookupEditContext(() => nutrientReference);
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_NutrientReferenceTable, entity => entity.NutrientReferenceTable, nutrientReference,
-                null, onChangedHandler: _ => SetServingsBlobForeignKey(_!, nameof(Entity.NutrientReferenceTableId)));
+                null, additionalOnSelectItemChanged: _ => SetServingsBlobForeignKey(_!, nameof(Entity.NutrientReferenceTableId)));
 
             formContext.AddFieldNumericInt(BestmixToken.Field_ServingsDay, entity => entity.ServingsPerDay);
         }

@@ -134,7 +134,7 @@ public abstract class ExtraInformationViewModel<TEntity> :
 
         // Without write permission the part is left empty and Initialized stays false, so nothing
         // from the record is shown.
-        if (UsedInProject && !Permissions.HasDataPermission(entity, EntityPermission.Update, writeCheckOriginalValues: true))
+        if (UsedInProject && !Permissions.HasDataPermission(entity, EntityPermission.Update, throwExceptionIfNoPermission: true))
         {
             Entity = null;
             HasExtraInformationValues = null;

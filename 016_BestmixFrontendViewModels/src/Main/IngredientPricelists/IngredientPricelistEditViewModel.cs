@@ -592,7 +592,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                         .WithParams(BestmixDomainType.Site.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                     null,
                     CommandBuilder.CreateAsync(ShowOverlaysSingleSite,
-                        execute: () => Entity?.CustomerId == -1),
+                        canExecute: () => Entity?.CustomerId == -1),
                     () => HasAccessRead, false
                 )
                 {
@@ -603,7 +603,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 },
                 new NorrorelMenuButton(BestmixToken.Button_OverlayMultipleSites,
                         null,
-                        CommandBuilder.CreateAsync(ShowOverlaysMultipleSites, execute: () => Entity?.CustomerId == -1),
+                        CommandBuilder.CreateAsync(ShowOverlaysMultipleSites, canExecute: () => Entity?.CustomerId == -1),
                         () => HasAccessRead, false
                     )
                     {
@@ -633,7 +633,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                         .WithParams(BestmixDomainType.Customer.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                     null,
                     CommandBuilder.CreateAsync(ShowOverlaysSingleCustomer,
-                        execute: () => Entity?.CustomerId == -1 && existingCustomers),
+                        canExecute: () => Entity?.CustomerId == -1 && existingCustomers),
                     () => HasAccessRead, false
                 )
                 {
@@ -644,7 +644,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 });
             
             var buttonOverlayMultipleCustomers = buttonCreator.CreateNewButtonForDetailMainTypeWithImmediateProcessing<IngredientPricelist>(this, BestmixDomainType.IngredientPricelist, null, BestmixDomainType.Ingredient, BestmixDomainType.Customer, null,
-                execute: () => Entity?.CustomerId == -1 && existingCustomers, toDoBeforeProcessing: null, BestmixToken.Button_OverlayMultipleCustomers);
+                canExecute: () => Entity?.CustomerId == -1 && existingCustomers, getSubTypeIds: null, BestmixToken.Button_OverlayMultipleCustomers);
 
             buttonCustomerPrices.Add(
                 buttonOverlayMultipleCustomers
@@ -672,7 +672,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
         
             // The overlay dialog works on saved data. If the user declines to resolve pending
             // changes, the dialog is not opened.
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(revertChanges: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
             {
                 return;
             }
@@ -681,7 +681,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             // currency.
             UpdateVisualCurrencyUserSettingToCurrent();
 
-            await DialogProvider.ShowWindow(new ManageSingleCustomerOverlayPricesViewModel(Entity, _priceValuesDecimals), modal: true,
+            await DialogProvider.ShowWindow(new ManageSingleCustomerOverlayPricesViewModel(Entity, _priceValuesDecimals), isModal: true,
                 owner: this);
 
             await RefreshAndApplyPricesExtraFunctions();
@@ -695,14 +695,14 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 return;
             }
 
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(revertChanges: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
             {
                 return;
             }
         
             UpdateVisualCurrencyUserSettingToCurrent();
 
-            await DialogProvider.ShowWindow(new ManageSingleSiteOverlayPricesViewModel(Entity, _priceValuesDecimals, _consumptionDecimals, _unitDescription, HasRequiredMultiblendOption), modal: true,
+            await DialogProvider.ShowWindow(new ManageSingleSiteOverlayPricesViewModel(Entity, _priceValuesDecimals, _consumptionDecimals, _unitDescription, HasRequiredMultiblendOption), isModal: true,
                 owner: this);
             
             await RefreshAndApplyPricesExtraFunctions();
@@ -717,12 +717,12 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             }
         
             if (await this.HasPendingChanges() &&
-                !await this.HandlePendingChanges(revertChanges: async () => await RefreshData(false, false)))
+                !await this.HandlePendingChanges(confirmAction: async () => await RefreshData(false, false)))
             {
                 return;
             }
 
-            await DialogProvider.ShowWindow(new ManageMultipleSiteOverlayPricesViewModel(Entity, _priceValuesDecimals), modal: true,
+            await DialogProvider.ShowWindow(new ManageMultipleSiteOverlayPricesViewModel(Entity, _priceValuesDecimals), isModal: true,
                 owner: this);
 
             await OnAfterOverlaysBatchProcessing();
@@ -743,7 +743,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 var customers = this.Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers,
                     BestmixDomainType.IngredientPricelist, nameof(IHasCustomer.CustomerId),
                     EntityPermission.Create,
-                    domainPermissionVersionNames: new HashSet<string>
+                    specificVersionsToCheck: new HashSet<string>
                     {
                         PermissionVersions.HasCustomerPermissionVersion.Customer.Name
                     });
@@ -862,9 +862,9 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 .AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit)
                 ;
 
-            grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, allowedToEdit: true,
-                decimalDigits: _priceValuesDecimals,
-                onColumnValueChanged: SetIngredientPriceValue)
+            grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, isEditable: true,
+                numberOfDecimals: _priceValuesDecimals,
+                onGridCellUserEdited: SetIngredientPriceValue)
                 .OnColumnReplaceValues = ReplaceIngredientPriceValues;
 
             // Minimum and maximum consumption columns appear only with a Multiblend Silver or Gold
@@ -878,12 +878,12 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     ? BestmixToken.Field_Maximum_Unit.WithParams(_unitDescription)
                     : NorrorelTranslateToken.Maximum;
 
-                grid.AddFieldNumeric(minumumToken, x => x.Minimum, allowedToEdit: true,
-                    decimalDigits: _consumptionDecimals,
-                    onColumnValueChanged: SetMinimum);
-                grid.AddFieldNumeric(maximumToken, x => x.Maximum, allowedToEdit: true,
-                    decimalDigits: _consumptionDecimals,
-                    onColumnValueChanged: SetMaximum);
+                grid.AddFieldNumeric(minumumToken, x => x.Minimum, isEditable: true,
+                    numberOfDecimals: _consumptionDecimals,
+                    onGridCellUserEdited: SetMinimum);
+                grid.AddFieldNumeric(maximumToken, x => x.Maximum, isEditable: true,
+                    numberOfDecimals: _consumptionDecimals,
+                    onGridCellUserEdited: SetMaximum);
             }
 
             // Items and the fixed filter are supplied as delegates, so the grid reads the current
@@ -1282,7 +1282,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
             // Pending changes must be saved or reverted first, because the backend works on the
             // stored price list, not the unsaved edits.
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(revertChanges: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
             {
                 return;
             }
@@ -1364,7 +1364,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
             folders = this.Permissions.FilterForGivenDomainTypeSecurityProperty(folders,
                 BestmixDomainType.IngredientPricelist, nameof(IDomainObject.FolderId), EntityPermission.Create,
-                domainPermissionVersionNames: new HashSet<string>
+                specificVersionsToCheck: new HashSet<string>
                 {
                     Entity.PermissionVersionName ?? this.PermissionVersionName
                 });

@@ -487,7 +487,7 @@ public class ManageMultipleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveA
 
     public bool CanResetOverlays => SelectedSiteIds.Any();
 
-    private bool HasFunctionResetOverlays => Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientPricelist_MultipleSite_ResetOverlays, displayMessageOnDenial: false);
+    private bool HasFunctionResetOverlays => Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientPricelist_MultipleSite_ResetOverlays, throwExceptionIfNoPermission: false);
 
     private void ResetOverlays()
     {

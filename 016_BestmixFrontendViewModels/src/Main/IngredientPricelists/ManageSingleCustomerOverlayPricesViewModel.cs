@@ -287,7 +287,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             Entity = entity;
             _priceValuesDecimals = priceValuesDecimals;
             _workingDataSet = new WorkingDataSet(ClientContext);
-            WindowUserSetting = this.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.IngredientPricelistOverlay_Dialog, defaultWidth: 1400, defaultHeight: 700);
+            WindowUserSetting = this.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.IngredientPricelistOverlay_Dialog, defaultwidth: 1400, defaultheight: 700);
             DisplayToken = BestmixToken.UiLabel_IngredientPricelistOverlayTitle.WithParams(BestmixDomainType.Customer.TranslateToken, Entity.Code + " - " + Entity.DescriptionOrNoDescription);
             _overlayPricesHelper = new IngredientPricelistCustomerOverlayPricesHelper(new BestmixSharedBusinessServices(SharedBusinessServices));
         }
@@ -403,7 +403,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     var isEditable = Rows.FirstOrDefault(x => !x.OverlaysByCustomerId[customerId].IsReadonly) is not null;
 
                     var customerColumn = grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysByCustomerId[customerId].VisualValue, isEditable, _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
+                        .WithDynamicIsReadonly<CustomerPriceOverlayIngredientRow>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]), x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId) // Color
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(dynamicSettingKey, BestmixToken.Field_Price);
@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             if (rows != null && rows.Count > 0)
             {
                 var dialogViewModel = new ReplaceNumericalDialogViewModel(
-                    BestmixToken.UiLabel_ReplacePriceValue.WithParams(caption), ReplaceInputType.NumericDouble,onCloseCompleteAction: async replaceInput =>
+                    BestmixToken.UiLabel_ReplacePriceValue.WithParams(caption), ReplaceInputType.NumericDouble,replaceMethod: async replaceInput =>
                     {
                         // Replace the values of the selected customer's column.
                         if (customerId == SelectedCustomer.Id)
@@ -579,7 +579,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
         {
             var formContext = new NorrorelFormContext2<ManageSingleCustomerOverlayPricesViewModel>(this);
             var gridContext = this.GridContextBuilder.CreateLookupEditContext(currencies);
-            formContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.VisualCurrency, gridContext, DisplayWidth._150, isReadOnly: false, onValueChanged: OnVisualCurrencySelected).WithWatermarkToken(BestmixToken.Field_Currency).WithHideClear().WithAllowNullInput(false);
+            formContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.VisualCurrency, gridContext, DisplayWidth._150, isRequired: false, onFieldUserEdited: OnVisualCurrencySelected).WithWatermarkToken(BestmixToken.Field_Currency).WithHideClear().WithAllowNullInput(false);
             formContext.ShowLabels = false;
             this.VisualCurrencyContext = formContext;
         }
@@ -746,8 +746,8 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
         {
             var buttons = new NorrorelMenuItemCollection();
 
-            var saveAndClose = this.ButtonBuilder.CreateSaveCloseButton(this, () => true, groupIndex: 10);
-            var save = this.ButtonBuilder.CreateSaveButton(this, () => true, groupIndex: 20);
+            var saveAndClose = this.ButtonBuilder.CreateSaveCloseButton(this, () => true, priority: 10);
+            var save = this.ButtonBuilder.CreateSaveButton(this, () => true, priority: 20);
             var close = this.ButtonBuilder.CreateCloseButton(this, () => true, 50);
 
             buttons.Add(saveAndClose);

@@ -422,7 +422,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
                 // Single cells are then locked through the per-row IsReadonly check below.
                 var isAnyRowNotReadonly = Rows.FirstOrDefault(x => !x.OverlaysBySiteId[siteIdEscaped].IsReadonly) != null;
                 var field = dataGridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[siteIdEscaped].VisualValue, isAnyRowNotReadonly, _priceValuesDecimals)
-                    .WithDynamicIsReadonly(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
+                    .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
                     .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[siteIdEscaped]), x => x.OverlaysBySiteId[siteIdEscaped].InheritedFromSiteId)
                     .WithIsSortable(false)
                     .WithHasDynamicUserSetting(persistUserSettingsId, BestmixToken.Field_Price);
@@ -451,7 +451,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
                     if (applicationSettings.UseFixedCosts)
                     {
                         var fixedCostField = dataGridContext.AddFieldNumeric(BestmixToken.Field_FixedCost, x => x.OverlaysBySiteId[siteIdEscaped].VisualFixedCostValue, true, _priceValuesDecimals)
-                            .WithDynamicIsReadonly(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
+                            .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
                             .WithIsSortable(false)
                             .WithHasDynamicUserSetting(persistUserSettingsId, BestmixToken.Field_FixedCost);
                         fixedCostField.OnColumnReplaceValues = async rows => await _overlayPricesHelper.ReplaceFixedCostValue(rows, siteIdEscaped, siteBandCaption); 
@@ -467,12 +467,12 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
                         var minTranslateToken = _unitDescription.IsNotNullOrEmpty() ? BestmixToken.Field_Minimum_Unit.WithParams(_unitDescription) : NorrorelTranslateToken.Minimum;
                         var maxTranslateToken = _unitDescription.IsNotNullOrEmpty() ? BestmixToken.Field_Maximum_Unit.WithParams(_unitDescription) : NorrorelTranslateToken.Maximum; 
                         dataGridContext.AddFieldNumeric(minTranslateToken, x => x.OverlaysBySiteId[siteIdEscaped].VisualMinimumValue, true, _consumptionDecimals)
-                            .WithDynamicIsReadonly(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
+                            .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
                             .WithIsSortable(false)
                             .WithHasDynamicUserSetting(persistUserSettingsId, NorrorelTranslateToken.Minimum)
                             .WithBand(band);
                         dataGridContext.AddFieldNumeric(maxTranslateToken, x => x.OverlaysBySiteId[siteIdEscaped].VisualMaximumValue, true, _consumptionDecimals)
-                            .WithDynamicIsReadonly(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
+                            .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
                             .WithIsSortable(false)
                             .WithHasDynamicUserSetting(persistUserSettingsId, NorrorelTranslateToken.Maximum)
                             .WithBand(band);
@@ -634,7 +634,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
         var currencyGridContext = GridContextBuilder.CreateLookupEditContext(currencies);
         // Null input and the clear button are disabled, so VisualCurrency always holds a currency
         // once it has been set.
-        formContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.VisualCurrency, currencyGridContext, width: DisplayWidth.W150, onEditValueChanged: OnVisualCurrencySelected)
+        formContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.VisualCurrency, currencyGridContext, displayWidth: DisplayWidth.W150, onFieldUserEdited: OnVisualCurrencySelected)
             .WithWatermarkToken(BestmixToken.Field_Currency)
             .WithHideClear(true)
             .WithAllowNullInput(false);

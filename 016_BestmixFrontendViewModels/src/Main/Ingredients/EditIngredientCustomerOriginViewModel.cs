@@ -539,7 +539,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         context.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.IngredientOrigin.Customer.Folder.DisplayValue);
         // The origin cell is one-way bound and edited only through its command button, which opens
         // the values dialog; read-only rows disable it.
-        context.AddFieldCommandEdit(BestmixToken.Field_Origin, x => x.IngredientOrigin.DisplayValue, CommandBuilder.CreateAsync(AssignOriginValues, CanExecute), false).WithIsOneWayBinding(true).WithDynamicIsReadonly(x => x.IsReadOnly).WithCommandButtonTooltip(BestmixToken.Button_AssignOriginValues);
+        context.AddFieldCommandEdit(BestmixToken.Field_Origin, x => x.IngredientOrigin.DisplayValue, CommandBuilder.CreateAsync(AssignOriginValues, CanExecute), false).WithIsOneWayBinding(true).WithDynamicIsReadonly<IngredientCustomerOriginAssignmentRow>(x => x.IsReadOnly).WithCommandButtonTooltip(BestmixToken.Button_AssignOriginValues);
 
         // ContextMenu
         context.DynamicItems = () => ValueRows;

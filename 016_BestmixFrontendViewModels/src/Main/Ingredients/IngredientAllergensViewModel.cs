@@ -334,7 +334,7 @@ public class IngredientAllergensViewModel : EditViewModelPartBase<Ingredient>, I
         // Percentage is locked while the allergen is not present, matching OnPresentChanged
         // clearing it.
         allergensGridContext.AddFieldNumeric(BestmixToken.Field_Percentage, x => x.DisplayPercentage, readonlyProperty: x => x.IsNotPresent, onEdited: OnPercentageEdited).NumberOfDecimals = compositionDecimals;
-        allergensGridContext.AddFieldCheckBox(BestmixToken.Field_ManageValue, x => x.Allergen.ManageValue, readOnly: false).WithShowCheckboxAutoFilterOptions();
+        allergensGridContext.AddFieldCheckBox(BestmixToken.Field_ManageValue, x => x.Allergen.ManageValue, isEditable: true).WithShowCheckboxAutoFilterOptions();
         allergensGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.DisplayConcentrationValue, readonlyProperty: x => x.IsConcentrationValueReadOnly, onEdited: OnValueEdited).NumberOfDecimals = compositionDecimals;
         // Cross-contamination is read-only and greyed while the allergen is present, because
         // presence forces it to No.

@@ -824,7 +824,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 					// filter is ANDed with the current view filter, so neither replaces the other.
 					FolderFilter = folder != null && folder.HierarchicalId != -1
 						? new NorrorelFilter<AnalysisValue>(x => x.Nutrient.FolderId, folder.Id)
-						: new NorrorelFilter<AnalysisValue>(x => x.Nutrient.FolderId, allFoldersIds, inverse: false);
+						: new NorrorelFilter<AnalysisValue>(x => x.Nutrient.FolderId, allFoldersIds, showNoneIfEmptyFilter: false);
 					AnalysisContext.FixedFilter = new NorrorelFilter<AnalysisValue>(NorrorelBooleanOperator.And, FolderFilter, NutrientViewFilter);
 				}
 			}
@@ -915,12 +915,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 gridContext.AddFieldNumericInt(NorrorelTranslateToken.Field_Debug, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, true);
             }
             gridContext
-                .AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.DisplayValueOnProduct.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, valuesEditedCallback: async x => await ValuesEdited(x, BestmixAnalysisBase.OnProduct))
+                .AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.DisplayValueOnProduct.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, onGridCellsUserEdited: async x => await ValuesEdited(x, BestmixAnalysisBase.OnProduct))
                 .WithDynamicIsReadonly<AnalysisValue>(x => x.IsReadOnly)
                 .WithDynamicIsVisible(() => VisibleColumnOnProduct);
 
             gridContext
-                .AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.DisplayValueOnDryMatter.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, valuesEditedCallback: async x => await ValuesEdited(x, BestmixAnalysisBase.OnDryMatter))
+                .AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.DisplayValueOnDryMatter.Value, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, onGridCellsUserEdited: async x => await ValuesEdited(x, BestmixAnalysisBase.OnDryMatter))
                 .WithDynamicIsReadonly<AnalysisValue>(x => x.IsReadOnly)
                 .WithDynamicIsVisible(() => VisibleColumnOnDm);
 

@@ -738,7 +738,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
         sites.Insert(0, new ListSite { Id = -1, Permission = EntityPermission.Read, Code = BestmixToken.UiLabel_NoSites.TokenTranslatedValue }); // Add NoSites to the front.
         var gridSite = GridContextBuilder.CreateLookupEditContext(sites);
 
-        formContext.AddFieldLookupedit(BestmixToken.Field_Site, x => x.Site, gridSite, width: DisplayWidth._300, onValueChanged: OnSiteChanged).WithIsVisible(!_isCustomerSpecificIngredient);
+        formContext.AddFieldLookupedit(BestmixToken.Field_Site, x => x.Site, gridSite, displayWidth: DisplayWidth._300, onFieldUserEdited: OnSiteChanged).WithIsVisible(!_isCustomerSpecificIngredient);
 
         var customers = ApiClient.ListObjectCache.Get<ListCustomer>().Where(x => x.HasReadPermission).ToList();
         // Same as for sites: -1 becomes a "no customers" choice placed first.
@@ -748,7 +748,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
 
         // The customer lookup shows FilterDisplayValue instead of the default display member.
         gridCustomer.LookupDisplayMember = "FilterDisplayValue";
-        formContext.AddFieldLookupedit(BestmixToken.Field_Customer, x => x.Customer, gridCustomer, width: DisplayWidth._300, onValueChanged: OnCustomerChanged).WithIsVisible(!_isCustomerSpecificIngredient);
+        formContext.AddFieldLookupedit(BestmixToken.Field_Customer, x => x.Customer, gridCustomer, displayWidth: DisplayWidth._300, onFieldUserEdited: OnCustomerChanged).WithIsVisible(!_isCustomerSpecificIngredient);
 
         formContext.Entity = Filters;
 
@@ -1471,7 +1471,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
             NorrorelTranslateToken.UILabel_AuditTrail,
             MsgBoxButton.YesNo,
             MsgBoxImage.Question,
-            defaultResult: MsgBoxResult.No) ?? false)
+            defaultButton: MsgBoxResult.No) ?? false)
         {
             return;
         }

@@ -70,7 +70,7 @@ public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSett
     );
 
     items.Add(
-      ButtonBuilder.CreateCloseButton(this, () => true, order: 50)
+      ButtonBuilder.CreateCloseButton(this, () => true, priority: 50)
     );
 
     return items;

@@ -360,7 +360,7 @@ public class IngredientEnzymeCocktailViewModel
                                                                                                                           ModifierKeys.None,
                                                                                                                           true),
                                                                                                      () => HasAccessRead,
-                                                                                                     flyout: false));
+                                                                                                     noHintInTooltip: false));
 
         // Both grids share one user setting key, so column layout settings apply to the percentual
         // and absolute grid alike.

@@ -102,7 +102,7 @@ public class IngredientFrameworkViewModel : EditViewModelPartBase<Entity>
   /// </summary>
   public override async Task OnInitialized()
   {
-    using (WaitCursor.CreateWaitCursor(executeOnlyOnce: false))
+    using (WaitCursor.CreateWaitCursor(lockApplication: false))
     {
       await base.OnInitialized();
       // Runs after base initialization because the grid context reads the entity's framework
@@ -141,7 +141,7 @@ public class IngredientFrameworkViewModel : EditViewModelPartBase<Entity>
     NorrorelTranslateToken removeToken = BestmixToken.Button_RemoveEntities.WithParams(BestmixDomainType.Ingredient.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization());
     // Delete key removes whatever is selected in this grid at the moment the command runs, not at
     // build time.
-    ICommand removeCommand = CommandBuilder.Create(o => { RemoveIngredients(ctx.SelectedItems); }, null, Key.Delete, ModifierKeys.None, addPermissionCheckFunction: true);
+    ICommand removeCommand = CommandBuilder.Create(o => { RemoveIngredients(ctx.SelectedItems); }, null, Key.Delete, ModifierKeys.None, useFocusCleanerDuringCommand: true);
 
     ctx.ContextMenuItems = new(new NorrorelMenuButton(removeToken, NorrorelImage.Delete, removeCommand, () => HasAccessRead));
 

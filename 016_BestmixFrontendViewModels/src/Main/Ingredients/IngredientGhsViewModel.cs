@@ -198,7 +198,7 @@ public class IngredientGhsViewModel :
             Entity = Entity
         };
 
-        ghsFormContext.AddFieldMultiLanguage(BestmixToken.Field_GhsDescription, x => x.GhsDescription, width: DisplayWidth.Percent100);
+        ghsFormContext.AddFieldMultiLanguage(BestmixToken.Field_GhsDescription, x => x.GhsDescription, displayWidth: DisplayWidth.Percent100);
 
         ghsFormContext.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type
             , x => x.GhsType.Name
@@ -206,7 +206,7 @@ public class IngredientGhsViewModel :
             , ChangeGhsType
             , DisplayWidth.Percent50);
 
-        ghsFormContext.AddFieldText(BestmixToken.Field_CasNumber, x => x.GhsComponentCasValue, width: DisplayWidth.Percent50, onChange: OnGhsComponentCasValueChanged)
+        ghsFormContext.AddFieldText(BestmixToken.Field_CasNumber, x => x.GhsComponentCasValue, displayWidth: DisplayWidth.Percent50, onFieldUserEdited: OnGhsComponentCasValueChanged)
             .WithIndentation(25)
             .WithDynamicIsVisible(() => IsGhsTypeComponent)
             .WithDynamicIsRequired(() => IsGhsTypeComponent)
@@ -214,8 +214,8 @@ public class IngredientGhsViewModel :
 
         ghsFormContext.AddFieldEnumLookup(BestmixToken.Field_PhysicalState, x => x.GhsPhysicalState.Name, BestmixGhsPhysicalState.GetAll(), ChangeGhsPhysicalState, DisplayWidth.Percent50);
 
-        ghsFormContext.AddFieldText(BestmixToken.Field_EGNumber, x => x.GhsEgNumber, width: DisplayWidth.NormalText).WithMaxLength(50);
-        ghsFormContext.AddFieldText(BestmixToken.Field_EUIDnumber, x => x.GhsEuIdNumber, width: DisplayWidth.NormalText).WithMaxLength(50);
+        ghsFormContext.AddFieldText(BestmixToken.Field_EGNumber, x => x.GhsEgNumber, displayWidth: DisplayWidth.NormalText).WithMaxLength(50);
+        ghsFormContext.AddFieldText(BestmixToken.Field_EUIDnumber, x => x.GhsEuIdNumber, displayWidth: DisplayWidth.NormalText).WithMaxLength(50);
 
         GhsFormContext = ghsFormContext;
     }
@@ -377,7 +377,7 @@ public class IngredientGhsViewModel :
 
         if (row.CasNumber == null)
         {
-            return new NorrorelGridCellDecoration(NorrorelImage.Cancel, BestmixToken.Field_Required, showImage: false)
+            return new NorrorelGridCellDecoration(NorrorelImage.Cancel, BestmixToken.Field_Required, isRowError: false)
             {
                 BackgroundColor = BestmixColor.LightRed
             };
@@ -407,7 +407,7 @@ public class IngredientGhsViewModel :
 
         if (row.Concentration == null)
         {
-            return new NorrorelGridCellDecoration(NorrorelImage.Cancel, BestmixToken.Field_Required, showImage: false)
+            return new NorrorelGridCellDecoration(NorrorelImage.Cancel, BestmixToken.Field_Required, isRowError: false)
             {
                 BackgroundColor = BestmixColor.LightRed
             };
@@ -456,7 +456,7 @@ public class IngredientGhsViewModel :
             return Task.CompletedTask;
         }
 
-        var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(valueToRemove.CasNumber ?? ""), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, messageBoxImage: MsgBoxImage.QuestionBlue);
+        var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(valueToRemove.CasNumber ?? ""), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, image: MsgBoxImage.QuestionBlue);
         if (doAction == false)
             return Task.CompletedTask;
 
@@ -479,7 +479,7 @@ public class IngredientGhsViewModel :
             {
                 // Reaching here means the number was just cleared, so the old cell value is the
                 // number being removed.
-                var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(rowcell.OldCellValue.ToString()!), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, messageBoxImage: MsgBoxImage.QuestionBlue);
+                var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(rowcell.OldCellValue.ToString()!), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, image: MsgBoxImage.QuestionBlue);
 
                 if (doAction == false)
                 {
@@ -510,7 +510,7 @@ public class IngredientGhsViewModel :
         {
             if (row.Concentration == null)
             {
-                var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(""), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, messageBoxImage: MsgBoxImage.QuestionBlue);
+                var doAction = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_IngredientRemoveCasNumberValue.WithParams(""), BestmixToken.MsgBox_IngredientRemoveCasNumberValueTitle, MsgBoxButton.YesNo, image: MsgBoxImage.QuestionBlue);
 
                 if (doAction == false)
                 {

@@ -87,19 +87,19 @@ public class IngredientLinkValuesViewModel : EditViewModelPartBase<Ingredient>
         gridContext.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(TranslateTokens.BestmixToken.Button_EditLink, NorrorelImage.Edit,
-                CommandBuilder.CreateAsync(async o => { await EditSelectedLink(); }), isEnabled: () => true),
+                CommandBuilder.CreateAsync(async o => { await EditSelectedLink(); }), hasAccess: () => true),
             new NorrorelMenuButton(TranslateTokens.BestmixToken.Button_RemoveLinks, NorrorelImage.Delete,
                 CommandBuilder.CreateAsync(async o =>
                     {
                         await RemoveSelectedLinks();
                     }, key: Key.Delete, isModal: true),
-                isEnabled: () => true)
+                hasAccess: () => true)
         };
 
         var buttons = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(TranslateTokens.BestmixToken.UiLabel_AddLink, NorrorelImage.CreateNew,
-                CommandBuilder.CreateAsync(async o => { await AddLink(); }), isEnabled: () => true)
+                CommandBuilder.CreateAsync(async o => { await AddLink(); }), hasAccess: () => true)
         };
 
         Buttons = buttons;

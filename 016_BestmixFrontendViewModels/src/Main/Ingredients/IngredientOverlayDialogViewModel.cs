@@ -520,7 +520,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
         {
             if (isAutomaticallyCalled)
             {
-                DialogProvider.ShowHideableDialog(this, BestmixDomainType.Ingredient.TranslateToken, BestmixToken.MsgBox_NoEquationRun, BestmixToken.MsgBox_NoEquationTitle, icon: MsgBoxImage.Info);
+                DialogProvider.ShowHideableDialog(this, BestmixDomainType.Ingredient.TranslateToken, BestmixToken.MsgBox_NoEquationRun, BestmixToken.MsgBox_NoEquationTitle, image: MsgBoxImage.Info);
             }
             else
             {
@@ -708,7 +708,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
     {
         try
         {
-            var result1 = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ResetOverlaysOfAllNutrients, BestmixToken.UILabel_ResetOverlays, button: MsgBoxButton.YesNo, image: MsgBoxImage.Question);
+            var result1 = DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ResetOverlaysOfAllNutrients, BestmixToken.UILabel_ResetOverlays, buttons: MsgBoxButton.YesNo, image: MsgBoxImage.Question);
             if (result1 != true) return;
             using (WaitCursor.CreateWaitCursor())
             using (new BusyIndicator(this))
@@ -930,7 +930,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
         context.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription);
         if (NorrorelApplication.CurrentApplication.IsInternalScope)
         {
-            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Debug, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, isVisible: true);
+            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Debug, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, isEditable: true);
         }
 
         NorrorelGridBand emptyBand = new NorrorelGridBand(NorrorelTranslateToken.Empty).WithIsFixed(true);
@@ -1278,7 +1278,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
             this,
             NorrorelTranslateToken.MsgBox_SavePendingChanges_Default,
             NorrorelTranslateToken.MsgBox_SavePendingChangesTitle,
-            button: MsgBoxButton.YesNoCancel
+            buttons: MsgBoxButton.YesNoCancel
         );
     }
 

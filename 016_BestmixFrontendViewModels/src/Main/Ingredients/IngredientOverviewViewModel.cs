@@ -93,7 +93,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                     nameof(ListIngredientTemplate.TemplateId),
                     EntityPermission.Create,
                     isCustomerSpecific ? new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name } : new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.General.Name },
-                    throwExceptionIfNoEntity: true);
+                    takePermissionFromList: true);
         }
 
         protected override void CreateAdditionalButtons(NorrorelMenuItemGroupCollection buttonGroupsCollection)
@@ -132,8 +132,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                         BestmixImage.Report,
                         CommandBuilder.CreateAsync(() => ShowReportWizard(true),
                                 () => !HasReportWizardOpen,
-                                keyGesture: Key.R,
-                                keyModifier: ModifierKeys.Control),
+                                key: Key.R,
+                                modifier: ModifierKeys.Control),
                         () => true,
                         priority: 110));
             }
@@ -146,8 +146,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                         BestmixImage.ListReport,
                         CommandBuilder.Create(ListReports,
                             () => !HasReportWizardOpen,
-                            keyGesture: Key.L,
-                            keyModifier: ModifierKeys.Control),
+                            key: Key.L,
+                            modifier: ModifierKeys.Control),
                         () => true,
                         priority: 120));
             }
@@ -206,7 +206,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 this,
                 sharedConfiguration,
                 isItemReport,
-                owner: this);
+                wizardOwner: this);
 
             // The same site filter used for the overview list is handed to the wizard, so the
             // report offers only ingredients of the current site.

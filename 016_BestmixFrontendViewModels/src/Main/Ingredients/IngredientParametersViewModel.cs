@@ -164,7 +164,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // This filter is kept separately because each folder change builds a new FixedFilter
             // from it.
             ParameterValuesFilter = new NorrorelFilter<ParameterValue>(x => x.ParameterId, parameterIds, true);
-            ParameterFolderNavigation = new FolderNavigationViewModel<ListParameter>(listParameters, ParameterFolderChanged, folderFilterIds: listParameters.Select(x => x.FolderId));
+            ParameterFolderNavigation = new FolderNavigationViewModel<ListParameter>(listParameters, ParameterFolderChanged, folderIdsToFilterOn: listParameters.Select(x => x.FolderId));
             // The context is built last because its FixedFilter is taken from
             // ParameterValuesFilter, which must already be set.
             CreateParametersContext();
@@ -220,7 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 , userTemplate: listValueSelectionLookup
                 )
                 .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)
-                .WithDecorator(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue")
+                .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue")
                     , x=>x.MinimumVisualValue, x=>x.MaximumVisualValue, x => x.VisualValue);
 
 
@@ -230,7 +230,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 , userTemplate: listValueSelectionLookup
                 )
                 .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)
-                .WithDecorator(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue")
+                .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue")
                     , x => x.MinimumVisualValue, x => x.MaximumVisualValue, x => x.VisualValue);
 
 
@@ -319,7 +319,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // The value is sent as JSON with the data type name, so the shared function can turn
             // the visual value back into the stored one. It runs for every edit type, after the
             // row has already been updated locally.
-            var arguments = new ParameterSetValueArg(currentRow.ParameterId, value.ToJson(), datatype.Name, typeOfParameter, inputByUser: true);
+            var arguments = new ParameterSetValueArg(currentRow.ParameterId, value.ToJson(), datatype.Name, typeOfParameter, shouldCalculateExpressions: true);
             return ExecuteSharedFunction(SharedFunction.SetParameterValueFromVisualValue, Entity, arguments);
         }
 

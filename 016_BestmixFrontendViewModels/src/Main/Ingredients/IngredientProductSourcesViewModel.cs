@@ -262,7 +262,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 					BestmixToken.UiLabel_SelectSourceSite,
 					x => x.SelectedSite, false, false, SelectedSiteChanged, 
 					new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.Greater, 0),
-					includeEmptyItem: true, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Normal)
+					showFailureIndicator: true, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Normal)
 				).WithShowLabels(false).WithLabelWidth(0);
 			}
 

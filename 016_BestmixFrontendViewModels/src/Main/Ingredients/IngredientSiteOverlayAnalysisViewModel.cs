@@ -117,7 +117,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
         };
 
         formContext
-            .AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Empty, x => x.SiteOverlayListObject, allowedSites, predicate, overlayListObjectFeedback: OverlayListObjectChanged)
+            .AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.Empty, x => x.SiteOverlayListObject, allowedSites, predicate, additionalOnSelectItemChanged: OverlayListObjectChanged)
             .WithWatermarkToken(WatermarkToken)
             .WithDynamicIsEnabled(() => OverlayEnabled)
             .HideBorder = true;
@@ -138,9 +138,9 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                 filterOnHasPersistedValue.AddFilterField
                 (
                     NorrorelBooleanOperator.And,
-                    filterField: x => x.HasPersistedValue,
-                    filterOperator: NorrorelFilterOperator.EqualTo,
-                    fixedValue: true,
+                    filterProperty: x => x.HasPersistedValue,
+                    operation: NorrorelFilterOperator.EqualTo,
+                    filterValue: true,
                     parenthesisMode: NorrorelFilterFieldParenthesisMode.None
                 );
             }
@@ -195,8 +195,8 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                    BestmixToken.Field_ValueOnProduct,
                                    x => x.OverlaysByOverlayEntityId[entityId].CurrentValueOnProduct,
                                    isEditable: true,
-                                   numberOfDecimalsGetter: x => x.NumberOfDecimals,
-                                   changedCallbackAsync: x =>
+                                   numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                                   onGridCellsUserEdited: x =>
                                   {
                                       return ValuesEdited(x, BestmixAnalysisBase.OnProduct, entityId);
                                   }).WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[entityId].IsReadonly)
@@ -218,8 +218,8 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                    BestmixToken.Field_ValueOnDryMatter,
                                    x => x.OverlaysByOverlayEntityId[entityId].CurrentValueOnDryMatter,
                                    isEditable: true,
-                                   numberOfDecimalsGetter: x => x.NumberOfDecimals,
-                                   changedCallbackAsync: x =>
+                                   numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                                   onGridCellsUserEdited: x =>
                                   {
                                       return ValuesEdited(x, BestmixAnalysisBase.OnDryMatter, entityId);
                                   }).WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[entityId].IsReadonly)
@@ -322,9 +322,9 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                     NorrorelTranslateToken.MsgBox_SavePendingChangesTitle,
                     MsgBoxButton.YesNo,
                     MsgBoxImage.Question,
-                    isNotCancelable: false,
-                    isCentered: false,
-                    defaultResult: MsgBoxResult.Yes
+                    showAsPopup: false,
+                    disableOwner: false,
+                    defaultButton: MsgBoxResult.Yes
                 );
 
                 // A null result means the dialog was dismissed without Yes or No. The switch is
@@ -342,7 +342,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                 {
                     using (new BusyIndicator(this, AnalysisContext))
                     {
-                        if (await SaveCurrentOverlay(cancel: false))
+                        if (await SaveCurrentOverlay(reasonForChangeAsked: false))
                         {
                             await OverlayListObjectChangesSaved();
                         }

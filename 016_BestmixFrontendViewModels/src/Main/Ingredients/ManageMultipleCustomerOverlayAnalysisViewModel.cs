@@ -73,7 +73,7 @@ public class ManageMultipleCustomerOverlayAnalysisViewModel : ManageMultipleOver
         if (!_overlayAnalysisHelper.IngredientCustomerOverlaysLocalCache.Any())
         {
             DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoCustomersSelected,
-                icon: MsgBoxImage.Warning, defaultResult: MsgBoxResult.OK);
+                image: MsgBoxImage.Warning, defaultButton: MsgBoxResult.OK);
             // Returns a completed result flagged EquationNotExecuted rather than an empty success,
             // so callers can tell that no equation ran.
             return Task.FromResult(new IngredientMultipleOverlayAnalysisEquationResults<IngredientCustomerOverlay>

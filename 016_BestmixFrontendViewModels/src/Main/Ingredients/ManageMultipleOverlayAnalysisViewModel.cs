@@ -1059,14 +1059,14 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
             gridContext.GridBands.Add(bandOverlay);
 
             gridContext.AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.OverlaysByOverlayEntityId[overlayEntityId].CurrentValueOnProduct, isOverlayEntityColumnEditable, x => x.NumberOfDecimals, x => ValueEdited(x, BestmixAnalysisBase.OnProduct.Name, overlayEntityId))
-                .WithDynamicIsReadonly(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
+                .WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
                 .WithBand(bandOverlay)
                 .WithDynamicIsVisible(() => VisibleColumnOnProduct)
                 .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnProduct.Name))
                 .WithHasDynamicUserSetting(bandOverlay.SerializationName, BestmixToken.Field_ValueOnProduct)
                 .WithAutomationId($"{OverlayEntityColumnAutomationIdPrefix}.{overlayEntity.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             gridContext.AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.OverlaysByOverlayEntityId[overlayEntityId].CurrentValueOnDryMatter, isOverlayEntityColumnEditable, x => x.NumberOfDecimals, x => ValueEdited(x, BestmixAnalysisBase.OnDryMatter.Name, overlayEntityId))
-                .WithDynamicIsReadonly(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
+                .WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
                 .WithBand(bandOverlay)
                 .WithDynamicIsVisible(() => VisibleColumnOnDm)
                 .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnDryMatter.Name))

@@ -61,7 +61,7 @@ public class IngredientPriceListViewModel : PriceListViewModel<ListIngredient>
     result.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
     // Price edits and column-wide replacements both go through the price group path.
     result.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, true, _priceValuesDecimals,
-      async x => await SetMaterialPriceValue(x, isPriceGroup: true))
+      async x => await SetMaterialPriceValue(x, applyPriceWeightUnit: true))
       .OnColumnReplaceValues = async x => await ReplaceMaterialPriceValues(x, true);
 
     // Minimum and maximum consumption columns only appear with the multiblend option; without it

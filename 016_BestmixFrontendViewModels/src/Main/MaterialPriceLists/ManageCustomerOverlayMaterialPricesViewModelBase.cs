@@ -61,19 +61,19 @@ public abstract class ManageCustomerOverlayMaterialPricesViewModelBase : ManageO
 		if (IsIngredientPricesTabVisible)
 		{
 			// Saved entities trigger a refresh, and results are cached per control.
-			var ingredientFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Ingredient, OnIngredientFilterControlQueryResultChanged, useCaching: true, parentEntityName: "MaterialPriceList", reactToEntitiesSaved: true, filterContext: filterContext);
+			var ingredientFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Ingredient, OnIngredientFilterControlQueryResultChanged, updateUserSettings: true, userSettingName: "MaterialPriceList", restoreFromUserSettings: true, filterContext: filterContext);
 			IngredientFilterControlViewModel = ingredientFilterControl;
 		}
 
 		if (IsRecipePricesTabVisible)
 		{
-			var recipeFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Recipe, OnRecipeFilterControlQueryResultChanged, useCaching: true, parentEntityName: "MaterialPriceList", reactToEntitiesSaved: true, filterContext: filterContext);
+			var recipeFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Recipe, OnRecipeFilterControlQueryResultChanged, updateUserSettings: true, userSettingName: "MaterialPriceList", restoreFromUserSettings: true, filterContext: filterContext);
 			RecipeFilterControlViewModel = recipeFilterControl;
 		}
 
 		if (IsProductPricesTabVisible)
 		{
-			var productFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Product, OnProductFilterControlQueryResultChanged, useCaching: true, parentEntityName: "MaterialPriceList", reactToEntitiesSaved: true, filterContext: filterContext);
+			var productFilterControl = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Product, OnProductFilterControlQueryResultChanged, updateUserSettings: true, userSettingName: "MaterialPriceList", restoreFromUserSettings: true, filterContext: filterContext);
 			ProductFilterControlViewModel = productFilterControl;
 		}
 	}

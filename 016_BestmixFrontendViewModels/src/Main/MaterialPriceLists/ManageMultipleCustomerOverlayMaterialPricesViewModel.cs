@@ -419,8 +419,8 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
           NorrorelTranslateToken.Empty,
           m => m.VisualCurrency,
           currencyGridContext,
-          width: DisplayWidth.Width150,
-          onChanged: OnVisualCurrencySelected)
+          displayWidth: DisplayWidth.Width150,
+          onFieldUserEdited: OnVisualCurrencySelected)
         .WithWatermarkToken(BestmixToken.Field_Currency)
         .WithHideClear(true)
         .WithAllowNullInput(false);

@@ -346,7 +346,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 			vm => vm.VisualCurrency,
 			gridContext,
 			DisplayWidth.W150,
-			onSelected: OnVisualCurrencySelected
+			onFieldUserEdited: OnVisualCurrencySelected
 		).WithWatermarkToken(BestmixToken.Field_Currency).WithHideClear(true).WithAllowNullInput(false);
 		formContext.ShowLabels = false;
 		VisualCurrencyContext = formContext;
@@ -406,7 +406,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListIngredient>(x, escapeSiteId, caption);
@@ -416,7 +416,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				// fixed costs
 				if (ApplicationSettings.UseFixedCosts)
 				{
-					var fclms = gridContext.AddFieldNumeric(BestmixToken.Field_FixedCost, x => x.OverlaysBySiteId[escapeSiteId].VisualFixedCostValue, true, _priceValuesDecimals).WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+					var fclms = gridContext.AddFieldNumeric(BestmixToken.Field_FixedCost, x => x.OverlaysBySiteId[escapeSiteId].VisualFixedCostValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
 						.WithIsSortable(false)
 						.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_FixedCost);
 					fclms.OnColumnReplaceValues = (x) => _overlayPricesHelper.ReplaceFixedCostValue(x, escapeSiteId, caption);
@@ -484,7 +484,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListRecipe>(x, escapeSiteId, caption);
@@ -540,7 +540,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListProduct>(x, escapeSiteId, caption);

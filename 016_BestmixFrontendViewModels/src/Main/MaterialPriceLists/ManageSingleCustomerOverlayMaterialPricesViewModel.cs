@@ -241,8 +241,8 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                     // This is safe in C# 5 and later.
                     var gridField = ingredientGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
+                        isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
+                        .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
@@ -325,8 +325,8 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
                     var gridField = recipeGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
+                        isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
+                        .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
@@ -399,8 +399,8 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
 
                     var gridField = productGridContext.AddFieldNumeric(BestmixToken.Field_Price,
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
-                        isEditable: customerIdNotReadonly, decimals: _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysByCustomerId[customerId].IsReadonly)
+                        isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
+                        .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
@@ -594,7 +594,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
             
             visualCurrencyFormContext.AddFieldLookupedit(NorrorelTranslateToken.Empty, x => x.VisualCurrency,
                     listObjectGridContext, DisplayWidth._150,
-                    onItemSelected: OnVisualCurrencySelected)
+                    onFieldUserEdited: OnVisualCurrencySelected)
                 .WithWatermarkToken(BestmixToken.Field_Currency).WithHideClear().WithAllowNullInput(false);
 
             visualCurrencyFormContext.ShowLabels = false;

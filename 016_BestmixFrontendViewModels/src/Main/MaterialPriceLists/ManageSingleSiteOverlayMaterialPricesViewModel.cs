@@ -231,7 +231,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
                     bool hasItemWithoutPriceInheritance = IngredientRows.FirstOrDefault(x => !x.OverlaysBySiteId[escapeSiteId].IsReadonly) != null;
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                        .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
@@ -257,7 +257,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
                         if (this.ApplicationSettings.UseFixedCosts)
                         {
                             NorrorelGridField fixedCostField = gridContext.AddFieldNumeric(BestmixToken.Field_FixedCost, x => x.OverlaysBySiteId[escapeSiteId].VisualFixedCostValue, true, _priceValuesDecimals)
-                                .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                                .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                                 .WithIsSortable(false)
                                 .WithHasDynamicUserSetting(bandUserSettingName, BestmixToken.Field_FixedCost);
                             fixedCostField.OnColumnReplaceValues = x => _overlayPricesHelper.ReplaceFixedCostValue(x, escapeSiteId, caption);
@@ -271,14 +271,14 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
                             // otherwise the plain caption.
                             NorrorelTranslateToken minimumToken = _unitDescription.IsNotNullOrEmpty() ? BestmixToken.Field_Minimum_Unit.WithParams(_unitDescription) : NorrorelTranslateToken.Minimum;
                             gridContext.AddFieldNumeric(minimumToken, x => x.OverlaysBySiteId[escapeSiteId].VisualMinimumValue, true, _consumptionDecimals)
-                                .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                                .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                                 .WithIsSortable(false)
                                 .WithHasDynamicUserSetting(bandUserSettingName, NorrorelTranslateToken.Minimum)
                                 .WithBand(band);
 
                             NorrorelTranslateToken maximumToken = _unitDescription.IsNotNullOrEmpty() ? BestmixToken.Field_Maximum_Unit.WithParams(_unitDescription) : NorrorelTranslateToken.Maximum;
                             gridContext.AddFieldNumeric(maximumToken, x => x.OverlaysBySiteId[escapeSiteId].VisualMaximumValue, true, _consumptionDecimals)
-                                .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                                .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                                 .WithIsSortable(false)
                                 .WithHasDynamicUserSetting(bandUserSettingName, NorrorelTranslateToken.Maximum)
                                 .WithBand(band);
@@ -344,7 +344,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
                     bool hasItemWithoutPriceInheritance = RecipeRows.FirstOrDefault(x => !x.OverlaysBySiteId[escapeSiteId].IsReadonly) != null;
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                        .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
@@ -412,7 +412,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
                     bool hasItemWithoutPriceInheritance = ProductRows.FirstOrDefault(x => !x.OverlaysBySiteId[escapeSiteId].IsReadonly) != null;
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
-                        .WithDynamicIsReadonly(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
+                        .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
                         .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
@@ -445,8 +445,8 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
         {
             ReplaceNumericalDialogViewModel replaceDialogViewModel = new ReplaceNumericalDialogViewModel(
                 BestmixToken.UiLabel_ReplacePriceValue.WithParams(caption),
-                type: ReplaceInputType.WithNumericalValuesOnlyRoundableValue,
-                onReplaceValues: inputFields =>
+                inputType: ReplaceInputType.WithNumericalValuesOnlyRoundableValue,
+                replaceMethod: inputFields =>
         {
             // Replacing on the selected site's own column changes its values in place, using the
             // old and new values from the dialog.

@@ -537,7 +537,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
             var customers = await ApiClient.GetListObjects<ListCustomer>();
             var existingCustomers = customers.Any(x => x.Id != DomainRowIds.IdNoCustomer);
             var norrorelButtonCustomerPrices = new NorrorelMenuButton(
-                    caption: BestmixToken.ShortcutButton_CustomerOverlayPrices,
+                    token: BestmixToken.ShortcutButton_CustomerOverlayPrices,
                     image: BestmixImage.CustomerPrice,
                     command: null,
                     hasAccess: () => HasAccessRead,
@@ -595,7 +595,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                     {
                         PermissionVersions.HasCustomerPermissionVersion.Customer.Name
                     },
-                    isForeignKey: true);
+                    takePermissionFromList: true);
 
                 formContext.AddFieldForeignKeyLookup(
                     this,
@@ -819,7 +819,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                     {
                         Entity.PermissionVersionName ?? PermissionVersionName
                     },
-                    isForeignKey: true)
+                    takePermissionFromList: true)
                 .OrderBy(x => x.DisplayValue)
                 .ToList();
             AllowedFolders = folders.ToList();
@@ -876,7 +876,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 
             if (await HasPendingChanges())
             {
-                if (!await HandlePendingChanges(refreshAll: async () =>
+                if (!await HandlePendingChanges(confirmAction: async () =>
                     {
                         await RefreshData(false);
                     }))
@@ -916,7 +916,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 
             if (await HasPendingChanges())
             {
-                if (!await HandlePendingChanges(refreshAll: async () =>
+                if (!await HandlePendingChanges(confirmAction: async () =>
                     {
                         await RefreshData(false);
                     }))
@@ -951,7 +951,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 
             if (await HasPendingChanges())
             {
-                if (!await HandlePendingChanges(refreshAll: async () =>
+                if (!await HandlePendingChanges(confirmAction: async () =>
                     {
                         await RefreshData(false);
                     }))
@@ -986,7 +986,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
 
             if (await HasPendingChanges())
             {
-                if (!await HandlePendingChanges(refreshAll: async () =>
+                if (!await HandlePendingChanges(confirmAction: async () =>
                     {
                         await RefreshData(false);
                     }))

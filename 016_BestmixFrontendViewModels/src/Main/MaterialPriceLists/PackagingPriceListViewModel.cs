@@ -53,9 +53,9 @@ public class PackagingPriceListViewModel : PriceListViewModel<ListPackagingMater
         gridContext.AddFieldLabel(BestmixToken.Field_Unit, p => p.Unit);
 
         gridContext.AddFieldNumeric(BestmixToken.Field_Price, p => p.Price, 
-                enableDecimalSpinner: true, 
-                decimals: _priceValuesDecimals,
-                onCellValueChanged: x =>
+                isEditable: true, 
+                numberOfDecimals: _priceValuesDecimals,
+                onGridCellUserEdited: x =>
                 {
                     // The false argument is also passed to ReplaceMaterialPriceValues, so
                     // single-cell edits and bulk column replaces go through the same flag.

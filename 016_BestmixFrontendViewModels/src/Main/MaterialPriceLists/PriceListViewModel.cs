@@ -375,13 +375,13 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
   /// The entity's permission version wins; the customer or general version applies only while no
   /// entity is loaded.
   /// </summary>
-  public override bool HasAccessCreate => Permissions.HasDataPermission(Entity, EntityPermission.Create, false, Entity?.PermissionVersionName ?? PermissionVersionName, forceCreate: true);
+  public override bool HasAccessCreate => Permissions.HasDataPermission(Entity, EntityPermission.Create, false, Entity?.PermissionVersionName ?? PermissionVersionName, filterIHasIsPrivate: true);
   /// <summary>
   /// Read access also needs SavePriceAsNutrientEnabled, which is why its setter raises change for
   /// HasAccessRead.
   /// </summary>
-  public override bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read, false, Entity?.PermissionVersionName ?? PermissionVersionName, forceCreate: true) && SavePriceAsNutrientEnabled;
-  public override bool HasAccessUpdate => Permissions.HasDataPermission(Entity, EntityPermission.Update, false, Entity?.PermissionVersionName ?? PermissionVersionName, forceCreate: true);
+  public override bool HasAccessRead => Permissions.HasDataPermission(Entity, EntityPermission.Read, false, Entity?.PermissionVersionName ?? PermissionVersionName, filterIHasIsPrivate: true) && SavePriceAsNutrientEnabled;
+  public override bool HasAccessUpdate => Permissions.HasDataPermission(Entity, EntityPermission.Update, false, Entity?.PermissionVersionName ?? PermissionVersionName, filterIHasIsPrivate: true);
 
   #endregion
 
@@ -631,9 +631,9 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
     FilterControlViewModel = await new FilterControlViewModelFactory()
                                    .CreateFilterControl(NorrorelDomainType.GetByType(typeof(TListObject)),
                                                         OnFilterControlQueryResultChanged,
-                                                        areFiltersInCollapsedMode: true,
-                                                        preferenceContext: nameof(MaterialPriceList),
-                                                        isFilteringWithinThisContext: true,
+                                                        updateUserSettings: true,
+                                                        userSettingName: nameof(MaterialPriceList),
+                                                        restoreFromUserSettings: true,
                                                         filterContext: filterParentContext);
   }
 
@@ -709,7 +709,7 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
       .AddFieldLookupedit(
         NorrorelTranslateToken.Empty,
         _ => _.VisualCurrency,
-        currencyGridLookupEditContext, displayWidth: DisplayWidth._150, afterValueChanged: OnVisualCurrencySelected)
+        currencyGridLookupEditContext, displayWidth: DisplayWidth._150, onFieldUserEdited: OnVisualCurrencySelected)
       .WithWatermarkToken(BestmixToken.Field_Currency)
       .WithHideClear(true)
       .WithAllowNullInput(false);

@@ -244,10 +244,10 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         var pageConfigurationSettings = new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings);
         var pageProducts = new SelectWithListControlPerfViewModel<ListRecipe>(
             sharedState,
-            addControlToDomainObjectIndex: ConfigurationObjectIndex.ObjectIndex1,
-            selectionPermission: EntityPermission.Read,
-            allowMultiSelect: true,
-            items: selectableRecipes);
+            objectIndex: ConfigurationObjectIndex.Main,
+            configurationEntitiesDataPermission: EntityPermission.Read,
+            multiSelectFolderNavigation: true,
+            entities: selectableRecipes);
         var pageDefinition = new SpreadsheetControlViewModel<SharedMultiblendConsumptionReport>(sharedState);
 
         // Page order matters: configuration first, then recipes (if shown), then settings, then

@@ -191,7 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     if (response.Success)
                     {
                         var executeResult = response.Result.Json.FromJson<RecipeMultiblendSaveForecastListResult>();
-                        if (executeResult.SkippedConsolidatedForecastLists) { DialogProvider.ShowHideableDialog(this, BestmixDomainType.RecipeMultiblend.TranslateToken, BestmixToken.MsgBox_MultiblendCannotSaveConsolidatedForecastValues, button: MsgBoxButton.OK, image: MsgBoxImage.Warning); }
+                        if (executeResult.SkippedConsolidatedForecastLists) { DialogProvider.ShowHideableDialog(this, BestmixDomainType.RecipeMultiblend.TranslateToken, BestmixToken.MsgBox_MultiblendCannotSaveConsolidatedForecastValues, buttons: MsgBoxButton.OK, image: MsgBoxImage.Warning); }
 
                         _viewModelHelper.ChangeManagement.ProjectChanges.ClearDirty(FormulaProjectChanges.ForecastList);
                     }

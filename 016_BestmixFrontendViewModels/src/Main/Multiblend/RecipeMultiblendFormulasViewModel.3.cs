@@ -57,8 +57,8 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 
         ctx.AddFieldCheckBox(BestmixToken.Field_Use, x => x.Use, true, OnUseFormulaChanged);
 
-        ctx.AddFieldText(BestmixToken.Field_OptimizationStatus, x => x.Status).WithDecorator(FormulaMultiblendFormulaStatusDecorator, x => x.OptimizationStatus);
-        ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator(FormulaMultiblendFormulaCodeDecorator, x => x.CompositionState);
+        ctx.AddFieldText(BestmixToken.Field_OptimizationStatus, x => x.Status).WithDecorator<RecipeMultiblendRecipeOverviewRow>(FormulaMultiblendFormulaStatusDecorator, x => x.OptimizationStatus);
+        ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator<RecipeMultiblendRecipeOverviewRow>(FormulaMultiblendFormulaCodeDecorator, x => x.CompositionState);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
 
@@ -96,13 +96,13 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
         // Forecast can be edited per row unless the row reports it as read-only. Its decimals come
         // from _forecastValueDecimals, unlike the fixed two decimals of evaporation.
         ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.Forecast, true, _forecastValueDecimals, OnForecastEdited)
-            .WithDynamicIsReadonly(x => x.IsForecastReadonly)
+            .WithDynamicIsReadonly<RecipeMultiblendRecipeOverviewRow>(x => x.IsForecastReadonly)
             .WithColumnReplaceValues(ForecastReplace);
 
         // multi and single productions
         ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.OptimizationType, BestmixMultiblendOptimizationType.GetForProjectType(Entity.ProjectTypeName), OptimizationTypeChanged)
-            .WithDynamicIsReadonly(x => x.InheritedOptimizationType)
-            .WithDecorator(FormulaMultiblendOptimizationTypeManualDecorator, x => x.UserSetOptimizationType)
+            .WithDynamicIsReadonly<RecipeMultiblendRecipeOverviewRow>(x => x.InheritedOptimizationType)
+            .WithDecorator<RecipeMultiblendRecipeOverviewRow>(FormulaMultiblendOptimizationTypeManualDecorator, x => x.UserSetOptimizationType)
             .WithColumnReplaceValues(OptimizationTypeReplace);
 
         // The lookup lists only the states allowed by the change-to permissions. Editing the
@@ -151,9 +151,9 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
         // CanResetType accepts the selection.
         ctx.ContextMenuItems = new NorrorelMenuItemCollection
         {
-            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(NorrorelDomainType.GetByType<ListRecipe>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => { await Remove(ctx.SelectedItems); }, null, Key.Delete, allowOnlyOneExecution: true), hasAccessFeature: () => HasAccessRead) { AutomationTokenParams = [NorrorelDomainType.GetByType<ListRecipe>().TranslateToken] }),
-            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(Entity.ForFormulaType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Edit, CommandBuilder.CreateAsync(async () => await EditMainFormula(ctx.SelectedItem), () => _viewModelHelper.CanEditMainFormula(ctx.SelectedItem), allowOnlyOneExecution: true), hasAccessFeature: () => HasAccessRead) { AutomationTokenParams = [Entity.ForFormulaType.TranslateToken] }),
-            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_ResetType, NorrorelImage.ResetData, CommandBuilder.CreateAsync(async () => await ResetType(ctx.SelectedItems), () => Entity?.HasMinimumForecast == true && CanResetType(ctx.SelectedItems), allowOnlyOneExecution: true), hasAccessFeature: () => HasAccessRead) { AutomationTokenParams = [NorrorelDomainType.GetByType<ListRecipe>().TranslateToken] })
+            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(NorrorelDomainType.GetByType<ListRecipe>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Delete, CommandBuilder.CreateAsync(async _ => { await Remove(ctx.SelectedItems); }, null, Key.Delete, allowOnlyOneExecution: true), hasAccess: () => HasAccessRead) { AutomationTokenParams = [NorrorelDomainType.GetByType<ListRecipe>().TranslateToken] }),
+            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(Entity.ForFormulaType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Edit, CommandBuilder.CreateAsync(async () => await EditMainFormula(ctx.SelectedItem), () => _viewModelHelper.CanEditMainFormula(ctx.SelectedItem), allowOnlyOneExecution: true), hasAccess: () => HasAccessRead) { AutomationTokenParams = [Entity.ForFormulaType.TranslateToken] }),
+            new NorrorelMenuItem(new NorrorelMenuButton(BestmixToken.Button_ResetType, NorrorelImage.ResetData, CommandBuilder.CreateAsync(async () => await ResetType(ctx.SelectedItems), () => Entity?.HasMinimumForecast == true && CanResetType(ctx.SelectedItems), allowOnlyOneExecution: true), hasAccess: () => HasAccessRead) { AutomationTokenParams = [NorrorelDomainType.GetByType<ListRecipe>().TranslateToken] })
         };
 
         // The filter and items are given as delegates, so the grid reads the current

@@ -50,7 +50,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             if (snapshotsExist)
             {
                 bool proceed = DialogProvider.ShowMessageBox(this, MsgBox_AllPreviousSnapshotsWillBeDeleted, MsgBox_DeleteSnapshotsTitle,
-                    MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes) == true;
+                    MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes) == true;
 
                 if (!proceed)
                 {
@@ -76,7 +76,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             if (_viewModelHelper.GetSnapshotContexts().Any())
             {
                 bool proceed = DialogProvider.ShowMessageBox(this, MsgBox_AllPreviousSnapshotsWillBeDeleted, MsgBox_DeleteSnapshotsTitle,
-                   MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes) == true;
+                   MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes) == true;
 
                 if (!proceed)
                 {
@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 if (!_revertingTypeChange)
                 {
                     bool proceed = DialogProvider.ShowMessageBox(this, MsgBox_AllPreviousSnapshotsWillBeDeleted, MsgBox_DeleteSnapshotsTitle,
-                        MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes) == true;
+                        MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes) == true;
 
                     if (!proceed)
                     {
@@ -299,8 +299,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             BestmixMultiblendOptimizationType newOptimizationType, bool userSetOptimizationType)
         {
             var arg = new RecipeMultiblendSetRecipeOptimizationTypeArg(
-                recipeTypedIds: recipeTypedIds,
-                newOptimizationTypeName: newOptimizationType.Name,
+                mainRecipeTypedIds: recipeTypedIds,
+                optimizationTypeName: newOptimizationType.Name,
                 userSetOptimizationType: userSetOptimizationType);
 
             await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendSetRecipeOptimizationType,

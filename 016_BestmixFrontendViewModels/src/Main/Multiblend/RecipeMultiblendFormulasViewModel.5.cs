@@ -198,7 +198,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 			NorrorelTranslateToken.Button_Actions,
 			NorrorelImage.Dots,
 			command: null,
-			visible: () => true)
+			hasAccess: () => true)
 		{
 			Items = FormulasContext?.ContextMenuItems
 		};
@@ -262,7 +262,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 		// The flyout lists only active recipe versions.
 		searchableFlyoutViewModel.FlyoutFilter =
 			new NorrorelFilter<RecipeMultiblendListRecipeWrapper>(
-				propertyExpression: x => x.ActiveVersion,
+				filterProperty: x => x.ActiveVersion,
 				NorrorelFilterOperator.Equal,
 				true);
 
@@ -373,18 +373,18 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 
 		// 1. Filters
 		filterDropdownContext.AddEnumFilterCheckFieldsOr(
-			enumType: BestmixForecastFilter.GetAll(),
-			defaultSelectedItem: BestmixForecastFilter.GetByName(FilterForecastName),
-			translateToken: BestmixToken.Field_Forecast,
-			onFilterFieldEdited: OnForecastFilterFieldEdited);
+			enumList: BestmixForecastFilter.GetAll(),
+			defaultValue: BestmixForecastFilter.GetByName(FilterForecastName),
+			selectionHeaderToken: BestmixToken.Field_Forecast,
+			onFilterFieldUserEdited: OnForecastFilterFieldEdited);
 
 		// Optimization status uses AND-style check fields with several defaults, while forecast
 		// uses OR-style with a single selection.
 		filterDropdownContext.AddEnumFilterCheckFieldsAnd(
-			enumType: MultiblendFormulaOptimizationStatusFilter.GetAll(),
-			defaultSelectedItems: new HashSet<MultiblendFormulaOptimizationStatusFilter>(FilterOptimizationStatusValues),
-			translateToken: BestmixToken.Field_OptimizationStatus,
-			onFilterFieldEdited: OnOptimizationStatusFilterFieldEdited);
+			enumList: MultiblendFormulaOptimizationStatusFilter.GetAll(),
+			defaultValues: new HashSet<MultiblendFormulaOptimizationStatusFilter>(FilterOptimizationStatusValues),
+			selectionHeaderToken: BestmixToken.Field_OptimizationStatus,
+			onFilterFieldsUserEdited: OnOptimizationStatusFilterFieldEdited);
 
 
 		// 2. Default values

@@ -50,7 +50,7 @@ public sealed class RecipeMultiblendOverviewViewModel : HasTemplateOverviewViewM
                 "ProjectTemplateId",
                 EntityPermission.Create,
                 !isCustomerSpecific ? new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name } : new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name },
-                shouldFilterOnNullPermissions: true)
+                takePermissionFromList: true)
             .Where(x => x.DomainSubTypeName == BestmixFormulaProjectType.MultiblendProject.Name);
 
         // The tiers are checked from lowest up, so only the first missing tier decides. Below

@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Packaging
 
             // The 900 by 500 size is only the default for a key that has no stored window setting
             // yet.
-            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(GetOrCreateUserTemplateKey(UserSettingKey.PackagingMaterial_Create_Dialog), width: 900, height: 500);
+            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(GetOrCreateUserTemplateKey(UserSettingKey.PackagingMaterial_Create_Dialog), defaultwidth: 900, defaultheight: 500);
             CreateNewGridUserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(GetOrCreateUserTemplateKey(UserSettingKey.PackagingMaterial_Create_DialogGrid));
             // The layout setting is only loaded when the parameter grid is visible. Otherwise
             // LayoutUserSetting stays null.

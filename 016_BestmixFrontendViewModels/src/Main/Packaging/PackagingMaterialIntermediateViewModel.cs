@@ -237,7 +237,7 @@ public class PackagingMaterialIntermediateViewModel : ViewModelBase, IHasEntity<
 
         // After a unit change the visible number is kept and reinterpreted in the new unit. Weight
         // is recomputed from it rather than the display being converted.
-        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, weightUnits, setValue: SetWeightAfterUnitChange
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, weightUnits, additionalOnSelectItemChanged: SetWeightAfterUnitChange
         ).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.WeightUnit);
 
         // The status field exists only when statuses are enabled in the application settings.

@@ -150,7 +150,7 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
         ParameterFolderNavigation = new FolderNavigationViewModel<ListParameter>(
             parameterList,
             ParameterFolderChanged,
-            folderIdsWithParameters: parameterList.Select(x => x.FolderId)
+            folderIdsToFilterOn: parameterList.Select(x => x.FolderId)
         );
 
         //create the layout context
@@ -224,7 +224,7 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
             .WithDynamicIsReadonly<ParameterValue>(datatype =>
                 datatype.IsNotNumericOrPriceParameter) //no limits needed for text and tables
             .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, nameof(ParameterValue.MinimumVisualValue)),
-                valueIncludeProperties: valueIncludeProperties);
+                otherBoundFields: valueIncludeProperties);
 
         //maximum visual values column
         layout.AddFieldVariableType("parammaxvalue", BestmixToken.Field_Maximum, x => x.MaximumVisualValue,
@@ -235,7 +235,7 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
             .WithDynamicIsReadonly<ParameterValue>(datatype =>
                 datatype.IsNotNumericOrPriceParameter) //no limits needed for text and tables
             .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, nameof(ParameterValue.MaximumVisualValue)),
-                valueIncludeProperties: valueIncludeProperties);
+                otherBoundFields: valueIncludeProperties);
 
         // The folder label is added at index 0 so it is the first label column.
         layout.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder!.DisplayValue, 0);
@@ -297,7 +297,7 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
                 value = double.Parse(currentRow.VisualValue.ToString() ?? string.Empty);
 
             cellDecoration = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg
-            (nameof(ParameterValue.VisualValue), minimum, maximum, null, null, value, currentRow, allowCommaNumbers: true));
+            (nameof(ParameterValue.VisualValue), minimum, maximum, null, null, value, currentRow, minimumFromEquation: true));
         }
 
         return cellDecoration;

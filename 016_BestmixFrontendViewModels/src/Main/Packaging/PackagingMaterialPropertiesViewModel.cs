@@ -145,7 +145,7 @@ public class PackagingMaterialPropertiesViewModel : EditViewModelPartBase<Packag
 		// No folder or the HierarchicalId -1 node selects rows whose folder is not in
 		// allFolderIds, i.e. values outside every listed folder; any other folder selects exactly
 		// that folder's id.
-		NorrorelFilter<PackagingPropertyValue> folderFilter = ((folder == null || folder.HierarchicalId == -1) ? new NorrorelFilter<PackagingPropertyValue>((PackagingPropertyValue x) => x.PackagingProperty.FolderId, allFolderIds, include: false) : new NorrorelFilter<PackagingPropertyValue>((PackagingPropertyValue x) => x.PackagingProperty.FolderId, folder.Id));
+		NorrorelFilter<PackagingPropertyValue> folderFilter = ((folder == null || folder.HierarchicalId == -1) ? new NorrorelFilter<PackagingPropertyValue>((PackagingPropertyValue x) => x.PackagingProperty.FolderId, allFolderIds, showNoneIfEmptyFilter: false) : new NorrorelFilter<PackagingPropertyValue>((PackagingPropertyValue x) => x.PackagingProperty.FolderId, folder.Id));
 		// Assumes the grid context exists, which holds because Initialize builds it before folder
 		// navigation can raise a change.
 		PackagingPropertyValuesContext.FixedFilter = new NorrorelFilter<PackagingPropertyValue>(NorrorelBooleanOperator.And, PackagingPropertyValuesFilter, folderFilter);
@@ -162,7 +162,7 @@ public class PackagingMaterialPropertiesViewModel : EditViewModelPartBase<Packag
 		norrorelGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Folder, (PackagingPropertyValue x) => x.Folder.DisplayValue, 0);
 		// Blocked values are read-only per row; edits go through SetPackagingPropertyValue rather
 		// than binding straight to VisualValue.
-		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (PackagingPropertyValue x) => x.VisualValue, allowNull: true, defaultDecimals, SetPackagingPropertyValue).WithDynamicIsReadonly((PackagingPropertyValue x) => x.IsBlocked);
+		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (PackagingPropertyValue x) => x.VisualValue, isEditable: true, defaultDecimals, SetPackagingPropertyValue).WithDynamicIsReadonly((PackagingPropertyValue x) => x.IsBlocked);
 		norrorelGridContext.UserSettings = base.UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.PackagingMaterial_Edit_PackagingPropertiesGrid));
 		norrorelGridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback, EEmptyStatesViewSize.Medium));
 		norrorelGridContext.EnableCustomRowColoring = true;

@@ -212,7 +212,7 @@ public class PackagingSetCreateDialogViewModel : ViewModelBase, IHasEntity<Packa
 		}
 		// Built after Entity is fully prepared, since it receives this entity and validates it on
 		// save.
-		PackagingSetIntermediate = new PackagingSetIntermediateViewModel(Entity, isLiquidRecipe, null, forCreateNew: true);
+		PackagingSetIntermediate = new PackagingSetIntermediateViewModel(Entity, isLiquidRecipe, null, isEditable: true);
 		await PackagingSetIntermediate.Initialize();
 		// Window size falls back to 900 by 500 when the user has no stored layout.
 		WindowUserSetting = base.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.PackagingSet_Create_Dialog, 900.0, 500.0);

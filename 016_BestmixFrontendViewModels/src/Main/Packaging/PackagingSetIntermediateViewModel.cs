@@ -112,7 +112,7 @@ public class PackagingSetIntermediateViewModel : ViewModelBase, IHasEntity<Packa
         {
             formContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Description, DisplayWidth.W600, OnDescriptionChanged).WithDynamicIsReadOnly(() => IsFormReadOnly);
             formContext.AddFieldNumeric(BestmixToken.Field_RecipeWeight, x => x.VisualWeight, DisplayWidth.W300, SetWeight).WithNumberOfDecimals(decimals).WithDynamicIsReadOnly(() => IsFormReadOnly);
-            formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, units, unitFilter, onValueChanged: SetWeightAfterUnitChange).WithDisplayWidth(DisplayWidth.W300).WithDynamicIsRequired(() => IsWeightUnitRequired).WithDynamicIsReadOnly(() => IsFormReadOnly);
+            formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, units, unitFilter, additionalOnSelectItemChanged: SetWeightAfterUnitChange).WithDisplayWidth(DisplayWidth.W300).WithDynamicIsRequired(() => IsWeightUnitRequired).WithDynamicIsReadOnly(() => IsFormReadOnly);
             formContext.AddFieldCheckBox(BestmixToken.Field_Default, x => x.Default, OnDefaultChanged).WithDynamicIsReadOnly(() => IsDefaultReadOnly);
         }
         else

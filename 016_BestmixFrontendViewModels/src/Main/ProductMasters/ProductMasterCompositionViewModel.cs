@@ -114,7 +114,7 @@ public class ProductMasterCompositionViewModel : Norrorel.Framework.Frontend.Vie
         CustomerRecipeFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<Recipe>(Entity, true);
         // The customer filter is narrowed to active versions, matching the ActiveVersion "True"
         // condition used for the list load above.
-        CustomerRecipeFilter.AddFilterField(NorrorelBooleanOperator.None, x => x.ActiveVersion, NorrorelFilterOperator.Equal, value: true, NorrorelFilterFieldParenthesisMode.None);
+        CustomerRecipeFilter.AddFilterField(NorrorelBooleanOperator.None, x => x.ActiveVersion, NorrorelFilterOperator.Equal, filterValue: true, NorrorelFilterFieldParenthesisMode.None);
 
         compositionCtx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_InheritFromRecipe, x => x.Recipe, () => allActiveRecipes, () => CustomerRecipeFilter, null,
                 async recipe => await EditViewModel!.OnRecipeChanged(), false, false, "DisplayValueWithoutVersion", false, false, null, false,

@@ -473,7 +473,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
 
             if (IsMeasuresVisible && MeasuresViewModel == null)
             {
-                MeasuresViewModel = new MeasuresViewModel<ProductMaster>(addCopyButton: false, showKeepActive: true);
+                MeasuresViewModel = new MeasuresViewModel<ProductMaster>(showMeasuresInformation: false, isEditable: true);
                 AddEditViewModelParts([
                     MeasuresViewModel
                 ]);

@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                               x => x.IngredientPricelist!,
                                               () => allIngredientPricelists,
                                               () => CustomerPricelistFilter)
-                    .WithDisplayWidth(600)
+                    .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Large)
                     .WithKey(ProductMasterFormFieldKey.Pricelist);
             }
 
@@ -162,7 +162,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             var unitLabel = workingDataSet.UnitSystem?.CompositionUnit.DescriptionOrNoDescription ?? null;
             form.AddFieldNumeric(BestmixToken.Field_BatchWeight,
                                  x => x.VisualBatchWeight,
-                                 150,
+                                 Norrorel.Framework.Enums.DisplayWidth.Small,
                                  BatchWeightChanged)
                 .WithKey(ProductMasterFormFieldKey.BatchWeight)
                 .WithPostfix(unitLabel)
@@ -171,7 +171,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             // Read-only because the value is derived, so the user cannot edit it.
             var netBatchWeightField = form.AddFieldNumeric(BestmixToken.Field_NetBatchWeight,
                                  x => x.VisualNetBatchWeight,
-                                 150)
+                                 Norrorel.Framework.Enums.DisplayWidth.Small)
                 .WithIsReadOnly(true)
                 .WithKey(ProductMasterFormFieldKey.NetBatchWeight)
                 .WithPostfix(unitLabel)
@@ -179,7 +179,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
 
             form.AddFieldNumeric(BestmixToken.Field_Scrap,
                                  x => x.VisualScrap,
-                                 150)
+                                 Norrorel.Framework.Enums.DisplayWidth.Small)
                 .WithKey(FormulaFormFieldKey.Scrap)
                 .WithNumberOfDecimals(2)
                 .WithPostfixToken(NorrorelTranslateToken.FromText("%"));

@@ -87,7 +87,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
         // When acting as another user (LoggedInAsUserId non-zero), roles are checked against that
         // user, not the one who logged in.
         int userId = ClientContext.Session.LoggedInAsUserId != 0 ? ClientContext.Session.LoggedInAsUserId : ClientContext.Session.LoggedInUserId;
-        var currentUser = await SharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.User>(userId, useSilentBackup: true);
+        var currentUser = await SharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.User>(userId, shouldFetchLatestVersion: true);
 
         bool isApproval = toStatus == BestmixApprovalStatus.Approved;
         NorrorelTranslateToken modalTitle = isApproval ? BestmixToken.UILabel_ApproveProduct : BestmixToken.UILabel_RejectProduct;
@@ -97,7 +97,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
         List<ProductApprovalRoleStatus> userApprovalRoles = Entity.ApprovalRoleStatuses.Where(x => currentUser.BelongsToApprovalRoleIds.Contains(x.ApprovalRoleId)).ToList();
         if (!userApprovalRoles.Any())
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoApprovalRolesToYou, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes);
+            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoApprovalRolesToYou, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes);
             return;
         }
 
@@ -105,7 +105,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
         List<ProductApprovalRoleStatus> userApprovalRolesToApplyFor = userApprovalRoles.Where(x => x.ApprovalStatus.Name != toStatus.Name).ToList();
         if (!userApprovalRolesToApplyFor.Any())
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ApprovalRoleStatusAlreadyApplied, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes);
+            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ApprovalRoleStatusAlreadyApplied, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes);
             return;
         }
 
@@ -113,7 +113,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
         var targetRowsToUpdate = userApprovalRolesToApplyFor.Where(x => !x.IsApprovalRoleSecurityBlocked).ToList();
         if (!targetRowsToUpdate.Any())
         {
-            DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_InsufficientPermissions, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes);
+            DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.MsgBox_InsufficientPermissions, modalTitle, MsgBoxButton.Ok, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes);
             return;
         }
 
@@ -121,12 +121,12 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
         // only open the modal if there are more items than the one the button was executed from
         if (targetRowsToUpdate.Count > 1)
         {
-            var productApprovalStatusViewModel = new ProductApproveRejectDialogViewModel(isApproval, new int[] { Entity.Id }, isProductFlowIntegration: false);
+            var productApprovalStatusViewModel = new ProductApproveRejectDialogViewModel(isApproval, new int[] { Entity.Id }, canLoadProducts: false);
             bool approveRejectSuccess = await DialogProvider.ShowDialog(productApprovalStatusViewModel, this);
 
             if (approveRejectSuccess)
             {
-                await ParentViewModel.RefreshData(updatePartForerRunning: false);
+                await ParentViewModel.RefreshData(triggeredByNotification: false);
             }
             // The dialog's updated rows are used whether or not it reported success; the grid
             // refresh above only runs on success.
@@ -144,7 +144,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
                 bool sentApprovalWarningAccepted = DialogProvider.ShowMessageBox(this,
                     BestmixToken.MsgBox_WarningRejectApprovalRolesForSentProduct,
                     BestmixToken.UILabel_RejectSentProduct,
-                    MsgBoxButton.YesNo, MsgBoxImage.Exclamation, defaultResult: MsgBoxResult.Yes) ?? false;
+                    MsgBoxButton.YesNo, MsgBoxImage.Exclamation, defaultButton: MsgBoxResult.Yes) ?? false;
                 if (!sentApprovalWarningAccepted)
                 {
                     return;
@@ -158,7 +158,7 @@ public class ProductApprovalStatusViewModel : FormulaEditViewModelPartBase<Domai
 
             bool assignSuccess = DialogProvider.ShowMessageBox(this, confirmAssignApprovalRoleStatusToken, modalTitle,
                                                                         MsgBoxButton.YesNo, MsgBoxImage.Question,
-                                                                        defaultResult: MsgBoxResult.Yes) ?? false;
+                                                                        defaultButton: MsgBoxResult.Yes) ?? false;
 
             // Declining the confirmation yields an empty list, so UpdateGridRows changes nothing
             // and the callback is not raised.

@@ -147,7 +147,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             _isApprove = isApprove;
             _defaultSelectedIds = selectedProductIds.ToList();
             _displayImage = _isApprove ? BestmixImage.Approve : BestmixImage.Reject;
-            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Product_ApproveRejectDialog, defaultWidth: 800, defaultHeight: 600);
+            WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Product_ApproveRejectDialog, defaultwidth: 800, defaultheight: 600);
             // The confirm button reuses the Approve or Reject caption instead of a generic one.
             ConfirmOverrideToken = DisplayToken;
             CanLoadProducts = canLoadProducts;

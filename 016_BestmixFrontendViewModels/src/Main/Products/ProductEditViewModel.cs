@@ -658,7 +658,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             if (!IsOpenedFromOtherEntity && HasFunctionPostProcessing)
             {
                 var ppButton = new NorrorelMenuButton(BestmixToken.UILabel_PostProcessing, BestmixImage.PostProcessing
-                    , CommandBuilder.CreateAsync(ShowProductPostProcessingWizard, null, Key.F6, ModifierKeys.None, true), () => EnableButtons, keyHelpLine: 150);
+                    , CommandBuilder.CreateAsync(ShowProductPostProcessingWizard, null, Key.F6, ModifierKeys.None, true), () => EnableButtons, priority: 150);
                 buttonGroupsCollection.AddToSpecificGroup(40, ppButton);
             }
 
@@ -675,7 +675,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             if (!IsOpenedFromOtherEntity && HasFunctionCreateLabel)
             {
                 var createLabelButton = new NorrorelMenuButton(BestmixToken.Button_CreateProductLabel, BestmixImage.Label,
-                    CommandBuilder.CreateAsync(ShowCreateLabelWizard, null, Key.F6, ModifierKeys.Control, true), () => EnableButtons, keyHelpLine: 151);
+                    CommandBuilder.CreateAsync(ShowCreateLabelWizard, null, Key.F6, ModifierKeys.Control, true), () => EnableButtons, priority: 151);
                 buttonGroupsCollection.AddToSpecificGroup(40, createLabelButton);
             }
 
@@ -683,7 +683,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             {
                 var saveAsIngredientButton = new NorrorelMenuButton(BestmixToken.UiLabel_SaveAsIngredient, BestmixImage.SaveProductAsIngredient,
                     CommandBuilder.CreateAsync(() => OpenSaveAsIngredientModalScreen(SaveAsExistingIngredient, SaveAsNewIngredient, BestmixToken.UiLabel_SaveAsIngredient)
-                        , () => CanSave, Key.F12, ModifierKeys.None, true), () => HasAccessSaveAsIngredient, keyHelpLine: 45);
+                        , () => CanSave, Key.F12, ModifierKeys.None, true), () => HasAccessSaveAsIngredient, priority: 45);
                 buttonGroupsCollection.AddToSpecificGroup(10, saveAsIngredientButton);
             }
         }
@@ -798,7 +798,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                     product.Prices = null;
 
                     var helper = new FormulaCalculatePricesHelper(new BestmixSharedBusinessServices(SharedBusinessServices));
-                    await helper.UpdatePriceData(product, recalculateUnsetPriceData: true);
+                    await helper.UpdatePriceData(product, alwaysUsePricesFromPricelist: true);
                     await helper.CalculatePrices(product, true, false, true, true, true, false);
                 }
 
@@ -814,7 +814,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var wizardSettings = new WizardSettings(
                 BestmixToken.UILabel_SaveAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue),
                 BestmixImage.SaveRecipeAsIngredient,
-                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, defaultWidthWhenNotPresent: 1200, defaultHeightWhenNotPresent: 600),
+                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, defaultwidth: 1200, defaultheight: 600),
                 UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardContext(wizardPages, wizardSettings);
@@ -861,7 +861,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
 
         private async Task SaveAsNewIngredient(bool isCustomerSpecific, bool isCustomerReadonly)
         {
-            var workingCustomer = ApiClient.ListObjectCache.Get<ListCustomer>(Wds.CustomerId, tryRetrieveIfNotCached: true);
+            var workingCustomer = ApiClient.ListObjectCache.Get<ListCustomer>(Wds.CustomerId, createBlockBySecurityIfNotFound: true);
 
             // This check runs before the ingredient is created on the server, so a refused
             // customer leaves no working copy behind.
@@ -993,7 +993,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                     product.Prices = null;
 
                     var helper = new FormulaCalculatePricesHelper(new BestmixSharedBusinessServices(SharedBusinessServices));
-                    await helper.UpdatePriceData(product, recalculateUnsetPriceData: true);
+                    await helper.UpdatePriceData(product, alwaysUsePricesFromPricelist: true);
                     await helper.CalculatePrices(product, true, false, true, true, true, false);
                 }
 
@@ -1009,7 +1009,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var wizardSettings = new WizardSettings(
                 BestmixToken.UILabel_SaveAsIngredientTitle.WithParams(Entity.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), Entity.DisplayValue),
                 BestmixImage.SaveRecipeAsIngredient,
-                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, defaultWidthWhenNotPresent: 1200, defaultHeightWhenNotPresent: 600),
+                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.WizardSaveAsIngredient, defaultwidth: 1200, defaultheight: 600),
                 UserSettingKey.WizardProgressBarIsCollapsed);
             var wizardContext = new WizardContext(wizardPages, wizardSettings);
 
@@ -1123,7 +1123,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var wizardSettings = new WizardExSettings(
                 BestmixToken.UILabel_PostProcessingProductForEntity.WithParams(Entity.DisplayValue),
                 BestmixImage.PostProcessing,
-                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.PostProcessing_Wizard_Window, defaultWidthWhenNotPresent: 1400, defaultHeightWhenNotPresent: 800),
+                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.PostProcessing_Wizard_Window, defaultwidth: 1400, defaultheight: 800),
                 UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardExContext(wizardPages, wizardSettings);
@@ -1170,7 +1170,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var wizardSettings = new WizardExSettings(
                 BestmixToken.UiLabel_LabelFor.WithParams(Entity.DisplayValue),
                 BestmixImage.Label,
-                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.CreateProductLabels_Wizard_Window, defaultWidthWhenNotPresent: 1400, defaultHeightWhenNotPresent: 800),
+                UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.CreateProductLabels_Wizard_Window, defaultwidth: 1400, defaultheight: 800),
                 UserSettingKey.WizardProgressBarIsCollapsed);
 
             var wizardContext = new WizardExContext(wizardPages, wizardSettings)

@@ -614,7 +614,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
             new NorrorelFilter<ListProduct>(p => p.BlockedRecipe, NorrorelFilterOperator.IsEqualTo, false);
 
         await reportWizardHelper.ShowProductReportWizard(
-            additionalFilter: hasPermissionIgnoreBlockedProducts ? null : blockedProductsFilter);
+            reportEntityFilter: hasPermissionIgnoreBlockedProducts ? null : blockedProductsFilter);
     }
 
     /// <summary>
@@ -674,12 +674,12 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
             new ProcessProductCommunicationViewModel(sendProductsHelper),
         };
         var customWizardSettings = new WizardSettings(
-            title: BestmixToken.UILabel_SendProducts,
-            headerImage: BestmixImage.ExportProduct,
-            gridSettingsUserSetting: UserSettingsService.Controls
+            displayToken: BestmixToken.UILabel_SendProducts,
+            image: BestmixImage.ExportProduct,
+            windowUserSetting: UserSettingsService.Controls
                 .GetOrCreateUserSettingForWindow(UserSettingKey.WizardSendProducts, FindProductsWizardWidth,
                     FindProductsWizardHeight),
-            progressBarStatusUserSettingKey: UserSettingKey.WizardProgressBarIsCollapsed
+            isProgressBarCollapsedKey: UserSettingKey.WizardProgressBarIsCollapsed
         );
 
         WizardContext wizardContext = new(
@@ -699,9 +699,9 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                     .ToList();
 
                 await importExportWizardHelper.SendProductsAndLabels(
-                    productCommunicationList: sendProductsHelper.ProductCommunicationIds,
-                    activeCommunicationRouteList: communicationRoutes,
-                    requestingVm: this
+                    productCommunicationIds: sendProductsHelper.ProductCommunicationIds,
+                    communicationRoutes: communicationRoutes,
+                    viewModel: this
                 );
             }
         }
@@ -838,12 +838,12 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
         var plugins = new List<IWizardPlugin>() { saveQueryDefinitionAfterWizardFinished };
         var customWizardSettings = new WizardSettings
         (
-            title: BestmixToken.Uilabel_FindProducts,
-            headerImage: BestmixImage.FindProduct,
-            gridSettingsUserSetting: UserSettingsService.Controls
+            displayToken: BestmixToken.Uilabel_FindProducts,
+            image: BestmixImage.FindProduct,
+            windowUserSetting: UserSettingsService.Controls
                 .GetOrCreateUserSettingForWindow(UserSettingKey.WizardFindEntity, FindProductsWizardWidth,
                     FindProductsWizardHeight),
-            progressBarStatusUserSettingKey: UserSettingKey.WizardProgressBarIsCollapsed
+            isProgressBarCollapsedKey: UserSettingKey.WizardProgressBarIsCollapsed
         );
         WizardContext wizardContext = new(orderedPageDefinitions: pages, plugins: plugins, customWizardSettings: customWizardSettings);
         await DialogProvider.ShowWizard(wizardContext, this, true);
@@ -867,8 +867,8 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
     private void BatchProcessing()
     {
         SelectBatchProcessingViewModel = new SelectBatchProcessingViewModel<ListProduct>(
-            product: null,
-            vm: this);
+            selectedItems: null,
+            wizardOwner: this);
         SelectBatchProcessingViewModel.Buttons.AddRange(
             GetProductBatchProcessingButtons());
         DialogProvider.ShowDialog(SelectBatchProcessingViewModel, this);

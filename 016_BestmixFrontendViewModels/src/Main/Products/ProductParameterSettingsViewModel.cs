@@ -443,7 +443,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
                 #region Swing Period
 
                 formContext
-                   .AddFieldNumericInt(BestmixToken.Field_SwingPeriod, x => x.SwingPeriod, displayWidth: DisplayWidth.Small)
+                   .AddFieldNumericInt(BestmixToken.Field_SwingPeriod, x => x.SwingPeriod, width: DisplayWidth.Small)
                    .WithIndentation()
                    .WithIsReadOnly(true)
                    .WithKey(FormulaFormFieldKey.UseSwingConstraints)

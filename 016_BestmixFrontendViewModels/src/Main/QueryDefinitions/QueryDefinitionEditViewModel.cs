@@ -87,7 +87,7 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
 
     public bool IsQueryTabVisible => this.Permissions.HasFunctionPermission(
         BestmixFunctionPermission.QueryDefinition_TabQuery,
-        throwIfNoFunctionPermissionRegistered: false);
+        throwExceptionIfNoPermission: false);
 
     public bool UsedEntitiesVisible => this.Permissions.HasFunctionPermission(
         BestmixFunctionPermission.QueryDefinition_TabUsedItems,
@@ -191,7 +191,7 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
                 BestmixDomainType.QueryDefinition.TranslateToken);
             // forceClose skips the pending-changes prompt, which would otherwise run against a
             // control that was never loaded.
-            await this.TryCloseAsync(forceClose: true);
+            await this.TryCloseAsync(dialogResult: true);
         }
         else
         {
@@ -205,7 +205,7 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
         // executing rules, and the full validation below still runs.
         if (this.Items.IsNullOrEmpty() == false)
         {
-            await this.TabValidator.ValidateAllTabs(executeRules: false);
+            await this.TabValidator.ValidateAllTabs(onlyRefresh: false);
         }
 
         await this.Validator.Validate(this.Entity);
@@ -296,7 +296,7 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
         // One-way binding keeps the checkbox from writing IsPublic directly; a change goes through
         // the SetPrivate function instead.
         formContext.AddFieldCheckBox(NorrorelTranslateToken.Field_Public, x => x.IsPublic, this.IsPublicChanged)
-            .WithIsOneWayBinding(isOneWayBinding: true)
+            .WithIsOneWayBinding(isonewaybinding: true)
             .WithDynamicIsReadOnly(() => this.IsPublicReadonly);
 
         // The method has no real awaited work; this await only satisfies the async signature.
@@ -343,12 +343,12 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
             factory,
             mapper,
             (BestmixQueryDefinitionType)this.Entity.DomainSubType,
-            loadIngredient: async (json) =>
+            processGeneratedJson: async (json) =>
             {
                 this.Entity.SetFilterJson(json);
                 await this.QueryDefinitionControlViewModel.LoadFilter(this.Entity.Filter);
             },
-            loadFilters: true);
+            queryInVisible: true);
 
         await this.QueryDefinitionControlViewModel.LoadFilter(this.Entity.Filter);
         // Loading the filter marks the control changed, so its state is reset to keep a freshly

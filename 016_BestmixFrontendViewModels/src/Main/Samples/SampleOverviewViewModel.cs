@@ -280,7 +280,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Samples
                 if (!Permissions.HasFunctionPermission(BestmixFunctionPermission.Sample_AllAuthorizedSamples))
                 {
                     NorrorelFilter<ListSample> filter = new();
-                    filter.AddFilterField(NorrorelBooleanOperator.And, x => x.AdvisorCode, NorrorelFilterOperator.IsNull, fieldParenthesisMode: NorrorelFilterFieldParenthesisMode.OpeningParenthesis);
+                    filter.AddFilterField(NorrorelBooleanOperator.And, x => x.AdvisorCode, NorrorelFilterOperator.IsNull, filterValue: NorrorelFilterFieldParenthesisMode.OpeningParenthesis);
                     // The username is wrapped in single quotes here, unlike the "My" filter above,
                     // which passes it bare.
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.AdvisorCode, NorrorelFilterOperator.Is, $"'{ClientContext.Session.Username}'", NorrorelFilterFieldParenthesisMode.ClosingParenthesis);

@@ -338,7 +338,7 @@ public class StocklistEditViewModel : EditViewModelBase<Stocklist>,
                     BestmixToken.Field_Customer,
                     x => x.Customer,
                     list,
-                    apiFunction: ApiFunction.SetCustomerForStocklist);
+                    overridefunctionToExecute: ApiFunction.SetCustomerForStocklist);
             }
             else
             {

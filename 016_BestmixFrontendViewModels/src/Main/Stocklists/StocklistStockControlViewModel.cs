@@ -377,7 +377,7 @@ public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Doma
                 
             // The foreach variable is a fresh copy on every pass, so each column's value lambda,
             // edit callback and replace handler use their own siteId.
-            gridContext.AddFieldNumeric(BestmixToken.Field_Stock, x => x.VisualStockValuesBySiteId[siteId], readOnly: true, decimals: 2,
+            gridContext.AddFieldNumeric(BestmixToken.Field_Stock, x => x.VisualStockValuesBySiteId[siteId], isEditable: false, numberOfDecimals: 2,
                 cv => SetIngredientStockValue(cv, siteId), null)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)

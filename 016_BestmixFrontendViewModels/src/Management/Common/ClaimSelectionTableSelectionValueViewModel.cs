@@ -149,7 +149,7 @@ public class ClaimSelectionTableSelectionValueViewModel<TParentViewModel> : View
         frmCtx.AddFieldCheckBox(
                 BestmixToken.Field_AlwaysSelectClaimSelectionTable, 
                 x=>x.MandatoryClaimSelectionTable,
-                onValueChanged: arg =>
+                onFieldUserEdited: arg =>
                 {
                     UpdateInformationVm(vm);
                     IsMandatory = arg;

@@ -277,7 +277,7 @@ public class DefaultLabelSelectionViewModel<TParentViewModel>
                 BestmixToken.Button_RemoveSelections,
                 NorrorelImage.Delete,
                 this.CommandBuilder.CreateAsync(this.RemoveDefaultLabelSelections, null, Key.Delete),
-                property: () => true));
+                hasAccess: () => true));
 
         gridContext.UserSettings =
             (IControlUserSetting)(this._parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(

@@ -238,7 +238,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
         optionFormContext.AddFieldForeignKeyLookup(null, this,
                 BestmixToken.UiLabel_SelectDefaultNutrientSelectionTable, x => x.DefaultNutrientSelectionTable, () =>
                     PossibleDefaultNutrientSelectionTables,
-                () => nstFilter, null, arg => DefaultNstSelected(arg), isTranslate: false)
+                () => nstFilter, null, arg => DefaultNstSelected(arg), synchronizeSingleSelectFromListWithLookupSelectedItem: false)
             .WithIndentation(25)
             .WithDynamicIsVisible(() => DefaultNstVisible)
             .WithDynamicIsRequired(() => MandatoryNST);

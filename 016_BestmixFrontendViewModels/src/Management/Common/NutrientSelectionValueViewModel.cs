@@ -183,7 +183,7 @@ public sealed class NutrientSelectionValueViewModel<TParentViewModel, TFormulaTe
         formContext.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting<IControlUserSetting>(_userSettingGridKey);
 
         // The Delete key triggers the same command as this menu item.
-        formContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrients(), key: Key.Delete), () => _parentViewModel.HasAccessRead, isSeparatorAbove: true));
+        formContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrients(), key: Key.Delete), () => _parentViewModel.HasAccessRead, noHintInTooltip: true));
 
         NutrientGridContext = formContext; 
     }

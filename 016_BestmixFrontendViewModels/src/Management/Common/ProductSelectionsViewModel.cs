@@ -174,7 +174,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
 		{
 			// The flyout is built with no preset folders. Only the filter below limits what it can
 			// offer.
-			var folderFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListFolder>(folders: null);
+			var folderFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListFolder>(listItemsProvider: null);
 			folderFlyout.Filter = CreateProductMasterFolderFilter();
 			folderFlyout.EntitiesSelected +=
 				(_, args) => AddProductMasterFolderSelections(args.Entities.Select(x => x.Id));

@@ -155,7 +155,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
                 new NorrorelMenuButton(
                     BestmixToken.Button_RemoveReportDefinitions,
                     image: Norrorel.Framework.NorrorelEnums.NorrorelImage.Delete,
-                    clickCommand: _parentViewModel.CommandBuilder.CreateAsync(
+                    command: _parentViewModel.CommandBuilder.CreateAsync(
                         async o => await RemoveReportDefinitionSelections()),
                     hasAccess: () => _parentViewModel.HasAccessRead),
             };

@@ -884,7 +884,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             gridContext.AddFieldLabel(BestmixToken.Field_Unit,
                 v => v.Parameter.Unit.DescriptionOrNoDescription);
             gridContext.AddFieldNumericInt(BestmixToken.Field_Priority, v => v.Priority, 
-                editable: true, OnLivestockParameterPriorityChanged);
+                isEditable: true, OnLivestockParameterPriorityChanged);
 
             gridContext.ContextMenuItems.Add(new NorrorelMenuButton(BestmixToken.Button_RemoveParameters, NorrorelImage.Delete,
                 CommandBuilder.CreateAsync(RemoveLivestockParameters, null, Key.Delete),

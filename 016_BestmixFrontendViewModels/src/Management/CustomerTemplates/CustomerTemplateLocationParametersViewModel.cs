@@ -114,7 +114,7 @@ public class CustomerTemplateLocationParametersViewModel : EditViewModelPartBase
                 UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
             .WithIsSortable(false)
             .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
-            .WithDynamicIsReadonly(x => x.IsBlocked);
+            .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked);
 
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, 0);
         ctx.AddFieldLabel(TranslateTokens.BestmixToken.Field_AnalysisMethod, x => x.AnalysisMethodDescription);

@@ -151,7 +151,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             ctx.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
                 .WithIsSortable(false)
                 .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
-                .WithDynamicIsReadonly(x => x.IsBlocked)
+                .WithDynamicIsReadonly<CustomerTemplateParameterValue>(x => x.IsBlocked)
                 ;
             // Livestock columns exist only when the Feed feature is licensed. The bulk select
             // cases for them then never match.
@@ -159,17 +159,17 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             {
                 ctx.AddFieldCheckBox(BestmixToken.Field_ShowInAnimals, x => x.ShowInAnimals, true, OnLivestockShowInAnimalsEdited);
                 ctx.AddFieldCheckBox(BestmixToken.Field_LivestockBoundary, x => x.LivestockBoundary, true, OnLivestockBoundaryEdited)
-                    .WithDynamicIsReadonly(p => p.IsNotNumericParameter);
+                    .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotNumericParameter);
 
                 ctx.AddFieldVariableType("paramlivestockminvalue", BestmixToken.Field_LivestockMin, x => x.LivestockMinVisual, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals,
                     2000, true, OnParameterLivestockMinEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
-                    .WithDynamicIsReadonly(p => p.IsNotLivestockParameter)
+                    .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotLivestockParameter)
                     .WithDecorator(x =>
                         ParameterLivestockRestrictionsDecorator(x, nameof(CustomerTemplateParameterValue.LivestockMinVisual)),
                         _boundFields);
                 ctx.AddFieldVariableType("paramlivestockmaxvalue", BestmixToken.Field_LivestockMax, x => x.LivestockMaxVisual, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals,
                         2000, true, OnParameterLivestockMaxEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
-                    .WithDynamicIsReadonly(p => p.IsNotLivestockParameter)
+                    .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotLivestockParameter)
                     .WithDecorator(x =>
                             ParameterLivestockRestrictionsDecorator(x, nameof(CustomerTemplateParameterValue.LivestockMaxVisual)),
                         _boundFields);
@@ -178,7 +178,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             ctx.AddFieldLabel(BestmixToken.Field_AnalysisMethod, x => x.AnalysisMethodDescription);
             ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnCreateNewForm, x => x.ShowOnNewIntermediateScreen, true, null)
                 .WithIsSortable(false)
-                .WithDynamicIsReadonly(p => p.IsShowOnNewScreenReadOnly);
+                .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsShowOnNewScreenReadOnly);
             // The handler must return a Task. The awaited completed task only satisfies the async
             // signature, and the change stays local.
             ctx.AddFieldCheckBox(BestmixToken.Field_InputByUser, x => x.InputByUser, true, async  o =>
@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
                     RequiredChanged(o);
                 })
                 .WithIsSortable(false)
-                .WithDynamicIsReadonly(x => x.IsRequiredReadOnly);
+                .WithDynamicIsReadonly<CustomerTemplateParameterValue>(x => x.IsRequiredReadOnly);
             // Items are read from the entity on every refresh, so rows added or removed by server
             // functions show up without rebuilding the context.
             ctx.DynamicItems = () => Entity.ParameterValuesCustomerExtended;
@@ -207,11 +207,11 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             ctx.ContextMenuItems.Add(
                 new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn,
                     CommandBuilder.Create(() => { SetSelectColumns(true); }, () => CanSetSelectColumn()),
-                    () => HasAccessRead, 260, showIconInMenu: false));
+                    () => HasAccessRead, 260, noHintInTooltip: false));
             ctx.ContextMenuItems.Add(
                 new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn,
                     CommandBuilder.Create(() => { SetSelectColumns(false); }, () => CanSetSelectColumn()),
-                    () => HasAccessRead, 270, showIconInMenu: false));
+                    () => HasAccessRead, 270, noHintInTooltip: false));
             ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.CustomerTemplate_Edit_ParametersGrid);
             ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(
                 NorrorelGridControlEmptyStatesManager.DetermineNonEntityGridCurrentEmptyStateCallback));

@@ -488,7 +488,7 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
                     BestmixMinimumForecastActionType.GetForProjectType(this.Entity?.ProjectTypeName),
                     SetMinimumForecastActionName,
                     displayWidth: DisplayWidth.Long,
-                    includeEmptyEnum: false)
+                    allowNullInput: false)
                 .WithIndentation(25)
                 .WithDynamicIsVisible(() => HasMinimumForecast)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(

@@ -1120,7 +1120,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                     .CreateFieldConfigurationSettingsGridContext(
                         FormPropertySettingRow.FromSettings<FormFieldKeys.FormulaFormFieldKey>(
                             Entity.TemplateSettings.IntermediateScreenSettings, FormulaType),
-                        FieldConfigurationsGridUserSettings, Permissions, filterOnly: filterForDisabled);
+                        FieldConfigurationsGridUserSettings, Permissions, customFilter: filterForDisabled);
 
             FieldConfigurationScreenSettingsGridContext.ContextMenuItems =
                 GetSelectFunctions();
@@ -1252,7 +1252,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                         GridColumnSettingRow
                             .FromSettings<FormulaCompositionGridFieldKey>(Entity
                                 .TemplateSettings.CompositionGridSettings),
-                        CompositionColumnsGridUserSettings, Permissions, filterOnly: filterOnly);
+                        CompositionColumnsGridUserSettings, Permissions, customFilter: filterOnly);
 
             CompositionColumnsGridContext.ContextMenuItems =
                 GetSelectFunctions();
@@ -1590,7 +1590,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                 x => x.VisualValue,
                 x => x.DataType, null,
                 x => x.NumberOfDecimals,
-                width: 2000);
+                maxLength: 2000);
 
             paramValueField.HorizontalAlignment = NorrorelGridFieldAlignment.Left;
             paramValueField.IsEditable = false;

@@ -540,7 +540,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                 BestmixToken.Field_BatchWeight,
                 x => x.VisualBatchWeight,
                 DisplayWidth.Small,
-                setValueAction: SetBatchWeight);
+                onFieldUserEdited: SetBatchWeight);
 
             batchWeightField.PostfixToken = NorrorelTranslateToken.FromText(compositionUnit);
 
@@ -567,7 +567,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                 BestmixToken.Field_ReferenceNutrientValue,
                 x => x.VisualReferenceNutrientValue,
                 DisplayWidth.Small,
-                setValueAction: SetReferenceNutrientValue)
+                onFieldUserEdited: SetReferenceNutrientValue)
             .DynamicIsReadOnly = () => Entity.HasInvalidReferenceNutrient;
 
             ctx.AddFieldCheckBox(
@@ -611,7 +611,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldCheckBox(
                     BestmixToken.Field_FormulateRationsAsConcentrates,
                     x => x.FormulateRationsAsConcentrates,
-                    setValueAction: FormulateAsConcentrateChanged)
+                    onFieldUserEdited: FormulateAsConcentrateChanged)
                 .WithIsReadOnly(!IsNewlyCreatedEntity);
 
             ctx.AddFieldEnumLookup(

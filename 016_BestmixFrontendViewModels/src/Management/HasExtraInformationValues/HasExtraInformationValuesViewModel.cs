@@ -371,8 +371,8 @@ namespace Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues
             if (Entity.HasConcentrateOption)
             {
                 fieldTotal.WithDynamicIsReadonly(x => x.IsReadonlyTotalBasis);
-                ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopBasis, x => x.ShowOnTopBasis, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Basis)).WithDynamicIsReadonly(x => x.IsReadonlyBasis);
-                ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopConcentrate, x => x.ShowOnTopConcentrate, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Concentrate)).WithDynamicIsReadonly(x => x.IsReadonlyBasisConcentrate);
+                ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopBasis, x => x.ShowOnTopBasis, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Basis)).WithDynamicIsReadonly<ExtraGeneralParameterInformationValue>(x => x.IsReadonlyBasis);
+                ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopConcentrate, x => x.ShowOnTopConcentrate, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Concentrate)).WithDynamicIsReadonly<ExtraGeneralParameterInformationValue>(x => x.IsReadonlyBasisConcentrate);
             }
 
             // DynamicItems is re-read from Entity each time, so after a server call refreshes the
@@ -672,7 +672,7 @@ namespace Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues
             }
 
             if (Entity.HasExtraNutrientInformation)
-                ctx.AddFieldCheckBox(BestmixToken.Field_ShowType, x => x.ShowType, true, SetExtraInformationValueProperty).WithDynamicIsReadonly(x => x.IsShowTypeReadonly).WithIsSortable(false);
+                ctx.AddFieldCheckBox(BestmixToken.Field_ShowType, x => x.ShowType, true, SetExtraInformationValueProperty).WithDynamicIsReadonly<ExtraInformationSequenceRow>(x => x.IsShowTypeReadonly).WithIsSortable(false);
 
             // The optional columns are chosen once, when the context is built. Changing
             // IsAdditionalFieldVisible or IsEditFieldVisible afterwards does not add or remove
@@ -681,7 +681,7 @@ namespace Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues
                 ctx.AddFieldCheckBox(BestmixToken.Field_Additional, x => x.Additional, true, SetExtraInformationValueProperty).WithIsSortable(false);
 
             if (IsEditFieldVisible)
-                ctx.AddFieldCheckBox(BestmixToken.Field_Edit, x => x.Edit, true, SetExtraInformationValueProperty).WithDynamicIsReadonly(x => x.IsEditReadonly);
+                ctx.AddFieldCheckBox(BestmixToken.Field_Edit, x => x.Edit, true, SetExtraInformationValueProperty).WithDynamicIsReadonly<ExtraInformationSequenceRow>(x => x.IsEditReadonly);
 
             ctx.DynamicItems = () => ExtraInformationSequenceRows;
             // Rows are only moved, never copied, and a multi-row selection can be moved as a

@@ -130,7 +130,7 @@ public class DeclarationSetEditLinkedIngredientsViewModel  : DialogViewModelBase
         var close = this.ButtonBuilder.CreateCloseButton(this, () => true, 50);
         // The default close command is replaced so that Ctrl+F4 closes the dialog through
         // CloseDialog.
-        close.Command = this.CommandBuilder.Create(() => this.CloseDialog(true), automationKey: Key.F4, automationModifiers: ModifierKeys.Control);
+        close.Command = this.CommandBuilder.Create(() => this.CloseDialog(true), key: Key.F4, modifier: ModifierKeys.Control);
         
         buttonGroupsCollection.AddToSpecificGroup(10, saveAndClose);
         buttonGroupsCollection.AddToSpecificGroup(10, save);

@@ -159,7 +159,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
         var baseTask = base.CustomizeGroupedButtonBar(buttonGroupsCollection);
 
         buttonGroupsCollection.AddToSpecificGroup(100,
-            new NorrorelMenuButton(BestmixToken.Button_DeclarationSetAlternativeSets, BestmixImage.AlternativeSet, CommandBuilder.CreateAsync(ManageAlternativeSets), () => HasAccessRead, sortIndex: 71)
+            new NorrorelMenuButton(BestmixToken.Button_DeclarationSetAlternativeSets, BestmixImage.AlternativeSet, CommandBuilder.CreateAsync(ManageAlternativeSets), () => HasAccessRead, priority: 71)
                 .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.DeclarationSet_AlternativeSets))
         );
 

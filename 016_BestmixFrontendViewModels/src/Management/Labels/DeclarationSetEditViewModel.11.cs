@@ -23,7 +23,6 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos;
-using System.ComponentModel.DataAnnotations;
 
 namespace Bestmix.Frontend.ViewModels.Management.Labels;
 
@@ -248,7 +247,6 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
     #region Parameters
 
     private NorrorelGridContext<ListParameter> aiez;
-    [Display(Tab = 1)]
     public NorrorelGridContext<ListParameter> ParametersGridContext
     {
         get => aiez;

@@ -38,7 +38,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 .WithCustomSortHandler(new BestmixCustomSortForFormattedDescription());
             ctx.AddFieldText(NorrorelTranslateToken.Field_Folder, x => x.Folder).WithIsEditable(false);
             ctx.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.Type).WithIsEditable(false);
-            ctx.AddFieldText(BestmixToken.Field_Enumber, x => x.Enumber).WithDynamicIsReadonly(x => x.IsNotTypeAdditive).WithDynamicIsRequired(x => x.IsTypeAdditive).WithMaxLength(20)
+            ctx.AddFieldText(BestmixToken.Field_Enumber, x => x.Enumber).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsNotTypeAdditive).WithDynamicIsRequired(x => x.IsTypeAdditive).WithMaxLength(20)
                 .WithDecorator(cell =>
                 {
                     // Only additive rows require an E-number; other rows get no decorator,
@@ -46,7 +46,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     if (!cell.CurrentRow.IsTypeAdditive) return null;
                     return CommonGridCellDecorators.InputResultValueRequired(cell);
                 }, x => x.Enumber);
-            ctx.AddFieldMultiSelect(BestmixToken.Field_Categories, x => x.CategoriesDisplayValue, CommandBuilder.CreateAsync(SelectCategories), CommandBuilder.CreateAsync(ClearCategories)).WithIsOneWayBinding(true).WithDynamicIsReadonly(x => x.IsTypeComposite).WithDynamicIsRequired(x => x.IsTypeAdditive)
+            ctx.AddFieldMultiSelect(BestmixToken.Field_Categories, x => x.CategoriesDisplayValue, CommandBuilder.CreateAsync(SelectCategories), CommandBuilder.CreateAsync(ClearCategories)).WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite).WithDynamicIsRequired(x => x.IsTypeAdditive)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold).WithDecorator(cell =>
                 {
                     // Categories are marked required only for additive rows.
@@ -56,15 +56,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // The header checkbox sets Print value for all ingredients at once.
             ctx.AddFieldCheckBox(BestmixToken.Field_PrintValue, x => x.PrintPercentage).WithShowHeaderCheckBox(true).HeaderCheckboxChanged = PrintValueSelectorForAllDeclarationIngredients;
             ctx.AddFieldCheckBox(NorrorelTranslateToken.Remove, x => x.IsRemove);
-            ctx.AddFieldMultiSelect(BestmixToken.Field_Allergens, x => x.AllergensDisplayValue, CommandBuilder.CreateAsync(SelectAllergens), CommandBuilder.CreateAsync(ClearAllergens)).WithIsOneWayBinding(true).WithDynamicIsReadonly(x => x.IsTypeComposite).WithApplyRichTextStyle(NorrorelTextStyle.Bold);
+            ctx.AddFieldMultiSelect(BestmixToken.Field_Allergens, x => x.AllergensDisplayValue, CommandBuilder.CreateAsync(SelectAllergens), CommandBuilder.CreateAsync(ClearAllergens)).WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite).WithApplyRichTextStyle(NorrorelTextStyle.Bold);
             ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight, x => x.FullAllergenHighlight);
-            ctx.AddFieldMultiSelect(BestmixToken.Field_Origins, x => x.OriginsDisplayValue, CommandBuilder.CreateAsync(SelectOrigins), CommandBuilder.CreateAsync(ClearOrigins)).WithIsOneWayBinding(true).WithDynamicIsReadonly(x => x.IsTypeComposite);
+            ctx.AddFieldMultiSelect(BestmixToken.Field_Origins, x => x.OriginsDisplayValue, CommandBuilder.CreateAsync(SelectOrigins), CommandBuilder.CreateAsync(ClearOrigins)).WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite);
             ctx.AddFieldCheckBox(BestmixToken.Field_Water, x => x.IsWater);
             // Threshold edits run OnIngredientThresholdEdited; the action column below is
             // read-only while IsThresholdNull holds, so an action can only be chosen once a
             // threshold exists.
             ctx.AddFieldNumeric(BestmixToken.Field_ThresholdWithPercent, x => x.Threshold, true, 2, OnIngredientThresholdEdited);
-            ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold, NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>()).WithDynamicIsReadonly(x => x.IsThresholdNull);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold, NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>()).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsThresholdNull);
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientForDeclaration, x => x.Nutrient, () => Nutrients, OnNutrientForDeclarationChanged).WithAllowNullInput(true).WithShowClearButton(true).ShowSelectFromList = true;
 
             // Every fixed column goes into one untitled band so that the alternative-set and
@@ -134,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var gridFieldLookup = ctx.AddFieldMultiSelect(parameter.DescriptionOrNoDescription.AsToken(), x => x.ParameterFieldListDisplayValuesList[parameter.Id],
                     CommandBuilder.CreateAsync(() => SelectParameterValues(ctx.SelectedItem, parameter)), 
                     CommandBuilder.CreateAsync(() => ClearParameterValues(ctx.SelectedItem, parameter.Id)))
-                    .WithIsOneWayBinding(true).WithDynamicIsReadonly(x => x.IsTypeComposite);
+                    .WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite);
                 gridFieldLookup.Band = band;
             }
 

@@ -93,7 +93,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                 .WithAllowRichTextFormat()
                 .WithUseMultiLanguageTextLabel()
                 .WithIsEditable(true)
-                .WithIsHighlighted(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                .WithIsHighlighted<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_Description.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;
@@ -121,7 +121,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
             ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold,
                     x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold,
                     NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>())
-                .WithDynamicIsReadonly(x => x.AlternativeSetOverlays[id].IsThresholdNull)
+                .WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
                 .WithDecorator(DecoratorForActionWhenThreshold, x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ActionForThreshold.Name)
                 .WithBand(band)

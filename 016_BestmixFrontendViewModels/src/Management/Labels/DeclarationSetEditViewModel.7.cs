@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                .WithAllowRichTextFormat(true)
                .WithUseMultiLanguageTextLabel(true)
                .WithIsEditable(true)
-               .WithIsHighlighted(x => x.FullAllergenHighlight)
+               .WithIsHighlighted<DeclarationCategoryRow>(x => x.FullAllergenHighlight)
                .WithCustomSortHandler(new BestmixCustomSortForFormattedDescription());
 
             ctx.AddFieldMultiLanguage(BestmixToken.Field_PluralDescription, x => x.PluralDescription, true)
@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                .WithAllowRichTextFormat(true)
                .WithUseMultiLanguageTextLabel(true)
                .WithIsEditable(true)
-               .WithIsHighlighted(x => x.FullAllergenHighlight)
+               .WithIsHighlighted<DeclarationCategoryRow>(x => x.FullAllergenHighlight)
                .WithCustomSortHandler(new BestmixCustomSortForExtraFormattedDescription());
 
             ctx.AddFieldText(NorrorelTranslateToken.Field_Folder, x => x.Folder, true)
@@ -75,7 +75,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             // The action column becomes read-only for rows flagged as disabled.
             ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold, x => x.ActionForThreshold, availableActions)
-                .WithDynamicIsReadonly(x => x.IsDisabled);
+                .WithDynamicIsReadonly<DeclarationCategoryRow>(x => x.IsDisabled);
 
             // Bands are rebuilt from scratch; every field defined above goes into one untitled
             // band, and the alternative-set bands built below come after it.

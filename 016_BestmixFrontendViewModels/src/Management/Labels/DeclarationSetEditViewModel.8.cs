@@ -94,7 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithAllowRichTextFormat()
                     .WithUseMultiLanguageTextLabel()
                     .WithIsEditable()
-                    .WithIsHighlighted(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                    .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_Description.Name);
                 // Setting Band puts the column under this set's header. The header colour is set
@@ -115,7 +115,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithAllowRichTextFormat()
                     .WithUseMultiLanguageTextLabel()
                     .WithIsEditable()
-                    .WithIsHighlighted(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                    .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_PluralDescription.Name);
                 pluralDescriptionField.Band = alternativeSetBand;
@@ -157,7 +157,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 // null show this column as read-only.
                 var actionForThresholdField = ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold, x => (DeclarationCategoryActionForThreshold)x.AlternativeSetOverlays[id].ActionForCategoryThreshold,
                         NorrorelEnum.GetAll<DeclarationCategoryActionForThreshold>(), null, false)
-                    .WithDynamicIsReadonly(x => x.AlternativeSetOverlays[id].IsThresholdNull)
+                    .WithDynamicIsReadonly<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
                     .WithDecorator(x =>
                     {
                         return new NorrorelGridCellDecoration()

@@ -102,12 +102,12 @@ public abstract class DeclarationSetSubEntityEditViewModel<TEntity> : EditViewMo
 		// runs Confirm.
 		if (Entity.IsNew)
 		{
-			buttonGroupsCollection.AddToSpecificGroup(10, ButtonBuilder.CreateSaveCloseButton(this, () => HasAccessUpdate, sortIndex: 10));
-			buttonGroupsCollection.AddToSpecificGroup(10, ButtonBuilder.CreateCloseButton(this, () => HasAccessRead, sortIndex: 50));
+			buttonGroupsCollection.AddToSpecificGroup(10, ButtonBuilder.CreateSaveCloseButton(this, () => HasAccessUpdate, priority: 10));
+			buttonGroupsCollection.AddToSpecificGroup(10, ButtonBuilder.CreateCloseButton(this, () => HasAccessRead, priority: 50));
 		}
 		else
 		{
-			buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuButton(NorrorelToken.Ok, NorrorelImage.Ok, CommandBuilder.CreateAsync(async o => await Confirm()), () => CanConfirm, isDefaultButton: false));
+			buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuButton(NorrorelToken.Ok, NorrorelImage.Ok, CommandBuilder.CreateAsync(async o => await Confirm()), () => CanConfirm, noHintInTooltip: false));
 			buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuButton(NorrorelToken.Cancel, NorrorelImage.Cancel, CommandBuilder.CreateAsync(async o => await Cancel()), () => CanCancel));
 		}
 

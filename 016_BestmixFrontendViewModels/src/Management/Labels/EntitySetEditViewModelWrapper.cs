@@ -368,7 +368,7 @@ public abstract class EntitySetEditViewModelWrapper<TDomainObject, TPlusButtonEn
 	private async Task RemoveEntities()
 	{
 		// A default of No means the removal happens only after an explicit Yes.
-		if (DialogProvider.ShowMessageBox(this, _data.RemoveSelectedEntitiesToken, _data.RemoveSelectedEntitiesTitleToken, MsgBoxButton.YesNo, MsgBoxImage.Question, showRedButton: false, showCancelButton: false, MsgBoxResult.No) != true)
+		if (DialogProvider.ShowMessageBox(this, _data.RemoveSelectedEntitiesToken, _data.RemoveSelectedEntitiesTitleToken, MsgBoxButton.YesNo, MsgBoxImage.Question, showAsPopup: false, disableOwner: false, MsgBoxResult.No) != true)
 		{
 			return;
 		}

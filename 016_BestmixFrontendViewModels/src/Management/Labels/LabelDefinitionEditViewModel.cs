@@ -519,7 +519,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.MsgBox_LabelMultipleParameterControlsDifferentSettings,
                   title: BestmixToken.Navigation_ExportDefinition,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OKCancel,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OKCancel,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning);
 
                 if (result != true)
@@ -537,7 +537,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.MsgBox_LayoutChangesNotLoaded,
                   title: BestmixToken.Navigation_ExportDefinition,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNo,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNo,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning);
 
                 if (result != true)
@@ -554,7 +554,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.MsgBox_CombinationContainsLayoutComponentOfTypeServing,
                   title: BestmixToken.Navigation_ExportDefinition,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OKCancel,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OKCancel,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning);
 
                 if (result != true)
@@ -644,13 +644,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             declarationSetGridContext.HideLookupEditValueWhenNoPermission = true;
             declarationSetGridContext.HideSystemEntities = true;
             declarationSetGridContext.HideEntitiesBlockedBySecurity = true;
-            ctx.AddFieldLookupedit(BestmixToken.Field_DeclarationSet, x => x.DeclarationSet, declarationSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, selectionChanged: DeclarationSetSelected).WithIsRequired(true);
+            ctx.AddFieldLookupedit(BestmixToken.Field_DeclarationSet, x => x.DeclarationSet, declarationSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, onFieldUserEdited: DeclarationSetSelected).WithIsRequired(true);
 
             var alternativeSetGridContext = GridContextBuilder.CreateLookupEditContext<ListAlternativeSet>(() => this.AvailableAlternativeSets);
             alternativeSetGridContext.HideLookupEditValueWhenNoPermission = true;
             alternativeSetGridContext.HideSystemEntities = true;
             alternativeSetGridContext.HideEntitiesBlockedBySecurity = true;
-            ctx.AddFieldLookupedit(BestmixToken.Field_AlternativeSet, x => x.AlternativeSet, alternativeSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, selectionChanged: AlternativeSetSelected);
+            ctx.AddFieldLookupedit(BestmixToken.Field_AlternativeSet, x => x.AlternativeSet, alternativeSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, onFieldUserEdited: AlternativeSetSelected);
 
             if (this.Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
             {
@@ -660,10 +660,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 nutrientSetGridContext.HideLookupEditValueWhenNoPermission = true;
                 nutrientSetGridContext.HideSystemEntities = true;
                 nutrientSetGridContext.HideEntitiesBlockedBySecurity = true;
-                ctx.AddFieldLookupedit(BestmixToken.Field_NutrientSet, x => x.NutrientSet, nutrientSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, selectionChanged: NutrientSetSelected)
+                ctx.AddFieldLookupedit(BestmixToken.Field_NutrientSet, x => x.NutrientSet, nutrientSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, onFieldUserEdited: NutrientSetSelected)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.LabelDefinition, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_NutrientSet), BestmixToken.UiLabel_LabelDefinition_NutrientSetInformationExceptRi, this));
 
-                ctx.AddFieldLookupedit(BestmixToken.Field_NutrientSetForRi, x => x.NutrientSetForRi, nutrientSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, selectionChanged: NutrientSetForRiSelected)
+                ctx.AddFieldLookupedit(BestmixToken.Field_NutrientSetForRi, x => x.NutrientSetForRi, nutrientSetGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300, onFieldUserEdited: NutrientSetForRiSelected)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.LabelDefinition, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_NutrientSetForRi), BestmixToken.UiLabel_LabelDefinition_NutrientSetForRiInformation, this));
             }
 
@@ -921,7 +921,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.ErrMsg_TheGroupNameContainsInvalidCharactersRenameTheGroup,
                   title: BestmixToken.ErrMsg_WrongCharactersTitle,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Error);
 
                 return;
@@ -933,7 +933,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.ErrMsg_ThisGroupAlreadyExistsInTheStructureRenameTheGroup,
                   title: BestmixToken.ErrMsg_DuplicateGroupTitle,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Error);
 
                 return;
@@ -972,7 +972,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.ErrMsg_NotPossibleToEditMultipleGroups,
                   title: NorrorelTranslateToken.Button_Edit,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Error);
 
                 return Task.CompletedTask;
@@ -1027,7 +1027,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
               this,
               message: BestmixToken.MsgBox_AreYouSureYouWantToRemoveTheSelectedGroups_Message,
               title: BestmixToken.Button_RemoveGroups,
-              button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNo,
+              buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.YesNo,
               image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Question);
 
             if (doYouWantToRemove == false)
@@ -1044,7 +1044,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.ErrMsg_TheSelectedGroupContainsSubgroupsYouAlsoHaveToRemoveTheSubgroups,
                   title: BestmixToken.ErrMsg_NotPossibleToRemove,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Error);
 
                 return Task.CompletedTask;
@@ -1163,7 +1163,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
               .WithShowClearButton(true);
 
             uiToken.AddFieldEnumLookup(BestmixToken.Field_ExportType, x => x.ExportType, ExportDefinitionExportType.GetAll())
-              .WithDynamicIsReadonly(x => x.IsExportTypeReadonly);
+              .WithDynamicIsReadonly<ExportXMLLayoutValue>(x => x.IsExportTypeReadonly);
 
             uiToken.ContextMenuItems = new NorrorelMenuItemCollection(
               new NorrorelMenuButton(NorrorelTranslateToken.Button_Clear, NorrorelImage.Delete, CommandBuilder.CreateAsync(ClearGrid), () => true)
@@ -1204,7 +1204,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                   this,
                   message: BestmixToken.MsgBox_LabelMultipleParameterControlsDifferentSettings,
                   title: BestmixToken.Navigation_ExportDefinition,
-                  button: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
+                  buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.OK,
                   image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning);
             }
         }

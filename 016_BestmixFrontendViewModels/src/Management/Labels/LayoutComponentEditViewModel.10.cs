@@ -208,11 +208,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             declarationSetCtx.HideLookupEditValueWhenNoPermission = declarationSetCtx.HideSystemEntities = declarationSetCtx.HideEntitiesBlockedBySecurity = true;
             // Changing the declaration set reloads the alternative sets that this lookup can
             // offer.
-            ctx.AddFieldLookupedit<ListDeclarationSet>(BestmixToken.Field_DeclarationSet, x => x.Entity.PreviewSettingsCombination.DeclarationSet, declarationSetCtx, DisplayWidth.Width300, notifyCallback: CombinationDeclarationSetSelected);
+            ctx.AddFieldLookupedit<ListDeclarationSet>(BestmixToken.Field_DeclarationSet, x => x.Entity.PreviewSettingsCombination.DeclarationSet, declarationSetCtx, DisplayWidth.Width300, onFieldUserEdited: CombinationDeclarationSetSelected);
 
             NorrorelGridContext<ListAlternativeSet> altSetContext = GridContextBuilder.CreateLookupEditContext<ListAlternativeSet>(() => AvailableAlternativeSets);
             altSetContext.HideLookupEditValueWhenNoPermission = altSetContext.HideSystemEntities = altSetContext.HideEntitiesBlockedBySecurity = true;
-            ctx.AddFieldLookupedit<ListAlternativeSet>(BestmixToken.Field_AlternativeSet, x => x.Entity.PreviewSettingsCombination.AlternativeSet, altSetContext, DisplayWidth.Width300, notifyCallback: CombinationAlternativeSetSelected);
+            ctx.AddFieldLookupedit<ListAlternativeSet>(BestmixToken.Field_AlternativeSet, x => x.Entity.PreviewSettingsCombination.AlternativeSet, altSetContext, DisplayWidth.Width300, onFieldUserEdited: CombinationAlternativeSetSelected);
 
             (await ctx.AddGenericProductSelectionFields(this, x => x.Entity.PreviewSettingsCombination.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsCombination), x => VersionSelected(x, PreviewSettingsCombination))).Item1
                 .DisplayWidth = DisplayWidth.Width600;
@@ -225,7 +225,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             }
 
             NorrorelGridContext<ListDataLanguage> langContext = GridContextBuilder.CreateLookupEditContext<ListDataLanguage>(() => AllDataLanguages);
-            ctx.AddFieldLookupedit<ListDataLanguage>(BestmixToken.Field_MainLanguage, x => x.Entity.PreviewSettingsCombination.Language1, langContext, DisplayWidth.Width300, true, notifyCallback: x => Language1Selected(x, PreviewSettingsCombination));
+            ctx.AddFieldLookupedit<ListDataLanguage>(BestmixToken.Field_MainLanguage, x => x.Entity.PreviewSettingsCombination.Language1, langContext, DisplayWidth.Width300, true, onFieldUserEdited: x => Language1Selected(x, PreviewSettingsCombination));
             ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages, x => x.Entity.PreviewSettingsCombination.ExtraLanguages, DisplayWidth.Width600, () => AllDataLanguages, x => ExtraLanguagesSelected(x, PreviewSettingsCombination))
                 .WithDisplayMember("DescriptionOrNoDescription");
             ctx.AddFieldText(BestmixToken.Field_LanguageSeparator, x => x.Entity.PreviewSettingsCombination.LanguageSeparator);

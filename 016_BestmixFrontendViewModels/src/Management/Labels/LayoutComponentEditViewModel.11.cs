@@ -129,7 +129,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
         ctx.AddFieldCheckBox(BestmixToken.Field_SeparateLanguageColumns,
                              entity => entity.LayoutSettingsCompendium.SeparateLanguageColumns,
-                             setFunc: SetSeparateLanguageColumns)
+                             onFieldUserEdited: SetSeparateLanguageColumns)
             .WithIndentation(25d)
             .WithDynamicIsVisible(() => IsCompendiumColumnsFormat);
 
@@ -143,7 +143,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
         ctx.AddFieldNumericInt(BestmixToken.Field_Width,
                                entity => entity.LayoutSettingsCompendium.Width,
-                               displayWidth: DisplayWidth.Cm1_5)
+                               width: DisplayWidth.Cm1_5)
             .WithPostfixToken(BestmixToken.Field_Pixels)
             .WithIndentation(25d)
             .WithDynamicIsVisible(() => ShowExtraColumnFields);
@@ -229,14 +229,14 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                               x => x.Entity.PreviewSettingsCompendium.Language1,
                               listLanguagesContext,
                               displayWidth: DisplayWidth.Cm3,
-                              isMandatory: true,
+                              isRequired: true,
                               x => Language1Selected(x,PreviewSettingsCompendium));
 
         ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages,
                                         entity => entity.Entity.PreviewSettingsCompendium.ExtraLanguages,
                                         displayWidth: DisplayWidth.Cm6,
-                                        dataSource: () => AllDataLanguages,
-                                        onItemChanged: x => ExtraLanguagesSelected(x,PreviewSettingsCompendium))
+                                        itemsSource: () => AllDataLanguages,
+                                        onFieldUserEditing: x => ExtraLanguagesSelected(x,PreviewSettingsCompendium))
             .WithDisplayMember("DescriptionOrNoDescription");
 
         // The separator is stored on the compendium preview settings.
@@ -343,7 +343,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         get
         {
             return IsCompositionLayoutComponent
-                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, showErrorMessage: false);
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, throwExceptionIfNoPermission: false);
         }
     }
 
@@ -352,7 +352,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         get
         {
             return IsCompositionLayoutComponent
-                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, showErrorMessage: false);
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, throwExceptionIfNoPermission: false);
         }
     }
 
@@ -361,7 +361,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         get
         {
             return IsCompositionLayoutComponent 
-                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, showErrorMessage: false);
+                   && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, throwExceptionIfNoPermission: false);
         }
     }
 

@@ -61,13 +61,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         public bool IsConditionalTextContentTabVisible => IsConditionalTextLayoutComponent &&
                                                           Permissions.HasFunctionPermission(
                                                               BestmixFunctionPermission.LayoutComponent_Tab_Content,
-                                                              forceRefresh: false);
+                                                              throwExceptionIfNoPermission: false);
 
         public bool IsConditionalTextConditionsTabVisible => IsConditionalTextLayoutComponent &&
                                                              Permissions.HasFunctionPermission(
                                                                  BestmixFunctionPermission
                                                                      .LayoutComponent_Tab_Conditions,
-                                                                 forceRefresh: false);
+                                                                 throwExceptionIfNoPermission: false);
 
         /// <summary>
         /// Builds the composition preview form. The declaration set and alternative set lookups
@@ -87,8 +87,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(BestmixToken.Field_DeclarationSet,
                 x => x.Entity.PreviewSettingsComposition.DeclarationSet,
                 declarationSetContext,
-                width: DisplayWidth.Standard, canBeBlanked: true,
-                contentSelectedHandler: CompositionDeclarationSetSelected)
+                displayWidth: DisplayWidth.Standard, isRequired: true,
+                onFieldUserEdited: CompositionDeclarationSetSelected)
                 .WithDynamicIsReadOnly(() => ArePreviewDeclarationFieldsReadOnly);
 
             NorrorelGridContext<ListAlternativeSet> alternativeSetContext =
@@ -100,13 +100,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(BestmixToken.Field_AlternativeSet,
                     x => x.Entity.PreviewSettingsComposition.AlternativeSet,
                     alternativeSetContext,
-                    width: DisplayWidth.Standard, false,
-                    contentSelectedHandler: CompositionAlternativeSetSelected)
+                    displayWidth: DisplayWidth.Standard, false,
+                    onFieldUserEdited: CompositionAlternativeSetSelected)
                 .WithDynamicIsReadOnly(() => ArePreviewDeclarationFieldsReadOnly);
 
             ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_Parameters,
                     x => x.Entity.PreviewSettingsComposition.Parameters,
-                    width: DisplayWidth.Wide, staticItemsSource: () => Parameters,
+                    displayWidth: DisplayWidth.Wide, itemsSource: () => Parameters,
                     ParametersSelected)
                 .WithDisplayMember("DescriptionOrNoDescription");
 
@@ -117,13 +117,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(BestmixToken.Field_MainLanguage,
                 x => x.Entity.PreviewSettingsComposition.Language1,
                 GridContextBuilder.CreateLookupEditContext(() => AllDataLanguages),
-                width: DisplayWidth.Standard, true,
-                contentSelectedHandler: x =>
+                displayWidth: DisplayWidth.Standard, true,
+                onFieldUserEdited: x =>
                     Language1Selected(x, PreviewSettingsComposition));
 
             ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages,
                     x => x.Entity.PreviewSettingsComposition.ExtraLanguages,
-                    width: DisplayWidth.Wide, staticItemsSource: () => AllDataLanguages,
+                    displayWidth: DisplayWidth.Wide, itemsSource: () => AllDataLanguages,
                     x =>
                         ExtraLanguagesSelected(x,
                             PreviewSettingsComposition))
@@ -399,7 +399,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(
                     NorrorelTranslateToken.Field_Language, x => x.Language,
                     GridContextBuilder.CreateLookupEditContext(() => AllDataLanguages),
-                    width: DisplayWidth.Standard, contentSelectedHandler: ConditionalTextContentLanguageSelected)
+                    displayWidth: DisplayWidth.Standard, onFieldUserEdited: ConditionalTextContentLanguageSelected)
                 .WithHideClear(true);
 
             // The form is built with no fixed entity and reads LayoutSettingsConditionalText on

@@ -47,8 +47,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         x => x.Entity.PreviewSettingsConditionalText.Language1,
         lk_lang,
         displayWidth: DisplayWidth._2,
-        mustSelect: true,
-        onValueChanged: x => Language1Selected(x, PreviewSettingsConditionalText));
+        isRequired: true,
+        onFieldUserEdited: x => Language1Selected(x, PreviewSettingsConditionalText));
 
       ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages,
         x => x.Entity.PreviewSettingsConditionalText.ExtraLanguages,

@@ -158,12 +158,12 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         if (Entity.IsNew)
         {
             ghsTypeFormContext.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.LayoutSettingsGhs.GhsLayoutComponentTypeName,
-                    BestmixGhsLayoutComponentType.GetAll(), SetGshTypeName, width: DisplayWidth.WideB);
+                    BestmixGhsLayoutComponentType.GetAll(), SetGshTypeName, displayWidth: DisplayWidth.WideB);
         }
         else
         {
             ghsTypeFormContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.LayoutSettingsGhs.GhsLayoutComponentType.DisplayValue,
-                width: DisplayWidth.WideB).WithIsOneWayBinding(true).WithIsReadOnly(true);
+                displayWidth: DisplayWidth.WideB).WithIsOneWayBinding(true).WithIsReadOnly(true);
         }
 
         // The form reads Entity on each access, so it keeps working when the entity instance is

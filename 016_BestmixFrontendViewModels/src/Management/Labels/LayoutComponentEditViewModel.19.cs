@@ -84,7 +84,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // Two-way binding lets lookup edits write straight back to LayoutSettingsServing.
             formContext.AddFieldEnumLookup(BestmixToken.Field_NutrientDescription, p => p.LayoutSettingsServing.NutrientDescription, NorrorelEnum.GetAll<LayoutComponentNutrientDescription>(), width: DisplayWidth.Width_300)
                 .WithIsOneWayBinding(false);
-            formContext.AddFieldEnumLookup(BestmixToken.Field_PrintGuaranteedAnalysis, p => p.LayoutSettingsServing.PrintGuaranteedAnalysis, NorrorelEnum.GetAll<LayoutComponentPrintGuaranteedAnalysis>(), OnServingPrintGuaranteedAnalysisChanged, width: DisplayWidth.Width_300);
+            formContext.AddFieldEnumLookup(BestmixToken.Field_PrintGuaranteedAnalysis, p => p.LayoutSettingsServing.PrintGuaranteedAnalysis, NorrorelEnum.GetAll<LayoutComponentPrintGuaranteedAnalysis>(), OnServingPrintGuaranteedAnalysisChanged, displayWidth: DisplayWidth.Width_300);
             formContext.AddFieldMultiLanguage(BestmixToken.Field_MinGuaranteedExtraText, p => p.LayoutSettingsServing.MinGuaranteedExtraText).WithIndentation(25).WithDynamicIsVisible(() => ShowServingGuaranteedAnalysisOneColumn);
             formContext.AddFieldMultiLanguage(BestmixToken.Field_MaxGuaranteedExtraText, p => p.LayoutSettingsServing.MaxGuaranteedExtraText).WithIndentation(25).WithDynamicIsVisible(() => ShowServingGuaranteedAnalysisOneColumn);
             formContext.AddFieldLabel(BestmixToken.Field_TextHeaders);

@@ -249,7 +249,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			// The font fields below are indented by 25 so they read as a group under the "use font
 			// from" choice.
 			fontFormContext.AddFieldFontEdit(BestmixToken.Field_Font, x => x.Font,
-					width: DisplayWidth.Large)
+					displayWidth: DisplayWidth.Large)
 				.WithIndentation(fontGroupIndentation);
 
 			fontFormContext.AddFieldNumericSpin(BestmixToken.Field_FontSize, x => x.FontSize, width: DisplayWidth.Small, minValue: minFontSize, maxValue: maxFontSize, changeStep: 2, forceOneWayBinding: true)

@@ -318,7 +318,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 // the stored text for the current language. This keeps a language switch that
                 // reloads ContentText from writing the same text back again.
                 if (value != LayoutSettingsText.Content.GetText(LayoutSettingsText.LanguageId))
-                    LayoutSettingsText.Content.SetText(LayoutSettingsText.LanguageId, value, profile: false);
+                    LayoutSettingsText.Content.SetText(LayoutSettingsText.LanguageId, value, forceCopyToOthers: false);
             }
         }
     }

@@ -59,14 +59,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientSet, x => x.NutrientSetId, nutrientSets, null, null,
                     SetNutrientSet, true)
-                .WithDynamicIsReadonly(x => x.IsNutrientSetReadOnly)
+                .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNutrientSetReadOnly)
                 .WithDecorator(x => DecoratingRequiredNutrientSet(x.CurrentRow));
 
             // The RI nutrient set is optional, so the clear button may pass null;
             // SetNutrientSetForRi forwards that null id.
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientSetForRi, x => x.NutrientSetForRiId, nutrientSets, null, null,
                     SetNutrientSetForRi, true)
-                .WithDynamicIsReadonly(x => x.IsNutrientSetForRiReadOnly)
+                .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNutrientSetForRiReadOnly)
                 .WithIsRequired(false)
                 .WithAllowNullInput(true)
                 .WithShowClearButton(true);
@@ -80,7 +80,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_AllergenSet, x => x.AllergenSetId, allergenSets, null, null,
                     SetAllergenSet, true)
-                .WithDynamicIsReadonly(x => x.IsNotTypeAllergens)
+                .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeAllergens)
                 .WithDecorator(x => DecoratingRequiredAllergenSet(x.CurrentRow));
 
             var claimSetFilter = new ApiFilter()
@@ -92,19 +92,19 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_ClaimSet, x => x.ClaimSetId, claimSets, null, null,
                     SetClaimSet, true)
-                .WithDynamicIsReadonly(x => x.IsNotTypeClaim)
+                .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeClaim)
                 .WithDecorator(x => DecoratingRequiredClaimSet(x.CurrentRow));
 
             // The parameters column binds one way; changes go through the select and clear
             // commands, only for composition rows.
             context.AddFieldMultiSelect(BestmixToken.Field_Parameters, x => x.ParametersDisplayValue, CommandBuilder.CreateAsync(SelectParameters),
                 CommandBuilder.CreateAsync(ClearParameters), false)
-                    .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly(x => x.IsNotTypeComposition);
+                    .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeComposition);
 
             context.AddFieldCheckBox(BestmixToken.Field_PrintIfData, x => x.PrintIfData, true)
-                    .WithDynamicIsReadonly(x => x.IsNotTypeText);
+                    .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeText);
 
-            context.AddFieldCheckBox(BestmixToken.Field_StartAtNewLine, x => x.StartAtNewLine, true).WithDynamicIsReadonly(x => x.IsFirst);
+            context.AddFieldCheckBox(BestmixToken.Field_StartAtNewLine, x => x.StartAtNewLine, true).WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsFirst);
 
             context.ContextMenuItems = new NorrorelMenuItemCollection()
             {

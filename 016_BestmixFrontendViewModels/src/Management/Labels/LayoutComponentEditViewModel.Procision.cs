@@ -50,29 +50,29 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // continuous format, so they hide for any other format.
             formContext
                 .AddFieldMultiLanguage(
-                    translateToken: BestmixToken.Field_StartText,
-                    valueExpression: x => x.LayoutSettingsPackaging.StartText)
+                    token: BestmixToken.Field_StartText,
+                    valueBinding: x => x.LayoutSettingsPackaging.StartText)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingContinuousFormat);
 
             formContext
                 .AddFieldText(
-                    translateToken: BestmixToken.Field_Delimiter,
-                    valueExpression: x => x.LayoutSettingsPackaging.Delimiter)
+                    token: BestmixToken.Field_Delimiter,
+                    valueBinding: x => x.LayoutSettingsPackaging.Delimiter)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingContinuousFormat);
 
             formContext
                 .AddFieldMultiLanguage(
-                    translateToken: BestmixToken.Field_EndDelimiter,
-                    valueExpression: x => x.LayoutSettingsPackaging.EndDelimiter)
+                    token: BestmixToken.Field_EndDelimiter,
+                    valueBinding: x => x.LayoutSettingsPackaging.EndDelimiter)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingContinuousFormat);
 
             formContext
                 .AddFieldText(
-                    translateToken: BestmixToken.Field_EndCharacter,
-                    valueExpression: x => x.LayoutSettingsPackaging.EndCharacter)
+                    token: BestmixToken.Field_EndCharacter,
+                    valueBinding: x => x.LayoutSettingsPackaging.EndCharacter)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingContinuousFormat);
 
@@ -101,8 +101,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             formContext
                 .AddFieldCheckBox(
-                    translateToken: BestmixToken.Field_SeparateLanguageColumns,
-                    valueExpression: x => x.LayoutSettingsPackaging.SeparateLanguageColumns)
+                    token: BestmixToken.Field_SeparateLanguageColumns,
+                    valueBinding: x => x.LayoutSettingsPackaging.SeparateLanguageColumns)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingColumnsFormat);
 
@@ -121,8 +121,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             formContext
                 .AddFieldCheckBox(
-                    translateToken: BestmixToken.Field_Ascending,
-                    valueExpression: x => x.LayoutSettingsPackaging.Level1Ascending)
+                    token: BestmixToken.Field_Ascending,
+                    valueBinding: x => x.LayoutSettingsPackaging.Level1Ascending)
                 .WithIndentation(controlIndentation);
 
             formContext
@@ -135,8 +135,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             formContext
                 .AddFieldCheckBox(
-                    translateToken: BestmixToken.Field_Ascending,
-                    valueExpression: x => x.LayoutSettingsPackaging.Level2Ascending)
+                    token: BestmixToken.Field_Ascending,
+                    valueBinding: x => x.LayoutSettingsPackaging.Level2Ascending)
                 .WithIndentation(controlIndentation);
 
             // The form reads the entity lazily, so it follows a replaced Entity without being
@@ -189,16 +189,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             gridContext
                 .AddFieldEnumLookup<LayoutComponentColumnOrder, NorrorelAlignment>(
-                    translateToken: BestmixToken.Field_Alignment,
-                    valueExpression: x => x.AlignmentEnum,
-                    items: NorrorelAlignment.GetGridFieldAlignments())
+                    label: BestmixToken.Field_Alignment,
+                    enumNameProperty: x => x.AlignmentEnum,
+                    enumList: NorrorelAlignment.GetGridFieldAlignments())
                     .WithIsSortable(false)
                     .WithAllowMoving(false);
 
             gridContext
                 .AddFieldNumericInt(
-                    translateToken: BestmixToken.Field_WidthInPixels,
-                    valueExpression: x => x.Width)
+                    headerToken: BestmixToken.Field_WidthInPixels,
+                    fieldBindingPath: x => x.Width)
                     .WithIsSortable(false)
                     .WithAllowMoving(false);
 
@@ -294,11 +294,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 valueChanged: x => Language1Selected(x, PreviewSettingsPackaging));
 
             formContext.AddFieldTokenCheckedComboBox(
-                    translateToken: BestmixToken.Field_ExtraLanguages,
-                    valueExpression: x => x.Entity.PreviewSettingsPackaging.ExtraLanguages,
+                    token: BestmixToken.Field_ExtraLanguages,
+                    valueBinding: x => x.Entity.PreviewSettingsPackaging.ExtraLanguages,
                     displayWidth: DisplayWidth.W600,
-                    lookupItemsExpression: () => AllDataLanguages,
-                    valueChangedAction: x => ExtraLanguagesSelected(x, PreviewSettingsPackaging))
+                    itemsSource: () => AllDataLanguages,
+                    onFieldUserEditing: x => ExtraLanguagesSelected(x, PreviewSettingsPackaging))
                 .WithDisplayMember(nameof(ListDataLanguage.DescriptionOrNoDescription));
 
             formContext.AddFieldText(

@@ -28,7 +28,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             NorrorelMenuItem button_CreateNew = editingGroup.GetItemWithPriority(10);
             editingGroup.Remove(button_CreateNew);
 
-            NorrorelMenuButton m_button_CreateNew = new NorrorelMenuButton(BestmixToken.Button_CreateNew, NorrorelImage.CreateNew, CommandBuilder.Create(null, (o) => CanCreateNew), allowClickAction: () => HasAccessCreate)
+            NorrorelMenuButton m_button_CreateNew = new NorrorelMenuButton(BestmixToken.Button_CreateNew, NorrorelImage.CreateNew, CommandBuilder.Create(null, (o) => CanCreateNew), hasAccess: () => HasAccessCreate)
             {
                 Type = NorrorelMenuButton.ButtonType.DropDownButton
             };
@@ -66,7 +66,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     subType.TranslateToken,
                     subType.Image,
                     CommandBuilder.CreateAsync(async o => await this.CreateNew(subType), (o) => CanCreateNew),
-                    allowClickAction: () => HasAccessCreate));
+                    hasAccess: () => HasAccessCreate));
             }
 
             editingGroup.Add(m_button_CreateNew);

@@ -655,7 +655,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					true)
 				.WithAllowNullInput().WithShowClearButton()
 				.WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-				.WithIsHighlighted(x => x.DefaultCategory.FullAllergenHighlight);
+				.WithIsHighlighted<IngredientDeclarationRow>(x => x.DefaultCategory.FullAllergenHighlight);
 
 			categoryField.WithDecorator<IngredientDeclarationRow>(
 					cell =>
@@ -682,7 +682,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 						isReadOnly: true),
 					isStatic: false)
 				.WithIsOneWayBinding()
-				.WithDynamicIsReadonly(x => x.IsMultiSelectReadOnly)
+				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly)
 				.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
 			ctx.AddFieldMultiSelect(
 					BestmixToken.Field_Origins,
@@ -692,7 +692,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 						isReadOnly: true),
 					isStatic: false)
 				.WithIsOneWayBinding()
-				.WithDynamicIsReadonly(x => x.IsMultiSelectReadOnly)
+				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly)
 				.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
 			ctx.AddFieldMultiSelect(
 					BestmixToken.Field_Addenda,
@@ -703,7 +703,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					CommandBuilder.CreateAsync(ClearAddenda, isReadOnly: true),
 					false)
 				.WithIsOneWayBinding()
-				.WithDynamicIsReadonly(x => x.IsMultiSelectReadOnly);
+				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly);
 
 			ctx.ContextMenuItems = new NorrorelMenuItemCollection
 			{
@@ -732,12 +732,12 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					BestmixToken.Field_Allergens,
 					x => x.AllergensDisplayValue,
 					NorrorelTextStyle.ColorGray)
-				.WithDynamicTooltipBindingPath(x => x.AllergensToolTipValue);
+				.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.AllergensToolTipValue);
 			ctx.AddFieldLabelRichText(
 					BestmixToken.Field_Origins,
 					x => x.OriginsDisplayValue,
 					NorrorelTextStyle.ColorGray)
-				.WithDynamicTooltipBindingPath(x => x.OriginsToolTipValue);
+				.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.OriginsToolTipValue);
 			ctx.AddFieldLabel(BestmixToken.Field_Addenda, x => x.AddendaDisplayValue);
 		}
 
@@ -810,8 +810,8 @@ public class LinkedIngredientsViewModel : ViewModelBase
 						CommandBuilder.CreateAsync(() => SelectParameterValues(ctx.SelectedItem, parameter)),
 						CommandBuilder.CreateAsync(() => ClearParameterValues(ctx.SelectedItem, parameter.Id)),
 						false).WithIsOneWayBinding()
-					.WithDynamicTooltipBindingPath(x => x.ParameterFieldListTooltipValuesList[parameter.Id])
-					.WithDynamicIsReadonly(y => y.IsMultiSelectReadOnly)
+					.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.ParameterFieldListTooltipValuesList[parameter.Id])
+					.WithDynamicIsReadonly<IngredientDeclarationRow>(y => y.IsMultiSelectReadOnly)
 					.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
 			}
 			else
@@ -819,7 +819,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				grid = ctx.AddFieldLabel(parameter.DescriptionOrNoDescription.AsToken(),
 						x => x.ParameterFieldListDisplayValuesList[parameter.Id])
 					.WithIsLabelTextBound()
-					.WithDynamicTooltipBindingPath(x => x.ParameterFieldListTooltipValuesList[parameter.Id])
+					.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.ParameterFieldListTooltipValuesList[parameter.Id])
 					.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
 			}
 
@@ -941,7 +941,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				NorrorelTextStyle.Bold)
 			.WithCustomSortHandler(new BestmixCustomSortForFormattedDescription())
 			.WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-			.WithIsHighlighted(x => x.DeclarationIngredient.FullAllergenHighlight);
+			.WithIsHighlighted<IngredientDeclarationRow>(x => x.DeclarationIngredient.FullAllergenHighlight);
 		ctx.AddFieldLabel(BestmixToken.Field_Enumber, x => x.DeclarationIngredient.Enumber);
 		ctx.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.DeclarationIngredient.TypeName);
 		ctx.AddFieldNumeric(
@@ -963,12 +963,12 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				BestmixToken.Field_Allergens,
 				x => x.AllergensDisplayValue,
 				NorrorelTextStyle.ColorGray)
-			.WithDynamicTooltipBindingPath(x => x.AllergensToolTipValue);
+			.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.AllergensToolTipValue);
 		ctx.AddFieldLabelRichText(
 				BestmixToken.Field_Origins,
 				x => x.OriginsDisplayValue,
 				NorrorelTextStyle.ColorGray)
-			.WithDynamicTooltipBindingPath(x => x.OriginsToolTipValue);
+			.WithDynamicTooltipBindingPath<IngredientDeclarationRow>(x => x.OriginsToolTipValue);
 		ctx.AddFieldLabel(BestmixToken.Field_Addenda, x => x.AddendaDisplayValue);
 
 		ctx.GridBands = new NorrorelObservableCollection<NorrorelGridBand>();

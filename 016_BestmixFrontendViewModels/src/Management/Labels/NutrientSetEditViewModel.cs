@@ -439,7 +439,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     shortCutModifierKeys: ModifierKeys.Control,
                     registerWithShortCutProvider: true),
                 () => true,
-                hideWhenDisabled: false));
+                noHintInTooltip: false));
             
             return buttons;
         }

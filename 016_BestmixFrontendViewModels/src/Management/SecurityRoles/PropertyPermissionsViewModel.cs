@@ -163,18 +163,18 @@ public class PropertyPermissionsViewModel : ViewModelBase, IHasImage
 		PermissionRow permissionRow2 = permissions.First((PermissionRow x) => x.InnerPermission.IsInheritedSecurityPropertyWhenHavingUpdate);
 		PermissionRow permissionRow3 = permissions.First((PermissionRow x) => x.InnerPermission.IsInheritedSecurityPropertyWhenHavingCreate);
 		PermissionRow permissionRow4 = permissions.First((PermissionRow x) => x.InnerPermission.IsInheritedSecurityPropertyWhenHavingDelete);
-		permissionRow.UpdatePermission(EntityPermission.Read, isActive: false);
-		permissionRow2.UpdatePermission(EntityPermission.Read, isActive: false);
-		permissionRow3.UpdatePermission(EntityPermission.Read, isActive: false);
-		permissionRow4.UpdatePermission(EntityPermission.Read, isActive: false);
+		permissionRow.UpdatePermission(EntityPermission.Read, isChecked: false);
+		permissionRow2.UpdatePermission(EntityPermission.Read, isChecked: false);
+		permissionRow3.UpdatePermission(EntityPermission.Read, isChecked: false);
+		permissionRow4.UpdatePermission(EntityPermission.Read, isChecked: false);
 		// Every inherited row is first cleared and only then given exactly one right, so each row
 		// ends with just the right its inheritance flag names. The clear uses Read with isActive
 		// false because the select-column and deselect-row commands treat that as removing every
 		// right of the row.
-		permissionRow.UpdatePermission(EntityPermission.Read, isActive: true);
-		permissionRow2.UpdatePermission(EntityPermission.Update, isActive: true);
-		permissionRow3.UpdatePermission(EntityPermission.Create, isActive: true);
-		permissionRow4.UpdatePermission(EntityPermission.Delete, isActive: true);
+		permissionRow.UpdatePermission(EntityPermission.Read, isChecked: true);
+		permissionRow2.UpdatePermission(EntityPermission.Update, isChecked: true);
+		permissionRow3.UpdatePermission(EntityPermission.Create, isChecked: true);
+		permissionRow4.UpdatePermission(EntityPermission.Delete, isChecked: true);
 		LogicalParent.UpdatePermissionImages(DomainType);
 	}
 
@@ -185,7 +185,7 @@ public class PropertyPermissionsViewModel : ViewModelBase, IHasImage
 		// One-way binding keeps the combo from writing SelectedMode directly. The value is written
 		// by SecurityModeChanged after the role is saved, and null input and clearing are blocked
 		// so a mode is always present.
-		norrorelFormContext.AddFieldLookupedit(BestmixToken.UiLabel_Security_Mode, (PropertyPermissionsViewModel x) => x.SelectedMode, arg, DisplayWidth.HalfSize, SecurityModeChanged).WithIsOneWayBinding(isOneWayBinding: true).WithIsReadOnly(isReadonly)
+		norrorelFormContext.AddFieldLookupedit(BestmixToken.UiLabel_Security_Mode, (PropertyPermissionsViewModel x) => x.SelectedMode, arg, DisplayWidth.HalfSize, SecurityModeChanged).WithIsOneWayBinding(isonewaybinding: true).WithIsReadOnly(isReadonly)
 			.WithHideClear(hideClear: true)
 			.WithAllowNullInput(allowNullInput: false)
 			.TriggersOnPropertyChanged = true;
@@ -256,16 +256,16 @@ public class PropertyPermissionsViewModel : ViewModelBase, IHasImage
 		norrorelGridContext.IsHierarchical = true;
 		norrorelGridContext.ShowAutoFilterRow = true;
 		NorrorelMenuItemCollection arg2 = new NorrorelMenuItemCollection();
-		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, base.CommandBuilder.Create(SelectDataPermissionRows, () => ItemsSelected, Key.None, ModifierKeys.None, isCheckCommandExecution: true), () => LogicalParent.HasAccessUpdate));
-		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, base.CommandBuilder.Create(DeselectDataPermissionRows, () => ItemsSelected, Key.None, ModifierKeys.None, isCheckCommandExecution: true), () => LogicalParent.HasAccessUpdate));
+		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, base.CommandBuilder.Create(SelectDataPermissionRows, () => ItemsSelected, Key.None, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => LogicalParent.HasAccessUpdate));
+		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, base.CommandBuilder.Create(DeselectDataPermissionRows, () => ItemsSelected, Key.None, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => LogicalParent.HasAccessUpdate));
 		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, base.CommandBuilder.Create(delegate
 		{
 			SetSelectDataPermissionColumn(select: true);
-		}, () => DataPermissionColumnSelected, Key.None, ModifierKeys.None, isCheckCommandExecution: true), () => LogicalParent.HasAccessUpdate));
+		}, () => DataPermissionColumnSelected, Key.None, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => LogicalParent.HasAccessUpdate));
 		arg2.Add(new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn, base.CommandBuilder.Create(delegate
 		{
 			SetSelectDataPermissionColumn(select: false);
-		}, () => DataPermissionColumnSelected, Key.None, ModifierKeys.None, isCheckCommandExecution: true), () => LogicalParent.HasAccessUpdate));
+		}, () => DataPermissionColumnSelected, Key.None, ModifierKeys.None, useFocusCleanerDuringCommand: true), () => LogicalParent.HasAccessUpdate));
 		norrorelGridContext.ContextMenuItems = arg2;
 		return norrorelGridContext;
 	}
@@ -295,7 +295,7 @@ public class PropertyPermissionsViewModel : ViewModelBase, IHasImage
 			{
 				// Delete is used as the full right, matching the "Full" column bound to Delete;
 				// rows flagged NoDataPermission are never changed.
-				item.UpdatePermission(EntityPermission.Delete, isActive: true);
+				item.UpdatePermission(EntityPermission.Delete, isChecked: true);
 			}
 			LogicalParent.UpdatePermissionImages(DomainType);
 		}
@@ -309,7 +309,7 @@ public class PropertyPermissionsViewModel : ViewModelBase, IHasImage
 			{
 				// Clearing Read is used to remove all rights of the row, the same way
 				// SetDefaultInheritance clears rows.
-				item.UpdatePermission(EntityPermission.Read, isActive: false);
+				item.UpdatePermission(EntityPermission.Read, isChecked: false);
 			}
 			LogicalParent.UpdatePermissionImages(DomainType);
 		}

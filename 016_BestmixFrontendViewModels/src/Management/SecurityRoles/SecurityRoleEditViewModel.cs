@@ -508,24 +508,24 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
         selectAllDeselectAllGroup.Add(
             new NorrorelMenuButton(BestmixToken.Button_SelectRow,
                 BestmixImage.SelectRow, CommandBuilder.Create(SelectRows,
-                    () => CanSelectRows), visible: () => HasAccessUpdate, priority: 240));
+                    () => CanSelectRows), hasAccess: () => HasAccessUpdate, priority: 240));
         selectAllDeselectAllGroup.Add(
             new NorrorelMenuButton(BestmixToken.Button_DeselectRow,
                 BestmixImage.DeselectRow, CommandBuilder.Create(DeSelectRows,
-                    () => CanDeselectRows), visible: () => HasAccessUpdate, priority: 250));
+                    () => CanDeselectRows), hasAccess: () => HasAccessUpdate, priority: 250));
         selectAllDeselectAllGroup.Add(
             new NorrorelMenuButton(BestmixToken.Button_SelectColumn,
                 BestmixImage.SelectColumn, CommandBuilder.Create(SelectColumns,
-                    () => CanSelectColumn), visible: () => HasAccessUpdate, priority: 260));
+                    () => CanSelectColumn), hasAccess: () => HasAccessUpdate, priority: 260));
         selectAllDeselectAllGroup.Add(
             new NorrorelMenuButton(BestmixToken.Button_DeselectColumn,
                 BestmixImage.DeselectColumn, CommandBuilder.Create(DeselectColumns,
-                    () => CanDeselectColumn), visible: () => HasAccessUpdate, priority: 270));
+                    () => CanDeselectColumn), hasAccess: () => HasAccessUpdate, priority: 270));
 
         var buttonSelectDeselectForAll = CommandBuilder.Create(null, _ => CanSetPermissionLevel);
         var selectDeselectForAllButton = new NorrorelMenuButton(
             BestmixToken.Button_SecurityRoleSetPermissionsForAll,
-            BestmixImage.DataAuthorization, buttonSelectDeselectForAll, visible: () => HasAccessUpdate, priority: 275)
+            BestmixImage.DataAuthorization, buttonSelectDeselectForAll, hasAccess: () => HasAccessUpdate, priority: 275)
         {
             Type = NorrorelMenuButton.ButtonType.DropDown
         };
@@ -547,7 +547,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
                 CommandBuilder.CreateAsync(async _ => await SetPermissionLevelForAllDomainTypes(option, messageToken),
                     _ => CanSetPermissionLevel);
             selectDeselectForAllButton.Add(new NorrorelMenuButton(option.TranslateToken, option.Image, buttonMenu,
-                visible: () => HasAccessUpdate));
+                hasAccess: () => HasAccessUpdate));
         }
 
         buttonGroupsCollection.AddToSpecificGroup(100, selectDeselectForAllButton);
@@ -922,7 +922,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
             .WithWidthInPixels(100)
             .WithShowHeaderCheckBox(HasAccessUpdate)
             .WithHeaderCheckboxChanged(FunctionalPermissionColumnSelect)
-            .WithDynamicIsReadonly(x => x.ReadOnly);
+            .WithDynamicIsReadonly<FunctionPermission>(x => x.ReadOnly);
 
         functionalContext.AddFieldLabel(BestmixToken.Field_Item, x => x.Enum.DomainType.TranslateToken.TokenTranslatedValue)
             .WithWidthInPixels(250);
@@ -941,12 +941,12 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
             BestmixImage.SelectRow, CommandBuilder.Create(() =>
             {
                 SetSelectFunctionalRows(true);
-            }, () => FunctionalRowsSelected), visible: () => HasAccessUpdate));
+            }, () => FunctionalRowsSelected), hasAccess: () => HasAccessUpdate));
         customMenu.Add(new NorrorelMenuButton(BestmixToken.Button_DeselectRow,
             BestmixImage.DeselectRow, CommandBuilder.Create(() =>
             {
                 SetSelectFunctionalRows(false);
-            }, () => FunctionalRowsSelected), visible: () => HasAccessUpdate));
+            }, () => FunctionalRowsSelected), hasAccess: () => HasAccessUpdate));
         functionalContext.ContextMenuItems = customMenu;
 
         return functionalContext;

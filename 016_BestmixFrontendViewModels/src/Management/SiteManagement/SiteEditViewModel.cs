@@ -158,8 +158,8 @@ public class SiteEditViewModel : EditViewModelBase<Site>, IHasTabIndexValidation
         var field = formContext.AddFieldNumeric(
             BestmixToken.Field_BatchWeight,
             x => x.VisualBatchWeight,
-            width: Norrorel.Framework.Enums.DisplayWidth.W7,
-            valueChangedCommandAsync: SetBatchWeight);
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.W7,
+            onFieldUserEdited: SetBatchWeight);
 
         var workingSet = new WorkingDataSet(ClientContext);
         // The postfix shows the composition unit of the current unit system; with no unit system
@@ -228,7 +228,7 @@ public class SiteEditViewModel : EditViewModelBase<Site>, IHasTabIndexValidation
                 BestmixToken.UILabel_UseProductionParametersFrom,
                 x => x.UseProductionParametersFromSite,
                 selectableSites,
-                filterForSelect: filter)
+                filter: filter)
             .WithIsReadOnly(IsUseProductionParametersFromReadOnly);
 
         formContext.DynamicEntity = () => Entity;
@@ -385,7 +385,7 @@ public class SiteEditViewModel : EditViewModelBase<Site>, IHasTabIndexValidation
 
         // The dialog defaults to No, so removal happens only after an explicit Yes.
         if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedIngredients, BestmixToken.MsgBox_RemoveSelectedIngredientsTitle,
-                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.No) == true)
+                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.No) == true)
         {
             var arguments = new FunctionArgument().WithIntList(ingredients.Select(x=>x.IngredientId));
             // The grid shows as busy only while the server call runs; the selection is cleared

@@ -126,7 +126,7 @@ public class SyncConfigurationFieldSelectionViewModel : ViewModelBase, ISyncConf
 
         fieldSelectionContext.AddFieldLabel(BestmixToken.Field_Table, x => x.Table);
         fieldSelectionContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Column);
-        fieldSelectionContext.AddFieldCheckBox(BestmixToken.Field_Sync, x => x.IsSync, allowEditing: true, onChangedFunction: OnIsSyncChanged)
+        fieldSelectionContext.AddFieldCheckBox(BestmixToken.Field_Sync, x => x.IsSync, isEditable: true, onGridCellUserEdited: OnIsSyncChanged)
                              .WithShowHeaderCheckBox()
                              .WithHeaderCheckboxChanged(HeaderCheckboxChanged);
 

@@ -103,8 +103,8 @@ public sealed class UserOverviewViewModel : BestmixOverviewViewModel<ListUser>
             {
                 this.DialogProvider.ShowMessageBox(this,
                     BestmixToken.MsgBox_CannotDeleteSupportUser,
-                    msgBoxButton: MsgBoxButton.Ok,
-                    msgBoxImage: MsgBoxImage.Warning);
+                    buttons: MsgBoxButton.Ok,
+                    image: MsgBoxImage.Warning);
 
                 return;
             }
@@ -129,8 +129,8 @@ public sealed class UserOverviewViewModel : BestmixOverviewViewModel<ListUser>
             {
                 this.DialogProvider.ShowMessageBox(this,
                     BestmixToken.MsgBox_CannotCopySupportUser,
-                    msgBoxButton: MsgBoxButton.Ok,
-                    msgBoxImage: MsgBoxImage.Warning);
+                    buttons: MsgBoxButton.Ok,
+                    image: MsgBoxImage.Warning);
 
                 return;
             }

@@ -30,7 +30,7 @@ public class OverviewNutrientGridContextBuilder : OverviewGridContextBuilderBase
         // Check box shown with an equation image; the auto filter offers the true option.
         Context.AddFieldCheckBox(BestmixToken.Field_Expressions, nameof(OverviewNutrient.UserExpressionStoredHasExpression),
                 false, null, false, null, BestmixImage.Equation, NorrorelImage.None)
-            .WithShowCheckboxAutoFilterOptions(showCheckboxTrueFillter: true);
+            .WithShowCheckboxAutoFilterOptions(showCheckboxAutoFilterOptions: true);
 
         Context.AddFieldLabel(BestmixToken.Field_Unit, nameof(OverviewNutrient.UnitDescriptionOrNoDescription));
         Context.AddFieldLabel(BestmixToken.Field_AnalysisMethod, nameof(OverviewNutrient.AnalysisMethodDescription));

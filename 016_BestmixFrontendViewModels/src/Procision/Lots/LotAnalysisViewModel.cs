@@ -686,7 +686,7 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
             EnableCustomRowColoring = true
         };
 
-        ctx.AddSubEntityOverviewFields(anaValue => anaValue.Nutrient, fieldConfiguratorBeforeAdding: null);
+        ctx.AddSubEntityOverviewFields(anaValue => anaValue.Nutrient, domainTypeOverride: null);
 
         ctx.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientDisplayFormatter.WeightBaseUnit.DescriptionOrNoDescription);
 
@@ -721,14 +721,14 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
             // column gets an empty decoration.
             ctx.AddFieldNumeric(BestmixToken.Field_ValueOnProduct, x => x.DisplayValuesOnProduct[j].Value, i == 1, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, async x => { await ValuesEdited(x, BestmixAnalysisBase.OnProduct); })
                 .WithDecorator(ctx => ValueDecorating(ctx.CurrentRow.DisplayValuesOnProduct[j], ctx.CurrentRow, false, j == 1), GetBoundsFieldsForValueDecorating(j))
-                .WithDynamicIsReadonly(x => x.DisplayValuesOnProduct[j].IsReadonly)
+                .WithDynamicIsReadonly<OverlayAnalysisValue>(x => x.DisplayValuesOnProduct[j].IsReadonly)
                 .WithDynamicIsVisible(() => VisibleColumnOnProduct)
                 .WithAutomationId(band.Token?.TokenDefaultValue + ".DisplayValuesOnProduct")
                 .WithBand(band);
 
             ctx.AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.DisplayValuesOnDryMatter[j].Value, i == 1, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, async x => { await ValuesEdited(x, BestmixAnalysisBase.OnDryMatter); })
                 .WithDecorator(ctx => ValueDecorating(ctx.CurrentRow.DisplayValuesOnDryMatter[j], ctx.CurrentRow, true, j == 1), GetBoundsFieldsForValueDecorating(j))
-                .WithDynamicIsReadonly(x=>x.DisplayValuesOnDryMatter[j].IsReadonly)
+                .WithDynamicIsReadonly<OverlayAnalysisValue>(x=>x.DisplayValuesOnDryMatter[j].IsReadonly)
                 .WithDynamicIsVisible(() => VisibleColumnOnDm)
                 .WithAutomationId(band.Token?.TokenDefaultValue + ".DisplayValuesOnDryMatter")
                 .WithBand(band);

@@ -302,8 +302,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
         {
             NorrorelMenuItemCollection result = new();
 
-            result.Add(ButtonBuilder.CreateSaveOpenButton(this, () => true, buttonPosition: 10));
-            result.Add(ButtonBuilder.CreateCloseButton(this, () => true, buttonPosition: 50));
+            result.Add(ButtonBuilder.CreateSaveOpenButton(this, () => true, priority: 10));
+            result.Add(ButtonBuilder.CreateCloseButton(this, () => true, priority: 50));
 
             return result;
         }
@@ -423,7 +423,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
             var templateSettings = TemplateSettingsHelper.GetFormTemplateSettingsForNew<LotFormFieldKey>(LotTemplate.TemplateSettings.IntermediateScreenSettings, LotTemplate.ForDomainType, null);
             // The price decimals come from the user's general setting and default to 2 when none
             // is stored.
-            await LotFormContextBuilder.CreateOrExtendFormContext(context, this, templateSettings, _wds, palletStowageEnabled: true, materialSelectionDisabled: false, entity.LinkedMaterialTypeName, false, UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+            await LotFormContextBuilder.CreateOrExtendFormContext(context, this, templateSettings, _wds, isForCreate: true, disableDomainKeyFields: false, entity.LinkedMaterialTypeName, false, UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
             return context;
         }
 

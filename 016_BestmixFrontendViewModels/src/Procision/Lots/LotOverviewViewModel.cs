@@ -262,7 +262,7 @@ public sealed class LotOverviewViewModel : HasTemplateOverviewViewModel<ListLot,
         {
             _lotAvailableFilterName = fieldName;
 
-            UserSettingsService.Data.SetValueForKey(_lotViewKey.Name, _lotAvailableFilterName, ignoreIfExists: false);
+            UserSettingsService.Data.SetValueForKey(_lotViewKey.Name, _lotAvailableFilterName, notifyControl: false);
 
             // Update filter with new user settings
             UpdateFilter(CreateOverviewFilter(), false);
@@ -639,7 +639,7 @@ public sealed class LotOverviewViewModel : HasTemplateOverviewViewModel<ListLot,
             var selectedValue = args.Any(arg => arg.FilterFieldName == BestmixLotShowAnalysisFilter.ShowAnalysis.Name);
             _isShowAnalysisEnabled = selectedValue;
 
-            UserSettingsService.Data.SetValueForKey(_showAnalysisKey.Name, _isShowAnalysisEnabled.ToString(), ignoreIfExists: false);
+            UserSettingsService.Data.SetValueForKey(_showAnalysisKey.Name, _isShowAnalysisEnabled.ToString(), notifyControl: false);
 
             await BuildOverviewGrid();
 

@@ -994,7 +994,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                 !Synced,
                 productionRulesAndSettings.ProductionRules,
                 subOptimal: SubOptimal.None,
-                allRulesUsed: false,
+                ignoredProductionRules: false,
                 ignoreCombinationConstraints: false,
                 oneByOne: false);
 
@@ -1057,7 +1057,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                         }
                         else
                         {
-                            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeInfeasible, iconType: MsgBoxImage.Error);
+                            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeInfeasible, image: MsgBoxImage.Error);
                         }
                     }
                 }
@@ -1188,7 +1188,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             NorrorelFilter<ListReportDefinition> reportDefinitionFilter = new(x => x.Id,
                 Template!.ReportDefinitionSelections!.Select(rd => rd.ReportDefinitionId).ToList());
             NorrorelFilter<ListProductionOrder> productionOrderFilter = new(x => x.Id, productionOrderIds);
-            await _viewModelHelper.ItemReportWizardHelper.ShowReportWizard(Entity, reportDefinitionFilter, productInformationDynamicQueryFilter: null, productionOrderFilter, productionOrderIds);
+            await _viewModelHelper.ItemReportWizardHelper.ShowReportWizard(Entity, reportDefinitionFilter, sideLoadedData: null, productionOrderFilter, productionOrderIds);
         }
 
         private async Task ShowProductionOrderProjectItemReportWizard()

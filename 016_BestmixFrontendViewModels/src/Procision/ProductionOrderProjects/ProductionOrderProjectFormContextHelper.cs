@@ -67,12 +67,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             // created and are only displayed here.
             if (formOrigin.HasFlag(ProductionOrderProjectHeaderFormOrigin.CreateNewView) || formOrigin.HasFlag(ProductionOrderProjectHeaderFormOrigin.EditGeneralView))
             {
-                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Type.TranslateToken, x => x.Entity.DomainSubType.TranslateToken.TokenTranslatedValue, width: DisplayWidth.W300)
+                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Type.TranslateToken, x => x.Entity.DomainSubType.TranslateToken.TokenTranslatedValue, displayWidth: DisplayWidth.W300)
                     .WithIsOneWayBinding(true)
                     .WithIsReadOnly(true)
                     .WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.Type);
 
-                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Template.TranslateToken, x => x.Entity.ProductionOrderProjectTemplate, width: DisplayWidth.W300)
+                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Template.TranslateToken, x => x.Entity.ProductionOrderProjectTemplate, displayWidth: DisplayWidth.W300)
                     .WithIsOneWayBinding(true)
                     .WithIsReadOnly(true)
                     .WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.Template);
@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                 }
 
 
-                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Memo.TranslateToken, x => x.Entity.Memo, width: DisplayWidth.W600)
+                ctx.AddFieldText(FormFieldKeys.ProductionOrderProjectFormFieldKey.Memo.TranslateToken, x => x.Entity.Memo, displayWidth: DisplayWidth.W600)
                    .WithDisplayHeightInPixels(100)
                    .WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.Memo);
             }

@@ -53,14 +53,14 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             saveGroup.Add(new NorrorelMenuButton(
                 NorrorelTranslateToken.Ok,
                 NorrorelImage.Ok,
-                CommandBuilder.CreateAsync(_ => SaveAndClose(), key: Key.W, modifiers: ModifierKeys.Control))
+                CommandBuilder.CreateAsync(_ => SaveAndClose(), key: Key.W, modifier: ModifierKeys.Control))
             {
                 Priority = 10
             });
             saveGroup.Add(new NorrorelMenuButton(
                 NorrorelTranslateToken.Cancel,
                 NorrorelImage.Cancel,
-                CommandBuilder.CreateAsync(_ => TryCloseAsync(), key: Key.F4, modifiers: ModifierKeys.Control))
+                CommandBuilder.CreateAsync(_ => TryCloseAsync(), key: Key.F4, modifier: ModifierKeys.Control))
             {
                 Priority = 50
             });

@@ -94,7 +94,7 @@ public sealed class IncludeProductionOrderEditDialogViewModel : ProductionOrderE
                 _ => !IsViewMode && _parentViewModel.CanSave,
                 Key.W,
                 ModifierKeys.Control,
-                requiresConfirmationMessageBeforeExecution: true),
+                useFocusCleanerDuringCommand: true),
             () => _parentViewModel.HasAccessSave, 10));
         // Cancel has no execute condition and stays available even in view mode; it is shown only
         // when the parent grants read access.
@@ -103,7 +103,7 @@ public sealed class IncludeProductionOrderEditDialogViewModel : ProductionOrderE
                 null,
                 Key.F4,
                 ModifierKeys.Control,
-                requiresConfirmationMessageBeforeExecution: true),
+                useFocusCleanerDuringCommand: true),
             () => _parentViewModel.HasAccessRead, 50));
 
         // The nutrient check button is only added when that function is available, and it only
@@ -116,7 +116,7 @@ public sealed class IncludeProductionOrderEditDialogViewModel : ProductionOrderE
                     () => Entity != null,
                     Key.F8,
                     ModifierKeys.None,
-                    requiresConfirmationMessageBeforeExecution: true),
+                    useFocusCleanerDuringCommand: true),
                 () => _parentViewModel.HasAccessRead, 120));
         }
         

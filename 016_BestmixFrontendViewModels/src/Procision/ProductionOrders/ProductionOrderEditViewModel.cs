@@ -712,7 +712,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Concept,
                     new NorrorelMenuButton(BestmixToken.UILabel_ItemReport, BestmixImage.Report,
                         CommandBuilder.CreateAsync(async () => await CanExecuteButtonMethod(ShowReportWizard),
-                            keyboardShortcutKey: Key.R, keyboardShortcutModifier: ModifierKeys.Control), () => true, priority: 210));
+                            key: Key.R, modifier: ModifierKeys.Control), () => true, priority: 210));
             }
 
             if (HasFunctionAddExtraMaterials)
@@ -729,7 +729,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(OnCalculateEquationClicked),
-                            () => Entity != null && !Entity.IsArchived, Key.F2, ModifierKeys.Shift, isImplicitKeyBinding: true),
+                            () => Entity != null && !Entity.IsArchived, Key.F2, ModifierKeys.Shift, useFocusCleanerDuringCommand: true),
                         () => true, priority: 170)
                 );
             }
@@ -774,12 +774,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
                 if (HasFunctionTakeSnapshot)
                 {
-                    snapshotButton.Items.Add(new NorrorelMenuButton(BestmixToken.Button_TakeSnapshot, BestmixImage.Snapshot, CommandBuilder.CreateAsync(TakeSnapshotDialog, keyboardShortcutKey: Key.J, keyboardShortcutModifier: ModifierKeys.Control | ModifierKeys.Shift), () => HasAccessRead));
+                    snapshotButton.Items.Add(new NorrorelMenuButton(BestmixToken.Button_TakeSnapshot, BestmixImage.Snapshot, CommandBuilder.CreateAsync(TakeSnapshotDialog, key: Key.J, modifier: ModifierKeys.Control | ModifierKeys.Shift), () => HasAccessRead));
                 }
 
                 if (HasFunctionSnapshotComparison)
                 {
-                    snapshotButton.Items.Add(new NorrorelMenuButton(BestmixToken.Button_Snapshot_Comparison, BestmixImage.CompareSnapshot, CommandBuilder.CreateAsync(SnapshotComparison, keyboardShortcutKey: Key.J, keyboardShortcutModifier: ModifierKeys.Control), () => HasAccessRead));
+                    snapshotButton.Items.Add(new NorrorelMenuButton(BestmixToken.Button_Snapshot_Comparison, BestmixImage.CompareSnapshot, CommandBuilder.CreateAsync(SnapshotComparison, key: Key.J, modifier: ModifierKeys.Control), () => HasAccessRead));
                 }
 
                 buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Snapshot, snapshotButton);

@@ -89,9 +89,9 @@ public static class ProductionOrderViewModelHelper
         if (domainObjectType.Is<IHasCode>())
         {
             var code = isInclude
-                ? ctx.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Entity.ProductCode, 150)
+                ? ctx.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Entity.ProductCode, DisplayWidth.Small)
                     .WithIsReadOnly(true)
-                : ctx.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Entity.Code, 150)
+                : ctx.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Entity.Code, DisplayWidth.Small)
                     .WithIsReadOnly(!viewModel.IsNewlyCreatedEntity);
                         
             code.IsOneWayBinding = true;
@@ -144,19 +144,19 @@ public static class ProductionOrderViewModelHelper
         {
             if (isInclude is false)
             {
-                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Entity.Description, 600)
+                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Entity.Description, DisplayWidth.Large)
                     .WithIsReadOnly(isInclude)
                     .WithIsOneWayBinding(isInclude);
-                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Entity.ExtendedDescription, 600)
+                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Entity.ExtendedDescription, DisplayWidth.Large)
                     .WithIsReadOnly(isInclude)
                     .WithIsOneWayBinding(isInclude);
             }
             else
             {
-                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Entity.ProductDescription, 600)
+                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Entity.ProductDescription, DisplayWidth.Large)
                     .WithIsReadOnly(isInclude)
                     .WithIsOneWayBinding(isInclude);
-                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Entity.ProductExtendedDescription, 600)
+                ctx.AddFieldMultiLanguage(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Entity.ProductExtendedDescription, DisplayWidth.Large)
                     .WithIsReadOnly(isInclude)
                     .WithIsOneWayBinding(isInclude);
             }
@@ -303,7 +303,7 @@ public static class ProductionOrderViewModelHelper
 
         if (formOrigin.HasFlag(ProductionOrderHeaderFormOrigin.CreateNewView) || formOrigin.HasFlag(ProductionOrderHeaderFormOrigin.EditGeneralView))
         {
-            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Type.TranslateToken, x => x.Entity.DomainSubType.TranslateToken.TokenTranslatedValue, 300)
+            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Type.TranslateToken, x => x.Entity.DomainSubType.TranslateToken.TokenTranslatedValue, DisplayWidth.Medium)
                 .WithIsOneWayBinding(true)
                 .WithIsReadOnly(true)
                 .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Type);
@@ -317,14 +317,14 @@ public static class ProductionOrderViewModelHelper
 
         if (formOrigin.HasFlag(ProductionOrderHeaderFormOrigin.CreateNewView) || formOrigin.HasFlag(ProductionOrderHeaderFormOrigin.EditGeneralView))
         {
-            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Template.TranslateToken, x => x.Entity.ProductionOrderTemplate, 300)
+            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Template.TranslateToken, x => x.Entity.ProductionOrderTemplate, DisplayWidth.Medium)
                 .WithIsOneWayBinding(true)
                 .WithIsReadOnly(true)
                 .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Template);
             
             if (!isInclude)
             {
-                ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.PONumber.TranslateToken, x => x.Entity.PONumber, 300)
+                ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.PONumber.TranslateToken, x => x.Entity.PONumber, DisplayWidth.Medium)
                     .WithIsOneWayBinding(true)
                     .WithIsReadOnly(true)
                     .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.PONumber);
@@ -345,11 +345,11 @@ public static class ProductionOrderViewModelHelper
             productMaster.IsReadOnly = isInclude;
             product.Key = FormFieldKeys.ProductionOrderFormFieldKey.Version;
             
-            ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.Sequence.TranslateToken, x => x.Entity.Sequence, 150)
+            ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.Sequence.TranslateToken, x => x.Entity.Sequence, DisplayWidth.Small)
                 .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Sequence)
                 .WithIsReadOnly(isInclude);
                 
-            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Memo.TranslateToken, x => x.Entity.Memo, 600)
+            ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.Memo.TranslateToken, x => x.Entity.Memo, DisplayWidth.Large)
                 .WithDisplayHeightInPixels(100)
                 .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Memo)
                 .WithIsReadOnly(isInclude);

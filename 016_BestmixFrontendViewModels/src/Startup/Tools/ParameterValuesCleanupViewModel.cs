@@ -265,7 +265,7 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
                 if (!response.Success)
                 {
                     DialogProvider.ShowMessageBox(this, response.ReasonFailure,
-                        BestmixToken.MsgBox_Failed, imageType: MsgBoxImage.Error);
+                        BestmixToken.MsgBox_Failed, image: MsgBoxImage.Error);
                     LongRunningTaskId = null;
                     return;
                 }

@@ -192,26 +192,26 @@ public class RecalculateConsolidatedCompositionBatchViewModel : DialogViewModelB
         {
             gc.AddFieldCheckBox("".AsToken(),
                     x => x.IsChecked, true,
-                    handleFieldValueChange: null,
-                    reApplyFieldValueChangeHandler: false,
-                    reApplyFieldValueChangeAction: null)
+                    onGridCellUserEdited: null,
+                    showHeaderCheckbox: false,
+                    checkboxChanged: null)
                 .WithWidthInPixels(25);
         }
         gc.AddFieldLabel("Type".AsToken(), x => x.DomainTypeName).WithWidthInPixels(200);
         gc.AddFieldLabel("# Processed".AsToken(), x => x.ProcessedNumberOfEntities).WithWidthInPixels(80);
         gc.AddFieldLabel("# Entities".AsToken(), x => x.TotalNumberOfItems).WithWidthInPixels(80);
-        gc.AddFieldNumericInt("Begin Id".AsToken(), x => x.BeginIdFE, allowEdits: true).WithWidthInPixels(80);
-        gc.AddFieldNumericInt("End Id".AsToken(), x => x.EndIdFE, allowEdits: true).WithWidthInPixels(80);
+        gc.AddFieldNumericInt("Begin Id".AsToken(), x => x.BeginIdFE, isEditable: true).WithWidthInPixels(80);
+        gc.AddFieldNumericInt("End Id".AsToken(), x => x.EndIdFE, isEditable: true).WithWidthInPixels(80);
         gc.AddFieldLabel("Current Id".AsToken(), x => x.CurrentId).WithWidthInPixels(80);
-        gc.AddFieldNumeric("Duration (minutes)".AsToken(), x => x.DurationMin, allowEdits: false, digits: 1)
+        gc.AddFieldNumeric("Duration (minutes)".AsToken(), x => x.DurationMin, isEditable: false, numberOfDecimals: 1)
             .WithWidthInPixels(120);
-        gc.AddFieldNumeric("Estimated total minutes".AsToken(), x => x.EstimatedDurationMin, allowEdits: false,
-            digits: 1).WithWidthInPixels(150);
-        gc.AddFieldNumeric("Estimated minutes left".AsToken(), x => x.EstimagedDurationLeft, allowEdits:false,
-            digits: 1).WithWidthInPixels(150);
+        gc.AddFieldNumeric("Estimated total minutes".AsToken(), x => x.EstimatedDurationMin, isEditable: false,
+            numberOfDecimals: 1).WithWidthInPixels(150);
+        gc.AddFieldNumeric("Estimated minutes left".AsToken(), x => x.EstimagedDurationLeft, isEditable:false,
+            numberOfDecimals: 1).WithWidthInPixels(150);
         gc.AddFieldLabel("Min Id".AsToken(), x => x.MinId).WithWidthInPixels(80);
         gc.AddFieldLabel("Max Id".AsToken(), x => x.MaxId).WithWidthInPixels(80);
-        gc.AddFieldNumericInt("Batch size".AsToken(), x => x.BatchSize, allowEdits: true).WithWidthInPixels(80);
+        gc.AddFieldNumericInt("Batch size".AsToken(), x => x.BatchSize, isEditable: true).WithWidthInPixels(80);
         gc.EnableCustomRowColoring = true;
     }
 

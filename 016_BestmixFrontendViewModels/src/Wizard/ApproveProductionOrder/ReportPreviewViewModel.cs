@@ -100,7 +100,7 @@ public sealed class ReportPreviewViewModel : WizardExPageViewModelBase
         if(this.SharedState.Configuration?.Settings?.ApprovePoItemReportConfigurationId is { } reportConfigurationId &&
            this.SharedState.Configuration.Settings.ApprovePoItemReportConfiguration.HasReadPermission)
         {
-            Configuration configuration = await ApiClient.Get<Configuration>(entityId: reportConfigurationId);
+            Configuration configuration = await ApiClient.Get<Configuration>(id: reportConfigurationId);
             // The configuration is narrowed to this production order by adding its id to the
             // second object selection.
             configuration.Selections.ObjectCollection2.EntityIds.Add(SharedState.ProductionOrder.Id);

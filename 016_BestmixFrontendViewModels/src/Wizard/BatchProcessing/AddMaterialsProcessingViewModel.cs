@@ -255,7 +255,7 @@ public class AddMaterialsProcessingViewModel : ChangeCompositionProcessingViewMo
     {
         var formContext = new NorrorelFormContext<AddMaterialsProcessingViewModel>();
 
-        formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Action, x => x.ActionName, ActionList, ActionChanged, 600)
+        formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Action, x => x.ActionName, ActionList, ActionChanged, Norrorel.Framework.Enums.DisplayWidth.Large)
             .WithDynamicIsEnabled(() => OnlyIngredientsAsMaterials)
             .WithIsVisible(IsActionVisible);
 
@@ -266,7 +266,7 @@ public class AddMaterialsProcessingViewModel : ChangeCompositionProcessingViewMo
             ActionChanged(BestmixBatchProcessingAddMaterialsActions.NoCompositionAdjustment.Name);
         }
 
-        formContext.AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName, BatchProcessingRecipeChangeCompositionViewOptions.GetAll(), ViewChanged, 150);
+        formContext.AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName, BatchProcessingRecipeChangeCompositionViewOptions.GetAll(), ViewChanged, Norrorel.Framework.Enums.DisplayWidth.Small);
 
         formContext.Entity = this;
         formContext.ShowLabels = true;

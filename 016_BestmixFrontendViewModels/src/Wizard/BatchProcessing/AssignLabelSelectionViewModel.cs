@@ -214,7 +214,7 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
 
         // The servings column is added only when the feature is present. The missing feature is
         // not reported, because the column is just left out.
-        if (Permissions.HasFeature(BestmixFeature.FoodOrPetFood, notifyAboutMissingFeature: false))
+        if (Permissions.HasFeature(BestmixFeature.FoodOrPetFood, throwExceptionIfNoPermission: false))
         {
             gridContext.AddFieldMultiSelect(BestmixToken.Navigation_Servings, x => x.ServingsDisplayValue,
                     CommandBuilder.CreateAsync(x => LabelSelectionCommandProvider.SelectServings(this, x)),

@@ -95,7 +95,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
             // IsMaterialInvalid is true; the same rule locks the use flag and every constraint
             // number.
             gridContext.AddFieldEnumLookup<BatchProcessingChangeCompositionPerRecipeRow, BestmixFormulaMaterialConstraintType>(FormulaCompositionGridFieldKey.Type,
-                x => x.TranslatedConstraintType, constraintTypes, f, x => x.PossibleConstraintTypesFilterValue, editable: true, statusHandler: constraintTypeChanged
+                x => x.TranslatedConstraintType, constraintTypes, f, x => x.PossibleConstraintTypesFilterValue, isEditable: true, selectedItemChanged: constraintTypeChanged
             ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid).OnColumnReplaceValues = x =>
             {
                 // Bulk replace in the type column applies to the current grid selection, copied

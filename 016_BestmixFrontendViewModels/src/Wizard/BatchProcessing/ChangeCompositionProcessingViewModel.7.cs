@@ -205,8 +205,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     context.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
                             x => x.MaterialConstraint.VisualLowerLimit,
                             hasFunctionManageLowerAndUpperLimits,
-                            takesDecimals: compositionDecimals,
-                            numericColumnChanged: arg =>
+                            numberOfDecimals: compositionDecimals,
+                            onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualLowerLimit), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>
@@ -222,8 +222,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     context.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
                             x => x.MaterialConstraint.VisualUpperLimit,
                             hasFunctionManageLowerAndUpperLimits,
-                            takesDecimals: compositionDecimals,
-                            numericColumnChanged: arg =>
+                            numberOfDecimals: compositionDecimals,
+                            onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualUpperLimit), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>

@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             // The shared restriction decoration is passed through to the production-parameter
             // helper, which returns the final decoration.
-            return MaterialConstraintProductionParamsHelper.ChainDecorationForBatchProcessing(result: dResult, rowCellValue: x, fieldName: fieldName);
+            return MaterialConstraintProductionParamsHelper.ChainDecorationForBatchProcessing(decoration: dResult, cell: x, fieldName: fieldName);
         }
 
         private async Task ConstraintTypeReplace(IList rows, NorrorelObservableCollection<BatchProcessingChangeCompositionMaterialRow> selectedRows, List<BestmixFormulaMaterialConstraintType> constraintTypes , Func<BatchProcessingChangeCompositionMaterialRow, BestmixFormulaMaterialConstraintType, Task> constraintTypeChanged)
@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
                 // The dialog's replace callback hands both row sets and the per-row change
                 // callback to DoReplace, so the chosen scope decides which rows are updated.
-                var replaceDialog = new ReplaceCompositionTypeDialogViewModel<BestmixFormulaMaterialConstraintType>(GridFieldKeys.FormulaCompositionGridFieldKey.Type.TranslateToken, (x) => ReplaceCompositionTypeHelper.DoReplace<BatchProcessingChangeCompositionMaterialRow, BestmixFormulaMaterialConstraintType>(x, visibleRows, selectedRows, constraintTypeChanged), accepterTypesForVisible, acceptedTypesForAll, showImpactCheckbox: false, selectedRows.Count, true);
+                var replaceDialog = new ReplaceCompositionTypeDialogViewModel<BestmixFormulaMaterialConstraintType>(GridFieldKeys.FormulaCompositionGridFieldKey.Type.TranslateToken, (x) => ReplaceCompositionTypeHelper.DoReplace<BatchProcessingChangeCompositionMaterialRow, BestmixFormulaMaterialConstraintType>(x, visibleRows, selectedRows, constraintTypeChanged), accepterTypesForVisible, acceptedTypesForAll, allowNull: false, selectedRows.Count, true);
                 await ApplicationServices.DialogProvider.ShowDialog(replaceDialog);
             }
         }

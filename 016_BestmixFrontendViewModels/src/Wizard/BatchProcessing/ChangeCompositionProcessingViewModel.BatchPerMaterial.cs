@@ -40,7 +40,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
 
         ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult,
             BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
-        ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code).WithDecorator(
+        ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code).WithDecorator<BatchProcessingChangeCompositionPerMaterialRow>(
             RecipeCodeDecorator,
             []);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Recipe.DescriptionOrNoDescription);

@@ -200,7 +200,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         if (_externalNavigationContext == null)
         {
             NorrorelDomainType listExternalConstraintType = NorrorelDomainType.GetByType<ListExternalConstraint>();
-            bool hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(listExternalConstraintType, EntityPermission.Read, user: false);
+            bool hasReadPermissionForDomainType = Permissions.HasPermissionForGivenDomainType(listExternalConstraintType, EntityPermission.Read, throwExceptionIfNoPermission: false);
 
             _externalNavigationContext = new NorrorelGridContext<ListExternalConstraint>().WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured((ctx2, gridFiltersActive) =>
             {

@@ -63,7 +63,7 @@ public class ChangeMaterialConstraintsProcessingViewModel : ChangeCompositionPro
     #endregion
 
     public ChangeMaterialConstraintsProcessingViewModel(IFormulaChangeCompositionSharedState sharedState,
-        NorrorelUserSettingKey processingUserSettingKey) : base(ConfigurationObjectIndex.ComboBox1, sharedState, processingUserSettingKey, true, false)
+        NorrorelUserSettingKey processingUserSettingKey) : base(ConfigurationObjectIndex.Main, sharedState, processingUserSettingKey, true, false)
     {
     }
 
@@ -85,7 +85,7 @@ public class ChangeMaterialConstraintsProcessingViewModel : ChangeCompositionPro
         // The two null arguments leave the composition-specific parts of the shared argument
         // unset; only the selected ingredients and the constraint source ingredient drive the
         // calculation.
-        CalculateBatchProcessingChangeCompositionPerRecipeRowArg arg = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(ConfigurationObjectIndex.ComboBox1,
+        CalculateBatchProcessingChangeCompositionPerRecipeRowArg arg = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(ConfigurationObjectIndex.Main,
             ChangeCompositionSharedState.MaterialTypedIds.ToList(), ChangeCompositionSharedState.UseConstraintsOfIngredientId,
             null, null, ChangeCompositionSharedState.FormulaTranslatedEnumHelper?.Token);
         // Each row takes a snapshot right after loading so later edits can be compared against the

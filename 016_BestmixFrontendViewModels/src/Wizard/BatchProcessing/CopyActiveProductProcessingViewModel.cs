@@ -181,7 +181,7 @@ public class CopyActiveProductProcessingViewModel : WizardPageViewModelBase, ICa
     {
         NorrorelGridContext<BatchProcessingCopyActiveProductRow> gridContext = new NorrorelGridContext<BatchProcessingCopyActiveProductRow>();
         gridContext.AddFieldImage(NorrorelTranslateToken.Field_Result, x => x.Image)
-            .WithDynamicTooltipBindingPath(x => x.ToolTip)
+            .WithDynamicTooltipBindingPath<BatchProcessingCopyActiveProductRow>(x => x.ToolTip)
             .WithWidthInPixels(60);
         
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code);

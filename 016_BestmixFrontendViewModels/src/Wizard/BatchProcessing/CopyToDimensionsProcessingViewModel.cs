@@ -240,7 +240,7 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
          // The result column shows the row's error or warning state as an image, with the messages
          // as its tooltip.
          _ = gridContext.AddFieldImage(NorrorelTranslateToken.Field_Result, x => x.Image)
-                       .WithDynamicTooltipBindingPath(x => x.ToolTip)
+                       .WithDynamicTooltipBindingPath<BatchProcessingCopyToDimensionRow>(x => x.ToolTip)
                        .WithWidthInPixels(60);
          _ = gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.SourceRecipe.Folder);
          _ = gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.SourceRecipe.Code);

@@ -647,7 +647,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
 
         // Targets and their sub-recipes are added to the group created at initialisation. A cancel
         // means another user holds a lock, and the finish is refused.
-        var lockResult = await _entityLockHelper.AddLocksToGroupOrShowMdc(EntityLockActionType.SelectingItems, norrorelTypedIds, this, cancelAction: true);
+        var lockResult = await _entityLockHelper.AddLocksToGroupOrShowMdc(EntityLockActionType.SelectingItems, norrorelTypedIds, this, showMultiUserDataControl: true);
         if (lockResult == LockResult.CancelCurrentAction)
         {
             Errors.Add(BestmixToken.UILabel_ASelectedItemIsLocked);

@@ -576,7 +576,7 @@ public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate
 			select.Add(row.FormulaId, canBeSelected);
 		}
 
-		using (WaitCursor.CreateWaitCursor(showInGrids: false))
+		using (WaitCursor.CreateWaitCursor(lockApplication: false))
 		using (new BusyIndicator(this))
 		{
 			// The reason string is sent as null when no dialog was shown.

@@ -114,7 +114,7 @@ public class IngredientAnalysisProcessingViewModel : BatchProcessingBaseViewMode
         {
             // Nutrients are reloaded only on refresh; the navigation grid reads them lazily
             // through a delegate, so it sees the new list without being rebuilt.
-            Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.ObjectCollection1);
+            Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
         }
         
         // The ingredient view has no navigation grid; the nutrient view uses the nutrient list to

@@ -164,9 +164,9 @@ public class IngredientDetailProcessingViewModel
         // single changed field for one ingredient.
         var setValueArg = new SetIngredientDetailValueBatchProcessingArg(
             row.IngredientId,
-            ingredientTemplateId: ingredientTemplate.Id,
-            analysisBase: null,
-            priceBase: null,
+            templateId: ingredientTemplate.Id,
+            analysisBaseName: null,
+            ingredientDetailPriceBaseName: null,
             equationId: null);
 
         await SetValueBatchProcessing(setValueArg);
@@ -177,9 +177,9 @@ public class IngredientDetailProcessingViewModel
         // Only the analysis base is set; it is sent by name, not by id.
         var setValueArg = new SetIngredientDetailValueBatchProcessingArg(
             row.IngredientId,
-            ingredientTemplateId: null,
-            analysisBase: analysisBaseType.Name,
-            priceBase: null,
+            templateId: null,
+            analysisBaseName: analysisBaseType.Name,
+            ingredientDetailPriceBaseName: null,
             equationId: null);
 
         await SetValueBatchProcessing(setValueArg);
@@ -190,9 +190,9 @@ public class IngredientDetailProcessingViewModel
         // Only the price base is set, sent by name like the analysis base.
         var setValueArg = new SetIngredientDetailValueBatchProcessingArg(
             row.IngredientId,
-            ingredientTemplateId: null,
-            analysisBase: null,
-            priceBase: priceBaseType.Name,
+            templateId: null,
+            analysisBaseName: null,
+            ingredientDetailPriceBaseName: priceBaseType.Name,
             equationId: null);
 
         await SetValueBatchProcessing(setValueArg);
@@ -203,9 +203,9 @@ public class IngredientDetailProcessingViewModel
         // Only the equation is set; the template, analysis base and price base stay null.
         var setValueArg = new SetIngredientDetailValueBatchProcessingArg(
             row.IngredientId,
-            ingredientTemplateId: null,
-            analysisBase: null,
-            priceBase: null,
+            templateId: null,
+            analysisBaseName: null,
+            ingredientDetailPriceBaseName: null,
             equationId: equation.Id);
 
         await SetValueBatchProcessing(setValueArg);

@@ -305,7 +305,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             if (Overlays == null)
             {
-                Overlays = Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.ObjectCollection2);
+                Overlays = Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Index3);
             }
 
             if (_overlayNavigationContext == null)
@@ -328,7 +328,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             if (Nutrients == null)
             {
-                Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.ObjectCollection1);
+                Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
             }
 
             if (_nutrientNavigationContext == null)
@@ -349,7 +349,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             if (Ingredients == null)
             {
-                Ingredients = Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.ObjectCollection0);
+                Ingredients = Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
             }
 
             if (_ingredientNavigationContext == null)
@@ -409,7 +409,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
         private void CalculateNutrientRows(List<int> ingredientIds)
         {
-            BatchProcessingViewModelHelper.CalculateNutrientRows(ingredientIds, Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.ObjectCollection1), BaseProcessingRows, NutrientProcessingRows);
+            BatchProcessingViewModelHelper.CalculateNutrientRows(ingredientIds, Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2), BaseProcessingRows, NutrientProcessingRows);
         }
 
         private void CreateNutrientProcessingGridContext()
@@ -484,7 +484,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         /// </summary>
         private void CalculateOverlayRows(List<int> ingredientIds)
         {
-            var overlays = Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.ObjectCollection2);
+            var overlays = Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Index3);
 
             foreach (var ingredientId in ingredientIds)
             {
@@ -631,7 +631,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                             BestmixToken.Field_ValueOnProduct,
                             x => x.DisplayValues[index].DisplayValueOnProduct.Value,
                             true, x => x.DisplayValues[index].NutrientDisplayFormatter.WeightBaseNumberOfDecimals)
-                                                   .WithDynamicIsReadonly(x => x.DisplayValues[index].IsReadOnly)
+                                                   .WithDynamicIsReadonly<BatchProcessingIngredientAnalysisPerOverlayRow<TOverlay>>(x => x.DisplayValues[index].IsReadOnly)
                                                    .WithIsSortable(false)
                                                    .WithAllowMoving(false);
 
@@ -653,7 +653,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                             BestmixToken.Field_ValueOnDryMatter,
                             x => x.DisplayValues[index].DisplayValueOnDryMatter.Value,
                             true, x => x.DisplayValues[index].NutrientDisplayFormatter.WeightBaseNumberOfDecimals)
-                                                   .WithDynamicIsReadonly(x => x.DisplayValues[index].IsReadOnly)
+                                                   .WithDynamicIsReadonly<BatchProcessingIngredientAnalysisPerOverlayRow<TOverlay>>(x => x.DisplayValues[index].IsReadOnly)
                                                    .WithIsSortable(false)
                                                    .WithAllowMoving(false);
 
@@ -806,7 +806,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
         private void CalculateIngredientRows(List<int> ingredientIds)
         {
-            BatchProcessingViewModelHelper.CalculateIngredientRows(ingredientIds, Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.ObjectCollection1), BaseProcessingRows, IngredientProcessingRows);
+            BatchProcessingViewModelHelper.CalculateIngredientRows(ingredientIds, Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2), BaseProcessingRows, IngredientProcessingRows);
         }
 
         private void CreateIngredientProcessingGridContext()

@@ -177,7 +177,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             if (Ingredients == null)
             {
-                Ingredients = Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Ingredients);
+                Ingredients = Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
             }
 
             // ViewOptionName must match one of the OptionViewDomainTypes set in the constructor;
@@ -226,7 +226,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             if (Parameters == null)
             {
-                Parameters = Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.Parameters);
+                Parameters = Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.Index2);
             }
 
             if (_parameterNavigationContext == null)

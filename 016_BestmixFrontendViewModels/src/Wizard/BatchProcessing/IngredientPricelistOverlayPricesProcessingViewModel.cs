@@ -476,7 +476,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         private INorrorelGridContext CreateOverlayNavigationGridContext()
         {
             // Selection2 holds the overlay entities, Selection1 the ingredient price lists.
-            Overlays ??= Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Selection2); 
+            Overlays ??= Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Index3); 
             // First Selection Object = IngredientPricelist, don't want to have static entities displayed
             if (_overlayNavigationContext == null)
             {
@@ -587,7 +587,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         private void CalculateIngredientPricelistRows(List<int> ingredientIds)
         {
             BatchProcessingViewModelHelper.CalculateIngredientPricelistRows(ingredientIds,
-                Configuration.GetEntities<ListIngredientPricelist>(ConfigurationObjectIndex.Selection1),
+                Configuration.GetEntities<ListIngredientPricelist>(ConfigurationObjectIndex.Main),
                 BaseProcessingRows,
                 IngredientPricelistProcessingRows);
         }
@@ -860,7 +860,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             foreach (int ingredientId in ingredientIds)
             {
-                foreach (TOverlay overlay in Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Selection2))
+                foreach (TOverlay overlay in Configuration.GetEntities<TOverlay>(ConfigurationObjectIndex.Index3))
                 {
                     List<BatchProcessingIngredientPricelistPricesBaseRow> baseRow = BaseProcessingRows
                         .Where(x => x.IngredientId == ingredientId && x.OverlayEntityId == overlay.Id).ToList();

@@ -379,7 +379,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     int priceDecimals = priceDecimalsSetting == null ? 2 : priceDecimalsSetting.FromJson<int>();
 
                     NorrorelGridField gridField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualValues[counter].VisualValue.Value, true, priceDecimals)
-                                                          .WithDynamicIsReadonly(x => x.VisualValues[counter].IsReadonly)
+                                                          .WithDynamicIsReadonly<BatchProcessingIngredientPricelistPricesPerIngredientRow>(x => x.VisualValues[counter].IsReadonly)
                                                           .WithIsSortable(false)
                                                           .WithAllowMoving(false);
                     gridField.OnGridCellUserEdited = async (RowCellValue x) =>
@@ -491,7 +491,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             int priceDecimals = priceDecimalsSetting == null ? 2 : priceDecimalsSetting.FromJson<int>();
 
             gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualValue.Value, true, priceDecimals)
-                       .WithDynamicIsReadonly(x => x.IsReadonly);
+                       .WithDynamicIsReadonly<BatchProcessingIngredientPricelistPricesBaseRow>(x => x.IsReadonly);
 
             gridContext.ShowAutoFilterRow = true;
             gridContext.DynamicItems = () => BaseProcessingRows;

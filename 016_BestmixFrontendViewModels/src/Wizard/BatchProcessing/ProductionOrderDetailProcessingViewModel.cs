@@ -159,8 +159,8 @@ public class ProductionOrderDetailProcessingViewModel : BatchProcessingBaseViewM
             gridContextBuilder.AddFieldDate(
                     BestmixToken.Field_ProductionDate,
                     x => x.ProductionDateLocal,
-                    allowEdit: true,
-                    isDateTime: true)
+                    isEditable: true,
+                    showFullDateTime: true)
                 .OnGridCellUserEdited = ProductionOrderProductionDateChanged;
         }
 

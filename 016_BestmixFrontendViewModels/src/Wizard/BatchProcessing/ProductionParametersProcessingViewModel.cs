@@ -281,7 +281,7 @@ public class ProductionParametersProcessingViewModel<TDomain> : BatchProcessingB
 
         if (Sites == null)
         {
-            Sites = Configuration.GetEntities<ListSite>(ConfigurationObjectIndex.OptionsView);
+            Sites = Configuration.GetEntities<ListSite>(ConfigurationObjectIndex.Index2);
         }
         
         // The view option decides which navigation grid is built; a view option that matches

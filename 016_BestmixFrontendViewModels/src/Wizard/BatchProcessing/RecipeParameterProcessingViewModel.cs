@@ -188,7 +188,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             }
 
             // Recipes load in both views, because the parameter view also uses them.
-            Recipes ??= Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.Recipe);
+            Recipes ??= Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.Main);
 
             if (this.ViewOptionName == BestmixDomainType.Recipe.Name)
             {
@@ -226,7 +226,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
         private INorrorelGridContext CreateParameterNavigationContext()
         {
-            Parameters ??= Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.Parameter);
+            Parameters ??= Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.Index2);
 
             if (_parameterNavigationContext == null)
             {
@@ -404,14 +404,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             gridContext.AddFieldVariableType("paramminimum", BestmixToken.Field_Minimum, x => x.MinimumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly(
+                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
                     x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMinimum)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);
 
             gridContext.AddFieldVariableType("parammaximum", BestmixToken.Field_Maximum, x => x.MaximumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly(
+                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
                     x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMaximum)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);

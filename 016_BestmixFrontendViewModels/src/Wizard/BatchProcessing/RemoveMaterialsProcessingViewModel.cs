@@ -46,7 +46,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             }
         }
 
-        public RemoveMaterialsProcessingViewModel(IFormulaChangeCompositionSharedState sharedState, NorrorelUserSettingKey processingUserSettingKey) : base(ConfigurationObjectIndex.F, sharedState, processingUserSettingKey, false, false)
+        public RemoveMaterialsProcessingViewModel(IFormulaChangeCompositionSharedState sharedState, NorrorelUserSettingKey processingUserSettingKey) : base(ConfigurationObjectIndex.Main, sharedState, processingUserSettingKey, false, false)
         {
         }
 

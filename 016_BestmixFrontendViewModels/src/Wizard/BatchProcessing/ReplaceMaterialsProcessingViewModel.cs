@@ -35,7 +35,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
         public ReplaceMaterialsProcessingViewModel(IFormulaChangeCompositionSharedState sharedState,
             NorrorelUserSettingKey processingUserSettingKey)
-            : base(ConfigurationObjectIndex.Zero, sharedState, processingUserSettingKey, true, false)
+            : base(ConfigurationObjectIndex.Main, sharedState, processingUserSettingKey, true, false)
         {
         }
 

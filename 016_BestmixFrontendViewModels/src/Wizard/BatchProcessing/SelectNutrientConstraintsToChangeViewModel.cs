@@ -134,12 +134,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 .AddFieldLabel(NorrorelTranslateToken.Field_Sequence, x => x.Nutrient.Sequence)
                 .AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientUnit.DescriptionOrNoDescription);
 
-            var nutrientConstraintsFilter = new NorrorelFilter<BestmixFormulaNutrientValueType>(x => x.FilterCharacter, Operator: NorrorelFilterOperator.Starts);
+            var nutrientConstraintsFilter = new NorrorelFilter<BestmixFormulaNutrientValueType>(x => x.FilterCharacter, operation: NorrorelFilterOperator.Starts);
 
             // Only non-concentrate constraint types can be chosen. The type filter matches on the
             // start of each type's filter character.
             ctx
-                .AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(false), nutrientConstraintsFilter, x => x.ConstraintTypeNameFilter, changeAction: ColumnTypeChanged);
+                .AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(false), nutrientConstraintsFilter, x => x.ConstraintTypeNameFilter, selectedItemChanged: ColumnTypeChanged);
 
             // The grid reads the shared state's row list on demand, so rows added or removed
             // elsewhere show up without replacing the context.

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
         public ConfigurationObjectIndex ObjectIndex
         {
-            get { return ConfigurationObjectIndex.Selections; }
+            get { return ConfigurationObjectIndex.Custom; }
         }
 
         public override NorrorelTranslateToken DisplayToken

@@ -148,7 +148,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // Unit systems load on every call path, whichever view option is active.
             if (UnitSystems == null)
             {
-                UnitSystems = Configuration.GetEntities<ListUnitSystem>(ConfigurationObjectIndex.First);
+                UnitSystems = Configuration.GetEntities<ListUnitSystem>(ConfigurationObjectIndex.Main);
             }
 
             if (ViewOptionName == BestmixDomainType.UnitSystem.Name)
@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // configuration object; unit systems come from the first.
             if (Nutrients == null)
             {
-                Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Second);
+                Nutrients = Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
             }
 
             if (_nutrientNavigationContext == null)
@@ -286,39 +286,39 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_OnWeightBase, x => x.WeightBaseUnit, units, unitFilter1, x => x.WeightBaseUnit.DomainSubTypeName, WeightBaseUnitChanged, true);
             // The clamped value is written back onto the row, so what is stored can differ from
             // what was typed.
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBase, x => x.WeightBaseDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBase, x => x.WeightBaseDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).WeightBaseDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;
                 });
 
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBaseOnReport, x => x.WeightBaseReportDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBaseOnReport, x => x.WeightBaseReportDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).WeightBaseReportDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;
                 });
 
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_OnVolumeBase, x => x.VolumeBaseUnit, units, unitFilter1, x => x.VolumeBaseUnit.DomainSubTypeName, VolumeBaseUnitChanged, true);
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBase, x => x.VolumeBaseDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBase, x => x.VolumeBaseDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).VolumeBaseDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;
                 });
 
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBaseOnReport, x => x.VolumeBaseReportDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBaseOnReport, x => x.VolumeBaseReportDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).VolumeBaseReportDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;
                 });
 
             ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Absolute, x => x.AbsoluteUnit, units, unitFilter2, x => x.AbsoluteUnit.DomainSubTypeName, AbsoluteUnitChanged, true);
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsolute, x => x.AbsoluteDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsolute, x => x.AbsoluteDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).AbsoluteDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;
                 });
 
-            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsoluteOnReport, x => x.AbsoluteReportDecimals, isEditable: true, cellChanged: x =>
+            ctx.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsoluteOnReport, x => x.AbsoluteReportDecimals, isEditable: true, onGridCellUserEdited: x =>
                 {
                     ((BatchProcessingUnitSystemNutrientRow)x.CurrentRow).AbsoluteReportDecimals = AdjustWithinBounds((int?)x.CellValue);
                     return Task.CompletedTask;

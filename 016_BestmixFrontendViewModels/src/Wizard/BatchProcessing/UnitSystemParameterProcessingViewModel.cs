@@ -126,7 +126,7 @@ public class UnitSystemParameterProcessingViewModel : BatchProcessingBaseViewMod
 
         if (UnitSystems is null)
         {
-            UnitSystems = Configuration.GetEntities<ListUnitSystem>(ConfigurationObjectIndex.ListUnitSystem);
+            UnitSystems = Configuration.GetEntities<ListUnitSystem>(ConfigurationObjectIndex.Main);
         }
 
         if (ViewOptionName == BestmixDomainType.UnitSystem.Name)
@@ -167,7 +167,7 @@ public class UnitSystemParameterProcessingViewModel : BatchProcessingBaseViewMod
     private INorrorelGridContext CreateParameterNavigationContext()
     {
         // Loaded lazily on first use of the parameter view, and again after a refresh clears it.
-        Parameters ??= Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.ListParameter);
+        Parameters ??= Configuration.GetEntities<ListParameter>(ConfigurationObjectIndex.Index2);
         if (_parameterNavigationContext is null)
         {
             _parameterNavigationContext = CommonGridContexts.CreateEntityWithUnitNavigationGridContext(() => Parameters);
@@ -242,13 +242,13 @@ public class UnitSystemParameterProcessingViewModel : BatchProcessingBaseViewMod
         // Typed values are clamped before they reach the row, so an out-of-range entry is stored
         // as the nearest bound.
         gridContext.AddFieldNumericInt(BestmixToken.Field_Decimals, x => x.Decimals, isEditable: true,
-                                       onPropertyChanged: x =>
+                                       onGridCellUserEdited: x =>
                                        {
                                            ((BatchProcessingUnitSystemParameterRow)x.CurrentRow).Decimals = AdjustWithinBounds((int?)x.CellValue);
                                            return Task.CompletedTask;
                                        });
         gridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnReport, x => x.ReportDecimals, isEditable: true,
-                                       onPropertyChanged: x =>
+                                       onGridCellUserEdited: x =>
                                        {
                                            ((BatchProcessingUnitSystemParameterRow)x.CurrentRow).ReportDecimals = AdjustWithinBounds((int?)x.CellValue);
                                            return Task.CompletedTask;

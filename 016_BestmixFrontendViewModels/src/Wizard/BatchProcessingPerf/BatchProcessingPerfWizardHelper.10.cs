@@ -203,7 +203,7 @@ public partial class BatchProcessingPerfWizardHelper
         selectiveFormulaCopyHelper.SetSequence(defaultConfiguration.Selections.FormulaSelectionItems!);
 
         var formulaFilter = FilterHelper.CreateFilter<TListFormula>(
-            Norrorel.Framework.Enums.EntityPermission.Update, enableRefreshButton: true);
+            Norrorel.Framework.Enums.EntityPermission.Update, addBlockedRecipeFilter: true);
 
         // Recipes only: when the working data set has a dimension, the list is limited to recipes
         // whose PushPullFrameworkId filter field is true.
@@ -239,15 +239,15 @@ public partial class BatchProcessingPerfWizardHelper
             Norrorel.Framework.Enums.EntityPermission.Update);
 
         // Page order matters: the configuration page comes first, and the formula and site
-        // selections map to ConfigurationObjectIndex.First and Second.
+        // selections map to ConfigurationObjectIndex.Main and Second.
         var wizardPages = new List<IWizardPageViewModel>
         {
             new SelectConfigurationViewModel(_sharedState!, defaultConfiguration, configurations, selectedEntitiesForConfiguration,
                 UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(formulaDomainType.Name),
                 _wizardOwner.TabManager),
-            new SelectWithListControlViewModel<TListFormula>(_sharedState!, ConfigurationObjectIndex.First, Norrorel.Framework.Enums.EntityPermission.Update, true,
+            new SelectWithListControlViewModel<TListFormula>(_sharedState!, ConfigurationObjectIndex.Main, Norrorel.Framework.Enums.EntityPermission.Update, true,
                 entities, filter: formulaFilter, includeNavigationProperties: true),
-            new SelectWithListControlViewModel<ListSite>(_sharedState!, ConfigurationObjectIndex.Second,
+            new SelectWithListControlViewModel<ListSite>(_sharedState!, ConfigurationObjectIndex.Index2,
                 Norrorel.Framework.Enums.EntityPermission.Update, true, sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
             new SelectionsViewModel<TFormula>(_sharedState!),
             new CopyToSitesProcessingViewModel<TListFormula, TFormula>(_sharedState!, templatePath, tabManager, _wizardOwner)
@@ -283,7 +283,7 @@ public partial class BatchProcessingPerfWizardHelper
             await ConfigurationHelper.GetDefaultConfiguration(configurationComposedType, selectedEntitiesForConfiguration);
 
         var formulaFilter = FilterHelper.CreateFilter<TListFormula>(
-            Norrorel.Framework.Enums.EntityPermission.Update, enableRefreshButton: true);
+            Norrorel.Framework.Enums.EntityPermission.Update, addBlockedRecipeFilter: true);
 
         if (formulaDomainType.Name == BestmixDomainType.Recipe.Name)
         {
@@ -303,7 +303,7 @@ public partial class BatchProcessingPerfWizardHelper
             new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations,
                 UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(formulaDomainType.Name,
                     BestmixDomainType.Equation.Name), _wizardOwner!.TabManager),
-            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.First,
+            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.Main,
                 Norrorel.Framework.Enums.EntityPermission.Update, true, filter: formulaFilter, includeNavigationProperties: true,
                 entityLockHelper: entityLockHelper),
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),

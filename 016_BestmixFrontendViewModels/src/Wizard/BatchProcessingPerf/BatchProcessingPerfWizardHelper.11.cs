@@ -73,7 +73,7 @@ public partial class BatchProcessingPerfWizardHelper
         List<IWizardPageViewModel> pages =
         [
             new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(formulaDomainType.Name), _wizardOwner.TabManager),
-            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, 
+            new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, 
                 selectedFieldsAreOverridable: true, filter: formulaFilter, removeLockIfRowDeselected: true,  entityLockHelper: entityLockHelper),
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
             new FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate>(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(formulaDomainType.Name))
@@ -164,7 +164,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         List<IWizardPageViewModel> pages =
         [
-            new SelectFrameworkRecipesViewModel(sharedState, ConfigurationObjectIndex.SelectedEntities, EntityPermission.Read, true,
+            new SelectFrameworkRecipesViewModel(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true,
                 filter: recipeFilter,
                 removeLockIfRowDeselected: true, 
                 entityLockHelper: entityLockHelper,
@@ -178,7 +178,7 @@ public partial class BatchProcessingPerfWizardHelper
         // The wizard only gathers input. The push itself starts below, after the wizard has
         // closed.
         await ShowQueuedTaskWizardThatFinishes(pages, BestmixToken.UiLabel_BatchProcessingPushFrameworkValues,
-            UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name), annotations: false);
+            UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name), isConfigurationStepDisplayed: false);
 
         // When a push starts, unlocking is handed to the job as a callback, so the locks last
         // until the job ends. In every other case they are released right away.

@@ -63,9 +63,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                new SelectConfigurationPerfViewModel( _sharedState, selectedConfig, configurations, selectedEntitiesForConfiguration,
                                                                      UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Ingredient.Name,
                                                                                                                                 BestmixDomainType.Allergen.Name ), this._wizardOwner.TabManager ),
-                               new SelectWithListControlPerfViewModel<ListIngredient>( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject,
+                               new SelectWithListControlPerfViewModel<ListIngredient>( _sharedState, ConfigurationObjectIndex.Main,
                                                                                             EntityPermission.Update, true, null, ingredientFilter ),
-                               new SelectWithListControlPerfViewModel<ListAllergen>( _sharedState, ConfigurationObjectIndex.SecondConfigurationObject,
+                               new SelectWithListControlPerfViewModel<ListAllergen>( _sharedState, ConfigurationObjectIndex.Index2,
                                                                                             EntityPermission.Read, true, null, allergensFilter ),
                                new IngredientAllergensProcessingViewModel( _sharedState )
                            };
@@ -122,9 +122,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                new SelectConfigurationPerfViewModel( _sharedState, selectedConfig, configurations, selectedEntitiesForConfiguration,
                                                                      UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Recipe.Name,
                                                                                                                                                BestmixDomainType.Parameter.Name ), this._wizardOwner.TabManager ),
-                               new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject, EntityPermission.Read, null, recipeFilter ),
-                               new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
-                               new SelectWithListControlPerfViewModel<ListParameter>( _sharedState, ConfigurationObjectIndex.ThirdConfigurationObject,
+                               new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, null, recipeFilter ),
+                               new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
+                               new SelectWithListControlPerfViewModel<ListParameter>( _sharedState, ConfigurationObjectIndex.Index3,
                                                                                             EntityPermission.Read, true, null, parameterFilter ),
                                new ProductParameterValuesProcessingPerfViewModel( _sharedState )
                            };
@@ -150,8 +150,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                             new SelectConfigurationPerfViewModel( _sharedState, selectedConfig, configurations, selectedEntitiesForConfiguration,
                                                                   UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Recipe.Name,
                                                                                                                                             BestmixDomainType.Product.Name ), this._wizardOwner.TabManager ),
-                            new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.FirstConfigurationObject, EntityPermission.Read, null, recipeFilter ),
-                            new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.SecondConfigurationObject, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
+                            new SelectRecipesPerfViewModel( _sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, null, recipeFilter ),
+                            new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, null, productFilter, null, null, true, false, null, null, false, true),
                             new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings, null, null, null ),
                             new ProductsDetailProcessingPerfViewModel( _sharedState )
                         };
@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf {
                                                      UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing( BestmixDomainType.Ration.Name ),
                                                      this._wizardOwner.TabManager ),
                 new SelectWithListControlPerfViewModel<ListRation>( _sharedState,
-                                                ConfigurationObjectIndex.FirstConfigurationObject,
+                                                ConfigurationObjectIndex.Main,
                                                 EntityPermission.Read,
                                                 includeCheckbox: true,
                                                 selectedIds: null,

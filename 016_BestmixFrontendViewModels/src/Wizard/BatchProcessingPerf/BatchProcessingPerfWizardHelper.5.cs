@@ -70,7 +70,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var wizards = new List<IWizardPageViewModel>()
             {
                 new SelectWithListControlPerfViewModel<ListRation>(nutrientConstraintSharedState,
-                                                                     ConfigurationObjectIndex.Object,
+                                                                     ConfigurationObjectIndex.Main,
                                                                      EntityPermission.Update, true, null, rationFilter,
                                                                      entityLockHelper: entityLockHelper),
 
@@ -156,22 +156,22 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                 new NorrorelMenuButton(BestmixToken.Button_AddMaterials,
                                     BestmixImage.Add,
                                     CommandBuilder.CreateAsync(ShowRationCompositionAddMaterialWizard),
-                                    canExecute: () => true)
+                                    hasAccess: () => true)
                     .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_BpChangeCompositionAddMaterials)),
                 new NorrorelMenuButton(BestmixToken.Button_MaterialConstraints,
                                     BestmixImage.MaterialConstraints,
                                     CommandBuilder.CreateAsync(ShowRationCompositionChangeMaterialConstraintsWizard),
-                                    canExecute: () => true)
+                                    hasAccess: () => true)
                                      .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_BpChangeCompositionMaterialConstraints)),
                 new NorrorelMenuButton(BestmixToken.Button_ReplaceMaterials,
                                     NorrorelImage.Replace,
                                     CommandBuilder.CreateAsync(ShowRationCompositionReplaceMaterialsWizard),
-                                    canExecute: () => true)
+                                    hasAccess: () => true)
                                     .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_BpChangeCompositionReplaceMaterials)),
                 new NorrorelMenuButton(BestmixToken.Button_RemoveMaterialsBatchProcessing,
                                     NorrorelImage.Delete,
                                     CommandBuilder.CreateAsync(ShowRationCompositionRemoveMaterialsWizard),
-                                    canExecute: () => true)
+                                    hasAccess: () => true)
                                     .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_BpChangeCompositionRemoveMaterials))
             ];
 
@@ -222,7 +222,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var wizards = new List<IWizardPageViewModel>()
                           {
                               new SelectWithListControlPerfViewModel<ListRation>(sharedState,
-                                                                                   ConfigurationObjectIndex.Object,
+                                                                                   ConfigurationObjectIndex.Main,
                                                                                    EntityPermission.Read, true, null, rationFilter),
 
                               new SelectRationCompositionMaterialsToChangeViewModel(sharedState,
@@ -289,7 +289,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var wizards = new List<IWizardPageViewModel>()
                           {
                               new SelectWithListControlPerfViewModel<ListRation>(sharedState,
-                                                                                   ConfigurationObjectIndex.Object,
+                                                                                   ConfigurationObjectIndex.Main,
                                                                                    EntityPermission.Read, true, null, rationFilter),
 
                               new SelectRationCompositionMaterialsToChangeViewModel(sharedState,
@@ -334,7 +334,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var wizards = new List<IWizardPageViewModel>()
                           {
                               new SelectWithListControlPerfViewModel<ListRation>(sharedState,
-                                                                                   ConfigurationObjectIndex.Object,
+                                                                                   ConfigurationObjectIndex.Main,
                                                                                    EntityPermission.Update, true, null, rationFilter, entityLockHelper: entityLockHelper),
                               new SelectRationCompositionMaterialsToReplaceViewModel(sharedState, BestmixToken.UILabel_SelectTheMaterials, entityLockHelper),
 

@@ -86,14 +86,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Recipe.Name,BestmixDomainType.Site.Name, customTypeName: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
                 new SelectWithListControlViewModel<ListRecipe>(
                     _sharedState,
-                    ConfigurationObjectIndex.FormulaRequired,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Read,
                     true,
-                    recipeFilter: recipeFilter,
+                    filter: recipeFilter,
                     entityLockHelper: entityLockHelper),
                 new SelectWithListControlViewModel<ListSite>(
                     _sharedState,
-                    ConfigurationObjectIndex.SiteRequired,
+                    ConfigurationObjectIndex.Index2,
                     EntityPermission.Update, true,
                     allowedSites, null, null, true, null, false, null, null, false,
                     new Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity.SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
@@ -144,8 +144,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new SelectConfigurationPerfViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Recipe.Name), _wizardOwner.TabManager
                 ),
-                new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.FormulaRequired, EntityPermission.Read, true,
-                    recipeFilter: formulaFilter, entityLockHelper: entityLockHelper),
+                new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true,
+                    filter: formulaFilter, entityLockHelper: entityLockHelper),
                 new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new RecipeDetailProcessingViewModel(_sharedState, unitConverter, unitConverterNutrient, unitConverterComposition)
             };
@@ -153,7 +153,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // useNonWorkingCopyConfigs must stay in step with
             // GetDefaultConfigurationNonWorkingCopy above, or the default would come from a
             // different set than the one the wizard lists.
-            await ShowWizard<RecipeDetailProcessingViewModel>(pages, BestmixToken.UiLabel_BatchProcessingRecipesDetail, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name), useNonWorkingCopyConfigs: true);
+            await ShowWizard<RecipeDetailProcessingViewModel>(pages, BestmixToken.UiLabel_BatchProcessingRecipesDetail, UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.Recipe.Name), isConfigurationStepDisplayed: true);
 
             await entityLockHelper.UnlockEntityGroup();
         }
@@ -170,11 +170,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                 {
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(BestmixToken.Button_MaterialCostConstraints, BestmixImage.Material,
                         CommandBuilder.CreateAsync(ShowRecipeMaterialCostConstraintsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpMaterialCostConstraints))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpMaterialCostConstraints))
                    ,
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(BestmixToken.Button_NutrientCostConstraints, BestmixImage.Nutrient,
                         CommandBuilder.CreateAsync(ShowRecipeNutrientCostConstraintsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpNutrientCostConstraints))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpNutrientCostConstraints))
                 };
             // The cast throws InvalidCastException unless _viewModelBase is a
             // SelectBatchProcessingViewModel<ListRecipe>.
@@ -209,49 +209,49 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                         BestmixToken.Button_AddMaterials,
                         BestmixImage.Add,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionAddMaterialWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionAddMaterials))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionAddMaterials))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_AddToSubRecipes,
                         BestmixImage.AddToSub,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionAddToSubRecipesWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionAddToSubRecipes))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionAddToSubRecipes))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_ReplaceMaterials,
                         NorrorelImage.Replace,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionReplaceMaterialsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionReplaceMaterials))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionReplaceMaterials))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_RemoveMaterialsBatchProcessing,
                         NorrorelImage.Delete,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionRemoveMaterialsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionRemoveMaterials))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionRemoveMaterials))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_MaterialConstraints,
                         BestmixImage.MaterialConstraints,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionChangeMaterialConstraintsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionMaterialConstraints))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionMaterialConstraints))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_ExternalConstraints,
                         BestmixImage.ExternalConstraint,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionChangeExternalMaterialConstraintsWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionExternalConstraints))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionExternalConstraints))
                     }
                 ,new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[]{
                     new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
                         BestmixToken.Button_CopyActiveProduct,
                         BestmixImage.SaveActiveProductCompositionToRecipe,
                         CommandBuilder.CreateAsync(ShowRecipeCompositionChangeCopyActiveProductWizard),
-                        () => true, isMenuButton: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionCopyActiveProductComposition))
+                        () => true, noHintInTooltip: false).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpChangeCompositionCopyActiveProductComposition))
                     }
             };
 
@@ -314,16 +314,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             {
                 new SelectWithListControlViewModel<ListRecipe>(
                     sharedState,
-                    ConfigurationObjectIndex.FormulaRequired,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Read,
                     true,
-                    recipeFilter: recipeFilter,
+                    filter: recipeFilter,
                     entityLockHelper: entityLockHelper),
                 new SelectCompositionMaterialsToChangeViewModel(
-                    ConfigurationObjectIndex.FormulaRequired,
+                    ConfigurationObjectIndex.Main,
                     sharedState,
                     entityLockHelper),
-                new AddMaterialsProcessingViewModel(ConfigurationObjectIndex.FormulaRequired, sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Recipe.Name))
+                new AddMaterialsProcessingViewModel(ConfigurationObjectIndex.Main, sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Recipe.Name))
             };
 
             // The default configuration is passed in even though no configuration page is shown,

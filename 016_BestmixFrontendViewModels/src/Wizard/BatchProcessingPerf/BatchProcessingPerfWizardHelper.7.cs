@@ -72,16 +72,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(commonSharedState,
-                     ConfigurationObjectIndex.ObjectCollection1,
+                     ConfigurationObjectIndex.Main,
                      EntityPermission.Read, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
                 new SelectSubEntityWithListControlPerfViewModel<ListRecipe>(commonSharedState,
-                    ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Read, null, listRecipeFilter,
+                    ConfigurationObjectIndex.Index2, EntityPermission.Read, null, listRecipeFilter,
                     null, BestmixToken.Navigation_SubRecipes, true, false, null, null, false,
                     BestmixToken.UILabel_SelectTheItems.WithParamsToLower(BestmixToken.Navigation_SubRecipes), GetSubRecipesFromRecipeSelection),
-                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection2,
+                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.Index2,
                     commonSharedState, entityLockHelper, false, true, true, false, true),
 
-                    new AddToSubRecipesProcessingViewModel(ConfigurationObjectIndex.ObjectCollection2, commonSharedState,
+                    new AddToSubRecipesProcessingViewModel(ConfigurationObjectIndex.Index2, commonSharedState,
                     UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Recipe.Name))
             };
 
@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(commonSharedState,
-                    ConfigurationObjectIndex.ObjectCollection1, EntityPermission.Read, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
+                    ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, listRecipeFilter, null, null, true, false, entityLockHelper),
                 new SelectRecipeCompositionMaterialsToReplaceViewModel(commonSharedState, entityLockHelper),
                 new RecipeProcessingReplaceMaterialsViewModel( commonSharedState, new BatchProcessingRecipeReplaceCompositionHelper(_bestmixSharedBusinessServices, commonSharedState, UserSettingsService))
 
@@ -207,9 +207,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {
-                new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.ObjectCollection1,
+                new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.Main,
                     EntityPermission.Read, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
-                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection1, commonSharedState,
+                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.Main, commonSharedState,
                     entityLockHelper, true, false, false, true, true),
                 new RemoveMaterialsProcessingViewModel(commonSharedState,
                     UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Recipe.Name))
@@ -263,9 +263,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             var wizardPages = new List<IWizardPageViewModel>
             {
-                new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.ObjectCollection1,
+                new SelectWithListControlViewModel<ListRecipe>(commonSharedState, ConfigurationObjectIndex.Main,
                     EntityPermission.Read, true, null, listRecipeFilter, null, true, null, false, entityLockHelper),
-                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.ObjectCollection1, commonSharedState,
+                new SelectCompositionMaterialsToChangeViewModel(ConfigurationObjectIndex.Main, commonSharedState,
                    entityLockHelper, true, true, true, false, false, processingManager: processingManager),
                 processingManager.ActiveFinisher
             };

@@ -86,7 +86,7 @@ public partial class BatchProcessingPerfWizardHelper
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(
                     sharedState,
-                    ConfigurationObjectIndex.Primary,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
                     getAllListObjectsAtFilterChange: true,
                     filter: recipeFilter,
@@ -94,7 +94,7 @@ public partial class BatchProcessingPerfWizardHelper
                     entityLockHelper: entityLockHelper),
                 new SelectWithListControlPerfViewModel<ListExternalConstraint>(
                     sharedState,
-                    ConfigurationObjectIndex.Secondary,
+                    ConfigurationObjectIndex.Index2,
                     EntityPermission.Read,
                     false,
                     externalConstraints,
@@ -121,7 +121,7 @@ public partial class BatchProcessingPerfWizardHelper
                 wizardPages,
                 BestmixToken.UILabel_BatchProcessingRecipesChangeExternalConstraints, 
                 UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(((NorrorelEnum)BestmixDomainType.Recipe).Name, ((NorrorelEnum)Bestmix.Domain.DomainTypes.BestmixDomainType.ExternalConstraint).Name),
-                configuration:configuration); 
+                defaultConfiguration:configuration); 
         
         // The translated-enum helper on the shared state is unregistered after the wizard closes;
         // the null-conditional covers the case where it was never created.
@@ -153,7 +153,7 @@ public partial class BatchProcessingPerfWizardHelper
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(
                     sharedState,
-                    ConfigurationObjectIndex.Primary,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
                     getAllListObjectsAtFilterChange: true,
                     filter: recipeFilter,
@@ -165,8 +165,8 @@ public partial class BatchProcessingPerfWizardHelper
             ShowWizardWithoutConfiguration<CopyActiveProductProcessingViewModel>(  
                 pages,
                 BestmixToken.UILabel_BatchProcessingRecipesCopyActiveProductComposition, 
-                UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(((NorrorelEnum)BestmixDomainType.Recipe).Name, operation:"CopyActiveProduct"),
-                configuration:configuration); 
+                UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(((NorrorelEnum)BestmixDomainType.Recipe).Name, subTypeName:"CopyActiveProduct"),
+                defaultConfiguration:configuration); 
         
         await entityLockHelper.UnlockEntityGroup();
     }
@@ -205,7 +205,7 @@ public partial class BatchProcessingPerfWizardHelper
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(
                     nutrientConstraintSharedState,
-                    ConfigurationObjectIndex.Primary,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
                     getAllListObjectsAtFilterChange: true,
                     filter: recipeFilter,
@@ -259,7 +259,7 @@ public partial class BatchProcessingPerfWizardHelper
             {
                 new SelectWithListControlPerfViewModel<ListRecipe>(
                     nutrientDeviationSharedState,
-                    ConfigurationObjectIndex.Primary,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
                     getAllListObjectsAtFilterChange: true,
                     filter: recipeFilter,
@@ -305,8 +305,8 @@ public partial class BatchProcessingPerfWizardHelper
             new()
             {
                 new SelectConfigurationViewModel(_sharedState, configuration, configurations, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(((NorrorelEnum)BestmixDomainType.Recipe).Name, ((NorrorelEnum)Bestmix.Domain.DomainTypes.BestmixDomainType.Equation).Name), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Primary, EntityPermission.Read, filter: recipeFilter, baseSelected:true),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Tertiary, EntityPermission.Read, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
+                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, filter: recipeFilter, baseSelected:true),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
                 new WizardEquationViewModel(_sharedState),
                 new PreviewSettingsViewModel(_sharedState),
                 new RecipeCalculatePricesSpreadsheetControlViewModel((SharedRecipePriceCalculation)_sharedState)

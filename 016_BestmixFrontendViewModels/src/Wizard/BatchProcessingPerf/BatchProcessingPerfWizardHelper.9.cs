@@ -118,7 +118,7 @@ public partial class BatchProcessingPerfWizardHelper
         {
             new SelectConfigurationPerfViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration,
                 UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Recipe.Name, BestmixDomainType.Dimension.Name), _wizardOwner.TabManager),
-            new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.BpRecipeIds, EntityPermission.Update, true, null, additionalFilterRecipes),
+            new SelectWithListControlPerfViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, true, null, additionalFilterRecipes),
             new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
             new AssignLabelSelectionViewModel(_sharedState)
         };
@@ -146,7 +146,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         var pages = new List<IWizardPageViewModel>
         {
-            new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.BpRecipeIds, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, entityLockHelper),
+            new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, entityLockHelper),
             new SelectMaterialsForCostConstraintsViewModel(sharedState),
             new RecipeMaterialCostConstraintsProcessingViewModel(sharedState)
         };
@@ -177,7 +177,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         var pages = new List<IWizardPageViewModel>
         {
-            new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.BpRecipeIds, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, entityLockHelper),
+            new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter, null, null, true, false, entityLockHelper),
             new SelectRecipeNutrientCostConstraintsToChangeViewModel(sharedState),
             new RecipeNutrientCostConstraintsProcessingViewModel(sharedState)
         };
@@ -235,7 +235,7 @@ public partial class BatchProcessingPerfWizardHelper
         {
             new SelectConfigurationPerfViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration,
                 UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.ProductMaster.Name), _wizardOwner.TabManager),
-            new SelectWithListControlPerfViewModel<ListProductMaster>(_sharedState, ConfigurationObjectIndex.BpProductMasterIds, EntityPermission.Read, true, null, additionalFilter),
+            new SelectWithListControlPerfViewModel<ListProductMaster>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, additionalFilter),
             new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
             new ProductMasterDetailProcessingViewModel(_sharedState)
         };

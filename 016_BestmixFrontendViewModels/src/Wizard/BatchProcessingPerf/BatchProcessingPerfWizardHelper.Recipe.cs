@@ -56,7 +56,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         List<IWizardPageViewModel> pageViewModels =
         [
-            new SelectWithListControlPerfViewModel<ListRation>(sharedState, ConfigurationObjectIndex.Configuration, EntityPermission.Read, true, null, rationFilter,
+            new SelectWithListControlPerfViewModel<ListRation>(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, rationFilter,
                 null, null, true, false, entityLockHelper),
 
             new ChangeComposition.RationComposition.SelectRationCompositionMaterialsToRemoveViewModel(sharedState,
@@ -267,10 +267,10 @@ public partial class BatchProcessingPerfWizardHelper
                  ), _wizardOwner.TabManager),
              
              new SelectWithListControlViewModel<ListRecipe>(_sharedState,
-                 ConfigurationObjectIndex.Configuration, EntityPermission.Read, true, null, recipeFilter, hideExportSelector: true, isLockingAllowed: entityLockHelper, forBatchProcessing: true),
+                 ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter, hideExportSelector: true, isLockingAllowed: entityLockHelper, forBatchProcessing: true),
              
              new SelectWithListControlViewModel<ListParameter>(_sharedState,
-                 ConfigurationObjectIndex.Parameter,
+                 ConfigurationObjectIndex.Index2,
                  EntityPermission.Read,
                  true, null, ParameterFilterHelper.ParameterFilterNoTableNoReport(), hideExportSelector: true, forBatchProcessing: true),
              

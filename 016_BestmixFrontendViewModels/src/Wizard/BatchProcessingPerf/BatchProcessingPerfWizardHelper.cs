@@ -146,8 +146,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var pages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationPerfViewModel(this._sharedState, configuration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Lot.Name, BestmixDomainType.Nutrient.Name,null), this._wizardOwner.TabManager, null),
-                    new SelectWithListControlPerfViewModel<ListLot>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.Read, true, null, filter, null),
-                    new SelectWithListControlPerfViewModel<ListNutrient>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.Read, true, null, null, null),
+                    new SelectWithListControlPerfViewModel<ListLot>(this._sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, filter, null),
+                    new SelectWithListControlPerfViewModel<ListNutrient>(this._sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null),
                     new ConfigurationSettingsPerfViewModel(this._sharedState, BestmixToken.UILabel_SetTheSettings, null),
                     processingPage
                 };
@@ -236,8 +236,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             var pages = new List<IWizardPageViewModel>
                 {
                     new SelectConfigurationPerfViewModel(this._sharedState, configuration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Recipe.Name, BestmixDomainType.Dimension.Name, null), this._wizardOwner.TabManager, null),
-                    new SelectWithListControlPerfViewModel<ListRecipe>(this._sharedState, ConfigurationObjectIndex.One, EntityPermission.Read, true, null, filter, null, null, true),
-                    new SelectWithListControlPerfViewModel<ListDimension>(this._sharedState, ConfigurationObjectIndex.Two, EntityPermission.Read, true, null, dimFilter, null, null, true, false, null, null, false, false, BestmixToken.UiLabel_SelectDimensionsToCopyRecipesTo),
+                    new SelectWithListControlPerfViewModel<ListRecipe>(this._sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, filter, null, null, true),
+                    new SelectWithListControlPerfViewModel<ListDimension>(this._sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, dimFilter, null, null, true, false, null, null, false, false, BestmixToken.UiLabel_SelectDimensionsToCopyRecipesTo),
                     new ConfigurationSettingsPerfViewModel(this._sharedState, BestmixToken.UiLabel_Settings, null, BestmixToken.UiLabel_CopyToDimensionRestriction),
                     new CopyToDimensionsProcessingViewModel(this._sharedState, BestmixToken.UILabel_Processing)
                 };

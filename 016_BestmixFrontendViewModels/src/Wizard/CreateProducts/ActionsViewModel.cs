@@ -420,7 +420,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
             });
         }
 
-        var productFolders = await ApiClient.GetListObjects<ListFolder>(ApiFilter.ForField(nameof(Folder.DomainTypeName), BestmixDomainType.Product.Name), includeImages: false);
+        var productFolders = await ApiClient.GetListObjects<ListFolder>(ApiFilter.ForField(nameof(Folder.DomainTypeName), BestmixDomainType.Product.Name), forceRefetch: false);
         // ToDictionary throws if two product folders share a code. Later lookups throw if a row's
         // folder code is missing.
         var productFolderIdByCode = productFolders.ToDictionary(x => x.Code, k => k.Id);

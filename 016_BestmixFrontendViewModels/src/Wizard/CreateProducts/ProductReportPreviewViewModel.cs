@@ -59,10 +59,10 @@ public class ProductReportPreviewViewModel : WizardExPageViewModelBase, ICanHave
         await base.OnInitialized();
 
         LayoutControlWithProductsGridUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(
-            key: NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts,
+            userSettingKey: NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts,
                 name: LayoutControlWithProductsGridUserSettingKey.Name));
         ReportPreviewZoomUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(
-            key: NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts,
+            userSettingKey: NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts,
                 name: ReportPreviewZoomUserSettingKey.Name));
 
         CreateAndSetProductsGridContext();
@@ -222,7 +222,7 @@ public class ProductReportPreviewViewModel : WizardExPageViewModelBase, ICanHave
         gridContext
             .AddFieldLabel(BestmixDomainType.Product.TranslateTokenPlural, x => x.Product.DisplayProductDetails)
             .WithWidthInStars(1)
-            .WithDynamicTooltipBindingPath(x => x.Product.DisplayValue);
+            .WithDynamicTooltipBindingPath<PostProcessingReportConfigurationRow>(x => x.Product.DisplayValue);
 
         // Selecting a row in the grid drives the same load path as page activation.
         gridContext.SelectedItemChanged = SelectedProductChanged;

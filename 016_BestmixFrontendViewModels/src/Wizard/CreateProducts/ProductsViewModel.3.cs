@@ -172,7 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
             var gridContext = new NorrorelGridContext<Product>();
             gridContext.AddFieldLabel(BestmixDomainType.Product.TranslateTokenPlural, x => x.DisplayProductDetails)
                 .WithWidthInStars()
-                .WithDynamicTooltipBindingPath(x => x.DisplayValue);
+                .WithDynamicTooltipBindingPath<Product>(x => x.DisplayValue);
 
             gridContext.SelectedItemChanged = SelectedProductChanged;
             gridContext.ShowAutoFilterRow = false;
@@ -249,7 +249,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
                 {
                     bool showPrices = ShowPrices && Permissions.HasFunctionPermission(
                         BestmixFunctionPermission.ProductFunction_ShowPrices,
-                        throwException: false);
+                        throwExceptionIfNoPermission: false);
 
                     // A preselected price list is dropped when the user may not update it or may
                     // not see prices. The call below then gets null, which sets the price list id

@@ -230,7 +230,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
             }
 
             // Nothing is removed unless the user answers Yes.
-            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedLinks, BestmixToken.MsgBox_RemoveSelectedLinksTitle, dialogButton: MsgBoxButton.YesNo, image: MsgBoxImage.Question) != MsgBoxResult.Yes)
+            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedLinks, BestmixToken.MsgBox_RemoveSelectedLinksTitle, buttons: MsgBoxButton.YesNo, image: MsgBoxImage.Question) != MsgBoxResult.Yes)
             {
                 return Task.CompletedTask;
             }
@@ -324,10 +324,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
                             SetParameterValue);
 
                         var parameterEditPermissions = new ParametersFromTemplateViewModel.ParameterEditPermissions(
-                            hasFunctionManageResultParameterValues: HasFunctionManageResultParameterValues,
-                            hasFunctionManageResultParameterTargets: HasFunctionManageResultParameterTargets,
-                            hasFunctionManageResultParameterMin: HasFunctionManageResultParameterMinMax,
-                            hasFunctionManageResultParameterMax: HasFunctionManageResultParameterMinMax);
+                            canEditValue: HasFunctionManageResultParameterValues,
+                            canEditTarget: HasFunctionManageResultParameterTargets,
+                            canEditMinimum: HasFunctionManageResultParameterMinMax,
+                            canEditMaximum: HasFunctionManageResultParameterMinMax);
 
                         await InputResultParametersViewModel.BuildInputResultParameters(false, false, parameterEditPermissions, null);
                         // Without the products grid, each grid context is moved to
@@ -547,7 +547,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
             }).ToList();
             // doSilent is on and change checks, warnings and member updates are off, so a batch of
             // rounded-weight edits is applied in one shared-function call.
-            var arg = new FormulaSetMaterialValueArg(nameof(CompositionRow.VisualRoundedWeight), formulaSetMaterialValueArgs, _automaticRunEvaluationEquation, _automaticRunFinancialEquation, doSilent: true, checkForChanges: false, checkIfExecutedInSharedFunction: false, raiseWarningOnChange: false, doUpdateMembers: false);
+            var arg = new FormulaSetMaterialValueArg(nameof(CompositionRow.VisualRoundedWeight), formulaSetMaterialValueArgs, _automaticRunEvaluationEquation, _automaticRunFinancialEquation, correctOwnWeight: true, shouldUpdatePreviousSolution: false, alwaysSetPreviousSolution: false, alwaysSavePreviousSolution: false, disableCalculateAnalysisAndPrices: false);
 
             // Ordering matters: the material values and equations must run first, because the
             // price update reads the costs they produce.

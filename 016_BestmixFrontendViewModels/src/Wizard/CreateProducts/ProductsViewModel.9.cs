@@ -76,7 +76,7 @@ public partial class ProductsViewModel
 
                 IList<ListArticle> articles = await ApiClient.GetListObjects<ListArticle>(
                     articleFilter,
-                    filterForActiveObjects: false);
+                    forceRefetch: false);
 
                 formContext.AddFieldForeignKeyLookup(
                         null,
@@ -149,7 +149,7 @@ public partial class ProductsViewModel
                 // domain type.
                 IList<ListStatus> statuses = await ApiClient.GetListObjects<ListStatus>(
                     Norrorel.Framework.Core.ApiFilter.ForField("HasReadPermission", true),
-                    filterForActiveObjects: false);
+                    forceRefetch: false);
 
                 NorrorelFilter<ListStatus> statusFilter =
                     new(x => x.ForDomainTypeName, NorrorelFilterOperator.Equals,

@@ -69,7 +69,7 @@ public class SelectReportConfigurationViewModel : WizardExPageViewModelBase
     {
         var ctx = new NorrorelGridContext<PostProcessingReportConfigurationRow>();
         ctx.AddFieldLabel(BestmixDomainType.Product.TranslateTokenPlural, x => x.Product.DisplayProductReportConfig)
-            .WithDynamicTooltipBindingPath(x => x.Product.DisplayValue);
+            .WithDynamicTooltipBindingPath<PostProcessingReportConfigurationRow>(x => x.Product.DisplayValue);
 
         var configurations = await ApiClient.GetListObjects<ListConfiguration>(ApiFilter.ForField(
             nameof(Configuration.ConfigurationComposedTypeName),

@@ -370,7 +370,7 @@ public class SaveSpreadsheetDefinitionViewModel : DialogViewModelBase,
                 x => x.SpreadsheetDefinitionToUpdate,
                 spreadsheetDefinitions,
                 filter,
-                onValueChanged: OnSpreadsheetDefinitionSelectionUpdated)
+                additionalOnSelectItemChanged: OnSpreadsheetDefinitionSelectionUpdated)
             .WithIsRequired();
 
         formContext.Entity = this;
@@ -441,10 +441,10 @@ public class SaveSpreadsheetDefinitionViewModel : DialogViewModelBase,
             if (isEntityCurrentlyOpen == true)
             {
                 DialogProvider.ShowMessageBox(
-                    caller: this,
+                    owner: this,
                     message: BestmixToken.NotPossibleToSave_EntityIsOpened.WithParamsToLower(BestmixDomainType.SpreadsheetDefinition.TranslateToken),
                     title: BestmixToken.NotPossibleToSave,
-                    button: MsgBoxButton.OK,
+                    buttons: MsgBoxButton.OK,
                     image: MsgBoxImage.Attention);
 
                 return false;
@@ -462,10 +462,10 @@ public class SaveSpreadsheetDefinitionViewModel : DialogViewModelBase,
             SelectionFormContext.ProcessFieldErrors(fieldErrors);
 
             DialogProvider.ShowMessageBox(
-                caller: this,
+                owner: this,
                 message: NorrorelTranslateToken.MsgBox_StillRequiredFields,
                 title: NorrorelTranslateToken.MsgBox_SaveFailedTitle,
-                button: MsgBoxButton.OK,
+                buttons: MsgBoxButton.OK,
                 image: MsgBoxImage.Attention);
             return false;
         }

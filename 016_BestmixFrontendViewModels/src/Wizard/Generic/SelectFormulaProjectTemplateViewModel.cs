@@ -111,7 +111,7 @@ public class SelectFormulaProjectTemplateViewModel<TFormulaProject, TListFormula
                 filteredTemplateList,
                 new NorrorelFilter<TListFormulaProjectTemplate>(
                     x => x.DomainSubTypeName, BestmixFormulaProjectType.BatchProject.Name),
-                onValueEdited: OnTemplateEdited);
+                additionalOnSelectItemChanged: OnTemplateEdited);
         formContext.DynamicEntity = () => _formulaProject;
         return formContext;
     }

@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
             form.AddFieldForeignKeyLookup(this, this,
                 BestmixToken.Field_Template,
                 _templatePath,
-                templateToDisplay, filter, onItemChanged: OnTemplateEdited);
+                templateToDisplay, filter, additionalOnSelectItemChanged: OnTemplateEdited);
 
             form.DynamicEntity = () => Formula;
 

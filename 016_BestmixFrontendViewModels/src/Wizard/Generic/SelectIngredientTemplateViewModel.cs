@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
             form.AddFieldForeignKeyLookup(this, this,
                 BestmixToken.Field_Template,
                 x => x.IngredientTemplate,
-                templates, onItemChanged: OnTemplateEdited);
+                templates, additionalOnSelectItemChanged: OnTemplateEdited);
 
             form.DynamicEntity = () => _ingredient;
             return form;

@@ -394,9 +394,9 @@ public class RationOverviewViewModel : WizardExPageViewModelBase
     {
         var gridContext = new NorrorelGridContext<LivestockRationSelectionRow>();
 
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.LivestockStage.Code, isReadOnly: false);
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.LivestockStage.DescriptionText, isReadOnly: false);
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_ExtendedDescription, x => x.LivestockStage.ExtendedDescriptionText, isReadOnly: false).WithIsVisible(false);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.LivestockStage.Code, isEditable: true);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.LivestockStage.DescriptionText, isEditable: true);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_ExtendedDescription, x => x.LivestockStage.ExtendedDescriptionText, isEditable: true).WithIsVisible(false);
 
         var rationLookupContext = GridContextBuilder.CreateLookupEditContext<ListRation>(() => PossibleRations);
         gridContext.AddFieldLookup(BestmixToken.Field_Ration, x => x.SelectedRation, rationLookupContext, true, value =>
@@ -447,10 +447,10 @@ public class RationOverviewViewModel : WizardExPageViewModelBase
     {
         var gridContext = new NorrorelGridContext<LivestockBoundaryParameterValue>();
 
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Parameter.Code, isReadOnly: false);
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Parameter.DescriptionText, isReadOnly: false);
-        gridContext.AddFieldText(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Parameter.ExtendedDescriptionText, isReadOnly: false).WithIsVisible(false);
-        gridContext.AddFieldText(BestmixToken.Field_Unit, x => x.Parameter.Unit.DescriptionOrNoDescription, isReadOnly: false);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Parameter.Code, isEditable: true);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Parameter.DescriptionText, isEditable: true);
+        gridContext.AddFieldText(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Parameter.ExtendedDescriptionText, isEditable: true).WithIsVisible(false);
+        gridContext.AddFieldText(BestmixToken.Field_Unit, x => x.Parameter.Unit.DescriptionOrNoDescription, isEditable: true);
 
         // Both numeric columns depend on Minimum and Maximum, so editing either value re-runs the
         // decorator for both cells and the error icons stay in step.

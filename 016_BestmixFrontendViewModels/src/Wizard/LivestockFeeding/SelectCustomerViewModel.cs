@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
         private NorrorelGridContext<SelectionValue<ListCustomer>> CreateSelectionContext()
         {
             var selectionContext = new NorrorelGridContext<SelectionValue<ListCustomer>>();
-            selectionContext.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, OnRowIsSelectedEdited).WithDynamicIsReadonly(r=>r.IsReadOnly);
+            selectionContext.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, OnRowIsSelectedEdited).WithDynamicIsReadonly<SelectionValue<ListCustomer>>(r=>r.IsReadOnly);
             selectionContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Value.Code);
             selectionContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Value.DescriptionText);
             selectionContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Value.ExtendedDescriptionText).WithIsVisible(false);

@@ -198,7 +198,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
       NorrorelGridContext<SelectionValue<ListConfiguration>> context = new NorrorelGridContext<SelectionValue<ListConfiguration>>();
       // While a selection change is being processed, the dynamic read-only flag locks every row,
       // so a second checkbox edit cannot start part way through.
-      context.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, OnRowIsSelectedEdited).WithDynamicIsReadonly(r => r.IsReadOnly);
+      context.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, OnRowIsSelectedEdited).WithDynamicIsReadonly<SelectionValue<ListConfiguration>>(r => r.IsReadOnly);
       context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Value.Code);
       context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Value.DescriptionText);
       // The visibility is read once, when the grid is built. Changing
@@ -374,7 +374,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding
           if (entityIds1.IsNullOrEmpty())
             entityIds1.AddRange(_selectedEntitiesForConfiguration.MainIds);
         }
-        NorrorelObservableCollection<int> entityIds2 = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Sub).EntityIds;
+        NorrorelObservableCollection<int> entityIds2 = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Index2).EntityIds;
         // Sub ids are never replaced; they are added only when the configuration has none.
         if (_selectedEntitiesForConfiguration.ContainsSubEntities && entityIds2.IsNullOrEmpty())
           entityIds2.AddRange(_selectedEntitiesForConfiguration.SubIds);

@@ -96,7 +96,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 			    OnPropertyChanged();
 		    }
 	    }
-	    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.MaterialEvaluation;
+	    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.Custom;
         private int _parameterNumberOfDecimalsOnGrid;
 		
 	    private IValidator _validator;
@@ -163,7 +163,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 					var forceRecalculatePricesOnBlobsWithPendingChanges = _sharedState.HasIngredientsStepPendingChanges;
 					await ExecuteSharedFunction(MaterialEvaluationCalculateWizardRows,
 						Configuration,
-						new FormulaCalculateMaterialEvaluationRowsArg<TFormula>(_formula, forceRecalculate: false, forceRecalculatePricesOnBlobsWithPendingChanges));
+						new FormulaCalculateMaterialEvaluationRowsArg<TFormula>(_formula, shouldOptimizationBePerformed: false, forceRecalculatePricesOnBlobsWithPendingChanges));
 					// The flag is cleared only after the calculation has finished. Returning to
 					// this step without new edits then skips the calculation.
 					_sharedState.HasIngredientsStepPendingChanges = false;
@@ -178,7 +178,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 					var forceRecalculatePricesOnBlobsWithPendingChanges = _sharedState.HasIngredientsStepPendingChanges;
 					await ExecuteSharedFunction(MaterialEvaluationCalculateWizardRows,
 						Configuration,
-						new FormulaCalculateMaterialEvaluationRowsArg<TFormula>(_formula, forceRecalculate: true, forceRecalculatePricesOnBlobsWithPendingChanges));
+						new FormulaCalculateMaterialEvaluationRowsArg<TFormula>(_formula, shouldOptimizationBePerformed: true, forceRecalculatePricesOnBlobsWithPendingChanges));
 					_sharedState.HasMaterialEvaluationPendingChanges = false;
 				}
 			}
@@ -308,7 +308,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 				    x => x.VisualMinimum,
 				    isEditable: !_functionalityAfterCalculatingResult,
 				    numberOfDecimals: CompositionNumberOfDecimals,
-				    editCompletedAction: async arg =>
+				    onGridCellUserEdited: async arg =>
 				    {
 					    await SetMaterialConstraintValue(arg, nameof(MaterialEvaluationIngredient.VisualMinimum));
 				    })
@@ -317,7 +317,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 				    x => x.VisualMaximum,
 				    isEditable: !_functionalityAfterCalculatingResult,
 				    numberOfDecimals: CompositionNumberOfDecimals,
-				    editCompletedAction: async arg =>
+				    onGridCellUserEdited: async arg =>
 				    {
 					    await SetMaterialConstraintValue(arg, nameof(MaterialEvaluationIngredient.VisualMaximum));
 				    })
@@ -349,13 +349,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 							    x => x.VisualPriceBeforeStorageLossCorrection,
 							    isEditable: true,
 							    numberOfDecimals: _priceNumberOfDecimals,
-							    editCompletedAction: x => RecalculateVisualPrice(x, nameof(MaterialEvaluationIngredient.VisualPriceBeforeStorageLossCorrection)));
+							    onGridCellUserEdited: x => RecalculateVisualPrice(x, nameof(MaterialEvaluationIngredient.VisualPriceBeforeStorageLossCorrection)));
 					    ctx.AddFieldNumeric(BestmixToken.Field_PriceOnPercentDM, 
 							    x => x.VisualPriceOnPercentDMBeforeStorageLossCorrection,
 							    isEditable: true,
 							    numberOfDecimals: _priceNumberOfDecimals,
-							    editCompletedAction: x => RecalculateVisualPrice(x, nameof(MaterialEvaluationIngredient.VisualPriceOnPercentDMBeforeStorageLossCorrection)))
-						    .WithDynamicIsReadonly(x => x.IsVisualPriceOnPercentDMReadonly);
+							    onGridCellUserEdited: x => RecalculateVisualPrice(x, nameof(MaterialEvaluationIngredient.VisualPriceOnPercentDMBeforeStorageLossCorrection)))
+						    .WithDynamicIsReadonly<MaterialEvaluationIngredient>(x => x.IsVisualPriceOnPercentDMReadonly);
 				    }
 		    }
 		    ctx.AddFieldNumeric(BestmixToken.Field_StorageLoss, 

@@ -473,7 +473,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SelectedPriceReportConfiguration,
                     _reportConfigurations,
                     priceReportFilter,
-                    onSelected: SetRecipePriceReportConfiguration)
+                    additionalOnSelectItemChanged: SetRecipePriceReportConfiguration)
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => SharedState.MainGeneratePricesReport)
                 .WithDynamicIsVisible(() => SharedState.MainGeneratePricesReport);
@@ -490,7 +490,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SelectedConsumptionReportConfiguration,
                     _reportConfigurations,
                     consumptionReportFilter,
-                    onSelected: SetRecipeConsumptionReportConfiguration)
+                    additionalOnSelectItemChanged: SetRecipeConsumptionReportConfiguration)
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => SharedState.MainGenerateConsumptionReport)
                 .WithDynamicIsVisible(() => SharedState.MainGenerateConsumptionReport);
@@ -507,7 +507,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SelectedExportMultiblendConfiguration,
                     _reportConfigurations,
                     exportMultiblendFilter,
-                    onSelected: SetExportMultiblendConfiguration)
+                    additionalOnSelectItemChanged: SetExportMultiblendConfiguration)
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => SharedState.ExportMultiblendProject)
                 .WithDynamicIsVisible(() => SharedState.ExportMultiblendProject);
@@ -547,7 +547,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.MainSelectedItemReportConfiguration,
                     _reportConfigurations,
                     itemReportFilter,
-                    onSelected: MainSetRecipeItemReportConfiguration)
+                    additionalOnSelectItemChanged: MainSetRecipeItemReportConfiguration)
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => SharedState.MainGenerateReports)
                 .WithDynamicIsVisible(() => SharedState.MainGenerateReports);
@@ -604,7 +604,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SharedState.MainSaveAsIngredientPriceList,
                     ingredientPricelist,
                     ingredientPricelistsFilter,
-                    onSelected: MainSaveAsIngredientPriceListChanged)
+                    additionalOnSelectItemChanged: MainSaveAsIngredientPriceListChanged)
                 .WithDynamicIsRequired(() => SharedState.MainSaveAsIngredientPrice)
                 .WithIndentation(50d)
                 .WithDynamicIsVisible(() => SharedState.MainSaveAsIngredient);
@@ -633,7 +633,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                         x => x.SharedState.MainRecipePriceList,
                         RecipePriceLists,
                         recipePricelistsFilter,
-                        onSelected: SetMainRecipePriceList)
+                        additionalOnSelectItemChanged: SetMainRecipePriceList)
                     .WithIndentation(25d)
                     .WithDynamicIsRequired(() => SharedState.MainSaveRecipePrice)
                     .WithDynamicIsVisible(() => SharedState.MainSaveRecipePrice);
@@ -678,7 +678,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SubSelectedItemReportConfiguration,
                     _reportConfigurations,
                     itemReportFilter,
-                    onSelected: SubSetRecipeItemReportConfiguration)
+                    additionalOnSelectItemChanged: SubSetRecipeItemReportConfiguration)
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsSubGenerateReportsVisible)
                 .WithDynamicIsVisible(() => IsSubGenerateReportsVisible);
@@ -737,7 +737,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     x => x.SharedState.SubSaveAsIngredientPriceList,
                     ingredientPricelist,
                     ingredientPricelistsFilter,
-                    onSelected: SubSaveAsIngredientPriceListChanged)
+                    additionalOnSelectItemChanged: SubSaveAsIngredientPriceListChanged)
                 .WithDynamicIsVisible(() => IsSubSaveAsIngredientVisible)
                 .WithDynamicIsRequired(() => IsSubSaveAsIngredientPriceVisible)
                 .WithIndentation(50d);
@@ -765,7 +765,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                         x => x.SharedState.SubRecipePriceList,
                         RecipePriceLists,
                         recipePricelistsFilter,
-                        onSelected: SetSubRecipePriceList)
+                        additionalOnSelectItemChanged: SetSubRecipePriceList)
                     .WithIndentation(25d)
                     .WithDynamicIsRequired(() => IsSubSaveRecipePriceVisible)
                     .WithDynamicIsVisible(() => IsSubSaveRecipePriceVisible);
@@ -781,7 +781,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                 x => x.SharedState.TaskAfterPP,
                 TaskDefinitions,
                 taskDefinitionFilter,
-                onSelected: SetTaskDefinition);
+                additionalOnSelectItemChanged: SetTaskDefinition);
 
             ctx.AddFieldCheckBox(
                 BestmixToken.UiLabel_SetValidTillDateForPreviousProductVersion,
@@ -828,8 +828,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                         BestmixDomainType.Tag.TranslateTokenPlural,
                         x => x.SharedState.LinkedTagCodes,
                         DisplayWidth.W600,
-                        getItemsSource: () => AllTagCodes,
-                        onEdited: x => SharedProductTagsViewModelHelper.OnTagEdited(x, AllTags, SharedState.LinkedTags))
+                        itemsSource: () => AllTagCodes,
+                        onFieldUserEditing: x => SharedProductTagsViewModelHelper.OnTagEdited(x, AllTags, SharedState.LinkedTags))
                     .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, EntityPermission.Create) && hasCreateTagPermission)
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.Tags)
                     .WithDynamicIsRequired(() => TagsMandatory);

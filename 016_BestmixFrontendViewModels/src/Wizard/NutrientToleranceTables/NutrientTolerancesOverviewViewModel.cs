@@ -88,7 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.NutrientToleranceTables
 
             return new SelectCustomFromListControlViewModel<
                 ListNutrient,
-                NutrientToleranceValue>(multipleSelect: true, row => row.Nutrient,
+                NutrientToleranceValue>(multiSelectMode: true, row => row.Nutrient,
                 selectFromListContext);
         }
 

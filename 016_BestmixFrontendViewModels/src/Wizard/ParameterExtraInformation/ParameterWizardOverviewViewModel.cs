@@ -98,13 +98,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParameterExtraInformation
 
             // Checkboxes allow several rows to be ticked; each row maps back to its Parameter.
             return new SelectCustomFromListControlViewModel<ListParameter, ExtraParameterInformationValue>(
-                useCheckbox: true,
-                resultGridRowToDomain: row => row.Parameter,
-                selectFromListContext: symwizSF_Context,
-                customAlreadySelectedEntities: null,
-                customToBeExcludedQueries: null,
-                getOrganisationalDomainIdsFromGroupIdFunc: null,
-                filterByUserRights: null);
+                multiSelectMode: true,
+                rowToEntity: row => row.Parameter,
+                selectContext: symwizSF_Context,
+                selections: null,
+                queryDefinitions: null,
+                queryExecutor: null,
+                filter: null);
         }
 
         /// <summary>

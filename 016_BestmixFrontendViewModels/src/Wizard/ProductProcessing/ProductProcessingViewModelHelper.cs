@@ -240,7 +240,7 @@ public sealed class ProductProcessingViewModelHelper
         // and again near the end. The argument's constructor order decides what each position
         // means, so keep both positions in line with that order.
         return new ExecuteProductRecursiveUpdateArg(
-            productMasterIds: sharedState.Configuration.Selections.ObjectCollection2.EntityIds.ToList(),
+            selectedIngredientIds: sharedState.Configuration.Selections.ObjectCollection2.EntityIds.ToList(),
             sharedState.Configuration.Settings.UpdateRecalculatePrices,
             sharedState.Configuration.Settings.RecursiveUpdateRecalculateRecipePrices,
             sharedState.Configuration.Settings.RecursiveUpdateRecalculatePremixIngredientPrices,
@@ -293,11 +293,11 @@ public sealed class ProductProcessingViewModelHelper
             sharedState.PostProcessingConfiguration.Settings.PostProcessingProductActivationTypeName ?? BestmixProductActivationType.SettingFromProductMaster.Name,
                 GetAutomaticRunEvaluationEquationSetting(),
             GetAutomaticRunFinancialEquationSetting(),
-            defaultPricelistId: sharedState.IngredientPricelist?.Id,
-            sendProducts: sharedState.SendProducts,
-            generateLabels: sharedState.GenerateLabels,
-            complianceFrameworks: activeComplianceFrameworks,
-            allergen: allergen,
+            ingredientPricelistIdOverride: sharedState.IngredientPricelist?.Id,
+            sendMainProducts: sharedState.SendProducts,
+            mainGenerateLabels: sharedState.GenerateLabels,
+            activeComplianceFrameworks: activeComplianceFrameworks,
+            hasGhsFeature: allergen,
             productMasterIdWithPriceListId: GetProductMasterIdWithPriceListId(sharedState, sharedState.PostProcessingConfiguration),
             linkedTags: sharedState.SharedProductTags.LinkedTags,
             setValidTillDateForPreviousProductVersion: sharedState.PostProcessingConfiguration.Settings.SetValidTillDateForPreviousProductVersion);
@@ -411,13 +411,13 @@ public sealed class ProductProcessingViewModelHelper
         // looked up by the job id.
         await postProcessingJob.Task;
 
-        var importExportWizardHelper = new ImportExportWizardHelper(viewModel, onSelectArtefactsFunction: null, onSendEmailFunction: null, tabManager: null);
+        var importExportWizardHelper = new ImportExportWizardHelper(viewModel, onAfterImportExportHandler: null, actionBeforeWizardStart: null, tabManager: null);
         var getProductDataResult = await importExportWizardHelper.GetProductsDataToSend(postProcessingJob.Id);
 
         if (getProductDataResult.ProductsDataToSend.IsNotNullOrEmpty())
         {
             await importExportWizardHelper.SendProductsAndLabelsMultiblendPostProcessing(
-                getProductDataResult.ProductsDataToSend, asPartOfEntityGroupAction: true);
+                getProductDataResult.ProductsDataToSend, shouldCleanUpProductCommunications: true);
         }
 
         return await Task.FromResult(getProductDataResult.EntityCreationLog);

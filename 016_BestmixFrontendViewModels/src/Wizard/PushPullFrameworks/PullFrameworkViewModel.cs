@@ -243,7 +243,7 @@ public class PullFrameworkViewModel : WizardExPageViewModelBase, IWizardExFinish
 
         if (listRecipe.BlockedRecipe &&
             !Permissions.HasFunctionPermission(
-                BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe, throwErrorIfFalse: false))
+                BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe, throwExceptionIfNoPermission: false))
         {
             return false;
         }
@@ -304,7 +304,7 @@ public class PullFrameworkViewModel : WizardExPageViewModelBase, IWizardExFinish
                                                     formulaPushPullSettings.Any(x => x.SetAnalysisLimits)))
         {
             bool hasUpperLowerLimitsPermission = Permissions.HasFunctionPermission(
-                BestmixFunctionPermission.RecipeFunction_ManageLowerAndUpperLimits, throwErrorIfFalse: false);
+                BestmixFunctionPermission.RecipeFunction_ManageLowerAndUpperLimits, throwExceptionIfNoPermission: false);
             if (!hasUpperLowerLimitsPermission)
             {
                 Errors.Add(BestmixToken.ErrMsg_PullLimitsNoPermisionToManageLimits);

@@ -126,11 +126,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
                 .AddFieldCheckBox(
                     NorrorelTranslateToken.Select,
                     x => x.IsSelected,
-                    isReadonly: true,
-                    overrideValueChanged: null,
-                    isHeaderSelectAllBox: true,
-                    onSelectAll: ToggleSelectAll)
-                .WithDynamicIsReadonly(x => x.IsReadOnly)
+                    isEditable: false,
+                    onGridCellUserEdited: null,
+                    showHeaderCheckbox: true,
+                    checkboxChanged: ToggleSelectAll)
+                .WithDynamicIsReadonly<PushFrameworkRecipeRow>(x => x.IsReadOnly)
                 .WithHeaderCheckboxDefaultChecked();
 
             recipesGridContext.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code);
@@ -194,7 +194,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
                 DialogProvider.ShowMessageBox(
                     this,
                     BestmixToken.ErrMsg_CascadePush_LoopDetected,
-                    iconType: MsgBoxImage.Warning);
+                    image: MsgBoxImage.Warning);
 
                 Wizard.RaiseCloseWizard();
             }
@@ -204,7 +204,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
                 DialogProvider.ShowMessageBox(
                     this,
                     BestmixToken.UiLabel_ExecuteQueryDefinitionFilterEntitiesInsufficientRights,
-                    iconType: MsgBoxImage.Warning);
+                    image: MsgBoxImage.Warning);
 
                 Wizard.RaiseCloseWizard();
             }

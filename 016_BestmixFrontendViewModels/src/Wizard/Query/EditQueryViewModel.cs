@@ -64,7 +64,7 @@ public class EditQueryViewModel : WizardPageViewModelBase
         // initialization has finished.
         _sharedState.QueryDefinitionInitialized = true;
         
-        await Wizard.SyncPages(prohibitCurrentPositionChanged: false);
+        await Wizard.SyncPages(errorHandling: false);
     }
 
     private async Task InitializeQueryDefinitionControlViewModel()
@@ -80,7 +80,7 @@ public class EditQueryViewModel : WizardPageViewModelBase
             factory,
             dtoMapper,
             _queryDefinitionType,
-            onSelectedCustomerSpecificFilterChanged: async json =>
+            processGeneratedJson: async json =>
             {
                 // The shared definition is updated first, so the reload below reads the filter
                 // that was just chosen.
@@ -163,7 +163,7 @@ public class EditQueryViewModel : WizardPageViewModelBase
             this,
             isQueryDefinitionPrivate,
             queryDefinitionType,
-            forPurchaseOnly: false,
-            isCalledFromStructure: false);
+            isComplianceSettingsQueryDefinition: false,
+            buildFilterForCompendium: false);
     }
 }

@@ -86,7 +86,7 @@ public class FindProductResultViewModel : FindEntityResultViewModel
         var response = await ExecuteFunction(
             ApiFunction.ExecuteProductQuery,
             queryDefinition,
-            argument: new ExecuteProductQueryArgs(filter)
+            functionArgument: new ExecuteProductQueryArgs(filter)
         );
 
         // A failed call yields an empty list rather than an exception, so the grid simply shows no

@@ -88,7 +88,7 @@ public class FindRationResultViewModel : FindEntityResultViewModel
         var response = await ExecuteFunction(
             ApiFunction.ExecuteRationQuery,
             queryDefinition,
-            argument: new ExecuteRationQueryArgs(filter)
+            functionArgument: new ExecuteRationQueryArgs(filter)
         );
 
         // A failed call gives an empty result so the grid shows no rows instead of failing.

@@ -346,7 +346,7 @@ public class FindUsedInRecipeResultSideBySideViewModel : WizardPageViewModelBase
 		norrorelGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Type, (NutrientRow x) => x.ValueType);
 		norrorelGridContext.AddFieldLabel(BestmixToken.Field_Unit, (NutrientRow x) => x.Unit);
 		norrorelGridContext.AddFieldLabel(BestmixToken.Field_Requirement, (NutrientRow x) => x.Requirement);
-		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Result, (NutrientRow x) => x.Value, includeSummary: false, (NutrientRow x) => x.NumberOfDecimals);
+		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Result, (NutrientRow x) => x.Value, isEditable: false, (NutrientRow x) => x.NumberOfDecimals);
 		norrorelGridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesConfigured(DetermineResultCtxCurrentEmptyStateCallback, EEmptyStatesViewSize.Small));
 		norrorelGridContext.UserSettings = userSettings;
 		return norrorelGridContext;
@@ -367,7 +367,7 @@ public class FindUsedInRecipeResultSideBySideViewModel : WizardPageViewModelBase
 			norrorelGridContext.AddFieldLabel(BestmixToken.Field_Status, (MaterialRow x) => x.Status).WithIsVisible(isVisible: false);
 		}
 		norrorelGridContext.AddFieldLabel(BestmixToken.Field_Unit, (MaterialRow x) => x.Unit);
-		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (MaterialRow x) => x.Value, includeSummary: false, (MaterialRow x) => x.NumberOfDecimals);
+		norrorelGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, (MaterialRow x) => x.Value, isEditable: false, (MaterialRow x) => x.NumberOfDecimals);
 		// This accessor dereferences ParentProduct. Rows without a parent product store null
 		// there.
 		norrorelGridContext.AddFieldLabel(BestmixToken.Field_Product, (MaterialRow x) => x.ParentProduct.DisplayValue);

@@ -347,7 +347,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
             // overwriting.
             queryDefinitionFilter.AddFilterOrFields(x => x.DomainSubTypeName, [_queryDefinition.DomainSubTypeName]);
 
-            formContext.AddFieldForeignKeyLookup(null, this, BestmixDomainType.QueryDefinition.TranslateToken, x => x.SelectedQueryDefinition, _availableQueryDefinitions!, queryDefinitionFilter, onValueChanged: OpenExistingQueryDefinition)
+            formContext.AddFieldForeignKeyLookup(null, this, BestmixDomainType.QueryDefinition.TranslateToken, x => x.SelectedQueryDefinition, _availableQueryDefinitions!, queryDefinitionFilter, additionalOnSelectItemChanged: OpenExistingQueryDefinition)
                 .WithIsRequired();
 
             formContext.Entity = this;

@@ -223,7 +223,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
             filter.AddFilterOrFields(x => x.DomainSubTypeName, [_selection.DomainSubTypeName]);
 
             formContext
-                .AddFieldForeignKeyLookup(null, this, BestmixDomainType.Selection.TranslateToken, x => x.SelectedSelection, _availableSelections, filter, onChange: OpenExistingSelection)
+                .AddFieldForeignKeyLookup(null, this, BestmixDomainType.Selection.TranslateToken, x => x.SelectedSelection, _availableSelections, filter, additionalOnSelectItemChanged: OpenExistingSelection)
                     .WithIsRequired()
                 ;
 

@@ -533,10 +533,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report
                     GetOrCreateUserTemplateKey(UserSettingKey.UserSettingsFormula_UpdateConstraintsOption,
                         formulaRelatedTemplate);
 
-                var formulaInitializeArg = FormulaInitializeArg.HydrateArg(formula, requireFollowFormula: formula is Recipe,
+                var formulaInitializeArg = FormulaInitializeArg.HydrateArg(formula, isRecipe: formula is Recipe,
                     shouldRemoveProductMaterialsWithoutPermissions, shouldRemoveMaterialsWithoutPermissions,
                     displayOnEndProductKey,
-                    calculateAnalysisOnEndKey, UserSettingsService, excludeChildrenMaterials: false, shouldFixState: false, verifyActiveProduct: false);
+                    calculateAnalysisOnEndKey, UserSettingsService, avoidCalculationPrice: false, formulaSetSnapshot: false, refreshFormulaRelatedData: false);
 
                 // Set after HydrateArg so this report never calculates analysis on the end
                 // product, whatever the user setting behind calculateAnalysisOnEndKey holds.

@@ -314,16 +314,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
 
                 ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_TemplateIngredient, x => x.TemplateIngredient,
                     ingredients, entityFilter, null, async o => await this.SetProperty(o, "TemplateIngredient"),
-                    showAllGroup: false, editableClearDialog: false).WithDisplayWidth(600);
+                    synchronizeSingleSelectFromListWithLookupSelectedItem: false, disableSelectFromList: false).WithDisplayWidth(DisplayWidth.Large);
 
                 // When the site changes, the template ingredient id is set to 0, which takes it
                 // away from the lookup and asks for a new choice.
                 ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Ingredient, x => x.ProcessingIngredient, ingredients,
-                    entityFilter, null, async o => await this.OnFieldLookupChanged(o, "ProcessingIngredient", "Ingredient"), showAllGroup: false, editableClearDialog: false)
+                    entityFilter, null, async o => await this.OnFieldLookupChanged(o, "ProcessingIngredient", "Ingredient"), synchronizeSingleSelectFromListWithLookupSelectedItem: false, disableSelectFromList: false)
                     .WithCustomHandler(new SiteChangedHelper(this.EventAggregator, () =>
                     {
                         ProcessingConfiguration.TemplateIngredientId = 0;
-                    }, () => ProcessingConfiguration.TemplateIngredient)).WithDisplayWidth(600);
+                    }, () => ProcessingConfiguration.TemplateIngredient)).WithDisplayWidth(DisplayWidth.Large);
             }
             else
             {
@@ -332,9 +332,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                 ctx.AddFieldText(BestmixToken.Field_TemplateIngredient, x => x.TemplateIngredient)
                     .WithIsReadOnly(true)
                     .WithIsOneWayBinding(true)
-                    .WithDisplayWidth(600);
+                    .WithDisplayWidth(DisplayWidth.Large);
                 ctx.AddFieldText(BestmixToken.Field_Ingredient, x => x.IngredientDescription).WithIsReadOnly(true)
-                    .WithIsOneWayBinding(true).WithDisplayWidth(600);
+                    .WithIsOneWayBinding(true).WithDisplayWidth(DisplayWidth.Large);
             }
 
             var nstList = (await ApiClient.GetListObjects<ListNutrientSelectionTable>())
@@ -418,7 +418,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                     BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
 
                 ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, x => x.SiteForOverlay, sites,
-                    siteFilter, null, async o => await SetProperty(o, "SiteForOverlay"),showAllGroup:false, editableClearDialog: false)
+                    siteFilter, null, async o => await SetProperty(o, "SiteForOverlay"),synchronizeSingleSelectFromListWithLookupSelectedItem:false, disableSelectFromList: false)
                 .WithDynamicIsRequired(() => SiteOverlayIsVisible)
                 .WithDynamicIsVisible(() => SiteOverlayIsVisible).WithIndentation(25);
 
@@ -432,7 +432,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                     BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
 
                 ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Customer, x => x.CustomerForOverlay, customers,
-                    customerFilter, null, async o => await SetProperty(o, "CustomerForOverlay"), showAllGroup:false, editableClearDialog: false)
+                    customerFilter, null, async o => await SetProperty(o, "CustomerForOverlay"), synchronizeSingleSelectFromListWithLookupSelectedItem:false, disableSelectFromList: false)
                 .WithDynamicIsRequired(() => CustomerOverlayIsVisible)
                 .WithDynamicIsVisible(() => CustomerOverlayIsVisible).WithIndentation(25);
             }

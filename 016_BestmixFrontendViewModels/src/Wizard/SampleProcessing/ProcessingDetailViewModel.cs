@@ -714,7 +714,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
                 var operationArgument = new FunctionArgument()
                     .WithInt(this.ProcessingConfiguration.EquationId)
                     // ReSharper disable once RedundantArgumentDefaultValue this arg passes like this
-                    .WithBool(needWorkingCopies: true);
+                    .WithBool(value: true);
 
                 var operationResult =
                     await this.ExecuteFunctionForIngredientOrOverlay(ApiFunction.ExecuteEquation,

@@ -491,7 +491,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
         {
             return customerId <= -1 || Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(
                 listCustomer, BestmixDomainType.Ingredient, nameof(Ingredient.CustomerId),
-                customerId.ToString(), EntityPermission.Create, isCompoundKey: false, verifyFeature: false,
+                customerId.ToString(), EntityPermission.Create, takePermissionFromForeignObject: false, throwExceptionIfNoPermission: false,
                 new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name
             });
         }
@@ -617,7 +617,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                         BestmixDomainType.Ingredient);
 
                 await IngredientHelper.CreateOrExtendGeneralFormContext(this, fieldSettings, IngredientFormOrigin.SampleProcessingUpdateIngredient,
-                    headerContext: headerContext);
+                    formContext: headerContext);
 
                 IngredientWorkingCopyFormContext = headerContext;
             }

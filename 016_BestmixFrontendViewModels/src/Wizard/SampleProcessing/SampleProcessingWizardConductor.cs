@@ -61,7 +61,7 @@ public class SampleProcessingWizardConductor<TViewModel>(
 
         var processed = await _wizardOwner.DialogProvider.ShowWizard(wizardContext,
             _wizardOwner,
-            showWarnings: true);
+            showModal: true);
 
         // Working copies are closed after the wizard returns, whether or not it processed
         // anything, unless a page asked to keep them open; a copy without a WorkingCopyId is not

@@ -65,7 +65,7 @@ public class SelectSamplesWithListControlViewModel
     private async Task ImportSamples()
     {
         var importExportWizardHelper = new ImportExportWizardHelper(this,
-            callBackOnAfterImport: OnAfterImportSamples);
+            onAfterImportExportHandler: OnAfterImportSamples);
 
         await importExportWizardHelper.ShowImportSamplesWizard();
     }

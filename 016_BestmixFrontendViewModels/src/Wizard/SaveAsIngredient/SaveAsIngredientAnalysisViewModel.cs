@@ -159,14 +159,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
             // so the placeholder cannot be chosen.
             var allSites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).Where(site => site.Id != -1).ToList();
             var allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty(allSites, BestmixDomainType.IngredientSiteOverlay, "SiteId");
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, x => x.SaveAsIngredientHelper.SiteForAnalysisOverlay, allowedSites, onSelected: OnAnalysisSiteSelected).WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsSiteLookupVisible).WithIsRequired();
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, x => x.SaveAsIngredientHelper.SiteForAnalysisOverlay, allowedSites, additionalOnSelectItemChanged: OnAnalysisSiteSelected).WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsSiteLookupVisible).WithIsRequired();
 
             var allCustomers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter)).Where(customer => customer.Id != -1).ToList();
             var allowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(allCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId");
             // Extra filter handed to the lookup that also excludes id -1 when the customer list is
             // queried again.
             var source = new NorrorelFilter<ListCustomer>(c => c.Id, NorrorelFilterOperator.Different, -1);
-            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Customer, x => x.SaveAsIngredientHelper.CustomerForAnalysisOverlay, allowedCustomers, source, onSelected: OnAnalysisCustomerSelected).WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsCustomerLookupVisible).WithIsRequired();
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Customer, x => x.SaveAsIngredientHelper.CustomerForAnalysisOverlay, allowedCustomers, source, additionalOnSelectItemChanged: OnAnalysisCustomerSelected).WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsCustomerLookupVisible).WithIsRequired();
 
             // Read-only text shown instead of the customer lookup when the helper decides the
             // customer is fixed for the entity.

@@ -197,7 +197,7 @@ public class SaveAsIngredientDeclarationViewModel : WizardPageViewModelBase, IWi
     {
         var context = new NorrorelGridContext<ListOfIngredientSettingRow>();
         context.AddFieldCheckBox(NorrorelTranslateToken.Button_Save, x => x.IsSelected, true, OnSelected, false, null)
-            .WithDynamicIsReadonly(x => x.SaveIsEnabled).WithAllowReplace(false);
+            .WithDynamicIsReadonly<ListOfIngredientSettingRow>(x => x.SaveIsEnabled).WithAllowReplace(false);
         context.AddFieldLabel(BestmixToken.Field_DeclarationSet, x => x.DeclarationSetDescription);
         context.AddFieldLabel(BestmixToken.Field_AlternativeSet, x => x.AlternativeSetDescription);
         context.AddFieldLabel(BestmixToken.Field_LabelDefinition, x => x.LabelDefinitionDescription);

@@ -277,8 +277,8 @@ public abstract class SaveConcentrateSelectEntityPageViewModel<TList>
                 filter,
                 null,
                 entity => SaveSelectedEntity(entity),
-                showViewIcon: false,
-                nullable: false
+                synchronizeSingleSelectFromListWithLookupSelectedItem: false,
+                disableSelectFromList: false
             )
             .WithIsRequired(true)
             .WithDisplayWidth(DisplayWidth.Big);

@@ -86,7 +86,7 @@ public class SelectImportFilesTranslationViewModel : WizardPageViewModelBase {
         var ctx = new NorrorelFormContext<SelectImportFilesTranslationViewModel>(this);
 
         ctx.Entity = this;
-        ctx.AddFieldFolderEdit(BestmixToken.UiLabel_ImportFolder, BestmixToken.Select_Folder, x => x.ImportFolder, 600).WithIsRequired();
+        ctx.AddFieldFolderEdit(BestmixToken.UiLabel_ImportFolder, BestmixToken.Select_Folder, x => x.ImportFolder, Norrorel.Framework.Enums.DisplayWidth.Large).WithIsRequired();
 
         ResultContext = ctx;
     }

@@ -19,7 +19,9 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
             NORMAL = InFieldList,
             UNITS = InSmartTag,
             // Values the callers use that no member above means; AllAreas leaves it out.
-            AdminOrHigher = 4
+            AdminOrHigher = 4,
+            OnProductLevel = 8,
+            Custom = 16
         }
 
         public string ReportPropertyName { get; set; }

@@ -647,7 +647,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="onFieldUserEditing"></param>
     /// <param name="forcePosition">The force position.</param>
     /// <returns></returns>
-    public NorrorelFormField<string?> AddFieldText(NorrorelFormFieldKey formFieldKey, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
+    public NorrorelFormField<string?> AddFieldText(NorrorelFormFieldKey formFieldKey, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
     {
         // The key's own token supplies the label, and the key is attached after the field has been
         // added.
@@ -664,7 +664,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="onFieldUserEditing"></param>
     /// <param name="forcePosition">The force position.</param>
     /// <returns></returns>
-    public NorrorelFormField<string?> AddFieldText(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
+    public NorrorelFormField<string?> AddFieldText(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
     {
         var path = valueBinding?.PropertyPath();
         var required = IsRequired(path);
@@ -705,7 +705,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="onFieldUserEditing"></param>
     /// <param name="forcePosition">The force position.</param>
     /// <returns></returns>
-    public NorrorelFormField<double?> AddFieldNumericInt(NorrorelTranslateToken label, Expression<Func<T, object?>>? valueBinding, DisplayWidth width, Func<double?, Task>? onFieldUserEdited = null, Func<double?, Task>? onFieldUserEditing = null, int? forcePosition = null)
+    public NorrorelFormField<double?> AddFieldNumericInt(NorrorelTranslateToken label, Expression<Func<T, object?>>? valueBinding, DisplayWidth width = DisplayWidth.Auto, Func<double?, Task>? onFieldUserEdited = null, Func<double?, Task>? onFieldUserEditing = null, int? forcePosition = null)
     {
         var formField = AddFieldNumeric(label, valueBinding, width, onFieldUserEdited, onFieldUserEditing, forcePosition);
         // Set after the field has been added to the collection, so a view already bound to it sees
@@ -751,7 +751,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="onFieldUserEditing"></param>
     /// <param name="forcePosition">The force position.</param>
     /// <returns></returns>
-    public NorrorelFormField<MultiLanguageText> AddFieldMultiLanguage(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth, Func<MultiLanguageText, Task>? onFieldUserEdited = null, Func<MultiLanguageText, Task>? onFieldUserEditing = null, int? forcePosition = null)
+    public NorrorelFormField<MultiLanguageText> AddFieldMultiLanguage(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, Func<MultiLanguageText, Task>? onFieldUserEdited = null, Func<MultiLanguageText, Task>? onFieldUserEditing = null, int? forcePosition = null)
     {
         var path = valueBinding?.PropertyPath();
         var required = IsRequired(path);
@@ -770,7 +770,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="onFieldUserEdited">The on field user edited.</param>
     /// <param name="forcePosition">The force position.</param>
     /// <returns></returns>
-    public NorrorelFormField<DateTime?> AddFieldDate(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth, Func<DateTime?, Task>? onFieldUserEdited = null, int? forcePosition = null)
+    public NorrorelFormField<DateTime?> AddFieldDate(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, Func<DateTime?, Task>? onFieldUserEdited = null, int? forcePosition = null)
     {
         var path = valueBinding?.PropertyPath();
         var required = IsRequired(path);
@@ -974,7 +974,7 @@ public class NorrorelFormContext<T> : INorrorelFormContext<T>, INotifyPropertyCh
     /// <param name="forcePosition">The force position.</param>
     /// <param name="customColorPalettes">Optional custom color palettes. When provided, these are displayed instead of all available system palettes.</param>
     /// <returns></returns>
-    public NorrorelFormField<NorrorelColor?> AddFieldColorEdit(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth, int? forcePosition = null, List<NorrorelColorPalette>? customColorPalettes = null)
+    public NorrorelFormField<NorrorelColor?> AddFieldColorEdit(NorrorelTranslateToken token, Expression<Func<T, object?>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, int? forcePosition = null, List<NorrorelColorPalette>? customColorPalettes = null)
     {
         var formField = new NorrorelFormField<NorrorelColor?>(this, NorrorelFormFieldType.Color, token, valueBinding?.PropertyPath(), displayWidth)
         {

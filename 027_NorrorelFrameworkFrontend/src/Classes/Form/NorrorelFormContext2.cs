@@ -438,7 +438,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         return field;
     }
 
-    public NorrorelFormField<string> AddFieldText(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth, bool isRequired = false, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
+    public NorrorelFormField<string> AddFieldText(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, bool isRequired = false, Func<string?, Task>? onFieldUserEdited = null, Func<string?, Task>? onFieldUserEditing = null, int? forcePosition = null)
     {
         string? vbp = valueBinding?.PropertyPath();
         // Text fields take their limit from the metamodel; a binding with no metadata yields 0.
@@ -459,7 +459,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         return field;
     }
 
-    public NorrorelFormField<double?> AddFieldNumericInt(NorrorelTranslateToken label, Expression<Func<T, object>>? valueBinding, DisplayWidth width, bool isRequired = false, Func<double?, Task>? onFieldUserEdited = null, Func<double?, Task>? onFieldUserEditing = null,
+    public NorrorelFormField<double?> AddFieldNumericInt(NorrorelTranslateToken label, Expression<Func<T, object>>? valueBinding, DisplayWidth width = DisplayWidth.Auto, bool isRequired = false, Func<double?, Task>? onFieldUserEdited = null, Func<double?, Task>? onFieldUserEditing = null,
         int? forcePosition = null)
     {
         var numericField = AddFieldNumeric(label, valueBinding, width, isRequired, onFieldUserEdited, onFieldUserEditing, forcePosition);
@@ -491,7 +491,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         return numericField;
     }
 
-    public NorrorelFormField<MultiLanguageText> AddFieldMultiLanguage(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth, bool isRequired = false, Func<MultiLanguageText?, Task>? onFieldUserEdited = null,
+    public NorrorelFormField<MultiLanguageText> AddFieldMultiLanguage(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, bool isRequired = false, Func<MultiLanguageText?, Task>? onFieldUserEdited = null,
         Func<MultiLanguageText?, Task>? onFieldUserEditing = null,
         int? forcePosition = null)
     {
@@ -502,7 +502,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         return field;
     }
 
-    public NorrorelFormField<DateTime?> AddFieldDate(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth, bool isRequired = false, Func<DateTime?, Task>? onFieldUserEdited = null,
+    public NorrorelFormField<DateTime?> AddFieldDate(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, bool isRequired = false, Func<DateTime?, Task>? onFieldUserEdited = null,
         int? forcePosition = null)
     {
         string? vbp = valueBinding?.PropertyPath();
@@ -569,7 +569,7 @@ public class NorrorelFormContext2<T> : INorrorelFormContext<T>
         return field;
     }
 
-    public NorrorelFormField<NorrorelColor?> AddFieldColorEdit(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth, int? forcePosition = null, List<NorrorelColorPalette>? customColorPalettes = null)
+    public NorrorelFormField<NorrorelColor?> AddFieldColorEdit(NorrorelTranslateToken token, Expression<Func<T, object>>? valueBinding, DisplayWidth displayWidth = DisplayWidth.Auto, int? forcePosition = null, List<NorrorelColorPalette>? customColorPalettes = null)
     {
         var vbp = valueBinding?.PropertyPath();
         NorrorelFormField<NorrorelColor?> field = new(this, NorrorelFormFieldType.Color, token, vbp, displayWidth)

@@ -395,7 +395,7 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
-		public NorrorelFormField<T> WithShowLabelAsBold(bool showLabelAsBold)
+		public NorrorelFormField<T> WithShowLabelAsBold(bool showLabelAsBold = true)
 		{
 			this.ShowLabelAsBold = showLabelAsBold;
 			return this;
@@ -414,25 +414,25 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
-		public NorrorelFormField<T> WithIsReadOnly(bool isreadonly)
+		public NorrorelFormField<T> WithIsReadOnly(bool isreadonly = true)
 		{
 			this.IsReadOnly = isreadonly;
 			return this;
 		}
 
-		public NorrorelFormField<T> WithIsRequired(bool isRequired)
+		public NorrorelFormField<T> WithIsRequired(bool isRequired = true)
 		{
 			this.IsRequired = isRequired;
 			return this;
 		}
 
-		public NorrorelFormField<T> WithAllowNullInput(bool allowNullInput)
+		public NorrorelFormField<T> WithAllowNullInput(bool allowNullInput = true)
 		{
 			this.AllowNullInput = allowNullInput;
 			return this;
 		}
 
-		public NorrorelFormField<T> WithIsOneWayBinding(bool isonewaybinding)
+		public NorrorelFormField<T> WithIsOneWayBinding(bool isonewaybinding = true)
 		{
 			this.IsOneWayBinding = isonewaybinding;
 			return this;
@@ -444,7 +444,7 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
-		public NorrorelFormField<T> WithShowFailureIndicator(bool show)
+		public NorrorelFormField<T> WithShowFailureIndicator(bool show = true)
 		{
 			this.ShowFailureIndicator = show;
 			return this;
@@ -562,7 +562,7 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
-		public NorrorelFormField<T> WithHideClear(bool hideClear)
+		public NorrorelFormField<T> WithHideClear(bool hideClear = true)
 		{
 			this.HideClear = hideClear;
 			return this;
@@ -586,7 +586,7 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
-		public NorrorelFormField<T> WithIndentation(double indentation)
+		public NorrorelFormField<T> WithIndentation(double indentation = 25)
 		{
 			this.Indentation = indentation;
 			return this;

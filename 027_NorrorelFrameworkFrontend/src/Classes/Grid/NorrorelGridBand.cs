@@ -122,7 +122,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             set => _isFixed = value;
         }
 
-        public NorrorelGridBand WithIsDynamic(bool isDynamic)
+        public NorrorelGridBand WithIsDynamic(bool isDynamic = true)
         {
             IsDynamic = isDynamic;
             return this;
@@ -161,7 +161,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             return this;
         }
 
-        public NorrorelGridBand WithAllowMoving(bool allowMoving)
+        public NorrorelGridBand WithAllowMoving(bool allowMoving = true)
         {
             AllowMoving = allowMoving;
             return this;
@@ -189,7 +189,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             return this;
         }
 
-        public NorrorelGridBand WithIsFixed(bool? isFixed)
+        public NorrorelGridBand WithIsFixed(bool? isFixed = true)
         {
             IsFixed = isFixed;
             return this;

@@ -851,7 +851,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             imageTrue, imageFalse, forcePosition);
 
     public NorrorelGridField AddFieldCheckBox(NorrorelTranslateToken headerToken,
-        Expression<Func<T, object>> fieldBindingPath, bool isEditable,
+        Expression<Func<T, object>> fieldBindingPath, bool isEditable = true,
         Func<RowCellValue, Task> onGridCellUserEdited = null!,
         bool showHeaderCheckbox = false,
         Action<bool> checkboxChanged = null!,
@@ -862,7 +862,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             null, null, forcePosition);
 
     public NorrorelGridField AddFieldCheckBox(NorrorelTranslateToken headerToken,
-        string? fieldBindingPath, bool isEditable,
+        string? fieldBindingPath, bool isEditable = true,
         Func<RowCellValue, Task> onGridCellUserEdited = null!,
         bool showHeaderCheckbox = false,
         Action<bool> checkboxChanged = null!,
@@ -903,7 +903,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             imageTrue, imageFalse, forcePosition);
 
     public NorrorelGridField AddFieldCheckBox(NorrorelGridFieldKey gridFieldKey,
-        Expression<Func<T, object>> fieldBindingPath, bool isEditable,
+        Expression<Func<T, object>> fieldBindingPath, bool isEditable = true,
         Func<RowCellValue, Task> onGridCellUserEdited = null!,
         bool showHeaderCheckbox = false,
         Action<bool> checkboxChanged = null!,
@@ -914,7 +914,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             null, null, forcePosition);
 
     public NorrorelGridField AddFieldCheckBox(NorrorelGridFieldKey gridFieldKey,
-        string? fieldBindingPath, bool isEditable,
+        string? fieldBindingPath, bool isEditable = true,
         Func<RowCellValue, Task> onGridCellUserEdited = null!,
         bool showHeaderCheckbox = false,
         Action<bool> checkboxChanged = null!,
@@ -1082,8 +1082,8 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,
         Expression<Func<T, object>> fieldBindingPath,
-        bool isEditable,
-        int? numberOfDecimals,
+        bool isEditable = false,
+        int? numberOfDecimals = null,
         int? forcePosition = null!)
         => AddFieldNumeric(headerToken,
             fieldBindingPath?.PropertyPath(), isEditable, numberOfDecimals,
@@ -1108,8 +1108,8 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,
         string? fieldBindingPath,
-        bool isEditable,
-        int? numberOfDecimals,
+        bool isEditable = false,
+        int? numberOfDecimals = null,
         Func<RowCellValue, Task> onGridCellUserEdited = null!,
         Func<RowCellValue, Task> onGridCellUserEditing = null!,
         int? forcePosition = null!)
@@ -1160,8 +1160,8 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     public NorrorelGridField AddFieldNumeric(
                 NorrorelGridFieldKey gridFieldKey,
         Expression<Func<T, object>> fieldBindingPath,
-        bool isEditable,
-        int? numberOfDecimals)
+        bool isEditable = false,
+        int? numberOfDecimals = null)
         => AddFieldNumeric(gridFieldKey,
             fieldBindingPath?.PropertyPath(),
             isEditable, numberOfDecimals,
@@ -1328,11 +1328,11 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return fieldNumeric;
     }
 
-    public NorrorelGridField AddFieldNumericInt(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable,
+    public NorrorelGridField AddFieldNumericInt(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false,
         Func<RowCellValue, Task>? onGridCellUserEdited = null!, Func<RowCellValue, Task> onGridCellUserEditing = null!, int? forcePosition = null)
         => AddFieldNumericInt(headerToken, fieldBindingPath?.PropertyPath(), isEditable, onGridCellUserEdited, onGridCellUserEditing, forcePosition);
 
-    public NorrorelGridField AddFieldNumericInt(NorrorelTranslateToken headerToken, string? fieldBindingPath, bool isEditable,
+    public NorrorelGridField AddFieldNumericInt(NorrorelTranslateToken headerToken, string? fieldBindingPath, bool isEditable = false,
         Func<RowCellValue, Task>? onGridCellUserEdited = null!, Func<RowCellValue, Task> onGridCellUserEditing = null!, int? forcePosition = null)
     {
         var fieldNumeric =
@@ -1347,12 +1347,12 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return fieldNumeric;
     }
 
-    public NorrorelGridField AddFieldNumericInt(NorrorelGridFieldKey gridFieldKey, Expression<Func<T, object>> fieldBindingPath, bool isEditable,
+    public NorrorelGridField AddFieldNumericInt(NorrorelGridFieldKey gridFieldKey, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false,
         Func<RowCellValue, Task> onGridCellUserEdited = null!, Func<RowCellValue, Task> onGridCellUserEditing = null!, int? forcePosition = null)
         => AddFieldNumericInt(gridFieldKey, fieldBindingPath?.PropertyPath(),
             isEditable, onGridCellUserEdited, onGridCellUserEditing, forcePosition);
 
-    public NorrorelGridField AddFieldNumericInt(NorrorelGridFieldKey gridFieldKey, string? fieldBindingPath, bool isEditable,
+    public NorrorelGridField AddFieldNumericInt(NorrorelGridFieldKey gridFieldKey, string? fieldBindingPath, bool isEditable = false,
         Func<RowCellValue, Task> onGridCellUserEdited = null!, Func<RowCellValue, Task> onGridCellUserEditing = null!, int? forcePosition = null)
     {
         var fieldNumeric =

@@ -117,7 +117,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isTextBound">Sets IsLabelTextBound</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithIsLabelTextBound(bool isTextBound)
+        public NorrorelGridField WithIsLabelTextBound(bool isTextBound = true)
         {
             IsLabelTextBound = isTextBound;
             return this;
@@ -194,7 +194,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isDynamic">The value to set IsDynamic to</param>
         /// <returns>the field being updated</returns>
-        public NorrorelGridField WithIsDynamic(bool isDynamic)
+        public NorrorelGridField WithIsDynamic(bool isDynamic = true)
         {
             IsDynamic = isDynamic;
 
@@ -246,7 +246,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isSortable">Can be sorted</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithIsSortable(bool isSortable)
+        public NorrorelGridField WithIsSortable(bool isSortable = true)
         {
             IsSortable = isSortable;
             return this;
@@ -302,7 +302,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="showMultiLanguageTextLabel">Wether to show the multilanguage text label or not</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithUseMultiLanguageTextLabel(bool showMultiLanguageTextLabel)
+        public NorrorelGridField WithUseMultiLanguageTextLabel(bool showMultiLanguageTextLabel = true)
         {
             UseMultiLanguageTextLabel = showMultiLanguageTextLabel;
             return this;
@@ -324,7 +324,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isFixed">the fixed value</param>
         /// <returns></returns>
-        public NorrorelGridField WithIsFixed(bool? isFixed)
+        public NorrorelGridField WithIsFixed(bool? isFixed = true)
         {
             IsFixed = isFixed;
             return this;
@@ -378,7 +378,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="allowMoving">Is allowed moving</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithAllowMoving(bool allowMoving)
+        public NorrorelGridField WithAllowMoving(bool allowMoving = true)
         {
             AllowMoving = allowMoving;
             return this;
@@ -400,7 +400,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isOneWayBinding">Is one way bound</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithIsOneWayBinding(bool isOneWayBinding)
+        public NorrorelGridField WithIsOneWayBinding(bool isOneWayBinding = true)
         {
             IsOneWayBinding = isOneWayBinding;
             return this;
@@ -571,7 +571,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             return this;
         }
 
-        public NorrorelGridField WithAllowNullInput(bool allowNullInput)
+        public NorrorelGridField WithAllowNullInput(bool allowNullInput = true)
         {
             AllowNullInput = allowNullInput;
             return this;
@@ -588,7 +588,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="showCheckboxAutoFilterOptions">Show auto contains filter options as checkboxes or not</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithShowCheckboxAutoFilterOptions(bool showCheckboxAutoFilterOptions)
+        public NorrorelGridField WithShowCheckboxAutoFilterOptions(bool showCheckboxAutoFilterOptions = true)
         {
             ShowCheckboxAutoFilterOptions = showCheckboxAutoFilterOptions;
             return this;
@@ -610,7 +610,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="headerCheckboxDefaultChecked">Is header checked as default or not</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithHeaderCheckboxDefaultChecked(bool headerCheckboxDefaultChecked)
+        public NorrorelGridField WithHeaderCheckboxDefaultChecked(bool headerCheckboxDefaultChecked = true)
         {
             HeaderCheckboxDefaultChecked = headerCheckboxDefaultChecked;
             return this;
@@ -687,7 +687,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             return this;
         }
 
-        public NorrorelGridField WithShowClearButton(bool showClearButton)
+        public NorrorelGridField WithShowClearButton(bool showClearButton = true)
         {
             ShowClearButton = showClearButton;
             return this;

@@ -249,7 +249,7 @@ namespace Norrorel.Framework.Frontend.Classes.Menu
             NorrorelTranslateToken token,
             NorrorelImage image,
             ICommand command,
-            Expression<Func<bool>> hasAccess,
+            Expression<Func<bool>> hasAccess = null,
             bool noHintInTooltip = false)
             : base(token, image)
         {

@@ -144,6 +144,15 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public NorrorelTypedId MaterialTypedId => NorrorelTypedId.Create(MaterialTypeName, Id);
 
+        /// <summary>
+        /// Set only on transfers of an included formula's material; 0 and null on the recipe's own transfers.
+        /// </summary>
+        [JsonIgnore]
+        public int ParentRecipeMultiblendFormulaId { get; set; }
+
+        [JsonIgnore]
+        public NorrorelTypedId ParentMaterialTypedId { get; set; }
+
         [JsonIgnore]
         public NorrorelDomainType MaterialType => NorrorelDomainType.GetByName(MaterialTypeName);
 

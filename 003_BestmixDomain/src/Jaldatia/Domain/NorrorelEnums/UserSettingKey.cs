@@ -196,7 +196,7 @@ namespace Bestmix.Domain.NorrorelEnums
             return NorrorelUserSettingKey.GetOrCreateKey(category, $"{mainTypeName}_{subTypeName}_{overlayTypeName ?? "null"}_{customTypeName ?? "null"}_{keySuffix}");
         }
 
-        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingWizard(string mainTypeName, string subTypeName, string overlayTypeName = null, string customTypeName = null)
+        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingWizard(string mainTypeName, string subTypeName = null, string overlayTypeName = null, string customTypeName = null)
         {
             return GetOrCreateKeyWithBatchProcessingSuffix("BatchProcessing_Wizard", mainTypeName, subTypeName, overlayTypeName, customTypeName);
         }
@@ -211,14 +211,14 @@ namespace Bestmix.Domain.NorrorelEnums
             return GetOrCreateKeyWithBatchProcessingSuffix("BatchProcessing_ChosenConfiguration", mainTypeName, subTypeName, overlayTypeName, customTypeName);
         }
 
-        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingProcessingPage(string mainTypeName, string subTypeName, string overlayTypeName = null, string customTypeName = null)
+        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingProcessingPage(string mainTypeName, string subTypeName = null, string overlayTypeName = null, string customTypeName = null)
         {
             // The bare "BatchProcessing" suffix is the key for the processing page itself; the
             // other suffixes all extend it.
             return GetOrCreateKeyWithBatchProcessingSuffix("BatchProcessing", mainTypeName, subTypeName, overlayTypeName, customTypeName);
         }
 
-        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingWrapperWindow(string mainTypeName, string subTypeName, string overlayTypeName = null, string customTypeName = null)
+        public static NorrorelUserSettingKey GetOrCreateKeyForBatchProcessingWrapperWindow(string mainTypeName, string subTypeName = null, string overlayTypeName = null, string customTypeName = null)
         {
             return GetOrCreateKeyWithBatchProcessingSuffix("BatchProcessing_Window", mainTypeName, subTypeName, overlayTypeName, customTypeName);
         }
@@ -230,7 +230,7 @@ namespace Bestmix.Domain.NorrorelEnums
             return GetOrCreateKeyWithBatchProcessingSuffix("BatchProcessing_Settings", mainTypeName, subTypeName, overlayTypeName, customTypeName);
         }
 
-        public static ISelectConfigurationUserSettingKeys CreateSelectConfigurationUserSettingKeysForBatchProcessing(string mainTypeName, string subTypeName, string overlayTypeName = null, string customTypeName = null)
+        public static ISelectConfigurationUserSettingKeys CreateSelectConfigurationUserSettingKeysForBatchProcessing(string mainTypeName, string subTypeName = null, string overlayTypeName = null, string customTypeName = null)
         {
             return new SelectConfigurationUserSettingKeys(
                 GetOrCreateKeyForBatchProcessingUseExistingConfiguration(mainTypeName, subTypeName, overlayTypeName, customTypeName).Name,

@@ -139,7 +139,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
         await ingredienteHelper.SetIngredientCoefficientSet(ingredient);
       }
 
-      var analysisHelper = await Calculation.AnalysisHelperFactory.Create(_sharedBusinessServices);
+      var analysisHelper = await AnalysisHelperFactory.Create(_sharedBusinessServices);
 
       // A bestmix analysis MUST contain all possible key value. Not just the
       // assigned from the imported file.
@@ -205,13 +205,13 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
 
       ScriptValueConverterFactory
         converterFactory = new ScriptValueConverterFactory(analysisCalculatorEquation, true,
-                                                           customGetAnalysisMethod: null,
-                                                           customSetAnalysisMethod: null,
-                                                           justifyParameterDimensionConfig: null,
+                                                           valueGetAction: null,
+                                                           valueChangeAction: null,
+                                                           changedRestriction: null,
                                                            parameterCalculator: parameterCalculator,
-                                                           coefficientConverter: unitConverterCoefficient,
-                                                           feedEquationVariablesConverter: null,
-                                                           unitConverterParameter: null);
+                                                           unitConverterCoefficient: unitConverterCoefficient,
+                                                           unitConverterPrice: null,
+                                                           unitConverterWeightOrVolumeOrOther: null);
 
       var executeEquationHelper = new ExecuteEquationHelper(_sharedBusinessServices, isLoggingEnabled);
 
@@ -239,7 +239,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
                                                                // are applied. Any other constraint property or
                                                                // value type falls through, and the lookup result is
                                                                // dropped.
-                                                               case BestmixNutrientConstraintProperty.Value when valueType == BestmixFormulaNutrientValueType.OnProduct || valueType == BestmixFormulaNutrientValueType.OnDM:
+                                                               case var _ when constraintProperty == BestmixNutrientConstraintProperty.Value && (valueType == BestmixFormulaNutrientValueType.OnProduct || valueType == BestmixFormulaNutrientValueType.OnDM):
                                                                  // Lookup tables deliver values in base weight units.
                                                                  // The value is converted to the equation's
                                                                  // unit-system weight base first, so ConvertSet
@@ -333,7 +333,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
       if (_isMyFeedPrintConfigured && _isSiteOvlSelected)
       {
         executeEquationHelper.AddMyFeedPrintExecutor(dr, _isSiteOvlSelected, isLoggingEnabled, runsInEditor, ingredient,
-                                                     () => GetMyFeedPrintInputData());
+                                                     () => GetMyFeedPrintInputData(), _ => true);
       }
       else
       {
@@ -367,7 +367,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
         indexMapParameters = CreateDictionaryWithoutDuplicateKeys(parameters, x => x.EquationCode, x => x.Id.ToString(), "parameters");
       }
 
-      dr.AddReferenceList<CoefficientSets, CoefficientSet>("CoefficientSets", coefficientSets?.ToList());
+      dr.AddReferenceList<Bestmix.Domain.Scripting.Common.RefLists.CoefficientSets, CoefficientSet>("CoefficientSets", coefficientSets?.ToList());
 
       dr.SetIndexMapForCollectionType<AnalysisValueCollection>(indexMapNutrients);
       dr.SetIndexMapForCollectionType<CoefficientValueCollection>(indexMapCoefficients);
@@ -600,7 +600,7 @@ namespace Bestmix.Business.Helpers.BatchProcessing.IngredientOverlayAnalysis
     private MyFeedPrintInputData GetMyFeedPrintInputData()
     {
       var myFeedPrintInputData = new MyFeedPrintInputData();
-      AsyncHelpers.RunSync(async () =>
+      Norrorel.Framework.Helpers.AsyncHelpers.RunSync(async () =>
                            {
                              var siteId = _ingredientOverlay.SiteId;
 

@@ -57,7 +57,7 @@ public class LotAnalysisCalculator
         var analysisCalculator = await AnalysisCalculatorFactory.BuildAnalysisCalculator(lot, _sharedBusinessServices);
 
         var analysisBase = BestmixAnalysisBase.GetByName(arg.AnalysisBaseName);
-        analysisCalculator.SetAnalysisValue(analysisBase, arg.NutrientId, arg.AnalysisValue);
+        analysisCalculator.SetAnalysisValue(analysisBase, arg.NutrientId, arg.AnalysisValue, true);
 
         analysisCalculator.CalculateAnalysisDisplayValues();
 
@@ -355,12 +355,12 @@ public class LotAnalysisCalculator
                 hasOverlayOnDryMatter);
 
             // Leaves exactly two entries: the parent analysis first and the lot's own calculated
-            // overlay second. Null values in the new entries do not overwrite existing ones.
+            // overlay second.
             lot.OverlayAnalysisValues.OverwriteFrom(new OverwritableCollection<Bestmix.Domain.DomainObjects.Procision.Lot>()
             {
                 lot.OverlayAnalysisValues.First(),
                 lotOverlay
-            }, overwriteWithNullValues: false);
+            });
         }
     }
 
@@ -399,7 +399,7 @@ public class LotAnalysisCalculator
             parentAnalysis = parentSiteOverlay.Analysis;
         }
 
-        overlay.OverlayAnalysisValues.OverwriteFrom(clonedParentSiteOverlays, overwriteWithNullValues: false);
+        overlay.SiteAnalysisValues.OverwriteFrom(clonedParentSiteOverlays);
     }
 
     private void CalculateIngredientOverlayAnalysisValues(

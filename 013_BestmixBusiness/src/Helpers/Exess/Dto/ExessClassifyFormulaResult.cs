@@ -14,7 +14,7 @@ public class ExessClassifyFormulaResult
     /// <summary>
     /// Each pair holds an ingredient code and the classification identifiers returned for it.
     /// </summary>
-    public (string,string[])[] IngredientClassificationIdentifiers { get; set; }
+    public (string ExessCode, string[] Identifiers)[] IngredientClassificationIdentifiers { get; set; }
         
     
     public string[] Errors { get; set; }

@@ -88,7 +88,7 @@ public static class ConsolidatedCompositionHelper {
       }
       // A top-level sub-recipe the user may not read counts as blocked. Only direct children are
       // checked here.
-      if(!await permissions.HasEntityPermission(compositionValue.Material, EntityPermission.Read))
+      if(!await permissions.HasEntityPermission((IListObject)compositionValue.Material, EntityPermission.Read))
         return true;
     }
     return false;

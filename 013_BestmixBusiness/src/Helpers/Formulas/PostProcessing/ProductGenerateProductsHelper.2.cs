@@ -52,7 +52,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
             // A sub-product is returned once per id. Sub-products that the product already
             // includes are left out, so callers get only the new ids.
             return includedSubProducts
-                .DistinctBySelector(x => x.Id)
+                .DistinctBy(x => x.Id)
                 .Where(sp => !product.IncludedSubProducts.Any(p => p.Id == sp.Id))
                 .Select(x => x.Id)
                 .ToList();
@@ -158,8 +158,8 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
                 // A product formula is matched by product id, and any other formula by recipe id.
                 // Single throws unless exactly one argument matches.
                 GenerateProductArg generateProductArg = formula is Product
-                    ? generateProductsArg.GenerateProductArgs.Single(ga => ga.ProductId == formula.Id)
-                    : generateProductsArg.GenerateProductArgs.Single(ga => ga.RecipeId == formula.RecipeId);
+                    ? generateProductsArg.GenerateProductArgs.Single(ga => ga.FormulaTypedId == formula.GetTypedId())
+                    : generateProductsArg.GenerateProductArgs.Single(ga => ga.RecipeId == recipeId);
 
                 var productActivationTypeName = generateProductArg.ProductActivationTypeName;
                 var isSubRecipe = generateProductArg.IsSubRecipe;
@@ -247,7 +247,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
             // Products that share both ingredient class and product master are variants of one
             // another. Only the first of each group stays active. If that first one is already
             // queued for a refresh, every product in the group is made inactive.
-            foreach (var groupedProducts in generatedProducts.Where(x => x.ProductMasterId != null).GroupBy(x => new { x.IngredientClassId, x.ProductMasterId }))
+            foreach (var groupedProducts in generatedProducts.Where(x => x.ProductMasterId != null).GroupBy(x => new { x.ProductMasterId }))
             {
                 Product? groupedProduct = groupedProducts.First();
                 if (refreshFormulaRelatedDatas.ContainsKey(groupedProduct))
@@ -261,7 +261,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
 
                 // When groupedProduct is null, the condition is true for every member of the
                 // group.
-                groupedProducts.Where(gp => gp != groupedProduct).ForEach(x => x.IsActive = false);
+                groupedProducts.Where(gp => gp != groupedProduct).ForEach(x => x.ActiveVersion = false);
             }
 
             await new BatchWeightHelper(_services).VisualizeBatchWeight(generatedProducts.OfType<IHasBatchWeight>().ToList());

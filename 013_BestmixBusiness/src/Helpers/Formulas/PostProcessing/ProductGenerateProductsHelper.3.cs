@@ -1,4 +1,5 @@
 using Norrorel.Framework.Blobs;
+using Norrorel.Framework.Cloning;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -76,6 +77,112 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
             }
 
             return product;
+        }
+
+        /// <summary>
+        /// Brings a new product in line with its master (the first part of generateProductsWithAllLocations
+        /// in the piece this build leaves out): with recipe post-processing the master's descriptive data,
+        /// measures, parameters, selections and nutrient constraints are copied; then recipe links are added
+        /// when requested.
+        /// </summary>
+        private async Task ProcessDataForNewProduct(ProductMaster productMaster, Product product, bool isRecipePostprocessing, bool addRecipeLinks)
+        {
+            if (isRecipePostprocessing)
+            {
+                product.Description = productMaster.Description;
+                product.ExtendedDescription = productMaster.ExtendedDescription;
+                // An AnimalTypeId of 0 on the template means none is set, and the product keeps its
+                // own value.
+                if (productMaster.AnimalTypeId != 0)
+                {
+                    product.AnimalTypeId = productMaster.AnimalTypeId;
+                }
+                double? batchWeight = productMaster.BatchWeight;
+                // Null batch weight and scrap on the template leave the product's values unchanged.
+                if (batchWeight.HasValue)
+                {
+                    product.BatchWeight = productMaster.BatchWeight;
+                }
+                /* For liquid recipes we copy the MeasureValues 1:1; for non-liquid recipes we additionally
+                 * drop any liquid measures. */
+                MeasuresCollection measureValues2 = productMaster.MeasureValues.Any() ? productMaster.MeasureValues : product.MeasureValues;
+                MeasuresCollection measureValues;
+                if (product.LiquidRecipe)
+                {
+                    measureValues = measureValues2;
+                }
+                else
+                {
+                    /* Non-liquids: keep only the non-liquid measure values */
+                    measureValues = new MeasuresCollection(measureValues2.Where((MeasureValue x) => !x.IsLiquid));
+                }
+                product.MeasureValues = measureValues;
+                product.TemplateId = productMaster.TemplateId;
+                // Equations are cleared so the product does not keep references tied to its previous
+                // setup.
+                product.RequirementsEquationId = null;
+                product.OptimizationEquationId = null;
+                batchWeight = productMaster.Scrap;
+                if (batchWeight.HasValue)
+                {
+                    product.Scrap = productMaster.Scrap;
+                }
+                // An empty or null memo does not overwrite the product's memo.
+                if (!string.IsNullOrEmpty(productMaster.Memo))
+                {
+                    product.Memo = productMaster.Memo;
+                }
+                /* Add the parameterValues */
+                productMaster.ParameterValues.Where((ParameterValue x) => x.HasContent).ToList()
+                    .ForEach(delegate(ParameterValue origValue)
+                    {
+                        /* Original ParameterValue, a new one is added if not existing */
+                        var existing = product.ParameterValues.GetByDomainKey(origValue.DomainKey);
+                        if (existing == null) product.ParameterValues.Add(NorrorelCloner.Clone(origValue)); else existing.OverwriteFrom(origValue, false);
+                    });
+                // Guaranteed minimum and maximum values on the product are cleared only when the
+                // template defines at least one guaranteed constraint. The template's values then
+                // replace them in the copy below. Otherwise the product's own guaranteed values stay.
+                if (productMaster.NutrientConstraints.Any((NutrientConstraint x) => x.HasGuaranteedConstraint))
+                {
+                    using IEnumerator<NutrientConstraint> enumerator = product.NutrientConstraints.Where((NutrientConstraint x) => x.HasGuaranteedConstraint).GetEnumerator();
+                    while (enumerator.MoveNext())
+                    {
+                        NutrientConstraint item = enumerator.Current;
+                        item.MinimumGuaranteed = null;
+                        item.MaximumGuaranteed = null;
+                    }
+                }
+                /* Add the NutrientConstraints */
+                productMaster.NutrientConstraints.ForEach(delegate(NutrientConstraint origValue)
+                {
+                    /* Original NutrientConstraint, a new one is added if not existing */
+                    var existing = product.NutrientConstraints.GetByDomainKey(origValue.DomainKey);
+                    if (existing == null) product.NutrientConstraints.Add(NorrorelCloner.Clone(origValue)); else existing.OverwriteFrom(origValue, false);
+                });
+                // Library values are merged after parameters and nutrients are copied.
+                LibraryValueHelper.MergeLibraryValues(product, productMaster);
+            }
+            if (addRecipeLinks && _mainFormula?.LinkValues != null)
+            {
+                foreach (LinkValue linkValue in _mainFormula.LinkValues)
+                {
+                    // Only links whose DomainKey the product lacks are added. The same LinkValue
+                    // instance from the main formula is added, not a copy.
+                    if (product.LinkValues.GetByDomainKey(linkValue.DomainKey) == null)
+                    {
+                        product.LinkValues.Add(linkValue);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Formula related data is refreshed before amounts are computed from nutrient values.
+        /// </summary>
+        private async Task RefreshFormulaRelatedData(Product product, Dictionary<Product, Product> refreshFormulaRelatedDatas)
+        {
+            await _formulaHelper.RefreshFormulaRelatedData(product, true, false, false, false);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
 
         private async Task VisualizeAllData()
         {
-            var helper = new Bestmix.Business.Helpers.Formulas.PostProcessing.FormulaVisualizeDataHelper(_services);
+            var helper = new FormulaVisualizeDataHelper(_services);
             // Only Formula instances are visualized; other products are skipped.
             await helper.VisualizeAllData(_products.OfType<Formula>().ToList(), null, null, false, true, false, false, false, false, false);
         }

@@ -188,6 +188,18 @@ public partial class ProductGenerateProductsHelper
     await DetermineIncludedSubProducts(product, product, refreshFormulaRelatedDatas, includedSubProductIds, blendSharedState);
   }
 
+  /// <summary>
+  /// Where a row of a generated product should point: a recipe that got a product in this run
+  /// points at that product, any other material stays as it is.
+  /// </summary>
+  private Task<(string? materialTypeName, int? materialId)> TryFindMaterialTypeOfRow(string materialTypeName, int materialId)
+  {
+    var product = Bestmix.Domain.DomainTypeHelper.IsRecipe(materialTypeName) ? _products.FirstOrDefault(x => x.RecipeId == materialId) : null;
+    return Task.FromResult<(string?, int?)>(product != null
+      ? (BestmixDomainType.Product.Name, product.Id)
+      : (materialTypeName, materialId));
+  }
+
   private async Task CreateProductsFromMasters(Dictionary<Product, Product> refreshFormulaRelatedDatas, string defaultConstraintTypeName, GenerateProductsArg generateProductsArg, ProductBlendPostProcessingSharedState blendSharedState)
   {
     // Caching folders is started early and awaited later so it overlaps with the product master
@@ -199,7 +211,7 @@ public partial class ProductGenerateProductsHelper
 
     // The price list comes from the product master of the main recipe only; other masters are
     // ignored for this.
-    var ingredientPricelistId = productMastersResult.ProductMasters.FirstOrDefault(x => x.ExtraRecipeId == _mainRecipeId)?.IngredientPricelistId;
+    var ingredientPricelistId = productMastersResult.ProductMasters.FirstOrDefault(x => x.RecipeId == _mainRecipeId)?.IngredientPricelistId;
     // Recipe post-processing always takes the master's price list; product post-processing takes
     // it only when no override was passed in.
     if (ingredientPricelistId.HasValue
@@ -226,15 +238,6 @@ public partial class ProductGenerateProductsHelper
       var recipe = ((Formula)_mainFormula).GetSelfOrSubFormula(typedId) as RecipeBase;
 
       var allowManualAnalysis = ((Formula)_mainFormula).AllowManualAnalysis || recipe.AllowManualAnalysis;
-      if (!allowManualAnalysis)
-      {
-        var nodeIdsOfProduct = materialTree.GetNodeIdsForTypedId(typedId);
-        var affectedParentNodeIds = nodeIdsOfProduct.SelectMany(materialTree.GetParentNodeIds);
-        var parentTypedIds = affectedParentNodeIds.Select(x => GetTypedIdFromNodeId(x));
-        // Manual analysis is also allowed when any parent node of this recipe in the material tree
-        // is a placeholder constraint.
-        allowManualAnalysis = parentTypedIds.Any(x => x.DomainTypeId == SpecialConstraintsDomainType.Placeholder.Id);
-      }
 
       // Create the product
       var product = await CreateProductsFromMaster(defaultConstraintTypeName, firstPendingId, recipe, recipeId, folders, productMastersResult.ProductMasters, refreshFormulaRelatedDatas, generateProductsArg, blendSharedState, allowManualAnalysis);
@@ -268,8 +271,6 @@ public partial class ProductGenerateProductsHelper
       {
         _productCache.AddOrUpdate(recipe.Id, product);
       }
-
-      ((Formula)_mainFormula).IncludedSubRecipes.Where(x => x.ParentRecipeId == recipeId).ForEach(y => y.Product = product);
     }
 
     await CheckPricelists();

@@ -61,7 +61,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
 
             var refreshFormulaRelatedDatas = new Dictionary<Product, Product>();
 
-            await CreateProductsFromMaster(defaultConstraintTypeName, generateProductsArg, refreshFormulaRelatedDatas, blendSharedState);
+            await CreateProductsFromMasters(refreshFormulaRelatedDatas, defaultConstraintTypeName, generateProductsArg, blendSharedState);
 
             // Sub-recipe and sub-product links are rebuilt from scratch below, so links left from
             // creation or an earlier run are dropped first.

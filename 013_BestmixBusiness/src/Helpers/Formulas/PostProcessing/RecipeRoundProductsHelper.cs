@@ -80,7 +80,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
         product.Margin = await calculatePricesHelper.ConvertVisualCost2Base(product.VisualMargin);
         product.AddedCost = await calculatePricesHelper.ConvertVisualCost2Base(product.VisualAddedCost);
         inclusionRateCalculator.SetInlusionRate(product, product.VisualInclusionRate);
-        await evaporationCalculator.SetEvaporation(product, product.VisualEvaporation, product.VisualEvaporationTill, false, visualToBase: true);
+        await evaporationCalculator.SetEvaporation(product, product.VisualEvaporation, product.VisualEvaporationTill, false, setEntityEvaporation: true);
         product.FormulaRelatedData = formulaRelatedData;
       }
     }
@@ -130,7 +130,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
           product.IsRounded = true;
           await formulaHelper.ApplyEnzymes(product, product.FormulaRelatedData.FormulaCache, true);
           var calculateProdProps = new FormulaCalculateProductionPropertiesHelper(_services, product, product);
-          await calculateProdProps.CalculateRoundedWeights(product.ApplyProductionParameters, isPostProcessingStep: true);
+          await calculateProdProps.CalculateRoundedWeights(product.ApplyProductionParameters, roundProduct: true);
           await calculateCompositionAmounts.RestoreRoundedWeight(product, ingredientPricelistData, doubleTypesDelegates);
 
           // A price stays null when there is no ingredient price list and the visual value is
@@ -152,7 +152,7 @@ namespace Bestmix.Business.Helpers.Formulas.PostProcessing
               product.SiteId, product.CustomerId)).ToHashSet();
             foreach (var ingredientPriceValue in product.Prices.Where(x => mainLevelPriceDomainKeys.Contains(x.DomainKey)))
             {
-              var material = new MaterialInfo(ingredientPriceValue.IngredientId, BestmixDomainType.Ingredient.Name);
+              var material = new MaterialInfo(ingredientPriceValue.IngredientId, BestmixDomainType.Ingredient.Name, false);
               var materialInfoDomainKey = material.DomainKey;
               var foundItem = product.FormulaMaterialInfos.GetByDomainKey(materialInfoDomainKey);
               if (foundItem == null)

@@ -94,7 +94,7 @@ public class MultiblendPriceRowFactory
             if(forecastListId > 0)
             {
                 var forecastLists = await _businessServices.ExecuteFunction<List<ForecastList>>(
-                    ApiFunction.GetForecastListsByIds, new FunctionArgument().WithIntList(forecastListId));
+                    ApiFunction.GetForecastListsByIds, new FunctionArgument().WithIntList(new[] { forecastListId }));
                 forecastList = forecastLists.SingleOrDefault();
             }
             else

@@ -55,6 +55,11 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 
         public bool HasTotalOnSub { get; set; }
 
+        /// <summary>
+        /// The include's quantity relative to its parent order, in percent.
+        /// </summary>
+        public double? RelativeQuantity { get; set; }
+
         public double? VisualOverlayPriceOverride { get; set; }
     }
 }

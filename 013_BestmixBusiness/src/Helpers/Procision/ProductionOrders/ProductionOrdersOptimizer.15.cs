@@ -187,7 +187,6 @@ public partial class ProductionOrdersOptimizer
                             var allowedStatuses = DetermineAllowedStatuses(productionRules);
                             var formulaCalculatePricesHelper = new FormulaCalculatePricesHelper(_businessServices);
                             var formulas = productsById.Values.OfType<Formula>().ToList();
-                            formulas.ForEach(x => x.RunBeforeOptimizationStart(_businessServices.WorkingDataSet));
                             // Materials added by an order are only added to the product for the
                             // price update. This map records each product's original composition
                             // and constraint materials so the additions can be removed afterwards.
@@ -361,11 +360,11 @@ public partial class ProductionOrdersOptimizer
                                 totalQuantity += quantity * productionOrderCanOptimize.OptimizationEvaporationFactor;
                                 void SetProductProductionParametersForBasalBasedOnConversionParameters(ProductionOrderCanOptimize productToSetBasalValuesFor)
                                 {
-                                    AssertionHelper.Expects(productToSetBasalValuesFor.CloneFromId == 0, "Only no clones should be given to SetProductProductionParametersForBasalBasedOnConversionParameters");
+                                    Ensure.That(productToSetBasalValuesFor.CloneFromId == 0, "Only no clones should be given to SetProductProductionParametersForBasalBasedOnConversionParameters");
                                     // If the include's parameter values are null, this adds null,
                                     // which makes the nullable total null. The total then counts
                                     // as 0 further down.
-                                    productionOrderCanOptimize.TotalWeight += productToSetBasalValuesFor.Product.ProductionParameterValues?.GetValue(_businessServices.ApplicationSettings.ParameterForBasalId.Value) * productToSetBasalValuesFor.RelativeQuantity / 100.0;
+                                    productionOrderCanOptimize.TotalWeight += productToSetBasalValuesFor.Product.ParameterValues?.GetParameterValue(_businessServices.ApplicationSettings.ParameterForBasalId.Value)?.Value.ToNullableDouble() * productToSetBasalValuesFor.RelativeQuantity / 100.0;
                                 }
                                 var lots = GetLots(productionOrder, allLotsById, productionOrdersById);
                                 // Example: lots linked to three distinct materials give 3
@@ -446,7 +445,7 @@ public partial class ProductionOrdersOptimizer
                                 intermediateLots.ForEach(lot =>
                                 {
                                     lotIdToLinkedMaterialTypedIdMapper[lot.Id] = lot.LinkedMaterialTypedId.IsProduct()
-                                      ? lot.Product.GetBaseMaterial(_businessServices).GetTypedId()
+                                      ? lot.LinkedBaseMaterialTypedId
                                       : lot.Product.GetTypedId();
                                 });
 
@@ -466,7 +465,8 @@ public partial class ProductionOrdersOptimizer
                                 baseLots.Where(x => !x.HasUnlimitedQuantity).ForEach(x =>
                                 {
                                     var materialTypedId = materialProductByProductMasterId.GetValueForKey(x.MaterialTypedId.Id);
-                                    x.LinkedMaterialTypedId = materialTypedId;
+                                    x.LinkedMaterialId = materialTypedId?.Id ?? 0;
+                                    x.LinkedMaterialTypeName = materialTypedId?.DomainTypeName;
                                 });
 
                                 // Evaporation-till is rejected in the includes as well as on the
@@ -519,33 +519,20 @@ public partial class ProductionOrdersOptimizer
                                 CreateConstraintsFromProductionOrderExternalMaterialConstraints(productionOrderCanOptimize, optimizerSettings);
                                 CreateInternalMaterialConstraintsFromMaterialConstraints(applicationSettings, solverModel.SubOptimal, toleranceOnTotal, productionOrderCanOptimize, lots, lotIdToLinkedMaterialTypedIdMapper, nutrientsById, productionOrdersOptimizeResult);
                                 solverSubModel.ObjectiveFactor = 1.0;
-                                // Production-order material constraints of the order and its
-                                // includes are located in the material data set before the
-                                // sub-model is built from them.
-                                productionOrderCanOptimize.Includes.Append(productionOrderCanOptimize).SelectMany(x => x.MaterialConstraints).Where(x => x.IsProductionOrder).ForEach(_businessServices.MaterialDataSet.Locate);
                                 var solverColumns = solverInterface.BuildSubModel(solverModel,
                                   solverSubModel,
-                                  storageBinId: null,
+                                  mappedDimensionId: null,
                                   productionOrderCanOptimize,
-                                  relativeQuantity: false,
+                                  relative: false,
                                   absolutePrice: absolutePrice,
-                                  applyTolerance: true,
+                                  setPriceMainLevel: true,
                                   pricesCacheByCustomerSiteAndPriceListId: PricesCacheByCustomerSiteAndPriceListId(prices),
-                                  ingredientAnalysisValuesList: nutrientAnalysisResult,
-                                  toleranceOnTotalValue: toleranceOnTotal,
-                                  productionOrderCanOptimize.SwingUseConstraints,
-                                  evaporationNeedFactor: 1,
-                                  use: true,
-                                  useProductMinima: true,
-                                  upperBoundHasPriority: true,
-                                  active: null,
-                                  mainEntityTypedIds: optimizableProductionOrdersThatOccurMultipleTimes,
-                                  correspondingMainEntityTypedIds: equalCompositionsConstraintColumns,
-                                  formulaNoRelaxConstraints: formulaNoRelaxConstraints,
-                                  correspondingEntityTypedIdByMainEntityTypedId: productionOrderCanOptimize.Includes.ToDictionary(x => x.GetTypedId(),
-                                                                   x => x.CloneFromId == 0
-                                                                     ? x.GetTypedId()
-                                                                     : x.Type.CreateInstance<ProductionOrderCanOptimize>(x.CloneFromId).GetTypedId()).GetValueForKey
+                                  analysis: nutrientAnalysisResult,
+                                  toleranceOnTotal: toleranceOnTotal,
+                                  applySwingConstraints: productionOrderCanOptimize.SwingUseConstraints,
+                                  optimizableRecipesThatOccurMultipleTimes: optimizableProductionOrdersThatOccurMultipleTimes,
+                                  allSolverColumnsForIncludedRecipesThatOccurMultipleTimes: equalCompositionsConstraintColumns,
+                                  formulaNoRelaxConstraints: formulaNoRelaxConstraints
                                 );
 
                                 if (solverSubModel.Error != null)
@@ -641,10 +628,9 @@ public partial class ProductionOrdersOptimizer
                                 CreateLotQuantityConstraints(solverSubModel.SolverMatrix, solverModel.SubOptimal, totalQuantityWithEvaporation, allLotsById, globalLotColumnsById, lotConstraintByMaterialConstraintIdUsed);
                                 if (productionOrderMaterialConstraints.IsNotNullOrEmpty() || productionOrderConsolidatedMaterialConstraints.IsNotNullOrEmpty())
                                 {
-                                    // A column is matched to its lot only when the material id
-                                    // equals the main entity id. Other columns carry null for the
-                                    // lot.
-                                    var lotSolverColumns = globalLotColumnsById.SelectMany(x => x.Value, (_, x) => (x, x.MaterialConstraint.MaterialTypedId.Id == x.MaterialConstraint.MainEntityTypedId.Id ? allLotsById.GetValueForKey(x.MaterialConstraint.MaterialTypedId.Id) : null)).ToList();
+                                    // A column is matched to its lot only when its material is a
+                                    // lot. Other columns carry null for the lot.
+                                    var lotSolverColumns = globalLotColumnsById.SelectMany(x => x.Value, (_, x) => (x, x.MaterialConstraint.MaterialTypedId.IsLot() ? allLotsById.GetValueForKey(x.MaterialConstraint.MaterialTypedId.Id) : null)).ToList();
                                     if (productionOrderMaterialConstraints.IsNotNullOrEmpty())
                                     {
                                         // Plain material constraints only use raw lot columns,

@@ -182,7 +182,7 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                     {
                         // The total weight is subtracted from the lot's capacity, so the upper
                         // bound can be negative and leave no feasible amount.
-                        double availableQuantity = AvailableQuantity(lot.AvailableQuantity, subOptimal.MaximumPercentage, lotConstraint) - totalWeight;
+                        double availableQuantity = AvailableQuantity(lot.AvailableQuantity, null, lotConstraint) - totalWeight;
                         SolverTerm rawMaterialTerm = null;
                         allLotQuantity.Value.ForEach(variable =>
                         {

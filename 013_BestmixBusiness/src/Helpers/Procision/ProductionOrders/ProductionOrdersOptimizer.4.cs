@@ -290,132 +290,21 @@ public partial class ProductionOrdersOptimizer
                  productionOrderCanOptimize.Includes.Append(productionOrderCanOptimize).OfType<ProductionOrderCanOptimize>().Where(x => x.CloneFromId == 0).ToList())
         {
             var relative = productionOrderCanOptimizeCurrent != productionOrderCanOptimize && productionParameterConstraintsInIncludeName == BestmixProductionParameterConstraintsInInclude.InclPOProductBatchWeight.Name;
-            // Only the order itself sees every column. For an include in relative mode, only
-            // columns whose lot has ProductionOrderInputId equal to this order's id are kept;
-            // otherwise the include keeps the columns whose lot comes from elsewhere. Single
-            // throws if a column matches no lot or more than one lot.
+            // Only the order itself sees every column. An include keeps the columns whose entity
+            // tree (relative) or base tree contains its id, as for capacity and step constraints.
             var solverColumnsCurrent = productionOrderCanOptimizeCurrent == productionOrderCanOptimize
                 ? solverColumns
                 : relative
-                    ? solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.Code == x.Code).ProductionOrderInputId == productionOrderCanOptimize.Id).ToList()
-                    : solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.Code == x.Code).ProductionOrderInputId != productionOrderCanOptimize.Id).ToList();
+                    ? solverColumns.Where(x => x.EntityIdTree.Any(y => y.Item2.Id == productionOrderCanOptimizeCurrent.Id)).ToList()
+                    : solverColumns.Where(x => x.BaseIdTree.Any(y => y.Item2.Id == productionOrderCanOptimizeCurrent.Id)).ToList();
             productionOrderCanOptimizeCurrent.ProductionOrder.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints().Where(x => x.Use && x.ProductionMinimum > 0).ForEach(materialConstraint =>
             {
-                var materialTypedId = materialConstraint.MaterialTypedId;
-                var hasNumeratorConstraintExtraConstraint = materialConstraint.MaterialConstraintValuesIngredient.Any();
-                if (materialConstraint.IsIngredient)
-                {
-                    if (materialConstraint.ProductionMinimum == double.PositiveInfinity)
-                    {
-                        // For an ingredient, a variable is only created when the production
-                        // minimum is positive infinity. Finite ingredient minimums add nothing
-                        // here.
-                        const double activateForAmount = 99999;
-                        //only items having lot codes and found in model.Columns could be added, but should not throw an exception
-                        var q = model.ConstraintParameters.CountExt(x => !x.Minimum.IsNonBindingConstraint() && !x.Maximum.IsNonBindingConstraint());
-                        var lotCodes = lotIdToLinkedMaterialTypedIdMapper
-                            .Where(y => y.Value == materialConstraint.MaterialTypedId)
-                            .Select(y => lots.Single(x => x.Id == y.Key))
-                            .Select(x => new { LotCode = x.Code, Lot = x }).Distinct()
-                            .ToList();
-
-                        // Lot barcodes of the collected lots can appear as column codes too, so
-                        // they are matched the same way as lot codes.
-                        var barcodesOfLotCodes = (from barcode in lotCodes.SelectMany(x => x.Lot.Barcodes)
-                                                  join lotCodeFromBarecode in lotCodes on barcode.LinkedObjectId
-                                                      equals lotCodeFromBarecode.Lot.Id
-                                                  where barcode.IsLot
-                                                  select barcode).ToList();
-
-                        var solverColumnCounts = solverColumnsCurrent
-                            .CountExt(x => lotCodes.Any(lotCode => lotCode.LotCode == x.Code) || barcodesOfLotCodes.Any(barcode => barcode.Barcode == x.Code));
-
-                        // The activation amount is passed only when the material has ingredient
-                        // numerator values and at least one of its lot codes or barcodes is among
-                        // the current columns. Otherwise the variable gets 0.
-                        var activate = hasNumeratorConstraintExtraConstraint && solverColumnCounts > 0 ? activateForAmount : 0;
-                        var return1 = optimizer.SetVariable(q, $"ProductionMinimum PackId {materialConstraint.PackId}", materialConstraint.Id, 0, materialConstraint.ProductionMinimum, activate, null, true, materialConstraint.Use);
-                        if (materialConstraint.ConstraintTypeName == BestmixFormulaMaterialConstraintType.AmountRecipe.Name)
-                        {
-                            lotCodes.Select(x => x.LotCode).Concat(barcodesOfLotCodes.Select(x => x.Barcode)).Distinct().ForEach(x =>
-                                {
-                                    // In relative mode, a column must also be named "code orderId"
-                                    // for this include. That picks the include's own copy of a lot
-                                    // column.
-                                    var solverColumnCurrent = solverColumnsCurrent.GetFirstOrDefault(y => y.Code == x && (!relative || $"{x} {productionOrderCanOptimizeCurrent.Id}" == y.Name));
-                                    if (solverColumnCurrent is not null)
-                                    {
-                                        // The column index and the returned variable index are
-                                        // both 1-based, while the linear program category takes
-                                        // 0-based indexes.
-                                        subModel.LinearProgram.SetCategory(new[] { solverColumnCurrent.Index - 1 }, return1 - 1, LinearProgramItemType.NumeratorConstraintRecipeRestriction, solverColumnCurrent.Code, productionOrderCanOptimizeCurrent.ProductionOrder.Recipe.Code);
-                                    }
-                                }
-                            );
-                        }
-                    }
-                }
-                else
-                {
-                    var filteredLotIdToLinkedMaterialTypedIdMapper = lotIdToLinkedMaterialTypedIdMapper
-                        .Where(y => y.Value == materialConstraint.MaterialTypedId)
-                        .ToList();
-                    // For lot-linked materials, only lots whose min/max flag for the test factors
-                    // is 1 are kept. If none qualify, the full lot list is used, so the material
-                    // is never left without lots.
-                    if (materialConstraint.LinkedMaterialTypeName == nameof(Lot))
-                    {
-                        // because fictitious lots are not supported with this method due to missing column or combination of lot and clients, currently production minimum amounts are just not used, but in a more not configurable formula this could be used instead of the testfactor below.
-                        var filteredLotIdToLinkedMaterialTypedIdMapperTemp = filteredLotIdToLinkedMaterialTypedIdMapper
-                            .Where(x => 1 == productionOrderCanOptimize.GetMinMaxLowerUpperLimitFlag(
-                                model.SetAndConstraints.TestFactor,
-                                model.SetAndConstraints.TestFactorHcd,
-                                lots.Single(y =>
-                                        y.Id == x.Key &&
-                                        y.LinkedMaterialTypeName == nameof(Lot))
-                                    .BestmixSolverType)).ToList();
-                        if (filteredLotIdToLinkedMaterialTypedIdMapperTemp.Count > 0)
-                        {
-                            filteredLotIdToLinkedMaterialTypedIdMapper =
-                                filteredLotIdToLinkedMaterialTypedIdMapperTemp;
-                        }
-                    }
-
-                    // Only an infinite production minimum activates the variable with 99999; a
-                    // finite minimum gives an activation of 0.
-                    var activateForAmount = materialConstraint.ProductionMinimum == double.PositiveInfinity ? 99999 : 0;
-                    var q = model.ConstraintParameters.CountExt(x => !x.Minimum.IsNonBindingConstraint() && !x.Maximum.IsNonBindingConstraint());
-                    //only items having lot codes and found in model.Columns could be added, but should not throw an exception
-                    var lotCodes = filteredLotIdToLinkedMaterialTypedIdMapper
-                            .Where(y => y.Value == materialTypedId)
-                            .Select(y => lots.Single(x => x.Id == y.Key))
-                            .Select(x => new { LotCode = x.Code, Lot = x }).Distinct()
-                            .ToList();
-
-                    var barcodesOfLotCodes = (from barcode in lotCodes.SelectMany(x => x.Lot.Barcodes)
-                                              join lotCodeFromBarecode in lotCodes on barcode.LinkedObjectId
-                                                  equals lotCodeFromBarecode.Lot.Id
-                                              where barcode.IsLot
-                                              select barcode).ToList();
-
-                    var solverColumnCounts = solverColumnsCurrent
-                        .CountExt(x => lotCodes.Any(lotCode => lotCode.LotCode == x.Code) || barcodesOfLotCodes.Any(barcode => barcode.Barcode == x.Code));
-
-                    var activate = hasNumeratorConstraintExtraConstraint && solverColumnCounts > 0 ? activateForAmount : 0;
-                    var return1 = optimizer.SetVariable(q, $"ProductionMinimum PackId {materialConstraint.PackId}", materialConstraint.Id, 0, materialConstraint.ProductionMinimum, activate, null, true, materialConstraint.Use);
-                    if (materialConstraint.ConstraintTypeName == BestmixFormulaMaterialConstraintType.AmountRecipe.Name)
-                    {
-                        lotCodes.Select(x => x.LotCode).Concat(barcodesOfLotCodes.Select(x => x.Barcode)).Distinct().ForEach(x =>
-                        {
-                            var solverColumnCurrent = solverColumnsCurrent.GetFirstOrDefault(y => y.Code == x && (!relative || $"{x} {productionOrderCanOptimizeCurrent.Id}" == y.Name));
-                            if (solverColumnCurrent is not null)
-                            {
-                                subModel.LinearProgram.SetCategory(new[] { solverColumnCurrent.Index - 1 }, return1 - 1, LinearProgramItemType.NumeratorConstraintRecipeRestriction, solverColumnCurrent.Code, productionOrderCanOptimizeCurrent.ProductionOrder.Recipe.Code);
-                            }
-                        }
-                        );
-                    }
-                }
+                // The production minimum applies to the columns of the lots linked to this material.
+                var productionSolverColumns = solverColumnsCurrent.Where(x => x.MaterialConstraint != null && lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(x.MaterialConstraint.Id) == materialConstraint.MaterialTypedId).ToList();
+                if (productionSolverColumns.Any())
+                    optimizer.ApplyProductionMinimum(model, subModel, productionOrderCanOptimize, productionOrderCanOptimizeCurrent, null, solverColumnsCurrent, productionSolverColumns,
+                        materialConstraint.Minimum, materialConstraint.ConstraintType, SolverColumn.eConstraintAsBound.No, materialConstraint.ProductionMinimum!.Value,
+                        materialConstraint.Capacity, $"{materialConstraint.MaterialTypeName}{materialConstraint.Id}", "", relative, null);
             });
         }
     }

@@ -44,7 +44,7 @@ public partial class ProductionOrdersOptimizer
             productionOrderCanOptimizeCurrent.ProductionOrder.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints()
                 .Where(x => x is { Use: true, Capacity: > 0 }).ForEach(x =>
             {
-                optimizer.ApplyCapacity(model, subModel, productionOrderCanOptimize, productionOrderCanOptimizeCurrent, productionOrderCanOptimize.ProductionOrder.NrOfBatches, allSolverColumns: solverColumns, solverColumnsForCurrent: solverColumnsCurrent, capacity: x.Capacity!.Value, nameSuffix: $"{x.MaterialTypeName}{x.Id}", relative: relative, createExtraFormulaRowVariable: x.MakeAllBatchesSameQuantity);
+                optimizer.ApplyCapacity(model, subModel, productionOrderCanOptimize, productionOrderCanOptimizeCurrent, null, solverColumns, solverColumnsCurrent, x.Maximum, x.ConstraintType, SolverColumn.eConstraintAsBound.No, capacity: x.Capacity!.Value, name: $"{x.MaterialTypeName}{x.Id}", prefix: "", relative: relative, slackMaterialConstraintsDic: null);
             });
         }
     }

@@ -127,81 +127,17 @@ namespace Bestmix.Business.Helpers.Procision.ProductionOrders
                     // must be between the min and max constraints of the basematerial for the production order
                     // uoq = unit of quantity
                     var materialConstraint = productionOrderLotConstraintsDic[sameLinkedBaseMaterialLots.First().Lot.Id];
-                    // Three consecutive constraint indices are taken from the current count. The
-                    // flow and count ones are only filled when all batch counts are equal.
-                    var quantityConstraint = new SolverVariable(subModel.Constraints.Count) { IsConstraint = true };
-                    var flowConstraint = new SolverVariable(subModel.Constraints.Count + 1) { IsConstraint = true };
-                    var nrConstraint = new SolverVariable(subModel.Constraints.Count + 2) { IsConstraint = true };
                     SolverTerm quantitySum = null;
-                    SolverTerm flowSum = null;
-                    SolverTerm nrSum = null;
                     foreach (var (lot, columns) in sameLinkedBaseMaterialLots)
                     {
-                        // Filter duplicate columns with the same variable
-                        var filteredColumns = new Dictionary<SolverVariable, SolverColumn>(columns.Count);
-
-                        columns.ForEach(column =>
-                        {
-                            if (filteredColumns.TryGetValue(column.SolverVariable, out var value))
-                            {
-                                // With equal batch counts, Quantity feeds the flow sum per
-                                // variable, so only the linked quantity is merged. Otherwise both
-                                // are added up.
-                                if (allNrOfBatchesEqual)
-                                {
-                                    value.LinkedBaseMaterialQuantity += column.LinkedBaseMaterialQuantity;
-                                }
-                                else
-                                {
-                                    value.Quantity += column.Quantity;
-                                    value.LinkedBaseMaterialQuantity += column.LinkedBaseMaterialQuantity;
-                                }
-                                // A duplicate is folded into the first column kept for its
-                                // variable and is not added again.
-                                return;
-                            }
-
-                            filteredColumns.Add(column.SolverVariable, column);
-                        });
-
-                        // Create constraint for the filtered columns from different lots
-                        filteredColumns.Values.ForEach(column =>
-                        {
-                            // Example: linked quantity 5 with multiplier 2 gives 10, which must
-                            // lie within the order's min and max for this base material.
-                            var columnValue = column.LinkedBaseMaterialQuantity * column.Multiplier;
-                            solverMatrix.SetGtEntry(columnValue, column.Row, materialConstraint.Min);
-                            solverMatrix.SetLtEntry(columnValue, column.Row, materialConstraint.Max);
-                            quantitySum += columnValue * column.SolverVariable;
-                            if (allNrOfBatchesEqual)
-                            {
-                                flowSum += column.Quantity * column.SolverVariable;
-                                nrSum += column.SolverVariable;
-                            }
-                            // Each column's linked quantity in its row must equal the quantity of
-                            // the lot it came from.
-                            solverMatrix.SetEqEntry(column.LinkedBaseMaterialQuantity, column.Row, lot.Quantity);
-                        });
+                        // Filter duplicate columns with the same variable: a duplicate is not added
+                        // again.
+                        var filteredColumns = new Dictionary<SolverVariable, SolverColumn>();
+                        columns?.ForEach(column => filteredColumns.TryAdd(column.SolverVariable, column));
+                        filteredColumns.Values.ForEach(column => SolverTerm.Add(ref quantitySum, column.SolverVariable));
                     }
 
-                    // The group's weighted sum must be at least the total order weight.
-                    solverMatrix.SetEqEntry(1, quantityConstraint, totalWeight);
-                    solverMatrix.SetLtEntry(1, quantityConstraint, quantitySum);
-
-                    // Without equal batch counts the flow and batch count constraints make no
-                    // sense, so the group ends here.
-                    if (!allNrOfBatchesEqual)
-                    {
-                        return;
-                    }
-
-                    solverMatrix.SetEqEntry(1, flowConstraint, nrOfBatches);
-                    // The flow sum must be at least totalWeight times the shared number of
-                    // batches, and the variables together must reach nrOfBatches.
-                    solverMatrix.SetGtEntry(totalWeight, quantityConstraint, flowSum);
-
-                    solverMatrix.SetEqEntry(1, nrConstraint, nrOfBatches);
-                    solverMatrix.SetLtEntry(1, nrConstraint, nrSum);
+                    solverMatrix.AddConstraint($"|FifoFefo|{sameLinkedBaseMaterialLots.First().Lot.LinkedBaseMaterialTypedId}|", materialConstraint.Minimum <= quantitySum <= materialConstraint.Maximum);
                 });
         }
 

@@ -71,7 +71,7 @@ public static class ForeignKeyFilterEvaluator
       case nameof(Formula.Customer) when formula is Recipe recipe:
         recipeIsIncluded = Evaluate(filter, recipe.CustomerId);
         break;
-      case nameof(Product.CompendiumRule) when formula is Product product:
+      case nameof(QueryProperty.CompendiumRule) when formula is Product product:
         recipeIsIncluded = CompendiumRuleIdsInProductMaster(filter, product.UsedCompendiumRuleIds);
         break;
       default:

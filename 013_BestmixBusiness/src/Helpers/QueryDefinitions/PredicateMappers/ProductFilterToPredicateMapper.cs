@@ -21,7 +21,7 @@ public static class ProductFilterToPredicateMapper
   {
     // queryAsEmpty is passed only to the numeric-style evaluators; it decides whether a formula
     // lacking the value counts as "empty" or is compared as if the value were 0.
-    var predicate = FilterGroupToPredicateMapper.ToPredicate(
+    var predicate = FilterGroupToPredicateMapper.ToPredicate<Formula>(
       filter.FilterGroup,
       (formula, filterClause) => filterClause switch
       {

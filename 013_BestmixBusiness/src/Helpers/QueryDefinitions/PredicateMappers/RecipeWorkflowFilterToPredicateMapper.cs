@@ -18,7 +18,7 @@ public static class RecipeWorkflowFilterToPredicateMapper
   {
     // queryAsEmpty has the same meaning as in the product mapper and reaches only the numeric
     // parameter evaluators.
-    var predicate = FilterGroupToPredicateMapper.ToPredicate(
+    var predicate = FilterGroupToPredicateMapper.ToPredicate<Recipe>(
       filter.FilterGroup,
       (formula, filterClause) => filterClause switch
       {

@@ -696,7 +696,7 @@ namespace Bestmix.Business.Helpers
                                             ? new HierarchicalCompositionItem(recipeDeclarationInput.MaterialTypedId, recipeDeclarationInput.ConsolidationParent, recipeDeclarationInput.DeclarationIngredientId)
                                             : null;
                                         var declarationCategoryTypedId = NorrorelTypedId.Create(BestmixDomainType.DeclarationCategory.Name, ingredientDeclaration.DefaultCategoryId);
-                                        var parent = new HierarchicalCompositionItem(declarationCategoryTypedId, declarationIngredientConsolidationParent ?? recipeDeclarationInput.ConsolidationParent);
+                                        var parent = new HierarchicalCompositionItem(declarationCategoryTypedId, declarationIngredientConsolidationParent ?? recipeDeclarationInput.ConsolidationParent, null);
 
                                         row.Parent = parent;
                                     }

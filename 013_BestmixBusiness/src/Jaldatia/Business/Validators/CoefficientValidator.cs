@@ -26,7 +26,7 @@ namespace Bestmix.Business.Validators
             var functionCoefficientWithCode = await CanExecuteApiFunction.ExecuteFunction(
                     ApiFunction.GetCoefficientByEquationCode,
                     new Coefficient(),
-                    argument: new FunctionArgument { String = entity.EquationCode });
+                    functionArgument: new FunctionArgument { String = entity.EquationCode });
 
             // A match is a conflict only if it is a different coefficient, so saving an existing
             // coefficient unchanged keeps its own code valid.

@@ -9,6 +9,6 @@ public class UnitValidator : Validator<Unit>
     {
         AddDefaultRules();
         // A zero factor is rejected, though negative factors pass this rule.
-        AddRule(x => x.Factor, x => x.Factor != 0, Bestmix.Domain.TranslateTokens.BestmixToken.FactorCannotBeZero);
+        AddRule(x => x.Factor, x => x.Factor != 0, new Norrorel.Framework.Core.TokenWithParameters(Bestmix.Domain.TranslateTokens.BestmixToken.FactorCannotBeZero));
     }
 }

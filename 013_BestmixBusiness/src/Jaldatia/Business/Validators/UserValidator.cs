@@ -19,8 +19,8 @@ public class UserValidator : Validator<User>
         AddDefaultRules();
 
         // The user's Code must be a valid e-mail address, so an empty Code fails.
-        AddRule(x => x.Code, x => ValidationHelper.IsEmailValid(x.Code), BestmixToken.ErrMsg_InvalidEmail);
-        AddRule(x => x.Name, x => x.Name.IsNotNullOrEmpty(), NorrorelTranslateToken.RequiredValue);
+        AddRule(x => x.Code, x => ValidationHelper.IsEmailValid(x.Code), new TokenWithParameters(BestmixToken.ErrMsg_InvalidEmail));
+        AddRule(x => x.Name, x => x.Name.IsNotNullOrEmpty(), new TokenWithParameters(NorrorelTranslateToken.RequiredValue));
     }
     
     /// <summary>

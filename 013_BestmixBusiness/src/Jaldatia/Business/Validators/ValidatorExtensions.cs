@@ -33,9 +33,9 @@ public static class ValidatorExtensions
     {
         return validator
             .AddRule("Email", entity => string.IsNullOrWhiteSpace(entity.Email) || ValidationHelper.IsEmailValid(entity.Email),
-                BestmixToken.ErrMsg_InvalidEmail)
+                new TokenWithParameters(BestmixToken.ErrMsg_InvalidEmail))
             .AddRule("RepresentativeEmail", entity => string.IsNullOrWhiteSpace(entity.RepresentativeEmail) || ValidationHelper.IsEmailValid(entity.RepresentativeEmail),
-                BestmixToken.ErrMsg_InvalidEmail);
+                new TokenWithParameters(BestmixToken.ErrMsg_InvalidEmail));
     }
     
     /// <summary>
@@ -52,14 +52,14 @@ public static class ValidatorExtensions
         // The lambda reads the entity's parameter values when the rule runs, while allParameters
         // is the list passed in when the rule was added.
         Func<T, bool> validationFunc = entity => AreParameterValueMaxLengthsValid(getParameterValues(entity), allParameters);
-        return validator.AddRule(fieldName, validationFunc, NorrorelTranslateToken.MaxLengthExceeded);
+        return validator.AddRule(fieldName, validationFunc, new TokenWithParameters(NorrorelTranslateToken.MaxLengthExceeded));
     }
 
     /// <summary>
     /// Returns false as soon as one text value, or one language entry of a multi-language value, is
     /// longer than 2000 characters, so a value of exactly 2000 passes.
     /// </summary>
-    public static bool AreParameterValueMaxLengthsValid(IList<IHasParameterValue> parameterValues, IList<ListParameter> allParameters)
+    public static bool AreParameterValueMaxLengthsValid(this IList<IHasParameterValue> parameterValues, IList<ListParameter> allParameters)
     {
         // ToDictionary throws if allParameters holds two entries with the same Id.
         var allParametersById = allParameters.ToDictionary(x => x.Id);

@@ -6,17 +6,15 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Bestmix.Business.Calculation;
 using Bestmix.Business.Framework;
-using Bestmix.Business.Helpers.CalculationVisualPriceFunctions;
-using Bestmix.Business.Helpers.DomainUsageInAssortments;
 using Bestmix.Business.Helpers.Procision.ProductionOrders;
 using Bestmix.Business.Helpers.UnitConverter;
 using Bestmix.Domain;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Dtos.Procision.Rows;
-using Bestmix.Domain.Dtos.Procision.ProcisionValuation;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.FunctionArguments.ProductionOrderProjects;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -43,10 +41,10 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
     // Otherwise, we have the light weight algorithm for when switching the load-plan
     FunctionResponse response = Check.PreCondition(BusinessServices.Context is null, "SharedFunction ProductionOrderProjectMaterialTableUpdate needs a BusinessServices.Context");
 
-    // A null Entity also leaves synced null. The early return is taken only when synced is null
+    // A missing argument leaves synced null. The early return is taken only when synced is null
     // and the context is not a client context, and then the response from the precondition check
     // is returned.
-    bool? synced = Entity?.Synced;
+    bool? synced = args.Json?.FromJson<ProductionOrderProjectBuildConsolidatedMaterialOverviewRowsArg>()?.Synced;
     if (synced is null && BusinessServices.Context is not INorrorelClientContext context)
       return response;
 
@@ -69,12 +67,10 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
         Dictionary<int, ProductionOrderMaterialNodeData> productionOrderDataByNodeId = sharedState.ProductionOrdersRelatedData.ProductionOrderDataByNodeIdByMainProductionOrderId[productionOrder.Id];
         foreach (NorrorelTypedId materialTypedId in requiresMaterial.MaterialTypedIds) {
           var row = new ProductionOrderProjectConsolidatedMaterialsOverviewRow(productionOrder, materialTypedId);
-          // Before the project reaches ProductionOrdersValued, a draft value stored for the
-          // material's typed id wins. Otherwise, or when no draft value exists, the node values of
-          // every tree node carrying that typed id are summed, with missing values taken as 0. For
-          // example, nodes holding 2, null and 5 give 7.
-          var visualAllocatedQuantity = (double?)(base.Entity.StateIndex < ProductionOrderProjectState.ProductionOrdersValued ? base.Entity.DraftSettings.VisualAllocatedQuantityByLotTypedId?.TryGetValue(materialTypedId) : null) ?? parentProductionOrderMaterialTree.GetNodeIdsForTypedId(materialTypedId).Sum(nodeId => productionOrderDataByNodeId[nodeId].VisualAllocatedQuantity ?? 0);
-          row.VisualAllocatedQuantity = visualAllocatedQuantity;
+          // The node values of every tree node carrying the material's typed id are summed, with
+          // missing values taken as 0. For example, nodes holding 2, null and 5 give 7.
+          var visualAllocatedQuantity = parentProductionOrderMaterialTree.GetNodeIdsForTypedId(materialTypedId).Sum(nodeId => productionOrderDataByNodeId[nodeId].VisualAllocatedQuantity ?? 0);
+          row.AllocatedQuantity = visualAllocatedQuantity;
           row.VisualMinimum = convertUnit.ConvertValueFromBaseToUnitSystem(requiresMaterial.Minimum);
           row.VisualMaximum = convertUnit.ConvertValueFromBaseToUnitSystem(requiresMaterial.Maximum);
           // VisualPriceOnProduct is whatever the row constructor set; it is converted in place, so
@@ -86,8 +82,8 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
       else {
         // The trees and lots needed here are only loaded on the server. On a client the whole call
         // ends at this point, including rows already collected.
-        if (BusinessServices.Context is not IServerContext serverContext)
-          return response.WithJson("Consolidating complex productions only works on server, since all trees and all lots etc are loaded on the server.");
+        if (BusinessServices.Context is not INorrorelServerContext serverContext)
+          return response.WithString("Consolidating complex productions only works on server, since all trees and all lots etc are loaded on the server.");
 
         var projectMaterial = materials.GetValueForKey(requiredDomainOrProductionOrderTypedId);
 
@@ -101,21 +97,11 @@ public class ProductionOrderProjectBuildConsolidatedMaterialOverviewRows : Bestm
           continue;
         }
 
-        // An explicit assortment id is looked up first among the loaded assortments, then among
-        // the paper assortments. Without an id, the first paper assortment is used, or null if
-        // there is none.
-        Assortment targetAssortment = requiresMaterial.AssortmentId.HasValue
-          ? (sharedState.AssortmentsById.GetValueForKey(requiresMaterial.AssortmentId.Value) ?? sharedState.ProductionOrderProjectRelatedData.RelevantPaperAssortmentForMaterials.GetValueForKey(requiresMaterial.AssortmentId.Value))
-          : sharedState.ProductionOrderProjectRelatedData.RelevantPaperAssortmentForMaterials.Values.FirstOrDefault();
-        PropertyValueAtDateComposition targetAssortmentPropertyValue = sharedState.ProductionOrderProjectRelatedData.RelevantPropertyValueAtDateForAssortment.GetValueForKey(requiresMaterial.AssortmentId);
-
-        CalculationWarningReporter calculationWarningReporter = new CalculationWarningReporter(BusinessServices, CalculationType.VisualMultiblendCalculation, (calculationTask, message) => SendMessage(serverContext, calculationTask, message));
-        var priceFunctions = new VisualPriceFunctions(serverContext);
-
-        decimal price = priceFunctions.CalculateBasisDockPrice(materialTypedId: requiredDomainOrProductionOrderTypedId, calculationWarningReporter.WarningAdder, null, targetAssortment, targetAssortmentPropertyValue, sharedState.LotsById).VisualPrice;
-        // Here NumberOfLots is used as allocated quantity, minimum and maximum alike, and none of
-        // these are unit-converted; only the price is.
-        var row = new ProductionOrderProjectConsolidatedMaterialsOverviewRow(-1, requiredDomainOrProductionOrderTypedId, visualAllocatedQuantity: (double)projectMaterial.NumberOfLots, visualMinimum: projectMaterial.NumberOfLots, visualMaximum: projectMaterial.NumberOfLots, visualPriceOnProduct: convertUnit.ConvertValueFromBaseToUnitSystem(price));
+        // The price is the average visual price on product of the involved lots that have one.
+        double? price = involvedLots.Select(lotId => sharedState.LotVisualPriceOnProductByLotId.GetValueForKey(lotId)).Average();
+        // Here the number of involved lots is used as allocated quantity, minimum and maximum
+        // alike, and none of these are unit-converted; the lot prices are visual already.
+        var row = new ProductionOrderProjectConsolidatedMaterialsOverviewRow(-1, requiredDomainOrProductionOrderTypedId, visualAllocatedQuantity: involvedLots.Count, visualMinimum: involvedLots.Count, visualMaximum: involvedLots.Count, visualPriceOnProduct: price);
         rows.Add(row);
       }
     }

@@ -177,15 +177,15 @@ public static class QueryDefinitionCompleteHelper
     /// saved query definition.
     /// </summary>
     private static bool ValidateRecipeIngredientFormulaFiltersAreComplete(List<IFilterClause> filterClauses)
-	    => filterClauses.OfType<IngredientFormulaFilter>().Where(x => x.FormulaDomainTypeName == nameof(BestmixFormulaDomainType.Recipe)).All(x => x.FormulaDomainTypeName != null && x.OperatorName != null &&
-	                                                                                    (x.CompositionTypeName == nameof(BestmixCompositionType.Composition) || x.CompositionTypeName == nameof(BestmixCompositionType.ConsolidatedComposition)) && (x.IngredientFormulaQueryTypeName == nameof(EntitiesSelectedQueryType.All) || x.FormulaIds.IsNotNullOrEmpty() || x.QueryDefinitionId.HasValue));
+	    => filterClauses.OfType<IngredientFormulaFilter>().Where(x => x.FormulaDomainTypeName == nameof(QueryProperty.Recipe)).All(x => x.FormulaDomainTypeName != null && x.OperatorName != null &&
+	                                                                                    (x.CompositionTypeName == nameof(QueryProperty.Composition) || x.CompositionTypeName == nameof(QueryProperty.ConsolidatedComposition)) && (x.IngredientFormulaQueryTypeName == nameof(EntitiesSelectedQueryType.All) || x.FormulaIds.IsNotNullOrEmpty() || x.QueryDefinitionId.HasValue));
 
     /// <summary>
     /// Ration-domain formula filters use the same selection rule as recipe ones, but their
     /// composition type is not checked. Filters of any other domain type pass both checks.
     /// </summary>
     private static bool ValidateRationIngredientFormulaFiltersAreComplete(List<IFilterClause> filterClauses)
-	    => filterClauses.OfType<IngredientFormulaFilter>().Where(x => x.FormulaDomainTypeName == nameof(BestmixFormulaDomainType.Ration)).All(x => x.FormulaDomainTypeName != null && x.OperatorName != null &&
+	    => filterClauses.OfType<IngredientFormulaFilter>().Where(x => x.FormulaDomainTypeName == nameof(QueryProperty.Ration)).All(x => x.FormulaDomainTypeName != null && x.OperatorName != null &&
 	                                                                                    (x.IngredientFormulaQueryTypeName == nameof(EntitiesSelectedQueryType.All) || x.FormulaIds.IsNotNullOrEmpty() || x.QueryDefinitionId.HasValue));
 
     /// <summary>

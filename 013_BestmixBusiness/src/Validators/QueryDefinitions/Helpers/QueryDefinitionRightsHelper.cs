@@ -379,7 +379,7 @@ public class QueryDefinitionRightsHelper
 		bool hasAccessToAllSites = _permissions.HasDataPermissionForAll(sites, EntityPermission.Read);
 		// A site must pass both the general view check and the view check on the ingredient
 		// production property keyed by SiteId.
-		bool hasAccessToAllSitePermissions = _permissions.CheckForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientProductionProperty, "SiteId", EntityPermission.Read);
+		bool hasAccessToAllSitePermissions = _permissions.CheckForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientProductionProperty, "SiteId", EntityPermission.Read, null);
 		return hasAccessToAllSites && hasAccessToAllSitePermissions;
 	}
 

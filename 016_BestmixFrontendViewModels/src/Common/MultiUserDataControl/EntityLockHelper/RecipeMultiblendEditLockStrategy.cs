@@ -66,7 +66,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 			// The formula is put first, followed by its sub-recipes, so the whole blend is locked
 			// as one group, or the dialog is shown.
 			var idsToLock = new[] { formula.GetTypedId() }
-				.Concat(formula.GetSubRecipeIdsToLock(addPreferedSubrecipesFrozen: false))
+				.Concat(formula.GetSubRecipeIdsToLock(includeFixed: false))
 				.ToList();
 
 			var lockResult = await this._entityLockHelper.AddLocksToGroupOrShowMdcWithViewMode(EntityLockActionType.EditingProject,
@@ -88,7 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 		Task<LockResult> IFormulaEditLockStrategy.AddLocksToGroupOrShowMdc(EntityLockActionType action, Formula formula, INorrorelViewModel dialogOwner)
 		{
 			var idsToLock = new[] { formula.GetTypedId() }
-					.Concat(formula.GetSubRecipeIdsToLock(addPreferedSubrecipesFrozen: false))
+					.Concat(formula.GetSubRecipeIdsToLock(includeFixed: false))
 					.ToList();
 
 			return this._entityLockHelper.AddLocksToGroupOrShowMdc(action, idsToLock, dialogOwner, true);

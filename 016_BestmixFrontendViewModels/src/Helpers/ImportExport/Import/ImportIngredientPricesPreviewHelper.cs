@@ -69,12 +69,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import
 
             grid.AddFieldLabel(BestmixToken.Field_Unit, x => x.DisplayUnit);
 
-            grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.Value, isReadonly: false, numericDecimals: _priceValuesDecimals);
-            grid.AddFieldNumeric(BestmixToken.Field_NewPrice, x => x.NewValue, isReadonly: false, numericDecimals: _priceValuesDecimals);
-            grid.AddFieldNumeric(BestmixToken.Field_Difference, x => x.Difference, isReadonly: false, numericDecimals: _priceValuesDecimals);
+            grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.Value, isEditable: true, numberOfDecimals: _priceValuesDecimals);
+            grid.AddFieldNumeric(BestmixToken.Field_NewPrice, x => x.NewValue, isEditable: true, numberOfDecimals: _priceValuesDecimals);
+            grid.AddFieldNumeric(BestmixToken.Field_Difference, x => x.Difference, isEditable: true, numberOfDecimals: _priceValuesDecimals);
             // All four numeric columns share the user's price decimals, including the percentage
             // column.
-            grid.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.DifferencePercentage, isReadonly: false, numericDecimals: _priceValuesDecimals);
+            grid.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.DifferencePercentage, isEditable: true, numberOfDecimals: _priceValuesDecimals);
 
             // Column layout is stored per user under the preview-import key, separate from other
             // price list grids.

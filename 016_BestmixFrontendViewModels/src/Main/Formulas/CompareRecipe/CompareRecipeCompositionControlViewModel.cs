@@ -119,7 +119,7 @@ public class CompareRecipeCompositionControlViewModel : CompareRecipeTabViewMode
 
         // ── Empty band: Code, Description, ExtendedDesc, Site, Customer, Version,
         //    Status, TargetVersion ──────────────────────────────────────────
-        ctx.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image, rightAlignedWidth: null);
+        ctx.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image, forcePosition: null);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
         ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.Site);

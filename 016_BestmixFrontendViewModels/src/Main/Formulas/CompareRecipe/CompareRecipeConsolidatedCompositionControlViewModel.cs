@@ -246,33 +246,33 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             {
                 // Each call adds one condition to the same filter. For each visible band, both the
                 // source and the target values are checked.
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualAmountAbsoluteMain);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualAmountAbsoluteMain);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualAmountAbsoluteMain);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualAmountAbsoluteMain);
             }
             if (IsPercentBatchVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualAmountPercentageMain);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualAmountPercentageMain);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualAmountPercentageMain);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualAmountPercentageMain);
             }
             if (IsMinimumVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualMinimum);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualMinimum);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualMinimum);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualMinimum);
             }
             if (IsMaximumVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualMaximum);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualMaximum);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualMaximum);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualMaximum);
             }
             if (IsLowerLimitVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualLowerLimit);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualLowerLimit);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualLowerLimit);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualLowerLimit);
             }
             if (IsUpperlimitVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.SourceVisualUpperLimit);
-                FilterOutZeroAndNullValues(filter, exp: x => x.TargetVisualUpperLimit);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.SourceVisualUpperLimit);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.TargetVisualUpperLimit);
             }
         }
         else if (compareRecipeFilterOption == BestmixCompareRecipeFilter.WithDifference.Name)
@@ -281,27 +281,27 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             {
                 // In difference mode only the absolute difference columns are checked. The
                 // percentage difference columns never take part in filtering.
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualAmountAbsoluteMainDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualAmountAbsoluteMainDifference);
             }
             if (IsPercentBatchVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualAmountPercentageMainDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualAmountPercentageMainDifference);
             }
             if (IsMinimumVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualMinimumDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualMinimumDifference);
             }
             if (IsMaximumVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualMaximumDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualMaximumDifference);
             }
             if (IsLowerLimitVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualLowerLimitDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualLowerLimitDifference);
             }
             if (IsUpperlimitVisible)
             {
-                FilterOutZeroAndNullValues(filter, exp: x => x.VisualUpperLimitDifference);
+                FilterOutZeroAndNullValues(filter, valueField: x => x.VisualUpperLimitDifference);
             }
         }
 

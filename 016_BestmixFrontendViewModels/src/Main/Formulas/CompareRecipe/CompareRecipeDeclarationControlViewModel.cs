@@ -123,9 +123,9 @@ public class CompareRecipeDeclarationControlViewModel : CompareRecipeDeclaration
 		ctx.GridBands.Add(declarationGridBand);
 
 		ctx.AddFieldLabelRichText(
-			label: NorrorelTranslateToken.Field_Description,
-			expression: x => x.Description,
-			defaultTextStyle: NorrorelTextStyle.Bold
+			headerToken: NorrorelTranslateToken.Field_Description,
+			fieldBindingPath: x => x.Description,
+			richTextStyle: NorrorelTextStyle.Bold
 		).WithApplyRichTextStyle(NorrorelTextStyle.Bold)
 			.WithIsHighlighted<CompareRecipeDeclarationRow>(x => x.FullAllergenHighlight)
 			.WithIsOneWayBinding(true) // Set the one-way binding after applying the highlight, since highlights are actually red background cells (and not a render of richtext value with html)
@@ -528,12 +528,12 @@ public class CompareRecipeDeclarationControlViewModel : CompareRecipeDeclaration
 		// on the target column sets them apart. priorityId is captured per call, so each column
 		// reads its own key.
 		var sourcePriorityColumn = ctx.AddFieldVariableType(
-			columnNameIdentifier: PriorityColumnNameIdentifier,
-			label: BestmixToken.Field_PriorityWithId.WithParams(priorityId),
-			valueFunction: x => x.SourcePriorities[priorityId].Value,
-			dataTypeFunction: x => x.SourcePriorities[priorityId].DataType,
-			referencedDomainObjectFunction: null,
-			numberOfDecimalsFunction: x => x.SourcePriorities[priorityId].NumberOfDecimals);
+			name: PriorityColumnNameIdentifier,
+			headerToken: BestmixToken.Field_PriorityWithId.WithParams(priorityId),
+			fieldBindingPath: x => x.SourcePriorities[priorityId].Value,
+			typeBindingPath: x => x.SourcePriorities[priorityId].DataType,
+			listValuesBindingPath: null,
+			numberOfDecimalsBindingPath: x => x.SourcePriorities[priorityId].NumberOfDecimals);
 
 		// Explicitly disabling AllowMoving and Sortable due to bug with updates in UI.
 		sourcePriorityColumn.IsSortable = false;
@@ -541,12 +541,12 @@ public class CompareRecipeDeclarationControlViewModel : CompareRecipeDeclaration
 		sourcePriorityColumn.Band = _priorityGridBand;
 
 		var targetPriorityColumn = ctx.AddFieldVariableType(
-			columnNameIdentifier: PriorityColumnNameIdentifier,
-			label: BestmixToken.Field_PriorityWithId.WithParams(priorityId),
-			valueFunction: x => x.TargetPriorities[priorityId].Value,
-			dataTypeFunction: x => x.TargetPriorities[priorityId].DataType,
-			referencedDomainObjectFunction: null,
-			numberOfDecimalsFunction: x => x.TargetPriorities[priorityId].NumberOfDecimals);
+			name: PriorityColumnNameIdentifier,
+			headerToken: BestmixToken.Field_PriorityWithId.WithParams(priorityId),
+			fieldBindingPath: x => x.TargetPriorities[priorityId].Value,
+			typeBindingPath: x => x.TargetPriorities[priorityId].DataType,
+			listValuesBindingPath: null,
+			numberOfDecimalsBindingPath: x => x.TargetPriorities[priorityId].NumberOfDecimals);
 
 		// Explicitly disabling AllowMoving and Sortable due to bug with updates in UI.
 		targetPriorityColumn.IsSortable = false;

@@ -2299,11 +2299,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
             
             // Validity is forced, so missing required fields are marked before the checks below
             // return early.
-            IngredientPricelistFormContext.CalculateValidity(force: true);
-            TargetRecipeFormContext.CalculateValidity(force: true);
-            TargetProductFormContext.CalculateValidity(force: true);
-            TargetVersionFormContext.CalculateValidity(force: true);
-            TargetDimensionsFormContext.CalculateValidity(force: true);
+            IngredientPricelistFormContext.CalculateValidity(validateRequired: true);
+            TargetRecipeFormContext.CalculateValidity(validateRequired: true);
+            TargetProductFormContext.CalculateValidity(validateRequired: true);
+            TargetVersionFormContext.CalculateValidity(validateRequired: true);
+            TargetDimensionsFormContext.CalculateValidity(validateRequired: true);
 
             // What to show?
             if (IsTargetRecipeOrProduct)

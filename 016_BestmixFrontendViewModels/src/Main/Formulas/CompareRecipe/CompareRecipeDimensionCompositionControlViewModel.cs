@@ -508,10 +508,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     // keeps its path to the root. This term repeats for every visible column, and
                     // repeating it does not change the OR result.
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     // Adds the terms that keep a row whose source value is neither zero nor null.
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualAmountAbsoluteMain);
@@ -519,123 +519,123 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     // Keeps the row when any compared dimension has a value, even if the source
                     // recipe has none.
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetAbsoluteMain,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetAbsoluteMain,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsPercentBatchVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualAmountPercentageMain);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetPercentageMain,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetPercentageMain,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsMinimumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualMinimum);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetMinimum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetMinimum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsMaximumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualMaximum);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetMaximum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetMaximum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                 }
                 if (IsLowerLimitVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualLowerLimit);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetLowerLimit,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetLowerLimit,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsUpperlimitVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualUpperLimit);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetUpperLimit,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetUpperLimit,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsSwingMinimumVisible)
                 {
                     newFilter.AddFilterField(
-                       norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                       selector: x => x.IsValuesParentShown,
-                       operatorToUse: NorrorelFilterOperator.Equal,
-                       values: true);
+                       andOr: NorrorelBooleanOperator.OrOperator,
+                       filterProperty: x => x.IsValuesParentShown,
+                       operation: NorrorelFilterOperator.Equal,
+                       filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualSwingMinimum);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetSwingMinimum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetSwingMinimum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
                 if (IsSwingMaximumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsValuesParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsValuesParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     FilterOutZeroAndNullValues(newFilter, x => x.SourceCompositionValue.VisualSwingMaximum);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyTargetSwingMaximum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyTargetSwingMaximum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
             }
             else if (compareRecipeFilterOption == BestmixCompareRecipeFilter.WithDifference.Name)
@@ -645,121 +645,121 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     // In the difference mode only the difference flags count. The source value
                     // itself does not keep a row.
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceAbsoluteMain,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceAbsoluteMain,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsPercentBatchVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceAbsoluteMain,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceAbsoluteMain,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsMinimumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceMinimum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceMinimum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsMaximumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceMaximum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceMaximum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsLowerLimitVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceLowerLimit,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceLowerLimit,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsUpperlimitVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceUpperLimit,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceUpperLimit,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsSwingMinimumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceSwingMinimum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceSwingMinimum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
 
                 if (IsSwingMaximumVisible)
                 {
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.IsDifferenceParentShown,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.IsDifferenceParentShown,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
 
                     newFilter.AddFilterField(
-                        norrorelBooleanOperator: NorrorelBooleanOperator.OrOperator,
-                        selector: x => x.HasAnyDifferenceSwingMaximum,
-                        operatorToUse: NorrorelFilterOperator.Equal,
-                        values: true);
+                        andOr: NorrorelBooleanOperator.OrOperator,
+                        filterProperty: x => x.HasAnyDifferenceSwingMaximum,
+                        operation: NorrorelFilterOperator.Equal,
+                        filterValue: true);
                 }
             }
 

@@ -142,7 +142,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
         var bandMaterial = new NorrorelGridBand(NorrorelTranslateToken.NullToken).WithAllowMoving(true);
         ctx.GridBands.Add(bandMaterial);
 
-        ctx.AddFieldLabelRichText(NorrorelTranslateToken.Field_Description, x => x.Description, NorrorelTextStyle.Bold).WithApplyRichTextStyle(NorrorelTextStyle.Bold).WithIsHighlighted(x => x.FullAllergenHighlight).WithIsOneWayBinding(true).WithBand(bandMaterial);
+        ctx.AddFieldLabelRichText(NorrorelTranslateToken.Field_Description, x => x.Description, NorrorelTextStyle.Bold).WithApplyRichTextStyle(NorrorelTextStyle.Bold).WithIsHighlighted<CompareRecipeDimensionDeclarationRow>(x => x.FullAllergenHighlight).WithIsOneWayBinding(true).WithBand(bandMaterial);
 
         var bandValue = new NorrorelGridBand(NorrorelTranslateToken.Field_Value).WithAllowMoving(true).WithIsDynamic(true).WithDynamicIsVisible(() => IsValueVisible);
         ctx.GridBands.Add(bandValue);
@@ -320,7 +320,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
                                                                                                                       .WithDynamicIsVisible(() => IsPriorityBandVisible);
                 ctx.GridBands.Add(bandPriority);
                 //source value
-                ctx.AddFieldVariableType(PriorityColumnNameIdentifier, ViewModelHelper.SourceHeaderToken, x => x.SourceDeclarationValue.Priorities[priorityId].Value, x => x.SourceDeclarationValue.Priorities[priorityId].DataType, decimalPlacesResolver: x => x.SourceDeclarationValue.Priorities[priorityId].NumberOfDecimals).WithIsSortable(false).WithAllowMoving(false).WithBand(bandPriority);
+                ctx.AddFieldVariableType(PriorityColumnNameIdentifier, ViewModelHelper.SourceHeaderToken, x => x.SourceDeclarationValue.Priorities[priorityId].Value, x => x.SourceDeclarationValue.Priorities[priorityId].DataType, listValuesBindingPath: x => x.SourceDeclarationValue.Priorities[priorityId].NumberOfDecimals).WithIsSortable(false).WithAllowMoving(false).WithBand(bandPriority);
 
                 // Called after every added field so the grid picks up the column changes.
                 ctx?.ForceGridFieldChange.Invoke();
@@ -328,7 +328,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
                 foreach (ListDimension dimension in ViewModelHelper.Dimensions)
                 {
                     NorrorelTranslateToken dimensionDescriptionToken = $"{dimension.Code} - {dimension.DescriptionText}".AsToken();
-                    ctx.AddFieldVariableType(PriorityColumnNameIdentifier, dimensionDescriptionToken, x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].Value, x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].DataType, decimalPlacesResolver: x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].NumberOfDecimals).WithIsSortable(false).WithAllowMoving(false).WithHeaderImage(BestmixImage.CompareReport).WithBand(bandPriority);
+                    ctx.AddFieldVariableType(PriorityColumnNameIdentifier, dimensionDescriptionToken, x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].Value, x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].DataType, listValuesBindingPath: x => x.TargetDeclarationValues[dimension.Id].Priorities[priorityId].NumberOfDecimals).WithIsSortable(false).WithAllowMoving(false).WithHeaderImage(BestmixImage.CompareReport).WithBand(bandPriority);
                     ctx?.ForceGridFieldChange.Invoke();
                 }
 
@@ -467,7 +467,7 @@ public class CompareRecipeDimensionDeclarationControlViewModel
 
         // Runs before Rows is replaced, which rebuilds the detail grid for the previously selected
         // row.
-        await SelectedHierarchyItemChanged(selectedTreeViewRow, refresh: true);
+        await SelectedHierarchyItemChanged(selectedTreeViewRow, force: true);
 
         Rows ??= new CompareRecipeDimensionDeclarationRowCollection();
         Rows.ReplaceAll(rows);

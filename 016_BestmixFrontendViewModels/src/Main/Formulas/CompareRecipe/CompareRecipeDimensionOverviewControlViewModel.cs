@@ -527,7 +527,7 @@ public class
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithIsFixed(false);
         ctx.AddFieldLabelRichText(NorrorelTranslateToken.Field_Description, x => x.Description, NorrorelTextStyle.Bold)
             .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-            .WithIsHighlighted(x => x.FullAllergenHighlight).WithIsOneWayBinding(true);
+            .WithIsHighlighted<CompareRecipeDimensionOverviewRow>(x => x.FullAllergenHighlight).WithIsOneWayBinding(true);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
         if (IsCompositionVisible)
         {

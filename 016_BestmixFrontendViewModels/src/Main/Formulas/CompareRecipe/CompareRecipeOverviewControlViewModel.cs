@@ -282,7 +282,7 @@ public class CompareRecipeOverviewControlViewModel : CompareRecipeTabViewModelBa
         }
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, u => u.Code).WithIsFixed(false);
         ctx.AddFieldLabelRichText(NorrorelTranslateToken.Field_Description, u => u.Description, NorrorelTextStyle.Bold).WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-            .WithIsHighlighted(x => x.FullAllergenHighlight).WithIsOneWayBinding(true);
+            .WithIsHighlighted<CompareRecipeOverviewRow>(x => x.FullAllergenHighlight).WithIsOneWayBinding(true);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
 
         if (IsCompositionVisible)

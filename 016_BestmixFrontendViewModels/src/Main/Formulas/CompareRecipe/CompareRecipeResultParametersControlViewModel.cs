@@ -113,7 +113,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
         // Field names such as "sourceparamvalue" must stay unique within this grid and must not
         // change, since the stored grid user settings presumably refer to columns by name.
         context
-            .AddFieldVariableType(fieldName: "sourceparamvalue",
+            .AddFieldVariableType(name: "sourceparamvalue",
                                   ViewModelHelper.SourceHeaderToken,
                                   x => x.SourceParameterValue,
                                   x => x.DataType,
@@ -126,7 +126,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithBand(valueBand);
 
         context
-            .AddFieldVariableType(fieldName: "targetparamvalue",
+            .AddFieldVariableType(name: "targetparamvalue",
                                   ViewModelHelper.TargetHeaderToken,
                                   x => x.TargetParameterValue,
                                   x => x.DataType,
@@ -165,14 +165,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
         // The target, minimum and maximum value columns pass a width of 2000 and useFixBands,
         // which the current value columns do not.
         context
-            .AddFieldVariableType(fieldName: "sourceparamtargetvalue",
+            .AddFieldVariableType(name: "sourceparamtargetvalue",
                                   ViewModelHelper.SourceHeaderToken,
                                   x => x.SourceParameterTarget,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)
@@ -180,14 +180,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithBand(targetBand);
 
         context
-            .AddFieldVariableType(fieldName: "targetparamtargetvalue",
+            .AddFieldVariableType(name: "targetparamtargetvalue",
                                   ViewModelHelper.TargetHeaderToken,
                                   x => x.TargetParameterTarget,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)
@@ -217,14 +217,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
         context.GridBands.Add(minBand);
 
         context
-            .AddFieldVariableType(fieldName: "sourceparamminvalue", 
+            .AddFieldVariableType(name: "sourceparamminvalue", 
                                   ViewModelHelper.SourceHeaderToken,
                                   x => x.SourceParameterMinimum,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)
@@ -232,14 +232,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithBand(minBand);
 
         context
-            .AddFieldVariableType(fieldName: "targetparamminvalue", 
+            .AddFieldVariableType(name: "targetparamminvalue", 
                                   ViewModelHelper.TargetHeaderToken,
                                   x => x.TargetParameterMinimum,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)
@@ -269,14 +269,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
         context.GridBands.Add(maxBand);
 
         context
-            .AddFieldVariableType(fieldName: "sourceparammaxvalue", 
+            .AddFieldVariableType(name: "sourceparammaxvalue", 
                                   ViewModelHelper.SourceHeaderToken,
                                   x => x.SourceParameterMaximum,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)
@@ -284,14 +284,14 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithBand(maxBand);
 
         context
-            .AddFieldVariableType(fieldName: "targetparammaxvalue", 
+            .AddFieldVariableType(name: "targetparammaxvalue", 
                                   ViewModelHelper.TargetHeaderToken,
                                   x => x.TargetParameterMaximum,
                                   x => x.DataType,
                                   x => x.ListValues,
                                   x => x.NumberOfDecimals,
                                   2000,
-                                  useFixBands: true)
+                                  isEditable: true)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsEditable(false)

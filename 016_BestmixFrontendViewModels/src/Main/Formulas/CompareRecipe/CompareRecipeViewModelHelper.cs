@@ -165,7 +165,7 @@ public class CompareRecipeViewModelHelper
         bool wasSynced = false;
         if (formulaPhase.IsDirty(CompareFormulaPhase.Lab))
         {
-            using (_shellViewModel.WaitCursor.CreateWaitCursor(throwAwayExecution: false))
+            using (_shellViewModel.WaitCursor.CreateWaitCursor(lockApplication: false))
             using (new BusyIndicator(_shellViewModel))
             {
                 // Gives both formulas the same batch weight so their amounts can be compared.

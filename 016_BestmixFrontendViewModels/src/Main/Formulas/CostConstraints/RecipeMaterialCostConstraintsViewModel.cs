@@ -330,11 +330,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
 
             // The string passed to CostConstraintsEdited selects which row value is sent. It must
             // match a case label there, or the edit is not applied.
-            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMinimum, x => x.VisualDeviationMinimum, true, numberOfDecimals: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMinimum"));
-            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMaximum, x => x.VisualDeviationMaximum, true, numberOfDecimals: formulaCompositionDecimals, onCellEdited: x => CostConstraintsEdited(x, "DeviationMaximum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMinimum, x => x.VisualDeviationMinimum, true, numberOfDecimals: formulaCompositionDecimals, onGridCellsUserEdited: x => CostConstraintsEdited(x, "DeviationMinimum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMaximum, x => x.VisualDeviationMaximum, true, numberOfDecimals: formulaCompositionDecimals, onGridCellsUserEdited: x => CostConstraintsEdited(x, "DeviationMaximum"));
 
-            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMin, x => x.VisualMaximalCostMinimum, true, numberOfDecimals: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMinimum"));
-            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMax, x => x.VisualMaximalCostMaximum, true, numberOfDecimals: formulaPriceCalculationDecimals, onCellEdited: x => CostConstraintsEdited(x, "MaximalCostMaximum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMin, x => x.VisualMaximalCostMinimum, true, numberOfDecimals: formulaPriceCalculationDecimals, onGridCellsUserEdited: x => CostConstraintsEdited(x, "MaximalCostMinimum"));
+            gridContext.AddFieldNumeric(BestmixToken.Field_MaxCostForMax, x => x.VisualMaximalCostMaximum, true, numberOfDecimals: formulaPriceCalculationDecimals, onGridCellsUserEdited: x => CostConstraintsEdited(x, "MaximalCostMaximum"));
 
             // The Use column passes nameof so its name stays in step with the case in
             // CostConstraintsEdited.

@@ -280,7 +280,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             context.AddFieldLabel(BestmixToken.Field_ConstraintType, x => x.NutrientValueType.DisplayValue);
             // IsInfluencedByEnzyme is passed as the dependency so the yellow marking updates when
             // SelectMaterial changes that flag.
-            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator<AnalysisRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
             context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
             context.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, numberOfDecimals: 2);
             context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), decoratingFields);

@@ -176,7 +176,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             grid.AddFieldLabel(BestmixToken.Field_ConstraintType            , x => x.NutrientValueType.DisplayValue);
             // The decorator and its dependency selectors (the value and SupplyFromEquation) tell
             // the grid when the equation icon has to be drawn again.
-            grid.AddFieldNumeric(NorrorelTranslateToken.Field_Value            , x => x.CalculatedDisplayValueOnType, false, x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), x => x.CalculatedDisplayValueOnType, x => x.AnalysisValue.SupplyFromEquation);
+            grid.AddFieldNumeric(NorrorelTranslateToken.Field_Value            , x => x.CalculatedDisplayValueOnType, false, x => x.NumberOfDecimals).WithDecorator<AnalysisRow>(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), x => x.CalculatedDisplayValueOnType, x => x.AnalysisValue.SupplyFromEquation);
             grid.AddFieldNumeric(BestmixToken.Field_ValueCalculated         , x => x.DisplayValueOnType.Value          , false, x => x.NumberOfDecimals);
 
             // Every selection change recalculates the ingredient columns for the newly selected
@@ -313,7 +313,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             grid.AddFieldNumeric(isPercentage ? BestmixToken.Field_BatchDM      : BestmixToken.Field_PercentageDM , x => x.VisualAmountPercentageDM , numberOfDecimals: _compositionDecimals);
             grid.AddFieldNumeric(isPercentage ? BestmixToken.Field_BatchRef     : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimals: _compositionDecimals);
 
-            grid.AddFieldNumeric(BestmixToken.Field_Analysis                    , x => x.VisualAnalysis                     , false, x => x.NumberOfDecimals).WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+            grid.AddFieldNumeric(BestmixToken.Field_Analysis                    , x => x.VisualAnalysis                     , false, x => x.NumberOfDecimals).WithDecorator<ConsolidatedCompositionRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
             grid.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute        , x => x.VisualContributionAbsolute         , false, x => x.NumberOfDecimals);
             // The contribution percentage always uses 2 decimals, whatever the nutrient's own
             // decimals are.

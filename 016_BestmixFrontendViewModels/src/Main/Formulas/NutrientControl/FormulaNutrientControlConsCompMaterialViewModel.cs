@@ -259,7 +259,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             // Highlights analysis values changed by enzymes; the decoration is refreshed when
             // IsInfluencedByEnzyme changes.
             context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, false, x => x.NumberOfDecimals)
-                .WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+                .WithDecorator<AnalysisRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
             context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, false, x => x.NumberOfDecimals);
             context.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, false, 2);
             context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, false, x => x.NumberOfDecimals)

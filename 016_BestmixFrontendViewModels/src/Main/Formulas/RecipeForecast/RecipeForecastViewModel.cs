@@ -225,9 +225,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.RecipeForecast
         {
             // The buttons are always enabled; Save decides for itself whether there is anything to
             // send.
-            var saveAndClose = ButtonBuilder.CreateSaveCloseButton(this, () => true, order: 10);
-            var save = ButtonBuilder.CreateSaveButton(this, () => true, order: 20);
-            var close = ButtonBuilder.CreateCloseButton(this, () => true, order: 50);
+            var saveAndClose = ButtonBuilder.CreateSaveCloseButton(this, () => true, priority: 10);
+            var save = ButtonBuilder.CreateSaveButton(this, () => true, priority: 20);
+            var close = ButtonBuilder.CreateCloseButton(this, () => true, priority: 50);
 
             var buttons = new NorrorelMenuItemCollection();
             buttons.Add(saveAndClose);

@@ -41,13 +41,13 @@ public class SelectServingsDialogViewModel : SelectEntitiesDialogViewModel<ListS
 	protected override void CreateGridCtx()
 	{
 		NorrorelGridContext<ServingWithSequence> gridContext = [];
-		gridContext.AddFieldLabel(field: NorrorelTranslateToken.Field_Code,
-				expression: x => x.Entity.Code)
-			.WithWidthInPixels(width: 100);
-		gridContext.AddFieldCheckBox(field: BestmixToken.Field_ServingPropertyLabel,
-			expression: x => x.ServingPropertyLabel,
-			defaultValue: true,
-			valueChanged: OnServingPropertyLabelChanged);
+		gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Code,
+				fieldBindingPath: x => x.Entity.Code)
+			.WithWidthInPixels(widthInPixels: 100);
+		gridContext.AddFieldCheckBox(headerToken: BestmixToken.Field_ServingPropertyLabel,
+			fieldBindingPath: x => x.ServingPropertyLabel,
+			isEditable: true,
+			onGridCellUserEdited: OnServingPropertyLabelChanged);
 
 		InitializeGridContext(gridContext);
 	}

@@ -896,7 +896,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
             // The percentage difference always shows 2 decimals, while the other numeric columns
             // follow each nutrient's own decimals.
             gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualDifferencePerc, false,
-                number: 2).WithIsSortable(false).WithAllowMoving(false);
+                numberOfDecimals: 2).WithIsSortable(false).WithAllowMoving(false);
 
             // The sequencer and filter are read through delegates, so assigning new ones to the
             // properties is enough for the grid to use them.

@@ -563,12 +563,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 			// filter button.
 			if (!IsBatchProject)
 			{
-				gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _consumptionDecimals, setter: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMinimum), arg))
-					.WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+				gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _consumptionDecimals, onGridCellUserEdited: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMinimum), arg))
+					.WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialOverviewRow>(x => x.ProductOnlyMaterial)
 					.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMinimum)), voSelectedProperties);
 
-				gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals, setter: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMaximum), arg))
-					.WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+				gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals, onGridCellUserEdited: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMaximum), arg))
+					.WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialOverviewRow>(x => x.ProductOnlyMaterial)
 					.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualMaximum)), voSelectedProperties);
 
 				// Uses the same setting and default as _priceValuesDecimals, read again when the

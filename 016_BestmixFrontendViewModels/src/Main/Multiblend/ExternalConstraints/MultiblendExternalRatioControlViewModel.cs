@@ -205,7 +205,7 @@ public class MultiblendExternalRatioControlViewModel : ViewModelBase, IMultiblen
 		FormulaSiteIdForFilter = -1;
 		DimensionIdForFilter = -1;
 		bool swingApplicable = isSwingApplicable;
-		ExternalRatioDetailControl = new MultiblendExternalRatioDetailPerRecipeControlViewModel(externalConstraintsController, externalRatioDetailPerRecipeGridSettingKey, calculateOptimization: false, calculateLimits: false, _viewModelHelper.Entity.CalculateWithSwingConstraints, swingApplicable, showRootMinMaxColumns, rootMinMaxEditable);
+		ExternalRatioDetailControl = new MultiblendExternalRatioDetailPerRecipeControlViewModel(externalConstraintsController, externalRatioDetailPerRecipeGridSettingKey, showCompareWithProductionColumns: false, showCompareWithPreviousSolutionColumns: false, _viewModelHelper.Entity.CalculateWithSwingConstraints, swingApplicable, showRootMinMaxColumns, rootMinMaxEditable);
 	}
 
 	public override async Task OnInitialized()

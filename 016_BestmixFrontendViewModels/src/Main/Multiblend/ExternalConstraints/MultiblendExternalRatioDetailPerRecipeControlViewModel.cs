@@ -160,7 +160,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                                 x => x.VisualMinimum,
                                 numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum), arg))
-               .WithDynamicIsReadonly(row => row.IsMinimumReadonly)
+               .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsMinimumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum)),
                               amountConstraintColumns);
 
@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                                 x => x.VisualMaximum,
                                 numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum), arg))
-               .WithDynamicIsReadonly(row => row.IsMaximumReadonly)
+               .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsMaximumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum)),
                               amountConstraintColumns);
 
@@ -178,7 +178,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                                 x => x.VisualLowerLimit,
                                 numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit), arg))
-               .WithDynamicIsReadonly(row => row.IsLowerLimitReadonly)
+               .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsLowerLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit)),
                               amountConstraintColumns);
 
@@ -187,7 +187,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                                 x => x.VisualUpperLimit,
                                 numberOfDecimals: compositionDecimals,
                                 cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit), arg))
-               .WithDynamicIsReadonly(row => row.IsUpperLimitReadonly)
+               .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsUpperLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit)),
                               amountConstraintColumns);
 
@@ -199,18 +199,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                 // IsRootMinimumReadonly or IsRootMaximumReadonly can still lock individual rows.
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum,
                                     isEditable: _rootMinMaxEditable,
-                                    decimals: compositionDecimals,
-                                    cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMinimum), arg))
-                   .WithDynamicIsReadonly(row => row.IsRootMinimumReadonly)
+                                    numberOfDecimals: compositionDecimals,
+                                    onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMinimum), arg))
+                   .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsRootMinimumReadonly)
                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMinimum)),
                                   amountConstraintColumns);
 
                 // Root Maximum
                 ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum,
                                     isEditable: _rootMinMaxEditable,
-                                    decimals: compositionDecimals,
-                                    cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMaximum), arg))
-                   .WithDynamicIsReadonly(row => row.IsRootMaximumReadonly)
+                                    numberOfDecimals: compositionDecimals,
+                                    onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMaximum), arg))
+                   .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsRootMaximumReadonly)
                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualRootMaximum)),
                                   amountConstraintColumns);
             }

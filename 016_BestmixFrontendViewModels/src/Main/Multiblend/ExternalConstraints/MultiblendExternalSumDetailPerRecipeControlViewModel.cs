@@ -134,17 +134,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.Consumption, numberOfDecimals: consumptionDecimals);
             // Each editable bound sends its own property name as the field name, so the controller
             // can tell which value changed.
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum), arg))
-                .WithDynamicIsReadonly(row => row.IsMinimumReadonly)
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum), arg))
+                .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsMinimumReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMinimum)), boundResultColumns);
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum), arg))
-                .WithDynamicIsReadonly(row => row.IsMaximumReadonly)
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum), arg))
+                .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsMaximumReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualMaximum)), boundResultColumns);
-            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit), arg))
-                .WithDynamicIsReadonly(row => row.IsLowerLimitReadonly)
+            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit), arg))
+                .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsLowerLimitReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualLowerLimit)), boundResultColumns);
-            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit), arg))
-                .WithDynamicIsReadonly(row => row.IsUpperLimitReadonly)
+            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit), arg))
+                .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsUpperLimitReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualUpperLimit)), boundResultColumns);
 
             // Root minimum and maximum columns are added only when requested; when shown, the
@@ -152,17 +152,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             // flags still apply on top.
             if (_showRootMinMaxColumns)
             {
-                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum), arg))
-                    .WithDynamicIsReadonly(row => row.IsRootMinimumReadonly)
+                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum), arg))
+                    .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsRootMinimumReadonly)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMinimum)), boundResultColumns);
-                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, decimals: compositionDecimals, setValue: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum), arg))
-                    .WithDynamicIsReadonly(row => row.IsRootMaximumReadonly)
+                ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, numberOfDecimals: compositionDecimals, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum), arg))
+                    .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsRootMaximumReadonly)
                     .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalSumDetailPerRecipeRow.VisualRootMaximum)), boundResultColumns);
             }
 
             if (showSwingActiveColumn)
-                ctx.AddFieldCheckBox(BestmixToken.Field_SwingActive, x => x.SwingActive, editable: true, setValue: SetMaterialSwingActiveValue)
-                    .WithDynamicIsReadonly(row => row.IsSwingActiveReadonly);
+                ctx.AddFieldCheckBox(BestmixToken.Field_SwingActive, x => x.SwingActive, isEditable: true, onGridCellUserEdited: SetMaterialSwingActiveValue)
+                    .WithDynamicIsReadonly<RecipeMultiblendExternalSumDetailPerRecipeRow>(row => row.IsSwingActiveReadonly);
             // The swing minimum and maximum columns are display only; they have no setter.
             if(showSwingMinConstraintColumn)
                 ctx.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, numberOfDecimals: compositionDecimals)
@@ -227,7 +227,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                        CommandBuilder.CreateAsync(async () => {
                             await EditMainFormula(ctx.SelectedItem);
                         }, () => { return _controller.CanEditMainFormula(ctx.SelectedItem); }),
-                        visibilityExpression: () => _controller.HasAccessRead)
+                        hasAccess: () => _controller.HasAccessRead)
                     {
                         // The formula type token is also given as an automation parameter, so the
                         // button can be identified by formula type.

@@ -573,38 +573,38 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 
             // Use
             context.AddFieldCheckBox(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Use, x => x.Use, true, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.Use), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed);
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed);
 
             // Min
             context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Min, x => x.VisualMinimum, true, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualMinimum), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualMinimum)), onVisualPropertyChangedSupplyPropertyFields);
 
             // Max
             context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Max, x => x.VisualMaximum, true, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualMaximum), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualMaximum)), onVisualPropertyChangedSupplyPropertyFields);
 
             // Target
             context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Target, x => x.VisualTarget, true, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualTarget), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualTarget)), onVisualPropertyChangedSupplyPropertyFields);
 
             // LowerLimit
             context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.LowerLimit, x => x.VisualLowerLimit, true, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualLowerLimit), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualLowerLimit)), onVisualPropertyChangedSupplyPropertyFields);
 
             // UpperLimit
             context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.UpperLimit, x => x.VisualUpperLimit, true, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualUpperLimit), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualUpperLimit)), onVisualPropertyChangedSupplyPropertyFields);
 
             // Swing / Constraints SwingActive 
             if (this._showSwingActiveColumn)
             {
                 context.AddFieldCheckBox(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.SwingActive, x => x.SwingActive, true, this.SetNutrientSwingActiveValue)
-                    .WithDynamicIsReadonly(row => row.IsSwingActiveReadonly);
+                    .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsSwingActiveReadonly);
             }
 
             // Swing / Constraints Min / Max
@@ -620,11 +620,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
                 // Editability follows _rootMinMaxEditable, and fixed rows are read-only in either
                 // case.
                 context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.RootMin, x => x.VisualRootMinimum, this._rootMinMaxEditable, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualRootMinimum), arg))
-                    .WithDynamicIsReadonly(row => row.IsFixed)
+                    .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                     .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualRootMinimum)), onVisualPropertyChangedSupplyPropertyFields);
 
                 context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.RootMax, x => x.VisualRootMaximum, this._rootMinMaxEditable, x => x.NumberOfDecimals, arg => this.SetNutrientConstraintValue(nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualRootMaximum), arg))
-                    .WithDynamicIsReadonly(row => row.IsFixed)
+                    .WithDynamicIsReadonly<RecipeMultiblendFormulaDetailAnalysisRow>(row => row.IsFixed)
                     .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.VisualRootMaximum)), onVisualPropertyChangedSupplyPropertyFields);
             }
 
@@ -738,7 +738,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
                 {
                     // The nutrient value type is sent along because one nutrient may appear as
                     // several rows, one per value type.
-                    var arguments = new FormulaDataSetNutrientValueArg(TypedId: this.Formula.Model.TypedId,  NutrientId: rowAnalysis.NutrientId, FieldName: fieldName, NutrientValueType: rowAnalysis.NutrientValueTypeName, Value: arg.CellValue);
+                    var arguments = new FormulaDataSetNutrientValueArg(mainFormulaTypedId: this.Formula.Model.TypedId,  nutrientId: rowAnalysis.NutrientId, fieldName: fieldName, constraintTypeName: rowAnalysis.NutrientValueTypeName, newValue: arg.CellValue);
                     await this._controller.OnNutrientConstraintValueEdited(arguments);
                 }
             }
@@ -750,7 +750,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
             {
                 if (arg.CurrentRow is RecipeMultiblendFormulaDetailAnalysisRow rowAnalysis)
                 {
-                    var arguments = new FormulaDataSetNutrientSwingActiveValueArg(TypedId: this.Formula.Model.TypedId, NutrientId: rowAnalysis.NutrientId, Value: arg.CellValue);
+                    var arguments = new FormulaDataSetNutrientSwingActiveValueArg(mainFormulaTypedId: this.Formula.Model.TypedId, nutrientId: rowAnalysis.NutrientId, newValue: arg.CellValue);
                     await this._controller.OnNutrientSwingActiveValueEdited(arguments);
                 }
             }

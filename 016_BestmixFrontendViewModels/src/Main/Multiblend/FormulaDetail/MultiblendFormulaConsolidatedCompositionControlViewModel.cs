@@ -463,16 +463,16 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
 
         // The column is editable, but per row it becomes read-only when row.IsReadOnly is true.
         ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.Min, x => x.VisualMinimum, true, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualMinimum), arg))
-            .WithDynamicIsReadonly(row => row.IsReadOnly)
+            .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
             .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualMinimum)), restrictions);
         ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.Max, x => x.VisualMaximum, true, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualMaximum), arg))
-            .WithDynamicIsReadonly(row => row.IsReadOnly)
+            .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
             .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualMaximum)), restrictions);
         ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.LowerLimit, x => x.VisualLowerLimit, true, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualLowerLimit), arg))
-            .WithDynamicIsReadonly(row => row.IsReadOnly)
+            .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
             .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualLowerLimit)), restrictions);
         ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.UpperLimit, x => x.VisualUpperLimit, true, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualUpperLimit), arg))
-            .WithDynamicIsReadonly(row => row.IsReadOnly)
+            .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
             .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualUpperLimit)), restrictions);
 
         if (_showRootMinMaxColumns)
@@ -480,10 +480,10 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
             // Root columns are editable only when the constructor flag allows it, and also respect
             // per-row read-only.
             ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.RootMin, x => x.VisualRootMinimum, _rootMinMaxEditable, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualRootMinimum), arg))
-                .WithDynamicIsReadonly(row => row.IsReadOnly)
+                .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
                 .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualRootMinimum)), restrictions);
             ctx.AddFieldNumeric(FormulaProjectCompositionGridFieldKey.RootMax, x => x.VisualRootMaximum, _rootMinMaxEditable, _compositionDecimals, arg => SetConsolidatedCompositionConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualRootMaximum), arg))
-                .WithDynamicIsReadonly(row => row.IsReadOnly)
+                .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly)
                 .WithDecorator(x => ConsolidatedCompositionRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialCompositionRow.VisualRootMaximum)), restrictions);
         }
 
@@ -538,7 +538,7 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
                 x => x.TranslatedConstraintType, new List<BestmixFormulaConsolidatedMaterialConstraintType>(),
                 translateFilter, x => x.PossibleConstraintTypeCharacters,
                 true, SetConsolidatedCompositionConstraintType, false)
-            .WithDynamicIsReadonly(row => row.IsReadOnly);
+            .WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialCompositionRow>(row => row.IsReadOnly);
 
         // The grid's SelectedItems collection is captured, so the replace dialog sees the
         // selection at the moment it is opened.
@@ -755,7 +755,7 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
 
         var replacementConfig = new ReplaceCompositionTypeDialogViewModel<BestmixFormulaConsolidatedMaterialConstraintType>(
             FormulaCompositionGridFieldKey.Type.TranslateToken,
-            newConstraintType: async (inputFields) =>
+            replaceMethod: async (inputFields) =>
             {
                 var newConstraintType = inputFields.NewValue as BestmixFormulaConsolidatedMaterialConstraintType;
 
@@ -783,9 +783,9 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
                 linesToReplace = linesToReplace.ToList();
                 foreach (var consolidatedRowCompositionRow in linesToReplace) await SetConsolidatedCompositionConstraintType(consolidatedRowCompositionRow, newConstraintType!);
             },
-            availableCompositionTypes: types,
-            availableSelectedCompositionTypes: allTypes,
-            valueAsPercentage: false,
+            allRowsListValues: types,
+            selectedRowsListValues: allTypes,
+            allowNull: false,
             selectedRows.Count, true);
 
         await DialogProvider.ShowDialog(replacementConfig);

@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
                 // tempCounter captures this iteration's index; the lambdas run later during grid
                 // rendering, and a for-loop variable captured directly would be shared by every
                 // closure and end up equal to the snapshot count when read.
-                result.AddFieldVariableType(typeFieldKey: "RecipeMultiblendFormulaSnapshotAnalysisValue", NorrorelTranslateToken.FromText(displayToken),
+                result.AddFieldVariableType(name: "RecipeMultiblendFormulaSnapshotAnalysisValue", NorrorelTranslateToken.FromText(displayToken),
                         x => x.SnapshotValues[tempCounter].VisualValue,
                         x => x.DataType,
                         x => null,

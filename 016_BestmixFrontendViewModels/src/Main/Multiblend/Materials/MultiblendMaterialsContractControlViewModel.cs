@@ -424,15 +424,15 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
                 .WithHeaderImage(BestmixImage.PreviousSolution);
         }
 
-        mcc.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, canEdit: true,
-            decimals: _consumptionDecimals, setValueAsync: arg =>
+        mcc.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true,
+            numberOfDecimals: _consumptionDecimals, onGridCellUserEdited: arg =>
                 SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialContractRow.VisualMinimum), arg))
             .WithDecorator(x =>
                     MaterialContractRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialContractRow.VisualMinimum)),
                 decorationDependents);
 
-        mcc.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, canEdit: true,
-            decimals: _consumptionDecimals, setValueAsync: arg =>
+        mcc.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true,
+            numberOfDecimals: _consumptionDecimals, onGridCellUserEdited: arg =>
                 SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialContractRow.VisualMaximum), arg))
             .WithDecorator(x =>
                     MaterialContractRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialContractRow.VisualMaximum)),
@@ -646,7 +646,7 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
     {
         FilterViewName = args.FilterFieldName;
         // The chosen view is kept in the in-memory settings only; saveToDatabase is false.
-        UserSettingsService.Data.SetValueForKey(_materialsViewFilterSettingKey.Name, FilterViewName, saveToDatabase: false);
+        UserSettingsService.Data.SetValueForKey(_materialsViewFilterSettingKey.Name, FilterViewName, notifyControl: false);
 
         // The selected set is cleared before adding so exactly one view stays selected.
         MaterialsFilterDropdownContext.SelectedFilterValues[FilterViewNameToken].Clear();
@@ -692,14 +692,14 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
         if (FilterViewName == BestmixMultiblendViewContracts.Agreement.Name)
         {
             agreementOrOptionFilter.AddFilterField(NorrorelBooleanOperator.And,
-                expression: x => x.IsAgreement,
-                filterOperator: NorrorelFilterOperator.Equal, value: true);
+                filterProperty: x => x.IsAgreement,
+                operation: NorrorelFilterOperator.Equal, filterValue: true);
         }
         else if (FilterViewName == BestmixMultiblendViewContracts.Option.Name)
         {
             agreementOrOptionFilter.AddFilterField(NorrorelBooleanOperator.And,
-                expression: x => x.IsOption,
-                filterOperator: NorrorelFilterOperator.Equal, value: true);
+                filterProperty: x => x.IsOption,
+                operation: NorrorelFilterOperator.Equal, filterValue: true);
         }
 
         // Both filters are combined with And, so a row must belong to the selected site and match

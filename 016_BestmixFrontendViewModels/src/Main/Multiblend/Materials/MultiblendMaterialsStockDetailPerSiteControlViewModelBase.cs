@@ -162,8 +162,8 @@ public abstract class
 
         // The price decorator is listed with these row properties, so the price cell is
         // redecorated when any of them changes. IsPriceOverlay appears twice in this list.
-        _ = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, readOnly: false, decimalPlaces: _priceValuesDecimals)
-      .WithDecorator(CreateMaterialPriceDecorator,
+        _ = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, isEditable: true, numberOfDecimals: _priceValuesDecimals)
+      .WithDecorator<RecipeMultiblendMaterialStockDetailPerSiteRow>(CreateMaterialPriceDecorator,
           x => x.VisualPrice,
           x => x.IsPriceOverlay,
           x => x.IngredientPriceSiteId,
@@ -172,22 +172,22 @@ public abstract class
     );
 
 
-        _ = gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, readOnly: false, decimalPlaces: _comsumptionDecimals);
+        _ = gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, isEditable: true, numberOfDecimals: _comsumptionDecimals);
 
         if (_showCompareWithPreviousSolutionColumns)
         {
             // This column has the same header token as the current consumption column. Only the
             // PreviousSolution header image tells the two apart.
-            _ = gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, readOnly: false, decimalPlaces: _comsumptionDecimals)
+            _ = gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualPreviousSolutionConsumption, isEditable: true, numberOfDecimals: _comsumptionDecimals)
                       .WithHeaderImage(BestmixImage.PreviousSolution);
-            _ = gridContext.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, readOnly: false, decimalPlaces: _comsumptionDecimals)
+            _ = gridContext.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.VisualConsumptionDiff, isEditable: true, numberOfDecimals: _comsumptionDecimals)
                       .WithHeaderImage(BestmixImage.PreviousSolution);
         }
 
         if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
         {
-            _ = gridContext.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, readOnly: false, decimalPlaces: _comsumptionDecimals);
-            _ = gridContext.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, readOnly: false, decimalPlaces: _comsumptionDecimals);
+            _ = gridContext.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.VisualProductConsumption, isEditable: true, numberOfDecimals: _comsumptionDecimals);
+            _ = gridContext.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.VisualProductConsumptionDiff, isEditable: true, numberOfDecimals: _comsumptionDecimals);
         }
 
 
@@ -196,19 +196,19 @@ public abstract class
         _ = gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _compositionDecimals,
                 x => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMinimum), x)
           )
-          .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMinimum))
+          .WithDecorator<RecipeMultiblendMaterialStockDetailPerSiteRow>(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMinimum))
                   , x => x.VisualConsumption, x => x.VisualMinimum, x => x.VisualMaximum);
 
         _ = gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _compositionDecimals,
                 x => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMaximum), x)
           )
-          .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMaximum))
+          .WithDecorator<RecipeMultiblendMaterialStockDetailPerSiteRow>(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockDetailPerSiteRow.VisualMaximum))
                   , x => x.VisualConsumption, x => x.VisualMinimum, x => x.VisualMaximum);
 
         // This reads the price-decimals setting again, with the same fallback of 2 as
         // _priceValuesDecimals.
-        _ = gridContext.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, readOnly: false,
-                decimalPlaces: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
+        _ = gridContext.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, isEditable: true,
+                numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
         _ = gridContext.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, false, _compositionDecimals);
         _ = gridContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, false, _compositionDecimals);
 

@@ -566,20 +566,20 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 			x => x.VisualStepValue
 		};
 
-		ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, isReadonly: false, decimals: consumptionDecimals);
-		ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.Consumption, isReadonly: false, decimals: consumptionDecimals);
+		ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecastValue, isEditable: true, numberOfDecimals: consumptionDecimals);
+		ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.Consumption, isEditable: true, numberOfDecimals: consumptionDecimals);
 		if (_showCompareWithPreviousSolutionColumns)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.PreviousSolutionConsumption, isReadonly: false, decimals: consumptionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.PreviousSolutionConsumption, isEditable: true, numberOfDecimals: consumptionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution);
-			ctx.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.ConsumptionDiff, isReadonly: false, decimals: consumptionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Diff_Consumption, x => x.ConsumptionDiff, isEditable: true, numberOfDecimals: consumptionDecimals)
 			   .WithHeaderImage(BestmixImage.PreviousSolution);
 		}
 
 		if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.LinkedProductConsumption, isReadonly: false, decimals: consumptionDecimals);
-			ctx.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.LinkedProductConsumptionDiff, isReadonly: false, decimals: consumptionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_ProductConsumption, x => x.LinkedProductConsumption, isEditable: true, numberOfDecimals: consumptionDecimals);
+			ctx.AddFieldNumeric(BestmixToken.Field_DiffProductConsumption, x => x.LinkedProductConsumptionDiff, isEditable: true, numberOfDecimals: consumptionDecimals);
 		}
 
 		// Each editable constraint column writes through SetFormulaMaterialConstraintValue using

@@ -47,7 +47,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_initialized = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(Initialized)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(Initialized)));
 		}
 	}
 
@@ -67,7 +67,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_formulaSiteIdForFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(FormulaSiteIdForFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(FormulaSiteIdForFilter)));
 		}
 	}
 
@@ -85,7 +85,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_dimensionIdForFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(DimensionIdForFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(DimensionIdForFilter)));
 		}
 	}
 
@@ -103,7 +103,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_materialsDetailRows = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialsDetailRows)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialsDetailRows)));
 		}
 	}
 
@@ -121,7 +121,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_materialsDetailContext = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialsDetailContext)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialsDetailContext)));
 		}
 	}
 
@@ -139,7 +139,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 				return;
 			}
 			_siteFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(SiteFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(SiteFilter)));
 		}
 	}
 

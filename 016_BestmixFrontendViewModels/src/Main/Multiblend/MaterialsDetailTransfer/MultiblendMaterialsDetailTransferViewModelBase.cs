@@ -63,7 +63,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (_initialized == value) return;
 
 			_initialized = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(Initialized)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(Initialized)));
 		}
 	}
 
@@ -81,7 +81,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_materialFilter, value)) return;
 
 			_materialFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialFilter)));
 		}
 	}
 
@@ -97,7 +97,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_siteFilter, value)) return;
 
 			_siteFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(SiteFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(SiteFilter)));
 		}
 	}
 
@@ -113,7 +113,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (_formulaSiteIdForFilter == value) return;
 
 			_formulaSiteIdForFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(FormulaSiteIdForFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(FormulaSiteIdForFilter)));
 		}
 	}
 
@@ -129,7 +129,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (_dimensionIdForFilter == value) return;
 
 			_dimensionIdForFilter = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(DimensionIdForFilter)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(DimensionIdForFilter)));
 		}
 	}
 
@@ -145,7 +145,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_materialsDetailRows, value)) return;
 
 			_materialsDetailRows = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialsDetailRows)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialsDetailRows)));
 		}
 	}
 
@@ -161,7 +161,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_materialsDetailContext, value)) return;
 
 			_materialsDetailContext = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialsDetailContext)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialsDetailContext)));
 		}
 	}
 
@@ -177,7 +177,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_filterButtons, value)) return;
 
 			_filterButtons = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(FilterButtons)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(FilterButtons)));
 		}
 	}
 
@@ -193,7 +193,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (string.Equals(_materialViewName, value, StringComparison.Ordinal)) return;
 
 			_materialViewName = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialViewName)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialViewName)));
 		}
 	}
 
@@ -209,7 +209,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_materialViewToken, value)) return;
 
 			_materialViewToken = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(MaterialViewToken)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(MaterialViewToken)));
 		}
 	}
 
@@ -225,7 +225,7 @@ public abstract class MultiblendMaterialsDetailTransferViewModelBase<TRow, TColl
 			if (Equals(_filterDropdownContext, value)) return;
 
 			_filterDropdownContext = value;
-			OnPropertyChanged(args: new PropertyChangedEventArgs(nameof(FilterDropdownContext)));
+			OnPropertyChanged(e: new PropertyChangedEventArgs(nameof(FilterDropdownContext)));
 		}
 	}
 

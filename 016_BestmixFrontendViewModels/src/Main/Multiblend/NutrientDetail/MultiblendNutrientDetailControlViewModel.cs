@@ -374,28 +374,28 @@ public class MultiblendNutrientDetailControlViewModel : ViewModelBase, IMultible
         // Fixed rows are read-only for every constraint column, and each edit goes through the
         // controller.
         ctx.AddFieldCheckBox(BestmixToken.Field_Use, x => x.Use, true, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.Use), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed);
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed);
         ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualMinimum), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed)
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualMinimum)), analysisScopes);
         ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualMaximum), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed)
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualMaximum)), analysisScopes);
         ctx.AddFieldNumeric(BestmixToken.Field_Target, x => x.VisualTarget, true, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualTarget), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed)
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualTarget)), analysisScopes);
         ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, true, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualLowerLimit), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed)
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualLowerLimit)), analysisScopes);
         ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, true, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualUpperLimit), arg))
-            .WithDynamicIsReadonly(row => row.IsFixed)
+            .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualUpperLimit)), analysisScopes);
         if (_showSwingActiveColumn)
         {
             // Whether swing can be edited is decided per row by IsSwingActiveReadonly, not by
             // IsFixed.
             ctx.AddFieldCheckBox(BestmixToken.Field_SwingActive, x => x.SwingActive, true, async arg => await SetNutrientSwingActiveValue(arg))
-                .WithDynamicIsReadonly(row => row.IsSwingActiveReadonly);
+                .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsSwingActiveReadonly);
         }
 
         if (_showSwingMinConstraintColumn)
@@ -415,10 +415,10 @@ public class MultiblendNutrientDetailControlViewModel : ViewModelBase, IMultible
             // Root min and max are editable only when the constructor allowed it, and even then
             // never on fixed rows.
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, _rootMinMaxEditable, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualRootMinimum), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualRootMinimum)), analysisScopes);
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, _rootMinMaxEditable, x => x.NumberOfDecimals, async arg => await SetFormulaNutrientConstraintValue(nameof(RecipeMultiblendNutrientDetailRow.VisualRootMaximum), arg))
-                .WithDynamicIsReadonly(row => row.IsFixed)
+                .WithDynamicIsReadonly<RecipeMultiblendNutrientDetailRow>(row => row.IsFixed)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.VisualRootMaximum)), analysisScopes);
         }
 

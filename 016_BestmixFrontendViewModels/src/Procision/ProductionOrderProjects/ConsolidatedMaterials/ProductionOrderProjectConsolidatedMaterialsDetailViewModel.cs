@@ -256,7 +256,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Consolid
                     visualUpperLimit,
                     visualAmountOnType,
                     row,
-                    IsWeightPercentage: true));
+                    minimumFromEquation: true));
         }
 
         /// <summary>

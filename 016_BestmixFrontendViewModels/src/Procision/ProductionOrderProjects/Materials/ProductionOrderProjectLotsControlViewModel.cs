@@ -413,7 +413,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Material
             // sends null.
             var funcArg = new ProductionOrderProjectSetGlobalMaterialConstraintValueArg(
                 materialTypedId: row.MaterialTypedId,
-                gridFieldName: gridFieldName,
+                fieldName: gridFieldName,
                 newValue: newValue);
 
             await _materialsController.OnGlobalLotConstraintValueEdited(funcArg);

@@ -311,9 +311,9 @@ public class ProductionOrderProjectMaterialsControlViewModel : ViewModelBase, IP
         gridContext.AddFieldLabel(BestmixToken.Field_ProductSite, x => x.ProductSite);
         gridContext.AddFieldLabel(BestmixToken.Field_ProductCustomer, x => x.ProductCustomer).WithIsVisible(false);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Version, x => (IComparable) x.Version);
-        gridContext.AddFieldNumeric(BestmixToken.Field_AvailableQuantity, x => x.AvailableQuantity, visibility: false, decimals: _compositionDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_AvailableQuantity, x => x.AvailableQuantity, isEditable: false, numberOfDecimals: _compositionDecimals);
         gridContext
-            .AddFieldNumeric(BestmixToken.Field_AllocatedQuantity, x => x.AllocatedQuantity, visibility: false, decimals: _compositionDecimals)
+            .AddFieldNumeric(BestmixToken.Field_AllocatedQuantity, x => x.AllocatedQuantity, isEditable: false, numberOfDecimals: _compositionDecimals)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderProjectProductionOrderMaterialRow.AllocatedQuantity)), restrictionFields);
         gridContext.AddFieldNumeric(BestmixToken.Field_Lots, x => x.NumberOfLots, false);
         gridContext

@@ -787,12 +787,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Nutrient
 
             context.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.VisualMinimum, true, x => x.NumberOfDecimals,
                     (arg) => SetFormulaNutrientConstraintValue(nameof(ProductionOrderProjectNutrientDetailRow.VisualMinimum), arg))
-                .WithDynamicIsReadonly(x => x.IsAnyProductionOrderApprovedOrArchived)
+                .WithDynamicIsReadonly<ProductionOrderProjectNutrientDetailRow>(x => x.IsAnyProductionOrderApprovedOrArchived)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderProjectNutrientDetailRow.VisualMinimum)), arRestrictionsDecoratorFieldNames);
 
             context.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.VisualMaximum, true, x => x.NumberOfDecimals,
                     (arg) => SetFormulaNutrientConstraintValue(nameof(ProductionOrderProjectNutrientDetailRow.VisualMaximum), arg))
-                .WithDynamicIsReadonly(x => x.IsAnyProductionOrderApprovedOrArchived)
+                .WithDynamicIsReadonly<ProductionOrderProjectNutrientDetailRow>(x => x.IsAnyProductionOrderApprovedOrArchived)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderProjectNutrientDetailRow.VisualMaximum)), arRestrictionsDecoratorFieldNames);
 
             // Lower and upper limits are editable only with the manage-limits function permission.
@@ -800,17 +800,17 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Nutrient
             // archived.
             context.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits, x => x.NumberOfDecimals,
                     (arg) => SetFormulaNutrientConstraintValue(nameof(ProductionOrderProjectNutrientDetailRow.VisualLowerLimit), arg))
-                .WithDynamicIsReadonly(x => x.IsAnyProductionOrderApprovedOrArchived)
+                .WithDynamicIsReadonly<ProductionOrderProjectNutrientDetailRow>(x => x.IsAnyProductionOrderApprovedOrArchived)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderProjectNutrientDetailRow.VisualLowerLimit)), arRestrictionsDecoratorFieldNames);
 
             context.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits, x => x.NumberOfDecimals,
                     (arg) => SetFormulaNutrientConstraintValue(nameof(ProductionOrderProjectNutrientDetailRow.VisualUpperLimit), arg))
-                .WithDynamicIsReadonly(x => x.IsAnyProductionOrderApprovedOrArchived)
+                .WithDynamicIsReadonly<ProductionOrderProjectNutrientDetailRow>(x => x.IsAnyProductionOrderApprovedOrArchived)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderProjectNutrientDetailRow.VisualUpperLimit)), arRestrictionsDecoratorFieldNames);
 
             context.AddFieldNumeric(BestmixToken.Field_Target, x => x.VisualTarget, true, x => x.NumberOfDecimals,
                     (arg) => SetFormulaNutrientConstraintValue(nameof(ProductionOrderProjectNutrientDetailRow.VisualTarget), arg))
-                .WithDynamicIsReadonly(x => x.IsAnyProductionOrderApprovedOrArchived)
+                .WithDynamicIsReadonly<ProductionOrderProjectNutrientDetailRow>(x => x.IsAnyProductionOrderApprovedOrArchived)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderProjectNutrientDetailRow.VisualTarget)), arRestrictionsDecoratorFieldNames);
 
             context.AddFieldNumeric(BestmixToken.Field_DifferenceAbs, x => x.VisualDifferenceAbsolute, false, x => x.NumberOfDecimals);

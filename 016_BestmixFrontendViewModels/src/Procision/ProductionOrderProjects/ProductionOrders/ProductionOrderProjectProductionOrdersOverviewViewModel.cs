@@ -457,7 +457,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Producti
                     .ShowMessageBox(this,
                         BestmixToken.MsgBox_RemoveSelectedEntities.WithParamsToLower(NorrorelDomainType.GetByType<ProductionOrder>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                         BestmixToken.MsgBox_RemoveSelectedEntitiesTitle.WithParamsToLower(NorrorelDomainType.GetByType<ProductionOrder>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
-                        result: Norrorel.Framework.Frontend.Enums.MsgBoxResult.No).GetValueOrDefault())
+                        defaultButton: Norrorel.Framework.Frontend.Enums.MsgBoxResult.No).GetValueOrDefault())
                 {
                     await _viewModelHelper.ExecuteFunctionPassingSharedState(
                         SharedFunction.ProductionOrderProjectRemoveProductionOrders,

@@ -759,7 +759,7 @@ public sealed class ProductionOrderAnalysisControlViewModel : ViewModelBase, IPr
 				upperLimitFromEquation: currentRow.UpperLimitFromEquation,
 				targetFromEquation: currentRow.TargetFromEquation,
 				supplyFromEquation: currentRow.SupplyFromEquation,
-				calculatedDisplayValueOnType: currentRow.CalculatedDisplayValueOnType));
+				calculatedValue: currentRow.CalculatedDisplayValueOnType));
 	}
 
 	private static NorrorelGridCellDecoration ProductCalculatedDisplayValueDecorator(RowCellValue x)

@@ -791,9 +791,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             detailViewGridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
             // Nutrient values take their decimals from each row rather than the user setting.
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, decimalsColumnExpression: x => x.NumberOfDecimals)
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.VisualOldValue)));
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, decimalsColumnExpression: x => x.NumberOfDecimals)
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.VisualNewValue)));
 
             detailViewGridContext.DynamicItems = () => NutrientConstraintRows;

@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 						ProductionOrderViewModelHelper.GetOrCreateUserTemplateKey(UserSettingKey.UserSettingsProductionOrder_CompositionMaterialView, _template.Id),
 						TemplateSettingsHelper.GetCompositionGridSettings<ProductionOrderMaterialCompositionGridFieldKey>(_template.TemplateSettings.CompositionMaterialGridSettings),
 						IsViewMode,
-						isMultiSelect: true);
+						allowEditingIncludes: true);
 	
 					// Lots grid (delegated to LotsControl)
 					CompositionLotsControl = new ProductionOrderCompositionLotsControlViewModel(
@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 						TemplateSettingsHelper.GetCompositionGridSettings<ProductionOrderLotCompositionGridFieldKey>(_template.TemplateSettings.CompositionLotGridSettings),
 						_template,
 						IsViewMode,
-						isMultiSelect: false);
+						usedFromProjects: false);
 
 					CompositionLayoutControlUserSetting = GetControlUserSetting(UserSettingKey.ProductionOrder_Composition_MaterialsView_LayoutControl);
 

@@ -362,33 +362,33 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             // them change.
             var restrictionsDecoratorArgs = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimum, x => x.VisualMaximum, x => x.VisualAmountPercentage };
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Minimum, x => x.VisualMinimum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimum), arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Minimum, x => x.VisualMinimum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimum), arg))
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimum)), restrictionsDecoratorArgs);
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Maximum, x => x.VisualMaximum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximum), arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Maximum, x => x.VisualMaximum, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximum), arg))
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximum)), restrictionsDecoratorArgs);
 
             var productionOrderRestrictionsDecoratorArgs = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimumQuantity, x => x.VisualMaximumQuantity, x => x.AllocatedQuantity };
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity), arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity), arg))
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimumQuantity)), productionOrderRestrictionsDecoratorArgs);
 
-            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity), arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+            ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity), arg))
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximumQuantity)), productionOrderRestrictionsDecoratorArgs);
 
             var restrictionsDecoratorArgsBatch = new Expression<Func<ProductionOrderLotCompositionRow, object?>>[] { x => x.VisualMinimumBatch, x => x.VisualMaximumBatch, x => x.QuantityPerBatch };
             if (ParentProductionOrder.IsMain)
             {
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch), arg))
-                    .WithDynamicIsReadonly(x => x.IsReadonly)
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch), arg))
+                    .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMinimumBatch)), restrictionsDecoratorArgsBatch);
 
-                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch), arg))
-                    .WithDynamicIsReadonly(x => x.IsReadonly)
+                ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, isEditable: !IsViewMode, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch), arg))
+                    .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly)
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualMaximumBatch)),
                         restrictionsDecoratorArgsBatch);
             }
@@ -408,15 +408,15 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                     .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.QuantityPerBatch)), restrictionsDecoratorArgsBatch);
             }
             ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Allocated, x => x.Allocated, isEditable: false);
-            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IntakeDate, x => x.IntakeDateLocal, isEditable: false, withTimeSelection: true);
-            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AvailableDate, x => x.AvailableDateLocal, isEditable: false, withTimeSelection: true);
-            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.ShelfLifeDate, x => x.ShelflifeDateLocal, isEditable: false, withTimeSelection: true);
+            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IntakeDate, x => x.IntakeDateLocal, isEditable: false, showFullDateTime: true);
+            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AvailableDate, x => x.AvailableDateLocal, isEditable: false, showFullDateTime: true);
+            ctx.AddFieldDate(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.ShelfLifeDate, x => x.ShelflifeDateLocal, isEditable: false, showFullDateTime: true);
             // Without a saved setting, prices show 2 decimals.
             ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Price, x => x.VisualPrice, isEditable: false, numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);
-            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreCompletePackaging, x => x.IgnoreCompletePackaging, isEditable: !IsViewMode, gridCellValueChangedCallback: SetIgnoreCompletePackaging)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
-            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreLotAnalysis, x => x.IgnoreLotAnalysis, isEditable: !IsViewMode, gridCellValueChangedCallback: SetIgnoreLotAnalysis)
-                .WithDynamicIsReadonly(x => x.IsReadonly);
+            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreCompletePackaging, x => x.IgnoreCompletePackaging, isEditable: !IsViewMode, onGridCellUserEdited: SetIgnoreCompletePackaging)
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly);
+            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.IgnoreLotAnalysis, x => x.IgnoreLotAnalysis, isEditable: !IsViewMode, onGridCellUserEdited: SetIgnoreLotAnalysis)
+                .WithDynamicIsReadonly<ProductionOrderLotCompositionRow>(x => x.IsReadonly);
 
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialCode, x => x.LinkedMaterialCode);
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialDesc, x => x.LinkedMaterialDescription);
@@ -424,7 +424,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 .WithIsVisible(false);
             ctx.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialSite, x => x.LinkedMaterialSite);
             ctx.AddFieldNumericInt(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialVersion, x => x.LinkedMaterialVersion);
-            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Use, x => x.Use, isEditable: !IsViewMode, gridCellValueChangedCallback: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.Use), arg));
+            ctx.AddFieldCheckBox(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Use, x => x.Use, isEditable: !IsViewMode, onGridCellUserEdited: arg => SetProductionOrderLotConstraintValue(nameof(ProductionOrderLotCompositionRow.Use), arg));
 
             NutrientSelectionValuesHelper.AddNutrientSelectionFields(ctx, _template, Permissions, _workingDataSet.UnitSystem);
 

@@ -410,7 +410,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
     private Task OnMaterialViewFilterFieldEdited(FilterArgs arg)
     {
         MaterialViewName = arg.FilterFieldName;
-        UserSettingsService.Data.SetValueForKey(_materialCompositionViewFilterSettingKey.Name, MaterialViewName, save: false);
+        UserSettingsService.Data.SetValueForKey(_materialCompositionViewFilterSettingKey.Name, MaterialViewName, notifyControl: false);
         ProductionOrderCompositionMaterialsFilterDropdownContext.SelectedFilterValues[MaterialViewToken].Clear();
         ProductionOrderCompositionMaterialsFilterDropdownContext.SelectedFilterValues[MaterialViewToken].Add(MaterialViewName);
 
@@ -458,7 +458,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         int decimals = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)?.FromJson<int>() ?? 4;
 
         ctx.AddFieldLabel(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Code, x => x.Code)
-            .WithDecorator(ValueDecoratingCode, x => x.Image);
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(ValueDecoratingCode, x => x.Image);
         ctx.AddFieldLabel(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Descr, x => x.Description);
         ctx.AddFieldLabel(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.ExtDescr, x => x.ExtendedDescription).WithIsVisible(false);
         ctx.AddFieldLabel(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Site, x => x.Site);
@@ -487,7 +487,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         // Lower and upper limits also need the manage-limits function permission, on top of edit
         // mode.
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.LowerLimit, x => x.VisualLowerLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit), x))
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit)),
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualLowerLimit)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
                 x => x.VisualLowerLimit,
@@ -496,7 +496,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.ProductionOrderVisualAmountOnType);
 
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.UpperLimit, x => x.VisualUpperLimit, !IsViewMode && HasFunctionManageLowerAndUpperLimits, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit), x))
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit)),
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualUpperLimit)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
                 x => x.VisualLowerLimit,
@@ -527,8 +527,8 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         // IsReadonly. The listed properties make the decorator refresh when any related limit or
         // amount changes.
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Minimum, x => x.VisualMinimum, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimum), x))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMinimum)),
+            .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadonly)
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMinimum)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
                 x => x.VisualLowerLimit,
@@ -537,8 +537,8 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
                 x => x.ProductionOrderVisualAmountOnType);
 
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Maximum, x => x.VisualMaximum, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximum), x))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMaximum)),
+            .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadonly)
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualMaximum)),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
                 x => x.VisualLowerLimit,
@@ -550,15 +550,15 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
 
         // The quantity and batch bounds use the row's IsReadOnlyQuantity, not IsReadonly.
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumQuantity, x => x.VisualMinimumQuantity, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumQuantity), x))
-            .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+            .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
 
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumQuantity, x => x.VisualMaximumQuantity, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumQuantity), x))
-            .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+            .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
 
         if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MinimumBatch, x => x.VisualMinimumBatch, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMinimumBatch), x))
-                .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+                .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
         if (ProductionOrder.IsMain) ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.MaximumBatch, x => x.VisualMaximumBatch, !IsViewMode, numberOfDecimals: _compositionDecimals, x => SetProductionOrderMaterialConstraintValue(nameof(ProductionOrderMaterialCompositionRow.VisualMaximumBatch), x))
-            .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+            .WithDynamicIsReadonly<ProductionOrderMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
 
         ctx.DynamicItems = () => Composition;
         ctx.SelectedItemChanged += SelectedMaterialChanged;
@@ -705,7 +705,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         ProductionOrderMaterialCompositionRow typedRow = (ProductionOrderMaterialCompositionRow)x.CurrentRow;
 
         // The shared restrictions decorator is told to skip its out-of-range icon.
-        NorrorelGridCellDecoration decoration = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, typedRow.VisualMinimum, typedRow.VisualMaximum, typedRow.VisualLowerLimit, typedRow.VisualUpperLimit, typedRow.ProductionOrderVisualAmountOnType, typedRow, skipOutOfRangeIcon: true));
+        NorrorelGridCellDecoration decoration = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, typedRow.VisualMinimum, typedRow.VisualMaximum, typedRow.VisualLowerLimit, typedRow.VisualUpperLimit, typedRow.ProductionOrderVisualAmountOnType, typedRow, minimumFromEquation: true));
 
         // The production-parameters icon is added only to the column being decorated, and only
         // when that value is present and came from production parameters.

@@ -47,8 +47,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             var functionArg = new ProductionOrderSyncVisualMinMaxBatchQuantityValuesArg(
                 row.ToDto(),
                 fieldName,
-                uiListIndex: 0,
-                debugProjectField: false);
+                parentNodeId: 0,
+                revertEvaporation: false);
 
             var response = await _stateHelper.ExecuteFunctionPassingSharedState(
                 SharedFunction.ProductionOrderSyncVisualMinMaxBatchQuantityValues,

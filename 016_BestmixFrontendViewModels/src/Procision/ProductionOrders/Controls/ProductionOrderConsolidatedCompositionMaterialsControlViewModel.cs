@@ -375,12 +375,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.Minimum,
                     x => x.VisualMinimum, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMinimum", arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMinimum"), ignoreLimits);
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.Maximum,
                     x => x.VisualMaximum, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMaximum", arg))
-                .WithDynamicIsReadonly(x => x.IsReadonly)
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadonly)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMaximum"), ignoreLimits);
 
             // The permission is read once, when the columns are built. A change in permissions has
@@ -419,20 +419,20 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.MinimumQuantity,
                     x => x.VisualMinimumQuantity, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMinimumQuantity", arg))
-                .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.MaximumQuantity,
                     x => x.VisualMaximumQuantity, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMaximumQuantity", arg))
-                .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
 
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.MinimumBatch,
                     x => x.VisualMinimumBatch, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMinimumBatch", arg))
-                .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
             context.AddFieldNumeric(GridFieldKeys.ProductionOrderConsolidatedMaterialCompositionGridFieldKey.MaximumBatch,
                     x => x.VisualMaximumBatch, !IsViewMode, _compositionDecimals,
                     arg => SetProductionOrderMaterialConstraintValue("VisualMaximumBatch", arg))
-                .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+                .WithDynamicIsReadonly<ProductionOrderConsolidatedMaterialCompositionRow>(x => x.IsReadOnlyQuantity);
 
             // Returns whatever collection is current, so it can be null before the first
             // initialise call.

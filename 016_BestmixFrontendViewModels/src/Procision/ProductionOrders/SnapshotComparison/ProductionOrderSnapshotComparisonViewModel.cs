@@ -192,7 +192,7 @@ public sealed class ProductionOrderSnapshotComparisonViewModel : DialogViewModel
         // The button's result task is discarded by the lambda's signature, so any exception thrown
         // inside ClearSnapshots is not observed here.
         optionResetButtonFormContext.AddFieldRoundedButton(NorrorelTranslateToken.Empty, BestmixToken.Button_ClearSnapshots,
-            displayWidth: DisplayWidth.W150, executeAction: _ => ClearSnapshots());
+            displayWidth: DisplayWidth.W150, executor: _ => ClearSnapshots());
 
         OptionResetButtonFormContext = optionResetButtonFormContext;
 

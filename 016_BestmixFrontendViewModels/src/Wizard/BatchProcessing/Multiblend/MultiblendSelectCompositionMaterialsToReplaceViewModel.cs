@@ -503,7 +503,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveMaterialsInBatchProcessing,
                         BestmixToken.MsgBox_RemoveMaterialsTitle,
                         Norrorel.Framework.Frontend.Enums.MsgBoxButton.OkCancel, Norrorel.Framework.Frontend.Enums.MsgBoxImage.Question,
-                        false, defaultButtonResult: Norrorel.Framework.Frontend.Enums.MsgBoxResult.Ok) == true)
+                        false, defaultButton: Norrorel.Framework.Frontend.Enums.MsgBoxResult.Ok) == true)
                 {
                     // Replacement IDs are unregistered before the rows are removed, while the rows
                     // can still be read.

@@ -66,7 +66,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                     .Select( x => (x.MaterialTypedId, FormulaMasterGuid: x.FormulaMasterGuid!.Value) ).ToList() : null;
 
             FunctionArgument functionArgument = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(
-                                       Bestmix.Domain.Enums.ConfigurationObjectIndex.None,
+                                       Bestmix.Domain.Enums.ConfigurationObjectIndex.Main,
                                        _sharedState.CompositionRows.Select( x => x.MaterialTypedId ).ToList(),
                                        _sharedState.UseConstraintsOfIngredientId,
                                        defaultRelativeConstraintTypeName,

@@ -86,7 +86,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             }
 
             var functionArgs = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(
-                configurationLevel: ConfigurationObjectIndex.Formula,
+                configurationLevel: ConfigurationObjectIndex.Main,
                 formulaMaterialsForChangeCompositionProcessing: _sharedState.CompositionRows
                     .Select(x => x.MaterialTypedId).ToList(),
                 useConstraintsOfIngredientId: _sharedState.UseConstraintsOfIngredientId,
@@ -362,8 +362,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
 
                 var functionArgs = new RecipeMultiblendBatchProcessingSetCompositionValueChangeCompositionArg(recipeMaterials,
                     fieldName, columnProKeyValue,
-                    translateLanguageAs: _sharedState.FormulaTranslatedEnumHelper?.Token,
-                    processingRowsContext: visibleRows);
+                    translatedEnumKey: _sharedState.FormulaTranslatedEnumHelper?.Token,
+                    batchProcessingRows: visibleRows);
 
                 await SetValueBatchProcessing(functionArgs);
 

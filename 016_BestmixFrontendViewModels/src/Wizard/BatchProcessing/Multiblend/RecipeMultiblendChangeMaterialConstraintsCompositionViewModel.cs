@@ -97,7 +97,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             }
 
             var args = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(
-                ConfigurationObjectIndex.BatchProcessing,
+                ConfigurationObjectIndex.Main,
                 _sharedState.CompositionRows.Select(x => x.MaterialTypedId).ToList(),
                 _sharedState.UseConstraintsOfIngredientId,
                 constraintType,

@@ -471,7 +471,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
     {
         if (Recipes == null)
         {
-            Recipes = _nutrientConstraintSharedState?.Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.CommandRecipes_ListRecipe);
+            Recipes = _nutrientConstraintSharedState?.Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.Main);
         }
 
         if (_recipeNavigationContext == null)
@@ -813,15 +813,15 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
             {
                 // Each row is flagged on its own, so one Set All can overwrite framework values on
                 // some rows and leave others as plain edits.
-                if (FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.NutrientConstraint, canApplyPushPullData: true, pushPullRestoreMode: restorePushPullMode))
+                if (FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.NutrientConstraint, isRecipe: true, restoreMode: restorePushPullMode))
                 {
-                    recipeNutrients.Add(new RecipeNutrientWithFrameworkValueOverwritten(row.NutrientTypedId, row.RecipeId, IsPushPullFrameworkValueOverwritten: true,
-                            NutrientConstraint: null));
+                    recipeNutrients.Add(new RecipeNutrientWithFrameworkValueOverwritten(row.NutrientTypedId, row.RecipeId, isFrameworkValueOverwritten: true,
+                            newValue: null));
                 }
                 else
                 {
-                    recipeNutrients.Add(new RecipeNutrientWithFrameworkValueOverwritten(row.NutrientTypedId, row.RecipeId, IsPushPullFrameworkValueOverwritten: false,
-                            NutrientConstraint: null));
+                    recipeNutrients.Add(new RecipeNutrientWithFrameworkValueOverwritten(row.NutrientTypedId, row.RecipeId, isFrameworkValueOverwritten: false,
+                            newValue: null));
                 }
             }
             
@@ -856,7 +856,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
                 FormulaPushPullRestoreMode.FirstPassFramework => false,
                 _ => throw new System.ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
             }, IsPushPullFrameworkOverrideApplicable: FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable
-            (((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint, canApplyPushPullData: true, pushPullRestoreMode))).ToList();
+            (((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint, isRecipe: true, pushPullRestoreMode))).ToList();
         // If this returns false, the edit is dropped and the method returns early. Finish stays
         // disabled in that case, because the re-enable at the end is skipped.
         if (!FormulaPushPullFrameworkViewModelHelper.HandlePushPullValueClearingForAnalysis(this, rowCellArgs, fieldName))
@@ -870,9 +870,9 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         foreach (var rowCellArg in listRowCellArg)
         {
             var row = (BatchProcessingChangeNutrientConstraintsRow)rowCellArg.CurrentRow;
-            var canApplyPushPullData = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.NutrientConstraint, canApplyPushPullData: true,pushPullRestoreMode);
-            (NutrientConstraint nutrientConstraint, bool isPushPullFrameworkValueOverwritten) = await FormulaPushPullFrameworkViewModelHelper.GetFrameworkConstraintDataForAnalysis(row.NutrientConstraint, _formulaPushPullFrameworkCacheHelper,canApplyPushPullData: canApplyPushPullData,
-                fieldValue: rowCellArg.CellValue,pushPullRestoreMode);
+            var canApplyPushPullData = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.NutrientConstraint, isRecipe: true,pushPullRestoreMode);
+            (NutrientConstraint nutrientConstraint, bool isPushPullFrameworkValueOverwritten) = await FormulaPushPullFrameworkViewModelHelper.GetFrameworkConstraintDataForAnalysis(row.NutrientConstraint, _formulaPushPullFrameworkCacheHelper,isPushPullFrameworkOverrideApplicable: canApplyPushPullData,
+                cellValue: rowCellArg.CellValue,pushPullRestoreMode);
             // The typed cell value goes with every row, so each recipe and nutrient pair gets its
             // own value, unlike Set All, which sends a single value.
             recipeNutrients.Add(new RecipeNutrientWithFrameworkValueOverwritten(row.NutrientTypedId, row.RecipeId, isPushPullFrameworkValueOverwritten, (double?)rowCellArg.CellValue, nutrientConstraint));

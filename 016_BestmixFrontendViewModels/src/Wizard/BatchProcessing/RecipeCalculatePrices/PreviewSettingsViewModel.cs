@@ -116,7 +116,7 @@ public class PreviewSettingsViewModel : WizardPageViewModelBase, IHasSelection
 		}
 	}
 
-	public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.RecipePricelist;
+	public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.Index2;
 
 	public Configuration Configuration
 	{
@@ -389,7 +389,7 @@ public class PreviewSettingsViewModel : WizardPageViewModelBase, IHasSelection
 		ctx.AddFieldForeignKeyLookup<Configuration, ListDataLanguage>((IHasEntity)null, (INorrorelViewModel)this, BestmixToken.Field_ReportLanguage, (Configuration x) => x.Settings.ReportLanguage, reportLanguages, reportLanguagesFilter, null, async delegate(ListDataLanguage x)
 		{
 			await SetConfigurationSettingsForeignKey(x, "ReportLanguageId");
-		}, false, false, null, false, false, null, false).WithIsRequired(isRequired: true).WithShowFailureIndicator(showFailureIndicator: true);
+		}, false, false, null, false, false, null, false).WithIsRequired(isRequired: true).WithShowFailureIndicator(show: true);
 		ctx.AddFieldForeignKeyLookup<Configuration, ListSpreadsheetDefinition>((IHasEntity)null, (INorrorelViewModel)this, BestmixToken.Field_SpreadsheetDefinition, (Configuration x) => x.Settings.RecipePriceCalculationSpreadsheetDefinition, spreadsheetDefinitions, spreadsheetDefinitionsFilter, null, async delegate(ListSpreadsheetDefinition x)
 		{
 			await SetConfigurationSettingsForeignKey(x, "RecipePriceCalculationSpreadsheetDefinitionId");

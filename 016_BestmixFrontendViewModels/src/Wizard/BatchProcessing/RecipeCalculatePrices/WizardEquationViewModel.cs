@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.RecipeCalculatePric
 
         private async Task CreateValidator()
         {
-            var parameters = await ApiClient.GetListObjects<ListParameter>(null, suppressGlobalExceptionHandling: false);
+            var parameters = await ApiClient.GetListObjects<ListParameter>(null, forceRefetch: false);
             // The report language rule is removed because this wizard does not produce a report.
             _validator = new ConfigurationValidator(this, parameters, false)
                 .RemoveRules(nameof(Configuration.ReportLanguageId));
@@ -163,9 +163,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.RecipeCalculatePric
             ctx.AddFieldForeignKeyLookup(null, this,
                 BestmixToken.Field_Equation,
                 x => x.Settings.RecipePriceCalculationEquation,
-                await ApiClient.GetListObjects<ListEquation>(null, suppressGlobalExceptionHandling: false),
+                await ApiClient.GetListObjects<ListEquation>(null, forceRefetch: false),
                 filter: filter,
-                propertyChangedActionEntity: async x => await SetConfigurationSettingsForeignKey(x, "RecipePriceCalculationEquationId"))
+                additionalOnSelectItemChanged: async x => await SetConfigurationSettingsForeignKey(x, "RecipePriceCalculationEquationId"))
                 .WithIsRequired();
             // Resolved lazily so the form binds to whichever configuration OnActivated assigns
             // later.

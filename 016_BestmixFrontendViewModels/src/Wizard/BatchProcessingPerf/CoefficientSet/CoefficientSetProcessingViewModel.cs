@@ -43,8 +43,8 @@ public class CoefficientSetProcessingViewModel
         NavigationGridUserSetting = UserSettingsService.Controls
             .GetOrCreateUserSetting(
                 UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(
-                    forDomainType: BestmixDomainType.CoefficientSet.Name, 
-                    forGridType: BestmixDomainType.Coefficient.Name));
+                    mainTypeName: BestmixDomainType.CoefficientSet.Name, 
+                    subTypeName: BestmixDomainType.Coefficient.Name));
         
         // The first entry is the default view, set in CreateOptionViewContext. Its order decides
         // which view opens first.
@@ -256,7 +256,7 @@ public class CoefficientSetProcessingViewModel
         // only after the rows load, so a load that throws is retried on the next activation.
         if (_sharedState.HasPendingChanges)
         {
-            SelectedCoefficients = _sharedState.Configuration.GetEntities<ListCoefficient>(ConfigurationObjectIndex.SelectedCoefficients);
+            SelectedCoefficients = _sharedState.Configuration.GetEntities<ListCoefficient>(ConfigurationObjectIndex.Index2);
             await GetBatchProcessingRows();
 
             _sharedState.HasPendingChanges = false;
@@ -346,21 +346,21 @@ public class CoefficientSetProcessingViewModel
         };
         
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Code,
-            bindingPropertyPathExpression: x => x.CoefficientSetCode);
+            headerToken: NorrorelTranslateToken.Field_Code,
+            fieldBindingPath: x => x.CoefficientSetCode);
 
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Description,
-            bindingPropertyPathExpression: x => x.CoefficientSetDescription);
+            headerToken: NorrorelTranslateToken.Field_Description,
+            fieldBindingPath: x => x.CoefficientSetDescription);
         
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_ExtendedDescription,
-            bindingPropertyPathExpression: x => x.CoefficientSetExtendedDescription)
+            headerToken: NorrorelTranslateToken.Field_ExtendedDescription,
+            fieldBindingPath: x => x.CoefficientSetExtendedDescription)
             .WithIsVisible(false);
         
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Folder,
-            bindingPropertyPathExpression: x => x.CoefficientSetFolderDisplayValue);
+            headerToken: NorrorelTranslateToken.Field_Folder,
+            fieldBindingPath: x => x.CoefficientSetFolderDisplayValue);
         
         // Fields added so far (code, description, extended description and folder) go in a fixed,
         // unlabelled band so they stay in place while the coefficient bands scroll.
@@ -450,21 +450,21 @@ public class CoefficientSetProcessingViewModel
         var dataGridContext = new NorrorelGridContext<CoefficientValuesPerCoefficientRow>();
         
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Code,
-            bindingPropertyPathExpression: x => x.CoefficientSetCode);
+            headerToken: NorrorelTranslateToken.Field_Code,
+            fieldBindingPath: x => x.CoefficientSetCode);
 
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Description,
-            bindingPropertyPathExpression: x => x.CoefficientSetDescription);
+            headerToken: NorrorelTranslateToken.Field_Description,
+            fieldBindingPath: x => x.CoefficientSetDescription);
 
         dataGridContext.AddFieldLabel(
-                translationToken: NorrorelTranslateToken.Field_ExtendedDescription,
-                bindingPropertyPathExpression: x => x.CoefficientSetExtendedDescription)
+                headerToken: NorrorelTranslateToken.Field_ExtendedDescription,
+                fieldBindingPath: x => x.CoefficientSetExtendedDescription)
             .WithIsVisible(false);
         
         dataGridContext.AddFieldLabel(
-            translationToken: NorrorelTranslateToken.Field_Folder,
-            bindingPropertyPathExpression: x => x.CoefficientSetFolderDisplayValue);
+            headerToken: NorrorelTranslateToken.Field_Folder,
+            fieldBindingPath: x => x.CoefficientSetFolderDisplayValue);
         
         dataGridContext.AddFieldNumeric(
             translationToken: NorrorelTranslateToken.Field_Value,

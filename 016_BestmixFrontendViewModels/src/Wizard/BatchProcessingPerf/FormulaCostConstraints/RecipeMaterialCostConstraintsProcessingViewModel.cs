@@ -272,7 +272,7 @@ public class RecipeMaterialCostConstraintsProcessingViewModel : WizardPageViewMo
         // them here.
         if (_sharedState.HasPendingChanges)
         {
-            SelectedRecipes = _sharedState.Configuration.GetEntities<ListRecipe>(Bestmix.Domain.Enums.ConfigurationObjectIndex.SelectedRecipes);
+            SelectedRecipes = _sharedState.Configuration.GetEntities<ListRecipe>(Bestmix.Domain.Enums.ConfigurationObjectIndex.Main);
             SelectedMaterials = _sharedState.SelectedMaterials;
             await GetBatchProcessingRows();
             // The flag is cleared only after the rows have loaded. If loading throws, the flag

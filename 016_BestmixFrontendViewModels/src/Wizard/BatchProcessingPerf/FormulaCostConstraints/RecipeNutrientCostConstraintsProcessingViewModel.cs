@@ -379,7 +379,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaCostCons
             // flag is cleared only after the rows have loaded.
             if (_sharedState.HasPendingChanges)
             {
-                SelectedRecipes = _sharedState.Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.Primary);
+                SelectedRecipes = _sharedState.Configuration.GetEntities<ListRecipe>(ConfigurationObjectIndex.Main);
 
                 // Several shared-state entries can refer to the same nutrient, so the list is
                 // deduplicated by Id. Each nutrient then appears once in the navigation grid, and

@@ -565,7 +565,7 @@ public class SelectMaterialsForCostConstraintsViewModel : WizardPageViewModelBas
             new NorrorelMenuButton(BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete, CommandBuilder.Create(o =>
             {
                 RemoveMaterials(MaterialsGridContext?.SelectedItems);
-            }, shortcutKey: Key.Delete), () => true)
+            }, key: Key.Delete), () => true)
         };
         gridContext.ShowEditorButtonsAlways = true;
         // The grid reads the shared list on each refresh, so rows added or removed elsewhere

@@ -181,7 +181,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 		if (_sharedState.Configuration.Settings.DoChangeAnimalType)
 		{
 			var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
-			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListAnimalType>(this, BestmixToken.Field_AnimalType, x => x.AnimalType, animalTypes, onCellValueChanged: AnimalTypeChanged, addCommand: true).OnGridCellsUserEdited = AnimalTypeChanged;
+			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListAnimalType>(this, BestmixToken.Field_AnimalType, x => x.AnimalType, animalTypes, onSelectItemChanged: AnimalTypeChanged, isRequired: true).OnGridCellsUserEdited = AnimalTypeChanged;
 		}
 		else
 		{
@@ -192,8 +192,8 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 		{
 			var recipeTemplates = await ApiClient.GetListObjects<ListRecipeTemplate>();
 			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListRecipeTemplate>(this, BestmixToken.Field_Template, x => x.RecipeTemplate, recipeTemplates,
-				onCellValueChanged: RecipeTemplateChanged, addCommand: true).WithDynamicLookupFilter<ListRecipeTemplate, BatchProcessingRecipeDetailRow>(filterOperator: NorrorelBooleanOperator.And,
-				lookupFilterKey: x => x.DomainSubTypeName, filterOperator2: NorrorelFilterOperator.Equal, visibleKey: x => x.Recipe.DomainSubTypeName).OnGridCellsUserEdited = RecipeTemplateChanged;
+				onSelectItemChanged: RecipeTemplateChanged, isRequired: true).WithDynamicLookupFilter<ListRecipeTemplate, BatchProcessingRecipeDetailRow>(andOr: NorrorelBooleanOperator.And,
+				filterLookupFieldBindingPath: x => x.DomainSubTypeName, operation: NorrorelFilterOperator.Equal, dynamicfilterValueBindingPath: x => x.Recipe.DomainSubTypeName).OnGridCellsUserEdited = RecipeTemplateChanged;
 		}
 		else
 		{
@@ -211,8 +211,8 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 					{ nameof(ListStatus.HasReadPermission), bool.TrueString }
 				})).Where(status => status.ForDomainTypeName == BestmixDomainType.Recipe.Name).ToList();
 
-				processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListStatus>(this, BestmixToken.Field_Status, x => x.Status, statusList, onCellValueChanged: StatusChanged,
-					addCommand: true).WithDynamicIsReadonly<BatchProcessingRecipeDetailRow>(x => x.HasWorkflow);
+				processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListStatus>(this, BestmixToken.Field_Status, x => x.Status, statusList, onSelectItemChanged: StatusChanged,
+					isRequired: true).WithDynamicIsReadonly<BatchProcessingRecipeDetailRow>(x => x.HasWorkflow);
 			}
 			else
 			{
@@ -233,8 +233,8 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 			{
 				{ nameof(Norrorel.Framework.DomainObjects.DomainObject.HasReadPermission), bool.TrueString }
 			});
-			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListIngredientPricelist>(this, BestmixToken.Field_Pricelist, x => x.PriceList, priceLists, onCellValueChanged: PriceListChanged, addCommand: true)
-				.WithDynamicLookupFilter<ListIngredientPricelist, BatchProcessingRecipeDetailRow>(filterOperator: NorrorelBooleanOperator.Or, lookupFilterKey: x => x.CustomerId, filterOperator2: NorrorelFilterOperator.Equal, visibleKey: x => x.Recipe.CustomerId)
+			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListIngredientPricelist>(this, BestmixToken.Field_Pricelist, x => x.PriceList, priceLists, onSelectItemChanged: PriceListChanged, isRequired: true)
+				.WithDynamicLookupFilter<ListIngredientPricelist, BatchProcessingRecipeDetailRow>(andOr: NorrorelBooleanOperator.Or, filterLookupFieldBindingPath: x => x.CustomerId, operation: NorrorelFilterOperator.Equal, dynamicfilterValueBindingPath: x => x.Recipe.CustomerId)
 				.WithLookupFilter(filterOperator: NorrorelBooleanOperator.Or, filterKey: x => x.CustomerId, filterOperator1: NorrorelFilterOperator.Equal, filterValue: -1);
 		}
 

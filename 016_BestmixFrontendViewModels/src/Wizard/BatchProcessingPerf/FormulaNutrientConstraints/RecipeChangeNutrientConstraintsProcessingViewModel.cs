@@ -63,7 +63,7 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
         CreateViewOptionContext();
         // Import is offered only with the Excel import permission. Without it, ImportCommand stays
         // null and the view has no command to bind.
-        if (Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BPImportNutrientsFromExcel, useMessageBox: false))
+        if (Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BPImportNutrientsFromExcel, throwExceptionIfNoPermission: false))
         {
             ImportCommand = CommandBuilder.Create(ImportNutrientConstraints);
         }
@@ -180,10 +180,10 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
     {
         NorrorelFormContext2<RecipeChangeNutrientConstraintsProcessingViewModel> ctx = new(owner: this);
         ctx.AddFieldEnumLookup(
-            translateToken: BestmixToken.UILabel_ViewPer,
-            propExpression: x => x.ViewOptionName,
-            lookupItems: BatchProcessingRecipeNutrientConstraintViewOptions.GetAll(),
-            selectedItemChangedCommand: ViewOptionChanged,
+            label: BestmixToken.UILabel_ViewPer,
+            enumNameProperty: x => x.ViewOptionName,
+            enumList: BatchProcessingRecipeNutrientConstraintViewOptions.GetAll(),
+            selectedItemChanged: ViewOptionChanged,
             displayWidth: DisplayWidth.DW150);
         ctx.LabelWidth = 100;
         ViewOptionContext = ctx;
@@ -296,75 +296,75 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
         // and the decorator tell the columns apart only by that string.
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.Min,
-                propertyExpression: x => x.VisualMinimum,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualMinimum", arg))
+                fieldBindingPath: x => x.VisualMinimum,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualMinimum", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsOnVolumeReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsOnVolumeReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualMinimum"), pushPullIndicatorProps);
 
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.Max,
-                propertyExpression: x => x.VisualMaximum,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualMaximum", arg))
+                fieldBindingPath: x => x.VisualMaximum,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualMaximum", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsOnVolumeReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsOnVolumeReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualMaximum"), pushPullIndicatorProps);
 
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.LowerLimit,
-                propertyExpression: x => x.VisualLowerLimit,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualLowerLimit", arg))
+                fieldBindingPath: x => x.VisualLowerLimit,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualLowerLimit", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsOnVolumeReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsOnVolumeReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualLowerLimit"), pushPullIndicatorProps);
 
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.UpperLimit,
-                propertyExpression: x => x.VisualUpperLimit,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualUpperLimit", arg))
+                fieldBindingPath: x => x.VisualUpperLimit,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualUpperLimit", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsOnVolumeReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsOnVolumeReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualUpperLimit"), pushPullIndicatorProps);
 
         // Target gets no limit decorator, and its read-only state follows IsRowReadOnly rather
         // than IsOnVolumeReadOnly.
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.Target,
-                propertyExpression: x => x.VisualTarget,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualTarget", arg))
+                fieldBindingPath: x => x.VisualTarget,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualTarget", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsRowReadOnly);
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsRowReadOnly);
 
         // The guaranteed columns are read-only through IsRowReadOnly, while min, max and the
         // limits use IsOnVolumeReadOnly.
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.MinimumGuaranteed,
-                propertyExpression: x => x.VisualMinimumGuaranteed,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualMinimumGuaranteed", arg))
+                fieldBindingPath: x => x.VisualMinimumGuaranteed,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualMinimumGuaranteed", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsRowReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsRowReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualMinimumGuaranteed"), pushPullIndicatorProps);
 
         ctx.AddFieldNumeric(
                 gridFieldKey: GridFieldKeys.FormulaAnalysisGridFieldKey.MaximumGuaranteed,
-                propertyExpression: x => x.VisualMaximumGuaranteed,
-                allowEditing: true,
-                numberOfDecimalsPath: x => x.NumberOfDecimals,
-                valueChangedCommand: arg => OnNutrientConstraintValueChanged("VisualMaximumGuaranteed", arg))
+                fieldBindingPath: x => x.VisualMaximumGuaranteed,
+                isEditable: true,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                onGridCellsUserEdited: arg => OnNutrientConstraintValueChanged("VisualMaximumGuaranteed", arg))
             .WithBand(gridBand)
-            .WithDynamicIsReadonly(x => x.IsRowReadOnly)
+            .WithDynamicIsReadonly<BatchProcessingFormulaChangeNutrientConstraintsRow<Recipe, ListRecipe>>(x => x.IsRowReadOnly)
             .WithDecorator(x => NutrientRestrictionsDecorator(x, "VisualMaximumGuaranteed"), pushPullIndicatorProps);
     }
 
@@ -435,12 +435,12 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
         NorrorelGridBand nutrientColumnsBand = new(NorrorelTranslateToken.NullToken) { AllowMoving = false };
 
         gridContext.GridBands = new NorrorelObservableCollection<NorrorelGridBand>();
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Result, propertyExpression: x => x.ChangeNutrientConstraintResult.DisplayValue);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Code, propertyExpression: x => x.Nutrient.Code);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Description, propertyExpression: x => x.Nutrient.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_ExtendedDescription, propertyExpression: x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Unit, propertyExpression: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Type, propertyExpression: x => x.ConstraintType.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Result, fieldBindingPath: x => x.ChangeNutrientConstraintResult.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Code, fieldBindingPath: x => x.Nutrient.Code);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Description, fieldBindingPath: x => x.Nutrient.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_ExtendedDescription, fieldBindingPath: x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Unit, fieldBindingPath: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Type, fieldBindingPath: x => x.ConstraintType.DisplayValue);
 
         // Everything added so far is moved into the empty leading band. The constraint columns
         // added after this keep their own band, so the two groups do not collide.
@@ -471,29 +471,29 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
         NorrorelGridBand nutrientColumnsBand = new(NorrorelTranslateToken.NullToken) { AllowMoving = false };
 
         gridContext.GridBands = new NorrorelObservableCollection<NorrorelGridBand>();
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Result, propertyExpression: x => x.ChangeNutrientConstraintResult.DisplayValue);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Code, propertyExpression: x => x.Formula.Code);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Description, propertyExpression: x => x.Formula.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_ExtendedDescription, propertyExpression: x => x.Formula.ExtendedDescriptionText).WithIsVisible(false);
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Site, propertyExpression: x => x.Formula.Site.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Customer, propertyExpression: x => x.Formula.Customer.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Result, fieldBindingPath: x => x.ChangeNutrientConstraintResult.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Code, fieldBindingPath: x => x.Formula.Code);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Description, fieldBindingPath: x => x.Formula.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_ExtendedDescription, fieldBindingPath: x => x.Formula.ExtendedDescriptionText).WithIsVisible(false);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Site, fieldBindingPath: x => x.Formula.Site.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Customer, fieldBindingPath: x => x.Formula.Customer.DescriptionOrNoDescription);
         
         // The version column exists only when recipe versions are in use. It is decided once, when
         // the page is built.
         if (_applicationSettings.UseRecipeVersions)
         {
-            gridContext.AddFieldNumericInt(translateToken: NorrorelTranslateToken.Field_Version, propertyExpression: x => x.Formula.Version);
+            gridContext.AddFieldNumericInt(headerToken: NorrorelTranslateToken.Field_Version, fieldBindingPath: x => x.Formula.Version);
         }
         
         if (_applicationSettings.UseRecipeStatuses)
         {
             // The status column is added only when recipe statuses are in use, and it starts
             // hidden.
-            gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Status, propertyExpression: x => x.Formula.Status.DescriptionOrNoDescription).WithIsVisible(false);
+            gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Status, fieldBindingPath: x => x.Formula.Status.DescriptionOrNoDescription).WithIsVisible(false);
         }
 
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Unit, propertyExpression: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Type, propertyExpression: x => x.ConstraintType.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Unit, fieldBindingPath: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Type, fieldBindingPath: x => x.ConstraintType.DisplayValue);
 
         gridContext.GridFields.ForEach(x => x.Band = emptyBand);
         
@@ -522,13 +522,13 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
         NorrorelGridBand nutrientColumnsBand = new(NorrorelTranslateToken.NullToken) { AllowMoving = false };
 
         gridContext.GridBands = new NorrorelObservableCollection<NorrorelGridBand>();
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Result, propertyExpression: x => x.ChangeNutrientConstraintResult.DisplayValue);
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Recipe, propertyExpression: x => x.Formula.DisplayValue);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Code, propertyExpression: x => x.Nutrient.Code);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Description, propertyExpression: x => x.Nutrient.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_ExtendedDescription, propertyExpression: x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
-        gridContext.AddFieldLabel(translateToken: BestmixToken.Field_Unit, propertyExpression: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
-        gridContext.AddFieldLabel(translateToken: NorrorelTranslateToken.Field_Type, propertyExpression: x => x.ConstraintType.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Result, fieldBindingPath: x => x.ChangeNutrientConstraintResult.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Recipe, fieldBindingPath: x => x.Formula.DisplayValue);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Code, fieldBindingPath: x => x.Nutrient.Code);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Description, fieldBindingPath: x => x.Nutrient.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_ExtendedDescription, fieldBindingPath: x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Unit, fieldBindingPath: x => x.Nutrient.WeightBaseUnit.DescriptionOrNoDescription);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Type, fieldBindingPath: x => x.ConstraintType.DisplayValue);
 
         gridContext.GridFields.ForEach(x => x.Band = emptyBand);
         

@@ -319,7 +319,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         if (composedType.Name == BestmixConfigurationComposedType.MaterialEvaluationRations.Name)
         {
             var entitySettings = NorrorelCloner.Clone(Entity.Settings);
-            if (!formSelections.TryGetValue(ConfigurationObjectIndex.CustomValues, out var selected) || !selected)
+            if (!formSelections.TryGetValue(ConfigurationObjectIndex.Custom, out var selected) || !selected)
             {
                 configurationSettings.MaterialEvaluationIngredientCollection.Clear();
                 configurationSettings.MaterialEvaluationIngredientCollection.AddRange(entitySettings.MaterialEvaluationIngredientCollection);
@@ -349,7 +349,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
             || composedType.Name == BestmixConfigurationComposedType.BatchProcessingRecipesProductionParameters.Name
             || composedType.Name == BestmixConfigurationComposedType.BatchProcessingSecurityRolesFunctional.Name)
         {
-            if (!formSelections.TryGetValue(ConfigurationObjectIndex.CustomValues, out var selected) || !selected)
+            if (!formSelections.TryGetValue(ConfigurationObjectIndex.Custom, out var selected) || !selected)
             {
                 var customValueCollection = configurationSelections.CustomValueCollection;
                 var customValueCollectionEntity = entitySelections.CustomValueCollection;
@@ -360,7 +360,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         if (_configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipesCopyToSites.Name
             || _configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRationsCopyToSites.Name)
         {
-            if (!formSelections.TryGetValue(ConfigurationObjectIndex.CustomValues, out var customValues) || !customValues)
+            if (!formSelections.TryGetValue(ConfigurationObjectIndex.Custom, out var customValues) || !customValues)
             {
                 var formulaSelectionItems = configurationSelections.FormulaSelectionItems;
                 var formulaSelectionItemsEntity = entitySelections.FormulaSelectionItems;
@@ -372,7 +372,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         {
             // CustomValues has no entity id collection of its own; it is handled above through
             // CustomValueCollection or FormulaSelectionItems.
-            if (hasSelection.ObjectIndex == ConfigurationObjectIndex.CustomValues) continue;
+            if (hasSelection.ObjectIndex == ConfigurationObjectIndex.Custom) continue;
             if (formSelections.TryGetValue(hasSelection.ObjectIndex, out var selected) && selected) continue;
             var objectIdCollection = configurationSelections.GetEntityIdCollection(hasSelection.ObjectIndex);
             var objectIdCollectionEntity = entitySelections.GetEntityIdCollection(hasSelection.ObjectIndex);
@@ -396,7 +396,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         // Only configurations of the same composed type that the user may update can be chosen for
         // Update.
         var filteredConfigurations = (IEnumerable<ListConfiguration>)filter.Apply((IList)_availableConfigurations);
-        entityForm.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_Configuration, x => x.SelectedConfiguration, filteredConfigurations, filter, onValueChanged: OpenExistingConfiguration)
+        entityForm.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_Configuration, x => x.SelectedConfiguration, filteredConfigurations, filter, additionalOnSelectItemChanged: OpenExistingConfiguration)
             .WithIsRequired();
         entityForm.Entity = this;
         return entityForm;
@@ -433,13 +433,13 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         foreach (var selection in _hasSelections.Where(x => AllowedIndices.Contains(x.ObjectIndex)))
         {
             var displayToken = selection.DisplayToken;
-            if (_configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name && selection.ObjectIndex == ConfigurationObjectIndex.RecipesForCalculation)
+            if (_configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name && selection.ObjectIndex == ConfigurationObjectIndex.Index2)
             {
                 displayToken = BestmixToken.Navigation_RecipePriceLists;
             }
             if (_configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipesCopyToSites.Name || _configuration.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRationsCopyToSites.Name)
             {
-                if (selection.ObjectIndex == ConfigurationObjectIndex.CustomValues)
+                if (selection.ObjectIndex == ConfigurationObjectIndex.Custom)
                 {
                     displayToken = NorrorelTranslateToken.UILabel_Items;
                 }

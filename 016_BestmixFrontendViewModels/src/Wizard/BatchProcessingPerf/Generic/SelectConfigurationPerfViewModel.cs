@@ -121,7 +121,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
 
         context
             .AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, true, OnRowIsSelectedEdited, false)
-            .WithDynamicIsReadonly(r => r.IsReadOnly)
+            .WithDynamicIsReadonly<SelectionValue<ListConfiguration>>(r => r.IsReadOnly)
             .WithAllowReplace(false);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Value.Code);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Value.DescriptionText);
@@ -275,7 +275,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         {
             NorrorelFilter<ListRecipe> forecastListCompareRecipeFilter = GetDefaultEntityFilter<ListRecipe>();
             // Recipes are stored in SubSelections, while rations go to ObjectCollection2.
-            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.SubSelections, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRecipeFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRecipeFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
             {
@@ -285,7 +285,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         else if (!showRecipeSelection && !Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
         {
             NorrorelFilter<ListRation> forecastListCompareRationFilter = GetDefaultEntityFilter<ListRation>();
-            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRationFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRationFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRecipe>>())
             {
@@ -378,7 +378,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                         // The list is narrowed further to the sites the user may edit on
                         // ingredient site overlays.
                         List<ListSite> filteredSites = Permissions!.FilterForGivenDomainTypeSecurityProperty(listSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
-                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.ObjectCollection2, EntityPermission.Update, isMultiSelect: true, filteredSites);
+                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, filteredSites);
 
                         if (Wizard is IWizardContext context)
                         {
@@ -428,7 +428,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                         // First, get all customers:
                         List<ListCustomer> listCustomers = (await ApiClient!.GetListObjects<ListCustomer>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();
                         List<ListCustomer> filteredCustomers = Permissions!.FilterForGivenDomainTypeSecurityProperty(listCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
-                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.CustomerSelections, EntityPermission.Update, isMultiSelect: true, filteredCustomers);
+                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, filteredCustomers);
 
                         if (Wizard is IWizardContext context)
                         {
@@ -806,7 +806,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
     {
         await Wizard!.TriggerPendingChanges();
         // Pages are disabled when no configuration is used and enabled again when one is.
-        await Wizard!.SyncPages(disableOrEnable: !value);
+        await Wizard!.SyncPages(errorHandling: !value);
         await SyncDynamicPages();
     }
 
@@ -883,7 +883,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
     {
         if (_selectedEntitiesForConfiguration is not null && configuration is not null)
         {
-            NorrorelObservableCollection<int> mainIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.MainSelections).EntityIds;
+            NorrorelObservableCollection<int> mainIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Main).EntityIds;
             if (_selectedEntitiesForConfiguration.ContainsMainEntities)
             {
                 // Replace mode clears the configuration's own main ids so the entities passed in
@@ -896,15 +896,15 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                 // Passed-in main ids are used only when the configuration has no ids and no
                 // selection or query definition for that index, so a saved definition is never
                 // overridden.
-                if (mainIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.MainSelections))
+                if (mainIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Main))
                 {
                     mainIds.AddRange(_selectedEntitiesForConfiguration.MainIds);
                 }
             }
 
-            NorrorelObservableCollection<int> subIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.SubSelections).EntityIds;
+            NorrorelObservableCollection<int> subIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Index2).EntityIds;
             // Sub ids follow the same rule as main ids, but without a replace mode.
-            if (_selectedEntitiesForConfiguration.ContainsSubEntities && subIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.SubSelections))
+            if (_selectedEntitiesForConfiguration.ContainsSubEntities && subIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Index2))
             {
                 subIds.AddRange(_selectedEntitiesForConfiguration.SubIds);
             }

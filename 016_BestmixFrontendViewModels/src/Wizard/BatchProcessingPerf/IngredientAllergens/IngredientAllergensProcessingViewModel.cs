@@ -323,10 +323,10 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldEnumLookup(
-                token:                 BestmixToken.Field_Present,
-                viewExpression:        x => x.AllergenValue.Present,
-                possibleValueSource:   NorrorelEnum.GetAll<AllergenPresent>(),
-                changedAction:         OnPresentChanged);
+                label:                 BestmixToken.Field_Present,
+                enumNameProperty:        x => x.AllergenValue.Present,
+                enumList:   NorrorelEnum.GetAll<AllergenPresent>(),
+                selectedItemChanged:         OnPresentChanged);
             
         dataGridContext
             .AddFieldNumeric(
@@ -354,11 +354,11 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
         // OnPresentChanged forcing it to No, and the grey decorator shows the read-only state.
         dataGridContext
             .AddFieldEnumLookup(
-                token:                BestmixToken.Field_CrossContamination,
-                viewExpression:       x => x.AllergenValue.CrossContamination,
-                possibleValueSource:  NorrorelEnum.GetAll<AllergenCrossContamination>(),
-                changedAction:        OnCrossContaminationChanged)
-            .WithDynamicIsReadonly(x => x.AllergenValue.IsPresent)
+                label:                BestmixToken.Field_CrossContamination,
+                enumNameProperty:       x => x.AllergenValue.CrossContamination,
+                enumList:  NorrorelEnum.GetAll<AllergenCrossContamination>(),
+                selectedItemChanged:        OnCrossContaminationChanged)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsPresent)
             .WithDecorator(CrossContaminationDecorateGrey);
             
         dataGridContext
@@ -590,10 +590,10 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldEnumLookup(
-                token:                BestmixToken.Field_Present,
-                viewExpression:       x => x.AllergenValue.Present,
-                possibleValueSource:  NorrorelEnum.GetAll<AllergenPresent>(),
-                changedAction:        OnPresentChanged);
+                label:                BestmixToken.Field_Present,
+                enumNameProperty:       x => x.AllergenValue.Present,
+                enumList:  NorrorelEnum.GetAll<AllergenPresent>(),
+                selectedItemChanged:        OnPresentChanged);
             
         dataGridContext
             .AddFieldNumeric(
@@ -619,11 +619,11 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldEnumLookup(
-                token:                BestmixToken.Field_CrossContamination,
-                viewExpression:       x => x.AllergenValue.CrossContamination,
-                possibleValueSource:  NorrorelEnum.GetAll<AllergenCrossContamination>(),
-                changedAction:        OnCrossContaminationChanged)
-            .WithDynamicIsReadonly(x => x.AllergenValue.IsPresent)
+                label:                BestmixToken.Field_CrossContamination,
+                enumNameProperty:       x => x.AllergenValue.CrossContamination,
+                enumList:  NorrorelEnum.GetAll<AllergenCrossContamination>(),
+                selectedItemChanged:        OnCrossContaminationChanged)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsPresent)
             .WithDecorator(CrossContaminationDecorateGrey);
             
         dataGridContext
@@ -730,8 +730,8 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
         // forth without changing the selection keeps the rows and any unsaved edits in ViewRows.
         if (_sharedState.HasPendingChanges)
         {
-            SelectedIngredients = _sharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex._0);
-            SelectedAllergens   = _sharedState.Configuration.GetEntities<ListAllergen>(ConfigurationObjectIndex._1);   
+            SelectedIngredients = _sharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
+            SelectedAllergens   = _sharedState.Configuration.GetEntities<ListAllergen>(ConfigurationObjectIndex.Index2);   
             
             ViewRows = await _batchProcessingIngredientAllergensHelper.GetRows();
             

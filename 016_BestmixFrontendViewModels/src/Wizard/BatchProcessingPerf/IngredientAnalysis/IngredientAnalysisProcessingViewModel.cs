@@ -54,8 +54,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientAnaly
             await base.OnActivated();
             if (_sharedState.HasPendingChanges)
             {
-                SelectedIngredients = _sharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Ingredients);
-                SelectedNutrients = _sharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Nutrients);
+                SelectedIngredients = _sharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
+                SelectedNutrients = _sharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
                 // Rows are rebuilt only after the selection changed on an earlier page. The flag
                 // is cleared after loading, so going back and forth without changes keeps the
                 // user's edits in the rows.

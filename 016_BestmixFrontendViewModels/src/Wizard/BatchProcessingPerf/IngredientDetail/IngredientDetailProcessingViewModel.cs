@@ -138,7 +138,7 @@ public class IngredientDetailProcessingViewModel : WizardPageViewModelBase, IWiz
             var statusList = (await ApiClient.GetListObjects<ListStatus>(statusFilter))
                 .Where(status => status.ForDomainTypeName == BestmixDomainType.Ingredient.Name)
                 .ToList();
-            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Status, x => x.Status, statusList, onValueChanged: IngredientStatusChanged);
+            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Status, x => x.Status, statusList, onSelectItemChanged: IngredientStatusChanged);
         }
         else
         {

@@ -183,7 +183,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
 
         _overlayCalculator.SetNutrientValuesForIngredientAnalysisOverlay(overlay, parentAnalysis, nutrientIds, analysisBaseName);
 
-        _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateMeals: true);
+        _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateFixedExpressions: true);
         // The domain key marks the overlay as pending; the save later gathers overlays from the
         // cache by these keys.
         ChangedOverlays.Add(overlay.DomainKey);
@@ -198,7 +198,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
         foreach (var overlay in overlaysByCustomerId.Values)
         {
             var parentAnalysis = GetParentAnalysis(ingredient, overlay);
-            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateMeals: true);
+            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateFixedExpressions: true);
         }
     }
 
@@ -237,7 +237,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
             // Unlike the single edit, this path does not check update permission; the overlay for
             // OverlayEntityId must exist for each listed ingredient.
             _overlayCalculator.SetNutrientValuesForIngredientAnalysisOverlay(overlay, parentAnalysis, ingredientIdValueArg.ValueArgs.ToDictionary(x => x.NutrientId, x => x.EditValue), arg.AnalysisBaseName);
-            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateMeals: true);
+            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateFixedExpressions: true);
 
             ChangedOverlays.Add(overlay.DomainKey);
             // The rows for this ingredient are rebuilt from all of its cached overlays, not only
@@ -294,7 +294,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
                             foreach (var nutrientId in _nutrientIds) {
                                 _overlayCalculator.ThreadSafeSetNutrientValueForIngredientAnalysisOverlay(overlay, parentAnalysis, nutrientId, null, overlay.AnalysisBase.Name, calculatorData);
                             }
-                            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateMeals: true);
+                            _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateFixedExpressions: true);
                             threadSafeChangedOverlays[overlay.DomainKey] = overlay.Id;
                         }
                         overlaysArg[ingredientId] = overlays.ToList();
@@ -349,7 +349,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
                 {
                     _overlayCalculator.SetNutrientValueForIngredientAnalysisOverlay(overlay, parentAnalysis, nutrientId, null, overlay.AnalysisBase.Name);
                 }
-                _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateMeals: true);
+                _overlayCalculator.CalculateIngredientAnalysisCustomerOverlay(ingredient, overlay, parentAnalysis, calculateFixedExpressions: true);
                 ChangedOverlays.Add(overlay.DomainKey);
             }
 
@@ -401,7 +401,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
 
                     // executeOnPage: true is used for the preview, while the save path passes
                     // false.
-                    var results = (IngredientEquationResultWrapper) await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equationId.Value, ingredient, executeOnPage: true);
+                    var results = (IngredientEquationResultWrapper) await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equationId.Value, ingredient, simulation: true);
                     valuesOnProduct.AddRange(EquationResultsHelper.GetPreviewDtos(overlay, results.AnalysisOnProduct, _allNutrients, true));
                     valuesOnDryMatter.AddRange(EquationResultsHelper.GetPreviewDtos(overlay, results.AnalysisOnDryMatter, _allNutrients, true));
                 }
@@ -438,7 +438,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
         foreach (var (_, overlay) in overlaysByCustomerId)
         {
             var parentAnalysis = GetParentAnalysis(ingredient, overlay);
-            var result = (IngredientEquationResultWrapper) await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equation, ingredient, executeOnPage: false, includeIntermediateResults: includeIntermediateResults);
+            var result = (IngredientEquationResultWrapper) await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equation, ingredient, simulation: false, includeResults: includeIntermediateResults);
             EquationResultsHelper.StoreResults(results, result, overlay, overlay.CustomerId, _allNutrients, includeIntermediateResults);
         }
 
@@ -487,7 +487,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
                             var viaSite = overlay.Customer.SiteIdForOverlayValues;
                             var parentAnalysis = viaSite.HasValue ? ConnectedSiteOverlaysByIngredient.GetValueForKey(ingredient.Id).GetValueForKey(viaSite.Value).MergedAnalysis : ingredient.Analysis;
 
-                            await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equationId.Value, ingredient, executeOnPage: false);
+                            await _overlayCalculator.ExecuteEquation(overlay, parentAnalysis, equationId.Value, ingredient, simulation: false);
                         }
                     }
 

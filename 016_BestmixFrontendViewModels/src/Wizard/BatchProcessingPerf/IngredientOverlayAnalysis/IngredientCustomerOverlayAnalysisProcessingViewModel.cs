@@ -371,9 +371,9 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
             SharedState.HasPendingChanges = false;
             // The configuration stores ingredients at First, nutrients at Second and customers at
             // Third. These indexes must match how the earlier pages fill it.
-            SelectedCustomers = SharedState.Configuration.GetEntities<ListCustomer>(ConfigurationObjectIndex.Third);
-            SelectedNutrients = SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Second);
-            SelectedIngredients = SharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.First);
+            SelectedCustomers = SharedState.Configuration.GetEntities<ListCustomer>(ConfigurationObjectIndex.Index3);
+            SelectedNutrients = SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
+            SelectedIngredients = SharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
 
             // The navigation selection and filter are set before the rows load. The grid contexts
             // are created after, because their column bands are built from the selected nutrients
@@ -479,7 +479,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
         
         var optionViewContext = new NorrorelFormContext2<IngredientCustomerOverlayAnalysisProcessingViewModel>(this);
         optionViewContext.AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName, OptionViewDomainTypes!, ViewChanged,
-            width: DisplayWidth.XXLarge);
+            displayWidth: DisplayWidth.XXLarge);
         optionViewContext.LabelWidth = 100;
         OptionViewContext = optionViewContext;
     }

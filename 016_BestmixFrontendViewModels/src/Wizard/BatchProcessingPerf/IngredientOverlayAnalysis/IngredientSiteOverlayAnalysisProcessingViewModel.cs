@@ -342,9 +342,9 @@ public class IngredientSiteOverlayAnalysisProcessingViewModel : WizardPageViewMo
         // they are.
         if (SharedState.HasPendingChanges)
         {
-            SelectedSites = this.SharedState.Configuration.GetEntities<ListSite>(ConfigurationObjectIndex.Validation);
-            SelectedNutrients = this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Validation2);
-            SelectedIngredients = this.SharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Validation3);
+            SelectedSites = this.SharedState.Configuration.GetEntities<ListSite>(ConfigurationObjectIndex.Index3);
+            SelectedNutrients = this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
+            SelectedIngredients = this.SharedState.Configuration.GetEntities<ListIngredient>(ConfigurationObjectIndex.Main);
             PreSelectFirstNavigationItem();
             await GetBatchProcessingRows();
             // HasPendingChanges is cleared before the grids are built, and EvaluatePage reads it
@@ -481,7 +481,7 @@ public class IngredientSiteOverlayAnalysisProcessingViewModel : WizardPageViewMo
         var formContext = new NorrorelFormContext2<IngredientSiteOverlayAnalysisProcessingViewModel>(this);
         // ViewChanged runs when the user picks another option, so the form's lookup list and the
         // switches must stay in step with OptionViewDomainTypes.
-        formContext.AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName, OptionViewDomainTypes, ViewChanged, width: DisplayWidth.Width300, customizeLabel: false);
+        formContext.AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName, OptionViewDomainTypes, ViewChanged, displayWidth: DisplayWidth.Width300, allowNullInput: false);
         formContext.LabelWidth = 100;
         this.OptionViewContext = formContext;
     }

@@ -310,10 +310,10 @@ public class IngredientPricelistSiteOverlayPricesHelper
         if (rows != null && rows.Count > 0)
         {
             var replaceDialog = new ReplaceNumericalDialogViewModel(
-                message: BestmixToken.UiLabel_ReplaceFixedCostValue
+                columnDisplayToken: BestmixToken.UiLabel_ReplaceFixedCostValue
                     .WithParams(caption),
-                replaceInputType: ReplaceInputType.Numeric,
-                onDialogReplaceClick: inputFields =>
+                inputType: ReplaceInputType.Numeric,
+                replaceMethod: inputFields =>
                 {
                     // The rows are copied before looping, so the set of rows changed is fixed at
                     // the moment Replace is clicked.

@@ -365,7 +365,7 @@ public class LotAnalysisProcessingPerfViewModel
         if (this.NavigationGridContext is not null && this.ViewOptionName == BestmixDomainType.Nutrient.Name)
         {
             var items =
-                this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.NutrientsNoModifiers);
+                this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
             this.NavigationGridContext.CurrentItem = this.NavigationGridContext.SelectedItem = items.FirstOrDefault();
         }
     }
@@ -730,7 +730,7 @@ public class LotAnalysisProcessingPerfViewModel
     private INorrorelGridContext SetNutrientNavigationGridContext()
     {
         this.HasNavigationGrid = true;
-        var items = this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.NutrientsNoModifiers);
+        var items = this.SharedState.Configuration.GetEntities<ListNutrient>(ConfigurationObjectIndex.Index2);
         var ctx = CommonGridContexts.CreateEntityWithUnitNavigationGridContext(() => items);
         ctx.SelectedItemChanged = this.BuildNutrientsFilter;
         return ctx;

@@ -261,7 +261,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 nutrientConstraintSharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 allRecipes,
@@ -359,7 +359,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 sharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 allRecipes,
@@ -439,7 +439,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 sharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 subRecipes,
@@ -515,7 +515,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 multiblendReplaceMaterialSharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 allRecipes,
@@ -585,7 +585,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 sharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 allRecipes,
@@ -663,7 +663,7 @@ public class RecipeMultiblendBatchProcessingWizardHelper
         {
             new SelectWithListControlPerfViewModel<ListRecipe>(
                 sharedState,
-                ConfigurationObjectIndex.ObjectCollection1,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Read,
                 true,
                 allRecipes,

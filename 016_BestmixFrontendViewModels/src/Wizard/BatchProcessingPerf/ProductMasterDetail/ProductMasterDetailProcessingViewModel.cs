@@ -141,14 +141,14 @@ public class ProductMasterDetailProcessingViewModel : WizardPageViewModelBase, I
           .ToList();
         gridContext
           .AddFieldForeignKeyLookup(this, BestmixToken.Field_Status, x => x.Status, itemStatuses,
-    onCellChanged: ProductMasterStatusChanged);
+    onSelectItemChanged: ProductMasterStatusChanged);
       }
       if(_sharedState.Configuration.Settings.DoChangeTemplate)
       {
         var templates = await ApiClient.GetListObjects<ListProductMasterTemplate>();
         gridContext
            .AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, x => x.ProductMasterTemplate, templates, 
-        null, _ => null, onCellChanged : ProductMasterTemplateChanged);
+        null, _ => null, onSelectItemChanged : ProductMasterTemplateChanged);
       }
       else
       {
@@ -163,7 +163,7 @@ public class ProductMasterDetailProcessingViewModel : WizardPageViewModelBase, I
         var ingredientPriceListsSorted = ingredientPriceLists;
         gridContext
           .AddFieldForeignKeyLookup(this, BestmixToken.Field_Pricelist, x => x.PriceList, ingredientPriceListsSorted
-            , onCellChanged: PriceListChanged)
+            , onSelectItemChanged: PriceListChanged)
           .WithDynamicLookupFilter<ListIngredientPricelist, BatchProcessingProductMasterDetailRow>(And, x => x.CustomerId,
             NorrorelFilterOperator.EqualTo, x => x.ProductMaster.CustomerId, NorrorelFilterFieldParenthesisMode.None)
           // For customerWhen given 0 then it will kick also the pricelist for generic makes
@@ -217,7 +217,7 @@ public class ProductMasterDetailProcessingViewModel : WizardPageViewModelBase, I
             .ToList();
         gridContext
           .AddFieldForeignKeyLookup(this, BestmixToken.Field_WhenUsedAsMainRecipe, x => x.ProductMasterConfigurationMain, ppConfigs,
-            null, _ => null, onCellChanged : ProductMasterConfigurationMainChanged);
+            null, _ => null, onSelectItemChanged : ProductMasterConfigurationMainChanged);
       }
       if(_sharedState.Configuration.Settings.DoChangePPConfigurationSubRecipe)
       {
@@ -227,7 +227,7 @@ public class ProductMasterDetailProcessingViewModel : WizardPageViewModelBase, I
           .ToList();
           gridContext
             .AddFieldForeignKeyLookup(this, BestmixToken.Field_WhenUsedAsSubRecipe, x => x.ProductMasterConfigurationSub, ppConfigs,
-          null, _ => null, onCellChanged : ProductMasterConfigurationSubChanged);
+          null, _ => null, onSelectItemChanged : ProductMasterConfigurationSubChanged);
       }
     // The grid pulls its items through this delegate instead of taking a snapshot. Replacing
     // ProcessingRows later, as GetBatchProcessingRows does, is therefore picked up without

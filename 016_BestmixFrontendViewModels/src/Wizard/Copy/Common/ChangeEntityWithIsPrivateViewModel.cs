@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             base(copyContext)
         {
             // Only the function permission is checked; user-group permission is skipped.
-            CanCreatePublicEntity = Permissions.HasFunctionPermission(functionPermissionForCreatePublicItem, checkUserGroup: false);
+            CanCreatePublicEntity = Permissions.HasFunctionPermission(functionPermissionForCreatePublicItem, throwExceptionIfNoPermission: false);
 
             // Any copy method other than new or existing leaves the header null.
             Header = copyContext.CopyMethod == CopyMethod.CopyToNew

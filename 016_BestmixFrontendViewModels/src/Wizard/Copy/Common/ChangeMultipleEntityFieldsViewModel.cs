@@ -206,7 +206,7 @@ public class ChangeMultipleEntityFieldsViewModel<TDomain> : DialogViewModelBase,
 
         formContext
             .AddFieldForeignKeyLookup(null, this, NorrorelTranslateToken.UILabel_Customer, x => x.ListSelectedCustomer, validCustomers, filter,
-                onItemSelected: OnListSelectedCustomerSelected);
+                additionalOnSelectItemChanged: OnListSelectedCustomerSelected);
 
         formContext.Entity = this;
 

@@ -70,7 +70,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             // existing copies with a customer above 0; otherwise the copy runs without it.
             var copyArg = copyMethod is CopyMethod.CopyToNewCustomerSpecific or CopyMethod.CopyToExisting &&
                 (_owner.Entity as IHasCustomer)?.CustomerId > 0
-                ? new CopyArg(copyMethod, null, IsSelectiveCopy, CustomCopyType.CopyFromEntity, copyEntity: _owner.Entity)
+                ? new CopyArg(copyMethod, null, IsSelectiveCopy, CustomCopyType.CopyFromEntity, fromEntity: _owner.Entity)
                 : new CopyArg(copyMethod, null, IsSelectiveCopy, CustomCopyType.CopyFromEntity);
 
             var copyEntity = await CopyFactory.Copy(_owner, _sourceEntity, copyArg);

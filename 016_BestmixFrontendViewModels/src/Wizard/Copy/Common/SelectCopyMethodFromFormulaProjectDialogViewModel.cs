@@ -106,7 +106,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     NorrorelImage.Copy,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNew)),
                     () => HasCreateRightsOnBaseCustomer,
-                    isDefault: true
+                    noHintInTooltip: true
                 ));
 
             if (canCopyToNewCustomerSpecific)
@@ -115,7 +115,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     BestmixImage.CopyToCustomerSpecific,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNewCustomerSpecific)),
                     () => true,
-                    isDefault: true));
+                    noHintInTooltip: true));
 
             if (canCopyToExisting)
                 amc.Add(new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuButton(
@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     NorrorelImage.CopyToExisting,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToExisting)),
                     () => true,
-                    isDefault: true));
+                    noHintInTooltip: true));
 
 
             return amc;

@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     NorrorelImage.Copy,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNew)),
                     () => CanCopyToNew,
-                    isDefault: true
+                    noHintInTooltip: true
                 ));
 
             if (allowCopyToNewCustomer)
@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     BestmixImage.CopyToCustomerSpecific,
                     CommandBuilder.CreateAsync(o => Copy(CopyMethod.CopyToNewCustomerSpecific)),
                     () => CanCopyToNewCustomer,
-                    isDefault: true
+                    noHintInTooltip: true
                 ));
 
             if (allowCopyToAnotherSite)
@@ -99,7 +99,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     BestmixToken.Button_CopyToSites, BestmixImage.CopyToAnotherSite,
                     CommandBuilder.CreateAsync(o => CopyToAnotherSite()),
                     () => true,
-                    isDefault: true));
+                    noHintInTooltip: true));
 
             return amc;
         }

@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Customers
             listCustomerTemplate = Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomerTemplate, 
                 BestmixDomainType.Customer, nameof(Customer.TemplateId), EntityPermission.Create);
             
-            ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.CustomerTemplate, listCustomerTemplate, onEdited: OnTemplateEdited);
+            ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.CustomerTemplate, listCustomerTemplate, additionalOnSelectItemChanged: OnTemplateEdited);
             
             // The form reads and writes the same customer instance the validator and EvaluatePage
             // check, so a pick in the lookup is seen by both.

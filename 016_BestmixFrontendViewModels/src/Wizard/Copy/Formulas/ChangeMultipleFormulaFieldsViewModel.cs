@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
 
                 // Raised per row so the grid re-reads values the shared function may have changed
                 // on the entity.
-                row.NotifyOfPropertyChange(path: nameof(row.Entity));
+                row.NotifyOfPropertyChange(propertyName: nameof(row.Entity));
             }
 
             await base.OnListSelectedCustomerSelected(arg);

@@ -210,7 +210,7 @@ public class ChangeMultipleRecipesWithIncludedViewModel : ViewModelBase
 
         // The grid is rebuilt on every toggle, because its columns depend on whether the
         // placeholder field is visible.
-        var grdHelper = new CopyRecipesWithIncludesHelperDto(_copyMultipleContext.CopyMethod, CopyItems, IsCodePlaceholderFieldVisible, isEditable: false);
+        var grdHelper = new CopyRecipesWithIncludesHelperDto(_copyMultipleContext.CopyMethod, CopyItems, IsCodePlaceholderFieldVisible, isCopyToNewVersionWithSubRecipes: false);
         GridContext = _copyRecipesWithIncludesHelper.CreateGridContext(grdHelper);
     }
 

@@ -192,7 +192,7 @@ public class SelectRecipeTemplateViewModel : SelectFormulaTemplateViewModel<Reci
         var validTemplates = recipeTemplates.AsQueryable().Where(filter.ToDynamicLinqString()).ToList();
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.RecipeTemplate,
                 validTemplates, filter,
-                reAddButtonFollowsApiFunction: null, onEditedFollowUpFunction: OnTemplateEdited)
+                overridefunctionToExecute: null, additionalOnSelectItemChanged: OnTemplateEdited)
             .WithDynamicIsReadOnly(() => IsTemplateReadOnly)
             .WithDynamicIsRequired(() => IsTemplateRequired);
 

@@ -61,7 +61,7 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
             BestmixToken.Field_Template,
             x => x.Entity.IngredientTemplate,
             listIngredientTemplates,
-            setter: SetTemplate);
+            onSelectItemChanged: SetTemplate);
 
         context.UserSettings = CommonGridContexts.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_CopyMultipleGrid);
 
@@ -92,7 +92,7 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
                     BestmixToken.Field_Status,
                     x => x.Entity.Status,
                     statuses,
-                    setter: SetStatus)
+                    onSelectItemChanged: SetStatus)
                 .WithIsVisible(false);
         }
 

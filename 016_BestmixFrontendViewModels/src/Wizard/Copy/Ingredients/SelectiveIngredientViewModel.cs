@@ -181,7 +181,7 @@ public class SelectiveIngredientViewModel
             var response = await ExecuteFunction(
                 ApiFunction.IngredientCopySelectiveToNew,
                 entity: IngredientCopyContext.TargetEntity,
-                argument: new FunctionArgument().WithJsonObject(itemsSelectionDictionary));
+                arg: new FunctionArgument().WithJsonObject(itemsSelectionDictionary));
             // The server reply becomes the CopyArgument used for the copy, replacing any earlier
             // one.
             IngredientCopyContext.CopyArgument = response.Result.Json.FromJson<CopyIngredientArgument>();

@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Packagings
             // Size is required and shown with two decimals; every edit goes through the server
             // rather than being set locally.
             formContext.AddFieldNumeric(BestmixToken.Field_Size, x => x.VisualSize, DisplayWidth._300,
-                                        onValueEdited: OnVisualSizeEdited).WithIsRequired().WithNumberOfDecimals(2);
+                                        onFieldUserEdited: OnVisualSizeEdited).WithIsRequired().WithNumberOfDecimals(2);
 
             // Currency units are left out, so a packaging size can only use non-currency units.
             var units = (await ApiClient.GetListObjects<ListUnit>()).Where(x => x.UnitType != BestmixUnitType.CurrencyUnit);

@@ -102,7 +102,7 @@ public class SelectPackagingMaterialTemplateViewModel : WizardPageViewModelBase,
             BestmixToken.Field_Template,
             x => x.PackagingMaterialTemplate,
             templates,
-            onChanged: OnTemplateEdited);
+            additionalOnSelectItemChanged: OnTemplateEdited);
 
         // The form reads the material lazily each time it binds.
         formContext.DynamicEntity = () => _packagingMaterial;

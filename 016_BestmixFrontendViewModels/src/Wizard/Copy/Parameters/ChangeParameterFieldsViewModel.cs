@@ -70,8 +70,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Parameters
 
             // After the equation code field loses focus, the working copy is sent to the server so
             // values that depend on the equation are recalculated.
-            form.AddFieldText(NorrorelTranslateToken.Field_EquationDisplayName, x => x.EquationCode, width: DisplayWidth._300, 
-                                     onCodeLostFocus: SetEquationCode);
+            form.AddFieldText(NorrorelTranslateToken.Field_EquationDisplayName, x => x.EquationCode, displayWidth: DisplayWidth._300, 
+                                     onFieldUserEdited: SetEquationCode);
 
             form.DynamicEntity = () => CopyContext.TargetEntity;
 

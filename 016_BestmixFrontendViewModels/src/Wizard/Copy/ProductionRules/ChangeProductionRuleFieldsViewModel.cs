@@ -60,7 +60,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.ProductionRules
             // The type is shown read only and one way, so the subtype cannot be changed from the
             // copy wizard.
             form.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.TranslateToken.TokenTranslatedValue, 
-                width: DisplayWidth._300).WithIsReadOnly(true).WithIsOneWayBinding(true);
+                displayWidth: DisplayWidth._300).WithIsReadOnly(true).WithIsOneWayBinding(true);
 
             // The form reads the target entity on every access instead of holding one fixed
             // instance.

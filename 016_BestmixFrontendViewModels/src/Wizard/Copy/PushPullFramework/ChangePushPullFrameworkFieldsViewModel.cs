@@ -20,6 +20,6 @@ internal class ChangePushPullFrameworkFieldsViewModel : ChangeEntityFieldsViewMo
         await base.CustomizeHeaderFormContext(formContext);
         // The subtype name is shown read-only; unlike the status and sync pages, it is not bound
         // one-way.
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubTypeName, 300).WithIsReadOnly();
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubTypeName, Norrorel.Framework.Enums.DisplayWidth.Medium).WithIsReadOnly();
     }
 }

@@ -19,6 +19,6 @@ internal class ChangeSecurityRoleFieldsViewModel : ChangeEntityFieldsViewModel<S
     {
         await base.CustomizeHeaderFormContext(formContext);
         // The memo allows 600 characters and is shown 300 pixels high.
-        formContext.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, 600).WithDisplayHeightInPixels(300);
+        formContext.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, Norrorel.Framework.Enums.DisplayWidth.Large).WithDisplayHeightInPixels(300);
     }
 }

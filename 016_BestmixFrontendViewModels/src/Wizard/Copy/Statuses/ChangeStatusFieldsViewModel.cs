@@ -21,6 +21,6 @@ internal class ChangeStatusFieldsViewModel : ChangeEntityFieldsViewModel<Status>
     {
         await base.CustomizeHeaderFormContext(formContext);
         // Shows the status subtype as read-only text after the base header fields.
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, s => s.DomainSubType.DisplayValue, 300).WithIsReadOnly().WithIsOneWayBinding();
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, s => s.DomainSubType.DisplayValue, Norrorel.Framework.Enums.DisplayWidth.Medium).WithIsReadOnly().WithIsOneWayBinding();
     }
 }

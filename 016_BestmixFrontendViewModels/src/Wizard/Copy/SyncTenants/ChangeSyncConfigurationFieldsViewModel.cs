@@ -57,7 +57,7 @@ public class ChangeSyncConfigurationFieldsViewModel : CopyWizardFinisherPageView
         formContext.FormFields.Remove(field);
         // Shows the subtype's display name as read-only text, 300 wide; the subtype cannot be
         // changed during a copy.
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, r => r.DomainSubType.DisplayValue, 300).WithIsReadOnly().WithIsOneWayBinding();
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, r => r.DomainSubType.DisplayValue, Norrorel.Framework.Enums.DisplayWidth.Medium).WithIsReadOnly().WithIsOneWayBinding();
         formContext.DynamicEntity = () => CopyContext.TargetEntity;
 
         return formContext;

@@ -66,7 +66,7 @@ public class ChangeTextFieldsViewModel : CopyWizardFinisherPageViewModelBase<Lib
     {
         var formContext = await new HeaderFormContextBuilder().CreateHeaderForm(CopyContext, this, this);
         // The multi-language description is limited to 600 characters.
-        formContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Description, 600);
+        formContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.Description, Norrorel.Framework.Enums.DisplayWidth.Large);
         // Resolved on each access, so the form always binds to the current target entity.
         formContext.DynamicEntity = () => CopyContext.TargetEntity;
 

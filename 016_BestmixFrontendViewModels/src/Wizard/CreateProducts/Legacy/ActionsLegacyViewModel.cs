@@ -937,7 +937,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
             {
                 await SyncSaveSubProducts();
             })
-            .WithDynamicIsReadonly(x => x.SaveProductsReadonly)
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveProductsReadonly)
             .WithShowHeaderCheckBox(true)
             .WithHeaderCheckboxChanged(SetMainLevelSaveProductSelected);
 
@@ -955,19 +955,19 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         // The per-cell and header report changes may add or remove the report pages. Removal
         // happens only when no row at either level still generates reports.
         ctx.AddFieldCheckBox(PostProcessingAction.GenerateReports.TranslateToken, x => x.GenerateReports, true,
-                onValueChanged: arg =>
+                onGridCellUserEdited: arg =>
                 {
                     var selected = (bool)arg.CellValue;
                     return OnGenerateReportsSelected(selected);
                 })
-            .WithDynamicIsReadonly(x => x.GenerateReportsReadonly)
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateReportsReadonly)
             .WithShowHeaderCheckBox(true)
             .WithHeaderCheckboxChanged(SetMainLevelGenerateReportsSelected);
 
         if (_hasAccessSendProducts)
         {
             ctx.AddFieldCheckBox(PostProcessingAction.SendProducts.TranslateToken, x => x.SendProducts, true,
-                    onValueChanged: async arg =>
+                    onGridCellUserEdited: async arg =>
                     {
                         var isSelected = (bool)arg.CellValue;
 
@@ -977,13 +977,13 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                         await OnSendProductsSelected(isSelected, arg);
                     })
-                .WithDynamicIsReadonly(x => x.SendProductsReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SendProductsReadOnly)
                 .WithShowHeaderCheckBox(true)
                 .WithHeaderCheckboxChanged(SetMainLevelSendProductsSelected);
         }
 
         ctx.AddFieldCheckBox(PostProcessingAction.SaveAsIngredient.TranslateToken, x => x.SaveAsIngredient, true,
-                onValueChanged: async arg =>
+                onGridCellUserEdited: async arg =>
                 {
                     var isSelected = (bool)arg.CellValue;
 
@@ -993,14 +993,14 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                     await OnSaveAsIngredientSelected(isSelected, arg);
                 })
-            .WithDynamicIsReadonly(x => x.SaveAsIngredientReadOnly)
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveAsIngredientReadOnly)
             .WithShowHeaderCheckBox(true)
             .WithHeaderCheckboxChanged(SetMainLevelSaveAsIngredientSelected);
 
         if (_showProductPrices)
         {
             ctx.AddFieldCheckBox(PostProcessingAction.SaveProductPrice.TranslateToken, x => x.SaveProductPrice, true,
-                    onValueChanged: async arg =>
+                    onGridCellUserEdited: async arg =>
                     {
                         var isSelected = (bool)arg.CellValue;
 
@@ -1010,7 +1010,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                         await OnSaveProductPriceSelected(isSelected, arg);
                     })
-                .WithDynamicIsReadonly(x => x.SaveProductPriceReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveProductPriceReadOnly)
                 .WithShowHeaderCheckBox(true)
                 .WithHeaderCheckboxChanged(SetMainLevelSaveProductPriceSelected);
         }
@@ -1073,7 +1073,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         // Unticking Save product on a sub row locks its label, send and price cells. The values
         // already set stay as they are.
         ctx.AddFieldCheckBox(PostProcessingAction.SaveProduct.TranslateToken, x => x.SaveProducts, true,
-                onValueChanged: arg =>
+                onGridCellUserEdited: arg =>
                 {
                     var selected = (bool)arg.CellValue;
                     var row = arg.CurrentRow as PostProcessingActionRow;
@@ -1087,7 +1087,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                     return Task.CompletedTask;
                 })
-            .WithDynamicIsReadonly(x => x.SaveProductsReadonly);
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveProductsReadonly);
 
         if (Permissions.HasFeature(BestmixFeature.CreateDeclaration))
         {
@@ -1100,19 +1100,19 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         }
 
         ctx.AddFieldCheckBox(PostProcessingAction.GenerateReports.TranslateToken, x => x.GenerateReports, true,
-                onValueChanged: arg =>
+                onGridCellUserEdited: arg =>
                 {
                     var selected = (bool)arg.CellValue;
                     return OnGenerateReportsSelected(selected);
                 })
-            .WithDynamicIsReadonly(x => x.GenerateReportsReadonly)
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateReportsReadonly)
             .WithShowHeaderCheckBox(_sharedState.IsRecipePostProcessing)
             .WithHeaderCheckboxChanged(SetSubLevelGenerateReportsSelected);
 
         if (_hasAccessSendProducts)
         {
             ctx.AddFieldCheckBox(PostProcessingAction.SendProducts.TranslateToken, x => x.SendProducts, true,
-                    onValueChanged: arg =>
+                    onGridCellUserEdited: arg =>
                     {
                         var selected = (bool)arg.CellValue;
 
@@ -1122,13 +1122,13 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                         return OnSendProductsSelected(selected, arg);
                     })
-                .WithDynamicIsReadonly(x => x.SendProductsReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SendProductsReadOnly)
                 .WithShowHeaderCheckBox(_sharedState.IsRecipePostProcessing)
                 .WithHeaderCheckboxChanged(SetSubLevelSendProductsSelected);
         }
 
         ctx.AddFieldCheckBox(PostProcessingAction.SaveAsIngredient.TranslateToken, x => x.SaveAsIngredient, true,
-                onValueChanged: arg =>
+                onGridCellUserEdited: arg =>
                 {
                     var selected = (bool)arg.CellValue;
 
@@ -1138,14 +1138,14 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                     return OnSaveAsIngredientSelected(selected, arg);
                 })
-            .WithDynamicIsReadonly(x => x.SaveAsIngredientReadOnly)
+            .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveAsIngredientReadOnly)
             .WithShowHeaderCheckBox(_sharedState.IsRecipePostProcessing)
             .WithHeaderCheckboxChanged(SetSubLevelSaveAsIngredientSelected);
 
         if (_showProductPrices)
         {
             ctx.AddFieldCheckBox(PostProcessingAction.SaveProductPrice.TranslateToken, x => x.SaveProductPrice, true,
-                    onValueChanged: arg =>
+                    onGridCellUserEdited: arg =>
                     {
                         var selected = (bool)arg.CellValue;
 
@@ -1155,7 +1155,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
 
                         return OnSaveProductPriceSelected(selected, arg);
                     })
-                .WithDynamicIsReadonly(x => x.SaveProductPriceReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.SaveProductPriceReadOnly)
                 .WithShowHeaderCheckBox(_sharedState.IsRecipePostProcessing)
                 .WithHeaderCheckboxChanged(SetSubLevelSaveProductPriceSelected);
         }
@@ -1800,7 +1800,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
             var vm = new ReplaceLabelActionDialogViewModel<BestmixProductLabelAction>(
                 columnHeader, ReplaceValue, labelActions,
                 _sharedState.IsRecipePostProcessing, mainRows,
-                isMultiSelect: false, selectedRows.Count, vertical: true);
+                allowNull: false, selectedRows.Count, isAllRowsEnabled: true);
 
             await DialogProvider.ShowDialog(vm);
         }

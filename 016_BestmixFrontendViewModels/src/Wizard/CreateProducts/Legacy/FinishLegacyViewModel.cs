@@ -228,7 +228,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                     var (allowedCommunicationRoutes, importExportLogs) = helper.GetAllowedCommunicationRoutesAndLog(communicationRoutes);
                     if (allowedCommunicationRoutes.Any())
                     {
-                        await helper.SendProductsAndLabels(recipeCreateProductsResult.ProductCommunicationIds, allowedCommunicationRoutes, Wizard.CurrentPage, additionalLogs: importExportLogs);
+                        await helper.SendProductsAndLabels(recipeCreateProductsResult.ProductCommunicationIds, allowedCommunicationRoutes, Wizard.CurrentPage, log: importExportLogs);
                     }
                 }
             });

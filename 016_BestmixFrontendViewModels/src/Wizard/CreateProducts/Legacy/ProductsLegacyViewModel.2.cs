@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             ProductsGridContext = new NorrorelGridContext<Product>()
                 .AddFieldLabel(BestmixDomainType.Product.TranslateTokenPlural, x => x.DisplayProductDetails)
                 .WithWidthInStars(1)
-                .WithDynamicTooltipBindingPath(x => x.DisplayValue);
+                .WithDynamicTooltipBindingPath<Product>(x => x.DisplayValue);
 
             ProductsGridContext.SelectedItemChanged = SelectedProductChanged;
             ProductsGridContext.ShowAutoFilterRow = false;

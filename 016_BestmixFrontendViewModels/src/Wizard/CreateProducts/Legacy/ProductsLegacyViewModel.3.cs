@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 			}		
 			
 			await ExecuteSharedFunction<Product>(SharedFunction.SetNetBatchWeight, SelectedProduct,
-				new SetNetBatchWeightArg(arg, raiseEventForVisualBatchWeight: true));
+				new SetNetBatchWeightArg(arg, isVisualValue: true));
 
 			SetProductNeedsToBeRounded();
 

@@ -328,7 +328,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                         .Select(g => g.Key!.Value)
                         .ToHashSet();
 
-                    canContinue = await GetCompendiumRules(canContinue, showErrorMsg: false, productRecipeIdsToExclude: productRecipeIdsMissingRules);
+                    canContinue = await GetCompendiumRules(canContinue, refetchCompendiumRules: false, productsToReQuery: productRecipeIdsMissingRules);
 
                     // Restore used rules
                     ProductCompendiumRules.ForEach(r => r.Use = usedRules.Contains(r.DomainKeyByProduct));

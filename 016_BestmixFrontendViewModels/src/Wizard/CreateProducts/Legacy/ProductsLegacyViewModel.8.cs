@@ -55,7 +55,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                     new NorrorelFilter<ListRecipePricelist>(x => x.HasUpdatePermission, NorrorelFilterOperator.IsEqualTo, true));
 
 
-                formContext.AddFieldForeignKeyLookup(domainObject: null, this, BestmixToken.Field_RecipePricelist,
+                formContext.AddFieldForeignKeyLookup(viewmodel: null, this, BestmixToken.Field_RecipePricelist,
                         x => x.PostProcessingRecipePricelist, RecipePriceLists, permissionFilter,
                         null, SetRecipePriceList)
                     .WithIsRequired(true);

@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             ctx.AddFieldLabel<PostProcessingReportConfigurationRow>(BestmixDomainType.Product.TranslateTokenPlural, x => x.Product.DisplayProductReportConfig)
                 .WithDynamicTooltipBindingPath<PostProcessingReportConfigurationRow>(x => x.Product.DisplayValue);
 
-            var configs = await ApiClient.GetListObjects<ListConfiguration>(ApiFilter.ForField(nameof(ListConfiguration.ConfigurationComposedTypeName), BestmixConfigurationComposedType.ItemReportProducts.Name), reloadCache: false);
+            var configs = await ApiClient.GetListObjects<ListConfiguration>(ApiFilter.ForField(nameof(ListConfiguration.ConfigurationComposedTypeName), BestmixConfigurationComposedType.ItemReportProducts.Name), forceRefetch: false);
 
             ctx.AddFieldForeignKeyLookup(
                 this,

@@ -366,7 +366,7 @@ public class ProductIngredientsCreateViewModel : ViewModelBase, IHasEntity<Ingre
         IngredientTemplate = await IngredientHelper.GetIngredientTemplate(this, Entity);
         var templateSettings =
             TemplateSettingsHelper.GetFormTemplateSettingsForNew<IngredientFormFieldKey>(IngredientTemplate.TemplateSettings
-                .IntermediateScreenSettings, IngredientTemplate.ForDomainType, validTill: null);
+                .IntermediateScreenSettings, IngredientTemplate.ForDomainType, domainSubType: null);
         var nameSystemHelper = new NameSystemUnicityHelper(SharedBusinessServices);
         await nameSystemHelper.Init();
         await IngredientHelper.CreateOrExtendGeneralFormContext(this, templateSettings,

@@ -148,7 +148,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         _sharedState = sharedState;
         _productDomainkey = productDomainkey;
         _processToIngredient = processToIngredient;
-        _hasFunctionShowPrices = Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_ShowPrices, includeRelated: false);
+        _hasFunctionShowPrices = Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_ShowPrices, throwExceptionIfNoPermission: false);
     }
 
     /// <summary>

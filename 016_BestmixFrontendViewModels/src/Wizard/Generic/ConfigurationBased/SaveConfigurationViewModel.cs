@@ -555,7 +555,7 @@ public class SaveConfigurationViewModel : DialogViewModelBase, IHasEntity<Config
 
             if (_configuration.ConfigurationComposedTypeName ==
                 BestmixConfigurationComposedType.BatchProcessingRecipePriceCalculation.Name &&
-                selection.ObjectIndex == ConfigurationObjectIndex.Index1)
+                selection.ObjectIndex == ConfigurationObjectIndex.Index2)
             {
                 // overriding BestmixToken.UILabel_Prices because that is not user friendly to use here
                 translationToken = BestmixToken.Navigation_RecipePriceLists;

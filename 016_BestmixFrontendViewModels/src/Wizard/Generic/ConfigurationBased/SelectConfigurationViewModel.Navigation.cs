@@ -125,7 +125,7 @@ public partial class SelectConfigurationViewModel
     {
         if (_selectedEntitiesForConfiguration != null && configuration != null)
         {
-            var mainEntityIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Configuration_0).EntityIds;
+            var mainEntityIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Main).EntityIds;
             if (_selectedEntitiesForConfiguration.ContainsMainEntities)
             {
                 // With ShouldReplaceMainEntitiesFromConfig the stored main ids are cleared first,
@@ -136,14 +136,14 @@ public partial class SelectConfigurationViewModel
                 }
                 // Ids are only added when the index has no selection or query definition, which
                 // would otherwise supply the entities itself.
-                if (mainEntityIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Configuration_0))
+                if (mainEntityIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Main))
                 {
                     mainEntityIds.AddRange(_selectedEntitiesForConfiguration.MainIds);
                 }
             }
 
-            var subEntityIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Configuration_1).EntityIds;
-            if (_selectedEntitiesForConfiguration.ContainsSubEntities && subEntityIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Configuration_1))
+            var subEntityIds = configuration.GetEntityIdCollection(ConfigurationObjectIndex.Index2).EntityIds;
+            if (_selectedEntitiesForConfiguration.ContainsSubEntities && subEntityIds.IsNullOrEmpty() && !configuration.IndexUsesSelectionOrQueryDefinition(ConfigurationObjectIndex.Index2))
             {
                 subEntityIds.AddRange(_selectedEntitiesForConfiguration.SubIds);
             }

@@ -39,7 +39,7 @@ internal class SelectFunctionPermissionViewModel
         }
     }
 
-    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.General;
+    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.Custom;
 
     #region Constructor and Properties
 

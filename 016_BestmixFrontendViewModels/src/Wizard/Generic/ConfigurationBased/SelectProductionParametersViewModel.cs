@@ -24,7 +24,7 @@ internal class SelectProductionParametersViewModel : WizardPageViewModelBase, IH
 
     #region Constructor and Properties
 
-    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.General;
+    public ConfigurationObjectIndex ObjectIndex => ConfigurationObjectIndex.Custom;
     public override NorrorelTranslateToken DisplayToken => BestmixToken.UiLabel_ProductionParameters;
 
     public SelectProductionParametersViewModel(ISharedConfiguration sharedState)

@@ -110,7 +110,7 @@ public abstract class WizardIntermediateFinisherViewModel : WizardPageViewModelB
                 if (resultToShow.IsSuccess)
                 {
                     ApplicationServices.DialogProvider.ShowHideableDialog(
-                        this, resultToShow.Title, resultToShow.Message, resultToShow.Title, icon: resultToShow.MsgBoxImage);
+                        this, resultToShow.Title, resultToShow.Message, resultToShow.Title, image: resultToShow.MsgBoxImage);
                 }
                 else
                 {

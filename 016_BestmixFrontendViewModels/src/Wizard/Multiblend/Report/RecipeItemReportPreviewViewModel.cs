@@ -225,8 +225,8 @@ public class RecipeItemReportPreviewViewModel : WizardPageViewModelBase, IWizard
                 // hold values. Hygienic scores are skipped here because the visualization step
                 // below calculates them.
                 await formulaCalculatePricesHelper.CalculatePrices([.. formulas]
-                    , calculateHygienicScores: false, calculateHealthAndEnvironmentIndex: true,
-                    forcedCalculation: true, calculateFeedIngredientDefinitions: false);
+                    , applyMargin: false, excludePriceDiffs: true,
+                    updatePricesOnTop: true, applyAddedCost: false);
             }
         }
         

@@ -433,7 +433,7 @@ public class ProductBatchProcessingCompositionViewModel : WizardPageViewModelBas
         // Null input is refused here, which goes with EvaluatePage requiring every replacement to
         // have a value.
         context.AddFieldNumeric(valueToken, x => x.VisualValue,
-                isSummable: true, precision: decimals)
+                isEditable: true, numberOfDecimals: decimals)
             .WithAllowNullInput(false);
 
         context.UserSettings = GridControlWithMaterialsReplaceWithGridUserSetting;
@@ -713,7 +713,7 @@ public class ProductBatchProcessingCompositionViewModel : WizardPageViewModelBas
 
         // Inverted id filter: ingredients already used in the selected products are not offered as
         // materials to replace.
-        var textFilter = new NorrorelFilter<ListIngredient>(x => x.Id, idsToOmit, isInverted: true);
+        var textFilter = new NorrorelFilter<ListIngredient>(x => x.Id, idsToOmit, showNoneIfEmptyFilter: true);
         allFilters.Add(textFilter);
 
         var enzymesFilter = new NorrorelFilter<ListIngredient>(x => x.EnzymeType, NorrorelFilterOperator.None);
@@ -729,7 +729,7 @@ public class ProductBatchProcessingCompositionViewModel : WizardPageViewModelBas
 
         // Product masters already used by the selected products are left out of the add-product
         // flyout.
-        var filter = new NorrorelFilter<FormulaListProductMasterWrapper>(x => x.Id, productMasterIds, isInverted: true);
+        var filter = new NorrorelFilter<FormulaListProductMasterWrapper>(x => x.Id, productMasterIds, showNoneIfEmptyFilter: true);
         allFilters.Add(filter);
 
         var flyoutViewModelFilter = new NorrorelFilter<FormulaListProductMasterWrapper>(NorrorelBooleanOperator.And, allFilters.ToArray());
@@ -883,7 +883,7 @@ public class ProductBatchProcessingCompositionViewModel : WizardPageViewModelBas
                     .Any(x => x.Material is  ListProduct existing && existing.ProductMasterId == newProduct.ProductMasterId && existing.Version != newProduct.Version))
             {
                 DialogProvider!.ShowMessageBox(this, BestmixToken.MsgBox_Composition_MultipleVersionsOfSameProduct,
-                    BestmixToken.Field_ProductVersion, icon: MsgBoxImage.Error);
+                    BestmixToken.Field_ProductVersion, image: MsgBoxImage.Error);
             } 
             else if (_selectedMaterialToReplace!.Replacements.All(
                          x => x.MaterialTypedId != material.GetTypedId()))

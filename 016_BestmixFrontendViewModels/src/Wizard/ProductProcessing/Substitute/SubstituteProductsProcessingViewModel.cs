@@ -238,7 +238,7 @@ public class SubstituteProductsProcessingViewModel
                 
                 // Locks all linked recipes as one group; the helper is kept in shared state so the
                 // locks remain held for post-processing.
-                var lockResult = await helper.CreateLockGroupOrShowMdc(EntityLockActionType.UpdatingRecipeViaProductSubstitution, linkedRecipes, ownerViewModel: this);
+                var lockResult = await helper.CreateLockGroupOrShowMdc(EntityLockActionType.UpdatingRecipeViaProductSubstitution, linkedRecipes, dialogOwner: this);
                 
                 // Any lock result other than cancel lets processing start.
                 if (lockResult is LockResult.CancelCurrentAction)

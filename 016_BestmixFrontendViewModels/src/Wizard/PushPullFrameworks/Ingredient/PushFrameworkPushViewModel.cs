@@ -128,7 +128,7 @@ public class PushFrameworkPushViewModel : WizardExPageViewModelBase, IWizardExFi
                              null,
                              true,
                              ToggleSelectAll)
-                            .WithDynamicIsReadonly(x => x.IsReadOnly)
+                            .WithDynamicIsReadonly<PushFrameworkIngredientRow>(x => x.IsReadOnly)
                             .WithHeaderCheckboxDefaultChecked();
 
         ctx.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Ingredient.Code);

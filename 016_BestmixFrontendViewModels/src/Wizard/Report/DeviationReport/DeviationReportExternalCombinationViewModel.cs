@@ -175,7 +175,7 @@ public class DeviationReportExternalCombinationViewModel : DeviationReportExtern
         context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
-        context.AddFieldNumeric(BestmixToken.Field_IngredientsUsed, x => x.IngredientsUsed, isDetailZero: false);
+        context.AddFieldNumeric(BestmixToken.Field_IngredientsUsed, x => x.IngredientsUsed, isEditable: false);
         // The percentual deviation header names either percentage or batch, depending on the
         // composition display type. Any name other than InPercent gives batch.
         var curentCompositionDisplaytype = CompositionDisplayTypeName == BestmixCompositionDisplayType.InPercent.Name ? BestmixToken.Field_Percentage : BestmixToken.Field_Batch;
@@ -192,12 +192,12 @@ public class DeviationReportExternalCombinationViewModel : DeviationReportExtern
         minMaxBand.WithDynamicIsVisible(() => IsMinimumMaximumVisible);
         context.GridBands.Add(minMaxBand);
 
-        context.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum, isDetailZero: false)
+        context.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum, isEditable: false)
             .WithIsSortable(true)
             .WithAllowMoving()
             .WithBand(minMaxBand)
             .WithDynamicIsVisible(() => IsMinimumMaximumVisible);
-        context.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum, isDetailZero: false)
+        context.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum, isEditable: false)
             .WithIsSortable(true)
             .WithAllowMoving()
             .WithBand(minMaxBand)

@@ -189,6 +189,12 @@ namespace Calnobex.Exess.Services {
         public int Id { get; set; }
 
         [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Code { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Description { get; set; }
+
+        [System.Runtime.Serialization.DataMemberAttribute()]
         public string Identifier { get; set; }
     }
 

@@ -335,6 +335,10 @@ public partial class CompareRecipeDimensionCompositionRow : OverwritableObject, 
 
     public int? Version { get => _version; set => SetNullableStruct(ref _version, value); }
 
+    private int? _targetProductVersion;
+
+    public int? TargetProductVersion { get => _targetProductVersion; set => SetNullableStruct(ref _targetProductVersion, value); }
+
     private bool _isIngredient;
 
     public bool IsIngredient { get => _isIngredient; set => SetSpecial(ref _isIngredient, value); }

@@ -125,12 +125,12 @@ namespace Bestmix.Business.Helpers.Multiblend.ConsumptionReport.Material
             // returned by the previous one. Running them in parallel would lose the price updates
             // of all but one site. The deserialised collection replaces materialConsumptionRows on
             // every pass.
-            await sites.ForEach(async site =>
+            foreach (var site in sites)
             {
                 response = await _businessServices.ExecuteSharedFunction(SharedFunction.RecipeMultiblendUpdateMaterialConsumptionPrices, _multiblend, new RecipeMultiblendUpdateMaterialConsumptionPricesArg(materialConsumptionRows, site, applyStock.GetValueOrDefault(), applyContractStock.GetValueOrDefault(), applyContract.GetValueOrDefault(), applyTransfer.GetValueOrDefault(), dimensionId).WithPassThroughObject(_multiblendSharedState));
 
                 materialConsumptionRows = response.Result.Json.FromJson<RecipeMultiblendMaterialConsumptionOverviewRowCollection>();
-            });
+            }
 
             // The default price setting is held in base units. It is converted to the user's unit
             // system so it matches the Visual* prices it stands in for.
@@ -193,12 +193,12 @@ namespace Bestmix.Business.Helpers.Multiblend.ConsumptionReport.Material
 
             // Sequential per-site refresh, as with total consumption. Each call receives the rows
             // updated so far.
-            await sites.ForEach(async site =>
+            foreach (var site in sites)
             {
                 response = await _businessServices.ExecuteSharedFunction(SharedFunction.RecipeMultiblendUpdateMaterialMarketPrices, _multiblend, new RecipeMultiblendUpdateMaterialMarketPricesArg(marketRows, site, dimensionId).WithPassThroughObject(_multiblendSharedState));
 
                 marketRows = response.Result.Json.FromJson<RecipeMultiblendMaterialMarketOverviewRowCollection>();
-            });
+            }
 
             var converter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices);
 
@@ -238,14 +238,14 @@ namespace Bestmix.Business.Helpers.Multiblend.ConsumptionReport.Material
             var sites = stockRows.Select(row => row.SiteId).Distinct();
             sites = FilterOutGlobalSiteIfNeeded(sites);
 
-            await sites.ForEach(async site =>
+            foreach (var site in sites)
             {
                 // Stock and contract stock share one update function. The subtype name passed here
                 // selects which prices it refreshes.
                 response = await _businessServices.ExecuteSharedFunction(SharedFunction.RecipeMultiblendUpdateMaterialStockPrices, _multiblend, new RecipeMultiblendUpdateMaterialStockPricesArg(stockRows, nameof(BestmixStockSubType.Stock), site, dimensionId).WithPassThroughObject(_multiblendSharedState));
 
                 stockRows = response.Result.Json.FromJson<RecipeMultiblendMaterialStockOverviewRowCollection>();
-            });
+            }
 
             var converter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices);
 
@@ -284,13 +284,13 @@ namespace Bestmix.Business.Helpers.Multiblend.ConsumptionReport.Material
             var contractStockRows = response.Result.Json.FromJson<RecipeMultiblendMaterialStockOverviewRowCollection>();
             var sites = contractStockRows.Select(row => row.SiteId).Distinct();
             sites = FilterOutGlobalSiteIfNeeded(sites);
-            await sites.ForEach(async site =>
+            foreach (var site in sites)
             {
                 // Same update function as stock rows, with the Contract subtype.
                 response = await _businessServices.ExecuteSharedFunction(SharedFunction.RecipeMultiblendUpdateMaterialStockPrices, _multiblend, new RecipeMultiblendUpdateMaterialStockPricesArg(contractStockRows, nameof(BestmixStockSubType.Contract), site, dimensionId).WithPassThroughObject(_multiblendSharedState));
 
                 contractStockRows = response.Result.Json.FromJson<RecipeMultiblendMaterialStockOverviewRowCollection>();
-            });
+            }
 
             var converter = await UnitConverterFactory.BuildUnitPriceConverter(_businessServices);
 

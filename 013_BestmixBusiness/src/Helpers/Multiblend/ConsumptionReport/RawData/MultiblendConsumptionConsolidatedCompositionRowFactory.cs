@@ -151,7 +151,7 @@ public class MultiblendConsumptionConsolidatedCompositionRowFactory
 
         foreach (var material in relevantConsolidatedMaterials)
         {
-            var materialDomainKey = new FormulaProjectMaterial(material.MaterialTypedId).CreateMaterialDomainKey();
+            var materialDomainKey = new FormulaProjectMaterial(material.MaterialTypedId.DomainTypeName, material.MaterialTypedId.Id, false, null).CreateMaterialDomainKey();
 
             // Material recipes are filtered to the selected participating set and ordered by their
             // position among the project formulas, so rows follow the project's formula order. A

@@ -73,7 +73,7 @@ public partial class MultiblendOptimizer
                 double? minimum = null;
                 await CreateGlobalConsolidatedMaterialConstraintIfNeeded(subModel, consolidatedMaterialConstraints,
                     globalConsumptionMaterialDatas, constraint.MaterialTypedId, siteId, dimensionId, mappedDimensionId,
-                    updateIfExists: false, subOptimal, optimizer, maxCost, relaxVariables,
+                    exitIfNullConstraint: false, subOptimal, optimizer, maxCost, relaxVariables,
                     globalConstraintsAsConstraint, x =>
                     {
                         // While the constraint is created, a consolidated constraint that has

@@ -43,20 +43,20 @@ public partial class MultiblendOptimizer
     /// which propagates to the caller.
     /// </summary>
     public async Task<RecipeMultiblendOptimizationResult> OptimizeMultiblend(
-        bool? calculateLocalSensitivity,
+        SolverKind solverKindSingleblend,
+        SolverKind solverKindMultiblend,
+        bool inParallel,
+        bool subOptimal,
         bool ignoreBinAllocation,
         bool ignorePriorityRule,
-        bool subOptimal,
-        bool? calculateSensitivity = null,
-        bool inParallel = false,
+        string optimizationSolverOptions,
+        bool removeRedundantFixedQuadraticConstraints,
+        bool freeSolverAfterOptimization,
         bool updateRecipes = true,
-        SolverKind solverKindSingleblend = SolverKind.Gurobi,
-        SolverKind solverKindMultiblend = SolverKind.Gurobi,
-        Dictionary<string, string> optimizationSolverOptions = null,
+        bool? calculateSensitivity = null,
+        bool? calculateLocalSensitivity = null,
         bool applyMaterialMinMaxRestrictions = true,
-        int? excludedLimitTypeId = null,
-        bool removeRedundantFixedQuadraticConstraints = false,
-        bool freeSolverAfterOptimization = false
+        int? excludedLimitTypeId = null
     )
     {
         var result = new RecipeMultiblendOptimizationResult();
@@ -148,7 +148,7 @@ public partial class MultiblendOptimizer
 
                 var unitUnitPriceConverter = new CostsHelper(_businessServices, unitPriceConverter);
 
-                var optimizer = new Optimizer(_businessServices, unitConverter, unitPriceConverter, _sharedState.ExternalConstraintsById, _sharedState.NutrientsById, _optimizationType, includeDimensionConstraints: _recipeMultiblend.UseLocalLowerUpperLimits);
+                var optimizer = new Optimizer(_businessServices, unitConverter, unitPriceConverter, _sharedState.ExternalConstraintsById, _sharedState.NutrientsById, _optimizationType, useLocalLowerUpperLimits: _recipeMultiblend.UseLocalLowerUpperLimits);
 
                 var formulas = new List<MultiblendOptimizer.ModelDimensionData>();
                 var formulasDimensionIndexes = new Dictionary<int, int>();
@@ -328,7 +328,7 @@ public partial class MultiblendOptimizer
                         // Singleblend formulas are optimized on their own here. Their cost is
                         // added to totalExtraCost, and the materials they found not available are
                         // kept to be merged below.
-                        var (singleblendExtraCost, notAvailableMaterials) = await OptimizeSingleblendFormulas(mappedDimensionId, notToUseMaterialsMultiDimension, dimensionData, formulaData => HandleMultiblendFormula(formulaData, solverKindSingleblend, mappedDimensionId, dimensionData), inParallel, calculateLocalSensitivity ?? _recipeMultiblend.CalculateSensitivity, blendOptimizationMethod, blendOptimizationScaleFactor, fixedCompositionScaleFactor, formulasSingleBlend, dimensionData.RecipeMultiblendDimensionOptimizationData.SingleblendIngredients, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedAmountsMaterials, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedConsolidatedAmountsMaterials, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedObjectiveLowerValues, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedObjectiveUpperValues, result, applyMaterialMinMaxRestrictions, excludedLimitTypeId);
+                        var (singleblendExtraCost, notAvailableMaterials) = await OptimizeSingleblendFormulas(mappedDimensionId, notToUseMaterialsMultiDimension, dimensionData, formulaData => GetSolver(formulaData, solverKindSingleblend, dimensionData), inParallel, calculateLocalSensitivity ?? _recipeMultiblend.CalculateSensitivity, blendOptimizationMethod, blendOptimizationScaleFactor, fixedCompositionScaleFactor, formulasSingleBlend, dimensionData.RecipeMultiblendDimensionOptimizationData.SingleblendIngredients, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedAmountsMaterials, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedConsolidatedAmountsMaterials, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedObjectiveLowerValues, dimensionData.RecipeMultiblendDimensionOptimizationData.FixedObjectiveUpperValues, result, applyMaterialMinMaxRestrictions, excludedLimitTypeId);
                         modelDimensionData.NotAvailableMaterials = notAvailableMaterials;
                         totalExtraCost += singleblendExtraCost;
                     }
@@ -407,11 +407,11 @@ public partial class MultiblendOptimizer
                     modelDimensionData.MaterialContractStockConstraints = contentConstraintsStockContract;
                     modelDimensionData.ContractMaterialConstraints = contractConstraintsMaterial;
 
-                    modelDimensionData.ConsolidatedMaterialConstraints = FilterDimension(_recipeMultiblend.ConsolidatedMaterialConstraints, mappedDimensionId);
-                    modelDimensionData.InternalMaterialConstraints = FilterDimension(_recipeMultiblend.InternalMaterialConstraints, mappedDimensionId);
-                    modelDimensionData.ExternalMaterialConstraints = FilterDimension(_recipeMultiblend.ExternalMaterialConstraints, mappedDimensionId);
+                    modelDimensionData.ConsolidatedMaterialConstraints = FilterDimension<FormulaProjectConsolidatedMaterialConstraintCollection, FormulaProjectConsolidatedMaterialConstraint>(_recipeMultiblend.ConsolidatedMaterialConstraints, mappedDimensionId);
+                    modelDimensionData.InternalMaterialConstraints = FilterDimension<FormulaProjectInternalMaterialConstraintCollection, FormulaProjectInternalMaterialConstraint>(_recipeMultiblend.InternalMaterialConstraints, mappedDimensionId);
+                    modelDimensionData.ExternalMaterialConstraints = FilterDimension<FormulaProjectExternalMaterialConstraintCollection, FormulaProjectExternalMaterialConstraint>(_recipeMultiblend.ExternalMaterialConstraints, mappedDimensionId);
 
-                    var formulasWithComposition = FilterDimension(_recipeMultiblend.MaterialConstraints, mappedDimensionId);
+                    var formulasWithComposition = FilterDimension<FormulaProjectMaterialConstraintCollection, FormulaProjectMaterialConstraint>(_recipeMultiblend.MaterialConstraints, mappedDimensionId);
 
                     CalculateFirstLevelIncludedFixedFormulaPrices(priceFactor, formulasSingleBlend, formulasWithComposition, dimensionData.Formulas, dimensionData.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId, modelDimensionData.IngredientPricelistId, _recipeMultiblend.CustomerId, unitUnitPriceConverter);
                     // These references are cleared so that large per-dimension data can be
@@ -573,7 +573,7 @@ public partial class MultiblendOptimizer
                             // consumption constraint. With 2 global constraints and 3 sites, 6
                             // site constraints are added.
                             contractMaterialConstraintsGlobal.Join(sites, formulaProjectContractMaterialConstraint => true, _ => true, (formulaProjectContractMaterialConstraint, siteId) => (formulaProjectContractMaterialConstraint, siteId)
-                            ).ToList().ForEach(x => modelDimensionData.ContractMaterialConstraints.Add(CreateContractMaterialConstraint(x.Item1.MaterialTypedId, _recipeMultiblend, x.siteId, x.Item1.Use, x.Item1.Max, x.Item1.Min, x.Item1.Consumption)));
+                            ).ToList().ForEach(x => modelDimensionData.ContractMaterialConstraints.Add(CreateContractMaterialConstraint(x.Item1.MaterialTypedId, x.Item1.DimensionId, x.siteId, x.Item1.Use, x.Item1.Maximum, x.Item1.Minimum, x.Item1.Consumption)));
                         }
                     }
                     else

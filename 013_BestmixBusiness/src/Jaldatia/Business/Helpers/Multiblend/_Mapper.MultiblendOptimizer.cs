@@ -235,11 +235,11 @@ public partial class MultiblendOptimizer
         result.FormulaErrors.AddRange(formulaErrors);
 
         var constraints = GetConstraints(mappedDimensionId, false);
-        var materialMarketConstraints = constraints.MaterialMarketConstraints;
-        var materialGlobalConstraints = constraints.MaterialGlobalConstraints;
-        var materialStockImportConstraints = constraints.MaterialStockImportConstraints;
-        var materialStockExportConstraints = constraints.MaterialStockExportConstraints;
-        var materialContractConstraints = constraints.MaterialContractConstraints;
+        var materialMarketConstraints = constraints.MaterialMarketConsumptionConstraints;
+        var materialGlobalConstraints = constraints.MaterialConsumptionConstraints;
+        var materialStockImportConstraints = constraints.MaterialStockConstraints;
+        var materialStockExportConstraints = constraints.MaterialContractStockConstraints;
+        var materialContractConstraints = constraints.ContractMaterialConsumptionConstraints;
 
         //INOTE: Global best constraints + material transzfer constrainok van, ketteot 1-be van megoldva
         sw.IntermediateResult("MultiblendOptimizer.Result retrieving global solution");
@@ -405,7 +405,7 @@ public partial class MultiblendOptimizer
                     x =>
                     {
                         var formula = dimensionData.Formulas[x.Key];
-                        var evaporationFactor = formula.EvaporationFactor();
+                        var evaporationFactor = formula.EvaporationFactor;
                         x
                               .ForEach(
                                   y =>
@@ -427,7 +427,7 @@ public partial class MultiblendOptimizer
                                                   // the first division is not affected.
                                                   formula = dimensionData.Formulas[z.Item2];
                                                   y.ForecastWithEvaporation /=
-                                                      formula.EvaporationFactor();
+                                                      formula.EvaporationFactor;
                                               });
                                   });
                     }); //foreach

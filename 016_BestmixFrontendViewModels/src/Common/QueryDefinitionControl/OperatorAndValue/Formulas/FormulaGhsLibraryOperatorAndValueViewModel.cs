@@ -284,7 +284,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 
             // The current LibraryIds and FilterLogicalOperatorName are passed in so the dialog
             // opens with the previous selection and and/or choice already applied.
-            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListLibrary>(filter, selectEntityFolderIndexTree, showAndOrOperatorSelection: true, LibraryIds, null, container: null, includeNullFolder: true, FilterLogicalOperatorName, GhsFilterType.TranslateTokenPlural);
+            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListLibrary>(filter, selectEntityFolderIndexTree, isLogicalOperatorVisible: true, LibraryIds, null, queryDefinitions: null, isMultiSelectMode: true, FilterLogicalOperatorName, GhsFilterType.TranslateTokenPlural);
 
             if (await _dialogProvider.ShowDialog(dialog))
             {

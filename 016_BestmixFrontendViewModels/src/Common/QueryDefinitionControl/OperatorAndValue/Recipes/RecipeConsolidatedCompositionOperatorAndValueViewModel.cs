@@ -208,7 +208,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
             // The current operator name is passed so the dialog opens with the And/Or choice it
             // had before.
             var dialog = new QueryDefinitionSelectIngredientFromListDialogViewModel(FilterHelper.GetIngredientSiteFilters<ListIngredient>(), context,
-                useCheckboxes: true, preselectedIds, selections, queryDefinitions, true, SelectedOperatorName);
+                isLogicalOperatorVisible: true, preselectedIds, selections, queryDefinitions, true, SelectedOperatorName);
 
             var ok = await _dialogProvider.ShowDialog(dialog);
             if (ok)

@@ -269,14 +269,14 @@ public class ForeignKeyOperatorAndValueViewModel : IOperatorAndValueViewModel, I
         };
 
         return new QueryDefinitionSelectEntityFromListDialogViewModel<ListFolder>(
-            defaultFilter: null,
-            context: context,
-            multiselect: false,
-            selectedIds: Value.SelectedIds,
-            gridOptions: null,
-            entityType: null,
-            useNarrowImage: true,
-            title: null,
+            filter: null,
+            selectContext: context,
+            isLogicalOperatorVisible: false,
+            preselectedIds: Value.SelectedIds,
+            selections: null,
+            queryDefinitions: null,
+            isMultiSelectMode: true,
+            selectedDialogLogicalOperatorName: null,
             overrideDisplayToken: overrideDisplayToken);
     }
 

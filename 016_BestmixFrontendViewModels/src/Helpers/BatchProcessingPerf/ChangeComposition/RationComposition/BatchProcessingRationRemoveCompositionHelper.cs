@@ -30,7 +30,7 @@ public class BatchProcessingRationRemoveCompositionHelper
 
     public List<BatchProcessingRationRemoveCompositionRow> GetCompositionRows()
     {
-        var listRations = _sharedState.Configuration.GetEntities<ListRation>(ConfigurationObjectIndex.ListRation);
+        var listRations = _sharedState.Configuration.GetEntities<ListRation>(ConfigurationObjectIndex.Main);
 
         var selectedMaterialTypedIds = _sharedState.CompositionRows
             .Select(x => x.MaterialTypedId)

@@ -426,7 +426,7 @@ public class BatchProcessingRationReplaceCompositionHelper
             // have been swapped.
             ration.SensitivityData.Clear();
 
-            _formulaHelper.SetMaterialConstraintsSequence(ration, forceVisualize: true);
+            _formulaHelper.SetMaterialConstraintsSequence(ration, useSequence: true);
             
             await _updateIncludedSubRecipesHelper.UpdateIncludedSubRecipes(ration);
             

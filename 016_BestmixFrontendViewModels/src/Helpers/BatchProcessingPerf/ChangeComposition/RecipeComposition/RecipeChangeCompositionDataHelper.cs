@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposit
                 await calculateCompositionAmountsHelper.CalculateVisualAmountsFormulaAndSubRecipes(recipe);
                 calculateCompositionAmountsHelper.CalculateVisualAmountsFormulaAbsolutePercentage(recipe, recipe);
                 await calculateCompositionAmountsHelper.CalculateVisualAmountsMain(recipe,
-                recipe.FormulaRelatedData.FormulaCache, keepCalculation: true);
+                recipe.FormulaRelatedData.FormulaCache, isMainFormula: true);
             }
             // With 25 or more recipes, they are processed in parallel with at most 10 running at
             // once. Fewer recipes are processed one after another. Either way, each recipe is

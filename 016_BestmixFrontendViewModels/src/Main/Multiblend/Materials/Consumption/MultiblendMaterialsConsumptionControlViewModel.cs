@@ -796,7 +796,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
             if (!IsBatchProject)
             {
                 materialsContext.AddFieldCheckBox(BestmixToken.Field_Use, x => x.Use, true, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionOverviewRow.Use), arg))
-                    .WithDynamicIsReadonly(x => x.ProductOnlyMaterial);
+                    .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionOverviewRow>(x => x.ProductOnlyMaterial);
             }
 
             materialsContext.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image);
@@ -887,11 +887,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
             if (!IsBatchProject)
             {
                 materialsContext.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _consumptionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionOverviewRow.VisualMinimum), arg))
-                    .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+                    .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionOverviewRow>(x => x.ProductOnlyMaterial)
                     .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionOverviewRow.VisualMinimum)), setColumnToRedIfOutOfRestriction);
 
                 materialsContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionOverviewRow.VisualMaximum), arg))
-                    .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+                    .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionOverviewRow>(x => x.ProductOnlyMaterial)
                     .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionOverviewRow.VisualMaximum)), setColumnToRedIfOutOfRestriction);
 
                 materialsContext.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, false, _priceValuesDecimals);

@@ -104,13 +104,13 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
                 x => x.Use,
                 true,
                 arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.Use), arg))
-                    .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                    .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         materialsDetailContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         if (_showDimensionColumns)
         {
             materialsDetailContext.AddFieldLabel(BestmixToken.Field_Dimension, x => x.Dimension)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         }
         materialsDetailContext.AddFieldImage(BestmixToken.Field_Availability, x => x.MaterialAvailabilityImage, x => x.StatusTooltip, new ConvertNorrorelImageToImageSourceWithConditionalOverlay(NorrorelImageSize.Medium, NorrorelImageOverlayPosition.BottomRight));
         // These price properties make the price decorator run again when they change.
@@ -147,7 +147,7 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
         // Max below pass their own property names instead.
         materialsDetailContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false,
                 _comsumptionDecimals).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.VisualAmountOnType)), decoratorReviewHack)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         if (_showCompareWithPreviousSolutionColumns)
         {
             materialsDetailContext.AddFieldNumeric(
@@ -156,14 +156,14 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
                     false,
                     _comsumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
             materialsDetailContext.AddFieldNumeric(
                     BestmixToken.Field_Diff_Consumption,
                     x => x.VisualConsumptionDiff,
                     false,
                     _comsumptionDecimals)
                 .WithHeaderImage(BestmixImage.PreviousSolution)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         }
         // The production comparison columns need both the UseProducts feature and the constructor
         // flag.
@@ -175,33 +175,33 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
                     x => x.VisualProductConsumption,
                     false,
                     _comsumptionDecimals)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
             materialsDetailContext.AddFieldNumeric(
                     BestmixToken.Field_DiffProductConsumption, 
                     x => x.VisualProductConsumptionDiff,
                     false,
                     _comsumptionDecimals)
-                .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         }
         // Min and Max are the only numeric columns that can be edited, and they round to
         // composition decimals, not consumption decimals.
         materialsDetailContext.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _compositionDecimals,
                 arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.VisualMinimum), arg)).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.VisualMinimum)), decoratorReviewHack)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         materialsDetailContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _compositionDecimals
             , arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.VisualMaximum), arg)).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionDetailPerSiteRow.VisualMaximum)), decoratorReviewHack)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         // This reads the price decimals setting again rather than reusing _priceValuesDecimals,
         // with the same fallback of 2.
         materialsDetailContext.AddFieldNumeric(
                 BestmixToken.Field_CostUnit, 
                 x => x.VisualCostPerUnit,
                 numberOfDecimals: UserSettingsService.Data.GetValueForKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         materialsDetailContext.AddFieldNumeric(BestmixToken.Field_From, x => x.VisualFrom, false, _compositionDecimals)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         materialsDetailContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.VisualTill, false, _compositionDecimals)
-            .WithDynamicIsReadonly(row => row.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         // Items and the fixed filter are given as delegates, so the grid picks up the current
         // MaterialsDetailRows and SiteFilter each time it asks.
         materialsDetailContext.DynamicItems = () => MaterialsDetailRows;

@@ -506,7 +506,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
             var context = new NorrorelGridContext<RecipeMultiblendMaterialStockOverviewRow>();
             var applicationSettings = new ApplicationSettings(ClientContext);
             context.AddFieldCheckBox(BestmixToken.Field_Use, x => x.Use, true, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.Use), arg))
-                .WithDynamicIsReadonly(x => x.ProductOnlyMaterial);
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial);
             context.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image);
             context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription)
@@ -561,10 +561,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
             // Min and max are read-only for product-only materials. Edits go to the controller as
             // global constraints, keyed by the row property name.
             context.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _consumptionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMinimum), arg))
-                .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial)
                 .WithDecorator(x => MaterialContractStockRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMinimum)), dependsOnToRefreshContractStockDecoration);
             context.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMaximum), arg))
-                .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial)
                 .WithDecorator(x => MaterialContractStockRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMaximum)), dependsOnToRefreshContractStockDecoration);
             context.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, false, _priceValuesDecimals);
 

@@ -192,7 +192,7 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         // The price cell is redrawn again when the price, its overlay flag, or the site or
         // customer the price came from changes.
         dto.AddFieldNumeric(BestmixToken.Field_Price, x => x.VisualPrice, numberOfDecimals: _priceValuesDecimals)
-            .WithDecorator(CreateMaterialPriceDecorator, x => x.VisualPrice, x => x.IsPriceOverlay, x => x.IngredientPriceSiteId, x => x.IngredientPriceCustomerId, x => x.IsPriceOverlay);
+            .WithDecorator<RecipeMultiblendMaterialMarketDetailPerSiteRow>(CreateMaterialPriceDecorator, x => x.VisualPrice, x => x.IsPriceOverlay, x => x.IngredientPriceSiteId, x => x.IngredientPriceCustomerId, x => x.IsPriceOverlay);
         dto.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _comsumptionDecimals);
         // The purchased cell is checked against the restriction kept under the VisualAmountOnType
         // field name, and is redrawn when purchased, minimum or maximum changes.
@@ -218,9 +218,9 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         }
 
         dto.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _compositionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMinimum), arg))
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMinimum)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
+            .WithDecorator<RecipeMultiblendMaterialMarketDetailPerSiteRow>(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMinimum)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
         dto.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _compositionDecimals, arg => SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMaximum), arg))
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMaximum)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
+            .WithDecorator<RecipeMultiblendMaterialMarketDetailPerSiteRow>(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketDetailPerSiteRow.VisualMaximum)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
         // The price decimals setting is read again each time the grid is built, unlike the other
         // price columns, which use the value read in the constructor.
         dto.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, numberOfDecimals: UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2);

@@ -589,7 +589,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
         // Product-only materials cannot be toggled; edits go to the global market constraint
         // rather than straight to the row.
         context.AddFieldCheckBox(BestmixToken.Field_Use, x => x.Use, true, arg => SetGlobalMaterialMarketConstraintValue(nameof(RecipeMultiblendMaterialMarketOverviewRow.Use), arg))
-            .WithDynamicIsReadonly(x => x.ProductOnlyMaterial);
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialMarketOverviewRow>(x => x.ProductOnlyMaterial);
 
         context.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
@@ -662,10 +662,10 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
         }
 
         context.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, true, _consumptionDecimals, arg => SetGlobalMaterialMarketConstraintValue(nameof(RecipeMultiblendMaterialMarketOverviewRow.VisualMinimum), arg))
-            .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialMarketOverviewRow>(x => x.ProductOnlyMaterial)
             .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketOverviewRow.VisualMinimum)), amountChangedExpressions);
         context.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals, arg => SetGlobalMaterialMarketConstraintValue(nameof(RecipeMultiblendMaterialMarketOverviewRow.VisualMaximum), arg))
-            .WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+            .WithDynamicIsReadonly<RecipeMultiblendMaterialMarketOverviewRow>(x => x.ProductOnlyMaterial)
             .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialMarketOverviewRow.VisualMaximum)), amountChangedExpressions);
 
         context.AddFieldNumeric(BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, false, _priceValuesDecimals);
@@ -731,7 +731,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
     private static NorrorelGridCellDecoration CreateMaterialPriceDecorator(RowCellValue x)
     {
         var row = (RecipeMultiblendMaterialMarketOverviewRow)x.CurrentRow;
-        var decorator = DecorationHelper.MaterialPriceDecorator(currentPriceSource: null, row, x.CellValue);
+        var decorator = DecorationHelper.MaterialPriceDecorator(customerDescription: null, row, x.CellValue);
         return decorator;
     }
 
@@ -930,7 +930,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
         var buttons = new NorrorelMenuItemCollection();
 
         MaterialsMarketFilterDropdownContext = CreateConstraintsFilterContext();
-        var materialsDropDownButton = new NorrorelMenuFilterButton(MaterialsMarketFilterDropdownContext, filterFieldImage: null, openOnClick: true);
+        var materialsDropDownButton = new NorrorelMenuFilterButton(MaterialsMarketFilterDropdownContext, image: null, isEnabled: true);
         // Run once so the dropdown button shows the restored view as its initial selection.
         materialsDropDownButton.Filtercontext.FilterEdited();
 

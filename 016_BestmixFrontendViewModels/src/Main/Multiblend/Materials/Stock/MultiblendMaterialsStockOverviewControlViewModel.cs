@@ -581,7 +581,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
             {
                 return SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.Use), arg);
             }
-            ).WithDynamicIsReadonly(x => x.ProductOnlyMaterial);
+            ).WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial);
             gridContext.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
@@ -631,14 +631,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
                 {
                     return SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMinimum), arg);
                 }
-            ).WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+            ).WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial)
             .WithDecorator(x => MaterialStockRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMinimum)), materialRestrictionDecorators);
             gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, true, _consumptionDecimals,
                 arg =>
                 {
                     return SetGlobalMaterialConstraintValue(nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMaximum), arg);
                 }
-            ).WithDynamicIsReadonly(x => x.ProductOnlyMaterial)
+            ).WithDynamicIsReadonly<RecipeMultiblendMaterialStockOverviewRow>(x => x.ProductOnlyMaterial)
             .WithDecorator(x=> MaterialStockRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialStockOverviewRow.VisualMaximum)), materialRestrictionDecorators);
             gridContext.AddFieldNumeric(TranslateTokens.BestmixToken.Field_CostUnit, x => x.VisualCostPerUnit, false, _priceValuesDecimals);
             gridContext.AddFieldNumeric(TranslateTokens.BestmixToken.Field_From, x => x.VisualFrom, false, _consumptionDecimals);
@@ -690,12 +690,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
 
             return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(
                 fieldName: fieldName,
-                min: visualMin,
-                max: visualMax,
-                opMin: null,
-                opMax: null,
-                actualValue: visualActualValue,
-                item: row));
+                minimum: visualMin,
+                maximum: visualMax,
+                lowerLimit: null,
+                upperLimit: null,
+                value: visualActualValue,
+                row: row));
         }
 
         private async Task SelectedMaterialChanged(RecipeMultiblendMaterialStockOverviewRow row)
@@ -778,7 +778,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Stock
             FilterViewName = arg.FilterFieldName;
             // raiseChanged is false, so storing the chosen view does not trigger other listeners
             // on user-setting changes.
-            UserSettingsService.Data.SetValueForKey(_materialsViewFilterSettingKey.Name, FilterViewName, raiseChanged: false);
+            UserSettingsService.Data.SetValueForKey(_materialsViewFilterSettingKey.Name, FilterViewName, notifyControl: false);
 
             // The selection is replaced, so only one view is ever marked as chosen.
             MaterialsStockFilterDropdownContext.SelectedFilterValues[FilterViewNameToken].Clear();

@@ -761,24 +761,24 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
 
         // Editing needs both the function permission, fixed when the grid is built, and a row that
         // is not read-only; lower and upper limits use a separate permission.
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Minimum, x => x.VisualMinimum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMinimum), arg))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Minimum, x => x.VisualMinimum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMinimum), arg))
+            .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualMinimum"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Maximum, x => x.VisualMaximum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMaximum), arg))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Maximum, x => x.VisualMaximum, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualMaximum), arg))
+            .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualMaximum"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.LowerLimit, x => x.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualLowerLimit), arg))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.LowerLimit, x => x.VisualLowerLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualLowerLimit), arg))
+            .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualLowerLimit"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.UpperLimit, x => x.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualUpperLimit), arg))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.UpperLimit, x => x.VisualUpperLimit, HasFunctionManageLowerAndUpperLimits, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualUpperLimit), arg))
+            .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualUpperLimit"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Target, x => x.VisualTarget, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, editValue: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualTarget), arg))
-            .WithDynamicIsReadonly(x => x.IsReadonly)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.Target, x => x.VisualTarget, HasFunctionManageNutrientConstraints, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: arg => SetFormulaNutrientConstraintValue(nameof(ProductionOrderAnalysisRow.VisualTarget), arg))
+            .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualTarget"), decorationFields);
 
         context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferenceAbs, x => x.VisualDifferenceAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
@@ -809,7 +809,7 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
         var nutrientMax = row.VisualMaximum;
         var nutrientLower = row.VisualLowerLimit;
         var nutrientUpper = row.VisualUpperLimit;
-        return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, nutrientMin, nutrientMax, nutrientLower, nutrientUpper, analysisValue, row, row.MinimumFromEquation, row.MaximumFromEquation, row.LowerLimitFromEquation, row.UpperLimitFromEquation, row.TargetFromEquation, row.SupplyFromEquation, row.CalculatedDisplayValueOnType, optimalization: true));
+        return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, nutrientMin, nutrientMax, nutrientLower, nutrientUpper, analysisValue, row, row.MinimumFromEquation, row.MaximumFromEquation, row.LowerLimitFromEquation, row.UpperLimitFromEquation, row.TargetFromEquation, row.SupplyFromEquation, row.CalculatedDisplayValueOnType, errorOnRow: true));
     }
 
     private NorrorelGridCellDecoration ProductCalculatedDisplayValueDecorator(RowCellValue x)

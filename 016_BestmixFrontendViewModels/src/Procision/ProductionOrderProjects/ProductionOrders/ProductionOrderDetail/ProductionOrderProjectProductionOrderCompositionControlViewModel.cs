@@ -104,7 +104,7 @@ public sealed class ProductionOrderProjectProductionOrderCompositionControlViewM
     public Task InitializeComposition(ProductionOrder mainProductionOrder,
         ProductionOrderMaterialCompositionRowCollection compositionMaterialRows, ProductionOrderLotCompositionRowCollection compositionLotRows)
     {
-        using (var timer = new StopWatchTimer(minimumTimeTrackResult: "ProductionOrderCompositionControlViewModel InitializeComposition Finished", trackingCategory: NorrorelTrackCategory.Performance))
+        using (var timer = new StopWatchTimer(description: "ProductionOrderCompositionControlViewModel InitializeComposition Finished", overrideCategory: NorrorelTrackCategory.Performance))
         {
             // Later calls do nothing until Clear resets Initialized, so rows passed to them are
             // ignored.

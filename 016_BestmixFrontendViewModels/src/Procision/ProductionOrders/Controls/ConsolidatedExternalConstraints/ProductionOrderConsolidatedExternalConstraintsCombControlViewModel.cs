@@ -44,9 +44,9 @@ public sealed class ProductionOrderConsolidatedExternalConstraintsCombControlVie
         
         // Min and max use integer cells and the same edit handler; the field name tells the
         // handler which bound to write.
-        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, CanEditConstraints, editValue: (arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMinimum))))
+        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, CanEditConstraints, onGridCellUserEdited: (arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMinimum))))
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMinimum)), maxWidthFieldNames);
-        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, CanEditConstraints, editValue: (arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMaximum))))
+        context.AddFieldNumericInt(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, CanEditConstraints, onGridCellUserEdited: (arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMaximum))))
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMaximum)), maxWidthFieldNames);
         context.AddFieldNumericInt(BestmixToken.Field_IngredientsUsed, x => x.IngredientsUsed)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.IngredientsUsed)), maxWidthFieldNames);
@@ -73,7 +73,7 @@ public sealed class ProductionOrderConsolidatedExternalConstraintsCombControlVie
 
         // The two null arguments leave the lower and upper limits out, since combination rows have
         // none.
-        return Builders.CommonGridCellDecorators.RestrictionsDecorator(new Builders.RestrictionsDecoratorArg(fieldName, minValue, maxValue, null, null, used, currentRow, allowCustomRowColoring: true));
+        return Builders.CommonGridCellDecorators.RestrictionsDecorator(new Builders.RestrictionsDecoratorArg(fieldName, minValue, maxValue, null, null, used, currentRow, minimumFromEquation: true));
     }
     
     protected override async Task RepopulateRows(ExternalMaterialConstraintCollection rows)

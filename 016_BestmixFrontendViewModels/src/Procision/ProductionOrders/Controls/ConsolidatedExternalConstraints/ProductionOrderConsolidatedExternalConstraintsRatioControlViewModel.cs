@@ -40,15 +40,15 @@ public sealed class ProductionOrderConsolidatedExternalConstraintsRatioControlVi
         
         // Ratio bounds are decimal cells rounded to the composition decimals; unlike the
         // combination tab, no edit handler is attached here.
-        context.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, CanEditConstraints, maxDecimals: ConstraintsController.CompositionDecimals)
+        context.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, CanEditConstraints, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMinimum)), maxWidthFieldNames);
-        context.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, CanEditConstraints, maxDecimals: ConstraintsController.CompositionDecimals)
+        context.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, CanEditConstraints, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMaximum)), maxWidthFieldNames);
         // Lower and upper limits can be edited only when the base class allows it; the combination
         // tab has no such columns.
-        context.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, CanEditConstraints, maxDecimals: ConstraintsController.CompositionDecimals)
+        context.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, CanEditConstraints, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualLowerLimit)), maxWidthFieldNames);
-        context.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, CanEditConstraints, maxDecimals: ConstraintsController.CompositionDecimals)
+        context.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, CanEditConstraints, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualUpperLimit)), maxWidthFieldNames);
         // Allocated quantity has no decorator, so it is never coloured by the restriction rules.
         context.AddFieldNumeric(BestmixToken.Field_AllocatedQuantity, x => x.VisualAllocatedQuantity, maxDecimals: ConstraintsController.CompositionDecimals);

@@ -23,28 +23,28 @@ public sealed class ProductionOrderConsolidatedInternalConstraintsSumControlView
         var gridContext = new NorrorelGridContext<InternalMaterialConstraintRow> { ShowAutoFilterRow = false };
 
         gridContext.AddFieldImageLabel(
-            field: NorrorelTranslateToken.Field_Code,
-            fieldValueExpression: x => x.Code,
-            fieldImageExpression: x => x.Image
+            headerToken: NorrorelTranslateToken.Field_Code,
+            fieldBindingPath: x => x.Code,
+            imageBindingPath: x => x.Image
         );
 
-        gridContext.AddFieldLabel(field: NorrorelTranslateToken.Field_Description, fieldValueExpression: x => x.Description);
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Description, fieldBindingPath: x => x.Description);
 
-        gridContext.AddFieldLabel(field: NorrorelTranslateToken.Field_ExtendedDescription, fieldValueExpression: x => x.ExtendedDescription)
+        gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_ExtendedDescription, fieldBindingPath: x => x.ExtendedDescription)
                    .WithIsVisible(false);
 
-        gridContext.AddFieldLabel(field: BestmixToken.Field_Customer, fieldValueExpression: x => x.CustomerDescription);
+        gridContext.AddFieldLabel(headerToken: BestmixToken.Field_Customer, fieldBindingPath: x => x.CustomerDescription);
 
         gridContext.AddFieldNumeric(
-            field: BestmixToken.Field_AllocatedQuantity, fieldValueExpression: x => x.AllocatedQuantity,
-            hasSummary: false,
-            decimals: ConstraintsController.CompositionDecimals
+            headerToken: BestmixToken.Field_AllocatedQuantity, fieldBindingPath: x => x.AllocatedQuantity,
+            isEditable: false,
+            numberOfDecimals: ConstraintsController.CompositionDecimals
         );
 
         gridContext.AddFieldNumeric(
-            field: BestmixToken.Field_Percentage, fieldValueExpression: x => x.VisualAmountPercentage,
-            hasSummary: false,
-            decimals: ConstraintsController.CompositionDecimals
+            headerToken: BestmixToken.Field_Percentage, fieldBindingPath: x => x.VisualAmountPercentage,
+            isEditable: false,
+            numberOfDecimals: ConstraintsController.CompositionDecimals
         );
 
         // Pins only the columns added so far. The per-constraint columns added below remain
@@ -64,7 +64,7 @@ public sealed class ProductionOrderConsolidatedInternalConstraintsSumControlView
             foreach (var constraint in sumConstraints)
             {
                 SetInternalConstraintColumn(
-                    displayToken: BestmixToken.Field_Sum.WithParams(aux++),
+                    headerToken: BestmixToken.Field_Sum.WithParams(aux++),
                     gridContext,
                     constraint
                 );

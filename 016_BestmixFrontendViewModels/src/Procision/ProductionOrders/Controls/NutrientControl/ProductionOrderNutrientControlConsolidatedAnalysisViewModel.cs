@@ -517,7 +517,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Nutrie
             // The analysis cell is recolored when the enzyme flag changes, since that flag is
             // reset on every nutrient pick.
             productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.Analysis, x => x.VisualAnalysis, false, _compositionDecimals)
-                                         .WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+                                         .WithDecorator<ProductionOrderNutrientControlLotCompositionRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
             productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.ContributionAbsolute, x => x.VisualContributionAbsolute, false, _compositionDecimals);
             // The share column is always shown with two decimals, unlike the composition decimals
             // used elsewhere.
@@ -551,7 +551,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Nutrie
                                                                                             null,
                                                                                             null,
                                                                                             null,
-                                                                                            percentage:true));
+                                                                                            errorOnRow:true));
         }
 
         /// <summary>

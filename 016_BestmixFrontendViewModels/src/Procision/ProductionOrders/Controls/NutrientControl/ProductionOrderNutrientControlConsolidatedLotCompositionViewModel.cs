@@ -238,7 +238,7 @@ public sealed class ProductionOrderNutrientControlConsolidatedLotCompositionView
     private static NorrorelGridCellDecoration ProductionOrderRestrictionsDecorator(RowCellValue x, string fieldName)
     {
         var row = (ProductionOrderNutrientControlLotCompositionRow)x.CurrentRow;
-        return CommonGridCellDecorators.ProductionOrderRestrictionsDecorator(fieldName, row.VisualAmountPercentage, row.AllocatedQuantity, row.QuantityPerBatch, row.VisualMinimumQuantity, row.VisualMaximumQuantity, row.VisualMinimumBatch, row.VisualMaximumBatch, row, considerLimits: true);
+        return CommonGridCellDecorators.ProductionOrderRestrictionsDecorator(fieldName, row.VisualAmountPercentage, row.AllocatedQuantity, row.QuantityPerBatch, row.VisualMinimumQuantity, row.VisualMaximumQuantity, row.VisualMinimumBatch, row.VisualMaximumBatch, row, errorOnRow: true);
     }
 
     private Task SelectMaterial(ProductionOrderNutrientControlLotCompositionRow arg)

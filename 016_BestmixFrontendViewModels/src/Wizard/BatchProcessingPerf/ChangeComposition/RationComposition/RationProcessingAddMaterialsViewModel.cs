@@ -76,6 +76,6 @@ public class RationProcessingAddMaterialsViewModel : RationProcessingChangeCompo
 	public override async Task<bool> Save()
 	{
 		// Passing false marks this as the ration path rather than the formula scenario.
-		return await _changeCompositionHelper.SaveChanges(isFormulaScenario: false);
+		return await _changeCompositionHelper.SaveChanges(recalculateAnalysisValues: false);
 	}
 }

@@ -537,7 +537,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)), rmvLLUL)
@@ -546,7 +546,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)), rmvLLUL)
@@ -558,7 +558,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)), rmvLLUL)
@@ -567,7 +567,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)), rmvLLUL)
@@ -744,7 +744,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)), rmvLLUL)
@@ -753,7 +753,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)), rmvLLUL)
@@ -763,7 +763,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)), rmvLLUL)
@@ -772,7 +772,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)), rmvLLUL)
@@ -898,7 +898,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
             x => x.VisualMinimum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMinimum)), rmvLLUL)
@@ -907,7 +907,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Max,
             x => x.VisualMaximum,
             true, numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualMaximum)), rmvLLUL)
@@ -917,7 +917,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualLowerLimit)), rmvLLUL)
@@ -926,7 +926,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
             numberOfDecimals: _compositionDecimals,
-            onCellGotValue:
+            onGridCellsUserEdited:
             arg => OnGridCellsUserEdited<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(arg, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)))
            .WithBand(inputOutputBand)
            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(x, nameof(BatchProcessingRationChangeCompositionPerRationRow.VisualUpperLimit)), rmvLLUL)

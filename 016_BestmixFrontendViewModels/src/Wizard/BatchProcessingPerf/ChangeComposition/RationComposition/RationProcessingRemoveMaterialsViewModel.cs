@@ -598,7 +598,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
                 // The rations shown in the ration navigation list come from the shared
                 // configuration. The materials in the material navigation list are the composition
                 // rows chosen earlier.
-                SelectedRations = _sharedState.Configuration.GetEntities<ListRation>(ConfigurationObjectIndex.BaseLineFormulaList);
+                SelectedRations = _sharedState.Configuration.GetEntities<ListRation>(ConfigurationObjectIndex.Main);
                 SelectedMaterials = _sharedState.CompositionRows;
 
                 // GetBatchProcessingRows replaces ViewRows with a new list, so all three result

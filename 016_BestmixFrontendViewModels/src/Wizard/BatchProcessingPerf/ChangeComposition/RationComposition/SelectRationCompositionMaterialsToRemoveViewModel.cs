@@ -302,8 +302,8 @@ public class SelectRationCompositionMaterialsToRemoveViewModel : WizardPageViewM
         }
 
         var selectIngredientsViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>(
-            itemsAsyncFunc: null,
-            selectionLabelToken: null);
+            listItemsProvider: null,
+            image: null);
 
         var filter = GetListFilter<ListIngredient>(_ingredientMaterialIds);
         selectIngredientsViewModel.Filter = filter;
@@ -356,9 +356,9 @@ public class SelectRationCompositionMaterialsToRemoveViewModel : WizardPageViewM
         {
             var selectProductMasterFromFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListProductMaster>(
                 async () => await GetListProductMasters(),
-                selectionImage: BestmixDomainType.ActiveProduct.Image,
-                selectionLabelToken: BestmixDomainType.ActiveProduct.TranslateToken,
-                selectAll: true);
+                image: BestmixDomainType.ActiveProduct.Image,
+                displayToken: BestmixDomainType.ActiveProduct.TranslateToken,
+                isSortedList: true);
 
             selectProductMasterFromFlyoutViewModel.Filter = GetListFilter<ListProductMaster>(_productMasterMaterialIds);
             selectProductMasterFromFlyoutViewModel.EntitiesSelected += (_, args) => PlusButtonEntitiesSelected(args, BestmixDomainType.ProductMaster);

@@ -708,7 +708,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         var productVersionGridContext = BestmixFormContextBuilderExtensions.CreateProductVersionGridContext();
         ctx.AddFieldListLookup(NorrorelTranslateToken.Field_Version, x => x.ReplaceWithVersion, productVersionGridContext,
             x => x.ReplaceWithVersionLinkedProducts, isWpfApplicationContext: true, onEdited: OnReplaceWithVersionEdited)
-            .WithDynamicIsReadonly(x => x.IsReplaceWithVersionReadonly)
+            .WithDynamicIsReadonly<BatchProcessingChangeCompositionMaterialRow>(x => x.IsReplaceWithVersionReadonly)
             .WithDynamicIsVisible(() => ReplaceWithVersionColumnVisible)
             .WithBand(gridBand);
 

@@ -134,7 +134,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             false
         )
         .WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .OnColumnReplaceValues = x => OnConstraintTypeReplace(x, ctx.SelectedItems);
 
         ctx.AddFieldCheckBox(
@@ -144,7 +144,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.Use))
         )
         .WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid);
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid);
 
         ctx.AddFieldNumeric(
             GridFieldKeys.FormulaCompositionGridFieldKey.Min,
@@ -153,7 +153,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             _compositionDecimals,
             onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum))
         ).WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
             x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum), _hasPushPullDataByRecipeId), 
             decoratorExpressions
@@ -166,7 +166,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             _compositionDecimals,
             onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum))
         ).WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
             x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum), _hasPushPullDataByRecipeId), 
             decoratorExpressions
@@ -181,7 +181,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             _compositionDecimals,
             onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit))
         ).WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
             x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit), _hasPushPullDataByRecipeId), 
             decoratorExpressions
@@ -194,7 +194,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             _compositionDecimals,
             onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit))
         ).WithBand(constraintBand)
-        .WithDynamicIsReadonly(x => x.IsTargetNotValid)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
             x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit), _hasPushPullDataByRecipeId), 
             decoratorExpressions
@@ -217,7 +217,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             decoratorExpressions
         )
         .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
-        .WithDynamicIsReadonly(x => x.IsReadOnlyComposition)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsReadOnlyComposition)
         .WithToken(BestmixToken.Field_IngoingWeight_Unit.WithParams(unit));
 
 
@@ -234,7 +234,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             decoratorExpressions
         )
         .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
-        .WithDynamicIsReadonly(x => x.IsReadOnlyComposition)
+        .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsReadOnlyComposition)
         .WithToken(_wds.CompositionDisplayTypeName == BestmixCompositionDisplayType.InPercent.Name ? BestmixToken.Field_Percentage : BestmixToken.Field_Batch);
 
         // Quantity and unit columns need both rows that call for quantities and the food or pet
@@ -254,7 +254,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 decoratorExpressions
             )
             .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
-            .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsReadOnlyQuantity);
 
             // The unit combo lists _weightUnitList by description and stores the unit object
             // itself, read through a delegate so list changes show without rebuilding the grid.
@@ -277,7 +277,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 decoratorExpressions
             )
             .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
-            .WithDynamicIsReadonly(x => x.IsReadOnlyQuantity);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsReadOnlyQuantity);
         }
 
         // The constraint band is added last so it follows the leading band and the separator

@@ -59,26 +59,26 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
 
         gridContext
             .AddFieldEnumLookup<BatchProcessingRecipeChangeCompositionPerMaterialRow, BestmixChangeCompositionResult>(
-                key: NorrorelTranslateToken.Field_Result,
-                member: x => x.ChangeCompositionResult,
+                label: NorrorelTranslateToken.Field_Result,
+                enumNameProperty: x => x.ChangeCompositionResult,
                 BestmixChangeCompositionResult.GetAll())
             .WithIsEditable(false);
         gridContext.AddFieldLabel(
-            key: NorrorelTranslateToken.Field_Code,
-            member: x => x.Recipe.Code);
+            headerToken: NorrorelTranslateToken.Field_Code,
+            fieldBindingPath: x => x.Recipe.Code);
         gridContext.AddFieldLabel(
-            key: NorrorelTranslateToken.Field_Description,
-            member: x => x.Recipe.DescriptionOrNoDescription);
+            headerToken: NorrorelTranslateToken.Field_Description,
+            fieldBindingPath: x => x.Recipe.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(
-                key: NorrorelTranslateToken.Field_ExtendedDescription,
-                member: x => x.Recipe.ExtendedDescriptionText)
+                headerToken: NorrorelTranslateToken.Field_ExtendedDescription,
+                fieldBindingPath: x => x.Recipe.ExtendedDescriptionText)
             .WithIsVisible(false);
         gridContext.AddFieldLabel(
-                key: BestmixToken.Field_Site,
-                member: x => x.Recipe.Site.DescriptionOrNoDescription);
+                headerToken: BestmixToken.Field_Site,
+                fieldBindingPath: x => x.Recipe.Site.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(
-            key: BestmixToken.Field_Customer,
-            member: x => x.Recipe.Customer.DescriptionOrNoDescription);
+            headerToken: BestmixToken.Field_Customer,
+            fieldBindingPath: x => x.Recipe.Customer.DescriptionOrNoDescription);
         if (_applicationSettings.UseRecipeVersions)
         {
             gridContext.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.RecipeVersion);
@@ -88,8 +88,8 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         {
             gridContext
                 .AddFieldLabel(
-                    key: BestmixToken.Field_Status,
-                    member: x => x.Recipe.Status.DescriptionOrNoDescription)
+                    headerToken: BestmixToken.Field_Status,
+                    fieldBindingPath: x => x.Recipe.Status.DescriptionOrNoDescription)
                 .WithIsVisible(false);
         }
 

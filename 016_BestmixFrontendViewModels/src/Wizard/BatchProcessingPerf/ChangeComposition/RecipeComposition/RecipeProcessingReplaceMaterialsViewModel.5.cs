@@ -116,8 +116,8 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.Min, c => c.VisualMinimum,
             isEditable: true,
-            precision: _compositionDecimals,
-            onChangeAsync: async x =>
+            numberOfDecimals: _compositionDecimals,
+            onGridCellsUserEdited: async x =>
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMinimum)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
@@ -126,7 +126,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.Max, c => c.VisualMaximum, true,
             _compositionDecimals,
-            onChangeAsync: async x =>
+            onGridCellsUserEdited: async x =>
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMaximum)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
@@ -138,7 +138,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.LowerLimit, c => c.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits, _compositionDecimals,
-            onChangeAsync: async x =>
+            onGridCellsUserEdited: async x =>
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualLowerLimit)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
@@ -147,7 +147,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.UpperLimit, c => c.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits, _compositionDecimals,
-            onChangeAsync: async x =>
+            onGridCellsUserEdited: async x =>
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualUpperLimit)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
@@ -161,7 +161,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         // and their read-only state follows IsReadOnlyComposition, not IsTargetNotValid.
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.IngoingWeightUnitAbs, c => c.VisualAmountAbsolute, true,
-            _compositionDecimals, onChangeAsync: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute)))
+            _compositionDecimals, onGridCellsUserEdited: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute)))
             .WithBand(overviewBand)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute), _hasPushPullDataByRecipeId),
                 fieldsToBeAlignedOnTheLeft)
@@ -173,7 +173,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         // display type is InPercent, and the batch token for any other value.
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.PercentBatch, c => c.VisualAmountPercentage, true,
-            _compositionDecimals, onChangeAsync: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage)))
+            _compositionDecimals, onGridCellsUserEdited: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage)))
             .WithBand(overviewBand)
             .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage), _hasPushPullDataByRecipeId),
                 fieldsToBeAlignedOnTheLeft)
@@ -202,8 +202,8 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             // The decorator is keyed on QuantityUnitId, not on the QuantityUnit property that the
             // column binds to.
             ctx.AddFieldLookup(GridFieldKeys.FormulaCompositionGridFieldKey.QuantityUnit
-                    , x => x.QuantityUnit, quantityUnitsContext, isSelfReferenced: true,
-                    onValueChanged: OnQuantityUnitChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>)
+                    , x => x.QuantityUnit, quantityUnitsContext, isEditable: true,
+                    onGridCellUserEdited: OnQuantityUnitChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>)
                 .WithBand(overviewBand)
                 .WithShowClearButton(true)
                 .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.QuantityUnitId), _hasPushPullDataByRecipeId),

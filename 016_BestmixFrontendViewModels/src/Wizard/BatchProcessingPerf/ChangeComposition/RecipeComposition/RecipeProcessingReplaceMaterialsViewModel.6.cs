@@ -124,7 +124,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         await _replaceCompositionHelper.SetFormulaCompositionValue(
             fieldName,
             arg,
-            syncContext: (ViewPerMaterialRows, ViewPerRecipeAndMaterialRows, ViewPerRecipeRows));
+            rowsByType: (ViewPerMaterialRows, ViewPerRecipeAndMaterialRows, ViewPerRecipeRows));
     }
 
     private Task OnConstraintTypeChanged<TRow>(TRow row, BestmixFormulaMaterialConstraintType constraintType) where TRow : OverwritableObject, IRecipeChangeCompositionRow

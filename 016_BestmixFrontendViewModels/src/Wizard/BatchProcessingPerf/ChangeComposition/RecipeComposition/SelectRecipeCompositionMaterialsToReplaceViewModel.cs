@@ -329,11 +329,11 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
     {
         // The quantity column can show only when every selected recipe is an absolute recipe and
         // the product-specification permission is present; otherwise it is always hidden.
-        if (_sharedState.Configuration.GetEntityIdCollection(ConfigurationObjectIndex.ObjectCollection1).ListObjects.Cast<ListRecipe>()
+        if (_sharedState.Configuration.GetEntityIdCollection(ConfigurationObjectIndex.Main).ListObjects.Cast<ListRecipe>()
                 .All(x => x.DomainSubTypeName == BestmixRecipeSubType.AbsoluteRecipe.Name)
             && ClientContext.Permissions.IsProductSpecification())
         {
-            var recipeIds = _sharedState.Configuration.GetEntityIdCollection(ConfigurationObjectIndex.ObjectCollection1).EntityIds.ToList();
+            var recipeIds = _sharedState.Configuration.GetEntityIdCollection(ConfigurationObjectIndex.Main).EntityIds.ToList();
             var quantityVisibleByRecipeId = (await ExecuteFunction(GetQuantityVisibleByRecipeId, new Configuration(), new FunctionArgument().WithIntList(recipeIds))).Result.Json.FromJson<Dictionary<int, bool>>();
             // One recipe that allows quantity is enough to show the column for the whole grid; an
             // empty result hides it.

@@ -96,9 +96,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
             _applicationSettings = new ApplicationSettings(context: ApplicationServices.ClientContext);
 
             ProcessingUserSetting = UserSettingsService.Controls.GetOrCreateUserSetting(
-                keyword: UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(
-                    domainTypeLevel2: BestmixDomainType.Recipe.Name,
-                    domainTypeLevel3: BestmixDomainType.Product.Name));
+                userSettingKey: UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(
+                    mainTypeName: BestmixDomainType.Recipe.Name,
+                    subTypeName: BestmixDomainType.Product.Name));
         }
 
         public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_Processing;
@@ -155,14 +155,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
                     .ToList();
 
                 ctx.AddFieldForeignKeyLookup(
-                    viewModel: this,
-                    displayToken: BestmixToken.Field_Status,
-                    property: p => p.Status,
-                    lookups: statuses,
-                    filters: null!,
-                    valuePath: null,
-                    onLookupChanged: ProductStatusChanged,
-                    isUseNullable: true);
+                    owner: this,
+                    label: BestmixToken.Field_Status,
+                    foreignKeyObject: p => p.Status,
+                    lookupItemList: statuses,
+                    listFilter: null!,
+                    dynamicFilterValue: null,
+                    onSelectItemChanged: ProductStatusChanged,
+                    isRequired: true);
             }
 
             if (ChangeVersionInformation)
@@ -239,11 +239,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
         public async Task<bool> Save()
         {
             using (WaitCursor.CreateWaitCursor())
-            using (new BusyIndicator(viewModel: this))
+            using (new BusyIndicator(parentTab: this))
             {
                 var arg = new BatchProcessingProductsDetailSaveDataArg(
                     changeVersionInformation: ChangeVersionInformation,
-                    changeTags: ChangeTags,
+                    changeProductTags: ChangeTags,
                     changeValidFromDate: ChangeValidFromDate,
                     changeValidTillDate: ChangeValidTillDate,
                     changeStatus: ChangeStatus);
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
                 var products = ProcessingRows.Select(x => new BatchProcessingProductsDetailSaveDataArg.ProductDetailSaveData(
                     productId: x.ProductId!.Value,
                     versionInformation: x.VersionInformation,
-                    tags: x.LinkedTags,
+                    linkedTags: x.LinkedTags,
                     validFromDate: x.ValidFromDate,
                     validTillDate: x.ValidTillDate,
                     statusId: x.StatusId)).ToList();

@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluatio
                     x => x.ReportConfiguration,
                     () => _reportConfigurations,
                     () => filter,
-                    doAfter: o =>
+                    additionalOnSelectItemChanged: o =>
                     {
                         // Tells the other pages the shared Parametrics changed so they refresh on
                         // their next activation.

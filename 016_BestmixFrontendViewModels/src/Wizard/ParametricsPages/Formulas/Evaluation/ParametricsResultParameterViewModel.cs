@@ -130,7 +130,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluatio
                     () => _parameters,
                     () => filter,
                     ApiFunction.ParametricsSetParameter,
-                    doAfter: (parameter) =>
+                    additionalOnSelectItemChanged: (parameter) =>
                     {
                         // Choosing a parameter marks the Parametrics for refresh and tells the
                         // other pages that shared data changed.

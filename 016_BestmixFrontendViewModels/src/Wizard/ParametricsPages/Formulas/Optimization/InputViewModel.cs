@@ -202,17 +202,17 @@ public class InputViewModel : WizardPageViewModelBase
         formContext.AddFieldLabel(TargetDisplayValue);
 
         var fromField = formContext.AddFieldNumeric(BestmixToken.Field_From, (_) => _.From, defaultDisplayWidth,
-                onValueUpdated: x => OnValueUpdated(BestmixToken.Field_From, x))
+                onFieldUserEdited: x => OnValueUpdated(BestmixToken.Field_From, x))
             .WithNumberOfDecimals(numberOfDecimals)
             .WithIsRequired(true);
 
         formContext.AddFieldNumeric(BestmixToken.Field_Till, (_) => _.Till, defaultDisplayWidth,
-                onValueUpdated: x => OnValueUpdated(BestmixToken.Field_Till, x))
+                onFieldUserEdited: x => OnValueUpdated(BestmixToken.Field_Till, x))
             .WithNumberOfDecimals(numberOfDecimals)
             .WithIsRequired(true);
 
         formContext.AddFieldNumeric(BestmixToken.Field_Step, (_) => _.Step, defaultDisplayWidth,
-                onValueUpdated: x => OnValueUpdated(BestmixToken.Field_Step, x))
+                onFieldUserEdited: x => OnValueUpdated(BestmixToken.Field_Step, x))
             .WithNumberOfDecimals(numberOfDecimals)
             .WithIsRequired(_stepIsRequired);
 
@@ -338,7 +338,7 @@ public class InputViewModel : WizardPageViewModelBase
         var result = true;
         Errors.Clear();
 
-        InputFormContext.CalculateValidity(showValidationAlerts: true);
+        InputFormContext.CalculateValidity(validateRequired: true);
 
         if (!InputFormContext.IsValid)
         {

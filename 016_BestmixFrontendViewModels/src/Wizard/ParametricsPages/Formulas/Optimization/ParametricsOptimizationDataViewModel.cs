@@ -232,9 +232,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             NorrorelFormContext2<ParametricsOptimizationDataViewModel> ctx = new NorrorelFormContext2<ParametricsOptimizationDataViewModel>(this);
 
             ctx.AddFieldComboboxStyleLookup(NorrorelTranslateToken.Empty,
-                    expression: x => x.CompositionValueType,
-                    valueExpression: () => CompositionValueTypes,
-                    afterChanged: async dto =>
+                    enumNameProperty: x => x.CompositionValueType,
+                    enumList: () => CompositionValueTypes,
+                    selectItemChanged: async dto =>
                     {
                         SetCompositionVisualValues(dto.Name, _optimizationShell.ValueOptionName);
                         await Task.CompletedTask;

@@ -225,7 +225,7 @@ public class InputViewModel : WizardPageViewModelBase, IHasEntity
             formContext.AddFieldLabel(BestmixToken.Field_2ndIngredient);
 
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Ingredient, x => x.SecondIngredient, ingredients,
-                onValueUpdated: async x =>
+                additionalOnSelectItemChanged: async x =>
                 {
                     SecondIngredientId = x?.Id;
                     // Passes a null token so the change only marks the state dirty and skips the

@@ -89,8 +89,8 @@ public class MultiblendOptimizationParametricsConsumptionControlViewModel : Mult
                     priorValue,
                     valueOptionName,
                     row.NrOfDecimals,
-                    showVisualDifference: index != 0,
-                    showSign: !row.IsStepsRow);
+                    signDifference: index != 0,
+                    showDifference: !row.IsStepsRow);
                 priorValue = value.Value;
             }
         }

@@ -277,7 +277,7 @@ public partial class ParametricsOptimizationViewModel : WizardPageViewModelBase,
         // memory here (persist: false), not saved at once.
         if (_isInitialized)
         {
-            UserSettingsService.Data.SetValueForKey(key, value, persist: false);
+            UserSettingsService.Data.SetValueForKey(key, value, notifyControl: false);
         }
     }
 

@@ -8,6 +8,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.FunctionArguments.ImportExport;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.ImportExport.Domain.DomainInterfaces;
@@ -20,7 +21,7 @@ namespace Bestmix.ImportExport.Business.Exporters
     /// any export, because it creates the services, the export helper and the log de-duplication
     /// set used below.
     /// </summary>
-    public abstract class ExporterBase<TDomainObject, TImportExport> : IExporter<IListObject>
+    public abstract class ExporterBase<TDomainObject, TImportExport> : IExporter
         where TDomainObject : class, IDomainObject
         where TImportExport : class, IImportExport
     {

@@ -19,6 +19,7 @@ using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.ListObjects.Multiblend;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Business.Mappers.Export;
 using Bestmix.ImportExport.Domain.DomainInterfaces;
@@ -92,9 +93,9 @@ public class RecipeMultiblendExporter(RecipeMultiblend recipeMultiblend, RecipeM
         _currencyId = workingDataSet.CurrencyId;
         _consumptionWeightUnitId = workingDataSet.ConsumptionWeightUnitId;
 
-        // Passing no product id gives a converter that is not tied to a single product.
+        // Passing no override gives a converter in the working consumption unit and unit system.
         _unitConverterConsumption =
-            await UnitConverterFactory.BuildUnitConsumptionConverter(BusinessServices, productId: null);
+            await UnitConverterFactory.BuildUnitConsumptionConverter(BusinessServices);
 
         var visualValuesHelper = new FormulaDataVisualValuesHelper(BusinessServices);
         _formulaDataHelper = new(BusinessServices, visualValuesHelper);

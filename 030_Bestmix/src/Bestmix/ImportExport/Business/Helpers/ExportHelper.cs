@@ -15,6 +15,7 @@ using Bestmix.ImportExport.Business.Mappers.Export;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.Domain.DomainInterfaces;
 using Newtonsoft.Json;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 
 namespace Bestmix.ImportExport.Business.Helpers;
@@ -23,6 +24,12 @@ public class ExportHelper : BaseExportHelper
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly IBestmixSharedBusinessServices _sharedBusinessServices;
+
+    public ExportHelper(IBestmixSharedBusinessServices sharedBusinessServices, ConcurrentDictionary<int, CrossReferenceTable> crossReferenceTablesById = null)
+        : base(sharedBusinessServices, sharedBusinessServices.SecurityManager, crossReferenceTablesById)
+    {
+        _sharedBusinessServices = sharedBusinessServices;
+    }
 
     /// <summary>
     /// List objects come from the shared cache, copied into a new list per call.

@@ -65,6 +65,33 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewRow
     }
 
     /// <summary>
+    /// A row for a material of the given production order.
+    /// </summary>
+    public ProductionOrderProjectConsolidatedMaterialsOverviewRow(Bestmix.Domain.DomainObjects.Procision.ProductionOrder productionOrder, NorrorelTypedId materialTypedId)
+        : this(materialTypedId.Id, materialTypedId.DomainTypeName)
+    {
+        ProductionOrderId = productionOrder.Id;
+    }
+
+    /// <summary>
+    /// A row with its values; a production order id of -1 means the row belongs to no production
+    /// order.
+    /// </summary>
+    public ProductionOrderProjectConsolidatedMaterialsOverviewRow(int productionOrderId, NorrorelTypedId materialTypedId, double? visualAllocatedQuantity, double? visualMinimum, double? visualMaximum, double? visualPriceOnProduct)
+        : this(materialTypedId.Id, materialTypedId.DomainTypeName)
+    {
+        ProductionOrderId = productionOrderId;
+        AllocatedQuantity = visualAllocatedQuantity;
+        VisualMinimum = visualMinimum;
+        VisualMaximum = visualMaximum;
+        VisualPriceOnProduct = visualPriceOnProduct;
+    }
+
+    public int ProductionOrderId { get; set; }
+
+    public double? VisualPriceOnProduct { get; set; }
+
+    /// <summary>
     /// Derived from Id and MaterialTypeName on each read, so the setters of both raise a change for
     /// it.
     /// </summary>

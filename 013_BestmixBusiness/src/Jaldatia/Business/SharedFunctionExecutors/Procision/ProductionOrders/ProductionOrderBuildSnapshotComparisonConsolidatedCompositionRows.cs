@@ -11,6 +11,7 @@ using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Domain.FunctionArguments.ProductionOrders;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 
 namespace Bestmix.Business.SharedFunctionExecutors.Procision.ProductionOrders;
 
@@ -194,13 +195,13 @@ public class ProductionOrderBuildSnapshotComparisonConsolidatedCompositionRows :
         IGrouping<NorrorelTypedId, KeyValuePair<int, SnapshotCompositionNodeData>> materialData,
         string compositionValueTypeName)
     {
-        // The name must match a CompositionValueType member name exactly. Any other name yields an
+        // The name must match a ProductionOrderMaterialCompositionGridFieldKey member name exactly. Any other name yields an
         // empty list, and the sum is then null.
         var values = compositionValueTypeName switch
         {
-            nameof(CompositionValueType.Percentage) => materialData.Select(x => x.Value.PercentagePOValue).ToList(),
-            nameof(CompositionValueType.AllocatedQuantity) => materialData.Select(x => x.Value.AllocatedQuantityValue).ToList(),
-            nameof(CompositionValueType.QuantityPerBatch) => materialData.Select(x => x.Value.QuantityPerBatchValue).ToList(),
+            nameof(ProductionOrderMaterialCompositionGridFieldKey.Percentage) => materialData.Select(x => x.Value.PercentagePOValue).ToList(),
+            nameof(ProductionOrderMaterialCompositionGridFieldKey.AllocatedQuantity) => materialData.Select(x => x.Value.AllocatedQuantityValue).ToList(),
+            nameof(ProductionOrderMaterialCompositionGridFieldKey.QuantityPerBatch) => materialData.Select(x => x.Value.QuantityPerBatchValue).ToList(),
             _ => []
         };
 

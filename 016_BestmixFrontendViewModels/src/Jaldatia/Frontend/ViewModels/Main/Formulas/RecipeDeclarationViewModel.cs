@@ -61,13 +61,13 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         gridContext.AddFieldCommandEdit(
                     BestmixToken.Field_DeclarationIngredientOrCategory, x => x.DeclarationIngredientOrCategoryDisplayValue,
                     CommandBuilder.CreateAsync(EditDeclaration, CanExecuteEditDeclaration),
-                    isReadonly: false)
+                    isTextEditable: true)
                 .WithDynamicCommandButtonImage<RecipeDeclarationCompositionValue>(x => x.DeclarationIngredientOrCategoryImage)
                 .WithDynamicTooltipBindingPath<RecipeDeclarationCompositionValue>(x => x.DeclarationIngredientOrCategoryDisplayValue)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
                 .WithIsOneWayBinding(true);
 
-        gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, isReadonly: false)
+        gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, allowNullInput: false)
                     .WithShowClearButton(true)
                     .WithDynamicIsReadonly<RecipeDeclarationCompositionValue>(x => x.IsDeclareAsReadonly);
 

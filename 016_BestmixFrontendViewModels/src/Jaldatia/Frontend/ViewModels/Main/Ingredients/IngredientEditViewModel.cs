@@ -1445,14 +1445,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 buttonGroupsCollection.AddToSpecificGroup(70,
                     new NorrorelMenuButton(BestmixToken.UILabel_ItemReport, BestmixImage.Report,
                         CommandBuilder.CreateAsync(async () => await ShowReportWizard(true), null, Key.R,
-                            ModifierKeys.Control, autoToolTip: true),
+                            ModifierKeys.Control, useFocusCleanerDuringCommand: true),
                         () => true, 210));
 
             if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_OverviewReport))
                 buttonGroupsCollection.AddToSpecificGroup(70,
                     new NorrorelMenuButton(BestmixToken.UILabel_OverviewReport, BestmixImage.OverviewReports,
                         CommandBuilder.CreateAsync(async () => await ShowReportWizard(false), null, Key.D,
-                            ModifierKeys.Control, autoToolTip: true),
+                            ModifierKeys.Control, useFocusCleanerDuringCommand: true),
                         () => true, 220));
 
             if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_AuditTrail))
@@ -1937,10 +1937,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
         private async Task ShowReportWizard(bool isItemReport)
         {
             var sharedReportConfig = new SharedIngredientItemReportsConfiguration(
-                overlayType: AnalysisViewModel?.OverlayTypeName,
-                overlayGuid: AnalysisViewModel?.OverlayListObject?.Id,
-                siteId: Wds.SiteId,
-                customerId: Wds.CustomerId);
+                overlayTypeName: AnalysisViewModel?.OverlayTypeName,
+                overlayObjectId: AnalysisViewModel?.OverlayListObject?.Id,
+                wdsSiteId: Wds.SiteId,
+                wdsCustomerId: Wds.CustomerId);
 
             var selectedIds = new List<int> { Entity.Id };
             var reportWizardHelper =

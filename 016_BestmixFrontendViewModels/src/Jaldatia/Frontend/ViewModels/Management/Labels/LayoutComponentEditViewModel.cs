@@ -229,9 +229,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
     /// Each allergen tab needs both an allergens block and the matching function permission. addLog
     /// is false because these getters run on every binding refresh.
     /// </summary>
-    public bool IsAllergensParametersTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, addLog: false);
-    public bool IsAllergensValueSettingsTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, addLog: false);
-    public bool IsAllergensFontTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, addLog: false);
+    public bool IsAllergensParametersTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Parameters, throwExceptionIfNoPermission: false);
+    public bool IsAllergensValueSettingsTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_ValueSettings, throwExceptionIfNoPermission: false);
+    public bool IsAllergensFontTabVisible => IsAllergensLayoutComponent && Permissions.HasFunctionPermission(BestmixFunctionPermission.LayoutComponent_Tab_Font, throwExceptionIfNoPermission: false);
     /// <summary>
     /// The column order grid only makes sense for the columns format and lives on the parameters
     /// tab, so it inherits that tab's permission check.

@@ -139,7 +139,7 @@ public class PushFrameworkSettingsViewModel : WizardPageViewModelBase
 		ctx.AddFieldForeignKeyLookup(null, this,
 			BestmixToken.Field_PushPullFramework, x => x.SelectedListPushPullFramework, pushPullFrameworks,
 			filter,
-			onValueSelected: SelectedPushPullFrameworkChanged)
+			additionalOnSelectItemChanged: SelectedPushPullFrameworkChanged)
 			.WithAllowNullInput(false)
 			.WithHideClear(true);
 

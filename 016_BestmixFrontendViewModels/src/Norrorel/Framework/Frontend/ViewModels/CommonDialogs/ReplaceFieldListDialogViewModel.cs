@@ -134,8 +134,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
             context.AddFieldLookupedit(NorrorelTranslateToken.Field_OldValue,
                                        x => x.InputFields.OldValue,
                                        gridContextValue,
-                                       width: DisplayWidth.LookupDropDown,
-                                       required: false)
+                                       displayWidth: DisplayWidth.LookupDropDown,
+                                       isRequired: false)
                    .WithHideClear()
                    .WithAllowNullInput(false)
                    .WithIsOneWayBinding(false)

@@ -7,6 +7,7 @@ using Bestmix.Domain.Blobs.Swing.Constraints;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 

@@ -4,6 +4,7 @@ using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 

@@ -101,7 +101,7 @@ public static class ExportFormulaProjectDataForDimensionMapper
             // The recipe models must be initialized before the mapper reads them below. Only main
             // formulas whose recipe participates in the dimension forecast are kept. dimensionData
             // is assumed non-null whenever dimensionId is not -1.
-            await formulaDataHelper.InitializeRecipeModels(recipeMultiblend, formulasInDimensionMain, dimensionData!.Formulas, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, sharedState.ExternalConstraintsById, sharedState.INutrientsById);
+            await formulaDataHelper.InitializeRecipeModels(recipeMultiblend, formulasInDimensionMain, dimensionData!.Formulas, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, sharedState.ExternalConstraintsById, sharedState.INutrientsById, false);
 
             var exportRecipeMultiblendFormulas = new ConcurrentBag<ImportExportRecipeMultiblendFormulaData>();
             Dictionary<int, FormulaData>? productFormulasByRecipeId = null;
@@ -136,7 +136,7 @@ public static class ExportFormulaProjectDataForDimensionMapper
                 {
                     var projectFormula = recipeMultiblend.Formulas.Find(NorrorelTypedId.Create(BestmixDomainType.Recipe, mainFormula.RecipeId), mappedDimensionId);
                     var productFormula = productFormulasByRecipeId?.GetValueForKey(mainFormula.RecipeId);
-                    var exportRecipe = await ExportRecipeMultiblendRecipeMapper.Map(recipeMultiblend, projectFormula, mainFormula, productFormula, dimensionData, exportPrices, isProductMaster: false, nutrientSelectionValues, businessServices, exportHelper, configuration, isValidAndLog);
+                    var exportRecipe = await ExportRecipeMultiblendRecipeMapper.Map(recipeMultiblend, projectFormula, mainFormula, productFormula, dimensionData, exportPrices, isProductMasterVersion: false, nutrientSelectionValues, businessServices, exportHelper, configuration, isValidAndLog);
 
                     if (exportRecipe is not null)
                     {
@@ -213,7 +213,7 @@ public static class ExportFormulaProjectDataForDimensionMapper
 
                             // linkedProduct is never assigned in this branch, so product-master
                             // recipes are always mapped without a production comparison formula.
-                            var exportRecipe = await ExportRecipeMultiblendRecipeMapper.Map(recipeMultiblend, projectFormula, formulaVersion, linkedProduct, dimensionData, exportPrices, isProductMaster: true, nutrientSelectionValues, businessServices, exportHelper, configuration, isValidAndLog);
+                            var exportRecipe = await ExportRecipeMultiblendRecipeMapper.Map(recipeMultiblend, projectFormula, formulaVersion, linkedProduct, dimensionData, exportPrices, isProductMasterVersion: true, nutrientSelectionValues, businessServices, exportHelper, configuration, isValidAndLog);
                             if (exportRecipe is not null)
                             {
                                 var canContinue = true;
@@ -282,7 +282,7 @@ public static class ExportFormulaProjectDataForDimensionMapper
         // project material.
         foreach (var projectMaterial in materialsByTypedIdInDimension.Values.Where(x => x.HasMainLevelOccurrence).Select(x => x.FirstProjectMaterial))
         {
-            var exportFormulaProjectMaterial = await ExportFormulaProjectMaterialMapper.Map(ImportExportProjectType.Multiblend, recipeMultiblendProjectCode, projectMaterial, configuration, exportHelper, isValidAndLog, log, recipeMultiblendMaterialPricesHelper, recipeMultiblend.HasConcentrates, calculateWithStock, calculateWithContractStock, calculateWithBinAllocation, calculateWithTransfer, isBatchProject, isMultiSite, isMultiDimension, exportPrices, multiblendMaterialState, mainFormulasByRecipeId, mappedDimensionId, businessServices);
+            var exportFormulaProjectMaterial = await ExportFormulaProjectMaterialMapper.Map(ImportExportProjectType.RecipeMultiblend, recipeMultiblendProjectCode, projectMaterial, configuration, exportHelper, isValidAndLog, log, recipeMultiblendMaterialPricesHelper, recipeMultiblend.HasConcentrates, calculateWithStock, calculateWithContractStock, calculateWithBinAllocation, calculateWithTransfer, isBatchProject, isMultiSite, isMultiDimension, exportPrices, multiblendMaterialState, mainFormulasByRecipeId, mappedDimensionId, businessServices);
 
             if (exportFormulaProjectMaterial is not null)
             {

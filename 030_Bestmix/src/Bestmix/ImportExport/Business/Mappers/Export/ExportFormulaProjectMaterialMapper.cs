@@ -14,6 +14,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Business.Mappers.Export.Dtos;
 using Bestmix.ImportExport.Domain.Dtos;
@@ -66,12 +67,12 @@ public static class ExportFormulaProjectMaterialMapper
         // recipes. Any other project type throws.
         switch (projectType)
         {
-            case ImportExportProjectType.Single:
+            case ImportExportProjectType.RationBatchProject:
                 mainFormulaTypeName = BestmixDomainType.Ration.Name;
                 break;
 
-            case ImportExportProjectType.Master:
-            case ImportExportProjectType.MultiBlend:
+            case ImportExportProjectType.RecipeBatchProject:
+            case ImportExportProjectType.RecipeMultiblend:
                 mainFormulaTypeName = BestmixDomainType.Recipe.Name;
                 break;
 
@@ -115,7 +116,7 @@ public static class ExportFormulaProjectMaterialMapper
             }
         }
         // Market, stock, contract stock and consumption data exist only for multi-blend projects.
-        if (projectType == ImportExportProjectType.MultiBlend)
+        if (projectType == ImportExportProjectType.RecipeMultiblend)
         {
             var tabOptions = new TabUsageOptions { ApplyBinAllocation = calculateWithBinAllocation, ApplyStock = calculateWithStock, ApplyContractStock = calculateWithContractStock, ApplyTransfer = calculateWithTransfer, IsBatchProject = isBatchProject, IsMultiDimension = isMultiDimension };
             // Which sections (market, stock, contract stock) appear depends on the calculation

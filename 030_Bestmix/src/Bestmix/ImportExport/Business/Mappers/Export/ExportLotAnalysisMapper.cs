@@ -2,6 +2,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 

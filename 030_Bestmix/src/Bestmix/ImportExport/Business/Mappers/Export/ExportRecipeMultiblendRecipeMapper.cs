@@ -6,6 +6,7 @@ using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Business.Calculation;
 using Bestmix.ImportExport.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;

@@ -1,6 +1,7 @@
 using Norrorel.Framework.Blobs.Common;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ListObjects;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.Domain.DomainInterfaces;

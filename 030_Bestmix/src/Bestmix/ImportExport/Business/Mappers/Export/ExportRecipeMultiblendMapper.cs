@@ -10,6 +10,7 @@ using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Multiblend;
 using Bestmix.Domain.FunctionArguments.Multiblend;
 using Bestmix.Domain.Helpers;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using Bestmix.ImportExport.Domain.Dtos;
 using Bestmix.ImportExport.Domain.DomainObjects;
@@ -28,7 +29,7 @@ public static class ExportRecipeMultiblendMapper
     /// Returns null as soon as any required code or dimension mapping fails, so a partial project
     /// is never exported.
     /// </summary>
-    public static async Task<ImportExportRecipeMultiblend> Map(RecipeMultiblend recipeMultiblend, Configuration configuration, ExportHelper exportHelper, Func<CodeInfo, bool> isValidAndLog, Action<string, string, NorrorelTranslateToken> log, RecipeMultiblendSharedState sharedState, int? compositionUnitId, int? priceWeightUnitId, int? currencyId, int? consumptionWeightUnitId, UnitConverterConsumption unitConverterConsumption, FormulaDataHelper formulaDataHelper, RecipeMultiblendMaterialsHelper recipeMultiblendMaterialsHelper, bool calculateWithStock, bool calculateWithContractStock, bool calculateWithBinAllocation, bool calculateWithTransfer, bool isBatchProject, bool isMultiSite, bool isMultiDimension, bool exportPrices, bool exportProductMasters, IJaldatiaSharedBusinessServices businessServices, NutrientSelectionValueCollection nutrientSelectionValues)
+    public static async Task<ImportExportRecipeMultiblend> Map(RecipeMultiblend recipeMultiblend, Configuration configuration, ExportHelper exportHelper, Func<CodeInfo, bool> isValidAndLog, Action<string, string, NorrorelTranslateToken> log, RecipeMultiblendSharedState sharedState, int? compositionUnitId, int? priceWeightUnitId, int? currencyId, int? consumptionWeightUnitId, UnitConverterConsumption unitConverterConsumption, FormulaDataHelper formulaDataHelper, RecipeMultiblendMaterialsHelper recipeMultiblendMaterialsHelper, bool calculateWithStock, bool calculateWithContractStock, bool calculateWithBinAllocation, bool calculateWithTransfer, bool isBatchProject, bool isMultiSite, bool isMultiDimension, bool exportPrices, bool exportProductMasters, IBestmixSharedBusinessServices businessServices, NutrientSelectionValueCollection nutrientSelectionValues)
     {
         var exportRecipeMultiblend = new ImportExportRecipeMultiblend();
 
@@ -131,7 +132,7 @@ public static class ExportRecipeMultiblendMapper
         return exportRecipeMultiblend;
     }
 
-    private static async Task MapInfoOnTopProperties(ImportExportRecipeMultiblend exportRecipeMultiblend, RecipeMultiblend recipeMultiblend, RecipeMultiblendSharedState sharedState, bool exportPrices, IJaldatiaSharedBusinessServices businessServices)
+    private static async Task MapInfoOnTopProperties(ImportExportRecipeMultiblend exportRecipeMultiblend, RecipeMultiblend recipeMultiblend, RecipeMultiblendSharedState sharedState, bool exportPrices, IBestmixSharedBusinessServices businessServices)
     {
         var infoOnTopHelper = new MultiblendExtraInfoOnTopHelper(recipeMultiblend, businessServices);
         // Info-on-top results are computed with precision 4 and with comparison to production
@@ -204,7 +205,7 @@ public static class ExportRecipeMultiblendMapper
         exportRecipeMultiblend.Memo = recipeMultiblend.Memo;
 
         // Batch weight is omitted when it comes from the recipe itself.
-        if (recipeMultiblend.BatchWeightSourceName != JaldatiaBatchWeightSource.Recipe.Name)
+        if (recipeMultiblend.BatchWeightSourceName != BestmixBatchWeightSource.Recipe.Name)
         {
             exportRecipeMultiblend.BatchWeight = recipeMultiblend.VisualBatchWeight;
         }

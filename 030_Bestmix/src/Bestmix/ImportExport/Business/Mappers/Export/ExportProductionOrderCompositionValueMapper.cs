@@ -5,6 +5,7 @@ using Bestmix.Domain.DomainObjects.Procision;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
 using System;
+using Bestmix.Business.Helpers;
 using Bestmix.ImportExport.Business.Helpers;
 using System.Linq;
 using System.Threading.Tasks;
