@@ -88,7 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Customer, x => x.Customer, x => x.PossibleCustomers, SetCustomer)
                         .WithLookupFilter<ListCustomer>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
                         .WithShowClearButton(true).WithAllowNullInput(true).WithIsRequired(false)
-                        .WithDecorator(DecorateCustomer)
+                        .WithDecorator<CopyRecipeDto>(DecorateCustomer)
                         .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCustomerReadOnly);
                 }
                 else
@@ -139,7 +139,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     .AddFieldForeignKeyLookup(_viewModelBase, NorrorelTranslateToken.Field_Folder, x => x.Folder, x => x.PossibleFolders, SetFolder)
                     .WithIsRequired(true)
                     .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsRowReadOnly)
-                    .WithDecorator(DecorateFolder);
+                    .WithDecorator<CopyRecipeDto>(DecorateFolder);
                 if (applicationSettings.UseRecipeStatuses)
                 {
                     gridContext.AddFieldLabel(BestmixToken.Field_Status, x => x.Status.DescriptionOrNoDescription)
@@ -149,15 +149,15 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Template, x => x.Template, x => x.PossibleTemplates, SetTemplate)
                     .WithDynamicLookupFilter<ListRecipeTemplate, CopyRecipeDto>(NorrorelBooleanOperator.And, x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, x => x.DomainSubTypeName)
                     .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsTemplateReadOnly)
-                    .WithDecorator(DecorateTemplate);
+                    .WithDecorator<CopyRecipeDto>(DecorateTemplate);
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_AnimalType, x => x.AnimalType, x => x.PossibleAnimalTypes, SetAnimalType)
                     .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsRowReadOnly)
-                    .WithDecorator(DecorateAnimalType);
+                    .WithDecorator<CopyRecipeDto>(DecorateAnimalType);
                 gridContext
                     .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Site, x => x.Site, x => x.PossibleSites, SetSite)
                     .WithLookupFilter<ListSite>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
-                    .WithDecorator(DecorateSite)
+                    .WithDecorator<CopyRecipeDto>(DecorateSite)
                     .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsSiteReadOnly);
                 if (copyRecipesWithIncludesHelperDto.CopyMethod == CopyMethod.CopyToNewCustomerSpecific)
                 {
@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         .AddFieldForeignKeyLookup(_viewModelBase, BestmixToken.Field_Customer, x => x.Customer, x => x.PossibleCustomers, SetCustomer)
                         .WithLookupFilter<ListCustomer>(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEqual, -1)
                         .WithShowClearButton(true).WithAllowNullInput(true).WithIsRequired(false)
-                        .WithDecorator(DecorateCustomer)
+                        .WithDecorator<CopyRecipeDto>(DecorateCustomer)
                         .WithDynamicIsReadonly<CopyRecipeDto>(x => x.IsCustomerReadOnly);
                 }
                 if (applicationSettings.UseRecipeVersions)

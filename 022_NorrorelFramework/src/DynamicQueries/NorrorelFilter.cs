@@ -318,6 +318,14 @@ namespace Norrorel.Framework.DynamicQueries
         }
 
         /// <summary>
+        /// For the first field of a filter, where no boolean operator joins it to a field before.
+        /// </summary>
+        public NorrorelFilterField AddFilterField(Expression<Func<T, object>> filterProperty, NorrorelFilterOperator operation, object filterValue = null, NorrorelFilterFieldParenthesisMode parenthesisMode = NorrorelFilterFieldParenthesisMode.None)
+        {
+            return AddFilterField(NorrorelBooleanOperator.And, filterProperty.PropertyPath(), operation, filterValue, parenthesisMode);
+        }
+
+        /// <summary>
         /// generates a string in dynamic-linq-format that can be used with dynamic linq and string properties on server side
         /// </summary>
         public string ToDynamicLinqString()

@@ -895,7 +895,7 @@ public class CustomerLivestockViewModel : EditViewModelPartBase<Customer>
         context.AddFieldLabel(BestmixToken.UiLabel_Animal, x => x.AnimalCode);
         context.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_CurrentStage, q => q.CurrentLivestockStage,
                 () => CustomerLivestockStages, SelectedLivestockChanged)
-            .WithDecorator(CurrentLivestockStageDecorator);
+            .WithDecorator<LivestockAnimalParameterValue>(CurrentLivestockStageDecorator);
         context.AddFieldLabel(BestmixToken.UiLabel_PreviousStage, x => x.PreviousLivestockStage.DescriptionOrNoDescription);
 
         // Unlike the averages grid, text parameters are kept here because individual animal values

@@ -189,7 +189,7 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
             userSettingLookUp: pmListParameterValueSelectionLookupGridLayout)
             .WithIsSortable(false)
             .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
-            .WithDecorator(ParameterValueDecorator)
+            .WithDecorator<ParameterValue>(ParameterValueDecorator)
             .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked);
 
         gridContext

@@ -51,7 +51,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
       ctx
         .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-        .WithDecorator(CompositionCodeDecorator);
+        .WithDecorator<SideBySideCompositionRow>(CompositionCodeDecorator);
 
 
       ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.MaterialDescription);

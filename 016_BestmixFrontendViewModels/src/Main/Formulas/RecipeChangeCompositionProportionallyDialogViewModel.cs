@@ -186,13 +186,13 @@ public class RecipeChangeCompositionProportionallyDialogViewModel : DialogViewMo
         _changeCompositionValueTypes = this.GetChangeCompositionValueTypes();
         var gridContext = new NorrorelGridContext<RecipeChangeCompositionProportionallyMaterialRow>();
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult);
-        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator(CompositionCodeDecorator);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator<RecipeChangeCompositionProportionallyMaterialRow>(CompositionCodeDecorator);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
         gridContext.AddFieldEnumLookup<RecipeChangeCompositionProportionallyMaterialRow, BestmixChangeCompositionProportionallyValueType>(NorrorelTranslateToken.Field_Type, x => x.ChangeCompositionValueType, _changeCompositionValueTypes);
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.Value, true, _compositionDecimals).WithDecorator(MaterialRestrictionsDecorator);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.Value, true, _compositionDecimals).WithDecorator<RecipeChangeCompositionProportionallyMaterialRow>(MaterialRestrictionsDecorator);
         gridContext.DynamicItems = () => Materials;
         gridContext.ContextMenuItems = new NorrorelMenuItemCollection
         {

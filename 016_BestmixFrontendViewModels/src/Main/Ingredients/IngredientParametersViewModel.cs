@@ -204,7 +204,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 .WithIsSortable(false)
                 .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
                 .WithDynamicIsReadonly<ParameterValue>(x=>x.IsBlocked)
-                .WithDecorator(ParameterValueDecorator);
+                .WithDecorator<ParameterValue>(ParameterValueDecorator);
                 
 
             context.AddFieldVariableType("paramtargetvalue", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType

@@ -192,8 +192,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     ).WithIsVisible(false);
             }
 
-            ctx.AddFieldNumericInt(bt.Field_MinDecimals, x => x.MinDecimals).WithDecorator(MinMaxDecorator);
-            ctx.AddFieldNumericInt(bt.Field_MaxDecimals, x => x.MaxDecimals).WithDecorator(MinMaxDecorator);
+            ctx.AddFieldNumericInt(bt.Field_MinDecimals, x => x.MinDecimals).WithDecorator<PerSelectedAnimalTypeValue>(MinMaxDecorator);
+            ctx.AddFieldNumericInt(bt.Field_MaxDecimals, x => x.MaxDecimals).WithDecorator<PerSelectedAnimalTypeValue>(MinMaxDecorator);
             // The mask allows an optional leading sign or digit, followed by digits and either '.'
             // or ','. For example, "-0,5" and "2.5" are accepted.
             ctx.AddFieldText(bt.Field_RoundingFactor, x => x.RoundingFactor).RegexMask = @"[\+\-0-9][\.\,0-9]*";
@@ -205,7 +205,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 x => x.VisualThreshold,
                 true,
                 x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals,
-                OnThresholdChanged).WithDecorator(ThresholdDecorator);
+                OnThresholdChanged).WithDecorator<PerSelectedAnimalTypeValue>(ThresholdDecorator);
 
             ctx.AddFieldCheckBox(bt.Field_PrintValue, x => x.PrintValue);
             ctx.AddFieldCheckBox(bt.Field_Bold, x => x.PrintBold);

@@ -430,7 +430,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
         if (MaterialNavigationContext == null)
         {
             MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
-            MaterialNavigationContext.AddFieldLabel(UiLabel_Materials, x => x.Material.DisplayValue).WithDecorator(CompositionCodeDecorator).WithWidthInStars();
+            MaterialNavigationContext.AddFieldLabel(UiLabel_Materials, x => x.Material.DisplayValue).WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator).WithWidthInStars();
 
             MaterialNavigationContext.ShowGridLines = false;
             MaterialNavigationContext.ShowIndicator = false;

@@ -421,7 +421,7 @@ public class ChangeConsolidatedCompositionProcessingViewModel : BatchProcessingB
             MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeConsolidatedCompositionMaterialRow>();
 
             MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue)
-                                     .WithDecorator(ConsolidatedCompositionGridContextBuilder.ConsolidatedCompositionCodeDecorator)
+                                     .WithDecorator<BatchProcessingChangeConsolidatedCompositionMaterialRow>(ConsolidatedCompositionGridContextBuilder.ConsolidatedCompositionCodeDecorator)
                                      .WithWidthInStars();
 
             MaterialNavigationContext.ShowGridLines = false;

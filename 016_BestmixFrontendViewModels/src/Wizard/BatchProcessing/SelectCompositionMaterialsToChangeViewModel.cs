@@ -328,7 +328,7 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow> context = new();
         ApplicationSettings applicationSettings = new(ApplicationServices.ClientContext);
 
-        context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator(CompositionCodeDecorator);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
 

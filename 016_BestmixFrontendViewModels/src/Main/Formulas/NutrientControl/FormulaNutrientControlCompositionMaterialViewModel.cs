@@ -131,7 +131,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
 
             ApplicationSettings applicationSettings = new ApplicationSettings(ClientContext);
             context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-                .WithDecorator(ValueDecoratingCode);
+                .WithDecorator<CompositionRow>(ValueDecoratingCode);
             context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.MaterialDescription);
             context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
             context.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);

@@ -255,7 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
 
             ctx
                 .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-                .WithDecorator(CompositionCodeDecorator)
+                .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator)
                 ;
 
             ctx

@@ -320,7 +320,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             var ctx = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
             ctx
                 .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-                .WithDecorator(CompositionCodeDecorator)
+                .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator)
                 ;
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
@@ -340,7 +340,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             Dictionary<NorrorelDomainType, INorrorelGridContext> replaceByGridContexts = await CreateMaterialsGridContexts();
             ctx.AddFieldLookupMultiEntities(this, BestmixToken.Field_ReplaceWith, x => x.ReplaceWithMaterial, x => x.ReplaceByType,
                     replaceByGridContexts, SetReplaceWithMaterial)
-                .WithShowClearButton(true).WithDecorator(CompositionReplaceWithCodeDecorator).ShowSelectFromList = true;
+                .WithShowClearButton(true).WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionReplaceWithCodeDecorator).ShowSelectFromList = true;
 
             // The grid reads the rows from shared state on every refresh, so rows added or removed
             // through _sharedState.CompositionRows show up without rebuilding the context.

@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
 
                 MaterialNavigationContext.AddFieldLabel( BestmixToken.UiLabel_Materials, t => t.Material.DisplayValue )
-                                         .WithDecorator( ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator )
+                                         .WithDecorator<BatchProcessingChangeCompositionMaterialRow>( ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator )
                                          .WithWidthInStars( 1 );
 
                 MaterialNavigationContext.ShowGridLines = false;

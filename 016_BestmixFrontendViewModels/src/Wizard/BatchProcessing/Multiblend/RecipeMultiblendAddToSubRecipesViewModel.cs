@@ -121,7 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
                 MaterialNavigationContext.AddFieldLabel(
                         BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue)
-                    .WithDecorator(ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator)
+                    .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator)
                     .WithWidthInStars();
 
                 MaterialNavigationContext.ShowGridLines = false;

@@ -554,7 +554,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
         {
             this._materialNavigationContext = new NorrorelGridContext<BatchProcessingChangeConsolidatedCompositionMaterialRow>();
             this._materialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials,
-                x => x.Material.DisplayValue).WithDecorator(ConsolidatedCompositionGridContextBuilder.ConsolidatedCompositionCodeDecorator).WithWidthInStars(1);
+                x => x.Material.DisplayValue).WithDecorator<BatchProcessingChangeConsolidatedCompositionMaterialRow>(ConsolidatedCompositionGridContextBuilder.ConsolidatedCompositionCodeDecorator).WithWidthInStars(1);
             this._materialNavigationContext.ShowGridLines = false;
             this._materialNavigationContext.ShowIndicator = false;
             this._materialNavigationContext.ShowAutoFilterRow = false;

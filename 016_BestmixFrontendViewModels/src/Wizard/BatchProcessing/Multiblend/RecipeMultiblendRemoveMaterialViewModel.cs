@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
 
                 MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
-                MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue).WithDecorator(ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator).WithWidthInStars(1);
+                MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue).WithDecorator<BatchProcessingChangeCompositionMaterialRow>(ChangeCompositionBatchProcessingHelper.CompositionCodeDecorator).WithWidthInStars(1);
                 MaterialNavigationContext.ShowGridLines = false;
                 MaterialNavigationContext.ShowIndicator = false;
                 MaterialNavigationContext.ShowAutoFilterRow = false;

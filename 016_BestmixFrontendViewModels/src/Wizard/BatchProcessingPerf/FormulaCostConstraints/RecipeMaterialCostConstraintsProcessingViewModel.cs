@@ -345,7 +345,7 @@ public class RecipeMaterialCostConstraintsProcessingViewModel : WizardPageViewMo
 
         materialNavigationGridContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue)
             .WithWidthInStars(1)
-            .WithDecorator(MaterialCodeDecorator);
+            .WithDecorator<BatchProcessingRecipeMaterialCostConstraintRow>(MaterialCodeDecorator);
 
         materialNavigationGridContext.ShowGridLines = false;
         materialNavigationGridContext.ShowIndicator = false;
@@ -470,7 +470,7 @@ public class RecipeMaterialCostConstraintsProcessingViewModel : WizardPageViewMo
         viewPerMaterialGridContext.GridBands = new NorrorelObservableCollection<NorrorelGridBand> { emptyBand, constraintsBand };
 
         viewPerMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Result, x => x.ChangeCostConstraintResult.DisplayValue);
-        viewPerMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code).WithDecorator(RecipeCodeDecorator);
+        viewPerMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code).WithDecorator<BatchProcessingRecipeMaterialCostConstraintRow>(RecipeCodeDecorator);
         viewPerMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Recipe.DescriptionOrNoDescription);
         viewPerMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Recipe.ExtendedDescriptionText).WithIsVisible(false);
         viewPerMaterialGridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Recipe.Site.DescriptionOrNoDescription);
@@ -507,7 +507,7 @@ public class RecipeMaterialCostConstraintsProcessingViewModel : WizardPageViewMo
         viewPerRecipeGridContext.GridBands = new NorrorelObservableCollection<NorrorelGridBand> { emptyBand, constraintsBand };
 
         viewPerRecipeGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Result, x => x.ChangeCostConstraintResult.DisplayValue);
-        viewPerRecipeGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator(MaterialCodeDecorator);
+        viewPerRecipeGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator<BatchProcessingRecipeMaterialCostConstraintRow>(MaterialCodeDecorator);
         viewPerRecipeGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         viewPerRecipeGridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
         viewPerRecipeGridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
@@ -542,7 +542,7 @@ public class RecipeMaterialCostConstraintsProcessingViewModel : WizardPageViewMo
 
         viewPerRecipeAndMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Result, x => x.ChangeCostConstraintResult.DisplayValue);
         viewPerRecipeAndMaterialGridContext.AddFieldLabel(BestmixToken.Field_Recipe, x => x.RecipeInformation);
-        viewPerRecipeAndMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator(MaterialCodeDecorator);
+        viewPerRecipeAndMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator<BatchProcessingRecipeMaterialCostConstraintRow>(MaterialCodeDecorator);
         viewPerRecipeAndMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         viewPerRecipeAndMaterialGridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
         viewPerRecipeAndMaterialGridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);

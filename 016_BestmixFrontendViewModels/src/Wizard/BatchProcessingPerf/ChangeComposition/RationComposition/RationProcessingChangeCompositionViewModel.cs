@@ -456,7 +456,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
            .WithIsEditable(false);
 
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-           .WithDecorator(CompositionCodeDecorator);
+           .WithDecorator<BatchProcessingRationChangeCompositionPerRationRow>(CompositionCodeDecorator);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
            .WithIsVisible(false);
@@ -610,7 +610,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
 
         MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue)
-                                 .WithDecorator(CompositionCodeDecorator)
+                                 .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator)
                                  .WithWidthInStars();
 
         MaterialNavigationContext.ShowGridLines = false;
@@ -824,7 +824,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         ctx.AddFieldLabel(BestmixToken.Field_Ration, x => x.RationInformation);
 
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-           .WithDecorator(CompositionCodeDecorator);
+           .WithDecorator<BatchProcessingRationChangeCompositionPerRationAndMaterialRow>(CompositionCodeDecorator);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
            .WithIsVisible(false);

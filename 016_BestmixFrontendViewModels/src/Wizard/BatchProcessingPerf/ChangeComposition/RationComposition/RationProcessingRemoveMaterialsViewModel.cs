@@ -385,7 +385,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
                 .WithIsEditable(false);
 
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, (x => x.Material.Code))
-                .WithDecorator(CompositionCodeDecorator);
+                .WithDecorator<BatchProcessingRationRemoveCompositionRow>(CompositionCodeDecorator);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
                 .WithIsVisible(false);
@@ -479,7 +479,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             MaterialNavigationContext = new NorrorelGridContext<BatchProcessingRemoveCompositionMaterialRow>();
 
             MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_Materials, x => x.Material.DisplayValue)
-                .WithDecorator(CompositionCodeDecorator)
+                .WithDecorator<BatchProcessingRemoveCompositionMaterialRow>(CompositionCodeDecorator)
                 .WithWidthInStars(1);
             MaterialNavigationContext.ShowGridLines = false;
             MaterialNavigationContext.ShowIndicator = false;
@@ -563,7 +563,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
 
             gridContext.AddFieldLabel(BestmixToken.Field_Ration, x => x.RationInformation);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, (x => x.Material.Code))
-                .WithDecorator(CompositionCodeDecorator);
+                .WithDecorator<BatchProcessingRationRemoveCompositionRow>(CompositionCodeDecorator);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
             gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText)
                 .WithIsVisible(false);

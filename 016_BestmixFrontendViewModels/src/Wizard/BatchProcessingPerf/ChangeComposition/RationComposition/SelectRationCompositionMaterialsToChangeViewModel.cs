@@ -401,7 +401,7 @@ public class SelectRationCompositionMaterialsToChangeViewModel : WizardPageViewM
         var appSettings = new ApplicationSettings(ApplicationServices.ClientContext);
 
         context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-               .WithDecorator(CompositionCodeDecorator);
+               .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
 

@@ -434,7 +434,7 @@ public class SelectRationCompositionMaterialsToRemoveViewModel : WizardPageViewM
 
         var appSettings = new ApplicationSettings(ViewModelBase.ApplicationServices.ClientContext);
 
-        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator(CompositionCodeDecorator);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code).WithDecorator<BatchProcessingRemoveCompositionMaterialRow>(CompositionCodeDecorator);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);

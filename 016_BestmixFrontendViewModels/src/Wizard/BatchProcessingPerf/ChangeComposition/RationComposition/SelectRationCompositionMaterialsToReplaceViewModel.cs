@@ -647,7 +647,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         var gridBand = new NorrorelGridBand(BestmixToken.UILabel_Replace).WithAllowMoving(false).WithIsFixed();
         ctx.GridBands.Add(gridBand);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-            .WithDecorator(CompositionCodeDecorator)
+            .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator)
             .WithBand(gridBand);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription)
             .WithBand(gridBand);
@@ -700,7 +700,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         ctx.AddFieldLookupMultiEntities(this, BestmixToken.UiLabel_Material,
             x => x.ReplaceWithMaterial, x => x.ReplaceByType, masterViewModels, SetReplaceWithMaterial)
             .WithShowClearButton()
-            .WithDecorator(CompositionReplaceWithCodeDecorator)
+            .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionReplaceWithCodeDecorator)
             .WithBand(gridBand).ShowSelectFromList = true;
 
         // The version column is shown only while some row replaces with a Product, and each row's

@@ -54,7 +54,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         ctx.AddFieldLabel(
             NorrorelTranslateToken.Field_Code,
             x => x.Material.Code
-        ).WithDecorator(
+        ).WithDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(
             CompositionCodeDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>
         );
 

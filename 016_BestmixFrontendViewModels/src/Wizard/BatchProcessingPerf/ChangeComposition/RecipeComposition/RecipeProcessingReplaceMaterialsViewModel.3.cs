@@ -21,7 +21,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         MaterialNavigationContext = new NorrorelGridContext<BatchProcessingChangeCompositionMaterialRow>();
 
         MaterialNavigationContext.AddFieldLabel(BestmixToken.UiLabel_ReplaceWithMaterials, x => x.ReplaceWithDisplayValue)
-            .WithDecorator(NavigationCompositionCodeDecorator)
+            .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(NavigationCompositionCodeDecorator)
             .WithWidthInStars(1);
 
         MaterialNavigationContext.ShowGridLines = false;

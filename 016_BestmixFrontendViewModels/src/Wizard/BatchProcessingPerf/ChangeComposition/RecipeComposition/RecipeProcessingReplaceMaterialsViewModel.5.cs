@@ -43,7 +43,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             .AddFieldLabel(BestmixToken.Field_Recipe, x => x.RecipeDomainKey);
         ctx
             .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-            .WithDecorator(CompositionCodeDecorator);
+            .WithDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(CompositionCodeDecorator);
         ctx
             .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         ctx
