@@ -70,6 +70,13 @@ public static class Constants
     public const Int32 ALL_ENTITIES_ID = -2;
 
     /// <summary>
+    /// Customer and site ids of a working data set: unknown (none chosen, as ALL_ENTITIES_ID) and base (general, as SYSTEM_ID).
+    /// </summary>
+    public const Int32 UnknownCustomerId = ALL_ENTITIES_ID;
+    public const Int32 BaseCustomerId = SYSTEM_ID;
+    public const Int32 BaseSiteId = SYSTEM_ID;
+
+    /// <summary>
     /// the id of an entity in the ui is invalid.
     /// </summary>
     public const Int32 INVALID_ID = Int32.MinValue;

@@ -26,7 +26,7 @@ namespace Bestmix.Domain.ListObjects
     /// shared name-system overlays, and CustomerId uses -1 for a general ingredient that belongs to
     /// no customer.
     /// </summary>
-    public sealed class ListIngredient : ListObjectWithCodeDescFolder<Ingredient>, IMaterial, IHasCustomer, IHasCustomerId, IHasStatus, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion
+    public sealed class ListIngredient : ListObjectWithCodeDescFolder<Ingredient>, IMaterial, IHasCustomer, IHasCustomerId, IHasStatus, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, Norrorel.Framework.DomainObjectInterfaces.IHasSiteAvailabilityFlag, Norrorel.Framework.DomainObjectInterfaces.IHasAssignedToSiteFlag
     {
         /// <summary>
         /// Static and shared by every instance, keyed by ingredient Id. While it is null or has no

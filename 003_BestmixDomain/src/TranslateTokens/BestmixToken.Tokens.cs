@@ -2641,6 +2641,7 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Msg box parameter remove list value")] public static NorrorelTranslateToken MsgBox_ParameterRemoveListValue;
         [DefaultTranslation("Msg box parameter remove list value title")] public static NorrorelTranslateToken MsgBox_ParameterRemoveListValueTitle;
         [DefaultTranslation("Msg box parameter restrictions incorrect msg")] public static NorrorelTranslateToken MsgBox_ParameterRestrictionsIncorrectMsg;
+        [DefaultTranslation("Msg box pending declaration changes")] public static NorrorelTranslateToken MsgBox_PendingDeclarationChanges;
         [DefaultTranslation("Msg box parameter setup incorrect")] public static NorrorelTranslateToken MsgBox_ParameterSetupIncorrect;
         [DefaultTranslation("Msg box parameter setup incorrect in field list item")] public static NorrorelTranslateToken MsgBox_ParameterSetupIncorrectInFieldListItem;
         [DefaultTranslation("Msg box parameter used in declaration ingredient")] public static NorrorelTranslateToken MsgBox_ParameterUsedInDeclarationIngredient;
@@ -4061,6 +4062,8 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Data migration fetching data BX3")] public static NorrorelTranslateToken UiLabel_DataMigration_FetchingDataBX3;
         [DefaultTranslation("Data migration import has been split up")] public static NorrorelTranslateToken UiLabel_DataMigration_ImportHasBeenSplitUp;
         [DefaultTranslation("Data migration ingredients with linked ingredient")] public static NorrorelTranslateToken UiLabel_DataMigration_IngredientsWithLinkedIngredient;
+        [DefaultTranslation("Data migration importing started")] public static NorrorelTranslateToken UiLabel_DataMigration_ImportingStarted;
+        [DefaultTranslation("Data migration importing finished")] public static NorrorelTranslateToken UiLabel_DataMigration_ImportingFinished;
         [DefaultTranslation("Data migration ingredients without linked ingredient")] public static NorrorelTranslateToken UiLabel_DataMigration_IngredientsWithoutLinkedIngredient;
         [DefaultTranslation("Data migration loaded batch")] public static NorrorelTranslateToken UiLabel_DataMigration_LoadedBatch;
         [DefaultTranslation("Data migration no paging")] public static NorrorelTranslateToken UiLabel_DataMigration_NoPaging;
@@ -4781,6 +4784,7 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Save compliance framework filter entities insufficient rights")] public static NorrorelTranslateToken UiLabel_SaveComplianceFrameworkFilterEntitiesInsufficientRights;
         [DefaultTranslation("Save concentrate as ingredient")] public static NorrorelTranslateToken UiLabel_SaveConcentrateAsIngredient;
         [DefaultTranslation("Save declaration")] public static NorrorelTranslateToken UiLabel_SaveDeclaration;
+        [DefaultTranslation("Save declaration changes")] public static NorrorelTranslateToken UiLabel_SaveDeclarationChanges;
         [DefaultTranslation("Save in dimension")] public static NorrorelTranslateToken UiLabel_SaveInDimension;
         [DefaultTranslation("Save layout component filter entities insufficient rights")] public static NorrorelTranslateToken UiLabel_SaveLayoutComponentFilterEntitiesInsufficientRights;
         [DefaultTranslation("Save price")] public static NorrorelTranslateToken UiLabel_SavePrice;

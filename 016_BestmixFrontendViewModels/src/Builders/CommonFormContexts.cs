@@ -186,45 +186,45 @@ namespace Bestmix.Frontend.ViewModels.Builders
 		{
 
 			formContext.AddFieldText(BestmixToken.Field_Address, (T entity) => entity.Address1,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			// Address lines 2 to 4 use NullToken as their label, so they appear as unlabeled
 			// continuations of the Address field.
 			formContext.AddFieldText(NorrorelTranslateToken.NullToken, (T entity) => entity.Address2,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(NorrorelTranslateToken.NullToken, (T entity) => entity.Address3,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(NorrorelTranslateToken.NullToken, (T entity) => entity.Address4,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_ZipCode, (T entity) => entity.ZipCode,
-					width: DisplayWidth.Width150, maxLength: 16)
+					displayWidth: DisplayWidth.Width150).WithMaxLength(16)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_City, (T entity) => entity.City,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_State, (T entity) => entity.State,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_Country, (T entity) => entity.Country,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_PhoneNumber, (T entity) => entity.PhoneNumber,
-					width: DisplayWidth.Width150, maxLength: 60)
+					displayWidth: DisplayWidth.Width150).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_MobilePhoneNumber, (T entity) => entity.MobilePhoneNumber,
-					width: DisplayWidth.Width150, maxLength: 60)
+					displayWidth: DisplayWidth.Width150).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			var emailField =
@@ -238,11 +238,11 @@ namespace Bestmix.Frontend.ViewModels.Builders
 			emailField.BindingDelayInMilliseconds = 500;
 
 			formContext.AddFieldText(BestmixToken.Field_Website, (T entity) => entity.Website,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			formContext.AddFieldText(BestmixToken.Field_RepresentativeName, (T entity) => entity.RepresentativeName,
-					width: DisplayWidth.Width300, maxLength: 60)
+					displayWidth: DisplayWidth.Width300).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 
 			var emailField2 =
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Builders
 			emailField2.BindingDelayInMilliseconds = 500;
 
 			formContext.AddFieldText(BestmixToken.Field_RepresentativePhoneNumber, (T entity) => entity.RepresentativePhoneNumber,
-					width: DisplayWidth.Width150, maxLength: 60)
+					displayWidth: DisplayWidth.Width150).WithMaxLength(60)
 				.WithDynamicIsReadOnly(isReadOnly);
 		}
 

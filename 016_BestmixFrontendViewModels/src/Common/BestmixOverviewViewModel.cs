@@ -300,9 +300,9 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
         if (WorkingDataSet.CustomerId <= -1 ||
             Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(customer,
                 DomainType,
-                nameof(GeneralPairs.CustomerId),
+                nameof(Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId.CustomerId),
                 WorkingDataSet.CustomerId.ToString()!,
-                NorrorelEntityPermission.HasPermission,
+                Norrorel.Framework.Enums.EntityPermission.Create,
                 false, false,
                 new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name }))
         {
@@ -387,14 +387,14 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
             // one, the folder data permission is required as well.
             if (this.CurrentFolderId is null or -1)
             {
-                return Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false,
+                return Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false,
                     new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name });
             }
 
             return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityProperty(DomainType,
-                nameof(GeneralPairs.FolderId), this.CurrentFolderId?.ToString(), NorrorelEntityPermission.HasPermission,
+                nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId), this.CurrentFolderId?.ToString(), Norrorel.Framework.Enums.EntityPermission.Create,
                 false, new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name })
-                   && Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false,
+                   && Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false,
                        new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name });
         }
     }
@@ -406,14 +406,14 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
             // Same rule as general creation, but checked against the customer permission version.
             if (this.CurrentFolderId is null or -1)
             {
-                return this.Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission,
+                return this.Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create,
                     false, new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             }
 
             return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityProperty(DomainType,
-                nameof(GeneralPairs.FolderId), this.CurrentFolderId?.ToString(), NorrorelEntityPermission.HasPermission, false,
+                nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId), this.CurrentFolderId?.ToString(), Norrorel.Framework.Enums.EntityPermission.Create, false,
                 new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name })
-                && Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false,
+                && Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false,
                     new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
         }
     }
@@ -426,11 +426,11 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
             // permission version.
             if (typeof(TList).Is<IHasCustomer>())
             {
-                return this.Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false,
+                return this.Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false,
                     new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.General.Name });
             }
 
-            return this.Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false);
+            return this.Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false);
         }
     }
 
@@ -440,7 +440,7 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
         {
             if (typeof(TList).Is<IHasCustomer>())
             {
-                return this.Permissions.HasPermissionForGivenDomainType(DomainType, NorrorelEntityPermission.HasPermission, false,
+                return this.Permissions.HasPermissionForGivenDomainType(DomainType, Norrorel.Framework.Enums.EntityPermission.Create, false,
                     new HashSet<string>() { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             }
 

@@ -200,10 +200,10 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_InsertImagesFolder, x => x.InsertImagesFolder, viewOnly: true).WithIndentation(10)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
+        formContext.AddFieldNumeric(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
+        formContext.AddFieldNumeric(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, NorrorelTranslateToken.NullToken, this));
         formContext.AddFieldCheckBox(BestmixToken.Field_SaveMarketCorrections, x => x.SaveMarketCorrections).WithIndentation(10).WithInformationTokenDialogCommand
@@ -211,7 +211,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldDateTime(BestmixToken.Label_Present, x => x.TimeSinceGeneral).WithIndentation(10)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Label_Present, BestmixToken.UiLabel_DateIsOnlyCalculatedIfClickingInControlAndStartingEditing, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_YearsBack, x => x.YearsBackForGeneralUse).WithIndentation(10);
+        formContext.AddFieldNumeric(BestmixToken.Field_YearsBack, x => x.YearsBackForGeneralUse, DisplayWidth.Auto).WithIndentation(10);
         formContext.AddFieldTitle(BestmixToken.Field_LastSyncDate)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Field_LastSyncDate, BestmixToken.UiLabel_LastSyncDateComment, this));
@@ -223,7 +223,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         formContext.AddFieldTitle(BestmixToken.Field_ViewSettings);
         formContext.AddFieldLabel(BestmixToken.Field_GridLayout).WithIndentation(15);
-        formContext.AddFieldDecimal(BestmixToken.Field_DataPageSize, settings => settings.DataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_DataPageSize, settings => settings.DataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_DataPageSize, BestmixToken.UiLabel_NumberOfRowsLoadedAtOnceInGridsUsingPaging, this));
@@ -480,7 +480,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_AssortmentCamembert, (ApplicationSettings settings) => settings.AssortmentCamembert, DisplayWidth.SingleNumberField);
 
         formContext.AddFieldTitle(BestmixToken.Field_NutritionSettings);
-        formContext.AddFieldDecimal(BestmixToken.Field_NutritionDataPageSize, settings => settings.NutritionDataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_NutritionDataPageSize, settings => settings.NutritionDataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_NutritionDataPageSize, BestmixToken.UiLabel_NumberOfNutritionsLoadedAtOnceInGridsUsingPaging, this));
@@ -508,29 +508,29 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, string.Empty, "UiLabel_ClassificationKindsChangingComment".AsToken(), this));
 
         formContext.AddFieldTitle(BestmixToken.Field_TechnicalSettings);
-        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldNumeric(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMaxAmountCalculation, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMinAmountCalculation, settings => settings.AdditiveDetailsMinAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldNumeric(BestmixToken.Field_AdditiveDetailsMinAmountCalculation, settings => settings.AdditiveDetailsMinAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMinAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMinAmountCalculation, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmount, settings => settings.IterationCountForAdditiveIndicationAmount, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmount, settings => settings.IterationCountForAdditiveIndicationAmount, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
 
         formContext.AddFieldLabel(BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend).WithIndentation(15);
-        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountBegin, settings => settings.IterationCountForAdditiveIndicationAmountBegin, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountBegin, settings => settings.IterationCountForAdditiveIndicationAmountBegin, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountMiddle, settings => settings.IterationCountForAdditiveIndicationAmountMiddle, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountMiddle, settings => settings.IterationCountForAdditiveIndicationAmountMiddle, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountEnd, settings => settings.IterationCountForAdditiveIndicationAmountEnd, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountEnd, settings => settings.IterationCountForAdditiveIndicationAmountEnd, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
@@ -586,30 +586,30 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldTitle(BestmixToken.Int_ScreenInput);
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ScreenInput_EnableTopScreens, settings => settings.ScreenInputEnableTopScreens).WithIndentation(35);
 
-        formContext.AddFieldDecimal(BestmixToken.UiLabel_PageVisibilityDelta, a => a.PageVisibilityDelta).WithIndentation(20);
+        formContext.AddFieldNumeric(BestmixToken.UiLabel_PageVisibilityDelta, a => a.PageVisibilityDelta, DisplayWidth.Auto).WithIndentation(20);
         formContext.AddFieldCheckBox(BestmixToken.Field_BestmixMobileViewEnabled, settings => settings.BestmixMobileViewEnabled).WithIndentation(20);
         formContext.AddFieldCheckBox(BestmixToken.Field_BestmixWebEnabled, settings => settings.BestmixWebEnabled).WithIndentation(20);
 
@@ -639,7 +639,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ReportFtrFormulaAlsoProductionFtr, settings => settings.ReportFtrFormulaAlsoProductionFtr).WithIndentation(20);
-        formContext.AddFieldDecimal(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr).WithIndentation(20);
+        formContext.AddFieldNumeric(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr, DisplayWidth.Auto).WithIndentation(20);
 
         formContext.AddFieldCheckBox(BestmixToken.Field_EnableComputeSolverActions, settings => settings.OptimizationSolverActionsEnabled)
             .WithIndentation(20)
@@ -663,7 +663,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_UnconstraintedMarginForBlendScreenCreation, x => x.MarginForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarginForBlendScreenCreation, BestmixToken.UiLabel_MarginForBlendScreenCreationComment, this));
-        formContext.AddFieldDecimal(BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation, x => x.MaxNrOfOptimizationsForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
+        formContext.AddFieldNumeric(BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation, x => x.MaxNrOfOptimizationsForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation,
                 BestmixToken.UiLabel_MaxNumberOfOptimizationsForBlendScreenCreationComment, this));

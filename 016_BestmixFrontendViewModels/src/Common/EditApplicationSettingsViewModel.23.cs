@@ -39,7 +39,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         form.AddFieldTitle(BestmixToken.Navigation_GeneralSettings);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_SystemNutrientDryMatter, x => x.SystemNutrientDryMatter, nutrientLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), width: null)
+                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
             .WithIsRequired(_nutrientsAvailable);
 
         // Each lookup gets its own context built from the same nutrient list, so selecting in one
@@ -47,7 +47,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         var moistureLookupEditContext = GridContextBuilder.CreateLookupEditContext(nutrients);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_SystemNutrientMoisture, x => x.SystemNutrientMoisture, moistureLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), width: null)
+                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
             .WithIsRequired(_nutrientsAvailable);
 
         // The dry-matter nutrient is left out of the density choices, using the value held when
@@ -62,7 +62,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         var userSettingsProfilesLookupEditContext = GridContextBuilder.CreateLookupEditContext(listUserSettingsProfiles);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_DefaultUserSettingsProfile, x => x.DefaultUserSettingsProfile, userSettingsProfilesLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), width: null)
+                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_ApplicationSetting_DefaultUserSettingsProfile),
                 BestmixToken.Tooltip_RestoreUserSettingsToDefault, this));
 

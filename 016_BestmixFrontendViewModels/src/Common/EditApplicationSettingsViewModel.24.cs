@@ -29,7 +29,7 @@ public sealed partial class EditApplicationSettingsViewModel
             BestmixToken.Field_ImportSamplesDefaultConfiguration,
             x => x.ImportSamplesDefaultConfiguration,
             this.GridContextBuilder.CreateLookupEditContext(configs),
-            fieldWidth: DisplayWidth.W300,
+            displayWidth: DisplayWidth.W300,
             onFocusLeft: focusLeft => RefreshableViewModel(LookupHelper.CopyObjectFromLookupToWorkingCopy((ListConfiguration)focusLeft.EditValue, WorkingCopy.ImportSamplesDefaultConfiguration)));
 
         // The entity is assigned after all fields are added, and both forms return the context
@@ -50,13 +50,13 @@ public sealed partial class EditApplicationSettingsViewModel
             dialogContext
                 .AddFieldTitle(BestmixToken.Navigation_MyAFZConnector);
             dialogContext
-                .AddFieldText(BestmixToken.Field_Connector_Url, x => x.MyAfzConnectorUrl, fieldWidth: 600)
+                .AddFieldText(BestmixToken.Field_Connector_Url, x => x.MyAfzConnectorUrl, displayWidth: (DisplayWidth)600)
                 .WithMaxLength(256);
             dialogContext
-                .AddFieldText(BestmixToken.Field_MyAfzConnector_TenantGuid, x => x.MyAfzConnectorApiTenantGuid, fieldWidth: 600)
+                .AddFieldText(BestmixToken.Field_MyAfzConnector_TenantGuid, x => x.MyAfzConnectorApiTenantGuid, displayWidth: (DisplayWidth)600)
                 .WithMaxLength(256);
             dialogContext
-                .AddFieldText(BestmixToken.Field_MyAfzConnector_PAT, x => x.MyAfzConnectorApiPersonalAccessToken, fieldWidth: 600)
+                .AddFieldText(BestmixToken.Field_MyAfzConnector_PAT, x => x.MyAfzConnectorApiPersonalAccessToken, displayWidth: (DisplayWidth)600)
                 .WithMaxLength(256);
 
             dialogContext
@@ -78,42 +78,42 @@ public sealed partial class EditApplicationSettingsViewModel
                 { BestmixToken.Field_Ingredient.Name, () => {
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Ingredient, allRelationTables, width: DisplayWidth.W230);
+                            x => x.ReferenceTable_Ingredient, allRelationTables, displayWidth: DisplayWidth.W230);
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Ingredient, allRelationTables, width: DisplayWidth.W230);
+                            x => x.BestmixTable_Ingredient, allRelationTables, displayWidth: DisplayWidth.W230);
                 } },
                 { BestmixToken.Field_Customer.Name, () => {
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Customer, allRelationTables, width: DisplayWidth.W230);
+                            x => x.ReferenceTable_Customer, allRelationTables, displayWidth: DisplayWidth.W230);
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Customer, allRelationTables, width: DisplayWidth.W230);
+                            x => x.BestmixTable_Customer, allRelationTables, displayWidth: DisplayWidth.W230);
                 } },
                 { BestmixToken.Field_Site.Name, () => {
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Site, allRelationTables, width: DisplayWidth.W230);
+                            x => x.ReferenceTable_Site, allRelationTables, displayWidth: DisplayWidth.W230);
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Site, allRelationTables, width: DisplayWidth.W230);
+                            x => x.BestmixTable_Site, allRelationTables, displayWidth: DisplayWidth.W230);
                 } },
                 { BestmixToken.Field_Nutrient.Name, () => {
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Nutrient, allRelationTables, width: DisplayWidth.W230);
+                            x => x.ReferenceTable_Nutrient, allRelationTables, displayWidth: DisplayWidth.W230);
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Nutrient, allRelationTables, width: DisplayWidth.W230);
+                            x => x.BestmixTable_Nutrient, allRelationTables, displayWidth: DisplayWidth.W230);
                 } },
                 { BestmixToken.Field_Unit.Name, () => {
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Unit, allRelationTables, width: DisplayWidth.W230);
+                            x => x.ReferenceTable_Unit, allRelationTables, displayWidth: DisplayWidth.W230);
                     dialogContext
                         .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Unit, allRelationTables, width: DisplayWidth.W230);
+                            x => x.BestmixTable_Unit, allRelationTables, displayWidth: DisplayWidth.W230);
                 } }
             };
 

@@ -81,8 +81,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             // there is no further request.
             var crossReferenceTable = await ApiClient.GetListObjects<ListCrossReferenceTable>(null);
 
-            var ingredientCrossReferenceTables = crossReferenceTable.Where(x => x.Token == NorrorelToken.Ingredient.Name);
-            var originCrossReferenceTables = crossReferenceTable.Where(x => x.Token == NorrorelToken.Origin.Name);
+            var ingredientCrossReferenceTables = crossReferenceTable.Where(x => x.Token == BestmixToken.Ingredient.Name);
+            var originCrossReferenceTables = crossReferenceTable.Where(x => x.Token == Bestmix.Domain.DomainTypes.BestmixDomainType.Origin.TranslateToken.Name);
             var siteCrossReferenceTables = crossReferenceTable.Where(x => x.Token == BestmixToken.Site.Name);
             // This holds both nutrient kinds. Each nutrient mapping below narrows it to its own
             // token.

@@ -15,6 +15,51 @@ namespace Bestmix.Frontend.ViewModels.Common
 {
     public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
     {
+        private NorrorelFormContext<ApplicationSettings> dlru;
+        private NorrorelFormContext<ApplicationSettings> dlrv;
+        private NorrorelFormContext<ApplicationSettings> dlrw;
+        private NorrorelFormContext<ApplicationSettings> dlrx;
+        private NorrorelFormContext<ApplicationSettings> dlry;
+        private NorrorelFormContext<ApplicationSettings> dlrz;
+        private NorrorelGridContext<ProductMasterDetailsSettingValue> dlsa;
+        private ProductMasterDetailsSettingValueCollection dlsb;
+        private NorrorelGridContext<CodeSettingsValue> dlsc;
+        private NorrorelFormContext<ApplicationSettings> dlsd;
+        private INorrorelFormContext dlse;
+        private NorrorelGridContext<EvaluationOptimizationSettingValue> dlsf;
+        private EvaluationOptimizationSettingValueCollection dlsg;
+        private NorrorelTranslateToken dlsh;
+        private ApplicationSettings dlsi;
+        private ApplicationSettings dlsj;
+        private WorkingDataSet dlsk;
+        private bool dlsl;
+        private ICommand dlsm;
+        private ICommand dlsn;
+        private ICommand dlso;
+        private ICommand dlsp;
+        private ICommand dlsq;
+        private ICommand dlsr;
+        private ICommand dlss;
+        private ICommand dlst;
+        private int dlsu;
+        private ICommand dlsv;
+        private ICommand dlsw;
+        private int dlsx;
+        private ICommand dlsy;
+        private ICommand dlsz;
+        private ICommand dlta;
+        private ICommand dltb;
+        private ICommand dltc;
+        private ICommand dltd;
+        private ICommand dlte;
+        private string dltf;
+        private List<ConnectorSettingsDto> dltg;
+        private NorrorelTranslateToken dlth;
+        private bool dlti;
+        private bool dltj;
+        private bool dltk;
+        private bool dltl;
+
         #region Forms
 
         #region GlobalReportingFormContext

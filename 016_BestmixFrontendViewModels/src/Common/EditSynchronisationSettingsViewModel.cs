@@ -658,7 +658,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             RecipeFolderDefaultTemplateValues.Clear();
             // Folders are fetched as a flat list filtered by domain type. IsHierarchical rebuilds
             // the tree from each wrapper's ParentId and SiblingPosition.
-            IList<ListFolder> recipeFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Recipe.Name));
+            IList<ListFolder> recipeFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Recipe.Name));
             IList<ListRecipeTemplate> recipeTemplates = await ApiClient.GetListObjects<ListRecipeTemplate>();
             NorrorelGridContext<RecipeFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<RecipeFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder recipeFolder in recipeFolders)
@@ -713,7 +713,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         public async Task<NorrorelGridContext<RationFolderDefaultTemplateValueWrapper>> CreateRationFolderDefaultTemplatesContext()
         {
             RationFolderDefaultTemplateValues.Clear();
-            IList<ListFolder> rationFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Ration.Name));
+            IList<ListFolder> rationFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Ration.Name));
             IList<ListRationTemplate> rationTemplates = await ApiClient.GetListObjects<ListRationTemplate>();
 
             // Only ration templates that formulate rations as concentrates, or whose subtype is
@@ -769,7 +769,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         public async Task<NorrorelGridContext<RecipeProjectFolderDefaultTemplateValueWrapper>> CreateRecipeProjectFolderDefaultTemplatesContext()
         {
             RecipeProjectFolderDefaultTemplateValues.Clear();
-            IList<ListFolder> recipeProjectFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.RecipeProject.Name));
+            IList<ListFolder> recipeProjectFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.RecipeProject.Name));
             IList<ListRecipeProjectTemplate> recipeProjectTemplates = await ApiClient.GetListObjects<ListRecipeProjectTemplate>();
             NorrorelGridContext<RecipeProjectFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<RecipeProjectFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder recipeProjectFolder in recipeProjectFolders)
@@ -820,7 +820,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         {
             RationProjectFolderDefaultTemplateValues.Clear();
 
-            IList<ListFolder> rationProjectFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.RationProject.Name));
+            IList<ListFolder> rationProjectFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.RationProject.Name));
             IList<ListRationProjectTemplate> rationProjectTemplates = await ApiClient.GetListObjects<ListRationProjectTemplate>();
             NorrorelGridContext<RationProjectFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<RationProjectFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder rationProjectFolder in rationProjectFolders)
@@ -871,7 +871,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         public async Task<NorrorelGridContext<CustomerFolderDefaultTemplateValueWrapper>> CreateCustomerFolderDefaultTemplatesContext()
         {
             CustomerFolderDefaultTemplateValues.Clear();
-            IList<ListFolder> customerFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Customer.Name));
+            IList<ListFolder> customerFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Customer.Name));
             IList<ListCustomerTemplate> customerTemplates = await ApiClient.GetListObjects<ListCustomerTemplate>();
             NorrorelGridContext<CustomerFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<CustomerFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder customerFolder in customerFolders)
@@ -921,7 +921,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         public async Task<NorrorelGridContext<IngredientFolderDefaultTemplateValueWrapper>> CreateIngredientFolderDefaultTemplateValuesContext()
         {
             IngredientFolderDefaultTemplateValues.Clear();
-            IList<ListFolder> ingredientFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Ingredient.Name));
+            IList<ListFolder> ingredientFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.Ingredient.Name));
             IList<ListIngredientTemplate> ingredientTemplates = await ApiClient.GetListObjects<ListIngredientTemplate>();
             NorrorelGridContext<IngredientFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<IngredientFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder ingredientFolder in ingredientFolders)
@@ -974,7 +974,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         {
             ProductMasterFolderDefaultTemplateValues.Clear();
 
-            IList<ListFolder> productMasterFolders = await ApiClient.GetListObjects<ListFolder>(getTree: false, apiFilter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.ProductMaster.Name));
+            IList<ListFolder> productMasterFolders = await ApiClient.GetListObjects<ListFolder>(filter: ApiFilter.ForField($"{nameof(ListFolder.DomainTypeName)}", BestmixDomainType.ProductMaster.Name));
             IList<ListProductMasterTemplate> productMasterTemplates = await ApiClient.GetListObjects<ListProductMasterTemplate>();
             NorrorelGridContext<ProductMasterFolderDefaultTemplateValueWrapper> ctx = new NorrorelGridContext<ProductMasterFolderDefaultTemplateValueWrapper>();
             foreach (ListFolder productMasterFolder in productMasterFolders)

@@ -40,6 +40,19 @@ namespace Bestmix.Frontend.ViewModels.Common
     /// </summary>
     public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
     {
+        private string _analysisBaseName;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _ingredientEquationsForm;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _ingredientFilterForm;
+        private int? _nutrientSelectionTableId;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _procisionDefaultAnalysisOnLotOverview;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _procisionDefaultConstraintTypeForm;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _procisionTakeSnapshotAutomaticallyForm;
+        private HasCompositionToggleView _productionOrderCompositionToggleView;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _projectEquationsForm;
+        private NorrorelFormContext<EditUserSettingsDialogViewModel> _sampleShowAnalysisValueForm;
+        private NorrorelTranslateToken _userOptions;
+        private UserSettingsProfileRestoreViewModel _userSettingsProfileRestoreViewModel;
+
         #region public properties
 
         public NorrorelFormContext<EditUserSettingsDialogViewModel> IngredientEquationsForm
@@ -356,11 +369,11 @@ namespace Bestmix.Frontend.ViewModels.Common
             CreateHiddenMessagesGridContext();
             CreateDefaultCompositionToggleContext();
 
-            // A missing stored value gives a null int, and the view then falls back to Portion. A
+            // A missing stored value gives a null int, and the view then falls back to ViewSix. A
             // stored number is cast to the enum without a range check.
             RecipeCompositionToggleView = (HasCompositionToggleView?)UserSettingsService.Data
                 .GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionToggleView.Name)?
-                .FromJson<int?>() ?? HasCompositionToggleView.Portion;
+                .FromJson<int?>() ?? HasCompositionToggleView.ViewSix;
             CreateRecipeDefaultConstraintTypeFormContext();
             // Each equation, snapshot, swing and CNCPS form is built only when its feature flag is
             // on. The matching form property stays unset otherwise, so views have to cope with
@@ -390,7 +403,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 
             RationCompositionToggleView = (HasCompositionToggleView?)UserSettingsService.Data
                 .GetValueForKey(UserSettingKey.UserSettingsRation_CompositionToggleView.Name)?
-                .FromJson<int?>() ?? HasCompositionToggleView.Portion;
+                .FromJson<int?>() ?? HasCompositionToggleView.ViewSix;
             CreateRationDefaultConstraintTypeFormContext();
 
             if (EquationVisible)
@@ -404,7 +417,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 
             ProductCompositionToggleView = (HasCompositionToggleView?)UserSettingsService.Data
                 .GetValueForKey(UserSettingKey.UserSettingsProduct_CompositionToggleView.Name)?
-                .FromJson<int?>() ?? HasCompositionToggleView.Portion;
+                .FromJson<int?>() ?? HasCompositionToggleView.ViewSix;
             await CreateProductFormContext();
 
             if (EquationVisible)
@@ -412,7 +425,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 
             ProductionOrderCompositionToggleView = (HasCompositionToggleView?)UserSettingsService.Data
                 .GetValueForKey(UserSettingKey.UserSettingsProductionOrder_CompositionToggleView.Name)?
-                .FromJson<int?>() ?? HasCompositionToggleView.Portion;
+                .FromJson<int?>() ?? HasCompositionToggleView.ViewSix;
             CreateProcisionDefaultConstraintTypeFormContext();
             await CreateProcisionDefaultAnalysisOnLotOverviewContext();
             CreateProcisionTakeSnapshotAutomaticallyContext();

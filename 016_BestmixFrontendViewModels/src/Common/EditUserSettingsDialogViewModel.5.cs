@@ -50,8 +50,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                 TranslateTokens.BestmixToken.Field_NutrientSelectionTable,
                 x => x.NutrientSelectionTable,
                 nutritionTableInputGridContext,
-                width: 300,
-                onValueChanged: async o =>
+                displayWidth: (DisplayWidth)300,
+                onFieldUserEdited: async o =>
                 {
                     await Task.CompletedTask;
                     // Returns early when the lookup reports the value already held, so re-setting
@@ -70,8 +70,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                     TranslateTokens.BestmixToken.Field_UnitSystem,
                     x => x.UnitSystem,
                     unitSystemGridContext,
-                    width: 300,
-                    onValueChanged: async o =>
+                    displayWidth: (DisplayWidth)300,
+                    onFieldUserEdited: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.UnitSystem)
@@ -94,7 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 .AddFieldText(
                     TranslateTokens.BestmixToken.Field_CompositionWeightUnit,
                     x => x.UnitSystem.CompositionUnit.DisplayValue,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(
                         NorrorelImage.General,
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 .AddFieldText(
                     TranslateTokens.BestmixToken.Field_CompositionVolumeUnit,
                     x => x.UnitSystem.CompositionVolumeUnit.DisplayValue,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(
                         NorrorelImage.General,
@@ -126,7 +126,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx
                 .AddFieldText(
                     TranslateTokens.BestmixToken.Field_AnalysisVolumeUnit,
-                    x => x.UnitSystem.AnalysisVolumeUnit.DisplayValue, width: 300)
+                    x => x.UnitSystem.AnalysisVolumeUnit.DisplayValue, displayWidth: (DisplayWidth)300)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(
                         NorrorelImage.General,
@@ -148,8 +148,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                     TranslateTokens.BestmixToken.Field_ConsumptionWeightUnit,
                     x => x.ConsumptionWeightUnit,
                     unitsConsumptionWeightUnit,
-                    width: 300,
-                    onValueChanged: async o =>
+                    displayWidth: (DisplayWidth)300,
+                    onFieldUserEdited: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.ConsumptionWeightUnit)
@@ -173,8 +173,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                     TranslateTokens.BestmixToken.Field_Currency,
                     x => x.UserSettingsCurrency,
                     unitsCurrency,
-                    width: 300,
-                    onValueChanged: async o =>
+                    displayWidth: (DisplayWidth)300,
+                    onFieldUserEdited: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.UserSettingsCurrency)
@@ -200,7 +200,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 ctx.AddFieldText(
                     TranslateTokens.BestmixToken.Field_CustomerCurrency,
                     x => x.CustomerCurrency.DisplayValue,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                     .WithInformationTokenDialogCommand(
                         FieldInformationDialogViewModel.CreateDialogCommand(
                             NorrorelImage.General,
@@ -218,7 +218,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 ctx.AddFieldText(
                     TranslateTokens.BestmixToken.Field_SiteCurrency,
                     x => x.SiteCurrency.DisplayValue,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                     .WithInformationTokenDialogCommand(
                         FieldInformationDialogViewModel.CreateDialogCommand(
                             NorrorelImage.General,
@@ -237,8 +237,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                     TranslateTokens.BestmixToken.Field_PriceWeightUnit,
                     x => x.UserSettingsPriceWeightUnit,
                     unitsPriceWeightUnit,
-                    width: 300,
-                    onValueChanged: async o =>
+                    displayWidth: (DisplayWidth)300,
+                    onFieldUserEdited: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.UserSettingsPriceWeightUnit)
@@ -263,7 +263,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 ctx.AddFieldText(
                     TranslateTokens.BestmixToken.Field_CustomerPriceWeightUnit,
                     x => x.CustomerPriceWeightUnit,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                     .WithInformationTokenDialogCommand(
                         FieldInformationDialogViewModel.CreateDialogCommand(
                             NorrorelImage.General,
@@ -281,7 +281,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 ctx.AddFieldText(
                     TranslateTokens.BestmixToken.Field_SitePriceWeightUnit,
                     x => x.SitePriceWeightUnit,
-                    width: 300)
+                    displayWidth: (DisplayWidth)300)
                     .WithInformationTokenDialogCommand(
                         FieldInformationDialogViewModel.CreateDialogCommand(
                             NorrorelImage.General,
@@ -333,8 +333,8 @@ namespace Bestmix.Frontend.ViewModels.Common
                     TranslateTokens.BestmixToken.Field_ForecastList,
                     x => x.ForecastList,
                     forecastListContext,
-                    width: 300,
-                    onValueChanged: async o =>
+                    displayWidth: (DisplayWidth)300,
+                    onFieldUserEdited: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.ForecastList)

@@ -60,21 +60,21 @@ public class CreateItemSelectionFormArg
                 SelectionExpression = x => x.Settings.RecipeSelection;
                 // The property name is the Id field, while the expression above reads the object
                 // itself.
-                SelectionPropertyName = nameof(Settings.RecipeSelectionId);
+                SelectionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.RecipeSelectionId);
                 QueryDefinitionExpression = x => x.Settings.RecipeQueryDefinition;
-                QueryDefinitionPropertyName = nameof(Settings.RecipeQueryDefinitionId);
+                QueryDefinitionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.RecipeQueryDefinitionId);
                 break;
             case nameof(BestmixDomainType.Ration):
                 SelectionExpression = x => x.Settings.RationSelection;
-                SelectionPropertyName = nameof(Settings.RationSelectionId);
+                SelectionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.RationSelectionId);
                 QueryDefinitionExpression = x => x.Settings.RationQueryDefinition;
-                QueryDefinitionPropertyName = nameof(Settings.RationQueryDefinitionId);
+                QueryDefinitionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.RationQueryDefinitionId);
                 break;
             case nameof(BestmixDomainType.Ingredient):
                 SelectionExpression = x => x.Settings.IngredientSelection;
-                SelectionPropertyName = nameof(Settings.IngredientSelectionId);
+                SelectionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.IngredientSelectionId);
                 QueryDefinitionExpression = x => x.Settings.IngredientQueryDefinition;
-                QueryDefinitionPropertyName = nameof(Settings.IngredientQueryDefinitionId);
+                QueryDefinitionPropertyName = nameof(Bestmix.Domain.Blobs.ConfigurationSettings.IngredientQueryDefinitionId);
                 break;
             default:
                 throw new NotImplementedException("No mapping defined for " + NorrorelDomainType.Name);

@@ -9,6 +9,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Extensions;
 namespace Bestmix.Frontend.ViewModels.Helpers;
 
 /// <summary>
@@ -578,11 +579,11 @@ public static class DeclarationViewModelHelper
         if (minimum.HasValue && maximum.HasValue && minimum.Value.GreaterThanWithinTolerance(maximum.Value))
         {
             hasMinMaxError = true;
-            if (fieldName == nameof(IListOfIngredientDetailRow.VisualMinimum))
+            if (fieldName == nameof(ListOfIngredientDetailRow.VisualMinimum))
             {
                 decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel, BestmixToken.ErrMsg_MinimumGreaterThanMaximum));
             }
-            if (fieldName == nameof(IListOfIngredientDetailRow.VisualMaximum))
+            if (fieldName == nameof(ListOfIngredientDetailRow.VisualMaximum))
             {
                 decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel, BestmixToken.ErrMsg_MaximumLessThanMinimum));
             }
@@ -591,11 +592,11 @@ public static class DeclarationViewModelHelper
         if (nonWaterMinimum.HasValue && nonWaterMaximum.HasValue && nonWaterMinimum.Value.GreaterThanWithinTolerance(nonWaterMaximum.Value))
         {
             hasMinMaxError = true;
-            if (fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterMinimum))
+            if (fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterMinimum))
             {
                 decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel, BestmixToken.ErrMsg_MinimumGreaterThanMaximum));
             }
-            if (fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterMaximum))
+            if (fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterMaximum))
             {
                 decoration.Icons.Add(new NorrorelGridIcon(NorrorelImage.Cancel, BestmixToken.ErrMsg_MaximumLessThanMinimum));
             }
@@ -604,7 +605,7 @@ public static class DeclarationViewModelHelper
         // The plain value is checked against plain limits, both on the hydrated value column and
         // on the first priority column. The non-water value is checked only against the non-water
         // limits.
-        if (fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterHydratedValue) || fieldName == PriorityValue1 )
+        if (fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterHydratedValue) || fieldName == PriorityValue1 )
         {
             if (value.HasValue && minimum.HasValue && value.Value.LessThanWithinRelativeTolerance(minimum.Value))
             {
@@ -612,7 +613,7 @@ public static class DeclarationViewModelHelper
             }
         }
 
-        if (fieldName == nameof(IListOfIngredientDetailRow.NonWaterValue))
+        if (fieldName == nameof(ListOfIngredientDetailRow.NonWaterValue))
         {
             if (nonWaterValue.HasValue && nonWaterMinimum.HasValue && nonWaterValue.Value.LessThanWithinRelativeTolerance(nonWaterMinimum.Value))
             {
@@ -620,7 +621,7 @@ public static class DeclarationViewModelHelper
             }
         }
 
-        if (fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterHydratedValue) || fieldName == PriorityValue1)
+        if (fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterHydratedValue) || fieldName == PriorityValue1)
         {
             if (value.HasValue && maximum.HasValue && value.Value.GreaterThanWithinRelativeTolerance(maximum.Value))
             {
@@ -638,7 +639,7 @@ public static class DeclarationViewModelHelper
             }
         }
 
-        if (fieldName == nameof(IListOfIngredientDetailRow.NonWaterValue))
+        if (fieldName == nameof(ListOfIngredientDetailRow.NonWaterValue))
         {
             if (nonWaterValue.HasValue && nonWaterMaximum.HasValue && nonWaterValue.Value.GreaterThanWithinRelativeTolerance(nonWaterMaximum.Value))
             {
@@ -647,8 +648,8 @@ public static class DeclarationViewModelHelper
         }
 
         // Highlight equal min and max constraints.
-        if (fieldName == nameof(IListOfIngredientDetailRow.VisualMinimum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(minimum, value) ||
-            fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterMinimum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(nonWaterMinimum, nonWaterValue))
+        if (fieldName == nameof(ListOfIngredientDetailRow.VisualMinimum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(minimum, value) ||
+            fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterMinimum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(nonWaterMinimum, nonWaterValue))
         {
             // A limit cell is coloured when the value equals it. If both the minimum and maximum
             // conditions held for one field, the maximum colour would be written last, but each
@@ -656,8 +657,8 @@ public static class DeclarationViewModelHelper
             decoration.BackgroundColor = Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.MinOrMaxConstraintsValueEqualColor(UserSettingKey.GridColor_MinConstraintsValueEqual.Name);
         }
 
-        if (fieldName == nameof(IListOfIngredientDetailRow.VisualMaximum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(maximum, value) ||
-            fieldName == nameof(IListOfIngredientDetailRow.VisualNonWaterMaximum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(nonWaterMaximum, nonWaterValue))
+        if (fieldName == nameof(ListOfIngredientDetailRow.VisualMaximum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(maximum, value) ||
+            fieldName == nameof(ListOfIngredientDetailRow.VisualNonWaterMaximum) && Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ValueEqual(nonWaterMaximum, nonWaterValue))
         {
             decoration.BackgroundColor = Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.MinOrMaxConstraintsValueEqualColor(UserSettingKey.GridColor_MaxConstraintsValueEqual.Name);
         }

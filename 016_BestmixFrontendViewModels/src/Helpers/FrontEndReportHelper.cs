@@ -38,6 +38,7 @@ using Bestmix.Frontend.ViewModels.Wizard.LivestockFeeding;
 using Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation;
 using Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Evaluation;
 using Bestmix.Frontend.ViewModels.Wizard.Report;
+using ReportPreviewViewModel = Bestmix.Frontend.ViewModels.Wizard.Report.ReportPreviewViewModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

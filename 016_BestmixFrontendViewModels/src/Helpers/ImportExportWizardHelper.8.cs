@@ -24,7 +24,6 @@ using Bestmix.Frontend.ViewModels.Dtos.Translations;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels;
 using Bestmix.Frontend.ViewModels.Wizard.ImportExport;
-using Bestmix.Frontend.ViewModels.Wizard.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Translation;
 using System;
 using System.Collections.Generic;

@@ -32,7 +32,6 @@ using Bestmix.Frontend.ViewModels.Main.Products;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects;
 using Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Generic;
 using Bestmix.Frontend.ViewModels.Wizard.Generic;
-using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports;
 using Bestmix.Frontend.ViewModels.Wizard.ListReports.RecipeNutrientDeviations;
 using System;
@@ -45,6 +44,8 @@ using Bestmix.Business.Helpers;
 
 namespace Bestmix.Frontend.ViewModels.Helpers
 {
+    using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
+
     public class ListReportsWizardHelper
     {
         private ViewModelBase _viewModelBase;

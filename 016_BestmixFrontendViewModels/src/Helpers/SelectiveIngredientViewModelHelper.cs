@@ -74,76 +74,76 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var ingredientSelectionItems = new List<IngredientSelectionItem>
             {
                 // Root
-                new(Id: 1, ParentId: null, BestmixIngredientSelectionItem.AllItems),
+                new(hierarchicalId: 1, parentId: null, BestmixIngredientSelectionItem.AllItems),
 
                 // General
-                new(Id: 2, ParentId: 1, BestmixIngredientSelectionItem.General),
-                new(Id: 3, ParentId: 2, BestmixIngredientSelectionItem.GeneralData),
-                new(Id: 4, ParentId: 2, BestmixIngredientSelectionItem.Descriptions),
-                new(Id: 5, ParentId: 2, BestmixIngredientSelectionItem.Memo),
+                new(hierarchicalId: 2, parentId: 1, BestmixIngredientSelectionItem.General),
+                new(hierarchicalId: 3, parentId: 2, BestmixIngredientSelectionItem.GeneralData),
+                new(hierarchicalId: 4, parentId: 2, BestmixIngredientSelectionItem.Descriptions),
+                new(hierarchicalId: 5, parentId: 2, BestmixIngredientSelectionItem.Memo),
 
                 // Parameters
-                new(Id: 6, ParentId: 1, BestmixIngredientSelectionItem.Parameters),
-                new(Id: 7, ParentId: 1, BestmixIngredientSelectionItem.Analysis),
-                new(Id: 8, ParentId: 7, BestmixIngredientSelectionItem.BaseAnalysis),
-                new(Id: 9, ParentId: 7, BestmixIngredientSelectionItem.SiteAnalysis),
-                new(Id: 10, ParentId: 7, BestmixIngredientSelectionItem.CustomerAnalysis),
+                new(hierarchicalId: 6, parentId: 1, BestmixIngredientSelectionItem.Parameters),
+                new(hierarchicalId: 7, parentId: 1, BestmixIngredientSelectionItem.Analysis),
+                new(hierarchicalId: 8, parentId: 7, BestmixIngredientSelectionItem.BaseAnalysis),
+                new(hierarchicalId: 9, parentId: 7, BestmixIngredientSelectionItem.SiteAnalysis),
+                new(hierarchicalId: 10, parentId: 7, BestmixIngredientSelectionItem.CustomerAnalysis),
 
                 // Prices
-                new(Id: 11, ParentId: 1, BestmixIngredientSelectionItem.Prices),
-                new(Id: 12, ParentId: 11, BestmixIngredientSelectionItem.BasePrices),
-                new(Id: 13, ParentId: 11, BestmixIngredientSelectionItem.SitePrices),
-                new(Id: 14, ParentId: 11, BestmixIngredientSelectionItem.CustomerPrices),
+                new(hierarchicalId: 11, parentId: 1, BestmixIngredientSelectionItem.Prices),
+                new(hierarchicalId: 12, parentId: 11, BestmixIngredientSelectionItem.BasePrices),
+                new(hierarchicalId: 13, parentId: 11, BestmixIngredientSelectionItem.SitePrices),
+                new(hierarchicalId: 14, parentId: 11, BestmixIngredientSelectionItem.CustomerPrices),
 
                 // Production parameters
-                new(Id: 15, ParentId: 1, BestmixIngredientSelectionItem.ProductionParameters),
+                new(hierarchicalId: 15, parentId: 1, BestmixIngredientSelectionItem.ProductionParameters),
 
                 // External constraints
-                new(Id: 18, ParentId: 1, BestmixIngredientSelectionItem.ExternalConstraints),
-                new(Id: 19, ParentId: 18, BestmixIngredientSelectionItem.Combination),
-                new(Id: 20, ParentId: 18, BestmixIngredientSelectionItem.Ratio),
-                new(Id: 21, ParentId: 18, BestmixIngredientSelectionItem.Sum),
+                new(hierarchicalId: 18, parentId: 1, BestmixIngredientSelectionItem.ExternalConstraints),
+                new(hierarchicalId: 19, parentId: 18, BestmixIngredientSelectionItem.Combination),
+                new(hierarchicalId: 20, parentId: 18, BestmixIngredientSelectionItem.Ratio),
+                new(hierarchicalId: 21, parentId: 18, BestmixIngredientSelectionItem.Sum),
 
                 // Selections
-                new(Id: 22, ParentId: 1, BestmixIngredientSelectionItem.Selections),
+                new(hierarchicalId: 22, parentId: 1, BestmixIngredientSelectionItem.Selections),
 
                 // Origin
-                new(Id: 27, ParentId: 1, BestmixIngredientSelectionItem.Origins),
-                new(Id: 28, ParentId: 27, BestmixIngredientSelectionItem.SiteOrigins),
-                new(Id: 29, ParentId: 27, BestmixIngredientSelectionItem.CustomerOrigins)
+                new(hierarchicalId: 27, parentId: 1, BestmixIngredientSelectionItem.Origins),
+                new(hierarchicalId: 28, parentId: 27, BestmixIngredientSelectionItem.SiteOrigins),
+                new(hierarchicalId: 29, parentId: 27, BestmixIngredientSelectionItem.CustomerOrigins)
             };
 
 
             if (_viewModelBase.Permissions.HasFeature(BestmixFeature.Enzymes))
             {
-                ingredientSelectionItems.Add(new(Id: 16, ParentId: 1, BestmixIngredientSelectionItem.EnzymeInfo));
+                ingredientSelectionItems.Add(new(hierarchicalId: 16, parentId: 1, BestmixIngredientSelectionItem.EnzymeInfo));
             }
 
             if (_viewModelBase.Permissions.HasFeature(BestmixFeature.MultiblendGold))
             {
-                ingredientSelectionItems.Add(new(Id: 17, ParentId: 1, BestmixIngredientSelectionItem.Stock));
+                ingredientSelectionItems.Add(new(hierarchicalId: 17, parentId: 1, BestmixIngredientSelectionItem.Stock));
             }
 
             if (_viewModelBase.Permissions.HasFeature(BestmixFeature.GHS))
             {
-                ingredientSelectionItems.Add(new(Id: 23, ParentId: 1, BestmixIngredientSelectionItem.Ghs));
+                ingredientSelectionItems.Add(new(hierarchicalId: 23, parentId: 1, BestmixIngredientSelectionItem.Ghs));
             }
 
-            ingredientSelectionItems.Add(new(Id: 24, ParentId: 1, BestmixIngredientSelectionItem.Allergens));
+            ingredientSelectionItems.Add(new(hierarchicalId: 24, parentId: 1, BestmixIngredientSelectionItem.Allergens));
 
-            ingredientSelectionItems.Add(new(Id: 30, ParentId: 1, BestmixIngredientSelectionItem.Claims));
+            ingredientSelectionItems.Add(new(hierarchicalId: 30, parentId: 1, BestmixIngredientSelectionItem.Claims));
 
             if (_viewModelBase.Permissions.HasFeature(BestmixFeature.UseDeclaration))
             {
-                ingredientSelectionItems.Add(new(Id: 25, ParentId: 1, BestmixIngredientSelectionItem.Declaration));
+                ingredientSelectionItems.Add(new(hierarchicalId: 25, parentId: 1, BestmixIngredientSelectionItem.Declaration));
             }
 
             if (_viewModelBase.Permissions.HasFeature(BestmixFeature.Food))
             {
-                ingredientSelectionItems.Add(new(Id: 31, ParentId: 1, BestmixIngredientSelectionItem.Measures));
+                ingredientSelectionItems.Add(new(hierarchicalId: 31, parentId: 1, BestmixIngredientSelectionItem.Measures));
             }
 
-            ingredientSelectionItems.Add(new(Id: 32, ParentId: 1, BestmixIngredientSelectionItem.Links));
+            ingredientSelectionItems.Add(new(hierarchicalId: 32, parentId: 1, BestmixIngredientSelectionItem.Links));
 
             // The order in which items are added does not matter, because the result is sorted by
             // DisplaySequence.

@@ -741,19 +741,19 @@ namespace Bestmix.Frontend.ViewModels.Startup
         private bool HasRightsOnApplicationSettings()
         {
             var systemNutrientDryMatterId = (int?)ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.SystemNutrientDryMatter.Name)?.Value;
-            if ( systemNutrientDryMatterId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrient>(systemNutrientDryMatterId.Value)))
+            if ( systemNutrientDryMatterId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrient>(systemNutrientDryMatterId.Value), Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 return false;
             }
 
             var systemNutrientMoistureId = (int?)ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.SystemNutrientMoisture.Name)?.Value;
-            if ( systemNutrientMoistureId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrient>(systemNutrientMoistureId.Value)))
+            if ( systemNutrientMoistureId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrient>(systemNutrientMoistureId.Value), Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 return false;
             }
 
             var referenceExternalConstraintId = (int?)ClientContext.ApplicationSettings.GetValueForKey(BestmixApplicationSettingKey.ReferenceExternalConstraint.Name)?.Value;
-            if (referenceExternalConstraintId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListExternalConstraint>(referenceExternalConstraintId.Value)))
+            if (referenceExternalConstraintId != null && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListExternalConstraint>(referenceExternalConstraintId.Value), Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 return false;
             }
@@ -839,7 +839,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
                         if (dataSet.DimensionId is not null)
                         {
-                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(dataSet.DimensionId.Value)))
+                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListDimension>(dataSet.DimensionId.Value), Norrorel.Framework.Enums.EntityPermission.Read))
                             {
                                 dataSet.DimensionId = null;
                             }
@@ -850,7 +850,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                         // is cleared.
                         if (dataSet.SiteId != -2)
                         {
-                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListSite>(dataSet.SiteId)))
+                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListSite>(dataSet.SiteId), Norrorel.Framework.Enums.EntityPermission.Read))
                             {
                                 dataSet.SiteId = -2;
                             }
@@ -858,7 +858,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
                         if (dataSet.CustomerId != -2)
                         {
-                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListCustomer>(dataSet.CustomerId)))
+                            if (!Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListCustomer>(dataSet.CustomerId), Norrorel.Framework.Enums.EntityPermission.Read))
                             {
                                 dataSet.CustomerId = -2;
                             }
@@ -971,7 +971,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             var unitSystemIdAsInt   = UserSettingsService.Data.GetValueForKey(WorkingDataSet.CreateUserSettingKey(BestmixWorkingDatasetKey.UnitSystemId));
             
-            if (unitSystemIdAsInt.IsNotNullOrEmpty() && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListUnitSystem>(Convert.ToInt32(unitSystemIdAsInt))))
+            if (unitSystemIdAsInt.IsNotNullOrEmpty() && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListUnitSystem>(Convert.ToInt32(unitSystemIdAsInt)), Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 unitSystemIdAsInt = null;
                 new WorkingDataSet(ClientContext).UnitSystemId = null;
@@ -979,7 +979,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             
             var viewNutritionTableIdAsInt   = UserSettingsService.Data.GetValueForKey(WorkingDataSet.CreateUserSettingKey(BestmixWorkingDatasetKey.NutrientSelectionTableId));
             
-            if (viewNutritionTableIdAsInt.IsNotNullOrEmpty() && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrientSelectionTable>(Convert.ToInt32(viewNutritionTableIdAsInt))))
+            if (viewNutritionTableIdAsInt.IsNotNullOrEmpty() && !Permissions.HasDataPermission(ApiClient.ListObjectCache.Get<ListNutrientSelectionTable>(Convert.ToInt32(viewNutritionTableIdAsInt)), Norrorel.Framework.Enums.EntityPermission.Read))
             {
                 new WorkingDataSet(ClientContext).NutrientSelectionTableId = null;
             }

@@ -54,6 +54,8 @@ namespace Bestmix.Frontend.ViewModels.Startup
 {
 	public partial class ContextSettingsViewModel : ViewModelBase, IHandle<NorrorelWorkingDatasetKey>, IHandle<EntityNotification>
 	{
+		private static string PropertyName<T, TProperty>(System.Linq.Expressions.Expression<Func<T, TProperty>> property) => property.PropertyPath();
+
 		private readonly ListCustomer _allCustomersRow;
 
 		private readonly ListSite _allSitesRow;

@@ -363,7 +363,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             var cboContext = GridContextBuilder.CreateLookupEditContext(taskList);
             cboContext.WithSelectFromListButton(OnTaskSelected);
 
-            builder.AddFieldLookupedit(BestmixDomainType.TaskDefinition.TranslateToken, x => x.CurrentTask, cboContext, onValueChanged: OnTaskSelected)
+            builder.AddFieldLookupedit(BestmixDomainType.TaskDefinition.TranslateToken, x => x.CurrentTask, cboContext, onFieldUserEdited: OnTaskSelected)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithIsRequired();
@@ -433,7 +433,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             var cboContext = GridContextBuilder.CreateLookupEditContext(queryList);
             cboContext.WithSelectFromListButton(OnQueryDefinitionSelected);
 
-            builder.AddFieldLookupedit(BestmixDomainType.QueryDefinition.TranslateToken, x => x.CurrentQueryDefinition, cboContext, onValueChanged: OnQueryDefinitionSelected)
+            builder.AddFieldLookupedit(BestmixDomainType.QueryDefinition.TranslateToken, x => x.CurrentQueryDefinition, cboContext, onFieldUserEdited: OnQueryDefinitionSelected)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithIsRequired();

@@ -14,6 +14,7 @@ using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos;
 using System.IO;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
 
 namespace Bestmix.Frontend.ViewModels.Startup;
 #nullable enable
@@ -54,31 +55,31 @@ public class FrontendExceptionHandler
         {
             switch (ex)
             {
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.SessionExpired }:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.SessionExpired:
                     await HandleSessionExpired();
                     break;
 
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.NoConnection }:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.NoConnection:
                     HandleConnectionLost();
                     break;
 
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.SubscriptionManagerUnavailable }:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.SubscriptionManagerUnavailable:
                     HandleSubscriptionManagerUnavailable();
                     break;
 
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.LinkWithInvalidStructure }:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.LinkWithInvalidStructure:
                     HandleLinkWithInvalidStructure();
                     break;
 
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.DatabaseReadOnly }:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.DatabaseReadOnly:
                     await HandleDatabaseReadOnly();
                     break;
 
-                case NorrorelException { Code: NorrorelEnums.NorrorelExceptionCode.GurobiOptimization } e:
+                case NorrorelException e when e.Code == NorrorelEnums.NorrorelExceptionCode.GurobiOptimization:
                     HandleGurobiOptimizationError(e);
                     break;
 
-                case NorrorelException { Code: Bestmix.Domain.NorrorelEnums.BestmixExceptionCode.PublicApiConnectionError } e:
+                case NorrorelException e when e.Code == Bestmix.Domain.NorrorelEnums.BestmixExceptionCode.PublicApiConnectionError:
                     HandlePublicApiException(e);
                     break;
 
@@ -95,7 +96,7 @@ public class FrontendExceptionHandler
         }
         catch (Exception exception)
         {
-            exception.TrackException();
+            NorrorelTracker.TrackException(exception);
             if (ex != exception)
             {
                 // avoid recursive exception handling
@@ -184,7 +185,7 @@ public class FrontendExceptionHandler
 
     private void HandleIOExceptionException(IOException e)
     {
-        _dialogProvider.ShowMessageBox(_applicationViewModel, e.Message.AsToken(), NorrorelToken.Errors_AnErrorOccurred, MsgBoxButton.OKOnly, MsgBoxImage.Warning);
+        _dialogProvider.ShowMessageBox(_applicationViewModel, NorrorelEnums.TokenExtensions.AsToken(e.Message), NorrorelToken.Errors_AnErrorOccurred, MsgBoxButton.OKOnly, MsgBoxImage.Warning);
     }
 
     private async Task HandleOtherExceptions(Exception ex)
@@ -196,7 +197,7 @@ public class FrontendExceptionHandler
             ShowVersionMismatchDialog(_apiEntityProxy.MismatchingVersions.Value);
         }
 
-        ex.TrackException();
+        NorrorelTracker.TrackException(ex);
         await _dialogProvider.ShowDialog(new ExceptionDialogViewModel(ex)
         {
             DisplayName = "Oops ...",

@@ -340,7 +340,7 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
 
         if (!Tenants.IsNullOrEmpty())
         {
-            NorrorelTranslateToken loginAs = AutomationIdHelper.TenantTokenName.GetOrCreateToken(
+            NorrorelTranslateToken loginAs = NorrorelTranslateToken.GetOrCreateToken(AutomationIdHelper.TenantTokenName,
                 defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Tenant"));
 
             // The current description is applied once before the field is bound. This fills the
@@ -359,9 +359,9 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
         }
         else if (NorrorelApplication.CurrentApplication.IsInternalScope)
         {
-            NorrorelTranslateToken tenant = AutomationIdHelper.TenantTokenName.GetOrCreateToken(defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Tenant"));
-            NorrorelTranslateToken subscriptionPlan = AutomationIdHelper.SubscriptionPlanTokenName.GetOrCreateToken(defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Subscription plan"));
-            NorrorelTranslateToken servers = AutomationIdHelper.ServerTokenName.GetOrCreateToken(defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Server"));
+            NorrorelTranslateToken tenant = NorrorelTranslateToken.GetOrCreateToken(AutomationIdHelper.TenantTokenName, defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Tenant"));
+            NorrorelTranslateToken subscriptionPlan = NorrorelTranslateToken.GetOrCreateToken(AutomationIdHelper.SubscriptionPlanTokenName, defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Subscription plan"));
+            NorrorelTranslateToken servers = NorrorelTranslateToken.GetOrCreateToken(AutomationIdHelper.ServerTokenName, defaultTranslation: new DefaultTranslationAttribute(defaultValue: "Server"));
 
             // Internal scope logs on without a tenant GUID and uses only the typed description,
             // plan and server.

@@ -85,7 +85,7 @@ namespace Norrorel.Framework.Utilities {
             return richText.Replace("<f>", "#").Replace("</f>", "#").Replace("<bw/>", "~");
         }
 
-        public static string WithoutCustomFormatTags(string richText) {
+        public static string WithoutCustomFormatTags(this string richText) {
             if (string.IsNullOrEmpty(richText)) {
                 return richText;
             }

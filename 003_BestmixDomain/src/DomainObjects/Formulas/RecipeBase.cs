@@ -533,7 +533,11 @@ public abstract class RecipeBase : Formula, IHasDomainSubType<BestmixRecipeSubTy
     /// null.
     /// </summary>
     [JsonIgnore]
-    public override double EvaporationFactor => RecipeDimension?.EvaporationFactor ?? FormulaEvaporationFactor;
+    public override double EvaporationFactor
+    {
+        get => RecipeDimension?.EvaporationFactor ?? FormulaEvaporationFactor;
+        set { if (RecipeDimension != null) RecipeDimension.EvaporationFactor = value; else FormulaEvaporationFactor = value; }
+    }
 
     [JsonIgnore]
     public override BestmixFormulaOptimizationOn OptimizationOn => BestmixFormulaOptimizationOn.OptimizationOnTotal;

@@ -779,4 +779,26 @@ public sealed class FormulaCompositionGridFieldKey : BestmixGridFieldKey
     {
         return GetAllForDomainType<FormulaCompositionGridFieldKey>(Bestmix.Domain.DomainTypes.BestmixDomainType.Product);
     }
+
+    /// <summary>
+    /// Key names as constants (for switch cases), and the material constraint fields the edited columns map to.
+    /// </summary>
+    public static class FieldNames
+    {
+        public const string Use = nameof(FormulaCompositionGridFieldKey.Use);
+        public const string Min = nameof(FormulaCompositionGridFieldKey.Min);
+        public const string Max = nameof(FormulaCompositionGridFieldKey.Max);
+        public const string LowerLimit = nameof(FormulaCompositionGridFieldKey.LowerLimit);
+        public const string UpperLimit = nameof(FormulaCompositionGridFieldKey.UpperLimit);
+        public const string ProductionMinimum = nameof(FormulaCompositionGridFieldKey.ProductionMinimum);
+        public const string Capacity = nameof(FormulaCompositionGridFieldKey.Capacity);
+        public const string StepValue = nameof(FormulaCompositionGridFieldKey.StepValue);
+        public const string VisualMinimum = "VisualMinimum";
+        public const string VisualMaximum = "VisualMaximum";
+        public const string VisualLowerLimit = "VisualLowerLimit";
+        public const string VisualUpperLimit = "VisualUpperLimit";
+        public const string VisualProductionMinimum = "VisualProductionMinimum";
+        public const string VisualCapacity = "VisualCapacity";
+        public const string VisualStepValue = "VisualStepValue";
+    }
 }

@@ -22,21 +22,21 @@ public class FilterControlViewModelFactory : IFilterControlViewModelFactory
         // no control.
         IFilterControlHelper? filterControlHelper = domainType.Name switch
         {
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Recipe) => new RecipeFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Recipe) => new RecipeFilterControlHelper(
                 filterControlViewModel, filterControlViewModel.ApiClient.ListObjectCache, filterContext),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Product) => new ProductFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Product) => new ProductFilterControlHelper(
                 filterControlViewModel, filterControlViewModel.ApiClient.ListObjectCache, filterContext),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Ration) => new RationFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ration) => new RationFilterControlHelper(
                 filterControlViewModel, filterControlViewModel.ApiClient.ListObjectCache),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Ingredient) => new IngredientFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Ingredient) => new IngredientFilterControlHelper(
                 filterControlViewModel, filterControlViewModel.ApiClient.ListObjectCache, filterContext),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.ProductMaster) => new ProductMasterFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.ProductMaster) => new ProductMasterFilterControlHelper(
                 filterControlViewModel, filterControlViewModel.ApiClient.ListObjectCache),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Label) => new LabelFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Label) => new LabelFilterControlHelper(
                 filterControlViewModel),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.Sample) => new SampleFilterControlHelper(
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.Sample) => new SampleFilterControlHelper(
                 filterControlViewModel),
-            nameof(Bestmix.Domain.NorrorelEnums.BestmixDomainType.ProductCommunication) =>
+            nameof(Bestmix.Domain.DomainTypes.BestmixDomainType.ProductCommunication) =>
                 new ProductCommunicationFilterControlHelper(
                     filterControlViewModel),
             "PackagingMaterial" => new PackagingMaterialFilterControlHelper(

@@ -69,75 +69,75 @@ namespace Bestmix.Frontend.ViewModels.Common.TableParameter
 
     public TableParameterValue TableParameterValue
     {
-      get => this.field;
+      get => field;
       set
       {
-        if (Equals(this.field, value))
+        if (Equals(field, value))
         {
           return;
         }
 
-        this.field = value;
+        field = value;
         this.OnPropertyChanged(nameof(this.TableParameterValue));
       }
     }
 
     public TableParameterValue ReferenceTableParameterValue
     {
-      get => this.field;
+      get => field;
       set
       {
-        if (Equals(this.field, value))
+        if (Equals(field, value))
         {
           return;
         }
 
-        this.field = value;
+        field = value;
         this.OnPropertyChanged(nameof(this.ReferenceTableParameterValue));
       }
     }
 
     public Norrorel.Framework.UserSettings.Controls.IControlUserSetting SettingForParameterListValuesLookup
     {
-      get => this.field;
+      get => field;
       set
       {
-        if (Equals(this.field, value))
+        if (Equals(field, value))
         {
           return;
         }
 
-        this.field = value;
+        field = value;
         this.OnPropertyChanged(nameof(this.SettingForParameterListValuesLookup));
       }
     }
 
     public Norrorel.Framework.UserSettings.Controls.IControlUserSetting SettingForParameterListValuesGrid
     {
-      get => this.field;
+      get => field;
       set
       {
-        if (Equals(this.field, value))
+        if (Equals(field, value))
         {
           return;
         }
 
-        this.field = value;
+        field = value;
         this.OnPropertyChanged(nameof(this.SettingForParameterListValuesGrid));
       }
     }
 
     public Norrorel.Framework.Frontend.Classes.Grid.INorrorelGridContext GridContext
     {
-      get => this.field;
+      get => field;
       set
       {
-        if (Equals(this.field, value))
+        if (Equals(field, value))
         {
           return;
         }
 
-        this.field = value;
+        field = value;
         this.OnPropertyChanged(nameof(this.GridContext));
       }
     }

@@ -53,8 +53,8 @@ namespace Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation
                 _constraintTypeName = value;
                 // Also notifies ConstraintType, because that property is derived from the name and
                 // bindings to it would otherwise go stale.
-                OnPropertyChanged(NorrorelProperty.ConstraintType);
-                OnPropertyChanged(NorrorelProperty.ConstraintTypeName);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(ConstraintType)));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(ConstraintTypeName)));
             }
         }
 
@@ -77,8 +77,8 @@ namespace Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation
                 // Notifies both the derived InformationProperty and the name itself, so both
                 // bindings refresh.
                 _informationPropertyName = value;
-                OnPropertyChanged(NorrorelProperty.InformationProperty);
-                OnPropertyChanged(NorrorelProperty.InformationPropertyName);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InformationProperty)));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InformationPropertyName)));
             }
         }
 

@@ -38,8 +38,8 @@ namespace Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation
                 _infoDescription = value;
                 // InfoDescriptionToken derives from the description text, so it must be notified
                 // as well.
-                OnPropertyChanged(NorrorelProperty.InfoDescriptionToken);
-                OnPropertyChanged(NorrorelProperty.InfoDescription);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InfoDescriptionToken)));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InfoDescription)));
             }
         }
 
@@ -58,8 +58,8 @@ namespace Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation
                 }
 
                 _infoTypeName = value;
-                OnPropertyChanged(NorrorelProperty.InfoType);
-                OnPropertyChanged(NorrorelProperty.InfoTypeName);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InfoType)));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(InfoTypeName)));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.AdditionalNutritionalInformation
                 }
 
                 _detailRows = value;
-                OnPropertyChanged(NorrorelProperty.DetailRows);
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(DetailRows)));
             }
         }
     }

@@ -25,6 +25,7 @@ using Bestmix.Domain.DomainTypes;
 using System;
 using Bestmix.Domain.Equations.TableParameters;
 using Norrorel.Framework.DomainObjectInterfaces;
+using Jaldatia.EquationKeywordParser.Constants;
 
 namespace Bestmix.Frontend.ViewModels.Dtos.Equations
 {
@@ -60,12 +61,12 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             // this yields for example "X.Parameters.Value(\"{0}\")" with the real member names.
             // The creator lambda builds its selection grid only when the node is used, not while
             // the tree is built.
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Value}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Value}(\"{{0}}\")"));
             // Minimum and Maximum use the numeric-only parameter filter. Value and Target accept
             // every parameter that passes the no-table/no-report filter.
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Minimum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Maximum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Target}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection<ListParameter>(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
             equationTree.Add(CreateCodeDescriptionNode(BestmixToken.UiLabel_TableParameters, BestmixImage.Parameter, id, 6, BuildTableParametersIntellisense(domainType, allParameters), true));
             equationTree.Add(CreateCodeDescriptionNode(BestmixToken.UiLabel_Equation_Properties, NorrorelImage.Edit, id, 7, properties, true));
 
@@ -165,7 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
                 new EquationCodeDescriptionItem(@"ValidFrom", BestmixToken.UiLabel_Equation_ValidFrom, NorrorelImage.None, $"{name}.ValidFrom"),
                 new EquationCodeDescriptionItem(@"ValidTill", BestmixToken.UiLabel_Equation_ValidTill, NorrorelImage.None,   $"{name}.ValidTill"),
                 new EquationCodeDescriptionItem(@"AllergenPortionWeight", BestmixToken.UiLabel_AllergenPortionWeight, NorrorelImage.None,   $"{name}.AllergenPortionWeight"),
-                new EquationCodeDescriptionItem(nameof(Composition.Evaporation), BestmixToken.UiLabel_Equation_EvaporationLabel.WithParamsToLower(domainType.TranslateToken), NorrorelImage.None,   $"{name}.{nameof(Composition.Evaporation)}"),
+                new EquationCodeDescriptionItem(JaldatiaScriptProperties.Evaporation, BestmixToken.UiLabel_Equation_EvaporationLabel.WithParamsToLower(domainType.TranslateToken), NorrorelImage.None,   $"{name}.{JaldatiaScriptProperties.Evaporation}"),
             };
 
             // The list starts as the union of all formula properties and is trimmed per type.
@@ -178,7 +179,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             // ValidFrom, ValidTill, AllergenPortionWeight and Evaporation stay for recipes only.
             if (!isRecipe)
             {
-                properties.RemoveAll(x => x.Code == @"ValidFrom" || x.Code == @"ValidTill" || x.Code == "AllergenPortionWeight" || x.Code == nameof(Composition.Evaporation));
+                properties.RemoveAll(x => x.Code == @"ValidFrom" || x.Code == @"ValidTill" || x.Code == "AllergenPortionWeight" || x.Code == JaldatiaScriptProperties.Evaporation);
             }
 
             var equationTree = new List<EquationIndexTreeNode>();
@@ -329,19 +330,19 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             {
                 // Only the Absolute entry passes true, so its unit column shows the absolute unit.
                 // The others show the weight-base unit.
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Absolute, BestmixImage.Nutrient, analysisId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, true)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.Absolute}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, analysisId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnProduct}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnDryMatter, BestmixImage.Nutrient, analysisId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnDryMatter}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnReferenceNutrient, BestmixImage.Nutrient, analysisId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnReferenceNutrient}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Absolute, BestmixImage.Nutrient, analysisId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, true)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.Absolute}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, analysisId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnProduct}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnDryMatter, BestmixImage.Nutrient, analysisId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnDryMatter}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnReferenceNutrient, BestmixImage.Nutrient, analysisId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnReferenceNutrient}(\"{{0}}\")"));
                 // The in-concentrate analysis exists only for rations.
                 if (isRation)
                 {
-                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_InConcentrate, BestmixImage.Nutrient, analysisId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.InConcentrate}(\"{{0}}\")"));
+                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_InConcentrate, BestmixImage.Nutrient, analysisId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.InConcentrate}(\"{{0}}\")"));
                 }
             }
             else
             {
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, analysisId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnProduct}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, analysisId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnProduct}(\"{{0}}\")"));
             }
 
             // Constraint groups are attached to parentId, the entity root, not to the analysis
@@ -363,17 +364,17 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
         private static void BuildClaimsTreeItems(List<EquationIndexTreeNode> tree, Equation equation, string name, int parentId, int id)
         {
             tree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Claims, BestmixImage.Claim, id, parentId));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_CalculatedStatus, BestmixImage.Claim, id, 1, () => CreateEntityFromListSelection(CreateClaimsGridContext()), $"{name}.{EquationTreeNodeVariables.Claims}.{EquationTreeNodeClaims.CalculatedStatus}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_DeclarationStatus, BestmixImage.Claim, id, 2, () => CreateEntityFromListSelection(CreateClaimsGridContext()), $"{name}.{EquationTreeNodeVariables.Claims}.{EquationTreeNodeClaims.DeclarationStatus}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_CalculatedStatus, BestmixImage.Claim, id, 1, () => CreateEntityFromListSelection(CreateClaimsGridContext()), $"{name}.{JaldatiaScriptProperties.Claims}.{JaldatiaScriptProperties.CalculatedStatus}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_DeclarationStatus, BestmixImage.Claim, id, 2, () => CreateEntityFromListSelection(CreateClaimsGridContext()), $"{name}.{JaldatiaScriptProperties.Claims}.{JaldatiaScriptProperties.DeclarationStatus}(\"{{0}}\")"));
         }
 
         private static void BuildParametersTreeItems(List<EquationIndexTreeNode> tree, Equation equation, string name, int parentId, int id)
         {
             tree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Parameters, BestmixImage.Parameter, id, parentId));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, id, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Value}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, id, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Minimum}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, id, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Maximum}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, id, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Target}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, id, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Value}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, id, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, id, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, id, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
         }
 
         private static void BuildConstraintsTreeItems(List<EquationIndexTreeNode> tree, Equation equation, string name, bool isRecipe, bool isRation, bool isLabelEquation, int parentId, EquationTreeNodeIdGenerator ids)
@@ -383,18 +384,18 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             var analysisConstraints = new List<Tuple<NorrorelTranslateToken, string, bool>>();
             if (!isLabelEquation)
             {
-                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsAbsolute, EquationTreeNodeVariables.AnalysisConstraintsAbsolute, true));
-                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, EquationTreeNodeVariables.AnalysisConstraintsOnProduct, false));
-                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnDryMatter, EquationTreeNodeVariables.AnalysisConstraintsOnDryMatter, false));
-                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnReferenceNutrient, EquationTreeNodeVariables.AnalysisConstraintsOnReferenceNutrient, false));
+                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsAbsolute, JaldatiaScriptProperties.AnalysisConstraintsAbsolute, true));
+                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, JaldatiaScriptProperties.AnalysisConstraintsOnProduct, false));
+                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnDryMatter, JaldatiaScriptProperties.AnalysisConstraintsOnDryMatter, false));
+                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnReferenceNutrient, JaldatiaScriptProperties.AnalysisConstraintsOnReferenceNutrient, false));
                 if (isRation)
                 {
-                    analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsInConcentrate, EquationTreeNodeVariables.AnalysisConstraintsInConcentrate, false));
+                    analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsInConcentrate, JaldatiaScriptProperties.AnalysisConstraintsInConcentrate, false));
                 }
             }
             else
             {
-                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, EquationTreeNodeVariables.AnalysisConstraintsOnProduct, false));
+                analysisConstraints.Add(new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, JaldatiaScriptProperties.AnalysisConstraintsOnProduct, false));
             }
 
             // The foreach variable is scoped per iteration in C#, so each lambda below keeps its
@@ -405,17 +406,17 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
                 // constraintId+1 to constraintId+8.
                 var constraintId = ids.Next();
                 tree.Add(CreateChildNode(analysisConstraint.Item1, BestmixImage.Nutrient, constraintId, parentId));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Nutrient, constraintId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.Minimum}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Nutrient, constraintId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.Maximum}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_LowerLimit, BestmixImage.Nutrient, constraintId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.LowerLimit}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_UpperLimit, BestmixImage.Nutrient, constraintId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.UpperLimit}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Nutrient, constraintId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.Target}(\"{{0}}\")"));
-                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Use, BestmixImage.Nutrient, constraintId, 6, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.Use}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Nutrient, constraintId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Nutrient, constraintId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_LowerLimit, BestmixImage.Nutrient, constraintId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.LowerLimit}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_UpperLimit, BestmixImage.Nutrient, constraintId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.UpperLimit}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Nutrient, constraintId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
+                tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Use, BestmixImage.Nutrient, constraintId, 6, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.Use}(\"{{0}}\")"));
                 // The guaranteed minimum and maximum entries are added for recipes only.
                 if (isRecipe)
                 {
-                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_MinimumGuaranteed, BestmixImage.Nutrient, constraintId, 7, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.MinimumGuaranteed}(\"{{0}}\")"));
-                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_MaximumGuaranteed, BestmixImage.Nutrient, constraintId, 8, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{EquationTreeNodeAnalysisConstraint.MaximumGuaranteed}(\"{{0}}\")"));
+                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_MinimumGuaranteed, BestmixImage.Nutrient, constraintId, 7, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.MinimumGuaranteed}(\"{{0}}\")"));
+                    tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_MaximumGuaranteed, BestmixImage.Nutrient, constraintId, 8, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraint.Item3)), $"{name}.{analysisConstraint.Item2}.{JaldatiaScriptProperties.MaximumGuaranteed}(\"{{0}}\")"));
                 }
             }
         }
@@ -494,22 +495,22 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
 
             // Deconstructs one fixed on-product constraint. Production orders get only this group,
             // with weight-base units.
-            var (analysisConstraintToken, analysisConstraintScriptSnippet, analysisConstraintAbsolute) = new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, EquationTreeNodeVariables.AnalysisConstraintsOnProduct, false);
+            var (analysisConstraintToken, analysisConstraintScriptSnippet, analysisConstraintAbsolute) = new Tuple<NorrorelTranslateToken, string, bool>(BestmixToken.UiLabel_Equation_AnalysisConstraintsOnProduct, JaldatiaScriptProperties.AnalysisConstraintsOnProduct, false);
             var analysisConstraintId = ids.Next();
             equationTree.Add(CreateChildNode(analysisConstraintToken, BestmixImage.Nutrient, analysisConstraintId, id));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Nutrient, analysisConstraintId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.Minimum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Nutrient, analysisConstraintId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.Maximum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_LowerLimit, BestmixImage.Nutrient, analysisConstraintId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.LowerLimit}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_UpperLimit, BestmixImage.Nutrient, analysisConstraintId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.UpperLimit}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Nutrient, analysisConstraintId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.Target}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Use, BestmixImage.Nutrient, analysisConstraintId, 6, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{EquationTreeNodeAnalysisConstraint.Use}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Nutrient, analysisConstraintId, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Nutrient, analysisConstraintId, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_LowerLimit, BestmixImage.Nutrient, analysisConstraintId, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.LowerLimit}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_UpperLimit, BestmixImage.Nutrient, analysisConstraintId, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.UpperLimit}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Nutrient, analysisConstraintId, 5, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Use, BestmixImage.Nutrient, analysisConstraintId, 6, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, analysisConstraintAbsolute)), $"{name}.{analysisConstraintScriptSnippet}.{JaldatiaScriptProperties.Use}(\"{{0}}\")"));
 
             var parametersId = ids.Next();
             equationTree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Parameters, BestmixImage.Parameter, parametersId, id));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Value}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Minimum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Maximum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Target}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Value}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
 
             equationTree.Add(CreateCodeDescriptionNode(BestmixToken.UiLabel_TableParameters, BestmixImage.Parameter, id, 6, BuildTableParametersIntellisense(domainType, allParameters), true));
             equationTree.Add(CreateCodeDescriptionNode(BestmixToken.UiLabel_Equation_Properties, NorrorelImage.Edit, id, 7, properties, true));
@@ -550,10 +551,10 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
 
             var parametersId = ids.Next();
             equationTree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Parameters, BestmixImage.Parameter, parametersId, id));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Value}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Minimum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Maximum}(\"{{0}}\")"));
-            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Target}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, parametersId, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Value}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, parametersId, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, parametersId, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            equationTree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, parametersId, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
             return equationTree;
         }
 
@@ -631,19 +632,19 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
         private static void BuildRecipeMultiblendProjectAnalysisTreeItems(List<EquationIndexTreeNode> tree, Equation equation, string name, int parentId, int id)
         {
             tree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Analysis, BestmixImage.Nutrient, id, parentId));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Absolute, BestmixImage.Nutrient, id, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, true)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.Absolute}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, id, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnProduct}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnDryMatter, BestmixImage.Nutrient, id, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnDryMatter}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnReferenceNutrient, BestmixImage.Nutrient, id, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{EquationTreeNodeVariables.Analysis}.{EquationTreeNodeAnalysis.OnReferenceNutrient}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Absolute, BestmixImage.Nutrient, id, 1, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, true)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.Absolute}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnProduct, BestmixImage.Nutrient, id, 2, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnProduct}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnDryMatter, BestmixImage.Nutrient, id, 3, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnDryMatter}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_OnReferenceNutrient, BestmixImage.Nutrient, id, 4, () => CreateEntityFromListSelection(CreateNutrientsGridContextWithUnit(equation, false)), $"{name}.{JaldatiaScriptProperties.Analysis}.{JaldatiaScriptProperties.OnReferenceNutrient}(\"{{0}}\")"));
         }
 
         private static void BuildRecipeMultiblendProjectParametersTreeItems(List<EquationIndexTreeNode> tree, Equation equation, string name, int parentId, int id)
         {
             tree.Add(CreateChildNode(BestmixToken.UiLabel_Equation_Parameters, BestmixImage.Parameter, id, parentId));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, id, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Value}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, id, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Minimum}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, id, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Maximum}(\"{{0}}\")"));
-            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, id, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{EquationTreeNodeVariables.Parameters}.{EquationTreeNodeParameters.Target}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Value, BestmixImage.Parameter, id, 1, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Value}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Minimum, BestmixImage.Parameter, id, 2, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Minimum}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Maximum, BestmixImage.Parameter, id, 3, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNumericNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Maximum}(\"{{0}}\")"));
+            tree.Add(CreateSelectFromListNode(BestmixToken.UiLabel_Equation_Target, BestmixImage.Parameter, id, 4, () => CreateEntityFromListSelection(CreateParametersGridContextWithUnit(equation), ParameterFilterHelper.ParameterFilterNoTableNoReport()), $"{name}.{JaldatiaScriptProperties.Parameters}.{JaldatiaScriptProperties.Target}(\"{{0}}\")"));
         }
 
         /// <summary>
@@ -1082,14 +1083,14 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             // table with three columns, one blocked by security, gives 4 + 2 = 6 entries.
             foreach (var tableParameter in tableParameterWrapperCache.TableParameters.Values)
             {
-                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Count", BestmixToken.UiLabel_Equation_TableNumberOfRows.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{EquationTreeNodeVariables.TableParameters}.{EquationTreeNodeParameters.Table}(\"{tableParameter.EquationCode}\").Count"));
-                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.AddNewRow", BestmixToken.UiLabel_Equation_TableAddNewRow.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{EquationTreeNodeVariables.TableParameters}.{EquationTreeNodeParameters.Table}(\"{tableParameter.EquationCode}\").AddNewRow"));
-                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Clear", BestmixToken.UiLabel_Equation_TableClear.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{EquationTreeNodeVariables.TableParameters}.{EquationTreeNodeParameters.Table}(\"{tableParameter.EquationCode}\").Clear"));
-                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Output", BestmixToken.UiLabel_Equation_TableOutput.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{EquationTreeNodeVariables.TableParameters}.{EquationTreeNodeParameters.Table}(\"{tableParameter.EquationCode}\").Output"));
+                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Count", BestmixToken.UiLabel_Equation_TableNumberOfRows.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{JaldatiaScriptProperties.TableParameters}.{JaldatiaScriptProperties.Table}(\"{tableParameter.EquationCode}\").Count"));
+                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.AddNewRow", BestmixToken.UiLabel_Equation_TableAddNewRow.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{JaldatiaScriptProperties.TableParameters}.{JaldatiaScriptProperties.Table}(\"{tableParameter.EquationCode}\").AddNewRow"));
+                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Clear", BestmixToken.UiLabel_Equation_TableClear.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{JaldatiaScriptProperties.TableParameters}.{JaldatiaScriptProperties.Table}(\"{tableParameter.EquationCode}\").Clear"));
+                properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode}.Output", BestmixToken.UiLabel_Equation_TableOutput.WithParams(tableParameter.EquationCode), parameterImage, $"{name}.{JaldatiaScriptProperties.TableParameters}.{JaldatiaScriptProperties.Table}(\"{tableParameter.EquationCode}\").Output"));
                 // Columns blocked by security are skipped, so no snippet is offered for them.
                 foreach (var parameter in tableParameter.TableData.ParameterIds.ListObjects.Where(x => !x.BlockedBySecurity))
                 {
-                    properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode} => {parameter.EquationCode}", BestmixToken.UiLabel_Equation_TableParameter.WithParams(tableParameter.EquationCode, parameter.EquationCode), parameterImage, $"{name}.{EquationTreeNodeVariables.TableParameters}.{EquationTreeNodeParameters.Parameter}(\"{tableParameter.EquationCode}\",\"{parameter.EquationCode}\")"));
+                    properties.Add(new EquationCodeDescriptionItem($"{tableParameter.EquationCode} => {parameter.EquationCode}", BestmixToken.UiLabel_Equation_TableParameter.WithParams(tableParameter.EquationCode, parameter.EquationCode), parameterImage, $"{name}.{JaldatiaScriptProperties.TableParameters}.{JaldatiaScriptProperties.Parameter}(\"{tableParameter.EquationCode}\",\"{parameter.EquationCode}\")"));
                 }
             }
 

@@ -25,7 +25,9 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
     #endregion
 
     #region multiple methods
-    public async Task<AnalysisRowCollection> GetAnalysis(bool refresh = false, bool? hasProductManualAnalysis = null)
+    public async Task<AnalysisRowCollection> BuildAnalysis(AnalysisRowCollection analysis, AnalysisValueCollection formulaAnalysis,
+        NutrientConstraintCollection formulaNutrientConstraints, List<ProductAnalysisValue> productAnalysis = null,
+        bool? hasProductManualAnalysis = null, bool refresh = false, AnalysisRemarkValueCollection analysisRemarks = null)
     {
         // Before initialization the current collection is returned untouched, which may still be
         // null.

@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             }
         }
 
-        protected async Task SetNutrientSelectionTable(ListNutrientSelectionTable nutrientSelectionTable)
+        protected async Task SelectNutrientSelectionTable(ListNutrientSelectionTable nutrientSelectionTable)
         {
             NutrientSelectionTable = nutrientSelectionTable;
             // Any user sorting is cleared because it belongs to the previous table's rows.
@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// This is async void, so exceptions from the awaited calls are not observed by the caller
         /// and callers cannot wait for the rows to be updated.
         /// </summary>
-        protected async void SetAllChildrenEditAmounts()
+        protected async void SetSwingMinMaxNutrientConstraints()
         {
             if (ShowSwingConstraints)
             {

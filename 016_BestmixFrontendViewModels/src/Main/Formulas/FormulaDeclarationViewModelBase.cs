@@ -416,7 +416,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
         context.AddFieldLabelRichText(NorrorelTranslateToken.Field_Description, x => x.Description, NorrorelTextStyle.Bold, null)
             .WithIsOneWayBinding(true)
             .WithIsHighlighted<ListOfIngredientDetailRow>(x => x.FullAllergenHighlight)
-            .WithDecorator(x => x.DecoratingListOfIngredients(nameof(ListOfIngredientDetailRow.Description)));
+            .WithDecorator(x => DeclarationViewModelHelper.DecoratingListOfIngredients(x, nameof(ListOfIngredientDetailRow.Description)));
 
         string valueFieldBindingPath = GetValueFieldBindingPath(SelectedLabelingComponent.QuidRule);
 
@@ -437,7 +437,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
             valueField.WithDecorator(x => MinimumMaximumDecorator(x, "PriorityValue1"), columnsThatShouldHighlightOnPriorityViolations);
 
             context.AddFieldCheckBox(BestmixToken.Field_PrintValue, x => x.PrintValue, isEditable, OnPrintValueEdited, isEditable, OnPrintValueHeaderChanged)
-                .WithDecorator(x => x.DecoratingListOfIngredients(nameof(ListOfIngredientDetailRow.PrintValue)))
+                .WithDecorator(x => DeclarationViewModelHelper.DecoratingListOfIngredients(x, nameof(ListOfIngredientDetailRow.PrintValue)))
                 .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.IsDisabled)
                 .WithContextMenuItems(GenerateContextMenuItems(nameof(ListOfIngredientDetailRow.PrintValue), () => IsRestoreSettingPrintValueAvailable));
         }
@@ -445,13 +445,13 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
         if (SelectedLabelingComponent.DeclareAs == LayoutComponentDeclareAs.DeclarationIngredientsAndCategories.Name)
         {
             context.AddFieldCheckBox(BestmixToken.Field_SplitCategory, x => x.SplitCategory, isEditable, OnSplitCategoryEdited, isEditable, OnCategorySplitHeaderChanged)
-                .WithDecorator(x => x.DecoratingListOfIngredients(nameof(ListOfIngredientDetailRow.SplitCategory)))
+                .WithDecorator(x => DeclarationViewModelHelper.DecoratingListOfIngredients(x, nameof(ListOfIngredientDetailRow.SplitCategory)))
                 .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.DisableSplitCategory)
                 .WithContextMenuItems(GenerateContextMenuItems(nameof(ListOfIngredientDetailRow.SplitCategory), () => IsRestoreSettingSplitCategoryAvailable));
         }
 
         context.AddFieldCheckBox(BestmixToken.Field_Remove, x => x.Remove, isEditable, OnRemoveEdited, isEditable, OnRemoveHeaderChanged)
-            .WithDecorator(x => x.DecoratingListOfIngredients(nameof(ListOfIngredientDetailRow.Remove)))
+            .WithDecorator(x => DeclarationViewModelHelper.DecoratingListOfIngredients(x, nameof(ListOfIngredientDetailRow.Remove)))
             .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.IsReadOnlyChild)
             .WithContextMenuItems(GenerateContextMenuItems(nameof(ListOfIngredientDetailRow.Remove), () => IsRestoreSettingRemoveAvailable));
 
@@ -485,7 +485,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
                     ;
 
                 context.AddFieldCheckBox(BestmixToken.Field_PrintValue, x => x.PrintValue, isEditable, OnPrintValueEdited, isEditable, OnPrintValueHeaderChanged, null)
-                    .WithDecorator(x => x.DecoratingListOfIngredients(nameof(ListOfIngredientDetailRow.PrintValue)))
+                    .WithDecorator(x => DeclarationViewModelHelper.DecoratingListOfIngredients(x, nameof(ListOfIngredientDetailRow.PrintValue)))
                     .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.IsDisabled)
                     .WithContextMenuItems(GenerateContextMenuItems(nameof(ListOfIngredientDetailRow.PrintValue), () => IsRestoreSettingPrintValueAvailable))
                     .WithBand(_rehydratedGridBand);
@@ -771,7 +771,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
         double? minimumNonWater = currentRow.VisualNonWaterMinimum;
         double? maximumNonWater = currentRow.VisualNonWaterMaximum;
         double? hydratedValue2 = currentRow.NonWaterValue;
-        NorrorelGridCellDecoration decorator = currentRow.RestrictionsDecoratorListOfIngredients(fieldName, totalOfIngredients, hydratedValue2, minimum, maximum, minimumNonWater, maximumNonWater);
+        NorrorelGridCellDecoration decorator = DeclarationViewModelHelper.RestrictionsDecoratorListOfIngredients(currentRow, fieldName, totalOfIngredients, hydratedValue2, minimum, maximum, minimumNonWater, maximumNonWater);
 
         if (fieldName is nameof(ListOfIngredientDetailRow.VisualNonWaterHydratedValue) or "PriorityValue1")
         {

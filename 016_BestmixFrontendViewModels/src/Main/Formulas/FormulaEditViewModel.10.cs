@@ -466,7 +466,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public async Task RefreshInformationOnTopCompositionAndAnalysis(bool rebuildCompositionGrid = false)
         {
-            Entity.FillReferenceNutrientOnTop(FormulaRelatedTemplate);
+            SharedFormulaHelper.FillReferenceNutrientOnTop(Entity, FormulaRelatedTemplate);
 
             // General constraint values are recalculated only for a ration formulated as a
             // concentrate, and before the composition refresh so the refresh shows them.

@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             SnapshotComparisonDialogViewModel dialog = new SnapshotComparisonDialogViewModel(
                 Entity,
                 FormulaCompositionViewModel?.GetNutrientSelectionTableId(),
-                TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(Controller.TranslatedEnumHelper.Token),
+                FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(Controller.TranslatedEnumHelper.Token),
                 FormulaAnalysisControl?.SelectedNutrientTypeValues,
                 FormulaAnalysisControl?.GetNutrientIdsWithValueTypeByHasValue(),
                 FormulaAnalysisControl?.NutrientViewName);
@@ -431,7 +431,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 LastGridThatHadFocus.Focus.Invoke();
                 await ParametricsHelper.ShowOptimizationParametricsWizard(this, Entity, LastGridThatHadFocus, FormulaAnalysisControl.NutrientSelectionTable?.Id,
-                    TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(Controller.TranslatedEnumHelper.Token));
+                    FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(Controller.TranslatedEnumHelper.Token));
             }
         }
 

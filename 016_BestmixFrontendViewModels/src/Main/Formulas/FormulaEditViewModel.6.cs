@@ -194,7 +194,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public async Task InitializeExtraInformation()
         {
             SetPricelistExtraInformationOnTop();
-            Entity.FillReferenceNutrientOnTop(FormulaRelatedTemplate);
+            SharedFormulaHelper.FillReferenceNutrientOnTop(Entity, FormulaRelatedTemplate);
             Entity.FillProductDataOnTop();
             Entity.SetAnimalTypeOnTop();
             Entity.SetVisualPricesOnTopBold();

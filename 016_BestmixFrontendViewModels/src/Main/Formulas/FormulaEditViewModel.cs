@@ -98,6 +98,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// pending.
         /// </summary>
         private Formula _formulaToRestorePreviousSolutionTo;
+        // The entity as last loaded or saved (and its dimension); HasPendingChanges compares against them.
+        private TFormula _pendingChangesCheckpoint;
+        private FormulaDimension _dimensionPendingChangesCheckpoint;
+        private Bestmix.Domain.Dtos.Formulas.FormulaDataForClientResult _formulaDataForClientResult;
+        private Norrorel.Framework.SharedFunctions.ISharedFunctionExecutor _equationExecutor;
+        private Bestmix.Domain.Dtos.Solver.SubOptimal _subOptimal;
+        private bool _inHandleActiveProductMasterChanged;
         private FormulaResultParametersViewModel<TFormula> _resultParametersWindow;
 
         private readonly Func<Task> _onEquationExecuted;

@@ -349,7 +349,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         // null, and a null value is what the clearing handler above deals with.
         int? cellValue = arg.CellValue == null ? null : Convert.ToInt32(arg.CellValue);
 
-        var args = new FormulaSetExternalConstraintValueArg(row.Id, fieldName, row.ExtraConstraintTypeName, null, cellValue, internalConstraintData.constraint, internalConstraintData.restoreToDefault);
+        var args = new FormulaSetExternalConstraintValueArg(row.Id, fieldName, row.ExtraConstraintTypeName, null, cellValue, internalConstraintData.frameworkExternalMaterialConstraint, internalConstraintData.resetOverwrite);
 
         var result = await ExecuteSharedFunction<TFormula>(SharedFunction.FormulaSetExternalConstraintValue, Entity, new FunctionArgument().WithJsonObject(args));
         // The controller is only notified when the shared function reports success.
@@ -622,7 +622,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
             // The cell value is cast straight to double?, so this path expects numeric or null
             // cell values.
             var parms = new FormulaSetExternalConstraintValueArg(row.Id, fieldName, row.ExtraConstraintTypeName, (double?)arg.CellValue,
-                constraint: internalConstraintData.constraint, restoreToDefault: internalConstraintData.restoreToDefault);
+                null, internalConstraintData.frameworkExternalMaterialConstraint, internalConstraintData.resetOverwrite);
             await ExecuteSharedFunction<TFormula>(SharedFunction.FormulaSetExternalConstraintValue, Entity,
                 new FunctionArgument().WithJsonObject(parms));
         }

@@ -462,7 +462,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // The customer is fetched only for a customer-specific ration and only once; a general
             // ration leaves MainCustomer null.
-            if (Entity.CustomerId != DefaultConstants.GENERAL_ENTITY_ID && MainCustomer == null)
+            if (Entity.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID && MainCustomer == null)
             {
                 MainCustomer = await ApiClient.Get<Customer>(Entity.CustomerId);
             }
@@ -478,8 +478,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // Missing settings default to true, so both equations run automatically unless the
             // user switched them off.
-            AutomaticRunEvaluationEquation = VaultService.GetValueForKey(UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>() ?? true;
-            AutomaticRunFinancialEquation = VaultService.GetValueForKey(UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>() ?? true;
+            AutomaticRunEvaluationEquation = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>() ?? true;
+            AutomaticRunFinancialEquation = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>() ?? true;
         }
 
         protected override async Task<IEnumerable<ListProductMaster>> GetProductMasters()
@@ -790,7 +790,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// Customer values are offered only for customer-specific rations; none while no entity is
         /// loaded.
         /// </summary>
-        public bool IsCustomerSpecific => Entity != null && Entity.CustomerId != DefaultConstants.GENERAL_ENTITY_ID;
+        public bool IsCustomerSpecific => Entity != null && Entity.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID;
 
         public override bool HasFunctionCustomerValues => Permissions.HasFunctionPermission(BestmixFunctionPermission.RationFunction_CustomerValues) && IsCustomerSpecific;
 
@@ -934,7 +934,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private async Task ShowLivestockFeedingWizard()
         {
-            await new LivestockFeedingWizardHelper(this).ShowLivestockFeedingWizard(Entity.CustomerId != DefaultConstants.GENERAL_ENTITY_ID ? Entity.CustomerId : null, Entity);
+            await new LivestockFeedingWizardHelper(this).ShowLivestockFeedingWizard(Entity.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID ? Entity.CustomerId : null, Entity);
         }
 
         private async Task MaterialEvaluationWizard()
@@ -1150,7 +1150,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 if (resultPP)
                 {
-                    var closeAfterPP = VaultService.GetValueForKey(UserSettingKey.UserSettingsGeneral_CloseItemAfterPP.Name).FromJson<bool?>();
+                    var closeAfterPP = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_CloseItemAfterPP.Name).FromJson<bool?>();
                     if (closeAfterPP == true)
                     {
                         // A true setting closes the tab straight after a successful run; false or
@@ -1199,7 +1199,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             if (HasLivestockErrorType(uniqueErrors))
             {
                 // The message depends on whether the ration is general or customer-specific.
-                if (Entity.CustomerId != DefaultConstants.GENERAL_ENTITY_ID)
+                if (Entity.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID)
                 {
                     stringBuilder.AppendLine(BestmixToken.MsgBox_RationCustomerCannotUseLivestockStage);
                 }
@@ -1352,7 +1352,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 
                 // For a customer-specific ingredient the customer's own-materials list is updated
                 // with the new id, flagged as save-as-new.
-                if (sharedState.Ingredient.CustomerId != DefaultConstants.GENERAL_ENTITY_ID)
+                if (sharedState.Ingredient.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID)
                 {
                     await ExecuteFunction(ApiFunction.UpdateCustomerOwnMaterials, new FunctionArgument().WithJsonObject(new List<(int ingredientId, bool isSaveAsNew)> {(sharedState.Ingredient.Id, true)}).WithInt(sharedState.Ingredient.CustomerId));
                 }
@@ -1388,8 +1388,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // concentrate both are null and the ration's are used.
             Recipe concentrateRecipe = entity.ConcentrateRecipeId != null ? await ApiClient.Get<Recipe>(entity.ConcentrateRecipeId.Value) : null;
 
-            var savePricesAnalysisSiteSpecific = VaultService.GetValueForKey(UserSettingKey.UserSettingsIngredient_SaveAnalysisSiteSpecific.Name).FromJson<bool?>() ?? false;
-            var savePricesSiteSpecific = VaultService.GetValueForKey(UserSettingKey.UserSettingsIngredient_SavePricesSiteSpecific.Name).FromJson<bool?>() ?? false;
+            var savePricesAnalysisSiteSpecific = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_SaveAnalysisSiteSpecific.Name).FromJson<bool?>() ?? false;
+            var savePricesSiteSpecific = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_SavePricesSiteSpecific.Name).FromJson<bool?>() ?? false;
 
             var concentrateSite = concentrateRecipe?.Site;            
             var concentrateCustomer = concentrateRecipe?.HasCustomer == true ? concentrateRecipe.Customer : null;
@@ -1464,12 +1464,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 int customerId = -1;
                 if (isCustomerSpecific)
                 {
-                    if (Entity.CustomerId != DefaultConstants.GENERAL_ENTITY_ID)
+                    if (Entity.CustomerId != Norrorel.Framework.Constants.SYSTEM_ID)
                     {
                         customerId = Entity.CustomerId;
                         isCustomerReadonly = false;
                     }
-                    else if (Wds.CustomerId > DefaultConstants.GENERAL_ENTITY_ID)
+                    else if (Wds.CustomerId > Norrorel.Framework.Constants.SYSTEM_ID)
                     {
                         customerId = Wds.CustomerId;
                     }
@@ -1553,9 +1553,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             var customerFilter = new NorrorelFilter<ListCustomer>();
 
-            if (rationCustomerId != DefaultConstants.GENERAL_ENTITY_ID)
+            if (rationCustomerId != Norrorel.Framework.Constants.SYSTEM_ID)
             {
-                var customerIds = new List<int> { DefaultConstants.GENERAL_ENTITY_ID, rationCustomerId };
+                var customerIds = new List<int> { Norrorel.Framework.Constants.SYSTEM_ID, rationCustomerId };
                 customerFilter = new NorrorelFilter<ListCustomer>(x => x.Id, customerIds, false);
             }
 

@@ -10,6 +10,7 @@ using Bestmix.Domain.Dtos.AuditTrail.Records.Recipe;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.TranslateTokens;
 using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 
@@ -21,12 +22,12 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 
 		// A record created as a copy, or updated into a new recipe, is described as a copy before
 		// the plain "created" check, so it never reads as a fresh creation.
-		if (auditRecord.ChangeType == AuditRecordChangeType.UpdatedNew || auditRecord.ChangeType == AuditRecordChangeType.CreatedCopy)
+		if (auditRecord.ChangeType == AuditRecordChangeType.ModifiedByCopy || auditRecord.ChangeType == AuditRecordChangeType.CreatedAsCopy)
 		{
 			return BestmixToken.UiLabel_AuditTrailUserCopiedRecipe.WithParams(userName);
 		}
 
-		if (auditRecord.ChangeType == AuditRecordChangeType.Created)
+		if (auditRecord.ChangeType == AuditRecordChangeType.CreatedAsNew)
 		{
 			return BestmixToken.UiLabel_AuditTrailUserCreatedRecipe.WithParams(userName);
 		}

@@ -42,6 +42,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
 	public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSaveAs
 	{
+		private bool bpfm;
+
+		private bool bpfn;
+
 		private bool IsCompareRecipeShown
 		{
 			get
@@ -80,15 +84,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 		{
 			get
 			{
-				return this.bpfo;
+				return this._compareRecipeDialogViewModel;
 			}
 			set
 			{
-				if (global::System.Object.Equals(this.bpfo, (object?)value))
+				if (global::System.Object.Equals(this._compareRecipeDialogViewModel, (object?)value))
 				{
 					return;
 				}
-				this.bpfo = value;
+				this._compareRecipeDialogViewModel = value;
 				this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(CompareRecipeDialog)));
 			}
 		}

@@ -238,9 +238,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// Compare and deviation report are unavailable in Formula, Project, ManageSubRecipe and
         /// Copy contexts even with the function permission.
         /// </summary>
-        private bool ShowCompareRecipe => HasFunctionCompareRecipe && !FormulaOpenedFrom.IsOneOf(FormulaOpenedFrom.Formula, FormulaOpenedFrom.Project, FormulaOpenedFrom.ManageSubRecipe, FormulaOpenedFrom.Copy);
+        private bool ShowCompareRecipe => HasFunctionCompareRecipe && !FormulaOpenedFrom.IsIn(FormulaOpenedFrom.Formula, FormulaOpenedFrom.Project, FormulaOpenedFrom.ManageSubRecipe, FormulaOpenedFrom.Copy);
 
-        private bool ShowDeviationReport => HasFunctionDeviationReport && !FormulaOpenedFrom.IsOneOf(FormulaOpenedFrom.Formula, FormulaOpenedFrom.Project, FormulaOpenedFrom.ManageSubRecipe, FormulaOpenedFrom.Copy);
+        private bool ShowDeviationReport => HasFunctionDeviationReport && !FormulaOpenedFrom.IsIn(FormulaOpenedFrom.Formula, FormulaOpenedFrom.Project, FormulaOpenedFrom.ManageSubRecipe, FormulaOpenedFrom.Copy);
 
         public SelectFromComboFormContext RecipeStatusComboFormContext
         {

@@ -479,7 +479,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 	public async Task SetInclusionRate(double? arg)
 	{
 		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
-		await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetInclusionRate, base.Entity, new FunctionArgument().WithNullableDouble(arg));
+		await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetInclusionRate, base.Entity, new FunctionArgument().WithDouble(arg));
 	}
 
 	private Task SetVisualFeedingRate(BestmixFormulaFeedingRateType type, double? value)
@@ -496,7 +496,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 		// The server result carries the executed formula function. It is replayed in the edit view
 		// model before the analysis and composition are refreshed.
-		INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationMethod, base.Entity, new FormulaSetEvaporationMethodArg(evaporationMethod.Name, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true))).Result;
+		FunctionArgument result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationMethod, base.Entity, new FormulaSetEvaporationMethodArg(evaporationMethod.Name, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true))).Result;
 		ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 		await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 		await base.FormulaEditViewModel.InitializeExtraInformation();
@@ -515,7 +515,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		{
 			bool automaticRunEvaluationEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticEvaluationEquation.Name : UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 			bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
-			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporation, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
+			FunctionArgument result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporation, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
 			ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();
@@ -533,7 +533,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		{
 			bool automaticRunEvaluationEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticEvaluationEquation.Name : UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
 			bool automaticRunFinancialEquation = base.UserSettingsService.Data.GetValueForKey((base.Entity != null) ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>().GetValueOrDefault(defaultValue: true);
-			INorrorelCustomFunctionResult result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationTill, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
+			FunctionArgument result = (await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetEvaporationTill, base.Entity, new FormulaSetEvaporationArg(arg, automaticRunEvaluationEquation, automaticRunFinancialEquation, calculate: true, setEntityEvaporation: true))).Result;
 			ExecutedFormulaFunctionResult btfsResult = result.Json.FromJson<ExecutedFormulaFunctionResult>();
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();

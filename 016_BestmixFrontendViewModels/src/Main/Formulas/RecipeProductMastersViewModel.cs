@@ -299,11 +299,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var buttons = new NorrorelMenuItemCollection();
             buttons.Add(new NorrorelMenuButton(BestmixToken.Button_MoveUp,
                                             BestmixImage.Up,
-                                            CommandBuilder.Create(MoveLibraryUp, () => _isEnabled && (ProductMastersGridContext?.SelectedItems).IsAdjacent()),
+                                            CommandBuilder.Create(MoveLibraryUp, () => _isEnabled && MoveItemsHelper.IsAdjacent(ProductMastersGridContext?.SelectedItems)),
                                             () => true));
             buttons.Add(new NorrorelMenuButton(BestmixToken.Button_MoveDown,
                                             BestmixImage.Down,
-                                            CommandBuilder.Create(MoveLibraryDown, () => _isEnabled && (ProductMastersGridContext?.SelectedItems).IsAdjacent()),
+                                            CommandBuilder.Create(MoveLibraryDown, () => _isEnabled && MoveItemsHelper.IsAdjacent(ProductMastersGridContext?.SelectedItems)),
                                             () => true));
             ProductMastersButtons = buttons;
         }
@@ -476,7 +476,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private void MoveLibraryUp()
         {
             var objectsToBeMoved = ProductMastersGridContext?.SelectedItems;
-            if (objectsToBeMoved is null || !objectsToBeMoved.IsAdjacent())
+            if (objectsToBeMoved is null || !MoveItemsHelper.IsAdjacent(objectsToBeMoved))
                 return;
 
             // Sequences start at 0. Example: the selected rows are at 3 and 4, so swapSequence is
@@ -498,7 +498,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private void MoveLibraryDown()
         {
             var objectsToBeMoved = ProductMastersGridContext?.SelectedItems;
-            if (objectsToBeMoved is null || !objectsToBeMoved.IsAdjacent())
+            if (objectsToBeMoved is null || !MoveItemsHelper.IsAdjacent(objectsToBeMoved))
                 return;
 
             // Example: the selected rows are at 1 and 2, so swapSequence is 3. The row at 3 goes

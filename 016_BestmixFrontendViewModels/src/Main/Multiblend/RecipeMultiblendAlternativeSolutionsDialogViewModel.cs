@@ -249,11 +249,11 @@ public class RecipeMultiblendAlternativeSolutionsDialogViewModel : DialogViewMod
         // each column reads its value by position.
         ctx.AddFieldVariableType(
                 name: $"Bin{index + 1}_Id{constraintId}",
-                displayToken: BestmixToken.Field_Allocation.WithParams(index + 1),
-                getValue: x => x.BinAllocationValues[index].Value,
-                getDataType: x => x.BinAllocationValues[index].DataType,
-                decimals: 0,
-                isVisible: true)
+                headerToken: BestmixToken.Field_Allocation.WithParams(index + 1),
+                fieldBindingPath: x => x.BinAllocationValues[index].Value,
+                typeBindingPath: x => x.BinAllocationValues[index].DataType,
+                listValuesBindingPath: null,
+                numberOfDecimalsBindingPath: x => 0)
             .WithIsEditable(false)
             .WithIsSortable(false);
     }

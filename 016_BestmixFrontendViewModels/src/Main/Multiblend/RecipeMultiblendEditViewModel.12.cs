@@ -94,7 +94,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // customer.
         var baseAndSpecificCustomerFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListIngredientPricelist>(Entity, true);
         var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListIngredientPricelist>(sharedState, ConfigurationObjectIndex.Object1, 
-            EntityPermission.Read, true, dataFilter:baseAndSpecificCustomerFilter);
+            EntityPermission.Read, true, filter:baseAndSpecificCustomerFilter);
 
         var previewControlViewModel = new SpreadsheetControlViewModel<SharedMultiblendPricesReport>(sharedState);
 
@@ -211,11 +211,11 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         var formulaFilter = new NorrorelFilter<ListReportDefinition>(x => x.HasReadPermission, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.Equal, true);
         var configurationSettingsPageViewModel = new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings);
         var selectWithListViewModel = new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Object1, 
-            EntityPermission.Read, true, multiblendRecipes, null, null, null, true, false, null, null, false, false, null, selectGridOptions:new SelectGridOptions()
+            EntityPermission.Read, true, multiblendRecipes, null, null, null, true, false, null, null, false, false, null, gridOptions:new SelectGridOptions()
             .WithExcludeHeaders(BestmixToken.Field_Forecast), ReportWizardHelper<Recipe, ListRecipe>.ExecuteCustomValidationForStatus);
         
         var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListReportDefinition>(sharedState, ConfigurationObjectIndex.Object0,
-            EntityPermission.Read, false, reportDefinitions, formulaFilter, canEdit: true, selectGridOptions:new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders());
+            EntityPermission.Read, false, reportDefinitions, formulaFilter, gridOptions:new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders());
 
         var recipeMultiblendReportPreview = new RecipeItemReportPreviewViewModel(itemReportHelper, _viewModelHelper, sharedState);
 
@@ -275,7 +275,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
             // Without a selected nutrient table the comparison cannot run. For an optimization
             // this blocks the run; for other reasons the previous solution is simply not kept.
-            if(activeNst == null && previousSolutionReason == PreviousSolutionReason.Optimize)
+            if(activeNst == null && previousSolutionReason == PreviousSolutionReason.Optimization)
             {
                 var declarationNstNotSet = BestmixToken.MsgBox_KeepPreviousSolutionOptimizeNotPossibleNoNST;
                 DialogProvider.ShowMessageBox(this, declarationNstNotSet, BestmixToken.MsgBox_KeepPreviousSolutionOptimizeTitle,  MsgBoxButton.OK, MsgBoxImage.Exclamation);

@@ -28,44 +28,44 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 	/// a relaxed mode and re-runs until a result is accepted or the dialog is cancelled. Returns
 	/// quietly when a function right or a dimension selection is missing.
 	/// </summary>
-	private async Task OptimizeAsync(OptimizationType optimizationType)
+	private async Task Optimize(OptimizationType optimizationType)
 	{
-		if (!base.HasFunctionOptimize)
+		if (!HasFunctionOptimize)
 		{
 			return;
 		}
-		if (optimizationType.IsRoot() && !base.HasFunctionRootOptimization)
+		if (optimizationType.IsRoot() && !HasFunctionRootOptimization)
 		{
 			return;
 		}
-		if (optimizationType.IsCostConstraints() && !base.HasFunctionOptimizeWithCostConstraints)
+		if (optimizationType.IsCostConstraints() && !HasFunctionOptimizeWithCostConstraints)
 		{
 			return;
 		}
-		if (base.IsMultiDimensionType && base.Entity.DimensionSelections.IsNullOrEmpty())
+		if (IsMultiDimensionType && base.Entity.DimensionSelections.IsNullOrEmpty())
 		{
 			return;
 		}
 		if (!HasDimensionsReadPermission)
 		{
-			ViewModelBase.DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_DimensionBlockedBySecurity);
+			DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_DimensionBlockedBySecurity);
 			return;
 		}
 		// Stops before touching progress state when the user declines to give up the previous
 		// solution.
-		if (!(await KeepPreviousSolution()))
+		if (!(await KeepPreviousSolution(PreviousSolutionReason.Optimization)))
 		{
 			return;
 		}
-		base.ShowOptimizeProgress = base.CanShowOptimizeProgress;
-		base.OptimizeProgressPercentage = 0.0;
+		ShowOptimizeProgress = CanShowOptimizeProgress;
+		OptimizeProgressPercentage = 0.0;
 		bool cancelled = false;
 		bool isOptimal = false;
 		bool isBinOptimization = false;
 		bool isBlendOptimization = false;
 		bool canIgnorePriorityRule = false;
 		double? singleblendObjectiveValue = null;
-		RecipeMultiblendOptimizeArg optimizeArg = MultiblendSolverHelper.GetRecipeMultiblendOptimizeArg(_applicationSettings.SingleblendLinearSolverName, base.Entity.IsBatchProject, optimizationType, SolverHelper.GetSolverOptions(base.Entity, base._viewModelHelper.ProjectTemplate, _applicationSettings));
+		RecipeMultiblendOptimizeArg optimizeArg = MultiblendSolverHelper.GetRecipeMultiblendOptimizeArg(_applicationSettings.SingleblendLinearSolverName, base.Entity.IsBatchProject, optimizationType, SolverHelper.GetSolverOptions(base.Entity, _viewModelHelper.ProjectTemplate, _applicationSettings));
 		FunctionResponse response = null;
 		RecipeMultiblendOptimizationResult functionResult = null;
 		// Every exit inside this block, including the early return after PrepareOptimize, disposes
@@ -90,9 +90,9 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 				// The pending free-model schedule is aborted for the whole solver call and then
 				// scheduled again. This keeps the model from being freed while the solver uses the
 				// shared state.
-				base._viewModelHelper.AbortScheduleFreeModel();
-				response = await base._viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendOptimize, optimizeArg);
-				base._viewModelHelper.ScheduleFreeModel();
+				_viewModelHelper.AbortScheduleFreeModel();
+				response = await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendOptimize, optimizeArg);
+				_viewModelHelper.ScheduleFreeModel();
 				if (response.Success)
 				{
 					functionResult = response.Result.Json.FromJson<RecipeMultiblendOptimizationResult>();
@@ -100,7 +100,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 					// stays true for the later one-by-one message.
 					isBlendOptimization = isBlendOptimization || (functionResult?.IsBlendOptimization ?? false);
 					isBinOptimization = functionResult?.IsBinOptimization ?? false;
-					canIgnorePriorityRule = (base._viewModelHelper.ApplyStock || base._viewModelHelper.ApplyContractStock) && base.Entity.UsePriorityRule;
+					canIgnorePriorityRule = (_viewModelHelper.ApplyStock || _viewModelHelper.ApplyContractStock) && base.Entity.UsePriorityRule;
 					// The infeasible dialog appears only for a global failure in a normal, non
 					// one-by-one run. A one-by-one pass, formula errors or a sub-optimal result
 					// end the loop with that result.
@@ -115,7 +115,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 						// A clean FreeModelAfterSolverError status leads to the plain infeasible
 						// message with both relaxations allowed. Only a dirty status falls through
 						// to the more specific cases below.
-						if (!base._viewModelHelper.ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.FreeModelAfterSolverError))
+						if (!_viewModelHelper.ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.FreeModelAfterSolverError))
 						{
 							tokenToTranslate = BestmixToken.ErrMsg_Multiblend_OptimizeInfeasible;
 							isOneByOneAllowed = isSubOptimalAllowed = true;
@@ -144,7 +144,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 						// again. This stops the same relaxation from being repeated.
 						isSubOptimalAllowed &= !subOptimal;
 						RecipeMultiblendOptimizationInfeasibleDialogViewModel dialog = new RecipeMultiblendOptimizationInfeasibleDialogViewModel(BestmixToken.ErrMsg_NoFeasibleSolution, tokenToTranslate, hasError, hasWarning, hasFatalError, isOneByOneAllowed, isSubOptimalAllowed, isBinOptimization, canIgnorePriorityRule);
-						cancelled = !(await ViewModelBase.DialogProvider.ShowDialog(dialog, this));
+						cancelled = !(await DialogProvider.ShowDialog(dialog, this));
 						if (!cancelled)
 						{
 							// All relaxations are reset first. A confirmed dialog without any
@@ -185,23 +185,23 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 					{
 						message = new TokenWithParameters(BestmixToken.MsgBox_OptimizeSingleblendOneByOneNoResults).WithParameter(message.ToTranslateToken().TokenTranslatedValue);
 					}
-					ViewModelBase.DialogProvider.ShowMessageBox(this, message);
+					DialogProvider.ShowMessageBox(this, message);
 				}
 			}
 			if (functionResult?.FormulaErrors?.Any() == true)
 			{
 				FormulaMessagesDialogViewModel messagesDlg = new FormulaMessagesDialogViewModel(functionResult.FormulaErrors, BestmixToken.Optimization_Messages, UserSettingKey.Multiblend_OptimizeResult_GridControl, BestmixImage.Optimize);
-				await ViewModelBase.DialogProvider.ShowDialog(messagesDlg, this);
+				await DialogProvider.ShowDialog(messagesDlg, this);
 			}
 			// A result is accepted as a solution when it has no formula errors and either no
 			// global message or one of the three non-fatal tokens. Only then is the phase cleared
 			// and are recipe compositions marked as changed.
 			if (response.Success && functionResult != null && !functionResult.FormulaErrors.Any() && (functionResult.GlobalResult == null || (functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSubOptimal.Name || functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSingleblend.Name || functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSingleblendInfeasible2.Name)))
 			{
-				base._viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Optimized);
+				_viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Optimized);
 				(await _viewModelHelper.GetMainFormulas()).Where((FormulaData x) => x.IsRecipe).ForEach(delegate(FormulaData x)
 				{
-					base._viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(x.Model.Id, FormulaChanges.Composition);
+					_viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(x.Model.Id, FormulaChanges.Composition);
 				});
 				// The run counts as optimal only when there is no global message at all.
 				// Sub-optimal and single-blend results are applied, but they do not open the
@@ -212,29 +212,29 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 			if (functionResult?.FormulaWarnings?.Any() == true)
 			{
 				FormulaMessagesDialogViewModel messagesDlg2 = new FormulaMessagesDialogViewModel(functionResult.FormulaWarnings, BestmixToken.Optimization_Messages, UserSettingKey.Multiblend_OptimizeResult_GridControl, BestmixImage.Optimize);
-				await ViewModelBase.DialogProvider.ShowDialog(messagesDlg2, this);
+				await DialogProvider.ShowDialog(messagesDlg2, this);
 			}
 			if (isOptimal && isBinOptimization && base.Entity.ShowAlternativeSolutions)
 			{
-				base._viewModelHelper.AbortScheduleFreeModel();
-				FunctionResponse alternativeSolutionResponse = await base._viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendGetMaterialAlternatvieSolutionItems, null);
+				_viewModelHelper.AbortScheduleFreeModel();
+				FunctionResponse alternativeSolutionResponse = await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendGetMaterialAlternatvieSolutionItems, null);
 				RecipeMultiblendAlternativeSolutionsResult alternativeSolutionResult = alternativeSolutionResponse.Result.Json.FromJson<RecipeMultiblendAlternativeSolutionsResult>();
 				if (alternativeSolutionResult != null)
 				{
-					RecipeMultiblendAlternativeSolutionsDialogViewModel alternativeSolutionDlg = new RecipeMultiblendAlternativeSolutionsDialogViewModel(singleblendObjectiveValue, alternativeSolutionResult, SitesForFilter.ToList(), DimensionsForFilter.ToList(), base.SelectedSiteForFilter.Id, base.SelectedDimensionForFilter?.Id, this._viewModelHelper, base._viewModelHelper.GetOrCreateUserTemplateKey(UserSettingKey.Multiblend_Materials_BinAllocations_AlternativeSolutions_MaterialsGrid), base._viewModelHelper.GetOrCreateUserTemplateKey(UserSettingKey.Multiblend_Materials_BinAllocations_AlternativeSolutions_LayoutControl));
+					RecipeMultiblendAlternativeSolutionsDialogViewModel alternativeSolutionDlg = new RecipeMultiblendAlternativeSolutionsDialogViewModel(singleblendObjectiveValue, alternativeSolutionResult, SitesForFilter.ToList(), DimensionsForFilter.ToList(), SelectedSiteForFilter.Id, SelectedDimensionForFilter?.Id, this._viewModelHelper, _viewModelHelper.GetOrCreateUserTemplateKey(UserSettingKey.Multiblend_Materials_BinAllocations_AlternativeSolutions_MaterialsGrid), _viewModelHelper.GetOrCreateUserTemplateKey(UserSettingKey.Multiblend_Materials_BinAllocations_AlternativeSolutions_LayoutControl));
 					// Cancelling the alternatives dialog forces a solver status rebuild and skips
 					// the clearing and refresh steps below. Confirming it clears the solver model.
-					if (!(await ViewModelBase.DialogProvider.ShowDialog(alternativeSolutionDlg, this)))
+					if (!(await DialogProvider.ShowDialog(alternativeSolutionDlg, this)))
 					{
-						base._viewModelHelper.EnsureSolverStatusRebuild();
+						_viewModelHelper.EnsureSolverStatusRebuild();
 						return;
 					}
 				}
-				base._viewModelHelper.ClearSolverModel();
+				_viewModelHelper.ClearSolverModel();
 			}
 			// This is reached for every run that was not cancelled, including failed ones, so the
 			// single-blend recipe list is cleared before the result is refreshed.
-			base._viewModelHelper.RecipeIdsOptimizedAsSingleblend.Clear();
+			_viewModelHelper.RecipeIdsOptimizedAsSingleblend.Clear();
 			await OnAfterSolutionChanged();
 		}
 	}

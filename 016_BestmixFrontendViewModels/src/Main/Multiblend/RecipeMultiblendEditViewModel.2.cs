@@ -127,57 +127,57 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // template marks the tab visible. A template that is not a FormulaProjectTemplate, or
             // one without template or tab settings, reaches "?? false" and hides the tab.
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_Parameters, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Parameters.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsFormulasVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_Recipes, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Recipes.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsMaterialsVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_Materials, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Materials.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsConsolidatedMaterialsVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_ConsolidatedMaterials, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.ConsolidatedMaterials.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsNutrientsVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_Nutrients, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Nutrients.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsExtraConstraintsVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_ConsolidatedExternalConstraints, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.ConsolidatedExternalConstraints.Name) ??
-                   false;
+                   false);
         }
 
         public bool IsParametersOverviewVisible
         {
             get => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeMultiblendEdit_Tab_Overview, false) &&
-                   (_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
+                   ((_viewModelHelper.ProjectTemplate as FormulaProjectTemplate)?.TemplateSettings?.TabSettings?.IsTabVisible(
                        Bestmix.Domain.NorrorelEnums.TabKeys.FormulaProjectTabKey.Overview.Name) ??
-                   false;
+                   false);
         }
         private IRelatedData asgt;
         public IRelatedData RelatedData

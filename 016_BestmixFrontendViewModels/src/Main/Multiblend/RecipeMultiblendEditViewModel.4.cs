@@ -277,7 +277,7 @@ public sealed partial class RecipeMultiblendEditViewModel
     /// is always reset, and the formulas tab is told about the change even when setModifiedStatus
     /// is false.
     /// </summary>
-    public void SetMainFormulaChanged(NorrorelTypedId formulaTypedId, bool setModifiedStatus, bool forceRebuild)
+    public void SetMainFormulaChanged(NorrorelTypedId formulaTypedId, bool setModifiedStatus = true, bool forceRebuild = true)
     {
         // No matter what we need to have a rebuild now if required.
         if (forceRebuild)

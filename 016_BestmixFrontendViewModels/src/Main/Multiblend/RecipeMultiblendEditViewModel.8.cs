@@ -47,10 +47,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         private MultiblendLockMode DetermineEntityLockMode()
         {          
             if (IsViewMode)
-                return MultiblendLockMode.ReadOnly;
+                return MultiblendLockMode.NoLocks;
             if (Entity.OnlySaveDimensionChanges)
-                return MultiblendLockMode.LimitedToDimension;
-            return MultiblendLockMode.Full;
+                return MultiblendLockMode.DimensionOnly;
+            return MultiblendLockMode.RecipeAndDimension;
         }
 
         private async Task ShowInitialTab()

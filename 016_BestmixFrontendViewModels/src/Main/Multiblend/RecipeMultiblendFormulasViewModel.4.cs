@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
             var changedRows = new List<RecipeMultiblendRecipeOverviewRow> { row };
 
-            await _viewModelHelper.KeepPreviousSolution(PreviousSolutionReason.MinimumForecast);
+            await _viewModelHelper.KeepPreviousSolution(PreviousSolutionReason.Forecast);
 
             await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendSetRecipeForecasts,
                 new FunctionArgument().WithJsonObject(changedRows));
@@ -129,7 +129,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                             _viewModelHelper.OnRemoveSnapshots();
                         }
 
-                        await _viewModelHelper.KeepPreviousSolution(PreviousSolutionReason.MinimumForecast);
+                        await _viewModelHelper.KeepPreviousSolution(PreviousSolutionReason.Forecast);
 
                         var changedRows = rowsToChange.ToList();
 

@@ -90,7 +90,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 			}
 			else
 			{
-				changedRecipe = await _viewModelHelper.ShowEditDialog(this, FormulasContext, FormulaOpenedFrom.BestmixSubRecipesTreeView, getDataForEditRecipeResult.InitializedRecipe, getDataForEditRecipeResult.RecipeTemplate, previousVersionRecipeIds, null);
+				changedRecipe = await _viewModelHelper.ShowEditDialog(this, FormulasContext, FormulaOpenedFrom.Multiblend_SubRecipe, getDataForEditRecipeResult.InitializedRecipe, getDataForEditRecipeResult.RecipeTemplate, previousVersionRecipeIds, null);
 			}
 
 			if (changedRecipe is not null)
@@ -107,7 +107,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 					mainRecipeRow = Formulas.First(row => row.FormulaTypedId == mainRecipeTypedId);
 					// All change kinds are flagged, since a sub-recipe edit can affect analysis,
 					// composition, cost and values of each main recipe.
-					ParentViewModel.UpdateFormulaChanges(mainRecipeRow.Id, formulaChanges: FormulaChanges.Analysis | FormulaChanges.Composition | FormulaChanges.Cost | FormulaChanges.Values);
+					ParentViewModel.UpdateFormulaChanges(mainRecipeRow.Id, true, formulaChanges: FormulaChanges.Analysis | FormulaChanges.Composition | FormulaChanges.Cost | FormulaChanges.Values);
 					await ParentViewModel.OnAfterFormulaEdited(mainRecipeRow.FormulaTypedId);
 					// The status is set after the parent's post-edit handling, so it ends as
 					// Modified.

@@ -314,8 +314,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                                                                            (FormulaProjectParametersRow x) => x.ParameterValues[parameterIndex].Parameter.DataType,
                                                                            (FormulaProjectParametersRow x) => x.ParameterValues[parameterIndex].Parameter.ListValues,
                                                                            (FormulaProjectParametersRow x) => x.ParameterValues[parameterIndex].Parameter.NumberOfDecimals,
-                                                                           onCellValueChanged:  _ => OverviewController.OnOverviewParameterEdited(_, parameterIndex),
-                                                                           gridLayoutTemplateUser: gridLayoutTemplateUserSetting, lookupTemplateUser: lookupTemplateUserSetting);
+                                                                           onGridCellUserEdited:  _ => OverviewController.OnOverviewParameterEdited(_, parameterIndex),
+                                                                           settingForListValuesGrid: gridLayoutTemplateUserSetting, settingForListValuesLookup: lookupTemplateUserSetting);
 
                 // Sorting and moving are switched off so the column order follows
                 // OverviewParameterIds and the row order follows the recipe order that

@@ -348,10 +348,10 @@ public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Doma
 
         var appSettings = new ApplicationSettings(Norrorel.Framework.Frontend.ViewModels.Base.ViewModelBase.ApplicationServices.ClientContext);
             
-        gridContext.AddFieldLabel(NorrorelToken.Field_Code, x => x.Code);
-        gridContext.AddFieldLabel(NorrorelToken.Field_Description, x => x.Description);
-        gridContext.AddFieldLabel(NorrorelToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
-        gridContext.AddFieldLabel(NorrorelToken.Field_Folder, x => x.Folder);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
+        gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder);
         // The status column is added only when statuses are enabled in the application settings.
         if (appSettings.UseStatuses)
         {
@@ -364,7 +364,7 @@ public class StocklistStockControlViewModel : EditViewModelPartBase<Bestmix.Doma
         gridContext.GridBands = new();
 
         //Add empty band
-        var emptyBand = new NorrorelGridBand(NorrorelToken.NullToken) { AllowMoving = false };
+        var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
         gridContext.GridFields.ForEach(x => x.Band = emptyBand);
         gridContext.GridBands.Add(emptyBand);
         

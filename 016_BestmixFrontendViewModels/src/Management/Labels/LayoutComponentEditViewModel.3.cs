@@ -48,7 +48,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         // Validate rounding factor settings before allowing any action (save / navigate / close)
         if (IsCompositionLayoutComponent && LayoutSettingsComposition.HasRoundingFactorErrors())
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SaveValueSettingsNotPossible, NorrorelToken.MsgBox_SaveFailedTitle, MsgBoxButton.OK, MsgBoxImage.Warning, false, false, MsgBoxResult.Yes);
+            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SaveValueSettingsNotPossible, NorrorelTranslateToken.MsgBox_SaveFailedTitle, MsgBoxButton.OK, MsgBoxImage.Warning, false, false, MsgBoxResult.Yes);
             return false;
         }
         
@@ -401,7 +401,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         }
         catch (NorrorelException e) when (e.Code == NorrorelExceptionCode.SelfReferencingLoopError)
         {
-            DialogProvider.ShowMessageBox(null, BestmixToken.MsgBox_SelfReferencingLoopForLabelsDetected.WithParams(e.ExtraInfo), NorrorelToken.MsgBox_SelfReferencingLoopDetectedTitle, MsgBoxButton.OK, MsgBoxImage.Warning);
+            DialogProvider.ShowMessageBox(null, BestmixToken.MsgBox_SelfReferencingLoopForLabelsDetected.WithParams(e.ExtraInfo), NorrorelTranslateToken.MsgBox_SelfReferencingLoopDetectedTitle, MsgBoxButton.OK, MsgBoxImage.Warning);
         }
     }
 

@@ -17,7 +17,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
             Context.AddDefaultFolderField();
             // The type column binds to DomainSubType but is renamed to the translated-value
             // property, so the grid shows the translated text instead of the raw subtype.
-            Context.AddFieldLabel(NorrorelTranslateToken.Field_Type, nameof(OverviewLayoutComponent.DomainSubType)).WithName(nameof(OverviewLayoutComponent.DomainSubTypeTranslateTokenTokenTranslatedValue));
+            Context.AddFieldLabel(NorrorelTranslateToken.Field_Type, nameof(OverviewLayoutComponent.DomainSubType)).WithName("DomainSubTypeTranslateTokenTokenTranslatedValue");
             Context.AddDefaultModifiedByField();
             Context.AddDefaultModifiedOnField();
             Context.AddDefaultCreatedByField();

@@ -19,7 +19,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
             Context.AddDefaultDescriptionField();
             // The type column binds to DomainSubType but is named after its translated value so
             // the grid shows translated text.
-            Context.AddFieldLabel(NorrorelTranslateToken.Field_Type, nameof(OverviewLibrary.DomainSubType)).WithName(nameof(OverviewLibrary.DomainSubTypeTranslateTokenTokenTranslatedValue));
+            Context.AddFieldLabel(NorrorelTranslateToken.Field_Type, nameof(OverviewLibrary.DomainSubType)).WithName("DomainSubTypeTranslateTokenTokenTranslatedValue");
             Context.AddFieldLabel(BestmixToken.Field_ExessCodeText, nameof(OverviewLibrary.CodeText));
             Context.AddDefaultModifiedByField();
             Context.AddDefaultModifiedOnField();

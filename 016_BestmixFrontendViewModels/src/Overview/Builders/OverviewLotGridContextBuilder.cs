@@ -61,15 +61,15 @@ public class OverviewLotGridContextBuilder : OverviewGridContextBuilderBase<Over
         // the column.
         Context.AddFieldNumeric(BestmixToken.Field_AvailableQuantity,
                 nameof(OverviewLot.VisualAvailableQuantity))
-            .WithAlignment();
+            .WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
 
         Context.AddFieldNumeric(BestmixToken.Field_AllocatedQuantity,
                 nameof(OverviewLot.VisualAllocatedQuantity))
-            .WithAlignment();
+            .WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
 
         Context.AddFieldNumeric(BestmixToken.Field_Quantity,
                 nameof(OverviewLot.VisualQuantity))
-            .WithAlignment();
+            .WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);
 
         #region Statuses
 

@@ -58,7 +58,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
 
             // The column is named after the text property, so filtering and sorting use the
             // readable version information.
-            var versionInformationField = Context.AddFieldLabel(NorrorelTranslateToken.Field_VersionInformation, nameof(OverviewProduct.VersionInformation)).WithName(nameof(OverviewProduct.VersionInformationText));
+            var versionInformationField = Context.AddFieldLabel(NorrorelTranslateToken.Field_VersionInformation, nameof(OverviewProduct.VersionInformation)).WithName("VersionInformationText");
             // Valid-from and valid-till are shown in local time.
             Context.AddFieldDate(BestmixToken.Field_ValidFrom, nameof(OverviewProduct.ValidFromLocal));
             Context.AddFieldDate(BestmixToken.Field_ValidTill, nameof(OverviewProduct.ValidTillLocal));
@@ -74,7 +74,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
             
             // Shown with two decimals and right-aligned like the other numbers.
             var inclusionRateField = Context.AddFieldNumeric(BestmixToken.Field_InclusionRate, x => x.InclusionRateForOverview, false, 2);
-            inclusionRateField.Alignment = NorrorelGridFieldAlignment.Far;
+            inclusionRateField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
 
             Context.AddDefaultModifiedByField();
             Context.AddDefaultModifiedOnField();

@@ -29,26 +29,26 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
             var templateField = Context.AddFieldLabel(BestmixToken.Field_Template, nameof(OverviewProductionOrder.ProductionOrderTemplateDescriptionOrNoDescription));
             var poNumberUserField = Context.AddFieldLabel(BestmixToken.Field_PONumber, nameof(OverviewProductionOrder.PONumber));
             // Right-aligned so numbers line up in the column.
-            poNumberUserField.Alignment = NorrorelGridFieldAlignment.Far;
+            poNumberUserField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
             var internalReferenceField = Context.AddFieldLabel(BestmixToken.Field_InternalReference, nameof(OverviewProductionOrder.InternalReference));            
             var productCodeField = Context.AddFieldLabel(BestmixToken.Field_ProductCode, nameof(OverviewProductionOrder.ProductCode));
             var productDescriptionField = Context.AddFieldLabel(BestmixToken.Field_ProductDescription, nameof(OverviewProductionOrder.ProductDescription));
             
             // Product version is right-aligned like the other numeric columns.
             var productVersionField = Context.AddFieldLabel(BestmixToken.Field_ProductVersion, nameof(OverviewProductionOrder.ProductVersion));            
-            productVersionField.Alignment = NorrorelGridFieldAlignment.Far;
+            productVersionField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
 
             // The N2 format shows the quantity with thousands separators and two decimals, for
             // example 12345.6 as 12,345.60 in an English culture.
             var ingoingQuantityField = Context.AddFieldLabel(BestmixToken.Field_IngoingQuantity, nameof(OverviewProductionOrder.VisualIngoingQuantity));
             ingoingQuantityField.FormatSpecifier = "N2";
-            ingoingQuantityField.Alignment = NorrorelGridFieldAlignment.Far;
+            ingoingQuantityField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
 
             // The net quantity uses the same N2 format and alignment as the ingoing quantity, so
             // both columns line up.
             var quantityField = Context.AddFieldLabel(BestmixToken.Field_NetQuantity, nameof(OverviewProductionOrder.VisualQuantity));
             quantityField.FormatSpecifier = "N2";
-            quantityField.Alignment = NorrorelGridFieldAlignment.Far;
+            quantityField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
             
             var productionOrderSiteUserField = Context.AddFieldLabel(BestmixToken.Field_ProductSite, nameof(OverviewProductionOrder.SiteDescriptionOrNoDescription));
             // The customer column exists but is hidden until the user shows it.
@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
             
             // Sequence is right-aligned like the other numeric columns.
             var sequenceField = Context.AddFieldLabel(NorrorelTranslateToken.Field_Sequence, nameof(OverviewProductionOrder.Sequence));
-            sequenceField.Alignment = NorrorelGridFieldAlignment.Far;
+            sequenceField.HorizontalAlignment = NorrorelGridFieldAlignment.Far;
 
             Context.AddDefaultModifiedByField();
             Context.AddDefaultModifiedOnField();

@@ -10,6 +10,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
 using Norrorel.Framework.Frontend.Classes;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {
@@ -28,12 +29,12 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
          // Stays null without application services, so every settings-dependent column below is
          // skipped in that case.
          ApplicationSettings settingsHelper = null;
-         if (ApplicationServices != null)
+         if (ViewModelBase.ApplicationServices != null)
          {
-            settingsHelper = new ApplicationSettings(ApplicationServices.ClientContext);
+            settingsHelper = new ApplicationSettings(ViewModelBase.ApplicationServices.ClientContext);
             // The stored user setting is JSON; a missing key yields null through the
             // null-conditional, leaving the default of 2 in place.
-            int? consumptionDecimalsUser = ApplicationServices.UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name)?.FromJson<int>();
+            int? consumptionDecimalsUser = ViewModelBase.ApplicationServices.UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name)?.FromJson<int>();
             consumptionDecimals = consumptionDecimalsUser ?? consumptionDecimals;
          }
 
@@ -80,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
 
         // Guarded by the same condition that set settingsHelper, so the null-forgiving access
         // below cannot hit null.
-        if (ApplicationServices != null)
+        if (ViewModelBase.ApplicationServices != null)
          {
             if (settingsHelper!.UseArticles)
             {

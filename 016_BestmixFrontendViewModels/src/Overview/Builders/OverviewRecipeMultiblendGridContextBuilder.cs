@@ -3,6 +3,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {

@@ -2,6 +2,7 @@ using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {

@@ -6,6 +6,7 @@ using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Overview.OverviewObjects;
+using NorrorelToken = Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken;
 
 namespace Bestmix.Frontend.ViewModels.Overview.Builders
 {

@@ -35,7 +35,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 				if (string.Equals(code, value, System.StringComparison.Ordinal)) { return; }
 				// The field is assigned before the notice, so a handler that reads Code already
 				// sees the new value.
-				code = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.Code);
+				code = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Code);
 			}
 		}
 		public string Description
@@ -44,7 +44,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(description, value, System.StringComparison.Ordinal)) { return; }
-				description = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.Description);
+				description = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Description);
 			}
 		}
 		public string ExtendedDescription
@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(extendedDescription, value, System.StringComparison.Ordinal)) { return; }
-				extendedDescription = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.ExtendedDescription);
+				extendedDescription = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ExtendedDescription);
 			}
 		}
 		public string FolderDisplayValue
@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(folderDisplayValue, value, System.StringComparison.Ordinal)) { return; }
-				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.FolderDisplayValue);
+				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.FolderDisplayValue);
 			}
 		}
 		/// <summary>
@@ -71,29 +71,29 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 		/// </summary>
 		public string DomainSubType { get => domainSubType; set { 
 				if(string.Equals(domainSubType, value, System.StringComparison.Ordinal)) { return; }
-				domainSubType = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.DomainSubType); 
+				domainSubType = value; this.NotifyOfPropertyChange(OverviewPropertyNames.DomainSubType); 
 			} }
 		public string ModifiedByUserName { get => modifiedByUserName; set { 
 				if(string.Equals(modifiedByUserName, value, System.StringComparison.Ordinal)) { return; }
-				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.ModifiedByUserName); 
+				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedByUserName); 
 			} }
 		public System.DateTime ModifiedOnLocalTime { get => modifiedOnLocalTime; set { 
 				// DateTime.Equals compares ticks only and ignores Kind. A local and a UTC value
 				// with the same ticks therefore count as equal, and no notice is raised.
 				if(System.DateTime.Equals(modifiedOnLocalTime, value)) { return; }
-				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.ModifiedOnLocalTime); 
+				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedOnLocalTime); 
 			} }
 		public string CreatedByUserName { get => createdByUserName; set { 
 				if(string.Equals(createdByUserName, value, System.StringComparison.Ordinal)) { return; }
-				createdByUserName = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.CreatedByUserName); 
+				createdByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedByUserName); 
 			} }
 		public System.DateTime CreatedOnLocalTime { get => createdOnLocalTime; set { 
 				if(System.DateTime.Equals(createdOnLocalTime, value)) { return; }
-				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.CreatedOnLocalTime); 
+				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedOnLocalTime); 
 			} }
 		public string DebugValue { get => debugValue; set { 
 				if(string.Equals(debugValue, value, System.StringComparison.Ordinal)) { return; }
-				debugValue = value; this.NotifyOfPropertyChange(OverviewCommunicationRoute.OverviewPropertyNames.DebugValue); 
+				debugValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.DebugValue); 
 			} }
 		#endregion
 	}

@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 				// An ordinal, case-sensitive guard. A repeated set of the same value raises no
 				// notice.
 				if (string.Equals(code, value, System.StringComparison.Ordinal)) { return; }
-				code = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.Code);
+				code = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Code);
 			}
 		}
 		public string Description
@@ -42,7 +42,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(description, value, System.StringComparison.Ordinal)) { return; }
-				description = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.Description);
+				description = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Description);
 			}
 		}
 		public string ExtendedDescription
@@ -51,7 +51,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(extendedDescription, value, System.StringComparison.Ordinal)) { return; }
-				extendedDescription = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.ExtendedDescription);
+				extendedDescription = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ExtendedDescription);
 			}
 		}
 		public string FolderDisplayValue
@@ -60,13 +60,9 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(folderDisplayValue, value, System.StringComparison.Ordinal)) { return; }
-				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.FolderDisplayValue);
+				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.FolderDisplayValue);
 			}
 		}
-		/// <summary>
-		/// This uses OverviewPropertyNames without the class qualifier, unlike the neighbouring
-		/// setters. Both forms resolve to the same name set.
-		/// </summary>
 		public string ConfigurationComposedType { get => configurationComposedType; set { 
 				if(string.Equals(configurationComposedType, value, System.StringComparison.Ordinal)) { return; }
 				configurationComposedType = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ConfigurationComposedType); 
@@ -81,24 +77,24 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			} }
 		public string ModifiedByUserName { get => modifiedByUserName; set { 
 				if(string.Equals(modifiedByUserName, value, System.StringComparison.Ordinal)) { return; }
-				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.ModifiedByUserName); 
+				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedByUserName); 
 			} }
 		public System.DateTime ModifiedOnLocalTime { get => modifiedOnLocalTime; set { 
 				// DateTime equality ignores Kind and compares ticks only.
 				if(System.DateTime.Equals(modifiedOnLocalTime, value)) { return; }
-				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.ModifiedOnLocalTime); 
+				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedOnLocalTime); 
 			} }
 		public string CreatedByUserName { get => createdByUserName; set { 
 				if(string.Equals(createdByUserName, value, System.StringComparison.Ordinal)) { return; }
-				createdByUserName = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.CreatedByUserName); 
+				createdByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedByUserName); 
 			} }
 		public System.DateTime CreatedOnLocalTime { get => createdOnLocalTime; set { 
 				if(System.DateTime.Equals(createdOnLocalTime, value)) { return; }
-				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.CreatedOnLocalTime); 
+				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedOnLocalTime); 
 			} }
 		public string DebugValue { get => debugValue; set { 
 				if(string.Equals(debugValue, value, System.StringComparison.Ordinal)) { return; }
-				debugValue = value; this.NotifyOfPropertyChange(OverviewConfiguration.OverviewPropertyNames.DebugValue); 
+				debugValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.DebugValue); 
 			} }
 		#endregion
 	}

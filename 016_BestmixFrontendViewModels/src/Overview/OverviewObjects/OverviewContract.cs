@@ -34,7 +34,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(code, value, System.StringComparison.Ordinal)) { return; }
-				code = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.Code);
+				code = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Code);
 			}
 		}
 		public string Description
@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(description, value, System.StringComparison.Ordinal)) { return; }
-				description = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.Description);
+				description = value; this.NotifyOfPropertyChange(OverviewPropertyNames.Description);
 			}
 		}
 		public string ExtendedDescription
@@ -52,7 +52,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(extendedDescription, value, System.StringComparison.Ordinal)) { return; }
-				extendedDescription = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.ExtendedDescription);
+				extendedDescription = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ExtendedDescription);
 			}
 		}
 		public string FolderDisplayValue
@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			set
 			{
 				if (string.Equals(folderDisplayValue, value, System.StringComparison.Ordinal)) { return; }
-				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.FolderDisplayValue);
+				folderDisplayValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.FolderDisplayValue);
 			}
 		}
 		public ListIngredient Ingredient { get => ingredient; set { 
@@ -97,24 +97,24 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			} }
 		public string ModifiedByUserName { get => modifiedByUserName; set { 
 				if(string.Equals(modifiedByUserName, value, System.StringComparison.Ordinal)) { return; }
-				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.ModifiedByUserName); 
+				modifiedByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedByUserName); 
 			} }
 		public System.DateTime ModifiedOnLocalTime { get => modifiedOnLocalTime; set { 
 				// Ticks are compared and Kind is ignored.
 				if(System.DateTime.Equals(modifiedOnLocalTime, value)) { return; }
-				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.ModifiedOnLocalTime); 
+				modifiedOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.ModifiedOnLocalTime); 
 			} }
 		public string CreatedByUserName { get => createdByUserName; set { 
 				if(string.Equals(createdByUserName, value, System.StringComparison.Ordinal)) { return; }
-				createdByUserName = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.CreatedByUserName); 
+				createdByUserName = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedByUserName); 
 			} }
 		public System.DateTime CreatedOnLocalTime { get => createdOnLocalTime; set { 
 				if(System.DateTime.Equals(createdOnLocalTime, value)) { return; }
-				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.CreatedOnLocalTime); 
+				createdOnLocalTime = value; this.NotifyOfPropertyChange(OverviewPropertyNames.CreatedOnLocalTime); 
 			} }
 		public string DebugValue { get => debugValue; set { 
 				if(string.Equals(debugValue, value, System.StringComparison.Ordinal)) { return; }
-				debugValue = value; this.NotifyOfPropertyChange(OverviewContract.OverviewPropertyNames.DebugValue); 
+				debugValue = value; this.NotifyOfPropertyChange(OverviewPropertyNames.DebugValue); 
 			} }
 		#endregion
 	}

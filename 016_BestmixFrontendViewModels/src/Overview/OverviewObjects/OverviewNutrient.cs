@@ -27,8 +27,8 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 		private DateTime _createdOnLocalTime;
 		private string _debugValue;
 
-		public string Code { get => _code; set { if (string.Equals(_code, value, StringComparison.Ordinal)) return; _code = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NamesSystemComplete.Code).ToString()); } }
-		public string Description { get => _description; set { if (string.Equals(_description, value, StringComparison.Ordinal)) return; _description = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NamesSystemComplete.Description).ToString()); } }
+		public string Code { get => _code; set { if (string.Equals(_code, value, StringComparison.Ordinal)) return; _code = value; NotifyPropertyChanged(nameof(Code)); } }
+		public string Description { get => _description; set { if (string.Equals(_description, value, StringComparison.Ordinal)) return; _description = value; NotifyPropertyChanged(nameof(Description)); } }
 		/// <summary>
 		/// The getter returns the stored text passed through
 		/// DescriptionOrNoDescriptionWithoutWhiteSpaces, while the setter compares against the raw
@@ -36,32 +36,28 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 		/// that displayed value back again counts as a change.
 		/// </summary>
 		public string AnalysisMethodDescription
-		{ get => _analysisMethodDescription.DescriptionOrNoDescriptionWithoutWhiteSpaces(); set { if (string.Equals(_analysisMethodDescription, value, StringComparison.Ordinal)) return; _analysisMethodDescription = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.AnalysisMethod__Description).ToString()); } }
-			public string ExtendedDescription { get => _extendedDescription; set { if (string.Equals(_extendedDescription, value, StringComparison.Ordinal)) return; _extendedDescription = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.ExtendedDescription).ToString()); } }
-			/// <summary>
-			/// Folder changes are reported under a NutrientComplete member, while the measure and
-			/// name system rows use a literal name for the same property.
-			/// </summary>
-			public string FolderDisplayValue  { get => _folderDisplayValue; set { if (string.Equals(_folderDisplayValue, value, StringComparison.Ordinal)) return; _folderDisplayValue = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.Folder__DisplayValue).ToString()); } }
-			public string UnitType { get => _unitType; set { if (string.Equals(_unitType, value, StringComparison.Ordinal)) return; _unitType = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.Unit__Type).ToString()); } }
-			public string DomainSubType { get => _domainSubType; set { if (string.Equals(_domainSubType, value, StringComparison.Ordinal)) return; _domainSubType = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.DomainSubType).ToString()); } }
+		{ get => _analysisMethodDescription.DescriptionOrNoDescriptionWithoutWhiteSpaces(); set { if (string.Equals(_analysisMethodDescription, value, StringComparison.Ordinal)) return; _analysisMethodDescription = value; NotifyPropertyChanged(nameof(AnalysisMethodDescription)); } }
+			public string ExtendedDescription { get => _extendedDescription; set { if (string.Equals(_extendedDescription, value, StringComparison.Ordinal)) return; _extendedDescription = value; NotifyPropertyChanged(nameof(ExtendedDescription)); } }
+			public string FolderDisplayValue  { get => _folderDisplayValue; set { if (string.Equals(_folderDisplayValue, value, StringComparison.Ordinal)) return; _folderDisplayValue = value; NotifyPropertyChanged(nameof(FolderDisplayValue)); } }
+			public string UnitType { get => _unitType; set { if (string.Equals(_unitType, value, StringComparison.Ordinal)) return; _unitType = value; NotifyPropertyChanged(nameof(UnitType)); } }
+			public string DomainSubType { get => _domainSubType; set { if (string.Equals(_domainSubType, value, StringComparison.Ordinal)) return; _domainSubType = value; NotifyPropertyChanged(nameof(DomainSubType)); } }
 			/// <summary>
 			/// A bool changes on any flip, so every toggle raises a notification.
 			/// </summary>
-			public bool UserExpressionStoredHasExpression { get => _userExpressionStoredHasExpression; set { if (_userExpressionStoredHasExpression == value) return; _userExpressionStoredHasExpression = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.UserExpressionStored__HasExpression).ToString()); } }
-			public string UnitDescriptionOrNoDescription { get => _unitDescriptionOrNoDescription; set { if (string.Equals(_unitDescriptionOrNoDescription, value, StringComparison.Ordinal)) return; _unitDescriptionOrNoDescription = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.Unit__Description_or_NoDescription).ToString()); } }
+			public bool UserExpressionStoredHasExpression { get => _userExpressionStoredHasExpression; set { if (_userExpressionStoredHasExpression == value) return; _userExpressionStoredHasExpression = value; NotifyPropertyChanged(nameof(UserExpressionStoredHasExpression)); } }
+			public string UnitDescriptionOrNoDescription { get => _unitDescriptionOrNoDescription; set { if (string.Equals(_unitDescriptionOrNoDescription, value, StringComparison.Ordinal)) return; _unitDescriptionOrNoDescription = value; NotifyPropertyChanged(nameof(UnitDescriptionOrNoDescription)); } }
 			/// <summary>
 			/// Nullable.Equals treats two nulls as equal, so clearing an already empty sequence
 			/// raises nothing. Changing from null to 0 is a change and does raise an event.
 			/// </summary>
-			public int? Sequence { get => _sequence; set { if (Nullable.Equals(_sequence, value)) return; _sequence = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientComplete.Sequence).ToString()); } }
-			public string ModifiedByUserName { get => _modifiedByUserName; set { if (string.Equals(_modifiedByUserName, value, StringComparison.Ordinal)) return; _modifiedByUserName = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.ModifiedBy__Expandable__UserName).ToString()); } }
+			public int? Sequence { get => _sequence; set { if (Nullable.Equals(_sequence, value)) return; _sequence = value; NotifyPropertyChanged(nameof(Sequence)); } }
+			public string ModifiedByUserName { get => _modifiedByUserName; set { if (string.Equals(_modifiedByUserName, value, StringComparison.Ordinal)) return; _modifiedByUserName = value; NotifyPropertyChanged(nameof(ModifiedByUserName)); } }
 			/// <summary>
 			/// Equality ignores DateTime.Kind, so only a difference in ticks raises a notification.
 			/// </summary>
-			public DateTime ModifiedOnLocalTime { get => _modifiedOnLocalTime; set { if (DateTime.Equals(_modifiedOnLocalTime, value)) return; _modifiedOnLocalTime = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.ModifiedOn_LocalTime).ToString()); } }
-			public string CreatedByUserName { get => _createdByUserName; set { if (string.Equals(_createdByUserName, value, StringComparison.Ordinal)) return; _createdByUserName = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.CreatedBy__Expandable__UserName).ToString()); } }
-			public DateTime CreatedOnLocalTime { get => _createdOnLocalTime; set { if (DateTime.Equals(_createdOnLocalTime, value)) return; _createdOnLocalTime = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.CreatedOn_LocalTime).ToString()); } }
-			public string DebugValue { get => _debugValue; set { if (string.Equals(_debugValue, value, StringComparison.Ordinal)) return; _debugValue = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.DEBUG).ToString()); } }
+			public DateTime ModifiedOnLocalTime { get => _modifiedOnLocalTime; set { if (DateTime.Equals(_modifiedOnLocalTime, value)) return; _modifiedOnLocalTime = value; NotifyPropertyChanged(nameof(ModifiedOnLocalTime)); } }
+			public string CreatedByUserName { get => _createdByUserName; set { if (string.Equals(_createdByUserName, value, StringComparison.Ordinal)) return; _createdByUserName = value; NotifyPropertyChanged(nameof(CreatedByUserName)); } }
+			public DateTime CreatedOnLocalTime { get => _createdOnLocalTime; set { if (DateTime.Equals(_createdOnLocalTime, value)) return; _createdOnLocalTime = value; NotifyPropertyChanged(nameof(CreatedOnLocalTime)); } }
+			public string DebugValue { get => _debugValue; set { if (string.Equals(_debugValue, value, StringComparison.Ordinal)) return; _debugValue = value; NotifyPropertyChanged(nameof(DebugValue)); } }
 	}
 }

@@ -20,30 +20,18 @@ namespace Bestmix.Frontend.ViewModels.Overview.OverviewObjects
 			private DateTime _createdOnLocalTime;
 			private string _debugValue;
 
-			/// <summary>
-			/// Code and Description report under NamesSystemComplete names, shared with the other
-			/// overview rows.
-			/// </summary>
-			public string Code { get => _code; set { if (string.Equals(_code, value, StringComparison.Ordinal)) return; _code = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NamesSystemComplete.Code).ToString()); } }
-			public string Description { get => _description; set { if (string.Equals(_description, value, StringComparison.Ordinal)) return; _description = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NamesSystemComplete.Description).ToString()); } }
-			public string ExtendedDescription { get => _extendedDescription; set { if (string.Equals(_extendedDescription, value, StringComparison.Ordinal)) return; _extendedDescription = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientSelectionTableComplete.ExtendedDescription).ToString()); } }
-			/// <summary>
-			/// Folder changes are reported under the NutrientSelectionTableComplete member name,
-			/// which the bound column must use as its key.
-			/// </summary>
-			public string FolderDisplayValue  { get => _folderDisplayValue; set { if (string.Equals(_folderDisplayValue, value, StringComparison.Ordinal)) return; _folderDisplayValue = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientSelectionTableComplete.Folder__DisplayValue).ToString()); } }
-			/// <summary>
-			/// The notification name comes from NutrientSelectionTableComplete.IsPublic, so the
-			/// grid column must be keyed by that member's text.
-			/// </summary>
-			public bool IsPublic { get => _isPublic; set { if (_isPublic == value) return; _isPublic = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.NutrientSelectionTableComplete.IsPublic).ToString()); } }
-			public string ModifiedByUserName { get => _modifiedByUserName; set { if (string.Equals(_modifiedByUserName, value, StringComparison.Ordinal)) return; _modifiedByUserName = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.ModifiedBy__Expandable__UserName).ToString()); } }
+			public string Code { get => _code; set { if (string.Equals(_code, value, StringComparison.Ordinal)) return; _code = value; NotifyPropertyChanged(nameof(Code)); } }
+			public string Description { get => _description; set { if (string.Equals(_description, value, StringComparison.Ordinal)) return; _description = value; NotifyPropertyChanged(nameof(Description)); } }
+			public string ExtendedDescription { get => _extendedDescription; set { if (string.Equals(_extendedDescription, value, StringComparison.Ordinal)) return; _extendedDescription = value; NotifyPropertyChanged(nameof(ExtendedDescription)); } }
+			public string FolderDisplayValue  { get => _folderDisplayValue; set { if (string.Equals(_folderDisplayValue, value, StringComparison.Ordinal)) return; _folderDisplayValue = value; NotifyPropertyChanged(nameof(FolderDisplayValue)); } }
+			public bool IsPublic { get => _isPublic; set { if (_isPublic == value) return; _isPublic = value; NotifyPropertyChanged(nameof(IsPublic)); } }
+			public string ModifiedByUserName { get => _modifiedByUserName; set { if (string.Equals(_modifiedByUserName, value, StringComparison.Ordinal)) return; _modifiedByUserName = value; NotifyPropertyChanged(nameof(ModifiedByUserName)); } }
 			/// <summary>
 			/// Equality ignores DateTime.Kind, so only a difference in ticks raises a notification.
 			/// </summary>
-			public DateTime ModifiedOnLocalTime { get => _modifiedOnLocalTime; set { if (DateTime.Equals(_modifiedOnLocalTime, value)) return; _modifiedOnLocalTime = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.ModifiedOn_LocalTime).ToString()); } }
-			public string CreatedByUserName { get => _createdByUserName; set { if (string.Equals(_createdByUserName, value, StringComparison.Ordinal)) return; _createdByUserName = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.CreatedBy__Expandable__UserName).ToString()); } }
-			public DateTime CreatedOnLocalTime { get => _createdOnLocalTime; set { if (DateTime.Equals(_createdOnLocalTime, value)) return; _createdOnLocalTime = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.CreatedOn_LocalTime).ToString()); } }
-			public string DebugValue { get => _debugValue; set { if (string.Equals(_debugValue, value, StringComparison.Ordinal)) return; _debugValue = value; NotifyPropertyChanged((Norrorel.Framework.Entity.Enums.EntityComplete.DEBUG).ToString()); } }
+			public DateTime ModifiedOnLocalTime { get => _modifiedOnLocalTime; set { if (DateTime.Equals(_modifiedOnLocalTime, value)) return; _modifiedOnLocalTime = value; NotifyPropertyChanged(nameof(ModifiedOnLocalTime)); } }
+			public string CreatedByUserName { get => _createdByUserName; set { if (string.Equals(_createdByUserName, value, StringComparison.Ordinal)) return; _createdByUserName = value; NotifyPropertyChanged(nameof(CreatedByUserName)); } }
+			public DateTime CreatedOnLocalTime { get => _createdOnLocalTime; set { if (DateTime.Equals(_createdOnLocalTime, value)) return; _createdOnLocalTime = value; NotifyPropertyChanged(nameof(CreatedOnLocalTime)); } }
+			public string DebugValue { get => _debugValue; set { if (string.Equals(_debugValue, value, StringComparison.Ordinal)) return; _debugValue = value; NotifyPropertyChanged(nameof(DebugValue)); } }
 	}
 }

@@ -111,7 +111,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
             }
         }
 
-        public string ButtonBarAutomationID => AutomationIdHelper.GetAutomationIdForToolBar(NorrorelToken.Navigation_Details);
+        public string ButtonBarAutomationID => AutomationIdHelper.GetAutomationIdForToolBar(NorrorelTranslateToken.Navigation_Details);
 
         private List<ListProduct> productsFromMaster;
         public List<ListProduct> ProductsFromMaster

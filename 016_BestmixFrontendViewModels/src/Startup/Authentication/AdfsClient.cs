@@ -6,6 +6,7 @@ using Microsoft.Identity.Client;
 using System.IdentityModel.Tokens.Jwt;
 using System.Windows;
 using System.Windows.Interop;
+using System.Net.Http;
 using AuthenticationResult = Microsoft.Identity.Client.AuthenticationResult;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Authentication;

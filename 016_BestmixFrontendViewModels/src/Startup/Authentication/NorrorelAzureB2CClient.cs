@@ -5,6 +5,7 @@ using Norrorel.Framework.Tracking;
 using Jaldatia.Launcher.Shared.Authentication;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Identity.Client;
+using System.Net.Http;
 
 namespace Bestmix.Frontend.ViewModels.Startup.Authentication;
 

@@ -20,7 +20,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.AdditionalNutritionalInformation
 
         public override NorrorelTranslateToken DisplayToken
         {
-            get { return NorrorelToken.Field_Description; }
+            get { return NorrorelTranslateToken.Field_Description; }
         }
 
         protected ISharedNutritionalInfo SharedState { get; }
@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.AdditionalNutritionalInformation
         {
             NorrorelFormContext<SetInfoDescriptionViewModel> formContext =
                 new NorrorelFormContext<SetInfoDescriptionViewModel>();
-            formContext.AddFieldMultiLanguage(NorrorelToken.Field_Description, x => x.InfoDescription);
+            formContext.AddFieldMultiLanguage(NorrorelTranslateToken.Field_Description, x => x.InfoDescription);
             formContext.Entity = this;
 
             DescriptionFormContext = formContext;

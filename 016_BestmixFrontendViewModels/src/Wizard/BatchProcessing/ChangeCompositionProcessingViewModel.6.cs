@@ -108,16 +108,16 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                     .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid);
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.Min))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.Min, x => x.MaterialConstraint.VisualMinimum,
-                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualMinimum), arg)
+                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMinimum), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualMinimum), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMinimum), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.Max))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.Max, x => x.MaterialConstraint.VisualMaximum,
-                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualMaximum), arg)
+                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMaximum), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualMaximum), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMaximum), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             // Lower and upper limits are editable only when the user has the function to manage
@@ -125,32 +125,32 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.LowerLimit))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.LowerLimit, x => x.MaterialConstraint.VisualLowerLimit,
                         hasFunctionManageLowerAndUpperLimits, compositionDecimals,
-                        arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualLowerLimit), arg)
+                        arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualLowerLimit), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualLowerLimit), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualLowerLimit), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.UpperLimit))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.UpperLimit, x => x.MaterialConstraint.VisualUpperLimit,
                         hasFunctionManageLowerAndUpperLimits, compositionDecimals,
-                        arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualUpperLimit), arg)
+                        arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualUpperLimit), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualUpperLimit), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualUpperLimit), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.ProductionMinimum))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.ProductionMinimum, x => x.MaterialConstraint.VisualProductionMinimum,
                         true, compositionDecimals,
-                        arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualProductionMinimum), arg)
+                        arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualProductionMinimum), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualProductionMinimum), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualProductionMinimum), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.StepValue))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.StepValue, x => x.MaterialConstraint.VisualStepValue,
-                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(Material_FormulaConstraint.VisualStepValue), arg)
+                        true, compositionDecimals, arg => setFormulaMaterialValue.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualStepValue), arg)
                     ).WithBand(b).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x => x.IsMaterialInvalid)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Material_FormulaConstraint.VisualStepValue), hasPushPullDataForRecipeDict),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualStepValue), hasPushPullDataForRecipeDict),
                         percentageColumns
                     );
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.IngoingWeightUnitAbs))
@@ -163,9 +163,9 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                 // must pass that callback, otherwise the first edit throws.
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.IngoingWeightUnitAbs, x => x.CompositionValue.VisualAmountAbsolute,
                         true, compositionDecimals,
-                        arg => numericColumnChanged!.Invoke(nameof(Compositions.Results.CompositionValue.VisualAmountAbsolute), arg)
+                        arg => numericColumnChanged!.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountAbsolute), arg)
                     ).WithBand(b)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Compositions.Results.CompositionValue.VisualAmountAbsolute),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountAbsolute),
                             hasPushPullDataForRecipeDict
                         ),
                         percentageColumns
@@ -177,9 +177,9 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
             if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.PercentBatch))
                 gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.PercentBatch, x => x.CompositionValue.VisualAmountPercentage,
                         true, compositionDecimals,
-                        arg => numericColumnChanged!.Invoke(nameof(Compositions.Results.CompositionValue.VisualAmountPercentage), arg)
+                        arg => numericColumnChanged!.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountPercentage), arg)
                     ).WithBand(b)
-                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Compositions.Results.CompositionValue.VisualAmountPercentage),
+                    .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountPercentage),
                             hasPushPullDataForRecipeDict
                         ),
                         percentageColumns
@@ -199,9 +199,9 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                 if(editableColumnKeys.Contains(FormulaCompositionGridFieldKey.Quantity))
                     gridContext.AddFieldNumeric(FormulaCompositionGridFieldKey.Quantity, x => x.CompositionValue.VisualQuantity,
                             true, compositionDecimals,
-                            arg => numericColumnChanged!.Invoke(nameof(Compositions.Results.CompositionValue.VisualQuantity), arg)
+                            arg => numericColumnChanged!.Invoke(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualQuantity), arg)
                         ).WithBand(b)
-                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Compositions.Results.CompositionValue.VisualQuantity),
+                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualQuantity),
                                 hasPushPullDataForRecipeDict
                             ),
                             percentageColumns
@@ -217,7 +217,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                     gridContext.AddFieldLookup(FormulaCompositionGridFieldKey.QuantityUnit, x => x.CompositionValue.QuantityUnit, context, true, quantityUnitChanged)
                         .WithBand(b)
                         .WithShowClearButton(true)
-                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(Compositions.Results.CompositionValue.QuantityUnitId), hasPushPullDataForRecipeDict),
+                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.QuantityUnitId), hasPushPullDataForRecipeDict),
                             percentageColumns
                         )
                         .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)

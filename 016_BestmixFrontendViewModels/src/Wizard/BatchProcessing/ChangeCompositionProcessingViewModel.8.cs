@@ -75,19 +75,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             var dResult = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(
                 fieldName: fieldName,
-                visualMinimum: visualMinimum,
-                visualMaximum: visualMaximum,
-                visualLowerLimit: visualLowerLimit,
-                visualUpperLimit: visualUpperLimit,
-                alnMinimum: null,
-                customObject: row,
-                displayMinus: true,
-                showRestrictions: true,
+                minimum: visualMinimum,
+                maximum: visualMaximum,
+                lowerLimit: visualLowerLimit,
+                upperLimit: visualUpperLimit,
+                value: null,
+                row: row,
                 isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten,
                 limitsCommandId: limitsCommandId,
                 isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten,
                 minMaxCommandId: minMaxCommandId,
-                hasPushPullDataForRecipe: hasPushPullDataForRecipe));
+                hasPushPullData: hasPushPullDataForRecipe));
 
             // The shared restriction decoration is passed through to the production-parameter
             // helper, which returns the final decoration.

@@ -220,7 +220,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                     // QuantityUnit, so MaterialRestrictionsDecorator must recognise that name for
                     // this column.
                     ctx.AddFieldLookup(FormulaCompositionGridFieldKey.QuantityUnit, x => x.CompositionValue.QuantityUnit, weightUnitContext, true, quantityUnitChanged).WithBand(b).WithShowClearButton(true)
-                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.QuantityUnitId), hasPushPullDataForRecipeDict), readonlyExpressions)
+                        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.QuantityUnitId), hasPushPullDataForRecipeDict), readonlyExpressions)
                         .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible).WithDynamicIsReadonly<BatchProcessingChangeCompositionPerMaterialRow>(x => x.IsReadOnlyQuantity);
                 }
             }

@@ -373,7 +373,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
         // Rebuilt every time so the push-pull flags match the current processing rows. Rows are
         // deduplicated by recipe first, because Dictionary.Add throws on a repeated recipe id.
         _hasPushPullDataForRecipeDict.Clear();
-        foreach (var row in BaseProcessingRows.DistinctBySelector(x => x.RecipeId))
+        foreach (var row in BaseProcessingRows.DistinctBy(x => x.RecipeId))
         {
             _hasPushPullDataForRecipeDict.Add(row.RecipeId, row.Recipe.HasPushPullData);
         }

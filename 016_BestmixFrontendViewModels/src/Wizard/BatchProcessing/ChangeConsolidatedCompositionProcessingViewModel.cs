@@ -358,7 +358,7 @@ public class ChangeConsolidatedCompositionProcessingViewModel : BatchProcessingB
         _hasPushPullDataForRecipeDict.Clear();
         // Each recipe id is added only once: DistinctBySelector avoids the duplicate-key exception
         // Dictionary.Add would throw for recipes that have several material rows.
-        foreach (var row in BaseProcessingRows.DistinctBySelector(x => x.RecipeId))
+        foreach (var row in BaseProcessingRows.DistinctBy(x => x.RecipeId))
         {
             _hasPushPullDataForRecipeDict.Add(row.RecipeId, row.Recipe.HasPushPullData);
         }

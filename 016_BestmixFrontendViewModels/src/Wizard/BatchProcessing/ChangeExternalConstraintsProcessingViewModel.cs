@@ -348,7 +348,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
                 // A row where a push/pull framework override applies is flagged as
                 // framework-overwritten. The server gets the flag per recipe, together with one
                 // shared value.
-                if (row.ExternalMaterialConstraint.IsPushPullFrameworkOverrideApplicable(true, restoreMode))
+                if (FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.ExternalMaterialConstraint, true, restoreMode))
                 {
                     values.Add(new RecipeMaterialWithFrameworkValueOverwritten(row.ExternalMaterialConstraint.MaterialTypedId, row.RecipeId, true, null, null, null, null));
                 }
@@ -490,7 +490,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
 
         // The Comb constraint values are counts, so they are always treated in MinMax restore
         // mode.
-        bool hasPushPullFwValueApplicable = row.ExternalMaterialConstraint.IsPushPullFrameworkOverrideApplicable(true, FormulaPushPullRestoreMode.MinMax);
+        bool hasPushPullFwValueApplicable = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.ExternalMaterialConstraint, true, FormulaPushPullRestoreMode.MinMax);
         // When the helper returns false, the edit is handled there or abandoned, and nothing is
         // sent to the server.
         if(!FormulaPushPullFrameworkViewModelHelper.HandlePushPullValueClearingForExternalConstraints(this, arg, row.ExternalMaterialConstraint.IsMinMaxFrameworkValueOverwritten, hasPushPullFwValueApplicable, fieldName, true))
@@ -515,7 +515,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         }
 
         FormulaPushPullRestoreMode restoreMode = fieldName.DetermineRestoreMode();
-        bool hasPushPullFwValueApplicable = row.ExternalMaterialConstraint.IsPushPullFrameworkOverrideApplicable(true, restoreMode);
+        bool hasPushPullFwValueApplicable = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(row.ExternalMaterialConstraint, true, restoreMode);
         // Each restore mode uses its own override flag. Cumulative mode never counts as
         // overwritten, and any other mode throws.
         bool isFrameworkValueOverwritten = restoreMode switch
@@ -554,8 +554,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         int? minMaxCommandId = row.ExternalMaterialConstraint.MinMaxCommandId;
         bool hasPushPullData = row.Recipe.HasPushPullData;
 
-        RestrictionsDecoratorArg arg = new RestrictionsDecoratorArg(fieldName, visualMinimum, visualMaximum, null, null, ingredientsUsed, row, hasPushPullData: hasPushPullData, hideFrameworkOverwriteColor: true,
-            isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId, isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId);
+        RestrictionsDecoratorArg arg = new RestrictionsDecoratorArg(fieldName, visualMinimum, visualMaximum, null, null, ingredientsUsed, row, hasPushPullData: hasPushPullData, isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId, isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId);
         return CommonGridCellDecorators.RestrictionsDecorator(arg);
     }
 
@@ -575,7 +574,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
 
         RestrictionsDecoratorArg arg = new RestrictionsDecoratorArg(fieldName, visualMinimum, visualMaximum,
             visualLowerLimit, visualUpperLimit, visualAmountOnType, row, hasPushPullData: hasPushPullData,
-            hideFrameworkOverwriteColor: true, isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId,
+            isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId,
             isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId);
 
         return CommonGridCellDecorators.RestrictionsDecorator(arg);

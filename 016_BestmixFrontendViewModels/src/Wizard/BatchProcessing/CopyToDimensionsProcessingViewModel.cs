@@ -293,7 +293,7 @@ public class CopyToDimensionsProcessingViewModel : WizardPageViewModelBase, ICan
 
 
         // Make sure there are no double in the list when the subrecipes are also in de primary selection
-        sourceRecipes = [.. sourceRecipes.DistinctBySelector(x => x.Id)];
+        sourceRecipes = [.. sourceRecipes.DistinctBy(x => x.Id)];
 
         // A null source dimension is passed to the helper when no source dimension was chosen.
         ListDimension sourceDimension = _sharedConfiguration.Configuration.Settings.DimensionToCopyFromId.HasValue

@@ -94,7 +94,7 @@ public class IngredientDetailProcessingViewModel
         gridContext
             .AddFieldCalculated(NorrorelTranslateToken.Field_Result, x => x, x => string.Empty)
             .WithWidthInPixels(60)
-            .WithDecorator(x => new NorrorelGridCellDecoration(x.CurrentRow.StatusImage, x.CurrentRow.StatusToken), x => x.NoUpdateRights);
+            .WithDecorator<BatchProcessingIngredientDetailRow>(x => new NorrorelGridCellDecoration(x.CurrentRow.StatusImage, x.CurrentRow.StatusToken), x => x.NoUpdateRights);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Ingredient.Folder.DisplayValue);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Ingredient.Code);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Ingredient.DescriptionText);

@@ -342,13 +342,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // One value column serves every data type. The type, lookup list and number of
             // decimals come from each row. Sorting is turned off, since mixed types in one column
             // have no shared order.
-            context.AddFieldVariableType(name: "paramvalue", caption: NorrorelTranslateToken.Field_Value, expression: x => x.VisualValue, dataTypeExpression: x => x.DataType, lookupExpression: x => x.ListValues,
-                numberOfDecimalsExpression: x => x.NumberOfDecimals,
-                width: 2000,
-                allowEdit: true,
-                rowCellValueEdited: ProcessingValueEdited,
-                gridLayoutUserSetting: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                lookupUserSetting: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithIsSortable(false);
+            context.AddFieldVariableType(name: "paramvalue", headerToken: NorrorelTranslateToken.Field_Value, fieldBindingPath: x => x.VisualValue, typeBindingPath: x => x.DataType, listValuesBindingPath: x => x.ListValues,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                maxLength: 2000,
+                isEditable: true,
+                onGridCellUserEdited: ProcessingValueEdited,
+                settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithIsSortable(false);
 
             context.DynamicItems = () => ProcessingRows;
             context.DynamicFixedFilter = () => ParameterFilter;

@@ -781,7 +781,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 [pricelistId],
                 siteId,
                 NorrorelReplaceDialogOption.ReplaceWith.Name,
-                editNewFixedCost);
+                editNewFixedCost,
+                null);
 
             await ExecuteFunction(ApiFunction.ReplaceIngredientFixedCostValueBatchProcessing, Configuration, arg);
         }
@@ -1151,7 +1152,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 [pricelistId],
                 siteId,
                 NorrorelReplaceDialogOption.ReplaceWith.Name,
-                editNewFixedCost);
+                editNewFixedCost,
+                null);
 
             await ExecuteFunction(ApiFunction.ReplaceIngredientFixedCostValueBatchProcessing, Configuration, arg);
         }

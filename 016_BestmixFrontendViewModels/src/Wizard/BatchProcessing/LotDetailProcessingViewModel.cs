@@ -48,7 +48,7 @@ public class LotDetailProcessingViewModel : BatchProcessingBaseViewModel<BatchPr
         // The result column binds the row itself with an empty text; only the decorator's status
         // image and token are shown.
         gridContext.AddFieldCalculated(NorrorelTranslateToken.Field_Result, x => x, o => string.Empty).WithWidthInPixels(60)
-                   .WithDecorator(x =>
+                   .WithDecorator<BatchProcessingLotDetailRow>(x =>
                     {
                         var row = x.CurrentRow;
                         return new NorrorelGridCellDecoration(row.StatusImage, row.StatusToken);

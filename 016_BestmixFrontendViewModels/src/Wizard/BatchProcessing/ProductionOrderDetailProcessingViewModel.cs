@@ -100,7 +100,7 @@ public class ProductionOrderDetailProcessingViewModel : BatchProcessingBaseViewM
         // not updatable when the row lacks update rights.
         gridContextBuilder.AddFieldCalculated(NorrorelTranslateToken.Field_Result, x => x, x => string.Empty)
             .WithWidthInPixels(60)
-            .WithDecorator(
+            .WithDecorator<BatchProcessingProductionOrderDetailRow>(
                 x =>
                 {
                     var row = x.CurrentRow;

@@ -79,55 +79,55 @@ public class ProductionParametersProcessingViewModel<TDomain> : BatchProcessingB
     public INorrorelGridContext SiteProcessingGridContext
     {
         get => _siteProcessingGridContext;
-        private set => SetValue(ref _siteProcessingGridContext, value);
+        private set => SetProperty(ref _siteProcessingGridContext, value);
     }
 
     public INorrorelGridContext ProductionParameterProcessingGridContext
     {
         get => _productionParameterProcessingGridContext;
-        private set => SetValue(ref _productionParameterProcessingGridContext, value);
+        private set => SetProperty(ref _productionParameterProcessingGridContext, value);
     }
 
     public INorrorelGridContext SiteNavigationContext
     {
         get => _siteNavigationContext;
-        private set => SetValue(ref _siteNavigationContext, value);
+        private set => SetProperty(ref _siteNavigationContext, value);
     }
 
     public INorrorelGridContext ProductionParameterNavigationContext
     {
         get => _productionParameterNavigationContext;
-        private set => SetValue(ref _productionParameterNavigationContext, value);
+        private set => SetProperty(ref _productionParameterNavigationContext, value);
     }
 
     public bool IsNumericIntGridCtxSelected
     {
         get => _isNumericIntGridCtxSelected;
-        private set => SetValue(ref _isNumericIntGridCtxSelected, value);
+        private set => SetProperty(ref _isNumericIntGridCtxSelected, value);
     }
 
     public bool IsAvailabilityGridCtxSelected
     {
         get => _isAvailabilityGridCtxSelected;
-        private set => SetValue(ref _isAvailabilityGridCtxSelected, value);
+        private set => SetProperty(ref _isAvailabilityGridCtxSelected, value);
     }
 
     public bool IsThresholdGridCtxSelected
     {
         get => _isThresholdGridCtxSelected;
-        private set => SetValue(ref _isThresholdGridCtxSelected, value);
+        private set => SetProperty(ref _isThresholdGridCtxSelected, value);
     }
 
     public bool IsTextGridCtxSelected
     {
         get => _isTextGridCtxSelected;
-        private set => SetValue(ref _isTextGridCtxSelected, value);
+        private set => SetProperty(ref _isTextGridCtxSelected, value);
     }
 
     public bool IsDosingPlaceGridCtxSelected
     {
         get => _isDosingPlaceGridCtxSelected;
-        private set => SetValue(ref _isDosingPlaceGridCtxSelected, value);
+        private set => SetProperty(ref _isDosingPlaceGridCtxSelected, value);
     }
 
     private NorrorelUserSettingKey SitesGridSettingsKey { get; }
@@ -136,37 +136,37 @@ public class ProductionParametersProcessingViewModel<TDomain> : BatchProcessingB
     public List<BatchProcessingProductionParameterRow> SiteProcessingRows
     {
         get => _siteProcessingRows;
-        set => SetValue(ref _siteProcessingRows, value);
+        set => SetProperty(ref _siteProcessingRows, value);
     }
 
     public NorrorelObservableCollection<BatchProcessingProductionParameterPerProductionParameterRow> ProductionParameterProcessingRows
     {
         get => _productionParameterProcessingRows;
-        set => SetValue(ref _productionParameterProcessingRows, value);
+        set => SetProperty(ref _productionParameterProcessingRows, value);
     }
 
     public List<ListSite> Sites
     {
         get => _sites;
-        set => SetValue(ref _sites, value);
+        set => SetProperty(ref _sites, value);
     }
 
     public List<ConfigurationCustomData> ProductionParameters
     {
         get => _productionParameters;
-        set => SetValue(ref _productionParameters, value);
+        set => SetProperty(ref _productionParameters, value);
     }
 
     public NorrorelFilter<BatchProcessingProductionParameterRow> SiteFilter
     {
         get => _siteFilter;
-        set => SetValue(ref _siteFilter, value);
+        set => SetProperty(ref _siteFilter, value);
     }
 
     public NorrorelFilter<BatchProcessingProductionParameterPerProductionParameterRow> ProductionParameterFilter
     {
         get => _productionParameterFilter;
-        set => SetValue(ref _productionParameterFilter, value);
+        set => SetProperty(ref _productionParameterFilter, value);
     }
 
     public ProductionParametersProcessingViewModel(ISharedConfiguration sharedState) : base(sharedState)
@@ -264,7 +264,7 @@ public class ProductionParametersProcessingViewModel<TDomain> : BatchProcessingB
         BaseProcessingRows = result.Result.Json.FromJson<List<BatchProcessingProductionParameterRow>>();
         // Snapshots are taken right after loading so later edits can be compared with the loaded
         // values.
-        BaseProcessingRows.ForEach(x => x.SetSnapshot());
+        BaseProcessingRows.ForEach(x => x.SetSnapshot(false));
     }
 
     protected override INorrorelGridContext SetNavigationGridContext(bool refreshData)

@@ -390,28 +390,28 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // and min/max each need a separate permission.
             gridContext.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDecorator(
+                    null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDecorator(
                     x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualValue)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterValues))
                 .WithBand(valueBand);
 
             gridContext.AddFieldVariableType("paramtarget", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType,
                     x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDecorator(
+                    null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDecorator(
                     x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.TargetVisualValue)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterTargets))
                 .WithBand(valueBand);
 
             gridContext.AddFieldVariableType("paramminimum", BestmixToken.Field_Minimum, x => x.MinimumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
+                    null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
                     x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMinimum)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);
 
             gridContext.AddFieldVariableType("parammaximum", BestmixToken.Field_Maximum, x => x.MaximumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
-                    null, listSelectionGridLayoutControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), lookupSettingsControl: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
+                    null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
                     x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMaximum)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);

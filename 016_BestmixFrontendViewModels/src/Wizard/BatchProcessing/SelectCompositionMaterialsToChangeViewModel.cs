@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Enums;
 using Bestmix.Domain.ListObjects;

@@ -74,7 +74,7 @@ public partial class BatchProcessingPerfWizardHelper
         [
             new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(formulaDomainType.Name), _wizardOwner.TabManager),
             new SelectWithListControlViewModel<TListFormula>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, 
-                selectedFieldsAreOverridable: true, filter: formulaFilter, removeLockIfRowDeselected: true,  entityLockHelper: entityLockHelper),
+                true, filter: formulaFilter, entityLockHelper: entityLockHelper),
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
             new FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate>(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(formulaDomainType.Name))
         ];

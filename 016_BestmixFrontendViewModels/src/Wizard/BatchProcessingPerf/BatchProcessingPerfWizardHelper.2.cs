@@ -58,9 +58,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             buttons.Add(new NorrorelMenuButton(BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis, BestmixImage.CustomerAnalysis, CommandBuilder.CreateAsync(ShowIngredientCustomerAnalysisWizard)).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpCustomerAnalysis)));
             // Price-list wizards are delegated to the inner helper. The lambda drops the command
             // parameter because those methods take none.
-            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistBasePrices, BestmixImage.IngredientPriceList, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistBasePricesWizard())).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpBasePrices)));
-            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistSitePrices, BestmixImage.SitePrice, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistSitePricesWizard())).WithIsVisible(Permissions.HasFeature(BestmixFeature.ManageSites) && Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpSitePrices)));
-            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistCustomerPrices, BestmixImage.CustomerPrice, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistCustomerPricesWizard())).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpCustomerPrices)));
+            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistBasePrices, BestmixImage.IngredientPriceList, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistBasePricesWizard(false))).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpBasePrices)));
+            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistSitePrices, BestmixImage.SitePrice, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistSitePricesWizard(false))).WithIsVisible(Permissions.HasFeature(BestmixFeature.ManageSites) && Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpSitePrices)));
+            buttons.Add(new NorrorelMenuButton(BestmixToken.Batchprocessing_IngredientPricelistCustomerPrices, BestmixImage.CustomerPrice, CommandBuilder.CreateAsync(o => _innerWizardHelper.ShowIngredientPricelistCustomerPricesWizard(false))).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpCustomerPrices)));
             buttons.Add(new NorrorelMenuButton(BestmixToken.UiLabel_ParameterValues, BestmixImage.Parameter, CommandBuilder.CreateAsync(_innerWizardHelper.ShowIngredientParameterWizard)).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpParameter)));
             buttons.Add(new NorrorelMenuButton(BestmixToken.UiLabel_ProductionParameters, BestmixImage.ProductionParameters, CommandBuilder.CreateAsync(_innerWizardHelper.ShowIngredientProductionParametersWizard)).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpProdParameters)));
             buttons.Add(new NorrorelMenuButton(BestmixToken.UiLabel_Detail, BestmixImage.Ingredient, CommandBuilder.CreateAsync(ShowIngredientDetailWizard)).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_BpDetail)));
@@ -100,7 +100,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                                                        UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name,
                                                                                                                                   BestmixDomainType.Nutrient.Name),
                                                        _wizardOwner.TabManager),
-                new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.Update, filter: filter),
+                new SelectWithListControlPerfViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, Norrorel.Framework.Enums.EntityPermission.Update, true, filter: filter),
                 new ConfigurationSettingsPerfViewModel(_sharedState, BestmixToken.UILabel_SetTheActions),
                 new IngredientDetailProcessingViewModel(_sharedState)
             };
@@ -160,7 +160,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                                                                                                                                   null,
                                                                                                                                   BestmixConfigurationCustomType.PremixIngredients.Name),
                                                        _wizardOwner.TabManager),
-                new SelectWithListControlPerfViewModel<ListIngredient>(sharedState, entityPermission: Norrorel.Framework.Enums.EntityPermission.Read, filter: filter),
+                new SelectWithListControlPerfViewModel<ListIngredient>(sharedState, ConfigurationObjectIndex.Main, Norrorel.Framework.Enums.EntityPermission.Read, true, filter: filter),
                 new UpdatePremixIngredientsSettingsViewModel(sharedState),
                 new UpdatePremixIngredientsProcessingViewModel(sharedState)
             };

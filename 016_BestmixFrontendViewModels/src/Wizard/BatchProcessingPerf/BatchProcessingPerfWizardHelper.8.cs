@@ -88,9 +88,8 @@ public partial class BatchProcessingPerfWizardHelper
                     sharedState,
                     ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
-                    getAllListObjectsAtFilterChange: true,
+                    true,
                     filter: recipeFilter,
-                    useBaseSelected: true,
                     entityLockHelper: entityLockHelper),
                 new SelectWithListControlPerfViewModel<ListExternalConstraint>(
                     sharedState,
@@ -155,9 +154,8 @@ public partial class BatchProcessingPerfWizardHelper
                     sharedState,
                     ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
-                    getAllListObjectsAtFilterChange: true,
+                    true,
                     filter: recipeFilter,
-                    useBaseSelected: true,
                     entityLockHelper:entityLockHelper),
                 new CopyActiveProductProcessingViewModel(sharedState)
             };
@@ -207,9 +205,8 @@ public partial class BatchProcessingPerfWizardHelper
                     nutrientConstraintSharedState,
                     ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
-                    getAllListObjectsAtFilterChange: true,
+                    true,
                     filter: recipeFilter,
-                    useBaseSelected: true,
                     entityLockHelper:entityLockHelper),
                 new SelectFormulaNutrientConstraintsToChangeViewModel<Recipe, ListRecipe>(
                     nutrientConstraintSharedState,
@@ -261,9 +258,8 @@ public partial class BatchProcessingPerfWizardHelper
                     nutrientDeviationSharedState,
                     ConfigurationObjectIndex.Main,
                     EntityPermission.Create,
-                    getAllListObjectsAtFilterChange: true,
+                    true,
                     filter: recipeFilter,
-                    useBaseSelected: true,
                     entityLockHelper:entityLockHelper),
                 new SelectFormulaNutrientDeviationToChangeViewModel<Recipe, ListRecipe>(nutrientDeviationSharedState),
                 new RecipeNutrientDeviationProcessingViewModel(nutrientDeviationSharedState,
@@ -305,7 +301,7 @@ public partial class BatchProcessingPerfWizardHelper
             new()
             {
                 new SelectConfigurationViewModel(_sharedState, configuration, configurations, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(((NorrorelEnum)BestmixDomainType.Recipe).Name, ((NorrorelEnum)Bestmix.Domain.DomainTypes.BestmixDomainType.Equation).Name), _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, filter: recipeFilter, baseSelected:true),
+                new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: recipeFilter),
                 new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
                 new WizardEquationViewModel(_sharedState),
                 new PreviewSettingsViewModel(_sharedState),

@@ -267,12 +267,12 @@ public partial class BatchProcessingPerfWizardHelper
                  ), _wizardOwner.TabManager),
              
              new SelectWithListControlViewModel<ListRecipe>(_sharedState,
-                 ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter, hideExportSelector: true, isLockingAllowed: entityLockHelper, forBatchProcessing: true),
+                 ConfigurationObjectIndex.Main, EntityPermission.Read, true, null, recipeFilter, entityLockHelper: entityLockHelper),
              
              new SelectWithListControlViewModel<ListParameter>(_sharedState,
                  ConfigurationObjectIndex.Index2,
                  EntityPermission.Read,
-                 true, null, ParameterFilterHelper.ParameterFilterNoTableNoReport(), hideExportSelector: true, forBatchProcessing: true),
+                 true, null, ParameterFilterHelper.ParameterFilterNoTableNoReport()),
              
              new RecipeParameterProcessingViewModel(_sharedState,
                  UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(

@@ -288,7 +288,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
         /// <summary>
         /// Handlers run synchronously on the caller's thread.
         /// </summary>
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }

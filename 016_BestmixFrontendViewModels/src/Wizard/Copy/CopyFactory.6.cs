@@ -133,16 +133,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
                     // methods throw.
                     var copyMethodWizardTitle = copyContext.CopyMethod switch
                     {
-                        CopyMethod.CopyToNew => NorrorelToken.Button_CopyToNew,
+                        CopyMethod.CopyToNew => NorrorelTranslateToken.Button_CopyToNew,
                         CopyMethod.CopyToNewCustomerSpecific => BestmixToken.UiLabel_CopyToCustomerSpecific,
-                        CopyMethod.CopyToExisting => NorrorelToken.Button_CopyToExisting,
+                        CopyMethod.CopyToExisting => NorrorelTranslateToken.Button_CopyToExisting,
                         CopyMethod.SaveAs => BestmixToken.UiLabel_SaveAsFor.WithParams(((IMapsToDomainType)copyContext.SourceEntity).GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), ((IHasDisplayValue)copyContext.SourceEntity).DisplayValue),
                         _ => throw new NotImplementedException(nameof(CopyMethod) + ' ' + copyContext.CopyMethod),
                     };
 
                     var wizardSettings = new WizardSettings(copyMethodWizardTitle, domainType.Image,
                         ViewModel.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.wizard_Copy_Window, 900, 600),
-                        UserSettingKey.WizardProgressBarIsCollapsed, pages.Count == 1);
+                        UserSettingKey.WizardProgressBarIsCollapsed, pages.Count == 1, true);
                     wizardContext = new WizardContext(pages, wizardSettings);
                     await wizardContext.SyncPages(true);
 
@@ -221,9 +221,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
 
                     var copyMethodWizardTitle = copyContext.CopyMethod switch
                     {
-                        CopyMethod.CopyToNew => NorrorelToken.Button_CopyToNew,
+                        CopyMethod.CopyToNew => NorrorelTranslateToken.Button_CopyToNew,
                         CopyMethod.CopyToNewCustomerSpecific => BestmixToken.UiLabel_CopyToCustomerSpecific,
-                        CopyMethod.CopyToExisting => NorrorelToken.Button_CopyToExisting,
+                        CopyMethod.CopyToExisting => NorrorelTranslateToken.Button_CopyToExisting,
                         CopyMethod.SaveAs => BestmixToken.UiLabel_SaveAsFor.WithParams(((IMapsToDomainType)copyContext.SourceEntity).GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), ((IHasDisplayValue)copyContext.SourceEntity).DisplayValue),
                         _ => throw new NotImplementedException(nameof(CopyMethod) + ' ' + copyContext.CopyMethod),
                     };
@@ -247,7 +247,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
 
                     var wizardSettings = new WizardSettings(copyMethodWizardTitle, BestmixDomainType.Ration.Image,
                         ViewModel.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.wizard_Copy_Window, 900, 600),
-                        UserSettingKey.WizardProgressBarIsCollapsed, pages.Count == 1);
+                        UserSettingKey.WizardProgressBarIsCollapsed, pages.Count == 1, true);
                     wizardContext = new WizardContext(pages, wizardSettings);
                     await wizardContext.SyncPages(false);
                 }

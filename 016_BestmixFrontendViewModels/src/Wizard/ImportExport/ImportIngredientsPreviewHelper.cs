@@ -84,16 +84,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ImportExport
         private NorrorelGridContext<ImportIngredientPreviewRow> CreateOnProductGridContext(NorrorelTranslateToken analysisTab)
         {
             NorrorelGridContext<ImportIngredientPreviewRow> gridContext = new();
-            gridContext.AddFieldLabel(NorrorelToken.Field_Code, x => x.IngredientCode);
-            gridContext.AddFieldLabel(NorrorelToken.Field_Description, x => x.IngredientDescription);
-            gridContext.AddFieldLabel(NorrorelToken.Field_ExtendedDescription, x => x.IngredientExtendedDescription).WithIsVisible(false);
+            gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.IngredientCode);
+            gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.IngredientDescription);
+            gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.IngredientExtendedDescription).WithIsVisible(false);
             gridContext.AddFieldLabel(BestmixToken.Field_Customer, x => x.CustomerDescription);
             gridContext.AddFieldLabel(BestmixToken.Field_SiteOverlay, x => x.SiteOverlayDescription);
             gridContext.AddFieldLabel(BestmixToken.Field_CustomerOverlay, x => x.CustomerOverlayDescription);
             gridContext.AddFieldLabel(BestmixToken.Field_Nutrient, x => x.NutrientDescription);
             gridContext.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
-            gridContext.AddFieldNumeric(NorrorelToken.Field_OldValue, x => x.OldValue, false, x => x.NumberOfDecimals);
-            gridContext.AddFieldNumeric(NorrorelToken.Field_NewValue, x => x.NewValue, false, x => x.NumberOfDecimals);
+            gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_OldValue, x => x.OldValue, false, x => x.NumberOfDecimals);
+            gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_NewValue, x => x.NewValue, false, x => x.NumberOfDecimals);
             gridContext.AddFieldNumeric(BestmixToken.Field_DifferenceAbs, x => x.Difference, false, x => x.NumberOfDecimals);
             gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.DiffPercent, false, x => x.NumberOfDecimals);
 

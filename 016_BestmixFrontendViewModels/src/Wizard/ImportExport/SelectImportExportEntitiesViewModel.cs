@@ -75,10 +75,10 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
     {
         // Repopulates only after the view has loaded and the shared configuration reports changes;
         // the flag is cleared here and moved onto this page so it is evaluated as changed.
-        if (IsViewLoaded && ConfigSharedState.HasPendingChanges && _entitiesFunction != null)
+        if (IsViewLoaded && _sharedState.HasPendingChanges && _entitiesFunction != null)
         {
             await PopulateThroughEntitiesFunction();
-            ConfigSharedState.HasPendingChanges = false;
+            _sharedState.HasPendingChanges = false;
             HasPendingChanges = true;
         }
         await base.OnActivated();
@@ -95,7 +95,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
     {
         // The cache is reused only after the function has run once, a result is cached, and no
         // preview refresh is requested.
-        if ((ConfigSharedState is not ISharedImportExport sharedImport || !sharedImport.RefreshPreviewImport) && !_entitiesFunctionNotYetCalled && _cachedEntities != null)
+        if ((_sharedState is not ISharedImportExport sharedImport || !sharedImport.RefreshPreviewImport) && !_entitiesFunctionNotYetCalled && _cachedEntities != null)
         {
             return _cachedEntities;
         }
@@ -127,7 +127,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
         Errors.Clear();
 
         // If some grid data needs a refresh when the user returns, it's done here
-        if (_isImport && _entitiesFunction != null && ConfigSharedState is ISharedImportExport { IsPreviewImport: true, RefreshPreviewImport: true } && !IsCurrentPage)
+        if (_isImport && _entitiesFunction != null && _sharedState is ISharedImportExport { IsPreviewImport: true, RefreshPreviewImport: true } && !IsCurrentPage)
         {
             await ExecuteEntitiesFunction();
         }
@@ -135,7 +135,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
         var result = await base.EvaluatePage();
 
         // Even if the base check passes, at least one entity id must be selected.
-        if (result && ConfigSharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.IsNullOrEmpty())
+        if (result && _sharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.IsNullOrEmpty())
         {
             Errors.Add(BestmixToken.ErrMsg_YouNeedToSelectAtLeastOneItem);
             result = false;
@@ -152,7 +152,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
         {
             // Preview data is loaded only when moving forward with a selection, so the preview
             // page finds it ready; backward moves skip the load.
-            if (ConfigSharedState is ISharedImportExport sharedImportExport  && ConfigSharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.IsNotNullOrEmpty() && ShouldLoadPreviewImportData(sharedImportExport))
+            if (_sharedState is ISharedImportExport sharedImportExport  && _sharedState.Configuration.GetEntityIdCollection(ObjectIndex).EntityIds.IsNotNullOrEmpty() && ShouldLoadPreviewImportData(sharedImportExport))
             {
                 var result = await sharedImportExport.PreviewHelper.LoadImportData();
                 if (result.Log.Any()) sharedImportExport.PreviewHelper.GetFrontendTaskResult(this, result).ShowMessage(DialogProvider, this);
@@ -165,7 +165,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
     private bool ShouldLoadPreviewImportData(ISharedImportExport sharedImportExport)
     {
         // A missing configuration compares null with 0 and counts as having working copy data.
-        bool hasWorkingCopyData = ConfigSharedState.Configuration?.WorkingCopyId != 0;
+        bool hasWorkingCopyData = _sharedState.Configuration?.WorkingCopyId != 0;
         bool hasNoTempStoreData = sharedImportExport.TempStoreIds.IsNullOrEmpty();
         return sharedImportExport.IsPreviewImport && hasWorkingCopyData &&
                (sharedImportExport.RefreshPreviewImport || hasNoTempStoreData);

@@ -499,7 +499,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 		    var visualMin = mei.VisualMinimum;
 		    var visualMax = mei.VisualMaximum;
 		    
-		    return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(propertyName, visualMin, visualMax, dataRow: mei));
+		    return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(propertyName, visualMin, visualMax, null, null, null, mei));
 	    }
 	    
 	    private async Task SetMaterialConstraintValue(RowCellValue rowCellValue, string nameOfProperty)

@@ -798,7 +798,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                 arg => SetProductActivationType(arg));
 
             ctx.AddFieldMultiLanguage(
-                    NorrorelToken.Field_VersionInformation,
+                    NorrorelTranslateToken.Field_VersionInformation,
                     x => x.SharedState.VersionInformation)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.VersionInformation)
                 .WithDynamicIsRequired(() => VersionInformationMandatory);
@@ -1376,9 +1376,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
             return SharedState.CanStartPostProcessing;
         }
 
-        public NorrorelTranslateToken GoToFinishButtonText => NorrorelToken.Button_WizardFinish;
+        public NorrorelTranslateToken GoToFinishButtonText => NorrorelTranslateToken.Button_WizardFinish;
 
-        public NorrorelTranslateToken FinishButtonText => NorrorelToken.Button_WizardFinish;
+        public NorrorelTranslateToken FinishButtonText => NorrorelTranslateToken.Button_WizardFinish;
 
         /// <summary>
         /// True while any mandatory field is still empty. The mandatory setters raise a change
@@ -1408,31 +1408,31 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
         {
             if (SharedState.MainGenerateReports && (SharedState.MainReportConfiguration == null))
             {
-                FieldErrors.AddError(this, nameof(MainSelectedItemReportConfiguration), NorrorelToken.RequiredValue);
+                FieldErrors.AddError(this, nameof(MainSelectedItemReportConfiguration), NorrorelTranslateToken.RequiredValue);
                 SharedState.CanStartPostProcessing = false;
             }
 
             if (SharedState.MainGeneratePricesReport && SharedState.MainPriceReportConfiguration == null)
             {
-                FieldErrors.AddError(this, nameof(SelectedPriceReportConfiguration), NorrorelToken.RequiredValue);
+                FieldErrors.AddError(this, nameof(SelectedPriceReportConfiguration), NorrorelTranslateToken.RequiredValue);
                 SharedState.CanStartPostProcessing = false;
             }
 
             if (SharedState.MainGenerateConsumptionReport && SharedState.MainConsumptionReportConfiguration == null)
             {
-                FieldErrors.AddError(this, nameof(SelectedConsumptionReportConfiguration), NorrorelToken.RequiredValue);
+                FieldErrors.AddError(this, nameof(SelectedConsumptionReportConfiguration), NorrorelTranslateToken.RequiredValue);
                 SharedState.CanStartPostProcessing = false;
             }
 
             if (SharedState.SubGenerateReports && SharedState.SubReportConfiguration == null)
             {
-                FieldErrors.AddError(this, nameof(SubSelectedItemReportConfiguration), NorrorelToken.RequiredValue);
+                FieldErrors.AddError(this, nameof(SubSelectedItemReportConfiguration), NorrorelTranslateToken.RequiredValue);
                 SharedState.CanStartPostProcessing = false;
             }
 
             if (SharedState.ExportMultiblendProject && SharedState.ExportMultiblendProjectConfiguration == null)
             {
-                FieldErrors.AddError(this, nameof(SelectedExportMultiblendConfiguration), NorrorelToken.RequiredValue);
+                FieldErrors.AddError(this, nameof(SelectedExportMultiblendConfiguration), NorrorelTranslateToken.RequiredValue);
                 SharedState.CanStartPostProcessing = false;
             }
         }
@@ -1463,13 +1463,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                 // These field error keys are property paths into SharedState, so they must match
                 // the binding paths of the lookups.
                 if (mainRecipePriceListRequired)
-                    FieldErrors.AddError(this, "SharedState.MainRecipePriceList", NorrorelToken.RequiredValue);
+                    FieldErrors.AddError(this, "SharedState.MainRecipePriceList", NorrorelTranslateToken.RequiredValue);
                 if (subRecipePriceListRequired)
-                    FieldErrors.AddError(this, "SharedState.SubRecipePriceList", NorrorelToken.RequiredValue);
+                    FieldErrors.AddError(this, "SharedState.SubRecipePriceList", NorrorelTranslateToken.RequiredValue);
                 if (mainIngredientPriceListRequired)
-                    FieldErrors.AddError(this, "SharedState.MainSaveAsIngredientPriceList", NorrorelToken.RequiredValue);
+                    FieldErrors.AddError(this, "SharedState.MainSaveAsIngredientPriceList", NorrorelTranslateToken.RequiredValue);
                 if (subIngredientPriceListRequired)
-                    FieldErrors.AddError(this, "SharedState.SubSaveAsIngredientPriceList", NorrorelToken.RequiredValue);
+                    FieldErrors.AddError(this, "SharedState.SubSaveAsIngredientPriceList", NorrorelTranslateToken.RequiredValue);
 
                 SharedState.CanStartPostProcessing = false;
             }

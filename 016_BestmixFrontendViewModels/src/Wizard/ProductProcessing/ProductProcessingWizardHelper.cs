@@ -237,8 +237,8 @@ public class ProductProcessingWizardHelper
                 ConfigurationObjectIndex.Selection,
                 minimumProductPermission,
                 true,
-                listFilter: productFilter,
-                entityNameTokenPlural: BestmixDomainType.Product.TranslateTokenPlural);
+                filter: productFilter,
+                domainTypeDisplayTokenOverwrite: BestmixDomainType.Product.TranslateTokenPlural);
 
         selectProductsViewModel.Header =
             BestmixToken.UILabel_SelectTheItems.WithParamsToLower(BestmixDomainType.Product.TranslateTokenPlural);

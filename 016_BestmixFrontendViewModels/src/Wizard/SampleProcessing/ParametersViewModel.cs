@@ -290,7 +290,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
         {
             var ctx = new NorrorelFormContext<ParameterConfiguration>(null);
 
-            if (SharedState.OpenedFrom == EOpenedFrom.Ingredient)
+            if (SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.Ingredient)
             {
                 var listIngredientFilter = new NorrorelFilter<ListIngredient>(x =>x.HasReadPermission, NorrorelFilterOperator.Equal, true);
                 var filterEntityFilter = FilterHelper.GetIngredientSiteFilters<ListIngredient>();
@@ -346,7 +346,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
             // for the ingredient template, OR-ed with the user's own tables. A user lacking full
             // data or function permission matches on user id, using the impersonating user's id
             // when impersonating; full-permission users instead match private tables.
-            if (SharedState.OpenedFrom != EOpenedFrom.Ingredient)
+            if (SharedState.OpenedFrom != SampleProcessingWizardOpenedFrom.Ingredient)
             {
                 var availableNstIds = NutrientSelectionTableHelper.GetPossibleNutrientSelectionTables(SharedState.IngredientTemplate).Select(nst => nst.EntityId).ToList();
                 filter = new NorrorelFilter<ListNutrientSelectionTable>(x => x.Id, availableNstIds);
@@ -390,7 +390,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
             ctx.AddFieldText(BestmixToken.Field_CoefficientSet, x => x.CoefficientSet).WithIsReadOnly()
                 .WithIsOneWayBinding();
 
-            if (SharedState.OpenedFrom == EOpenedFrom.Ingredient)
+            if (SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.Ingredient)
             {
                 ctx.AddFieldCheckBox(BestmixToken.Field_LockSiteAnalysis, x => x.SiteAnalysisLocked).WithIsReadOnly()
                     .WithIsOneWayBinding();

@@ -293,7 +293,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
                 await this.ApiClient.Open<Ingredient>(ingredientId);
             this.NotifyOfPropertyChange(nameof(this.Ingredient));
 
-            if (this.SharedState.OpenedFrom == ParameterConfigurationId.ProcessingView)
+            if (this.SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.SampleOverview)
             {
                 this.SampleSelection =
                     new IngredientSampleSelectionValueCollection(this.SharedState.SelectedSamples);
@@ -346,7 +346,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
                     this.SharedState.IngredientOverlayWorkingCopy =
                         await this.ApiClient.Open<IngredientSiteOverlay>(overlay.Id);
                 }
-                else if (this.SharedState.OpenedFrom == ParameterConfigurationId.ProcessingView)
+                else if (this.SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.SampleOverview)
                 {
                     // Create dummy IngredientOverlay
                     var setIngredientId = new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey,
@@ -384,7 +384,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
                     this.SharedState.IngredientOverlayWorkingCopy =
                         await this.ApiClient.Open<IngredientCustomerOverlay>(overlay.Id);
                 }
-                else if (this.SharedState.OpenedFrom == ParameterConfigurationId.ProcessingView)
+                else if (this.SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.SampleOverview)
                 {
                     // Create dummy IngredientOverlay
                     var setIngredientId = new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey,
@@ -501,7 +501,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
 
         ctx.DynamicEntity = () => this.Ingredient;
 
-        if (this.SharedState.OpenedFrom == ParameterConfigurationId.ProcessingView)
+        if (this.SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.SampleOverview)
         {
             // From the processing view, template settings apply only when a processing ingredient
             // exists and its template is readable; the template is fetched again only if the

@@ -592,7 +592,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
             // The header form is built when the wizard started from a new sample or a processing
             // ingredient exists. Its code and description fields are read-only because this page
             // only shows which ingredient will be updated.
-            if (SharedState.OpenedFrom == OpenedFrom.NewSample || SharedState.ProcessingConfiguration.ProcessingIngredientId != null)
+            if (SharedState.OpenedFrom == SampleProcessingWizardOpenedFrom.SampleOverview || SharedState.ProcessingConfiguration.ProcessingIngredientId != null)
             {
                 var headerContext = await HeaderFormContextBuilder.CreateHeaderForm(this);
                 var codeField = headerContext.GetField(x => x.Code);
@@ -719,7 +719,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                 : wds.CustomerId;
             var copyFactory = new CopyFactory(this);
 
-            var ingredient = ApiClient.ListObjectCache.Get<ListIngredient>(ingredientId.Value);
+            var ingredient = ApiClient.ListObjectCache.Get<ListIngredient>(ingredientId);
 
             var options = new IngredientCopyOptions(customerIdForCopy,
                 SharedState.ProcessingConfiguration.EquationId, SharedState.NewAnalysis,

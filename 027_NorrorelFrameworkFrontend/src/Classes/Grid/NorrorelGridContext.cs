@@ -1524,10 +1524,10 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return fieldMultiLanguage;
     }
 
-    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable, bool showFullDateTime = false, int? forcePosition = null)
+    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false, bool showFullDateTime = false, int? forcePosition = null)
         => AddFieldDate(headerToken, fieldBindingPath?.PropertyPath(), isEditable, showFullDateTime, forcePosition);
 
-    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, string? fieldBindingPath, bool isEditable, bool showFullDateTime = false, int? forcePosition = null)
+    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, string? fieldBindingPath, bool isEditable = false, bool showFullDateTime = false, int? forcePosition = null)
     {
         var fieldDate = new NorrorelGridField(NorrorelGridFieldType.Date, headerToken, fieldBindingPath, isEditable)
             { ShowFullDateTime = showFullDateTime };
@@ -1536,11 +1536,11 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return fieldDate;
     }
 
-    public NorrorelGridField AddFieldDate(NorrorelGridFieldKey gridFieldKey, Expression<Func<T, object>> fieldBindingPath, bool isEditable, bool showFullDateTime = false,
+    public NorrorelGridField AddFieldDate(NorrorelGridFieldKey gridFieldKey, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false, bool showFullDateTime = false,
         int? forcePosition = null) =>
         AddFieldDate(gridFieldKey, fieldBindingPath?.PropertyPath(), isEditable, showFullDateTime, forcePosition);
 
-    public NorrorelGridField AddFieldDate(NorrorelGridFieldKey gridFieldKey, string? fieldBindingPath, bool isEditable, bool showFullDateTime = false,
+    public NorrorelGridField AddFieldDate(NorrorelGridFieldKey gridFieldKey, string? fieldBindingPath, bool isEditable = false, bool showFullDateTime = false,
         int? forcePosition = null)
     {
         var fieldDate = new NorrorelGridField(NorrorelGridFieldType.Date, gridFieldKey, fieldBindingPath, isEditable)

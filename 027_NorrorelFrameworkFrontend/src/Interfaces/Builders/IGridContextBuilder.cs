@@ -40,18 +40,18 @@ public interface IGridContextBuilder
     /// <summary>
     /// Create context for combobox beloning to entitytype from fixedlist
     /// </summary>
-    NorrorelGridContext<T> CreateComboBoxContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember);
+    NorrorelGridContext<T> CreateComboBoxContext<T>(IEnumerable<T> fixedList, Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember = null);
 
     /// <summary>
     /// Create context for combobox beloning to entitytype by hitting the database
     /// </summary>
-    NorrorelGridContext<T> CreateComboBoxContext<T>(Expression<Func<IEnumerable<T>>> entities, Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember);
+    NorrorelGridContext<T> CreateComboBoxContext<T>(Expression<Func<IEnumerable<T>>> entities, Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember = null);
 
     /// <summary>
     /// Create context for combobox beloning to entitytype by hitting the database
     /// </summary>
 
-    NorrorelGridContext<T> CreateComboBoxContext<T>(Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember);
+    NorrorelGridContext<T> CreateComboBoxContext<T>(Func<T, Task> selectedItemChanged, Expression<Func<T, IComparable>> displaymember, Expression<Func<T, object>> valuemember = null);
 
     /// <summary>
     /// Create context for combobox beloning to entitytype by hitting the database

@@ -17,6 +17,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.ApprovalRole))] public static NorrorelUserSettingKey ApprovalRole_Edit_SitesGridContext;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.ApprovalRole))] public static NorrorelUserSettingKey ApprovalRole_Edit_UsersGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.ApprovalRole))] public static NorrorelUserSettingKey ApprovalRole_Edit_UsersGridContext;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey ApprovePo_Wizard_Actions_Grid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey ApprovePo_Wizard_Window;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey BackgroundTasks_Dialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingCoefficentValuesPerCoefficentGrid;
@@ -26,6 +27,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingEntityGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingLotAnalysisPerLotGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingLotAnalysisPerNutrientGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingMultiblendRecipeCompositionChangeConstraintsForOption;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingProcessingGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingProductionPropertyGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.BatchProcessing))] public static NorrorelUserSettingKey BatchProcessingRationCompositionChangeConstraintsForOption;
@@ -121,7 +123,9 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeclarationSet))] public static NorrorelUserSettingKey DeclarationSet_Edit_Tab_LinkedIngredientsGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeclarationSet))] public static NorrorelUserSettingKey DeclarationSet_Edit_Tab_LinkedIngredientsGridView;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeclarationSet))] public static NorrorelUserSettingKey DeclarationSet_SelectFieldListCodesGridDialog;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_Analysis_GridLayout;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_Composition_GridLayout;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_ConsolidatedComposition_GridLayout;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_Declaration_DetailGridLayoutWithEvaporatedWeight;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_Declaration_DetailGridLayoutWithRehydratedWeight;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.DeviationReport))] public static NorrorelUserSettingKey DeviationReport_Declaration_DetailGridLayoutWithTotalWeight;
@@ -316,9 +320,13 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_ListOfIngredientDetailsGridWithRehydration;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_ManageRecipeVersionsDialogGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_ManageSubRecipesWindow;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_ReplaceDeclaration;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_MergeToExistingSubRecipeWizardWindow;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_MergeToNewSubRecipeWizardWindow;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlAnalysis_Layout;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlAnalysis_AbsoluteCompositionGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlAnalysis_AnalysisGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlAnalysis_PercentageCompositionGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlComposition_AbsoluteCompositionGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlComposition_AnalysisGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Formula))] public static NorrorelUserSettingKey Formula_NutrientControlComposition_Layout;
@@ -539,9 +547,17 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_FormulaSnapshot_AnalysisTypeFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_FormulaSnapshot_CompositionGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_FormulaSnapshot_ConsolidatedCompositionGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_AnalysisGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_AnalysisTypeFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_AnalysisViewFilter;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_CompositionAvailabilityFilter;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_CompositionGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_CompositionMaterialsFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_CompositionTreeExpanded;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_ConsolidatedCompositionGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_ConsolidatedCompositionMaterialsFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Formulas_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_IncludedRecipe;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Nutrients_NutrientTypeFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Edit_Nutrients_NutrientViewFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Export_Wizard_ChosenConfiguration;
@@ -608,8 +624,19 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_ParameterOverview_Columns_Grid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Parameters_Dimensions_Grid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_PostProcessingErrors_GridControl;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_PostProcessing_Wizard_ChosenConfiguration;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_PostProcessing_Wizard_UseExistingConfiguration;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_PostProcessing_Wizard_Window;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_PricesReport_WizardWindow;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SaveErrors_GridControl;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_ConsolidatedConsumption_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_Consumption_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_ContractStock_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_InfoOnTop_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_Market_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_Recipes_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_SnapshotComparisonDialog_Stock_Grid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Snapshot_Comparison_Dialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey Multiblend_Snapshot_TakeSnapshot_Dialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.NameSystem))] public static NorrorelUserSettingKey NameSystem_Edit_IngredientsContext;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.NameSystem))] public static NorrorelUserSettingKey NameSystem_Edit_IngredientsGrid;
@@ -644,6 +671,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_ListValue_Lookup;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_ListValue_LookupGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_TableValues_Layout;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_TableEdit_Dialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_TableValues_LayoutControlUserSettings;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Parameter))] public static NorrorelUserSettingKey Parameter_TableValues_ParametersGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey PostProcessing_Wizard_Window;
@@ -843,6 +871,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Ration))] public static NorrorelUserSettingKey Ration_PriceComparison_ProductGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey RecipeForecast_ForecastListGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey RecipeForecast_LayoutGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipeMultiblend))] public static NorrorelUserSettingKey RecipeMultiblendProject_SaveDialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipePricelist))] public static NorrorelUserSettingKey RecipePricelist_Edit_RecipePricesGridContext;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipePricelist))] public static NorrorelUserSettingKey RecipePricelist_Edit_RecipesGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey RecipeProductionParameter_ProductionParameterGrid;
@@ -873,6 +902,9 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_ApproveWorkflowGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_ApproveWorkflowGridLayout;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_AnalysisGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_AllergenGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_ClaimsGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_CompositionGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_ConsolidatedMaterialConstraintsGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_DeclarationGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_AuditTrail_ExtraMaterialConstraintsGrid;
@@ -918,6 +950,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_DeclarationGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_Declaration_ExtraLanguagesGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_Declaration_ServingsGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Serving))] public static NorrorelUserSettingKey Serving_RecipeTab_ServingGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_Edit_CompareRecipe_Dialog;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_Edit_CompendiumRulesGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey Recipe_Edit_CompendiumRulesGridDetails;
@@ -1089,6 +1122,8 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.ProductionOrder))] public static NorrorelUserSettingKey UserSettingsProductionOrder_TakeSnapshotAutomatically;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey UserSettingsProfile_Push_GeneralGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey UserSettingsProfile_Push_UserSelectionGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey UserSettingsProfile_Restore_DefaultProfile;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.General))] public static NorrorelUserSettingKey UserSettingsProfile_Restore_UserSettingCategories;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.QueryDefinition))] public static NorrorelUserSettingKey UserSettingsQueryDefinition_SharedUsedInRecipeSpreadsheetDefinition;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.QueryDefinition))] public static NorrorelUserSettingKey UserSettingsQueryDefinition_UsedInRecipeResultOption;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.RationProject))] public static NorrorelUserSettingKey UserSettingsRationProject_AutomaticEquation;
@@ -1104,6 +1139,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Ration))] public static NorrorelUserSettingKey UserSettingsRation_PriceComparisonReferencePricelistId;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Ration))] public static NorrorelUserSettingKey UserSettingsRation_PriceComparisonTabId;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Ration))] public static NorrorelUserSettingKey UserSettingsRation_TakeAutomaticallySnapshot;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipeMultiblend))] public static NorrorelUserSettingKey UserSettingsRecipeMultiblend_AveragePriceListId;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipeMultiblend))] public static NorrorelUserSettingKey UserSettingsRecipeMultiblend_ConsumptionDecimals;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.RecipePricelist))] public static NorrorelUserSettingKey UserSettingsRecipePricelist_PriceView;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_Absolute_DefaultConstraintTypeName;
@@ -1122,6 +1158,7 @@ namespace Bestmix.Domain.NorrorelEnums
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_MaterialCostConstraintsFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_MultipleSitesPostProcessingSelectionItems;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_OverviewDetailAnalysisGrid;
+        [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_OverviewDetailCompositionGrid;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_OverviewDetail_AnalysisNutrientSelectionTable;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_OverviewDetail_AnalysisTypeFilter;
         [UserSettingCategory(nameof(BestmixUserSettingCategory.Recipe))] public static NorrorelUserSettingKey UserSettingsRecipe_OverviewDetail_AnalysisViewFilter;

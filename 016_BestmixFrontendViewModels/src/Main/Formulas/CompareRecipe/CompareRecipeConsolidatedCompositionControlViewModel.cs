@@ -101,15 +101,15 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             GridBands = []
         };
 
-        gridContext.AddFieldLabel(exp: x => x.Code, header: NorrorelTranslateToken.Field_Code);
-        gridContext.AddFieldLabel(exp: x => x.Description, header: NorrorelTranslateToken.Field_Description);
-        gridContext.AddFieldLabel(exp: x => x.ExtendedDescription, header: NorrorelTranslateToken.Field_ExtendedDescription).WithIsVisible(false);
-        gridContext.AddFieldLabel(exp: x => x.Customer, header: BestmixToken.Field_Customer);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.Code, headerToken: NorrorelTranslateToken.Field_Code);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.Description, headerToken: NorrorelTranslateToken.Field_Description);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.ExtendedDescription, headerToken: NorrorelTranslateToken.Field_ExtendedDescription).WithIsVisible(false);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.Customer, headerToken: BestmixToken.Field_Customer);
         // The Status column is only added when statuses are enabled in the application settings,
         // and even then it starts hidden.
         if (_applicationSettings.UseStatuses)
         {
-            gridContext.AddFieldLabel(exp: x => x.Status, header: BestmixToken.Field_Status).WithIsVisible(false);
+            gridContext.AddFieldLabel(fieldBindingPath: x => x.Status, headerToken: BestmixToken.Field_Status).WithIsVisible(false);
         }
 
         var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.Empty).WithAllowMoving(false).WithIsFixed(true);
@@ -163,9 +163,9 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         // Each limit band shows the constraint type twice, first for the source and then for the
         // target. These columns follow IsTypeVisible rather than the band's own flag, so the Type
         // setting applies to all four limit bands at once.
-        gridContext.AddFieldLabel(exp: x => x.SourceTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(minimumBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(minimumBand);
         gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.SourceVisualMinimum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
-        gridContext.AddFieldLabel(exp: x => x.TargetTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(minimumBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(minimumBand);
         gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.TargetVisualMinimum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, exp: x => x.VisualMinimumDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(minimumBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, exp: x => x.VisualMinimumDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(minimumBand);
@@ -176,9 +176,9 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         maximumBand
             .WithDynamicIsVisible(() => IsMaximumVisible);
         gridContext.GridBands.Add(maximumBand);
-        gridContext.AddFieldLabel(exp: x => x.SourceTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(maximumBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(maximumBand);
         gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.SourceVisualMaximum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
-        gridContext.AddFieldLabel(exp: x => x.TargetTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(maximumBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(maximumBand);
         gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.TargetVisualMaximum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, exp: x => x.VisualMaximumDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(maximumBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, exp: x => x.VisualMaximumDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(maximumBand);
@@ -189,9 +189,9 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         lowerLimitBand
             .WithDynamicIsVisible(() => IsLowerLimitVisible);
         gridContext.GridBands.Add(lowerLimitBand);
-        gridContext.AddFieldLabel(exp: x => x.SourceTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(lowerLimitBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(lowerLimitBand);
         gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.SourceVisualLowerLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
-        gridContext.AddFieldLabel(exp: x => x.TargetTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(lowerLimitBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(lowerLimitBand);
         gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.TargetVisualLowerLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, exp: x => x.VisualLowerLimitDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(lowerLimitBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, exp: x => x.VisualLowerLimitDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(lowerLimitBand);
@@ -202,9 +202,9 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         upperLimitBand
             .WithDynamicIsVisible(() => IsUpperlimitVisible);
         gridContext.GridBands.Add(upperLimitBand);
-        gridContext.AddFieldLabel(exp: x => x.SourceTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(upperLimitBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(upperLimitBand);
         gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.SourceVisualUpperLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
-        gridContext.AddFieldLabel(exp: x => x.TargetTranslatedConstraintType, header: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(upperLimitBand);
+        gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(upperLimitBand);
         gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, exp: x => x.TargetVisualUpperLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, exp: x => x.VisualUpperLimitDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(upperLimitBand);
         gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, exp: x => x.VisualUpperLimitDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(upperLimitBand);

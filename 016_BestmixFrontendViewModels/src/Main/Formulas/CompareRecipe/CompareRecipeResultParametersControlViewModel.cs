@@ -84,13 +84,13 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
         };
 
         context
-            .AddFieldLabel(NorrorelToken.Field_Code, x => x.ParameterCode)
-            .AddFieldLabel(NorrorelToken.Field_Description, x => x.ParameterDescription)
-            .AddFieldLabel(NorrorelToken.Field_ExtendedDescription, x => x.ParameterExtendedDescription).WithIsVisible(false)
-            .AddFieldLabel(NorrorelToken.Field_Type, x => x.ParameterType)
+            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.ParameterCode)
+            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.ParameterDescription)
+            .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ParameterExtendedDescription).WithIsVisible(false)
+            .AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ParameterType)
             .AddFieldLabel(BestmixToken.Field_Unit, x => x.ParameterUnit);
 
-        var emptyBand = new NorrorelGridBand(NorrorelToken.Empty)
+        var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.Empty)
             .WithAllowMoving(false)
             .WithIsFixed(true);
 
@@ -100,7 +100,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
 
         context.GridBands.Add(emptyBand);
 
-        var valueBand = new NorrorelGridBand(NorrorelToken.Value)
+        var valueBand = new NorrorelGridBand(NorrorelTranslateToken.Value)
             .WithAllowMoving()
             .WithIsDynamic(true);
         // A band is dynamic with a visibility delegate so that switching the matching setting
@@ -155,7 +155,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
             .WithBand(valueBand);
 
-        var targetBand = new NorrorelGridBand(NorrorelToken.Target)
+        var targetBand = new NorrorelGridBand(NorrorelTranslateToken.Target)
             .WithAllowMoving()
             .WithIsDynamic(true);
         targetBand.WithDynamicIsVisible(() => IsTargetVisible);
@@ -209,7 +209,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
             .WithBand(targetBand);
 
-        var minBand = new NorrorelGridBand(NorrorelToken.Minimum)
+        var minBand = new NorrorelGridBand(NorrorelTranslateToken.Minimum)
             .WithAllowMoving()
             .WithIsDynamic(true);
         minBand.WithDynamicIsVisible(() => IsMinimumVisible);
@@ -261,7 +261,7 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
             .WithBand(minBand);
 
-        var maxBand = new NorrorelGridBand(NorrorelToken.Maximum)
+        var maxBand = new NorrorelGridBand(NorrorelTranslateToken.Maximum)
             .WithAllowMoving()
             .WithIsDynamic(true);
         maxBand.WithDynamicIsVisible(() => IsMaximumVisible);

@@ -108,9 +108,9 @@ public class FormulaEditViewModelFactory : IFormulaEditViewModelFactory
 
     public ViewModelBase CreateFormulaProjectRationEditDialogViewModelOpenedFromProject(RationTemplate template, Formula formulaToEdit, FormulaProject formulaProject, FormulaProjectEditController projectEditController)
     {
-        // The ration dialog from a project opens with FormulaOpenedFrom.Projection, not Project as
-        // the recipe variant uses. No TabManager is assigned to the ration dialogs.
-        var vm = new FormulaProjectRationEditDialogViewModel(formulaToEdit, FormulaOpenedFrom.Projection, formulaProject);
+        // The ration dialog from a project opens with FormulaOpenedFrom.Project, as the recipe
+        // variant does. No TabManager is assigned to the ration dialogs.
+        var vm = new FormulaProjectRationEditDialogViewModel(formulaToEdit, FormulaOpenedFrom.Project, formulaProject);
         vm.Controller = CreateFormulaOpenedFromProjectController(vm, template, BestmixUserSettingCategory.Ration, projectEditController);
         vm.Controller.IsViewMode = vm.IsViewMode = projectEditController.IsViewMode;
         return vm;
@@ -120,7 +120,7 @@ public class FormulaEditViewModelFactory : IFormulaEditViewModelFactory
     {
         // This is the same as the shorter overload, except that the optional callback is handed to
         // the dialog so it can run after an equation is executed.
-        var vm = new FormulaProjectRationEditDialogViewModel(formulaToEdit, FormulaOpenedFrom.Projection, formulaProject, onAfterEquationExecuted);
+        var vm = new FormulaProjectRationEditDialogViewModel(formulaToEdit, FormulaOpenedFrom.Project, formulaProject, onAfterEquationExecuted);
         vm.Controller = CreateFormulaOpenedFromProjectController(vm, template, BestmixUserSettingCategory.Ration, projectEditController);
         vm.Controller.IsViewMode = vm.IsViewMode = projectEditController.IsViewMode;
         return vm;

@@ -30,7 +30,7 @@ public class FormulaManageSubRecipesTemplateViewModel : WizardPageViewModelBase,
     private readonly FormulaManageSubRecipesSettings _sharedState;
     private IValidator _validator;
 
-    public override NorrorelTranslateToken DisplayToken => UILabel_Template;
+    public override NorrorelTranslateToken DisplayToken => Field_Template;
     private INorrorelFormContext _formContext;
     public INorrorelFormContext FormContext
     {
@@ -73,7 +73,7 @@ public class FormulaManageSubRecipesTemplateViewModel : WizardPageViewModelBase,
     public FormulaManageSubRecipesTemplateViewModel(FormulaManageSubRecipesSettings sharedState)
     {
         this._sharedState = sharedState ?? throw new ArgumentNullException();
-        Header = UILabel_SelectTemplate;
+        Header = SelectTemplate;
     }
 
     public override async Task OnInitialized()

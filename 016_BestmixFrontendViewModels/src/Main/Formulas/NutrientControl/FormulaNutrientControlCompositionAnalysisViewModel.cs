@@ -7,6 +7,7 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Bestmix.Domain.NorrorelEnums;
+using BestmixNorrorelEnums = Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.Dtos.NutrientControl;
 using Bestmix.Domain.Helpers;

@@ -543,7 +543,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 			// decoration compares consumption against both limits.
 			Expression<Func<RecipeMultiblendConsolidatedMaterialOverviewRow, object>>[] voSelectedProperties = { x => x.VisualConsumption, x => x.VisualMinimum, x => x.VisualMaximum };
 			gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false, _consumptionDecimals)
-				.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialOverviewRow.VisualAmountOnType)), voSelectedProperties);
+				.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), voSelectedProperties);
 
 			if (_showCompareWithPreviousSolutionColumns)
 			{

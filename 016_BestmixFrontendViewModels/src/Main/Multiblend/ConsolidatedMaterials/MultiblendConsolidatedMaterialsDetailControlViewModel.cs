@@ -70,8 +70,8 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
             _solutionAvailable = value;
             // DetailAvailable is computed from SolutionAvailable, so bindings to it are told about
             // the change as well.
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.DetailAvailable);
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.SolutionAvailable);
+            OnPropertyChanged(nameof(DetailAvailable));
+            OnPropertyChanged(nameof(SolutionAvailable));
         }
     }
     
@@ -88,7 +88,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (_selectedConsolidatedMaterialTypedId == value) return;
             _selectedConsolidatedMaterialTypedId = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.SelectedConsolidatedMaterialTypedId);
+            OnPropertyChanged(nameof(SelectedConsolidatedMaterialTypedId));
         }
     }
     
@@ -99,7 +99,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (Equals(_materialDetailHeader, value)) return;
             _materialDetailHeader = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.MaterialDetailHeader);
+            OnPropertyChanged(nameof(MaterialDetailHeader));
         }
     }
 
@@ -110,7 +110,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (_formulaSiteIdForFilter == value) return;
             _formulaSiteIdForFilter = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.FormulaSiteIdForFilter);
+            OnPropertyChanged(nameof(FormulaSiteIdForFilter));
         }
     }
 
@@ -122,8 +122,8 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
             if (_dimensionIdForFilter == value) return;
             _dimensionIdForFilter = value;
             // DetailAvailable depends on the dimension filter, so it is raised here too.
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.DetailAvailable);
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.DimensionIdForFilter);
+            OnPropertyChanged(nameof(DetailAvailable));
+            OnPropertyChanged(nameof(DimensionIdForFilter));
         }
     }
 
@@ -136,7 +136,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (Equals(_formulaMultiblendMaterialsDetailPerRecipeRowCollection, value)) return;
             _formulaMultiblendMaterialsDetailPerRecipeRowCollection = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.FormulaMultiblendMaterialsDetailPerRecipeRowCollection);
+            OnPropertyChanged(nameof(FormulaMultiblendMaterialsDetailPerRecipeRowCollection));
         }
     }
 
@@ -147,7 +147,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (_selectedDetailTab == value) return;
             _selectedDetailTab = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.SelectedDetailTab);
+            OnPropertyChanged(nameof(SelectedDetailTab));
         }
     }
 
@@ -158,7 +158,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
         {
             if (_lastSelectedDetailTab == value) return;
             _lastSelectedDetailTab = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsToken.LastSelectedDetailTab);
+            OnPropertyChanged(nameof(LastSelectedDetailTab));
         }
     }
 

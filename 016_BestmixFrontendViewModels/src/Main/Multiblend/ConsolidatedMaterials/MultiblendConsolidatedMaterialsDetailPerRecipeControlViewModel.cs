@@ -36,7 +36,7 @@ public class MultiblendConsolidatedMaterialsDetailPerRecipeControlViewModel : Mu
         {
             if (_isVisible == value) return;
             _isVisible = value;
-            OnPropertyChanged(BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.IsVisible);
+            OnPropertyChanged(nameof(IsVisible));
         }
     }
 
@@ -84,9 +84,9 @@ public class MultiblendConsolidatedMaterialsDetailPerRecipeControlViewModel : Mu
 
                 // Changes to the production minimum, the capacity or the step value must also be
                 // applied to their source through the controller.
-                if (fieldName == BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.VisualProductionMinimum ||
-                    fieldName == BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.VisualCapacity ||
-                    fieldName == BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.VisualStepValue)
+                if (fieldName == Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.FieldNames.VisualProductionMinimum ||
+                    fieldName == Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.FieldNames.VisualCapacity ||
+                    fieldName == Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.FieldNames.VisualStepValue)
                 {
                     await _controller.UpdateSourceForProductionMinimumAndStepValue(row, fieldName);
                 }
@@ -94,8 +94,8 @@ public class MultiblendConsolidatedMaterialsDetailPerRecipeControlViewModel : Mu
                 {
                     // For enzymes, a changed minimum or maximum also changes the derived bounds,
                     // which are updated through the controller.
-                    if (fieldName == BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.VisualMinimum || 
-                        fieldName == BestmixMultiblendConsolidatedMaterialsDetailPerRecipeToken.VisualMaximum)
+                    if (fieldName == Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.FieldNames.VisualMinimum || 
+                        fieldName == Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.FieldNames.VisualMaximum)
                         await _controller.UpdateBoundsForEnzyme(row);
                 }
                 

@@ -577,7 +577,7 @@ public class MultiblendExternalSumControlViewModel
     double? minimum = currentRow.VisualMinimum;
     double? maximum = currentRow.VisualMaximum;
     double? visualConsumption = currentRow.VisualConsumption;
-    RestrictionsDecoratorArg decoratorArgs = new RestrictionsDecoratorArg(fieldName, minimum, maximum, visualAmountOnType: visualConsumption, row: currentRow, forceShowConsumption: true);
+    RestrictionsDecoratorArg decoratorArgs = new RestrictionsDecoratorArg(fieldName, minimum, maximum, null, null, visualConsumption, currentRow);
     return CommonGridCellDecorators.RestrictionsDecorator(decoratorArgs);
   }
 

@@ -375,7 +375,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
 			{
 				// The formula model is initialised again before the rows are built whenever its
 				// Analysed phase is dirty, because the row conversions read from that model.
-				if (MainFormula != null && MainFormula.InitializationPhase.IsDirty(Domain.Enums.FormulaInitializationPhase.Analysed))
+				if (MainFormula != null && MainFormula.InitializationPhase.IsDirty(Domain.Enums.FormulaInitializationPhase.FormulaAnalysisInitialized))
 				{
 					await DetailController.InitializeFormulaModel(MainRecipeId);
 				}

@@ -222,7 +222,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
                         x => x.DataType,
                         x => null,
                         x => x.SnapshotValues[tempCounter].NrOfDecimals)
-                    .WithDecorator(arg =>
+                    .WithDecorator<RecipeMultiblendFormulaSnapshotAnalysisRow>(arg =>
                         arg.CurrentRow.CustomColors.IsNotNullOrEmpty() ?
                             new NorrorelGridCellDecoration(NorrorelColor.GetByName(arg.CurrentRow.CustomColors[tempCounter])) :
                             _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))

@@ -179,7 +179,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
                     x => null,
                     x => x.SnapshotValues[tempCounter].NrOfDecimals)
 
-                     .WithDecorator(arg =>
+                     .WithDecorator<RecipeMultiblendFormulaSnapshotCompositionRow>(arg =>
                      {
                          // Rows without custom colours get the controller's snapshot decoration,
                          // which marks values that differ; rows with custom colours use the colour

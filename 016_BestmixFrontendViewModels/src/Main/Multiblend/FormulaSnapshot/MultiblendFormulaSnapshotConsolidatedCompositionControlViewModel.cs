@@ -110,7 +110,7 @@ public class MultiblendFormulaSnapshotConsolidatedCompositionControlViewModel : 
                 x => x.DataType,
                 x => null,
                 x => x.SnapshotValues[tempCounter].NrOfDecimals)
-            .WithDecorator(arg => !arg.CurrentRow.CustomColors.IsNotNullOrEmpty() ? _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent) : new NorrorelGridCellDecoration(NorrorelColor.GetByName(arg.CurrentRow.CustomColors[tempCounter])))
+            .WithDecorator<RecipeMultiblendFormulaSnapshotConsolidatedCompositionRow>(arg => !arg.CurrentRow.CustomColors.IsNotNullOrEmpty() ? _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent) : new NorrorelGridCellDecoration(NorrorelColor.GetByName(arg.CurrentRow.CustomColors[tempCounter])))
             .WithIsSortable(true)
             .WithAllowMoving(false)
             .WithAlignment(NorrorelGridFieldAlignment.Right)

@@ -373,13 +373,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                 // added here.
                 string property = row.RowType switch
                 {
-                    CombConstraintFieldType.AmountIngredients => nameof(RecipeMultiblendMaterialBinAllocationRow.IngredientsUsed),
-                    CombConstraintFieldType.Minimum => nameof(RecipeMultiblendMaterialBinAllocationRow.VisualMinimum),
-                    CombConstraintFieldType.Maximum => nameof(RecipeMultiblendMaterialBinAllocationRow.VisualMaximum),
+                    CombConstraintFieldType.NumberUsed => "IngredientsUsed",
+                    CombConstraintFieldType.Minimum => "VisualMinimum",
+                    CombConstraintFieldType.Maximum => "VisualMaximum",
                     _ => throw new NotImplementedException($"{nameof(CombConstraintFieldType)} for {nameof(row.IsSummary)} {row.RowType}"),
                 };
 
-                result = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(property, min, max, numberUsed: numberUsed, row: row, considerStatus: true));
+                result = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(property, min, max, null, null, numberUsed, row));
             }
 
             return result;
@@ -421,7 +421,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                 }
 
                 // Updates "Ingredients Used" on the summary row of the active site
-                Materials.First(x => x.SiteId == FormulaSiteIdForFilter && x.IsSummary && x.RowType == CombConstraintFieldType.AmountIngredients)
+                Materials.First(x => x.SiteId == FormulaSiteIdForFilter && x.IsSummary && x.RowType == CombConstraintFieldType.NumberUsed)
                     .BinAllocationValues
                     .ForEach(x => x.Value = numberUsedByConstraintId[x.Id]);
             }

@@ -63,7 +63,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
             // A missing setting falls back to 4 decimals. A stored value must deserialize as an
             // int JSON value.
-            var consumptionDecimalsJson = UserSettingsService.Data.GetValueForKey(NorrorelEnum.Cast<UserSettingKey>(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals).Name);
+            var consumptionDecimalsJson = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name);
             _consumptionDecimals = consumptionDecimalsJson is null ? 4 : consumptionDecimalsJson.FromJson<int>();
         }
         #endregion
@@ -338,12 +338,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
                 if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualConsumption))
                 {
-                    fieldName = nameof(RecipeMultiblendMaterialOverviewRow.VisualAmountOnType);
+                    fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
                 }
 
                 retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));
             }
-            else if (currentRow.ConstraintTypeName == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.Market).Name)
+            else if (currentRow.ConstraintTypeName == MultiblendGlobalConstraintType.Market.Name)
             {
                 // Market rows are limited on purchased, so their consumption cell gets an empty
                 // decoration.
@@ -357,7 +357,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
                     if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualPurchased))
                     {
-                        fieldName = nameof(RecipeMultiblendMaterialOverviewRow.VisualAmountOnType);
+                        fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
                     }
 
                     retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));
@@ -376,7 +376,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                     var rowRestrictionAmountValue = currentRow.VisualConsumption;
                     if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualConsumption))
                     {
-                        fieldName = nameof(RecipeMultiblendMaterialOverviewRow.VisualAmountOnType);
+                        fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
                     }
 
                     retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));
@@ -396,7 +396,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
             {
                 if (arg.CurrentRow is RecipeMultiblendMaterialOverviewRow currentRow)
                 {
-                    if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.Consumption).Name)
+                    if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.Consumption.Name)
                     {
                         // A missing DimensionId is sent as 0 by GetValueOrDefault in this and the
                         // following branches.
@@ -404,31 +404,31 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
                         await _controller.OnGlobalMaterialConsumptionConstraintValueEdited(argCallback, RecipeMultiblendGlobalMaterialConstraintChangedEventSource.Overview);
                     }
-                    else if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.Market).Name)
+                    else if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.Market.Name)
                     {
                         var argCallback = new RecipeMultiblendSetGlobalMaterialMarketConstraintValueArg(currentRow.MaterialTypedId, false, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), fieldName, arg.CellValue);
 
                         await _controller.OnGlobalMaterialMarketConstraintValueEdited(argCallback, RecipeMultiblendGlobalMaterialConstraintChangedEventSource.Overview);
                     }
-                    else if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.Stock).Name)
+                    else if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.Stock.Name)
                     {
                         var argCallback = new RecipeMultiblendSetGlobalMaterialStockConstraintValueArg(currentRow.MaterialTypedId, false, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), fieldName, arg.CellValue);
 
                         await _controller.OnGlobalMaterialStockConstraintValueEdited(argCallback, RecipeMultiblendGlobalMaterialConstraintChangedEventSource.Overview);
                     }
-                    else if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.ContractStock).Name)
+                    else if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.ContractStock.Name)
                     {
                         var argCallback = new RecipeMultiblendSetGlobalMaterialContractStockConstraintValueArg(currentRow.MaterialTypedId, false, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), fieldName, arg.CellValue);
 
                         await _controller.OnGlobalMaterialContractStockConstraintValueEdited(argCallback, RecipeMultiblendGlobalMaterialConstraintChangedEventSource.Overview);
                     }
-                    else if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.ContractAgreement).Name || currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.ContractOption).Name)
+                    else if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.ContractAgreement.Name || currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.ContractOption.Name)
                     {
                         var argCallback = new RecipeMultiblendSetGlobalMaterialContractConstraintValueArg(currentRow.MaterialTypedId, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), currentRow.ConstraintType.Name, fieldName, arg.CellValue);
 
                         await _controller.OnGlobalMaterialContractConstraintValueEdited(argCallback, RecipeMultiblendGlobalMaterialConstraintChangedEventSource.Overview);
                     }
-                    else if (currentRow.ConstraintType.Name == NorrorelEnum.Cast<MultiblendGlobalConstraintType>(MultiblendGlobalConstraintType.BinAllocation).Name)
+                    else if (currentRow.ConstraintType.Name == MultiblendGlobalConstraintType.BinAllocation.Name)
                     {
                         // BinAllocation values are sent as whole numbers. A cell value that is
                         // null or not a double is sent as null.
@@ -471,18 +471,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                         switch (fieldName)
                         {
                             case nameof(RecipeMultiblendMaterialOverviewRow.VisualMinimum):
-                                constraintField = CombConstraintFieldType.Min;
+                                constraintField = CombConstraintFieldType.Minimum;
                                 break;
 
                             case nameof(RecipeMultiblendMaterialOverviewRow.VisualMaximum):
-                                constraintField = CombConstraintFieldType.Max;
+                                constraintField = CombConstraintFieldType.Maximum;
                                 break;
                         }
 
                         // BinAllocation edits are keyed by the row Id and the MainComb internal
                         // constraint. They are not keyed by MaterialTypedId like the other
                         // constraint types.
-                        var argCallback = new RecipeMultiblendSetGlobalInternalMaterialConstraintSummaryArg(currentRow.Id, constraintField, NorrorelEnum.Cast<BestmixInternalMaterialConstraintType>(BestmixInternalMaterialConstraintType.MainComb).Name, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), value);
+                        var argCallback = new RecipeMultiblendSetGlobalInternalMaterialConstraintSummaryArg(currentRow.Id, constraintField, BestmixInternalMaterialConstraintType.MainComb.Name, currentRow.SiteId, currentRow.DimensionId.GetValueOrDefault(), value);
 
                         // The event source is BinAllocation, not Overview as in the other
                         // branches, so listeners treat this edit as coming from bin allocation.

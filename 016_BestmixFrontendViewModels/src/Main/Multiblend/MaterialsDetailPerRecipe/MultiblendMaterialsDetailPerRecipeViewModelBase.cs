@@ -852,7 +852,7 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 		var swingMaximum = isSwingActive ? row.VisualSwingMaximum : null;
 		var amountPercentage = row.VisualAmountPercentage;
 		var optimizationType = _controller.GetSolverModelOptimizationType();
-		var cd = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, minimum, maximum, lowerLimit, upperLimit, amountOnType, row, rootMinimum: rootMin, rootMaximum: rootMax, optimizationType: optimizationType, supplementalSwingMinimum: swingMinimum, supplementalSwingMaximum: swingMaximum, supplementalAmountPercentage: amountPercentage));
+		var cd = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, minimum, maximum, lowerLimit, upperLimit, amountOnType, row, rootMinimum: rootMin, rootMaximum: rootMax, optimizationType: optimizationType, swingMinimum: swingMinimum, swingMaximum: swingMaximum, valueForSwing: amountPercentage));
 
 		// The production-parameters icon is only added outside root optimisation. It applies when
 		// the value is set and does not come from material info alone. A step value that comes

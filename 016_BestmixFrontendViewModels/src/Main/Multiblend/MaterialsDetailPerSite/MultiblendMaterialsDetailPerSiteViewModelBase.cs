@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Classes.Grid;

@@ -103,13 +103,13 @@ public abstract class MultiblendMaterialsDetailTransferViewModel<TRow, TCollecti
     {
         var currentRow = (TRow)x.CurrentRow;
         return CommonGridCellDecorators.RestrictionsDecorator(new(
-            FieldName: fieldName,
-            Minimum: currentRow.VisualMinimum,
-            Maximum: currentRow.VisualMaximum,
-            SensitivityMinimum: null,
-            SensitivityMaximum: null,
-            Consumption: currentRow.VisualConsumption,
-            FormulaRow: currentRow
+            fieldName: fieldName,
+            minimum: currentRow.VisualMinimum,
+            maximum: currentRow.VisualMaximum,
+            lowerLimit: null,
+            upperLimit: null,
+            value: currentRow.VisualConsumption,
+            row: currentRow
         ));
     }
 

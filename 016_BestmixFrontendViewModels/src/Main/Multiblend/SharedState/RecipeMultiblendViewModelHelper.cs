@@ -549,7 +549,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
         /// Editing is refused with a warning while the project runs an analysis for a site, and
         /// silently skipped when CanEditMainFormula is false.
         /// </summary>
-        public async Task EditMainFormula(ViewModelBase owner, INorrorelGridContext ownerGrid, IMultiblendRecipeRow recipeRow, int? nutrientSelectionTableIdOverride)
+        public async Task EditMainFormula(ViewModelBase owner, INorrorelGridContext ownerGrid, IMultiblendRecipeRow recipeRow, int? nutrientSelectionTableIdOverride = null)
         {
             if (Entity.AnalysisSiteId != null)
             {
@@ -588,7 +588,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
                     }
                     else
                     {
-                        updatedRecipe = await ShowEditDialog(owner, ownerGrid, FormulaOpenedFrom.Multiblend, result.InitializedRecipe, result.RecipeTemplate, recipeVersions);
+                        updatedRecipe = await ShowEditDialog(owner, ownerGrid, FormulaOpenedFrom.Multiblend_MainRecipe, result.InitializedRecipe, result.RecipeTemplate, recipeVersions);
                     }
 
                     // A null result means cancelled or snapshot deletion declined, so nothing is

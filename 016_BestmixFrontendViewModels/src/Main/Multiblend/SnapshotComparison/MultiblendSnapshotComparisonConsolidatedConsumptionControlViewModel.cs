@@ -127,7 +127,7 @@ public class MultiblendSnapshotComparisonConsolidatedConsumptionControlViewModel
             // One column per snapshot, in the order returned by the controller; row SnapshotValues
             // is indexed by that same position, so both must stay aligned.
             gridContext.AddFieldVariableType("MultiblendSnapshotComparisonConsolidatedConsumptionValue", NorrorelTranslateToken.FromText(snapShotDescription), x => x.SnapshotValues[tempCounter].VisualValue, x => x.DataType, x => null, x => x.SnapshotValues[tempCounter].NrOfDecimals)
-                           .WithDecorator(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                           .WithDecorator<MultiblendSnapshotComparisonConsolidatedConsumptionRow>(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                            .WithIsSortable(false)
                            .WithAllowMoving(false)
                            .WithAlignment(NorrorelGridFieldAlignment.Stretch)

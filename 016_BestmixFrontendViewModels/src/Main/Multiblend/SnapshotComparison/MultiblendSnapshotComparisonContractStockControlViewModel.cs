@@ -130,7 +130,7 @@ public class MultiblendSnapshotComparisonContractStockControlViewModel(Multiblen
             // One column per snapshot, in GetSnapshotContexts order, so each row's SnapshotValues
             // must hold one entry per snapshot at the same positions.
             result.AddFieldVariableType("MultiblendSnapshotComparisonContractStockValue", NorrorelTranslateToken.FromText(snapshotDescription), x => x.SnapshotValues[tempCounter].VisualValue, x => x.DataType, x => null, x => x.SnapshotValues[tempCounter].NrOfDecimals)
-                .WithDecorator(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                .WithDecorator<MultiblendSnapshotComparisonStockRow>(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                 .WithIsSortable(false).WithAllowMoving(false).WithAlignment(NorrorelGridFieldAlignment.Right).WithHeaderImage(loadedResults ? BestmixImage.LoadResults : NorrorelImage.None).WithContextMenuItems(_snapshotController.SnapshotContextMenuItem(snapshotDateTime, loadedResults));
         }
 

@@ -104,7 +104,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SnapshotComparison
                 gridContext.AddFieldVariableType("MultiblendSnapshotComparisonMarketValue",
                         NorrorelTranslateToken.FromText(snapshotDescription), x => x.SnapshotValues[tempCounter].VisualValue,
                         x => x.DataType, x => null, x => x.SnapshotValues[tempCounter].NrOfDecimals)
-                    .WithDecorator(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                    .WithDecorator<MultiblendSnapshotComparisonMarketRow>(arg => _snapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithAlignment(NorrorelGridFieldAlignment.Right)

@@ -122,7 +122,7 @@ public class MultiblendSnapshotComparisonRecipesControlViewModel : MultiblendSna
             // snapshot index instead of the loop's final value.
             var tempCounter = i;
             grid.AddFieldVariableType("MultiblendSnapshotComparisonRecipeValue", NorrorelTranslateToken.FromText(snapshotDescription), x => x.SnapshotValues[tempCounter].VisualValue, x => x.DataType, x => null, x => x.SnapshotValues[tempCounter].NrOfDecimals)
-                    .WithDecorator(arg => _snapshotController.SnapshotDecorator(tempCounter,
+                    .WithDecorator<MultiblendSnapshotComparisonRecipeRow>(arg => _snapshotController.SnapshotDecorator(tempCounter,
                                                                                 HighLight,
                                                                                 arg.CurrentRow.CustomColors,
                                                                                 arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))

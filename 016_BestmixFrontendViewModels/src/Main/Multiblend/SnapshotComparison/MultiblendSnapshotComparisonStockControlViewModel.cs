@@ -145,7 +145,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SnapshotComparison
                         x => null,
                         x => x.SnapshotValues[tempCounter].NrOfDecimals
                     )
-                    .WithDecorator(arg => _snapshotController.SnapshotDecorator(
+                    .WithDecorator<MultiblendSnapshotComparisonStockRow>(arg => _snapshotController.SnapshotDecorator(
                         tempCounter,
                         HighLight,
                         arg.CurrentRow.CustomColors,

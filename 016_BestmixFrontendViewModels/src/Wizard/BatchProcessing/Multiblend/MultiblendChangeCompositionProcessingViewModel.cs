@@ -72,7 +72,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
 
                 _constraintTypes = value;
 
-                OnPropertyChanged(x => x.ConstraintTypes);
+                this.OnPropertyChanged(x => x.ConstraintTypes);
             }
         }
 
@@ -85,7 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
 
                 _materialNavigationContext = value;
 
-                OnPropertyChanged(x => x.MaterialNavigationContext);
+                this.OnPropertyChanged(x => x.MaterialNavigationContext);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (_showEditMaterialConstrainsColumns == value) return;
                 _showEditMaterialConstrainsColumns = value;
-                OnPropertyChanged(x => x.ShowEditMaterialConstrainsColumns);
+                this.OnPropertyChanged(x => x.ShowEditMaterialConstrainsColumns);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (_showTakeOverAmountColumn == value) return;
                 _showTakeOverAmountColumn = value;
-                OnPropertyChanged(x => x.ShowTakeOverAmountColumn);
+                this.OnPropertyChanged(x => x.ShowTakeOverAmountColumn);
             }
         }
 
@@ -143,7 +143,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (_constraintChanged == value) return;
                 _constraintChanged = value;
-                OnPropertyChanged(x => x.ConstraintChanged);
+                this.OnPropertyChanged(x => x.ConstraintChanged);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_changeCompositionBatchProcessingHelper, value)) return;
                 _changeCompositionBatchProcessingHelper = value;
-                OnPropertyChanged(x => x.ChangeCompositionBatchProcessingHelper);
+                this.OnPropertyChanged(x => x.ChangeCompositionBatchProcessingHelper);
             }
         }
 
@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
            {
                if (Equals(_recipeFilter, value)) return;
                _recipeFilter = value;
-               OnPropertyChanged(x => x.RecipeFilter);
+               this.OnPropertyChanged(x => x.RecipeFilter);
            }
        }
 
@@ -182,7 +182,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
            {
                if (Equals(_materialFilter, value)) return;
                _materialFilter = value;
-               OnPropertyChanged(x => x.MaterialFilter);
+               this.OnPropertyChanged(x => x.MaterialFilter);
            }
        }
 
@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
            {
                if (Equals(_materialProcessingRows, value)) return;
                _materialProcessingRows = value;
-               OnPropertyChanged(x => x.MaterialProcessingRows);
+               this.OnPropertyChanged(x => x.MaterialProcessingRows);
            }
        }
 
@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
            {
                if (Equals(_recipeAndMaterialProcessingRows, value)) return;
                _recipeAndMaterialProcessingRows = value;
-               OnPropertyChanged(x => x.RecipeAndMaterialProcessingRows);
+               this.OnPropertyChanged(x => x.RecipeAndMaterialProcessingRows);
            }
        }
 
@@ -220,7 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
            {
                if (Equals(_recipes, value)) return;
                _recipes = value;
-               OnPropertyChanged(x => x.Recipes);
+               this.OnPropertyChanged(x => x.Recipes);
            }
        }
 
@@ -233,7 +233,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_materials, value)) return;
                 _materials = value;
-                OnPropertyChanged(x => x.Materials);
+                this.OnPropertyChanged(x => x.Materials);
             }
         }
 
@@ -245,8 +245,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_processingGridContext, value)) return;
                 _processingGridContext = value;
-                OnPropertyChanged(x => x.CanSetAllChangeCompositionProcessing);
-                OnPropertyChanged(x => x.ProcessingGridContext);
+                this.OnPropertyChanged(x => x.CanSetAllChangeCompositionProcessing);
+                this.OnPropertyChanged(x => x.ProcessingGridContext);
             }
         }
 
@@ -258,7 +258,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_processingUserSettingKey, value)) return;
                 _processingUserSettingKey = value;
-                OnPropertyChanged(x => x.ProcessingUserSettingKey);
+                this.OnPropertyChanged(x => x.ProcessingUserSettingKey);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_optionViewDomainTypes, value)) return;
                 _optionViewDomainTypes = value;
-                OnPropertyChanged(x => x.OptionViewDomainTypes);
+                this.OnPropertyChanged(x => x.OptionViewDomainTypes);
             }
         }
 
@@ -283,7 +283,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_optionViewContext, value)) return;
                 _optionViewContext = value;
-                OnPropertyChanged(x => x.OptionViewContext);
+                this.OnPropertyChanged(x => x.OptionViewContext);
             }
         }
 
@@ -298,7 +298,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (string.Equals(_viewOptionName, value, StringComparison.Ordinal)) return;
                 _viewOptionName = value;
-                OnPropertyChanged(x => x.ViewOptionName);
+                this.OnPropertyChanged(x => x.ViewOptionName);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_baseProcessingRows, value)) return;
                 _baseProcessingRows = value;
-                OnPropertyChanged(x => x.BaseProcessingRows);
+                this.OnPropertyChanged(x => x.BaseProcessingRows);
             }
         }
 
@@ -323,7 +323,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_customFieldViewContext, value)) return;
                 _customFieldViewContext = value;
-                OnPropertyChanged(x => x.CustomFieldViewContext);
+                this.OnPropertyChanged(x => x.CustomFieldViewContext);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_navigationGridContext, value)) return;
                 _navigationGridContext = value;
-                OnPropertyChanged(x => x.NavigationGridContext);
+                this.OnPropertyChanged(x => x.NavigationGridContext);
             }
         }
 
@@ -347,7 +347,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (Equals(_processingUserSetting, value)) return;
                 _processingUserSetting = value;
-                OnPropertyChanged(x => x.ProcessingUserSetting);
+                this.OnPropertyChanged(x => x.ProcessingUserSetting);
             }
         }
 
@@ -359,7 +359,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             {
                 if (_hasNavigationGrid == value) return;
                 _hasNavigationGrid = value;
-                OnPropertyChanged(x => x.HasNavigationGrid);
+                this.OnPropertyChanged(x => x.HasNavigationGrid);
             }
         }
 
@@ -526,7 +526,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             }
 
             _hasPushPullDataForRecipeDict.Clear();
-            foreach (var row in BaseProcessingRows.DistinctBySelector(x => x.RecipeId))
+            foreach (var row in BaseProcessingRows.DistinctBy(x => x.RecipeId))
             {
                 _hasPushPullDataForRecipeDict.Add(row.RecipeId,row.Recipe.HasPushPullData);
             }

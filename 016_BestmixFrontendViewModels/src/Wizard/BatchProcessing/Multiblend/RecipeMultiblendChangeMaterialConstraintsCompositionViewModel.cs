@@ -201,35 +201,35 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             switch (clickedColumnKey.Name)
             {
                 case "Max":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualMaximum);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMaximum);
                     content = selectedBatchProcessingMaterialRow.MaterialConstraint.VisualMaximum;
                     break;
                 case "Min":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualMinimum);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMinimum);
                     content = selectedBatchProcessingMaterialRow.MaterialConstraint.VisualMinimum;
                     break;
                 case "UpperLimit":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualUpperLimit);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualUpperLimit);
                     content = selectedBatchProcessingMaterialRow.MaterialConstraint.VisualUpperLimit;
                     break;
                 case "LowerLimit":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualLowerLimit);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualLowerLimit);
                     content =  selectedBatchProcessingMaterialRow.MaterialConstraint.VisualLowerLimit;
                     break;
                 case "ProductionMinimum":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualProductionMinimum);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualProductionMinimum);
                     content =  selectedBatchProcessingMaterialRow.MaterialConstraint.VisualProductionMinimum;
                     break;
                 case "Capacity":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualCapacity);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualCapacity);
                     content =  selectedBatchProcessingMaterialRow.MaterialConstraint.VisualCapacity;
                     break;
                 case "StepValue":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.VisualStepValue);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualStepValue);
                     content =  selectedBatchProcessingMaterialRow.MaterialConstraint.VisualStepValue;
                     break;
                 case "Use":
-                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.Use);
+                    fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.Use);
                     content = selectedBatchProcessingMaterialRow.MaterialConstraint.Use;
                     break;
                 default:

@@ -114,37 +114,37 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
     public NorrorelFilter<BatchProcessingChangeConsolidatedCompositionPerRecipeRow> RecipeFilter
     {
         get;
-        set => this.SetField(ref field, value, x => x.RecipeFilter);
+        set => this.SetField(ref field, value, nameof(RecipeFilter));
     }
 
     public NorrorelFilter<BatchProcessingChangeConsolidatedCompositionPerMaterialRow> MaterialFilter
     {
         get;
-        set => this.SetField(ref field, value, x => x.MaterialFilter);
+        set => this.SetField(ref field, value, nameof(MaterialFilter));
     }
 
     public List<BatchProcessingChangeConsolidatedCompositionPerMaterialRow> MaterialProcessingRows
     {
         get;
-        set => this.SetField(ref field, value, x => x.MaterialProcessingRows);
+        set => this.SetField(ref field, value, nameof(MaterialProcessingRows));
     } = [];
 
     public List<BatchProcessingChangeConsolidatedCompositionPerRecipeAndMaterialRow> RecipeAndMaterialProcessingRows
     {
         get;
-        set => this.SetField(ref field, value, x => x.RecipeAndMaterialProcessingRows);
+        set => this.SetField(ref field, value, nameof(RecipeAndMaterialProcessingRows));
     } = [];
 
     public List<ListRecipe> Recipes
     {
         get;
-        set => this.SetField(ref field, value, x => x.Recipes);
+        set => this.SetField(ref field, value, nameof(Recipes));
     }
 
     public NorrorelObservableCollection<BatchProcessingChangeConsolidatedCompositionMaterialRow> Materials
     {
         get;
-        set => this.SetField(ref field, value, x => x.Materials);
+        set => this.SetField(ref field, value, nameof(Materials));
     }
 
     public INorrorelGridContext ProcessingGridContext
@@ -171,7 +171,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
         BaseProcessingRows
     {
         get;
-        set => this.SetField(ref field, value, x => x.BaseProcessingRows);
+        set => this.SetField(ref field, value, nameof(BaseProcessingRows));
     }
 
     public string ViewOptionName
@@ -211,7 +211,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
     public INorrorelGridContext NavigationGridContext
     {
         get;
-        set => this.SetField(ref field, value, x => x.NavigationGridContext);
+        set => this.SetField(ref field, value, nameof(NavigationGridContext));
     }
 
     /// <summary>
@@ -228,32 +228,32 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
         get;
         set
         {
-            this.SetField(ref field, value, x => x.ProcessingUserSetting);
+            this.SetField(ref field, value, nameof(ProcessingUserSetting));
         }
     }
 
     public List<NorrorelDomainType> OptionViewDomainTypes
     {
         get;
-        set => this.SetField(ref field, value, x => x.OptionViewDomainTypes);
+        set => this.SetField(ref field, value, nameof(OptionViewDomainTypes));
     }
 
     public INorrorelFormContext OptionViewContext
     {
         get;
-        set => this.SetField(ref field, value, x => x.OptionViewContext);
+        set => this.SetField(ref field, value, nameof(OptionViewContext));
     }
 
     public Dictionary<int, FormulaData> FormulaDataByRecipeId
     {
         get;
-        set => this.SetField(ref field, value, x => x.FormulaDataByRecipeId);
+        set => this.SetField(ref field, value, nameof(FormulaDataByRecipeId));
     }
 
     public INorrorelFormContext CustomFieldViewContext
     {
         get;
-        set => this.SetField(ref field, value, x => x.CustomFieldViewContext);
+        set => this.SetField(ref field, value, nameof(CustomFieldViewContext));
     }
 
     public override async Task OnInitialized()
@@ -492,7 +492,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
         // Distinct by recipe is required because base rows repeat per material, and Dictionary.Add
         // throws on a duplicate key. For example, rows (R1,M1), (R1,M2) and (R2,M1) give two
         // entries.
-        foreach (var recipeRow in this.BaseProcessingRows.DistinctBySelector(x => x.RecipeId))
+        foreach (var recipeRow in this.BaseProcessingRows.DistinctBy(x => x.RecipeId))
         {
             this._hasPushPullDataForRecipeDict.Add(recipeRow.RecipeId, recipeRow.Recipe.HasPushPullData);
         }

@@ -362,7 +362,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         BaseProcessingRows = (await ExecuteSharedFunction<Bestmix.Domain.DomainObjects.Configuration>(SharedFunction.RecipeMultiblendBatchProcessingCalculateNutrientConstraintRows, _nutrientConstraintSharedState.Configuration, arg)).Result.Json.FromJson<List<BatchProcessingChangeNutrientConstraintsRow>>();
         // The snapshot taken right after loading is the baseline that later change tracking on
         // each row compares against.
-        BaseProcessingRows.ForEach(x => x.SetSnapshot());
+        BaseProcessingRows.ForEach(x => x.SetSnapshot(false));
     }
 
     private void CreateFormContexts()
@@ -687,7 +687,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         // Push-pull markers are offered only when the row's recipe has push-pull data.
         var canApplyPushPull = row.Recipe.HasPushPullData;
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, minimum, maximum, lowerLimit, upperLimit, null, row, isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId,
-            isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId, canApplyPushPullData: canApplyPushPull));
+            isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId, hasPushPullData: canApplyPushPull));
     }
 
     private void PreSelectFirstNavigationItem()

@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using AutoMapper;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.Multiblend;
 using Bestmix.Domain.DomainObjects;
@@ -190,33 +191,33 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             // constraint properties; Use keeps its own name.
             switch (fieldKey.Name)
             {
-                case nameof(BatchProcessingChangeCompositionPerRecipeRow.Max):
+                case nameof(FormulaCompositionGridFieldKey.Max):
                     fieldName = nameof(BatchProcessingChangeCompositionPerRecipeRow
-                        .VisualMaximum);
+                        .ChangeCompositionMaterialConstraint.VisualMaximum);
                     fieldValue = material.MaterialConstraint.VisualMaximum;
                     materialRows.ForEach(row => row.MaterialConstraint.VisualMaximum = (double?)fieldValue);
                     break;
-                case nameof(BatchProcessingChangeCompositionPerRecipeRow.Min):
+                case nameof(FormulaCompositionGridFieldKey.Min):
                     fieldName = nameof(BatchProcessingChangeCompositionPerRecipeRow
-                        .VisualMinimum);
+                        .ChangeCompositionMaterialConstraint.VisualMinimum);
                     fieldValue = material.MaterialConstraint.VisualMinimum;
                     materialRows.ForEach(row => row.MaterialConstraint.VisualMinimum = (double?)fieldValue);
                     break;
-                case nameof(BatchProcessingChangeCompositionPerRecipeRow.UpperLimit):
+                case nameof(FormulaCompositionGridFieldKey.UpperLimit):
                     fieldName = nameof(BatchProcessingChangeCompositionPerRecipeRow
-                        .VisualUpperLimit);
+                        .ChangeCompositionMaterialConstraint.VisualUpperLimit);
                     fieldValue = material.MaterialConstraint.VisualUpperLimit;
                     materialRows.ForEach(row => row.MaterialConstraint.VisualUpperLimit = (double?)fieldValue);
                     break;
-                case nameof(BatchProcessingChangeCompositionPerRecipeRow.LowerLimit):
+                case nameof(FormulaCompositionGridFieldKey.LowerLimit):
                     fieldName = nameof(BatchProcessingChangeCompositionPerRecipeRow
-                        .VisualLowerLimit);
+                        .ChangeCompositionMaterialConstraint.VisualLowerLimit);
                     fieldValue = material.MaterialConstraint.VisualLowerLimit;
                     materialRows.ForEach(row => row.MaterialConstraint.VisualLowerLimit = (double?)fieldValue);
                     break;
-                case nameof(BatchProcessingChangeCompositionPerRecipeRow.Use):
+                case nameof(FormulaCompositionGridFieldKey.Use):
                     fieldName = nameof(BatchProcessingChangeCompositionPerRecipeRow
-                        .Use);
+                        .ChangeCompositionMaterialConstraint.Use);
                     fieldValue = material.MaterialConstraint.Use;
                     // The cast assumes Use holds a value; a null would throw here.
                     materialRows.ForEach(row => row.MaterialConstraint.Use = (bool)fieldValue);

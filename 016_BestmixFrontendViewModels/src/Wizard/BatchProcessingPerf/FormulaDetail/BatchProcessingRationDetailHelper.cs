@@ -204,24 +204,24 @@ public class BatchProcessingRationDetailHelper
             r.RationChanges = BatchProcessingFormulaDetailChanges.None;
 
             if (r.AnimalTypeId != r.Ration.AnimalTypeId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.AnimalType;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeAnimalType;
 
             if (r.SiteId != r.Ration.SiteId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.Site;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeSite;
 
             if (r.PriceListId != r.Ration.FormulaIngredientPricelistId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.IngredientPriceList;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeIngredientPriceList;
 
             // Compared with the original concentrate list stored on the row, since the ration
             // object does not supply it here.
             if (r.ConcentratePriceListId != r.OriginalConcentratePriceListId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.IngredientPriceListConcentrate;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeConcentrateIngredientPriceList;
 
             if (r.TemplateId != r.Ration.TemplateId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.RationTemplate;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeTemplate;
 
             if (r.StatusId != r.Ration.StatusId)
-                r.RationChanges |= BatchProcessingFormulaDetailChanges.Status;
+                r.RationChanges |= BatchProcessingFormulaDetailChanges.ChangeStatus;
 
 
             if (r.RationChanges != BatchProcessingFormulaDetailChanges.None)
@@ -242,21 +242,21 @@ public class BatchProcessingRationDetailHelper
             var argument = new BatchProcessingRationDetailSaveChangesArg();
 
             if (_sharedState.Configuration.Settings.DoChangeAnimalType)
-                argument.Changes |= BatchProcessingFormulaDetailChanges.AnimalType;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeAnimalType;
             if (_sharedState.Configuration.Settings.DoChangeSite)
-                argument.Changes |= BatchProcessingFormulaDetailChanges.Site;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeSite;
             // Changing the ingredient price list also marks the concentrate price list as changed,
             // since both are chosen in the same setting.
             if (_sharedState.Configuration.Settings.DoChangeIngredientPriceList)
             {
-                argument.Changes |= BatchProcessingFormulaDetailChanges.IngredientPriceList;
-                argument.Changes |= BatchProcessingFormulaDetailChanges.IngredientPriceListConcentrate;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeIngredientPriceList;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeConcentrateIngredientPriceList;
             }
 
             if (_sharedState.Configuration.Settings.DoChangeTemplate)
-                argument.Changes |= BatchProcessingFormulaDetailChanges.RationTemplate;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeTemplate;
             if (_sharedState.Configuration.Settings.DoChangeStatus)
-                argument.Changes |= BatchProcessingFormulaDetailChanges.Status;
+                argument.Changes |= BatchProcessingFormulaDetailChanges.ChangeStatus;
 
             argument.Rows = rowList;
 

@@ -416,8 +416,7 @@ public class RationChangeNutrientConstraintsProcessingViewModel :
                                                                                            arg.CurrentRow.VisualMaximum,
                                                                                            arg.CurrentRow.VisualLowerLimit,
                                                                                            arg.CurrentRow.VisualUpperLimit,
-                                                                                           RowToDecorate: arg.CurrentRow,
-                                                                                           aggregatedRestrictionsDecoration: true));
+                                                                                           null, arg.CurrentRow));
     }
 
     private NorrorelGridContext<BatchProcessingFormulaChangeNutrientConstraintsRow<Ration, ListRation>> CreateViewPerRationGridContext(BestmixAnalysisSet analysisSet)

@@ -275,7 +275,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         {
             NorrorelFilter<ListRecipe> forecastListCompareRecipeFilter = GetDefaultEntityFilter<ListRecipe>();
             // Recipes are stored in SubSelections, while rations go to ObjectCollection2.
-            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRecipeFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRecipe> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, multiSelectFolderNavigation: true, null, forecastListCompareRecipeFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
             {
@@ -285,7 +285,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
         else if (!showRecipeSelection && !Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRation>>())
         {
             NorrorelFilter<ListRation> forecastListCompareRationFilter = GetDefaultEntityFilter<ListRation>();
-            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, null, forecastListCompareRationFilter, null, null, true);
+            SelectWithListControlPerfViewModel<ListRation> viewModel = new((SharedForecastListCompare)SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, multiSelectFolderNavigation: true, null, forecastListCompareRationFilter, null, null, true);
             await Wizard!.RegisterPage(viewModel, pageIndex);
             if (Wizard!.HasPage<SelectWithListControlPerfViewModel<ListRecipe>>())
             {
@@ -378,7 +378,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                         // The list is narrowed further to the sites the user may edit on
                         // ingredient site overlays.
                         List<ListSite> filteredSites = Permissions!.FilterForGivenDomainTypeSecurityProperty(listSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
-                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, filteredSites);
+                        SelectWithListControlPerfViewModel<ListSite> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, multiSelectFolderNavigation: true, filteredSites);
 
                         if (Wizard is IWizardContext context)
                         {
@@ -428,7 +428,7 @@ public class SelectConfigurationPerfViewModel : WizardPageViewModelBase
                         // First, get all customers:
                         List<ListCustomer> listCustomers = (await ApiClient!.GetListObjects<ListCustomer>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();
                         List<ListCustomer> filteredCustomers = Permissions!.FilterForGivenDomainTypeSecurityProperty(listCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
-                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, isMultiSelect: true, filteredCustomers);
+                        SelectWithListControlPerfViewModel<ListCustomer> viewModel = new(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, multiSelectFolderNavigation: true, filteredCustomers);
 
                         if (Wizard is IWizardContext context)
                         {

@@ -98,26 +98,26 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientDetai
 
                 // The flags are reset each save, so saving the same rows again does not keep
                 // earlier changes.
-                row.IngredientChanges = BatchProcessingIngredientDetailChanges.NONE;
+                row.IngredientChanges = BatchProcessingIngredientDetailChanges.None;
 
                 // Only fields that really differ from the stored ingredient count; a row with no
                 // difference is not sent.
                 if (row.TemplateId != row.Ingredient.TemplateId)
-                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.TEMPLATE_ID;
+                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ChangeTemplate;
 
                 if (row.AnalysisBaseName != row.Ingredient.AnalysisBaseName)
-                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ANALYSIS_BASENAME;
+                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ChangeAnalysisBase;
 
                 if (row.PriceBaseName != row.Ingredient.PriceBaseName)
-                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.PRICE_BASENAME;
+                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ChangePriceBase;
 
                 if (row.EquationId != row.Ingredient.EquationId)
-                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.EQUATION_ID;
+                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ChangeEquation;
 
                 if (row.StatusId != row.Ingredient.StatusId)
-                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.STATUS_ID;
+                    row.IngredientChanges |= BatchProcessingIngredientDetailChanges.ChangeStatus;
 
-                if (row.IngredientChanges != BatchProcessingIngredientDetailChanges.NONE)
+                if (row.IngredientChanges != BatchProcessingIngredientDetailChanges.None)
                     changedRows.Add(row);
             }
 
@@ -136,15 +136,15 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientDetai
                 // The field mask comes from the wizard settings, not from the per-row flags, so
                 // every chunk carries the same set of changed fields.
                 if (_sharedState.Configuration.Settings.DoChangeTemplate)
-                    arg.Changes |= BatchProcessingIngredientDetailChanges.TEMPLATE_ID;
+                    arg.Changes |= BatchProcessingIngredientDetailChanges.ChangeTemplate;
                 if (_sharedState.Configuration.Settings.DoChangeAnalysisBase)
-                    arg.Changes |= BatchProcessingIngredientDetailChanges.ANALYSIS_BASENAME;
+                    arg.Changes |= BatchProcessingIngredientDetailChanges.ChangeAnalysisBase;
                 if (_sharedState.Configuration.Settings.DoChangePriceBase)
-                    arg.Changes |= BatchProcessingIngredientDetailChanges.PRICE_BASENAME;
+                    arg.Changes |= BatchProcessingIngredientDetailChanges.ChangePriceBase;
                 if (_sharedState.Configuration.Settings.DoChangeEquation)
-                    arg.Changes |= BatchProcessingIngredientDetailChanges.EQUATION_ID;
+                    arg.Changes |= BatchProcessingIngredientDetailChanges.ChangeEquation;
                 if (_sharedState.Configuration.Settings.DoChangeStatus)
-                    arg.Changes |= BatchProcessingIngredientDetailChanges.STATUS_ID;
+                    arg.Changes |= BatchProcessingIngredientDetailChanges.ChangeStatus;
 
                 arg.Rows = chunk;
 

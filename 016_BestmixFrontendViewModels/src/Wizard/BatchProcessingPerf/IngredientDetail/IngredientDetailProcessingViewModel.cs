@@ -115,7 +115,7 @@ public class IngredientDetailProcessingViewModel : WizardPageViewModelBase, IWiz
         // passed to the decorator refers to the row's NoUpdateRights.
         ctx.AddFieldCalculated(NorrorelTranslateToken.Field_Result, x => x, x => string.Empty)
             .WithWidthInPixels(60)
-            .WithDecorator(x =>
+            .WithDecorator<BatchProcessingIngredientDetailRow>(x =>
             {
                 var row = x.CurrentRow;
                 return new NorrorelGridCellDecoration(row.ValidationStateImage, row.ValidationState, false);

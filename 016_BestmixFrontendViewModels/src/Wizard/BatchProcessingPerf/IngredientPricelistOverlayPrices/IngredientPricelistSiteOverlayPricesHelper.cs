@@ -296,7 +296,7 @@ public class IngredientPricelistSiteOverlayPricesHelper
         var row = (SitePriceOverlayIngredientRow)rowCellValue.CurrentRow;
         // A direct cell edit is treated as a plain "replace with" of the new value. A null or
         // non-double cell value is passed on as null.
-        row.OverlaysBySiteId[siteId].ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
+        row.OverlaysBySiteId[siteId].ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
         
         return Task.CompletedTask;
     }

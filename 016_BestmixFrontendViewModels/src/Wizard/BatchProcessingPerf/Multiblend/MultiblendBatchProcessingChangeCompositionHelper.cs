@@ -186,7 +186,7 @@ public class MultiblendBatchProcessingChangeCompositionHelper
 
             // Resetting the phase to Uninitialized lets the rehydrate step treat this formula as
             // needing full re-initialisation.
-            formulaData.InitializationPhase.ClearDirty(FormulaInitializationPhase.Uninitialized);
+            formulaData.InitializationPhase.ClearDirty(FormulaInitializationPhase.NotInitialized);
             // The tree and ingredient caches are dropped so that
             // RehydrateSharedStateAfterChangingMaterials rebuilds them from the edited constraints
             // through EnsureMaterialTrees.

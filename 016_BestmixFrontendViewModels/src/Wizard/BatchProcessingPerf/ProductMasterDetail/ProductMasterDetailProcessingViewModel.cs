@@ -115,7 +115,7 @@ public class ProductMasterDetailProcessingViewModel : WizardPageViewModelBase, I
       // We do not show this, but we can use it to enable and disable the save button.
       .AddFieldCalculated(NorrorelTranslateToken.Field_Result, x => x, _ => string.Empty)
       .WithWidthInPixels(60)
-      .WithDecorator(x =>
+      .WithDecorator<BatchProcessingProductMasterDetailRow>(x =>
       {
         var row = x.CurrentRow;
         return new NorrorelGridCellDecoration(row.ValidationStateImage, row.ValidationState);

@@ -58,9 +58,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _copyContext = value;
-                OnPropertyChanged<string>(x => x.CopyWithoutSavingUserSettingKey);
-                OnPropertyChanged<NorrorelTranslateToken>(x => x.FinishButtonText);
-                OnPropertyChanged(x => x.CopyContext);
+                this.OnPropertyChanged(x => x.CopyWithoutSavingUserSettingKey);
+                this.OnPropertyChanged(x => x.FinishButtonText);
+                this.OnPropertyChanged(x => x.CopyContext);
             }
         }
         
@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _formulaIntermediate = value;
-                OnPropertyChanged(x => x.FormulaIntermediate);
+                this.OnPropertyChanged(x => x.FormulaIntermediate);
             }
         }
 
@@ -97,7 +97,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _isParametersVisible = value;
-                OnPropertyChanged(x => x.IsParametersVisible);
+                this.OnPropertyChanged(x => x.IsParametersVisible);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _showOpenFormulaWithoutSavingContext = value;
-                OnPropertyChanged<bool>(x => x.ShowOpenFormulaWithoutSavingContext);
+                this.OnPropertyChanged(x => x.ShowOpenFormulaWithoutSavingContext);
             }
         }
 
@@ -141,8 +141,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _copyWithoutSaving = value;
-                OnPropertyChanged<NorrorelTranslateToken>(x => x.FinishButtonText);
-                OnPropertyChanged<bool>(x => x.CopyWithoutSaving);
+                this.OnPropertyChanged(x => x.FinishButtonText);
+                this.OnPropertyChanged(x => x.CopyWithoutSaving);
             }
         }
 
@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _openFormulaWithoutSavingContext = value;
-                OnPropertyChanged<NorrorelFormContext<ChangeFormulaFieldsViewModel<TFormula>>>(x =>
+                this.OnPropertyChanged(x =>
                     x.OpenFormulaWithoutSavingContext);
             }
         }
@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _isSubRecipesGridVisible = value;
-                OnPropertyChanged<bool>(x => x.IsSubRecipesGridVisible);
+                this.OnPropertyChanged(x => x.IsSubRecipesGridVisible);
             }
         }
 
@@ -191,7 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _subRecipesGridContext = value;
-                OnPropertyChanged<NorrorelGridContext<SubRecipeToExistingRow>>(x => x.SubRecipesGridContext);
+                this.OnPropertyChanged(x => x.SubRecipesGridContext);
             }
         }
 
@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _subRecipeToExistingRows = value;
-                OnPropertyChanged<NorrorelObservableCollection<SubRecipeToExistingRow>>(x => x.SubRecipeToExistingRows);
+                this.OnPropertyChanged(x => x.SubRecipeToExistingRows);
             }
         }
 
@@ -223,7 +223,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
 
                 _topLevelTargetSubRecipes = value;
-                OnPropertyChanged<List<ListRecipe>>(x => x.TopLevelTargetSubRecipes);
+                this.OnPropertyChanged(x => x.TopLevelTargetSubRecipes);
             }
         }
 

@@ -259,7 +259,7 @@ public class ChangeMultipleRecipesWithIncludedViewModel : ViewModelBase
         }
 
         // in case of multiple occurrences we want only one
-        var uniqueCopyItems = CopyItems.DistinctBySelector(x => x.RecipeDomainKeyWithMainId).ToList();
+        var uniqueCopyItems = CopyItems.DistinctBy(x => x.RecipeDomainKeyWithMainId).ToList();
         // Taken from the deduplicated list, so code generation and the copy see each
         // RecipeDomainKeyWithMainId only once.
         var newCopyItems = uniqueCopyItems.Where(x => x.Copy).ToList();
@@ -270,7 +270,7 @@ public class ChangeMultipleRecipesWithIncludedViewModel : ViewModelBase
         // a recipe shared by two main recipes is checked once.
         var copiedCustomerSpecificRecipes = CopyItems
             .Where(x => x.Copy && x.ActionName != ReplaceSubRecipeAction.Replace.Name)
-            .DistinctBySelector(x => x.RecipeDomainKey)
+            .DistinctBy(x => x.RecipeDomainKey)
             .ToList();
         if (!await helper.CheckProductMasterPermissions(copiedCustomerSpecificRecipes))
         {

@@ -331,7 +331,7 @@ public class ChangeRecipeAndSubRecipesFieldsViewModel : WizardPageViewModelBase,
 
         // Items with the same RecipeDomainKey are reduced to one, so a sub-recipe included several
         // times is copied only once.
-        var copyItems = CopyItems.DistinctBySelector(x => x.RecipeDomainKey).ToList();
+        var copyItems = CopyItems.DistinctBy(x => x.RecipeDomainKey).ToList();
         var copyItemsToCheck = copyItems.Where(x => x.Copy).ToList();
         // Marks items whose domain keys clash; the result is read through IsValid just below.
         copyItems.FindDomainKeyDuplicates();

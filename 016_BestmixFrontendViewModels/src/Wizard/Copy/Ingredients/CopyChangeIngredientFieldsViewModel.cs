@@ -38,12 +38,12 @@ public class CopyChangeIngredientFieldsViewModel : ChangeNewIngredientFieldsView
         NorrorelTranslateToken headerToken,
         bool isCustomerSpecific = false) : base(copyContext,
             customerFilter,
-            copyContext.CopyMethod == CopyMethod.CopyToNew ? IngredientFormOrigin.CopyAsNew :
-            copyContext.CopyMethod == CopyMethod.CopyToNewCustomerSpecific ? IngredientFormOrigin.CopyAsNewForCustomer :
+            copyContext.CopyMethod == CopyMethod.CopyToNew ? IngredientFormOrigin.CopyToNew :
+            copyContext.CopyMethod == CopyMethod.CopyToNewCustomerSpecific ? IngredientFormOrigin.CopyToNewCustomerSpecific :
             copyContext.CopyMethod == CopyMethod.CopyToExisting ? IngredientFormOrigin.CopyToExisting :
             copyContext.CopyMethod == CopyMethod.SaveAs ? IngredientFormOrigin.SaveAs :
-            copyContext.CopyMethod == CopyMethod.CopySampleIngredient ? IngredientFormOrigin.CopyAsNewForCustomer :
-            IngredientFormOrigin.NONE,
+            copyContext.CopyMethod == CopyMethod.CopySampleIngredient ? IngredientFormOrigin.CopyToNewCustomerSpecific :
+            IngredientFormOrigin.None,
             isCustomerSpecific)
     {
         CopyContext = copyContext;

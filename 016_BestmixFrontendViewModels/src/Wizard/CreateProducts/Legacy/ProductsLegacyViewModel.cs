@@ -910,6 +910,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
         private bool _isDeclarationTabVisible;
         private bool _isLinksTabVisible;
 
+        private int _selectedProductSelectedTabIndex;
+        private bool _showSelectPriceList = true;
+        private bool _showProductDetail = true;
+        private bool _showProductsGrid = true;
+        private NorrorelObservableCollection<ProductMasterCompendiumRuleRow> _productCompendiumRules = new();
+
         // local variables for displaying errors
         // related to collected faults for each tab in the product detail tab control.
         //  - general product settings

@@ -423,7 +423,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                             // narrowed to sites with write access on the ingredient site overlay.
                             var userSwitchableListSites = (await ApiClient.GetListObjects<ListSite>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
                             var finalListSites = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Update);
-                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: finalListSites);
+                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, true, finalListSites);
                             await AddSelectionPage(siteSelectionViewModel, pageIndex);
                         }
                     }
@@ -451,7 +451,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                             }
                             var userSwitchableListCustomers = (await ApiClient.GetListObjects<ListCustomer>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
                             var finalListCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(userSwitchableListCustomers, BestmixDomainType.IngredientCustomerOverlay, "CustomerId", EntityPermission.Update);
-                            var customerSelectionViewModel = new SelectWithListControlViewModel<ListCustomer>(SharedState, ConfigurationObjectIndex.Index4, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: finalListCustomers);
+                            var customerSelectionViewModel = new SelectWithListControlViewModel<ListCustomer>(SharedState, ConfigurationObjectIndex.Index4, EntityPermission.Update, true, finalListCustomers);
                             await AddSelectionPage(customerSelectionViewModel, pageIndex);
                         }
                     }
@@ -483,7 +483,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                         if (!hasListSiteSelectionPage)
                         {
                             var userSwitchableListSites = (await ApiClient.GetListObjects<ListSite>(null)).Where(x => x.HasReadPermission && x.Id != -1)!.ToList();
-                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: userSwitchableListSites, isExclusiveSelection: true);
+                            var siteSelectionViewModel = new SelectWithListControlViewModel<ListSite>(SharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, false, userSwitchableListSites);
                             // Site price export uses a fixed page index of 4 and an exclusive site
                             // selection.
                             await AddSelectionPage(siteSelectionViewModel, 4);
@@ -513,7 +513,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
                 else if (!Wizard.HasPage<SelectWithListControlViewModel<ListParameter>>())
                 {
                     var userSwitchableParameter = (await ApiClient.GetListObjects<ListParameter>(null)).Where(x => x.HasReadPermission)!.ToList();
-                    var parameterSelectionViewModel = new SelectWithListControlViewModel<ListParameter>(SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, hideIfSingleValue: true, viewModelsForSelection: userSwitchableParameter);
+                    var parameterSelectionViewModel = new SelectWithListControlViewModel<ListParameter>(SharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, true, userSwitchableParameter);
                     await AddSelectionPage(parameterSelectionViewModel, 4);
                 }
             }

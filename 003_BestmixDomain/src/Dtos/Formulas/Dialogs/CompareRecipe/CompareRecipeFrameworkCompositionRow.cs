@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.NorrorelEnums;
@@ -56,6 +57,8 @@ public class CompareRecipeFrameworkCompositionRow : OverwritableObject, IHierarc
     private double? _visualLowerLimitDifferencePerc;
     private double? _visualUpperLimitDifference;
     private double? _visualUpperLimitDifferencePerc;
+    private bool _isValuesParentShown;
+    private bool _isDifferenceParentShown;
 
     [JsonConstructor]
     public CompareRecipeFrameworkCompositionRow()
@@ -591,5 +594,75 @@ public class CompareRecipeFrameworkCompositionRow : OverwritableObject, IHierarc
             _visualUpperLimitDifferencePerc = value;
             NotifyOfPropertyChange(nameof(VisualUpperLimitDifferencePerc));
         }
+    }
+    /// <summary>
+    /// Set on the ancestors of a row with values (or differences) in the visible columns, so the
+    /// compare filter keeps the group rows of the rows it shows.
+    /// </summary>
+    public bool IsValuesParentShown
+    {
+        get => _isValuesParentShown;
+        set
+        {
+            if (_isValuesParentShown == value) return;
+            _isValuesParentShown = value;
+            NotifyOfPropertyChange(nameof(IsValuesParentShown));
+        }
+    }
+
+    public bool IsDifferenceParentShown
+    {
+        get => _isDifferenceParentShown;
+        set
+        {
+            if (_isDifferenceParentShown == value) return;
+            _isDifferenceParentShown = value;
+            NotifyOfPropertyChange(nameof(IsDifferenceParentShown));
+        }
+    }
+
+    /// <summary>
+    /// A visible kind counts when the source or the framework side has a value; only null does not.
+    /// </summary>
+    public bool HasAnyValues(bool isMinimumVisible, bool isMaximumVisible, bool isLowerLimitVisible, bool isUpperLimitVisible)
+    {
+        return (isMinimumVisible && (SourceVisualMinimum.HasValue || FrameworkVisualMinimum.HasValue)) ||
+               (isMaximumVisible && (SourceVisualMaximum.HasValue || FrameworkVisualMaximum.HasValue)) ||
+               (isLowerLimitVisible && (SourceVisualLowerLimit.HasValue || FrameworkVisualLowerLimit.HasValue)) ||
+               (isUpperLimitVisible && (SourceVisualUpperLimit.HasValue || FrameworkVisualUpperLimit.HasValue));
+    }
+
+    /// <summary>
+    /// Only the absolute differences of the visible kinds count, judged at the given decimals.
+    /// </summary>
+    public bool HasAnyDifferences(bool isMinimumVisible, bool isMaximumVisible, bool isLowerLimitVisible, bool isUpperLimitVisible, int decimals)
+    {
+        return CompareDifferenceHelper.HasDifferenceValue(isMinimumVisible, VisualMinimumDifference, decimals) ||
+               CompareDifferenceHelper.HasDifferenceValue(isMaximumVisible, VisualMaximumDifference, decimals) ||
+               CompareDifferenceHelper.HasDifferenceValue(isLowerLimitVisible, VisualLowerLimitDifference, decimals) ||
+               CompareDifferenceHelper.HasDifferenceValue(isUpperLimitVisible, VisualUpperLimitDifference, decimals);
+    }
+
+    /// <summary>
+    /// The ancestors of this row within rows (matched on NodeId), nearest parent first; the walk
+    /// stops at a ParentId that no row carries.
+    /// </summary>
+    public List<CompareRecipeFrameworkCompositionRow> FindAllParents(IEnumerable<CompareRecipeFrameworkCompositionRow> rows)
+    {
+        List<CompareRecipeFrameworkCompositionRow> parents = new();
+        CompareRecipeFrameworkCompositionRow currentNode = rows.FirstOrDefault(row => row.NodeId == NodeId);
+        while (currentNode is { ParentId: not null })
+        {
+            CompareRecipeFrameworkCompositionRow parent = rows.FirstOrDefault(row => row.NodeId == currentNode.ParentId.Value);
+            if (parent == null)
+            {
+                break;
+            }
+
+            parents.Add(parent);
+            currentNode = parent;
+        }
+
+        return parents;
     }
 }

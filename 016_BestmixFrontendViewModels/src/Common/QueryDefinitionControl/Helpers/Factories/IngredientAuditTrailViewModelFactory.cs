@@ -82,9 +82,9 @@ public class IngredientAuditTrailViewModelFactory : IViewModelFactory
                     // a new clause and a reloaded one edit the same way. Only Code is trimmed.
                     var operatorAndValueViewModel = stringFilter.PropertyName switch
                     {
-                        nameof(ListStandardIngredient.Code) => CreateStringOperatorAndValue(20, true),
-                        nameof(ListStandardIngredient.Description) => CreateStringOperatorAndValue(100),
-                        nameof(ListStandardIngredient.ExtendedDescription) => CreateStringOperatorAndValue(200),
+                        nameof(ListIngredient.Code) => CreateStringOperatorAndValue(20, true),
+                        nameof(ListIngredient.Description) => CreateStringOperatorAndValue(100),
+                        nameof(ListIngredient.ExtendedDescription) => CreateStringOperatorAndValue(200),
                         _ => throw new NotImplementedException()
                     };
                     
@@ -99,7 +99,7 @@ public class IngredientAuditTrailViewModelFactory : IViewModelFactory
                 }
             // ForeignKeyFilter is split by property name because the list type of the selectable
             // entities differs: folders here, customers below.
-            case ForeignKeyFilter foreignKeyFilter when foreignKeyFilter.PropertyName == nameof(ListStandardIngredient.Folder):
+            case ForeignKeyFilter foreignKeyFilter when foreignKeyFilter.PropertyName == nameof(ListIngredient.Folder):
                 {
                     var sf=NorrorelEnum.GetByName<IngredientForeignKeyProperty>(foreignKeyFilter.PropertyName);
                     var operatorAndValueViewModel = CreateForeignKeyOperatorAndValue<ListFolder>(foreignKeyFilter.OperatorName, foreignKeyFilter.Value);
@@ -108,7 +108,7 @@ public class IngredientAuditTrailViewModelFactory : IViewModelFactory
                     viewModel.OperatorAndValue = operatorAndValueViewModel;
                     break;
                 }
-            case ForeignKeyFilter foreignKeyFilter when foreignKeyFilter.PropertyName == nameof(ListStandardIngredient.Customer):
+            case ForeignKeyFilter foreignKeyFilter when foreignKeyFilter.PropertyName == nameof(ListIngredient.Customer):
                 {
                     var sf=NorrorelEnum.GetByName<IngredientForeignKeyProperty>(foreignKeyFilter.PropertyName);
                     var operatorAndValueViewModel = CreateForeignKeyOperatorAndValue<ListCustomer>(foreignKeyFilter.OperatorName, foreignKeyFilter.Value);
@@ -153,16 +153,16 @@ public class IngredientAuditTrailViewModelFactory : IViewModelFactory
             IngredientStringProperty clause =>
                 clause.Name switch
                 {
-                    nameof(ListStandardIngredient.Code) => CreateStringOperatorAndValue(20, true),
-                    nameof(ListStandardIngredient.Description) => CreateStringOperatorAndValue(100),
-                    nameof(ListStandardIngredient.ExtendedDescription) => CreateStringOperatorAndValue(200),
+                    nameof(ListIngredient.Code) => CreateStringOperatorAndValue(20, true),
+                    nameof(ListIngredient.Description) => CreateStringOperatorAndValue(100),
+                    nameof(ListIngredient.ExtendedDescription) => CreateStringOperatorAndValue(200),
                     _ => throw new ArgumentOutOfRangeException()
                 },
             IngredientForeignKeyProperty clause =>
                 clause.Name switch
                 {
-                    nameof(ListStandardIngredient.Folder) => CreateDefaultForeignKeyOperatorAndValue<ListFolder>(),
-                    nameof(ListStandardIngredient.Customer) => CreateDefaultForeignKeyOperatorAndValue<ListCustomer>(),
+                    nameof(ListIngredient.Folder) => CreateDefaultForeignKeyOperatorAndValue<ListFolder>(),
+                    nameof(ListIngredient.Customer) => CreateDefaultForeignKeyOperatorAndValue<ListCustomer>(),
                     _ => throw new ArgumentOutOfRangeException()
                 },
             IngredientProductionProperty clause =>

@@ -25,6 +25,13 @@ public partial class RationCompositionConstraintViewModel : IRationCompositionSu
     private readonly string _compositionUnitDescription;
     private readonly UnitConverterComposition _unitConverterComposition;
 
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    private void OnPropertyChanged<TProperty>(System.Linq.Expressions.Expression<Func<RationCompositionConstraintViewModel, TProperty>> property)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name));
+    }
+
     public RationCompositionConstraintViewModel(WorkingDataSet wds, IUserSettingsService userSettingsService, UnitConverterComposition unitConverterComposition)
     {
         _unitConverterComposition = unitConverterComposition;

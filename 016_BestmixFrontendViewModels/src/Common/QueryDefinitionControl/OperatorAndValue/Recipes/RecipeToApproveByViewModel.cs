@@ -23,6 +23,13 @@ using JetBrains.Annotations;
 
 public partial class RecipeToApproveByViewModel : IOperatorAndValueViewModel, INotifyPropertyChanged
 {
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    private void OnPropertyChanged<TProperty>(System.Linq.Expressions.Expression<Func<RecipeToApproveByViewModel, TProperty>> property)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name));
+    }
+
     /// <summary>
     /// Editor for a "to approve by" filter: an operator, an approval type, and a user list that
     /// exists only while the type is SpecificUsers.

@@ -15,6 +15,13 @@ public partial class RecipeUsedAsViewModel : IOperatorAndValueViewModel, INotify
     /// </summary>
     public NorrorelEnum _recipeUsedAsOption;
 
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    private void OnPropertyChanged<TProperty>(System.Linq.Expressions.Expression<Func<RecipeUsedAsViewModel, TProperty>> property)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name));
+    }
+
     public RecipeUsedAsViewModel()
     {
         IEnumerable<NorrorelEnum> values = NorrorelEnum.GetAll<RecipeUsedAs>();

@@ -41,7 +41,7 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
         }
     }
 
-    public override NorrorelTranslateToken DisplayToken => Domain.TranslateTokens.JaldatiaToken.UILabel_Processing;
+    public override NorrorelTranslateToken DisplayToken => Domain.TranslateTokens.BestmixToken.UILabel_Processing;
     public override async Task OnInitialized()
     {
         await base.OnInitialized();
@@ -85,7 +85,7 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
         // nothing until the page is activated again.
         if (_alreadyFinished)
         {
-            DialogProvider.ShowHideableDialog(this, Domain.TranslateTokens.JaldatiaToken.UiLabel_WizardMigration, Domain.TranslateTokens.JaldatiaToken.MsgBox_AlreadyMigrated, Domain.TranslateTokens.JaldatiaToken.MsgBox_MigrationCompleted, MsgBoxButton.OK, MsgBoxImage.Information);
+            DialogProvider.ShowHideableDialog(this, Domain.TranslateTokens.BestmixToken.UiLabel_WizardMigration, Domain.TranslateTokens.BestmixToken.MsgBox_AlreadyMigrated, Domain.TranslateTokens.BestmixToken.MsgBox_MigrationCompleted, MsgBoxButton.OK, MsgBoxImage.Information);
             return false;
         }
 
@@ -93,7 +93,7 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
 
         ProgressText = string.Empty;
 
-        LogProgress(Domain.TranslateTokens.JaldatiaToken.UiLabel_DataMigration_ImportingStarted.TokenTranslatedValue + " " + startTime.ToString("HH:mm:ss"));
+        LogProgress(Domain.TranslateTokens.BestmixToken.UiLabel_DataMigration_ImportingStarted.TokenTranslatedValue + " " + startTime.ToString("HH:mm:ss"));
 
         // Logon happens before the try, so if it throws there is no Logoff call and the page stays
         // unfinished.
@@ -128,9 +128,9 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
 
         var endTime = NorrorelDateTime.UtcNow.ToLocalTime();
 
-        LogProgress(Domain.TranslateTokens.JaldatiaToken.UiLabel_DataMigration_ImportingFinished.TokenTranslatedValue + " " + endTime.ToString("HH:mm:ss"));
+        LogProgress(Domain.TranslateTokens.BestmixToken.UiLabel_DataMigration_ImportingFinished.TokenTranslatedValue + " " + endTime.ToString("HH:mm:ss"));
 
-        DialogProvider.ShowHideableDialog(this, Domain.TranslateTokens.JaldatiaToken.UiLabel_WizardMigration, Domain.TranslateTokens.JaldatiaToken.MsgBox_MigrationCompleted, Domain.TranslateTokens.JaldatiaToken.UiLabel_WizardMigration, MsgBoxButton.OK, MsgBoxImage.Information);
+        DialogProvider.ShowHideableDialog(this, Domain.TranslateTokens.BestmixToken.UiLabel_WizardMigration, Domain.TranslateTokens.BestmixToken.MsgBox_MigrationCompleted, Domain.TranslateTokens.BestmixToken.UiLabel_WizardMigration, MsgBoxButton.OK, MsgBoxImage.Information);
 
         var logFile = LogFileHelper.GetLogAppDataFilePath("Migration", startTime);
 
@@ -177,7 +177,7 @@ public class DataMigrationRelationsViewModel : WizardPageViewModelBase, IWizardF
 
     public NorrorelTranslateToken GoToFinishButtonText => DisplayToken;
 
-    public NorrorelTranslateToken FinishButtonText => Domain.TranslateTokens.JaldatiaToken.Button_Import;
+    public NorrorelTranslateToken FinishButtonText => Domain.TranslateTokens.BestmixToken.Button_Import;
 
     public bool FinishFast => false;
 }

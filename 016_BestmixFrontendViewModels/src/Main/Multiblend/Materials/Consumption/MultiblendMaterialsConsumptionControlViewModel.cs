@@ -866,7 +866,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
                 x => x.VisualMaximum
             };
             materialsContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false, _consumptionDecimals)
-                .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendMaterialConsumptionOverviewRow.VisualAmountOnType)), setColumnToRedIfOutOfRestriction);
+                .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), setColumnToRedIfOutOfRestriction);
 
             if (_showCompareWithPreviousSolutionColumns)
             {
@@ -968,7 +968,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
             var min = row.VisualMinimum;
             var max = row.VisualMaximum;
             var value = row.VisualConsumption;
-            return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min: min, max: max, currentValue: value, row: row, isDecimalPointPrecise: true));
+            return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min, max, null, null, value, row));
         }
 
         private bool CanChangeMaterialsAvailabilityForProject()

@@ -111,7 +111,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _solutionAvailable = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.SolutionAvailable);
+                OnPropertyChanged(nameof(SolutionAvailable));
             }
         }
         public bool HasPerSite { get; }
@@ -125,7 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _selectedMaterialTypedId = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.SelectedMaterialTypedId);
+                OnPropertyChanged(nameof(SelectedMaterialTypedId));
             }
         }
         public NorrorelTranslateToken MaterialDetailHeader
@@ -137,7 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _materialDetailHeader = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.MaterialDetailHeader);
+                OnPropertyChanged(nameof(MaterialDetailHeader));
             }
         }
         public int FormulaSiteIdForFilter
@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _formulaSiteIdforFilter = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.FormulaSiteIdForFilter);
+                OnPropertyChanged(nameof(FormulaSiteIdForFilter));
             }
         }
         public int DimensionIdForFilter
@@ -161,7 +161,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _dimensionIdforFilter = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.DimensionIdForFilter);
+                OnPropertyChanged(nameof(DimensionIdForFilter));
             }
         }
         public IMultiblendMaterialsContractStockDetailPerSiteControlViewModel MaterialsDetailPerSiteControl { get; }
@@ -174,7 +174,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _formulaMultiblendMaterialsDetailPerSiteRowCollection = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.FormulaMultiblendMaterialsDetailPerSiteRowCollection);
+                OnPropertyChanged(nameof(FormulaMultiblendMaterialsDetailPerSiteRowCollection));
             }
         }
         public int SelectedDetailTab
@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _selectedDetailTab = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.SelectedDetailTab);
+                OnPropertyChanged(nameof(SelectedDetailTab));
             }
         }
         public int LastSelectedDetailTab
@@ -198,7 +198,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _lastSelectedDetailTab = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.LastSelectedDetailTab);
+                OnPropertyChanged(nameof(LastSelectedDetailTab));
             }
         }
         /// <summary>
@@ -249,7 +249,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _formulaMultiblendMaterialsDetailTransferRowCollection = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.FormulaMultiblendMaterialsDetailTransferRowCollection);
+                OnPropertyChanged(nameof(FormulaMultiblendMaterialsDetailTransferRowCollection));
             }
         }
         /// <summary>
@@ -503,7 +503,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _currentView = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailControlViewModelProperties.CurrentView);
+                OnPropertyChanged(nameof(CurrentView));
             }
         }
         IDictionary<object, object> ICanHaveMultipleViews.Views => Views;

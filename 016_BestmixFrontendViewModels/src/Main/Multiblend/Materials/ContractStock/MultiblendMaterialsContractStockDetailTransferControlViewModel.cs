@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _solutionAvailable = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailTransferControlViewModelProperties.SolutionAvailable);
+                OnPropertyChanged(nameof(SolutionAvailable));
             }
         }
         public bool IsVisible
@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _isVisible = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailTransferControlViewModelProperties.IsVisible);
+                OnPropertyChanged(nameof(IsVisible));
             }
         }
         public NorrorelTranslateToken MaterialDetailHeader
@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
                     return;
 
                 _materialDetailHeader = value;
-                OnPropertyChanged(MultiblendMaterialsContractStockDetailTransferControlViewModelProperties.MaterialDetailHeader);
+                OnPropertyChanged(nameof(MaterialDetailHeader));
             }
         }
         /// <summary>

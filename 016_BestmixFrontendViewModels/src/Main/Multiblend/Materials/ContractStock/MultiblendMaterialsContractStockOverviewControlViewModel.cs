@@ -616,7 +616,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.ContractStock
             var row = (RecipeMultiblendMaterialStockOverviewRow)arg.CurrentRow;
 
             return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName,
-                row.VisualMinimum, row.VisualMaximum, visualAmountOnType: row.VisualConsumption, costValue: row));
+                row.VisualMinimum, row.VisualMaximum, null, null, row.VisualConsumption, row));
         }
 
         public event EventHandler<SelectedMaterialChangedEventArgs> OnSelectedMaterialChanged;

@@ -1259,7 +1259,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
         var row = (TRow)x.CurrentRow;
         var limits = (IHasPushPullFrameworkVisualMinMaxLowerUpperLimit)row;
         var decorator = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, limits.VisualMinimum, limits.VisualMaximum, limits.VisualLowerLimit, limits.VisualUpperLimit,
-            currentRow: row, optimizeActualTarget: true));
+            null, row));
         return decorator;
     }
     #endregion

@@ -382,7 +382,7 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
             visualMinimum,
             visualMaximum, visualLowerLimit,
             visualUpperLimit,
-            sourceRow: currentRow));
+            null, currentRow));
     }
 
 
@@ -530,7 +530,7 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
             visualMinimum,
             visualMaximum, visualLowerLimit,
             visualUpperLimit,
-            sourceRow: currentRow));
+            null, currentRow));
     }
 
     #endregion
@@ -765,7 +765,7 @@ public class RationProcessingReplaceMaterialsViewModel : WizardPageViewModelBase
             visualMinimum,
             visualMaximum, visualLowerLimit,
             visualUpperLimit,
-            sourceRow: currentRow));
+            null, currentRow));
     }
 
     #endregion

@@ -141,7 +141,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             GridFieldKeys.FormulaCompositionGridFieldKey.Use,
             x => x.Use,
             true,
-            x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.Use))
+            x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.Use))
         )
         .WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid);
@@ -151,11 +151,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualMinimum,
             true,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum))
+            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         );
 
@@ -164,11 +164,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualMaximum,
             true,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum))
+            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         );
 
@@ -179,11 +179,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit))
+            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         );
 
@@ -192,11 +192,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit))
+            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         );
 
@@ -213,7 +213,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         )
         .WithBand(constraintBand)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountAbsolute), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountAbsolute), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         )
         .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
@@ -230,7 +230,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         )
         .WithBand(constraintBand)
         .WithDecorator(
-            x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountPercentage), _hasPushPullDataByRecipeId), 
+            x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountPercentage), _hasPushPullDataByRecipeId), 
             decoratorExpressions
         )
         .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
@@ -250,7 +250,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             )
             .WithBand(constraintBand)
             .WithDecorator(
-                x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualQuantity), _hasPushPullDataByRecipeId), 
+                x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualQuantity), _hasPushPullDataByRecipeId), 
                 decoratorExpressions
             )
             .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
@@ -273,7 +273,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             ).WithBand(constraintBand)
             .WithShowClearButton(true)
             .WithDecorator(
-                x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeRequirementMaterialAssignment.QuantityUnitId), _hasPushPullDataByRecipeId), 
+                x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeRequirementMaterialAssignment.QuantityUnitId), _hasPushPullDataByRecipeId), 
                 decoratorExpressions
             )
             .WithDynamicIsVisible(() => AreQuantityColumnsVisible)

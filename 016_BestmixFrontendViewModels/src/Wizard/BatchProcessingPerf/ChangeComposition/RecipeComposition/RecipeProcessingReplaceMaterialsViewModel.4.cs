@@ -145,7 +145,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 key: GridFieldKeys.FormulaCompositionGridFieldKey.Use,
                 member: x => x.Use,
                 isEditable: true,
-                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.Use)))
+                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.Use)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid);
 
@@ -155,9 +155,9 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 member: x => x.VisualMinimum,
                 isEditable: true,
                 numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum)))
+                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum)))
             .WithBand(notAddedBand)
-            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         gridContext
             .AddFieldNumeric(
@@ -165,9 +165,9 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 member: x => x.VisualMaximum,
                 isEditable: true,
                 numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum)))
+                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum)))
             .WithBand(notAddedBand)
-            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         // Lower and upper limits stay visible to everyone but are only editable with the
         // manage-limits function.
@@ -177,9 +177,9 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 member: x => x.VisualLowerLimit,
                 isEditable: _hasFunctionManageLowerAndUpperLimits,
                 numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit)))
+                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit)))
             .WithBand(notAddedBand)
-            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         gridContext
             .AddFieldNumeric(
@@ -187,9 +187,9 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 member: x => x.VisualUpperLimit,
                 isEditable: _hasFunctionManageLowerAndUpperLimits,
                 numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit)))
+                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit)))
             .WithBand(notAddedBand)
-            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
+            .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         // Falls back to an empty string when there is no unit system or composition unit, so the
         // header is then shown without a unit.
@@ -206,7 +206,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 numericDecimals: _compositionDecimals,
                 onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute)))
             .WithBand(notAddedBand)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
             .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyComposition)
             .WithToken(BestmixToken.Field_IngoingWeight_Unit.WithParams(compositionUnit));
@@ -221,7 +221,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                 numericDecimals: _compositionDecimals,
                 onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage)))
             .WithBand(notAddedBand)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
             .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyComposition)
             .WithToken(_wds.CompositionDisplayTypeName == BestmixCompositionDisplayType.InPercent.Name ? BestmixToken.Field_Percentage : BestmixToken.Field_Batch);
@@ -238,7 +238,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                     numericDecimals: _compositionDecimals,
                     onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity)))
                 .WithBand(notAddedBand)
-                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+                .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
                 .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
                 .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyQuantity);
             // The unit list is read through a delegate, so the combo box shows the current
@@ -259,7 +259,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
                     onCellValueChanged: OnQuantityUnitChanged)
                 .WithBand(notAddedBand)
                 .WithShowClearButton(true)
-                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.QuantityUnitId), batchProcessingPrintingDone: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
+                .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.QuantityUnitId), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
                 .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
                 .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x => x.IsReadOnlyQuantity);
         }

@@ -121,7 +121,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMinimum)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMinimum), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMinimum), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
 
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.Max, c => c.VisualMaximum, true,
@@ -130,7 +130,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMaximum)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMaximum), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualMaximum), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
 
         // Whether the lower limit is editable depends on _hasFunctionManageLowerAndUpperLimits,
         // while min and max are always passed as editable; the per-row IsTargetNotValid check can
@@ -142,7 +142,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualLowerLimit)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualLowerLimit), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualLowerLimit), _hasPushPullDataByRecipeId), fieldsToBeAlignedOnTheLeft);
 
         ctx.AddFieldNumeric(GridFieldKeys
                 .FormulaCompositionGridFieldKey.UpperLimit, c => c.VisualUpperLimit,
@@ -151,7 +151,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualUpperLimit)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) => x.IsTargetNotValid)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualUpperLimit), _hasPushPullDataByRecipeId),
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualUpperLimit), _hasPushPullDataByRecipeId),
                 fieldsToBeAlignedOnTheLeft);
 
         // The header falls back to an empty unit text when no unit system or composition unit is
@@ -163,7 +163,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 .FormulaCompositionGridFieldKey.IngoingWeightUnitAbs, c => c.VisualAmountAbsolute, true,
             _compositionDecimals, onGridCellsUserEdited: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute)))
             .WithBand(overviewBand)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute), _hasPushPullDataByRecipeId),
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountAbsolute), _hasPushPullDataByRecipeId),
                 fieldsToBeAlignedOnTheLeft)
             .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow x) => x.IsReadOnlyComposition)
@@ -175,7 +175,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 .FormulaCompositionGridFieldKey.PercentBatch, c => c.VisualAmountPercentage, true,
             _compositionDecimals, onGridCellsUserEdited: async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage)))
             .WithBand(overviewBand)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage), _hasPushPullDataByRecipeId),
+            .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualAmountPercentage), _hasPushPullDataByRecipeId),
                 fieldsToBeAlignedOnTheLeft)
             .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow x) => x.IsReadOnlyComposition)
@@ -190,7 +190,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                     .FormulaCompositionGridFieldKey.Quantity, c => c.VisualQuantity, true,
                 _compositionDecimals, async x => await OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualQuantity)))
                 .WithBand(overviewBand)
-                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualQuantity), _hasPushPullDataByRecipeId),
+                .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.VisualQuantity), _hasPushPullDataByRecipeId),
                     fieldsToBeAlignedOnTheLeft)
                 .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
                 .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow x) => x.IsReadOnlyQuantity);
@@ -206,7 +206,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                     onGridCellUserEdited: OnQuantityUnitChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>)
                 .WithBand(overviewBand)
                 .WithShowClearButton(true)
-                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.QuantityUnitId), _hasPushPullDataByRecipeId),
+                .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.QuantityUnitId), _hasPushPullDataByRecipeId),
                     fieldsToBeAlignedOnTheLeft)
                 .WithDynamicIsVisible(() => AreQuantityColumnsVisible)
                 .WithDynamicIsReadonly((BatchProcessingChangeCompositionPerRecipeAndMaterialRow x) => x.IsReadOnlyQuantity);

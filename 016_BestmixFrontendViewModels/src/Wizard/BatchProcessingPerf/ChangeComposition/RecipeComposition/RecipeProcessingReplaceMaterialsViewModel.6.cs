@@ -211,10 +211,10 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 visualMaximum,
                 visualLowerLimit,
                 visualUpperLimit,
-                VisualFrameWorkLimit: null,
+                null,
                 row,
                 isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten,
-                limitCommandId: limitsCommandId,
+                limitsCommandId: limitsCommandId,
                 isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten,
                 minMaxCommandId: minMaxCommandId,
                 hasPushPullData: hasData));

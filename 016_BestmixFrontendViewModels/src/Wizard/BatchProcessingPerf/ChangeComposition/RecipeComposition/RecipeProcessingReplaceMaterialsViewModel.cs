@@ -612,7 +612,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
 
         // The list is made distinct by id first, because Dictionary.Add throws on a duplicate key.
         // With duplicates, the first recipe's push/pull flag wins.
-        foreach (var recipe in SelectedRecipes.DistinctBySelector(x => x.Id))
+        foreach (var recipe in SelectedRecipes.DistinctBy(x => x.Id))
         {
             _hasPushPullDataByRecipeId.Add(recipe.Id, recipe.HasPushPullData);
         }

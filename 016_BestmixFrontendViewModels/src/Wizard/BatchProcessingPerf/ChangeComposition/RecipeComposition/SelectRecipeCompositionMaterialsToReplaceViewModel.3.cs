@@ -223,7 +223,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             // phytase, and the site restriction.
             IngredientFilter = new DynamicQueries.NorrorelFilter<ListIngredient>(DynamicQueries.NorrorelBooleanOperator.And,
             [
-                GetListFilter<ListIngredient>(_ingredientMaterialIds),
+                GetListFilter<ListIngredient>(_ingredientMaterialIds, true),
                 nonPhytaseEnzymesFilter,
                 FilterHelper.GetIngredientSiteFilters<ListIngredient>(),
             ]);
@@ -244,7 +244,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
                 }, EEmptyStatesViewSize.Normal));
 
             //Fill Material Filter to make sure no removed materials are shown
-            var recipeFilter = GetListFilter<ListRecipe>(_recipeMaterialIds);
+            var recipeFilter = GetListFilter<ListRecipe>(_recipeMaterialIds, true);
 
             recipeGridContext.SelectFromListCommand = CommandBuilder.CreateAsync(async arg =>
                     await SelectFromListCommand(arg, recipeFilter)
@@ -262,7 +262,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
             if (Permissions.HasFeature(BestmixFeature.UseProducts))
             {
                 #region ProductMaster grid context
-                var productMasterFilter = GetListFilter<ListProductMaster>(_productMasterMaterialIds);
+                var productMasterFilter = GetListFilter<ListProductMaster>(_productMasterMaterialIds, true);
 
                 #region ActiveProduct grid context
                 // Both the active product and product grids list product masters and share the

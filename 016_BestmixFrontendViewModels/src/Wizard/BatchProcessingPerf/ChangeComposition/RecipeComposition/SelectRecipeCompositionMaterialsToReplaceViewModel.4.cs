@@ -1,6 +1,7 @@
 using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.ListObjects.Formulas;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;

@@ -201,19 +201,19 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeCompositi
 
         #endregion DevExpress Custon Unbound Columns
 
-        private Task OnMaterialsConstraintChanged_VisualMinimum(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualMinimum), arg);
+        private Task OnMaterialsConstraintChanged_VisualMinimum(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMinimum), arg);
 
-        private Task OnMaterialsConstraintChanged_VisualMaximum(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualMaximum), arg);
+        private Task OnMaterialsConstraintChanged_VisualMaximum(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualMaximum), arg);
 
-        private Task OnMaterialsConstraintChanged_VisualLowerLimit(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualLowerLimit), arg);
+        private Task OnMaterialsConstraintChanged_VisualLowerLimit(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualLowerLimit), arg);
 
-        private Task OnMaterialsConstraintChanged_VisualUpperLimit(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualUpperLimit), arg);
+        private Task OnMaterialsConstraintChanged_VisualUpperLimit(List<RowCellValue> arg) => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.VisualUpperLimit), arg);
 
-        private Task OnMaterialsCompositionChanged_VisualAmountAbsolute(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualAmountAbsolute), arg);
+        private Task OnMaterialsCompositionChanged_VisualAmountAbsolute(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountAbsolute), arg);
 
-        private Task OnMaterialsCompositionChanged_VisualAmountPercentage(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualAmountPercentage), arg);
+        private Task OnMaterialsCompositionChanged_VisualAmountPercentage(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualAmountPercentage), arg);
 
-        private Task OnMaterialsCompositionChanged_VisualQuantity(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.VisualQuantity), arg);
+        private Task OnMaterialsCompositionChanged_VisualQuantity(List<RowCellValue> arg) => CompositionColumnChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionValue.VisualQuantity), arg);
 
         private void OnDeleteMaterials_Execute(object o)
         {

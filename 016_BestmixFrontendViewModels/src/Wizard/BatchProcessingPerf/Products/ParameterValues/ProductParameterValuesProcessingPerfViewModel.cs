@@ -360,7 +360,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
             ProcessingRows.AddRange(batchProcessingRows);
             // The snapshot is the baseline for HasChanges. Save sends only rows that differ from
             // it, so it must be taken right after loading.
-            ProcessingRows.ForEach(x => x.SetSnapshot());
+            ProcessingRows.ForEach(x => x.SetSnapshot(false));
         }
 
         /// <summary>
@@ -503,26 +503,26 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
             // through to the variable-type field unchanged.
             context.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersValues, x => ProcessingValueEdited([x], nameof(NorrorelTranslateToken.Field_Value)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingProductParameterRow.VisualValue))).WithBand(emptyBand2);
             context.AddFieldVariableType("paramtarget", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersTargets, x => ProcessingValueEdited([x], nameof(BestmixToken.Field_Target)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithBand(emptyBand2);
             // Minimum and maximum are made read-only on rows that are neither numeric nor price,
             // even when the user has the min/max permission.
             context.AddFieldVariableType("paramminimum", BestmixToken.Field_Minimum, x => x.MinimumVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersMinMax, x => ProcessingValueEdited([x], nameof(BestmixToken.Field_Minimum)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithDynamicIsReadonly<BatchProcessingProductParameterRow>(x => x.IsNotNumericAndNotPriceParameter)
                 .WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingProductParameterRow.MinimumVisualValue))).WithBand(emptyBand2);
             context.AddFieldVariableType("parammaximum", BestmixToken.Field_Maximum, x => x.MaximumVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersMinMax, x => ProcessingValueEdited([x], nameof(BestmixToken.Field_Maximum)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithDynamicIsReadonly<BatchProcessingProductParameterRow>(x => x.IsNotNumericAndNotPriceParameter)
                 .WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingProductParameterRow.MaximumVisualValue))).WithBand(emptyBand2);
             context.GridBands.Add(emptyBand2);
@@ -678,13 +678,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
         {
             context.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersValues, x => ProcessingValueEdited([x], nameof(NorrorelTranslateToken.Field_Value)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithBand(emptyBand2).OnColumnReplaceValues = rows => ReplaceFieldListParameterValues(rows, NorrorelTranslateToken.Field_Value);
             context.AddFieldVariableType("paramtarget", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000,
                     _hasManageResultParametersTargets, x => ProcessingValueEdited([x], nameof(BestmixToken.Field_Target)),
-                    userSettingsFrameworkVariableLayout: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
-                    userSettingsFrameworkVariableLayoutControls: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
+                    settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout),
+                    settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup))
                 .WithBand(emptyBand2).OnColumnReplaceValues = rows => ReplaceFieldListParameterValues(rows, BestmixToken.Field_Target);
         }
 

@@ -451,8 +451,7 @@ public class ParametricsEvaluationDataViewModel
                                                             .ListValues,
                                                       x => x.CellValues[tempIndex]
                                                             .ParameterValue
-                                                            .NumberOfDecimals,
-                                                      isFormattingAllowed: false)
+                                                            .NumberOfDecimals)
                                      .WithIsSortable(false);
 
                 xValue.Band        = xaxisGridBand;

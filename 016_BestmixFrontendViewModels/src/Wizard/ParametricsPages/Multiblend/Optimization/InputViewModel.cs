@@ -260,39 +260,39 @@ public class InputViewModel : WizardPageViewModelBase, IHasEntity
     {
         switch (_sharedState.ParametricsTargetName)
         {
-            case nameof(SharedBlendOptimizationParametricsPriceConstraints.GlobalMarketPrice):
-            case nameof(SharedBlendOptimizationParametricsPriceConstraints.GlobalStockPrice):
-            case nameof(SharedBlendOptimizationParametricsPriceConstraints.GlobalContractStockPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockPrice):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockPrice):
                 var storedSetting = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name);
 
                 return storedSetting == null ? 2 : storedSetting.FromJson<int>();
 
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalMarketMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalMarketMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalStockMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalStockMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalContractStockMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalContractStockMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalConsumptionMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalConsumptionMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalConsolidatedMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalConsolidatedMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalConsolidatedMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.GlobalConsolidatedMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalMaterialMinimum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalMaterialMaximum):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalMaterialLowerLimit):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalMaterialUpperLimit):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalConsolidatedMaterialLowerLimit):
-            case nameof(SharedBlendOptimizationParametricsComponentRateConstraints.LocalConsolidatedMaterialUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalMarketMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalStockMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalContractStockMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsumptionMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.GlobalConsolidatedMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalMaterialUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalConsolidatedMaterialUpperLimit):
                 storedSetting = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name);
 
                 return storedSetting == null ? 4 : storedSetting.FromJson<int>();
 
-            case nameof(SharedLocalBlendOptimizationParametricsNutrientsConstraints.LocalNutrientMinimum):
-            case nameof(SharedLocalBlendOptimizationParametricsNutrientsConstraints.LocalNutrientMaximum):
-            case nameof(SharedLocalBlendOptimizationParametricsNutrientsConstraints.LocalNutrientLowerLimit):
-            case nameof(SharedLocalBlendOptimizationParametricsNutrientsConstraints.LocalNutrientUpperLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMinimum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientMaximum):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientLowerLimit):
+            case nameof(BestmixMultiblendParametricsTarget.LocalNutrientUpperLimit):
                 // This cast assumes nutrient target names only ever come with nutrient shared
                 // state.
                 var sharedStateNutrients = (SharedLocalBlendOptimizationParametricsNutrientsConstraints)_sharedState;

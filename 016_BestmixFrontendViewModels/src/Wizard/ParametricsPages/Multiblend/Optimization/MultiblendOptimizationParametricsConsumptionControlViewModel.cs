@@ -146,7 +146,7 @@ public class MultiblendOptimizationParametricsConsumptionControlViewModel : Mult
             var iClosure = index;
             context.AddFieldText(firstCharged ? (index + 1).ToString().AsToken() : stepValues[index].ToString(format).AsToken(),
                     x => x.ConsumptionValues[iClosure].VisualValue, false)
-                .WithDecorator(arg => ParametricsBaseDecorator(iClosure, arg.CurrentRow.ConsumptionValues[iClosure].IsDifferent))
+                .WithDecorator<MultiblendOptimizationParametricsConsumptionRow>(arg => ParametricsBaseDecorator(iClosure, arg.CurrentRow.ConsumptionValues[iClosure].IsDifferent))
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithAlignment(NorrorelGridFieldAlignment.Right);

@@ -474,25 +474,25 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
 
             (bool changed, BatchProcessingFormulaDetailChanges flag)[] changeChecks =
             [
-                (row.AnimalTypeId != row.Recipe.AnimalTypeId, BatchProcessingFormulaDetailChanges.AnimalType),
-                (row.SiteId != row.Recipe.SiteId, BatchProcessingFormulaDetailChanges.Site),
-                (row.PriceListId != row.Recipe.FormulaIngredientPricelistId, BatchProcessingFormulaDetailChanges.IngredientPriceList),
-                (row.TemplateId != row.Recipe.TemplateId, BatchProcessingFormulaDetailChanges.Template),
-                (row.EvaporationMethodName != row.Recipe.EvaporationMethodName, BatchProcessingFormulaDetailChanges.EvaporationMethod),
-                (row.Recipe.Evaporation.IsNotEqualToWithinTolerance(row.EvaporationPercent / 100.0), BatchProcessingFormulaDetailChanges.EvaporationPercent),
-                (row.Recipe.EvaporationTill.IsNotEqualToWithinTolerance(row.EvaporationTill / 100.0), BatchProcessingFormulaDetailChanges.EvaporationTill),
-                (row.BatchWeight.IsNotEqualToWithinTolerance(currentBatchWeight), BatchProcessingFormulaDetailChanges.BatchWeight),
-                (row.ReferenceNutrientId != row.Recipe.ReferenceNutrientId, BatchProcessingFormulaDetailChanges.ReferenceNutrient),
-                (row.ReferenceNutrientValue.IsNotEqualToWithinTolerance(currentReferenceNutrientValue), BatchProcessingFormulaDetailChanges.ReferenceNutrient),
-                (row.ProductionCost.IsNotEqualToWithinTolerance(currentProductionCost), BatchProcessingFormulaDetailChanges.ProductionCost),
-                (row.Margin.IsNotEqualToWithinTolerance(currentMargin), BatchProcessingFormulaDetailChanges.Margin),
-                (row.AddedCost.IsNotEqualToWithinTolerance(currentAddedCost), BatchProcessingFormulaDetailChanges.AddedCost),
-                (row.BlockedRecipe != row.Recipe.BlockedRecipe, BatchProcessingFormulaDetailChanges.BlockedRecipe),
-                (row.CompositionState != row.Recipe.CompositionState, BatchProcessingFormulaDetailChanges.CompositionState),
-                (row.CompositionStateInc != row.Recipe.CompositionStateInc, BatchProcessingFormulaDetailChanges.CompositionStateInc),
-                (row.DefaultVersion != row.Recipe.ActiveVersion, BatchProcessingFormulaDetailChanges.DefaultVersion),
-                (row.WhenUsedInMultiblend != row.Recipe.WhenUsedInMultiblend, BatchProcessingFormulaDetailChanges.TypeWhenUsedInMultiblend),
-                (row.StatusId != row.Recipe.StatusId, BatchProcessingFormulaDetailChanges.Status),
+                (row.AnimalTypeId != row.Recipe.AnimalTypeId, BatchProcessingFormulaDetailChanges.ChangeAnimalType),
+                (row.SiteId != row.Recipe.SiteId, BatchProcessingFormulaDetailChanges.ChangeSite),
+                (row.PriceListId != row.Recipe.FormulaIngredientPricelistId, BatchProcessingFormulaDetailChanges.ChangeIngredientPriceList),
+                (row.TemplateId != row.Recipe.TemplateId, BatchProcessingFormulaDetailChanges.ChangeTemplate),
+                (row.EvaporationMethodName != row.Recipe.EvaporationMethodName, BatchProcessingFormulaDetailChanges.ChangeEvaporationMethod),
+                (row.Recipe.Evaporation.IsNotEqualToWithinTolerance(row.EvaporationPercent / 100.0), BatchProcessingFormulaDetailChanges.ChangeEvaporationPercent),
+                (row.Recipe.EvaporationTill.IsNotEqualToWithinTolerance(row.EvaporationTill / 100.0), BatchProcessingFormulaDetailChanges.ChangeEvaporationTill),
+                (row.BatchWeight.IsNotEqualToWithinTolerance(currentBatchWeight), BatchProcessingFormulaDetailChanges.ChangeBatchWeight),
+                (row.ReferenceNutrientId != row.Recipe.ReferenceNutrientId, BatchProcessingFormulaDetailChanges.ChangeReferenceNutrient),
+                (row.ReferenceNutrientValue.IsNotEqualToWithinTolerance(currentReferenceNutrientValue), BatchProcessingFormulaDetailChanges.ChangeReferenceNutrient),
+                (row.ProductionCost.IsNotEqualToWithinTolerance(currentProductionCost), BatchProcessingFormulaDetailChanges.ChangeProductionCost),
+                (row.Margin.IsNotEqualToWithinTolerance(currentMargin), BatchProcessingFormulaDetailChanges.ChangeMargin),
+                (row.AddedCost.IsNotEqualToWithinTolerance(currentAddedCost), BatchProcessingFormulaDetailChanges.ChangeAddedCost),
+                (row.BlockedRecipe != row.Recipe.BlockedRecipe, BatchProcessingFormulaDetailChanges.ChangeBlockedRecipe),
+                (row.CompositionState != row.Recipe.CompositionState, BatchProcessingFormulaDetailChanges.ChangeRecipeCompositionState),
+                (row.CompositionStateInc != row.Recipe.CompositionStateInc, BatchProcessingFormulaDetailChanges.ChangeRecipeCompositionStateInc),
+                (row.DefaultVersion != row.Recipe.ActiveVersion, BatchProcessingFormulaDetailChanges.ChangeDefaultVersion),
+                (row.WhenUsedInMultiblend != row.Recipe.WhenUsedInMultiblend, BatchProcessingFormulaDetailChanges.ChangeWhenUsedInMultiblend),
+                (row.StatusId != row.Recipe.StatusId, BatchProcessingFormulaDetailChanges.ChangeStatus),
             ];
 
             foreach (var (changed, flag) in changeChecks)
@@ -516,22 +516,22 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
 
             (bool doChange, BatchProcessingFormulaDetailChanges flag)[] configChecks =
             [
-                (settings.DoChangeAnimalType, BatchProcessingFormulaDetailChanges.AnimalType),
-                (settings.DoChangeSite, BatchProcessingFormulaDetailChanges.Site),
-                (settings.DoChangeIngredientPriceList, BatchProcessingFormulaDetailChanges.IngredientPriceList),
-                (settings.DoChangeTemplate, BatchProcessingFormulaDetailChanges.Template),
-                (settings.DoChangeEvaporationMethod, BatchProcessingFormulaDetailChanges.EvaporationMethod),
-                (settings.DoChangeBatchWeight, BatchProcessingFormulaDetailChanges.BatchWeight),
-                (settings.DoChangeReferenceNutrient, BatchProcessingFormulaDetailChanges.ReferenceNutrient),
-                (settings.DoChangeProductionCost, BatchProcessingFormulaDetailChanges.ProductionCost),
-                (settings.DoChangeMargin, BatchProcessingFormulaDetailChanges.Margin),
-                (settings.DoChangeAddedCost, BatchProcessingFormulaDetailChanges.AddedCost),
-                (settings.DoChangeBlockedRecipe, BatchProcessingFormulaDetailChanges.BlockedRecipe),
-                (settings.DoChangeRecipeComposition, BatchProcessingFormulaDetailChanges.CompositionState),
-                (settings.DoChangeWhenUsedAsSubRecipe, BatchProcessingFormulaDetailChanges.CompositionStateInc),
-                (settings.DoChangeDefaultVersion, BatchProcessingFormulaDetailChanges.DefaultVersion),
-                (settings.DoChangeTypeWhenUsedInMultiblend, BatchProcessingFormulaDetailChanges.TypeWhenUsedInMultiblend),
-                (settings.DoChangeStatus, BatchProcessingFormulaDetailChanges.Status),
+                (settings.DoChangeAnimalType, BatchProcessingFormulaDetailChanges.ChangeAnimalType),
+                (settings.DoChangeSite, BatchProcessingFormulaDetailChanges.ChangeSite),
+                (settings.DoChangeIngredientPriceList, BatchProcessingFormulaDetailChanges.ChangeIngredientPriceList),
+                (settings.DoChangeTemplate, BatchProcessingFormulaDetailChanges.ChangeTemplate),
+                (settings.DoChangeEvaporationMethod, BatchProcessingFormulaDetailChanges.ChangeEvaporationMethod),
+                (settings.DoChangeBatchWeight, BatchProcessingFormulaDetailChanges.ChangeBatchWeight),
+                (settings.DoChangeReferenceNutrient, BatchProcessingFormulaDetailChanges.ChangeReferenceNutrient),
+                (settings.DoChangeProductionCost, BatchProcessingFormulaDetailChanges.ChangeProductionCost),
+                (settings.DoChangeMargin, BatchProcessingFormulaDetailChanges.ChangeMargin),
+                (settings.DoChangeAddedCost, BatchProcessingFormulaDetailChanges.ChangeAddedCost),
+                (settings.DoChangeBlockedRecipe, BatchProcessingFormulaDetailChanges.ChangeBlockedRecipe),
+                (settings.DoChangeRecipeComposition, BatchProcessingFormulaDetailChanges.ChangeRecipeCompositionState),
+                (settings.DoChangeWhenUsedAsSubRecipe, BatchProcessingFormulaDetailChanges.ChangeRecipeCompositionStateInc),
+                (settings.DoChangeDefaultVersion, BatchProcessingFormulaDetailChanges.ChangeDefaultVersion),
+                (settings.DoChangeTypeWhenUsedInMultiblend, BatchProcessingFormulaDetailChanges.ChangeWhenUsedInMultiblend),
+                (settings.DoChangeStatus, BatchProcessingFormulaDetailChanges.ChangeStatus),
             ];
 
             var changes = BatchProcessingFormulaDetailChanges.None;
@@ -559,7 +559,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
                 // animal type, site or default version change or when site products are updated.
                 // The whole map is sent with every chunk, not only the entries for that chunk's
                 // recipes.
-                if (arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.AnimalType) || arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.Site) || arg.ChangeSiteUpdateProducts || arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.DefaultVersion))
+                if (arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.ChangeAnimalType) || arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.ChangeSite) || arg.ChangeSiteUpdateProducts || arg.Changes.HasFlag(BatchProcessingFormulaDetailChanges.ChangeDefaultVersion))
                 {
                     arg.ProductMasterIdsByRecipeId = ProductMastersByRecipeId.Select(kvp => new KeyValuePair<int, List<int>>(kvp.Key, kvp.Value.Select(pm => pm.Id).ToList())).ToDictionary(i => i.Key, i => i.Value);
                     arg.ProductMasterInfo = ProductMasterInfo;

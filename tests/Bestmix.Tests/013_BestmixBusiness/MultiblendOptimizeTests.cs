@@ -1,0 +1,189 @@
+using System.Reflection;
+using Bestmix.Business.Helpers.Multiblend;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Business.SharedFunctionExecutors.Formulas;
+using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjectInterfaces;
+using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.DomainObjects.Multiblend;
+using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos;
+using Bestmix.Domain.Dtos.Multiblend;
+using Bestmix.Domain.Dtos.Multiblend.Models;
+using Bestmix.Domain.Enums;
+using Bestmix.Domain.FunctionArguments.Multiblend;
+using Bestmix.Domain.ListObjects;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.SharedFunctions;
+using Bestmix.Domain.TranslateTokens;
+using Bestmix.Tests.Domain;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.DomainObjectInterfaces;
+using Norrorel.Framework.DomainObjects.Common;
+using Norrorel.Framework.Exceptions;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.ListObjects;
+using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Security;
+using Norrorel.Framework.Session;
+using Norrorel.Framework.SharedFunctions;
+using Xunit;
+
+namespace Bestmix.Tests.Business;
+
+/// <summary>
+/// Two recipes of the cheap ingredient A (at most 80 %) and B in one single-dimension project, solved as one
+/// multiblend model by lp_solve. The shared state is filled as RecipeMultiblendAddRecipes leaves it (formulas,
+/// material trees, prices, forecast), then the executor runs as the client calls it. A shared limit on A needs
+/// consumption constraints, which apply only with stock or contracts (MultiblendGold/Silver licence features)
+/// or several dimensions; the user holds neither feature here.
+/// </summary>
+[Collection("NorrorelCatalogues")]
+public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
+{
+    const int A = 11, B = 12, Site = 6, Pricelist = 7, Dimension = 8;
+
+    static readonly Assembly Business = typeof(FormulaOptimize).Assembly;
+
+    const int Kg = 1, Euro = 2, UnitSystemId = 3, DryMatterId = 4, MoistureId = 5;
+
+    static ApplicationSetting Setting(NorrorelApplicationSettingKey key, int value) =>
+        new() { Key = key.Name, DataTypeName = NorrorelDataType.NumericInt.Name, Value = value };
+
+    /// <summary>The client's services for a user working in kg and euro (list and object caches as in FormulaOptimizeTests).</summary>
+    static SharedBusinessServices Services(INorrorelContext context = null)
+    {
+        var client = new NorrorelClientContext { Session = new NorrorelSession() };
+        client.ApplicationSettings = new[]
+        {
+            Setting(BestmixApplicationSettingKey.BaseUnitWeight, Kg), Setting(BestmixApplicationSettingKey.BaseUnitCurrency, Euro),
+            Setting(BestmixApplicationSettingKey.SystemNutrientDryMatter, DryMatterId), Setting(BestmixApplicationSettingKey.SystemNutrientMoisture, MoistureId),
+        }.ToDictionary(x => x.Key, x => (IApplicationSetting)x);
+        client.WorkingDataset[BestmixWorkingDatasetKey.UnitSystemId] = UnitSystemId;
+        NorrorelContext.InitializeForFrontend(client);
+        ConfigurationAppSettings.Initialize(_ => null); // the client reads its app settings file here
+
+        var lists = new FormulaOptimizeTests.Lists([.. Recipes,
+            new ListUnit { Id = Kg, Code = "kg", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.WeightUnit.Name },
+            new ListUnit { Id = Euro, Code = "EUR", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.CurrencyUnit.Name },
+            new ListUnitSystem { Id = UnitSystemId, Code = "SI", CompositionUnitId = Kg, WeightBaseForAnalysisUnitId = Kg, ParameterDecimalsValues = [] },
+            new ListIngredientPricelist { Id = Pricelist, Code = "P" }, new ListSite { Id = Site, Code = "S" }]);
+        OverwritableObjectWithListObjects.GetListObjectRetrieverOverride.Value = lists;
+        var cache = new FormulaOptimizeTests.DomainObjects();
+        cache.AddToCache(new List<ExternalConstraint>(), fullList: true);
+
+        SharedFunctionExecutorFactory.InitializeForAssembly(Business);
+        return new(new SharedFunctionExecutorFactory(), null, lists, context ?? client, cache, new ClientSecurityManager(client, lists), null);
+    }
+
+    static readonly ListRecipe[] Recipes = [.. new[] { 10, 20 }.Select(id =>
+        new ListRecipe { Id = id, Code = $"R{id}", SiteId = Site, CustomerId = -1, DomainSubTypeName = BestmixRecipeSubType.PercentualRecipe.Name })];
+
+    static FunctionArgument Arg(RecipeMultiblendSharedState state) => new()
+    {
+        PassThroughObject = state,
+        Json = new RecipeMultiblendOptimizeArg(SolverKind.Lpsolve, SolverKind.Lpsolve, false, false, null, false).ToJson()
+    };
+
+    static FormulaData Formula(RecipeMultiblend entity, int recipeId, double minA)
+    {
+        var constraints = new MaterialConstraintCollection
+        {
+            new MaterialConstraint(BestmixDomainType.Ingredient.Name, A, false) { Use = true, Minimum = minA, Maximum = 0.8, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name },
+            new MaterialConstraint(BestmixDomainType.Ingredient.Name, B, false) { Use = true, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name },
+        };
+        var row = new RecipeMultiblendRecipeDataGetRowModel { Id = recipeId, SiteId = Site, IsMainRecipe = true, MaterialConstraintsJson = constraints.ToJson() };
+        return new FormulaData(FormulaModel.Build(row, Recipes.Single(x => x.Id == recipeId)), entity);
+    }
+
+    static async Task<(RecipeMultiblend entity, RecipeMultiblendSharedState state, RecipeMultiblendDimensionData data)> Project(double minA = 0)
+    {
+        var entity = new RecipeMultiblend { IngredientPricelistId = Pricelist };
+        foreach (var id in new[] { 10, 20 })
+        {
+            entity.Formulas.Add(new FormulaProjectFormula(BestmixDomainType.Recipe.Name, id, null) { Use = true, OptimizationTypeName = BestmixMultiblendOptimizationType.Multiblend.Name });
+        }
+
+        var state = new RecipeMultiblendSharedState(DryMatterId, new List<ListSite> { new() { Id = Site } }, new Dictionary<int, ListNutrient>())
+        {
+            CurrentDimensionId = Dimension,
+            FirstDimensionId = Dimension,
+            ProjectTemplate = new RecipeProjectTemplate(),
+            ExternalConstraintsById = new(),
+            NutrientsById = new[] { DryMatterId, MoistureId }.ToDictionary(x => x, x => new Nutrient { Id = x, Code = $"N{x}", UnitId = Kg, UnitTypeName = BestmixUnitType.WeightUnit.Name }),
+        };
+        state.INutrientsById = state.NutrientsById.ToDictionary(x => x.Key, x => (INutrient)x.Value);
+
+        var data = await state.Dimensions.GetDimensionData(Dimension);
+        data.IngredientPricelistId = Pricelist;
+        data.ForecastList = new ForecastList();
+        foreach (var id in new[] { 10, 20 })
+        {
+            var formula = Formula(entity, id, minA);
+            data.Formulas.TryAdd(formula.Model.TypedId, formula);
+            data.ForecastList.ForecastValues.Add(new ForecastValue { FormulaTypeName = BestmixDomainType.Recipe.Name, FormulaId = id, Value = 10 });
+        }
+
+        // What RecipeMultiblendAddRecipes fetches for the dimension: ingredients, their prices (A 1.00, B 2.00
+        // per kg), the material trees; then the models are initialised as the client does before optimising.
+        var services = new BestmixSharedBusinessServices(Services());
+        var prices = data.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId.GetOrAdd(Site, _ => new()).GetOrAdd(Pricelist, _ => new());
+        foreach (var (id, price) in new[] { (A, 1.0), (B, 2.0) })
+        {
+            state.GlobalFormulaRelatedData.MultiblendFormulaCache.IngredientsById[id] = new Ingredient { Id = id, Code = $"I{id}", CustomerId = -1, Analysis = [] };
+            prices[NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, id)] = new PriceData(Pricelist, Site, -1, id) { VisualPrice = price };
+        }
+        new RecipeMultiblendDataHelper(services, state, Dimension, data, entity).EnsureMaterialTrees([10, 20]);
+        await new FormulaDataHelper(services, null).InitializeRecipeModels(entity, data.Formulas.Values, data.Formulas, state.GlobalFormulaRelatedData,
+            data.DimensionFormulaRelatedData, state.ExternalConstraintsById, state.INutrientsById, false);
+
+        return (entity, state, data);
+    }
+
+    [Fact]
+    public async Task TwoFormulasAreSolvedTogetherWithinTheirConstraints()
+    {
+        var services = Services();
+        var (entity, state, data) = await Project();
+
+        var response = await services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        // Each recipe takes as much A (1.00) as its 80 % maximum allows and fills up with B (2.00): 1.20 per kg,
+        // 10 kg forecast each, 24.00 for the project; 8 kg of A per recipe.
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(24, response.Result.Json.FromJson<RecipeMultiblendOptimizationResult>().MultiblendPrice!.Value, 6);
+        Assert.Equal(BestmixFormulaOptimizationStatus.Optimal, state.ProjectOptimizationStatus);
+        Assert.All(entity.Formulas, x => Assert.Equal(BestmixFormulaOptimizationStatus.Optimal.Name, x.OptimizationStatusName));
+        Assert.All(data.Formulas.Values, x => Assert.Equal(1.2, x.MultiblendPrice!.Value, 6));
+    }
+
+    [Fact]
+    public async Task ConstraintsNoBlendCanMeetAreReportedInfeasible()
+    {
+        var (entity, state, _) = await Project(minA: 0.9);
+
+        var response = await Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(BestmixToken.ErrMsg_Multiblend_OptimizeInfeasible.Name, response.Result.Json.FromJson<RecipeMultiblendOptimizationResult>().GlobalResult.Token);
+        Assert.Equal(BestmixFormulaOptimizationStatus.Infeasible, state.ProjectOptimizationStatus);
+    }
+
+    [Fact]
+    public async Task TheExecutorRefusesAServerContextAndAMissingSharedState()
+    {
+        var serverContext = new NorrorelServerContext();
+        serverContext.SetupApplicationSettingsCaching(() => Task.FromResult(Enumerable.Empty<IDomainObject>()));
+        var (entity, state, _) = await Project();
+
+        var onServer = await Assert.ThrowsAsync<NorrorelException>(() =>
+            Services(serverContext).ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state)));
+        var noState = await Assert.ThrowsAsync<NorrorelException>(() =>
+            Services().ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, new FunctionArgument { Json = Arg(state).Json }));
+
+        Assert.Contains("client side", onServer.Message);
+        Assert.Contains("RecipeMultiblendSharedState", noState.Message);
+    }
+}
