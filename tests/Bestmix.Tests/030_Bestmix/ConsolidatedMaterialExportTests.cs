@@ -28,29 +28,6 @@ namespace Bestmix.Tests.ImportExportBusiness;
 [Collection("NorrorelCatalogues")]
 public class ConsolidatedMaterialExportTests : IClassFixture<ExportExecutorFixture>
 {
-    /// <summary>
-    /// The client's list cache, holding the given list objects by type.
-    /// </summary>
-    sealed class ListsInMemory(params IListObject[] listObjects) : IListObjectCache
-    {
-        public IEnumerable<IListObject> Get(Type listObjectType) => listObjects.Where(x => x.GetType() == listObjectType);
-        public IEnumerable<T> Get<T>() where T : class, IListObject => listObjects.OfType<T>();
-        public T Get<T>(int id) where T : class, IListObject => listObjects.OfType<T>().FirstOrDefault(x => x.Id == id);
-        public IListObject Get(Type listObjectType, int id, bool createBlockBySecurityIfNotFound = true) => Get(listObjectType).FirstOrDefault(x => x.Id == id);
-        public T Get<T>(string domainKey) where T : class, IListObject => throw new NotSupportedException();
-        public List<T> Get<T>(IEnumerable<int> ids) where T : class, IListObject => throw new NotSupportedException();
-        public IListObject Get(Type listObjectType, string domainKey) => throw new NotSupportedException();
-        public IList<IListObject> Get(Type listObjectType, IEnumerable<int> ids) => throw new NotSupportedException();
-        public Task CacheListObjects(Type type, IEnumerable<int> ids) => Task.CompletedTask;
-        public Task CacheListObjects<T>(IEnumerable<int> ids) where T : class, IListObject => Task.CompletedTask;
-        public Task CacheListObjects(Type type) => Task.CompletedTask;
-        public Task CacheListObjects<T>() where T : class, IListObject => Task.CompletedTask;
-        public Task AddToCache<T>(T listObject) where T : IListObject => throw new NotSupportedException();
-        public Task AddToCache(Type type, IListObject listObject) => throw new NotSupportedException();
-        public Task AddToCache<T>(IEnumerable<T> listObjects) where T : IListObject => throw new NotSupportedException();
-        public Task AddToCache(Type type, IEnumerable<IListObject> listObjects) => throw new NotSupportedException();
-    }
-
     readonly List<ImportExportLog> _log = [];
     readonly List<(string Key, string TypeName, NorrorelTranslateToken Token)> _projectLog = [];
 
@@ -61,7 +38,7 @@ public class ConsolidatedMaterialExportTests : IClassFixture<ExportExecutorFixtu
     {
         var context = new NorrorelClientContext { Session = new NorrorelSession() };
         context.Session.PermissionInfo.PermissionSet = PermissionSet.FullyAuthorized(NorrorelDomain.Bestmix);
-        var lists = new ListsInMemory(new ListSite { Id = 1, Code = "S1" }, new ListSite { Id = 2, Code = "S2" });
+        var lists = new Bestmix.Tests.Business.FormulaOptimizeTests.Lists(new ListSite { Id = 1, Code = "S1" }, new ListSite { Id = 2, Code = "S2" });
         var services = new SharedBusinessServices(new SharedFunctionExecutorFactory(), null, lists, context, null, new ClientSecurityManager(context, lists), null);
 
         return new ExportHelper(new BestmixSharedBusinessServices(services), new(crossReferenceTables.ToDictionary(x => x.Id)));
