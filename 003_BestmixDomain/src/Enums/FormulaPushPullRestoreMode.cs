@@ -17,6 +17,7 @@ public enum FormulaPushPullRestoreMode
 	PushMinMax = 8,
 	Target = 9,
 	Combination = 10,
+	AdditionalMaterial = 11,
 	Limits = RestoreLimits,
 	Limit = RestoreLimits,
 	MinMax = RestoreMinMax,

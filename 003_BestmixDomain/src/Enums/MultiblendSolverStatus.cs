@@ -10,7 +10,7 @@ public enum MultiblendSolverStatus
 	Restart,
 	Optimized,
 	// Names the business layer uses for these members (aliases of the members above) and its further kinds.
-	Draft = 4,
+	Draft = Rebuild,
 	SensitivityCalcNeeded = 5,
 	SkipReoptimization = 6,
 	Parametrics = 7,
@@ -20,7 +20,7 @@ public enum MultiblendSolverStatus
 	Idle = 11,
 	Optimizing = 12,
 	UseBaseValue = 13,
-	SubOptimal = 14,
+	SubOptimal = Rebuild,
 	NoSolutionFound = 15,
 	OptimizerStatusIsDirty = 16,
 	Solved = Optimized,

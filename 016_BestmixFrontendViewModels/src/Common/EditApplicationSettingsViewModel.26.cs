@@ -115,7 +115,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -151,7 +151,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -186,7 +186,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -221,7 +221,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Token, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -258,7 +258,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Token, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,

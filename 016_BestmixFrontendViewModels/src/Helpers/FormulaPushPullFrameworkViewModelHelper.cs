@@ -381,11 +381,11 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool resetOverwrite = false;
 
             bool isFrameworkValueOverwritten;
-            // The restore mode decides which overwrite flag to check. All maps to the limits flag
+            // The restore mode decides which overwrite flag to check. RestoreLimits maps to the limits flag
             // and MinMax to the min/max flag.
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     isFrameworkValueOverwritten = materialConstraint.IsLimitsFrameworkValueOverwritten;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:
@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool isFrameworkValueOverwritten;
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     isFrameworkValueOverwritten = nutrientConstraint.IsLimitsFrameworkValueOverwritten;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:
@@ -487,7 +487,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool isFrameworkValueOverwritten;
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     isFrameworkValueOverwritten = row.IsLimitsFrameworkValueOverwritten;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:
@@ -532,7 +532,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool isFrameworkValueOverwritten;
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     isFrameworkValueOverwritten = row.IsLimitsFrameworkValueOverwritten;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:
@@ -586,7 +586,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         }
 
         /// <summary>
-        /// Only All and MinMax are considered here. Every other mode returns false without
+        /// Only RestoreLimits and MinMax are considered here. Every other mode returns false without
         /// throwing, including MinMaxGuaranteed and AdditionalMaterial. Rows that are not top level
         /// never get the override.
         /// </summary>
@@ -594,9 +594,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             FormulaPushPullRestoreMode restoreMode, bool isTopLevel = true)
         {
             var isRecipe = entity is Recipe;
-            if (restoreMode == FormulaPushPullRestoreMode.All)
+            if (restoreMode == FormulaPushPullRestoreMode.RestoreLimits)
             {
-                return IsPushPullFrameworkOverrideApplicable(iHasPushPullFrameworkValue, isRecipe, FormulaPushPullRestoreMode.All) && isTopLevel;
+                return IsPushPullFrameworkOverrideApplicable(iHasPushPullFrameworkValue, isRecipe, FormulaPushPullRestoreMode.RestoreLimits) && isTopLevel;
             }
             if (restoreMode == FormulaPushPullRestoreMode.MinMax)
             {
@@ -615,7 +615,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool hasCommand;
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     hasCommand = iHasPushPullFrameworkValue.LimitsCommandId.HasValue;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:
@@ -643,7 +643,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             bool hasCommand;
             switch (restoreMode)
             {
-                case FormulaPushPullRestoreMode.All:
+                case FormulaPushPullRestoreMode.RestoreLimits:
                     hasCommand = iHasPushPullFrameworkValue.LimitsCommandId.HasValue;
                     break;
                 case FormulaPushPullRestoreMode.MinMax:

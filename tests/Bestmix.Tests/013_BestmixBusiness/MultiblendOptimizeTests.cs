@@ -19,6 +19,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Tests.Domain;
+using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DomainObjects.Common;
@@ -38,12 +39,13 @@ namespace Bestmix.Tests.Business;
 /// multiblend model by lp_solve. The shared state is filled as RecipeMultiblendAddRecipes leaves it (formulas,
 /// material trees, prices, forecast), then the executor runs as the client calls it. A shared limit on A needs
 /// consumption constraints, which apply only with stock or contracts (MultiblendGold/Silver licence features)
-/// or several dimensions; the user holds neither feature here.
+/// or several dimensions; the user holds neither feature here, so that case runs in a multi-dimension project
+/// (where R20 may also take C).
 /// </summary>
 [Collection("NorrorelCatalogues")]
 public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
 {
-    const int A = 11, B = 12, Site = 6, Pricelist = 7, Dimension = 8;
+    const int A = 11, B = 12, C = 13, Site = 6, Pricelist = 7, Dimension = 8;
 
     static readonly Assembly Business = typeof(FormulaOptimize).Assembly;
 
@@ -69,7 +71,7 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
             new ListUnit { Id = Kg, Code = "kg", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.WeightUnit.Name },
             new ListUnit { Id = Euro, Code = "EUR", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.CurrencyUnit.Name },
             new ListUnitSystem { Id = UnitSystemId, Code = "SI", CompositionUnitId = Kg, WeightBaseForAnalysisUnitId = Kg, ParameterDecimalsValues = [] },
-            new ListIngredientPricelist { Id = Pricelist, Code = "P" }, new ListSite { Id = Site, Code = "S" }]);
+            new ListIngredientPricelist { Id = Pricelist, Code = "P" }, new ListSite { Id = Site, Code = "S" }, new ListDimension { Id = Dimension, Code = "D" }]);
         OverwritableObjectWithListObjects.GetListObjectRetrieverOverride.Value = lists;
         var cache = new FormulaOptimizeTests.DomainObjects();
         cache.AddToCache(new List<ExternalConstraint>(), fullList: true);
@@ -87,10 +89,11 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         Json = new RecipeMultiblendOptimizeArg(SolverKind.Lpsolve, SolverKind.Lpsolve, false, false, null, false).ToJson()
     };
 
-    static FormulaData Formula(RecipeMultiblend entity, int recipeId, double minA)
+    static FormulaData Formula(RecipeMultiblend entity, int recipeId, double minA, bool withC)
     {
         var constraints = new MaterialConstraintCollection
         {
+            new MaterialConstraint(BestmixDomainType.Ingredient.Name, C, false) { Use = withC, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name },
             new MaterialConstraint(BestmixDomainType.Ingredient.Name, A, false) { Use = true, Minimum = minA, Maximum = 0.8, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name },
             new MaterialConstraint(BestmixDomainType.Ingredient.Name, B, false) { Use = true, ConstraintTypeName = BestmixFormulaMaterialConstraintType.Amount.Name },
         };
@@ -98,12 +101,17 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         return new FormulaData(FormulaModel.Build(row, Recipes.Single(x => x.Id == recipeId)), entity);
     }
 
-    static async Task<(RecipeMultiblend entity, RecipeMultiblendSharedState state, RecipeMultiblendDimensionData data)> Project(double minA = 0)
+    static async Task<(RecipeMultiblend entity, RecipeMultiblendSharedState state, RecipeMultiblendDimensionData data)> Project(double minA = 0, int? dimension = null)
     {
         var entity = new RecipeMultiblend { IngredientPricelistId = Pricelist };
+        if (dimension.HasValue)
+        {
+            entity.ProjectTypeName = BestmixFormulaProjectSpecificType.MultiblendProjectMultiDimension.Name;
+            entity.DimensionSelections.Add(new EntityIdWithSequence(BestmixDomainType.Dimension, Dimension, 1));
+        }
         foreach (var id in new[] { 10, 20 })
         {
-            entity.Formulas.Add(new FormulaProjectFormula(BestmixDomainType.Recipe.Name, id, null) { Use = true, OptimizationTypeName = BestmixMultiblendOptimizationType.Multiblend.Name });
+            entity.Formulas.Add(new FormulaProjectFormula(BestmixDomainType.Recipe.Name, id, dimension) { Use = true, OptimizationTypeName = BestmixMultiblendOptimizationType.Multiblend.Name });
         }
 
         var state = new RecipeMultiblendSharedState(DryMatterId, new List<ListSite> { new() { Id = Site } }, new Dictionary<int, ListNutrient>())
@@ -121,16 +129,16 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
         data.ForecastList = new ForecastList();
         foreach (var id in new[] { 10, 20 })
         {
-            var formula = Formula(entity, id, minA);
+            var formula = Formula(entity, id, minA, withC: dimension.HasValue && id == 20);
             data.Formulas.TryAdd(formula.Model.TypedId, formula);
             data.ForecastList.ForecastValues.Add(new ForecastValue { FormulaTypeName = BestmixDomainType.Recipe.Name, FormulaId = id, Value = 10 });
         }
 
         // What RecipeMultiblendAddRecipes fetches for the dimension: ingredients, their prices (A 1.00, B 2.00
-        // per kg), the material trees; then the models are initialised as the client does before optimising.
+        // per kg; C 1.50), the material trees; then the models are initialised as the client does before optimising.
         var services = new BestmixSharedBusinessServices(Services());
         var prices = data.DimensionFormulaRelatedData.PricesCacheBySiteAndPriceListId.GetOrAdd(Site, _ => new()).GetOrAdd(Pricelist, _ => new());
-        foreach (var (id, price) in new[] { (A, 1.0), (B, 2.0) })
+        foreach (var (id, price) in new[] { (A, 1.0), (B, 2.0), (C, 1.5) })
         {
             state.GlobalFormulaRelatedData.MultiblendFormulaCache.IngredientsById[id] = new Ingredient { Id = id, Code = $"I{id}", CustomerId = -1, Analysis = [] };
             prices[NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, id)] = new PriceData(Pricelist, Site, -1, id) { VisualPrice = price };
@@ -185,5 +193,27 @@ public class MultiblendOptimizeTests : IClassFixture<DomainCatalogueFixture>
 
         Assert.Contains("client side", onServer.Message);
         Assert.Contains("RecipeMultiblendSharedState", noState.Message);
+    }
+
+    [Fact]
+    public async Task AConsumptionLimitOnTheDimensionIsSharedByBothFormulas()
+    {
+        var services = Services();
+        var (entity, state, data) = await Project(dimension: Dimension);
+        var a = NorrorelTypedId.Create(BestmixDomainType.Ingredient.Name, A);
+        await services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        // The user limits A at the site to 12 kg in the dimension (both recipes alone would take 16 kg).
+        var change = await services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimizeChangeGlobalMaterialConsumptionConstraint, entity,
+            new FunctionArgument { PassThroughObject = state, Json = new RecipeMultiblendOptimizeChangeGlobalMaterialConsumptionConstraintArg(a, false, Site, Dimension, "Maximum", 12.0).ToJson() });
+        var response = await services.ExecuteSharedFunction(SharedFunction.RecipeMultiblendOptimize, entity, Arg(state));
+
+        // A saves 1.00 per kg against B in R10 but only 0.50 against C (1.50) in R20: R10 keeps 8 kg of A (80 %),
+        // R20 gets the other 4 kg (40 %) and fills up with C; 12.00 + 13.00 for the project.
+        Assert.True(change.Success && response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(25, response.Result.Json.FromJson<RecipeMultiblendOptimizationResult>().MultiblendPrice!.Value, 6);
+        Assert.Equal(12, entity.MaterialConstraints.Find(a, Site, Dimension).Consumption!.Value, 6);
+        var shares = data.Formulas.Values.OrderBy(x => x.RecipeId).Select(f => f.Composition.OrderBy(x => x.Id).Select(x => Math.Round(x.AmountAbsolute!.Value, 6)).ToArray());
+        Assert.Equal([[0.8, 0.2, 0], [0.4, 0, 0.6]], shares.ToArray());
     }
 }

@@ -99,8 +99,9 @@ namespace Bestmix.Business.Helpers.Multiblend
                     // constraint. The upper limit is passed on to CreateConstraint separately.
                     var createConstraintTotalVariables = new List<CreateConstraintTotalVariable> { new(variableName, minimum, maximum, 0) };
                     // Site rows whose FirstSolverVariable is null are skipped, so they add no term
-                    // to the sum; a group with only such rows still gets a total variable.
-                    var createConstraintVariables = group.Select(x => x.Item2.SolverVariable).Where(x => x != null).Select(x => new CreateConstraintVariable(x!));
+                    // to the sum; a group with only such rows still gets a total variable. Each
+                    // variable counts once, however many constraint rows of the material matched it.
+                    var createConstraintVariables = group.Select(x => x.Item2.SolverVariable).Where(x => x != null).Distinct().Select(x => new CreateConstraintVariable(x!));
                     var variable = CreateConstraint(model, subModel, constraintName, createConstraintTotalVariables, createConstraintVariables, 0, subOptimal, optimizer, maxCost, relaxVariables, globalConstraintsAsConstraint, upperLimit).First();
                     
                     // The new total is appended to the same list that the GroupJoin above reads.
