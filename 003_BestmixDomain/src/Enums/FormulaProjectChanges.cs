@@ -8,6 +8,9 @@ public enum FormulaProjectChanges
 	None = 0,
 	Constraints = 1,
 	EntireProject = 1,
+	Formulas = 2,
+	GlobalConstraints = 4,
+	Consumption = 32,
 	Forecast = 8,
 	Prices = 16,
 	// Names the business layer uses for these members (aliases of the members above) and its further kinds.

@@ -92,7 +92,7 @@ namespace Bestmix.Domain.Helpers
         /// Throws on a null collection, so this must not be used for Custom levels that return
         /// null.
         /// </summary>
-        public static List<TList> GetEntities<TList>(this Configuration configuration, ConfigurationObjectIndex level)
+        public static List<TList> GetEntities<TList>(this Configuration configuration, ConfigurationObjectIndex level = ConfigurationObjectIndex.Main)
           where TList : IListObject 
           => configuration.GetEntityIdCollection(level).ListObjects.Cast<TList>().ToList();
 

@@ -79,7 +79,7 @@ namespace Bestmix.Domain.Helpers
         /// </summary>
         /// <param name="subscriptionManagerPlanCode">The subscription plan code</param>
         /// <returns></returns>
-        public static bool IsReadOnlyPlan(string subscriptionManagerPlanCode)
+        public static bool IsReadOnlyPlan(this string subscriptionManagerPlanCode)
         {
             // Only the all-upper and all-lower suffixes match, so "_Ro" or "_rO" is not treated as
             // read-only. Throws on a null code.
@@ -93,7 +93,7 @@ namespace Bestmix.Domain.Helpers
         /// </summary>
         /// <param name="userOptionCode"></param>
         /// <returns></returns>
-        public static BestmixUserOptions? GetUserOption(string userOptionCode)
+        public static BestmixUserOptions? GetUserOption(this string userOptionCode)
         {
 
             // Matching is exact and case-sensitive, including the mixed casing of codes such as

@@ -18,7 +18,7 @@ namespace Bestmix.Domain.ListObjects
     /// The debugger display shows CreatedByUserName twice.
     /// </summary>
     [DebuggerDisplay("DomainKey:{DomainKey}, Description:{Description?.Text}, Created by: {CreatedByUserName}, {CreatedByUserName}")]
-    public sealed class ListNutrient : ListObjectWithCodeDescFolder<Nutrient>, INutrient
+    public sealed class ListNutrient : ListObjectWithCodeDescFolder<Nutrient>, INutrient, IHasDisplayValueWithUnit
     {
         string unitTypeName;
         string equationCode;

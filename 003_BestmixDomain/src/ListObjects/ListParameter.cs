@@ -18,7 +18,7 @@ namespace Bestmix.Domain.ListObjects
   /// form and a visual form, each held in its own CachedTypedValue so the JSON and the object form
   /// are kept per slot.
   /// </summary>
-  public sealed class ListParameter : ListObjectWithCodeDescFolder<Parameter>, IParameter
+  public sealed class ListParameter : ListObjectWithCodeDescFolder<Parameter>, IParameter, IHasDisplayValueWithUnit
   {
     public ListParameter()
     {

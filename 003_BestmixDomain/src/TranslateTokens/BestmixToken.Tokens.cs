@@ -5018,5 +5018,29 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Warn msg optimization unavailable materials without use")] public static NorrorelTranslateToken WarnMsg_OptimizationUnavailableMaterialsWithoutUse;
         [DefaultTranslation("You need to select animal type to copy to")] public static NorrorelTranslateToken YouNeedToSelect_AnimalType_ToCopyTo;
         [DefaultTranslation("You need to select product group to copy to")] public static NorrorelTranslateToken YouNeedToSelect_ProductGroup_ToCopyTo;
+        [DefaultTranslation("Button remove entities irregular plural")] public static NorrorelTranslateToken Button_RemoveEntities_IrregularPlural;
+        [DefaultTranslation("Err msg combination nutrient threshold is not unique")] public static NorrorelTranslateToken ErrMsg_CombinationNutrientThresholdIsNotUnique;
+        [DefaultTranslation("Err msg fill in code and folder first")] public static NorrorelTranslateToken ErrMsg_FillInCodeAndFolderFirst;
+        [DefaultTranslation("Err msg fill in unique code first")] public static NorrorelTranslateToken ErrMsg_FillInUniqueCodeFirst;
+        [DefaultTranslation("Err msg no valid products for master")] public static NorrorelTranslateToken ErrMsg_NoValidProductsForMaster;
+        [DefaultTranslation("Field alt threshold nutrient")] public static NorrorelTranslateToken Field_AltThresholdNutrient;
+        [DefaultTranslation("Field guaranteed deviation type")] public static NorrorelTranslateToken Field_GuaranteedDeviationType;
+        [DefaultTranslation("Field maximum guaranteed deviation")] public static NorrorelTranslateToken Field_MaximumGuaranteedDeviation;
+        [DefaultTranslation("Field minimum guaranteed deviation")] public static NorrorelTranslateToken Field_MinimumGuaranteedDeviation;
+        [DefaultTranslation("Field replace value with")] public static NorrorelTranslateToken Field_ReplaceValueWith;
+        [DefaultTranslation("Msg box change product title")] public static NorrorelTranslateToken MsgBox_ChangeProductTitle;
+        [DefaultTranslation("Msg box invalid product master no product version")] public static NorrorelTranslateToken MsgBox_InvalidProductMasterNoProductVersion;
+        [DefaultTranslation("Msg box invalid product master no products")] public static NorrorelTranslateToken MsgBox_InvalidProductMasterNoProducts;
+        [DefaultTranslation("Msg box invalid product master no valid product versions")] public static NorrorelTranslateToken MsgBox_InvalidProductMasterNoValidProductVersions;
+        [DefaultTranslation("Msg box PO production date changed to invalid date for product confirmation")] public static NorrorelTranslateToken MsgBox_POProductionDateChangedToInvalidDateForProductConfirmation;
+        [DefaultTranslation("Msg box PO will be overwritten and saved")] public static NorrorelTranslateToken MsgBox_POWillBeOverwrittenAndSaved;
+        [DefaultTranslation("Msg box previous production order has different type")] public static NorrorelTranslateToken MsgBox_PreviousProductionOrderHasDifferentType;
+        [DefaultTranslation("Msg box remove selected entities title irregular plural")] public static NorrorelTranslateToken MsgBox_RemoveSelectedEntitiesTitle_IrregularPlural;
+        [DefaultTranslation("Msg box remove selected entities irregular plural")] public static NorrorelTranslateToken MsgBox_RemoveSelectedEntities_IrregularPlural;
+        [DefaultTranslation("Msg box save not possible decimals not correct title")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleDecimalsNotCorrectTitle;
+        [DefaultTranslation("Msg box save not possible duplicate nutrient rows")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleDuplicateNutrientRows;
+        [DefaultTranslation("Msg box save not possible duplicate nutrient rows title")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleDuplicateNutrientRowsTitle;
+        [DefaultTranslation("Msg box save not possible min higher than max decimals")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleMinHigherThanMaxDeximals;
+        [DefaultTranslation("Msg box select product master title")] public static NorrorelTranslateToken MsgBox_SelectProductMaster_Title;
     }
 }

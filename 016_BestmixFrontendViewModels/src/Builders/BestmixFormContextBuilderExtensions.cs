@@ -104,7 +104,7 @@ public static class BestmixFormContextBuilderExtensions {
         where TViewModel : class, INorrorelViewModel, IHasEntity<TEntity>
         where TEntity : class, IDomainObject
         where TForeign : class, IListObject =>
-        AddFieldForeignKeyLookup(
+        AddFieldForeignKeyLookup<TViewModel, TEntity, TForeign>(
             ctx, viewmodel, label, foreignKeyObjectProperty, () => lookupItemList,
             () => filter ?? new NorrorelFilter<TForeign>(), overridefunctionToExecute,
             additionalOnSelectItemChanged, synchronizeSingleSelectFromListWithLookupSelectedItem,
@@ -239,7 +239,7 @@ public static class BestmixFormContextBuilderExtensions {
         
         gridContext.HideEntitiesBlockedBySecurity = true;
 
-        var formField = ctx.AddFieldLookupedit(label, foreignKeyObjectProperty, gridContext);
+        var formField = ctx.AddFieldLookupedit(label, foreignKeyObjectProperty, gridContext, DisplayWidth.Auto);
         formField.SetDefaultValue = setDefaultValue;
 
         Func<TForeign, Task> onFieldUserEditing = async (fkObj) =>
@@ -375,7 +375,7 @@ public static class BestmixFormContextBuilderExtensions {
         where TViewModel : class, INorrorelViewModel, IHasEntity<TEntity> 
         where TEntity : class, IDomainObject, new()
         where TEnum : NorrorelEnum =>
-        AddFieldEnumLookup(ctx, viewmodel, label, enumNameProperty, () => enumList, functionToExecute,
+        AddFieldEnumLookup<TViewModel, TEntity, TEnum>(ctx, viewmodel, label, enumNameProperty, () => enumList, functionToExecute,
             additionalOnSelectItemChanged, watermarkToken, allowNullInput);
 
     public static NorrorelFormField<string> AddFieldEnumLookup<TViewModel, TEntity, TEnum>(this NorrorelFormContext2<TViewModel> ctx,
@@ -423,7 +423,7 @@ public static class BestmixFormContextBuilderExtensions {
         enumContext.WatermarkToken = watermarkToken;
         
         var attr = ctx.AddFieldLookupedit<string>(label, enumNameProperty,
-                enumContext)
+                enumContext, DisplayWidth.Auto)
             .WithAllowNullInput(allowNullInput)
             .WithHideClear(!allowNullInput);
         
@@ -569,7 +569,7 @@ public static class BestmixFormContextBuilderExtensions {
         enumContext.WatermarkToken = watermarkToken;
         
         var attr = ctx.AddFieldLookupedit<string>(label, enumNameProperty,
-                enumContext)
+                enumContext, DisplayWidth.Auto)
             .WithAllowNullInput(allowNullInput)
             .WithHideClear(!allowNullInput);
         
@@ -988,7 +988,7 @@ public static class BestmixFormContextBuilderExtensions {
         
         lookupCtx.GridFields.RemoveRange(gridFields);
         
-        var formField = ctx.AddFieldLookupedit(label, foreignKeyObjectProperty, lookupCtx);
+        var formField = ctx.AddFieldLookupedit(label, foreignKeyObjectProperty, lookupCtx, DisplayWidth.Auto);
         formField.SetDefaultValue = setDefaultValue;
 		
         if (nullObject != null)

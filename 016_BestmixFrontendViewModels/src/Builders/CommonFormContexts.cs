@@ -128,7 +128,7 @@ namespace Bestmix.Frontend.ViewModels.Builders
 				if (queryDefs.IsNullOrEmpty())
 					queryDefs = null;
 				var selHelper = new QueryDefinitionSelectionHelper(ApiClient);
-				var dlg = new SelectFromListDialogViewModel<TList>(multiSelectMode, filter, itemsInvalidator, listItemsOverride, selections, queryDefs, selHelper.QueryExecutor);
+				var dlg = new SelectFromListDialogViewModel<TList>(multiSelectMode, () => filter, itemsInvalidator, listItemsOverride, selections, queryDefs, selHelper.QueryExecutor);
 				var dlgRes = await DialogProvider.ShowDialog(dlg, viewModel);
 				if (dlgRes) {
 					// With synchronization on, a single pick is pushed into the lookup's

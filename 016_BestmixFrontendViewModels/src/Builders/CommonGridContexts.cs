@@ -403,8 +403,8 @@ public static class CommonGridContexts
                     2000,
                     true,
                     onGridCellUserEdited,
-                    settingForParameterListValuesGrid: settingForParameterListValuesGrid,
-                    settingForParameterListValuesLookup: settingForParameterListValuesLookup)
+                    settingForListValuesGrid: settingForParameterListValuesGrid,
+                    settingForListValuesLookup: settingForParameterListValuesLookup)
                 .WithIsSortable(false)
                 .WithAllowMoving(false);
         }
@@ -467,8 +467,8 @@ public static class CommonGridContexts
                     2000,
                     isEditable,
                     onGridCellUserEdited,
-                    settingForParameterListValuesGrid: settingForParameterListValuesGrid,
-                    settingForParameterListValuesLookup: settingForParameterListValuesLookup)
+                    settingForListValuesGrid: settingForParameterListValuesGrid,
+                    settingForListValuesLookup: settingForParameterListValuesLookup)
                 .WithIsSortable(false)
                 .WithAllowMoving(false);
 

@@ -111,7 +111,7 @@ public sealed class HeaderFormContextBuilder : IHeaderFormContextBuilder
             // once and sorted by display name.
             if (typeof(TEntity).Is<IHasPermissionVersion>() && viewModel is IHasEntityWithPermissionVersion hasEntityWithPermissionVersion)
             {
-                form.AddFieldForeignKeyLookup(viewModel, NorrorelTranslateToken.Field_Folder, x => ((IHasFolder)x.Entity).Folder, () => hasEntityWithPermissionVersion.AllowedFolders, () => filter, null, async folder =>
+                form.AddFieldForeignKeyLookup<TViewModel, TEntity, ListFolder>(viewModel, NorrorelTranslateToken.Field_Folder, x => ((IHasFolder)x.Entity).Folder, () => hasEntityWithPermissionVersion.AllowedFolders, () => filter, null, async folder =>
                 {
                     if (viewModel is IHasAccessProperties hasAccessProperties)
                     {
@@ -149,7 +149,7 @@ public sealed class HeaderFormContextBuilder : IHeaderFormContextBuilder
                         }
                     }
                 }
-                form.AddFieldForeignKeyLookup(viewModel, NorrorelTranslateToken.Field_Folder, x => ((IHasFolder)x.Entity).Folder, allFolders, filter, null, async folder =>
+                form.AddFieldForeignKeyLookup<TViewModel, TEntity, ListFolder>(viewModel, NorrorelTranslateToken.Field_Folder, x => ((IHasFolder)x.Entity).Folder, allFolders, filter, null, async folder =>
                 {
                     if (viewModel is IHasAccessProperties hasAccessProperties)
                     {

@@ -484,6 +484,19 @@ namespace Bestmix.Frontend.ViewModels.Common
             }
         }
 
+        private bool _procisionUseValidityDates;
+        public bool ProcisionUseValidityDates
+        {
+            get => _procisionUseValidityDates;
+            set
+            {
+                if (_procisionUseValidityDates == value)
+                    return;
+                _procisionUseValidityDates = value;
+                OnPropertyChanged(nameof(ProcisionUseValidityDates));
+            }
+        }
+
         private NorrorelFormContext<ApplicationSettings> dlrb;
         /// <summary>
         /// Ration sections notify only their own property and leave the validation summary

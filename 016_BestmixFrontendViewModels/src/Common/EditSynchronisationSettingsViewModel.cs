@@ -228,7 +228,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             // A single list without a header holds all tabs. Every item uses NavSelected, which
             // matches on the item's token.
             NorrorelNavigationItemCollection navigationItemCollection = new NorrorelNavigationItemCollection();
-            NorrorelNavigationItemList navigationItemList = new NorrorelNavigationItemList(BestmixToken.UILabel_IntegrationSettings);
+            NorrorelNavigationItemList navigationItemList = new NorrorelNavigationItemList(BestmixToken.UILabel_IntegrationSettings, NorrorelImage.None);
             navigationItemList.NavItems.Add(new NorrorelNavigationItem(NorrorelTranslateToken.Navigation_General, NorrorelImage.General, NavSelected));
             navigationItemList.NavItems.Add(new NorrorelNavigationItem(BestmixToken.Navigation_Recipe, BestmixImage.Recipe, NavSelected));
             // Ration and ration-project tabs are shown only with the Feed feature. Their grid

@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 
 			form.AddFieldTitle(BestmixToken.UiLabel_DefaultConstraintTypeForAddedPOMaterials);
 			form.AddFieldEnumLookup(BestmixToken.Field_Default,
-				x => x.ProcisionDefaultConstraintTypeName, constraintTypes, ProcisionDefaultConstraintTypeChanged
+				x => x.ProcisionDefaultConstraintTypeName, constraintTypes, ProcisionDefaultConstraintTypeChanged, DisplayWidth.Auto
 			);
 
 			form.Entity = this;
@@ -183,14 +183,14 @@ namespace Bestmix.Frontend.ViewModels.Common
 
 			ctx.AddFieldLookupedit(BestmixToken.Field_NutrientSelectionTable,
 				x => x.NutrientSelectionTable,
-				nutrientSelectionTableGrid, valueChanged: ProcisionDefaultAnalysisOnLotOverviewChanged
+				nutrientSelectionTableGrid, DisplayWidth.Auto, onFieldUserEdited: ProcisionDefaultAnalysisOnLotOverviewChanged
 			).WithInformationTokenDialogCommand(
 				FieldInformationDialogViewModel
 					.CreateDialogCommand(NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_NutrientSelectionTable),
 						BestmixToken.UiLabel_NutrientSelectionTable_Info, this));
 
 			ctx.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase,
-				x => x.AnalysisBaseName, BestmixAnalysisBase.GetAll(), ProcisionAnalysisBaseChanged
+				x => x.AnalysisBaseName, BestmixAnalysisBase.GetAll(), ProcisionAnalysisBaseChanged, DisplayWidth.Auto
 			)
 			.WithDynamicIsVisible(() => IsNutrientSelectionTableSelected)
 			.WithDynamicIsRequired(() => IsNutrientSelectionTableSelected);
@@ -293,7 +293,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 			var options = BestmixShowAnalysisValues.GetAll();
 
 			form.AddFieldEnumLookup(BestmixToken.UiLabel_ShowAnalysisValues, x => x.SampleShowAnalysisValuesName
-				, options, SampleShowAnalysisValuesChanged, width: 150
+				, options, SampleShowAnalysisValuesChanged, DisplayWidth.Small
 			);
 
 			form.Entity = this;

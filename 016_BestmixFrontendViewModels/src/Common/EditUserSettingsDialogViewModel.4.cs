@@ -242,7 +242,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
     {
         NorrorelNavigationItemCollection navItems = new NorrorelNavigationItemCollection();
         NorrorelNavigationItemList navItem = new NorrorelNavigationItemList(
-            BestmixDomainType.UserSetting.TranslateTokenPlural);
+            BestmixDomainType.UserSetting.TranslateTokenPlural, NorrorelImage.None);
 
 
         if (GeneralSettingsVisible || GeneralLanguageVisible || GeneralWorkingDatasetVisible || GeneralDecimalSettingsVisible || GeneralSavingOptionsForIngredientPricesVisible || GeneralSavingOptionsForConstraintsVisible || GeneralColorSettingsVisible)

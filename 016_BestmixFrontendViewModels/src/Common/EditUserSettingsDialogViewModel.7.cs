@@ -174,8 +174,8 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
         gridContext.ShowColumnHeaders = true;
         gridContext.ShowAutoFilterRow = false;
         gridContext.AlternateRowColor = NorrorelColor.Grid_AlternateRow;
-        context.AddFieldLookupedit(BestmixToken.Field_InterfaceLanguage, x => x.CurrentUiLanguage, gridContext, 300,
-                WhenSelected: async o =>
+        context.AddFieldLookupedit(BestmixToken.Field_InterfaceLanguage, x => x.CurrentUiLanguage, gridContext, DisplayWidth.Medium,
+                onFieldUserEdited: async o =>
                 {
                     await Task.CompletedTask;
                     CurrentUiLanguage = o;

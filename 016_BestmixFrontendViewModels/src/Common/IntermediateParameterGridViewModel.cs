@@ -143,7 +143,7 @@ public class IntermediateParameterGridViewModel<T> : ViewModelBase, IHasEntity<T
                         // customer.
                         await ExecuteSharedFunction(SharedFunction.LoadCustomerParameterValues, Entity, null).ConfigureAwait(true);
                         ParameterValueChanged = true;
-                    }, () => Entity?.HasCustomer ?? false).Create(), () => true)
+                    }, () => Entity?.HasCustomer ?? false), () => true)
         );
         ParameterButtons = parameterButtons;
     }

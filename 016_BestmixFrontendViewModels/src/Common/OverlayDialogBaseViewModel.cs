@@ -543,8 +543,8 @@ namespace Bestmix.Frontend.ViewModels.Common
             // allowed.
             if (_selectedEntityId is { })
             {
-                selectEntityFormContext.AddFieldText(v => v.SelectedEntity, OverlayDomainType.TranslateToken, 300,
-                    isReadOnly: true);
+                selectEntityFormContext.AddFieldText(OverlayDomainType.TranslateToken, v => v.SelectedEntity, DisplayWidth.Medium)
+                    .WithIsReadOnly();
             }
             else
             {

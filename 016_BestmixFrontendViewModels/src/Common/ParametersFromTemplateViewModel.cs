@@ -116,13 +116,13 @@ namespace Bestmix.Frontend.ViewModels.Common
                         2000,
                         true,
                         (arg) => OnParameterCellValueEdited(arg, ParameterType.Value),
-						viewLayout: gridLayout,
-						viewLookup: gridLookup)
+						settingForListValuesGrid: gridLayout,
+						settingForListValuesLookup: gridLookup)
                     .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(() => buildReferenceColumns && ShowReferenceFields, OnTableParameterValueEdited))
                     .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked)
                     .WithIsEditable(editPermissions.CanEditValue)
-                    .WithDecorator(x => decorator?.Invoke(x) ?? ParameterRestrictionsDecorator(x, "VisualValue"),
-                        startingPropertyChains: [
+                    .WithDecorator<ParameterValue>(x => decorator?.Invoke(x) ?? ParameterRestrictionsDecorator(x, "VisualValue"),
+                        otherBoundFields: [
                             x => x.VisualValue,
                             x => x.TargetVisualValue,
                             x => x.MinimumVisualValue,
@@ -139,10 +139,10 @@ namespace Bestmix.Frontend.ViewModels.Common
                                     x => x.DataType,
                                     x => x.ListValues,
                                     x => x.NumberOfDecimals,
-                                    numberOfCharactersInput: 2000,
-                                    realFieldChangeEnabled: false,
-									viewLayout: gridLayout,
-									viewLookup: gridLookup)
+                                    maxLength: 2000,
+                                    isEditable: false,
+									settingForListValuesGrid: gridLayout,
+									settingForListValuesLookup: gridLookup)
                                 .WithHeaderImage(BestmixImage.Reference)
                                 .WithDynamicIsVisible(() => ShowReferenceFields).IsSortable = false;
 
@@ -164,12 +164,12 @@ namespace Bestmix.Frontend.ViewModels.Common
                         2000,
                         true,
                         (arg) => OnParameterCellValueEdited(arg, ParameterType.TargetValue),
-						viewLayout: gridLayout,
-						viewLookup: gridLookup)
+						settingForListValuesGrid: gridLayout,
+						settingForListValuesLookup: gridLookup)
                     .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsTableParameter)
                     .WithIsEditable(editPermissions.CanEditTarget)
-                    .WithDecorator(x => ParameterRestrictionsDecorator(x, "TargetVisualValue"),
-                        startingPropertyChains: [
+                    .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "TargetVisualValue"),
+                        otherBoundFields: [
                             x => x.VisualValue,
                             x => x.TargetVisualValue,
                             x => x.MinimumVisualValue,
@@ -187,12 +187,12 @@ namespace Bestmix.Frontend.ViewModels.Common
                         2000,
                         true,
                          (arg) => OnParameterCellValueEdited(arg, ParameterType.MinimumValue),
-						 viewLayout: gridLayout,
-						 viewLookup: gridLookup)
+						 settingForListValuesGrid: gridLayout,
+						 settingForListValuesLookup: gridLookup)
                     .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)   // Minimum is at the moment only allowed to edit for numeric parameters
                     .WithIsEditable(editPermissions.CanEditMinimum)
-                    .WithDecorator(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue"),
-                        startingPropertyChains:
+                    .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue"),
+                        otherBoundFields:
                         [
                             x => x.VisualValue,
                             x => x.TargetVisualValue,
@@ -211,12 +211,12 @@ namespace Bestmix.Frontend.ViewModels.Common
                         2000,
                         true,
                          (arg) => OnParameterCellValueEdited(arg, ParameterType.MaximumValue),
-						 viewLayout: gridLayout,
-						 viewLookup: gridLookup)
+						 settingForListValuesGrid: gridLayout,
+						 settingForListValuesLookup: gridLookup)
                     .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)   // Maximum is at the moment only allowed to edit for numeric parameters
                     .WithIsEditable(editPermissions.CanEditMaximum)
-                    .WithDecorator(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue"),
-                        startingPropertyChains: [
+                    .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue"),
+                        otherBoundFields: [
                             x => x.VisualValue,
                             x => x.TargetVisualValue,
                             x => x.MinimumVisualValue,
@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             // The empty state shows a permission message when the user cannot read parameters at
             // all.
             var anyPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Parameter, Norrorel.Framework.Enums.EntityPermission.Read);
-            builder.WithEmptyStatesManager(_ => NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(anyPermission));
+            builder.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(anyPermission));
             ParameterValuesGridContext = builder;
         }
 

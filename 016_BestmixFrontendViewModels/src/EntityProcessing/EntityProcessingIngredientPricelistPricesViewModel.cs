@@ -37,7 +37,7 @@ public
 
         // An ingredient owned by the system user is shared; any other owner makes it
         // customer-specific and narrows the visible price lists.
-        _customerSpecific = _ingredient.CustomerId != NorrorelStatic.SystemUserEntityId;
+        _customerSpecific = _ingredient.CustomerId != -1;
 
         // The title carries the ingredient's display value so the dialog names the ingredient
         // being edited.
@@ -48,7 +48,7 @@ public
     public SelectCustomFromListControlViewModel<ListIngredientPricelist, BatchProcessingIngredientPricelistPricesBaseRow> SelectFromListControlViewModel
     {
         get => _selectFromListControlViewModel;
-        private set => SetSmartField(ref _selectFromListControlViewModel, value);
+        private set { _selectFromListControlViewModel = value; NotifyOfPropertyChange(); }
     }
 
     public override async Task OnInitialized()
@@ -88,7 +88,7 @@ public
         if (_customerSpecific)
         {
             //Include pricelists for system and ingredient customer
-            filter = new NorrorelFilter<BatchProcessingIngredientPricelistPricesBaseRow>(x => x.IngredientPricelist.CustomerId, [NorrorelStatic.SystemUserEntityId, _ingredient.CustomerId]);
+            filter = new NorrorelFilter<BatchProcessingIngredientPricelistPricesBaseRow>(x => x.IngredientPricelist.CustomerId, [-1, _ingredient.CustomerId]);
         }
 
         SelectFromListContext<BatchProcessingIngredientPricelistPricesBaseRow> context = new()

@@ -1,6 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.DomainObjects.Dtos;
 using Norrorel.Framework.Enums;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
@@ -96,7 +97,7 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
     public bool HasSaved
     {
         get => _hasSaved;
-        internal set => SetSmartField(ref _hasSaved, value);
+        internal set { _hasSaved = value; NotifyOfPropertyChange(); }
     }
 
     protected override async Task<List<ListSite>> GetAllowedSelectionEntities()
@@ -104,8 +105,8 @@ public sealed class EntityProcessingIngredientProductionParameterViewModel : Ent
         // Only sites the user can edit, excluding the system site and sites that take their
         // production parameters from another site.
         var allowedSites = (await ApiClient
-                .GetListObjects<ListSite>(skipCountQuery: false))!
-            .Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != Norrorel.Framework.Static.NorrorelStatic.SystemUserEntityId && !s.UseProductionParametersFromSiteId.HasValue)
+                .GetListObjects<ListSite>())!
+            .Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1 && !s.UseProductionParametersFromSiteId.HasValue)
             .ToList();
 
         // With a customer the site list skips the production-property permission check. Without

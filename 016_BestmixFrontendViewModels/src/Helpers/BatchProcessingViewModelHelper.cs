@@ -598,7 +598,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             context.AddFieldLabel(BestmixToken.Field_UnitType, x => x.Unit.DomainSubType.DisplayValue);
 
             context.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, onGridCellUserEdited, null,
-                settingForListValuesGridToUse: settingForListValuesGridToUse, settingForListValuesLookupToUse: settingForListValuesLookupToUse).IsSortable = false;
+                settingForListValuesGrid: settingForListValuesGridToUse, settingForListValuesLookup: settingForListValuesLookupToUse).IsSortable = false;
         }
 
         #endregion
@@ -744,31 +744,31 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             System.Linq.Expressions.Expression<Func<BatchProcessingRecipeParameterRow, object>>[] allColumns = { x => x.VisualValue, x => x.MinimumVisualValue, x => x.MaximumVisualValue, x => x.IsFrameworkValueOverwritten };
 
             context.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, onGridCellUserEdited, null,
-                settingForListValuesGridToUse: settingForListValuesGridToUse,
-                settingForListValuesLookupToUse: settingForListValuesLookupToUse)
+                settingForListValuesGrid: settingForListValuesGridToUse,
+                settingForListValuesLookup: settingForListValuesLookupToUse)
                 .WithDecorator(x => parameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualValue)), allColumns)
                 .WithIsEditable(permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterValues, false))
                 .WithBand(resultBand);
 
             context.AddFieldVariableType("paramtarget", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, onGridCellUserEdited, null,
-                settingForListValuesGridToUse: settingForListValuesGridToUse,
-                settingForListValuesLookupToUse: settingForListValuesLookupToUse)
+                settingForListValuesGrid: settingForListValuesGridToUse,
+                settingForListValuesLookup: settingForListValuesLookupToUse)
                 .WithIsEditable(permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterTargets, false))
                 .WithBand(resultBand);
 
             context.AddFieldVariableType("paramminimum", BestmixToken.Field_Minimum, x => x.MinimumVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, onGridCellUserEdited, null,
-                settingForListValuesGridToUse: settingForListValuesGridToUse,
-                settingForListValuesLookupToUse: settingForListValuesLookupToUse)
+                settingForListValuesGrid: settingForListValuesGridToUse,
+                settingForListValuesLookup: settingForListValuesLookupToUse)
                 .WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(x => x.IsNotNumericAndNotPriceParameter)
-                .WithDecorator(x => parameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMinimum)), allColumns)
+                .WithDecorator(x => parameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.MinimumVisualValue)), allColumns)
                 .WithIsEditable(permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax, false))
                 .WithBand(resultBand);
 
             context.AddFieldVariableType("parammaximum", BestmixToken.Field_Maximum, x => x.MaximumVisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, onGridCellUserEdited, null,
-                settingForListValuesGridToUse: settingForListValuesGridToUse,
-                settingForListValuesLookupToUse: settingForListValuesLookupToUse)
+                settingForListValuesGrid: settingForListValuesGridToUse,
+                settingForListValuesLookup: settingForListValuesLookupToUse)
                 .WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(x => x.IsNotNumericAndNotPriceParameter)
-                .WithDecorator(x => parameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMaximum)), allColumns)
+                .WithDecorator(x => parameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.MaximumVisualValue)), allColumns)
                 .WithIsEditable(permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax, false))
                 .WithBand(resultBand);
 

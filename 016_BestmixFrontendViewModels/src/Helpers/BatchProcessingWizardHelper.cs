@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     _wizardOwner.TabManager),
 
                 new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, entities: basisNutrients, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientAnalysisProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name))
@@ -219,8 +219,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name), _wizardOwner.TabManager),
                 new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, entities: basisNutrients, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name))
@@ -250,8 +250,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name), _wizardOwner.TabManager),
                 new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
-                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, entities: basisNutrients, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, entities: basisNutrients, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, entities: allowedCustomers, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name))
@@ -297,7 +297,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
 
                 new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SelectProductionParametersViewModel(_sharedState),
                 new ProductionParametersProcessingViewModel<Ingredient>(_sharedState)
@@ -393,8 +393,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
-                                                                                        selectGridOptions: new SelectGridOptions().WithOnlyHeaders(NorrorelTranslateToken.Field_Code, NorrorelTranslateToken.Field_Description, NorrorelTranslateToken.Field_ExtendedDescription, BestmixToken.Field_Customer)));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Update, multiSelectFolderNavigation: false, entities: modifiableIngredientPricelists, filter: ingredientPricelistFilter,
+                                                                                        gridOptions: new SelectGridOptions().WithOnlyHeaders(NorrorelTranslateToken.Field_Code, NorrorelTranslateToken.Field_Description, NorrorelTranslateToken.Field_ExtendedDescription, BestmixToken.Field_Customer)));
             wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ingredientFilter));
             wizardPages.Add(new IngredientPricesProcessingViewModel(_sharedState, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name)));
 
@@ -424,10 +424,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, entities: modifiableMainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: modifiableMainIngredientPricelists, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
             wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
-                                                                               selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+                                                                               gridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
+            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name)));
 
@@ -458,10 +458,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name),
                                                              _wizardOwner.TabManager));
 
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, entities: mainIngredientPricelists, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: mainIngredientPricelists, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
             wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
-                                                                               selectGridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, entities: allowedCustomers, selectGridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+                                                                               gridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
+            wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, entities: allowedCustomers, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListCustomer>(_sharedState, BestmixDomainType.Customer, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Customer.Name)));
 
@@ -492,7 +492,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
         private async Task ShowCustomerDetailWizard()
         {
-            NorrorelDomainType customerDomainType = NorrorelDomainType.GetByType(typeof(Customer));
+            NorrorelDomainType customerDomainType = NorrorelDomainType.GetByType(typeof(Bestmix.Domain.DomainObjects.Customer));
 
             var selectedEntitiesForConfiguration = new SelectedEntitiesForConfiguration(_selectedItemIds);
             var configurations = await ConfigurationHelper.GetConfigurations(BestmixConfigurationComposedType.BatchProcessingCustomersDetail);

@@ -541,7 +541,7 @@ public class ChangeCompositionBatchProcessingHelper
         var material = compositionRow.CurrentRow;
         if (material.Image != null)
         {
-            ret.Icons.Add(new NorrorelGridIcon(material.Image, null, null));
+            ret.Icons.Add(new NorrorelGridIcon(material.Image));
         }
 
         return ret;
@@ -558,7 +558,7 @@ public class ChangeCompositionBatchProcessingHelper
         var recipe = compositionRow.CurrentRow;
         if (recipe.Image != null)
         {
-            ret.Icons.Add(new NorrorelGridIcon(recipe.Recipe.Image, null, null));
+            ret.Icons.Add(new NorrorelGridIcon(recipe.Recipe.Image));
         }
 
         return ret;

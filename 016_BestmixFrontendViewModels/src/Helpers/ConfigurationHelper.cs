@@ -67,7 +67,7 @@ public static class ConfigurationHelper
         IEnumerable<ListFolder> filteredFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(
             listObjects: folders,
             domainType: BestmixDomainType.Configuration,
-            securityPropertyName: nameof(ListFolder.FolderId),
+            securityPropertyName: nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             minimumRequiredPermission: EntityPermission.Update);
         
         // Re-add the Folder field to the form context as a lookup field
@@ -357,7 +357,7 @@ public static class ConfigurationHelper
         {
             new ApiFunctionWithArgument(ApiFunction.SetConfigurationComposedType, 
                 new SetConfigurationComposedTypeArg(bestmixConfigurationComposedType?.Name, 
-                    applyNst: true).ToFunctionArgument())
+                    applyNst: true))
         };
                     
         // Maingrid!
@@ -495,7 +495,7 @@ public static class ConfigurationHelper
         {
             await functionExecutor.ExecuteFunction(ApiFunction.SetConfigurationSettingsBlobForeignKeys, 
                 configuration, 
-                new SetConfigurationSettingsBlobForeignKeysArg(blockedForeignKeySettings).ToFunctionArgument());
+                new SetConfigurationSettingsBlobForeignKeysArg(blockedForeignKeySettings));
         }
     }
     
@@ -515,7 +515,7 @@ public static class ConfigurationHelper
         {
             await sharedFunctionExecutor.ExecuteSharedFunction(SharedFunction.SetConfigurationSettingsBlobForeignKeys, 
                 configuration, 
-                new SetConfigurationSettingsBlobForeignKeysArg(blockedForeignKeySettings).ToFunctionArgument());
+                new SetConfigurationSettingsBlobForeignKeysArg(blockedForeignKeySettings));
         }
     }
     

@@ -87,14 +87,14 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // Only folders registered for TDomain's domain type are loaded before permission
             // filtering.
             var folders = await _viewModelBase.ApiClient.GetListObjects<ListFolder>(ApiFilter.ForField(
-                nameof(ListStockingRoute.DomainTypeName),
+                nameof(ListFolder.DomainTypeName),
                 NorrorelDomainType.GetByType<TDomain>()), false);
             
             // Holds null when TDomain has no permission version, so folders are then filtered
             // without a context. Otherwise CopyToNew checks the General permission version and
             // every other copy method checks Customer.
             HashSet<string> contextPermissions = (typeof(TDomain).Is<IHasPermissionVersion>() ? new HashSet<string>() {(copyMethod == CopyMethod.CopyToNew) ? PermissionVersions.HasCustomerPermissionVersion.General.Name : PermissionVersions.HasCustomerPermissionVersion.Customer.Name} : null);
-            folders = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(folders, NorrorelDomainType.GetByType<TDomain>(), nameof(ListStockingRoute.FolderId), EntityPermission.Full, contextPermissions, true);
+            folders = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(folders, NorrorelDomainType.GetByType<TDomain>(), nameof(IHasFolderId.FolderId), EntityPermission.Full, contextPermissions, true);
 
             thisGrid.AddFieldForeignKeyLookup(null,
                     NorrorelTranslateToken.Field_Folder,
@@ -134,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var columnTemplates = await
                              _viewModelBase.ApiClient.GetListObjects<TListFormulaTemplate>(null, false);
-            columnTemplates = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(columnTemplates, domainType, nameof(ListStockingRoute.TemplateId), EntityPermission.Full, contextPermissions, true);
+            columnTemplates = _viewModelBase.Permissions.FilterForGivenDomainTypeSecurityProperty(columnTemplates, domainType, nameof(IHasTemplate.TemplateId), EntityPermission.Full, contextPermissions, true);
             // The dynamic filters limit the template lookup per row to templates whose
             // DomainSubTypeName and FormulateRationsAsConcentrates match the row's entity. A
             // template of another subtype cannot be picked for that row.
@@ -218,7 +218,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             }
             // The user setting key controls stored layout, such as column widths and visibility,
             // for this copy grid.
-            thisGrid.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Formula_CopyMultipleGrid);
+            thisGrid.UserSettings = _viewModelBase.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Formula_CopyMultipleGrid);
             thisGrid.ContextMenuItems = CreateContextMenuButtons(thisGrid, customerIsEditable);
 
             return thisGrid;

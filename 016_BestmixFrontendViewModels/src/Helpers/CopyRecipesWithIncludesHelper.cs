@@ -264,31 +264,31 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                         var customer = rowItem.Customer;
                         await allRows
                             .Where(x => !x.IsCustomerReadOnly && x.PossibleCustomers.Contains(customer) && x.IsMainRecipe)
-                            .ForEach(async x => await SetCustomerForMainAndIncluded(x, customer));
+                            .ForEachAsync(async x => await SetCustomerForMainAndIncluded(x, customer));
                         break;
                     case "Field_Folder":
                         var folder = rowItem.Folder;
                         await allRows
                             .Where(x => !x.IsRowReadOnly && x.PossibleFolders.Contains(folder))
-                            .ForEach(async x => await SetFolder(x, folder));
+                            .ForEachAsync(async x => await SetFolder(x, folder));
                         break;
                     case "Field_Template":
                         var template = rowItem.Template;
                         await allRows
                             .Where(x => !x.IsTemplateReadOnly && x.PossibleTemplates.Contains(template))
-                            .ForEach(async x => await SetTemplate(x, template));
+                            .ForEachAsync(async x => await SetTemplate(x, template));
                         break;
                     case "Field_AnimalType":
                         var animalType = rowItem.AnimalType;
                         await allRows
                             .Where(x => !x.IsRowReadOnly && x.PossibleAnimalTypes.Contains(animalType))
-                            .ForEach(async x => await SetAnimalType(x, animalType));
+                            .ForEachAsync(async x => await SetAnimalType(x, animalType));
                         break;
                     case "Field_Site":
                         var site = rowItem.Site;
                         await allRows
                             .Where(x => !x.IsSiteReadOnly && x.PossibleSites.Contains(site))
-                            .ForEach(async x => await SetSite(x, site));
+                            .ForEachAsync(async x => await SetSite(x, site));
                         break;
                     default:
                         throw new Exception("Unsupported fieldName");

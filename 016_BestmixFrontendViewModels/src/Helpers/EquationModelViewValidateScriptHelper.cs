@@ -170,7 +170,7 @@ public class EquationModelViewValidateScriptHelper {
 		if (_errors == false) {
 			// Label equations get the recipe domain name as a second domain, so recipe keywords
 			// are also accepted there; other equation types pass null.
-			var parser = new Bestmix.EquationKeywordParser.KeywordParser.KeywordParser(
+			var parser = new Jaldatia.EquationKeywordParser.KeywordParser.KeywordParser(
 				_forDomainType.Name,
 				_equation.EquationType == BestmixEquationType.LabelEquation ? BestmixDomainType.Recipe.Name : null,
 				true);
@@ -180,7 +180,7 @@ public class EquationModelViewValidateScriptHelper {
 
 		// The success line is logged with error false, so _errors stays false and the return value
 		// still reports success.
-		if (!_errors && showMessage == ValidateMessages.Verbose) AppendToOutputLog(BestmixToken.ErrMsg_Equation_NoValidation_Errors.TokenTranslatedValue, null, false);
+		if (!_errors && showMessage == ValidateMessages.Always) AppendToOutputLog(BestmixToken.ErrMsg_Equation_NoValidation_Errors.TokenTranslatedValue, null, false);
 		// True means the script has errors, the same meaning as the pre-validation result.
 		return _errors;
 	}

@@ -87,7 +87,7 @@ public class ExtraIngredientsViewModelHelper
     {
         NorrorelFormContext<ProductMaster> formCtx = new NorrorelFormContext<ProductMaster>();
         var options = _fromPostProcessing ? BestmixExtraIngredientAction.GetForPostProcessing() : BestmixExtraIngredientAction.GetAll();
-        var actionField = formCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Action, x => x.ExtraIngredientActionName, options, SelectIngredientAction)
+        var actionField = formCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Action, x => x.ExtraIngredientActionName, options, SelectIngredientAction, DisplayWidth.Auto)
             .WithIsRequired(true)
             .WithCheckIsNewValueValid(CheckActionChangeConfirmedByUser);
         if (ViewModelBase is ProductMasterExtraIngredientsViewModel vm)

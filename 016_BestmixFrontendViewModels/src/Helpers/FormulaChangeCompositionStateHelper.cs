@@ -94,7 +94,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
 
         // The dropdown is enabled according to the selected row, while the button's own canExecute
         // is gated separately by update access.
-        ICommand cmdDropdown = _viewModel.CommandBuilder.Create(canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
+        ICommand cmdDropdown = _viewModel.CommandBuilder.Create(() => { }, canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
 
         var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionState, null, cmdDropdown, hasAccess: () => _viewModel.HasAccessUpdate)
         {
@@ -149,7 +149,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
             return;
         }
 
-        ICommand cmdDropdown = _viewModel.CommandBuilder.Create(canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
+        ICommand cmdDropdown = _viewModel.CommandBuilder.Create(() => { }, canExecute: () => CanEnableStateDropdown(ctx.SelectedItem));
 
         var button = new NorrorelMenuButton(BestmixToken.Field_ChangeCompositionStateInclSubRecipes, null, cmdDropdown, hasAccess: () => _viewModel.HasAccessUpdate)
         {

@@ -345,13 +345,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                             // parameter values are not limited to numbers.
                             parameterValue.VisualValue = oldCellValue;
                             break;
-                        case ParameterType.TargetVisualValue:
+                        case ParameterType.TargetValue:
                             parameterValue.TargetVisualValue = oldCellValue;
                             break;
-                        case ParameterType.MinimumVisualValue:
+                        case ParameterType.MinimumValue:
                             parameterValue.MinimumVisualValue = oldCellValue;
                             break;
-                        case ParameterType.MaximumVisualValue:
+                        case ParameterType.MaximumValue:
                             parameterValue.MaximumVisualValue = oldCellValue;
                             break;
                     }

@@ -130,7 +130,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                             configuration.Settings.ExportMimimumOptimizationStatus)),
                 new SelectWithListControlPerfViewModel<ListParameter>(_sharedImportExport,
                     ConfigurationObjectIndex.Index2, EntityPermission.Read, true, listParameters, null, null, null, false),
-                new CrossReferenceTableViewModel(_sharedImportExport, BestmixToken.UILabel_SelectTheCrossReferences),
+                new CrossReferenceTableViewModel(_sharedImportExport, BestmixToken.UILabel_SelectTheCrossReferences, isImport: false),
             };
 
             var importExportSettingKeyForExport = UserSettingKey.GetOrCreateKeyForImportExportWizard(false, BestmixDomainType.ProductionOrder.Name);

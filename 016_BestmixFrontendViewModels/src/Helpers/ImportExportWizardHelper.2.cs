@@ -234,59 +234,59 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.IngredientPricelist.Name)
             {
-                result = (await GetIngredientPricelistsFromFile()).result;
+                result = (await GetIngredientPricelistsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.ReportDefinition.Name)
             {
-                result = (await GetReportDefinitionsFromFile()).result;
+                result = (await GetReportDefinitionsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Equation.Name)
             {
-                result = (await GetEquationsFromFile()).result;
+                result = (await GetEquationsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Sample.Name)
             {
-                result = (await GetSamplesFromFile()).result;
+                result = (await GetSamplesFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Lot.Name)
             {
-                result = (await GetLotsFromFile()).result;
+                result = (await GetLotsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Ingredient.Name)
             {
-                result = (await GetIngredientsFromFile()).result;
+                result = (await GetIngredientsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.ProductionOrder.Name)
             {
-                result = (await GetProductionOrdersFromFile()).result;
+                result = (await GetProductionOrdersFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Stocklist.Name)
             {
-                result = (await GetStockListsFromFile()).result;
+                result = (await GetStockListsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.ForecastList.Name)
             {
-                result = (await GetForecastListsFromFile()).result;
+                result = (await GetForecastListsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.CoefficientSet.Name)
             {
-                result = (await GetCoefficientSetsFromFile()).result;
+                result = (await GetCoefficientSetsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Recipe.Name)
             {
-                result = (await GetRecipesFromFile()).result;
+                result = (await GetRecipesFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Product.Name)
             {
-                result = (await GetProductsFromFile()).result;
+                result = (await GetProductsFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.RationTemplate.Name)
             {
-                result = (await GetRationTemplatesFromFile()).result;
+                result = (await GetRationTemplatesFromFile()).Item1;
             }
             else if (_sharedState.Configuration.DomainTypeName == BestmixDomainType.Contract.Name)
             {
-                result = (await GetContractsFromFile()).result;
+                result = (await GetContractsFromFile()).Item1;
             }
             else
             {

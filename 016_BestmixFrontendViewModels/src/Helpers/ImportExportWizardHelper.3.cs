@@ -165,7 +165,7 @@ public partial class ImportExportWizardHelper
             new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheImportSettings),
             new CrossReferenceTableViewModel(_sharedState, BestmixToken.UILabel_SelectTheCrossReferences, isImport: true, useSharedFunctions: false),
             new SelectImportExportEntitiesViewModel<TList>(_sharedState,
-                ConfigurationObjectIndex.Index1,
+                ConfigurationObjectIndex.Main,
                 forceMultiSelect: true,
                 customContext: customContext,
                 getEntityList: entitiesFunction)
@@ -175,6 +175,29 @@ public partial class ImportExportWizardHelper
             importToken,
             UserSettingKey.GetOrCreateKeyForImportExportWizard(true, domainTypeName),
             importImage);
+    }
+
+    /// <summary>
+    /// Uses the configuration's language cross-reference mapping for the working data language
+    /// when one is set and not empty; otherwise uses the plain language code.
+    /// </summary>
+    private Task<string> GetDataLanguageCode() =>
+        GetDataLanguageCode(new WorkingDataSet(_ownerViewModel.SharedBusinessServices.Context).DataLanguage!,
+            _sharedState.Configuration.Settings.DataLanguageCrossReferenceTableId);
+
+    private async Task<string> GetDataLanguageCode(ListDataLanguage dataLanguage, int? languageCrossReferenceTableId)
+    {
+        if (languageCrossReferenceTableId is int crossReferenceTableId)
+        {
+            var crossReferenceTables = await new SharedImportExportHelper(_ownerViewModel.SharedBusinessServices)
+                .GetCrossReferenceTables(new Bestmix.Domain.Blobs.ConfigurationSettings { DataLanguageCrossReferenceTableId = crossReferenceTableId });
+            string? mappedCode = crossReferenceTables.GetValueForKey(crossReferenceTableId)?.RelationMappings
+                .FirstOrDefault(x => x.EntityId == dataLanguage.Id)?.RelationCode;
+            if (mappedCode.IsNotNullOrEmpty())
+                return mappedCode!;
+        }
+
+        return dataLanguage.Code;
     }
 
     private async Task<(FrontendTaskResult frontendTaskResult, TImportExport entities)> GetEntitiesFromFile<TImportExport>(NorrorelTranslateToken importToken)

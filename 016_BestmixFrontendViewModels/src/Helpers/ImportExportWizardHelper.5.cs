@@ -32,8 +32,8 @@ public partial class ImportExportWizardHelper
     private async Task<(FrontendTaskResult Result, List<ListLot> Entities)> GetLotsFromFile()
     {
         var entities = await GetEntitiesFromFile<ImportExportLots>(BestmixToken.UiLabel_ImportLots);
-        var result = entities.Result;
-        var importExportEntities = entities.Entities;
+        var result = entities.Item1;
+        var importExportEntities = entities.Item2;
         // On an error the result is returned before Entities is read, so Entities is never touched
         // after a failed read.
         if (result.IsError) { return (result, null); }
@@ -92,8 +92,8 @@ public partial class ImportExportWizardHelper
     private async Task<(FrontendTaskResult, List<ListProductionOrder>)> GetProductionOrdersFromFile()
     {
         var entities = await GetEntitiesFromFile<ImportExportProductionOrders>(BestmixToken.UiLabel_ImportProductionOrders);
-        var result = entities.Result;
-        var importExportEntities = entities.Entities;
+        var result = entities.Item1;
+        var importExportEntities = entities.Item2;
         if (result.IsError) { return (result, null); }
         if (importExportEntities.ProductionOrders.IsNullOrEmpty())
         {
@@ -145,8 +145,8 @@ public partial class ImportExportWizardHelper
     private async Task<(FrontendTaskResult, List<ListStocklist>)> GetStockListsFromFile()
     {
         var entities = await GetEntitiesFromFile<ImportExportStockLists>(BestmixToken.UiLabel_ImportStockLists);
-        var result = entities.Result;
-        var importExportEntities = entities.Entities;
+        var result = entities.Item1;
+        var importExportEntities = entities.Item2;
         if (result.IsError) { return (result, null); }
         if (importExportEntities.StockLists.IsNullOrEmpty())
         {
@@ -191,8 +191,8 @@ public partial class ImportExportWizardHelper
     private async Task<(FrontendTaskResult, List<ListForecastList>)> GetForecastListsFromFile()
     {
         var entities = await GetEntitiesFromFile<ImportExportForecastLists>(BestmixToken.UiLabel_ImportForecastLists);
-        var result = entities.Result;
-        var importExportEntities = entities.Entities;
+        var result = entities.Item1;
+        var importExportEntities = entities.Item2;
         if (result.IsError) { return (result, null); }
         if (importExportEntities.ForecastLists.IsNullOrEmpty())
         {
@@ -237,8 +237,8 @@ public partial class ImportExportWizardHelper
     private async Task<(FrontendTaskResult, List<ListCoefficientSet>)> GetCoefficientSetsFromFile()
     {
         var entities = await GetEntitiesFromFile<ImportExportCoefficientSets>(BestmixToken.UiLabel_ImportCoefficientSets);
-        var result = entities.Result;
-        var importExportEntities = entities.Entities;
+        var result = entities.Item1;
+        var importExportEntities = entities.Item2;
         if (result.IsError) { return (result, null); }
         if (importExportEntities.CoefficientSets.IsNullOrEmpty())
         {

@@ -244,9 +244,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     _sharedState,
                     ConfigurationObjectIndex.Main,
                     EntityPermission.Read,
-                    isGlobalSelect: true,
-                    config: filter,
-                    getFilter: getFilter
+                    multiSelectFolderNavigation: true,
+                    filter: filter,
+                    getFilterAfterConfigurationSelected: getFilter
                 )
             };
 
@@ -272,7 +272,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         private async Task ShowExportIngredientsWizard()
         {
             // Only ingredient definition groups the user can read are offered on the extra
-            // selection page, which fills Index1.
+            // selection page, which fills Index2.
             var ingredientDefinitionGroups = (
                 await ApiClient.GetListObjects<ListParameter>()
             ).Where(x => x.HasReadPermission).ToList();
@@ -281,10 +281,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectWithListControlViewModel<ListParameter>(
                     _sharedState,
-                    ConfigurationObjectIndex.Index1,
+                    ConfigurationObjectIndex.Index2,
                     EntityPermission.Read,
-                    isGlobalSelect: true,
-                    config: ingredientDefinitionGroups)
+                    multiSelectFolderNavigation: true,
+                    entities: ingredientDefinitionGroups)
             };
 
             await ShowExportWizard(
@@ -329,8 +329,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
         private async Task ShowExportRecipesWizard()
         {
-            await ShowExportFormulaWizard<ListRecipe>(BestmixToken.UiLabel_ExportRecipes,
-                BestmixConfigurationComposedType.ExportRecipes, BestmixDomainType.Recipe.Name);
+            await ShowExportFormulaWizard<ListRecipe>(BestmixConfigurationComposedType.ExportRecipes,
+                BestmixDomainType.Recipe.Name, BestmixToken.UiLabel_ExportRecipes);
         }
 
         private async Task<Helpers.FrontendTask.FrontendTaskResult> ExportRecipes()
@@ -378,7 +378,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectRecipesWithNoRestrictionsViewModel(_sharedState,
-                    ConfigurationObjectIndex.Index1, EntityPermission.Read, recipeFilter,
+                    ConfigurationObjectIndex.Main, EntityPermission.Read, recipeFilter,
                     null, false, ConfigurationObjectIndex.Index2),
                 new SelectWithListControlViewModel<ListProductMaster>(_sharedState,
                     ConfigurationObjectIndex.Index2, EntityPermission.Read, isGlobalSelect: true,
@@ -411,8 +411,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
         private async Task ShowExportRationsWizard()
         {
-            await ShowExportFormulaWizard<ListRation>(BestmixToken.UiLabel_ExportRations,
-                BestmixConfigurationComposedType.ExportRations, BestmixDomainType.Ration.Name);
+            await ShowExportFormulaWizard<ListRation>(BestmixConfigurationComposedType.ExportRations,
+                BestmixDomainType.Ration.Name, BestmixToken.UiLabel_ExportRations);
         }
 
         private async Task<Helpers.FrontendTask.FrontendTaskResult> ExportRations()

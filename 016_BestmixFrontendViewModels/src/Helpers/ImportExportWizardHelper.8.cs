@@ -158,7 +158,7 @@ public partial class ImportExportWizardHelper
             // open automatically are never offered here.
             wizardPages.Add(new SelectWithListControlViewModel<ListCommunicationRoute>(
                     _sharedState,
-                    ConfigurationObjectIndex.CommunicationRoute,
+                    ConfigurationObjectIndex.Main,
                     EntityPermission.Update, true, null, null, additionalFilter:
                     new NorrorelFilterGroup(NorrorelFilterGroup.AndOr.And,
                         new NorrorelFilter(nameof(ListCommunicationRoute.DomainTypeName), formulaProjectDomainTypeName),
@@ -258,7 +258,7 @@ public partial class ImportExportWizardHelper
         {
             new SelectWithListControlViewModel<ListIngredient>(
                 _sharedState,
-                ConfigurationObjectIndex.Ingredient, isClosable: true, listObjectCollectionToSelectFrom: ingredientVisibleForUser
+                ConfigurationObjectIndex.Index2, isClosable: true, listObjectCollectionToSelectFrom: ingredientVisibleForUser
                 )
         };
 
@@ -307,7 +307,7 @@ public partial class ImportExportWizardHelper
                 headerToken: BestmixToken.UILabel_SetTheExportSettings),
             new SelectWithListControlViewModel<ListDataLanguage>(
                 _sharedState,
-                ConfigurationObjectIndex.DataLanguage,
+                ConfigurationObjectIndex.Main,
                 EntityPermission.Update,
                 false,
                 null,

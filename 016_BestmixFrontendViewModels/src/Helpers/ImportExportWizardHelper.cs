@@ -93,82 +93,82 @@ public partial class ImportExportWizardHelper
 	{
 		var groupCollection = new NorrorelMenuItemCollection();
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.UiLabel_Ingredients, BestmixImage.ImportIngredients, CommandBuilder.CreateAsync(ShowImportIngredientsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(IngredientFunction_ImportIngredients))
+			new NorrorelMenuButton(BestmixToken.UiLabel_Ingredients, BestmixImage.ImportIngredients, CommandBuilder.CreateAsync(ShowImportIngredientsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(IngredientFunction_ImportIngredients))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.UiLabel_IngredientPrices, BestmixImage.ImportIngredientPriceLists, CommandBuilder.CreateAsync(ShowImportIngredientPricelistsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(IngredientPricelist_ImportIngredientPrices))
+			new NorrorelMenuButton(BestmixToken.UiLabel_IngredientPrices, BestmixImage.ImportIngredientPriceLists, CommandBuilder.CreateAsync(ShowImportIngredientPricelistsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(IngredientPricelist_ImportIngredientPrices))
 		});
 
 		// Report definitions need both the import permission and the ManageReports feature. Unlike
 		// the feature-gated groups further down, this button is always added and only hidden.
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_ReportDefinitions, BestmixImage.ImportReportDefinitions, CommandBuilder.CreateAsync(ShowImportReportDefinitionWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ReportDefinitionFunction_ImportReportDefinitions) && Permissions.HasFeature((NorrorelFeature)BestmixFeature.ManageReports))
+			new NorrorelMenuButton(BestmixToken.Navigation_ReportDefinitions, BestmixImage.ImportReportDefinitions, CommandBuilder.CreateAsync(ShowImportReportDefinitionWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ReportDefinitionFunction_ImportReportDefinitions) && Permissions.HasFeature((NorrorelFeature)BestmixFeature.ManageReports))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new(BestmixToken.Navigation_Samples, BestmixImage.ImportSample, CommandBuilder.CreateAsync(ShowImportSamplesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(Sample_ImportSamples))
+			new NorrorelMenuButton(BestmixToken.Navigation_Samples, BestmixImage.ImportSample, CommandBuilder.CreateAsync(ShowImportSamplesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(Sample_ImportSamples))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_StockLists, BestmixImage.ImportStockList, CommandBuilder.CreateAsync(ShowImportStockListWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(StockList_ImportStockLists ))
+			new NorrorelMenuButton(BestmixToken.Navigation_StockLists, BestmixImage.ImportStockList, CommandBuilder.CreateAsync(ShowImportStockListWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(StockList_ImportStockLists ))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_ForecastLists, BestmixImage.ImportForecastList, CommandBuilder.CreateAsync(ShowImportForecastListWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ForecastList_ImportForecastLists ))
+			new NorrorelMenuButton(BestmixToken.Navigation_ForecastLists, BestmixImage.ImportForecastList, CommandBuilder.CreateAsync(ShowImportForecastListWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ForecastList_ImportForecastLists ))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_CoefficientSets, BestmixImage.ImportCoefficientSets, CommandBuilder.CreateAsync(ShowImportCoefficientSetWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(CoefficientSetFunction_ImportCoefficientSets))
+			new NorrorelMenuButton(BestmixToken.Navigation_CoefficientSets, BestmixImage.ImportCoefficientSets, CommandBuilder.CreateAsync(ShowImportCoefficientSetWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(CoefficientSetFunction_ImportCoefficientSets))
 		});
 
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_Recipes, BestmixImage.ImportRecipe, CommandBuilder.CreateAsync(ShowImportRecipesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(RecipeFunction_ImportRecipes))
+			new NorrorelMenuButton(BestmixToken.Navigation_Recipes, BestmixImage.ImportRecipe, CommandBuilder.CreateAsync(ShowImportRecipesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(RecipeFunction_ImportRecipes))
 		});
 
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		{
-			new (BestmixToken.Navigation_Contracts, BestmixImage.ImportContract, CommandBuilder.CreateAsync(ShowImportContractsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ContractFunction_ImportContracts))
+			new NorrorelMenuButton(BestmixToken.Navigation_Contracts, BestmixImage.ImportContract, CommandBuilder.CreateAsync(ShowImportContractsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ContractFunction_ImportContracts))
 		});
 
 		// Lots and production orders both depend on the Procision feature, so the two groups
 		// appear or vanish together.
 		if (Permissions.HasFeature((NorrorelFeature)BestmixFeature.Procision))
 		{
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-				new(BestmixToken.Navigation_Lots, BestmixImage.ImportLot, CommandBuilder.CreateAsync(ShowImportLotWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(Lot_ImportLots))
+				new NorrorelMenuButton(BestmixToken.Navigation_Lots, BestmixImage.ImportLot, CommandBuilder.CreateAsync(ShowImportLotWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(Lot_ImportLots))
 			});
 
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-				new(BestmixToken.Navigation_ProductionOrders, BestmixImage.ImportProductionOrder, CommandBuilder.CreateAsync(ShowImportProductionOrderWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ProductionOrder_ImportProductionOrder))
+				new NorrorelMenuButton(BestmixToken.Navigation_ProductionOrders, BestmixImage.ImportProductionOrder, CommandBuilder.CreateAsync(ShowImportProductionOrderWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ProductionOrder_ImportProductionOrder))
 			});
 		}
 
 		if (Permissions.HasFeature((NorrorelFeature)BestmixFeature.ManageEquations))
 		{
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-				new (BestmixToken.UiLabel_Equations, BestmixImage.ImportEquations, CommandBuilder.CreateAsync(ShowImportEquationWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(EquationFunction_ImportEquations))
+				new NorrorelMenuButton(BestmixToken.UiLabel_Equations, BestmixImage.ImportEquations, CommandBuilder.CreateAsync(ShowImportEquationWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(EquationFunction_ImportEquations))
 			});
 		}
 
 		if (Permissions.HasFeature((NorrorelFeature)BestmixFeature.ManageProducts))
 		{
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-				new(BestmixToken.Navigation_Products, BestmixImage.ImportProduct, CommandBuilder.CreateAsync(ShowImportProductsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ProductFunction_ImportProducts))
+				new NorrorelMenuButton(BestmixToken.Navigation_Products, BestmixImage.ImportProduct, CommandBuilder.CreateAsync(ShowImportProductsWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(ProductFunction_ImportProducts))
 			});
 		}
 
@@ -176,26 +176,26 @@ public partial class ImportExportWizardHelper
 		// not enough to add the group.
 		if (Permissions.HasFeature((NorrorelFeature)BestmixFeature.Feed) && Permissions.HasFeature((NorrorelFeature)BestmixFeature.ManageTemplates))
 		{
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-				new (BestmixToken.Navigation_RationTemplates, BestmixImage.ImportRationTemplate, CommandBuilder.CreateAsync(ShowImportRationTemplatesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(RationTemplateFunction_ImportRationTemplates))
+				new NorrorelMenuButton(BestmixToken.Navigation_RationTemplates, BestmixImage.ImportRationTemplate, CommandBuilder.CreateAsync(ShowImportRationTemplatesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(RationTemplateFunction_ImportRationTemplates))
 			});
 		}
 
 		// Translations sit after all the feature-gated groups, so their position in the menu
 		// shifts with the licensed features.
-		groupCollection.Add(new NorrorelMenuButton[]
+		groupCollection.Add(new NorrorelMenuItem[]
 		 {
-			new (BestmixToken.UiLabel_Translations, BestmixImage.ImportTranslations, CommandBuilder.CreateAsync(ShowImportTranslationWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(DataLanguageFunction_ImportTranslations))
+			new NorrorelMenuButton(BestmixToken.UiLabel_Translations, BestmixImage.ImportTranslations, CommandBuilder.CreateAsync(ShowImportTranslationWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(DataLanguageFunction_ImportTranslations))
 		 });
 
 		// Compendium rules depend on an application setting rather than a licensed feature, and
 		// they are always the last group when present.
 		if (_appSettings.UseCompendiumRules)
 		{
-			groupCollection.Add(new NorrorelMenuButton[]
+			groupCollection.Add(new NorrorelMenuItem[]
 			{
-			new (BestmixDomainType.CompendiumRule.TranslateTokenPlural, BestmixImage.ImportCompendiumRule, CommandBuilder.CreateAsync(ShowImportCompendiumRulesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(CompendiumRuleFunction_ImportCompendiumRules))
+			new NorrorelMenuButton(BestmixDomainType.CompendiumRule.TranslateTokenPlural, BestmixImage.ImportCompendiumRule, CommandBuilder.CreateAsync(ShowImportCompendiumRulesWizard), () => true).WithIsVisible(Permissions.HasFunctionPermission(CompendiumRuleFunction_ImportCompendiumRules))
 			});
 		}
 

@@ -463,7 +463,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 			return declaration.GroupBy(x => new { x.DeclarationSetId, x.DeclarationIngredientId, x.DefaultCategoryId, x.DeclarationMethodId })
 				.Where(x => x.Count() > 1)
 				.SelectMany(x => x)
-				.DistinctBySelector(x => x.DeclarationIngredientId)
+				.DistinctBy(x => x.DeclarationIngredientId)
 				.ToList();
 		}
 

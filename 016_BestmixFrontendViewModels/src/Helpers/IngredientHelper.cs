@@ -98,11 +98,11 @@ public static class IngredientHelper
             formContext
                 .AddFieldForeignKeyLookup(viewmodel,
                     viewmodel,
-                    token: BestmixToken.Field_PushPullFramework,
+                    label: BestmixToken.Field_PushPullFramework,
                     x => x.PushPullFramework,
-                    selectionOptions: allPushPullFrameworks,
-                    customerFilter: filter,
-                    afterSelectionChanged: async _ => await (changePushPullFramework?.Invoke() ?? Task.CompletedTask)
+                    lookupItemList: allPushPullFrameworks,
+                    filter: filter,
+                    additionalOnSelectItemChanged: async _ => await (changePushPullFramework?.Invoke() ?? Task.CompletedTask)
                 )
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.PushPullFramework);
         }
@@ -149,9 +149,9 @@ public static class IngredientHelper
                 formContext
                     .AddFieldForeignKeyLookup(viewmodel,
                         viewmodel,
-                        token: BestmixToken.Field_Customer, x => x.Customer,
-                        selectionOptions: allCustomers,
-                        customerFilter: customerFilter, allowClear: true)
+                        label: BestmixToken.Field_Customer, x => x.Customer,
+                        lookupItemList: allCustomers,
+                        filter: customerFilter, allowClear: true)
                     .WithKey(FormFieldKeys.IngredientFormFieldKey.Customer);
             }
         }
@@ -215,8 +215,8 @@ public static class IngredientHelper
 
             formContext
                 .AddFieldForeignKeyLookup(viewmodel, viewmodel, BestmixToken.Field_CoefficientSet, x => x.CoefficientSet,
-                    selectionOptions: coefficientSets,
-                    afterSelectionChanged: async _ => await (refreshCoefficientSet?.Invoke() ?? Task.CompletedTask))
+                    lookupItemList: coefficientSets,
+                    additionalOnSelectItemChanged: async _ => await (refreshCoefficientSet?.Invoke() ?? Task.CompletedTask))
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.CoefficientSet);
         }
 
@@ -266,9 +266,9 @@ public static class IngredientHelper
                     .AddFieldForeignKeyLookup(viewmodel,
                         viewmodel,
                         BestmixToken.Field_Equation, x => x.Equation,
-                        selectionOptions: equations,
-                        customerFilter: filter,
-                        afterSelectionChanged: async _ => await (setChangesAreDone?.Invoke() ?? Task.CompletedTask))
+                        lookupItemList: equations,
+                        filter: filter,
+                        additionalOnSelectItemChanged: async _ => await (setChangesAreDone?.Invoke() ?? Task.CompletedTask))
                     .WithKey(FormFieldKeys.IngredientFormFieldKey.Equation);
             }
         }
@@ -351,7 +351,7 @@ public static class IngredientHelper
             formContext
                 .AddFieldForeignKeyLookup(viewmodel, viewmodel,
                     BestmixToken.Field_ReportCustomer, x => x.ReportCustomer,
-                    selectionOptions: allCustomers, allowClear: true)
+                    lookupItemList: allCustomers, allowClear: true)
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.CustomerForReport);
         }
 

@@ -791,7 +791,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, null, recipeFilter),
                     new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read),                    
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings),
-                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),                    
+                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, defaultConfiguration: defaultConfiguration),                    
                     new SpreadsheetControlViewModel<SharedProductCompare>((SharedProductCompare)_sharedState)
                 };
 
@@ -995,7 +995,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.GetOrCreateKeyForEntityCompareConfigurationStep(domainType), _wizardOwner.TabManager),
                     new SelectWithListControlViewModel<ListFormula>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: this.GetDefaultEntityFilter<ListFormula>()),
                     new SettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings),
-                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, configuration: defaultConfiguration),
+                    new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, null, null, null, false, defaultConfiguration: defaultConfiguration),
                     new SpreadsheetControlViewModel<SharedFormulaCompare>((SharedFormulaCompare)_sharedState)
                 };
 
@@ -1033,7 +1033,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var defaultConfiguration = await ConfigurationHelper.GetDefaultConfiguration(BestmixConfigurationComposedType.LotAnalysis, selectedEntitiesForConfiguration);
             var configurationNavigationKey = UserSettingKey.CreateSelectConfigurationUserSettingKeysForListReports(BestmixDomainType.Lot.Name);
 
-            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, configuration: defaultConfiguration);
+            var selectNutrientPage = new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, defaultConfiguration: defaultConfiguration);
 
             NorrorelFilter<ListLot> lotFilter = this.GetDefaultEntityFilter<ListLot>();
             // Archived lots are excluded from the selection.

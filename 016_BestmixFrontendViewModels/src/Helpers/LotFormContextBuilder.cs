@@ -124,7 +124,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 				var items = (await viewmodel.ApiClient.GetListObjects<ListIngredient>())
                     .Where(x => x.CustomerId == -1).ToList();
 
-                context.AddFieldForeignKeyLookup(
+                context.AddFieldForeignKeyLookup<TViewModel, Lot, ListIngredient>(
                         viewmodel,
                         BestmixToken.Field_Ingredient,
                         x => (ListIngredient)x.Entity.LinkedMaterial, items,
@@ -140,7 +140,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 var productMasterFilter = new NorrorelFilter<ListProductMaster>(x => x.CustomerId, NorrorelFilterOperator.Equals, -1);
 
-                var productMasterFormField = await context.AddProductMasterSelectionField(viewmodel, x=> x.Entity.ProductMaster, productMaster => OnProductMasterSelected(viewmodel, productMaster), productMasterFilter);
+                var productMasterFormField = await context.AddProductMasterSelectionField<TViewModel, Lot>(viewmodel, x=> x.Entity.ProductMaster, productMaster => OnProductMasterSelected(viewmodel, productMaster), productMasterFilter);
                 productMasterFormField.Key = FormFieldKeys.LotFormFieldKey.ProductMaster;
 
                 if (productDetailsReadOnly)
@@ -161,7 +161,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 } 
                 else if (isForCreate)
                 {
-                    context.AddProductVersionSelectionField(viewmodel, product => OnProductSelected(viewmodel, product))
+                    context.AddProductVersionSelectionField<TViewModel, Lot>(viewmodel, product => OnProductSelected(viewmodel, product))
                         .Key = FormFieldKeys.LotFormFieldKey.Product;
                 }
                 else
@@ -211,11 +211,11 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             }
             else
             {
-                context.AddFieldForeignKeyLookup(viewmodel,
+                context.AddFieldForeignKeyLookup<TViewModel, Lot, ListSite>(viewmodel,
                         BestmixToken.Field_Site,
                         x => x.Entity.Site,
                         allowedSites,
-                        onSelected: o => OnSiteChanged(viewmodel, analysisViewModel, siteWasChanged))
+                        additionalOnSelectItemChanged: o => OnSiteChanged(viewmodel, analysisViewModel, siteWasChanged))
                     .WithKey(FormFieldKeys.LotFormFieldKey.Site);
             }
             
@@ -231,11 +231,11 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 var storageBinLookupItems = (await viewmodel.ApiClient.GetListObjects<ListStorageBin>());
 
-                context.AddFieldForeignKeyLookup(
+                context.AddFieldForeignKeyLookup<TViewModel, Lot, ListStorageBin>(
                         viewmodel,
                         BestmixToken.Field_StorageBin,
                         x => x.Entity.StorageBinEntity, storageBinLookupItems,
-                        onSelected: async x =>
+                        additionalOnSelectItemChanged: async x =>
                         {
                             // Picking a bin or editing the location updates the server working
                             // copy at once, in line with edits being sent as they are made.
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     .WithIsOneWayBinding();
             }
 
-            context.AddFieldText(BestmixToken.Field_StorageLocation, x => x.Entity.StorageLocation, DisplayWidth._300, onEdited: async x =>
+            context.AddFieldText(BestmixToken.Field_StorageLocation, x => x.Entity.StorageLocation, DisplayWidth._300, onFieldUserEdited: async x =>
             {
                 await viewmodel.ExecuteFunction(NorrorelApiFunction.UpdateWorkingCopy, viewmodel.Entity);
             })
@@ -273,7 +273,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             context.AddFieldNumeric(BestmixToken.Field_AvailableQuantity,
                     x => x.VisualAvailableQuantity,
                     DisplayWidth._150,
-                    onEdited: async d => await viewmodel.ExecuteFunction(ApiFunction.SetLotAvailableQuantity,
+                    onFieldUserEdited: async d => await viewmodel.ExecuteFunction(ApiFunction.SetLotAvailableQuantity,
                         viewmodel.Entity, new FunctionArgument().WithDouble(d)))
                 .WithPostfixToken(wds.UnitSystem.CompositionUnit?.DescriptionOrNoDescription.AsToken())
                 .WithKey(FormFieldKeys.LotFormFieldKey.AvailableQuantity)
@@ -294,7 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             context.AddFieldNumeric(BestmixToken.Field_Price,
                     x => x.Entity.VisualPrice, 
                     DisplayWidth._150,
-                    onEdited: async d => await viewmodel.ExecuteFunction(ApiFunction.LotSetPrice, 
+                    onFieldUserEdited: async d => await viewmodel.ExecuteFunction(ApiFunction.LotSetPrice, 
                         viewmodel.Entity, new FunctionArgument().WithDouble(d)))
                 .WithPostfixToken(unit.AsToken())
                 .WithKey(FormFieldKeys.LotFormFieldKey.Price)
@@ -308,7 +308,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     (await viewmodel.ApiClient.GetListObjects<ListStatus>(ApiFilter.ForField(nameof(ListStatus.ForDomainTypeName), BestmixDomainType.Lot.Name)))
                     .OrderBy(x => x.Sequence);
 
-                context.AddFieldForeignKeyLookup(viewmodel,
+                context.AddFieldForeignKeyLookup<TViewModel, Lot, ListStatus>(viewmodel,
                         BestmixToken.Field_Status, x => x.Entity.Status,
                         lookupItems)
                     .WithKey(FormFieldKeys.LotFormFieldKey.Status).GridContext.HideLookupEditValueWhenNoPermission = true;
@@ -316,24 +316,24 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             var nttItems = await viewmodel.ApiClient.GetListObjects<ListNutrientToleranceTable>();
 
-            context.AddFieldForeignKeyLookup(viewmodel,
+            context.AddFieldForeignKeyLookup<TViewModel, Lot, ListNutrientToleranceTable>(viewmodel,
                     BestmixDomainType.NutrientToleranceTable.TranslateToken,
                     x => x.Entity.NutrientToleranceTable, nttItems,
-                    onSelected: nttWasChanged)
+                    additionalOnSelectItemChanged: nttWasChanged)
                 .WithKey(FormFieldKeys.LotFormFieldKey.NutrientToleranceTable);
 
             var packagingItems = (await viewmodel.ApiClient.GetListObjects<ListLotPackaging>())
                 .Where(x => x.Unit.UnitType == BestmixUnitType.WeightUnit).ToList();
 
-            context.AddFieldForeignKeyLookup(viewmodel,
+            context.AddFieldForeignKeyLookup<TViewModel, Lot, ListLotPackaging>(viewmodel,
                     BestmixToken.Field_Packaging,
-                    x => x.Entity.LotPackaging, packagingItems, onSelected: async p => await PackagingChanged(p, context))
+                    x => x.Entity.LotPackaging, packagingItems, additionalOnSelectItemChanged: async p => await PackagingChanged(p, context))
                 .WithKey(FormFieldKeys.LotFormFieldKey.Packaging).GridContext.HideLookupEditValueWhenNoPermission = true;
 
             context.AddFieldNumeric(BestmixToken.Field_AveragePackagingSize,
                     x => x.Entity.VisualPackagingSize,
                     DisplayWidth._150,
-                    onEdited: o => OnVisualSizeEdited(viewmodel, o))
+                    onFieldUserEdited: o => OnVisualSizeEdited(viewmodel, o))
                 .WithNumberOfDecimals(2)
                 .WithKey(FormFieldKeys.LotFormFieldKey.AveragePackagingSize);
 

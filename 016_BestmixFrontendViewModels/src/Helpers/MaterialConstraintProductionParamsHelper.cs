@@ -94,6 +94,12 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             HasAppliedProdParamValue(materialConstraint?.VisualProductionParametersStepValue, materialConstraint?.VisualStepValue);
 
         /// <summary>
+        /// True when the production parameter has a value and the current value equals it.
+        /// </summary>
+        private static bool HasAppliedProdParamValue(double? productionParameterValue, double? currentValue) =>
+            productionParameterValue.HasValue && currentValue == productionParameterValue;
+
+        /// <summary>
         /// Assumes every cell's row is a BatchProcessingChangeCompositionMaterialRow; any other row
         /// type throws an InvalidCastException.
         /// </summary>

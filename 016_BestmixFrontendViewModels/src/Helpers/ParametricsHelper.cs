@@ -49,7 +49,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // view models are created.
             FormulaOptimizeParametricsValidationArg customArgument = CreateCustomArgumentForCompositionParametrics(lastGridThatHadFocus);
 
-            NorrorelFunctionResult functionResult = await vmb.ExecuteSharedFunction(SharedFunction.FormulaOptimizeParametricsValidation, entity, new FunctionArgument().WithJsonObject(customArgument));
+            FunctionResponse functionResult = await vmb.ExecuteSharedFunction(SharedFunction.FormulaOptimizeParametricsValidation, entity, new FunctionArgument().WithJsonObject(customArgument));
             if (functionResult.Success)
             {
                 // Any column key other than composition or analysis leaves this null;

@@ -119,9 +119,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Procision, EntityPermission.Read, enableSelectedItems: true, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
-                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Report, EntityPermission.Read, gridData: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Procision),
+                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, enableSelectedItems: true, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
+                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index2),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),
             };
 
@@ -175,10 +175,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Procision, EntityPermission.Read, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true),
-                new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Both, EntityPermission.Read, enableOnlyValidEntityItems: true, includeIngredientsOnlyProducts: true),
-                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Report, EntityPermission.Read, gridData: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Both),
+                new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true),
+                new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, enableOnlyValidEntityItems: true, includeIngredientsOnlyProducts: true),
+                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index3),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),
             };
 
@@ -226,9 +226,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Procision, EntityPermission.Read, enableSelectedItems: true, gridData: entities, filter:reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
-                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Report, EntityPermission.Read, gridData: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Procision),
+                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, enableSelectedItems: true, gridData: entities, filter:reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
+                new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index2),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),
             };
 

@@ -72,7 +72,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // of items for a domain type.
             var passingNull = formulaCopyContext == null;
 
-            var root = new FormulaSelectionItem(1, BestmixFormulaSelectionItem.AllItems.Name);
+            var root = new FormulaSelectionItem(1, BestmixFormulaSelectionItem.AllItems.Name, parentId: null);
             var userSettings = new FormulaSelectionItem(2, BestmixFormulaSelectionItem.General.Name, root.Id);
             var generalData = new FormulaSelectionItem(3, BestmixFormulaSelectionItem.GeneralData.Name, userSettings.Id);
             var descriptions =

@@ -94,6 +94,9 @@ public partial class AssignDosingPlaceDialogViewModel : ViewModelBase, IDialog
         }
     }
 
+    // Compared at the two decimals TotalToken shows, so 33.3 + 33.3 + 33.4 counts as 100.
+    public bool IsPercentageSum100 => Math.Round(PercentageSum, 2) == 100;
+
     public NorrorelTranslateToken TotalToken
     {
         get => BestmixToken.UiLabel_TotalPercentage.WithParams(PercentageSum.FormatWithNumberOfDecimals(2));

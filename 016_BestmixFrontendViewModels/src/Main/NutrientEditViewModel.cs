@@ -444,7 +444,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Nutrient,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_FixedText), BestmixToken.UiLabel_FixedText_Info, this))
             .WithFooterText(BestmixToken.UiLabel_FixedText_Info)
-            .WithAllowRichTextFormat()
+            .WithAllowRichTextFormat(true)
             .WithMaxLength(800);
 
 

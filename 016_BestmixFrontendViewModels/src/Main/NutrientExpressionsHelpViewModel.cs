@@ -54,7 +54,7 @@ public class NutrientExpressionsHelpViewModel : ViewModelBase
                 return;
 
             _helpText = value;
-            OnPropertyChanged(PropertyChangedArgs.HelpText);
+            OnPropertyChanged(nameof(HelpText));
         }
     }
 
@@ -70,7 +70,7 @@ public class NutrientExpressionsHelpViewModel : ViewModelBase
             if (Equals(_windowSetting, value))
                 return;
             _windowSetting = value;
-            OnPropertyChanged(PropertyChangedArgs.WindowSetting);
+            OnPropertyChanged(nameof(WindowSetting));
         }
     }
 

@@ -162,7 +162,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => MoveItemsHelper.MoveItemsUp(NutrientSelectionContext, SequenceCollection, SettingsContext),
                         () => SelectedTabIndex == TabIndexNutrients && NoFilterApplied && MoveItemsHelper.IsAdjacent(NutrientSelectionContext?.SelectedItems)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 90
+                    priority: 90
                     ),
 
                 new NorrorelMenuButton(
@@ -172,7 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => MoveItemsHelper.MoveItemsDown(NutrientSelectionContext, SequenceCollection, SettingsContext),
                         () => SelectedTabIndex == TabIndexNutrients && NoFilterApplied && MoveItemsHelper.IsAdjacent(NutrientSelectionContext?.SelectedItems)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 100
+                    priority: 100
                     ),
             });
 
@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => UpdateRowForIsSelected(isSelected: true),
                         () => HasItemsSelected(_activeContext)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 240
+                    priority: 240
                     ),
 
                 new NorrorelMenuButton(
@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => UpdateRowForIsSelected(isSelected: false),
                         () => HasItemsSelected(_activeContext)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 250
+                    priority: 250
                     ),
 
                 new NorrorelMenuButton(
@@ -205,7 +205,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => UpdateColumnForIsSelected(isSelected: true),
                         () => HasVisibleRows && HasEligibleColumnSelected(_activeContext)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 260
+                    priority: 260
                     ),
 
                 new NorrorelMenuButton(
@@ -215,7 +215,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         () => UpdateColumnForIsSelected(isSelected: false),
                         () => HasVisibleRows && HasEligibleColumnSelected(_activeContext)),
                     () => HasAccessRead,
-                    addSeparator: false, groupSequence: 270
+                    priority: 270
                     ),
             });
 

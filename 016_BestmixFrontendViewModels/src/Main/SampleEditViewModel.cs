@@ -410,7 +410,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// Only folders allowed for Create under the entity's permission version are kept. A
 			// new entity without its own version falls back to the general or customer version of
 			// this screen.
-			folders = Permissions.FilterForGivenDomainTypeSecurityProperty(folders, BestmixDomainType.Sample, nameof(ListFolder.FolderId), EntityPermission.Create,
+			folders = Permissions.FilterForGivenDomainTypeSecurityProperty(folders, BestmixDomainType.Sample, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId), EntityPermission.Create,
 				new HashSet<string>([Entity.PermissionVersionName ?? PermissionVersionName]));
 			
 			//Alphabetical sort
@@ -423,7 +423,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// server resets the folder instead of keeping one the user cannot use.
 			if (!allowedFolderIds.Contains(Entity.FolderId))
 			{
-				await NorrorelApplication.CurrentApplication.ApiClient.ExecuteFunction(NorrorelApiFunction.SetForeignKey, Entity, new FunctionArgument().WithString(nameof(Sample.FolderId)).WithInt());
+				await NorrorelApplication.CurrentApplication.ApiClient.ExecuteFunction(NorrorelApiFunction.SetForeignKey, Entity, new FunctionArgument().WithString(nameof(Sample.FolderId)).WithInt((int?)null));
 			}
 		}
 
@@ -614,7 +614,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// selection values gives a null list.
 			List<int> nutrientIds = NutrientSelectionTable is null
 				? await NutrientSelectionTableHelper.GetAllSequencedNutrientIds()
-				: (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues?.GetNutrientSequenceForAnimalType();
+				: (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
 
 			// The sequencer orders rows by NutrientId in the order of nutrientIds.
 			// userSortingActive lets a user's column sort take precedence, which is why selecting

@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Main
     {
       var buttons = new NorrorelMenuItemCollection();
 
-      buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
+      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
         BestmixToken.Button_UpdateIngredient,
         BestmixImage.UpdateExisting,
         () => IsExistingIngredient,
@@ -104,7 +104,7 @@ namespace Bestmix.Frontend.ViewModels.Main
           await _saveAsExistingIngredient();
         }), () => HasAccessSaveAsExistingIngredient)));
 
-      buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
+      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
        NorrorelTranslateToken.Button_CreateNew,
        NorrorelImage.CreateNew,
        () => IsNewIngredient,
@@ -117,7 +117,7 @@ namespace Bestmix.Frontend.ViewModels.Main
          await _saveAsNewIngredient(false, false);
        }), () => HasAccessCreate)));
 
-      buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
+      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
         BestmixToken.Button_CreateCustomerSpecificIngredient,
         BestmixImage.CreateCustomerSpecific,
         () => IsCustomerSpecificIngredient,

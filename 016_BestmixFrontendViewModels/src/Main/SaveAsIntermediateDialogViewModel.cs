@@ -49,13 +49,13 @@ namespace Bestmix.Frontend.ViewModels.Main
     {
       var buttons = new NorrorelMenuItemCollection();
       
-      buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
+      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
         token: NorrorelTranslateToken.UILabel_AsNew,
         image: NorrorelImage.CreateNew,
         CommandBuilder.CreateAsync(() => CreateNewSaveAsWizard(false)),
         () => CanSaveAsNew)));
 
-      buttons.Add(new NorrorelMenuItem(new NorrorelMenuButton(
+      buttons.Add((NorrorelMenuItem)(new NorrorelMenuButton(
         NorrorelTranslateToken.UILabel_AsCustomerSpecific,
         BestmixImage.CreateCustomerSpecific,
         CommandBuilder.CreateAsync(() => CreateNewSaveAsWizard(true)),

@@ -87,7 +87,7 @@ public class ClaimEditViewModel : EditViewModelBase<Claim>, IHasTabIndexValidati
                 CommonDialogs.FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Claim,
                     BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_FixedText), BestmixToken.UiLabel_FixedText_Info, this))
             .WithFooterText(BestmixToken.UiLabel_FixedText_Info)
-            .WithAllowRichTextFormat()
+            .WithAllowRichTextFormat(true)
             .WithMaxLength(FixedTextMaxLength);
 
         // The entity is read lazily, so the form follows whatever Entity holds when it is

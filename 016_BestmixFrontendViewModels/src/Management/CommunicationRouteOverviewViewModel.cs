@@ -73,6 +73,7 @@ public class CommunicationRouteOverviewViewModel : BestmixOverviewViewModel<List
 
             button.Add(new NorrorelMenuButton(
                 subtype.TranslateToken,
+                image: null,
                 command: routeCommand,
                 hasAccess: () => HasAccessCreate));
         }

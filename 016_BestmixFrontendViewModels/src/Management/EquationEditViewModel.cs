@@ -782,14 +782,14 @@ public class EquationEditViewModel
     {
         // The calculate drop-down is hidden for multiblend equations. F5 runs with logging and
         // Shift+F5 without it.
-        buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
+        buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate,
                     BestmixImage.Equation,
                     command: null,
                     hasAccess: () => IsCalculateButtonAvailable,
                     priority: 170)
                 {
-                    Type = NorrorelMenuButton.ButtonType.DropDown
+                    Type = NorrorelMenuButton.ButtonType.Dropdown
                 }
                 .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithLogging,
                         isVisibleDynamicLinq: () => HasAccessRead)
@@ -803,20 +803,20 @@ public class EquationEditViewModel
                     })
         );
 
-        buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
+        buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_Equation_Validate,
                 BestmixImage.SyntaxCheck,
                 command: this.CommandBuilder.CreateAsync(ValidateScript, () => EquationVisible, showBusy: true),
                 hasAccess: () => HasAccessRead,
                 priority: 171));
 
-        buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
+        buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_Equation_SetPassword,
                 BestmixImage.ResetPassword,
                 command: this.CommandBuilder.CreateAsync(SetPassword, showBusy: true),
                 hasAccess: () => HasAccessUpdate, priority: 172));
 
-        buttonGroupsCollection.AddToSpecificGroup(SpecificBarGroup.Other,
+        buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_EntityFullScreen,
                 BestmixImage.FullScreen,
                 command: this.CommandBuilder.Create(() => FullScreenEdit(), () => EquationVisible, showBusy: true),

@@ -479,7 +479,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
 
     private void CreateAndSetInputParametersContext()
     {
-        InputGridContext = CreateParametersContext(LookupTableParameterType.InputParameters);
+        InputGridContext = CreateParametersContext(LookupTableParameterType.Input);
 
         InputParametersButtons = [CreateInputParameterPlusButton()];
         NutrientConstraintsParametersButtons = [CreateNutrientConstraintParameterPlusButton()];
@@ -491,7 +491,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
         selectFlyout.Filter = ParameterFilterHelper.ParameterFilterNoTableNoReport();
         selectFlyout.EntitiesSelected += async (_, args) =>
         {
-            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.InputParameters));
+            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.Input));
             // Input parameters form the row lookup band of both value grids, so both are rebuilt
             // after adding them.
             await CreateAndSetDataContext();
@@ -509,7 +509,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
             // This button sits with the nutrient constraints, yet it adds the chosen parameters as
             // input parameters. That matches the input parameter band of the nutrient constraint
             // value grid.
-            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.InputParameters));
+            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.Input));
             await CreateAndSetDataContext();
         };
 
@@ -520,7 +520,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
     {
         var ctx = CommonGridContexts.CreateLookupContextWithoutAuditFields<ListParameter>();
 
-        if(type == LookupTableParameterType.InputParameters)
+        if(type == LookupTableParameterType.Input)
         {
             // DynamicItems is evaluated lazily each time. It reads the current parameter ids from
             // the entity, so the grid follows server-side additions and removals without being
@@ -544,7 +544,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
                 , () => HasAccessRead)
         ];
 
-        var settingKey = type == LookupTableParameterType.InputParameters ? UserSettingKey.LookupTable_Edit_RowLookupParametersGrid : UserSettingKey.LookupTable_Edit_TableValueParametersGrid;
+        var settingKey = type == LookupTableParameterType.Input ? UserSettingKey.LookupTable_Edit_RowLookupParametersGrid : UserSettingKey.LookupTable_Edit_TableValueParametersGrid;
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(settingKey);
         ctx.HideEntitiesBlockedBySecurity = false;
         return ctx;
@@ -566,7 +566,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
         {
             await ExecuteFunction(ApiFunction.RemoveParametersFromLookupTable, Entity!, new FunctionArgument().WithIntList(parameterIdsToRemove).WithInt((int)type));
 
-            if(type == LookupTableParameterType.InputParameters)
+            if(type == LookupTableParameterType.Input)
             {
                 // The selection is cleared before the grids are rebuilt, so it does not keep
                 // parameters that no longer exist.
@@ -642,7 +642,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
 
     private void CreateAndSetParametersContext()
     {
-        ResultGridContext = CreateParametersContext(LookupTableParameterType.ResultParameters);
+        ResultGridContext = CreateParametersContext(LookupTableParameterType.Result);
 
         ResultParametersButtons = [CreatePlusButton()];
     }
@@ -653,7 +653,7 @@ public class LookupTableEditViewModel : EditViewModelBase<LookupTable>, IHasTabI
         selectFlyout.Filter = ParameterFilterHelper.ParameterFilterNoTableNoReport();
         selectFlyout.EntitiesSelected += async (_, args) =>
         {
-            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.ResultParameters));
+            await ExecuteFunction(ApiFunction.AddParametersToLookupTable, Entity!, new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)).WithInt((int)LookupTableParameterType.Result));
             // Result parameters appear only in the parameter value grid. Only that grid is
             // rebuilt, not the nutrient constraint value grid.
             await CreateAndSetParametersDataContext();

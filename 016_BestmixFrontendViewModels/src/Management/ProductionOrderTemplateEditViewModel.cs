@@ -761,9 +761,9 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
                                 if (select)
                                 {
                                     s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew !=
-                                        Bestmix.Domain.Attributes.AvailabilitySetting.Invisible;
+                                        Bestmix.Domain.Attributes.AvailabilitySetting.Disabled;
                                     s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit !=
-                                        Bestmix.Domain.Attributes.AvailabilitySetting.Invisible;
+                                        Bestmix.Domain.Attributes.AvailabilitySetting.Disabled;
                                 }
                             }
                         });
@@ -926,7 +926,7 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
                 UserSettingKey.ProductionOrderTemplate_Edit_ExtraNutrientInformationGrid,
             AddNutrientWizardSettingKey = UserSettingKey.ProductionOrderTemplate_ExtraNutrientInfo_Wizard_Window,
             AddParameterWizardSettingKey = UserSettingKey.ProductionOrderTemplate_ExtraParameterInfo_Wizard_Window,
-            PossibleConstraintTypes = FormulaNutrientConstraintHelper.GetAllNonConcentrate()
+            PossibleConstraintTypes = FormulaNutrientConstraintHelper.GetAllNonConcentrate(false)
         };
         AddEditViewModelParts([extraInformationValuesViewModel]);
         HasExtraInformationValuesViewModel = extraInformationValuesViewModel;
@@ -1144,25 +1144,25 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
         switch (leadingWeight.Name)
         {
             case nameof(BestmixProductionOrderLeadingWeight.BasalWeight):
-                netQuantitySetting.OverrideMandatory = MandatorySetting.Optional;
+                netQuantitySetting.OverrideMandatory = MandatorySetting.Disabled;
                 // New and edit availability are set together by chained assignment, so the two
                 // stay equal for the net quantity override.
                 netQuantitySetting.OverrideAvailabilityForNew = netQuantitySetting.OverrideAvailabilityForEdit =
-                    AvailabilitySetting.AlwaysAvailable;
+                    AvailabilitySetting.Enabled;
                 netQuantityFormPropertySetting.IsUserMandatory = false;
-                ingoingQuantitySetting.OverrideMandatory = MandatorySetting.Optional;
+                ingoingQuantitySetting.OverrideMandatory = MandatorySetting.Disabled;
                 Entity.TemplateSettings.FormPropertyScreenSettings.GetByDomainKey(
                         OverwritableObject.CreateDomainKey(ProductionOrderFormFieldKey.IngoingQuantity.Name))
                     .IsUserMandatory = false;
                 break;
             case nameof(BestmixProductionOrderLeadingWeight.IngoingWeight):
                 netQuantitySetting.OverrideAvailabilityForNew = netQuantitySetting.OverrideAvailabilityForEdit =
-                    AvailabilitySetting.Invisible;
+                    AvailabilitySetting.Disabled;
                 // One chained assignment sets three flags to true: visible on new, visible on edit
                 // and user-mandatory.
                 netQuantityFormPropertySetting.IsVisibleNew = netQuantityFormPropertySetting.IsVisibleEdit =
                     netQuantityFormPropertySetting.IsUserMandatory = true;
-                ingoingQuantitySetting.OverrideMandatory = MandatorySetting.Mandatory;
+                ingoingQuantitySetting.OverrideMandatory = MandatorySetting.Enabled;
                 break;
         }
 

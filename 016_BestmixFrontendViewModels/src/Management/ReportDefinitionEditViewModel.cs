@@ -73,7 +73,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
 
             _selectedTabIndex = value;
 
-            this.OnPropertyChanged(p => SelectedTabIndex);
+            this.OnPropertyChanged(nameof(SelectedTabIndex));
         }
     }
 
@@ -118,8 +118,8 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (_isFullScreenDesigning == value)
                 return;
             _isFullScreenDesigning = value;
-            OnPropertyChanged(p => LayoutVisible);
-            OnPropertyChanged(p => IsFullScreenDesigning);
+            OnPropertyChanged(nameof(LayoutVisible));
+            OnPropertyChanged(nameof(IsFullScreenDesigning));
         }
     }
 
@@ -131,7 +131,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (_usedEntitiesVisible == value)
                 return;
             _usedEntitiesVisible = value;
-            OnPropertyChanged(p => UsedEntitiesVisible);
+            OnPropertyChanged(nameof(UsedEntitiesVisible));
         }
     }
 
@@ -143,7 +143,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (_pushLayoutFlag == value)
                 return;
             _pushLayoutFlag = value;
-            OnPropertyChanged(p => PushLayoutFlag);
+            OnPropertyChanged(nameof(PushLayoutFlag));
         }
     }
 
@@ -161,7 +161,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
                 return;
 
             _usedEntitiesGridContext = value;
-            OnPropertyChanged(p => UsedEntitiesGridContext);
+            OnPropertyChanged(nameof(UsedEntitiesGridContext));
         }
     }
 
@@ -173,7 +173,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (Equals(_selectionFormContext, value))
                 return;
             _selectionFormContext = value;
-            OnPropertyChanged(p => SelectionFormContext);
+            OnPropertyChanged(nameof(SelectionFormContext));
         }
     }
 
@@ -186,7 +186,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
                 return;
 
             _userSettings = value;
-            OnPropertyChanged(p => UserSettings);
+            OnPropertyChanged(nameof(UserSettings));
         }
     }
 
@@ -199,7 +199,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
                 return;
 
             _dataSourceCategoryFormContext = value;
-            OnPropertyChanged(p => DataSourceCategoryFormContext);
+            OnPropertyChanged(nameof(DataSourceCategoryFormContext));
         }
     }
 
@@ -465,7 +465,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
     {
         await base.CustomizeHeaderFormContext(formContext);
 
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.DisplayValue, displayWidth: Enums.DisplayWidth.W300)
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.DomainSubType.DisplayValue, displayWidth: Norrorel.Framework.Enums.DisplayWidth.W300)
             .WithIsReadOnly(true)
             .WithIsOneWayBinding(true);
 
@@ -504,7 +504,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (_reportTypeLabel == value)
                 return;
             _reportTypeLabel = value;
-            OnPropertyChanged(p => ReportTypeLabel);
+            OnPropertyChanged(nameof(ReportTypeLabel));
         }
     }
 
@@ -521,8 +521,8 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewReportIngredient : ReportTypeLabel.ReportIngredient;
             var objects = await ApiClient.GetListObjects<ListIngredient>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListIngredient)x.PreviewEntity, objects, FilterHelper.GetIngredientSiteFilters<ListIngredient>(),
-                    onSelectionChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                    additionalOnSelectItemChanged: async l => await CreateReportContext())
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectIngredientToHaveReportData, this))
                 .WithCustomHandler(new SiteChangedHelper(EventAggregator, ()=> Entity.PreviewEntityId = 0, () => (ListIngredient)Entity.PreviewEntity));
 
@@ -530,8 +530,8 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             if (Entity.IsOverviewReport)
             {
                 formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListIngredient)x.OverviewPreviewEntity, objects, FilterHelper.GetIngredientSiteFilters<ListIngredient>(),
-                        onSelectionChanged: async l => await CreateReportContext())
-                    .WithDisplayWidth(Enums.DisplayWidth.W600)
+                        additionalOnSelectItemChanged: async l => await CreateReportContext())
+                    .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectIngredientToHaveReportData, this))
                     .WithCustomHandler(new SiteChangedHelper(EventAggregator, () => Entity.PreviewEntityId = 0, () => (ListIngredient)Entity.PreviewEntity));
             }
@@ -551,14 +551,14 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var recipes = await ApiClient.GetListObjects<ListRecipe>();
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRecipe.WithParams(Entity.IsOverviewReport ? "1" : ""), x => (ListRecipe)x.PreviewEntity, recipes, recipeFilter,
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeToHaveReportData, this));
 
             if (Entity.IsOverviewReport)
             {
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRecipe.WithParams("2"), x => (ListRecipe)x.OverviewPreviewEntity, recipes, recipeFilter,
                         additionalOnSelectItemChanged: async l => await CreateReportContext())
-                    .WithDisplayWidth(Enums.DisplayWidth.W600)
+                    .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeToHaveReportData, this));
             }
         }
@@ -576,14 +576,14 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var rations = await ApiClient.GetListObjects<ListRation>();
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRation.WithParams(Entity.IsOverviewReport ? "1" : ""), x => (ListRation)x.PreviewEntity, rations, rationReadRightsFilter,
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationToHaveReportData, this));
 
             if (Entity.IsOverviewReport)
             {
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportRation.WithParams("2"), x => (ListRation)x.OverviewPreviewEntity, rations, rationReadRightsFilter,
                         additionalOnSelectItemChanged: async l => await CreateReportContext())
-                    .WithDisplayWidth(Enums.DisplayWidth.W600)
+                    .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationToHaveReportData, this));
             }
             else if (Entity.DomainSubTypeName == BestmixReportDefinitionType.RationLivestockFeedingReport.Name)
@@ -597,7 +597,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
                 var configurations = await ApiClient.GetListObjects<ListConfiguration>();
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.UiLabel_Configuration.WithParams("2"), x => (ListConfiguration)x.OverviewPreviewEntity, configurations, configurationFilter,
                         additionalOnSelectItemChanged: async l => await CreateReportContext())
-                    .WithDisplayWidth(Enums.DisplayWidth.W600)
+                    .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                     .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectConfigurationToHaveReportData, this));
             }
         }
@@ -609,7 +609,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var recipeProjects = await ApiClient.GetListObjects<ListRecipeProject>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListRecipeProject)x.PreviewEntity, recipeProjects, recipeProjectReadRightsFilter,
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRecipeProjectToHaveReportData, this));
         }
         else if (Entity.DomainTypeName == BestmixDomainType.RationProject.Name)
@@ -620,7 +620,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var rationProjects = await ApiClient.GetListObjects<ListRationProject>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListRationProject)x.PreviewEntity, rationProjects, rationProjectReadRightsFilter,
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectRationProjectToHaveReportData, this));
         }
         else if (Entity.DomainTypeName == BestmixDomainType.Product.Name)
@@ -631,7 +631,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             // product when the data source is built.
             formContext.AddFieldForeignKeyLookup(this, this, BestmixDomainType.Product.TranslateToken, x => (ListProductMaster)x.PreviewEntity, productMasters, null,
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectProductMasterToHaveReportData, this));
         }
         else if (Entity.DomainTypeName == BestmixDomainType.ProductionOrder.Name)
@@ -640,7 +640,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             var productionOrders = await ApiClient.GetListObjects<ListProductionOrder>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListProductionOrder)x.PreviewEntity, productionOrders, null, null,
                     async l => await CreateReportContext(), true, false, null, false)
-                .WithDisplayWidth(Enums.DisplayWidth.W600)
+                .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.W600)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(this.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixDomainType.ReportDefinition.TranslateToken), BestmixToken.UiLabel_SelectProductionOrderItemToHaveReportData, this));
         }
         else

@@ -144,7 +144,7 @@ public class SetPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         
         // Sends old and new password in that order as one string list; the dialog closes only if
         // the function succeeds.
-        FunctionResult result = await ExecuteFunction(ApiFunction.EquationSetPassword, _equation, new FunctionArgument() .WithStringList(new List<string> {OldPassword, NewPassword}));
+        FunctionResponse result = await ExecuteFunction(ApiFunction.EquationSetPassword, _equation, new FunctionArgument() .WithStringList(new List<string> {OldPassword, NewPassword}));
         return result.Success;
     }
 

@@ -258,7 +258,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             var availableStatuses = statuses.Where(x => x.HasReadPermission).OrderBy(x => x.Sequence);
 
             // The label shows Sequence + 1, so the step with sequence 0 is shown as step 1.
-            BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, token: BestmixToken.Field_StepNumber.WithParams(Entity.Sequence + 1), expr: x => x.Status, objects: availableStatuses, setFormValue: async x =>
+            BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, label: BestmixToken.Field_StepNumber.WithParams(Entity.Sequence + 1), foreignKeyObjectProperty: x => x.Status, lookupItemList: availableStatuses, additionalOnSelectItemChanged: async x =>
             {
                 Entity.StatusId = x?.Id; await Task.CompletedTask;
             })
@@ -277,7 +277,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             // The compliance framework field only appears when the framework feature is licensed.
             if (UseFrameworkFeature)
             {
-                BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, token: BestmixToken.Field_ComplianceFramework, expr: x => x.ProceedComplianceFramework, objects: ComplianceFrameworks, setFormValue: async x =>
+                BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, label: BestmixToken.Field_ComplianceFramework, foreignKeyObjectProperty: x => x.ProceedComplianceFramework, lookupItemList: ComplianceFrameworks, additionalOnSelectItemChanged: async x =>
                 {
                     Entity.ProceedComplianceFrameworkId = x?.Id; await Task.CompletedTask;
                 }).WithIndentation(25);
@@ -371,7 +371,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             }, displayWidth: DisplayWidth.Width300).WithIndentation(50);
 
             // The status lookup is visible and required only for the specific-step option.
-            BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, token: BestmixToken.Field_Status, expr: x => x.StatusAfterReject, objects: availableStatuses, setFormValue: async x =>
+            BestmixFormContextBuilderExtensions.AddFieldForeignKeyLookup(ctx, null, this, label: BestmixToken.Field_Status, foreignKeyObjectProperty: x => x.StatusAfterReject, lookupItemList: availableStatuses, additionalOnSelectItemChanged: async x =>
             {
                 Entity.StatusAfterRejectId = x?.Id; await Task.CompletedTask;
             }).WithDynamicIsRequired(() => IsSpecificStatusSelected).WithDynamicIsVisible(() => IsSpecificStatusSelected).WithIndentation(75);

@@ -622,7 +622,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			{
 				await BuildWdsDimensionContext();
 				WdsDimension = Wds.Dimension;
-				DimensionClearCommand = CommandBuilder.Create(delegate
+				DimensionClearCommand = CommandBuilder.Create(delegate()
 				{
 					WdsDimension = null;
 				});
@@ -798,7 +798,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 				await ApplyNameSystem(WdsSite);
 				// Other view models are told about the site change only after the ingredient flags
 				// and name system are set for the new site.
-				await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.SiteId, (Func<Func<Task>, Task> a) => base.UiThreadInvoker.Invoke(a));
+				await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.SiteId, (Func<Task> a) => base.UiThreadInvoker.Invoke(a));
 			}
             // Currency and price weight unit are applied after the publish, so a currency change
             // triggers the parameter value refresh only once the listeners have reloaded.
@@ -859,7 +859,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 				WdsCustomer = arg;
 				using (new BusyIndicator(null, WdsCustomerContext))
 				{
-					await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.CustomerId, (Func<Func<Task>, Task> a) => base.UiThreadInvoker.Invoke(a));
+					await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.CustomerId, (Func<Task> a) => base.UiThreadInvoker.Invoke(a));
 				}
             await ApplyCurrencyAndUnitAndRefreshAsync(
             arg.CurrencyId,
@@ -886,7 +886,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                 using (new BusyIndicator(null, WdsDimensionContext))
                 {
                     await OverviewForecastValueHelper.ApplyForecastValues(Wds, this, WdsDimension);
-                    await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.DimensionId, (Func<Func<Task>, Task> a) => base.UiThreadInvoker.Invoke(a));
+                    await base.EventAggregator.PublishAsync(BestmixWorkingDatasetKey.DimensionId, (Func<Task> a) => base.UiThreadInvoker.Invoke(a));
                 }
             }
         }

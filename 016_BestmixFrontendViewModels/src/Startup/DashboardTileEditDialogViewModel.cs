@@ -254,7 +254,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             var builder = new NorrorelFormContext<DashboardTileEditDialogViewModel>();
 
-            builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged)
+            builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged, DisplayWidth.Auto)
                 .WithIsOneWayBinding(false)
                 .WithIsReadOnly(!IsNewTile)
                 .WithIsRequired();
@@ -284,7 +284,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             if (IsNewTile)
             {
-                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged)
+                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged, DisplayWidth.Auto)
                     .WithIsOneWayBinding(false)
                     .WithAllowNullInput(false)
                     .WithIsRequired();
@@ -296,9 +296,9 @@ namespace Bestmix.Frontend.ViewModels.Startup
                     .WithIsReadOnly();
             }
 
-            var cboContext = GridContextBuilder.CreateComboBoxContext(items, displayMemberPath: nameof(NorrorelDomainType.PluralName));
+            var cboContext = GridContextBuilder.CreateComboBoxContext(items, selectedItemChanged: null, displaymember: nameof(NorrorelDomainType.PluralName));
 
-            builder.AddFieldLookupedit(BestmixToken.Field_Item, x => x.CurrentDomainType, cboContext, onValueChanged: OnDomainTypeChanged)
+            builder.AddFieldLookupedit(BestmixToken.Field_Item, x => x.CurrentDomainType, cboContext, DisplayWidth.Auto, onFieldUserEdited: OnDomainTypeChanged)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithIsRequired();
@@ -348,7 +348,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             if (IsNewTile)
             {
-                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged)
+                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged, DisplayWidth.Auto)
                     .WithIsOneWayBinding(false)
                     .WithAllowNullInput(false)
                     .WithIsRequired();
@@ -363,7 +363,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             var cboContext = GridContextBuilder.CreateLookupEditContext(taskList);
             cboContext.WithSelectFromListButton(OnTaskSelected);
 
-            builder.AddFieldLookupedit(BestmixDomainType.TaskDefinition.TranslateToken, x => x.CurrentTask, cboContext, onFieldUserEdited: OnTaskSelected)
+            builder.AddFieldLookupedit(BestmixDomainType.TaskDefinition.TranslateToken, x => x.CurrentTask, cboContext, DisplayWidth.Auto, onFieldUserEdited: OnTaskSelected)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithIsRequired();
@@ -418,7 +418,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
             if (IsNewTile)
             {
-                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged)
+                builder.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.Tile.TileTypeName, _tileTypes, TileTypeChanged, DisplayWidth.Auto)
                     .WithIsOneWayBinding(false)
                     .WithAllowNullInput(false)
                     .WithIsRequired();
@@ -433,7 +433,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             var cboContext = GridContextBuilder.CreateLookupEditContext(queryList);
             cboContext.WithSelectFromListButton(OnQueryDefinitionSelected);
 
-            builder.AddFieldLookupedit(BestmixDomainType.QueryDefinition.TranslateToken, x => x.CurrentQueryDefinition, cboContext, onFieldUserEdited: OnQueryDefinitionSelected)
+            builder.AddFieldLookupedit(BestmixDomainType.QueryDefinition.TranslateToken, x => x.CurrentQueryDefinition, cboContext, DisplayWidth.Auto, onFieldUserEdited: OnQueryDefinitionSelected)
                 .WithHideClear(true)
                 .WithAllowNullInput(false)
                 .WithIsRequired();

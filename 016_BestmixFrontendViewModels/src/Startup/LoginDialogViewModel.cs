@@ -349,7 +349,7 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
 
             NorrorelGridContext<string> items = GridContextBuilder.CreateComboBoxContext(
                 Tenants!.Select(x => x.TenantDescription),
-                displayMember: x => x);
+                selectedItemChanged: null, displaymember: x => x);
 
             norrorelFormContext.AddFieldLookupedit(loginAs, x => x.TenantDescription, items, DisplayWidth._300, OnFieldUserEdited)
                 .WithIsOneWayBinding(false)
@@ -388,7 +388,7 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             // The server list comes from a semicolon-separated setting with each entry trimmed.
             // For example, "a; b" gives ["a", "b"]. If the setting is absent, the list is null.
             List<string>? serverUrls = ConfigurationAppSettings.Get("Servers")?.Split(';').Select(sValue => sValue.Trim()).ToList();
-            NorrorelGridContext<string> servers2 = GridContextBuilder.CreateComboBoxContext(serverUrls, displayMember: x => x);
+            NorrorelGridContext<string> servers2 = GridContextBuilder.CreateComboBoxContext(serverUrls, selectedItemChanged: null, displaymember: x => x);
             norrorelFormContext.AddFieldLookupedit(servers, x => x.ServerUrl, servers2, DisplayWidth._300).WithIsOneWayBinding(false).WithHideClear(true);
         }
         else if (!_hasAuthenticationException) // Login failed. Exception handling was done elsewhere.

@@ -151,6 +151,14 @@ namespace Norrorel.Framework.DynamicQueries
         }
 
         /// <summary>
+        /// A property without values: the same filter both params forms above give for no values.
+        /// </summary>
+        public NorrorelFilter(Expression<Func<T, object>> filterProperty)
+            : this(filterProperty, new List<object>(), false)
+        {
+        }
+
+        /// <summary>
         /// Example: filter values of a string property to 'Apple' or 'Orange' or 'Pear'
         /// New NorrorelFilter(x => x.Name, 'Apple', 'Orange', 'Pear')
         /// </summary>

@@ -28,7 +28,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing
         /// Constraint values held per material. Each Visual* field is kept and notified apart from
         /// its plain counterpart.
         /// </summary>
-        public class ChangeCompositionConsolidatedMaterialConstraint : BlobValue, IHasMaterialConstraintsDecoration
+        public class ChangeCompositionConsolidatedMaterialConstraint : BlobValue, IHasMaterialConstraintsDecoration, IHasPushPullFrameworkMaterialConstraintValue, IHasPushPullFrameworkVisualMinMaxLowerUpperLimit
         {
             private int id;
             private string materialTypeName;

@@ -32,25 +32,25 @@ namespace Bestmix.Frontend.ViewModels.Common.FilterControl
 			// so it never appears empty.
 			if (selection.ValidNow || selection.ValidOn || selection.CreatedBy || selection.CreatedBeforeAndAfter)
 			{
-				var attributesButton = new NorrorelMenuButton(NorrorelTranslateToken.Field_Property, null, null, () => true) { Type = NorrorelMenuButton.ButtonType.DropDown, Items = new NorrorelMenuItemCollection() };
+				var attributesButton = new NorrorelMenuButton(NorrorelTranslateToken.Field_Property, null, null, () => true) { Type = NorrorelMenuButton.ButtonType.Dropdown, Items = new NorrorelMenuItemCollection() };
 				if (selection.ValidNow)
 				{
-					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_ValidNow, null, CommandBuilder.Create(o => _filterControlViewModel.AddValidNowFilter()), () => true));
+					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_ValidNow, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddValidNowFilter()), () => true));
 				}
 				if (selection.ValidOn)
 				{
-					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_ValidOn, null, CommandBuilder.Create(o => _filterControlViewModel.AddValidOnFilter()), () => true));
+					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_ValidOn, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddValidOnFilter()), () => true));
 				}
 
 				if (selection.CreatedBy)
 				{
-					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedBy, null, CommandBuilder.Create(o => _filterControlViewModel.AddFilter(BestmixCreatedByFilter.Anyone)), () => true));
+					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedBy, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddFilter(BestmixCreatedByFilter.Anyone)), () => true));
 				}
 
 				if (selection.CreatedBeforeAndAfter)
 				{
-					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedBefore, null, CommandBuilder.Create(o => _filterControlViewModel.AddCreatedBeforeFilter()), () => true));
-					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedAfter, null, CommandBuilder.Create(o => _filterControlViewModel.AddCreatedAfterFilter()), () => true));
+					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedBefore, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddCreatedBeforeFilter()), () => true));
+					attributesButton.Items.Add(new NorrorelMenuButton(NorrorelTranslateToken.Field_CreatedAfter, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddCreatedAfterFilter()), () => true));
 				}
 
 				items.Add(attributesButton);
@@ -72,17 +72,17 @@ namespace Bestmix.Frontend.ViewModels.Common.FilterControl
 
 			if (selection.Status)
 			{
-				items.Add(new NorrorelMenuButton(BestmixDomainType.Status.TranslateToken, null, CommandBuilder.Create(o => _filterControlViewModel.AddStatusFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.ButtonText });
+				items.Add(new NorrorelMenuButton(BestmixDomainType.Status.TranslateToken, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddStatusFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.Normal });
 			}
 
 			if (selection.Customer)
 			{
-				items.Add(new NorrorelMenuButton(BestmixDomainType.Customer.TranslateTokenPlural, null, CommandBuilder.Create(o => _filterControlViewModel.AddCustomerFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.ButtonText });
+				items.Add(new NorrorelMenuButton(BestmixDomainType.Customer.TranslateTokenPlural, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddCustomerFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.Normal });
 			}
 
 			if (selection.Tag)
 			{
-				items.Add(new NorrorelMenuButton(BestmixDomainType.Tag.TranslateToken, null, CommandBuilder.Create(o => _filterControlViewModel.AddTagFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.ButtonText });
+				items.Add(new NorrorelMenuButton(BestmixDomainType.Tag.TranslateToken, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddTagFilter()), () => true) { Type = NorrorelMenuButton.ButtonType.Normal });
 			}
 
 			this.MenuButtons = new NorrorelMenuItemCollection(items);
@@ -104,12 +104,12 @@ namespace Bestmix.Frontend.ViewModels.Common.FilterControl
 
 			var attributesButton = new NorrorelMenuButton(BestmixToken.Field_Parameters, null, null, () => true)
 			{
-				Type = NorrorelMenuButton.ButtonType.DropDown
+				Type = NorrorelMenuButton.ButtonType.Dropdown
 			};
 
 			// The menu list passes the clicked ListParameter as the command argument, and the cast
 			// relies on that.
-			attributesButton.Items.Add(new NorrorelMenuButtonList(items, null, null, CommandBuilder.Create(o => _filterControlViewModel.AddFilter((ListParameter)o)), () => true)
+			attributesButton.Items.Add(new NorrorelMenuButtonList(items, null, null, ViewModelBase.Builders!.CommandBuilder.Create(o => _filterControlViewModel.AddFilter((ListParameter)o)), () => true)
 			{
 				DisplayMemberPath = nameof(ListParameter.DescriptionOrNoDescription),
 			});
@@ -128,12 +128,12 @@ namespace Bestmix.Frontend.ViewModels.Common.FilterControl
 
 			var attributesButton = new NorrorelMenuButton(BestmixToken.Field_QueryDefinition, null, null, () => true)
 			{
-				Type = NorrorelMenuButton.ButtonType.DropDown
+				Type = NorrorelMenuButton.ButtonType.Dropdown
 			};
 
 			// This command is async, unlike the parameter filter, because adding a
 			// query-definition filter is awaited.
-			attributesButton.Items.Add(new NorrorelMenuButtonList(items, null, null, CommandBuilder.CreateAsync(async o => await this._filterControlViewModel.AddFilter((ListQueryDefinition)o)), () => true)
+			attributesButton.Items.Add(new NorrorelMenuButtonList(items, null, null, ViewModelBase.Builders!.CommandBuilder.CreateAsync(async o => await this._filterControlViewModel.AddFilter((ListQueryDefinition)o)), () => true)
 			{
 				// The path is resolved by name on ListQueryDefinition items, so it relies on that
 				// type also exposing DescriptionOrNoDescription.

@@ -270,7 +270,7 @@ public class QueryDefinitionControlViewModel : INotifyPropertyChanged
             BestmixToken.UILabel_QueryIn,
             static x => x.SelectedCustomerSpecificFilterName,
             customerSpecificFilters,
-            (Func<string, Task>)OnCustomerSpecificFilterChanged);
+            (Func<string, Task>)OnCustomerSpecificFilterChanged, DisplayWidth.Auto);
 
         // The form reads and writes SelectedCustomerSpecificFilterName on this instance.
         builder.DynamicEntity = () => this;

@@ -98,7 +98,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
                 NoValidationRequired = false
             };
 
-            var replaceOptionsGridContext = GridContextBuilder.CreateComboBoxContext(_replaceOptions, expressionDisplay: x => x.DisplayToken.TokenTranslatedValue, expressionValue: x => x.Name);
+            var replaceOptionsGridContext = GridContextBuilder.CreateComboBoxContext(_replaceOptions, selectedItemChanged: null, displaymember: x => x.DisplayToken.TokenTranslatedValue, valuemember: x => x.Name);
 
 
 
@@ -109,7 +109,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
 
             // A delegate rather than the list itself is given so the combo box rereads ListValues
             // after the row selection changes.
-            INorrorelGridContext compositionValueContext = GridContextBuilder.CreateComboBoxContext<TEnum>(() => ListValues, expressionDisplay: x => x.DisplayValue, expressionValue: x => x);
+            INorrorelGridContext compositionValueContext = GridContextBuilder.CreateComboBoxContext<TEnum>(() => ListValues, selectedItemChanged: null, displaymember: x => x.DisplayValue, valuemember: x => x);
             compositionValueContext.AlternateRowColor = NorrorelColor.Grid_AlternateRow;
             norrorelFormContext.AddFieldLookupedit(NorrorelTranslateToken.Field_OldValue, x => x.InputFields.OldValue, (INorrorelGridContext)compositionValueContext, DisplayWidth.Normal)
                 .WithHideClear(true)

@@ -61,10 +61,10 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
             {
                 // The old value is only shown for actions that match on an existing value, as
                 // decided by IsOldValueVisible in the base.
-                norrorelFormContext.AddFieldDateTime(NorrorelTranslateToken.Field_OldValue, x => x.InputFields.OldValue)
+                norrorelFormContext.AddFieldDateTime(NorrorelTranslateToken.Field_OldValue, x => x.InputFields.OldValue, DisplayWidth.Auto)
                     .WithDynamicIsVisible(() => IsOldValueVisible);
 
-                norrorelFormContext.AddFieldDateTime(NorrorelTranslateToken.Field_NewValue, x => x.InputFields.NewValue)
+                norrorelFormContext.AddFieldDateTime(NorrorelTranslateToken.Field_NewValue, x => x.InputFields.NewValue, DisplayWidth.Auto)
                     .WithDynamicIsVisible(() => IsNewValueVisible);
             }
             else

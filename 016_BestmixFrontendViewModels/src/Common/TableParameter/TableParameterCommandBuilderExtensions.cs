@@ -8,9 +8,9 @@ namespace Bestmix.Frontend.ViewModels.Common.TableParameter
   internal static class TableParameterCommandBuilderExtensions
   {
     /// <summary>
-    /// Uses a fixed reference-column choice and no edit callback.
+    /// Uses a fixed reference-column choice (none by default) and no edit callback.
     /// </summary>
-    public static ICommand CreateOpenTableEditDialogCommand(this ICommandBuilder commandBuilder, bool showReferenceColumns)
+    public static ICommand CreateOpenTableEditDialogCommand(this ICommandBuilder commandBuilder, bool showReferenceColumns = false)
     {
       return commandBuilder.CreateOpenTableEditDialogCommand(() => showReferenceColumns, null);
     }

@@ -195,7 +195,7 @@ public class RecipeForecastRow : OverwritableObjectWithListObjects
         Folder = forecastList.Folder.DisplayValue;
         Type = forecastList.DomainSubTypeName;
         FolderId = forecastList.Folder.Id;
-        Unit = forecastValue.DisplayUnit;
+        Unit = forecastValue.DisplayUnit?.DescriptionOrNoDescription;
         VisualForecast = forecastValue.VisualValue;
         // The decimals come from the caller rather than from the forecast value, so every row
         // built with the same argument is formatted alike.

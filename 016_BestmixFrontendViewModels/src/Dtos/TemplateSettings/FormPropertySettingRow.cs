@@ -83,7 +83,7 @@ namespace Bestmix.Frontend.ViewModels.Dtos.TemplateSettings
 
         public bool IsSystemMandatory => KeySetting.Mandatory == MandatorySetting.SystemMandatory;
 
-        public bool CanBeMandatory => KeySetting.Mandatory == MandatorySetting.CanBeMandatory;
+        public bool CanBeMandatory => KeySetting.Mandatory == MandatorySetting.Enabled;
 
         /// <summary>
         /// A user flag counts only where the key allows it, so it is ignored for system-mandatory
@@ -97,15 +97,15 @@ namespace Bestmix.Frontend.ViewModels.Dtos.TemplateSettings
         public bool IsMandatoryReadonly => IsSystemMandatory || !CanBeMandatory;
 
         /// <summary>
-        /// RequiredReadOnly locks the field only while it is mandatory; Disabled always locks it.
+        /// DecidedByMandatory locks the field only while it is mandatory; Disabled always locks it.
         /// </summary>
         public bool IsSettingReadOnlyForNew => KeySetting.AvailabilityForNew == AvailabilitySetting.Disabled
-                                               || (KeySetting.AvailabilityForNew == AvailabilitySetting.RequiredReadOnly && IsMandatory);
+                                               || (KeySetting.AvailabilityForNew == AvailabilitySetting.DecidedByMandatory && IsMandatory);
 
         public bool IsSettingDisabledForNew => KeySetting.AvailabilityForNew == AvailabilitySetting.Disabled;
 
         public bool IsSettingReadOnlyForEdit => KeySetting.AvailabilityForEdit == AvailabilitySetting.Disabled
-                                                || (KeySetting.AvailabilityForEdit == AvailabilitySetting.RequiredReadOnly && IsMandatory);
+                                                || (KeySetting.AvailabilityForEdit == AvailabilitySetting.DecidedByMandatory && IsMandatory);
 
         public bool IsSettingDisabledForEdit => KeySetting.AvailabilityForEdit == AvailabilitySetting.Disabled;
         #endregion

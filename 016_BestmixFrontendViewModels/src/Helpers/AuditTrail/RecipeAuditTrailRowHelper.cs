@@ -351,7 +351,7 @@ public class RecipeAuditTrailRowHelper
         {
             // Uses the translated constraint type set for normal material constraints.
             // Consolidated and external constraints use their own translated sets below.
-            FormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
+            BestmixFormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
             return translatedConstraintType?.DisplayToken;
         }
     }
@@ -416,10 +416,10 @@ public class RecipeAuditTrailRowHelper
             // fallback arm returns a translated display value.
             string? displayToken = typeName switch
             {
-                nameof(AuditRecipeAmountBase.Absolute) when _recipe is { IsPercentual: true } => BestmixAmountBase.Percentage.Name,
-                nameof(AuditRecipeAmountBase.AbsoluteMain) when _recipe is { IsPercentual: true } => BestmixAmountBase.PercentageMain.Name,
-                nameof(AuditRecipeAmountBase.Percentage) when _recipe is { IsPercentual: false } => BestmixAmountBase.Absolute.Name,
-                nameof(AuditRecipeAmountBase.PercentageMain) when _recipe is { IsPercentual: false } => BestmixAmountBase.AbsoluteMain.Name,
+                nameof(BestmixAmountBase.Absolute) when _recipe is { IsPercentual: true } => BestmixAmountBase.Percentage.Name,
+                nameof(BestmixAmountBase.AbsoluteMain) when _recipe is { IsPercentual: true } => BestmixAmountBase.PercentageMain.Name,
+                nameof(BestmixAmountBase.Percentage) when _recipe is { IsPercentual: false } => BestmixAmountBase.Absolute.Name,
+                nameof(BestmixAmountBase.PercentageMain) when _recipe is { IsPercentual: false } => BestmixAmountBase.AbsoluteMain.Name,
                 _ => NorrorelEnum.GetByName<BestmixAmountBase>(typeName)?.DisplayToken.TokenTranslatedValue
             };
 
@@ -531,7 +531,7 @@ public class RecipeAuditTrailRowHelper
 
         NorrorelTranslateToken? GetConstraintTypeDisplayToken(string constraintTypeName)
         {
-            FormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
+            BestmixFormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedFormulaMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
             return translatedConstraintType?.DisplayToken;
         }
     }
@@ -594,7 +594,7 @@ public class RecipeAuditTrailRowHelper
         {
             // Consolidated constraints use the consolidated translated set, so the same type name
             // may read differently than in the material grid.
-            FormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
+            BestmixFormulaConsolidatedMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintType(_translatedEnumHelper.Token, constraintTypeName);
             return translatedConstraintType?.DisplayToken;
         }
     }
@@ -659,7 +659,7 @@ public class RecipeAuditTrailRowHelper
         {
             // The token set depends on the constraint's subtype: sum constraints use the sum token
             // set and all others use the ratio token. Both tokens are asserted to be non-null.
-            FormulaMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedExternalMaterialConstraintType(externalConstraint.DomainSubTypeName == BestmixExternalMaterialConstraintType.Sum.Name ? _translatedEnumHelper.SumConstraintToken! : _translatedEnumHelper.RatioConstraintToken!, constraintTypeName);
+            BestmixFormulaExtraMaterialConstraintType? translatedConstraintType = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedExternalMaterialConstraintType(externalConstraint.DomainSubTypeName == BestmixExternalMaterialConstraintType.Sum.Name ? _translatedEnumHelper.SumConstraintToken! : _translatedEnumHelper.RatioConstraintToken!, constraintTypeName);
             return translatedConstraintType?.DisplayToken;
         }
     }

@@ -271,9 +271,9 @@ public partial class MultiblendRecipeItemReportHelper
 
                 var materialPriceData = RecipeMultiblendMaterialPricesHelper.GetMaterialPriceData(composition.MaterialTypedId, pricesDefault, prices);
                 
-                composition.VisualPrice = materialPriceData.LatestMaterialPriceData?.VisualPrice;
-                composition.VisualPriceOnDM = materialPriceData.LatestMaterialPriceData?.VisualPriceOnDM;
-                composition.VisualPriceOnPercentDM = materialPriceData.LatestMaterialPriceData?.VisualPriceOnPercentDM;
+                composition.VisualPrice = materialPriceData.Price?.VisualPrice;
+                composition.VisualPriceOnDM = materialPriceData.Price?.VisualPriceOnDM;
+                composition.VisualPriceOnPercentDM = materialPriceData.Price?.VisualPriceOnPercentDM;
                 
                 // Only ingredients get the substitute price. Other composition lines keep the
                 // possibly null price from the lookup.
@@ -283,9 +283,9 @@ public partial class MultiblendRecipeItemReportHelper
                     // list puts the application's default ingredient price into the report. The
                     // recipe id is also added to RequireRecalculationRecipeIds so callers can tell
                     // the figures rest on a substitute price.
-                    if (materialPriceData.LatestMaterialPriceData == null! 
-                        || materialPriceData.LatestMaterialPriceData.VisualPrice == null!
-                        || materialPriceData.IsFromOldPriceList)
+                    if (materialPriceData.Price == null! 
+                        || materialPriceData.Price.VisualPrice == null!
+                        || materialPriceData.IsDefaultPrice)
                     {
                         RequireRecalculationRecipeIds.Add(domainObject.Id);
                         composition.VisualPrice = priceConvertor.ConvertValueFromBaseToUnitSystem(settings.DefaultIngredientPriceInReports);

@@ -42,11 +42,11 @@ public class ReportTaskDefinitionExecutor : ITaskDefinitionActionExecutor
         // All three selections are refreshed before filtering so permissions apply to current
         // objects.
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName);
+            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName, false);
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName);
+            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName, false);
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Index3, _configuration.Selections.ObjectCollection3.DomainTypeName);
+            ConfigurationObjectIndex.Index3, _configuration.Selections.ObjectCollection3.DomainTypeName, false);
 
         TaskDefinitionReportHelper.RemoveEntitiesNoReadPermission(_configuration.Selections.ObjectCollection1);
         TaskDefinitionReportHelper.RemoveEntitiesNoReadPermission(_configuration.Selections.ObjectCollection2);

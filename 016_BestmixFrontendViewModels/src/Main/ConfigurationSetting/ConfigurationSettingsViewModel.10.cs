@@ -12,6 +12,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Security;
+using Bestmix.Domain.Blobs;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
@@ -53,7 +54,7 @@ public sealed partial class ConfigurationSettingsViewModel :
 			// configuration icon elsewhere.
 			var icon = IsOpenedFromWizard ? BestmixImage.BatchProcessing : BestmixImage.Configuration;
 			modelFormContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_AlternativeEquation, x => x.Settings.IngredientEquation,
-				    equationList, equationFilter, null, o => SetSettingsForeignKey(o, nameof(BestmixSettings.IngredientEquationId)))
+				    equationList, equationFilter, null, o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.IngredientEquationId)))
 				.WithDynamicIsReadOnly(() => AlternativeEquationIsReadOnly).WithInformationTokenDialogCommand(
 					FieldInformationDialogViewModel.CreateDialogCommand(icon, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_AlternativeEquation), 
 						BestmixToken.Field_WhenNotFilledIngredientEquationUsed, this));
@@ -127,7 +128,7 @@ public sealed partial class ConfigurationSettingsViewModel :
 	private void SetBatchProcessingLotsAnalysisParametersContext(NorrorelFormContext<Configuration> ctx, IList<ListEquation> equations, NorrorelFilter<ListEquation> equationFilter)
 	{
 		ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_ExecuteIngredientEquationWhenSavingValues, x => x.Settings.IngredientEquation,
-			equations, equationFilter, null, o => SetSettingsForeignKey(o, nameof(BestmixSettings.IngredientEquationId)));
+			equations, equationFilter, null, o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.IngredientEquationId)));
 	}
 		
     private Task OnExecuteSaveAsIngredient(bool value)
@@ -172,24 +173,24 @@ public sealed partial class ConfigurationSettingsViewModel :
         }
         modelFormContext.AddFieldCheckBox(BestmixToken.Field_Template, x => x.Settings.DoChangeTemplate, OnDoChangeEdited).TriggersOnPropertyChanged = true;
         modelFormContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeIngredientTemplate, ingredientTemplates, null, null,
-                o => SetSettingsForeignKey(o, nameof(BestmixSettings.ChangeIngredientTemplateId), true)).WithDynamicIsVisible(() => Entity.Settings.DoChangeTemplate)
+                o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.ChangeIngredientTemplateId), true)).WithDynamicIsVisible(() => Entity.Settings.DoChangeTemplate)
             .WithIndentation();
         modelFormContext.AddFieldCheckBox(BestmixToken.Field_AnalysisBase, x => x.Settings.DoChangeAnalysisBase, OnDoChangeAnalysisBase).TriggersOnPropertyChanged = true;
         // Clearing stays available here, so the analysis base default can be left empty.
         modelFormContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.IngredientDetailAnalysisBaseName, BestmixAnalysisBase.GetAll(),
-                o => SetSettingsEnum(o, nameof(BestmixSettings.IngredientDetailAnalysisBaseName), true), width: DisplayWidth.W300)
+                o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailAnalysisBaseName), true), width: DisplayWidth.W300)
             .WithDynamicIsVisible(() => Entity.Settings.DoChangeAnalysisBase).WithIndentation().WithHideClear(false);
         // Without price visibility, the price base setting cannot be edited from this form.
         if (ShowPrices)
         {
             modelFormContext.AddFieldCheckBox(BestmixToken.Field_PriceBase, x => x.Settings.DoChangePriceBase, OnDoChangePriceBase).TriggersOnPropertyChanged = true;
             modelFormContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.IngredientDetailPriceBaseName, BestmixPriceBase.GetAll(),
-                    o => SetSettingsEnum(o, nameof(BestmixSettings.IngredientDetailPriceBaseName), true), width: DisplayWidth.W300)
+                    o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailPriceBaseName), true), width: DisplayWidth.W300)
                 .WithDynamicIsVisible(() => Entity.Settings.DoChangePriceBase).WithIndentation().WithHideClear(false);
         }
         modelFormContext.AddFieldCheckBox(BestmixToken.Field_Equation, x => x.Settings.DoChangeEquation, OnDoChangeEquation).TriggersOnPropertyChanged = true;
         modelFormContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_DefaultValue, x => x.Settings.ChangeEquation, equationList, equationFilter, null,
-                o => SetSettingsForeignKey(o, nameof(BestmixSettings.ChangeEquationId), true)).WithDynamicIsVisible(() => Entity.Settings.DoChangeEquation)
+                o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.ChangeEquationId), true)).WithDynamicIsVisible(() => Entity.Settings.DoChangeEquation)
             .WithIndentation();
         modelFormContext.Entity = Entity;
         ActionsSettingsFormContext = modelFormContext;
@@ -220,7 +221,7 @@ public sealed partial class ConfigurationSettingsViewModel :
             responsibleList,
             UserHelper.GetDefaultUserFilter(),
             null,
-            o => SetSettingsForeignKey(o, nameof(BestmixSettings.ChangeResponsibleId), true)).WithIndentation();
+            o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.ChangeResponsibleId), true)).WithIndentation();
         // This shares the DoChangeTemplate setting and its handler with the ingredient template
         // checkbox, while the chosen template goes to ChangeCustomerTemplateId.
         modelFormContext.AddFieldCheckBox(BestmixToken.UiLabel_ChangeTemplate, x => x.Settings.DoChangeTemplate, OnDoChangeEdited);
@@ -232,7 +233,7 @@ public sealed partial class ConfigurationSettingsViewModel :
                 templateList,
                 null,
                 null,
-                o => SetSettingsForeignKey(o, nameof(BestmixSettings.ChangeCustomerTemplateId), true))
+                o => SetSettingsForeignKey(o, nameof(ConfigurationSettings.ChangeCustomerTemplateId), true))
             .WithIndentation();
         modelFormContext.Entity = Entity;
         // Both action forms write to ActionsSettingsFormContext, so whichever is built last is the

@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeStatus,
                         statusList,
-                        onItemChanged: OnStatusValueChanged,
+                        additionalOnSelectItemChanged: OnStatusValueChanged,
                         isIconDisabled: true)
                     .WithIndentation();
 
@@ -173,7 +173,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeCustomer,
                         customerList,
-                       onItemChanged: o => SetSettingsForeignKey(o, "ChangeCustomerId"),
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeCustomerId"),
                         isIconDisabled: true)
                     .WithIndentation();
 
@@ -216,7 +216,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.UILabel_PostProcessingConfiguration,
                         x => x.Settings.PostProcessingRecipesConfiguration,
                         postProcessingConfigurationsList,
-                       onItemChanged: o => SetSettingsForeignKey(o, "PostProcessingRecipesConfigurationId"),
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PostProcessingRecipesConfigurationId"),
                         isIconDisabled: true);
 
                 // The post processing configuration is required only in the wizard; elsewhere it
@@ -238,7 +238,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_Pricelist,
                             x => x.Settings.PriceList,
                             priceListList,
-                           onItemChanged: o => SetSettingsForeignKey(o, "PriceListId"),
+                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PriceListId"),
                             isIconDisabled: true)
                         .WithDisplayWidth(DisplayWidth.Width600);
                 }
@@ -300,7 +300,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeIngredientPriceList,
                             priceLists,
-                           onItemChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId"),
+                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId"),
                             isIconDisabled: true)
                         .WithIndentation();
                 }
@@ -321,7 +321,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeProductionLine,
                         productionlines,
-                       onItemChanged: o => SetSettingsForeignKey(o, "ChangeProductionLineId"),
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeProductionLineId"),
                         isIconDisabled: true)
                     .WithIndentation();
 

@@ -83,7 +83,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // Only sites the user may use for ingredient site overlays are offered for the
             // analysis site.
             var filteredSites = Permissions.FilterForGivenDomainTypeSecurityProperty(siteList, 
-                BestmixDomainType.IngredientSiteOverlay, nameof(ListSite.SiteId));
+                BestmixDomainType.IngredientSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Site, x => x.Settings.PostProcessingAnalysisSite,
                     filteredSites, null, ApiFunction.SetConfigurationSettingsBlobForeignKey, 
                     false)
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // The same site list is filtered again under the price-list overlay domain type, so
             // the price site can offer different sites than the analysis site above it.
             filteredSites = Permissions.FilterForGivenDomainTypeSecurityProperty(siteList, 
-                BestmixDomainType.IngredientPricelistSiteOverlay, nameof(ListSite.SiteId));
+                BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Site, x => x.Settings.PostProcessingPriceSite,
                     filteredSites, null, ApiFunction.SetConfigurationSettingsBlobForeignKey, 
                     false)

@@ -61,10 +61,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_ReportConfiguration,
-                    propertyExpression: x => x.Settings.RecipePricesReportConfiguration,
-                    items: priceReportConfigurations,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.RecipePricesReportConfigurationId))
+                    label: TranslateTokens.BestmixToken.Field_ReportConfiguration,
+                    foreignKeyObjectProperty: x => x.Settings.RecipePricesReportConfiguration,
+                    lookupItemList: priceReportConfigurations,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.RecipePricesReportConfigurationId))
                 )
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsPPMBGenerateRecipePricesReportsChecked)
@@ -76,10 +76,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_ReportConfiguration,
-                    propertyExpression: x => x.Settings.RecipeConsumptionReportConfiguration,
-                    items: consumptionReportConfigurations,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.RecipeConsumptionReportConfigurationId))
+                    label: TranslateTokens.BestmixToken.Field_ReportConfiguration,
+                    foreignKeyObjectProperty: x => x.Settings.RecipeConsumptionReportConfiguration,
+                    lookupItemList: consumptionReportConfigurations,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.RecipeConsumptionReportConfigurationId))
                 )
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsPPMBGenerateConsumptionReportsChecked)
@@ -91,10 +91,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_ExportConfiguration,
-                    propertyExpression: x => x.Settings.PPMBExportMultiblendProjectConfiguration,
-                    items: exportMultiblendProjectConfigurations,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBExportMultiblendProjectConfigurationId))
+                    label: TranslateTokens.BestmixToken.Field_ExportConfiguration,
+                    foreignKeyObjectProperty: x => x.Settings.PPMBExportMultiblendProjectConfiguration,
+                    lookupItemList: exportMultiblendProjectConfigurations,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBExportMultiblendProjectConfigurationId))
                 )
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsPPMBExportMultiblendProjectChecked)
@@ -116,10 +116,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_ReportConfiguration,
-                    propertyExpression: x => x.Settings.RecipeReportDefinition,
-                    items: productItemReportConfigurations,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.RecipeReportDefinitionId))
+                    label: TranslateTokens.BestmixToken.Field_ReportConfiguration,
+                    foreignKeyObjectProperty: x => x.Settings.RecipeReportDefinition,
+                    lookupItemList: productItemReportConfigurations,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.RecipeReportDefinitionId))
                 )
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsPPMBMainGenerateRecipeItemReportsChecked)
@@ -156,11 +156,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_Pricelist,
-                    propertyExpression: x => x.Settings.PPMBSaveAsIngredientPriceList,
-                    items: ingredientPricelist,
+                    label: TranslateTokens.BestmixToken.Field_Pricelist,
+                    foreignKeyObjectProperty: x => x.Settings.PPMBSaveAsIngredientPriceList,
+                    lookupItemList: ingredientPricelist,
                     filter: ingredientPricelistsFilter,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSaveAsIngredientPriceListId)))
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSaveAsIngredientPriceListId)))
                 .WithDynamicIsRequired(() => IsPPMBSaveAsIngredientPriceChecked)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSaveAsIngredientChecked);
@@ -186,11 +186,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 formContext.AddFieldForeignKeyLookup(
                         null,
                         this,
-                        labelToken: TranslateTokens.BestmixToken.Field_RecipePricelist,
-                        propertyExpression: x => x.Settings.PPMBRecipePriceList,
-                        items: recipePricelists,
+                        label: TranslateTokens.BestmixToken.Field_RecipePricelist,
+                        foreignKeyObjectProperty: x => x.Settings.PPMBRecipePriceList,
+                        lookupItemList: recipePricelists,
                         filter: recipePricelistsFilter,
-                        selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBRecipePriceListId)))
+                        additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBRecipePriceListId)))
                     .WithDynamicIsRequired(() => IsPPMBSaveRecipePriceChecked)
                     .WithIndentation(25d)
                     .WithDynamicIsVisible(() => IsPPMBSaveRecipePriceChecked);
@@ -215,10 +215,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_ReportConfiguration,
-                    propertyExpression: x => x.Settings.SubRecipeReportDefinition,
-                    items: productItemReportConfigurations,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.SubRecipeReportDefinitionId))
+                    label: TranslateTokens.BestmixToken.Field_ReportConfiguration,
+                    foreignKeyObjectProperty: x => x.Settings.SubRecipeReportDefinition,
+                    lookupItemList: productItemReportConfigurations,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.SubRecipeReportDefinitionId))
                     )
                 .WithIndentation(25d)
                 .WithDynamicIsRequired(() => IsPPMBSubGenerateRecipeItemReportsChecked)
@@ -250,11 +250,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: TranslateTokens.BestmixToken.Field_Pricelist,
-                    propertyExpression: x => x.Settings.PPMBSubSaveAsIngredientPriceList,
-                    items: ingredientPricelist,
+                    label: TranslateTokens.BestmixToken.Field_Pricelist,
+                    foreignKeyObjectProperty: x => x.Settings.PPMBSubSaveAsIngredientPriceList,
+                    lookupItemList: ingredientPricelist,
                     filter: ingredientPricelistsFilter,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSubSaveAsIngredientPriceListId)))
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSubSaveAsIngredientPriceListId)))
                 .WithDynamicIsRequired(() => IsPPMBSubSaveAsIngredientPriceChecked)
                 .WithIndentation(50)
                 .WithDynamicIsVisible(() => IsPPMBSubSaveAsIngredientChecked);
@@ -277,11 +277,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 formContext.AddFieldForeignKeyLookup(
                         null,
                         this,
-                        labelToken: TranslateTokens.BestmixToken.Field_RecipePricelist,
-                        propertyExpression: x => x.Settings.PPMBSubRecipePriceList,
-                        items: recipePricelists,
+                        label: TranslateTokens.BestmixToken.Field_RecipePricelist,
+                        foreignKeyObjectProperty: x => x.Settings.PPMBSubRecipePriceList,
+                        lookupItemList: recipePricelists,
                         filter: recipePricelistsFilter,
-                        selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSubRecipePriceListId)))
+                        additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBSubRecipePriceListId)))
                     .WithDynamicIsRequired(() => IsPPMBSaveSubRecipePriceChecked)
                     .WithIndentation(25d)
                     .WithDynamicIsVisible(() => IsPPMBSaveSubRecipePriceChecked);
@@ -294,11 +294,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldForeignKeyLookup(
                     null,
                     this,
-                    labelToken: BestmixDomainType.TaskDefinition.TranslateToken,
-                    propertyExpression: x => x.Settings.PPMBTaskDefinition,
-                    enumItemsExpression: () => taskDefinitions,
-                    filterExpression: () => TaskDefinitionFilter,
-                    selectionObjectChangedAction: o => SetSettingsForeignKey(o, nameof(Settings.PPMBTaskDefinitionId)));
+                    label: BestmixDomainType.TaskDefinition.TranslateToken,
+                    foreignKeyObjectProperty: x => x.Settings.PPMBTaskDefinition,
+                    lookupItemList: () => taskDefinitions,
+                    dynamicFilter: () => TaskDefinitionFilter,
+                    additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.PPMBTaskDefinitionId)));
             formContext.AddFieldCheckBox(TranslateTokens.BestmixToken.UiLabel_SetValidTillDateForPreviousProductVersion, x => x.Settings.SetValidTillDateForPreviousProductVersion);
 
             // The entity is attached only after every field has been added, and the finished

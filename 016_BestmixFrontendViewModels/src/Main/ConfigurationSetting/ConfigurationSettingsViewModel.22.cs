@@ -130,7 +130,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             // Unticking the equation option clears the stored alternative equation key, so a
             // hidden equation is not kept and run by a later save. WithInt() with no value is what
             // the function receives as the empty key.
-            await ExecuteFunction(ApiFunction.SetConfigurationSettingsBlobForeignKey, Entity, new FunctionArgument().WithInt().WithString("IngredientEquationId"));
+            await ExecuteFunction(ApiFunction.SetConfigurationSettingsBlobForeignKey, Entity, new FunctionArgument().WithInt((int?)null).WithString("IngredientEquationId"));
         }
         IsDirty = true;
     }

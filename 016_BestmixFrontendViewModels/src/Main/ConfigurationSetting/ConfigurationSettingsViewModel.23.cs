@@ -3,6 +3,7 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using DomainTypes = Bestmix.Domain.DomainTypes;
 using TranslateTokens = Bestmix.Domain.TranslateTokens;
+using BestmixEnums = Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
@@ -23,7 +24,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var listFilteredProductionOrdersFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(
             allListFolders,
             DomainTypes.BestmixDomainType.ProductionOrder,
-            nameof(ListFolder.FolderId),
+            nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             EntityPermission.Read);
 
         // This filter is applied by the lookup on top of the already filtered list; it compares
@@ -129,7 +130,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             .ToList();
         var listFilteredStocklistsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allListFolders,
             DomainTypes.BestmixDomainType.Stocklist,
-            nameof(ListFolder.FolderId),
+            nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             EntityPermission.Read);
         var filterForStocklist = new NorrorelFilter<ListFolder>(x => x.DomainTypeName,
             NorrorelFilterOperator.EqualOrIsContaining,
@@ -175,7 +176,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             allListFolders.Where(x => x.DomainTypeName == DomainTypes.BestmixDomainType.ForecastList.Name).ToList();
         var listFilteredForecastlistsFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allListFolders,
             DomainTypes.BestmixDomainType.ForecastList,
-            nameof(ListFolder.FolderId),
+            nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             EntityPermission.Read);
         var filterForForecastlist = new NorrorelFilter<ListFolder>(x => x.DomainTypeName,
             NorrorelFilterOperator.EqualOrIsContaining,

@@ -46,7 +46,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_FolderForNewRationTemplates,
             x => x.Settings.ImportRationTemplateFolder, listUsableRationTemplatesFolders,
-            filterForRationTemplatesFolder, asyncOnPropertyValueChanged: o => SetSettingsForeignKey(o, nameof(ImportRationTemplateFolderId)))
+            filterForRationTemplatesFolder, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportRationTemplateFolderId)))
         .WithDynamicIsRequired(() => FieldIsRequiredWizard)
         .WithDynamicIsVisible(() => CreateNew)
         .WithIndentation(25);
@@ -69,13 +69,13 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixDomainType.CompendiumRule.TranslateToken,
             vm => vm.Settings.ImportCompendiumRuleFolder, filteredListCompendiumRulesFolders,
-            asyncOnPropertyValueChanged: o => SetSettingsForeignKey(o, nameof(ImportCompendiumRuleFolderId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportCompendiumRuleFolderId)))
         .WithIsRequired(IsOpenedFromWizard)
         .WithIndentation(25);
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixDomainType.Library.TranslateToken,
             vm => vm.Settings.ImportLibraryFolder, filteredListLibraryFolders,
-            asyncOnPropertyValueChanged: o => SetSettingsForeignKey(o, nameof(ImportLibraryFolderId))).WithIndentation(25);
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportLibraryFolderId))).WithIndentation(25);
     }
 
     private async Task AddFieldsToGeneralTabForImportContractConfiguration(NorrorelFormContext<Configuration> ctx)
@@ -94,7 +94,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldCheckBox(BestmixToken.MsgBox_CreateNewContractTitle,
         x => x.Settings.ImportCreateNew, CreateNewChanged);
 
-        var listFilteredContractFolders = this.Permissions.FilterForGivenDomainTypeSecurityProperty(listContractFolders, BestmixDomainType.Contract, nameof(ListFolder.FolderId));
+        var listFilteredContractFolders = this.Permissions.FilterForGivenDomainTypeSecurityProperty(listContractFolders, BestmixDomainType.Contract, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId));
         // The contract template list request was started before the checkbox was added and is
         // awaited only here, so both requests can overlap.
         var listFilteredContractTemplates = this.Permissions.FilterForGivenDomainTypeSecurityProperty(await listContractTemplates, BestmixDomainType.Contract, nameof(ListContractTemplate.TemplateId));
@@ -102,19 +102,19 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewContracts,
             confsettings => confsettings.Settings.ImportNewContractsFolder,
             listFilteredContractFolders,
-            filterForContractFolders, asyncOnPropertyValueChanged: listFolder => SetSettingsForeignKey(listFolder, nameof(ImportNewContractsFolderId), true))
+            filterForContractFolders, additionalOnSelectItemChanged: listFolder => SetSettingsForeignKey(listFolder, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportNewContractsFolderId), true))
         .WithDynamicIsRequired(() => FieldIsRequiredWizard)
         .WithDynamicIsVisible(() => CreateNew)
         .WithIndentation(25);
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_TemplateForNewAgreementContracts, confsettings => confsettings.Settings.ImportNewAgreementContractTemplate,
-            listFilteredContractTemplates, filterForAgreementTemplates, asyncOnPropertyValueChanged: o => SetSettingsForeignKeyContractTemplate(o, nameof(ImportNewAgreementContractTemplateId)))
+            listFilteredContractTemplates, filterForAgreementTemplates, additionalOnSelectItemChanged: o => SetSettingsForeignKeyContractTemplate(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportNewAgreementContractTemplateId)))
         .WithIsRequired(false)
         .WithDynamicIsVisible(() => CreateNew)
         .WithIndentation(25);
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_TemplateForNewOptionContracts, confsettings => confsettings.Settings.ImportNewOptionContractTemplate,
-            listFilteredContractTemplates, filterForOptionTemplates, asyncOnPropertyValueChanged: o => SetSettingsForeignKeyContractTemplate(o, nameof(ImportNewOptionContractTemplateId)))
+            listFilteredContractTemplates, filterForOptionTemplates, additionalOnSelectItemChanged: o => SetSettingsForeignKeyContractTemplate(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportNewOptionContractTemplateId)))
         .WithIsRequired(false)
         .WithDynamicIsVisible(() => CreateNew)
         .WithIndentation(25);
@@ -133,14 +133,14 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         equationFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_ExecuteIngredientEquationBeforeUpdate, x => x.Settings.IngredientEquation,
-            listEquations, equationFilter, asyncOnPropertyValueChanged: o => SetSettingsForeignKey(o, nameof(IngredientEquationId)));
+            listEquations, equationFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.IngredientEquationId)));
     }
 
     private async Task SetSettingsForeignKeyContractTemplate(ListContractTemplate contractTemplate, string settingName)
     {
         // Only the two contract template setting names are handled; any other name leaves the
         // settings unchanged.
-        if(settingName == nameof(ImportNewAgreementContractTemplateId))
+        if(settingName == nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportNewAgreementContractTemplateId))
         {
             await SetSettingsForeignKey(contractTemplate, settingName);
 
@@ -153,7 +153,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             }
         }
 
-        if(settingName == nameof(ImportNewOptionContractTemplateId))
+        if(settingName == nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ImportNewOptionContractTemplateId))
         {
             await SetSettingsForeignKey(contractTemplate, settingName);
 
@@ -168,7 +168,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     private async Task SetRecipeMaterialConstraintType(string value)
     {
-        await SetSettingsEnum(value, nameof(MaterialConstraintTypeName));
+        await SetSettingsEnum(value, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.MaterialConstraintTypeName));
         // Setting the material constraint type always resets the constraints-in-file type to
         // Batch, whatever it was before.
         Entity.Settings.ImportRecipeConstraintsInFileTypeName = BestmixRecipeConstraintsInFileType.Batch.Name;

@@ -107,7 +107,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 // so this becomes the only restriction.
                 nutritionTableFilter.AddFilterField(addOperator, x => x.UserId, NorrorelFilterOperator.IsNull, true, parenthesisMode);
 
-                formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientSelectionTable, x => x.Settings.ExportNutrientSelectionTable, nutritionTable, nutritionTableFilter, changedFunction: o => SetSettingsForeignKey(o, "ExportNutrientSelectionTableId"));
+                formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientSelectionTable, x => x.Settings.ExportNutrientSelectionTable, nutritionTable, nutritionTableFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ExportNutrientSelectionTableId"));
 
                 if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportIngredients.Name)
                 {
@@ -116,13 +116,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     // Only allergen tables the user may read are offered. They appear only for the
                     // JSON and BestmixConnect layouts.
                     var allergenSelectionTableFilter = new NorrorelFilter<ListAllergenSelectionTable>(x => x.HasReadPermission, NorrorelFilterOperator.EqualTo, true);
-                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AllergenSelectionTable, x => x.Settings.ExportAllergenSelectionTable, allergenSelectionTables, allergenSelectionTableFilter, changedFunction: o => SetSettingsForeignKey(o, "ExportAllergenSelectionTableId"))
+                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AllergenSelectionTable, x => x.Settings.ExportAllergenSelectionTable, allergenSelectionTables, allergenSelectionTableFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ExportAllergenSelectionTableId"))
                         .WithDynamicIsVisible(() => IsJsonOrBestmixConnectExportLayout);
 
                     var claimSelectionTables = await ApiClient.GetListObjects<ListClaimSelectionTable>();
 
                     var claimSelectionTableFilter = new NorrorelFilter<ListClaimSelectionTable>(x => x.HasReadPermission, NorrorelFilterOperator.EqualTo, true);
-                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_ClaimSelectionTable, x => x.Settings.ExportClaimSelectionTable, claimSelectionTables, claimSelectionTableFilter, changedFunction: o => SetSettingsForeignKey(o, "ExportClaimSelectionTableId"))
+                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_ClaimSelectionTable, x => x.Settings.ExportClaimSelectionTable, claimSelectionTables, claimSelectionTableFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ExportClaimSelectionTableId"))
                         .WithDynamicIsVisible(() => IsJsonOrBestmixConnectExportLayout);
                 }
 
@@ -172,7 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                     // The general watermark marks the empty state. Because there is no null entry,
                     // a set animal type cannot be cleared back to empty.
-                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AnimalType, x => x.Settings.AnimalType, animalTypes, hasNullValue: false, changedFunction: o => SetSettingsForeignKey(o, "AnimalTypeId"))
+                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AnimalType, x => x.Settings.AnimalType, animalTypes, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "AnimalTypeId"))
                         .WithWatermarkToken(BestmixToken.Field_General);
 
                     var exportAnalysisBaseTypes = BestmixImportExportAnalysisBaseType.GetAll();
@@ -210,7 +210,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 {
                     var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
 
-                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AnimalType, x => x.Settings.AnimalType, animalTypes, hasNullValue: false, changedFunction: o => SetSettingsForeignKey(o, "AnimalTypeId"))
+                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AnimalType, x => x.Settings.AnimalType, animalTypes, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "AnimalTypeId"))
                         .WithWatermarkToken(BestmixToken.Field_General);
 
                     // The contract analysis base is shown read-only with one-way binding, so this
@@ -227,7 +227,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                     // When opened from the wizard, no filter is applied. Otherwise only public
                     // nutrient selection tables can be chosen for lot analysis.
-                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_NstLotAnalysis, x => x.Settings.NstLotAnalysis, nutritionTables, IsOpenedFromWizard ? null : new NorrorelFilter<ListNutrientSelectionTable>(x => x.IsPublic, true), changedFunction: o => SetSettingsForeignKey(o, "NstLotAnalysisId"))
+                    formContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_NstLotAnalysis, x => x.Settings.NstLotAnalysis, nutritionTables, IsOpenedFromWizard ? null : new NorrorelFilter<ListNutrientSelectionTable>(x => x.IsPublic, true), additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "NstLotAnalysisId"))
                         .WithInformationToken(BestmixToken.UiLabel_ExportProductionOrder_LotAnalysisNutrientSelectionTableInfo);
 
                     formContext.AddFieldCheckBox(BestmixToken.UiLabel_ArchiveExportedProductionOrders, x => x.Settings.ArchiveExportedProductionOrders);
@@ -253,11 +253,11 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                 // The currency field is stored so that ExportCurrencyChanged and other members can
                 // reach it. It is required only in the wizard, and it has no empty entry.
-                _exportCurrency = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_CurrencyInFile, x => x.Settings.ExportCurrency, exportUnitTypes, currencyTypeFilter, hasNullValue: false, changedFunction: ExportCurrencyChanged)
+                _exportCurrency = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_CurrencyInFile, x => x.Settings.ExportCurrency, exportUnitTypes, currencyTypeFilter, additionalOnSelectItemChanged: ExportCurrencyChanged)
                     .WithIsRequired(IsOpenedFromWizard);
 
                 // This field is stored for the same reason. Its lookup is limited to weight units.
-                _exportPriceWeightUnit = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_PriceWeightUnitInFile, x => x.Settings.ExportPriceWeightUnit, exportUnitTypes, exportWeightTypeFilter, hasNullValue: false, changedFunction: ExportPriceWeightUnitChanged)
+                _exportPriceWeightUnit = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_PriceWeightUnitInFile, x => x.Settings.ExportPriceWeightUnit, exportUnitTypes, exportWeightTypeFilter, additionalOnSelectItemChanged: ExportPriceWeightUnitChanged)
                     .WithIsRequired(IsOpenedFromWizard);
             }
             else if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportIngredientPrices.Name)
@@ -266,10 +266,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 var currencyTypeFilter = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, BestmixUnitType.CurrencyUnit.Name);
                 var exportWeightTypeFilter = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, BestmixUnitType.WeightUnit.Name);
 
-                _exportCurrency = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_CurrencyInFile, x => x.Settings.ExportCurrency, exportUnitTypes, currencyTypeFilter, hasNullValue: false, changedFunction: ExportCurrencyChanged)
+                _exportCurrency = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_CurrencyInFile, x => x.Settings.ExportCurrency, exportUnitTypes, currencyTypeFilter, additionalOnSelectItemChanged: ExportCurrencyChanged)
                     .WithIsRequired(IsOpenedFromWizard);
 
-                _exportPriceWeightUnit = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_PriceWeightUnitInFile, x => x.Settings.ExportPriceWeightUnit, exportUnitTypes, exportWeightTypeFilter, hasNullValue: false, changedFunction: ExportPriceWeightUnitChanged)
+                _exportPriceWeightUnit = formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_PriceWeightUnitInFile, x => x.Settings.ExportPriceWeightUnit, exportUnitTypes, exportWeightTypeFilter, additionalOnSelectItemChanged: ExportPriceWeightUnitChanged)
                     .WithIsRequired(IsOpenedFromWizard);
 
                 // Unlike the other checkboxes, this one runs OnExportFromSitesSelected instead of
@@ -277,7 +277,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 formContext.AddFieldCheckBox(BestmixToken.UiLabel_ExportSitePrices, x => x.Settings.ExportSitePrices, onFieldUserEdited: OnExportFromSitesSelected);
 
                 // The consumption weight unit is shown only when the multiblend option is present.
-                formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_ConsumptionWeightUnitInFile, x => x.Settings.ExportConsumptionWeightUnit, exportUnitTypes, exportWeightTypeFilter, hasNullValue: false, changedFunction: o => SetSettingsForeignKey(o, "ExportConsumptionWeightUnitId"))
+                formContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_ConsumptionWeightUnitInFile, x => x.Settings.ExportConsumptionWeightUnit, exportUnitTypes, exportWeightTypeFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ExportConsumptionWeightUnitId"))
                     .WithDynamicIsVisible(() => HasRequiredMultiblendOption);
             }
             else if (Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportRationTemplates.Name || Entity.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ExportCompendiumRules.Name)

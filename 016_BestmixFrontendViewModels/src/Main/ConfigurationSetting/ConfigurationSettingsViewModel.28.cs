@@ -170,7 +170,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             {
                 ShowSiteAnalysisValuesExport = isSelected;
                 domainType = BestmixDomainType.IngredientSiteOverlay;
-                securityPropName = nameof(Analysis.SiteId);
+                securityPropName = nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId);
 
                 if (!isSelected)
                 {
@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             {
                 ShowCustomerAnalysisValuesExport = isSelected;
                 domainType = BestmixDomainType.IngredientCustomerOverlay;
-                securityPropName = nameof(Analysis.CustomerId);
+                securityPropName = nameof(Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId.CustomerId);
                 if (!isSelected)
                 {
                     Entity.Selections.ObjectCollection4.EntityIds.Clear();

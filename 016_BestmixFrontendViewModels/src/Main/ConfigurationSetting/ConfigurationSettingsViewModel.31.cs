@@ -130,11 +130,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             await ApiClient.GetListObjects<ListReportDefinition>(filter, false);
 
         ctx.AddFieldForeignKeyLookup<Configuration, ListReportDefinition>(
-            viewModel: this,
-            translateToken: BestmixToken.Field_ReportDefinition,
-            expression: x => x.Settings.MaterialEvaluationReportDefinition,
-            items: listReportDefinitions,
-            onValueChanged: o => SetSettingsForeignKey(o,
+            viewmodel: this,
+            label: BestmixToken.Field_ReportDefinition,
+            foreignKeyObjectProperty: x => x.Settings.MaterialEvaluationReportDefinition,
+            lookupItemList: listReportDefinitions,
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o,
                 nameof(Configuration.Settings.MaterialEvaluationReportDefinitionId),
                 false)).WithIsRequired(true);
 
@@ -150,11 +150,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             await ApiClient.GetListObjects<ListDataLanguage>(filter2, false);
 
         ctx.AddFieldForeignKeyLookup<Configuration, ListDataLanguage>(
-            viewModel: this,
-            translateToken: BestmixToken.Field_ReportLanguage,
-            expression: x => x.Settings.ReportLanguage,
-            items: listDataLanguages,
-            onValueChanged: o => SetSettingsForeignKey(o,
+            viewmodel: this,
+            label: BestmixToken.Field_ReportLanguage,
+            foreignKeyObjectProperty: x => x.Settings.ReportLanguage,
+            lookupItemList: listDataLanguages,
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o,
                 nameof(Configuration.Settings.ReportLanguageId),
                 false)).WithIndentation(25).WithIsRequired(true);
 
@@ -182,11 +182,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             .ToList();
 
         ctx.AddFieldForeignKeyLookup<Configuration, ListParameter>(
-            viewModel: this,
-            translateToken: BestmixToken.Field_StorageLoss,
-            expression: x => x.Settings.StorageLoss,
-            items: listParameters,
-            onValueChanged: o => StorageLossChanged(o, nameof(Configuration.Settings.StorageLossId)));
+            viewmodel: this,
+            label: BestmixToken.Field_StorageLoss,
+            foreignKeyObjectProperty: x => x.Settings.StorageLoss,
+            lookupItemList: listParameters,
+            additionalOnSelectItemChanged: o => StorageLossChanged(o, nameof(Configuration.Settings.StorageLossId)));
 
         // The entity is attached and the context published only after every field is added, so the
         // view never binds a partly built form.

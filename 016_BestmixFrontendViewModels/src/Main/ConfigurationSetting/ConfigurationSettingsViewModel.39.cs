@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     }).WithIndentation(25).
                     WithNumberOfDecimals(2)
                     .WithDynamicIsVisible(() => Entity.Settings.DoChangeBatchWeight)
-                    .WithPostfixToken(priceUnit.FromText());
+                    .WithPostfixToken(priceUnit.AsToken());
 
                 formContext.AddFieldCheckBox(BestmixToken.Field_ReferenceNutrient, x => x.Settings.DoChangeReferenceNutrient, OnDoChangeReferenceNutrientEdited).TriggersOnPropertyChanged = true;
                 var nutrientsTask = await ApiClient.GetListObjects<ListNutrient>();
@@ -208,7 +208,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     WithNumberOfDecimals(2).
                     WithKey(FormulaFormFieldKey.ReferenceNutrient).
                     WithDynamicIsVisible(() => Entity.Settings.DoChangeReferenceNutrient).WithDynamicIsReadOnly(() => Entity.Settings.ReferenceNutrientValueReadOnly)
-                        .WithPostfixToken(Entity.Settings.ReferenceNutrient?.UnitDescriptionOrNoDescription.FromText());
+                        .WithPostfixToken(Entity.Settings.ReferenceNutrient?.UnitDescriptionOrNoDescription.AsToken());
 
                 formContext.AddFieldCheckBox(BestmixToken.Field_Evaporation, x => x.Settings.DoChangeEvaporationMethod, OnDoChangeEvaporationEdited).TriggersOnPropertyChanged = true;
                 var evaporationMethods = BestmixFormulaEvaporationMethod.GetAllForDropdown();
@@ -245,7 +245,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         }).WithIndentation(25).
                         WithNumberOfDecimals(2).
                         WithDynamicIsVisible(() => Entity.Settings.DoChangeProductionCost)
-                        .WithPostfixToken($"{currency}/{weightUnit}".FromText());
+                        .WithPostfixToken($"{currency}/{weightUnit}".AsToken());
                     formContext.AddFieldCheckBox(BestmixToken.Field_Margin, x => x.Settings.DoChangeMargin, OnDoChangeMarginEdited).TriggersOnPropertyChanged = true;
                     formContext.AddFieldNumeric(BestmixToken.Field_DefaultValue, x => x.Settings.Margin, DisplayWidth.W150, _ => {
                             IsDirty = true;
@@ -253,7 +253,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         }).WithIndentation(25).
                         WithNumberOfDecimals(2).
                         WithDynamicIsVisible(() => Entity.Settings.DoChangeMargin)
-                        .WithPostfixToken($"{currency}/{weightUnit}".FromText());
+                        .WithPostfixToken($"{currency}/{weightUnit}".AsToken());
                     formContext.AddFieldCheckBox(BestmixToken.Field_AddedCost, x => x.Settings.DoChangeAddedCost, OnDoChangeAddedCostEdited).TriggersOnPropertyChanged = true;
                     formContext.AddFieldNumeric(BestmixToken.Field_DefaultValue, x => x.Settings.AddedCost, DisplayWidth.W150, _ => {
                             IsDirty = true;
@@ -261,7 +261,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         }).WithIndentation(25).
                         WithNumberOfDecimals(2).
                         WithDynamicIsVisible(() => Entity.Settings.DoChangeAddedCost)
-                        .WithPostfixToken($"{currency}/{weightUnit}".FromText());
+                        .WithPostfixToken($"{currency}/{weightUnit}".AsToken());
                 }
 
                 // Blocking has only the checkbox and no value field, and it does not trigger a

@@ -51,9 +51,9 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListProductMasterTemplate>(
             null, this,
             label: BestmixToken.Field_DefaultValue,
-            objectBaseExpression: x => x.Settings.ChangeProductMasterTemplate,
-            list: changeDefaultTemplates,
-            onValueChanged: o => SetSettingsForeignKey(o, "ChangeProductMasterTemplateId")).WithIndentation(25)
+            foreignKeyObjectProperty: x => x.Settings.ChangeProductMasterTemplate,
+            lookupItemList: changeDefaultTemplates,
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeProductMasterTemplateId")).WithIndentation(25)
                                                                         .WithDynamicIsVisible(() => Entity.Settings.DoChangeTemplate);
 
 
@@ -74,10 +74,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListStatus>(
             null, this,
             label: BestmixToken.Field_DefaultValue,
-            objectBaseExpression: x => x.Settings.ChangeStatus,
-            list: allStatus,
+            foreignKeyObjectProperty: x => x.Settings.ChangeStatus,
+            lookupItemList: allStatus,
             filter: changeOverallStatusFilter,
-            onValueChanged: OnStatusValueChanged).WithIndentation(25)
+            additionalOnSelectItemChanged: OnStatusValueChanged).WithIndentation(25)
                                                  .WithDynamicIsVisible(() => Entity.Settings.DoChangeStatus);
 
 
@@ -99,10 +99,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListIngredientPricelist>(
             null, this,
             label: BestmixToken.Field_DefaultValue,
-            objectBaseExpression: x => x.Settings.ChangeIngredientPriceList,
-            list: changeIngredientPricelist,
+            foreignKeyObjectProperty: x => x.Settings.ChangeIngredientPriceList,
+            lookupItemList: changeIngredientPricelist,
             filter: changeIngredientPricelistFilter,
-            onValueChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId")).WithIndentation(25)
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId")).WithIndentation(25)
                                                                                          .WithDynamicIsVisible(() => Entity.Settings.DoChangeIngredientPriceList);
 
 
@@ -218,10 +218,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListConfiguration>(
             null, this,
             label: BestmixToken.Field_DefaultValue,
-            objectBaseExpression: x => x.Settings.PostProcessingConfigurationMainRecipe,
-            list: changePPConfigurationMainRecipes,
+            foreignKeyObjectProperty: x => x.Settings.PostProcessingConfigurationMainRecipe,
+            lookupItemList: changePPConfigurationMainRecipes,
             filter: changePPConfigurationMainRecipeFilter,
-            onValueChanged: o => SetSettingsForeignKey(o, "PostProcessingConfigurationMainRecipeId")).WithIndentation(25)
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PostProcessingConfigurationMainRecipeId")).WithIndentation(25)
                                                                                          .WithDynamicIsVisible(() => Entity.Settings.DoChangePPConfigurationMainRecipe);
 
 
@@ -238,10 +238,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldForeignKeyLookup<Domain.DomainObjects.Configuration, ListConfiguration>(
             null, this,
             label: BestmixToken.Field_DefaultValue,
-            objectBaseExpression: x => x.Settings.PostProcessingConfigurationSubRecipe,
-            list: changePPConfigurationMainRecipes,
+            foreignKeyObjectProperty: x => x.Settings.PostProcessingConfigurationSubRecipe,
+            lookupItemList: changePPConfigurationMainRecipes,
             filter: changePPConfigurationMainRecipeFilter,
-            onValueChanged: o => SetSettingsForeignKey(o, "PostProcessingConfigurationSubRecipeId")).WithIndentation(25)
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PostProcessingConfigurationSubRecipeId")).WithIndentation(25)
                                                                                          .WithDynamicIsVisible(() => Entity.Settings.DoChangePPConfigurationSubRecipe);
 
 

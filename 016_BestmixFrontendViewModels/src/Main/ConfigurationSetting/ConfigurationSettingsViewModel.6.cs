@@ -88,7 +88,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             List<ListSite> sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).ToList();
             // Narrows the readable sites to those the user may edit on the ingredient site
             // overlay. A site the user can read but not edit is therefore not offered.
-            var sitesWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Site.SiteId), EntityPermission.Update);
+            var sitesWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), EntityPermission.Update);
             
             // Indented under the print-value lookup. It is shown only while site values are
             // selected, and it is required only when IsIngredientPrintValueSiteRequired is true.
@@ -219,7 +219,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSpreadSheetDefinition(o, nameof(ConfigurationSetting.SpreadsheetDefinitionId))
+                    o => SetSpreadSheetDefinition(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
                 break;
 
@@ -237,7 +237,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         nsts,
                         nstFilter,
                         null,
-                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.NutrientSelectionTableForProductionOrderProjectId)))
+                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.NutrientSelectionTableForProductionOrderProjectId)))
                     .WithIsRequired(false)
                     .WithShowFailureIndicator(true);
 
@@ -248,7 +248,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         animalTypes,
                         null,
                         null,
-                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.AnimalTypeId)));
+                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AnimalTypeId)));
 
                 configurationDomainSubTypeName = BestmixSpreadsheetDefinitionType.ProductionOrderProjectItemReport.Name;
                 // Fetched again rather than reused because the earlier case declares the variable
@@ -263,7 +263,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSpreadSheetDefinition(o, nameof(ConfigurationSetting.SpreadsheetDefinitionId))
+                    o => SetSpreadSheetDefinition(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
                 break;
 
@@ -289,7 +289,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             nsts,
                             nstFilter,
                             null,
-                            nst => SetNutrientSelectionTable(nst, nameof(ConfigurationSetting.NutrientSelectionTableForIngredientId), nst?.Id))
+                            nst => SetNutrientSelectionTable(nst, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.NutrientSelectionTableForIngredientId), nst?.Id))
                         .WithIsRequired(false)
                         .WithShowFailureIndicator(true);
 
@@ -300,7 +300,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             animalTypes,
                             null,
                             null,
-                            o => SetAnimalType(o, nameof(Bestmix.Domain.DomainObjects.Configuration.AnimalTypeId), Entity.Settings.NutrientSelectionTableForIngredientId));
+                            o => SetAnimalType(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AnimalTypeId), Entity.Settings.NutrientSelectionTableForIngredientId));
                 }
                 else
                 {
@@ -313,7 +313,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             nsts,
                             nstFilter,
                             null,
-                            nst => SetNutrientSelectionTable(nst, nameof(ConfigurationSetting.NutrientSelectionTableForLotId), nst?.Id))
+                            nst => SetNutrientSelectionTable(nst, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.NutrientSelectionTableForLotId), nst?.Id))
                         .WithIsRequired(false)
                         .WithShowFailureIndicator(true);
 
@@ -324,7 +324,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             animalTypes,
                             null,
                             null,
-                            o => SetAnimalType(o, nameof(Bestmix.Domain.DomainObjects.Configuration.AnimalTypeId), Entity.Settings.NutrientSelectionTableForLotId));
+                            o => SetAnimalType(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AnimalTypeId), Entity.Settings.NutrientSelectionTableForLotId));
 
                 }
 
@@ -352,7 +352,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
 
                 break;
@@ -376,7 +376,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
                 break;
 
@@ -392,7 +392,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
 
                 ctx.AddFieldCheckBox(
@@ -412,7 +412,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
 
                 ctx.AddFieldCheckBox(
@@ -434,7 +434,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     allergenSelectionTables,
                     allergenSelectionTableReadRightsFilter,
                     null,
-                    ast => SetAllergenSelectionTable(ast, nameof(ConfigurationSetting.AllergenSelectionTableId), ast?.Id)
+                    ast => SetAllergenSelectionTable(ast, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AllergenSelectionTableId), ast?.Id)
                 );
 
                 NorrorelFilter<ListClaimSelectionTable> claimSelectionTableReadRightsFilter = new(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
@@ -446,7 +446,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     claimSelectionTables,
                     claimSelectionTableReadRightsFilter,
                     null,
-                    cst => SetClaimSelectionTable(cst, nameof(ConfigurationSetting.ClaimSelectionTableId), cst?.Id)
+                    cst => SetClaimSelectionTable(cst, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ClaimSelectionTableId), cst?.Id)
                 );
 
                 spreadsheetDefinitions = await ApiClient.GetListObjects<ListSpreadsheetDefinition>();
@@ -459,7 +459,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                     spreadsheetDefinitions,
                     spreadsheetDefinitionsFilter,
                     null,
-                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                    o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                 );
                 break;
 
@@ -488,7 +488,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         await ApiClient.GetListObjects<ListSpreadsheetDefinition>(),
                         new(x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, DetermineSpreadsheetDefinitionType(Entity.ConfigurationComposedType)),
                         null,
-                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.SpreadsheetDefinitionId))
+                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                     );
 
                     // The price list field appears only when prices are to be shown.
@@ -501,7 +501,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             await ApiClient.GetListObjects<ListIngredientPricelist>(),
                             null,
                             null,
-                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.PriceListId)));
+                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.PriceListId)));
                     }
 
                     ctx.AddFieldForeignKeyLookup(
@@ -511,7 +511,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             await ApiClient.GetListObjects<ListNutrientSelectionTable>(),
                             IsOpenedFromWizard ? null : new NorrorelFilter<ListNutrientSelectionTable>(x => x.IsPublic, true),
                             null,
-                            nst => SetNutrientSelectionTable(nst, nameof(ConfigurationSetting.NutrientSelectionTableForIngredientId), nst?.Id));
+                            nst => SetNutrientSelectionTable(nst, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.NutrientSelectionTableForIngredientId), nst?.Id));
 
                     ctx.AddFieldForeignKeyLookup(
                             this,
@@ -520,7 +520,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             await ApiClient.GetListObjects<ListAnimalType>(),
                             null,
                             null,
-                            o => SetAnimalType(o, nameof(Bestmix.Domain.DomainObjects.Configuration.AnimalTypeId), Entity.Settings.NutrientSelectionTableForIngredientId));
+                            o => SetAnimalType(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AnimalTypeId), Entity.Settings.NutrientSelectionTableForIngredientId));
 
                     if (configurationComposedTypeName == nameof(BestmixConfigurationComposedType.ListReportRecipeCompare) ||
                         configurationComposedTypeName == nameof(BestmixConfigurationComposedType.ListReportProductCompare))
@@ -532,7 +532,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             allergenSelectionTables,
                             allergenSelectionTableReadRightsFilter,
                             null,
-                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.AllergenSelectionTableId)));
+                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.AllergenSelectionTableId)));
 
                         ctx.AddFieldForeignKeyLookup(
                             this,
@@ -541,7 +541,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                             claimSelectionTables,
                             claimSelectionTableReadRightsFilter,
                             null,
-                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.ClaimSelectionTableId)));
+                            o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ClaimSelectionTableId)));
 
                         if (configurationComposedTypeName == nameof(BestmixConfigurationComposedType.ListReportProductCompare))
                         {
@@ -562,7 +562,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         List<ListSite> sites = (await ApiClient.GetListObjects<ListSite>(filter)).ToList();
                         // Filters on edit permission even though the variable name speaks of read
                         // rights.
-                        var sitesWithReadRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, domainType, nameof(Site.SiteId), EntityPermission.Update);
+                        var sitesWithReadRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListSite>(sites, domainType, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), EntityPermission.Update);
                         ctx.AddFieldForeignKeyLookup(
                                 this,
                                 BestmixToken.UiLabel_CalculateAnalysisValuesForAlternativeSite,
@@ -570,7 +570,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                                 sitesWithReadRights,
                                 null,
                                 null,
-                                o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.CalculateAnalysisValuesForAlternativeSiteId)))
+                                o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.CalculateAnalysisValuesForAlternativeSiteId)))
                             .WithIsRequired(false)
                             .WithShowFailureIndicator(true);
                     }
@@ -613,7 +613,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         await ApiClient.GetListObjects<ListSpreadsheetDefinition>(),
                         filter,
                         null,
-                        o => SetSpreadSheetDefinition(o, nameof(ConfigurationSetting.SpreadsheetDefinitionId))
+                        o => SetSpreadSheetDefinition(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.SpreadsheetDefinitionId))
                     );
                 }
                 else
@@ -630,7 +630,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                         customers,
                         customerReadRightsFilter,
                         null,
-                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.ReportCustomerId)));
+                        o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ReportCustomerId)));
 
                     // Flash reports also take a forecast list, limited to readable lists whose
                     // CustomerId equals -1.
@@ -646,7 +646,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                            forecastLists,
                            forecastListFilter,
                            null,
-                           o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.DomainObjects.Configuration.ForecastListId)));
+                           o => SetSettingsForeignKey(o, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ForecastListId)));
                     }
 
                     // The remark and autoprint changes only flag the form dirty.

@@ -278,9 +278,9 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
         /// <summary>
         /// This sets a settings property named by a string from the editor. When Settings is null
         /// it returns without setting IsDirty. A name not listed here leaves the settings
-        /// unchanged, but it still marks the view model dirty.
+        /// unchanged, but it still marks the view model dirty unless saveDirty is false.
         /// </summary>
-        public Task SetSettingsEnum(string value, string propertyName, bool shouldUpdateCheckbox = false)
+        public Task SetSettingsEnum(string value, string propertyName, bool shouldUpdateCheckbox = false, bool saveDirty = true)
         {
             if (Entity.Settings == null)
             {
@@ -471,7 +471,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     break;
             }
 
-            IsDirty = true;
+            if (saveDirty)
+            {
+                IsDirty = true;
+            }
             return Task.CompletedTask;
         }
 

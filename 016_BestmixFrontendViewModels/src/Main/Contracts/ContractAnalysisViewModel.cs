@@ -1,5 +1,6 @@
 #nullable enable
 
+using Norrorel.Framework.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -557,7 +558,7 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
         {
             NutrientSelectionTable domainObject = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id);
             // This can yield null when the table has no selection values.
-            nutrientIds = domainObject.NutrientSelectionValues?.GetNutrientSequenceForAnimalType();
+            nutrientIds = domainObject.NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
         }
 
         // The grid reads this through DynamicSequencer, so replacing it reorders rows without

@@ -37,7 +37,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers;
 public class CustomerEditViewModel : EditViewModelBase<Customer>
 {
     // internal for use in same assembly (and associated unit tests)
-    internal bool ViewLoaded { get; set => SetPropertyAndNotify(ref field, value); }
+    internal bool ViewLoaded { get; set => SetField(ref field, value); }
 
     // tab visibility based on customer template and function permission
     public bool IsContactInfoTabVisible
@@ -113,7 +113,7 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
     }
 
     // determines if read only or not
-    public bool UnitFieldsAreReadOnly { get; set => SetPropertyAndNotify(ref field, value); }
+    public bool UnitFieldsAreReadOnly { get; set => SetField(ref field, value); }
 
     public CustomerGeneralViewModel? CustomerGeneralViewModel
     {

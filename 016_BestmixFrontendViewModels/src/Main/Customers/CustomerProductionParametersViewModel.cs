@@ -20,6 +20,7 @@ using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
+using DomainType = Bestmix.Domain.DomainTypes.BestmixDomainType;
 using Bestmix.Domain.FunctionArguments.Customers;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;

@@ -1,3 +1,4 @@
+using ParameterEditPermissions = Bestmix.Frontend.ViewModels.Common.ParametersFromTemplateViewModel.ParameterEditPermissions;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Norrorel.Framework.Blobs;
@@ -830,7 +831,7 @@ public abstract class
 
         if (hasFunctionOptimize)
         {
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherExecutes,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                 new NorrorelMenuButton(
                     BestmixToken.Button_Optimize,
                     BestmixImage.Optimize,
@@ -842,7 +843,7 @@ public abstract class
 
         if (hasFunctionProjectEquation)
         {
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherExecutes,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                 new NorrorelMenuButton(
                     BestmixToken.Button_Calculate_ProjectEquation,
                     BestmixImage.ProjectEquation,
@@ -863,7 +864,7 @@ public abstract class
                     () => HasAccessRead,
                     170)
                 {
-                    Type = NorrorelMenuButton.ButtonType.ExecuteButton
+                    Type = NorrorelMenuButton.ButtonType.Normal
                 };
 
             if (HasFunctionFormulaRequirementsEquation)
@@ -899,7 +900,7 @@ public abstract class
                         () => HasAccessRead));
             }
 
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherExecutes,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                 executeEquationExecuteButton);
         }
 
@@ -915,13 +916,13 @@ public abstract class
                 new NorrorelMenuButton(BestmixToken.Button_ResultParameters, BestmixImage.PopOutResultParameters,
                     resultParametersCommand, () => HasAccessRead, 171);
 
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherExecutes,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                 buttonResultParameters);
         }
 
         if (hasFunctionItemReport)
         {
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.Reports,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Report,
                 new NorrorelMenuButton(
                     BestmixToken.UILabel_ItemReport,
                     BestmixImage.Report,
@@ -931,7 +932,7 @@ public abstract class
         }
 
         // This button is always added. It is hidden dynamically through HasFunctionCustomerValues.
-        buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherModified,
+        buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(
                 BestmixToken.Button_FormulaProject_LoadCustomerParameterValues,
                 BestmixImage.LoadCustomerValues,
@@ -941,7 +942,7 @@ public abstract class
 
         if (hasFunctionEvaluationParametrics)
         {
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherExecutes,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                 new NorrorelMenuButton(
                     BestmixToken.Button_EvaluationParametrics,
                     BestmixImage.EvaluationParametrics,
@@ -956,7 +957,7 @@ public abstract class
                 new NorrorelMenuButton(() => SiteFilterToken, () => BestmixImage.SiteFilter,
                     null, () => HasAccessRead, 80, BestmixToken.Button_SiteFilter.Name)
                 {
-                    Type = NorrorelMenuButton.ButtonType.ExecuteButton
+                    Type = NorrorelMenuButton.ButtonType.Normal
                 };
 
             // The site list is bound to SitesForFilter, which is refilled in place, so the menu
@@ -969,12 +970,12 @@ public abstract class
 
             buttonsSiteFilter.Items.Add(buttonsListSiteSelect);
 
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.OtherNonModified, buttonsSiteFilter);
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Filtering, buttonsSiteFilter);
         }
 
         if (hasFunctionFormulaProjectExport)
         {
-            buttonGroupsCollection.AddToSpecificGroup(ButtonGroups.StandardButtons.Exports,
+            buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Export,
                 new NorrorelMenuButton(
                     ExportFormulaProjectToken,
                     ExportFormulaProjectImage,

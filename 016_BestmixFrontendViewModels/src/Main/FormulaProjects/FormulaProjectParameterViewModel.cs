@@ -1,3 +1,4 @@
+using ParameterEditPermissions = Bestmix.Frontend.ViewModels.Common.ParametersFromTemplateViewModel.ParameterEditPermissions;
 using System.Collections.Generic;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;

@@ -128,7 +128,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
               if (cell.CurrentRow.Values[index].HasCalculatedConstraints) return new NorrorelGridCellDecoration(cell.CurrentRow.Values[index].CalculatedConstraints).WithClickCommand(CommandBuilder.Create(CalculateLowerLimit).WithParameter(cell.CurrentRow.Values[index]).Build());
               return null;
             })
-            .WithSimpleLookUp()
+            .WithSimpleLookUp(true)
             .WithDynamicTooltipBindingPath<SideBySideCompositionRow>(x => x.Values[index].AvailableTokenTranslatedValue)
             .WithIsDynamic()
             .WithIsEditable(!isReadOnlyField)

@@ -336,7 +336,7 @@ public abstract class FormulaAllergensViewModel<TRecipeBase> : FormulaEditViewMo
                                                     // An edit to declaration status marks only the
                                                     // allergen-related part of the formula changes as
                                                     // dirty.
-                                                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaAllergenRelated);
+                                                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
 
                                                     return Task.CompletedTask;
                                                 })
@@ -420,14 +420,14 @@ public abstract class FormulaAllergensViewModel<TRecipeBase> : FormulaEditViewMo
     public override Task OnAfterOptimize()
     {
         RefreshAllergens();
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaAllergenRelated);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
 
         return Task.CompletedTask;
     }
 
     private Task HandleGridCellEdited(List<RowCellValue> value)
     {
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaAllergenRelated);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
 
         return Task.CompletedTask;
     }

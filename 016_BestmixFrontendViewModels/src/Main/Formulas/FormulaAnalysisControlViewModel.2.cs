@@ -324,7 +324,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// <summary>
         /// Read access is checked against the formula currently held by the controller.
         /// </summary>
-        public bool HasAccessRead => Permissions.HasDataPermission(Formula);
+        public bool HasAccessRead => Permissions.HasDataPermission(Formula, Norrorel.Framework.Enums.EntityPermission.Read);
         /// <summary>
         /// Servings show only for recipes that have at least one serving value and when the food or
         /// pet food feature is licensed; other formula types never show servings.
@@ -462,7 +462,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // these ids must not treat 0 as a real nutrient.
             _dryMatterNutrientId = ApplicationSettings.SystemNutrientDryMatterId.GetValueOrDefault();
             _moistureNutrientId = ApplicationSettings.SystemNutrientMoistureId.GetValueOrDefault();
-            _solverModelOptimizationType = OptimizationType.Cost;
+            _solverModelOptimizationType = OptimizationType.Standard;
             // The delayed-callback helper is built lazily, only on first use.
             _delayHelper = new Lazy<DelayHelper>(() => new DelayHelper(DelayedCallback));
         }

@@ -170,7 +170,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // The last flag is true only until the first price call has finished, so the revert
             // state is asked for on the first edit and not on later ones.
-            var arg = new FormulaSetMaterialPriceArg(new FormulaMaterialArg(r.ParentFormulaTypedId, r.IngredientTypedId), priceValue, fieldName, false, _setPricesToRevert);
+            var arg = new FormulaSetMaterialPriceArg(new FormulaMaterialArg(r.ParentFormulaTypedId, r.IngredientTypedId, r.IsConcentrate), priceValue, fieldName, false, _setPricesToRevert);
             // The field name tells the shared function which of the three price kinds was edited.
             _formulaSetMaterialPriceTask = ExecuteSharedFunction(SharedFunction.FormulaSetMaterialPrice, Entity, new FunctionArgument().WithJsonObject(arg));
             await _formulaSetMaterialPriceTask;

@@ -367,7 +367,7 @@ public abstract class FormulaClaimsViewModel<TRecipeBase> : FormulaEditViewModel
             gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclarationStatus, x => x.DeclarationStatus, declarationStatuses,
                     (_, _) =>
                     {
-                        Entity.ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.NotableParameters);
+                        Entity.ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.Claims);
                         return Task.CompletedTask;
                     }, false)
                 .WithShowClearButton(true);
@@ -412,7 +412,7 @@ public abstract class FormulaClaimsViewModel<TRecipeBase> : FormulaEditViewModel
 	public override Task OnAfterOptimize()
 	{
 		RefreshClaims();
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.NotableParameters);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.Claims);
 		return Task.CompletedTask;
 	}
 

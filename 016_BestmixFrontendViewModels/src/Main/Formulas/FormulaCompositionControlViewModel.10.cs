@@ -242,21 +242,21 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
 			// On a sub-level row, a set min, max or limit that comes from a main constraint is
 			// marked as overruled by the main restriction.
-			if (fieldName == nameof(CompositionRow.VisualMinimum) && (row.MaterialConstraint?.VisualMinimum != null)
-			    || fieldName == nameof(CompositionRow.VisualMaximum) && (row.MaterialConstraint?.VisualMaximum != null)
-			    || fieldName == nameof(CompositionRow.VisualLowerLimit) && (row.MaterialConstraint?.VisualLowerLimit != null)
-			    || fieldName == nameof(CompositionRow.VisualUpperLimit) && (row.MaterialConstraint?.VisualUpperLimit != null))
+			if (fieldName == nameof(CompositionRow.MaterialConstraint.VisualMinimum) && (row.MaterialConstraint?.VisualMinimum != null)
+			    || fieldName == nameof(CompositionRow.MaterialConstraint.VisualMaximum) && (row.MaterialConstraint?.VisualMaximum != null)
+			    || fieldName == nameof(CompositionRow.MaterialConstraint.VisualLowerLimit) && (row.MaterialConstraint?.VisualLowerLimit != null)
+			    || fieldName == nameof(CompositionRow.MaterialConstraint.VisualUpperLimit) && (row.MaterialConstraint?.VisualUpperLimit != null))
 			{
 				if (!row.IsTopLevel && row.ConstraintType?.IsMainConstraint() is true)
 				{
 					result.Icons.Add(new NorrorelGridIcon(BestmixImage.ValidityChecks, BestmixToken.ErrMsg_OverruledByMainRestriction));
 				}
 			}
-			else if (fieldName == nameof(CompositionRow.VisualProductionMinimum) && (row.MaterialConstraint?.VisualProductionMinimum != null)
+			else if (fieldName == nameof(CompositionRow.MaterialConstraint.VisualProductionMinimum) && (row.MaterialConstraint?.VisualProductionMinimum != null)
 			         && ((row.MaterialConstraint?.ProductionMinimumFromMaterialInfo != true) || (row.MaterialConstraint?.ProductionMinimumFromProductionParameters ?? false) || (row.MaterialConstraint?.CapacityFromProductionParameters ?? false))
-			         || fieldName == nameof(CompositionRow.VisualCapacity) && (row.MaterialConstraint?.VisualCapacity != null)
+			         || fieldName == nameof(CompositionRow.MaterialConstraint.VisualCapacity) && (row.MaterialConstraint?.VisualCapacity != null)
 			         && ((row.MaterialConstraint?.CapacityFromMaterialInfo != true) || (row.MaterialConstraint?.CapacityFromProductionParameters ?? false))
-			         || fieldName == nameof(CompositionRow.VisualStepValue) && (row.MaterialConstraint?.VisualStepValue != null)
+			         || fieldName == nameof(CompositionRow.MaterialConstraint.VisualStepValue) && (row.MaterialConstraint?.VisualStepValue != null)
 			         && ((row.MaterialConstraint?.StepValueFromMaterialInfo != true) &&
 			            !(row.MaterialConstraint?.StepValueFromProductionParameters ?? false) &&
 			             (row.MaterialConstraint?.StepValueFromLoadingSheet != true)))
@@ -382,7 +382,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			// The material icon marks a scrap value that was not overwritten.
 			if (row.VisualScrapValue != null && !row.HasOverwrittenScrapValue)
 			{
-				result.Icons.Add(new NorrorelGridIcon(BestmixImage.Material, null));
+				result.Icons.Add(new NorrorelGridIcon(BestmixImage.Material, (NorrorelTranslateToken)null));
 			}
 
 			return result;
@@ -399,19 +399,19 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			// amount base is remembered. For example, VisualAmountPercentageDMMain maps to
 			// VisualAmountPercentageDM with PercentageOnDryMatterMain.
 			var fixFieldName = fieldName;
-			if (fixFieldName == nameof(CompositionRow.VisualAmountPercentageMain))
+			if (fixFieldName == nameof(CompositionRow.CompositionValue.VisualAmountPercentageMain))
 			{
-				fixFieldName = nameof(CompositionRow.VisualAmountPercentage);
+				fixFieldName = nameof(CompositionRow.CompositionValue.VisualAmountPercentage);
 				amountBase = BestmixAmountBase.PercentageMain.Name;
 			}
-			else if (fixFieldName == nameof(CompositionRow.VisualAmountPercentageDMMain))
+			else if (fixFieldName == nameof(CompositionRow.CompositionValue.VisualAmountPercentageDMMain))
 			{
-				fixFieldName = nameof(CompositionRow.VisualAmountPercentageDM);
+				fixFieldName = nameof(CompositionRow.CompositionValue.VisualAmountPercentageDM);
 				amountBase = BestmixAmountBase.PercentageOnDryMatterMain.Name;
 			}
-			else if (fixFieldName == nameof(CompositionRow.VisualAmountPercentageRefMain))
+			else if (fixFieldName == nameof(CompositionRow.CompositionValue.VisualAmountPercentageRefMain))
 			{
-				fixFieldName = nameof(CompositionRow.VisualAmountPercentageRef);
+				fixFieldName = nameof(CompositionRow.CompositionValue.VisualAmountPercentageRef);
 				amountBase = BestmixAmountBase.PercentageOnReferenceNutrientMain.Name;
 			}
 

@@ -178,12 +178,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     await ExecuteSharedFunction(SharedFunction.FormulaCalculateAllergensAndClaims, Formula);
                     Controller.RefreshAllergensAndClaims();
-                    await Controller.InvalidateAllergenControl();
-                    await Controller.InvalidateClaimControl();
+                    await Controller.InvalidateAllergenControl(false);
+                    await Controller.InvalidateClaimControl(false);
                     // Flagged dirty after the recalculation so the recalculated allergens and
                     // claims are part of the next save.
-                    Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.AllergenChanged);
-                    Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ClaimChanged);
+                    Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
+                    Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claims);
                 }
             }
         }

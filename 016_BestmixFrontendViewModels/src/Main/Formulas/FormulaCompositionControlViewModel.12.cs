@@ -245,7 +245,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
                 executedFormulaFunctionResultTwo);
             
             await AnalysisChanged();
-            Controller.SetMaterialHasChanges();
+            Controller.SetMaterialHasChanges(toMaterialTypedId);
             AddIngredientsToOwnMaterialDictionary(replacedSucceeded, toMaterialTypedId, fromMaterialTypedId,
                 parentFormulaTypedId);
             RecalculateSwingConstraints();
@@ -351,7 +351,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             Controller.RefreshPriceComparisonScreen();
             await AnalysisChanged();
             if (Parent is IFormulaHandleNutritionalInfo formNIP) await formNIP.RefreshNutritionalInfoCharts();
-            Controller.SetMaterialHasChanges();
+            foreach (CompositionRow row in selection) Controller.SetMaterialHasChanges(row.MaterialTypedId);
             if (EntityLockHelper.ShouldLockEntities(Formula, Permissions, IsViewMode))
             {
                 await Controller.FormulaEditLockStrategy.RemoveUnneededLocks();

@@ -211,7 +211,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             }
 
             await AnalysisChanged();
-            Controller.SetMaterialHasChanges();
+            foreach (CompositionRow row in list.OfType<CompositionRow>()) Controller.SetMaterialHasChanges(row.MaterialTypedId);
 
             if (result.Success)
             {

@@ -59,12 +59,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         var columnCode = new PasteColumnInfo(headerCode);
         var pasteColumns = new List<PasteColumnInfo>
         {
-            new(headerMinimum, nameof(CompositionRow.VisualMinimum)),
-            new(headerMaximum, nameof(CompositionRow.VisualMaximum)),
-            new(headerLowerLimit, nameof(CompositionRow.VisualLowerLimit)),
-            new(headerUpperLimit, nameof(CompositionRow.VisualUpperLimit)),
-            new(headerPercentage, nameof(CompositionRow.VisualAmountPercentageMain)),
-            new(headerWeight, nameof(CompositionRow.VisualAmountAbsoluteMain)),
+            new(headerMinimum, nameof(CompositionRow.MaterialConstraint.VisualMinimum)),
+            new(headerMaximum, nameof(CompositionRow.MaterialConstraint.VisualMaximum)),
+            new(headerLowerLimit, nameof(CompositionRow.MaterialConstraint.VisualLowerLimit)),
+            new(headerUpperLimit, nameof(CompositionRow.MaterialConstraint.VisualUpperLimit)),
+            new(headerPercentage, nameof(CompositionRow.CompositionValue.VisualAmountPercentageMain)),
+            new(headerWeight, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteMain)),
         };
             
         // Columns are matched by header case-insensitively. Columns whose header text is null are
@@ -259,7 +259,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 // The notification targets the formula that owns the row, which may be a sub
                 // formula, found by the row's parent id.
-                Controller.OnMaterialConstraintEdited(Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId), SingleFormulaChanges.Other);
+                Controller.OnMaterialConstraintEdited(Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId), SingleFormulaChanges.None);
             }
         }
     }

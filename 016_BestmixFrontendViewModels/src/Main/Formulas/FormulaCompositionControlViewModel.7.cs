@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // A null cell value is passed on as a null price rather than zero.
                 double? value = (double?)x.CellValue;
 
-                var materialArgument = new FormulaMaterialArg(x1.ParentFormulaTypedId, x1.MaterialTypedId);
+                var materialArgument = new FormulaMaterialArg(x1.ParentFormulaTypedId, x1.MaterialTypedId, x1.MaterialConstraint.IsConcentrate);
                 
                 materials.Add(new FormulaSetMaterialPriceArg.ValueArg
                 {

@@ -311,7 +311,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     foreach (var parentFormulaTypedId in rowsToSet.Select(x => x.Item2.ParentFormulaTypedId).Where(x=> x != null).Distinct())
                     {
                         var childFormula = Formula.GetSelfOrSubFormula(parentFormulaTypedId);
-                        Controller.OnMaterialConstraintEdited(childFormula,SingleFormulaChanges.CompositionChanged);
+                        Controller.OnMaterialConstraintEdited(childFormula,SingleFormulaChanges.MaterialConstraints);
                     }
                 }
             }
@@ -387,7 +387,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 if (functionResponse.Success)
                 {
                     var updatedFormula = Formula.GetSelfOrSubFormula(row.ParentFormulaTypedId);
-                    Controller.OnMaterialConstraintEdited(updatedFormula, SingleFormulaChanges.CompositionChanged);
+                    Controller.OnMaterialConstraintEdited(updatedFormula, SingleFormulaChanges.MaterialConstraints);
                 }
             }
         }

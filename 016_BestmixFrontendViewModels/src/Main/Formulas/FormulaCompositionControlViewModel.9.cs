@@ -305,7 +305,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var dlg = viewModelFactory.CreateIncludedProductEditDialogViewModel((FormulaEditController)Controller, productMasterTemplate, Formula, materialTypedId, TabManager);
                 var parentViewModel = FormulaCompositionViewModel.FormulaEditViewModel;
 
-                if (await DialogProvider.ShowWindow(dlg, parentViewModel: parentViewModel))
+                if (await DialogProvider.ShowWindow(dlg, owner: parentViewModel))
                 {
                     await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterIncludedFormulaSaved(subFormula);
                 }
@@ -317,14 +317,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var dialog = viewModelFactory.CreateIncludedRecipeEditDialogViewModelOpenedFromFormula((FormulaEditController)Controller, recipeTemplate, Formula, materialTypedId, subFormula.IngredientPricelistId, FormulaCompositionViewModel.FormulaEditViewModel.TabManager);
                 var parentViewModel = FormulaCompositionViewModel.FormulaEditViewModel;
 
-                if (await DialogProvider.ShowWindow(dialog, parentViewModel: parentViewModel))
+                if (await DialogProvider.ShowWindow(dialog, owner: parentViewModel))
                 {
                     await FormulaCompositionViewModel.FormulaEditViewModel.OnAfterIncludedFormulaSaved(subFormula);
                     await ExecuteSharedFunction(SharedFunction.FormulaCalculate, Formula, new FormulaCalculateArg(false, true));
                 }
                 // Locks taken while the recipe dialog was open are released whether or not the
                 // dialog was confirmed.
-                if (EntityLockHelper.EntityLockHelper.ShouldLockEntities(Formula, Permissions, IsViewMode))
+                if (EntityLockHelper.ShouldLockEntities(Formula, Permissions, IsViewMode))
                     await Controller.FormulaEditLockStrategy.RemoveUnneededLocks();
             }
 
@@ -342,10 +342,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 await ExecuteSharedFunction(SharedFunction.FormulaCalculateAllergensAndClaims, Formula);
                 Controller.RefreshAllergensAndClaims();               
-                await Controller.InvalidateAllergenControl();
-                await Controller.InvalidateClaimControl();
-                Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergen);
-                Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claim);
+                await Controller.InvalidateAllergenControl(false);
+                await Controller.InvalidateClaimControl(false);
+                Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
+                Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claims);
             }
         }
 
@@ -363,7 +363,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             };
 
             var parentViewModel = FormulaCompositionViewModel.FormulaEditViewModel;
-            await DialogProvider.ShowWindow(dlg, parentViewModel: parentViewModel);
+            await DialogProvider.ShowWindow(dlg, owner: parentViewModel);
             // Follow-up work runs only when the dialog reports changes to the ingredient or its
             // production parameters, whatever the dialog result.
             if (dlg.IsIngredientChanged || dlg.HasUpdatedProductionParameters)

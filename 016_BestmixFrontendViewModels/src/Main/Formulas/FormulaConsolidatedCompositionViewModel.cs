@@ -334,8 +334,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       // instead of throwing.
       _unitDescription = new WorkingDataSet(ClientContext).UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
       _formulaOpenedFrom = formulaOpenedFrom;
-      // None until the solver reports a type through SetSolverModelOptimizationType.
-      _solverModelOptimizationType = OptimizationType.None;
+      // Standard until the solver reports a type through SetSolverModelOptimizationType.
+      _solverModelOptimizationType = OptimizationType.Standard;
     }
 
     public override async Task OnInitialized()

@@ -161,9 +161,9 @@ public abstract class FormulaConsolidatedInternalConstraintsViewModel<TFormula>
 	{
 		Controller = controller;
 		_formulaOpenedFrom = formulaOpenedFrom;
-		// Least cost is the default until SetSolverModelOptimizationType supplies the solver
+		// Standard (least cost) is the default until SetSolverModelOptimizationType supplies the solver
 		// model's type.
-		_solverModelOptimizationType = OptimizationType.LeastCost;
+		_solverModelOptimizationType = OptimizationType.Standard;
 	}
 
 	public override async Task OnInitialized()

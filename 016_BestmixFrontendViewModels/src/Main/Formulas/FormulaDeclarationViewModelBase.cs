@@ -956,7 +956,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
 
         x.HasSetSplitCategory = true;
 
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.LayoutComponents);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
         DisableChildRows(x);
 
@@ -1141,7 +1141,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
 
                     listOfIngredientRow.NotifyOfPropertyChange(nameof(ListOfIngredientDetailRow.Priorities));
                     
-                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.LayoutComponents);
+                    Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
                 }
             }
         }

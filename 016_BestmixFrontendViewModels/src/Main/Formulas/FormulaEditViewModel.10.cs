@@ -346,7 +346,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         // the object the formula now references.
                         LinkedActiveProduct = linkedActiveProductInitializationData.LinkedActiveProduct;
                         LinkedActiveProduct.ChangeManagement.FormulaChanges
-                            .MakeDirty(SingleFormulaChanges.LinkedActiveProduct);
+                            .MakeDirty(SingleFormulaChanges.General);
                     }
                     
 
@@ -445,7 +445,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         public void OnParameterValueChanged()
         {
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ParameterValue);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ParameterValues);
             AutomaticEquationsNeedToRun = true;
             ExtraInformationViewModel?.RefreshData();
         }

@@ -52,7 +52,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                 // Loading customer parameter values changes the formula definition. The formula is
                 // therefore marked dirty, and automatic equations are flagged to run on the next
                 // pass.
-                Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DefinitionChange);
+                Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
                 AutomaticEquationsNeedToRun = true;
                 RefreshExtraInformation();
         }
@@ -448,7 +448,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
         /// The normal optimize button runs a grouped optimization, and subclasses may change this.
         /// Root optimization is fixed.
         /// </summary>
-        public virtual Task OnOptimizeClicked() => Optimize(OptimizationType.Grouped);
+        public virtual Task OnOptimizeClicked() => Optimize(OptimizationType.Standard);
         public Task OnRootOptimizationClicked() => Optimize(OptimizationType.Root);
 
         #endregion

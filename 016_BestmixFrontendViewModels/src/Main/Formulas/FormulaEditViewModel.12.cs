@@ -129,7 +129,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
 		}
 		else
 		{
-			return Optimize(OptimizationType.StandardWithCostConstraints);
+			return Optimize(OptimizationType.CostConstraints);
 		}
 	}
 

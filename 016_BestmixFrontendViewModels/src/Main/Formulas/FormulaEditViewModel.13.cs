@@ -79,8 +79,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var swingConstraint = recipe.SwingConstraints.MaterialConstraints.FirstOrDefault(x => x.MaterialTypedId == constraint.MaterialTypedId);
                 if (swingConstraint is not null && swingConstraint.Minimum > swingConstraint.Maximum)
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeMaterialValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeMaterialValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
 
                     return false;
                 }
@@ -89,8 +89,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     (swingConstraint.Minimum > constraint.Maximum || swingConstraint.Minimum > constraint.UpperLimit ||
                      swingConstraint.Maximum < constraint.Minimum || swingConstraint.Maximum < constraint.LowerLimit))
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeMaterialValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeMaterialValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
                     return false;
                 }
             }
@@ -101,8 +101,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var swingConstraint = recipe.SwingConstraints.ExternalMaterialConstraints.FirstOrDefault(x => x.ExternalConstraintId == constraint.Id);
                 if (swingConstraint is not null && swingConstraint.Minimum > swingConstraint.Maximum)
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeExternalMaterialConstraintValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeExternalMaterialConstraintValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
 
                     return false;
                 }
@@ -111,8 +111,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     (swingConstraint.Minimum > constraint.Maximum || swingConstraint.Minimum > constraint.UpperLimit ||
                      swingConstraint.Maximum < constraint.Minimum || swingConstraint.Maximum < constraint.LowerLimit))
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeExternalMaterialConstraintValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeExternalMaterialConstraintValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
                     return false;
                 }
             }
@@ -126,8 +126,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var constraint = recipe.NutrientConstraints.FirstOrDefault(x => x.NutrientId == swingConstraint.NutrientId);
                 if (swingConstraint.Minimum > swingConstraint.Maximum)
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeNutrientValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeNutrientValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
                     return false;
                 }
 
@@ -136,8 +136,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     (swingConstraint.Minimum > constraint.Maximum || swingConstraint.Minimum > constraint.UpperLimit ||
                      swingConstraint.Maximum < constraint.Minimum || swingConstraint.Maximum < constraint.LowerLimit))
                 {
-                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeNutrientValidationError, emptyResource: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
-                        MsgBoxImage.Warning, MsgBoxResult.Ok);
+                    DialogProvider!.ShowMessageBox(this, BestmixToken.ErrMsg_OptimizeNutrientValidationError, title: NorrorelTranslateToken.NullToken, MsgBoxButton.OK,
+                        MsgBoxImage.Warning, defaultButton: MsgBoxResult.Ok);
                     return false;
                 }
             }
@@ -190,7 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var response = await ExecuteSharedFunction<TFormula>(
                 _equationExecutor,
                     Entity!,
-                    functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
+                    arg: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
 
             if (_onEquationExecuted is not null)
             {
@@ -220,7 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var response = await ExecuteSharedFunction<TFormula>(
                 _equationExecutor,
                 Entity!,
-                functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
+                arg: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, Entity!.RecalculateTotalTo100Percent));
 
             responses.Add(mainFormulaTypedId, response);
 
@@ -236,7 +236,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     response = await ExecuteSharedFunction(
                         _equationExecutor,
                             formula,
-                            functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
+                            arg: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
 
                     responses.Add(formula.GetTypedId(), response);
 
@@ -378,7 +378,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     var response = await ExecuteSharedFunction(
                          _equationExecutor,
                              formula,
-                             functionArgument: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
+                             arg: new FormulaExecuteEquationArg(equationContextMap, simulation: false, feedingSheet: false, formula.RecalculateTotalTo100Percent));
 
                     OnAfterEvaluationEquationExecuted(response, formula);
                 }
@@ -391,10 +391,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     DialogProvider!.ShowMessageBox(this,
                                                    (NorrorelTranslateToken)exception.MessageToken,
-                                                   emptyResource: BestmixToken.Navigation_CNCPS,
+                                                   title: BestmixToken.Navigation_CNCPS,
                                                    MsgBoxButton.OK,
                                                    MsgBoxImage.Information,
-                                                   MsgBoxResult.Ok);
+                                                   defaultButton: MsgBoxResult.Ok);
                 }
 
                 ExceptionHandler.Handle(exception);

@@ -383,22 +383,22 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // other optimization type goes on.
             switch (_solverModelOptimizationType)
             {
-            case OptimizationType.RootOptimization:
+            case OptimizationType.Root:
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterRootOptimization,
                     BestmixToken.MsgBox_OptimizationParametrics, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
 
-            case OptimizationType.CostConstraintOptimization:
+            case OptimizationType.CostConstraints:
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterCostConstraintOptimization,
                     BestmixToken.MsgBox_OptimizationParametrics, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
 
-            case OptimizationType.EvaluationOptimization:
+            case OptimizationType.EvaluationConstraints:
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterEvaluationOptimization,
                     BestmixToken.MsgBox_OptimizationParametrics, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
 
-            case OptimizationType.NormalOptimization:
+            case OptimizationType.Standard:
             default:
                 // We remain in the function after the switch
                 break;
@@ -447,17 +447,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // optimization.
             switch (_solverModelOptimizationType)
             {
-            case OptimizationType.RootOptimization:
+            case OptimizationType.Root:
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterRootOptimization,
                     BestmixToken.MsgBox_EvaluationParametrics, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
 
-            case OptimizationType.CostConstraintOptimization:
+            case OptimizationType.CostConstraints:
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterCostConstraintOptimization,
                     BestmixToken.MsgBox_EvaluationParametrics, MsgBoxButton.OK, MsgBoxImage.Warning);
                 return;
 
-            case OptimizationType.NormalOptimization:
+            case OptimizationType.Standard:
             default:
                 // Ok, continue...
                 break;

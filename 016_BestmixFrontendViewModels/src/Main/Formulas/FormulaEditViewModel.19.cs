@@ -68,7 +68,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
         descField.OnFieldUserEdited = (x) =>
         {
             ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
-                SingleFormulaChanges.PropertiesChanged);
+                SingleFormulaChanges.General);
             return Task.CompletedTask;
         };
 
@@ -80,7 +80,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
         extDescrField.OnFieldUserEdited = (x) =>
         {
             ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
-                SingleFormulaChanges.PropertiesChanged);
+                SingleFormulaChanges.General);
             return Task.CompletedTask;
         };
 
@@ -135,13 +135,13 @@ public abstract partial class FormulaEditViewModel<TFormula>
         }
 
         if ((Entity as Formula)?.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
-                .RecipeCoverageInformationChanged) == true)
+                .General) == true)
         {
             return true;
         }
         
         if ((Entity as Formula)?.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
-                .RecipeCoverageSettingsChanged) == true)
+                .General) == true)
         {
             return true;
         }

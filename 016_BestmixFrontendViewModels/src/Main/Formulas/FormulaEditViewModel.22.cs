@@ -122,7 +122,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             Entity,
                             new FunctionArgument().WithJsonObject(customerOwnMaterialValues).WithInt(Entity.CustomerId));
 
-                        Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.CustomerOwnMaterials);
+                        Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.OwnMaterials);
                     }
 
                 }
@@ -333,15 +333,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         }
 
                         Entity.ChangeManagement.FormulaChanges.ClearDirty(
-                            SingleFormulaChanges.FormulaNoSaveRules);
+                            SingleFormulaChanges.MaterialConstraints);
                         Entity.ChangeManagement.FormulaChanges.ClearDirty(
-                            SingleFormulaChanges.FormulaConstraints);
+                            SingleFormulaChanges.MaterialConstraints);
                         Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges
-                            .FormulaMaterialSubstitutionRules);
+                            .MaterialConstraints);
                         Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges
-                            .FormulaMaterialSubstitutionConstraints);
+                            .MaterialConstraints);
 
-                        Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ForceRecipeSwing);
+                        Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.SwingDeviations);
                     }
                     else
                     {

@@ -152,14 +152,14 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                     SyncBackup(result1);
                 }
 
-                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ConstraintsParameters);
+                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ParameterValues);
                 // Material and swing flags are cleared only when the formula uses dimension
                 // material constraints, and nutrient flags only with dimension nutrient
                 // constraints.
                 if (Entity.UseDimensionMaterialConstraints)
                 {
                     Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.MaterialConstraints);
-                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.SwingConstraints);
+                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.SwingDeviations);
                 }
 
                 if (Entity.UseDimensionNutrientConstraints)

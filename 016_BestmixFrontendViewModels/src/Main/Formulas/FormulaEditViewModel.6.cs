@@ -78,7 +78,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 // Marking the product analysis dirty lets the product's change tracking pick up
                 // the copied analysis, even though the edit came from the formula.
-                LinkedActiveProduct.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ProductAnalysis);
+                LinkedActiveProduct.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.AnalysisValues);
             }
 
             // The evaluation and financial equations run before FormulaChanged and the composition
@@ -338,7 +338,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Remarks are synced only for non-product formulas, only when the user may write
             // prices, and only when prices changed, so an unchanged price list causes no server
             // call.
-            if (!Entity.IsProduct && Permissions.HasDataPermission(Entity, EntityPermission.Update) && Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Price))
+            if (!Entity.IsProduct && Permissions.HasDataPermission(Entity, EntityPermission.Update) && Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Prices))
             {
                 // The dimension id is passed as null when the formula has no dimension, and the
                 // reason for change is sent with it.

@@ -154,7 +154,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
             if (IsRecipe)
             {
                 var materialConstraintsChanged = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
-                var materialSwingChanges = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialSwings);
+                var materialSwingChanges = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.SwingDeviations);
                 var nutrientConstraintsChanged = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.NutrientConstraints);
                 // No reason is asked for constraints when either constraints or swings are set to
                 // Never, because they are then reset rather than saved.
@@ -164,12 +164,12 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                                                        (materialConstraintsChanged || materialSwingChanges) ||
                                                        _appSettings.RecipeAuditTrailNutrientConstraints && nutrientConstraintsChanged);
                 askReasonForChangeForParameters = _appSettings.RecipeAuditTrailParameters &&
-                                                  Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Parameters);
+                                                  Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.ParameterValues);
                 // Recipe declaration and general data changes ask for a reason whenever they are
                 // dirty, with no separate audit-trail switch.
                 askReasonForChangeForRecipeDeclaration =
                     Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.RecipeDeclaration);
-                askReasonForChangeForGeneral = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.GeneralData);
+                askReasonForChangeForGeneral = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.General);
                 askReasonForChangeParameterSettings = _appSettings.RecipeAuditTrailParameterSettings &&
                                                       Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.ParameterSettings);
                 askReasonForChangeForAnalysisValues = _appSettings.RecipeAuditTrailAnalysisValues &&
@@ -178,16 +178,16 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                                                  Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Allergens);
 
                 askReasonForChangeForClaims = _appSettings.RecipeAuditTrailClaims &&
-                                              Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.NutrientClaims);
+                                              Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Claims);
                 askReasonForChangeForComposition = _appSettings.RecipeAuditTrailComposition &&
-                                                   Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.RecipeComponents);
+                                                   Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
             }
 
             if (IsRation)
             {
                 // For rations, only the MaterialSwings marker is checked, even though the variable
                 // is named for material constraints.
-                var materialConstraintsChanged = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialSwings);
+                var materialConstraintsChanged = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.SwingDeviations);
                 askReasonForChangeForConstraints = constraintUserSetting.Name != BestmixConstraintSaving.Never.Name &&
                                                    _appSettings.RecipeAuditTrailMaterialConstraints && materialConstraintsChanged;
             }
@@ -292,14 +292,14 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
         // and asks again next time. Constraint and swing markers are not cleared here.
         if (continueSave)
         {
-            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Parameters);
+            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ParameterValues);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeDeclaration);
-            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.GeneralData);
+            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.General);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ParameterSettings);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.AnalysisValues);
             Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Allergens);
-            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.NutrientClaims);
-            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeComponents);
+            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Claims);
+            Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.MaterialConstraints);
         }
 
         if (continueSave)

@@ -125,9 +125,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     if (IsRecipe)
                     {
-                        var constraintChangedMaterial = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Materials);
-                        var constraintChangedNutrient = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Nutrients);
-                        var constraintChangedSettings = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.RecipeConstraintSettings);
+                        var constraintChangedMaterial = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
+                        var constraintChangedNutrient = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.NutrientConstraints);
+                        var constraintChangedSettings = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
 
                         askReasonForChangeConstraints = constraintUserSetting.Name != BestmixConstraintSaving.Never.Name &&
                                                         swingSavingUserSetting.Name != BestmixSwingSaving.Never.Name &&
@@ -137,25 +137,25 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         
                         askReasonForChangeParameters = _appSettings.RecipeAuditTrailParameters &&
                                                        Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
-                                                           .RecipeParameter);
+                                                           .ParameterValues);
                         
                         askReasonForChangeRecipeDeclaration = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges
-                            .AuditTrailInfo);
+                            .RecipeDeclaration);
 
                         askReasonForChangeParameterSettings = _appSettings.RecipeAuditTrailParameterSettings &&
                                                               Entity.ChangeManagement.FormulaChanges.IsDirty(
-                                                                  SingleFormulaChanges.RecipeParameterSetting);
+                                                                  SingleFormulaChanges.ParameterSettings);
 
                         askReasonForChangeForAnalysisValues = _appSettings.RecipeAuditTrailAnalysisValues &&
                                                               Entity.ChangeManagement.FormulaChanges.IsDirty(
-                                                                  SingleFormulaChanges.RecipeTestValues);
+                                                                  SingleFormulaChanges.AnalysisValues);
                     }
 
                     // For rations, only material constraint changes can ask for a reason. Swing
                     // and parameters play no part.
                     if (IsRation)
                     {
-                        var constraintChangedMaterial = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Materials);
+                        var constraintChangedMaterial = Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.MaterialConstraints);
                         askReasonForChangeConstraints = constraintUserSetting.Name != BestmixConstraintSaving.Never.Name &&
                                                         _appSettings.RecipeAuditTrailMaterialConstraints &&
                                                         constraintChangedMaterial;
@@ -248,11 +248,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 if (Entity.UseDimensionParameters)
                 {
-                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeParameter);
+                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ParameterValues);
                 }
-                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.AuditTrailInfo);
-                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeParameterSetting);
-                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeTestValues);
+                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.RecipeDeclaration);
+                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.ParameterSettings);
+                Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.AnalysisValues);
             }
 
             if (continueSave)

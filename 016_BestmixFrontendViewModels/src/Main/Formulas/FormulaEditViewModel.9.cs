@@ -45,7 +45,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // The shared function runs only while the ingredient-price flag is dirty, so saving
             // twice with no price edit sends nothing.
-            if (Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.FormulaIngredientPrice))
+            if (Entity.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.Prices))
             {
                 string json = (await ExecuteSharedFunction(SharedFunction.FormulaSaveIngredientPrices, Entity)).Result.Json;
                 // A non-empty reply is read as a message token with parameters; the save is
@@ -61,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     // The dirty flag is cleared only when no message came back, so a refused save
                     // is not lost.
-                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.FormulaIngredientPrice);
+                    Entity.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.Prices);
                 }
             }
 

@@ -78,8 +78,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             _canTakeAutomaticallySnapshot = IsRecipe ? UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_TakeAutomaticallySnapshot.Name).FromJson<bool?>() ?? true
                                                     : IsRation && (UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRation_TakeAutomaticallySnapshot.Name).FromJson<bool?>() ?? true);
 
-            // Undefined until an optimization chooses a type for the solver model.
-            _solverModelOptimizationType = OptimizationType.Undefined;
+            // Standard until an optimization chooses a type for the solver model.
+            _solverModelOptimizationType = OptimizationType.Standard;
         }
 
         /// <summary>

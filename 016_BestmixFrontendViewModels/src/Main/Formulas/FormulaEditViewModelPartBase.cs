@@ -14,7 +14,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas;
 /// hooks do nothing unless a subclass overrides them.
 /// </summary>
 public abstract class FormulaEditViewModelPartBase<TFormula> : EditViewModelPartBase<TFormula>,
-    ICanHaveMultipleViews, IHandleTabActivated, IFormulaRefreshAfterOptimize
+    ICanHaveMultipleViews, IHandleTabActivated, IFormulaRefreshAfterOptimize, Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions.IHasEntity<TFormula>
     where TFormula : Formula
 {
     private string _currentView;

@@ -81,7 +81,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         _recipeSwingHelper = recipeSwingHelper;
         // This optimization type is used by the decorators until SetSolverModelOptimizationType
         // replaces it.
-        _solverModelOptimizationType = OptimizationType.RestrictionOnFinalRecipe;
+        _solverModelOptimizationType = OptimizationType.Standard;
     }
 
     #endregion Constructors
@@ -594,7 +594,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
             .Select(x => (x.cellValue,
                 restoreMode switch
                 {
-                    FormulaPushPullRestoreMode.Lim_Lim_LowerUpper => x.row.IsLimitsFrameworkValueOverwritten,
+                    FormulaPushPullRestoreMode.RestoreLimits => x.row.IsLimitsFrameworkValueOverwritten,
                     FormulaPushPullRestoreMode.Min_Max => x.row.IsMinMaxFrameworkValueOverwritten,
                     FormulaPushPullRestoreMode.Root_Min_Max => false,
                     _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")

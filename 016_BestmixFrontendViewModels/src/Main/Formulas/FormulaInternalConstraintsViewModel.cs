@@ -212,7 +212,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             Controller = controller;
             _formulaOpenedFrom = formulaOpenedFrom;
-            _solverModelOptimizationType = OptimizationType.OptimalComposition;
+            _solverModelOptimizationType = OptimizationType.Standard;
             _applicationSettings = new ApplicationSettings(ClientContext);
         }
 
@@ -469,7 +469,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var unitToken = Entity is Recipe or Product
                 ? BestmixToken.Field_IngoingWeight_Unit
                 : BestmixToken.Field_Weight_Unit;
-            var weightSuffix = UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
+            var weightSuffix = new WorkingDataSet(ClientContext).UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
 
             ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x => x.VisualAmountAbsolute, numberOfDecimalsOverride: Controller.CompositionDecimals);
 
@@ -482,18 +482,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     : referenceValue?.NutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
                 // The reference column is still added but is hidden when the reference nutrient or
                 // its value is invalid, so the column order stays the same either way.
-                ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, numberOfDecimalsOverride: referenceValueNumberOfDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
+                ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, numberOfDecimals: referenceValueNumberOfDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
             }
 
             // When composition is relative to batch weight, the percentage columns use the batch
             // headers instead of the percentage headers.
             var batchWeightPercentage = _internalConstraintViewModelHelper.IsToBatchWeight();
-            ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimalsOverride: Controller.CompositionDecimals);
+            ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimals: Controller.CompositionDecimals);
 
             if (showPercentDM)
             {
-                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, numberOfDecimalsOverride: Controller.CompositionDecimals);
-                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimalsOverride: Controller.CompositionDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
+                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, numberOfDecimals: Controller.CompositionDecimals);
+                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimals: Controller.CompositionDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
             }
 
             // All base columns are marked fixed, so only the per-constraint columns added after
@@ -522,12 +522,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // A row is shown only when it is a material row belonging to this constraint type,
             // combined with any filter a subclass supplies through AdditionalRowFilter.
-            NorrorelFilter materialFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equal, true);
+            INorrorelFilter materialFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equal, true);
 
-            NorrorelFilter ctqTypeFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName,
+            INorrorelFilter ctqTypeFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName,
                 NorrorelFilterOperator.Equal, BestmixInternalMaterialConstraintType.MainComb.Name);
 
-            NorrorelFilter rowFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, materialFilter, ctqTypeFilter);
+            INorrorelFilter rowFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, materialFilter, ctqTypeFilter);
 
             ctx.FixedFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, AdditionalRowFilter(), rowFilter);
             // Items are fetched lazily from the helper, so rows replaced by
@@ -584,7 +584,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var unitToken = Entity is Recipe or Product
                 ? BestmixToken.Field_IngoingWeight_Unit
                 : BestmixToken.Field_Weight_Unit;
-            var weightSuffix = UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? "";
+            var weightSuffix = new WorkingDataSet(ClientContext).UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? "";
 
             ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x=>x.VisualAmountAbsolute, numberOfDecimalsOverride: Controller.CompositionDecimals);
 
@@ -595,23 +595,23 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 int? referenceValueNumberOfDecimals = Entity.HasAbsoluteComposition
                     ? referenceValue?.NutrientDisplayFormatter?.AbsoluteNumberOfDecimals
                     : referenceValue?.NutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
-                ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, numberOfDecimalsOverride: referenceValueNumberOfDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
+                ctx.AddFieldNumeric(BestmixToken.Field_AbsoluteRef, x => x.VisualAmountAbsoluteRef, numberOfDecimals: referenceValueNumberOfDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
             }
 
             var batchWeightPercentage = _internalConstraintViewModelHelper.IsToBatchWeight();
-            ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimalsOverride: Controller.CompositionDecimals);
+            ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimals: Controller.CompositionDecimals);
 
             if (showPercentDM)
             {
-                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, numberOfDecimalsOverride: Controller.CompositionDecimals);
-                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimalsOverride: Controller.CompositionDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
+                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchDM : BestmixToken.Field_PercentageDM, x => x.VisualAmountPercentageDM, numberOfDecimals: Controller.CompositionDecimals);
+                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.VisualAmountPercentageRef, numberOfDecimals: Controller.CompositionDecimals).IsHiddenColumn = Entity.HasInvalidReferenceNutrientAndValue;
             }
 
             // Only this grid gets the concentrate amount column; the combination grid shows just
             // the concentrate checkbox.
             if (Entity.FormulateAsConcentrate)
             {
-                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchConcentrate : BestmixToken.Field_AmountConcentrate, x => x.VisualAmountPercentageConcentrate, numberOfDecimalsOverride: Controller.CompositionDecimals);
+                ctx.AddFieldNumeric(batchWeightPercentage ? BestmixToken.Field_BatchConcentrate : BestmixToken.Field_AmountConcentrate, x => x.VisualAmountPercentageConcentrate, numberOfDecimals: Controller.CompositionDecimals);
             }
 
             ctx.GridFields.ForEach(x => x.IsFixed = true);
@@ -638,10 +638,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             ctx.DynamicItems = () => _internalConstraintViewModelHelper.InternalMaterialConstraintRows;
 
-            NorrorelFilter materialFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equal, true);
-            NorrorelFilter ctqTypeFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName,
+            INorrorelFilter materialFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equal, true);
+            INorrorelFilter ctqTypeFilter = new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName,
                 NorrorelFilterOperator.Equal, BestmixInternalMaterialConstraintType.MainNutrientContribution.Name);
-            NorrorelFilter rowFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, materialFilter, ctqTypeFilter);
+            INorrorelFilter rowFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, materialFilter, ctqTypeFilter);
 
 
             ctx.FixedFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And, AdditionalRowFilter(), rowFilter);

@@ -438,7 +438,7 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 		// columns is fixed when the context is built.
 		if (Entity!.FormulateAsConcentrate)
 		{
-		    ctx.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate, isEditable: false, isTri: false);
+		    ctx.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate, isEditable: false);
 		}
 		
 		if (IsEntityRecipe)
@@ -452,27 +452,27 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 		
 		// Floater only matters for batch weight composition, so its visibility is re-evaluated
 		// from the current option instead of being fixed.
-		ctx.AddFieldCheckBox(BestmixToken.Field_Floater, x => x.IsFloater, onEditedCallback: OnLoadingSheetFloaterEdited, isTri: false).DynamicIsVisible = () => IsBatchWeightSelected;
+		ctx.AddFieldCheckBox(BestmixToken.Field_Floater, x => x.IsFloater, onGridCellUserEdited: OnLoadingSheetFloaterEdited).DynamicIsVisible = () => IsBatchWeightSelected;
 		
 		// A customer id of -1 is taken to mean the formula has no customer, so no customer
 		// rounding factor column is shown.
 		if (Entity!.CustomerId != -1)
 		{
 		    // Product rows keep their customer rounding factor read-only.
-		    ctx.AddFieldText(BestmixToken.Field_CustomerRoundingFactor, x => x.VisualCustomerRoundingFactor, onEditedCallback: OnLoadingSheetCustomerRoundingFactorEdited).WithDynamicIsReadonly<LoadingSheetCompositionRow>(x => x.IsProduct).RegexMask = RegexMasks.CALC_MASK;
+		    ctx.AddFieldText(BestmixToken.Field_CustomerRoundingFactor, x => x.VisualCustomerRoundingFactor, onGridCellUserEdited: OnLoadingSheetCustomerRoundingFactorEdited).WithDynamicIsReadonly<LoadingSheetCompositionRow>(x => x.IsProduct).RegexMask = RegexMasks.CALC_MASK;
 		}
         NorrorelTranslateToken roundingFactorToken = IsEntityRecipe
             ? BestmixToken.Field_RecipeRoundingFactor
             : BestmixToken.Field_RationRoundingFactor;
-		ctx.AddFieldText(roundingFactorToken,     x => x.VisualFormulaRoundingFactor,                 onEditedCallback: OnLoadingSheetFormulaRoundingFactorEdited).RegexMask  = RegexMasks.CALC_MASK;
+		ctx.AddFieldText(roundingFactorToken,     x => x.VisualFormulaRoundingFactor,                 onGridCellUserEdited: OnLoadingSheetFormulaRoundingFactorEdited).RegexMask  = RegexMasks.CALC_MASK;
 		// One-way binding because this column only displays the rounding factor that results from
 		// the customer and formula factors.
 		ctx.AddFieldText(   BestmixToken.Field_RoundingFactor, x => x.VisualRoundingFactor,        isEditable: false).WithIsOneWayBinding(true).RegexMask = RegexMasks.CALC_MASK;
 		ctx.AddFieldNumeric(BestmixToken.Field_DryMatterValue, x => x.VisualDryMatterValue,        isEditable: false).NumberOfDecimals = DryMatterSystemNutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
-		ctx.AddFieldNumeric(BestmixToken.Field_DryMatterRange, x => x.VisualDryMatterRange,        onEditedCallback: OnLoadingSheetDryMatterRangeEdited).NumberOfDecimals = DryMatterSystemNutrientDisplayFormatter.WeightBaseNumberOfDecimals;
-		ctx.AddFieldNumeric(BestmixToken.Field_DryMatterStep,  x => x.VisualDryMatterStep,          onEditedCallback: OnLoadingSheetDryMatterStepEdited).NumberOfDecimals  = DryMatterSystemNutrientDisplayFormatter.WeightBaseNumberOfDecimals;
-		ctx.AddFieldCheckBox(BestmixToken.Field_Print,         x => x.Print,                        onEditedCallback: OnLoadingSheetPrintEdited, isTri: false);
-		ctx.AddFieldNumericInt(    NorrorelTranslateToken.Field_Sequence,                 x => x.DisplaySequence, onEditedCallback: OnSequenceEdited, customSortHandler: new BestmixCustomSortBySequenceHandler());
+		ctx.AddFieldNumeric(BestmixToken.Field_DryMatterRange, x => x.VisualDryMatterRange,        isEditable: true, numberOfDecimals: null, onGridCellUserEdited: OnLoadingSheetDryMatterRangeEdited).NumberOfDecimals = DryMatterSystemNutrientDisplayFormatter.WeightBaseNumberOfDecimals;
+		ctx.AddFieldNumeric(BestmixToken.Field_DryMatterStep,  x => x.VisualDryMatterStep,          isEditable: true, numberOfDecimals: null, onGridCellUserEdited: OnLoadingSheetDryMatterStepEdited).NumberOfDecimals  = DryMatterSystemNutrientDisplayFormatter.WeightBaseNumberOfDecimals;
+		ctx.AddFieldCheckBox(BestmixToken.Field_Print,         x => x.Print,                        onGridCellUserEdited: OnLoadingSheetPrintEdited);
+		ctx.AddFieldNumericInt(    NorrorelTranslateToken.Field_Sequence,                 x => x.DisplaySequence, isEditable: true, onGridCellUserEdited: OnSequenceEdited).WithCustomSortHandler(new BestmixCustomSortBySequenceHandler());
 		
 		ctx.DynamicItems = () => Entity!.LoadingSheetComposition;
 		ctx.UserSettings = CompositionGridUserSetting;
@@ -498,13 +498,13 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 			ctx.AddFieldNumeric(BestmixToken.Field_FeedingRate, x => x.VisualFeedingRate, isEditable: false, numberOfDecimals: _controller.CompositionDecimals);
 		}
 		
-	    ctx.AddFieldNumeric(BestmixToken.Field_LoadingWeight, x => x.VisualWeightCalculated, onEditedCallback: OnWeightEdited, decimalPlaces: _controller.CompositionDecimals);
+	    ctx.AddFieldNumeric(BestmixToken.Field_LoadingWeight, x => x.VisualWeightCalculated, isEditable: true, onGridCellUserEdited: OnWeightEdited, numberOfDecimals: _controller.CompositionDecimals);
     }
 	
     private void IncludeTotalWeightColumns(NorrorelGridContext<LoadingSheetCompositionRow> ctx)
     {
 	    ctx.AddFieldNumeric(BestmixToken.Field_WeightAbsolute, x => x.VisualWeightAbsolute, isEditable: false, numberOfDecimals: _controller.CompositionDecimals);
-	    ctx.AddFieldNumeric(BestmixToken.Field_Weight,         x => x.VisualWeightCalculated, onEditedCallback: OnWeightEdited, decimalPlaces: _controller.CompositionDecimals);
+	    ctx.AddFieldNumeric(BestmixToken.Field_Weight,         x => x.VisualWeightCalculated, isEditable: true, onGridCellUserEdited: OnWeightEdited, numberOfDecimals: _controller.CompositionDecimals);
     }
 	
     private async Task OnSequenceEdited(RowCellValue arg)
@@ -568,7 +568,7 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 	    LoadingSheetCompositionRow row = (LoadingSheetCompositionRow)arg.CurrentRow!;
 	    // Edits are sent by domain key and property name together with the text typed, so the
 	    // function parses the factor expression itself.
-	    await ExecuteSharedFunction(SharedFunction.FormulaSetLoadingSheetCompositionFormulaRoundingFactor, Entity!, new CustomFunctionArgument(new SetFormulaLoadingSheetRoundingFactorDecimals(row.DomainKey, nameof(LoadingSheetCompositionRow.VisualFormulaRoundingFactor), row.VisualFormulaRoundingFactor, UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)?.FromJson<int>() ?? _controller.CompositionDecimals)));
+	    await ExecuteSharedFunction(SharedFunction.FormulaSetLoadingSheetCompositionFormulaRoundingFactor, Entity!, new SetFormulaLoadingSheetRoundingFactorDecimals(row.DomainKey, nameof(LoadingSheetCompositionRow.VisualFormulaRoundingFactor), row.VisualFormulaRoundingFactor, UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)?.FromJson<int>() ?? _controller.CompositionDecimals));
     }
 	
     private async Task OnLoadingSheetPrintEdited(RowCellValue arg)
@@ -595,7 +595,7 @@ public abstract class FormulaLoadingSheetViewModel<TFormula> : FormulaEditViewMo
 		FormulaSetFloaterArg funArg = new(Entity!.GetTypedId(), isFloater ? typedId : null, isConc);
 		
 		// The result JSON is assumed present; a function result without it throws here.
-		ExecutedFormulaFunctionResult execRes = (await ExecuteSharedFunction(SharedFunction.FormulaSetFloater, Entity!, new CustomFunctionArgument(funArg))).Result!.Json!.FromJson<ExecutedFormulaFunctionResult>()!;
+		ExecutedFormulaFunctionResult execRes = (await ExecuteSharedFunction(SharedFunction.FormulaSetFloater, Entity!, funArg)).Result!.Json!.FromJson<ExecutedFormulaFunctionResult>()!;
 		
 		await _controller.OnAfterExecutedFormulaFunction(execRes);
 		// The floater flags are rebuilt from the formula's stored floater type, id and concentrate

@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Each log entry goes on its own line, and the same text is both shown and copied.
             string message = string.Join("\n", FormulaPerformanceTimer.GetPerfLog());
             ClipboardProvider.SetData(message);
-            DialogProvider.ShowMessageBox(null, message.AsToken(), "Entity loading log - also copied to clipboard".AsToken(), addClipboardButton:true);
+            DialogProvider.ShowMessageBox(null, message.AsToken(), "Entity loading log - also copied to clipboard".AsToken());
             return Task.CompletedTask;
         }
 

@@ -1,5 +1,6 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -113,14 +114,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             // Removes every selected row, although the command is enabled by a
                             // single SelectedItem; Delete triggers the same path.
                             await RemoveServings(ctx.SelectedItems);
-                        }, () => ctx.SelectedItem != null, Key.Delete, requiresClick: true), () => ServingsActionsEnabled, noHintInTooltip: false),
+                        }, () => ctx.SelectedItem != null, Key.Delete), () => ServingsActionsEnabled, noHintInTooltip: false),
                     new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(NorrorelDomainType.GetByType<Serving>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), NorrorelImage.Edit,
                         CommandBuilder.CreateAsync(async () =>
                         {
                             // Edit reuses the double-click handler and is enabled only for exactly
                             // one selected row.
                             await RowDoubleClicked(ctx.SelectedItem);
-                        }, () => ctx.SelectedItem != null && ctx.SelectedItems.Count < 2, requiresClick: true), () => ServingsActionsEnabled, noHintInTooltip: false)
+                        }, () => ctx.SelectedItem != null && ctx.SelectedItems.Count < 2), () => ServingsActionsEnabled, noHintInTooltip: false)
                     {
                         AutomationTokenParams = new() { NorrorelDomainType.GetByType<Serving>().TranslateToken }
                     }

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             _ingredient = await ApiClient.Get<Ingredient>(_includedIngredientId);
             if (_ingredient != null)
             {
-                await OpenEntity(_includedIngredientId);
+                await OpenEntity(_includedIngredientId, null);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             if (HasValidationErrors)
             {
-                ShowSaveFailedMessage();
+                ShowSaveFailedMessage(Entity);
                 return false;
             }
 

@@ -277,4 +277,10 @@ public class ListOfIngredientsPreviewViewModel : ViewModelBase
             PreviewText = previewText;
         }
     }
+
+    // Stores the value through the base Set under the name of the property the lambda reads.
+    private bool Set<T>(System.Linq.Expressions.Expression<System.Func<T>> property, ref T field, T value)
+    {
+        return Set(ref field, value, ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+    }
 }

@@ -815,7 +815,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 UserSettings = userSetting,
                 CustomSortHandler = new BestmixFixedItemsSortHandler(),
             };
-            ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
+            ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator<PriceComparisonCompositionRow>(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
             ctx.AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription);
@@ -896,7 +896,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                     x => x.PriceComparisonValues[tempCounter].Price,
                                     false,
                                     _priceValuesDecimals)
-                    .WithDecorator(x =>
+                    .WithDecorator<PriceComparisonCompositionRow>(x =>
                     {
                         if (x.CurrentRow.IsProduct && x.CurrentRow.IsPriceOverlay)
                         {

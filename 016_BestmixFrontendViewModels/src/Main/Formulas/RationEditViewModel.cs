@@ -1045,7 +1045,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var replacedEntity = Entity.Clone();
             replacedEntity.OwnMaterialValuesDictionary = ownMaterialsDict;
 
-            await helper.ShowReportWizard(replacedEntity, new NorrorelFilter<ListReportDefinition>(x => x.Id, defaultReportDefinitionIds, true), selectedIdsInOverview: selectedIds);
+            await helper.ShowReportWizard(replacedEntity, new NorrorelFilter<ListReportDefinition>(x => x.Id, defaultReportDefinitionIds, true), selectedEntityItems: selectedIds);
         }
 
         private async Task ShowPostProcessingWizard(Func<Recipe, Task<bool>> executePostProcessRecipe)
@@ -1517,11 +1517,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 if (SaveEntireRationAsIngredient)
                 {
-                    wizardPages.Add(new SaveAsIngredientPricesFinisherViewModel(sharedState, isNew, Entity.VisualTotalPriceOnProduct, defaultSiteForPrices, defaultCustomerForPrices, Entity, Entity.IngredientPricelist, savePricesSiteSpecific, Entity.SiteId, isCustomerSpecific, saveAsIngredientAnalysisPage.SaveAnalysis, saveEntireRationAsIngredient: SaveEntireRationAsIngredient));
+                    wizardPages.Add(new SaveAsIngredientPricesFinisherViewModel(sharedState, isNew, Entity.VisualTotalPriceOnProduct, defaultSiteForPrices, defaultCustomerForPrices, Entity, Entity.IngredientPricelist, savePricesSiteSpecific, Entity.SiteId, isCustomerSpecific, saveAsIngredientAnalysisPage.SaveAnalysis, saveEntireRation: SaveEntireRationAsIngredient));
                 }
                 else
                 {
-                    wizardPages.Add(new SaveAsIngredientPricesFinisherViewModel(sharedState, isNew, Entity.VisualConcentratePriceOnProduct, defaultSiteForPrices, defaultCustomerForPrices, Entity, Entity.ConcentrateIngredientPricelist, savePricesSiteSpecific, Entity.SiteId, isCustomerSpecific, saveAsIngredientAnalysisPage.SaveAnalysis, saveEntireRationAsIngredient: SaveEntireRationAsIngredient));
+                    wizardPages.Add(new SaveAsIngredientPricesFinisherViewModel(sharedState, isNew, Entity.VisualConcentratePriceOnProduct, defaultSiteForPrices, defaultCustomerForPrices, Entity, Entity.ConcentrateIngredientPricelist, savePricesSiteSpecific, Entity.SiteId, isCustomerSpecific, saveAsIngredientAnalysisPage.SaveAnalysis, saveEntireRation: SaveEntireRationAsIngredient));
                 }
             }
 
@@ -1546,7 +1546,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             ingredientViewModel = new IngredientEditViewModel { TabManager = TabManager };
             await TabManager.OpenTab(ingredientViewModel, NorrorelDomainType.GetByType<Bestmix.Domain.DomainObjects.Ingredient>(), ingredientId);
-            await ingredientViewModel.OpenEntity(ingredientId);
+            await ingredientViewModel.OpenEntity(ingredientId, null);
         }
 
         private NorrorelFilter<ListCustomer> CreateCustomerFilterForSaveAsNewIngredient(int rationCustomerId)

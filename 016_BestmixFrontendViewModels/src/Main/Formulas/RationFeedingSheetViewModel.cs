@@ -484,11 +484,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 				x => x.VisualMinimum,
 				x => x.VisualMaximum
 			};
-			ctx.AddFieldCheckBox(BestmixToken.Field_Balance, x => x.Balance, visibleInCustomFilter: true, showStepperButtons: false, editValueHandler: SetBalanceValue);
+			ctx.AddFieldCheckBox(BestmixToken.Field_Balance, x => x.Balance, onGridCellUserEdited: SetBalanceValue);
 			// The robot feeding column exists only for rations with absolute composition.
 			if (Entity!.HasAbsoluteComposition)
 			{
-				ctx.AddFieldCheckBox(BestmixToken.Field_RobotFeeding, x => x.RobotFeeding, visibleInCustomFilter: true, showStepperButtons: false, editValueHandler: SetRobotFeedingValue).WithDynamicIsReadonly<FeedingSheetRow>(x => x.RobotFeedingIsReadOnly);
+				ctx.AddFieldCheckBox(BestmixToken.Field_RobotFeeding, x => x.RobotFeeding, onGridCellUserEdited: SetRobotFeedingValue).WithDynamicIsReadonly<FeedingSheetRow>(x => x.RobotFeedingIsReadOnly);
 			}
 			ctx.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code, x => x.Image);
 			ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.MaterialDescription);
@@ -505,7 +505,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
 			if (Entity.FormulateAsConcentrate)
 			{
-				ctx.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate, visibleInCustomFilter: false, showStepperButtons: false);
+				ctx.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate);
 			}
 
 			ctx.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.VisualMinimum, true, _controller.CompositionDecimals, arg => SetFormulaMaterialValue(nameof(MaterialConstraint.Minimum), arg))

@@ -314,7 +314,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var selectedIds = GetSelectedIds(isItemReport);
 
             var reportWizardHelper = new ReportWizardHelper<Ration, ListRation>(this, isItemReport, this);
-            await reportWizardHelper.ShowReportWizard(selectedIds: selectedIds);
+            await reportWizardHelper.ShowReportWizard(selectedEntityItems: selectedIds);
             
             // Not reached if the wizard throws, which would leave the item report command
             // disabled.

@@ -913,7 +913,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			// marked dirty only if something differs from what was loaded or last saved.
 			if (CheckForChanges())
 			{
-				_recipe.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Declaration);
+				_recipe.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 			}
 			// Re-baseline both snapshots after saving. From now on, pending-change checks measure
 			// against the saved state.

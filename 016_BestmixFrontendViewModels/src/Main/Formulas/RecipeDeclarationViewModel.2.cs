@@ -39,7 +39,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             await UpdateDeclarationRows();
 
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaBlobChanged);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
         }
 
         private async Task OnDeclareAsEdited(string declareAs)
@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             await UpdateDeclarationRows();
 
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaBlobChanged);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
         }
 
         private async Task UpdateDeclarationRows()
@@ -109,7 +109,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             settings.UseForOptimization = useOptimization;
             IsUseForOptimizationChecked = settings.UseForOptimization;
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaBlobChanged);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
             return Task.CompletedTask;
         }
@@ -430,7 +430,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             listOfIngredientDetailRow.HasSetPrintValue = true;
 
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaBlobChanged);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
             return Task.CompletedTask;
         }

@@ -31,7 +31,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 			return Task.CompletedTask;
 
 		labelingListOfIngredientDetailRow.TargetValue = (double?)arg.CellValue;
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
 		return Task.CompletedTask;
 	}
@@ -44,7 +44,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 			row.PrintValue = labelingListOfIngredientDetailRow.PrintValue = printValue;
 		}
 
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 	}
 
 	protected override void OnCategorySplitHeaderChanged(bool splitCategory)
@@ -82,7 +82,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 		ResetVisualValues();
 		AddDefaultPriorities(shouldRemove, listOfIngredientsDetailRow);
 
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 		return Task.CompletedTask;
 	}
 
@@ -103,7 +103,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 		}
 
 		ResetVisualValues();
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 	}
 
 	private void ResetVisualValues()
@@ -190,7 +190,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 					}
 				}
 
-				Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+				Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
 				CheckPriorityViolations();
 			}
@@ -255,7 +255,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 			_maxPriorityId = (hasExistingPriorityColumns ? _maxPriorityId - 1 : 0);
 		}
 
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
 		CheckPriorityViolations();
 	}
@@ -298,7 +298,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 		// Changing a min/max constraint puts the optimization status back to Loaded, as well as
 		// marking the formula dirty.
 		Entity.OptimizationStatusName = BestmixFormulaOptimizationStatus.Loaded.Name;
-		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.DeclarationViewModel);
+		Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 		return Task.CompletedTask;
 	}
 	private void RestoreSettings(string fieldName, bool shouldRestoreForColumn)

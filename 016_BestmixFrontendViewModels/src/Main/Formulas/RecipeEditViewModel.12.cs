@@ -59,7 +59,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         // Each overlay kind needs its own update permission, checked against the recipe's site or
         // customer as the foreign key.
         bool siteTempPermissionSiteSpecific = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteStartSiteSpecific,
-            BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), siteStartSiteSpecific.Id.ToString(), EntityPermission.Update);
+            BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.IngredientSiteOverlay.SiteId), siteStartSiteSpecific.Id.ToString(), EntityPermission.Update);
 
         // Without a customer the customer checks short-circuit to false, so no customer overlay is
         // offered.
@@ -68,7 +68,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
                                                          BestmixDomainType.IngredientCustomerOverlay, nameof(Ingredient.CustomerId), customerStartSiteSpecific.Id.ToString(), EntityPermission.Update);
 
         bool sitePriceTempPermissionSiteSpecific = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteStartSiteSpecific,
-            BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), siteStartSiteSpecific.Id.ToString(), EntityPermission.Update);
+            BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.IngredientPricelistSiteOverlay.SiteId), siteStartSiteSpecific.Id.ToString(), EntityPermission.Update);
 
         bool customerPricelistTempPermissionSiteSpecific = customerStartSiteSpecific != null &&
                                                               Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(customerStartSiteSpecific,
@@ -127,7 +127,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
         if (wizardResult)
         {
-            if (Permissions.HasDataPermission(Entity))
+            if (Permissions.HasDataPermission(Entity, EntityPermission.Update))
             {
                 // The link is set only if none exists yet, so an existing link is never replaced.
                 Entity.SaveAsIngredientId ??= ingredient.Ingredient.Id;

@@ -330,7 +330,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // data count as changed after loading.
                 if (LinkedActiveProduct != null)
                     LinkedActiveProduct.ChangeManagement.FormulaChanges.MakeDirty(
-                        SingleFormulaChanges.CalculationMetadataChanged);
+                        SingleFormulaChanges.General);
 
                 // Version ids are stored only when version control is shown, so the switch state
                 // holds nothing otherwise.

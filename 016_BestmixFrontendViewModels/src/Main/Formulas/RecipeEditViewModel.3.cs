@@ -117,7 +117,7 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
         {
             // HasWorkflowAttached implies WorkflowId has a value; the cached workflow is reused
             // across screens.
-            Workflow l = await SharedBusinessServices!.DomainObjectCache.Cache<Workflow>(Entity!.WorkflowId!.Value, true);
+            Domain.DomainObjects.Workflow l = await SharedBusinessServices!.DomainObjectCache.Cache<Domain.DomainObjects.Workflow>(Entity!.WorkflowId!.Value, true);
             WorkflowHelper = new WorkflowViewModelHelper(this, l);
         }
 
@@ -226,8 +226,8 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
         base.OnMaterialCompositionChanged(sender, args);
         FormulaChanged();
         // Marked dirty so global allergens and claims are saved or refreshed with the formula.
-        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.GlobalAllergens);
-        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.GlobalClaims);
+        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
+        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claims);
     }
 
     protected override async Task OnAfterOptimized(bool success, OptimizationType optimizationType)
@@ -250,15 +250,15 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
 
         FormulaChanged();
         (FormulaClaimsViewModel as IFormulaClaimsViewModel)?.RefreshClaims();
-        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.GlobalAllergens);
-        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.GlobalClaims);
+        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Allergens);
+        Entity!.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Claims);
     }
 
     protected override IEnumerable<Formula> GetRelatedFormulasForEvaluationEquation()
     {
         // The linked product is only re-evaluated when the user may use products and read it, it
         // is not taken from a reference, and its evaluation equation is dirty.
-        if (Entity!.CanUseProduct(SharedBusinessServices!.Context.Permissions) && LinkedActiveProduct != null && !ActiveProductIsFromReference && LinkedActiveProduct.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.EvaluationEquation) && Permissions.HasDataPermission(LinkedActiveProduct, EntityPermission.Read))
+        if (Entity!.CanUseProduct(SharedBusinessServices!.Context.Permissions) && LinkedActiveProduct != null && !ActiveProductIsFromReference && LinkedActiveProduct.ChangeManagement.FormulaChanges.IsDirty(SingleFormulaChanges.AnalysisValues) && Permissions.HasDataPermission(LinkedActiveProduct, EntityPermission.Read))
         {
             // The product takes the recipe's evaluation equation before it is evaluated alongside
             // it.
@@ -276,7 +276,7 @@ public partial class RecipeEditViewModel:FormulaEditViewModel<Recipe>,ICanSaveAs
         if (formula==LinkedActiveProduct&&response.Success)
         {
             UpdateProductAnalysis(Entity!);
-            LinkedActiveProduct.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.EvaluationEquation);
+            LinkedActiveProduct.ChangeManagement.FormulaChanges.ClearDirty(SingleFormulaChanges.AnalysisValues);
         }
     }
 

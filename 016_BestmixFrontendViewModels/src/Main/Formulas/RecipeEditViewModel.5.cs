@@ -121,9 +121,9 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         // Each overlay target below is null when the user lacks update permission for it. The
         // analysis, price and declaration pages then get no site or customer to write that overlay
         // to. The customer checks are false when the recipe has no customer.
-        var hasIngredientSiteOverlayPermission = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteOfRecipe, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), siteOfRecipe.Id.ToString(), EntityPermission.Update, true);
+        var hasIngredientSiteOverlayPermission = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteOfRecipe, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.IngredientSiteOverlay.SiteId), siteOfRecipe.Id.ToString(), EntityPermission.Update, true);
         var hasIngredientCustomerOverlayPermission = customer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(customer, BestmixDomainType.IngredientCustomerOverlay, nameof(Ingredient.CustomerId), customer.Id.ToString(), EntityPermission.Update, true);
-        var hasIngredientPriceListSiteOverlayPermission = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteOfRecipe, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), siteOfRecipe.Id.ToString(), EntityPermission.Update, true);
+        var hasIngredientPriceListSiteOverlayPermission = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(siteOfRecipe, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.IngredientPricelistSiteOverlay.SiteId), siteOfRecipe.Id.ToString(), EntityPermission.Update, true);
         var hasIngredientPriceListCustomerOverlayPermission = customer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(customer, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(Ingredient.CustomerId), customer.Id.ToString(), EntityPermission.Update, true);
 
         var ingredientSiteOverlaySite = hasIngredientSiteOverlayPermission ? siteOfRecipe : null;
@@ -196,7 +196,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             // The tab is opened before the entity is loaded into the view model.
             var vm = new IngredientEditViewModel { TabManager = TabManager };
             await TabManager.OpenTab(vm, ingredient.GetMappedDomainType(), ingredient.Id);
-            await vm.OpenEntity(ingredient.Id);
+            await vm.OpenEntity(ingredient.Id, null);
         }
     }
 

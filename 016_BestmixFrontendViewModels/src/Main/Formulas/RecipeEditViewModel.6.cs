@@ -118,7 +118,7 @@ public partial class RecipeEditViewModel :
                     ApplySwingConstraintsOverride,
                     null,
                     null,
-                    OptimizationType.Evaluation));
+                    OptimizationType.EvaluationConstraints));
 
                 // The views are refreshed only after the optimization actually ran, not on the
                 // paths that skip it.

@@ -299,12 +299,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 					await FormulaCompositionViewModel.BuildComposition(false);
 					NotifyCompositionRowMaterialConstraints();
 				}
-				FormulaAnalysisGridViewModel? formulaAnalysisControl = FormulaAnalysisControl;
+				FormulaAnalysisControlViewModel<Recipe>? formulaAnalysisControl = FormulaAnalysisControl;
 				if (formulaAnalysisControl != null)
 				{
 					formulaAnalysisControl.RebindAnalysis();
 				}
-				FormulaAnalysisGridViewModel? formulaAnalysisControl2 = FormulaAnalysisControl;
+				FormulaAnalysisControlViewModel<Recipe>? formulaAnalysisControl2 = FormulaAnalysisControl;
 				if (formulaAnalysisControl2 != null)
 				{
 					formulaAnalysisControl2.SetViewAndFilterAnalysis();
@@ -361,7 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 						bool makeDefault = selectedStatus.Value != null && (bool)selectedStatus.Value;
 						FormulaGeneralViewModel.SetDefaultVersion(makeDefault);
 					}
-					((Formula)base.Entity).ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.FormulaStatus);
+					((Formula)base.Entity).ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
 					return Task.FromResult(true);
 				}
 			};

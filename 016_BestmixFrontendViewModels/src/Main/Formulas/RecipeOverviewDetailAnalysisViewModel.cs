@@ -468,12 +468,12 @@ public class RecipeOverviewDetailAnalysisViewModel : ViewModelBase, IHasNutrient
         gridContext.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.NutrientValueType.DisplayValue);
         
-        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.Value!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Target, x => x.Target!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.Minimum!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.Maximum!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
-        gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit!, fieldNumberOfDecimalsDynamicExpression: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.Value!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Target, x => x.Target!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Minimum, x => x.Minimum!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Maximum, x => x.Maximum!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit!, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
         
         gridContext.DragDropMode = NorrorelGridDragDropMode.None;
         

@@ -537,8 +537,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // report. With it, no filter is applied.
             var queryBlockedRecipe = new NorrorelFilter<ListRecipe>(x => x.BlockedRecipe, NorrorelFilterOperator.Equals, false);
             await helper.ShowReportWizard(
-                selectedIds: selectedIds,
-                filter: ignoreBlockedRecipe ? null : queryBlockedRecipe,
+                selectedEntityItems: selectedIds,
+                reportEntityFilter: ignoreBlockedRecipe ? null : queryBlockedRecipe,
                 executeCustomValidation: ReportWizardHelper<Recipe, ListRecipe>.ExecuteCustomValidationForStatus
             );
             HasReportWizardOpen = false;

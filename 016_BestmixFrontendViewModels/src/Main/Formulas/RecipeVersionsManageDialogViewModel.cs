@@ -173,7 +173,7 @@ public sealed class RecipeVersionsManageDialogViewModel : DialogViewModelBase, I
         // status.
         if (!StatusSettingsHelper.CanCreateNewVersion((IHasStatus)originalVersion))
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MissingStatusSetting_CannotCopyToNewVersion, BestmixToken.UILabel_CopyToNewVersion, MsgBoxImage.Warning);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MissingStatusSetting_CannotCopyToNewVersion, BestmixToken.UILabel_CopyToNewVersion, MsgBoxButton.Ok, MsgBoxImage.Warning);
             return;
         }
         
@@ -239,7 +239,7 @@ public sealed class RecipeVersionsManageDialogViewModel : DialogViewModelBase, I
         
         if (!StatusSettingsHelper.CanSaveDefaultVersion((IHasStatus)GridContext.SelectedItem))
         {
-            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MissingStatusSetting_CannotSetDefaultVersion, NorrorelTranslateToken.Button_ManageVersions, MsgBoxImage.Warning);
+            DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_MissingStatusSetting_CannotSetDefaultVersion, NorrorelTranslateToken.Button_ManageVersions, MsgBoxButton.Ok, MsgBoxImage.Warning);
             return;
         }
 

@@ -582,7 +582,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     , () => HasAccessRead, 63, false
                 )
                 {
-                    Type = NorrorelMenuButton.ButtonType.ToggleDownMenu
+                    Type = NorrorelMenuButton.ButtonType.Dropdown
                 }
                 .WithDynamicIsVisible(() => ShowSitePricesButton);
 
@@ -623,7 +623,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 , () => HasAccessRead, 65, false
             )
                 {
-                    Type = NorrorelMenuButton.ButtonType.ToggleDownMenu
+                    Type = NorrorelMenuButton.ButtonType.Dropdown
                 }
                 .WithDynamicIsVisible(() => ShowCustomerPricesButton);
 
@@ -1317,12 +1317,12 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     if (response.Result.Bool.Value)
                         DialogProvider.ShowHideableDialog(this, BestmixDomainType.IngredientPricelist.TranslateToken, BestmixToken.MsgBox_SavePriceAsNutrient_Succes, BestmixToken.Button_SavePriceAsNutrient);
                     else
-                        DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SavePriceAsNutrient_CannotSaveSomeIngredients, BestmixToken.Button_SavePriceAsNutrient, MsgBoxImage.Error);
+                        DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SavePriceAsNutrient_CannotSaveSomeIngredients, BestmixToken.Button_SavePriceAsNutrient, MsgBoxButton.Ok, MsgBoxImage.Error);
                 }
                 else
                 {
                     DialogProvider.ShowMessageBox(this, (NorrorelTranslateToken)response.ReasonFailure,
-                        BestmixToken.Button_SavePriceAsNutrient, MsgBoxImage.Warning);
+                        BestmixToken.Button_SavePriceAsNutrient, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 }
             }
             finally
@@ -1363,7 +1363,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                         .Name).ToList();
 
             folders = this.Permissions.FilterForGivenDomainTypeSecurityProperty(folders,
-                BestmixDomainType.IngredientPricelist, nameof(IDomainObject.FolderId), EntityPermission.Create,
+                BestmixDomainType.IngredientPricelist, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId), EntityPermission.Create,
                 specificVersionsToCheck: new HashSet<string>
                 {
                     Entity.PermissionVersionName ?? this.PermissionVersionName
@@ -1379,7 +1379,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 await Norrorel.Framework.NorrorelEnums.NorrorelApplication.CurrentApplication.ApiClient.ExecuteFunction(
                     NorrorelApiFunction.SetForeignKey, Entity,
                     new FunctionArgument()
-                        .WithString(nameof(IDomainObject.FolderId))
+                        .WithString(nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId))
                         .WithInt(null));
             }
         }

@@ -522,8 +522,8 @@ public class ManageMultipleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveA
                                 // entries are reset.
                                 if (rowValue.SiteId != -1)
                                 {
-                                    rowValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
-                                    rowValue.ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
+                                    rowValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
+                                    rowValue.ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
                                 }
                             }
 
@@ -840,7 +840,7 @@ public class ManageMultipleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveA
 
                 var priceField = context.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals)
                                         .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
-                                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
+                                        .WithDecorator<SitePriceOverlayIngredientRow>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                                                        x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId
                                                       )
                                         .WithIsSortable(false)

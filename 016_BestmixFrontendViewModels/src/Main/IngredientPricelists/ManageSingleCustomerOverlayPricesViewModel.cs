@@ -404,7 +404,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
                     var customerColumn = grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysByCustomerId[customerId].VisualValue, isEditable, _priceValuesDecimals)
                         .WithDynamicIsReadonly<CustomerPriceOverlayIngredientRow>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]), x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId) // Color
+                        .WithDecorator<CustomerPriceOverlayIngredientRow>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]), x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId) // Color
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(dynamicSettingKey, BestmixToken.Field_Price);
 
@@ -785,7 +785,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                             // well.
                             if (priceValue.CustomerId == SelectedCustomer.Id)
                             {
-                                priceValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
+                                priceValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
                             }
                         }
                         _overlayPricesHelper.ApplyOverlayInheritance(row.OverlaysByCustomerId);

@@ -423,7 +423,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
                 var isAnyRowNotReadonly = Rows.FirstOrDefault(x => !x.OverlaysBySiteId[siteIdEscaped].IsReadonly) != null;
                 var field = dataGridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[siteIdEscaped].VisualValue, isAnyRowNotReadonly, _priceValuesDecimals)
                     .WithDynamicIsReadonly<SitePriceOverlayIngredientRow>(x => x.OverlaysBySiteId[siteIdEscaped].IsReadonly)
-                    .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[siteIdEscaped]), x => x.OverlaysBySiteId[siteIdEscaped].InheritedFromSiteId)
+                    .WithDecorator<SitePriceOverlayIngredientRow>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[siteIdEscaped]), x => x.OverlaysBySiteId[siteIdEscaped].InheritedFromSiteId)
                     .WithIsSortable(false)
                     .WithHasDynamicUserSetting(persistUserSettingsId, BestmixToken.Field_Price);
 

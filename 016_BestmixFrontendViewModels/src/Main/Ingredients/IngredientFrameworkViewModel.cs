@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;

@@ -115,7 +115,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             if (HasAccessBatchProcessing)
             {
-                buttonGroupsCollection.AddToSpecificGroup(NorrorelMenuItemGroup.BatchProcessing,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.OverviewButtonGroupPriority.Processing,
                     new NorrorelMenuButton(
                         BestmixToken.Ribbon_Page_BatchProcessing,
                         BestmixImage.BatchProcessing,
@@ -126,7 +126,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             
             if (HasFunctionItemReport)
             {
-                buttonGroupsCollection.AddToSpecificGroup(NorrorelMenuItemGroup.Reports,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.OverviewButtonGroupPriority.Reports,
                     new NorrorelMenuButton(
                         BestmixToken.UILabel_ItemReport,
                         BestmixImage.Report,
@@ -140,7 +140,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             
             if (HasFunctionListReport)
             {
-                buttonGroupsCollection.AddToSpecificGroup(NorrorelMenuItemGroup.Reports,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.OverviewButtonGroupPriority.Reports,
                     new NorrorelMenuButton(
                         BestmixToken.UILabel_ListReports,
                         BestmixImage.ListReport,

@@ -361,7 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 				{
 					ProductVersionSelectionForm.NoValidationRequired = true;
 					productField.IsRequired = false;
-					productField.SetFailureReason();
+					productField.SetFailureReason((string)null);
 					ProductVersionSelectionForm.CalculateValidity(true);
 				}
 			}
@@ -412,7 +412,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 				if (SelectedProductMaster != null)
 				{
 					productField.IsRequired = false;
-					productField.SetFailureReason();
+					productField.SetFailureReason((string)null);
 					ProductMasterSelectionForm.CalculateValidity(true);
 				}
 			}
@@ -424,7 +424,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 				{
 					ProductVersionSelectionForm.NoValidationRequired = true;
 					productField.IsRequired = false;
-					productField.SetFailureReason();
+					productField.SetFailureReason((string)null);
 					ProductVersionSelectionForm.CalculateValidity(true);
 				}
 			}
@@ -444,7 +444,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 				if (SelectedSite != null)
 				{
 					siteField.IsRequired = false;
-					siteField.SetFailureReason();
+					siteField.SetFailureReason((string)null);
 					SiteSelectionForm.CalculateValidity(true);
 				}
 			}

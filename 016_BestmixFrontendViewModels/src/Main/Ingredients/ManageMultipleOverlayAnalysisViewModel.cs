@@ -557,22 +557,22 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
         var buttonSave = ButtonBuilder.CreateSaveButton(this, () => true, 20);
         var buttonClose = ButtonBuilder.CreateCloseButton(this, () => true, 50);
 
-        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuGroup.ButtonSaveClose, buttonSaveAndClose);
-        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuGroup.ButtonSaveClose, buttonSave);
-        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuGroup.ButtonSaveClose, buttonClose);
+        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.BaseCollection, buttonSaveAndClose);
+        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.BaseCollection, buttonSave);
+        buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.BaseCollection, buttonClose);
 
         if (HasFunctionResetOverlays)
         {
             var buttonResetOverlays = new NorrorelMenuButton(BestmixToken.UILabel_ResetOverlays, BestmixImage.ResetOverlay, CommandBuilder.Create(ResetOverlays, () => true), () => true, 60)
                 .WithIsVisible(HasFunctionResetOverlays);
-            buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuGroup.ButtonSaveClose, buttonResetOverlays);
+            buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.BaseCollection, buttonResetOverlays);
         }
         
         if (HasFunctionCalculate)
         {
             var buttonEquationCalculate = new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation, CommandBuilder.CreateAsync(() => ExecuteEquation(false), () => CanExecuteFunction), () => true, 170)
                 .WithIsVisible(HasFunctionCalculate);
-            buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuGroup.ButtonProcessing, buttonEquationCalculate);
+            buttonGroupContext.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation, buttonEquationCalculate);
         }
 
         Buttons.AddRange(buttonGroupContext.GetJoinedGroupCollections());
@@ -725,7 +725,7 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
         else
         {
             var nutrientSelectionTable = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id);
-            nutrientIds = nutrientSelectionTable.NutrientSelectionValues.GetNutrientSequenceForAnimalType();
+            nutrientIds = nutrientSelectionTable.NutrientSelectionValues.GetNutrientSequenceForAnimalType(null);
         }
 
         GridContextSequencer = new NorrorelSequencer<AnalysisOverlayRow, int>(x => x.NutrientId, nutrientIds);

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Bestmix.Domain.Dtos.MaterialPriceLists;

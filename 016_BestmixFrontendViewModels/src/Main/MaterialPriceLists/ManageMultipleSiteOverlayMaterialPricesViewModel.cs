@@ -406,7 +406,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator<SitePriceOverlayMaterialRow<ListIngredient>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListIngredient>(x, escapeSiteId, caption);
@@ -484,7 +484,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator<SitePriceOverlayMaterialRow<ListRecipe>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListRecipe>(x, escapeSiteId, caption);
@@ -540,7 +540,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 				gridContext.GridBands.Add(band);
 
 				// price
-				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
+				var fl = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, true, _priceValuesDecimals).WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly).WithDecorator<SitePriceOverlayMaterialRow<ListProduct>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]), x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
 					.WithIsSortable(false)
 					.WithHasDynamicUserSetting(escapeSiteIdStr, BestmixToken.Field_Price);
 				fl.OnColumnReplaceValues = (x) => ReplacePriceValue<ListProduct>(x, escapeSiteId, caption);

@@ -243,7 +243,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
                         isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
+                        .WithDecorator<CustomerPriceOverlayMaterialRow<ListIngredient>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(rowDisplayTokenValue, BestmixToken.Field_Price);
@@ -327,7 +327,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
                         isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
+                        .WithDecorator<CustomerPriceOverlayMaterialRow<ListRecipe>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(rowDisplayTokenValue, BestmixToken.Field_Price);
@@ -401,7 +401,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                         x => x.OverlaysByCustomerId[customerId].VisualValue,
                         isEditable: customerIdNotReadonly, numberOfDecimals: _priceValuesDecimals)
                         .WithDynamicIsReadonly<CustomerPriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysByCustomerId[customerId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
+                        .WithDecorator<CustomerPriceOverlayMaterialRow<ListProduct>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysByCustomerId[customerId]),
                             x => x.OverlaysByCustomerId[customerId].InheritedFromCustomerId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(rowDisplayTokenValue, BestmixToken.Field_Price);
@@ -635,7 +635,7 @@ public class ManageSingleCustomerOverlayMaterialPricesViewModel : ManageCustomer
                 {
                     // Calling ReplaceWith with no value clears the override, so after inheritance
                     // is reapplied the value falls back to an inherited price.
-                    value.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
+                    value.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
                 }
 
                 _overlayPricesHelper.ApplyOverlayInheritance(row.OverlaysByCustomerId);

@@ -232,7 +232,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
                         .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListIngredient>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
+                        .WithDecorator<SitePriceOverlayMaterialRow<ListIngredient>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(bandUserSettingName, BestmixToken.Field_Price);
@@ -345,7 +345,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
                         .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListRecipe>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
+                        .WithDecorator<SitePriceOverlayMaterialRow<ListRecipe>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(bandUserSettingName, BestmixToken.Field_Price);
@@ -413,7 +413,7 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
 
                     NorrorelGridField priceField = gridContext.AddFieldNumeric(BestmixToken.Field_Price, x => x.OverlaysBySiteId[escapeSiteId].VisualValue, hasItemWithoutPriceInheritance, _priceValuesDecimals)
                         .WithDynamicIsReadonly<SitePriceOverlayMaterialRow<ListProduct>>(x => x.OverlaysBySiteId[escapeSiteId].IsReadonly)
-                        .WithDecorator(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
+                        .WithDecorator<SitePriceOverlayMaterialRow<ListProduct>>(x => _overlayPricesHelper.ValueDecorating(x.CurrentRow.OverlaysBySiteId[escapeSiteId]),
                             x => x.OverlaysBySiteId[escapeSiteId].InheritedFromSiteId)
                         .WithIsSortable(false)
                         .WithHasDynamicUserSetting(bandUserSettingName, BestmixToken.Field_Price);
@@ -625,8 +625,8 @@ public class ManageSingleSiteOverlayMaterialPricesViewModel : ManageSiteOverlayM
             foreach (SitePriceOverlayValue overlayValue in allOverlayValuesForSite)
             {
                 // ReplaceWith with no value clears the overlay so the value is inherited again.
-                overlayValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
-                overlayValue.ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name);
+                overlayValue.ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
+                overlayValue.ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, null, null);
             }
 
             _overlayPricesHelper.ApplyOverlayInheritance(rowCurrentlyInEdit.OverlaysBySiteId);

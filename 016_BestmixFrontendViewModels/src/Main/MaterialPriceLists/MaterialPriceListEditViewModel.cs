@@ -362,7 +362,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
             // They are loaded again in OnAfterEntityOpened before VisualCurrency is resolved.
             _allCurrencies = (await ApiClient.GetListObjects<ListUnit>(new ApiFilter
             {
-                { BestmixProperty.DomainSubTypeName, BestmixUnitType.CurrencyUnit.Name },
+                { nameof(ListUnit.DomainSubTypeName), BestmixUnitType.CurrencyUnit.Name },
             })).ToList();
 
             // The child tab view models must exist before the tab visibility checks and before the
@@ -427,7 +427,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
             // reinitialize before setting VisualCurrency since .First() needs available currencies
             _allCurrencies = await ApiClient.GetListObjects<ListUnit>(new ApiFilter
             {
-                { BestmixProperty.DomainSubTypeName, BestmixUnitType.CurrencyUnit.Name },
+                { nameof(ListUnit.DomainSubTypeName), BestmixUnitType.CurrencyUnit.Name },
             });
 
             var entityUnitId = Entity.UnitId;
@@ -497,18 +497,19 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
             // no customer in its can-execute condition, so it stays off even when made visible
             // some other way.
             var norrorelButtonSitesPrices = new NorrorelMenuButton(
-                    caption: BestmixToken.ShortcutButton_SiteOverlayPrices,
+                    token: BestmixToken.ShortcutButton_SiteOverlayPrices,
                     image: BestmixImage.SitePrice,
                     command: null,
                     hasAccess: () => HasAccessRead,
-                    automationInfo: 63)
+                    priority: 63)
                 {
-                    Type = NorrorelMenuButton.ButtonType.DropDownButton,
+                    Type = NorrorelMenuButton.ButtonType.DropdownButton,
                 }
                 .WithDynamicIsVisible(() => ShowSitePricesButton);
             norrorelButtonSitesPrices.Add(
                 new NorrorelMenuButton(
-                    caption: BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Site.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
+                    token: BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Site.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
+                    image: null,
                     command: CommandBuilder.CreateAsync(
                         ShowOverlaysSingleSite, 
                         () => Entity?.CustomerId == DomainRowIds.IdNoCustomer),
@@ -517,13 +518,14 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                     AutomationTokenParams = [BestmixDomainType.Site.TranslateToken],
                 },
                 new NorrorelMenuButton(
-                    caption: BestmixToken.Button_OverlayMultipleSites,
+                    token: BestmixToken.Button_OverlayMultipleSites,
+                    image: null,
                     command: CommandBuilder.CreateAsync(
                         ShowOverlaysMultipleSites,
                         () => Entity?.CustomerId == DomainRowIds.IdNoCustomer),
                     hasAccess: () => HasAccessRead)
                 {
-                    Type = NorrorelMenuButton.ButtonType.Button,
+                    Type = NorrorelMenuButton.ButtonType.Normal,
                 }
             );
 
@@ -543,12 +545,13 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                     hasAccess: () => HasAccessRead,
                     65)
                 {
-                    Type = NorrorelMenuButton.ButtonType.DropDownButton,
+                    Type = NorrorelMenuButton.ButtonType.DropdownButton,
                 }
                 .WithDynamicIsVisible(() => ShowCustomerPricesButton);
             norrorelButtonCustomerPrices.Add(
                 new NorrorelMenuButton(
-                    caption: BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Customer.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
+                    token: BestmixToken.Button_OverlayPerEntity.WithParams(BestmixDomainType.Customer.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
+                    image: null,
                     command: CommandBuilder.CreateAsync(
                         ShowOverlaysSingleCustomer,
                         () => Entity?.CustomerId == DomainRowIds.IdNoCustomer && existingCustomers),
@@ -557,13 +560,14 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                     AutomationTokenParams = [BestmixDomainType.Customer.TranslateToken],
                 },
                 new NorrorelMenuButton(
-                    caption: BestmixToken.Button_OverlayMultipleCustomers,
+                    token: BestmixToken.Button_OverlayMultipleCustomers,
+                    image: null,
                     command: CommandBuilder.CreateAsync(
                         ShowOverlaysMultipleCustomers,
                         () => Entity?.CustomerId == DomainRowIds.IdNoCustomer),
                     hasAccess: () => HasAccessRead)
                 {
-                    Type = NorrorelMenuButton.ButtonType.Button,
+                    Type = NorrorelMenuButton.ButtonType.Normal,
                 }
             );
 
@@ -641,9 +645,9 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                 // can hold the saved price.
                 var nutrients = await ApiClient.GetListObjects<ListNutrient>(new ApiFilter
                 {
-                    { NorrorelProperty.HasReadPermission, true.ToString() },
-                    { BestmixProperty.UnitTypeName, BestmixUnitType.CurrencyUnit.Name },
-                    { BestmixProperty.DomainSubTypeName, BestmixNutrientType.QuantitativeNutrient.Name }
+                    { nameof(ISecurityItem.HasReadPermission), true.ToString() },
+                    { nameof(ListNutrient.UnitTypeName), BestmixUnitType.CurrencyUnit.Name },
+                    { nameof(ListNutrient.DomainSubTypeName), BestmixNutrientType.QuantitativeNutrient.Name }
                 });
 
                 formContext.AddFieldForeignKeyLookup(this, this, 
@@ -830,7 +834,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                 await Norrorel.Framework.NorrorelEnums.NorrorelApplication.CurrentApplication.ApiClient.ExecuteFunction(
                     apiFunction: NorrorelApiFunction.SetForeignKey,
                     domainObject: Entity,
-                    functionArgument: new FunctionArgument().WithString("FolderId").WithInt());
+                    functionArgument: new FunctionArgument().WithString("FolderId").WithInt((int?)null));
             }
         }
 

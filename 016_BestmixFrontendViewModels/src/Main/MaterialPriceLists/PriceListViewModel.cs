@@ -391,7 +391,7 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
   {
     _allCurrencies = (await ApiClient.GetListObjects<ListUnit>(new ApiFilter
     {
-      { UnitMasterFields.DomainSubTypeName , BestmixUnitType.CurrencyUnit.Name },
+      { nameof(ListUnit.DomainSubTypeName), BestmixUnitType.CurrencyUnit.Name },
     })).ToList();
 
     // Null-coalescing assignment keeps a list that OnAfterEntityOpen or ApplyFilterVersionView may
@@ -440,7 +440,7 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
 
     _allCurrencies = await ApiClient.GetListObjects<ListUnit>(new ApiFilter
     {
-      { UnitMasterFields.DomainSubTypeName , BestmixUnitType.CurrencyUnit.Name },
+      { nameof(ListUnit.DomainSubTypeName), BestmixUnitType.CurrencyUnit.Name },
     });
 
     PriceValues = dtoList;

@@ -291,7 +291,7 @@ public class RecipeMultiblendAlternativeSolutionsDialogViewModel : DialogViewMod
                 () => BestmixImage.SiteFilter,
                 null,
                 () => true, 80, BestmixToken.Button_SiteFilter.Name)
-            { Type = NorrorelMenuButton.ButtonType.DropDown };
+            { Type = NorrorelMenuButton.ButtonType.Dropdown };
             // The button exists whenever the permission is granted, but it is shown only for
             // multi-site results.
             siteButtons.WithDynamicIsVisible(() => IsMultiSiteType);
@@ -315,7 +315,7 @@ public class RecipeMultiblendAlternativeSolutionsDialogViewModel : DialogViewMod
                 () => BestmixImage.DimensionFilter,
                 null,
                 () => true, 82, BestmixToken.Button_DimensionFilter.Name)
-            { Type = NorrorelMenuButton.ButtonType.DropDown };
+            { Type = NorrorelMenuButton.ButtonType.Dropdown };
             // The button is shown only for multi-dimension results, even when the permission is
             // granted.
             dimensionButtons.WithDynamicIsVisible(() => IsMultiDimensionType);

@@ -107,7 +107,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 FormulaMultiblendFormulasViewModel.SelectedFormulaControl.FormulaDetailViewModel.Clear();
             }
 
-            await Optimize(OptimizationType.Root_1D);
+            await Optimize(OptimizationType.Root);
         }
 
         private async Task OnAfterSnapshotTaken()
@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // changes are back to none.
             if (e.Changes.HasFlag(FormulaChanges.SolutionAdded) || 
                 e.Changes.HasFlag(FormulaChanges.SolutionUpdated) ||
-                e.CurrentChanges == FormulaChanges.NoChanges)
+                e.CurrentChanges == FormulaChanges.None)
 
             {
                 ResetOptimizationStatus(e.RecipeId);
@@ -196,7 +196,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         internal void UpdateFormulaChanges(int? formulaId, bool addChanges, FormulaChanges formulaChanges)
         {
             // A missing formula id or an empty change set leaves the change tracking untouched.
-            if (!formulaId.HasValue || formulaChanges == FormulaChanges.NoChanges)
+            if (!formulaId.HasValue || formulaChanges == FormulaChanges.None)
             {
                 return;
             }
@@ -223,17 +223,17 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // Parametrics are refused when the existing solver model came from a root,
             // cost-constraint or evaluation optimization; only the active tab among formulas,
             // materials, consolidated materials and nutrients can run the wizard.
-            if (solverModelOptimizationType == OptimizationType.Root_1Dc)
+            if (solverModelOptimizationType == OptimizationType.Root)
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterRootOptimization, BestmixToken.MsgBox_OptimizationParametrics,
                     MsgBoxButton.OK, MsgBoxImage.Warning);  
             }
-            else if (solverModelOptimizationType == OptimizationType.RootWithCostConstraint_1DcP)
+            else if (solverModelOptimizationType == OptimizationType.CostConstraints)
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterCostConstraintOptimization, BestmixToken.MsgBox_OptimizationParametrics,
                     MsgBoxButton.OK, MsgBoxImage.Warning);  
             }
-            else if (solverModelOptimizationType == OptimizationType.Evaluation_1DcsE)
+            else if (solverModelOptimizationType == OptimizationType.EvaluationConstraints)
             {
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_OptimizationParametricsNotAllowedAfterEvaluationOptimization, BestmixToken.MsgBox_OptimizationParametrics,
                     MsgBoxButton.OK, MsgBoxImage.Warning);                
@@ -340,7 +340,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         { 
                             var solverOptions = SolverHelper.GetSolverOptions(Entity, _viewModelHelper.ProjectTemplate, _applicationSettings);
                             var arg = MultiblendSolverHelper.GetRecipeMultiblendOptimizeArg(_applicationSettings.SingleblendLinearSolverName, Entity.IsBatchProject,
-                                OptimizationType.Evaluation_1DcsE, solverOptions);
+                                OptimizationType.EvaluationConstraints, solverOptions);
                             await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendOptimize, arg);
                         }
                         finally

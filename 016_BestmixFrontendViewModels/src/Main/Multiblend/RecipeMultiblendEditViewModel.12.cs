@@ -88,12 +88,12 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         };
         
         var configurationSettingsPageViewModel = new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings);
-        var selectWithListViewModel = new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Object0, 
+        var selectWithListViewModel = new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Main, 
             EntityPermission.Read, true, selectableRecipes);
         // Restricts the price lists to the base lists and those specific to this project's
         // customer.
         var baseAndSpecificCustomerFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListIngredientPricelist>(Entity, true);
-        var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListIngredientPricelist>(sharedState, ConfigurationObjectIndex.Object1, 
+        var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListIngredientPricelist>(sharedState, ConfigurationObjectIndex.Index2, 
             EntityPermission.Read, true, filter:baseAndSpecificCustomerFilter);
 
         var previewControlViewModel = new SpreadsheetControlViewModel<SharedMultiblendPricesReport>(sharedState);
@@ -114,7 +114,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // Object2 is passed as the configuration index used by this plugin, while the two
         // selection pages use Object0 for recipes and Object1 for price lists; keeping these
         // indexes apart keeps each selection in its own slot.
-        var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Object2);
+        var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Index3);
         var wizardSettings = new WizardSettings(BestmixToken.UILabel_MultiblendProjectsRecipePricesReport.WithParams(Entity.Code, Entity.DescriptionOrNoDescription),
             BestmixImage.Price, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
                 UserSettingKey.Multiblend_PricesReport_WizardWindow, 800, 600), UserSettingKey.WizardProgressBarIsCollapsed);
@@ -123,7 +123,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         {
             saveConfigurationPlugin,
             new SaveSpreadsheetDefinitionConfigurationPlugin<SharedMultiblendPricesReport>(previewControlViewModel, sharedState,
-                BestmixSpreadsheetDefinitionType.RecipePrices, (int) ConfigurationObjectIndex.Object1)
+                BestmixSpreadsheetDefinitionType.RecipePrices, (int) ConfigurationObjectIndex.Index2)
         }, wizardSettings);
 
         await DialogProvider.ShowWizard(wizardContext2, this);        
@@ -210,11 +210,11 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // leads to a report the user cannot open.
         var formulaFilter = new NorrorelFilter<ListReportDefinition>(x => x.HasReadPermission, Norrorel.Framework.DynamicQueries.NorrorelFilterOperator.Equal, true);
         var configurationSettingsPageViewModel = new ConfigurationSettingsPerfViewModel(sharedState, BestmixToken.UiLabel_Settings);
-        var selectWithListViewModel = new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Object1, 
+        var selectWithListViewModel = new SelectWithListControlPerfViewModel<ListRecipe>(sharedState, ConfigurationObjectIndex.Index2, 
             EntityPermission.Read, true, multiblendRecipes, null, null, null, true, false, null, null, false, false, null, gridOptions:new SelectGridOptions()
             .WithExcludeHeaders(BestmixToken.Field_Forecast), ReportWizardHelper<Recipe, ListRecipe>.ExecuteCustomValidationForStatus);
         
-        var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListReportDefinition>(sharedState, ConfigurationObjectIndex.Object0,
+        var selectWithListViewModel2 = new SelectWithListControlPerfViewModel<ListReportDefinition>(sharedState, ConfigurationObjectIndex.Main,
             EntityPermission.Read, false, reportDefinitions, formulaFilter, gridOptions:new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders());
 
         var recipeMultiblendReportPreview = new RecipeItemReportPreviewViewModel(itemReportHelper, _viewModelHelper, sharedState);
@@ -233,7 +233,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
         // Here the recipe selection page uses Object1 and the report definition page Object0, the
         // reverse of the prices report, so the save plugin points at Object1.
-        var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Object1);
+        var saveConfigurationPlugin = new SaveConfigurationPerfPlugin(selectWithListViewModelForSelectConfiguration, pagesWithIHasSelectionInterface, (int) ConfigurationObjectIndex.Index2);
         var wizardSettings = new WizardSettings(BestmixToken.UILabel_ItemReportEntities.WithParamsToLower(BestmixDomainType.Recipe.TranslateTokenPlural.TokenTranslatedValue),
             BestmixImage.Report, UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
                 UserSettingKey.GetOrCreateKeyForBatchProcessingWizard(BestmixDomainType.ReportDefinition.Name, BestmixDomainType.Recipe.Name, BestmixConfigurationType.ItemReport.Name), 1400, 800), UserSettingKey.WizardProgressBarIsCollapsed);

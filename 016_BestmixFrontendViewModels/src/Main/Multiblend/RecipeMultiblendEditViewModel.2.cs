@@ -290,7 +290,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // NotSolved, or the optimization is Infeasible, so an infeasible run can still be
             // inspected.
             get => _viewModelHelper.UsesLoadedResults || _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() !=
-                   MultiblendSolverStatus.NotSolved ||
+                   MultiblendSolverStatus.NotOptimized ||
                    _viewModelHelper.ProjectOptimizationStatus == BestmixFormulaOptimizationStatus.Infeasible;
         }
 
@@ -298,7 +298,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         {
             // These conditions are the same as for SnapshotAvailable.
             get => _viewModelHelper.UsesLoadedResults || _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() !=
-                   MultiblendSolverStatus.NotSolved ||
+                   MultiblendSolverStatus.NotOptimized ||
                    _viewModelHelper.ProjectOptimizationStatus == BestmixFormulaOptimizationStatus.Infeasible;
         }
 
@@ -309,10 +309,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 // Unlike the snapshot conditions, loaded results alone do not enable this report.
                 // A project whose phase is Calculated does.
                 return _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() !=
-                       MultiblendSolverStatus.NotSolved
+                       MultiblendSolverStatus.NotOptimized
                        || _viewModelHelper.ProjectOptimizationStatus == BestmixFormulaOptimizationStatus.Infeasible
                        || _viewModelHelper.ChangeManagement.ProjectPhase.CurrentValue() ==
-                       FormulaProjectPhase.Calculated;
+                       FormulaProjectPhase.Solution;
             }
         }
 
@@ -321,10 +321,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             get
             {
                 return _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() !=
-                       MultiblendSolverStatus.NotSolved
+                       MultiblendSolverStatus.NotOptimized
                        || _viewModelHelper.ProjectOptimizationStatus == BestmixFormulaOptimizationStatus.Infeasible
                        || _viewModelHelper.ChangeManagement.ProjectPhase.CurrentValue() ==
-                       FormulaProjectPhase.Calculated;
+                       FormulaProjectPhase.Solution;
             }
         }
 
@@ -334,10 +334,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // and also excludes multi-dimension projects, starter subscription plans and read-only
             // subscriptions.
             get =>
-                (_viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() != MultiblendSolverStatus.NotSolved
+                (_viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() != MultiblendSolverStatus.NotOptimized
                 || _viewModelHelper.ProjectOptimizationStatus == BestmixFormulaOptimizationStatus.Infeasible
                 || _viewModelHelper.ChangeManagement.ProjectPhase.CurrentValue() ==
-                FormulaProjectPhase.Calculated)
+                FormulaProjectPhase.Solution)
                 && (Entity.ProjectTypeName != BestmixFormulaProjectSpecificType.MultiblendProjectMultiDimension.Name
                     && !FeatureHelper.IsStarterPlan(
                         BestmixSubscriptionPlan.GetByName(ClientContext.Session.PermissionInfo.LicenseInfo
@@ -557,7 +557,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // calls SolutionAvailabilityChanged only when the solution is currently unavailable
             // and IsDirty(Calculated) is false.
             if (SolutionAvailable == false &&
-                !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.Calculated))
+                !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.Solution))
             {
                 await SolutionAvailabilityChanged(true);
             }

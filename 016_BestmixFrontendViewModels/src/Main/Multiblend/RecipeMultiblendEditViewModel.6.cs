@@ -173,7 +173,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                             }
                             if (saveDialogResult.SaveSwing)
                             {
-                                changes |= FormulaChanges.SwingMaterialConstraints | FormulaChanges.SwingNutrientConstraints;
+                                changes |= FormulaChanges.MaterialSwing | FormulaChanges.NutrientSwing;
                             }
 
                             // Dirty flags are cleared once the job is queued, not once it
@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         var executeResult = response.Result.Json.FromJson<RecipeMultiblendSaveForecastListResult>();
                         if (executeResult.SkippedConsolidatedForecastLists) { DialogProvider.ShowHideableDialog(this, BestmixDomainType.RecipeMultiblend.TranslateToken, BestmixToken.MsgBox_MultiblendCannotSaveConsolidatedForecastValues, buttons: MsgBoxButton.OK, image: MsgBoxImage.Warning); }
 
-                        _viewModelHelper.ChangeManagement.ProjectChanges.ClearDirty(FormulaProjectChanges.ForecastList);
+                        _viewModelHelper.ChangeManagement.ProjectChanges.ClearDirty(FormulaProjectChanges.Forecast);
                     }
                 }
 
@@ -278,8 +278,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 var swingSaving = BestmixSwingSaving.GetByName(UserSettingsService.Data.GetValueForKey(UserSettingKey.SwingSaving.Name).FromJson<string>()
                                                                ?? BestmixSwingSaving.UseConstraintSettings.Name);
                 saveDialogResult.ShowSwing = Wds.SwingEnabled();
-                saveDialogResult.HasSwingChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.SwingMaterialConstraints)
-                    || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.SwingNutrientConstraints);
+                saveDialogResult.HasSwingChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.MaterialSwing)
+                    || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.NutrientSwing);
                 // Swing is saved only together with local constraints. AskDefaultNo leaves it
                 // unselected, but the user can still change it.
                 saveDialogResult.SaveSwing = saveDialogResult.SaveLocalConstraints && saveDialogResult.HasSwingChanges && (swingSaving == BestmixSwingSaving.UseConstraintSettings || swingSaving == BestmixSwingSaving.AskDefaultYes);
@@ -291,11 +291,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             // Forecast
             if (Entity.IsMultiDimension || Permissions.HasDataPermission(Entity.ForecastList, EntityPermission.Update))
             {
-                saveDialogResult.SaveForecasts = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.ForecastList);
+                saveDialogResult.SaveForecasts = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.Forecast);
             }
 
             // Prices
-            saveDialogResult.HasPriceChanges = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrices);
+            saveDialogResult.HasPriceChanges = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrice);
             if (saveDialogResult.HasPriceChanges)
             {
                 saveDialogResult.BestmixPriceSaving = BestmixPriceSaving.GetByName(UserSettingsService.Data.GetValueForKey(UserSettingKey.IngredientPriceSaving.Name).FromJson<string>()
@@ -306,10 +306,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
 
             // Average prices
-            var applyWithResults = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrices) || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Results);
+            var applyWithResults = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrice) || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Results);
             // Average prices apply only when calculating with stock, stock is applied, prices or
             // results changed, and the solver status is Optimal.
-            saveDialogResult.IsSaveAveragePricesEnabled = Entity.CalculateWithStock && _viewModelHelper.ApplyStock && applyWithResults && _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() == MultiblendSolverStatus.Optimal;
+            saveDialogResult.IsSaveAveragePricesEnabled = Entity.CalculateWithStock && _viewModelHelper.ApplyStock && applyWithResults && _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() == MultiblendSolverStatus.Optimized;
             if (saveDialogResult.IsSaveAveragePricesEnabled)
             {
                 saveDialogResult.SaveAveragePrices = _viewModelHelper.SaveAveragePrices;

@@ -230,7 +230,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             {
                 var siteFilter = new NorrorelMenuButton(() => SiteFilterToken, () => BestmixImage.SiteFilter, null, () => HasAccessRead, 80, BestmixToken.Button_SiteFilter.Name)
                 {
-                    Type = NorrorelMenuButton.ButtonType.ToogleSplitButton
+                    Type = NorrorelMenuButton.ButtonType.DynamicFilteredList
                 };
 
                 siteFilter.WithDynamicIsVisible(() => IsMultiSiteType);
@@ -250,7 +250,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             {
                 var dimensionFilter = new NorrorelMenuButton(() => DimensionFilterToken, () => BestmixImage.DimensionFilter, null, () => HasAccessRead, 82, BestmixToken.Button_DimensionFilter.Name)
                 {
-                    Type = NorrorelMenuButton.ButtonType.ToogleSplitButton
+                    Type = NorrorelMenuButton.ButtonType.DynamicFilteredList
                 };
 
                 dimensionFilter.WithDynamicIsVisible(() => IsMultiDimensionType);
@@ -270,7 +270,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             {
                 // F5 triggers a normal optimisation.
                 buttonGroupsCollection.AddToSpecificGroup(40,
-                    new NorrorelMenuButton(() => OptimizeToken, () => OptimizeImage, CommandBuilder.CreateAsync(() => Optimize(OptimizationType.Normal), null, Key.F5),
+                    new NorrorelMenuButton(() => OptimizeToken, () => OptimizeImage, CommandBuilder.CreateAsync(() => Optimize(OptimizationType.Standard), null, Key.F5),
                         () => HasAccessRead, 110, BestmixToken.Button_Optimize.Name));
 
                 if (HasFunctionRootOptimization)
@@ -285,7 +285,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 {
                     buttonGroupsCollection.AddToSpecificGroup(40,
                         new NorrorelMenuButton(() => OptimizeWithCostConstraintsToken, () => BestmixImage.OptimizeCostConstraint,
-                            CommandBuilder.CreateAsync(() => Optimize(OptimizationType.OptimizeWithCostConstraints)), () => HasAccessRead, 112,
+                            CommandBuilder.CreateAsync(() => Optimize(OptimizationType.CostConstraints)), () => HasAccessRead, 112,
                             BestmixToken.Button_OptimizeWithCostConstraints.Name));
                 }
             }
@@ -378,7 +378,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 // snapshot condition as its two items.
                 var snapshotButton = new NorrorelMenuButton(BestmixToken.Button_Snapshot, BestmixImage.Snapshot, CommandBuilder.CreateAsync(null, () => SnapshotAvailable), () => HasAccessRead, 160, false)
                 {
-                    Type = NorrorelMenuButton.ButtonType.ToogleSplitButton
+                    Type = NorrorelMenuButton.ButtonType.DynamicFilteredList
                 };
 
                 // Ctrl+Shift+J takes a snapshot; Ctrl+J opens the comparison below.

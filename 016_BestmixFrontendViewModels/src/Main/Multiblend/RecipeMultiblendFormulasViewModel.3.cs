@@ -80,19 +80,19 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
         // projects. The single-blend price is always shown.
         if (Entity.IsBatchProject == false)
         {
-            ctx.AddFieldNumeric(BestmixToken.Field_MultiblendPrice, x => x.PriceMultiblend, valuesDecimals: _priceValuesDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_MultiblendPrice, x => x.PriceMultiblend, numberOfDecimals: _priceValuesDecimals);
         }
 
-        ctx.AddFieldNumeric(BestmixToken.Field_SingleblendPrice, x => x.PriceSingleBlend, valuesDecimals: _priceValuesDecimals);
+        ctx.AddFieldNumeric(BestmixToken.Field_SingleblendPrice, x => x.PriceSingleBlend, numberOfDecimals: _priceValuesDecimals);
 
         if (Entity.IsBatchProject == false)
         {
-            ctx.AddFieldNumeric(BestmixToken.Field_MultiMinusSingleblendPrice, x => x.PriceMultiMinusSingle, valuesDecimals: _priceValuesDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_MultiMinusSingleblendPrice, x => x.PriceMultiMinusSingle, numberOfDecimals: _priceValuesDecimals);
         }
 
         // Sequence sorts through a custom handler rather than by the plain displayed value.
         ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Sequence, x => x.DisplaySequence, true, OnSequenceChanged).WithCustomSortHandler(new BestmixCustomSortBySequenceHandler());
-        ctx.AddFieldNumeric(BestmixToken.Field_Evaporation, x => x.Evaporation, valuesDecimals: 2);
+        ctx.AddFieldNumeric(BestmixToken.Field_Evaporation, x => x.Evaporation, numberOfDecimals: 2);
         // Forecast can be edited per row unless the row reports it as read-only. Its decimals come
         // from _forecastValueDecimals, unlike the fixed two decimals of evaporation.
         ctx.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.Forecast, true, _forecastValueDecimals, OnForecastEdited)
@@ -124,15 +124,15 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
         // the multiblend price.
         if (Permissions.HasFeature(BestmixFeature.UseProducts) && _showCompareWithProductionColumns)
         {
-            ctx.AddFieldNumeric(BestmixToken.Field_ProductPrice, x => x.PriceProduct, valuesDecimals: _priceValuesDecimals);
+            ctx.AddFieldNumeric(BestmixToken.Field_ProductPrice, x => x.PriceProduct, numberOfDecimals: _priceValuesDecimals);
 
             if (Entity.IsBatchProject)
             {
-                ctx.AddFieldNumeric(BestmixToken.Field_SingleMinusProductPrice, x => x.PriceSingleMinusProduct, valuesDecimals: _priceValuesDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_SingleMinusProductPrice, x => x.PriceSingleMinusProduct, numberOfDecimals: _priceValuesDecimals);
             }
             else
             {
-                ctx.AddFieldNumeric(BestmixToken.Field_MultiMinusProductPrice, x => x.PriceMultiMinusProduct, valuesDecimals: _priceValuesDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_MultiMinusProductPrice, x => x.PriceMultiMinusProduct, numberOfDecimals: _priceValuesDecimals);
             }
 
             ctx.AddFieldDate(BestmixToken.Field_ProductCreatedOn, x => x.ProductCreatedOn);

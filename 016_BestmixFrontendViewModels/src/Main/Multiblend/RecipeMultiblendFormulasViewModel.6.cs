@@ -206,7 +206,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
                 nameof(BestmixImage.Recipe) => new(row.Image, BestmixToken.Field_OptimizableRecipe),
                 nameof(BestmixImage.FixedRecipe) => new(row.Image, BestmixToken.Field_FixedRecipe),
                 nameof(BestmixImage.BlockedRecipe) => new(row.Image, BestmixToken.Field_BlockedRecipe),
-                _ => new(row.Image, null)
+                _ => new(row.Image)
             });
         }
 

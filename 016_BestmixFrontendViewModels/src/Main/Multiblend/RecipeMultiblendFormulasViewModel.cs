@@ -537,26 +537,26 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             => this.SelectedFormulaControl.OnMaterialConstraintTypeChanged(eventArgs);
 
         public void OnMaterialConstraintValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialsConstraintChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints);
 
         /// <summary>
         /// A swing toggle also counts as a constraint change, so both flags are passed together.
         /// </summary>
         public void OnMaterialSwingActiveValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialsConstraintChanged | FormulaChanges.MaterialsSwingChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints | FormulaChanges.MaterialsSwingChanged);
 
         public void OnConsolidatedCompositionConstraintChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialsConstraintChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints);
 
         public void OnNutrientConstraintValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientsConstraintChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientConstraints);
 
         /// <summary>
         /// As with materials, a nutrient swing toggle reports both the constraint flag and the
         /// swing flag.
         /// </summary>
         public void OnNutrientSwingActiveValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientsConstraintChanged | FormulaChanges.NutrientsSwingChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientConstraints | FormulaChanges.NutrientsSwingChanged);
 
         public void RefreshOverviewOnNextActivate()
         {

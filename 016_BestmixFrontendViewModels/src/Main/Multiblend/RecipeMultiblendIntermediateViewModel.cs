@@ -465,7 +465,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         Entity.BatchWeightSourceName = x;
                         this.NotifyOfPropertyChange(nameof(IsBatchWeightFieldVisible));
                         return Task.CompletedTask;
-                    })
+                    }, DisplayWidth.Auto)
                 .WithKey(FormulaProjectFormFieldKey.UseBatchWeightFrom);
 
             var batchWeightField = headerFormContext
@@ -561,7 +561,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                                 // flag are set together so they never disagree.
                                 Entity.CalculateWithSwingConstraints = BestmixApplySwingConstraintsSetting.ApplySwingConstraints(applySwingConstraintsSettingName);
                                 return Task.CompletedTask;
-                            })
+                            }, DisplayWidth.Auto)
                         .WithKey(FormulaProjectFormFieldKey.CalculateWithSwingConstraints)
                         .WithIsReadOnly(!BestmixApplySwingConstraintsSetting.ApplySwingConstraints(RecipeProjectTemplate.ApplySwingConstraintsSettingName));
                 }

@@ -141,7 +141,7 @@ public class ProcessProductCommunicationDialogViewModel : DialogViewModelBase, I
         {
             FilterVersionName = filterProductsName,
             FilterProductCommunications =
-                _type == ProductCommunicationType.Send
+                _type == ProductCommunicationType.SendProducts
                     ? new()
                     {
                         BestmixProductCommunicationStatus.NotSent
@@ -153,10 +153,10 @@ public class ProcessProductCommunicationDialogViewModel : DialogViewModelBase, I
             FilterMyProductsName = userFilterProductsName
         };
 
-        DisplayToken = _type == ProductCommunicationType.Send
+        DisplayToken = _type == ProductCommunicationType.SendProducts
             ? BestmixToken.UILabel_SendProducts
             : BestmixToken.UILabel_ReactivateRoute;
-        Image = _type == ProductCommunicationType.Send
+        Image = _type == ProductCommunicationType.SendProducts
             ? BestmixImage.ExportProduct
             : BestmixImage.ReactivateProduct;
 
@@ -201,7 +201,7 @@ public class ProcessProductCommunicationDialogViewModel : DialogViewModelBase, I
             // GetProductCommunicationRows reads it.
             _gridFilter = ProductCommunicationFilterHelper.SetGridWorkingDataSetFilter(ClientContext);
 
-            if (_type == ProductCommunicationType.Send)
+            if (_type == ProductCommunicationType.SendProducts)
             {
                 CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Send, CommandBuilder.CreateAsync(async () => { await Send(); }), ButtonColorStyle.Primary));
             }
@@ -480,7 +480,7 @@ public class ProcessProductCommunicationDialogViewModel : DialogViewModelBase, I
     {
         // This is a no-op returning false when the dialog was opened for reactivation, so a stray
         // call cannot close it.
-        if (_type != ProductCommunicationType.Send)
+        if (_type != ProductCommunicationType.SendProducts)
         {
             return false;
         }

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using System.Linq.Expressions;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Grid;

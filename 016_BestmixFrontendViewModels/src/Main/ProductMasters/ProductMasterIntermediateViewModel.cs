@@ -296,7 +296,7 @@ public class ProductMasterIntermediateViewModel :
                                                    new FunctionArgument()
                                                        .WithString(
                                                            nameof(DomainObjectWithCodeDescFolder.FolderId))
-                                                       .WithInt(), null);
+                                                       .WithInt((int?)null), null);
         }
     }
     
@@ -325,7 +325,7 @@ public class ProductMasterIntermediateViewModel :
                                                    new FunctionArgument()
                                                        .WithString(
                                                            nameof(ProductMaster.SiteId))
-                                                       .WithInt(), null);
+                                                       .WithInt((int?)null), null);
         }
     }
     
@@ -353,7 +353,7 @@ public class ProductMasterIntermediateViewModel :
                 new FunctionArgument()
                     .WithString(
                         nameof(ProductMaster.AnimalTypeId))
-                    .WithInt());
+                    .WithInt((int?)null));
         }
     }
     

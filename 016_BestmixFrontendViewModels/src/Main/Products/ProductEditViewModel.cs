@@ -714,11 +714,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
 
             // The site and customer are offered as defaults only when the user may create the
             // matching ingredient overlay for them; otherwise the default stays null.
-            var useAnalysisForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientSiteOverlay, nameof(DomainObject.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
-            var useAnalysisForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientCustomerOverlay, nameof(DomainObject.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
+            var useAnalysisForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
+            var useAnalysisForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientCustomerOverlay, nameof(IHasCustomerId.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
 
-            var usePricesForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(DomainObject.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
-            var usePricesForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(DomainObject.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
+            var usePricesForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
+            var usePricesForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(IHasCustomerId.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
 
             ListSite defaultSiteForAnalysis = useAnalysisForSite ? recipeSite : null;
             ListCustomer defaultCustomerForAnalysis = useAnalysisForCustomer ? recipeCustomer : null;
@@ -907,7 +907,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             //Create ingredient
             var createArguments = new ApiFunctionWithArgumentCollection(
                 new ApiFunctionWithArgument(NorrorelApiFunction.SetCode, new FunctionArgument() { String = Entity.Code }),
-                new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey, new FunctionArgument() { String = nameof(DomainObject.CustomerId), Int = customerValue }));
+                new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey, new FunctionArgument() { String = nameof(IHasCustomerId.CustomerId), Int = customerValue }));
             var ingredient = await ApiClient.Create<Ingredient>(createArguments.ComposeChainedFunctionArgument());
             //End create ingredient
 
@@ -927,11 +927,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var recipeSite = Entity.Site;
             var recipeCustomer = Entity.HasCustomer ? Entity.Customer : null;
 
-            var useAnalysisForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientSiteOverlay, nameof(DomainObject.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
-            var useAnalysisForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientCustomerOverlay, nameof(DomainObject.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
+            var useAnalysisForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
+            var useAnalysisForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientCustomerOverlay, nameof(IHasCustomerId.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
 
-            var usePricesForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(DomainObject.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
-            var usePricesForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(DomainObject.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
+            var usePricesForSite = Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeSite, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), recipeSite.Id.ToString(), EntityPermission.Create);
+            var usePricesForCustomer = recipeCustomer != null && Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(recipeCustomer, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(IHasCustomerId.CustomerId), recipeCustomer.Id.ToString(), EntityPermission.Create);
 
             ListSite defaultSiteForAnalysis = useAnalysisForSite ? recipeSite : null;
             ListCustomer defaultCustomerForAnalysis = useAnalysisForCustomer ? recipeCustomer : null;

@@ -495,7 +495,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                 40,
                 new NorrorelMenuButton(BestmixToken.UILabel_ItemReport, BestmixImage.Report,
                     CommandBuilder.CreateAsync(() => ShowReportWizard(true), key: Key.R, modifier: ModifierKeys.Control),
-                    sort: 110)
+                    hasAccess: null, priority: 110)
             );
         }
 
@@ -505,7 +505,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                     40,
                     new NorrorelMenuButton(BestmixToken.UILabel_ListReports, BestmixImage.ListReport,
                             CommandBuilder.Create(ListReports, () => !HasReportWizardOpen, key: Key.D, modifier: ModifierKeys.Control),
-                            sort: 110)
+                            hasAccess: null, priority: 110)
                         .WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_ListReport))
                 );
         }
@@ -516,7 +516,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                 50,
                 new NorrorelMenuButton(BestmixToken.Button_Approve, BestmixImage.Approve,
                     CommandBuilder.CreateAsync(() => ShowApproveRejectDialog(true)),
-                    sort: 130)
+                    hasAccess: null, priority: 130)
             );
         }
         if (HasFunctionReject && Permissions.HasFeature(BestmixFeature.ApprovalRoles) && _applicationSettings.UseApprovalRoles)
@@ -525,7 +525,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                 50,
                 new NorrorelMenuButton(BestmixToken.Button_Reject, BestmixImage.Reject,
                     CommandBuilder.CreateAsync(() => ShowApproveRejectDialog(false)),
-                    sort: 140)
+                    hasAccess: null, priority: 140)
             );
         }
         if (HasFunctionActivateProducts)
@@ -534,7 +534,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                 50,
                 new NorrorelMenuButton(BestmixToken.Button_ActivateProducts, BestmixImage.ActiveProduct,
                     CommandBuilder.CreateAsync(() => ShowActivateProductsDialog()),
-                    sort: 150)
+                    hasAccess: null, priority: 150)
             );
         }
 
@@ -543,7 +543,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
             menuGroups.AddToSpecificGroup(50,
                 new NorrorelMenuButton(BestmixToken.UILabel_SendProducts, BestmixImage.ExportProduct,
                         CommandBuilder.CreateAsync(() => ShowSendProductsWizard()),
-                        sort: 160)
+                        hasAccess: null, priority: 160)
                     .WithIsVisible(Permissions.HasFeature(BestmixFeature.ManageProducts) &&
                                    Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductFunction_SendProducts)));
         }
@@ -554,7 +554,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
             menuGroups.AddToSpecificGroup(20,
                 new NorrorelMenuButton(BestmixToken.Uilabel_FindProducts, BestmixImage.FindProduct,
                     CommandBuilder.CreateAsync(ShowFindProductsWizard),
-                    sort: sortId)
+                    hasAccess: null, priority: sortId)
             );
         }
 
@@ -563,7 +563,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
             menuGroups.AddToSpecificGroup(30,
                 new NorrorelMenuButton(BestmixToken.Ribbon_Page_BatchProcessing, BestmixImage.BatchProcessing,
                     CommandBuilder.Create(BatchProcessing),
-                    sort: 100)
+                    hasAccess: null, priority: 100)
             );
         }
 

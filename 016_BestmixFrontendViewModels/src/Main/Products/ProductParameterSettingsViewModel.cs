@@ -182,11 +182,11 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
             formContext
                .AddFieldForeignKeyLookup(this,
                                          this,
-                                         labelToken: BestmixToken.Field_Pricelist,
-                                         propertyExpression: x => x.IngredientPricelist,
-                                         optionsExpression: () => allIngredientPricelists,
-                                         filterExpression: () => customerPricelistFilter,
-                                         onSelectionChanged: async key => await _setIngredientPricelist(key?.Id))
+                                         label: BestmixToken.Field_Pricelist,
+                                         foreignKeyObjectProperty: x => x.IngredientPricelist,
+                                         lookupItemList: () => allIngredientPricelists,
+                                         dynamicFilter: () => customerPricelistFilter,
+                                         additionalOnSelectItemChanged: async key => await _setIngredientPricelist(key?.Id))
                .WithDisplayWidth(DisplayWidth.Full)
                .WithKey(FormulaFormFieldKey.Pricelist)
                .WithIsVisible(showPricelistField);
@@ -202,7 +202,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
         var batchWeighField = 
         formContext
             .AddFieldNumeric(BestmixToken.Field_BatchWeight, x => x.VisualBatchWeight,
-                             onValueChange: _setBatchWeight,
+                             onFieldUserEdited: _setBatchWeight,
                              displayWidth: DisplayWidth.Small)
             .WithKey(FormulaFormFieldKey.BatchWeight);
         batchWeighField.PostfixToken = NorrorelTranslateToken.FromText(unit);
@@ -242,7 +242,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
 
         formContext
            .AddFieldNumeric(BestmixToken.Field_Scrap, x => x.VisualScrap,
-                            onValueChange: _setScrap,
+                            onFieldUserEdited: _setScrap,
                             displayWidth: DisplayWidth.Small)
            .WithKey(FormulaFormFieldKey.Scrap)
            .WithNumberOfDecimals(2)
@@ -279,7 +279,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
 
             formContext
                .AddFieldNumeric(BestmixToken.Field_Evaporation, x => x.VisualEvaporation,
-                                onValueChange: _setEvaporation,
+                                onFieldUserEdited: _setEvaporation,
                                 displayWidth: DisplayWidth.Small)
                .WithIndentation()
                .WithNumberOfDecimals(2)
@@ -292,7 +292,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
 
             formContext
                .AddFieldNumeric(BestmixToken.Field_EvaporationTill, x => x.VisualEvaporationTill,
-                                onValueChange: _setEvaporationTill,
+                                onFieldUserEdited: _setEvaporationTill,
                                 displayWidth: DisplayWidth.Small)
                .WithIndentation()
                .WithNumberOfDecimals(2)
@@ -334,7 +334,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
             var productionCost = 
             formContext
                 .AddFieldNumeric(BestmixToken.Field_ProductionCost, x => x.VisualProductionCost, 
-                                 onValueChange: _setProductionCost)
+                                 displayWidth: DisplayWidth.Auto, onFieldUserEdited: _setProductionCost)
                 .WithKey(FormulaFormFieldKey.ProductionCost);
             productionCost.PostfixToken = NorrorelTranslateToken.FromText(unitPrice);
             productionCost.NumberOfDecimals = _priceValuesDecimals;
@@ -346,7 +346,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
             var marginField = 
             formContext
                 .AddFieldNumeric(BestmixToken.Field_Margin, x => x.VisualMargin, 
-                                 onValueChange: _setMargin)
+                                 displayWidth: DisplayWidth.Auto, onFieldUserEdited: _setMargin)
                 .WithKey(FormulaFormFieldKey.Margin);
             marginField.PostfixToken = NorrorelTranslateToken.FromText(unitPrice);
             marginField.NumberOfDecimals = _priceValuesDecimals;
@@ -358,7 +358,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
             var addedCost= 
             formContext
                 .AddFieldNumeric(BestmixToken.Field_AddedCost, x => x.VisualAddedCost, 
-                                 onValueChange: _setAddedCost)
+                                 displayWidth: DisplayWidth.Auto, onFieldUserEdited: _setAddedCost)
                 .WithKey(FormulaFormFieldKey.AddedCost);
             addedCost.PostfixToken = NorrorelTranslateToken.FromText(unitPrice);
             addedCost.NumberOfDecimals = _priceValuesDecimals;
@@ -381,7 +381,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
 
         formContext
             .AddFieldNumeric(BestmixToken.Field_InclusionRate, x => x.VisualInclusionRate, 
-                             onValueChange: _setInclusionRate, 
+                             onFieldUserEdited: _setInclusionRate, 
                              displayWidth: DisplayWidth.Small)
             .WithPostfixToken(NorrorelTranslateToken.FromText("%"))
             .WithNumberOfDecimals(2)

@@ -98,7 +98,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             ctx.AddFieldNumeric(BestmixToken.Field_Scrap, x => x.VisualScrap, DisplayWidth.Width150)
                  .WithKey(FormFieldKeys.FormulaFormFieldKey.Scrap)
                  .WithNumberOfDecimals(2)
-                 .WithPostfixToken("%");
+                 .WithPostfixToken("%".AsToken());
 
                 
 
@@ -115,7 +115,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                    .WithIndentation(25)
                    .WithNumberOfDecimals(2)
                    .WithDynamicIsVisible(() => ShowEvaporation)
-                   .WithPostfixToken("%")
+                   .WithPostfixToken("%".AsToken())
                    .WithIsReadOnly(true)
                    .WithKey(FormFieldKeys.FormulaFormFieldKey.EvaporationMethod);
 
@@ -150,13 +150,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.ApplyProductionParameters);
 
             ctx.AddFieldNumeric(BestmixToken.Field_InclusionRate, x => x.VisualInclusionRate, DisplayWidth.Width150, null, null)
-            .WithPostfixToken("%")
+            .WithPostfixToken("%".AsToken())
             .WithNumberOfDecimals(2)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.InclusionRate)
             .WithIsReadOnly(true);
 
             ctx.AddFieldNumeric(BestmixToken.Field_InclusionRateDM, x => x.VisualInclusionRateDM, DisplayWidth.Width150, null, null)
-            .WithPostfixToken("%")
+            .WithPostfixToken("%".AsToken())
             .WithNumberOfDecimals(2)
             .WithIsReadOnly(true)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.InclusionRateDM)

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using System.Collections;
 using Bestmix.Domain.Dtos.Stocklists;
 using Bestmix.Domain.ListObjects;

@@ -44,19 +44,19 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
         public IHasReportDefinitionSelections Entity
         {
             get => _entity;
-            set => UpdateProperty(ref _entity, value);
+            set => SetField(ref _entity, value);
         }
 
         public NorrorelMenuItemCollection Buttons
         {
             get => _buttons;
-            set => UpdateProperty(ref _buttons, value);
+            set => SetField(ref _buttons, value);
         }
 
         public NorrorelGridContext<ReportDefinitionSelectionValue> ReportDefinitionSelectionGridContext
         {
             get => _reportDefinitionSelectionGridContext;
-            private set => UpdateProperty(ref _reportDefinitionSelectionGridContext, value);
+            private set => SetField(ref _reportDefinitionSelectionGridContext, value);
         }
 
         public static ReportDefinitionSelectionValueViewModel<TParentViewModel> Build(

@@ -302,7 +302,7 @@ public abstract class FormulaProjectTemplateEditViewModel<T> : EditViewModelBase
         var formContext = new NorrorelFormContext<T>(this);
         var listEquations = await ApiClient.GetListObjects<ListEquation>();
         var availableEquationFilter = new NorrorelFilter<ListEquation>(x => x.ForDomainType.Name, ((NorrorelDomainType)Entity.ForDomainType).Name);
-        formContext.AddFieldForeignKeyLookup(this, ResourceManager, BestmixToken.Field_Equation, x => x.Equation,
+        formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Equation, x => x.Equation,
             listEquations, availableEquationFilter);
         // The form reads the entity through a delegate, so it follows the current Entity rather
         // than the instance present when the form was built.
@@ -578,9 +578,9 @@ public abstract class FormulaProjectTemplateEditViewModel<T> : EditViewModelBase
     {
         var formContext = new NorrorelFormContext<T>(this);
         var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
-        formContext.AddFieldForeignKeyLookup(this, ResourceManager, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, animalTypes);
+        formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, animalTypes);
         var ingredientPricelists = await ApiClient.GetListObjects<ListIngredientPricelist>();
-        formContext.AddFieldForeignKeyLookup(this, ResourceManager, BestmixToken.Field_Pricelist, x => x.IngredientPricelist, ingredientPricelists).WithDisplayWidth(DisplayWidth.H100);
+        formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Pricelist, x => x.IngredientPricelist, ingredientPricelists).WithDisplayWidth(DisplayWidth.H100);
         return formContext;
     }
 

@@ -50,6 +50,8 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
     /// </summary>
     private bool IsMultiblendBatch => this.Entity.DomainSubTypeName == BestmixFormulaProjectType.MultiblendProject.Name && Bestmix.Domain.NorrorelEnums.BestmixFormulaProjectSpecificType.IsBatchProjectType(this.Entity.ProjectTypeName);
 
+    private bool IsMultiDimensionType => BestmixFormulaProjectSpecificType.IsMultiDimensionType(Entity?.ProjectTypeName);
+
     protected override NorrorelDomainType FormulaProjectType => BestmixDomainType.RecipeProject;
 
     public override bool IsScreenSettingsVisible => Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeProjectTemplateEdit_Tab_ScreenSettings);
@@ -316,9 +318,9 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
         return new RuntimeFormFieldOverrideProvider(
             new RuntimeFieldOverrideDefinition(
                 FormulaProjectFormFieldKey.ForecastList,
-                mandatory: MandatorySetting.Required,
-                overrideAvailabilityForNew: AvailabilitySetting.Available,
-                overrideAvailabilityForEdit: AvailabilitySetting.Available)
+                mandatory: MandatorySetting.Enabled,
+                overrideAvailabilityForNew: AvailabilitySetting.Enabled,
+                overrideAvailabilityForEdit: AvailabilitySetting.Enabled)
         );
     }
 
@@ -457,7 +459,7 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
                 // Only forecast lists the user has read permission for are offered.
                 var forecastLists =
                     await ApiClient.GetListObjects<ListForecastList>(
-                        new ApiFilter(new Dictionary<string, string> { { "HasReadPermission", "True" } }));
+                        new ApiFilter { { "HasReadPermission", "True" } });
                 ctx.AddFieldForeignKeyLookup(
                     this,
                     this,
@@ -875,9 +877,9 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
         {
             var keySetting = (OverridableFormFieldSettingAttribute)formPropertySetting.KeySetting;
 
-            keySetting.OverrideAvailabilityForNew = AvailabilitySetting.Hidden;
-            keySetting.OverrideAvailabilityForEdit = AvailabilitySetting.Hidden;
-            keySetting.OverrideMandatory = MandatorySetting.Optional;
+            keySetting.OverrideAvailabilityForNew = AvailabilitySetting.Disabled;
+            keySetting.OverrideAvailabilityForEdit = AvailabilitySetting.Disabled;
+            keySetting.OverrideMandatory = MandatorySetting.Disabled;
             // The override changes the attribute rather than the row, so the row has to raise the
             // change itself for the grid to refresh its mandatory lock.
             formPropertySetting.NotifyOfPropertyChange(

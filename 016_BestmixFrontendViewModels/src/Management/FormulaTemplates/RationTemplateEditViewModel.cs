@@ -117,8 +117,8 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
         /// </summary>
         protected override List<BestmixFormulaNutrientValueType> PossibleConstraintTypes =>
             IsFormulateRationsAsConcentrates
-                ? FormulaNutrientConstraintHelper.GetAll()
-                : FormulaNutrientConstraintHelper.GetAllNonConcentrate();
+                ? FormulaNutrientConstraintHelper.GetAll(false)
+                : FormulaNutrientConstraintHelper.GetAllNonConcentrate(false);
 
         protected override NorrorelUserSettingKey ExtraGeneralInformationGridSettingKey =>
             UserSettingKey.RationTemplate_Edit_ExtraGeneralParameterInformationGrid;

@@ -96,7 +96,7 @@ public class ExtraInformationSequenceRowFactory
 
     private ExtraInformationSequenceRow CreateTotalRow(ExtraGeneralParameterInformationValue informationValue)
     {
-        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameterInformation)
+        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameter)
         {
             AnalysisSetName = Domain.NorrorelEnums.BestmixAnalysisSet.Total.Name,
             Sequence = informationValue.SequenceTotal,
@@ -114,7 +114,7 @@ public class ExtraInformationSequenceRowFactory
 
     private ExtraInformationSequenceRow CreateBasisRow(ExtraGeneralParameterInformationValue informationValue)
     {
-        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameterInformation)
+        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameter)
         {
             AnalysisSetName = Domain.NorrorelEnums.BestmixAnalysisSet.Basis.Name,
             Sequence = informationValue.SequenceBasis,
@@ -130,7 +130,7 @@ public class ExtraInformationSequenceRowFactory
 
     private ExtraInformationSequenceRow CreateConcentrateRow(ExtraGeneralParameterInformationValue informationValue)
     {
-        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameterInformation)
+        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.GeneralParameter)
         {
             AnalysisSetName = Domain.NorrorelEnums.BestmixAnalysisSet.Concentrate.Name,
             Sequence = informationValue.SequenceConcentrate,
@@ -146,7 +146,7 @@ public class ExtraInformationSequenceRowFactory
 
     private ExtraInformationSequenceRow CreateNutrientRow(ExtraNutrientInformationValue informationValue)
     {
-        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.NutrientInformation)
+        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.Nutrient)
         {
             Sequence = informationValue.Sequence,
             Id = informationValue.Nutrient.Id,
@@ -166,7 +166,7 @@ public class ExtraInformationSequenceRowFactory
 
     private ExtraInformationSequenceRow CreateParameterRow(ExtraParameterInformationValue informationValue)
     {
-        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.ParameterInformation)
+        var informationSequenceRow = new ExtraInformationSequenceRow(Domain.Enums.TemplateExtraInformationType.Parameter)
         {
             Sequence = informationValue.Sequence,
             Id = informationValue.ParameterId,

@@ -1,3 +1,4 @@
+using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Cloning;

@@ -258,7 +258,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
             }
 
             aiez = value;
-            OnPropertyChanged(vm => vm.ParametersGridContext);
+            OnPropertyChanged(nameof(ParametersGridContext));
         }
     }
 
@@ -274,7 +274,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
             }
 
             aifa = value;
-            OnPropertyChanged(vm => vm.Parameters);
+            OnPropertyChanged(nameof(Parameters));
         }
     }
 

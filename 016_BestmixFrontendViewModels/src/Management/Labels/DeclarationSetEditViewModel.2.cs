@@ -1,3 +1,4 @@
+using Norrorel.Framework.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

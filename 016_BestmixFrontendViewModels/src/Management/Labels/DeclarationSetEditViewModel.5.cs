@@ -90,7 +90,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                 .WithFooterText(DescriptionInfoToken)
                 .WithDecorator(DecoratorForHighlight, x => x.AlternativeSetOverlays[id].Description)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                .WithAllowRichTextFormat()
+                .WithAllowRichTextFormat(true)
                 .WithUseMultiLanguageTextLabel()
                 .WithIsEditable(true)
                 .WithIsHighlighted<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)

@@ -91,9 +91,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
                     }, x => x.AlternativeSetOverlays[id].Description)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                    .WithAllowRichTextFormat()
+                    .WithAllowRichTextFormat(true)
                     .WithUseMultiLanguageTextLabel()
-                    .WithIsEditable()
+                    .WithIsEditable(true)
                     .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_Description.Name);
@@ -112,9 +112,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                             .WithBackgroundColor(alternativeSet.ColorObject);
                     }, x => x.AlternativeSetOverlays[id].PluralDescription)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                    .WithAllowRichTextFormat()
+                    .WithAllowRichTextFormat(true)
                     .WithUseMultiLanguageTextLabel()
-                    .WithIsEditable()
+                    .WithIsEditable(true)
                     .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_PluralDescription.Name);

@@ -52,7 +52,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // that list may not be selectable.
             var nutrientSetFilter = new ApiFilter()
             {
-                {ApiFilter.HasReadPermission, "True"}
+                {nameof(ISecurityItem.HasReadPermission), "True"}
             };
 
             var nutrientSets = await ApiClient.GetListObjects<ListNutrientSet>(nutrientSetFilter);
@@ -73,7 +73,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             var allergenSetFilter = new ApiFilter()
             {
-                {ApiFilter.HasReadPermission, "True"}
+                {nameof(ISecurityItem.HasReadPermission), "True"}
             };
 
             var allergenSets = await ApiClient.GetListObjects<ListAllergenSet>(allergenSetFilter);
@@ -85,7 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             var claimSetFilter = new ApiFilter()
             {
-                {ApiFilter.HasReadPermission, "True"}
+                {nameof(ISecurityItem.HasReadPermission), "True"}
             };
 
             var claimSets = await ApiClient.GetListObjects<ListClaimSet>(claimSetFilter);

@@ -29,11 +29,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
                 // Each tab and grid visibility flag depends on this value, so all of them are
                 // raised when it changes.
-                OnPropertyChanged(engineInternal.IsServingParametersTabVisible);
-                OnPropertyChanged(engineInternal.IsServingColumnOrderGridVisible);
-                OnPropertyChanged(engineInternal.IsServingValueSettingsTabVisible);
-                OnPropertyChanged(engineInternal.IsServingFontTabVisible);
-                OnPropertyChanged(engineInternal.IsServingLayoutComponent);
+                OnPropertyChanged(nameof(IsServingParametersTabVisible));
+                OnPropertyChanged(nameof(IsServingColumnOrderGridVisible));
+                OnPropertyChanged(nameof(IsServingValueSettingsTabVisible));
+                OnPropertyChanged(nameof(IsServingFontTabVisible));
+                OnPropertyChanged(nameof(IsServingLayoutComponent));
             }
         }
         #endregion
@@ -54,10 +54,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
                 // These derived flags read from LayoutSettingsServing, so they are raised with it;
                 // a new derived flag must be added here too.
-                OnPropertyChanged(engineInternal.ServingAnalysisVolumeUnitIsVisible);
-                OnPropertyChanged(engineInternal.ShowServingGuaranteedAnalysisOneColumn);
-                OnPropertyChanged(engineInternal.ShowServingGuaranteedAnalysisTwoColumns);
-                OnPropertyChanged(engineInternal.LayoutSettingsServing);
+                OnPropertyChanged(nameof(ServingAnalysisVolumeUnitIsVisible));
+                OnPropertyChanged(nameof(ShowServingGuaranteedAnalysisOneColumn));
+                OnPropertyChanged(nameof(ShowServingGuaranteedAnalysisTwoColumns));
+                OnPropertyChanged(nameof(LayoutSettingsServing));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajki = value;
-                OnPropertyChanged(engineInternal.PreviewSettingsServing);
+                OnPropertyChanged(nameof(PreviewSettingsServing));
             }
         }
 
@@ -112,7 +112,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajkj = value;
-                OnPropertyChanged(engineInternal.ServingParametersFormContext);
+                OnPropertyChanged(nameof(ServingParametersFormContext));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajkk = value;
-                OnPropertyChanged(engineInternal.ServingValueSettingsFormContext);
+                OnPropertyChanged(nameof(ServingValueSettingsFormContext));
             }
         }
 
@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajkl = value;
-                OnPropertyChanged(engineInternal.ServingFontFormContext);
+                OnPropertyChanged(nameof(ServingFontFormContext));
             }
         }
 
@@ -163,7 +163,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajkm = value;
-                OnPropertyChanged(engineInternal.ServingColumnOrderGridContext);
+                OnPropertyChanged(nameof(ServingColumnOrderGridContext));
             }
         }
 
@@ -180,7 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajkn = value;
-                OnPropertyChanged(engineInternal.ServingPreviewSettingsFormContext);
+                OnPropertyChanged(nameof(ServingPreviewSettingsFormContext));
             }
         }
 
@@ -197,7 +197,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     return;
 
                 ajko = value;
-                OnPropertyChanged(engineInternal.AllServings);
+                OnPropertyChanged(nameof(AllServings));
             }
         }
 

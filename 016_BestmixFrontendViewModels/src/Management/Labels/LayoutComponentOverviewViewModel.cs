@@ -30,7 +30,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             NorrorelMenuButton m_button_CreateNew = new NorrorelMenuButton(BestmixToken.Button_CreateNew, NorrorelImage.CreateNew, CommandBuilder.Create(null, (o) => CanCreateNew), hasAccess: () => HasAccessCreate)
             {
-                Type = NorrorelMenuButton.ButtonType.DropDownButton
+                Type = NorrorelMenuButton.ButtonType.DropdownButton
             };
 
             // Sorting happens before removals, so the menu keeps alphabetical order whatever is

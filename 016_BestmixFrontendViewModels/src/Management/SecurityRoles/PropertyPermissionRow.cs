@@ -44,11 +44,11 @@ public class PropertyPermissionRow : PropertyChangedBase
             }
 
             _permission = value;
-            OnPropertyChanged(nameof(Read));
-            OnPropertyChanged(nameof(Update));
-            OnPropertyChanged(nameof(Create));
-            OnPropertyChanged(nameof(Delete));
-            OnPropertyChanged(nameof(Permission));
+            NotifyOfPropertyChange(nameof(Read));
+            NotifyOfPropertyChange(nameof(Update));
+            NotifyOfPropertyChange(nameof(Create));
+            NotifyOfPropertyChange(nameof(Delete));
+            NotifyOfPropertyChange(nameof(Permission));
         }
     }
 

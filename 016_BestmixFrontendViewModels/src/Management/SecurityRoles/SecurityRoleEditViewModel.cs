@@ -527,7 +527,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
             BestmixToken.Button_SecurityRoleSetPermissionsForAll,
             BestmixImage.DataAuthorization, buttonSelectDeselectForAll, hasAccess: () => HasAccessUpdate, priority: 275)
         {
-            Type = NorrorelMenuButton.ButtonType.DropDown
+            Type = NorrorelMenuButton.ButtonType.Dropdown
         };
         foreach (var option in NorrorelSecurityRolePermissionOption.GetAll())
         {

@@ -68,15 +68,15 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
             // Without a role the list stays empty and SelectedPropertyViewModel becomes null.
             if (SecurityRole != null)
             {
-                if (DomainType.PossibleDataPermissionModes.HasFlag(SecurityDataPermissionMode.EntityLevel))
+                if (DomainType.PossibleDataPermissionModes.HasFlag(SecurityDataPermissionMode.EntityId))
                 {
                     // Entity-level applies when the role's override for this type includes it, or
                     // when there is no override and the type's default includes it.
-                    if (SecurityRole.Value.NonDefaultDomainTypePermissionModes[DomainType.Name]?.Value.HasFlag(SecurityDataPermissionMode.EntityLevel) == true ||
-                        SecurityRole.Value.NonDefaultDomainTypePermissionModes[DomainType.Name]?.Value == null && DomainType.DefaultDataPermissionMode.HasFlag(SecurityDataPermissionMode.EntityLevel))
+                    if (SecurityRole.Value.NonDefaultDomainTypePermissionModes[DomainType.Name]?.Value.HasFlag(SecurityDataPermissionMode.EntityId) == true ||
+                        SecurityRole.Value.NonDefaultDomainTypePermissionModes[DomainType.Name]?.Value == null && DomainType.DefaultDataPermissionMode.HasFlag(SecurityDataPermissionMode.EntityId))
                     {
-                        var pix = new PermissionMode(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityLevel.ToString(), SecurityPropertyMode.NotSet, NorrorelTranslateToken.Empty);
-                        securityPixs.Add(new PropertyPermissionsViewModel(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityLevel.ToString(), DomainType.TranslateToken, new List<PermissionMode> { pix}, logicalParent));
+                        var pix = new PermissionMode(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityId.ToString(), SecurityPropertyMode.NotSet, NorrorelTranslateToken.Empty);
+                        securityPixs.Add(new PropertyPermissionsViewModel(SecurityRole, DomainType, SecurityPropertyPermission.NoVersion, SecurityDataPermissionMode.EntityId.ToString(), DomainType.TranslateToken, new List<PermissionMode> { pix}, logicalParent));
                         // This early return skips the selection at the end, so
                         // SelectedPropertyViewModel stays unset in the entity-level case.
                         PropertyViewModels.AddRange(securityPixs);

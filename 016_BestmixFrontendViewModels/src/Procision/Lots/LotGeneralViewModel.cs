@@ -110,7 +110,7 @@ public sealed partial class LotGeneralViewModel : EditViewModelPartBase<Lot>, IH
         NotifyOfPropertyChange(nameof(IsVersionSelectionReadOnly));
         NotifyOfPropertyChange(nameof(ProductsFilter));
         NotifyOfPropertyChange(nameof(Product));
-        Entity?.NotifyOfPropertyChange(nameof(Formulas.ProductMaster));
+        Entity?.NotifyOfPropertyChange(nameof(Bestmix.Domain.DomainObjects.ProductMaster));
     }
 
     public void NotifyEntityProductVersionUpdated()
@@ -311,7 +311,7 @@ public sealed partial class LotGeneralViewModel : EditViewModelPartBase<Lot>, IH
     {
         // The request carries only the master id; the empty Product instance is there to satisfy
         // the call signature.
-        var result = await ExecuteFunction(ApiFunction.GetProductsLinkedToMaster, new Formulas.Product(), new FunctionArgument().WithInt(Entity.ProductMasterId));
+        var result = await ExecuteFunction(ApiFunction.GetProductsLinkedToMaster, new Bestmix.Domain.DomainObjects.Formulas.Product(), new FunctionArgument().WithInt(Entity.ProductMasterId));
         ProductsFromMaster = result.Result.Json.FromJson<List<ListProduct>>();
     }
 

@@ -153,11 +153,11 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                 _entity = value;
                 // Replacing the entity changes every value derived from it, so all dependent
                 // properties are raised along with Entity itself.
-                this.OnPropertyChanged(_ => FieldErrors);
-                this.OnPropertyChanged(_ => HasValidationErrors);
-                this.OnPropertyChanged(_ => ShowAllowedDeviation);
-                this.OnPropertyChanged(_ => ValidationErrors);
-                this.OnPropertyChanged(_ => Entity);
+                this.OnPropertyChanged(nameof(FieldErrors));
+                this.OnPropertyChanged(nameof(HasValidationErrors));
+                this.OnPropertyChanged(nameof(ShowAllowedDeviation));
+                this.OnPropertyChanged(nameof(ValidationErrors));
+                this.OnPropertyChanged(nameof(Entity));
             }
 
         }
@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _IsNewlyCreatedEntity = value;
-                this.OnPropertyChanged(_ => IsNewlyCreatedEntity);
+                this.OnPropertyChanged(nameof(IsNewlyCreatedEntity));
             }
 
         }
@@ -193,7 +193,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _templte = value;
-                this.OnPropertyChanged(_ => Template);
+                this.OnPropertyChanged(nameof(Template));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _AnimalTypes = value;
-                this.OnPropertyChanged(_ => AnimalTypes);
+                this.OnPropertyChanged(nameof(AnimalTypes));
             }
         }
 
@@ -229,7 +229,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _Pricelists = value;
-                this.OnPropertyChanged(_ => Pricelists);
+                this.OnPropertyChanged(nameof(Pricelists));
             }
         }
 
@@ -248,7 +248,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _ProductionLines = value;
-                this.OnPropertyChanged(_ => ProductionLines);
+                this.OnPropertyChanged(nameof(ProductionLines));
             }
         }
 
@@ -266,7 +266,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _tabBarButtons = value;
-                this.OnPropertyChanged(_ => Buttons);
+                this.OnPropertyChanged(nameof(Buttons));
             }
         }
 
@@ -288,7 +288,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _windowUserSetting = value;
-                this.OnPropertyChanged(_ => WindowUserSetting);
+                this.OnPropertyChanged(nameof(WindowUserSetting));
             }
         }
 
@@ -328,7 +328,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return;
 
                 _formContext = value;
-                this.OnPropertyChanged(_ => FormContext);
+                this.OnPropertyChanged(nameof(FormContext));
             }
         }
         #endregion

@@ -908,10 +908,10 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             switch (projectSolverName.ToLowerInvariant())
             {
                 case "lpsolve":
-                    solverKind = SolverKind.LpSolve;
+                    solverKind = SolverKind.Lpsolve;
                     break;
                 case "highs":
-                    solverKind = SolverKind.Highs;
+                    solverKind = SolverKind.HiGHS;
                     break;
                 case "scip":
                     solverKind = SolverKind.Scip;

@@ -212,7 +212,7 @@ public abstract class ProductionOrderConsolidatedInternalConstraintsTabViewModel
             ? internalMaterialConstraint?.NumberUsed
             : internalMaterialConstraint?.VisualAmountOnType;
 
-        return Builders.CommonGridCellDecorators.RestrictionsDecorator(new
-            Builders.RestrictionsDecoratorArg(row.FieldName, min, max, lower, upper, value, row));
+        return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.RestrictionsDecorator(new
+            Bestmix.Frontend.ViewModels.Builders.RestrictionsDecoratorArg(row.FieldName, min, max, lower, upper, value, row));
     }
 }

@@ -124,7 +124,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             // defaults to HiGHS.
             var solver = SolverHelper.DetermineSolverKind(
                 SolverHelper.GetStringSolverOption("ProductionOrderSolver", ref poSolverOptions)
-                ?? ConfigurationAppSettings.Get("ProductionOrderSolver"), Domain.Enums.SolverKind.Highs);
+                ?? ConfigurationAppSettings.Get("ProductionOrderSolver"), Domain.Enums.SolverKind.HiGHS);
             _minimalStatusForApproval = _applicationSettings.MinimalStatusForApproval;
             // A dry-matter nutrient id must be configured, or construction fails.
             var systemNutrientDryMatterId = new ApplicationSettings(ClientContext).SystemNutrientDryMatterId ?? throw new ArgumentNullException(nameof(ApplicationSettings.SystemNutrientDryMatterId));
@@ -148,7 +148,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             var poSolverOptions = _applicationSettings.ProcisionOptimizationSolverOptions;
             var solver = SolverHelper.DetermineSolverKind(
                 SolverHelper.GetStringSolverOption("ProductionOrderSolver", ref poSolverOptions)
-                ?? ConfigurationAppSettings.Get("ProductionOrderSolver"), Domain.Enums.SolverKind.Highs);
+                ?? ConfigurationAppSettings.Get("ProductionOrderSolver"), Domain.Enums.SolverKind.HiGHS);
             _productionOrderManager = new ProductionOrderManager(ViewModelStateHelper, solver);
             _nutrientControlManager = new ProductionOrderNutrientControlManager(ViewModelStateHelper, this);
             IsButtonBarEnabled = true;
@@ -682,7 +682,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionSaveAsLot)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Extensions,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
                     new NorrorelMenuButton(BestmixToken.Button_SaveAsLot, BestmixImage.SaveProductionOrderAsLot,
                         CommandBuilder.CreateAsync(async () =>
                             await CanExecuteButtonMethod(ShowSaveAsLotWizard), () => CanSaveAsLot),
@@ -691,7 +691,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionOptimize)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Calculation,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_Optimize, BestmixImage.Optimize,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(OnOptimizeClicked),
                             () => CanSave, Key.F5, isImplicitKeyBinding: true), () => HasAccessRead, priority: 110)
@@ -700,7 +700,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionNutrientControl)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Calculation,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_NutrientControl, BestmixImage.NutrientControl,
                         CommandBuilder.CreateAsync(async () => await CanExecuteButtonMethod(ShowNutrientControl),
                             () => Entity != null, Key.F8, isImplicitKeyBinding: true), () => HasAccessRead, priority: 120)
@@ -709,7 +709,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionItemReport)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Concept,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Report,
                     new NorrorelMenuButton(BestmixToken.UILabel_ItemReport, BestmixImage.Report,
                         CommandBuilder.CreateAsync(async () => await CanExecuteButtonMethod(ShowReportWizard),
                             key: Key.R, modifier: ModifierKeys.Control), () => true, priority: 210));
@@ -717,7 +717,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionAddExtraMaterials)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Calculation,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.UILabel_ExtraMaterials, BestmixImage.AddExtraMaterials,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(AddExtraMaterials),
                             () => CanSave), () => true, priority: 130)
@@ -726,7 +726,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionToCalculate)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Calculation,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(OnCalculateEquationClicked),
                             () => Entity != null && !Entity.IsArchived, Key.F2, ModifierKeys.Shift, useFocusCleanerDuringCommand: true),
@@ -736,7 +736,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionApprove)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Actions,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Approve,
                     new NorrorelMenuButton(BestmixToken.UILabel_Approve, BestmixImage.Approve,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(ApprovePO),
                             () => CanApprove && CanSave), () => true, priority: 114)
@@ -745,7 +745,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionUnapprove)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Actions,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Approve,
                     new NorrorelMenuButton(BestmixToken.UILabel_Unapprove, BestmixImage.Unapprove,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(UnApprovePO),
                             () => CanUnapprove && CanSave), () => true, priority: 115)
@@ -754,7 +754,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionExport)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Advanced,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Export,
                     new NorrorelMenuButton(BestmixToken.Button_ExportProductionOrder, BestmixImage.ExportProductionOrders,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(ExportProductionOrder)), () => HasAccessRead, priority: 230)
                 );
@@ -762,7 +762,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             if (HasFunctionAuditTrail)
             {
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Snapshot,
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Report,
                     new NorrorelMenuButton(NorrorelTranslateToken.UILabel_AuditTrail, NorrorelImage.AuditTrail,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(ShowAuditTrail), () => Entity != null), () => true)
                 );
@@ -782,7 +782,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     snapshotButton.Items.Add(new NorrorelMenuButton(BestmixToken.Button_Snapshot_Comparison, BestmixImage.CompareSnapshot, CommandBuilder.CreateAsync(SnapshotComparison, key: Key.J, modifier: ModifierKeys.Control), () => HasAccessRead));
                 }
 
-                buttonGroupsCollection.AddToSpecificGroup((int)ButtonBarGroupCategory.Snapshot, snapshotButton);
+                buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Report, snapshotButton);
             }
         }
         #endregion

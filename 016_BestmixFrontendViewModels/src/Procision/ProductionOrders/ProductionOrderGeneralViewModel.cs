@@ -196,8 +196,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             NotifyOfPropertyChange(nameof(IsVersionSelectionReadOnly));
             NotifyOfPropertyChange(nameof(ProductsFilter));
             NotifyOfPropertyChange(nameof(Product));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientUnitDescription));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientNumberOfDecimals));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientUnitDescription));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientNumberOfDecimals));
 
             ProductMasterEdited?.Invoke(this, EventArgs.Empty);
         }
@@ -215,8 +215,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
 
             NotifyOfPropertyChange(nameof(Product));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientUnitDescription));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientNumberOfDecimals));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientUnitDescription));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientNumberOfDecimals));
 
             LinkedProductVersionEdited?.Invoke(this, EventArgs.Empty);
         }

@@ -315,8 +315,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             NotifyOfPropertyChange(nameof(IsVersionSelectionReadOnly));
             NotifyOfPropertyChange(nameof(ProductsFilter));
             NotifyOfPropertyChange(nameof(Product));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientUnitDescription));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientNumberOfDecimals));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientUnitDescription));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientNumberOfDecimals));
         }
 
         public void NotifyEntityProductVersionUpdated()
@@ -328,8 +328,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     
 
             NotifyOfPropertyChange(nameof(Product));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientUnitDescription));
-            NotifyOfPropertyChange(nameof(ReferenceNutrientNumberOfDecimals));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientUnitDescription));
+            NotifyOfPropertyChange(nameof(ProductionOrder.ReferenceNutrientNumberOfDecimals));
         }
 
         public void NotifyEntityProductionDateUpdated(bool restorePrevious)

@@ -79,7 +79,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (string.Equals(_currentView, value, StringComparison.Ordinal)) return;
                 _currentView = value;
-                OnPropertyChanged(vmp => vmp.CurrentView);
+                OnPropertyChanged(nameof(CurrentView));
             }
         }
         IDictionary<Object, Object> ICanHaveMultipleViews.Views => Views;
@@ -148,7 +148,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (Equals(_pricelists, value)) return;
                 _pricelists = value;
-                OnPropertyChanged(vmp => vmp.Pricelists);
+                OnPropertyChanged(nameof(Pricelists));
             }
         }
         public List<ListProductionLine> ProductionLines
@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (Equals(_productionLines, value)) return;
                 _productionLines = value;
-                OnPropertyChanged(vmp => vmp.ProductionLines);
+                OnPropertyChanged(nameof(ProductionLines));
             }
         }
 
@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (Equals(_formContext, value)) return;
                 _formContext = value;
-                OnPropertyChanged(vmp => vmp.FormContext);
+                OnPropertyChanged(nameof(FormContext));
             }
         }
 
@@ -180,7 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (Equals(_inputResultParametersViewModel, value)) return;
                 _inputResultParametersViewModel = value;
-                OnPropertyChanged(vmp => vmp.InputResultParametersViewModel);
+                OnPropertyChanged(nameof(InputResultParametersViewModel));
             }
         }
 
@@ -202,7 +202,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 if (_previousProductionDateLocal == value) return;
                 _previousProductionDateLocal = value;
-                OnPropertyChanged(vmp => vmp.PreviousProductionDateLocal);
+                OnPropertyChanged(nameof(PreviousProductionDateLocal));
             }
         }
 

@@ -29,7 +29,7 @@ public class ProductionOrderTakeSnapshotDialogViewModel : DialogViewModelBase, I
         {
             if (Equals(_takeSnapshotContext, value)) return;
             _takeSnapshotContext = value;
-            OnPropertyChanged(vmp => vmp.TakeSnapshotContext);
+            OnPropertyChanged(nameof(TakeSnapshotContext));
         }
     }
     public string Description
@@ -40,7 +40,7 @@ public class ProductionOrderTakeSnapshotDialogViewModel : DialogViewModelBase, I
             if (string.Equals(_description, value, System.StringComparison.Ordinal)) 
                 return;
             _description = value;
-            OnPropertyChanged(vmp => vmp.Description);
+            OnPropertyChanged(nameof(Description));
         }
     }
 
@@ -52,7 +52,7 @@ public class ProductionOrderTakeSnapshotDialogViewModel : DialogViewModelBase, I
             if (Equals(_dialogUserSettingKey, value)) 
                 return;
             _dialogUserSettingKey = value;
-            OnPropertyChanged(vmp => vmp.DialogUserSettingKey);
+            OnPropertyChanged(nameof(DialogUserSettingKey));
         }
     }
 

@@ -71,7 +71,7 @@ public static class ProductionOrderViewModelHelper
     
     public static ProductionOrdersInitializationData MapToProductionOrdersInitializationData(OpenProductionOrdersResult openProductionOrderResult, List<ListSite> sites)
     {
-        return Business.Helpers.Procision.ProductionOrders.ProductionOrderInitializationHelper.MapToProductionOrdersInitializationData(openProductionOrderResult, sites);
+        return Bestmix.Business.Helpers.Procision.ProductionOrders.ProductionOrderInitializationHelper.MapToProductionOrdersInitializationData(openProductionOrderResult, sites);
     }
     
     /// <summary>

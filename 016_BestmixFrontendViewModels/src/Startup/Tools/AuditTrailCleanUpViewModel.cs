@@ -166,9 +166,9 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
 
             switch (AuditTrailCleanUp.AuditTrailCleanUpType.Name)
             {
-                case nameof(BestmixQueryDefinitionType.Ingredient):
+                case nameof(BestmixAuditTrailCleanUpType.Ingredient):
                     return new IngredientAuditTrailViewModelFactory(DialogProvider, ApiClient.ListObjectCache, Permissions, getSelectedCustomerSpecificFilter);
-                case nameof(BestmixQueryDefinitionType.Recipe):
+                case nameof(BestmixAuditTrailCleanUpType.Recipe):
                     return new RecipeAuditTrailViewModelFactory(DialogProvider, ApiClient.ListObjectCache, Permissions);
                 default:
                     // Only Ingredient and Recipe are handled; any other clean-up type throws here.

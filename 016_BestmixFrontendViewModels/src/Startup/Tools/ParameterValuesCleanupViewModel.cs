@@ -214,7 +214,7 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
         // the one before.
         if (mode == DragDropTargetMode.After) index++;
         list.ForEach(x => CleanupInfos.Insert(index++, (ParameterValuesCleanupInfo)x));
-        CleanupInfos.EnableNotification();
+        CleanupInfos.EnableNotification(true);
         ParameterValuesCleanupInfoContext.ResetSelectedItem();
         ParameterValuesCleanupInfoContext.SelectedItem = list.First() as ParameterValuesCleanupInfo;
         return true;

@@ -226,11 +226,11 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
         context.AddFieldNumericInt("Batch size".AsToken(), mappedObj => mappedObj.BatchSize, true).WithWidthInPixels(80);
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
-            new NorrorelMenuButton("Select all rows".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(SelectAll)) { IsEnabledExpression = () => true },
-            new NorrorelMenuButton("Select unprocessed rows".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(SelectUnprocessed)) { IsEnabledExpression = () => true },
-            new NorrorelMenuButton("Copy batch size to full column".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(CopyBatchSizeToColumn)) { IsEnabledExpression = () => true },
-            new NorrorelMenuButton("Unsupported readtables".AsToken(), NorrorelImage.Warning, CommandBuilder.Create(ShowUnsupportedReadtables)) { IsEnabledExpression = () => true },
-            new NorrorelMenuButton("Show mismatched Id's for current row".AsToken(), NorrorelImage.Warning, CommandBuilder.Create(ShowMismatches)) { IsEnabledExpression = () => true },
+            new NorrorelMenuButton("Select all rows".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(SelectAll)) { HasAccess = () => true },
+            new NorrorelMenuButton("Select unprocessed rows".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(SelectUnprocessed)) { HasAccess = () => true },
+            new NorrorelMenuButton("Copy batch size to full column".AsToken(), BestmixImage.SelectRow, CommandBuilder.Create(CopyBatchSizeToColumn)) { HasAccess = () => true },
+            new NorrorelMenuButton("Unsupported readtables".AsToken(), NorrorelImage.Warning, CommandBuilder.Create(ShowUnsupportedReadtables)) { HasAccess = () => true },
+            new NorrorelMenuButton("Show mismatched Id's for current row".AsToken(), NorrorelImage.Warning, CommandBuilder.Create(ShowMismatches)) { HasAccess = () => true },
         };
         context.EnableCustomRowColoring = true;
         context.BusyStatus.IsBusy = true;

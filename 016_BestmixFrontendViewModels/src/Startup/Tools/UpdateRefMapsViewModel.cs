@@ -384,7 +384,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                         var response = await this.ExecuteFunction(ApiFunction.UpdateRefMaps,new RefMap(), new FunctionArgument().WithJsonObject(selected), handler);
                         if (!response.Success)
                         {
-                            this.DialogProvider.ShowMessageBox(this, response.ReasonFailure.AsToken(),BestmixToken.MsgBox_Failed);
+                            this.DialogProvider.ShowMessageBox(this, response.ReasonFailure.ToTranslateToken(),BestmixToken.MsgBox_Failed);
                             LongRunningTaskId = null;
                             return;
                         }

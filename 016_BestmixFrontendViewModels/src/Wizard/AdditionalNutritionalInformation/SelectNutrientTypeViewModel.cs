@@ -123,7 +123,7 @@ public sealed class SelectNutrientTypeViewModel : WizardPageViewModelBase, IHasE
                 // Marks the shared state as changed only when the user picks a type, not when the
                 // default from the constructor is applied.
                 SharedState.HasPendingChanges = true;
-            });
+            }, Norrorel.Framework.Enums.DisplayWidth.Auto);
         ctx.Entity = this;
         
         SelectNutrientTypeFormContext = ctx;

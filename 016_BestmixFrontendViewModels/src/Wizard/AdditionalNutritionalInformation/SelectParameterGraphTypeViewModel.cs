@@ -194,7 +194,7 @@ public sealed class SelectParameterGraphTypeViewModel : SelectGraphTypeViewModel
             {
                 SelectedArgumentScaleType = BestmixChartScaleType.GetByName(s);
                 return Task.CompletedTask;
-            });
+            }, Norrorel.Framework.Enums.DisplayWidth.Auto);
             
         //--------------------------------------------------
         // Color settings

@@ -521,11 +521,11 @@ public class AssignLabelSelectionViewModel : WizardPageViewModelBase, ICanSave, 
     {
         var succesfullyLocked = true;
 
-        // Only recipes of rows whose product master status is not Unchanged are locked; the
+        // Only recipes of rows whose product master status is not ExistingLink are locked; the
         // recipes taken are those of the new product master, not the row's own RecipeId. Distinct
         // keeps a recipe shared by several rows from being locked twice.
         IEnumerable<int> recipeIds = rows
-            .Where(x => x.ProductMasterStatus != ProductMasterStatus.Unchanged)
+            .Where(x => x.ProductMasterStatus != ProductMasterStatus.ExistingLink)
             .SelectMany(x => x.NewProductMaster.RecipeIds)
             .Distinct() ?? [];
         // Ids that are missing from the list object cache produce no typed id, so those recipes

@@ -168,8 +168,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                    )
                 {
                     context.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Min,
-                            x => x.MaterialConstraint.VisualMinimum, takesDecimals: compositionDecimals,
-                            numericColumnChanged: arg =>
+                            x => x.MaterialConstraint.VisualMinimum, isEditable: true, numberOfDecimals: compositionDecimals,
+                            onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualMinimum), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>
@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     context.AddFieldNumeric(
                             GridFieldKeys.FormulaCompositionGridFieldKey.Max,
                             x => x.MaterialConstraint.VisualMaximum,
-                            takesDecimals: compositionDecimals, numericColumnChanged: arg =>
+                            isEditable: true, numberOfDecimals: compositionDecimals, onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualMaximum), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>
@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     context.AddFieldNumeric(
                             GridFieldKeys.FormulaCompositionGridFieldKey.ProductionMinimum,
                             x => x.MaterialConstraint.VisualProductionMinimum,
-                            takesDecimals: compositionDecimals, numericColumnChanged: arg =>
+                            isEditable: true, numberOfDecimals: compositionDecimals, onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualProductionMinimum),
                                     arg)
                         ).WithBand(equationBand)
@@ -257,8 +257,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 {
                     context.AddFieldNumeric(
                             GridFieldKeys.FormulaCompositionGridFieldKey.StepValue,
-                            x => x.MaterialConstraint.VisualStepValue, takesDecimals: compositionDecimals,
-                            numericColumnChanged: arg =>
+                            x => x.MaterialConstraint.VisualStepValue, isEditable: true, numberOfDecimals: compositionDecimals,
+                            onGridCellsUserEdited: arg =>
                                 setFormulaMaterialValue(nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualStepValue), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>
@@ -277,8 +277,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     var unitText = _wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
                     context.AddFieldNumeric(
                             GridFieldKeys.FormulaCompositionGridFieldKey.IngoingWeightUnitAbs,
-                            x => x.CompositionValue.VisualAmountAbsolute, takesDecimals: compositionDecimals,
-                            numericColumnChanged: arg =>
+                            x => x.CompositionValue.VisualAmountAbsolute, isEditable: true, numberOfDecimals: compositionDecimals,
+                            onGridCellsUserEdited: arg =>
                                 numericColumnChanged(nameof(BatchProcessingChangeCompositionPerRecipeAndMaterialRow.CompositionValue.VisualAmountAbsolute), arg)
                         ).WithBand(equationBand)
                         .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
@@ -294,7 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     context.AddFieldNumeric(
                             GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatch,
                             x => x.CompositionValue.VisualAmountPercentage,
-                            takesDecimals: compositionDecimals, numericColumnChanged: arg =>
+                            isEditable: true, numberOfDecimals: compositionDecimals, onGridCellsUserEdited: arg =>
                                 numericColumnChanged(nameof(BatchProcessingChangeCompositionPerRecipeAndMaterialRow.CompositionValue.VisualAmountPercentage),
                                     arg))
                         .WithBand(equationBand)
@@ -316,8 +316,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     {
                         context.AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.Quantity,
                                 x => x.CompositionValue.VisualQuantity,
-                                takesDecimals: compositionDecimals,
-                                numericColumnChanged: arg =>
+                                isEditable: true, numberOfDecimals: compositionDecimals,
+                                onGridCellsUserEdited: arg =>
                                     numericColumnChanged(nameof(BatchProcessingChangeCompositionPerRecipeAndMaterialRow.CompositionValue.VisualQuantity), arg)
                             ).WithBand(equationBand)
                             .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)

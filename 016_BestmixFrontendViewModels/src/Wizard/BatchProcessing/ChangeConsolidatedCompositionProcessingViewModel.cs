@@ -698,7 +698,7 @@ public class ChangeConsolidatedCompositionProcessingViewModel : BatchProcessingB
         var pushPullRestoreMode = fieldName.DetermineRestoreMode();
 
         // For each edited cell this collects whether the framework value is already overwritten
-        // for the restore mode of the field. Percentage mode never counts as overwritten. Any
+        // for the restore mode of the field. None (any other field) never counts as overwritten. Any
         // other restore mode throws.
         var shouldPushPullBeCleared = listRowCellArg
             .Select(x =>
@@ -706,9 +706,9 @@ public class ChangeConsolidatedCompositionProcessingViewModel : BatchProcessingB
                 IHasPushPullFrameworkVisualMinMaxLowerUpperLimit constraint = ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint;
                 var frameworkValueAlreadyOverwritten = pushPullRestoreMode switch
                                                     {
-                                                        FormulaPushPullRestoreMode.Constraint => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsLimitsFrameworkValueOverwritten,
-                                                        FormulaPushPullRestoreMode.MinMax => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-                                                        FormulaPushPullRestoreMode.Percentage => false,
+                                                        FormulaPushPullRestoreMode.RestoreLimits => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsLimitsFrameworkValueOverwritten,
+                                                        FormulaPushPullRestoreMode.RestoreMinMax => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten,
+                                                        FormulaPushPullRestoreMode.None => false,
                                                         _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
                                                     };
                 var isPushPullFrameworkOverrideApplicable = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint, true, pushPullRestoreMode);

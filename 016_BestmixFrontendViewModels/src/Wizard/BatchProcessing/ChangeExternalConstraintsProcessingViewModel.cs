@@ -387,31 +387,31 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         }
         if (TypeName == BestmixExternalMaterialConstraintType.Comb.Name)
         {
-            ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Min, x => x.ExternalMaterialConstraint.VisualMinimum, onEditValueChanged: arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMinimum)))
+            ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Min, x => x.ExternalMaterialConstraint.VisualMinimum, isEditable: true, onGridCellUserEdited: arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMinimum)))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialCombinationRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMinimum)),
                     columnsToNotUpdate);
 
-            ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Max, x => x.ExternalMaterialConstraint.VisualMaximum, onEditValueChanged: arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMaximum)))
+            ctx.AddFieldNumericInt(NorrorelTranslateToken.Field_Max, x => x.ExternalMaterialConstraint.VisualMaximum, isEditable: true, onGridCellUserEdited: arg => OnCombinationMinMaxEdited(arg, nameof(ExternalMaterialConstraint.VisualMaximum)))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialCombinationRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMaximum)),
                     columnsToNotUpdate);
         }
         if (TypeName != BestmixExternalMaterialConstraintType.Comb.Name)
         {
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.ExternalMaterialConstraint.VisualMinimum, numberOfDecimals: CompositionDecimals, onEditValueChanged: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualMinimum), arg))
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.ExternalMaterialConstraint.VisualMinimum, isEditable: true, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualMinimum), arg))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMinimum)), columnsToNotUpdate);
 
-            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.ExternalMaterialConstraint.VisualMaximum, numberOfDecimals: CompositionDecimals, onEditValueChanged: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualMaximum), arg))
+            ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.ExternalMaterialConstraint.VisualMaximum, isEditable: true, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualMaximum), arg))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualMaximum)), columnsToNotUpdate);
 
-            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.ExternalMaterialConstraint.VisualLowerLimit, numberOfDecimals: CompositionDecimals, onEditValueChanged: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualLowerLimit), arg))
+            ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.ExternalMaterialConstraint.VisualLowerLimit, isEditable: true, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualLowerLimit), arg))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualLowerLimit)), columnsToNotUpdate);
 
-            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.ExternalMaterialConstraint.VisualUpperLimit, numberOfDecimals: CompositionDecimals, onEditValueChanged: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualUpperLimit), arg))
+            ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.ExternalMaterialConstraint.VisualUpperLimit, isEditable: true, numberOfDecimals: CompositionDecimals, onGridCellUserEdited: arg => SetFormulaExternalMaterialConstraintValue(nameof(ExternalMaterialConstraint.VisualUpperLimit), arg))
                 .WithBand(emptyBand2)
                 .WithDecorator<BatchProcessingChangeExternalConstraintsRow>(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualUpperLimit)), columnsToNotUpdate);
         }

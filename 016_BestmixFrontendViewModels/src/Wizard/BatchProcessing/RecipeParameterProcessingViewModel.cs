@@ -299,13 +299,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                     parameterType = ParameterType.VisualValue;
                     break;
                 case nameof(BatchProcessingRecipeParameterRow.TargetVisualValue):
-                    parameterType = ParameterType.TargetVisualValue;
+                    parameterType = ParameterType.TargetValue;
                     break;
                 case nameof(BatchProcessingRecipeParameterRow.MinimumVisualValue):
-                    parameterType = ParameterType.MinimumVisualValue;
+                    parameterType = ParameterType.MinimumValue;
                     break;
                 case nameof(BatchProcessingRecipeParameterRow.MaximumVisualValue):
-                    parameterType = ParameterType.MaximumVisualValue;
+                    parameterType = ParameterType.MaximumValue;
                     break;
                 default:
                     throw new NotImplementedException($"Field {parameterType} is not supported!");
@@ -314,7 +314,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // This is evaluated once, before the clearing check, so both the clearing step and the
             // framework lookup see the same override state for this edit.
             bool isPushPullFrameworkOverrideApplicable =
-                FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(parameterValue);
+                FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(parameterValue, true);
 
             // A false result means the edit was fully handled or declined while clearing a pushed
             // value. In that case nothing is sent and the rows are not refreshed.
@@ -560,15 +560,15 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                         newValue = row.VisualValue;
                         break;
                     case nameof(BatchProcessingRecipeParameterRow.TargetVisualValue):
-                        parameterType = ParameterType.TargetVisualValue;
+                        parameterType = ParameterType.TargetValue;
                         newValue = row.TargetVisualValue;
                         break;
                     case nameof(BatchProcessingRecipeParameterRow.MinimumVisualValue):
-                        parameterType = ParameterType.MinimumVisualValue;
+                        parameterType = ParameterType.MinimumValue;
                         newValue = row.MinimumVisualValue;
                         break;
                     case nameof(BatchProcessingRecipeParameterRow.MaximumVisualValue):
-                        parameterType = ParameterType.MaximumVisualValue;
+                        parameterType = ParameterType.MaximumValue;
                         newValue = row.MaximumVisualValue;
                         break;
                     default:
@@ -602,7 +602,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 // are marked as overwritten one row at a time.
                 foreach (var filteredRow in filteredProcessingRows)
                 {
-                    if (FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(filteredRow))
+                    if (FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(filteredRow, true))
                     {
                         changeValueArg.Add(new RecipeParameterWithFrameworkValueOverwritten(filteredRow.ParameterId, filteredRow.RecipeId, true));
                     }
@@ -639,15 +639,15 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                             processingRowToUpdate.VisualValue = existingValue.VisualValue;
                             processingRowToUpdate.Value = existingValue.Value;
                             break;
-                        case ParameterType.TargetVisualValue:
+                        case ParameterType.TargetValue:
                             processingRowToUpdate.TargetVisualValue = existingValue.TargetVisualValue;
                             processingRowToUpdate.TargetValue = existingValue.TargetValue;
                             break;
-                        case ParameterType.MinimumVisualValue:
+                        case ParameterType.MinimumValue:
                             processingRowToUpdate.MinimumVisualValue = existingValue.MinimumVisualValue;
                             processingRowToUpdate.MinimumValue = existingValue.MinimumValue;
                             break;
-                        case ParameterType.MaximumVisualValue:
+                        case ParameterType.MaximumValue:
                             processingRowToUpdate.MaximumVisualValue = existingValue.MaximumVisualValue;
                             processingRowToUpdate.MaximumValue = existingValue.MaximumValue;
                             break;

@@ -108,7 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // The action is taken from the shared state on each activation, since an earlier
             // wizard step can change it.
             CompositionAdjustmentAction =
-                BestmixBatchProcessingReplaceMaterialsActions.GetByName(_sharedState.ActionName);
+                BestmixBatchProcessingReplaceMaterialsActions.GetByName(((IFormulaChangeCompositionSharedState)_sharedState).ActionName);
 
             await base.OnActivated();
         }
@@ -138,7 +138,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 }
             });
 
-            var arg = new CalculateBatchProcessingReplaceMaterialsRowArg(materialsTypedIds, _sharedState.ActionName, replacementRecipeTypedIdsWithFormulaMasterGuid);
+            var arg = new CalculateBatchProcessingReplaceMaterialsRowArg(materialsTypedIds, ((IFormulaChangeCompositionSharedState)_sharedState).ActionName, replacementRecipeTypedIdsWithFormulaMasterGuid);
             BaseProcessingRows = (await ExecuteFunction(CalculateBatchProcessingRows,
                 _sharedState.Configuration, arg)).Result.Json.FromJson<List<BatchProcessingChangeCompositionPerRecipeRow>>();
 
@@ -148,7 +148,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             // Composition values are editable only for the replace-on-top and replace-as-part
             // actions; for every other action the calculated rows are read-only.
-            if (BestmixBatchProcessingReplaceMaterialsActions.IsReplaceOnTopOrReplaceAsPart(_sharedState.ActionName))
+            if (BestmixBatchProcessingReplaceMaterialsActions.IsReplaceOnTopOrReplaceAsPart(((IFormulaChangeCompositionSharedState)_sharedState).ActionName))
             {
                 BaseProcessingRows.ForEach(x => x.IsReadOnlyComposition = false);
             }
@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 if (batchProcessingRowsToProcess.Any())
                 {
                     var arg = new ExecuteBatchProcessingChangeMaterialsArg(batchProcessingRowsToProcess,
-                        ReasonForChange?.ReasonForChange, _sharedState.ActionName, _sharedState.ReplaceDeclaration);
+                        ReasonForChange?.ReasonForChange, ((IFormulaChangeCompositionSharedState)_sharedState).ActionName, ((IFormulaChangeCompositionSharedState)_sharedState).ReplaceDeclaration);
 
                     var result = await ExecuteFunction(ExecuteBatchProcessing, _sharedState.Configuration, arg);
 

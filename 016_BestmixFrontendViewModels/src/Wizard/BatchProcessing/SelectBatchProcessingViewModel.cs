@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
 		public NorrorelImage ArrowBackButton => NorrorelImage.MoveLeft;
 
-		public ICommand GoToPreviousCommand => CommandBuilder.CreateAsync(GoToPrevious, null, async: true);
+		public ICommand GoToPreviousCommand => CommandBuilder.CreateAsync(GoToPrevious, null);
 
 		public SelectBatchProcessingViewModel(
 			IList<IListObject> selectedItems,
@@ -109,7 +109,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
 			// Runs before _wizardHelper exists, so only the step flag and question are set here;
 			// the buttons are built after the helper.
-			SetSubTypeSelection(EBatchProcessingSubType.NotSet);
+			SetSubTypeSelection(EBatchProcessingSubType.None);
 
 			_wizardHelper = new(this, selectedItems, wizardOwner, selectedItemIdsForResetOverlays, queuedBackendClient, selectedFolderId);
 
@@ -125,7 +125,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 			// and picks its question. Unhandled values throw ArgumentOutOfRangeException.
 			switch (subType)
 			{
-				case EBatchProcessingSubType.NotSet:
+				case EBatchProcessingSubType.None:
 					IsSecondPartOfWizard = false;
 					BatchProcessingWizardQuestion = BestmixToken.UILabel_WhatTypeBatchProcessingToPerform;
 					break;
@@ -191,7 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 		{
 			// Going back resets the step and question, then rebuilds the first-step buttons, since
 			// the second step may have replaced them.
-			SetSubTypeSelection(EBatchProcessingSubType.NotSet);
+			SetSubTypeSelection(EBatchProcessingSubType.None);
 			Buttons = CreateButtons();
 			// Refreshes all bindings so the view shows the rebuilt button set.
 			Refresh();

@@ -358,7 +358,7 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete,
-                CommandBuilder.Create(o => RemoveMaterials(CompositionContext?.SelectedItems), null, Key.Delete), () => true)
+                CommandBuilder.Create(o => RemoveMaterials(CompositionContext?.SelectedItems), null, System.Windows.Input.Key.Delete), () => true)
         };
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_BatchProssingCompositionGrid);
 

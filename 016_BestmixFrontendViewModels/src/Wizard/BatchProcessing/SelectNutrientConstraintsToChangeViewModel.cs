@@ -123,7 +123,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             var ctx = new NorrorelGridContext<BatchProcessingChangeNutrientConstraintsRow>();
 
             ctx
-                .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Nutrient.Code)
+                .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Nutrient.Code);
+            ctx
                 .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Nutrient.DescriptionOrNoDescription);
 
             ctx
@@ -131,7 +132,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 .WithIsVisible(false);
 
             ctx
-                .AddFieldLabel(NorrorelTranslateToken.Field_Sequence, x => x.Nutrient.Sequence)
+                .AddFieldLabel(NorrorelTranslateToken.Field_Sequence, x => x.Nutrient.Sequence);
+            ctx
                 .AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientUnit.DescriptionOrNoDescription);
 
             var nutrientConstraintsFilter = new NorrorelFilter<BestmixFormulaNutrientValueType>(x => x.FilterCharacter, operation: NorrorelFilterOperator.Starts);

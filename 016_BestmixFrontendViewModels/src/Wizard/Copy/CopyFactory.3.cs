@@ -54,7 +54,7 @@ public partial class CopyFactory
         // A source that belongs to a customer (CustomerId is not -1) and is copied to new takes a
         // dedicated server check that also takes the target's ingredient price list into account.
         // Every other case uses the shared customer-specific check against the target.
-        if (copyContext.CopyMethod == CopyMethod.CopyToNew && copyContext.SourceEntity.CustomerId != -1)
+        if (copyContext.CopyMethod == CopyMethod.CopyToNew && ((IHasCustomerId)copyContext.SourceEntity).CustomerId != -1)
         {
             // This is set before CheckIfCopyAllowed runs, so the custom copy type is already in
             // place when the copy rules are checked.
@@ -196,7 +196,7 @@ public partial class CopyFactory
             // This builds x => (object)x.CustomerId at runtime, because TList is only known to
             // have a customer through its constraint. The targets are limited to records with the
             // same CustomerId as the source.
-            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, copyContext.SourceEntity.CustomerId);
+            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, ((IHasCustomerId)copyContext.SourceEntity).CustomerId);
             pages.Add(new SelectEntityToCopyToViewModel<Domain.DomainObjects.Formulas.RecipeProject, TList>(copyContext, ViewModel.TabManager, recipeFilter));
         }
 
@@ -228,7 +228,7 @@ public partial class CopyFactory
             ParameterExpression param = Expression.Parameter(typeof(TList), "x");
             // This uses the same runtime CustomerId filter as the recipe project, so multiblend
             // targets must share the source's customer.
-            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, copyContext.SourceEntity.CustomerId);
+            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, ((IHasCustomerId)copyContext.SourceEntity).CustomerId);
             pages.Add(new SelectEntityToCopyToViewModel<Domain.DomainObjects.Multiblend.RecipeMultiblend, TList>(copyContext, ViewModel.TabManager, recipeFilter));
         }
 
@@ -254,7 +254,7 @@ public partial class CopyFactory
             ParameterExpression param = Expression.Parameter(typeof(TList), "x");
             // The filter variable is named for recipes but lists ration projects; targets are
             // limited to the source's customer.
-            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, copyContext.SourceEntity.CustomerId);
+            DynamicQueries::NorrorelFilter<TList> recipeFilter = new DynamicQueries::NorrorelFilter<TList>(Expression.Lambda<Func<TList, object>>(Expression.Convert(Expression.Property(param, nameof(IHasCustomerId.CustomerId)), typeof(object)), param), DynamicQueries::NorrorelFilterOperator.Equal, ((IHasCustomerId)copyContext.SourceEntity).CustomerId);
             pages.Add(new SelectEntityToCopyToViewModel<Domain.DomainObjects.Formulas.RationProject, TList>(copyContext, ViewModel.TabManager, recipeFilter));
         }
 

@@ -50,7 +50,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
             // customer as the source, so a copy never crosses customers.
             if (copyContext.CopyMethod is CopyMethod.CopyToExisting)
             {
-                var samCustomerFilter = new NorrorelFilter<TList>(x => x.CustomerId, NorrorelFilterOperator.Equal, copyContext.SourceEntity.CustomerId);
+                var samCustomerFilter = new NorrorelFilter<TList>(x => x.CustomerId, NorrorelFilterOperator.Equal, ((IHasCustomerId)copyContext.SourceEntity).CustomerId);
 
                 res.Add(new SelectEntityToCopyToViewModel<ProductMaster, TList>(copyContext, ViewModel.TabManager, samCustomerFilter));
             }

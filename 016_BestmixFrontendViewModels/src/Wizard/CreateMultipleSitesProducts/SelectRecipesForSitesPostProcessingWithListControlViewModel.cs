@@ -122,11 +122,12 @@ class SelectRecipesForSitesPostProcessingWithListControlViewModel : SelectWithLi
     
     private INorrorelFormContext CreateChangeCopyActionFormContext()
     {
-        var result = new NorrorelFormContext<ISharedCreateProductsMultipleSites>()
+        var result = new NorrorelFormContext<ISharedCreateProductsMultipleSites>();
+        result
             .AddFieldEnumLookup(BestmixToken.UiLabel_CopyAction,
                 x => x.CopySitesPostProcessingTypeName,
                 BestmixCopySitesPostProcessingType.GetAll(),
-                OnCopySitesPostProcessingChanged).WithDynamicIsEnabled(() => AllowChanges);
+                OnCopySitesPostProcessingChanged, DisplayWidth.Auto).WithDynamicIsEnabled(() => AllowChanges);
         result.Entity = _sharedState;
         return result;
     }

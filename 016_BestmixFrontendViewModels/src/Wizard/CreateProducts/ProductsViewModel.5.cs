@@ -84,7 +84,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
         {
             buttonBar.Add(new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation, null, () => true)
             {
-                Type = NorrorelMenuButton.ButtonType.Menu
+                Type = NorrorelMenuButton.ButtonType.DropdownButton
             }.Add(new NorrorelMenuButton(
                     BestmixToken.Button_Calculate_EvaluationEquation,
                     BestmixImage.Equation,
@@ -103,7 +103,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
             // DynamicIsVisible, which is read each time visibility is refreshed.
             buttonBar.Add(new NorrorelMenuButton(BestmixToken.Button_AdjustToBatch, BestmixImage.AdjustToBatch, null, () => true)
             {
-                Type = NorrorelMenuButton.ButtonType.Menu,
+                Type = NorrorelMenuButton.ButtonType.DropdownButton,
                 DynamicIsVisible = () => SelectedProduct.IsMainProduct
             }.Add(new NorrorelMenuButton(
                     BestmixToken.Button_AdjustToBatch_AllMaterials,

@@ -460,14 +460,14 @@ public class RationOverviewViewModel : WizardExPageViewModelBase
             x => x.Maximum
         ];
 
-        gridContext.AddFieldNumeric(BestmixToken.Field_LivestockMin, x => x.VisualMinimum, true, x => x.Parameter.NumberOfDecimals, value =>
+        gridContext.AddFieldNumeric(BestmixToken.Field_LivestockMin, x => x.VisualMinimum, true, x => x.Parameter.NumberOfDecimals, (RowCellValue value) =>
             {
                 InvalidateData();
                 return Task.CompletedTask;
             })
             .WithDecorator<LivestockBoundaryParameterValue>(x => MinimumMaximumDecorator(x, nameof(LivestockBoundaryParameterValue.VisualMinimum)), minimumMaximumDependencies);
 
-        gridContext.AddFieldNumeric(BestmixToken.Field_LivestockMax, x => x.VisualMaximum, true, x => x.Parameter.NumberOfDecimals, value =>
+        gridContext.AddFieldNumeric(BestmixToken.Field_LivestockMax, x => x.VisualMaximum, true, x => x.Parameter.NumberOfDecimals, (RowCellValue value) =>
             {
                 InvalidateData();
                 return Task.CompletedTask;

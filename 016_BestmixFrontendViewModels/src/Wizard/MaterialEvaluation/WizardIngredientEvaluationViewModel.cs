@@ -361,7 +361,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 		    ctx.AddFieldNumeric(BestmixToken.Field_StorageLoss, 
 				    x => x.StorageLossVisualValue,
 				    isEditable: !_functionalityAfterCalculatingResult,
-				    editCompletedAction: _ =>
+				    numberOfDecimals: null, onGridCellUserEdited: _ =>
 				    {
 					    SetPendingChanges();
 					    return Task.CompletedTask;

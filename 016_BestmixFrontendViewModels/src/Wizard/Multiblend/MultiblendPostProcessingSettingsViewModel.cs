@@ -582,7 +582,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     BestmixToken.Field_SaveIngredientAnalysis,
                     x => x.SharedState.PPMBAnalysisModeName,
                     analysisModes,
-                    MainMBAnalysisModeChanged)
+                    MainMBAnalysisModeChanged, DisplayWidth.Auto)
                 .WithIndentation(50d)
                 .WithDynamicIsVisible(() => SharedState.MainSaveAsIngredient);
 
@@ -613,7 +613,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     BestmixToken.Field_SaveIngredientPrice,
                     x => x.SharedState.PPMBPriceModeName,
                     priceModes,
-                    MainMBPriceModeChanged)
+                    MainMBPriceModeChanged, DisplayWidth.Auto)
                 .WithIndentation(50d)
                 .WithDynamicIsVisible(() => SharedState.MainSaveAsIngredient);
 
@@ -715,7 +715,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     BestmixToken.Field_SaveIngredientAnalysis,
                     x => x.SharedState.PPMBSubAnalysisModeName,
                     analysisModes,
-                    SubMBAnalysisModeChanged)
+                    SubMBAnalysisModeChanged, DisplayWidth.Auto)
                 .WithDynamicIsVisible(() => IsSubSaveAsIngredientVisible)
                 .WithIndentation(50d);
 
@@ -746,7 +746,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                     BestmixToken.Field_SaveIngredientPrice,
                     x => x.SharedState.PPMBSubPriceModeName,
                     priceModes,
-                    SubMBPriceModeChanged)
+                    SubMBPriceModeChanged, DisplayWidth.Auto)
                 .WithDynamicIsVisible(() => IsSubSaveAsIngredientVisible)
                 .WithIndentation(50d);
 
@@ -795,7 +795,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                 BestmixToken.Field_ActivateNewProduct,
                 x => x.SharedState.PostProcessingProductActivationTypeName,
                 BestmixProductActivationType.GetAll(),
-                arg => SetProductActivationType(arg));
+                arg => SetProductActivationType(arg), DisplayWidth.Auto);
 
             ctx.AddFieldMultiLanguage(
                     NorrorelTranslateToken.Field_VersionInformation,

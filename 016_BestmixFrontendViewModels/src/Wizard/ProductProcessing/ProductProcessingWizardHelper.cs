@@ -214,7 +214,7 @@ public class ProductProcessingWizardHelper
         var selectIngredientsViewModel =
             new SelectIngredientWithDifferentCustomersViewModel(
                 sharedState,
-                ConfigurationObjectIndex.Target,
+                ConfigurationObjectIndex.Index2,
                 minimumIngredientPermission,
                 ingredientFilter,
                 BestmixDomainType.Ingredient.TranslateTokenPlural);
@@ -234,7 +234,7 @@ public class ProductProcessingWizardHelper
         var selectProductsViewModel =
             new SelectWithListControlViewModel<ListProductMaster>(
                 sharedState,
-                ConfigurationObjectIndex.Selection,
+                ConfigurationObjectIndex.Main,
                 minimumProductPermission,
                 true,
                 filter: productFilter,
@@ -249,18 +249,18 @@ public class ProductProcessingWizardHelper
     private SelectWithListControlViewModel<ListRecipe> CreateSelectRecipesViewModel(
         ISharedConfiguration sharedState, EntityPermission minimumRecipePermission)
     {
-        // Recipes are selected into the Target slot, and the page converts them into product
-        // master ids stored under Selection, the same slot the product page writes to.
+        // Recipes are selected into the Index2 slot, and the page converts them into product
+        // master ids stored under Main, the same slot the product page writes to.
         var recipesFilter = BatchProcessingWizardHelper.CreateFilter<ListRecipe>(
             _clientContext, _userSettingsService, minimumRecipePermission);
 
         var selectRecipesViewModel = new SelectRecipesWithNoRestrictionsViewModel(
             sharedState,
-            ConfigurationObjectIndex.Target,
+            ConfigurationObjectIndex.Index2,
             minimumRecipePermission,
             recipesFilter,
             BestmixDomainType.Recipe.TranslateTokenPlural,
-            targetObjectIndex: ConfigurationObjectIndex.Selection
+            targetObjectIndex: ConfigurationObjectIndex.Main
         );
 
         selectRecipesViewModel.Header =

@@ -35,13 +35,19 @@ public class FindProductResultViewModel : FindEntityResultViewModel
         var applicationSettings = new ApplicationSettings(ClientContext);
 
         gridContext
-            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.DescriptionText)
+            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.DescriptionText);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText)
-            .WithIsVisible(false)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue)
-            .AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription)
-            .AddFieldLabel(BestmixToken.Field_Customer, x => x.CustomerDescription)
+            .WithIsVisible(false);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue);
+        gridContext
+            .AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription);
+        gridContext
+            .AddFieldLabel(BestmixToken.Field_Customer, x => x.CustomerDescription);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_Version, x => x.Version);
 
         // The status column exists only when statuses are enabled in the settings, and it starts
@@ -54,11 +60,15 @@ public class FindProductResultViewModel : FindEntityResultViewModel
         }
 
         gridContext
-            .AddFieldLabel(BestmixToken.Field_Template, x => x.ProductMasterTemplate.DescriptionOrNoDescription)
-            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedBy, x => x.ModifiedByUserName)
-            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOn)
+            .AddFieldLabel(BestmixToken.Field_Template, x => x.ProductMasterTemplate.DescriptionOrNoDescription);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedBy, x => x.ModifiedByUserName);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOn);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_CreatedBy, x => x.CreatedByUserName)
-            .WithIsVisible(false)
+            .WithIsVisible(false);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_CreatedOn, x => x.CreatedOn)
             .WithIsVisible(false);
 

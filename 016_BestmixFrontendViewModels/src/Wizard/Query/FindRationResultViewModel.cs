@@ -40,12 +40,17 @@ public class FindRationResultViewModel : FindEntityResultViewModel
         var applicationSettings = new ApplicationSettings(ViewModelBase.ApplicationServices.ClientContext);
 
         gridContext
-            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.DescriptionText)
+            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.DescriptionText);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText)
-            .WithIsVisible(false)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue)
-            .AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription)
+            .WithIsVisible(false);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue);
+        gridContext
+            .AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription);
+        gridContext
             .AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
 
         // The status column is added only when statuses are enabled, and it starts hidden.
@@ -57,11 +62,15 @@ public class FindRationResultViewModel : FindEntityResultViewModel
         }
         
         gridContext
-            .AddFieldLabel(BestmixToken.Field_Template, x => x.RationTemplate.DescriptionOrNoDescription  )
-            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedBy, x => x.ModifiedByUserName)
-            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOn)
+            .AddFieldLabel(BestmixToken.Field_Template, x => x.RationTemplate.DescriptionOrNoDescription  );
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedBy, x => x.ModifiedByUserName);
+        gridContext
+            .AddFieldLabel(NorrorelTranslateToken.Field_ModifiedOn, x => x.ModifiedOn);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_CreatedBy, x => x.CreatedByUserName)
-            .WithIsVisible(false)
+            .WithIsVisible(false);
+        gridContext
             .AddFieldLabel(NorrorelTranslateToken.Field_CreatedOn, x => x.CreatedOn)
             .WithIsVisible(false);
 

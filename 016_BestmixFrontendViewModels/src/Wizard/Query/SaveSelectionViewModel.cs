@@ -297,7 +297,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
 
             // The source is preselected only if the user may see its data. Otherwise the user must
             // choose one.
-            if (!Permissions.HasDataPermission(_selection))
+            if (!Permissions.HasDataPermission(_selection, EntityPermission.Read))
                 return null;
 
             return (ListSelection) _selection.ConvertToListObject();

@@ -547,12 +547,12 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
         ctx.AddFieldNumeric(BestmixToken.Field_FinalValue, x => x.FinalValue, x => x.IsTopRow, x => x.NumberOfDecimals,
             this.SetFinalValue).WithIsFixed(true)
             .WithDecorator<SampleProcessingValueRow>(this.FinalValueDecorator);
-        ctx.AddFieldNumeric(BestmixToken.Field_ReferenceValue, x => x.ReferenceValue, isTopRow: false,
-            numberOfDecimals: x => x.NumberOfDecimals).WithIsFixed(true);
-        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.Difference, isTopRow: false,
-            numberOfDecimals: x => x.NumberOfDecimals).WithIsFixed(true);
-        ctx.AddFieldNumeric(BestmixToken.Field_AverageSampleValue, x => x.AverageSampleValue, isTopRow: false,
-            numberOfDecimals: x => x.NumberOfDecimals).WithIsFixed(true);
+        ctx.AddFieldNumeric(BestmixToken.Field_ReferenceValue, x => x.ReferenceValue, isEditable: false,
+            numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithIsFixed(true);
+        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.Difference, isEditable: false,
+            numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithIsFixed(true);
+        ctx.AddFieldNumeric(BestmixToken.Field_AverageSampleValue, x => x.AverageSampleValue, isEditable: false,
+            numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithIsFixed(true);
 
         // One column per selected sample, newest first. Each column reads SampleValues by
         // position, so the server must return sample values in the same order.
@@ -679,7 +679,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
             BestmixImage.Equation,
             this.CommandBuilder.CreateAsync(
                 () => this.CalculateEquation(false),
-                () => this.ButtonsEnabled, overrideInterlocked: true),
+                () => this.ButtonsEnabled),
                 () => this.HasAccessRunEquation));
 
 

@@ -347,7 +347,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                         () => ProcessToExistingEnabled),
                     () => true)
                 {
-                    Type = NorrorelMenuButton.ButtonType.BottomCommandButton,
+                    Type = NorrorelMenuButton.ButtonType.Normal,
                     UseBorderHighLighting = true,
                     RightMargin = 100
                 });
@@ -359,7 +359,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                         async () => { await SetProcessTo(EProcessToIngredient.New); }),
                     () => IsCreateNewButtonVisible)
                 {
-                    Type = NorrorelMenuButton.ButtonType.BottomCommandButton,
+                    Type = NorrorelMenuButton.ButtonType.Normal,
                     UseBorderHighLighting = true,
                     RightMargin = 100
                 });
@@ -372,7 +372,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                         async () => { await SetProcessTo(EProcessToIngredient.CustomerSpecific); }),
                     () => IsCreateCustomerSpecificButtonVisible)
                 {
-                    Type = NorrorelMenuButton.ButtonType.BottomCommandButton,
+                    Type = NorrorelMenuButton.ButtonType.Normal,
                     UseBorderHighLighting = true
                 });
 
@@ -659,7 +659,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                     await ExecuteFunction(
                         ApiFunction.IngredientSetTemplate,
                         SharedState.NewIngredient,
-                        new IngredientSetTemplateArg(tp?.Id));
+                        new IngredientSetTemplateArg(tp?.Id, false));
                     await PrepareTemplateContext(tp, isCustomerSpecific);
                 });
 

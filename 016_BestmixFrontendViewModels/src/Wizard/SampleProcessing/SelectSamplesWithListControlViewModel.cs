@@ -28,7 +28,7 @@ public class SelectSamplesWithListControlViewModel
     {
         SingleSelectFolderNavigation = false;
 
-        ImportSamplesCommand = CommandBuilder.CreateAsync(ImportSamples, supportsBusyState: true);
+        ImportSamplesCommand = CommandBuilder.CreateAsync(ImportSamples);
     }
 
     public bool CanImportSamples => Permissions.HasFeature(BestmixFeature.Import) &&

@@ -808,6 +808,13 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             forcePosition);
 
     public NorrorelGridField AddFieldLabel(NorrorelTranslateToken headerToken,
+        Expression<Func<T, object>> fieldBindingPath,
+        int? forcePosition = null!)
+        => AddFieldLabel(headerToken,
+            fieldBindingPath?.PropertyPath(),
+            forcePosition);
+
+    public NorrorelGridField AddFieldLabel(NorrorelTranslateToken headerToken,
         string fieldBindingPath,
         int? forcePosition = null!)
     {

@@ -35,7 +35,7 @@ public class CustomerFilterViewModel : IFilterControlClauseViewModel
     /// <summary>
     /// ToList creates a new list on each read.
     /// </summary>
-    public List<NorrorelEnum> CustomerFilterValues => NorrorelEnum.GetAll<BestmixCustomerFilterMode>().ToList();
+    public List<NorrorelEnum> CustomerFilterValues => NorrorelEnum.GetAll<BestmixCustomerFilterMode>().ToList<NorrorelEnum>();
     public NorrorelEnum EditValue
     {
         get => _editValue;

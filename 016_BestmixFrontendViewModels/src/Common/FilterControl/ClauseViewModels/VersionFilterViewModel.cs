@@ -48,13 +48,13 @@ public class VersionFilterViewModel : IFilterControlClauseViewModel, IHasAutomat
         get
         {
             if (_filterControlViewModel.DomainType == BestmixDomainType.Product)
-                return BestmixProductVersionFilter.GetAll().ToList();
+                return BestmixProductVersionFilter.GetAll().ToList<NorrorelEnum>();
             if (_filterControlViewModel.DomainType == BestmixDomainType.Recipe)
-                return BestmixRecipeVersionFilter.GetAll().ToList();
+                return BestmixRecipeVersionFilter.GetAll().ToList<NorrorelEnum>();
             if (_filterControlViewModel.DomainType == BestmixDomainType.Label)
-                return BestmixLabelFilter.GetAll().ToList();
+                return BestmixLabelFilter.GetAll().ToList<NorrorelEnum>();
             if (_filterControlViewModel.DomainType == BestmixDomainType.ProductCommunication)
-                return BestmixProductVersionFilter.GetAll().ToList();
+                return BestmixProductVersionFilter.GetAll().ToList<NorrorelEnum>();
             throw new NotImplementedException();
         }
     }

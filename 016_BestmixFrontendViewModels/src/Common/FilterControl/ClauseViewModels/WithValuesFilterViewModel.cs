@@ -29,7 +29,7 @@ public class WithValuesFilterViewModel : IFilterControlClauseViewModel, IHasAuto
     {
         get
         {
-            return NorrorelEnum.GetAll<BestmixWithValuesFilterMode>().ToList();
+            return NorrorelEnum.GetAll<BestmixWithValuesFilterMode>().ToList<NorrorelEnum>();
         }
     }
     

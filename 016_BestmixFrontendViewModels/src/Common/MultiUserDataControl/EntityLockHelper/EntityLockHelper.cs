@@ -78,7 +78,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 
 			_getAcquiredLockGroupIdTask = Task.FromResult(default(int?));
 			var mdcInfo = new MultiUserDataControlInfo(actionType, tryCreateLockGroupResult.ConflictingLockGroups);
-			return await ShowMultiUserDataControlWithViewMode(mdcInfo, dialogOwner) ? LockResultWithViewMode.CancelCurrentActionAndCloseView : LockResultWithViewMode.CancelCurrentAction;
+			return await ShowMultiUserDataControlWithViewMode(mdcInfo, dialogOwner) ? LockResultWithViewMode.CloseEditView : LockResultWithViewMode.GoToViewMode;
 		}
 
 		public async Task<int> GetAcquiredLockGroupId()
@@ -178,7 +178,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelp
 			var mdcInfo = new MultiUserDataControlInfo(action, tryAddLocksToGroupResult.ConflictingLockGroups);
 			// A true dialog result means the user chose to continue read-only, which closes the
 			// edit view.
-			return await ShowMultiUserDataControlWithViewMode(mdcInfo, dialogOwner) ? LockResultWithViewMode.CancelCurrentActionAndCloseView : LockResultWithViewMode.CancelCurrentAction;
+			return await ShowMultiUserDataControlWithViewMode(mdcInfo, dialogOwner) ? LockResultWithViewMode.CloseEditView : LockResultWithViewMode.GoToViewMode;
 		}
 
 		public async Task RemoveUnneededLocksFromGroup(List<NorrorelTypedId> locksToKeep)

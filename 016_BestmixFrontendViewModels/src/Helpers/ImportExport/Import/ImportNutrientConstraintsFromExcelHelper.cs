@@ -455,7 +455,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import
             if(_nutrientByCode == null) return false;
             _siteByCode = CheckCodes<ListSite, Site>(siteCodes);
             if(_siteByCode == null) return false;
-            _customerByCode = CheckCodes<ListCustomer, Customer>(customerCodes);
+            _customerByCode = CheckCodes<ListCustomer, Bestmix.Domain.DomainObjects.Customer>(customerCodes);
             if (_customerByCode == null) return false;
             _unitByCode = CheckCodes<ListUnit, Unit>(unitCodes);
             if (_unitByCode == null) return false;

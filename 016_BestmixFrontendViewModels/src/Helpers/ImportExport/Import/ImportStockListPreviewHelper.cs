@@ -104,7 +104,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import
 			// repeated previews keep working with the same server-side state.
 			CreateEntityImportPreviewRowsArg arg = new CreateEntityImportPreviewRowsArg(_sharedState.ImportExportFile.ToJson(ImportExportSettings.EntitySettings), _sharedState.TempStoreIds);
 
-			FunctionResult funcResult = await _viewModelBase.ExecuteFunction(ApiFunction.CreateStockListImportPreviewRows, _sharedState.Configuration, arg);
+			FunctionResponse funcResult = await _viewModelBase.ExecuteFunction(ApiFunction.CreateStockListImportPreviewRows, _sharedState.Configuration, arg);
 			CreateStockListImportPreviewRowsResult result = funcResult.Result.Json.FromJson<CreateStockListImportPreviewRowsResult>();
 
 			_sharedState.TempStoreIds = result.TempStoreIds;

@@ -1,5 +1,6 @@
 #nullable enable
 using System.Threading.Tasks;
+using Norrorel.Framework.Extensions;
 using Bestmix.Domain.NorrorelEnums;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.AllergenControl

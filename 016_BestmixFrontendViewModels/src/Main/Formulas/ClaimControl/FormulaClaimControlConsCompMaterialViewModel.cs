@@ -243,12 +243,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.ClaimControl
 
             var workingDataSet = new WorkingDataSet(ClientContext);
             var totalWeightsUnit = workingDataSet.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-            consolidatedCompositionContext.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(totalWeightsUnit), x => x.VisualAmountAbsolute, nrOfDecimals: _compositionDecimals);
+            consolidatedCompositionContext.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(totalWeightsUnit), x => x.VisualAmountAbsolute, numberOfDecimals: _compositionDecimals);
             // Casts to Formula; any other RecipeBase here throws InvalidCastException.
             var isBatchView = ((Formula)Entity).CompositionDisplayTypeNameOverride == BestmixCompositionDisplayType.OnBatchWeight.Name;
             // The same percentage value is labelled as batch when the formula is shown on batch
             // weight.
-            consolidatedCompositionContext.AddFieldNumeric(isBatchView ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, nrOfDecimals: _compositionDecimals);
+            consolidatedCompositionContext.AddFieldNumeric(isBatchView ? BestmixToken.Field_Batch : BestmixToken.Field_Percentage, x => x.VisualAmountPercentage, numberOfDecimals: _compositionDecimals);
             // Absolute and percentage compositions keep separate grid layouts because their
             // columns differ.
             var gridUserSetting = ((Formula)Entity).HasAbsoluteComposition ? UserSettingKey.Formula_ClaimControlConsolidatedComposition_MaterialView_AbsoluteCompositionGrid : UserSettingKey.Formula_ClaimControlConsolidatedComposition_MaterialView_PercentageCompositionGrid;

@@ -1345,7 +1345,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
         {
             if (targetFormulas.IsNullOrEmpty())
             {
-                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
             }
             else
             {
@@ -1356,14 +1356,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     {
                         hasBlockedFormula = true;
                         DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_CompareNotPossibleForBlockedMaterials, BestmixToken.UILabel_CompareRecipe, MsgBoxButton.Ok, MsgBoxImage.Error);
-                        _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                        _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                         break;
                     }
                 }
             
                 if (!hasBlockedFormula)
                 {
-                    _sharedState.TargetPhase.ClearDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.TargetPhase.ClearDirty(CompareFormulaPhase.InitializedForClient);
                 }
             }
 
@@ -1696,13 +1696,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
         /// </summary>
         private void SyncTargetPhaseToSourceActiveProduct()
         {
-            if (_sharedState.SourceActiveProductPhase.IsDirty(CompareFormulaPhase.Allocated))
+            if (_sharedState.SourceActiveProductPhase.IsDirty(CompareFormulaPhase.InitializedForClient))
             {
-                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
             }
             else
             {
-                _sharedState.TargetPhase.ClearDirty(CompareFormulaPhase.Allocated);
+                _sharedState.TargetPhase.ClearDirty(CompareFormulaPhase.InitializedForClient);
             }
         }
 
@@ -1804,7 +1804,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 if (TargetProductMaster is null)
                 {
                     SetTarget(null);
-                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                 }
                 else if (SourceHasActiveProduct && TargetProductMaster.Id == _sourceActiveProduct.ProductMasterId)
                 {
@@ -1838,7 +1838,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         }
 
                         // Always set for this activity
-                        _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                        _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                         _isPrefechRunning = false;
                     });
                 }
@@ -1904,7 +1904,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 if (TargetVersion is null)
                 {
                     SetTarget(null);
-                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                 }
                 else if (SourceHasActiveProduct && TargetVersion.Id == _sourceActiveProduct.Id)
                 {
@@ -1937,7 +1937,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
             {
                 SetTarget(null);
             }
-            _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+            _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
         }
 
         private NorrorelFormContext2<CompareRecipeDialogViewModel> CreateTargetRecipeContext()
@@ -2004,7 +2004,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 }
 
                 // Always set for this activity
-                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
             }
         }
 
@@ -2355,7 +2355,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                     // An edited included ingredient can change the target recipe, so it is
                     // reloaded once and its allocation is marked for recalculation.
                     await SetTargetRecipe(_sharedState.TargetFormula.Id);
-                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                 }
                 _reloadTargetRecipeNeeded = false;
 
@@ -2394,11 +2394,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                 // All other versions (so target) should use this phase too.
                 if (_sharedState.TargetFormula is Product)
                 {
-                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.TargetPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                 }
                 if (_sharedState.SourceFormula is Product)
                 {
-                    _sharedState.SourceActiveProductPhase.MakeDirty(CompareFormulaPhase.Allocated);
+                    _sharedState.SourceActiveProductPhase.MakeDirty(CompareFormulaPhase.InitializedForClient);
                 }
 
                 // Remembered so the next compare can tell whether RecalculateProductAnalysis has

@@ -123,7 +123,7 @@ result.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetExternalConst
 
 // Percentage differences are shown with two decimals. The absolute differences keep the default
 // scale.
-result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].IngredientsUsedDifferencePerc, visibleScale: 2)
+result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].IngredientsUsedDifferencePerc, numberOfDecimals: 2)
 		.WithIsSortable(false)
 		.WithAllowMoving(false)
 		.WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -142,7 +142,7 @@ result.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetExternalConst
 		.WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
 		.WithBand(minimumBand);
 
-result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].VisualMinimumDifferencePerc, visibleScale: 2)
+result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].VisualMinimumDifferencePerc, numberOfDecimals: 2)
 		.WithIsSortable(false)
 		.WithAllowMoving(false)
 		.WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -161,7 +161,7 @@ result.AddFieldNumeric(BestmixToken.Field_Difference, x => x.TargetExternalConst
 		.WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
 		.WithBand(maximumBand);
 
-result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].VisualMaximumDifferencePerc, visibleScale: 2)
+result.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.TargetExternalConstraintValues[dimension.Id].VisualMaximumDifferencePerc, numberOfDecimals: 2)
 		.WithIsSortable(false)
 		.WithAllowMoving(false)
 		.WithDynamicIsVisible(() => IsDifferencePercentualVisible)

@@ -643,7 +643,7 @@ public class
             // and prices use the price setting.
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.Value,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(valueBand);
@@ -654,7 +654,7 @@ public class
             ctx.GridBands.Add(targetBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.Target,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(targetBand);
@@ -692,7 +692,7 @@ public class
                 .WithBand(minimumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualMinimum,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(minimumBand);
@@ -707,7 +707,7 @@ public class
                 .WithBand(maximumBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualMaximum,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(maximumBand);
@@ -722,7 +722,7 @@ public class
                 .WithBand(lowerLimitBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualLowerLimit,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(lowerLimitBand);
@@ -737,7 +737,7 @@ public class
                 .WithBand(upperLimitBand);
             ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                     x => x.SourceOverviewValue.VisualUpperLimit,
-                    numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                    isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithBand(upperLimitBand);
@@ -757,7 +757,7 @@ public class
                     .WithBand(swingLimitBand);
                 ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                         x => x.SourceOverviewValue.VisualSwingMinimum,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(swingLimitBand);
@@ -773,7 +773,7 @@ public class
                     .WithBand(swingUpperBand);
                 ctx.AddFieldNumeric(ViewModelHelper.SourceDimensionHeaderToken,
                         x => x.SourceOverviewValue.VisualSwingMaximum,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(swingUpperBand);
@@ -930,14 +930,14 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].Value,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(valueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].ValueDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -954,14 +954,14 @@ public class
             {
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].Target,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(targetBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].TargetDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -985,7 +985,7 @@ public class
                     .WithBand(ingoingWeightRatioBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualAmountAbsoluteRatioDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1008,7 +1008,7 @@ public class
                     .WithBand(ingredientsUsedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].IngredientsUsedDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1031,14 +1031,14 @@ public class
                     .WithBand(minimumBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualMinimum,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(minimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualMinimumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1061,14 +1061,14 @@ public class
                     .WithBand(maximumBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualMaximum,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(maximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualMaximumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1091,14 +1091,14 @@ public class
                     .WithBand(lowerLimitBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualLowerLimit,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(lowerLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualLowerLimitDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1121,14 +1121,14 @@ public class
                     .WithBand(upperLimitBand);
                 ctx.AddFieldNumeric(headerToken,
                         x => x.TargetOverviewValues[dimension.Id].VisualUpperLimit,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithHeaderImage(BestmixImage.CompareReport)
                     .WithBand(upperLimitBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].VisualUpperLimitDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1153,14 +1153,14 @@ public class
                         .WithBand(swingLimitBand);
                     ctx.AddFieldNumeric(headerToken,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMinimum,
-                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                            isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingLimitBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMinimumDifference,
-                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                            isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1184,14 +1184,14 @@ public class
                         .WithBand(swingUpperBand);
                     ctx.AddFieldNumeric(headerToken,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMaximum,
-                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                            isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithHeaderImage(BestmixImage.CompareReport)
                         .WithBand(swingUpperBand);
                     ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                             x => x.TargetOverviewValues[dimension.Id].VisualSwingMaximumDifference,
-                            numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                            isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                         .WithIsSortable(false)
                         .WithAllowMoving(false)
                         .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1218,7 +1218,7 @@ public class
                     .WithBand(priceBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetTotalPrices[dimension.Id].TotalPriceDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1243,7 +1243,7 @@ public class
                     .WithBand(percentRehydratedBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedValueDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1268,7 +1268,7 @@ public class
                     .WithBand(percentNonWaterBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1292,7 +1292,7 @@ public class
                     .WithBand(nonWaterRehydratedMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMinimumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1317,7 +1317,7 @@ public class
                     .WithBand(nonWaterRehydratedMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].RehydratedMaximumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1341,7 +1341,7 @@ public class
                     .WithBand(percentNonWaterValueBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1365,7 +1365,7 @@ public class
                     .WithBand(nonWaterValueMinimumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMinimumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -1389,7 +1389,7 @@ public class
                     .WithBand(nonWaterValueMaximumBand);
                 ctx.AddFieldNumeric(BestmixToken.Field_Difference,
                         x => x.TargetOverviewValues[dimension.Id].NonWaterValueMaximumDifference,
-                        numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+                        isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)

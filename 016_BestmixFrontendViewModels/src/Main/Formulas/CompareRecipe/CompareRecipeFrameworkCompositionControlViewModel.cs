@@ -155,7 +155,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithAllowMoving(false)
             .WithBand(minimumBand);
 
-        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualMinimum, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualMinimum, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsMinimumVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
@@ -168,7 +168,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(minimumBand);
 
-        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualMinimum, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualMinimum, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsMinimumVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
@@ -177,7 +177,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
 
         // Difference columns follow IsDifferenceAbsoluteVisible and IsDifferencePercentualVisible
         // from the base class. They do not follow the band's own limit flag.
-        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualMinimumDifference, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualMinimumDifference, numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
@@ -185,7 +185,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
 
         // Percentage differences always round to 2 decimals, independent of the composition
         // decimals setting.
-        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualMinimumDifferencePerc, roundDecimals: 2)
+        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualMinimumDifferencePerc, numberOfDecimals: 2)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -203,7 +203,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithBand(maximumBand);
-        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualMaximum, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualMaximum, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsMaximumVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
@@ -215,19 +215,19 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithIsSortable(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(maximumBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualMaximum, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualMaximum, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsMaximumVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(maximumBand);
 
-        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualMaximumDifference, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualMaximumDifference, numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
             .WithBand(maximumBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualMaximumDifferencePerc, roundDecimals: 2)
+        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualMaximumDifferencePerc, numberOfDecimals: 2)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -244,7 +244,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithBand(lowerLimitBand);
-        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualLowerLimit, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualLowerLimit, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsLowerLimitVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
@@ -256,19 +256,19 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithAllowMoving(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(lowerLimitBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualLowerLimit, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualLowerLimit, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsLowerLimitVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(lowerLimitBand);
 
-        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualLowerLimitDifference, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualLowerLimitDifference, numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
             .WithBand(lowerLimitBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualLowerLimitDifferencePerc, roundDecimals: 2)
+        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualLowerLimitDifferencePerc, numberOfDecimals: 2)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)
@@ -285,7 +285,7 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithBand(upperLimitBand);
-        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualUpperLimit, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, x => x.SourceVisualUpperLimit, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsUpperlimitVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
@@ -297,19 +297,19 @@ public class CompareRecipeFrameworkCompositionControlViewModel : CompareRecipeTa
             .WithAllowMoving(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(upperLimitBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualUpperLimit, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_FrameworkValue, x => x.FrameworkVisualUpperLimit, numberOfDecimals: _compositionDecimals)
             .WithDynamicIsVisible(() => IsUpperlimitVisible)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithHeaderImage(BestmixImage.FrameworkValue)
             .WithBand(upperLimitBand);
 
-        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualUpperLimitDifference, roundDecimals: _compositionDecimals)
+        ctx.AddFieldNumeric(BestmixToken.Field_Difference, x => x.VisualUpperLimitDifference, numberOfDecimals: _compositionDecimals)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible)
             .WithBand(upperLimitBand);
-        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualUpperLimitDifferencePerc, roundDecimals: 2)
+        ctx.AddFieldNumeric(BestmixToken.Field_DifferencePerc, x => x.VisualUpperLimitDifferencePerc, numberOfDecimals: 2)
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithDynamicIsVisible(() => IsDifferencePercentualVisible)

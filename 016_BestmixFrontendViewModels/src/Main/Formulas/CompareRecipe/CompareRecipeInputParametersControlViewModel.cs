@@ -19,7 +19,7 @@ public class CompareRecipeInputParametersControlViewModel(CompareRecipeViewModel
 {
     private readonly NorrorelUserSettingKey _gridUserSettingKey = gridUserSettingKey;
 
-    public override NorrorelTranslateToken DisplayToken => Navigation_InputParameters;
+    public override NorrorelTranslateToken DisplayToken => UiLabel_InputParameters;
 
     protected override void RebuildGrid()
     {

@@ -1,4 +1,5 @@
 using Bestmix.Domain.Dtos.Formulas.Dialogs.CompareRecipe;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums;

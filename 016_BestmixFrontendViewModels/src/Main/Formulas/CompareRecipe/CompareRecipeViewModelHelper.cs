@@ -123,11 +123,11 @@ public class CompareRecipeViewModelHelper
             // edited.
             _sharedState.SourceFormula = NorrorelCloner.Clone(_shellViewModel.SourceRecipe);
 
-            // With analysis on the end product, the Lab phase is forced dirty so the source is
+            // With analysis on the end product, the FullyInitialized phase is forced dirty so the source is
             // initialized again.
             if (_shellViewModel.SourceRecipe.CalculateAnalysisOnEndProduct)
             {
-                sourceFormulaPhase.MakeDirty(CompareFormulaPhase.Lab);
+                sourceFormulaPhase.MakeDirty(CompareFormulaPhase.FullyInitialized);
             }
         }
         else if (sourceTypeName == BestmixCompareRecipeType.Product.Name)
@@ -140,13 +140,13 @@ public class CompareRecipeViewModelHelper
             throw new NotImplementedException($"{nameof(BestmixCompareRecipeType)} {sourceTypeName}");
         }
 
-        if (sourceFormulaPhase.IsDirty(CompareFormulaPhase.Lab))
+        if (sourceFormulaPhase.IsDirty(CompareFormulaPhase.FullyInitialized))
         {
             // The OR keeps the result true if either formula was synced.
             syncedData |= await Initialize(_sharedState.SourceFormula, sourceFormulaPhase, batchWeight, recalculateProductAnalysis);
         }
 
-        if (_sharedState.TargetPhase.IsDirty(CompareFormulaPhase.Lab))
+        if (_sharedState.TargetPhase.IsDirty(CompareFormulaPhase.FullyInitialized))
         {
             syncedData |= await Initialize(_sharedState.TargetFormula, _sharedState.TargetPhase, batchWeight, recalculateProductAnalysis);
         }
@@ -155,7 +155,7 @@ public class CompareRecipeViewModelHelper
     }
 
     /// <summary>
-    /// Initializes a formula only when its Lab phase is dirty, then clears that phase; returns
+    /// Initializes a formula only when its FullyInitialized phase is dirty, then clears that phase; returns
     /// whether anything ran.
     /// </summary>
     private async Task<bool> Initialize(Formula formula, CompareFormulaPhaseTracker formulaPhase, double? batchWeight, bool recalculateProductAnalysis)
@@ -163,7 +163,7 @@ public class CompareRecipeViewModelHelper
         bool useRecalculateProductAnalysis = false;
         
         bool wasSynced = false;
-        if (formulaPhase.IsDirty(CompareFormulaPhase.Lab))
+        if (formulaPhase.IsDirty(CompareFormulaPhase.FullyInitialized))
         {
             using (_shellViewModel.WaitCursor.CreateWaitCursor(lockApplication: false))
             using (new BusyIndicator(_shellViewModel))
@@ -200,7 +200,7 @@ public class CompareRecipeViewModelHelper
             wasSynced = true;
             // Cleared only after initialization finishes; if it throws, the phase stays dirty and
             // is retried later.
-            formulaPhase.ClearDirty(CompareFormulaPhase.Lab);
+            formulaPhase.ClearDirty(CompareFormulaPhase.FullyInitialized);
         }
 
         return wasSynced;

@@ -535,18 +535,18 @@ public sealed class FormulaEditController : IFormulaCompositionController, INoti
     {
         if (FormulaHelper.IsMainFormula(Formula, formula))
         {
-            Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.OwnMaterialConstraint);
+            Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.MaterialConstraints);
             // The extra flag is taken from the caller's value; only this one flag is carried over.
-            if (singleFormulaChanges.HasFlag(SingleFormulaChanges.IncludedRecipeMaterialConstraintFromMain))
+            if (singleFormulaChanges.HasFlag(SingleFormulaChanges.SubRecipeMaterialConstraints))
             {
                 Formula.ChangeManagement.FormulaChanges.MakeDirty(
-                    SingleFormulaChanges.IncludedRecipeMaterialConstraintFromMain);
+                    SingleFormulaChanges.SubRecipeMaterialConstraints);
             }
         }
         else
         {
             Formula.ChangeManagement.FormulaChanges.MakeDirty(
-                SingleFormulaChanges.IncludedRecipeMaterialConstraint);
+                SingleFormulaChanges.SubRecipeMaterialConstraints);
         }
     }
 
@@ -556,7 +556,7 @@ public sealed class FormulaEditController : IFormulaCompositionController, INoti
     /// </summary>
     public Task OnAnalysisValueChanged(Formula formula)
     {
-        Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.AnalysisValue);
+        Formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.AnalysisValues);
 
         return _formulaEditViewModel.OnAfterAnalysisValueChanged();
     }
@@ -567,7 +567,7 @@ public sealed class FormulaEditController : IFormulaCompositionController, INoti
     /// </summary>
     public void OnNutrientConstraintEdited(Formula formula)
     {
-        formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.OwnNutrientConstraint);
+        formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.NutrientConstraints);
     }
 
     /// <summary>
@@ -575,7 +575,7 @@ public sealed class FormulaEditController : IFormulaCompositionController, INoti
     /// </summary>
     public void OnNutrientDeviationsEdited(Formula formula)
     {
-        formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.NutrientDeviation);
+        formula.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.NutrientDeviations);
     }
 
     #endregion

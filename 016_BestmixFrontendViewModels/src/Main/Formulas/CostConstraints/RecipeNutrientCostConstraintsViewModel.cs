@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
         public NorrorelSequencer<NutrientCostConstraintRow, int> GridContextSequencer { get => NotifyChanged(); set => NotifyChanged(value); }
         public NorrorelFilter<NutrientCostConstraintRow> GridFilter { get => NotifyChanged(); set => NotifyChanged(value); }
         public List<NutrientCostConstraintRow> NutrientCostConstraintRows { get => NotifyChanged(); set => NotifyChanged(value); }
-        public string NutrientViewName { get => NotifyChanged(); set => NotifyChanged(value); }
+        public string NutrientViewName { get => NotifyChanged(); set => NotifyChanged<string>(value); }
         public List<BestmixFormulaNutrientValueType> SelectedNutrientTypeValues { get => NotifyChanged(); private set => NotifyChanged(value); }
         public NorrorelEnum NutrientViewToken { get => NotifyChanged(); private set => NotifyChanged(value); }
         public NorrorelEnum NutrientTypeToken { get => NotifyChanged(); private set => NotifyChanged(value); }
@@ -483,7 +483,28 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CostConstraints
             // optimizing again, and the controller is told that the constraints changed.
             await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetNutrientCostConstraintValue, _recipe, argument);
             _recipe.OptimizationStatusName = BestmixFormulaOptimizationStatus.Loaded.Name;
-            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.Constraints);
+            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.NutrientConstraints);
+        }
+
+        // The properties at the top keep their values here by property name. Reading one that was
+        // never set gives the default of its type.
+        private readonly Dictionary<string, object> _propertyValues = new Dictionary<string, object>();
+
+        private new dynamic NotifyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            if (_propertyValues.TryGetValue(propertyName, out var value))
+            {
+                return value;
+            }
+
+            var propertyType = GetType().GetProperty(propertyName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)!.PropertyType;
+            return propertyType.IsValueType ? System.Activator.CreateInstance(propertyType) : null;
+        }
+
+        private void NotifyChanged<T>(T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            _propertyValues[propertyName] = value;
+            NotifyOfPropertyChange(propertyName);
         }
     }
 }

@@ -371,7 +371,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
         {
             await TryCloseAsync();
             DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.FromText(ErrorMessage(noValidSelectionToken, reasonToken)),
-                BestmixToken.UiLabel_ManageSubRecipes, allowWordWrap: true);
+                BestmixToken.UiLabel_ManageSubRecipes);
             return;
         }
         await _formulaManageSubRecipesWizardHelper.ToNewSubRecipeWizard(_possibleRecipeTemplates,
@@ -391,7 +391,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
         {
             await TryCloseAsync();
             DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.FromText(ErrorMessage(noValidSelectionToken, reasonToken)),
-                BestmixToken.UiLabel_ManageSubRecipes, allowWordWrap: true);
+                BestmixToken.UiLabel_ManageSubRecipes);
             return;
         }
         await _formulaManageSubRecipesWizardHelper.ToExistingSubRecipeWizard(CreateOrUpdateSubRecipe, false);
@@ -416,7 +416,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
         {
             await TryCloseAsync();
             DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.FromText(ErrorMessage(noValidSelectionToken, reasonToken)),
-                BestmixToken.UiLabel_ManageSubRecipes, allowWordWrap: true);
+                BestmixToken.UiLabel_ManageSubRecipes);
             return;
         }
 
@@ -452,7 +452,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
         {
             await TryCloseAsync();
             DialogProvider.ShowMessageBox(this, NorrorelTranslateToken.FromText(ErrorMessage(noValidSelectionToken, reasonToken)),
-                BestmixToken.UiLabel_ManageSubRecipes, allowWordWrap: true);
+                BestmixToken.UiLabel_ManageSubRecipes);
             return;
         }
         await _formulaManageSubRecipesWizardHelper.ToExistingSubRecipeWizard(CreateOrUpdateSubRecipe, true);
@@ -500,9 +500,9 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
             {
                 var executedFormulaFunctionResult = result.Result.Json.FromJson<ExecutedFormulaFunctionResult>();
                 await _controller.OnAfterExecutedFormulaFunction(executedFormulaFunctionResult);
-                // SingleFormulaChanges.Unknown is passed because the server may have changed any
+                // SingleFormulaChanges.None is passed because the server may have changed any
                 // part of the formula.
-                _controller.OnMaterialConstraintEdited(parentFormula, SingleFormulaChanges.Unknown);
+                _controller.OnMaterialConstraintEdited(parentFormula, SingleFormulaChanges.None);
 
 
                 // First throws if the server result did not add a sub-formula with the chosen

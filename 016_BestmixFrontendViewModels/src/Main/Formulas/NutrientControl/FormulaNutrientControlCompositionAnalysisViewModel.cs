@@ -335,7 +335,7 @@ public class FormulaNutrientControlCompositionAnalysisViewModel : ViewModelBase
         compositionContext.AddFieldNumeric(onBatchWeight ? BestmixToken.Field_BatchRef : BestmixToken.Field_PercentageRef, x => x.CompositionValue.VisualAmountPercentageRefMainFE, false, _compositionDecimals);
         
         // Rows whose analysis is influenced by an enzyme get a yellow cell background.
-        compositionContext.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, false, x => x.NumberOfDecimals).WithDecorator(IngredientAnalysisDecorator, decoratedProperties: x => x.IsInfluencedByEnzyme);
+        compositionContext.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, false, x => x.NumberOfDecimals).WithDecorator<CompositionRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
         compositionContext.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, false, x => x.NumberOfDecimals);
         compositionContext.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, false, 2);
 
@@ -380,7 +380,7 @@ public class FormulaNutrientControlCompositionAnalysisViewModel : ViewModelBase
         var currentRow = arg.CurrentRow;
         if (currentRow.Image != null)
         {
-            decorator.Icons.Add(new NorrorelGridIcon(currentRow.Image, null));
+            decorator.Icons.Add(new NorrorelGridIcon(currentRow.Image, (NorrorelTranslateToken)null));
         }
 
         return decorator;

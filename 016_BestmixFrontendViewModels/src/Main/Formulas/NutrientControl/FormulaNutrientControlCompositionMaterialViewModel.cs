@@ -280,11 +280,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             context.AddFieldLabel(BestmixToken.Field_ConstraintType, x => x.NutrientValueType.DisplayValue);
             // IsInfluencedByEnzyme is passed as the dependency so the yellow marking updates when
             // SelectMaterial changes that flag.
-            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator<AnalysisRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
-            context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_Analysis, x => x.VisualAnalysis, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator<AnalysisRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+            context.AddFieldNumeric(BestmixToken.Field_ContributionAbsolute, x => x.VisualContributionAbsolute, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
             context.AddFieldNumeric(BestmixToken.Field_ContributionPercentage, x => x.VisualContributionPercentage, numberOfDecimals: 2);
-            context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), decoratingFields);
-            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.CalculatedDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => FormulaAnalysisDecorator(x, nameof(AnalysisRow.CalculatedDisplayValueOnType)), decoratingFields);
+            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
             context.DynamicItems = dynamicAnalysisRows;
             context.DynamicSequencer = dynamicAnalysisSequencer;

@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
             }
             if (Entity.FormulateAsConcentrate)
             {
-                context.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate, false, columnWidth: 30)
+                context.AddFieldCheckBox(BestmixToken.Field_Concentrate, x => x.IsConcentrate, false).WithWidthInPixels(30)
                     .WithIsSortable(false);
             }
             WorkingDataSet workingDataSet = new WorkingDataSet(ClientContext);

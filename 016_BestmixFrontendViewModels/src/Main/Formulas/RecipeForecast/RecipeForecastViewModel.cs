@@ -304,7 +304,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.RecipeForecast
             dataGridContext.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
             // Only the forecast column can be edited; each row sets its own number of decimals,
             // and an edit just marks the row as changed.
-            dataGridContext.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecast, isEditable: true, numberOfDecimals: x => x.NumberOfDecimals, handleProcessEdit: UpdateForecastValue);
+            dataGridContext.AddFieldNumeric(BestmixToken.Field_Forecast, x => x.VisualForecast, isEditable: true, numberOfDecimalsBindingPath: x => x.NumberOfDecimals, onGridCellUserEdited: UpdateForecastValue);
 
             // The grid reads Rows through this delegate each time, so a Rows list replaced by
             // LoadDataRows is picked up without rebuilding the context.

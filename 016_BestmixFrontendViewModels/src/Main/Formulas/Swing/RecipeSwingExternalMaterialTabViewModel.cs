@@ -333,7 +333,7 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
     {
         MapRowsToExternalMaterialDeviations();
         _swingHelper.CalculateConstraints(_recipe);
-        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraintEdited);
+        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraints);
         return Task.CompletedTask;
     }
 
@@ -347,7 +347,7 @@ public sealed class RecipeSwingExternalMaterialTabViewModel :
     {
         MapRowsToExternalMaterialDeviations();
         _swingHelper.CalculateConstraints(_recipe);
-        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraintEdited);
+        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraints);
         return Task.CompletedTask;
     }
 

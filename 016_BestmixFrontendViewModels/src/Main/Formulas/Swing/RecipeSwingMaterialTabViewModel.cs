@@ -355,7 +355,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Swing
             // calculation reads them from the recipe.
             MapRowsToMaterialDeviations();
             _swingHelper.CalculateConstraints(_recipe);
-            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.FormulaCompositionMaterial);
+            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraints);
             return Task.CompletedTask;
         }
 
@@ -363,7 +363,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Swing
         {
             MapRowsToMaterialDeviations();
             _swingHelper.CalculateConstraints(_recipe);
-            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.FormulaCompositionMaterial);
+            _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.MaterialConstraints);
             return Task.CompletedTask;
         }
 

@@ -329,8 +329,8 @@ public sealed class RecipeSwingNutrientTabViewModel : ViewModelBase, IHandle<Rec
         // edits trigger recalculation through the change handlers.
         if (_swingHelper.SwingFromAnimalType)
         {
-            context.AddFieldNumeric(BestmixToken.Field_SwingLowerDeviation, x => x.VisualLower, decimalsMember: x => x.NumberOfDecimals);
-            context.AddFieldNumeric(BestmixToken.Field_SwingUpperDeviation, x => x.VisualUpper, decimalsMember: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_SwingLowerDeviation, x => x.VisualLower, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+            context.AddFieldNumeric(BestmixToken.Field_SwingUpperDeviation, x => x.VisualUpper, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
             context.AddFieldEnumLookup(BestmixToken.Field_SwingDeviationType, x => x.SwingDeviationType,
                 BestmixSwingDeviationType.GetAll());
         }
@@ -346,12 +346,12 @@ public sealed class RecipeSwingNutrientTabViewModel : ViewModelBase, IHandle<Rec
 
         if (_showReference)
         {
-            context.AddFieldNumeric(BestmixToken.Field_ReferenceValue, x => x.VisualReferenceValue, decimalsMember: x => x.NumberOfDecimals)
+            context.AddFieldNumeric(BestmixToken.Field_ReferenceValue, x => x.VisualReferenceValue, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
                 .Key = referenceKey;
         }
 
-        context.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, decimalsMember: x => x.NumberOfDecimals);
-        context.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, decimalsMember: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.VisualSwingMinimum, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.VisualSwingMaximum, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
         // The Active checkbox stays editable in both modes and uses the same recalculation path as
         // deviation edits.
         context.AddFieldCheckBox(BestmixToken.Field_Active, x => x.Active, true, SwingDeviationChanged);
@@ -469,7 +469,7 @@ public sealed class RecipeSwingNutrientTabViewModel : ViewModelBase, IHandle<Rec
         // Constraints are recalculated from the updated recipe deviations before the controller is
         // told the swing parameters changed.
         _swingHelper.CalculateConstraints(_recipe);
-        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.SwingParameters);
+        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.SwingDeviations);
         return Task.CompletedTask;
     }
 
@@ -477,7 +477,7 @@ public sealed class RecipeSwingNutrientTabViewModel : ViewModelBase, IHandle<Rec
     {
         MapRowsToNutrientDeviations();
         _swingHelper.CalculateConstraints(_recipe);
-        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.SwingParameters);
+        _controller.OnMaterialConstraintEdited(_recipe, SingleFormulaChanges.SwingDeviations);
         return Task.CompletedTask;
     }
 

@@ -28,8 +28,8 @@ public sealed class RecipeSwingViewModel : FormulaEditViewModelPartBase<Recipe>
     /// the animal type. Both checks build a new WorkingDataSet.
     /// </summary>
     public bool SwingWarningVisible =>
-        new Helpers.WorkingDataSet(ClientContext).SwingEnabled()
-        && new Helpers.WorkingDataSet(ClientContext).SwingTypeName == NorrorelEnums.BestmixSwingType.AnimalType.Name;
+        new Domain.Helpers.WorkingDataSet(ClientContext).SwingEnabled()
+        && new Domain.Helpers.WorkingDataSet(ClientContext).SwingTypeName == NorrorelEnums.BestmixSwingType.AnimalType.Name;
 
     public RecipeSwingViewModel(
         FormulaEditController controller,

@@ -535,7 +535,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 			// The price decorator is re-evaluated when any of these row properties change, so
 			// overlay and site or customer price sources are redrawn.
 			Expression<Func<RecipeMultiblendConsolidatedMaterialOverviewRow, object>>[] priceRelatedProperties = { x => x.VisualPrice, x => x.IsPriceOverlay, x => x.IngredientPriceSiteId, x => x.IngredientPriceCustomerId };
-			gridContext.AddFieldNumeric(BestmixToken.Field_MarketPrice, x => x.VisualPrice, x => x.IsPriceReadOnly, setter: SetMaterialMarketPrice)
+			gridContext.AddFieldNumeric(BestmixToken.Field_MarketPrice, x => x.VisualPrice, isEditable: true, numberOfDecimals: null, onGridCellUserEdited: SetMaterialMarketPrice)
+				.WithDynamicIsReadonly<RecipeMultiblendConsolidatedMaterialOverviewRow>(x => x.IsPriceReadOnly)
 				.WithDecorator(CreateMaterialPriceDecorator, priceRelatedProperties)
 				.NumberOfDecimals = _priceValuesDecimals;
 
@@ -543,7 +544,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 			// decoration compares consumption against both limits.
 			Expression<Func<RecipeMultiblendConsolidatedMaterialOverviewRow, object>>[] voSelectedProperties = { x => x.VisualConsumption, x => x.VisualMinimum, x => x.VisualMaximum };
 			gridContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false, _consumptionDecimals)
-				.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), voSelectedProperties);
+				.WithDecorator(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), voSelectedProperties);
 
 			if (_showCompareWithPreviousSolutionColumns)
 			{

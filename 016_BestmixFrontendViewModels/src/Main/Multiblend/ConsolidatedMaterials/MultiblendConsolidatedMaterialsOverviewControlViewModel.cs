@@ -258,7 +258,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
 
             result.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ConstraintTypeText);
             result.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, numberOfDecimals: _consumptionDecimals)
-                  .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), decoratorFieldsToCheck);
+                  .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), decoratorFieldsToCheck);
             result.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, numberOfDecimals: _consumptionDecimals, onGridCellUserEdited: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMinimum), arg))
                   .WithDecorator<RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow>(x => ConsolidatedMaterialOverviewRestrictionsDecorator(x, nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMinimum)), decoratorFieldsToCheck);
             result.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, numberOfDecimals: _consumptionDecimals, onGridCellUserEdited: arg => SetConsolidatedMaterialConstraintValue(nameof(RecipeMultiblendConsolidatedMaterialConsumptionOverviewRow.VisualMaximum), arg))

@@ -159,7 +159,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, 
                                 x => x.VisualMinimum,
                                 numberOfDecimals: compositionDecimals,
-                                cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum), arg))
+                                isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum), arg))
                .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsMinimumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMinimum)),
                               amountConstraintColumns);
@@ -168,7 +168,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max,
                                 x => x.VisualMaximum,
                                 numberOfDecimals: compositionDecimals,
-                                cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum), arg))
+                                isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum), arg))
                .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsMaximumReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualMaximum)),
                               amountConstraintColumns);
@@ -177,7 +177,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit,
                                 x => x.VisualLowerLimit,
                                 numberOfDecimals: compositionDecimals,
-                                cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit), arg))
+                                isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit), arg))
                .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsLowerLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualLowerLimit)),
                               amountConstraintColumns);
@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
             ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit,
                                 x => x.VisualUpperLimit,
                                 numberOfDecimals: compositionDecimals,
-                                cellValueChanged: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit), arg))
+                                isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue(nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit), arg))
                .WithDynamicIsReadonly<RecipeMultiblendExternalRatioDetailPerRecipeRow>(row => row.IsUpperLimitReadonly)
                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(RecipeMultiblendExternalRatioDetailPerRecipeRow.VisualUpperLimit)),
                               amountConstraintColumns);

@@ -550,16 +550,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
             context.AddFieldLabel(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Type, x => x.NutrientValueType.DisplayValue);
             // Both value columns are decorated against CalculatedDisplayValueOnType, so the
             // colouring compares the calculated value with the limits.
-            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.DisplayValueOnType)), onVisualPropertyChangedSupplyPropertyFields);
-            context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value, x => x.CalculatedDisplayValueOnType, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.CalculatedDisplayValueOnType)), onVisualPropertyChangedSupplyPropertyFields);
+            context.AddFieldNumeric(BestmixToken.Field_ValueCalculated, x => x.DisplayValueOnType.Value, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.DisplayValueOnType)), onVisualPropertyChangedSupplyPropertyFields);
+            context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value, x => x.CalculatedDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.CalculatedDisplayValueOnType)), onVisualPropertyChangedSupplyPropertyFields);
 
             // CompareWithProduction
             if (this._showCompareAnalysisWithProductionColumns)
             {
-                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductValue, x => x.CompareWithProductionDisplayValueOnType, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithDecorator(x => IconDecoratingProductSupplyValue(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.ProductSupplyFromEquation)));
-                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductDiffPerc, x => x.CompareWithProductionValueOnTypeDiffPerc, numberOfDecimalsAccessor: x => x.NumberOfDecimals);
-                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductDiffAbs, x => x.CompareWithProductionValueOnTypeDiffAbs, numberOfDecimalsAccessor: x => x.NumberOfDecimals);
-                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.HistoricalProductValue, x => x.CompareWithHistoricalProductionDisplayValueOnType, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithDecorator(x => IconDecoratingProductSupplyValue(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.HistoricalProductSupplyFromEquation))).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.HistoricalProductValue);
+                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductValue, x => x.CompareWithProductionDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => IconDecoratingProductSupplyValue(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.ProductSupplyFromEquation)));
+                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductDiffPerc, x => x.CompareWithProductionValueOnTypeDiffPerc, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.ProductDiffAbs, x => x.CompareWithProductionValueOnTypeDiffAbs, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.HistoricalProductValue, x => x.CompareWithHistoricalProductionDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithDecorator(x => IconDecoratingProductSupplyValue(x, nameof(RecipeMultiblendFormulaDetailAnalysisRow.HistoricalProductSupplyFromEquation))).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.HistoricalProductValue);
             }
 
             // Previous solution
@@ -567,8 +567,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
             {
                 // This reuses the Value header key but is given its own field key, so its settings
                 // stay separate from the main Value column.
-                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value, x => x.PreviousSolutionDisplayValueOnType, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithHeaderImage(BestmixImage.PreviousSolution).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.PreviousSolutionValue);
-                context.AddFieldNumeric(BestmixToken.Field_Diff.WithParamsToLower(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value), x => x.PreviousSolutionValueOnTypeDiff, numberOfDecimalsAccessor: x => x.NumberOfDecimals).WithHeaderImage(BestmixImage.PreviousSolution).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.PreviousSolutionDiffValue);
+                context.AddFieldNumeric(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value, x => x.PreviousSolutionDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithHeaderImage(BestmixImage.PreviousSolution).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.PreviousSolutionValue);
+                context.AddFieldNumeric(BestmixToken.Field_Diff.WithParamsToLower(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.Value), x => x.PreviousSolutionValueOnTypeDiff, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals).WithHeaderImage(BestmixImage.PreviousSolution).WithFieldKey(GridFieldKeys.FormulaProjectAnalysisGridFieldKey.PreviousSolutionDiffValue);
             }
 
             // Use

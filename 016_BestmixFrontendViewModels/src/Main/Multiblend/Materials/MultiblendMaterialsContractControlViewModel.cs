@@ -450,7 +450,7 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
         mcc.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(BestmixDomainType.Contract.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),NorrorelImage.Delete, 
-                CommandBuilder.CreateAsync(async (_) => await Remove(mcc.SelectedItems), keyStroke: Key.Delete, useKeyboard:true)),
+                CommandBuilder.CreateAsync(async (_) => await Remove(mcc.SelectedItems), key: Key.Delete)),
             new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(BestmixDomainType.Contract.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),NorrorelImage.Edit, 
                 CommandBuilder.CreateAsync(async() => await EditContract(mcc.SelectedItem), () => mcc.SelectedItem != null)),
         };

@@ -338,7 +338,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
                 if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualConsumption))
                 {
-                    fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
+                    fieldName = nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType);
                 }
 
                 retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));
@@ -357,7 +357,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
 
                     if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualPurchased))
                     {
-                        fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
+                        fieldName = nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType);
                     }
 
                     retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));
@@ -376,7 +376,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                     var rowRestrictionAmountValue = currentRow.VisualConsumption;
                     if (fieldName == nameof(RecipeMultiblendMaterialOverviewRow.VisualConsumption))
                     {
-                        fieldName = nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType);
+                        fieldName = nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType);
                     }
 
                     retval = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, rowRestrictionMinValue, rowRestrictionMaxValue, null, null, rowRestrictionAmountValue, currentRow));

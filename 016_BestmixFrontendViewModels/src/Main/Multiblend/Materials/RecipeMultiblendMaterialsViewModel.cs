@@ -1431,7 +1431,7 @@ public class RecipeMultiblendMaterialsViewModel : EditViewModelPartBase<RecipeMu
     {
         var applicationSettings = new ApplicationSettings(ClientContext);
         var solverOptions = SolverHelper.GetSolverOptions(_viewModelHelper.Entity, _viewModelHelper.ProjectTemplate, applicationSettings);
-        var multiblendOptimizeArg = MultiblendSolverHelper.GetRecipeMultiblendOptimizeArg(applicationSettings.SingleblendLinearSolverName, Entity.IsBatchProject, OptimizationType.Normal, solverOptions);
+        var multiblendOptimizeArg = MultiblendSolverHelper.GetRecipeMultiblendOptimizeArg(applicationSettings.SingleblendLinearSolverName, Entity.IsBatchProject, OptimizationType.Standard, solverOptions);
 
         if (wizardArg is RecipeMultiblendShowLocalMaterialConstraintsOptimizationParametricsWizardArg localMaterialConstraintsWizardArg)
         {

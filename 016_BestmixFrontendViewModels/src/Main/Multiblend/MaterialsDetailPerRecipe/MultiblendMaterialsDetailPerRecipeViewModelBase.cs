@@ -585,19 +585,19 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 		// Each editable constraint column writes through SetFormulaMaterialConstraintValue using
 		// the row property name as key. The names must match the strings the derived class
 		// expects.
-		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMinimum", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Min, x => x.VisualMinimum, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualMinimum", arg), numberOfDecimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsMinimumReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMinimum"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualMaximum", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Max, x => x.VisualMaximum, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualMaximum", arg), numberOfDecimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsMaximumReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualMaximum"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualLowerLimit", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.VisualLowerLimit, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualLowerLimit", arg), numberOfDecimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsLowerLimitReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualLowerLimit"), restrictionsDecoratedFields);
 
-		ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualUpperLimit", arg), decimals: compositionDecimals)
+		ctx.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualUpperLimit", arg), numberOfDecimals: compositionDecimals)
 		   .WithDynamicIsReadonly((TRow row) => row.IsUpperLimitReadonly)
 		   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualUpperLimit"), restrictionsDecoratedFields);
 
@@ -621,26 +621,26 @@ public abstract class MultiblendMaterialsDetailPerRecipeViewModelBase<TRow, TCol
 
 		if (_showRootMinMaxColumns)
 		{
-			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMinimum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMin, x => x.VisualRootMinimum, isEditable: _rootMinMaxEditable, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualRootMinimum", arg), numberOfDecimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsRootMinimumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualRootMinimum"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, clickAction: arg => SetFormulaMaterialConstraintValue("VisualRootMaximum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(NorrorelTranslateToken.Field_RootMax, x => x.VisualRootMaximum, isEditable: _rootMinMaxEditable, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualRootMaximum", arg), numberOfDecimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsRootMaximumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualRootMaximum"), restrictionsDecoratedFields);
 		}
 
 		if (Permissions.HasFeature(BestmixFeature.IntegerOptimization))
 		{
-			ctx.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.VisualProductionMinimum, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualProductionMinimum", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Threshold, x => x.VisualProductionMinimum, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualProductionMinimum", arg), numberOfDecimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsProductionMinimumReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualProductionMinimum"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(BestmixToken.Field_Capacity, x => x.VisualCapacity, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualCapacity", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_Capacity, x => x.VisualCapacity, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualCapacity", arg), numberOfDecimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsCapacityReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualCapacity"), restrictionsDecoratedFields);
 
-			ctx.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.VisualStepValue, isEditable: true, clickAction: arg => SetFormulaMaterialConstraintValue("VisualStepValue", arg), decimals: compositionDecimals)
+			ctx.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.VisualStepValue, isEditable: true, onGridCellUserEdited: arg => SetFormulaMaterialConstraintValue("VisualStepValue", arg), numberOfDecimals: compositionDecimals)
 			   .WithDynamicIsReadonly((TRow row) => row.IsStepValueReadonly)
 			   .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualStepValue"), restrictionsDecoratedFields);
 		}

@@ -26,16 +26,16 @@ public abstract class MultiblendMaterialsDetailTransferViewModel<TRow, TCollecti
     /// Each decimal setting falls back to a default when the user setting is absent: 4 for
     /// composition and consumption, 2 for prices.
     /// </summary>
-    private readonly int _compositionDecimals =
+    private int _compositionDecimals =>
         UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)
             ?.FromJson<int>() ?? 4;
 
-    private readonly int _consumptionDecimals =
+    private int _consumptionDecimals =>
         UserSettingsService.Data
             .GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name)
             ?.FromJson<int>() ?? 4;
 
-    private readonly int _priceValuesDecimals =
+    private int _priceValuesDecimals =>
         UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)
             ?.FromJson<int>() ?? 2;
 

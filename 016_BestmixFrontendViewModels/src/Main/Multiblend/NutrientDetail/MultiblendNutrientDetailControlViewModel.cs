@@ -507,7 +507,7 @@ public class MultiblendNutrientDetailControlViewModel : ViewModelBase, IMultible
         // limit bounds. Only the equation flags and a fixed LeastCost optimisation type apply.
         return CommonGridCellDecorators.RestrictionsDecorator(new (fieldName, null, null, null, null, productValue, row, minimumFromEquation, maximumFromEquation, lowerLimitFromEquation, upperLimitFromEquation, targetFromEquation, supplyFromEquation, calculatedValue, true,
                                                                    null, null, null, null, false, null, false, null, false,
-                                                                   true, null, null, null, null, OptimizationType.LeastCost, null, null, null,
+                                                                   true, null, null, null, null, OptimizationType.Standard, null, null, null,
                                                                    false));
     }
 

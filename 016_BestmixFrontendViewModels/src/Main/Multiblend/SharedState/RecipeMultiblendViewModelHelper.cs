@@ -238,7 +238,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
         {
             var syncExecuted = false;
 
-            if (ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.Optimize))
+            if (ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.DataForOptimization))
             {
                 using (_shellViewModel.WaitCursor.CreateWaitCursor())
                 using (new BusyIndicator(_shellViewModel))
@@ -248,7 +248,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
 
                 syncExecuted = true;
 
-                ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Optimize);
+                ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.DataForOptimization);
             }
 
             return syncExecuted;
@@ -389,7 +389,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
         }
 
         public void EnsureSolverStatusRestart() =>
-            ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.TryToRestartSolver);
+            ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.Restart);
 
         /// <summary>
         /// Marking the rebuild before clearing means the next optimization builds a new model
@@ -468,7 +468,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
                     // dispatcher and runs synchronously there.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var wasDirty = ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.TryToRestartSolver);
+                        var wasDirty = ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.Restart);
 
                         // Rebuilding marks both the rebuild flag and the restart flag dirty, so
                         // the previous restart state is captured first and restored afterwards;
@@ -478,7 +478,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
                         if (!wasDirty)
                         {
                             // Do not schedule a restart that was not scheduled before
-                            ChangeManagement.SolverStatus.ClearDirty(MultiblendSolverStatus.TryToRestartSolver);
+                            ChangeManagement.SolverStatus.ClearDirty(MultiblendSolverStatus.Restart);
                         }
                     });
                 }

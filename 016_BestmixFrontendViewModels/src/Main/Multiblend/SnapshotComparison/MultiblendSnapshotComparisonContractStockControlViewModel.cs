@@ -21,7 +21,7 @@ public class MultiblendSnapshotComparisonContractStockControlViewModel(Multiblen
     /// <summary>
     /// Defaults to 4 decimals when the user setting is absent.
     /// </summary>
-    private readonly int _consumptionDecimals = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name)?.FromJson<int>() ?? 4;
+    private int _consumptionDecimals => UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipeMultiblend_ConsumptionDecimals.Name)?.FromJson<int>() ?? 4;
 
     public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_ContractStock;
     public MultiblendSnapshotComparisonStockRowCollection? ContractStockRows

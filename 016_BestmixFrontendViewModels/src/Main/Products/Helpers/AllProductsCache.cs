@@ -1,3 +1,4 @@
+using ApiClients = Norrorel.Framework.ApiClient.ApiClients;
 using Norrorel.Framework.ApiClient.ApiClients;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using Bestmix.Domain.Dtos.Procision.Rows;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedState;
 using Norrorel.Framework.Frontend.Classes.Grid;

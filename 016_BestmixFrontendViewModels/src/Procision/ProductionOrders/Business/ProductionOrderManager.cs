@@ -39,7 +39,7 @@ public sealed class ProductionOrderManager(
 	{
 		var functionResponse = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.Procision_ReinitializeLots,
-			new CustomFunctionArgument(
+			(FunctionArgument)(
 				new ReinitializeLotsArg([_viewModelStateHelper.MainProductionOrder.Id], saveAfterSync)));
 		return functionResponse.Result.Json.FromJson<bool>();
 	}
@@ -48,21 +48,21 @@ public sealed class ProductionOrderManager(
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderAddIngredients,
-			new CustomFunctionArgument(new ProductionOrderAddIngredientsArg(ingredientIds, defaultConstraintTypeName)));
+			(FunctionArgument)(new ProductionOrderAddIngredientsArg(ingredientIds, defaultConstraintTypeName)));
 	}
 
 	public async Task SyncDataForAddedIngredients(List<int> ingredientIds)
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderSyncDataForAddedIngredients,
-			new CustomFunctionArgument(new ProductionOrderSyncDataForAddedIngredientsArg(ingredientIds)));
+			(FunctionArgument)(new ProductionOrderSyncDataForAddedIngredientsArg(ingredientIds)));
 	}
 
 	public async Task RemoveIngredients(List<int> ingredientIds)
 	{
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderRemoveIngredients,
-			new CustomFunctionArgument(new ProductionOrderRemoveIngredientsArg(ingredientIds)));
+			(FunctionArgument)(new ProductionOrderRemoveIngredientsArg(ingredientIds)));
 	}
 
 	/// <summary>
@@ -133,7 +133,7 @@ public sealed class ProductionOrderManager(
 
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderBuildLotRowsForParentProductionOrder,
-			new CustomFunctionArgument(new ProductionOrderBuildLotRowsForParentProductionOrderArg(parentProductionOrderId, parentNodeId)));
+			(FunctionArgument)(new ProductionOrderBuildLotRowsForParentProductionOrderArg(parentProductionOrderId, parentNodeId)));
 
 		if (fr.Success)
 		{
@@ -226,7 +226,7 @@ public sealed class ProductionOrderManager(
 		var functionArguments = new ProductionOrderUpdateLotRowsWithMissingPricesArg(compositionLotRows);
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderUpdateLotRowsWithMissingPrices,
-			new CustomFunctionArgument(functionArguments)
+			(FunctionArgument)(functionArguments)
 			);
 
 		if (fr.Success)
@@ -260,7 +260,7 @@ public sealed class ProductionOrderManager(
 		var arg = new ProductionOrderOptimizeArg(_solverKind, productionRules, subOptimal, formulaNoRelaxConstraints, ignoreCombinationConstraints);
 		var fr = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderOptimize,
-			new CustomFunctionArgument(arg));
+			(FunctionArgument)(arg));
 
 		if (fr.Success)
 		{
@@ -305,12 +305,12 @@ public sealed class ProductionOrderManager(
 			useProductCompositionAsConstraints: useProductCompositionAsConstraints);
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderAddRejectedMaterials,
-			new CustomFunctionArgument(args));
+			(FunctionArgument)(args));
 
 		var setWithRejectedArgs = new ProductionOrderSetWithRejectedMaterialsArg();
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderSetWithRejectedMaterials,
-			new CustomFunctionArgument(setWithRejectedArgs));
+			(FunctionArgument)(setWithRejectedArgs));
 
 		await RebuildMaterialTree();
 
@@ -329,7 +329,7 @@ public sealed class ProductionOrderManager(
 			var productionOrderCalculatorFunctionArg = new ProductionOrderExecuteEquationArg(equationId.Value, productionOrderId);
 			result = await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 				SharedFunction.ProductionOrderExecuteEquation,
-				new CustomFunctionArgument(productionOrderCalculatorFunctionArg));
+				(FunctionArgument)(productionOrderCalculatorFunctionArg));
 		}
 
 		return result;

@@ -399,7 +399,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
             BestmixToken.UILabel_ViewPer,
             x => x.ViewOptionName,
             BatchProcessingRecipeChangeCompositionViewOptions.GetAll(),
-            this.ViewOptionChanged);
+            this.ViewOptionChanged, DisplayWidth.Auto);
 
         optionViewContext.Entity = this;
         optionViewContext.ShowLabels = true;
@@ -807,7 +807,7 @@ public class RecipeMultiblendChangeMaterialConstraintsConsolidatedCompositionVie
     {
         // ignoreBusy lets Set All run while a busy indicator is shown.
         var applyAllCommand = this.CommandBuilder.CreateAsync(() => this.SetAllFormulaMaterialValues(recipeProcessingContext),
-            () => this.CanSetAllChangeCompositionProcessing, ignoreBusy: true);
+            () => this.CanSetAllChangeCompositionProcessing);
 
         var addContextMenuItemCollection = new NorrorelMenuItemCollection
         {

@@ -533,12 +533,12 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         var ctx = new NorrorelGridContext<BatchProcessingChangeNutrientConstraintsRow> { GridBands = new NorrorelObservableCollection<NorrorelGridBand>() };
         var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
         var emptyBand2 = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
-        ctx.AddFieldEnumLookup<BestmixChangeCompositionResult>(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Nutrient.Code);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Nutrient.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
         ctx.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientUnit.DescriptionOrNoDescription);
-        ctx.AddFieldEnumLookup<BestmixFormulaNutrientValueType>(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
         // Every field added so far goes into the first band; the constraint columns added later go
         // into the second band.
         ctx.GridFields.ForEach(x => x.Band = emptyBand);
@@ -563,7 +563,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         var ctx = new NorrorelGridContext<BatchProcessingChangeNutrientConstraintsRow> { GridBands = new NorrorelObservableCollection<NorrorelGridBand>() };
         var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
         var emptyBand2 = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
-        ctx.AddFieldEnumLookup<BestmixChangeCompositionResult>(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Recipe.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Recipe.ExtendedDescriptionText).WithIsVisible(false);
@@ -577,7 +577,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         }
 
         ctx.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientUnit.DescriptionOrNoDescription);
-        ctx.AddFieldEnumLookup<BestmixFormulaNutrientValueType>(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
         ctx.GridFields.ForEach(x => x.Band = emptyBand);
         ctx.GridBands.Add(emptyBand);
 
@@ -596,13 +596,13 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         var ctx = new NorrorelGridContext<BatchProcessingChangeNutrientConstraintsRow> { GridBands = new NorrorelObservableCollection<NorrorelGridBand>() };
         var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
         var emptyBand2 = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
-        ctx.AddFieldEnumLookup<BestmixChangeCompositionResult>(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeNutrientConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
         ctx.AddFieldLabel(BestmixToken.Field_Recipe, x => x.RecipeInformation);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Nutrient.Code);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Nutrient.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
         ctx.AddFieldLabel(BestmixToken.Field_Unit, x => x.NutrientUnit.DescriptionOrNoDescription);
-        ctx.AddFieldEnumLookup<BestmixFormulaNutrientValueType>(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.ConstraintType, FormulaNutrientConstraintHelper.GetAllNonConcentrate(true)).WithIsEditable(false);
         ctx.GridFields.ForEach(x => x.Band = emptyBand);
         ctx.GridBands.Add(emptyBand);
 
@@ -851,9 +851,9 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         var rowCellArgs = listRowCellArg.Select(x => (x, (IHasPushPullFrameworkVisualNutrientConstraint)((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint,
             IsPushPullFrameworkValueOverwritten: pushPullRestoreMode switch
             {
-                FormulaPushPullRestoreMode.LimitsFramework => ((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint.IsLimitsFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.MinMaxFramework => ((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint.IsMinMaxFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.FirstPassFramework => false,
+                FormulaPushPullRestoreMode.RestoreLimits => ((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint.IsLimitsFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.RestoreMinMax => ((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint.IsMinMaxFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.None => false,
                 _ => throw new System.ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
             }, IsPushPullFrameworkOverrideApplicable: FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable
             (((BatchProcessingChangeNutrientConstraintsRow)x.CurrentRow).NutrientConstraint, isRecipe: true, pushPullRestoreMode))).ToList();

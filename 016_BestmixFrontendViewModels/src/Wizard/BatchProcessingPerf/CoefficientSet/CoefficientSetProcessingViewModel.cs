@@ -313,7 +313,7 @@ public class CoefficientSetProcessingViewModel
         var context = new NorrorelFormContext<CoefficientSetProcessingViewModel>()
             .AddFieldEnumLookup(
                 translateToken: BestmixToken.UILabel_ViewPer,
-                bindingPropertyPathExpression: x => x.ViewOptionName,
+                fieldBindingPath: x => x.ViewOptionName,
                 availableValues: OptionViewDomainTypes,
                 onValueChanged: ViewOptionChanged,
                 width: DisplayWidth.W150);
@@ -393,10 +393,10 @@ public class CoefficientSetProcessingViewModel
             dataGridContext.GridBands.Add(coefficientBand);
             
             dataGridContext.AddFieldNumeric(
-                    translationToken: NorrorelTranslateToken.Field_Value,
-                    bindingPropertyPathExpression: x => x.ValuesByCoefficient[coefficientId].VisualValue,
-                    numberOfDecimalsExpression: x => x.ValuesByCoefficient[coefficientId].NumberOfDecimals,
-                    cellValueChanged: x => CoefficientSetProcessingValueEdited(x, coefficientId))
+                    headerToken: NorrorelTranslateToken.Field_Value,
+                    fieldBindingPath: x => x.ValuesByCoefficient[coefficientId].VisualValue,
+                    isEditable: true, numberOfDecimalsBindingPath: x => x.ValuesByCoefficient[coefficientId].NumberOfDecimals,
+                    onGridCellUserEdited: x => CoefficientSetProcessingValueEdited(x, coefficientId))
                 .WithBand(coefficientBand);
         }
         
@@ -467,10 +467,10 @@ public class CoefficientSetProcessingViewModel
             fieldBindingPath: x => x.CoefficientSetFolderDisplayValue);
         
         dataGridContext.AddFieldNumeric(
-            translationToken: NorrorelTranslateToken.Field_Value,
-            bindingPropertyPathExpression: x => x.VisualValue,
-            numberOfDecimalsExpression: x => x.NumberOfDecimals,
-            cellValueChanged: CoefficientProcessingValueEdited);
+            headerToken: NorrorelTranslateToken.Field_Value,
+            fieldBindingPath: x => x.VisualValue,
+            isEditable: true, numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+            onGridCellUserEdited: CoefficientProcessingValueEdited);
         
         dataGridContext.DynamicItems = () => ViewPerCoefficientRows;
         // The filter is also read through a delegate, so replacing ViewPerCoefficientFilter from

@@ -102,13 +102,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrient
                 bool isOverwritten;
                 switch (pushPullRestoreMode)
                 {
-                    case FormulaPushPullRestoreMode.LL_UL:
+                    case FormulaPushPullRestoreMode.RestoreLimits:
                         isOverwritten = row?.IsLimitsFrameworkValueOverwritten ?? false;
                         break;
                     case FormulaPushPullRestoreMode.Min_Max:
                         isOverwritten = row?.IsMinMaxFrameworkValueOverwritten ?? false;
                         break;
-                    case FormulaPushPullRestoreMode.MinGuaranteed_MaxGuaranteed:
+                    case FormulaPushPullRestoreMode.RestoreMinMaxGuaranteed:
                         isOverwritten = row?.IsMinMaxGuaranteedFrameworkValueOverwritten ?? false;
                         break;
                     case FormulaPushPullRestoreMode.Target:
@@ -152,11 +152,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrient
                             row.Minimum = frameworkNutrientConstraint.Minimum;
                             row.Maximum = frameworkNutrientConstraint.Maximum;
                             break;
-                        case FormulaPushPullRestoreMode.LL_UL:
+                        case FormulaPushPullRestoreMode.RestoreLimits:
                             row.LowerLimit = frameworkNutrientConstraint.LowerLimit;
                             row.UpperLimit = frameworkNutrientConstraint.UpperLimit;
                             break;
-                        case FormulaPushPullRestoreMode.MinGuaranteed_MaxGuaranteed:
+                        case FormulaPushPullRestoreMode.RestoreMinMaxGuaranteed:
                             row.MinimumGuaranteed = frameworkNutrientConstraint.MinimumGuaranteed;
                             row.MaximumGuaranteed = frameworkNutrientConstraint.MaximumGuaranteed;
                             break;
@@ -165,13 +165,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrient
 
                 switch (pushPullRestoreMode)
                 {
-                    case FormulaPushPullRestoreMode.LL_UL:
+                    case FormulaPushPullRestoreMode.RestoreLimits:
                         row.IsLimitsFrameworkValueOverwritten = isOverwritten;
                         break;
                     case FormulaPushPullRestoreMode.Min_Max:
                         row.IsMinMaxFrameworkValueOverwritten = isOverwritten;
                         break;
-                    case FormulaPushPullRestoreMode.MinGuaranteed_MaxGuaranteed:
+                    case FormulaPushPullRestoreMode.RestoreMinMaxGuaranteed:
                         row.IsMinMaxGuaranteedFrameworkValueOverwritten = isOverwritten;
                         break;
                     case FormulaPushPullRestoreMode.Target:

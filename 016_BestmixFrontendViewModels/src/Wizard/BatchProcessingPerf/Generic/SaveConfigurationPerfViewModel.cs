@@ -458,7 +458,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         // An unsaved wizard configuration (Id 0), or one without data permission, gives no
         // preselection, and the user must pick one.
         if (_configuration == null || _configuration.Id == 0) return null;
-        if (!Permissions.HasDataPermission(_configuration)) return null;
+        if (!Permissions.HasDataPermission(_configuration, EntityPermission.Read)) return null;
         return (ListConfiguration)_configuration.ConvertToListObject();
     }
 

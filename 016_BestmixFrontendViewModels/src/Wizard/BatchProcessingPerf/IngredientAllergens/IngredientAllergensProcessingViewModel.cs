@@ -330,10 +330,12 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_Percentage,
-                viewExpression:       x => x.AllergenValue.DisplayPercentage,
-                isReadOnlyExpression: x => x.AllergenValue.IsNotPresent,
-                editedAction:         OnPercentageEdited)
+                BestmixToken.Field_Percentage,
+                x => x.AllergenValue.DisplayPercentage,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnPercentageEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsNotPresent)
             .NumberOfDecimals = nrOfDecimals;
 
         dataGridContext
@@ -344,10 +346,12 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
 
         dataGridContext
             .AddFieldNumeric(
-                token:                NorrorelTranslateToken.Field_Value,
-                viewExpression:       x => x.AllergenValue.DisplayConcentrationValue,
-                isReadOnlyExpression: x => x.AllergenValue.IsConcentrationValueReadOnly,
-                editedAction:         OnValueEdited)
+                NorrorelTranslateToken.Field_Value,
+                x => x.AllergenValue.DisplayConcentrationValue,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsConcentrationValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
            
         // Cross contamination becomes read-only when the allergen is present. This matches
@@ -363,26 +367,32 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_MaxCcValue,
-                viewExpression:       x => x.AllergenValue.DisplayMaxCcValue,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnMaxCcOrParticulateValueEdited)
+                BestmixToken.Field_MaxCcValue,
+                x => x.AllergenValue.DisplayMaxCcValue,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnMaxCcOrParticulateValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_ParticulatePercentage,
-                viewExpression:       x => x.AllergenValue.DisplayParticulatePercentage,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnPercentageEdited)
+                BestmixToken.Field_ParticulatePercentage,
+                x => x.AllergenValue.DisplayParticulatePercentage,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnPercentageEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_ParticulateValueInGram,
-                viewExpression:       x => x.AllergenValue.DisplayParticulateValueInGram,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnMaxCcOrParticulateValueEdited)
+                BestmixToken.Field_ParticulateValueInGram,
+                x => x.AllergenValue.DisplayParticulateValueInGram,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnMaxCcOrParticulateValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
 
         dataGridContext.ShowAutoFilterRow = true;
@@ -597,10 +607,12 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_Percentage,
-                viewExpression:       x => x.AllergenValue.DisplayPercentage,
-                isReadOnlyExpression: x => x.AllergenValue.IsNotPresent,
-                editedAction:         OnPercentageEdited)
+                BestmixToken.Field_Percentage,
+                x => x.AllergenValue.DisplayPercentage,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnPercentageEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsNotPresent)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
@@ -611,10 +623,12 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
 
         dataGridContext
             .AddFieldNumeric(
-                token:                NorrorelTranslateToken.Field_Value,
-                viewExpression:       x => x.AllergenValue.DisplayConcentrationValue,
-                isReadOnlyExpression: x => x.AllergenValue.IsConcentrationValueReadOnly,
-                editedAction:         OnValueEdited)
+                NorrorelTranslateToken.Field_Value,
+                x => x.AllergenValue.DisplayConcentrationValue,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsConcentrationValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
@@ -628,26 +642,32 @@ public class IngredientAllergensProcessingViewModel : WizardPageViewModelBase, I
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_MaxCcValue,
-                viewExpression:       x => x.AllergenValue.DisplayMaxCcValue,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnMaxCcOrParticulateValueEdited)
+                BestmixToken.Field_MaxCcValue,
+                x => x.AllergenValue.DisplayMaxCcValue,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnMaxCcOrParticulateValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_ParticulatePercentage,
-                viewExpression:       x => x.AllergenValue.DisplayParticulatePercentage,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnPercentageEdited)
+                BestmixToken.Field_ParticulatePercentage,
+                x => x.AllergenValue.DisplayParticulatePercentage,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnPercentageEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
             
         dataGridContext
             .AddFieldNumeric(
-                token:                BestmixToken.Field_ParticulateValueInGram,
-                viewExpression:       x => x.AllergenValue.DisplayParticulateValueInGram,
-                isReadOnlyExpression: x => x.AllergenValue.IsCcValueReadOnly,
-                editedAction:         OnMaxCcOrParticulateValueEdited)
+                BestmixToken.Field_ParticulateValueInGram,
+                x => x.AllergenValue.DisplayParticulateValueInGram,
+                isEditable: true,
+                numberOfDecimals: null,
+                onGridCellUserEdited: OnMaxCcOrParticulateValueEdited)
+            .WithDynamicIsReadonly<BatchProcessingIngredientAllergensRow>(x => x.AllergenValue.IsCcValueReadOnly)
             .NumberOfDecimals = nrOfDecimals;
 
         dataGridContext.ShowAutoFilterRow = true;

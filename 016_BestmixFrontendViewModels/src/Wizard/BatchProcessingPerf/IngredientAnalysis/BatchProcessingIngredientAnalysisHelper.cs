@@ -190,7 +190,7 @@ public class BatchProcessingIngredientAnalysisHelper : IHasEquationPreview.ICanE
         IEnumerable<Ingredient> ingredients = _ingredientsLocalCache.Values;
 
         // Coefficient sets and equations are loaded into the cache before any equation runs.
-        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>(
+        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>(
             ingredients.Where(x => x.CoefficientSetId.HasValue)
             .Select(x => x.CoefficientSetId!.Value), true);
 
@@ -325,7 +325,7 @@ public class BatchProcessingIngredientAnalysisHelper : IHasEquationPreview.ICanE
         {
             IEnumerable<Ingredient> ingredients = _ingredientsLocalCache.Values;
 
-            await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>(
+            await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>(
                 ingredients.Where(x => x.CoefficientSetId.HasValue)
                 .Select(x => x.CoefficientSetId!.Value), true);
 

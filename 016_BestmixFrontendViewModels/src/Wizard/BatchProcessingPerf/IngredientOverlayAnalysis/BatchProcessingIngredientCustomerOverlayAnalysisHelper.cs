@@ -382,7 +382,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
         var alternativeEquationId = origin.UserSettingsService.Data.GetValueForKey(Domain.NorrorelEnums.UserSettingKey.UserSettingsIngredient_EquationId.Name).FromJson<int?>();
 
         await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>();
-        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>();
+        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>();
 
         foreach (var ingredientIdKvp in IngredientCustomerOverlaysLocalCache)
         {
@@ -423,7 +423,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
         }
 
         await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>();
-        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>();
+        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>();
         var equation = await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Equation>(equationId.Value);
 
         // Throws if the ingredient has no cached overlays.
@@ -471,7 +471,7 @@ public class BatchProcessingIngredientCustomerOverlayAnalysisHelper : IBatchProc
             {
                 var changedOverlays = new List<IngredientCustomerOverlay>();
                 await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>();
-                await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>();
+                await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>();
                 foreach (var ingredientIdKvp in IngredientCustomerOverlaysLocalCache)
                 {
                     var overlaysByCustomerId = ingredientIdKvp.Value;

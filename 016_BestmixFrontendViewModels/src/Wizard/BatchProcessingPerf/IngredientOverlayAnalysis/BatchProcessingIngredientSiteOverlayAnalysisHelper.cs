@@ -452,7 +452,7 @@ public class BatchProcessingIngredientSiteOverlayAnalysisHelper
             .UserSettingsIngredient_EquationId.Name).FromJson<int?>();
 
         await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>(false);
-        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>(false);
+        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>(false);
         foreach (var (_, overlays) in IngredientSiteOverlaysLocalCache)
         {
             var ingredientSiteOverlays =
@@ -501,7 +501,7 @@ public class BatchProcessingIngredientSiteOverlayAnalysisHelper
         // Parameters and coefficient sets are cached before equations run. The same step comes
         // before the other equation runs in this class.
         await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>(false);
-        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>(false);
+        await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>(false);
         var equation = await this._bestmixSharedBusinessServices.DomainObjectCache.Cache<Equation>(
             equationId.Value, false);
         var calculatedOverlaysSites = new HashSet<int>();
@@ -624,7 +624,7 @@ public class BatchProcessingIngredientSiteOverlayAnalysisHelper
             // those in ChangedOverlays, because running the equation can change any of them.
             var changedOverlays = new List<IngredientSiteOverlay>();
             await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Parameter>(false);
-            await _bestmixSharedBusinessServices.DomainObjectCache.Cache<CoefficientSet>(false);
+            await _bestmixSharedBusinessServices.DomainObjectCache.Cache<Domain.DomainObjects.CoefficientSet>(false);
             foreach (var (_, overlays) in this.IngredientSiteOverlaysLocalCache)
             {
                 var overlaysToCalculate =

@@ -647,16 +647,16 @@ public class MultiblendBatchProcessingChangeCompositionHelper
     public async Task SetMaterialConstraintValues(ViewModelBase viewModel, List<RowCellValue> listRowCellArg, string fieldName, string token, FormulaPushPullFrameworkCacheHelper formulaPushPullFrameworkCacheHelper, List<BatchProcessingChangeConsolidatedCompositionPerRecipeRow> baseProcessingRows, Domain.DomainObjects.Configuration configuration)
     {
         FormulaPushPullRestoreMode pushPullRestoreMode = FormulaPushPullRestoreModeExtensions.DetermineRestoreMode(fieldName);
-        // The restore mode comes from the edited field name. Only PullLimits, PullMinMax and Push
+        // The restore mode comes from the edited field name. Only RestoreLimits, RestoreMinMax and None
         // are valid here, and any other mode throws.
         var rowsWithData = listRowCellArg.Select(x =>
         {
             var frameworkConstraint = ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint;
             bool isOverwritten = pushPullRestoreMode switch
             {
-                FormulaPushPullRestoreMode.PullLimits => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsLimitsFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.PullMinMax => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.Push => false,
+                FormulaPushPullRestoreMode.RestoreLimits => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsLimitsFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.RestoreMinMax => ((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.None => false,
                 _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
             };
             return (x, frameworkValue: (IHasPushPullFrameworkVisualMinMaxLowerUpperLimit)frameworkConstraint, isOverwritten, isApplicable: FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(((BatchProcessingChangeConsolidatedCompositionMaterialRow)x.CurrentRow).ConsolidatedMaterialConstraint, true, pushPullRestoreMode));
@@ -696,9 +696,9 @@ public class MultiblendBatchProcessingChangeCompositionHelper
             var frameworkConstraint = ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint;
             bool isOverwritten = pushPullRestoreMode switch
             {
-                FormulaPushPullRestoreMode.PullLimits => ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint.IsLimitsFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.PullMinMax => ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-                FormulaPushPullRestoreMode.Push => false,
+                FormulaPushPullRestoreMode.RestoreLimits => ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint.IsLimitsFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.RestoreMinMax => ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint.IsMinMaxFrameworkValueOverwritten,
+                FormulaPushPullRestoreMode.None => false,
                 _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
             };
             return (x, frameworkValue: (IHasPushPullFrameworkVisualMinMaxLowerUpperLimit)frameworkConstraint, isOverwritten, isApplicable: FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow).MaterialConstraint, true, pushPullRestoreMode));

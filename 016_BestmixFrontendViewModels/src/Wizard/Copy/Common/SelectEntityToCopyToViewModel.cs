@@ -266,7 +266,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             IEnumerable<TList> entitiesToCopyTo;
             switch (CopyContext.CustomCopyType)
             {
-                case CustomCopyType.CopyToRation:
+                case CustomCopyType.CopyRecipeToRation:
                     entitiesToCopyTo = await GetFilteredEntitiesForCopyToRation();
                     break;
 

@@ -358,7 +358,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 return true;
             }
 
-            if (CopyContext.CustomCopyType == CustomCopyType.CopyToRation
+            if (CopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation
                 && CopyContext.TargetEntity.CustomerId != -1 && CopyContext.TargetEntity.CustomerId != 0)
             {
                 return true;
@@ -440,7 +440,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             // The sub-recipe mapping grid appears only for a cluster copy to an existing recipe
             // with selected sub-recipes.
             IsSubRecipesGridVisible = CopyContext.CopyMethod == CopyMethod.CopyToExisting
-                                      && CopyContext.CustomCopyType == CustomCopyType.CopyRecipeClusterWithSelectedSubRecipes;
+                                      && CopyContext.CustomCopyType == CustomCopyType.RecipeCopyToExistingWithUpdatingSubRecipes;
             if (IsSubRecipesGridVisible)
             {
                 var topLevelTargetSubRecipeIds = await ApiClient.ExecuteTypedFunction<int, List<int>>(ApiFunction.RecipeGetTopLevelSubRecipes, new Recipe(), CopyContext.TargetEntity.Id);
@@ -717,7 +717,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
 
             // The flags read here were set by ValidateRow, so they reflect the rows as they were
             // last validated.
-            if (CopyContext.CustomCopyType == CustomCopyType.CopyRecipeClusterWithSelectedSubRecipes)
+            if (CopyContext.CustomCopyType == CustomCopyType.RecipeCopyToExistingWithUpdatingSubRecipes)
             {
                 if (SubRecipeToExistingRows.Any(x=>x.NoUpdateRightsOnTargetRecipe))
                 {
@@ -770,7 +770,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             
             if (CopyContext.IsSelectiveCopy)
             {
-                if (CopyContext.CustomCopyType == CustomCopyType.CopyToRation)
+                if (CopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation)
                 {
                     if (CopyContext.CopyMethod == CopyMethod.CopyToNew)
                     {
@@ -782,11 +782,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                 }
                 // A target id of 0 is passed in this argument; the last flag marks a copy to
                 // ration.
-                var copyArg = new FormulaSelectiveCopyArg(CopyContext.SourceEntity.Id, 0, CopyContext.FormulaSelectionItems, CopyContext.CustomCopyType == CustomCopyType.CopyToRation);
+                var copyArg = new FormulaSelectiveCopyArg(CopyContext.SourceEntity.Id, 0, CopyContext.FormulaSelectionItems, CopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation);
 
                 if (CopyContext.CopyMethod == CopyMethod.CopyToNew)
                 {
-                    if (CopyContext.CustomCopyType == CustomCopyType.CopyClusterToNewGeneral)
+                    if (CopyContext.CustomCopyType == CustomCopyType.RecipeCopyCustomerSpecificClusterToNewGeneral)
                     {
                         return await ExecuteCopyCustomerSpecificToNewGeneral(true);
                     }
@@ -807,20 +807,20 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
 
             switch (CopyContext.CustomCopyType)
             {
-                case CustomCopyType.CopyToRation:
+                case CustomCopyType.CopyRecipeToRation:
                     // Ration values are set on the target before the save so the server receives
                     // them with the copied formula.
                     await ExecuteSharedFunction<TFormula>(SharedFunction.SetValuesWhenCopyToRation, CopyContext.TargetEntity, null);
                     var copyRationArg = new CopyRationArgument { IsCopyRecipeToRation = true };
                     return await ExecuteFunction(ApiFunction.FormulaSaveCopyWithCopyArgument, CopyContext.TargetEntity, new FunctionArgument().WithInt(CopyContext.SourceEntity.Id)
                         .WithJsonObject(GenericCopyArgument.Create(copyRationArg)));
-                case CustomCopyType.CopyRecipeClusterToExisting:
+                case CustomCopyType.CopyClusterToExisting:
                     var copyClusterArg = new FormulaCopyClusterToExistingArg(CopyContext.SourceEntity.Id, CopyContext.TargetEntity as Recipe, CopyContext.TargetEntity.Id);
 
                     return await ExecuteFunction(ApiFunction.FormulaCopyClusterToExisting, new Recipe(), copyClusterArg);
-                case CustomCopyType.CopyClusterToNewGeneral:
+                case CustomCopyType.RecipeCopyCustomerSpecificClusterToNewGeneral:
                     return await ExecuteCopyCustomerSpecificToNewGeneral(false);
-                case CustomCopyType.CopyRecipeClusterWithSelectedSubRecipes:
+                case CustomCopyType.RecipeCopyToExistingWithUpdatingSubRecipes:
                     var copyWithSubRecipesArg = new RecipeCopyToExistingWithSelectedSubRecipesArg(CopyContext.SourceEntity.Id, CopyContext.TargetEntity as Recipe, SubRecipeToExistingRows.ToList(), CopyContext.CopyArgument as CopyRecipeArgument);
                     return await ApiClient.ExecuteTypedFunction<RecipeCopyToExistingWithSelectedSubRecipesArg, FunctionResponse>(ApiFunction.RecipeCopyToExistingWithSelectedSubRecipes, new Recipe(), copyWithSubRecipesArg);
                 default:
@@ -828,8 +828,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
                     // differ and the source has a customer; a source with CustomerId -1 uses the
                     // plain save-copy.
                     if (CopyContext.CopyMethod == CopyMethod.CopyToNewCustomerSpecific
-                        && CopyContext.SourceEntity.CustomerId != CopyContext.TargetEntity.CustomerId
-                        && CopyContext.SourceEntity.CustomerId != -1)
+                        && ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)CopyContext.SourceEntity).CustomerId != CopyContext.TargetEntity.CustomerId
+                        && ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)CopyContext.SourceEntity).CustomerId != -1)
                     {
                         return await ExecuteFunction(ApiFunction.FormulaCopyCustomerSpecificToNewSpecific, CopyContext.TargetEntity,
                             new FunctionArgument().WithInt(CopyContext.SourceEntity.Id).

@@ -283,7 +283,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
         var entities = CopyContext.CustomCopyType switch
         {
             CustomCopyType.CopyRecipeToRation => await GetFilteredEntitiesForCopyToRation(),
-            CustomCopyType.CopyFormulaToEntity => await GetFilteredEntitiesForCopyFromEntity(),
+            CustomCopyType.CopyFromEntity => await GetFilteredEntitiesForCopyFromEntity(),
             _ => await GetFilteredEntities()
         };
 
@@ -320,11 +320,11 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
                 break;
             case nameof(BestmixCopyToExistingType.RecipeAndReplaceSubRecipes):
                 this.FormulaCopyContext.CustomCopyType =
-                    CustomCopyType.CopyFormulaClusterToFormulaClusterAndReplaceSubRecipes;
+                    CustomCopyType.CopyClusterToExisting;
                 break;
             case nameof(BestmixCopyToExistingType.RecipeAndUpdateSubRecipes):
                 this.FormulaCopyContext.CustomCopyType =
-                    CustomCopyType.CopyFormulaClusterToFormulaClusterAndUpdateSubRecipes;
+                    CustomCopyType.RecipeCopyToExistingWithUpdatingSubRecipes;
                 break;
             default:
                 throw new NotImplementedException("Type " + copyToExistingTypeName + " is not expected did you forget to extend it?");
@@ -392,7 +392,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
     {
         // Copy with sub-recipe replacement is blocked unless the server confirms that both recipes
         // hold the same sub-recipes on the same level.
-        if (SelectedEntity != null && FormulaCopyContext.CustomCopyType == CustomCopyType.CopyFormulaClusterToFormulaClusterAndReplaceSubRecipes)
+        if (SelectedEntity != null && FormulaCopyContext.CustomCopyType == CustomCopyType.CopyClusterToExisting)
         {
             FormulaCopyClusterToExistingArg arg;
             arg = new FormulaCopyClusterToExistingArg(FormulaCopyContext.SourceEntity.Id, SelectedEntity.Id);
@@ -408,7 +408,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
 
         // A CustomerId of -1 marks a general record. A customer recipe may go to a general one
         // only when every base material it holds is a customer base material.
-        if (SelectedEntity != null && FormulaCopyContext.SourceEntity.CustomerId != -1 && SelectedEntity.CustomerId == -1 && !this.ContainsOnlyCustomerBaseMaterials)
+        if (SelectedEntity != null && ((IHasCustomerId)FormulaCopyContext.SourceEntity).CustomerId != -1 && ((IHasCustomerId)SelectedEntity).CustomerId == -1 && !this.ContainsOnlyCustomerBaseMaterials)
         {
             this.Errors.Add(BestmixToken.ErrMsg_YouCannotCopyARecipeWithCustomerSpecificItemsToAGeneralRecipe);
             return false;

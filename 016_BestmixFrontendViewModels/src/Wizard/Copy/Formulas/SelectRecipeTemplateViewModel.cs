@@ -127,7 +127,7 @@ public class SelectRecipeTemplateViewModel : SelectFormulaTemplateViewModel<Reci
 
     private bool GetCopyIncludedVisible()
     {
-        if (_copyContext.CustomCopyType == CustomCopyType.RecipeToRation)
+        if (_copyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation)
         {
             return false;
         }

@@ -152,7 +152,7 @@ public class SelectiveFormulaViewModel<TFormula> : WizardPageViewModelBase, Inte
         SelectiveFormulaCopyHelper<TFormula> selectiveFormulaCopyHelper = new SelectiveFormulaCopyHelper<TFormula>(this);
         // Recipe-to-ration keeps its own stored selection, so the two copy kinds do not overwrite
         // each other's choices.
-        SelectionUserSettingsKey = FormulaCopyContext.CustomCopyType == CustomCopyType.RecipeToRation
+        SelectionUserSettingsKey = FormulaCopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation
             ? Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsFormula_SelectiveCopyRecipeToRation.Name
             : Bestmix.Domain.NorrorelEnums.UserSettingKey.UserSettingsFormula_SelectiveCopy.Name;
         // The saved setting can only be applied once the hierarchy exists. The sequence is set
@@ -229,7 +229,7 @@ public class SelectiveFormulaViewModel<TFormula> : WizardPageViewModelBase, Inte
         // Recipe-to-ration with composition only passes if every composition line is an ingredient
         // and the multilevel check on the source returns true. Both conditions short-circuit, so
         // the API call runs only when every line is an ingredient.
-        if (FormulaCopyContext.CustomCopyType == CustomCopyType.RecipeToRation && compositionWillBeCopied &&
+        if (FormulaCopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation && compositionWillBeCopied &&
             (FormulaCopyContext.TargetEntity.Composition.Any(x =>
                  x.MaterialTypeName != BestmixDomainType.Ingredient.Name)
              || (await this.ExecuteFunction(ApiFunction.FormulaCheckMultilevel, FormulaCopyContext.TargetEntity,
@@ -289,7 +289,7 @@ public class SelectiveFormulaViewModel<TFormula> : WizardPageViewModelBase, Inte
         {
             //General Data properties should be reset to their default values.
             bool keepExternalRecipeData = FormulaCopyContext.CopyMethod == CopyMethod.CopyToNewCustomerSpecific &&
-                                          FormulaCopyContext.CustomCopyType != CustomCopyType.RecipeToRation
+                                          FormulaCopyContext.CustomCopyType != CustomCopyType.CopyRecipeToRation
                 ? true
                 : false;
             await this.ExecuteFunction(ApiFunction.FormulaClearGeneralData,
@@ -329,7 +329,7 @@ public class SelectiveFormulaViewModel<TFormula> : WizardPageViewModelBase, Inte
         // picked. Otherwise, if the parameters are kept but reference values are not, the clear
         // runs with false. If the parameters are not picked, it runs with true. If IsSelected is
         // null, no branch runs.
-        if (FormulaCopyContext.CustomCopyType == CustomCopyType.RecipeToRation)
+        if (FormulaCopyContext.CustomCopyType == CustomCopyType.CopyRecipeToRation)
         {
             await this.ExecuteSharedFunction(SharedFunction.FormulaClearInputResultParameters,
                 FormulaCopyContext.TargetEntity, new FunctionArgument().WithBool(true));

@@ -466,12 +466,12 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
                          x.ActionName == PostProcessingAction.GenerateLabels.Name)?.IsSelected ?? true)
             {
                 row.ProductLabelActionName = BestmixProductLabelAction.GenerateLabel.Name;
-                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
+                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
             }
             else
             {
                 row.ProductLabelActionName = BestmixProductLabelAction.NoAction.Name;
-                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions();
+                row.ProductLabelActions = BestmixProductLabelAction.GetProductLabelActions(false);
             }
 
             row.SendProducts =

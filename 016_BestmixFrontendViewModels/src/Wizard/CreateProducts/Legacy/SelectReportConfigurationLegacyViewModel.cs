@@ -74,7 +74,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
         {
             var ctx = new NorrorelGridContext<PostProcessingReportConfigurationRow>();
 
-            ctx.AddFieldLabel<PostProcessingReportConfigurationRow>(BestmixDomainType.Product.TranslateTokenPlural, x => x.Product.DisplayProductReportConfig)
+            ctx.AddFieldLabel(BestmixDomainType.Product.TranslateTokenPlural, x => x.Product.DisplayProductReportConfig)
                 .WithDynamicTooltipBindingPath<PostProcessingReportConfigurationRow>(x => x.Product.DisplayValue);
 
             var configs = await ApiClient.GetListObjects<ListConfiguration>(ApiFilter.ForField(nameof(ListConfiguration.ConfigurationComposedTypeName), BestmixConfigurationComposedType.ItemReportProducts.Name), forceRefetch: false);

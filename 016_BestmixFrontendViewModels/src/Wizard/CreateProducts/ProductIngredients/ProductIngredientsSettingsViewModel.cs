@@ -197,12 +197,13 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         // Only sites on which the user may write ingredient site overlays stay selectable.
         sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
 
-        ctx.AddFieldForeignKeyLookup(data: sites,
-                form: this,
-                tokenForName: BestmixToken.Field_Site,
-                field: x => x.SaveAsIngredientHelper.SiteForAnalysisOverlay,
-                onChangeAction: OnSiteUpdated,
-                foreignKeyFilter: null)
+        ctx.AddFieldForeignKeyLookup(viewmodel: null,
+                owner: this,
+                label: BestmixToken.Field_Site,
+                foreignKeyObjectProperty: x => x.SaveAsIngredientHelper.SiteForAnalysisOverlay,
+                lookupItemList: sites,
+                additionalOnSelectItemChanged: OnSiteUpdated,
+                filter: null)
             .WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsSiteLookupVisible)
             .WithIsRequired();
 
@@ -213,12 +214,13 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         // filtered by id.
         var customerFilter = new NorrorelFilter<ListCustomer>(customer => customer.Id, NorrorelFilterOperator.NotEqual, -1);
 
-        ctx.AddFieldForeignKeyLookup(data: customers,
-                form: this,
-                tokenForName: BestmixToken.Field_Customer,
-                field: x => x.SaveAsIngredientHelper.CustomerForAnalysisOverlay,
-                onChangeAction: OnCustomerUpdated,
-                foreignKeyFilter: customerFilter)
+        ctx.AddFieldForeignKeyLookup(viewmodel: null,
+                owner: this,
+                label: BestmixToken.Field_Customer,
+                foreignKeyObjectProperty: x => x.SaveAsIngredientHelper.CustomerForAnalysisOverlay,
+                lookupItemList: customers,
+                additionalOnSelectItemChanged: OnCustomerUpdated,
+                filter: customerFilter)
             .WithDynamicIsVisible(() => SaveAsIngredientHelper.AnalysisIsCustomerLookupVisible)
             .WithIsRequired();
 
@@ -269,7 +271,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         // permission on it. The check is skipped when no list is selected, since the missing-list
         // error above already covers that.
         if (SaveAsIngredientHelper.SelectedPriceModeName == BestmixIngredientSaveAs.General.Name
-            && !Permissions.HasDataPermission(SaveAsIngredientHelper.SelectedPriceList)
+            && !Permissions.HasDataPermission(SaveAsIngredientHelper.SelectedPriceList, EntityPermission.Update)
             && SaveAsIngredientHelper.SavePrice && SaveAsIngredientHelper.SelectedPriceList != null)
         {
             FieldErrors.AddError(this, $"{nameof(SaveAsIngredientHelper)}.{nameof(SaveAsIngredientHelper.SavePrice)}", BestmixToken.UILabel_NoUpdateRightsOnIngredientPriceList);
@@ -384,12 +386,13 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter2)).Where(site => site.Id != -1).ToList();
             sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
 
-            ctx.AddFieldForeignKeyLookup(data: sites,
-                    form: this,
-                    tokenForName: BestmixToken.Field_Site,
-                    field: x => x.SaveAsIngredientHelper.SiteForPriceOverlay,
-                    onChangeAction: OnPriceSiteUpdated,
-                    foreignKeyFilter: null)
+            ctx.AddFieldForeignKeyLookup(viewmodel: null,
+                    owner: this,
+                    label: BestmixToken.Field_Site,
+                    foreignKeyObjectProperty: x => x.SaveAsIngredientHelper.SiteForPriceOverlay,
+                    lookupItemList: sites,
+                    additionalOnSelectItemChanged: OnPriceSiteUpdated,
+                    filter: null)
                 .WithDynamicIsReadOnly(() => SaveAsIngredientHelper.PriceListIsEditable)
                 .WithDynamicIsVisible(() => SaveAsIngredientHelper.ShowPriceIsSiteLookup)
                 .WithDynamicIsRequired(() => SaveAsIngredientHelper.SavePrice);
@@ -397,12 +400,13 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             var customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter2)).Where(customer => customer.Id != -1).ToList();
             customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(Domain.DomainObjects.Material.CustomerId), includeRelatedPermission: true);
 
-            ctx.AddFieldForeignKeyLookup(data: customers,
-                    form: this,
-                    tokenForName: BestmixToken.Field_Customer,
-                    field: x => x.SaveAsIngredientHelper.CustomerForPriceOverlay,
-                    onChangeAction: OnPriceCustomerUpdated,
-                    foreignKeyFilter: null)
+            ctx.AddFieldForeignKeyLookup(viewmodel: null,
+                    owner: this,
+                    label: BestmixToken.Field_Customer,
+                    foreignKeyObjectProperty: x => x.SaveAsIngredientHelper.CustomerForPriceOverlay,
+                    lookupItemList: customers,
+                    additionalOnSelectItemChanged: OnPriceCustomerUpdated,
+                    filter: null)
                 .WithDynamicIsReadOnly(() => SaveAsIngredientHelper.PriceListIsEditable)
                 .WithDynamicIsVisible(() => SaveAsIngredientHelper.ShowPriceIsCustomerLookup)
                 .WithDynamicIsRequired(() => SaveAsIngredientHelper.SavePrice);

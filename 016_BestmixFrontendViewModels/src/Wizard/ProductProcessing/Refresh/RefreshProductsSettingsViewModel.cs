@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ProductProcessing.Refresh
                 // folder id 0 is used for the permission check.
                 var productTagFolderId = settingProductTagFolderId ?? _applicationSettings.DefaultProductTagFolderId;
 	            
-                var hasPermission = Permissions.HasDataPermission(new Tag { FolderId = productTagFolderId ?? 0 });
+                var hasPermission = Permissions.HasDataPermission(new Tag { FolderId = productTagFolderId ?? 0 }, EntityPermission.Create);
                 
                 ctx.AddFieldTokenEditComboBox(BestmixDomainType.Tag.TranslateTokenPlural,
                         x => x.Settings.SharedLinkedTags, DisplayWidth.Pixel_600,

@@ -288,16 +288,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
                 GridBands = new NorrorelObservableCollection<NorrorelGridBand>()
             };
 
-            context.AddFieldLabel(x => x.Code);
-            context.AddFieldLabel(x => x.Description);
-            context.AddFieldLabel(x => x.ExtendedDescription, NorrorelTranslateToken.Field_ExtendedDescription).WithIsVisible(false);
-            context.AddFieldNumeric(x => x.VisualAmountOnType, false, CompositionDecimals, BestmixToken.Field_AmountType);
+            context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
+            context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
+            context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
+            context.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, false, CompositionDecimals);
 
             if (IsTypeVisible)
-                context.AddFieldLabel(x => x.TranslatedConstraintType);
+                context.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.TranslatedConstraintType);
 
             if (IsIngoingWeightVisible)
-                context.AddFieldNumeric(x => x.VisualAmountAbsoluteMain, false, CompositionDecimals, BestmixToken.Field_IngoingWeight_Unit.WithParams(unit));
+                context.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(unit), x => x.VisualAmountAbsoluteMain, false, CompositionDecimals);
 
             // The percentage deviation header says percentage or batch, following the composition
             // display type. Only InPercent gives percentage.
@@ -318,25 +318,25 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             minMaxBand.WithDynamicIsVisible(() => IsMinimumMaximumVisible);
             context.GridBands.Add(minMaxBand);
 
-            context.AddFieldNumeric(x => x.Minimum, false, CompositionDecimals)
+            context.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(minMaxBand)
                    .WithDynamicIsVisible(() => IsMinimumMaximumVisible);
 
-            context.AddFieldNumeric(x => x.Maximum, false, CompositionDecimals)
+            context.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(minMaxBand)
                    .WithDynamicIsVisible(() => IsMinimumMaximumVisible);
 
-            context.AddFieldNumeric(x => x.AbsoluteDeviationMinMax, false, CompositionDecimals, BestmixToken.UiLabel_Deviation)
+            context.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationMinMax, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(minMaxBand)
                    .WithDynamicIsVisible(() => IsAbsoluteDeviationMinMaxVisible);
 
-            context.AddFieldNumeric(x => x.PercentualDeviationMinMax, false, CompositionDecimals, BestmixToken.Field_Deviation.WithParams(displayToken))
+            context.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(displayToken), x => x.PercentualDeviationMinMax, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(minMaxBand)
@@ -347,25 +347,25 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             limitBand.WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
             context.GridBands.Add(limitBand);
 
-            context.AddFieldNumeric(x => x.LowerLimit, false, CompositionDecimals, BestmixToken.Field_LowerLimit)
+            context.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(limitBand)
                    .WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
 
-            context.AddFieldNumeric(x => x.UpperLimit, false, CompositionDecimals, BestmixToken.Field_UpperLimit)
+            context.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(limitBand)
                    .WithDynamicIsVisible(() => IsLowerUpperLimitVisible);
 
-            context.AddFieldNumeric(x => x.AbsoluteDeviationLowerUpper, false, CompositionDecimals, BestmixToken.UiLabel_Deviation)
+            context.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationLowerUpper, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(limitBand)
                    .WithDynamicIsVisible(() => IsAbsoluteDeviationLimitVisible);
 
-            context.AddFieldNumeric(x => x.PercentualDeviationLowerUpper, false, CompositionDecimals, BestmixToken.Field_Deviation.WithParams(displayToken))
+            context.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(displayToken), x => x.PercentualDeviationLowerUpper, false, CompositionDecimals)
                    .WithIsSortable(true)
                    .WithAllowMoving(true)
                    .WithBand(limitBand)

@@ -283,10 +283,13 @@ public class DeviationReportExternalSumViewModel : DeviationReportExternalConstr
 		};
 
 		gridContext
-			.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code)
-			.AddFieldLabel(NorrorelTranslateToken.Field_Description,x => x.Description)
-			.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription,x => x.ExtendedDescription).WithIsVisible(false)
-			.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType,editMaskNumeric:CompositionDecimals);
+			.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
+		gridContext
+			.AddFieldLabel(NorrorelTranslateToken.Field_Description,x => x.Description);
+		gridContext
+			.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription,x => x.ExtendedDescription).WithIsVisible(false);
+		gridContext
+			.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType,numberOfDecimals:CompositionDecimals);
 		// Optional columns are added only when enabled. They stay in the unmovable leading band.
 		if (this.IsTypeVisible)
 		{
@@ -295,12 +298,12 @@ public class DeviationReportExternalSumViewModel : DeviationReportExternalConstr
 
 		if (this.IsPercentBatchVisible)
 		{
-			gridContext.AddFieldNumeric(this.FormulaTranslatedEnumHelper.FieldPercOrBatchToken, x => x.VisualAmountPercentageMain,editMaskNumeric:CompositionDecimals);
+			gridContext.AddFieldNumeric(this.FormulaTranslatedEnumHelper.FieldPercOrBatchToken, x => x.VisualAmountPercentageMain,numberOfDecimals:CompositionDecimals);
 		}
 		
 		if (this.IsIngoingWeightVisible)
 		{
-			gridContext.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(ingoWeightUnit), x => x.VisualAmountAbsoluteMain,editMaskNumeric:CompositionDecimals);
+			gridContext.AddFieldNumeric(BestmixToken.Field_IngoingWeight_Unit.WithParams(ingoWeightUnit), x => x.VisualAmountAbsoluteMain,numberOfDecimals:CompositionDecimals);
 		}
 
 		// Picks the Percentage label only when the composition display type name equals
@@ -319,26 +322,26 @@ public class DeviationReportExternalSumViewModel : DeviationReportExternalConstr
 		var minMaxBand = new NorrorelGridBand(BestmixToken.Field_MinimumMaximum).WithAllowMoving(true).WithIsDynamic(true);
 		minMaxBand.WithDynamicIsVisible(() => this.IsMinimumMaximumVisible);
 		gridContext.GridBands.Add(minMaxBand);
-		gridContext.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(NorrorelTranslateToken.Minimum, x => x.Minimum,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(minMaxBand).WithDynamicIsVisible(()=>this.IsMinimumMaximumVisible);
-		gridContext.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(NorrorelTranslateToken.Maximum, x => x.Maximum,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(minMaxBand).WithDynamicIsVisible(()=>this.IsMinimumMaximumVisible);
 		
-		gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationMinMax,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationMinMax,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(minMaxBand).WithDynamicIsVisible(() => this.IsAbsoluteDeviationMinMaxVisible);
-		gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationMinMax,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationMinMax,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(minMaxBand).WithDynamicIsVisible(() => this.IsPercentualDeviationMinMaxVisible);
 
 		var lowerUpperLimitBand = new NorrorelGridBand(BestmixToken.UiLabel_LowerLimitUpperLimit).WithAllowMoving(true).WithIsDynamic(true);
 		lowerUpperLimitBand.WithDynamicIsVisible(() => this.IsLowerUpperLimitVisible);
 		gridContext.GridBands.Add(lowerUpperLimitBand);
-		gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.Field_LowerLimit, x => x.LowerLimit,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(lowerUpperLimitBand).WithDynamicIsVisible(()=>this.IsLowerUpperLimitVisible);
-		gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.UpperLimit,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(lowerUpperLimitBand).WithDynamicIsVisible(()=>this.IsLowerUpperLimitVisible);
-		gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationLowerUpper,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationLowerUpper,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(lowerUpperLimitBand).WithDynamicIsVisible(() => this.IsAbsoluteDeviationLimitVisible);
-		gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationLowerUpper,editMaskNumeric:CompositionDecimals)
+		gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationLowerUpper,numberOfDecimals:CompositionDecimals)
 			.WithIsSortable(true).WithAllowMoving(true).WithBand(lowerUpperLimitBand).WithDynamicIsVisible(() => this.IsPercentualDeviationLimitVisible);
 		// The swing band and its fields are only created when swing is enabled. When swing is off,
 		// the grid has no swing columns at all, rather than hidden ones.
@@ -347,13 +350,13 @@ public class DeviationReportExternalSumViewModel : DeviationReportExternalConstr
 			var swingBand = new NorrorelGridBand(BestmixToken.UiLabel_SwingMinSwingMax).WithAllowMoving(true).WithIsDynamic(true);
 			swingBand.WithDynamicIsVisible(() => this.IsSwingMinMaxVisible);
 			gridContext.GridBands.Add(swingBand);
-			gridContext.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.SwingMinimum,editMaskNumeric:CompositionDecimals)
+			gridContext.AddFieldNumeric(BestmixToken.Field_SwingMin, x => x.SwingMinimum,numberOfDecimals:CompositionDecimals)
 				.WithIsSortable(true).WithAllowMoving(true).WithBand(swingBand).WithDynamicIsVisible(()=>this.IsSwingMinMaxVisible);
-			gridContext.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.SwingMaximum,editMaskNumeric:CompositionDecimals)
+			gridContext.AddFieldNumeric(BestmixToken.Field_SwingMax, x => x.SwingMaximum,numberOfDecimals:CompositionDecimals)
 				.WithIsSortable(true).WithAllowMoving(true).WithBand(swingBand).WithDynamicIsVisible(()=>this.IsSwingMinMaxVisible);
-			gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationSwing,editMaskNumeric:CompositionDecimals)
+			gridContext.AddFieldNumeric(BestmixToken.UiLabel_Deviation, x => x.AbsoluteDeviationSwing,numberOfDecimals:CompositionDecimals)
 				.WithIsSortable(true).WithAllowMoving(true).WithBand(swingBand).WithDynamicIsVisible(() => this.IsAbsoluteDeviationSwingVisible);
-			gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationSwing,editMaskNumeric:CompositionDecimals)
+			gridContext.AddFieldNumeric(BestmixToken.Field_Deviation.WithParams(token), x => x.PercentualDeviationSwing,numberOfDecimals:CompositionDecimals)
 				.WithIsSortable(true).WithAllowMoving(true).WithBand(swingBand).WithDynamicIsVisible(() => this.IsPercentualDeviationSwingVisible);
 		}
 

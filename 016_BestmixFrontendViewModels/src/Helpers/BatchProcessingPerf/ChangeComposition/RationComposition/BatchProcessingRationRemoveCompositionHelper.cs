@@ -97,7 +97,7 @@ public class BatchProcessingRationRemoveCompositionHelper
         var processingRationIdsChunkList = rowsToRemove
             .Select(x => x.RationId)
             .Distinct()
-            .ChunkInOrder(chunkSize);
+            .ChunkList(chunkSize);
 
         var success = true;
 

@@ -209,7 +209,7 @@ public class BatchProcessingRationReplaceCompositionHelper
             // Amounts are converted and concentrates replaced here, once, before
             // ConvertConcentrate2SubRecipe runs. The same steps run again per ration after that
             // conversion.
-            ration.MaterialConstraints.ConvertAmountRecipe2Amount();
+            SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
             ration.ReplaceConcentrateWithSubRecipe();
         });
         
@@ -252,7 +252,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 // The conversion is repeated after the master swap and after
                 // ConvertConcentrate2SubRecipe, so that the constraints changed by those steps are
                 // in amount form before the amounts are calculated.
-                ration.MaterialConstraints.ConvertAmountRecipe2Amount();
+                SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
                 ration.ReplaceConcentrateWithSubRecipe();
                 await _updateIncludedSubRecipesHelper.UpdateIncludedSubRecipes(ration);
                 await _calculateCompositionAmountsHelper.CalculateAmountsAbsolute(ration);
@@ -270,7 +270,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                     ReplaceProductMasterWithActiveProduct(ration.MaterialConstraints, productMasterToActiveProductMap);
                 }
 
-                ration.MaterialConstraints.ConvertAmountRecipe2Amount();
+                SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
                 ration.ReplaceConcentrateWithSubRecipe();
                 await _updateIncludedSubRecipesHelper.UpdateIncludedSubRecipes(ration);
                 await _calculateCompositionAmountsHelper.CalculateAmountsAbsolute(ration);

@@ -254,7 +254,7 @@ public static class RationChangeCompositionDataHelper
                 // Product masters are swapped for active products before amounts are converted and
                 // the concentrate is replaced, so the later steps see active products.
                 ConvertProductMasterToActiveProduct(ration, productMasterToActiveProductMap);
-                ration.MaterialConstraints.ConvertAmountRecipe2Amount();
+                SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
                 ((Formula)ration).ReplaceConcentrateWithSubRecipe();
             });
         }
@@ -263,7 +263,7 @@ public static class RationChangeCompositionDataHelper
             foreach (var ration in rations)
             {
                 ConvertProductMasterToActiveProduct(ration, productMasterToActiveProductMap);
-                ration.MaterialConstraints.ConvertAmountRecipe2Amount();
+                SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
                 ((Formula)ration).ReplaceConcentrateWithSubRecipe();
             }
         }

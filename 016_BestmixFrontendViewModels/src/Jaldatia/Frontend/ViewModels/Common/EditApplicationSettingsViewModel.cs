@@ -219,7 +219,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         if (this.Permissions.HasFeature(BestmixFeature.Procision))
         {
-            this.ProcisionSettingsFormContext = await this.CreateProcisionSettingsFormContext();
+            this.ProcisionSettingsFormContext = await this.GetFormContext();
         }
 
         await this.CreateIngredientSettingsFormContexts();

@@ -866,7 +866,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials.Consumption
                 x => x.VisualMaximum
             };
             materialsContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false, _consumptionDecimals)
-                .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), setColumnToRedIfOutOfRestriction);
+                .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), setColumnToRedIfOutOfRestriction);
 
             if (_showCompareWithPreviousSolutionColumns)
             {

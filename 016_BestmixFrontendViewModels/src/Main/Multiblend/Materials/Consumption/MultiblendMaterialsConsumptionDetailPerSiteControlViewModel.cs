@@ -146,7 +146,7 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
         // The consumption cell is decorated as VisualAmountOnType, not by its own name. Min and
         // Max below pass their own property names instead.
         materialsDetailContext.AddFieldNumeric(BestmixToken.Field_Consumption, x => x.VisualConsumption, false,
-                _comsumptionDecimals).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), decoratorReviewHack)
+                _comsumptionDecimals).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), decoratorReviewHack)
             .WithDynamicIsReadonly<RecipeMultiblendMaterialConsumptionDetailPerSiteRow>(row => row.ProductOnlyMaterial);
         if (_showCompareWithPreviousSolutionColumns)
         {

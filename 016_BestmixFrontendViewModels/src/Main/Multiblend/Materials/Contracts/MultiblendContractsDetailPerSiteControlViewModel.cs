@@ -152,7 +152,7 @@ public class MultiblendContractsDetailPerSiteControlViewModel
 		};
 
 		result.AddFieldNumeric(BestmixToken.Field_Consumption, row => row.VisualConsumption, false, _consumptionDecimals)
-			.WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)),
+			.WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)),
 				featureFieldNames);
 
 		if (_showCompareWithPreviousSolutionColumns)

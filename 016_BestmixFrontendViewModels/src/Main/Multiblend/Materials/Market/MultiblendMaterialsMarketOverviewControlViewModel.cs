@@ -646,7 +646,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
         // Decorated under the VisualAmountOnType field name while reading VisualPurchased, so the
         // restriction decorator treats this cell as the amount column.
         context.AddFieldNumeric(BestmixToken.Field_Purchased, x => x.VisualPurchased, false, _consumptionDecimals)
-            .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow.VisualAmountOnType)), amountChangedExpressions);
+            .WithDecorator(x => MaterialOverviewRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), amountChangedExpressions);
         if (_showCompareWithPreviousSolutionColumns)
         {
             context.AddFieldNumeric(BestmixToken.Field_Purchased, x => x.VisualPreviousSolutionPurchased, false, _consumptionDecimals)

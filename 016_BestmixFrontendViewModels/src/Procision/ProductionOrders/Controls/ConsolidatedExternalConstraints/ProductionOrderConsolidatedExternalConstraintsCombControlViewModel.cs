@@ -73,7 +73,7 @@ public sealed class ProductionOrderConsolidatedExternalConstraintsCombControlVie
 
         // The two null arguments leave the lower and upper limits out, since combination rows have
         // none.
-        return Builders.CommonGridCellDecorators.RestrictionsDecorator(new Builders.RestrictionsDecoratorArg(fieldName, minValue, maxValue, null, null, used, currentRow, minimumFromEquation: true));
+        return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.RestrictionsDecorator(new Bestmix.Frontend.ViewModels.Builders.RestrictionsDecoratorArg(fieldName, minValue, maxValue, null, null, used, currentRow, minimumFromEquation: true));
     }
     
     protected override async Task RepopulateRows(ExternalMaterialConstraintCollection rows)

@@ -286,8 +286,8 @@ public sealed class ProductionOrderNutrientControlAnalysisViewModel : ViewModelB
     var lowerLimit = analysisRow.VisualLowerLimit;
     var upperLimit = analysisRow.VisualUpperLimit;
     
-    return Builders.CommonGridCellDecorators.RestrictionsDecorator(
-      new Builders.RestrictionsDecoratorArg(fieldName, notificationThresholdMin, notificationThresholdMax, lowerLimit, upperLimit, value,
+    return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.RestrictionsDecorator(
+      new Bestmix.Frontend.ViewModels.Builders.RestrictionsDecoratorArg(fieldName, notificationThresholdMin, notificationThresholdMax, lowerLimit, upperLimit, value,
         analysisRow, 
         analysisRow.MinimumFromEquation,
         analysisRow.MaximumFromEquation,
@@ -463,8 +463,8 @@ public sealed class ProductionOrderNutrientControlAnalysisViewModel : ViewModelB
   {
     var lineRow = (ProductionOrderNutrientControlLotCompositionRow)x.CurrentRow;
     
-    return Builders.CommonGridCellDecorators.RestrictionsDecorator(
-      new Builders.RestrictionsDecoratorArg(fieldName, 
+    return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.RestrictionsDecorator(
+      new Bestmix.Frontend.ViewModels.Builders.RestrictionsDecoratorArg(fieldName, 
         lineRow.VisualMinimum, 
         lineRow.VisualMaximum, 
         null, 
@@ -477,7 +477,7 @@ public sealed class ProductionOrderNutrientControlAnalysisViewModel : ViewModelB
   {
     var lineRow = (ProductionOrderNutrientControlLotCompositionRow)x.CurrentRow;
 
-    return Builders.CommonGridCellDecorators.ProductionOrderRestrictionsDecorator(fieldName, lineRow.VisualAmountPercentage, lineRow.AllocatedQuantity, lineRow.QuantityPerBatch, 
+    return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.ProductionOrderRestrictionsDecorator(fieldName, lineRow.VisualAmountPercentage, lineRow.AllocatedQuantity, lineRow.QuantityPerBatch, 
       lineRow.VisualMinimumQuantity, lineRow.VisualMaximumQuantity, lineRow.VisualMinimumBatch, lineRow.VisualMaximumBatch, lineRow);
   }
   

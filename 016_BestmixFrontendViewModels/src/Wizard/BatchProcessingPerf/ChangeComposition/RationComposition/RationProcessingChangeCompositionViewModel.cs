@@ -596,7 +596,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         if (row.Image != null)
         {
-            decoration.Icons.Add(new NorrorelGridIcon(row.Image, null));
+            decoration.Icons.Add(new NorrorelGridIcon(row.Image));
         }
 
         return decoration;
@@ -798,7 +798,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         if (row.Image != null)
         {
-            decoration.Icons.Add(new NorrorelGridIcon(row.Image, null));
+            decoration.Icons.Add(new NorrorelGridIcon(row.Image));
         }
 
         return decoration;
@@ -953,7 +953,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         if (row.Image != null)
         {
-            decoration.Icons.Add(new NorrorelGridIcon(row.Image, null));
+            decoration.Icons.Add(new NorrorelGridIcon(row.Image));
         }
 
         return decoration;

@@ -447,7 +447,7 @@ public class SelectRationCompositionMaterialsToChangeViewModel : WizardPageViewM
 
         if (currentRecipe.Image is not null)
         {
-            decoration.Icons.Add(new NorrorelGridIcon(currentRecipe.Image, null, null));
+            decoration.Icons.Add(new NorrorelGridIcon(currentRecipe.Image));
         }
 
         return decoration;

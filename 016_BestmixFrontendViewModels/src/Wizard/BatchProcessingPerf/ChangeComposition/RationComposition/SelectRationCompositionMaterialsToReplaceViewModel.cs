@@ -862,7 +862,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         ctx.AddFieldCheckBox(BestmixToken.UILabel_TakeOverAmount, x => x.TakeOverAmountGeneral, TakeOverAmountChanged);
         // The option is shown only when a selected ration is formulated as a concentrate. It is
         // enabled only while no rows exist.
-        ctx.AddFieldEnumLookup(BestmixToken.Field_ForConcentratesReplaceIn, x => x.ConcentrateRationCompositionType, BestmixConcentratedRationType.GetAll(), RationTypeValueChanged).WithDynamicIsVisible(() => ConcentrateOptionVisible).WithDynamicIsEnabled(() => ConcentrateOptionEnabled);
+        ctx.AddFieldEnumLookup(BestmixToken.Field_ForConcentratesReplaceIn, x => x.ConcentrateRationCompositionType, BestmixConcentratedRationType.GetAll(), RationTypeValueChanged, DisplayWidth.Auto).WithDynamicIsVisible(() => ConcentrateOptionVisible).WithDynamicIsEnabled(() => ConcentrateOptionEnabled);
 
         ctx.Entity = _sharedState;
         OptionsFormContext = ctx;

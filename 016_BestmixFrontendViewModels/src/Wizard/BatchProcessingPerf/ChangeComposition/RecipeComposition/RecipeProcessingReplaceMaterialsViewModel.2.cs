@@ -151,7 +151,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualMinimum,
             true,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum))
+            onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMinimum))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
@@ -164,7 +164,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualMaximum,
             true,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum))
+            onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualMaximum))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
@@ -179,7 +179,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualLowerLimit,
             _hasFunctionManageLowerAndUpperLimits,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit))
+            onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualLowerLimit))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
@@ -192,7 +192,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualUpperLimit,
             _hasFunctionManageLowerAndUpperLimits,
             _compositionDecimals,
-            onChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit))
+            onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualUpperLimit))
         ).WithBand(constraintBand)
         .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
         .WithDecorator(
@@ -209,7 +209,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualAmountAbsolute,
             true,
             _compositionDecimals, 
-            onChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountAbsolute))
+            onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountAbsolute))
         )
         .WithBand(constraintBand)
         .WithDecorator(
@@ -226,7 +226,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             x => x.VisualAmountPercentage,
             true,
             _compositionDecimals,
-            onChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountPercentage))
+            onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualAmountPercentage))
         )
         .WithBand(constraintBand)
         .WithDecorator(
@@ -246,7 +246,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 x => x.VisualQuantity,
                 true,
                 _compositionDecimals,
-                onChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualQuantity))
+                onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.VisualQuantity))
             )
             .WithBand(constraintBand)
             .WithDecorator(

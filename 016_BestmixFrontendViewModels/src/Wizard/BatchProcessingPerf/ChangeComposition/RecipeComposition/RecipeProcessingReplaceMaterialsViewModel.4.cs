@@ -142,30 +142,30 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         // Use, min, max and limits all go through OnMaterialConstraintChanged with the property
         // name, so that handler decides per name which dependent values to recalculate.
         gridContext.AddFieldCheckBox(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.Use,
-                member: x => x.Use,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.Use,
+                fieldBindingPath: x => x.Use,
                 isEditable: true,
-                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.Use)))
+                onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.Use)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid);
 
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.Min,
-                member: x => x.VisualMinimum,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.Min,
+                fieldBindingPath: x => x.VisualMinimum,
                 isEditable: true,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMinimum), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.Max,
-                member: x => x.VisualMaximum,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.Max,
+                fieldBindingPath: x => x.VisualMaximum,
                 isEditable: true,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualMaximum), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
@@ -173,21 +173,21 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         // manage-limits function.
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
-                member: x => x.VisualLowerLimit,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.LowerLimit,
+                fieldBindingPath: x => x.VisualLowerLimit,
                 isEditable: _hasFunctionManageLowerAndUpperLimits,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualLowerLimit), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
-                member: x => x.VisualUpperLimit,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.UpperLimit,
+                fieldBindingPath: x => x.VisualUpperLimit,
                 isEditable: _hasFunctionManageLowerAndUpperLimits,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit)))
             .WithBand(notAddedBand)
             .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid).WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualUpperLimit), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns);
 
@@ -200,11 +200,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         // quantity flags rather than IsTargetNotValid.
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.IngoingWeightUnitAbs,
-                member: x => x.VisualAmountAbsolute,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.IngoingWeightUnitAbs,
+                fieldBindingPath: x => x.VisualAmountAbsolute,
                 isEditable: true,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute)))
             .WithBand(notAddedBand)
             .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountAbsolute), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
             .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
@@ -215,11 +215,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         // type shows the batch header.
         gridContext
             .AddFieldNumeric(
-                key: GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatch,
-                member: x => x.VisualAmountPercentage,
+                gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatch,
+                fieldBindingPath: x => x.VisualAmountPercentage,
                 isEditable: true,
-                numericDecimals: _compositionDecimals,
-                onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage)))
+                numberOfDecimals: _compositionDecimals,
+                onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage)))
             .WithBand(notAddedBand)
             .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualAmountPercentage), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
             .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
@@ -232,11 +232,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         {
             gridContext
                 .AddFieldNumeric(
-                    key: GridFieldKeys.FormulaCompositionGridFieldKey.Quantity,
-                    member: x => x.VisualQuantity,
+                    gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.Quantity,
+                    fieldBindingPath: x => x.VisualQuantity,
                     isEditable: true,
-                    numericDecimals: _compositionDecimals,
-                    onCellValueChanged: x => OnCompositionColumnChanged(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity)))
+                    numberOfDecimals: _compositionDecimals,
+                    onGridCellsUserEdited: x => OnCompositionColumnChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity)))
                 .WithBand(notAddedBand)
                 .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.VisualQuantity), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
                 .WithDynamicIsVisible(() => AreQuantityColumnsVisible)

@@ -174,7 +174,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
 
         if (compositionRowCurrent.Image != null)
         {
-            gridCellDecoration.Icons.Add(new NorrorelGridIcon(compositionRowCurrent.Image, null));
+            gridCellDecoration.Icons.Add(new NorrorelGridIcon(compositionRowCurrent.Image));
         }
 
         return gridCellDecoration;
@@ -228,7 +228,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
 
         if (compositionRowCurrent.ReplaceWithImage != null)
         {
-            gridCellDecoration.Icons.Add(new NorrorelGridIcon(compositionRowCurrent.ReplaceWithImage, null));
+            gridCellDecoration.Icons.Add(new NorrorelGridIcon(compositionRowCurrent.ReplaceWithImage));
         }
 
         return gridCellDecoration;

@@ -45,7 +45,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
         {
             ReplaceDeclaration = false;
             _sharedState.ReplaceDeclaration = false;
-            UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceDeclaration, false.ToJson());
+            UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceDeclaration.Name, false.ToJson());
         }
         
     }
@@ -361,7 +361,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
     {
         ReplaceToNewVersion = replaceToNewVersion;
         _sharedState.ReplaceToNewVersion = replaceToNewVersion;
-        UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceToNewVersion, ReplaceToNewVersion.ToJson());
+        UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceToNewVersion.Name, ReplaceToNewVersion.ToJson());
         _sharedState.HasPendingChanges = HasPendingChanges = true;
         return Task.CompletedTask;
     }
@@ -386,7 +386,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
     {
         ReplaceDeclaration = replaceDeclaration;
         _sharedState.ReplaceDeclaration = replaceDeclaration;
-        UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceDeclaration, ReplaceDeclaration.ToJson());
+        UserSettingsService.Data.SetValueForKey(UserSettingKey.UserSettingsRecipe_BatchProcessingReplaceDeclaration.Name, ReplaceDeclaration.ToJson());
         _sharedState.HasPendingChanges = HasPendingChanges = true;
         return Task.CompletedTask;
     }

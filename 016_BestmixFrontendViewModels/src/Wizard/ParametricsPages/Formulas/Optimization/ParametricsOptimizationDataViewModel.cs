@@ -63,8 +63,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             _sharedState = sharedState;
             _optimizationShell = optimizationShell;
             _compositionValueTypeKey = _sharedState.Formula.HasAbsoluteComposition
-                ? UserSettingKey.UserSettingsParametrics_CompositionValueTypeName_Absolute
-                : UserSettingKey.UserSettingsParametrics_CompositionValueTypeName_Percentual;
+                ? UserSettingKey.UserSettingsParametrics_CompositionValueTypeName_Absolute.Name
+                : UserSettingKey.UserSettingsParametrics_CompositionValueTypeName_Percentual.Name;
 
             // Prices may be shown only when the user holds the show-prices permission for this
             // formula's own kind, meaning recipe, ration or product. Any other formula type never
@@ -267,8 +267,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             string compositionValueTypeName = hashValues.Contains(lastUsedValue)
                 ? lastUsedValue
                 : (_sharedState.Formula.HasAbsoluteComposition
-                    ? BestmixFormulaConsolidatedMaterialConstraintType.Absolute
-                    : BestmixFormulaConsolidatedMaterialConstraintType.AmountMain);
+                    ? BestmixFormulaConsolidatedMaterialConstraintType.Absolute.Name
+                    : BestmixFormulaConsolidatedMaterialConstraintType.AmountMain.Name);
 
             _optimizationShell.CompositionValueTypeName = compositionValueTypeName;
         }
@@ -284,8 +284,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             UserSettingsService.Data.SetValueForKey(_compositionValueTypeKey, valueTypeName);
 
             string numberOfDecimalKey = _sharedState.Formula is Ration
-                ? UserSettingKey.UserSettingsRation_CompositionDecimals
-                : UserSettingKey.UserSettingsRecipe_CompositionDecimals;
+                ? UserSettingKey.UserSettingsRation_CompositionDecimals.Name
+                : UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name;
 
             // The default is 4 decimals when the user has no setting. Top rows use the price
             // decimal setting instead, with a default of 2, because those rows hold prices.
@@ -294,7 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             foreach (FormulaParametricsOptimizationCompositionRow item in _composition)
             {
                 item.NrOfDecimals = item.IsTopRow
-                    ? UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals)?.FromJson<int>() ?? 2
+                    ? UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2
                     : defaultDecimals;
 
                 // previousValue starts at 0, so the first column is compared with zero. After
@@ -423,7 +423,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
         {
             if (_sharedState.ParametricsTarget == BestmixFormulaParametricsTarget.MaterialPrice)
             {
-                return UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals)?.FromJson<int>()
+                return UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>()
                        ?? 2;
             }
 
@@ -509,31 +509,31 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
                     // on product, on DM, on reference, on volume. A type is included when the
                     // table asks for it, or when that row is constrained, so constrained rows are
                     // never hidden by the selection.
-                    string absoluteRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.Absolute).DomainKey;
+                    string absoluteRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.Absolute.Name).DomainKey;
                     if (row.Absolute || constraintNutrients.Contains(absoluteRow))
                     {
                         sequence.Add(absoluteRow);
                     }
 
-                    string onProductRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnProduct).DomainKey;
+                    string onProductRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnProduct.Name).DomainKey;
                     if (row.OnProduct || constraintNutrients.Contains(onProductRow))
                     {
                         sequence.Add(onProductRow);
                     }
 
-                    string onDMRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnDM).DomainKey;
+                    string onDMRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnDM.Name).DomainKey;
                     if (row.OnDryMatter || constraintNutrients.Contains(onDMRow))
                     {
                         sequence.Add(onDMRow);
                     }
 
-                    string onRefRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnRef).DomainKey;
+                    string onRefRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnRef.Name).DomainKey;
                     if (row.OnReferenceNutrient || constraintNutrients.Contains(onRefRow))
                     {
                         sequence.Add(onRefRow);
                     }
 
-                    string onVolumeRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnVolume).DomainKey;
+                    string onVolumeRow = new FormulaParametricsOptimizationAnalysisRow(row.NutrientId, BestmixFormulaNutrientValueType.OnVolume.Name).DomainKey;
                     if (row.OnVolume || constraintNutrients.Contains(onVolumeRow))
                     {
                         sequence.Add(onVolumeRow);

@@ -190,17 +190,17 @@ public class InputViewModel : WizardPageViewModelBase, IHasEntity
 
         formContext.AddFieldLabel(_sharedState.TargetDisplayToken);
 
-        var focusedField = formContext.AddFieldNumeric(BestmixToken.Field_From, x => x.From, onValueChanged: x =>
+        var focusedField = formContext.AddFieldNumeric(BestmixToken.Field_From, x => x.From, DisplayWidth.Auto, onFieldUserEdited: x =>
         {
             return OnValueUpdated(BestmixToken.Field_From, x);
         }).WithNumberOfDecimals(numberOfDecimals).WithIsRequired();
 
-        formContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.Till, onValueChanged: x =>
+        formContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.Till, DisplayWidth.Auto, onFieldUserEdited: x =>
         {
             return OnValueUpdated(BestmixToken.Field_Till, x);
         }).WithNumberOfDecimals(numberOfDecimals).WithIsRequired();
 
-        var stepField = formContext.AddFieldNumeric(BestmixToken.Field_Step, x => x.Step, onValueChanged: x =>
+        var stepField = formContext.AddFieldNumeric(BestmixToken.Field_Step, x => x.Step, DisplayWidth.Auto, onFieldUserEdited: x =>
         {
             return OnValueUpdated(BestmixToken.Field_Step, x);
         }).WithNumberOfDecimals(numberOfDecimals)
@@ -232,12 +232,12 @@ public class InputViewModel : WizardPageViewModelBase, IHasEntity
                     // step-count warning.
                     await OnValueUpdated(null, null); //recalculate
                 }).WithDisplayWidth(DisplayWidth.Width300L1);
-            formContext.AddFieldNumeric(BestmixToken.Field_From, x => x.SecondIngredientFrom, onValueChanged: x => OnValueUpdated(null, x))
+            formContext.AddFieldNumeric(BestmixToken.Field_From, x => x.SecondIngredientFrom, DisplayWidth.Auto, onFieldUserEdited: x => OnValueUpdated(null, x))
                .WithNumberOfDecimals(numberOfDecimals)
                .WithDynamicIsVisible(() => HasSecondIngredient)
                .WithDynamicIsRequired(() => HasSecondIngredient);
 
-            formContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.SecondIngredientTill, onValueChanged: x => OnValueUpdated(null, x))
+            formContext.AddFieldNumeric(BestmixToken.Field_Till, x => x.SecondIngredientTill, DisplayWidth.Auto, onFieldUserEdited: x => OnValueUpdated(null, x))
                 .WithNumberOfDecimals(numberOfDecimals)
                 .WithDynamicIsVisible(() => HasSecondIngredient)
                 .WithDynamicIsRequired(() => HasSecondIngredient);

@@ -38,7 +38,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
                         .WithIsVisible(false);
             gridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);
             gridContext.AddFieldLabel(BestmixToken.Field_Customer, x => x.Customer.DescriptionOrNoDescription);
-            gridContext.AddFieldLabel(x => x.Version);
+            gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Version, x => x.Version);
 
             var settings = new ApplicationSettings(ClientContext);
 
@@ -338,11 +338,11 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
             // The request is sent only for ingredient rows. Its result maps row Id to that row's
             // declaration values, and rows missing from the result keep their current
             // IngredientDeclarationValues.
-            var declarationsPerRecipeDeclarationCompositionValueIds = (await ExecuteFunction(ApiFunction.RecipeLoadDeclarationSetData,
+            var declarationsPerRecipeDeclarationCompositionValueIds = ((await ExecuteFunction(ApiFunction.RecipeLoadDeclarationSetData,
                                                             new Recipe(),
                                                             new FunctionArgument()
                                                                 .WithInt(SelectedDeclarationSet.Id)
-                                                                .WithIntList(ingredientRows.Select(x => x.Id))).Result.Json).FromJson<Dictionary<int, List<IngredientDeclarationValue>>>();
+                                                                .WithIntList(ingredientRows.Select(x => x.Id)))).Result.Json).FromJson<Dictionary<int, List<IngredientDeclarationValue>>>();
 
             foreach (var declarationValue in ingredientRows)
             {
@@ -383,10 +383,10 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     private void SetVisibilityForRow(RecipeDeclarationCompositionValue row, bool isHidden)
     {
-        // The match is on MaterialId and MaterialType, not on the row instance, so the same
+        // The match is on the material Id and MaterialType, not on the row instance, so the same
         // component that appears several times in the total composition is hidden or shown
         // everywhere at once.
-        foreach (var sameRow in VisualRowsPerDeclarationSet.Where(x => x.MaterialId == row.MaterialId && x.MaterialType == row.MaterialType))
+        foreach (var sameRow in VisualRowsPerDeclarationSet.Where(x => x.Id == row.Id && x.MaterialType == row.MaterialType))
         {
             sameRow.IsHidden = isHidden;
 

@@ -36,6 +36,7 @@ using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectFunctionPermissions;
+using static Bestmix.Domain.DomainObjectFunctionPermissions.BestmixFunctionPermission;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
@@ -328,7 +329,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // In view mode no audit session is started. OnAfterEntityClosed skips stopping it
             // under the same condition.
             if (!IsViewMode)
-                _startAuditSessionTask = _auditSessionHelper.StartIngredientSession(ingredientId);
+                _startAuditSessionTask = _auditSessionHelper.StartIngredientSession([ingredientId]);
         }
 
         private void RemoveUnnecessaryButtons()
@@ -1425,14 +1426,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             buttonGroupsCollection.AddToSpecificGroup(40,
                 new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation,
                         CommandBuilder.CreateAsync(async () => await ExecuteEquation(false),
-                            () => HasAccessRunEquation, autoToolTip: true),
+                            () => HasAccessRunEquation),
                         () => HasAccessRunEquation, 170)
                     .WithIsVisible(
                         Permissions.HasFeature(BestmixFeature.UseEquations) &&
                         Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_Calculate)));
 
             var pushFrameworkButton = new NorrorelMenuButton(BestmixToken.Button_Push,
-                BestmixImage.PushIngredient, CommandBuilder.CreateAsync(ShowPushFrameworkWizard, autoToolTip: true),
+                BestmixImage.PushIngredient, CommandBuilder.CreateAsync(ShowPushFrameworkWizard),
                 () => true, 190);
 
             // The push button is always enabled. The checks on the framework and rights run inside
@@ -1458,12 +1459,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             if (Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_AuditTrail))
                 buttonGroupsCollection.AddToSpecificGroup(70,
                     new NorrorelMenuButton(NorrorelTranslateToken.UILabel_AuditTrail, NorrorelImage.AuditTrail,
-                        CommandBuilder.CreateAsync(ShowAuditTrail, () => Entity != null, autoToolTip: true),
+                        CommandBuilder.CreateAsync(ShowAuditTrail, () => Entity != null),
                         () => true, 220));
 
             buttonGroupsCollection.AddToSpecificGroup(100,
                 new NorrorelMenuButton(BestmixToken.UILabel_SampleProcessing, BestmixImage.Sample,
-                        CommandBuilder.CreateAsync(ProcessSamples, () => !IsViewMode, autoToolTip: true),
+                        CommandBuilder.CreateAsync(ProcessSamples, () => !IsViewMode),
                         () => HasAccessRead, 221)
                     .WithIsVisible(
                         Permissions.HasFeature(BestmixFeature.SampleProcessing) &&
@@ -1474,7 +1475,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 buttonGroupsCollection.AddToSpecificGroup(100,
                     new NorrorelMenuButton(BestmixToken.UiLabel_CompareIngredient,
                         BestmixImage.CompareReport,
-                        CommandBuilder.CreateAsync(ShowCompareIngredientModal, () => true, autoToolTip: true),
+                        CommandBuilder.CreateAsync(ShowCompareIngredientModal, () => true),
                         () => HasAccessRead, 221));
 
             // The parent button has no command of its own. It only holds the per-site and
@@ -1494,8 +1495,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                                 await ShowIngredientOverlay<ListSite, IngredientSiteOverlay,
                                     ListIngredientSiteOverlay>(BestmixDomainType.Site,
                                     BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis),
-                            () => IsNotCustomerSpecific,
-                            autoToolTip: true),
+                            () => IsNotCustomerSpecific),
                         () => HasAccessRead)
                     {
                         AutomationTokenParams = new List<NorrorelTranslateToken> { BestmixDomainType.Site.TranslateToken }
@@ -1507,16 +1507,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             var siteOverlayButtonAll = new NorrorelMenuButton(BestmixToken.Button_OverlayMultipleSites, null,
                 CommandBuilder.CreateAsync(async () =>
                         await ShowOverlaysMultipleSites(BestmixDomainType.Site,
-                            BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis), () => IsNotCustomerSpecific,
-                    autoToolTip: true),
+                            BestmixToken.BatchProcessing_IngredientSiteOverlayAnalysis), () => IsNotCustomerSpecific),
                 () => HasAccessRead);
 
-            _siteOverlayButton.Add([
+            _siteOverlayButton.Add(
                 siteOverlayButtonAll.WithIsVisible(
                     Permissions.HasFeature(BestmixFeature.ManageSites) &&
                     Permissions.HasFunctionPermission(
                         BestmixFunctionPermission.IngredientFunction_SiteAnalysis))
-            ]);
+            );
 
             _siteOverlayButton.Priority = 172;
 
@@ -1537,8 +1536,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                         CommandBuilder.CreateAsync(async () => await ShowIngredientOverlay<ListCustomer,
                                 IngredientCustomerOverlay, ListIngredientCustomerOverlay>(BestmixDomainType.Customer,
                                 BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
-                            () => IsNotCustomerSpecific && existingCustomers,
-                            autoToolTip: true),
+                            () => IsNotCustomerSpecific && existingCustomers),
                         () => HasAccessRead)
                     {
                         AutomationTokenParams =
@@ -1552,14 +1550,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 CommandBuilder.CreateAsync(async () =>
                         await ShowOverlaysMultipleCustomers(BestmixDomainType.Customer,
                             BestmixToken.BatchProcessing_IngredientCustomerOverlayAnalysis),
-                    () => IsNotCustomerSpecific,
-                    autoToolTip: true),
+                    () => IsNotCustomerSpecific),
                 () => HasAccessRead);
 
-            _customerOverlayButton.Add([
+            _customerOverlayButton.Add(
                 customerOverlayButtonAll.WithIsVisible(Permissions.HasFunctionPermission(
                     BestmixFunctionPermission.IngredientFunction_CustomerAnalysis))
-            ]);
+            );
 
             _customerOverlayButton.Priority = 173;
 
@@ -1612,8 +1609,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 var editSiteOriginsButton = new NorrorelMenuButton(BestmixToken.Button_SiteOrigins,
                     BestmixDomainType.IngredientSiteOrigin.Image,
                     CommandBuilder.CreateAsync(EditIngredientSiteOrigins,
-                        () => Entity?.CustomerId == -1,
-                        autoToolTip: true),
+                        () => Entity?.CustomerId == -1),
                     () => HasAccessRead, 177);
 
                 editSiteOriginsButton.WithDynamicIsVisible(() => IsNotCustomerSpecific);
@@ -1626,8 +1622,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 var editCustomerOriginsButton = new NorrorelMenuButton(
                     BestmixToken.Button_CustomerOrigins,
                     BestmixDomainType.IngredientCustomerOrigin.Image,
-                    CommandBuilder.CreateAsync(EditIngredientCustomerOrigins, CanEditCustomerOrigin,
-                        autoToolTip: true),
+                    CommandBuilder.CreateAsync(EditIngredientCustomerOrigins, CanEditCustomerOrigin),
                     () => HasAccessRead, 178);
 
                 rightSideMenu.Add(editCustomerOriginsButton);

@@ -316,7 +316,7 @@ public class RecalculateAnalysisBatchViewModel : DialogViewModelBase
 					// clears the task id so Start becomes available again.
 					if (!response.Success)
 					{
-						DialogProvider.ShowMessageBox(this, response.ReasonFailure.AsToken(), BestmixToken.MsgBox_Failed, MsgBoxButton.OK, MsgBoxImage.Error);
+						DialogProvider.ShowMessageBox(this, response.ReasonFailure.ToTranslateToken(), BestmixToken.MsgBox_Failed, MsgBoxButton.OK, MsgBoxImage.Error);
 						LongRunningTaskId = null;
 						return;
 					}

@@ -37,7 +37,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Overview
 
         public async Task<FormulaProjectOverviewParameters> BuildParametersOverviewRows()
         {
-            FunctionResult result = await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendGetOverviewParameterRows);
+            FunctionResponse result = await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendGetOverviewParameterRows);
 
             // The overview rows come back as JSON in the function result and are deserialized
             // here.
@@ -78,7 +78,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Overview
                 values.Add((FormulaTypedId.Id, ParameterValue));
                 // Formulas are marked dirty before the save call runs, so they stay dirty even if
                 // the call fails.
-                _viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(FormulaTypedId.Id, FormulaChanges.ParameterValues);
+                _viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(FormulaTypedId.Id, FormulaChanges.Parameters);
             }
 
             FormulaDataSetParameterValueArg arg = new(values);
@@ -94,7 +94,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Overview
             await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendSetParameterValue, arg);
             // For a single edit, the formula is marked dirty only after the save call returns, the
             // reverse of the bulk path.
-            _viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(formulaTypedId.Id, FormulaChanges.ParameterValues);
+            _viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(formulaTypedId.Id, FormulaChanges.Parameters);
         }
     }
 }

@@ -118,7 +118,7 @@ public class SelectParametricsViewModel:WizardPageViewModelBase
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Value.DescriptionText);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Value.ExtendedDescriptionText).WithIsVisible(false);
         context.DynamicItems = () => ParametricsSelectionValues;
-        context.UserSettings = Builders.CommonGridContexts.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.SelectParametrics_GridLayout);
+        context.UserSettings = Bestmix.Frontend.ViewModels.Builders.CommonGridContexts.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.SelectParametrics_GridLayout);
         return context;
     }
     private async Task OnEntityIsSelectedEdited(RowCellValue arg)
