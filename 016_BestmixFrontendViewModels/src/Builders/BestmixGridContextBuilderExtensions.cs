@@ -1097,7 +1097,7 @@ namespace Bestmix.Frontend.ViewModels.Builders
         /// <param name="usedEntities">Observable collection of used entities.</param>
         /// <param name="removeUnitField">If true the Unit field (when present) will be removed from the created grid contexts.</param>
         /// <returns>An <see cref="Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridContext{UsedEntity}"/> populated with the used entities.</returns>
-        public static NorrorelGridContext<UsedEntity> CreateUsedEntitiesGridContext(NorrorelObservableCollection<Bestmix.Domain.Dtos.UsedEntity> usedEntities, bool removeUnitField = false)
+        public static NorrorelGridContext<UsedEntity> CreateUsedEntitiesGridContext(this NorrorelObservableCollection<Bestmix.Domain.Dtos.UsedEntity> usedEntities, bool removeUnitField = false)
         {
             // DynamicItems captures the collection itself, so the grid reads later changes to it,
             // but the columns below are built once from the items present now; a collection that

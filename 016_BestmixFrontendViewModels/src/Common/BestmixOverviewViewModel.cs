@@ -118,7 +118,7 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
             // nothing to execute.
             if (FilterControlViewModel?.FilterControlClauseViewModels != null)
             {
-                FilterControlViewModel?.ExecuteQuery(triggeredByUser: false);
+                FilterControlViewModel?.ExecuteQuery();
             }
 
             UpdateFilter(CreateOverviewFilter(), false);
@@ -128,7 +128,7 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
         // dimension part.
         if (key == BestmixWorkingDatasetKey.DimensionId)
         {
-            FilterControlViewModel?.ExecuteQuery(triggeredByUser: false);
+            FilterControlViewModel?.ExecuteQuery();
         }
     }
 

@@ -367,7 +367,7 @@ public partial class EditUserSettingsDialogViewModel : DialogViewModelBase, ICan
                 // Entries with a null Key are dropped because ToDictionary throws on a null key.
                 // Duplicate keys would still throw here.
                 var dictionary = (await ApiClient.GetListObjects<ListApplicationSetting>(
-                    useCache: true)).Where(x => x.Key != null).ToDictionary(x => x.Key, x => x as IApplicationSetting);
+                    forceRefetch: false)).Where(x => x.Key != null).ToDictionary(x => x.Key, x => x as IApplicationSetting);
                 ClientContext.ApplicationSettings = dictionary;
 
                 await EventAggregator.PublishAsync(BestmixWorkingDatasetKey.UnitSystemId,

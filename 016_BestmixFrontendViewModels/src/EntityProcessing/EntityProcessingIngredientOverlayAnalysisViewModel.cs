@@ -439,7 +439,7 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
             // Reset runs only after an explicit Yes; any other answer does nothing.
             if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ResetOverlaysOfAllNutrients, BestmixToken.UILabel_ResetOverlays, MsgBoxButton.YesNo, MsgBoxImage.Question) == true)
             {
-                using IBusyIndicator busyIndicator = WaitCursor.CreateWaitCursor();
+                using var busyIndicator = WaitCursor.CreateWaitCursor();
                 using BusyIndicator viewBusyIndicator = new BusyIndicator(this);
                 // The server returns the full recalculated base rows, which replace Entities
                 // before the grid rows are rebuilt from them.
@@ -694,7 +694,7 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
             NutrientViewFilter = new NorrorelFilter<BatchProcessingIngredientAnalysisPerNutrientRow>();
             if (NutrientViewName == BestmixEntityViewFilter.WithValues.Name)
             {
-                NutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasPersistedValue, NorrorelFilterOperator.Equal, true, null);
+                NutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasPersistedValue, NorrorelFilterOperator.Equal, true);
             }
             dataGridContext.FixedFilter = new NorrorelFilter<BatchProcessingIngredientAnalysisPerNutrientRow>(NorrorelBooleanOperator.And, FolderFilter, NutrientViewFilter);
         }

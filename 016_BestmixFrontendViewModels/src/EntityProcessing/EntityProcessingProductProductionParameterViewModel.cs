@@ -67,7 +67,7 @@ public sealed class EntityProcessingProductProductionParameterViewModel : Entity
         visibleSites = Permissions.FilterForGivenDomainTypeSecurityProperty(
             visibleSites,
             BestmixDomainType.ProductProductionProperty,
-            nameof(Data.ProductProductionProperty.SiteId),
+            nameof(ProductProductionProperty.SiteId),
             EntityPermission.Read);
 
         // Result is the intersection of site visibility and product production property

@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
 
             // Site-level security for recipe production properties narrows the list further, keyed
             // on the row's SiteId.
-            allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedSites, BestmixDomainType.RecipeProductionProperty, nameof(ProductionParameterBatchProcessingRow.SiteId));
+            allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty(allowedSites, BestmixDomainType.RecipeProductionProperty, nameof(Bestmix.Domain.DomainObjects.RecipeProductionProperty.SiteId));
 
             return allowedSites;
         }

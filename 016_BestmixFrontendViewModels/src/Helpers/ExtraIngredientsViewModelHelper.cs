@@ -372,14 +372,14 @@ public class ExtraIngredientsViewModelHelper
                 }
 
                 ctx.AddFieldForeignKeyLookup(ViewModelBase, BestmixToken.Field_IngredientToBeReplaced, x => x.IngredientToReplaceId, ingredients, null, null, SetIngredient, true)
-                    .WithDynamicLookupFilter(NorrorelBooleanOperator.And,
-                                     lookupField: x => x.Id,
-                                     filterOperator: NorrorelFilterOperator.IsNotEqualTo,
-                                     dynamicValueExpression: x => x.Id,
-                                     parenthesis: NorrorelFilterFieldParenthesisMode.ParanthesisNone)
-                    .WithLookupFilter(NorrorelBooleanOperator.And,
+                    .WithDynamicLookupFilter<ListIngredient, ExtraIngredientValue>(NorrorelBooleanOperator.And,
+                                     filterLookupFieldBindingPath: x => x.Id,
+                                     operation: NorrorelFilterOperator.IsNotEqualTo,
+                                     dynamicfilterValueBindingPath: x => x.Id,
+                                     parenthesisMode: NorrorelFilterFieldParenthesisMode.None)
+                    .WithLookupFilter<ListIngredient>(NorrorelBooleanOperator.And,
                                     x => x.HasReadPermission, NorrorelFilterOperator.IsEqualTo, true
-                                    , parenthesis: NorrorelFilterFieldParenthesisMode.ParanthesisNone)
+                                    , parenthesisMode: NorrorelFilterFieldParenthesisMode.None)
                     .WithDecorator(x => Decorating(x, nameof(ExtraIngredientValue.IngredientToReplaceId)));
                 break;
             case "AddOnTopBatchWeightIsAdjusted":

@@ -55,6 +55,6 @@ internal static class FrontEndEquationHelper
         }
 
         // Runs after the dialog returns, so tracking happens only once the user has dismissed it.
-        _ = NorrorelTracker.TrackException(norrorelException);
+        NorrorelTracker.TrackException(norrorelException);
     }
 }

@@ -662,7 +662,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         {
             // All list object types reachable through report properties are loaded at once, and
             // each type is requested only once because of Distinct.
-            await Task.WhenAll((source[0].Values.Where(x => x != null)
+            await Task.WhenAll((((IDictionary<string, object>)source[0]).Values.Where(x => x != null)
                 .Select(x => x.GetType()).SelectMany(GetDescendantReportPropertyTypes))
                 .Where(reportPropertyType => typeof(IListObject).IsAssignableFrom(reportPropertyType)).Distinct().ToList().Select(neededListObjectType => _apiClient.GetListObjects(neededListObjectType)));
         }

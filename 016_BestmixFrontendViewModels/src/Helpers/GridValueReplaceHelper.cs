@@ -115,7 +115,7 @@ public static class GridValueReplaceHelper
                 else if (replaceInputType == ReplaceInputType.Precision)
                 {
                     var value = row.GetNestedPropValue(gridField.FieldBindingPath).ToDouble();
-                    var replacedValue = GridValueReplaceLogicHelper.Replace<double>(value, inputFields.SelectedReplaceOptionName, inputFields.NumericIntInput?.ToDouble(), inputFields.NumericIntOldValue?.ToDouble());
+                    var replacedValue = GridValueReplaceLogicHelper.Replace(value, inputFields.SelectedReplaceOptionName, inputFields.NumericIntInput?.ToDouble(), inputFields.NumericIntOldValue?.ToDouble());
                     editableRowCellValues.Add(new RowCellValue(row, replacedValue, value));
                 }
                 else if (replaceInputType == ReplaceInputType.Double)

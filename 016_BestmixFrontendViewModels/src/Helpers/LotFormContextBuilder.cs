@@ -431,7 +431,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
                 // The server returns the product versions of the chosen master; they become the
                 // choices offered for the version field.
-                var lst = ff.GetResult().Result.Json.FromJson<List<ListProduct>>();
+                var lst = ff.Result.Json.FromJson<List<ListProduct>>();
 
                 // The no-active-version warning is only shown for a real master; clearing the
                 // master leaves the list as returned without a message.

@@ -53,7 +53,7 @@ public class NonBlockingLoginTasks
         {
             // Reporting waits 30 seconds after a failure.
             await Task.Delay(30 * 1000);
-            e.Handle();
+            ExceptionHandler.Handle(e);
         }
     }
 

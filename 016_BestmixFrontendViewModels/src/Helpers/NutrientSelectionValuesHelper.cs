@@ -27,7 +27,7 @@ internal static class NutrientSelectionValuesHelper
         var headerToken = GetDynamicHeaderToken(template.NutrientSelectionTypeName);
         var nutrientIndex = 0;
         foreach (
-            var nutrientSelectionValue in DynamicNutrientIterator.FilterNutrientSelectionValues<NutrientSelectionValue>(
+            var nutrientSelectionValue in DynamicNutrientIterator.FilterNutrientSelectionValues(
                 template.NutrientSelectionValues,
                 permissions
             )

@@ -99,7 +99,7 @@ public class NutritionalInfoWizardHelper
             // overview
             new NutrientOverviewViewModel(
                 sharedState,
-                [],
+                new HashSet<ExtraNutrientInformationValue>(),
                 NorrorelTranslateToken.Navigation_Overview
             )
         };

@@ -113,7 +113,7 @@ public static class ProductMasterViewModelHelper
                 var customers = await viewModel.ApiClient.GetListObjects<ListCustomer>();
                 var filteredCustomers = viewModel.Permissions.FilterForGivenDomainTypeSecurityProperty(customers,
                     BestmixDomainType.ProductMaster,
-                    nameof(ProductMasterPermission.CustomerId), EntityPermission.Create,
+                    nameof(ProductMaster.CustomerId), EntityPermission.Create,
                     new HashSet<string>
                     {
                         PermissionVersions.HasCustomerPermissionVersion.Customer.Name

@@ -134,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // fails early, before any API call is made.
             if (!possibleReportTypes.Contains(configuration.Selections.ObjectCollection2.DomainType.DomainObjectType))
             {
-                throw new NotImplementedException($"It's not implemented yet for type: {nameof(DomainObjectType)}");
+                throw new NotImplementedException($"It's not implemented yet for type: {nameof(NorrorelDomainType.DomainObjectType)}");
             }
 
             IDomainObject _reportEntity = new ReportDefinition();

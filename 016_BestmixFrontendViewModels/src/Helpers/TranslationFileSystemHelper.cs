@@ -383,7 +383,7 @@ internal abstract class BaseTranslationStrategy : ITranslationsStrategy
 
     private IDomainObject CreateDummyDomainObject(Type domainObjectType)
     {
-        IDomainObject createdObject = ConstructorCache.GetOrAddValueForKey(domainObjectType, () => domainObjectType.CreateParameterlessConstructor<IDomainObject>())();
+        IDomainObject createdObject = ConstructorCache.GetOrAddValueForKey(domainObjectType, () => ExpressionTreeHelper.CreateParameterlessConstructor<IDomainObject>(domainObjectType))();
         // Marks the object as a carrier for the type only, not a real entity.
         createdObject.IsDummy = true;
         return createdObject;

@@ -820,7 +820,7 @@ public class ConfigurationCrossReferenceTableViewModel : EditViewModelPartBase<C
                 {
                     await ExpressionChanged(null, expressionPropName);
                 }
-            });
+            }, Norrorel.Framework.Enums.DisplayWidth.Auto);
         // Expressions are not filtered by kind. Every readable expression is offered.
         ctx.AddFieldForeignKeyLookup(null, this, BestmixCrossReferenceType.Expression.TranslateToken, expressionFK, allExpressions, null, null
                 , o => ExpressionChanged(o, expressionPropName)

@@ -152,7 +152,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                     BestmixToken.UILabel_SelectVia,
                     createItemSelectionFormArg.EnumExpression,
                     BestmixSelectViaOptions.GetSelectViaOptionsForDomainTypeName(createItemSelectionFormArg.NorrorelDomainType.Name),
-                    (o) => OnSelectViaEdited(o, createItemSelectionFormArg.SetSelectViaOptionName, createItemSelectionFormArg.NorrorelDomainType.Name, createItemSelectionFormArg.ConfigurationObjectIndex));
+                    (o) => OnSelectViaEdited(o, createItemSelectionFormArg.SetSelectViaOptionName, createItemSelectionFormArg.NorrorelDomainType.Name, createItemSelectionFormArg.ConfigurationObjectIndex), DisplayWidth.Auto);
 
             var selectionFilter = new ApiFilter
             {

@@ -785,7 +785,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection();
             ctx.ContextMenuItems.Add(
-                new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, null, CommandBuilder.CreateAsync<object>(async sender =>
+                new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, null, CommandBuilder.CreateAsync(async sender =>
                 {
                     // Remove acts on the grid's current selection. Nothing happens for an empty
                     // selection, or if the user cancels the confirmation.

@@ -341,7 +341,7 @@ public class ApprovalRoleEditViewModel : EditViewModelBase<ApprovalRole>, IHasTa
     {
         // Both the factory and the control use the product query definition type, the same type
         // SetUsedEntitiesAndCreateGridContext reads used items for.
-        IViewModelFactory viewModelFactory = await QueryViewModelFactory.CreateInstance(this, () => false, BestmixQueryDefinitionType.ProductQueryDefinition, false, false);
+        Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Helpers.Factories.IViewModelFactory viewModelFactory = await QueryViewModelFactory.CreateInstance(this, () => false, BestmixQueryDefinitionType.ProductQueryDefinition, false, false);
         IViewModelToDtoMapper viewModelToDtoMapper = viewModelFactory.CreateViewModelToDtoMapper();
 
         ConditionsQueryDefinitionControlViewModel = new(this, viewModelFactory, viewModelToDtoMapper, BestmixQueryDefinitionType.ProductQueryDefinition,

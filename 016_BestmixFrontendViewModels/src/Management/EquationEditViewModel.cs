@@ -858,7 +858,7 @@ public class EquationEditViewModel
         if (EntityDomainType == BestmixDomainType.Ingredient) // ingredient
         {
             var listIngredients = await ApiClient.GetListObjects<ListIngredient>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListIngredient>(
                 this, title(),
                 x => (ListIngredient)x!.Entity.DebugEntity, listIngredients)
                 .WithDisplayWidth(DisplayWidth.Custom600);
@@ -870,7 +870,7 @@ public class EquationEditViewModel
         else if (EntityDomainType == BestmixDomainType.Recipe) // recipe
         {
             var listRecipes = await ApiClient.GetListObjects<ListRecipe>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListRecipe>(
                     this, title(),
                     x => (ListRecipe)x!.Entity.DebugEntity, listRecipes)
                 .WithDisplayWidth(DisplayWidth.Custom600);
@@ -878,7 +878,7 @@ public class EquationEditViewModel
         else if (EntityDomainType == BestmixDomainType.Ration) // ration
         {
             var listRations = await ApiClient.GetListObjects<ListRation>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListRation>(
                     this, title(),
                     x => (ListRation)x!.Entity.DebugEntity, listRations)
                 .WithDisplayWidth(DisplayWidth.Custom600);
@@ -886,7 +886,7 @@ public class EquationEditViewModel
         else if (EntityDomainType == BestmixDomainType.RecipeProject) // recipeproject
         {
             var listRecipeProject = await ApiClient.GetListObjects<ListRecipeProject>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListRecipeProject>(
                     this, title(),
                     x => (ListRecipeProject)x!.Entity.DebugEntity, listRecipeProject)
                 .WithDisplayWidth(DisplayWidth.Custom600);
@@ -894,7 +894,7 @@ public class EquationEditViewModel
         else if (EntityDomainType == BestmixDomainType.RationProject) // rationproject
         {
             var listRationProject = await ApiClient.GetListObjects<ListRationProject>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListRationProject>(
                     this, title(),
                     x => (ListRationProject)x!.Entity.DebugEntity, listRationProject)
                 .WithDisplayWidth(DisplayWidth.Custom600);
@@ -902,7 +902,7 @@ public class EquationEditViewModel
         else if (EntityDomainType == BestmixDomainType.ProductionOrder) // productionorder
         {
             var listProductionOrders = await ApiClient.GetListObjects<ListProductionOrder>();
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<EquationEditViewModel, Equation, ListProductionOrder>(
                     this, title(),
                     x => (ListProductionOrder)x!.Entity.DebugEntity, listProductionOrders)
                 .WithDisplayWidth(DisplayWidth.Custom600);

@@ -608,7 +608,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                     .VisualValue, CreateListValuesLookupContext(),
                 DisplayWidth.W300, maxLength: 2000,
                 (o) => DefaultValueChanged(o, Entity?.DataType,
-                    ParameterType.DefaultValue));
+                    ParameterType.Value));
             // AddFieldVariableType can return null, so unit and decimals are set only when a field
             // was made.
             if (defaultFormField != null)
@@ -878,7 +878,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
         if (Entity == null) return;
         // This compares references through ==, not values, so a boxed value equal to the current
         // one is still sent. It only skips the call when it is the same object.
-        if ((typeOfParameter == ParameterType.DefaultValue &&
+        if ((typeOfParameter == ParameterType.Value &&
                 Entity.Value ==
                 visualValue) || (typeOfParameter == ParameterType.Target &&
                 Entity.TargetValue ==
@@ -949,9 +949,9 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                 .WithDynamicIsReadonly<ParameterListValue>(x => x.IsCodeReadOnly);
               var value = ctx.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value,
                     x => x.VisualValue, x => x.DataType.ValueDataType,
-                    numberOfDecimals: x => x.NumberOfDecimals,
+                    listValuesBindingPath: null, numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
                     isEditable: true,
-                    cellValueChanged: OnParameterValueCellEdited)
+                    onGridCellUserEdited: OnParameterValueCellEdited)
                 .WithIsRequired()
                 .WithDecorator(ListValueValueDecorator);
               value.WidthInPixels = 500; //large field - so it will hold large decimalvalues
@@ -1285,7 +1285,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
         var arg = new ParameterSetValueArg(0,
             tableParameterRowCollection.ToJson(),
             dataType.Name,
-            ParameterType.DefaultValue);
+            ParameterType.Value);
         return ExecuteSharedFunction(SharedFunction.SetParameterVisualValue, Entity, arg);
     }
 

@@ -758,7 +758,7 @@ NorrorelMenuItemCollection GetSelectFunctions()
         {
             Entity.ExecuteEquationTriggerName = x;
             return Task.CompletedTask;
-        });
+        }, Norrorel.Framework.Enums.DisplayWidth.Auto);
         ctx.DynamicEntity = () => Entity;
 
         return ctx;

@@ -486,11 +486,11 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
                 Tile.GridColumnSettings.Add(new NorrorelDashboardTileGridColumnSetting
                 {
-                    BindingPath = nameof(ListRecipeHeader.Code), ColumnName = "Field_Code", ColumnWidth = 150, IsEnabled = true, Sequence = 0,
+                    BindingPath = nameof(Bestmix.Domain.ListObjects.Formulas.ListRecipe.Code), ColumnName = "Field_Code", ColumnWidth = 150, IsEnabled = true, Sequence = 0,
                 });
                 Tile.GridColumnSettings.Add(new NorrorelDashboardTileGridColumnSetting
                 {
-                    BindingPath = nameof(ListRecipeHeader.DescriptionText), ColumnName = "Field_Description", ColumnWidth = 200, IsEnabled = true, Sequence = 1,
+                    BindingPath = nameof(Bestmix.Domain.ListObjects.Formulas.ListRecipe.DescriptionText), ColumnName = "Field_Description", ColumnWidth = 200, IsEnabled = true, Sequence = 1,
                 });
                 Tile.GridColumnSettings.Add(new NorrorelDashboardTileGridColumnSetting
                 {
@@ -501,7 +501,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                 {
                     Tile.GridColumnSettings.Add(new NorrorelDashboardTileGridColumnSetting
                     {
-                        BindingPath = nameof(ListRecipeHeader.Version), ColumnName = "Field_Version", ColumnWidth = 50, IsEnabled = true, Sequence = 3,
+                        BindingPath = nameof(Bestmix.Domain.ListObjects.Formulas.ListRecipe.Version), ColumnName = "Field_Version", ColumnWidth = 50, IsEnabled = true, Sequence = 3,
                     });
                 }
 

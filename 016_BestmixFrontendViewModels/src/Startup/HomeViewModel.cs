@@ -304,7 +304,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
     {
       switch (key)
       {
-        case NorrorelWorkingDatasetKey.CurrentDataLanguageId:
+        case var k when k == NorrorelWorkingDatasetKey.CurrentDataLanguageId:
           break;
       }
 

@@ -390,7 +390,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
             {
                 // Read-only rows are skipped, so they get no entry in the results and keep their
                 // value.
-                if (!string.IsNullOrEmpty(gridField.IsReadOnlyBindingPath) && row.GetNestedPropValue<bool?>(gridField.IsReadOnlyBindingPath) == true)
+                if (!string.IsNullOrEmpty(gridField.IsReadOnlyBindingPath) && (bool?) row.GetNestedPropValue(gridField.IsReadOnlyBindingPath) == true)
                 {
                     continue;
                 }
@@ -431,7 +431,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
                     var value = row.GetNestedPropValue(gridField.FieldBindingPath);
                     return value?.ToString();
                 case ReplaceInputType.MultiLanguageText:
-                    var multiLanguageText = row.GetNestedPropValue<Norrorel.Framework.Blobs.MultiLanguageText>(gridField.FieldBindingPath);
+                    var multiLanguageText = (Norrorel.Framework.Blobs.MultiLanguageText) row.GetNestedPropValue(gridField.FieldBindingPath);
                     // For multi-language text, only the text in the current data language is fed
                     // to the expression.
                     return multiLanguageText?.GetCurrentDataLanguageText();

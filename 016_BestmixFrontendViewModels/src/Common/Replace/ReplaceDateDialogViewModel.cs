@@ -8,6 +8,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Enums.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Norrorel.Framework.Validation;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -30,7 +31,7 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
                base(columnDisplayToken,
                NorrorelReplaceDialogOption.GetReplaceWith(),
                ReplaceInputType.Date,
-               replaceMethod)
+               replaceMethod, new Validator<ReplaceInputFields>(null))
         {
             _showTime = showTime;
         }

@@ -47,7 +47,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
     public ReplaceLabelActionDialogViewModel(NorrorelTranslateToken columnDisplayToken, Func<ReplaceInputFields, Task> replaceMethod, List<TEnum> allowedActionNames, 
         bool isRecipePostProcessing, bool forMainRows, bool allowNull = false, int selectedRowCount = 0, bool isAllRowsEnabled = true)
         : base(columnDisplayToken, NorrorelReplaceDialogOption.GetReplaceWith(), ReplaceInputType.Lookup, 
-            replaceMethod, new Validator<ReplaceInputFields>(null), width: 800, height: 300, 
+            replaceMethod, new Validator<ReplaceInputFields>(null), defaultwidth: 800, defaultheight: 300, 
             allowOnlySelectedRows: true, selectedRowCount: selectedRowCount)
     {
         AllowedActionNames = allowedActionNames;
@@ -77,8 +77,8 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
 
     public override async Task<NorrorelFormContext2<BestmixReplaceDialogBaseViewModel<ReplaceInputFields>>> BuildFormContext()
     {
-        var context = new NorrorelFormContext2<BestmixReplaceDialogBaseViewModel<ReplaceInputFields>>(this) { BoundParentPath = nameof(InputFields), NoValidationRequired = false}
-            .AddFieldLookupedit(NorrorelTranslateToken.Field_Action, x => x.InputFields.SelectedReplaceOptionName, GridContextBuilder.CreateComboBoxContext(_replaceOptions, null, x => x.DisplayToken.TokenTranslatedValue, x => x.Name), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, onFieldUserEdited: OnReplaceOptionChanged)
+        var context = new NorrorelFormContext2<BestmixReplaceDialogBaseViewModel<ReplaceInputFields>>(this) { BoundParentPath = nameof(InputFields), NoValidationRequired = false};
+        context.AddFieldLookupedit(NorrorelTranslateToken.Field_Action, x => x.InputFields.SelectedReplaceOptionName, GridContextBuilder.CreateComboBoxContext(_replaceOptions, null, x => x.DisplayToken.TokenTranslatedValue, x => x.Name), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, onFieldUserEdited: OnReplaceOptionChanged)
             .WithHideClear()
             .WithAllowNullInput(false)
             .WithIsOneWayBinding(false);

@@ -28,7 +28,7 @@ public class AllergenDataMigrationItem : DataMigrationItem<Allergen>
 
   public override async Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
-    NorrorelFormContext<AllergenDataMigrationItem> ctx = new(otherContextWithValidity: null)
+    NorrorelFormContext<AllergenDataMigrationItem> ctx = new(validationListener: null)
     {
       Entity = this,
     };

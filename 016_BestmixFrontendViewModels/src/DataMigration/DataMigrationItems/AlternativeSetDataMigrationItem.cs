@@ -29,7 +29,7 @@ public class AlternativeSetDataMigrationItem : DataMigrationItem<AlternativeSet>
 
   public override async Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
-    NorrorelFormContext<AlternativeSetDataMigrationItem> context = new(otherContextWithValidity: null)
+    NorrorelFormContext<AlternativeSetDataMigrationItem> context = new(validationListener: null)
     {
       Entity = this,
     };

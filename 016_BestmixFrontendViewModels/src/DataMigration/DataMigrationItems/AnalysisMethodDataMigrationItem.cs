@@ -29,7 +29,7 @@ public class AnalysisMethodDataMigrationItem : DataMigrationItem<AnalysisMethod>
 
   public override async Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
-    NorrorelFormContext<AnalysisMethodDataMigrationItem> context = new(otherContextWithValidity: null)
+    NorrorelFormContext<AnalysisMethodDataMigrationItem> context = new(validationListener: null)
     {
       Entity = this,
     };

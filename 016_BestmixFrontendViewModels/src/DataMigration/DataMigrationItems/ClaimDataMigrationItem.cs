@@ -28,7 +28,7 @@ public class ClaimDataMigrationItem : DataMigrationItem<Claim>
 
   public override async Task<INorrorelFormContext> CreateImportOptionsContext(ViewModelBase viewModel, BestmixMigrationType migrationType)
   {
-    NorrorelFormContext<ClaimDataMigrationItem> ctx = new(otherContextWithValidity: null)
+    NorrorelFormContext<ClaimDataMigrationItem> ctx = new(validationListener: null)
     {
       Entity = this,
     };

@@ -4,6 +4,7 @@ using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Business.Helpers;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Enums;

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Bestmix.Domain.Blobs;
 using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 using Bestmix.Domain.TranslateTokens;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Frontend.ViewModels.Helpers.TaskDefinitions;
 

@@ -30,7 +30,7 @@ public class TaskDefinitionActionHelper
         // Actions run in Sequence order; ties keep their stored order since OrderBy is stable.
         var definitionActions = taskDefinition.TaskDefinitionActions.OrderBy(x => x.Sequence).ToList();
         var taskExecutors = definitionActions.Select(x =>
-            _taskDefinitionExecutorFactory.Create(TaskDefinitionType.GetByName(x.TypeName), x, taskDefinition.Description.Text)).ToList();
+            _taskDefinitionExecutorFactory.Create(TaskDefinitionType.GetByName<TaskDefinitionType>(x.TypeName), x, taskDefinition.Description.Text)).ToList();
 
         // Executors are created outside the try, so a creation failure needs no cleanup.
         try

@@ -178,14 +178,14 @@ public sealed partial class ConfigurationSettingsViewModel :
         modelFormContext.AddFieldCheckBox(BestmixToken.Field_AnalysisBase, x => x.Settings.DoChangeAnalysisBase, OnDoChangeAnalysisBase).TriggersOnPropertyChanged = true;
         // Clearing stays available here, so the analysis base default can be left empty.
         modelFormContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.IngredientDetailAnalysisBaseName, BestmixAnalysisBase.GetAll(),
-                o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailAnalysisBaseName), true), width: DisplayWidth.W300)
+                o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailAnalysisBaseName), true), displayWidth: DisplayWidth.W300)
             .WithDynamicIsVisible(() => Entity.Settings.DoChangeAnalysisBase).WithIndentation().WithHideClear(false);
         // Without price visibility, the price base setting cannot be edited from this form.
         if (ShowPrices)
         {
             modelFormContext.AddFieldCheckBox(BestmixToken.Field_PriceBase, x => x.Settings.DoChangePriceBase, OnDoChangePriceBase).TriggersOnPropertyChanged = true;
             modelFormContext.AddFieldEnumLookup(BestmixToken.Field_DefaultValue, x => x.Settings.IngredientDetailPriceBaseName, BestmixPriceBase.GetAll(),
-                    o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailPriceBaseName), true), width: DisplayWidth.W300)
+                    o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientDetailPriceBaseName), true), displayWidth: DisplayWidth.W300)
                 .WithDynamicIsVisible(() => Entity.Settings.DoChangePriceBase).WithIndentation().WithHideClear(false);
         }
         modelFormContext.AddFieldCheckBox(BestmixToken.Field_Equation, x => x.Settings.DoChangeEquation, OnDoChangeEquation).TriggersOnPropertyChanged = true;

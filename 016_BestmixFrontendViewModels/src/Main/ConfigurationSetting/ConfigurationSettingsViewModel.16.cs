@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldLabel(BestmixToken.Field_Analysis);
             formContext.AddFieldEnumLookup(BestmixToken.Field_SaveIngredientAnalysis,
                     x => x.Settings.PostProcessingAnalysisModeName,
-                    () => saveModes, SetAnalysisMode)
+                    () => saveModes, SetAnalysisMode, DisplayWidth.Auto)
                 .WithIndentation(25);
 
             var siteFilter = new ApiFilter { { "HasReadPermission", "True" } };
@@ -86,7 +86,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 BestmixDomainType.IngredientSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Site, x => x.Settings.PostProcessingAnalysisSite,
                     filteredSites, null, ApiFunction.SetConfigurationSettingsBlobForeignKey, 
-                    false)
+                    synchronizeSingleSelectFromListWithLookupSelectedItem: false)
                 .WithIndentation(25)
                 .WithDynamicIsVisible(() => PostProcessingAnalysisSiteVisible);
 
@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             
                 formContext.AddFieldEnumLookup(BestmixToken.Field_SaveIngredientPrice,
                         x => x.Settings.PostProcessingPriceModeName,
-                        saveModes, SetPriceMode)
+                        saveModes, SetPriceMode, DisplayWidth.Auto)
                     .WithIndentation(25)
                     .WithDynamicIsEnabled(() => PriceModeIsEnabled);
             }
@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Site, x => x.Settings.PostProcessingPriceSite,
                     filteredSites, null, ApiFunction.SetConfigurationSettingsBlobForeignKey, 
-                    false)
+                    synchronizeSingleSelectFromListWithLookupSelectedItem: false)
                 .WithIndentation(25)
                 .WithDynamicIsEnabled(() => PriceModeIsEnabled)
                 .WithDynamicIsVisible(() => PostProcessingPriceSiteVisible);

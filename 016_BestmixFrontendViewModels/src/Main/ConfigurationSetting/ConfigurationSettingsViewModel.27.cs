@@ -41,13 +41,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             formContext.AddFieldEnumLookup(BestmixToken.UiLabel_FileLayout, x => x.Settings.ExportFileLayoutName, GetExportFileLayoutTypes(), o => SetExportFileLayout(o), DisplayWidth.DisplayWidth300)
                 .WithDynamicIsVisible(() => NotOnlyJson);
 
-            formContext.AddFieldEnumLookup(BestmixToken.Field_Delimiter, x => x.Settings.ImportExportDelimiter, BestmixDelimiter.GetAll(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportDelimiter)))
+            formContext.AddFieldEnumLookup(BestmixToken.Field_Delimiter, x => x.Settings.ImportExportDelimiter, BestmixDelimiter.GetAll(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportDelimiter)), DisplayWidth.Auto)
                 .WithIndentation(25)
                 .WithDynamicIsVisible(() => IsExportCSVLayout);
-            formContext.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.Settings.ImportExportDecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportDecimalSign)))
+            formContext.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.Settings.ImportExportDecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportDecimalSign)), DisplayWidth.Auto)
                 .WithIndentation(25)
                 .WithDynamicIsVisible(() => IsExportCSVLayout);
-            formContext.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator, x => x.Settings.ImportExportThousandSeparator, BestmixDecimalSign.GetAll(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportThousandSeparator)))
+            formContext.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator, x => x.Settings.ImportExportThousandSeparator, BestmixDecimalSign.GetAll(), o => SetSettingsEnum(o, nameof(ConfigurationSettings.ImportExportThousandSeparator)), DisplayWidth.Auto)
                 .WithIndentation(25)
                 .WithDynamicIsVisible(() => IsExportCSVLayout);
 
@@ -150,13 +150,13 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
                     // Both sorting levels share the same list of sorting methods.
                     var enumBaseValues = BestmixProjectExportSortingMethod.GetAll();
-                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level1, x => x.Settings.ExportLevel1SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel1SortingMethodName)))
+                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level1, x => x.Settings.ExportLevel1SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel1SortingMethodName)), DisplayWidth.Auto)
                         .WithIndentation(25);
 
                     formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel1SortingAscending, onFieldUserEdited: FlagIsDirty)
                         .WithIndentation(50);
 
-                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level2, x => x.Settings.ExportLevel2SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel2SortingMethodName)))
+                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level2, x => x.Settings.ExportLevel2SortingMethodName, enumBaseValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.ExportLevel2SortingMethodName)), DisplayWidth.Auto)
                         .WithIndentation(25);
 
                     formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.ExportIsLevel2SortingAscending, onFieldUserEdited: FlagIsDirty)
@@ -176,7 +176,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         .WithWatermarkToken(BestmixToken.Field_General);
 
                     var exportAnalysisBaseTypes = BestmixImportExportAnalysisBaseType.GetAll();
-                    formContext.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase, x => x.Settings.IngredientAnalysisBase.Name, exportAnalysisBaseTypes, o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientAnalysisBaseName)));
+                    formContext.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase, x => x.Settings.IngredientAnalysisBase.Name, exportAnalysisBaseTypes, o => SetSettingsEnum(o, nameof(ConfigurationSettings.IngredientAnalysisBaseName)), DisplayWidth.Auto);
 
                     await AddExportUnitSystemLookupField(formContext);
 
@@ -186,7 +186,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         .OnFieldUserEdited = OnIsExportAnalysisValuesSelected<ListSite>;
 
                     var exportAnalysisValues = BestmixImportExportAnalysisValues.GetAll();
-                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_SiteAnalysisValues, x => x.Settings.SiteAnalysisValues.Name, exportAnalysisValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.SiteAnalysisValuesName)))
+                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_SiteAnalysisValues, x => x.Settings.SiteAnalysisValues.Name, exportAnalysisValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.SiteAnalysisValuesName)), DisplayWidth.Auto)
                         .WithDynamicIsVisible(() => ShowSiteAnalysisValuesExport)
                         .WithIndentation(25);
 
@@ -199,7 +199,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         .WithDynamicIsVisible(() => HideCustomerAnalysisValuesExport)
                         .OnFieldUserEdited = OnIsExportAnalysisValuesSelected<ListCustomer>;
 
-                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_CustomerAnalysisValues, x => x.Settings.CustomerAnalysisValues.Name, exportAnalysisValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.CustomerAnalysisValuesName)))
+                    formContext.AddFieldEnumLookup(BestmixToken.UiLabel_CustomerAnalysisValues, x => x.Settings.CustomerAnalysisValues.Name, exportAnalysisValues, o => SetSettingsEnum(o, nameof(ConfigurationSettings.CustomerAnalysisValuesName)), DisplayWidth.Auto)
                         .WithDynamicIsVisible(() => ShowCustomerAnalysisValuesExport)
                         .WithIndentation(25);
 

@@ -288,7 +288,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         Entity.Settings.CompositionState = value;
                         Entity.Settings.DoChangeRecipeComposition = true;
                         return Task.CompletedTask;
-                    }, allowNull: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeRecipeComposition);
+                    }, DisplayWidth.Auto, allowNullInput: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeRecipeComposition);
                     formContext.AddFieldCheckBox(BestmixToken.Field_WhenUsedAsSubRecipe, x => x.Settings.DoChangeWhenUsedAsSubRecipe, OnDoChangeWhenUsedAsSubRecipeEdited).TriggersOnPropertyChanged = true;
                     // Same rule for the state used as a sub-recipe: picking a value sets
                     // DoChangeWhenUsedAsSubRecipe. With allowNull, the user can also pick an empty
@@ -299,7 +299,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         Entity.Settings.CompositionStateInc = value;
                         Entity.Settings.DoChangeWhenUsedAsSubRecipe = true;
                         return Task.CompletedTask;
-                    }, allowNull: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeWhenUsedAsSubRecipe);
+                    }, DisplayWidth.Auto, allowNullInput: true).WithIndentation(25).WithDynamicIsVisible(() => Entity.Settings.DoChangeWhenUsedAsSubRecipe);
                 }
 
                 formContext.AddFieldCheckBox(BestmixToken.Field_TypeWhenUsedInMultiblend, x => x.Settings.DoChangeTypeWhenUsedInMultiblend, OnDoChangeWhenUsedInMultiblendEdited).TriggersOnPropertyChanged = true;

@@ -37,7 +37,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         ctx.AddFieldEnumLookup(BestmixToken.UiLabel_Level, x => x.Settings.MaterialCompositionSortingMethodName,
                 BestmixCompositionReportSortingMethod.GetProductionOrderMaterialCompositionSortingMethods(),
-                o => SetSettingsEnum(o, nameof(Configuration.Settings.MaterialCompositionSortingMethodName)))
+                o => SetSettingsEnum(o, nameof(Configuration.Settings.MaterialCompositionSortingMethodName)), DisplayWidth.Auto)
             .WithIndentation(25);
         ctx.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.IsMaterialCompositionSortingAscending, FlagIsDirty).WithIndentation(50);
 
@@ -45,7 +45,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         ctx.AddFieldEnumLookup(BestmixToken.UiLabel_Level, x => x.Settings.LotCompositionSortingMethodName,
                 BestmixCompositionReportSortingMethod.GetProductionOrderLotCompositionSortingMethods(),
-                o => SetSettingsEnum(o, nameof(Configuration.Settings.LotCompositionSortingMethodName)))
+                o => SetSettingsEnum(o, nameof(Configuration.Settings.LotCompositionSortingMethodName)), DisplayWidth.Auto)
             .WithIndentation(25);
         ctx.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.IsLotCompositionSortingAscending, FlagIsDirty).WithIndentation(50);
     }
@@ -166,7 +166,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // computed, so an unsupported subtype throws even for them.
         if (Entity.ConfigurationTypeName != BestmixConfigurationType.FlashReport.Name)
         {
-            ctx.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase, x => x.Settings.AnalysisBaseName, formulaNutrientConstraints, o => SetSettingsEnum(o, nameof(Configuration.Settings.AnalysisBaseName)))
+            ctx.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase, x => x.Settings.AnalysisBaseName, formulaNutrientConstraints, o => SetSettingsEnum(o, nameof(Configuration.Settings.AnalysisBaseName)), DisplayWidth.Auto)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(backgroundImageForNutrientSelectionTableDialogs, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_AnalysisBase), BestmixToken.Tooltip_AnalysisBaseForItemReports, this));
         }
 

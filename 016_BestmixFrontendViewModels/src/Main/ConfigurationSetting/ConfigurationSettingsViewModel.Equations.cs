@@ -52,7 +52,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var calculationTypes = NorrorelEnum.GetAll<BestmixFeedingLivestockCalculationType>();
 
         ctx.AddFieldEnumLookup(BestmixToken.UiLabel_CalculationType, x => x.Settings.FeedingLivestockCalculationTypeName,
-                calculationTypes, o => SetSettingsEnum(o, "FeedingLivestockCalculationTypeName"))
+                calculationTypes, o => SetSettingsEnum(o, "FeedingLivestockCalculationTypeName"), DisplayWidth.Auto)
             .WithIsRequired(true);
 
         var equations = await ApiClient.GetListObjects<ListEquation>();

@@ -124,7 +124,7 @@ public class FormulaSettingsRecipePricesViewModel : EditViewModelPartBase<Config
         }
     }
     
-    private bool ShowDimensions => Permissions.HasFeature<BestmixFeature>(BestmixFeature.Dimension) && _applicationSettings.UseDimensions;
+    private bool ShowDimensions => Permissions.HasFeature(BestmixFeature.Dimension) && _applicationSettings.UseDimensions;
     
     /// <summary>
     /// Dimension editing is read-only for a multiblend prices report even when the feature and the
@@ -161,7 +161,7 @@ public class FormulaSettingsRecipePricesViewModel : EditViewModelPartBase<Config
                 .WithDynamicIsEnabled(() => EnableForecastList);
         }
         
-        if (Permissions.HasFeature<BestmixFeature>(BestmixFeature.UseProducts))
+        if (Permissions.HasFeature(BestmixFeature.UseProducts))
         {
             ctx.AddFieldCheckBox(BestmixToken.UiLabel_CalculateActiveProductPrice, x => x.Settings.CalculateActiveProductPrice);
         }

@@ -536,7 +536,7 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
         // Only the "with values" view restricts rows. Any other view leaves the filter empty.
         if (NutrientViewName == BestmixEntityViewFilter.WithValues.Name)
         {
-            _nutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasPersistedValue);
+            _nutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasPersistedValue, NorrorelFilterOperator.Equal, true);
         }
 
         // Same combination as in NutrientFolderChanged. A null folder filter is passed here until

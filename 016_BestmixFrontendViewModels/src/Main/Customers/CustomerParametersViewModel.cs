@@ -185,8 +185,8 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
 
         gridContext.
             AddFieldVariableType("paramvalue", NorrorelEnums.NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited,
-            userSetting: pmListParameterValueSelectionGridLayout,
-            userSettingLookUp: pmListParameterValueSelectionLookupGridLayout)
+            settingForListValuesGrid: pmListParameterValueSelectionGridLayout,
+            settingForListValuesLookup: pmListParameterValueSelectionLookupGridLayout)
             .WithIsSortable(false)
             .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
             .WithDecorator<ParameterValue>(ParameterValueDecorator)

@@ -699,9 +699,9 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 							x => x.ParameterValues[parameterIndex].Parameter.DataType,
 							x => x.ParameterValues[parameterIndex].Parameter.ListValues,
 							x => x.ParameterValues[i].Parameter.NumberOfDecimals,
-							onEdited: rowcell => OnOverviewParameterInColumnsEdited(rowcell, parameterIndex),
-							uiControlSetting: gridSetting,
-							uiLookupControlSetting: lookupSetting);
+							onGridCellUserEdited: rowcell => OnOverviewParameterInColumnsEdited(rowcell, parameterIndex),
+							settingForListValuesGrid: gridSetting,
+							settingForListValuesLookup: lookupSetting);
 					field.IsSortable = false;
 					field.AllowMoving = false;
 					// A bulk replace goes through ParametersReplaceHelper, which calls
@@ -811,9 +811,9 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 								x => x.ParameterValues[i].Parameter.DataType,
 								x => x.ParameterValues[i].Parameter.ListValues,
 								x => x.ParameterValues[i].Parameter.NumberOfDecimals,
-								onEdited: rowcell => OnOverviewParameterInRowsEdited(rowcell, index),
-								uiControlSetting: gridSetting,
-								uiLookupControlSetting: lookupSetting);
+								onGridCellUserEdited: rowcell => OnOverviewParameterInRowsEdited(rowcell, index),
+								settingForListValuesGrid: gridSetting,
+								settingForListValuesLookup: lookupSetting);
 						field.IsSortable = false;
 						field.AllowMoving = false;
 					}

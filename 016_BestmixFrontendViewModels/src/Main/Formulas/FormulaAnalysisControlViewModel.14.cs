@@ -88,7 +88,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     {
                         NutrientId = nutrient.Id,
                         UnitSystemId = unitSystemId,
-                        Calculated = AnalysisValue.eCalculated.FALSE,
+                        Calculated = AnalysisValue.eCalculated.No,
                         DisplayValueAbsolute = new AnalysisDisplayValue(),
                         DisplayValueOnDryMatter = new AnalysisDisplayValue(),
                         DisplayValueOnProduct = new AnalysisDisplayValue(),

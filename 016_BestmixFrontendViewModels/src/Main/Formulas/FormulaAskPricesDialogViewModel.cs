@@ -76,7 +76,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public FormulaAskPricesDialogViewModel(Formula formula, IEnumerable<CompositionRow> ingredientRowsWithoutPrice, int priceValuesDecimals)
         {
             UseModernStyle = false;
-            DialogTitle = BestmixToken.UiLabel_SetIngredientPrices.FromText();
+            DialogTitle = BestmixToken.UiLabel_SetIngredientPrices;
             WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Formula_AskPrices_Dialog);
             Entity = formula;
             _priceValuesDecimals = priceValuesDecimals;

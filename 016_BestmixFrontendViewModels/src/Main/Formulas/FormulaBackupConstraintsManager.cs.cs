@@ -374,7 +374,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // combination is rejected before anything changes.
             if (!saveConstraints && saveSwing)
             {
-                throw new NorrorelException(message: "Swing constraints cannot be saved while main constraints are not saved.");
+                throw new NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.DomainException, message: "Swing constraints cannot be saved while main constraints are not saved.");
             }
             
             if (!saveConstraints)

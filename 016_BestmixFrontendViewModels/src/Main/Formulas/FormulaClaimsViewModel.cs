@@ -351,8 +351,8 @@ public abstract class FormulaClaimsViewModel<TRecipeBase> : FormulaEditViewModel
 
 	private void BuildClaimsGridContext()
 	{
-		var gridContext = new NorrorelGridContext<ClaimValue>()
-			.AddSubEntityOverviewFields(claimValue => claimValue.Claim);
+		var gridContext = new NorrorelGridContext<ClaimValue>();
+		gridContext.AddSubEntityOverviewFields(claimValue => claimValue.Claim);
 
 		gridContext.AddFieldLabel(BestmixToken.Field_CalculatedStatusAsterisk, x => x.Status);
 

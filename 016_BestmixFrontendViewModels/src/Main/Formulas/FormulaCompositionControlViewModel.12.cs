@@ -175,7 +175,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             // replace. AddIngredientsToOwnMaterialDictionary puts back either the new material or,
             // on failure, the old one.
             _ownMaterialsHelper?.RemoveIngredientsFromOwnMaterialDictionary(fromMaterialTypedId,
-                parentFormulaTypedId, newCompositionRowValues: null);
+                parentFormulaTypedId);
             FunctionResponse? resp = await ExecuteSharedFunction<Formula>(
                 SharedFunction.FormulaReplaceMaterial, Formula,
                 new FormulaReplaceMaterialArg(

@@ -55,7 +55,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             break;
         // A multiblend sub-recipe leaves the visual swing values as they are; other multiblend
         // openings read the constraints stored on the formula instead of fetching them.
-        case _ when _isOpenedFromMultiblend:
+        case var _ when _isOpenedFromMultiblend:
             if (_formulaOpenedFrom == FormulaOpenedFrom.Multiblend_SubRecipe)
             {
                 return;

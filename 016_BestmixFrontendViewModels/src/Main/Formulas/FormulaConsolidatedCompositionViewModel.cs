@@ -1288,7 +1288,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
           {
             // Each change runs through ConstraintTypeChanged, so it is stored the same way as a
             // single cell edit.
-            return ReplaceCompositionTypeHelper.DoReplace(changes, visibleRows, selectedRows, ConstraintTypeChanged);
+            return ReplaceCompositionTypeHelper.DoReplace<ConsolidatedCompositionRow, BestmixFormulaConsolidatedMaterialConstraintType>(changes, visibleRows, selectedRows, ConstraintTypeChanged);
           }, availableTypes, availableTypes, false, selectedRows.Count);
         await DialogProvider.ShowDialog(dialogVm);
       }

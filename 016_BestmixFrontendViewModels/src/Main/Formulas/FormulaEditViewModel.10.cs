@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // instead of creating a second.
             if (Controller.AllergenControl != null)
             {
-                ActivateChildWindow(Controller.AllergenControl);
+                ActivateChildWindow((ViewModelBase)Controller.AllergenControl);
 
                 return;
             }
@@ -134,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Same single-window rule as the allergen control.
             if (Controller.ClaimControl != null)
             {
-                ActivateChildWindow(Controller.ClaimControl);
+                ActivateChildWindow((ViewModelBase)Controller.ClaimControl);
 
                 return;
             }

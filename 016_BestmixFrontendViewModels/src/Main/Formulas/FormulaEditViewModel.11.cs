@@ -144,7 +144,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                 var pricelistsWithFilter = await ApiClient.GetListObjects<ListIngredientPricelist>();
                 // The lookup is limited to base pricelists and pricelists specific to this
                 // entity's customer.
-                var pricelistFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter(Entity, true);
+                var pricelistFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListIngredientPricelist>(Entity, true);
 
                 Entity.VisualBatchWeightOnTop.EditableExtraInformation = CreateEditableBatchWeight();
                 // Each editor is registered with `DisposeOnClose` right after creation, so it is

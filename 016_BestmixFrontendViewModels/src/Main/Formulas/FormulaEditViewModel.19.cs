@@ -217,10 +217,10 @@ public abstract partial class FormulaEditViewModel<TFormula>
         // link exists does CustomerId decide, with -1 meaning a general ingredient and any other
         // value a customer ingredient.
         var scenario = Entity.SaveAsIngredient is { Id: > 0 }
-            ? EProcessToIngredient.UpdateExistingIngredient
+            ? EProcessToIngredient.Existing
             : Entity.CustomerId == -1
-                ? EProcessToIngredient.NewGeneralIngredient
-                : EProcessToIngredient.NewCustomerIngredient;
+                ? EProcessToIngredient.New
+                : EProcessToIngredient.CustomerSpecific;
 
         var dialogViewModel = new SaveAsIngredientIntermediateDialogViewModel<TFormula>(true,
             hasCreateNewFromExistingPermission, hasCreateForCustomerPermission,

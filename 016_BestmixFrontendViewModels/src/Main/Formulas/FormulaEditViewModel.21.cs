@@ -241,7 +241,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                             // The close callback clears the reference. After the user closes the
                             // window, the next optimize starts with the normal first run again.
                             FormulaInfeasibleConstraintsDialogViewModel = new(
-                                headerToken: BestmixToken.Optimization_InfeasibleConstraints,
+                                displayToken: BestmixToken.Optimization_InfeasibleConstraints,
                                 UserSettingKey.Formula_InfeasibleConstraintsGrid,
                                 BestmixImage.Optimize, 
                                 () =>

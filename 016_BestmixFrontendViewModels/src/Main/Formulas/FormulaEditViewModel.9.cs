@@ -288,13 +288,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 case FormulaOpenedFrom.Project:
                 case FormulaOpenedFrom.Multiblend_MainRecipe:
                 case FormulaOpenedFrom.Multiblend_SubRecipe:
-                    group = buttonGroupsCollection.GetOrCreateGroupWithPriority(ButtonPriority.Custom_10);
+                    group = buttonGroupsCollection.GetOrCreateGroupWithPriority(10);
                     group.Add(new NorrorelMenuButton(NorrorelTranslateToken.Button_SaveInDimension, NorrorelImage.Ok,
                         CommandBuilder.CreateAsync(async o =>
                         {
                             await SaveInDimension();
                             await TryCloseAsync(true);
-                        }, x => CanSave && Entity.RecipeDimension != null, null, null, true), false));
+                        }, x => CanSave && Entity.RecipeDimension != null, null, null, true), noHintInTooltip: false));
                     break;
             }
         }
@@ -428,7 +428,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // that window instead of creating another.
             if (Controller.NutrientControl != null)
             {
-                ActivateChildWindow(Controller.NutrientControl);
+                ActivateChildWindow((ViewModelBase)Controller.NutrientControl);
                 return;
             }
 

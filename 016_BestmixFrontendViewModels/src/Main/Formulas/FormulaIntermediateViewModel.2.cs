@@ -165,7 +165,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         // Unit and decimals follow the reference nutrient's display formatter; with no formatter
         // both become null.
-        refNutVal.PostfixToken = ((Formula) Entity).ReferenceNutrientDisplayFormatter?.WeightBaseUnit?.DescriptionOrNoDescription.ToNorrorelEnumToken();
+        refNutVal.PostfixToken = ((Formula) Entity).ReferenceNutrientDisplayFormatter?.WeightBaseUnit?.DescriptionOrNoDescription.AsToken();
         refNutVal.NumberOfDecimals = ((Formula) Entity).ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimals;
         
         // Optimizing for minimum price per reference nutrient needs a valid nutrient and value, so

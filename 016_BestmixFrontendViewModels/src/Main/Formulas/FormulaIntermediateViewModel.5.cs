@@ -158,7 +158,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 ? new NorrorelFilter<CustomerAnimalGroupsValue>(x => x.ModelAnimalGroupName, Entity.ModelAnimalGroupName)
                 : null;
 
-            var animalGroupGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity.Customer.AnimalGroups, gridFilter: () => customerAnimalGroupModelFilter);
+            var animalGroupGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity.Customer.AnimalGroups, dynamicFilter: () => customerAnimalGroupModelFilter);
             animalGroupGridContext.UserSettings = ViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.FormulaCreateDialog_AnimalGroupLookupGrid);
             animalGroupGridContext.UserSettingsForLookupEdit =
                 ViewModel.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.FormulaCreateDialog_AnimalGroupLookup, 800d, 600d);

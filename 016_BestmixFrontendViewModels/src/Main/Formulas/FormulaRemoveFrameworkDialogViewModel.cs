@@ -145,7 +145,7 @@ public class FormulaRemoveFrameworkDialogViewModel<TListFormula> : DialogViewMod
         };
 
         // PreSelectedIds lets the caller open the dialog with formulas already ticked.
-        ListControlViewModel = SelectEntityViewModelFactory.CreateInstance<TListFormula>(true, Filter, selections, listQueryDefinitions, queryDefinitionSelectionHelper.QueryExecutor, null, config, preSelectedIds: PreSelectedIds);
+        ListControlViewModel = SelectEntityViewModelFactory.CreateInstance<TListFormula>(true, Filter, selections, listQueryDefinitions, queryDefinitionSelectionHelper.QueryExecutor, null, config, preselectedIds: PreSelectedIds);
         ListControlViewModel.SetParentConductor(this);
 
         RemoveFrameworkFormContext = CreateRemoveFrameworkFormContext();

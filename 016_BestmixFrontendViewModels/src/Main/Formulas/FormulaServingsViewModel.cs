@@ -98,7 +98,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // The grid pulls rows from the entity on every refresh, so RefreshServingsRows shows
             // servings added or removed elsewhere without rebuilding the context.
-            ctx.DynamicItems = () => Entity.Servings.ServingsValues.ListObjects;
+            ctx.DynamicItems = () => Entity.Servings.ServingsValues.ListObjects.Cast<ListServing>();
 
             // Double-click and the context menu are only wired when opened from a recipe;
             // otherwise the grid stays read-only with no row actions.

@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             var context = new NorrorelFormContext2<FormulaTakeSnapshotDialogViewModel>(this);
             // The description is both required and focused first, so the user can overwrite the
             // time default at once.
-            context.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Description, onEditingAsync: OnDescriptionEditing).WithIsRequired(true).IsDefaultFocus = true;
+            context.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Description, onFieldUserEditing: OnDescriptionEditing).WithIsRequired(true).IsDefaultFocus = true;
             return context;
         }
 

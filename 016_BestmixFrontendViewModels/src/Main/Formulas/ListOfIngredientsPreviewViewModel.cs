@@ -266,7 +266,7 @@ public class ListOfIngredientsPreviewViewModel : ViewModelBase
         // When the builder returns no text, a translated message is shown instead. The recipe's
         // domain subtype name is inserted in lower case, so the user sees which kind of entity
         // produced nothing.
-        if (previewText.IsEmptyText())
+        if (HtmlHelper.IsEmptyText(previewText))
         {
             PreviewText = BestmixToken.UiLabel_NoResultingDataToPreviewForThisLayout
                 .WithParamsToLower(Entity.DomainSubType.TranslateToken.TokenTranslatedValue).TokenTranslatedValue

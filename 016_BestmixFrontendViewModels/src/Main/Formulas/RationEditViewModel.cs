@@ -894,7 +894,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // ration variants is allowed.
                 if (HasFunctionSaveAsIngredient && (saveRationAsIngredient || saveConcentrateAsIngredient))
                 {
-                    var button = new NorrorelMenuButton(BestmixToken.Button_SaveAsIngredient, BestmixImage.SaveRecipeAsIngredient, null, () => EnableSaveAsIngredientDropdown, priority: 45) { Type = NorrorelMenuButton.ButtonType.MenuButton };
+                    var button = new NorrorelMenuButton(BestmixToken.Button_SaveAsIngredient, BestmixImage.SaveRecipeAsIngredient, null, () => EnableSaveAsIngredientDropdown, priority: 45) { Type = NorrorelMenuButton.ButtonType.Dropdown };
                     if (saveConcentrateAsIngredient)
                     {
                         button.Add(new NorrorelMenuButton(BestmixToken.Button_SaveConcentrateAsIngredient, BestmixImage.SaveRecipeAsIngredient,
@@ -1246,7 +1246,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Ingredient site overlays are saved with the changes only when the ration includes
             // sub-recipes.
             var saveIngredientSiteOverlays = viewModel.Entity.IncludedSubRecipes.Any();
-            var saveSucceeded = (await viewModel.CheckEntityChanges(false, saveIngredientSiteOverlays)).Saved;
+            var saveSucceeded = (await viewModel.CheckEntityChanges(false, saveIngredientSiteOverlays)).continueSave;
 
             // The copy is made from the saved state, so a failed or cancelled save aborts the
             // whole save-as.
@@ -1292,7 +1292,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 await viewModel.TabManager.CloseTab(viewModel);
 
                 await newVm.TabManager.OpenTab(newVm, newVm.DomainType, copy.Id);
-                await newVm.OpenEntity(copy.Id);
+                await newVm.OpenEntity(copy.Id, null);
 
                 if (constraintsHaveChanged)
                 {

@@ -181,7 +181,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             return Permissions.FilterForGivenDomainTypeSecurityProperty(
                 templates,
                 DomainTypes.BestmixDomainType.Ration,
-                nameof(ListRationTemplate.TemplateId),
+                nameof(Ration.TemplateId),
                 EntityPermission.Create,
                 hasCustomerPermissionVersion,
                 takePermissionFromList: true);

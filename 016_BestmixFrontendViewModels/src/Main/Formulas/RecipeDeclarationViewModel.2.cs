@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 // An alternative-set overlay supplies the threshold only when it defines one.
                 // Otherwise the declaration ingredient's own threshold applies.
-                ApplyThresholdAndActionForIngredient(declarationIngredientRow, (IHasThreshold) alternativeSetOverlays?.Threshold == null ? declarationIngredient : (IHasThreshold) alternativeSetOverlays);
+                ApplyThresholdAndActionForIngredient(declarationIngredientRow, alternativeSetOverlays?.Threshold == null ? declarationIngredient : (IHasThreshold) alternativeSetOverlays);
             }
         }
 
@@ -280,7 +280,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
                 // Same fallback as for ingredients: the overlay's threshold when it has one, else
                 // the category's.
-                ApplyThresholdAndActionForCategory(declarationCategoryRow, (IHasThreshold)alternativeSetOverlays?.Threshold == null ? declarationCategory : (IHasThreshold) alternativeSetOverlays);
+                ApplyThresholdAndActionForCategory(declarationCategoryRow, alternativeSetOverlays?.Threshold == null ? declarationCategory : (IHasThreshold) alternativeSetOverlays);
             }
         }
 
@@ -320,7 +320,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     ApplySplitCategoryForDeclarationIngredient(compositionRow);
                 }
 
-                ApplyThresholdAndActionForIngredient(compositionRow, (IHasThreshold)alternativeSetOverlays?.Threshold == null ? declarationIngredient : (IHasThreshold)alternativeSetOverlays);
+                ApplyThresholdAndActionForIngredient(compositionRow, alternativeSetOverlays?.Threshold == null ? declarationIngredient : (IHasThreshold)alternativeSetOverlays);
             }
         }
 

@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // This parent has no command and only groups the copy actions under one entry. It
                 // is added even if neither child function is enabled, which leaves an empty group.
                 NorrorelMenuButton versionButtonGroup = new NorrorelMenuButton(BestmixToken.UILabel_CopyToNewVersion, BestmixImage.RecipeVersion, (ICommand)null, () => HasAccessCreate, 30, false);
-                versionButtonGroup.Type = NorrorelMenuButton.ButtonType.Group;
+                versionButtonGroup.Type = NorrorelMenuButton.ButtonType.Dropdown;
                 if (HasFunctionCopyRecipeToNewVersion)
                 {
                     versionButtonGroup.Add(new NorrorelMenuItem[1]

@@ -128,7 +128,7 @@ public class RecipeFrameworkViewModel : FormulaEditViewModelPartBase<Domain.Doma
 
         // Items are read from the entity on every refresh, so adding to or removing from the
         // collection shows up without rebuilding the context.
-        ctx.DynamicItems = () => Entity.PushPullFrameworkRecipes.ListObjects;
+        ctx.DynamicItems = () => Entity.PushPullFrameworkRecipes.ListObjects.Cast<ListRecipe>();
 
         var caption = BestmixToken.Button_RemoveEntities
             .WithParams(BestmixDomainType.Recipe.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization());

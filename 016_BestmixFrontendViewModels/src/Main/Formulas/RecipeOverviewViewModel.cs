@@ -353,7 +353,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             return Permissions.FilterForGivenDomainTypeSecurityProperty(
                 templates,
                 BestmixDomainType.Recipe,
-                nameof(ListRecipeTemplate.TemplateId),
+                nameof(Recipe.TemplateId),
                 EntityPermission.Create,
                 new HashSet<string>
                 {

@@ -967,8 +967,8 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
         gridContext.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
 
         gridContext.DynamicItems = () => AllergenRows;
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_AuditTrail_AllergensGrid);
@@ -985,8 +985,8 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
 
         gridContext.DynamicItems = () => ClaimRows;
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_AuditTrail_ClaimsGrid);
@@ -1006,8 +1006,8 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
         gridContext.AddFieldLabel(BestmixToken.Field_Enumber, x => x.DeclarationIngredientENumber);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.DeclarationIngredientType);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, numberOfDecimalsUserSettingName: numberOfDecimals);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: numberOfDecimals);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Action, x => x.Action);
 
         gridContext.DynamicItems = () => DeclarationRows;

@@ -514,7 +514,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
 
     private async Task ExecuteEquation(bool isAutomaticallyCalled)
     {
-        var alternativeEquationId = UserSettingsService.Data.GetValueForKey<int?>(UserSettingKey.UserSettingsIngredient_EquationId.Name);
+        var alternativeEquationId = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_EquationId.Name)?.FromJson<int?>();
 
         if (CurrentOverlay.EquationId is null && alternativeEquationId is null)
         {
@@ -534,7 +534,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
                 // When the setting is unset, it defaults to showing the intermediate result
                 // screen. In that case the equation first runs in preview mode (Bool = true) and
                 // is then applied only if the user confirms.
-                var showIntermediateScreen = UserSettingsService.Data.GetValueForKey<bool?>(UserSettingKey.UserSettingsIngredient_EquationsShowIntermediateScreen.Name) ?? true;
+                var showIntermediateScreen = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_EquationsShowIntermediateScreen.Name)?.FromJson<bool?>() ?? true;
                 var dialogResult = true;
                 if (showIntermediateScreen)
                 {

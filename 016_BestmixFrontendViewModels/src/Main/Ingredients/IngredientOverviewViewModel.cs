@@ -179,7 +179,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
         {
             // Only selected items the user may update are passed on, so batch processing never
             // receives rows it could not save.
-            var selectedIngredients = GetSelectedItemsWithUpdatePermission<ListIngredient, int>();
+            var selectedIngredients = GetSelectedItemsWithUpdatePermission();
 
             var batchProcessingViewModel = new SelectBatchProcessingViewModel<ListIngredient>(selectedIngredients, this);
 

@@ -198,9 +198,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             var listValueSelectionLookup = this.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup);
 
             context.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType
-                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000, true, arg => OnParameterValueEdited(arg, ParameterType.ParameterValue)
-                ,userSetting: listValueSelectionGridLayout
-                , userTemplate: listValueSelectionLookup)
+                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000, true, arg => OnParameterValueEdited(arg, ParameterType.Value)
+                ,settingForListValuesGrid: listValueSelectionGridLayout
+                , settingForListValuesLookup: listValueSelectionLookup)
                 .WithIsSortable(false)
                 .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
                 .WithDynamicIsReadonly<ParameterValue>(x=>x.IsBlocked)
@@ -209,15 +209,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             context.AddFieldVariableType("paramtargetvalue", BestmixToken.Field_Target, x => x.TargetVisualValue, x => x.DataType
                 , x=>x.ListValues, x=>x.NumberOfDecimals, 2000,true, arg => OnParameterValueEdited(arg, ParameterType.TargetValue)
-                , userSetting: listValueSelectionGridLayout
-                , userTemplate: listValueSelectionLookup)
+                , settingForListValuesGrid: listValueSelectionGridLayout
+                , settingForListValuesLookup: listValueSelectionLookup)
                 .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsTableParameter);
 
 
             context.AddFieldVariableType("paramminvalue", BestmixToken.Field_Minimum, x => x.MinimumVisualValue, x => x.DataType
-                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000,true, arg => OnParameterValueEdited(arg, ParameterType.MinimumOfRange)
-                , userSetting: listValueSelectionGridLayout
-                , userTemplate: listValueSelectionLookup
+                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000,true, arg => OnParameterValueEdited(arg, ParameterType.MinimumValue)
+                , settingForListValuesGrid: listValueSelectionGridLayout
+                , settingForListValuesLookup: listValueSelectionLookup
                 )
                 .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)
                 .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MinimumVisualValue")
@@ -225,9 +225,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
 
             context.AddFieldVariableType("parammaxvalue", BestmixToken.Field_Maximum, x => x.MaximumVisualValue, x => x.DataType
-                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000,true, arg => OnParameterValueEdited(arg, ParameterType.MaximumFromRange)
-                , userSetting: listValueSelectionGridLayout
-                , userTemplate: listValueSelectionLookup
+                , x=>x.ListValues, x=>x.NumberOfDecimals, 2000,true, arg => OnParameterValueEdited(arg, ParameterType.MaximumValue)
+                , settingForListValuesGrid: listValueSelectionGridLayout
+                , settingForListValuesLookup: listValueSelectionLookup
                 )
                 .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsNotNumericOrPriceParameter)
                 .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, "MaximumVisualValue")
@@ -293,7 +293,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             switch (typeOfParameter)
             {
-                case ParameterType.ParameterValue:
+                case ParameterType.Value:
                     // Only a change to the main value notifies the parent; target, minimum and
                     // maximum edits just mark pending changes.
                     currentRow.VisualValue = value;
@@ -304,11 +304,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                     currentRow.TargetVisualValue = value;
                     ParentEditViewModel.HasPendingParameterChanges = true;
                     break;
-                case ParameterType.MinimumOfRange:
+                case ParameterType.MinimumValue:
                     currentRow.MinimumVisualValue = value;
                     ParentEditViewModel.HasPendingParameterChanges = true;
                     break;
-                case ParameterType.MaximumFromRange:
+                case ParameterType.MaximumValue:
                     currentRow.MaximumVisualValue = value;
                     ParentEditViewModel.HasPendingParameterChanges = true;
                     break;

@@ -659,7 +659,7 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
             if (Permissions.HasFeature(BestmixFeature.ShowHidden))
             {
                 formContext.AddFieldEnumLookup<MaterialPriceList, BestmixSetPricesFor>(BestmixToken.Field_SetPricesFor,
-                    x => x.SetPricesForName, BestmixSetPricesFor.GetAll(), OnSetPricesForChange)
+                    x => x.SetPricesForName, BestmixSetPricesFor.GetAll(), OnSetPricesForChange, DisplayWidth.Auto)
                     .WithHideClear(true);
             }
         }

@@ -171,7 +171,7 @@ public class ProductReportProcessor
                     x.MaterialConsumption /= 1000;
                 }
 
-                x.MaterialConsumption = x.MaterialConsumption.Round();
+                x.MaterialConsumption = x.MaterialConsumption?.Round();
             });
 
             // Every definition is cloned before it gets the data source, so the shared definitions

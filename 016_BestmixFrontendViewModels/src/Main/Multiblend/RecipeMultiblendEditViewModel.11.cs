@@ -166,8 +166,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         new QueuedFunctionProgressNotificationHandler(
             QueuedBackendClient,
             jobId,
-            onProgressCanThrow: async notification => { },
-            onCompletedCanThrow: async notification =>
+            progressHandleDelegate: async notification => { },
+            completionHandleDelegate: async notification =>
             {
                 await timing.RecordTiming("Stop");
                 Debug.WriteLine($"Total timings for MultiblendSavePostProcessingData for JobId: {jobId}");

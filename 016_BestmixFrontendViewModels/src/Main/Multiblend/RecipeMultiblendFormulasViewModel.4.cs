@@ -103,9 +103,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             if (rows is { Count: > 0 })
             {
                 var dialog = new ReplaceNumericalDialogViewModel(
-                    fieldToken: NorrorelTranslateToken.Field_Value,
+                    columnDisplayToken: NorrorelTranslateToken.Field_Value,
                     inputType: ReplaceInputType.Double,
-                    onDialogConfirmed: async (inputFields) =>
+                    replaceMethod: async (inputFields) =>
                     {
                         IEnumerable<RecipeMultiblendRecipeOverviewRow> rowsToChange = rows.Cast<RecipeMultiblendRecipeOverviewRow>();
 

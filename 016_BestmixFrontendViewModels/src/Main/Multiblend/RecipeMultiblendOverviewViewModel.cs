@@ -114,7 +114,7 @@ public sealed class RecipeMultiblendOverviewViewModel : HasTemplateOverviewViewM
 
         // The base filter and the type filter are combined as child filters, so the overview shows
         // only rows that pass both.
-        return new NorrorelFilter<ListRecipeMultiblend>(childFilters: new INorrorelFilter[]
+        return new NorrorelFilter<ListRecipeMultiblend>(NorrorelBooleanOperator.And, new INorrorelFilter[]
         {
             baseFilter,
             typeFilter

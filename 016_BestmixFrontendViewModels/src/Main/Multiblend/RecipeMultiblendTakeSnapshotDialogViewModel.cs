@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             var result = new NorrorelFormContext2<RecipeMultiblendTakeSnapshotDialogViewModel>(this);
             // The field reads and writes Description through the lambda; the callback recomputes
             // whether the dialog can confirm on each edit.
-            result.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Description, DisplayWidth.HalfColumn, setValueAction: OnDescriptionEditing).WithIsRequired()
+            result.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Description, DisplayWidth.HalfColumn, onFieldUserEditing: OnDescriptionEditing).WithIsRequired()
                 .IsDefaultFocus = true;
             return result;
         }

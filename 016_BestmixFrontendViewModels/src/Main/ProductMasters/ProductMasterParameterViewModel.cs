@@ -198,14 +198,14 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             form.AddFieldEnumLookup(BestmixToken.Field_UsePrice,
                                            x => x.UsePriceOptionName,
                                            () => BestmixProductMasterUseOption.GetAll(),
-                                           UsePriceOptionChanged)
+                                           UsePriceOptionChanged, Norrorel.Framework.Enums.DisplayWidth.Auto)
                 .WithKey(ProductMasterFormFieldKey.UsePriceOption)
                 .WithIndentation(25);
 
             form.AddFieldEnumLookup(BestmixToken.Field_UseAnalysis,
                                            x => x.UseAnalysisOptionName,
                                            () => BestmixProductMasterUseOption.GetAll(),
-                                           UseAnalysisOptionChanged)
+                                           UseAnalysisOptionChanged, Norrorel.Framework.Enums.DisplayWidth.Auto)
                 .WithKey(ProductMasterFormFieldKey.UseAnalysisOption)
                 .WithIndentation(25);
 
@@ -242,7 +242,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                           ProductMasterFormFieldKey.ProductMasterConfigurationMain.TranslateToken,
                                           x => x.ProductMasterConfigurationMain!,
                                           allPostProcessConfigurations,
-                                          ApiFunction.Nothing,
+                                          null, ApiFunction.Nothing,
                                           ProductMasterConfigurationMainChanged)
                 .WithKey(ProductMasterFormFieldKey.ProductMasterConfigurationMain)
                 .WithIndentation(25);
@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                           ProductMasterFormFieldKey.ProductMasterConfigurationSub.TranslateToken,
                                           x => x.ProductMasterConfigurationSub!,
                                           allPostProcessConfigurations,
-                                          ApiFunction.Nothing,
+                                          null, ApiFunction.Nothing,
                                           ProductMasterConfigurationSubChanged)
                 .WithKey(ProductMasterFormFieldKey.ProductMasterConfigurationSub)
                 .WithIndentation(25);

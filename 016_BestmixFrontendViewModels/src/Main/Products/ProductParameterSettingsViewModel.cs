@@ -479,18 +479,18 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
         formContext.AddFieldLabel(BestmixToken.UILabel_WhenUsedAsSubProduct).WithIsVisible(showTheseFields);
 
         formContext
-           .AddFieldEnumLookup(labelToken: BestmixToken.Field_UsePrice, 
-                               propertyExpression: x => x.UsePriceOptionName,
-                               optionsExpression: () => BestmixProductMasterUseOption.GetAll(),
+           .AddFieldEnumLookup(label: BestmixToken.Field_UsePrice, 
+                               enumNameProperty: x => x.UsePriceOptionName,
+                               enumList: () => BestmixProductMasterUseOption.GetAll(), selectedItemChanged: null,
                                displayWidth: DisplayWidth.Small)
            .WithIsReadOnly(true)
            .WithKey(FormulaFormFieldKey.UsePriceOption)
            .WithIndentation();
         
         formContext
-           .AddFieldEnumLookup(labelToken: BestmixToken.Field_UseAnalysis, 
-                               propertyExpression: x => x.UseAnalysisOptionName,
-                               optionsExpression: () => BestmixProductMasterUseOption.GetAll(),
+           .AddFieldEnumLookup(label: BestmixToken.Field_UseAnalysis, 
+                               enumNameProperty: x => x.UseAnalysisOptionName,
+                               enumList: () => BestmixProductMasterUseOption.GetAll(), selectedItemChanged: null,
                                displayWidth: DisplayWidth.Small)
            .WithIsReadOnly(true)
            .WithKey(FormulaFormFieldKey.UseAnalysisOption)

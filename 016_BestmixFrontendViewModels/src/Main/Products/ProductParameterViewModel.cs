@@ -231,8 +231,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             // directly, so both keys are expected to be in the settings.
             var visible = settings.GetValueForKey(FormFieldKeys.ProductMasterFormFieldKey.UsePriceOption.Name).IsAvailable || settings.GetValueForKey(FormFieldKeys.ProductMasterFormFieldKey.UseAnalysisOption.Name).IsAvailable;
             ctx.AddFieldLabel(BestmixToken.UILabel_WhenUsedAsSubProduct).WithIsVisible(visible);
-            ctx.AddFieldEnumLookup(BestmixToken.Field_UsePrice, (x) => x.UsePriceOptionName, () => BestmixProductMasterUseOption.GetAll()).WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaFormFieldKey.UsePriceOption).WithIndentation(25);
-            ctx.AddFieldEnumLookup(BestmixToken.Field_UseAnalysis, (x) => x.UseAnalysisOptionName, () => BestmixProductMasterUseOption.GetAll()).WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaFormFieldKey.UseAnalysisOption).WithIndentation(25);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_UsePrice, (x) => x.UsePriceOptionName, () => BestmixProductMasterUseOption.GetAll(), null, DisplayWidth.Auto).WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaFormFieldKey.UsePriceOption).WithIndentation(25);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_UseAnalysis, (x) => x.UseAnalysisOptionName, () => BestmixProductMasterUseOption.GetAll(), null, DisplayWidth.Auto).WithIsReadOnly(true).WithKey(FormFieldKeys.FormulaFormFieldKey.UseAnalysisOption).WithIndentation(25);
         }
          
         private async Task SaveAsIngredientChanged(ListIngredient arg)

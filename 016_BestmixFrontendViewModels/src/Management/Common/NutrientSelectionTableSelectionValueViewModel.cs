@@ -208,7 +208,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
 
         UpdateInformationVM(iviewModel);
 
-        optionFormContext.AddFieldEnumLookup(BestmixToken.Field_Selection, x => x.NstSelectionTypeName, NorrorelEnum.GetAll<BestmixNstSelectionType>(), OnNstSelectionTypeChanged);
+        optionFormContext.AddFieldEnumLookup(BestmixToken.Field_Selection, x => x.NstSelectionTypeName, NorrorelEnum.GetAll<BestmixNstSelectionType>(), OnNstSelectionTypeChanged, Norrorel.Framework.Enums.DisplayWidth.Auto);
 
 
         optionFormContext.AddFieldCheckBox(BestmixToken.Field_MandatoryNST, x => x.MandatoryNST, (arg) =>

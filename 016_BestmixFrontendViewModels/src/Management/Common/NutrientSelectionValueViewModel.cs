@@ -102,7 +102,7 @@ public sealed class NutrientSelectionValueViewModel<TParentViewModel, TFormulaTe
         var formContext = new NorrorelFormContext<TFormulaTemplate>();
         // The dropdown lists every BestmixAnalysisBase value, and the handler below accepts only
         // OnProduct and OnDryMatter.
-        formContext.AddFieldEnumLookup(BestmixToken.Field_Selection, x => x.NutrientSelectionTypeName, NorrorelEnum.GetAll<BestmixAnalysisBase>(), async dropdownValue => await OnSelectionTypeChanged(dropdownValue));
+        formContext.AddFieldEnumLookup(BestmixToken.Field_Selection, x => x.NutrientSelectionTypeName, NorrorelEnum.GetAll<BestmixAnalysisBase>(), async dropdownValue => await OnSelectionTypeChanged(dropdownValue), Norrorel.Framework.Enums.DisplayWidth.Auto);
 
         // The entity is attached once the field is defined, so the dropdown opens showing the
         // template's current type.
@@ -180,7 +180,7 @@ public sealed class NutrientSelectionValueViewModel<TParentViewModel, TFormulaTe
         // each time, including after server changes.
         formContext.DynamicItems = () => Entity.NutrientSelectionValues;
 
-        formContext.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting<IControlUserSetting>(_userSettingGridKey);
+        formContext.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingGridKey);
 
         // The Delete key triggers the same command as this menu item.
         formContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, CommandBuilder.CreateAsync(async o => await RemoveNutrients(), key: Key.Delete), () => _parentViewModel.HasAccessRead, noHintInTooltip: true));

@@ -148,7 +148,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             ctx.AddSubEntityLookupEditFields(pmValue => pmValue.Parameter, showBlockedEntities: true);
             var userSetting = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout);
             var lookupSetting = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup);
-            ctx.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
+            ctx.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited, settingForListValuesGrid: userSetting, settingForListValuesLookup: lookupSetting)
                 .WithIsSortable(false)
                 .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
                 .WithDynamicIsReadonly<CustomerTemplateParameterValue>(x => x.IsBlocked)
@@ -162,13 +162,13 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
                     .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotNumericParameter);
 
                 ctx.AddFieldVariableType("paramlivestockminvalue", BestmixToken.Field_LivestockMin, x => x.LivestockMinVisual, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals,
-                    2000, true, OnParameterLivestockMinEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
+                    2000, true, OnParameterLivestockMinEdited, settingForListValuesGrid: userSetting, settingForListValuesLookup: lookupSetting)
                     .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotLivestockParameter)
                     .WithDecorator(x =>
                         ParameterLivestockRestrictionsDecorator(x, nameof(CustomerTemplateParameterValue.LivestockMinVisual)),
                         _boundFields);
                 ctx.AddFieldVariableType("paramlivestockmaxvalue", BestmixToken.Field_LivestockMax, x => x.LivestockMaxVisual, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals,
-                        2000, true, OnParameterLivestockMaxEdited, userSettingsControl: userSetting, lookupSettingsControl: lookupSetting)
+                        2000, true, OnParameterLivestockMaxEdited, settingForListValuesGrid: userSetting, settingForListValuesLookup: lookupSetting)
                     .WithDynamicIsReadonly<CustomerTemplateParameterValue>(p => p.IsNotLivestockParameter)
                     .WithDecorator(x =>
                             ParameterLivestockRestrictionsDecorator(x, nameof(CustomerTemplateParameterValue.LivestockMaxVisual)),

@@ -225,23 +225,23 @@ public abstract class FormulaProjectTemplateEditViewModel<T> : EditViewModelBase
             customFilter = new NorrorelFilter<FormPropertySettingRow>();
             // The Site key is added for every recipe project type except single site multiblend.
             if (recipeProjectTemplate.ProjectTypeName != BestmixFormulaProjectSpecificType.MultiblendProjectSingleSite.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.Site);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.Site);
             // The stock, contract stock and priority rule keys are added under the same condition:
             // the MultiblendGold feature is missing, or the type is batch or single site
             // multiblend.
             if (!Permissions.HasFeature(BestmixFeature.MultiblendGold) || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectBatch.Name || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectSingleSite.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.CalculateWithStock);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.CalculateWithStock);
             if (!Permissions.HasFeature(BestmixFeature.MultiblendGold) || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectBatch.Name || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectSingleSite.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.CalculateWithContractStock);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.CalculateWithContractStock);
             // Unlike the stock keys, the contract key depends on MultiblendSilver and on the batch
             // and multidimension types.
             if (!Permissions.HasFeature(BestmixFeature.MultiblendSilver) || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectBatch.Name || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectMultiDimension.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.CalculateWithContract);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.CalculateWithContract);
             if (!Permissions.HasFeature(BestmixFeature.MultiblendGold) || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectBatch.Name || recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectSingleSite.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.UsePriorityRule);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.UsePriorityRule);
             // ExecuteSingleBlend is added only for batch multiblend projects.
             if (recipeProjectTemplate.ProjectTypeName == BestmixFormulaProjectSpecificType.MultiblendProjectBatch.Name)
-                customFilter.AddFilterField(filter => filter.Key.Name, value: FormulaProjectFormFieldKey.ExecuteSingleBlend);
+                customFilter.AddFilterField(filter => filter.Key.Name, NorrorelFilterOperator.Equal, filterValue: FormulaProjectFormFieldKey.ExecuteSingleBlend);
         }
 
         FieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<FormulaProjectFormFieldKey>(

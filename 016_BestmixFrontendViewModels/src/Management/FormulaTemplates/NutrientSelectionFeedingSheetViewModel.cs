@@ -151,7 +151,7 @@ public class NutrientSelectionFeedingSheetViewModel<TParentViewModel> : ViewMode
 		norrorelGridContext.UserSettings = base.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingKey);
 		norrorelGridContext.ContextMenuItems = new NorrorelMenuItemCollection
 		{
-			new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate
+			new NorrorelMenuButton(BestmixToken.Button_RemoveNutrients, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate ()
 			{
 				await RemoveNutrientSelections();
 			}, null, Key.Delete), () => _parentViewModel.HasAccessRead)

@@ -106,7 +106,7 @@ public class ParameterSelectionFeedingSheetViewModel : EditViewModelPartBase<Rat
 		norrorelGridContext.DynamicItems = () => Entity.ParameterSelectionFeedingSheet;
 		norrorelGridContext.ContextMenuItems = new NorrorelMenuItemCollection
 		{
-			new NorrorelMenuButton(BestmixToken.Button_RemoveParameters, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate
+			new NorrorelMenuButton(BestmixToken.Button_RemoveParameters, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate ()
 			{
 				await RemoveParameterSelections();
 			}, null, Key.Delete), () => HasAccessRead)

@@ -829,7 +829,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                 NorrorelFilterOperator.Equals,
                 BestmixDomainType.Ration.Name);
 
-            ctx.AddFieldForeignKeyLookup(
+            ctx.AddFieldForeignKeyLookup<RationTemplateEditViewModel, RationTemplate, ListEquation>(
                 this,
                 BestmixToken.Field_FeedingSheetEquation,
                 x => x.Entity.FeedingSheetEquation,
@@ -870,7 +870,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldLabel(BestmixToken.Field_Balance);
 
             ctx.AddFieldNumeric(BestmixToken.Field_TotalMinimum, x => x.Entity.TotalBalancedVisualMinimum,
-                    setValueAction: async (o) => await SetFeedingSheetBalancedRestriction(nameof(RationTemplate.TotalBalancedVisualMinimum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetBalancedRestriction(nameof(RationTemplate.TotalBalancedVisualMinimum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);
@@ -878,7 +878,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldNumeric(
                     BestmixToken.Field_TotalMaximum, 
                     x => x.Entity.TotalBalancedVisualMaximum,
-                    setValueAction: async (o) => await SetFeedingSheetBalancedRestriction(nameof(RationTemplate.TotalBalancedVisualMaximum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetBalancedRestriction(nameof(RationTemplate.TotalBalancedVisualMaximum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);
@@ -886,7 +886,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldLabel(BestmixToken.Field_RobotFeeding);
 
             ctx.AddFieldNumeric(BestmixToken.Field_TotalMinimum, x => x.Entity.RobotFeedingVisualTotalMinimum,
-                    setValueAction: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualTotalMinimum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualTotalMinimum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);
@@ -894,7 +894,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldNumeric(
                     BestmixToken.Field_TotalMaximum, 
                     x => x.Entity.RobotFeedingVisualTotalMaximum,
-                    setValueAction: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualTotalMaximum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualTotalMaximum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);
@@ -902,7 +902,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldNumeric(
                     BestmixToken.Field_RobotFeedingMinimum, 
                     x => x.Entity.RobotFeedingVisualMinimum,
-                    setValueAction: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualMinimum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualMinimum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);
@@ -910,7 +910,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             ctx.AddFieldNumeric(
                     BestmixToken.Field_RobotFeedingMaximum, 
                     x => x.Entity.RobotFeedingVisualMaximum,
-                    setValueAction: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualMaximum), o))
+                    DisplayWidth.Auto, onFieldUserEdited: async (o) => await SetFeedingSheetRobotFeedingRestriction(nameof(RationTemplate.RobotFeedingVisualMaximum), o))
                 .WithNumberOfDecimals(4)
                 .WithDynamicPostfixToken(() => TotalBalancedUnit)
                 .WithIndentation(25);

@@ -49,7 +49,7 @@ public class FormulaHasExtraInformationValuesViewModel<TEntity> : HasExtraInform
             Domain.TranslateTokens.BestmixToken.Field_PriceDifference,
             x => x.PriceDifferenceName,
             BestmixPriceDifference.GetAll(),
-            PriceDifferenceChanged);
+            PriceDifferenceChanged, Norrorel.Framework.Enums.DisplayWidth.Auto);
 
         formContext.Entity = Entity;
         ExtraSettingsFormContext = formContext;

@@ -671,11 +671,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             ctx.AddFieldCheckBox(BestmixToken.Field_MarkMissingTranslations, x => x.PrintSettings.MarkMissingTranslations);
 
-            ctx.AddFieldEnumLookup(BestmixToken.Field_DateFormat, x => x.PrintSettings.DateFormat, BestmixDateFormat.GetAllExceptXmlFormat()).WithIsOneWayBinding(false);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_DateFormat, x => x.PrintSettings.DateFormat, BestmixDateFormat.GetAllExceptXmlFormat(), null, Norrorel.Framework.Enums.DisplayWidth.Auto).WithIsOneWayBinding(false);
 
-            ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.PrintSettings.DecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns()).WithIsOneWayBinding(false);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.PrintSettings.DecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns(), null, Norrorel.Framework.Enums.DisplayWidth.Auto).WithIsOneWayBinding(false);
 
-            ctx.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator, x => x.PrintSettings.ThousandSeparator, BestmixDecimalSign.GetAll()).WithIsOneWayBinding(false);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator, x => x.PrintSettings.ThousandSeparator, BestmixDecimalSign.GetAll(), null, Norrorel.Framework.Enums.DisplayWidth.Auto).WithIsOneWayBinding(false);
 
             if (this.Permissions.HasFeature(BestmixFeature.UseEquations))
             {
@@ -1435,7 +1435,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         {
             var ctx = new NorrorelFormContext2<LabelDefinitionEditViewModel>(this);
 
-            var (productMaster, productVersion) = await ctx.AddGenericProductSelectionFields(this, x => x.Entity.ProductMaster, this.ProductMasterSelected, this.ProductVersionSelected);
+            var (productMaster, productVersion) = await ctx.AddGenericProductSelectionFields<LabelDefinitionEditViewModel, LabelDefinition>(this, x => x.Entity.ProductMaster, this.ProductMasterSelected, this.ProductVersionSelected);
 
             if (this.Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
             {

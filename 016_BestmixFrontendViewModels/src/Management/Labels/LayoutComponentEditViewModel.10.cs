@@ -214,7 +214,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             altSetContext.HideLookupEditValueWhenNoPermission = altSetContext.HideSystemEntities = altSetContext.HideEntitiesBlockedBySecurity = true;
             ctx.AddFieldLookupedit<ListAlternativeSet>(BestmixToken.Field_AlternativeSet, x => x.Entity.PreviewSettingsCombination.AlternativeSet, altSetContext, DisplayWidth.Width300, onFieldUserEdited: CombinationAlternativeSetSelected);
 
-            (await ctx.AddGenericProductSelectionFields(this, x => x.Entity.PreviewSettingsCombination.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsCombination), x => VersionSelected(x, PreviewSettingsCombination))).Item1
+            (await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this, x => x.Entity.PreviewSettingsCombination.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsCombination), x => VersionSelected(x, PreviewSettingsCombination))).Item1
                 .DisplayWidth = DisplayWidth.Width600;
 
             // Servings only apply to food and pet food, so the field is absent otherwise.

@@ -218,7 +218,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         // handlers.
         NorrorelFormContext2<LayoutComponentEditViewModel> ctx = new(this);
 
-        (await ctx.AddGenericProductSelectionFields(this,
+        (await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this,
                                                     x => x.Entity.PreviewSettingsCompendium.ProductMaster,
                                                     x => ProductMasterSelected(x, PreviewSettingsCompendium),
                                                     x => VersionSelected(x, PreviewSettingsCompendium))).Item1.DisplayWidth = DisplayWidth.Cm6;
@@ -253,7 +253,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
         ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign,
             x => x.Entity.PreviewSettingsCompendium.DecimalSign,
             BestmixDecimalSign.GetOnlyDecimalSigns(),
-            displayWidth: DisplayWidth.Cm3)
+            null, displayWidth: DisplayWidth.Cm3)
         .WithIsOneWayBinding(false)
         .WithDynamicIsVisible(() => LabelStatementsPerIngredientOptionsVisible);
 

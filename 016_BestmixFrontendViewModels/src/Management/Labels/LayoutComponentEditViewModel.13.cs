@@ -62,7 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_Format,
 				x => x.LayoutSettingsComposition.Format,
 				NorrorelEnum.GetAll<LayoutComponentFormat>(),
-				SetCompositionFormat);
+				SetCompositionFormat, DisplayWidth.Auto);
 
 			// The four separator fields and the field order below show only for the continuous
 			// format.
@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_FieldOrder,
 				x => x.LayoutSettingsComposition.FieldOrder,
-				NorrorelEnum.GetAll<LayoutComponentFieldOrder>())
+				NorrorelEnum.GetAll<LayoutComponentFieldOrder>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithDynamicIsVisible(() => IsCompositionContinuousFormat)
 				.WithIsOneWayBinding(false);
@@ -126,7 +126,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_Level1,
 				x => x.LayoutSettingsComposition.Level1,
-				NorrorelEnum.GetAll<LayoutComponentSortingOrder>())
+				NorrorelEnum.GetAll<LayoutComponentSortingOrder>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false);
 			context.AddFieldCheckBox(
@@ -137,7 +137,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_Level2,
 				x => x.LayoutSettingsComposition.Level2,
-				NorrorelEnum.GetAll<LayoutComponentSortingOrder>())
+				NorrorelEnum.GetAll<LayoutComponentSortingOrder>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false);
 			context.AddFieldCheckBox(
@@ -153,7 +153,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_DeclareAs,
 				x => x.LayoutSettingsComposition.DeclareAs,
 				NorrorelEnum.GetAll<LayoutComponentDeclareAs>(),
-				SetCompositionDeclareAs);
+				SetCompositionDeclareAs, DisplayWidth.Auto);
 
 			// SetDeclarationIngredientsAndCategoriesFormat handles the change. It is visible only
 			// when IsDeclarationIngredientsAndCategoriesFormatEnabled is true.
@@ -161,7 +161,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.UiLabel_Declaration,
 				x => x.LayoutSettingsComposition.DeclarationIngredientsAndCategoriesFormat,
 				NorrorelEnum.GetAll<LayoutComponentDeclarationIngredientsAndCategoriesFormat>(),
-				SetDeclarationIngredientsAndCategoriesFormat)
+				SetDeclarationIngredientsAndCategoriesFormat, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithDynamicIsVisible(() => IsDeclarationIngredientsAndCategoriesFormatEnabled);
 
@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_IngredientDescription,
 				x => x.LayoutSettingsComposition.IngredientDescriptionName,
 				NorrorelEnum.GetAll<LayoutComponentIngredientDescription>(),
-				SetCompositionIngredientDescription);
+				SetCompositionIngredientDescription, DisplayWidth.Auto);
 
 			// The category sublist and the product sublist below have no visibility rule, so they
 			// always show. The same tokens (StartCharacter, Delimiter, ...) label different
@@ -202,7 +202,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_FieldOrder,
 				x => x.LayoutSettingsComposition.SublistFieldOrder,
-				NorrorelEnum.GetAll<LayoutComponentFieldOrder>())
+				NorrorelEnum.GetAll<LayoutComponentFieldOrder>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false);
 
@@ -226,7 +226,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_FieldOrder,
 				x => x.LayoutSettingsComposition.SublistProductFieldOrder,
-				NorrorelEnum.GetAll<LayoutComponentFieldOrder>())
+				NorrorelEnum.GetAll<LayoutComponentFieldOrder>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false);
 
@@ -243,7 +243,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_FormatAllergens,
 				x => x.LayoutSettingsComposition.FormatAllergensName,
 				NorrorelEnum.GetAll<LayoutComponentFormat>(),
-				SetAllergensInCompositionFormat)
+				SetAllergensInCompositionFormat, DisplayWidth.Auto)
 				.WithDynamicIsVisible(() => IsFormatAllergensVisible)
 				.WithDynamicIsReadOnly(() => IsAllergensOriginsAndParametersFormatFieldReadOnly)
 				.WithIndentation(childIndent);
@@ -284,7 +284,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_AllergenDescription,
 				x => x.LayoutSettingsComposition.AllergenDescriptionName,
-				NorrorelEnum.GetAll<BestmixAllergenDescription>())
+				NorrorelEnum.GetAll<BestmixAllergenDescription>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false)
 				.WithDynamicIsVisible(() => IsPrintAllergensEnabled);
@@ -324,7 +324,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_FormatOrigins,
 				x => x.LayoutSettingsComposition.FormatOriginsName,
 				NorrorelEnum.GetAll<LayoutComponentFormat>(),
-				SetOriginsFormat)
+				SetOriginsFormat, DisplayWidth.Auto)
 				.WithDynamicIsVisible(() => IsFormatOriginsVisible)
 				.WithDynamicIsReadOnly(() => IsAllergensOriginsAndParametersFormatFieldReadOnly)
 				.WithIndentation(childIndent);
@@ -362,7 +362,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			context.AddFieldEnumLookup(
 				BestmixToken.Field_OriginDescription,
 				x => x.LayoutSettingsComposition.OriginDescriptionName,
-				NorrorelEnum.GetAll<BestmixOriginDescription>())
+				NorrorelEnum.GetAll<BestmixOriginDescription>(), null, DisplayWidth.Auto)
 				.WithIndentation(childIndent)
 				.WithIsOneWayBinding(false)
 				.WithDynamicIsVisible(() => IsPrintOriginsEnabled);
@@ -378,7 +378,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_FormatParameters,
 				x => x.LayoutSettingsComposition.FormatParametersName,
 				NorrorelEnum.GetAll<LayoutComponentFormat>(),
-				SetParametersFormat)
+				SetParametersFormat, DisplayWidth.Auto)
 				.WithDynamicIsVisible(() => IsFormatParametersVisible)
 				.WithDynamicIsReadOnly(() => IsAllergensOriginsAndParametersFormatFieldReadOnly)
 				.WithIndentation(childIndent);

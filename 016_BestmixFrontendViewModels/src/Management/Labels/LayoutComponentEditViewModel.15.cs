@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     ParametersSelected)
                 .WithDisplayMember("DescriptionOrNoDescription");
 
-            (await ctx.AddGenericProductSelectionFields(this, x => x.Entity.PreviewSettingsComposition.ProductMaster,
+            (await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this, x => x.Entity.PreviewSettingsComposition.ProductMaster,
                 x => ProductMasterSelected(x, PreviewSettingsComposition),
                 x => VersionSelected(x, PreviewSettingsComposition))).Item1.DisplayWidth = DisplayWidth.Wide;
 
@@ -135,7 +135,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 x => x.Entity.PreviewSettingsComposition.MarkMissingTranslations);
 
             ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign, x => x.Entity.PreviewSettingsComposition.DecimalSign,
-                BestmixDecimalSign.GetOnlyDecimalSigns(), displayWidth: DisplayWidth.Standard)
+                BestmixDecimalSign.GetOnlyDecimalSigns(), null, displayWidth: DisplayWidth.Standard)
                 .WithIsOneWayBinding(false);
 
             return ctx;

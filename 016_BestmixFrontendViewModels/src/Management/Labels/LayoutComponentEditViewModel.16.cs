@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       // Entity.PreviewSettingsConditionalText.
       NorrorelFormContext2<LayoutComponentEditViewModel> ctx = new(this);
 
-      (await ctx.AddGenericProductSelectionFields(this,
+      (await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this,
         x => x.Entity.PreviewSettingsConditionalText.ProductMaster,
         x => ProductMasterSelected(x, PreviewSettingsConditionalText),
         x => VersionSelected(x, PreviewSettingsConditionalText))).Item1.DisplayWidth = DisplayWidth._1;
@@ -66,17 +66,17 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
       ctx.AddFieldEnumLookup(BestmixToken.Field_DateFormat,
         x => x.Entity.PreviewSettingsConditionalText.DateFormat,
-        BestmixDateFormat.GetAllExceptXmlFormat())
+        BestmixDateFormat.GetAllExceptXmlFormat(), null, DisplayWidth.Auto)
         .WithIsOneWayBinding(false);
 
       ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign,
         x => x.Entity.PreviewSettingsConditionalText.DecimalSign,
-        BestmixDecimalSign.GetOnlyDecimalSigns())
+        BestmixDecimalSign.GetOnlyDecimalSigns(), null, DisplayWidth.Auto)
         .WithIsOneWayBinding(false);
 
       ctx.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator,
         x => x.Entity.PreviewSettingsConditionalText.ThousandSeparator,
-        BestmixDecimalSign.GetAll())
+        BestmixDecimalSign.GetAll(), null, DisplayWidth.Auto)
         .WithIsOneWayBinding(false);
 
       return ctx;
@@ -403,7 +403,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
       ctx.AddFieldEnumLookup(BestmixToken.Field_UseFontFrom,
         x => x.UseFontFrom,
-        NorrorelEnum.GetAll<LayoutComponentUseFontFrom>())
+        NorrorelEnum.GetAll<LayoutComponentUseFontFrom>(), null, DisplayWidth.Auto)
         .WithIsOneWayBinding(false)
         .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.LayoutComponent, BestmixToken.Field_UseFontFromInformation, BestmixToken.Field_UseFontFromInfo, this));
 

@@ -343,7 +343,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         private async Task<INorrorelFormContext> BuildGhsPreviewSettingsFormContext()
         {
             var ctx = new NorrorelFormContext2<LayoutComponentEditViewModel>(this);
-            (await ctx.AddGenericProductSelectionFields(this,
+            (await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this,
                 x => x.Entity.PreviewSettingsGhs.ProductMaster,
                 x => ProductMasterSelected(x, PreviewSettingsGhs),
                 x => VersionSelected(x, PreviewSettingsGhs))).Item1.DisplayWidth = DisplayWidth.Large;
@@ -367,7 +367,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign,
                 x => x.Entity.PreviewSettingsGhs.DecimalSign,
                 BestmixDecimalSign.GetOnlyDecimalSigns(),
-                width: DisplayWidth.Medium)
+                null, displayWidth: DisplayWidth.Medium)
                 .WithIsOneWayBinding(false)
                 .WithDynamicIsVisible(() => LabelStatementsPerIngredientOptionsVisible);
             return ctx;

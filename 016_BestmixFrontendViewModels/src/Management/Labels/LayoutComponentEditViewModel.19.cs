@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             NorrorelFormContext<LayoutComponent> formContext = new NorrorelFormContext<LayoutComponent>();
 
             // Two-way binding lets lookup edits write straight back to LayoutSettingsServing.
-            formContext.AddFieldEnumLookup(BestmixToken.Field_NutrientDescription, p => p.LayoutSettingsServing.NutrientDescription, NorrorelEnum.GetAll<LayoutComponentNutrientDescription>(), width: DisplayWidth.Width_300)
+            formContext.AddFieldEnumLookup(BestmixToken.Field_NutrientDescription, p => p.LayoutSettingsServing.NutrientDescription, NorrorelEnum.GetAll<LayoutComponentNutrientDescription>(), null, displayWidth: DisplayWidth.Width_300)
                 .WithIsOneWayBinding(false);
             formContext.AddFieldEnumLookup(BestmixToken.Field_PrintGuaranteedAnalysis, p => p.LayoutSettingsServing.PrintGuaranteedAnalysis, NorrorelEnum.GetAll<LayoutComponentPrintGuaranteedAnalysis>(), OnServingPrintGuaranteedAnalysisChanged, displayWidth: DisplayWidth.Width_300);
             formContext.AddFieldMultiLanguage(BestmixToken.Field_MinGuaranteedExtraText, p => p.LayoutSettingsServing.MinGuaranteedExtraText).WithIndentation(25).WithDynamicIsVisible(() => ShowServingGuaranteedAnalysisOneColumn);
@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             formContext.AddFieldMultiLanguage(BestmixToken.Field_PerServingWithoutDilutor, p => p.LayoutSettingsServing.PerServingWithoutDilutorHeader).WithIndentation(50);
             formContext.AddFieldMultiLanguage(BestmixToken.Field_PerDayWithDilutor, p => p.LayoutSettingsServing.PerDayHeader).WithIndentation(50);
 
-            formContext.AddFieldEnumLookup(BestmixToken.Field_SubHeader, p => p.LayoutSettingsServing.ServingHeader, NorrorelEnum.GetAll<LayoutComponentServingHeader>())
+            formContext.AddFieldEnumLookup(BestmixToken.Field_SubHeader, p => p.LayoutSettingsServing.ServingHeader, NorrorelEnum.GetAll<LayoutComponentServingHeader>(), null, DisplayWidth.Auto)
                 .WithIndentation(25)
                 .WithIsOneWayBinding(false)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.LayoutComponent, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_SubHeader), BestmixToken.Field_SubHeaderInfo, this));

@@ -243,7 +243,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 			const int fontGroupIndentation = 25;
 
 			var fontFormContext = new NorrorelFormContext<T>();
-			fontFormContext.AddFieldEnumLookup(BestmixToken.Field_UseFontFrom, x => x.UseFontFrom, NorrorelEnum.GetAll<LayoutComponentUseFontFrom>(), width: DisplayWidth.Large)
+			fontFormContext.AddFieldEnumLookup(BestmixToken.Field_UseFontFrom, x => x.UseFontFrom, NorrorelEnum.GetAll<LayoutComponentUseFontFrom>(), null, displayWidth: DisplayWidth.Large)
 				.WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.LayoutComponent, BestmixToken.Field_UseFontFromInformation, BestmixToken.Field_UseFontFromInfo, this))
 				.WithIsOneWayBinding(false);
 			// The font fields below are indented by 25 so they read as a group under the "use font

@@ -246,7 +246,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                         BestmixToken.Field_NutrientSetForRiInfo,
                         this));
 
-                var productInfo = await ctx.AddGenericProductSelectionFields(
+                var productInfo = await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(
                 this, 
                 x => x.Entity.PreviewSettingsServing.ProductMaster, 
                 x => ProductMasterSelected(x, PreviewSettingsServing), 

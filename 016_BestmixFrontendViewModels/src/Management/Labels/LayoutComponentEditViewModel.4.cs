@@ -39,7 +39,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.AddFieldLookupedit(BestmixToken.Field_AllergenSet, x => x.Entity.PreviewSettingsAllergens.AllergenSet, allergenSetGridContext, DisplayWidth.W300, true, AllergenSetSelected);
             // The product and version callbacks receive PreviewSettingsAllergens, so selections
             // made here update the allergen preview settings and not the analysis ones.
-            var productFields = await ctx.AddGenericProductSelectionFields(this, x => x.Entity.PreviewSettingsAllergens.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsAllergens), x => VersionSelected(x, PreviewSettingsAllergens));
+            var productFields = await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this, x => x.Entity.PreviewSettingsAllergens.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsAllergens), x => VersionSelected(x, PreviewSettingsAllergens));
             productFields.Item1.DisplayWidth = DisplayWidth.W600;
 
             NorrorelGridContext<ListDataLanguage> dataLanguageGridContext = GridContextBuilder.CreateLookupEditContext<ListDataLanguage>(() => AllDataLanguages);
@@ -293,10 +293,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             var ctx = new NorrorelFormContext<LayoutComponent>();
             ctx.AddFieldEnumLookup<LayoutComponent, LayoutComponentFormat>(
-                token: BestmixToken.Field_Format,
-                expression: x => x.LayoutSettingsAnalysis.Format,
-                enumValues: LayoutComponentFormat.GetAll<LayoutComponentFormat>(),
-                onSelectedValue: SetAnalysisFormat);
+                label: BestmixToken.Field_Format,
+                enumNameProperty: x => x.LayoutSettingsAnalysis.Format,
+                enumList: LayoutComponentFormat.GetAll<LayoutComponentFormat>(),
+                selectedItemChanged: SetAnalysisFormat, displayWidth: DisplayWidth.Auto);
             // Felder, die sichtbar sind, wenn durchlaufendes Format gesetzt ist
             ctx.AddFieldText(BestmixToken.Field_Delimiter, x => x.LayoutSettingsAnalysis.Delimiter)
                 .WithIndentation(indent)
@@ -308,9 +308,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 .WithIndentation(indent)
                 .WithDynamicIsVisible(() => IsAnalysisContinuousFormat);
             ctx.AddFieldEnumLookup<LayoutComponent, LayoutComponentFieldOrder>(
-                    token: BestmixToken.Field_FieldOrder,
-                    expression: x => x.LayoutSettingsAnalysis.FieldOrder,
-                    enumValues: LayoutComponentFieldOrder.GetAll<LayoutComponentFieldOrder>())
+                    label: BestmixToken.Field_FieldOrder,
+                    enumNameProperty: x => x.LayoutSettingsAnalysis.FieldOrder,
+                    enumList: LayoutComponentFieldOrder.GetAll<LayoutComponentFieldOrder>(), selectedItemChanged: null, displayWidth: DisplayWidth.Auto)
                 .WithIndentation(indent)
                 .WithDynamicIsVisible(() => IsAnalysisContinuousFormat)
                 .WithIsOneWayBinding(false);
@@ -328,9 +328,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             ctx.DynamicEntity = () => Entity;
 
             ctx.AddFieldEnumLookup<LayoutComponent, LayoutComponentNutrientDescription>(BestmixToken.Field_NutrientDescription, x => x.LayoutSettingsAnalysis.NutrientDescription,
-                LayoutComponentNutrientDescription.GetAll<LayoutComponentNutrientDescription>()).WithIsOneWayBinding(false);
+                LayoutComponentNutrientDescription.GetAll<LayoutComponentNutrientDescription>(), null, DisplayWidth.Auto).WithIsOneWayBinding(false);
             ctx.AddFieldEnumLookup<LayoutComponent, LayoutComponentPrintGuaranteedAnalysis>(BestmixToken.Field_PrintGuaranteedAnalysis, x => x.LayoutSettingsAnalysis.PrintGuaranteedAnalysis,
-                 LayoutComponentPrintGuaranteedAnalysis.GetAll<LayoutComponentPrintGuaranteedAnalysis>(), OnPrintGuaranteedAnalysisChanged)
+                 LayoutComponentPrintGuaranteedAnalysis.GetAll<LayoutComponentPrintGuaranteedAnalysis>(), OnPrintGuaranteedAnalysisChanged, DisplayWidth.Auto)
                 .WithDynamicIsVisible(() => IsAnalysisColumnsFormat);
             ctx.AddFieldMultiLanguage(BestmixToken.Field_MinGuaranteedExtraText, x => x.LayoutSettingsAnalysis.MinGuaranteedExtraText)
                 .WithIndentation(indent)

@@ -41,7 +41,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 x => x.Entity.PreviewSettingsAnalysis.NutrientSet, nutrientSetGridContext, DisplayWidth.Three, true,
                 x => NutrientSetSelected(x, PreviewSettingsAnalysis));
 
-            var productMasterContext = await ctx.AddGenericProductSelectionFields(this,
+            var productMasterContext = await ctx.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this,
                 x => x.Entity.PreviewSettingsAnalysis.ProductMaster,
                 x => ProductMasterSelected(x, PreviewSettingsAnalysis),
                 x => VersionSelected(x, PreviewSettingsAnalysis));
@@ -70,10 +70,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // Decimal sign offers only the decimal signs, while the thousand separator offers the
             // full set; both bind two-way so a selection writes back to the preview settings.
             ctx.AddFieldEnumLookup(BestmixToken.Field_DecimalSign,
-                x => x.PreviewSettingsAnalysis.DecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns())
+                x => x.PreviewSettingsAnalysis.DecimalSign, BestmixDecimalSign.GetOnlyDecimalSigns(), null, DisplayWidth.Auto)
                 .WithIsOneWayBinding(false);
             ctx.AddFieldEnumLookup(BestmixToken.Field_ThousandSeparator,
-                x => x.PreviewSettingsAnalysis.ThousandSeparator, BestmixDecimalSign.GetAll()).WithIsOneWayBinding(false);
+                x => x.PreviewSettingsAnalysis.ThousandSeparator, BestmixDecimalSign.GetAll(), null, DisplayWidth.Auto).WithIsOneWayBinding(false);
 
             ctx.AddFieldCheckBox(BestmixToken.Field_UseNewXmlFormat,
                 x => x.PreviewSettingsAnalysis.UseNewXmlFormat);

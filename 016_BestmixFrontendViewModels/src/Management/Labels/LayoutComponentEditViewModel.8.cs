@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
       claimPreviewSettingsFormContext.AddFieldLookupedit(BestmixToken.Field_ClaimSet, x => x.Entity.PreviewSettingsClaim.ClaimSet, claimSetLookupContext, DisplayWidth.w300, true, ClaimSetSelected);
 
-      (await claimPreviewSettingsFormContext.AddGenericProductSelectionFields(this, x => x.Entity.PreviewSettingsClaim.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsClaim), x => VersionSelected(x, PreviewSettingsClaim))).Item1.DisplayWidth = DisplayWidth.w600;
+      (await claimPreviewSettingsFormContext.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(this, x => x.Entity.PreviewSettingsClaim.ProductMaster, x => ProductMasterSelected(x, PreviewSettingsClaim), x => VersionSelected(x, PreviewSettingsClaim))).Item1.DisplayWidth = DisplayWidth.w600;
 
       var mainLanguageLookupContext = GridContextBuilder
         .CreateLookupEditContext(() => AllDataLanguages);

@@ -26,7 +26,7 @@ public partial class LayoutComponentEditViewModel
       NorrorelFormContext<LayoutComponent> contextFormAllergens = new();
 
       contextFormAllergens.AddFieldEnumLookup(BestmixToken.Field_Format, x => x.LayoutSettingsAllergens.Format,
-                  NorrorelEnum.GetAll<LayoutComponentFormat>(), SetAllergensFormat);
+                  NorrorelEnum.GetAll<LayoutComponentFormat>(), SetAllergensFormat, DisplayWidth.Auto);
 
       contextFormAllergens.AddFieldMultiLanguage(BestmixToken.Field_StartText, x => x.LayoutSettingsAllergens.StartText)
                .WithIndentation(indentation)
@@ -48,7 +48,7 @@ public partial class LayoutComponentEditViewModel
       // straight to the entity. The same holds for AllergenDescription and PrintAllergensName
       // below.
       contextFormAllergens.AddFieldEnumLookup(BestmixToken.Field_FieldOrder, x => x.LayoutSettingsAllergens.FieldOrder,
-                   NorrorelEnum.GetAll<LayoutComponentFieldOrder>(), null)
+                   NorrorelEnum.GetAll<LayoutComponentFieldOrder>(), null, DisplayWidth.Auto)
                .WithIndentation(indentation)
                .WithDynamicIsVisible(() => IsAllergensContinuousFormat)
                .WithIsOneWayBinding(false);
@@ -89,11 +89,11 @@ public partial class LayoutComponentEditViewModel
       }
 
       contextFormAllergens.AddFieldEnumLookup(BestmixToken.Field_AllergenDescription, x => x.LayoutSettingsAllergens.AllergenDescription,
-               NorrorelEnum.GetAll<LayoutComponentAllergenDescription>(), null)
+               NorrorelEnum.GetAll<LayoutComponentAllergenDescription>(), null, DisplayWidth.Auto)
             .WithIsOneWayBinding(false);
 
       contextFormAllergens.AddFieldEnumLookup(BestmixToken.Field_PrintAllergens, x => x.LayoutSettingsAllergens.PrintAllergensName,
-               NorrorelEnum.GetAll<LayoutComponentPrintAllergens>(), null)
+               NorrorelEnum.GetAll<LayoutComponentPrintAllergens>(), null, DisplayWidth.Auto)
             .WithIsOneWayBinding(false)
             .WithDynamicIsVisible(() => IsAllergensContinuousFormat);
 

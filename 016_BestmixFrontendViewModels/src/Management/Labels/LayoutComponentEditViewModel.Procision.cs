@@ -41,10 +41,10 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // re-evaluate their visibility when the format changes.
             formContext
                 .AddFieldEnumLookup<LayoutComponent, LayoutComponentFormat>(
-                    translateToken: BestmixToken.Field_Format,
-                    valueExpression: x => x.LayoutSettingsPackaging.Format,
-                    items: NorrorelEnum.GetAll<LayoutComponentFormat>(),
-                    SetPackagingFormat);
+                    label: BestmixToken.Field_Format,
+                    enumNameProperty: x => x.LayoutSettingsPackaging.Format,
+                    enumList: NorrorelEnum.GetAll<LayoutComponentFormat>(),
+                    selectedItemChanged: SetPackagingFormat, displayWidth: DisplayWidth.Auto);
 
             // The start text, delimiters, end character and field order fields only apply to the
             // continuous format, so they hide for any other format.
@@ -78,9 +78,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             formContext
                 .AddFieldEnumLookup<LayoutComponent, LayoutComponentPackagingFieldOrder>(
-                    translateToken: BestmixToken.Field_FieldOrder,
-                    valueExpression: x => x.LayoutSettingsPackaging.FieldOrder,
-                    items: NorrorelEnum.GetAll<LayoutComponentPackagingFieldOrder>())
+                    label: BestmixToken.Field_FieldOrder,
+                    enumNameProperty: x => x.LayoutSettingsPackaging.FieldOrder,
+                    enumList: NorrorelEnum.GetAll<LayoutComponentPackagingFieldOrder>(), selectedItemChanged: null, displayWidth: DisplayWidth.Auto)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingContinuousFormat)
                 .WithIsOneWayBinding(false);
@@ -113,9 +113,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // level 2 orders rows that tie on level 1.
             formContext
                 .AddFieldEnumLookup<LayoutComponent, LayoutComponentSortingOrderPackaging>(
-                    translateToken: BestmixToken.Field_Level1,
-                    valueExpression: x => x.LayoutSettingsPackaging.Level1,
-                    items: NorrorelEnum.GetAll<LayoutComponentSortingOrderPackaging>())
+                    label: BestmixToken.Field_Level1,
+                    enumNameProperty: x => x.LayoutSettingsPackaging.Level1,
+                    enumList: NorrorelEnum.GetAll<LayoutComponentSortingOrderPackaging>(), selectedItemChanged: null, displayWidth: DisplayWidth.Auto)
                 .WithIndentation(labelElementIndentation)
                 .WithIsOneWayBinding(false);
 
@@ -127,9 +127,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             formContext
                 .AddFieldEnumLookup<LayoutComponent, LayoutComponentSortingOrderPackaging>(
-                    translateToken: BestmixToken.Field_Level2,
-                    valueExpression: x => x.LayoutSettingsPackaging.Level2,
-                    items: NorrorelEnum.GetAll<LayoutComponentSortingOrderPackaging>())
+                    label: BestmixToken.Field_Level2,
+                    enumNameProperty: x => x.LayoutSettingsPackaging.Level2,
+                    enumList: NorrorelEnum.GetAll<LayoutComponentSortingOrderPackaging>(), selectedItemChanged: null, displayWidth: DisplayWidth.Auto)
                 .WithIndentation(labelElementIndentation)
                 .WithIsOneWayBinding(false);
 
@@ -276,7 +276,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             // The product and version pickers write their choice into PreviewSettingsPackaging
             // through the shared selection handlers.
-            var gridContextBuilderAndParameters = await formContext.AddGenericProductSelectionFields(
+            var gridContextBuilderAndParameters = await formContext.AddGenericProductSelectionFields<LayoutComponentEditViewModel, LayoutComponent>(
                 this,
                 x => x.Entity.PreviewSettingsPackaging.ProductMaster,
                 x => ProductMasterSelected(x, PreviewSettingsPackaging),
@@ -312,7 +312,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 .AddFieldEnumLookup<LayoutComponentEditViewModel, BestmixDecimalSign>(
                     BestmixToken.Field_DecimalSign,
                     x => x.Entity.PreviewSettingsPackaging.DecimalSign,
-                    BestmixDecimalSign.GetOnlyDecimalSigns())
+                    BestmixDecimalSign.GetOnlyDecimalSigns(), null, DisplayWidth.Auto)
                 .WithIsOneWayBinding(false);
 
             return formContext;

@@ -398,7 +398,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
         private async Task LoadTemplate()
         {
-            Template = await ProductionOrderHelper.GetProductionOrderTemplate(this, Entity);
+            Template = await Bestmix.Frontend.ViewModels.Helpers.ProductionOrderHelper.GetProductionOrderTemplate(this, Entity);
         }
 
         #region Overrides / events

@@ -333,7 +333,7 @@ public class ReadTableVerificationViewModel : DialogViewModelBase
                     // A new handler, and with it a new task id, is created for every batch;
                     // LongRunningTaskId is updated each pass so Cancel always targets the batch
                     // currently running on the server.
-                    var notificationHandler = new ProgressNotificationHandler(this, () => CurrentProgress, currentProgressInfoExpression: () => CurrentProgressInfo);
+                    var notificationHandler = new ProgressNotificationHandler(this, () => CurrentProgress, message: () => CurrentProgressInfo);
                     LongRunningTaskId = notificationHandler.LongRunningTaskId; // Register that it is running
                     // The server gets a clone with an empty mismatch list, so only the batch range
                     // and progress are sent, not the mismatches gathered so far on the row.

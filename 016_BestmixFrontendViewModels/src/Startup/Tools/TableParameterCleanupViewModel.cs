@@ -225,7 +225,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                 // Lets the server scale its progress across batches, e.g. 200 rows with 150 left
                 // reports 50 already done.
                 cleanupInfo.AlreadyProcessed = CleanupInfos.Count - cleanupInfos.Count;
-                ProgressNotificationHandler handler = new ProgressNotificationHandler(this, () => CurrentProgress, progressInfo:() => CurrentProgressInfo);
+                ProgressNotificationHandler handler = new ProgressNotificationHandler(this, () => CurrentProgress, message:() => CurrentProgressInfo);
                 // Setting the id disables Start and enables Cancel through the property-change
                 // notifications in its setter.
                 LongRunningTaskId = handler.LongRunningTaskId;

@@ -49,7 +49,7 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                 this.longRunningTaskId = value;
                 // CanStartProcessing and CanCancelProcessing are derived from this id, so both
                 // must be re-raised whenever it changes or the buttons keep a stale state.
-                this.OnPropertyChanged(nameof(CanStartProcessing), nameof(CanCancelProcessing), nameof(LongRunningTaskId));
+                this.OnPropertyChanged(nameof(CanStartProcessing)); this.OnPropertyChanged(nameof(CanCancelProcessing)); this.OnPropertyChanged(nameof(LongRunningTaskId));
             }
         }
  

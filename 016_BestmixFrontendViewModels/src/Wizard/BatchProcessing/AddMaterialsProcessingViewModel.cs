@@ -206,7 +206,7 @@ public class AddMaterialsProcessingViewModel : ChangeCompositionProcessingViewMo
 
             // Distinct keeps a recipe with several material rows in exactly one chunk. All of that
             // recipe's rows are therefore sent together in the same call.
-            var chunks = BaseProcessingRows.Select(x => x.RecipeId).Distinct().ChunkInOrder(batchSize);
+            var chunks = BaseProcessingRows.Select(x => x.RecipeId).Distinct().ChunkList(batchSize);
 
             var success = true;
 

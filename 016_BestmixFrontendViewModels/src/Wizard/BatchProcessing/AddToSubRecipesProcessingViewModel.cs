@@ -46,7 +46,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 // Chunking is by distinct sub-recipe id, not by row, so a batch of 100 sub-recipes
                 // can carry any number of rows, and all rows of one sub-recipe stay in the same
                 // call.
-                var processingSubRecipesChunks = BaseProcessingRows.Select(x => x.RecipeId).Distinct().ChunkInOrder(chunkSize);
+                var processingSubRecipesChunks = BaseProcessingRows.Select(x => x.RecipeId).Distinct().ChunkList(chunkSize);
                 var success = true;
                 foreach (var processingSubRecipesChunk in processingSubRecipesChunks)
                 {

@@ -45,7 +45,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
         // The result is filled in by processing and is never editable; an empty value cannot be
         // chosen.
         gridContext.AddFieldEnumLookup<BatchProcessingChangeCompositionPerRecipeRow, BestmixChangeCompositionResult>(
-                NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult, BestmixChangeCompositionResult.GetAll(), allowEmptyValueSelection: false
+                NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult, BestmixChangeCompositionResult.GetAll(), allowNullInput: false
             )
             .WithIsEditable(false);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)

@@ -332,7 +332,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                         // for items, so it sees whatever that list holds at that moment.
                         var formulaWeighUnitCtx =
                             base.GridContextBuilder.CreateComboBoxContext<ListUnit>(() => weightUnitList,
-                                textExpression: x => x.DescriptionOrNoDescription);
+                                selectedItemChanged: null, displaymember: x => x.DescriptionOrNoDescription);
 
                         context.AddFieldLookup(GridFieldKeys.FormulaCompositionGridFieldKey.QuantityUnit,
                                 x => x.CompositionValue.QuantityUnit, formulaWeighUnitCtx, true,

@@ -500,7 +500,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         private INorrorelGridContext CreateIngredientPricelistNavigationGridContext()
         {
             IngredientPricelists ??= Configuration.GetEntities<ListIngredientPricelist>(ConfigurationObjectIndex
-                .Selection1);
+                .Main);
 
             if (_ingredientPricelistNavigationContext == null)
             {

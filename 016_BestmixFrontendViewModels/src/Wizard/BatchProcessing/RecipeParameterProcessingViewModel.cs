@@ -405,14 +405,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             gridContext.AddFieldVariableType("paramminimum", BestmixToken.Field_Minimum, x => x.MinimumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
                     null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
-                    x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMinimum)), changeValueEventColumns)
+                    x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.MinimumVisualValue)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);
 
             gridContext.AddFieldVariableType("parammaximum", BestmixToken.Field_Maximum, x => x.MaximumVisualValue,
                     x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, ProcessingValueEdited,
                     null, settingForListValuesGrid: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout), settingForListValuesLookup: UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup)).WithDynamicIsReadonly<BatchProcessingRecipeParameterRow>(
-                    x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.VisualMaximum)), changeValueEventColumns)
+                    x => x.IsNotNumericAndNotPriceParameter).WithDecorator(x => ParameterRestrictionsDecorator(x, nameof(BatchProcessingRecipeParameterRow.MaximumVisualValue)), changeValueEventColumns)
                 .WithIsEditable(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageResultParameterMinMax))
                 .WithBand(valueBand);
 

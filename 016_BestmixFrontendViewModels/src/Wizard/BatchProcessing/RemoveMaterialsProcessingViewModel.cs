@@ -55,7 +55,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             // The material ids are copied to a list so they are serialised as a JSON array for the
             // calculation call.
             List<NorrorelTypedId> materialIds = ChangeCompositionSharedState.MaterialTypedIds.ToList();
-            NorrorelFunctionResult result = await ExecuteFunction(CalculateBatchProcessingRows, _sharedState.Configuration, new FunctionArgument().WithJsonObject(materialIds));
+            FunctionResponse result = await ExecuteFunction(CalculateBatchProcessingRows, _sharedState.Configuration, new FunctionArgument().WithJsonObject(materialIds));
 
             BaseProcessingRows = result.Result.Json.FromJson<List<BatchProcessingChangeCompositionPerRecipeRow>>();
             // Each row takes a snapshot of its calculated state with the flag set to true.

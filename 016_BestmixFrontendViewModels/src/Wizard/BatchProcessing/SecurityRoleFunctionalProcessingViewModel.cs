@@ -344,12 +344,12 @@ public class SecurityRoleFunctionalProcessingViewModel : BatchProcessingBaseView
             new NorrorelMenuButton(BestmixToken.Button_SelectRow,
                                 BestmixImage.SelectRow,
                                 CommandBuilder.CreateAsync(() => { return UpdateRowForIsSelected(true); }, () => { return HasItemsSelected(_functionAsRowsProcessingGridContext); }),
-                                x => true),
+                                () => true),
 
             new NorrorelMenuButton(BestmixToken.Button_DeselectRow,
                                 BestmixImage.DeselectRow,
                                 CommandBuilder.CreateAsync(() => { return UpdateRowForIsSelected(false); }, () => { return HasItemsSelected(_functionAsRowsProcessingGridContext); }),
-                                x => true)
+                                () => true)
         ];
 
         return new NorrorelMenuItemCollection(menuItems.ToArray());

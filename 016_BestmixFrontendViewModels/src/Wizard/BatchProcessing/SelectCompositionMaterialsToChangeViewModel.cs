@@ -290,9 +290,9 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         // IsSelectedRecipesIdsNotChanged, which runs from EvaluatePage.
         if (!_isSelectedRecipesIdsNotChanged | forceReload)
         {
-            RecipeTypedIdsSource recipeTypedIdSource = _sharedState.ChangeConstraintsFor.DetermineTypedIdSource(_getMaterialsFromRecipesComposition);
+            RecipeTypedIdsSource recipeTypedIdSource = RecipeTypedIdsSourceExtensions.DetermineTypedIdSource(_sharedState.ChangeConstraintsFor, _getMaterialsFromRecipesComposition);
             DetermineMaterialTypedIdsFromRecipesArg argument = new(recipeIds, recipeTypedIdSource);
-            ExecuteFunctionResult executeFunctionResult = await ExecuteFunction(ApiFunction.DetermineMaterialTypedIdsFromRecipes,
+            FunctionResponse executeFunctionResult = await ExecuteFunction(ApiFunction.DetermineMaterialTypedIdsFromRecipes,
                 new Configuration(), argument);
             DetermineMaterialTypedIdsFromRecipesResponse response = executeFunctionResult.Result.Json.FromJson<DetermineMaterialTypedIdsFromRecipesResponse>();
 
@@ -704,7 +704,7 @@ public class SelectCompositionMaterialsToChangeViewModel : WizardPageViewModelBa
         if (materialType.Name == BestmixDomainType.ProductMaster.Name)
         {
             FunctionArgument argument = new FunctionArgument().WithIntList(materialIds);
-            ExecuteFunctionResult executeFunctionResult = await ExecuteFunction(ApiFunction.GetActiveProductsToAddToComposition,
+            FunctionResponse executeFunctionResult = await ExecuteFunction(ApiFunction.GetActiveProductsToAddToComposition,
                 new Product(), argument);
 
             List<ActiveProductIdWithMasterId> products = executeFunctionResult.Result.Json.FromJson<List<ActiveProductIdWithMasterId>>();

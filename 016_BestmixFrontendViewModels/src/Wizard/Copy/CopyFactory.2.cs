@@ -161,8 +161,8 @@ public partial class CopyFactory
                 return CreateCopyPagesForECreateCopyPagesForQueryDefinition(queryDefinitionCopyContext);
             case CopyContext<CommunicationRoute> communicationRouteCopyContext:
                 return CreateCopyPagesForEntitiesWithDomainSubType<CommunicationRoute, TList>(communicationRouteCopyContext);
-            case CopyContext<PushPullFramework> pushPullFrameworkCopyContext:
-                return CreateCopyPagesForPushPullFramework<PushPullFramework, TList>(pushPullFrameworkCopyContext);
+            case CopyContext<Bestmix.Domain.DomainObjects.PushPullFramework> pushPullFrameworkCopyContext:
+                return CreateCopyPagesForPushPullFramework<Bestmix.Domain.DomainObjects.PushPullFramework, TList>(pushPullFrameworkCopyContext);
             case CopyContext<Serving> servingCopyContext:
                 return CreateCopyPagesForServing<TDomain, TList>(servingCopyContext);
             case CopyContext<ApprovalRole> approvalRoleCopyContext:

@@ -693,7 +693,7 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
         ctx.IsHierarchical = true;
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Product_PostProcessing_SubLevelGrid);
         ctx.ShowAutoFilterRow = true;
-        ctx.AutomationId = BestmixToken.Field_SubProducts.TokenDefaultValue.GetCustomAutomationIdForNorrorelGridControl();
+        ctx.AutomationId = AutomationIdHelper.GetCustomAutomationIdForNorrorelGridControl(BestmixToken.Field_SubProducts.TokenDefaultValue);
 
         return ctx;
     }

@@ -83,8 +83,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
 			string serializedMainRecipe;
 			using (NorrorelTracker.StartRequest("CreateProducts: CreateProducts Serialize mainRecipe"))
 			{
-				// includeIds is passed by ref and may be filled during serialization.
-				serializedMainRecipe = RecipeSharedDomainPostProcessingHelper.SerializeMainRecipeWithIncludes(recipe, ref includeIds);
+				// includeIds is passed as out and is filled during serialization.
+				serializedMainRecipe = RecipeSharedDomainPostProcessingHelper.SerializeMainRecipeWithIncludes(recipe, out includeIds);
 			}
 			List<RecipeDomainKeyWithIsActiveVersion> list = null;
 			// Additional recipes are only read in the multiple-sites flow, where SharedState must

@@ -230,7 +230,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
             }
 
             // Nothing is removed unless the user answers Yes.
-            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedLinks, BestmixToken.MsgBox_RemoveSelectedLinksTitle, buttons: MsgBoxButton.YesNo, image: MsgBoxImage.Question) != MsgBoxResult.Yes)
+            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_RemoveSelectedLinks, BestmixToken.MsgBox_RemoveSelectedLinksTitle, buttons: MsgBoxButton.YesNo, image: MsgBoxImage.Question) != true)
             {
                 return Task.CompletedTask;
             }

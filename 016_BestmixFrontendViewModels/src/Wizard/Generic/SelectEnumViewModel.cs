@@ -108,7 +108,7 @@ public class SelectEnumViewModel<TEnum> : WizardPageViewModelBase, IHasEnumSelec
     {
         var agc = new NorrorelGridContext<SelectionValue<TEnum>>();
 
-        agc.AddFieldCheckBox(BestmixToken.Field_Select, x => x.IsSelected, onValueChanged: OnEntityIsSelectedUpdated)
+        agc.AddFieldCheckBox(BestmixToken.Field_Select, x => x.IsSelected, onGridCellUserEdited: OnEntityIsSelectedUpdated)
                 .WithShowHeaderCheckBox(true).WithHeaderCheckboxChanged(SetValueSelected);
         agc.AddFieldText(_displayToken, x => x.Value.DisplayToken.TokenTranslatedValue).WithWidthInPixels(200);
 

@@ -152,8 +152,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
 			ListControlViewModel = SelectEntityViewModelFactory.CreateInstance(
 				true,
 				_filter,
-				selectFromListContext: ctx,
-				showFilter: ShowFilterControl,
+				selectContext: ctx,
+				showFilterControl: ShowFilterControl,
 				preselectedIds: preselectedIds);
 			// Every change to the checked items marks the wizard as having pending changes.
 			ListControlViewModel.EntitySelectionUpdated = EntitySelectionUpdated;

@@ -117,9 +117,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Generic
 			ListControlViewModel = SelectEntityViewModelFactory.CreateInstance(
 				true,
                 filter: _filter,
-				selectFromListContext: ctx,
-				singleSelection: false,
-				showFilter: true,
+				selectContext: ctx,
+				singleSelectWithLists: false,
+				showFilterControl: true,
 				preselectedIds: preselectedIds);
 			// Any selection change marks the shared state as pending and notifies the wizard.
 			ListControlViewModel.EntitySelectionUpdated = EntitySelectionUpdated;

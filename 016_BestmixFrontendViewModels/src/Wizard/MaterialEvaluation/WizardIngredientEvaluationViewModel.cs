@@ -366,7 +366,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 					    SetPendingChanges();
 					    return Task.CompletedTask;
 				    })
-			    .WithDynamicNumberOfDecimals(x => x.StorageLossNumberOfDecimalsOnGrid);
+			    .WithDynamicNumberOfDecimals<MaterialEvaluationIngredient>(x => x.StorageLossNumberOfDecimalsOnGrid);
 		    if (_functionalityAfterCalculatingResult)
 		    {
 			    ctx.AddFieldLabel(BestmixToken.Field_Status, x => x.OptimizationStatusName);

@@ -101,7 +101,7 @@ public class MultiblendPostProcessingRecipesViewModel : SelectWithListControlVie
             var response = await ApiClient.ExecuteFunction(ApiFunction.RecipeVerifyRecipesHaveLinkedProductMaster, argument, null);
             // A false result means one or more recipes cannot be post-processed without multiple
             // linked product masters, so the page stays invalid with that error.
-            if (!response.Result.Json.FromJson<bool>(null))
+            if (!response.Result.Json.FromJson<bool>())
             {
                 NorrorelTranslateToken error = BestmixToken.ErrMsg_PostProcessingOneOrMoreRecipesNotPossibleWithoutMultipleLinkedProductMasters;
                 Errors.Add(error);

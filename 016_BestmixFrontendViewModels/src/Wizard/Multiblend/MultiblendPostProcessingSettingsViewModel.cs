@@ -374,7 +374,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
                 // section is shown when any entity of the configuration appears among the included
                 // recipes of any main recipe. For example, configuration ids {4, 7} and included
                 // recipes {7, 9} show the section; included {9} alone hides it.
-                var entityIds = _selectedConfiguration.GetEntityIdCollection().EntityIds.ToHashSet();
+                var entityIds = _selectedConfiguration.GetEntityIdCollection(Bestmix.Domain.Enums.ConfigurationObjectIndex.Main).EntityIds.ToHashSet();
                 var used = SharedState.IncludedRecipesByMainRecipeId.SelectMany(x => x.Value).ToHashSet();
                 bool show = entityIds.Any(id => used.Contains(id));
                 ShowActionsForSubRecipes = show;
@@ -1306,7 +1306,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
             await SetSharedStateReportConfigurations();
 
             var infoinPostManagerArg = new RecipeMultiblendCheckPostProcessingValidityArg(
-                SharedState.Configuration.GetEntityIdCollection().EntityIds.ToHashSet(),
+                SharedState.Configuration.GetEntityIdCollection(Bestmix.Domain.Enums.ConfigurationObjectIndex.Main).EntityIds.ToHashSet(),
                 SharedState.IncludedRecipesByMainRecipeId);
 
             var result = (await _viewModelHelper.ExecuteFunctionPassingSharedState(

@@ -551,7 +551,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
                 }
 
                 // An empty error set clears the required marker left by an earlier failed attempt.
-                SelectionFormContext.ProcessFieldErrors(new(), null);
+                SelectionFormContext.ProcessFieldErrors(new NorrorelFieldErrors(), null);
             }
 
             string? customerSpecificFilterName;
@@ -599,11 +599,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
             // The entity is closed and the dialog closed even when the save response fails. The
             // failure shows only in the return value.
             FunctionResponse response = await ApiClient.Save(Entity);
-            _ = await ApiClient.Close(Entity);
+            await ApiClient.Close(Entity);
             // Clearing Entity stops Cleanup from closing the entity a second time.
             Entity = null;
 
-            _ = await base.CloseDialog(true);
+            await base.CloseDialog(true);
 
             return response.Success;
         }
@@ -619,7 +619,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
         {
             if (Entity != null)
             {
-                _ = await ApiClient.Close(Entity);
+                await ApiClient.Close(Entity);
             }
         }
 

@@ -78,7 +78,7 @@ public class SelectSamplesWithListControlViewModel
 
         // After an import the list is reloaded with the second argument set to true, and the
         // selection is rebuilt from the stored sample ids so already chosen samples stay selected.
-        await ResetItemSelectionFromNewItems<ListSample, int>
+        await ResetItemSelectionFromNewItems
             (samples, ((SharedProcessingContext)SharedState).SelectedSamples);
         // Marks the shared state as changed so later pages know the sample set may differ.
         SharedState.HasPendingChanges = true;

@@ -168,9 +168,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
             var sites = (await ApiClient.GetListObjects<ListSite>(filter))
                 .Where(site => site.Id != -1).ToList();
 
-            // create: true keeps only sites for which the user may create site price overlays, not
+            // EntityPermission.Create keeps only sites for which the user may create site price overlays, not
             // just read them.
-            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(ListIngredientPricelist.SiteId), create: true);
+            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), EntityPermission.Create);
 
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Site, x => x.SaveAsIngredientHelper.SiteForPriceOverlay, sites, null, null, OnPriceSiteSelected)
                 .WithDynamicIsEnabled(() => SaveAsIngredientHelper.SavePrice)
@@ -182,7 +182,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
 
             // Same rule as for sites. Only customers for which the user may create customer
             // overlays remain.
-            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(ListIngredientPricelist.CustomerId), create: true);
+            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(ListIngredientPricelist.CustomerId), EntityPermission.Create);
 
             ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Customer, x => x.SaveAsIngredientHelper.CustomerForPriceOverlay, customers, null, null, OnPriceCustomerSelected)
                .WithDynamicIsEnabled(() => SaveAsIngredientHelper.SavePrice)

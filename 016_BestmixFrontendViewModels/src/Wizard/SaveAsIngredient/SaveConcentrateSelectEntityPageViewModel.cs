@@ -303,7 +303,7 @@ public abstract class SaveConcentrateSelectEntityPageViewModel<TList>
             FilterHelper.AddWorkingDataSetCustomerFilter(new WorkingDataSet(ClientContext), filters);
         
         
-        return new NorrorelFilter<TList>(filters: filters);
+        return new NorrorelFilter<TList>(NorrorelBooleanOperator.And, filters);
     }
 
     

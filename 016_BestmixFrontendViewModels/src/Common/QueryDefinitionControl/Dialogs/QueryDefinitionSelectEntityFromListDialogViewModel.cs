@@ -229,8 +229,8 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs
         private void CreateLogicalOperatorFromContext()
         {
             var dialogLogicalOperatorList = NorrorelEnum.GetAll<DialogLogicalOperator>();
-            var formContext = new NorrorelFormContext<QueryDefinitionSelectEntityFromListDialogViewModel<TList>>(null)
-                .AddFieldEnumLookup(BestmixToken.UILabel_LogicalOperator, x => x.SelectedDialogLogicalOperatorName, 
+            var formContext = new NorrorelFormContext<QueryDefinitionSelectEntityFromListDialogViewModel<TList>>(null);
+            formContext.AddFieldEnumLookup(BestmixToken.UILabel_LogicalOperator, x => x.SelectedDialogLogicalOperatorName, 
                     dialogLogicalOperatorList, logicalOperatorName =>
                         {
                             SelectedDialogLogicalOperatorName = logicalOperatorName;

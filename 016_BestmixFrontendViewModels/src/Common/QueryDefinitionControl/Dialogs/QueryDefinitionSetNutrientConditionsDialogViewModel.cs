@@ -469,7 +469,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs
 		{
 			NutrientSelectionTableFormContext = new NorrorelFormContext<QueryDefinitionSetNutrientConditionsDialogViewModel>(this);
 			// Only selection tables the user may read are listed.
-			var apiFilter = new ApiFilter { { nameof(ListObjectWithPermissionData.HasReadPermission), true.ToString() } };
+			var apiFilter = new ApiFilter { { nameof(ISecurityItem.HasReadPermission), true.ToString() } };
 			// The fixed filter is evaluated each time through the delegate, so it is based on the
 			// current permissions.
 			var nutrientGridContext = GridContextBuilder.CreateLookupEditContext(await ApiClient.GetListObjects<ListNutrientSelectionTable>(apiFilter));

@@ -128,7 +128,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Import
                 null,
                 BestmixToken.UiLabel_IngredientPricesAreNotSuccessfullyLoaded,
                 BestmixToken.UiLabel_IngredientPricesAreSuccessfullyLoadedWithComments,
-                nameof(ImportIngredientPrices),
+                "ImportIngredientPrices",
                 StartTime,
                 importResult.Log,
                 BestmixToken.UiLabel_ImportLogHeader,

@@ -51,7 +51,7 @@ public class FormulaAllergenControlConsCompAllergenViewModel : ViewModelBase
 		{
 			if (Equals(_Entity, value)) return;
 			_Entity = value;
-			OnPropertyChanged(value);
+			OnPropertyChanged();
 		}
 	}
 
@@ -62,7 +62,7 @@ public class FormulaAllergenControlConsCompAllergenViewModel : ViewModelBase
 		{
 			if (Equals(_AllergensContext, value)) return;
 			_AllergensContext = value;
-			OnPropertyChanged(value);
+			OnPropertyChanged();
 		}
 	}
 
@@ -73,7 +73,7 @@ public class FormulaAllergenControlConsCompAllergenViewModel : ViewModelBase
 		{
 			if (Equals(_ConsolidatedCompositionHeader, value)) return;
 			_ConsolidatedCompositionHeader = value;
-			OnPropertyChanged(value);
+			OnPropertyChanged();
 		}
 	}
 
@@ -84,7 +84,7 @@ public class FormulaAllergenControlConsCompAllergenViewModel : ViewModelBase
 		{
 			if (Equals(_ConsolidatedCompositionContext, value)) return;
 			_ConsolidatedCompositionContext = value;
-			OnPropertyChanged(value);
+			OnPropertyChanged();
 		}
 	}
 
@@ -95,7 +95,7 @@ public class FormulaAllergenControlConsCompAllergenViewModel : ViewModelBase
 		{
 			if (Equals(_LayoutUserSetting, value)) return;
 			_LayoutUserSetting = value;
-			OnPropertyChanged(value);
+			OnPropertyChanged();
 		}
 	}
 

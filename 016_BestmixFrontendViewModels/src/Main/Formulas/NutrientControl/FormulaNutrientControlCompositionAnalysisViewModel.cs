@@ -254,7 +254,7 @@ public class FormulaNutrientControlCompositionAnalysisViewModel : ViewModelBase
         var displayValue = calculatedValue.Round(numberOfDecimalsToDisplay);
         var unitDescription = analysisRow.Unit.DescriptionOrNoDescription;
 
-        CompositionHeader = $"{analysisRow.Nutrient.DisplayValue} ({displayValue} {unitDescription})".FromText();
+        CompositionHeader = $"{analysisRow.Nutrient.DisplayValue} ({displayValue} {unitDescription})".AsToken();
         if (_nutrientControlValues != null)
         {
             // Keys are (formula, material, concentrate flag); ToDictionary throws if two analysis

@@ -237,8 +237,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.NutrientControl
                 async o => await TryCloseAsync());
 
             Entity = entity;
-            // Any focused section other than the two material sections opens the analysis view.
-            IsMaterialView = lastFocusedScreenSection is EFocusedScreenSection.MaterialComposition or EFocusedScreenSection.MaterialConsolidatedComposition;
+            // Any focused section other than the composition section opens the analysis view.
+            IsMaterialView = lastFocusedScreenSection is EFocusedScreenSection.FormulaComposition;
             SelectedTabIndex = lastFocusedTabSection == EFocusedTabSection.ConsolidatedComposition
                 ? _consolidatedCompositionTabIndex
                 : _compositionTabIndex;

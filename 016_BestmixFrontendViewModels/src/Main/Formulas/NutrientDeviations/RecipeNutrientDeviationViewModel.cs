@@ -579,9 +579,9 @@ public class RecipeNutrientDeviationViewModel : FormulaEditViewModelPartBase<Rec
         // The field name passed is the stored property name, not the visual one.
         // NutrientDeviationEdited switches on it.
         gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMinimum, x => x.VisualDeviationMinimum, true, x => x.NumberOfDecimals,
-            x => NutrientDeviationEdited(x, nameof(NutrientDeviationRow.DeviationMinimum)));
+            x => NutrientDeviationEdited(x, nameof(NutrientDeviation.DeviationMinimum)));
         gridContext.AddFieldNumeric(BestmixToken.Field_DeviationMaximum, x => x.VisualDeviationMaximum, true, x => x.NumberOfDecimals,
-            x => NutrientDeviationEdited(x, nameof(NutrientDeviationRow.DeviationMaximum)));
+            x => NutrientDeviationEdited(x, nameof(NutrientDeviation.DeviationMaximum)));
 
         gridContext.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(_controller.GetOrCreateUserTemplateKey(UserSettingKey.Recipe_NutrientDeviationGrid));
         gridContext.DynamicItems = () => NutrientDeviationRows;
@@ -603,10 +603,10 @@ public class RecipeNutrientDeviationViewModel : FormulaEditViewModelPartBase<Rec
             var row = (NutrientDeviationRow)rowCellValue.CurrentRow;
             switch (fieldName)
             {
-                case nameof(row.DeviationMinimum):
+                case nameof(NutrientDeviation.DeviationMinimum):
                     formulaNutrientDeviationArg.NutrientDeviationValues.Add(new FormulaSetNutrientDeviationArg.NutrientDeviationValue(row.ConstraintTypeName, row.Nutrient.Id , row.VisualDeviationMinimum));
                     break;
-                case nameof(row.DeviationMaximum):
+                case nameof(NutrientDeviation.DeviationMaximum):
                     formulaNutrientDeviationArg.NutrientDeviationValues.Add(new FormulaSetNutrientDeviationArg.NutrientDeviationValue(row.ConstraintTypeName, row.Nutrient.Id , row.VisualDeviationMaximum));
                     break;
             }

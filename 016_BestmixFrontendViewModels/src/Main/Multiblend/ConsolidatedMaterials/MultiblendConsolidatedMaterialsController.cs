@@ -90,15 +90,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
                         materialTypedId: setGlobalMaterialMarketPriceValueArg.MaterialTypedId,
                         isConcentrate: setGlobalMaterialMarketPriceValueArg.IsConcentrate,
                         siteId: setGlobalMaterialMarketPriceValueArg.SiteId,
-                        originDimensionId: setGlobalMaterialMarketPriceValueArg.DimensionId,
+                        dimensionId: setGlobalMaterialMarketPriceValueArg.DimensionId,
                         mappedDimensionId: priceValueResult.MappedDimensionId,
-                        price: priceValueResult.VisualPrice,
-                        isDefaultPrice: priceValueResult.IsPriceDefault,
-                        isOverruled: priceValueResult.IsPriceOverlay,
+                        visualPrice: priceValueResult.VisualPrice,
+                        isPriceDefault: priceValueResult.IsPriceDefault,
+                        isPriceOverlay: priceValueResult.IsPriceOverlay,
                         priceCustomerId: priceValueResult.PriceCustomerId,
-                        customerPrice: priceValueResult.IngredientPriceCustomer,
+                        ingredientPriceCustomer: priceValueResult.IngredientPriceCustomer,
                         priceSiteId: priceValueResult.PriceSiteId,
-                        sitePrice: priceValueResult.IngredientPriceSite));
+                        ingredientPriceSite: priceValueResult.IngredientPriceSite));
             }
         }
 

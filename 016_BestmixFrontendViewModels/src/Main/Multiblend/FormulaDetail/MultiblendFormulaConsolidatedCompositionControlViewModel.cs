@@ -735,7 +735,7 @@ public class MultiblendFormulaConsolidatedCompositionControlViewModel : ViewMode
         // from.
         if (IsInitialized)
         {
-            var translatedTypes = FormulaTranslatedEnumHelper!.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(FormulaTranslatedEnumHelper.Token)
+            var translatedTypes = FormulaTranslatedEnumHelper.TranslatedEnumTracker.GetTranslatedConsolidatedMaterialConstraintTypes(FormulaTranslatedEnumHelper.Token)
                 .OrderBy(x => x.DisplaySequence).ToList();
 
             // A type is offered only if its filter characters contain the possible characters of

@@ -283,11 +283,11 @@ public class ProductionOrderProjectMaterialsControlViewModel : ViewModelBase, IP
         // The All choice adds no filter field, so every row stays visible.
         if (FilterMaterialsName == BestmixProductionOrderProjectFilterMaterials.Available.Name)
         {
-            materialsFilter.AddFilterField(x => x.Available, value: true);
+            materialsFilter.AddFilterField(x => x.Available, NorrorelFilterOperator.Equal, filterValue: true);
         }
         else if (FilterMaterialsName == BestmixProductionOrderProjectFilterMaterials.WithConstraints.Name)
         {
-            materialsFilter.AddFilterField(x => x.IsWithConstraints, value: true);
+            materialsFilter.AddFilterField(x => x.IsWithConstraints, NorrorelFilterOperator.Equal, filterValue: true);
         }
 
         MaterialsContext.FixedFilter = materialsFilter;

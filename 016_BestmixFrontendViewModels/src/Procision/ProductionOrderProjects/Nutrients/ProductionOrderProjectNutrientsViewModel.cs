@@ -837,7 +837,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Nutrient
                     await NutrientsController.OnNutrientConstraintValueEdited(argument);
                     // The equation icon is updated after the controller call, because the edit can
                     // replace an equation-derived value with a manual one.
-                    ProductionOrderHelper.UpdateEquationIcon(row, fieldName);
+                    Bestmix.Frontend.ViewModels.Helpers.ProductionOrderHelper.UpdateEquationIcon(row, fieldName);
                 }
             }
         }

@@ -387,7 +387,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.Producti
             {
                 new NorrorelMenuButton(BestmixToken.Button_RemoveEntities.WithParamsToLower(NorrorelDomainType.GetByType<ProductionOrder>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                     NorrorelImage.Delete,
-                    CommandBuilder.CreateAsync(async delegate { await Remove(ctx.SelectedItems); }, null, Key.Delete), () => true)
+                    CommandBuilder.CreateAsync(async delegate () { await Remove(ctx.SelectedItems); }, null, Key.Delete), () => true)
                 {
                     AutomationTokenParams = new List<NorrorelTranslateToken>{ NorrorelDomainType.GetByType<ProductionOrder>().TranslateToken}
                 }

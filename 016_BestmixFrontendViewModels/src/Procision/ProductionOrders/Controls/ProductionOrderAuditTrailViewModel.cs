@@ -735,8 +735,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             // Old and new values share the per-row DataType. Numeric values use the user's
             // composition decimals.
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, decimals: compositionDecimals);
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, decimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
 
             detailViewGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.OldType);
             detailViewGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Action, x => x.Action);
@@ -770,8 +770,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             detailViewGridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, decimals: compositionDecimals);
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, decimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
 
             detailViewGridContext.DynamicItems = () => LotConstraintRows;
             detailViewGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ProductionOrder_AuditTrail_LotConstraintsGrid);

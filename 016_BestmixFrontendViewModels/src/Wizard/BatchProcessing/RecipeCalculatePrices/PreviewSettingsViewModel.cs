@@ -291,7 +291,7 @@ public class PreviewSettingsViewModel : WizardPageViewModelBase, IHasSelection
 	{
 		INorrorelGridContext norrorelGridContext = CommonGridContexts.CreateGridContextForEntityIdBlobCollection((Expression<Func<IEnumerable>>)(() => Configuration.Selections.ObjectCollection2.ListObjects), Configuration.Selections.ObjectCollection2.DomainType.ListObjectType);
 		norrorelGridContext.ContextMenuItems = new NorrorelMenuItemCollection();
-		norrorelGridContext.ContextMenuItems.Add(new NorrorelMenuButton(BestmixToken.Button_RemoveRecipePricelist, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async delegate
+		norrorelGridContext.ContextMenuItems.Add(new NorrorelMenuButton(BestmixToken.Button_RemoveRecipePricelist, NorrorelImage.Delete, base.CommandBuilder.CreateAsync(async () =>
 		{
 			await RemoveRecipePricelistsFromGrid(PricelistPreviewSettingsGridContext?.SelectedItems);
 		}, null, Key.Delete, ModifierKeys.None, true), (Expression<Func<bool>>)(() => true), false));

@@ -599,7 +599,7 @@ public class SelectMaterialsForCostConstraintsViewModel : WizardPageViewModelBas
             if (DialogProvider.ShowMessageBox(this,
                     BestmixToken.MsgBox_RemoveMaterialsInBatchProcessing,
                     BestmixToken.MsgBox_RemoveMaterialsTitle, MsgBoxButton.YesNo, MsgBoxImage.QuestionMark) ==
-                MsgBoxResult.Yes)
+                true)
             {
                 _sharedState.SelectedMaterials.RemoveRange(selection);
                 MaterialsGridContext?.SelectedItems.Clear();

@@ -178,7 +178,7 @@ public class RecipeChangeNutrientConstraintsProcessingViewModel : WizardPageView
 
     private void CreateViewOptionContext()
     {
-        NorrorelFormContext2<RecipeChangeNutrientConstraintsProcessingViewModel> ctx = new(owner: this);
+        NorrorelFormContext2<RecipeChangeNutrientConstraintsProcessingViewModel> ctx = new(boundViewModel: this);
         ctx.AddFieldEnumLookup(
             label: BestmixToken.UILabel_ViewPer,
             enumNameProperty: x => x.ViewOptionName,

@@ -105,7 +105,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         };
         // Save is disabled until a method is chosen, which relies on ESaveConfiguration having no
         // member with value 0 other than "none chosen".
-        CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Save, CommandBuilder.CreateAsync(Save, () => SelectedSaveMethod != 0), IsDefault: true));
+        CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Save, CommandBuilder.CreateAsync(Save, () => SelectedSaveMethod != 0), isDefault: true));
     }
 
     public override async Task OnInitialized()

@@ -500,7 +500,7 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
 
         if (SharedState.Configuration.ConfigurationComposedTypeName ==
                 BestmixConfigurationComposedType.FlashReportRecipes.Name && ListControlViewModel != null &&
-            ObjectIndex == ConfigurationObjectIndex.Index1)
+            ObjectIndex == ConfigurationObjectIndex.Main)
         {
             // This server check for multi-level recipes runs only on the first object index of a
             // flash report, and only when a grid exists.

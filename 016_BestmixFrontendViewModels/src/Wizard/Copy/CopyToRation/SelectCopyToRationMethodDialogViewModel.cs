@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.CopyToRation
             // customer-specific check is done and the copy is allowed.
             if (customerId > -1)
             {
-                return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer, DomainType, nameof(Customer.CustomerId), customerId.ToString(),
+                return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer, DomainType, nameof(IHasCustomerId.CustomerId), customerId.ToString(),
                     EntityPermission.Create, false, false, new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             }
 

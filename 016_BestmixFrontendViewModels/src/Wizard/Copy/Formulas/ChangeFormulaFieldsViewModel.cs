@@ -488,7 +488,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
         private void CreateSubRecipesGrid()
         {
             var context = new NorrorelGridContext<SubRecipeToExistingRow>();
-            context.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, edited: OnSelectedIsEdited);
+            context.AddFieldCheckBox(NorrorelTranslateToken.Select, x => x.IsSelected, onGridCellUserEdited: OnSelectedIsEdited);
             context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.SourceSubRecipe.Code);
             context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.SourceSubRecipe.DescriptionOrNoDescription);
             context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.SourceSubRecipe.ExtendedDescriptionText).WithIsVisible(false);

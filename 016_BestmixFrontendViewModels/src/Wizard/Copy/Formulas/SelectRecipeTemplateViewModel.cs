@@ -156,7 +156,7 @@ public class SelectRecipeTemplateViewModel : SelectFormulaTemplateViewModel<Reci
     {
         var recipeTemplates = await ApiClient.GetListObjects<ListRecipeTemplate>();
         recipeTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(recipeTemplates,
-            Formula.GetMappedDomainType(), nameof(ListRecipeTemplate.TemplateId), EntityPermission.Create,
+            Formula.GetMappedDomainType(), nameof(Bestmix.Domain.DomainObjectInterfaces.IHasTemplate.TemplateId), EntityPermission.Create,
             _permissionVersionsForSecurityCheck);
         var templateIds = new HashSet<int>(recipeTemplates.Select(t => t.Id));
         // A template the user may no longer copy to is cleared, so the lookup never opens on a

@@ -56,7 +56,7 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
 
         var listIngredientTemplates = await ApiClient.GetListObjects<ListIngredientTemplate>();
         // Only templates the user may update under that permission version can be picked.
-        listIngredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(listIngredientTemplates, DomainType, nameof(ListIngredientTemplate.TemplateId), Norrorel.Framework.Enums.EntityPermission.Update, permissionVersionsToCheck);
+        listIngredientTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(listIngredientTemplates, DomainType, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasTemplate.TemplateId), Norrorel.Framework.Enums.EntityPermission.Update, permissionVersionsToCheck);
         context.AddFieldForeignKeyLookup(null,
             BestmixToken.Field_Template,
             x => x.Entity.IngredientTemplate,
@@ -66,7 +66,7 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
         context.UserSettings = CommonGridContexts.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_CopyMultipleGrid);
 
         var listCustomers = await ApiClient.GetListObjects<ListCustomer>();
-        listCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomers, DomainType, nameof(ListCustomer.CustomerId), Norrorel.Framework.Enums.EntityPermission.Update);
+        listCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomers, DomainType, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId.CustomerId), Norrorel.Framework.Enums.EntityPermission.Update);
         // Customer cells show a red cancel decoration when empty; editing is locked when copying
         // to new.
         context.AddFieldForeignKeyLookup(null,

@@ -7,6 +7,7 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
+using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Notifications.Interfaces;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;

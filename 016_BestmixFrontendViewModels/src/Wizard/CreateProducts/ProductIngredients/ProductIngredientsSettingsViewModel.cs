@@ -195,7 +195,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         // Id -1 entries are dropped before the permission filter so they never appear as a choice.
         var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).Where(site => site.Id != -1).ToList();
         // Only sites on which the user may write ingredient site overlays stay selectable.
-        sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
+        sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
 
         ctx.AddFieldForeignKeyLookup(viewmodel: null,
                 owner: this,
@@ -208,7 +208,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             .WithIsRequired();
 
         var customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter)).Where(customer => customer.Id != -1).ToList();
-        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(Domain.DomainObjects.Material.CustomerId), includeRelatedPermission: true);
+        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(IHasCustomerId.CustomerId), includeRelatedPermission: true);
 
         // Only this customer lookup gets an explicit NotEqual -1 filter on top of the list already
         // filtered by id.
@@ -384,7 +384,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             };
 
             var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter2)).Where(site => site.Id != -1).ToList();
-            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
+            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
 
             ctx.AddFieldForeignKeyLookup(viewmodel: null,
                     owner: this,
@@ -398,7 +398,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
                 .WithDynamicIsRequired(() => SaveAsIngredientHelper.SavePrice);
 
             var customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter2)).Where(customer => customer.Id != -1).ToList();
-            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(Domain.DomainObjects.Material.CustomerId), includeRelatedPermission: true);
+            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(IHasCustomerId.CustomerId), includeRelatedPermission: true);
 
             ctx.AddFieldForeignKeyLookup(viewmodel: null,
                     owner: this,
@@ -512,8 +512,8 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         };
 
         var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).Where(site => site.Id != -1).ToList();
-        var sitesWithAnalysisOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
-        var sitesWithPriceOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjects.Material.SiteId), includeRelatedPermission: true);
+        var sitesWithAnalysisOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
+        var sitesWithPriceOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
 
         // The product's own site is only a default when the user may write analysis overlays for
         // it; otherwise the site starts empty and Validate will demand one if the site lookup is

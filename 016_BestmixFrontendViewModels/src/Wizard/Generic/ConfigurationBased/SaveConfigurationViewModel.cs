@@ -365,7 +365,7 @@ public class SaveConfigurationViewModel : DialogViewModelBase, IHasEntity<Config
         CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Save, CommandBuilder.CreateAsync(Save,
             () => SelectedSaveMethod != ESaveConfiguration.None))
         {
-            ButtonStyle = ButtonColorStyle.Primary
+            ColorStyle = ButtonColorStyle.Primary
         });
     }
 

@@ -150,7 +150,7 @@ public class SelectWithListControlViewModel<TList> : WizardIntermediateFinisherV
         {
             // Runs the remote lookups synchronously so ListControlViewModel is assigned before the
             // handlers below are attached.
-            AsyncHelpers.RunSync(async () =>
+            Norrorel.Framework.Helpers.AsyncHelpers.RunSync(async () =>
             {
                 var selections = await GetSelections();
                 var queryDefinitions = await GetQueryDefinitions();

@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                 FormulaCompositionValueType.WeightDM.WithParams(_compositionUnitDescription));
 
             // Constraint options are offered only when the query is over rations themselves.
-            if (queryTypeName == nameof(RationQueryDefinition))
+            if (queryTypeName == "RationQueryDefinition")
             {
                 materialFilterOptions = materialFilterOptions.Concat(NorrorelEnum.GetAll<FormulaCompositionConstraint>());
             }

@@ -210,7 +210,7 @@ public class BatchProcessingRationReplaceCompositionHelper
             // ConvertConcentrate2SubRecipe runs. The same steps run again per ration after that
             // conversion.
             SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
-            ration.ReplaceConcentrateWithSubRecipe();
+            SharedFormulaHelper.ReplaceConcentrateWithSubRecipe(ration);
         });
         
         // The ids are collected from the constraints of every ration, so a single server call
@@ -253,7 +253,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 // ConvertConcentrate2SubRecipe, so that the constraints changed by those steps are
                 // in amount form before the amounts are calculated.
                 SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
-                ration.ReplaceConcentrateWithSubRecipe();
+                SharedFormulaHelper.ReplaceConcentrateWithSubRecipe(ration);
                 await _updateIncludedSubRecipesHelper.UpdateIncludedSubRecipes(ration);
                 await _calculateCompositionAmountsHelper.CalculateAmountsAbsolute(ration);
                 await _calculateCompositionAmountsHelper.CalculateVisualAmountsFormulaAndSubRecipes(ration);
@@ -271,7 +271,7 @@ public class BatchProcessingRationReplaceCompositionHelper
                 }
 
                 SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
-                ration.ReplaceConcentrateWithSubRecipe();
+                SharedFormulaHelper.ReplaceConcentrateWithSubRecipe(ration);
                 await _updateIncludedSubRecipesHelper.UpdateIncludedSubRecipes(ration);
                 await _calculateCompositionAmountsHelper.CalculateAmountsAbsolute(ration);
                 await _calculateCompositionAmountsHelper.CalculateVisualAmountsFormulaAndSubRecipes(ration);

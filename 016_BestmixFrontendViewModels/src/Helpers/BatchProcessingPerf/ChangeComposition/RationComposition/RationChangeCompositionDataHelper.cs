@@ -255,7 +255,7 @@ public static class RationChangeCompositionDataHelper
                 // the concentrate is replaced, so the later steps see active products.
                 ConvertProductMasterToActiveProduct(ration, productMasterToActiveProductMap);
                 SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
-                ((Formula)ration).ReplaceConcentrateWithSubRecipe();
+                SharedFormulaHelper.ReplaceConcentrateWithSubRecipe((Formula)ration);
             });
         }
         else
@@ -264,7 +264,7 @@ public static class RationChangeCompositionDataHelper
             {
                 ConvertProductMasterToActiveProduct(ration, productMasterToActiveProductMap);
                 SharedFormulaHelper.ConvertAmountRecipe2Amount(ration.MaterialConstraints);
-                ((Formula)ration).ReplaceConcentrateWithSubRecipe();
+                SharedFormulaHelper.ReplaceConcentrateWithSubRecipe((Formula)ration);
             }
         }
     }

@@ -219,7 +219,7 @@ public class MultiblendMaterialsConsumptionDetailPerSiteControlViewModel
     private static NorrorelGridCellDecoration CreateMaterialPriceDecorator(RowCellValue x)
     {
         var row = (RecipeMultiblendMaterialConsumptionDetailPerSiteRow)x.CurrentRow;
-        return DecorationHelper.MaterialPriceDecorator(decoratedObject: row, cellValue: x.CellValue);
+        return DecorationHelper.MaterialPriceDecorator(customerDescription: null, materialPriceValue: row, cellValue: x.CellValue);
     }
 
     /// <summary>

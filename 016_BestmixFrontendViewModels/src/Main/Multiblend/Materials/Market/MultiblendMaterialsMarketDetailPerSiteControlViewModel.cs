@@ -197,7 +197,7 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         // The purchased cell is checked against the restriction kept under the VisualAmountOnType
         // field name, and is redrawn when purchased, minimum or maximum changes.
         dto.AddFieldNumeric(BestmixToken.Field_Purchased, x => x.VisualPurchased, numberOfDecimals: _comsumptionDecimals)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
+            .WithDecorator<RecipeMultiblendMaterialMarketDetailPerSiteRow>(x => MaterialRestrictionsDecorator(x, nameof(IMaterialsDetailPerRecipeRow<>.VisualAmountOnType)), x => x.VisualPurchased, x => x.VisualMinimum, x => x.VisualMaximum);
 
         if (_showCompareWithPreviousSolutionColumns)
         {

@@ -748,16 +748,16 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
         ];
 
         // Reads .Value directly, so this column expects DisplayValueOnType to be set on every row.
-        context.AddFieldNumeric(BestmixToken.Field_POValueStar, x => x.DisplayValueOnType.Value, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(BestmixToken.Field_POValueStar, x => x.DisplayValueOnType.Value, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "DisplayValueOnType"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "CalculatedDisplayValueOnType"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals)
             .WithDecorator(ProductCalculatedDisplayValueDecorator);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.PreviousPOValue, x => x.PreviousDisplayValueOnType, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.PreviousPOValue, x => x.PreviousDisplayValueOnType, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
         // Editing needs both the function permission, fixed when the grid is built, and a row that
         // is not read-only; lower and upper limits use a separate permission.
@@ -781,7 +781,7 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
             .WithDynamicIsReadonly<ProductionOrderAnalysisRow>(x => x.IsReadonly)
             .WithDecorator(x => AnalysisRestrictionsDecorator(x, "VisualTarget"), decorationFields);
 
-        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferenceAbs, x => x.VisualDifferenceAbsolute, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
+        context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferenceAbs, x => x.VisualDifferenceAbsolute, isEditable: false, numberOfDecimalsBindingPath: x => x.NumberOfDecimals);
 
         context.AddFieldNumeric(Attr.ProductionOrderAnalysisGridFieldKey.DifferencePercentage, x => x.VisualDifferencePercentage, false, 2);
 
@@ -840,7 +840,7 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
         var arguments = new ProductionOrderSetNutrientValueArg(productionOrderId, row.NutrientId, fieldName, row.NutrientValueTypeName, arg.CellValue);
         await _controller.OnNutrientConstraintValueEdited(arguments);
         // Runs after the controller has handled the edit, so the icon reflects the stored value.
-        ProductionOrderHelper.UpdateEquationIcon(row, fieldName);
+        Bestmix.Frontend.ViewModels.Helpers.ProductionOrderHelper.UpdateEquationIcon(row, fieldName);
     }
 
     private Task SelectedNutrientChanged(ProductionOrderAnalysisRow row)

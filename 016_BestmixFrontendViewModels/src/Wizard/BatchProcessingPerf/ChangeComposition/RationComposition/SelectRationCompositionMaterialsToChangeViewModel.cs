@@ -556,7 +556,7 @@ public class SelectRationCompositionMaterialsToChangeViewModel : WizardPageViewM
         }
 
         var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder
-            .Create(async () => await GetListRecipes());
+            .Create<ListRecipe>(async () => await GetListRecipes());
 
         viewModel.Filter = GetListFilter<ListRecipe>(recipeIdsFromRations);
         viewModel.EntitiesSelected +=
@@ -580,7 +580,7 @@ public class SelectRationCompositionMaterialsToChangeViewModel : WizardPageViewM
         }
 
         var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder
-            .Create(
+            .Create<ListProductMaster>(
                 async () => await GetListProductMasters(),
                 BestmixDomainType.ActiveProduct.Image,
                 BestmixDomainType.ActiveProduct.TranslateToken);

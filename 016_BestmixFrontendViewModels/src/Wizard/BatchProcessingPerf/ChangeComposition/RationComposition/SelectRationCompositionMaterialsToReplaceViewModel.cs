@@ -436,7 +436,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
             return null;
         }
 
-        var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetListRecipes());
+        var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipes());
         var recipeFilter = GetListFilter<ListRecipe>(_recipeMaterialIds, true);
 
         selectFlyoutViewModel.Filter = recipeFilter;
@@ -453,7 +453,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
 
         if (Permissions.HasFeature(BestmixFeature.UseProducts))
         {
-            var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetListProductMasters(), BestmixDomainType.ActiveProduct.Image,
+            var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListProductMaster>(async () => await GetListProductMasters(), BestmixDomainType.ActiveProduct.Image,
                 BestmixDomainType.ActiveProduct.TranslateToken);
             selectFlyoutViewModel.Filter = GetListFilter<ListProductMaster>(_productMasterMaterialIds, true);
             selectFlyoutViewModel.EntitiesSelected += async (_, args) => await PlusButtonEntitiesSelected(args, BestmixDomainType.ProductMaster);
@@ -472,7 +472,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
 
         if (Permissions.HasFeature(BestmixFeature.UseProducts))
         {
-            var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetListProduct(), BestmixDomainType.Product.Image,
+            var selectFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListProduct>(async () => await GetListProduct(), BestmixDomainType.Product.Image,
                 BestmixDomainType.Product.TranslateToken);
             selectFlyoutViewModel.Filter = GetListFilter<ListProduct>(_productMaterialIds, true);
             selectFlyoutViewModel.EntitiesSelected += async (_, args) => await PlusButtonEntitiesSelected(args, BestmixDomainType.Product);

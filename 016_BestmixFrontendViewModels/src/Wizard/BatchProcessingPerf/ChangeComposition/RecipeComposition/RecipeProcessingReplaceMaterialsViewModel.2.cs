@@ -260,8 +260,8 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             // itself, read through a delegate so list changes show without rebuilding the grid.
             var unitContext = GridContextBuilder.CreateComboBoxContext(
                 () => _weightUnitList,
-                itemObjectKey: x => x.DescriptionOrNoDescription,
-                saveObjectKey: x => x
+                selectedItemChanged: null, displaymember: x => x.DescriptionOrNoDescription,
+                valuemember: x => x
             );
 
             ctx.AddFieldLookup(

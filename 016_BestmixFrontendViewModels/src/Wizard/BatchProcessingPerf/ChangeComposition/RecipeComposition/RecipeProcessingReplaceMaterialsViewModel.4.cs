@@ -244,9 +244,9 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
             // The unit list is read through a delegate, so the combo box shows the current
             // contents of _weightUnitList when it opens instead of a copy taken at build time.
             var unitContext = GridContextBuilder.CreateComboBoxContext(
-                memberList: () => _weightUnitList,
-                element: x => x,
-                display: x => x.DescriptionOrNoDescription);
+                entities: () => _weightUnitList, selectedItemChanged: null,
+                valuemember: x => x,
+                displaymember: x => x.DescriptionOrNoDescription);
             // The decorator checks QuantityUnitId while the column binds QuantityUnit, so
             // restriction highlighting goes by the unit's id. The clear button lets the unit be
             // emptied.

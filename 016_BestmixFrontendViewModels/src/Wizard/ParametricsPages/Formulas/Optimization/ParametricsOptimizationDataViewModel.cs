@@ -310,13 +310,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
 
                     // In a difference mode, the plain visual value is replaced. For the first
                     // column the helper is told it has no predecessor, because i is 0 there.
-                    if (valueOptionName == BestmixSequenceComparisonValue.Difference)
+                    if (valueOptionName == BestmixSequenceComparisonValue.Difference.Name)
                     {
                         compositionValue.VisualValue = ValueComparisonHelper.SetSignDifferenceValue(i != 0,
                             compositionValue.Difference,
                             "N" + item.NrOfDecimals);
                     }
-                    else if (valueOptionName == BestmixSequenceComparisonValue.DifferencePercentage)
+                    else if (valueOptionName == BestmixSequenceComparisonValue.DifferencePercentage.Name)
                     {
                         compositionValue.VisualValue = ValueComparisonHelper.SetSignDifferencePercentageValue(
                             i != 0,
@@ -492,7 +492,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             HashSet<string> sequence = new HashSet<string>();
 
             IEnumerable<string> constraints = _analysis.Where(row =>
-                    row.HasConstraints || (row.NutrientId == _dryMatterId && row.NutrientTypeName == BestmixFormulaNutrientValueType.OnProduct))
+                    row.HasConstraints || (row.NutrientId == _dryMatterId && row.NutrientTypeName == BestmixFormulaNutrientValueType.OnProduct.Name))
                 .Select(row => row.DomainKey);
             HashSet<string> constraintNutrients = new HashSet<string>(constraints);
             if (_sharedState.AnalysisGridNutrientSelectionTableId != null)

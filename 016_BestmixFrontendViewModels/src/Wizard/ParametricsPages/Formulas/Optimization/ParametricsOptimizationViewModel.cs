@@ -214,8 +214,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
         {           
             // Choosing an option redraws the grid values for the current composition or analysis
             // type; the callback always reports success.
-            var formContext = new NorrorelFormContext<ParametricsOptimizationViewModel>()
-                .AddFieldEnumLookup(NorrorelTranslateToken.Empty, vm => vm.ValueOptionName, BestmixSequenceComparisonValue.GetAll(), (arg) =>
+            var formContext = new NorrorelFormContext<ParametricsOptimizationViewModel>();
+            formContext.AddFieldEnumLookup(NorrorelTranslateToken.Empty, vm => vm.ValueOptionName, BestmixSequenceComparisonValue.GetAll(), (arg) =>
                 {
                     SetVisualValues(CompositionValueTypeName, arg);
                     return Task.FromResult(true);
@@ -230,8 +230,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
 
         private NorrorelFormContext<ParametricsOptimizationViewModel> CreateOptionHighlightFormContext()
         {            
-            var formContext = new NorrorelFormContext<ParametricsOptimizationViewModel>()
-                .AddFieldCheckBox(TranslateTokens.BestmixToken.Field_HighlightChangedValues, vm => vm.HighLight, HighlightCheckboxChanged);
+            var formContext = new NorrorelFormContext<ParametricsOptimizationViewModel>();
+            formContext.AddFieldCheckBox(TranslateTokens.BestmixToken.Field_HighlightChangedValues, vm => vm.HighLight, HighlightCheckboxChanged);
 
             formContext.DynamicEntity = () => this;
             return formContext;

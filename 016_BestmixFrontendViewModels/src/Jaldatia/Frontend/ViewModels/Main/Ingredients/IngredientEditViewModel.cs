@@ -2017,7 +2017,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                         TabManager = TabManager
                     };
                     await TabManager.OpenTab(vm, vm.DomainType);
-                    await vm.OpenEntity(wizardCtx.NewIngredientId.Value);
+                    await vm.OpenEntity(wizardCtx.NewIngredientId.Value, null);
                 }
                 else
                 {
@@ -2450,7 +2450,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 await viewModel.TabManager.CloseTab(viewModel).ContinueWith(x =>
                     newVm.TabManager.OpenTab(newVm, newVm.DomainType, copy.Id));
 
-                await newVm.OpenEntity(copy.Id);
+                await newVm.OpenEntity(copy.Id, null);
             }
         }
 
@@ -2462,7 +2462,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
         {
             if (!Entity.PushPullFrameworkId.HasValue)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_IngredientPushFrameworkNotSelected,
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_PushFrameworkNotSelected,
                     BestmixToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 return;
             }

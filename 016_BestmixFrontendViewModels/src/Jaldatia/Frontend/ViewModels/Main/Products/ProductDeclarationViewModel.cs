@@ -147,7 +147,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             // Id 0 is a label that has not been saved yet, so no existing edit tab is looked up
             // for it.
             IEditViewModel? vm = id != 0 ?
-                TabManager.GetEditTab(type, id) : null;
+                TabManager.GetEditTab(type, id) as IEditViewModel : null;
 
             if (vm!= null)
             {
@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             get
             {
                 if (!TreeViewRows.IsNullOrEmpty())
-                    return BestmixToken.Field_ProductClickInTheLeftPaneOnCompositionComponent.WithParamsToLower(BestmixDomainType.LabelDefinition.TranslateToken);
+                    return BestmixToken.Field_ClickInTheLeftPaneOnCompositionComponent.WithParamsToLower(BestmixDomainType.LabelDefinition.TranslateToken);
 
                 return NorrorelTranslateToken.Empty;
             }
@@ -355,7 +355,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             var result = (await ExecuteFunction(
                     ApiFunctions.ApiFunction.RecipeGetDeclarationIngredientAndCategories,
                     new DomainObjects.Formulas.Recipe(),
-                    new FunctionArguments.Formulas.RecipeGetDeclarationIngredientAndCategoriesArg(declarationSetIds)))
+                    new RecipeGetDeclarationIngredientAndCategoriesArg(declarationSetIds)))
                 .Result.Json
                 .FromJson<RecipeGetDeclarationIngredientAndCategoriesResult>();
             
