@@ -206,7 +206,7 @@ public class ExtraIngredientsViewModelHelper
 
         ISelectModelsFromSearchableFlyoutViewModel vm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<FormulaListProductMasterWrapper>(async () => await GetListProductMasterWrappers()
             ,image: BestmixDomainType.ActiveProduct.Image
-            ,label: BestmixDomainType.ActiveProduct.TranslateToken
+            ,displayToken: BestmixDomainType.ActiveProduct.TranslateToken
             ,addThreeDots: true);
         vm.Filter = FilterProductMasters();
         vm.EntitiesSelected += async (sender, args) => 

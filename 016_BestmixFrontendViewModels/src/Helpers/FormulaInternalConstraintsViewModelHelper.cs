@@ -244,7 +244,7 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
                     x => x.InternalMaterialConstraintsDic[domainKey].NumberUsed,
                     x => x.InternalMaterialConstraintsDic[domainKey].VisualAmountOnType
                 })
-            .WithSimpleLookUp()
+            .WithSimpleLookUp(true)
             .WithAllowNullInputBindingPath("CanSetNull")
             .WithHasDynamicUserSetting(new[] { internalMaterialConstraint.Id.ToString() });
 
@@ -553,7 +553,7 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
 
             switch (row.FieldName)
             {
-                case nameof(InternalMaterialConstraintRow.ConstraintTypeName):
+                case nameof(InternalMaterialConstraint.ConstraintTypeName):
                     // The type cell carries an ExtraConstraintListValue whose Value is the type
                     // name.
                     var extraConstraintListValue = (ExtraConstraintListValue)arg.CellValue;

@@ -213,14 +213,14 @@ internal class SendProductsViewModelHelper
         var importExportWizardHelper = new ImportExportWizardHelper(ownerViewModel);
         var frontendTaskResult = importExportWizardHelper.CreateResult(
             titleToken: BestmixToken.UILabel_SendProducts,
-            successToken: BestmixToken.UiLabel_ProductsAreSuccessfullySent, //Products are successfully sent.
-            errorToken: BestmixToken.UiLabel_ProductsAreNotSuccessfullySent, //Products are not successfully sent
-            commentToken: BestmixToken.UiLabel_ProductsAreSuccesfullySentWithComments, //Products are successfully sent but with comments.
-            helpFile: "SendProducts",
+            successfullToken: BestmixToken.UiLabel_ProductsAreSuccessfullySent, //Products are successfully sent.
+            notSuccessfullToken: BestmixToken.UiLabel_ProductsAreNotSuccessfullySent, //Products are not successfully sent
+            successfullyImportedWithCommentsToken: BestmixToken.UiLabel_ProductsAreSuccesfullySentWithComments, //Products are successfully sent but with comments.
+            logFilePrefix: "SendProducts",
             startTime: sendProductsViewModelHelperDto.StartTime,
             logs: sendProductsViewModelHelperDto.Logs,
-            listHeaderToken: BestmixToken.UiLabel_ExportLogHeader,
-            information: information, success: sendProductsViewModelHelperDto.Logs.IsNullOrEmpty());
+            headerToken: BestmixToken.UiLabel_ExportLogHeader,
+            importExportFilePath: information, success: sendProductsViewModelHelperDto.Logs.IsNullOrEmpty());
         if (frontendTaskResult == null)
         {
             return;

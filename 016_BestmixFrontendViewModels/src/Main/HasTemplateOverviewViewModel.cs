@@ -100,12 +100,12 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
 
     protected virtual async Task<IEditViewModel> CreateEditViewModel(int templateId)
     {
-        return await base.CreateEditViewModel(null);
+        return await base.CreateEditViewModel((NorrorelDomainSubType?)null);
     }
 
     protected virtual async Task<IEditViewModel> CreateViewModeViewModel(int templateId)
     {
-        return await base.CreateViewModeViewModel(null);
+        return await base.CreateViewModeViewModel((NorrorelDomainSubType?)null);
     }
 
     //overridable, to be for example able to set the templateId of the new entity, this is mainly for related entities, that are newly created entities

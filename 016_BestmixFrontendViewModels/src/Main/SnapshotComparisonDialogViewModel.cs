@@ -571,7 +571,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             };
 
             // The code cell is decorated with the row's image when a current row exists.
-            context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
+            context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator<SnapshotCompositionRow>(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
             context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
             context.AddFieldLabel(BestmixToken.Field_Site, x => x.SiteDescription);

@@ -118,7 +118,7 @@ public class CompendiumRuleEditViewModel : EditViewModelBase<CompendiumRule>, No
         LibraryButtons = new NorrorelMenuItemCollection
         {
             new[] { CreatePlusButton() },
-            new[]
+            new NorrorelMenuItem[]
             {
                 new NorrorelMenuButton(
                     BestmixToken.Button_MoveUp,
@@ -128,7 +128,7 @@ public class CompendiumRuleEditViewModel : EditViewModelBase<CompendiumRule>, No
                         () => MoveItemsHelper.IsAdjacent(LibrariesGridContext?.SelectedItems)),
                     () => true)
             },
-            new[]
+            new NorrorelMenuItem[]
             {
                 new NorrorelMenuButton(
                     BestmixToken.Button_MoveDown,

@@ -524,7 +524,7 @@ public class IngredientTemplateEditViewModel : EditViewModelBase<IngredientTempl
     {
         if (Entity.IsNotNew)
         {
-            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SaveSourceHasChanged, message: null, MsgBoxButton.YesNo, MsgBoxImage.Warning) == true)
+            if (DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_SaveSourceHasChanged, title: null, MsgBoxButton.YesNo, MsgBoxImage.Warning) == true)
             {
                 // The product sources of ingredients using this template are removed through the
                 // queued backend before the new save source type is set, so the change runs only

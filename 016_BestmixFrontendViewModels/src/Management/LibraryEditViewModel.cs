@@ -709,7 +709,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 		{
 			if (base.Entity.DomainSubTypeName == BestmixLibraryType.Text.Name || base.Entity.DomainSubTypeName == BestmixLibraryType.TextFormatted.Name)
 			{
-				if (!EmbeddedParametersViewModel.ValidateEmbeddedParameters(base.Entity.TextContent))
+				if (!EmbeddedParametersViewModel.ValidateEmbeddedParameters(base.Entity.TextContent, enableGaps: false))
 				{
 					base.DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_ParameterRestrictionsIncorrectMsg, BestmixToken.MsgBox_ParameterSetupIncorrect);
 					return false;

@@ -952,7 +952,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
                     listValuesBindingPath: null, numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
                     isEditable: true,
                     onGridCellUserEdited: OnParameterValueCellEdited)
-                .WithIsRequired()
+                .WithIsRequired(true)
                 .WithDecorator(ListValueValueDecorator);
               value.WidthInPixels = 500; //large field - so it will hold large decimalvalues
               value.HorizontalAlignment = NorrorelGridFieldAlignment.Left;

@@ -19,6 +19,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.DataMigration;
 using Bestmix.DataMigration.BX3DataMigrators;
+using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.ImportSettings;
 using Norrorel.Framework.UserSettings;
 
@@ -130,7 +131,7 @@ public class RationDataMigrationItem : DataMigrationItem<Ration>
            .WithHeaderCheckboxChanged(x => ChangeAllSelected(x, ImportSettings.RationSelectedFolders, FolderSelectedValues, ctx)).WithIsSortable(false);
         ctx.Items = FolderSelectedValues;
         // The grid layout is saved per user under a dedicated key.
-        ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ImportOptions_RationSelectedFolders_GridLayout);
+        ctx.UserSettings = CommonGridContexts.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ImportOptions_RationSelectedFolders_GridLayout);
         ctx.IsHierarchical = true;
         return ctx;
     }

@@ -250,10 +250,8 @@ public class ProductionOrderAuditTrailRowHelper
         {
             switch (lotConstraintChange.FieldName)
             {
-                // The Use case is matched on the name from the nutrient field enum while the other
-                // cases use the lot field enum, so the name must read the same in both. Unknown
-                // field names leave the value columns empty rather than throwing.
-                case nameof(AuditProductionOrderNutrientConstraintChangeField.Use):
+                // Unknown field names leave the value columns empty rather than throwing.
+                case nameof(AuditProductionOrderLotConstraintChangeField.Use):
                     {
                         row.DataType = NorrorelDataType.Bool;
                         row.VisualOldValue = lotConstraintChange.OldValue == null ? null : lotConstraintChange.OldValue.FromJson<bool>();

@@ -247,7 +247,7 @@ public sealed class ContractEditViewModel : EditViewModelBase<Contract>
 
         // The equation hook is only passed when there are pending changes; with none there is
         // nothing to recalculate.
-        var executeFunc = await HasPendingChanges() ? ExecuteEquationBeforeSave : null;
+        Func<Task> executeFunc = await HasPendingChanges() ? ExecuteEquationBeforeSave : null;
 
         return await HandlePendingChanges(executeFunc);
     }

@@ -121,7 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsResizable(false)
-            .WithDecorator(cell => {
+            .WithDecorator<SideBySideCompositionRow>(cell => {
               // A cell gets a decoration only when its value has calculated constraints, and
               // clicking it runs CalculateLowerLimit for that value. Returning null leaves the
               // cell plain.

@@ -345,7 +345,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                           FormulaOpenedFrom.CreateSubRecipe,
                                                                           FormulaOpenedFrom.MergeSubRecipe
                                                                        ]),
-                                           withNumberOfDecimals: UserSettingsService.Data
+                                           numberOfDecimals: UserSettingsService.Data
                                                                                     .GetValueForKey(
                                                                                          UserSettingKey
                                                                                             .UserSettingsRecipe_CompositionDecimals
@@ -370,7 +370,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                                                FormulaOpenedFrom
                                                                                                   .MergeSubRecipe
                                                                                             ]),
-                                         withNumberOfDecimals: UserSettingsService.Data
+                                         numberOfDecimals: UserSettingsService.Data
                                                                                   .GetValueForKey(
                                                                                        UserSettingKey
                                                                                           .UserSettingsRecipe_CompositionDecimals
@@ -389,7 +389,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                           FormulaOpenedFrom.CreateSubRecipe,
                                                                           FormulaOpenedFrom.MergeSubRecipe
                                                                        ]),
-                                           withNumberOfDecimals: UserSettingsService.Data
+                                           numberOfDecimals: UserSettingsService.Data
                                                                                     .GetValueForKey(
                                                                                          UserSettingKey
                                                                                             .UserSettingsRecipe_CompositionDecimals

@@ -150,7 +150,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
     
     public async Task OnSelectionChangedRationIngredientPriceList(ListIngredient key)
     {
-        ((Formula)ration).SaveAsIngredientId = key?.Id;
+        ((Formula)Entity).SaveAsIngredientId = key?.Id;
         this.NotifyOfPropertyChange(nameof(ShowApplyIngredientPriceWhenIncluded));
 
         // Completes synchronously; the await only satisfies the async signature.
@@ -159,7 +159,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
     public async Task OnSelectionChangedRecipeIngredientPriceList(ListIngredient key)
     {
-        ((Formula)recipe).SaveAsIngredientId = key?.Id;
+        ((Formula)Entity).SaveAsIngredientId = key?.Id;
         this.NotifyOfPropertyChange(nameof(ShowApplyIngredientPriceWhenIncluded));
 
         await Task.FromResult(true);

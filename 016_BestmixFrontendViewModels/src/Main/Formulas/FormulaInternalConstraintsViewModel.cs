@@ -471,11 +471,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 : BestmixToken.Field_Weight_Unit;
             var weightSuffix = new WorkingDataSet(ClientContext).UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
 
-            ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x => x.VisualAmountAbsolute, numberOfDecimalsOverride: Controller.CompositionDecimals);
+            ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x => x.VisualAmountAbsolute, numberOfDecimals: Controller.CompositionDecimals);
 
             if (showPercentDM)
             {
-                ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightSuffix), x => x.VisualAmountAbsoluteDM, numberOfDecimalsOverride: Controller.CompositionDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightSuffix), x => x.VisualAmountAbsoluteDM, numberOfDecimals: Controller.CompositionDecimals);
                 var referenceValue = Entity.ReferenceNutrientAnalysisValue;
                 int? referenceValueNumberOfDecimals = Entity.HasAbsoluteComposition
                     ? referenceValue?.NutrientDisplayFormatter?.AbsoluteNumberOfDecimals
@@ -586,11 +586,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 : BestmixToken.Field_Weight_Unit;
             var weightSuffix = new WorkingDataSet(ClientContext).UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? "";
 
-            ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x=>x.VisualAmountAbsolute, numberOfDecimalsOverride: Controller.CompositionDecimals);
+            ctx.AddFieldNumeric(unitToken.WithParams(weightSuffix), x=>x.VisualAmountAbsolute, numberOfDecimals: Controller.CompositionDecimals);
 
             if (showPercentDM)
             {
-                ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightSuffix), x => x.VisualAmountAbsoluteDM, numberOfDecimalsOverride: Controller.CompositionDecimals);
+                ctx.AddFieldNumeric(BestmixToken.Field_UnitDM.WithParams(weightSuffix), x => x.VisualAmountAbsoluteDM, numberOfDecimals: Controller.CompositionDecimals);
                 var referenceValue = Entity.ReferenceNutrientAnalysisValue;
                 int? referenceValueNumberOfDecimals = Entity.HasAbsoluteComposition
                     ? referenceValue?.NutrientDisplayFormatter?.AbsoluteNumberOfDecimals

@@ -170,7 +170,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 		// First row of filters
 		formContext.AddFieldDateTime(BestmixToken.Field_From, e => e.FromLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnFromChanged);
 		// newRow puts the Till field on its own line beneath From.
-		formContext.AddFieldDateTime(BestmixToken.Field_Till, e => e.TillLocalTime, (DisplayWidth)300, false, onDateLeftChanged: OnTillChanged, newRow: true);
+		formContext.AddFieldDateTime(BestmixToken.Field_Till, e => e.TillLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnTillChanged, newRow: true);
 
 		formContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_View, e => e.ViewSelection, (DisplayWidth)600, () => Filters.RecipeSubtabs, arg =>
 		{

@@ -261,15 +261,10 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             }
         }
 
-        public NorrorelFilter<CustomerPriceOverlayIngredientRow> PricesFilter => new()
-        {
-            Operator = NorrorelBooleanOperator.And,
-            Filters =
-                [
+        public NorrorelFilter<CustomerPriceOverlayIngredientRow> PricesFilter => new(
+            NorrorelBooleanOperator.And,
                     IngredientPricesFolderFilter,
-                    IngredientPricesPriceViewFilter
-                ]
-        };
+                    IngredientPricesPriceViewFilter);
 
         /// <summary>
         /// Entity where overlays are created.

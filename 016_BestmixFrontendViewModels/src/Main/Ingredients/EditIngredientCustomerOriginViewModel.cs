@@ -299,7 +299,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         SelectedCustomers.AddRange(_selectionUserSettings);
 
         await CustomerSelectionViewModel.ApplyCheckedStateForSelection(SelectedCustomers.ToList());
-        await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems);
+        await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems, null);
 
         SelectedTabIndex = _selectionUserSettings.Any() ? TabIndexData : TabIndexSelection;
         await SelectedTabChanged();
@@ -402,7 +402,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
             SelectedCustomers.Clear();
             SelectedCustomers.AddRange(CustomerSelectionViewModel.SelectedItems.Select(entity => entity.Id));
 
-            await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems);
+            await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems, null);
         }
     }
 

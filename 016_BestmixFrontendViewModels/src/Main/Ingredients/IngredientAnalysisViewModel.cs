@@ -789,7 +789,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
     // The current state is resolved in this order: a held state, then Blocked when the user cannot
     // see nutrients, then NoResults when any filter or selection table is active, and otherwise
     // Empty.
-    var hasBasicPermissions = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient);
+    var hasBasicPermissions = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Nutrient, EntityPermission.Read);
     if(ctx.EmptyStatesManager.HoldCurrentState)
       return;
 
@@ -1086,7 +1086,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
       // empty, so every row is shown.
       if (NutrientViewName == BestmixEntityViewFilter.WithValues.Name)
       {
-        NutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.PersistedValue, true);
+        NutrientViewFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.PersistedValue, NorrorelFilterOperator.Equal, true);
       }
 
       AnalysisContext.FixedFilter =

@@ -1499,7 +1499,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
             // so that earlier edits are not grouped with the restore, and a new ingredient session
             // is started so that the restore's changes are recorded under it.
             await _auditSessionHelper.StopSession(); // Stop the audit session when active
-            await _auditSessionHelper.StartIngredientSession(_ingredientId); // And start a new one for this restore
+            await _auditSessionHelper.StartIngredientSession([_ingredientId]); // And start a new one for this restore
 
             // RestoreDateTime is the record's UTC ModifiedOn, not the local time shown to the
             // user, so the state is identified by the same stored timestamp that the history list
@@ -1514,7 +1514,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
             // The restore session is closed here and a fresh one is opened, so edits made after
             // the restore are not recorded in the same session as the restore.
             await _auditSessionHelper.StopSession();
-            await _auditSessionHelper.StartIngredientSession(_ingredientId);
+            await _auditSessionHelper.StartIngredientSession([_ingredientId]);
         }
 
         // On failure the dialog stays open so the user can try again.

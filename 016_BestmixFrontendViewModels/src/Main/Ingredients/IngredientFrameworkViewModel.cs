@@ -150,7 +150,7 @@ public class IngredientFrameworkViewModel : EditViewModelPartBase<Entity>
     ctx.HideEntitiesBlockedBySecurity = true;
 
     //Empty states
-    bool hasPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient);
+    bool hasPermission = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Ingredient, Norrorel.Framework.Enums.EntityPermission.Read);
     ctx.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithAllDefaultStatesAndPermissionCheck(hasPermission));
 
     NorrorelUserSettingKey settingKey = IngredientEditViewModel.GetOrCreateUserTemplateKey(NorrorelEnums.UserSettingKey.Ingredient_Framework_IngredientsGrid);

@@ -204,7 +204,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                     .WithAllowMoving(false)
                                     .WithDynamicIsVisible(() => VisibleColumnOnProduct)
                                     .WithBand(band)
-                                    .WithDecorator(
+                                    .WithDecorator<AnalysisOverlayRow>(
                                         x =>
                                         {
                                             var value = x.CurrentRow.OverlaysByOverlayEntityId[entityId];
@@ -227,7 +227,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                     .WithAllowMoving(false)
                                     .WithDynamicIsVisible(() => VisibleColumnOnDm)
                                     .WithBand(band)
-                                    .WithDecorator(
+                                    .WithDecorator<AnalysisOverlayRow>(
                                         x =>
                                         {
                                             var value = x.CurrentRow.OverlaysByOverlayEntityId[entityId];

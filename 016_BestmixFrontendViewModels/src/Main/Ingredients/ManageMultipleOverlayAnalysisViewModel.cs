@@ -1062,14 +1062,14 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
                 .WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
                 .WithBand(bandOverlay)
                 .WithDynamicIsVisible(() => VisibleColumnOnProduct)
-                .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnProduct.Name))
+                .WithDecorator<AnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnProduct.Name))
                 .WithHasDynamicUserSetting(bandOverlay.SerializationName, BestmixToken.Field_ValueOnProduct)
                 .WithAutomationId($"{OverlayEntityColumnAutomationIdPrefix}.{overlayEntity.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             gridContext.AddFieldNumeric(BestmixToken.Field_ValueOnDryMatter, x => x.OverlaysByOverlayEntityId[overlayEntityId].CurrentValueOnDryMatter, isOverlayEntityColumnEditable, x => x.NumberOfDecimals, x => ValueEdited(x, BestmixAnalysisBase.OnDryMatter.Name, overlayEntityId))
                 .WithDynamicIsReadonly<AnalysisOverlayRow>(x => x.OverlaysByOverlayEntityId[overlayEntityId].IsReadonly)
                 .WithBand(bandOverlay)
                 .WithDynamicIsVisible(() => VisibleColumnOnDm)
-                .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnDryMatter.Name))
+                .WithDecorator<AnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByOverlayEntityId[overlayEntityId], BestmixAnalysisBase.OnDryMatter.Name))
                 .WithHasDynamicUserSetting(bandOverlay.SerializationName, BestmixToken.Field_ValueOnDryMatter)
                 .WithAutomationId($"{OverlayEntityColumnAutomationIdPrefix}.{overlayEntity.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
         }

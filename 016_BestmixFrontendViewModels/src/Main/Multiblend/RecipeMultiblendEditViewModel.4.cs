@@ -716,7 +716,7 @@ public sealed partial class RecipeMultiblendEditViewModel
             // A batch nutrient change resets each formula without resetting its materials, unlike
             // a batch composition change.
             SetMainFormulaChanged(mainRecipeTypeId, true, true);
-            UpdateFormulaChanges(mainRecipeTypeId.Id, true, FormulaChanges.NutrientConstraintChanged);
+            UpdateFormulaChanges(mainRecipeTypeId.Id, true, FormulaChanges.NutrientConstraint);
         }
 
         FormulaMultiblendFormulasViewModel.SetOptimizationStatus(mainRecipeTypeIds);

@@ -120,7 +120,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         if (_viewModelHelper.GetSnapshotContexts().Any())
                         {
                             var proceed = DialogProvider.ShowMessageBox(this, MsgBox_AllPreviousSnapshotsWillBeDeleted, MsgBox_DeleteSnapshotsTitle,
-                                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes) == true;
+                                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes) == true;
 
                             if (!proceed)
                             {

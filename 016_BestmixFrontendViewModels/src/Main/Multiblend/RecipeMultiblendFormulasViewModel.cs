@@ -543,7 +543,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         /// A swing toggle also counts as a constraint change, so both flags are passed together.
         /// </summary>
         public void OnMaterialSwingActiveValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints | FormulaChanges.MaterialsSwingChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints | FormulaChanges.MaterialSwing);
 
         public void OnConsolidatedCompositionConstraintChanged(NorrorelTypedId mainFormulaTypedId)
             => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.MaterialConstraints);
@@ -556,7 +556,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         /// swing flag.
         /// </summary>
         public void OnNutrientSwingActiveValueChanged(NorrorelTypedId mainFormulaTypedId)
-            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientConstraints | FormulaChanges.NutrientsSwingChanged);
+            => this.OnMainFormulaCompositionRowChanged(mainFormulaTypedId, FormulaChanges.NutrientConstraints | FormulaChanges.NutrientSwing);
 
         public void RefreshOverviewOnNextActivate()
         {

@@ -141,8 +141,8 @@ public sealed class RecipeMultiblendGeneralViewModel : EditViewModelPartBase<Rec
                 BestmixToken.Field_Location,
                 x => x.LocationCode,
                 locationLookupGrid,
-                width: 300,
-                changedForAppServer: SetLocation)
+                displayWidth: DisplayWidth.Medium,
+                onFieldUserEdited: SetLocation)
             .WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Location)
             .WithIsVisible(Entity.Customer.Id > 0);
 
@@ -155,8 +155,8 @@ public sealed class RecipeMultiblendGeneralViewModel : EditViewModelPartBase<Rec
                 BestmixToken.Field_AnimalGroup,
                 x => x.AnimalGroupCode,
                 animalGroupLookupGrid,
-                width: 300,
-                changedForAppServer: SetAnimalGroup)
+                displayWidth: DisplayWidth.Medium,
+                onFieldUserEdited: SetAnimalGroup)
             .WithKey(FormFieldKeys.FormulaProjectFormFieldKey.AnimalGroup)
             .WithIsVisible(Entity.Customer.Id > 0);
 
@@ -204,11 +204,11 @@ public sealed class RecipeMultiblendGeneralViewModel : EditViewModelPartBase<Rec
             .WithKey(FormFieldKeys.FormulaProjectFormFieldKey.ReportCustomer);
 
         // --- optimization solver options ---
-        ctx.AddFieldText(BestmixToken.Field_OptimizationSolverOptions, t => t.OptimizationSolverOptions, width: 600, changed: OnSolverSettingsChanged)
+        ctx.AddFieldText(BestmixToken.Field_OptimizationSolverOptions, t => t.OptimizationSolverOptions, displayWidth: DisplayWidth.Large, onFieldUserEdited: OnSolverSettingsChanged)
             .WithDisplayHeightInPixels(100)
             .WithKey(FormFieldKeys.FormulaProjectFormFieldKey.OptimizationSolverOptions).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.RecipeProjectTemplate, BestmixToken.Field_OptimizationSolverOptionsInfoTitle, BestmixToken.Field_OptimizationSolverOptionsInfo, this));
 
-        ctx.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, width: 600)
+        ctx.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, displayWidth: DisplayWidth.Large)
             .WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Memo)
             .DisplayHeightInPixels = 200;
 

@@ -70,7 +70,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
 
         public bool HasAccessCreate => false;
 
-        public bool HasAccessRead => Permissions.HasDataPermission(SelectedProduct);
+        public bool HasAccessRead => Permissions.HasDataPermission(SelectedProduct, EntityPermission.Read);
 
         public bool HasAccessUpdate => Permissions.HasDataPermission(SelectedProduct, EntityPermission.Update);
 
@@ -580,7 +580,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
 
         #region Edit
 
-        public bool CanEdit => Permissions.HasAccessCrudOrAccessFeature(BestmixDomainType.Product);
+        public bool CanEdit => Permissions.HasAccessCrudOrAccessFeature(BestmixDomainType.Product, EntityPermission.Update);
 
         public async Task EditEntity(IListObject listObject, string entityPassword = null)
         {

@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                  Norrorel.Framework.Enums.DisplayWidth.Small,
                                  BatchWeightChanged)
                 .WithKey(ProductMasterFormFieldKey.BatchWeight)
-                .WithPostfix(unitLabel)
+                .WithPostfixToken(NorrorelTranslateToken.FromText(unitLabel))
                 .WithNumberOfDecimals(2);
 
             // Read-only because the value is derived, so the user cannot edit it.
@@ -174,7 +174,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                  Norrorel.Framework.Enums.DisplayWidth.Small)
                 .WithIsReadOnly(true)
                 .WithKey(ProductMasterFormFieldKey.NetBatchWeight)
-                .WithPostfix(unitLabel)
+                .WithPostfixToken(NorrorelTranslateToken.FromText(unitLabel))
                 .WithNumberOfDecimals(2);
 
             form.AddFieldNumeric(BestmixToken.Field_Scrap,

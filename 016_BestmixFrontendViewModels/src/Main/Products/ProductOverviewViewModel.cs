@@ -407,7 +407,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
         var filter = CreateOverviewFilter();
         if (ProductVersionName == BestmixProductVersionFilter.Active.Name)
         {
-            UpdateEntitiesAndFilter(await GetEntities(), filter);
+            UpdateEntitiesAndFilter(await GetEntities(false), filter);
         }
         else
         {

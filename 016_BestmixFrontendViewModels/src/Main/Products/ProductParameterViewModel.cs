@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                 ctx.AddFieldNumeric(BestmixToken.Field_Density, x => x.VisualDensity, DisplayWidth.Width150, null, null, null)
                  .WithIsReadOnly(true)
                  .WithKey(FormFieldKeys.FormulaFormFieldKey.Density)
-                 .WithPostfixToken(unitDensity)
+                 .WithPostfixToken(NorrorelTranslateToken.FromText(unitDensity))
                  .WithNumberOfDecimals(2);
             }
 

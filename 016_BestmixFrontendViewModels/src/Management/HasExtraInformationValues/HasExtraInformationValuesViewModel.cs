@@ -370,7 +370,7 @@ namespace Bestmix.Frontend.ViewModels.Management.HasExtraInformationValues
             // set, so the server knows which of the three flags changed.
             if (Entity.HasConcentrateOption)
             {
-                fieldTotal.WithDynamicIsReadonly(x => x.IsReadonlyTotalBasis);
+                fieldTotal.WithDynamicIsReadonly<ExtraGeneralParameterInformationValue>(x => x.IsReadonlyTotalBasis);
                 ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopBasis, x => x.ShowOnTopBasis, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Basis)).WithDynamicIsReadonly<ExtraGeneralParameterInformationValue>(x => x.IsReadonlyBasis);
                 ctx.AddFieldCheckBox(BestmixToken.Field_ShowOnTopConcentrate, x => x.ShowOnTopConcentrate, true, arg => UpdateExtraGeneralParameterInformation(arg, BestmixAnalysisSet.Concentrate)).WithDynamicIsReadonly<ExtraGeneralParameterInformationValue>(x => x.IsReadonlyBasisConcentrate);
             }

@@ -38,16 +38,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 .WithCustomSortHandler(new BestmixCustomSortForFormattedDescription());
             ctx.AddFieldText(NorrorelTranslateToken.Field_Folder, x => x.Folder).WithIsEditable(false);
             ctx.AddFieldText(NorrorelTranslateToken.Field_Type, x => x.Type).WithIsEditable(false);
-            ctx.AddFieldText(BestmixToken.Field_Enumber, x => x.Enumber).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsNotTypeAdditive).WithDynamicIsRequired(x => x.IsTypeAdditive).WithMaxLength(20)
-                .WithDecorator(cell =>
+            ctx.AddFieldText(BestmixToken.Field_Enumber, x => x.Enumber).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsNotTypeAdditive).WithDynamicIsRequired<DeclarationIngredientRow>(x => x.IsTypeAdditive).WithMaxLength(20)
+                .WithDecorator<DeclarationIngredientRow>(cell =>
                 {
                     // Only additive rows require an E-number; other rows get no decorator,
                     // matching the required rule set above.
                     if (!cell.CurrentRow.IsTypeAdditive) return null;
                     return CommonGridCellDecorators.InputResultValueRequired(cell);
                 }, x => x.Enumber);
-            ctx.AddFieldMultiSelect(BestmixToken.Field_Categories, x => x.CategoriesDisplayValue, CommandBuilder.CreateAsync(SelectCategories), CommandBuilder.CreateAsync(ClearCategories)).WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite).WithDynamicIsRequired(x => x.IsTypeAdditive)
-                .WithApplyRichTextStyle(NorrorelTextStyle.Bold).WithDecorator(cell =>
+            ctx.AddFieldMultiSelect(BestmixToken.Field_Categories, x => x.CategoriesDisplayValue, CommandBuilder.CreateAsync(SelectCategories), CommandBuilder.CreateAsync(ClearCategories)).WithIsOneWayBinding(true).WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.IsTypeComposite).WithDynamicIsRequired<DeclarationIngredientRow>(x => x.IsTypeAdditive)
+                .WithApplyRichTextStyle(NorrorelTextStyle.Bold).WithDecorator<DeclarationIngredientRow>(cell =>
                 {
                     // Categories are marked required only for additive rows.
                     if (!cell.CurrentRow.IsTypeAdditive) return null;

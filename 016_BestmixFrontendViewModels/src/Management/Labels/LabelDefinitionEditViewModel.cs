@@ -1419,8 +1419,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             {
                 // Adds the current format on first sight, so the comparison for that entry is
                 // always equal.
-                var settings = addedSettings.GetOrAddValueForKey(usedItem.ParameterId, () => usedItem.Format);
-                if (!settings.Equals(usedItem.Format))
+                var settings = addedSettings.GetOrAddValueForKey(usedItem.paramId, () => usedItem.formatSettings);
+                if (!settings.Equals(usedItem.formatSettings))
                 {
                     return false;
                 }

@@ -89,13 +89,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             // minColumns..maxColumns in steps of 1.
             formContext
                 .AddFieldNumericSpin(
-                    translateToken: BestmixToken.Field_NumberOfColumns,
-                    valueExpression: x => x.LayoutSettingsPackaging.NumberOfColumns,
+                    token: BestmixToken.Field_NumberOfColumns,
+                    valueBinding: x => x.LayoutSettingsPackaging.NumberOfColumns,
                     displayWidth: DisplayWidth.W150,
                     minValue: minColumns,
                     maxValue: maxColumns,
-                    increment: 1,
-                    isFloatingPoint: true)
+                    spinIncrement: 1,
+                    isInteger: false)
                 .WithIndentation(labelElementIndentation)
                 .WithDynamicIsVisible(() => IsPackagingColumnsFormat);
 

@@ -1302,7 +1302,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 	{
 		var collection = new NorrorelMenuItemCollection();
 
-		NorrorelFilter<ListIngredient> filter = FilterHelper.CreateFilter<ListIngredient>();
+		NorrorelFilter<ListIngredient> filter = FilterHelper.CreateFilter<ListIngredient>(Norrorel.Framework.Enums.EntityPermission.Read);
 		ISelectModelsFromSearchableFlyoutViewModel flyout =
 			SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>();
 		flyout.Filter = filter;

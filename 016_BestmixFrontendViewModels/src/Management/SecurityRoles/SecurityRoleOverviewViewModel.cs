@@ -95,7 +95,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
 
         public async Task CreateNewSecurityRole(NorrorelSecurityRolePermissionOption option)
         {
-            var vm = await this.CreateEditViewModel();
+            var vm = await this.CreateEditViewModel((NorrorelDomainSubType?)null);
             vm.IsNewlyCreatedEntity = true;
             await this.TabManager.OpenTab(vm, BestmixDomainType.SecurityRole);
             // A current folder with Id NoId is sent as null, so the role gets no initial folder.

@@ -97,7 +97,7 @@ public class StorageBinEditViewModel: EditViewModelBase<StorageBin>, IHasTabInde
         // The entered percentage goes to the backend, which sets the start outlet.
         formContext.AddFieldNumeric(BestmixToken.Field_StartOutlet, x => x.VisualStartOutlet,
                 assignProcessWithArg: async visualOutlet => await ExecuteFunction(ApiFunction.StorageBinSetStartOutlet, Entity, new FunctionArgument().WithDouble(visualOutlet)))
-            .WithIsTextEditable()
+            .WithIsTextEditable(true)
             .WithNumberOfDecimals(2)
             .WithPostfixToken(BestmixToken.Field_Percentage);
 

@@ -336,7 +336,7 @@ public class UserEditViewModel : EditViewModelBase<User>, IHasTabIndexValidation
             await ExecuteFunction(NorrorelEnums.NorrorelApiFunction.AddSecurityRolesToUser, Entity, new FunctionArgument().WithIntList(ids));
             // After the add call, the grid ids are compared with the entity's role ids. Rows are
             // rebuilt only when they differ.
-            if (SecurityRoleRows.Select(x => x.Id).IsNotEqualTo(Entity.BelongsToSecurityRoleIds))
+            if (!SecurityRoleRows.Select(x => x.Id).IsEqualTo(Entity.BelongsToSecurityRoleIds))
             {
                 SecurityRoleRows = CreateSecurityRoleRows();
             }
@@ -358,7 +358,7 @@ public class UserEditViewModel : EditViewModelBase<User>, IHasTabIndexValidation
         {
             var ids = args.Entities.Select(x => x.Id);
             await ExecuteFunction(ApiFunctions.ApiFunction.AddApprovalRolesToUser, Entity, new FunctionArgument().WithIntList(ids));
-            if (ApprovalRoleRows.Select(x => x.Id).IsNotEqualTo(Entity.BelongsToApprovalRoleIds))
+            if (!ApprovalRoleRows.Select(x => x.Id).IsEqualTo(Entity.BelongsToApprovalRoleIds))
             {
                 ApprovalRoleRows = CreateApprovalRoleRows();
             }
@@ -803,7 +803,7 @@ public class UserEditViewModel : EditViewModelBase<User>, IHasTabIndexValidation
         {
             // The user must first confirm deactivation in this window. Only after that is the
             // reactivation wait announced and recorded.
-            var deactiviateWindowModel = new UserActiveConfirmationViewModel(TabManager, Entity.ConvertToListObject());
+            var deactiviateWindowModel = new UserActiveConfirmationViewModel(TabManager, [Entity.ConvertToListObject()]);
             if (await DialogProvider.ShowWindow(deactiviateWindowModel, owner: this) == false)
             {
                 return false;

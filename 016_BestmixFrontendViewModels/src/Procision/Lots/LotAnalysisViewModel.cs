@@ -621,7 +621,7 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
         }
 
         // Set lot data
-        var analysis = Entity.OverlayAnalysisValues.Last().Analysis.ToDictionary(x => x.NutrientId);
+        var lastAnalysis = Entity.OverlayAnalysisValues.Last().Analysis.ToDictionary(x => x.NutrientId);
 
         foreach (var overlayValue in OverlayValues)
         {
@@ -630,9 +630,9 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
             // !HasExpression).
             var isNutrientReadonly = overlayValue.Nutrient!.IsSum || overlayValue.Nutrient.IsRatio && !overlayValue.Nutrient.HasExpression;
             AnalysisValue? target;
-            if (analysis.ContainsKey(overlayValue.NutrientId))
+            if (lastAnalysis.ContainsKey(overlayValue.NutrientId))
             {
-                target = analysis[overlayValue.NutrientId];
+                target = lastAnalysis[overlayValue.NutrientId];
                 target.IsReadOnlyFE = isNutrientReadonly;
             }
             else

@@ -321,7 +321,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.Lots
 
         public override async Task<bool> CanClose()
         {
-            using (this.UiThreadInvoker.FocusCleaner())
+            using (this.UiThreadInvoker.FocusCleaner)
             {
                 // The equation step is handed over only when there are pending changes. Otherwise
                 // nothing runs before the close is handled.

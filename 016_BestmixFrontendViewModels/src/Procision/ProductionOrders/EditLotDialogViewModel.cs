@@ -68,7 +68,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             buttonGroupsCollection.AddToSpecificGroup(40,
                 new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate,
                     BestmixImage.Equation,
-                    CommandBuilder.CreateAsync(() => ExecuteEquation()), () => HasAccessRunEquation)
+                    CommandBuilder.CreateAsync(() => ExecuteEquation(false)), () => HasAccessRunEquation)
                 {
                     Priority = 170,
                     IsVisible = Permissions.HasFeature(BestmixFeature.UseEquations) && Permissions.HasFunctionPermission(BestmixFunctionPermission.IngredientFunction_Calculate)
@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         {
             // The base load runs first so the view is ready before the lot is opened into it.
             await base.OnViewLoaded();
-            await OpenEntity(_lotId);
+            await OpenEntity(_lotId, null);
         }
     }
 }

@@ -147,7 +147,7 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
     {
         IsDevEnvironment = true;
 
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow();
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.GetOrCreateKeyForDialog(GetType()));
         UseModernStyle = false;
 
         var parameterValuesCleanupInfoContext = new NorrorelGridContext<ParameterValuesCleanupInfo>();

@@ -122,7 +122,7 @@ public class PublicApiDialogViewModel : DialogViewModelBase
         UseModernStyle = false;
         
         BulkBlendingCommand = CommandBuilder.CreateAsync(ExecutePublicApiCall);
-        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow();
+        WindowUserSetting = UserSettingsService.Controls.GetOrCreateUserSettingForWindow(NorrorelUserSettingKey.GetOrCreateKeyForDialog(GetType()));
     }
 
     /// <summary>

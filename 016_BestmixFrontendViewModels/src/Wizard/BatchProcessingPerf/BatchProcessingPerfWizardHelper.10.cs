@@ -105,7 +105,7 @@ public partial class BatchProcessingPerfWizardHelper
 
         // Runs whether the wizard was confirmed or cancelled, so the shared configuration state is
         // always released after the dialog.
-        await _sharedState.CloseConfiguration(defaultConfiguration);
+        await ConfigurationHelper.CloseConfiguration(_sharedState, defaultConfiguration);
     }
 
     private async Task ShowWizardWithSpreadsheetStep<SharedState>(List<IWizardPageViewModel> wizardPages,
@@ -133,7 +133,7 @@ public partial class BatchProcessingPerfWizardHelper
         // wizard, then release the configuration.
         await _viewModelBase!.TryCloseAsync();
         await DialogProvider.ShowWizard(wizardContext, _wizardOwner!);
-        await _sharedState.CloseConfiguration(defaultConfiguration);
+        await ConfigurationHelper.CloseConfiguration(_sharedState, defaultConfiguration);
 
         // Clearing the owner and view model means this helper needs both set again before another
         // wizard is shown; the methods dereference them with the null-forgiving operator.

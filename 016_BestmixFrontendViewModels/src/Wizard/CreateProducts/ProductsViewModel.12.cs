@@ -249,7 +249,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
             var context = RecipeCompendiumRulesViewModelHelper.CreateCompendiumRulesContext(() => ProductCompendiumRuleRows,
                 () => ProductCompendiumRulesFilter, UserSettingsService.Controls.GetOrCreateUserSetting(Bestmix.Domain.NorrorelEnums.UserSettingKey.Product_Edit_CompendiumRulesGrid)!);
             context.EmptyStatesManager.WithPropertiesForState(NorrorelViewEmptyState.Empty.Name,
-                BestmixToken.UiLabel_NoCompendiumRulesApplicable);
+                BestmixToken.UiLabel_NoCompendiumRulesApplicable, NorrorelTranslateToken.Empty);
 
             CompendiumRulesContext = context;
 

@@ -240,11 +240,11 @@ public class SaveSpreadsheetDefinitionViewModel : DialogViewModelBase,
         var collection = new NorrorelMenuItemCollection();
 
         collection.Add(new NorrorelMenuButton(
-            label: BestmixToken.Button_UpdateSpreadSheet,
+            token: BestmixToken.Button_UpdateSpreadSheet,
             image: BestmixImage.UpdateExisting,
-            isChecked: () => IsProcessToExisting,
+            isChecked: () => IsProcessToExisting, isTwoWay: false,
             command: CommandBuilder.Create(async () => await SetProcessTo(ESaveSpreadsheet.Update)),
-            isEnabled: () => true)
+            hasAccess: () => true)
         {
             Type = NorrorelMenuButton.ButtonType.Toggle,
             RightMargin = 100,
@@ -252,11 +252,11 @@ public class SaveSpreadsheetDefinitionViewModel : DialogViewModelBase,
         });
 
         collection.Add(new NorrorelMenuButton(
-            label: BestmixToken.Button_CreateSpreadsheet,
+            token: BestmixToken.Button_CreateSpreadsheet,
             image: NorrorelImage.CreateNew,
-            isChecked: () => IsProcessToNew,
+            isChecked: () => IsProcessToNew, isTwoWay: false,
             command: CommandBuilder.Create(async () => await SetProcessTo(ESaveSpreadsheet.Create)),
-            isEnabled: () => true)
+            hasAccess: () => true)
         {
             Type = NorrorelMenuButton.ButtonType.Toggle,
             UseBorderHighLighting = true

@@ -418,7 +418,7 @@ public class RationOverviewViewModel : WizardExPageViewModelBase
                 NorrorelGridControlEmptyStatesManager.DetermineEntityGridCurrentEmptyStateCallback(context, b, SharedState.Customer == null || SharedState.Customer.LivestockData.LivestockStageSelection.All(s => s.LivestockStage.HasReadPermission));
             },
             EEmptyStatesViewSize.Small)
-            .WithPropertiesForState(NorrorelViewEmptyState.Empty.Name, emptyMessage: BestmixToken.UiLabel_NoLivestockStagesForCustomerGridState);
+            .WithPropertiesForState(NorrorelViewEmptyState.Empty.Name, BestmixToken.UiLabel_NoLivestockStagesForCustomerGridState, NorrorelTranslateToken.Empty);
 
         LivestockRationSelectionContext = gridContext;
     }

@@ -805,13 +805,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Multiblend
 
             ctx.AddFieldDateTime(
                     BestmixToken.Field_ValidFrom,
-                    x => x.SharedState.ValidFromLocal)
+                    x => x.SharedState.ValidFromLocal, DisplayWidth.Auto)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.ValidFrom)
                 .WithDynamicIsRequired(() => ValidFromMandatory);
 
             ctx.AddFieldDateTime(
                     BestmixToken.Field_ValidTill,
-                    x => x.SharedState.ValidTillLocal)
+                    x => x.SharedState.ValidTillLocal, DisplayWidth.Auto)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.ValidTill)
                 .WithDynamicIsRequired(() => ValidTillMandatory);
 

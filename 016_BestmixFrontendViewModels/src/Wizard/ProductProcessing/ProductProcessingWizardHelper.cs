@@ -306,7 +306,7 @@ public class SelectRecipesWithNoRestrictionsViewModel : SelectWithListControlVie
     /// </summary>
     public override async Task<bool> EvaluatePage()
     {
-        await _configurationSelectViaHelper.UpdateConfigurationSelection(chmv.Configuration, ObjectIndex,
+        await _configurationSelectViaHelper.UpdateConfigurationSelection(_sharedState.Configuration, ObjectIndex,
             GetDomainType().Name, ListControlViewModel != null);
 
         return true;
@@ -318,7 +318,7 @@ public class SelectRecipesWithNoRestrictionsViewModel : SelectWithListControlVie
     {
         // Resetting the flag on each activation means leaving without changing the selection skips
         // the server round trip.
-        chmv.HasPendingChanges = false;
+        _sharedState.HasPendingChanges = false;
         return base.OnActivated();
     }
 
@@ -331,7 +331,7 @@ public class SelectRecipesWithNoRestrictionsViewModel : SelectWithListControlVie
     {
         // For performance reasons we only re-process the products once the previous changes are not saved
         // => pending changes means that the selection has changed so we need to re-process
-        if (chmv.HasPendingChanges)
+        if (_sharedState.HasPendingChanges)
         {
             // Now we need to get the product master id of the formula master ids which are linked to the products
             // to create all possible product combinations
@@ -359,7 +359,7 @@ public class SelectRecipesWithNoRestrictionsViewModel : SelectWithListControlVie
             }
 
             // Clear all existing recipe ids and replace with the new product master ids
-            var productMasterIdsSelect = chmv.Configuration.Selections.GetEntityIds(TargetObjectIndex);
+            var productMasterIdsSelect = _sharedState.Configuration.Selections.GetEntityIds(TargetObjectIndex);
             // The target list is replaced in place, so when no recipes are selected it ends up
             // empty rather than keeping stale ids.
             productMasterIdsSelect.Clear();

@@ -74,7 +74,7 @@ public class FindProductResultViewModel : FindEntityResultViewModel
 
         // The grid reads the current result items each time it asks, so later searches show up
         // without building a new context.
-        gridContext.DynamicItems = () => ResultItems;
+        gridContext.DynamicItems = () => (IEnumerable<ListProduct>)ResultItems;
         
         return gridContext;
     }

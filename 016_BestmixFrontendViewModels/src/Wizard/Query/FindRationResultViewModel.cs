@@ -76,7 +76,7 @@ public class FindRationResultViewModel : FindEntityResultViewModel
 
         // The grid pulls the current result items on demand, so new search results appear in the
         // same context.
-        gridContext.DynamicItems = () => ResultItems;
+        gridContext.DynamicItems = () => (IEnumerable<ListRation>)ResultItems;
         
         return gridContext;
     }

@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
             
             // Items are fetched lazily through the delegate, so the grid always shows the current
             // ResultItems rather than a snapshot.
-            gridContext.DynamicItems = () => ResultItems;
+            gridContext.DynamicItems = () => (IEnumerable<ListRecipe>)ResultItems;
 
             return gridContext;
         }

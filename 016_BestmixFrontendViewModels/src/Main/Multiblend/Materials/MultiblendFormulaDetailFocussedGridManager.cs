@@ -52,7 +52,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                 var focussedRow = (RecipeMultiblendFormulaDetailCompositionRow)_compositionTabLastGridThatHadFocus.SelectedItem;
                 // as double? gives null for a cell value that is not a double, and the wizard arg
                 // is still created with that null value.
-                var cellValue = Norrorel.Framework.Frontend.Helpers.NorrorelGridHelper.GetSelectedCellValue(_compositionTabLastGridThatHadFocus) as double?;
+                var cellValue = Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridHelper.GetSelectedCellValue(_compositionTabLastGridThatHadFocus) as double?;
                 parametricsArg = new RecipeMultiblendShowLocalMaterialConstraintsOptimizationParametricsWizardArg(
                     cellValue,
                     focussedRow.MaterialTypedId,
@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                 && RecipeMultiblendShowOptimizationParametricsWizardArg.ValidColumnHeaderNames.Contains(_consolidatedCompositionTabLastGridThatHadFocus.SelectedColumn.Token.Name))
             {
                 var focussedRow = (RecipeMultiblendConsolidatedMaterialCompositionRow)_consolidatedCompositionTabLastGridThatHadFocus.SelectedItem;
-                var cellValue = Norrorel.Framework.Frontend.Helpers.NorrorelGridHelper.GetSelectedCellValue(_consolidatedCompositionTabLastGridThatHadFocus) as double?;
+                var cellValue = Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridHelper.GetSelectedCellValue(_consolidatedCompositionTabLastGridThatHadFocus) as double?;
                 // Consolidated rows carry no IsEnzyme flag, so it is derived from the material's
                 // enzyme type name.
                 var isEnzyme = EnzymeType.IsEnzyme(EnzymeType.EnzymeTypeFromBestmixEnzymeType(focussedRow.Material.EnzymeTypeName));
@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
                 && RecipeMultiblendShowOptimizationParametricsWizardArg.ValidColumnHeaderNames.Contains(_analysisTabLastGridThatHadFocus.SelectedColumn.Token.Name))
             {
                 var focussedRow = (RecipeMultiblendFormulaDetailAnalysisRow)_analysisTabLastGridThatHadFocus.SelectedItem;
-                var cellValue = Norrorel.Framework.Frontend.Helpers.NorrorelGridHelper.GetSelectedCellValue(_analysisTabLastGridThatHadFocus) as double?;
+                var cellValue = Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridHelper.GetSelectedCellValue(_analysisTabLastGridThatHadFocus) as double?;
                 // For nutrients the wizard targets the formula, not a material, so the formula id
                 // is passed where the material id goes on the other tabs.
                 parametricsArg = new RecipeMultiblendShowLocalNutrientConstraintsOptimizationParametricsWizardArg(cellValue,

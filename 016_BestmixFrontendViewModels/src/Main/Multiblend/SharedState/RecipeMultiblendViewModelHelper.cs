@@ -397,7 +397,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
         /// </summary>
         public void EnsureSolverStatusRebuild()
         {
-            ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.RebuildModel);
+            ChangeManagement.SolverStatus.MakeDirty(MultiblendSolverStatus.Rebuild);
             ClearSolverModel();
         }
 

@@ -609,7 +609,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             // Sorting uses the local-time Date, which keeps the same order as sorting by UTC
             // ModifiedOn.
-            return auditFilteredRecords.OrderByDescending(x => x.historyEntry.Date).ToList();
+            return auditFilteredRecords.OrderByDescending(x => x.Item1.Date).ToList();
         }
 
         /// <summary>

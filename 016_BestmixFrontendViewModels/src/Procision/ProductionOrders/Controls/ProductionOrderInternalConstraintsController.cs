@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 			// ratios compare the amount on the type; a missing NumberUsed stays null instead of
 			// turning into zero.
 			var verticalQuantity = internalMaterialConstraint?.DomainSubTypeName == BestmixInternalMaterialConstraintType.MainComb.Name
-				? internalMaterialConstraint?.NumberUsed == null ? default(double?) : internalMaterialConstraint.NumberUsed.GetValueOrDefault()
+				? internalMaterialConstraint?.NumberUsed == null ? default(double?) : internalMaterialConstraint.NumberUsed
 				: internalMaterialConstraint?.VisualAmountOnType;
 
 			return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(

@@ -87,7 +87,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
                 // hold one value per snapshot context, in the same order, or the lookup goes out
                 // of range.
                 result.AddFieldVariableType(_innerFieldName, NorrorelTranslateToken.FromText(tempDescription), x => x.SnapshotValues[tempCounter].ParameterVisualValue, x => x.DataType, x => null, x => x.SnapshotValues[tempCounter].NumberOfDecimals)
-                    .WithDecorator(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                    .WithDecorator<ProductionOrderSnapshotComparisonAnalysisRow>(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithIsDynamic(true)

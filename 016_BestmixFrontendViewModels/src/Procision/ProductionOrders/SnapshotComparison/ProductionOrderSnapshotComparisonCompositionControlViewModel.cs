@@ -92,7 +92,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
                 IsHierarchical = true,
                 CustomSortHandler = new BestmixFixedItemsSortHandler()
             };
-            context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
+            context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithDecorator<ProductionOrderSnapshotComparisonCompositionRow>(x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
             context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);
             context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
             context.AddFieldLabel(BestmixToken.Field_Site, x => x.MaterialSite);
@@ -122,7 +122,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
                 x => x.DataType,
                 x => null,
                 x => x.SnapshotValues[tempCounter].NumberOfDecimals)
-                .WithDecorator(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors,
+                .WithDecorator<ProductionOrderSnapshotComparisonCompositionRow>(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors,
                     arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                 .WithIsSortable(false)
                 .WithAllowMoving(false)

@@ -116,7 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
                         x => x.DataType,
                         x => null,
                         x => x.SnapshotValues[tempCounter].NumberOfDecimals)
-                    .WithDecorator(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                    .WithDecorator<ProductionOrderSnapshotComparisonConsolidatedCompositionRow>(arg => SnapshotController.SnapshotDecorator(tempCounter, HighLight, arg.CurrentRow.CustomColors, arg.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithAlignment(Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridFieldAlignment.Right);

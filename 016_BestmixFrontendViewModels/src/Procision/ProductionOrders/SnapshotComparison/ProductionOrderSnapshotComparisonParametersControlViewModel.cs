@@ -101,7 +101,7 @@ public sealed class ProductionOrderSnapshotComparisonParametersControlViewModel 
             // caption, the snapshot description. Each row must hold at least as many
             // SnapshotValues as there are snapshots.
             gridContext.AddFieldVariableType(_innerFieldName, NorrorelEnums.NorrorelTranslateToken.FromText(snapshotDescription), x => x.SnapshotValues[tempCounter].ParameterVisualValue, x => x.DataType, x => x.ListValues, x => x.SnapshotValues[tempCounter].NumberOfDecimals )
-                .WithDecorator(_ => SnapshotController.SnapshotDecorator(tempCounter, HighLight, _.CurrentRow.CustomColors, _.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
+                .WithDecorator<ProductionOrderSnapshotComparisonParameterValueRow>(_ => SnapshotController.SnapshotDecorator(tempCounter, HighLight, _.CurrentRow.CustomColors, _.CurrentRow.SnapshotValues[tempCounter].IsDifferent))
                 .WithIsSortable(false)
                 .WithAllowMoving(false)
                 .WithIsDynamic(true)

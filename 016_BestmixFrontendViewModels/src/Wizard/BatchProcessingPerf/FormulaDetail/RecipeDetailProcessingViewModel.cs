@@ -235,7 +235,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 			});
 			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListIngredientPricelist>(this, BestmixToken.Field_Pricelist, x => x.PriceList, priceLists, onSelectItemChanged: PriceListChanged, isRequired: true)
 				.WithDynamicLookupFilter<ListIngredientPricelist, BatchProcessingRecipeDetailRow>(andOr: NorrorelBooleanOperator.Or, filterLookupFieldBindingPath: x => x.CustomerId, operation: NorrorelFilterOperator.Equal, dynamicfilterValueBindingPath: x => x.Recipe.CustomerId)
-				.WithLookupFilter(filterOperator: NorrorelBooleanOperator.Or, filterKey: x => x.CustomerId, filterOperator1: NorrorelFilterOperator.Equal, filterValue: -1);
+				.WithLookupFilter<ListIngredientPricelist>(andOr: NorrorelBooleanOperator.Or, filterLookupFieldBindingPath: x => x.CustomerId, operation: NorrorelFilterOperator.Equal, filterValue: -1);
 		}
 
 		var workingDataSet = new WorkingDataSet(ViewModelBase.ClientContext);

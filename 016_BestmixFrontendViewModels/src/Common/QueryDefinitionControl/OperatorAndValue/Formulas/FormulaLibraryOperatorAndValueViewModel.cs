@@ -193,7 +193,7 @@ public class FormulaLibraryOperatorAndValueViewModel :
             new NorrorelFilter<ListLibrary>(
                 p => p.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixLibraryType.TextFormattedTypeFieldList));
         var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListLibrary>(
-            filter, selectDialogContext);
+            filter, selectDialogContext, false);
         
         if (await _dialogProvider.ShowDialog(dialog))
         {

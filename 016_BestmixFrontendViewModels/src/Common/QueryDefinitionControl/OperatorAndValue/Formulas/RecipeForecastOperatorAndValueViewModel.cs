@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                 HideSelectedItemsPane = true
             };
 
-            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListForecastList>(null, context);
+            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListForecastList>(null, context, false);
 
             if (!await _dialogProvider.ShowDialog(dialog, null)) return;
             RecipeForecastValue = new RecipeForecastValueViewModel(dialog.SelectedItem);

@@ -269,7 +269,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
                 x => x.QuantityUnit,
                 unitContext,
                 true,
-                onChanged: OnQuantityUnitChanged
+                onGridCellUserEdited: OnQuantityUnitChanged<BatchProcessingRecipeChangeCompositionPerRecipeRow>
             ).WithBand(constraintBand)
             .WithShowClearButton(true)
             .WithDecorator(

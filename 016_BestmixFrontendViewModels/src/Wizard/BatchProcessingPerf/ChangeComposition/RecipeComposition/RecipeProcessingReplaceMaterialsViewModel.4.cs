@@ -252,11 +252,11 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
             // emptied.
             gridContext
                 .AddFieldLookup(
-                    key: GridFieldKeys.FormulaCompositionGridFieldKey.QuantityUnit,
-                    member: x => x.QuantityUnit,
-                    lookupViewModel: unitContext,
+                    gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.QuantityUnit,
+                    fieldBindingPath: x => x.QuantityUnit,
+                    gridContext: unitContext,
                     isEditable: true,
-                    onCellValueChanged: OnQuantityUnitChanged)
+                    onGridCellUserEdited: OnQuantityUnitChanged<BatchProcessingRecipeChangeCompositionPerMaterialRow>)
                 .WithBand(notAddedBand)
                 .WithShowClearButton(true)
                 .WithDecorator(x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerMaterialRow.QuantityUnitId), hasPushPullDataByRecipeId: _hasPushPullDataByRecipeId), dynamicallyUpdatedColumns)
