@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Business.Helpers.Formulas
 {
@@ -16,7 +16,7 @@ namespace Bestmix.Business.Helpers.Formulas
         /// </summary>
         public static void ClearJsonFields<T>(this IEnumerable<T> items, params Expression<Func<T, object?>>[] fields)
         {
-            var properties = fields.Select(GetProperty).ToList();
+            var properties = fields.Select(field => field.PropertyInfo()).ToList();
             foreach (var item in items)
             {
                 foreach (var property in properties)
@@ -24,13 +24,6 @@ namespace Bestmix.Business.Helpers.Formulas
                     property.SetValue(item, null);
                 }
             }
-        }
-
-        private static PropertyInfo GetProperty<T>(Expression<Func<T, object?>> field)
-        {
-            // A value-type property arrives boxed in a Convert node.
-            var body = field.Body is UnaryExpression unary ? unary.Operand : field.Body;
-            return (PropertyInfo)((MemberExpression)body).Member;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using Norrorel.Framework.Extensions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 
@@ -9,10 +10,5 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe;
 /// </summary>
 public static class ExpressionHelper
 {
-    public static string PropertyNameOf<T>(Expression<Func<T>> propertyExpression)
-    {
-        // A value type property is wrapped in a Convert node when T is object.
-        var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
-        return ((MemberExpression)body).Member.Name;
-    }
+    public static string PropertyNameOf<T>(Expression<Func<T>> propertyExpression) => propertyExpression.PropertyPath();
 }
