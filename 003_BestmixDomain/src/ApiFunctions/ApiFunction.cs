@@ -1420,6 +1420,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
     [NoWorkingCopy]
     public static NorrorelApiFunction GetAuditRecordsForIngredient;
 
+    [ExecutesOnDomainType(typeof(Recipe))]
+    [NoWorkingCopy]
+    public static NorrorelApiFunction GetAuditRecordsForRecipe;
+
     [ExecutesOnDomainType(typeof(Ingredient))]
     [NoWorkingCopy]
     public static NorrorelApiFunction GetDeclarationSetsWithDeclarationMethods;
@@ -2100,6 +2104,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
     [NoWorkingCopy]
     public static NorrorelApiFunction CustomCacheUnarchivedListProductionOrdersByArg;
 
+    [ExecutesOnDomainType(typeof(Product))]
+    [NoWorkingCopy]
+    public static NorrorelApiFunction CustomCacheListProductsByArg;
+
     [ExecutesOnDomainType(typeof(ProductionOrder))]
     [NoWorkingCopy]
     public static NorrorelApiFunction DeleteProductionOrder;
@@ -2229,6 +2237,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
     [ExecutesOnDomainType(typeof(PushPullFramework))]
     [NoWorkingCopy]
     public static NorrorelApiFunction GetPushPullFrameworks;
+
+    [ExecutesOnDomainType(typeof(PushPullFramework))]
+    [NoWorkingCopy]
+    public static NorrorelApiFunction GetFormulaPushPullFrameworksForRecipePush;
 
     [ExecutesOnDomainType(typeof(QueryDefinition))]
     [NoWorkingCopy]

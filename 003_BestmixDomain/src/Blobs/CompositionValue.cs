@@ -1680,6 +1680,12 @@ namespace Bestmix.Domain.Blobs
             ReferenceVisualFeedingRateDM = null;
         }
 
+        /// <summary>
+        /// True while a reference is set on this row: setting the reference stores the reference
+        /// amount and percentage, and ClearReferenceValues sets them back to null.
+        /// </summary>
+        public bool HasReference() => ReferenceAmountAbsoluteMain != null || ReferenceAmountPercentage != null;
+
         #endregion
         #region PreviousSolutionAmountAbsolute
         [JsonProperty("PrevSolAbs")]
@@ -2720,6 +2726,13 @@ namespace Bestmix.Domain.Blobs
             // defaults to false.
             get { return IsProduct && !IsActiveProduct; }
         }
+        #endregion
+        #region IsActiveIngredientRecipeOrProduct
+        /// <summary>
+        /// Ingredients, recipes and product masters, and products that are not historical.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsActiveIngredientRecipeOrProduct => (IsIngredient || IsRecipeBase) && !IsHistoricalProduct;
         #endregion
         #region DisplaySequence
 

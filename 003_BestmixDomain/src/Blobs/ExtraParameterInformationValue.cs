@@ -49,6 +49,9 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public ListParameter Parameter => GetListObject<ListParameter>(ParameterId);
 
+        [JsonIgnore]
+        public Bestmix.Domain.NorrorelEnums.BestmixParameterValueType ParameterValueTypeEnum => Bestmix.Domain.NorrorelEnums.BestmixParameterValueType.GetByName(ParameterValueType);
+
         #endregion
 
         #region ParameterValueType

@@ -1351,6 +1351,12 @@ namespace Bestmix.Domain.Blobs
         [JsonIgnore]
         public bool IsHistoricalProduct => IsProduct && !IsActiveProduct;
 
+        /// <summary>
+        /// Ingredients, recipes and product masters, and products that are not historical.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsActiveIngredientRecipeOrProduct => (IsIngredient || IsRecipeBase) && !IsHistoricalProduct;
+
         /// <inheritdoc cref="IHasMaterialConstraint"/>
         public string EnzymeTypeName
         {

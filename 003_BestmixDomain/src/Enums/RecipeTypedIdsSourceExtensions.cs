@@ -5,7 +5,7 @@ namespace Bestmix.Domain.Enums
 {
     public static class RecipeTypedIdsSourceExtensions
     {
-        public static RecipeTypedIdsSource DetermineTypedIdSource(string changeConstraintsFor, bool getFromRecipeComposition)
+        public static RecipeTypedIdsSource DetermineTypedIdSource(this string changeConstraintsFor, bool getFromRecipeComposition = true)
         {
             // Only the composition option reads from the recipe itself; every other option, null
             // included, uses the consolidated composition.

@@ -5042,5 +5042,9 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Msg box save not possible duplicate nutrient rows title")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleDuplicateNutrientRowsTitle;
         [DefaultTranslation("Msg box save not possible min higher than max decimals")] public static NorrorelTranslateToken MsgBox_SaveNotPossibleMinHigherThanMaxDeximals;
         [DefaultTranslation("Msg box select product master title")] public static NorrorelTranslateToken MsgBox_SelectProductMaster_Title;
+        [DefaultTranslation("Site origins")] public static NorrorelTranslateToken Button_SiteOrigins;
+        [DefaultTranslation("Customer origins")] public static NorrorelTranslateToken Button_CustomerOrigins;
+        [DefaultTranslation("Calculation of percentage")] public static NorrorelTranslateToken Field_CalculationOfPercentage;
+        [DefaultTranslation("There are no declaration ingredients in declaration set {0} - {1}")] public static NorrorelTranslateToken MsgBox_ThereAreNoDeclarationIngredientsInDeclarationSet;
     }
 }

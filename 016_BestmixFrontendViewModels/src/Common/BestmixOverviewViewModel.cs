@@ -87,7 +87,7 @@ public class BestmixOverviewViewModel<TList> : OverviewViewModel<TList>
         // The filter control depends on the domain type, so it is built only after base
         // initialization has run.
         FilterControlViewModel = await new FilterControlViewModelFactory()
-            .CreateFilterControl(DomainType, OnFilterControlQueryResultChanged);
+            .CreateFilterControl(DomainType, OnFilterControlQueryResultChanged, false, null, false);
     }
 
     public override async Task OnActivated()

@@ -53,7 +53,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         {
             var cfgNavCol = new NorrorelNavigationItemCollection();
 
-            var rootNav = new NorrorelNavigationItemList(BestmixDomainType.ApplicationSetting.TranslateTokenPlural);
+            var rootNav = new NorrorelNavigationItemList(BestmixDomainType.ApplicationSetting.TranslateTokenPlural, BestmixDomainType.ApplicationSetting.Image);
 
             rootNav.NavItems.Add(new NorrorelNavigationItem(NorrorelTranslateToken.Navigation_General, NorrorelImage.General, NavSelected));
             rootNav.NavItems.Add(new NorrorelNavigationItem(BestmixToken.Navigation_BaseUnits, BestmixImage.Unit, NavSelected));

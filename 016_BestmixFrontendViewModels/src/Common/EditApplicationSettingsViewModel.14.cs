@@ -37,21 +37,18 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         NorrorelFormContext<ApplicationSettings> formContext = new NorrorelFormContext<ApplicationSettings>(this);
         formContext.AddFieldTitle(BestmixToken.UiLabel_SaveAsIngredient);
         List<BestmixAnalysisSaveAsOverlay> saveAsOverlays = BestmixAnalysisSaveAsOverlay.GetAll();
-        // The site and customer lookups share one overlay list and raise the same event, so a
-        // handler cannot tell from the payload alone which field was clicked.
+        // The site and customer lookups share one overlay list; each stores its own choice.
         formContext.AddFieldEnumLookup(BestmixToken.Field_SaveSiteSpecificAnalysisValues, (ApplicationSettings x) => x.IngredientAnalysisSiteSaveAsName, saveAsOverlays, async delegate(string value)
         {
             // The parameter is copied to a local before the lambda captures it; the copy has no
             // effect on behaviour.
             string value2 = value;
-            IEventPayload enumItemClicked = new EnumItemClickedPayload(this, value2);
-            await EventBus.QueueAsync(enumItemClicked).Go();
+            await OnIngredientParameterAnalysisSiteSaveAsName(value2);
         }, DisplayWidth._300);
         formContext.AddFieldEnumLookup(BestmixToken.Field_SaveCustomerSpecificAnalysisValues, (ApplicationSettings x) => x.IngredientAnalysisCustomerSaveAsName, saveAsOverlays, async delegate(string value)
         {
             string value2 = value;
-            IEventPayload enumItemClicked = new EnumItemClickedPayload(this, value2);
-            await EventBus.QueueAsync(enumItemClicked).Go();
+            await OnIngredientParameterAnalysisCustomerSaveAsName(value2);
         }, DisplayWidth._300);
         formContext.AddFieldCheckBox(BestmixToken.Field_UpdateIngredientDecriptions, x => (object)x.UpdateIngredientDecriptions);
         formContext.Entity = WorkingCopy;
@@ -72,19 +69,19 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // Each connector form is awaited one after another, so a slow or failing builder holds
         // back or stops the rest. None of the Context properties is set unless every builder
         // completes.
-        NorrorelFormContext<ApplicationSettings> mySfrConnectorFormContext = await CreateMySfrConnectorFormContext();
-        NorrorelFormContext<ApplicationSettings> importSamplesFormContext = await CreateImportSamplesFormContext();
-        NorrorelFormContext<ApplicationSettings> calveTixFormContext = await CreateCalveTixFormContext();
-        NorrorelFormContext<ApplicationSettings> sustellFormContext = await CreateSustellFormContext();
-        NorrorelFormContext<ApplicationSettings> myAfzConnectorFormContext = await CreateMyAfzConnectorFormContext();
-        NorrorelFormContext<ApplicationSettings> myCvbConnectorFormContext = await CreateMyCvbConnectorFormContext();
-        NorrorelFormContext<ApplicationSettings> myFeedPrintFormContext = await CreateMyFeedPrintFormContext();
-        NorrorelFormContext<ApplicationSettings> myLivestockConnectorFormContext = await CreateMyLivestockConnectorFormContext();
-        NorrorelFormContext<ApplicationSettings> exessConnectorFormContext = await CreateExessConnectorFormContext();
+        NorrorelFormContext<ApplicationSettings> mySfrConnectorFormContext = await GetFormContextInternal2();
+        NorrorelFormContext<ApplicationSettings> importSamplesFormContext = await InitializeImportSamplesFormFields();
+        NorrorelFormContext<ApplicationSettings> calveTixFormContext = await GetFormContextInternal3();
+        NorrorelFormContext<ApplicationSettings> sustellFormContext = await GetSustellFormContext();
+        NorrorelFormContext<ApplicationSettings> myAfzConnectorFormContext = await InitializeFormFields();
+        NorrorelFormContext<ApplicationSettings> myCvbConnectorFormContext = await GetForm();
+        NorrorelFormContext<ApplicationSettings> myFeedPrintFormContext = await CreateInputContext();
+        NorrorelFormContext<ApplicationSettings> myLivestockConnectorFormContext = await GetFormContextInternal();
+        NorrorelFormContext<ApplicationSettings> exessConnectorFormContext = await GetExessSettingsForm();
         NorrorelFormContext<ApplicationSettings> bestmixConnectFormContext = CreateBestmixConnectFormContext();
         NorrorelFormContext<ApplicationSettings> cncpsFormContext = CreateCNCPSFormContext();
-        NorrorelFormContext<ApplicationSettings> dairySimFormContext = await CreateDairySimFormContext();
-        NorrorelFormContext<ApplicationSettings> upHPredictionFormContext = await CreateUpHPredictionFormContext();
+        NorrorelFormContext<ApplicationSettings> dairySimFormContext = await GetApplicationSettingsForm();
+        NorrorelFormContext<ApplicationSettings> upHPredictionFormContext = await CreateNorrorelFormContextAsync();
         // The properties are assigned only after every form has been built, so the bindings never
         // see a partly built set. CNCPS, DairySim and UpH have no property of their own and are
         // reachable only through ConnectorSettings.
@@ -129,33 +126,12 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
     {
         NorrorelFormContext<ApplicationSettings> formContext = new NorrorelFormContext<ApplicationSettings>(this);
         formContext.AddFieldTitle(BestmixToken.Navigation_BestmixConnect);
-        formContext.AddFieldText(BestmixApplicationSettingKey.BestmixConnectUrl.TranslateToken, (ApplicationSettings x) => (object)x.BestmixConnectUrl, DisplayWidth._600, delegate(string link)
-        {
-            string link2 = link;
-            // This is set before the browser is started, so the spawned process inherits it.
-            Environment.SetEnvironmentVariable("NO_ENVIRONMENT_BANNER", "true");
-            new Process
-            {
-                StartInfo = new ProcessStartInfo
-                {
-                    FileName = link2.ToApiTokenLink(((ViewModelBase)this).Scope.Resolve<DictionaryHelper>().TranslateToken(BestmixToken.Field_ApiToken)),
-                    UseShellExecute = true
-                }
-            }.Start();
-            return Task.CompletedTask;
-        }).WithMaxLength(256);
+        formContext.AddFieldText(BestmixApplicationSettingKey.BestmixConnectUrl.TranslateToken, (ApplicationSettings x) => (object)x.BestmixConnectUrl, DisplayWidth._600, OnBestmixConnectUrlEdit).WithMaxLength(256);
         // Only administrators get the API key field, so for other users this form holds just the
         // URL.
         if (HasAdminPermissions)
         {
-            formContext.AddFieldText(BestmixApplicationSettingKey.BestmixConnectApiKey.TranslateToken, (ApplicationSettings x) => (object)x.BestmixConnectApiKey, DisplayWidth._600, async delegate
-            {
-                // The settings are saved before the token client is refreshed, so the refresh
-                // works from the stored key. Swapping these two steps would refresh against the
-                // old value.
-                await ((ViewModelBase)this).DataContext.ApplicationSettings.SendAsync((IRequest<IEventPayload>)(object)new SaveApplicationSettingsPayload(((ViewModelBase)this).DataContext.ApplicationSettings.WorkingCopy)).Go();
-                await ((ViewModelBase)this).DataContext.RefreshBestmixConnectTokenApiClient().Go();
-            }).WithMaxLength(256);
+            formContext.AddFieldText(BestmixApplicationSettingKey.BestmixConnectApiKey.TranslateToken, (ApplicationSettings x) => (object)x.BestmixConnectApiKey, DisplayWidth._600, OnBestmixConnectApiKeyEdit).WithMaxLength(256);
         }
         formContext.Entity = WorkingCopy;
         return formContext;

@@ -158,7 +158,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                 BestmixToken.Field_MonitorReadTables_Information, this);
             // The checkbox binds directly to the working copy, so no edit callback is needed; the
             // information button opens a dialog explaining the setting.
-            ctx.AddFieldCheckBox(BestmixApplicationSettingKey.MonitorReadTables, x => x.MonitorReadTables)
+            ctx.AddFieldCheckBox(BestmixApplicationSettingKey.MonitorReadTables.TranslateToken, x => x.MonitorReadTables)
                 .WithInformationTokenDialogCommand(infoDialog);
             ctx.Entity = WorkingCopy;
             return ctx;
@@ -181,8 +181,8 @@ namespace Bestmix.Frontend.ViewModels.Common
             var min = 1;
             var max = 3;
             var ctx = new NorrorelFormContext<ApplicationSettings>(this);
-            ctx.AddFieldNumericSpin(BestmixApplicationSettingKey.ThreadCountRecipeMultiblendExecutePostProcessing, x => x.ThreadCountRecipeMultiblendExecutePostProcessing,DisplayWidth.W150,min,max,1,true);
-            ctx.AddFieldNumericSpin(BestmixApplicationSettingKey.ThreadCountBatchProcessingExecutePostProcessing, x => x.ThreadCountBatchProcessingExecutePostProcessing,DisplayWidth.W150,min,max,1,true);
+            ctx.AddFieldNumericSpin(BestmixApplicationSettingKey.ThreadCountRecipeMultiblendExecutePostProcessing.TranslateToken, x => x.ThreadCountRecipeMultiblendExecutePostProcessing,DisplayWidth.W150,min,max,1,true);
+            ctx.AddFieldNumericSpin(BestmixApplicationSettingKey.ThreadCountBatchProcessingExecutePostProcessing.TranslateToken, x => x.ThreadCountBatchProcessingExecutePostProcessing,DisplayWidth.W150,min,max,1,true);
             ctx.Entity = WorkingCopy;
             return ctx;
         }

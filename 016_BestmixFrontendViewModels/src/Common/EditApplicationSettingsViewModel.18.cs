@@ -287,8 +287,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         var context = new NorrorelFormContext<ApplicationSettings>();
 
         context.AddFieldTitle(BestmixToken.Navigation_RecipeDeclarationSettings);
-        context.AddFieldNumeric(BestmixToken.Field_MinimumDifferencePerc, x => x.VisualRecipeMinimumDifferencePerc, dtv: DisplayWidth.w150,
-            upv: arg =>
+        context.AddFieldNumeric(BestmixToken.Field_MinimumDifferencePerc, x => x.VisualRecipeMinimumDifferencePerc, displayWidth: DisplayWidth.w150,
+            onFieldUserEdited: arg =>
             {
                 WorkingCopy.VisualRecipeMinimumDifferencePerc = arg;
                 return Task.CompletedTask;

@@ -135,7 +135,7 @@ namespace Bestmix.Frontend.ViewModels.Common
         {
             // The field name and connector name are passed as plain strings, so the compiler does
             // not check them against any property.
-            return RelationTableChanged(o, "ParameterCrossReferenceId", BestmixConnectorType.MyLivestock.Name);
+            return ConstructNameLookup(BestmixConnectorType.MyLivestock.Name, "ParameterCrossReferenceId", o);
         }
 
         private Task OnBestmixConnectUrlEdit(string connectUrl)

@@ -37,7 +37,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             entity => entity.CalculateIngredientOutputLanguage,
             dataLanguageCtx,
             (DisplayWidth)300,
-            OnCalculateIngredientOutputLanguageChanged
+            OnCalculateIngredientOutputLanguageEdit
         );
 
         var unitSystems = await ApiClient.GetListObjects<ListUnitSystem>(null, false);
@@ -47,7 +47,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             entity => entity.CalculateIngredientOutputUnitSystem,
             byIngredientUnitSystemCtx,
             (DisplayWidth)300,
-            OnCalculateIngredientOutputUnitSystemChanged
+            OnCalculateIngredientOutputUnitSystemEdit
         );
 
         // The entity is assigned after all fields are registered, so the fields are bound to
@@ -93,51 +93,22 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // Each lookup lists only units of its own type, so a weight unit cannot be chosen as the
         // base volume.
         var baseUnitWeightCtx = CreateUnitLookupCtx(units, BestmixUnitType.WeightUnit.Name);
-        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitWeight, entity => entity.BaseUnitWeight, baseUnitWeightCtx, (DisplayWidth)300, OnBaseUnitWeightChanged).WithIsRequired(_unitsOfTypeWeightAvailable);
+        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitWeight, entity => entity.BaseUnitWeight, baseUnitWeightCtx, (DisplayWidth)300, UpdateBaseUnitWeight).WithIsRequired(_unitsOfTypeWeightAvailable);
 
         var baseUnitVolumeCtx = CreateUnitLookupCtx(units, BestmixUnitType.VolumeUnit.Name);
-        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitVolume, entity => entity.BaseUnitVolume, baseUnitVolumeCtx, (DisplayWidth)300, OnBaseUnitVolumeChanged);
+        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitVolume, entity => entity.BaseUnitVolume, baseUnitVolumeCtx, (DisplayWidth)300, UpdateBaseUnitVolume);
 
         var baseUnitOtherCtx = CreateUnitLookupCtx(units, BestmixUnitType.OtherUnit.Name);
-        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitOther, entity => entity.BaseUnitOther, baseUnitOtherCtx, (DisplayWidth)300, OnBaseUnitOtherChanged).WithIsRequired(_unitsOfTypeOtherAvailable);
+        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitOther, entity => entity.BaseUnitOther, baseUnitOtherCtx, (DisplayWidth)300, UpdateBaseUnitOther).WithIsRequired(_unitsOfTypeOtherAvailable);
 
         var baseUnitCurencyCtx = CreateUnitLookupCtx(units, BestmixUnitType.CurrencyUnit.Name);
-        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitCurrency, entity => entity.BaseUnitCurrency, baseUnitCurencyCtx, (DisplayWidth)300, OnBaseUnitCurrencyChanged).WithIsRequired(_unitsOfTypeCurrencyAvailable);
+        ctx.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_BaseUnitCurrency, entity => entity.BaseUnitCurrency, baseUnitCurencyCtx, (DisplayWidth)300, OnBaseUnitCurrencyEdit).WithIsRequired(_unitsOfTypeCurrencyAvailable);
 
         // Same as in the general form: the fields bind to WorkingCopy, so the edits can be
         // discarded on cancel.
         ctx.Entity = WorkingCopy;
 
         return ctx;
-    }
-
-    #endregion
-
-    #region CrossReferenceTableLookups
-
-    private void AddCrossReferenceTableLookups(NorrorelFormContext<ApplicationSettings> ctx)
-    {
-        // If _listCrossReferenceTables is null, the ?. passes null on to
-        // AddCrossReferenceTableLookup instead of an empty sequence. The filter is deferred, so it
-        // runs against the list as it is when the lookup enumerates it, not as it is here.
-        var ingredientCrossReferenceTables = _listCrossReferenceTables?
-            .Where(x => x.TableType.IdAsEnum == BestmixCrossReferenceTableType.IngredientCrossReferenceTable);
-        // Each lookup is restricted to tables of one type, so a field can only be bound to a table
-        // of the matching kind. The string argument must match the name used for this reference by
-        // the ExESS connector lookup, and a typo is not caught at compile time.
-        AddCrossReferenceTableLookup(ctx, ingredientCrossReferenceTables, BestmixCrossReferenceTableType.IngredientCrossReferenceTable.Name, BestmixToken.Field_Ingredient, x => x.ExessConnectorCrossReferenceTables.IngredientCrossReference, "IngredientCrossReferenceId", BestmixConnectorType.ExESS.Name);
-
-        var recipeCrossReferenceTables = _listCrossReferenceTables?
-            .Where(x => x.TableType.IdAsEnum == BestmixCrossReferenceTableType.RecipeCrossReferenceTable);
-        AddCrossReferenceTableLookup(ctx, recipeCrossReferenceTables, BestmixCrossReferenceTableType.RecipeCrossReferenceTable.Name, BestmixToken.Field_Recipe, x => x.ExessConnectorCrossReferenceTables.RecipeCrossReference, "RecipeCrossReferenceId", BestmixConnectorType.ExESS.Name);
-
-        var productMasterCrossReferenceTables = _listCrossReferenceTables?
-            .Where(x => x.TableType.IdAsEnum == BestmixCrossReferenceTableType.ProductMasterCrossReferenceTable);
-        AddCrossReferenceTableLookup(ctx, productMasterCrossReferenceTables, BestmixCrossReferenceTableType.ProductMasterCrossReferenceTable.Name, BestmixToken.Field_Product, x => x.ExessConnectorCrossReferenceTables.ProductMasterCrossReference, "ProductMasterCrossReferenceId", BestmixConnectorType.ExESS.Name);
-
-        var dataLanguageCrossReferenceTables = _listCrossReferenceTables?
-            .Where(x => x.TableType.IdAsEnum == BestmixCrossReferenceTableType.DataLanguageCrossReferenceTable);
-        AddCrossReferenceTableLookup(ctx, dataLanguageCrossReferenceTables, BestmixCrossReferenceTableType.DataLanguageCrossReferenceTable.Name, NorrorelTranslateToken.Field_Language, x => x.ExessConnectorCrossReferenceTables.LanguageCrossReference, "LanguageCrossReferenceId", BestmixConnectorType.ExESS.Name);
     }
 
     #endregion

@@ -50,15 +50,15 @@ namespace Bestmix.Frontend.ViewModels.Common
 				ctx.AddFieldTitle(BestmixToken.Navigation_Exess);
 				// Entry is capped at 256 characters; each change goes through the handler with
 				// this form context.
-				ctx.AddFieldText(BestmixToken.Field_Exess_Url, x => x.ExessConnectorUrl, DisplayWidth.Large, url => OnExessConnectorUrlChanged(ctx, url), null)
+				ctx.AddFieldText(BestmixToken.Field_Exess_Url, x => x.ExessConnectorUrl, DisplayWidth.Large, SetExessConnectorUrl, null)
 					.WithMaxLength(256);
-				ctx.AddFieldEnumLookup<ApplicationSettings, BestmixGhsVersion>(BestmixToken.Field_ExessConnector_GHSVersion, x => x.ExessConnectorGhsVersionName, BestmixGhsVersion.GetAll(), version => OnExessConnectorGhsVersionChanged(ctx, version), DisplayWidth.Medium, false);
+				ctx.AddFieldEnumLookup<ApplicationSettings, BestmixGhsVersion>(BestmixToken.Field_ExessConnector_GHSVersion, x => x.ExessConnectorGhsVersionName, BestmixGhsVersion.GetAll(), SetExessConnectorGhsVersionName, DisplayWidth.Medium, false);
 
 				// Only folders passing IsExessFolder are offered; the filter below further limits
 				// the lookup to library-type folders.
 				var folders = (await ApiClient.GetListObjects<ListFolder>(null, false)).Where(IsExessFolder);
 				var folderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, BestmixDomainType.Library.Name);
-				ctx.AddFieldForeignKeyLookup<ApplicationSettings, ListFolder>(null, this, BestmixToken.Field_ExessConnector_FolderForText, x => x.ExessConnectorFolder, folders, folderFilter, null, folder => OnExessConnectorFolderChanged(ctx, folder), false, false, null, false, false, null, false);
+				ctx.AddFieldForeignKeyLookup<ApplicationSettings, ListFolder>(null, this, BestmixToken.Field_ExessConnector_FolderForText, x => x.ExessConnectorFolder, folders, folderFilter, null, SetExessConnectorFolder, false, false, null, false, false, null, false);
 
 				ctx.AddFieldLabel(BestmixToken.Navigation_CrossReferences);
 				// The tables are requested once; the four typed lists below are lazy filters over
@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 				// order on the form.
 				crossReferenceFields.Select(x => x.Value).ForEach(addField => addField());
 
-				ctx.AddFieldCheckBox(BestmixToken.Field_UsePrefixesIngredients, x => x.ExessUsePrefixesForIngredient, value => OnExessUsePrefixesForIngredientChanged(ctx, value))
+				ctx.AddFieldCheckBox(BestmixToken.Field_UsePrefixesIngredients, x => x.ExessUsePrefixesForIngredient, SetExessUsePrefixesForIngredient)
 					.WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
 						NorrorelImage.Information,
 						BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_UsePrefixesIngredients),
@@ -94,6 +94,32 @@ namespace Bestmix.Frontend.ViewModels.Common
 			// either case.
 			ctx.Entity = WorkingCopy;
 			return ctx;
+		}
+
+		private static bool IsExessFolder(ListFolder folder) => folder.DomainTypeName == BestmixDomainType.Library.Name;
+
+		private static bool IsIngredientCrossReferenceTable(ListCrossReferenceTable table) => table.DomainSubTypeName == BestmixCrossReferenceTableType.IngredientCrossReferenceTable.Name;
+
+		private static bool IsRecipeCrossReferenceTable(ListCrossReferenceTable table) => table.DomainSubTypeName == BestmixCrossReferenceTableType.RecipeCrossReferenceTable.Name;
+
+		private static bool IsProductMasterCrossReferenceTable(ListCrossReferenceTable table) => table.DomainSubTypeName == BestmixCrossReferenceTableType.ProductMasterCrossReferenceTable.Name;
+
+		private static bool IsDataLanguageCrossReferenceTable(ListCrossReferenceTable table) => table.DomainSubTypeName == BestmixCrossReferenceTableType.DataLanguageCrossReferenceTable.Name;
+
+		// The ExESS connector links four kinds of cross-reference tables.
+		private static bool IsExessCrossReferenceTable(ListCrossReferenceTable table) =>
+			IsIngredientCrossReferenceTable(table) || IsRecipeCrossReferenceTable(table) || IsProductMasterCrossReferenceTable(table) || IsDataLanguageCrossReferenceTable(table);
+
+		private void AddExessCrossReferenceField(NorrorelFormContext<ApplicationSettings> ctx, NorrorelTranslateToken fieldToken, IEnumerable<ListCrossReferenceTable> tables)
+		{
+			if (fieldToken == BestmixToken.Field_Ingredient)
+				AddCrossReferenceTableLookup(ctx, tables, BestmixCrossReferenceTableType.IngredientCrossReferenceTable.Name, fieldToken, x => x.ExessConnectorCrossReferenceTables.IngredientCrossReference, "IngredientCrossReferenceId", BestmixConnectorType.ExESS.Name);
+			else if (fieldToken == BestmixToken.Field_Recipe)
+				AddCrossReferenceTableLookup(ctx, tables, BestmixCrossReferenceTableType.RecipeCrossReferenceTable.Name, fieldToken, x => x.ExessConnectorCrossReferenceTables.RecipeCrossReference, "RecipeCrossReferenceId", BestmixConnectorType.ExESS.Name);
+			else if (fieldToken == BestmixToken.Field_ProductMaster)
+				AddCrossReferenceTableLookup(ctx, tables, BestmixCrossReferenceTableType.ProductMasterCrossReferenceTable.Name, fieldToken, x => x.ExessConnectorCrossReferenceTables.ProductMasterCrossReference, "ProductMasterCrossReferenceId", BestmixConnectorType.ExESS.Name);
+			else
+				AddCrossReferenceTableLookup(ctx, tables, BestmixCrossReferenceTableType.DataLanguageCrossReferenceTable.Name, fieldToken, x => x.ExessConnectorCrossReferenceTables.LanguageCrossReference, "LanguageCrossReferenceId", BestmixConnectorType.ExESS.Name);
 		}
 	}
 }

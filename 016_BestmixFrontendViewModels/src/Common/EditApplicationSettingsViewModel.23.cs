@@ -1,4 +1,6 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq.Expressions;
 using Norrorel.Framework;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
@@ -24,7 +26,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
     /// profiles and external constraints.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public async Task<NorrorelFormContext<ApplicationSettings>> Setup()
+    public async Task<NorrorelFormContext<ApplicationSettings>> Setup(Expression<Func<bool>> areDetailsScreenOpen)
     {
         var form = new NorrorelFormContext<ApplicationSettings>(this);
 
@@ -39,7 +41,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         form.AddFieldTitle(BestmixToken.Navigation_GeneralSettings);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_SystemNutrientDryMatter, x => x.SystemNutrientDryMatter, nutrientLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
+                UpdateSystemNutrientDryMatter)
             .WithIsRequired(_nutrientsAvailable);
 
         // Each lookup gets its own context built from the same nutrient list, so selecting in one
@@ -47,29 +49,29 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         var moistureLookupEditContext = GridContextBuilder.CreateLookupEditContext(nutrients);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_SystemNutrientMoisture, x => x.SystemNutrientMoisture, moistureLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
+                UpdateSystemNutrientMoisture)
             .WithIsRequired(_nutrientsAvailable);
 
         // The dry-matter nutrient is left out of the density choices, using the value held when
         // the form is built; changing the dry-matter field later does not rebuild this list.
-        var excludeTheDryMatterNutrient = nutrients.Where(x => x.ListId != Wds.SystemNutrientDryMatter?.ListId).ToList();
+        var excludeTheDryMatterNutrient = nutrients.Where(x => x.Id != WorkingCopy.SystemNutrientDryMatterId).ToList();
         var densityLookupEditContext = GridContextBuilder.CreateLookupEditContext(excludeTheDryMatterNutrient);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_SystemNutrientDensity, x => x.SystemNutrientDensity, densityLookupEditContext, DisplayWidth._300,
-            _ => Wds.SetPriceUnitIfNeeded(), width: null);
+            UpdateSystemNutrientDensity);
 
         var listUserSettingsProfiles = await ApiClient.GetListObjects<ListUserSettingsProfile>();
         var userSettingsProfilesLookupEditContext = GridContextBuilder.CreateLookupEditContext(listUserSettingsProfiles);
 
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_DefaultUserSettingsProfile, x => x.DefaultUserSettingsProfile, userSettingsProfilesLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), displayWidth: null)
+                UpdateDefaultUserSettingsProfile)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_ApplicationSetting_DefaultUserSettingsProfile),
                 BestmixToken.Tooltip_RestoreUserSettingsToDefault, this));
 
         // The batch weight suffix is the composition unit of the current unit system; with no unit
         // system or unit, the suffix text is null.
         var unitSuffix = Wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription;
-        var batchWeightNumericField = form.AddFieldNumeric(BestmixToken.Field_BatchWeight, x => x.BatchWeightVisualValue, DisplayWidth._150, _ => Wds.SetPriceUnitIfNeeded());
+        var batchWeightNumericField = form.AddFieldNumeric(BestmixToken.Field_BatchWeight, x => x.BatchWeightVisualValue, DisplayWidth._150, UpdateBatchWeightVisualValue);
         batchWeightNumericField.PostfixToken = NorrorelTranslateToken.FromText(new[] { unitSuffix });
         batchWeightNumericField.NumberOfDecimals = 2;
 
@@ -83,20 +85,20 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             // Price decimals follow the user's price setting, stored as JSON; when no value is
             // stored, two decimals are used.
             var priceDecimalsValue = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name);
-            form.AddFieldNumeric(BestmixToken.Field_DefaultPriceInReports, x => x.DefaultIngredientPriceInReports, DisplayWidth._150, _ => Wds.SetPriceUnitIfNeeded())
+            form.AddFieldNumeric(BestmixToken.Field_DefaultPriceInReports, x => x.DefaultIngredientPriceInReports, DisplayWidth._150, UpdateDefaultIngredientPriceInReports)
                 .WithNumberOfDecimals(priceDecimalsValue == null ? 2 : priceDecimalsValue.FromJson<int>())
                 .WithDynamicPostfixToken(() => PriceWeightUnitToken);
         }
 
         var externals = await ApiClient.GetListObjects<ListExternalConstraint>();
-        // Constraints flagged as "other" are excluded; a null flag counts as not other and stays
-        // in the list.
-        var notOtherConstraints = externals.Where(x => x.IsOtherConstraint != true);
+        // Only sum constraints can serve as the reference ("External sum to use as ref"); ratio
+        // and combination constraints are excluded.
+        var notOtherConstraints = externals.Where(x => x.ExtraConstraintType == BestmixExternalMaterialConstraintType.Sum);
         var externalLookupEditContext = GridContextBuilder.CreateLookupEditContext(notOtherConstraints);
         // The reference constraint is read-only and cannot be cleared while details screens are
         // open.
         form.AddFieldLookupedit(BestmixToken.Field_ApplicationSetting_ReferenceExternalConstraint, x => x.ReferenceExternalConstraint!, externalLookupEditContext, DisplayWidth._300,
-                _ => Wds.SetPriceUnitIfNeeded(), width: null)
+                UpdateReferenceExternalConstraint)
             .WithDynamicIsReadOnly(areDetailsScreenOpen)
             .WithDynamicHideClear(areDetailsScreenOpen);
 
@@ -104,7 +106,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 BestmixToken.Field_ApplicationSetting_QueryEmptyValues,
                 x => x.BestmixQueryEmptyValuesAsName,
                 BestmixQueryEmptyValuesAs.GetAll(),
-                _ => Wds.SetPriceUnitIfNeeded());
+                UpdateBestmixQueryEmptyValuesAsName,
+                DisplayWidth._300);
 
         // These rule settings are read-only while details screens opened from the main tab are
         // open.

@@ -8,6 +8,8 @@ using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
@@ -21,16 +23,16 @@ public sealed partial class EditApplicationSettingsViewModel
         NorrorelFormContext<ApplicationSettings> dialogContext = new(this);
         dialogContext.AddFieldTitle(BestmixToken.UiLabel_ImportSamples);
 
-        // Only configurations whose Type equals the ListSampleImport type name are offered as the
-        // import default; if none match, the lookup opens empty.
-        IEnumerable<ListConfiguration> configs = (await ApiClient.GetListObjects<ListConfiguration>()).Where(x => x.Type == nameof(ListSampleImport));
+        // Only configurations of the ImportSamples composed type are offered as the import
+        // default; if none match, the lookup opens empty.
+        IEnumerable<ListConfiguration> configs = (await ApiClient.GetListObjects<ListConfiguration>()).Where(x => x.ConfigurationComposedTypeName == BestmixConfigurationComposedType.ImportSamples.Name);
 
         dialogContext.AddFieldLookupedit<ListConfiguration>(
             BestmixToken.Field_ImportSamplesDefaultConfiguration,
             x => x.ImportSamplesDefaultConfiguration,
             this.GridContextBuilder.CreateLookupEditContext(configs),
             displayWidth: DisplayWidth.W300,
-            onFocusLeft: focusLeft => RefreshableViewModel(LookupHelper.CopyObjectFromLookupToWorkingCopy((ListConfiguration)focusLeft.EditValue, WorkingCopy.ImportSamplesDefaultConfiguration)));
+            onFieldUserEdited: OnImportSamplesDefaultConfigurationIdEdit);
 
         // The entity is assigned after all fields are added, and both forms return the context
         // bound to the same WorkingCopy.
@@ -62,65 +64,24 @@ public sealed partial class EditApplicationSettingsViewModel
             dialogContext
                 .AddFieldLabel(BestmixToken.Navigation_CrossReferences);
 
+            // The same list backs every cross-reference lookup; each lookup narrows it to its own
+            // table type.
             IEnumerable<ListCrossReferenceTable> allRelationTables = await ApiClient
                 .GetListObjects<ListCrossReferenceTable>();
-
-            // Only tables flagged as proposable are offered, and `== true` also drops entries
-            // whose flag is null. The same filtered sequence backs every cross-reference lookup,
-            // and the Where is deferred, so each lookup that enumerates it runs the filter again
-            // over the list fetched once above.
-            allRelationTables = allRelationTables
-                .Where(rt => rt.IsProposableTable == true);
 
             // Keys are token names, so two tokens sharing a name would throw on construction
             // rather than silently dropping a pair.
             Dictionary<string, System.Action> functions = new() {
-                { BestmixToken.Field_Ingredient.Name, () => {
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Ingredient, allRelationTables, displayWidth: DisplayWidth.W230);
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Ingredient, allRelationTables, displayWidth: DisplayWidth.W230);
-                } },
-                { BestmixToken.Field_Customer.Name, () => {
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Customer, allRelationTables, displayWidth: DisplayWidth.W230);
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Customer, allRelationTables, displayWidth: DisplayWidth.W230);
-                } },
-                { BestmixToken.Field_Site.Name, () => {
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Site, allRelationTables, displayWidth: DisplayWidth.W230);
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Site, allRelationTables, displayWidth: DisplayWidth.W230);
-                } },
-                { BestmixToken.Field_Nutrient.Name, () => {
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Nutrient, allRelationTables, displayWidth: DisplayWidth.W230);
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Nutrient, allRelationTables, displayWidth: DisplayWidth.W230);
-                } },
-                { BestmixToken.Field_Unit.Name, () => {
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_ReferenceTable,
-                            x => x.ReferenceTable_Unit, allRelationTables, displayWidth: DisplayWidth.W230);
-                    dialogContext
-                        .AddFieldLookupedit<ListCrossReferenceTable>(BestmixToken.Field_BestmixTable,
-                            x => x.BestmixTable_Unit, allRelationTables, displayWidth: DisplayWidth.W230);
-                } }
+                { BestmixToken.Field_Ingredient.Name, () => AddCrossReferenceTableLookup(dialogContext, allRelationTables, BestmixCrossReferenceTableType.IngredientCrossReferenceTable.Name, BestmixToken.Field_Ingredient, x => x.MyAfzConnectorCrossReferenceTables.IngredientCrossReference, "IngredientCrossReferenceId", BestmixConnectorType.MyAFZ.Name, BestmixDomainType.Ingredient.TranslateTokenPlural, BestmixToken.UiLabel_Connector_CrossReference_ContainsCodesOfEntitesWhichAreKnown, 25, false) },
+                { BestmixToken.Field_Customer.Name, () => AddCrossReferenceTableLookup(dialogContext, allRelationTables, BestmixCrossReferenceTableType.CustomerCrossReferenceTable.Name, BestmixToken.Field_Customer, x => x.MyAfzConnectorCrossReferenceTables.CustomerCrossReference, "CustomerCrossReferenceId", BestmixConnectorType.MyAFZ.Name, BestmixDomainType.Customer.TranslateTokenPlural, BestmixToken.UiLabel_Connector_CrossReference_ContainsCodesOfEntitesWhichAreKnown, 25, false) },
+                { BestmixToken.Field_Site.Name, () => AddCrossReferenceTableLookup(dialogContext, allRelationTables, BestmixCrossReferenceTableType.SiteCrossReferenceTable.Name, BestmixToken.Field_Site, x => x.MyAfzConnectorCrossReferenceTables.SiteCrossReference, "SiteCrossReferenceId", BestmixConnectorType.MyAFZ.Name, BestmixDomainType.Site.TranslateTokenPlural, BestmixToken.UiLabel_Connector_CrossReference_ContainsCodesOfEntitesWhichAreKnown, 25, false) },
+                { BestmixToken.Field_Nutrient.Name, () => AddMyAfzNutrientCrossReferenceLookup(dialogContext, allRelationTables) },
+                { BestmixToken.Field_Unit.Name, () => AddMyAfzUnitCrossReferenceLookup(dialogContext, allRelationTables) }
             };
 
-            // Each action adds its two lookups in the order the dictionary is enumerated, which
-            // for this freshly built Dictionary with no removals follows insertion order:
-            // ingredient, customer, site, nutrient, unit. Adding an entry here adds a
-            // reference/Bestmix lookup pair to the form at that position.
+            // Each action adds its cross-reference lookup in the order the dictionary is
+            // enumerated, which for this freshly built Dictionary with no removals follows
+            // insertion order: ingredient, customer, site, nutrient, unit.
             functions.Select(val => val.Value).ForEach(act => act());
         }
         dialogContext.Entity = WorkingCopy;

@@ -28,26 +28,25 @@ namespace Bestmix.Frontend.ViewModels.Common
 			if (MyCvbVisible)
 			{
 				ctx.AddFieldTitle(BestmixToken.Navigation_MyCVBConnector);
-				ctx.AddFieldText(BestmixToken.Field_Connector_Url, x => x.MyCvbConnectorUrl, (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256);
-				ctx.AddFieldText(BestmixToken.Field_MyAfzConnector_TenantGuid, x => x.MyCvbConnectorApiTenantGuid, (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256);
-				ctx.AddFieldText(BestmixToken.Field_MyAfzConnector_PAT, x => x.MyCvbConnectorApiPersonalAccessToken, (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256);
+				ctx.AddFieldText(BestmixToken.Field_Connector_Url, x => x.MyCvbConnectorUrl, (DisplayWidth)600, SetMyCvbConnectorUrl).WithMaxLength(256);
+				ctx.AddFieldText(BestmixToken.Field_MyAfzConnector_TenantGuid, x => x.MyCvbConnectorApiTenantGuid, (DisplayWidth)600, SetMyCvbConnectorApiTenantGuid).WithMaxLength(256);
+				ctx.AddFieldText(BestmixToken.Field_MyAfzConnector_PAT, x => x.MyCvbConnectorApiPersonalAccessToken, (DisplayWidth)600, SetMyCvbConnectorApiPersonalAccessToken).WithMaxLength(256);
 
 				ctx.AddFieldLabel(BestmixToken.Navigation_CrossReferences);
-				var relationTables = await this.ApiClient.GetListObjects<ListCrossReferenceTable>();
-				// allRelationTables is filtered here, but the five fields below are added whatever
-				// this query yields, including when it is empty.
-				var allRelationTables = relationTables.Where(x => x.MyCvbConnectionOption != null);
+				// The five fields below are added whatever this query yields, including when it is
+				// empty; each lookup narrows the list to its own table type.
+				var allRelationTables = await this.ApiClient.GetListObjects<ListCrossReferenceTable>();
 
 				// The dictionary keys are only labels: the actions run in the order listed, so the
 				// fields appear as ingredient, customer, site, nutrient, unit. A duplicate token
 				// name would throw on construction.
 				new Dictionary<string, Action>
 				{
-					{ BestmixToken.Field_Ingredient.Name, () => ctx.AddFieldText(BestmixToken.Field_Ingredient, x => x.GetMyCvbConnectorCrossReferenceTable(BestmixToken.Field_Ingredient), (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256) },
-					{ BestmixToken.Field_Customer.Name, () => ctx.AddFieldText(BestmixToken.Field_Customer, x => x.GetMyCvbConnectorCrossReferenceTable(BestmixToken.Field_Customer), (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256) } ,
-					{ BestmixToken.Field_Site.Name, () => ctx.AddFieldText(BestmixToken.Field_Site, x => x.GetMyCvbConnectorCrossReferenceTable(BestmixToken.Field_Site), (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256) },
-					{ BestmixToken.Field_Nutrient.Name, () => ctx.AddFieldText(BestmixToken.Field_Nutrient, x => x.GetMyCvbConnectorCrossReferenceTable(BestmixToken.Field_Nutrient), (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256) },
-					{ BestmixToken.Field_Unit.Name, () => ctx.AddFieldText(BestmixToken.Field_Unit, x => x.GetMyCvbConnectorCrossReferenceTable(BestmixToken.Field_Unit), (DisplayWidth)600, t => this.AddExternalUrlComponent(t)).WithMaxLength(256) }
+					{ BestmixToken.Field_Ingredient.Name, () => AddMyCvbIngredientCrossReferenceLookup(ctx, allRelationTables) },
+					{ BestmixToken.Field_Customer.Name, () => AddMyCvbCustomerCrossReferenceLookup(ctx, allRelationTables) } ,
+					{ BestmixToken.Field_Site.Name, () => AddMyCvbSiteCrossReferenceLookup(ctx, allRelationTables) },
+					{ BestmixToken.Field_Nutrient.Name, () => AddMyCvbNutrientCrossReferenceLookup(ctx, allRelationTables) },
+					{ BestmixToken.Field_Unit.Name, () => AddMyCvbUnitCrossReferenceLookup(ctx, allRelationTables) }
 				}
 				.Select(x => x.Value)
 				.ForEach(x => x());

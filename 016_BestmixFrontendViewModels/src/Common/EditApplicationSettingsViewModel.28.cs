@@ -39,7 +39,7 @@ namespace Bestmix.Frontend.ViewModels.Common
 				BestmixApplicationSettingKey.UpHPredictionEnvironment.TranslateToken
 				, x => x.UpHPredictionEnvironment
 				, BestmixUpHPredictionEnvironment.GetAll()
-				, async key => await UpHPredictionEnvironmentChanged(key)
+				, async key => await UpHPredictionEnvironmentChanged(ctx, key)
 				, DisplayWidth._300px
 			);
 
@@ -73,13 +73,8 @@ namespace Bestmix.Frontend.ViewModels.Common
 					)
 				);
 
-			// Libraries are fetched unfiltered and narrowed on the client. Every library is
-			// transferred even though only research libraries are offered.
-			IEnumerable<ListLibrary> libraries = await ApiClient.GetListObjects<ListLibrary>();
-
-			// The match on DomainSubTypeName is exact string equality, so a subtype that differs
-			// only in case is excluded.
-			var libs = libraries.Where(x => x.DomainSubTypeName == BestmixLibraryType.Instances.Research.Value);
+			// Every library is offered.
+			IEnumerable<ListLibrary> libs = await ApiClient.GetListObjects<ListLibrary>();
 			var grLibrary = GridContextBuilder
 				.CreateLookupEditContext(libs);
 
@@ -126,6 +121,35 @@ namespace Bestmix.Frontend.ViewModels.Common
 			ctx.Entity = WorkingCopy;
 
 			return ctx;
+		}
+
+		/// <summary>
+		/// An empty environment locks the dependent fields and clears their Ids, like the other
+		/// connector environments.
+		/// </summary>
+		private Task UpHPredictionEnvironmentChanged(NorrorelFormContext<ApplicationSettings> ctx, string environment)
+		{
+			WorkingCopy.UpHPredictionEnvironment = environment;
+			SetUpHPredictionFieldsReadOnly(ctx, environment.IsNullOrEmpty());
+			return Task.CompletedTask;
+		}
+
+		private Task UpHPredictionNutrientCrossReferenceChanged(ListCrossReferenceTable crossReferenceTable)
+		{
+			WorkingCopy.UpHPredictionNutrientCrossReferenceId = crossReferenceTable?.Id;
+			return Task.CompletedTask;
+		}
+
+		private Task UpHPredictionLibraryChanged(ListLibrary library)
+		{
+			WorkingCopy.UpHPredictionLibraryItemId = library?.Id;
+			return Task.CompletedTask;
+		}
+
+		private Task UpHPredictionUnitSystemChanged(ListUnitSystem unitSystem)
+		{
+			WorkingCopy.UpHPredictionUnitSystemId = unitSystem?.Id;
+			return Task.CompletedTask;
 		}
 	}
 }

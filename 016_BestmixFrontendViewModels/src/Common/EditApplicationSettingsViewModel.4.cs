@@ -201,7 +201,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             // before it finish first.
             if (Permissions.HasFeature(BestmixFeature.CalculateIngredient))
             {
-                CalculateIngredientSettingsFormContext = await CreateCalculateIngredientSettingsFormContext();
+                CalculateIngredientSettingsFormContext = await CreateGeneralFormCtx();
             }
         }
 

@@ -85,7 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Common
             IList<ListLimitType> limitTypes = await ApiClient.GetListObjects<ListLimitType>();
             // One row is added per limit type, all sharing the WithoutLimitType key and told apart
             // by LimitTypeId; ToDictionary throws if two limit types report the same Domain.
-            var (baseKey, domainKeyMap) = (BestmixApplicationSettingKey.EvaluationOptimization_WithoutLimitType, limitTypes.ToDictionary(x => x.Domain, x => x.Id));
+            var (baseKey, domainKeyMap) = (BestmixApplicationSettingKey.EvaluationOptimization_WithoutLimitType, limitTypes.ToDictionary(x => x.DomainKey, x => x.Id));
             foreach (var limit in domainKeyMap)
             {
                 options.Add((baseKey, limit.Value));

@@ -6,6 +6,7 @@ using Bestmix.Domain.Helpers;
 using System;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
@@ -32,7 +33,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         ctx.AddFieldNumericInt(
                 BestmixToken.Field_KeepAuditTrailInformationFor,
                 entity => entity.RecipeAuditTrailKeepInformationFor,
-                setValidatedValueNull: async x =>
+                onFieldUserEdited: async x =>
                 {
                     WorkingCopy.RecipeAuditTrailKeepInformationFor = (int?)x;
                     // Clearing or entering the period re-runs the error check, so an empty value
@@ -114,8 +115,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         ctx.AddFieldLookupedit(
                 BestmixToken.Field_NutrientSelectionTable,
                 x => x.RecipeAuditTrailNutrientSelectionTable,
-                gridContext: listNutrientSelectionTable,
-                onlookupEdit_Closed: async o =>
+                context: listNutrientSelectionTable,
+                displayWidth: DisplayWidth.Width300,
+                onFieldUserEdited: async o =>
                 {
                     // This is a reference comparison. Closing the lookup on the already selected
                     // table, or on null while none is set, changes nothing and keeps any existing
@@ -230,7 +232,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         ctx.AddFieldNumericInt(
                 BestmixToken.Field_KeepAuditTrailInformationFor,
                 entity => entity.ProductionOrderAuditTrailKeepInformationFor,
-                setValidatedValueNull: async x =>
+                onFieldUserEdited: async x =>
                 {
                     WorkingCopy.ProductionOrderAuditTrailKeepInformationFor = (int?)x;
                     RemoveErrorOnProductionOrderAuditTrailKeepInformationFor();

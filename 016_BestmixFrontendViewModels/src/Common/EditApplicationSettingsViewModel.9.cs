@@ -40,7 +40,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldEnumLookup(
             BestmixToken.Field_WhenPriceIsMissing,
             x => x.RationNoIngredientPriceActionName,
-            items: BestmixPriceAction.GetAll(),
+            enumList: BestmixPriceAction.GetAll(),
             async (arg) =>
             {
                 WorkingCopy.RationNoIngredientPriceActionName = arg;
@@ -48,9 +48,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 // default price field appears or disappears while the user is still editing, not
                 // only after saving.
                 SetIsVisibleRationNoIngredientPricePrice();
-                return await Task.FromResult(true);
+                await Task.FromResult(true);
             },
-            width: Norrorel.Framework.Enums.DisplayWidth.Width300);
+            displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width300);
         
         var priceDecimalSetting = UserSettingsService.Data
             .GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals
@@ -70,7 +70,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                 async (arg) =>
                 {
                     WorkingCopy.RationNoIngredientPricePrice = arg;  
-                    return await Task.FromResult(true);
+                    await Task.FromResult(true);
                 })
             .WithNumberOfDecimals(decimals)
             .WithDynamicIsVisible(() => IsVisibleRationNoIngredientPricePrice)
@@ -82,7 +82,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             async (arg) =>
             {
                 WorkingCopy.RationNoIngredientPriceAsk = arg;
-                return await Task.FromResult(true);
+                await Task.FromResult(true);
             });
         
         // The form binds to WorkingCopy, the copy being edited, and every edit handler writes its
@@ -143,7 +143,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             async (arg) =>
             {
                 WorkingCopy.RationUseThresholdAsProductionMinimum = arg;
-                return await Task.FromResult(true);
+                await Task.FromResult(true);
             });
 
         formContext.AddFieldCheckBox(
@@ -152,7 +152,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             async (arg) =>
             {
                 WorkingCopy.RationUseMaterialMaxCapacityForOptimization = arg;
-                return await Task.FromResult(true);
+                await Task.FromResult(true);
             });
 
         formContext.AddFieldCheckBox(
@@ -161,7 +161,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             async (arg) =>
             {
                 WorkingCopy.RationUseRoundingFactorAsStepValue = arg;
-                return await Task.FromResult(true);
+                await Task.FromResult(true);
             });
         
         formContext.Entity = WorkingCopy;

@@ -29,7 +29,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         // Loaded once and shared by the reference nutrient lookup and the dry-matter-on-report
         // lookup, so both list the same non-deleted nutrients.
-        var listObjects = await ApiClient.GetListObjects<ListNutrient>( showDeleted: false);
+        var listObjects = await ApiClient.GetListObjects<ListNutrient>();
         var nutrientLookupEditContext = GridContextBuilder.CreateLookupEditContext(
             listObjects: listObjects,
             entity2Ids: null,
@@ -119,10 +119,11 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             changedCallback: nutrient => { WorkingCopy.ProcisionDryMatterToBePrintedOnReportId = nutrient?.Id; return Task.CompletedTask; });
 
         formContext.AddFieldEnumLookup(
-            token: BestmixApplicationSettingKey.MinimalStatusForApproval.TranslateToken,
-            expression: x => x.MinimalStatusForApprovalName,
-            collection: BestmixFormulaOptimizationStatus.GetAllForMinimalApproval(),
-            changedCallback: arg => { WorkingCopy.MinimalStatusForApprovalName = arg; return Task.CompletedTask; });
+            label: BestmixApplicationSettingKey.MinimalStatusForApproval.TranslateToken,
+            enumNameProperty: x => x.MinimalStatusForApprovalName,
+            enumList: BestmixFormulaOptimizationStatus.GetAllForMinimalApproval(),
+            selectedItemChanged: arg => { WorkingCopy.MinimalStatusForApprovalName = arg; return Task.CompletedTask; },
+            displayWidth: DisplayWidth.Width300);
 
         // Seeds the visibility flag from the stored value before the form is shown, so the
         // dependent checkbox is visible from the start when validity dates are already selected.
@@ -130,17 +131,18 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     BestmixDefaultProductVersion.UseValidityDates.Name;
 
         formContext.AddFieldEnumLookup(
-                token: BestmixApplicationSettingKey.DefaultProductVersionForProductionOrder.TranslateToken,
-                expression: x => x.DefaultProductVersionForProductionOrderName,
-                collection: NorrorelEnum.GetAll<BestmixDefaultProductVersion>(),
-                changedCallback: arg =>
+                label: BestmixApplicationSettingKey.DefaultProductVersionForProductionOrder.TranslateToken,
+                enumNameProperty: x => x.DefaultProductVersionForProductionOrderName,
+                enumList: NorrorelEnum.GetAll<BestmixDefaultProductVersion>(),
+                selectedItemChanged: arg =>
                 {
                     WorkingCopy.DefaultProductVersionForProductionOrderName = arg;
                     // Keeps the flag in step with the lookup so the indented checkbox below shows
                     // or hides as the user changes the product version.
                     ProcisionUseValidityDates = arg == BestmixDefaultProductVersion.UseValidityDates.Name;
                     return Task.CompletedTask;
-                })
+                },
+                displayWidth: DisplayWidth.Width300)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel
                 .CreateDialogCommand(
                     dialogImage: BestmixImage.Procision,
@@ -158,10 +160,11 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             .WithDynamicIsVisible(() => ProcisionUseValidityDates);
 
         formContext.AddFieldEnumLookup(
-            token: BestmixApplicationSettingKey.LeadingWeightInProductionOrder.TranslateToken,
-            expression: x => x.LeadingWeightInProductionOrderName,
-            collection: NorrorelEnum.GetAll<BestmixLeadingWeight>(),
-            changedCallback: arg => UpdateLeadingWeightInProductionOrderName(arg));
+            label: BestmixApplicationSettingKey.LeadingWeightInProductionOrder.TranslateToken,
+            enumNameProperty: x => x.LeadingWeightInProductionOrderName,
+            enumList: NorrorelEnum.GetAll<BestmixLeadingWeight>(),
+            selectedItemChanged: arg => UpdateLeadingWeightInProductionOrderName(arg),
+            displayWidth: DisplayWidth.Width300);
 
         // Limits both parameter lookups below to parameters of the Bool data type; one filter
         // instance is shared by both.

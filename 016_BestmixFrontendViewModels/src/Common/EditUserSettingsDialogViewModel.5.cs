@@ -302,8 +302,8 @@ namespace Bestmix.Frontend.ViewModels.Common
             ctx.AddFieldEnumLookup(
                     TranslateTokens.BestmixToken.Navigation_Composition,
                     x => x.CompositionDisplayTypeName,
-                    values: values,
-                    onValueChanged: async o =>
+                    enumList: values,
+                    selectedItemChanged: async o =>
                     {
                         await Task.CompletedTask;
                         if (o == WdsEdit.CompositionDisplayTypeName)
@@ -312,7 +312,7 @@ namespace Bestmix.Frontend.ViewModels.Common
                         // enum value itself is written to WdsEdit.
                         WdsEdit.CompositionDisplayTypeName = o;
                     },
-                    width: 300)
+                    displayWidth: DisplayWidth.Medium)
                 .WithShowFailureIndicator(false)
                 .WithInformationTokenDialogCommand(
                     FieldInformationDialogViewModel.CreateDialogCommand(

@@ -44,9 +44,6 @@ namespace Bestmix.Frontend.ViewModels.Common
 				}
 
 				_entity = value;
-				// HasIcon and IconSource are raised as well, since they depend on the entity.
-				OnPropertyChanged(nameof(HasIcon));
-				OnPropertyChanged(nameof(IconSource));
 				OnPropertyChanged(nameof(Entity));
 			}
 		}

@@ -550,9 +550,10 @@ namespace Bestmix.Frontend.ViewModels.Common
             {
                 var newSelectedValueFilter =
                     new NorrorelFilter<TListOverlay>(x => x.Id, NorrorelFilterOperator.EqualsV, -1);
-                selectEntityFormContext.AddFieldForeignKeyLookup(v => v.SelectedEntity, CachedListObjects,
-                    newSelectedValueFilter, selectionChangedFunctionAsync: SelectedEntityChanged,
-                    hideClear: true);
+                selectEntityFormContext.AddFieldLookupedit(OverlayDomainType.TranslateToken, v => v.SelectedEntity,
+                    GridContextBuilder.CreateLookupEditContext(CachedListObjects, filter: newSelectedValueFilter), DisplayWidth.Medium,
+                    onFieldUserEdited: SelectedEntityChanged)
+                    .WithHideClear();
             }
 
             // The form binds its fields against this view model.

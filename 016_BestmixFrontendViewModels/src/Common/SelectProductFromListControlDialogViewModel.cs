@@ -46,7 +46,7 @@ public class SelectProductFromListControlDialogViewModel : SelectFromListDialogV
 
         // The dialog's own grid is replaced here; the base class only receives the arguments,
         // while this view model does the actual listing and picking.
-        var selectViewModel = new SelectProductFromListControlViewModel(multiSelectMode, filter, selections: selections, queryDefinitions: queryDefinitions, queryExecutor: queryExecutor, all: null, context: new SelectFromListContext<ListProduct>
+        var selectViewModel = new SelectProductFromListControlViewModel(multiSelectMode, filter, selections: selections, queryDefinitions: queryDefinitions, queryExecutor: queryExecutor, dynamicFilterValues: null, selectContext: new SelectFromListContext<ListProduct>
         {
             CustomItems = itemsOverride,
             GridOptions = options,

@@ -295,7 +295,7 @@ public class DataMigrationOptionsViewModel : WizardPageViewModelBase
     private Task<NorrorelNavigationItemCollection> CreateNavigationItems()
     {
         NorrorelNavigationItemCollection navCollection = new();
-        NorrorelNavigationItemList navList = new(TranslateTextToken: BestmixToken.Navigation_ImportOptions, selectable: false);
+        NorrorelNavigationItemList navList = new(BestmixToken.Navigation_ImportOptions, NorrorelImage.None);
 
         foreach (IDataMigrationItem dataMigrationItem in ImportSelectionViewModel!.DataMigrationItems.Where(x => x.IsSelected || x.IsRelatedSelected))
         {

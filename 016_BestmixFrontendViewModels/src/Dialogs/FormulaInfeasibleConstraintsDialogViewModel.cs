@@ -123,7 +123,7 @@ public class FormulaInfeasibleConstraintsDialogViewModel : DialogViewModelBase, 
         // SubOptimal is shown as a read-only check box so the user can see which rows belong to a
         // sub-optimal result.
         context.AddFieldCheckBox(BestmixToken.Field_SubOptimal, x => x.SubOptimal, isEditable: false);
-        context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Formula.Code, isReadOnly: false);
+        context.AddFieldText(NorrorelTranslateToken.Field_Code, x => x.Formula.Code);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Formula.DescriptionText);
         // Extended description is added but hidden; the user can show it through the grid column
         // settings, which are persisted.
@@ -135,7 +135,7 @@ public class FormulaInfeasibleConstraintsDialogViewModel : DialogViewModelBase, 
         // settings, so stored layouts may lack it.
         if (apsettings.UseRecipeVersions)
         {
-            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Formula.Version, isReadOnly: false);
+            context.AddFieldNumericInt(NorrorelTranslateToken.Field_Version, x => x.Formula.Version, isEditable: true);
         }
 
         context.AddFieldLabel(BestmixToken.Field_Constraint, x => x.Constraint.TokenTranslatedValue);

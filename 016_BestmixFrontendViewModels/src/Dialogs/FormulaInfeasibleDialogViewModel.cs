@@ -212,13 +212,13 @@ public class FormulaInfeasibleDialogViewModel<TFormula> : ViewModelBase,
     /// </summary>
     public async void NutrientRelaxation()
     {
-        SubOptimal = SubOptimal.Nutrient;
+        SubOptimal = SubOptimal.NutrientConstraints;
         await TryCloseAsync();
     }
 
     public async void ExtendedRelaxation()
     {
-        SubOptimal = SubOptimal.ExtendedRelaxation;
+        SubOptimal = SubOptimal.FormulaExtended;
         await TryCloseAsync();
     }
 

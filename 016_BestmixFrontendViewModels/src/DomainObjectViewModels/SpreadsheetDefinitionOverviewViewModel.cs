@@ -25,8 +25,8 @@ public class SpreadsheetDefinitionOverviewViewModel : BestmixOverviewViewModel<L
         List<BestmixSpreadsheetDefinitionType> spreadsheetSubTypes = BestmixSpreadsheetDefinitionType.GetAllByPermissions(Permissions);
 
         // The parent button has no action of its own; it only opens the subtype list.
-        var commandCreateNew = CommandBuilder.Create(canExecute: o => CanCreateNew);
-        var buttonNew = new NorrorelMenuButton(NorrorelTranslateToken.Button_CreateNew, NorrorelImage.CreateNew, commandCreateNew, () => HasAccessCreate) {Type = NorrorelMenuButton.ButtonType.PlusButton};
+        var commandCreateNew = CommandBuilder.Create((Action<object>?)null, canExecute: o => CanCreateNew);
+        var buttonNew = new NorrorelMenuButton(NorrorelTranslateToken.Button_CreateNew, NorrorelImage.CreateNew, commandCreateNew, () => HasAccessCreate) {Type = NorrorelMenuButton.ButtonType.Dropdown};
 
         foreach (BestmixSpreadsheetDefinitionType subtype in spreadsheetSubTypes)
         {

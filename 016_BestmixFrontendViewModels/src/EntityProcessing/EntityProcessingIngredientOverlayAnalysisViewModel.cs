@@ -521,7 +521,7 @@ public class EntityProcessingIngredientOverlayAnalysisViewModel<TList>
         Entities = (await SetValueTask).Result.Json.FromJson<List<BatchProcessingIngredientAnalysisBaseRow>>();
         // Rows are notified before the rebuild so their edit markers refresh even if
         // CalculateDataRows reuses the same row objects.
-        nutrientRows.ForEach(x => x.NotifyOfPropertyChange(nameof(x.ValueEdited)));
+        nutrientRows.ForEach(x => x.NotifyOfPropertyChange(nameof(x.DisplayValues)));
         CalculateDataRows();
 
     }

@@ -399,7 +399,7 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
 							ResetOverlays, () =>
 							{
 								return true;
-							}, ignoreBusy: true)));
+							})));
 			}
 
 			return groupedButtons;
@@ -743,11 +743,11 @@ namespace Bestmix.Frontend.ViewModels.EntityProcessing
 		{
 			var decoration = new NorrorelGridCellDecoration();
 
-			if (visualValue.OverlayMode.HasFlag(PriceOverlayMode.Customer))
+			if (visualValue.OverlayMode.HasFlag(PriceOverlayMode.Overlay))
 			{
 				decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
 			}
-			else if (visualValue.OverlayMode.HasFlag(PriceOverlayMode.Site))
+			else if (visualValue.OverlayMode.HasFlag(PriceOverlayMode.Overlay))
 			{
 				decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
 			}

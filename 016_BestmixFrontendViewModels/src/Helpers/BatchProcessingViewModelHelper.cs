@@ -128,13 +128,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // the on-product and on-dry-matter value.
             var analysisDisplayValue = columnAnalysisBaseName == BestmixAnalysisBase.OnProduct.Name ? overlayValue.DisplayValueOnProduct : overlayValue.DisplayValueOnDryMatter;
 
-            // MasterForSpecification is tested first, so yellow wins when both flags are set. With
+            // An own overlay is tested first, so yellow wins when both flags are set. With
             // neither flag the cell gets an empty decoration.
-            if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.MasterForSpecification))
+            if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
             {
                 gridCellDecoration.BackgroundColor = BestmixColor.GridCellColorYellow;
             }
-            else if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.CustomerFollowsProduct))
+            else if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Inherited))
             {
                 gridCellDecoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
             }

@@ -218,9 +218,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, gridContext:CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Site, EntityPermission.Read, filter: ingredientFilter, contextOverride: CreateIngredientGridOverrideContext(BestmixDomainType.Site)),
                 new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, entities: basisNutrients, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, mandatory: false, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SettingsViewModel(_sharedState, BestmixToken.UILabel_SetTheSettings),
                 new IngredientOverlayAnalysisProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Site.Name))
@@ -249,7 +249,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Nutrient.Name, BestmixOverlayType.Customer.Name), _wizardOwner.TabManager),
-                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, gridContext: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
+                new SelectIngredientWithLockAnalysisViewModel(_sharedState, ConfigurationObjectIndex.Main, BestmixDomainType.Customer, EntityPermission.Read, filter: ingredientFilter, contextOverride: CreateIngredientGridOverrideContext(BestmixDomainType.Customer)),
                 new SelectWithListControlViewModel<ListNutrient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, entities: basisNutrients, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, entities: allowedCustomers, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 
@@ -297,7 +297,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(BestmixDomainType.Ingredient.Name, BestmixDomainType.Site.Name, overlayTypeName: BestmixConfigurationCustomType.ProductionProperties.Name), _wizardOwner.TabManager),
 
                 new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ingredientFilter),
-                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, entities: mainSites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
+                new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: false, mandatory: false, entities: mainSites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
 
                 new SelectProductionParametersViewModel(_sharedState),
                 new ProductionParametersProcessingViewModel<Ingredient>(_sharedState)
@@ -425,9 +425,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              _wizardOwner.TabManager));
 
             wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: modifiableMainIngredientPricelists, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, mandatory: false, filter: ingredientFilter,
                                                                                gridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
-            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, forceAlwaysOk: true, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
+            wizardPages.Add(new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, mandatory: false, entities: sites, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 
             wizardPages.Add(new IngredientPricelistOverlayPricesProcessingViewModel<ListSite>(_sharedState, BestmixDomainType.Site, UserSettingKey.GetOrCreateKeyForBatchProcessingProcessingPage(BestmixDomainType.IngredientPricelist.Name, BestmixDomainType.Ingredient.Name, BestmixOverlayType.Site.Name)));
 
@@ -459,7 +459,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                                              _wizardOwner.TabManager));
 
             wizardPages.Add(new SelectWithListControlViewModel<ListIngredientPricelist>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: mainIngredientPricelists, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
-            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, forceAlwaysOk: true, filter: ingredientFilter,
+            wizardPages.Add(new SelectWithListControlViewModel<ListIngredient>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, mandatory: false, filter: ingredientFilter,
                                                                                gridOptions: new SelectGridOptions().WithExcludeHeaders(BestmixToken.Field_Customer)));
             wizardPages.Add(new SelectWithListControlViewModel<ListCustomer>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: false, entities: allowedCustomers, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()));
 

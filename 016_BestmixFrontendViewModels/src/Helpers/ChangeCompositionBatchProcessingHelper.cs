@@ -592,9 +592,9 @@ public class ChangeCompositionBatchProcessingHelper
 
         return MaterialConstraintProductionParamsHelper.ChainDecorationForBatchProcessing(CommonGridCellDecorators.RestrictionsDecorator(
             new RestrictionsDecoratorArg(fieldName, visualMin, visualMax, visualLowerL,
-                visualUpperL, null, material, VisualUpperLimitOverwriteChanged: isLimitsFrameworkValueOverwritten, FormulaMaterialLimitsOverwriteCommandId: limitsCommandId,
-                VisualMinMaxOverwriteChanged: isMinMaxFrameworkValueOverwritten, FormulaMaterialMinMaxOverwriteCommandId: minMaxCommandId,
-                HasPushPullDataForRecipe: hasPushPullDataForRecipe)), x, fieldName);
+                visualUpperL, null, material, isLimitsFrameworkValueOverwritten: isLimitsFrameworkValueOverwritten, limitsCommandId: limitsCommandId,
+                isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten, minMaxCommandId: minMaxCommandId,
+                hasPushPullData: hasPushPullDataForRecipe)), x, fieldName);
     }
 
     #endregion

@@ -108,8 +108,8 @@ public static class ConfigurationHelper
             formContext.AddFieldEnumLookup<Configuration, BestmixConfigurationComposedType>(
                     viewmodel: viewmodel,
                     NorrorelTranslateToken.Field_Type, // Field_Type	
-                    keyPropertyExpression: x => x.ConfigurationComposedTypeName, 
-                    items: BestmixConfigurationComposedType.GetAllUserDefinedAllowed(
+                    enumNameProperty: x => x.ConfigurationComposedTypeName, 
+                    enumList: BestmixConfigurationComposedType.GetAllUserDefinedAllowed(
                         hasBatchProcessingFeature: Permissions.HasFeature(BestmixFeature.BatchProcessing),
                         hasImportFeature: Permissions.HasFeature(BestmixFeature.Import),
                         hasExportFeature: Permissions.HasFeature(BestmixFeature.Export),
@@ -122,9 +122,8 @@ public static class ConfigurationHelper
                         hasRecipePricelistFeature: Permissions.HasFeature(BestmixFeature.RecipePricelist),
                         useCompendiumRules: useCompendiumRules)
                         .OrderBy(x => x.DisplayValue),
-                    tokenSelector: x => x.DisplayValue,
-                    apiFunction: ApiFunction.SetConfigurationComposedType,
-                    optionChangedCommand: configurationComposedTypeChanged)
+                    functionToExecute: ApiFunction.SetConfigurationComposedType,
+                    additionalOnSelectItemChanged: configurationComposedTypeChanged)
                 .WithIsReadOnly(isTypeReadOnly)
                 .WithHideClear(true)
                 .WithIsRequired(true)

@@ -423,8 +423,8 @@ public static class ConsolidatedCompositionGridContextBuilder {
             current,
             null,
             hasPushPullData: hasPushPullData,
-            limitsHasRestrictions: limHasRestrictions,
-            minMaxHasRestrictions: minMaxHasRestrictions,
+            isLimitsFrameworkValueOverwritten: limHasRestrictions,
+            isMinMaxFrameworkValueOverwritten: minMaxHasRestrictions,
             limitsCommandId: limCommandId,
             minMaxCommandId: minMaxCommandId
         ));

@@ -192,7 +192,7 @@ public class EquationModelViewValidateScriptHelper {
 	public async Task<NorrorelScriptRuntime> CreateNewScriptRuntime() {
 		// The runtime is built for the equation's domain type and subtype, using the user's
 		// current data language and time zone. Values pass through the converter unchanged.
-		var scriptRuntime = new NorrorelScriptRuntime(_forDomainType, _equation.DomainSubTypeName, true, new PassthroughValueConverterFactory(), true, _clientContext.CurrentDataLanguageId, _clientContext.CurrentTimeZoneId);
+		var scriptRuntime = new NorrorelScriptRuntime(_forDomainType, _equation.DomainSubTypeName, true, new PassthroughValueConverterFactory(), true, _clientContext.CurrentDataLanguageId, _clientContext.CurrentTimeZoneId, new NorrorelScriptRuntimeCache());
 		scriptRuntime.AddFunctions(new NorrorelScriptFunctions());
 		scriptRuntime.AddFunctions(new EquationFunctions(true));
 		scriptRuntime.AddFunctions(new EquationDateFunctions());
@@ -377,7 +377,7 @@ public class EquationModelViewValidateScriptHelper {
 
 			//Always start attached to formulating: 
 			scriptRuntime.AddFunctions(new EquationFeedingSheetExecutor());
-			scriptRuntime.AddFunctions(new EquationContext());
+			scriptRuntime.AddFunctions(new EquationContext(BestmixEquationContext.Undefined));
 			await AddReferenceList<RationTemplates, ListRationTemplate>(scriptRuntime, "RationTemplates");
 		} else if (isLabelEquation) {
 			// EquationTypes that attaches to a recipe should have this method:
@@ -438,7 +438,7 @@ public class EquationModelViewValidateScriptHelper {
 		// Add extra reflists
 		await AddReferenceList<IngredientPricelists, ListIngredientPricelist>(scriptRuntime, "IngredientPricelists");
 		scriptRuntime.AddFunctions(new EquationCalculateRecipePriceExecutor());
-		scriptRuntime.AddFunctions(new EquationContext());
+		scriptRuntime.AddFunctions(new EquationContext(BestmixEquationContext.Undefined));
 	}
 
 	private async Task CreateIngredientScriptRuntime(NorrorelScriptRuntime scriptRuntime) {

@@ -206,8 +206,7 @@ public class ExtraIngredientsViewModelHelper
 
         ISelectModelsFromSearchableFlyoutViewModel vm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<FormulaListProductMasterWrapper>(async () => await GetListProductMasterWrappers()
             ,image: BestmixDomainType.ActiveProduct.Image
-            ,displayToken: BestmixDomainType.ActiveProduct.TranslateToken
-            ,addThreeDots: true);
+            ,displayToken: BestmixDomainType.ActiveProduct.TranslateToken);
         vm.Filter = FilterProductMasters();
         vm.EntitiesSelected += async (sender, args) => 
         {

@@ -30,7 +30,7 @@ public static class FeedingSheetHelper
         // assigned before any selection can run, and the final refresh at the end uses the same
         // instance.
         NorrorelFormField<ListParameter>? feedingSheetParameterField = null;
-        feedingSheetParameterField = ctx.AddFieldForeignKeyLookup(
+        feedingSheetParameterField = ctx.AddFieldForeignKeyLookup<TViewModel, Ration, ListParameter>(
                 viewModel, NorrorelTranslateToken.Field_Parameter,
                 (TViewModel x) => x.Entity.FeedingSheetParameter,
                 feedingSheetParameterList, ParameterFilterHelper.ParameterFilterNumericNoReport(),

@@ -11,6 +11,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.FunctionArguments.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
 using Bestmix.Frontend.ViewModels.Main.Formulas;
@@ -360,7 +361,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
 
             // Any result other than Success aborts the whole change, so no overlay price,
             // availability flag or state is touched.
-            if(await _viewModel.Controller.FormulaEditLockStrategy.AddLocksToGroupOrShowMdc(EntityLockActionType.ChangingCompositionStateInc(compositionState), new[] { (recipe.GetTypedDatabaseId(), recipe.Ts) }, _viewModel.FormulaCompositionViewModel.FormulaEditViewModel) != NorrorelResultCode.Success)
+            if(await _viewModel.Controller.FormulaEditLockStrategy.AddLocksToGroupOrShowMdc(EntityLockActionType.ChangingCompositionStateInc(compositionState), new[] { (recipe.GetTypedDatabaseId(), recipe.Ts) }, _viewModel.FormulaCompositionViewModel.FormulaEditViewModel) != LockResult.EntitiesLocked)
             {
                 return;
             }
@@ -461,9 +462,9 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
             });
         }
 
-        // priceName must equal the CompositionRow property name, and nameof keeps it in step when
-        // the property is renamed.
-        var arg = new FormulaSetMaterialPriceArg(priceName: nameof(CompositionRow.VisualPrice), args, _viewModel.AutomaticRunFinancialEquation);
+        // The field name must equal the composition value property name, and nameof keeps it in
+        // step when the property is renamed.
+        var arg = new FormulaSetMaterialPriceArg(nameof(CompositionRow.CompositionValue.VisualPrice), args, _viewModel.AutomaticRunFinancialEquation, false);
 
         if (_isUsedInProject)
         {

@@ -76,7 +76,7 @@ public static class FormulaFormContextHelper
             // The isReadOnly and hideClear arguments apply only to this editable lookup. The
             // read-only text branch ignores both.
             formContext.AddFieldForeignKeyLookup(viewModel, viewModel, BestmixToken.Field_Status, x => x.Status, statuses,
-                    statusWasChanged: statusWasChanged)
+                    additionalOnSelectItemChanged: statusWasChanged)
                 .WithKey(Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.Status)
                 .WithIsReadOnly(isReadOnly)
                 .WithHideClear(hideClear);

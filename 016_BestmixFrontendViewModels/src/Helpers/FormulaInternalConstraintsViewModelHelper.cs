@@ -200,12 +200,10 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
 
         // Only material rows of this grid's constraint type are shown, further narrowed by the
         // caller's filter. All constraint types share the one row collection.
-        ctx.FixedFilter =
-            additionalRowFilter &
-            (
-                new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equals, true) &
-                new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName, NorrorelFilterOperator.Equals, extraConstraintType.Name)
-            );
+        ctx.FixedFilter = new NorrorelFilter<InternalMaterialConstraintRow>(NorrorelBooleanOperator.And,
+            additionalRowFilter,
+            new NorrorelFilter<InternalMaterialConstraintRow>(x => x.IsMaterial, NorrorelFilterOperator.Equals, true),
+            new NorrorelFilter<InternalMaterialConstraintRow>(x => x.ExtraConstraintTypeName, NorrorelFilterOperator.Equals, extraConstraintType.Name));
         ctx.EnableCustomRowColoring = true;
         ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(gridSettingKey);
         ctx.ShowFooter = false;
@@ -230,8 +228,8 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
                 x => x.VisualValuesDic[domainKey].DataType,
                 x => x.VisualValuesDic[domainKey].ListValues,
                         x => x.NumberOfDecimals,
-                isReadOnly: _canEditConstraints,
-                afterHeaderEdit: arg => OnInternalConstraintValueEdited(arg, internalMaterialConstraint))
+                isEditable: _canEditConstraints,
+                onGridCellUserEdited: arg => OnInternalConstraintValueEdited(arg, internalMaterialConstraint))
             .WithDecorator<IInternalMaterialConstraintRow>(x => InternalMaterialRestrictionsDecorator(x, domainKey),
                 new Expression<Func<IInternalMaterialConstraintRow, object>>[]
                 {
@@ -258,7 +256,7 @@ public sealed class FormulaInternalConstraintsViewModelHelper<TFormula> where TF
                 new NorrorelMenuButton(removeToken, NorrorelImage.IgnoreValue, ViewModel.CommandBuilder.CreateAsync(async () =>
                     {
                         await InternalConstraintRemove(extraConstraintType, ctx, field);
-                    }), () => ViewModel.HasAccessRead),
+                    }), () => ViewModel.Permissions.HasDataPermission(Entity, Norrorel.Framework.Enums.EntityPermission.Read)),
             };
 
             field.HeaderButtons = removeMenuItems;

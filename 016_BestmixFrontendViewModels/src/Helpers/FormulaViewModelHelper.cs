@@ -47,9 +47,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         {
             bool autoEvaluate = UserSettingsService.Data.GetValueForKey(Entity is Recipe ? UserSettingKey.UserSettingsRecipe_AutomaticEvaluationEquation.Name : UserSettingKey.UserSettingsRation_AutomaticEvaluationEquation.Name).FromJson<bool?>() ?? true;
             bool autoFinancial = UserSettingsService.Data.GetValueForKey(Entity is Recipe ? UserSettingKey.UserSettingsRecipe_AutomaticFinancialEquation.Name : UserSettingKey.UserSettingsRation_AutomaticFinancialEquation.Name).FromJson<bool?>() ?? true;
-            // Dry-matter weight always uses MinPricePerUnit, whatever optimization the caller uses
-            // for total weight.
-            return (await ViewModel.ExecuteSharedFunction(SharedFunction.FormulaSetTotalWeightDM, Entity, new FormulaSetTotalWeightArg(arg, autoEvaluate, autoFinancial, false, OptimizationType.MinPricePerUnit))).Result.Json.FromJson<ExecutedFormulaFunctionResult>();
+            // Dry-matter weight always uses the standard optimization, whatever optimization the
+            // caller uses for total weight.
+            return (await ViewModel.ExecuteSharedFunction(SharedFunction.FormulaSetTotalWeightDM, Entity, new FormulaSetTotalWeightArg(arg, autoEvaluate, autoFinancial, false, OptimizationType.Standard))).Result.Json.FromJson<ExecutedFormulaFunctionResult>();
         }
         // ========================================================================
         public async Task SetBatchWeight(double? arg)

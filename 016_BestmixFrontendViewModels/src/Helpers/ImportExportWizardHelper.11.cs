@@ -56,13 +56,13 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // the wizard.
             if (Permissions.HasFeature(BestmixFeature.Dimension) && _appSettings.UseDimensions)
             {
-                list4.Add(new SelectWithListControlViewModel<ListDimension>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, customListItems: list3));
+                list4.Add(new SelectWithListControlViewModel<ListDimension>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, multiSelectFolderNavigation: true, entities: list3));
             }
 
-            list4.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, customListItems: list2, translationTokenLabel: translateToken));
+            list4.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, multiSelectFolderNavigation: true, entities: list2, domainTypeDisplayTokenOverwrite: translateToken));
             // The same readable parameter list feeds both the parameter and limit pages; only the
             // label tells them apart.
-            list4.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index4, EntityPermission.Update, customListItems: list2, translationTokenLabel: translateToken2));
+            list4.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index4, EntityPermission.Update, multiSelectFolderNavigation: true, entities: list2, domainTypeDisplayTokenOverwrite: translateToken2));
             await ShowExportWizard(configurationComposedType, formulaProjectDomainTypeName, displayToken, image, andFilter, list4, selectedEntitiesForConfiguration);
         }
 
@@ -96,10 +96,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var customWizardPages = new List<IWizardPageViewModel>();
             if (Permissions.HasFeature(BestmixFeature.Dimension) && _appSettings.UseDimensions)
             {
-                customWizardPages.Add(new SelectWithListControlViewModel<ListDimension>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, customListItems: list4));
+                customWizardPages.Add(new SelectWithListControlViewModel<ListDimension>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Update, multiSelectFolderNavigation: true, entities: list4));
             }
 
-            customWizardPages.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, customListItems: list3));
+            customWizardPages.Add(new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Update, multiSelectFolderNavigation: true, entities: list3));
             await ShowExportWizard(configurationComposedType, formulaDomainTypeName, displayToken, image, andFilter, customWizardPages);
         }
     }

@@ -166,9 +166,11 @@ public partial class ImportExportWizardHelper
             new CrossReferenceTableViewModel(_sharedState, BestmixToken.UILabel_SelectTheCrossReferences, isImport: true, useSharedFunctions: false),
             new SelectImportExportEntitiesViewModel<TList>(_sharedState,
                 ConfigurationObjectIndex.Main,
-                forceMultiSelect: true,
-                customContext: customContext,
-                getEntityList: entitiesFunction)
+                Norrorel.Framework.Enums.EntityPermission.Read,
+                isImport: true,
+                multiSelectFolderNavigation: true,
+                contextOverride: customContext,
+                entitiesFunction: entitiesFunction)
         };
 
         await ShowWizard(pages,

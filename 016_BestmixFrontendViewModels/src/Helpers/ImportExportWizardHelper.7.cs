@@ -379,10 +379,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             {
                 new SelectRecipesWithNoRestrictionsViewModel(_sharedState,
                     ConfigurationObjectIndex.Main, EntityPermission.Read, recipeFilter,
-                    null, false, ConfigurationObjectIndex.Index2),
+                    null, targetObjectIndex: ConfigurationObjectIndex.Index2),
                 new SelectWithListControlViewModel<ListProductMaster>(_sharedState,
-                    ConfigurationObjectIndex.Index2, EntityPermission.Read, isGlobalSelect: true,
-                    config: productFilter, domainTypeName: BestmixDomainType.Product.TranslateTokenPlural)
+                    ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true,
+                    filter: productFilter, domainTypeDisplayTokenOverwrite: BestmixDomainType.Product.TranslateTokenPlural)
                 {
                     Header = BestmixToken.UILabel_SelectTheItems.WithParamsToLower(BestmixDomainType
                         .Product.TranslateTokenPlural)

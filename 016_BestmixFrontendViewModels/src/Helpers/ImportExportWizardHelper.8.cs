@@ -258,7 +258,7 @@ public partial class ImportExportWizardHelper
         {
             new SelectWithListControlViewModel<ListIngredient>(
                 _sharedState,
-                ConfigurationObjectIndex.Index2, isClosable: true, listObjectCollectionToSelectFrom: ingredientVisibleForUser
+                ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, entities: ingredientVisibleForUser
                 )
         };
 
@@ -312,8 +312,7 @@ public partial class ImportExportWizardHelper
                 false,
                 null,
                 null,
-                multiSelect: true,
-                isSkippable: true),
+                mandatory: false),
             new SelectItemTranslationViewModel(_sharedState),
             new SelectFieldsTranslationViewModel(_sharedState),
             new SelectWithDynamicListControlViewModel(_sharedState)

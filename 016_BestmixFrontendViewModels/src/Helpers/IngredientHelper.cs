@@ -151,7 +151,8 @@ public static class IngredientHelper
                         viewmodel,
                         label: BestmixToken.Field_Customer, x => x.Customer,
                         lookupItemList: allCustomers,
-                        filter: customerFilter, allowClear: true)
+                        filter: customerFilter)
+                    .WithHideClear(false)
                     .WithKey(FormFieldKeys.IngredientFormFieldKey.Customer);
             }
         }
@@ -291,14 +292,13 @@ public static class IngredientHelper
             }
             else
             {
-                // Enzyme type changes go through SetIngredientEnzymeType and are flagged as a
-                // manual action.
+                // Enzyme type changes go through SetIngredientEnzymeType.
                 formContext
                     .AddFieldEnumLookup(viewmodel, BestmixToken.Field_EnzymeType, e => e.EnzymeTypeName,
                         BestmixEnzymeType.GetAll(),
-                        apiFunction: ApiFunction.SetIngredientEnzymeType,
-                        afterSelectionChanged: async x =>
-                            await (changeEnzymeType?.Invoke(x) ?? Task.CompletedTask), isManualAction: true)
+                        functionToExecute: ApiFunction.SetIngredientEnzymeType,
+                        additionalOnSelectItemChanged: async x =>
+                            await (changeEnzymeType?.Invoke(x) ?? Task.CompletedTask))
                     .WithKey(FormFieldKeys.IngredientFormFieldKey.EnzymeType);
 
                 IList<ListIngredient> ingredients = await viewmodel.ApiClient.GetListObjects<ListIngredient>();
@@ -351,7 +351,8 @@ public static class IngredientHelper
             formContext
                 .AddFieldForeignKeyLookup(viewmodel, viewmodel,
                     BestmixToken.Field_ReportCustomer, x => x.ReportCustomer,
-                    lookupItemList: allCustomers, allowClear: true)
+                    lookupItemList: allCustomers)
+                .WithHideClear(false)
                 .WithKey(FormFieldKeys.IngredientFormFieldKey.CustomerForReport);
         }
 
@@ -516,11 +517,11 @@ public static class IngredientHelper
         NorrorelFormContext<Ingredient> formContext, Func<Task> onEdited)
     {
         formContext.GetField(x => x.Description).Key = FormFieldKeys.IngredientFormFieldKey.Descr;
-        formContext.GetField(x => x.Description).OnFieldUserEdited = async (_) =>
+        ((NorrorelFormField<MultiLanguageText>)formContext.GetField(x => x.Description)).OnFieldUserEdited = async (_) =>
             await onEdited();
 
         formContext.GetField(x => x.ExtendedDescription).Key = FormFieldKeys.IngredientFormFieldKey.ExtDescr;
-        formContext.GetField(x => x.ExtendedDescription).OnFieldUserEdited = async (_) =>
+        ((NorrorelFormField<MultiLanguageText>)formContext.GetField(x => x.ExtendedDescription)).OnFieldUserEdited = async (_) =>
             await onEdited();
     }
 }

@@ -64,7 +64,7 @@ public class LoginViewModelHelper
         async Task LoadApplicationSettingsTask()
         {
             var appSettings = await Task.Run(() =>
-                    _apiClient.GetListObjects<ListApplicationSetting>(filter: null, withDescriptions: false));
+                    _apiClient.GetListObjects<ListApplicationSetting>(filter: null));
             // Settings without a key are dropped because a dictionary cannot take a null key; a
             // duplicate key throws.
             _clientContext.ApplicationSettings = appSettings.Where(x => x.Key != null).ToDictionary(x => x.Key, x => x as IApplicationSetting);
@@ -74,7 +74,7 @@ public class LoginViewModelHelper
         {
             _clientContext.AvailableDataLanguages =
                     await Task.Run(() =>
-                        _apiClient.GetListObjects<ListDataLanguage>(filter: null, withDescriptions: false));
+                        _apiClient.GetListObjects<ListDataLanguage>(filter: null));
         }
     }
 

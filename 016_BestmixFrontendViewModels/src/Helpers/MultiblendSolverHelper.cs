@@ -17,9 +17,9 @@ public static class MultiblendSolverHelper
         // Each option read is passed by ref, so the options string handed on at the end is
         // whatever these reads leave in it.
         var mBlendLinearSolverName = SolverHelper.GetStringSolverOption("MultiblendSolverOneByOne", ref optimizationSolverOptions);
-        // Only an exact "HiGHS" name selects HiGHS; any other name falls back to Microsoft before
+        // Only an exact "HiGHS" name selects HiGHS; any other name falls back to lp_solve before
         // the multiblend setting is applied.
-        var solverKind = singleblendLinearSolverName == "HiGHS" ? SolverKind.HiGHS : SolverKind.Microsoft;
+        var solverKind = singleblendLinearSolverName == "HiGHS" ? SolverKind.HiGHS : SolverKind.Lpsolve;
 
         if (mBlendLinearSolverName == null)
             mBlendLinearSolverName = ConfigurationAppSettings.Get("MultiblendSolverOneByOne");

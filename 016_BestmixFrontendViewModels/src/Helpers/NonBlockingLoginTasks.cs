@@ -80,6 +80,6 @@ public class NonBlockingLoginTasks
     {
         await _apiClient.ExecuteFunction(
             ApiFunction.SavePermissionsInReadTable,
-            BestmixDomainType.SecurityRole);
+            BestmixDomainType.SecurityRole, 0);
     }
 }

@@ -254,7 +254,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 new ParametricsAxisViewModel(sharedState, BestmixParametricsAxis.Zaxis, ingredientsIds, hasFunctionShowPrices, customerId),
                 new ParametricsEvaluationDataViewModel(sharedState, formulaOrFormulaProject),
                 new ParametricsReportConfigurationViewModel(sharedState, formulaOrFormulaProject.GetMappedDomainType(), formulaOrFormulaProject.Id),
-                new ReportPreviewViewModel(sharedState, workingSet: formulaOrFormulaProject.WorkingCopyId),
+                new ReportPreviewViewModel(sharedState, formulaOrFormulaProject, reportWorkingCopyId: formulaOrFormulaProject.WorkingCopyId),
             };
             var wizardSettings = new WizardSettings(BestmixToken.UiLabel_EvaluationParametrics.WithParams(formulaOrFormulaProject.GetMappedDomainType().TranslateToken.TokenTranslatedValue?.ToLowerWithUiLanguageCapitalization(), formulaOrFormulaProject.DisplayValue), BestmixImage.EvaluationParametrics,
                 vmb.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.GetOrCreateKeyForParametricsWizard(BestmixParametricsType.Evaluation.Name, entityTemplateTypedId.DomainTypeName, entityTemplateTypedId.Id), 1400, 800),

@@ -34,7 +34,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 				case nameof(IHasNutrientConstraintsDecoration.VisualMaximum):
 					row.MaximumFromEquation = null;
 					break;
-				case nameof(IHasNutrientConstraintsDecoration.VisualTarget):
+				case "VisualTarget":
 					row.TargetFromEquation = null;
 					break;
 				case nameof(IHasNutrientConstraintsDecoration.VisualLowerLimit):

@@ -120,7 +120,7 @@ public class RecipeSwingHelper
             var swingDeviations = await GetSwingDeviations(recipe);
             var swingConstraints = SwingConstraintsCalculations.CalculateConstraints(swingDeviations, swingReferences, productIdByProductMasterId,
                 _workingDataSet.SwingBasedOnTypeName, SwingFromAnimalType,
-                recipe.MaterialConstraints);
+                recipe.MaterialConstraints, true);
 
             // The optimization is marked invalid and the change is announced only after the
             // constraints are computed. If a step throws, neither happens, and the error comes
@@ -201,12 +201,12 @@ public class RecipeSwingHelper
                     // The recipe entry is cloned and its bounds are cleared. This keeps only the
                     // inactive flag and the type name on the animal type side, and the recipe's
                     // own limits are never carried over.
-                    animalTypeSwingDeviation = recipeSwingDeviation.Clone();
-                    var swingDeviation = animalTypeSwingDeviation.SwingDeviation;
+                    var newAnimalTypeSwingDeviation = recipeSwingDeviation.Clone();
+                    var swingDeviation = newAnimalTypeSwingDeviation.SwingDeviation;
                     swingDeviation.SwingDeviationTypeName ??= SwingDeviation.SwingDeviationTypeNameDefault;
-                    animalTypeSwingDeviation.SwingDeviation.Lower = null;
-                    animalTypeSwingDeviation.SwingDeviation.Upper = null;
-                    animalTypeSwingDeviations.Add(animalTypeSwingDeviation);
+                    newAnimalTypeSwingDeviation.SwingDeviation.Lower = null;
+                    newAnimalTypeSwingDeviation.SwingDeviation.Upper = null;
+                    animalTypeSwingDeviations.Add(newAnimalTypeSwingDeviation);
                 }
                 else
                     animalTypeSwingDeviation.SwingDeviation.Active = recipeSwingDeviation.SwingDeviation.Active;

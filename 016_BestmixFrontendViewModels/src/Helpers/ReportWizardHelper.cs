@@ -119,7 +119,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, enableSelectedItems: true, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
+                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, filter: reportEntityFilterCombined, executeCustomValidation: executeCustomValidation),
                 new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index2),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),
@@ -175,8 +175,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, filter: reportEntityFilterCombined, enableOnlyValidEntityItems: true),
-                new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, enableOnlyValidEntityItems: true, includeIngredientsOnlyProducts: true),
+                new SelectRecipesPerfViewModel(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, filter: reportEntityFilterCombined),
+                new SelectProductsPerfViewModel(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read),
                 new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index3),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),
@@ -226,7 +226,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             var wizardPages = new List<IWizardPageViewModel>
             {
                 new SelectConfigurationViewModel(_sharedState, defaultConfiguration, configurations, selectedEntitiesForConfiguration, selectConfigurationUserSettingKeysForBatchProcessing, _wizardOwner.TabManager),
-                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, enableSelectedItems: true, gridData: entities, filter:reportEntityFilterCombined, enableOnlyValidEntityItems: true, executeCustomValidation: executeCustomValidation),
+                new SelectWithListControlViewModel<TList>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, multiSelectFolderNavigation: true, entities: entities, filter:reportEntityFilterCombined, executeCustomValidation: executeCustomValidation),
                 new SelectWithListControlViewModel<ListReportDefinition>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, multiSelectFolderNavigation: false, entities: reportDefinitions, filter: reportDefinitionFilterCombined, gridOptions: new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()),
                 new ReportSettingsViewModel(_sharedState, BestmixToken.UiLabel_Settings, ConfigurationObjectIndex.Index2),
                 new ReportPreviewViewModel(_sharedState, reportEntity, sideLoadedData: sideLoadedData),

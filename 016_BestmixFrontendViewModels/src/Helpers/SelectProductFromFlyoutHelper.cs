@@ -67,7 +67,7 @@ public static class SelectProductFromFlyoutHelper
 
         // Mehrere ProductVersions => Dialog anzeigen
         productVersions = productVersions.OrderByDescending(x => x.Version).ToList();
-        var dlg = new SelectProductFromListControlDialogViewModel(productVersions: productVersions);
+        var dlg = new SelectProductFromListControlDialogViewModel(false, null, itemsOverride: productVersions);
 
         // Cancelling the dialog returns null, just like the message-box paths.
         if (await owner.DialogProvider.ShowDialog(dlg, owner))

@@ -74,7 +74,7 @@ internal class SendProductsViewModelHelper
         var info = new SendProductsViewModelHelperDto(result);
 
         entityCreationLog.CombineCreationLogs(new EntityCreationLog(
-            pendingApprovalLogData: result.PendingApprovalLogData));
+            null, pendingApprovalLogData: result.PendingApprovalLogData));
 
         return info;
     }

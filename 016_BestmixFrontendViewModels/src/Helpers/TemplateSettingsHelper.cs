@@ -1,3 +1,4 @@
+using Bestmix.Domain.Attributes;
 using Norrorel.Framework.NorrorelEnums;
 using System;
 using System.Collections.Generic;
@@ -187,8 +188,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                 if ((bool)arg.CellValue)
                 {
                     // Ensure visibility is enabled when mandatory is checked (equal to create/edit available)
-                    fpRow.Setting.IsVisibleNew = fpRow.KeySetting.AvailabilityForNew != ControlDataBindingExcludeFromTemplate.AsHidden;
-                    fpRow.Setting.IsVisibleEdit = fpRow.KeySetting.AvailabilityForEdit != ControlDataBindingExcludeFromTemplate.AsHidden;
+                    fpRow.Setting.IsVisibleNew = fpRow.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                    fpRow.Setting.IsVisibleEdit = fpRow.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
 
 
                     // Enable new field visibility also for selected fields which also change mandatory
@@ -201,8 +202,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                                 // For example, if the source is hidden on new forms, the linked
                                 // row is also made invisible there, even if it could be shown.
                                 rowToApply.Setting.IsUserMandatory = true;
-                                rowToApply.Setting.IsVisibleNew = fpRow.KeySetting.AvailabilityForNew != ControlDataBindingExcludeFromTemplate.AsHidden;
-                                rowToApply.Setting.IsVisibleEdit = fpRow.KeySetting.AvailabilityForEdit != ControlDataBindingExcludeFromTemplate.AsHidden;
+                                rowToApply.Setting.IsVisibleNew = fpRow.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                rowToApply.Setting.IsVisibleEdit = fpRow.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                             }
                         }
                     );

@@ -132,6 +132,24 @@ public static partial class TranslationFileSystemHelper
         }
     }
 
+    /// <summary>
+    /// A file is importable only when its header starts with ID followed by the key columns, in
+    /// the order WriteCsvHeaders writes them.
+    /// </summary>
+    private static bool VerifyHeader(TranslationMetaFileInfo dto)
+    {
+        using StreamReader sr = new(dto.Path, Encoding.Default, true);
+        using CsvReader csv = new(sr, AutoCsvConfiguration, leaveOpen: false);
+        csv.Read();
+        csv.ReadHeader();
+
+        var header = csv.HeaderRecord;
+        return header != null
+               && header.Length > dto.MetaDataKeys.Count
+               && header[0] == "ID"
+               && header.Skip(1).Take(dto.MetaDataKeys.Count).SequenceEqual(dto.MetaDataKeys);
+    }
+
     public static IEnumerable<string> GetDataLanguages(string path, int domainKeysCount)
     {
         using StreamReader sr = new(path, Encoding.Default, true);

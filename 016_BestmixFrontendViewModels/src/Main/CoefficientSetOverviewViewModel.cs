@@ -83,7 +83,7 @@ public class CoefficientSetOverviewViewModel : BestmixOverviewViewModel<ListCoef
                 new SelectWithListControlPerfViewModel<ListCoefficientSet>(sharedState,
                     ConfigurationObjectIndex.Main, permission, true, null, filter),
                 new SelectWithListControlPerfViewModel<ListCoefficient>(sharedState,
-                    ConfigurationObjectIndex.Index2, EntityPermission.Read),
+                    ConfigurationObjectIndex.Index2, EntityPermission.Read, true),
                 new CoefficientSetProcessingViewModel(sharedState)
             };
 

@@ -53,13 +53,13 @@ namespace Bestmix.Frontend.ViewModels.Main
 
             // The selection buttons are rebuilt last because the lookups filter on IsPublic, and
             // the new value has to be in place first.
-            await CreateSelectionButtons();
+            await SetConfigurationView();
         }
 
         public async Task ExportFileLayoutChanged()
         {
             RefreshFormSelectionsFormContext();
-            await CreateSelectionButtons();
+            await SetConfigurationView();
         }
 
         public void RefreshFormSelectionsFormContext(bool clearSelections = false)
@@ -144,8 +144,8 @@ namespace Bestmix.Frontend.ViewModels.Main
                 ctx.AddFieldNumericSpin(
                     BestmixToken.Field_NumberOfProductVersions,
                     x => x.Settings.NumberOfMostRecentVersions,
-                    defaultValue: numberOfMostRecentVersions,
-                    increment: 1);
+                    DisplayWidth.Auto, null, null,
+                    spinIncrement: 1);
             }
 
             ctx.AddFieldEnumLookup(
@@ -184,23 +184,21 @@ namespace Bestmix.Frontend.ViewModels.Main
             var queryDefinitions = await ApiClient.GetListObjects<ListQueryDefinition>(query);
 
             ctx.AddFieldForeignKeyLookup(
-                domainObject: null,
-                viewModel: this,
+                null,
+                this,
                 BestmixDomainType.Selection.TranslateToken,
                 createItemSelectionFormArg.SelectionExpression,
                 selections,
-                isNullable: false,
-                postSelectionChanged: (o) => SetConfigurationSettingsForeignKey(o?.Id, createItemSelectionFormArg.SelectionPropertyName)).
+                additionalOnSelectItemChanged: (o) => SetConfigurationSettingsForeignKey(o?.Id, createItemSelectionFormArg.SelectionPropertyName)).
                 WithDynamicIsVisible(createItemSelectionFormArg.VisibilitySelectionField);
 
             ctx.AddFieldForeignKeyLookup(
-                domainObject: null,
-                viewModel: this,
+                null,
+                this,
                 BestmixDomainType.QueryDefinition.TranslateToken,
                 createItemSelectionFormArg.QueryDefinitionExpression,
                 queryDefinitions,
-                isNullable: false,
-                postSelectionChanged: (o) => SetConfigurationSettingsForeignKey(o?.Id, createItemSelectionFormArg.QueryDefinitionPropertyName)).
+                additionalOnSelectItemChanged: (o) => SetConfigurationSettingsForeignKey(o?.Id, createItemSelectionFormArg.QueryDefinitionPropertyName)).
                 WithDynamicIsVisible(createItemSelectionFormArg.VisibilityQueryDefinitionField);
 
             ctx.Entity = Entity;
@@ -457,7 +455,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // DisplaySequence.
             selectiveCopyHelper.SetSequence(Entity.Selections.FormulaSelectionItems);
 
-            return selectiveCopyHelper.CreateTreeViewContext(Entity.Selections.FormulaSelectionItems.OrderBy(x => x.DisplaySequence));
+            return selectiveCopyHelper.CreateTreeViewContext(Entity.Selections.FormulaSelectionItems.OrderBy(x => x.DisplaySequence), null);
         }
 
         private void SetFormulaSelectionItems(SelectiveFormulaCopyHelper<Formula> selectiveFormulaCopyHelper)

@@ -374,7 +374,7 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
             ICommand removeCmd = CommandBuilder.CreateAsync(async _ =>
             {
                 await EntityIdBlobCollectionHelper.RemoveFromCollection(this, domainType, removeFunction, ctx.SelectedItems);
-            }, generateButton: true);
+            });
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuItem[]
             {

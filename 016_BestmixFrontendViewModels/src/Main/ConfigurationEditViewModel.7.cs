@@ -197,6 +197,19 @@ namespace Bestmix.Frontend.ViewModels.Main
             x.TranslatedMaterialTypes = this.TranslatedMaterialEvaluationConstraintTypes;
         }
         /// <summary>
+        /// Tab order of the configuration screen; tab 1 is the selections tab.
+        /// </summary>
+        private enum Tabs
+        {
+            General,
+            Selections,
+            Settings,
+            References,
+            Items,
+            Translations
+        }
+
+        /// <summary>
         /// Returns the names of the fields that belong to the given tab, so validation errors can
         /// be tied to that tab. Tabs without a case return an empty list.
         /// </summary>

@@ -540,7 +540,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             RecipeFilterButtons = BuildFilterButtons(BestmixDomainType.Recipe.Name);
             RationFilterButtons = BuildFilterButtons(BestmixDomainType.Ration.Name);
 
-            FilterControlViewModel = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Recipe, OnFilterControlQueryResultChanged, true, "ForecastListDetail");
+            FilterControlViewModel = await new FilterControlViewModelFactory().CreateFilterControl(BestmixDomainType.Recipe, OnFilterControlQueryResultChanged, true, "ForecastListDetail", true);
         }
 
         public override async Task OnActivated()
@@ -828,7 +828,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             allFolders = [.. allFolders.Where(x => x.DomainTypeName == BestmixDomainType.ForecastList.Name)];
 
             allFolders = Permissions.FilterForGivenDomainTypeSecurityProperty(allFolders, BestmixDomainType.ForecastList,
-                nameof(ForecastValue.Formula.FolderId), EntityPermission.Create, [this.Entity.PermissionVersionName ?? this.PermissionVersionName]);
+                nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId), EntityPermission.Create, [this.Entity.PermissionVersionName ?? this.PermissionVersionName]);
 
             AllowedFolders = [.. allFolders.OrderBy(x => x.DisplayValue)];
 
@@ -853,7 +853,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // all-folders filter.
             if (folder != null && folder.HierarchicalId != -1)
             {
-                filter = new NorrorelFilter<ForecastValue>(x => x.Formula.FolderId, [folder.Id]);
+                filter = new NorrorelFilter<ForecastValue>(x => ((Norrorel.Framework.DomainObjectInterfaces.IHasFolderId)x.Formula).FolderId, [folder.Id]);
                 filter.AddFilterField(NorrorelBooleanOperator.And, x => x.FormulaTypeName, NorrorelFilterOperator.Equals, domainType.Name);
                 if (domainType == BestmixDomainType.Recipe)
                 {
@@ -867,7 +867,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             }
 
             filter = new NorrorelFilter<ForecastValue>();
-            filter.AddFilterOrFields(x => x.Formula.FolderId, allFoldersIds, false, true);
+            filter.AddFilterOrFields(x => ((Norrorel.Framework.DomainObjectInterfaces.IHasFolderId)x.Formula).FolderId, allFoldersIds, false, true);
             filter.AddFilterField(NorrorelBooleanOperator.And, x => x.FormulaTypeName, NorrorelFilterOperator.Equals, domainType.Name);
             if (domainType == BestmixDomainType.Recipe)
             {
@@ -896,7 +896,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                 // The customers offered are limited to those for which the user may create
                 // forecast lists under the customer permission version.
                 List<ListCustomer> allAllowedCustomers = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(
-                    allCustomers, BestmixDomainType.ForecastList, nameof(ForecastValue.Formula.CustomerId), EntityPermission.Create,
+                    allCustomers, BestmixDomainType.ForecastList, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId.CustomerId), EntityPermission.Create,
                     [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
                 formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer,
                     x => x.Customer,
@@ -941,7 +941,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // Every value whose formula has a customer is collected before the change. The backend
             // receives their ids along with the new customer, and they are removed locally only if
             // the call succeeds, so the screen never drops rows that the backend still has.
-            List<ForecastValue> valuesToRemove = [.. this.ForecastValues.Where(f => f.Formula.CustomerId != -1)];
+            List<ForecastValue> valuesToRemove = [.. this.ForecastValues.Where(f => ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)f.Formula).CustomerId != -1)];
             if ((await this.ExecuteFunction(ApiFunction.SetCustomerForForecastList, this.Entity, new FunctionArgument()
                          .WithInt(arg?.Id)
                          .WithJsonObject(valuesToRemove.Select(v => v.FormulaTypedId).ToList()))).Success)
@@ -1120,8 +1120,8 @@ namespace Bestmix.Frontend.ViewModels.Main
             WorkingDataSet wds = new(this.ClientContext);
             // The customer filter keeps rows whose formula CustomerId is -1 or the working data
             // set customer. For customer 7 that means CustomerId in {-1, 7}.
-            var customerFilter = wds.CustomerId != -2 ? (NorrorelFilter<ForecastValue>)new NorrorelFilter<ForecastValue>(x => x.Formula.CustomerId, new List<int> { -1, wds.CustomerId }, false) : null;
-            var siteFilter = wds.SiteId != -2 ? (NorrorelFilter<ForecastValue>)new NorrorelFilter<ForecastValue>(x => x.Formula.SiteId, wds.SiteId) : null;
+            var customerFilter = wds.CustomerId != -2 ? (NorrorelFilter<ForecastValue>)new NorrorelFilter<ForecastValue>(x => ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)x.Formula).CustomerId, new List<int> { -1, wds.CustomerId }, false) : null;
+            var siteFilter = wds.SiteId != -2 ? (NorrorelFilter<ForecastValue>)new NorrorelFilter<ForecastValue>(x => ((Bestmix.Domain.DomainObjectInterfaces.IHasSiteId)x.Formula).SiteId, wds.SiteId) : null;
 
             ForecastWorkingDataSetFilter = new NorrorelFilter<ForecastValue>(NorrorelBooleanOperator.And, siteFilter, customerFilter);
         }
@@ -1212,7 +1212,7 @@ namespace Bestmix.Frontend.ViewModels.Main
                         // A revived selection starts again at factor 1, the same as a new
                         // selection, rather than keeping the factor it had before it was removed.
                         existingEntity.Factor = 1;
-                        existingEntity.MarkAsNotDeleted();
+                        existingEntity.ShouldBeDeleted = false;
                     }
                 }
                 else

@@ -222,7 +222,7 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
         // Single throws unless the base collection holds exactly one Button_CreateNew in the
         // priority 10 group; its items are cleared so a rebuild never duplicates the template
         // list.
-        var createButton = buttonGroupsCollection.GetOrCreateGroupWithPriority(10).Single(x => x.Token is NorrorelTranslateToken.Button_CreateNew);
+        var createButton = buttonGroupsCollection.GetOrCreateGroupWithPriority(10).Single(x => x.Token == NorrorelTranslateToken.Button_CreateNew);
         createButton.Items.Clear();
         // Without permission versioning, the access check set by the base class stays on the
         // create button.
@@ -271,7 +271,7 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
 
         if (anyTemplates)
         {
-            parentButton.Type = NorrorelMenuButton.ButtonType.Combobox;
+            parentButton.Type = NorrorelMenuButton.ButtonType.Dropdown;
 
             // Picking an entry in the dropdown runs CreateSelected; the parent button's own
             // command does nothing and only controls whether the combobox is enabled through
@@ -289,7 +289,9 @@ public abstract class HasTemplateOverviewViewModel<TListEntity, TEntity, TListEn
             var list = new NorrorelMenuButtonList(
                 allTemplates.OrderBy(x => x.DescriptionOrNoDescription).ToList(),
                 filterByTemplateIds,
-                command: commandBuilder
+                null,
+                commandBuilder,
+                null
             )
             {
                 DisplayMemberPath = nameof(IListObjectWithCodeDesc.DescriptionOrNoDescription)

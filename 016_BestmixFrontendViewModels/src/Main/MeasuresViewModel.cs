@@ -101,10 +101,7 @@ public class MeasuresViewModel<THasMeasures>
     private NorrorelMenuFlyoutButton CreatePlusButton()
     {
         var selectFlyout =
-            SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListMeasure>(
-                canSelectEmptyModel: false,
-                canSearchByQueryString: false,
-                hideTypedQueryButton: true);
+            SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListMeasure>();
         // For a recipe that is not liquid, volume-unit measures are hidden from the search list.
         // Entities that do not implement the interface get no filter.
         if (Entity is IHasLiquidRecipe { LiquidRecipe: false })
@@ -138,21 +135,21 @@ public class MeasuresViewModel<THasMeasures>
 
     private NorrorelGridContext<MeasureValue> CreateContext()
     {
-        var context = new NorrorelGridContext<MeasureValue>()
-            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Measure.Code)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Measure.Description)
-            .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Measure.ExtendedDescription)
-            .WithIsVisible(false)
-            .AddFieldLabel(BestmixToken.Field_Unit, x => x.Measure.Unit.Description)
+        var context = new NorrorelGridContext<MeasureValue>();
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Measure.Code);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Measure.Description);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Measure.ExtendedDescription)
+            .WithIsVisible(false);
+        context.AddFieldLabel(BestmixToken.Field_Unit, x => x.Measure.Unit.Description);
 
-            .AddFieldNumeric(BestmixToken.Field_Weight, x => x.VisualWeight, IsEditable, _compositionDecimals,
-                OnWeightChanged)
-            .WithDynamicItems(() => Entity.MeasureValues)
-            .WithContextMenuItems([
+        context.AddFieldNumeric(BestmixToken.Field_Weight, x => x.VisualWeight, IsEditable, _compositionDecimals,
+                OnWeightChanged);
+        context.DynamicItems = () => Entity.MeasureValues;
+        context.ContextMenuItems = new NorrorelMenuItemCollection
+        {
                 new NorrorelMenuButton(_removeMeasuresToken, NorrorelImage.Delete,
-                        CommandBuilder.CreateAsync(RemoveMeasures, null, Key.Delete))
-                    .WithIsEnabled(() => IsEditable)
-            ]);
+                        CommandBuilder.CreateAsync(RemoveMeasures, () => IsEditable, Key.Delete))
+        };
         context.UserSettings =
             UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Common_MeasuresGrid);
         return context;

@@ -355,7 +355,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
         await CreateOptionsFormContexts();
         CreateDeclarationFormContext();
 
-        NutrientNavigation = SelectEntityViewModelFactory.CreateInstance<ListNutrient>();
+        NutrientNavigation = SelectEntityViewModelFactory.CreateInstance<ListNutrient>(false);
         // Inserts the picked nutrient's code expression at the caret, then moves the caret past
         // it. For example, with the caret at 4 and an inserted text of length 6, the new caret is
         // 10. A null expression is treated as empty, so index 0 works.
@@ -461,8 +461,9 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
         var nutrientFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListNutrient>(null, null, null, false, false, null, true, null);
 
         // Only quantitative, non-inverse nutrients can be added to a sum.
-        nutrientFlyout.Filter = new NorrorelFilter<ListNutrient>(x => x.IsQuantitative, true)
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.IsInverse, NorrorelFilterOperator.Equals, false);
+        var nutrientFilter = new NorrorelFilter<ListNutrient>(x => x.IsQuantitative, true);
+        nutrientFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsInverse, NorrorelFilterOperator.Equals, false);
+        nutrientFlyout.Filter = nutrientFilter;
 
         nutrientFlyout.EntitiesSelected += async (sender, args) =>
         {
@@ -477,7 +478,7 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
     public override Task CustomizeHeaderFormContext(NorrorelFormContext<Nutrient> formContext)
     {
         // Shown read-only, so the system flag cannot be edited here.
-        formContext.AddFieldCheckBox(BestmixToken.UiLabel_SystemNutrient, x => x.IsSystemNutrient, tabNumber: 4).WithIsReadOnly();
+        formContext.AddFieldCheckBox(BestmixToken.UiLabel_SystemNutrient, x => x.IsSystemNutrient).WithIsReadOnly();
 
         formContext.AddFieldEnumLookup(this, BestmixToken.Field_UnitType, x => x.UnitTypeName, BestmixUnitType.GetAll(),
             NorrorelApiFunction.Nothing, UnitTypeChanged)
@@ -730,8 +731,8 @@ public class NutrientEditViewModel : EditViewModelBase<Nutrient>, IHasTabIndexVa
         {
             var nutrients = await ApiClient.GetListObjects<ListNutrient>();
 
-            var filter = new NorrorelFilter<ListNutrient>(x => x.IsRatio, false)
-                .AddFilterField(NorrorelBooleanOperator.And, x => x.IsInverse, NorrorelFilterOperator.Equals, false);
+            var filter = new NorrorelFilter<ListNutrient>(x => x.IsRatio, false);
+            filter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsInverse, NorrorelFilterOperator.Equals, false);
 
             ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Numerator, x => x.Ratio.NumeratorNutrient, nutrients, filter,
                     ApiFunction.SetNutrientRatioNutrient)

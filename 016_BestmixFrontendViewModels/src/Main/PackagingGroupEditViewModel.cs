@@ -200,7 +200,7 @@ public class PackagingGroupEditViewModel : EditViewModelBase<PackagingGroup>, IH
 	/// </summary>
 	private async Task OnQuantityIsEdited(RowCellValue value)
 	{
-		PackagingGroupHelper.CalculateTotalWeight(value.CurrentRow, _unitConverter, _wds);
+		PackagingGroupHelper.CalculateTotalWeight((PackagingGroupMaterialValue)value.CurrentRow, _unitConverter, _wds);
 		await Task.CompletedTask;
 	}
 

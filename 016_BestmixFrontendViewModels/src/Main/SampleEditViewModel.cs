@@ -58,7 +58,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 		/// </summary>
 		protected override string DetailLine => string.Join(string.Empty,
 			"<b>", Entity.Code + " - " + Entity.DescriptionOrNoDescription, "</b>",
-			Entity.CustomerId == IDomainObject.VotNewId ? string.Empty : string.Join(string.Empty, "<i>", $" ({BestmixToken.Field_Customer.TokenTranslatedValue} {Entity.Customer?.DescriptionOrNoDescription})", "</i>"));
+			Entity.CustomerId == -1 ? string.Empty : string.Join(string.Empty, "<i>", $" ({BestmixToken.Field_Customer.TokenTranslatedValue} {Entity.Customer?.DescriptionOrNoDescription})", "</i>"));
 
 		private const int TabIndexGeneral = 0;
 		private const int TabIndexAnalysis = 1;
@@ -357,7 +357,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// customer specific once it has a real customer id. A new entity keeps the value
 			// passed to the constructor.
 			if (!IsNewlyCreatedEntity)
-				IsCustomerSpecific = Entity.CustomerId != IDomainObject.VotNewId;
+				IsCustomerSpecific = Entity.CustomerId != -1;
 
 			// Existing samples open on the Analysis tab when the user has permission for it; new
 			// samples always open on General.
@@ -443,7 +443,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 				var customerFiltered = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.Sample, nameof(Sample.CustomerId), EntityPermission.Create,
 					new HashSet<string>([HasCustomerPermissionVersion.Customer.Name]));
 				formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Customer, x => x.Customer,
-						customerFiltered, enableLookupEdit: false)
+						customerFiltered)
 					.WithIsRequired(true);
 			}
 			else
@@ -470,9 +470,9 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// Advisors and labs skip the read permission check so that values the user cannot open
 			// are still shown.
 			formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Advisor, x => x.Advisor,
-				users, UserHelper.GetDefaultUserFilter(), hasReadPermissionCheck: false);
+				users, UserHelper.GetDefaultUserFilter());
 
-			formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Lab, x => x.Lab, labs, hasReadPermissionCheck: false);
+			formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Lab, x => x.Lab, labs);
 
 			formContext.AddFieldText(BestmixToken.Field_LabReference, x => x.LabReference, DisplayWidth.XLarge);
 
@@ -500,7 +500,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			// A real folder filters on its own id; no folder, or the root whose HierarchicalId
 			// equals the new-id marker, filters on every id from allFoldersIds. Assigning
 			// FixedFilter replaces whatever filter the view setting applied before.
-			AnalysisContext.FixedFilter = (folder != null) && folder.HierarchicalId != IDomainObject.VotNewId
+			AnalysisContext.FixedFilter = (folder != null) && folder.HierarchicalId != -1
 				? new NorrorelFilter<AnalysisValue>(x => x.Nutrient.FolderId, folder.Id)
 				: new NorrorelFilter<AnalysisValue>(x => x.Nutrient.FolderId, allFoldersIds);
 		}
@@ -617,9 +617,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 				: (await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id)).NutrientSelectionValues?.GetNutrientSequenceForAnimalType(null);
 
 			// The sequencer orders rows by NutrientId in the order of nutrientIds.
-			// userSortingActive lets a user's column sort take precedence, which is why selecting
-			// a table clears the user sorting first.
-			AnalysisContextSequencer = new NorrorelSequencer<AnalysisValue, int>(x => x.NutrientId, nutrientIds, userSortingActive: true);
+			AnalysisContextSequencer = new NorrorelSequencer<AnalysisValue, int>(x => x.NutrientId, nutrientIds);
 		}
 
 		#endregion Analysis
@@ -645,7 +643,7 @@ namespace Bestmix.Frontend.ViewModels.Main
 			var context = new NorrorelFormContext<SampleEditViewModel>();
 
 			// Only tables the user can read are offered in the lookup.
-			var listNutrientSelectionTablesHasReadAccess = await ApiClient.GetListObjects<ListNutrientSelectionTable>(new ApiFilter { { nameof(BestmixDomainObjectPermission<DomainObjectWithCodeDescEnabled>.HasReadPermission), true.ToString() } });
+			var listNutrientSelectionTablesHasReadAccess = await ApiClient.GetListObjects<ListNutrientSelectionTable>(new ApiFilter { { nameof(ListNutrientSelectionTable.HasReadPermission), true.ToString() } });
 
 			var nutrientSelectionTableLookupContext = GridContextBuilder.CreateLookupEditContext(listNutrientSelectionTablesHasReadAccess);
 

@@ -76,16 +76,14 @@ namespace Bestmix.Frontend.ViewModels.Main
       if (listCustomer.Id > -1)
       {
         // The customer id is matched as a string against the CustomerId security property of the
-        // resolved domain type. Integration and supplier permissions are not applied here.
+        // resolved domain type.
         return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(
-          dataObject: listCustomer,
-          domainTypeOfDataObjectToCheck: _domainType,
-          securityPropertyName: nameof(DomainObjectWithCustomerSecurity.CustomerId),
+          foreignObject: listCustomer,
+          domainType: _domainType,
+          securityPropertyName: nameof(Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId.CustomerId),
           securityPropertyValue: listCustomer.Id.ToString(),
-          permissionRequired: EntityPermission.Update,
-          applyPermissionToIntegration: false,
-          applyPermissionToSuppliers: false,
-          additionalPermissionVersions:
+          minimumRequiredPermission: EntityPermission.Update,
+          specificVersionsToCheck:
             [
               PermissionVersions.HasCustomerPermissionVersion.Customer.Name
             ]);

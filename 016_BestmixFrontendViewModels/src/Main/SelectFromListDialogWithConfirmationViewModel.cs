@@ -4,6 +4,7 @@ using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.ListObjects;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Bestmix.Frontend.ViewModels.Main
@@ -14,6 +15,21 @@ namespace Bestmix.Frontend.ViewModels.Main
   public class SelectFromListDialogWithConfirmationViewModel<TList> : SelectFromListDialogViewModel<TList> where TList : class, IListObject
   {
     private List<int> _preselectedIds;
+
+    /// <summary>
+    /// A multi-select list dialog whose confirm button asks the warning question first; the
+    /// preselected ids are checked once the view has loaded.
+    /// </summary>
+    public SelectFromListDialogWithConfirmationViewModel(IEnumerable<int> preselectedIds, NorrorelTranslateToken dialogTitle,
+      NorrorelTranslateToken warningTitle, NorrorelTranslateToken confirmToken, NorrorelTranslateToken warningMessage)
+      : base(true)
+    {
+      _preselectedIds = preselectedIds?.ToList() ?? new List<int>();
+      DialogTitle = dialogTitle;
+      WarningTitle = warningTitle;
+      ConfirmOverrideToken = confirmToken;
+      WarningMessage = warningMessage;
+    }
 
     protected NorrorelTranslateToken WarningTitle
     {

@@ -252,15 +252,13 @@ namespace Bestmix.Frontend.ViewModels.Main
             var genericTokenValue = collection.DomainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization();
             var removeButtonText = BestmixToken.Button_RemoveEntities.WithParams(genericTokenValue);
             // Removes the selected grid rows through the API, and is also bound to the Delete key.
-            // The scroll position is kept so the list does not jump.
             var removeButtonCommand = CommandBuilder.CreateAsync((_) => EntityIdBlobCollectionHelper.RemoveFromCollection(
                     this,
                     collection.DomainType,
                     ApiFunction.RemoveIdsFromSelections,
                     ctx.SelectedItems),
-                shortcutKey: System.Windows.Input.Key.Delete,
-                shortcutModifierKeys: System.Windows.Input.ModifierKeys.None,
-                keepScrollPosition: true);
+                key: System.Windows.Input.Key.Delete,
+                modifier: System.Windows.Input.ModifierKeys.None);
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(removeButtonText, NorrorelImage.Delete, removeButtonCommand, () => HasAccessRead));
             // Items the user may not see are hidden instead of being shown as blocked rows.

@@ -535,13 +535,13 @@ namespace Bestmix.Frontend.ViewModels.Main
             switch(taskDefinitionItemType)
             {
                 case TaskDefinitionExportType taskDefinitionExportType:
-                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, taskDefinitionExportType.GetConfigurationComposedTypeByTaskDefinitionItemType());
+                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, TaskDefinitionHelper.GetConfigurationComposedTypeByTaskDefinitionItemType(taskDefinitionExportType)?.Name);
                     break;
                 case TaskDefinitionImportType taskDefinitionImportType:
-                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, taskDefinitionImportType.GetConfigurationComposedTypeByTaskDefinitionItemType());
+                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, TaskDefinitionHelper.GetConfigurationComposedTypeByTaskDefinitionItemType(taskDefinitionImportType)?.Name);
                     break;
                 case TaskDefinitionReportType taskDefinitionReportType:
-                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, taskDefinitionReportType.GetConfigurationComposedTypeByTaskDefinitionItemType());
+                    filter.AddFilterField(x => x.ConfigurationComposedTypeName, NorrorelFilterOperator.Equal, TaskDefinitionHelper.GetConfigurationComposedTypeByTaskDefinitionItemType(taskDefinitionReportType)?.Name);
                     break;
             }
 

@@ -106,7 +106,7 @@ public class AllergenEditViewModel : EditViewModelBase<Allergen>, IHasTabIndexVa
         _ = formContext.AddFieldMultiLanguage(
             BestmixToken.Field_FixedText,
             x => x.FixedText,
-            @width: DisplayWidth.Width600)
+            displayWidth: DisplayWidth.Width600)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(
                 BestmixImage.Allergen,
                 BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_FixedText),

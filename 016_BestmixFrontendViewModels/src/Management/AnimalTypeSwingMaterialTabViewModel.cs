@@ -165,10 +165,9 @@ namespace Bestmix.Frontend.ViewModels.Management
 
             var removeMaterialCommand = CommandBuilder.Create(
                                o => RemoveMeterials(ctx.SelectedItems),
-               permissionsPredicate: null,
+               canExecute: null,
                key: Key.Delete,
-               modifiers: ModifierKeys.None,
-               hideButtonWhenActionDenied: true);
+               modifier: ModifierKeys.None);
 
             ctx.ContextMenuItems = new NorrorelMenuItemCollection(
                 new NorrorelMenuButton(BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete, removeMaterialCommand, () => HasAccessRead));

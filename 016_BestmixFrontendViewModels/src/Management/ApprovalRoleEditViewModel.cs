@@ -184,7 +184,7 @@ public class ApprovalRoleEditViewModel : EditViewModelBase<ApprovalRole>, IHasTa
     {
         // Before each validation the filter built in the conditions control is written back to the
         // entity, so the validator checks the current conditions rather than the last saved ones.
-        ProductFilter filter = new(ConditionsQueryDefinitionControlViewModel.GetFilterDto());
+        ProductFilter filter = new((ProductFilterGroup)ConditionsQueryDefinitionControlViewModel.GetFilterDto());
         Entity.SetConditionsFilterJson(filter);
 
         ConditionsQueryDefinitionControlViewModel.ShowValidationErrors();
@@ -345,7 +345,7 @@ public class ApprovalRoleEditViewModel : EditViewModelBase<ApprovalRole>, IHasTa
         IViewModelToDtoMapper viewModelToDtoMapper = viewModelFactory.CreateViewModelToDtoMapper();
 
         ConditionsQueryDefinitionControlViewModel = new(this, viewModelFactory, viewModelToDtoMapper, BestmixQueryDefinitionType.ProductQueryDefinition,
-            loadFilter: async json =>
+            processGeneratedJson: async json =>
             {
                 Entity.SetConditionsFilterJson(json);
                 await ConditionsQueryDefinitionControlViewModel.LoadFilter(Entity.Filter, false);

@@ -312,7 +312,7 @@ public class ApprovalRoleUsersViewModel : EditViewModelPartBase<ApprovalRole>
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(token, NorrorelImage.Delete, 
-                CommandBuilder.CreateAsync(RemoveUsers, check: true, key: Key.Delete))
+                CommandBuilder.CreateAsync(RemoveUsers, key: Key.Delete))
         };
         // The grid pulls the entity's values on every refresh, so changes made by the server
         // functions appear after RefreshData.
@@ -333,14 +333,14 @@ public class ApprovalRoleUsersViewModel : EditViewModelPartBase<ApprovalRole>
         // The users cell is bound one way; users are changed only through the select and clear
         // commands, which receive the row.
         context.AddFieldMultiSelect(NorrorelTranslateToken.Field_Name, x => x.UsersDisplayValue,
-            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x), check: true),
-            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x), check: true))
+            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x)),
+            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x)))
             .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly<ApprovalRoleRow<ListSite>>(x => x.IsReadOnly);
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ApprovalRole_Edit_SitesGridContext);
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(BestmixToken.UiLabel_RemoveSites, NorrorelImage.Delete, 
-                CommandBuilder.CreateAsync(RemoveSites, check: true, key: Key.Delete))
+                CommandBuilder.CreateAsync(RemoveSites, key: Key.Delete))
         };
         // Returning the live collection means rows added or removed locally show without
         // rebuilding the context.
@@ -355,14 +355,14 @@ public class ApprovalRoleUsersViewModel : EditViewModelPartBase<ApprovalRole>
         var context = new NorrorelGridContext<ApprovalRoleRow<ListAnimalType>>();
         context.AddFieldLabel(BestmixToken.Field_AnimalType, x => x.Entity.DescriptionOrNoDescription);
         context.AddFieldMultiSelect(NorrorelTranslateToken.Field_Name, x => x.UsersDisplayValue,
-            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x), check: true),
-            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x), check: true))
+            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.SelectUsers(this, x)),
+            CommandBuilder.CreateAsync(x => ApprovalRoleCommandProvider.ClearUsers(this, x)))
             .WithIsOneWayBinding(true).WithWidthInPixels(200).WithDynamicIsReadonly<ApprovalRoleRow<ListAnimalType>>(x => x.IsReadOnly);
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ApprovalRole_Edit_AnimalTypesGridContext);
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
             new NorrorelMenuButton(BestmixToken.UiLabel_RemoveAnimalTypes, NorrorelImage.Delete, 
-                CommandBuilder.CreateAsync(RemoveAnimalTypes, check: true, key: Key.Delete))
+                CommandBuilder.CreateAsync(RemoveAnimalTypes, key: Key.Delete))
         };
         context.DynamicItems = () => AnimalTypeRows;
         context.ShowAutoFilterRow = false;

@@ -49,9 +49,8 @@ public class CommunicationRouteOverviewViewModel : BestmixOverviewViewModel<List
         // The split button's main part has no action, so creating a route requires picking a
         // subtype from its list.
         var baseButton = CommandBuilder.Create(
-            action: null,
-            _ => CanCreateNew,
-            useCDI: true);
+            syncexecute: null,
+            _ => CanCreateNew);
 
         var button = new NorrorelMenuButton(
             NorrorelTranslateToken.Button_CreateNew,
@@ -68,8 +67,7 @@ public class CommunicationRouteOverviewViewModel : BestmixOverviewViewModel<List
             // only in the single-button case.
             var routeCommand = CommandBuilder.CreateAsync(
                 async _ => { await CreateNew(subtype); },
-                _ => CanCreateNew,
-                useCDI: true);
+                _ => CanCreateNew);
 
             button.Add(new NorrorelMenuButton(
                 subtype.TranslateToken,

@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Management
 
             // A grid context is built from whatever UsedEntities the opened entity carries; it is
             // only rebuilt from the filters when the used-items tab is shown.
-            UsedEntitiesGridContext = (Entity?.UsedEntities).CreateUsedEntitiesGridContext(isForDataAnalysis: false);
+            UsedEntitiesGridContext = (Entity?.UsedEntities).CreateUsedEntitiesGridContext();
 
             var validator = new ComplianceFrameworkValidator(this, ApiClient.ListObjectCache, Permissions);
             // BeforeValidate is hooked up before the first validation, so every validation syncs
@@ -244,7 +244,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             // A new collection replaces the old one, and a new grid context is then built over it
             // so the grid shows the new rows.
             Entity.UsedEntities = new NorrorelObservableCollection<UsedEntity>(uniqueUsedEntities);
-            UsedEntitiesGridContext = Entity.UsedEntities.CreateUsedEntitiesGridContext(isForDataAnalysis: false);
+            UsedEntitiesGridContext = Entity.UsedEntities.CreateUsedEntitiesGridContext();
         }
 
         private bool HasChangesInQuery()

@@ -13,6 +13,7 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.Attributes;
 using Bestmix.Business.Validators;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -440,9 +441,9 @@ namespace Bestmix.Frontend.ViewModels.Management
                                                     // Mandatory on its own isn't enough. When a field is
                                                     // made mandatory, it is also shown on every form its
                                                     // key setting allows. A field whose availability is
-                                                    // NotVisible is switched off instead.
-                                                    row.Setting.IsVisibleNew = row.KeySetting.AvailabilityForNew != FormFieldVisibility.NotVisible;
-                                                    row.Setting.IsVisibleEdit = row.KeySetting.AvailabilityForEdit != FormFieldVisibility.NotVisible;
+                                                    // Disabled is switched off instead.
+                                                    row.Setting.IsVisibleNew = row.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                                    row.Setting.IsVisibleEdit = row.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                                                 }
                                         }
                                     }

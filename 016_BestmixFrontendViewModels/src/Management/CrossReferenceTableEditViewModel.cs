@@ -334,15 +334,15 @@ namespace Bestmix.Frontend.ViewModels.Management
             }
             else if(Entity?.DomainTypeName == BestmixDomainType.Recipe.Name)
             {
-                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetList<ListRecipe>());
+                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetList<ListRecipe>());
             }
             else if (Entity?.DomainTypeName == BestmixDomainType.Ration.Name)
             {
-                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetList<ListRation>());
+                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRation>(async () => await GetList<ListRation>());
             }
             else if (Entity?.DomainTypeName == BestmixDomainType.Product.Name)
             {
-                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetList<ListProduct>());
+                searchableFlyout = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListProduct>(async () => await GetList<ListProduct>());
             }
             else if (Entity?.DomainTypeName == BestmixDomainType.Customer.Name)
             {

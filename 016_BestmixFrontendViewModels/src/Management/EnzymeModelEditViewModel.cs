@@ -731,7 +731,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
                 field = ctx.AddFieldNumeric(token, x => x.VisualValues[column].VisualCumulativeValue, true, x => x.NutrientDisplayFormatter.WeightBaseNumberOfDecimals, rowcell => PerStepRaiseEdit(rowcell, stepId, isStoredValue));
             }
             field.IsSortable = false;
-            field.WithHasDynamicUserSetting(nameof(EnzymeInclusionRateNutritionalRaise.StepId), stepId.ToString());
+            field.WithHasDynamicUserSetting(nameof(EnzymeInclusionRate.StepId), stepId.ToString());
         }
 
         ctx.ContextMenuItems = [
@@ -795,7 +795,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
 
     private ISelectModelsFromSearchableFlyoutViewModel CreateIngredientSelectViewModel()
     {
-        var selectVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>(showCompletionResultInCaption: true);
+        var selectVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>();
         selectVm.Filter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, _filterBaseIngredients, FilterHelper.GetIngredientSiteFilters<ListIngredient>()); ;
         selectVm.ActOnAsyncNotification = true;
         selectVm.EntitiesSelected += async (object? sender, EntitiesSelectedEventArgs args) =>
@@ -809,7 +809,7 @@ public class EnzymeModelEditViewModel : EditViewModelBase<EnzymeModel>, IHasTabI
 
     private ISelectModelsFromSearchableFlyoutViewModel CreateNutrientSelectViewModel()
     {
-        var selectVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListNutrient>(showCompletionResultInCaption: true);
+        var selectVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListNutrient>();
         selectVm.Filter = new NorrorelFilter<ListNutrient>(x => x.IsQuantitative, true);
         selectVm.EntitiesSelected += async (object? sender, EntitiesSelectedEventArgs args) =>
         {

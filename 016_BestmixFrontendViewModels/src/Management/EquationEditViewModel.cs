@@ -391,7 +391,7 @@ public class EquationEditViewModel
         context.AddFieldLabel(BestmixToken.Field_LineNumber, x => x.ScriptLine).WithWidthInPixels(50);
         context.AddFieldLabel(BestmixToken.Field_Log, x => x.IndentedText).WithWidthInStars(1);
         // The elapsed-time column appears only in internal scope.
-        if (ApplicationImplicit.CurrentApplication.IsInternalScope)
+        if (NorrorelApplication.CurrentApplication.IsInternalScope)
             context.AddFieldLabel(BestmixToken.Field_ElapsedTime, x => x.ElapsedTime).WithWidthInPixels(50);
 
         context.UserSettings = (IControlUserSetting)UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Equation_Edit_EquationOutputLogGrid);
@@ -774,8 +774,8 @@ public class EquationEditViewModel
         
         var permissions = FeatureHelper.GetPermittedModels(licenseInfo.SubscriptionPlanOptions);
         
-        formContext.AddFieldEnumLookup<NorrorelModel>(
-            NorrorelTranslateToken.Field_Model, (Expression<Func<Equation, string>>)(x => x.ModelName), permissions, enumName => { Entity.ModelName = enumName; return Task.CompletedTask; });
+        formContext.AddFieldEnumLookup<Equation, NorrorelModel>(
+            NorrorelTranslateToken.Field_Model, (Expression<Func<Equation, string>>)(x => x.ModelName), permissions, enumName => { Entity.ModelName = enumName; return Task.CompletedTask; }, DisplayWidth.Auto);
     }
 
     public override Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
@@ -791,13 +791,13 @@ public class EquationEditViewModel
                 {
                     Type = NorrorelMenuButton.ButtonType.Dropdown
                 }
-                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithLogging,
-                        isVisibleDynamicLinq: () => HasAccessRead)
+                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithLogging, null, null,
+                        hasAccess: () => HasAccessRead)
                     {
                         Command = CommandBuilder.CreateAsync(() => RunScript(true), () => EquationVisible, Key.F5, ModifierKeys.None, true)
                     })
-                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithoutLogging,
-                        isVisibleDynamicLinq: () => HasAccessRead)
+                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithoutLogging, null, null,
+                        hasAccess: () => HasAccessRead)
                     {
                         Command = CommandBuilder.CreateAsync(() => RunScript(false), () => EquationVisible, Key.F5, ModifierKeys.Shift, true)
                     })
@@ -806,20 +806,20 @@ public class EquationEditViewModel
         buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_Equation_Validate,
                 BestmixImage.SyntaxCheck,
-                command: this.CommandBuilder.CreateAsync(ValidateScript, () => EquationVisible, showBusy: true),
+                command: this.CommandBuilder.CreateAsync(ValidateScript, () => EquationVisible),
                 hasAccess: () => HasAccessRead,
                 priority: 171));
 
         buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_Equation_SetPassword,
                 BestmixImage.ResetPassword,
-                command: this.CommandBuilder.CreateAsync(SetPassword, showBusy: true),
+                command: this.CommandBuilder.CreateAsync(SetPassword),
                 hasAccess: () => HasAccessUpdate, priority: 172));
 
         buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
             new NorrorelMenuButton(BestmixToken.Button_EntityFullScreen,
                 BestmixImage.FullScreen,
-                command: this.CommandBuilder.Create(() => FullScreenEdit(), () => EquationVisible, showBusy: true),
+                command: this.CommandBuilder.Create(() => FullScreenEdit(), () => EquationVisible),
                 hasAccess: () => HasAccessRead, priority: 173));
 
         return base.CustomizeGroupedButtonBar(buttonGroupsCollection);
@@ -829,7 +829,7 @@ public class EquationEditViewModel
     {
         var viewModel = new EquationFullScreenEditViewModel(this);
 
-        DialogProvider.ShowWindow(viewModel, parentViewModel: this);
+        DialogProvider.ShowWindow(viewModel, owner: this);
     }
 
     private async Task UpdateReferencesInEquation()

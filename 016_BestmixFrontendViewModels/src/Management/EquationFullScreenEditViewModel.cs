@@ -105,17 +105,16 @@ public class EquationFullScreenEditViewModel : ViewModelBase, IHasWindowUserSett
         NorrorelMenuItemCollection menuButtons = new NorrorelMenuItemCollection();
         menuButtons.Add(
             new NorrorelMenuButton(BestmixToken.Button_Equation_Calculate, BestmixImage.Equation,
-                    displayIsEnabledExpression: () => EquationEditViewModel.IsCalculateButtonAvailable,
-                    skipUserRights: false) {Type = NorrorelMenuButton.ButtonType.Popup}
-                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithLogging,
-                    executeMethodAsync: CommandBuilder.CreateAsync(() => RunScript(true), null, Key.F5,
+                    null,
+                    () => EquationEditViewModel.IsCalculateButtonAvailable) {Type = NorrorelMenuButton.ButtonType.Dropdown}
+                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithLogging, null,
+                    CommandBuilder.CreateAsync(() => RunScript(true), null, Key.F5,
                         ModifierKeys.None, true),
-                    displayIsEnabledExpression: () => EquationEditViewModel.HasAccessRead,
-                    skipUserRights: false))
-                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithoutLogging,
-                    executeMethodAsync: CommandBuilder.CreateAsync(() => RunScript(false), null, Key.F5,
+                    () => EquationEditViewModel.HasAccessRead))
+                .Add(new NorrorelMenuButton(BestmixToken.Button_Equation_CalculateWithoutLogging, null,
+                    CommandBuilder.CreateAsync(() => RunScript(false), null, Key.F5,
                         ModifierKeys.Shift, true),
-                    displayIsEnabledExpression: () => EquationEditViewModel.HasAccessRead, skipUserRights: false)));
+                    () => EquationEditViewModel.HasAccessRead)));
         menuButtons.Add(new NorrorelMenuButton(BestmixToken.Button_Equation_Validate, BestmixImage.SyntaxCheck,
             CommandBuilder.CreateAsync(ValidateScript, null, Key.None, ModifierKeys.None, true),
             () => EquationEditViewModel.HasAccessRead));

@@ -252,9 +252,9 @@ public class FlashReportDefinitionEditViewModel
 
         await base.OnAfterEntityOpened();
 
-        // Set before the preview recipe check and the form contexts below, which read
-        // language-dependent entity data.
-        ClientContext.SetDataLanguageIntoEntities(Entity);
+        // The preview recipe check and the form contexts below read language-dependent entity
+        // data; multi-language texts take the current data language themselves
+        // (MultiLanguageTextExtensions.GetCurrentDataLanguageId).
 
         // A stored preview recipe that is blocked is cleared unless the user may ignore blocked
         // recipes, so no report data is loaded for it.
@@ -556,7 +556,7 @@ public class FlashReportDefinitionEditViewModel
 
 
         var formulaEntityPage = new SelectWithListControlPerfViewModel<ListRecipe>(
-            sharedState, ConfigurationObjectIndex.Main);
+            sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true);
 
         var pages = new List<IWizardPageViewModel>
         {

@@ -13,6 +13,7 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.Attributes;
 using Bestmix.Business.Validators;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -241,7 +242,7 @@ public class IngredientTemplateEditViewModel : EditViewModelBase<IngredientTempl
         if (EquationVisible)
             await CreateEquationsFormContext();
 
-        FieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<IngredientFormFieldKey>(Entity.TemplateSettings.IntermediateScreenSettings, FieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.Ingredient, serializeName: true);
+        FieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<IngredientFormFieldKey>(Entity.TemplateSettings.IntermediateScreenSettings, FieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.Ingredient);
         FieldConfigurationScreenSettingsGridContext.ContextMenuItems = GetSelectFunctions();
         IngredientTabsGridContext = TemplateSettingsHelper.CreateTabsGridContext<IngredientTabKey>(Entity.TemplateSettings.TabSettings, TabsGridUserSettings, Permissions);
         IngredientTabsGridContext.ContextMenuItems = GetSelectFunctions();
@@ -428,8 +429,8 @@ public class IngredientTemplateEditViewModel : EditViewModelBase<IngredientTempl
                                 // Deselecting mandatory leaves visibility as it is.
                                 if (select)
                                 {
-                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != FieldAvailability.Disabled;
-                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != FieldAvailability.Disabled;
+                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                                 }
                             }
                         });
@@ -503,7 +504,7 @@ public class IngredientTemplateEditViewModel : EditViewModelBase<IngredientTempl
     {
         var ctx = new NorrorelFormContext<IngredientTemplate>(this);
 
-        ctx.AddFieldEnumLookup(this, BestmixToken.Field_SaveSource, x => x.ProductSourceTypeName, BestmixProductSourceType.GetAll(), selectionChanged: UpdateProductSourceTypeName).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_SaveSource), BestmixToken.Field_SaveSourceInfo, this));
+        ctx.AddFieldEnumLookup(this, BestmixToken.Field_SaveSource, x => x.ProductSourceTypeName, BestmixProductSourceType.GetAll(), NorrorelApiFunction.Nothing, UpdateProductSourceTypeName).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_SaveSource), BestmixToken.Field_SaveSourceInfo, this));
         ctx.AddFieldCheckBox(BestmixToken.Field_SplitSource, x => x.SplitSource).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_SplitSource), BestmixToken.Field_SplitSourceInfo, this));
 
         // Limits the framework lookup to ingredient push/pull frameworks.

@@ -283,7 +283,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 labelLibraryInfo.TextContent?.RemoveBodyAndParagraphTags();
             }
 
-            var labelText = printSettings.CreateConcatMultiLanguage(labelLibraryInfo?.TextContent);
+            var labelText = printSettings.CreateConcatMultiLanguage(labelLibraryInfo?.TextContent, true);
 
             SetPreviewText(labelText);
         }
@@ -303,7 +303,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 BestmixToken.Field_MainLanguage,
                 x => x.Language1,
                 dataLanguageLookupContext,
-                onValueChanged: x => Task.FromResult(Language1Id = x?.Id ?? 0))
+                Norrorel.Framework.Enums.DisplayWidth.Auto, x => Task.FromResult(Language1Id = x?.Id ?? 0))
                 .WithIsRequired(true);
 
             newFormContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages, x => x.ExtraLanguages, Norrorel.Framework.Enums.DisplayWidth.Large, () => AllDataLanguages, ExtraLanguagesSelected)
@@ -349,7 +349,7 @@ namespace Bestmix.Frontend.ViewModels.Management
         public void SetPreviewText(string previewText)
         {
             // Empty output is shown as a fixed placeholder rather than a blank pane.
-            if (previewText.IsEmptyText())
+            if (Norrorel.Framework.Helpers.HtmlHelper.IsEmptyText(previewText))
             {
                 PreviewText = "NoPreview";
                 return;

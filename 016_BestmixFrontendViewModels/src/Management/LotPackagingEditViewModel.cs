@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces;
@@ -30,8 +31,8 @@ public class LotPackagingEditViewModel : EditViewModelBase<LotPackaging>
         await base.CustomizeHeaderFormContext(formContext);
 
         formContext
-            .AddFieldNumeric(BestmixToken.Field_Size, x => x.VisualSize,
-                onValueChanged: OnVisualSizeEdited)
+            .AddFieldNumeric(BestmixToken.Field_Size, x => x.VisualSize, DisplayWidth.Auto,
+                onFieldUserEdited: OnVisualSizeEdited)
             .WithIsRequired()
             .WithNumberOfDecimals(2);
 

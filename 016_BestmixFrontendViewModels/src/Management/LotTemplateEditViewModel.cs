@@ -12,6 +12,7 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Validation;
+using Bestmix.Domain.Attributes;
 using Bestmix.Business.Validators;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
@@ -24,6 +25,7 @@ using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.TemplateSettings;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces;
@@ -452,8 +454,8 @@ namespace Bestmix.Frontend.ViewModels.Management
                                 // visibility as it is.
                                 if (select)
                                 {
-                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilityForEntity.None;
-                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilityForEntity.None;
+                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                                 }
                             }
                         });

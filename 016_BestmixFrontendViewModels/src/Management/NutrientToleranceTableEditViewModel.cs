@@ -127,7 +127,7 @@ public class NutrientToleranceTableEditViewModel : EditViewModelBase<NutrientTol
             new SelectEnumViewModel<BestmixFormulaNutrientValueType>(sharedState, FormulaNutrientConstraintHelper.GetAll(true), BestmixToken.Field_Base, BestmixToken.Field_Base),
             new SelectEnumViewModel<BestmixToleranceType>(sharedState, BestmixToleranceType.GetAll(), BestmixToken.Field_ToleranceType, BestmixToken.Field_ToleranceTypes),
             new SelectEnumViewModel<BestmixToleranceLevel>(sharedState, BestmixToleranceLevel.GetAll(), BestmixToken.Field_ToleranceLevel, BestmixToken.Field_ToleranceLevels),
-            new NutrientTolerancesOverviewViewModel(sharedState, existingNutrientToleranceValues)
+            new NutrientTolerancesOverviewViewModel(sharedState, existingNutrientToleranceValues, BestmixToken.UiLabel_Overview)
         };
 
         var settings = new WizardSettings(BestmixToken.UILabel_NutrientTolerances,

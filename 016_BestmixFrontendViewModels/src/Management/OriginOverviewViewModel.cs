@@ -59,19 +59,19 @@ public class OriginOverviewViewModel : BestmixOverviewViewModel<ListOrigin>
         await RefreshData(true, true);
 
         // The result code arrives as an int and is cast here; any value not matched below,
-        // including ImportCompletedWithErrors, goes to the detailed result dialog in the default
+        // including OkImportedPartially, goes to the detailed result dialog in the default
         // branch.
         switch ((CalveTixResponseCode)response.Result.Int)
         {
-            case CalveTixResponseCode.UnableToConnect or CalveTixResponseCode.RequestFailed:
+            case CalveTixResponseCode.InvalidURL or CalveTixResponseCode.Error:
                 DialogProvider.ShowMessageBox(this, BestmixToken.UiLabel_ImportNotSucceeded, BestmixToken.MsgBox_ImportOriginTitle, MsgBoxButton.Ok,
                     MsgBoxImage.Warning);
                 break;
-            case CalveTixResponseCode.InvalidApiKey:
+            case CalveTixResponseCode.CannotAuthorize:
                 DialogProvider.ShowMessageBox(this, BestmixToken.UiLabel_InvalidCalveTixConnector, BestmixToken.MsgBox_ImportOriginTitle, MsgBoxButton.Ok,
                     MsgBoxImage.Warning);
                 break;
-            case CalveTixResponseCode.Success:
+            case CalveTixResponseCode.OkImportedEverything:
                 DialogProvider.ShowHideableDialog(this, BestmixDomainType.Origin.TranslateToken, BestmixToken.UiLabel_ImportSucceeded, BestmixToken.MsgBox_ImportOriginTitle, MsgBoxButton.Ok,
                     MsgBoxImage.Warning);
                 break;
@@ -81,9 +81,9 @@ public class OriginOverviewViewModel : BestmixOverviewViewModel<ListOrigin>
                 // A missing or unparsable error list becomes an empty list, so the result dialog
                 // still opens without failed items.
                 var errorList = response.Result.Json.FromJson<List<string>>() ?? [];
-                // Only ImportCompletedWithErrors counts as a warning; any other unmatched code is
+                // Only OkImportedPartially counts as a warning; any other unmatched code is
                 // passed with hasWarnings false.
-                bool hasWarnings = response.Result.Int == (int)CalveTixResponseCode.ImportCompletedWithErrors;
+                bool hasWarnings = response.Result.Int == (int)CalveTixResponseCode.OkImportedPartially;
 
                 var result = importExportWizardHelper.CreateResult(BestmixToken.MsgBox_ImportOriginTitle, BestmixToken.UiLabel_ImportSucceeded,
                     BestmixToken.UiLabel_ImportNotSucceeded, BestmixToken.UiLabel_ImportSucceededWithWarnings, "ImportOrigins", importStart,

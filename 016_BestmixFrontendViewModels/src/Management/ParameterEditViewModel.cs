@@ -401,7 +401,7 @@ public class ParameterEditViewModel : EditViewModelBase<Parameter>, IHasTabIndex
         ParameterNavigation = SelectEntityViewModelFactory.CreateInstance(
             false,
             ParameterFilterHelper.ParameterFilterNumericPriceDateNoReport(),
-            customContext: new SelectFromListContext<ListParameter>
+            selectContext: new SelectFromListContext<ListParameter>
             {
                 CustomContext = parameterContext,
                 CustomItems = parameters

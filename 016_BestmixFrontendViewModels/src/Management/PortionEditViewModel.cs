@@ -1,4 +1,5 @@
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
@@ -60,7 +61,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             unitFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixUnitType.VolumeUnit.Name);
 
             formContext
-                .AddFieldNumeric(BestmixToken.Field_Weight, x => x.PortionWeight, width: 150, OnPortionWeightChanged)
+                .AddFieldNumeric(BestmixToken.Field_Weight, x => x.PortionWeight, DisplayWidth.Width150, OnPortionWeightChanged)
                 .WithDynamicIsEnabled(() => IsPortionWeightEnabled)
                 .WithDynamicIsRequired(() => IsPortionWeightEnabled);
 

@@ -11,6 +11,7 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.Attributes;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
@@ -590,9 +591,9 @@ NorrorelMenuItemCollection GetSelectFunctions()
                                 {
 
                                     // Visibility becomes false only where the key setting says
-                                    // Hide; any other availability value makes the field visible.
-                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilityForNew.Hide;
-                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilityForEdit.Hide;
+                                    // Disabled; any other availability value makes the field visible.
+                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                                 }
                             }
                         });
@@ -720,6 +721,65 @@ NorrorelMenuItemCollection GetSelectFunctions()
     }
 
     /// <summary>
+    /// The template's general settings, laid out as on the production order template: the
+    /// default production line, price list and animal type, then the sorting, composition view
+    /// and optimization settings. The allowed deviation shows only for target optimization.
+    /// </summary>
+    private async Task<NorrorelFormContext<ProductionOrderProjectTemplate>> CreateGeneralSettingsFormContext()
+    {
+        var getAllProductionLinesTask = ApiClient.GetListObjects<ListProductionLine>();
+        var getAllIngredientPriceListsTask = ApiClient.GetListObjects<ListIngredientPricelist>();
+        var getAllAnimalTypesTask = ApiClient.GetListObjects<ListAnimalType>();
+
+        var ctx = new NorrorelFormContext<ProductionOrderProjectTemplate>(this);
+
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ProductionLine, x => x.ProductionLine,
+            await getAllProductionLinesTask);
+
+        // As on the production order template, only price lists whose customer id is -1 are offered.
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Pricelist, x => x.IngredientPricelist,
+                await getAllIngredientPriceListsTask,
+                new NorrorelFilter<ListIngredientPricelist>(x => x.CustomerId, NorrorelFilterOperator.Equals, -1))
+            .WithDisplayWidth(Norrorel.Framework.Enums.DisplayWidth.Width600);
+
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_AnimalType, x => x.AnimalType,
+            await getAllAnimalTypesTask);
+
+        ctx.AddFieldEnumLookup(this, BestmixToken.UiLabel_SortingOptions, x => x.SortingMethodName,
+            BestmixProductionOrderSortingMethod.GetAll(), NorrorelApiFunction.Nothing);
+
+        ctx.AddFieldEnumLookup(this, BestmixToken.Field_CompositionView, x => x.CompositionViewName,
+            BestmixProductionOrderCompositionView.GetAll(), NorrorelApiFunction.Nothing);
+
+        ctx.AddFieldCheckBox(BestmixToken.Field_UseProductCompositionAsConstraints,
+            x => x.UseProductCompositionAsConstraints);
+
+        // Production schedule optimization is offered only with its function permission. After a
+        // change ShowAllowedDeviation is raised again, so the deviation field shows or hides right
+        // away.
+        ctx.AddFieldEnumLookup(this, BestmixToken.Field_OptimizationType, x => x.OptimizationTypeName,
+            BestmixFormulaOptimizationType.GetForProductionOrderProject(
+                Permissions.HasFunctionPermission(BestmixFunctionPermission.ProductionOrderProjectFunction_ProductionScheduleOptimization)),
+            NorrorelApiFunction.Nothing,
+            async (BestmixFormulaOptimizationType key) =>
+            {
+                await SetOptimizationType(key);
+                NotifyOfPropertyChange(nameof(ShowAllowedDeviation));
+            });
+
+        ctx.AddFieldNumeric(BestmixToken.Field_AllowedDeviation, x => x.VisualAllowedDeviation,
+                Norrorel.Framework.Enums.DisplayWidth.Width150, SetAllowedDeviation)
+            .WithIndentation(25)
+            .WithNumberOfDecimals(2)
+            .WithDynamicIsVisible(() => ShowAllowedDeviation)
+            .WithPostfixToken(NorrorelTranslateToken.FromText("%"));
+
+        ctx.DynamicEntity = () => Entity;
+
+        return ctx;
+    }
+
+    /// <summary>
     /// Written as async with a completed task so it can be used where an awaitable setter is
     /// expected; the assignment itself happens synchronously.
     /// </summary>
@@ -825,7 +885,7 @@ NorrorelMenuItemCollection GetSelectFunctions()
     {
         ReportDefinitionSelectionValueViewModel = ReportDefinitionSelectionValueViewModel<ProductionOrderProjectTemplateEditViewModel>.Build(
                 this,
-                UserSettingKey.ProductionOrderProjectTemplate_Edit_ReportsLayoutControl);
+                UserSettingKey.ProductionOrderProjectTemplate_Edit_ReportsLayoutControl, false);
     }
 
     /// <summary>

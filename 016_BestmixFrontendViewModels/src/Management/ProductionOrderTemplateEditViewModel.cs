@@ -1402,7 +1402,7 @@ public sealed class ProductionOrderTemplateEditViewModel : EditViewModelBase<Pro
     {
         ReportDefinitionSelectionValueViewModel = ReportDefinitionSelectionValueViewModel<ProductionOrderTemplateEditViewModel>.Build(
             this,
-            UserSettingKey.ProductionOrderTemplate_Edit_ReportsLayoutControl);
+            UserSettingKey.ProductionOrderTemplate_Edit_ReportsLayoutControl, false);
     }
 
     #endregion

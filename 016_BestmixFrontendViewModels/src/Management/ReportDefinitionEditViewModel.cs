@@ -518,7 +518,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         var formContext = new NorrorelFormContext<ReportDefinition>(this);
         if (Entity.DomainTypeName == BestmixDomainType.Ingredient.Name)
         {
-            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewReportIngredient : ReportTypeLabel.ReportIngredient;
+            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewIngredient : ReportTypeLabel.Ingredient;
             var objects = await ApiClient.GetListObjects<ListIngredient>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListIngredient)x.PreviewEntity, objects, FilterHelper.GetIngredientSiteFilters<ListIngredient>(),
                     additionalOnSelectItemChanged: async l => await CreateReportContext())
@@ -538,7 +538,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.Recipe.Name)
         {
-            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewReportRecipe : ReportTypeLabel.ReportRecipe;
+            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewRecipe : ReportTypeLabel.Recipe;
 
             var recipeFilter = new NorrorelFilter<ListRecipe>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             // Without the permission to ignore blocking, blocked recipes are filtered out of both
@@ -564,7 +564,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.Ration.Name)
         {
-            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewReportRation : ReportTypeLabel.ReportRation;
+            ReportTypeLabel = Entity.IsOverviewReport ? ReportTypeLabel.OverviewRation : ReportTypeLabel.Ration;
 
             var rationReadRightsFilter = new NorrorelFilter<ListRation>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             if (Entity.DomainSubTypeName == BestmixReportDefinitionType.RationLivestockFeedingReport.Name)
@@ -588,7 +588,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             }
             else if (Entity.DomainSubTypeName == BestmixReportDefinitionType.RationLivestockFeedingReport.Name)
             {
-                this.ReportTypeLabel = ReportTypeLabel.OverviewReportLivestockFeedingRations;
+                this.ReportTypeLabel = ReportTypeLabel.OverviewRation;
                 var configurationFilter = new NorrorelFilter<ListConfiguration>();
                 configurationFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsPublic, NorrorelFilterOperator.Equal, true);
                 configurationFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
@@ -603,7 +603,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.RecipeProject.Name)
         {
-            ReportTypeLabel = ReportTypeLabel.ReportRecipeProject;
+            ReportTypeLabel = ReportTypeLabel.RecipeProject;
 
             var recipeProjectReadRightsFilter = new NorrorelFilter<ListRecipeProject>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             var recipeProjects = await ApiClient.GetListObjects<ListRecipeProject>();
@@ -614,7 +614,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.RationProject.Name)
         {
-            ReportTypeLabel = ReportTypeLabel.ReportRationProject;
+            ReportTypeLabel = ReportTypeLabel.RationProject;
 
             var rationProjectReadRightsFilter = new NorrorelFilter<ListRationProject>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);
             var rationProjects = await ApiClient.GetListObjects<ListRationProject>();
@@ -625,7 +625,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.Product.Name)
         {
-            ReportTypeLabel = ReportTypeLabel.ReportMasterProduct;
+            ReportTypeLabel = ReportTypeLabel.Product;
             var productMasters = await ApiClient.GetListObjects<ListProductMaster>();
             // Product reports select a product master, not a product; it is resolved to its active
             // product when the data source is built.
@@ -636,7 +636,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
         }
         else if (Entity.DomainTypeName == BestmixDomainType.ProductionOrder.Name)
         {
-            ReportTypeLabel = ReportTypeLabel.ReportProductionOrder;
+            ReportTypeLabel = ReportTypeLabel.ProductionOrder;
             var productionOrders = await ApiClient.GetListObjects<ListProductionOrder>();
             formContext.AddFieldForeignKeyLookup(this, this, Entity.DomainType.TranslateToken, x => (ListProductionOrder)x.PreviewEntity, productionOrders, null, null,
                     async l => await CreateReportContext(), true, false, null, false)

@@ -84,7 +84,7 @@ public class SelectUsersDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
     {
         var menu = new NorrorelMenuItemCollection();
 
-        var selectUsersViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListUser>(noFlyoutEntityEditorAllowed: true);
+        var selectUsersViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListUser>();
         selectUsersViewModel.Filter = UserHelper.GetDefaultUserFilter();
         selectUsersViewModel.EntitiesSelected += OnAddEntity;
 

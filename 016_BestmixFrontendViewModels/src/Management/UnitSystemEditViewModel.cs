@@ -234,12 +234,12 @@ namespace Bestmix.Frontend.ViewModels.Management
             // keeps a value outside 0..8.
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBase, x => x.WeightBaseNumberOfDecimals, true, x =>
             {
-                x.CurrentRow.WeightBaseNumberOfDecimals = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).WeightBaseNumberOfDecimals = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnWeightBaseOnReport, x => x.WeightBaseNumberOfDecimalsOnReport, true, x =>
             {
-                x.CurrentRow.WeightBaseNumberOfDecimalsOnReport = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).WeightBaseNumberOfDecimalsOnReport = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
 
@@ -248,27 +248,27 @@ namespace Bestmix.Frontend.ViewModels.Management
             nutrientDisplayFormatterGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_OnVolumeBase, x => x.VolumeBaseUnit, units, volumeFilter, x => x.Nutrient.UnitTypeName, (n, u) => UnitChanged(n, u, BestmixUnitSystemUnitType.Volume), true);
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBase, x => x.VolumeBaseNumberOfDecimals, true, x =>
             {
-                x.CurrentRow.VolumeBaseNumberOfDecimals = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).VolumeBaseNumberOfDecimals = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnVolumeBaseOnReport, x => x.VolumeBaseNumberOfDecimalsOnReport, true, x =>
             {
-                x.CurrentRow.VolumeBaseNumberOfDecimalsOnReport = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).VolumeBaseNumberOfDecimalsOnReport = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
 
             /* Absolute fields */
-            var absoluteFilter = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, BestmixUnitType.WeightUnit.Name)
-                                    .AddFilterField(NorrorelBooleanOperator.And, x => x.UseWeightBase, NorrorelFilterOperator.IsFalse);
+            var absoluteFilter = new NorrorelFilter<ListUnit>(x => x.DomainSubTypeName, BestmixUnitType.WeightUnit.Name);
+            absoluteFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.UseWeightBase, NorrorelFilterOperator.IsFalse);
             nutrientDisplayFormatterGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_Absolute, x => x.AbsoluteUnit, units, absoluteFilter, x => x.Nutrient.UnitTypeName, (n, u) => UnitChanged(n, u, BestmixUnitSystemUnitType.Absolute), true);
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsolute, x => x.AbsoluteNumberOfDecimals, true, x =>
             {
-                x.CurrentRow.AbsoluteNumberOfDecimals = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).AbsoluteNumberOfDecimals = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
             nutrientDisplayFormatterGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnAbsoluteOnReport, x => x.AbsoluteNumberOfDecimalsOnReport, true, x =>
             {
-                x.CurrentRow.AbsoluteNumberOfDecimalsOnReport = AdjustWithinBounds(x.CellValue);
+                ((NutrientDisplayFormatter)x.CurrentRow).AbsoluteNumberOfDecimalsOnReport = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
 
@@ -317,12 +317,12 @@ namespace Bestmix.Frontend.ViewModels.Management
             // Both parameter decimal columns are clamped the same way as the nutrient columns.
             parameterDecimalsValueGridContext.AddFieldNumericInt(BestmixToken.Field_Decimals, x => x.NumberOfDecimals, true, x =>
             {
-                x.CurrentRow.NumberOfDecimals = AdjustWithinBounds(x.CellValue);
+                ((ParameterDecimalsValue)x.CurrentRow).NumberOfDecimals = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
             parameterDecimalsValueGridContext.AddFieldNumericInt(BestmixToken.Field_DecimalsOnReport, x => x.NumberOfDecimalsOnReport, true, x =>
             {
-                x.CurrentRow.NumberOfDecimalsOnReport = AdjustWithinBounds(x.CellValue);
+                ((ParameterDecimalsValue)x.CurrentRow).NumberOfDecimalsOnReport = AdjustWithinBounds((int?)x.CellValue);
                 return Task.CompletedTask;
             });
 

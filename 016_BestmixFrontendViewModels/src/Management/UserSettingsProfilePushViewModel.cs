@@ -97,9 +97,8 @@ namespace Bestmix.Frontend.ViewModels.Management
         private NorrorelMenuFlyoutButton CreatePlusButton()
         {
             var token = BestmixToken.UiLabel_AddUser;
-            // The flag passes the users already selected to the flyout's filter, and the user list
-            // is fetched only when the flyout asks for it.
-            var userModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListUser>(async () => await GetUsers(), addExistingEntitiesToFilter: true);
+            // The user list is fetched only when the flyout asks for it.
+            var userModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListUser>(async () => await GetUsers());
             userModel.Filter = UserHelper.GetDefaultUserFilter();
             userModel.EntitiesSelected += (_, args) => AddUsers(args.Entities);
 
@@ -127,7 +126,7 @@ namespace Bestmix.Frontend.ViewModels.Management
             gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.UserSettingsProfile_Push_UserSelectionGrid);
             gridContext.ContextMenuItems = new NorrorelMenuItemCollection(
             [
-                new NorrorelMenuButton(BestmixToken.UiLabel_RemoveUsers, NorrorelImage.Delete, CommandBuilder.Create(RemoveUsers, key: Key.Delete, updateCanExecute: true)),
+                new NorrorelMenuButton(BestmixToken.UiLabel_RemoveUsers, NorrorelImage.Delete, CommandBuilder.Create(RemoveUsers, key: Key.Delete)),
             ]);
             // The grid reads UserSelection through a delegate, so users added or removed later
             // show up without rebuilding the grid context.

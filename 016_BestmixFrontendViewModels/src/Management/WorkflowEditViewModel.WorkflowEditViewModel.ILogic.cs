@@ -270,7 +270,7 @@ public partial class WorkflowEditViewModel : EditViewModelBase<Workflow>, IHasTa
 						return Task.CompletedTask;
 					}).WithIsRequired();
 		formContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_RolesForEmailNotification, x => x.WorkflowSettings.EmailNotificationRoles, DisplayWidth.Fixed600, () => ApprovalRoles , ApprovalRolesSelected)
-					.WithDisplayMember(nameof(DomainObject.DescriptionOrNoDescription))
+					.WithDisplayMember(nameof(ListApprovalRole.DescriptionOrNoDescription))
 					.WithIndentation();
 		formContext.Entity = Entity;
 		return formContext;

@@ -207,7 +207,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
                     displayWidth: DisplayWidth.Width600)
                 .WithIsReadOnly(true);
             
-            formContext.AddProductVersionSelectionField(
+            formContext.AddProductVersionSelectionField<ProductionOrderAssignProductManuallyViewModel, ProductionOrder>(
                 this,
                 OnProductSelected);
             return formContext;

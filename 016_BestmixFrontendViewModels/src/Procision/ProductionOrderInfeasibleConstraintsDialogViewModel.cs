@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.Helpers;
@@ -145,26 +147,26 @@ namespace Bestmix.Frontend.ViewModels.Procision
 
             fieldGridContext.AddFieldText(
                 NorrorelTranslateToken.Field_Code,
-                x => x.Formula.Code);
+                x => ((IListObjectWithCodeDesc)x.Formula).Code);
 
             fieldGridContext.AddFieldLabel(
                 NorrorelTranslateToken.Field_Description,
-                x => x.Formula.DescriptionText);
+                x => ((IListObjectWithCodeDesc)x.Formula).DescriptionText);
 
             fieldGridContext.AddFieldLabel(
                 NorrorelTranslateToken.Field_ExtendedDescription,
-                x => x.Formula.ExtendedDescriptionText).WithIsVisible(false);
+                x => ((IListObjectWithCodeDesc)x.Formula).ExtendedDescriptionText).WithIsVisible(false);
 
 
             // The site and customer columns read through Formula.Site and Formula.Customer, so a
             // row with either missing would fail when the cell is shown.
             fieldGridContext.AddFieldLabel(
                 BestmixToken.Field_Site,
-                x => x.Formula.Site.DescriptionOrNoDescription);
+                x => ((IHasSite)x.Formula).Site.DescriptionOrNoDescription);
 
             fieldGridContext.AddFieldLabel(
                 BestmixToken.Field_Customer,
-                x => x.Formula.Customer.DescriptionOrNoDescription);
+                x => ((IHasCustomer)x.Formula).Customer.DescriptionOrNoDescription);
 
             fieldGridContext.AddFieldNumericInt(
                 NorrorelTranslateToken.Field_Version,

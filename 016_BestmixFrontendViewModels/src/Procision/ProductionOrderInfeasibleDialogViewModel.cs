@@ -188,7 +188,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
             Entity = entity;
             // Start from no relaxation so closing the window without picking an option never
             // requests relaxed constraints.
-            SubOptimal = SubOptimal.NonAbbreviation;
+            SubOptimal = SubOptimal.None;
             HasNutrientRelaxation = hasNutrientRelaxation;
             IsExtendedRelaxationVisisble = hasFunctionSuboptimalExtendedOptimize;
             IsResizable = true;
@@ -197,7 +197,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
             CloseDialog = async result =>
             {
                 DialogResult = result;
-                SubOptimal = SubOptimal.NonAbbreviation;
+                SubOptimal = SubOptimal.None;
                 await TryCloseAsync();
             };
 
@@ -213,7 +213,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
         /// </summary>
         public async void NutrientRelaxation()
         {
-            SubOptimal = SubOptimal.NutrientOnly;
+            SubOptimal = SubOptimal.NutrientConstraints;
             await TryCloseAsync();
         }
 
@@ -223,17 +223,17 @@ namespace Bestmix.Frontend.ViewModels.Procision
         /// </summary>
         public async void ExtendedRelaxation()
         {
-            SubOptimal = SubOptimal.NutrientAndFunctionalConstraints;
+            SubOptimal = SubOptimal.ProcisionExtended;
             await TryCloseAsync();
         }
 
         /// <summary>
-        /// Explicitly closes with NonAbbreviation, the same result as dismissing through
+        /// Explicitly closes with None, the same result as dismissing through
         /// CloseDialog.
         /// </summary>
         public async void NoRelaxation()
         {
-            SubOptimal = SubOptimal.NonAbbreviation;
+            SubOptimal = SubOptimal.None;
             await TryCloseAsync();
         }
     }

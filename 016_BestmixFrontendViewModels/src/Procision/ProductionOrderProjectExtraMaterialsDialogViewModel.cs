@@ -123,7 +123,7 @@ namespace Bestmix.Frontend.ViewModels.Procision
                     // Orders are marked dirty before the function runs so the shared state passed
                     // along carries the pending change; orders the server leaves unchanged are
                     // cleared again below.
-                    _viewModelHelper.ChangeManagement.ChangesByProductionOrderId.GetOrAdd(id, id => new()).MakeDirty(ProductionOrderChanges.ExtraMaterials);
+                    _viewModelHelper.ChangeManagement.ChangesByProductionOrderId.GetOrAdd(id, id => new()).MakeDirty(ProductionOrderChanges.Composition);
                     // The flag stays true unless something else already set it false; a missing
                     // entry counts as true, so an order whose only change is extra materials is
                     // still recognised as such.
@@ -150,9 +150,9 @@ namespace Bestmix.Frontend.ViewModels.Procision
                         this.ChangedProductionOrderIds = result.ChangedProductionOrderIds;
 
                         // Only orders the server reports as changed stay dirty; for example, with
-                        // 3 selected and 1 returned, the other 2 lose their ExtraMaterials mark.
+                        // 3 selected and 1 returned, the other 2 lose their Composition mark.
                         foreach (var id in productionOrderIds.Except(this.ChangedProductionOrderIds))
-                            _viewModelHelper.ChangeManagement.ChangesByProductionOrderId[id].ClearDirty(ProductionOrderChanges.ExtraMaterials);
+                            _viewModelHelper.ChangeManagement.ChangesByProductionOrderId[id].ClearDirty(ProductionOrderChanges.Composition);
                     }
                 }
             }

@@ -10,6 +10,7 @@ using Caliburn.Micro;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.ApiClient.ApiClients;
 using Norrorel.Framework.Authentication;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -291,7 +292,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             _authenticationRefreshTimer = authenticationRefreshTimer;
             _startupDump = startupDump;
             _configuration = configuration;
-            _frontendExceptionHandler = new FrontendExceptionHandler(ApiClient.EntityServiceProxy, DialogProvider, this, ClientContext);
+            _frontendExceptionHandler = new FrontendExceptionHandler(((NorrorelRestApiClient) ApiClient).EntityServiceProxy, DialogProvider, this, ClientContext);
             ExceptionHandler.SetExceptionHandler(_frontendExceptionHandler.HandleException);
 
             UserSettingsService.LoadUserSettings = LoadUserSettings;
@@ -614,7 +615,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
         {
             var previousLoginSettings = UserSettingsService.LocalApplication.GetValueForKey(NorrorelUserSettingKey.ApplicationSettings_LoginSettings.Name)?.FromJson<LoginSettings>();
 
-            var loginServerSelector = new LoginServerSelector(ApiClient, DialogProvider, ClientContext);
+            var loginServerSelector = new LoginServerSelector(Norrorel.Framework.Frontend.ViewModels.Base.ViewModelBase.ApplicationServices.LoginApiClient, DialogProvider, ClientContext);
             ClientContext.LoginServer = await loginServerSelector.SelectLoginServer(_configuration, previousLoginSettings?.UserName);
 
             // A null server means the server selection produced no server, and the application
@@ -831,10 +832,10 @@ namespace Bestmix.Frontend.ViewModels.Startup
                             // default to first language if it's not set.
                             dataSet.DataLanguageId = -1;
                             dataSet.DataLanguageId =
-                                (await ApiClient.GetListObjects<ListDataLanguage>(includeInactive: false)).OrderBy(x => x.Id).First().Id;
+                                (await ApiClient.GetListObjects<ListDataLanguage>()).OrderBy(x => x.Id).First().Id;
                         }
 
-                        dataSet.UnitSystemId ??= (await ApiClient.GetListObjects<ListUnitSystem>(includeInactive: false)).OrderBy(x => x.Id)
+                        dataSet.UnitSystemId ??= (await ApiClient.GetListObjects<ListUnitSystem>()).OrderBy(x => x.Id)
                                                                                                                          .First().Id;
 
                         if (dataSet.DimensionId is not null)
@@ -952,7 +953,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
                 DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_MissingRequiredSettings, BestmixToken.MsgBox_MissingRequiredSettingsTitle, MsgBoxButton.Ok,
                                               MsgBoxImage.Warning);
 
-                if (!await DialogProvider.ShowDialog(new EditUserSettingsDialogViewModel(), null))
+                if (!await DialogProvider.ShowDialog(new EditUserSettingsDialogViewModel(TabManagers), null))
                 {
                     _ignoreExitMessage = true;
                 }
@@ -1075,7 +1076,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
             async Task Execute()
             {
                 var clientContext = ClientContext;
-                var applicationSettings = await ApiClient.GetListObjects<ListApplicationSetting>(includeInactive: true);
+                var applicationSettings = await ApiClient.GetListObjects<ListApplicationSetting>();
                 clientContext.ApplicationSettings = applicationSettings
                                                     .Where(x => x.Key != null)
                                                     .ToDictionary(x => x.Key, x => x as IApplicationSetting);

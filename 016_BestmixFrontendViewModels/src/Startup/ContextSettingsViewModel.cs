@@ -655,6 +655,19 @@ namespace Bestmix.Frontend.ViewModels.Startup
 			return new ListSite();
 		}
 
+		private async Task BuildWdsCustomerContext()
+		{
+			NorrorelGridContext<ListCustomer> gridContext = BuildCustomerFilterContext(BestmixToken.Field_Customer);
+			gridContext.WithSelectFromListButtonWithoutFields(WdsCustomerChanged, null, new NorrorelTranslateToken[] { NorrorelTranslateToken.Field_ModifiedOn, NorrorelTranslateToken.Field_CreatedOn });
+			gridContext.Items = await PrepareCustomersList();
+			gridContext.SelectedItemChanged = WdsCustomerChanged;
+			// As for sites, the "all" (-2) and "general" (-1) rows are left out of the
+			// select-from-list dialog.
+			gridContext.FixedFilter = new NorrorelFilter<ListCustomer>(x => x.Id, NorrorelFilterOperator.GreaterThan, -1);
+			gridContext.SynchronizeSingleSelectFromListWithLookupSelectedItem = true;
+			WdsCustomerContext = gridContext;
+		}
+
 		private async Task BuildWdsSiteContext()
 		{
 			NorrorelGridContext<ListSite> gridContext = BuildFilterContext<ListSite>(BestmixToken.Field_Site);
@@ -1345,7 +1358,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
 		public async Task LoginAs()
 		{
-			ListUser selectedUser = await Builders.CommonDialogs.SelectFromListSingle<ListUser>(this, UserHelper.GetDefaultUserFilter(), null, false);
+			ListUser selectedUser = await Bestmix.Frontend.ViewModels.Builders.CommonDialogs.SelectFromListSingle<ListUser>(this, UserHelper.GetDefaultUserFilter(), null, false);
 			// Choosing yourself, or cancelling, does nothing. The code is normalized before it is
 			// compared with the session username.
 			if (selectedUser == null || selectedUser.Code.NormalizeUserName() == base.ClientContext.Session.Username)

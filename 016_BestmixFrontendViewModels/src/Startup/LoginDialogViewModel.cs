@@ -371,9 +371,9 @@ public class LoginDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
             norrorelFormContext.AddFieldText(
                 tenant,
                 x => x.TenantDescription,
-                DisplayWidth._300,
-                showFailures: false,
-                isOneWayBinding: false);
+                DisplayWidth._300)
+                .WithShowFailureIndicator(false)
+                .WithIsOneWayBinding(false);
 
             norrorelFormContext
                 .AddFieldEnumLookup(

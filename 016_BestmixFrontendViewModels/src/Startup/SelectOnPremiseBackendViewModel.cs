@@ -1,3 +1,4 @@
+using Norrorel.Framework.Attributes.EnumFieldAttributes;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.DomainObjects.Dtos;
@@ -135,8 +136,8 @@ namespace Bestmix.Frontend.ViewModels.Startup
         private NorrorelFormContext<SelectOnPremiseBackendViewModel> CreateFormContext()
         {
             var lblServerUrl = NorrorelTranslateToken.GetOrCreateToken(
-                                          typeof(SelectOnPremiseBackendViewModel),
-                                            nameof(SelectOnPremiseBackendViewModel.TenantServerUrl), "Server URL");
+                                          $"{nameof(SelectOnPremiseBackendViewModel)}_{nameof(SelectOnPremiseBackendViewModel.TenantServerUrl)}",
+                                            defaultTranslation: new DefaultTranslationAttribute("Server URL"));
 
 
             var formContext = new NorrorelFormContext<SelectOnPremiseBackendViewModel>(this)
@@ -171,7 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
         {
             // A new server object is built from the current URL on each confirm, so an earlier
             // failed attempt leaves nothing behind.
-            OnPremiseLoginServer = new OnPremiseLoginServer(TenantServerUrl,  this.ApiClient, this.ClientContext, this.UserSettingsService, _configuration);
+            OnPremiseLoginServer = new OnPremiseLoginServer(TenantServerUrl,  ApplicationServices.LoginApiClient, this.ClientContext, this.UserSettingsService, _configuration);
 
             try
             {

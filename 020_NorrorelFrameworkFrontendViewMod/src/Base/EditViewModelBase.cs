@@ -43,7 +43,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             IHasEntity<T>,
             IHandle<EntityNotification>,
             IHandle<NorrorelWorkingDatasetKey>,
-            IHasAccessProperties
+            IHasAccessProperties,
+            ICanEditEntity
         where T : class, IDomainObject {
         
         #region Lifecycle and Publics

@@ -20,7 +20,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base;
 /// Base for one part of an edit screen; the parent must implement IEditViewModel and IHasEntity,
 /// since code state, view mode and refreshes are read from it.
 /// </summary>
-public abstract class EditViewModelPartBase<T> : ViewModelBase, IEditViewModelPart where T:class, IDomainObject
+public abstract class EditViewModelPartBase<T> : ViewModelBase, IEditViewModelPart, IHasEntity<T> where T:class, IDomainObject
 {
     #region Base Properties
 

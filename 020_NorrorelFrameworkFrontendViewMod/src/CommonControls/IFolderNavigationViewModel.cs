@@ -37,5 +37,6 @@ public interface IFolderNavigationViewModel<TList> : IHandle<EntityNotification>
     bool RootFolderIsChecked { get; }
     void SetCurrentHierarchical(string domainKey);
     void SelectRootFolder();
+    void SelectFolders();
     void SetAskReasonForChange(bool askReasonForChange);
 }

@@ -58,6 +58,31 @@ public class SelectFromListDialogViewModel<TList> : DialogViewModelBase, IViewMo
     {
     }
 
+    /// <summary>
+    /// Overload for a typed filter with items override, invalidator, preselection and read-only
+    /// ids; given grid options replace the default context's options.
+    /// </summary>
+    public SelectFromListDialogViewModel(
+            bool multiSelectMode,
+            NorrorelFilter<TList> filter,
+            NorrorelGridContextItemsInvalidator<TList>? invalidator = null,
+            IList<TList>? itemsOverride = null,
+            IEnumerable<ISelection>? selections = null,
+            IEnumerable<IQueryDefinition>? queryDefinitions = null,
+            Func<int, Task<IEnumerable<int>>>? queryExecutor = null,
+            IEnumerable<int>? preselectedIds = null,
+            string? focusedAutoFilterCell = null,
+            bool hideSystemEntities = false,
+            bool alwaysCanConfirm = false,
+            IEnumerable<int>? readonlySelectionIds = null,
+            SelectGridOptions? selectGridOptions = null,
+            bool singleSelectWithLists = false) :
+        this(multiSelectMode, filter, null, invalidator, itemsOverride, selections, queryDefinitions, queryExecutor, preselectedIds, focusedAutoFilterCell, hideSystemEntities, alwaysCanConfirm, readonlySelectionIds,
+            selectGridOptions == null ? null : new SelectFromListContext<TList> { CustomItems = itemsOverride, ItemsInvalidator = invalidator, GridOptions = selectGridOptions },
+            singleSelectWithLists)
+    {
+    }
+
     private SelectFromListDialogViewModel(
             bool multiSelectMode,
             INorrorelFilter? filter,

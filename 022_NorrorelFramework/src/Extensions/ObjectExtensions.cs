@@ -43,6 +43,14 @@ public static class ObjectExtensions
         return items.Contains(item);
     }
 
+    /// <summary>
+    ///     Passes the item to the function and returns its result, so a value can be used inside one expression.
+    /// </summary>
+    public static TResult Pipe<T, TResult>(this T item, Func<T, TResult> function)
+    {
+        return function(item);
+    }
+
     public static bool CanSetProperty(this object? obj, string propertyName)
     {
         PropertyInfo? property = obj?.GetType().GetProperty(propertyName);

@@ -45,6 +45,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner.XRDiagram
     public class XRControlDiagramItem : XtraReportDiagramItem
     {
         public static Size DefaultSize { get; } = new Size(100, 23);
+        public virtual ImageSource Icon { get; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.XRDiagram.XRDiagramControl.

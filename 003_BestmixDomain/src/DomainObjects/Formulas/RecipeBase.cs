@@ -828,6 +828,14 @@ public abstract class RecipeBase : Formula, IHasDomainSubType<BestmixRecipeSubTy
         }
     }
 
+    /// <summary>
+    /// Marks a sub-recipe the user may not read as blocked by security, as a list object without permission is.
+    /// </summary>
+    public void ConvertToObjectWithoutPermissions()
+    {
+        BlockedBySecurity = true;
+    }
+
     public bool CalculateAnalysisOnEndProduct
     {
         get => _calculateAnalysisOnEndProduct;

@@ -252,14 +252,18 @@ namespace Bestmix.Domain.Dtos.Formulas
                 NotifyOfPropertyChange(nameof(ProductDiffPercent));
                 NotifyOfPropertyChange(nameof(ProductDiffAbs));
                 NotifyOfPropertyChange(nameof(VisualAmountOnType));
-                // These two names are passed as literals rather than nameof because no such
-                // members exist in this class; whatever listens for them still depends on this
-                // amount.
+                // InComposition and Rejected are read from this amount.
                 NotifyOfPropertyChange("InComposition");
                 NotifyOfPropertyChange("Rejected");
                 NotifyOfPropertyChange(nameof(VisualAmountPercentage));
             }
         }
+
+        [JsonIgnore]
+        public bool InComposition => VisualAmountPercentage is > 0;
+
+        [JsonIgnore]
+        public bool Rejected => !InComposition;
 
         public double? VisualAmountPercentageDM
         {

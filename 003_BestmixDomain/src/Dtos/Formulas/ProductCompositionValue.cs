@@ -128,14 +128,26 @@ namespace Bestmix.Domain.Dtos.Formulas
             {
                 if (Equals(m_VisualAmountPercentage, value)) return;
                 m_VisualAmountPercentage = value;
-                // Raises change notices for InComposition and Rejected by string name, since
-                // neither is a member of this class; anything bound to those names is refreshed
-                // when the amount changes.
+                // InComposition and Rejected are derived from the amount and refreshed with it.
                 NotifyOfPropertyChange("InComposition");
                 NotifyOfPropertyChange("Rejected");
                 NotifyOfPropertyChange(nameof(VisualAmountPercentage));
             }
         }
+
+        private const double _tol = 0.000001;
+
+        /// <summary>
+        /// The material has an amount in the product composition.
+        /// </summary>
+        [JsonIgnore]
+        public bool InComposition => VisualAmountPercentage.HasValue && Math.Abs(VisualAmountPercentage.Value) >= _tol;
+
+        /// <summary>
+        /// The material has no amount in the product composition.
+        /// </summary>
+        [JsonIgnore]
+        public bool Rejected => !VisualAmountPercentage.HasValue || Math.Abs(VisualAmountPercentage.Value) < _tol;
 
         public bool AvailableForSite
         {

@@ -22,5 +22,7 @@ public class ImportIngredientPreviewRow
 
     [JsonIgnore]
     public double? Difference => NewValue != null || OldValue != null ? NewValue.GetValueOrDefault() - OldValue.GetValueOrDefault() : (double?)null;
+    [JsonIgnore]
+    public double? DiffPercent => Bestmix.Domain.Helpers.ValueComparisonHelper.CalculateDifferencePercentage(OldValue, NewValue);
     public int NumberOfDecimals { get; set; }
 }

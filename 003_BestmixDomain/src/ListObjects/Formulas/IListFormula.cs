@@ -15,12 +15,9 @@ namespace Bestmix.Domain.ListObjects.Formulas
 		Boolean IsPercentual { get; }
 		String EvaporationMethodName { get; }
 		Nullable<Double> Evaporation { get; }
-		Int32 CustomerId { get; }
-		ListCustomer Customer { get; }
-		Int32 SiteId { get; }
-		ListSite Site { get; }
 		Int32 Version { get; }
 		Nullable<Int32> DisplayVersion { get; }
 		String DomainSubTypeName { get; }
+		ListStatus Status { get; }
 	}
 }

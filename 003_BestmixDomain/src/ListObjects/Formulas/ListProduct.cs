@@ -29,7 +29,8 @@ namespace Bestmix.Domain.ListObjects.Formulas
         IHasAnimalType,
         IHasCustomerIdDescription,
         IHasVersionInformation,
-        IHasScrap
+        IHasScrap,
+        IHasStatus
     {
         private string _domainSubType;
 

@@ -23,7 +23,7 @@ namespace Bestmix.Domain.ListObjects.Formulas
     /// are raised only on a real change. Computed properties are marked JsonIgnore, so only the
     /// stored values are serialized.
     /// </summary>
-    public sealed class ListRation : ListObjectWithCodeDescFolder<Ration>, IHasDomainSubType<BestmixRationSubType>, IListFormula, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasSite, IHasCustomer, IHasAnimalType, IHasCopyDescriptions
+    public sealed class ListRation : ListObjectWithCodeDescFolder<Ration>, IHasDomainSubType<BestmixRationSubType>, IListFormula, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasSite, IHasCustomer, IHasStatus, IHasAnimalType, IHasCopyDescriptions
     {
         private string domainSubTypeName;
         private int customerId;

@@ -23,7 +23,7 @@ public sealed class ListRecipe : ListObjectWithCodeDescFolder<Recipe>,
     IHasDomainSubType<BestmixRecipeSubType>,
     IListFormula,
     IMultiblendListFormula,
-    IHasArticle, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasAnimalType, IHasCopyDescriptions
+    IHasArticle, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasAnimalType, IHasCopyDescriptions, IHasStatus
 {
     private string _domainSubTypeName;
     private int _customerId;

@@ -13,7 +13,7 @@ namespace Bestmix.Domain.ListObjects.Multiblend
     using Bestmix.Domain.TranslateTokens;
     using Newtonsoft.Json;
 
-    public sealed class ListRecipeMultiblend : ListObjectWithCodeDescFolder<RecipeMultiblend>, IListFormulaProject, IHasReportCustomer, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasDomainSubType<BestmixFormulaProjectType>
+    public sealed class ListRecipeMultiblend : ListObjectWithCodeDescFolder<RecipeMultiblend>, IListFormulaProject, IHasCustomer, IHasReportCustomer, Norrorel.Framework.DomainObjectInterfaces.IHasPermissionVersion, IHasDomainSubType<BestmixFormulaProjectType>
     {
         private int? projectTemplateId;
         private int? forecastListId;

@@ -1,6 +1,7 @@
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Enums;
+using Norrorel.Framework.Validation;
 using Norrorel.Framework.Frontend.Attributes;
 using Norrorel.Framework.Frontend.Classes.Dialog;
 using Norrorel.Framework.Frontend.Classes.Form;
@@ -46,8 +47,9 @@ namespace Bestmix.Frontend.ViewModels.Common.Replace
                NorrorelReplaceDialogOption.GetReplaceWith(),
                ReplaceInputType.Composition,
                replaceMethod,
-               showReplaceRowSelection: true,
-               replaceMethodSelectedRowsCount: selectedRowCount)
+               new Validator<ReplaceInputFields>(null),
+               showAllOrSelectedRowsOption: true,
+               selectedRowCount: selectedRowCount)
         {
             _allRowListValues = allRowsListValues;
             _selectedRowListValues = selectedRowsListValues;

@@ -48,7 +48,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
         bool isRecipePostProcessing, bool forMainRows, bool allowNull = false, int selectedRowCount = 0, bool isAllRowsEnabled = true)
         : base(columnDisplayToken, NorrorelReplaceDialogOption.GetReplaceWith(), ReplaceInputType.Lookup, 
             replaceMethod, new Validator<ReplaceInputFields>(null), defaultwidth: 800, defaultheight: 300, 
-            allowOnlySelectedRows: true, selectedRowCount: selectedRowCount)
+            showAllOrSelectedRowsOption: true, selectedRowCount: selectedRowCount)
     {
         AllowedActionNames = allowedActionNames;
         _allowNull = allowNull;
@@ -87,7 +87,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
         // when both flags hold.
         var allowedOldValues = BestmixProductLabelAction.GetProductLabelActions(_isRecipePostProcessing && _forMainRows); 
 
-        context.AddFieldLookupedit(NorrorelTranslateToken.Field_OldValue, x => x.InputFields.OldValue, GridContextBuilder.CreateComboBoxContext(() => allowedOldValues, null, x => x.DisplayValue, x => x), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, removeEnd: false)
+        context.AddFieldLookupedit(NorrorelTranslateToken.Field_OldValue, x => x.InputFields.OldValue, GridContextBuilder.CreateComboBoxContext(() => allowedOldValues, null, x => x.DisplayValue, x => x), displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2)
             .WithHideClear()
             .WithAllowNullInput(false)
             .WithIsOneWayBinding(false)
@@ -98,7 +98,7 @@ public class ReplaceLabelActionDialogViewModel<TEnum> : BestmixReplaceDialogBase
 
         // When null is not allowed, the lookup takes no null input and SetFirstValue preselects an
         // entry; with null allowed, the field may stay empty.
-        context.AddFieldLookupedit(NorrorelTranslateToken.Field_NewValue, x => x.InputFields.NewValue, newValueGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2, removeEnd: !_allowNull)
+        context.AddFieldLookupedit(NorrorelTranslateToken.Field_NewValue, x => x.InputFields.NewValue, newValueGridContext, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Large2)
             .WithHideClear()
             .WithAllowNullInput(_allowNull)
             .WithIsOneWayBinding(false)

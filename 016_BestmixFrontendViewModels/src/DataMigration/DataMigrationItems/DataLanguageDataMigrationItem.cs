@@ -38,7 +38,7 @@ public class DataLanguageDataMigrationItem : DataMigrationItem<DataLanguage>
         var context = new NorrorelFormContext<DataLanguageDataMigrationItem>{ Entity = this };
 
         var folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders, hideToolbar: true).WithLookupValueMember(x => x.Id);
+        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders).WithLookupValueMember(x => x.Id);
         // Only folders whose domain type is DataLanguage can be picked as the import target.
         folderCtx.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.EqualTo, nameof(DataLanguage));
         // The callback writes the chosen id back to FolderId, which CreateDataMigrationOptions

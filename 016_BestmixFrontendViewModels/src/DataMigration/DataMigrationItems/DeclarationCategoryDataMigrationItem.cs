@@ -35,7 +35,7 @@ public class DeclarationCategoryDataMigrationItem : DataMigrationItem<Declaratio
         var context = new NorrorelFormContext<DeclarationCategoryDataMigrationItem> { Entity = this };
 
         var folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders, hideToolbar: true).WithLookupValueMember(x => x.Id);
+        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders).WithLookupValueMember(x => x.Id);
         // The lookup offers only folders whose domain type is DeclarationCategory.
         folderCtx.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.EqualTo, nameof(DeclarationCategory));
         // The callback stores the picked id in FolderId so the options can use it.

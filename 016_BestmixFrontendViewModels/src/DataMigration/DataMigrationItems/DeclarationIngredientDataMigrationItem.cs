@@ -35,7 +35,7 @@ public class DeclarationIngredientDataMigrationItem : DataMigrationItem<Declarat
         var context = new NorrorelFormContext<DeclarationIngredientDataMigrationItem> { Entity = this };
         
         var folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders, hideToolbar: true).WithLookupValueMember(x => x.Id);
+        var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders).WithLookupValueMember(x => x.Id);
         // Only folders whose domain type is DeclarationIngredient can be chosen.
         folderCtx.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.EqualTo, nameof(DeclarationIngredient));
         // The picked id is written back to FolderId for use at run time.

@@ -82,7 +82,7 @@ public class IngredientDataMigrationItem : DataMigrationItem<Ingredient>
         // Cleared first so reopening the screen does not add the folder rows again.
         IngredientFolderSelectedValues.Clear();
 
-        IList<ListFolder> allFolders = await viewModel.ApiClient.GetListObjects<ListFolder>(ApiFilter.ForField(nameof(BaseDomainObject.DomainTypeName), BestmixDomainType.Ingredient.Name));
+        IList<ListFolder> allFolders = await viewModel.ApiClient.GetListObjects<ListFolder>(ApiFilter.ForField(nameof(ListFolder.DomainTypeName), BestmixDomainType.Ingredient.Name));
         // Null means no folders have been chosen yet, so the default from
         // InitializeSelectedFolders is used; an existing list, even an empty one, is kept.
         if (ImportSettings.IngredientSelectedFolders == null)

@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
             };
 
             var sites = await viewModel.ApiClient.GetListObjects<ListSite>();
-            var siteCtx = viewModel.GridContextBuilder.CreateTreeContext(sites, parentIdMemberForTreeList: true).WithLookupValueMember(x => x.Id);
+            var siteCtx = viewModel.GridContextBuilder.CreateTreeContext(sites).WithLookupValueMember(x => x.Id);
             // Id -1 is excluded from the site choices, as in the ingredient site overlay
             // selection.
             siteCtx.FixedFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.NotEqualTo, -1);
@@ -59,7 +59,7 @@ namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
 
             
             var folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-            var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders, parentIdMemberForTreeList: true).WithLookupValueMember(x => x.Id);
+            var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders).WithLookupValueMember(x => x.Id);
             // Only folders whose DomainTypeName contains "LabelDefinition" are offered, so the
             // import target is a folder for label definitions.
             folderCtx.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Contains, nameof(LabelDefinition));

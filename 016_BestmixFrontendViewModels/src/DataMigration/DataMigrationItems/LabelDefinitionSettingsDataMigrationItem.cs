@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
             };
 
             var sites = await viewModel.ApiClient.GetListObjects<ListSite>();
-            var siteCtx = viewModel.GridContextBuilder.CreateTreeContext(sites, parentIdMemberForTreeList: true).WithLookupValueMember(x => x.Id);
+            var siteCtx = viewModel.GridContextBuilder.CreateTreeContext(sites).WithLookupValueMember(x => x.Id);
             siteCtx.FixedFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.NotEqualTo, -1);
 
             context.AddFieldLookupedit(

@@ -43,7 +43,7 @@ namespace Bestmix.Frontend.ViewModels.DataMigration.DataMigrationItems
                 Entity = this
             };
             var folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-            var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders, parentIdMemberForTreeList: true).WithLookupValueMember(x => x.Id);
+            var folderCtx = viewModel.GridContextBuilder.CreateTreeContext(folders).WithLookupValueMember(x => x.Id);
             // Only folders whose DomainTypeName contains "LayoutComponent" are offered as the
             // import target.
             folderCtx.FixedFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Contains, nameof(LayoutComponent));

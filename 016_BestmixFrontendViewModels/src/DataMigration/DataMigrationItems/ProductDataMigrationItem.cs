@@ -72,7 +72,7 @@ public class ProductDataMigrationItem : DataMigrationItem<Product>
     {
         NorrorelFormContext<ProductDataMigrationItem> context = new NorrorelFormContext<ProductDataMigrationItem>(null) { Entity = this };
         IList<ListSite> sites = await viewModel.ApiClient.GetListObjects<ListSite>();
-        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites, withMouseDoubleClickCommand: true).WithLookupValueMember(x => x.Id);
+        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites).WithLookupValueMember(x => x.Id);
         // Only sites with an Id above -1 are offered; a site with Id -1 or lower never appears in
         // the lookup.
         gridContextSites.FixedFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.GreaterThen, -1);

@@ -55,7 +55,7 @@ public class ProductMasterDataMigrationItem : DataMigrationItem<ProductMaster>
     {
         NorrorelFormContext<ProductMasterDataMigrationItem> context = new NorrorelFormContext<ProductMasterDataMigrationItem>(null) { Entity = this };
         IList<ListFolder> folders = await viewModel.ApiClient.GetListObjects<ListFolder>();
-        NorrorelGridContext<ListFolder> gridContextFolderMasters = viewModel.GridContextBuilder.CreateTreeContext(folders, withMouseDoubleClickCommand: true)
+        NorrorelGridContext<ListFolder> gridContextFolderMasters = viewModel.GridContextBuilder.CreateTreeContext(folders)
                                                                    .WithLookupValueMember(x => x.Id);
         // Only folders whose DomainTypeName equals the ProductMaster type name are offered, so the
         // chosen folder always belongs to product masters.
@@ -67,7 +67,7 @@ public class ProductMasterDataMigrationItem : DataMigrationItem<ProductMaster>
             displayWidth: Norrorel.Framework.Enums.DisplayWidth.Width_300, onFieldUserEdited: id => Task.FromResult(FolderId = id));
 
         IList<ListSite> sites = await viewModel.ApiClient.GetListObjects<ListSite>();
-        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites, withMouseDoubleClickCommand: true).WithLookupValueMember(x => x.Id);
+        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites).WithLookupValueMember(x => x.Id);
         gridContextSites.FixedFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.GreaterThen, -1);
         context.AddFieldLookupedit(BestmixToken.Field_Site,
             x => x.SiteId,

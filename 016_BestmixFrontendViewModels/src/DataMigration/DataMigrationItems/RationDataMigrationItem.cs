@@ -54,7 +54,7 @@ public class RationDataMigrationItem : DataMigrationItem<Ration>
     {
         NorrorelFormContext<RationDataMigrationItem> context = new NorrorelFormContext<RationDataMigrationItem>(null) { Entity = this };
         IList<ListSite> sites = await viewModel.ApiClient.GetListObjects<ListSite>();
-        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites, withMouseDoubleClickCommand: true).WithLookupValueMember(x => x.Id);
+        NorrorelGridContext<ListSite> gridContextSites = viewModel.GridContextBuilder.CreateTreeContext(sites).WithLookupValueMember(x => x.Id);
         gridContextSites.FixedFilter = new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.GreaterThen, -1);
         context.AddFieldLookupedit(BestmixToken.Field_Site,
             x => x.SiteId,

@@ -1053,23 +1053,13 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             where TList : class, IListObject
         {
             var selectFromListViewModel = SelectEntityViewModelFactory.CreateInstance
-                (hasSelectAll: false,
-                entityFilter: filter,
+                (isMultiSelect: false,
+                filter: filter,
                 selections: null,
-                filterPaneQuerySelections: null,
-                getSelectAllIdFunc: null,
-                getSelectAllFunc: null,
-                selectFromListContext: new SelectFromListContext<TList>
+                selectContext: new SelectFromListContext<TList>
                 {
                     CustomContext = customContext
-                },
-                createNewItemEnabled: false,
-                showAddRemoveButtons: false,
-                alwaysCheckIds: null,
-                alwaysCheckField: null,
-                takeIntoAccountQueryFilter: false,
-                alwaysLockIds: null,
-                unlockAll: true);
+                });
             return selectFromListViewModel;
         }
 
@@ -1212,20 +1202,10 @@ namespace Bestmix.Frontend.ViewModels.Dtos.Equations
             // filter.
             var entityFilter = new NorrorelFilter<ListFolder>(NorrorelBooleanOperator.And, new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.EqualsCaseInsensitiveUnicode, domainType.Name), folderFilter);
             creatorFolderListQuery = () => SelectEntityViewModelFactory.CreateInstance
-                (hasSelectAll: false,
-                entityFilter: entityFilter,
+                (isMultiSelect: false,
+                filter: entityFilter,
                 selections: null,
-                filterPaneQuerySelections: null,
-                getSelectAllIdFunc: null,
-                getSelectAllFunc: null,
-                selectFromListContext: selectFromListContext,
-                createNewItemEnabled: false,
-                showAddRemoveButtons: false,
-                alwaysCheckIds: null,
-                alwaysCheckField: null,
-                takeIntoAccountQueryFilter: false,
-                alwaysLockIds: null,
-                unlockAll: true);
+                selectContext: selectFromListContext);
             // This snippet is a plain concatenated string, so "{0}" needs single braces here. The
             // interpolated snippets elsewhere write "{{0}}" to get the same literal "{0}"
             // placeholder, which is later filled with the selected item's code.

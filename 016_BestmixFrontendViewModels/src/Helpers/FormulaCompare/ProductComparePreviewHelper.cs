@@ -848,7 +848,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.FormulaCompare
             // clearing the list afterwards does not change rows that were already stored.
             var row = new List<object>();
 
-            foreach (var relevanceInfo in relevanceList)
+            foreach (ReportProductCompareCompositionRow relevanceInfo in relevanceList)
             {
                 var formula = _viewModelBase.ApiClient.ListObjectCache.Get<ListProduct>(relevanceInfo.FormulaId, true);
                 // Materials come in several domain types. The type name picks which list object
@@ -1007,7 +1007,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.FormulaCompare
             var rows = new List<object[]>();
             var row = new List<object>();
 
-            foreach (var relevanceInfo in relevanceList)
+            foreach (ReportProductCompareQualityRow relevanceInfo in relevanceList)
             {
                 var formula = _viewModelBase.ApiClient.ListObjectCache.Get<ListProduct>(relevanceInfo.FormulaId, true);
                 var nutrient = _viewModelBase.ApiClient.ListObjectCache.Get<ListNutrient>(relevanceInfo.NutrientId, true);
@@ -1087,7 +1087,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.FormulaCompare
             var rows = new List<object[]>();
             var row = new List<object>();
 
-            foreach (var relevanceInfo in relevanceList)
+            foreach (ReportProductComparePriceRow relevanceInfo in relevanceList)
             {
                 var formula = _viewModelBase.ApiClient.ListObjectCache.Get<ListProduct>(relevanceInfo.FormulaId, true);
                 row.Add(formula.Code);

@@ -269,7 +269,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
           // stored.
           var ingredientId = _siteIdsWithParent.GetValueForKey(overlay.SiteId);
           var mergedOverlay = IngredientSiteOverlaysLocalCache.GetValueForKey(Ingredient.Id).GetValueForKey(ingredientId);
-          var result = await _overlayCalculator.ExecuteEquation(overlay, mergedOverlay.MergedAnalysis, equation, Ingredient, simulation);
+          var result = (IngredientEquationResultWrapper)await _overlayCalculator.ExecuteEquation(overlay, mergedOverlay.MergedAnalysis, equation, Ingredient, simulation);
           // A simulated run is not marked as changed, so it never triggers a save.
           if (!simulation)
           {
@@ -294,7 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
       _overlayCalculator.SetNutrientValuesForIngredientAnalysisOverlay(currentOverlay, mergedAnalysis.MergedAnalysis, nutrientIds, analysisBaseName);
       // Values are recalculated with child sites included, so an edit to a site also shows in the
       // sites below it.
-      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlay.Values.ToList(), includeChildSites: true);
+      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlay.Values.ToList());
       ChangedOverlays.Add(currentOverlay.DomainKey);
 
       var overlayAnalysisValuesByIngredientForEdit = new Dictionary<int, List<IngredientSiteOverlay>>();
@@ -305,7 +305,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
     public List<AnalysisOverlayRow> OnIngredientAnalysisChanged()
     {
       var overlay = IngredientSiteOverlaysLocalCache.GetValueForKey(Ingredient.Id);
-      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlay.Values.ToList(), includeChildSites: true);
+      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlay.Values.ToList());
       var overlayAnalysisValuesByIngredientForEdit = new Dictionary<int, List<IngredientSiteOverlay>>();
       overlayAnalysisValuesByIngredientForEdit[Ingredient.Id] = overlay.Values.Where(ovl => ovl.SiteId == -1 || _allowedSites.Contains(ovl.Site)).ToList();
       return IngredientSiteOverlayAnalysisRowBuilder.BuildOverlayAnalysisRows([Ingredient.Id], _nutrientIds, overlayAnalysisValuesByIngredientForEdit, _nutrientDisplayFormatters, _sitesSelectedForEditWithUpdatePermission);
@@ -324,8 +324,8 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
       ResetOverlaysCore([CurrentOverlay]);
 
       var overlaysDictionary = IngredientSiteOverlaysLocalCache.GetValueForKey(Ingredient.Id);
-      // Child sites are left out of this recalculation, unlike after edits and reverts.
-      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlaysDictionary.Values.ToList(), includeChildSites: false);
+      // Recalculated over all site branches, as after edits and reverts.
+      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlaysDictionary.Values.ToList());
 
       var overlayAnalysisValuesByIngredientForEdit = new Dictionary<int, List<IngredientSiteOverlay>>();
       overlayAnalysisValuesByIngredientForEdit[Ingredient.Id] = overlaysDictionary.Values.Where(ovl => ovl.SiteId == -1 || _allowedSites.Contains(ovl.Site)).ToList();
@@ -355,7 +355,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.IngredientAnalysis
       // revert; this throws if no original was recorded for this ingredient and site.
       CurrentOverlay.Analysis = OriginalSiteAnalysisByIngredientBySite[CurrentOverlay.IngredientId][CurrentOverlay.SiteId].Clone();
       var overlaysDictionary = IngredientSiteOverlaysLocalCache.GetValueForKey(Ingredient.Id);
-      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlaysDictionary.Values.ToList(), includeChildSites: true);
+      _overlayCalculator.CalculateIngredientSiteAnalysisOverlayValues(Ingredient, overlaysDictionary.Values.ToList());
 
       var overlayAnalysisValuesByIngredientForEdit = new Dictionary<int, List<IngredientSiteOverlay>>();
       overlayAnalysisValuesByIngredientForEdit[Ingredient.Id] = overlaysDictionary.Values.Where(ovl => ovl.SiteId == -1 || _allowedSites.Contains(ovl.Site)).ToList();

@@ -150,10 +150,10 @@ public class IngredientPricesPreviewHelper
         {
             var rowValues = new List<object?>
             {
-                row.PriceList.Code,
-                row.PriceList.DescriptionOrNoDescription,
-                row.PriceList.ExtendedDescriptionText.WithoutCustomFormatTags(),
-                row.PriceList.Customer.Description.GetText(_selectedDataLanguageId),
+                row.IngredientPricelist.Code,
+                row.IngredientPricelist.DescriptionOrNoDescription,
+                row.IngredientPricelist.ExtendedDescriptionText.WithoutCustomFormatTags(),
+                row.IngredientPricelist.Customer.Description.GetText(_selectedDataLanguageId),
                 row.Ingredient.Code,
                 row.Ingredient.DescriptionOrNoDescription,
                 row.Ingredient.ExtendedDescriptionText.WithoutCustomFormatTags(),
@@ -165,9 +165,9 @@ public class IngredientPricesPreviewHelper
             // columns.
             rowValues.Add(row.Site.Id != -1 ? row.Site.DescriptionOrNoDescription : row.Site.Code);
             rowValues.Add(row.Site.Id != -1 ? row.Site.ExtendedDescriptionText.WithoutCustomFormatTags() : row.Site.Code);
-            rowValues.Add(row.Price);
-            rowValues.Add(row.Unit.Code);
-            rowValues.Add(row.Available);
+            rowValues.Add(row.VisualValue.Value);
+            rowValues.Add(row.DisplayUnit);
+            rowValues.Add(row.IsAvailable);
 
             if (useArticles)
             {
@@ -180,8 +180,8 @@ public class IngredientPricesPreviewHelper
             // Parameter is named useFixedPrices but receives the UseFixedCosts setting.
             if (_printSitePrices && useFixedPrices)
             {
-                rowValues.Add(row.FixedCost);
-                rowValues.Add(row.TotalPrice);
+                rowValues.Add(row.VisualValue.FixedCostValue);
+                rowValues.Add(row.VisualTotalValue);
             }
 
             rawDataSourceTable.Rows.Add(rowValues.ToArray());

@@ -122,7 +122,7 @@ public partial class MultiblendRecipeItemReportHelper
     #endregion
     #region Private methods
 
-    private RecipeBase MapFormula(FormulaData formulaData, RecipeMultiblendDimensionData dimensionData, UnitConverterPrice priceConvertor)
+    public RecipeBase MapMainFormula(FormulaData formulaData, RecipeMultiblendDimensionData dimensionData, UnitConverterPrice priceConvertor)
     {
         RecipeBase domainObject;
         if (formulaData.IsRecipe)

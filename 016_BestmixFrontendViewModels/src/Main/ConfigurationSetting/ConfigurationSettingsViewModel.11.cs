@@ -59,8 +59,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeStatus,
                         statusList,
-                        additionalOnSelectItemChanged: OnStatusValueChanged,
-                        isIconDisabled: true)
+                        additionalOnSelectItemChanged: OnStatusValueChanged)
                     .WithIndentation();
 
                 // Toggle DoChangeIntakeDate
@@ -146,7 +145,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // #region Setup foreign key lookups
             var customerList = Permissions.FilterForGivenDomainTypeSecurityProperty(
                 await ApiClient.GetListObjects<ListCustomer>(), BestmixDomainType.Sample, "CustomerId",
-                EntityPermission.Update, moveLastItemUpFrontIfNotActive: true);
+                EntityPermission.Update);
             // Drops the entry with Id -1 from the customer list; when no such entry exists Find
             // returns null and Remove leaves the list unchanged.
             customerList.Remove(customerList.Find(x => x.Id == -1));
@@ -173,8 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeCustomer,
                         customerList,
-                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeCustomerId"),
-                        isIconDisabled: true)
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeCustomerId"))
                     .WithIndentation();
 
                 // #endregion
@@ -216,8 +214,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.UILabel_PostProcessingConfiguration,
                         x => x.Settings.PostProcessingRecipesConfiguration,
                         postProcessingConfigurationsList,
-                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PostProcessingRecipesConfigurationId"),
-                        isIconDisabled: true);
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PostProcessingRecipesConfigurationId"));
 
                 // The post processing configuration is required only in the wizard; elsewhere it
                 // may stay empty.
@@ -238,8 +235,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_Pricelist,
                             x => x.Settings.PriceList,
                             priceListList,
-                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PriceListId"),
-                            isIconDisabled: true)
+                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "PriceListId"))
                         .WithDisplayWidth(DisplayWidth.Width600);
                 }
 
@@ -300,8 +296,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                             BestmixToken.Field_DefaultValue,
                             x => x.Settings.ChangeIngredientPriceList,
                             priceLists,
-                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId"),
-                            isIconDisabled: true)
+                           additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeIngredientPriceListId"))
                         .WithIndentation();
                 }
 
@@ -321,8 +316,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                         BestmixToken.Field_DefaultValue,
                         x => x.Settings.ChangeProductionLine,
                         productionlines,
-                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeProductionLineId"),
-                        isIconDisabled: true)
+                       additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, "ChangeProductionLineId"))
                     .WithIndentation();
 
 

@@ -48,7 +48,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 .WithIndentation(25.0);
         }
         ctx.AddFieldCheckBox(NorrorelTranslateToken.Field_VersionInformation, (Expression<Func<Configuration, object>>)(x => x.Settings.DoChangeVersionInformation), (Func<bool, Task>)OnDoChangeVersionInformationEdited).TriggersOnPropertyChanged = true;
-        ctx.AddFieldMultiLanguage(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, MultiLanguageText>>)(x => x.Settings.VersionInformation), DisplayWidth._600, (Func<MultiLanguageText, Task>)OnVersionInformationEdited).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeVersionInformation))
+        ctx.AddFieldMultiLanguage(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.VersionInformation), DisplayWidth._600, (Func<MultiLanguageText, Task>)OnVersionInformationEdited).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeVersionInformation))
             .WithIndentation(25.0);
         ctx.AddFieldCheckBox(BestmixToken.Field_ValidFrom, (Expression<Func<Configuration, object>>)(x => x.Settings.DoChangeValidFrom), (Func<bool, Task>)OnDoChangeValidFromEdited).TriggersOnPropertyChanged = true;
         ctx.AddFieldDateTime(BestmixToken.Field_DefaultValue, (Expression<Func<Configuration, object>>)(x => x.Settings.ValidFromDateLocal), DisplayWidth._300, isRequired: false, (Func<DateTime?, Task>)OnValidFromEdited, null, defaultIsEndOfDay: false).WithDynamicIsVisible((Expression<Func<bool>>)(() => Entity.Settings.DoChangeValidFrom))

@@ -62,8 +62,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             
             var templateList = await ApiClient.GetListObjects<ListIngredientTemplate>();
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Template, x => x.Settings.SaveAsIngredientTemplate,
-                    templateList, null, ApiFunction.SetConfigurationSettingsBlobForeignKey, 
-                    isRemovable: true, isChangeable: true)
+                    templateList, null, ApiFunction.SetConfigurationSettingsBlobForeignKey)
                 .WithIndentation(25);
 
             // One list of save modes feeds both the analysis mode and the price mode lookups.

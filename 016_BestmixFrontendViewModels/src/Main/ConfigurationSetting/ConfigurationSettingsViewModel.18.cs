@@ -54,7 +54,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Available, x => x.Setting.IsVisible).WithIsSortable(false).WithDynamicIsReadonly<TabSettingRow>(tab => tab.IsReadOnly);
         // The change handler runs SetDefault on the clicked row; the default box is read-only for
         // keys whose IsDefaultReadOnly is set.
-        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Default, x => x.Setting.IsDefault, true, async x => { SetDefault(x.GetRowObject<TabSettingRow>()); }).WithIsSortable(false).WithDynamicIsReadonly<TabSettingRow>(tab => tab.Key.IsDefaultReadOnly);
+        tabSettingsGrid.AddFieldCheckBox(BestmixToken.Field_Default, x => x.Setting.IsDefault, true, async (RowCellValue x) => { SetDefault((TabSettingRow)x.CurrentRow); }).WithIsSortable(false).WithDynamicIsReadonly<TabSettingRow>(tab => tab.Key.IsDefaultReadOnly);
 
         // Rows are shown in the DisplaySequence order of their keys, so every tab key type used
         // here must implement IHasDisplaySequence or the cast throws.

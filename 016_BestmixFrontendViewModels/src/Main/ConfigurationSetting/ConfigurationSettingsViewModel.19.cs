@@ -275,7 +275,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
          .FilterForGivenDomainTypeSecurityProperty(
             folderForReportDefinitions,
             BestmixDomainType.ReportDefinition,
-            nameof(IReportDefinitionEditFields.FolderId),
+            nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             Norrorel.Framework.Enums.EntityPermission.Update);
 
       var filter = new NorrorelFilter<ListFolder>(
@@ -302,7 +302,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
          .FilterForGivenDomainTypeSecurityProperty(
             folderForLibraries,
             BestmixDomainType.Library,
-            nameof(IReportDefinitionEditFields.FolderId),
+            nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId),
             Norrorel.Framework.Enums.EntityPermission.Update);
 
       var fileterFolderLibraries = new NorrorelFilter<ListFolder>(

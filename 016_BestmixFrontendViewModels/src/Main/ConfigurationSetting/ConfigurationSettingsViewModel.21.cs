@@ -65,7 +65,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var newLotTemplates = Permissions.FilterForGivenDomainTypeSecurityProperty(
             await allLotTemplates, 
             BestmixDomainType.Lot, 
-            nameof(IHasForTemplateId.TemplateId),
+            nameof(Bestmix.Domain.DomainObjectInterfaces.IHasTemplate.TemplateId),
             EntityPermission.Create);
 
         // Templates are split by lot subtype, so the ingredient lookup never offers a product lot

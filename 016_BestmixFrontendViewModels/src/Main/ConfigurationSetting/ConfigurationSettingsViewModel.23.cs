@@ -8,6 +8,7 @@ using Bestmix.Domain.ListObjects;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
+using Bestmix.Frontend.ViewModels.Builders;
 namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting;
 
 public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBase<Configuration>
@@ -77,7 +78,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             x => x.Settings.ImportNewProductionOrderFolder,
             listFilteredProductionOrdersFolders,
             filterForProductionOrder,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewProductionOrderFolderId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewProductionOrderFolderId)))
             .WithDynamicIsRequired(() => FieldIsRequired)
             .WithDynamicIsVisible(() => CreateNew).WithIndentation(25);
         ctx.AddFieldForeignKeyLookup(null,
@@ -85,7 +86,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             TranslateTokens.BestmixToken.UiLabel_TemplateForNewProductionOrders,
             x => x.Settings.ImportNewProductionOrderTemplate,
             listFilteredProductionsOrdersTemplates,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewProductionOrderTemplateId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewProductionOrderTemplateId)))
             .WithDynamicIsRequired(() => FieldIsRequired)
             .WithDynamicIsVisible(() => CreateNew).WithIndentation(25);
     }
@@ -121,7 +122,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             x => x.Settings.ImportWeightUnit,
             allListUnits,
             filterListWeightUnits,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportWeightUnitId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportWeightUnitId)))
             .WithIsRequired(IsOpenedFromWizard);
         ctx.AddFieldCheckBox(TranslateTokens.BestmixToken.UiLabel_CreateNewStockList, x => x.Settings.ImportCreateNew,
             CreateNewChanged);
@@ -141,7 +142,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             x => x.Settings.ImportNewStockListFolder,
             listFilteredStocklistsFolders,
             filterForStocklist,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewStockListFolderId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewStockListFolderId)))
             .WithDynamicIsRequired(() => FieldIsRequiredWizard)
             .WithDynamicIsVisible(() => CreateNew).WithIndentation(25);
 
@@ -165,7 +166,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             x => x.Settings.ImportWeightUnit,
             allListUnits,
             filterListWeightUnits,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportWeightUnitId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportWeightUnitId)))
             .WithIsRequired(true);
         ctx.AddFieldCheckBox(TranslateTokens.BestmixToken.UiLabel_CreateNewForecastList,
             x => x.Settings.ImportCreateNew,
@@ -187,7 +188,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             x => x.Settings.ImportNewForecastListFolder,
             listFilteredForecastlistsFolders,
             filterForForecastlist,
-            onForeignKeySelected: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewForecastListFolderId)))
+            additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Settings.ImportNewForecastListFolderId)))
             .WithDynamicIsRequired(() => FieldIsRequiredWizard)
             .WithDynamicIsVisible(() => CreateNew).WithIndentation(25);
 
@@ -199,7 +200,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             ctx.AddFieldEnumLookup(TranslateTokens.BestmixToken.UiLabel_ImportForecastOn,
                     x => x.Settings.ImportForecastOnName,
                     forecastRecipeKeys,
-                    onEnumSelected: o => SetSettingsEnum(o, nameof(Settings.ImportForecastOnName)), width: DisplayWidth.Width300)
+                    selectedItemChanged: o => SetSettingsEnum(o, nameof(Settings.ImportForecastOnName)), displayWidth: DisplayWidth.Width300)
                 .WithDynamicIsReadOnly(() => ImportForecastOnIsReadOnly);
         }
 

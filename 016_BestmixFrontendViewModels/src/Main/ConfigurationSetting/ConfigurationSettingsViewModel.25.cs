@@ -97,7 +97,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         var listFilteredContractFolders = this.Permissions.FilterForGivenDomainTypeSecurityProperty(listContractFolders, BestmixDomainType.Contract, nameof(Norrorel.Framework.DomainObjectInterfaces.IHasFolderId.FolderId));
         // The contract template list request was started before the checkbox was added and is
         // awaited only here, so both requests can overlap.
-        var listFilteredContractTemplates = this.Permissions.FilterForGivenDomainTypeSecurityProperty(await listContractTemplates, BestmixDomainType.Contract, nameof(ListContractTemplate.TemplateId));
+        var listFilteredContractTemplates = this.Permissions.FilterForGivenDomainTypeSecurityProperty(await listContractTemplates, BestmixDomainType.Contract, nameof(ListContract.TemplateId));
 
         ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UiLabel_FolderForNewContracts,
             confsettings => confsettings.Settings.ImportNewContractsFolder,

@@ -84,7 +84,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                 {
                     var listParameters = (await ApiClient.GetListObjects<ListParameter>()).Where(x => x.HasReadPermission).ToList();
                     var page = new SelectWithListControlViewModel<ListParameter>(_sharedState,
-                        ConfigurationObjectIndex.Parameters, EntityPermission.Update, true, listParameters);
+                        ConfigurationObjectIndex.Index2, EntityPermission.Update, true, listParameters);
                     // The parameter page is registered at wizard position 4. The site and customer
                     // pages are later placed relative to this page's PageIndex.
                     await wizardPageViewModel.Wizard.RegisterPage(page, 4);
@@ -162,7 +162,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
         private async Task OnIsExportAnalysisValuesSelected<TListObject>(bool isSelected)
             where TListObject : class, IListObject, new()
         {
-            var index = ConfigurationObjectIndex.Valletia;
+            var index = ConfigurationObjectIndex.Main;
             var pageIndex = 0;
             var domainType = new NorrorelDomainType();
             var securityPropName = "";
@@ -216,14 +216,14 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     // The site page goes right after the parameter page. The customer page goes
                     // after the site page when it exists, and otherwise after the parameter page.
                     // Both positions come from the PageIndex of the existing pages.
-                    index = ConfigurationObjectIndex.Animals;
+                    index = ConfigurationObjectIndex.Index3;
                     var page = wizardPageViewModel.Wizard.GetPage<SelectWithListControlViewModel<ListParameter>>();
                     pageIndex = page.PageIndex + 1;
                 }
 
                 if (typeof(TListObject) == typeof(ListCustomer))
                 {
-                    index = ConfigurationObjectIndex.Sites;
+                    index = ConfigurationObjectIndex.Index4;
                     // If the site analysis values export is selected, the page index should be the next page after the site page. Otherwise, it should be the next page after the parameter page.
 
                     if (wizardPageViewModel.Wizard.HasPage<SelectWithListControlViewModel<ListSite>>())
@@ -255,7 +255,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     // create page
                     var page = new SelectWithListControlViewModel<TListObject>(_sharedState, index,
                         EntityPermission.Update, true,
-                        filtered, showExpanded: true);
+                        filtered);
 
                     if (wizardPageViewModel.Wizard is IWizardContext wizardContext)
                     {

@@ -142,11 +142,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 #pragma warning disable CA2000 // Dipose object
             var sortOptions = BestmixConsumptionListReportSortingMethod.GetAll();
             formContext
-                .AddFieldLabel(BestmixToken.UiLabel_SortingOptions)
-                .AddFieldEnumLookup(BestmixToken.UiLabel_Level, x => x.Settings.SortingOptionsConsumptionMethodName, sortOptions, (o) => SetSettingsEnum(o, nameof(Entity.Settings.SortingOptionsConsumptionMethodName)), (DisplayWidth)150)
-                .WithIndentation(25)
-                .AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.IsSortingOptionsConsumptionAscending, FlagIsDirty).WithIndentation(50)
-                .AddFieldCheckBox(BestmixToken.UiLabel_SelectIndividualMaterials, x => x.Settings.IsSelectIndividualMaterials, OnIsIndividualMaterialsSelected);
+                .AddFieldLabel(BestmixToken.UiLabel_SortingOptions);
+            formContext.AddFieldEnumLookup(BestmixToken.UiLabel_Level, x => x.Settings.SortingOptionsConsumptionMethodName, sortOptions, (o) => SetSettingsEnum(o, nameof(Entity.Settings.SortingOptionsConsumptionMethodName)), (DisplayWidth)150)
+                .WithIndentation(25);
+            formContext.AddFieldCheckBox(BestmixToken.UiLabel_Ascending, x => x.Settings.IsSortingOptionsConsumptionAscending, FlagIsDirty).WithIndentation(50);
+            formContext.AddFieldCheckBox(BestmixToken.UiLabel_SelectIndividualMaterials, x => x.Settings.IsSelectIndividualMaterials, OnIsIndividualMaterialsSelected);
 #pragma warning restore CA2000 // Dipose object
         }
 
@@ -267,7 +267,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // Sites with id -1 and sites without read permission are left out of the
                 // selectable list.
                 var allListSites = (await ApiClient.GetListObjects<ListSite>()).Where(x => x.HasReadPermission && x.Id != -1).ToList();
-                var selectSites = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: allListSites);
+                var selectSites = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, entities: allListSites);
 
                 if (wizardPageViewModel.Wizard is IWizardContext wizard)
                 {
@@ -308,7 +308,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 // SiteId.
                 var listSitesFilterdByPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(allListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Read);
 
-                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: listSitesFilterdByPermission);
+                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, entities: listSitesFilterdByPermission);
                 // The setting is only set to true when the page is actually added. If the page
                 // already exists, the flag is left unchanged and only the dirty flag is raised.
                 Entity.Settings.DoPrintSiteAnalysis = true;
@@ -347,7 +347,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 var allListSites = (await ApiClient.GetListObjects<ListSite>()).Where(s => s.HasReadPermission && s.Id != -1).ToList();
                 var listSitesFilterdByPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(allListSites, BestmixDomainType.IngredientSiteOverlay, "SiteId", EntityPermission.Read);
 
-                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, items: listSitesFilterdByPermission);
+                var itemSelectionPage = new SelectWithListControlViewModel<ListSite>(_sharedState, ConfigurationObjectIndex.Index2, EntityPermission.Read, true, entities: listSitesFilterdByPermission);
                 // As with site analysis, the flag is only set when the page is actually added.
                 Entity.Settings.DoPrintSitePrices = true;
 

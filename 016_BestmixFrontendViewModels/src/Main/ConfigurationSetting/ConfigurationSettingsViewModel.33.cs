@@ -86,7 +86,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 		NorrorelGridContext<RecipeLabelSettingsValue> norrorelGridContext = new NorrorelGridContext<RecipeLabelSettingsValue>();
 		norrorelGridContext.AddFieldForeignKeyLookup(this, NorrorelTranslateToken.Field_Folder, (RecipeLabelSettingsValue x) => x.Folder, list, OnFolderChanged, isRequired: true).WithDecorator((RowCellValue x) => Decorating(x, "FolderId"));
 		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.UiLabel_LabelDefinition, (RecipeLabelSettingsValue x) => x.LabelDefinition, labelDefinitions, OnLabelDefinitionChanged, isRequired: true).WithDecorator((RowCellValue x) => Decorating(x, "LabelDefinitionId"));
-		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_DeclarationSet, (RecipeLabelSettingsValue x) => x.DisplayDeclarationSet, declarationSets, OnDeclarationSetChanged, auth: true).WithDecorator((RowCellValue x) => Decorating(x, "DeclarationSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideDeclarationSet));
+		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_DeclarationSet, (RecipeLabelSettingsValue x) => x.DisplayDeclarationSet, declarationSets, DeclarationSetChanged).WithDecorator((RowCellValue x) => Decorating(x, "DeclarationSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideDeclarationSet));
 		// The alternative set is optional and can be cleared. Its choices come from the row's own
 		// list, which depends on the declaration set.
 		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_AlternativeSet, (RecipeLabelSettingsValue x) => x.DisplayAlternativeSet, (RecipeLabelSettingsValue x) => x.AlternativeSets, OnAlternativeSetChanged, isRequired: false).WithDecorator((RowCellValue x) => Decorating(x, "AlternativeSetId", ((RecipeLabelSettingsValue)x.CurrentRow).OverrideAlternativeSet)).WithAllowNullInput(true).ShowClearButton = true;
@@ -103,7 +103,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 		norrorelGridContext.ShowEditorButtonsAlways = true;
 		// The rows are read through a delegate so the grid follows the collection even when it is
 		// replaced, as happens when the first row is added to a null list.
-		norrorelGridContext.DynamicItems = (() => base.Entity.Settings.RecipeLabelSettings);
+		norrorelGridContext.DynamicItems = (() => Entity.Settings.RecipeLabelSettings);
 		norrorelGridContext.ShowAutoFilterRow = true;
 		norrorelGridContext.ContextMenuItems = new NorrorelMenuItemCollection(new NorrorelMenuButton(BestmixToken.Button_RemoveSelections, NorrorelImage.Delete, CommandBuilder.CreateAsync(RemoveDefaultLabelSelections, null, Key.Delete), () => true));
 		norrorelGridContext.UserSettings = base.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Configuration_Settings_DefaultLabelSelectionGrid);

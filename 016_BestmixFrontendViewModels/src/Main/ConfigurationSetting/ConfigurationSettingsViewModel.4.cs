@@ -223,7 +223,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         if (isBatchProcessingFormulaDetail)
         {
-            await CreateAndSetFormulaActionsSettingsFormContext();
+            await Create();
             SelectedTabIndex = 9;
         }
 
@@ -436,7 +436,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         if (isBatchProcessingProductMastersDetail)
         {
-            await CreateAndSetProductMasterActionsSettingsFormContext();
+            await SetFormFields();
             SelectedTabIndex = 9;
         }
 

@@ -123,7 +123,8 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         actionsSettingsFormContext.AddFieldNumeric(
             BestmixToken.Field_DefaultValue,
             x => x.Settings.BatchWeight,
-            onValueChanged: (value) =>
+            DisplayWidth.Auto,
+            onFieldUserEdited: (value) =>
             {
                 // Only the form is marked dirty here; the numeric value reaches
                 // Settings.BatchWeight through the bound expression.
@@ -162,7 +163,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 Entity.Settings.UseHistoricalRecalculatedPrice = value;
                 return Task.CompletedTask;
             },
-            isMandatory: true).WithIndentation(50)
+            DisplayWidth.Auto).WithIsRequired().WithIndentation(50)
                              .WithDynamicIsVisible(() => Entity.Settings.DoChangeUseHistoricalRecalculatedPrice);
 
 
@@ -186,7 +187,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
                 Entity.Settings.UseHistoricalRecalculatedAnalysis = value;
                 return Task.CompletedTask;
             },
-            isMandatory: true).WithIndentation(50)
+            DisplayWidth.Auto).WithIsRequired().WithIndentation(50)
                              .WithDynamicIsVisible(() => Entity.Settings.DoChangeUseHistoricalRecalculatedAnalysis);
 
 

@@ -1,4 +1,6 @@
 using Norrorel.Framework.Core;
+using Norrorel.Framework.Extensions;
+using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Bestmix.Domain.NorrorelEnums;
@@ -259,34 +261,31 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
                     var unitConverter = new UnitConverterComposition(unitSystem, [unitSystem.CompositionUnit]);
 
                     void generateBatchWeightNumericInput(
-                        BestmixToken formLabelName, // The formlabel to be displayed to the user.
+                        NorrorelTranslateToken formLabelName, // The formlabel to be displayed to the user.
                         Expression<Func<Configuration, object>> targetField, // the route within the configuration which needs to be set by the numeric input
                         Func<double?, Task> valueChanged) // the Function to be invoked after changing the value
                     {
                         // The three range fields share one unit converter built on the composition
                         // unit, so From, Till and Step are shown and entered in that unit with the
                         // composition decimal settings.
-                        ctx.AddNumericInput(
+                        ctx.AddFieldNumeric(
                                 formLabelName,
                                 targetField,
-                                unitConverter,
-                                valueChanged,
-                                () => unitSystem.CompositionScaleDecimalDigits,
-                                () => unitSystem.CompositionDecimalDigits,
-                                null,
-                                400)
+                                (DisplayWidth)400,
+                                valueChanged)
+                            .WithNumberOfDecimals(UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)?.FromJson<int>() ?? 4)
+                            .WithPostfixToken(NorrorelTranslateToken.FromText(unitSystem.CompositionUnit.DescriptionOrNoDescription))
                             .WithIndentation(25)
-                            .WithIsEnabled(
-                                x => x.Settings.BatchWeightOptionName
+                            .WithDynamicIsEnabled(
+                                () => Entity.Settings.BatchWeightOptionName
                                     == BestmixBatchWeightOptions.Default.Name)
-                            .WithDynamicRequired(
+                            .WithDynamicIsRequired(
                                 () => BatchWeightNumericInputVisible)
                             .WithDynamicIsVisible(
                                 () => BatchWeightNumericInputVisible);
                     }
 
-                    // Each numeric change fires the changed notification rather than marking the
-                    // form dirty directly.
+                    // Each numeric change marks the form dirty.
                     generateBatchWeightNumericInput(BestmixToken.Field_From, x => x.Settings.VisualFrom, name => TriggerSubmit());
                     generateBatchWeightNumericInput(BestmixToken.Field_Till, x => x.Settings.VisualTill, name => TriggerSubmit());
                     generateBatchWeightNumericInput(BestmixToken.Field_Step, x => x.Settings.VisualStep, name => TriggerSubmit());
@@ -295,7 +294,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
 
             async Task TriggerSubmit()
             {
-                FireChanged();
+                await FlagIsDirty(true);
             }
 
             // Price choices and the three price lists belong only to product item reports; the

@@ -93,6 +93,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             // Indented under the print-value lookup. It is shown only while site values are
             // selected, and it is required only when IsIngredientPrintValueSiteRequired is true.
             ctx.AddFieldForeignKeyLookup(
+                    null,
                     this,
                     BestmixToken.UiLabel_Site,
                     x => x.Settings.ItemReportIngredientsSiteList,
@@ -114,12 +115,13 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             List<ListCustomer> customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter)).ToList();
             // Uses the same edit-rights rule as for sites, applied to the ingredient customer
             // overlay.
-            var customersWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(Customer.CustomerId), EntityPermission.Update);
+            var customersWithEditRights = Permissions.FilterForGivenDomainTypeSecurityProperty<ListCustomer>(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(ListIngredient.CustomerId), EntityPermission.Update);
 
             // Shown only while customer values are selected. The required rule is evaluated
             // dynamically, so switching the print value hides the field and also stops it from
             // blocking validation.
             ctx.AddFieldForeignKeyLookup(
+                    null,
                     this,
                     NorrorelTranslateToken.UILabel_Customer,
                     x => x.Settings.ItemReportIngredientsCustomerList,

@@ -321,7 +321,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         }
         else
         {
-            await CreateCompositionFormContext(ctx);
+            await InitializeData(ctx);
         }
 
         ctx.Entity = Entity;
@@ -331,7 +331,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
     private Task ProductUsePricesOptionChanged(string optionName)
     {
-        SetSettingsEnum(optionName, nameof(CompositionSettingsOption.ProductUsePricesOptionName));
+        SetSettingsEnum(optionName, nameof(Bestmix.Domain.Blobs.ConfigurationSettings.ProductUsePricesOptionName));
         // Multiple price lists appear only for the current-prices option and only when prices are
         // shown at all.
         AreMultiplePricelistsVisible = optionName == BestmixProductUsePricesOption.Current.Name && base.ShowPrices;

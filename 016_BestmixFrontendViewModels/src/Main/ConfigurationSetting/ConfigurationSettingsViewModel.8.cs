@@ -77,15 +77,15 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // here.
         if (Entity.DomainType2Name == BestmixDomainType.ProductionOrder.Name)
         {
-            ctx.AddFieldForeignKeyLookup(BestmixToken.Field_NutrientSelectionTableForEntity.WithParams(assignedDomainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), x => x.Settings.NutrientSelectionTableForProductionOrder,
-                nsts, nstFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForProductionOrderId)))
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_NutrientSelectionTableForEntity.WithParams(assignedDomainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), x => x.Settings.NutrientSelectionTableForProductionOrder,
+                nsts, nstFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForProductionOrderId)))
                 .WithIsRequired(false)
                 .WithShowFailureIndicator(true);
         } 
         else if (assignedDomainType.Name != BestmixDomainType.Ingredient.Name)
         {
-            ctx.AddFieldForeignKeyLookup(BestmixToken.Field_NutrientSelectionTableForEntity.WithParams(assignedDomainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), x => x.Settings.NutrientSelectionTableForFormula,
-                nsts, nstFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForFormulaId)))
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_NutrientSelectionTableForEntity.WithParams(assignedDomainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), x => x.Settings.NutrientSelectionTableForFormula,
+                nsts, nstFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForFormulaId)))
                 .WithIsRequired(false)
                 .WithShowFailureIndicator(true);
         }
@@ -97,14 +97,14 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
             && Entity.DomainType2Name != BestmixDomainType.Ingredient.Name
             && Entity.ConfigurationTypeName != BestmixConfigurationType.FlashReport.Name)
         {
-            ctx.AddFieldForeignKeyLookup(BestmixToken.Field_NutrientSelectionTableForMaterial, x => x.Settings.NutrientSelectionTableForIngredient,
-                    nsts, nstFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForIngredientId)))
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_NutrientSelectionTableForMaterial, x => x.Settings.NutrientSelectionTableForIngredient,
+                    nsts, nstFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForIngredientId)))
                 .WithIsRequired(false)
                 .WithShowFailureIndicator(true);
         } else if (Entity.DomainType2Name == BestmixDomainType.Ingredient.Name)
         {
-            ctx.AddFieldForeignKeyLookup(BestmixToken.Field_NutrientSelectionTable, x => x.Settings.NutrientSelectionTableForIngredient,
-                    nsts, nstFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForIngredientId)))
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_NutrientSelectionTable, x => x.Settings.NutrientSelectionTableForIngredient,
+                    nsts, nstFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.NutrientSelectionTableForIngredientId)))
                 .WithIsRequired(false)
                 .WithShowFailureIndicator(true);
         }
@@ -113,14 +113,14 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // other subtype gets the dialog, whose text comes from GetMessageContent.
         if (Entity.DomainType2Name == BestmixDomainType.Ingredient.Name)
         {
-            ctx.AddFieldForeignKeyLookup(BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.Settings.AnimalType,
-                animalTypes, null, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AnimalTypeId)));
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.Settings.AnimalType,
+                animalTypes, null, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AnimalTypeId)));
         }
         else
         {
             var animalTypeInformation = GetMessageContent();
-            ctx.AddFieldForeignKeyLookup(BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.Settings.AnimalType,
-                    animalTypes, null, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AnimalTypeId)))
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.Settings.AnimalType,
+                    animalTypes, null, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AnimalTypeId)))
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(backgroundImageForNutrientSelectionTableDialogs, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_AnimalType), animalTypeInformation, this));
         }
 
@@ -204,10 +204,10 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 
         // Both allergen lookups use the same list and filter but write to separate settings ids,
         // one for recipes and one for materials.
-        ctx.AddFieldForeignKeyLookup(BestmixToken.Field_AllergenSelectionTableForRecipe, x => x.Settings.AllergenSelectionTableRecipe,
-            allergensSelectionTables, allergensSelectionTableFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AllergenSelectionTableForRecipeId)));
-        ctx.AddFieldForeignKeyLookup(BestmixToken.Field_AllergenSelectionTableForMaterial, x => x.Settings.AllergenSelectionTable,
-            allergensSelectionTables, allergensSelectionTableFilter, o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AllergenSelectionTableId)));
+        ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_AllergenSelectionTableForRecipe, x => x.Settings.AllergenSelectionTableRecipe,
+            allergensSelectionTables, allergensSelectionTableFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AllergenSelectionTableForRecipeId)));
+        ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_AllergenSelectionTableForMaterial, x => x.Settings.AllergenSelectionTable,
+            allergensSelectionTables, allergensSelectionTableFilter, additionalOnSelectItemChanged: o => SetSettingsForeignKey(o, nameof(Configuration.Settings.AllergenSelectionTableId)));
 
         ctx.Entity = Entity;
 

@@ -61,8 +61,8 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             // are offered for either setting. The picked row is stored through
             // SetSettingsForeignKey under the given property name, and that name must match the
             // settings property.
-            ctx.AddFieldForeignKeyLookup(tableOptions: claimSelectionTableOptions, descriptionSelector: x => x.Settings.ClaimSelectionTable, tableFilter: claimTableFilter, label: BestmixToken.Field_ClaimSelectionTableForEntity.WithParams(domainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), onSetValue: async (ListClaimSelectionTable o) => await SetSettingsForeignKey(o, "ClaimSelectionTableId"));
-            ctx.AddFieldForeignKeyLookup(tableOptions: claimSelectionTableOptions, descriptionSelector: x => x.Settings.MaterialClaimSelectionTable, tableFilter: claimTableFilter, label: BestmixToken.Field_ClaimSelectionTableForMaterial, onSetValue: async (ListClaimSelectionTable o) => await SetSettingsForeignKey(o, "MaterialClaimSelectionTableId"));
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_ClaimSelectionTableForEntity.WithParams(domainType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), x => x.Settings.ClaimSelectionTable, claimSelectionTableOptions, claimTableFilter, additionalOnSelectItemChanged: async (ListClaimSelectionTable o) => await SetSettingsForeignKey(o, "ClaimSelectionTableId"));
+            ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_ClaimSelectionTableForMaterial, x => x.Settings.MaterialClaimSelectionTable, claimSelectionTableOptions, claimTableFilter, additionalOnSelectItemChanged: async (ListClaimSelectionTable o) => await SetSettingsForeignKey(o, "MaterialClaimSelectionTableId"));
 
             ctx.Entity = Entity;
             ClaimsSettingsFormContext = ctx;

@@ -238,11 +238,10 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
         }
 
         /// <summary>
-        /// True only when a shared configuration state was supplied and it asks for shared
-        /// settings; a null shared state counts as not shared, so callers need no separate null
-        /// check.
+        /// True when the wizard constructor was asked to run the settings functions on the shared
+        /// configuration state; false for the plain edit screen.
         /// </summary>
-        private bool UseSharedFunctions => (_sharedState != null && _sharedState.UseSharedSettings);
+        private bool UseSharedFunctions { get; }
 
         /// <summary>
         /// Zero-based position of the active settings tab. It is compared by value, so reselecting

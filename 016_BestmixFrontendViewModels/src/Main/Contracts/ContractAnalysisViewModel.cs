@@ -803,11 +803,11 @@ public sealed class ContractAnalysisViewModel : EditViewModelPartBase<Contract>,
         }
 
         // Deactivated takes precedence over Add when both flags are set.
-        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Deactivated))
+        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.NotOverlayedAbsolute))
         {
             gridCellDecoration.BackgroundColor = BestmixColor.GridCellColorYellow;
         }
-        else if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Add))
+        else if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
         {
             gridCellDecoration.BackgroundColor = BestmixColor.Orange;
         }

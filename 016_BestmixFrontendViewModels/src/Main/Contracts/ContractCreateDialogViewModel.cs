@@ -32,7 +32,7 @@ using FormFieldKeys = Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 namespace Bestmix.Frontend.ViewModels.Main.Contracts;
 
 public sealed class ContractCreateDialogViewModel
-    : ViewModelBase, IEntityCreateDialogViewModel<Contract>, IHasEntity, ICanSaveAndClose
+    : ViewModelBase, IEntityCreateDialogViewModel<Contract>, IHasEntity, IHasEntity<Contract>, ICanSaveAndClose
 {
     #region CTOR & READONLY PRIVATE PROPERTIES
 
@@ -72,7 +72,7 @@ public sealed class ContractCreateDialogViewModel
             // refreshed whenever the entity is replaced.
             OnPropertyChanged(nameof(FieldErrors));
             OnPropertyChanged(nameof(HasValidationErrors));
-            OnPropertyChanged(nameof(INorrorelViewModel.Entity));
+            OnPropertyChanged(nameof(Entity));
         }
     }
     public bool IsNewlyCreatedEntity
@@ -151,13 +151,13 @@ public sealed class ContractCreateDialogViewModel
 
         ctx.GetField(x => x.Entity.Code).Key = FormFieldKeys.ContractFormFieldKey.Code;
 
-        NorrorelFormField<MultiLanguageText> descr = ctx.GetField(x => x.Entity.Description);
+        NorrorelFormField<MultiLanguageText> descr = (NorrorelFormField<MultiLanguageText>)ctx.GetField(x => x.Entity.Description);
         descr.Key = FormFieldKeys.ContractFormFieldKey.Descr;
         // Every user edit of a description is pushed to the working copy on the server as it
         // happens.
         descr.OnFieldUserEdited = _ => ExecuteFunction(NorrorelApiFunction.UpdateWorkingCopy, Entity);
 
-        NorrorelFormField<MultiLanguageText> extDescr = ctx.GetField(x => x.Entity.ExtendedDescription);
+        NorrorelFormField<MultiLanguageText> extDescr = (NorrorelFormField<MultiLanguageText>)ctx.GetField(x => x.Entity.ExtendedDescription);
         extDescr.Key = FormFieldKeys.ContractFormFieldKey.ExtDescr;
         extDescr.OnFieldUserEdited = _ => ExecuteFunction(NorrorelApiFunction.UpdateWorkingCopy, Entity);
 
@@ -165,7 +165,7 @@ public sealed class ContractCreateDialogViewModel
 
         // Only the intermediate-screen settings that apply to a new object of the template's
         // domain type become extra fields.
-        List<NorrorelFormTemplateSetting> filteredTemplates = TemplateSettingsHelper.GetFormTemplateSettingsForNew(
+        List<NorrorelFormTemplateSetting> filteredTemplates = TemplateSettingsHelper.GetFormTemplateSettingsForNew<FormFieldKeys.ContractFormFieldKey>(
             ContractTemplate.TemplateSettings.IntermediateScreenSettings, 
             ContractTemplate.ForDomainType);
         
@@ -265,7 +265,7 @@ public sealed class ContractCreateDialogViewModel
             FunctionResponse response = await ExecuteFunction(NorrorelApiFunction.Save, Entity);
             return response.Success;
         }
-        catch (NorrorelException norrorelException) when (norrorelException.Code is NorrorelExceptionCode.Security)
+        catch (NorrorelException norrorelException) when (norrorelException.Code == NorrorelExceptionCode.Security)
         {
             DialogProvider.ShowMessageBox(
                 this,

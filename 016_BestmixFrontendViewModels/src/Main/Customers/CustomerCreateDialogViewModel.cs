@@ -20,7 +20,7 @@ using Bestmix.Domain.ApiFunctions;
 
 namespace Bestmix.Frontend.ViewModels.Main.Customers
 {
-    public class CustomerCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<Customer>, IHasEntity
+    public class CustomerCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<Customer>, IHasEntity, ICanSaveAndClose
     {
         public override NorrorelTranslateToken DisplayToken => BestmixToken.UiLabel_CreateNew.WithParams(BestmixDomainType.Customer.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization());
         public override NorrorelImage Image => BestmixImage.Customer;
@@ -91,7 +91,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
                 _customer = value;
                 OnPropertyChanged(nameof(HasValidationErrors));
                 OnPropertyChanged(nameof(ValidationErrors));
-                OnPropertyChanged(nameof(ValidationMetaData));
+                OnPropertyChanged("ValidationMetaData");
                 OnPropertyChanged(nameof(Entity));
             }
         }

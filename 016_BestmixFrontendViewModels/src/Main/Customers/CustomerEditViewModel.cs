@@ -714,7 +714,7 @@ public class CustomerEditViewModel : EditViewModelBase<Customer>
                                                                () => HasAccessRead);
 
             buttonGroupsCollection.AddToSpecificGroup(
-                (int)GroupIndex.Custom,
+                (int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Misc,
                 buttonViewRelationTables);
         }
 

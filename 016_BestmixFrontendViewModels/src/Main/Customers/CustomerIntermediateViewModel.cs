@@ -59,7 +59,7 @@ public class CustomerIntermediateViewModel : ViewModelBase, IHasEntity<Customer>
             if (Equals(_entity, value))
                 return;
             _entity = value;
-            OnPropertyChanged(nameof(DisplayedEntity));
+            OnPropertyChanged("DisplayedEntity");
             OnPropertyChanged(nameof(Entity));
         }
     }
@@ -298,17 +298,16 @@ public class CustomerIntermediateViewModel : ViewModelBase, IHasEntity<Customer>
         // The values are generically stored in the parameter value (find and replace functionality).
         // But they must also be accessible for clarity
         ctx.AddFieldVariableType(
-                key: "paramvalue",
-                displayToken: NorrorelTranslateToken.Field_Value,
-                expVisualValue: x => x.VisualValue,
-                expDataType: x => x.DataType, 
-                expListValues: x => x.ListValues,
-                expNumberOfDecimals: x => x.NumberOfDecimals,
-                gridColumnWidth: 2000,
-                gridAllowEdit: true,
-                userFieldEdited: OnParameterValueEdited,
-                colSelUserSettings: colUserSetting,
-                colSelLookupUserSettings: colLookUpUserSetting)
+                name: "paramvalue",
+                headerToken: NorrorelTranslateToken.Field_Value,
+                fieldBindingPath: x => x.VisualValue,
+                typeBindingPath: x => x.DataType, 
+                listValuesBindingPath: x => x.ListValues,
+                numberOfDecimalsBindingPath: x => x.NumberOfDecimals,
+                isEditable: true,
+                onGridCellUserEdited: OnParameterValueEdited,
+                settingForListValuesGrid: colUserSetting,
+                settingForListValuesLookup: colLookUpUserSetting)
             .WithIsSortable(false)
             .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked)
             .WithDecorator(ParameterValueDecorator);
@@ -373,7 +372,7 @@ public class CustomerIntermediateViewModel : ViewModelBase, IHasEntity<Customer>
         // it for any type.
         var valueJson = value.ToJson();
         
-        var pArg = new ParameterSetValueArg(parameterValue.ParameterId, valueJson, parameterValue.DataTypeName, ParameterType.ReadWrite);
+        var pArg = new ParameterSetValueArg(parameterValue.ParameterId, valueJson, parameterValue.DataTypeName, ParameterType.Value);
         return ExecuteFunction(ApiFunction.SetParameterValue, Entity, pArg);
     }
 

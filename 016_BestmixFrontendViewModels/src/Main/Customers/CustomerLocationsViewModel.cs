@@ -214,7 +214,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Customers
         {
             var ctx = new NorrorelGridContext<ParameterValuePerBlobValueRow>();
 
-            ctx.AddSubEntityLookupEditFields(pv => pv.Parameter, alwaysReadonly: true);
+            ctx.AddSubEntityLookupEditFields(pv => pv.Parameter);
             ctx.DynamicItems = () => ParameterValuesForLocations;
             // Sorting is turned off because row order follows the template's Sequence. Location
             // columns added later are set the same way.

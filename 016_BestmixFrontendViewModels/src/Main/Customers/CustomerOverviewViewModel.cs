@@ -81,7 +81,7 @@ public class CustomerOverviewViewModel : HasTemplateOverviewViewModel<ListCustom
         // The isCustomerSpecific parameter is ignored. Tenant templates are always hidden when
         // creating customers.
         return this.Permissions
-            .FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.Customer, nameof(ListCustomerTemplate.TemplateId), hideTenantTemplate: true);
+            .FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.Customer, nameof(ListCustomer.TemplateId));
     }
 
     protected override void CreateAdditionalButtons(NorrorelMenuItemGroupCollection buttonGroupsCollection)
@@ -93,7 +93,7 @@ public class CustomerOverviewViewModel : HasTemplateOverviewViewModel<ListCustom
 		buttonGroupsCollection.AddToSpecificGroup(30,
 			new NorrorelMenuButton(BestmixToken.UiLabel_ShareCustomer, BestmixImage.ShareCustomer,
 					CommandBuilder.CreateAsync(() => Task.CompletedTask, CanShareCustomer), () => HasAccessUpdate, 95)
-				{ Type = NorrorelMenuButton.ButtonType.Container }
+				{ Type = NorrorelMenuButton.ButtonType.Dropdown }
 				.Add(
 					new NorrorelMenuButton(BestmixToken.Button_ShareWithUserList,
 							BestmixImage.ShareCustomer,

@@ -135,7 +135,7 @@ public class CustomerOwnMaterialsViewModel : EditViewModelPartBase<Customer>
 		customerFilter.AddFilterOrFields(x => x.CustomerId, [-1, Entity.Id]);
 
 		// Combines the customer filter with the site filters into one filter for the picker.
-		var cumulatedFilter = new NorrorelFilter<IngredientWithCustomerOverlay>(filters: [customerFilter, FilterHelper.GetIngredientSiteFilters<ListIngredient>()]);
+		var cumulatedFilter = new NorrorelFilter<IngredientWithCustomerOverlay>(NorrorelBooleanOperator.And, customerFilter, FilterHelper.GetIngredientSiteFilters<ListIngredient>());
 
 		return cumulatedFilter;
 	}
@@ -222,7 +222,7 @@ public class CustomerOwnMaterialsViewModel : EditViewModelPartBase<Customer>
 
 	private async Task RemoveOwnMaterial(IList ingredientsToRemove)
 	{
-		await EntityIdBlobCollectionHelper.RemoveFromCollectionWithEnum(ParentViewModel, BestmixDomainType.Ingredient, ApiFunction.CustomerRemoveIdsFromOwnMaterials, ingredientsToRemove);
+		await EntityIdBlobCollectionHelper.RemoveFromCollection(ParentViewModel as CustomerEditViewModel, BestmixDomainType.Ingredient, ApiFunction.CustomerRemoveIdsFromOwnMaterials, ingredientsToRemove);
 
 		CalculateOwnMaterialRows();
 	}

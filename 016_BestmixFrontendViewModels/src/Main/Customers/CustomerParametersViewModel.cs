@@ -155,7 +155,7 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
 
         // Folder navigation is built before the grid context, so ParameterFolderChanged must not
         // run before CreateParametersContext has set ParameterValuesContext.
-        ParameterFolderNavigation = new FolderNavigationViewModel<ListParameter>(parameters, ParameterFolderChanged, null, parameters.Select(x => x.FolderId), true, false, false, isUserSettingManaged: true);
+        ParameterFolderNavigation = new FolderNavigationViewModel<ListParameter>(parameters, ParameterFolderChanged, null, parameters.Select(x => x.FolderId), true, false, false);
 
         CreateParametersContext();
     }
@@ -193,7 +193,8 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
             .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked);
 
         gridContext
-            .AddFieldLabel(NorrorelEnums.NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, forcePosition: 0)
+            .AddFieldLabel(NorrorelEnums.NorrorelTranslateToken.Field_Folder, x => x.Folder.DisplayValue, forcePosition: 0);
+        gridContext
             .AddFieldLabel(BestmixToken.Field_AnalysisMethod, x => x.AnalysisMethodDescription);
 
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(ParentEditViewModel?.GetOrCreateUserTemplateKey(UserSettingKey.Customer_Edit_ParametersGrid));
@@ -261,7 +262,7 @@ public class CustomerParametersViewModel : EditViewModelPartBase<Customer>
 
         var value = arg.CellValue;
 
-        var parameterArg = new ParameterSetValueArg(parameterValue.ParameterId, value.ToJson(), parameterValue.DataTypeName, ParameterType.CustomerParameterValue, true);
+        var parameterArg = new ParameterSetValueArg(parameterValue.ParameterId, value.ToJson(), parameterValue.DataTypeName, ParameterType.Value, true);
 
         return ExecuteFunction(ApiFunction.SetParameterValue, Entity, parameterArg);
     }

@@ -188,7 +188,7 @@ public class CustomerProductionParametersViewModel : EditViewModelPartBase<Custo
     {
         var buttonText = BestmixToken.UiLabel_AddIngredient;
 
-        var selectFlyoutVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetIngredientsWithOverlays());
+        var selectFlyoutVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<IngredientWithCustomerOverlay>(async () => await GetIngredientsWithOverlays());
         selectFlyoutVm.Filter = GetIngredientFilter();
         selectFlyoutVm.ActOnAsyncNotification = true;
         selectFlyoutVm.EntitiesSelected += async (sender, args) =>
@@ -241,7 +241,7 @@ public class CustomerProductionParametersViewModel : EditViewModelPartBase<Custo
     {
         var buttonText = BestmixToken.UiLabel_AddRecipe;
 
-        var selectFlyoutVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(async () => await GetListRecipe(), null, null, true);
+        var selectFlyoutVm = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipe(), null, null, true);
         selectFlyoutVm.Filter = new NorrorelFilter<ListRecipe>(x => x.CustomerId, new List<int>() { -1, Entity.Id });
         selectFlyoutVm.EntitiesSelected += async (sender, args) =>
         {

@@ -191,7 +191,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			var setFolder = new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey,
 				new FunctionArgument { String = nameof(FormulaProject.FolderId), Int = folderId });
 			var setTemplateId = new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey,
-				new FunctionArgument { String = nameof(IFormulaProject.ProjectTemplateId), Int = templateId });
+				new FunctionArgument { String = nameof(Bestmix.Domain.DomainObjectInterfaces.IHasFormulaProjectTemplate.ProjectTemplateId), Int = templateId });
 
 			var setArguments = new ApiFunctionWithArgumentCollection(setType, setFolder, setTemplateId);
 			// Standard Daten

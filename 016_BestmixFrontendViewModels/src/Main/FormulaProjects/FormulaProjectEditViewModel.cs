@@ -775,7 +775,7 @@ public abstract class
             }
         }
 
-        if (Entity?.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.EntityValue) == true)
+        if (Entity?.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.EntireProject) == true)
         {
             return true;
         }
@@ -1042,7 +1042,7 @@ public abstract class
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_InputParametersGrid),
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid),
                 GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_InputParametersGrid),
-                GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid), OnInputParameterValueChanged);
+                GetOrCreateUserTemplateKey(UserSettingKey.FP_Edit_ResultParametersGrid), OnInputParameterValueChanged, false);
 
         // The minimum and maximum rights are both granted by the single MinMax function.
         var parameterEditPermissions =

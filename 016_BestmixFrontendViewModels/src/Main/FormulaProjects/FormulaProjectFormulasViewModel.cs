@@ -506,8 +506,8 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
 
     private NorrorelMenuButton GetNewFormulaButton(NorrorelTranslateToken token, HashSet<string> specificPermissions) {
         NorrorelMenuButton newFormulaButton = new NorrorelMenuButton(token.WithParams(Entity.ForFormulaType.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()), null,
-            CommandBuilder.Create(enabledExpression: () => !IsViewMode), () => HasAccessRead) {
-            Type = NorrorelMenuButton.ButtonType.SplitDropdown,
+            CommandBuilder.Create(() => { }, () => !IsViewMode), () => HasAccessRead) {
+            Type = NorrorelMenuButton.ButtonType.Split,
             AutomationTokenParams = new List<NorrorelTranslateToken> { Entity.ForFormulaType.TranslateToken }
         };
 
@@ -678,7 +678,7 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
     /// CreateAndSetFormulasContext has to run before this method; both callers keep that order.
     /// </summary>
     private void CreateFormulasButtons() {
-        ActionsButton = new NorrorelMenuButton(NorrorelTranslateToken.Button_Actions, NorrorelImage.Dots, enabledExpression: () => true, showCaption: false);
+        ActionsButton = new NorrorelMenuButton(NorrorelTranslateToken.Button_Actions, NorrorelImage.Dots, null, () => true);
         SetActionsButtonItems();
 
         FormulasButtons = new NorrorelMenuItemCollection();
@@ -1012,11 +1012,11 @@ public abstract class FormulaProjectFormulasViewModel<TFormulaProject, TFormulaP
         if (dialogResult) {
             // if the constraints changed: make the project dirty
             if ((formulaViewModel as FormulaEditViewModel<TFormula>).Entity.ChangeManagement.ConstraintsChanged) {
-                ((FormulaProject)Entity).ChangeManagement.FormulaProjectChanges.MakeDirty(FormulaProjectChanges.ChangedAllergenic);
+                ((FormulaProject)Entity).ChangeManagement.FormulaProjectChanges.MakeDirty(FormulaProjectChanges.Constraints);
                 ((FormulaProject)Entity).ChangedFormulaIds.Add(formulaToEdit.Id);
             }
 
-            FormulaProjectEditViewModel.SetHasChangesFormula(formulaToEdit.Id);
+            FormulaProjectEditViewModel.SetHasChangesFormula(formulaToEdit.Id, true, true);
 
             FormulaProjectFormula formulaProjectFormula = ((FormulaProject)Entity).Formulas.FirstOrDefault(x => x.Id == formulaToEdit.Id);
 

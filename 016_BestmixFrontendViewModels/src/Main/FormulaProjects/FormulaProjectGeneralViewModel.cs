@@ -92,15 +92,14 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
 			// The lookup source is a lambda, so the customer's current locations are read each
 			// time it is evaluated, not captured once here.
-			var locationListGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity?.Customer?.Locations);
+			var locationListGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity.Customer.Locations);
 			locationListGridContext.UserSettings = this.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Project_Intermediate_LocationLookupGrid);
 			locationListGridContext.UserSettingsForLookupEdit = this.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Project_Intermediate_LocationLookup);
 			// Location and animal group are shown only when the entity's customer has an Id above
-			// zero. Entity.Customer is dereferenced here without a null check, unlike the lambda
-			// above.
+			// zero. Entity.Customer is dereferenced here without a null check.
 			context.AddFieldLookupedit(BestmixToken.Field_Location, x => x.LocationCode, locationListGridContext, DisplayWidth.Medium, SetLocation).WithKey(FormFieldKeys.FormulaProjectFormFieldKey.Location).WithIsVisible(Entity.Customer.Id > 0);
 
-			var animalGroupListGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity?.Customer?.AnimalGroups);
+			var animalGroupListGridContext = CommonGridContexts.CreateGridContextForCodeDescriptionBlob(() => Entity.Customer.AnimalGroups);
 			animalGroupListGridContext.UserSettings = this.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Project_Intermediate_AnimalGroupLookupGrid);
 			animalGroupListGridContext.UserSettingsForLookupEdit = this.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(UserSettingKey.Project_Intermediate_AnimalGroupLookup);
 

@@ -597,7 +597,9 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 						{
 							var arg = new FormulaProjectChangeIngredientPriceArg(row, 
 								FormulaSiteIdForFilter,
-								IsCustomerPricelist);
+								IsCustomerPricelist,
+								ClientContext,
+								null);
 							await ExecuteSharedFunction(SharedFunction.RationProjectRemoveIngredientPrice, Entity,
 								new FunctionArgument().WithPassThroughObject(arg));
 						}
@@ -915,7 +917,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			await FormulaProjectEditViewModel.GetFormula(formulaTypedId.Id);
 
 			var arg2 = new FormulaSetMaterialValueArg(new FormulaMaterialArg(formulaTypedId, SelectedMaterial.MaterialTypedId, SelectedMaterial.IsConcentrate),
-				fieldName, arg.CellValue);
+				fieldName, arg.CellValue, FormulaProjectEditViewModel.AutomaticRunEvaluationEquation, FormulaProjectEditViewModel.AutomaticRunFinancialEquation);
 			await FormulaProjectEditViewModel.CreateWorkingCopyAndExecuteFunction(arg2, formulaTypedId.Id,
 				ApiFunction.FormulaSetMaterialValue);
 
@@ -1001,13 +1003,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
 			var decoration = CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, row.MaterialConstraint?.VisualMinimum,
 				row.MaterialConstraint?.VisualMaximum, row.MaterialConstraint?.VisualLowerLimit, row.MaterialConstraint?.VisualUpperLimit, row.CompositionValue?.VisualAmountOnType,
-				row, minMaxVisible: true, evaporationVisible: false, lowerUpperRestrictionVisible: true, combiningUnitVisible: false,
-				materialSequenceVisible: false, numberOfUsableConcentratesVisible: false, suggestionPackVisible: false,
-				useVisible: true, floaterVisible: true, minMaxMaterialVisible: false, substitutionGroupVisible: false, 
-				substitutionGroupTextVisible: false, numberOfSplitsVisible: false, productionMinimumVisible: false,
-				productionMinimumRestriction: default, capacityVisible: false, suggestionMinimum: null, suggestionMaximum: null,
-				capacityRestriction: default, stepValueVisible: false, stepValueRestriction: default, 
-				doUseOptimizationFallback: false, minimumPercentage: null, maximumPercentage: null, additinalPricePer100Kg: null, true));
+				row));
 
 			var constraint = row.MaterialConstraint;
 			// An icon is shown when a threshold, capacity or step value is present and comes from
@@ -1090,7 +1086,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 				
 				var viewModel = new ReplaceCompositionTypeDialogViewModel<BestmixFormulaMaterialConstraintType>(
 					GridFieldKeys.FormulaCompositionGridFieldKey.Type.TranslateToken,
-					x => ReplaceCompositionTypeHelper.DoReplace(x, visibleRows, selectedRows, ConstraintTypeChanged),
+					x => ReplaceCompositionTypeHelper.DoReplace<FormulaProjectMaterialsDetailRow, BestmixFormulaMaterialConstraintType>(x, visibleRows, selectedRows, ConstraintTypeChanged),
 					availableTypes, hilightTypes, false, selectedRows.Count);
 				
 				// With no visible rows no dialog is shown.

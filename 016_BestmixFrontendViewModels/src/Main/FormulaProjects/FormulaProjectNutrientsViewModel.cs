@@ -362,8 +362,8 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
         }
 
         private BlockedViewModel _blockedViewModel = new(BestmixToken.UILabel_BlockedNutrients.WithParamsToLower(
-            BestmixDomainType.FormulaProject.TranslateToken,
-            BestmixDomainType.Formula.TranslateTokenPlural));
+            NorrorelDomainType.GetByType<TFormulaProject>().TranslateToken,
+            NorrorelDomainType.GetByType<TFormula>().TranslateTokenPlural));
 
         [AllowNull]
         public BlockedViewModel BlockedViewModel
@@ -631,7 +631,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             if (ProjectTemplate != null)
             {
                 // An explicit selection wins over the template's default table.
-                var nutrientSelectionTableId = NutrientSelectionTable?.Id ?? ProjectTemplate?.NutrientSelectionTableId;
+                var nutrientSelectionTableId = NutrientSelectionTable?.Id ?? ProjectTemplate?.DefaultNutrientSelectionTableId;
 
                 if (null != nutrientSelectionTableId)
                 {

@@ -453,7 +453,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 				.AddFieldEnumLookup(this, NorrorelTranslateToken.Empty,
 					x => x.OverviewParametersName,
 					BestmixFormulaProjectOverviewParameters.GetAll(),
-					changed: OverviewParametersChanged, showTranslateLabel: false)
+					NorrorelApiFunction.Nothing, OverviewParametersChanged)
 				.WithDynamicIsReadOnly(() => CanHaveFormulasInColumn)
 				.WithShowFailureIndicator(false);
 			overviewParametersFormContext.ShowLabels = false;
@@ -557,7 +557,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			{
 				new Tuple<int, FunctionArgument>(formulaTypedId.Id, new FunctionArgument().WithJsonObject(
 					new ParameterSetValueArg(parameterValue.ParameterId, value.ToJson(), parameterValue.DataTypeName,
-						ParameterType.FormulaRecipeRation, true, null)))
+						ParameterType.Value, true, null)))
 			};
 			// The server is updated before the formula is marked for recalculation. If this call
 			// throws, the formula is not added to ChangedParameterFormulas.
@@ -865,7 +865,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			List<Tuple<int, FunctionArgument>> listTupleCustomArg = new List<Tuple<int, FunctionArgument>>();
 			listTuple.ForEach(x => listTupleCustomArg.Add(new Tuple<int, FunctionArgument>(x.formulaTypedId.Id,
 				new FunctionArgument().WithJsonObject(new ParameterSetValueArg(x.parameterValue.ParameterId,
-					x.value.ToJson(), x.parameterValue.DataTypeName, ParameterType.FormulaRecipeRation, true, null)))));
+					x.value.ToJson(), x.parameterValue.DataTypeName, ParameterType.Value, true, null)))));
 			// All changes are sent in one call. Only after it returns are the formulas marked for
 			// recalculation and their other shown values refreshed.
 			await FormulaProjectEditViewModel.CreateWorkingCopyAndExecuteFunction(listTupleCustomArg,

@@ -116,12 +116,12 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             SaveConstraints = (formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.OnRequestDefaultYes || formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.Always);
             // The user can toggle this only when constraints changed and the setting is neither
             // Always nor Never; otherwise the box stays fixed at its default.
-            CanChangeConstraintSaving = !(!FormulaProject.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.FormulaConstraintsChanged) || formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.Always || formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.Never);
+            CanChangeConstraintSaving = !(!FormulaProject.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.Constraints) || formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.Always || formulaSaveDialogArg.ConstraintSavingUserSetting == BestmixConstraintSaving.Never);
             ShowConstraints = true;
 
             SavePrices = (formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.OnRequestDefaultYes || formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.Always);
             // Same rule as constraints, using the sales or purchase price change flag.
-            CanChangePriceSaving = !(!FormulaProject.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.SalesPriceOrPurchasePriceChanged) || formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.Always || formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.Never);
+            CanChangePriceSaving = !(!FormulaProject.ChangeManagement.FormulaProjectChanges.IsDirty(FormulaProjectChanges.Prices) || formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.Always || formulaSaveDialogArg.PriceSavingUserSetting == BestmixPriceSaving.Never);
             ShowPrices = true;
         }
 

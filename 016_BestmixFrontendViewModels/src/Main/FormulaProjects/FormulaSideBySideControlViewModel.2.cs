@@ -149,7 +149,7 @@ public partial class FormulaSideBySideControlViewModel : ViewModelBase, IFormula
 			// A blank saved filter selects all non-concentrate value types; otherwise each saved
 			// name is looked up by GetByName.
 			UserSelectedAnalysisBaseValues = string.IsNullOrWhiteSpace(analysisFilter)
-				? FormulaNutrientConstraintHelper.GetAllNonConcentrate()
+				? FormulaNutrientConstraintHelper.GetAllNonConcentrate(_controller.Formula.LiquidRecipe)
 				: analysisFilter.FromJson<List<string>>().Select(BestmixFormulaNutrientValueType.GetByName).ToList();
 			// InConcentrate is removed even when it was saved in the filter, so it never reaches
 			// the analysis filters.
@@ -170,7 +170,7 @@ public partial class FormulaSideBySideControlViewModel : ViewModelBase, IFormula
             // built, and the analysis view and filter are set only after that grid exists.
             var possibleNutrientSelectionTables = NutrientSelectionTableHelper.GetPossibleNutrientSelectionTables(_projectTemplate);
             await NutrientSelectionTableHelper.SetSelectedNutrientSelectionTable(this, possibleNutrientSelectionTables, formulaAnalysisNstKey);
-            await ApplyNutrientSelection();
+            await Initialize();
             CreateAndSetAnalysisGridContext();
             SetViewAndFilterAnalysis();
             CreateAndSetParameterGridContext();

@@ -121,13 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             .WithIsSortable(false)
             .WithAllowMoving(false)
             .WithIsResizable(false)
-            .WithDecorator<SideBySideCompositionRow>(cell => {
-              // A cell gets a decoration only when its value has calculated constraints, and
-              // clicking it runs CalculateLowerLimit for that value. Returning null leaves the
-              // cell plain.
-              if (cell.CurrentRow.Values[index].HasCalculatedConstraints) return new NorrorelGridCellDecoration(cell.CurrentRow.Values[index].CalculatedConstraints).WithClickCommand(CommandBuilder.Create(CalculateLowerLimit).WithParameter(cell.CurrentRow.Values[index]).Build());
-              return null;
-            })
+            .WithDecorator<SideBySideCompositionRow>(cell => CompositionDecorator(cell, index))
             .WithSimpleLookUp(true)
             .WithDynamicTooltipBindingPath<SideBySideCompositionRow>(x => x.Values[index].AvailableTokenTranslatedValue)
             .WithIsDynamic()
@@ -226,7 +220,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             Project.MarkConstraintsAsDirty(formulaId);
           }
 
-          await ApplyNutrientSelection();
+          await Initialize();
         }
       }
     }

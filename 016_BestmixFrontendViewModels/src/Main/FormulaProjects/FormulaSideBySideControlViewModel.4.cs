@@ -267,10 +267,10 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
         private void CalculateIngredientOverlayDescriptions(List<int> ids)
         {
-            foreach (var row in Entity.CompositionRows.Where(x => ids.Contains(x.IngredientId)))
+            foreach (var row in Entity.CompositionRows.Where(x => ids.Contains(x.MaterialId)))
             {
                 // When an ingredient has no overlay entry, the description becomes null.
-                row.IngredientOverlayDescription = _ingredientsWithOverlays.FirstOrDefault(x => x.IngredientId == row.IngredientId)?.IngredientOverlayDescription;
+                row.IngredientOverlayDescription = _ingredientsWithOverlays.FirstOrDefault(x => x.IngredientId == row.MaterialId)?.IngredientOverlayDescription;
             }
         }
 
@@ -310,7 +310,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
                 return null;
             }
             
-            var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipe(), useSites: true);
+            var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipe());
             var currentFilter = CommonFilters.CreateBaseAndSpecificCustomerFilter<ListRecipe>(Project, includeBaseCustomer: true);
             viewModel.Filter = currentFilter;
 

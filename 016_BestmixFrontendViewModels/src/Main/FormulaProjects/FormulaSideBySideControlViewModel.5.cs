@@ -165,7 +165,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
         {
             // The tables offered depend on the project template.
             Bestmix.Domain.Blobs.NutrientSelectionTableSelectionValueCollection tableCollection = Bestmix.Frontend.ViewModels.Helpers.NutrientSelectionTableHelper.GetPossibleNutrientSelectionTables(_projectTemplate);
-            NutrientSelectionTableFormContext = await Bestmix.Frontend.ViewModels.Helpers.NutrientSelectionTableHelper.CreateNutrientSelectionTableFormContext(this, tableCollection, this.SelectNutrientSelectionTable, false, false);
+            NutrientSelectionTableFormContext = await Bestmix.Frontend.ViewModels.Helpers.NutrientSelectionTableHelper.CreateNutrientSelectionTableFormContext(this, tableCollection, this.UpdateNstSelection, false, false);
         }
         
         private async System.Threading.Tasks.Task CreateAnalysisFilterContext()

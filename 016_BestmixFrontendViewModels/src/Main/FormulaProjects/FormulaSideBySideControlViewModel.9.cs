@@ -79,7 +79,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
             // Remembered per user so the same table can be picked up next time; stored only after
             // the full table has loaded.
             UserSettingsService.Data.SetValueForKey(FormulaAnalysisNstSettingKey.Name, nutrientSelectionTable?.Id.ToString());
-            await ApplyNutrientSelection();
+            await Initialize();
         }
     }
 }

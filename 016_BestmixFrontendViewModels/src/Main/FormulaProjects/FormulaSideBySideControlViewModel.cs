@@ -144,7 +144,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
                 // Bindings on Selected are notified along with Entity, so anything bound to
                 // Selected refreshes whenever the side-by-side entity is replaced. Keep both
                 // notifications if this setter is changed.
-                OnPropertyChanged(nameof(Selected));
+                OnPropertyChanged("Selected");
                 OnPropertyChanged(nameof(Entity));
             }
         }

@@ -502,7 +502,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			var helper = new ReportWizardHelper<RationProject, ListRationProject>(this, true, this);
 			// Only report definitions selected in the ration project template are offered.
 			List<int> reportDefinitionIds = ((RationProjectTemplate)ProjectTemplate).ReportDefinitionSelections.Select(rd => rd.ReportDefinitionId).ToList();
-			await helper.ShowReportWizard(Entity, new NorrorelFilter<ListReportDefinition>(filterProperty: x => x.Id, reportDefinitionIds), additionalFormulaProjectIds: additionalFormulaProjectIds);
+			await helper.ShowReportWizard(Entity, new NorrorelFilter<ListReportDefinition>(filterProperty: x => x.Id, reportDefinitionIds), selectedEntityItems: additionalFormulaProjectIds);
 		}
 
 		public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)

@@ -33,7 +33,7 @@ public class RationProjectOverviewViewModel :
     /// </summary>
     protected override List<ListRationProjectTemplate> FilterTemplatesOnCreatePermission(List<ListRationProjectTemplate> templates, bool isCustomerSpecific = false)
     {
-        return Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.RationProject, nameof(ListRationProjectTemplate.ProjectTemplateId), Norrorel.Framework.Enums.EntityPermission.Create, isCustomerSpecific == false ? [PermissionVersions.HasCustomerPermissionVersion.General.Name] : [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
+        return Permissions.FilterForGivenDomainTypeSecurityProperty(templates, BestmixDomainType.RationProject, nameof(Bestmix.Domain.DomainObjectInterfaces.IHasFormulaProjectTemplate.ProjectTemplateId), Norrorel.Framework.Enums.EntityPermission.Create, isCustomerSpecific == false ? [PermissionVersions.HasCustomerPermissionVersion.General.Name] : [PermissionVersions.HasCustomerPermissionVersion.Customer.Name]);
     }
 
     public override bool IsViewModeButtonVisible => true;

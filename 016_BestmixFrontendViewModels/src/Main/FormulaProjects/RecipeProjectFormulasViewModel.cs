@@ -137,7 +137,7 @@ public sealed class RecipeProjectFormulasViewModel : FormulaProjectFormulasViewM
         // Order: recipes with a customer id other than -1 first (descending on true), then the
         // selected site before other sites, then site description, then code.
         return listRecipes
-            .Select(r => new FormulaListRecipeWrapper(r.Id))
+            .Select(r => new FormulaListRecipeWrapper(r.Id, BestmixToken.Field_Available.TokenTranslatedValue))
             .OrderByDescending(x => x.CustomerId != -1)
             .ThenBy(x => x.SiteId != SelectedSiteForFilterId).ThenBy(x => x.Site.DescriptionOrNoDescription).ThenBy(x => x.Code).ToList();
     }

@@ -51,7 +51,7 @@ public class ExtraIngredientsViewModel<TFormula> : DialogViewModelBase, ICanCanc
         await _extraIngredientsViewModelHelper.Initialize();
         ActionFormContext = _extraIngredientsViewModelHelper.CreateActionFormContext();
         RoundAgainFormContext = CreateRoundAgainFormContext();
-        Buttons = _extraIngredientsViewModelHelper.CreatePlusButton()?.As().AddToCollection() ?? [];
+        Buttons = _extraIngredientsViewModelHelper.CreatePlusButton() is { } plusButton ? [plusButton] : [];
         IngredientsGridContext = await _extraIngredientsViewModelHelper.CreateIngredientsGridContext();
     }
 

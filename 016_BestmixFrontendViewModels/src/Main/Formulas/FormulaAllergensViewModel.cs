@@ -214,25 +214,27 @@ public abstract class FormulaAllergensViewModel<TRecipeBase> : FormulaEditViewMo
 
         // When the grid is read-only, the portion is shown as plain translated text. This
         // dereferences AllergenPortion without a null check.
-        return new NorrorelFormContext<TRecipeBase>(this)
+        var context = new NorrorelFormContext<TRecipeBase>(this)
                {
                    LabelWidth = 60,
                    Entity = Entity
-               }.If(IsAllergensGridReadOnly)
-                .Then(x => x.AddFieldText(BestmixToken.Field_Portion,
+               };
+        if (IsAllergensGridReadOnly)
+                context.AddFieldText(BestmixToken.Field_Portion,
                                               centity => centity.AllergenPortion.DisplayToken.TokenTranslatedValue,
                                               DisplayWidth.Thousand)
-                            .WithIsReadOnly(true))
-                .Else(x => x.AddFieldForeignKeyLookup(BestmixToken.Field_Portion,
+                            .WithIsReadOnly(true);
+        else
+                context.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Portion,
                                                         centity => centity.AllergenPortion,
-                                                        this,
                                                         portions,
                                                         filter,
-                                                        functionAfterUserEdit: OnPortionSelected)
+                                                        additionalOnSelectItemChanged: OnPortionSelected)
                             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Recipe,
                                                                                                                     BestmixToken.UiLabel_PortionInformation,
                                                                                                                     BestmixToken.MsgBox_YouNeedToSelectAPortion,
-                                                                                                                    this)));
+                                                                                                                    this));
+        return context;
     }
 
     private async Task OnPortionSelected(ListPortion portion)
@@ -411,7 +413,7 @@ public abstract class FormulaAllergensViewModel<TRecipeBase> : FormulaEditViewMo
             allergenIds = allergenSelectionTable.AllergenSelectionValues?.GetAllergenSequence();
         }
 
-        AllergenContextSequencer = new NorrorelSequencer<AllergenValue, int>(x => x.AllergenId, allergenIds, checkIfInAllCategories: true);
+        AllergenContextSequencer = new NorrorelSequencer<AllergenValue, int>(x => x.AllergenId, allergenIds);
     }
 
     /// <summary>

@@ -84,17 +84,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         async Task LimitTypeChanged(BestmixAnalysisSet bestmixAnalysisSet, AnalysisRow row, ListLimitType type)
         {
-            // Each analysis set maps to its own row collection; an unlisted set gives null, and
-            // SetLimitValues would then fail.
-            AnalysisRowCollection analysisRowCollection = bestmixAnalysisSet switch
-            {
-                BestmixAnalysisSet.Analysis => Analysis,
-                BestmixAnalysisSet.BasisAnalysis => BasisAnalysis,
-                BestmixAnalysisSet.ConcentrateAnalysis => ConcentrateAnalysis,
-                _ => null
-            };
-
-            analysisRowCollection.SetLimitValues(row, type);
+            // The limit type is set on the nutrient constraint of the row's analysis set; a
+            // cleared cell passes no limit type.
+            var arg = new FormulaSetNutrientLimitTypeArg(bestmixAnalysisSet.Name, row.NutrientId, row.NutrientConstraint.ConstraintTypeName, type?.Id);
+            await ExecuteSharedFunction<Formula>(SharedFunction.FormulaSetNutrientLimitType, Formula, arg);
+            Controller.OnNutrientConstraintEdited(Formula);
         }
 
         async Task OnAnalysisValueChanged(RowCellValue cellValue)
@@ -176,66 +170,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public async Task ApplyNutrientSelection()
         {
-            AnalysisContextSequencer = await ApplyNutrientSelection(Analysis, NutrientWithConstraintsSequence, AnalysisContextSequencer);
-            IngoingAnalysisContextSequencer = await ApplyNutrientSelection(IngoingAnalysis, IngoingNutrientWithConstraintsSequence, IngoingAnalysisContextSequencer);
-            BasisAnalysisContextSequencer = await ApplyNutrientSelection(BasisAnalysis, BasisNutrientWithConstraintsSequence, BasisAnalysisContextSequencer);
-            ConcentrateAnalysisContextSequencer = await ApplyNutrientSelection(ConcentrateAnalysis, ConcentrateNutrientWithConstraintsSequence, ConcentrateAnalysisContextSequencer);
-        }
-
-        /// <summary>
-        /// With no constraint sequence, rows are ordered by SequenceId. Otherwise the given ids
-        /// come first, in their given order, followed by constrained rows not yet in the list. The
-        /// new sequencer is returned, and the caller must store it.
-        /// </summary>
-        private async Task<NorrorelSequencer<AnalysisRow, int>> ApplyNutrientSelection(AnalysisRowCollection analysis, List<int> nutrientWithConstraintsSequence, NorrorelSequencer<AnalysisRow, int> analysisContextSequencer)
-        {
-            if (nutrientWithConstraintsSequence is null || nutrientWithConstraintsSequence.Count == 0)
-            {
-                analysisContextSequencer = await NorrorelSequencer<AnalysisRow, int>.CreateAsync(analysis, x => x.SequenceId);
-            }
-            else
-            {
-                // Copied so the caller's sequence list is not changed by the Remove and Add calls
-                // below.
-                List<int> wantedNutrientIds = [.. nutrientWithConstraintsSequence];
-                foreach (var analysisRow in analysis.Where(x => x.HasConstraint))
-                {
-                    // Remove reports whether the id was present; a constrained row already in the
-                    // list keeps its slot, and a constrained row missing from it is appended after
-                    // all listed ids.
-                    if (wantedNutrientIds.Remove(analysisRow.NutrientId) is false)
-                    {
-                        wantedNutrientIds.Add(analysisRow.NutrientId);
-                    }
-                }
-                analysisContextSequencer = await NorrorelSequencer<AnalysisRow, int>.CreateAsync(analysis, wantedNutrientIds);
-            }
-            // Assigning FilterText to itself makes the collection apply its filter again to the
-            // newly sequenced rows.
-            analysis.FilterText = analysis.FilterText;
-            return analysisContextSequencer;
-        }
-
-        private async Task<NorrorelSequencer<IngoingAnalysisRow, int>> ApplyNutrientSelection(IngoingAnalysisRowCollection analysis, List<int> nutrientWithConstraintsSequence, NorrorelSequencer<IngoingAnalysisRow, int> analysisContextSequencer)
-        {
-            if (nutrientWithConstraintsSequence is null || nutrientWithConstraintsSequence.Count == 0)
-            {
-                analysisContextSequencer = await NorrorelSequencer<IngoingAnalysisRow, int>.CreateAsync(analysis, x => x.SequenceId);
-            }
-            else
-            {
-                List<int> wantedNutrientIds = [.. nutrientWithConstraintsSequence];
-                foreach (var analysisRow in analysis.Where(x => x.HasConstraint))
-                {
-                    if (wantedNutrientIds.Remove(analysisRow.NutrientId) is false)
-                    {
-                        wantedNutrientIds.Add(analysisRow.NutrientId);
-                    }
-                }
-                analysisContextSequencer = await NorrorelSequencer<IngoingAnalysisRow, int>.CreateAsync(analysis, wantedNutrientIds);
-            }
-            analysis.FilterText = analysis.FilterText;
-            return analysisContextSequencer;
+            AnalysisContextSequencer = await UpdateAnalysisSequencer(Analysis, AnalysisContextSequencer, NutrientWithConstraintsSequence);
+            IngoingAnalysisContextSequencer = await UpdateIngoingAnalysisSequencer(IngoingAnalysis, IngoingAnalysisContextSequencer, IngoingNutrientWithConstraintsSequence);
+            BasisAnalysisContextSequencer = await UpdateAnalysisSequencer(BasisAnalysis, BasisAnalysisContextSequencer, BasisNutrientWithConstraintsSequence);
+            ConcentrateAnalysisContextSequencer = await UpdateAnalysisSequencer(ConcentrateAnalysis, ConcentrateAnalysisContextSequencer, ConcentrateNutrientWithConstraintsSequence);
         }
 
         /// <summary>
@@ -279,10 +217,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 SetViewAndFilterAnalysis();
             }
 
-            await BuildIngredients();
-
             // Charts are rebuilt on activation only while the chart tab is selected. TabChanged
-            // builds them later, when the tab is opened and a refresh is required.
+            // builds them later, when the tab is opened.
             if (SelectedTabIndex == NutritionalChartIndex)
             {
                 await ChartViewModel.BuildChartInfo(_buildReferenceColumns && ShowReferenceFields);
@@ -296,32 +232,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 SetServingsFilter();
             }
 
-            // Shown only for subscription-plan food recipes where the recipe or any included
-            // sub-formula has warnings.
-            IngoingAnalysisVisible = IsSubscriptionPlanFood && _isRecipe && Formula.IncludedSubFormulas.Append(Formula).Any(x => x.HasWarnings);
             AnalysisContextToken = HasServings is true ? BestmixToken.Field_OnProduct : _isRecipeBase ? BestmixToken.Navigation_EndProductAnalysis : BestmixToken.Navigation_TotalAnalysis;
 
             await UpdateNutrientFilters();
-            AlignAllProductDisplayValuesToCurrentMode();
         }
 
         public async Task TabChanged(bool refresh = false)
         {
-            if (SelectedTabIndex == NutritionalChartIndex && ChartViewModel is not null && ChartViewModel.IsRefreshRequired)
+            if (SelectedTabIndex == NutritionalChartIndex && ChartViewModel is not null)
             {
                 await ChartViewModel.BuildChartInfo(_buildReferenceColumns && ShowReferenceFields);
-            }
-
-            // The controller refresh happens only for RecipeBase formulas; a feed formula that is
-            // not a RecipeBase passes this check but does nothing.
-            if (HasServings is true && (_isRecipeBase || Formula.Type == FormulaType.Feed))
-            {
-                IFormulaCompositionController controller;
-                if (Formula is RecipeBase recipeBase)
-                {
-                    controller = recipeBase.Controller;
-                    controller.RefreshEndProduct();
-                }
             }
         }
 

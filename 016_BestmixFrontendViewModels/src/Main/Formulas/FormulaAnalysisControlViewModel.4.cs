@@ -154,7 +154,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
             // The first argument tells the calculator whether the row's value is per volume rather
             // than per product.
             var servingValues = servingsHelper.GetServingValues(analysisRow.NutrientConstraint.ConstraintTypeName == BestmixFormulaNutrientValueType.OnVolume.Name, analysisRow.AnalysisValue,
-                null, null, productDisplayValue: analysisRow.ProductDisplayValue);
+                null, null, null, productDisplayValue: analysisRow.ProductDisplayValue);
             analysisRow.ServingOnProductValue = servingValues.ServingOnProductValue;
             analysisRow.PerServingValue = servingValues.PerServingValue;
             analysisRow.PerDayValue = servingValues.PerDayValue;

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasValue, NorrorelFilterOperator.EqualTo, true);
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.NutrientConstraint.HasConstraintWithoutApplyUse, NorrorelFilterOperator.EqualTo, true);
                     filter.AddFilterField(NorrorelBooleanOperator.Or, x => x.NutrientConstraint.HasGuaranteedConstraint, NorrorelFilterOperator.EqualTo, true);
-                    concentrateRatioAnalysisFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasValue, NorrorelFilterOperator.EqualTo, true);
+                    concentrateRatioAnalysisFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.VisualValue, NorrorelFilterOperator.IsNotNull, null);
                     concentrateRatioAnalysisFilter.AddFilterField(NorrorelBooleanOperator.Or, x => x.HasConstraintWithoutApplyUse, NorrorelFilterOperator.EqualTo, true);
                 }
                 else if (NutrientViewName == BestmixRecipeViewAnalysis.WithConstraints.Name)

@@ -209,43 +209,39 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
         var isMinMaxGuaranteedFrameworkValueOverwritten = analysisRow.NutrientConstraint?.IsMinMaxGuaranteedFrameworkValueOverwritten ?? false;
         var hasPushPullData = Formula is RecipeBase rb && rb.HasPushPullData;
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(
-            FieldName: fieldName,
-            Min: min,
-            Max: max,
-            Ll: ll,
-            Ul: ul,
-            Value: value,
-            AnalysisRow: analysisRow,
-            MinimumFromEquation: analysisRow.NutrientConstraint?.MinimumFromEquation,
-            MaximumFromEquation: analysisRow.NutrientConstraint?.MaximumFromEquation,
-            LowerLimitFromEquation: analysisRow.NutrientConstraint?.LowerLimitFromEquation,
-            UpperLimitFromEquation: analysisRow.NutrientConstraint?.UpperLimitFromEquation,
-            TargetFromEquation: analysisRow.NutrientConstraint?.TargetFromEquation,
-            SupplyFromEquation: analysisRow.AnalysisValue?.SupplyFromEquation == true && !analysisRow.AllowManualAnalysis,
-            CalculatedValue: analysisRow.CalculatedDisplayValueOnType,
-            UseValueTypeToDetermineEquationValueSource: true,
-            Target: target,
-            HasPushPullData: hasPushPullData,
-            MarginMin: marginMin,
-            MarginMax: marginMax,
-            SolverModelOptimizationType: _solverModelOptimizationType,
-            SwingMin: swingMin,
-            SwingMax: swingMax,
-            MinimumGuaranteed: minGuaranteed,
-            MaximumGuaranteed: maxGuaranteed,
-            LimitsLimitsCommandId: limitsLimitsCommandId,
-                    IsLimitsLimitsFrameworkValueOverwritten: isLimitsLimitsFrameworkValueOverwritten,
-            MinMaxCommandId: minMaxCommandId,
-                    IsMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten,
-            MinMaxGuaranteedCommandId: minMaxGuaranteedCommandId,
-                    IsMinMaxGuaranteedFrameworkValueOverwritten: isMinMaxGuaranteedFrameworkValueOverwritten
+            fieldName: fieldName,
+            minimum: min,
+            maximum: max,
+            lowerLimit: ll,
+            upperLimit: ul,
+            value: value,
+            row: analysisRow,
+            minimumFromEquation: analysisRow.NutrientConstraint?.MinimumFromEquation,
+            maximumFromEquation: analysisRow.NutrientConstraint?.MaximumFromEquation,
+            lowerLimitFromEquation: analysisRow.NutrientConstraint?.LowerLimitFromEquation,
+            upperLimitFromEquation: analysisRow.NutrientConstraint?.UpperLimitFromEquation,
+            targetFromEquation: analysisRow.NutrientConstraint?.TargetFromEquation,
+            supplyFromEquation: analysisRow.AnalysisValue?.SupplyFromEquation == true && !analysisRow.AllowManualAnalysis,
+            calculatedValue: analysisRow.CalculatedDisplayValueOnType,
+            target: target,
+            hasPushPullData: hasPushPullData,
+            optimizationType: _solverModelOptimizationType,
+            swingMinimum: swingMin,
+            swingMaximum: swingMax,
+            minimumGuaranteed: minGuaranteed,
+            maximumGuaranteed: maxGuaranteed,
+            limitsCommandId: limitsLimitsCommandId,
+                    isLimitsFrameworkValueOverwritten: isLimitsLimitsFrameworkValueOverwritten,
+            minMaxCommandId: minMaxCommandId,
+                    isMinMaxFrameworkValueOverwritten: isMinMaxFrameworkValueOverwritten,
+            minMaxGuaranteedCommandId: minMaxGuaranteedCommandId,
+                    isMinMaxGuaranteedFrameworkValueOverwritten: isMinMaxGuaranteedFrameworkValueOverwritten
         ));
     }
 
     /// <summary>
-    /// Product cells are coloured from the product value only. All limits are null and
-    /// NoViolationCheckColoring is set, so just the equation-source and swing styling can apply
-    /// here.
+    /// Product cells are coloured from the product value only. All limits are null, so just the
+    /// equation-source and swing styling can apply here.
     /// </summary>
     private NorrorelGridCellDecoration ProductAnalysisRestrictionsDecorator(RowCellValue x, string fieldName)
     {
@@ -257,38 +253,33 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
         var swingMin = Formula.SwingUseConstraints ? analysisRow.VisualSwingMinimum : null;
         var swingMax = Formula.SwingUseConstraints ? analysisRow.VisualSwingMaximum : null;
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(
-            FieldName: fieldName,
-            Min: null,
-            Max: null,
-            Ll: null,
-            Ul: null,
-            Value: productDisplayValue,
-            AnalysisRow: analysisRow,
-            MinimumFromEquation: null,
-            MaximumFromEquation: null,
-            LowerLimitFromEquation: null,
-            UpperLimitFromEquation: null,
-            TargetFromEquation: null,
-            SupplyFromEquation: analysisRow.ProductSupplyFromEquation == true && !analysisRow.ProductAllowManualAnalysis,
-            CalculatedValue: null,
-            UseValueTypeToDetermineEquationValueSource: true,
-            Target: null,
-            HasPushPullData: false,
-            MarginMin: null,
-            MarginMax: null,
-            MinimumGuaranteedFromEquation: null,
-            MaximumGuaranteedFromEquation: null,
-            SolverModelOptimizationType: OptimizationType.None,
-            SwingMin: swingMin,
-            SwingMax: swingMax,
-            SwingValue: productDisplayValue,
-            LimitsLimitsCommandId: null,
-            IsLimitsLimitsFrameworkValueOverwritten: false,
-            MinMaxCommandId: null,
-            IsMinMaxFrameworkValueOverwritten: false,
-            MinMaxGuaranteedCommandId: null,
-            IsMinMaxGuaranteedFrameworkValueOverwritten: false,
-            NoViolationCheckColoring: true
+            fieldName: fieldName,
+            minimum: null,
+            maximum: null,
+            lowerLimit: null,
+            upperLimit: null,
+            value: productDisplayValue,
+            row: analysisRow,
+            minimumFromEquation: null,
+            maximumFromEquation: null,
+            lowerLimitFromEquation: null,
+            upperLimitFromEquation: null,
+            targetFromEquation: null,
+            supplyFromEquation: analysisRow.ProductSupplyFromEquation == true && !analysisRow.ProductAllowManualAnalysis,
+            calculatedValue: null,
+            target: null,
+            hasPushPullData: false,
+            minimumGuaranteedFromEquation: null,
+            maximumGuaranteedFromEquation: null,
+            swingMinimum: swingMin,
+            swingMaximum: swingMax,
+            valueForSwing: productDisplayValue,
+            limitsCommandId: null,
+            isLimitsFrameworkValueOverwritten: false,
+            minMaxCommandId: null,
+            isMinMaxFrameworkValueOverwritten: false,
+            minMaxGuaranteedCommandId: null,
+            isMinMaxGuaranteedFrameworkValueOverwritten: false
         ));
     }
    
@@ -332,8 +323,8 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
             // Whether a framework value may be restored depends on whether the formula is a Recipe
             // and on the restore mode. It is worked out once per row, before any dialog, so the
             // clearing step and the framework lookup see the same answer.
-            var shouldRestore = analysisRow.NutrientConstraint
-                .IsPushPullFrameworkOverrideApplicable(Formula is Domain.DomainObjects.Formulas.Recipe, pushPullRestoreMode);
+            var shouldRestore = FormulaPushPullFrameworkViewModelHelper.IsPushPullFrameworkOverrideApplicable(analysisRow.NutrientConstraint,
+                Formula is Domain.DomainObjects.Formulas.Recipe, pushPullRestoreMode);
             rowsToSet.Add((x, analysisRow, shouldRestore));
         }
 
@@ -348,7 +339,7 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
                     FormulaPushPullRestoreMode.Limits => x.Row.NutrientConstraint.IsLimitsFrameworkValueOverwritten,
                     FormulaPushPullRestoreMode.MinMax => x.Row.NutrientConstraint.IsMinMaxFrameworkValueOverwritten,
                     FormulaPushPullRestoreMode.MinMaxGuaranteed => x.Row.NutrientConstraint.IsMinMaxGuaranteedFrameworkValueOverwritten,
-                    FormulaPushPullRestoreMode.Analysis => false,
+                    FormulaPushPullRestoreMode.None => false,
                     _ => throw new ArgumentOutOfRangeException(
                         $"This {nameof(FormulaPushPullRestoreMode)} is not supported is this context")
                 }
@@ -384,8 +375,8 @@ public partial class FormulaAnalysisControlViewModel<TFormula> : ViewModelBase, 
                 NutrientId = row.NutrientId,
                 ConstraintTypeName = row.NutrientConstraint.ConstraintTypeName,
                 NewValue = arg.CellValue,
-                FrameworkNutrientConstraint = frameworkDataResult.FrameworkConstraint,
-                IsFrameworkValueOverwritten = frameworkDataResult.IsFrameworkValueOverwritten
+                FrameworkNutrientConstraint = frameworkDataResult.frameworkNutrientConstraint,
+                IsFrameworkValueOverwritten = frameworkDataResult.resetOverwrite
             };
 
             valueArgs.Add(valueArg);

@@ -149,7 +149,7 @@ public class FormulaCompositionControlMaterialsFlyoutHelper
         // This panel loads the same product-master wrappers and uses the same filter as the
         // active-product panel; only the image, the token and the favorites behaviour on first
         // opening differ.
-        ISelectModelsFromSearchableFlyoutViewModel products = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<FormulaListProductMasterWrapper>(async () => await _compositionControlViewModel.GetFormulaListProductMasterWrappers(), BestmixDomainType.Product.Image, BestmixDomainType.Product.TranslateToken, true, false, selectFromFavoritesOnFirstFlyoutOpen: false);
+        ISelectModelsFromSearchableFlyoutViewModel products = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<FormulaListProductMasterWrapper>(async () => await _compositionControlViewModel.GetFormulaListProductMasterWrappers(), BestmixDomainType.Product.Image, BestmixDomainType.Product.TranslateToken, true, false);
         products.Filter = _compositionControlViewModel.FilterProductMasters(_compositionControlViewModel.Formula);
         products.EntitiesSelected += entitiesSelectedHandler;
         return products;

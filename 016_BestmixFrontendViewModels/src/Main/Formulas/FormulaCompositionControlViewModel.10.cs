@@ -222,23 +222,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 				maximum: maximumRestriction,
 				lowerLimit: lowerLimitRestriction,
 				upperLimit: upperLimitRestriction,
-				amountValue: base1,
-				composition: row,
-				swingUseConstraint: Formula.SwingUseConstraints,
-				constraintType: null,
-				isClearable: false,
-				isSystemExternalConstraint: false,
-				isBlocked: false,
-				maximumFromConsolidatedConstraint: null,
-				minimumFromConsolidatedConstraint: null,
-				isStandalone: false,
-				isImport: false,
-				isPushPull: isPushPullFormula,
-				isTopLevel: row.IsTopLevel,
-				isReadonly: Formula.IsReadonly,
+				value: base1,
+				row: row,
+				hasPushPullData: isPushPullFormula,
+				isTopLevelRow: row.IsTopLevel,
 				rootMinimum: rootMinimumRestriction,
 				rootMaximum: rootMaximumRestriction,
-				solverModelOptimizationType: _solverModelOptimizationType) { AmountPercentageBaseValue = amountPercentageBase, SwingMinimum = swingMinimum, SwingMaximum = swingMaximum, LimitsCommandId = limitsCommandId, MinMaxCommandId = minMaxCommandId, IsLimitsFrameworkValueOverwritten = isLimitMinMaxOverwritten, IsMinMaxFrameworkValueOverwritten = isMinMaxFrameworkValueOverwritten });
+				optimizationType: _solverModelOptimizationType,
+				valueForSwing: amountPercentageBase, swingMinimum: swingMinimum, swingMaximum: swingMaximum) { LimitsCommandId = limitsCommandId, MinMaxCommandId = minMaxCommandId, IsLimitsFrameworkValueOverwritten = isLimitMinMaxOverwritten, IsMinMaxFrameworkValueOverwritten = isMinMaxFrameworkValueOverwritten });
 
 			// On a sub-level row, a set min, max or limit that comes from a main constraint is
 			// marked as overruled by the main restriction.

@@ -87,7 +87,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         // Overlays are looked up for the containing recipe's customer, limited to
                         // the ingredients available on that site.
                         var ingredientsWithOverlays = await GetIngredientsWithOverlays(containingRecipe.CustomerId, availableIngredientIds);
-                        FormulaListIngredientWrapper toMaterial = await CommonDialogs.SelectFromListSingle(this, await FilterIngredients(containingRecipe), ingredientsWithOverlays);
+                        FormulaListIngredientWrapper toMaterial = await CommonDialogs.SelectFromListSingle(this, await FilterIngredients(containingRecipe, true), ingredientsWithOverlays);
 
                         if (toMaterial != null)
                         {

@@ -210,7 +210,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
                     var formulaCompositionEntityLockResult =
                         await Controller.FormulaEditLockStrategy.AddLocksToGroupOrShowMdc(
                             EntityLockActionType.ReplacingMaterial, entityIds, formulaEditViewModel);
-                    if (formulaCompositionEntityLockResult != FormulaCompositionEntityLockResult.Success)
+                    if (formulaCompositionEntityLockResult != LockResult.EntitiesLocked)
                     {
                         // The lock request failed, so the same shared function is called again
                         // with the materials swapped to put the original material back. The method
@@ -412,8 +412,8 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             return false;
         }
 
-        await FormulaMoveMaterials(list, compositionRow, mode, dropCompositionContext,
-            compositionRow?.ParentFormulaTypedId ?? formula.GetTypedId(), IsConcentrateView, isMovedViaDragDrop: true);
+        await AddMaterialsToParentFormula(list, compositionRow?.ParentFormulaTypedId ?? formula.GetTypedId(), compositionRow, mode,
+            IsConcentrateView, isMovedViaDragDrop: true, dropCompositionContext);
         return true;
     }
 

@@ -48,7 +48,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
 
         // A concentrate row is moved within the first included concentrate sub-formula, any other
         // row within the formula itself. First throws if no concentrate sub-formula exists.
-        await FormulaMoveMaterials([row], null, DragDropTargetMode.AfterTargetRow, CompositionContext, (row.IsConcentrate ? Formula.IncludedSubFormulas.First(x => x.IsConcentrate) : (Formula)Formula).GetTypedId());
+        await AddMaterialsToParentFormula([row], (row.IsConcentrate ? Formula.IncludedSubFormulas.First(x => x.IsConcentrate) : (Formula)Formula).GetTypedId(), null, DragDropTargetMode.AfterTargetRow, row.IsConcentrate, false, CompositionContext);
     }
 
     private async Task ChangeIsFloater(RowCellValue arg)

@@ -79,40 +79,4 @@ where TFormula : Formula
                 ((RecipeBase)this.Formula).GetParentFormulaTypedId(),
                 this.FormulaCompositionViewModel.FormulaTypedId)).FireAndForgetSafeAsync(this.ShellViewModel.ErrorHandler);
     }
-
-    public async Task OpenAssignDosingPlaceDialog(CompositionRow compositionRow)
-    {
-        var recipeBase = (RecipeBase)Formula;
-
-        var dialogViewModel = new AssignDosingPlaceDialogViewModel(recipeBase, (ListIngredient)compositionRow.Material);
-        var apply = await DialogProvider.ShowDialog(dialogViewModel);
-
-        if (apply)
-        {
-            // Snapshot taken before the shared function runs, so the comparison below sees the
-            // values as they were before the assignment; null when the ingredient had no dosing
-            // places.
-            var currentDosingPlaces = recipeBase.DosingPlaces
-                .FirstOrDefault(x => x.IngredientId == compositionRow.Id)?.DosingPlaceValues?.Clone();
-
-            var request = new FunctionArgument()
-                .WithInt(compositionRow.Id)
-                .WithJsonObject(dialogViewModel.DosingPlaceValues);
-
-            var result = await ExecuteSharedFunction(SharedFunction.AssignDosingPlacesToFormula, recipeBase,
-                request);
-
-            // The sub-formula is flagged as changed only when the call succeeded and the chosen
-            // values differ from the snapshot, so confirming the dialog without edits leaves the
-            // recipe unchanged.
-            if (result.Success && !DosingPlaceHelper.AreDosingPlaceValuesEqual(dialogViewModel.DosingPlaceValues,currentDosingPlaces))
-            {
-                Formula.SetChangedSubFormula(recipeBase.GetTypedId(), false);
-            }
-        }
-
-        // Raised even when the dialog is cancelled or the call fails, so the row always re-reads
-        // its dosing place.
-        compositionRow.NotifyOfPropertyChange(nameof(CompositionRow.DosingPlace));
-    }
 }

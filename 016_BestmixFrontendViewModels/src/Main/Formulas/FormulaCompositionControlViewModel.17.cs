@@ -64,8 +64,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var ctx = new NorrorelGridContext<CompositionRow>();
 
                 // indicates whether new composition is added, if false existing one is edited/copied
-                bool isNewCompositionAdded = _formulaOpenedFrom == FormulaOpenedFrom.NewVersion ||
-                                             _formulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving;
+                bool isNewCompositionAdded = _formulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving;
 
                 // indicates whether new button holding the new material should be shown.
                 bool showNewColumn = !_formulaOpenedFrom.IsNoneOf([ FormulaOpenedFrom.CreateProduct
@@ -416,9 +415,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                                  BestmixToken.Field_LimitType,
                                                                                  x => x.MaterialConstraint.LimitType,
                                                                                  limitTypeList,
-                                                                                 changedEvent:
-                                                                                 (x, y) => LimitTypeChanged(x, y),
-                                                                                 orderBy: x => x.MaterialConstraint.LimitType.DescriptionOrNoDescription)
+                                                                                 onSelectItemChanged:
+                                                                                 (x, y) => LimitTypeChanged(x, y))
                         .WithIsEditable(_formulaOpenedFrom.IsNoneOf([
                                                                        FormulaOpenedFrom.CreateProduct,
                                                                        FormulaOpenedFrom.Product,
@@ -475,7 +473,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                   _compositionDecimals, x => ChangeCompositionValue(x, 1))
                                 .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountMainReadOnly).WithIsEditable(
                                      !_isReadOnly).WithDecorator(
-                                     x => ValueDecoratingAmount(x), initialValue).
+                                     x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteMain)), initialValue).
                     WithFieldKey(amountPropertyName);
 
                 // Previous-solution comparison columns are added only when the formula was opened
@@ -531,7 +529,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                        _compositionDecimals,
                                                        x => ChangeCompositionValue(x, 0))
                                       .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountMainReadOnly)
-                                      .WithDecorator(x => ValueDecoratingAmount(x),
+                                      .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteDMMain)),
                                                      initialValue)
                                       .Key = GridFieldKeys.FormulaCompositionGridFieldKey.OnWeightUnitDm;
 
@@ -590,9 +588,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                              FormulaOpenedFrom.CreateSubRecipe,
                                                                              FormulaOpenedFrom.MergeSubRecipe
                                                                           ]) && Formula.HasAbsoluteComposition,
-                                              numberOfDecimals, withChangeEventTrigger: x => ChangeCompositionValue(x, 2))
+                                              numberOfDecimals, x => ChangeCompositionValue(x, 2))
                                           .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountMainReadOnly)
-                                          .WithDecorator(x => ValueDecoratingAmount(x), initialValue);
+                                          .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteRefMain)), initialValue);
 
                         if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
                         {
@@ -650,7 +648,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                    x => ChangeCompositionValue(x, 3))
                                   .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountMainReadOnly)
                                   .WithIsEditable(!_isReadOnly)
-                                  .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                  .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageMain)), initialValue)
                                   .WithFieldKey(GridFieldKeys.FormulaCompositionGridFieldKey
                                                              .PercentBatch);
 
@@ -775,7 +773,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     ctx.AddFieldNumeric(Controller.TranslatedEnumHelper.FieldPercOrBatchDMToken,
                                         x => x.CompositionValue.VisualAmountPercentageDMMainFE, false,
                                         _compositionDecimals)
-                       .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                       .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageDMMain)), initialValue)
                        .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatchDm;
 
                     if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
@@ -833,7 +831,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                     FormulaOpenedFrom.Product,
                                                                     FormulaOpenedFrom.CreateSubRecipe
                                                                  ]), _compositionDecimals, x => ChangeDisplayedCompoAmount(x, true))
-                    .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                    .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsolute)), initialValue)
                     .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountReadOnly)
                     .Key = GridFieldKeys.FormulaCompositionGridFieldKey.WeightSubRecipe;
 
@@ -878,7 +876,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                      FormulaOpenedFrom.CreateSubRecipe,
                                                                      FormulaOpenedFrom.MergeSubRecipe
                                                                   ]), _compositionDecimals, x => ChangeDisplayedCompoAmount(x, false))
-                                  .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                  .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentage)), initialValue)
                                   .WithDynamicIsReadonly<CompositionRow>(x => x.IsAmountReadOnly)
                                   .Key = GridFieldKeys.FormulaCompositionGridFieldKey
                                                       .PercentBatchSubRecipe;
@@ -925,7 +923,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                           Controller.TranslatedEnumHelper.FieldPercOrBatchDMInSubRecipeToken,
                                           x => x.VisualAmountPercentageDMFE, false,
                                           _compositionDecimals)
-                                      .WithDecorator(x => ValueDecoratingAmount(x),
+                                      .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageDM)),
                                                      initialValue)
                                       .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatchDmSubRecipe;
                     if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
@@ -979,7 +977,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                               Controller.TranslatedEnumHelper.FieldPercOrBatchRefToken,
                                               x => x.CompositionValue.VisualAmountPercentageRefMainFE, false,
                                               _compositionDecimals)
-                                          .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                          .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageRefMain)), initialValue)
                                           .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatchRef;
                         if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
                         {
@@ -1035,7 +1033,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                               Controller.TranslatedEnumHelper.FieldPercOrBatchRefInSubRecipeToken,
                                               x => x.VisualAmountPercentageRefFE, false,
                                               _compositionDecimals)
-                                          .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                          .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageRef)), initialValue)
                                           .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PercentBatchRefSubRecipe;
                         if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
                         {
@@ -1080,7 +1078,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     ctx.AddFieldNumeric(BestmixToken.Field_WeightConcentrate,
                                                        x => x.CompositionValue.VisualAmountAbsoluteConcentrate, false,
                                                        _compositionDecimals)
-                                      .WithDecorator(x => ValueDecoratingAmount(x),
+                                      .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteConcentrate)),
                                                      initialValue)
                                       .Key = GridFieldKeys.FormulaCompositionGridFieldKey.WeightConcentrate;
                     if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
@@ -1089,7 +1087,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                            x => x.CompositionValue
                                                                  .PreviousSolutionVisualAmountAbsoluteConcentrate,
                                                            false, _compositionDecimals)
-                                          .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                          .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountAbsoluteConcentrate)), initialValue)
                                           .WithHeaderImage(BestmixImage.PreviousSolution).Key =
                             GridFieldKeys.FormulaCompositionGridFieldKey.PrevSolWeightInConcentrate;
                         ctx.AddFieldNumeric(BestmixToken.Field_Diff_WeightConcentrate,
@@ -1127,7 +1125,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         .AddFieldNumeric(Controller.TranslatedEnumHelper.FieldPercOrBatchConcentrateToken,
                                          x => x.CompositionValue.VisualAmountPercentageConcentrate, false,
                                          _compositionDecimals)
-                        .WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                        .WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageConcentrate)), initialValue)
                         .Key = GridFieldKeys.FormulaCompositionGridFieldKey.PercentConcentrate;
 
                     if (_formulaOpenedFrom == FormulaOpenedFrom.Project)
@@ -1136,7 +1134,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                             .AddFieldNumeric(Controller.TranslatedEnumHelper.FieldPercOrBatchConcentrateToken,
                                              x => x.CompositionValue
                                                    .PreviousSolutionVisualAmountPercentageConcentrate, false,
-                                             _compositionDecimals).WithDecorator(x => ValueDecoratingAmount(x), initialValue)
+                                             _compositionDecimals).WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageConcentrate)), initialValue)
                             .WithHeaderImage(
                                 BestmixImage.PreviousSolution)
                             .Key =
@@ -1146,7 +1144,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                      .FieldDiffPercOrBatchConcentrateToken,
                                                            x => x.CompositionValue
                                                                  .PreviousSolutionDiffVisualAmountPercentageConcentrate,
-                                                           false, _compositionDecimals).WithDecorator(x => ValueDecoratingAmount(x), initialValue).WithHeaderImage(
+                                                           false, _compositionDecimals).WithDecorator(x => AmountBaseDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountPercentageConcentrate)), initialValue).WithHeaderImage(
                                                BestmixImage.PreviousSolution)
                                           .Key = GridFieldKeys.FormulaCompositionGridFieldKey
                                                               .PrevSolDiffPercentInConcentrate;
@@ -1229,23 +1227,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                         .TranslateToken, x => x.DosingPlace,
                                                            CommandBuilder.CreateAsync(async () =>
                                                            {
-                                                               var helper =
-                                                                   Controller
-                                                                      .GetService <
-                                                                           IAssignDosingPlacesHelper > ();
-                                                               // The cast assumes the controller's formula is a
-                                                               // Formula. Any other type throws
-                                                               // InvalidCastException when the button is clicked.
-                                                               var formula = (Formula)Controller.Formula;
-
-                                                               await helper
-                                                                  .AssignDosingPlaces(WindowHandle,
-                                                                                      formula
-                                                                                         .MainComposition,
-                                                                                      ApiClient,
-                                                                                      this.Notification);
-                                                           }),
-                                                           readOnly: false)
+                                                               await OpenAssignDosingPlaceDialog(ctx.SelectedItem);
+                                                           }, () => ctx.SelectedItem != null && CanHaveDosingPlacesAssigned(ctx.SelectedItem)))
                         .WithCommandButtonTooltip(BestmixToken.Button_AssignDosingPlaces)
                         .WithFieldKey(GridFieldKeys.FormulaCompositionGridFieldKey.DosingPlace);
                 }
@@ -1365,13 +1348,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 {
                     // Replacing the value of the whole column is wired up only where the type
                     // column is editable.
-                    cloumnEditHandlerBuilder.OnColumnReplaceValues = ConstraintTypeColumnReplaceValues;
+                    cloumnEditHandlerBuilder.OnColumnReplaceValues = x => ConstraintTypeReplace(x, ctx.SelectedItems);
                 }
 
                 ctx
                     .AddFieldNumeric(GridFieldKeys.FormulaCompositionGridFieldKey.OnType,
                                      x => x.CompositionValue.VisualAmountOnType, false,
-                                     _compositionDecimals).WithDecorator(x => ValueDecoratingAmount(x), limitsBindingExpressions);
+                                     _compositionDecimals).WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(CompositionRow.CompositionValue.VisualAmountOnType)), limitsBindingExpressions);
 
                 // Price columns are added only with the show-prices function. Price entry columns
                 // are further restricted to formulas not used in a project.
@@ -1650,8 +1633,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                       BestmixToken.Button_ReplaceByIngredient, null,
                                                                       CommandBuilder.CreateAsync(async o =>
                                                                                                  {
-                                                                                                     await ReplaceByIngredient(
-                                                                                                          o);
+                                                                                                     await Replace(ctx.SelectedItems, BestmixDomainType.Ingredient.Name);
                                                                                                  },
                                                                                                  o =>
                                                                                                  {
@@ -1696,8 +1678,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                       (BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete,
                                                        CommandBuilder.CreateAsync(async o =>
                                                                                   {
-                                                                                      await RemoveMaterialFromComposition(
-                                                                                           o);
+                                                                                      await Remove(ctx.SelectedItems);
                                                                                   },
                                                                                   o =>
                                                                                   {
@@ -1727,7 +1708,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                           (BestmixToken.Button_EditMaterial, NorrorelImage.Edit,
                                                            CommandBuilder.CreateAsync(async () =>
                                                                                       {
-                                                                                          await EditMaterial();
+                                                                                          await EditIncludedMaterial(ctx.SelectedItem);
                                                                                       }, () => CanExecuteEditMaterial),
                                                            () => HasAccessEditMaterial));
                             }
@@ -1739,7 +1720,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                           BestmixToken.Button_EditIngredientOverlay, null,
                                                           CommandBuilder.CreateAsync(async () =>
                                                                                      {
-                                                                                         await EditIngredientOverlay();
+                                                                                         await EditIncludedIngredientOverlay(ctx.SelectedItem);
                                                                                      }, () => CanExecuteEditIngredientOverlay, Key.L, ModifierKeys.Control),
                                                           () => HasAccessEditIngredientOverlay));
                             }
@@ -1751,8 +1732,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                           BestmixToken.Button_ReplaceByIngredient, null,
                                                           CommandBuilder.CreateAsync(async o =>
                                                                                      {
-                                                                                         await ReplaceByIngredient(
-                                                                                              o);
+                                                                                         await Replace(ctx.SelectedItems, BestmixDomainType.Ingredient.Name);
                                                                                      },
                                                                                      o =>
                                                                                      {
@@ -1772,7 +1752,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                           BestmixToken.Button_ReplaceByRecipe, null,
                                                           CommandBuilder.CreateAsync(async o =>
                                                                                      {
-                                                                                         await ReplaceByRecipe(o);
+                                                                                         await Replace(ctx.SelectedItems, BestmixDomainType.Recipe.Name);
                                                                                      },
                                                                                      o =>
                                                                                      {
@@ -1842,8 +1822,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                           (BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete,
                                                            CommandBuilder.CreateAsync(async o =>
                                                                                       {
-                                                                                          await RemoveMaterialFromComposition(
-                                                                                               o);
+                                                                                          await Remove(ctx.SelectedItems);
                                                                                       },
                                                                                       o =>
                                                                                       {
@@ -1861,7 +1840,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                     .Add(new NorrorelMenuButton(BestmixToken.Button_ManageSubrecipes, null,
                                                             CommandBuilder.CreateAsync(async () =>
                                                                                      {
-                                                                                         await ManageSubrecipes();
+                                                                                         await ManageSubRecipes();
                                                                                      }, () => _hasFunctionManageSubRecipes), () => HasAccessUpdate).
                                     WithIsVisible(_hasFunctionManageSubRecipes));
                             }
@@ -1891,8 +1870,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                       CommandBuilder.CreateAsync(async () =>
                                                                                                  {
                                                                                                      await
-                                                                                                             MakeSelectedMaterialsAvailable
-                                                                                                                 ();
+                                                                                                             SetMaterialUserAvailable(ctx.SelectedItems, true);
                                                                                                  }, () => CanExecuteMakeMaterialAvailable),
                                                                       () =>
                                                                           HasAccessRead).WithIsVisible(
@@ -1904,7 +1882,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                       null,
                                                                       CommandBuilder.CreateAsync(async () =>
                                                                                                  {
-                                                                                                     await MakeSelectedMaterialsUnavailable();
+                                                                                                     await SetMaterialUserAvailable(ctx.SelectedItems, false);
                                                                                                  }, () => CanExecuteMakeMaterialUnAvailable),
                                                                       () =>
                                                                           HasAccessRead).
@@ -1915,7 +1893,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                       (BestmixToken.Field_MakeMaterialsAvailable, null,
                                                        CommandBuilder.CreateAsync(async o =>
                                                                                   {
-                                                                                      await MakeMaterialAvailable(o);
+                                                                                      await SetMaterialsUserAvailable(true);
                                                                                   },
                                                                                   o =>
                                                                                   {
@@ -1924,7 +1902,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                                                       // Make available is enabled only for an existing
                                                                                       // constraint that is currently unavailable; a null
                                                                                       // constraint disables it.
-                                                                                      var hasAccess = !materialConstraint?.Available ?? false;
+                                                                                      var hasAccess = !materialConstraint?.AvailableForOptimizer ?? false;
 
                                                                                       return hasAccess;
                                                                                   }), () => HasAccessRead).
@@ -1952,8 +1930,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                       BestmixToken.Field_EnzymeEvaluation, null,
                                                       CommandBuilder.CreateAsync(async () =>
                                                                                  {
-                                                                                     OpenEnzymesWindow();
-                                                                                 }, () => CanExecuteOpenEnzymesWindow),
+                                                                                     await EnzymeEvaluation(ctx.SelectedItem);
+                                                                                 }, () => CanEnzymeEvaluation(ctx.SelectedItem)),
                                                       () => HasAccessRead).
                                                       WithIsVisible(HasFunctionEnzymeEvaluation.Invoke()));
                             ctx.ContextMenuItems.Add(new NorrorelMenuSeparator());
@@ -1973,7 +1951,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                                                       BestmixToken.Field_RestoreRoundedWeight, null,
                                                       CommandBuilder.CreateAsync(async () =>
                                                                                  {
-                                                                                     await RestoreRoundedWeight();
+                                                                                     await RestoreRoundedWeight(ctx.SelectedItem);
                                                                                  }, () => CanExecuteRestoreRoundedWeight),
                                                       () => HasAccessRead));
                             ctx.ContextMenuItems.Add(new NorrorelMenuSeparator());

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         var headerPercentage = _pasteFieldPercentage.ActualHeaderDisplayValue.TrimEnd();
         var headerWeight = _pasteFieldWeight.ActualHeaderDisplayValue.TrimEnd();
 
-        var columnCode = new PasteColumnInfo(headerCode);
+        var columnCode = new PasteColumnInfo(headerCode, null);
         var pasteColumns = new List<PasteColumnInfo>
         {
             new(headerMinimum, nameof(CompositionRow.MaterialConstraint.VisualMinimum)),
@@ -187,9 +187,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 }
                         
             }
-            // The ids keep the concentrate flag of the ingredient, so the added material is typed
-            // as concentrate or not.
-            var materialIds = materialColumnValues.Keys.Select(x => new NorrorelTypedId(ingdict[x].Id, ingdict[x].IsConcentrate, nameof(Ingredient))).ToList();
+            var materialIds = materialColumnValues.Keys.Select(x => NorrorelTypedId.Create(nameof(Ingredient), ingdict[x].Id)).ToList();
 
             #endregion
 

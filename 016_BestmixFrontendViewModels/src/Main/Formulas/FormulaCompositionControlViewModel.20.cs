@@ -83,7 +83,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             // Single throws unless exactly one recipe-base row shares the parent key of the first
             // Mix row. The templates therefore come from the sub-formula that owns the marked
             // rows, not from the main formula.
-            CompositionValue cv = Composition.Single((CompositionRow x) => x.CompositionValue.IsRecipeBase && x.CompositionValue.ParentHierarchicalKey == parentHierarchicalKey).CompositionValue;
+            CompositionValue cv = Composition.Single((CompositionRow x) => x.CompositionValue.IsRecipeBase && x.ParentHierarchicalKey == parentHierarchicalKey).CompositionValue;
             if (cv.IsRecipeBase)
             {
                 RecipeTemplate rt = await ApiClient.Get<RecipeTemplate>(Formula.GetSelfOrSubFormula(cv.MaterialTypedId).TemplateId);
@@ -123,9 +123,9 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         FormulaEditController formulaEditController = (FormulaEditController)Controller;
         await DialogProvider.ShowDialog(new FormulaManageSubRecipesSelectActionViewModel(this, Formula, compatibleSubRecipeTemplateIds, preferredTemplateId, mergeAllowed, formulaEditController, subRecipeCustomerFilter, mixRowInfos, ResetMixColumns, async delegate
         {
-            // After the dialog changes the composition, this callback reloads this view model's
-            // tab so the grid is rebuilt.
-            await FormulaCompositionViewModel.FormulaEditViewModel.TabManager.ReloadViewModelAsync(this);
+            // After the dialog changes the composition, this callback rebuilds the composition
+            // so the grid shows it.
+            await BuildComposition();
         }, IsParentFormulaCustomerSpecific(mixRows), ((ViewModelBase)FormulaCompositionViewModel.FormulaEditViewModel).TabManager, isSameComposition), this);
     }
 

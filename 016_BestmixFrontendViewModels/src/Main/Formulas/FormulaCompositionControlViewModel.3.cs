@@ -61,6 +61,15 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
             productCompositionDic = new();
         }
 
+        // Takes the material's product composition value out of the lookup, so the product-only
+        // loop at the end only finds materials that got no row of their own. Recipes and products
+        // are looked up like ingredients.
+        ProductCompositionValue GetProductCompositionValue(NorrorelTypedId materialTypedId, bool isRecipe, bool isProduct)
+        {
+            productCompositionDic.Remove(materialTypedId, out var productCompositionValue);
+            return productCompositionValue;
+        }
+
         foreach (var materialConstraint in formula.MaterialConstraints.Where(x => x.IsActiveIngredientRecipeOrProduct).OrderBy(x => x.Sequence))
         {
             var compositionValue = formula.Composition.GetByDomainKey(materialConstraint.DomainKey);

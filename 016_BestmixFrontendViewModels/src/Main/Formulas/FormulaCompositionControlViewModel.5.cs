@@ -23,6 +23,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.SharedFunctions;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Interfaces.Formulas;
@@ -96,7 +97,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     {
                         // Lock granted: keep the added materials and apply the same steps as the
                         // unlocked path below.
-                        case NorrorelMessageBoxResult.Yes:
+                        case LockResult.EntitiesLocked:
                             {
                                 AddOwnMaterials(parentFormulaTypedId, addedMaterialTypedIds);
                                 if (Formula is Recipe recipe && Controller.FormulaPushPullFrameworkCacheHelper != null)

@@ -116,7 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // One argument carries all edited rows, so a multi-cell paste becomes a single
             // function call.
-            var arg = new FormulaSetMaterialPriceArg(fieldName, materials, AutomaticRunFinancialEquation);
+            var arg = new FormulaSetMaterialPriceArg(fieldName, materials, AutomaticRunFinancialEquation, false);
 
             // Inside a project the project-scoped function runs; otherwise the shared function
             // runs on the formula itself.
@@ -148,17 +148,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private void UpdateProductOnlyMaterialRowsPrices(CompositionRow row)
         {
-            // Matches non-recipe rows that come from a recipe base of the product material class
-            // and share the edited row's material key.
+            // Matches the product-only rows that show the edited row's material.
             var productOnlyMaterialRows = Composition.Where(x =>
-                x.MaterialPrimaryKey == row.MaterialPrimaryKey && x is { IsRecipe: false, IsRecipeBase: true, MaterialOrigin: RecipeBase { MaterialClassId: (int)EMaterialClass.Product } });
+                x.MaterialTypedId == row.MaterialTypedId && x.IsProductOnlyMaterial);
 
             foreach (var productOnlyRow in productOnlyMaterialRows)
             {
                 // When formula-related or product data is absent the lookup yields null and the
                 // row keeps its current prices.
                 var productComposition = Formula.FormulaRelatedData?.ProductData?.ProductComposition.FirstOrDefault(x =>
-                    x.MaterialPrimaryKey == productOnlyRow.MaterialPrimaryKey);
+                    x.MaterialTypedId == productOnlyRow.MaterialTypedId);
 
                 if (productComposition is not null)
                 {

@@ -81,15 +81,14 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     rowsToSet.Add((arg, row, isPushPullFrameworkOverrideApplicable));
                 }
 
-                // Any restore mode other than RestoreLimits, RestoreMinMax or Owner throws here.
-                // So a field name whose mode is not one of these cannot be used to set values.
+                // Any restore mode other than RestoreLimits, RestoreMinMax or None throws here.
                 var pushPullPropertyInfos = rowsToSet
                     .Select(x => (x.Arg, (IHasPushPullFrameworkVisualMinMaxLowerUpperLimit)x.Row.MaterialConstraint,
                         IsConstraintValueOverwritten: pushPullRestoreMode switch
                         {
                             FormulaPushPullRestoreMode.RestoreLimits => x.Row.MaterialConstraint.IsLimitsFrameworkValueOverwritten,
                             FormulaPushPullRestoreMode.RestoreMinMax => x.Row.MaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-                            FormulaPushPullRestoreMode.Owner => false, // Formula owner should never be non-null in this context. It is only used for RestoreFrameWorkValue.
+                            FormulaPushPullRestoreMode.None => false, // Fields without a framework value (amounts, Use, production values) are never overwritten.
                             _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context"),
                         },
                         x.IsPushPullFrameworkOverrideApplicable))

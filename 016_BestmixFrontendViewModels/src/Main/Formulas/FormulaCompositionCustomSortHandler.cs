@@ -29,7 +29,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
           result.SortResult = dtoRow1.NewItemPosition.CompareTo(dtoRow2.NewItemPosition);
           result.Handled = true;
         }
-        else if (columnName == nameof(CompositionRow.CompositionValueDisplaySequence) && dtoRow1.IsNewlyAdded == dtoRow2.IsNewlyAdded)
+        else if (columnName == nameof(CompositionRow.DisplaySequence) && dtoRow1.IsNewlyAdded == dtoRow2.IsNewlyAdded)
         {
           var seqComparer = new BestmixCustomSortBySequenceHandler(NullValuesSortMode.NullValuesFirst);
           // Returned as is, so the negation below is not applied to this result.

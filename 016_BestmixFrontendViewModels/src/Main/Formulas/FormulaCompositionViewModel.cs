@@ -1089,9 +1089,9 @@ public abstract class FormulaCompositionViewModel<TFormula> : FormulaEditViewMod
             FormulaConcentrateCompositionControl = await CreateAndInitializeAndBuildCompositionControl(FormulaConcentrateCompositionControl, BestmixFormulaCompositionView.Concentrate.Name, true, BuildForBasis, FormulaCompositionControlAutomationIdPart.Concentrate);
             FormulaConcentrateCompositionControl.MaterialCompositionChanged += OnMaterialCompositionChanged;
 
-            // The user setting decides whether the concentrate recipe name in the caption includes
-            // its version.
-            var concentrateRecipeName = UserSettingsService.Data.ShouldShowRecipeVersion ? (Entity as Formula)?.ConcentrateRecipe?.DisplayValue : (Entity as Formula)?.ConcentrateRecipe?.DisplayValueWithoutVersion;
+            // The recipe-versions application setting decides whether the concentrate recipe name
+            // in the caption includes its version.
+            var concentrateRecipeName = new ApplicationSettings(ClientContext).UseRecipeVersions ? (Entity as Formula)?.ConcentrateRecipe?.DisplayValue : (Entity as Formula)?.ConcentrateRecipe?.DisplayValueWithoutVersion;
 
             FormulaConcentrateCompositionControl.CompositionToken = OverruledCompositionToken ?? ((Entity as Formula)?.ConcentrateRecipeId is not null ? NorrorelTranslateToken.FromText($"{BestmixToken.UiLabel_Concentrate.TokenTranslatedValue} ({concentrateRecipeName})") : BestmixToken.UiLabel_Concentrate);
         }

@@ -812,7 +812,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       var applicationSettings = new ApplicationSettings(ClientContext);
       ctx.AddFieldText(GridFieldKeys.FormulaCompositionGridFieldKey.Code, x => x.Ingredient.Code, false);
       //build columns relative to origin of the composition: editing/optimizing, comparing with another version/historical version, shown in analysis
-      var internalEditing = _formulaOpenedFrom == FormulaOpenedFrom.Process ||
+      var internalEditing = _formulaOpenedFrom == FormulaOpenedFrom.Overview ||
                             _formulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving; //the user will perform optimizations or not the current operation requires changes Here;
       // Dry matter and reference nutrient columns are left out when the formula is opened from
       // CreateProduct or Product.
@@ -1210,13 +1210,13 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
               case FormulaPushPullRestoreMode.MinMax:
                 newIsPushPullValueOverriden = x.row.ConsolidatedMaterialConstraint.IsMinMaxFrameworkValueOverwritten;
                 break;
-              case FormulaPushPullRestoreMode.Root:
-                // Root values have no framework override flag, so they are always treated as not
-                // overridden.
+              case FormulaPushPullRestoreMode.None:
+                // Fields outside the limit and min/max pairs have no framework override flag, so
+                // they are always treated as not overridden.
                 newIsPushPullValueOverriden = false; //not enumerated
                 break;
               default:
-                // Any restore mode other than Limits, MinMax or Root stops the whole edit before
+                // Any restore mode other than Limits, MinMax or None stops the whole edit before
                 // any value is written.
                 throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context");
             }

@@ -237,7 +237,7 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
 
             _currentVisualTotal = value;
             OnPropertyChanged(nameof(CurrentTotalToken));
-            OnPropertyChanged(nameof(WarningImageIsVisible));
+            OnPropertyChanged("WarningImageIsVisible");
             OnPropertyChanged(nameof(CurrentVisualTotal));
         }
     }
@@ -313,6 +313,16 @@ public abstract class FormulaDeclarationViewModelBase<TFormula> : FormulaEditVie
         // 100.
         CurrentVisualTotal = ListOfIngredientDetailRows.Where(x => x.ParentHierarchicalKey == null && x.Remove == false)
             .Sum(x => x.VisualValue).Round(4, MidpointRounding.AwayFromZero);
+    }
+
+    protected void CalculateCurrentActualTotal()
+    {
+        // The same rows as the visual total, summed from their stored (unscaled) values; these
+        // totals are the divisors that scale the visual values to 100.
+        var rows = ListOfIngredientDetailRows.Where(x => x.ParentHierarchicalKey == null && x.Remove == false).ToList();
+        CurrentActualTotal = rows.Sum(x => x.Value);
+        CurrentActualTotalForNonWaterHydrated = rows.Sum(x => x.NonWaterHydratedValue);
+        CurrentActualTotalForNonWater = rows.Sum(x => x.NonWaterValue);
     }
 
     protected void CheckPriorityViolations()

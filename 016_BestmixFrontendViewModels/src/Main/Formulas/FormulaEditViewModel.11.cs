@@ -341,7 +341,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                 Func<object?, Task> selectedItemChanged = async x =>
                 {
                         // A cleared selection passes a null id, which removes the pricelist.
-                        await SetPricelistId((x as ListIngredientPricelist)?.Id);
+                        await RefreshFormulaPrice(x);
                 };
                 context.SelectedItemChanged = selectedItemChanged;
 
@@ -366,7 +366,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                 {
                         // A cleared selection passes a null id. Per the fallback above, the
                         // display then reverts to the ingredient pricelist.
-                        await SetConcentratePricelistId((x as ListIngredientPricelist)?.Id);
+                        await RefreshItemPriceAndDosage(x);
                 };
                 context.SelectedItemChanged = selectedItemChanged;
 

@@ -455,6 +455,19 @@ public abstract partial class FormulaEditViewModel<TFormula>
 	#endregion
 
 	/// <summary>
+	/// Runs the formula's optimization equation in the optimization context; true when it ran and
+	/// succeeded.
+	/// </summary>
+	private async Task<bool> OptimizeViaEquation()
+	{
+		var equationContextMap = new Domain.Equations.EquationContextMap()
+			.AddEquationIdWithContext(Entity!.OptimizationEquationId, Domain.NorrorelEnums.BestmixEquationContext.Optimization.Name);
+
+		var response = await ExecuteEquations(ExecuteEquationsCallback, equationContextMap);
+		return response?.Success == true;
+	}
+
+	/// <summary>
 	/// already validated prices
 	/// </summary>
 	private async Task OptimizeFormula(OptimizationType optimizationType)
@@ -471,7 +484,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
 		}
 		else
 		{
-			optimized = await OptimizeViaSolver(optimizationType);
+			optimized = await HandleOptimizationResult(optimizationType);
 		}
 
 		// The after-optimize step runs whether or not optimization succeeded and receives the

@@ -254,7 +254,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			}
 
 			var tree = FormulaMaterialTreeHelper.BuildTreeFromComposition(recipe);
-			var subRecipes = RecipeSharedDomainPostProcessingHelper.GetParticipatingSubRecipes(recipe, tree);
+			// Every sub-recipe counts, except those rejected on base in their parent's composition.
+			var subRecipeByTypedId = recipe.IncludedSubRecipes.ToDictionary(x => x.GetTypedId());
+			var participatingRecipeNodeIds = RecipeSharedDomainPostProcessingHelper.DetermineParticipatingRecipeNodeIds(
+				recipe, tree, typedId => subRecipeByTypedId.GetValueForKey(typedId), _ => true);
+			var subRecipes = RecipeSharedDomainPostProcessingHelper.GetParticipatingSubRecipes(tree, subRecipeByTypedId, participatingRecipeNodeIds);
 			if (subRecipes.Any(subRecipe => !subRecipe.CanExecutePostProcessing()))
 			{
 				DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_YouCannotPostProcessBecauseAtLeastOneSubRecipes, title, MsgBoxButton.OK, MsgBoxImage.Warning);

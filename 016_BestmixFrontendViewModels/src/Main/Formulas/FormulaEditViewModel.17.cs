@@ -31,12 +31,12 @@ public abstract partial class FormulaEditViewModel<TFormula>
 {
     #region Open
 
-    public async Task<TFormula> Open()
+    public async Task<TFormula> Open(int entityId)
     {
         var globalGuaranteeResult = await ApiClient.ExecuteFunction(
                 ApiFunction.OpenFormula,
                 NorrorelDomainType.GetByType<TFormula>(),
-                entityId: entityId)
+                id: entityId)
             .ConfigureAwait(false);
         var globalGuaranteeResponse = globalGuaranteeResult;
         Dto.Formulas.OpenFormulaResult openFormulaResult;

@@ -169,7 +169,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
         }
     }
 
-    public async Task<bool> SaveAsIngredientMenuButton_OnExecute(Func<Task> saveAsExistingIngredient, Func<bool, bool, Task> saveAsNewIngredient, NorrorelTranslateToken displayToken)
+    public async Task<bool> OpenSaveAsIngredientModalScreen(Func<Task> saveAsExistingIngredient, Func<bool, bool, Task> saveAsNewIngredient, NorrorelTranslateToken displayToken)
     {
         /* WB-1810 Recipe Intermediate should be possible even with different internal and external revision */
         if(FormulaDeclarationViewModel is RecipeDeclarationViewModel formulaDeclarationViewModel)

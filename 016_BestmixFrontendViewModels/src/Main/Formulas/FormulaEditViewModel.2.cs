@@ -410,18 +410,18 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 return;
             }
-            // Load general tab first, so you do not get stuck with the other all allergens.
-            await FormulaGeneralViewModel.LoadDataAsync().ConfigureAwait(continueOnCapturedContext: false);
-            // FormulaCompositionViewModel was null at the guard above and nothing in this method
-            // assigns it, so this call only works if loading the general tab set it as a side
-            // effect; otherwise it throws a NullReferenceException before the null check below is
-            // reached.
-            await FormulaCompositionViewModel.LoadDataAsync();
-            // Registering only when no FormulaCompositionViewModel handler is present keeps
-            // repeated loads from adding a second handler that would receive every message twice.
-            if (FormulaCompositionViewModel != null && !Handlers.Any(p => p is FormulaCompositionViewModel))
+            // Load general tab first, so you do not get stuck with the other all allergens. A part
+            // is loaded by initializing it when it was not initialized yet.
+            if (!FormulaGeneralViewModel.IsInitialized)
             {
-                Handlers.Add(FormulaCompositionViewModel);
+                await FormulaGeneralViewModel.OnInitialized();
+            }
+            // FormulaCompositionViewModel was null at the guard above and nothing in this method
+            // assigns it, so it is only loaded when loading the general tab set it as a side
+            // effect. It is one of the edit parts, which receive the screen's messages.
+            if (FormulaCompositionViewModel is { IsInitialized: false })
+            {
+                await FormulaCompositionViewModel.OnInitialized();
             }
         }
 
@@ -691,34 +691,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #region HasPendingChanges
         public override async Task<bool> HasPendingChanges()
         {
-            // Each sub-view is tested with a property pattern, so a tab that was never created
-            // counts as unchanged instead of throwing; the first changed one short-circuits the
-            // rest, and the base check runs last.
-            return ProductApprovalStatusViewModel is { ApprovalStatusChanged: true }
-                || BatchSetViewModel is { DataChanged: true }
-                || PriceComparisonViewModel is { DataChanged: true }
-                || FormulaGeneralViewModel is { DataChanged: true }
-                || FormulaConsolidatedInternalConstraintsViewModel is { DataChanged: true }
-                || FormulaExternalConstraintsViewModel is { DataChanged: true }
-                || FormulaSwingViewModel is { DataChanged: true }
-                || FormulaCostConstraintsViewModel is { DataChanged: true }
-                || FormulaNutrientDeviationViewModel is { DataChanged: true }
-                || FormulaGhsViewModel is { DataChanged: true }
-                || FormulaGeneralConstraintsViewModel is { DataChanged: true }
-                || FormulaServingsViewModel is { DataChanged: true }
-                || FormulaAllergensViewModel is { DataChanged: true }
-                || FormulaClaimsViewModel is { DataChanged: true }
-                || FormulaProductMastersViewModel is { DataChanged: true }
-                || FormulaDeclarationViewModel is { DataChanged: true }
-                || FormulaPackagingSetsViewModel is { DataChanged: true }
-                || FormulaFeedingSheetViewModel is { DataChanged: true }
-                || FormulaCommunicationStatusViewModel is { DataChanged: true }
-                || FormulaLibraryValuesViewModel is { DataChanged: true }
-                || FormulaLinkValuesViewModel is { DataChanged: true }
-                || FormulaCompositionViewModel is { DataChanged: true }
-                || MeasuresViewModel is { DataChanged: true }
-                // last one not null check needed due to FormulaFrameworkViewModel which tries to check hasPendingChanges after lockstuff is done (which has a form with wg needing jsdataservice)
-                || FrameworkViewModel is { DataChanged: true }
+            // The sub-views record their edits on the entity (its change tracker and the
+            // checkpoint it is compared with), which HasChangesGuard reads; the base check runs last.
+            return await HasChangesGuard()
                 || (await base.HasPendingChanges());
         }
         #endregion

@@ -51,7 +51,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             // Asks the server to accept a suboptimal solution only when no optimal one is found,
             // so a Suboptimal status below means no optimal solution was available.
-            const SubOptimal SUB_OPTIMAL = SubOptimal.AllowIfNoOptimalSolutionFound;
+            const SubOptimal SUB_OPTIMAL = SubOptimal.IfSubOptimalReturnIt;
 
             // A snapshot is taken automatically only when snapshots are allowed and this editor
             // was not opened from another entity. The remaining flags come from this view model's

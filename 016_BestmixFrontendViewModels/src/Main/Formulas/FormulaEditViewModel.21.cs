@@ -122,12 +122,10 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                 // Infeasibility window is already open: use all sub optimal options
                 if (optimizeResult is null)
                 {
-                    // This exact combination of five flags is compared again below. Only that
+                    // FormulaExtended (every constraint family) is compared again below. Only that
                     // comparison opens or refreshes the infeasible constraints window, so changing
-                    // the set here means changing it there too.
-                    _subOptimal = SubOptimal.SubOptimalGrouped | SubOptimal.SubOptimalPercentage |
-                                  SubOptimal.SubOptimalRelaxed | SubOptimal.SubOptimalRelaxedPercentage |
-                                  SubOptimal.SubOptimalRelaxedGrouped;
+                    // the value here means changing it there too.
+                    _subOptimal = SubOptimal.FormulaExtended;
                 }
                 else
                 {
@@ -163,9 +161,9 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                     Entity.VisualConcentratePricePerReferenceNutrientOnTop.VisualValue = visualConcentratePricePerReferenceNutrientValue;
                     Entity.VisualTotalPricePerReferenceNutrientOnTop.VisualValue = visualTotalPricePerReferenceNutrientValue;
 
-                    // Only the plain SubOptimal flag on its own switches the composition into
-                    // sub-optimal mode. Combined flags leave it unchanged.
-                    if (_subOptimal == SubOptimal.SubOptimal)
+                    // Only the plain nutrient relaxation switches the composition into sub-optimal
+                    // mode. The extended relaxation leaves it unchanged.
+                    if (_subOptimal == SubOptimal.NutrientConstraints)
                     {
                         FormulaCompositionViewModel?.SetSubOptimalOption(true);
                     }
@@ -227,9 +225,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
                     }
                     // Show the infeasible constraints when all sub optimal options were used
                     else if ((!constraintError || FormulaInfeasibleConstraintsDialogViewModel is not null) &&
-                             _subOptimal == (SubOptimal.SubOptimalGrouped | SubOptimal.SubOptimalPercentage |
-                                             SubOptimal.SubOptimalRelaxed | SubOptimal.SubOptimalRelaxedPercentage |
-                                             SubOptimal.SubOptimalRelaxedGrouped))
+                             _subOptimal == SubOptimal.FormulaExtended)
                     {
                         // All options were used and the problem is still infeasible. The
                         // composition leaves sub-optimal mode, and the infeasible constraints are

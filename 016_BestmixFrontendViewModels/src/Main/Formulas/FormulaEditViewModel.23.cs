@@ -32,7 +32,7 @@ public abstract partial class FormulaEditViewModel<TFormula> : EditViewModelBase
 {
     #region Methods
 
-    public virtual async Task<bool> Save(bool forceRecalculations)
+    public virtual async Task<bool> SaveInDimension()
     {
         using var saveInDimension = StartRequest("SaveInDimension");
 

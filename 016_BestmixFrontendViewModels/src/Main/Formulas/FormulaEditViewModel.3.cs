@@ -242,7 +242,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 		await Task.WhenAll(EditViewModelParts.Select(x => x.WhileEntityOpen()));
 		await this.ExecuteSharedFunction(SharedFunction.FormulaCalculateUpdateAndCalculatePrices,
 			Entity,
-			new FormulaUpdatePriceDataArg(true)
+			new FormulaUpdatePriceDataArg(true, null, null)
 		);
 		await OnAfterEntityOpened();
 
@@ -254,25 +254,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 	}
 
 	public override async Task OpenEntity(int entityId, string entityPassword) =>
-		await OpenEntityUsingFetcher(entityId, async () =>
-		{
-			var fetcher = new FormulaEditCommandFetcher<TFormula>(ApiClient.FormulaEditCommandClientApi);
-			// Three fetch shapes: shallow when opened from another entity (carrying the sub recipe
-			// it came from), recipe-specific for recipes, full hydrate otherwise.
-			var cmd = IsOpenedFromOtherEntity ? fetcher.ShallowHydrateFetch(entityId, ApplicationContext.UtcNow, Context.OpenedFromSubRecipeId) :
-				IsRecipe ? fetcher.RecipeHydrateFetch(entityId, ApplicationContext.UtcNow) :
-				fetcher.HydrateFetch(entityId, ApplicationContext.UtcNow);
-
-			var getFormulaResult = await ApiClient.FormulaEditCommandClientApi.FormulaHydrateFetch<TFormula>(cmd);
-			// The client data result is kept before validation. OnAfterEntityOpened applies it to
-			// the entity later.
-			_formulaDataForClientResult = getFormulaResult.FormulaDataForClientResult;
-
-			ValidateResult(getFormulaResult);
-
-			return getFormulaResult.Entity;
-		}
-		);
+		await OpenEntityUsingFetcher(entityId, () => Open(entityId));
 
 	public override async Task OnWhileEntityOpen(int entityId)
 	{

@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             SetPricelistExtraInformationOnTop();
             SharedFormulaHelper.FillReferenceNutrientOnTop(Entity, FormulaRelatedTemplate);
-            Entity.FillProductDataOnTop();
+            SharedFormulaHelper.FillProductDataOnTop(Entity);
             Entity.SetAnimalTypeOnTop();
             Entity.SetVisualPricesOnTopBold();
             Entity.SetSwingOnTop();
@@ -287,7 +287,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             else
             {
                 _isClose = true;
-                return await AskForSaveOnClose();
+                return await base.CanClose();
             }
         }
 

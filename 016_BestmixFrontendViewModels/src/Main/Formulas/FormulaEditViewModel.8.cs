@@ -310,7 +310,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // results.
             await ExecuteRequirementsAndFinancialEquationWhenNeeded();
 
-            var allFieldsAreValid = await BaseEditBeforeSaving();
+            var allFieldsAreValid = await base.OnBeforeEntitySave();
             if (allFieldsAreValid)
             {
                 // The active version is only switched off once all fields are valid. A refused
@@ -382,7 +382,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     }
                     else if (IsRecipe && _appSettings.UseRecipeVersions)
                     {
-                        var result = await DisableActiveVersionForRecipe(Entity.Id, Entity.FormulaMasterGuid.Value);
+                        var result = await DisableActiveVersionForRecipe(Entity.Id, (Entity as Recipe)!.FormulaMasterGuid.Value);
                         if (result.DisabledActiveVersion == false)
                         {
                             return false;

@@ -97,7 +97,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // With no changed prices the API is not called at all.
             if (productMasterCustomerPriceDatas.Any())
             {
-                ApiFunctionExecutionResult<ProductMaster> result = await ExecuteFunction(
+                FunctionResponse result = await ExecuteFunction(
                     ApiFunction.RationSaveProductMasterCustomerPrices, Entity,
                     new FunctionArgument().WithJsonObject(productMasterCustomerPriceDatas));
                 if (result.Success)
@@ -275,9 +275,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
 
-            ButtonCalveTixLivestock(buttonGroupsCollection);
-            await ButtonCalveTixFeedonly(buttonGroupsCollection);
-
             //Save dimension button on SubRecipes is created in FormulaSubFormulasViewModel.
             NorrorelMenuItemCollection group;
             // The save-in-dimension button exists only in the project and multiblend contexts. It
@@ -294,7 +291,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                         {
                             await SaveInDimension();
                             await TryCloseAsync(true);
-                        }, x => CanSave && Entity.RecipeDimension != null, null, null, true), noHintInTooltip: false));
+                        }, x => CanSave && (Entity as RecipeBase)?.RecipeDimension != null, Key.None, ModifierKeys.None, true), noHintInTooltip: false));
                     break;
             }
         }

@@ -122,6 +122,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         private readonly bool _canTakeAutomaticallySnapshot;
 
         private OptimizationType _solverModelOptimizationType;
+        // The optimization type of the last solve; the parts use it when they change the total weight.
+        public OptimizationType GetSolverModelOptimizationType() => _solverModelOptimizationType;
         /// <summary>
         /// Protected so derived screens can skip work that must only happen once the screen has
         /// finished initializing.
@@ -459,8 +461,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         }
 
         /// <summary>
-        /// The price and formula analysis controls are taken from the composition part, so they are
-        /// re-notified whenever that part is replaced.
+        /// The formula analysis control is taken from the composition part, so it is re-notified
+        /// whenever that part is replaced.
         /// </summary>
         private FormulaCompositionViewModel<TFormula> _formulaCompositionViewModel;
         public FormulaCompositionViewModel<TFormula> FormulaCompositionViewModel
@@ -471,7 +473,6 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 if (Equals(_formulaCompositionViewModel, value)) return;
 
                 _formulaCompositionViewModel = value;
-                OnPropertyChanged(nameof(PriceAnalysisControl));
                 OnPropertyChanged(nameof(FormulaAnalysisControl));
                 OnPropertyChanged(nameof(FormulaCompositionViewModel));
             }

@@ -520,9 +520,9 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         // the decorator.
         var isRecipeWithPushPullApproachData = Entity is RecipeBase { HasPushPullData: true };
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min, max, null, null, ingredientsUsed, row,
-            isHighLightedReadOnly: true, recipeHasPushPullData: isRecipeWithPushPullApproachData, frameworkValueOverwritten: limitsFrameworkValueOverwritten,
-            commandIdAffectingValue: limitsCommandId, minMaxFrameworkValueOverwritten: minMaxFrameworkValueOverwritten,
-            minMaxCommandIdAffectingValue: minMaxCommandId, isFormulaSolved: true, minRootFormula: rootMin, maxRootFormula: rootMax,
+            hasPushPullData: isRecipeWithPushPullApproachData, isLimitsFrameworkValueOverwritten: limitsFrameworkValueOverwritten,
+            limitsCommandId: limitsCommandId, isMinMaxFrameworkValueOverwritten: minMaxFrameworkValueOverwritten,
+            minMaxCommandId: minMaxCommandId, rootMinimum: rootMin, rootMaximum: rootMax,
             optimizationType: _solverModelOptimizationType));
     }
 
@@ -549,10 +549,10 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         var isRecipeWithPushPullApproachData = Entity is RecipeBase { HasPushPullData: true };
 
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min, max, lowerLimit, upperLimit, amountOnType, row,
-            isHighLightedReadOnly: true, recipeHasPushPullData: isRecipeWithPushPullApproachData, frameworkValueOverwritten: limitsFrameworkValueOverwritten,
-            commandIdAffectingValue: limitsCommandId, minMaxFrameworkValueOverwritten: minMaxFrameworkValueOverwritten,
-            minMaxCommandIdAffectingValue: minMaxCommandId, isFormulaSolved: true, minRootFormula: rootMin, maxRootFormula: rootMax,
-            minSwing: minSwing, maxSwing: maxSwing, percentage: amountPerc, optimizationType: _solverModelOptimizationType));
+            hasPushPullData: isRecipeWithPushPullApproachData, isLimitsFrameworkValueOverwritten: limitsFrameworkValueOverwritten,
+            limitsCommandId: limitsCommandId, isMinMaxFrameworkValueOverwritten: minMaxFrameworkValueOverwritten,
+            minMaxCommandId: minMaxCommandId, rootMinimum: rootMin, rootMaximum: rootMax,
+            swingMinimum: minSwing, swingMaximum: maxSwing, valueForSwing: amountPerc, optimizationType: _solverModelOptimizationType));
     }
 
     private async Task ExternalConstraintTypeChanged(ExternalMaterialConstraint row, BestmixFormulaExtraMaterialConstraintType constraintType)
@@ -588,7 +588,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         }
 
         // Each row is paired with the override flag that matches the edited field's restore mode.
-        // Root min/max has no framework override flag, so it is always false there. Any other mode
+        // Fields outside those pairs (None) have no framework override flag, so it is always false there. Any other mode
         // throws, so a new restore mode must be added here before it can be edited.
         List<(RowCellValue, bool overrideApplied, bool overrideApplicable)> rowOverrideInfoForValueClearing = rowFrameworkOverrideInfos
             .Select(x => (x.cellValue,
@@ -596,7 +596,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
                 {
                     FormulaPushPullRestoreMode.RestoreLimits => x.row.IsLimitsFrameworkValueOverwritten,
                     FormulaPushPullRestoreMode.Min_Max => x.row.IsMinMaxFrameworkValueOverwritten,
-                    FormulaPushPullRestoreMode.Root_Min_Max => false,
+                    FormulaPushPullRestoreMode.None => false,
                     _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
                 }, x.overrideApplicable))
             .ToList();
@@ -642,7 +642,7 @@ public abstract class FormulaExternalConstraintsViewModel<TFormula> : FormulaEdi
         // The dialog applies each replacement through ExternalConstraintTypeChanged, so every row
         // is sent to the shared function on its own.
         var vm = new ReplaceCompositionTypeDialogViewModel<BestmixFormulaExtraMaterialConstraintType>(GridFieldKeys.FormulaCompositionGridFieldKey.Type.TranslateToken,
-            x => x.DoReplace(visibleRows, selectedRows, ExternalConstraintTypeChanged), constraintTypes, constraintTypes, false,
+            x => ReplaceCompositionTypeHelper.DoReplace<ExternalMaterialConstraint, BestmixFormulaExtraMaterialConstraintType>(x, visibleRows, selectedRows, ExternalConstraintTypeChanged), constraintTypes, constraintTypes, false,
             selectedRows.Count);
         await DialogProvider.ShowDialog(vm);
     }

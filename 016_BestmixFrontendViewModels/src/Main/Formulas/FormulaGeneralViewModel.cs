@@ -592,6 +592,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             return GetBoundFields(ParentViewModel.HeaderFormContext, GeneralFormContext);
         }
 
+        /// <summary>
+        /// The customer whose livestock stages a customer ration offers; only a ration has one.
+        /// </summary>
+        protected virtual Customer GetMainCustomerForRation() => null;
+
         private Task PushPullFrameworkChanged()
         {
             // The framework section has to be rebuilt for the new framework before the change is

@@ -147,6 +147,13 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
             new FunctionArgument().WithString(animalGroup));
     }
     
+    private Task AnimalTypeChanged(ListAnimalType animalType)
+    {
+        // A cleared selection passes a null id, which clears the animal type.
+        return ExecuteSharedFunction<TFormula>(SharedFunction.SetForeignKey, Entity,
+            new FunctionArgument().WithString(nameof(Formula.AnimalTypeId)).WithInt(animalType?.Id));
+    }
+
     private void SetReferenceNutrientValueFormatting(INorrorelFormContext<TFormula> context)
     {
         var refNutrField = context.GetField(x => x.ReferenceNutrient);

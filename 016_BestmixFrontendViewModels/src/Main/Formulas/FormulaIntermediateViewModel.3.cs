@@ -58,7 +58,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
     {
         // The editor supplies a double; the value is truncated toward zero to whole units, e.g.
         // 3.7 becomes 3, and null stays null to clear the period.
-        this.SetSwingPeriod(x.HasValue ? (int)x.GetValueOrDefault() : null, r);
+        this.SetSwingPeriod(x.HasValue ? (int)x.GetValueOrDefault() : (int?)null, Entity as RecipeBase);
         return Task.CompletedTask;
     }
 
@@ -85,7 +85,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
     {
         // The current RecalculateTotalTo100Percent setting of the formula is passed with the new
         // total; a null total is passed on unchanged.
-        await ViewModel.ExecuteSharedFunction<TFormula>(SharedFunction.FormulaSetTotalWeight, Entity, new FormulaSetTotalWeightArg(arg, false, false, ((Formula)Entity).RecalculateTotalTo100Percent));
+        await ViewModel.ExecuteSharedFunction<TFormula>(SharedFunction.FormulaSetTotalWeight, Entity, new FormulaSetTotalWeightArg(arg, false, false, ((Formula)Entity).RecalculateTotalTo100Percent, Domain.Enums.OptimizationType.Standard));
     }
     
     public async Task SetBatchWeight(double? arg)
@@ -95,7 +95,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 	
     public async Task SetReferenceNutrientId(ListNutrient arg)
     {
-        await SetReferenceNutrientAndApplyFormatting(arg?.Id, context);
+        await SetReferenceNutrientAndApplyFormatting(arg?.Id, FormContext);
     }
     
     public async Task SetReferenceNutrientValue(double? arg)

@@ -108,7 +108,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         // AllowedSites is passed as a lambda, so the list is re-read whenever the lookup asks for
         // it. Changing AllowedSites later updates the choices without rebuilding the form.
-        context.AddFieldForeignKeyLookup(this, this, Field_Site, x => x.Site, () => AllowedSites, () => siteFilter, NorrorelApiFunction.Nothing, SiteChanged)
+        context.AddFieldForeignKeyLookup(this, this, Field_Site, x => x.Site, () => AllowedSites, () => siteFilter, NorrorelApiFunction.Nothing, SetSiteId)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.Site)
             .WithDynamicIsReadOnly(() => IsCodeFolderAnimalTypeSiteReadOnly);
 
@@ -139,7 +139,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                     , true);
 
                 context.AddFieldForeignKeyLookup(this, this, Field_Customer, x => x.Customer, permissionFilteredCustomers,
-                        CustomerFilter, NorrorelApiFunction.Nothing, CustomerChanged, false, false, null, false, false, null, true)
+                        CustomerFilter, NorrorelApiFunction.Nothing, Run, false, false, null, false, false, null, true)
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.Customer);
             }
 
@@ -168,7 +168,8 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                     Field_Location,
                     x => x.LocationCode,
                     locationsGridContext,
-                    onItemChanged: LocationChanged
+                    DisplayWidth.Auto,
+                    onFieldUserEdited: LocationChanged
                 )
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.Location);
 
@@ -176,7 +177,8 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                     Field_AnimalGroup,
                     x => x.AnimalGroupCode,
                     animalGroupGridContext,
-                    onItemChanged: AnimalGroupChanged
+                    DisplayWidth.Auto,
+                    onFieldUserEdited: AnimalGroupChanged
                 )
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.AnimalGroup);
         }
@@ -246,7 +248,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
         context.AddFieldNumericInt(NorrorelTranslateToken.Field_Sequence, x => x.Sequence, width: DisplayWidth.Width150).WithKey(FormFieldKeys.FormulaFormFieldKey.Sequence);
         // The report customer draws on every customer, with no permission filtering. The editable
         // Customer lookup above is narrowed by permission instead.
-        context.AddFieldForeignKeyLookup(this, this, Field_ReportCustomer, x => x.ReportCustomer, allCustomers, null, NorrorelApiFunction.Nothing, OnReportItemChanged, false, false, null, false, false, null, true)
+        context.AddFieldForeignKeyLookup(this, this, Field_ReportCustomer, x => x.ReportCustomer, allCustomers, null, NorrorelApiFunction.Nothing, SetFolderId, false, false, null, false, false, null, true)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.CustomerForReport);
 
         context.AddFieldText(Field_Memo, x => x.Memo, displayWidth: DisplayWidth.Width600).WithDisplayHeightInPixels(100)
@@ -256,7 +258,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
         // UsePricelistFrom being true only for recipes.
         if (UsePricelistFrom)
         {
-            (context as NorrorelFormContext<Recipe>).AddFieldEnumLookup((IHasEntity<Recipe>)this, Field_UsePricelistFrom, x => x.PricelistSourceName, NorrorelEnum.GetAll<BestmixPricelistSource>(), NorrorelApiFunction.Nothing, onItemChanged: PriceListFromChanged)
+            (context as NorrorelFormContext<Recipe>).AddFieldEnumLookup((IHasEntity<Recipe>)this, Field_UsePricelistFrom, x => x.PricelistSourceName, NorrorelEnum.GetAll<BestmixPricelistSource>(), NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: SetPriceListSource)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.UsePriceListFrom);
         }
 
@@ -272,7 +274,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
             // The result is base price lists plus those of the formula's customer, following
             // CreateBaseAndSpecificCustomerFilter with true.
-            context.AddFieldForeignKeyLookup(this, this, Field_Pricelist, x => x.IngredientPricelist, () => allIngredientPricelists, () => CustomerPricelistFilter, NorrorelApiFunction.Nothing, PriceListChanged)
+            context.AddFieldForeignKeyLookup(this, this, Field_Pricelist, x => x.IngredientPricelist, () => allIngredientPricelists, () => CustomerPricelistFilter, NorrorelApiFunction.Nothing, SetIngredientPricelist)
                 .WithDisplayWidth(DisplayWidth.Width600)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.Pricelist).WithDynamicIsReadOnly(() => IsPriceReadOnly);
 
@@ -294,7 +296,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 (context as NorrorelFormContext<Ration>).AddFieldForeignKeyLookup(this, this,
                         Field_ConcentrateIngredientPricelist, x => x.ConcentrateIngredientPricelist, allIngredientPricelists,
                         CommonFilters.CreateBaseAndSpecificCustomerFilter<ListIngredientPricelist>(Entity, true),
-                        NorrorelApiFunction.Nothing, PriceListConcentrateChanged)
+                        NorrorelApiFunction.Nothing, SetConcentrateIngredientPricelist)
                     .WithDisplayWidth(DisplayWidth.Width600)
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.ConcPricelist);
             }
@@ -344,7 +346,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 // Density is shown only for liquid recipes and carries its own unit, apart from
                 // the composition unit.
                 string density_unit = _wds.UnitSystem?.DensityUnit?.DescriptionOrNoDescription;
-                var density = context.AddFieldNumeric(Field_Density, x => x.VisualDensity, DisplayWidth.Width150, SetDensity)
+                var density = context.AddFieldNumeric(Field_Density, x => x.VisualDensity, DisplayWidth.Width150, ApplyDensity)
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.Density);
                 density.PostfixToken = NorrorelTranslateToken.FromText(density_unit);
                 density.NumberOfDecimals = 2;
@@ -368,7 +370,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                 var evaporationMethods = BestmixFormulaEvaporationMethod.GetAllForDropdown();
 
                 context.AddFieldEnumLookup(this, Field_EvaporationMethod, x => x.EvaporationMethodName, evaporationMethods
-                        , NorrorelApiFunction.Nothing, onItemChanged: OnEvaporationMethodChanged)
+                        , NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: ApplyEvaporationMethod)
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.EvaporationMethod);
                 context.AddFieldNumeric(Field_Evaporation, x => x.VisualEvaporation
                         , DisplayWidth.Width150
@@ -391,10 +393,9 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                     .WithKey(FormFieldKeys.FormulaFormFieldKey.EvaporationMethod);
             }
 
-            // promptToSaveIfChanged asks the user to save after this value changes.
             context.AddFieldEnumLookup(this, Field_TypeWhenUsedInMultiblend, x => (x as Recipe).WhenUsedInMultiblendName,
                     BestmixMultiblendOptimizationType.GetAll(),
-                    onItemChanged: SetWhenUsedInMultiblend, tooltip: UiLabel_ManageInMultiblend, promptToSaveIfChanged: true).WithKey(FormFieldKeys.FormulaFormFieldKey
+                    NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: SetWhenUsedInMultiblend, watermarkToken: UiLabel_ManageInMultiblend).WithKey(FormFieldKeys.FormulaFormFieldKey
                     .WhenUsedInMultiblend)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image
                     , Tooltip_FieldInformation.WithParams(Field_TypeWhenUsedInMultiblend)
@@ -408,13 +409,13 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
         var resultingNutrientFilter = new NorrorelFilter<ListNutrient>(x => x.CanBeReferenceNutrient, NorrorelFilterOperator.Equals, true);
 
         context.AddFieldForeignKeyLookup(this, this, Field_ReferenceNutrient, x => x.ReferenceNutrient
-                , resultNutrients, resultingNutrientFilter, NorrorelApiFunction.Nothing, OnReferenceNutrientChanged)
+                , resultNutrients, resultingNutrientFilter, NorrorelApiFunction.Nothing, SetReferenceNutrientId)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.ReferenceNutrient);
 
         // The value stays read-only while the reference nutrient is invalid, so a value cannot
         // exist without a valid nutrient.
         context.AddFieldNumeric(Field_ReferenceNutrientValue, x => x.VisualReferenceNutrientValue
-                , displayWidth: DisplayWidth.Width150, onItemChanged: OnReferenceNutrientValueChanged)
+                , displayWidth: DisplayWidth.Width150, onFieldUserEdited: SetReferenceNutrientValue)
             .WithDynamicIsReadOnly(() => Entity.HasInvalidReferenceNutrient)
             .WithKey(FormFieldKeys.FormulaFormFieldKey.ReferenceNutrient);
 
@@ -431,14 +432,16 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
             var rationContext = context as NorrorelFormContext<Ration>;
             rationContext.AddFieldEnumLookup((IHasEntity<Ration>)this, Field_OptimizationOn,
                     x => x.OptimizationOnName, BestmixFormulaOptimizationOn.GetAll(),
-                    NorrorelApiFunction.Nothing, onItemChanged: OptimizationOnChanged)
+                    NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: ApplyOptimizationOn)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.OptimizationOn);
 
             var allConcentrateRecipies = await ApiClient.GetListObjects<ListRecipe>();
 
-            rationContext.AddFieldForeignKeyLookup(this, this,
+            // The handler gets the field itself, so it can clear it when the link is refused.
+            NorrorelFormField<ListRecipe> concentrateRecipeField = null;
+            concentrateRecipeField = rationContext.AddFieldForeignKeyLookup(this, this,
                     Field_ConcentrateRecipe, x => x.ConcentrateRecipe, allConcentrateRecipies, FilterCompoundRecipes(Entity),
-                    NorrorelApiFunction.Nothing, ConcentrationRecipeChanged)
+                    NorrorelApiFunction.Nothing, recipe => ApplyConcentrateRecipe(concentrateRecipeField, recipe))
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.ConcentrateRecipe)
                 .WithDisplayWidth(DisplayWidth.Width600);
         }
@@ -466,7 +469,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
             SaveAsIngredientFilter = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.And, customerIngredientFilter, permissionIngredientFilter);
 
             context.AddFieldForeignKeyLookup(this, this, Field_SaveRationAsIngredient, x => x.SaveAsIngredient,
-                    () => allRationIngredients, () => SaveAsIngredientFilter, NorrorelApiFunction.Nothing, SaveToIngredient)
+                    () => allRationIngredients, () => SaveAsIngredientFilter, NorrorelApiFunction.Nothing, OnSelectionChangedRationIngredientPriceList)
                 .WithDisplayWidth(DisplayWidth.Width600)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.SaveRationAsIngredient);
         }
@@ -509,13 +512,13 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
             // Swing period shows indented under the checkbox. The two visibilities are separate,
             // through ShowSwingUseConstraints and ShowSwingPeriod.
             context.AddFieldCheckBox(Field_UseSwingConstraints, x => x.SwingUseConstraints,
-                    onItemChanged: OnSwingUseConstraintsChange)
+                    onFieldUserEdited: NotifyChangedSwingPeriod)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.UseSwingConstraints)
                 .WithDynamicIsVisible(() => ShowSwingUseConstraints);
             // The binding reads r, the entity captured at build time, not the lambda argument. It
             // keeps pointing at that instance.
             context.AddFieldNumericInt(Field_SwingPeriod, x => r.VisualSwingPeriod
-                    , displayWidth: DisplayWidth.Width150, onItemChanged: OnSwingPeriodChanged)
+                    , width: DisplayWidth.Width150, onFieldUserEdited: SetSwingPeriod)
                 .WithIndentation(25)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.UseSwingConstraints)
                 .WithDynamicIsVisible(() => ShowSwingPeriod).WithPostfixToken(UiLabel_Days_Suffix);
@@ -524,13 +527,13 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
         if (Entity is Recipe)
         {
             context.AddFieldEnumLookup(this, Field_CompositionState,
-                    x => x.CompositionStateName, BestmixFormulaCompositionState.GetAllMain(), NorrorelApiFunction.Nothing, onItemChanged: CompositionStateChanged)
+                    x => x.CompositionStateName, BestmixFormulaCompositionState.GetAllMain(), NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: SetState)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image
                     , Tooltip_FieldInformation.WithParams(Field_CompositionState)
                     , Field_CompositionStateInfo, this))
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.CompositionState);
             context.AddFieldEnumLookup(this, Field_CompositionStateInc,
-                    x => x.CompositionStateIncName, BestmixFormulaCompositionState.GetAllInc(), onItemChanged: SetCompositionStateInc)
+                    x => x.CompositionStateIncName, BestmixFormulaCompositionState.GetAllInc(), NorrorelApiFunction.Nothing, additionalOnSelectItemChanged: SetCompositionStateInc)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image
                     , Tooltip_FieldInformation.WithParams(Field_CompositionStateInc)
                     , Field_CompositionStateIncInfo, this))
@@ -548,7 +551,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
         if (Entity.IsPercentual)
         {
-            context.AddFieldCheckBox(Field_AutocorrectHighestAmount, x => x.AutocorrectHighestAmount, OnAutocorrectHighestAmountChange)
+            context.AddFieldCheckBox(Field_AutocorrectHighestAmount, x => x.AutocorrectHighestAmount, SetIsAutocorrectHighestAmount)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(DomainType.Image
                     , Tooltip_FieldInformation.WithParams(Field_AutocorrectHighestAmount)
                     , Field_AutocorrectHighestAmountInfo, this))
@@ -584,24 +587,24 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
 
             // Feeding rates use four decimals, unlike the two used by the other weights, with the
             // composition unit as suffix.
-            recipe0.AddFieldNumeric(Field_FeedingRate, x => x.VisualFeedingRate, DisplayWidth.Width150, OnFeedingRateChange)
+            recipe0.AddFieldNumeric(Field_FeedingRate, x => x.VisualFeedingRate, DisplayWidth.Width150, SetVisualFeedingRateWeight)
                 .WithNumberOfDecimals(4)
                 .WithPostfixToken(unit.AsToken())
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.FeedingRate);
 
-            recipe0.AddFieldNumeric(Field_FeedingRateDM, x => x.VisualFeedingRateDM, DisplayWidth.Width150, OnFeedingRateDmChange)
+            recipe0.AddFieldNumeric(Field_FeedingRateDM, x => x.VisualFeedingRateDM, DisplayWidth.Width150, SetVisualFeedingRateDm)
                 .WithNumberOfDecimals(4)
                 .WithPostfixToken(unit.AsToken())
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.FeedingRateDM);
 
-            Dictionary<string, string> filter2 = new()
+            ApiFilter filter2 = new()
             {
                 ["HasReadPermission"] = "True"
             };
 
             // Only readable ingredients come back. The client-side filter is built the same way as
             // the ration branch.
-            var ingredients2 = await ApiClient.GetListObjects<ListIngredient>(new ApiFilter(filter2));
+            var ingredients2 = await ApiClient.GetListObjects<ListIngredient>(filter2);
 
             var customerIngredientFilter = CommonFilters.CreateCustomerFilter<ListIngredient>(Entity, true);
             var permissionIngredientFilter = new NorrorelFilter<ListIngredient>(
@@ -618,7 +621,7 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
                     , Field_SaveRecipeAsIngredient
                     , x => x.SaveAsIngredient
                     , () => ingredients2
-                    , () => SaveAsIngredientFilter, NorrorelApiFunction.Nothing, SaveToIngredient)
+                    , () => SaveAsIngredientFilter, NorrorelApiFunction.Nothing, OnSelectionChangedRecipeIngredientPriceList)
                 .WithDisplayWidth(DisplayWidth.Width600)
                 .WithKey(FormFieldKeys.FormulaFormFieldKey.SaveRecipeAsIngredient);
             // This is visible only when ShowApplyIngredientPriceWhenIncluded holds, and indented

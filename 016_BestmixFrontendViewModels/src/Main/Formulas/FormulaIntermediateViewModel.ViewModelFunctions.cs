@@ -74,7 +74,7 @@ public partial class FormulaIntermediateViewModel<TFormula>
                 Int = siteId
             });
 
-        FormContext = await CreateFormContext();
+        FormContext = await ConfigureFormContext();
 
         // A failure building the parameter grid is tracked and leaves the grid unset, so the rest
         // of loading still runs.

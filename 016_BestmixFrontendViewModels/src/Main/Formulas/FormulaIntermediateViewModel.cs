@@ -445,28 +445,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public async Task Initialize(bool isCalledFromProject = false, bool isCalledFromCopy = false, bool isCalledFromManageSubRecipe = false, bool isCopyToExisting = false,
             CopyRecipeArgument copyArg = null)
         {
-            _isCalledFromProject = isCalledFromProject;
-            _isCalledFromCopy = isCalledFromCopy;
-
-            _isCalledFromManageSubRecipe = isCalledFromManageSubRecipe;
-            
-            var showPriceFeature =
-                await ApiClient.ExecuteSharedFunction(SharedFunction.HasShowPriceFeature, new FunctionArgument());
-            // A null answer from the shared function counts as false, which hides prices.
-            _hasFunctionShowPrices = showPriceFeature.Boolean.GetValueOrDefault();
-
-            // This runs before the allowed lists are built, so every later permission check
-            // already sees the price permissions removed when the show-price feature is off.
-            if (_hasFunctionShowPrices == false)
-                Permissions.RemoveAllPermissionsForGivenFeature(BestmixFeature.Price.SecurityLevel);
-
-            _copyArg = copyArg;
-
-            // Each step may clear a foreign key on the entity through a shared function. They run
-            // one after another, so the entity is changed in the same order each time.
-            await SetAllowedFolders(isCopyToExisting);
-            await SetAllowedSites(isCopyToExisting);
-            await SetAllowedAnimalTypes(isCopyToExisting);
+            // Load sets the flags, the template, the allowed lists and the form context.
+            await Load(isCalledFromProject, isCalledFromCopy, copyArg, isCalledFromManageSubRecipe, isCopyToExisting);
         }
 
         public async Task SetAllowedFolders(bool isCopyToExisting)

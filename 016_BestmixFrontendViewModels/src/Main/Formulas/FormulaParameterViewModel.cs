@@ -356,7 +356,7 @@ public abstract class FormulaParameterViewModel<TFormula> : FormulaEditViewModel
       {
         ctx.AddFieldNumeric(BestmixToken.Field_TotalWeight, x => x.VisualTotalWeight, DisplayWidth.s, async arg =>
         {
-          var result = await FormulaEditViewModel.FormulaViewModelHelper.SetTotalWeight(arg);
+          var result = await FormulaEditViewModel.FormulaViewModelHelper.SetTotalWeight(arg, FormulaEditViewModel.GetSolverModelOptimizationType());
           await FormulaEditViewModel.OnAfterExecutedFormulaFunction(result);
 
           await FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(false);

@@ -330,7 +330,7 @@ public class FormulaProjectIntermediateViewModel<TFormulaProject> : ViewModelBas
 
         var animalTypes = await ApiClient.GetListObjects<ListAnimalType>();
         formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.UILabel_UseNutrientSelectionOfAnimalType, x => x.AnimalType, animalTypes, null, NorrorelApiFunction.SetForeignKey).WithKey(FormulaProjectFormFieldKey.AnimalType);
-        formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportCustomer, x => x.ReportCustomer, customers, null, null, allowNullForeignKey: true).WithKey(FormulaProjectFormFieldKey.ReportCustomer);
+        formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReportCustomer, x => x.ReportCustomer, customers, null, null).WithKey(FormulaProjectFormFieldKey.ReportCustomer);
 
         formContext.AddFieldText(BestmixToken.Field_Memo, x => x.Memo, displayWidth: DisplayWidth.FillContent).WithKey(FormulaProjectFormFieldKey.Memo).DisplayHeightInPixels = 200;
         var allIngredientPricelists = await ApiClient.GetListObjects<ListIngredientPricelist>();

@@ -180,7 +180,7 @@ public class FormulaRemoveFrameworkDialogViewModel<TListFormula> : DialogViewMod
         // framework is removed.
         var result = await _entityLockHelper.AddLocksToGroupOrShowMdc(EntityLockActionType.SelectingItems, ids, this, true);
         // Only a cancel result stops the action; any other lock result goes on to the removal.
-        if (result == MultiUserDataControl.LockResult.CancelCurrentAction)
+        if (result == Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.LockResult.CancelCurrentAction)
         {
             ErrorMessage = BestmixToken.UILabel_ASelectedItemIsLocked;
             ShowErrorMessage = true;

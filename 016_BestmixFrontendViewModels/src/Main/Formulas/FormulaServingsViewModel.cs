@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code).WithIsEditable(false);
             ctx.AddFieldLabel(BestmixToken.Field_Portion, x => x.Portion.DescriptionOrNoDescription).WithIsEditable(false);
             ctx.AddFieldLabel(BestmixToken.Field_DilutorType, x => x.DilutorType).WithIsEditable(false);
-            ctx.AddFieldLabel(BestmixToken.Field_Dilutor, x => x.Dilutor.DescriptionOrNoDescription).WithIsEditable(false);
+            ctx.AddFieldLabel(BestmixToken.Field_Dilutor, x => ((Norrorel.Framework.DomainObjectInterfaces.IHasDescription)x.Dilutor).DescriptionOrNoDescription).WithIsEditable(false);
             ctx.AddFieldNumeric(BestmixToken.Field_WeightDilutor, x => x.WeightDilutor, false, _numberOfDecimals);
             ctx.AddFieldLabel(BestmixToken.Field_UnitDilutor, x => x.Unit.DescriptionOrNoDescription).WithIsEditable(false);
             ctx.AddFieldLabel(BestmixToken.Field_NutrientReferenceTable, x => x.NutrientReferenceTable.DescriptionOrNoDescription).WithIsEditable(false);

@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			var tokenValue = BestmixToken.UILabel_Add.WithParamsToLower(_domainType.TranslateToken.TokenTranslatedValue);
 			var modelsFromFlyoutViewModel =
 				SelectModelsFromSearchableFlyoutViewModelBuilder.Create<TListFormula>(
-					async () => await GetListFormula(), withMultiSelectionEnabled: true
+					async () => await GetListFormula()
 				);
 			
 			modelsFromFlyoutViewModel.Filter = CreatePlusButtonFilter();
@@ -266,7 +266,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			}
 			if (apps.UseRecipeStatuses)
 			{
-				ctx.AddFieldText(BestmixToken.Field_Status, x => x.Status.DescriptionOrNoDescription)
+				ctx.AddFieldText(BestmixToken.Field_Status, x => ((IHasStatus)x).Status.DescriptionOrNoDescription)
 					.WithIsVisible(false);
 			}
 			
@@ -278,9 +278,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 				new NorrorelMenuButton(
 					BestmixToken.Button_RemoveEntities.WithParams(_domainType.TranslateToken.TokenTranslatedValue),
 					NorrorelImage.Delete, 
-					CommandBuilder.Create(o => RemoveFormulas(ctx.SelectedItems), null, Key.Delete,
-					multiSelectionSupport: true), 
-					isTriggeredByDefaultInvocation: false
+					CommandBuilder.Create(o => RemoveFormulas(ctx.SelectedItems), null, Key.Delete)
 				)
 				{
 					AutomationTokenParams = new List<NorrorelTranslateToken> { _domainType.TranslateToken }

@@ -151,7 +151,7 @@ public class IngredientDeclarationDialogPreviewViewModel : DialogViewModelBase, 
         // that set.
         ingredientDeclarationViewModelHelper.UpdateSelectedDeclarationSet(_listIngredientSettingsLabelDefinitionTreeViewRow.DeclarationSet!);
 
-        var startJobDeclarationGrid = ingredientDeclarationViewModelHelper.CreateIngredientDeclarationContext();
+        var startJobDeclarationGrid = ingredientDeclarationViewModelHelper.CreateIngredientDeclarationContext(null, false);
         startJobDeclarationGrid.Items = IngredientDeclarationValues;
 
         return startJobDeclarationGrid;

@@ -270,7 +270,7 @@ public class ListOfIngredientsPreviewViewModel : ViewModelBase
         {
             PreviewText = BestmixToken.UiLabel_NoResultingDataToPreviewForThisLayout
                 .WithParamsToLower(Entity.DomainSubType.TranslateToken.TokenTranslatedValue).TokenTranslatedValue
-                .ApplyStyle();
+                .ApplyStyle(LabelStyle.DefaultStyle);
         }
         else
         {

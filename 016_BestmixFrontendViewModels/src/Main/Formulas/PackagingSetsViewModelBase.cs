@@ -846,7 +846,7 @@ public abstract class PackagingSetsViewModelBase<TFormula> : FormulaEditViewMode
 
     public async Task<bool> OnBeforeEntitySave()
     {
-        return await PackagingSetValidator.RunCheck();
+        return await Validate();
     }
 
     public bool HasChanges()
@@ -878,6 +878,19 @@ public abstract class PackagingSetsViewModelBase<TFormula> : FormulaEditViewMode
     public async Task<bool> Validate()
     {
         return await ValidateCheckForEntityControl(PackagingSetValidator);
+    }
+
+    // Every set that is kept is validated; the tab shows errors while one of them is invalid.
+    private async Task<bool> ValidateCheckForEntityControl(PackagingSetValidator validator)
+    {
+        var packagingSets = PackagingSets?.Where(x => !x.IsDeleted).ToList() ?? [];
+        foreach (var packagingSet in packagingSets)
+        {
+            await validator.Validate(packagingSet);
+        }
+
+        HasTabValidationErrors = packagingSets.Any(x => !x.IsValid);
+        return !HasTabValidationErrors;
     }
 
     public async Task OnAfterMaterialPriceListEdited()

@@ -410,7 +410,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 			// Only the parameters selected for the feeding sheet in the ration template get range
 			// fields; changing any range clears the calculated result.
 			var parameterIdsOnSheet = new HashSet<int>(((RationTemplate)_controller.FormulaRelatedTemplate!).ParameterSelectionFeedingSheet.Select(pv => pv.ParameterId));
-			await FeedingSheetHelper.CreateFeedingSheetParameterRangeContext(useAbsoluteParSum: false, ctx, this, Entity!, _feedingSheetParameterRangeFields, changedCallback: () =>
+			await FeedingSheetHelper.CreateFeedingSheetParameterRangeContext(false, ctx, this, Entity!, _feedingSheetParameterRangeFields, () =>
 			{
 				CreateFeedingSheetResult(clearFeedingSheet: true);
 			}, parameterIdsOnSheet);

@@ -258,7 +258,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // The decorator compares min, max and the optimised value for the row, e.g. value 12
             // with min 10 and max 11 is above the maximum.
-            return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min, max, optimizeValue: value, source: changed));
+            return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(fieldName, min, max, null, null, value, changed));
         }
     }
 }

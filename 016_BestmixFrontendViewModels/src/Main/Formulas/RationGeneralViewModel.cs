@@ -28,7 +28,7 @@ public class RationGeneralViewModel : FormulaGeneralViewModel<Ration>
     /// <summary>
     /// Returns whatever SetMainCustomer last stored, or null if it was never called.
     /// </summary>
-    protected Customer? GetMainCustomerForRation()
+    protected override Customer? GetMainCustomerForRation()
     {
         return _mainCustomer;
     }

@@ -19,6 +19,12 @@ using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.Swing;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Bestmix.Business.Helpers;
+using Bestmix.Business.Calculation;
+using Bestmix.Business.Helpers.UnitConverter;
+using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.DomainTypes;
+using Norrorel.Framework.Core;
 
 namespace Bestmix.Frontend.ViewModels.Main.Formulas
 {
@@ -338,10 +344,10 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             InitializeFilters();
 
-            WeelabUnitConverter? unitConverterNutrient = null;
-            WeelabUnitConverter? unitCompositionConverter = null;
+            UnitConverterNutrient? unitConverterNutrient = null;
+            UnitConverterComposition? unitCompositionConverter = null;
             ParameterValueHelper? parameterValueHelper = null;
-            WeelabUnitConverter? unitConverterWeight = null;
+            UnitConverterWeightOrVolumeOrOther? unitConverterWeight = null;
             // The audit records always load; each converter or helper loads only when a setting
             // that needs it is on, so the rest stay null.
             var tasks = new List<Task> { LoadAuditRecordsAsync() };
@@ -394,6 +400,34 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             // Filtering runs last because it needs both the loaded audit records and the row
             // helper to be in place.
             ApplyFilters();
+
+            // The loaders assign the locals above; each helper is built for the working data
+            // set's unit system, as in the ingredient audit trail.
+            async Task LoadAuditRecordsAsync()
+            {
+                _auditRecords = await ApiClient.ExecuteFunction<List<AuditRecord<AuditRecipeChanges>>>(ApiFunction.GetAuditRecordsForRecipe,
+                    new FunctionArgument().WithInt(_recipe.Id), BestmixDomainType.Recipe);
+            }
+
+            async Task InitializeUnitConverterNutrient()
+            {
+                unitConverterNutrient = await UnitConverterFactory.BuildUnitNutrientConverter(new BestmixSharedBusinessServices(SharedBusinessServices));
+            }
+
+            async Task InitializeUnitCompositionConverter()
+            {
+                unitCompositionConverter = await UnitConverterFactory.BuildUnitCompositionConverter(new BestmixSharedBusinessServices(SharedBusinessServices));
+            }
+
+            async Task InitializeParameterValueHelper()
+            {
+                parameterValueHelper = await ParameterValueHelperFactory.Create(new BestmixSharedBusinessServices(SharedBusinessServices));
+            }
+
+            async Task InitializeUnitConverterWeight()
+            {
+                unitConverterWeight = await UnitConverterFactory.BuildUnitWeightOrVolumeOrOtherConverter(new BestmixSharedBusinessServices(SharedBusinessServices));
+            }
         }
 
         public void SetDetailScreen(AuditTrailHistoryEntry historyEntry)

@@ -248,8 +248,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     searchHelper.FilterBySearchString(changes);
                 }
 
-                // Entity type & id + audittype set to AddRecord.Add or ModifyRecord.Modify for current recipe we need to add (Recipe History Tab would otherwise not be filled in)
-                var addOrModifyRecipe = auditRecord.ChangeType == AuditRecordChangeType.Add || auditRecord.ChangeType == AuditRecordChangeType.Modify || auditRecord.ChangeType == AuditRecordChangeType.ModifyFormulationSettings;
+                // Entity type & id + audittype CreatedAsNew or Modified for current recipe we need to add (Recipe History Tab would otherwise not be filled in)
+                var addOrModifyRecipe = auditRecord.ChangeType == AuditRecordChangeType.CreatedAsNew || auditRecord.ChangeType == AuditRecordChangeType.Modified;
 
                 // && binds tighter than ||, so an add or modify of this recipe is always listed,
                 // even when every section was filtered out or emptied. Records for other entities

@@ -1,6 +1,7 @@
 using Bestmix.Domain.Dtos.AuditTrail.Records;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
+using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
@@ -169,8 +170,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 
 		// First row of filters
 		formContext.AddFieldDateTime(BestmixToken.Field_From, e => e.FromLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnFromChanged);
-		// newRow puts the Till field on its own line beneath From.
-		formContext.AddFieldDateTime(BestmixToken.Field_Till, e => e.TillLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnTillChanged, newRow: true);
+		formContext.AddFieldDateTime(BestmixToken.Field_Till, e => e.TillLocalTime, (DisplayWidth)300, false, onFieldUserEdited: OnTillChanged);
 
 		formContext.AddFieldTokenCheckedComboBox(BestmixToken.Field_View, e => e.ViewSelection, (DisplayWidth)600, () => Filters.RecipeSubtabs, arg =>
 		{
@@ -226,6 +226,21 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 	/// <summary>
 	/// Clearing the lookup passes null, which removes the user filter.
 	/// </summary>
+	// The user and dimension filters list the cached list objects.
+	private NorrorelGridContext<ListUser> CreateUsersGridContext()
+	{
+		var ctx = CommonGridContexts.CreateLookupContextWithoutAuditFields<ListUser>();
+		ctx.Items = ApiClient.ListObjectCache.Get<ListUser>();
+		return ctx;
+	}
+
+	private NorrorelGridContext<ListDimension> CreateDimensionsGridContext()
+	{
+		var ctx = CommonGridContexts.CreateLookupContextWithoutAuditFields<ListDimension>();
+		ctx.Items = ApiClient.ListObjectCache.Get<ListDimension>();
+		return ctx;
+	}
+
 	private Task OnUserChanged(ListUser user)
 	{
 		Filters.UserId = user?.Id;
@@ -367,8 +382,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 		grid.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 		// Old and new values are rendered by each row's DataType, so one column can hold values of
 		// several types, including multi-language text.
-		grid.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType).WithUseMultiLanguageTextLabel(true);
-		grid.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType).WithUseMultiLanguageTextLabel(true);
+		grid.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, null).WithUseMultiLanguageTextLabel(true);
+		grid.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, null).WithUseMultiLanguageTextLabel(true);
 
 		// Rows are read through a delegate, so the grid shows the current GeneralInformationRows
 		// each time it asks, rather than a copy taken here.

@@ -40,8 +40,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
         // Old and new values take their editor from each row's DataType; the decimals only apply
         // when that type is numeric.
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, numericDecimals: decimals);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, numericDecimals: decimals);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, null).NumberOfDecimals = decimals;
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, null).NumberOfDecimals = decimals;
         // Rows are read through a delegate each time, so replacing AllergenRows later is picked up
         // without rebuilding the context.
         gridContext.DynamicItems = () => AllergenRows;
@@ -63,8 +63,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
         // Unlike allergens, claim values get no fixed decimal count.
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, null);
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, null);
         gridContext.DynamicItems = () => ClaimRows;
 
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(

@@ -167,7 +167,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
       //row.Remove ivm piramide wordt niet gezet, daarom onderstaande code loopen we nu ook voor alle composition rows.
       foreach (var row in rows.Where(x => x.CompositionRow))
       {
-        row.Remove = GetRemoveValue(row);
+        row.Remove = GetRemoveValue(row, SelectedDeclarationIngredients.GetValueForKey(row.MaterialId));
 
         OnRemoveEdited(new RowCellValue(row, row.Remove));
         row.HasSetRemove = false;
@@ -306,6 +306,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         Entity.OptimizationStatusName = BestmixFormulaOptimizationStatus.Loaded.Name;
         Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
       }
+    }
+
+    // A cleared minimum difference is stored as 0 and written back to the grid row, so the blob
+    // and the grid show the same value.
+    private double? SetVisualMinimumDifferencePercValue(int priorityId, double? value)
+    {
+      var minimumDifferencePerc = value ?? 0;
+      ListOfIngredientDetailRows.First(x => x.IsExtraConstraintInformationRow && x.ExtraConstraintTypeName == BestmixToken.Field_MinimumDifferencePerc.TokenDefaultValue).Priorities[priorityId].Value = minimumDifferencePerc;
+      return minimumDifferencePerc;
     }
 
     //Formula details

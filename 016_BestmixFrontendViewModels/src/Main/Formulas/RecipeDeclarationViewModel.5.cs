@@ -191,9 +191,9 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
     private void MarkDeclarationChanges(RecipeDeclarationConsolidatedCompositionRow row)
     {
-        // One consolidated row can map to several per-set rows. Every row with a composition value
-        // that refers to the same calculation row gets the edited values.
-        foreach (RecipeDeclarationCompositionValue rd in VisualRowsPerDeclarationSet.Where(a => a.CompositionValues.FirstOrDefault(x => x.CalculationRowRefId == row.CalculationRowId) != null))
+        // One consolidated row can map to several per-set rows. Every per-set row linked to it
+        // (by domain key) gets the edited values.
+        foreach (RecipeDeclarationCompositionValue rd in VisualRowsPerDeclarationSet.Where(a => row.LinkedRecipeDeclarationCompositionValueDomainKeys.Contains(a.DomainKey)))
         {
             rd.OverwrittenDeclarationValues = row.OverwrittenDeclarationValues;
             rd.DeclarationIngredientId = row.DeclarationIngredientId;
@@ -205,7 +205,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
     private INorrorelFormContext CreateDeclarationViewModeCompositionFormContext()
     {
         NorrorelFormContext<RecipeDeclarationViewModel> ctx = new(null);
-        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Button_View, x => x.ViewModeName, () => BestmixRecipeDeclarationViewMode.GetAll(), OnDeclarationViewChanged, DisplayWidth.Expand150);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Button_View, x => x.ViewModeName, () => BestmixRecipeDeclarationViewMode.GetAll(), SetDeclarationViewMode, DisplayWidth.Expand150);
         ctx.Entity = this;
         ctx.LabelWidth = 100;
         return ctx;
@@ -220,7 +220,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         if (_viewModeUserSetting.IsNotNullOrEmpty())
         {
             // Id 0 stands in when no set is selected.
-            await OnDeclarationViewChanged(_viewModeUserSetting.GetValueForKey(SelectedDeclarationSet?.Id ?? 0));
+            await SetDeclarationViewMode(_viewModeUserSetting.GetValueForKey(SelectedDeclarationSet?.Id ?? 0));
         }
     }
 

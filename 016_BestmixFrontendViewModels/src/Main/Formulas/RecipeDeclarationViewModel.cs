@@ -286,7 +286,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         private void CreateListIngredientNavigationContext()
         {
-            var grid = GridContextBuilder.CreateTreeContext<ListIngredientsSettingsLabelDefinitionTreeViewRow>(null);
+            var grid = GridContextBuilder.CreateTreeContext<ListIngredientsSettingsLabelDefinitionTreeViewRow>();
             grid.DynamicItems = () => TreeViewRows;
             grid.SelectedItemChanged = SelectedHierarchyItemChanged;
             ListIngredientNavigationContext = grid;

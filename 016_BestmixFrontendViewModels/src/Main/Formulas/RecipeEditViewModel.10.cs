@@ -22,7 +22,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// entity. Group numbers (10, 40, 55, 60, 100) pick the target group, and the priority
         /// numbers set the order within it.
         /// </summary>
-        protected async Task ButtonGroups(NorrorelMenuItemGroupCollection buttonGroupsCollection)
+        public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
         {
             // The base groups must exist before this runs, because every later call adds to a
             // group number that the base method is expected to have created.
@@ -31,7 +31,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 buttonGroupsCollection.AddToSpecificGroup(10, new NorrorelMenuItem[]
                 {
-                    new NorrorelMenuButton(BestmixToken.UiLabel_SaveAsIngredient, BestmixImage.SaveRecipeAsIngredient, CommandBuilder.CreateAsync(() => OpenSaveAsIngredientModalScreen(new Func<Task>(SaveAsExistingIngredient), new Func<bool, bool, Task>(SaveAsNewIngredient), BestmixToken.UiLabel_SaveAsIngredient), () => CanSave, Key.F12, ModifierKeys.None, true), () => HasAccessSaveAsIngredient, 45, false)
+                    new NorrorelMenuButton(BestmixToken.UiLabel_SaveAsIngredient, BestmixImage.SaveRecipeAsIngredient, CommandBuilder.CreateAsync(() => OpenSaveAsIngredientModalScreen(new Func<Task>(SaveAsIngredient), new Func<bool, bool, Task>(SaveAsNewIngredient), BestmixToken.UiLabel_SaveAsIngredient), () => CanSave, Key.F12, ModifierKeys.None, true), () => HasAccessSaveAsIngredient, 45, false)
                     {
                         // This repeats the outer condition, so the button is visible whenever this
                         // code adds it.

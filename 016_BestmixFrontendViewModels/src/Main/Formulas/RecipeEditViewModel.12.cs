@@ -134,7 +134,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             }
             // An already open tab for the ingredient is focused and reloaded rather than opened a
             // second time.
-            var tab = TabManager.GetEditTab(typeof(Ingredient), ingredient.Ingredient.Id);
+            var tab = TabManager.GetEditTab(typeof(Ingredient), ingredient.Ingredient.Id) as IEditViewModel;
             if (tab != null)
             {
                 await TabManager.OpenTab(tab);

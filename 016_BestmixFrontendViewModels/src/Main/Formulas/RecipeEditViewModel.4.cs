@@ -209,7 +209,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     /// The consolidated composition grid takes its column settings from the formula related
     /// template, keyed by FormulaCompositionGridFieldKey.
     /// </summary>
-    public override FormulaConsolidatedCompositionViewModel<Recipe> GetFormulaConsolidatedCompositionViewModel() => new RecipeConsolidatedCompositionViewModel(Controller, this, FormulaRelatedTemplate.CompositionGridSettings.GetCompositionGridSettings<FormulaCompositionGridFieldKey>(), FormulaOpenedFrom);
+    public override FormulaConsolidatedCompositionViewModel<Recipe> GetFormulaConsolidatedCompositionViewModel() => new RecipeConsolidatedCompositionViewModel(Controller, this, TemplateSettingsHelper.GetCompositionGridSettings<FormulaCompositionGridFieldKey>(FormulaRelatedTemplate.CompositionGridSettings), FormulaOpenedFrom);
     public override FormulaLoadingSheetViewModel<Recipe> GetFormulaLoadingSheetViewModel() => new RecipeLoadingSheetViewModel(Controller);
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaInternalConstraintsViewModel() => new RecipeInternalConstraintsViewModel(Controller, FormulaOpenedFrom);
     public override FormulaEditViewModelPartBase<Recipe> GetFormulaConsolidatedInternalConstraintsViewModel() => new RecipeConsolidatedInternalConstraintsViewModel(Controller, FormulaOpenedFrom);
@@ -326,182 +326,6 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 
     #region Events
 
-    /// <summary>
-    /// Adds recipe-specific buttons after the base bar is built, so base groups exist before items
-    /// are appended to them. Each group is first gated by a SharedFormulaViewModel capability check
-    /// and then by the matching user permission.
-    /// </summary>
-    public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
-    {
-        await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
-        
-        // Tools
-        if (SharedFormulaViewModel.CanUsePriceBasedMenu(Controller))
-        {
-            if (HasFunctionPriceComparison)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.ToolsGroup].NorrorelMenuItems.Add(PriceCompareAction);
-        }
-
-        // Create
-        if (SharedFormulaViewModel.CanUseSaveInDimension(this))
-        {  // SaveInDimension needs to have Permisson and Dirty objects. 
-            if (HasFunctionSaveInDimension)
-            {
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsDimensionAction);
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsDimensionToReferenceAction);
-            }
-        }
-
-        if (HasFunctionSaveAsIngredient && SharedFormulaViewModel.CanUseSaveAsIngredient(this))
-        { 
-            buttonGroupsCollection[DefaultFormulaGroupedButtonBar.CreateGroup].NorrorelMenuItems.Add(SaveAsEntityMenu);
-        }
-        
-        // Watcher
-        if (SharedFormulaViewModel.CanUseForecast(this))
-        {
-            if (HasFunctionForecast)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.WatcherGroup].NorrorelMenuItems.Add(ForecastAction);
-        }
-        
-        // Globalize
-        if (SharedFormulaViewModel.CanUseCloud(this))
-        {
-            // The cloud visibility check is awaited once and cached in CanShowInRecipeCloud; later
-            // rebuilds of the button bar reuse the stored value instead of asking again. The cast
-            // below relies on this assignment having run.
-            if (CanShowInRecipeCloud is null) 
-                CanShowInRecipeCloud = await CheckCanShowInCloud();
-            
-            if (HasFunctionExportToCloud && (bool)CanShowInRecipeCloud)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.GlobalizeGroup].NorrorelMenuItems.Add(ExportToCloudAction);
-            
-            if (HasFunctionOverviewReport)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.GlobalizeGroup].NorrorelMenuItems.Add(ExportAction);
-        }
-        
-        // Print
-        if (SharedFormulaViewModel.CanUsePrint(this))
-        {
-            if (HasFunctionDeviationReport)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PrintGroup].NorrorelMenuItems.Add(OpenDeviationReportDialogAction);
-        }
-        
-        // Post process
-        if ((!IsNew && Entity != null) && 
-            SharedFormulaViewModel.CanUsePostProcessing(this) && 
-            (HasFunctionPostProcessing || HasFunctionMultipleSitesPostProcessing))
-        {
-            // The post-process group is shown as a plain group rather than a settings button
-            // whenever at least one of its entries may be added.
-            buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuProperties.IsSettingsButton = false;
-            
-            if (HasFunctionPostProcessing)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuItems.Add(AddToPostProcessQueueAction);
-            // only enable when formula did produce outputs
-            if (HasFunctionMultipleSitesPostProcessing && ((bool?)OutputParameterResultsViewModel?.AnyOutputParameterValueChosenForDisplay ?? false))
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.PostProcessGroup].NorrorelMenuItems.Add(AddToMulitPostProcessQueueAction);
-        }
-
-        if (SharedFormulaViewModel.CanUsePackaginFeature(this))
-        {
-            if (HasFunctionCreateLabel)
-                buttonGroupsCollection[DefaultFormulaGroupedButtonBar.ToolsGroup].NorrorelMenuItems.Add(CreateLabelAction);
-        }
-
-        // Runs after all groups are filled so buttons contributed by child grids are included in
-        // the final bar.
-        await OnChildViewModelAdded(this); // For include gird buttons                   
-    }
-
-    /// <summary>
-    /// Opens an editor that creates a proposed ingredient from the current recipe, prefilled with
-    /// the customer, ingredient type, dimension and source type group chosen in Wds. A missing
-    /// dimension id becomes -1.
-    /// </summary>
-    private async Task SaveAsExistingIngredient()
-    {
-        var proposedIngredient = new ProposedIngredient
-        {
-            ListCustomerId = Wds.ChosenListCustomerId,
-            ListIngredientTypeId = Wds.ChosenListIngredientTypeId,
-            ListDimensionId = Wds.DimensionId ?? -1, // Mandatory, should alrways be existing here for the Dimension must exists to create a recipe in it, only checked for cretae mode (not for save as) within new ingredient -1 can be set explicit
-            Description = null,
-            AdditionalDescription = null,
-            ListIngredientSourceTypeGroupId = Wds.ChosenListIngredientSourceTypeGroupId
-        };
-        
-        // Runs only once the proposed ingredient is created. The connectivity check is pushed to a
-        // background task so the creation callback is not held up; the cloud message is shown only
-        // when online, and the interval falls back to "--" when the application settings give
-        // none.
-        var delegateAction = () =>
-        {
-            _ = Task.Run(async () =>
-            {
-                var device = Controller.Launcher.GetService(Bestmix.Launcher.Shared.ApplicationService.InternetStatusMonitor) as Bestmix.Frontend.ViewModels.Services.InternetStatusMonitor;
-                var isOnline = device?.Status == Bestmix.Frontend.ViewModels.Services.InternetStatus.Connected;
-                if (isOnline)
-                    await OnReceiveMessage(null!, $"Formula saved as ingredient done in cloud, an update on the server side may take up to {BestmixCore.GetApplicationSettings(null)?.IngredientDataInterval??"--"}min.");
-            });
-        };
-
-        var createViewModel = BestmixViewModelFactory.GetViewModel<EntityEditViewModel<ProposedIngredient, ListProposedIngredient>>(proposedIngredient);
-        createViewModel.NotifyWhenCreated(this, delegateAction);
-
-        // After saving, the proposed ingredient is moved to the dimension root (-1) and a log is
-        // written linking the recipe and the proposed ingredient as created entities and the
-        // created entity as a new relation. The request flag asks the backend to log the save-as
-        // action as well.
-        createViewModel.AfterSaveAction = async () =>
-        {
-            
-            proposedIngredient.ListDimensionId = -1; // in saveAs mode, the proposedIngredient must be in the DimensionRoot
-            var log = ApiClient.RootStore.AddNewApiModel<Log>();
-            log.AddTarget(Entity, TargetActionEnum.CreatedEntity);
-            log.AddTarget(proposedIngredient, TargetActionEnum.CreatedEntity);
-            log.AddTarget(createViewModel.CreatedEntity, TargetActionEnum.CreateRelation);
-            var request = new RequestEntity
-            {
-                CreateLogOnBackendCreateSaveAsAction = true
-            };
-            log.AddRequestEntity(request);
-
-            await ApiClient.SaveEntityAsync<Log>(log);
-            
-            // The log is removed from the frontend cache by its guid once saved, so it is not
-            // picked up again as a pending change.
-            createViewModel.FrontendObjectCache.DeleteListObjectByGuid(Guid.Parse(log.FrontendObjectGuid));
-            
-            // Mark formula archived when IngredientSubListStatus is accepted
-            if (createViewModel.CreatedEntity.ListIngredientSubListStatusId == (int)IngredientSubListStatusType.Accepted)
-            {
-                // Prefers a pending frontend copy of the formula so unsaved changes are not
-                // overwritten, and falls back to the list object cache. Marking it archived and
-                // retired happens only when the new ingredient's sub-list status is Accepted.
-                var formulaListObject = FrontendObjectCache.GetFromChangedFrontendObjects<ListFormula>(Entity.Id, true);
-                if (formulaListObject == null)
-                    formulaListObject = ApiClient.ListObjectCache.Get<ListFormula>(Entity.Id);
-
-                formulaListObject.ListFormulaStatusId = (int)FormulaStatusType.ArchivedRetired;
-                await FrontendObjectCache.AddListObjectCopyInFrontendRootDataStore(formulaListObject);
-            }
-        };
-
-        // Started before the editor opens and independent of the save: when offline the user is
-        // told the save is local and should be synchronized. The check runs once, at the moment
-        // this method is called.
-        _ = Task.Run(async () =>
-        {
-            var device = Controller.Launcher.GetService(Bestmix.Launcher.Shared.ApplicationService.InternetStatusMonitor) as Bestmix.Frontend.ViewModels.Services.InternetStatusMonitor;
-            var isOnline = device?.Status == Bestmix.Frontend.ViewModels.Services.InternetStatus.Connected;
-            if (!isOnline)
-                await OnReceiveMessage(null!, "Formula saved as ingredient done locally, it is suggested to synchronize your changes with the cloud.");
-        });
-
-        await this.ActivateItemAsync(createViewModel);
-    }
-
     #endregion
     
     /// <summary>
@@ -513,7 +337,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
     {
         if (customerId > -1) return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer,
             BestmixDomainType.Ingredient,
-            nameof(IGuardedByListCustomerIngredient.CustomerId),
+            nameof(Domain.DomainObjects.Ingredient.CustomerId),
             customerId.ToString(),
             EntityPermission.Create,
             false,

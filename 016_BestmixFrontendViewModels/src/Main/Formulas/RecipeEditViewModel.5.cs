@@ -248,7 +248,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             // The wizard gets a clone, so report-side changes do not touch the edited entity.
             // Users without the ignore-blocked permission only see unblocked recipes among the
             // remaining items.
-            await helper.ShowReportWizard(NorrorelCloner.Clone(Entity), new NorrorelFilter<ListReportDefinition>(x => x.Id, templateReportDefinitions, true), ownFilterRemainingItemsOverride: hasIgnoreBlockedRecipePermission ? null : blockedRecipeFilter, selectedIds: selectedIds, addExtraValidations: ReportWizardHelper<Recipe, ListRecipe>.ExecuteCustomValidationForStatus);
+            await helper.ShowReportWizard(NorrorelCloner.Clone(Entity), new NorrorelFilter<ListReportDefinition>(x => x.Id, templateReportDefinitions, true), reportEntityFilter: hasIgnoreBlockedRecipePermission ? null : blockedRecipeFilter, selectedEntityItems: selectedIds, executeCustomValidation: ReportWizardHelper<Recipe, ListRecipe>.ExecuteCustomValidationForStatus);
         }
         finally
         {

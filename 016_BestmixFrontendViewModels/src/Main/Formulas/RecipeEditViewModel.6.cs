@@ -102,7 +102,7 @@ public partial class RecipeEditViewModel :
                 }
 
                 await ExecuteSharedFunction(SharedFunction.FormulaOptimize, Entity, new FormulaOptimizeArg(
-                    SubOptimal.SelectAlgorithm,
+                    SubOptimal.None,
                     false,
                     false,
                     false,
@@ -261,7 +261,7 @@ public partial class RecipeEditViewModel :
 
         // Unlike single-site post-processing, a preparation step runs first, and the action stops
         // when it returns false.
-        if (!await PreparePostProcessing(Entity))
+        if (!await PreparePostProcessing(Entity, true))
         {
             return;
         }

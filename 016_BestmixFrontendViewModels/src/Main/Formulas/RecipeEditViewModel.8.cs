@@ -316,54 +316,8 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             }
         }
 
-        var dialog = new SaveAsIntermediateDialogViewModel<RecipeEditViewModel>(this, isCustomerSpecific => SaveAsCallback(this, isCustomerSpecific), CanSaveAsNewGeneral, CanSaveAsNewCustomerSpecific);
+        var dialog = new SaveAsIntermediateDialogViewModel<RecipeEditViewModel>(this, isCustomerSpecific => SaveAs(isCustomerSpecific), CanSaveAsNewGeneral, CanSaveAsNewCustomerSpecific);
         return DialogProvider.ShowDialog(dialog);
-    }
-
-    private static async Task SaveAsCallback(RecipeEditViewModel viewModel, bool isCustomerSpecific)
-    {
-        var targetRecipe = new Recipe();
-
-        // A null profile id makes a general copy; a customer-specific copy uses the controller's
-        // customer-specific database profile.
-        var databaseProfileId = isCustomerSpecific ? (int?) viewModel.Controller.CustomerSpecificDatabaseProfile.DatabaseProfileId : null;
-
-        await viewModel.ExecuteFunction(ApiFunction.RecipeSaveAsNewRecipe, targetRecipe,
-            new FunctionArgument().WithInt(viewModel.Entity.Id).WithInt(databaseProfileId));
-
-        // The server fills targetRecipe. An id of -1 or lower means no copy was created, so no
-        // sync or packaging copy takes place, but the list refresh and the navigation below still
-        // run.
-        if (targetRecipe.Id > -1)
-        {
-            viewModel.Entity.SyncToTarget(targetRecipe);
-            await AddPackagingSetsChangesToCopy(viewModel, targetRecipe.Id);
-        }
-
-        viewModel.BestmixClientGlobalContext.RefreshListForType(viewModel.DomainType);
-
-        // When opened from a backup collection, the screen to open is addressed by the container
-        // id stored in the client context instead of the new recipe id.
-        var targetVersionId = viewModel.FormulaOpenedFrom == FormulaOpenedFrom.BackupCollection
-            ? ClientContext.Get<int?>(ClientContextKeys.BackupCollectionWithRecipeVersionsContainerId)
-            : targetRecipe.Id;
-
-        var wfLogTypeSaveAsRecipeVersion = await BestmixAction.RecipeSaveAsNewVersion.GetBestmixPermission().GetRequiresWorkflowLogType(viewModel.ApiClient);
-        // A save-as is logged as a new version only when the RecipeSaveAsNewVersion permission
-        // requires a workflow log type.
-        var isSaveAsNewVersion = wfLogTypeSaveAsRecipeVersion != null;
-
-        await viewModel.ShowEditFromNotification(targetRecipe, targetVersionId, viewModel.FormulaOpenedFrom);
-
-        if (isSaveAsNewVersion)
-        {
-            // The workflow log is written through a fresh edit view model resolved for the new
-            // recipe id, so it goes to the copy rather than to the source recipe.
-            var editViewModel = viewModel.AutofacContext.ResolveWithParameters<RecipeEditViewModel>(
-                [new TypedParameter(typeof(int), targetRecipe.Id), new TypedParameter(typeof(FormulaOpenedFrom), viewModel.FormulaOpenedFrom)]);
-
-            await editViewModel.WorkflowHelper.AddWorkflowLogAndSave(BestmixWorkflowAction.New_Version, wfLogTypeSaveAsRecipeVersion);
-        }
     }
 
     public static async Task AddPackagingSetsChangesToCopy(RecipeEditViewModel viewModel, int targetRecipeId)
@@ -459,7 +413,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         {
             if (!await HasPendingChanges() || ShowSavePendingChangesDialog() == true)
             {
-                await WorkflowHelper.AddWorkflowLogAndSave(BestmixWorkflowAction.Approved, Entity.StatusId, complianceRecord: complianceRecord);
+                await WorkflowHelper.AddWorkflowLogAndSave(BestmixWorkflowAction.Approved, Entity.StatusId, null, false, complianceRecord: complianceRecord);
             }
         }
         else

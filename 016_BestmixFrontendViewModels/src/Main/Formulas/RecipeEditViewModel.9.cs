@@ -36,6 +36,7 @@ using Bestmix.Domain.Trackers.Formula;
 using Bestmix.Frontend.ViewModels.Common;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos.Formulas;
+using Bestmix.Frontend.ViewModels.Enums;
 using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Main.Ingredients;
 
@@ -145,7 +146,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
 	    // step.
 	    CanApproveStep =
 		    HasFunctionApproveWorkflowStep &&
-		    FormulaOpenedFrom == ListType.Main &&
+		    FormulaOpenedFrom == FormulaOpenedFrom.Overview &&
 		    !IsViewMode &&
 		    EnableButtons &&
 		    HasWorkflowAttached &&

@@ -33,7 +33,7 @@ public partial class RecipeEditViewModel
         // Captured before the base call: an Id of 0 on this or any sub-recipe's dimension marks a
         // version that the base call may replace with a saved one.
         bool oldVersionUsedAsSubrecipe = Entity.RecipeDimension?.Id == 0 || Entity.IncludedSubRecipes.Any(sub => sub.RecipeDimension?.Id == 0);
-        bool hasUpdatedRecipeDimensionIds = await base.HasChanges();
+        bool hasUpdatedRecipeDimensionIds = await base.HasChangesGuard();
 
         // Runs only when a dimension Id was 0 before and is nonzero now, meaning a new version was
         // saved in this call.

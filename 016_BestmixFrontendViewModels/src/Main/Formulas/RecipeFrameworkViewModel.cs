@@ -180,8 +180,9 @@ public class RecipeFrameworkViewModel : FormulaEditViewModelPartBase<Domain.Doma
 
         var b = SelectModelsFromSearchableFlyoutViewModelBuilder.Create(dt);
         // Only recipes the user can edit and of the same sub-type as this recipe are offered.
-        b.Filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Update)
-            .AddFilterField(x => x.DomainSubTypeName, NorrorelFilterOperator.EqualTo, Entity.DomainSubTypeName);
+        var filter = FilterHelper.CreateFilter<ListRecipe>(EntityPermission.Update);
+        filter.AddFilterField(x => x.DomainSubTypeName, NorrorelFilterOperator.EqualTo, Entity.DomainSubTypeName);
+        b.Filter = filter;
         // The flyout further shows only the active version of each recipe.
         b.FlyoutFilter = new NorrorelFilter<ListRecipe>(x => x.ActiveVersion, NorrorelFilterOperator.EqualTo, true);
         b.EntitiesSelected += (_, args) =>

@@ -300,7 +300,7 @@ public class RecipeOverviewDetailAnalysisViewModel : ViewModelBase, IHasNutrient
         
         // OnRef is removed from the offered value types, so it can be neither filtered for nor
         // saved.
-        AllNutrientValueTypes = FormulaNutrientConstraintHelper.GetNonAbsolute();
+        AllNutrientValueTypes = FormulaNutrientConstraintHelper.GetNonAbsolute(true);
         AllNutrientValueTypes.Remove(BestmixFormulaNutrientValueType.OnRef);
         // An empty saved value means every type is selected. Otherwise the saved JSON list of
         // names is mapped back to value types by name.

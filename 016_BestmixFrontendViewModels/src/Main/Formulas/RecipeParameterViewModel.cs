@@ -336,7 +336,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		NorrorelTranslateToken text = (_appSettings.UseRecipeVersions ? BestmixToken.Field_AllowUpdateAsSubRecipeWhenCopyingVersionInfo : BestmixToken.Field_AllowUpdateAsSubRecipeWhenCopyingInfo);
 		ctx.AddFieldCheckBox(BestmixToken.Field_AllowUpdateAsSubRecipeWhenCopying, (Recipe x) => x.AllowUpdateAsSubDuringCopy).WithKey(FormFieldKeys.FormulaFormFieldKey.AllowUpdateAsSubDuringCopy)
 			.WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Recipe, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_AllowUpdateAsSubRecipeWhenCopying), text, this));
-		ctx.AddFieldEnumLookup(this, BestmixToken.Field_TypeWhenUsedInMultiblend, (Recipe x) => x.WhenUsedInMultiblendName, BestmixMultiblendOptimizationType.GetAll(), null, async (BestmixMultiblendOptimizationType x) => await SetWhenUsedInMultiblend(x), BestmixToken.UiLabel_ManageInMultiblend, multiLine: true).WithKey(FormFieldKeys.FormulaFormFieldKey.WhenUsedInMultiblend)
+		ctx.AddFieldEnumLookup(this, BestmixToken.Field_TypeWhenUsedInMultiblend, (Recipe x) => x.WhenUsedInMultiblendName, BestmixMultiblendOptimizationType.GetAll(), null, async (BestmixMultiblendOptimizationType x) => await SetWhenUsedInMultiblend(x), BestmixToken.UiLabel_ManageInMultiblend).WithKey(FormFieldKeys.FormulaFormFieldKey.WhenUsedInMultiblend)
 			.WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Recipe, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_TypeWhenUsedInMultiblend), BestmixToken.Field_TypeWhenUsedInMultiblendInfo, this))
 			.WithIsReadOnly(IsReadOnly);
 		// Entered with four decimals. The DM inclusion rate below is display-only, because the
@@ -385,7 +385,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		NorrorelFilter<ListIngredient> norrorelFilter2 = new NorrorelFilter<ListIngredient>(norrorelBooleanOperator, obj);
 		NorrorelFilter<ListIngredient> ingredientSiteFilters = FilterHelper.GetIngredientSiteFilters<ListIngredient>();
 		NorrorelFilter<ListIngredient> filter2 = new NorrorelFilter<ListIngredient>(NorrorelBooleanOperator.Or, norrorelFilter, filter, norrorelFilter2, ingredientSiteFilters);
-		ctx.AddFieldForeignKeyLookup(this, base.Entity, this, BestmixToken.Field_SaveRecipeAsIngredient, (Recipe x) => x.SaveAsIngredient, list, filter2, NorrorelApiFunction.Nothing, async delegate(ListIngredient arg)
+		ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_SaveRecipeAsIngredient, (Recipe x) => x.SaveAsIngredient, list, filter2, NorrorelApiFunction.Nothing, async delegate(ListIngredient arg)
 		{
 			await SaveAsIngredientChanged(arg);
 		}).WithDisplayWidth(DisplayWidth.Width600)
@@ -406,7 +406,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		// The recipe itself is removed from the candidates, so it can never be its own reference.
 		list2 = list2.Where((ListRecipe x) => x.Id != base.Entity.Id).ToList();
 		NorrorelFilter<ListRecipe> filter3 = new NorrorelFilter<ListRecipe>((ListRecipe x) => x.HasReadPermission, NorrorelFilterOperator.Equal, value: true);
-		ctx.AddFieldForeignKeyLookup(this, base.Entity, this, BestmixToken.Field_ReferenceRecipe, (Recipe x) => x.ReferenceRecipe, list2, filter3, null, async delegate(ListRecipe x)
+		ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReferenceRecipe, (Recipe x) => x.ReferenceRecipe, list2, filter3, null, async delegate(ListRecipe x)
 		{
 			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
 		}).WithDisplayWidth(DisplayWidth.Width600)

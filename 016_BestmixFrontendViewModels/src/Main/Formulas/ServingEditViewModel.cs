@@ -2,6 +2,7 @@ using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.DynamicQueries;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Menu;
@@ -120,7 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                     additionalOnSelectItemChanged: o => SetServingsBlobForeignKey(o!, nameof(Entity.PortionId))).WithDynamicIsRequired(() => true);
 
             formContext.AddFieldEnumLookup(BestmixToken.Field_DilutorType, entity => entity.DilutorTypeName, BestmixDilutorType.GetAll(),
-                OnDilutorTypeChanged).WithHideClear();
+                OnDilutorTypeChanged, DisplayWidth.Auto).WithHideClear();
 
             // Only recipes and ingredients whose CustomerId is -1 are offered as dilutors.
             var isGeneralRecipeFilter = new NorrorelFilter<ListRecipe>(field => field.CustomerId, NorrorelFilterOperator.Equal, -1);
@@ -133,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             formContext.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Dilutor, entity => entity.Ingredient, listIngredient, isGeneralIngredientFilter,
                 additionalOnSelectItemChanged: _ => SetServingsBlobForeignKey(_!, nameof(Entity.DilutorId))).WithDynamicIsRequired(() => IsDilutorTypeSet).WithDynamicIsVisible(() => IsIngredientDilutorType);
 
-            formContext.AddFieldNumeric(BestmixToken.Field_WeightDilutor, entity => entity.WeightDilutor).WithDynamicIsRequired(() => IsDilutorTypeSet)
+            formContext.AddFieldNumeric(BestmixToken.Field_WeightDilutor, entity => entity.WeightDilutor, DisplayWidth.Auto).WithDynamicIsRequired(() => IsDilutorTypeSet)
                 .WithDynamicIsVisible(() => IsDilutorTypeSet).WithNumberOfDecimals(NumberOfDecimals);
 
             var allUnits = await ApiClient.GetListObjects<ListUnit>();

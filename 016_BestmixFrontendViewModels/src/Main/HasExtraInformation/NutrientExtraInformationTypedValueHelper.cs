@@ -71,7 +71,7 @@ namespace Bestmix.Frontend.ViewModels.Main.HasExtraInformation
             // leaves VisualValue untouched.
             switch (typedValue.InformationPropertyName)
             {
-                case nameof(AnalysisValue.Value):
+                case nameof(BestmixNutrientConstraintProperty.Value):
                     var analysisValue = analysis.GetByNutrientId(typedValue.NutrientId);
                     // Each column type prefers the supply value and falls back to the plain
                     // display value. The plain fallbacks use ".Value" directly, while the

@@ -280,13 +280,13 @@ public class ParameterExtraInformationTypedValueHelper
 
     /// <summary>
     /// The current value is captured before the set, so the old and new values both reach the
-    /// push-pull helper. Values are always set as MaterialRecipeParameter, whatever the entity
+    /// push-pull helper. Values are always set as the plain Value, whatever the entity
     /// type.
     /// </summary>
     private async Task SetValue(ViewModelBase viewModel, ParameterValue parameterValue, IDomainObject entity, object valueToSet)
     {
         object? oldValue = parameterValue.VisualValue;
-        await FormulaPushPullFrameworkViewModelHelper.SetParameterValue(viewModel, parameterValue, _pushPullFrameworkCacheHelper, ParameterType.MaterialRecipeParameter, valueToSet, oldValue, entity);
+        await FormulaPushPullFrameworkViewModelHelper.SetParameterValue(viewModel, parameterValue, _pushPullFrameworkCacheHelper, ParameterType.Value, valueToSet, oldValue, entity);
     }
 
     private IEditableExtraInformation CreateEditableFieldList<TEntity>(TEntity entity,

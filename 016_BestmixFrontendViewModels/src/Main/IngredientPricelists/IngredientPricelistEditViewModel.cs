@@ -762,7 +762,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
             /* add currency */
             formContext.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Currency, x => x.Unit,
-                    _allCurrencies, apiFunction: null, toExecuteAfter: SetUnitForIngredientPricelist)
+                    _allCurrencies, overridefunctionToExecute: null, additionalOnSelectItemChanged: SetUnitForIngredientPricelist)
                 .WithHideClear(true).WithAllowNullInput(false);
 
             if (ShowSavePriceAsNutrient)
@@ -839,11 +839,11 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             var appSettings = new ApplicationSettings(ViewModelBase.ApplicationServices.ClientContext);
 
             grid
-                .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.IngCode)
-                .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.IngDescription)
-                .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.IngExtDescription)
-                    .WithIsVisible(false)
-                .AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.IngFolder)
+                .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.IngCode);
+                grid.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.IngDescription);
+                grid.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.IngExtDescription)
+                    .WithIsVisible(false);
+                grid.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.IngFolder)
                 ;
 
             if (appSettings.UseStatuses)
@@ -854,12 +854,12 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             }
 
             grid
-                .AddFieldLabel(BestmixToken.Field_Customer, x => x.IngCustomer)
-                .AddFieldLabel(NorrorelTranslateToken.Field_ArticleCode, x => x.IngArticleCode)
-                    .WithIsVisible(false)
-                .AddFieldLabel(NorrorelTranslateToken.Field_ArticleDescription, x => x.IngArticleDescription)
-                    .WithIsVisible(false)
-                .AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit)
+                .AddFieldLabel(BestmixToken.Field_Customer, x => x.IngCustomer);
+                grid.AddFieldLabel(NorrorelTranslateToken.Field_ArticleCode, x => x.IngArticleCode)
+                    .WithIsVisible(false);
+                grid.AddFieldLabel(NorrorelTranslateToken.Field_ArticleDescription, x => x.IngArticleDescription)
+                    .WithIsVisible(false);
+                grid.AddFieldLabel(BestmixToken.Field_Unit, x => x.Unit)
                 ;
 
             grid.AddFieldNumeric(BestmixToken.Field_Price, x => x.Price, isEditable: true,

@@ -740,7 +740,7 @@ public class ManageMultipleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveA
 
         IngredientPricesFilterDropdownContext = filter;
 
-        return new NorrorelMenuFilterButton(IngredientPricesFilterDropdownContext, includeListener: true);
+        return new NorrorelMenuFilterButton(IngredientPricesFilterDropdownContext);
     }
 
     private async Task OnPriceViewFilterEdited(FilterArgs arg)

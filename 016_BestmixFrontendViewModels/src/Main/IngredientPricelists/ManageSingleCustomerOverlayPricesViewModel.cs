@@ -340,7 +340,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 Rows = await _overlayPricesHelper.LoadDataRowsForSingleCustomerPrices(SelectedCustomer.Id, Entity, VisualCurrency.Id);
                 // Only the general column and the selected customer's column are shown; the
                 // general column always comes first.
-                this.SetDataGridContext([CustomerId.General.Value, SelectedCustomer.Id]);
+                this.SetDataGridContext([-1, SelectedCustomer.Id]);
             }
         }
 
@@ -376,7 +376,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     // The general band's user setting key is the same for every price list, while
                     // customer bands are keyed per price list and customer, e.g. "12_345", so
                     // column layouts are remembered for each combination.
-                    var dynamicSettingKey = customerId == CustomerId.General.Value
+                    var dynamicSettingKey = customerId == -1
                         ? (string)BestmixToken.Field_General
                         : $"{Entity.Id}_{customerId}";
 
@@ -385,7 +385,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                     // throws here.
                     var columnValue = firstRow.OverlaysByCustomerId[customerId];
 
-                    var customerCaption = customerId == CustomerId.General.Value
+                    var customerCaption = customerId == -1
                         ? BestmixToken.Field_General.TokenTranslatedValue
                         : columnValue.Customer.Code + " - " + columnValue.Customer.DescriptionOrNoDescription;
 
@@ -404,7 +404,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                         .WithHasDynamicUserSetting(dynamicSettingKey, BestmixToken.Field_Price);
 
                     // No replace for general column.
-                    if (customerId != CustomerId.General.Value)
+                    if (customerId != -1)
                         customerColumn.OnColumnReplaceValues = x => ReplacePriceValue(x, customerId, customerCaption);
 
                     // Only allow edits for the selected customer
@@ -488,26 +488,25 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             // working customer is one of them, the first other customer is taken. SelectedCustomer
             // can still be null when nothing matches, and later code dereferences it without a
             // check.
-            if (_workingDataSet.CustomerId != CustomerId.General.Value && _workingDataSet.CustomerId != CustomerId.MandatoryCost.Value)
+            if (_workingDataSet.CustomerId != -1 && _workingDataSet.CustomerId != -2)
             {
                 this.SelectedCustomer = CachedListCustomers.FirstOrDefault(s => s.Id == _workingDataSet.CustomerId);
             }
             else
             {
                 // Don't allow to overlay general or mandatory datas
-                this.SelectedCustomer = CachedListCustomers.FirstOrDefault(x => x.Id != CustomerId.General.Value && x.Id != CustomerId.MandatoryCost.Value);
+                this.SelectedCustomer = CachedListCustomers.FirstOrDefault(x => x.Id != -1 && x.Id != -2);
             }
         }
 
         private async Task CreateAndSetCustomerSelectionFormContext()
         {
             var formContext = await CommonFormContexts.CreateFormContextForLookupWithSelect<ManageSingleCustomerOverlayPricesViewModel, ListCustomer>(
-                this, BestmixDomainType.Customer.TranslateToken, x => x.SelectedCustomer, isReadOnly: false, showLabels: false,
-                onSelectedActionAsync: SelectedCustomerChanged, fixedFilter: new NorrorelFilter<ListCustomer>(x => x.Id, NorrorelFilterOperator.NotEqual, CustomerId.General.Value),
+                this, BestmixDomainType.Customer.TranslateToken, x => x.SelectedCustomer, multiSelectMode: false, clearOnSelect: false,
+                onSelectItemChanged: SelectedCustomerChanged, filter: new NorrorelFilter<ListCustomer>(x => x.Id, NorrorelFilterOperator.NotEqual, -1),
                 displayWidth: DisplayWidth._300, // Maximize the usable panel space.
-                itemsSource: this.CachedListCustomers, hideClearButton: true, allowNullInput: false);
-            // The labels are turned on after creation, even though the lookup was created with
-            // showLabels set to false.
+                listItemsOverride: this.CachedListCustomers, hideClear: true, allowNullInput: false);
+            // The labels are turned on after creation.
             formContext.ShowLabels = true;
             this.SelectCustomerFormContext = formContext;
         }
@@ -645,7 +644,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
             this.IngredientPricesFilterDropdownContext = filterContext;
 
-            return new NorrorelMenuFilterButton(this.IngredientPricesFilterDropdownContext, hideObsoleteColumnswhenNoFilterIsSet: true);
+            return new NorrorelMenuFilterButton(this.IngredientPricesFilterDropdownContext);
         }
 
         private async Task OnPriceViewFilterEdited(FilterArgs arg)

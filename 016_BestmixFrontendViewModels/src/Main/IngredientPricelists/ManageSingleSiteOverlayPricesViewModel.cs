@@ -360,10 +360,10 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
         Rows = [];
 
         var rowsAndSites = await _overlayPricesHelper.LoadDataRowsForSingleSitePrices(SelectedSite!.Id, Entity, VisualCurrency!.Id);
-        Rows = rowsAndSites.rows;
+        Rows = rowsAndSites.Rows;
         // The grid is rebuilt on every load, because its site columns depend on the site ids the
         // helper returns for the selected site.
-        SetDataGridContext(rowsAndSites.siteIds);
+        SetDataGridContext(rowsAndSites.SiteIds);
     }
 
     private double? CalculateConversionFactor()
@@ -502,7 +502,7 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
     private async Task ReplacePriceValue(IList rows, int siteId, string caption)
     {
         // An empty selection opens no dialog.
-        if (rows.IsNullOrEmpty()) return;
+        if (rows == null || rows.Count == 0) return;
 
         var dialog = new ReplaceNumericalDialogViewModel(
             BestmixToken.UiLabel_ReplacePriceValue.WithParams(caption),
@@ -564,9 +564,10 @@ public class ManageSingleSiteOverlayPricesViewModel : ViewModelBase, ICanSaveAnd
         // The lookup hides site -1, so the general column can never become the selected site.
         var formContext = await CommonFormContexts.CreateFormContextForLookupWithSelect<ManageSingleSiteOverlayPricesViewModel, ListSite>
             (this, BestmixDomainType.Site.TranslateToken, x => x.SelectedSite,
-                onSelectChanged: SelectedSiteChanged,
-                fixedFilter: new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.Different, -1),
-                allItems: CachedListSites);
+                multiSelectMode: false, clearOnSelect: false,
+                onSelectItemChanged: SelectedSiteChanged,
+                filter: new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.Different, -1),
+                listItemsOverride: CachedListSites);
         formContext.ShowLabels = true;
         SelectSiteFormContext = formContext;
     }

@@ -262,8 +262,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         }
         else
         {
-            // Customers are loaded without being added to the client cache.
-            var customers = await ApiClient.GetListObjects<ListCustomer>(autoAddToCache: false);
+            var customers = await ApiClient.GetListObjects<ListCustomer>();
             Customers = customers.ToList();
 
             CreateCustomerSelection();
@@ -435,8 +434,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         };
         context.GridOptions = new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders();
 
-        var selectionViewModel = SelectEntityViewModelFactory.CreateInstance(isMultiSelect: true, fixedFilter: null, selectedFilters: null, queryDefinitions: null, idReturnCallback: null,
-            selectedValuesCallback: null, context: context, addAllSelection: false, showExtendedFilter: false, selectedIds: null, settingsKey: null, hideFolderNavigation: false, toggleButtonsForIds: null, showAdvancedFilter: true);
+        var selectionViewModel = SelectEntityViewModelFactory.CreateInstance(isMultiSelect: true, selectContext: context);
 
         selectionViewModel.EntitySelectionUpdated = OnEntitySelectionUpdated;
         CustomerSelectionViewModel = selectionViewModel;
@@ -535,7 +533,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
     {
         var context = new NorrorelGridContext<IngredientCustomerOriginAssignmentRow>();
 
-        context.AddSubEntityLookupEditFields(x => x.IngredientOrigin.Customer, showCommandButtons: true);
+        context.AddSubEntityLookupEditFields(x => x.IngredientOrigin.Customer);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.IngredientOrigin.Customer.Folder.DisplayValue);
         // The origin cell is one-way bound and edited only through its command button, which opens
         // the values dialog; read-only rows disable it.
@@ -545,7 +543,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         context.DynamicItems = () => ValueRows;
         context.ContextMenuItems = new NorrorelMenuItemCollection
         {
-            new NorrorelMenuButton(NorrorelTranslateToken.Button_SetAll, NorrorelImage.Copy, CommandBuilder.CreateAsync(CopyOriginAssignments, isFullWidth: true), () => true),
+            new NorrorelMenuButton(NorrorelTranslateToken.Button_SetAll, NorrorelImage.Copy, CommandBuilder.CreateAsync(CopyOriginAssignments), () => true),
         };
 
         context.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_CustomerOriginEdit_ItemsGrid);

@@ -377,7 +377,7 @@ public class EditIngredientSiteOriginViewModel : ViewModelBase, IHasEntity<Ingre
 	private void CreateGridContext()
 	{
 		var ctx = new NorrorelGridContext<IngredientSiteOriginAssignmentRow>();
-		ctx.AddSubEntityLookupEditFields(x => x.IngredientOrigin.Site, showCodeAndDescriptionWithEntityName: true);
+		ctx.AddSubEntityLookupEditFields(x => x.IngredientOrigin.Site);
 		ctx.AddFieldLabel(NorrorelTranslateToken.Field_Folder, x => x.IngredientOrigin.Site.Folder.DisplayValue);
 		ctx.AddFieldCommandEdit(BestmixToken.Field_Origin, x => x.IngredientOrigin.DisplayValue, CommandBuilder.CreateAsync(AssignOriginValues, CanExecute), false).WithIsOneWayBinding(true).WithDynamicIsReadonly<IngredientSiteOriginAssignmentRow>(x => x.IsReadOnly).WithCommandButtonTooltip(BestmixToken.Button_AssignOriginValues);
 		ctx.DynamicItems = () => ValueRows;

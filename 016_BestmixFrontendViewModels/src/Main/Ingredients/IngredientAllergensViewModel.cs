@@ -333,17 +333,17 @@ public class IngredientAllergensViewModel : EditViewModelPartBase<Ingredient>, I
         allergensGridContext.AddFieldEnumLookup(BestmixToken.Field_Present, x => x.Present, NorrorelEnum.GetAll<AllergenPresent>(), OnPresentChanged);
         // Percentage is locked while the allergen is not present, matching OnPresentChanged
         // clearing it.
-        allergensGridContext.AddFieldNumeric(BestmixToken.Field_Percentage, x => x.DisplayPercentage, readonlyProperty: x => x.IsNotPresent, onEdited: OnPercentageEdited).NumberOfDecimals = compositionDecimals;
+        allergensGridContext.AddFieldNumeric(BestmixToken.Field_Percentage, x => x.DisplayPercentage, isReadOnlyBindingPath: x => x.IsNotPresent, numberOfDecimalsBindingPath: null, onGridCellUserEdited: OnPercentageEdited).NumberOfDecimals = compositionDecimals;
         allergensGridContext.AddFieldCheckBox(BestmixToken.Field_ManageValue, x => x.Allergen.ManageValue, isEditable: true).WithShowCheckboxAutoFilterOptions();
-        allergensGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.DisplayConcentrationValue, readonlyProperty: x => x.IsConcentrationValueReadOnly, onEdited: OnValueEdited).NumberOfDecimals = compositionDecimals;
+        allergensGridContext.AddFieldNumeric(NorrorelTranslateToken.Field_Value, x => x.DisplayConcentrationValue, isReadOnlyBindingPath: x => x.IsConcentrationValueReadOnly, numberOfDecimalsBindingPath: null, onGridCellUserEdited: OnValueEdited).NumberOfDecimals = compositionDecimals;
         // Cross-contamination is read-only and greyed while the allergen is present, because
         // presence forces it to No.
         allergensGridContext.AddFieldEnumLookup(BestmixToken.Field_CrossContamination, x => x.CrossContamination, NorrorelEnum.GetAll<AllergenCrossContamination>(), OnCrossContaminationChanged).WithDynamicIsReadonly<AllergenValue>(x => x.IsPresent).WithDecorator(CrossContaminationDecorateGrey);
         // The max CC and particulate columns are editable only when IsCcValueReadOnly is false,
         // and they are the values cleared when cross-contamination is not Yes.
-        allergensGridContext.AddFieldNumeric(BestmixToken.Field_MaxCcValue, x => x.DisplayMaxCcValue, readonlyProperty: x => x.IsCcValueReadOnly, onEdited: OnMaxCcOrParticulateValueEdited).NumberOfDecimals = compositionDecimals;
-        allergensGridContext.AddFieldNumeric(BestmixToken.Field_ParticulatePercentage, x => x.DisplayParticulatePercentage, readonlyProperty: x => x.IsCcValueReadOnly, onEdited: OnPercentageEdited).NumberOfDecimals = compositionDecimals;
-        allergensGridContext.AddFieldNumeric(BestmixToken.Field_ParticulateValueInGram, x => x.DisplayParticulateValueInGram, readonlyProperty: x => x.IsCcValueReadOnly, onEdited: OnMaxCcOrParticulateValueEdited).NumberOfDecimals = compositionDecimals;
+        allergensGridContext.AddFieldNumeric(BestmixToken.Field_MaxCcValue, x => x.DisplayMaxCcValue, isReadOnlyBindingPath: x => x.IsCcValueReadOnly, numberOfDecimalsBindingPath: null, onGridCellUserEdited: OnMaxCcOrParticulateValueEdited).NumberOfDecimals = compositionDecimals;
+        allergensGridContext.AddFieldNumeric(BestmixToken.Field_ParticulatePercentage, x => x.DisplayParticulatePercentage, isReadOnlyBindingPath: x => x.IsCcValueReadOnly, numberOfDecimalsBindingPath: null, onGridCellUserEdited: OnPercentageEdited).NumberOfDecimals = compositionDecimals;
+        allergensGridContext.AddFieldNumeric(BestmixToken.Field_ParticulateValueInGram, x => x.DisplayParticulateValueInGram, isReadOnlyBindingPath: x => x.IsCcValueReadOnly, numberOfDecimalsBindingPath: null, onGridCellUserEdited: OnMaxCcOrParticulateValueEdited).NumberOfDecimals = compositionDecimals;
 
         // Items and sequencer are read through delegates so a later change of Entity or sequencer
         // reaches the grid without rebuilding it.

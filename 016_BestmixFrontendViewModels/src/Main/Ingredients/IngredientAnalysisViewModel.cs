@@ -549,7 +549,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
     NutrientList = await ApiClient.GetListObjects<ListNutrient>();
     // The folder callback is generic over the row type so that one folder navigation can drive
     // whichever of the two grids is active.
-    NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, FolderChanged, null);
+    NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, FolderChanged);
     MandatoryNST = IngredientEditViewModel.IngredientTemplate?.MandatoryNST ?? false;
     await GetFiltersFromUserSettings();
     await ApplyNutrientSelectionTable();
@@ -648,7 +648,7 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
   private void CreateAndSetAnalysisValueCollection(bool resetFolderNavigation = false)
   {
     if (resetFolderNavigation)
-      NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, FolderChanged, null);
+      NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, FolderChanged);
 
     if (IsCustomerSpecific)
     {
@@ -1228,9 +1228,9 @@ public class IngredientAnalysisViewModel : EditViewModelPartBase<Ingredient>, II
   {
     var decoration = new NorrorelGridCellDecoration();
     // The DownStream flag takes precedence over UpStream when both are set.
-    if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.DownStream))
+    if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Inherited))
       decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
-    else if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.UpStream))
+    else if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.InheritedBase))
       decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
     return decoration;
   }

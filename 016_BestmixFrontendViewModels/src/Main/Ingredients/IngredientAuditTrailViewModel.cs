@@ -35,6 +35,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
+using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Interfaces;
 using System;
 using System.Collections;
@@ -728,7 +729,7 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
             ApplyFilters();
             return Task.FromResult(true);
         });
-        formContext.AddFieldLookupedit(BestmixToken.Field_User, x => x.User, CreateUsersGridContext(), width: DisplayWidth._300, onValueChanged: OnUserChanged);
+        formContext.AddFieldLookupedit(BestmixToken.Field_User, x => x.User, CreateUsersGridContext(), displayWidth: DisplayWidth._300, onFieldUserEdited: OnUserChanged);
         formContext.AddFieldCheckBox(BestmixToken.Field_ShowGeneralAnalysisValues, x => x.ShowGeneralAnalysisValues, OnShowGeneralAnalysisValuesChanged);
 
         var sites = ApiClient.ListObjectCache.Get<ListSite>().Where(x => x.HasReadPermission).ToList();
@@ -874,6 +875,14 @@ public class IngredientAuditTrailViewModel : DialogViewModelBase, ICanConfirm, I
     /// The user filter is applied through Filters.User?.Code in ApplyFilters. Here only UserId is
     /// set.
     /// </summary>
+    // The user filter lists the cached users.
+    private NorrorelGridContext<ListUser> CreateUsersGridContext()
+    {
+        var ctx = CommonGridContexts.CreateLookupContextWithoutAuditFields<ListUser>();
+        ctx.Items = ApiClient.ListObjectCache.Get<ListUser>();
+        return ctx;
+    }
+
     private Task OnUserChanged(ListUser user)
     {
         Filters.UserId = user?.Id;

@@ -334,7 +334,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             gridContext.AddSubEntityOverviewFields(claimValue => claimValue.Claim);
             
-            NorrorelGridColumnBuilder<ClaimValue, BestmixClaimStatus> statusColumn = gridContext.AddFieldEnumLookup(BestmixToken.Field_Status, x => x.DisplayCalculatedStatus, NorrorelEnum.GetAllInOrder<BestmixClaimStatus>());
+            var statusColumn = gridContext.AddFieldEnumLookup(BestmixToken.Field_Status, x => x.DisplayCalculatedStatus, BestmixClaimStatus.GetAllInOrder());
             statusColumn.OnGridCellsUserEdited = OnStatusChanged;
 
             // These are lambdas so the grid always reads the current ClaimValues, sequencer and

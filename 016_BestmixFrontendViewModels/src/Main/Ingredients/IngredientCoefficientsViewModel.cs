@@ -162,9 +162,10 @@ public class IngredientCoefficientsViewModel : EditViewModelPartBase<Ingredient>
                          ?.FromJson<int>()
                        ?? 2;
 
-    var context = new NorrorelGridContext<CoefficientValue>().AddSubEntityOverviewFields((CoefficientValue coeffValue) => coeffValue.Coefficient);
+    var context = new NorrorelGridContext<CoefficientValue>();
+    context.AddSubEntityOverviewFields((CoefficientValue coeffValue) => coeffValue.Coefficient);
 
-    context.AddFieldNumeric(NorrorelTranslateToken.Value, x => x.VisualValue, decimals: userDecimals);
+    context.AddFieldNumeric(NorrorelTranslateToken.Value, x => x.VisualValue, numberOfDecimals: userDecimals);
 
     // A delegate rather than a snapshot, so the grid follows Entity even if it is replaced after
     // the context is built.

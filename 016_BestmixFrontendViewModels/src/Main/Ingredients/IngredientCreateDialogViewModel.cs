@@ -28,7 +28,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients;
 /// saving. If it closes without a successful save path, the server entity is closed again in
 /// CanClose.
 /// </summary>
-public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSetting, IEntityCreateDialogViewModel<Ingredient>, IHasEntity
+public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSetting, IEntityCreateDialogViewModel<Ingredient>, IHasEntity, ICanSaveAndClose
 {
   private bool _keepEntityOpenAfterClose;
   // ReSharper disable once InconsistentNaming
@@ -66,7 +66,7 @@ public class IngredientCreateDialogViewModel : ViewModelBase, IHasWindowUserSett
     NorrorelMenuItemCollection items = new NorrorelMenuItemCollection();
 
     items.Add(
-      ButtonBuilder.CreateSaveOpenButton(this, () => true, order: 10)
+      ButtonBuilder.CreateSaveOpenButton(this, () => true, priority: 10)
     );
 
     items.Add(

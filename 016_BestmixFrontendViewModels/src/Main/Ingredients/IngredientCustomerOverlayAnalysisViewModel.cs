@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
       NorrorelFormContext<IngredientCustomerOverlayAnalysisViewModel> context = new NorrorelFormContext<IngredientCustomerOverlayAnalysisViewModel>((IHasValidity) null)
       {
         ShowLabels = false,
-        Entity = (IHasEntity) this
+        Entity = this
       };
       context.AddFieldForeignKeyLookup<IngredientCustomerOverlayAnalysisViewModel, ListCustomer>((IHasEntity) null, (INorrorelViewModel) this, NorrorelTranslateToken.Empty, (Expression<System.Func<IngredientCustomerOverlayAnalysisViewModel, ListCustomer>>) (x => x.CustomerOverlayListObject), (IEnumerable<ListCustomer>) customers, norrorelFilter, (NorrorelApiFunction) null, new System.Func<ListCustomer, Task>(this.OverlayListObjectChanged)).WithWatermarkToken(this.WatermarkToken).WithDynamicIsEnabled((Expression<System.Func<bool>>) (() => this.OverlayEnabled)).HideBorder = true;
       return (INorrorelFormContext) context;

@@ -65,7 +65,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             var gridContext = new NorrorelGridContext<IngredientEnzymeModel>(); 
            
             gridContext
-               .AddSubEntityLookupEditFields(enzModel => enzModel.AnimalType, lockEditing: true);
+               .AddSubEntityLookupEditFields(enzModel => enzModel.AnimalType);
             
             // ConfigureAwait(false) lets the rest of this method run off the UI thread, so the
             // grid is still being set up there when it is returned.
@@ -81,8 +81,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 enzModel => enzModel.EnzymeModel, 
                 enzymeModels, 
                 new NorrorelFilter<ListEnzymeModel>(x => x.DomainSubTypeName, Entity.EnzymeType.GetCorrespondingEnzymeModelType().Name), 
-                onValueChanged: OnEnzymeModelEdited
-                , selectableInListObjectMenu: true)
+                null,
+                onSelectItemChanged: OnEnzymeModelEdited)
                 .WithWidthInPixels(250)
                 .WithIsRequired(false);
 

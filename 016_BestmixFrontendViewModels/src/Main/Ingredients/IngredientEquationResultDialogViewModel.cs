@@ -163,12 +163,12 @@ public class IngredientEquationResultDialogViewModel : DialogViewModelBase
         AnalysisOnProductContext.DynamicItems = () => _equationResultWrapper.AnalysisOnProduct;
         AnalysisOnProductContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_EquationResult_AnalysisOnProductGridControl);
         // Each tab has its own folder navigation, and each callback filters only its own grid.
-        NutrientFolderOnProductNavigation = new FolderNavigationViewModel<ListNutrient>(nutrients, OnProductNutrientFolderChanged, null);
+        NutrientFolderOnProductNavigation = new FolderNavigationViewModel<ListNutrient>(nutrients, OnProductNutrientFolderChanged);
 
         AnalysisOnDryMatterContext = CreateAnalysisContext();
         AnalysisOnDryMatterContext.DynamicItems = () => _equationResultWrapper.AnalysisOnDryMatter;
         AnalysisOnDryMatterContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_EquationResult_AnalysisOnDryMatterGridControl);
-        NutrientFolderOnDryMatterNavigation = new FolderNavigationViewModel<ListNutrient>(nutrients, OnDryMatterNutrientFolderChanged, null);
+        NutrientFolderOnDryMatterNavigation = new FolderNavigationViewModel<ListNutrient>(nutrients, OnDryMatterNutrientFolderChanged);
 
         ParameterValuesContext = CreateParameterValuesContext();
         ParameterValuesContext.DynamicItems = () => _equationResultWrapper.ParameterValues;

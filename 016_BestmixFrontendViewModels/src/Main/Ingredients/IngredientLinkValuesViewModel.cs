@@ -92,7 +92,7 @@ public class IngredientLinkValuesViewModel : EditViewModelPartBase<Ingredient>
                 CommandBuilder.CreateAsync(async o =>
                     {
                         await RemoveSelectedLinks();
-                    }, key: Key.Delete, isModal: true),
+                    }, key: Key.Delete),
                 hasAccess: () => true)
         };
 

@@ -643,11 +643,11 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
         SampleProcessingWizardOpenedFrom openedFrom;
         if (CurrentOverlay.SiteId != - 1)
         {
-            openedFrom = SampleProcessingWizardOpenedFrom.SiteParams;
+            openedFrom = SampleProcessingWizardOpenedFrom.IngredientSiteOverlay;
         }
         else
         {
-            openedFrom = SampleProcessingWizardOpenedFrom.CustomerParams;
+            openedFrom = SampleProcessingWizardOpenedFrom.IngredientCustomerOverlay;
         }
 
         var wizardCtx = new SharedProcessingContext
@@ -678,7 +678,7 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
 
         if (await conductor.ShowSampleProcessingWizard(wizardCtx))
         {
-            if (wizardCtx.ProcessTo == SampleProcessingTo.Ingredient)
+            if (wizardCtx.ProcessTo == EProcessToIngredient.Existing)
             {
                 _hasPendingAnalysisChanges = true;
                 IngredientChanged?.Invoke(this, new IngredientChangedEventArgs(ingredientWc));
@@ -1034,11 +1034,11 @@ public class IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay> : O
     {
         NorrorelGridCellDecoration decoration = new NorrorelGridCellDecoration();
         // ParentValue takes precedence over CalculatedValue when both flags are set.
-        if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.ParentValue))
+        if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Inherited))
         {
             decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
         }
-        else if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.CalculatedValue))
+        else if (displayValue.OverlayMode.HasFlag(AnalysisOverlayMode.CalculatedRange))
         {
             decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
         }

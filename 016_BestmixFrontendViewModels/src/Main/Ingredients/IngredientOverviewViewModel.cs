@@ -90,7 +90,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 .FilterForGivenDomainTypeSecurityProperty(
                     templates,
                     BestmixDomainType.Ingredient,
-                    nameof(ListIngredientTemplate.TemplateId),
+                    nameof(ListIngredient.TemplateId),
                     EntityPermission.Create,
                     isCustomerSpecific ? new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name } : new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.General.Name },
                     takePermissionFromList: true);
@@ -212,7 +212,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // report offers only ingredients of the current site.
             var siteFilters = FilterHelper.GetIngredientSiteFilters<ListIngredient>();
             
-            await helper.ShowReportWizard(selectedItemIds:selectedIngredientIds, customFilter:siteFilters);
+            await helper.ShowReportWizard(selectedEntityItems: selectedIngredientIds, reportEntityFilter: siteFilters);
             // Only reached when the wizard task completes; if ShowReportWizard throws, the flag
             // stays true and both report buttons remain disabled.
             HasReportWizardOpen = false;

@@ -258,12 +258,15 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 			// SiteSelectionForm stays null, and the checks that skip a null form rely on that.
 			if (this.IngredientTemplate!.ProductSourceTypeName == BestmixProductSourceType.PerProductPerSite.Name)
 			{
-				this.SiteSelectionForm = (await CommonFormContexts.CreateFormContextForLookupWithSelect(this,
+				var siteSelectionForm = (await CommonFormContexts.CreateFormContextForLookupWithSelect(this,
 					BestmixToken.UiLabel_SelectSourceSite,
 					x => x.SelectedSite, false, false, SelectedSiteChanged, 
 					new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.Greater, 0),
 					showFailureIndicator: true, displayWidth: Norrorel.Framework.Enums.DisplayWidth.Normal)
-				).WithShowLabels(false).WithLabelWidth(0);
+				);
+				siteSelectionForm.ShowLabels = false;
+				siteSelectionForm.LabelWidth = 0;
+				this.SiteSelectionForm = siteSelectionForm;
 			}
 
 		   var productMasterFilter = new NorrorelFilter<ListProductMaster>();
@@ -278,29 +281,27 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 		   }
 
 			var productMasterSelectionForm = new NorrorelFormContext2<IngredientProductSourcesViewModel>(this);
-			var productMasterField = await productMasterSelectionForm.AddProductMasterSelectionField(this, 
+			var productMasterField = await productMasterSelectionForm.AddProductMasterSelectionField<IngredientProductSourcesViewModel, Ingredient>(this, 
 				x => x.SelectedProductMaster, 
 				OnProductMasterSelected, productMasterFilter);
 			productMasterField.ShowFailureIndicator = false;
 			productMasterField.AllowNullInput = true;
 			productMasterField.GridContext.SynchronizeSingleSelectFromListWithLookupSelectedItem = true;
 			productMasterField.GridContext.WatermarkToken = BestmixToken.UiLabel_Select_Product;
-			productMasterSelectionForm
-				.WithShowLabels(false)
-				.WithLabelWidth(0);
+			productMasterSelectionForm.ShowLabels = false;
+			productMasterSelectionForm.LabelWidth = 0;
 			this.ProductMasterSelectionForm = productMasterSelectionForm;
 
 			SetProductsFilter();
 
 			var productVersionSelectionForm = new NorrorelFormContext2<IngredientProductSourcesViewModel>(this);
-			var productVersionField = productVersionSelectionForm.AddProductVersionSelectionField(this, OnProductVersionSelected);
+			var productVersionField = productVersionSelectionForm.AddProductVersionSelectionField<IngredientProductSourcesViewModel, Ingredient>(this, OnProductVersionSelected);
 			productVersionField.GridContext.SynchronizeSingleSelectFromListWithLookupSelectedItem = true;
 			productVersionField.GridContext.WatermarkToken = BestmixToken.UiLabel_Select_Version;
 			productVersionField.ShowFailureIndicator = false;
 
-			productVersionSelectionForm
-				.WithShowLabels(false)
-				.WithLabelWidth(0);
+			productVersionSelectionForm.ShowLabels = false;
+			productVersionSelectionForm.LabelWidth = 0;
 			this.ProductVersionSelectionForm = productVersionSelectionForm;
 
 			this.InformationCommand = FieldInformationDialogViewModel.CreateDialogCommand(

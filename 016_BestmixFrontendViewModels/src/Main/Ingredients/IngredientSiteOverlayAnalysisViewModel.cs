@@ -211,7 +211,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                             return ValueDecorating(value, BestmixAnalysisBase.OnProduct);
                                         },
                                         x =>x.OverlaysByOverlayEntityId[entityId].OverlayModeOnProduct)
-                                    .WithAutomationId($"{nameof(AnalysisOverlayRow.OverlaysBySiteId)}.{bestmixListObject.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
+                                    .WithAutomationId($"{nameof(AnalysisOverlayRow.OverlaysByOverlayEntityId)}.{bestmixListObject.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
 
             analysisGridContext.AddFieldNumeric
                                (
@@ -234,7 +234,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
                                             return ValueDecorating(value, BestmixAnalysisBase.OnDryMatter);
                                         },
                                         x =>x.OverlaysByOverlayEntityId[entityId].OverlayModeOnDryMatter)
-                                    .WithAutomationId($"{nameof(AnalysisOverlayRow.OverlaysBySiteId)}.{bestmixListObject.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
+                                    .WithAutomationId($"{nameof(AnalysisOverlayRow.OverlaysByOverlayEntityId)}.{bestmixListObject.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
         }
 
         analysisGridContext.DynamicItems = () => ContextRows;
@@ -299,8 +299,7 @@ public class IngredientSiteOverlayAnalysisViewModel : IngredientOverlayAnalysisV
         allowedSites = Permissions.FilterForGivenDomainTypeSecurityProperty(
                                                                             allowedSites,
                                                                             BestmixDomainType.IngredientSiteOverlay,
-                                                                            "SiteId",
-                                                                            lookup: true);
+                                                                            "SiteId");
         // Sorted by id so the general entry and the sites appear in a steady order.
         return allowedSites
                 .OrderBy(s => s.Id)

@@ -599,16 +599,16 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
             // neither flag, the decoration is returned with no background set.
             switch (analysisBase.Name)
             {
-                case nameof(BestmixAnalysisBase.OnProduct) when displayValue.OverlayModeOnProduct.HasFlag(AnalysisOverlayMode.BeingUpdated):
+                case nameof(BestmixAnalysisBase.OnProduct) when displayValue.OverlayModeOnProduct.HasFlag(AnalysisOverlayMode.OverlayAndChangedByCalculator):
                     decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
                     break;
-                case nameof(BestmixAnalysisBase.OnProduct) when displayValue.OverlayModeOnProduct.HasFlag(AnalysisOverlayMode.AlreadyInOverlay):
+                case nameof(BestmixAnalysisBase.OnProduct) when displayValue.OverlayModeOnProduct.HasFlag(AnalysisOverlayMode.Overlay):
                     decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
                     break;
-                case nameof(BestmixAnalysisBase.OnDryMatter) when displayValue.OverlayModeOnDryMatter.HasFlag(AnalysisOverlayMode.BeingUpdated):
+                case nameof(BestmixAnalysisBase.OnDryMatter) when displayValue.OverlayModeOnDryMatter.HasFlag(AnalysisOverlayMode.OverlayAndChangedByCalculator):
                     decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
                     break;
-                case nameof(BestmixAnalysisBase.OnDryMatter) when displayValue.OverlayModeOnDryMatter.HasFlag(AnalysisOverlayMode.AlreadyInOverlay):
+                case nameof(BestmixAnalysisBase.OnDryMatter) when displayValue.OverlayModeOnDryMatter.HasFlag(AnalysisOverlayMode.Overlay):
                     decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
                     break;
             }

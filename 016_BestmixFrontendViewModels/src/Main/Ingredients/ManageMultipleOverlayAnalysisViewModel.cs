@@ -916,12 +916,11 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
             CustomItems = allOverlayEntities,
             GridOptions = new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders(),
         };
-        // SelectedOverlayEntityIds is passed as the backing set, so the list view and this view
-        // model share one collection.
+        // SelectedOverlayEntityIds gives the entities that start selected.
         var selectEntityViewModel = SelectEntityViewModelFactory.CreateInstance(
-            useMultiSelection: true,
-            backingPageSelectedItems: SelectedOverlayEntityIds,
-            selectFromListContext: selectFromListContext);
+            isMultiSelect: true,
+            preselectedIds: SelectedOverlayEntityIds,
+            selectContext: selectFromListContext);
         selectEntityViewModel.EntitySelectionUpdated = OnOverlayEntitySelectionChanged;
         selectEntityViewModel.SetParentConductor(this);
         OverlayEntitySelectionViewModel = selectEntityViewModel;
@@ -1107,11 +1106,11 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
             ? overlayValue.OverlayModeOnProduct
             : overlayValue.OverlayModeOnDryMatter;
         // When both flags are set, the custom overlay color wins over the derived one.
-        if (overlayMode.HasFlag(AnalysisOverlayMode.CustomOverlay))
+        if (overlayMode.HasFlag(AnalysisOverlayMode.Overlay))
         {
             cellDecoration.BackgroundColor = BestmixColor.GridCellColorYellow;
         }
-        else if (overlayMode.HasFlag(AnalysisOverlayMode.DerivedOverlay))
+        else if (overlayMode.HasFlag(AnalysisOverlayMode.Inherited))
         {
             cellDecoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
         }

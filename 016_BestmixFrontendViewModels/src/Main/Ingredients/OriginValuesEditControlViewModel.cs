@@ -10,6 +10,7 @@ using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Enums;
+using Norrorel.Framework.Frontend.Interfaces.Dialog;
 using Norrorel.Framework.Frontend.Interfaces.ViewModelFunctions;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls;
@@ -27,7 +28,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
     /// Dialog that edits the percentage split of origins on a working copy and writes it back to
     /// the passed collection only when Confirm succeeds.
     /// </summary>
-    public class OriginValuesEditControlViewModel : ViewModelBase, ICanCancel, ICanConfirm
+    public class OriginValuesEditControlViewModel : ViewModelBase, ICanCancel, ICanConfirm, IDialog
     {
         public override NorrorelTranslateToken DisplayToken { get; }
         public override NorrorelImage Image => BestmixImage.Origin;

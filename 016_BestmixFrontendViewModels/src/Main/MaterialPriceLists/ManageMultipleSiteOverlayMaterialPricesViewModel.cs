@@ -254,7 +254,7 @@ public class ManageMultipleSiteOverlayMaterialPricesViewModel(MaterialPriceList 
 	private async Task CreateSiteSelectionViewModel()
 	{
 		// only display sites with correct permission
-		var siteSelectionItems = (await ApiClient.GetListObjects<ListSite>(useCache: false)).Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1).ToList();
+		var siteSelectionItems = (await ApiClient.GetListObjects<ListSite>(forceRefetch: true)).Where(s => s.Permission.HasFlag(EntityPermission.Update) && s.Id != -1).ToList();
 
 		// filter sites of users domain type permissions
 		siteSelectionItems = Permissions.FilterForGivenDomainTypeSecurityProperty(siteSelectionItems, BestmixDomainType.MaterialPriceListSiteOverlay, nameof(SitePriceOverlayValue.SiteId), EntityPermission.Update);

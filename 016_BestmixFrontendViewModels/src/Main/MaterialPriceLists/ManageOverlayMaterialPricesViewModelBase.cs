@@ -227,13 +227,13 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
                 // Only items the user may read are kept, so folder navigation never offers an item
                 // without read permission. File info is not requested because this screen only
                 // lists items for pricing.
-                CachedListIngredients = (await ApiClient.GetListObjects<ListIngredient>(loadFilesinfo: false)).Where(x => x.HasReadPermission).ToList();
+                CachedListIngredients = (await ApiClient.GetListObjects<ListIngredient>()).Where(x => x.HasReadPermission).ToList();
                 IngredientFolderNavigation = new FolderNavigationViewModel<ListIngredient>(CachedListIngredients, IngredientFolderChanged);
             }
 
             if (IsRecipePricesTabVisible)
             {
-                CachedListRecipes = (await ApiClient.GetListObjects<ListRecipe>(loadFilesinfo: false)).Where(x => x.HasReadPermission).ToList();
+                CachedListRecipes = (await ApiClient.GetListObjects<ListRecipe>()).Where(x => x.HasReadPermission).ToList();
                 RecipeFolderNavigation = new FolderNavigationViewModel<ListRecipe>(CachedListRecipes, RecipeFolderChanged);
             }
 

@@ -272,24 +272,18 @@ namespace Bestmix.Frontend.ViewModels.Main.MaterialPriceLists
         /// </summary>
         public override bool HasAccessCreate => Permissions.HasDataPermission(
             domainObject: Entity,
-            entityPermission: EntityPermission.Create,
-            hasGlobalPermissionVersion: false,
-            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName,
-            hasFolderPermission: true);
+            minimumRequiredPermission: EntityPermission.Create,
+            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName);
 
         public override bool HasAccessRead => Permissions.HasDataPermission(
             domainObject: Entity,
-            entityPermission: EntityPermission.Read,
-            hasGlobalPermissionVersion: false,
-            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName,
-            hasFolderPermission: true);
+            minimumRequiredPermission: EntityPermission.Read,
+            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName);
 
         public override bool HasAccessUpdate => Permissions.HasDataPermission(
             domainObject: Entity,
-            entityPermission: EntityPermission.Update,
-            hasGlobalPermissionVersion: false,
-            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName,
-            hasFolderPermission: true);
+            minimumRequiredPermission: EntityPermission.Update,
+            permissionVersionName: Entity?.PermissionVersionName ?? PermissionVersionName);
 
         /// <summary>
         /// Indicates whether the "Site prices" button can be seen by the current user. The material price list must not belong to a customer, and the user must be able to manage sites, have button permission and show hidden right.

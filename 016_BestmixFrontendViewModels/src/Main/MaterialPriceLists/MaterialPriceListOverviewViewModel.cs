@@ -18,7 +18,7 @@ public class MaterialPriceListOverviewViewModel : BestmixOverviewViewModel<ListM
     public bool IsCustomerSpecific
     {
         get => _isCustomerSpecific;
-        private set => OnPropertyChanged(ref _isCustomerSpecific, value);
+        private set => Set(ref _isCustomerSpecific, value);
     }
 
     private readonly AllProductsCache _allProductsCache;

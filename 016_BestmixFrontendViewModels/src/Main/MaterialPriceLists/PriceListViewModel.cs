@@ -281,7 +281,7 @@ public abstract class PriceListViewModel<TListObject> : EditViewModelPartBase<Ma
   /// Built anew on each read from the four partial filters; each setter raises change for this
   /// property so the grid re-evaluates it.
   /// </summary>
-  public NorrorelFilter<MaterialPriceValueDto> MaterialPricesFilter => new([MaterialPricesFolderFilter, MaterialPricesWorkingDataSetFilter, MaterialSiteFilters, QueryFilter]);
+  public NorrorelFilter<MaterialPriceValueDto> MaterialPricesFilter => new(NorrorelBooleanOperator.And, [MaterialPricesFolderFilter, MaterialPricesWorkingDataSetFilter, MaterialSiteFilters, QueryFilter]);
 
   public NorrorelFilter<MaterialPriceValueDto> QueryFilter
   {

@@ -207,7 +207,7 @@ public class ProductReportProcessor
         var reportDefinitions = reportDefinitionsResult;
 
         return await Task.Run(() => _frontEndReportHelper.GetReportDataSource(new Product(), BestmixDomainType.Product.Name,
-            [productId], false, _loggedInUserId, _reportConfiguration.Settings, reportDefinitions.Select(x => x.Id)));
+            [productId], false, _loggedInUserId, _reportConfiguration.Settings, reportDefinitions.Select(x => x.Id), null, null));
     }
     private async Task<List<NorrorelReportDataSource>> GetReportDataSourceV2(List<int?> productIds)
     {
@@ -233,7 +233,7 @@ public class ProductReportProcessor
         var excludedDataSourceCategories = FrontEndReportHelper.IntersectExcludedDataSourceCategories(reportDefinitions.Select(x => x.ExcludedDataSourceCategories));
 
         return await Task.Run(() => _frontEndReportHelper.GetReportDataSourceV2(new Product(), BestmixDomainType.Product.Name,
-            productIds, false, _loggedInUserId, _reportConfiguration.Settings, reportDefinitions.Select(x => x.Id),
+            productIds, false, _loggedInUserId, _reportConfiguration.Settings, reportDefinitions.Select(x => x.Id), null,
             excludedDataSourceCategories: excludedDataSourceCategories, usedLibraryIds: usedLibraryIds));
     }
 

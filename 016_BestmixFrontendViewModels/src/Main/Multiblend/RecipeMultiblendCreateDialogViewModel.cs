@@ -27,7 +27,7 @@ using System.Threading.Tasks;
 
 namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
 
-public class RecipeMultiblendCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<RecipeMultiblend>, IHasEntity
+public class RecipeMultiblendCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<RecipeMultiblend>, IHasEntity, ICanSaveAndClose
 {
 	#region Private References
 	private readonly WorkingDataSet _wds;

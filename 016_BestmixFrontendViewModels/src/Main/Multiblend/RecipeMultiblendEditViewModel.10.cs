@@ -184,8 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         {
             // Status is reset when a solution was added or updated, and also when the current
             // changes are back to none.
-            if (e.Changes.HasFlag(FormulaChanges.SolutionAdded) || 
-                e.Changes.HasFlag(FormulaChanges.SolutionUpdated) ||
+            if (e.Changes.HasFlag(FormulaChanges.SolutionFound) || 
                 e.CurrentChanges == FormulaChanges.None)
 
             {
@@ -482,7 +481,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             if (canContinue)
             {                
-                await ShowPostProcessingWizard();
+                await PostProcessAsync();
             }
         }
 

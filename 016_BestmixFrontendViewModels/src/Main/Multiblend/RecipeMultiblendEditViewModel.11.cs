@@ -169,9 +169,9 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
             progressHandleDelegate: async notification => { },
             completionHandleDelegate: async notification =>
             {
-                await timing.RecordTiming("Stop");
+                timing.Stop();
                 Debug.WriteLine($"Total timings for MultiblendSavePostProcessingData for JobId: {jobId}");
-                Debug.WriteLine($"{timing.GetFinalResultForAllTiming()}");
+                Debug.WriteLine(string.Join(Environment.NewLine, _currentPerformanceTimings.Select(x => $"{x.Description}: {x.Duration}")));
                 ResetPostProcessingState();
             });
     }

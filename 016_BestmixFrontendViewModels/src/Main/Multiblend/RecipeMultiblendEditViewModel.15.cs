@@ -215,6 +215,6 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
                 possibleNutrientSelectionTables,
                 _analysisNstKey);
 
-        await SetNutrientSelectionTable(nutrientSelectionTableModelToSelect);
+        await OnAfterNutrientSelectionTableSelected(nutrientSelectionTableModelToSelect);
     }
 }

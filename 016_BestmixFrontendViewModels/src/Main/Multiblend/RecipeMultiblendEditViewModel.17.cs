@@ -112,10 +112,10 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 						bool isOneByOneAllowed = false;
 						bool isSubOptimalAllowed = false;
 						NorrorelTranslateToken tokenToTranslate;
-						// A clean FreeModelAfterSolverError status leads to the plain infeasible
+						// A clean Rebuild status leads to the plain infeasible
 						// message with both relaxations allowed. Only a dirty status falls through
 						// to the more specific cases below.
-						if (!_viewModelHelper.ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.FreeModelAfterSolverError))
+						if (!_viewModelHelper.ChangeManagement.SolverStatus.IsDirty(MultiblendSolverStatus.Rebuild))
 						{
 							tokenToTranslate = BestmixToken.ErrMsg_Multiblend_OptimizeInfeasible;
 							isOneByOneAllowed = isSubOptimalAllowed = true;
@@ -198,7 +198,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 			// and are recipe compositions marked as changed.
 			if (response.Success && functionResult != null && !functionResult.FormulaErrors.Any() && (functionResult.GlobalResult == null || (functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSubOptimal.Name || functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSingleblend.Name || functionResult.GlobalResult.Token == BestmixToken.ErrMsg_OptimizeSingleblendInfeasible2.Name)))
 			{
-				_viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Optimized);
+				_viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Solution);
 				(await _viewModelHelper.GetMainFormulas()).Where((FormulaData x) => x.IsRecipe).ForEach(delegate(FormulaData x)
 				{
 					_viewModelHelper.ChangeManagement.RecipeChanges.MakeDirty(x.Model.Id, FormulaChanges.Composition);

@@ -550,7 +550,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         {
             // Data counts as available when IsDirty(Created) returns false for the project phase,
             // and this is re-evaluated on every phase change.
-            bool dataAvailable = !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.Created);
+            bool dataAvailable = !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(FormulaProjectPhase.DataNotInSync);
             await DataAvailabilityChanged(dataAvailable);
 
             // This can only switch the solution to available. It never clears the solution, and it

@@ -75,7 +75,7 @@ public sealed partial class RecipeMultiblendEditViewModel
         FormulaMultiblendFormulasViewModel?.OnNutrientConstraintValueChanged(e.MainFormulaTypedId);
 
         // Nutrient changes.
-        if (e.Origin == MulticonstraintOriginEnum.Maingrid)
+        if (e.Origin == CommonEventArgs.Projects.NutrientChangeOrigin.FormulaDetail)
         {
             FormulaMultiblendNutrientsViewModel?.OnNutrientConstraintValueChanged(e.NutrientId, e.ConstraintTypeName);
         }
@@ -187,13 +187,13 @@ public sealed partial class RecipeMultiblendEditViewModel
         {
             // The selection is cleared before the old table is set again. The revert then arrives
             // as a fresh assignment after the user's pick has already been shown.
-            await SetNutrientSelectionTable(null);
+            await OnAfterNutrientSelectionTableSelected(null);
             selectedNutrientSelectionTable = e.OldValue;
         }
 
         // This is reached on every path. It applies either the confirmed new table or the restored
         // old one.
-        await SetNutrientSelectionTable(selectedNutrientSelectionTable);
+        await OnAfterNutrientSelectionTableSelected(selectedNutrientSelectionTable);
     }
 
     /// <summary>
@@ -555,8 +555,8 @@ public sealed partial class RecipeMultiblendEditViewModel
             // Example: three rows where one is loaded and two are unloaded with forecast amounts.
             // Only the two unloaded recipe ids are sent.
             var recipesToLoad = FormulaMultiblendFormulasViewModel.Formulas
-                .Where(x => x.IsLoaded == false && x.HasForecastAmount)
-                .Select(x => x.RecipeDomainId).ToList();
+                .Where(x => x.IsLoaded == false && x.Forecast > 0)
+                .Select(x => x.Id).ToList();
 
             if (recipesToLoad.Any())
             {
@@ -577,7 +577,7 @@ public sealed partial class RecipeMultiblendEditViewModel
                     if (addResult.LoadedRecipeIds.Any())
                     {
                         foreach (var recipeMultiblendRecipeOverviewRow in FormulaMultiblendFormulasViewModel.Formulas
-                                     .Where(x => addResult.LoadedRecipeIds.Contains(x.RecipeDomainId)).ToList())
+                                     .Where(x => addResult.LoadedRecipeIds.Contains(x.Id)).ToList())
                         {
                             recipeMultiblendRecipeOverviewRow.IsLoaded = true;
                         }
@@ -587,7 +587,7 @@ public sealed partial class RecipeMultiblendEditViewModel
                         FormulaMultiblendFormulasViewModel.RefreshOverviewOnNextActivate();
 
                         // Make sure the formula project is changed to Execution.
-                        _viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.Execution);
+                        _viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.DataForOptimization);
 
                         // Need to re-initialize all regular productions.
                         await _viewModelHelper.ExecuteFunctionPassingSharedState(
@@ -689,10 +689,8 @@ public sealed partial class RecipeMultiblendEditViewModel
             // Each formula is awaited in turn. The shared resets inside OnAfterFormulaEdited
             // therefore run once per recipe, not in parallel.
             await OnAfterFormulaEdited(mainRecipeTypeId);
-            // Both main and consolidated composition are flagged, because a batch composition
-            // change touches both.
-            UpdateFormulaChanges(mainRecipeTypeId.Id, true, FormulaChanges.MainCompositionChanged);
-            UpdateFormulaChanges(mainRecipeTypeId.Id, true, FormulaChanges.ConsolidatedCompositionChanged);
+            // The composition is flagged, because a batch composition change touches it.
+            UpdateFormulaChanges(mainRecipeTypeId.Id, true, FormulaChanges.Composition);
         }
 
         // The optimization status is set once for the whole batch, after every formula has been

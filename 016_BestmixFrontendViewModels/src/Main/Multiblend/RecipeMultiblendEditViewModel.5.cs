@@ -342,11 +342,11 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
             // either source alone is enough to report pending changes.
             if (!hasPendingChanges)
             {
-                hasPendingChanges = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.Purpose) ||
-                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Formula) ||
-                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.FormulaItem) ||
-                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.FormulaItemStatus) ||
-                                    _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.FormulaItemParameterDeclarationOption);
+                hasPendingChanges = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.EntireProject) ||
+                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Composition) ||
+                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Ingredients) ||
+                                    _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.CompositionState) ||
+                                    _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.Formulas);
             }
         }
 

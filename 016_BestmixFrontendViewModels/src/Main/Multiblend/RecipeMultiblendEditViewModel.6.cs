@@ -165,11 +165,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                             FormulaChanges changes = 0;
                             if (saveDialogResult.SaveResults)
                             {
-                                changes |= FormulaChanges.Results;
+                                changes |= FormulaChanges.SaveInfo;
                             }
                             if (saveDialogResult.SaveLocalConstraints)
                             {
-                                changes |= FormulaChanges.MaterialConstraints | FormulaChanges.NutrientConstraints | FormulaChanges.Fixed;
+                                changes |= FormulaChanges.MaterialConstraints | FormulaChanges.NutrientConstraints | FormulaChanges.CompositionState;
                             }
                             if (saveDialogResult.SaveSwing)
                             {
@@ -254,12 +254,12 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             var chechForPermissionResult = Permissions.HasDataPermissionForAll(listRecipes, EntityPermission.Update);
 
             // lists can still be changed even if the formula is fixed
-            var changeManagementHasFixedFormulaChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Fixed);
+            var changeManagementHasFixedFormulaChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.CompositionState);
             
             // Recepies
             if (chechForPermissionResult)
             {
-                var hasChangesResults = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Results);
+                var hasChangesResults = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.SaveInfo);
                 saveDialogResult.SaveResults = hasChangesResults;
                 saveDialogResult.HasLocalConstraintChanges = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.MaterialConstraints)
                     || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.NutrientConstraints)
@@ -306,7 +306,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
             }
 
             // Average prices
-            var applyWithResults = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrice) || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Results);
+            var applyWithResults = _viewModelHelper.ChangeManagement.ProjectChanges.IsDirty(FormulaProjectChanges.MaterialPrice) || _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.SaveInfo);
             // Average prices apply only when calculating with stock, stock is applied, prices or
             // results changed, and the solver status is Optimal.
             saveDialogResult.IsSaveAveragePricesEnabled = Entity.CalculateWithStock && _viewModelHelper.ApplyStock && applyWithResults && _viewModelHelper.ChangeManagement.SolverStatus.CurrentValue() == MultiblendSolverStatus.Optimized;
@@ -320,7 +320,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
             var showFixedConstraintsMessage =_viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.MaterialConstraints);
             var showRichConstraintsMessage = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.NutrientConstraints);
-            var showParametersMessage = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.Fixed);
+            var showParametersMessage = _viewModelHelper.ChangeManagement.RecipeChanges.HasDirty(FormulaChanges.CompositionState);
             // A reason for change is requested only when asking is enabled and at least one
             // audited category (material constraints, nutrient constraints or parameters) has
             // changes.
@@ -374,8 +374,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 dialogResponse =
                     DialogProvider.ShowMessageBox(this,
                         BestmixToken.MsgBox_SavePricesWithNoPermission,
-                        token2: BestmixToken.MsgBox_SavePricesTitle, button: MsgBoxButton.YesNo,
-                        image: MsgBoxImage.Question, allowDenyOrApprove: false, defaultResult: MsgBoxResult.No).GetValueOrDefault();
+                        title: BestmixToken.MsgBox_SavePricesTitle, buttons: MsgBoxButton.YesNo,
+                        image: MsgBoxImage.Question, defaultButton: MsgBoxResult.No).GetValueOrDefault();
             }
 
             if (!dialogResponse) { return false; }

@@ -45,6 +45,18 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
     #region Filters
 
+    /// <summary>
+    /// Fills the dimension filter with the project's dimensions, ordered by Id.
+    /// </summary>
+    public async Task RepopulateDimensionsForFilter()
+    {
+        var dimensionIds = _viewModelHelper.GetDimensionIds();
+        var dimensions = (await ApiClient.GetListObjects<ListDimension>()).Where(x => dimensionIds.Contains(x.Id)).OrderBy(x => x.Id).ToList();
+
+        DimensionsForFilter.Clear();
+        DimensionsForFilter.AddRange(dimensions);
+    }
+
     public async Task RepopulateSitesForFilter(IEnumerable<int> addedSiteIds = null)
     {
         var globalSite = new ListSite { Id = -1, Description = new MultiLanguageTextDto(BestmixToken.UILabel_ProjectSiteFilterGlobal.TokenTranslatedValue) };
@@ -409,7 +421,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // model, and scheduled again once the run finishes.
         _viewModelHelper.AbortScheduleFreeModel();
 
-        var solverKind = SolverHelper.DetermineSolverKind(ConfigurationAppSettings.Get("MultiblendSolverOneByOne"), SolverKind.MipSolver);
+        var solverKind = SolverHelper.DetermineSolverKind(ConfigurationAppSettings.Get("MultiblendSolverOneByOne"), SolverKind.HiGHS);
         // A missing or unparsable setting defaults to running one-by-one in parallel.
         if (!bool.TryParse(ConfigurationAppSettings.Get("MultiblendOptimizeOnebyOneInParallel"), out var runInParallel))
         {
@@ -461,8 +473,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
                 var result = functionResponse.Result.Json.FromJson<RecipeMultiblendLoadStoredResultsResult>();
                 if (result.FormulaErrors.IsNullOrEmpty())
                 {
-                    _viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.LaunchCompleted);
-                    _viewModelHelper.ChangeManagement.RecipeChanges.ClearDirtyOnAll(FormulaChanges.Formula);
+                    _viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(FormulaProjectPhase.Solution);
+                    _viewModelHelper.ChangeManagement.RecipeChanges.ClearDirtyOnAll(FormulaChanges.Composition);
 
                     await OnAfterSolutionChanged();
                 }

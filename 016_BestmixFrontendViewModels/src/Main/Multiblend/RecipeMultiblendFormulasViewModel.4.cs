@@ -180,7 +180,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         projectFormula.OptimizationStatusName = row.OptimizationStatusName;
                     }
 
-                    await OnAfterFormulaLoaded(lastRow.Id);
+                    await OnAfterFormulaLoaded(lastRow.Id, true, null);
                 }
                 else
                 {
@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
 
                 _viewModelHelper.EnsureSolverStatusRebuild();
 
-                _viewModelHelper.ChangeManagement.ProjectChanges.MakeDirty(FormulaProjectChanges.FormulaForecast);
+                _viewModelHelper.ChangeManagement.ProjectChanges.MakeDirty(FormulaProjectChanges.Forecast);
 
                 MainFormulaValueEdited?.Invoke(this, new MainFormulaValueChangedEventArgs(lastRow.FormulaTypedId, nameof(lastRow.Forecast), lastRow.Forecast));
             }
@@ -250,8 +250,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                 var types = BestmixMultiblendOptimizationType.GetForProjectType(Entity.ProjectTypeName);
 
                 var dialog = new ReplaceFieldListDialogViewModel(
-                    fieldToken: Field_OptimizationType,
-                    onDialogConfirmed: async (inputFields) =>
+                    columnDisplayToken: Field_OptimizationType,
+                    replaceMethod: async (inputFields) =>
                     {
                         var newOptimizationType = inputFields.NewValue as BestmixMultiblendOptimizationType;
 
@@ -268,7 +268,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         if (_viewModelHelper.GetSnapshotContexts().Any())
                         {
                             bool proceed = DialogProvider.ShowMessageBox(this, MsgBox_AllPreviousSnapshotsWillBeDeleted, MsgBox_DeleteSnapshotsTitle,
-                                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultResult: MsgBoxResult.Yes) == true;
+                                MsgBoxButton.YesNo, MsgBoxImage.Warning, defaultButton: MsgBoxResult.Yes) == true;
 
                             if (!proceed)
                             {
@@ -289,7 +289,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                         await AfterRowOptimizationTypeSet(changedRows.Select(x => x.FormulaTypedId).ToList(),
                             newOptimizationType, userSetOptimizationType);
                     },
-                    items: types);
+                    listValues: types,
+                    lookupType: Norrorel.Framework.Enums.LookupType.Enum);
 
                 await DialogProvider.ShowDialog(dialog);
             }

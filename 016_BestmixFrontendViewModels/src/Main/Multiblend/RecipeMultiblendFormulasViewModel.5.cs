@@ -248,14 +248,9 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 		// 2. Build the searchable flyout view model
 		var searchableFlyoutViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder
 			.Create<RecipeMultiblendListRecipeWrapper>(
-				recordsRetriever: async () => await GetFormulaListRecipeWrappers(),
-				title: null,
-				titleToken: null,
-				showCheckboxColumn: true,
-				showAllSelected: false,
+				listItemsProvider: async () => await GetFormulaListRecipeWrappers(),
 				selectGridOptions: new SelectGridOptions(),
-				userDefinedDefaultSorting: true,
-				callingParentViewModel: this);
+				parentViewModel: this);
 
 		searchableFlyoutViewModel.Filter = CreateSelectFilter();
 
@@ -358,7 +353,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 				await _viewModelHelper.ExecuteFunctionPassingSharedState(
 					SharedFunction.RecipeMultiblendAfterProjectFormulasAdded,
 					new RecipeMultiblendAfterProjectFormulasAddedArg(formulaIds));
-				_viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.FormulasAdded);
+				_viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.DataForOptimization);
 
 			}
 		}

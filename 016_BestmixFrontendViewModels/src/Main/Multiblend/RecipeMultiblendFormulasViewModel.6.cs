@@ -291,7 +291,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 
                 // The recipe-selection phase is marked dirty before the parent reacts to the
                 // removal.
-                _viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.RecipeSelection);
+                _viewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.DataForOptimization);
 
                 await ParentViewModel.OnAfterFormulasRemoved();
 
@@ -320,7 +320,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
                 recipe.UserSetOptimizationType = false;
             }
 
-            await AfterRowOptimizationTypeSet(itemsToReset.Select(x => x.FormulaTypedId).ToList(), BestmixMultiblendOptimizationType.Multiblend);
+            await AfterRowOptimizationTypeSet(itemsToReset.Select(x => x.FormulaTypedId).ToList(), BestmixMultiblendOptimizationType.Multiblend, false);
         }
     }
 

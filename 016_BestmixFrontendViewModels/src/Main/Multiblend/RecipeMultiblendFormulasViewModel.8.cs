@@ -107,7 +107,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel : EditViewModelPar
 					mainRecipeRow = Formulas.First(row => row.FormulaTypedId == mainRecipeTypedId);
 					// All change kinds are flagged, since a sub-recipe edit can affect analysis,
 					// composition, cost and values of each main recipe.
-					ParentViewModel.UpdateFormulaChanges(mainRecipeRow.Id, true, formulaChanges: FormulaChanges.Analysis | FormulaChanges.Composition | FormulaChanges.Cost | FormulaChanges.Values);
+					ParentViewModel.UpdateFormulaChanges(mainRecipeRow.Id, true, formulaChanges: FormulaChanges.Nutrients | FormulaChanges.Composition | FormulaChanges.FormulaValues);
 					await ParentViewModel.OnAfterFormulaEdited(mainRecipeRow.FormulaTypedId);
 					// The status is set after the parent's post-edit handling, so it ends as
 					// Modified.

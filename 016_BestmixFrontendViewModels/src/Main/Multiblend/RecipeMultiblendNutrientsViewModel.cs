@@ -1213,7 +1213,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     viewModelHelper,
                     parametricOptimizationArg,
                     typedValidationResult,
-                    optimizeArg);
+                    optimizeArg,
+                    true);
 
                 var wizardPages = new List<IWizardPageViewModel>
                 {

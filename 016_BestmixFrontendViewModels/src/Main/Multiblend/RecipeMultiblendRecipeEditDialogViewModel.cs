@@ -184,7 +184,7 @@ public sealed class RecipeMultiblendRecipeEditDialogViewModel : RecipeEditViewMo
                     _multiblend,
                     new FunctionArgument().WithIntList([Entity.Id]));
 
-                _parentViewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.Results);
+                _parentViewModelHelper.ChangeManagement.ProjectPhase.MakeDirty(FormulaProjectPhase.Solution);
             }
 
             // This runs inside the closing scope, so the add above and the base save both happen

@@ -147,7 +147,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         {
             // Any view whose name differs from Detail shows the snapshot child; only Detail shows
             // the detail child.
-            var item = DetailView.Name != MultiblendSelectedFormulaDetailView.Detail.Name ? FormulaSnapshotViewModel : FormulaDetailViewModel;
+            ViewModelBase item = DetailView.Name != MultiblendSelectedFormulaDetailView.Detail.Name ? FormulaSnapshotViewModel : FormulaDetailViewModel;
             ActiveItem = item;
         }
 

@@ -25,7 +25,7 @@ using Bestmix.Domain.TranslateTokens;
 
 namespace Bestmix.Frontend.ViewModels.Main.Packaging
 {
-    public class PackagingMaterialCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<PackagingMaterial>, IHasEntity
+    public class PackagingMaterialCreateDialogViewModel : ViewModelBase, IEntityCreateDialogViewModel<PackagingMaterial>, IHasEntity, ICanSaveAndClose
     {
         private bool _keepEntityOpenAfterClose;
 

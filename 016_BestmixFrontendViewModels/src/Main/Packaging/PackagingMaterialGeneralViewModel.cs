@@ -80,7 +80,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Packaging
       ctx.AddFieldNumeric(BestmixToken.Field_Weight, x => x.VisualWeight, DisplayWidth.Std, arg => SetWeight(arg)).WithNumberOfDecimals(compositionDecimals).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Weight);
       // When the unit changes, the shown number stays the same and Weight is recalculated with the
       // new unit.
-      ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, units, asyncValueChanged: SetWeightAfterUnitChange).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.WeightUnit);
+      ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_WeightUnit, x => x.WeightUnit, units, additionalOnSelectItemChanged: SetWeightAfterUnitChange).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.WeightUnit);
 
       if (appSettings.UseStatuses)
       {

@@ -226,10 +226,8 @@ public class PackagingMaterialIntermediateViewModel : ViewModelBase, IHasEntity<
         var measures = (await ApiClient.GetListObjects<ListMeasure>()).Where(x => x.HasReadPermission);
         var weightUnits = (await ApiClient.GetListObjects<ListUnit>()).Where(x => x.DomainSubTypeName == BestmixUnitType.WeightUnit.Name && x.HasReadPermission);
 
-        ctx.AddFieldForeignKeyLookup(this, this, BestmixDomainType.Measure.TranslateToken, x => x.Measure, measures,
-            isRequired: false,
-            isReadOnly: false
-        ).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Measure);
+        ctx.AddFieldForeignKeyLookup(this, this, BestmixDomainType.Measure.TranslateToken, x => x.Measure, measures
+        ).WithIsRequired(false).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Measure);
 
         // The field shows VisualWeight in the selected unit, and SetWeight stores the base-unit
         // value in Weight.
@@ -248,7 +246,7 @@ public class PackagingMaterialIntermediateViewModel : ViewModelBase, IHasEntity<
 
             var orderedStatuses = statuses.OrderBy(x => x.Sequence);
 
-            ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Status, x => x.Status, orderedStatuses, isRequired: false).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Status);
+            ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Status, x => x.Status, orderedStatuses).WithIsRequired(false).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Status);
         }
 
         ctx.AddFieldText(BestmixToken.Field_Template, x => x.PackagingMaterialTemplate).WithIsOneWayBinding(true).WithIsReadOnly(true).WithKey(FormFieldKeys.PackagingMaterialFormFieldKey.Template);

@@ -199,9 +199,9 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
         //editable values column
         layout.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue,
                 pmValue => pmValue.DataType, x => x.ListValues, pm => pm.NumberOfDecimals,
-                maximumLength: 2000, allowNulls: true,
-                valueChangedCallBack: arg => OnParameterValueEdited(arg, ParameterType.Value),
-                userSettings: parameterGridLayout, lookUpUserSettings: lookupLayout)
+                maxLength: 2000,
+                onGridCellUserEdited: arg => OnParameterValueEdited(arg, ParameterType.Value),
+                settingForListValuesGrid: parameterGridLayout, settingForListValuesLookup: lookupLayout).WithAllowNullInput(true)
             .WithIsSortable(false)
             .WithCommand(CommandBuilder.CreateOpenTableEditDialogCommand(false))
             .WithDynamicIsReadonly<ParameterValue>(x => x.IsBlocked)
@@ -210,17 +210,17 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
         //target visual values column
         layout.AddFieldVariableType("paramtargetvalue", BestmixToken.Field_Target, x => x.TargetVisualValue,
                 pmValue => pmValue.DataType, x => x.ListValues, pm => pm.NumberOfDecimals,
-                maximumLength: 2000, allowNulls: true,
-                valueChangedCallBack: arg => OnParameterValueEdited(arg, ParameterType.Target),
-                userSettings: parameterGridLayout, lookUpUserSettings: lookupLayout)
+                maxLength: 2000,
+                onGridCellUserEdited: arg => OnParameterValueEdited(arg, ParameterType.Target),
+                settingForListValuesGrid: parameterGridLayout, settingForListValuesLookup: lookupLayout).WithAllowNullInput(true)
             .WithDynamicIsReadonly<ParameterValue>(datatype => datatype.IsTableParameter);
 
         //minimum visual values column
         layout.AddFieldVariableType("paramminvalue", BestmixToken.Field_Minimum, x => x.MinimumVisualValue,
                 pmValue => pmValue.DataType, x => x.ListValues, pm => pm.NumberOfDecimals,
-                maximumLength: 2000, allowNulls: true,
-                valueChangedCallBack: arg => OnParameterValueEdited(arg, ParameterType.Minimum),
-                userSettings: parameterGridLayout, lookUpUserSettings: lookupLayout)
+                maxLength: 2000,
+                onGridCellUserEdited: arg => OnParameterValueEdited(arg, ParameterType.Minimum),
+                settingForListValuesGrid: parameterGridLayout, settingForListValuesLookup: lookupLayout).WithAllowNullInput(true)
             .WithDynamicIsReadonly<ParameterValue>(datatype =>
                 datatype.IsNotNumericOrPriceParameter) //no limits needed for text and tables
             .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, nameof(ParameterValue.MinimumVisualValue)),
@@ -229,9 +229,9 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
         //maximum visual values column
         layout.AddFieldVariableType("parammaxvalue", BestmixToken.Field_Maximum, x => x.MaximumVisualValue,
                 pmValue => pmValue.DataType, x => x.ListValues, pm => pm.NumberOfDecimals,
-                maximumLength: 2000, allowNulls: true,
-                valueChangedCallBack: arg => OnParameterValueEdited(arg, ParameterType.Maximum),
-                userSettings: parameterGridLayout, lookUpUserSettings: lookupLayout)
+                maxLength: 2000,
+                onGridCellUserEdited: arg => OnParameterValueEdited(arg, ParameterType.Maximum),
+                settingForListValuesGrid: parameterGridLayout, settingForListValuesLookup: lookupLayout).WithAllowNullInput(true)
             .WithDynamicIsReadonly<ParameterValue>(datatype =>
                 datatype.IsNotNumericOrPriceParameter) //no limits needed for text and tables
             .WithDecorator<ParameterValue>(x => ParameterRestrictionsDecorator(x, nameof(ParameterValue.MaximumVisualValue)),
@@ -282,7 +282,7 @@ public class PackagingMaterialParametersViewModel : EditViewModelPartBase<Packag
         // required marker always wins over a range marker on the value cell. Text, table and other
         // non-numeric types never get a range marker here.
         if (cellDecoration == null &&
-            (currentRow.DataType.ValueDataType is NorrorelDataType.Numeric or NorrorelDataType.Price))
+            (currentRow.DataType.ValueDataType == NorrorelDataType.Numeric || currentRow.DataType.ValueDataType == NorrorelDataType.Price))
         {
             // A null bound or value stays null and is passed on as-is, so a missing limit is not
             // turned into zero.

@@ -136,7 +136,7 @@ public class PackagingMaterialPropertiesViewModel : EditViewModelPartBase<Packag
 		PackagingPropertyValuesFilter = new NorrorelFilter<PackagingPropertyValue>((PackagingPropertyValue x) => x.PackagingPropertyId, propertyIds);
 		// Folder ids come from the template's properties, so only folders that hold at least one
 		// listed property are offered.
-		PackagingPropertyFolderNavigation = new FolderNavigationViewModel<ListPackagingProperty>(templateProperties, PackagingPropertyFolderChanged, folderIds: templateProperties.Select((ListPackagingProperty x) => x.FolderId), showAddFolderButton: true, showDeleteFolderButton: false, showReorderFoldersButton: false);
+		PackagingPropertyFolderNavigation = new FolderNavigationViewModel<ListPackagingProperty>(templateProperties, PackagingPropertyFolderChanged, folderIdsToFilterOn: templateProperties.Select((ListPackagingProperty x) => x.FolderId));
 		CreatePackagingPropertiesContext();
 	}
 

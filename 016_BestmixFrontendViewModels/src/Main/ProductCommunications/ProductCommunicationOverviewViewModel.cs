@@ -297,8 +297,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
                     CommandBuilder.CreateAsync(
                         async () => { await Edit(); },
                         () => CanEdit,
-                        Key.Return,
-                        showInButtonBar: true)
+                        Key.Return)
                 ),
                 new NorrorelMenuButton(
                     BestmixToken.Button_RemoveLinkToRoutes,
@@ -306,8 +305,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
                     CommandBuilder.CreateAsync(
                         async () => { await Delete(); },
                         () => CanDelete,
-                        Key.Delete,
-                        showInButtonBar: true))
+                        Key.Delete))
             };
             context.RowDoubleClicked = async o => { await Edit(); };
             context.ShowAutoFilterRow = true;
@@ -461,7 +459,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
         {
             // With no selection the id list is null and the dialog receives null.
             var productIds = OverviewContext.SelectedItems?.Select(x => x.ProductId).ToList();
-            var dialog = new ProductApproveRejectDialogViewModel(isApprove, productIds);
+            var dialog = new ProductApproveRejectDialogViewModel(isApprove, productIds, false);
 
             var okButtonClicked = await DialogProvider.ShowDialog(dialog, this);
 
@@ -645,7 +643,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
             // Products the user has no data permission for are silently skipped rather than
             // reported.
             var productItems = OverviewContext.SelectedItems
-                .Where(x => Permissions.HasDataPermission(x.Product))
+                .Where(x => Permissions.HasDataPermission(x.Product, EntityPermission.Read))
                 .Select(x => x.Product)
                 .ToList();
 
@@ -732,8 +730,8 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
             var blockedRecipeFilter = new NorrorelFilter<ListProduct>(x => x.BlockedRecipe, NorrorelFilterOperator.NotMatching, false);
 
             await reportWizardHelper.ShowReportWizard(
-                customFilter: displayBlockedRecipe ? null : blockedRecipeFilter,
-                preSelectedEntityIds: productIds);
+                reportEntityFilter: displayBlockedRecipe ? null : blockedRecipeFilter,
+                selectedEntityItems: productIds);
         }
 
         #endregion Forms and Reports
@@ -745,7 +743,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
             // Products already sent or without data permission are left out of the preselection
             // passed to the dialog.
             var productCommunicationRows = OverviewContext.SelectedItems
-                .Where(x => Permissions.HasDataPermission(x.Product)
+                .Where(x => Permissions.HasDataPermission(x.Product, EntityPermission.Update)
                             && x.Status != BestmixProductCommunicationStatus.Sent)
                 .ToList();
 

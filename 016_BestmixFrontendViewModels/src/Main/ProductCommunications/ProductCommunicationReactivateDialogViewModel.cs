@@ -158,7 +158,7 @@ public class ProductCommunicationReactivateDialogViewModel : DialogViewModelBase
         // along too, so the picker knows what is already listed.
         await dialog.Initialize(ProductCommunicationContext.SelectedItem?.CommunicationRouteId ?? (ProductCommunicationRows.Any() ? ProductCommunicationRows[0].CommunicationRouteId : null), ProductCommunicationRows);
 
-        var result = await DialogProvider.ShowAdvancedDialog(dialog, this);
+        var result = await DialogProvider.ShowDialog(dialog, this);
         if (result)
         {
             AddToList(dialog.SelectedProductCommunications);

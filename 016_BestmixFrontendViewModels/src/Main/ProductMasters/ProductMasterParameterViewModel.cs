@@ -107,7 +107,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_ResultParametersGrid),
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_InputParametersGrid),
                                                  EditViewModel.GetOrCreateUserTemplateKey(UserSettingKey.ProductMaster_Edit_ResultParametersGrid),
-                                                 EditViewModel.OnParameterValueChanged);
+                                                 EditViewModel.OnParameterValueChanged, false);
             await InputResultParametersViewModel.BuildInputResultParameters(false);
 
             var propertyKeys = EditViewModel.GetPropertySettings().ToDictionary(x => x.FieldKeyName);
@@ -229,8 +229,8 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductMasters
             // Restricts the list to post-processing configurations that the current user may read.
             ApiFilter filter = new()
             {
-                { nameof(IListConfiguration.HasReadPermission), BestmixBool.True.Name },
-                { nameof(ConfigurationExtra.ConfigurationComposedTypeName), BestmixConfigurationComposedType.PostProcessing.Name }
+                { nameof(ListConfiguration.HasReadPermission), bool.TrueString },
+                { nameof(ListConfiguration.ConfigurationComposedTypeName), BestmixConfigurationComposedType.PostProcessing.Name }
             };
 
             // Fetched once and shared by both the main and the sub configuration lookups, so the

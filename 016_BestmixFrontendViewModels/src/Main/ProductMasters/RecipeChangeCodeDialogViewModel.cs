@@ -96,7 +96,7 @@ internal class RecipeChangeCodeDialogViewModel<TEntity> : ChangeCodeDialogViewMo
     {
         if (await base.Confirm())
         {
-            (Entity as Formula).ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.DomainKeys);
+            (Entity as Formula).ChangeManagement.FormulaChanges.MakeDirty(Domain.Enums.SingleFormulaChanges.General);
         }
 
         return true;

@@ -34,7 +34,7 @@ public class DeleteProductsConfirmationViewModel : DeleteConfirmationViewModel
 
     protected override void AddExtraFieldsToEntitiesGridContext(NorrorelGridContext<EntityToDeleteRow> ctx)
     {
-        ctx.AddFieldCheckBox(BestmixToken.Field_Active, $"{nameof(EntityToDeleteRow.Entity)}.{nameof(ListProduct.ActiveVersion)}", false, width: 8);
+        ctx.AddFieldCheckBox(BestmixToken.Field_Active, $"{nameof(EntityToDeleteRow.Entity)}.{nameof(ListProduct.ActiveVersion)}", false);
     }
 
     protected override async Task SearchWhereReferencedAll()

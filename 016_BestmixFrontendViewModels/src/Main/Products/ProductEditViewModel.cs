@@ -319,7 +319,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
 
         public override FormulaEditViewModelPartBase<Product> GetFormulaServingsViewModel()
         {
-            return new ProductServingViewModel();
+            return new FormulaServingsViewModel<Product>();
         }
 
         public override FormulaEditViewModelPartBase<Product> GetFormulaAllergensViewModel()
@@ -1054,7 +1054,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             if (customerId > -1)
             {
                 return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(listCustomer, BestmixDomainType.Ingredient, nameof(Ingredient.CustomerId),
-                    customerId.ToString(), hasPermission: EntityPermission.Read, excludeWorkingCopies: false, domainObjectPermissionsVersions: new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
+                    customerId.ToString(), minimumRequiredPermission: EntityPermission.Read, specificVersionsToCheck: new HashSet<string> { PermissionVersions.HasCustomerPermissionVersion.Customer.Name });
             }
 
             return true;
@@ -1269,7 +1269,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
         {
             // The approval grid is marked dirty first, then the overall status is derived from the
             // status of each role, so a save picks up both changes.
-            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeApprovalStatusGrid);
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ApprovalRoleStatuses);
             Entity.ApprovalStatusName = ApprovalRoleHelper.DetermineStatusForProductByProductApprovalRoles(Entity.ApprovalRoleStatuses);
             Entity.SetApprovalStatusOnTop();
 

@@ -594,7 +594,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
     private async Task ShowApproveRejectDialog(bool isApprove)
     {
         var selectedIds = GetSelectedIds();
-        var dialog = new ProductApproveRejectDialogViewModel(isApprove, selectedIds);
+        var dialog = new ProductApproveRejectDialogViewModel(isApprove, selectedIds, false);
         await DialogProvider.ShowDialog(dialog, this);
     }
 
@@ -683,8 +683,8 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
         );
 
         WizardContext wizardContext = new(
-            orderedPageDefinitions: pages,
-            customWizardSettings: customWizardSettings
+            wizardPages: pages,
+            wizardSettings: customWizardSettings
         );
 
         // Sending starts only when the wizard finishes with a positive result.
@@ -834,7 +834,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
         };
         // The plugin saves the query definition as a new local one after the wizard finishes.
         var saveQueryDefinitionAfterWizardFinished = new SaveQueryDefinitionPlugin(
-            selectQueryDefinitionViewModel, queryDefinitionType, ResultEditType.CreateNewLocal);
+            selectQueryDefinitionViewModel, queryDefinitionType, 2);
         var plugins = new List<IWizardPlugin>() { saveQueryDefinitionAfterWizardFinished };
         var customWizardSettings = new WizardSettings
         (
@@ -845,7 +845,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
                     FindProductsWizardHeight),
             isProgressBarCollapsedKey: UserSettingKey.WizardProgressBarIsCollapsed
         );
-        WizardContext wizardContext = new(orderedPageDefinitions: pages, plugins: plugins, customWizardSettings: customWizardSettings);
+        WizardContext wizardContext = new(wizardPages: pages, plugin: plugins, wizardSettings: customWizardSettings);
         await DialogProvider.ShowWizard(wizardContext, this, true);
     }
 

@@ -130,8 +130,8 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
         // The form is built before template settings are applied, because ApplyTemplateSettings
         // works on SettingsFormContext; calling it first would act on a null or stale context.
         var templateSettings = IsNewlyCreatedEntity
-                                   ? _productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings.GetFormTemplateSettingsForNew<FormulaFormFieldKey>(BestmixDomainType.Product)
-                                   : _productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings.GetFormTemplateSettingsForEdit<FormulaFormFieldKey>(BestmixDomainType.Product);
+                                   ? TemplateSettingsHelper.GetFormTemplateSettingsForNew<FormulaFormFieldKey>(_productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings, BestmixDomainType.Product)
+                                   : TemplateSettingsHelper.GetFormTemplateSettingsForEdit<FormulaFormFieldKey>(_productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings, BestmixDomainType.Product);
         
         SettingsFormContext.ApplyTemplateSettings(templateSettings);
     }
@@ -156,7 +156,7 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
         {
             var allIngredientPricelists = await ApiClient.GetListObjects<ListIngredientPricelist>();
 
-            var customerPricelistFilter = Entity?.CreateBaseAndSpecificCustomerFilter<Domain.DomainObjects.IngredientPricelist>(addCustomerNoneFilter: true);
+            var customerPricelistFilter = Entity?.CreateBaseAndSpecificCustomerFilter<Domain.DomainObjects.IngredientPricelist>(includeBaseCustomer: true);
 
             // Entity is dereferenced with ! here, so this branch expects a non-null Entity even
             // though the surrounding lines use ?.
@@ -262,7 +262,8 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
                                    BestmixToken.Field_EvaporationMethod,
                                    x => x.EvaporationMethodName,
                                    evaporationMethods,
-                                   onSelectionChanged: async key =>
+                                   NorrorelApiFunction.Nothing,
+                                   additionalOnSelectItemChanged: async key =>
                                                        {
                                                            await _setEvaporationMethod(key);
                                                            // The visibility of the evaporation and
@@ -467,8 +468,8 @@ public class ProductParameterSettingsViewModel : ViewModelBase, IHasEntity<Domai
         #region Other product master settings
         // Product master settings are always read through the "new" variant, whether or not this
         // product is newly created.
-        Dictionary<string, NorrorelFormTemplateSetting> templateSettingsForProductMaster = _productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings
-           .GetFormTemplateSettingsForNew<Domain.NorrorelEnums.FormFieldKeys.ProductMasterFormFieldKey>(BestmixDomainType.ProductMaster)
+        Dictionary<string, NorrorelFormTemplateSetting> templateSettingsForProductMaster = TemplateSettingsHelper
+           .GetFormTemplateSettingsForNew<Domain.NorrorelEnums.FormFieldKeys.ProductMasterFormFieldKey>(_productMasterTemplate.TemplateSettings.ProductIntermediateScreenSettings, BestmixDomainType.ProductMaster)
            .ToDictionary(x => x.FieldKeyName);
 
         // The "when used as sub-product" label is shown when either the price or the analysis use

@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
             if (Permissions.HasFeature(BestmixFeature.Evaporation))
             {
                 List<BestmixFormulaEvaporationMethod> evaporationMethods = BestmixFormulaEvaporationMethod.GetAllForDropdown();
-                ctx.AddFieldEnumLookup(this, BestmixToken.Field_EvaporationMethod, x => x.EvaporationMethodName, evaporationMethods)
+                ctx.AddFieldEnumLookup(this, BestmixToken.Field_EvaporationMethod, x => x.EvaporationMethodName, evaporationMethods, NorrorelApiFunction.Nothing)
                   .WithIsReadOnly(true)
                   .WithKey(FormFieldKeys.FormulaFormFieldKey.EvaporationMethod);
 

@@ -115,7 +115,7 @@ public class QueryDefinitionEditViewModel : EditViewModelBase<QueryDefinition>, 
     public override bool HasAccessCreate => base.HasAccessCreate && ((this.Entity?.IsPrivate ?? false) || this.CanCreatePublicQueryDefinition);
 
     /// <inheritdoc />
-    public override HashSet<string> ValidationFieldNamesToExclude => new () { nameof(DomainObject.User), nameof(DomainObject.UserId) };
+    public override HashSet<string> ValidationFieldNamesToExclude => new () { nameof(QueryDefinition.User), nameof(QueryDefinition.UserId) };
 
     /// <inheritdoc />
     public bool[] TabErrors { get; } = new bool[10];

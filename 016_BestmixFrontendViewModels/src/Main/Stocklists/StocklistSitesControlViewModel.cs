@@ -102,7 +102,7 @@ public class StocklistSitesControlViewModel : EditViewModelPartBase<Stocklist>, 
             HideSelectedItemsPane = true,
             GridOptions = new SelectGridOptions().WithOnlyCodeAndDescriptionHeaders()
         };
-        var viewModel = SelectEntityViewModelFactory.CreateInstance<ListSite>(showSelect: true, norrorelFilter: null, selections: null, queryDefinitions: null, infoFunction: null, selectGridComplementaryInfo: null, selectFromListContext: selectFromListContext, isMultiSelectEnabled: false);
+        var viewModel = SelectEntityViewModelFactory.CreateInstance<ListSite>(isMultiSelect: false, selectContext: selectFromListContext);
         viewModel.EntitySelectionUpdated = onEntityIsSelectedEdited;
         viewModel.SetParentConductor(this);
         return viewModel;

@@ -244,7 +244,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
             NorrorelGridContext<AllergenSelectionTableSelectionValue> ctx = new NorrorelGridContext<AllergenSelectionTableSelectionValue>();
 
             // Should not be able to select AllergenSelectionTable from within the grid
-            ctx.AddSubEntityLookupEditFields(x => x.AllergenSelectionTable,  canSelect: false);
+            ctx.AddSubEntityLookupEditFields(x => x.AllergenSelectionTable);
 
             // Sorting is turned off for the default column. The change is sent to the API as soon
             // as the cell value changes.

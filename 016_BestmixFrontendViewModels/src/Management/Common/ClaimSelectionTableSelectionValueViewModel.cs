@@ -204,9 +204,8 @@ public class ClaimSelectionTableSelectionValueViewModel<TParentViewModel> : View
         grdCtx.AddFieldCheckBox(
             BestmixToken.Field_Default, 
             x => x.IsDefault, 
-            isReadOnly: true,
-            allowEditOnClick: true,
-            onValueChanged: IsDefaultChanged)
+            isEditable: true,
+            onGridCellUserEdited: IsDefaultChanged)
             .WithIsSortable(false);
         
         grdCtx.DynamicItems = () => Entity.ClaimSelectionTables;

@@ -152,8 +152,7 @@ public class DefaultLabelSelectionViewModel<TParentViewModel>
         this.Buttons = new NorrorelMenuItemCollection { new NorrorelMenuButton(
             BestmixToken.UiLabel_AddDefaultLabelSelection,
             NorrorelImage.Plus,
-            command: this.CommandBuilder.Create(this.AddDefaultLabelSelection),
-            property: () => this.CanAddDefaultLabelSelection),
+            command: this.CommandBuilder.Create(this.AddDefaultLabelSelection, () => this.CanAddDefaultLabelSelection)),
         };
     }
 

@@ -335,7 +335,7 @@ public class EmbeddedParametersViewModel : ViewModelBase
 
          t_formContext.AddFieldNumericInt(BestmixToken.Field_MinDecimals, x => x.MinDecimals);
          t_formContext.AddFieldNumericInt(BestmixToken.Field_MaxDecimals, x => x.MaxDecimals);
-         t_formContext.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.RoundingFactor)
+         t_formContext.AddFieldNumeric(BestmixToken.Field_RoundingFactor, x => x.RoundingFactor, DisplayWidth.Auto)
                       .WithNumberOfDecimals(this.UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name)?.FromJson<int>() ?? 4);
 
          NorrorelGridContext<BestmixRoundingMethod> t_roundingMethodContext = new NorrorelGridContext<BestmixRoundingMethod>();
@@ -346,7 +346,7 @@ public class EmbeddedParametersViewModel : ViewModelBase
          t_roundingMethodContext.LookupDisplayMember = nameof(BestmixRoundingMethod.DisplayValue);
          t_roundingMethodContext.LookupValueMember = nameof(BestmixRoundingMethod.Name);
          t_roundingMethodContext.ApplyDefaultsForLookUp();
-         t_formContext.AddFieldLookupedit(BestmixToken.Field_RoundingMethod, x => x.RoundingMethod, t_roundingMethodContext)
+         t_formContext.AddFieldLookupedit(BestmixToken.Field_RoundingMethod, x => x.RoundingMethod, t_roundingMethodContext, DisplayWidth.ThreeHundred)
                       .WithIsOneWayBinding(false);
 
          t_formContext.AddFieldCheckBox(BestmixToken.Field_PrintUnit, x => x.PrintUnit);
@@ -382,10 +382,10 @@ public class EmbeddedParametersViewModel : ViewModelBase
          return false;
 
       // Tags outside 0..NumberOfParameters-1 fail validation; negative values cannot come from the
-      // \d+ pattern. With zero parameters any tag fails, because an empty set's MaxOrDefault is
-      // assumed to be 0 and Math.Max keeps the upper bound at 0. Example: 3 parameters allow {0},
+      // \d+ pattern. With zero parameters any tag fails, because an empty set counts as {0}
+      // (DefaultIfEmpty) and Math.Max keeps the upper bound at 0. Example: 3 parameters allow {0},
       // {1} and {2}, so {3} is rejected.
-      if (t_parameterTags.Values.Any(x => x.MinOrDefault() < 0 || x.MaxOrDefault() > Math.Max(0, t_numParams - 1)))
+      if (t_parameterTags.Values.Any(x => x.DefaultIfEmpty().Min() < 0 || x.DefaultIfEmpty().Max() > Math.Max(0, t_numParams - 1)))
          return false;
 
       if (enableGaps)

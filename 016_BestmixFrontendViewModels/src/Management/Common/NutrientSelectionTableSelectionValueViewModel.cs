@@ -297,7 +297,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
         NorrorelTranslateToken tokenTitle = BestmixToken.UiLabel_AddNutrientSelectionTable;
 
         var selectViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder
-                              .Create<ListNutrientSelectionTable>(isMultiSelect: true);
+                              .Create<ListNutrientSelectionTable>();
 
         selectViewModel.Filter = new NorrorelFilter<ListNutrientSelectionTable>(x => x.IsPublic, NorrorelFilterOperator.Equal,
             true);
@@ -313,7 +313,7 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
         NorrorelTranslateToken tokenTitle = BestmixToken.UiLabel_AddNutrientSelectionTable;
 
         var selectViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder
-            .Create<ListFolder>(isMultiSelect: true);
+            .Create<ListFolder>();
 
         // Only folders of the NutrientSelectionTable domain type are offered.
         selectViewModel.Filter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, nameof(NutrientSelectionTable));
@@ -371,9 +371,9 @@ public sealed class NutrientSelectionTableSelectionValueViewModel<TParentViewMod
     {
         var grid = new NorrorelGridContext<IListObject>();
 
-        grid.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code);
-        grid.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.DescriptionText);
-        grid.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText).WithIsVisible(false);
+        grid.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => ((IListObjectWithCodeDesc)x).Code);
+        grid.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => ((IListObjectWithCodeDesc)x).DescriptionText);
+        grid.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => ((IListObjectWithCodeDesc)x).ExtendedDescriptionText).WithIsVisible(false);
 
         grid.DynamicItems = () => Entity.NutrientSelectionTableFolders.ListObjects;
         grid.UserSettings = _parentViewModel.UserSettingsService.Controls.GetOrCreateUserSetting(_userSettingKeyPerFolder);

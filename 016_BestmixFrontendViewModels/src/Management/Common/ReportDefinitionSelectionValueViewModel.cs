@@ -111,17 +111,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Common
             var label = BestmixToken.UiLabel_AddReportDefinition;
 
             var viewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListReportDefinition>(
-                getEntities: null,
+                listItemsProvider: null,
                 image: null,
-                label: null,
-                multiSelect: false,
-                fetchEntitiesOnActivate: false,
-                searchGridOptions: null,
-                startSearchOnOpen: true);
+                displayToken: null,
+                selectGridOptions: null);
 
             viewModel.Filter = filter;
-            // Sends the ids of the picked definitions to the server function. With multiSelect set
-            // to false this is at most one id.
+            // Sends the ids of the picked definitions to the server function.
             viewModel.EntitiesSelected += async (sender, args) =>
             {
                 await ExecuteFunction(

@@ -699,7 +699,8 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
                     BestmixToken.Field_SelectModelAnimalGroup,
                     vm => vm.SelectedModelAnimalGroupName,
                     modelAnimalGroups,
-                    SelectedModelAnimalGroupChanged).WithShowFailureIndicator(false);
+                    SelectedModelAnimalGroupChanged,
+                    DisplayWidth.Auto).WithShowFailureIndicator(false);
             SelectModelAnimalGroupForm.ShowLabels = false;
             SelectModelAnimalGroupForm.Entity = this;
             SelectModelAnimalGroupForm.LabelWidth = 0;
@@ -737,9 +738,9 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
                         .ParameterValue.NumberOfDecimals,
                     2000,
                     true,
-                    userTriggeredChangeEvent: OnGridCellUserEdited,
-                    layoutSettings: layoutSettings,
-                    listSelectionLookupSettings: listLookupSettings)
+                    onGridCellUserEdited: OnGridCellUserEdited,
+                    settingForListValuesGrid: layoutSettings,
+                    settingForListValuesLookup: listLookupSettings)
                 .WithIsSortable(false);
             gridContext.DynamicItems = () => this.Entity.ModelAnimalGroupsParameterValues;
 

@@ -78,7 +78,7 @@ public class CustomerTemplateLocationParametersViewModel : EditViewModelPartBase
 
     private NorrorelMenuFlyoutButton CreatePlusButton()
     {
-        var tableValueLookup = Builders.SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListParameter>();
+        var tableValueLookup = Bestmix.Frontend.ViewModels.Builders.SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListParameter>();
         // The picker offers only parameters that pass this filter.
         tableValueLookup.Filter = Helpers.ParameterFilterHelper.ParameterFilterNoTableNoReport();
 
@@ -87,7 +87,7 @@ public class CustomerTemplateLocationParametersViewModel : EditViewModelPartBase
             await ExecuteFunction(ApiFunction.AddLocationsParameterValues, Entity,
                 new FunctionArgument().WithIntList(args.Entities.Select(x => x.Id)));
 
-        return Builders.NorrorelPlusButtonBuilder.Create(
+        return Bestmix.Frontend.ViewModels.Builders.NorrorelPlusButtonBuilder.Create(
             TranslateTokens.BestmixToken.UiLabel_AddParameter,
             tableValueLookup);
     }

@@ -145,7 +145,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             var ctx = new NorrorelGridContext<CustomerTemplateParameterValue>();
             // Blocked parameters stay visible and can be looked up, so existing template rows that
             // point to them still show.
-            ctx.AddSubEntityLookupEditFields(pmValue => pmValue.Parameter, showBlockedEntities: true);
+            ctx.AddSubEntityLookupEditFields(pmValue => pmValue.Parameter);
             var userSetting = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_GridLayout);
             var lookupSetting = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ParameterListValueSelection_Lookup);
             ctx.AddFieldVariableType("paramvalue", NorrorelTranslateToken.Field_Value, x => x.VisualValue, x => x.DataType, x => x.ListValues, x => x.NumberOfDecimals, 2000, true, OnParameterValueEdited, settingForListValuesGrid: userSetting, settingForListValuesLookup: lookupSetting)
@@ -353,7 +353,7 @@ namespace Bestmix.Frontend.ViewModels.Management.CustomerTemplates
             var currentParameter = (ParameterValue)arg.CurrentRow;
             var value = arg.CellValue;
             // The value is addressed by ParameterId, not by DomainKey as the livestock edits are.
-            var setValueArg = new ParameterSetValueArg(currentParameter.ParameterId, value.ToJson(), currentParameter.DataTypeName, ParameterType.CustomerTemplate);
+            var setValueArg = new ParameterSetValueArg(currentParameter.ParameterId, value.ToJson(), currentParameter.DataTypeName, ParameterType.Value);
             return ExecuteFunction(ApiFunction.SetParameterValue, Entity, setValueArg);
         }
 

@@ -12,6 +12,7 @@ using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.Attributes;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
 using Bestmix.Domain.NorrorelEnums.GridFieldKeys;
@@ -474,8 +475,8 @@ public abstract class FormulaProjectTemplateEditViewModel<T> : EditViewModelBase
                                 // Removing the mandatory flag leaves visibility unchanged.
                                 if (select)
                                 {
-                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != NorrorelSettingAvailability.NotAvailable;
-                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != NorrorelSettingAvailability.NotAvailable;
+                                    s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+                                    s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
                                 }
                             }
                         });
@@ -567,7 +568,7 @@ public abstract class FormulaProjectTemplateEditViewModel<T> : EditViewModelBase
     {
         await base.CustomizeHeaderFormContext(formContext);
         // The read-only Type field shows the translated name of the entity's domain subtype.
-        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, new NorrorelFormTextProperty<T>(x => ((NorrorelDomainSubType)x.DomainSubType).TranslateToken.TokenTranslatedValue), 300, isReadOnly: true);
+        formContext.AddFieldText(NorrorelTranslateToken.Field_Type, x => ((NorrorelDomainSubType)x.DomainSubType).TranslateToken.TokenTranslatedValue, DisplayWidth.W300).WithIsReadOnly(true);
     }
 
     /// <summary>

@@ -316,11 +316,11 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
         }
 
         return new RuntimeFormFieldOverrideProvider(
-            new RuntimeFieldOverrideDefinition(
+            new[] { new RuntimeFieldOverrideDefinition(
                 FormulaProjectFormFieldKey.ForecastList,
                 mandatory: MandatorySetting.Enabled,
-                overrideAvailabilityForNew: AvailabilitySetting.Enabled,
-                overrideAvailabilityForEdit: AvailabilitySetting.Enabled)
+                visibleNew: AvailabilitySetting.Enabled,
+                visibleEdit: AvailabilitySetting.Enabled) }
         );
     }
 
@@ -829,7 +829,7 @@ public class RecipeProjectTemplateEditViewModel : FormulaProjectTemplateEditView
             }
             else
             {
-                ProjectItemReportDefinitionSelection = ReportDefinitionSelectionValueViewModel<FormulaProjectTemplateEditViewModel<RecipeProjectTemplate>>.Build(this, UserSettingKey.FormulaProjectTemplate_Edit_ReportDefinitionSelectionGrid);
+                ProjectItemReportDefinitionSelection = ReportDefinitionSelectionValueViewModel<FormulaProjectTemplateEditViewModel<RecipeProjectTemplate>>.Build(this, UserSettingKey.FormulaProjectTemplate_Edit_ReportDefinitionSelectionGrid, false);
             }
         }
     }

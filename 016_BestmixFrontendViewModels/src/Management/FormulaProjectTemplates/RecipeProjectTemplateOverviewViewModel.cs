@@ -110,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaProjectTemplates
                 CommandBuilder.Create(null, _ => CanCreateNew),
                 () => HasAccessCreate)
             {
-                Type = NorrorelMenuButton.ButtonType.DropDownList
+                Type = NorrorelMenuButton.ButtonType.Dropdown
             };
 
             foreach (var subtype in list)

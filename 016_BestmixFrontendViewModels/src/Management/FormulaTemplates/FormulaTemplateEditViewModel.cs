@@ -25,6 +25,7 @@ using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Norrorel.Framework.Frontend.WpfControls;
 using Norrorel.Framework.UserSettings.Controls;
+using Bestmix.Domain.Attributes;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
@@ -603,10 +604,10 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
         {
             var selectFunctions = new NorrorelMenuItemCollection
             {
-                new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, CommandBuilder.Create(() => SetSelectRows(true), CanSetSelectRows, enableOnPerform: true), () => HasAccessUpdate, 240),
-                new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, CommandBuilder.Create(() => SetSelectRows(false), CanSetSelectRows, enableOnPerform: true), () => HasAccessUpdate, 250),
-                new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, CommandBuilder.Create(() => SetSelectColumns(true), CanSetSelectColumn, enableOnPerform: true), () => HasAccessUpdate, 260),
-                new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn, CommandBuilder.Create(() => SetSelectColumns(false), CanSetSelectColumn, enableOnPerform: true), () => HasAccessUpdate, 270)
+                new NorrorelMenuButton(BestmixToken.Button_SelectRow, BestmixImage.SelectRow, CommandBuilder.Create(() => SetSelectRows(true), CanSetSelectRows), () => HasAccessUpdate, 240),
+                new NorrorelMenuButton(BestmixToken.Button_DeselectRow, BestmixImage.DeselectRow, CommandBuilder.Create(() => SetSelectRows(false), CanSetSelectRows), () => HasAccessUpdate, 250),
+                new NorrorelMenuButton(BestmixToken.Button_SelectColumn, BestmixImage.SelectColumn, CommandBuilder.Create(() => SetSelectColumns(true), CanSetSelectColumn), () => HasAccessUpdate, 260),
+                new NorrorelMenuButton(BestmixToken.Button_DeselectColumn, BestmixImage.DeselectColumn, CommandBuilder.Create(() => SetSelectColumns(false), CanSetSelectColumn), () => HasAccessUpdate, 270)
             };
 
             return selectFunctions;
@@ -827,10 +828,10 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                                     {
                                         s.Setting.IsVisibleNew =
                                             s.KeySetting.AvailabilityForNew !=
-                                            NorrorelFormFieldAvailibilityType.Hidden;
+                                            AvailabilitySetting.Disabled;
                                         s.Setting.IsVisibleEdit =
                                             s.KeySetting.AvailabilityForEdit !=
-                                            NorrorelFormFieldAvailibilityType.Hidden;
+                                            AvailabilitySetting.Disabled;
                                     }
                                 }
                             });
@@ -1295,7 +1296,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
         {
             await base.CustomizeHeaderFormContext(formContext);
             formContext.AddFieldText(NorrorelTranslateToken.Field_Type,
-                x => x.DomainSubType.TranslateToken.TokenTranslatedValue).WithWidthInPixels(300)                .WithIsReadOnly();
+                x => x.DomainSubType.TranslateToken.TokenTranslatedValue).WithDisplayWidth(DisplayWidth.W300)                .WithIsReadOnly();
 
             await AddTemplateSpecificFieldsToHeaderForm(formContext);
 
@@ -1550,7 +1551,8 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                         FormulaTemplateEditViewModel<TFormulaTemplate, TFormula, TListFormula>>
                     .Build(this,
                         UserSettingKey
-                            .RecipeTemplate_Edit_ItemReportDefinitionSelectionGrid);
+                            .RecipeTemplate_Edit_ItemReportDefinitionSelectionGrid,
+                        false);
 
             OverviewReportDefinitionSelectionValueViewModel =
                 ReportDefinitionSelectionValueViewModel<
@@ -1739,7 +1741,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
             var grid = new NorrorelGridContext<SubRecipeTemplatesSelectionValue>();
 
             grid.AddSubEntityLookupEditFields<SubRecipeTemplatesSelectionValue,
-                ListRecipeTemplate>(x => x.RecipeTemplate, isReadOnly: true);
+                ListRecipeTemplate>(x => x.RecipeTemplate);
             grid.AddFieldCheckBox(BestmixToken.Field_Default,
                     x => x.IsDefault,
                     true,
@@ -1759,7 +1761,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                     BestmixToken.UILabel_RemoveTemplates.WithParams(
                         BestmixDomainType.Recipe.Name.ToLower()), NorrorelImage.Delete,
                     CommandBuilder.CreateAsync(async o =>
-                        await RemoveSubRecipesTemplatesSelections(), null, Key.Delete, enableOnPerform: true),
+                        await RemoveSubRecipesTemplatesSelections(), null, Key.Delete),
                     () => HasAccessUpdate)
             };
 

@@ -286,7 +286,7 @@ public class FormulaTemplateNutritionalInfoSettingsViewModel<TFormulaTemplate> :
 			{
 				return new ExtraNutrientInformationValue
 				{
-					NutrientId = dr.EntityId!.Value,
+					NutrientId = dr.EntityId,
 					ConstraintTypeName = dr.ConstraintTypeName!,
 					InformationPropertyName = dr.InformationPropertyName!
 				};

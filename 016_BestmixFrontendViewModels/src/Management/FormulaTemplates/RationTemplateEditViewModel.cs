@@ -510,8 +510,7 @@ namespace Bestmix.Frontend.ViewModels.Management.FormulaTemplates
                 BestmixToken.Field_ModelAnimalGroup,
                 x => x.ModelAnimalGroupName,
                 BestmixModelAnimalGroup.GetAll(Permissions.HasFeature(BestmixFeature.Petfood)),
-                ApiFunction.SetModelAnimalGroup,
-                isKeyField: true);
+                ApiFunction.SetModelAnimalGroup);
 
             ctx.AddFieldForeignKeyLookup(
                 this,

@@ -188,7 +188,7 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
         var animalTypesTask = ApiClient.GetListObjects<ListAnimalType>();
         var getStatusTask = ApiClient.GetListObjects<ListStatus>(
             ApiFilter.ForField(nameof(ListStatus.DomainSubTypeName),
-                BestmixDomainType.RecipeStatus.Name));
+                BestmixStatusType.RecipeStatus.Name));
         var getIngredientPricelistsTask = ApiClient.GetListObjects<ListIngredientPricelist>();
         var getNutrientsTask = ApiClient.GetListObjects<ListNutrient>();
         var getPushPullFrameworks =
@@ -204,7 +204,7 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
 
         ctx.AddFieldEnumLookup(this, BestmixToken.Field_ModelAnimalGroup, x => x.ModelAnimalGroupName,
             BestmixModelAnimalGroup.GetAll(Permissions.HasFeature(BestmixFeature.Petfood)),
-            ApiFunction.SetModelAnimalGroup, silent: true);
+            ApiFunction.SetModelAnimalGroup);
 
         var res = await animalTypesTask;
         ctx.AddFieldForeignKeyLookup(
@@ -218,7 +218,7 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
             var res2 = await getStatusTask;
             var filter =
                 new NorrorelFilter<ListStatus>(x => x.DomainSubTypeName, NorrorelFilterOperator.Equal,
-                    BestmixDomainType.RecipeStatus.Name);
+                    BestmixStatusType.RecipeStatus.Name);
             ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_Status, x => x.Status, res2, filter,
                 NorrorelApiFunction.SetForeignKey);
         }
@@ -442,8 +442,7 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
 
         ctx.AddFieldEnumLookup(this, BestmixToken.Field_TypeWhenUsedInMultiblend, x => x.WhenUsedInMultiblendName,
                 BestmixMultiblendOptimizationType.GetAll(),
-                ApiFunction.SetWhenUsedInMultiblendForRecipeTemplate,
-                silent: true, permissionTranslatedToken: BestmixToken.UiLabel_ManageInMultiblend)
+                ApiFunction.SetWhenUsedInMultiblendForRecipeTemplate)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(Image,
                 BestmixToken.Tooltip_FieldInformation.WithParams(
                     BestmixToken.Field_TypeWhenUsedInMultiblend),
@@ -580,17 +579,17 @@ public class RecipeTemplateEditViewModel : FormulaTemplateEditViewModel<RecipeTe
 
         if (tabIndex == TabIndexNutrientSelection)
         {
-            return new List<string>() {nameof(MandatoryNST)};
+            return new List<string>() {nameof(RecipeTemplate.MandatoryNST)};
         }
 
         if (tabIndex == TabIndexAllergenSelections)
         {
-            return new List<string>() {nameof(MandatoryAllergenSelectionTable)};
+            return new List<string>() {nameof(RecipeTemplate.MandatoryAllergenSelectionTable)};
         }
 
         if (tabIndex == TabIndexClaimSelections)
         {
-            return new List<string>() {nameof(MandatoryClaimSelectionTable)};
+            return new List<string>() {nameof(RecipeTemplate.MandatoryClaimSelectionTable)};
         }
 
         return new();

@@ -465,7 +465,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             filter.AddFilterField(NorrorelBooleanOperator.And, x => x.TypeName, NorrorelFilterOperator.Equal, this.Entity.TypeName == DeclarationIngredientType.Regular.Name ? DeclarationCategoryType.Regular.Name : DeclarationCategoryType.AdditiveFunction.Name);
 
             // create dlg
-            SelectFromListDialogViewModel<ListDeclarationCategory> dlg = new SelectFromListDialogViewModel<ListDeclarationCategory>(preSelectedValues: this.Entity.Categories.EntityIds, filter: filter, multiSelect: true);
+            SelectFromListDialogViewModel<ListDeclarationCategory> dlg = new SelectFromListDialogViewModel<ListDeclarationCategory>(multiSelectMode: true, filter: filter, preselectedIds: this.Entity.Categories.EntityIds);
 
             await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
             {
@@ -493,7 +493,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             else
             {
                 // create dlg
-                SelectFromListDialogViewModel<ListAllergen> dlg = new SelectFromListDialogViewModel<ListAllergen>(preSelectedValues: this.Entity.Allergens.EntityIds, filter: new NorrorelFilter<ListAllergen>(), multiSelect: true);
+                SelectFromListDialogViewModel<ListAllergen> dlg = new SelectFromListDialogViewModel<ListAllergen>(multiSelectMode: true, filter: new NorrorelFilter<ListAllergen>(), preselectedIds: this.Entity.Allergens.EntityIds);
 
                 await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
                 {
@@ -521,7 +521,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             else
             {
                 // create dlg
-                SelectFromListDialogViewModel<ListOrigin> dlg = new SelectFromListDialogViewModel<ListOrigin>(preSelectedValues: this.Entity.Origins.EntityIds, filter: new NorrorelFilter<ListOrigin>(), multiSelect: true);
+                SelectFromListDialogViewModel<ListOrigin> dlg = new SelectFromListDialogViewModel<ListOrigin>(multiSelectMode: true, filter: new NorrorelFilter<ListOrigin>(), preselectedIds: this.Entity.Origins.EntityIds);
 
                 await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
                 {

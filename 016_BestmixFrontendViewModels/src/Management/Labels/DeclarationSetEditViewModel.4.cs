@@ -46,7 +46,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
         
         // Both the raw values and the display list are raised, since the grid binds to each
         // separately.
-        row.NotifyOfPropertyChange(nameof(DeclarationIngredientRow.ParameterDeclarationValues));
+        row.NotifyOfPropertyChange(nameof(DeclarationIngredient.ParameterDeclarationValues));
         row.NotifyOfPropertyChange(nameof(DeclarationIngredientRow.ParameterFieldListDisplayValuesList));
     }
     

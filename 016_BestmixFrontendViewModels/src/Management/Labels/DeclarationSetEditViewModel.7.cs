@@ -108,7 +108,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(NorrorelDomainType.GetByType<DeclarationCategory>().TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                         NorrorelImage.Edit,
                         CommandBuilder.CreateAsync(async ()=> await RowDoubleClicked(ctx.SelectedItem),
-                            () => ctx.SelectedItem != null && ctx.SelectedItems.Count < 2, automationUseLastCommandParams: true), () => HasAccessRead, false)
+                            () => ctx.SelectedItem != null && ctx.SelectedItems.Count < 2), () => HasAccessRead, false)
                 {
                     AutomationTokenParams = [NorrorelDomainType.GetByType<DeclarationCategory>().TranslateToken]
                 }

@@ -85,9 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithDecorator(x =>
                     {
 
-                        return new NorrorelGridCellDecoration()
-                            .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                            .WithBackgroundColor(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
 
                     }, x => x.AlternativeSetOverlays[id].Description)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
@@ -107,9 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithFooterText(DescriptionInfoToken)
                     .WithDecorator(x =>
                     {
-                        return new NorrorelGridCellDecoration()
-                            .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                            .WithBackgroundColor(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => x.AlternativeSetOverlays[id].PluralDescription)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
                     .WithAllowRichTextFormat(true)
@@ -124,29 +120,24 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
                 // Casting to object boxes the flag into the shape the checkbox field expects, and
                 // unchecked is the default for new rows.
-                var fullAllergenHighlightField = ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight, isEditable: true, isDefaultCheck: false)
+                var fullAllergenHighlightField = ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight, isEditable: true)
                     .WithDecorator(x =>
                     {
-                        return new NorrorelGridCellDecoration()
-                            .WithBackgroundColor(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
 
                     }, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_FullAllergenHighlight.Name);
                 fullAllergenHighlightField.Band = alternativeSetBand;
                 fullAllergenHighlightField.HeaderBackgroundColor = alternativeSet.ColorObject;
 
-                // numericParts is 2, so the percentage has two decimal places. The value-changed
-                // handler is empty, so an edit only writes back through the binding.
+                // The percentage has two decimal places; an edit only writes back through the
+                // binding.
                 var thresholdField = ctx.AddFieldNumeric(BestmixToken.Field_ThresholdWithPercent, x => (object)x.AlternativeSetOverlays[id].Threshold,
                         isEditable: true,
-                        numericParts: 2,
-                        onUserCellValueChanged: async value =>
-                        {
-                        })
+                        numberOfDecimals: 2)
                     .WithDecorator(x =>
                     {
-                        return new NorrorelGridCellDecoration()
-                            .WithBackgroundColor(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].Threshold)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_ThresholdWithPercent.Name);
                 thresholdField.Band = alternativeSetBand;
@@ -160,8 +151,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithDynamicIsReadonly<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
                     .WithDecorator(x =>
                     {
-                        return new NorrorelGridCellDecoration()
-                            .WithBackgroundColor(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].ActionForCategoryThreshold)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_ActionForThreshold.Name);
                 actionForThresholdField.Band = alternativeSetBand;

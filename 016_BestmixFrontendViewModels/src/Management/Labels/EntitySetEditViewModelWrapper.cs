@@ -311,7 +311,7 @@ public abstract class EntitySetEditViewModelWrapper<TDomainObject, TPlusButtonEn
 
 	private NorrorelMenuFlyoutButton CreatePlusButton()
 	{
-		ISelectModelsFromSearchableFlyoutViewModel flyOutContent = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<TPlusButtonEntity>(showCheckboxes: true);
+		ISelectModelsFromSearchableFlyoutViewModel flyOutContent = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<TPlusButtonEntity>();
 		flyOutContent.EntitiesSelected += async delegate (object _, EntitiesSelectedEventArgs args)
 		{
 			await PlusButtonEntitiesSelected(args).ConfigureAwait(true);
@@ -340,28 +340,28 @@ public abstract class EntitySetEditViewModelWrapper<TDomainObject, TPlusButtonEn
 	private NorrorelMenuItem GetRemoveButton()
 	{
 		// The Delete key fires this command only while the selections tab is active.
-		return new NorrorelMenuButton(builder: CommandBuilder.CreateAsync(RemoveEntities, () => SelectedTabIndex == TabIndexSelections, Key.Delete), token: _data.RemoveEntitiesToken, image: NorrorelImage.Delete, isEnabledExpression: () => HasAccessUpdate);
+		return new NorrorelMenuButton(command: CommandBuilder.CreateAsync(RemoveEntities, () => SelectedTabIndex == TabIndexSelections, Key.Delete), token: _data.RemoveEntitiesToken, image: NorrorelImage.Delete, hasAccess: () => HasAccessUpdate);
 	}
 
 	private NorrorelMenuItem GetCopyButton()
 	{
 		// Shared by the toolbar and the animal-types context menu. It requires a selected source
 		// animal type because the copy dialog filters on its id.
-		return new NorrorelMenuButton(builder: CommandBuilder.CreateAsync(CopyEntitiesFromAnimalType, () => SelectedTabIndex == TabIndexSelections && AnimalTypesGridContext.SelectedItem != null), token: _data.CopyEntitiesToken, image: NorrorelImage.Copy, isEnabledExpression: () => HasAccessUpdate, placement: 65);
+		return new NorrorelMenuButton(command: CommandBuilder.CreateAsync(CopyEntitiesFromAnimalType, () => SelectedTabIndex == TabIndexSelections && AnimalTypesGridContext.SelectedItem != null), token: _data.CopyEntitiesToken, image: NorrorelImage.Copy, hasAccess: () => HasAccessUpdate, priority: 65);
 	}
 
 	private List<NorrorelMenuItem> GetMoveItemsButtons()
 	{
 		return new List<NorrorelMenuItem>
 		{
-			new NorrorelMenuButton(builder: CommandBuilder.Create(delegate
+			new NorrorelMenuButton(command: CommandBuilder.Create(delegate
 			{
 				MoveItemsHelper.MoveItemsUp(PerSelectedAnimalTypesGridContext, PerSelectedAnimalTypeValues);
-			}, () => CanMoveUp), token: _data.MoveEntitiesUpToken, image: NorrorelImage.MoveUp, isEnabledExpression: () => true, placement: 90),
-			new NorrorelMenuButton(builder: CommandBuilder.Create(delegate
+			}, () => CanMoveUp), token: _data.MoveEntitiesUpToken, image: NorrorelImage.MoveUp, hasAccess: () => true, priority: 90),
+			new NorrorelMenuButton(command: CommandBuilder.Create(delegate
 			{
 				MoveItemsHelper.MoveItemsDown(PerSelectedAnimalTypesGridContext, PerSelectedAnimalTypeValues);
-			}, () => CanMoveDown), token: _data.MoveEntitiesDownToken, image: NorrorelImage.MoveDown, isEnabledExpression: () => true, placement: 100)
+			}, () => CanMoveDown), token: _data.MoveEntitiesDownToken, image: NorrorelImage.MoveDown, hasAccess: () => true, priority: 100)
 		};
 	}
 
@@ -384,7 +384,7 @@ public abstract class EntitySetEditViewModelWrapper<TDomainObject, TPlusButtonEn
 	{
 		// The source animal type is filtered out of the target list, so entries can never be
 		// copied onto the type they come from.
-		SelectFromListDialogViewModel<ListAnimalType> animalTypesDialog = new SelectFromListDialogViewModel<ListAnimalType>(remove: true, new NorrorelFilter<ListAnimalType>(x => x.Id, NorrorelFilterOperator.NotEqual, AnimalTypesGridContext.SelectedItem.Id));
+		SelectFromListDialogViewModel<ListAnimalType> animalTypesDialog = new SelectFromListDialogViewModel<ListAnimalType>(true, new NorrorelFilter<ListAnimalType>(x => x.Id, NorrorelFilterOperator.NotEqual, AnimalTypesGridContext.SelectedItem.Id));
 		animalTypesDialog.DialogTitle = _data.CopyEntitiesFromAnimalTypeToken.WithParams(PerSelectedAnimalTypesToken);
 		if (await DialogProvider.ShowDialog(animalTypesDialog, this).ConfigureAwait(true))
 		{

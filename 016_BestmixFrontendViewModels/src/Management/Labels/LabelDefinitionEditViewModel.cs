@@ -1449,7 +1449,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             var languageGridContext = GridContextBuilder.CreateLookupEditContext(() => AllDataLanguages);
 
-            ctx.AddFieldLookupedit(BestmixToken.Field_MainLanguage, x => x.Entity.PrintSettings.Language1, languageGridContext, selectionChanged: Language1Selected);
+            ctx.AddFieldLookupedit(BestmixToken.Field_MainLanguage, x => x.Entity.PrintSettings.Language1, languageGridContext, Norrorel.Framework.Enums.DisplayWidth.Width300, onFieldUserEdited: Language1Selected);
 
             ctx.AddFieldTokenCheckedComboBox(BestmixToken.Field_ExtraLanguages, x => x.Entity.PrintSettings.ExtraLanguages, Norrorel.Framework.Enums.DisplayWidth.Width600, () => AllDataLanguages, ExtraLanguagesSelected).WithDisplayMember(nameof(ListDataLanguage.DescriptionOrNoDescription));
             this.PreviewSettingsFormContext = ctx;

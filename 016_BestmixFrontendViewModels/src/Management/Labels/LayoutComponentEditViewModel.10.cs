@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 SelectFromListDialogViewModel<ListParameter> dlg = new SelectFromListDialogViewModel<ListParameter>(
                     true,
                     filter,
-                    selectedItems: combinationValue.ParameterIds.EntityIds);
+                    preselectedIds: combinationValue.ParameterIds.EntityIds);
 
                 // The dialog is shown through the dispatcher of the current thread; the outer
                 // await completes when the queued delegate has been started.

@@ -71,7 +71,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
         // Loaded and sorted by description before the preview form is built. The main language
         // lookup and the extra language combo both read AllDataLanguages.
-        IList<ListDataLanguage> dataLanguages = await ApiClient.GetListObjects<ListDataLanguage>(filter: null, showHistoricalChanges: false);
+        IList<ListDataLanguage> dataLanguages = await ApiClient.GetListObjects<ListDataLanguage>(filter: null);
         AllDataLanguages = dataLanguages.OrderBy(x => x.DescriptionOrNoDescription).ToList();
 
         #endregion
@@ -107,7 +107,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
     private INorrorelFormContext BuildCompendiumParametersFormContext()
     {
         // No validity context is given, so these fields are not tied to a validation context.
-        NorrorelFormContext<LayoutComponent> ctx = new(validityContext: null);
+        NorrorelFormContext<LayoutComponent> ctx = new(validationListener: null);
 
         ctx.AddFieldEnumLookup(BestmixToken.Field_CompendiumType,
                                entity => entity.LayoutSettingsCompendium.CompendiumTypeName,

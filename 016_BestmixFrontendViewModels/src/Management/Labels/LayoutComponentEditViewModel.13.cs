@@ -53,7 +53,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 				BestmixToken.Field_OverwriteDeclarationSetWith,
 				x => x.LayoutSettingsComposition.OverwriteDeclarationSet,
 				declarationSetGridContext,
-				setNewValue: SetOverwriteDeclarationSet);
+				DisplayWidth.Auto,
+				onFieldUserEdited: SetOverwriteDeclarationSet);
 
 			// Format goes through SetCompositionFormat. The continuous-only and column-only fields
 			// below depend on this value through IsCompositionContinuousFormat and

@@ -357,7 +357,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         /// </summary>
         private void OnBeforeValidate(object? sender, LayoutComponent layoutComponent)
         {
-            IFilter? filter = ConditionsQueryDefinitionControlViewModel!.GetFilterDto().GetFilterBasedOnQueryDefinitionType(
+            IFilter? filter = QueryDefinitionHelper.GetFilterBasedOnQueryDefinitionType(
+                ConditionsQueryDefinitionControlViewModel!.GetFilterDto(),
                 BestmixQueryDefinitionType.ProductQueryDefinition.Name,
                 ConditionsQueryDefinitionControlViewModel.SelectedCustomerSpecificFilterName);
             Entity.LayoutSettingsConditionalText.SetConditionsFilterJson(filter);

@@ -413,7 +413,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
         .WithDynamicIsVisible(() => IsHeaderFontFormContextVisible);
 
       ctx.AddFieldFontEdit(BestmixToken.Field_Font,
-        x => x.HeaderFont)
+        x => x.HeaderFont, Norrorel.Framework.Enums.DisplayWidth.Large)
         .WithIndentation(25)
         .WithDynamicIsVisible(() => IsHeaderFontFormContextVisible);
 
@@ -464,7 +464,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
       ctx.AddFieldLabel(BestmixToken.Field_BodyFont);
 
       ctx.AddFieldFontEdit(BestmixToken.Field_Font,
-        x => x.Font)
+        x => x.Font, Norrorel.Framework.Enums.DisplayWidth.Large)
         .WithIndentation(25);
 
       ctx.AddFieldNumericSpin(BestmixToken.Field_FontSize,

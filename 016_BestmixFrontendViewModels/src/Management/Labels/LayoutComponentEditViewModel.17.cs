@@ -73,11 +73,11 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
             filter.AddFilterField(NorrorelBooleanOperator.And, x => x.DomainSubTypeName, NorrorelFilterOperator.EqualTo, "ReportLabelMultiLingual");
 
             var dlg = new SelectFromListDialogViewModel<ListLibrary>(
-                showLoader: false,
+                false,
                 filter,
                 null,
                 null,
-                itemIds: columnOrder.TextId.HasValue ? new List<int>(){columnOrder.TextId.Value} : null);
+                preselectedIds: columnOrder.TextId.HasValue ? new List<int>(){columnOrder.TextId.Value} : null);
 
             // The dialog is shown through the dispatcher because this handler runs from a grid
             // editor button; the text is changed only when the dialog returns true, so cancelling

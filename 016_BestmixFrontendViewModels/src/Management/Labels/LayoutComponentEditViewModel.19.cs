@@ -135,7 +135,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             gridContext.AddFieldLabel(BestmixToken.Field_Field, p => p.FieldName).WithIsSortable(false).WithAllowMoving(false);
             gridContext.AddFieldCheckBox(NorrorelTranslateToken.Field_Show, p => p.Show, true, null, true, ServingColumnOrderShowCheckBoxChanged).WithIsSortable(false).WithAllowMoving(false);
-            gridContext.AddFieldEnumLookup(BestmixToken.Field_Alignment, p => p.AlignmentEnum, NorrorelAlignment.GetGridFieldAlignments(), isReadOnly: false).WithIsSortable(false).WithAllowMoving(false);
+            gridContext.AddFieldEnumLookup(BestmixToken.Field_Alignment, p => p.AlignmentEnum, NorrorelAlignment.GetGridFieldAlignments()).WithIsSortable(false).WithAllowMoving(false);
             gridContext.AddFieldNumericInt(BestmixToken.Field_WidthInPixels, p => p.Width, true).WithIsSortable(false).WithAllowMoving(false);
             gridContext.AddFieldCheckBox(BestmixToken.Field_Fixed, p => p.Fixed, true, null, true, ServingColumnOrderFixedCheckBoxChanged).WithIsSortable(false).WithAllowMoving(false)
                 .WithDynamicIsReadonly<LayoutComponentColumnOrder>(n => n.IsFixedReadOnly);

@@ -220,13 +220,13 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
 		private void ColumnOrderMoveUp(NorrorelGridContext<LayoutComponentColumnOrder> ctx)
 		{
-			ctx.MoveItemsUp(ColumnOrders);
+			MoveItemsHelper.MoveItemsUp(ctx, ColumnOrders);
 			ApplyNewColumnOrderSequencers(ctx);
 		}
 
 		private void ColumnOrderMoveDown(NorrorelGridContext<LayoutComponentColumnOrder> ctx)
 		{
-			ctx.MoveItemsDown(ColumnOrders);
+			MoveItemsHelper.MoveItemsDown(ctx, ColumnOrders);
 			ApplyNewColumnOrderSequencers(ctx);
 		}
 
@@ -252,7 +252,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 					displayWidth: DisplayWidth.Large)
 				.WithIndentation(fontGroupIndentation);
 
-			fontFormContext.AddFieldNumericSpin(BestmixToken.Field_FontSize, x => x.FontSize, width: DisplayWidth.Small, minValue: minFontSize, maxValue: maxFontSize, changeStep: 2, forceOneWayBinding: true)
+			fontFormContext.AddFieldNumericSpin(BestmixToken.Field_FontSize, x => x.FontSize, displayWidth: DisplayWidth.Small, minValue: minFontSize, maxValue: maxFontSize, spinIncrement: 2)
 				.WithIndentation(fontGroupIndentation);
 			fontFormContext.AddFieldColorEdit(BestmixToken.Field_FontColor, x => x.FontColor, DisplayWidth.Large)
 				.WithIndentation(fontGroupIndentation);

@@ -17,6 +17,7 @@ using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.ListObjects;
 
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Reporting.Labeling.Builders.Html;
@@ -80,12 +81,12 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
     /// </summary>
     private void CleanupEmptyLanguages()
     {
-        if (Entity.DomainSubTypeName == nameof(LayoutComponentText))
+        if (Entity.DomainSubTypeName == nameof(BestmixLayoutComponentType.LayoutComponentText))
         {
             Entity.LayoutSettingsText.Content.CleanupEmptyMultiLanguage();
         }
 
-        if (Entity.DomainSubTypeName == nameof(LayoutComponentConditionalText))
+        if (Entity.DomainSubTypeName == nameof(BestmixLayoutComponentType.LayoutComponentConditionalText))
         {
             Entity.LayoutSettingsConditionalText.Content.CleanupEmptyMultiLanguage();
         }
@@ -234,7 +235,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
 
             switch (Entity.DomainSubTypeName)
             {
-                case nameof(LayoutComponentComposition):
+                case nameof(BestmixLayoutComponentType.LayoutComponentComposition):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentCompositionData>();
                         ILabelBuilder compositionBuilder = generateXml
@@ -244,7 +245,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentAnalysis):
+                case nameof(BestmixLayoutComponentType.LayoutComponentAnalysis):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentAnalysisData>();
                         ILabelBuilder analysisBuilder = generateXml
@@ -254,7 +255,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentConditionalText):
+                case nameof(BestmixLayoutComponentType.LayoutComponentConditionalText):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentConditionalTextData>();
 
@@ -282,7 +283,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentCombination):
+                case nameof(BestmixLayoutComponentType.LayoutComponentCombination):
                     {
                         var combinationDataResponse = await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview);
                         var combinationData = combinationDataResponse.Result.Json.FromJson<LayoutComponentCombinationData>();
@@ -294,7 +295,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         subLayoutComponentIds.Add(combinationData.LayoutComponentId); // Add the combination layout component itself
                         var batchResponse = await ExecuteFunction(NorrorelApiFunction.BatchGetByIds, 
                                                                   entity: new LayoutComponent(), 
-                                                                  functionArgument: new FunctionArgument().WithIntList(subLayoutComponentIds));
+                                                                  arg: new FunctionArgument().WithIntList(subLayoutComponentIds));
                         
                         // Create a dictionary for quick lookup by LayoutComponent Id
                         var subLayoutComponents = batchResponse.Result.Json.FromJson<List<LayoutComponent>>()
@@ -314,7 +315,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                     }
                 // Text components need no server round trip; the preview is built from the
                 // entity's own preview and layout settings.
-                case nameof(LayoutComponentText):
+                case nameof(BestmixLayoutComponentType.LayoutComponentText):
                     var textData = new LayoutComponentTextData
                     {
                         LayoutComponentId   = Entity.Id,
@@ -332,7 +333,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                     html = textBuilder.BuildLabelString();
                     SetPreviewText(html);
                     break;
-                case nameof(LayoutComponentGhs):
+                case nameof(BestmixLayoutComponentType.LayoutComponentGhs):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentGhsData>();
                         ILabelBuilder ghsBuilder = generateXml
@@ -342,7 +343,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentCompendium):
+                case nameof(BestmixLayoutComponentType.LayoutComponentCompendium):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentCompendiumData>();
                         ILabelBuilder compendiumBuilder = generateXml
@@ -352,7 +353,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentAllergens):
+                case nameof(BestmixLayoutComponentType.LayoutComponentAllergens):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentAllergensData>();
                         ILabelBuilder allergensBuilder = generateXml
@@ -362,7 +363,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentServing):
+                case nameof(BestmixLayoutComponentType.LayoutComponentServing):
                     {
                         var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentServingData>();
                         ILabelBuilder servingBuilder = generateXml
@@ -372,7 +373,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                         SetPreviewText(html);
                         break;
                     }
-                case nameof(LayoutComponentClaim):
+                case nameof(BestmixLayoutComponentType.LayoutComponentClaim):
                 {
                     var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentClaimData>();
                     ILabelBuilder claimBuilder = generateXml
@@ -382,7 +383,7 @@ public partial class LayoutComponentEditViewModel : EditViewModelBase<LayoutComp
                     SetPreviewText(html);
                     break;
                 }
-                case nameof(LayoutComponentPackaging):
+                case nameof(BestmixLayoutComponentType.LayoutComponentPackaging):
                 {
                     var data = (await ExecuteFunction(ApiFunction.GetLayoutComponentDataForPreview)).Result.Json.FromJson<LayoutComponentPackagingData>();
                     ILabelBuilder packagingBuilder = generateXml

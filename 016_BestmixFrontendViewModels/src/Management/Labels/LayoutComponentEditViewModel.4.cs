@@ -317,7 +317,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             // Felder, die sichtbar sind, wenn tabellarisches Format gesetzt ist
             ctx.AddFieldNumericSpin(BestmixToken.Field_NumberOfColumns, x => x.LayoutSettingsAnalysis.NumberOfColumns,
-                    minValue: minNumberOfColumns, maxValue: maxNumberOfColumns)
+                    Norrorel.Framework.Enums.DisplayWidth.Small, minValue: minNumberOfColumns, maxValue: maxNumberOfColumns)
                 .WithIndentation(indent)
                 .WithDynamicIsVisible(() => IsAnalysisColumnsFormat);
             ctx.AddFieldCheckBox(BestmixToken.Field_SeparateLanguageColumns, x => x.LayoutSettingsAnalysis.SeparateLanguageColumns)

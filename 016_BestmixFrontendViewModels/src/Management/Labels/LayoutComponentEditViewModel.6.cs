@@ -308,9 +308,9 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             LayoutSettingsClaim = Entity.LayoutSettingsClaim;
             PreviewSettingsClaim = Entity.PreviewSettingsClaim;
             // A new entity, or a user without the parameters-tab permission, always opens on the
-            // Text tab; only an existing entity with that permission opens on the claim print
-            // settings tab, so the start tab never points at a hidden tab.
-            SelectedTabIndex = Entity.IsNew || !IsClaimParametersTabVisible ? (int) LayoutComponentFormTabIndex.Text : (int) LayoutComponentFormTabIndex.PrintSettingsClaim;
+            // general tab; only an existing entity with that permission opens on the claim
+            // parameters tab, so the start tab never points at a hidden tab.
+            SelectedTabIndex = Entity.IsNew || !IsClaimParametersTabVisible ? (int) TabIndexes.General : (int) TabIndexes.ClaimParameters;
 
             var allClaimSets = await ApiClient.GetListObjects<ListClaimSet>();
             // Claim sets without read permission are dropped here, so the lookups never offer

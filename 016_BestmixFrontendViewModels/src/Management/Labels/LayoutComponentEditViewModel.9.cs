@@ -60,7 +60,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_NutrientSet, x => x.NutrientSetId, nutrientSets, null, null,
                     SetNutrientSet, true)
                 .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNutrientSetReadOnly)
-                .WithDecorator(x => DecoratingRequiredNutrientSet(x.CurrentRow));
+                .WithDecorator(x => DecoratingRequiredNutrientSet((LayoutSettingCombinationValue)x.CurrentRow));
 
             // The RI nutrient set is optional, so the clear button may pass null;
             // SetNutrientSetForRi forwards that null id.
@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_AllergenSet, x => x.AllergenSetId, allergenSets, null, null,
                     SetAllergenSet, true)
                 .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeAllergens)
-                .WithDecorator(x => DecoratingRequiredAllergenSet(x.CurrentRow));
+                .WithDecorator(x => DecoratingRequiredAllergenSet((LayoutSettingCombinationValue)x.CurrentRow));
 
             var claimSetFilter = new ApiFilter()
             {
@@ -93,7 +93,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_ClaimSet, x => x.ClaimSetId, claimSets, null, null,
                     SetClaimSet, true)
                 .WithDynamicIsReadonly<LayoutSettingCombinationValue>(x => x.IsNotTypeClaim)
-                .WithDecorator(x => DecoratingRequiredClaimSet(x.CurrentRow));
+                .WithDecorator(x => DecoratingRequiredClaimSet((LayoutSettingCombinationValue)x.CurrentRow));
 
             // The parameters column binds one way; changes go through the select and clear
             // commands, only for composition rows.
@@ -111,7 +111,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 new NorrorelMenuButton(
                     BestmixToken.Button_RemoveLayoutComponents,
                     NorrorelImage.Delete,
-                    CommandBuilder.CreateAsync(async o => await RemoveLayoutComponent(context.SelectedItems), Key.Delete),
+                    CommandBuilder.CreateAsync(async o => await RemoveLayoutComponent(context.SelectedItems), null, Key.Delete),
                     () => HasAccessRead)
             };
 

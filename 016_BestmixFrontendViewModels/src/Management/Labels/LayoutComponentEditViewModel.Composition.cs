@@ -208,8 +208,8 @@ public partial class LayoutComponentEditViewModel
 
     private Task RfValueEdited(RowCellValue arg)
     {
-        var currentItem = arg.CurrentRow.To<CompositionLayoutRoundingFactor>();
-        var value = arg.CellValue.To<double>();
+        var currentItem = (CompositionLayoutRoundingFactor)arg.CurrentRow;
+        var value = System.Convert.ToDouble(arg.CellValue);
         var roundingFactors = LayoutSettingsComposition.RoundingFactors;
         // With fewer than two rows there is no boundary pair to keep in step, so the edit is left
         // as typed.
@@ -242,8 +242,8 @@ public partial class LayoutComponentEditViewModel
             return new NorrorelGridCellDecoration();
         }
 
-        var item = arg.CurrentRow.To<CompositionLayoutRoundingFactor>();
-        var value = arg.CellValue.To<double>();
+        var item = (CompositionLayoutRoundingFactor)arg.CurrentRow;
+        var value = (double)arg.CellValue;
         var decoration = new NorrorelGridCellDecoration();
         var roundingFactors = LayoutSettingsComposition.RoundingFactors;
         // Single throws unless exactly one row is flagged IsSmallerThan, so the rounding factor

@@ -174,7 +174,7 @@ public partial class LayoutComponentEditViewModel
                .WithIsSortable(false)
                .WithAllowMoving(false);
 
-      grid.AddFieldCheckBox(NorrorelTranslateToken.Field_Show, x => x.Show, isEditable: true, null, isOneWayBinding: true,
+      grid.AddFieldCheckBox(NorrorelTranslateToken.Field_Show, x => x.Show, true, null, true,
                AllergensColumnOrderShowCheckBoxChanged)
                .WithIsSortable(false)
                .WithAllowMoving(false);

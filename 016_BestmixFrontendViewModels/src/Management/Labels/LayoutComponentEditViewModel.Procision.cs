@@ -180,10 +180,12 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
 
             gridContext
                 .AddFieldCheckBox(
-                    translateToken: NorrorelTranslateToken.Field_Show,
-                    valueExpression: x => x.Show,
-                    showTextBox: true,
-                    valueChangedAction: PackagingColumnOrderShowCheckBoxChanged)
+                    NorrorelTranslateToken.Field_Show,
+                    x => x.Show,
+                    true,
+                    null,
+                    true,
+                    PackagingColumnOrderShowCheckBoxChanged)
                     .WithIsSortable(false)
                     .WithAllowMoving(false);
 
@@ -288,10 +290,11 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
             var mainLanguageGridContext = GridContextBuilder.CreateLookupEditContext<ListDataLanguage>(() => AllDataLanguages, null);
 
             formContext.AddFieldLookupedit(
-                translateToken: BestmixToken.Field_MainLanguage,
-                valueExpression: x => x.Entity.PreviewSettingsPackaging.Language1,
-                gridContext: mainLanguageGridContext,
-                valueChanged: x => Language1Selected(x, PreviewSettingsPackaging));
+                BestmixToken.Field_MainLanguage,
+                x => x.Entity.PreviewSettingsPackaging.Language1,
+                mainLanguageGridContext,
+                DisplayWidth.Width300,
+                onFieldUserEdited: x => Language1Selected(x, PreviewSettingsPackaging));
 
             formContext.AddFieldTokenCheckedComboBox(
                     token: BestmixToken.Field_ExtraLanguages,

@@ -530,9 +530,9 @@ public class LinkedIngredientsViewModel : ViewModelBase
 		var navList = new NorrorelNavigationItemList(
 			BestmixDomainType.DeclarationIngredient.TranslateToken,
 			BestmixDomainType.DeclarationIngredient.Image,
-			navItems: null,
-			defaultSelectedIndex: index,
-			fontSize: NorrorelTextStyle.Bold)
+			items: null,
+			selectedIndex: index,
+			textStyleForCustomFormat: NorrorelTextStyle.Bold)
 		{
 			HeaderVisible = false
 		};
@@ -545,7 +545,8 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				: declarationIngredient.DescriptionOrNoDescription.AsToken();
 			var item = new NorrorelNavigationItem(
 				token,
-				onUserClick: async o => await selectDeclarationIngredient(declarationIngredient));
+				null,
+				onSelected: async o => await selectDeclarationIngredient(declarationIngredient));
 
 			navList.NavItems.Add(item);
 		}
@@ -644,8 +645,9 @@ public class LinkedIngredientsViewModel : ViewModelBase
 			NorrorelGridContext<ListDeclarationCategory> categoryContext =
 				GridContextBuilder.CreateComboBoxContext<ListDeclarationCategory>(
 					() => Categories,
-					descriptionBindingPath: x => x.DescriptionOrNoDescriptionWithoutTags,
-					pseudoReferenceBindingPath: x => x);
+					null,
+					displaymember: x => x.DescriptionOrNoDescriptionWithoutTags,
+					valuemember: x => x);
 
 			NorrorelGridField categoryField = ctx.AddFieldLookup(
 					BestmixToken.Field_Category,
@@ -678,9 +680,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					BestmixToken.Field_Allergens,
 					x => x.AllergensDisplayValue,
 					CommandBuilder.CreateAsync(
-						SelectAllergens,
-						isReadOnly: true),
-					isStatic: false)
+						SelectAllergens))
 				.WithIsOneWayBinding()
 				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly)
 				.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
@@ -688,9 +688,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					BestmixToken.Field_Origins,
 					x => x.OriginsDisplayValue,
 					CommandBuilder.CreateAsync(
-						SelectOrigins,
-						isReadOnly: true),
-					isStatic: false)
+						SelectOrigins))
 				.WithIsOneWayBinding()
 				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly)
 				.WithApplyRichTextStyle(NorrorelTextStyle.ColorGray);
@@ -698,9 +696,8 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					BestmixToken.Field_Addenda,
 					x => x.AddendaDisplayValue,
 					CommandBuilder.CreateAsync(
-						SelectAddenda,
-						isReadOnly: true),
-					CommandBuilder.CreateAsync(ClearAddenda, isReadOnly: true),
+						SelectAddenda),
+					CommandBuilder.CreateAsync(ClearAddenda),
 					false)
 				.WithIsOneWayBinding()
 				.WithDynamicIsReadonly<IngredientDeclarationRow>(x => x.IsMultiSelectReadOnly);
@@ -1029,16 +1026,14 @@ public class LinkedIngredientsViewModel : ViewModelBase
 
 			NorrorelObservableCollection<int> inheritedAllergenIds =
 				ingredientDeclarationRow.DeclarationIngredient.Allergens.EntityIds;
-			// The dialog starts with own and inherited ids selected; inheritedSelectedIds tells it
-			// which ids come from the declaration ingredient.
+			// The dialog starts with own and inherited ids selected; readonlySelectionIds marks the
+			// ids that come from the declaration ingredient.
 			var dlg = new SelectFromListDialogViewModel<ListAllergen>(true,
 				new NorrorelFilter<ListAllergen>(),
-				dynamicGridContextItemsInvalidator: inheritedGridItemsInvalidator,
-				originallySelected: ingredientDeclarationRow.Allergens.EntityIds
+				invalidator: inheritedGridItemsInvalidator,
+				preselectedIds: ingredientDeclarationRow.Allergens.EntityIds
 					.Concat(inheritedAllergenIds),
-				descriptionBindingPath: nameof(ListAllergen.Description),
-				disableAllItems: true,
-				inheritedSelectedIds: inheritedAllergenIds);
+				readonlySelectionIds: inheritedAllergenIds);
 
 			await Dispatcher.CurrentDispatcher.InvokeAsync(
 				async () =>
@@ -1108,12 +1103,10 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				ingredientDeclarationRow.DeclarationIngredient.Origins.EntityIds;
 			var dlg = new SelectFromListDialogViewModel<ListOrigin>(true,
 				new NorrorelFilter<ListOrigin>(),
-				dynamicGridContextItemsInvalidator: inheritedGridItemsInvalidator,
-				originallySelected: ingredientDeclarationRow.Origins.EntityIds
+				invalidator: inheritedGridItemsInvalidator,
+				preselectedIds: ingredientDeclarationRow.Origins.EntityIds
 					.Concat(inheritedOriginIds),
-				descriptionBindingPath: nameof(ListOrigin.Description),
-				disableAllItems: true,
-				inheritedSelectedIds: inheritedOriginIds);
+				readonlySelectionIds: inheritedOriginIds);
 
 			await Dispatcher.CurrentDispatcher.InvokeAsync(
 				async () =>
@@ -1163,7 +1156,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 				true);
 			var dlg = new SelectFromListDialogViewModel<ListLibrary>(true,
 				initialFilter,
-				originallySelected: ingredientDeclarationRow.Addenda.EntityIds);
+				preselectedIds: ingredientDeclarationRow.Addenda.EntityIds);
 
 			await Dispatcher.CurrentDispatcher.InvokeAsync(
 				async () =>
@@ -1523,7 +1516,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 		}
 
 		// Rows are grouped on ingredient, declaration ingredient and category; any group with more
-		// than one row is a duplicate. DistinctBySelector keeps one row per ingredient so each
+		// than one row is a duplicate. DistinctBy keeps one row per ingredient so each
 		// ingredient is listed once in the message, even if it has several duplicate groups.
 		List<IngredientDeclarationRow> combinationNotUnique = this.IngredientDeclarationRows.GroupBy(x =>
 				new
@@ -1533,7 +1526,7 @@ public class LinkedIngredientsViewModel : ViewModelBase
 					x.DefaultCategoryId
 				})
 			.Where(x => x.Count() > 1).SelectMany(x => x)
-			.DistinctBySelector(x => x.IngredientId).ToList();
+			.DistinctBy(x => x.IngredientId).ToList();
 
 		if (combinationNotUnique.Any())
 		{

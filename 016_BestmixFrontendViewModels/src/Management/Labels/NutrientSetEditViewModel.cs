@@ -435,9 +435,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 NorrorelImage.Copy,
                 CommandBuilder.CreateAsync(
                     CopyNutrientRow,
-                    shortCutKey: Key.C,
-                    shortCutModifierKeys: ModifierKeys.Control,
-                    registerWithShortCutProvider: true),
+                    key: Key.C,
+                    modifier: ModifierKeys.Control),
                 () => true,
                 noHintInTooltip: false));
             

@@ -7,6 +7,7 @@ using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings.Controls;
 using Norrorel.Framework.Validation;
+using Bestmix.Domain.Attributes;
 using Bestmix.Business.Validators;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
@@ -178,11 +179,11 @@ public class PackagingMaterialTemplateEditViewModel : EditViewModelBase<Packagin
 		await base.OnAfterEntityOpened();
 		// FieldConfigurationsGridUserSettings is never assigned in this class, so it is passed
 		// here as whatever value it holds at this point.
-		FieldConfigurationScreenSettingsGridContext = base.Entity.TemplateSettings.IntermediateScreenSettings.CreateFieldConfigurationSettingsGridContext<PackagingMaterialFormFieldKey>(FieldConfigurationsGridUserSettings, base.Permissions, BestmixDomainType.PackagingMaterial);
+		FieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<PackagingMaterialFormFieldKey>(base.Entity.TemplateSettings.IntermediateScreenSettings, FieldConfigurationsGridUserSettings, base.Permissions, BestmixDomainType.PackagingMaterial);
 		// The grid context menu and the button bar each build their own copy of the select
 		// buttons, so both offer the same four actions.
 		FieldConfigurationScreenSettingsGridContext.ContextMenuItems = GetSelectFunctions();
-		PackagingMaterialTabsGridContext = base.Entity.TemplateSettings.TabSettings.CreateTabsGridContext<PackagingMaterialTabKey>(TabsGridUserSettings, base.Permissions);
+		PackagingMaterialTabsGridContext = TemplateSettingsHelper.CreateTabsGridContext<PackagingMaterialTabKey>(base.Entity.TemplateSettings.TabSettings, TabsGridUserSettings, base.Permissions);
 		PackagingMaterialTabsGridContext.ContextMenuItems = GetSelectFunctions();
 		CreateParameterSelectionGridContext();
 		CreatePackagingPropertySelectionGridContext();
@@ -347,8 +348,8 @@ public class PackagingMaterialTemplateEditViewModel : EditViewModelBase<Packagin
 							s.Setting.IsUserMandatory = select;
 							if (select)
 							{
-								s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != NorrorelAvailabilityType.Hidden;
-								s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != NorrorelAvailabilityType.Hidden;
+								s.Setting.IsVisibleNew = s.KeySetting.AvailabilityForNew != AvailabilitySetting.Disabled;
+								s.Setting.IsVisibleEdit = s.KeySetting.AvailabilityForEdit != AvailabilitySetting.Disabled;
 							}
 						}
 					});

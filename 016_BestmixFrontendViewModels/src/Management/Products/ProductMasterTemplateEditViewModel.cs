@@ -1112,13 +1112,13 @@ public class ProductMasterTemplateEditViewModel :
 
                 // The product master and product grids edit the template's own intermediate
                 // settings, so changes go straight into Entity.TemplateSettings.
-                ProductMasterFieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<ProductMasterFormFieldKey>(Entity.TemplateSettings.ProductMasterIntermediateScreenSettings, ProductMasterFieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.ProductMaster, includeComputeValues: true);
+                ProductMasterFieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<ProductMasterFormFieldKey>(Entity.TemplateSettings.ProductMasterIntermediateScreenSettings, ProductMasterFieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.ProductMaster);
                 ProductMasterFieldConfigurationScreenSettingsGridContext.ContextMenuItems = GetSelectFunctions();
 
                 ProductMasterTabsGridContext = TemplateSettingsHelper.CreateTabsGridContext<ProductMasterTabKey>(Entity.TemplateSettings.ProductMasterTabSettings, ProductMasterTabsGridUserSettings, Permissions);
                 ProductMasterTabsGridContext.ContextMenuItems = GetSelectFunctions();
 
-                ProductFieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<FormulaFormFieldKey>(Entity.TemplateSettings.ProductIntermediateScreenSettings, ProductFieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.Product, includeComputeValues: true);
+                ProductFieldConfigurationScreenSettingsGridContext = TemplateSettingsHelper.CreateFieldConfigurationSettingsGridContext<FormulaFormFieldKey>(Entity.TemplateSettings.ProductIntermediateScreenSettings, ProductFieldConfigurationsGridUserSettings, Permissions, BestmixDomainType.Product);
                 ProductFieldConfigurationScreenSettingsGridContext.ContextMenuItems = GetSelectFunctions();
 
                 ProductCompositionColumnsGridContext = TemplateSettingsHelper.CreateCompositionColumnsGridContext(GridColumnSettingRow.FromSettings<FormulaCompositionGridFieldKey>(Entity.TemplateSettings.ProductCompositionGridSettings), CompositionColumnsGridUserSettings, Permissions, analysisFilter);

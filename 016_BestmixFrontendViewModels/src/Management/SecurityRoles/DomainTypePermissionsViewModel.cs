@@ -390,7 +390,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                 // Passes only the parent's own name, not its full path, so for three or more
                 // levels a deep wrapper's name holds just the last two parts.
                 var currentVersionName = parentVersionName == null ? norrorelEnum.Name : SecurityPropertyPermission.ToPermissionVersionName([parentVersionName, norrorelEnum.Name]);
-                var wrapper = new VersionWrapperViewModel(norrorelEnum, level == maxLevel ? EVersionWrapperView.TreeView : EVersionWrapperView.PermissionsView, currentVersionName,
+                var wrapper = new VersionWrapperViewModel(norrorelEnum, level == maxLevel ? EVersionWrapperView.PermissionsView : EVersionWrapperView.SubVersionView, currentVersionName,
                     BestmixToken.UiLabel_SetAuthorizationOnVersionDomainType.WithParamsToLower(norrorelEnum.DisplayToken, DomainType.TranslateTokenPlural));
                 viewModels[level].Add(wrapper);
                 if (level != maxLevel)
@@ -418,7 +418,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                 SecurityDataPermissionMode.NoDataPermission));
             PossibleAuthorizationModes.Add(new AuthorizationMode(
                 BestmixToken.UiLabel_Per.WithParams(BestmixToken.UiLabel_Security_Property.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
-                SecurityDataPermissionMode.ViaTarget));
+                SecurityDataPermissionMode.SecurityProperty));
             // Starts from the role's stored non-default mode for this type and falls back to the
             // type's default; stays null if neither matches one of the two offered modes.
             DomainTypeAuthorizationMode = PossibleAuthorizationModes.FirstOrDefault(a =>

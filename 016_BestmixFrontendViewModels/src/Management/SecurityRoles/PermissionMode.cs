@@ -66,9 +66,9 @@ public class PermissionMode : PropertyChangedBase
             }
             else if (DomainType.Name == BestmixDomainType.Customer.Name)
             {
-                // Customer records only drop the -1 row when the property is the ListingOnly mode
+                // Customer records only drop the -1 row when the property is the EntityId mode
                 // name.
-                if (SecurityProperty == SecurityDataPermissionMode.ListingOnly.ToString())
+                if (SecurityProperty == SecurityDataPermissionMode.EntityId.ToString())
                 {
                     permissions = permissions.Where(p => p.InnerPermission.SecurityPropertyValueAsInt != -1).ToList();
                 }

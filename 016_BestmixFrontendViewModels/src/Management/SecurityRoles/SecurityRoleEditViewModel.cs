@@ -1161,7 +1161,7 @@ public class SecurityRoleEditViewModel : EditViewModelBase<SecurityRole>, IHasTa
         CreateDataNavigationItems()
     {
         var itemsByType = new Dictionary<NorrorelDomainType, NorrorelNavigationItem>();
-        var navCollection = new NorrorelNavigationItemList(BestmixDomainType.Folder.TranslateTokenPlural);
+        var navCollection = new NorrorelNavigationItemList(BestmixDomainType.Folder.TranslateTokenPlural, BestmixDomainType.Folder.Image);
         navCollection.HeaderVisible = false;
 
         // Add navigation items for all domain categories

@@ -33,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                 if (!base.HasAccessUpdate) return false;
                 // Items with an Id not above NoId, such as the built-in role, cannot be edited; no
                 // selection also gives false.
-                return this.SelectedItem?.Id > NorrorelApiConstants.NoId;
+                return this.SelectedItem?.Id > Norrorel.Framework.Constants.NONE;
             }
         }
 
@@ -44,7 +44,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
                 if (!base.HasAccessDelete) return false;
                 // Deletion needs every selected item to have a real Id; a null selection gives
                 // false, while an empty one passes All.
-                return this.SelectedItems?.All(r => r.Id > NorrorelApiConstants.NoId) ?? false;
+                return this.SelectedItems?.All(r => r.Id > Norrorel.Framework.Constants.NONE) ?? false;
             }
         }
 
@@ -69,7 +69,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
             var newFileRibbonButtonsGroup = result.GetOrCreateGroupWithPriority(10);
             // The big button has no action of its own; only its sub-items create roles.
             var command = this.CommandBuilder.Create((Action<object>?)null, (o) => this.CanCreateNew);
-            var newFilebutton = new NorrorelMenuButton(NorrorelTranslateToken.Button_CreateNew, NorrorelImage.CreateNew, command, () => this.HasAccessCreate) { Type = NorrorelMenuButton.ButtonType.Big };
+            var newFilebutton = new NorrorelMenuButton(NorrorelTranslateToken.Button_CreateNew, NorrorelImage.CreateNew, command, () => this.HasAccessCreate) { Type = NorrorelMenuButton.ButtonType.Dropdown };
             foreach (var option in NorrorelSecurityRolePermissionOption.GetAll())
             {
                 // One sub-button per option, each creating a role with that option's preset
@@ -100,7 +100,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SecurityRoles
             await this.TabManager.OpenTab(vm, BestmixDomainType.SecurityRole);
             // A current folder with Id NoId is sent as null, so the role gets no initial folder.
             // The bool is false only for NoRights and MinimalRights.
-            await vm.CreateNew(new ApiFunctionWithArgument(NorrorelApiFunction.SetInitialFolder, new FunctionArgument().WithInt(this.CurrentFolder?.Id == NorrorelApiConstants.NoId ? null : this.CurrentFolder?.Id)),
+            await vm.CreateNew(new ApiFunctionWithArgument(NorrorelApiFunction.SetInitialFolder, new FunctionArgument().WithInt(this.CurrentFolder?.Id == Norrorel.Framework.Constants.NONE ? null : this.CurrentFolder?.Id)),
                 new ApiFunctionWithArgument(NorrorelApiFunction.AddMissingPermissions, new FunctionArgument().WithEnum(option).WithBool(option.Name != NorrorelSecurityRolePermissionOption.NoRights.Name && option.Name != NorrorelSecurityRolePermissionOption.MinimalRights.Name)));
         }
 

@@ -267,7 +267,7 @@ namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
 
             IngredientFilterDropdownContext = ingredientFilterDropdownContext;
 
-            var ingredientsViewFilterButton = new NorrorelMenuFilterButton(IngredientFilterDropdownContext, isReset: true);
+            var ingredientsViewFilterButton = new NorrorelMenuFilterButton(IngredientFilterDropdownContext);
 
             // Pushes the preselected view into the button state so it shows the stored choice on
             // open.

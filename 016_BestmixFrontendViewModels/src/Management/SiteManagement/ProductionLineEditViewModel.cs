@@ -112,8 +112,7 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
             NorrorelImage.MoveUp,
             CommandBuilder.CreateAsync(
                 MoveUp,
-                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems),
-                shouldCheckCanExecute: true
+                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems)
             ),
             () => HasAccessUpdate
         );
@@ -123,8 +122,7 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
             NorrorelImage.MoveDown,
             CommandBuilder.CreateAsync(
                 MoveDown,
-                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems),
-                shouldCheckCanExecute: true
+                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems)
             ),
             () => HasAccessUpdate
         );
@@ -151,11 +149,10 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
             NorrorelImage.MoveUp,
             CommandBuilder.CreateAsync(
                 MoveUp,
-                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems),
-                shouldCheckCanExecute: true
+                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems)
             ),
             () => HasAccessUpdate,
-            order: 90
+            priority: 90
         );
 
         NorrorelMenuButton moveDownButton = new(
@@ -163,11 +160,10 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
             NorrorelImage.MoveDown,
             CommandBuilder.CreateAsync(
                 MoveDown,
-                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems),
-                shouldCheckCanExecute: true
+                () => SelectedTabIndex == ProductionRulesTabIndex && IsAdjacent(ProductionRulesGridContext?.SelectedItems)
             ),
             () => HasAccessUpdate,
-            order: 100
+            priority: 100
         );
 
         buttonGroupsCollection.AddToSpecificGroup(30, moveUpButton);
@@ -291,16 +287,15 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
     {
         var context = new NorrorelGridContext<EntityIdWithSequence>();
 
-        context.AddFieldLabel(BestmixToken.Field_Code, x => x.ListObject.Code);
-        context.AddFieldLabel(BestmixToken.Field_Description, x => x.ListObject.DescriptionText);
-        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => x.ListObject.ExtendedDescriptionText)
+        context.AddFieldLabel(BestmixToken.Field_Code, x => ((IListObjectWithCodeDesc)x.ListObject).Code);
+        context.AddFieldLabel(BestmixToken.Field_Description, x => ((IListObjectWithCodeDesc)x.ListObject).DescriptionText);
+        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => ((IListObjectWithCodeDesc)x.ListObject).ExtendedDescriptionText)
          .WithIsVisible(false);
 
         NorrorelMenuItemCollection menuItems =
         [
             new NorrorelMenuButton(NorrorelTranslateToken.Remove, NorrorelImage.Delete,
-                  CommandBuilder.CreateAsync(RemoveProductionRuleSelections, CanDeleteProductionRules, Key.Delete,
-                      shouldCheckCanExecute: true),
+                  CommandBuilder.CreateAsync(RemoveProductionRuleSelections, CanDeleteProductionRules, Key.Delete),
                   () => HasAccessRead)
         ];
 
@@ -421,16 +416,15 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
     {
         var context = new NorrorelGridContext<IListObject>();
 
-        context.AddFieldLabel(BestmixToken.Field_Code, x => x.Code);
-        context.AddFieldLabel(BestmixToken.Field_Description, x => x.DescriptionText);
-        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText)
+        context.AddFieldLabel(BestmixToken.Field_Code, x => ((IListObjectWithCodeDesc)x).Code);
+        context.AddFieldLabel(BestmixToken.Field_Description, x => ((IListObjectWithCodeDesc)x).DescriptionText);
+        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => ((IListObjectWithCodeDesc)x).ExtendedDescriptionText)
          .WithIsVisible(false);
 
         NorrorelMenuItemCollection menuItems =
         [
             new NorrorelMenuButton(NorrorelTranslateToken.Remove, NorrorelImage.Delete,
-                  CommandBuilder.CreateAsync(RemoveSitesFromSelection, CanDeleteSites, Key.Delete,
-                      shouldCheckCanExecute: true),
+                  CommandBuilder.CreateAsync(RemoveSitesFromSelection, CanDeleteSites, Key.Delete),
                   () => HasAccessRead)
         ];
 
@@ -511,16 +505,15 @@ public class ProductionLineEditViewModel : EditViewModelBase<ProductionLine>, IH
     {
         var context = new NorrorelGridContext<IListObject>();
 
-        context.AddFieldLabel(BestmixToken.Field_Code, x => x.Code);
-        context.AddFieldLabel(BestmixToken.Field_Description, x => x.DescriptionText);
-        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => x.ExtendedDescriptionText)
+        context.AddFieldLabel(BestmixToken.Field_Code, x => ((IListObjectWithCodeDesc)x).Code);
+        context.AddFieldLabel(BestmixToken.Field_Description, x => ((IListObjectWithCodeDesc)x).DescriptionText);
+        context.AddFieldLabel(BestmixToken.Field_ExtendedDescription, x => ((IListObjectWithCodeDesc)x).ExtendedDescriptionText)
          .WithIsVisible(false);
 
         NorrorelMenuItemCollection menuItems =
         [
             new NorrorelMenuButton(NorrorelTranslateToken.Remove, NorrorelImage.Delete,
-                  CommandBuilder.CreateAsync(RemoveStorageBinsFromSelection, CanDeleteStorageBins, Key.Delete,
-                      shouldCheckCanExecute: true),
+                  CommandBuilder.CreateAsync(RemoveStorageBinsFromSelection, CanDeleteStorageBins, Key.Delete),
                   () => HasAccessRead)
         ];
 

@@ -433,9 +433,9 @@ namespace Bestmix.Frontend.ViewModels.Management.SiteManagement
         {
             var ctx = new NorrorelGridContext<EntityIdWithSequence>();
             {
-                ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.ListObject.Code);
-                ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.ListObject.DescriptionText);
-                ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ListObject.ExtendedDescriptionText)
+                ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => ((IListObjectWithCodeDesc)x.ListObject).Code);
+                ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => ((IListObjectWithCodeDesc)x.ListObject).DescriptionText);
+                ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => ((IListObjectWithCodeDesc)x.ListObject).ExtendedDescriptionText)
                     .WithIsVisible(false);
 
                 var contextMenuItems = new NorrorelMenuItemCollection();

@@ -331,7 +331,7 @@ public class SiteEditViewModel : EditViewModelBase<Site>, IHasTabIndexValidation
     {
 
         NorrorelTranslateToken buttonImageToken = BestmixToken.UiLabel_AddIngredient;
-        var addDialog = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>(disableTreeView: true);
+        var addDialog = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>();
 
         // Selected ingredients are added on the server in one call, one id per entity chosen in
         // the dialog.

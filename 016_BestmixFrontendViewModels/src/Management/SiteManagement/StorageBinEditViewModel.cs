@@ -3,6 +3,8 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Core;
+using Norrorel.Framework.Enums;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Classes.Menu;
@@ -89,21 +91,21 @@ public class StorageBinEditViewModel: EditViewModelBase<StorageBin>, IHasTabInde
             ApiFunction.SetTypeForStorageBin, OnTypeChanged);
 
         formContext
-            .AddFieldNumeric(BestmixToken.Field_TotalAvailableQuantity, x => x.VisualTotalAvailableQuantity)
+            .AddFieldNumeric(BestmixToken.Field_TotalAvailableQuantity, x => x.VisualTotalAvailableQuantity, DisplayWidth.Auto)
                 .WithIsReadOnly()
                 .WithNumberOfDecimals(2)
                 .WithPostfixToken(_wds.UnitSystem.CompositionUnit?.DescriptionOrNoDescription.AsToken());
 
         // The entered percentage goes to the backend, which sets the start outlet.
-        formContext.AddFieldNumeric(BestmixToken.Field_StartOutlet, x => x.VisualStartOutlet,
-                assignProcessWithArg: async visualOutlet => await ExecuteFunction(ApiFunction.StorageBinSetStartOutlet, Entity, new FunctionArgument().WithDouble(visualOutlet)))
+        formContext.AddFieldNumeric(BestmixToken.Field_StartOutlet, x => x.VisualStartOutlet, DisplayWidth.Auto,
+                onFieldUserEdited: async visualOutlet => await ExecuteFunction(ApiFunction.StorageBinSetStartOutlet, Entity, new FunctionArgument().WithDouble(visualOutlet)))
             .WithIsTextEditable(true)
             .WithNumberOfDecimals(2)
             .WithPostfixToken(BestmixToken.Field_Percentage);
 
         formContext
-            .AddFieldNumeric(BestmixToken.Field_FlatBaseQuantity, x => x.VisualFlatBaseQuantity,
-                assignProcessWithArg: async x => await ExecuteFunction(ApiFunction.SetStorageBinFlatBaseQuantity, Entity, new FunctionArgument().WithDouble(x)))
+            .AddFieldNumeric(BestmixToken.Field_FlatBaseQuantity, x => x.VisualFlatBaseQuantity, DisplayWidth.Auto,
+                onFieldUserEdited: async x => await ExecuteFunction(ApiFunction.SetStorageBinFlatBaseQuantity, Entity, new FunctionArgument().WithDouble(x)))
             .WithNumberOfDecimals(2)
             .WithPostfixToken(_wds.UnitSystem.CompositionUnit?.DescriptionOrNoDescription.AsToken())
             .WithDynamicIsVisible(() => IsTypeFlatBase);

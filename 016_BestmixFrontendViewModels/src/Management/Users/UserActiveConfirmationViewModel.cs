@@ -352,8 +352,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Users
             var relationTypeControlForm = new NorrorelFormContext<UserActiveConfirmationViewModel>();
             // Cascade delete is left out of the choices, so the cascade branch in
             // ApplyRelationTypeFilter is reached only when that name is set some other way.
-            var gridContextRelationType = GridContextBuilder.CreateComboBoxContext(() => NorrorelDeleteRelationType.GetAll().Where(x => x != NorrorelDeleteRelationType.CascadeDelete));
-            relationTypeControlForm.AddFieldLookupedit(NorrorelTranslateToken.UILabel_Show, vm => vm.SelectedRelationTypeName, gridContextRelationType, width: DisplayWidth.W300, onNewPropertyValueSelectedHandler: RelationTypeChanged)
+            var gridContextRelationType = GridContextBuilder.CreateComboBoxContext(() => NorrorelDeleteRelationType.GetAll().Where(x => x != NorrorelDeleteRelationType.CascadeDelete), null, x => x.DisplayValue, x => x.Name);
+            relationTypeControlForm.AddFieldLookupedit<string>(NorrorelTranslateToken.UILabel_Show, vm => vm.SelectedRelationTypeName, gridContextRelationType, displayWidth: DisplayWidth.W300, onFieldUserEdited: RelationTypeChanged)
                 .WithHideClear()
                 .WithAllowNullInput(false)
                 .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.BestmixLogo, NorrorelTranslateToken.Field_ShowRelations, NorrorelTranslateToken.Field_ShowRelationsInfo, this));

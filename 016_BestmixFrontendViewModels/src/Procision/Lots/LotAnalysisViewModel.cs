@@ -313,7 +313,7 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
         AnalysisGridUserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Ingredient_Edit_AnalysisGrid);
         MandatoryNST = LotTemplate.MandatoryNST;
         NutrientList = await ApiClient.GetListObjects<ListNutrient>(null);
-        NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, NutrientFolderChanged, null, null);
+        NutrientFolderNavigation = new FolderNavigationViewModel<ListNutrient>(NutrientList, NutrientFolderChanged);
         // Filters and the selected table must be read before the buttons are built, because the
         // dropdown context copies NutrientViewName and SelectedNutrientTypeValues.
         await GetFiltersFromUserSettings(false);
@@ -866,11 +866,11 @@ public sealed class LotAnalysisViewModel : EditViewModelPartBase<Lot>, IHasNutri
         {
 
             // yellow or branded
-            if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.ModifiedComparedWithLot))
+            if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
             {
                 result.BackgroundColor = BestmixColor.GridCellColorYellow;
             }
-            else if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.ModifiedComparedWithProduct))
+            else if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Inherited))
             {
                 result.BackgroundColor = BestmixColor.Orange;
             }

@@ -20,6 +20,9 @@ using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.NorrorelEnums.FormFieldKeys;
+using Bestmix.Frontend.ViewModels.Helpers;
 using Bestmix.Frontend.ViewModels.Procision.ProductionOrders;
 using Formulas = Bestmix.Domain.DomainObjects.Formulas;
 
@@ -266,6 +269,29 @@ public sealed partial class LotGeneralViewModel : EditViewModelPartBase<Lot>, IH
         }
 
         await CreateFormContext();
+    }
+
+    /// <summary>
+    /// Builds the header form of an existing lot: the common header fields with their keys, then
+    /// the lot fields of the template's intermediate screen settings. An archived or allocated lot
+    /// keeps its site.
+    /// </summary>
+    private async Task CreateFormContext()
+    {
+        Wds ??= new WorkingDataSet(ClientContext);
+        var context = await HeaderFormContextBuilder.CreateHeaderForm<LotGeneralViewModel, Lot>(this);
+        context.AssignFormFieldKeysToHeaderFormContext(IsNewlyCreatedEntity);
+
+        var templateSettings = TemplateSettingsHelper.GetFormTemplateSettingsForEdit<LotFormFieldKey>(
+            LotTemplate.TemplateSettings.IntermediateScreenSettings,
+            BestmixDomainType.Lot);
+        await context.CreateOrExtendFormContext(this, templateSettings, Wds, isForCreate: false,
+            disableDomainKeyFields: !IsNewlyCreatedEntity, Entity.LinkedMaterialTypeName,
+            doNotChangeSite: Entity.IsArchived || Entity.IsStarted,
+            UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsGeneral_PriceValuesDecimals.Name)?.FromJson<int>() ?? 2,
+            LotEditViewModel.AnalysisViewModel, ToleranceTableChanged, SiteChanged);
+
+        HeaderFormContext = context;
     }
 
     private async Task ToleranceTableChanged(ListNutrientToleranceTable selectedNTT)

@@ -124,9 +124,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 
 
             _formContextHelper.ExtendEntityHeaderFormContext(ctx, this, ProductionOrderProjectHeaderFormOrigin.CreateNewView);
-            // The parameter section is built for the template's optimization type, which may
-            // differ from the type copied onto the entity if that is edited later.
-            _formContextHelper.ExtendEntityParameterFormContext(ctx, this, ProductionOrderProjectHeaderFormOrigin.CreateNewView, Template.OptimizationType);
+            // The parameter section: price list, production line, optimization type and allowed
+            // deviation.
+            _formContextHelper.ExtendProductionOrderProjectFormContext(ctx, this);
            
 
             // Template settings are applied last so they can affect the fields added by both

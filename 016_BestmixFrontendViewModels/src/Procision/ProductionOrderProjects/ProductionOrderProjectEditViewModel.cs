@@ -103,8 +103,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             ProductionOrderProjectSharedState sharedState = new(
                 systemNutrientDryMatterId,
                 listNutrientsById: listNutrientsById,
-                nutrientSelectionTablesById: nutrientSelectionTablesById,
-                sites: allSites);
+                listNutrientSelectionTablesById: nutrientSelectionTablesById,
+                listSites: allSites);
 
             _viewModelHelper = new ProductionOrderProjectViewModelHelper(this, sharedState);
 
@@ -226,7 +226,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             // before base initialization, which may open the entity and need them.
             await Task.WhenAll(
                 ApiClient.GetListObjects<ListProductionLine>(),
-                _customProductionOrdersCache.GetAllProductionOrdersForFolder());
+                _customProductionOrdersCache.GetAllProductionOrdersForFolder(null, false));
 
             await base.OnInitialized();
 
@@ -377,7 +377,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
         // production order editing
         public async void ProjectPhaseChanged(object? sender, ProductionOrderProjectPhaseChangedEventArgs e)
         {
-            if (!Synced && !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(ProductionOrderProjectPhase.Optimized))
+            if (!Synced && !_viewModelHelper.ChangeManagement.ProjectPhase.IsDirty(ProductionOrderProjectPhase.Synced))
             {
                 await SyncStateChanged(true);
             }
@@ -464,21 +464,21 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             object? sender, MaterialConstraintValueChangedEventArgs e)
         {
             int mainPoId = e.MainFormulaTypedId.Id;
-            SetMainProductionOrderChanged(mainPoId, ProductionOrderChanges.Edited);
-            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.OptimizeAndEquation);
+            SetMainProductionOrderChanged(mainPoId, ProductionOrderChanges.MaterialConstraints);
+            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.Optimization);
             // The "only extra materials changed" flag stays true only while every edit so far on
             // this order is to the Use field. A missing entry counts as true. Example: edits to
             // Use, then Use, keep it true; any other field sets it false for good until it is
             // reset elsewhere.
-            _viewModelHelper.OnlyExtraMaterialsChangedByProductionOrderId[mainPoId] = (_viewModelHelper.OnlyExtraMaterialsChangedByProductionOrderId.GetValueOrDefault(mainPoId) != false && e.FieldName == nameof(Bestmix.Domain.Blobs.SimpleConstraint.Use));
+            _viewModelHelper.OnlyExtraMaterialsChangedByProductionOrderId[mainPoId] = (_viewModelHelper.OnlyExtraMaterialsChangedByProductionOrderId.GetValueOrDefault(mainPoId) != false && e.FieldName == nameof(Bestmix.Domain.Blobs.MaterialConstraint.Use));
         }
 
         private void OnConsolidatedMaterialConstraintValueEdited(
             object? sender, ConsolidatedMaterialConstraintValueChangedEventArgs e)
         {
             int mainPoId = e.MainProductionOrderId;
-            SetMainProductionOrderChanged(mainPoId, ProductionOrderChanges.Edited);
-            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.OptimizeAndEquation);
+            SetMainProductionOrderChanged(mainPoId, ProductionOrderChanges.MaterialConstraints);
+            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.Optimization);
             _viewModelHelper.OnlyExtraMaterialsChangedByProductionOrderId[mainPoId] = false;
         }
 
@@ -501,7 +501,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 
             int mainPoId = e.MainFormulaTypedId.Id;
             SetMainProductionOrderChanged(mainPoId, ProductionOrderChanges.NutrientConstraint);
-            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.OptimizeAndEquationAndNutrientConstraint);
+            _viewModelHelper.MakeDirty(mainPoId, ProductionOrderInitializationPhase.Optimization);
 
             // The edit is mirrored to the tab it did not come from, so both views show the same
             // constraint. An unknown origin throws, so a new origin must be handled here.
@@ -903,8 +903,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
         {
             SolverKind solverKind = SolverKind.Lindo;
             string? solverOptions = new ApplicationSettings(ViewModelBase.ApplicationServices.ClientContext).ProcisionOptimizationSolverOptions!;
-            string? projectSolverName = SolverHelper.GetStringSolverOption(ISolver.ProductionOrderProjectSolver, ref solverOptions)
-                                         ?? ConfigurationAppSettings.Get(ISolver.ProductionOrderProjectSolver) ?? "";
+            string? projectSolverName = SolverHelper.GetStringSolverOption("ProductionOrderProjectSolver", ref solverOptions)
+                                         ?? ConfigurationAppSettings.Get("ProductionOrderProjectSolver") ?? "";
             switch (projectSolverName.ToLowerInvariant())
             {
                 case "lpsolve":
@@ -1027,14 +1027,14 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                         {
                             // Selected rules are the ones to drop, so the rules passed on are the
                             // unselected ones. Example: 5 rules with 2 selected gives 3 rules and
-                            // allRulesUsed true.
+                            // ignoredProductionRules true.
                             List<ProductionRule> ignoredRules = infeasibleDialog.IgnoredProductionRules
                                 .Where(x => !x.IsSelected).Select(x => x.Value).ToList();
                             result = await _productionOrdersController.Optimize(
                                 !Synced,
                                 ignoredRules,
-                                subOptimal: infeasibleDialog.SubOptimal ? SubOptimal.OnlyToIncreaseDeviation : SubOptimal.None,
-                                allRulesUsed: productionRulesAndSettings.ProductionRules.Count != ignoredRules.Count,
+                                subOptimal: infeasibleDialog.SubOptimal ? SubOptimal.NutrientConstraints : SubOptimal.None,
+                                ignoredProductionRules: productionRulesAndSettings.ProductionRules.Count != ignoredRules.Count,
                                 ignoreCombinationConstraints: infeasibleDialog.IgnoreCombinationConstraints,
                                 oneByOne: infeasibleDialog.OneByOne);
 
@@ -1079,7 +1079,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     return false;
             }
 
-            _viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(ProductionOrderProjectPhase.Optimized);
+            _viewModelHelper.ChangeManagement.ProjectPhase.ClearDirty(ProductionOrderProjectPhase.Synced);
             var activeProductionOrderCalculationIds = result.ProductionOrderOptimizationResults!
                 .Select(x => x.ProductionOrderId).ToList();
             await _productionOrdersController.SyncAfterOptimize(activeProductionOrderCalculationIds);

@@ -77,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                     .WithIsReadOnly(true)
                     .WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.Template);
 
-                ctx.AddFieldForeignKeyLookup(ownerViewModel,
+                ctx.AddFieldForeignKeyLookup<TViewModel, ProductionOrderProject, ListAnimalType>(ownerViewModel,
                     BestmixToken.UILabel_UseNutrientSelectionOfAnimalType,
                     x => x.Entity.AnimalType!,
                     () => ownerViewModel.AnimalTypes,
@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
         public void ExtendProductionOrderProjectFormContext<TViewModel>(NorrorelFormContext2<TViewModel> ctx, TViewModel ownerViewModel)
             where TViewModel : ViewModelBase, IHasEntity<ProductionOrderProject>, IHasPricelists, IHasProductionLines, IHasAllowedDeviation
         {
-            ctx.AddFieldForeignKeyLookup(ownerViewModel,
+            ctx.AddFieldForeignKeyLookup<TViewModel, ProductionOrderProject, ListIngredientPricelist>(ownerViewModel,
             BestmixToken.UILabel_Priceliste,
             x => x.Entity.IngredientPricelist!,
             () => ownerViewModel.Pricelists,
@@ -148,9 +148,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
             }
 
 
-            ctx.AddFieldForeignKeyLookup(ownerViewModel,
+            ctx.AddFieldForeignKeyLookup<TViewModel, ProductionOrderProject, ListProductionLine>(ownerViewModel,
             BestmixToken.UILabel_ProductionLine,
-            x => x.Entity.DefaultProductionLine!,
+            x => x.Entity.ProductionLine!,
             () => ownerViewModel.ProductionLines,
             () => new NorrorelFilter<ListProductionLine>(),
             NorrorelApiFunction.Nothing,
@@ -165,26 +165,27 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
 
 
 
-            ctx.AddFieldEnum(
+            ctx.AddFieldEnumLookup(
                 BestmixToken.UILabel_OptimizationType,
-                x => x.Entity.DefaultOptimizationType,
-                () => NorrorelEnum.GetValues<BestmixFormulaOptimizationType>().Select(x => new NorrorelFormEnumItem<BestmixFormulaOptimizationType>(x)),
-                async key =>
+                x => x.Entity.OptimizationTypeName,
+                BestmixFormulaOptimizationType.GetAll(),
+                async name =>
                 {
-                    await OptimizationTypeChanged(ownerViewModel, key);
+                    await OptimizationTypeChanged(ownerViewModel, BestmixFormulaOptimizationType.GetByName(name));
                     // Raised after the entity is updated so that any binding to
                     // ShowAllowedDeviation is read again once the new optimization type is set.
                     ownerViewModel.NotifyOfPropertyChange("ShowAllowedDeviation");
-                }
+                },
+                DisplayWidth.W300
                 ).WithKey(ProductionOrderProjectFormFieldKey.OptimizationType);
 
 
-            ctx.AddFieldNullableDouble(
-                BestmixToken.UILabel_AllowedDeviation + " (g)",
+            ctx.AddFieldNumeric(
+                NorrorelTranslateToken.FromText(BestmixToken.UILabel_AllowedDeviation + " (g)"),
                 x => x.Entity.VisualAllowedDeviation,
-                NorrorelDecimalPlaces.None,
-                allowedDeviation => AllowedDeviationChanged(ownerViewModel, allowedDeviation)
-                ).WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.AllowedDeviation)
+                DisplayWidth.W300,
+                onFieldUserEdited: allowedDeviation => AllowedDeviationChanged(ownerViewModel, allowedDeviation)
+                )
                 .WithIsVisible(ownerViewModel.ShowAllowedDeviation);
 
         }

@@ -166,13 +166,10 @@ public class ProductionOrderProjectParameterViewModel : EditViewModelPartBase<Pr
 
     private NorrorelFormContext2<ProductionOrderProjectParameterViewModel> CreateParameterForm()
     {
-        // A plain form context with no header builder. All fields come from the helper, driven by
-        // the template's optimization type.
+        // A plain form context with no header builder. All fields come from the helper.
         var formContext = new NorrorelFormContext2<ProductionOrderProjectParameterViewModel>(this);
 
-        _formContextHelper.ExtendEntityParameterFormContext(
-            formContext, this, ProductionOrderProjectHeaderFormOrigin.EditParameterView,
-            _viewModelHelper.ProjectTemplate.OptimizationType);
+        _formContextHelper.ExtendProductionOrderProjectFormContext(formContext, this);
 
         var templateSettings = _viewModelHelper.ProjectTemplate.TemplateSettings;
         var formSettings = Helpers.TemplateSettingsHelper

@@ -133,9 +133,9 @@ public sealed class IncludeProductionOrderEditDialogViewModel : ProductionOrderE
         // nutrients and additional extended data count as unsaved changes.
         return Task.FromResult(
             !IsViewMode
-            && (ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.Essentials)
-             || ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AdditionalNutrients)
-             || ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AdditionalExtendedData)));
+            && (ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.MaterialConstraints)
+             || ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.NutrientConstraints)
+             || ViewModelStateHelper.ChangeManagement.Changes.IsDirty(ProductionOrderChanges.ParameterValues)));
     }
 
     public override Task<bool> HandlePendingChanges(Func<Task>? confirmAction = null,

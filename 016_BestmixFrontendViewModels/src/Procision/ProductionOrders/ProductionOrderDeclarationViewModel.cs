@@ -522,7 +522,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             var detailValueFieldColumn = ctx.AddFieldNumeric(NorrorelTranslateToken.Field_Value, valueFieldBindingPath, false, decimals).WithIsOneWayBinding(true);
             if (detailGridContext)
             {
-                detailValueFieldColumn.WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, nameof(ProductionOrderDeclarationListIngredientsRow.PriorityValue1)), primaryKeyNames);
+                detailValueFieldColumn.WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, DeclarationViewModelHelper.PriorityValue1), primaryKeyNames);
             }
 
             switch (SelectedTreeViewRow.QuidRuleName)
@@ -575,7 +575,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     ctx.GridBands.Add(bandNonWaterValue);
 
                     var rehydratedColumn = ctx.AddFieldNumeric(BestmixToken.Field_PercentRehydrated, x => x.VisualValue, false, decimals)
-                        .WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, nameof(ProductionOrderDeclarationListIngredientsRow.PriorityValue2)), primaryKeyNames)
+                        .WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, DeclarationViewModelHelper.PriorityValue2), primaryKeyNames)
                         .WithIsOneWayBinding(true)
                         .WithDynamicIsReadonly<ListOfIngredientDetailRow>(x => x.IsRemoved)
                         .WithBand(bandRehydrated);
@@ -615,7 +615,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     ctx.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Formula_ListOfIngredientDetailsGridWithRehydration);
 
                     var percentNonWaterColumnVisual = ctx.AddFieldNumeric(BestmixToken.Field_PercentNonWaterValue, x => x.VisualNonWaterValue, false, decimals);
-                    percentNonWaterColumnVisual.WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, nameof(ProductionOrderDeclarationListIngredientsRow.NonWaterValue)), primaryKeyNames);
+                    percentNonWaterColumnVisual.WithDecorator<ProductionOrderDeclarationListIngredientsRow>(x => MinimumMaximumDecorator(x, nameof(ListOfIngredientDetailRow.NonWaterValue)), primaryKeyNames);
                     percentNonWaterColumnVisual.WithIsOneWayBinding(true);
                     percentNonWaterColumnVisual.WithBand(bandNonWaterValue);
 

@@ -14,6 +14,7 @@ using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.DomainObjectInterfaces;
 using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.Exceptions;
@@ -694,7 +695,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_Optimize, BestmixImage.Optimize,
                         CommandBuilder.CreateAsync(() => CanExecuteButtonMethod(OnOptimizeClicked),
-                            () => CanSave, Key.F5, isImplicitKeyBinding: true), () => HasAccessRead, priority: 110)
+                            () => CanSave, Key.F5), () => HasAccessRead, priority: 110)
                 );
             }
 
@@ -703,7 +704,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 buttonGroupsCollection.AddToSpecificGroup((int)NorrorelMenuItemCollection.DetailButtonGroupPriority.Calculation,
                     new NorrorelMenuButton(BestmixToken.Button_NutrientControl, BestmixImage.NutrientControl,
                         CommandBuilder.CreateAsync(async () => await CanExecuteButtonMethod(ShowNutrientControl),
-                            () => Entity != null, Key.F8, isImplicitKeyBinding: true), () => HasAccessRead, priority: 120)
+                            () => Entity != null, Key.F8), () => HasAccessRead, priority: 120)
                 );
             }
 
@@ -948,14 +949,14 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 && !Entity.Product.IsValidOnDate(Entity.ProductionDate))
             {
                 await ExecuteSharedFunction(SharedFunction.ProductionOrderSetProductVersion, Entity,
-                    new ProductionOrderSetProductVersionArg(0));
+                    new ProductionOrderSetProductVersionArg(0, 1));
             }
 
             if (!IsViewMode)
             {
                 // The session task is stored and not awaited here so opening is not delayed. Save
                 // awaits it.
-                _startAuditSessionTask = _auditSessionHelper.StartPOSession(new CustomEntityDetailsProvider<int>(Entity.Id));
+                _startAuditSessionTask = _auditSessionHelper.StartPOSession(new[] { Entity.Id });
             }
 
             if (HasFunctionSaveAsLot)
@@ -963,7 +964,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 // Save-as-lot needs create permission on at least one product-lot template. The
                 // flag is only ever set to true here.
                 var lotTemplates = (await ApiClient.GetListObjects<ListLotTemplate>()).Where(x => x.DomainSubType == BestmixLotSubType.ProductLot);
-                var listLotTemplateControls = Permissions.FilterForGivenDomainTypeSecurityProperty(lotTemplates.ToList(), BestmixDomainType.Lot, nameof(PartialLotTemplate.TemplateId), EntityPermission.Create);
+                var listLotTemplateControls = Permissions.FilterForGivenDomainTypeSecurityProperty(lotTemplates.ToList(), BestmixDomainType.Lot, nameof(Lot.TemplateId), EntityPermission.Create);
                 if (listLotTemplateControls.Any())
                 {
                     HasAccessProductLotTemplate = true;
@@ -1205,7 +1206,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             // already open and the production line allows relaxation. The last flag tells the
             // manager whether any rule was dropped.
             var result = await _productionOrderManager.Optimize(productionRules, ProductionOrderInfeasibleConstraintsDialogViewModel == null || !productionRulesAndSettings.AllowConstraintRelaxation ?
-                SubOptimal.None : SubOptimal.Feasible | SubOptimal.ProductionRule | SubOptimal.NutrientConstraint, relaxConstraints, ignoredProductionRules.Any(), false);
+                SubOptimal.None : SubOptimal.ProcisionExtended, relaxConstraints, ignoredProductionRules.Any(), false);
             if (!result.ValidationErrors)
             {
                 Entity.OptimizationStatusName = result.OptimizationStatusName;
@@ -1241,13 +1242,13 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                     }
                     else
                     {
-                        subOptimal = SubOptimal.Feasible | SubOptimal.ProductionRule | SubOptimal.NutrientConstraint; //we are doing a non suboptimal optimization first, if no solution then just go for full suboptimal
+                        subOptimal = SubOptimal.ProcisionExtended; //we are doing a non suboptimal optimization first, if no solution then just go for full suboptimal
                     }
                     // Only the two exact flag combinations below are acted on. SubOptimal.None,
                     // from a refused or cancelled dialog, leaves the first result in place.
                     switch (subOptimal)
                     {
-                        case SubOptimal.Feasible:
+                        case SubOptimal.NutrientConstraints:
                             // This run uses every production rule of the line, including ones the
                             // user marked as ignored, and passes no relax constraints.
                             result = await _productionOrderManager.Optimize(productionRulesAndSettings.ProductionRules, subOptimal, null, false, false);
@@ -1261,12 +1262,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                                 }
                             }
                             break;
-                        case SubOptimal.Feasible | SubOptimal.ProductionRule | SubOptimal.NutrientConstraint:
+                        case SubOptimal.ProcisionExtended:
                             // The second solve happens only on the first pass with relaxation
                             // allowed. When the window is already open, the relaxed result from
                             // the first call is reused as is.
                             if(ProductionOrderInfeasibleConstraintsDialogViewModel == null && productionRulesAndSettings.AllowConstraintRelaxation) {
-                                result = await _productionOrderManager.Optimize(productionRules, subOptimal, null, ignoredProductionRules.Any());
+                                result = await _productionOrderManager.Optimize(productionRules, subOptimal, null, ignoredProductionRules.Any(), false);
                             }
 
                             if (result.ValidationErrors)
@@ -1440,7 +1441,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             using (ViewModelStateHelper.CreateButtonBarDisabler())
             {
                 await _productionOrderManager.AddRejectedMaterials(Entity.ProductId, Template.UseProductCompositionAsConstraints);
-                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.AddedMaterials);
+                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Composition);
                 ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.MaterialConstraint);
                 await EnsureSyncedComposition(); //does sync on app server also creates materialtree.
                 // By this point the sync is expected to have flagged the order as containing
@@ -1816,19 +1817,19 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         public void OnParameterValueEdited()
         {
             ExtraInformationViewModel?.RefreshData();
-            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.PoParameter);
+            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.ParameterValues);
         }
 
         private async void OnProductionOrderChanged(object? sender, ProductionOrderChanges e)
         {
             switch (e)
             {
-                case ProductionOrderChanges.AddedMaterials:
+                case ProductionOrderChanges.Composition:
                     await OnMaterialsChanged();
                     break;
                 case ProductionOrderChanges.MaterialConstraint:
                 case ProductionOrderChanges.LotConstraint:
-                case ProductionOrderChanges.Nutrient:
+                case ProductionOrderChanges.NutrientConstraints:
                     await OnConstraintChanged();
                     break;
             }
@@ -1876,7 +1877,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             {
                 await ConsolidatedCompositionViewModel.OnPricelistEdited();
             }
-            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Price);
+            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Prices);
         }
 
         private async void OnIngredientsAdded(object? sender, ProductionOrderAddedIngredientsChangedEventArgs e)
@@ -1892,7 +1893,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 await _productionOrderManager.RebuildMaterialTree();
                 await _productionOrderManager.ReinitializeLots(false);
                 await _productionOrderManager.SyncDataForAddedIngredients(e.IngredientIds);
-                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.AddedMaterials);
+                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Composition);
                 await EnsureSyncedComposition();
             }
         }
@@ -1906,7 +1907,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                 //we need to call it, because the materials are the parent of the lotContraint row. If the lotContraintRow is not there the lotcontrol breaks because it can not update the constraintvalue. (in IngredientRow.Update)
                 //and we do not resync the clienttree (where manipulations of the lotconstraintrows are performed) so they are not readded.
                 await _productionOrderManager.ReinitializeLots(false);
-                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.AddedMaterials);
+                ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Composition);
                 await EnsureSyncedComposition();
             }
         }
@@ -1949,7 +1950,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         private async void OnNutrientConstraintValueEdited(object? sender, NutrientValueChangedEventArgs e)
         {
             await _nutrientControlManager.InvalidateNutrientControl(Entity, CompositionViewModel.CompositionLotRows, false);
-            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.Nutrient);
+            ViewModelStateHelper.ChangeManagement.Changes.MakeDirty(ProductionOrderChanges.NutrientConstraints);
             // Nutrient edits always count as more than an extra-materials change.
             ViewModelStateHelper.OnlyExtraMaterialsChanged = false;
         }

@@ -256,7 +256,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
                    GetOrCreateUserTemplateKey(UserSettingKey.ProductionOrder_Edit_ResultParametersGrid),
                    GetOrCreateUserTemplateKey(UserSettingKey.ProductionOrder_Edit_InputParameterValuesGrid),
                    GetOrCreateUserTemplateKey(UserSettingKey.ProductionOrder_Edit_ResultParameterValuesGrid),
-                   ProductionOrderEditViewModel.OnParameterValueEdited);
+                   ProductionOrderEditViewModel.OnParameterValueEdited, true);
             }
             else
             {

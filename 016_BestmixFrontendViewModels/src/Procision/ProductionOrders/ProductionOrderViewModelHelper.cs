@@ -356,6 +356,129 @@ public static class ProductionOrderViewModelHelper
         }
     }
 
+    /// <summary>
+    /// Adds the parameter fields of a main order: price list, production line, production date,
+    /// ingoing and net quantity, number of batches, batch weight, internal reference, duration,
+    /// optimization type and the allowed deviation shown for target optimization. Each edit runs
+    /// the change handler of its field below. Template settings decide afterwards which fields
+    /// are shown.
+    /// </summary>
+    public static void ExtendEntityParameterFormContext<TViewModel>(NorrorelFormContext2<TViewModel> ctx, TViewModel ownerViewModel,
+        ProductionOrderHeaderFormOrigin formOrigin, bool useProductCompositionAsConstraints, string leadingWeightName)
+        where TViewModel : ViewModelBase, IHasEntity<ProductionOrder>, IHasProcisionParameterFormContext, IHasPricelists,
+        IHasProductionLines, IHasVersionLinkedToProductionDate, IHasAllowedDeviation
+    {
+        ctx.AddFieldForeignKeyLookup<TViewModel, ProductionOrder, ListIngredientPricelist>(ownerViewModel,
+                FormFieldKeys.ProductionOrderFormFieldKey.Pricelist.TranslateToken, x => x.Entity.IngredientPricelist,
+                () => ownerViewModel.Pricelists, null, NorrorelApiFunction.Nothing,
+                pricelist => PricelistChanged(ownerViewModel, pricelist))
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Pricelist);
+
+        ctx.AddFieldForeignKeyLookup<TViewModel, ProductionOrder, ListProductionLine>(ownerViewModel,
+                FormFieldKeys.ProductionOrderFormFieldKey.ProductionLine.TranslateToken, x => x.Entity.ProductionLine,
+                () => ownerViewModel.ProductionLines, null, NorrorelApiFunction.Nothing,
+                productionLine => ProductionLineChanged(ownerViewModel, productionLine))
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.ProductionLine);
+
+        ctx.AddFieldDateTime(FormFieldKeys.ProductionOrderFormFieldKey.ProductionDate.TranslateToken, x => x.Entity.ProductionDateLocal,
+                DisplayWidth.Medium,
+                onFieldUserEdited: productionDate => ProductionDateChanged(ownerViewModel, ctx, formOrigin, productionDate, useProductCompositionAsConstraints))
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.ProductionDate);
+
+        // With ingoing weight leading, the ingoing quantity is the one the user must give.
+        var ingoingWeightLeads = leadingWeightName == BestmixProductionOrderLeadingWeight.IngoingWeight.Name;
+        ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.IngoingQuantity.TranslateToken, x => x.Entity.VisualIngoingQuantity,
+                DisplayWidth.Small, ingoingWeightLeads,
+                onFieldUserEdited: ingoingQuantity => IngoingQuantityChanged(ownerViewModel, ingoingQuantity))
+            .WithNumberOfDecimals(2)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.IngoingQuantity);
+
+        ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.NetQuantity.TranslateToken, x => x.Entity.VisualQuantity,
+                DisplayWidth.Small, !ingoingWeightLeads,
+                onFieldUserEdited: quantity => NetQuantityChanged(ownerViewModel, quantity))
+            .WithNumberOfDecimals(2)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.NetQuantity);
+
+        ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.NumberOfBatches.TranslateToken, x => x.Entity.NrOfBatches,
+                DisplayWidth.Small,
+                onFieldUserEdited: _ => NumberOfBatchesChanged(ownerViewModel))
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.NumberOfBatches);
+
+        ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.BatchWeight.TranslateToken, x => x.Entity.VisualBatchWeight,
+                DisplayWidth.Small)
+            .WithNumberOfDecimals(2)
+            .WithIsReadOnly(true)
+            .WithIsOneWayBinding(true)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.BatchWeight);
+
+        ctx.AddFieldText(FormFieldKeys.ProductionOrderFormFieldKey.InternalReference.TranslateToken, x => x.Entity.InternalReference,
+                DisplayWidth.Medium)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.InternalReference);
+
+        ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.Duration.TranslateToken, x => x.Entity.Duration,
+                DisplayWidth.Small)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.Duration);
+
+        // After a change ShowAllowedDeviation is raised again, so the deviation field shows or
+        // hides right away.
+        ctx.AddFieldEnumLookup(FormFieldKeys.ProductionOrderFormFieldKey.OptimizationType.TranslateToken, x => x.Entity.OptimizationTypeName,
+                BestmixFormulaOptimizationType.GetForProductionOrder(),
+                async name =>
+                {
+                    await OptimizationTypeChanged(ownerViewModel, BestmixFormulaOptimizationType.GetByName(name));
+                    ownerViewModel.NotifyOfPropertyChange(nameof(IHasAllowedDeviation.ShowAllowedDeviation));
+                },
+                DisplayWidth.Medium)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.OptimizationType);
+
+        ctx.AddFieldNumeric(BestmixToken.Field_AllowedDeviation, x => x.Entity.VisualAllowedDeviation,
+                DisplayWidth.Small,
+                onFieldUserEdited: allowedDeviation => AllowedDeviationChanged(ownerViewModel, allowedDeviation))
+            .WithIndentation(25)
+            .WithNumberOfDecimals(2)
+            .WithDynamicIsVisible(() => ownerViewModel.ShowAllowedDeviation)
+            .WithPostfixToken(NorrorelTranslateToken.FromText("%"));
+    }
+
+    /// <summary>
+    /// Adds the parameter fields of an included order. Its quantities follow the main order, so
+    /// they are shown read-only; only the basal quantity, used when a basal parameter is set in the
+    /// application settings, is edited here and passed on through the state helper.
+    /// </summary>
+    public static void ExtendEntityParameterFormContextForInclude<TViewModel>(NorrorelFormContext2<TViewModel> ctx, TViewModel ownerViewModel,
+        ApplicationSettings applicationSettings, IProductionOrderStateHelper stateHelper)
+        where TViewModel : ViewModelBase, IHasEntity<ProductionOrder>, IHasProcisionParameterFormContext
+    {
+        if (applicationSettings.ParameterForBasalId != null)
+        {
+            ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.BasalQuantity.TranslateToken, x => x.Entity.VisualBasalQuantity,
+                    DisplayWidth.Small,
+                    onFieldUserEdited: basalQuantity => BasalQuantityChanged(ownerViewModel, basalQuantity, stateHelper))
+                .WithNumberOfDecimals(2)
+                .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.BasalQuantity);
+        }
+
+        ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.IngoingQuantity.TranslateToken, x => x.Entity.VisualIngoingQuantity,
+                DisplayWidth.Small)
+            .WithNumberOfDecimals(2)
+            .WithIsReadOnly(true)
+            .WithIsOneWayBinding(true)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.IngoingQuantity);
+
+        ctx.AddFieldNumeric(FormFieldKeys.ProductionOrderFormFieldKey.NetQuantity.TranslateToken, x => x.Entity.VisualQuantity,
+                DisplayWidth.Small)
+            .WithNumberOfDecimals(2)
+            .WithIsReadOnly(true)
+            .WithIsOneWayBinding(true)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.NetQuantity);
+
+        ctx.AddFieldNumericInt(FormFieldKeys.ProductionOrderFormFieldKey.NumberOfBatches.TranslateToken, x => x.Entity.NrOfBatches,
+                DisplayWidth.Small)
+            .WithIsReadOnly(true)
+            .WithIsOneWayBinding(true)
+            .WithKey(FormFieldKeys.ProductionOrderFormFieldKey.NumberOfBatches);
+    }
+
     private static async Task SelectValidProductVersion<TViewModel>(TViewModel ownerViewModel, 
         List<ListProduct> productsFromMaster,
         DateTime? productionDate,
@@ -432,7 +555,7 @@ public static class ProductionOrderViewModelHelper
         var allowedSites = ownerViewModel.Permissions.FilterForGivenDomainTypeSecurityProperty(
             sites,
             BestmixDomainType.ProductionOrder,
-            nameof(DomainObjectWithCodeDescFolder.SiteId),
+            nameof(ProductionOrder.SiteId),
             EntityPermission.Read,
             null,
             false);

@@ -3,6 +3,7 @@ using Norrorel.Framework.Core;
 using Norrorel.Framework.Helpers.Oidc.FrontendConfiguration;
 using Norrorel.Framework.Tracking;
 using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Broker;
 using System.IdentityModel.Tokens.Jwt;
 using System.Windows;
 using System.Windows.Interop;
@@ -33,7 +34,7 @@ public class AdfsClient : IAuthenticationClient
         // Builds the MSAL client with the Windows broker enabled and an ADFS authority. The false
         // argument turns off authority validation.
         _client = PublicClientApplicationBuilder.Create(clientId)
-                                                .WithWindowsDesktopFeatures(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
+                                                .WithBroker(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
                                                 .WithAdfsAuthority(authenticationUri, false)
                                                 .WithRedirectUri(redirectUri)
                                                 .WithLogging(Log)

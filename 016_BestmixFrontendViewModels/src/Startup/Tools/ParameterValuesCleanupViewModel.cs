@@ -45,8 +45,9 @@ public class ParameterValuesCleanupViewModel : DialogViewModelBase
         {
             if (string.Equals(_longRunningTaskId, value)) return;
             _longRunningTaskId = value;
-            NotifyPropertiesChanged(nameof(CanStartProcessing), nameof(CanCancelProcessing), 
-                nameof(LongRunningTaskId));
+            OnPropertyChanged(nameof(CanStartProcessing));
+            OnPropertyChanged(nameof(CanCancelProcessing));
+            OnPropertyChanged(nameof(LongRunningTaskId));
         }
     }
 

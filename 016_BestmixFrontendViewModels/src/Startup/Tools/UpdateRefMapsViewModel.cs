@@ -167,17 +167,16 @@ namespace Bestmix.Frontend.ViewModels.Startup.Tools
                 gridContext.AddFieldCheckBox("".AsToken(), x => x.IsChecked).WithWidthInPixels(25);
             }
 
-            gridContext
-                .AddFieldLabel("Type".AsToken(), x => x.DomainTypeName)
-                .WithWidthInPixels(200)
-                .AddFieldLabel("# Entities".AsToken(), x => x.TotalNumberOfEntities).WithWidthInPixels(80)
-                .AddFieldLabel("# RefMaps".AsToken(), x => x.TotalNumberOfRefmaps).WithWidthInPixels(80)
-                .AddFieldLabel("Current Id".AsToken(), x => x.CurrentId).WithWidthInPixels(80)
-                .AddFieldNumeric("Duration".AsToken(), x => x.Duration, false, 1).WithWidthInPixels(80)
-                .AddFieldLabel("Max Id".AsToken(), x => x.MaxId).WithWidthInPixels(80)
-                .AddFieldNumericInt("Batch size".AsToken(), x => x.BatchSize, true).WithWidthInPixels(80)
-                .AddFieldNumericInt("Threads".AsToken(), x => x.NumberOfThreads, true).WithWidthInPixels(80)
-                .AddFieldNumericInt("Bulk insert size".AsToken(), x => x.BulkInsertMaxBatchSize, true).WithWidthInPixels(90);
+            gridContext.AddFieldLabel("Type".AsToken(), x => x.DomainTypeName)
+                .WithWidthInPixels(200);
+            gridContext.AddFieldLabel("# Entities".AsToken(), x => x.TotalNumberOfEntities).WithWidthInPixels(80);
+            gridContext.AddFieldLabel("# RefMaps".AsToken(), x => x.TotalNumberOfRefmaps).WithWidthInPixels(80);
+            gridContext.AddFieldLabel("Current Id".AsToken(), x => x.CurrentId).WithWidthInPixels(80);
+            gridContext.AddFieldNumeric("Duration".AsToken(), x => x.Duration, false, 1).WithWidthInPixels(80);
+            gridContext.AddFieldLabel("Max Id".AsToken(), x => x.MaxId).WithWidthInPixels(80);
+            gridContext.AddFieldNumericInt("Batch size".AsToken(), x => x.BatchSize, true).WithWidthInPixels(80);
+            gridContext.AddFieldNumericInt("Threads".AsToken(), x => x.NumberOfThreads, true).WithWidthInPixels(80);
+            gridContext.AddFieldNumericInt("Bulk insert size".AsToken(), x => x.BulkInsertMaxBatchSize, true).WithWidthInPixels(90);
             ;
             if (IsDevEnvironment)
             {

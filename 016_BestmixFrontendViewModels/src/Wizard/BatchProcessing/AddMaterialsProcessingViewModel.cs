@@ -157,7 +157,7 @@ public class AddMaterialsProcessingViewModel : ChangeCompositionProcessingViewMo
             ((RecipeChangeCompositionSharedState)(object)_sharedState).ProductMasterIdByActiveProductId);
 
         // Constraint types are fetched once and reused on later recalculations.
-        ConstraintTypes ??= await GetTranslatedMaterialConstraintTypes();
+        ConstraintTypes ??= await GetTranslatedFormulaMaterialConstraintTypes();
 
         var result = await ExecuteFunction(CalculateBatchProcessingRows,
             _sharedState.Configuration,

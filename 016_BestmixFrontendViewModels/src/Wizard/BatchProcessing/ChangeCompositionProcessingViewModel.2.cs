@@ -45,7 +45,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
 
         // Constraint types are fetched and translated only once. Later refreshes reuse the cached
         // list.
-        ConstraintTypes ??= await GetTranslatedMaterialConstraintTypes();
+        ConstraintTypes ??= await GetTranslatedFormulaMaterialConstraintTypes();
 
         //D#40941
         if (MaterialProcessingRows.IsNullOrEmpty() && !BaseProcessingRows.IsNullOrEmpty())

@@ -196,8 +196,8 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
 
                 bool isOverwritten;
 
-                // Only the Limit, MinMax and ProductionMinimum modes are handled.
-                // ProductionMinimum is never treated as overwritten, and any other mode throws.
+                // Only the Limit, MinMax and AdditionalMaterial modes are handled.
+                // AdditionalMaterial is never treated as overwritten, and any other mode throws.
                 switch (pushPullRestoreMode)
                 {
                     case FormulaPushPullRestoreMode.Limit:
@@ -210,7 +210,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
                             isOverwritten = currentRow.MaterialConstraint.IsMinMaxFrameworkValueOverwritten;
                             break;
                         }
-                    case FormulaPushPullRestoreMode.ProductionMinimum:
+                    case FormulaPushPullRestoreMode.AdditionalMaterial:
                     {
                         isOverwritten = false;
                         break;

@@ -49,7 +49,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
             )
             .WithIsEditable(false);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
-            .WithDecorator<BatchProcessingChangeCompositionPerRecipeRow>(CompositionCodeDecorator);
+            .WithDecorator<BatchProcessingChangeCompositionMaterialRow>(CompositionCodeDecorator);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Material.DescriptionOrNoDescription);
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Material.ExtendedDescriptionText).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Site, x => x.Site.DescriptionOrNoDescription);

@@ -146,7 +146,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                 context.AddFieldEnumLookup(GridFieldKeys.FormulaCompositionGridFieldKey.Type,
                         x => x.TranslatedConstraintType, constraintTypes, filter,
                         x => x.PossibleConstraintTypesFilterValue,
-                        constraintTypeChanged: constraintTypeChanged)
+                        selectedItemChanged: constraintTypeChanged)
                     .WithBand(equationBand)
                     .WithDynamicIsReadonly<BatchProcessingChangeCompositionPerRecipeRow>(x =>
                         x.IsMaterialInvalid)

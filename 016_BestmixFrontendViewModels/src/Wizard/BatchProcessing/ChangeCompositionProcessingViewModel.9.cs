@@ -14,7 +14,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
     /// Builds the constraint-type labels from the current composition unit, display mode and
     /// reference external constraint, and returns them sorted by DisplaySequence.
     /// </summary>
-    private async Task<List<BestmixFormulaMaterialConstraintType>> GetTranslatedFormulaMaterialConstraintTypes()
+    protected async Task<List<BestmixFormulaMaterialConstraintType>> GetTranslatedFormulaMaterialConstraintTypes()
     {
         string compositionUnitCode = _wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription
             ?? string.Empty;

@@ -13,6 +13,7 @@ using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using System.Collections;
 using System.Linq.Expressions;
+using Bestmix.Frontend.ViewModels.Builders;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 

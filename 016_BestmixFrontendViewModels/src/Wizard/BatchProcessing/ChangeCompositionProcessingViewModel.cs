@@ -327,7 +327,7 @@ public partial class ChangeCompositionProcessingViewModel : BatchProcessingBaseV
         var formContext = new NorrorelFormContext<BatchProcessingBaseViewModel<BatchProcessingChangeCompositionPerRecipeRow>>();
         // Changing the view-per lookup calls ViewChanged, which is expected to rebuild the
         // navigation grid through SetNavigationGridContext.
-        formContext.AddFieldEnumLookup(UILabel_ViewPer, x => x.ViewOptionName, BatchProcessingRecipeChangeCompositionViewOptions.GetAll(), ViewChanged, Norrorel.Framework.Enums.DisplayWidth.Width5);
+        formContext.AddFieldEnumLookup(UILabel_ViewPer, x => x.ViewOptionName, BatchProcessingRecipeChangeCompositionViewOptions.GetAll(), ViewChanged, Norrorel.Framework.Enums.DisplayWidth.W5);
 
         formContext.Entity = this;
         formContext.ShowLabels = true;

@@ -256,7 +256,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         NorrorelGridBand emptyBand = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
         NorrorelGridBand emptyBand2 = new NorrorelGridBand(NorrorelTranslateToken.NullToken) { AllowMoving = false };
 
-        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeConstraintResult, BestmixChangeCompositionResult.GetAll(), isEditable: false);
+        ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeConstraintResult, BestmixChangeCompositionResult.GetAll()).WithIsEditable(false);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Recipe.Code);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Recipe.DescriptionOrNoDescription);
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Recipe.ExtendedDescriptionText).WithIsVisible(false);
@@ -382,7 +382,7 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         // edits go through OnCombinationMinMaxEdited.
         if (TypeName != BestmixExternalMaterialConstraintType.Comb.Name)
         {
-            ctx.AddFieldEnumLookup(GridFieldKeys.FormulaCompositionGridFieldKey.Type, x => x.TranslatedConstraintType, x => x.AllowedTypes, onEditValueChanged: ConstraintTypeChanged).WithBand(emptyBand2)
+            ctx.AddFieldEnumLookup(GridFieldKeys.FormulaCompositionGridFieldKey.Type, x => x.TranslatedConstraintType, x => x.AllowedTypes, null, null, selectedItemChanged: ConstraintTypeChanged).WithBand(emptyBand2)
                 .OnColumnReplaceValues = x => ConstraintTypeReplace(x, ctx.SelectedItems);
         }
         if (TypeName == BestmixExternalMaterialConstraintType.Comb.Name)
@@ -520,9 +520,9 @@ public class ChangeExternalConstraintsProcessingViewModel : BatchProcessingBaseV
         // overwritten, and any other mode throws.
         bool isFrameworkValueOverwritten = restoreMode switch
         {
-            FormulaPushPullRestoreMode.LowerLimitUpperLimit => row.ExternalMaterialConstraint.IsLimitsFrameworkValueOverwritten,
+            FormulaPushPullRestoreMode.RestoreLimits => row.ExternalMaterialConstraint.IsLimitsFrameworkValueOverwritten,
             FormulaPushPullRestoreMode.MinMax => row.ExternalMaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-            FormulaPushPullRestoreMode.IsTotalFormulaCumulativeMode => false,
+            FormulaPushPullRestoreMode.AdditionalMaterial => false,
             _ => throw new ArgumentOutOfRangeException("This FormulaPushPullRestoreMode is not supported is this context")
         };
         if (!FormulaPushPullFrameworkViewModelHelper.HandlePushPullValueClearingForExternalConstraints(this, arg, isFrameworkValueOverwritten, hasPushPullFwValueApplicable, fieldName, true))

@@ -1,3 +1,4 @@
+using Norrorel.Framework.Frontend.Classes.Wizard;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects.Dtos;
@@ -32,7 +33,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 /// selected recipes, reusing the composition batch page and its view.
 /// </summary>
 [UseViewFrom(typeof(BatchProcessingBaseViewModel<>))]
-public class ChangeMaterialConstraintsProcessingViewModel : ChangeCompositionProcessingViewModel
+public class ChangeMaterialConstraintsProcessingViewModel : ChangeCompositionProcessingViewModel, IWizardDynamicFinisher
 {
     #region Fields
 

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 /// writes a log for the failing ones. The class is generic over the list type and the domain type;
 /// the recipe and ration branches are chosen by comparing DomainType names.
 /// </summary>
-public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPageViewModelBase, IWizardFinisher where TListFormula : class, IListFormula, IHasAnimalType, IHasSite, IHasCopyDescriptions where TFormula : Formula, IDomainObject, new()
+public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPageViewModelBase, IWizardFinisher where TListFormula : class, IListFormula, IHasAnimalType, IHasSite, IHasCopyDescriptions, IHasFolder, IHasStatus, IHasCustomer where TFormula : Formula, IDomainObject, new()
 {
     private ISharedConfiguration _sharedConfiguration;
 
@@ -186,7 +186,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
         gridContext.AddFieldText(BestmixToken.Field_Template, _templatePath);
         gridContext.AddFieldText(BestmixToken.Field_AnimalType, x => x.CopiedEntity.AnimalType.DisplayValue);
 
-        gridContext.AddFieldText(BestmixToken.Field_Site, x => x.CopiedEntity.Site.DisplayValue);
+        gridContext.AddFieldText(BestmixToken.Field_Site, x => ((IHasSite)x.CopiedEntity).Site.DisplayValue);
         gridContext.AddFieldText(BestmixToken.Field_Customer, x => x.CopiedEntity.Customer.DisplayValue);
         if (_applicationSettings.UseRecipeVersions)
         {
@@ -195,7 +195,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
 
         if (_applicationSettings.UseRecipeStatuses)
         {
-            gridContext.AddFieldText(BestmixToken.Field_Status, x => x.CopiedEntity.Status.DescriptionOrNoDescription).WithIsVisible(false);
+            gridContext.AddFieldText(BestmixToken.Field_Status, x => ((IHasStatus)x.CopiedEntity).Status.DescriptionOrNoDescription).WithIsVisible(false);
         }
 
         gridContext.DynamicItems = () => BatchProcessingCopyToSitesRows;
@@ -268,7 +268,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
             // They would map to the same latest-version key, so the whole build is refused and
             // false is returned. HasPendingChanges then stays set, and the rows are rebuilt on the
             // next activation.
-            var hasEqualFormulasForSites = formulas.Select(k => $"{k.Code}|{k.SiteId}|{k.CustomerId}").GroupBy(v => v).Where(g => g.Count() > 1).Select(g => g.Key);
+            var hasEqualFormulasForSites = formulas.Select(k => $"{k.Code}|{((IHasSiteId)k).SiteId}|{k.CustomerId}").GroupBy(v => v).Where(g => g.Count() > 1).Select(g => g.Key);
             if (hasEqualFormulasForSites.Any())
             {
                 _wizardOwner.DialogProvider.ShowMessageBox(_wizardOwner, BestmixToken.ErrMsg_YouCannotCopyARecipeDifferentVersions, BestmixToken.Button_CopyToSites, MsgBoxButton.Ok, MsgBoxImage.Question);
@@ -296,7 +296,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
             {
                                
                 var copiedFormula = formula.Clone();
-                copiedFormula.SiteId = siteId;
+                ((IHasSiteId)copiedFormula).SiteId = siteId;
                 if (copiedFormula.Version > 1)
                 {
                     if (!_sharedConfiguration.Configuration.Settings.CopyRecipesToNewVersion)
@@ -306,7 +306,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
                 }
                 if (_sharedConfiguration.Configuration.Settings.DoChangeCustomer)
                 {
-                    copiedFormula.CustomerId = _sharedConfiguration.Configuration.Settings.ChangeCustomerId.Value;
+                    ((IHasCustomerId)copiedFormula).CustomerId = _sharedConfiguration.Configuration.Settings.ChangeCustomerId.Value;
                 }
                 // DomainKey is compared after the site and customer have been overwritten. The two
                 // keys are equal when the target site and customer are the source's own, so
@@ -460,7 +460,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
 
                             }
 
-                            subRecipe.SiteId = siteId;
+                            ((IHasSiteId)subRecipe).SiteId = siteId;
                             if (subRecipe.Version > 1)
                             {
                                 if (!_sharedConfiguration.Configuration.Settings.CopySubRecipesToNewVersion)
@@ -471,7 +471,7 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
 
                             if (_sharedConfiguration.Configuration.Settings.DoChangeCustomer)
                             {
-                                subRecipe.CustomerId = _sharedConfiguration.Configuration.Settings.ChangeCustomerId.Value;
+                                ((IHasCustomerId)subRecipe).CustomerId = _sharedConfiguration.Configuration.Settings.ChangeCustomerId.Value;
                             }
                             var subTargetRecipe = targetedExistingFormulas.GetValueForKey(subRecipe.DomainKey);
                             // Once a sub-recipe blocks the row, the remaining sub-recipes are not
@@ -680,8 +680,8 @@ public class CopyToSitesProcessingViewModel<TListFormula, TFormula> : WizardPage
 
         // Only rows with an action and a passing result are sent as source, site and target. Every
         // other row is passed as a no-action pair so the backend leaves it alone.
-        var formulaCopyToSitesArg = new FormulaCopyToSitesArg(BatchProcessingCopyToSitesRows.Where(r => r.Action.Name != BestmixCopyToSitesActionType.NoAction.Name && r.Result == true).Select(x => Tuple.Create(x.SourceEntityId, x.CopiedEntity.SiteId, x.TargetEntityId)).ToList(), _sharedConfiguration.Configuration.Selections.FormulaSelectionItems, DomainType.Name, _sharedConfiguration.Configuration.Settings.CopyRecipesToNewVersion, _sharedConfiguration.Configuration.Settings.CopySubRecipesToNewVersion, _sharedConfiguration.Configuration.Settings.ChangeCustomerId, TargetSubRecipeIds, ReasonForChange.ReasonForChange,
-            BatchProcessingCopyToSitesRows.Where(r => r.Action.Name == BestmixCopyToSitesActionType.NoAction.Name || r.Result == false).Select(x => new NoActionRecipeIdSiteRecordId(x.SourceEntityId, x.CopiedEntity.SiteId)).ToList());
+        var formulaCopyToSitesArg = new FormulaCopyToSitesArg(BatchProcessingCopyToSitesRows.Where(r => r.Action.Name != BestmixCopyToSitesActionType.NoAction.Name && r.Result == true).Select(x => Tuple.Create(x.SourceEntityId, ((IHasSiteId)x.CopiedEntity).SiteId, x.TargetEntityId)).ToList(), _sharedConfiguration.Configuration.Selections.FormulaSelectionItems, DomainType.Name, _sharedConfiguration.Configuration.Settings.CopyRecipesToNewVersion, _sharedConfiguration.Configuration.Settings.CopySubRecipesToNewVersion, _sharedConfiguration.Configuration.Settings.ChangeCustomerId, TargetSubRecipeIds, ReasonForChange.ReasonForChange,
+            BatchProcessingCopyToSitesRows.Where(r => r.Action.Name == BestmixCopyToSitesActionType.NoAction.Name || r.Result == false).Select(x => new NoActionRecipeIdSiteRecordId(x.SourceEntityId, ((IHasSiteId)x.CopiedEntity).SiteId)).ToList());
         // edge case for no actions because of no material permission. nothing will be selected.
 
         if (formulaCopyToSitesArg.SourceIdsWithSiteAndTarget.IsNullOrEmpty())

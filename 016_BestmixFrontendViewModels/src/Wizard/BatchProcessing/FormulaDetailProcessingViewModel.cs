@@ -34,7 +34,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing;
 [UseViewFrom(typeof(BatchProcessingBaseViewModel<>))]
 public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate>
 	: BatchProcessingBaseViewModel<BatchProcessingFormulaDetailRow<TListFormula>>
-	where TListFormula : class, IListFormula, new()
+	where TListFormula : class, IListFormula, IHasFolder, new()
 	where TListFormulaTemplate : class, IListFormulaTemplate, new()
 {
 	private readonly bool _isRecipe;
@@ -212,7 +212,7 @@ public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate
 
 		// Price lists are fetched once and shared by both price list columns, limited to those the
 		// user has read permission for.
-		var listIngredientPriceListFilter = new ApiFilter { { nameof(IListObjectWithReadPermission.HasReadPermission), true.ToString() } };
+		var listIngredientPriceListFilter = new ApiFilter { { nameof(Norrorel.Framework.DomainObjectInterfaces.ISecurityItem.HasReadPermission), true.ToString() } };
 		var ingredientPriceLists = await ApiClient.GetListObjects<ListIngredientPricelist>(listIngredientPriceListFilter);
 
 		if (ShowPrices)

@@ -642,7 +642,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                         // The decorator reads the display value's AnalysisBaseName, not the column
                         // it sits in. So the product and dry matter cells of one nutrient both
                         // take their colour from the same base.
-                        gridField.WithDecorator(x => OverlayProcessingValueDecorating(x.CurrentRow.DisplayValues[index]), y => y.DisplayValues[index].DisplayValueOnProduct.OverlayMode);
+                        gridField.WithDecorator<BatchProcessingIngredientAnalysisPerOverlayRow<TOverlay>>(x => OverlayProcessingValueDecorating(x.CurrentRow.DisplayValues[index]), y => y.DisplayValues[index].DisplayValueOnProduct.OverlayMode);
 
                         gridField.Band = band;
                     }
@@ -659,7 +659,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
                         gridField.OnGridCellsUserEdited = (x) => OverlayProcessingValueEdited(x, BestmixAnalysisBase.OnDryMatter.Name, index);
 
-                        gridField.WithDecorator(x => OverlayProcessingValueDecorating(x.CurrentRow.DisplayValues[index]), y => y.DisplayValues[index].DisplayValueOnDryMatter.OverlayMode);
+                        gridField.WithDecorator<BatchProcessingIngredientAnalysisPerOverlayRow<TOverlay>>(x => OverlayProcessingValueDecorating(x.CurrentRow.DisplayValues[index]), y => y.DisplayValues[index].DisplayValueOnDryMatter.OverlayMode);
 
                         gridField.Band = band;
                     }
@@ -716,13 +716,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
                                         ? displayValue.DisplayValueOnProduct
                                         : displayValue.DisplayValueOnDryMatter;
 
-            // A constant overlay takes priority: when both flags are set, the cell is shown in
+            // An own overlay takes priority: when both flags are set, the cell is shown in
             // yellow.
-            if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.ConstantOverlay))
+            if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
             {
                 result.BackgroundColor = BestmixColor.GridCellColorYellow;
             }
-            else if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.LinearInterpolationOverlay))
+            else if (analysisDisplayValue.OverlayMode.HasFlag(AnalysisOverlayMode.Inherited))
             {
                 result.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
             }

@@ -1272,11 +1272,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
         {
             NorrorelGridCellDecoration norrorelGridCellDecoration = new NorrorelGridCellDecoration();
 
-            if (priceVisualValue.OverlayMode.HasFlag(PriceOverlayMode.SetForOverlay))
+            if (priceVisualValue.OverlayMode.HasFlag(PriceOverlayMode.Overlay))
             {
                 norrorelGridCellDecoration.BackgroundColor = BestmixColor.GridCellColorYellow;
             }
-            else if (priceVisualValue.OverlayMode.HasFlag(PriceOverlayMode.OverwrittenByOverlay))
+            else if (priceVisualValue.OverlayMode.HasFlag(PriceOverlayMode.Inherited))
             {
                 norrorelGridCellDecoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
             }

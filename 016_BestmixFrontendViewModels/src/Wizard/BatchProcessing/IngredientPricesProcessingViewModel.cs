@@ -169,7 +169,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             //Ingredient filter
             _priceFilterName = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_PriceView.Name) ?? BestmixEntityViewFilter.All.Name;
 
-            NorrorelFilterDropdownContext itemFilter = new NorrorelFilterDropdownContext().AddEnumFilterCheckFieldsOr<BestmixEntityViewFilter>(BestmixEntityViewFilter.GetAll(), BestmixEntityViewFilter.GetByName(_priceFilterName),
+            NorrorelFilterDropdownContext itemFilter = new NorrorelFilterDropdownContext();
+            itemFilter.AddEnumFilterCheckFieldsOr<BestmixEntityViewFilter>(BestmixEntityViewFilter.GetAll(), BestmixEntityViewFilter.GetByName(_priceFilterName),
                 BestmixToken.UiLabel_PriceView, OnPriceFilterEdited);
             itemFilter.DefaultFilterValues.Add(BestmixEntityViewFilter.All);
 

@@ -129,13 +129,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 					IsSecondPartOfWizard = false;
 					BatchProcessingWizardQuestion = BestmixToken.UILabel_WhatTypeBatchProcessingToPerform;
 					break;
-				case EBatchProcessingSubType.GlobalSettings:
-				// UnitSystem shares the composition question with GlobalSettings.
-				case EBatchProcessingSubType.UnitSystem:
+				case EBatchProcessingSubType.ChangeRationComposition:
+				// ChangeRecipeComposition shares the composition question with ChangeRationComposition.
+				case EBatchProcessingSubType.ChangeRecipeComposition:
 					IsSecondPartOfWizard = true;
 					BatchProcessingWizardQuestion = BestmixToken.UILabel_WhatToChangeInComposition;
 					break;
-				case EBatchProcessingSubType.CostConstraints:
+				case EBatchProcessingSubType.ChangeRecipeCostConstraints:
 					IsSecondPartOfWizard = true;
 					BatchProcessingWizardQuestion = BestmixToken.UILabel_WhatToChangeInCostConstraints;
 					break;

@@ -49,7 +49,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
 
             if (isValid)
             {
-                var activeIngredients = Config.GetEntityIdCollection(this.objectLevel).ListObjects;
+                var activeIngredients = _sharedState.Configuration.GetEntityIdCollection(this.objectLevel).ListObjects;
 
                 // Any overlay type other than Site is treated as a customer overlay, both for the
                 // permission needed and for the lock flag tested.

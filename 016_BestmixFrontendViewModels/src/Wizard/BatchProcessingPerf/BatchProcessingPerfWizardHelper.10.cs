@@ -174,7 +174,7 @@ public partial class BatchProcessingPerfWizardHelper
     public async Task ShowFormulaCopyToSitesWizard<TListFormula, TFormula>(
         NorrorelTranslateToken displayToken,
         Expression<Func<BatchProcessingCopyToSitesRow<TListFormula>, object>> templatePath)
-        where TListFormula : class, IListFormula, IHasAnimalType, IHasSite, IHasCopyDescriptions, new() where TFormula : Formula, new()
+        where TListFormula : class, IListFormula, IHasAnimalType, IHasSite, IHasCopyDescriptions, IHasFolder, IHasStatus, IHasCustomer, new() where TFormula : Formula, new()
     {
         var tabManager = _wizardOwner!.TabManager;
         var formulaDomainType = NorrorelDomainType.GetByType(typeof(TFormula));

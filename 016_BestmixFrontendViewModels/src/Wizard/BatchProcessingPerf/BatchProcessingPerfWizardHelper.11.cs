@@ -20,6 +20,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl;
 using Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper;
 using Bestmix.Frontend.ViewModels.Dtos;
@@ -45,7 +46,7 @@ public partial class BatchProcessingPerfWizardHelper
     /// selected formulas and released once the wizard has closed, whatever its outcome.
     /// </summary>
     public async Task ShowFormulaDetailWizard<TListFormula, TFormula, TListFormulaTemplate>(NorrorelTranslateToken displayToken)
-        where TListFormula : class, IListFormula, new()
+        where TListFormula : class, IListFormula, IHasFolder, new()
         where TFormula : Formula
         where TListFormulaTemplate : class, IListFormulaTemplate, new()
     {
@@ -166,10 +167,9 @@ public partial class BatchProcessingPerfWizardHelper
         [
             new SelectFrameworkRecipesViewModel(sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true,
                 filter: recipeFilter,
-                removeLockIfRowDeselected: true, 
                 entityLockHelper: entityLockHelper,
-                title: BestmixToken.UiLabel_SelectFrameworkRecipes,
-            selectGridOptions: new SelectGridOptions()
+                domainTypeDisplayTokenOverwrite: BestmixToken.UiLabel_SelectFrameworkRecipes,
+            gridOptions: new SelectGridOptions()
                 .WithExcludeHeaders(hideHeaders)
                 .WithExtraGridFields(extraFields)),
             new MultiPushFrameworkPushViewModel(sharedState, entityLockHelper)

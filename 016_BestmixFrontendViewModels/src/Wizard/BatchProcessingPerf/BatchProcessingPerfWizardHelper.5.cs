@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             selectBatchProcessingViewModel.Buttons = menuItems;
 
             selectBatchProcessingViewModel
-                .SetSubTypeSelection(EBatchProcessingSubType.BatchProcessingChangeComposition);
+                .SetSubTypeSelection(EBatchProcessingSubType.ChangeRationComposition);
             // Without this refresh, the bound view keeps showing the previous buttons.
             selectBatchProcessingViewModel.Refresh();
 
@@ -217,7 +217,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             // Runs only after the lock group exists. The translated enum helpers it fills on
             // sharedState are unregistered after the wizard closes.
-            await InitializeTranslatedMaterialConstraintTypes(sharedState);
+            await SetFormulaTranslatedEnumHelper(sharedState);
 
             var wizards = new List<IWizardPageViewModel>()
                           {
@@ -284,7 +284,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             await tryCreateLockGroupTask;
 
-            await InitializeTranslatedMaterialConstraintTypes(sharedState);
+            await SetFormulaTranslatedEnumHelper(sharedState);
 
             var wizards = new List<IWizardPageViewModel>()
                           {
@@ -329,7 +329,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // entityLockHelper.
             await entityLockHelper.CreateLockGroupOrShowMdc(EntityLockActionType.BatchProcessing, new List<NorrorelTypedId>(), _viewModelBase);
 
-            await InitializeTranslatedMaterialConstraintTypes(sharedState);
+            await SetFormulaTranslatedEnumHelper(sharedState);
 
             var wizards = new List<IWizardPageViewModel>()
                           {

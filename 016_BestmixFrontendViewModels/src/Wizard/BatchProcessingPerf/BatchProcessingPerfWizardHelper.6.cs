@@ -187,7 +187,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
                         new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[] { constraintButtons.ElementAt(0)},
                         new Norrorel.Framework.Frontend.Classes.Menu.NorrorelMenuItem[] { constraintButtons.ElementAt(1)}
                     };
-            viewModelBase.SetSubTypeSelection(EBatchProcessingSubType.Constraints);
+            viewModelBase.SetSubTypeSelection(EBatchProcessingSubType.ChangeRecipeCostConstraints);
             // Refresh comes after Buttons and the sub type are set, so the view reads both new
             // values.
             viewModelBase.Refresh();
@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
 
             var viewModelBase = (SelectBatchProcessingViewModel<ListRecipe>)_viewModelBase;
             viewModelBase.Buttons = compositionButtonDefinitions;
-            viewModelBase.SetSubTypeSelection(EBatchProcessingSubType.Composition);
+            viewModelBase.SetSubTypeSelection(EBatchProcessingSubType.ChangeRecipeComposition);
             viewModelBase.Refresh();
             return Task.CompletedTask;
         }

@@ -160,7 +160,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf
             // Prepares the translated constraint types in the shared state. The replace pages use
             // them, and the FormulaTranslatedInPercentEnumHelper unregistered after the wizard
             // closes relates to this step.
-            await InitializeTranslatedMaterialConstraintTypes(commonSharedState);
+            await SetFormulaTranslatedEnumHelper(commonSharedState);
 
             List<IWizardPageViewModel> wizardPages = new List<IWizardPageViewModel>
             {

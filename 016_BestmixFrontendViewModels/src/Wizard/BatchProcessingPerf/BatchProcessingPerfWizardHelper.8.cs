@@ -302,7 +302,7 @@ public partial class BatchProcessingPerfWizardHelper
             {
                 new SelectConfigurationViewModel(_sharedState, configuration, configurations, UserSettingKey.CreateSelectConfigurationUserSettingKeysForBatchProcessing(((NorrorelEnum)BestmixDomainType.Recipe).Name, ((NorrorelEnum)Bestmix.Domain.DomainTypes.BestmixDomainType.Equation).Name), _wizardOwner.TabManager),
                 new SelectWithListControlViewModel<ListRecipe>(_sharedState, ConfigurationObjectIndex.Main, EntityPermission.Read, true, filter: recipeFilter),
-                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
+                new SelectWithListControlViewModel<ListParameter>(_sharedState, ConfigurationObjectIndex.Index3, EntityPermission.Read, multiSelectFolderNavigation: true, filter: ParameterFilterHelper.ParameterFilterNoTableNoReport()),
                 new WizardEquationViewModel(_sharedState),
                 new PreviewSettingsViewModel(_sharedState),
                 new RecipeCalculatePricesSpreadsheetControlViewModel((SharedRecipePriceCalculation)_sharedState)

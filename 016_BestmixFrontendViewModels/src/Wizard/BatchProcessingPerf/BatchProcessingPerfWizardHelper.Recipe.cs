@@ -171,7 +171,7 @@ public partial class BatchProcessingPerfWizardHelper
              () => true).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpEquations))]);
 
          menuButtons.Add([new NorrorelMenuButton(BestmixToken.UiLabel_PushFramework, BestmixImage.PushRecipe,
-             CommandBuilder.CreateAsync(ShowRecipePushFrameworkWizard),
+             CommandBuilder.CreateAsync(ShowMultiPushWizard),
              () => true).WithIsVisible(Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_BpPushFramework))]);
 
          menuButtons.Add([new NorrorelMenuButton(BestmixToken.Button_RemoveFramework,

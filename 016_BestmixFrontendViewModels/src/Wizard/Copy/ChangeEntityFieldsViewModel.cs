@@ -106,7 +106,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
                         string fieldName = field.FieldName;
                         // These fields are one-way and read-only; the value callback still calls
                         // UpdateWorkingCopy on the target entity if it is ever invoked.
-                        INorrorelFormField norrorelFormField1 = new NorrorelFormField<string>((INorrorelFormContext)formContext, type, fieldToken, fieldName, (DisplayWidth)300, true, (Func<string, Task>)(x => ((ICanExecuteApiFunction)this.ApiClient).ExecuteFunction(NorrorelApiFunction.UpdateWorkingCopy, (IDomainObject)this.CopyContext.TargetEntity, (FunctionArgument)null, (IProgressNotificationHandler)null)), (Func<string, Task>)(x => Task.CompletedTask)).WithIsOneWayBinding(true).WithIsReadOnly(true);
+                        INorrorelFormField norrorelFormField1 = new NorrorelFormField<string>((INorrorelFormContext)formContext, type, NorrorelTranslateToken.GetByName(fieldToken), fieldName, (DisplayWidth)300, true, (Func<string, Task>)(x => ((ICanExecuteApiFunction)this.ApiClient).ExecuteFunction(NorrorelApiFunction.UpdateWorkingCopy, (IDomainObject)this.CopyContext.TargetEntity, (FunctionArgument)null, (IProgressNotificationHandler)null)), (Func<string, Task>)(x => Task.CompletedTask)).WithIsOneWayBinding(true).WithIsReadOnly(true);
                         norrorelFormContext.Add(norrorelFormField1);
                     }
                     else if (keyField.Type == typeof(int))

@@ -57,7 +57,7 @@ public partial class CopyFactory
             case FormulaCopyContext<Recipe> recipeFormulaCopyContext:
                 return CreateCopyPagesForRecipe<TDomain, ListRecipe>(recipeFormulaCopyContext);
             case FormulaCopyContext<Ration> rationFormulaCopyContext:
-                return CreateCopyPagesForRation<TDomain, ListRation>(rationFormulaCopyContext);
+                return CreateRationCopyPages<TDomain, ListRation>(rationFormulaCopyContext);
             case FormulaProjectCopyContext<RecipeProject, Recipe> recipeProjectFormulaCopyContext:
                 return CreateCopyPagesForRecipeProject<TDomain, ListRecipeProject>(recipeProjectFormulaCopyContext);
             // This is a plain CopyContext<RecipeMultiblend> case, unlike the recipe and ration
@@ -193,12 +193,12 @@ public partial class CopyFactory
         // The target picker leaves out the three base units from the application settings, any
         // unit of another subtype, and the source unit itself. A copy can therefore only overwrite
         // a non-base unit of the same subtype that differs from the source.
-        var sourceQueryFilter = new NorrorelFilter<TList>()
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitCurrencyId)
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitOtherId)
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitWeightId)
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, copyContext.SourceEntity.DomainSubTypeName)
-            .AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, copyContext.SourceEntity.Id);
+        var sourceQueryFilter = new NorrorelFilter<TList>();
+        sourceQueryFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitCurrencyId);
+        sourceQueryFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitOtherId);
+        sourceQueryFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, _applicationSettings.BaseUnitWeightId);
+        sourceQueryFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.DomainSubTypeName, NorrorelFilterOperator.Equal, ((IHasDomainSubType)copyContext.SourceEntity).DomainSubTypeName);
+        sourceQueryFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.Id, NorrorelFilterOperator.NotEquals, copyContext.SourceEntity.Id);
 
         // The target-selection page is added only when copying onto an existing record. It goes
         // first so the target is chosen before its fields are edited.

@@ -58,7 +58,7 @@ public partial class CopyFactory
         {
             // This is set before CheckIfCopyAllowed runs, so the custom copy type is already in
             // place when the copy rules are checked.
-            copyContext.CustomCopyType = CustomCopyType.CopyCustomerSpecificToNew;
+            copyContext.CustomCopyType = CustomCopyType.RecipeCopyCustomerSpecificClusterToNewGeneral;
 
             containsOnlyCustomerBaseMaterials = (await ViewModel.ExecuteFunction(ApiFunction.RecipeCheckForCopyCustomerSpecificToNew, new Recipe(), new FunctionArguments.Recipes.RecipeCheckForCopyCustomerSpecificToNewArg(copyContext.SourceEntity.Id, copyContext.TargetEntity.IngredientPricelistId))).Result.Json.FromJson<bool>();
         }
@@ -99,7 +99,7 @@ public partial class CopyFactory
 
         if (copyContext.CopyMethod == CopyMethod.CopyToExisting)
         {
-            DynamicQueries::NorrorelFilter<TList> recipeFilter = CommonFilters.CreateCustomerFilter<TList>(copyContext.SourceEntity, true);
+            DynamicQueries::NorrorelFilter<TList> recipeFilter = CommonFilters.CreateCustomerFilter<TList>((IHasCustomer)copyContext.SourceEntity, true);
 
             if (!ViewModel.Permissions.HasFunctionPermission(Domain.DomainObjectFunctionPermissions.BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe, false))
             {

@@ -313,7 +313,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
             {
                 // Targets must have the same project type as the source template.
                 var projectTypeNameFilter = new NorrorelFilter<TList>(x => x.ProjectTypeName, NorrorelFilterOperator.EqualTo,
-                copyContext.SourceEntity.ProjectTypeName);
+                ((IHasProjectType)copyContext.SourceEntity).ProjectTypeName);
                 viewModels.Add(new SelectEntityToCopyToViewModel<RecipeProjectTemplate, TList>(copyContext, ViewModel.TabManager, projectTypeNameFilter));
             }
 

@@ -176,7 +176,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
             SourceEntity = sourceEntity;
             // Built up front so the catch and finally blocks always have a context. Its target is
             // replaced by the converted ration further down.
-            var copyContext = new FormulaCopyContext<Ration>(sourceEntity, new Ration(), new CopyRationArgument(), new CopyArg(copyMethod, null!, isSelectiveCopy, CustomCopyType.Ration_From_Recipe_Full, null));
+            var copyContext = new FormulaCopyContext<Ration>(sourceEntity, new Ration(), new CopyRationArgument(), new CopyArg(copyMethod, null!, isSelectiveCopy, CustomCopyType.CopyRecipeToRation, null));
 
             try
             {

@@ -80,7 +80,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy
           // Otherwise the target must differ from the source and match its subtype and concentrate
           // setting, so the copied content fits the target's structure.
           entityFilter.AddFilterField(NorrorelBooleanOperator.AND, (TList x) => (object)x.Id, NorrorelFilterOperator.NotEqual, copyContext.SourceEntity.Id);
-          entityFilter.AddFilterField(NorrorelBooleanOperator.AND, (TList x) => x.DomainSubTypeName, NorrorelFilterOperator.Equal, ((IHasDomainSubType)copyContext.SourceEntity).DomainSubTypeName);
+          entityFilter.AddFilterField(NorrorelBooleanOperator.AND, (TList x) => ((IHasDomainSubType)x).DomainSubTypeName, NorrorelFilterOperator.Equal, ((IHasDomainSubType)copyContext.SourceEntity).DomainSubTypeName);
           entityFilter.AddFilterField(NorrorelBooleanOperator.AND, (TList x) => (object)x.FormulateAsConcentrate, NorrorelFilterOperator.Equal, ((IListFormula)copyContext.SourceEntity).FormulateAsConcentrate);
         }
         // Sub-recipes are excluded as targets in both branches, since writing the source into one

@@ -76,7 +76,7 @@ public partial class CopyFactory
             // caller opens nothing.
             if (await CheckForLockConflicts(copyContext))
             {
-                await copyContext.RemoveFullSourceEntity();
+                await RemoveFullSourceEntity(copyContext);
                 return null;
             }
 
@@ -119,7 +119,7 @@ public partial class CopyFactory
             // just like on a lock conflict.
             if (pages == null)
             {
-                await copyContext.RemoveFullSourceEntity();
+                await RemoveFullSourceEntity(copyContext);
                 return null;
             }
 
@@ -128,7 +128,7 @@ public partial class CopyFactory
                 ViewModel.UserSettingsService.Controls.GetOrCreateUserSettingForWindow(
                     UserSettingKey.wizard_Copy_Window),
                 UserSettingKey.WizardProgressBarIsCollapsed,
-                singlePageWizard: pages.Count == 1, saveSettingsOnPageChanged: true);
+                singlePageWizard: pages.Count == 1, isResizable: true);
             wizard = new WizardContext(pages, wizardSettings);
 
             await wizard.SyncPages();
@@ -151,18 +151,28 @@ public partial class CopyFactory
 
         // A cancelled wizard releases the source copy and returns null, the same outcome as an
         // early abort.
-        await copyContext.RemoveFullSourceEntity();
+        await RemoveFullSourceEntity(copyContext);
         return null;
     }
 
     
 
+    /// <summary>
+    /// Releases the server-side copy of the source; a WorkingCopyId of 0 means no working copy is
+    /// open, so there is nothing to close.
+    /// </summary>
+    private async Task RemoveFullSourceEntity<TDomain>(CopyContext<TDomain> copyContext) where TDomain : class, IDomainObject, new()
+    {
+        if (copyContext.TargetEntity != null && copyContext.TargetEntity.WorkingCopyId != 0)
+            await ViewModel.ApiClient.Close(copyContext.TargetEntity);
+    }
+
     private async Task<bool> CheckForLockConflicts<TDomain>(CopyContext<TDomain> copyContext) where TDomain : class, IDomainObject, new()
     {
-        // SaveAs, CopyOfLocal and selective copies skip locking and always report no conflict;
+        // SaveAs, CopyFromEntity and selective copies skip locking and always report no conflict;
         // only formulas check locks, on their sub-recipe ids plus the recipe dimensions added by
         // the helper.
-        if (copyContext.CopyMethod == CopyMethod.SaveAs || copyContext.CopyMethod == CopyMethod.SaveAsCustomerSpecific || copyContext.CustomCopyType == CustomCopyType.CopyOfLocal)
+        if (copyContext.CopyMethod == CopyMethod.SaveAs || copyContext.CopyMethod == CopyMethod.SaveAsCustomerSpecific || copyContext.CustomCopyType == CustomCopyType.CopyFromEntity)
         {
             return false;
         }
@@ -256,7 +266,7 @@ public partial class CopyFactory
                     // customer.
                     if (sourceCustomer.CustomerId == -1)
                     {
-                        if (arg.CustomCopyType == CustomCopyType.CopyOfLocal && arg.FromEntity is IHasCustomer customerObject)
+                        if (arg.CustomCopyType == CustomCopyType.CopyFromEntity && arg.FromEntity is IHasCustomer customerObject)
                         {
                                 await origin.ApiClient.ExecuteFunction(NorrorelApiFunction.SetForeignKey, copyEntity,
                                     new FunctionArgument { String = "CustomerId", Int = customerObject.CustomerId});

@@ -226,7 +226,7 @@ class SelectRecipesForSitesPostProcessingWithListControlViewModel : SelectWithLi
         // recipe already has a linked product master.
         if (_sharedState.IsEntityReadonly)
         {
-            var arg = new RecipeVerifyRecipesHaveLinkedProductMasterArg(selectedFormulaIds);
+            var arg = new RecipeVerifyRecipesHaveLinkedProductMasterArg(selectedFormulaIds, new List<int>());
             var functionResult = await ApiClient.ExecuteFunction(
                 ApiFunction.RecipeVerifyRecipesHaveLinkedProductMaster, arg);
             if (!functionResult.Result.Json.FromJson<bool>())

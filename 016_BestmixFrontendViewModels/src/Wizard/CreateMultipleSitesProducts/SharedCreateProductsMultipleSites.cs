@@ -12,7 +12,7 @@ using Bestmix.Domain.Dtos.Copy;
 
 namespace Bestmix.Frontend.ViewModels.Wizard.CreateMultipleSitesProducts;
 
-public class SharedCreateProductsMultipleSites : SharedCreateProducts, ISharedCreateProductsMultipleSites
+public class SharedCreateProductsMultipleSites : SharedCreateProducts, ISharedCreateProductsMultipleSites, System.ComponentModel.INotifyPropertyChanged
 {
     private string _copySitesPostProcessingTypeName;
     private List<int> _additionalRecipeIds;
@@ -68,4 +68,23 @@ public class SharedCreateProductsMultipleSites : SharedCreateProducts, ISharedCr
     public bool ExecuteCopy => BestmixCopySitesPostProcessingType.ExecuteCopy(CopySitesPostProcessingTypeName);
     
     public EntityLockHelper EntityLockHelper { get => _entityLockHelper; set => SetProperty(ref _entityLockHelper, value, nameof(EntityLockHelper)); }  
+
+    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+    private void SetProperty<T>(ref T field, T value, string propertyName) =>
+        SetPropertyForRaisingEvent(ref field, value, propertyName);
+
+    /// <summary>
+    /// Stores the value and raises a change for each given property name; an unchanged value
+    /// raises nothing.
+    /// </summary>
+    private void SetPropertyForRaisingEvent<T>(ref T field, T value, params string[] propertyNames)
+    {
+        if (Equals(field, value))
+            return;
+
+        field = value;
+        foreach (var propertyName in propertyNames)
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+    }
 }

@@ -510,8 +510,8 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     (Expression<Func<PostProcessingActionRow, BestmixProductLabelAction>>)(x => x.ProductLabelAction),
                     (Expression<Func<PostProcessingActionRow, IEnumerable<BestmixProductLabelAction>>>)(x => x.ProductLabelActions),
-                    autoGenerateColumn: true,
-                    onEditValidate: MainProductLabelActionChanged)
+                    null, null,
+                    selectedItemChanged: MainProductLabelActionChanged)
                 .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x => ConstraintLabelActionReplace(x, ctx.SelectedItems, true);
         }
@@ -625,8 +625,8 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     (Expression<Func<PostProcessingActionRow, BestmixProductLabelAction>>)(x => x.ProductLabelAction),
                     (Expression<Func<PostProcessingActionRow, IEnumerable<BestmixProductLabelAction>>>)(x => x.ProductLabelActions),
-                    autoGenerateColumn: true,
-                    onEditValidate: SubProductLabelActionChanged)
+                    null, null,
+                    selectedItemChanged: SubProductLabelActionChanged)
                 .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x => ConstraintLabelActionReplace(x, ctx.SelectedItems, false);
         }

@@ -367,7 +367,7 @@ public sealed class FinishViewModel : WizardExPageViewModelBase, IWizardExFinish
         ((Formula)_sharedState.Entity).IncludedSubProducts.ForEach(x => ((Formula)x).FormulaRelatedData!.FormulaCache = ((Formula)_sharedState.Entity).FormulaRelatedData!.FormulaCache);
 
         var siteContent = await new FrontEndReportHelper(this).GetReportDataSource(_sharedState.Entity, entity.DomainType3Name, entityIds, false, ClientContext.Session.LoggedInUserId,
-            entity.Settings, reportDefinitionIds);
+            entity.Settings, reportDefinitionIds, null, null);
 
         ((Formula)_sharedState.Entity).IncludedSubProducts.ForEach(x => ((Formula)x).FormulaRelatedData!.FormulaCache = null);
 

@@ -102,7 +102,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
                 
             formContext.AddFieldTokenEditComboBox(BestmixDomainType.Tag.TranslateTokenPlural,
                     x => x.SharedState.SharedProductTags.LinkedTagCodes,
-                    DisplayWidth.NormalWide, () => SharedState.SharedProductTags.AllTagCodes, GetListTags)
+                    DisplayWidth.NormalWide, () => SharedState.SharedProductTags.AllTagCodes, OnTagEdited)
                 .WithAllowCreateNew(
                     Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, EntityPermission.Create) && canCreateInFolder)
                 .WithKey(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.Tags)

@@ -142,7 +142,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
         // The overview context is built before the button bar and forms, and is built again below
         // when post-processing settings apply to all products, so it picks up the shared validity
         // dates.
-        await CreateAndSetOverviewContext();
+        await Activate();
 
         CreateAndSetProductsGridContext();
 
@@ -153,7 +153,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
 
         Buttons = CreateButtonBar();
 
-        await CreateAndSetGeneralProductFormContext();
+        await PopulateGeneralProductFormContextAsync();
 
         ExtraInformationViewModel = FormulaExtraInformationViewModel<Product>.CreateInstanceForFormula(
             _controller.GetOrCreateUserTemplateKey(Bestmix.Domain.NorrorelEnums.UserSettingKey.Formula_Edit_ExtraInfoVerticalFlow_Grid),
@@ -161,7 +161,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
             FormulaOpenedFrom.Product);
         ExtraInformationViewModel.SetParentConductor(this);
 
-        ProductCompositionViewModel = new ProductCompositionViewModel(_controller, (Product)SelectedProduct);
+        ProductCompositionViewModel = new ProductCompositionViewModel(_controller, (Product)SelectedProduct, FormulaOpenedFrom.Product);
 
         _controller.SetProductCompositionViewModel(ProductCompositionViewModel);
 
@@ -180,7 +180,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
                 SharedState.ValidTillLocal = SelectedProduct.ValidTillLocal;
                 SharedState.ValidFromLocal = SelectedProduct.ValidFromLocal;
 
-                await CreateAndSetOverviewContext();
+                await Activate();
             }
         }
 
@@ -247,7 +247,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
         if (HasAccessCompendiumRules)
         {
             var context = RecipeCompendiumRulesViewModelHelper.CreateCompendiumRulesContext(() => ProductCompendiumRuleRows,
-                () => ProductCompendiumRulesFilter, UserSettingsService.Controls.GetOrCreateUserSetting(Bestmix.Domain.NorrorelEnums.UserSettingKey.Product_Edit_CompendiumRulesGrid)!);
+                () => ProductCompendiumRulesFilter, UserSettingsService.Controls.GetOrCreateUserSetting(Bestmix.Domain.NorrorelEnums.UserSettingKey.Product_Edit_CompendiumRulesGrid)!, true);
             context.EmptyStatesManager.WithPropertiesForState(NorrorelViewEmptyState.Empty.Name,
                 BestmixToken.UiLabel_NoCompendiumRulesApplicable, NorrorelTranslateToken.Empty);
 

@@ -184,7 +184,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
 
         private void CheckForMandatoryFields()
         {
-            _productMasterTemplateById.Values.ForEach(pmt => ProductMasterTemplateX.CheckForMandatoryFields(pmt, SelectedProduct));
+            _productMasterTemplateById.Values.ForEach(pmt => SetMandatoryFlag(pmt));
         }
 
         private async Task SetRecipePriceList(ListRecipePricelist ps)
@@ -287,7 +287,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
 
                 _controller.ChangeSelectedProduct(product, ProductMasterTemplate);
 
-                await CreateAndSetGeneralProductFormContext();
+                await PopulateGeneralProductFormContextAsync();
 
                 if (ProductCompositionViewModel != null)
                 {

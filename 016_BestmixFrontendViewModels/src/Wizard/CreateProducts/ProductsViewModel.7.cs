@@ -197,7 +197,7 @@ public partial class ProductsViewModel :
                 // A product is queued for consolidation if any applicable framework filters on
                 // consolidated composition values. The HashSet keeps each id once even when
                 // several frameworks ask for it.
-                if (applicableComplianceFramework.SettingsFilter.FilterGroup.Filters.Any(x =>
+                if (((Bestmix.Domain.Dtos.QueryDefinitions.ComplianceFramework.ComplianceFrameworkFilter)applicableComplianceFramework.SettingsFilter).FilterGroup.Filters.Any(x =>
                         x.ConsolidatedCompositionValueFilter != null))
                 {
                     idsForTheConsolidatedComposition.Add(product.Id);

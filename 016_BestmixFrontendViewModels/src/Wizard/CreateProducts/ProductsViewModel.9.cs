@@ -31,13 +31,13 @@ public partial class ProductsViewModel
     {
         var formContext = new NorrorelFormContext<Product>(null);
 
-        // The product action row is looked up first among main-level rows and then among sub-level
-        // rows. SingleOrDefault throws if either list holds the same id twice. If no row matches,
+        // The selected product's action row is looked up first among main-level rows and then among sub-level
+        // rows. SingleOrDefault throws if either list holds the same product master twice. If no row matches,
         // saveProductsForActionRow stays false and the version fields are left out.
         PostProcessingActionRow? actionRow = SharedState.MainLevelActionRows
-            .SingleOrDefault(x => x.Id == _applicationSettings.ProductActionRowId);
+            .SingleOrDefault(x => x.ProductMasterId == SelectedProduct?.ProductMasterId);
         actionRow ??= SharedState.SubLevelActionRows
-            .SingleOrDefault(x => x.Id == _applicationSettings.ProductActionRowId);
+            .SingleOrDefault(x => x.ProductMasterId == SelectedProduct?.ProductMasterId);
         bool saveProductsForActionRow = actionRow?.SaveProducts ?? false;
 
         // A product that is set but not marked IsSelected hides the detail exactly like a null
@@ -86,7 +86,7 @@ public partial class ProductsViewModel
                         articles,
                         null,
                         null,
-                        OnArticleChanged)
+                        OnSelectedArticleChanged)
                     .WithKey(FormulaFormFieldKey.Article)
                     .WithDisplayWidth(DisplayWidth.Width600);
             }
@@ -163,7 +163,7 @@ public partial class ProductsViewModel
                         statuses,
                         statusFilter,
                         null,
-                        OnStatusChanged)
+                        OnSelectedStatusChanged)
                     .WithKey(FormulaFormFieldKey.Status);
             }
 

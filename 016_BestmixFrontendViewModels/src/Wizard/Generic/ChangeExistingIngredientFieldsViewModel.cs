@@ -94,8 +94,7 @@ public class ChangeExistingIngredientFieldsViewModel : WizardPageViewModelBase, 
         // The unique number can be overridden only when CustomerId is not -1.
         return await IngredientHelper.CreateOrExtendGeneralFormContext(this,
             templateSettings,
-            IngredientFormOrigin.SaveAsExisting,
-            isUniqueNumberOverridable: Entity.CustomerId != -1);
+            IngredientFormOrigin.SaveAsExisting);
     }
 
     public override async Task<bool> EvaluatePage()

@@ -19,6 +19,7 @@ using Bestmix.Domain.Helpers;
 using Bestmix.Domain.TranslateTokens;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
 using Bestmix.ImportExport.Domain.ImportExportDtos;
+using Bestmix.Frontend.ViewModels.Helpers.FrontendTask;
 
 #endregion
 
@@ -56,7 +57,7 @@ public class SelectImportExportEntitiesViewModel<TList> : SelectWithListControlV
         List<NorrorelTranslateToken> fieldTokensToRemove = null,
         Func<IWizardPageViewModel, Task<List<TList>>> entitiesFunction = null)
         : base(sharedState, level, configurationEntitiesDataPermission, multiSelectFolderNavigation, entities,
-            filter, contextOverride, true, useInitiallyCheckedFromConfig: isImport)
+            filter, contextOverride, true, ignoreConfigurationSelections: !isImport)
     {
         _entitiesFunction = entitiesFunction;
         _isImport = isImport;

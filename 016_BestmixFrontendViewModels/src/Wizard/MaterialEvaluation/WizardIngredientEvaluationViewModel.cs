@@ -187,7 +187,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.MaterialEvaluation
 			// permission, CreatePlusButton returns null and an empty collection is shown instead.
 			if (IngredientPlusButton == null && !_functionalityAfterCalculatingResult)
 			{
-				IngredientPlusButton = CreatePlusButton()?.Apply(x => new NorrorelMenuItemCollection(x)) ?? new NorrorelMenuItemCollection();
+				IngredientPlusButton = CreatePlusButton()?.Pipe(x => new NorrorelMenuItemCollection(x)) ?? new NorrorelMenuItemCollection();
 			}
 			
 			// The grid context is built only on the first activation. Its rows come from

@@ -309,7 +309,7 @@ public sealed class ProductProcessingViewModelHelper
     {
         // Only rows whose substitution succeeded are sent. Failed rows take no part in product
         // updates, recipe constraint types or recursive updates.
-        var processingRows = sharedState.ProcessingRows.Where((BatchProcessingProductSubstitutionRow row) => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.Success).ToList();
+        var processingRows = sharedState.ProcessingRows.Where((BatchProcessingProductSubstitutionRow row) => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.Substitution).ToList();
 
         // ProductId.Value requires every successful row to have a product id. A row without a
         // linked recipe becomes recipe id 0.

@@ -301,6 +301,19 @@ public class ProductProcessingWizardHelper
 public class SelectRecipesWithNoRestrictionsViewModel : SelectWithListControlViewModel<ListRecipe>
 {
     /// <summary>
+    /// The recipes are picked under objectIndex; on leaving, the product masters linked to them
+    /// are stored under targetObjectIndex.
+    /// </summary>
+    public SelectRecipesWithNoRestrictionsViewModel(ISharedConfiguration sharedState, ConfigurationObjectIndex objectIndex,
+        EntityPermission configurationEntitiesDataPermission, NorrorelFilter<ListRecipe> filter,
+        NorrorelTranslateToken domainTypeDisplayTokenOverwrite, ConfigurationObjectIndex targetObjectIndex)
+        : base(sharedState, objectIndex, configurationEntitiesDataPermission, true, filter: filter,
+            domainTypeDisplayTokenOverwrite: domainTypeDisplayTokenOverwrite)
+    {
+        TargetObjectIndex = targetObjectIndex;
+    }
+
+    /// <summary>
     /// Always allows leaving the page, even with nothing selected; it only copies the current
     /// selection into the configuration.
     /// </summary>

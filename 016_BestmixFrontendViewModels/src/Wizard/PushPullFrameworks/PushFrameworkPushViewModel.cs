@@ -173,7 +173,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.PushPullFrameworks
             // CascadePush is passed to the query, and the backend reports cascade loops in
             // FrameworkRecipeIdsWithCascadeLoop.
             var args = new ExecuteFormulaPushFrameworkQueryArgs(
-                framework.Filter!,
+                (Bestmix.Domain.Dtos.QueryDefinitions.PushPullFramework.FormulaPushPullFrameworkFilter)framework.Filter!,
                 _topLevelFrameworkRecipe.Id,
                 _topLevelFrameworkRecipe.DomainSubTypeName,
                 framework.FormulaPushPullSettings.CascadePush);

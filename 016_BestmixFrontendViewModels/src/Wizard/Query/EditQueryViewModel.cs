@@ -106,7 +106,7 @@ public class EditQueryViewModel : WizardPageViewModelBase
             // stale; the control is then reset so the same edits are not written twice.
             if (QueryDefinitionControlViewModel.HasChanges)
             {
-                var filter = QueryDefinitionControlViewModel.GetFilterDto().GetFilterBasedOnQueryDefinitionType(_sharedState.QueryDefinition.DomainSubTypeName, QueryDefinitionControlViewModel.SelectedCustomerSpecificFilterName);
+                var filter = QueryDefinitionHelper.GetFilterBasedOnQueryDefinitionType(QueryDefinitionControlViewModel.GetFilterDto(), _sharedState.QueryDefinition.DomainSubTypeName, QueryDefinitionControlViewModel.SelectedCustomerSpecificFilterName);
                 _sharedState.QueryDefinition.SetFilterJson(filter);
                 _sharedState.HasToRefetchResultItems = true;
                 QueryDefinitionControlViewModel.SetStateToNoChanges();

@@ -195,7 +195,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Query
 
             // Save stays disabled until a save method has been chosen, so Entity is set by the
             // time Save runs.
-            CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Save, CommandBuilder.CreateAsync(Save, () => SelectedSaveMethod != ESaveSelection.None), colorStyle: ButtonColorStyle.Success, performSubmit: true));
+            CustomButtons.Add(new DialogButton(NorrorelTranslateToken.Button_Save, CommandBuilder.CreateAsync(Save, () => SelectedSaveMethod != ESaveSelection.None), colorStyle: ButtonColorStyle.Success, isDefault: true));
         }
 
         public override async Task OnInitialized()

@@ -168,7 +168,7 @@ public class SelectQueryDefinitionAndResultOptionViewModel : SelectQueryDefiniti
             .AddFieldForeignKeyLookup(null, this, BestmixToken.Field_SpreadsheetDefinition, x => x.ListSpreadsheetDefinition,
                 ApiClient.ListObjectCache.Get<ListSpreadsheetDefinition>().Where(x =>
                     x.HasReadPermission && x.DomainSubTypeName ==
-                    BestmixSpreadsheetDefinitionType.Name), onChange: OnSpreadsheetDefinitionSelectionChanged)
+                    BestmixSpreadsheetDefinitionType.Name), additionalOnSelectItemChanged: OnSpreadsheetDefinitionSelectionChanged)
             .WithDynamicIsVisible(() => IsSelectSpreadsheetDefinitionVisible)
             .WithDynamicIsRequired(() => IsSelectSpreadsheetDefinitionVisible);
         formContext.DynamicEntity = () => SharedState;

@@ -70,9 +70,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
             context.AddFieldText(NorrorelTranslateToken.Field_Description, x => x.Formula.DescriptionText);
             // Extended description is a column the user can show, but it starts hidden.
             context.AddFieldText(NorrorelTranslateToken.Field_ExtendedDescription, x => x.Formula.ExtendedDescriptionText).WithIsVisible(false);
-            context.AddFieldText(NorrorelTranslateToken.Field_Folder, x => x.Formula.Folder);
-            context.AddFieldText(BestmixToken.Field_Site, x => x.Formula.Site);
-            context.AddFieldText(BestmixToken.Field_Customer, x => x.Formula.Customer);
+            context.AddFieldText(NorrorelTranslateToken.Field_Folder, x => ((Bestmix.Domain.DomainObjectInterfaces.IHasFolder)x.Formula).Folder);
+            context.AddFieldText(BestmixToken.Field_Site, x => ((Bestmix.Domain.DomainObjectInterfaces.IHasSite)x.Formula).Site);
+            context.AddFieldText(BestmixToken.Field_Customer, x => ((Bestmix.Domain.DomainObjectInterfaces.IHasCustomer)x.Formula).Customer);
             context.AddFieldText(NorrorelTranslateToken.Field_Version, x => x.Formula.Version);
 
             // The grid reads rows through this delegate, so assigning a new list to AffectedItems

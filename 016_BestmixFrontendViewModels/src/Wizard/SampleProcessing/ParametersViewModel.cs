@@ -402,7 +402,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                 // The overlay type list is filled before this field binds to OverlayTypes. It
                 // becomes read-only when the configuration cannot have an overlay.
                 ctx.AddFieldEnumLookup(BestmixToken.Field_Overlays, x => x.OverlayTypeName,
-                        () => OverlayTypes, async x => await OverlayTypeChanged(x), enabled: false)
+                        () => OverlayTypes, async x => await OverlayTypeChanged(x), DisplayWidth.Auto)
                     .WithDynamicIsReadOnly(() => ProcessingConfiguration.CannotHaveOverlay);
 
 

@@ -643,7 +643,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
             this.ProcessingConfiguration.NutrientSelectionTable!.HasReadPermission)
         {
             var nutrientSelectionTableForIngredient = await this.ApiClient.Get<NutrientSelectionTable>(this.ProcessingConfiguration.NutrientSelectionTableId.Value);
-            var nutrientSequence = nutrientSelectionTableForIngredient.NutrientSelectionValues.GetNutrientSequenceForAnimalType(excludeNotExport: false);
+            var nutrientSequence = nutrientSelectionTableForIngredient.NutrientSelectionValues.GetNutrientSequenceForAnimalType(null);
             sequenceHashSet.AddRange(nutrientSequence);
         }
         else
@@ -661,7 +661,7 @@ public class ProcessingDetailViewModel : WizardPageViewModelBase
                 this.ProcessingConfiguration.NutrientSelectionTable!.HasReadPermission)
             {
                 var nutrientSelectionTableForIngredient = await this.ApiClient.Get<NutrientSelectionTable>(this.ProcessingConfiguration.NutrientSelectionTableId.Value);
-                var nutrientSequence = nutrientSelectionTableForIngredient.NutrientSelectionValues.GetNutrientSequenceForAnimalType(excludeNotExport: false);
+                var nutrientSequence = nutrientSelectionTableForIngredient.NutrientSelectionValues.GetNutrientSequenceForAnimalType(null);
                 sequenceHashSet.AddRange(nutrientSequence);
             }
         }       

@@ -560,7 +560,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
         {
             var newIngredientTemplateField =
                 await CreateSelectTemplateForNewIngredientForm(availableTemplates, isCustomerSpecific);
-            await PrepareTemplateContext(newIngredientTemplateField.FieldValue, isCustomerSpecific,
+            await PrepareTemplateContext(newIngredientTemplateField.FieldValue as ListIngredientTemplate, isCustomerSpecific,
                 isCustomerSelectedInFilter);
         }
 

@@ -37,7 +37,7 @@ public class SampleProcessingWizardConductor<TViewModel>(
         // Only samples the user may update are offered, so every selectable sample can be
         // processed.
         var samples = (await _wizardOwner!.ApiClient.GetListObjects<ListSample>(new ApiFilter
-                { { nameof(SampleApiFilter.HasUpdatePermission), true.ToString() } }))
+                { { nameof(Norrorel.Framework.DomainObjectInterfaces.ISecurityItem.HasUpdatePermission), true.ToString() } }))
             .ToList();
 
         List<IWizardPageViewModel> pages =

@@ -73,7 +73,7 @@ public class SelectSamplesWithListControlViewModel
     private async Task OnAfterImportSamples()
     {
         var samples = (await ApiClient.GetListObjects<ListSample>(new ApiFilter
-                { { nameof(SampleApiFilter.HasUpdatePermission), true.ToString() } }, true))
+                { { nameof(Norrorel.Framework.DomainObjectInterfaces.ISecurityItem.HasUpdatePermission), true.ToString() } }, true))
             .ToList();
 
         // After an import the list is reloaded with the second argument set to true, and the

@@ -364,13 +364,12 @@ public abstract class SaveConcentrateSelectEntityPageViewModel<TList>
     private async Task<INorrorelFormContext> BuildGeneralFormContext(List<NorrorelFormTemplateSetting> templateSettings)
     {
         return await IngredientHelper.CreateOrExtendGeneralFormContext(
-            entity: this,
+            viewmodel: this,
             templateSettings: templateSettings,
-            origin: _saveConcentrateFormOrigin,
-            customerLookupFilter: CustomerFilter,
+            formOrigin: _saveConcentrateFormOrigin,
+            customerFilter: CustomerFilter,
             isCustomerSpecific: IsCustomerSpecific,
-            customerReadonly: IsCustomerReadonly,
-            isNewly: true);
+            isCustomerSelectedInFilter: IsCustomerReadonly);
     }
 
     /// <summary>

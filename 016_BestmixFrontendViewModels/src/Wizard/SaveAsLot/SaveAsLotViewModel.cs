@@ -416,7 +416,7 @@ public class SaveAsLotViewModel : WizardPageViewModelBase, IWizardFinisher, IHas
         _validator = new LotValidator(this, LotTemplate);
         _validator.Subscribe(Entity);
 
-        NorrorelFormContext2<SaveAsLotViewModel> context = await HeaderFormContextBuilder.CreateHeaderForm(this);
+        NorrorelFormContext2<SaveAsLotViewModel> context = await new Bestmix.Frontend.ViewModels.Builders.HeaderFormContextBuilder().CreateHeaderForm<SaveAsLotViewModel, Lot>(this);
         context.GetField(x => x.Entity.Code).Key = LotFormFieldKey.Code;
         var descriptionField = (NorrorelFormField<Norrorel.Framework.Blobs.MultiLanguageText>)context.GetField(x => x.Entity.Description);
         descriptionField.Key = LotFormFieldKey.Descr;

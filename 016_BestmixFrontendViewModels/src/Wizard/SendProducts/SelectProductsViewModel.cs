@@ -97,8 +97,8 @@ public class SelectProductsViewModel : WizardPageViewModelBase
 
         // Products chosen earlier are preselected, so going back to this page keeps the selection.
         ListControlViewModel = new SelectProductFromListControlViewModel(true, ProductFilter(), 
-            customListContext: customListContext, initialSelectedFilterName: _sharedSendProductsInfo.FilterProductsName, showFilterGroups: true, 
-            preSelectedIds: _sharedSendProductsInfo.ProductIds, userFilterName: _sharedSendProductsInfo.UserFilterProductsName)
+            selectContext: customListContext, filterProductsName: _sharedSendProductsInfo.FilterProductsName, showCommunicationFilter: true, 
+            selectedProductIds: _sharedSendProductsInfo.ProductIds, userFilterProductsName: _sharedSendProductsInfo.UserFilterProductsName)
         {
             EntitySelectionUpdated = EntitySelectionUpdated
         };

@@ -37,7 +37,7 @@ public class SelectFieldsTranslationViewModel : WizardPageViewModelBase {
 
     public SelectFieldsTranslationViewModel(ISharedConfiguration sharedState) {
         _sharedState = sharedState;
-        _validator = new ConfigurationValidator(this);
+        _validator = new ConfigurationValidator(this, null, true);
         Header = BestmixToken.UILabel_SelectTheItems.WithParamsToLower(BestmixToken.UiLabel_Fields);
     }
 
@@ -60,7 +60,7 @@ public class SelectFieldsTranslationViewModel : WizardPageViewModelBase {
         // Field errors are cleared first so only the results of this validation of ExportFields
         // end up in Errors.
         Entity.FieldErrors.Clear();
-        await _validator.Validate(_sharedState.Configuration, x => x.Settings.ExportFields);
+        await _validator.Validate<Bestmix.Domain.DomainObjects.Configuration>(_sharedState.Configuration, x => x.Settings.ExportFields);
         Errors.AddRange(Entity.FieldErrors.Select(f => f.Error.ToTranslateToken()));
 
         // When this is not the current page, the field errors are removed from the form so they

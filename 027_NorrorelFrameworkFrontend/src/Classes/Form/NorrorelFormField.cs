@@ -510,6 +510,18 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 			return this;
 		}
 
+		public NorrorelFormField<T> WithEditButtonIsEnabled(bool editButtonIsEnabled)
+		{
+			this.EditButtonIsEnabled = editButtonIsEnabled;
+			return this;
+		}
+
+		public NorrorelFormField<T> WithEditButtonIsVisible(bool editButtonIsVisible)
+		{
+			this.EditButtonIsVisible = editButtonIsVisible;
+			return this;
+		}
+
 		public NorrorelFormField<T> WithWatermarkToken(NorrorelTranslateToken token)
 		{
 			this.WatermarkToken = token;
@@ -525,6 +537,24 @@ namespace Norrorel.Framework.Frontend.Classes.Form
 		public NorrorelFormField<T> WithDisplayWidth(DisplayWidth width)
 		{
 			this.DisplayWidth = width;
+			return this;
+		}
+
+		public NorrorelFormField<T> WithIsOneTimeBinding(bool isOneTimeBinding)
+		{
+			this.IsOneTimeBinding = isOneTimeBinding;
+			return this;
+		}
+
+		public NorrorelFormField<T> WithBindingDelayInMilliseconds(int? milliseconds)
+		{
+			this.BindingDelayInMilliseconds = milliseconds;
+			return this;
+		}
+
+		public NorrorelFormField<T> WithOnFieldUserEditing(Func<T, System.Threading.Tasks.Task> onFieldUserEditing)
+		{
+			this.OnFieldUserEditing = onFieldUserEditing;
 			return this;
 		}
 

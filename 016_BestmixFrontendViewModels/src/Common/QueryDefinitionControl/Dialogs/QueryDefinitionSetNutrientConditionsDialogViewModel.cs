@@ -534,7 +534,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs
 			{
 				var nutrientSelectionTable = await ApiClient.Get<NutrientSelectionTable>(NutrientSelectionTable.Id, false);
 				selectedNutrientSequenceIds = nutrientSelectionTable.NutrientSelectionValues?
-					.GetNutrientSequenceForAnimalTypeWithType(includeNutrientSequenceIds: nutrientsWithConditionsSequence);
+					.GetNutrientSequenceForAnimalTypeWithType(-1, nutrientsWithConditionsSequence);
 			}
 
 			// The sequencer keys rows by SequenceId. The grid fetches it through DynamicSequencer,

@@ -274,10 +274,10 @@ namespace Bestmix.Frontend.ViewModels.Helpers.ImportExport.Export
                 }
 
                 IProcisionSharedState sharedState = getSharedStateByProductionOrderId(productionOrder.Id);
-                // Only production-stock lots with nothing left in stock are archived. Lots from
-                // other stock types stay active even when they are empty.
+                // Only lots of produced products with nothing left in stock are archived. Other
+                // lots stay active even when they are empty; an unlimited lot is never empty.
                 lotIdsToArchive.AddRange(productionOrder.ProductionOrderLotComposition.Select(x => sharedState.LotsById[x.Id])
-                                                        .Where(x => x.StockTypeCode == StockType.Production.StockTypeCode && x.StockQuantityRemaining == 0)
+                                                        .Where(x => x.IsProduct && x.AvailableQuantity == 0)
                                                         .Select(x => x.Id));
 
                 // A product missing from the shared state is loaded through the domain object

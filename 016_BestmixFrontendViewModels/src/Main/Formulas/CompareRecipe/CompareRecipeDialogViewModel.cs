@@ -1861,7 +1861,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                         FunctionResponse functionResponse = await ApiClient.ExecuteFunction(
                             ApiFunction.GetProductsLinkedToMaster,
                             new Product(),
-                            argument: new FunctionArgument().WithInt(TargetProductMaster.Id));
+                            functionArgument: new FunctionArgument().WithInt(TargetProductMaster.Id));
 
                         List<ListProduct> temp = functionResponse.Result.Json.FromJson<List<ListProduct>>();
                         IOrderedEnumerable<ListProduct> products = temp.OrderBy(p => p.Version);
@@ -2056,7 +2056,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
                                   x => x.TargetDimensions,
                                   DisplayWidth.OneAndAHalf600,
                                   () => AllTargetDimensions,
-                                  dimensions => OnTargetDimensionChanged(dimensions?.Cast<ListDimension>(), true)
+                                  dimensions => OnTargetDimensionChanged(dimensions?.OfType<ListDimension>(), true)
                               )
                               .WithDynamicIsRequired(() => IsTargetDimensions)
                               .WithShowFailureIndicator(false)
@@ -2068,7 +2068,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.CompareRecipe
         private async Task OnTargetDimensionChanged(IEnumerable<ListDimension> dimensions, bool notifyRefreshNeeded)
         {
             // An unchanged dimension selection leaves the loaded clones as they are.
-            if (TargetDimensions.IsNotEqualTo(dimensions))
+            if (!TargetDimensions.IsEqualTo(dimensions))
             {
                 if (notifyRefreshNeeded) { NotifyRefreshNeeded(); }
                 // Dimension compare uses TargetDimensionFormulas, so the single target formula is

@@ -1608,7 +1608,7 @@ public class
                     ViewModelHelper.SourceHeaderToken,
                     x => x.SourceOverviewValue!.Priorities[priorityId].Value,
                     x => x.SourceOverviewValue!.Priorities[priorityId].DataType,
-                    decimals: x => x.SourceOverviewValue!.Priorities[priorityId].NumberOfDecimals);
+                    null, x => x.SourceOverviewValue!.Priorities[priorityId].NumberOfDecimals);
             sourceField!.IsSortable = false;
             sourceField.AllowMoving = false;
             sourceField.Band = priorityBand;
@@ -1623,7 +1623,7 @@ public class
                         targetHeaderToken,
                         x => x.TargetOverviewValues[dimension.Id].Priorities[priorityId].Value,
                         x => x.TargetOverviewValues[dimension.Id].Priorities[priorityId].DataType,
-                        decimals: x => x.TargetOverviewValues[dimension.Id].Priorities[priorityId].NumberOfDecimals);
+                        null, x => x.TargetOverviewValues[dimension.Id].Priorities[priorityId].NumberOfDecimals);
                 targetField!.IsSortable = false;
                 targetField.AllowMoving = false;
                 targetField.HeaderImage = BestmixImage.CompareReport;

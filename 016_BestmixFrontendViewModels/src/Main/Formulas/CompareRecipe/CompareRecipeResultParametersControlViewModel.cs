@@ -84,12 +84,11 @@ public class CompareRecipeResultParametersControlViewModel : CompareRecipeParame
             GridBands = []
         };
 
-        context
-            .AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.ParameterCode)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.ParameterDescription)
-            .AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ParameterExtendedDescription).WithIsVisible(false)
-            .AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ParameterType)
-            .AddFieldLabel(BestmixToken.Field_Unit, x => x.ParameterUnit);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.ParameterCode);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.ParameterDescription);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ParameterExtendedDescription).WithIsVisible(false);
+        context.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.ParameterType);
+        context.AddFieldLabel(BestmixToken.Field_Unit, x => x.ParameterUnit);
 
         var emptyBand = new NorrorelGridBand(NorrorelTranslateToken.Empty)
             .WithAllowMoving(false)

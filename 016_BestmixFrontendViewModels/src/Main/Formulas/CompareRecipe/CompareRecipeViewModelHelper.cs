@@ -177,7 +177,7 @@ public class CompareRecipeViewModelHelper
                 var showValuesOnEndProduct = GetOrCreateUserTemplateKey(UserSettingKey.UserSettingsFormula_ShowValuesOnEndProduct, formula.FormulaRelatedData.FormulaRelatedTemplate);
                 var constraintsOption = GetOrCreateUserTemplateKey(UserSettingKey.UserSettingsFormula_UpdateConstraintsOption, formula.FormulaRelatedData.FormulaRelatedTemplate);
 
-                FormulaInitializeArg arg = FormulaInitializeArg.HydrateArg(formula, formula is Recipe, useRecalculateProductAnalysis, removeFormulaMaterialsWithoutPermission, showValuesOnEndProduct, constraintsOption, _shellViewModel.UserSettingsService);
+                FormulaInitializeArg arg = FormulaInitializeArg.HydrateArg(formula, formula is Recipe, useRecalculateProductAnalysis, removeFormulaMaterialsWithoutPermission, showValuesOnEndProduct, constraintsOption, _shellViewModel.UserSettingsService, avoidCalculationPrice: false, formulaSetSnapshot: false, refreshFormulaRelatedData: false);
                 // Always false here, whatever HydrateArg derives, so the comparison uses values
                 // that are not calculated on the end product.
                 arg.CalculateAnalysisOnEndProduct = false;

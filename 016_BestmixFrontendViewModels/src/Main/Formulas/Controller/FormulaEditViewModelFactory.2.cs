@@ -129,8 +129,8 @@ public class FormulaEditViewModelFactory : IFormulaEditViewModelFactory
     public ViewModelBase CreateFormulaProjectRationEditDialogViewModelOpenedFromCopy(RationTemplate template, Ration openedRation, FormulaProject formulaProject, FormulaProjectEditController projectEditController)
     {
         // When copying, the ration being copied is passed as the formula to edit, and the origin
-        // is marked CopyFromRation.
-        var vm = new FormulaProjectRationEditDialogViewModel(openedRation, FormulaOpenedFrom.CopyFromRation, formulaProject);
+        // is marked Copy.
+        var vm = new FormulaProjectRationEditDialogViewModel(openedRation, FormulaOpenedFrom.Copy, formulaProject);
         vm.Controller = CreateFormulaOpenedFromProjectController(vm, template, BestmixUserSettingCategory.Ration, projectEditController);
         vm.Controller.IsViewMode = vm.IsViewMode = projectEditController.IsViewMode;
         return vm;

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Controller
             _formulaProject = formulaProject;
             WorkingDataSet = wds;
 
-            var compositionDecimalsSetting = userSettingsService.Data.GetValueForKey((_formulaProject.IsRationProject() 
+            var compositionDecimalsSetting = userSettingsService.Data.GetValueForKey((_formulaProject is RationProject 
                 ? UserSettingKey.UserSettingsRation_CompositionDecimals.Name 
                 : UserSettingKey.UserSettingsRecipe_CompositionDecimals.Name));
             // A missing composition-decimals setting falls back to 4. Ration projects read the

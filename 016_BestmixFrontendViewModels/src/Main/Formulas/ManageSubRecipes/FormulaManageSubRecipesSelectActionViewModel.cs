@@ -485,7 +485,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
             // locally.
             var parentFormulaClone = parentFormula.Clone<Formula>();
             FormulaMaterialsArg formulaMaterialsArg =
-                new FormulaMaterialsArg(sharedState.SelectedMaterials.Select(x => new FormulaMaterialArg(x.MaterialTypedId, x.ParentMaterialTypedId, x.IsConcentrate)).ToList());
+                new FormulaMaterialsArg(sharedState.SelectedMaterials.Select(x => new FormulaMaterialArg(x.oriMatId, x.altMatId, x.isChange)).ToList());
             FormulaReplaceOrMergeMaterialsWithSubRecipeArg formulaReplaceOrMergeMaterialsWithSubRecipeArg =
                 new FormulaReplaceOrMergeMaterialsWithSubRecipeArg(sharedState.SubRecipe, formulaMaterialsArg, false, false, isMerge)
                 {
@@ -645,7 +645,7 @@ public class FormulaManageSubRecipesSelectActionViewModel : ButtonBarDialogViewM
         {
             // In an absolute composition, any concentrate in the selection makes the concentrate
             // default apply to the whole selection.
-            if (sharedState.SelectedMaterials!.Any(x => x.IsConcentrate))
+            if (sharedState.SelectedMaterials!.Any(x => x.isChange))
             {
 
                 return UserSettingsService.Data.GetValueForKey(

@@ -71,7 +71,7 @@ public class FormulaManageSubRecipesSelectionViewModel<TFormula, TFormulaTemplat
 
                     var recipeCompositionViewModel =
                         new RecipeCompositionViewModel(formulaManageSubRecipesSelectionController,null, 
-                        _isMerge ? FormulaOpenedFrom.MergeSubRecipe : FormulaOpenedFrom.CreateSubRecipe)
+                        _isMerge ? FormulaOpenedFrom.MergeSubRecipe : FormulaOpenedFrom.CreateSubRecipe, null)
                         {
                             Entity = recipe,
                             OverRuledCompositionViewName = BestmixFormulaCompositionView.TMR.Name,
@@ -159,7 +159,7 @@ public class FormulaManageSubRecipesSelectionViewModel<TFormula, TFormulaTemplat
 
             // Blocked recipes only stop a merge, and a user holding the ignore-blocked-recipe
             // permission may select them anyway.
-            if (this._isMerge && materialsSelected.Any(x => x.Material.BlockedRecipe)&&!Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
+            if (this._isMerge && materialsSelected.Any(x => x.Material is Formula { BlockedRecipe: true } or Domain.ListObjects.Formulas.ListRecipe { BlockedRecipe: true })&&!Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_IgnoreBlockedRecipe))
             {
                 this.Errors.Add(BestmixToken.MsgBox_CannotSelectBlockedMaterial);
 

@@ -52,7 +52,7 @@ public class FormulaManageSubRecipesTemplateViewModel : WizardPageViewModelBase,
             _entity = value;
             // Source is raised together with Entity so that bindings reading either name refresh
             // when the entity is replaced.
-            OnPropertyChanged(nameof(Source));
+            OnPropertyChanged("Source");
             OnPropertyChanged(nameof(Entity));
         }
     }
@@ -107,10 +107,8 @@ public class FormulaManageSubRecipesTemplateViewModel : WizardPageViewModelBase,
                              ? await ApiClient.GetListObjects<ListRecipeTemplate>()
                              : (await ApiClient.GetListObjects<ListRecipeTemplate>())
                                                 .Where(x => templateIdsHash.Contains(x.Id));
-        // Templates the user may not set on Recipe.TemplateId are removed, matching on property
-        // names only.
-        var recipeTemplateResult = Permissions.FilterForGivenDomainTypeSecurityProperty(possibleResult.ToList(), Domain.DomainTypes.BestmixDomainType.Recipe, nameof(Recipe.TemplateId),
-                                                                                        onlyCheckPropertyNames: true);
+        // Templates the user may not set on Recipe.TemplateId are removed.
+        var recipeTemplateResult = Permissions.FilterForGivenDomainTypeSecurityProperty(possibleResult.ToList(), Domain.DomainTypes.BestmixDomainType.Recipe, nameof(Recipe.TemplateId));
         ctx.AddFieldForeignKeyLookup(this,
                                      this,
                                      Field_Template,

@@ -109,7 +109,7 @@ public class FormulaManageSubRecipesWizardHelper
 
         // Updating an existing sub-recipe needs no template, so only the source formula, filter,
         // materials and callback are passed.
-        var sharedState = new FormulaManageSubRecipesSettings(formulaSource, _customerFilter, _selectedMaterials, onWizardFinish);
+        var sharedState = new FormulaManageSubRecipesSettings(formulaSource, _customerFilter, _selectedMaterials, onWizardFinish, null, null);
 
         var pages = new List<IWizardPageViewModel>
                     {

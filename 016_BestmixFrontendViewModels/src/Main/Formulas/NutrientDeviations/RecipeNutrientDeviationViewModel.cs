@@ -481,10 +481,10 @@ public class RecipeNutrientDeviationViewModel : FormulaEditViewModelPartBase<Rec
 
                 var constraint = Entity.NutrientConstraints.GetByDomainKey(ncDomainKey);
 
-                var numberOfDecimals = analysisValue.NumberOfDecimals(ncType);
+                var numberOfDecimals = AnalysisDisplayValueHelper.NumberOfDecimals(analysisValue, ncType);
                 // Falls back to the application base unit for the nutrient's unit type when the
                 // analysis value gives no unit for this type.
-                var unit = analysisValue.Unit(ncType) ?? GetBaseUnitForType(nutrient.UnitTypeName);
+                var unit = AnalysisDisplayValueHelper.Unit(analysisValue, ncType) ?? GetBaseUnitForType(nutrient.UnitTypeName);
                 
                 var constraintRow = new NutrientDeviationRow(nutrient, numberOfDecimals, unit!.DescriptionOrNoDescription,
                     ncType.Name, deviation, constraint);

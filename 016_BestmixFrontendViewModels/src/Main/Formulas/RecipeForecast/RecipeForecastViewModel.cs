@@ -325,7 +325,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.RecipeForecast
         /// </summary>
         private Task UpdateForecastValue(RowCellValue value)
         {
-            value.CurrentRow.HasChanges = true;
+            ((RecipeForecastRow)value.CurrentRow).HasChanges = true;
             return Task.CompletedTask;
         }
 

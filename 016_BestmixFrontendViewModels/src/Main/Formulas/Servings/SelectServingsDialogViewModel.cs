@@ -40,7 +40,7 @@ public class SelectServingsDialogViewModel : SelectEntitiesDialogViewModel<ListS
 
 	protected override void CreateGridCtx()
 	{
-		NorrorelGridContext<ServingWithSequence> gridContext = [];
+		NorrorelGridContext<ServingWithSequence> gridContext = new();
 		gridContext.AddFieldLabel(headerToken: NorrorelTranslateToken.Field_Code,
 				fieldBindingPath: x => x.Entity.Code)
 			.WithWidthInPixels(widthInPixels: 100);

@@ -591,7 +591,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas.Workflow
 						ReasonForChange.ReasonForChange,
 						recipeIdAndDescriptionDictionary
 					);
-					ApiFunctionData result = await SharedBusinessServices.ExecuteFunction(ApiFunction.BatchProcessingWorkflowApproval, new Recipe(), arg);
+					FunctionResponse result = await SharedBusinessServices.ExecuteFunction(ApiFunction.BatchProcessingWorkflowApproval, new Recipe(), arg);
 					// The server answer is JSON and is parsed into the response type. A partial
 					// run only shows a hideable notice, and logged events are offered as a log
 					// file.

@@ -549,7 +549,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
                 ShowLabels = false,
             };
 
-            var gridContext = await CommonGridContexts.CreateGridContextForLookupEdit(OnTargetIngredientChanged);
+            var gridContext = await CommonGridContexts.CreateGridContextForLookupEdit<ListIngredient>(OnTargetIngredientChanged);
             
             formContext.AddFieldLookupedit(BestmixToken.Field_User, (CompareIngredientSelections x) => x.Ingredient,
                 gridContext, DisplayWidth._300);
@@ -1128,7 +1128,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
 
                 var filteredList =
                     Permissions.FilterForGivenDomainTypeSecurityProperty(listCustomerUnFiltered, BestmixDomainType.IngredientCustomerOverlay,
-                        nameof(CompareIngredientSelections.CustomerId), EntityPermission.Update, null, true)
+                        nameof(ListIngredient.CustomerId), EntityPermission.Update, null, true)
                 .ToList();
 
                 var gridContext = GridContextBuilder.CreateLookupEditContext(filteredList);
@@ -1151,7 +1151,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
                 var listSiteUnFiltered = await ApiClient.GetListObjects<ListSite>();
                 
                 var filteredList = Permissions.FilterForGivenDomainTypeSecurityProperty(listSiteUnFiltered, BestmixDomainType.IngredientSiteOverlay,
-                        nameof(CompareIngredientSelections.SiteId), EntityPermission.Update, null, true)
+                        nameof(Bestmix.Domain.DomainObjectInterfaces.IHasSiteId.SiteId), EntityPermission.Update, null, true)
                     .ToList();
                 
                 var gridContext = GridContextBuilder.CreateLookupEditContext(filteredList);
@@ -1204,8 +1204,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients.CompareIngredient
             // Each nutrient has two rows, one on product and one on dry matter, so selecting
             // either or both rows of a nutrient yields the nutrient once. Distinct keeps it from
             // being copied twice.
-            var nutrients = CompareIngredientGridContext.Items
-                .Where(row => row.IsSelected == true)
+            var nutrients = CompareIngredientGridContext.SelectedItems
                 .Select(row => row.Nutrient) // selects a unique list of nutrients
                 .Distinct()
                 .ToList();

@@ -331,7 +331,7 @@ public class MultiblendConsolidatedMaterialsDetailControlViewModel : ViewModelBa
             if (string.Equals(_currentView, value, StringComparison.Ordinal))
                 return;
             _currentView = value;
-            OnPropertyChanged(BestmixMultiblendProjectProposeToken.CurrentView);
+            OnPropertyChanged(nameof(CurrentView));
         }
     }
     

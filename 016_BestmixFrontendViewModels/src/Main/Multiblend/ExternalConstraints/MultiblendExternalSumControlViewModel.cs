@@ -601,7 +601,7 @@ public class MultiblendExternalSumControlViewModel
     NorrorelMenuItemCollection itemCollection = new NorrorelMenuItemCollection();
     if (!this.IsBatchProject)
     {
-      NorrorelMenuFilterButton constraintsFilterButton = new NorrorelMenuFilterButton(this.CreateConstraintsFilterContext(), showThreeDotMenu: true);
+      NorrorelMenuFilterButton constraintsFilterButton = new NorrorelMenuFilterButton(this.CreateConstraintsFilterContext());
       // Notifies the filter context once so the button reflects the restored view selection on
       // startup.
       constraintsFilterButton.Filtercontext.FilterEdited();

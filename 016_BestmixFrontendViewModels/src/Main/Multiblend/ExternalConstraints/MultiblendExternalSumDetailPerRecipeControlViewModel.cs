@@ -63,7 +63,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ExternalConstraints
                 showSwingActiveColumn, 
                 showCompositionSwingMinConstraintColumn: externalConstraintsController.ShowCompositionSwingMinConstraintColumn,
                 showCompositionSwingMaxConstraintColumn: externalConstraintsController.ShowCompositionSwingMaxConstraintColumn,
-                showEffectiveExternalValues: true,
+                showStandardizedCostPerUnitColumn: true,
                 showRootMinMaxColumns: showRootMinMaxColumns,
                 rootMinMaxEditable: rootMinMaxEditable)
         {

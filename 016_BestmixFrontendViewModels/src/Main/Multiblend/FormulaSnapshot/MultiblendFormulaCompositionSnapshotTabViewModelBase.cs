@@ -232,7 +232,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaSnapshot
                 options,
                 CompositionValueTypeChanged,
                 displayWidth: DisplayWidth.ExtraSmall
-            ).ShowLabels = false;
+            ).ShowLabel = false;
             return formContext;
         }
     }

@@ -5,6 +5,7 @@ using Norrorel.Framework.DynamicQueries;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Frontend.Classes;
 using Norrorel.Framework.Frontend.Classes.Grid;
+using Norrorel.Framework.Frontend.Classes.Menu;
 using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.Interfaces.ViewModels;
 using Norrorel.Framework.Frontend.ViewModels.Base;
@@ -339,6 +340,29 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.Materials
             materialsContext.ShowAutoFilterRow = false;
 
             return materialsContext;
+        }
+
+        /// <summary>
+        /// Adds the column of one bin allocation constraint. Each row's value at this index holds
+        /// its own data type: a check box on material rows, a number on the summary rows. The
+        /// header button removes the bin allocation.
+        /// </summary>
+        private void AddBinAllocationColumn(NorrorelGridContext<RecipeMultiblendMaterialBinAllocationRow> materialsContext, int index, int constraintId)
+        {
+            var valuePath = $"{nameof(RecipeMultiblendMaterialBinAllocationRow.BinAllocationValues)}[{index}]";
+            materialsContext.AddFieldVariableType($"BinAllocation{constraintId}",
+                    NorrorelTranslateToken.FromText($"{BestmixToken.Field_Bin.TokenTranslatedValue} {index + 1}"),
+                    $"{valuePath}.{nameof(RecipeMultiblendMaterialBinAllocationValue.Value)}",
+                    $"{valuePath}.{nameof(RecipeMultiblendMaterialBinAllocationValue.DataTypeName)}",
+                    null,
+                    onGridCellUserEdited: rowCellValue => OnAllocationEdited(rowCellValue, constraintId))
+                .WithDynamicIsReadonly<RecipeMultiblendMaterialBinAllocationRow>(x => x.BinAllocationValues[index].IsReadOnly)
+                .WithDecorator(rowCellValue => InternalMaterialRestrictionDecorator(rowCellValue, constraintId))
+                .WithHeaderButtons(new NorrorelMenuItemCollection
+                {
+                    new NorrorelMenuButton(BestmixToken.Button_RemoveMainComb, NorrorelImage.Delete,
+                        CommandBuilder.CreateAsync(() => OnRemoveBinAllocation(constraintId)))
+                });
         }
 
         private async Task SelectedMaterialChanged(RecipeMultiblendMaterialBinAllocationRow row)

@@ -616,7 +616,7 @@ public class MultiblendMaterialsContractControlViewModel : ViewModelBase, IMulti
 
         // The actions menu reuses the grid context menu items, so it must be built after
         // ContractsContext is created.
-        ActionsButton = new NorrorelMenuButton(NorrorelTranslateToken.Button_Actions, NorrorelImage.Dots, canExecute: () => true)
+        ActionsButton = new NorrorelMenuButton(NorrorelTranslateToken.Button_Actions, NorrorelImage.Dots, null, () => true)
         {
             Items = ContractsContext?.ContextMenuItems
         };

@@ -234,7 +234,7 @@ public abstract class MultiblendMaterialsDetailPerSiteViewModelBase<TRow, TColle
 		double? compositionDefinedMinimum = null;
 		double? compositionDefinedMaximum = null;
 		var consumption = rowObj.VisualConsumption;
-		var arg = new RestrictionsDecoratorArg(fieldName, minimum, maximum, currentValue, compositionDefinedMinimum, compositionDefinedMaximum, consumption, rowObj);
+		var arg = new RestrictionsDecoratorArg(fieldName, minimum, maximum, compositionDefinedMinimum, compositionDefinedMaximum, consumption, rowObj);
 		return CommonGridCellDecorators.RestrictionsDecorator(arg);
 	}
 

@@ -351,7 +351,7 @@ public class MultiblendNutrientDetailControlViewModel : ViewModelBase, IMultible
         if (_showCompareAnalysisWithProductionColumns)
         {
             ctx.AddFieldNumeric(BestmixToken.Field_ProductValue, x => x.CompareWithProductionDisplayValueOnType, false, x => x.NumberOfDecimals)
-                .WithDecorator(x => ProductAnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.ProductDisplayValue)), analysisScopes);
+                .WithDecorator(x => ProductAnalysisRestrictionsDecorator(x, nameof(RecipeMultiblendNutrientDetailRow.CompareWithProductionDisplayValueOnType)), analysisScopes);
             ctx.AddFieldNumeric(BestmixToken.Field_ProductDiffPerc, x => x.CompareWithProductionValueOnTypeDiffPerc, false, x => x.NumberOfDecimals);
             ctx.AddFieldNumeric(BestmixToken.Field_ProductDiffAbs, x => x.CompareWithProductionValueOnTypeDiffAbs, false, x => x.NumberOfDecimals);
         }

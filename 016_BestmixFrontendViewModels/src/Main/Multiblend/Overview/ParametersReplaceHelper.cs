@@ -105,7 +105,7 @@ public class ParametersReplaceHelper
                 var id = row.FormulaTypedId;
                 // The helper applies the chosen replace option using the dialog's old and new
                 // values to the row's current visual value.
-                var newValue = Norrorel.Framework.Helpers.GridValueReplaceLogicHelper.Replace(value.VisualValue, inputFields.SelectedReplaceOptionName, inputFields.NewValue, inputFields.OldValue);
+                var newValue = Norrorel.Framework.Helpers.GridValueReplaceLogicHelper.Replace(value.VisualValue, inputFields.SelectedReplaceOptionName, inputFields.NumericDoubleInput, inputFields.NumericDoubleOldValue);
                 if (newValue != value.VisualValue)
                 {
                     list.Add((id, newValue, value, row));

@@ -300,7 +300,7 @@ public sealed class MultiblendParametersSettingsControlViewModel : ViewModelBase
 			context.AddFieldForeignKeyLookup(this, this,
 				BestmixToken.Field_ForecastList,
 				x => x.ForecastList,
-				await ApiClient.GetListObjects<ListForecastList>(new ApiFilter { { nameof(QueryDataListForecastList.HasReadPermission), "True" } }),
+				await ApiClient.GetListObjects<ListForecastList>(new ApiFilter { { nameof(ListForecastList.HasReadPermission), "True" } }),
 				CommonFilters.CreateBaseAndSpecificCustomerFilter<ListForecastList>(Entity),
 				NorrorelApiFunction.Nothing,
 				async x => await OnForecastListSelected(x))

@@ -265,9 +265,11 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
         public async Task UpdateContractAfterEdit(Contract contract)
         {
             await _shellViewModel.ExecuteSharedFunction(SharedFunction.UpdateContractInMultiblendSharedState, contract, new FunctionArgument { PassThroughObject = _sharedState });
-            ChangeManagement.ProjectChanges.MakeDirty(FormulaProjectChanges.EntityModified);
+            ChangeManagement.ProjectChanges.MakeDirty(FormulaProjectChanges.EntireProject);
             EnsureSolverStatusRebuild();
         }
+
+        public List<int> GetDimensionIds() => _sharedState.Dimensions.GetDimensionIds;
 
         public HashSet<int> GetSiteIds(bool multiLevel, bool solutionAvailable) => GetSiteIds(multiLevel, solutionAvailable, CurrentDimensionId);
 
@@ -597,7 +599,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.SharedState
                     {
                         // All listed change kinds are flagged at once because the dialog may have
                         // changed any part of the recipe.
-                        _shellViewModel.UpdateFormulaChanges(recipeRow.Id, true, FormulaChanges.Recipe | FormulaChanges.RecipeUnits | FormulaChanges.Materials | FormulaChanges.Nutrients | FormulaChanges.CostPrice | FormulaChanges.SalesPrice);
+                        _shellViewModel.UpdateFormulaChanges(recipeRow.Id, true, FormulaChanges.Composition | FormulaChanges.Ingredients | FormulaChanges.Nutrients | FormulaChanges.FormulaValues);
 
                         await ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendApplyDataFromEditMainRecipe,
                             (CustomFunctionArgument)new RecipeMultiblendApplyDataFromEditMainRecipeArg(updatedRecipe));

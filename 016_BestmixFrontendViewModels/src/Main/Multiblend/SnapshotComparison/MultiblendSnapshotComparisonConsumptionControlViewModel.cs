@@ -114,8 +114,7 @@ public class MultiblendSnapshotComparisonConsumptionControlViewModel : Multiblen
             CustomSortHandler = new BestmixFixedItemsSortHandler(),
         };
 
-        context.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image)
-               .WithAllowedCharacters(Characters.MaterialCode);
+        context.AddFieldImageLabel(NorrorelTranslateToken.Field_Code, x => x.Code, x => x.Image);
         context.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description)
                .WithIsFixed(true);
         context.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription)

@@ -102,7 +102,7 @@ public class MultiblendSnapshotComparisonInfoOnTopControlViewModel : MultiblendS
 
             // Columns are created in the order of the snapshot contexts, so SnapshotValues of
             // every row must be in that same order and at least as long.
-            gridContext.AddFieldVariableType(nameof(MultiblendSnapshotComparisonInfoOnTopValue), NorrorelTranslateToken.FromText(description),
+            gridContext.AddFieldVariableType("MultiblendSnapshotComparisonInfoOnTopValue", NorrorelTranslateToken.FromText(description),
                     x => x.SnapshotValues[tempCounter].VisualValue,
                     x => x.DataType, _ => null, x => x.SnapshotValues[tempCounter].NrOfDecimals)
                 .WithDecorator<MultiblendSnapshotComparisonInfoOnTopRow>(arg =>

@@ -148,11 +148,12 @@ public class ProductionOrderProjectConsolidatedMaterialsOverviewViewModel : View
         var overviewRow = (ProductionOrderProjectConsolidatedMaterialsOverviewRow)arg.CurrentRow;
         return CommonGridCellDecorators.RestrictionsDecorator(new RestrictionsDecoratorArg(
             fieldName: fieldName, 
+            minimum: null,
             value: overviewRow.VisualMinimum, 
             maximum: overviewRow.VisualMaximum, 
-            regularSecondary: overviewRow.AllocatedQuantity, 
-            currentRow: overviewRow,
-            stateIsVisible: true));
+            lowerLimit: null,
+            upperLimit: null,
+            row: overviewRow));
     }
 
     private async Task SetProductionOrderProjectGlobalMaterialConstraintValue(string gridFieldName, RowCellValue arg)

@@ -32,7 +32,7 @@ public class ProductionOrderProjectConsolidatedMaterialsViewModel : EditViewMode
         _consolidatedMaterialsOverviewViewModel = new ProductionOrderProjectConsolidatedMaterialsOverviewViewModel(_viewModelHelper, _consolidatedMaterialsController);
         _consolidatedMaterialsDetailViewModel = new ProductionOrderProjectConsolidatedMaterialsDetailViewModel(_viewModelHelper, _consolidatedMaterialsController);
         // AllActive keeps both child panes active together, so both receive activation.
-        ActiveItem = new AllActive { Items = { _consolidatedMaterialsOverviewViewModel, _consolidatedMaterialsDetailViewModel } };
+        ActiveItem = new Caliburn.Micro.Conductor<Caliburn.Micro.IScreen>.Collection.AllActive { Items = { _consolidatedMaterialsOverviewViewModel, _consolidatedMaterialsDetailViewModel } };
 
         ConsolidatedMaterialsController = _consolidatedMaterialsController;
         ConsolidatedMaterialsOverviewViewModel = _consolidatedMaterialsOverviewViewModel;

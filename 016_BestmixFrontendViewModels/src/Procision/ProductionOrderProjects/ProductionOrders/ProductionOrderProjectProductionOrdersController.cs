@@ -153,7 +153,7 @@ public sealed class ProductionOrderProjectProductionOrdersController : IProducti
 			SharedFunction.ProductionOrderProjectVerifyProductionOrderInitializationPhase,
 			new ProductionOrderProjectVerifyProductionOrderInitializationPhaseArg(
 				mainProductionOrderId,
-				ProductionOrderInitializationPhase.PROJECT_SETUP
+				ProductionOrderInitializationPhase.CompositionState
 			)
 		);
 

@@ -164,11 +164,11 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects.SharedSt
             // Material changes count only when material constraints are audited; any added,
             // removed or changed material requirement on any order is enough.
             var materialConstraintsChanged = applicationSettings.ProductionOrderAuditTrailMaterialConstraints && ChangeManagement.ChangesByProductionOrderId
-                .Any(x => x.Value.IsDirty(ProductionOrderChanges.MaterialRequirementAdded) || x.Value.IsDirty(ProductionOrderChanges.MaterialRequirementRemoved) || x.Value.IsDirty(ProductionOrderChanges.MaterialRequirementValueChanged));
+                .Any(x => x.Value.IsDirty(ProductionOrderChanges.Composition) || x.Value.IsDirty(ProductionOrderChanges.Composition) || x.Value.IsDirty(ProductionOrderChanges.MaterialConstraints));
             // Only nutrient requirement value changes count here, and only when nutrient
             // constraints are audited.
             var nutrientConstraintsChanged = applicationSettings.ProductionOrderAuditTrailNutrientConstraints && ChangeManagement.ChangesByProductionOrderId
-                .Any(x => x.Value.IsDirty(ProductionOrderChanges.NutrientRequirementValueChanged));
+                .Any(x => x.Value.IsDirty(ProductionOrderChanges.NutrientConstraints));
 
             // The exclusion rule runs after both checks are computed, so it can veto them but
             // never adds a reason on its own.

@@ -302,12 +302,13 @@ public sealed class ProductionOrderManager(
 	{
 		var args = new ProductionOrderAddRejectedMaterialsArg(
 			productId: productId,
-			useProductCompositionAsConstraints: useProductCompositionAsConstraints);
+			useProductCompositionAsConstraints: useProductCompositionAsConstraints,
+			syncSharedState: true);
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderAddRejectedMaterials,
 			(FunctionArgument)(args));
 
-		var setWithRejectedArgs = new ProductionOrderSetWithRejectedMaterialsArg();
+		var setWithRejectedArgs = new ProductionOrderSetWithRejectedMaterialsArg(withRejectedMaterials: true, useSharedState: true);
 		await _viewModelStateHelper.ExecuteFunctionPassingSharedState(
 			SharedFunction.ProductionOrderSetWithRejectedMaterials,
 			(FunctionArgument)(setWithRejectedArgs));

@@ -39,7 +39,7 @@ using Bestmix.Domain.Dtos.Calvaria.Rows;
 
 namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls;
 
-public sealed class ProductionOrderAnalysisControlViewModel : ViewModelBase, IProductionOrderAnalysisControl, IHasEntity
+public sealed class ProductionOrderAnalysisControlViewModel : ViewModelBase, IProductionOrderAnalysisControl, IHasEntity, IHasNutrientSelectionTable
 {
 	// ── Private fields ──────────────────────────────────────────────────────
 

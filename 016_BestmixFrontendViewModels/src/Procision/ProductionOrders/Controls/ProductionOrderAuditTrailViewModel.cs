@@ -25,6 +25,7 @@ using Bestmix.Domain.Dtos.AuditTrail.Records;
 using Bestmix.Domain.Dtos.AuditTrail.Records.ProductionOrder;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.ListObjects.Procision;
+using Bestmix.Frontend.ViewModels.Builders;
 using Bestmix.Frontend.ViewModels.Dtos.AuditTrail;
 using Bestmix.Frontend.ViewModels.Helpers.AuditTrail;
 using Bestmix.Frontend.ViewModels.Main;
@@ -395,7 +396,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             async Task GetUnitConverterAsync()
             {
-                unitConverterNutrient = await new BestmixSharedBusinessServices(SharedBusinessServices).BuildUnitNutrientConverter();
+                unitConverterNutrient = await UnitConverterFactory.BuildUnitNutrientConverter(new BestmixSharedBusinessServices(SharedBusinessServices));
             }
         }
 
@@ -720,6 +721,13 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             return formContext;
         }
 
+        private NorrorelGridContext<ListUser> CreateUsersGridContext()
+        {
+            var ctx = CommonGridContexts.CreateLookupContextWithoutAuditFields<ListUser>();
+            ctx.Items = ApiClient.ListObjectCache.Get<ListUser>();
+            return ctx;
+        }
+
         private void SetDetailViewMaterialConstraintsGridContext()
         {
             var detailViewGridContext = new NorrorelGridContext<AuditTrailMaterialConstraintsHistoryGridDataRow>();
@@ -735,8 +743,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             // Old and new values share the per-row DataType. Numeric values use the user's
             // composition decimals.
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailMaterialConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
 
             detailViewGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Type, x => x.OldType);
             detailViewGridContext.AddFieldLabel(NorrorelTranslateToken.Field_Action, x => x.Action);
@@ -770,8 +778,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             detailViewGridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailLotConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
+            detailViewGridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: null, numberOfDecimals: compositionDecimals);
 
             detailViewGridContext.DynamicItems = () => LotConstraintRows;
             detailViewGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.ProductionOrder_AuditTrail_LotConstraintsGrid);
@@ -791,9 +799,9 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             detailViewGridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
             // Nutrient values take their decimals from each row rather than the user setting.
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.OldValue), NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
+            detailViewGridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.VisualOldValue)));
-            detailViewGridContext.AddFieldVariableType(nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.NewValue), NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
+            detailViewGridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, listValuesBindingPath: x => x.NumberOfDecimals)
                 .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(AuditTrailNutrientConstraintsHistoryGridDataRow.VisualNewValue)));
 
             detailViewGridContext.DynamicItems = () => NutrientConstraintRows;

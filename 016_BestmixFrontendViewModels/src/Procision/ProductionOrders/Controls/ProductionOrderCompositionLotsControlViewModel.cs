@@ -397,7 +397,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             // The percentage cell is decorated under the VisualAmountOnType name, not under the
             // name of its own bound property.
             ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, numberOfDecimals: CompositionDecimals)
-                .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.VisualAmountOnType)), restrictionsDecoratorArgs);
+                .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualAmountOnType"), restrictionsDecoratorArgs);
 
             ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, numberOfDecimals: CompositionDecimals)
                 .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderLotCompositionRow.AllocatedQuantity)), productionOrderRestrictionsDecoratorArgs);
@@ -441,7 +441,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 {
                     new NorrorelMenuButton(BestmixToken.Button_Edit_WithParams.WithParams(BestmixDomainType.Lot.TranslateToken.TokenTranslatedValue.ToLowerWithUiLanguageCapitalization()),
                         NorrorelImage.Edit, CommandBuilder.CreateAsync(async () => await EditLot(ctx.SelectedItem),
-                            () => IsNotArchived, addToInputBindings: true), () => true)
+                            () => IsNotArchived), () => true)
                     {
                         AutomationTokenParams = [BestmixDomainType.Lot.TranslateToken]
                     }
@@ -500,9 +500,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             // fails the cast.
             var row = (ProductionOrderLotCompositionRow)x.CurrentRow;
 
-            // Only the minimum and maximum are given as limits, and the maximum is drawn as read
-            // only.
-            var result = CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, row.VisualMinimum, row.VisualMaximum, null, null, row.VisualAmountPercentage, row, isReadonlyMaximum: true));
+            // Only the minimum and maximum are given as limits.
+            var result = CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, row.VisualMinimum, row.VisualMaximum, null, null, row.VisualAmountPercentage, row));
 
             return result;
         }
@@ -676,7 +675,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
                 // The moved rows stay selected after the drop, so the user can see where they
                 // landed.
-                CompositionContext!.SelectedItems = movedRows;
+                CompositionContext!.SelectedItems = new NorrorelObservableCollection<ProductionOrderLotCompositionRow>(movedRows);
             }
         }
 

@@ -329,7 +329,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
             [
                 -1
             ];
-        IEnumerable<ListIngredient> ingredients = await FilterHelper.FilterIngredientsBySite(await ApiClient.GetListObjects<ListIngredient>(showLoaderAnimation: false), ProductionOrder.Product.SiteId);
+        IEnumerable<ListIngredient> ingredients = await FilterHelper.FilterIngredientsBySite(await ApiClient.GetListObjects<ListIngredient>(), ProductionOrder.Product.SiteId);
         return ingredients.Where(x => possibleCustomerIds.Contains(x.CustomerId)).ToList();
     }
 
@@ -400,7 +400,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
 
         ProductionOrderCompositionMaterialsFilterDropdownContext = materialsFilterDropdownContext;
 
-        return new(ProductionOrderCompositionMaterialsFilterDropdownContext, showBackgroundButtonStyle: true);
+        return new(ProductionOrderCompositionMaterialsFilterDropdownContext);
     }
 
     /// <summary>
@@ -507,7 +507,7 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.Percentage, x => x.ProductionOrderVisualAmountPercentageOnLevel, numberOfDecimals: _compositionDecimals);
 
         ctx.AddFieldNumeric(GridFieldKeys.ProductionOrderMaterialCompositionGridFieldKey.OnTypePO, x => x.ProductionOrderVisualAmountOnType, numberOfDecimals: _compositionDecimals)
-            .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderMaterialCompositionRow.VisualAmountOnType)),
+            .WithDecorator<ProductionOrderMaterialCompositionRow>(x => MaterialRestrictionsDecorator(x, "VisualAmountOnType"),
                 x => x.VisualMinimum,
                 x => x.VisualMaximum,
                 x => x.VisualLowerLimit,

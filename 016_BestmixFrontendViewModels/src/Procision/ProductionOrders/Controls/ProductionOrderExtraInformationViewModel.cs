@@ -80,8 +80,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
         {
             var overridenPropNames = new HashSet<string>
             {
-                nameof(template.POProductionLine),
-                nameof(template.POPriceList)
+                nameof(ProductionOrderTemplateInformationOnTopProperty.POProductionLine),
+                nameof(ProductionOrderTemplateInformationOnTopProperty.POPriceList)
             };
 
             template.ExtraGeneralParameterInformationValues.RemoveAll(x => overridenPropNames.Contains(x.InformationPropertyName));
@@ -356,6 +356,33 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
         }
 
         /// <summary>
+        /// Writes the calculated prices into their items. Prices per weight unit show the
+        /// currency/weight unit description, the total price shows the currency.
+        /// </summary>
+        private void UpdatePrices(ProductionOrderPrices prices)
+        {
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POProductPrice, prices.ProductPrice);
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POHistoricalProductPrice, prices.HistoricalProductPrice);
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POPrice, prices.Price);
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POPricePerRefNutr, prices.PricePerRefNutr);
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POPreviousPOPrice, prices.PreviousPrice);
+            UpdateVisualValue(ProductionOrderTemplateInformationOnTopProperty.POTotalPrice, prices.TotalPrice);
+
+            foreach (var property in new[]
+                     {
+                         ProductionOrderTemplateInformationOnTopProperty.POProductPrice,
+                         ProductionOrderTemplateInformationOnTopProperty.POHistoricalProductPrice,
+                         ProductionOrderTemplateInformationOnTopProperty.POPrice,
+                         ProductionOrderTemplateInformationOnTopProperty.POPreviousPOPrice
+                     })
+            {
+                UpdateValue(property, typedValue => { typedValue.UnitDescriptionOvl = prices.UnitDescription; });
+            }
+
+            UpdateValue(ProductionOrderTemplateInformationOnTopProperty.POTotalPrice, typedValue => { typedValue.UnitDescriptionOvl = prices.CurrencyDescription; });
+        }
+
+        /// <summary>
         /// Nutrient items are refreshed in both collections, because the same property can be
         /// present in either list, and each list holds its own objects.
         /// </summary>
@@ -377,7 +404,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
         {
             UpdateValue(ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrient, typedValue =>
             {
-                typedValue.DescriptionOvl = $"{BestmixInformationOnTopProperty.POReferenceNutrient.TranslateToken.TokenTranslatedValue} ({_productionOrder.ReferenceNutrient?.DescriptionOrNoDescription})";
+                typedValue.DescriptionOvl = $"{ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrient.TranslateToken.TokenTranslatedValue} ({_productionOrder.ReferenceNutrient?.DescriptionOrNoDescription})";
                 typedValue.VisualValue = _productionOrder.VisualReferenceNutrientValue;
                 typedValue.UnitId = _productionOrder.ReferenceNutrient?.WeightBaseUnitId;
                 typedValue.NumberOfDecimals = _productionOrder.ReferenceNutrientDisplayFormatter?.WeightBaseNumberOfDecimals ?? 0;
@@ -414,7 +441,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 .FirstOrDefault(x => x.ValueDescriptionTokenName == productionOrderTemplateInformationOnTopProperty.TranslateToken.Name)
                 .NutrientId = _productionOrder.ReferenceNutrientId.GetValueOrDefault();
 
-            typedValue.DescriptionOvl = $"{BestmixInformationOnTopProperty.POReferenceNutrient.TranslateToken.TokenTranslatedValue} ({_productionOrder.ReferenceNutrient?.DescriptionOrNoDescription})";
+            typedValue.DescriptionOvl = $"{ProductionOrderTemplateInformationOnTopProperty.POReferenceNutrient.TranslateToken.TokenTranslatedValue} ({_productionOrder.ReferenceNutrient?.DescriptionOrNoDescription})";
             // The template entry may be absent, for example after the project constructor removed
             // entries; GetUnitDescription reads its InformationPropertyName without a null check
             // and then throws.
@@ -503,7 +530,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             if (_productionOrder.IsInclude)
             {
                 var parameterForBasalId = _applicationSettings.ParameterForBasalId;
-                if (parameterForBasalId != null && _productionOrder.ParameterValues.GetParameterValue(parameterForBasalId.Value)?.Value == true)
+                if (parameterForBasalId != null && _productionOrder.ParameterValues.GetParameterValue(parameterForBasalId.Value)?.Value is true)
                 {
                     generalValues.Add((ProductionOrderTemplateInformationOnTopProperty.POBasalQuantity,
                         new ExtraInformationTypedValue
@@ -515,7 +542,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
                 }
             }
 
-            generalValues.AddRange(new[]
+            generalValues.AddRange(new (BestmixInformationOnTopProperty, ExtraInformationTypedValue)[]
             {
                 (ProductionOrderTemplateInformationOnTopProperty.POIngoingQuantity,
                     new ExtraInformationTypedValue
@@ -684,6 +711,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
             // in either list.
             return NutrientExtraInformationTypedValueHelper.GetTypedValues(
                     _template.ExtraNutrientInformationValues.Where(x => x.Nutrient.HasReadPermission).ToList(),
+                    _productionOrder.HasValidReferenceNutrientAndValue,
+                    false,
                     unitSystemId: _workingDataSet.UnitSystem.Id);
         }
 

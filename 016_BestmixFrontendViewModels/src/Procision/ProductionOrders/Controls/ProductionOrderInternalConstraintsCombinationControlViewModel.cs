@@ -186,13 +186,13 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 
             switch (row.FieldName)
             {
-                case nameof(InternalMaterialConstraintRow.VisualMinimum):
+                case nameof(InternalMaterialConstraint.VisualMinimum):
                     // The visual and stored values are written together so the grid and the
                     // optimizer see the same bound; setting only one would let them drift apart.
                     internalMaterialConstraint.VisualMinimum = value == null ? default(double?) : value.Value;
                     internalMaterialConstraint.Minimum = value == null ? default(double?) : value.Value;
                     break;
-                case nameof(InternalMaterialConstraintRow.VisualMaximum):
+                case nameof(InternalMaterialConstraint.VisualMaximum):
                     internalMaterialConstraint.VisualMaximum = value == null ? default(double?) : value.Value;
                     internalMaterialConstraint.Maximum = value == null ? default(double?) : value.Value;
                     break;

@@ -102,7 +102,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls
 					arg => onConstraintEdited(arg, internalMaterialConstraint))
 				.WithDecorator(x => InternalMaterialRestrictionsDecorator(x, domainKey), boundProperties)
 				.WithSimpleLookUp(true)
-				.WithAllowNullInputBindingPath(nameof(IInternalMaterialConstraintRow.CanSetNull))
+				.WithAllowNullInputBindingPath(nameof(InternalMaterialConstraintRow.CanSetNull))
 				.WithHasDynamicUserSetting(key);
 			field.IsSortable = false;
 			if (!_allowMultilevel)

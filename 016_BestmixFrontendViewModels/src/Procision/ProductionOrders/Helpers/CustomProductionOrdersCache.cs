@@ -225,7 +225,7 @@ public class CustomProductionOrdersCache : IHandle<List<EntityNotification>>, IH
     /// </summary>
     private async Task<IList<ListProductionOrder>> RefreshAllListProductionOrders(bool cacheLinkedEntities)
     {
-        IList<ListProductionOrder> securedProductionOrders = await _apiClient.GetListObjects<ListProductionOrder>(cacheObjects: true);
+        IList<ListProductionOrder> securedProductionOrders = await _apiClient.GetListObjects<ListProductionOrder>();
 
         _productionOrdersByFolderId = securedProductionOrders.GroupBy(x => x.FolderId).ToConcurrentDictionary(x => x.Key, x => x.OrderBy(a => a.Id).ToList());
         // Key -1 holds every order across all folders. Callers pass null or -1 to mean all

@@ -299,13 +299,13 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState
                 return false;
             }
 
-            if (ChangeManagement.Changes.IsDirty(ProductionOrderChanges.Base) ||
-                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.FixedIngredientIds) ||
-                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AvailableIngredientIds) ||
-                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AvailableIngredientPricesById) ||
+            if (ChangeManagement.Changes.IsDirty(ProductionOrderChanges.ParameterValues) ||
+                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.Composition) ||
+                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.MaterialConstraints) ||
+                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.Prices) ||
                 ChangeManagement.Changes.IsDirty(ProductionOrderChanges.NutrientConstraints) ||
-                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.FixedAmountIngredientIds) ||
-                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.LotIds))
+                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.MaterialConstraints) ||
+                ChangeManagement.Changes.IsDirty(ProductionOrderChanges.LotConstraints))
             {
                 return true;
             }
@@ -342,8 +342,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState
 
             var askReasonForChange =
                 applicationSettings.ProductionOrderAuditTrailMaterialConstraints &&
-                    (ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AvailableIngredientIds) ||
-                     ChangeManagement.Changes.IsDirty(ProductionOrderChanges.AvailableIngredientPricesById)) ||
+                    (ChangeManagement.Changes.IsDirty(ProductionOrderChanges.MaterialConstraints) ||
+                     ChangeManagement.Changes.IsDirty(ProductionOrderChanges.Prices)) ||
                 applicationSettings.ProductionOrderAuditTrailNutrientConstraints &&
                 ChangeManagement.Changes.IsDirty(ProductionOrderChanges.NutrientConstraints);
 

@@ -14,7 +14,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
     public sealed class ProductionOrderSnapshotComparisonAnalysisControlViewModel : ProductionOrderSnapshotComparisonTabViewModelBase
     {
         private readonly NorrorelUserSettingKey _gridUserSettingKey;
-        private readonly string _innerFieldName = nameof(ProductionOrderSnapshotComparisonAnalysisRow.ProductionOrderSnapshotComparisonAnalysisValue);
+        private readonly string _innerFieldName = "ProductionOrderSnapshotComparisonAnalysisValue";
 
         public override NorrorelTranslateToken DisplayToken => BestmixToken.Navigation_Analysis;
 

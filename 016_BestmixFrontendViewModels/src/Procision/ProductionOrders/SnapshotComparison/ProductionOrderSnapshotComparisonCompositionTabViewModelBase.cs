@@ -55,8 +55,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SnapshotCompari
         /// </summary>
         protected NorrorelFormContext2<TViewModel> CreateAndSetOptionFormContext<TViewModel>() where TViewModel : ProductionOrderSnapshotComparisonCompositionTabViewModelBase
         {
-            var context = new NorrorelFormContext2<TViewModel>(this as TViewModel)
-                .AddFieldEnumLookup(NorrorelTranslateToken.Empty, x => x.CompositionValueTypeName, ProductionOrderMaterialCompositionGridFieldKey.GetForSnapshotComparisonComposition(), CompositionValueTypeChanged, DisplayWidth.Width300);
+            var context = new NorrorelFormContext2<TViewModel>(this as TViewModel);
+            context.AddFieldEnumLookup(NorrorelTranslateToken.Empty, x => x.CompositionValueTypeName, ProductionOrderMaterialCompositionGridFieldKey.GetForSnapshotComparisonComposition(), CompositionValueTypeChanged, DisplayWidth.Width300);
             context.ShowLabels = false;
             return context;
         }

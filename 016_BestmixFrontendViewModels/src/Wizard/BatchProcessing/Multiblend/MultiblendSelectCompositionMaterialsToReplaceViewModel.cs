@@ -206,7 +206,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             // CreateSearchableMaterialsFlyoutViewModels drops the null.
             if (!Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeEdit_Tab_AddIngredient)) return null;
             ISelectModelsFromSearchableFlyoutViewModel vm =
-                SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>(selectIsHistorical: true);
+                SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListIngredient>();
             // Ingredient IDs limit the list only when the page was built to take its materials
             // from the recipe compositions. Otherwise the material filter is empty and only the
             // customer filter applies.
@@ -306,7 +306,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 else
                 {
                     DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_MaterialIsAlreadySelectedToReplace_Message,
-                        NorrorelTranslateToken.NullToken, buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.Ok, image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning, hideViewModelAfterClose: false, closeViewModelAfterButtonClick: false, defaultButtonResult: Norrorel.Framework.Frontend.Enums.MsgBoxResult.Ok);
+                        NorrorelTranslateToken.NullToken, buttons: Norrorel.Framework.Frontend.Enums.MsgBoxButton.Ok, image: Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning, defaultButton: Norrorel.Framework.Frontend.Enums.MsgBoxResult.Ok);
                 }
             }
 
@@ -394,7 +394,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 return;
 
             var listSelections = (await ApiClient.GetListObjects<ListSelection>()).Where(x => x.DomainType.DomainObjectType == typeof(T));
-            var dlg = new SelectFromListDialogViewModel<T>(false, filter, () => null, listSelections);
+            var dlg = new SelectFromListDialogViewModel<T>(false, filter, () => null, listSelections, null, null);
             if (await DialogProvider.ShowDialog(dlg, this))
             {
                 if (dlg.SelectedItem is not IListObject material) return;

@@ -181,12 +181,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 // editable column needs a case here or the default throws.
                 switch (firstSelectedMaterialColumn.Name)
                 {
-                    case nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.Max):
+                    case nameof(Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.Max):
                     fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualMaximum);
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualMaximum;
                     break;
 
-                    case nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.Min):
+                    case nameof(Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.Min):
                     fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualMinimum);
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualMinimum;
                     break;
@@ -201,17 +201,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualLowerLimit;
                     break;
 
-                    case nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.ProductionMinimum):
+                    case nameof(Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.ProductionMinimum):
                     fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualProductionMinimum);
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualProductionMinimum;
                     break;
 
-                    case nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.Capacity):
+                    case nameof(Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.Capacity):
                     fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualCapacity);
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualCapacity;
                     break;
 
-                    case nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.StepValue):
+                    case nameof(Bestmix.Domain.NorrorelEnums.GridFieldKeys.FormulaCompositionGridFieldKey.StepValue):
                     fieldName = nameof(BatchProcessingChangeCompositionMaterialRow.MaterialConstraint.VisualStepValue);
                     valueToSet = firstSelectedMaterial.MaterialConstraint.VisualStepValue;
                     break;

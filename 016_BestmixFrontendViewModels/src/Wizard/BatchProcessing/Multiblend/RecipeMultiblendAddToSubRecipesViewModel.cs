@@ -86,15 +86,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
             }
 
             var functionArgs = new CalculateBatchProcessingChangeCompositionPerRecipeRowArg(
-                configurationLevel: ConfigurationObjectIndex.Main,
-                formulaMaterialsForChangeCompositionProcessing: _sharedState.CompositionRows
+                objectIndex: ConfigurationObjectIndex.Main,
+                materialTypedIds: _sharedState.CompositionRows
                     .Select(x => x.MaterialTypedId).ToList(),
                 useConstraintsOfIngredientId: _sharedState.UseConstraintsOfIngredientId,
-                absoluteConstraintType: absoluteConstraintType,
-                percentualConstraintType: percentualConstraintType,
-                language: _sharedState.FormulaTranslatedEnumHelper?.Token,
-                formulaMasterRecipeGuids: materialRecipeMasterGuids,
-                materialRecipeVersions: null)
+                defaultAbsoluteConstraintTypeName: absoluteConstraintType,
+                defaultPercentualConstraintTypeName: percentualConstraintType,
+                translatedEnumKey: _sharedState.FormulaTranslatedEnumHelper?.Token,
+                recipeTypedIdsWithFormulaMasterGuid: materialRecipeMasterGuids)
             {
                 PassThroughObject = _multiblendSharedState
             };
@@ -177,19 +176,19 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                         ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow)
                         .MaterialConstraint;
 
-                    // Lower checks the limits override flag and Upper the min/max flag; Visual
-                    // fields never count as overruled. Any other mode throws.
+                    // RestoreLimits checks the limits override flag and RestoreMinMax the min/max flag; AdditionalMaterial
+                    // never counts as overruled. Any other mode throws.
                     var currentFrameworkValueOverruled = pushPullRestoreMode switch
 
 
                         {
-                            FormulaPushPullRestoreMode.Lower =>
+                            FormulaPushPullRestoreMode.RestoreLimits =>
                                 ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow)
                                 .MaterialConstraint.IsLimitsFrameworkValueOverwritten,
-                            FormulaPushPullRestoreMode.Upper =>
+                            FormulaPushPullRestoreMode.RestoreMinMax =>
                                 ((BatchProcessingChangeCompositionMaterialRow)x.CurrentRow)
                                 .MaterialConstraint.IsMinMaxFrameworkValueOverwritten,
-                            FormulaPushPullRestoreMode.Visual => false,
+                            FormulaPushPullRestoreMode.AdditionalMaterial => false,
                             _ => throw new ArgumentOutOfRangeException(
                                 "This FormulaPushPullRestoreMode is not supported is this context"),
                         };
@@ -243,8 +242,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                     .Contains((x.RecipeId, x.MaterialTypedId))).ToList();
 
             var functionArgs = new RecipeMultiblendBatchProcessingSetCompositionValueChangeCompositionArg(recipeMaterials,
-                fieldName, translateLanguageAs: _sharedState.FormulaTranslatedEnumHelper?.Token,
-                processingRowsContext: visibleRows);
+                fieldName, null, translatedEnumKey: _sharedState.FormulaTranslatedEnumHelper?.Token,
+                batchProcessingRows: visibleRows);
 
             await SetValueBatchProcessing(functionArgs);
 

@@ -103,19 +103,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.Multiblend
                 constraintType,
                 amountType,
                 _sharedState.FormulaTranslatedEnumHelper?.Token,
-                materialRecipeMap,
-                materialConstraints: null);
+                materialRecipeMap);
 
             // The multiblend shared state travels with the args so the shared function can read
             // it.
             args.PassThroughObject = _multiblendSharedState;
-            args.WithBool(true);
 
             // The shared function returns JSON, which becomes the full set of base rows. All later
             // edits and the save work on this list.
             BaseProcessingRows = (await ExecuteSharedFunction<Domain.DomainObjects.Configuration>(
                     SharedFunction.RecipeMultiblendBatchProcessingCalculateCompositionPerRecipeRows,
-                    _sharedState.Configuration, args))
+                    _sharedState.Configuration, ((FunctionArgument)args).WithBool(true)))
                 .Result.Json.FromJson<List<BatchProcessingChangeCompositionPerRecipeRow>>();
 
             // Every base row gets SetSnapshot(false) right after loading and before any edit in

@@ -380,7 +380,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         // The first available domain type becomes the starting view name.
         ViewOptionName = OptionViewDomainTypes.First().Name;
         var optionViewContext = new NorrorelFormContext<RecipeMultiblendChangeNutrientConstraintsViewModel>();
-        optionViewContext.AddFieldEnumLookup<NorrorelDomainType>(BestmixToken.UILabel_ViewPer,
+        optionViewContext.AddFieldEnumLookup<RecipeMultiblendChangeNutrientConstraintsViewModel, NorrorelDomainType>(BestmixToken.UILabel_ViewPer,
             x => x.ViewOptionName,
             OptionViewDomainTypes,
             ViewOptionChanged,
@@ -397,7 +397,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
         // CreateOptionViewContext because it runs afterwards.
         ViewOptionName = BatchProcessingRecipeNutrientConstraintViewOptions.ViewPerNutrients.Name;
         var optionViewContext = new NorrorelFormContext<RecipeMultiblendChangeNutrientConstraintsViewModel>();
-        optionViewContext.AddFieldEnumLookup<BatchProcessingRecipeNutrientConstraintViewOptions>(BestmixToken.UILabel_ViewPer,
+        optionViewContext.AddFieldEnumLookup<RecipeMultiblendChangeNutrientConstraintsViewModel, BatchProcessingRecipeNutrientConstraintViewOptions>(BestmixToken.UILabel_ViewPer,
             x => x.ViewOptionName,
             BatchProcessingRecipeNutrientConstraintViewOptions.GetAll(), ViewOptionChanged,
             DisplayWidth.Width150, false);

@@ -126,7 +126,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing.RecipeCalculatePric
             var parameters = await ApiClient.GetListObjects<ListParameter>(null, forceRefetch: false);
             // The report language rule is removed because this wizard does not produce a report.
             _validator = new ConfigurationValidator(this, parameters, false)
-                .RemoveRules(nameof(Configuration.ReportLanguageId));
+                .RemoveRules(x => x.Settings.ReportLanguageId);
         }
 
         private void FieldErrorsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

@@ -30,7 +30,7 @@ public class SharedBatchProcessingFormulaRemoveComposition : ISharedConfiguratio
 
     /// <summary>
     /// Not created by the constructor, so it is null until a step assigns it; the set holds each
-    /// typed id and head flag pair once per ration id.
+    /// typed id and concentrate flag pair once per ration id.
     /// </summary>
-    public Dictionary<int, HashSet<(NorrorelTypedId typedId, bool isHead)>> MaterialTypeIdsByRationId { get; set; }
+    public Dictionary<int, HashSet<(NorrorelTypedId TypedMaterialId, bool IsConcentrate)>> MaterialTypeIdsByRationId { get; set; }
 }

@@ -144,7 +144,7 @@ public class BatchProcessingCoefficientSetHelper
                 if (!value.HasValue)
                     continue;
 
-                var coefficientValue = coefficientSet.GetValueForCoefficient(update.CoefficientId);
+                var coefficientValue = coefficientSet.CoefficientValues.GetByDomainKey(update.CoefficientId.ToString());
 
                 // Captured before the overwrite so the change can be registered with the old base
                 // value.
@@ -164,7 +164,7 @@ public class BatchProcessingCoefficientSetHelper
 
             
             // Runs once for every row passed in, even when none of its values changed.
-            await _viewModelBase.ApiClient.Update(coefficientSet);
+            await _viewModelBase.ApiClient.Save(coefficientSet);
         }
     }
 }

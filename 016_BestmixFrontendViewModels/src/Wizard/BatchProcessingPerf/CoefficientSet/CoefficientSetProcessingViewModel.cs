@@ -312,11 +312,11 @@ public class CoefficientSetProcessingViewModel
 
         var context = new NorrorelFormContext<CoefficientSetProcessingViewModel>()
             .AddFieldEnumLookup(
-                translateToken: BestmixToken.UILabel_ViewPer,
-                fieldBindingPath: x => x.ViewOptionName,
-                availableValues: OptionViewDomainTypes,
-                onValueChanged: ViewOptionChanged,
-                width: DisplayWidth.W150);
+                label: BestmixToken.UILabel_ViewPer,
+                enumNameProperty: x => x.ViewOptionName,
+                enumList: OptionViewDomainTypes,
+                selectedItemChanged: ViewOptionChanged,
+                displayWidth: DisplayWidth.W150);
 
         context.Entity = this;
         context.LabelWidth = 100;

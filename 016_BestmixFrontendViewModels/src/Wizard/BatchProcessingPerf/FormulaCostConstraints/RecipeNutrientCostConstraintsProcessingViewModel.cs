@@ -419,15 +419,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaCostCons
             ViewPerNutrient = ViewOptionName == BatchProcessingRecipeNutrientConstraintViewOptions.ViewPerNutrients.Name;
             ViewPerRecipeAndNutrient = ViewOptionName == BatchProcessingRecipeNutrientConstraintViewOptions.ViewPerRecipeAndNutrients.Name;
 
-            ViewOptionsContext = new NorrorelFormContext2<RecipeNutrientCostConstraintsProcessingViewModel>(this)
+            var viewOptionsContext = new NorrorelFormContext2<RecipeNutrientCostConstraintsProcessingViewModel>(this);
+            viewOptionsContext
                 .AddFieldEnumLookup(BestmixToken.UILabel_ViewPer, x => x.ViewOptionName,
                     BatchProcessingRecipeNutrientConstraintViewOptions.GetAll(),
                     ViewChanged,
                     DisplayWidth.Eight,
                     false
-                    )
-                .WithLabelWidth(100)
-                ;
+                    );
+            viewOptionsContext.LabelWidth = 100;
+            ViewOptionsContext = viewOptionsContext;
         }
 
         /// <summary>

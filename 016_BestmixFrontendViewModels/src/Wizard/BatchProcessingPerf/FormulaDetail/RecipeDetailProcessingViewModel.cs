@@ -165,7 +165,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 		{
 			var sites = await ApiClient.GetListObjects<ListSite>();
 			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListSite>(this, BestmixToken.Field_Site,
-				x => x.Site, sites, new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.NotEqual, -1), onCellValueChanged: SiteChanged, addCommand: true).OnGridCellsUserEdited = SiteChanged;
+				x => x.Site, sites, new NorrorelFilter<ListSite>(x => x.Id, NorrorelFilterOperator.NotEqual, -1), null, onSelectItemChanged: SiteChanged).OnGridCellsUserEdited = SiteChanged;
 		}
 		else
 		{
@@ -231,14 +231,14 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 		{
 			var priceLists = await ApiClient.GetListObjects<ListIngredientPricelist>(new ApiFilter
 			{
-				{ nameof(Norrorel.Framework.DomainObjects.DomainObject.HasReadPermission), bool.TrueString }
+				{ nameof(Norrorel.Framework.DomainObjectInterfaces.ISecurityItem.HasReadPermission), bool.TrueString }
 			});
 			processingGridContext.AddFieldForeignKeyLookup<BatchProcessingRecipeDetailRow, ListIngredientPricelist>(this, BestmixToken.Field_Pricelist, x => x.PriceList, priceLists, onSelectItemChanged: PriceListChanged, isRequired: true)
 				.WithDynamicLookupFilter<ListIngredientPricelist, BatchProcessingRecipeDetailRow>(andOr: NorrorelBooleanOperator.Or, filterLookupFieldBindingPath: x => x.CustomerId, operation: NorrorelFilterOperator.Equal, dynamicfilterValueBindingPath: x => x.Recipe.CustomerId)
 				.WithLookupFilter<ListIngredientPricelist>(andOr: NorrorelBooleanOperator.Or, filterLookupFieldBindingPath: x => x.CustomerId, operation: NorrorelFilterOperator.Equal, filterValue: -1);
 		}
 
-		var workingDataSet = new WorkingDataSet(ViewModelBase.ClientContext);
+		var workingDataSet = new WorkingDataSet(ClientContext);
 		var massUnit = workingDataSet.UnitSystem?.CompositionUnit.DescriptionOrNoDescription;
 		var currency = workingDataSet.Currency.DescriptionOrNoDescription;
 		var priceUnit = workingDataSet.UserSettingsPriceWeightUnit.DescriptionOrNoDescription;
@@ -256,7 +256,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 			var referenceNutrients = await ApiClient.GetListObjects<ListNutrient>();
 			processingGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_ReferenceNutrient, x => x.ReferenceNutrient, referenceNutrients,
 				new NorrorelFilter<ListNutrient>(NorrorelBooleanOperator.And, new INorrorelFilter[] { new NorrorelFilter<ListNutrient>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true), new NorrorelFilter<ListNutrient>(x => x.CanBeReferenceNutrient, NorrorelFilterOperator.Equal, true) }),
-				onCellValueChanged: ReferenceNutrientChanged, addCommand: true);
+				null, onSelectItemChanged: ReferenceNutrientChanged);
 
 			processingGridContext.AddFieldLabel(BestmixToken.Field_ReferenceNutrientUnit, x => x.ReferenceNutrientUnitDescription);
 			processingGridContext.AddFieldNumeric(BestmixToken.Field_ReferenceNutrientValue, x => x.ReferenceNutrientValue, true, x => x.ReferenceNutrientDisplayFormatter.WeightBaseNumberOfDecimals).
@@ -330,7 +330,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 		// The items are read through a lambda, so the grid always sees the current ProcessingRows
 		// even after the list has been replaced.
 		processingGridContext.DynamicItems = () => ProcessingRows;
-		processingGridContext.UserSettings = ViewModelBase.UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_BatchProcessingDetail_ProcessingGrid);
+		processingGridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(UserSettingKey.Recipe_BatchProcessingDetail_ProcessingGrid);
 		ProcessingGridContext = processingGridContext;
 	}
 
@@ -543,7 +543,7 @@ public class RecipeDetailProcessingViewModel : WizardPageViewModelBase, IWizardF
 
 					return Task.CompletedTask;
 				}
-				, replaceOptions, addCleanOption: true);
+				, replaceOptions, Norrorel.Framework.Enums.LookupType.DomainObject, allowNull: true);
 
 			await DialogProvider.ShowDialog(replaceDialogViewModel);
 		}

@@ -1,3 +1,4 @@
+using Bestmix.Frontend.ViewModels.Builders;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaNutrientDeviation;
 
 public class SelectFormulaNutrientDeviationToChangeViewModel<TDomainObject, TListObject>

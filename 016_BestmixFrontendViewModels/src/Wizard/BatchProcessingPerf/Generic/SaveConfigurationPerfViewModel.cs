@@ -80,7 +80,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
     public ESaveConfiguration SelectedSaveMethod { get; private set; }
     public List<NorrorelToggleImage> ToggleImages { get; set; }
     public override NorrorelImage Image => BestmixImage.Configuration;
-    public override HashSet<string>? ValidationFieldNamesToExclude => new() { nameof(DomainObject.User), nameof(DomainObject.UserId) };
+    public override HashSet<string>? ValidationFieldNamesToExclude => new() { nameof(Bestmix.Domain.DomainObjects.Configuration.User), nameof(Bestmix.Domain.DomainObjects.Configuration.UserId) };
     public bool IsPublicReadonly { get; set; }
 
     IDomainObject IHasEntity.Entity => Entity;
@@ -99,7 +99,7 @@ public sealed class SaveConfigurationPerfViewModel : DialogViewModelBase, IHasEn
         {
             new(BestmixToken.Button_CreateConfiguration, NorrorelImage.CreateNew, ESaveConfiguration.Create, NorrorelImageSize.Size64)
             {
-                IsEnabled = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Configuration)
+                IsEnabled = Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Configuration, EntityPermission.Create)
             },
             new(BestmixToken.Button_UpdateConfiguration, BestmixImage.UpdateExisting, ESaveConfiguration.Update, NorrorelImageSize.Size64)
         };

@@ -19,6 +19,33 @@ public class SelectSubEntityWithListControlPerfViewModel<TList> : SelectWithList
 	private bool _entitiesFunctionIsExecuting;
 	private Task<List<TList>>? _executedEntitiesFunction;
 
+	/// <summary>
+	/// The entities of this page come from entitiesFunction, which is run on view load and again
+	/// on activation after the shared settings changed.
+	/// </summary>
+	public SelectSubEntityWithListControlPerfViewModel(
+		ISharedSubEntitySharedState sharedState,
+		Bestmix.Domain.Enums.ConfigurationObjectIndex objectIndex,
+		Norrorel.Framework.Enums.EntityPermission configurationEntitiesDataPermission,
+		IEnumerable<TList>? entities,
+		Norrorel.Framework.DynamicQueries.NorrorelFilter<TList>? filter,
+		Norrorel.Framework.Frontend.Classes.Grid.INorrorelGridContext<TList>? overrideContext,
+		Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken? domainTypeDisplayTokenOverwrite,
+		bool mandatory,
+		bool initializeOnEmptyList,
+		Bestmix.Frontend.ViewModels.Common.MultiUserDataControl.EntityLockHelper.EntityLockHelper? entityLockHelper,
+		Func<Bestmix.Domain.DomainObjects.Configuration, Norrorel.Framework.DynamicQueries.NorrorelFilter<TList>>? getFilterAfterConfigurationSelected,
+		bool ignoreConfigurationSelections,
+		Norrorel.Framework.NorrorelEnums.NorrorelTranslateToken? customHeader,
+		Func<Task<List<TList>>>? entitiesFunction)
+		: base(sharedState, objectIndex, configurationEntitiesDataPermission, true, entities, filter, overrideContext,
+			domainTypeDisplayTokenOverwrite, mandatory, initializeOnEmptyList, entityLockHelper,
+			getFilterAfterConfigurationSelected, ignoreConfigurationSelections, customHeader: customHeader)
+	{
+		_sharedState = sharedState;
+		_entitiesFunction = entitiesFunction;
+	}
+
 	public override async Task OnViewLoaded()
 	{
 		await PopulateThroughEntitiesFunction();

@@ -164,7 +164,7 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
         {
             ListControlViewModel = SelectEntityViewModelFactory.CreateInstance(true, _filter, selectContext:
                 selectContext, initializeOnEmptyList: _initializeOnEmptyList,
-                ignoreConfigurationSelections: _ignoreConfigurationSelections);
+                defaultSelected: _ignoreConfigurationSelections);
         }
         else
         {
@@ -177,10 +177,9 @@ public class SelectWithListControlPerfViewModel<TList> : WizardIntermediateFinis
                 var queryDefinitionSelectionHelper = new QueryDefinitionSelectionHelper(ApiClient);
 
                 this.ListControlViewModel = SelectEntityViewModelFactory.CreateInstance(true, _filter, selections,
-                    queryDefinitions, queryDefinitionSelectorFunction: queryDefinitionSelectionHelper.QueryExecutor,
+                    queryDefinitions, queryExecutor: queryDefinitionSelectionHelper.QueryExecutor,
                     selectContext: selectContext, initializeOnEmptyList: _initializeOnEmptyList,
-                    ignoreConfigurationSelections: _ignoreConfigurationSelections, nonSelectableFolderGuid: null,
-                    nonSelectableFolderColor: null);
+                    defaultSelected: _ignoreConfigurationSelections);
             });
         }
 

@@ -363,7 +363,7 @@ public class BatchProcessingIngredientAnalysisHelper : IHasEquationPreview.ICanE
                     Equation equation = equationsById.GetValueForKey(equationId.Value);
 
                     // Execute the equation, we change the values
-                    EquationResultWrapper re = await equationHelper.Execute(ingredient, equation);
+                    EquationResultWrapper re = await equationHelper.Execute(ingredient, equation, false, false);
 
                     if (re.IsFailed)
                         return (bool)FunctionResponse.Fail(re.FailureReason);

@@ -149,7 +149,7 @@ public class IngredientDetailProcessingViewModel : WizardPageViewModelBase, IWiz
         if (_sharedState.Configuration.Settings.DoChangeTemplate)
         {
             var templateList = await ApiClient.GetListObjects<ListIngredientTemplate>();
-            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, x => x.IngredientTemplate, templateList, navigationProperty:x=>null, onValueChanged: IngredientTemplateChanged);
+            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Template, x => x.IngredientTemplate, templateList, onSelectItemChanged: IngredientTemplateChanged);
         }
         else
         {
@@ -168,7 +168,7 @@ public class IngredientDetailProcessingViewModel : WizardPageViewModelBase, IWiz
             // Only ingredient equations the user may read are offered as choices.
             var lookup = (await ApiClient.GetListObjects<ListEquation>()).Where(x => x.HasReadPermission && x.EquationTypeName == BestmixEquationType.IngredientEquation.Name).ToList();
             ;
-            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Equation, x => x.Equation, lookup, navigationProperty:_=>null, onValueChanged: IngredientEquationChanged);
+            ctx.AddFieldForeignKeyLookup(this, BestmixToken.Field_Equation, x => x.Equation, lookup, onSelectItemChanged: IngredientEquationChanged);
         }
 
         ctx.DynamicItems = () => ProcessingRows;

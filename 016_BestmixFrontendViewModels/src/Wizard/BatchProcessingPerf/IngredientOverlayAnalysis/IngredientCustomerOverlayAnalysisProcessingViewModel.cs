@@ -690,7 +690,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayByNutrientRow>(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId],
                         BestmixAnalysisBase.OnProduct.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(CustomerAnalysisOverlayByNutrientRow.CurrentValueOnProduct)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             }
 
             if (VisibleColumnOnDm)
@@ -706,7 +706,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayByNutrientRow>(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId],
                         BestmixAnalysisBase.OnDryMatter.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(CustomerAnalysisOverlayByNutrientRow.CurrentValueOnDryMatter)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
             }
         }
 
@@ -828,7 +828,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByCustomerId[customerId],
                         BestmixAnalysisBase.OnProduct.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(CustomerAnalysisOverlayRow.CurrentValueOnProduct)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             }
 
             if (VisibleColumnOnDm)
@@ -841,7 +841,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByCustomerId[customerId],
                         BestmixAnalysisBase.OnDryMatter.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(CustomerAnalysisOverlayRow.CurrentValueOnDryMatter)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
             }
         }
 
@@ -901,7 +901,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByCustomerId[customerId],
                         BestmixAnalysisBase.OnProduct.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(CustomerAnalysisOverlayRow.CurrentValueOnProduct)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             }
 
             if (VisibleColumnOnDm)
@@ -914,7 +914,7 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
                     .WithBand(band)
                     .WithDecorator<CustomerAnalysisOverlayRow>(x => ValueDecorator(x.CurrentRow.OverlaysByCustomerId[customerId],
                         BestmixAnalysisBase.OnDryMatter.Name))
-                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(CustomerAnalysisOverlayRow.CurrentValueOnDryMatter)}");
+                    .WithAutomationId($"{nameof(CustomerAnalysisOverlayRow.OverlaysByCustomerId)}.{customer.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
             }
         }
 
@@ -941,11 +941,11 @@ public class IngredientCustomerOverlayAnalysisProcessingViewModel :WizardPageVie
             ? overlayValue.OverlayModeOnProduct
             : overlayValue.OverlayModeOnDryMatter;
 
-        if (overlayMode.HasFlag(AnalysisOverlayMode.OverlaySet))
+        if (overlayMode.HasFlag(AnalysisOverlayMode.Overlay))
         {
             decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
         }
-        else if (overlayMode.HasFlag(AnalysisOverlayMode.RowValueChanged))
+        else if (overlayMode.HasFlag(AnalysisOverlayMode.Inherited))
         {
             decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
         }

@@ -650,7 +650,7 @@ public class IngredientSiteOverlayAnalysisProcessingViewModel : WizardPageViewMo
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(bandNutrient) 
-                    .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId], BestmixAnalysisBase.OnProduct.Name))
+                    .WithDecorator<SiteAnalysisOverlayByNutrientRow>(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId], BestmixAnalysisBase.OnProduct.Name))
                     .WithAutomationId($"{nameof(SiteAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnProduct)}");
             }
             if (VisibleColumnOnDm)
@@ -663,7 +663,7 @@ public class IngredientSiteOverlayAnalysisProcessingViewModel : WizardPageViewMo
                     .WithIsSortable(false)
                     .WithAllowMoving(false)
                     .WithBand(bandNutrient) 
-                    .WithDecorator(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId], BestmixAnalysisBase.OnDryMatter.Name))
+                    .WithDecorator<SiteAnalysisOverlayByNutrientRow>(x => ValueDecorator(x.CurrentRow.OverlaysByNutrientId[nutrientId], BestmixAnalysisBase.OnDryMatter.Name))
                     .WithAutomationId($"{nameof(SiteAnalysisOverlayByNutrientRow.OverlaysByNutrientId)}.{nutrient.Code}.{nameof(AnalysisOverlayValue.CurrentValueOnDryMatter)}");
             }
         }
@@ -805,9 +805,9 @@ public class IngredientSiteOverlayAnalysisProcessingViewModel : WizardPageViewMo
         var decoration = new NorrorelGridCellDecoration();
         // Any base name other than OnProduct uses the dry matter mode.
         var overlayMode = analysisBaseName == BestmixAnalysisBase.OnProduct.Name ? overlayValue.OverlayModeOnProduct : overlayValue.OverlayModeOnDryMatter;
-        if (overlayMode.HasFlag(AnalysisOverlayMode.Local))
+        if (overlayMode.HasFlag(AnalysisOverlayMode.Overlay))
             decoration.BackgroundColor = BestmixColor.GridCellColorYellow;
-        else if (overlayMode.HasFlag(AnalysisOverlayMode.Global))
+        else if (overlayMode.HasFlag(AnalysisOverlayMode.Inherited))
             decoration.BackgroundColor = BestmixColor.GridCellColorDarkOrange;
         return decoration;
     }

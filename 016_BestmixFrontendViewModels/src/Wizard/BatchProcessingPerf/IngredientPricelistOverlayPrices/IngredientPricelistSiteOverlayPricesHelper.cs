@@ -332,7 +332,7 @@ public class IngredientPricelistSiteOverlayPricesHelper
     public Task ValueEdited(RowCellValue rowCellValue, int siteId)
     {
         var row = (SitePriceOverlayIngredientRow)rowCellValue.CurrentRow;
-        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
+        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
         // After a price edit, inheritance is recalculated for the whole row, because sites below
         // the edited one may take their value from it.
         ApplyOverlayInheritance(row.OverlaysBySiteId);

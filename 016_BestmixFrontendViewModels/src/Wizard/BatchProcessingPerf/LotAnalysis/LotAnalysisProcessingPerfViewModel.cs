@@ -466,7 +466,7 @@ public class LotAnalysisProcessingPerfViewModel
     {
         var result = new NorrorelGridCellDecoration();
         // Edited cells get a yellow background. The warning colour further down overrides it.
-        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Edited))
+        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
         {
             result.BackgroundColor = BestmixColor.GridCellColorYellow;
         }
@@ -635,7 +635,7 @@ public class LotAnalysisProcessingPerfViewModel
         var result = new NorrorelGridCellDecoration();
         // Edited cells get a yellow background unless a warning somewhere in the row overrides it
         // below.
-        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Edited))
+        if (dv.OverlayMode.HasFlag(AnalysisOverlayMode.Overlay))
         {
             result.BackgroundColor = BestmixColor.GridCellColorYellow;
         }

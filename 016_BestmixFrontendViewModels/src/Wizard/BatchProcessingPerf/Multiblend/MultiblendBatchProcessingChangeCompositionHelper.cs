@@ -143,7 +143,7 @@ public class MultiblendBatchProcessingChangeCompositionHelper
             var missingRecipeIds = recipeIds.Except(mainRecipeDataFromDimensionData).ToList();
             if (missingRecipeIds.Any())
             {
-                await _recipeMultiblendDataHelper.GetBatchProcessingRecipeDataForOptimize(missingRecipeIds);
+                await _recipeMultiblendDataHelper.GetRecipeDataForOptimize(missingRecipeIds);
             }
         }
 

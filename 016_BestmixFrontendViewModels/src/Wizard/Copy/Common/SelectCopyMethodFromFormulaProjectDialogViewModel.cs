@@ -236,7 +236,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
             if (customerId > -1)
             {
                 return Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey<ListCustomer>(
-                    listCustomer, _parentDomainType, nameof(BasicFormula.CustomerId), customerId.ToString(),
+                    listCustomer, _parentDomainType, nameof(Bestmix.Domain.DomainObjects.Formulas.Formula.CustomerId), customerId.ToString(),
                     EntityPermission.Create, false, false, new HashSet<string>
                     {
                         PermissionVersions.HasCustomerPermissionVersion.Customer

@@ -279,12 +279,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Common
                     break;
             }
 
-            formContext.AddFieldForeignKeyLookup(viewModel: this,
-                                                labelToken: BestmixToken.UiLabel_EntityToCopyTo.WithParams(DomainType.TranslateToken.TokenTranslatedValue),
-                                                property: x => x.SelectedEntity,
-                                                list: entitiesToCopyTo,
+            formContext.AddFieldForeignKeyLookup(viewmodel: null, owner: this,
+                                                label: BestmixToken.UiLabel_EntityToCopyTo.WithParams(DomainType.TranslateToken.TokenTranslatedValue),
+                                                foreignKeyObjectProperty: x => x.SelectedEntity,
+                                                lookupItemList: entitiesToCopyTo,
                                                 filter: EntityFilter,
-                                                onChanged: OnEntitySelected)
+                                                additionalOnSelectItemChanged: OnEntitySelected)
                        .WithIsRequired(true)
                        .WithDisplayWidth(displayWidthEntityToCopyTo);
 

@@ -323,7 +323,7 @@ public class ChangeRecipeMultiblendFieldsViewModel<TFormulaProject, TFormula> :
         {
             var response = await ExecuteFunction(NorrorelApiFunction.SetForeignKey, CopyContext.TargetEntity, new FunctionArgument { String = "ProjectTemplateId", Int = CopyContext.TargetEntity.TemplateId });
 
-            await ChainFunction(ApiFunction.CopyTemplateDataInNewMultiblend, new FunctionArgument().WithBool(true))
+            await this.ChainFunction(ApiFunction.CopyTemplateDataInNewMultiblend, new FunctionArgument().WithBool(true))
                 .ChainFunction(ApiFunction.ArrangeParameterValuesByTemplate)
                 .Execute(CopyContext.TargetEntity);
             

@@ -224,13 +224,13 @@ public class UpdateFormulaProjectFormulasViewModel<TFormulaProject, TFormula, TL
             return await CopyMultipleHelper.CreateFormulaGridContext<TFormula, TListFormulaTemplate>(
                 () => CopiedEntities,
                 _templatePath, _customerFilter,
-                filterByFormulaType: false, copyMethod: CopyContext.CopyMethod);
+                customerIsEditable: CopyContext.CopyMethod != CopyMethod.CopyToNew && !CopyContext.CustomerIsReadOnly, copyMethod: CopyContext.CopyMethod, isAutoGenerateCodeSet: false);
         }
         
         return await CopyMultipleHelper.CreateFormulaGridContext<TFormula, TListFormulaTemplate>(
             () => new List<CopyMultipleRow<TFormula>>(), 
             _templatePath, _customerFilter,
-            filterByFormulaType: false, copyMethod: CopyContext.CopyMethod);
+            customerIsEditable: CopyContext.CopyMethod != CopyMethod.CopyToNew && !CopyContext.CustomerIsReadOnly, copyMethod: CopyContext.CopyMethod, isAutoGenerateCodeSet: false);
     }
     
     /// <summary>

@@ -510,7 +510,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             // The lookup filter limits choices to the same ids as the list that feeds it.
             var listRecipeFilter= new NorrorelFilter<ListRecipe>(x => x.Id, NorrorelFilterOperator.In, TopLevelTargetSubRecipes.Select(x=>x.Id.ToString()).ToList());
             context.AddFieldForeignKeyLookup(this, BestmixToken.Field_SubRecipeToCopyTo, x => x.TargetSubRecipe,
-                    () => TopLevelTargetSubRecipes, listRecipeFilter, edited: OnTargetSubRecipeSelected)
+                    () => TopLevelTargetSubRecipes, listRecipeFilter, null, onSelectItemChanged: OnTargetSubRecipeSelected)
                 .WithAllowNullInput(true)
                 .WithShowClearButton(true)
                 .WithDecorator(Decorating)
@@ -639,7 +639,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             {
                 var remoteValidationReset = FormulaIntermediate.FormContext.GetField(x => x.Code)?.ResetBinding;
 
-                if (!await supportsAutoGeneration.HandleCodeGenerationAndValidation(ClientContext, PerformLocalValidation, remoteValidationReset))
+                if (!await CodeGenerationHelper.HandleCodeGenerationAndValidation(supportsAutoGeneration, ClientContext, PerformLocalValidation, remoteValidationReset))
                 {
                     return false;
                 }
@@ -650,7 +650,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             }
             else
             {
-                FormulaIntermediate.Entity.TrySetCodeOrigin(ClientContext);
+                CodeGenerationHelper.TrySetCodeOrigin(FormulaIntermediate.Entity, ClientContext);
             }
             
 

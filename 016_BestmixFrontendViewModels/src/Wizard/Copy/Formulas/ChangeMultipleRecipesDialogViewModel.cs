@@ -257,7 +257,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Copy.Formulas
             buttons.Add(ButtonBuilder.CreateSaveCloseButton(this, () => true, 10));
             buttons.Add(new NorrorelMenuButton(NorrorelTranslateToken.Button_Close,
                     NorrorelImage.Close,
-                    CommandBuilder.Create(() => { CloseDialog(true); }, () => CanCloseDialog, checkInitialized: true),
+                    CommandBuilder.Create(() => { CloseDialog(true); }, () => CanCloseDialog),
                     () => true));
 
             return buttons;

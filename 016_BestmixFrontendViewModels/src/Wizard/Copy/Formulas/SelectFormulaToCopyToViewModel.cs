@@ -294,7 +294,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
         if (BestmixCopyToExistingTypeIsVisible)
         {
             formContext.AddFieldEnumLookup(BestmixToken.UiLabel_CopyAction, x => x.BestmixCopyToExistingTypeName,
-                BestmixCopyToExistingType.GetAllWithPermission(HasFunctionPermissionCopyToExistingAndUpdateSubRecipes), OnCopyToExistingTypeEdited, DisplayWidth.Field300);
+                BestmixCopyToExistingType.GetAllWithPermission(HasFunctionPermissionCopyToExistingAndUpdateSubRecipes, true), OnCopyToExistingTypeEdited, DisplayWidth.Field300);
         }
 
         formContext.DynamicEntity = () => this;
@@ -314,7 +314,7 @@ public class SelectFormulaToCopyToViewModel<TFormula, TList> :
             case nameof(BestmixCopyToExistingType.Recipe):
                 if (FormulaCopyContext.CustomCopyType != CustomCopyType.CopyRecipeToRation)
                 {
-                    this.FormulaCopyContext.CustomCopyType = CustomCopyType.CopyFormulaToFormula;
+                    this.FormulaCopyContext.CustomCopyType = CustomCopyType.None;
                 }
 
                 break;

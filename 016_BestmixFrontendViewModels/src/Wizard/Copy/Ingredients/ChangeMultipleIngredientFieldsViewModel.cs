@@ -74,7 +74,8 @@ public class ChangeMultipleIngredientFieldsViewModel : ChangeMultipleEntityField
                 x => x.Entity.Customer,
                 listCustomers,
                 _customerFilter,
-                setter: SetCustomer)
+                null,
+                onSelectItemChanged: SetCustomer)
             .WithDecorator(Decorating)
             .WithIsEditable(CopyMultipleContext.CopyMethod != CopyMethod.CopyToNew);
 

@@ -945,7 +945,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         {
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     x => x.ProductLabelAction,
-                    x => x.ProductLabelActions, isMultiSelect: true, onSelectionChanged: MainProductLabelActionChanged)
+                    x => x.ProductLabelActions, null, null, selectedItemChanged: MainProductLabelActionChanged)
                 .WithDynamicIsReadonly(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x =>
                 ConstraintLabelActionReplace(x, ctx.SelectedItems, true);
@@ -1093,7 +1093,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
         {
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     x => x.ProductLabelAction,
-                    x => x.ProductLabelActions, isMultiSelect: true, onSelectionChanged: SubProductLabelActionChanged)
+                    x => x.ProductLabelActions, null, null, selectedItemChanged: SubProductLabelActionChanged)
                 .WithDynamicIsReadonly(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x =>
                 ConstraintLabelActionReplace(x, ctx.SelectedItems, false);

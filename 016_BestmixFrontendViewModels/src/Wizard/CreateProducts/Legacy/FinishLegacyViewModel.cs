@@ -350,7 +350,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             // and the cache is cleared again right after.
             _sharedState.Entity.IncludedSubProducts.ForEach(x => x.FormulaRelatedData.FormulaCache = _sharedState.Entity.FormulaRelatedData.FormulaCache);
             NorrorelReportDataSource reportDataSource = await new FrontEndReportHelper(this).GetReportDataSource(_sharedState.Entity, entity.DomainType3Name, entityIds, false, ClientContext.Session.LoggedInUserId,
-                entity.Settings, reportDefinitionIds);
+                entity.Settings, reportDefinitionIds, null, null);
 
             _sharedState.Entity.IncludedSubProducts.ForEach(x => x.FormulaRelatedData.FormulaCache = null);
 

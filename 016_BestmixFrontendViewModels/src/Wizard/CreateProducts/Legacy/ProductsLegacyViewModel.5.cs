@@ -85,8 +85,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                     // information come from SharedState, so their per-product errors are excluded.
                     overviewFieldNamesToExclude.UnionWith(new[]
                     {
-                        nameof(SharedState.ValidFrom),
-                        nameof(SharedState.ValidTill),
+                        nameof(Product.ValidFrom),
+                        nameof(Product.ValidTill),
                         nameof(SharedState.VersionInformation),
                     });
                 }

@@ -166,7 +166,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 {
                     // A product is added once even when several frameworks filter on the
                     // consolidated composition, because the set ignores duplicates.
-                    if (complianceFramework.SettingsFilter.FilterGroup.Filters.Any(x => x.ConsolidatedCompositionValueFilter != null))
+                    if (((ComplianceFrameworkFilter)complianceFramework.SettingsFilter).FilterGroup.Filters.Any(x => x.ConsolidatedCompositionValueFilter != null))
                     {
                         productIdsWithConsolidatedCompositionClause.Add(product.Id);
                     }

@@ -105,7 +105,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 // New tags may only be created when the user can write the Tag domain type and can
                 // write tags in that folder; otherwise only existing codes can be picked.
                 formContext.AddFieldTokenEditComboBox(Domain.DomainTypes.BestmixDomainType.Tag.TranslateTokenPlural, x => x.SharedState.SharedProductTags.LinkedTagCodes, DisplayWidth.XLarge,
-                        () => SharedState.SharedProductTags.AllTagCodes, CreateNewTags)
+                        () => SharedState.SharedProductTags.AllTagCodes, OnTagEdited)
                     .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(Domain.DomainTypes.BestmixDomainType.Tag, EntityPermission.Update) && tagWritePermission)
                     .WithKey(FormulaFormFieldKey.Tags)
                     .WithIsRequired(TagsMandatory);

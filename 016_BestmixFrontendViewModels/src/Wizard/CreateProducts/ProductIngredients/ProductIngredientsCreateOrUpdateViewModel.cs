@@ -233,7 +233,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
         {
             var buttons = new NorrorelMenuItemCollection();
 
-            buttons.Add(new NorrorelMenuButton(new[] { new NorrorelMenuButton(
+            buttons.Add(new NorrorelMenuItem[] { new NorrorelMenuButton(
                  BestmixToken.Button_UpdateIngredient,
                 BestmixImage.UpdateExisting,
                 () => IsExistingIngredient,
@@ -244,8 +244,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
                 GroupIndex = 1,
                 UseBorderHighLighting = true,
                 RightMargin = 100,
-            }}));
-            buttons.Add(new NorrorelMenuButton(new[] { new NorrorelMenuButton(
+            }});
+            buttons.Add(new NorrorelMenuItem[] { new NorrorelMenuButton(
             NorrorelTranslateToken.Button_CreateNew,
             NorrorelImage.CreateNew,
             () => IsNewIngredient,
@@ -256,9 +256,9 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
                 GroupIndex = 1,
                 UseBorderHighLighting = true,
                 RightMargin = 100,
-            }}));
+            }});
 
-            buttons.Add(new NorrorelMenuButton(new[] { new NorrorelMenuButton(
+            buttons.Add(new NorrorelMenuItem[] { new NorrorelMenuButton(
             BestmixToken.Button_CreateCustomerSpecificIngredient,
             BestmixImage.CreateCustomerSpecific,
             () => IsCustomerSpecificIngredient,
@@ -268,7 +268,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.ProductIngredients
             {
                 GroupIndex = 1,
                 UseBorderHighLighting = true,
-            }}));
+            }});
 
             return buttons;
         }

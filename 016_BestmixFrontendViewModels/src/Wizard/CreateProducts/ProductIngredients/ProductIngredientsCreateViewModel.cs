@@ -209,7 +209,7 @@ public class ProductIngredientsCreateViewModel : ViewModelBase, IHasEntity<Ingre
         IngredientToCreate = _sharedState.ProductsWithIngredients.GetValueForKey(productDomainKey);
         IsNewlyCreatedEntity = true;
         var processToIngredient =
-            _isCustomerSpecific ? EProcessToIngredient.ProcessCreateNewRawMaterial : EProcessToIngredient.Finished;
+            _isCustomerSpecific ? EProcessToIngredient.CustomerSpecific : EProcessToIngredient.New;
 
         ProductIngredientsSettingsViewModel = new(sharedState, productDomainKey, processToIngredient);
     }
@@ -271,10 +271,10 @@ public class ProductIngredientsCreateViewModel : ViewModelBase, IHasEntity<Ingre
             .AddFieldForeignKeyLookup<ProductIngredientsCreateViewModel, ListIngredientTemplate>(
                 this, this, BestmixToken.Field_Template, x => x.IngredientToCreate.IngredientTemplate,
                 templatesFiltered,
-                onAfterSelect: async tp =>
+                additionalOnSelectItemChanged: async tp =>
                 {
                     await OnTemplateSelected(tp);
-                }, isTranslatable: true
+                }
             ).WithIsRequired(true);
         // The form binds to this view model, so the lookup writes to
         // IngredientToCreate.IngredientTemplate.

@@ -195,7 +195,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         // Id -1 entries are dropped before the permission filter so they never appear as a choice.
         var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).Where(site => site.Id != -1).ToList();
         // Only sites on which the user may write ingredient site overlays stay selectable.
-        sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
+        sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
 
         ctx.AddFieldForeignKeyLookup(viewmodel: null,
                 owner: this,
@@ -208,7 +208,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             .WithIsRequired();
 
         var customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter)).Where(customer => customer.Id != -1).ToList();
-        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(IHasCustomerId.CustomerId), includeRelatedPermission: true);
+        customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientCustomerOverlay, nameof(IHasCustomerId.CustomerId));
 
         // Only this customer lookup gets an explicit NotEqual -1 filter on top of the list already
         // filtered by id.
@@ -356,12 +356,13 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             var pricelists = await ApiClient.GetListObjects<ListIngredientPricelist>(apiFilter);
             // The helper keeps a reference to this lookup. Its data and filter are lambdas, so the
             // list is filtered by PriceListFilter each time it is evaluated.
-            SaveAsIngredientHelper.PriceListFieldLookup = ctx.AddFieldForeignKeyLookup(data: () => pricelists,
-                    form: this,
-                    tokenForName: BestmixToken.Field_Pricelist,
-                    field: x => x.SaveAsIngredientHelper.SelectedPriceList,
-                    onChangeAction: SetIsPriceModeDropdownDisabled,
-                    foreignKeyFilter: () => SaveAsIngredientHelper.PriceListFilter)
+            SaveAsIngredientHelper.PriceListFieldLookup = ctx.AddFieldForeignKeyLookup(viewmodel: null,
+                    owner: this,
+                    label: BestmixToken.Field_Pricelist,
+                    foreignKeyObjectProperty: x => x.SaveAsIngredientHelper.SelectedPriceList,
+                    lookupItemList: () => pricelists,
+                    dynamicFilter: () => SaveAsIngredientHelper.PriceListFilter,
+                    additionalOnSelectItemChanged: SetIsPriceModeDropdownDisabled)
                 .WithDynamicIsReadOnly(() => SaveAsIngredientHelper.PriceListIsEditable)
                 .WithDynamicIsRequired(() => SaveAsIngredientHelper.SavePrice)
                 .WithDynamicIsVisible(() => SaveAsIngredientHelper.ShowPricesForm)
@@ -384,7 +385,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
             };
 
             var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter2)).Where(site => site.Id != -1).ToList();
-            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
+            sites = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
 
             ctx.AddFieldForeignKeyLookup(viewmodel: null,
                     owner: this,
@@ -398,7 +399,7 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
                 .WithDynamicIsRequired(() => SaveAsIngredientHelper.SavePrice);
 
             var customers = (await ApiClient.GetListObjects<ListCustomer>(apiFilter2)).Where(customer => customer.Id != -1).ToList();
-            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(IHasCustomerId.CustomerId), includeRelatedPermission: true);
+            customers = Permissions.FilterForGivenDomainTypeSecurityProperty(customers, BestmixDomainType.IngredientPricelistCustomerOverlay, nameof(IHasCustomerId.CustomerId));
 
             ctx.AddFieldForeignKeyLookup(viewmodel: null,
                     owner: this,
@@ -512,8 +513,8 @@ public class ProductIngredientsSettingsViewModel : ViewModelBase, IHasFieldError
         };
 
         var sites = (await ApiClient.GetListObjects<ListSite>(apiFilter)).Where(site => site.Id != -1).ToList();
-        var sitesWithAnalysisOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
-        var sitesWithPriceOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId), includeRelatedPermission: true);
+        var sitesWithAnalysisOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
+        var sitesWithPriceOverlayPermission = Permissions.FilterForGivenDomainTypeSecurityProperty(sites, BestmixDomainType.IngredientPricelistSiteOverlay, nameof(Domain.DomainObjectInterfaces.IHasSiteId.SiteId));
 
         // The product's own site is only a default when the user may write analysis overlays for
         // it; otherwise the site starts empty and Validate will demand one if the site lookup is

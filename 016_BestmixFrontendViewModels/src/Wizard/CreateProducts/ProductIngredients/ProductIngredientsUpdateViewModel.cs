@@ -269,8 +269,7 @@ public class ProductIngredientsUpdateViewModel : ViewModelBase, IHasEntity<Ingre
                 BestmixToken.Field_Ingredient, x => x.SelectedIngredient, CachedListIngredients,
                 FilterHelper.GetIngredientSiteFilters<ListIngredient>(),
                 NorrorelApiFunction.Nothing,
-                async ingr => await OnIngredientSelected(ingr),
-                isSecondColLayout: true)
+                async ingr => await OnIngredientSelected(ingr))
             .WithCustomHandler(new SiteChangedHelper(EventAggregator, () => SelectedIngredient = null, () => SelectedIngredient))
             .WithIsRequired();
 
@@ -366,7 +365,7 @@ public class ProductIngredientsUpdateViewModel : ViewModelBase, IHasEntity<Ingre
         // read-only flags are set.
         var ctx = await HeaderFormContextBuilder.CreateHeaderForm<Ingredient>(this);
         
-        await IngredientHelper.AssignFormFieldKeysToHeaderFormContext(ctx);
+        await IngredientHelper.AssignFormFieldKeysToHeaderFormContext(ctx, IsNewlyCreatedEntity);
 
         ctx.ApplyTemplateSettings(templateSettings);
         

@@ -336,7 +336,7 @@ public class ProductIngredientsViewModel : WizardExPageViewModelBase
 
                         await existingViewModel.Validate();
                         // Remove empty error by ValidateParameters
-                        existingViewModel.Entity.FieldErrors.RemoveError(nameof(IngredientParametersContainer.ParameterValues));
+                        existingViewModel.Entity.FieldErrors.RemoveError(nameof(Ingredient.ParameterValues));
 
                         if (existingViewModel.HasEntityErrors)
                         {

@@ -48,6 +48,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Norrorel.Framework.Frontend.ViewModels.Helpers;
 using System.Windows.Input;
 using DomainObjectFunctionPermissions = Bestmix.Domain.DomainObjectFunctionPermissions;
 
@@ -99,7 +100,7 @@ public class SaveConfigurationViewModel : DialogViewModelBase, IHasEntity<Config
 
             _entity = value;
             // Badge is derived from Entity, so it is raised with it.
-            OnPropertyChanged(nameof(Badge));
+            OnPropertyChanged("Badge");
             OnPropertyChanged(nameof(Entity));
         }
     }

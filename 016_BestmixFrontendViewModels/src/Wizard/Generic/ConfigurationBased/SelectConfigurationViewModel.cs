@@ -266,7 +266,7 @@ public partial class SelectConfigurationViewModel : WizardPageViewModelBase
 
     private FolderNavigationViewModel<ListConfiguration> CreateConfigurationFolderNavigation(List<ListConfiguration> configurations)
     {
-        return new FolderNavigationViewModel<ListConfiguration>(configurations, ConfigurationFolderChanged, allowEmptySelection: false);
+        return new FolderNavigationViewModel<ListConfiguration>(configurations, ConfigurationFolderChanged);
     }
 
     private void ConfigurationFolderChanged(NorrorelTranslateToken norrorelTranslateToken, IFolder folder, IEnumerable<int> allFolderIds)

@@ -73,6 +73,15 @@ public class SelectRecipesPerfViewModel : SelectWithListControlPerfViewModel<Lis
         return Task.FromResult(formContext);
     }
 
+    /// <summary>
+    /// A changed number of versions makes the product page fetch products again.
+    /// </summary>
+    private Task SetChanged(double? numberOfVersions)
+    {
+        _sharedState.RefreshProducts = true;
+        return Task.CompletedTask;
+    }
+
     public override async Task EntitySelectionUpdated()
     {
         await base.EntitySelectionUpdated();

@@ -114,7 +114,7 @@ public abstract class WizardIntermediateFinisherViewModel : WizardPageViewModelB
                 }
                 else
                 {
-                    resultToShow.ShowMessage(ApplicationServices.DialogProvider);
+                    resultToShow.ShowMessage(ApplicationServices.DialogProvider, this);
                 }
 
                 // List report configurations are closed on the server after the export has

@@ -130,19 +130,19 @@ public class RecipeItemReportPreviewViewModel : WizardPageViewModelBase, IWizard
                 {
                     List<int> recipeIds = reportDefinitionIds.ToList();
 
-                    var arg = new FormulasGetReportDataArg(recipeIds: recipeIds, 
+                    var arg = new FormulasGetReportDataArg(reportDefinitionIds: recipeIds, 
                         excludedDataSourceCategories: excludedDataSourceCategories, 
                         customerIds: domainObjects.Select(x => x.CustomerId).Distinct().ToList(), 
                         siteIds: domainObjects.Select(x => x.SiteId).Distinct().ToList(), 
-                        materialClaimIds: domainObjects.SelectMany(innerList => innerList.Composition).Where(x => x.IsIngredient).Select(x => x.Id).ToList(), 
-                        recipeIdsForHealthAndEnvironmentIndex: domainObjects.OfType<Recipe>().Select(x => x.Id).ToList(),
-                        recipeIdsForFeedingRecommendations: domainObjects.Select(x => x.Id).ToList(),
-                        nutrientSelectionTableForFormulaId: settings.NutrientSelectionTableForFormulaId, 
+                        ingredientIds: domainObjects.SelectMany(innerList => innerList.Composition).Where(x => x.IsIngredient).Select(x => x.Id).ToList(), 
+                        recipeIds: domainObjects.OfType<Recipe>().Select(x => x.Id).ToList(),
+                        formulaIds: domainObjects.Select(x => x.Id).ToList(),
+                        nutrientSelectionTableId: settings.NutrientSelectionTableForFormulaId, 
                         nutrientSelectionTableForIngredientId: settings.NutrientSelectionTableForIngredientId,
                         animalTypeIds: settings.AnimalTypeId == null? domainObjects.Select(x => x.AnimalTypeId).Distinct().ToList() : [settings.AnimalTypeId.Value],
                         allergenSelectionTableForRecipeId: settings.AllergenSelectionTableForRecipeId, 
-                        allergenSelectionTableForIngredientId: settings.AllergenSelectionTableId,
-                        materialClaimSelectionTableId: settings.MaterialClaimSelectionTableId);
+                        allergenSelectionTableId: settings.AllergenSelectionTableId,
+                        claimSelectionTableId: settings.MaterialClaimSelectionTableId);
                     
                     var recipeResult = await ExecuteFunction(ApiFunction.FormulasGetReportData,
                         new Recipe(), arg);

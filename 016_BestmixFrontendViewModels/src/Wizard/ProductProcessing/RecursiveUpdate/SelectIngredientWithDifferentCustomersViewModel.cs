@@ -24,7 +24,7 @@ public class SelectIngredientWithDifferentCustomersViewModel : SelectWithListCon
         : base(sharedState,
               level,
               configurationEntitiesDataPermission,
-              showIsAddAllAvailable: true,
+              multiSelectFolderNavigation: true,
               filter: filter,
               domainTypeDisplayTokenOverwrite: domainTypeDisplayTokenOverwrite)
     {
@@ -40,7 +40,7 @@ public class SelectIngredientWithDifferentCustomersViewModel : SelectWithListCon
         var res = await base.EvaluatePage();
         if (res)
         {
-            var level = this.SharedState.Configuration.GetEntityIdCollection(_objectLevel);
+            var level = this._sharedState.Configuration.GetEntityIdCollection(_objectLevel);
             // Ingredients without a customer (-1) are ignored, so customers {3, -1, 3} count as
             // one and are accepted, while {3, 5} are rejected.
             var value = level.ListObjects.Cast<ListIngredient>().Where(x => x.CustomerId != -1).Select(x => x.CustomerId).Distinct().Count();

@@ -109,7 +109,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ProductProcessing.Refresh
             
             if (ShowPrices)
             {
-                var pricelistFilter = FilterHelper.CreateFilter<ListIngredientPricelist>();
+                var pricelistFilter = FilterHelper.CreateFilter<ListIngredientPricelist>(EntityPermission.Read);
                 var pricelistList = await ApiClient.GetListObjects<ListIngredientPricelist>();
                 ctx.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Pricelist,
                     x => x.Settings.PriceList, pricelistList, pricelistFilter, null, OnPricelistChanged);
@@ -138,7 +138,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ProductProcessing.Refresh
                         x => x.Settings.SharedLinkedTags, DisplayWidth.Pixel_600,
                         () => _sharedState.SharedProductTags.AllTagCodes, 
                         x => SharedProductTagsViewModelHelper.OnTagEdited(x, _sharedState.SharedProductTags.AllTags, _sharedState.SharedProductTags.LinkedTags))
-                    .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag) & hasPermission);
+                    .WithAllowCreateNew(Permissions.HasPermissionForGivenDomainType(BestmixDomainType.Tag, EntityPermission.Create) & hasPermission);
             }
 
             // The form reads the current Configuration on each access, so a later swap in
@@ -204,11 +204,10 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ProductProcessing.Refresh
 
         private async Task SyncProducts(HashSet<int> productMasterIds)
         {
-            // Rebuilds the map from scratch: only the active, non-archived version per product
+            // Rebuilds the map from scratch: only the active version per product
             // master is kept, keyed by its master id, so a master with no active version drops out
             // of the map.
-            _sharedState.ActiveProductByProductMasterId = (await ApiClient.GetListObjects<ListProduct>(
-                excludeArchived: true))
+            _sharedState.ActiveProductByProductMasterId = (await ApiClient.GetListObjects<ListProduct>())
                 .Where(product => product.ActiveVersion && productMasterIds.Contains(product.ProductMasterId))
                 .ToDictionary(product => product.ProductMasterId);
         }

@@ -169,14 +169,14 @@ public class SubstituteProductsProcessingViewModel
             .Select(id => NorrorelTypedId.Create(BestmixDomainType.Recipe, id))
             .ToList();
         
-        // Despite its result name, rows with TariffNotFoundError are the ones treated as
+        // Rows with the Substitution result are the ones treated as
         // substitutable below; with none of them there is nothing to substitute.
         var rowsWithError = ProcessingRows!
-            .Where(row => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.TariffNotFoundError)
+            .Where(row => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.Substitution)
             .ToList();
 
-        // Any row needing a different tariff stops the whole batch, checked before anything else.
-        if (ProcessingRows!.Any(row => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.TariffShouldBeDifferent))
+        // Any row without a price list stops the whole batch, checked before anything else.
+        if (ProcessingRows!.Any(row => row.Result == BatchProcessingProductSubstitutionRow.SubstitutionResult.NoPricelist))
         {
             DialogProvider.ShowMessageBox(
                 this,

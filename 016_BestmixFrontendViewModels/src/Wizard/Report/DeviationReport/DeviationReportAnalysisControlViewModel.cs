@@ -619,21 +619,21 @@ public class DeviationReportAnalysisControlViewModel : Main.Formulas.CompareReci
 
                 if (sourcePushPullMinMaxCommand != null)
                 {
-                    // Min/max comes from RebuildAnalysis mode and limits from Default mode. The
+                    // Min/max comes from RestoreMinMax mode and limits from RestoreLimits mode. The
                     // two calls fill separate parts of the row, and Visual* values are converted
                     // from base into the current unit system.
-                    NutrientConstraint constraint = await pushPullCommandHelper.GetFrameworkNutrientConstraint(formulaNutrientConstraint, FormulaPushPullRestoreMode.RebuildAnalysis);
+                    NutrientConstraint constraint = await pushPullCommandHelper.GetFrameworkNutrientConstraint(formulaNutrientConstraint, FormulaPushPullRestoreMode.RestoreMinMax);
                     constraint.VisualMinimum = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(constraint.Minimum, constraint.NutrientId);
                     constraint.VisualMaximum = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(constraint.Maximum, constraint.NutrientId);
-                    row.SetFrameworkMaterialConstraint(constraint, FormulaPushPullRestoreMode.RebuildAnalysis);
+                    row.SetFrameworkMaterialConstraint(constraint, FormulaPushPullRestoreMode.RestoreMinMax);
                 }
 
                 if (sourcePushPullLimitsCommand != null)
                 {
-                    NutrientConstraint constraint = await pushPullCommandHelper.GetFrameworkNutrientConstraint(formulaNutrientConstraint, FormulaPushPullRestoreMode.Default);
+                    NutrientConstraint constraint = await pushPullCommandHelper.GetFrameworkNutrientConstraint(formulaNutrientConstraint, FormulaPushPullRestoreMode.RestoreLimits);
                     constraint.VisualLowerLimit = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(constraint.LowerLimit, constraint.NutrientId);
                     constraint.VisualUpperLimit = unitConverterNutrient.ConvertValueFromBaseToUnitSystemWeightBase(constraint.UpperLimit, constraint.NutrientId);
-                    row.SetFrameworkMaterialConstraint(constraint, FormulaPushPullRestoreMode.Default);
+                    row.SetFrameworkMaterialConstraint(constraint, FormulaPushPullRestoreMode.RestoreLimits);
                 }
 
                 // Colouring uses the absolute deviations only, and only for bands that are

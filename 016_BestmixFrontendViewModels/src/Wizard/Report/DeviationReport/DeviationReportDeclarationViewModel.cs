@@ -665,8 +665,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
                                                               x => x.Priorities[priorityId].Value,
                                                               x => x.Priorities[priorityId].DataType,
                                                               null,
-                                                              x => x.Priorities[priorityId].NumberOfDecimals,
-                                                              null);
+                                                              x => x.Priorities[priorityId].NumberOfDecimals);
             priorityGridColumn.IsSortable = false;
             priorityGridColumn.AllowMoving = false;
             // A priority column joins the Rehydrated band under the rehydrated rule and the

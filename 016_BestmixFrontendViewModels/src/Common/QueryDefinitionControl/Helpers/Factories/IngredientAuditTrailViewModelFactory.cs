@@ -125,8 +125,8 @@ public class IngredientAuditTrailViewModelFactory : IViewModelFactory
                     // and logical operator; any other query type name throws.
                     operatorAndValueViewModel.Value = availabilityFilter.IngredientAvailabilityQueryTypeName switch
                     {
-                        nameof(IngredientAvailabilityFilter.IngredientAvailabilityQueryType.All) => IngredientAvailabilityValueViewModel.CreateAllSelected(availabilityFilter.Value.SiteIds, _listObjectCache, availabilityFilter.Value.FilterLogicalOperatorName, _permissions),
-                        nameof(IngredientAvailabilityFilter.IngredientAvailabilityQueryType.EntityIds) => IngredientAvailabilityValueViewModel.CreateSomeSelected(availabilityFilter.Value.SiteIds, _listObjectCache, availabilityFilter.Value.FilterLogicalOperatorName, _permissions),
+                        nameof(EntitiesSelectedQueryType.All) => IngredientAvailabilityValueViewModel.CreateAllSelected(availabilityFilter.Value.SiteIds, _listObjectCache, availabilityFilter.Value.FilterLogicalOperatorName, _permissions),
+                        nameof(EntitiesSelectedQueryType.EntityIds) => IngredientAvailabilityValueViewModel.CreateSomeSelected(availabilityFilter.Value.SiteIds, _listObjectCache, availabilityFilter.Value.FilterLogicalOperatorName, _permissions),
                         _ => throw new ArgumentOutOfRangeException()
                     };
 

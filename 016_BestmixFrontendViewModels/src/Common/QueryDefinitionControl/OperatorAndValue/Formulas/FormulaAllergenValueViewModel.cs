@@ -110,9 +110,10 @@ IOperatorAndValueViewModel, INotifyPropertyChanged
 
         return new QueryDefinitionSelectEntityFromListDialogViewModel<ListAllergen>
         (
-            context: context,
-            historyVisibility: false,
-            selectedItemIds: Value.SelectedIds
+            filter: null,
+            selectContext: context,
+            isLogicalOperatorVisible: false,
+            preselectedIds: Value.SelectedIds
         );
     }
 

@@ -163,12 +163,13 @@ public class DeclarationMultipleSubViewModel : IIngredientDeclarationSubViewMode
 			: _listObjectCache.Get<T>().Select(x => x.Id);
 
 		var dlg = new QueryDefinitionSelectEntityFromListDialogViewModel<T>(
-			context: context,
-			multiSelect: false,
-			selectedItemIds: preSelectedItemIds,
+			filter: null,
+			selectContext: context,
+			isLogicalOperatorVisible: false,
+			preselectedIds: preSelectedItemIds,
 			selections: selections,
 			queryDefinitions: queryDefinitions,
-			includeAllItemsOption: true);
+			isMultiSelectMode: false);
 
 		return dlg;
 	}

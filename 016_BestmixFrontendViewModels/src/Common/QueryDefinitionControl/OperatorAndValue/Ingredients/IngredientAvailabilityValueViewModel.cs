@@ -90,7 +90,7 @@ public class IngredientAvailabilityValueViewModel
         allowedSites = _permissions.FilterForGivenDomainTypeSecurityProperty(
             allowedSites,
             BestmixDomainType.IngredientProductionProperty,
-            nameof(ListIngredient.SiteId),
+            nameof(Bestmix.Domain.DomainObjects.IngredientProductionProperty.SiteId),
             EntityPermission.Update);
 
         siteIds.Clear();

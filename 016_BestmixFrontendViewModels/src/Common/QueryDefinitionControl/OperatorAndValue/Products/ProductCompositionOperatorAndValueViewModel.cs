@@ -85,7 +85,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
 
             ProductVersionSelectionTypes = _productCompositionProductVersionSelectionTypeAllTypes;
             MaterialFilterOptions = FormulaCompositionValueType.GetAllStandard().ToReadOnlyCollection();
-            SelectMaterialCommand = new RelayCommand(SelectMaterial, canExecute: null, Key.None, ModifierKeys.None, includeParameter: true);
+            SelectMaterialCommand = new RelayCommand(SelectMaterial, canExecute: null, Key.None, ModifierKeys.None);
 
             // When the site changes, the material is replaced by an empty one. The lookup goes
             // through the ListIngredient cache whatever the material type is.
@@ -461,7 +461,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                 queryDefinitions = null;
             }
 
-            var dialog = new SelectFromListDialogViewModel<ListIngredient>(keepOrder: false, FilterHelper.GetIngredientSiteFilters<ListIngredient>(), null, null, selections, queryDefinitions, queryExecutor,
+            var dialog = new SelectFromListDialogViewModel<ListIngredient>(false, FilterHelper.GetIngredientSiteFilters<ListIngredient>(), null, null, selections, queryDefinitions, queryExecutor,
                 null, null, false, false, null, null, true);
 
             if (await _dialogProvider.ShowDialog(dialog))

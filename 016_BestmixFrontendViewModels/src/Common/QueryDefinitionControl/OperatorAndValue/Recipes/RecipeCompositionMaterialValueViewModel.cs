@@ -128,7 +128,7 @@ public class RecipeCompositionMaterialValueViewModel
     /// A sub-query carries no material ids, only the query definition id, and always shows the
     /// fixed select prompt.
     /// </summary>
-    internal static RecipeCompositionMaterialValueViewModel CreateSubquery(int? queryDefinitionId)
+    internal static RecipeCompositionMaterialValueViewModel CreateSubquery(int? queryDefinitionId = null)
     {
         return new RecipeCompositionMaterialValueViewModel
         {

@@ -291,16 +291,12 @@ public class ForeignKeyOperatorAndValueViewModel : IOperatorAndValueViewModel, I
         };
 
         return new QueryDefinitionSelectEntityFromListDialogViewModel<ListCustomer>(
-            defaultFilter: new NorrorelFilter<ListCustomer>(c => c.Id, NorrorelFilterOperator.NotEquals, -1),
-            context: context,
-            multiselect: false,
-            selectedIds: Value.SelectedIds,
-            gridOptions: null,
-            entityType: null,
-            useNarrowImage: true,
-            title: null,
-            overrideDisplayToken: null,
-            isSiteParamsAlternative: false);
+            filter: new NorrorelFilter<ListCustomer>(c => c.Id, NorrorelFilterOperator.NotEquals, -1),
+            selectContext: context,
+            isLogicalOperatorVisible: false,
+            isMultiSelectMode: false,
+            preselectedIds: Value.SelectedIds,
+            overrideDisplayToken: null);
     }
 
     private QueryDefinitionSelectEntityFromListDialogViewModel<T> CreateSelectEntityDialog<
@@ -323,16 +319,12 @@ public class ForeignKeyOperatorAndValueViewModel : IOperatorAndValueViewModel, I
                 : new NorrorelFilter<T>(NorrorelBooleanOperator.And, baseEntityFilter, customFilter);
 
         return new QueryDefinitionSelectEntityFromListDialogViewModel<T>(
-                defaultFilter: defaultFilter,
-                context: context,
-                multiselect: false,
-                selectedIds: Value.SelectedIds,
-                gridOptions: null,
-                entityType: null,
-                useNarrowImage: true,
-                title: null,
-                overrideDisplayToken: null,
-                isSiteParamsAlternative: false);
+                filter: defaultFilter,
+                selectContext: context,
+                isLogicalOperatorVisible: false,
+                isMultiSelectMode: false,
+                preselectedIds: Value.SelectedIds,
+                overrideDisplayToken: null);
     }
 
     private async Task ShowSelectEntityFromListDialog<T>(QueryDefinitionSelectEntityFromListDialogViewModel<T> dialog) where T : class, IListObject

@@ -54,8 +54,8 @@ public class BatchProcessingRationRemoveCompositionHelper
                     (_sharedState.MaterialTypeIdsByRationId.TryGetValue(selectedListRation.Id,
                          out var materialDataPairSet)
                      && materialDataPairSet.Any(m =>
-                         m.typedId == selectedMaterialTypedId
-                         && m.isHead == (isConcentrate && selectedListRation.FormulateAsConcentrate)))
+                         m.TypedMaterialId == selectedMaterialTypedId
+                         && m.IsConcentrate == (isConcentrate && selectedListRation.FormulateAsConcentrate)))
                         ? BestmixChangeCompositionResult.Remove.Name
                         : BestmixChangeCompositionResult.NoAction.Name;
 

@@ -195,14 +195,14 @@ public static class RationChangeCompositionRowBuilder {
         var applicationSettings = new ApplicationSettings(services.Context);
         var referenceNutrientConstraintsPossible = ration.ReferenceNutrientId.HasValue && ration.ReferenceNutrientValue.HasValue;
         return FormulaMaterialConstraintHelper.GenerateToken(
-            considerConstraintsCanHaveMaterialUse: true,
-            isAbsoluteComposition: ration.HasAbsoluteComposition,
-            absoluteConstraintsPossible: referenceNutrientConstraintsPossible,
-            percentualConstraintsPossible: referenceNutrientConstraintsPossible,
-            excipientPossible: false,
-            isConcentrate: isConcentrate,
-            rationAffectedByNutritionalFactorsConsolidations: Math.Abs(ration.EvaporationFactor - 1.0) > 0.00001,
-            rationHasNutrientKeepGoalsFixed: Math.Abs(ration.EvaporationFactor - 1.0) > 0.00001,
-            rationHasExternalReference: applicationSettings.ReferenceExternalConstraintId.HasValue);
+            true,
+            ration.HasAbsoluteComposition,
+            referenceNutrientConstraintsPossible,
+            referenceNutrientConstraintsPossible,
+            false,
+            isConcentrate,
+            Math.Abs(ration.EvaporationFactor - 1.0) > 0.00001,
+            Math.Abs(ration.EvaporationFactor - 1.0) > 0.00001,
+            applicationSettings.ReferenceExternalConstraintId.HasValue);
     }
 }

@@ -93,7 +93,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.BatchProcessingPerf.ChangeComposit
             var templates = await bestmixSharedBusinessServices.DomainObjectCache.Cache<RecipeTemplate>(recipes.Select(r => r.TemplateId).Distinct(), false);
             new RecipeCalculateMaterialsQuantityHelper().SetCalculateMaterialsQuantity(recipes, templates);
             await new FormulaDimensionHelper(bestmixSharedBusinessServices).ApplyFormulaDimensionFromWds(recipes);
-            SharedFormulaHelper.PreInitializeFormulas(recipes, workingDataSet: bestmixSharedBusinessServices.WorkingDataSet);
+            SharedFormulaHelper.PreInitializeFormulas(recipes, null, null, null, bestmixSharedBusinessServices.WorkingDataSet);
             await new BatchWeightHelper(bestmixSharedBusinessServices).VisualizeBatchWeight(recipes);
             recipes.ForEach(SharedFormulaHelper.ConvertPseudoIngredients);
             // The master-to-active product map is built once for all recipes, before the

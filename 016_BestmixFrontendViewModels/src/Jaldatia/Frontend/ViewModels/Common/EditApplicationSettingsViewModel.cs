@@ -190,11 +190,11 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         // The form contexts get a lambda rather than the current value, so each field reads
         // AreDetailsScreenOpen again when it is evaluated.
-        this.GeneralFormContext = await this.CreateGeneralFormContext(() => this.AreDetailsScreenOpen);
+        this.GeneralFormContext = await this.Setup(() => this.AreDetailsScreenOpen);
         this.GeneralAdditionalFormContext = this.CreateGeneralAdditionalFormContext(() => this.AreDetailsScreenOpen);
         this.MaintenanceFormContext = this.CreateMaintenanceFormContext();
         this.GeneralSingleblendSolverFormContext = this.CreateGeneralSingleblendSolverFormContext(() => this.AreDetailsScreenOpen);
-        this.BaseUnitsFormContext = await this.CreateBaseUnitsFormContext();
+        this.BaseUnitsFormContext = await this.CreateDefaultUnitsFormCtx();
         this.CodeSettingsGridContext = this.CreateCodeSettingsGridContext();
         this.AuditTrailIngredientFormContext = this.CreateAuditTrailIngredientSettingsFormContext();
         this.AuditTrailRecipeFormContext = await this.CreateAuditTrailRecipeSettingsFormContext();

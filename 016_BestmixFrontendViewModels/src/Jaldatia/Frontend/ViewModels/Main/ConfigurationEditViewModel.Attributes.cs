@@ -713,7 +713,7 @@ namespace Bestmix.Frontend.ViewModels.Main
         {
             GeneralFormContext = CreateGeneralFormContext();
 
-            await CreateSelectionButtons();
+            await SetConfigurationView();
             await InitializeSettingsTab();
 
             RefreshFormSelectionsFormContext(false);
@@ -767,7 +767,7 @@ namespace Bestmix.Frontend.ViewModels.Main
         {
             IsFormSelectionsVisible = Entity != null && Entity.ConfigurationComposedTypeName != null && TypeToAllowedIndices.ContainsKey(Entity.ConfigurationComposedTypeName);
 
-            await CreateSelectionButtons();
+            await SetConfigurationView();
             await InitializeSettingsTab();
 
             RefreshFormSelectionsFormContext(true);

@@ -39,7 +39,7 @@ public class MultiblendMaterialsConsumptionDetailPerRecipeControlViewModel
 			showSwingActiveColumn,
 			materialsController.ShowCompositionSwingMinConstraintColumn,
 			materialsController.ShowCompositionSwingMaxConstraintColumn,
-			showWarehousePlacementColumns: true,
+			showStandardizedCostPerUnitColumn: true,
 			showRootMinMaxColumns,
 			rootMinMaxEditable)
 	{

@@ -124,7 +124,7 @@ public class MultiblendContractsDetailPerSiteControlViewModel
 			RecipeMultiblendContractDetailPerSiteRow? updatedRow =
 				MaterialsDetailRows.FirstOrDefault(row => row.DomainKey == globalConstraintDomainKey);
 
-			if (updatedRow.IsNotNull())
+			if (updatedRow != null)
 			{
 				// The controller writes the new constraint into the matching row; this method only
 				// finds the row by domain key.

@@ -290,9 +290,7 @@ public class MultiblendMaterialsMarketDetailPerSiteControlViewModel :
         double? minWarning = null;
         var purchased = row.VisualPurchased;
 
-        // Breaking the initial restrictions is allowed, and no optimization type is given for the
-        // check.
-        return Builders.CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, minError, maxError, maxWarning, minWarning, purchased, row,
-            AllowBreakingInitialRestrictionsOnType: true, OptimizationType: OptimizationType.None));
+        // No optimization type is given for the check.
+        return Bestmix.Frontend.ViewModels.Builders.CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, minError, maxError, maxWarning, minWarning, purchased, row));
     }
 }

@@ -771,7 +771,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
 
         if (row is not null)
         {
-            OnSelectedMaterialChanged?.Invoke(this, new SelectedMaterialChangedEventArgs(row.MaterialTypedId));
+            OnSelectedMaterialChanged?.Invoke(this, new SelectedMaterialChangedEventArgs(row.MaterialTypedId, false));
         }
 
         await Task.CompletedTask;
@@ -903,7 +903,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
         // Single throws if the result holds more than one overlay for the same site and material,
         // so the service must report each pair once.
         var dictionary = result.AffectedOverlays
-            .GroupBy(x => new ValueTuple<int, NorrorelTypedId>(x.SiteId, x.MaterialTypedId))
+            .GroupBy(x => new ValueTuple<int, NorrorelTypedId>(x.Item1, x.Item2))
             .ToDictionary(x => x.Key, x => x.Single());
 
         foreach (var material in Materials)
@@ -915,8 +915,8 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
                 // purchased amounts and costs should be updated come from the result.
                 material.SetAvailability(
                     material.MaterialAvailabilityEnabled,
-                    BestmixMaterialAvailability.GetByName(result1.Availability),
-                    result1.UpdatePurchasedAndCosts);
+                    BestmixMaterialAvailability.GetByName(result1.Item3),
+                    result1.Item4);
             }
         }
     }

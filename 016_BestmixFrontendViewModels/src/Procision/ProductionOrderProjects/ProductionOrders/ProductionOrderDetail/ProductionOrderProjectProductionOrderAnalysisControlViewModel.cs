@@ -509,7 +509,7 @@ public class ProductionOrderProjectProductionOrderAnalysisControlViewModel : Vie
             NotifyChangedNutrientSelectionTable);
 
         AnalysisFilterDropdownContext = CreateAnalysisFilterContext();
-        var analysisFilterButton = new NorrorelMenuFilterButton(AnalysisFilterDropdownContext, showText: true);
+        var analysisFilterButton = new NorrorelMenuFilterButton(AnalysisFilterDropdownContext);
         // Raised once right away so the button shows the restored selection before any user edit.
         analysisFilterButton.Filtercontext.FilterEdited();
         AnalysisButtons = new NorrorelMenuItemCollection

@@ -51,9 +51,9 @@ public sealed class ProductionOrderConsolidatedExternalConstraintsRatioControlVi
         context.AddFieldNumeric(BestmixToken.Field_UpperLimit, x => x.VisualUpperLimit, CanEditConstraints, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualUpperLimit)), maxWidthFieldNames);
         // Allocated quantity has no decorator, so it is never coloured by the restriction rules.
-        context.AddFieldNumeric(BestmixToken.Field_AllocatedQuantity, x => x.VisualAllocatedQuantity, maxDecimals: ConstraintsController.CompositionDecimals);
+        context.AddFieldNumeric(BestmixToken.Field_AllocatedQuantity, x => x.VisualAllocatedQuantity, numberOfDecimals: ConstraintsController.CompositionDecimals);
         context.AddFieldText(BestmixToken.Field_ConstraintType, x => x.ConstraintType.TranslateToken.TokenTranslatedValue);
-        context.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, maxDecimals: ConstraintsController.CompositionDecimals)
+        context.AddFieldNumeric(BestmixToken.Field_AmountType, x => x.VisualAmountOnType, numberOfDecimals: ConstraintsController.CompositionDecimals)
             .WithDecorator(x => ExternalMaterialRestrictionsDecorator(x, nameof(ExternalMaterialConstraint.VisualAmountOnType)), maxWidthFieldNames);
         
         // The grid reads the row collection each time it refreshes, so reloading the collection in

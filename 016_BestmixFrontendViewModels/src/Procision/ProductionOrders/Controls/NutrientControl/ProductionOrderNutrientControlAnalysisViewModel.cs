@@ -238,17 +238,16 @@ public sealed class ProductionOrderNutrientControlAnalysisViewModel : ViewModelB
       ];
     
     var analysisContext = new NorrorelGridContext<ProductionOrderAnalysisRow>();
-    analysisContext
-      .AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Code, x => x.Nutrient.Code)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Descr, x => x.Nutrient.DescriptionText)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.ExtDescr, x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Unit, x => x.Unit.DescriptionOrNoDescription)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Type, x => x.NutrientValueType.DisplayValue)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, false, x => x.NumberOfDecimals)
-        .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderAnalysisRow.CalculatedDisplayValueOnType)), rowRestrictions)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.POValueStar, x => x.DisplayValueOnType.Value, false, x => x.NumberOfDecimals)
-        .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderAnalysisRow.DisplayValueOnType)), rowRestrictions)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, false, x => x.NumberOfDecimals)
+    analysisContext.AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Code, x => x.Nutrient.Code);
+    analysisContext.AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Descr, x => x.Nutrient.DescriptionText);
+    analysisContext.AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.ExtDescr, x => x.Nutrient.ExtendedDescriptionText).WithIsVisible(false);
+    analysisContext.AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Unit, x => x.Unit.DescriptionOrNoDescription);
+    analysisContext.AddFieldLabel(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.Type, x => x.NutrientValueType.DisplayValue);
+    analysisContext.AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.POValue, x => x.CalculatedDisplayValueOnType, false, x => x.NumberOfDecimals)
+        .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderAnalysisRow.CalculatedDisplayValueOnType)), rowRestrictions);
+    analysisContext.AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.POValueStar, x => x.DisplayValueOnType.Value, false, x => x.NumberOfDecimals)
+        .WithDecorator(x => AnalysisRestrictionsDecorator(x, nameof(ProductionOrderAnalysisRow.DisplayValueOnType)), rowRestrictions);
+    analysisContext.AddFieldNumeric(GridFieldKeys.ProductionOrderAnalysisGridFieldKey.ProductValue, x => x.ProductDisplayValueOnType, false, x => x.NumberOfDecimals)
         .WithDecorator(ProductCalculatedDisplayValueDecorator);
     
     // Changing the selected row recomputes the lot values for that nutrient.
@@ -419,28 +418,27 @@ public sealed class ProductionOrderNutrientControlAnalysisViewModel : ViewModelB
         x => x.QuantityPerBatch
       ];
     var lotCompositionContext = new NorrorelGridContext<ProductionOrderNutrientControlLotCompositionRow>();
-    lotCompositionContext
-      .AddFieldText(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Code, x => x.Code)
-        .WithDecorator(ValueDecoratingCode)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Descr, x => x.DescriptionText)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.ExtDescr, x => x.ExtendedDescriptionText).WithIsVisible(false)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Site, x => x.SiteDescription)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, false, _compositionDecimals)
-        .WithDecorator(x => MaterialRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.VisualAmountOnType)), 
-          percentageRestrictations)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, false, _compositionDecimals)
-        .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.AllocatedQuantity)), kgRestrictations)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, false, _compositionDecimals)
-        .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.QuantityPerBatch)), batchRestrictions)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialCode, x => x.LinkedMaterialCode)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialDesc, x => x.LinkedMaterialDescription)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialExtDesc, x => x.LinkedMaterialExtendedDescription).WithIsVisible(false)
-      .AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialSite, x => x.LinkedMaterialSite).WithIsVisible(false)
-      .AddFieldNumericInt(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialVersion, x => x.LinkedMaterialVersion).WithIsVisible(false)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.Analysis, x => x.VisualAnalysis, false, _compositionDecimals)
-        .WithDecorator(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.ContributionAbsolute, x => x.VisualContributionAbsolute, false, _compositionDecimals)
-      .AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.ContributionPercentage, x => x.VisualContributionPercentage, false, 2);
+    lotCompositionContext.AddFieldText(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Code, x => x.Code)
+        .WithDecorator(ValueDecoratingCode);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Descr, x => x.DescriptionText);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.ExtDescr, x => x.ExtendedDescriptionText).WithIsVisible(false);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Site, x => x.SiteDescription);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, false, _compositionDecimals)
+        .WithDecorator(x => MaterialRestrictionsDecorator(x, "VisualAmountOnType"), 
+          percentageRestrictations);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, false, _compositionDecimals)
+        .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.AllocatedQuantity)), kgRestrictations);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, false, _compositionDecimals)
+        .WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.QuantityPerBatch)), batchRestrictions);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialCode, x => x.LinkedMaterialCode);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialDesc, x => x.LinkedMaterialDescription);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialExtDesc, x => x.LinkedMaterialExtendedDescription).WithIsVisible(false);
+    lotCompositionContext.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialSite, x => x.LinkedMaterialSite).WithIsVisible(false);
+    lotCompositionContext.AddFieldNumericInt(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialVersion, x => x.LinkedMaterialVersion).WithIsVisible(false);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.Analysis, x => x.VisualAnalysis, false, _compositionDecimals)
+        .WithDecorator<ProductionOrderNutrientControlLotCompositionRow>(IngredientAnalysisDecorator, x => x.IsInfluencedByEnzyme);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.ContributionAbsolute, x => x.VisualContributionAbsolute, false, _compositionDecimals);
+    lotCompositionContext.AddFieldNumeric(GridFieldKeys.ProductionOrderNutrientControlGridFieldKey.ContributionPercentage, x => x.VisualContributionPercentage, false, 2);
     // The lot grid reads LotCompositionRows through the property at each evaluation, so rows
     // replaced by UpdateEntity are picked up.
     lotCompositionContext.DynamicItems = () => LotCompositionRows;

@@ -504,11 +504,11 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.Controls.Nutrie
             productionOrderLotComposition.AddFieldNumeric(
                                              GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.Percentage, x => x.VisualAmountPercentage, false, _compositionDecimals)
                                          .WithDecorator(x
-                                                            => MaterialRestrictionsDecorator(x, nameof(ProductionOrderRow.VisualAmountOnType)),
+                                                            => MaterialRestrictionsDecorator(x, "VisualAmountOnType"),
                                                         ingredientPropertiesToWatch);
 
-            productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, false, _compositionDecimals).WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderRow.AllocatedQuantity)), materialPropertiesToWatch);
-            productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, false, _compositionDecimals).WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderRow.QuantityPerBatch)), batchPropertiesToWatch);
+            productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.AllocatedQuantity, x => x.AllocatedQuantity, false, _compositionDecimals).WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.AllocatedQuantity)), materialPropertiesToWatch);
+            productionOrderLotComposition.AddFieldNumeric(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.QuantityPerBatch, x => x.QuantityPerBatch, false, _compositionDecimals).WithDecorator(x => ProductionOrderRestrictionsDecorator(x, nameof(ProductionOrderNutrientControlLotCompositionRow.QuantityPerBatch)), batchPropertiesToWatch);
 
             productionOrderLotComposition.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialCode, x => x.LinkedMaterialCode);
             productionOrderLotComposition.AddFieldLabel(GridFieldKeys.ProductionOrderLotCompositionGridFieldKey.MaterialDesc, x => x.LinkedMaterialDescription);

@@ -232,7 +232,7 @@ public sealed class ProductionOrderNutrientControlConsolidatedLotCompositionView
     private static NorrorelGridCellDecoration MaterialRestrictionsDecorator(RowCellValue x, string fieldName)
     {
         var row = (ProductionOrderNutrientControlLotCompositionRow)x.CurrentRow;
-        return CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, row.VisualMinimum, row.VisualMaximum, null, null, row.VisualAmountPercentage, row, considerLimits: true));
+        return CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, row.VisualMinimum, row.VisualMaximum, null, null, row.VisualAmountPercentage, row));
     }
 
     private static NorrorelGridCellDecoration ProductionOrderRestrictionsDecorator(RowCellValue x, string fieldName)
@@ -400,7 +400,7 @@ public sealed class ProductionOrderNutrientControlConsolidatedLotCompositionView
         var maximum = row.VisualMaximum;
         var lowerLimit = row.VisualLowerLimit;
         var upperLimit = row.VisualUpperLimit;
-        return CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, minimum, maximum, lowerLimit, upperLimit, value, row, row.MinimumFromEquation, row.MaximumFromEquation, row.LowerLimitFromEquation, row.UpperLimitFromEquation, row.TargetFromEquation, row.SupplyFromEquation, row.CalculatedDisplayValueOnType, considerLimits: true));
+        return CommonGridCellDecorators.RestrictionsDecorator(new(fieldName, minimum, maximum, lowerLimit, upperLimit, value, row, row.MinimumFromEquation, row.MaximumFromEquation, row.LowerLimitFromEquation, row.UpperLimitFromEquation, row.TargetFromEquation, row.SupplyFromEquation, row.CalculatedDisplayValueOnType));
     }
 
     private static NorrorelGridCellDecoration ProductCalculatedDisplayValueDecorator(RowCellValue x)

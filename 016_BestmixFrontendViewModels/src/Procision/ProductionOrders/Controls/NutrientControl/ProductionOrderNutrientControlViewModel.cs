@@ -238,7 +238,7 @@ public sealed class ProductionOrderNutrientControlViewModel : ViewModelBase, IHa
         // or analysis section opens per lot; any other section opens per nutrient.
         return _viewModelStateHelper.LastFocusedScreenSection switch
         {
-            EFocusedScreenSection.Composition or EFocusedScreenSection.Analysis => true,
+            EFocusedScreenSection.FormulaComposition or EFocusedScreenSection.FormulaAnalysis => true,
             _ => false
         };
     }

@@ -451,8 +451,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result,
                            x => x.ChangeCompositionResult,
-                           BestmixChangeCompositionResult.GetAll(),
-                           isEditable: false)
+                           BestmixChangeCompositionResult.GetAll())
            .WithIsEditable(false);
 
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Material.Code)
@@ -671,8 +670,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result,
                            x => x.ChangeCompositionResult,
-                           BestmixChangeCompositionResult.GetAll(),
-                           isEditable: false)
+                           BestmixChangeCompositionResult.GetAll())
            .WithIsEditable(false);
 
         ctx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Ration.Code);
@@ -817,8 +815,7 @@ public abstract class RationProcessingChangeCompositionViewModel : WizardPageVie
 
         ctx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Result,
                            x => x.ChangeCompositionResult,
-                           BestmixChangeCompositionResult.GetAll(),
-                           isEditable: false)
+                           BestmixChangeCompositionResult.GetAll())
            .WithIsEditable(false);
 
         ctx.AddFieldLabel(BestmixToken.Field_Ration, x => x.RationInformation);

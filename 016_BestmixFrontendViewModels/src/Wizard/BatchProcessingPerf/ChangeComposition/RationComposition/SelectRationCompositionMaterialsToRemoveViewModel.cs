@@ -334,7 +334,7 @@ public class SelectRationCompositionMaterialsToRemoveViewModel : WizardPageViewM
             return null;
         }
 
-        var selectRecipesViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipes(), selectAll: true);
+        var selectRecipesViewModel = SelectModelsFromSearchableFlyoutViewModelBuilder.Create<ListRecipe>(async () => await GetListRecipes());
 
         var filter = GetListFilter<ListRecipe>(_recipeMaterialIds);
         selectRecipesViewModel.Filter = filter;

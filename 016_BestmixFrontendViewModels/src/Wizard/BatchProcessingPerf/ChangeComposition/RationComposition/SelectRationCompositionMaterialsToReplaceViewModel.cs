@@ -707,7 +707,7 @@ public class SelectRationCompositionMaterialsToReplaceViewModel : WizardPageView
         // own readonly flag decides whether it can be edited.
         var productVersionGridContext = BestmixFormContextBuilderExtensions.CreateProductVersionGridContext();
         ctx.AddFieldListLookup(NorrorelTranslateToken.Field_Version, x => x.ReplaceWithVersion, productVersionGridContext,
-            x => x.ReplaceWithVersionLinkedProducts, isWpfApplicationContext: true, onEdited: OnReplaceWithVersionEdited)
+            x => x.ReplaceWithVersionLinkedProducts, null, onGridCellUserEdited: OnReplaceWithVersionEdited)
             .WithDynamicIsReadonly<BatchProcessingChangeCompositionMaterialRow>(x => x.IsReplaceWithVersionReadonly)
             .WithDynamicIsVisible(() => ReplaceWithVersionColumnVisible)
             .WithBand(gridBand);

@@ -273,7 +273,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             ).WithBand(constraintBand)
             .WithShowClearButton(true)
             .WithDecorator(
-                x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeRequirementMaterialAssignment.QuantityUnitId), _hasPushPullDataByRecipeId), 
+                x => MaterialRestrictionsDecorator<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.QuantityUnitId), _hasPushPullDataByRecipeId), 
                 decoratorExpressions
             )
             .WithDynamicIsVisible(() => AreQuantityColumnsVisible)

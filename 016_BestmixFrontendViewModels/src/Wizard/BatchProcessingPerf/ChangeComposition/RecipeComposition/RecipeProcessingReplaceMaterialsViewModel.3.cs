@@ -8,6 +8,8 @@ using Bestmix.Domain.Dtos.BatchProcessing;
 using Bestmix.Domain.Dtos.BatchProcessing.ChangeComposition.Recipe;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.TranslateTokens;
+using Bestmix.Domain.ListObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Builders;
 using System.Linq;
 using System.Threading.Tasks;
 using NorrorelEnums = Norrorel.Framework.NorrorelEnums;
@@ -42,6 +44,47 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
             ViewPerMaterialFilter = GetViewPerMaterialFilter(row);
             return Task.CompletedTask;
         };
+    }
+
+    private void CreateRecipeNavigationGridContext()
+    {
+        // Read through a delegate so the grid always shows the current SelectedRecipes.
+        RecipeNavigationContext = CommonGridContexts.CreateEntityNavigationGridContext<ListRecipe>(() => SelectedRecipes);
+
+        RecipeNavigationContext.SelectedItemChanged = recipe =>
+        {
+            ViewPerRecipeFilter = GetViewPerRecipeFilter(recipe);
+            return Task.CompletedTask;
+        };
+    }
+
+    private void PreSelectFirstRecipeInNavigation()
+    {
+        var recipe = SelectedRecipes.FirstOrDefault();
+        RecipeNavigationContext.CurrentItem = RecipeNavigationContext.SelectedItem = recipe;
+        ViewPerRecipeFilter = GetViewPerRecipeFilter(recipe);
+    }
+
+    /// <summary>
+    /// A null recipe yields an empty filter, so the detail view is left unfiltered.
+    /// </summary>
+    private static NorrorelFilter<BatchProcessingRecipeChangeCompositionPerRecipeRow> GetViewPerRecipeFilter(ListRecipe recipe)
+    {
+        return recipe == null
+            ? new NorrorelFilter<BatchProcessingRecipeChangeCompositionPerRecipeRow>()
+            : new NorrorelFilter<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.FormulaId, recipe.Id);
+    }
+
+    /// <summary>
+    /// Stores the chosen view option and derives the three view flags from it, so exactly one
+    /// of them is true.
+    /// </summary>
+    private void SetView(string viewOptionName)
+    {
+        ViewOptionName = viewOptionName;
+        ViewPerRecipe = viewOptionName == Domain.NorrorelEnums.ViewOptions.BatchProcessingRecipeChangeCompositionViewOptions.ViewPerRecipe.Name;
+        ViewPerMaterial = viewOptionName == Domain.NorrorelEnums.ViewOptions.BatchProcessingRecipeChangeCompositionViewOptions.ViewPerMaterials.Name;
+        ViewPerRecipeAndMaterial = viewOptionName == Domain.NorrorelEnums.ViewOptions.BatchProcessingRecipeChangeCompositionViewOptions.ViewPerRecipeAndMaterials.Name;
     }
 
     private void PreSelectFirstMaterialInNavigation()

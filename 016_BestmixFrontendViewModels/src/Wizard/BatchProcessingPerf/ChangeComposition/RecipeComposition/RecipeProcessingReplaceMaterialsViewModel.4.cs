@@ -127,14 +127,14 @@ public partial class RecipeProcessingReplaceMaterialsViewModel
         // the replace runs rather than when the column is built.
         gridContext
     .AddFieldEnumLookup<BatchProcessingRecipeChangeCompositionPerMaterialRow, BestmixFormulaMaterialConstraintType>(
-        key: GridFieldKeys.FormulaCompositionGridFieldKey.Type,
-        member: x => x.TranslatedConstraintType,
-        memberList: x => x.ConstraintTypes,
-        filter: applicableConstraints,
-        additionalFilter: x => x.PossibleConstraintTypesFilterValue,
+        gridFieldKey: GridFieldKeys.FormulaCompositionGridFieldKey.Type,
+        enumNameProperty: x => x.TranslatedConstraintType,
+        enumList: x => x.ConstraintTypes,
+        listFilter: applicableConstraints,
+        filterValueBindingPath: x => x.PossibleConstraintTypesFilterValue,
 
         isEditable: true,
-        onFinish: OnConstraintTypeChanged)
+        selectedItemChanged: OnConstraintTypeChanged)
     .WithBand(notAddedBand)
     .WithDynamicIsReadonly<BatchProcessingRecipeChangeCompositionPerRecipeRow>(x => x.IsTargetNotValid)
     .OnColumnReplaceValues = x => OnConstraintTypeReplace(x, gridContext.SelectedItems);

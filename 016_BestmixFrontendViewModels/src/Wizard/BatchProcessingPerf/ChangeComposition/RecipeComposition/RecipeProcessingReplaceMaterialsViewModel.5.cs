@@ -37,7 +37,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
 
         // add initial fields
         ctx
-            .AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult, BestmixChangeCompositionResult.GetAll(), isAutoFilterLookupEnabled: false)
+            .AddFieldEnumLookup(NorrorelTranslateToken.Field_Result, x => x.ChangeCompositionResult, BestmixChangeCompositionResult.GetAll())
             .WithIsEditable(false);
         ctx
             .AddFieldLabel(BestmixToken.Field_Recipe, x => x.RecipeDomainKey);
@@ -105,10 +105,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         // not valid, and edits go through OnMaterialConstraintChanged together with the property
         // name so that one handler serves every constraint column.
         ctx.AddFieldCheckBox(GridFieldKeys.FormulaCompositionGridFieldKey.Use, c => c.Use,
-                isPinned: true,
-                isDoubleClickAllowed: false,
-                isCellEditAbleAsync: null,
-                onChangeAsync: async x => await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.Use)))
+                isEditable: true, onGridCellsUserEdited: async x => await OnMaterialConstraintChanged<BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow>(x, nameof(BatchProcessingRecipeChangeCompositionPerRecipeAndMaterialRow.Use)))
             .WithBand(overviewBand)
             .WithDynamicIsReadonly((BatchProcessingRecipeChangeCompositionPerRecipeRow x) =>
                 x.IsTargetNotValid);

@@ -114,7 +114,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
     {
         // A change of unit is sent through the common composition path as a single-cell edit under
         // the QuantityUnitId field name.
-        await OnCompositionColumnChanged<TRow>(new List<RowCellValue> { arg }, nameof(IArtificialRecipeComposition.QuantityUnitId));
+        await OnCompositionColumnChanged<TRow>(new List<RowCellValue> { arg }, nameof(BatchProcessingRecipeChangeCompositionPerRecipeRow.QuantityUnitId));
     }
 
     private async Task OnCompositionColumnChanged<TRow>(List<RowCellValue> arg, string fieldName) where TRow : OverwritableObject, IRecipeChangeCompositionRow
@@ -267,7 +267,7 @@ public partial class RecipeProcessingReplaceMaterialsViewModel : WizardPageViewM
         // goes ahead with no dialog.
         if (_applicationSettings.RecipeAuditTrailAskReasonForChange && _applicationSettings.RecipeAuditTrailMaterialConstraints)
         {
-            ViewModelBase commentViewModel = new ReasonForChangeViewModel(this.ReasonForChange);
+            var commentViewModel = new ReasonForChangeViewModel(this.ReasonForChange);
 
             // Cancelling the dialog returns false, so the wizard is not finished.
             if (!await this.DialogProvider.ShowDialog(commentViewModel, this))

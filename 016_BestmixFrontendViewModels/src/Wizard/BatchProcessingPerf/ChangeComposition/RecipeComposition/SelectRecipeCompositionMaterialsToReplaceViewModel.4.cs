@@ -17,6 +17,7 @@ using Norrorel.Framework.Frontend.Classes.Form;
 using Norrorel.Framework.Frontend.Enums;
 using Norrorel.Framework.Frontend.ViewModels.CommonDialogs;
 using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Frontend.ViewModels.Builders;
 namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ChangeComposition.RecipeComposition;
 
 public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : WizardPageViewModelBase

@@ -98,30 +98,30 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
    .WithDynamicIsVisible(() => ReplaceWithVersionColumnVisible)
    .WithBand(replaceWithBand);
 
-  context.AddFieldCheckBox((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Use, x => x.MaterialConstraint.Use, true, OnUseChanged, false)
+  context.AddFieldCheckBox((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Use, x => x.MaterialConstraint.Use, true, arg => MaterialConstraintChanged(nameof(BatchProcessingChangeCompositionMaterialRow.ChangeCompositionMaterialConstraint.Use), arg), false)
    .WithBand(replaceWithBand);
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Min, x => x.MaterialConstraint.VisualMinimum, true, _compositionDecimals, OnMinimumChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Min, x => x.MaterialConstraint.VisualMinimum, true, _compositionDecimals, OnMaterialsConstraintChanged_VisualMinimum)
    .WithBand(replaceWithBand);
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Max, x => x.MaterialConstraint.VisualMaximum, true, _compositionDecimals, OnMaximumChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Max, x => x.MaterialConstraint.VisualMaximum, true, _compositionDecimals, OnMaterialsConstraintChanged_VisualMaximum)
    .WithBand(replaceWithBand);
 
   // Lower and upper limits are editable only with the limit permission; Min and Max are always
   // editable.
   bool canManageLimits = Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageLowerAndUpperLimits);
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.LowerLimit, x => x.MaterialConstraint.VisualLowerLimit, canManageLimits, _compositionDecimals, OnLowerLimitChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.LowerLimit, x => x.MaterialConstraint.VisualLowerLimit, canManageLimits, _compositionDecimals, OnMaterialsConstraintChanged_VisualLowerLimit)
    .WithBand(replaceWithBand);
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.UpperLimit, x => x.MaterialConstraint.VisualUpperLimit, canManageLimits, _compositionDecimals, OnUpperLimitChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.UpperLimit, x => x.MaterialConstraint.VisualUpperLimit, canManageLimits, _compositionDecimals, OnMaterialsConstraintChanged_VisualUpperLimit)
    .WithBand(replaceWithBand);
 
   // An absent unit system or composition unit gives an empty unit in the header instead of
   // failing.
   string compositionUnit = _wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.IngoingWeightUnitAbs, x => x.CompositionValue.VisualAmountAbsolute, true, _compositionDecimals, OnAmountAbsoluteChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.IngoingWeightUnitAbs, x => x.CompositionValue.VisualAmountAbsolute, true, _compositionDecimals, OnMaterialsCompositionChanged_VisualAmountAbsolute)
    .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
    .WithDynamicIsReadonly<BatchProcessingChangeCompositionMaterialRow>(x => x.IsReadOnlyComposition)
    .WithToken(BestmixToken.Field_IngoingWeight_Unit.WithParams(compositionUnit))
    .WithBand(replaceWithBand);
-  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.PercentBatch, x => x.CompositionValue.VisualAmountPercentage, true, _compositionDecimals, OnAmountPercentageChanged)
+  context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.PercentBatch, x => x.CompositionValue.VisualAmountPercentage, true, _compositionDecimals, OnMaterialsCompositionChanged_VisualAmountPercentage)
    .WithDynamicIsVisible(() => AreCompositionColumnsVisible)
    .WithDynamicIsReadonly<BatchProcessingChangeCompositionMaterialRow>(x => x.IsReadOnlyComposition)
    .WithToken(_wds.CompositionDisplayTypeName == BestmixCompositionDisplayType.InPercent.Name ? BestmixToken.Field_Percentage : BestmixToken.Field_Batch)
@@ -131,7 +131,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
   // non-percentage columns, toggling it later does not add them.
   if (_isQuantityColumnVisible)
   {
-   context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Quantity, x => x.CompositionValue.VisualQuantity, true, _compositionDecimals, OnQuantityChanged)
+   context.AddFieldNumeric((NorrorelGridFieldKey)FormulaCompositionGridFieldKey.Quantity, x => x.CompositionValue.VisualQuantity, true, _compositionDecimals, OnMaterialsCompositionChanged_VisualQuantity)
     .WithDynamicIsVisible(() => AreNonPercentualColumnsVisible)
     .WithDynamicIsReadonly<BatchProcessingChangeCompositionMaterialRow>(x => x.IsReadOnlyQuantity)
     .WithBand(replaceWithBand);
@@ -154,7 +154,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
   // Delete triggers removal of the selected materials; the item is always enabled.
   contextMenuItems.Add(new NorrorelMenuItem[]
   {
-   new NorrorelMenuButton(BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete, CommandBuilder.Create(RemoveSelectedMaterials, null, Key.Delete, ModifierKeys.None, true), () => true, false)
+   new NorrorelMenuButton(BestmixToken.Button_RemoveMaterials, NorrorelImage.Delete, CommandBuilder.Create(OnDeleteMaterials_Execute, null, Key.Delete, ModifierKeys.None, true), () => true, false)
   });
   context.ContextMenuItems = contextMenuItems;
 

@@ -277,7 +277,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
         // An empty collection is used when no plus button can be created, so the view always binds
         // to a non-null collection.
         CompositionMaterialPlusButton = plusButton == null ? new NorrorelMenuItemCollection() : new NorrorelMenuItemCollection() { plusButton };
-        CompositionContext = await CreateCompositionGridContext();
+        CompositionContext = await CreateReplaceMaterialsGridContext();
         // Every new wizard instance starts with the replace-without-amount action, which also sets
         // the initial column visibility.
         await ActionChanged(BestmixBatchProcessingReplaceMaterialsActions.ReplaceWithoutAmount.Name);
@@ -312,7 +312,7 @@ public partial class SelectRecipeCompositionMaterialsToReplaceViewModel : Wizard
             // the shared state reports pending changes.
             if (HasPendingChanges || _sharedState.HasPendingChanges)
                 await CheckIfQuantityColumnShouldBeVisible();
-            CompositionContext = await CreateCompositionGridContext();
+            CompositionContext = await CreateReplaceMaterialsGridContext();
         }
         // Both flags are cleared together so the next activation sees only changes made after this
         // point.

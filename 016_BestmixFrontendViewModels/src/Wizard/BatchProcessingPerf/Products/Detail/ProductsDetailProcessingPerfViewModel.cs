@@ -179,12 +179,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Detail
 
             if (ChangeValidFromDate)
             {
-                ctx.AddFieldDate(FormFieldKeys.FormulaFormFieldKey.ValidFrom.TranslateToken, x => x.ValidFromDateLocal, isEditable: true, hasMask: true);
+                ctx.AddFieldDate(FormFieldKeys.FormulaFormFieldKey.ValidFrom.TranslateToken, x => x.ValidFromDateLocal, isEditable: true);
             }
 
             if (ChangeValidTillDate)
             {
-                ctx.AddFieldDate(FormFieldKeys.FormulaFormFieldKey.ValidTill.TranslateToken, x => x.ValidTillDateLocal, isEditable: true, hasMask: true);
+                ctx.AddFieldDate(FormFieldKeys.FormulaFormFieldKey.ValidTill.TranslateToken, x => x.ValidTillDateLocal, isEditable: true);
             }
 
             // Must be set before the context is published so column layout and visibility from the

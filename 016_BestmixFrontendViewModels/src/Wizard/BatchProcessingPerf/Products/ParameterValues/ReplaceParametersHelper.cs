@@ -33,8 +33,8 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
           ParameterListValueCollection listValues)
         {
             var dialog = new ReplaceFieldListDialogViewModel(
-                displayToken: displayToken,
-                onConfirm: async inputFields =>
+                columnDisplayToken: displayToken,
+                replaceMethod: async inputFields =>
                 {
                     var newRowValues = new List<RowCellValue>();
 
@@ -74,7 +74,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
                         await SetParameterValues.Invoke(newRowValues, field);
                     }
                 }
-                , listValues: listValues);
+                , listValues: listValues, lookupType: Norrorel.Framework.Enums.LookupType.DomainObject);
 
             // The confirm handler runs from inside the dialog, so the edits are applied before
             // this await completes only if the dialog awaits its confirm action.

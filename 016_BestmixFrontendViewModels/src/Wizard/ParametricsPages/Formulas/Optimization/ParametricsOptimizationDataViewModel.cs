@@ -340,7 +340,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.ParametricsPages.Formulas.Optimizat
             ApplicationSettings applicationSettings = new ApplicationSettings(ClientContext);
 
             gridCtx.AddFieldLabel(NorrorelTranslateToken.Field_Code, x => x.Code)
-                .WithDecorator(
+                .WithDecorator<FormulaParametricsOptimizationCompositionRow>(
                     x => DecorationHelper.ValueDecoratingCode(x.CurrentRow?.Image));
 
             gridCtx.AddFieldLabel(NorrorelTranslateToken.Field_Description, x => x.Description);

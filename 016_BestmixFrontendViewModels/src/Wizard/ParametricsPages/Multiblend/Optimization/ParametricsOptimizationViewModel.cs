@@ -489,6 +489,18 @@ public partial class ParametricsOptimizationViewModel : WizardPageViewModelBase,
         }
     }
 
+    /// <summary>
+    /// Fills the dimension filter with the project's dimensions, ordered by Id.
+    /// </summary>
+    public async Task RepopulateDimensionsForFilter()
+    {
+        var dimensionIds = _sharedState.ViewModelHelper.GetDimensionIds();
+        var dimensions = (await ApiClient.GetListObjects<ListDimension>()).Where(x => dimensionIds.Contains(x.Id)).OrderBy(x => x.Id).ToList();
+
+        DimensionsForFilter.Clear();
+        DimensionsForFilter.AddRange(dimensions);
+    }
+
     public async Task RepopulateSitesForFilter()
     {
         var siteList = new List<ListSite>();

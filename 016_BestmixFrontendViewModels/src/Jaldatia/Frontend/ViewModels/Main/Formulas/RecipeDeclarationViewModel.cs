@@ -73,8 +73,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
         gridContext.AddFieldEnumLookup(BestmixToken.Field_CalculationOfPercentage, x => x.CalculationOfPercentage,
                         RecipeDeclarationCalculationOfPercentage.GetAll(),
-                        CalculationOfPercentageChanged,
-                        isReadonly: false)
+                        CalculationOfPercentageChanged)
                     .WithDynamicIsReadonly<RecipeDeclarationCompositionValue>(x => x.IsCalculationOfPercentageReadonly);
 
         // Bulk column replacement for the method column acts on the rows currently selected in
@@ -143,7 +142,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
         // Every declaration edit marks the recipe's declaration settings as changed so the recipe
         // counts as modified.
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ChangedRecipeDeclarationSettings);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
     }
 
     private async Task<SelectDeclarationIngredientDialogViewModel> GetDialogForDeclarationIngredientSelection( IHasDeclarationValues declarationCompositionValue, string materialDescription = null)
@@ -222,7 +221,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
 
         declarationCompositionValue.NotifyOfPropertyChange(nameof(RecipeDeclarationCompositionValue.DeclarationIngredientOrCategoryDisplayValue));
 
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ChangedRecipeDeclarationSettings);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
         _isDeclareAsModified = false;
     }
@@ -232,7 +231,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
     /// </summary>
     private Task CalculationOfPercentageChanged(RecipeDeclarationCompositionValue declarationCompositionValue, RecipeDeclarationCalculationOfPercentage calculationOfPercentage)
     {
-        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.ChangedRecipeDeclarationSettings);
+        Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.RecipeDeclaration);
 
         return Task.CompletedTask;
     }
@@ -251,7 +250,7 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         {
             await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
             {
-                result = await DialogProvider.ShowDialogFullit<SelectDeclarationIngredientDialogViewModel, SelectDeclarationIngredientViewModel, SelectDeclarationIngredientView>(dialog, this);
+                result = await DialogProvider.ShowDialog(dialog, this);
             });
         }
 

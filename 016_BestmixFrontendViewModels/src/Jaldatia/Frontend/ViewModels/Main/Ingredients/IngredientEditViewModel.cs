@@ -1685,7 +1685,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 return Entity.CustomerId == -1 || this.Permissions.HasDataPermissionForGivenDomainTypeAndSecurityPropertyForeignKey(
                     Entity.Customer,
                     BestmixDomainType.IngredientCustomerOrigin, nameof(Entity.CustomerId),
-                    Entity.CustomerId.ToString());
+                    Entity.CustomerId.ToString(), EntityPermission.Update);
             return false;
         }
 
@@ -1951,8 +1951,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             await reportWizardHelper.ShowReportWizard(Entity,
                 reportDefinitionFilter,
-                ingredientFilter: ingredientFilter,
-                initialSelectedObjectIds: selectedIds);
+                reportEntityFilter: ingredientFilter,
+                selectedEntityItems: selectedIds);
         }
 
         /// <summary>
@@ -2132,7 +2132,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
 
             var overlayDialogViewModel = new IngredientOverlayDialogViewModel<TList, TOverlay, TListOverlay>(
                 Entity.Id, Entity.Code, Entity.DescriptionOrNoDescription, Entity.GetTemplateTypedId(),
-                reasonForChange: ReasonForChange, visibleColumns: null)
+                reasonForChange: ReasonForChange)
             {
                 TabManager = TabManager,
                 IsViewMode = IsViewMode

@@ -388,8 +388,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
         
         private void CreateListIngredientNavigationContext()
         {
-            var ctx = GridContextBuilder.CreateTreeContext<ListIngredientsSettingsLabelDefinitionTreeViewRow>(
-                useDynamicGroups: true);
+            var ctx = GridContextBuilder.CreateTreeContext<ListIngredientsSettingsLabelDefinitionTreeViewRow>();
             ctx.DynamicItems = () => TreeViewRows;
             ctx.SelectedItemChanged = SelectedHierarchyItemChanged;
             ListIngredientNavigationContext = ctx;
@@ -585,7 +584,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                 BestmixToken.Field_PriorityWithId.WithParams(priorityId),
                 row => row.Priorities[priorityId].Value,
                 row => row.Priorities[priorityId].DataType,
-                numberOfDecimals: row => row.Priorities[priorityId].NumberOfDecimals);
+                null,
+                numberOfDecimalsBindingPath: row => row.Priorities[priorityId].NumberOfDecimals);
 
             gridField.IsSortable = false;
             gridField.AllowMoving = false;

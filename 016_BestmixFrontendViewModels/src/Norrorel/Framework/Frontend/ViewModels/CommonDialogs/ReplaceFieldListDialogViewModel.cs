@@ -86,16 +86,16 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
                     NoValidationRequired = false,
                 };
 
-            var gridContextAction = GridContextBuilder.CreateComboBoxContext(_replaceOptions,
-                                                                             orderBy: x => x.DisplayToken.TokenTranslatedValue,
-                                                                             displayMember: x => x.Name);
+            var gridContextAction = GridContextBuilder.CreateComboBoxContext(_replaceOptions, null,
+                                                                             x => x.DisplayToken.TokenTranslatedValue,
+                                                                             x => x.Name);
             // The action must always hold a value, so clearing and null input are turned off.
             // Changing it goes through OnReplaceOptionChanged.
             context.AddFieldLookupedit(NorrorelTranslateToken.Field_Action,
                                        x => x.InputFields.SelectedReplaceOptionName,
                                        gridContextAction,
-                                       width: DisplayWidth.LookupDropDown,
-                                       valueChanged: OnReplaceOptionChanged)
+                                       displayWidth: DisplayWidth.LookupDropDown,
+                                       onFieldUserEdited: OnReplaceOptionChanged)
                    .WithHideClear()
                    .WithAllowNullInput(false)
                    .WithIsOneWayBinding(false);
@@ -112,8 +112,9 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
                     gridContextValue = GridContextBuilder
                         .CreateComboBoxContext(GetListvalueType(_listValues),
                                                _listValues,
-                                               orderBy: x => x.DisplayValue,
-                                               displayMember: x => x,
+                                               null,
+                                               x => x.DisplayValue,
+                                               x => x,
                                                filter: _lookupFilter);
                     break;
                 case LookupType.ListObject:
@@ -147,8 +148,8 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
             context.AddFieldLookupedit(NorrorelTranslateToken.Field_NewValue,
                                        x => x.InputFields.NewValue,
                                        gridContextValue, 
-                    required: !_allowNull,
-                                       width: DisplayWidth.LookupDropDown)
+                    isRequired: !_allowNull,
+                                       displayWidth: DisplayWidth.LookupDropDown)
                    .WithHideClear(_hideClearButton)
                    .WithAllowNullInput(_allowNull)
                    .WithIsOneWayBinding(false)

@@ -224,6 +224,17 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.FormulaDetail
             return _jaldatiaSharedBusinessServices.ListObjectCache.Get<ListRecipe>(ids);
         }
 
+        /// <summary>
+        /// The default method replaces the recipe's own; percent and till are given in percent,
+        /// like the values shown in the grid.
+        /// </summary>
+        private static void ApplyEvaporationDefaults(ListRecipe listRecipe, BatchProcessingRecipeDetailRow row, string evaporationMethodName, double? evaporationPercent, double? evaporationTill)
+        {
+            row.EvaporationMethodName = evaporationMethodName;
+            row.EvaporationTill = evaporationTill;
+            row.EvaporationPercent = evaporationPercent;
+        }
+
         private static double? GetVisualBatchWeight(double? batchWeight, UnitConverterComposition unitConverterComposition)
         {
             if (batchWeight == null)

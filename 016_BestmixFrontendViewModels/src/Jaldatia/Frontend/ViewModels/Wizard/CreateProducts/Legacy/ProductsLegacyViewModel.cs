@@ -44,11 +44,11 @@ public partial class ProductsLegacyViewModel : WizardExPageViewModelBase, IFormu
         // The entity is left null while fields are added and set only after all fields exist, just
         // before the template settings are applied.
         NorrorelFormContext<Product> context = new NorrorelFormContext<Product>(null);
-        PostProcessingActionRow? actionRow = SharedState.MainLevelActionRows.SingleOrDefault(x => x.LevelDomainType == BestmixDomainType.Product);
+        PostProcessingActionRow? actionRow = SharedState.MainLevelActionRows.SingleOrDefault(x => x.FormulaTypeName == BestmixDomainType.Product.Name);
         // The main-level action row for products wins; the sub-level row is consulted only when no
         // main-level product row exists, and with neither the version fields stay hidden.
         // SingleOrDefault throws if a level holds more than one product row.
-        bool saveProducts = actionRow?.SaveProducts ?? SharedState.SubLevelActionRows.SingleOrDefault(x => x.LevelDomainType == BestmixDomainType.Product)?.SaveProducts ?? false;
+        bool saveProducts = actionRow?.SaveProducts ?? SharedState.SubLevelActionRows.SingleOrDefault(x => x.FormulaTypeName == BestmixDomainType.Product.Name)?.SaveProducts ?? false;
 
         // A null or unselected product hides the detail; the empty context is still assigned
         // below.
@@ -74,7 +74,7 @@ public partial class ProductsLegacyViewModel : WizardExPageViewModelBase, IFormu
                     { "HasReadPermission", "True" }
                 });
 
-                context.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Article, x => x.Article, articles, onIsChanged: OnArticleChangedAsync)
+                context.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Article, x => x.Article, articles, additionalOnSelectItemChanged: OnEditValueChangedArticle)
                     .WithKey(FormulaFormFieldKey.Article)
                     .WithDisplayWidth(DisplayWidth.Width600);
             }
@@ -119,7 +119,7 @@ public partial class ProductsLegacyViewModel : WizardExPageViewModelBase, IFormu
                 IList<ListStatus> statusList = await ApiClient.GetListObjects<ListStatus>(Norrorel.Framework.Core.ApiFilter.ForField("HasReadPermission", true));
 
                 NorrorelFilter<ListStatus> statusFilter = new NorrorelFilter<ListStatus>(x => x.ForDomainTypeName, NorrorelFilterOperator.Equals, BestmixDomainType.Product.Name);
-                context.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Status, x => x.Status, statusList, statusFilter, onIsChanged: OnStatusChangedAsync)
+                context.AddFieldForeignKeyLookup(null, this, BestmixToken.Field_Status, x => x.Status, statusList, statusFilter, additionalOnSelectItemChanged: OnEditValueChangedStatus)
                     .WithKey(FormulaFormFieldKey.Status);
             }
 
