@@ -353,6 +353,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Configuration))]
     [NoWorkingCopy]
+    public static NorrorelApiFunction BatchProcessingProductMasterDetailSaveChanges;
+
+    [ExecutesOnDomainType(typeof(Configuration))]
+    [NoWorkingCopy]
     public static NorrorelApiFunction BatchProcessingRationDetailSaveChanges;
 
     [ExecutesOnDomainType(typeof(Configuration))]
@@ -648,6 +652,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Configuration))]
     public static NorrorelApiFunction GetListProductsByProductMasterIdsAndAmountOfVersions;
+
+    [ExecutesOnDomainType(typeof(Configuration))]
+    [NoWorkingCopy]
+    public static NorrorelApiFunction GetQuantityVisibleByRecipeId;
 
     [ExecutesOnDomainType(typeof(Configuration))]
     [QueuedFunction]
@@ -2673,6 +2681,10 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
 
     [ExecutesOnDomainType(typeof(Recipe))]
     public static NorrorelApiFunction RecipeCreateLinkedProductMasterIfNeeded;
+
+    [ExecutesOnDomainType(typeof(Recipe))]
+    [NoWorkingCopy]
+    public static NorrorelApiFunction RecipeCreateRecipeLabels;
 
     [ExecutesOnDomainType(typeof(Recipe))]
     [NoWorkingCopy]

@@ -1503,5 +1503,51 @@ namespace Bestmix.Domain.DomainObjects
         [JsonIgnore]
         public List<ParametricsEquationResult> ReportParametricsResult => ReportData.ReportParametricsResult;
 
+        /// <summary>
+        /// Null when the X axis values may be used, else the message that blocks them.
+        /// </summary>
+        public NorrorelTranslateToken CheckXaxisValidity()
+            => CheckAxisValidity(FromTillStepXaxisIsEditable, VisualFromXaxis, VisualTillXaxis, VisualStepXaxis);
+
+        /// <summary>
+        /// Null when the Y axis values may be used, else the message that blocks them.
+        /// </summary>
+        public NorrorelTranslateToken CheckYaxisValidity()
+            => CheckAxisValidity(FromTillStepYaxisIsEditable, VisualFromYaxis, VisualTillYaxis, VisualStepYaxis);
+
+        /// <summary>
+        /// Null when the Z axis values may be used, else the message that blocks them.
+        /// </summary>
+        public NorrorelTranslateToken CheckZaxisValidity()
+            => CheckAxisValidity(FromTillStepZaxisIsEditable, VisualFromZaxis, VisualTillZaxis, VisualStepZaxis);
+
+        /// <summary>
+        /// The from, till and step rules of the optimization parametrics input: all three filled, a step
+        /// other than 0, at most 100 steps, from not above till and no negative step. An axis with nothing
+        /// chosen (no from, till and step to edit) has nothing to check.
+        /// </summary>
+        private static NorrorelTranslateToken CheckAxisValidity(bool fromTillStepIsEditable, double? from, double? till, double? step)
+        {
+            if (!fromTillStepIsEditable)
+                return null;
+
+            if (from == null || till == null || step == null)
+                return NorrorelTranslateToken.MsgBox_SaveFailedNoValidState;
+
+            if (Math.Abs(step.Value) < 0.00001)
+                return Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_StepIs0;
+
+            if ((FromTillStep.CalculateNumberOfSteps(from.Value, till.Value, step) ?? 0) > 100)
+                return Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_StepExceeds100;
+
+            if (from > till)
+                return Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_FromValueGreaterThanTill;
+
+            if (step < 0)
+                return Bestmix.Domain.TranslateTokens.BestmixToken.ErrMsg_StepIsNegative;
+
+            return null;
+        }
+
     }
 }

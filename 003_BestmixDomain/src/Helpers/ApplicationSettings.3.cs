@@ -219,6 +219,13 @@ namespace Bestmix.Domain.Helpers
             // nothing stored the fixed fallback is returned as it stands, without being scaled by
             // 100.
             get { return RecipeMinimumDifferencePerc.HasValue ? RecipeMinimumDifferencePerc * 100 : 9.999999999999999E-05; }
+            set
+            {
+                if (VisualRecipeMinimumDifferencePerc == value) return;
+                // The percentage is stored as a fraction, so 5 becomes 0.05.
+                RecipeMinimumDifferencePerc = value / 100;
+                NotifyOfPropertyChange(() => VisualRecipeMinimumDifferencePerc);
+            }
         }
 
         public bool RecipeApplyMaterialAvailability

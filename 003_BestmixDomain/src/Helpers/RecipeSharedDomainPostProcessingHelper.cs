@@ -1,6 +1,7 @@
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
+using Bestmix.Domain.DomainInterfaces;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.Dtos.Formulas;
@@ -539,5 +540,41 @@ public static class RecipeSharedDomainPostProcessingHelper
         }
 
         return subRecipes;
+    }
+
+    /// <summary>
+    /// Builds the formula cache of one formula from the global cache: only the ingredients among
+    /// the given material typed ids, in the formula's own composition and in the compositions of the
+    /// products among the typed ids, each with its customer and site overlays. The site hierarchy
+    /// and the overlay site per customer are shared with the global cache.
+    /// </summary>
+    public static FormulaCache CreateFormulaCacheFromGlobalFormulaCache(
+        RecipeBase formula,
+        ISet<Norrorel.Framework.Core.NorrorelTypedId> materialTypedIds,
+        FormulaCache globalFormulaCache,
+        ICanGetFormulaByTypedId formulaByTypedId)
+    {
+        var ingredientIds = materialTypedIds.Where(x => x.IsIngredient()).Select(x => x.Id).ToHashSet();
+        var compositions = materialTypedIds
+            .Where(x => x.IsProduct())
+            .Select(x => formulaByTypedId.GetFormula(x).Composition)
+            .Append(formula.Composition);
+        foreach (var composition in compositions)
+        {
+            ingredientIds.UnionWith(composition.Where(x => x.MaterialTypedId.IsIngredient()).Select(x => x.MaterialTypedId.Id));
+        }
+
+        return new FormulaCache(
+            globalFormulaCache.IngredientsById
+                .Where(x => ingredientIds.Contains(x.Key))
+                .ToDictionary(x => x.Key, x => x.Value),
+            globalFormulaCache.CustomerOverlayByCustomerId.ToDictionary(
+                outer => outer.Key,
+                outer => outer.Value.Where(x => ingredientIds.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value)),
+            globalFormulaCache.SiteOverlayBySiteId.ToDictionary(
+                outer => outer.Key,
+                outer => outer.Value.Where(x => ingredientIds.Contains(x.Key)).ToDictionary(x => x.Key, x => x.Value)),
+            globalFormulaCache.SiteHierarchyHelper,
+            globalFormulaCache.SiteIdForOverlayValuesByCustomerId);
     }
 }

@@ -15,6 +15,7 @@ using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls.Dashboard;
 using Norrorel.Framework.Frontend.WpfControls.Converters;
 using Norrorel.Framework.Frontend.WpfControls.Helpers;
+using Bestmix.Frontend.Views.Converters;
 
 namespace Bestmix.Frontend.Views.Startup;
 

@@ -54,8 +54,8 @@ namespace Bestmix.Frontend.ViewModels.Common
 					.WithMaxLength(256);
 				ctx.AddFieldEnumLookup<ApplicationSettings, BestmixGhsVersion>(BestmixToken.Field_ExessConnector_GHSVersion, x => x.ExessConnectorGhsVersionName, BestmixGhsVersion.GetAll(), SetExessConnectorGhsVersionName, DisplayWidth.Medium, false);
 
-				// Only folders passing IsExessFolder are offered; the filter below further limits
-				// the lookup to library-type folders.
+				// Only library folders (IsExessFolder) are offered; the lookup filter below holds to
+				// the same folder type.
 				var folders = (await ApiClient.GetListObjects<ListFolder>(null, false)).Where(IsExessFolder);
 				var folderFilter = new NorrorelFilter<ListFolder>(x => x.DomainTypeName, NorrorelFilterOperator.Equal, BestmixDomainType.Library.Name);
 				ctx.AddFieldForeignKeyLookup<ApplicationSettings, ListFolder>(null, this, BestmixToken.Field_ExessConnector_FolderForText, x => x.ExessConnectorFolder, folders, folderFilter, null, SetExessConnectorFolder, false, false, null, false, false, null, false);

@@ -31,9 +31,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // lookup, so both list the same non-deleted nutrients.
         var listObjects = await ApiClient.GetListObjects<ListNutrient>();
         var nutrientLookupEditContext = GridContextBuilder.CreateLookupEditContext(
-            listObjects: listObjects,
-            entity2Ids: null,
-            invalidateItems: null,
+            fixedList: listObjects,
             filter: null);
 
             formContext.AddFieldLookupedit(
@@ -116,7 +114,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             BestmixApplicationSettingKey.DratavikDryMatterToBePrintedOnReport.TranslateToken,
             x => x.ProcisionDryMatterToBePrintedOnReport,
             listObjects,
-            changedCallback: nutrient => { WorkingCopy.ProcisionDryMatterToBePrintedOnReportId = nutrient?.Id; return Task.CompletedTask; });
+            additionalOnSelectItemChanged: nutrient => { WorkingCopy.ProcisionDryMatterToBePrintedOnReportId = nutrient?.Id; return Task.CompletedTask; });
 
         formContext.AddFieldEnumLookup(
             label: BestmixApplicationSettingKey.MinimalStatusForApproval.TranslateToken,

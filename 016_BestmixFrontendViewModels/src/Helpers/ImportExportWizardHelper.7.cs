@@ -441,28 +441,28 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
             if (formulaType == BestmixDomainType.RecipeProject)
             {
-                await ShowExportFormulaProjectWizard<ListRecipeProject>(BestmixToken.UiLabel_ExportRecipeProjects,
-                        BestmixConfigurationComposedType.ExportRecipeProjects, BestmixDomainType.RecipeProject.Name,
-                    selectedEntityFilter, selectedEntitiesForConfiguration, false);
+                await ShowExportFormulaProjectWizard<ListRecipeProject>(BestmixConfigurationComposedType.ExportRecipeProjects,
+                        selectedEntityFilter, BestmixDomainType.RecipeProject.Name,
+                    BestmixToken.UiLabel_ExportRecipeProjects, selectedEntitiesForConfiguration);
             }
 
             if (formulaType == BestmixDomainType.RationProject)
             {
-                await ShowExportFormulaProjectWizard<ListRationProject>(BestmixToken.UiLabel_ExportRationProjects,
-                    BestmixConfigurationComposedType.ExportRationProjects, BestmixDomainType.RationProject.Name,
-                selectedEntityFilter, selectedEntitiesForConfiguration, false);
+                await ShowExportFormulaProjectWizard<ListRationProject>(BestmixConfigurationComposedType.ExportRationProjects,
+                    selectedEntityFilter, BestmixDomainType.RationProject.Name,
+                BestmixToken.UiLabel_ExportRationProjects, selectedEntitiesForConfiguration);
             }
         }
 
         private async Task ShowExportRecipeProjectsWizard()
         {
-            // Passing null filter and selection with true opens the wizard unrestricted, unlike
-            // the preselected variant, which passes false.
+            // Passing a null filter and selection opens the wizard unrestricted, unlike the
+            // preselected variant.
             await ShowExportFormulaProjectWizard<ListRecipeProject>(
-                BestmixToken.UiLabel_ExportRecipeProjects,
                 BestmixConfigurationComposedType.ExportRecipeProjects,
+                null,
                 BestmixDomainType.RecipeProject.Name,
-                null, null, true);
+                BestmixToken.UiLabel_ExportRecipeProjects, null);
         }
 
         private async Task<Helpers.FrontendTask.FrontendTaskResult> ExportRecipeProjects()
@@ -478,9 +478,9 @@ namespace Bestmix.Frontend.ViewModels.Helpers
 
         private async Task ShowExportRationProjectsWizard()
         {
-            await ShowExportFormulaProjectWizard<ListRationProject>(BestmixToken.UiLabel_ExportRationProjects,
-                BestmixConfigurationComposedType.ExportRationProjects, BestmixDomainType.RationProject.Name,
-                null, null, true);
+            await ShowExportFormulaProjectWizard<ListRationProject>(BestmixConfigurationComposedType.ExportRationProjects,
+                null, BestmixDomainType.RationProject.Name,
+                BestmixToken.UiLabel_ExportRationProjects, null);
         }
 
         private async Task<Helpers.FrontendTask.FrontendTaskResult> ExportRationProjects()

@@ -197,19 +197,6 @@ namespace Bestmix.Frontend.ViewModels.Main
             x.TranslatedMaterialTypes = this.TranslatedMaterialEvaluationConstraintTypes;
         }
         /// <summary>
-        /// Tab order of the configuration screen; tab 1 is the selections tab.
-        /// </summary>
-        private enum Tabs
-        {
-            General,
-            Selections,
-            Settings,
-            References,
-            Items,
-            Translations
-        }
-
-        /// <summary>
         /// Returns the names of the fields that belong to the given tab, so validation errors can
         /// be tied to that tab. Tabs without a case return an empty list.
         /// </summary>
@@ -217,9 +204,9 @@ namespace Bestmix.Frontend.ViewModels.Main
         {
             return tabIndex switch
             {
-                (int)Tabs.General => TabValidator.GetBoundFields(HeaderFormContext, GeneralFormContext),
-                (int)Tabs.Settings => ConfigurationSettingsViewModel.GetFieldsForValidation(),
-                (int)Tabs.Translations => ConfigurationTranslationItemViewModel?.GetFieldsForValidation(),
+                TabIndexGeneral => TabValidator.GetBoundFields(HeaderFormContext, GeneralFormContext),
+                TabIndexSettings => ConfigurationSettingsViewModel.GetFieldsForValidation(),
+                TabIndexTranslations => ConfigurationTranslationItemViewModel?.GetFieldsForValidation(),
                 _ => []
             };
         }

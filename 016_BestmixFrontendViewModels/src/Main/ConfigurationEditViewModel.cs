@@ -26,6 +26,8 @@ public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Confi
 	private const int TabIndexSettings = 2;
 	private const int TabIndexPreview = 3;
 	private const int TabIndexItem = 4;
+	// The translations tab follows the item tab.
+	private const int TabIndexTranslations = 5;
 	private const int SubtabIndexSelectionsMain = 0;
 	private const int SubtabIndexBatchProcessingLotsAnalysisSelectionsNutrients = 1;
 	private const int SubtabIndexFeedingLivestock = 5;

@@ -169,11 +169,6 @@ namespace DevExpress.XtraPrinting
     // Stand-in for DevExpress.XtraPrinting.ExportFormat.
     public enum ExportFormat { Pdf, Docx, Xlsx, Image }
 
-    // Stand-in for DevExpress.XtraPrinting.PdfExportOptions.
-    public class PdfExportOptions : ExportOptionsBase
-    {
-    }
-
     // Stand-in for DevExpress.XtraPrinting.XlsxExportOptionsEx.
     public class XlsxExportOptionsEx : XlsxExportOptions
     {

@@ -156,8 +156,8 @@ namespace DevExpress.Xpf.Bars
     // Stand-in for DevExpress DevExpress.Xpf.Bars.RemoveAction.
     public class RemoveAction
     {
-        public dynamic ElementName { get; set; }
-        public dynamic ContainerName { get; set; }
+        public string ElementName { get; set; }
+        public string ContainerName { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Bars.ToolBarControl.

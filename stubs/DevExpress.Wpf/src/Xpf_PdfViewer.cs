@@ -9,10 +9,10 @@ using System.Windows.Automation.Peers;
 
 namespace DevExpress.Xpf.PdfViewer
 {
-    // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.ActualCommandProvider.
-    public static class ActualCommandProvider
+    // Stand-in for DevExpress DevExpress.Xpf.PdfViewer's command provider: the toolbar customizations the viewer applies.
+    public class ActualCommandProvider
     {
-        public static dynamic Actions { get; set; }
+        public DevExpress.Xpf.Bars.BarManagerActionCollection Actions { get; } = new DevExpress.Xpf.Bars.BarManagerActionCollection();
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.NavigationPanelsLayout.
@@ -21,40 +21,55 @@ namespace DevExpress.Xpf.PdfViewer
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.PdfAttachmentsViewerSettings.
     public class PdfAttachmentsViewerSettings
     {
-        public dynamic HideAttachmentsViewer { get; set; }
+        public bool HideAttachmentsViewer { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.PdfCommentViewerSettings.
     public class PdfCommentViewerSettings
     {
-        public dynamic HideCommentViewer { get; set; }
+        public bool HideCommentViewer { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.PdfOutlinesViewerSettings.
     public class PdfOutlinesViewerSettings
     {
-        public dynamic HideOutlinesViewer { get; set; }
+        public bool HideOutlinesViewer { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.PdfThumbnailsViewerSettings.
     public class PdfThumbnailsViewerSettings
     {
-        public dynamic HideThumbnailsViewer { get; set; }
+        public bool HideThumbnailsViewer { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.PdfViewer.PdfViewerControl.
     public class PdfViewerControl : Control
     {
+        private object _documentSource;
+
         protected virtual void OnDocumentSourceChanged(object oldValue, object newValue) { }
-        public dynamic AttachmentsViewerSettings { get; set; }
+        public ActualCommandProvider ActualCommandProvider { get; } = new ActualCommandProvider();
+        public PdfAttachmentsViewerSettings AttachmentsViewerSettings { get; set; }
         public DevExpress.Xpf.DocumentViewer.CommandBarStyle CommandBarStyle { get; set; }
-        public dynamic CommentViewerSettings { get; set; }
-        public dynamic DetachStreamOnLoadComplete { get; set; }
-        public dynamic DocumentSource { get; set; }
-        public dynamic NavigationPanelsLayout { get; set; }
-        public dynamic OutlinesViewerSettings { get; set; }
-        public dynamic ThumbnailsViewerSettings { get; set; }
-        public dynamic ZoomFactor { get; set; }
-        public dynamic ZoomMode { get; set; }
+        public PdfCommentViewerSettings CommentViewerSettings { get; set; }
+        public bool DetachStreamOnLoadComplete { get; set; }
+
+        /// <summary>The document shown (a stream or a file path); setting it calls OnDocumentSourceChanged.</summary>
+        public object DocumentSource
+        {
+            get => _documentSource;
+            set
+            {
+                var old = _documentSource;
+                _documentSource = value;
+                OnDocumentSourceChanged(old, value);
+            }
+        }
+
+        public NavigationPanelsLayout NavigationPanelsLayout { get; set; }
+        public PdfOutlinesViewerSettings OutlinesViewerSettings { get; set; }
+        public PdfThumbnailsViewerSettings ThumbnailsViewerSettings { get; set; }
+        public double ZoomFactor { get; set; } = 1;
+        public DevExpress.Xpf.DocumentViewer.ZoomMode ZoomMode { get; set; }
     }
 }

@@ -12,13 +12,29 @@ namespace DevExpress.Xpf.Printing
     // Stand-in for DevExpress DevExpress.Xpf.Printing.DocumentPreviewControl.
     public class DocumentPreviewControl : Control
     {
+        private object _documentSource;
+
         protected virtual void Export(ExportOptionsViewModel exportOptionsModel) { }
         protected virtual void OnDocumentSourceChanged(object oldValue, object newValue) { }
         public virtual void PrintDirect(string printerName = null) { }
         public DevExpress.Xpf.DocumentViewer.CommandBarStyle CommandBarStyle { get; set; }
-        public dynamic DocumentSource { get; set; }
-        public dynamic ResetSettingsOnDocumentClose { get; set; }
+
+        /// <summary>The document shown (a report); setting it calls OnDocumentSourceChanged.</summary>
+        public object DocumentSource
+        {
+            get => _documentSource;
+            set
+            {
+                var old = _documentSource;
+                _documentSource = value;
+                OnDocumentSourceChanged(old, value);
+            }
+        }
+
+        public bool ResetSettingsOnDocumentClose { get; set; }
         public bool ShowPageMargins { get; set; }
+        public double ZoomFactor { get; set; } = 1;
+        public DevExpress.Xpf.DocumentViewer.ZoomMode ZoomMode { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Printing.PrintingSystem.

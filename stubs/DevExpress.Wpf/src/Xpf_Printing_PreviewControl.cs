@@ -13,8 +13,8 @@ namespace DevExpress.Xpf.Printing.PreviewControl
     public class ExportOptionsViewModel
     {
         public DevExpress.XtraPrinting.ExportFormat ExportFormat { get; set; }
-        public dynamic ExportOptions { get; set; }
-        public dynamic FileName { get; set; }
-        public dynamic OpenFileAfterExport { get; set; }
+        public DevExpress.XtraPrinting.ExportOptionsBase ExportOptions { get; set; }
+        public string FileName { get; set; }
+        public bool OpenFileAfterExport { get; set; }
     }
 }

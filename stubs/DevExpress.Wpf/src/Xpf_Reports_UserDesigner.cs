@@ -22,29 +22,47 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         public event DependencyPropertyChangedEventHandler ActiveDocumentChanged;
         public ReportDesignerViewBase View { get; set; }
         public ObservableCollection<ReportDesignerDocument> Documents { get; } = new ObservableCollection<ReportDesignerDocument>();
-        public dynamic ErrorPanelOptions { get; set; }
-        public dynamic GroupAndSortPanelOptions { get; set; }
-        public dynamic InternalDocuments { get; set; }
-        public dynamic PropertyGridOptions { get; set; }
-        public dynamic ReportExplorerOptions { get; set; }
-        public dynamic ReportGalleryOptions { get; set; }
+        public DockPanelOptions ErrorPanelOptions { get; } = new DockPanelOptions();
+        public DockPanelOptions GroupAndSortPanelOptions { get; } = new DockPanelOptions();
+        public IEnumerable<ReportDesignerDocument> InternalDocuments => Documents;
+        public DockPanelOptions PropertyGridOptions { get; } = new DockPanelOptions();
+        public DockPanelOptions ReportExplorerOptions { get; } = new DockPanelOptions();
+        public DockPanelOptions ReportGalleryOptions { get; } = new DockPanelOptions();
+        /// <summary>The changes the designer applies to its ribbon (items to remove, add or update).</summary>
+        public DevExpress.Xpf.Bars.BarManagerActionCollection RibbonCustomizationActions { get; } = new DevExpress.Xpf.Bars.BarManagerActionCollection();
 
-        /// <summary>Registers a report control type with the factory of its designer item; the stand-in keeps the list only.</summary>
-        public static void RegisterControl<T>(Func<DiagramItem> createDiagramItem, ImageSource toolboxImage, Func<T, Size> getDefaultSize)
+        /// <summary>Registers a report control type with the factory of its designer item; the stand-in keeps the list, and layouts naming the type may load it.</summary>
+        public static void RegisterControl<T>(Func<DiagramItem> createDiagramItem, ImageSource toolboxImage, Func<XRDiagramControl, Size> getDefaultSize)
         {
             if (!RegisteredControls.Contains(typeof(T)))
                 RegisteredControls.Add(typeof(T));
+            DevExpress.Utils.DeserializationSettings.RegisterTrustedClass(typeof(T));
         }
 
         public ReportDesignerDocument OpenDocument(object report)
         {
-            var document = new ReportDesignerDocument { Report = report as DevExpress.XtraReports.UI.XtraReport };
+            var document = new ReportDesignerDocument { Report = report as DevExpress.XtraReports.UI.XtraReport, Designer = this };
             Documents.Add(document);
             ActiveDocument = document;
             return document;
         }
 
+        /// <summary>Tells OnDocumentClosing, then takes the document out; the last other document becomes the active one.</summary>
+        internal void CloseDocument(ReportDesignerDocument document)
+        {
+            OnDocumentClosing(this, new ReportDesignerDocumentClosingEventArgs { Document = document });
+            Documents.Remove(document);
+            if (ActiveDocument == document)
+                ActiveDocument = Documents.LastOrDefault();
+        }
+
         protected virtual void OnDocumentClosing(object sender, ReportDesignerDocumentClosingEventArgs e) { }
+    }
+
+    // Stand-in for DevExpress's options of a report designer dock panel: whether the panel shows.
+    public class DockPanelOptions
+    {
+        public DockPanelVisibility Visibility { get; set; } = DockPanelVisibility.Auto;
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.ReportDesignerDocument.
@@ -54,7 +72,8 @@ namespace DevExpress.Xpf.Reports.UserDesigner
         public DevExpress.XtraReports.UI.XtraReport PreviewReport { get; set; }
         public XRDiagramControl Diagram { get; } = new XRDiagramControl();
         public event EventHandler<ReportClonedEventArgs> ReportCloned;
-        public void Close(bool force) { Report = null; }
+        internal ReportDesigner Designer { get; set; }
+        public void Close(bool force) { Designer?.CloseDocument(this); Designer = null; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.ReportClonedEventArgs.
@@ -77,13 +96,8 @@ namespace DevExpress.Xpf.Reports.UserDesigner
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.ReportDesignerDocumentClosingEventArgs.
     public class ReportDesignerDocumentClosingEventArgs : EventArgs
     {
-        public dynamic Document { get; set; }
+        public ReportDesignerDocument Document { get; set; }
         public bool ShowConfirmationMessageIfDocumentContainsUnsavedChanges { get; set; }
     }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.RibbonCustomizationActions.
-    public static class RibbonCustomizationActions
-    {
-        public static dynamic Add(params object[] args) => null;
-    }
 }

@@ -12,9 +12,9 @@ namespace DevExpress.Xpf.Reports.UserDesigner.FieldList
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.FieldList.FieldListNodeBase.
     public class FieldListNodeBase
     {
-        public dynamic DataMember { get; set; }
-        public dynamic DataSource { get; set; }
+        public string DataMember { get; set; }
+        public object DataSource { get; set; }
         public bool IsDataSourceNode { get; set; }
-        public dynamic TypeSpecifics { get; set; }
+        public DevExpress.Data.Browsing.Design.TypeSpecifics TypeSpecifics { get; set; }
     }
 }

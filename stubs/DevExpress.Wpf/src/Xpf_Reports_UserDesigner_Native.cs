@@ -12,6 +12,7 @@ namespace DevExpress.Xpf.Reports.UserDesigner.Native
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.Native.BoundsConverter.
     public static class BoundsConverter
     {
-        public static dynamic ToFloat(params object[] args) => null;
+        /// <summary>A length in WPF units (1/96 inch) as a length in report units of the given dots per inch.</summary>
+        public static float ToFloat(double value, float dpi) => (float)(value * dpi / 96.0);
     }
 }

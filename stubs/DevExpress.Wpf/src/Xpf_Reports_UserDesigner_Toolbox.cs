@@ -12,13 +12,13 @@ namespace DevExpress.Xpf.Reports.UserDesigner.Toolbox
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.Toolbox.IXRTool.
     public interface IXRTool
     {
-        dynamic Diagram { get; set; }
+        XRDiagramControl Diagram { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.Toolbox.ToolViewModel.
     public class ToolViewModel
     {
-        public dynamic Tool { get; set; }
+        public object Tool { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.Toolbox.XRControlTool.

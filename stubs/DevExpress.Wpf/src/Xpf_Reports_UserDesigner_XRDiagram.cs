@@ -26,8 +26,6 @@ namespace DevExpress.Xpf.Reports.UserDesigner.XRDiagram
     {
         protected virtual SmartTagViewModelBase GetSmartTagViewModel(XtraReportDiagramItem? reportModel) => default;
         protected virtual bool ShouldCreateSmartTag => default;
-        public dynamic GetDefaultSize { get; set; }
-        public dynamic RaisePropertyChanged(params object[] args) => null;
         protected SimpleXRControlDiagramItemBase(bool canHaveChildren) { CanHaveChildren = canHaveChildren; }
         public bool CanHaveChildren { get; }
     }
@@ -37,21 +35,24 @@ namespace DevExpress.Xpf.Reports.UserDesigner.XRDiagram
     {
         protected virtual SmartTagViewModelBase GetSmartTagViewModel(XtraReportDiagramItem reportModel) => default;
         protected virtual bool ShouldCreateSmartTag => default;
-        public dynamic CustomStyleId { get; set; }
-        public dynamic GetDefaultSize { get; set; }
+        /// <summary>Key of the style resource the designer applies to the item.</summary>
+        public string CustomStyleId { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.XRDiagram.XRControlDiagramItem.
-    public class XRControlDiagramItem : XtraReportDiagramItem
+    public class XRControlDiagramItem : XtraReportDiagramItem, System.ComponentModel.INotifyPropertyChanged
     {
         public static Size DefaultSize { get; } = new Size(100, 23);
         public virtual ImageSource Icon { get; }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.XRDiagram.XRDiagramControl.
     public class XRDiagramControl : Control
     {
-        public dynamic RootItem { get; set; }
+        /// <summary>The item of the report itself.</summary>
+        public XtraReportDiagramItem RootItem { get; set; }
         public event EventHandler<DiagramItemContentChangedEventArgs> ItemContentChanged;
         public event EventHandler<DiagramItemsChangedEventArgs> ItemsChanged;
         public event EventHandler<DiagramItemBoundsChangedEventArgs> ItemBoundsChanged;
@@ -86,16 +87,29 @@ namespace DevExpress.Xpf.Reports.UserDesigner.XRDiagram
     {
         protected virtual SmartTagViewModelBase GetSmartTagViewModel(XtraReportDiagramItem reportModel) => default;
         protected virtual bool ShouldCreateSmartTag => default;
-        public dynamic CustomStyleId { get; set; }
-        public dynamic GetDefaultSize { get; set; }
+        /// <summary>Key of the style resource the designer applies to the item.</summary>
+        public string CustomStyleId { get; set; }
     }
 
     // Stand-in for DevExpress DevExpress.Xpf.Reports.UserDesigner.XRDiagram.XtraReportDiagramItem.
     public class XtraReportDiagramItem : DiagramItem
     {
-        public dynamic DataSource { get; set; }
+        public object DataSource { get; set; }
         public object XRObject { get; set; }
         public T GetXRObject<T>() where T : class => XRObject as T;
         public XtraReportDiagramItem SelectedModel { get; set; }
+        /// <summary>How dropped fields get bound; starts as the designer options say.</summary>
+        public DevExpress.XtraReports.UI.DataBindingMode DataBindingMode { get; set; } = DevExpress.XtraReports.Configuration.Settings.Default.UserDesignerOptions.DataBindingMode;
+        public XRDiagramItemFactory Factory { get; } = new XRDiagramItemFactory();
+    }
+
+    // Stand-in for the factory of a report's designer items: one item per report component.
+    public class XRDiagramItemFactory
+    {
+        private readonly System.Runtime.CompilerServices.ConditionalWeakTable<System.ComponentModel.IComponent, XtraReportDiagramItem> _items = new();
+
+        /// <summary>The designer item of a component, made on first request.</summary>
+        public XtraReportDiagramItem GetModel(System.ComponentModel.IComponent component) =>
+            _items.GetValue(component, x => new XtraReportDiagramItem { XRObject = x });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the DevExpress.XtraPrinting export options (DocxExportOptions, ImageExportOptions, XlsxExportOptions, XlsxExportMode), DevExpress.Drawing.DXImageFormat and the report/printing-system exports that take them.
+// Stand-in for the DevExpress.XtraPrinting export options (DocxExportOptions, ImageExportOptions, PdfExportOptions, XlsxExportOptions, XlsxExportMode), DevExpress.Drawing.DXImageFormat and the report/printing-system exports that take them.
 // Built only once stubs/DevExpress.Wpf/src/NonWpfUsedByWpfParts.cs no longer declares these names (see DevExpress.csproj).
 using DevExpress.Drawing;
 using DevExpress.XtraPrinting;
@@ -24,6 +24,12 @@ namespace DevExpress.XtraPrinting
     }
 
     public class ExportOptionsBase
+    {
+        /// <summary>These options as the options of one format; fails when they are another format's.</summary>
+        public T Cast<T>() where T : ExportOptionsBase => (T)this;
+    }
+
+    public class PdfExportOptions : ExportOptionsBase
     {
     }
 
@@ -77,6 +83,12 @@ namespace DevExpress.XtraReports.UI
 {
     public partial class XtraReport
     {
+        /// <summary>The stand-in's PDF takes no options: it lists the printed texts page by page.</summary>
+        public void ExportToPdf(Stream stream, PdfExportOptions options)
+        {
+            ExportToPdf(stream);
+        }
+
         public void ExportToDocx(string path, DocxExportOptions options)
         {
             EnsureDocument();

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.XtraReports.UI.XtraReport: page setup, calculated fields, a layout loader for the XML the project stores, a document pass that runs each control's before-print code, and saving/exporting the texts it printed; it renders no layout and prints nothing.
+// Stand-in for DevExpress.XtraReports.UI.XtraReport: page setup, calculated fields, a layout loader and writer for the XML the project stores (with expression bindings), a document pass that runs each control's before-print code, and saving/exporting the texts it printed; it renders no layout and prints nothing.
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
@@ -73,8 +73,68 @@ namespace DevExpress.XtraReports.UI
             }
         }
 
+        /// <summary>Writes the layout as LoadLayoutFromXml reads it: the report's properties on the root element, and one element per control, with its type in a ControlType attribute, the properties that differ from a new control's as attributes, its expression bindings and its child controls inside it.</summary>
+        public void SaveLayoutToXml(Stream stream)
+        {
+            var root = new XElement("XtraReportsLayoutSerializer");
+            SaveProperties(this, root);
+            SaveExpressionBindings(this, root);
+            foreach (var control in Controls)
+                root.Add(SaveControl(control));
+            new XDocument(new XDeclaration("1.0", "utf-8", null), root).Save(stream);
+        }
+
+        private static XElement SaveControl(XRControl control)
+        {
+            var type = control.GetType();
+            // The loader finds the stand-in's own controls by their short name, any other type by its name and assembly.
+            var typeName = type.Assembly == typeof(XRControl).Assembly && type.Namespace == typeof(XRControl).Namespace
+                ? type.Name
+                : $"{type.FullName}, {type.Assembly.GetName().Name}";
+            var element = new XElement("Item", new XAttribute("ControlType", typeName));
+            SaveProperties(control, element);
+            SaveExpressionBindings(control, element);
+            foreach (var child in control.Controls)
+                element.Add(SaveControl(child));
+            return element;
+        }
+
+        private static void SaveProperties(XRControl control, XElement element)
+        {
+            var fresh = Activator.CreateInstance(control.GetType());
+            foreach (var property in control.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (property.GetSetMethod() == null || property.GetGetMethod() == null || property.GetIndexParameters().Length > 0
+                    || !typeof(XRControl).IsAssignableFrom(property.DeclaringType) || element.Attribute(property.Name) != null)
+                    continue;
+                var converter = TypeDescriptor.GetConverter(property.PropertyType);
+                if (!converter.CanConvertFrom(typeof(string)) || !converter.CanConvertTo(typeof(string)))
+                    continue;
+                var value = property.GetValue(control);
+                if (value != null && !Equals(value, property.GetValue(fresh)))
+                    element.Add(new XAttribute(property.Name, converter.ConvertToInvariantString(value)));
+            }
+        }
+
+        private static void SaveExpressionBindings(XRControl control, XElement element)
+        {
+            if (control.ExpressionBindings.Count == 0)
+                return;
+            element.Add(new XElement("ExpressionBindings", control.ExpressionBindings.Select(x => new XElement("Item",
+                new XAttribute("EventName", x.EventName ?? ""),
+                new XAttribute("PropertyName", x.PropertyName ?? ""),
+                new XAttribute("Expression", x.Expression ?? "")))));
+        }
+
         private static void LoadChildren(XRControl parent, XElement element)
         {
+            if (element.Name.LocalName == "ExpressionBindings")
+            {
+                foreach (var binding in element.Elements())
+                    parent.ExpressionBindings.Add(new ExpressionBinding(binding.Attribute("EventName")?.Value, binding.Attribute("PropertyName")?.Value, binding.Attribute("Expression")?.Value));
+                return;
+            }
+
             var typeName = element.Attribute("ControlType")?.Value;
             if (typeName == null)
             {

@@ -330,6 +330,14 @@ namespace Bestmix.Frontend.ViewModels.Main.ConfigurationSetting
             await InitializeAlternativeSetLists(row);
         }
 
+        /// <summary>
+        /// Clears the settings that point at objects the user can no longer read.
+        /// </summary>
+        public async Task ValidatePermissionIssues()
+        {
+            await ClearNutrientSelectionTableWithoutReadPermission();
+        }
+
         private async Task ClearNutrientSelectionTableWithoutReadPermission()
         {
             // The table is cleared only when an id is stored and the loaded table says it has no

@@ -67,14 +67,14 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Only the constraint types allowed for import are offered, in their display order.
         var importConstraintTypeNames = BestmixFormulaMaterialConstraintType.GetForImport().Select(x => x.Name).ToList();
         var constraintTypes = GetTranslatedMaterialConstraintTypes().Where(x => importConstraintTypeNames.Contains(x.Name)).ToList();
-        ctx.AddFieldEnumLookup(BestmixToken.UiLabel_MaterialConstraintType, x => x.Settings.MaterialConstraintTypeName, constraintTypes,
+        ctx.AddFieldEnumLookup<Configuration, BestmixFormulaMaterialConstraintType>(BestmixToken.UiLabel_MaterialConstraintType, x => x.Settings.MaterialConstraintTypeName, constraintTypes,
                 SetRecipeMaterialConstraintType, DisplayWidth.Width300)
             .WithDynamicIsVisible(() => ShowRecipeMaterialConstraintType);
-        ctx.AddFieldEnumLookup(BestmixToken.UiLabel_ConstraintsInFile, x => x.Settings.ImportRecipeConstraintsInFileTypeName, BestmixRecipeConstraintsInFileType.GetAll(),
+        ctx.AddFieldEnumLookup<Configuration, BestmixRecipeConstraintsInFileType>(BestmixToken.UiLabel_ConstraintsInFile, x => x.Settings.ImportRecipeConstraintsInFileTypeName, BestmixRecipeConstraintsInFileType.GetAll(),
                 o => SetSettingsEnum(o, nameof(Configuration.Settings.ImportRecipeConstraintsInFileTypeName)), DisplayWidth.Width300)
             .WithIndentation(25)
             .WithDynamicIsVisible(() => ShowConstraintsInFile);
-        ctx.AddFieldEnumLookup(BestmixToken.UiLabel_NutrientConstraintType, x => x.Settings.AnalysisBaseName, FormulaNutrientConstraintHelper.GetIngredientTypes(),
+        ctx.AddFieldEnumLookup<Configuration, BestmixFormulaNutrientValueType>(BestmixToken.UiLabel_NutrientConstraintType, x => x.Settings.AnalysisBaseName, FormulaNutrientConstraintHelper.GetIngredientTypes(),
                 o => SetSettingsEnum(o, nameof(Configuration.Settings.AnalysisBaseName)), DisplayWidth.Width300)
             .WithDynamicIsVisible(() => ShowRecipeNutrientConstraintType);
 
@@ -106,7 +106,7 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
         // Products take the constraint types that are not reserved for the recipe import.
         var importConstraintTypeNames = BestmixFormulaMaterialConstraintType.GetForImport().Select(x => x.Name).ToList();
         var constraintTypes = GetTranslatedMaterialConstraintTypes().Where(x => !importConstraintTypeNames.Contains(x.Name)).ToList();
-        ctx.AddFieldEnumLookup(BestmixToken.UiLabel_MaterialConstraintType, x => x.Settings.MaterialConstraintTypeName, constraintTypes,
+        ctx.AddFieldEnumLookup<Configuration, BestmixFormulaMaterialConstraintType>(BestmixToken.UiLabel_MaterialConstraintType, x => x.Settings.MaterialConstraintTypeName, constraintTypes,
                 o => SetSettingsEnum(o, nameof(Configuration.Settings.MaterialConstraintTypeName)), DisplayWidth.Width300)
             .WithDynamicIsVisible(() => ShowProductMaterialConstraintType);
 

@@ -248,7 +248,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			}
 		}
 		
-		public bool IsBlockingState => Entity.HasBlockingFormula();
+		public bool IsBlockingState => Bestmix.Business.Helpers.FormulaProjectHelper.HasBlockingFormula(Entity);
 
 		#endregion
 
@@ -281,7 +281,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			
 			CreateAndSetMaterialDetailsContext();
 			
-			Entity.ApplyMaterialPrices(FormulaSiteIdForFilter, _arePricesEditable);
+			Bestmix.Business.Helpers.FormulaProjectHelper.ApplyMaterialPrices(Entity, FormulaSiteIdForFilter, _arePricesEditable);
 		}
 
 		public override async Task OnActivated()
@@ -359,7 +359,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 				ClearMaterialSensitivity(formulaTypedId);
 			}
 
-			Entity.ApplyMaterialPrices(FormulaSiteIdForFilter, _arePricesEditable);
+			Bestmix.Business.Helpers.FormulaProjectHelper.ApplyMaterialPrices(Entity, FormulaSiteIdForFilter, _arePricesEditable);
 		}
 
 		public void OnAfterBatchWeightChanged()
@@ -434,7 +434,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			
 			// The per-material flag must be set before the material filter is assigned, because
 			// that filter selects on HasFormulasForSiteFilter.
-			Entity.ApplyHasFormulasForSiteFilter(FormulaSiteIdForFilter);
+			Bestmix.Business.Helpers.FormulaProjectHelper.ApplyHasFormulasForSiteFilter(Entity, FormulaSiteIdForFilter);
 
 			// A new filter instance is created each time so that the Equals check in the setter
 			// sees a change and notifies the grid.
@@ -443,7 +443,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 			MaterialSiteFilter = materialSiteFilter;
 			FormulaSiteFilter = formulaSiteFilter;
 			
-			Entity.ApplyMaterialPrices(FormulaSiteIdForFilter, _arePricesEditable);
+			Bestmix.Business.Helpers.FormulaProjectHelper.ApplyMaterialPrices(Entity, FormulaSiteIdForFilter, _arePricesEditable);
 		}
 
 		private bool _invokeFullRefresh;
@@ -621,7 +621,7 @@ namespace Bestmix.Frontend.ViewModels.Main.FormulaProjects
 
 				// The prices are always applied again so that the visible and overlay values match
 				// the stored prices, including when the row is not a material.
-				Entity.ApplyMaterialPrices(FormulaSiteIdForFilter, _arePricesEditable);
+				Bestmix.Business.Helpers.FormulaProjectHelper.ApplyMaterialPrices(Entity, FormulaSiteIdForFilter, _arePricesEditable);
 			}
 		}
 

@@ -179,10 +179,6 @@ public abstract partial class FormulaEditViewModel<TFormula> :
                         r.UseSwingConstraintsOnTop.EditableExtraInformation = CreateEditableUseSwingConstraints();
                         DisposeOnClose(Entity.UseSwingConstraintsOnTop.EditableExtraInformation);
                         r.AllowManualAnalysisOnTop.EditableExtraInformation = CreateEditableAllowManualAnalysis();
-                        // Allow-manual-analysis has a `ValueChanged` handler as well as the editor
-                        // callback. The handler runs `OnAllowManualAnalysisChanged` when the value
-                        // changes.
-                        r.AllowManualAnalysisOnTop.ValueChanged = OnAllowManualAnalysisChanged;
                         DisposeOnClose(r.AllowManualAnalysisOnTop.EditableExtraInformation);
 
                         // The density editor exists only for liquid recipes. Other formulas have

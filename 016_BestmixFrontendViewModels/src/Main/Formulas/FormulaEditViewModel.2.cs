@@ -665,9 +665,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public override async Task OnInitialized()
         {
             FormulaPerformanceTimer.Report($"{GetType().Name}-OnInitialized");
-            // The linked master data is determined before the settings are read, which keeps the
-            // original order of these steps.
-            await DetermineLinkedActiveMasterData();
+            // The base screen (buttons, navigation, header form and window settings) is
+            // initialized before the settings are read, as in every other edit screen.
+            await base.OnInitialized();
 
             // A missing setting falls back to Always, so constraints are saved by default until
             // the user picks another option.

@@ -320,7 +320,9 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 	{
 		FormulaPerformanceTimer.Report($"{GetType().Name}-OnAfterEntityOpened-start");
 
-		await InitializeProvidersFromCacheAsync();
+		// The base step creates the screen's validator and re-runs tab validation when a field
+		// error is removed, as in every other edit screen.
+		await base.OnAfterEntityOpened();
 
 		EnableButtons = true;
 

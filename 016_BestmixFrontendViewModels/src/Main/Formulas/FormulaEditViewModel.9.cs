@@ -196,8 +196,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public override async Task OnAfterEntitySaved()
         {
-            // Prices are saved first, so the composition rebuilt below can use them.
-            await SavePricesAfterSave();
+            // The base step runs first, as in every other edit screen; the prices were already
+            // saved before the entity save (CheckEntityChanges), as the user chose.
+            await base.OnAfterEntitySaved();
             if (FormulaCompositionViewModel != null)
             {
                 FormulaCompositionViewModel.RemoveIconForNewlyAddedMaterials();

@@ -141,13 +141,6 @@ public partial class FormulaIntermediateViewModel<TFormula> : ViewModelBase, IHa
             Entity, new FunctionArgument().WithInt(key?.Id));
     }
     
-    public async Task SetIngredientPriceAndUnit(double? x)
-    {
-        await ViewModel.ExecuteSharedFunction<TFormula>(SharedFunction.SetIngredientPriceAndUnit, Entity,
-            new FunctionArgument().WithDouble(x).WithString(ingredient?.Unit));
-        PriceListChanged = true;
-    }
-    
     public async Task OnSelectionChangedRationIngredientPriceList(ListIngredient key)
     {
         ((Formula)Entity).SaveAsIngredientId = key?.Id;

@@ -160,8 +160,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         context.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 
         // Parameter values can be list values, so this column also gets the row's ListValues, a
-        // width argument of 2000 and a command that opens them in a popup. The other grids pass
-        // null for list values.
+        // width argument of 2000 and a command that opens a table value in the table dialog.
+        // The other grids pass null for list values.
         context.AddFieldVariableType(
                 "Old value",
                 NorrorelTranslateToken.Field_OldValue,
@@ -170,7 +170,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
                 x => x.ListValues,
                 x => x.NumberOfDecimals,
                 2000)
-            .WithCommand(CommandBuilder.Create(o => ShowListValuesPopup(o, x => x.VisualOldValue)))
+            .WithCommand(CommandBuilder.Create(o => ShowTableParameterDialog(o, x => x.VisualOldValue)))
             .WithAlwaysShowTableImageAndEditButton(true)
             .WithUseMultiLanguageTextLabel(true);
 
@@ -182,7 +182,7 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
                 x => x.ListValues,
                 x => x.NumberOfDecimals,
                 2000)
-            .WithCommand(CommandBuilder.Create(o => ShowListValuesPopup(o, x => x.VisualNewValue)))
+            .WithCommand(CommandBuilder.Create(o => ShowTableParameterDialog(o, x => x.VisualNewValue)))
             .WithAlwaysShowTableImageAndEditButton(true)
             .WithUseMultiLanguageTextLabel(true);
 

@@ -214,15 +214,6 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         {
             await UpdateCodes();
 
-            if (FormulaOpenedFrom == FormulaOpenedFrom.Multiblend_MainRecipe ||
-                FormulaOpenedFrom == FormulaOpenedFrom.Multiblend_SubRecipe)
-            {
-                // Multiblend screens keep a forecast list built from these recipes, so it is
-                // rebuilt after each save. This assumes the framework view model is a
-                // RecipeFrameworkViewModel when the screen is opened from Multiblend.
-                await (FrameworkViewModel as RecipeFrameworkViewModel).UpdateForecastList();
-            }
-
             SavedDomainKey = Entity.DomainKey;
             return true;
         }

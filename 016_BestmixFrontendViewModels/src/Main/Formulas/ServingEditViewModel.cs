@@ -101,6 +101,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
         public override async Task OnAfterEntityOpened()
         {
+            // The base step creates the validator that Save (OnBeforeEntitySave) validates with.
+            await base.OnAfterEntityOpened();
             // From a recipe the header form may not be built yet, so it is created here before the
             // unit filter is applied.
             if (IsFromRecipe && HeaderFormContext is null)

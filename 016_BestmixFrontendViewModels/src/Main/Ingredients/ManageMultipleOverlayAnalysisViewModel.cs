@@ -790,6 +790,28 @@ public abstract class ManageMultipleOverlayAnalysisViewModel<TOverlayListEntity,
     }
     protected abstract Task<IngredientMultipleOverlayAnalysisEquationResults<TIngredientOverlay>?> ExecuteEquation(int? alternativeEquationId, Ingredient ingredient, bool includeIntermediateResults);
 
+    /// <summary>What a manual equation run without an own equation on the ingredient goes on with.</summary>
+    private sealed record EquationRunChoice(int? AlternativeEquationId, bool IncludeIntermediateResults, bool SkipIntermediateResults);
+
+    /// <summary>
+    /// Asked for a manual run when the ingredient has no equation of its own. As on the ingredient and contract
+    /// screens, the alternative equation chosen in the user settings is used and the user setting
+    /// "show intermediate screen" decides whether the intermediate results dialog is shown. Without an alternative
+    /// equation (or without the calculate function) the user is told that no equation is selected and null cancels.
+    /// </summary>
+    private Task<EquationRunChoice?> CanExecuteEquationDialog(Ingredient ingredient, bool canCalculate)
+    {
+        var alternativeEquationId = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_EquationId.Name).FromJson<int?>();
+        if (!canCalculate || (ingredient.EquationId == null && alternativeEquationId == null))
+        {
+            DialogProvider.ShowMessageBox(this, BestmixToken.MsgBox_NoEquationSelected, BestmixToken.MsgBox_TitleWarning, MsgBoxButton.Ok, MsgBoxImage.Hand);
+            return Task.FromResult<EquationRunChoice?>(null);
+        }
+
+        var showIntermediateScreen = UserSettingsService.Data.GetValueForKey(UserSettingKey.UserSettingsIngredient_EquationsShowIntermediateScreen.Name).FromJson<bool?>() ?? false;
+        return Task.FromResult<EquationRunChoice?>(new EquationRunChoice(alternativeEquationId, IncludeIntermediateResults: true, SkipIntermediateResults: !showIntermediateScreen));
+    }
+
     private async Task<bool> ShowIntermediateResultsDialog(bool isAutomaticallyCalled, int? alternativeEquationId, IngredientMultipleOverlayAnalysisEquationResults<TIngredientOverlay> equationResults)
     {
         var overlayEntityIds = equationResults.CalculatedOverlaysByOverlayEntityId.Keys.ToList();

@@ -54,11 +54,11 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
     {
         // A dimension id of 0 means no dimension, so it is sent as null rather than 0.
         var formulaDimensionId = _viewModelHelper.CurrentDimensionId == 0 ? null as int? : _viewModelHelper.CurrentDimensionId;
-        // Only extended-database product masters take part in recipe price saving. The list is
-        // fetched once and reused for every batch.
+        // Product masters linked to a recipe take part in recipe price saving (the argument's map is
+        // keyed by product master id). The list is fetched once and reused for every batch.
         var productMasters = (await ApiClient
             .GetListObjects<ListProductMaster>())
-            .Where(it => it.IsExtendedDatabase)
+            .Where(it => it.RecipeId.HasValue)
             .ToList();
         // A missing or null user setting counts as false. The same flag feeds both the main and
         // the sub save-as-ingredient settings.
@@ -92,15 +92,14 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
             {
                 if (sharedPostProcessingInfo.MainSaveRecipePrice)
                 {
-                    foreach(var recipeId in productMasters
-                        .Where(it => postProcessingBatch.MainRecipeIds.Contains(it.MainRecipeId))
-                        .Select(it => it.MainRecipeId)
+                    foreach(var productMasterId in productMasters
+                        .Where(it => postProcessingBatch.MainRecipeIds.Contains(it.RecipeId!.Value))
+                        .Select(it => it.Id)
                         .ToList())
                     {
-                        // Dictionary.Add throws if a MainRecipeId shows up twice among the
-                        // extended-database product masters. Main and sub ids can't collide in
-                        // this map because the sub set excludes the main ids.
-                        priceListRecipeIdsByMasterProductId.Add(recipeId, sharedPostProcessingInfo.MainRecipePriceListId);
+                        // Main and sub product masters can't collide in this map because the sub
+                        // set excludes the main recipe ids.
+                        priceListRecipeIdsByMasterProductId.Add(productMasterId, sharedPostProcessingInfo.MainRecipePriceListId);
                     }
                 }
                 if (sharedPostProcessingInfo.SubSaveRecipePrice)
@@ -111,12 +110,12 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
                         .Except(postProcessingBatch.MainRecipeIds)
                         .ToHashSet();
 
-                    foreach (var recipeId in productMasters
-                        .Where(it => subRecipeIds.Contains(it.MainRecipeId))
-                        .Select(it => it.MainRecipeId)
+                    foreach (var productMasterId in productMasters
+                        .Where(it => subRecipeIds.Contains(it.RecipeId!.Value))
+                        .Select(it => it.Id)
                         .ToList())
                     {
-                        priceListRecipeIdsByMasterProductId.Add(recipeId, sharedPostProcessingInfo.SubRecipePriceListId);
+                        priceListRecipeIdsByMasterProductId.Add(productMasterId, sharedPostProcessingInfo.SubRecipePriceListId);
                     }
                 }
             }
@@ -177,22 +176,15 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
     }
 
     /// <summary>
-    /// State is reset before the audit write, so the screen leaves the in-progress mode even if the
-    /// audit call is slow or throws.
+    /// Resets the post-processing state, so the screen leaves the in-progress mode when starting the
+    /// post processing failed. (Another generation also wrote a "post processing failed" audit entry
+    /// through a misc audit-trail shared function; no such shared function or audit-log types exist
+    /// in this generation, so no audit entry is written.)
     /// </summary>
-    private async Task OnPostProcessingFaulted()
+    private Task OnPostProcessingFaulted()
     {
         ResetPostProcessingState();
-        // The audit entry is only written when the related user setting is enabled. The reason is
-        // always recorded as Unknown.
-        await DialogProvider.TryExecuteIfUserSettingEnabled(
-            () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
-                AuditLogType.MultiblendPostProcessing,
-                new AuditTrailLogArgs(
-                    Audit_ServiceId: Entity.Id,
-                    Status: AuditLogStatus.Failed,
-                    ReasonForChange: AuditTrailReasonForChange.Unknown,
-                    AuditRecordDescription: "Post processing failed during batch processing")))());
+        return Task.CompletedTask;
     }
 
     private void ResetPostProcessingState()

@@ -208,7 +208,7 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         Ensure.That(maxBatchSize >= 50, $"{key} must be at least 50");
 
         var recipeIdsWithDefaultConstraintType = recipeIdsWithCorrectIndex.Select(recipeId =>
-            new RecipeIdWithDefaultConstraintType(recipeId, hasGhsFeature, sharedInfo, recipesById[recipeId])).ToList();
+            new RecipeIdWithDefaultConstraintType(recipeId, BestmixFormulaMaterialConstraintType.GetDefaultConstraintTypeNameFromUserSettingsForFormula(recipesById[recipeId], UserSettingsService))).ToList();
         var result2 = (await _viewModelHelper.ExecuteFunctionPassingSharedState(SharedFunction.RecipeMultiblendPostProcessingCalculateBatches,
             new RecipeMultiblendPostProcessingCalculateBatchesArg(recipeIdsWithCorrectIndex, recipeIdsWithDefaultConstraintType, sharedInfo.MainRecipeIds,
                 sharedInfo.IncludedRecipeIdsWithoutMain, sharedInfo.IncludedRecipesByMainRecipeId, maxBatchSize)))

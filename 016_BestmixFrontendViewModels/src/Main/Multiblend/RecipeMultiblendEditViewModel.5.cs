@@ -148,26 +148,9 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
         // The open function runs first, so everything below works on the project as the server
         // prepared it.
         await ExecuteFunction(ApiFunction.RecipeMultiblendOpen);
-        // Project initialization precedes the lists, and the dimension sequence handler runs only
-        // after the lists exist, because it repopulates the filter dimensions from them.
-        await InitializeProject();
-
-        await InitializeLists();
-        await OnDimensionSequenceForProjectChanged();
-
-        _lockViewModelHelper = new RecipeMultiblendLockViewModelHelper(_viewModelHelper);
-        // The returned task is discarded, so opening does not wait for the lock groups; a failure
-        // there does not surface here.
-        _ = _lockViewModelHelper.AddLockGroups();
-
-        _viewModelHelper.SetReverse(Entity.DimensionSelectionsForProject);
-        if (_viewModelHelper.ColorSetup != null)
-            ViewState.PremixView.SetColorReverse(_viewModelHelper.ColorSetup.ColorReverse);
-
-        // The argument is passed through unchanged to SyncColSpan.
-        ViewState.PremixView.SyncColSpan(500);
-
-        ViewState.ProjectView.Formula.FormulaView.AutoColumnWidthGridViewBehaviourEx.FixColumnWidthAfterDataChanged = true;
+        // The project set-up (template, dimensions, project initialization, lists, the screen's
+        // parts, shared state, locks, first tab and filters) is HandleProjectTemplateUpdate's.
+        await HandleProjectTemplateUpdate();
     }
 
     /// <summary>

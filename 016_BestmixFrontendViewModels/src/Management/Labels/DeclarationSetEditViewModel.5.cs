@@ -88,7 +88,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     isEditable: true)
                 .WithMaxLength(300)
                 .WithFooterText(DescriptionInfoToken)
-                .WithDecorator(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Description)
+                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Description)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
                 .WithAllowRichTextFormat(true)
                 .WithUseMultiLanguageTextLabel()
@@ -101,7 +101,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
             ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight,
                     x => x.AlternativeSetOverlays[id].FullAllergenHighlight,
                     isEditable: true)
-                .WithDecorator(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_FullAllergenHighlight.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;
@@ -110,7 +110,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     x => x.AlternativeSetOverlays[id].Threshold,
                     isEditable: true,
                     numberOfDecimals: 2)
-                .WithDecorator(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Threshold)
+                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Threshold)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ThresholdWithPercent.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;
@@ -121,7 +121,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold,
                     NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>())
                 .WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
-                .WithDecorator(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
+                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ActionForThreshold.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;

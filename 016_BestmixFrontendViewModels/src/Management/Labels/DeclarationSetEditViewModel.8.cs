@@ -82,7 +82,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var descriptionField = ctx.AddFieldMultiLanguage(BestmixToken.Field_Description, x => x.AlternativeSetOverlays[id].Description)
                     .WithMaxLength(300)
                     .WithFooterText(DescriptionInfoToken)
-                    .WithDecorator(x =>
+                    .WithDecorator<DeclarationCategoryRow>(x =>
                     {
 
                         return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
@@ -103,7 +103,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var pluralDescriptionField = ctx.AddFieldMultiLanguage(BestmixToken.Field_PluralDescription, x => x.AlternativeSetOverlays[id].PluralDescription)
                     .WithMaxLength(300)
                     .WithFooterText(DescriptionInfoToken)
-                    .WithDecorator(x =>
+                    .WithDecorator<DeclarationCategoryRow>(x =>
                     {
                         return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => x.AlternativeSetOverlays[id].PluralDescription)
@@ -121,7 +121,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 // Casting to object boxes the flag into the shape the checkbox field expects, and
                 // unchecked is the default for new rows.
                 var fullAllergenHighlightField = ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight, isEditable: true)
-                    .WithDecorator(x =>
+                    .WithDecorator<DeclarationCategoryRow>(x =>
                     {
                         return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
 
@@ -135,7 +135,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var thresholdField = ctx.AddFieldNumeric(BestmixToken.Field_ThresholdWithPercent, x => (object)x.AlternativeSetOverlays[id].Threshold,
                         isEditable: true,
                         numberOfDecimals: 2)
-                    .WithDecorator(x =>
+                    .WithDecorator<DeclarationCategoryRow>(x =>
                     {
                         return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].Threshold)
@@ -149,7 +149,7 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var actionForThresholdField = ctx.AddFieldEnumLookup(BestmixToken.Field_ActionForThreshold, x => (DeclarationCategoryActionForThreshold)x.AlternativeSetOverlays[id].ActionForCategoryThreshold,
                         NorrorelEnum.GetAll<DeclarationCategoryActionForThreshold>(), null, false)
                     .WithDynamicIsReadonly<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
-                    .WithDecorator(x =>
+                    .WithDecorator<DeclarationCategoryRow>(x =>
                     {
                         return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].ActionForCategoryThreshold)

@@ -146,7 +146,7 @@ public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate
 		}
 
 		formulaProcessingGridContext
-			.AddFieldLabel(BestmixToken.Field_Customer, x => x.Formula.Customer.DescriptionOrNoDescription);
+			.AddFieldLabel(BestmixToken.Field_Customer, x => ((IHasCustomer)x.Formula).Customer.DescriptionOrNoDescription);
 
 		if (_applicationSettings.UseRecipeVersions)
 		{
@@ -234,7 +234,7 @@ public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate
 						NorrorelBooleanOperator.Or,
 						x => x.CustomerId,
 						NorrorelFilterOperator.Equals,
-						x => x.Formula.CustomerId,
+						x => ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)x.Formula).CustomerId,
 						NorrorelFilterFieldParenthesisMode.None)
 					.WithLookupFilter<ListIngredientPricelist>(
 						NorrorelBooleanOperator.Or,
@@ -268,7 +268,7 @@ public class FormulaDetailProcessingViewModel<TListFormula, TListFormulaTemplate
 						NorrorelBooleanOperator.Or,
 						x => x.CustomerId,
 						NorrorelFilterOperator.Equals,
-						x => x.Formula.CustomerId,
+						x => ((Norrorel.Framework.DomainObjectInterfaces.IHasCustomerId)x.Formula).CustomerId,
 						NorrorelFilterFieldParenthesisMode.Open)
 					.WithLookupFilter<ListIngredientPricelist>(
 						NorrorelBooleanOperator.Or,

@@ -5,6 +5,7 @@ using Norrorel.Framework.Frontend.Classes.Grid;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.UserSettings;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
@@ -259,6 +260,20 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateLabels
         #endregion
 
         #region Helper
+        /// <summary>
+        /// Sends the label creation for the main recipe and the product masters ticked on this page.
+        /// </summary>
+        private async Task<FunctionResponse> ExecuteCreateRecipeLabels()
+        {
+            var arg = new RecipeCreateRecipeLabelsArg(
+                _sharedCreateLabel.Entity.Id,
+                CreateLabelsProductMasterRows.Where(x => x.Select).Select(x => x.ProductMasterId).ToList(),
+                _automaticRunEvaluationEquation,
+                _automaticRunFinancialEquation,
+                null);
+            return await ExecuteFunction(ApiFunction.RecipeCreateRecipeLabels, new Recipe(), arg);
+        }
+
         private NorrorelUserSettingKey GetOrCreateUserTemplateKey(NorrorelUserSettingKey userSettingKey)
         {
             return NorrorelUserSettingKey.GetOrCreateKey(BestmixUserSettingCategory.CreateProducts, userSettingKey.Name);

@@ -40,13 +40,13 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
                 await SetDefaultRecipePriceList();
                 formContext.AddFieldForeignKeyLookup
                     <ProductsViewModel, ListRecipePricelist>(
-                        entity: null,
-                        component: this,
-                        fieldNameToken: BestmixToken.Field_RecipePricelist,
-                        property: x => x.PostProcessingRecipePricelist,
-                        items: RecipePriceLists,
+                        viewmodel: null,
+                        owner: this,
+                        label: BestmixToken.Field_RecipePricelist,
+                        foreignKeyObjectProperty: x => x.PostProcessingRecipePricelist,
+                        lookupItemList: RecipePriceLists,
                         filter: new NorrorelFilter<ListRecipePricelist>(NorrorelBooleanOperator.And, new NorrorelFilter<ListRecipePricelist>(x => x.HasUpdatePermission, NorrorelFilterOperator.Equal, true)),
-                        setValueMethod: SetRecipePriceList
+                        additionalOnSelectItemChanged: SetRecipePriceList
                         )
                     .WithIsRequired(true);
             }

@@ -89,7 +89,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
         {
             try
             {
-                _recipeIdsToClassify = new HashSet<int>(await GenerateProducts());
+                _recipeIdsToClassify = new HashSet<int>(await CreateProducts());
             }
             catch (NorrorelException norrorelException)
             {

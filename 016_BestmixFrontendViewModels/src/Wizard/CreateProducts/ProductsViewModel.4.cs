@@ -517,7 +517,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
 
             // This needs SelectedProduct to be set; unlike the link handlers, it has no null
             // check.
-            SelectedProduct.FillReferenceNutrientOnTop(ProductMasterTemplate);
+            SharedFormulaHelper.FillReferenceNutrientOnTop(SelectedProduct, ProductMasterTemplate);
             SelectedProduct.SetAnimalTypeOnTop();
             SelectedProduct.SetVisualPricesOnTopBold();
 
@@ -547,7 +547,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts
             }).ToList();
             // doSilent is on and change checks, warnings and member updates are off, so a batch of
             // rounded-weight edits is applied in one shared-function call.
-            var arg = new FormulaSetMaterialValueArg(nameof(CompositionRow.VisualRoundedWeight), formulaSetMaterialValueArgs, _automaticRunEvaluationEquation, _automaticRunFinancialEquation, correctOwnWeight: true, shouldUpdatePreviousSolution: false, alwaysSetPreviousSolution: false, alwaysSavePreviousSolution: false, disableCalculateAnalysisAndPrices: false);
+            var arg = new FormulaSetMaterialValueArg("VisualRoundedWeight", formulaSetMaterialValueArgs, _automaticRunEvaluationEquation, _automaticRunFinancialEquation, correctOwnWeight: true, shouldUpdatePreviousSolution: false, alwaysSetPreviousSolution: false, alwaysSavePreviousSolution: false, disableCalculateAnalysisAndPrices: false);
 
             // Ordering matters: the material values and equations must run first, because the
             // price update reads the costs they produce.

@@ -422,7 +422,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase,
         {
             Errors.Add(BestmixToken.ErrMsg_NoRecipePriceListSelected);
             FieldErrors.AddError(this, 
-              nameof(SharedState.PostProcessingRecipePricelist), 
+              nameof(PostProcessingRecipePricelist), 
               NorrorelTranslateToken.RequiredValue);
 
             canContinue = false;

@@ -43,16 +43,13 @@ public partial class ProductsViewModel :
     #region Methods
 
     /// <summary>
-    /// The saved tab index for Products wins. Only when no value is stored is the fallback used.
+    /// Selects the fallback tab of the selected product (nothing stores a tab index for products).
     /// </summary>
     private async Task ActivateDefaultProductTab()
     {
         await Task.Delay(200);
 
-        var tabIndex = await NorrorelApi.UserSettingsGetValue<int?>(nameof(Products), NorrorelClaimTypes.ActiveTabIndex) ??
-                       GetFallbackTabIndex();
-        
-        View.ExecuteSetMethod<int>(this, nameof(TabIndex), tabIndex);
+        SelectedProductSelectedTabIndex = GetFallbackTabIndex();
     }
 
     /// <summary>
@@ -131,7 +128,7 @@ public partial class ProductsViewModel :
         // negative amounts are dropped.
         var formulaValues = product.ConsolidatedComposition.Values
             .Where(x => x.VisualAmountPercentage > 0)
-            .Select(x => new CompositionValue
+            .Select(x => new ClassifyFormulaArg.CompositionValue
             {
                 IngredientId = x.IngredientId,
                 IngredientCode = x.Ingredient.BaseCode,

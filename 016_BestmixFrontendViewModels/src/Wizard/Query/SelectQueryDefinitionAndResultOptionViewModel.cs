@@ -164,7 +164,8 @@ public class SelectQueryDefinitionAndResultOptionViewModel : SelectQueryDefiniti
             .AddFieldEnumLookup(BestmixToken.UILabel_ResultAs,
                 x => x.ResultType.Name,
                 lookupFields,
-                OnResultTypeSelectionChanged, DisplayWidth.Col_75)
+                OnResultTypeSelectionChanged, DisplayWidth.Col_75);
+        formContext
             .AddFieldForeignKeyLookup(null, this, BestmixToken.Field_SpreadsheetDefinition, x => x.ListSpreadsheetDefinition,
                 ApiClient.ListObjectCache.Get<ListSpreadsheetDefinition>().Where(x =>
                     x.HasReadPermission && x.DomainSubTypeName ==

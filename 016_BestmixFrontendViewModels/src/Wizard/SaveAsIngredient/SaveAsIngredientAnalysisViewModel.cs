@@ -150,7 +150,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
         {
             var ctx = new NorrorelFormContext<SaveAsIngredientAnalysisViewModel>();
 
-            ctx.AddFieldEnumLookup(BestmixToken.Field_SaveIngredientAnalysis, x => x.SaveAsIngredientHelper.SelectedAnalysisModeName, () => AnalysisModes, SaveAsIngredientHelper.SetAnalysisMode).WithDynamicIsReadOnly(() => SaveAsIngredientHelper.IsAnalysisModeDropdownDisabled);
+            ctx.AddFieldEnumLookup(BestmixToken.Field_SaveIngredientAnalysis, x => x.SaveAsIngredientHelper.SelectedAnalysisModeName, () => AnalysisModes, SaveAsIngredientHelper.SetAnalysisMode, DisplayWidth.Auto).WithDynamicIsReadOnly(() => SaveAsIngredientHelper.IsAnalysisModeDropdownDisabled);
 
             var apiFilter = new ApiFilter { { "HasReadPermission", "True" } };
 

@@ -75,7 +75,7 @@ public static class ReportSmartTagHelper
 
         // When there is no class info or no report properties, the search on that branch stops
         // here.
-        var r = t.GetClassInfo()?.GetReportProperties(forDomainTypeName, ReportPropertyAttribute.ShowReportProperty.YesAndDelegateValuesOnIndices);
+        var r = t.GetClassInfo()?.GetReportProperties(forDomainTypeName, ReportPropertyAttribute.ShowReportProperty.InSmartTag);
 
         if (r.IsNullOrEmpty())
             return;
@@ -100,7 +100,7 @@ public static class ReportSmartTagHelper
         const int fieldMinimumFontSize = 6;
         const int fieldMaximumFontSize = 72;
 
-        ctx.AddFieldFontEdit(token, fontBinding);
+        ctx.AddFieldFontEdit(token, fontBinding, DisplayWidth.Auto);
         
         // The size spinner has no label and is limited to 6 to 72. The same handler runs for both
         // edit callbacks.

@@ -16,6 +16,17 @@ namespace Bestmix.Reporting.Common
     ProductionOrder,
     OverviewRecipe,
     OverviewRation,
-    OverviewIngredient
+    OverviewIngredient,
+    // The report types the report designer's toolbox sets are keyed by (ReportControlRegistrar).
+    Analysis,
+    Comparison,
+    FlashReport,
+    Formula,
+    FormulaSimulation,
+    RationSimulation,
+    StandardRecipe,
+    StandardProduct,
+    ProductionOrderReport,
+    BestmixReport
   }
 }

@@ -329,8 +329,8 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders.SharedState
 
         /// <summary>
         /// Asks only when the audit trail and its reason prompt are both on, and only for the
-        /// constraint kinds the settings enable. Material changes count through available
-        /// ingredient ids or prices.
+        /// constraint kinds the settings enable. Material changes count through the material
+        /// constraints or prices.
         /// </summary>
         public bool AskReasonForChange(ApplicationSettings applicationSettings)
         {

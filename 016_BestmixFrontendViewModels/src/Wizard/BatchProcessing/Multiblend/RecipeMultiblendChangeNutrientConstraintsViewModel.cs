@@ -833,7 +833,7 @@ public class RecipeMultiblendChangeNutrientConstraintsViewModel : WizardPageView
                     kv => kv.Key,
                     kv => (kv.Key, kv.Value.HasValidReferenceNutrientAndValue, kv.Value.ReferenceNutrientId, kv.Value.InclusionRate, kv.Value.PerBaseForAnalysisUnit, nutrientConstraints: visibleRows.Where(x => x.RecipeId == kv.Key).Select(x => x.NutrientConstraint).ToList()));
        
-            var args = new MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg(recipeNutrients, fieldName, fieldValue, _nutrientConstraintSharedState.ShowValuesOnEndProduct, PushPullDataByRecipeId: pushPullDataByRecipeId);
+            var args = new MultiblendSetConstraintValueChangeNutrientConstraintBatchProcessingArg(recipeNutrients, fieldName, fieldValue, _nutrientConstraintSharedState.ShowValuesOnEndProduct, null, pushPullDataByRecipeId);
             await SetValueBatchProcessing(args);
         }
 

@@ -310,7 +310,8 @@ public class CoefficientSetProcessingViewModel
     {
         ViewOptionName = OptionViewDomainTypes.First().Name;
 
-        var context = new NorrorelFormContext<CoefficientSetProcessingViewModel>()
+        var context = new NorrorelFormContext<CoefficientSetProcessingViewModel>();
+        context
             .AddFieldEnumLookup(
                 label: BestmixToken.UILabel_ViewPer,
                 enumNameProperty: x => x.ViewOptionName,

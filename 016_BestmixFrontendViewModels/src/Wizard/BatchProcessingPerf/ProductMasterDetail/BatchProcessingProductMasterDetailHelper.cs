@@ -1,8 +1,10 @@
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Enums;
 using Norrorel.Framework.SharedFunctions;
-using Bestmix.Business.Helpers.UnitConverter;
+using Norrorel.Framework.Extensions;
 using Bestmix.Business.SharedFunctionExecutors;
+using Bestmix.Domain.ApiFunctions;
+using Bestmix.Domain.FunctionArguments.BatchProcessing.ProductMasterDetail;
 using Bestmix.Domain.Dtos.BatchProcessing.ProductMasterDetail;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Frontend.ViewModels.Wizard.Generic.ConfigurationBased;
@@ -83,16 +85,18 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ProductMasterDe
 
         public async Task<bool> SaveChanges(List<BatchProcessingProductMasterDetailRow> processingRows)
         {
-            // Unit conversions are loaded once and shared by every chunk instead of once per call.
-            var unitConverter = await new UnitConverter(_bestmixSharedBusinessServices).PreloadUnitConversions();
-            var splittedRows = processingRows.Split();
+            // Rows the user may not update are not sent; the rest go in groups of 100 rows.
+            var splittedRows = processingRows.Where(r => !r.NoUpdateRights).ChunkList(100).ToList();
 
             foreach (var list in splittedRows)
             {
-                var responses = await _bestmixSharedBusinessServices.SharedFunctionExecutionManager.GetSharedFunction<IChangeProductMasterBatchProcessingSharedFunctionsExecutor>().PerformProductMasterConfigurationUpdates(list, unitConverter);
-                // Saving stops at the first chunk that returns any in-memory response; chunks
-                // already sent are not rolled back here, and later chunks are not attempted.
-                if (responses.Where(r => r.Store == FunctionStoreType.InMemory).Any())
+                // Saving stops at the first chunk whose call fails; chunks already sent are not
+                // rolled back here, and later chunks are not attempted.
+                var response = await _bestmixSharedBusinessServices.ExecuteFunction(
+                    ApiFunction.BatchProcessingProductMasterDetailSaveChanges,
+                    new Domain.DomainObjects.Configuration(),
+                    new BatchProcessingProductMasterDetailSaveChangesArg { Rows = list });
+                if (!response.Success)
                     return false;
             }
 

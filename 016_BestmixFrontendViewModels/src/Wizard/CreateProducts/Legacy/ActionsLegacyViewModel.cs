@@ -946,7 +946,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     x => x.ProductLabelAction,
                     x => x.ProductLabelActions, null, null, selectedItemChanged: MainProductLabelActionChanged)
-                .WithDynamicIsReadonly(x => x.GenerateLabelsReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x =>
                 ConstraintLabelActionReplace(x, ctx.SelectedItems, true);
 
@@ -1094,7 +1094,7 @@ public class ActionsLegacyViewModel : WizardExPageViewModelBase, ICanHaveMultipl
             ctx.AddFieldEnumLookup(PostProcessingAction.GenerateLabels.TranslateToken,
                     x => x.ProductLabelAction,
                     x => x.ProductLabelActions, null, null, selectedItemChanged: SubProductLabelActionChanged)
-                .WithDynamicIsReadonly(x => x.GenerateLabelsReadOnly)
+                .WithDynamicIsReadonly<PostProcessingActionRow>(x => x.GenerateLabelsReadOnly)
                 .OnColumnReplaceValues = x =>
                 ConstraintLabelActionReplace(x, ctx.SelectedItems, false);
         }

@@ -84,6 +84,16 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
         }
 
         /// <summary>
+        /// Selects the fallback tab of the selected product (nothing stores a tab index for products).
+        /// </summary>
+        private async Task ActivateDefaultProductTab()
+        {
+            await Task.Delay(200);
+
+            SelectedProductSelectedTabIndex = GetFallbackTabIndex();
+        }
+
+        /// <summary>
         /// Composition is preferred; General is returned even if it is hidden as well.
         /// </summary>
         private int GetFallbackTabIndex()
@@ -525,6 +535,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                                 GetOrCreateUserTemplateKey(UserSettingKey.CP_Edit_InputParametersGrid),
                                 GetOrCreateUserTemplateKey(UserSettingKey.CP_Edit_ResultParametersGrid),
                                 OnParameterValueChanged,
+                                false,
                                 setParameterValue: SetParameterValue);
 
                             var parameterEditPermissions = new ParametersFromTemplateViewModel.ParameterEditPermissions(

@@ -164,7 +164,8 @@ namespace Bestmix.Frontend.Reporting.Reporting.Chart
             ctx.AddFieldEnumLookup(BestmixToken.Field_AnalysisBase,
                 x => x.AnalysisBaseName,
                 enums,
-                OnAnalysisBaseChanged);
+                OnAnalysisBaseChanged,
+                DisplayWidth.Auto);
 
             // The lookup stores the nutrient Id, not the object, so NutrientId stays an int in the
             // report.
@@ -186,13 +187,14 @@ namespace Bestmix.Frontend.Reporting.Reporting.Chart
             ctx.AddFieldEnumLookup(BestmixToken.Report_ShowConstraints,
                       x => x.ShowConstraintsName,
                       constraints,
-                      OnShowConstraintsChanged);
+                      OnShowConstraintsChanged,
+                      DisplayWidth.Auto);
 
             ctx.AddFieldColorEdit(BestmixToken.Report_WithinConstraintsColor, x => x.WithinConstraintsColor);
             ctx.AddFieldColorEdit(BestmixToken.Report_OutsideConstraintsColor, x => x.OutsideConstraintsColor);
 
-            ctx.AddFieldNumeric(BestmixToken.Report_LowerRange, x => x.Minimum);
-            ctx.AddFieldNumeric(BestmixToken.Report_UpperRange, x => x.Maximum);
+            ctx.AddFieldNumeric(BestmixToken.Report_LowerRange, x => x.Minimum, DisplayWidth.Auto);
+            ctx.AddFieldNumeric(BestmixToken.Report_UpperRange, x => x.Maximum, DisplayWidth.Auto);
 
             ctx.AddFieldTitle(NorrorelTranslateToken.Report_GraphDesign);
 

@@ -157,18 +157,18 @@ public class ReportChartPieSmartTag : ReportChartSmartTagBase
         bindingCtx.Items = bindingExpressions;
         bindingCtx.EmptyStatesManager.ViewSize = Norrorel.Framework.Frontend.Classes.EmptyStatesView.EEmptyStatesViewSize.Normal;
         
-        ctx.AddFieldLookupedit(NorrorelTranslateToken.Report_Databinding, x => x.ReportBindingExpression, bindingCtx, onEdit: async x => ReportBindingExpression = x);
+        ctx.AddFieldLookupedit(NorrorelTranslateToken.Report_Databinding, x => x.ReportBindingExpression, bindingCtx, Norrorel.Framework.Enums.DisplayWidth.Auto, onFieldUserEdited: async x => ReportBindingExpression = x);
 
         var fieldLookupViewModel = CreateFieldLookup(DataColumnsValue);
 
-        ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Value, x => x.Value, fieldLookupViewModel, onEdit: async x => Value = x);
+        ctx.AddFieldLookupedit(NorrorelTranslateToken.Field_Value, x => x.Value, fieldLookupViewModel, Norrorel.Framework.Enums.DisplayWidth.Auto, onFieldUserEdited: async x => Value = x);
 
         // Design
         ctx.AddFieldTitle(NorrorelTranslateToken.Report_GraphDesign);
 
         var libraryCtx = builderServices.GridContextBuilder.CreateLookupEditContext(GetTexts()).WithLookupValueMember(x => x.Id);
 
-        ctx.AddFieldLookupedit(NorrorelTranslateToken.Report_Caption, x => x.LibaryId, libraryCtx, onEdit: async libraryId => LibaryId = libraryId);
+        ctx.AddFieldLookupedit(NorrorelTranslateToken.Report_Caption, x => x.LibaryId, libraryCtx, Norrorel.Framework.Enums.DisplayWidth.Auto, onFieldUserEdited: async libraryId => LibaryId = libraryId);
 
         ctx.AddFontAndSizeEdit(NorrorelTranslateToken.Report_Font, x => x.Font, x => x.FontSize, async x => FontSize = (float)x!.Value );
 
@@ -176,11 +176,11 @@ public class ReportChartPieSmartTag : ReportChartSmartTagBase
         
         var fieldLookupViewModel2 = CreateFieldLookup(DataColumnsLegend);
         
-        ctx.AddFieldLookupedit(BestmixToken.Report_LegendDescription, x => x.Description, fieldLookupViewModel2, onEdit: async x => Description = x);
+        ctx.AddFieldLookupedit(BestmixToken.Report_LegendDescription, x => x.Description, fieldLookupViewModel2, Norrorel.Framework.Enums.DisplayWidth.Auto, onFieldUserEdited: async x => Description = x);
         
         var legendPositions = BestmixChartLegendPosition.GetAll();
         
-        ctx.AddFieldEnumLookup(BestmixToken.Report_LegendPosition, x => x.LegendPositionName, legendPositions, OnLegendPositionChanged);
+        ctx.AddFieldEnumLookup(BestmixToken.Report_LegendPosition, x => x.LegendPositionName, legendPositions, OnLegendPositionChanged, Norrorel.Framework.Enums.DisplayWidth.Auto);
         ctx.AddFontAndSizeEdit(BestmixToken.Report_LegendFont, x => x.LegendFont, x => x.LegendFontSize, async x => LegendFontSize = (float)x!.Value );
 
         // The entity is assigned after every field is added, and the context is published last.

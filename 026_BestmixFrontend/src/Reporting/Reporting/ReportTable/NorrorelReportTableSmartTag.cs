@@ -1369,30 +1369,29 @@ namespace Bestmix.Frontend.Reporting.Reporting.ReportTable
             formContextBuilder.AddFieldCheckBox(NorrorelTranslateToken.Report_InsertWhitespaceBelowTable, x => x.InsertWhitespaceBelowTable);
             formContextBuilder.AddFieldCheckBox(NorrorelTranslateToken.Report_KeepTogether, x => x.RowsKeepTogether);
             formContextBuilder.AddFieldCheckBox(NorrorelTranslateToken.Report_RepeatHeadersOnEachPage, x => x.RepeatHeaders);
-            // Returning true accepts the new value. Clearing UnderlineHeader here keeps borders
-            // and header underline from being on together.
+            // Clearing UnderlineHeader here keeps borders and header underline from being on
+            // together.
             formContextBuilder.AddFieldCheckBox(NorrorelTranslateToken.Report_ShowBorders, x => x.ShowBorders, async showBordersCheckBoxValue =>
             {
                 ShowBorders = showBordersCheckBoxValue;
                 if (UnderlineHeader == true) UnderlineHeader = false;
-                return true;
             });
             // Read-only while borders are shown, matching the clearing done in the ShowBorders
             // handler.
             formContextBuilder.AddFieldCheckBox(NorrorelTranslateToken.Report_UnderlineHeader, x => x.UnderlineHeader).WithDynamicIsReadOnly(() => ShowBorders == true);
             
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnHeight, x => x.ColumnHeight, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_RowHeight, x => x.RowHeight, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_RowExtraWhiteSpace, x => x.RowExtraWhiteSpace, displayWidth: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnHeight, x => x.ColumnHeight, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_RowHeight, x => x.RowHeight, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_RowExtraWhiteSpace, x => x.RowExtraWhiteSpace, width: DisplayWidth._150);
             
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField1Width, x => x.ColumnField1Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField2Width, x => x.ColumnField2Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField3Width, x => x.ColumnField3Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField4Width, x => x.ColumnField4Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField5Width, x => x.ColumnField5Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField6Width, x => x.ColumnField6Width, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnValueWidth, x => x.ColumnValueWidth, displayWidth: DisplayWidth._150);
-            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnSpacerWidth, x => x.ColumnSpacerWidth, displayWidth: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField1Width, x => x.ColumnField1Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField2Width, x => x.ColumnField2Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField3Width, x => x.ColumnField3Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField4Width, x => x.ColumnField4Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField5Width, x => x.ColumnField5Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnField6Width, x => x.ColumnField6Width, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnValueWidth, x => x.ColumnValueWidth, width: DisplayWidth._150);
+            formContextBuilder.AddFieldNumericInt(NorrorelTranslateToken.Report_ColumnSpacerWidth, x => x.ColumnSpacerWidth, width: DisplayWidth._150);
             
             formContextBuilder.MaxHeight = 300;
             // The form binds against this instance, so every edit goes through the property

@@ -177,7 +177,7 @@ namespace Bestmix.Frontend.Reporting.Reporting.TableParameter
 
             // The context-change callback writes the chosen expression back through the property,
             // so the value reaches the report item via SetPropertyValue.
-            builder.AddFieldLookupedit(NorrorelTranslateToken.Report_Databinding, x => x.ReportBindingExpression, reportBindingContext, displayWidth: DisplayWidth.Normal, contextChange: switchBindingExpression => Task.FromResult(ReportBindingExpression = switchBindingExpression));
+            builder.AddFieldLookupedit(NorrorelTranslateToken.Report_Databinding, x => x.ReportBindingExpression, reportBindingContext, displayWidth: DisplayWidth.Normal, onFieldUserEdited: switchBindingExpression => Task.FromResult(ReportBindingExpression = switchBindingExpression));
             builder.AddFieldTitle(BestmixDomainType.Parameter.TranslateToken);
             var parameterBuilder = builderServices.GridContextBuilder.CreateLookupEditContext(GetReferenceObjects()).WithLookupValueMember(x => x.Id);
             // Only parameters whose data type is Table can be chosen, since this panel renders a
@@ -185,7 +185,7 @@ namespace Bestmix.Frontend.Reporting.Reporting.TableParameter
             parameterBuilder.FixedFilter = new NorrorelFilter<ListParameter>(x => x.DataTypeName, NorrorelFilterOperator.EqualTo, NorrorelDataType.Table.Name);
             // The selected parameter is stored by Id, matching the lookup value member set on the
             // line above.
-            builder.AddFieldLookupedit(BestmixDomainType.Parameter.TranslateToken, x => x.ParameterId, parameterBuilder, contextChange: parameterId => Task.FromResult(ParameterId = parameterId));
+            builder.AddFieldLookupedit(BestmixDomainType.Parameter.TranslateToken, x => x.ParameterId, parameterBuilder, DisplayWidth.Auto, onFieldUserEdited: parameterId => Task.FromResult(ParameterId = parameterId));
             #endregion
 
             #region design

@@ -49,7 +49,7 @@ public class ReportLabelingNutrientPropertySmartTag : NorrorelReportPropertySmar
 
         // Binds to the product analysis collection; ReferenceObjectId picks which nutrient entry
         // is shown.
-        ReportBindingExpression = $"[{nameof(ReportLabelingNutrientControl.Product)}].[{nameof(ReportLabelingNutrientControl.Product.Analysis)}]";
+        ReportBindingExpression = "[Product].[Analysis]";
         // Must run before the fields below are added, since the base prepares the shared context
         // first.
         InitializeContext(ctx);

@@ -43,7 +43,7 @@ public class ReportLabelingProductFieldSmartTag : SmartTagViewModelBase
         formCtx.LabelWidth = 275;
         formCtx.MaxHeight = 300;
         
-        formCtx.AddFieldEnumLookup(BestmixToken.Field_LabelLanguage, x => x.LabelLanguageOptionName, BestmixLabelLanguageOption.GetAll(), OnLabelLanguageOptionChanged);
+        formCtx.AddFieldEnumLookup(BestmixToken.Field_LabelLanguage, x => x.LabelLanguageOptionName, BestmixLabelLanguageOption.GetAll(), OnLabelLanguageOptionChanged, Norrorel.Framework.Enums.DisplayWidth.Auto);
         
         var gridCtxLanguage = builderServices.GridContextBuilder
             .CreateLookupEditContext<ListDataLanguage>(GetDataLanguages())

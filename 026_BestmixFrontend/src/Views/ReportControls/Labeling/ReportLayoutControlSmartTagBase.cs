@@ -54,10 +54,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
 
         layoutAttributesFormContext.AddFieldLookupedit(
             token: BestmixDomainType.LayoutComponent.TranslateToken,
-            propExp: x => x.LayoutComponentId,
-            items: layoutComponentContext,
+            valueBinding: x => x.LayoutComponentId,
+            context: layoutComponentContext,
             displayWidth: DisplayWidth.Unit300,
-            setValueFunc: refId => Task.FromResult(LayoutComponentId = refId));
+            onFieldUserEdited: refId => Task.FromResult(LayoutComponentId = refId));
 
         // Analysis and serving components both get a nutrient set; serving also gets the reference
         // intake set below, so serving shows two nutrient lookups.
@@ -72,10 +72,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
 
             layoutAttributesFormContext.AddFieldLookupedit(
                 token: BestmixToken.Field_NutrientSet,
-                propExp: x => x.NutrientSetId,
-                items: nutrientSetContext,
+                valueBinding: x => x.NutrientSetId,
+                context: nutrientSetContext,
                 displayWidth: DisplayWidth.Unit300,
-                setValueFunc: refId => Task.FromResult(NutrientSetId = refId));
+                onFieldUserEdited: refId => Task.FromResult(NutrientSetId = refId));
         }
 
         if (type.Name == BestmixLayoutComponentType.LayoutComponentServing.Name)
@@ -86,10 +86,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
 
             layoutAttributesFormContext.AddFieldLookupedit(
                 token: BestmixToken.Field_NutrientSetForRi,
-                propExp: x => x.NutrientSetForRiId,
-                items: nutrientSetContext,
+                valueBinding: x => x.NutrientSetForRiId,
+                context: nutrientSetContext,
                 displayWidth: DisplayWidth.Unit300,
-                setValueFunc: refId => Task.FromResult(NutrientSetForRiId = refId));
+                onFieldUserEdited: refId => Task.FromResult(NutrientSetForRiId = refId));
         }
 
         if (type.Name == BestmixLayoutComponentType.LayoutComponentAllergens.Name)
@@ -100,10 +100,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
 
             layoutAttributesFormContext.AddFieldLookupedit(
                 token: BestmixToken.Field_AllergenSet,
-                propExp: x => x.AllergenSetId,
-                items: allergenSetContext,
+                valueBinding: x => x.AllergenSetId,
+                context: allergenSetContext,
                 displayWidth: DisplayWidth.Unit300,
-                setValueFunc: refId => Task.FromResult(AllergenSetId = refId));
+                onFieldUserEdited: refId => Task.FromResult(AllergenSetId = refId));
         }
 
         if (type.Name == BestmixLayoutComponentType.LayoutComponentClaim.Name)
@@ -114,10 +114,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
 
             layoutAttributesFormContext.AddFieldLookupedit(
                 token: BestmixToken.Field_ClaimSet,
-                propExp: x => x.ClaimSetId,
-                items: claimSetContext,
+                valueBinding: x => x.ClaimSetId,
+                context: claimSetContext,
                 displayWidth: DisplayWidth.Unit300,
-                setValueFunc: refId => Task.FromResult(ClaimSetId = refId));
+                onFieldUserEdited: refId => Task.FromResult(ClaimSetId = refId));
         }
 
         if (type.Name == BestmixLayoutComponentType.LayoutComponentComposition.Name)
@@ -132,18 +132,18 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
                 .ToList();
             layoutAttributesFormContext.AddFieldTokenCheckedComboBox(
                     token: BestmixToken.Field_Parameters,
-                    propExp: x => x.Parameters,
+                    valueBinding: x => x.Parameters,
                     displayWidth: DisplayWidth.Unit600,
-                    itemSource: () => FilteredParameters,
-                    itemsSelectedAction: ParametersSelected)
+                    itemsSource: () => FilteredParameters,
+                    onFieldUserEditing: ParametersSelected)
                 .WithDisplayMember(nameof(ListParameter.DescriptionOrNoDescription));
         }
 
         layoutAttributesFormContext.AddFieldEnumLookup(
-            token: BestmixToken.Field_LabelLanguage,
-            propExp: x => x.LabelLanguageOptionName,
-            items: BestmixLabelLanguageOption.GetAll(),
-            itemSelectedAction: OnLabelLanguageOptionChanged,
+            label: BestmixToken.Field_LabelLanguage,
+            enumNameProperty: x => x.LabelLanguageOptionName,
+            enumList: BestmixLabelLanguageOption.GetAll(),
+            selectedItemChanged: OnLabelLanguageOptionChanged,
             displayWidth: DisplayWidth.Unit300);
 
         var languageContext = builderServices.GridContextBuilder.CreateLookupEditContext(GetDataLanguages())
@@ -154,10 +154,10 @@ public class ReportLayoutControlSmartTagBase : SmartTagViewModelBase
         // OnLabelLanguageOptionChanged.
         layoutAttributesFormContext.AddFieldLookupedit(
                 token: BestmixToken.Field_FixedLanguage,
-                propExp: x => x.LanguageId,
-                items: languageContext,
+                valueBinding: x => x.LanguageId,
+                context: languageContext,
                 displayWidth: DisplayWidth.Unit300,
-                setValueFunc: refId => Task.FromResult(LanguageId = refId))
+                onFieldUserEdited: refId => Task.FromResult(LanguageId = refId))
             .WithIndentation()
             .WithDynamicIsVisible(() => IsLanguageOptionVisible)
             .WithHideClear();

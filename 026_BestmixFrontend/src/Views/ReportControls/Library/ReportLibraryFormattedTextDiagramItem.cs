@@ -35,7 +35,7 @@ public class ReportLibraryFormattedTextDiagramItem : NorrorelDiagramItemBase
     /// <summary>
     /// Uses the 16 pixel image, the same size as the plain multiline text item.
     /// </summary>
-    public override ImageSource Icon => ToImageSource(BestmixImage.Library_MultilineText_Formatted, NorrorelImageSize.Size16);
+    public override ImageSource Icon => BestmixImage.Library_MultilineText_Formatted.ToImageSource(NorrorelImageSize.Size16);
 
     public static Size GetDefaultSize(XRDiagramControl ctrl)
     {

@@ -32,7 +32,7 @@ public class ReportLibraryImageDiagramItem : NorrorelPictureBoxDiagramItemBase
     /// <summary>
     /// Uses the 100 pixel image, unlike the 16 pixel images of the text items.
     /// </summary>
-    public override ImageSource Icon => ToImageSource(BestmixImage.Library_Image, NorrorelImageSize.Size100);
+    public override ImageSource Icon => BestmixImage.Library_Image.ToImageSource(NorrorelImageSize.Size100);
 
     protected override SmartTagViewModelBase GetSmartTagViewModel(XtraReportDiagramItem reportModel) =>
          new ReportLibraryImageSmartTag(reportModel, _builderServices, _appServices);

@@ -24,7 +24,7 @@ public class ReportLibraryMultilineTextDiagramItem : NorrorelDiagramItemBase
         _appServices = appServices;
     }
 
-    public override ImageSource Icon => ToImageSource(BestmixImage.Library_MultilineText, NorrorelImageSize.Size16);
+    public override ImageSource Icon => BestmixImage.Library_MultilineText.ToImageSource(NorrorelImageSize.Size16);
 
     /// <summary>
     /// Matches the formatted text default of 300 by 23.

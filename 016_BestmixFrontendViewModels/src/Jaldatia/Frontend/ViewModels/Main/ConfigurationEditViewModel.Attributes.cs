@@ -29,6 +29,49 @@ namespace Bestmix.Frontend.ViewModels.Main
 {
     public sealed partial class ConfigurationEditViewModel : EditViewModelBase<Configuration>, IHasTabIndexValidation
     {
+        #region TypeToAllowedIndices
+
+        /// <summary>
+        /// The selections a configuration may store with it, per composed type name: one index per
+        /// selection grid of its configuration type (main, types 2 to 5, custom), as GetSelections
+        /// builds the checkboxes. Only batch processing jobs and the ration material evaluation save
+        /// their wizard selections; the copy-to-sites jobs keep their items under Custom, and the
+        /// material evaluation keeps its ingredients there too.
+        /// </summary>
+        public static IReadOnlyDictionary<string, List<ConfigurationObjectIndex>> TypeToAllowedIndices => s_typeToAllowedIndices.Value;
+
+        private static readonly Lazy<Dictionary<string, List<ConfigurationObjectIndex>>> s_typeToAllowedIndices = new(CreateTypeToAllowedIndices);
+
+        private static Dictionary<string, List<ConfigurationObjectIndex>> CreateTypeToAllowedIndices()
+        {
+            var result = new Dictionary<string, List<ConfigurationObjectIndex>>();
+            foreach (var type in BestmixConfigurationComposedType.GetConfigurationTypes())
+            {
+                if (type.ConfigurationTypeName != BestmixConfigurationType.BatchProcessing.Name)
+                {
+                    continue;
+                }
+
+                var indices = new List<ConfigurationObjectIndex> { ConfigurationObjectIndex.Main };
+                if (type.Type2Name != null) indices.Add(ConfigurationObjectIndex.Index2);
+                if (type.Type3Name != null) indices.Add(ConfigurationObjectIndex.Index3);
+                if (type.Type4Name != null) indices.Add(ConfigurationObjectIndex.Index4);
+                if (type.Type5Name != null) indices.Add(ConfigurationObjectIndex.Index5);
+                if (type.CustomTypeName != null ||
+                    type.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRecipesCopyToSites.Name ||
+                    type.ConfigurationComposedTypeName == BestmixConfigurationComposedType.BatchProcessingRationsCopyToSites.Name)
+                {
+                    indices.Add(ConfigurationObjectIndex.Custom);
+                }
+
+                result.Add(type.ConfigurationComposedTypeName, indices);
+            }
+
+            result.Add(BestmixConfigurationComposedType.MaterialEvaluationRations.Name, new List<ConfigurationObjectIndex> { ConfigurationObjectIndex.Custom });
+            return result;
+        }
+
+        #endregion
         #region SelectionButtons3
 
         private NorrorelMenuItemCollection anel;

@@ -42,7 +42,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.Products.Parame
                     {
                         var newValue = GridValueReplaceLogicHelper.Replace(
                             originalValue: row.VisualValue,
-                            fieldReplaceAction: inputFields.SelectedReplaceOptionName,
+                            selectedReplaceOptionName: inputFields.SelectedReplaceOptionName,
                             newValue: inputFields.NewValue,
                             oldValue: inputFields.OldValue);
 
