@@ -517,6 +517,9 @@ public class ApiFunction : Norrorel.Framework.NorrorelEnums.NorrorelApiFunction
     public static NorrorelApiFunction CalculateRecipeCompareReportRows;
 
     [ExecutesOnDomainType(typeof(Configuration))]
+    public static NorrorelApiFunction CalculateRecipeNutrientDeviationsReportRows;
+
+    [ExecutesOnDomainType(typeof(Configuration))]
     public static NorrorelApiFunction CalculateRecipePricesReportRows;
 
     [ExecutesOnDomainType(typeof(Configuration))]

@@ -102,10 +102,13 @@ namespace DevExpress.XtraReports.UI
         private static void SaveProperties(XRControl control, XElement element)
         {
             var fresh = Activator.CreateInstance(control.GetType());
-            foreach (var property in control.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            var properties = control.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            foreach (var property in properties)
             {
+                // A whole-number size (Width) is left to its exact twin (WidthF).
                 if (property.GetSetMethod() == null || property.GetGetMethod() == null || property.GetIndexParameters().Length > 0
-                    || !typeof(XRControl).IsAssignableFrom(property.DeclaringType) || element.Attribute(property.Name) != null)
+                    || !typeof(XRControl).IsAssignableFrom(property.DeclaringType) || element.Attribute(property.Name) != null
+                    || properties.Any(x => x.Name == property.Name + "F"))
                     continue;
                 var converter = TypeDescriptor.GetConverter(property.PropertyType);
                 if (!converter.CanConvertFrom(typeof(string)) || !converter.CanConvertTo(typeof(string)))

@@ -30,16 +30,16 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels;
 public partial class DeclarationSetEditViewModel : EditViewModelBase<DeclarationSet>, IHasTabIndexValidation
 {
 	/// <summary>
-	/// Matches categories to links and recalculates warnings before the tab is chosen, then
-	/// registers the linked-ingredients part last.
+	/// Chooses the start tab, then registers the linked-ingredients part last.
 	/// </summary>
-	public async Task OnInitialized()
+	public override async Task OnInitialized()
 	{
+		await base.OnInitialized();
 		// The short delay yields once before the matching work starts; removing it changes when
 		// that work runs relative to the caller.
 		await Task.Delay(25);
-		await MatchUpCategoriesAndLinks();
-		await RecalculateWarnings();
+		// (Another generation matched categories to links and recalculated warnings here; neither
+		// step exists in this one.)
 		// A new set, or a user without the declaration-ingredients tab permission, always starts
 		// on the first tab; otherwise the second tab opens.
 		SelectedTabIndex = (IsNewlyCreatedEntity || !Permissions.HasFunctionPermission(BestmixFunctionPermission.DeclarationSet_TabDeclarationIngredients)) ? 0 : 1;

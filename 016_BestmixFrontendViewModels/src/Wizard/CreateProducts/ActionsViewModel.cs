@@ -189,6 +189,66 @@ public partial class ActionsViewModel : WizardExPageViewModelBase, ICanHaveMulti
     }
 
     /// <summary>
+    /// Rebuilds both row lists: one row per product master linked to each recipe taking part in the
+    /// composition tree, main rows for the recipe itself and sub rows for its sub-recipes. The tree
+    /// and the participating recipe nodes are kept in the shared state for the pages after this one.
+    /// </summary>
+    private async Task PopulatePostProcessingActionRows()
+    {
+        _sharedState.MainLevelActionRows.Clear();
+        _sharedState.SubLevelActionRows.Clear();
+
+        var recipe = (Recipe)_sharedState.Entity;
+        var subRecipeByTypedId = recipe.IncludedSubRecipes.ToDictionary(x => x.GetTypedId());
+        _sharedState.MaterialTree ??= Bestmix.Business.Helpers.Formulas.FormulaMaterialTreeHelper.BuildTreeFromComposition(recipe);
+        // Every sub-recipe takes part, except those rejected on base in their parent's composition.
+        _sharedState.ParticipatingRecipeNodeIds ??= RecipeSharedDomainPostProcessingHelper.DetermineParticipatingRecipeNodeIds(
+            recipe, _sharedState.MaterialTree, typedId => subRecipeByTypedId.GetValueForKey(typedId), _ => true);
+
+        // Clones (negative ids) get the rows of the recipe they were cloned from.
+        var recipeIdByCloneId = recipe.IncludedSubRecipes.Where(x => x.Id < 0).ToDictionary(x => x.Id, x => x.CloneFromId);
+        var recipeNodes = _sharedState.MaterialTree.TreeNodes
+            .Where(x => _sharedState.ParticipatingRecipeNodeIds.Contains(x.NodeId))
+            .Select(x => (Node: x, IdForTypedId: x.NodeId == 0 ? recipe.Id : _sharedState.MaterialTree.GetTypedIdForNodeId(x.NodeId).Id))
+            .ToList();
+        var recipeIds = recipeNodes.Select(x => RecipeSharedDomainPostProcessingHelper.EnsureOriginalFormulaId(x.IdForTypedId, recipeIdByCloneId)).Distinct().ToList();
+
+        var response = (await ApiClient.ExecuteFunction(ApiFunction.GetListProductMastersByRecipeIds, new ProductMaster(),
+                new FunctionArgument().WithIntList(recipeIds)))
+            .Result.Json.FromJson<GetListProductMastersByRecipeIdsResponse>();
+        var productMasters = response.ListProductMasters ?? [];
+
+        // Masters follow the sequence of the recipe's product masters screen when one is given,
+        // else the link sequence.
+        var recipeProductMasterLinks = (response.RecipeProductMasterLinks?.Values ?? Enumerable.Empty<Bestmix.Domain.Dtos.RecipeProductMaster>())
+            .OrderBy(x => _sharedState.ProductMastersSequence.Any()
+                ? _sharedState.ProductMastersSequence.ContainsKey(x.ProductMasterId) ? _sharedState.ProductMastersSequence[x.ProductMasterId] : int.MaxValue
+                : x.Sequence)
+            .ToList();
+
+        // Only configurations the user may read are fetched; rows without one use the defaults.
+        var configIds = productMasters.Where(x => x.ProductMasterConfigurationMainId.HasValue && x.ProductMasterConfigurationMain.HasReadPermission).Select(x => x.ProductMasterConfigurationMainId.Value)
+            .Union(productMasters.Where(x => x.ProductMasterConfigurationSubId.HasValue && x.ProductMasterConfigurationSub.HasReadPermission).Select(x => x.ProductMasterConfigurationSubId.Value))
+            .ToList();
+        _sharedState.ProductMasterConfigurations = configIds.Any()
+            ? (await ExecuteFunction(ApiFunction.GetConfigurationsById, new Configuration(), new FunctionArgument().WithIntList(configIds))).Result.Json.FromJson<List<Configuration>>()
+            : [];
+
+        var recipeLabels = await GetRecipeLabels();
+        foreach (var (node, idForTypedId) in recipeNodes)
+        {
+            var recipeId = RecipeSharedDomainPostProcessingHelper.EnsureOriginalFormulaId(idForTypedId, recipeIdByCloneId);
+            var recipeProductMasters = recipeProductMasterLinks
+                .Where(x => x.RecipeId == recipeId)
+                .Select(x => productMasters.First(y => y.Id == x.ProductMasterId))
+                .ToList();
+            await AddRowsForRecipe(recipeId, idForTypedId, node, recipeProductMasters, recipeLabels);
+        }
+
+        await SyncSaveSubProducts();
+    }
+
+    /// <summary>
     /// Adds one row per product master of a recipe. A non-zero root node id marks the rows as
     /// sub-formula rows.
     /// </summary>

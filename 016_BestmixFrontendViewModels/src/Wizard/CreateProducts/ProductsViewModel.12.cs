@@ -41,6 +41,12 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts;
 public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaCompositionViewModelConductor<Product>, ICanHaveMultipleViews, IHasFieldErrors
 {
     #region Overrides of NorrorelViewModel
+
+    public override async Task OnInitialized()
+    {
+        await base.OnInitialized();
+        await OnInitializeAsync();
+    }
     
     public async Task OnInitializeAsync()
     {
@@ -83,7 +89,7 @@ public partial class ProductsViewModel : WizardExPageViewModelBase, IFormulaComp
         ShowProductsGrid = SharedState.Entity?.Products?.Count > 1;
         CurrentView = !ShowProductsGrid ? EProductsView.SingleView.ToString() : EProductsView.MultiView.ToString();
 
-        await SubscribeToSharedStateChanges();
+        // No shared-state subscription here: no handler on this page reacts to shared-state changes.
 
         // With HighestLevel ordering a sorted copy is used; otherwise the shared list itself is
         // used, so the grid's DynamicItems follows later additions or removals.

@@ -797,6 +797,50 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
             return retrievedFormulas;
         }
 
+        /// <summary>
+        /// Saves the processed analysis on the existing ingredient, or on its overlay for an overlay
+        /// configuration. The user first confirms the recipes and rations the analysis affects; the
+        /// configured equation runs before the save and the sample statuses are updated after it.
+        /// </summary>
+        private async Task<bool> UpdateIngredientOrOverlay()
+        {
+            var configuration = SharedState.ProcessingConfiguration;
+            var affectedItems = await GetAffectedItems(SharedState.IngredientWorkingCopy!.Id,
+                configuration.IsOverlay ? configuration.SiteOverlayId ?? Constants.BaseSiteId : Constants.BaseSiteId,
+                configuration.IsOverlay ? configuration.CustomerOverlayId ?? Constants.BaseCustomerId : Constants.BaseCustomerId);
+            if (affectedItems.Any() && !await DialogProvider.ShowDialog(new AffectedItemsWarningViewModel(affectedItems), this))
+            {
+                return false;
+            }
+
+            if (configuration.EquationId is { } && Permissions.HasFeature(BestmixFeature.UseEquations))
+            {
+                try
+                {
+                    await ExecuteFunctionForIngredientOrOverlay(ApiFunction.ExecuteEquation,
+                        new FunctionArgument().WithInt(configuration.EquationId));
+                }
+                catch (NorrorelException e)
+                {
+                    ExceptionHandler.Handle(e);
+                    return false;
+                }
+            }
+
+            var result = configuration.IsOverlay
+                ? await ApiClient.Save(SharedState.IngredientOverlayWorkingCopy!)
+                : await ApiClient.Save(SharedState.IngredientWorkingCopy);
+            if (!result.Success)
+            {
+                Errors.Add((NorrorelTranslateToken)result.ReasonFailure!);
+                return false;
+            }
+
+            await ApiClient.ExecuteFunction(ApiFunction.UpdateSampleStatus, new Sample(),
+                new FunctionArgument().WithIntList(SharedState.SelectedSamples));
+            return true;
+        }
+
         private async Task<bool> CreateNewIngredient()
         {
             using (WaitCursor.CreateWaitCursor(false))

@@ -87,7 +87,9 @@ public sealed class ProductionOrderProjectProductionOrdersController : IProducti
 			new ProductionOrderInitializeLinkedProductForIncludeArg(productionOrderId)
 		);
 
-		return _viewModelHelper.CreateIncludeProductionOrderEditDialog(productionOrderId);
+		// A project holds no production-order edit screen and state helper, which the include dialog is
+		// built on, so no dialog is created here (the result is nullable for this reason).
+		return null;
 	}
 
 	public Task InitializeSharedState()

@@ -631,7 +631,11 @@ public sealed class ProductionOrderCompositionMaterialsControlViewModel : ViewMo
         using BusyIndicator busyIndicator = new BusyIndicator(this, CompositionContext);
         // The busy indicator stays active until the method returns, so it covers loading the
         // dialog and the whole time the modal window is open.
-        IncludeProductionOrderEditDialogViewModel dialog = await _controller.InitializeIncludeProductionOrderEditDialog(row.ProductionOrderId.Value);
+        IncludeProductionOrderEditDialogViewModel? dialog = await _controller.InitializeIncludeProductionOrderEditDialog(row.ProductionOrderId.Value);
+        if (dialog is null)
+        {
+            return;
+        }
         // A confirmed dialog passes its rows back to the controller. Any other result rolls back
         // the dialog's pending changes, so a cancelled edit leaves no partial state behind.
         if (await DialogProvider.ShowWindow(dialog, isModal: true, this))

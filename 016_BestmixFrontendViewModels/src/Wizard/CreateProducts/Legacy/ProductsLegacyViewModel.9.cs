@@ -34,8 +34,14 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
 {
     public partial class ProductsLegacyViewModel : WizardExPageViewModelBase, IFormulaCompositionViewModelConductor<Product>, ICanHaveMultipleViews, IHasFieldErrors
     {
+        public override async Task OnInitialized()
+        {
+            await base.OnInitialized();
+            await InitializeProductsAsync();
+        }
+
         /// <summary>
-        /// Runs on every activation of the page; the _productsInitialized flag keeps product
+        /// Runs when the page is initialized; the _productsInitialized flag keeps product
         /// generation, rounding and recipe-link setup to the first pass, while views, grids and
         /// panels are rebuilt each time.
         /// </summary>
@@ -71,7 +77,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             // single view is chosen.
             this.ShowProductsGrid = count > 1;
             this.CurrentView = !this.ShowProductsGrid ? EProductsView.SingleView.ToString() : EProductsView.MultiView.ToString();
-            await this.TryCloseDevice();
+            // No device to close on this page: nothing declares one.
             await this.SharedState.CacheProductMasterTemplates();
             // Only the HighestLevel sorting order reorders by Id, into a new list; otherwise the
             // grid works on the entity's own collection.
@@ -104,7 +110,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
             // The controller needs the selected product and its template, so it is built after
             // both are loaded and before the overview, forms and composition panel that use it.
             this._controller = new CreateProductsLegacyWizardController(this, this.SelectedProduct, this.ProductMasterTemplate, helper, compositionUnitDescription, externalConstraintDescription);
-            await this.CreateAndSetOverviewContext();
+            await this.SetOverview();
             this.CreateAndSetProductsGridContext();
             // The grid reads the list through a delegate, so it follows the ordering chosen above.
             this.ProductsGridContext.DynamicItems = () => products;
@@ -128,7 +134,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
                 {
                     this.SharedState.ValidTillLocal = this.SelectedProduct.ValidTillLocal;
                     this.SharedState.ValidFromLocal = this.SelectedProduct.ValidFromLocal;
-                    await this.CreateAndSetOverviewContext();
+                    await this.SetOverview();
                 }
             }
             this.BuildLinkValuesGrid();

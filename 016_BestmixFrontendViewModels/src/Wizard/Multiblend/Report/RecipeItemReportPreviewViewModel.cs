@@ -234,12 +234,11 @@ public class RecipeItemReportPreviewViewModel : WizardPageViewModelBase, IWizard
             new BestmixSharedBusinessServices(SharedBusinessServices));
         using (NorrorelTracker.StartRequest($"{nameof(RecipeItemReportPreviewViewModel)}.VisualizeAllData"))
         {
-            // The control formula and nutrient demand arguments are null, so no difference columns
-            // are computed. All the per-formula calculations are switched on.
+            // No currency or price weight unit override; analysis display values and all the other
+            // visual values are calculated.
             await visualizeDataHelper.VisualizeAllData(domainObjects.ToList<Formula>(),
-                showDifferenceToControlFormulaId: null, differenceFromNutrientDemand: null,
-                calculateNutrientValuesFormula: true, calculateFeedFormula: true, calculateHygienicScoreFormula: true,
-                calculateEnergyValueFormula: true, calculateHealthAndEnvironmentIndexFormula: true);
+                overrideCurrencyId: null, overridePriceWeightUnitId: null,
+                calculateAnalysisDisplayValues: true);
         }
 
         using (NorrorelTracker.StartRequest($"{nameof(RecipeItemReportPreviewViewModel)}.{nameof(_itemReportHelper.SetMaterialConsumption)}"))

@@ -227,7 +227,8 @@ public static class RationChangeCompositionDataHelper
         // before concentrates become sub recipes, so later steps work on normalised rations.
         await new BatchWeightHelper(bestmixSharedBusinessServices).VisualizeBatchWeight(rations);
         await new FormulaDimensionHelper(bestmixSharedBusinessServices).ApplyFormulaDimensionFromWds(rations);
-        rations.ForEach(r => r.FillFormulaInternalConstraintsWithEmptyMaterial());
+        // (Another generation filled the rations' internal constraints with an empty material here;
+        // no such step exists in this one.)
 
         var productMasterToActiveProductMap =
             await FormulaChangeCompostionIncludesHelper.GetProductMasterToActiveProductMap(rations,

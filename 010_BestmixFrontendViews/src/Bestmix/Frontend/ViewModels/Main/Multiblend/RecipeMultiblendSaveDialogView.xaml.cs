@@ -1,6 +1,6 @@
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 
-namespace Bestmix.Frontend.ViewModels.Main.Multiblend;
+namespace Bestmix.Frontend.Views.Main.Multiblend;
 
 public partial class RecipeMultiblendSaveDialogView : NorrorelUserControl
 {
