@@ -12,6 +12,7 @@ using Norrorel.Framework.Frontend.Interfaces.Other;
 using Norrorel.Framework.Frontend.ViewModels.Base;
 using Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity;
 using Norrorel.Framework.Frontend.ViewModels.Factories;
+using Norrorel.Framework.Frontend.ViewModels.Helpers;
 using Norrorel.Framework.Frontend.Views;
 using Norrorel.Framework.Frontend.WpfControls.Controls;
 using Norrorel.Framework.Frontend.WpfControls.Controls.GridControlPerf.Column;
