@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.EntityProcessing;
+
+/// <summary>
+/// Interaction logic for EntityProcessingIngredientPricelistOverlayPricesView.xaml
+/// </summary>
+public partial class EntityProcessingIngredientPricelistOverlayPricesView : NorrorelUserControl
+{
+    public EntityProcessingIngredientPricelistOverlayPricesView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

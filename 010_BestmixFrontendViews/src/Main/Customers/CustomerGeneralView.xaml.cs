@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Customers;
+
+/// <summary>
+/// Interaction logic for CustomerGeneralView.xaml
+/// </summary>
+public partial class CustomerGeneralView : NorrorelUserControl
+{
+    public CustomerGeneralView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

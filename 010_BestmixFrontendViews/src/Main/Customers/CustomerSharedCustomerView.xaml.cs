@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Customers;
+
+/// <summary>
+/// Interaction logic for CustomerSharedCustomerView.xaml
+/// </summary>
+public partial class CustomerSharedCustomerView : NorrorelUserControl
+{
+    public CustomerSharedCustomerView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

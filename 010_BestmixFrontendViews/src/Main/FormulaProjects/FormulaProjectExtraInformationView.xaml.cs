@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.FormulaProjects;
+
+/// <summary>
+/// Interaction logic for FormulaProjectExtraInformationView.xaml
+/// </summary>
+public partial class FormulaProjectExtraInformationView : NorrorelUserControl
+{
+    public FormulaProjectExtraInformationView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

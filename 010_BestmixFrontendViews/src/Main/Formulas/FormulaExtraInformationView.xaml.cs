@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Formulas;
+
+/// <summary>
+/// Interaction logic for FormulaExtraInformationView.xaml
+/// </summary>
+public partial class FormulaExtraInformationView : NorrorelUserControl
+{
+    public FormulaExtraInformationView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

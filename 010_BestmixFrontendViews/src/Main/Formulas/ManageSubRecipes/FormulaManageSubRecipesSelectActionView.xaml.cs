@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Formulas.ManageSubRecipes;
+
+/// <summary>
+/// Interaction logic for FormulaManageSubRecipesSelectActionView.xaml
+/// </summary>
+public partial class FormulaManageSubRecipesSelectActionView : NorrorelUserControl
+{
+    public FormulaManageSubRecipesSelectActionView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Formulas;
+
+/// <summary>
+/// Interaction logic for PriceComparisonDialogView.xaml
+/// </summary>
+public partial class PriceComparisonDialogView : NorrorelUserControl
+{
+    public PriceComparisonDialogView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Multiblend;
+
+/// <summary>
+/// Interaction logic for RecipeMultiblendNutrientsView.xaml
+/// </summary>
+public partial class RecipeMultiblendNutrientsView : NorrorelUserControl
+{
+    public RecipeMultiblendNutrientsView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Multiblend.SnapshotComparison;
+
+/// <summary>
+/// Interaction logic for MultiblendSnapshotComparisonRecipesControlView.xaml
+/// </summary>
+public partial class MultiblendSnapshotComparisonRecipesControlView : NorrorelUserControl
+{
+    public MultiblendSnapshotComparisonRecipesControlView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

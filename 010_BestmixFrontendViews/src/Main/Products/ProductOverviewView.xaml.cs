@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main.Products;
+
+/// <summary>
+/// Interaction logic for ProductOverviewView.xaml
+/// </summary>
+public partial class ProductOverviewView : NorrorelUserControl
+{
+    public ProductOverviewView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Main;
+
+/// <summary>
+/// Interaction logic for RecipePricelistEditView.xaml
+/// </summary>
+public partial class RecipePricelistEditView : NorrorelUserControl
+{
+    public RecipePricelistEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management.FormulaTemplates;
+
+/// <summary>
+/// Interaction logic for RationTemplateEditView.xaml
+/// </summary>
+public partial class RationTemplateEditView : NorrorelUserControl
+{
+    public RationTemplateEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

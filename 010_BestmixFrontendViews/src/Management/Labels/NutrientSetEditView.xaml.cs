@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management.Labels;
+
+/// <summary>
+/// Interaction logic for NutrientSetEditView.xaml
+/// </summary>
+public partial class NutrientSetEditView : NorrorelUserControl
+{
+    public NutrientSetEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management;
+
+/// <summary>
+/// Interaction logic for NutrientLossTableEditView.xaml
+/// </summary>
+public partial class NutrientLossTableEditView : NorrorelUserControl
+{
+    public NutrientLossTableEditView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

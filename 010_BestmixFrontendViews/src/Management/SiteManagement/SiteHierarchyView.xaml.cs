@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Management.SiteManagement;
+
+/// <summary>
+/// Interaction logic for SiteHierarchyView.xaml
+/// </summary>
+public partial class SiteHierarchyView : NorrorelUserControl
+{
+    public SiteHierarchyView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

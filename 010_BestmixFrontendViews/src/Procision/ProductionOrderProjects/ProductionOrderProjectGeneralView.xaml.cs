@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Procision.ProductionOrderProjects;
+
+/// <summary>
+/// Interaction logic for ProductionOrderProjectGeneralView.xaml
+/// </summary>
+public partial class ProductionOrderProjectGeneralView : NorrorelUserControl
+{
+    public ProductionOrderProjectGeneralView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

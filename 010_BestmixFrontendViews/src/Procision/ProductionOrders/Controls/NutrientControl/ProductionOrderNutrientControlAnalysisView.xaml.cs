@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Procision.ProductionOrders.Controls.NutrientControl;
+
+/// <summary>
+/// Interaction logic for ProductionOrderNutrientControlAnalysisView.xaml
+/// </summary>
+public partial class ProductionOrderNutrientControlAnalysisView : NorrorelUserControl
+{
+    public ProductionOrderNutrientControlAnalysisView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

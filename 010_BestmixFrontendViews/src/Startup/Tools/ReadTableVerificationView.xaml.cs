@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Startup.Tools;
+
+/// <summary>
+/// Interaction logic for ReadTableVerificationView.xaml
+/// </summary>
+public partial class ReadTableVerificationView : NorrorelUserControl
+{
+    public ReadTableVerificationView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Startup.Tools;
+
+/// <summary>
+/// Interaction logic for RecalculateAnalysisBatchView.xaml
+/// </summary>
+public partial class RecalculateAnalysisBatchView : NorrorelUserControl
+{
+    public RecalculateAnalysisBatchView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Wizard.BatchProcessing;
+
+/// <summary>
+/// Interaction logic for IngredientPricelistOverlayPricesProcessingView.xaml
+/// </summary>
+public partial class IngredientPricelistOverlayPricesProcessingView : NorrorelUserControl
+{
+    public IngredientPricelistOverlayPricesProcessingView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

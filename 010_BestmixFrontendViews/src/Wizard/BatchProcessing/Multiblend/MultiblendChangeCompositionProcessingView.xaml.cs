@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Wizard.BatchProcessing.Multiblend;
+
+/// <summary>
+/// Interaction logic for MultiblendChangeCompositionProcessingView.xaml
+/// </summary>
+public partial class MultiblendChangeCompositionProcessingView : NorrorelUserControl
+{
+    public MultiblendChangeCompositionProcessingView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

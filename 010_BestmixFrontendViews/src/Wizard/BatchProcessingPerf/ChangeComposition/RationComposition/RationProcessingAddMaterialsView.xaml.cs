@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Wizard.BatchProcessingPerf.ChangeComposition.RationComposition;
+
+/// <summary>
+/// Interaction logic for RationProcessingAddMaterialsView.xaml
+/// </summary>
+public partial class RationProcessingAddMaterialsView : NorrorelUserControl
+{
+    public RationProcessingAddMaterialsView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}

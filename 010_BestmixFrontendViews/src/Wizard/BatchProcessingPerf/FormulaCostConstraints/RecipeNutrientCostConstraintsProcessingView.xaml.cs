@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Norrorel.Framework.Frontend.WpfControls.Controls;
+
+namespace Bestmix.Frontend.Views.Wizard.BatchProcessingPerf.FormulaCostConstraints;
+
+/// <summary>
+/// Interaction logic for RecipeNutrientCostConstraintsProcessingView.xaml
+/// </summary>
+public partial class RecipeNutrientCostConstraintsProcessingView : NorrorelUserControl
+{
+    public RecipeNutrientCostConstraintsProcessingView()
+    {
+        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        InitializeComponent();
+    }
+}
