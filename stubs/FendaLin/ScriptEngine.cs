@@ -1,6 +1,6 @@
 // Stand-in for the FendaLin Basic engine's script runner. It is not a Basic interpreter: it accepts a
 // script, raises the engine's events, and runs the statements that call into the objects the host
-// exposed (Obj.Member(args), Obj.Member args, Obj.Member = value, Call ...), with literal or
+// exposed (Obj.Member(args), Obj.Member args, Obj.Member = value, Obj.Member(key) = value, Call ...), with literal or
 // object-member arguments. Anything else, a blocked keyword or a member the sandbox refuses is
 // reported as a script error with its line, the way the engine reports errors to its host.
 using System;
@@ -278,6 +278,19 @@ namespace FendaLin.Basic
             var path = SplitPath(target);
             object obj = EvalPath(path.Take(path.Count - 1).ToList());
             var member = path[^1];
+            if (member.Args != null)
+            {
+                // Obj.Member("key") = value: an item of the member's default indexer.
+                try
+                {
+                    Index(Invoke(obj, member.Name, Array.Empty<object>()), member.Args.Select(Eval).ToArray(), Eval(value), true);
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    throw new ScriptFault(e.InnerException.Message, e.InnerException);
+                }
+                return;
+            }
             var type = obj.GetType();
             var property = type.GetProperty(member.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             MemberInfo info = (MemberInfo)property ?? type.GetField(member.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
@@ -412,12 +425,44 @@ namespace FendaLin.Basic
                         return field.GetValue(obj);
                     }
                 }
+                else if (type.GetProperty(name, flags) != null || type.GetField(name, flags) != null)
+                {
+                    // Obj.Member("key"): an item of the member's default indexer.
+                    return Index(Invoke(obj, name, Array.Empty<object>()), args, null, false);
+                }
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
                 throw new ScriptFault(e.InnerException.Message, e.InnerException);
             }
             throw new ScriptFault("'" + name + "' is not a member of " + type.Name + " taking " + args.Length + " argument(s).");
+        }
+
+        /// <summary>Reads, or with assign writes, the item of obj's default indexer at args.</summary>
+        private object Index(object obj, object[] args, object value, bool assign)
+        {
+            if (obj == null)
+                throw new ScriptFault("Object variable not set.");
+            var type = obj.GetType();
+            foreach (var indexer in type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                         .Where(p => p.GetIndexParameters().Length == args.Length && (assign ? p.CanWrite : p.CanRead)))
+            {
+                var parameters = indexer.GetIndexParameters();
+                var converted = new object[args.Length];
+                bool fits = true;
+                for (int i = 0; i < args.Length && fits; i++)
+                    fits = TryConvert(args[i], parameters[i].ParameterType, out converted[i]);
+                if (!fits)
+                    continue;
+                CheckSandbox(type, indexer);
+                if (!assign)
+                    return indexer.GetValue(obj, converted);
+                if (!TryConvert(value, indexer.PropertyType, out var item))
+                    throw new ScriptFault("Type mismatch assigning an item of " + type.Name + ".");
+                indexer.SetValue(obj, item, converted);
+                return null;
+            }
+            throw new ScriptFault(type.Name + " has no default member taking " + args.Length + " argument(s).");
         }
 
         private void CheckSandbox(Type type, MemberInfo member)

@@ -133,6 +133,19 @@ public class FormulaEquationTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
+    public async Task TheScriptReadsAndWritesTheRecipesNutrientConstraints()
+    {
+        var recipe = NewRecipe();
+
+        var response = await Run(Services($"Recipe.AnalysisConstraintsOnProduct.Maximum(\"{ProteinId}\") = Recipe.AnalysisConstraintsOnProduct.Minimum(\"{ProteinId}\")"), recipe);
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        var constraint = recipe.NutrientConstraints.Single(c => c.NutrientId == ProteinId);
+        Assert.Equal(20, constraint.Maximum);
+        Assert.True(constraint.MaximumFromEquation);
+    }
+
+    [Fact]
     public async Task ASimulationLeavesTheRecipeAsItWas()
     {
         var recipe = NewRecipe();

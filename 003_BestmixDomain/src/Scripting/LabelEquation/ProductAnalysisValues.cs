@@ -62,7 +62,7 @@ namespace Bestmix.Domain.Scripting.LabelEquation
 		/// The ScriptConverter to convert this object into a DomainObject
 		/// </summary>
 		[EditorBrowsableAttribute(EditorBrowsableState.Never)]
-		public IAnalysisValueScriptConverter Converter
+		public override IAnalysisValueScriptConverter Converter
 		{
 			get { return NorrorelLazy.Use(ref _scriptConverter, () => (IAnalysisValueScriptConverter) Runtime.GetConverter(typeof (IAnalysisValueScriptConverter))); }
 		}

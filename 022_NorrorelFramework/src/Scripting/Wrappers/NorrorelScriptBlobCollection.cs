@@ -7,6 +7,7 @@ using Norrorel.Framework.Exceptions;
 using Norrorel.Framework.Extensions;
 using Norrorel.Framework.Helpers;
 using Norrorel.Framework.Scripting.Helpers;
+using Norrorel.Framework.Scripting.Interfaces;
 
 namespace Norrorel.Framework.Scripting.Wrappers;
 
@@ -20,6 +21,12 @@ public abstract class NorrorelScriptBlobCollection<T>(bool createMissingRowOnGet
 {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public T Source => (T)SourceObject;
+
+    /// <summary>
+    /// The converter the value wrappers read and write through; null for a collection without one.
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public virtual INorrorelScriptValueConverter Converter => null;
 
     [EditorBrowsable(EditorBrowsableState.Never)]
     public bool CreateMissingRowOnGet { get; } = createMissingRowOnGet;

@@ -30,9 +30,14 @@ public abstract class NorrorelScriptBlobReadOnlyValue<TSCol, TCol, T>
     }
 
     /// <summary>
-    ///     Calls the protected virtual method that must be overrided.
+    ///     Reads the property of T named ScriptPropertyName, through the collection's converter when it has one.
     /// </summary>
-    protected virtual object Get(T analysisValue) => null;
+    protected virtual object Get(T analysisValue)
+    {
+        if (analysisValue == null) return null;
+        var value = typeof(T).GetProperty(ScriptPropertyName)?.GetValue(analysisValue);
+        return Parent.Converter == null ? value : Parent.Converter.ConvertGetObj(analysisValue, ScriptPropertyName, value, Parent.AppendToOutputLog);
+    }
 
     public object this[string index] => GetWrapper(index);
 

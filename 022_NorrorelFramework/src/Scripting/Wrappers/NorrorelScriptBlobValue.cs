@@ -19,10 +19,16 @@ public abstract class NorrorelScriptBlobValue<TSCol, TCol, T> : NorrorelScriptBl
     }
 
     /// <summary>
-    ///     Calls the protected virtual method that must be overrided.
+    ///     Writes the property of T named ScriptPropertyName, converted to its type and passed through the
+    ///     collection's converter when it has one.
     /// </summary>
     protected virtual void Set(T analysisValue, object value)
     {
+        var property = typeof(T).GetProperty(ScriptPropertyName);
+        var type = property == null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+        value = value == null || type == null || type == typeof(object) ? value : Convert.ChangeType(value, type);
+        if (Parent.Converter != null) value = Parent.Converter.ConvertSetObj(analysisValue, ScriptPropertyName, value, Parent.AppendToOutputLog);
+        property?.SetValue(analysisValue, value);
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
         }
 
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        public IAnalysisValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter, () => (IAnalysisValueScriptConverter) Runtime.GetConverter(typeof(IAnalysisValueScriptConverter)));
+        public override IAnalysisValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter, () => (IAnalysisValueScriptConverter) Runtime.GetConverter(typeof(IAnalysisValueScriptConverter)));
 
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public static void PopulateIntellisense(Norrorel.Framework.Scripting.Helpers.NorrorelScriptRuntime runtime, Norrorel.Framework.Scripting.Interfaces.INorrorelScriptEditor editor)

@@ -17,7 +17,7 @@ public class Allergens : NorrorelScriptBlobCollection<AllergensCollection>
 	/// The converter is looked up from the runtime on first use and then cached in the field below.
 	/// </summary>
 	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
-	public IAllergensScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+	public override IAllergensScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
 		() => (IAllergensScriptConverter)Runtime.GetConverter(typeof(IAllergensScriptConverter)));
 
 	private IAllergensScriptConverter? _scriptConverter;

@@ -20,7 +20,7 @@ public abstract class ClaimsBase<TStatus> : NorrorelScriptBlobCollection<ClaimsC
 	/// The converter is fetched from the runtime on first use and cached.
 	/// </summary>
 	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
-	public IClaimsScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+	public override IClaimsScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
 		() => (IClaimsScriptConverter)Runtime.GetConverter(typeof(IClaimsScriptConverter)));
 
 	private IClaimsScriptConverter? _scriptConverter;

@@ -17,7 +17,7 @@ public class CoefficientValues : NorrorelScriptBlobCollection<CoefficientValueCo
 	/// The converter is resolved from the runtime on first use and cached.
 	/// </summary>
 	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
-	public ICoefficientValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+	public override ICoefficientValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
 		() => (ICoefficientValueScriptConverter)Runtime.GetConverter(typeof(ICoefficientValueScriptConverter)));
 
 	private ICoefficientValueScriptConverter? _scriptConverter;

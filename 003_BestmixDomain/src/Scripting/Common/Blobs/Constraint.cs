@@ -45,7 +45,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
         /// call reuses the same converter instance.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), UsedImplicitly]
-        public INutrientConstraintScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+        public override INutrientConstraintScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
                                                                              () => (INutrientConstraintScriptConverter)Runtime.GetConverter(
                                                                                  typeof(INutrientConstraintScriptConverter)));
 

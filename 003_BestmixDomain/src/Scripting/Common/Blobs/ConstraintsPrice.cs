@@ -45,7 +45,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
         /// Resolved lazily on first access and cached in _scriptConverter.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), UsedImplicitly]
-        public INutrientConstraintForSameTypeScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+        public override INutrientConstraintForSameTypeScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
                                                                              () => (INutrientConstraintForSameTypeScriptConverter)Runtime.GetConverter(
                                                                                  typeof(INutrientConstraintForSameTypeScriptConverter)));
 

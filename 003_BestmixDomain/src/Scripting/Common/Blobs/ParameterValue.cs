@@ -37,7 +37,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
         /// Resolved on first access, then cached.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), UsedImplicitly]
-        public IParameterValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+        public override IParameterValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
                                                                          () => (IParameterValueScriptConverter)Runtime.GetConverter(
                                                                              typeof(IParameterValueScriptConverter)));
 
@@ -108,7 +108,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ParameterTarget(ParameterValues parent) : base(parent, "Target") { }
+        public ParameterTarget(ParameterValues parent) : base(parent, "TargetValue") { }
 
         #endregion
     }
@@ -117,7 +117,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ParameterMaximum(ParameterValues parent) : base(parent, "Maximum") { }
+        public ParameterMaximum(ParameterValues parent) : base(parent, "MaximumValue") { }
 
         #endregion
     }
@@ -126,7 +126,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ParameterMinimum(ParameterValues parent) : base(parent, "Minimum") { }
+        public ParameterMinimum(ParameterValues parent) : base(parent, "MinimumValue") { }
 
         #endregion
     }

@@ -37,7 +37,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
         /// Uses the same converter interface as ParameterValues and caches it after first use.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), UsedImplicitly]
-        public IParameterValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+        public override IParameterValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
                                                                          () => (IParameterValueScriptConverter)Runtime.GetConverter(
                                                                              typeof(IParameterValueScriptConverter)));
 
@@ -109,7 +109,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ReadOnlyParameterTarget(ReadOnlyParameterValues parent) : base(parent, "Target") { }
+        public ReadOnlyParameterTarget(ReadOnlyParameterValues parent) : base(parent, "TargetValue") { }
 
         #endregion
     }
@@ -118,7 +118,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ReadOnlyParameterMaximum(ReadOnlyParameterValues parent) : base(parent, "Maximum") { }
+        public ReadOnlyParameterMaximum(ReadOnlyParameterValues parent) : base(parent, "MaximumValue") { }
 
         #endregion
     }
@@ -127,7 +127,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ReadOnlyParameterMinimum(ReadOnlyParameterValues parent) : base(parent, "Minimum") { }
+        public ReadOnlyParameterMinimum(ReadOnlyParameterValues parent) : base(parent, "MinimumValue") { }
 
         #endregion
     }

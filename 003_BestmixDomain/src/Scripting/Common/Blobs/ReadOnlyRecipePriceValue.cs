@@ -33,7 +33,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
         /// The converter is resolved on first use and cached.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never), UsedImplicitly]
-        public IRecipePriceValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
+        public override IRecipePriceValueScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter,
                                                                          () => (IRecipePriceValueScriptConverter)Runtime.GetConverter(
                                                                              typeof(IRecipePriceValueScriptConverter)));
 
