@@ -10,7 +10,7 @@ public partial class SupplierUpdateDialogView : NorrorelUserControl
 {
     public SupplierUpdateDialogView()
     {
-        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        // Builds the XAML tree; named elements exist only after this call.
         InitializeComponent();
     }
 }

@@ -10,7 +10,7 @@ public partial class FormulaSaveDialogView : NorrorelUserControl
 {
     public FormulaSaveDialogView()
     {
-        // Builds the XAML tree, including its grid; named elements exist only after this call.
+        // Builds the XAML tree; named elements exist only after this call.
         InitializeComponent();
     }
 }
