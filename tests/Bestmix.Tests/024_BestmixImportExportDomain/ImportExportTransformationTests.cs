@@ -1,3 +1,5 @@
+using System.Globalization;
+using Bestmix.Business.Helpers;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.NorrorelEnums;
@@ -135,6 +137,90 @@ public class ImportExportTransformationTests : IClassFixture<ImportExportCatalog
             read.Recipes.Select(x => Assert.Single(x.MaterialConstraints)).Select(x => (x.MaterialCode, x.Minimum, x.Maximum)));
         Assert.Equal(new[] { ("RE", (double?)16), ("RF", (double?)3.25) },
             read.Recipes.Select(x => Assert.Single(x.NutrientConstraints)).Select(x => (x.NutrientCode, x.Minimum)));
+    }
+
+    private const string RecipeXmlSimple = """
+        <Transaction>
+          <TransactionHeader><DataLanguage>EN</DataLanguage></TransactionHeader>
+          <RecipeList>
+            <Recipe>
+              <RecipeHeader><Code>R1</Code><PlantCode>S1</PlantCode></RecipeHeader>
+              <BillOfMaterials><Material><MaterialType>I</MaterialType><MaterialCode>ING1</MaterialCode><Quantity>600</Quantity></Material></BillOfMaterials>
+              <RecipeExtraParamList><RecipeExtraParam><ExtraParamCode>P1</ExtraParamCode><ValueN>2</ValueN></RecipeExtraParam></RecipeExtraParamList>
+            </Recipe>
+            <Recipe>
+              <RecipeHeader><Code>R2</Code><PlantCode>S1</PlantCode></RecipeHeader>
+              <BillOfMaterials><Material><MaterialType>I</MaterialType><MaterialCode>ING2</MaterialCode><Quantity>400</Quantity></Material></BillOfMaterials>
+            </Recipe>
+          </RecipeList>
+        </Transaction>
+        """;
+
+    [Fact]
+    public async Task RecipeXmlSimple_keeps_a_recipe_without_extra_parameters_and_a_file_without_recipes_gives_no_result()
+    {
+        var result = (ImportExportRecipes)(await ImportExportTransformationHelper.GetTransformImportResult(
+            BestmixDomainType.Recipe, BestmixImportExportFileLayoutType.BestmixXMLSimple, Data(RecipeXmlSimple)))!;
+
+        Assert.Equal(new[] { "R1", "R2" }, result.Recipes!.Select(x => x.RecipeCode));
+        Assert.Equal("P1", Assert.Single(result.Recipes[0].ParameterValues).ParameterCode);
+        Assert.Equal("ING2", Assert.Single(result.Recipes[1].Composition).MaterialCode);
+
+        // Without a recipe list there is nothing to transform: the file goes on as it is.
+        var withoutRecipes = "<Transaction><TransactionHeader><DataLanguage>EN</DataLanguage></TransactionHeader></Transaction>";
+        Assert.Null(await ImportExportTransformationHelper.GetTransformImportResult(
+            BestmixDomainType.Recipe, BestmixImportExportFileLayoutType.BestmixXMLSimple, Data(withoutRecipes)));
+    }
+
+    [Fact]
+    public async Task StockListCsv_reads_values_with_the_separators_of_the_settings()
+    {
+        var settings = new ConfigurationSettings
+        {
+            ImportExportDelimiter = BestmixDelimiter.Semicolon.Name,
+            ImportExportDecimalSign = BestmixDecimalSign.Comma.Name,
+            ImportExportThousandSeparator = BestmixDecimalSign.Period.Name,
+        };
+        var csv = "SL1;Stock;S1;ING1;12.500,5\n" +
+                  "SL1;Stock;S1;ING2;8.000\n";
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        try
+        {
+            var result = (ImportExportStockLists)await new ImportStockListCsvTransformation().Transform(Data(csv, settings));
+
+            Assert.Equal(new double?[] { 12500.5, 8000 }, Assert.Single(result.StockLists).StocklistSiteValues.Select(x => x.Value));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public async Task IngredientXf1_export_reads_back_with_the_nutrient_and_site_codes_unpadded()
+    {
+        var ingredients = new ImportExportIngredients
+        {
+            Ingredients =
+            [
+                new ImportExportIngredient
+                {
+                    IngredientCode = "ING1",
+                    Description = [new ImportExportTranslation { LanguageCode = "EN", Description = "Wheat" }],
+                    Analysis = [new ImportExportAnalysisValue { NutrientCode = "CP", Value = 16 }],
+                    SiteOverlays = [new ImportExportAnalysisSiteValue { SiteCode = "S1", NutrientCode = "CP", Value = 17 }],
+                }
+            ]
+        };
+        var exported = new ExportIngredientXF1Transformation().Transform(new ExportTransformationData { Items = ingredients, DataLanguageCode = "EN" });
+
+        var read = (ImportExportIngredients)await new ImportIngredientXF1Transformation().Transform(Data(exported.ReplaceLineEndings("\r\n")));
+
+        var ingredient = Assert.Single(read.Ingredients!);
+        Assert.Equal(("CP", 16.0), (Assert.Single(ingredient.Analysis).NutrientCode, ingredient.Analysis[0].Value!.Value));
+        var overlay = Assert.Single(ingredient.SiteOverlays);
+        Assert.Equal(("S1", "CP", 17.0), (overlay.SiteCode, overlay.NutrientCode, overlay.Value!.Value));
     }
 
     private static ImportExportRecipe Recipe(string code, double batchWeight, string material, double? min, double? max, string nutrient, double nutrientMin) => new()

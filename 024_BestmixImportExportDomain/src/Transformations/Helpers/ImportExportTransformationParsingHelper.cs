@@ -5,8 +5,8 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
     public static class ImportExportTransformationParsingHelper
     {
         /// <summary>
-        /// Empty or unparsable input gives null, never an exception; NumberStyles.Any also accepts
-        /// currency symbols and parentheses.
+        /// Empty or unparsable input gives null, never an exception; parentheses are accepted, a
+        /// currency symbol is not, so the culture's number separators are the ones read.
         /// </summary>
         public static double? TryParseDouble(this string input, CultureInfo cultureInfo)
         {
@@ -15,7 +15,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Helpers
                 return null;
             }
 
-            if (!double.TryParse(input, NumberStyles.Any, cultureInfo, out double value))
+            if (!double.TryParse(input, NumberStyles.Any & ~NumberStyles.AllowCurrencySymbol, cultureInfo, out double value))
             {
                 return null;
             }

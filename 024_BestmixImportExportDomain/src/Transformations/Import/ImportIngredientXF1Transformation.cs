@@ -52,7 +52,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
                 // them as site overlays for this section's site code.
                 var bf = lines[0].Substring(startIndex: position, length: 2);
                 position += 2;
-                string siteCode = lines[0].Substring(position, 5);
+                string siteCode = lines[0].Substring(position, 5).Trim();
                 position += 5;
                 string ingredientCode = lines[0].Substring(position, 8);
                 position += 8;
@@ -96,7 +96,7 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
                 {
                     // The nutrient code is 3 characters at offset 2 and the value is 12 characters
                     // at offset 5. A line shorter than 17 characters throws.
-                    string dataKey = lines[i].Substring(2, 3);
+                    string dataKey = lines[i].Substring(2, 3).Trim();
                     var value = ImportExportTransformationParsingHelper.TryParseDouble(lines[i].Substring(5, 12),
                         CultureInfo.InvariantCulture);
                     if (bf == "BI")

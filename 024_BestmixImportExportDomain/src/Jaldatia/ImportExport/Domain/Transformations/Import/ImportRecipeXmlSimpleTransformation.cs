@@ -37,7 +37,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
 
         if (transactionHeaders == null)
         {
-            return null;
+            return Task.FromResult<IImportExport>(null);
         }
 
         // The header's data language is stamped on every description and long description in the
@@ -48,7 +48,7 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
 
         if (recipes == null)
         {
-            return null;
+            return Task.FromResult<IImportExport>(null);
         }
 
         var recipeElements = recipes.GetXMLElementValues("Recipe");
@@ -193,9 +193,9 @@ public class ImportRecipeXmlSimpleTransformation : IImportTransformation
                             parameterValue.NumericValue = parameterElement.GetXMLElementValue<double?>("ValueN");
                             recipe.ParameterValues.Add(parameterValue);
                         }
-
-                        importExportData.Recipes.Add(recipe);
                     }
+
+                    importExportData.Recipes.Add(recipe);
                 }
             }
         }
