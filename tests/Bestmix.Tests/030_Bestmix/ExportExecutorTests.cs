@@ -2,7 +2,9 @@ using System.Reflection;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainTypes;
+using Bestmix.Domain.Dtos.Procision;
 using Bestmix.Domain.SharedFunctions;
+using Bestmix.ImportExport.Domain.ImportExportDtos;
 using Bestmix.ImportExport.Business.SharedFunctionExecutors.Exports;
 using Norrorel.Framework.ApiInterfaces;
 using Norrorel.Framework.Core;
@@ -70,6 +72,20 @@ public class ExportExecutorTests : IClassFixture<ExportExecutorFixture>
 
             Assert.Contains("client side", exception.Message);
         }
+    }
+
+    [Fact]
+    public async Task AnExportWithoutFailures_ReportsSuccess()
+    {
+        // The client's services with its unit system, which the production order export reads first.
+        var services = Bestmix.Tests.Business.FormulaOptimizeTests.Services();
+
+        var response = await services.ExecuteSharedFunction(SharedFunction.ExportProductionOrders, ExportExecutorFixture.ExportConfiguration(),
+            new FunctionArgument { PassThroughObject = new List<ProductionOrderSharedState>() });
+
+        var result = (ExportResult)response.Result.PassThroughObject;
+        Assert.True(result.Success);
+        Assert.Empty(result.Log);
     }
 
     [Fact]

@@ -147,7 +147,8 @@ namespace Bestmix.ImportExport.Business.Exporters
             var result = new ExportResult
             {
                 Log = exportData.Log,
-                ExportData = exportData.ExportData
+                ExportData = exportData.ExportData,
+                Success = exportData.Success
             };
 
             // ToLookup builds the groups before the loop, so adding to the same ExportData list

@@ -193,7 +193,8 @@ public class RecipeMultiblendExporter(RecipeMultiblend recipeMultiblend, RecipeM
         var result = new ExportResult
         {
             Log = exportData.Log,
-            ExportData = []
+            ExportData = [],
+            Success = exportData.Success
         };
         // Groups results by output path, so projects that resolve to the same path share one file.
         // For example, two projects writing to "out.xml" become one entry with two
