@@ -72,8 +72,8 @@ namespace Norrorel.Framework.ApiClient.ApiClients
             _queuedBackendCompletedNotificationHandler = new NotificationMessageHandler<QueuedBackendCompletedNotification>(uiThreadInvoker, HandleQueuedBackendCompletedNotifications);
             _systemNotificationHandler = new NotificationMessageHandler<SystemNotification>(uiThreadInvoker, HandleSystemNotifications);
             _maintenanceModeNotificationHandler = new NotificationMessageHandler<MaintenanceModeNotification>(uiThreadInvoker, HandleMaintenanceModeNotifications);
-            // The timer starts disabled and is enabled on the first Connect; afterwards it polls
-            // every 2 seconds for the rest of the client's life.
+            // The timer starts disabled and is enabled by Connect; it polls every 2 seconds until
+            // Disconnect stops it.
             _reconnectTimer.Elapsed += async (s, e) => await ReconnectIfNeeded();
             _reconnectTimer.Enabled = false;
         }
@@ -102,16 +102,16 @@ namespace Norrorel.Framework.ApiClient.ApiClients
             // Set before any await so ReconnectIfNeeded, fired by the 2 second timer or the Closed
             // handler, skips starting a second connection while this one is being built.
             _isConnecting = true;
-            if (!_reconnectTimer.Enabled)
-            {
-                _reconnectTimer.Enabled = true;
-            }
 
             try
             {
                 // Disposing the old connection first also disposes its handler registrations in
                 // _actions, so messages are never queued twice after a reconnect.
                 if (_hubConnection != null) await Disconnect();
+                if (!_reconnectTimer.Enabled)
+                {
+                    _reconnectTimer.Enabled = true;
+                }
                 NotificationServiceUrl = notificationServerUrl;
                 _norrorelContext = context;
                 // Fails before the connection is built, because the token is sent as the
@@ -224,6 +224,7 @@ namespace Norrorel.Framework.ApiClient.ApiClients
 
         public async Task Disconnect()
         {
+            _reconnectTimer.Enabled = false;
             if (_hubConnection == null) return;
             try
             {
