@@ -21,7 +21,7 @@ namespace Bestmix.ImportExport.Business.Exporters
     /// any export, because it creates the services, the export helper and the log de-duplication
     /// set used below.
     /// </summary>
-    public abstract class ExporterBase<TDomainObject, TImportExport> : IExporter
+    public abstract class ExporterBase<TDomainObject, TImportExport> : IExporter<IListObject>
         where TDomainObject : class, IDomainObject
         where TImportExport : class, IImportExport
     {

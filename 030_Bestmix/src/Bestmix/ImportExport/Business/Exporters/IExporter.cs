@@ -15,3 +15,10 @@ public interface IExporter
 
     void Initialize(IBestmixSharedBusinessServices businessServices, ConcurrentDictionary<int, CrossReferenceTable> crossReferenceTablesById);
 }
+
+/// <summary>
+/// An exporter named by the kind of list object it exports; ExporterBase declares itself one.
+/// </summary>
+public interface IExporter<T> : IExporter
+{
+}
