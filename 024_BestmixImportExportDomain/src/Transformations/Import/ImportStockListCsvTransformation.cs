@@ -49,8 +49,8 @@ namespace Bestmix.ImportExport.Domain.Transformations.Import
                 // platform default encoding is used.
                 using (StreamReader reader = new(stream, System.Text.Encoding.Default, true))
                 {
-                    // No header is read (ReadHeader is never called), so Read returns every row,
-                    // the first included, as data.
+                    // HasHeaderRecord keeps its default of true, so CsvHelper treats the first row
+                    // as a header and Read never returns it as data.
                     using (CsvReader csv = new(reader, stockListCsvConfiguration, false))
                     {
                         Dictionary<string, ImportExportStockList> stockLists = [];
