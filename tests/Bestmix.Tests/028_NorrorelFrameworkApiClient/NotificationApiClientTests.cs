@@ -47,12 +47,15 @@ public class NotificationApiClientTests
         // No hub listens on this port, so each connect fails and the timer tries again.
         await client.Connect($"http://127.0.0.1:{UnusedPort()}/notifications", context);
         var afterConnect = manager.Reports;
-        await Task.Delay(2500);
+        for (var waited = 0; manager.Reports == afterConnect && waited < 10000; waited += 50)
+            await Task.Delay(50);
         Assert.True(manager.Reports > afterConnect);
+        // The retry fails at once; its report comes last.
+        await Task.Delay(500);
 
         await client.Disconnect();
         var afterLogOff = manager.Reports;
-        await Task.Delay(2500);
+        await Task.Delay(3000);
 
         Assert.Equal(afterLogOff, manager.Reports);
     }
