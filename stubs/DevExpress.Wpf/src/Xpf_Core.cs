@@ -218,19 +218,92 @@ namespace DevExpress.Xpf.Core
         public static readonly DependencyProperty ThemeNameProperty = DependencyProperty.Register("ThemeName", typeof(object), typeof(ThemeManager), new PropertyMetadata(null));
     }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Core.ThemedWindow.
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ThemedWindow: a window that shows the items of its
+    // DialogButtonsSource as a row of dialog buttons below its content. Each item is shown through the
+    // data template for its type (the view that binds the source declares it); a button runs its own
+    // command, and closing the window is left to that command, as the dialog wrappers' commands do.
     public class ThemedWindow : Window
     {
+        public static readonly DependencyProperty DialogButtonsSourceProperty =
+            DependencyProperty.Register(nameof(DialogButtonsSource), typeof(System.Collections.IEnumerable), typeof(ThemedWindow),
+                new PropertyMetadata(null, OnDialogButtonsSourceChanged));
+
+        public System.Collections.IEnumerable DialogButtonsSource
+        {
+            get => (System.Collections.IEnumerable)GetValue(DialogButtonsSourceProperty);
+            set => SetValue(DialogButtonsSourceProperty, value);
+        }
+
         public dynamic DialogButtonResult { get; set; }
         public dynamic GetChild(params object[] args) => null;
         public dynamic InitializeComponent(params object[] args) => null;
         public dynamic TitleAlignment { get; set; }
+
+        private static void OnDialogButtonsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // The window's content is shown above the button row once it has buttons to show.
+            if (e.NewValue != null && d is ThemedWindow window && window.Template != WithDialogButtonsTemplate)
+                window.Template = WithDialogButtonsTemplate;
+        }
+
+        private static ControlTemplate _withDialogButtonsTemplate;
+
+        private static ControlTemplate WithDialogButtonsTemplate => _withDialogButtonsTemplate ??= CreateWithDialogButtonsTemplate();
+
+        private static ControlTemplate CreateWithDialogButtonsTemplate()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.BorderBrushProperty, new TemplateBindingExtension(BorderBrushProperty));
+            border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
+
+            var adornerDecorator = new FrameworkElementFactory(typeof(System.Windows.Documents.AdornerDecorator));
+            var dockPanel = new FrameworkElementFactory(typeof(DockPanel));
+
+            var buttons = new FrameworkElementFactory(typeof(ThemedWindowDialogButtonsControl));
+            buttons.SetValue(DockPanel.DockProperty, System.Windows.Controls.Dock.Bottom);
+            buttons.SetValue(ItemsControl.ItemsSourceProperty, new TemplateBindingExtension(DialogButtonsSourceProperty));
+
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+
+            dockPanel.AppendChild(buttons);
+            dockPanel.AppendChild(content);
+            adornerDecorator.AppendChild(dockPanel);
+            border.AppendChild(adornerDecorator);
+
+            var template = new ControlTemplate(typeof(Window)) { VisualTree = border };
+            template.Seal();
+            return template;
+        }
     }
 
-    // Stand-in for DevExpress DevExpress.Xpf.Core.WinUIDialogWindow.
+    // Stand-in for DevExpress DevExpress.Xpf.Core.ThemedWindowDialogButtonsControl: the right-aligned row
+    // that shows a window's dialog buttons.
+    public class ThemedWindowDialogButtonsControl : ItemsControl
+    {
+        private static readonly ItemsPanelTemplate HorizontalPanel =
+            new ItemsPanelTemplate(CreateHorizontalStackPanel());
+
+        public ThemedWindowDialogButtonsControl()
+        {
+            HorizontalAlignment = HorizontalAlignment.Right;
+            Margin = new Thickness(8);
+            Focusable = false;
+            ItemsPanel = HorizontalPanel;
+        }
+
+        private static FrameworkElementFactory CreateHorizontalStackPanel()
+        {
+            var panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            return panel;
+        }
+    }
+
+    // Stand-in for DevExpress DevExpress.Xpf.Core.WinUIDialogWindow: a plain window (its dialog result is
+    // the window's own, so ShowDialog returns what the closing code set).
     public class WinUIDialogWindow : Window
     {
-        public dynamic DialogResult { get; set; }
         public WinUIDialogWindow() { }
         public WinUIDialogWindow(string title) { Title = title; }
     }
