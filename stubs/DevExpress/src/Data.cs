@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Data.Filtering (criteria text, its evaluation and its Dynamic LINQ form): criteria are translated to System.Linq.Dynamic.Core expressions.
+// Stand-in for DevExpress.Data.Filtering (criteria text, its evaluation and its Dynamic LINQ form): criteria and report expressions are translated to System.Linq.Dynamic.Core expressions.
 using System.ComponentModel;
 using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
@@ -43,7 +43,21 @@ namespace DevExpress.Data.Filtering
         /// Writes the criterion as a Dynamic LINQ expression: each [Name] becomes prefix + Name, quoted
         /// strings take double quotes and the operator words take the lower-case form.
         /// </summary>
-        internal string ToDynamicLinq(string propertyPrefix)
+        internal string ToDynamicLinq(string propertyPrefix) => ToDynamicLinq(name => propertyPrefix + name);
+
+        /// <summary>Evaluates the criterion with each [Name] taking the value that <paramref name="getField"/> reads for the name (a report expression such as "[Product.Code]").</summary>
+        internal object Evaluate(Func<string, object> getField)
+        {
+            var values = new List<object>();
+            var expression = ToDynamicLinq(name =>
+            {
+                values.Add(getField(name));
+                return "@" + (values.Count - 1);
+            });
+            return DynamicExpressionParser.ParseLambda(typeof(object), expression, values.ToArray()).Compile().DynamicInvoke();
+        }
+
+        private string ToDynamicLinq(Func<string, string> field)
         {
             var result = new StringBuilder();
             for (int i = 0; i < _text.Length; i++)
@@ -58,7 +72,7 @@ namespace DevExpress.Data.Filtering
                 else if (c == '[')
                 {
                     int end = _text.IndexOf(']', i + 1);
-                    result.Append(propertyPrefix).Append(_text, i + 1, end - i - 1);
+                    result.Append(field(_text.Substring(i + 1, end - i - 1)));
                     i = end;
                 }
                 else if (char.IsLetter(c) && (i == 0 || !char.IsLetterOrDigit(_text[i - 1])))

@@ -10,7 +10,7 @@ namespace DevExpress.Utils
         Default
     }
 
-    /// <summary>Keeps the assemblies and classes whose types a report layout may name.</summary>
+    /// <summary>Keeps the assemblies and classes whose objects (data sources) a stored report layout may hold; the report stand-in loads controls from a layout but no stored objects, so the list is only kept.</summary>
     public static class DeserializationSettings
     {
         private static readonly HashSet<Assembly> TrustedAssemblies = [];
@@ -26,15 +26,6 @@ namespace DevExpress.Utils
         {
             lock (TrustedClasses)
                 TrustedClasses.Add(type);
-        }
-
-        public static bool IsTrusted(Type type)
-        {
-            lock (TrustedAssemblies)
-                if (TrustedAssemblies.Contains(type.Assembly))
-                    return true;
-            lock (TrustedClasses)
-                return TrustedClasses.Contains(type);
         }
     }
 }

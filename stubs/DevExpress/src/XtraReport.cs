@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
-using DevExpress.Utils;
 using DevExpress.XtraPrinting;
 
 namespace DevExpress.XtraReports.UI
@@ -42,7 +41,7 @@ namespace DevExpress.XtraReports.UI
 
         public PageList Pages => PrintingSystem.Pages;
 
-        /// <summary>Runs the before-print pass over all bands and their controls; the texts of the printed controls make the document's one page.</summary>
+        /// <summary>Runs the before-print pass over all bands and their controls; the printed texts of the controls make the document's one page.</summary>
         public void CreateDocument()
         {
             var printed = new List<XRControl>();
@@ -50,7 +49,7 @@ namespace DevExpress.XtraReports.UI
                 band.Print(printed);
             var dpi = ReportUnit.ToDpi();
             Pages.Clear();
-            Pages.Add(new Page(printed.Where(x => x is not XtraReportBase && !string.IsNullOrEmpty(x.Text)).Select(x => x.Text),
+            Pages.Add(new Page(printed.Where(x => x is not XtraReportBase).Select(x => x.PrintedText).Where(x => !string.IsNullOrEmpty(x)),
                 PageWidth * 100f / dpi, PageHeight * 100f / dpi));
         }
 
@@ -157,10 +156,9 @@ namespace DevExpress.XtraReports.UI
         private static Type ResolveType(string typeName)
         {
             var type = Type.GetType(typeName) ?? typeof(XRControl).Assembly.GetType("DevExpress.XtraReports.UI." + typeName.Split(',')[0].Trim());
+            // A custom control the layout names is loaded like the library's own: the trust list is for the data objects a layout stores, not for controls.
             if (type == null || !typeof(XRControl).IsAssignableFrom(type))
                 throw new InvalidOperationException($"The layout names an unknown control type '{typeName}'.");
-            if (type.Assembly != typeof(XRControl).Assembly && !DeserializationSettings.IsTrusted(type))
-                throw new InvalidOperationException($"The layout names the untrusted type '{typeName}'.");
             return type;
         }
 

@@ -1,8 +1,12 @@
-// Stand-in for DevExpress.XtraReports.UI (report, bands and report controls): the control tree, the properties the project sets and the before-print pass; it draws nothing.
+// Stand-in for DevExpress.XtraReports.UI (report, bands and report controls): the control tree, the properties the project sets and the before-print pass (with the expression bindings evaluated against the report's data source); it draws nothing.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using DevExpress.Data.Filtering;
 using DevExpress.Drawing;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.Expressions;
@@ -146,9 +150,22 @@ namespace DevExpress.XtraReports.UI
 
         protected virtual void OnBeforePrint(CancelEventArgs e) => BeforePrint?.Invoke(this, e);
 
-        /// <summary>Runs the before-print pass on this control and, unless it cancels, on its children.</summary>
+        /// <summary>The text the control prints.</summary>
+        internal virtual string PrintedText => Text;
+
+        /// <summary>Runs the before-print pass on this control (its before-print expression bindings first) and, unless it cancels, on its children.</summary>
         internal virtual void Print(List<XRControl> printed)
         {
+            foreach (var binding in ExpressionBindings.Where(x => x.EventName == "BeforePrint" && !string.IsNullOrWhiteSpace(x.Expression)))
+            {
+                var property = GetType().GetProperty(binding.PropertyName, BindingFlags.Public | BindingFlags.Instance);
+                if (property == null || !property.CanWrite)
+                    continue;
+                var value = CriteriaOperator.Parse(binding.Expression).Evaluate(name => GetFieldValue(Report?.DataSource ?? RootReport?.DataSource, name));
+                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                property.SetValue(this, value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, CultureInfo.CurrentCulture));
+            }
+
             var e = new CancelEventArgs();
             OnBeforePrint(e);
             if (e.Cancel)
@@ -156,6 +173,25 @@ namespace DevExpress.XtraReports.UI
             printed.Add(this);
             foreach (var control in Controls.ToList())
                 control.Print(printed);
+        }
+
+        /// <summary>Reads a field path such as "Product.Code" from the current (first) row of the data source: each part through the data source's own property descriptors (ITypedList), else through the properties of the value read so far.</summary>
+        private static object GetFieldValue(object dataSource, string path)
+        {
+            var value = dataSource is IList list ? (list.Count > 0 ? list[0] : null) : dataSource;
+            var accessors = new List<PropertyDescriptor>();
+            foreach (var name in path.Split('.'))
+            {
+                if (value == null)
+                    return null;
+                var property = (dataSource as ITypedList)?.GetItemProperties(accessors.ToArray()).Find(name, false)
+                    ?? TypeDescriptor.GetProperties(value).Find(name, false);
+                if (property == null)
+                    return null;
+                accessors.Add(property);
+                value = property.GetValue(value);
+            }
+            return value;
         }
 
         public void BeginInit()
@@ -250,8 +286,35 @@ namespace DevExpress.XtraReports.UI
 
     public class XRRichText : XRLabel
     {
+        private string _html;
+
         public string Rtf { get; set; }
-        public string Html { get; set; }
+
+        /// <summary>Setting HTML puts its content in the control as RTF.</summary>
+        public string Html
+        {
+            get => _html;
+            set
+            {
+                _html = value;
+                using var server = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+                server.LoadDocument(new MemoryStream(Encoding.UTF8.GetBytes(value ?? "")), DevExpress.XtraRichEdit.DocumentFormat.Html);
+                Rtf = server.RtfText;
+            }
+        }
+
+        /// <summary>A rich-text control prints its content: the plain text of the RTF it holds.</summary>
+        internal override string PrintedText
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(Rtf))
+                    return null;
+                using var server = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+                server.LoadDocument(new MemoryStream(Encoding.UTF8.GetBytes(Rtf)), DevExpress.XtraRichEdit.DocumentFormat.Rtf);
+                return string.Join("\n", server.Document.Paragraphs.Select(x => x.Text)).TrimEnd('\n');
+            }
+        }
     }
 
     public class XRPictureBox : XRControl

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.XtraRichEdit (RichEditDocumentServer and the document API the project calls): keeps the loaded text as paragraphs and writes it as plain RTF, text or a Word document; no layout or formatting engine.
+// Stand-in for DevExpress.XtraRichEdit (RichEditDocumentServer and the document API the project calls): keeps the loaded text (of HTML, RTF, plain text or a Word document) as paragraphs and writes it as plain RTF, text or a Word document; no layout or formatting engine.
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -34,7 +34,7 @@ namespace DevExpress.XtraRichEdit
             LoadDocument(stream, format);
         }
 
-        /// <summary>Reads the document text; HTML loses its tags, a paragraph starts at each block element or line break; a Word document gives its paragraphs and compatibility mode.</summary>
+        /// <summary>Reads the document text; HTML loses its tags, a paragraph starts at each block element or line break; RTF keeps its text (see <see cref="ReadRtfText"/>); a Word document gives its paragraphs and compatibility mode.</summary>
         public void LoadDocument(Stream stream, DocumentFormat format)
         {
             if (format == DocumentFormat.OpenXml)
@@ -57,6 +57,8 @@ namespace DevExpress.XtraRichEdit
                 text = Regex.Replace(text, @"<(td|th)\b[^>]*>", "\t", RegexOptions.IgnoreCase);
                 text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty));
             }
+            else if (format == DocumentFormat.Rtf)
+                text = ReadRtfText(text);
             Document = new Document(text.Replace("\r\n", "\n").Split('\n').Select(x => new Paragraph(x)).ToList());
         }
 
@@ -84,6 +86,74 @@ namespace DevExpress.XtraRichEdit
                 default:
                     throw new NotSupportedException($"The document stand-in cannot write {format}.");
             }
+        }
+
+        /// <summary>
+        /// The text of an RTF document: the groups of tables, pictures and other destinations are skipped, \par and \line
+        /// end a line, \tab is a tab, \uN (with its one fallback character) and \'hh give their character, other control words are dropped.
+        /// </summary>
+        private static string ReadRtfText(string rtf)
+        {
+            var text = new StringBuilder();
+            var outer = new Stack<bool>();
+            var skip = false;
+            for (int i = 0; i < rtf.Length; i++)
+            {
+                char c = rtf[i];
+                if (c == '{')
+                    outer.Push(skip);
+                else if (c == '}')
+                    skip = outer.Count > 0 && outer.Pop();
+                else if (c == '\\' && i + 1 < rtf.Length)
+                {
+                    char next = rtf[++i];
+                    if (next is '\\' or '{' or '}')
+                    {
+                        if (!skip)
+                            text.Append(next);
+                    }
+                    else if (next == '\'' && i + 2 < rtf.Length)
+                    {
+                        if (!skip)
+                            text.Append((char)Convert.ToInt32(rtf.Substring(i + 1, 2), 16));
+                        i += 2;
+                    }
+                    else if (next == '*')
+                        skip = true;
+                    else if (char.IsLetter(next))
+                    {
+                        int start = i;
+                        while (i < rtf.Length && char.IsLetter(rtf[i]))
+                            i++;
+                        var word = rtf[start..i];
+                        int numberStart = i;
+                        if (i < rtf.Length && rtf[i] == '-')
+                            i++;
+                        while (i < rtf.Length && char.IsDigit(rtf[i]))
+                            i++;
+                        var number = i > numberStart ? int.Parse(rtf[numberStart..i]) : (int?)null;
+                        if (i >= rtf.Length || rtf[i] != ' ')
+                            i--;
+                        if (word is "fonttbl" or "colortbl" or "stylesheet" or "info" or "pict")
+                            skip = true;
+                        else if (skip)
+                            continue;
+                        else if (word is "par" or "line")
+                            text.Append('\n');
+                        else if (word == "tab")
+                            text.Append('\t');
+                        else if (word == "u" && number != null)
+                        {
+                            text.Append((char)(number < 0 ? number + 65536 : number));
+                            // The fallback character written for readers without Unicode.
+                            i += rtf.Length > i + 2 && rtf[i + 1] == '\\' && rtf[i + 2] == '\'' ? 4 : 1;
+                        }
+                    }
+                }
+                else if (!skip && c != '\r' && c != '\n')
+                    text.Append(c);
+            }
+            return text.ToString();
         }
 
         /// <summary>The paragraphs as RTF, each character outside ASCII written as a Unicode escape.</summary>
