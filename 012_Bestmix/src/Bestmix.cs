@@ -44,6 +44,7 @@ using Bestmix.Frontend.ViewModels.Startup.Authentication;
 using Bestmix.Frontend.Views;
 using Bestmix.Frontend.Views.Common.ExcelHelper;
 using Bestmix.Frontend.Views.Reporting;
+using Bestmix.Reporting;
 using BestmixEnvironmentConfiguration = Jaldatia.Shared.Environment.JaldatiaEnvironmentConfiguration;
 using BestmixEnvironmentConfigurationFactory = Jaldatia.Shared.Environment.JaldatiaEnvironmentConfigurationFactory;
 using Caliburn.Micro;
@@ -518,6 +519,9 @@ namespace Bestmix
                     Norrorel.Framework.Frontend.Enums.MsgBoxImage.Warning),
                 applicationViewModel.Exit   // Exit: First logoff, then exit application
             );
+
+            // [Notice] Prepare reporting: the drawing engine and the assemblies of the report data sources.
+            BootstrapperHelper.InitializeReporting();
 
             // [Notice] Register the classes trusted for report deserialization.
             DeserializationSettings.RegisterTrustedClass(typeof(NorrorelReportDataSource));
