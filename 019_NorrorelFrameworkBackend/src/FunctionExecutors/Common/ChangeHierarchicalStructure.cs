@@ -28,7 +28,7 @@ public class ChangeHierarchicalStructure : FunctionExecutor<IHierarchical>
 
 		await repo.ChangeHierarchicalStructure(newStructure);
 
-		IDomainObject notifyEntity = await ((IEntityRepository)repo).GetById(Entity.HierarchicalId, EntityFieldMode.OnlyAlwaysAvailableFields);
+		IDomainObject notifyEntity = await ((IEntityRepository)repo).GetById(((IDomainObject)Entity).Id, EntityFieldMode.OnlyAlwaysAvailableFields);
 		BackendServices.NotificationApiProxy.SendEntityNotification(ServerContext, EntityAction.Update, notifyEntity.ConvertToListObject());
 
 		return FunctionResponse.Ok();
