@@ -16,7 +16,7 @@ public static class CollectionExtensions
         }
 
         // Span fast path for array-backed enumerables — no enumerator allocation
-        if (items is T[] span)
+        if (items.TryGetSpan(out var span))
         {
             foreach (var item in span)
                 collection.Add(item);
@@ -25,5 +25,24 @@ public static class CollectionExtensions
 
         foreach (var item in items)
             collection.Add(item);
+    }
+
+    /// <summary>
+    /// The elements of an array or a list as one span; other sequences give false.
+    /// </summary>
+    private static bool TryGetSpan<T>(this IEnumerable<T> items, out ReadOnlySpan<T> span)
+    {
+        switch (items)
+        {
+            case T[] array:
+                span = array;
+                return true;
+            case List<T> list:
+                span = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(list);
+                return true;
+            default:
+                span = default;
+                return false;
+        }
     }
 }
