@@ -50,8 +50,10 @@ public class GridDialogViewModel : DialogViewModelBase, ICanConfirm, ICanCancel
         var gridContext = new NorrorelGridContext<PerformanceTiming>();
 
         gridContext.AddFieldLabel("Description".AsToken(), x => x.Description).WithWidthInPixels(600);
-        gridContext.AddFieldDate("Start".AsToken(), x => x.StartTimeUtc, false).WithWidthInPixels(150);
-        gridContext.AddFieldDate("Stop".AsToken(), x => x.StopTimeUtc, false).WithWidthInPixels(150);
+        // Timing values whose kind is unspecified are treated as UTC so they are not shifted as
+        // local times.
+        gridContext.AddFieldDate("Start".AsToken(), x => x.StartTimeUtc, setDateTimeUnspecifiedToUtc: true).WithWidthInPixels(150);
+        gridContext.AddFieldDate("Stop".AsToken(), x => x.StopTimeUtc, setDateTimeUnspecifiedToUtc: true).WithWidthInPixels(150);
         gridContext.AddFieldNumeric("Duration (secs.)".AsToken(), x => x.Duration, false, 2).WithWidthInPixels(100);
         // ToList copies the sequence, so later changes to the source do not reach the grid.
         gridContext.Items = timings.ToList();

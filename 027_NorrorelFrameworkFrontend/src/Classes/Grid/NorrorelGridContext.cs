@@ -1531,8 +1531,12 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return fieldMultiLanguage;
     }
 
-    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false, bool showFullDateTime = false, int? forcePosition = null)
-        => AddFieldDate(headerToken, fieldBindingPath?.PropertyPath(), isEditable, showFullDateTime, forcePosition);
+    public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, bool isEditable = false, bool showFullDateTime = false, int? forcePosition = null, bool setDateTimeUnspecifiedToUtc = false)
+    {
+        var fieldDate = AddFieldDate(headerToken, fieldBindingPath?.PropertyPath(), isEditable, showFullDateTime, forcePosition);
+        fieldDate.SetDateTimeUnspecifiedToUtc = setDateTimeUnspecifiedToUtc;
+        return fieldDate;
+    }
 
     public NorrorelGridField AddFieldDate(NorrorelTranslateToken headerToken, string? fieldBindingPath, bool isEditable = false, bool showFullDateTime = false, int? forcePosition = null)
     {

@@ -981,6 +981,11 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
 
         public bool ShowFullDateTime { get; set; }
 
+        /// <summary>
+        /// The column's values whose DateTimeKind is Unspecified are UTC times.
+        /// </summary>
+        public bool SetDateTimeUnspecifiedToUtc { get; set; }
+
         public string RegexMask { get; set; }
 
         public string RegexMaskBindingPath { get; set; }
