@@ -400,9 +400,9 @@ namespace Bestmix.Frontend.Reporting
             // The table parameter graph uses its own default size, not the one from
             // ReportDiagramItemBase.
             ReportDesigner.RegisterControl<ReportTableParameterGraphControl>(() => new ReportTableParameterGraphDiagramItem(builders, appServices, BestmixImage.LineChart, BestmixToken.Report_TableParameterGraph), BestmixImage.LineChart.ToImageSource(), ReportTableParameterGraphDiagramItem.GetDefaultSize);
-            // The chart and table blocks have no ValueObjects to describe: they read their data
-            // through ReportBindingExpression / their data tables when printed.
+            ExpressionBindingDescriptor.SetPropertyDescription(typeof(ReportChartGaugeControl), nameof(ReportChartGaugeControl.ValueObjects), new ExpressionBindingDescription(new[] { "BeforePrint" }, -1, new string[0], null));
             ReportDesigner.RegisterControl<ReportChartGaugeControl>(() => new ReportChartGaugeDiagramItem(builders, appServices, BestmixImage.Gauge, BestmixToken.Report_ChartGaugeControl), BestmixImage.Gauge.ToImageSource(), ReportChartDiagramItemBase.GetDefaultSize);
+            ExpressionBindingDescriptor.SetPropertyDescription(typeof(ReportChartPieControl), nameof(ReportChartPieControl.ValueObjects), new ExpressionBindingDescription(new[] { "BeforePrint" }, -1, new string[0], null));
             ReportDesigner.RegisterControl<ReportChartPieControl>(() => new ReportChartPieDiagramItem(builders, appServices, BestmixImage.PieChart, BestmixToken.Report_ChartPieControl), BestmixImage.PieChart.ToImageSource(), ReportChartPieDiagramItem.GetDefaultSize);
             ReportDesigner.RegisterControl<ItemReportLibraryMultilineTextControl>(() => new ItemReportLibraryMultilineTextDiagramItem(builders, appServices), BestmixImage.Library_MultilineText.ToImageSource(), ItemReportLibraryMultilineTextDiagramItem.GetDefaultSize);
             ReportDesigner.RegisterControl<ItemReportLibraryFormattedTextControl>(() => new ItemReportLibraryFormattedTextDiagramItem(builders, appServices), BestmixImage.Library_MultilineText_Formatted.ToImageSource(), ItemReportLibraryFormattedTextDiagramItem.GetDefaultSize);
@@ -480,6 +480,7 @@ namespace Bestmix.Frontend.Reporting
             where T : NorrorelReportTableControl<TText>, new()
             where TText : class, IListObjectWithCodeDesc
         {
+            ExpressionBindingDescriptor.SetPropertyDescription(typeof(T), nameof(NorrorelReportTableControl<TText>.ValueObjects), new ExpressionBindingDescription(new[] { "BeforePrint" }, -1, new string[0], null));
             // The title here is a fixed English string, not a translation token like the other
             // blocks use.
             ReportDesigner.RegisterControl<T>(() => new NorrorelReportTableDiagramItem<TText>(builderServices, appServices, NorrorelImage.ReportTableControl, "Report table control"), NorrorelImage.ReportTableControl.ToImageSource(), NorrorelReportTableDiagramItem<TText>.GetDefaultSize);

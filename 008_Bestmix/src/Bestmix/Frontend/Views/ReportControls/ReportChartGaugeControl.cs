@@ -46,6 +46,14 @@ namespace Bestmix.Frontend.Views.ReportControls
         [XtraSerializableProperty]
         public int NutrientId { get; set; } = -1;
 
+        /// <summary>
+        /// Set by the report's expression binding before printing (ReportControlRegistrar registers
+        /// it for BeforePrint).
+        /// </summary>
+        [Bindable(true)]
+        [Browsable(false)]
+        public IEnumerable<object> ValueObjects { get; set; }
+
         [DisplayName("Report binding expression")]
         [Category("Graph Data")]
         [Browsable(true)]

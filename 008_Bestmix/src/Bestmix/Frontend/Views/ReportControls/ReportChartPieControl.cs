@@ -41,6 +41,14 @@ public class ReportChartPieControl : XRChart
     [Browsable(true), Bindable(false), Category("Graph Design"), DisplayName("Show legend")]
     public bool ShowLegend { get; set; } = true;
 
+    /// <summary>
+    /// Set by the report's expression binding before printing (ReportControlRegistrar registers
+    /// it for BeforePrint).
+    /// </summary>
+    [Bindable(true)]
+    [Browsable(false)]
+    public IEnumerable<object> ValueObjects { get; set; }
+
     private bool chartCreated = false;
 
     public ReportChartPieControl()

@@ -19,6 +19,14 @@ namespace Bestmix.Reporting.Reports.Table
 {
     public abstract class NorrorelReportTableControl<TText> : XRTable where TText : class, IListObjectWithCodeDesc
     {
+        /// <summary>
+        /// Set by the report's expression binding before printing (ReportControlRegistrar registers
+        /// it for BeforePrint).
+        /// </summary>
+        [Bindable(true)]
+        [Browsable(false)]
+        public IEnumerable<object> ValueObjects { get; set; }
+
         public NorrorelReportTableControl()
         {
             // RepeatHeaders is set before RowsKeepTogether. The later assignment of true to
