@@ -136,14 +136,16 @@ namespace Jaldatia.EquationKeywordParser.KeywordParser
             var currentPosition = 0;
             foreach (var occurrence in occurrences)
             {
+                // An unterminated call (its list runs to the end of the text) is left as written
+                // with the rest of the text, so running the script reports the missing ")".
+                if (occurrence.OriginalKeywordPosition + occurrence.OriginalKeywordMatch.Length + occurrence.OriginalArgList.Length == equation.Length)
+                    break;
                 // Copies the text between the previous occurrence and this one unchanged.
                 result.Append(equation.Substring(currentPosition, occurrence.OriginalKeywordPosition - currentPosition));
                 var mapped = await occurrence.CreateCodeMappedKeyword(direction, getMappedValue);
                 result.Append(mapped);
                 // Skips keyword, "(", arguments and the closing ")". For "Ing(" at 10 with arg
-                // list "\"A\"" (3 chars) the next copy starts at 10 + 4 + 3 + 1 = 18. An
-                // unterminated call whose list runs to the end yields a position one past the
-                // string, and Substring then throws.
+                // list "\"A\"" (3 chars) the next copy starts at 10 + 4 + 3 + 1 = 18.
                 currentPosition = occurrence.OriginalKeywordPosition + occurrence.OriginalKeywordMatch.Length + occurrence.OriginalArgList.Length + 1;
             }
             result.Append(equation.Substring(currentPosition));
