@@ -146,6 +146,34 @@ public class FormulaEquationTests : IClassFixture<DomainCatalogueFixture>
     }
 
     [Fact]
+    public async Task TheScriptWritesAndReadsTheRecipesAnalysisOnProduct()
+    {
+        var recipe = NewRecipe();
+
+        var response = await Run(Services($"Recipe.Analysis.OnProduct(\"{ProteinId}\") = 0.3\nRecipe.AnalysisConstraintsOnProduct.Maximum(\"{ProteinId}\") = Recipe.Analysis.OnProduct(\"{ProteinId}\")"), recipe);
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        // The write is the recipe's protein supplied by the equation; the read gives it back (kg per kg, no conversion).
+        var protein = recipe.Analysis.GetByNutrientId(ProteinId);
+        Assert.True(protein.SupplyFromEquation);
+        Assert.Equal(0.3, protein.SupplyValueOnProduct);
+        Assert.Equal(0.3, recipe.NutrientConstraints.Single(c => c.NutrientId == ProteinId).Maximum);
+    }
+
+    [Fact]
+    public async Task AMissingClosingParenthesisIsAnEquationError()
+    {
+        var recipe = NewRecipe();
+
+        var error = await Assert.ThrowsAsync<NorrorelException>(() => Run(Services($"Recipe.AnalysisConstraintsOnProduct.Minimum(\"{ProteinId}\" = 0.2"), recipe));
+
+        // The script is run as written and the engine names the missing ")" on its line.
+        Assert.Equal(BestmixToken.ErrMsg_EquationError.Name, error.DescriptionToken.Token);
+        Assert.StartsWith("Equation code: EQ, Line: 1, Error: ')'", error.Message);
+        Assert.Equal(20, recipe.NutrientConstraints.Single(c => c.NutrientId == ProteinId).Minimum);
+    }
+
+    [Fact]
     public async Task ASimulationLeavesTheRecipeAsItWas()
     {
         var recipe = NewRecipe();

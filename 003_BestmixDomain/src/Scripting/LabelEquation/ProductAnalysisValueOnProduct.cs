@@ -9,10 +9,10 @@ namespace Bestmix.Domain.Scripting.LabelEquation
 	public sealed class ProductAnalysisValueOnProduct : NorrorelScriptBlobValue<ProductAnalysisValues, AnalysisValueCollection, AnalysisValue>
 	{
 		/// <summary>
-		/// "OnProduct" is the script name under which this value is reached from the analysis.
+		/// Reads and writes the analysis value's ValueOnProduct, reached from the analysis as OnProduct.
 		/// </summary>
 		public ProductAnalysisValueOnProduct(ProductAnalysisValues parent)
-			: base(parent, "OnProduct")
+			: base(parent, "ValueOnProduct")
 		{
 		}
 

@@ -52,42 +52,42 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
 
     public sealed class AnalysisValueOnBase : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueOnBase(AnalysisValues parent) : base(parent, "OnBase")
+        public AnalysisValueOnBase(AnalysisValues parent) : base(parent, "PersistedValue")
         {
         }
     }
 
     public sealed class AnalysisValueOnDryMatter : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueOnDryMatter(AnalysisValues parent) : base(parent, "OnDryMatter")
+        public AnalysisValueOnDryMatter(AnalysisValues parent) : base(parent, "ValueOnDryMatter")
         {
         }
     }
 
     public sealed class AnalysisValueOnRefNutrient : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueOnRefNutrient(AnalysisValues parent) : base(parent, "OnReferenceNutrient")
+        public AnalysisValueOnRefNutrient(AnalysisValues parent) : base(parent, "ValueOnReferenceNutrient")
         {
         }
     }
 
     public sealed class AnalysisValueOnProduct : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueOnProduct(AnalysisValues parent) : base(parent, "OnProduct")
+        public AnalysisValueOnProduct(AnalysisValues parent) : base(parent, "ValueOnProduct")
         {
         }
     }
 
     public sealed class AnalysisValueAbsolute : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueAbsolute(AnalysisValues parent) : base(parent, "Absolute")
+        public AnalysisValueAbsolute(AnalysisValues parent) : base(parent, "ValueAbsolute")
         {
         }
     }
 
     public sealed class AnalysisValueInConcentrate : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueInConcentrate(AnalysisValues parent) : base(parent, "InConcentrate")
+        public AnalysisValueInConcentrate(AnalysisValues parent) : base(parent, "ValueInConcentrate")
         {
         }
     }
@@ -98,7 +98,7 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
         /// Uses the same name as AnalysisValueOnDryMatter but reads the supply equation value
         /// first.
         /// </summary>
-        public AnalysisValueSupplyOnDryMatter(AnalysisValues parent) : base(parent, "OnDryMatter")
+        public AnalysisValueSupplyOnDryMatter(AnalysisValues parent) : base(parent, "ValueOnDryMatter")
         {
         }
 
@@ -112,7 +112,7 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
 
     public sealed class AnalysisValueSupplyOnRefNutrient : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueSupplyOnRefNutrient(AnalysisValues parent) : base(parent, "OnReferenceNutrient")
+        public AnalysisValueSupplyOnRefNutrient(AnalysisValues parent) : base(parent, "ValueOnReferenceNutrient")
         {
         }
 
@@ -124,7 +124,7 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
 
     public sealed class AnalysisValueSupplyOnProduct : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueSupplyOnProduct(AnalysisValues parent) : base(parent, "OnProduct")
+        public AnalysisValueSupplyOnProduct(AnalysisValues parent) : base(parent, "ValueOnProduct")
         {
         }
 
@@ -139,7 +139,7 @@ namespace Bestmix.Domain.Scripting.Base.Blobs
     /// </summary>
     public sealed class AnalysisValueSupplyAbsolute : NorrorelScriptBlobValue<AnalysisValues, AnalysisValueCollection, AnalysisValue>
     {
-        public AnalysisValueSupplyAbsolute(AnalysisValues parent) : base(parent, "Absolute")
+        public AnalysisValueSupplyAbsolute(AnalysisValues parent) : base(parent, "ValueAbsolute")
         {
         }
 

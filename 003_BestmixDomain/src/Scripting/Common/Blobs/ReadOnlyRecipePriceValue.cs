@@ -90,7 +90,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public ReadOnlyRecipePriceValue(ReadOnlyRecipePriceValues parent) : base(parent, "Value") { }
+        public ReadOnlyRecipePriceValue(ReadOnlyRecipePriceValues parent) : base(parent, "PricelistPrice") { }
 
         #endregion
     }

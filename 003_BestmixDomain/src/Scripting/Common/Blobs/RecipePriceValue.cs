@@ -92,7 +92,7 @@ namespace Bestmix.Domain.Scripting.Common.Blobs
     {
         #region Construction
 
-        public RecipePriceValue(RecipePriceValues parent) : base(parent, "Value") { }
+        public RecipePriceValue(RecipePriceValues parent) : base(parent, "PricelistPrice") { }
 
         #endregion
     }
