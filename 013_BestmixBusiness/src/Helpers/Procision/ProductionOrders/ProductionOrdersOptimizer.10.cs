@@ -3,15 +3,22 @@
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 using Norrorel.Framework.NorrorelEnums;
+using Norrorel.Framework.Backend.DomainObjectObservers;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.Extensions;
+using Norrorel.Mapping.Mapper;
 using Bestmix.Business.Extensions;
+using Bestmix.Business.Facades;
+using Bestmix.Business.Facades.ImportExport;
+using Bestmix.Business.ObjectSetsAndObservers;
+using Bestmix.Business.UpdateExtensions;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.Dtos;
 using Bestmix.Domain.Dtos.Procision;
+using Bestmix.Domain.Dtos.Procision.ProductionOrders;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Bestmix.Domain.DomainObjects.Procision;
@@ -276,13 +283,103 @@ public partial class ProductionOrdersOptimizer
 		}
 	}
 
+	private sealed class LotConstraintPreparer
+	{
+		public List<Bestmix.Domain.DomainObjects.Procision.Lot> lots;
+
+		public Dictionary<int, NorrorelTypedId> lotIdToLinkedMaterialTypedIdMapper;
+
+		public Dictionary<int, Bestmix.Domain.DomainObjects.Procision.Lot> allLotsById;
+
+		public double? maxTotalWeight;
+
+		public Dictionary<int, MaterialConstraint> productionOrderLotConstraintsDic;
+
+		public HashSet<int?> allowedStatuses;
+
+		public Dictionary<int, Bestmix.Domain.DomainObjects.StorageBin> storageBinsById;
+
+		internal void PrepareLotConstraints(ProductionOrderCanOptimize productionOrderCanOptimizeCurrent)
+		{
+			// These two sets are rebuilt on every call, including recursive calls, so limits are
+			// never shared between a parent order and its sub-orders.
+			HashSet<int> lotIdsWithMaxOnMaterialZero = new HashSet<int>();
+			Dictionary<int, double> lotIdsWithNegativeMinOnMaterial = new Dictionary<int, double>();
+			productionOrderCanOptimizeCurrent.ProductionOrder.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints()
+				.ForEach(delegate(MaterialConstraint x)
+				{
+					double? maximum = x.Maximum;
+					// A maximum within 1E-06 of zero, or an unused material constraint, blocks all
+					// lots of that material.
+					if ((maximum.HasValue && System.Math.Abs(maximum.Value) <= 1E-06) || !x.Use)
+					{
+						lotIdsWithMaxOnMaterialZero.AddRange(lots.Where((Bestmix.Domain.DomainObjects.Procision.Lot y) => lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(y.Id) == x.MaterialTypedId).Select((Bestmix.Domain.DomainObjects.Procision.Lot y) => y.Id));
+					}
+					double? minimum = x.Minimum;
+					double? lowerLimit = x.LowerLimit;
+					if ((minimum.HasValue && minimum.Value < 0.0) || (lowerLimit.HasValue && lowerLimit.Value < 0.0))
+					{
+						lots.Where((Bestmix.Domain.DomainObjects.Procision.Lot y) => lotIdToLinkedMaterialTypedIdMapper.GetValueForKey(y.Id) == x.MaterialTypedId).ForEach(delegate(Bestmix.Domain.DomainObjects.Procision.Lot y)
+						{
+							// Stores the more negative of the minimum and the lower limit, with a
+							// null counted as 0. If several constraints hit the same lot, the last
+							// one wins.
+							lotIdsWithNegativeMinOnMaterial[y.Id] = System.Math.Min(x.Minimum.GetValueOrDefault(), x.LowerLimit.GetValueOrDefault());
+						});
+					}
+				});
+			foreach (MaterialConstraint item in productionOrderCanOptimizeCurrent.MaterialConstraints.Where((MaterialConstraint x) => x.Use))
+			{
+				if (item.IsProductionOrder)
+				{
+					// Sub-production-order constraints are prepared recursively against the
+					// included order instead of being treated as lots.
+					ProductionOrderCanOptimize po = (ProductionOrderCanOptimize)(object)productionOrderCanOptimize.GetSelfOrInclude(item.MaterialTypedId);
+					PrepareLotConstraints(po);
+					continue;
+				}
+				Bestmix.Domain.DomainObjects.Procision.Lot value = allLotsById.GetValueForKey(item.Id);
+				if (value == null)
+				{
+					// Constraints that match no known lot are left untouched.
+					continue;
+				}
+				item.ConstraintTypeName = ((NorrorelEnum)BestmixFormulaMaterialConstraintType.Absolute).Name;
+				// A lot on a blocked material gets a maximum of 0; otherwise its maximum is capped
+				// by available quantity.
+				double num = (lotIdsWithMaxOnMaterialZero.Contains(value.Id) ? 0.0 : ProductionOrdersOptimizer.AvailableQuantity(value.AvailableQuantity, maxTotalWeight, productionOrderLotConstraintsDic.GetValueForKey(value.Id)));
+				double? maximum = item.Maximum;
+				// Only tightens the maximum, never loosens it.
+				if (!maximum.HasValue || num < maximum.GetValueOrDefault())
+				{
+					item.Maximum = num;
+				}
+				if (lotIdsWithNegativeMinOnMaterial.TryGetValue(value.Id, out var value2))
+				{
+					// The stored value is a fraction of the total weight. For example, a maximum
+					// total weight of 1000 and a value of -0.02 give a minimum of -20. A null
+					// maximum total weight gives a null minimum, which then fails the comparison
+					// below and is only assigned when no minimum exists.
+					double? minimum = maxTotalWeight * value2;
+					if (!item.Minimum.HasValue || minimum < item.Minimum)
+					{
+						item.Minimum = minimum;
+					}
+				}
+				// The &= can only switch the constraint off, never re-enable one the user
+				// disabled.
+				item.Use &= ProductionOrdersOptimizer.SetLotUse(productionOrderCanOptimize, productionOrderCanOptimizeCurrent, item, allowedStatuses, value, storageBinsById);
+			}
+		}
+	}
+
 	private sealed class MaterialLimitCollector
 	{
 		public HashSet<int> lotIdsWithMaxOnMaterialZero;
 
 		public Dictionary<int, double> lotIdsWithNegativeMinOnMaterial;
 
-		public ProductionOrdersOptimizer preparer;
+		public LotConstraintPreparer preparer;
 
 		/// <summary>
 		/// Mirrors the per-constraint step of PrepareLotConstraints, writing into collector-owned

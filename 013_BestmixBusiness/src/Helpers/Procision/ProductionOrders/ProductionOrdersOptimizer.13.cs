@@ -1,18 +1,29 @@
 using System.Data;
 using Norrorel.Framework;
+using Norrorel.Framework.Collections;
+using Norrorel.Framework.Collections.ReadOnly;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjects;
 using Norrorel.Framework.Extensions;
+using Bestmix.Business.Blobs;
 using Bestmix.Business.Extensions;
+using Bestmix.Business.Helpers.Solver;
 using Bestmix.Domain;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Procision;
+using Bestmix.Domain.Dtos.Procision.RenreroImports;
+using Bestmix.Domain.Dtos.Production;
 using Bestmix.Domain.Dtos.Solver;
 using Bestmix.Domain.Enums;
+using Bestmix.Domain.Exporting;
 using Bestmix.Domain.Helpers;
+using Bestmix.Domain.Helpers.Blobs;
+using Bestmix.Domain.Helpers.Procision;
+using Bestmix.Domain.Procision;
 using Bestmix.Optimization.Solvers;
 using System.Diagnostics.CodeAnalysis;
+using Bestmix.Domain.Helpers.Solver;
 
 namespace Bestmix.Business.Helpers.Procision.ProductionOrders
 {

@@ -409,7 +409,7 @@ public partial class ProductionOrdersOptimizer
                                     solverSubModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeMaterialValidationError);
                                     break;
                                 }
-                                else if (productionOrderCanOptimize.Includes.OfType<ProductionOrderCanOptimize>().Append(productionOrderCanOptimize).SelectMany(x => GetLots(x.ProductionOrder, allLotsById, productionOrdersById)).Any(x => !x.HasUnlimitedQuantity))
+                                else if (productionOrderCanOptimize.Includes.OfType<ProductionOrderCanOptimize>().Append(productionOrderCanOptimize).SelectMany(x => GetLotsWithNegativeMaterialConstraints(x.ProductionOrder, lots).Concat(GetLotsWithNegativeLotConstraints(x.ProductionOrder, lots))).Any(x => !x.HasUnlimitedQuantity))
                                 {
                                     solverSubModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeLimitedLotQuantityForNegativeMaterial);
                                     break;
@@ -441,12 +441,12 @@ public partial class ProductionOrdersOptimizer
                                 var (intermediateLots, baseLots) = lots.Partition(lot => lot.IsIngredient);
                                 // Each intermediate lot is mapped to a linked material. A lot
                                 // linked to a product uses that product's base material; otherwise
-                                // the lot's own product is used.
+                                // (an ingredient lot) its linked material is used.
                                 intermediateLots.ForEach(lot =>
                                 {
                                     lotIdToLinkedMaterialTypedIdMapper[lot.Id] = lot.LinkedMaterialTypedId.IsProduct()
                                       ? lot.LinkedBaseMaterialTypedId
-                                      : lot.Product.GetTypedId();
+                                      : lot.LinkedMaterialTypedId;
                                 });
 
                                 // Clones in the composition are changed back to their base before
@@ -793,6 +793,23 @@ public partial class ProductionOrdersOptimizer
     /// A bin holds stacked lots when more than one lot lies in it.
     /// </summary>
     private static bool HasStackedLotsInStorageBins(IGrouping<int, Lot> lotsInStorageBin) => lotsInStorageBin.Skip(1).Any();
+
+    /// <summary>
+    /// Lots of the order whose linked material has a used constraint with a negative minimum or
+    /// maximum and which also have a used lot constraint; a lot can appear once per matching pair.
+    /// </summary>
+    private static IEnumerable<Lot> GetLotsWithNegativeMaterialConstraints(ProductionOrder po, List<Lot> lots) =>
+        po.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints().Where(x => x.Use).Where(x => x.Minimum < 0 || x.Maximum < 0)
+            .Join(lots, x => x.MaterialTypedId, lot => lot.LinkedMaterialTypedId, (_, lot) => lot)
+            .Join(po.ProductionOrderLotConstraints.Where(x => x.Use), x => x.MaterialTypedId, x => x.MaterialTypedId, (lot, _) => lot);
+
+    /// <summary>
+    /// Lots of the order under a used lot constraint with a negative minimum or maximum; lot
+    /// constraints are matched to lots by id.
+    /// </summary>
+    private static IEnumerable<Lot> GetLotsWithNegativeLotConstraints(ProductionOrder po, List<Lot> lots) =>
+        po.ProductionOrderLotConstraints.Where(x => x.Use).Where(x => x.Minimum < 0 || x.Maximum < 0)
+            .Join(lots, x => x.Id, x => x.Id, (_, lot) => lot);
 
     private bool IsReferenceNutrient(NutrientConstraint nutrientConstraint) =>
         nutrientConstraint.NutrientId == _businessServices.ApplicationSettings.ProcisionReferenceNutrientId;

@@ -76,7 +76,7 @@ public partial class ProductionOrdersOptimizer
         var projectFormulaCache = sharedState.ProcisionFormulaCache;
         var lotsById = sharedState.LotsById;
 
-        await Optimize(result, solver, productionOrder.AllowMultilevel, productionOrders, productionOrdersById, productsById, productionOrderTemplatesById, ingredientPricelistId, originalExternalConstraintsById, nutrientsById, productionRules, null, null, null, absolutePrice: false, productionOrder.OptimizationType, productionOrder.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, optimizerSettings.FormulaNoRelaxConstraints, createExtraConstraints);
+        await Optimize(ingredientPricelistId, productsById, productionOrdersById, lotsById, productionOrderTemplatesById, productionOrder.OptimizationType, originalExternalConstraintsById, nutrientsById, optimizerSettings.FormulaNoRelaxConstraints, absolutePrice: false, productionOrder.AllowMultilevel, productionOrders, productionRules, solver, projectFormulaCache, result, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, null, null, null, productionOrder.AllowedDeviation, optimizerSettings, createExtraConstraints);
         
         return result;
     }
@@ -104,7 +104,7 @@ public partial class ProductionOrdersOptimizer
 
                 // One-by-one runs pass no production rules, no project lot/material constraints
                 // and always use an absolute price.
-                await Optimize(productionOrderResult, solver, productionOrderProject.AllowMultilevel, [po], productionOrdersById, productsById, productionOrderTemplatesById, productionOrderProject.IngredientPricelistId, originalExternalConstraintsById, nutrientsById, [], null, null, null, true, productionOrderProject.OptimizationType, productionOrderProject.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, null, createExtraConstraints);
+                await Optimize(productionOrderProject.IngredientPricelistId, productsById, productionOrdersById, lotsById, productionOrderTemplatesById, productionOrderProject.OptimizationType, originalExternalConstraintsById, nutrientsById, null, true, productionOrderProject.AllowMultilevel, [po], [], solver, projectFormulaCache, productionOrderResult, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, null, null, null, productionOrderProject.AllowedDeviation, optimizerSettings, createExtraConstraints);
                 
                 if (productionOrderResult.Token == null)
                     result.ProductionOrderOptimizationResults.AddRange(productionOrderResult.ProductionOrderOptimizationResults);
@@ -130,7 +130,7 @@ public partial class ProductionOrdersOptimizer
         }
         else
         {
-            await Optimize(result, solver, productionOrderProject.AllowMultilevel, productionOrders, productionOrdersById, productsById, productionOrderTemplatesById, productionOrderProject.IngredientPricelistId, originalExternalConstraintsById, nutrientsById, productionRules, productionOrderProject.ProductionOrderLotConstraints, productionOrderProject.ProductionOrderMaterialConstraints, productionOrderProject.ProductionOrderConsolidatedMaterialConstraints, absolutePrice: true, productionOrderProject.OptimizationType, productionOrderProject.AllowedDeviation, optimizerSettings, projectFormulaCache, lotsById, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, formulaNoRelaxConstraints, createExtraConstraints);
+            await Optimize(productionOrderProject.IngredientPricelistId, productsById, productionOrdersById, lotsById, productionOrderTemplatesById, productionOrderProject.OptimizationType, originalExternalConstraintsById, nutrientsById, formulaNoRelaxConstraints, absolutePrice: true, productionOrderProject.AllowMultilevel, productionOrders, productionRules, solver, projectFormulaCache, result, sharedState.DeclarationIngredientsByIdByDeclarationSetId, sharedState.DeclarationCategoriesByIdByDeclarationSetId, sharedState.DeclarationSetsById, sharedState.LayoutComponentsById, productionOrderProject.ProductionOrderLotConstraints, productionOrderProject.ProductionOrderMaterialConstraints, productionOrderProject.ProductionOrderConsolidatedMaterialConstraints, productionOrderProject.AllowedDeviation, optimizerSettings, createExtraConstraints);
         }
 
         return result;
@@ -145,15 +145,6 @@ public partial class ProductionOrdersOptimizer
     {
         return materialTypedIds.Where(x => x.DomainTypeName == BestmixDomainType.Lot.Name && allLotsById.ContainsKey(x.Id))
             .Select(x => allLotsById.GetValueForKey(x.Id)).ToList();
-    }
-
-    /// <summary>
-    /// The wrappers above pass their arguments in this order; the model itself is built and solved
-    /// by the Optimize in ProductionOrdersOptimizer.15.cs.
-    /// </summary>
-    private Task Optimize(ProductionOrdersOptimizerOptimizeResult productionOrdersOptimizeResult, ISolver solver, bool allowMultilevel, List<ProductionOrder> productionOrders, ConcurrentDictionary<int, ProductionOrder> productionOrdersById, IDictionary<int, Product> productsById, IDictionary<int, ProductionOrderTemplate> productionOrderTemplatesById, int? ingredientPricelistId, Dictionary<int, ExternalConstraint> originalExternalConstraintsById, Dictionary<int, Nutrient> nutrientsById, List<ProductionRule> productionRules, MaterialConstraintCollection productionOrderLotConstraints, MaterialConstraintCollection productionOrderMaterialConstraints, ConsolidatedMaterialConstraintCollection productionOrderConsolidatedMaterialConstraints, bool absolutePrice, BestmixFormulaOptimizationType optimizationType, double? allowedDeviation, ProductionOrdersOptimizerSettings optimizerSettings, FormulaCache formulaCache, Dictionary<int, Lot> allLotsById, Dictionary<int, Dictionary<int, DeclarationIngredient>> declarationIngredientsByIdByDeclarationSetId, Dictionary<int, Dictionary<int, DeclarationCategory>> declarationCategoriesByIdByDeclarationSetId, Dictionary<int, DeclarationSet> declarationSetsById, Dictionary<int, LayoutComponent> layoutComponentsById, List<FormulaNoRelaxConstraint> formulaNoRelaxConstraints, Action<SolverModel, SolverSubModel, Dictionary<int, List<SolverColumn>>> createExtraConstraints)
-    {
-        return Optimize(ingredientPricelistId, productsById, productionOrdersById, allLotsById, productionOrderTemplatesById, optimizationType, originalExternalConstraintsById, nutrientsById, formulaNoRelaxConstraints, absolutePrice, allowMultilevel, productionOrders, productionRules, solver, formulaCache, productionOrdersOptimizeResult, declarationIngredientsByIdByDeclarationSetId, declarationCategoriesByIdByDeclarationSetId, declarationSetsById, layoutComponentsById, productionOrderLotConstraints, productionOrderMaterialConstraints, productionOrderConsolidatedMaterialConstraints, allowedDeviation, optimizerSettings, createExtraConstraints);
     }
 
     /// <summary>
