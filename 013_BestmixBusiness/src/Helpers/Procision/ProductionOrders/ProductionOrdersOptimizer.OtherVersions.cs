@@ -4,7 +4,8 @@
 // ProductionOrderExternalServiceManager, possibleConstraints, getTotal, GetSupportedByAdditionalNutrientSuggestions,
 // ValidateBeforeDisplayOrWriteResult, the ProductionOrderCanOptimize tree members of ProductionOrderCompositionHelper).
 // The wrappers in ProductionOrdersOptimizer.cs call the Optimize of ProductionOrdersOptimizer.15.cs, which builds one
-// model of all orders with the pieces .2-.9 and .12; this file is left out of the build.
+// model of all orders with the pieces .2-.9 and .12. Further down: the first commit's CreateProductionMinimumConstraints (.4) and
+// Create_FIFO_FEFO_Constraints (.7), whose built bodies differ. This file is left out of the build.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -354,4 +355,279 @@ public partial class ProductionOrdersOptimizer
         productionOrdersOptimizeResult.TotalPricePerWeightUnit = productionOrderCanOptimize.VisualSavings?.Value;
         productionOrdersOptimizeResult.BestmixToken = BestmixToken.InfoMsg_ProductionOrdersOptimizedSuccessful;
     }
+}
+
+// CreateProductionMinimumConstraints as the first commit's ProductionOrdersOptimizer.4.cs has it (the built piece holds a
+// shorter body through Optimizer.ApplyProductionMinimum): built on a solver API that exists nowhere in the tree
+// (SolverModel.ConstraintParameters/SetAndConstraints.TestFactor, Optimizer.SetVariable, LinearProgram.SetCategory,
+// LinearProgramItemType, ProductionOrderCanOptimize.GetMinMaxLowerUpperLimitFlag, MaterialConstraint.MaterialConstraintValuesIngredient,
+// Lot.Barcodes). Kept here unchanged.
+public partial class ProductionOrdersOptimizer
+{
+    private void CreateProductionMinimumConstraints(SolverModel model, SolverSubModel subModel,
+        List<SolverColumn> solverColumns, Optimizer optimizer, ProductionOrderCanOptimize productionOrderCanOptimize,
+        List<Lot> lots, Dictionary<int, NorrorelTypedId> lotIdToLinkedMaterialTypedIdMapper,
+        string productionParameterConstraintsInIncludeName)
+    {
+        // Only orders with CloneFromId 0 get production-minimum variables. ToList takes a snapshot
+        // before the loop body runs.
+        foreach (var productionOrderCanOptimizeCurrent in
+                 productionOrderCanOptimize.Includes.Append(productionOrderCanOptimize).OfType<ProductionOrderCanOptimize>().Where(x => x.CloneFromId == 0).ToList())
+        {
+            var relative = productionOrderCanOptimizeCurrent != productionOrderCanOptimize && productionParameterConstraintsInIncludeName == BestmixProductionParameterConstraintsInInclude.InclPOProductBatchWeight.Name;
+            // Only the order itself sees every column. For an include in relative mode, only
+            // columns whose lot has ProductionOrderInputId equal to this order's id are kept;
+            // otherwise the include keeps the columns whose lot comes from elsewhere. Single
+            // throws if a column matches no lot or more than one lot.
+            var solverColumnsCurrent = productionOrderCanOptimizeCurrent == productionOrderCanOptimize
+                ? solverColumns
+                : relative
+                    ? solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.LotCode == x.Code).ProductionOrderInputId == productionOrderCanOptimize.Id).ToList()
+                    : solverColumns.Where(x => lots.Single(y => x.CodeType == BestmixSolverColumnCodeType.LotCode.Name && y.LotCode == x.Code).ProductionOrderInputId != productionOrderCanOptimize.Id).ToList();
+            productionOrderCanOptimizeCurrent.ProductionOrder.ProductionOrderMaterialConstraintsWithAddedMaterialConstraints().Where(x => x.Use && x.ProductionMinimum > 0).ForEach(materialConstraint =>
+            {
+                var materialTypedId = materialConstraint.MaterialTypedId;
+                var hasNumeratorConstraintExtraConstraint = materialConstraint.MaterialConstraintValuesIngredient.Any();
+                if (materialConstraint.IsIngredient)
+                {
+                    if (materialConstraint.ProductionMinimum == double.PositiveInfinity)
+                    {
+                        // For an ingredient, a variable is only created when the production
+                        // minimum is positive infinity. Finite ingredient minimums add nothing
+                        // here.
+                        const double activateForAmount = 99999;
+                        //only items having lot codes and found in model.Columns could be added, but should not throw an exception
+                        var q = model.ConstraintParameters.CountExt(x => !x.Minimum.IsNonBindingConstraint() && !x.Maximum.IsNonBindingConstraint());
+                        var lotCodes = lotIdToLinkedMaterialTypedIdMapper
+                            .Where(y => y.Value == materialConstraint.MaterialTypedId)
+                            .Select(y => lots.Single(x => x.Id == y.Key))
+                            .Select(x => new { LotCode = x.LotCode, Lot = x }).Distinct()
+                            .ToList();
+
+                        // Lot barcodes of the collected lots can appear as column codes too, so
+                        // they are matched the same way as lot codes.
+                        var barcodesOfLotCodes = (from barcode in lotCodes.SelectMany(x => x.Lot.Barcodes)
+                                                  join lotCodeFromBarecode in lotCodes on barcode.LinkedObjectId
+                                                      equals lotCodeFromBarecode.Lot.Id
+                                                  where barcode.IsLot
+                                                  select barcode).ToList();
+
+                        var solverColumnCounts = solverColumnsCurrent
+                            .CountExt(x => lotCodes.Any(lotCode => lotCode.LotCode == x.Code) || barcodesOfLotCodes.Any(barcode => barcode.Barcode == x.Code));
+
+                        // The activation amount is passed only when the material has ingredient
+                        // numerator values and at least one of its lot codes or barcodes is among
+                        // the current columns. Otherwise the variable gets 0.
+                        var activate = hasNumeratorConstraintExtraConstraint && solverColumnCounts > 0 ? activateForAmount : 0;
+                        var return1 = optimizer.SetVariable(q, $"ProductionMinimum PackId {materialConstraint.PackId}", materialConstraint.Id, 0, materialConstraint.ProductionMinimum, activate, null, true, materialConstraint.Use);
+                        if (materialConstraint.ConstraintTypeName == BestmixFormulaMaterialConstraintType.AmountRecipe.Name)
+                        {
+                            lotCodes.Select(x => x.LotCode).Concat(barcodesOfLotCodes.Select(x => x.Barcode)).Distinct().ForEach(x =>
+                                {
+                                    // In relative mode, a column must also be named "code orderId"
+                                    // for this include. That picks the include's own copy of a lot
+                                    // column.
+                                    var solverColumnCurrent = solverColumnsCurrent.GetFirstOrDefault(y => y.Code == x && (!relative || $"{x} {productionOrderCanOptimizeCurrent.Id}" == y.Name));
+                                    if (solverColumnCurrent is not null)
+                                    {
+                                        // The column index and the returned variable index are
+                                        // both 1-based, while the linear program category takes
+                                        // 0-based indexes.
+                                        subModel.LinearProgram.SetCategory(new[] { solverColumnCurrent.Index - 1 }, return1 - 1, LinearProgramItemType.NumeratorConstraintRecipeRestriction, solverColumnCurrent.Code, productionOrderCanOptimizeCurrent.ProductionOrder.Recipe.Code);
+                                    }
+                                }
+                            );
+                        }
+                    }
+                }
+                else
+                {
+                    var filteredLotIdToLinkedMaterialTypedIdMapper = lotIdToLinkedMaterialTypedIdMapper
+                        .Where(y => y.Value == materialConstraint.MaterialTypedId)
+                        .ToList();
+                    // For lot-linked materials, only lots whose min/max flag for the test factors
+                    // is 1 are kept. If none qualify, the full lot list is used, so the material
+                    // is never left without lots.
+                    if (materialConstraint.LinkedMaterialTypeName == nameof(Lot))
+                    {
+                        // because fictitious lots are not supported with this method due to missing column or combination of lot and clients, currently production minimum amounts are just not used, but in a more not configurable formula this could be used instead of the testfactor below.
+                        var filteredLotIdToLinkedMaterialTypedIdMapperTemp = filteredLotIdToLinkedMaterialTypedIdMapper
+                            .Where(x => 1 == productionOrderCanOptimize.GetMinMaxLowerUpperLimitFlag(
+                                model.SetAndConstraints.TestFactor,
+                                model.SetAndConstraints.TestFactorHcd,
+                                lots.Single(y =>
+                                        y.Id == x.Key &&
+                                        y.LinkedMaterialTypeName == nameof(Lot))
+                                    .BestmixSolverType)).ToList();
+                        if (filteredLotIdToLinkedMaterialTypedIdMapperTemp.Count > 0)
+                        {
+                            filteredLotIdToLinkedMaterialTypedIdMapper =
+                                filteredLotIdToLinkedMaterialTypedIdMapperTemp;
+                        }
+                    }
+
+                    // Only an infinite production minimum activates the variable with 99999; a
+                    // finite minimum gives an activation of 0.
+                    var activateForAmount = materialConstraint.ProductionMinimum == double.PositiveInfinity ? 99999 : 0;
+                    var q = model.ConstraintParameters.CountExt(x => !x.Minimum.IsNonBindingConstraint() && !x.Maximum.IsNonBindingConstraint());
+                    //only items having lot codes and found in model.Columns could be added, but should not throw an exception
+                    var lotCodes = filteredLotIdToLinkedMaterialTypedIdMapper
+                            .Where(y => y.Value == materialTypedId)
+                            .Select(y => lots.Single(x => x.Id == y.Key))
+                            .Select(x => new { LotCode = x.LotCode, Lot = x }).Distinct()
+                            .ToList();
+
+                    var barcodesOfLotCodes = (from barcode in lotCodes.SelectMany(x => x.Lot.Barcodes)
+                                              join lotCodeFromBarecode in lotCodes on barcode.LinkedObjectId
+                                                  equals lotCodeFromBarecode.Lot.Id
+                                              where barcode.IsLot
+                                              select barcode).ToList();
+
+                    var solverColumnCounts = solverColumnsCurrent
+                        .CountExt(x => lotCodes.Any(lotCode => lotCode.LotCode == x.Code) || barcodesOfLotCodes.Any(barcode => barcode.Barcode == x.Code));
+
+                    var activate = hasNumeratorConstraintExtraConstraint && solverColumnCounts > 0 ? activateForAmount : 0;
+                    var return1 = optimizer.SetVariable(q, $"ProductionMinimum PackId {materialConstraint.PackId}", materialConstraint.Id, 0, materialConstraint.ProductionMinimum, activate, null, true, materialConstraint.Use);
+                    if (materialConstraint.ConstraintTypeName == BestmixFormulaMaterialConstraintType.AmountRecipe.Name)
+                    {
+                        lotCodes.Select(x => x.LotCode).Concat(barcodesOfLotCodes.Select(x => x.Barcode)).Distinct().ForEach(x =>
+                        {
+                            var solverColumnCurrent = solverColumnsCurrent.GetFirstOrDefault(y => y.Code == x && (!relative || $"{x} {productionOrderCanOptimizeCurrent.Id}" == y.Name));
+                            if (solverColumnCurrent is not null)
+                            {
+                                subModel.LinearProgram.SetCategory(new[] { solverColumnCurrent.Index - 1 }, return1 - 1, LinearProgramItemType.NumeratorConstraintRecipeRestriction, solverColumnCurrent.Code, productionOrderCanOptimizeCurrent.ProductionOrder.Recipe.Code);
+                            }
+                        }
+                        );
+                    }
+                }
+            });
+        }
+    }
+}
+
+// Create_FIFO_FEFO_Constraints' group body as the first commit's ProductionOrdersOptimizer.7.cs has it (the built piece bounds
+// the group's quantity by one AddConstraint): built on a solver-matrix API that exists nowhere in the tree (SolverMatrix.SetGtEntry/
+// SetLtEntry/SetEqEntry, SolverColumn.LinkedBaseMaterialQuantity/Multiplier/Row, SolverVariable(index) constraints).
+// Kept here unchanged.
+public partial class ProductionOrdersOptimizer
+{
+        private void Create_FIFO_FEFO_Constraints(
+            SolverModel model,
+            SolverSubModel subModel,
+            double totalWeight,
+            int nrOfBatches,
+            bool allNrOfBatchesEqual,
+            List<Lot> lots,
+            Dictionary<int, MaterialConstraint> productionOrderLotConstraintsDic,
+            Dictionary<SolverVariable, HashSet<int>> allPriorities,
+            Dictionary<int, LotPackaging> fullPackagingsById,
+            Dictionary<NorrorelTypedId, HashSet<int>> ignoreFullPackagingsByPOTypedId,
+            Func<Lot, long?> priorityFunc)
+        {
+            // Constraints of this kind cannot be combined with minimizing price per reference
+            // nutrient, so the sub model records an error and gets no constraints.
+            if (model.OptimizeMinPricePerRefNutr)
+            {
+                subModel.Error = new TokenWithParameters(
+                    BestmixToken.ErrMsg_OptimizeNotPossibleProductionRuleOptimizeMinPricePerRefNutr);
+                return;
+            }
+
+            var solverMatrix = subModel.SolverMatrix;
+            // Columns are grouped by material constraint id, which the lookup below matches
+            // against lot ids.
+            var columnsByLotId = subModel.Columns.GroupBy(x => x.MaterialConstraint.Id).ToDictionary(
+                x => x.Key,
+                x => x.ToList());
+
+            lots
+                .Where(lot => lot.LinkedBaseMaterialTypedId is not null)
+                .Select(lot => (Lot: lot, Columns: columnsByLotId.GetValueForKey(lot.Id)))
+                .GroupBy(x => x.Lot.LinkedBaseMaterialTypedId)
+                .Select(x => x.ToList())
+                .ForEach(sameLinkedBaseMaterialLots =>
+                {
+                    // Create a constraint per linked basematerial group such that
+                    // the sum of the quantity multiplied by the powder factor for each uoq in each group
+                    // must be between the min and max constraints of the basematerial for the production order
+                    // uoq = unit of quantity
+                    var materialConstraint = productionOrderLotConstraintsDic[sameLinkedBaseMaterialLots.First().Lot.Id];
+                    // Three consecutive constraint indices are taken from the current count. The
+                    // flow and count ones are only filled when all batch counts are equal.
+                    var quantityConstraint = new SolverVariable(subModel.Constraints.Count) { IsConstraint = true };
+                    var flowConstraint = new SolverVariable(subModel.Constraints.Count + 1) { IsConstraint = true };
+                    var nrConstraint = new SolverVariable(subModel.Constraints.Count + 2) { IsConstraint = true };
+                    SolverTerm quantitySum = null;
+                    SolverTerm flowSum = null;
+                    SolverTerm nrSum = null;
+                    foreach (var (lot, columns) in sameLinkedBaseMaterialLots)
+                    {
+                        // Filter duplicate columns with the same variable
+                        var filteredColumns = new Dictionary<SolverVariable, SolverColumn>(columns.Count);
+
+                        columns.ForEach(column =>
+                        {
+                            if (filteredColumns.TryGetValue(column.SolverVariable, out var value))
+                            {
+                                // With equal batch counts, Quantity feeds the flow sum per
+                                // variable, so only the linked quantity is merged. Otherwise both
+                                // are added up.
+                                if (allNrOfBatchesEqual)
+                                {
+                                    value.LinkedBaseMaterialQuantity += column.LinkedBaseMaterialQuantity;
+                                }
+                                else
+                                {
+                                    value.Quantity += column.Quantity;
+                                    value.LinkedBaseMaterialQuantity += column.LinkedBaseMaterialQuantity;
+                                }
+                                // A duplicate is folded into the first column kept for its
+                                // variable and is not added again.
+                                return;
+                            }
+
+                            filteredColumns.Add(column.SolverVariable, column);
+                        });
+
+                        // Create constraint for the filtered columns from different lots
+                        filteredColumns.Values.ForEach(column =>
+                        {
+                            // Example: linked quantity 5 with multiplier 2 gives 10, which must
+                            // lie within the order's min and max for this base material.
+                            var columnValue = column.LinkedBaseMaterialQuantity * column.Multiplier;
+                            solverMatrix.SetGtEntry(columnValue, column.Row, materialConstraint.Min);
+                            solverMatrix.SetLtEntry(columnValue, column.Row, materialConstraint.Max);
+                            quantitySum += columnValue * column.SolverVariable;
+                            if (allNrOfBatchesEqual)
+                            {
+                                flowSum += column.Quantity * column.SolverVariable;
+                                nrSum += column.SolverVariable;
+                            }
+                            // Each column's linked quantity in its row must equal the quantity of
+                            // the lot it came from.
+                            solverMatrix.SetEqEntry(column.LinkedBaseMaterialQuantity, column.Row, lot.Quantity);
+                        });
+                    }
+
+                    // The group's weighted sum must be at least the total order weight.
+                    solverMatrix.SetEqEntry(1, quantityConstraint, totalWeight);
+                    solverMatrix.SetLtEntry(1, quantityConstraint, quantitySum);
+
+                    // Without equal batch counts the flow and batch count constraints make no
+                    // sense, so the group ends here.
+                    if (!allNrOfBatchesEqual)
+                    {
+                        return;
+                    }
+
+                    solverMatrix.SetEqEntry(1, flowConstraint, nrOfBatches);
+                    // The flow sum must be at least totalWeight times the shared number of
+                    // batches, and the variables together must reach nrOfBatches.
+                    solverMatrix.SetGtEntry(totalWeight, quantityConstraint, flowSum);
+
+                    solverMatrix.SetEqEntry(1, nrConstraint, nrOfBatches);
+                    solverMatrix.SetLtEntry(1, nrConstraint, nrSum);
+                });
+        }
 }
