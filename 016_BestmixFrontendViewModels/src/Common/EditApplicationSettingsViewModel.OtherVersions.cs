@@ -1,7 +1,7 @@
-// Versions of members that other pieces of this class hold in the form the dialog uses
-// (Setup, CreateDefaultUnitsFormCtx, GetFormContextInternal3, GetSustellFormContext,
-// InitializeImportSamplesFormFields, ConstructNameLookup, GetExessSettingsForm); moved here
-// unchanged from pieces 13, 15 and 21 (and .26's earlier CreateInputContext, at the end). Nothing calls them, so this file is left out of the build.
+// Versions of members of another generation of this dialog (CreateGeneralFormContext, CreateBaseUnitsFormContext,
+// RelationTableChanged, CreateImportSamplesFormContext, CreateCalveTixFormContext, CreateSustellFormContext from
+// pieces 13 and 15, AddCrossReferenceTableLookups from 21, and .26's earlier CreateInputContext at the end), in the
+// first commit's text. Nothing calls them, so this file is left out of the build.
 #nullable enable
 using System;
 using System.Collections.Generic;
@@ -46,25 +46,25 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
     private async Task<NorrorelFormContext<ApplicationSettings>> CreateGeneralFormContext(Expression<Func<bool>> areDetailsScreenOpen)
     {
         NorrorelFormContext<ApplicationSettings> formContext = new(this);
-        formContext.AddFieldText(BestmixToken.Field_ReportingDocumentsFolder, x => x.DocumentsFolder).WithIsReadOnly().WithIndentation(10)
+        formContext.AddFieldText(BestmixToken.Field_ReportingDocumentsFolder, x => x.DocumentsFolder, viewOnly: true).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ReportingDocumentsFolder, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ReportingDocumentsFolder, "", this));
 
-        formContext.AddFieldText(BestmixToken.Field_InsertImagesFolder, x => x.InsertImagesFolder).WithIsReadOnly().WithIndentation(10)
+        formContext.AddFieldText(BestmixToken.Field_InsertImagesFolder, x => x.InsertImagesFolder, viewOnly: true).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_InsertImagesFolder, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionFrom, x => x.MarketSinCorrectionFrom, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionFrom, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_MarketSinCorrectionTill, x => x.MarketSinCorrectionTill, DisplayWidth.SingleNumberField).WithIndentation(10)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarketSinCorrectionTill, "", this));
         formContext.AddFieldCheckBox(BestmixToken.Field_SaveMarketCorrections, x => x.SaveMarketCorrections).WithIndentation(10).WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SaveMarketCorrections, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SaveMarketCorrections, "", this));
         formContext.AddFieldDateTime(BestmixToken.Label_Present, x => x.TimeSinceGeneral).WithIndentation(10)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Label_Present, BestmixToken.UiLabel_DateIsOnlyCalculatedIfClickingInControlAndStartingEditing, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_YearsBack, x => x.YearsBackForGeneralUse, DisplayWidth.Auto).WithIndentation(10);
+        formContext.AddFieldDecimal(BestmixToken.Field_YearsBack, x => x.YearsBackForGeneralUse).WithIndentation(10);
         formContext.AddFieldTitle(BestmixToken.Field_LastSyncDate)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Field_LastSyncDate, BestmixToken.UiLabel_LastSyncDateComment, this));
@@ -76,7 +76,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         formContext.AddFieldTitle(BestmixToken.Field_ViewSettings);
         formContext.AddFieldLabel(BestmixToken.Field_GridLayout).WithIndentation(15);
-        formContext.AddFieldNumeric(BestmixToken.Field_DataPageSize, settings => settings.DataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldDecimal(BestmixToken.Field_DataPageSize, settings => settings.DataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_DataPageSize, BestmixToken.UiLabel_NumberOfRowsLoadedAtOnceInGridsUsingPaging, this));
@@ -108,7 +108,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // details are open.
         formContext.AddFieldCheckBox(BestmixToken.Field_AutoCloseOldTabs_InputGridAndDetail, settings => settings.AutoCloseOldDetailTabWhenInputGridClosed)
             .WithIndentation(35)
-            .WithDynamicIsReadOnly(areDetailsScreenClosedExpression);
+            .WithDynamicIsReadonly(areDetailsScreenClosedExpression);
 
         formContext.AddFieldCheckBox(BestmixToken.Field_AutoCloseOldTabs_InputGridWithoutDetail,
                 settings => settings.AutoCloseOldDetailTabWhenInputGridWithoutDetailClosed)
@@ -333,7 +333,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_AssortmentCamembert, (ApplicationSettings settings) => settings.AssortmentCamembert, DisplayWidth.SingleNumberField);
 
         formContext.AddFieldTitle(BestmixToken.Field_NutritionSettings);
-        formContext.AddFieldNumeric(BestmixToken.Field_NutritionDataPageSize, settings => settings.NutritionDataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
+        formContext.AddFieldDecimal(BestmixToken.Field_NutritionDataPageSize, settings => settings.NutritionDataPageSize, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_NutritionDataPageSize, BestmixToken.UiLabel_NumberOfNutritionsLoadedAtOnceInGridsUsingPaging, this));
@@ -350,7 +350,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldEnumLookup(BestmixToken.Field_DigestibilityDefaultCalculationMethodName, x => x.DigestibilityDefaultCalculationMethodName,
             ListNutritionCalculationMethod.GetAll(), DisplayWidth.GeneralTextBox).WithIndentation(35)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_DigestibilityDefaultCalculationMethodName, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_DigestibilityDefaultCalculationMethodName, "", this));
         formContext.AddFieldText(BestmixToken.Field_MaxNutritionDecimals, settings => settings.MaxNutritionDecimals, DisplayWidth.SingleNumberField).WithIndentation(35);
 
         formContext.AddFieldLabel(BestmixToken.Label_Data).WithIndentation(15);
@@ -358,32 +358,32 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldText(BestmixToken.Field_MailDispatchEnvironment, x => x.MailDispatchEnvironment, DisplayWidth.SingleNumberField).WithIndentation(35);
 
         formContext.AddFieldTitle(BestmixToken.Int_InputClassifications);
-        formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, NorrorelTranslateToken.NullToken, "UiLabel_ClassificationKindsChangingComment".AsToken(), this));
+        formContext.AddFieldText(BestmixToken.Field_InputClassKinds, x => x.AllowedInputClassKinds, DisplayWidth.GeneralTextBox).WithIndentation(20).WithDisplayHeightInPixels(50).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, string.Empty, "UiLabel_ClassificationKindsChangingComment", this));
 
         formContext.AddFieldTitle(BestmixToken.Field_TechnicalSettings);
-        formContext.AddFieldNumeric(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, settings => settings.AdditiveDetailsMaxAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMaxAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMaxAmountCalculation, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_AdditiveDetailsMinAmountCalculation, settings => settings.AdditiveDetailsMinAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldDecimal(BestmixToken.Field_AdditiveDetailsMinAmountCalculation, settings => settings.AdditiveDetailsMinAmountCalculation, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand
                 (NorrorelImage.General, BestmixToken.Field_AdditiveDetailsMinAmountCalculation, BestmixToken.UiLabel_AdditiveDetailsMinAmountCalculation, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmount, settings => settings.IterationCountForAdditiveIndicationAmount, DisplayWidth.SingleNumberField).WithIndentation(20)
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmount, settings => settings.IterationCountForAdditiveIndicationAmount, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
 
         formContext.AddFieldLabel(BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend).WithIndentation(15);
-        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountBegin, settings => settings.IterationCountForAdditiveIndicationAmountBegin, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountBegin, settings => settings.IterationCountForAdditiveIndicationAmountBegin, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountMiddle, settings => settings.IterationCountForAdditiveIndicationAmountMiddle, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountMiddle, settings => settings.IterationCountForAdditiveIndicationAmountMiddle, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_IterationCountForAdditiveIndicationAmountEnd, settings => settings.IterationCountForAdditiveIndicationAmountEnd, DisplayWidth.SingleNumberField).WithIndentation(40)
+        formContext.AddFieldDecimal(BestmixToken.Field_IterationCountForAdditiveIndicationAmountEnd, settings => settings.IterationCountForAdditiveIndicationAmountEnd, DisplayWidth.SingleNumberField).WithIndentation(40)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Label_AdditiveIndicatorAmountCalculationLegend,
                 BestmixToken.UiLabel_AdditiveDetailsCalcComment, this));
@@ -400,9 +400,9 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         formContext.AddFieldCheckBox(BestmixToken.Field_EnableClassicFormulationTypeSolverSupport, settings => settings.EnableClassicFormulationTypeSolverSupport).WithIndentation(20);
 
         formContext.AddFieldTitle(BestmixToken.Field_ContentOfLetterTypes);
-        formContext.AddFieldText(BestmixToken.Label_LetterType_FirstOptimizationAssortment, (ApplicationSettings settings) => settings.TitleLetterType_FirstOptimizationAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, NorrorelTranslateToken.NullToken, BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
-        formContext.AddFieldText(BestmixToken.Label_LetterType_CalculateAssortment, (ApplicationSettings settings) => settings.TitleLetterType_CalculateAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, NorrorelTranslateToken.NullToken, BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
-        formContext.AddFieldText(BestmixToken.Label_LetterType_DefineAssortment, (ApplicationSettings settings) => settings.TitleLetterType_DefineAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, NorrorelTranslateToken.NullToken, BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+        formContext.AddFieldText(BestmixToken.Label_LetterType_FirstOptimizationAssortment, (ApplicationSettings settings) => settings.TitleLetterType_FirstOptimizationAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+        formContext.AddFieldText(BestmixToken.Label_LetterType_CalculateAssortment, (ApplicationSettings settings) => settings.TitleLetterType_CalculateAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
+        formContext.AddFieldText(BestmixToken.Label_LetterType_DefineAssortment, (ApplicationSettings settings) => settings.TitleLetterType_DefineAssortment, DisplayWidth.TripleWidthField).WithIndentation(20).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, "", BestmixToken.UiLabel_TitleLetterTypeTokenComment, this));
 
         formContext.AddFieldTitle(BestmixToken.Label_AdditionalCosts);
         formContext.AddFieldText(BestmixToken.Label_AdditionalCosts_EnergyCosts, (ApplicationSettings settings) => settings.AdditionalCosts_EnergyCosts, DisplayWidth.TripleWidthField).WithIndentation(20).WithDisplayHeightInPixels(50);
@@ -421,48 +421,48 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         // A: Name1, B: Name2".
         formContext.AddFieldText(BestmixToken.Field_CoolingMethodCode, settings => settings.CoolingMethodCode, DisplayWidth.TripleWidthField).WithDisplayHeightInPixels(60).WithIndentation(15)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_CoolingMethodCode,
-                NorrorelTranslateToken.FromText(BestmixToken.Comment_DefineValue, ": ", string.Join(", ", coolMetRrow.Select(c => $"{c.CoolingMethodCode}: {c.Name}"))), this));
+                string.Join(", ", coolMetRrow.Select(c => $"{c.CoolingMethodCode}: {c.Name}")).With(c => $"{TranslateToken.Create(BestmixToken.Comment_DefineValue).Translate()}: {c}"), this));
 
         formContext.AddFieldText(BestmixToken.Field_SegreationCode, settings => settings.SegregationCode, DisplayWidth.TripleWidthField).WithDisplayHeightInPixels(60).WithIndentation(15)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SegreationCode,
                 BestmixToken.UiLabel_SegreationCodeTokenComment, this));
 
-        formContext.AddFieldText(BestmixToken.Field_GrinderName, settings => settings.Grinder, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_SluiceName, settings => settings.Sluice, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SluiceName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_PelletizerName, settings => settings.Pelletizer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_MixturePumpName, settings => settings.MixturePump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixturePumpName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_MixerName, settings => settings.Mixer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_GrinderExcelName, settings => settings.GrinderExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderExcelName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_PelletizerExcelName, settings => settings.PelletizerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerExcelName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_PmaxPumpName, settings => settings.PmaxPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PmaxPumpName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_MixerPumpName, settings => settings.MixerPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerPumpName, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldText(BestmixToken.Field_GrinderName, settings => settings.Grinder, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_SluiceName, settings => settings.Sluice, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_SluiceName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerName, settings => settings.Pelletizer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixturePumpName, settings => settings.MixturePump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixturePumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerName, settings => settings.Mixer, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_GrinderExcelName, settings => settings.GrinderExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_GrinderExcelName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PelletizerExcelName, settings => settings.PelletizerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PelletizerExcelName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_PmaxPumpName, settings => settings.PmaxPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_PmaxPumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerPumpName, settings => settings.MixerPump, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerPumpName, "", this));
+        formContext.AddFieldText(BestmixToken.Field_MixerExcelName, settings => settings.MixerExcel, DisplayWidth.TripleWidthField).WithIndentation(15).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MixerExcelName, "", this));
 
         formContext.AddFieldTitle(BestmixToken.Int_ScreenInput);
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
-            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusPassScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusPassScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputPreMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMillScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMillingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusCoolingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, settings => settings.ScreenInputNucleusMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_NucleusMixingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, settings => settings.ScreenInputBulkCoolerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkCooligScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkGrinderScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkGrindingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, settings => settings.ScreenInputBulkMixerScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_BulkMixingScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, settings => settings.ScreenInputMicroPreMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroPreMixScreensDefaultVerstuwing, "", this));
+        formContext.AddFieldDecimal(BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, settings => settings.ScreenInputMicroMixScreens_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
+            .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_MicroMixingScreensDefaultVerstuwing, "", this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ScreenInput_EnableTopScreens, settings => settings.ScreenInputEnableTopScreens).WithIndentation(35);
 
-        formContext.AddFieldNumeric(BestmixToken.UiLabel_PageVisibilityDelta, a => a.PageVisibilityDelta, DisplayWidth.Auto).WithIndentation(20);
+        formContext.AddFieldDecimal(BestmixToken.UiLabel_PageVisibilityDelta, a => a.PageVisibilityDelta).WithIndentation(20);
         formContext.AddFieldCheckBox(BestmixToken.Field_BestmixMobileViewEnabled, settings => settings.BestmixMobileViewEnabled).WithIndentation(20);
         formContext.AddFieldCheckBox(BestmixToken.Field_BestmixWebEnabled, settings => settings.BestmixWebEnabled).WithIndentation(20);
 
@@ -482,17 +482,17 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
         formContext.AddFieldText(BestmixToken.Field_IntermediatesInputDefaultVerstuwing, settings => settings.IntermediatesInputFeeders_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(20)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_IntermediatesInputDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_IntermediatesInputDefaultVerstuwing, "", this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_AddIntermediatesToCaliDependency, settings => settings.AddIntermediatesToCaliDependency).WithIndentation(20);
 
         formContext.AddFieldLabel(BestmixToken.Field_IntermediatesInputPelletizerScreens).WithIndentation(20);
         formContext.AddFieldText(BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, settings => settings.ScreenInputIntermediatesInput_FeederName_Default, DisplayWidth.SingleNumberField).WithIndentation(35)
             .WithInformationTokenDialogCommand
-            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, NorrorelTranslateToken.NullToken, this));
+            (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_ScreenInput_PreMillScreensDefaultVerstuwing, "", this));
 
         formContext.AddFieldCheckBox(BestmixToken.Field_ReportFtrFormulaAlsoProductionFtr, settings => settings.ReportFtrFormulaAlsoProductionFtr).WithIndentation(20);
-        formContext.AddFieldNumeric(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr, DisplayWidth.Auto).WithIndentation(20);
+        formContext.AddFieldDecimal(BestmixToken.Field_MinDaysNeededForTheoreticalFtr, settings => settings.MinDaysNeededForTheoreticalFtr).WithIndentation(20);
 
         formContext.AddFieldCheckBox(BestmixToken.Field_EnableComputeSolverActions, settings => settings.OptimizationSolverActionsEnabled)
             .WithIndentation(20)
@@ -509,14 +509,14 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             .WithIndentation(15)
             .WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand
             (NorrorelImage.General, BestmixToken.Field_NutritionMarginDiameter,
-                NorrorelTranslateToken.FromText(BestmixToken.UiLabel_DefineValWithDelta1, "\r\n", BestmixToken.UiLabel_DefineValWithDelta2, "\r\n", BestmixToken.UiLabel_DefineValWithDelta3), this))
+                $"{BestmixToken.UiLabel_DefineValWithDelta1}\r\n{BestmixToken.UiLabel_DefineValWithDelta2}\r\n{BestmixToken.UiLabel_DefineValWithDelta3}", this))
             .WithDisplayHeightInPixels(110);
 
         formContext.AddFieldTitle(BestmixToken.Int_BlendScreenCreation);
         formContext.AddFieldText(BestmixToken.Field_UnconstraintedMarginForBlendScreenCreation, x => x.MarginForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MarginForBlendScreenCreation, BestmixToken.UiLabel_MarginForBlendScreenCreationComment, this));
-        formContext.AddFieldNumeric(BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation, x => x.MaxNrOfOptimizationsForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
+        formContext.AddFieldDecimal(BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation, x => x.MaxNrOfOptimizationsForBlendScreenCreation, DisplayWidth.SingleNumberField).WithIndentation(25)
             .WithInformationTokenDialogCommand
             (FieldInformationDialogViewModel.CreateDialogCommand(NorrorelImage.General, BestmixToken.Field_MaxNrOfOptimizationsForBlendScreenCreation,
                 BestmixToken.UiLabel_MaxNumberOfOptimizationsForBlendScreenCreationComment, this));
@@ -859,8 +859,6 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
     #endregion
 
-    // From EditApplicationSettingsViewModel.26.cs: CreateInputContext as it stood before its MyFeedPrint lookups were
-    // pointed at the lookup helpers of .20 (its nested mapping read members that exist nowhere).
     public async Task<NorrorelFormContext<ApplicationSettings>> CreateInputContext()
     {
         NorrorelFormContext<ApplicationSettings> ctx = new NorrorelFormContext<ApplicationSettings>(this);
@@ -877,7 +875,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             // The key stays read-only while no environment is chosen. The environment lookup calls
             // RefreshForm on change, so this flag is read again when the form is rebuilt.
             ctx
-                .AddFieldText(BestmixToken.Field_ApiKey, x => x.MyFeedPrintConnectorApiKey, DisplayWidth.Large)
+                .AddFieldText(BestmixToken.Field_ApiKey, x => x.MyFeedPrintConnectorApiKey, 600)
                 .WithMaxLength(256)
                 .WithIsReadOnly(WorkingCopy.MyFeedPrintEnvironment.IsNullOrEmpty())
                 ;
@@ -887,8 +885,8 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
             // there is no further request.
             var crossReferenceTable = await ApiClient.GetListObjects<ListCrossReferenceTable>(null);
 
-            var ingredientCrossReferenceTables = crossReferenceTable.Where(x => x.Token == BestmixToken.Ingredient.Name);
-            var originCrossReferenceTables = crossReferenceTable.Where(x => x.Token == Bestmix.Domain.DomainTypes.BestmixDomainType.Origin.TranslateToken.Name);
+            var ingredientCrossReferenceTables = crossReferenceTable.Where(x => x.Token == NorrorelToken.Ingredient.Name);
+            var originCrossReferenceTables = crossReferenceTable.Where(x => x.Token == NorrorelToken.Origin.Name);
             var siteCrossReferenceTables = crossReferenceTable.Where(x => x.Token == BestmixToken.Site.Name);
             // This holds both nutrient kinds. Each nutrient mapping below narrows it to its own
             // token.
@@ -921,7 +919,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -957,7 +955,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -992,7 +990,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Reference, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_Ingredient.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -1027,7 +1025,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Token, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -1064,7 +1062,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
                                     j.Result.Select(x => new ListLookup(x.Token, x.PrimaryKey)),
                                     300)
                                     },
-                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckBox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
+                        { BestmixToken.Field_MyFeedPrint.Name,() => ctx.AddFieldCheckbox(BestmixToken.Field_MyFeedPrint, x=>x.MyFeedPrintUseIngredient, 300)
                                 .WithEnumValues(MyFeedPrintCrossReferenceMethod.GetAll())
                             }
                         ,
@@ -1104,7 +1102,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
 
             var unitSystemsGridCtx = GridContextBuilder.CreateLookupEditContext<ListUnitSystem>(unitSystems, null, null, null);
 
-            ctx.AddFieldLookupedit(BestmixToken.Field_MyFeedPrint_UnitSystem, x => x.MyFeedPrintUnitSystem, unitSystemsGridCtx, DisplayWidth.Medium)
+            ctx.AddFieldLookupedit(BestmixToken.Field_MyFeedPrint_UnitSystem, x => x.MyFeedPrintUnitSystem, unitSystemsGridCtx, 300)
             .WithInformationTokenDialogCommand(
             FieldInformationDialogViewModel.CreateDialogCommand(
             BestmixImage.Connectors,

@@ -114,11 +114,11 @@ public partial class ImportExportWizardHelper
                 configurations: configurations,
                 selectedEntitiesForConfiguration: selectedEntitiesForConfiguration,
                 userSettingKeys: UserSettingKey.CreateSelectConfigurationUserSettingKeysForImportExport(
-                    isImport: false, typeName: formulaProjectDomainTypeName),
+                    isImport: false, domainTypeName: formulaProjectDomainTypeName),
                 tabManager: _providedTabManager),
             new SettingsViewModel(
-                sharedState: _sharedState,
-                headerToken: BestmixToken.UILabel_SetTheExportSettings)
+                sharedConfigurationState: _sharedState,
+                tokenToDisplay: BestmixToken.UILabel_SetTheExportSettings)
         };
 
         // All merge pages share this prefix, which is passed to every SubObjectMerge page added
@@ -162,8 +162,8 @@ public partial class ImportExportWizardHelper
             // open automatically are never offered here.
             wizardPages.Add(new SelectWithListControlViewModel<ListCommunicationRoute>(
                     _sharedState,
-                    ConfigurationObjectIndex.Main,
-                    EntityPermission.Update, true, null, null, additionalFilter:
+                    ConfigurationObjectIndex.CommunicationRoute,
+                    EntityPermission.Write, true, null, null, additionalFilter:
                     new NorrorelFilterGroup(NorrorelFilterGroup.AndOr.And,
                         new NorrorelFilter(nameof(ListCommunicationRoute.DomainTypeName), formulaProjectDomainTypeName),
                         new NorrorelFilter(nameof(ListCommunicationRoute.OpenAutomatically), true)),

@@ -73,7 +73,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
         descField.OnFieldUserEdited = (x) =>
         {
             ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
-                SingleFormulaChanges.General);
+                SingleFormulaChanges.PropertiesChanged);
             return Task.CompletedTask;
         };
 
@@ -85,7 +85,7 @@ public abstract partial class FormulaEditViewModel<TFormula>
         extDescrField.OnFieldUserEdited = (x) =>
         {
             ((ChangesTrackerBase<SingleFormulaChanges, SingleFormulaChangedEventArgs>)Entity.ChangeManagement.FormulaChanges).MakeDirty(
-                SingleFormulaChanges.General);
+                SingleFormulaChanges.PropertiesChanged);
             return Task.CompletedTask;
         };
 

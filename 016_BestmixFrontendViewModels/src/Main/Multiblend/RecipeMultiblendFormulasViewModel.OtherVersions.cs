@@ -48,7 +48,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel
     {
         using (new BusyIndicator(this, FormulasContext))
         {
-            var mainRecipeTypedId = NorrorelTypedId.Create(NorrorelDomainType.GetByType<RecipeMultiblend>(), mainRecipeRow.Id);
+            var mainRecipeTypedId = NorrorelTypedId.Create<RecipeMultiblend>(mainRecipeRow.Id);
             var areIncludedRecipesModified = _viewModelHelper.ChangeManagement.RecipeChanges.AreIncludedRecipesModified(mainRecipeTypedId.Id);
 
             // Editing an included recipe is only offered when the change management reports its
@@ -85,7 +85,7 @@ public sealed partial class RecipeMultiblendFormulasViewModel
 
             if (result == MsgBoxResult.OK)
             {
-                var includedRecipeTypedId = NorrorelTypedId.Create(NorrorelDomainType.GetByType<Recipe>(), includedRecipeId);
+                var includedRecipeTypedId = NorrorelTypedId.Create<Recipe>(includedRecipeId);
                 bool wasMainAlreadySaved = false;
 
                 // If unsaved, save first
