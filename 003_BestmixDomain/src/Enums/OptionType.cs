@@ -6,5 +6,7 @@ namespace Bestmix.Domain.Enums;
 public enum OptionType
 {
     NamedUsers = 1,
-    Resources
+    Resources,
+    System,
+    Boolean
 }

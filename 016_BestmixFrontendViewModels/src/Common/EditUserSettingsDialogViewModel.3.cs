@@ -287,11 +287,11 @@ namespace Bestmix.Frontend.ViewModels.Common
                 try
                 {
                     response = await ExecuteFunction(ApiFunction.GetSubscriptionOptions, new User());
-                    // Only options the service reports per named user are kept, matched by code
+                    // Only options the service reports as Boolean are kept, matched by code
                     // against the plan option names. A plan option whose name the service does not
                     // return is left out of the list.
                     var availableOptions = response.Result.Json.FromJson<List<SubscriptionOptionValue>>()
-                        .Where(x => x.Type == OptionType.NamedUsers)
+                        .Where(x => x.Type == OptionType.Boolean)
                         .Select(x => x.Code);
                     options = _currentLicenseInfo.SubscriptionPlanOptions
                         .Where(x => availableOptions.Contains(x.Name));

@@ -237,9 +237,9 @@ namespace Bestmix.Frontend.ViewModels.Management
             this.Entity.SubscriptionPlanCode = _userCopyContext.SubscriptionPlanCode;
             _baseSubscriptionPlanCode = this.Entity.SubscriptionPlanCode;
             // When copying to an existing user, the plan and options come from the copy context
-            // and not from the profile. Only options offered per named user are taken over.
+            // and not from the profile. Only options offered as System are taken over.
             UserOptions.AddRange(_userCopyContext.SubscriptionPlanOptions.Where(x =>
-                    _availableOptions?.FirstOrDefault(y => y.Code == x.Name)?.Type == OptionType.NamedUsers)
+                    _availableOptions?.FirstOrDefault(y => y.Code == x.Name)?.Type == OptionType.System)
                 .Select(x => new SubscriptionOptionValue
                 {
                     Code = x.Name,
@@ -266,11 +266,11 @@ namespace Bestmix.Frontend.ViewModels.Management
 
                     this.Entity.SubscriptionPlanCode = _baseSubscriptionPlanCode;
 
-                    // Only profile options that map to a user option and are offered per named user
+                    // Only profile options that map to a user option and are offered as System
                     // options are kept. Description and seat counts come from the offered option,
                     // so they match the counts shown in the add list.
                     var subscriptionOptions = _userEntitlements.Options.Where(x => x.Name.GetUserOption() != null).ToList()
-                        .Where(x => _availableOptions?.FirstOrDefault(y => y.Code == x.Name)?.Type == OptionType.NamedUsers)
+                        .Where(x => _availableOptions?.FirstOrDefault(y => y.Code == x.Name)?.Type == OptionType.System)
                         .Select(x => new SubscriptionOptionValue
                         {
                             Code = x.Name,
@@ -444,7 +444,7 @@ namespace Bestmix.Frontend.ViewModels.Management
                 // Only System options that the validator accepts for this plan are offered for
                 // adding.
                 validOptions = validator
-                    .Validate(subscriptionPlan, _availableOptions.Where(x => x.Type == OptionType.NamedUsers)
+                    .Validate(subscriptionPlan, _availableOptions.Where(x => x.Type == OptionType.System)
                         .Select(x => x.Code.GetUserOption()).ToList(), true).validOptions;
             }
 
