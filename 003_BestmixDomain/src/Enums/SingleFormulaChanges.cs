@@ -101,6 +101,8 @@ namespace Bestmix.Domain.Enums
 		// Names the business layer uses for these members (aliases of the members above) and its further kinds.
 		Data = 0x20000,
 		Changed = 0x40000,
+		// The recipe screen marks this after the evaluation optimisation it runs when saving.
+		TargetsControlDirty = 0x80000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

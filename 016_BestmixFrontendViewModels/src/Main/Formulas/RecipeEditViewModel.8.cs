@@ -12,6 +12,7 @@ using Norrorel.Framework.Frontend.ViewModels;
 using Autofac;
 using Bestmix.Domain;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.Enums;
 using Bestmix.Domain.ApiFunctions;
 using Bestmix.Domain.DomainObjects;
 using Bestmix.Domain.DomainObjects.Formulas;
@@ -210,15 +211,27 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
         // Follow-up work runs only after a successful base save. UpdateCodes must run before
         // SavedDomainKey is moved to the new key, because it compares and searches with the old
         // one.
-        if (await base.Save())
+        bool firstVersionOfRecipeSaveResult = await base.Save();
+        if (firstVersionOfRecipeSaveResult)
         {
             await UpdateCodes();
 
             SavedDomainKey = Entity.DomainKey;
-            return true;
         }
 
-        return false;
+        // Optimisation runs only when the recipe has a dimension with a positive id, the
+        // per-dimension setting is on, and the configured dimension id equals this recipe's
+        // dimension. Like the save-time optimisation of the multiblend screen, it does not
+        // check the post-processing minimal status.
+        if (Entity.RecipeDimension?.DimensionId > 0
+            && _appSettings.ExecuteEvaluationOptimizationWhenSavingPerDimension == true
+            && _appSettings.ExecuteEvaluationOptimizationWhenSavingDimensionId == Entity.RecipeDimension?.DimensionId
+            && await ApplyEvaluationOptimization(checkPostProcessingMinimalStatus: false))
+        {
+            Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.TargetsControlDirty);
+        }
+
+        return firstVersionOfRecipeSaveResult;
     }
 
     public override async Task RefreshData(bool triggeredByNotification = false, bool showPendingChangesMessage = true)

@@ -1,6 +1,6 @@
 // Members of another generation of RecipeEditViewModel, moved here unchanged from RecipeEditViewModel.4.cs
-// (CustomizeGroupedButtonBar, SaveAsExistingIngredient) and RecipeEditViewModel.8.cs (SaveAsCallback and a
-// multiblend forecast branch): they are built on about twenty names that exist nowhere (SharedFormulaViewModel,
+// (CustomizeGroupedButtonBar, SaveAsExistingIngredient), RecipeEditViewModel.8.cs (SaveAsCallback and a
+// multiblend forecast branch) and RecipeEditViewModel.9.cs (CustomizeGroupedButtonBar, SaveAsIngredient, at the end): they are built on about twenty names that exist nowhere (SharedFormulaViewModel,
 // DefaultFormulaGroupedButtonBar, ProposedIngredient, RecipeFrameworkViewModel.UpdateForecastList ...). The recipe
 // toolbar is built by ButtonGroups in .10, saving as an ingredient by SaveAsIngredient in .12 and SaveAs in .11;
 // this file is left out of the build.
@@ -308,4 +308,22 @@ public partial class RecipeEditViewModel
         }
     }
 
+}
+
+// From RecipeEditViewModel.9.cs: the .9 generation's toolbar override (only the base call) and its SaveAsIngredient,
+// which compete with CustomizeGroupedButtonBar in .10 and SaveAsIngredient in .12; kept here unchanged.
+public partial class RecipeEditViewModel
+{
+    public override async Task CustomizeGroupedButtonBar(NorrorelMenuItemGroupCollection buttonGroupsCollection)
+    {
+        await base.CustomizeGroupedButtonBar(buttonGroupsCollection);
+    }
+
+    private async Task SaveAsIngredient()
+    {
+        await OpenSaveAsIngredientModalScreen(
+            saveAsExistingIngredient: SaveAsExistingIngredient,
+            saveAsNewIngredient: SaveAsNewIngredient,
+            BestmixToken.UiLabel_SaveAsIngredient);
+    }
 }
