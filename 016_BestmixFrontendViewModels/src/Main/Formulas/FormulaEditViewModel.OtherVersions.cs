@@ -282,4 +282,37 @@ public abstract partial class FormulaEditViewModel<TFormula>
         }
     }
 
+    // From FormulaEditViewModel.17.cs: the tab guard for an unsaved wizard copy through a base
+    // ActivateItemFromBaseAsync that exists nowhere; FormulaEditViewModel.3 holds the same guard as its
+    // ChangeActiveItemAsync override, which builds.
+    /// <summary>
+    /// Only a copy made by the wizard that has not been saved yet is intercepted, and only when
+    /// moving to the product masters or declaration tab. Every other tab change goes straight to
+    /// the base activation.
+    /// </summary>
+    public override async Task ActivateItemFromBaseAsync(IScreen newItem,
+        bool closePrevious = true,
+        CancellationToken cancellationToken = default(CancellationToken))
+    {
+        if (FormulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving
+            && (newItem is RecipeProductMastersViewModel or RecipeDeclarationViewModel))
+        {
+            var saveChecked = ShowSavePendingChangesDialog();
+            if (saveChecked == true)
+            {
+                // After the save completes, activation continues to the requested tab below.
+                await Save();
+            }
+            else
+            {
+                // If the user declines or closes the dialog, the current tab is re-activated and
+                // the requested tab is never opened. The dialog result can be null, so anything
+                // other than true counts as a refusal.
+                await ChangeActiveItemAsync(ActiveItem, closePrevious, cancellationToken);
+                return;
+            }
+        }
+
+        await base.ActivateItemFromBaseAsync(newItem, closePrevious, cancellationToken);
+    }
 }
