@@ -1178,6 +1178,7 @@ namespace Bestmix.Domain.DomainObjectFunctionPermissions
         public static NorrorelFunctionPermission ProductFunction_BpRefreshProducts;
 
         [FunctionPermission(FunctionPermissionCategory.Function, nameof(BestmixDomainType.Product))]
+        [RequiredFeature(nameof(Bestmix.Domain.NorrorelEnums.BestmixFeature.Price))]
         [DefaultTranslation("Item property - Show prices")]
         public static NorrorelFunctionPermission ProductFunction_ShowPrices;
 
@@ -1906,6 +1907,7 @@ namespace Bestmix.Domain.DomainObjectFunctionPermissions
         public static NorrorelFunctionPermission RationFunction_ChangeToFixedMultilevelRecipe;
 
         [FunctionPermission(FunctionPermissionCategory.Function, nameof(BestmixDomainType.Ration))]
+        [RequiredFeature(nameof(Bestmix.Domain.NorrorelEnums.BestmixFeature.Price))]
         [DefaultTranslation("Item property - Show prices")]
         public static NorrorelFunctionPermission RationFunction_ShowPrices;
 
@@ -2563,6 +2565,7 @@ namespace Bestmix.Domain.DomainObjectFunctionPermissions
         public static NorrorelFunctionPermission RecipeFunction_ChangeToFixedMultilevelRecipe;
 
         [FunctionPermission(FunctionPermissionCategory.Function, nameof(BestmixDomainType.Recipe))]
+        [RequiredFeature(nameof(Bestmix.Domain.NorrorelEnums.BestmixFeature.Price))]
         [DefaultTranslation("Item property - Show prices")]
         public static NorrorelFunctionPermission RecipeFunction_ShowPrices;
 

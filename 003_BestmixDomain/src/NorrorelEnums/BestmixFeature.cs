@@ -149,6 +149,13 @@ namespace Bestmix.Domain.NorrorelEnums
         [DefaultTranslation(@"Recipe price list")]
         public static BestmixFeature RecipePricelist;
 
+        /// <summary>
+        /// Showing prices; without it the formula screens drop the function permissions that name
+        /// this feature (RequiredFeature), see PermissionSet.RemoveAllPermissionsForGivenFeature.
+        /// </summary>
+        [DefaultTranslation(@"Price")]
+        public static BestmixFeature Price;
+
         [DefaultTranslation(@"GHS")]
         public static BestmixFeature GHS;
 

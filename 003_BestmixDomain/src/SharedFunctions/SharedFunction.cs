@@ -64,6 +64,7 @@ public class SharedFunction : NorrorelSharedFunction
     /// by the way they are placed in the source.
     /// </summary>
     public static NorrorelSharedFunction FormulaInitialize;
+    public static NorrorelSharedFunction HasShowPriceFeature;
     public static NorrorelSharedFunction FormulaSetMaterialValue;
     public static NorrorelSharedFunction FormulaSetMaterialRestrictionType;
     public static NorrorelSharedFunction FormulaSetMaterialLimitType;

@@ -314,6 +314,8 @@ namespace Norrorel.Framework.DomainObjects
                         // if the domaintypename is set, convert it to the enum
                         if (functionPermissionAttribute.DomainTypeName != null)
                             permissionCategory.DomainType = NorrorelDomainType.GetByName(functionPermissionAttribute.DomainTypeName);
+                        if (adifoenum is NorrorelFunctionPermission functionPermission)
+                            functionPermission.FeatureNames = field.GetAttributes<RequiredFeatureAttribute>(false)?.SelectMany(x => x.FeatureNames ?? new List<string>()).ToList();
                     }
 
                     // USER SETTING CATEGORY

@@ -8,4 +8,10 @@ namespace Norrorel.Framework.NorrorelEnums;
 public class NorrorelFeature : NorrorelEnum, IHasTranslateToken
 {
     public NorrorelTranslateToken TranslateToken { get; set; }
+
+    /// <summary>
+    /// The key under which function permissions name this feature in their RequiredFeature
+    /// attribute (the feature's name); PermissionSet.RemoveAllPermissionsForGivenFeature takes it.
+    /// </summary>
+    public string SecurityLevel => Name;
 }

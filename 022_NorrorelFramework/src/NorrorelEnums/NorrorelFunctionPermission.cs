@@ -70,6 +70,12 @@ public class NorrorelFunctionPermission : NorrorelEnum, IHasTranslateToken, IHas
     public FunctionPermissionCategory PermissionCategory { get; set; }
 
     /// <summary>
+    /// Features named by the field's RequiredFeature attributes; a permission set without one of
+    /// them drops this permission (PermissionSet.RemoveAllPermissionsForGivenFeature).
+    /// </summary>
+    public List<string> FeatureNames { get; set; }
+
+    /// <summary>
     /// Filled only by CreateNavigatePermissions; Add throws on a second call for the same domain
     /// type.
     /// </summary>

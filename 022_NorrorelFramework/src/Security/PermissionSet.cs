@@ -2220,7 +2220,8 @@ namespace Norrorel.Framework.Security
 
         public bool HasFunctionPermission(NorrorelFunctionPermission functionPermission, bool throwExceptionIfNoPermission = false)
         {
-            var hasAccess = functionPermission is not null && (this.FunctionPermissions.Contains(functionPermission.Name) || this.HasFullFunctionPermission);
+            var hasAccess = functionPermission is not null && (this.FunctionPermissions.Contains(functionPermission.Name) || this.HasFullFunctionPermission)
+                            && !_permissionsRemovedForMissingFeature.Contains(functionPermission.Name);
 
             // A permission may depend on another. Full function permission satisfies that
             // dependency only when the required permission has a non-default category.
@@ -2239,6 +2240,25 @@ namespace Norrorel.Framework.Security
             }
 
             return hasAccess;
+        }
+
+        /// <summary>
+        /// Function permissions dropped by RemoveAllPermissionsForGivenFeature; kept apart so that
+        /// full function permission does not grant them again. Not serialized.
+        /// </summary>
+        private readonly HashSet<string> _permissionsRemovedForMissingFeature = new HashSet<string>();
+
+        /// <summary>
+        /// Removes every function permission whose RequiredFeature names the given feature (its
+        /// SecurityLevel), for a client that learns the licence lacks that feature.
+        /// </summary>
+        public void RemoveAllPermissionsForGivenFeature(string securityLevel)
+        {
+            foreach (var permission in NorrorelFunctionPermission.GetAll().Where(x => x.FeatureNames?.Contains(securityLevel) == true))
+            {
+                FunctionPermissions.Remove(permission.Name);
+                _permissionsRemovedForMissingFeature.Add(permission.Name);
+            }
         }
 
         public bool HasFeature(NorrorelFeature feature, bool throwExceptionIfNoPermission = false)

@@ -445,7 +445,32 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         public async Task Initialize(bool isCalledFromProject = false, bool isCalledFromCopy = false, bool isCalledFromManageSubRecipe = false, bool isCopyToExisting = false,
             CopyRecipeArgument copyArg = null)
         {
-            // Load sets the flags, the template, the allowed lists and the form context.
+            _isCalledFromProject = isCalledFromProject;
+            _isCalledFromCopy = isCalledFromCopy;
+
+            _isCalledFromManageSubRecipe = isCalledFromManageSubRecipe;
+            
+            var showPriceFeature =
+                await ExecuteSharedFunction(SharedFunction.HasShowPriceFeature, Entity, new FunctionArgument());
+            // A null answer from the shared function counts as false, which hides prices.
+            _hasFunctionShowPrices = showPriceFeature.Result.Bool.GetValueOrDefault();
+
+            // This runs before the allowed lists are built, so every later permission check
+            // already sees the price permissions removed when the show-price feature is off.
+            if (_hasFunctionShowPrices == false)
+                Permissions.RemoveAllPermissionsForGivenFeature(BestmixFeature.Price.SecurityLevel);
+
+            _copyArg = copyArg;
+
+            // Each step may clear a foreign key on the entity through a shared function. They run
+            // one after another, so the entity is changed in the same order each time.
+            await SetAllowedFolders(isCopyToExisting);
+            await SetAllowedSites(isCopyToExisting);
+            await SetAllowedAnimalTypes(isCopyToExisting);
+
+            // The callers read the form context and the parameter grid right after this; the other
+            // generation's Load builds them (with the template and the default site), and its own
+            // price flag then follows the function permissions left after the removal above.
             await Load(isCalledFromProject, isCalledFromCopy, copyArg, isCalledFromManageSubRecipe, isCopyToExisting);
         }
 
