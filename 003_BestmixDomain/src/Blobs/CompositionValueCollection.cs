@@ -25,6 +25,22 @@ namespace Bestmix.Domain.Blobs
             return new CompositionValueCollection(this.Where(x => x.AmountOnBase.HasValue));
         }
 
+        private readonly Dictionary<string, object> _blockDataByDomainKey = new();
+
+        /// <summary>
+        /// Sets the block data of the entry with this domain key; null clears it.
+        /// </summary>
+        public void AddOrUpdateBlockData(string domainKey, object blockData)
+        {
+            if (blockData == null)
+            {
+                _blockDataByDomainKey.Remove(domainKey);
+                return;
+            }
+
+            _blockDataByDomainKey[domainKey] = blockData;
+        }
+
         public CompositionValue Find(NorrorelTypedId materialTypedId, bool isConcentrate = false)
         {
             // Builds a throwaway value only to get the same domain key an inserted entry would

@@ -65,6 +65,10 @@ public sealed partial class FormulaHelper
             : BestmixFormulaEvaporationMethod.NoEvaporation.Name;
         includeConcentrateRecipe.ActiveProductProductMasterId = (dataForInclude as Recipe)?.ActiveProductProductMasterId;
 
+        // Clears the block data of every composition entry before the main formula's concentrate
+        // data is applied.
+        includeConcentrateRecipe.Composition.ForEach(compositionValue => includeConcentrateRecipe.Composition.AddOrUpdateBlockData(compositionValue.DomainKey, null));
+
         // Must run last so the concentrate settings from the main formula win over the values
         // copied above.
         this.SetDataFromConcentrateInMainFormula(mainFormula, includeConcentrateRecipe);

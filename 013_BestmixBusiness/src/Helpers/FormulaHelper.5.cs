@@ -246,6 +246,10 @@ namespace Bestmix.Business.Helpers
                     CalculateConcentrateRatios(formula, analysisCalculatorData);
                 }
             }
+
+            // Products two levels down take the main formula's basis unit, so their figures are
+            // expressed in the same unit.
+            mainFormula.IncludedSubProducts.ForEach(x => x.IncludedSubProducts.ForEach(y => y.BasisUnitId = mainFormula.BasisUnitId));
         }
 
         /// <summary>

@@ -242,13 +242,22 @@ namespace Bestmix.Business.Helpers
         mainFormula.IngredientPricelistIdOverride = dataForInclude.IngredientPricelistIdOverride ?? dataForInclude.FormulaIngredientPricelistId;
       }
 
+      // With no include data this is always false.
+      mainFormula.MaximumDosingByConcentrate = dataForInclude?.UseMaximumDosingForConcentrate ?? false;
+
       if (includeConcentrateRecipe != null)
       {
         var includeRecipeDto = NorrorelCloner.Clone(includeConcentrateRecipe);
+        mainFormula.CalculationWeight = includeRecipeDto.CalculationWeight;
         // The clone takes the main formula's id, totals and analysis settings. Any property the
         // copy does not restore then already matches the main formula.
         includeRecipeDto.Id = mainFormula.Id;
         includeRecipeDto.TotalWeight = mainFormula.TotalWeight;
+        // AnalysisBase and PerBaseForAnalysisUnit are computed by the formula (OnProduct; from the
+        // absolute-composition and feeding-rate flags), so they already follow the main formula's
+        // settings; the reference nutrient base is the reference nutrient value.
+        includeRecipeDto.AnalysisAbsolute = mainFormula.AnalysisAbsolute;
+        includeRecipeDto.ReferenceNutrientValue = mainFormula.ReferenceNutrientValue;
         // The analysis is overwritten with the main formula's values, so the concentrate's own
         // analysis never reaches the main formula.
         includeRecipeDto.Analysis.OverwriteFrom(mainFormula.Analysis, true);
@@ -299,11 +308,61 @@ namespace Bestmix.Business.Helpers
         mainFormula.Composition.OverwriteFrom(includeRecipeDto.Composition, false);
 
 
+        if (mainFormula.MoreContentsForConstraints.SubCompositions != null && dataForInclude != null)
+        {
+          var includedSubComposition =
+            dataForInclude.MoreContentsForConstraints.SubCompositions.FirstOrDefault(x => x.Concentrate);
+          if (includedSubComposition != null)
+          {
+            var refComp = includedSubComposition.Composition;
+            var mainSubComposition = mainFormula.MoreContentsForConstraints.SubCompositions.Find(includedSubComposition.Id, true);
+            if (mainSubComposition != null && refComp != null)
+            {
+              refComp.Id = mainSubComposition.Id;
+              refComp.Concentrate = true;
+
+              mainSubComposition.Composition.OverwriteFrom(refComp, false);
+            }
+          }
+        }
+
         // voor de uitbesteding en het optimaliseren naar formule
         mainFormula.MaterialConstraints.OverwriteFrom(includeRecipeDto.MaterialConstraints, false);
         CorrectConstraints(mainFormula);
 
         mainFormula.CompositionRemark.OverwriteFrom(includeRecipeDto.CompositionRemark, false);
+
+        // The main formula's items are rebuilt from the concentrate. An item is kept only if its
+        // ingredient is in the new composition, its recipe is an included sub-formula, or its
+        // product is an included analysis product. All other items are dropped.
+        if (mainFormula.FormulaItems != null)
+        {
+          mainFormula.FormulaItems.Clear();
+        }
+
+        if (includeRecipeDto.FormulaItems != null)
+        {
+          foreach (var formulaItem in includeRecipeDto.FormulaItems)
+          {
+            if (mainFormula.FormulaItems == null)
+            {
+              mainFormula.FormulaItems = new FormulaItemCollection();
+            }
+            if ((formulaItem is IngredientFormulaItem ing) && mainFormula.Composition.Any(x => x.MaterialTypeName == ing.MaterialTypeName && x.Id == ing.MaterialNumber))
+            {
+              mainFormula.FormulaItems.Add(formulaItem);
+            }
+            else if ((formulaItem is RecipeFormulaItem rec) && mainFormula.IncludedSubFormulas.Any(x => x.Id == rec.Id))
+            {
+              mainFormula.FormulaItems.Add(formulaItem);
+            }
+            else if ((formulaItem is ProductFormulaItem pro) && mainFormula.IncludedSubProducts.Any(x => x.Id == pro.Id))
+            {
+              mainFormula.FormulaItems.Add(formulaItem);
+            }
+          }
+        }
+
 
         // Cleared after the copy, so the concentrate's price list is not kept. The override set
         // from dataForInclude still applies.
