@@ -23,7 +23,7 @@ namespace Bestmix.Domain.Blobs
     /// the derived properties that read it, so a new derived property needs its name added to the
     /// setters of all its inputs.
     /// </summary>
-    public sealed class CompositionValue : BlobValue, IHasFormulaCompositionDecoration, IHasIngredientOverlayDescription, IHasDisplaySequence, IHasIsRecipeBase, IHasMaterialPriceDecoration, IHasSetMaterial, IHasMaterialTypedId, IHasMaterialTypeName, IHasId, ICanHaveDosingPlace, IHasCloneFromId, IHasIsActiveProduct, IHasProductIdAtSave, IHasDynamicNutrientValues
+    public sealed partial class CompositionValue : BlobValue, IHasFormulaCompositionDecoration, IHasIngredientOverlayDescription, IHasDisplaySequence, IHasIsRecipeBase, IHasMaterialPriceDecoration, IHasSetMaterial, IHasMaterialTypedId, IHasMaterialTypeName, IHasId, ICanHaveDosingPlace, IHasCloneFromId, IHasIsActiveProduct, IHasProductIdAtSave, IHasDynamicNutrientValues
     {
         [JsonIgnore]
         public override string DomainKey

@@ -96,7 +96,7 @@ namespace Bestmix.Business.Helpers
 
                     // This runs before the constraint cleanups, so constraints referring to
                     // removed materials are cleaned as well.
-                    materialsWithoutPermissionRemoved = await RemoveFormulaMaterialsWithoutPermission(mainFormulas, removeFormulaMaterialsWithoutPermission);
+                    materialsWithoutPermissionRemoved = RemoveFormulaMaterialsWithoutPermission(mainFormulas, removeFormulaMaterialsWithoutPermission);
 
                     sharedFormulaHelper.CleanupReferenceNutrientConstraints(mainFormulas, true);
 
@@ -309,12 +309,12 @@ namespace Bestmix.Business.Helpers
                 }
 
                 // True only when removal was requested and at least one material was removed.
-                // Without removal the formulas are only marked, so the result is always false.
+                // Without removal the names are prefixed instead, so the result is always false.
                 return removeFormulaMaterialsWithoutPermission == true && materialsWithoutPermissionRemoved;
             }
         }
 
-        private async Task<bool> RemoveFormulaMaterialsWithoutPermission(List<Formula> mainFormulas,
+        private bool RemoveFormulaMaterialsWithoutPermission(List<Formula> mainFormulas,
             bool removeFormulaMaterialsWithoutPermission)
         {
             var materialPermissions = new Dictionary<string, Dictionary<int, bool>>();
@@ -348,11 +348,24 @@ namespace Bestmix.Business.Helpers
                 var domainTypeName = grouping.Key;
                 // Materials are looked up per domain type, because the list-object cache is keyed
                 // by type.
+                var type = NorrorelDomainType.GetByName(domainTypeName).ListObjectType; // Get the type for this domain type
                 var ids = grouping.ToList().Select(m => m.Id).ToList();
 
-                // Check the read permission for each material and add to the dictionary
-                materialPermissions[domainTypeName] = await _businessServices.SecurityManager.GetEntityPermissions(ids,
-                    NorrorelDomainType.GetByName(domainTypeName), Norrorel.Framework.Enums.EntityPermission.Read);
+                // Collect the materials from the cache
+                _businessServices.ListObjectCache.CacheListObjects(type, ids);
+
+                // Get the materials from the cache
+                var materials = _businessServices.ListObjectCache.Get(type, ids);
+
+                // Create a dictionary for material permissions based on DomainTypeName
+                if (!materialPermissions.ContainsKey(domainTypeName))
+                {
+                    materialPermissions[domainTypeName] = new Dictionary<int, bool>();
+                }
+
+                // Check the permissions for each material and add to the dictionary
+                materials.ForEach(material => materialPermissions[domainTypeName][material.Id] =
+                    _businessServices.Context.Permissions.HasDataPermission(material, Norrorel.Framework.Enums.EntityPermission.Read));
             }
 
             // These are ingredient ids that were checked and denied. The set is empty when no
@@ -366,6 +379,9 @@ namespace Bestmix.Business.Helpers
                     if (formula is Product) continue;
 
                     RemovePermissions(formula);
+                    // This must run after RemovePermissions. Denied rows then have MaterialId 0
+                    // and cannot be picked as the replacement.
+                    ReplaceFillerMaterialWithFixedMaterial(formula);
 
                     //check _active_ concentrate fomula
                     if (formula.FormulateAsConcentrate)
@@ -375,6 +391,7 @@ namespace Bestmix.Business.Helpers
                         if (concentrate != null)
                         {
                             RemovePermissions(concentrate);
+                            ReplaceFillerMaterialWithFixedMaterial(concentrate);
                         }
                     }
 
@@ -401,7 +418,7 @@ namespace Bestmix.Business.Helpers
                     if (!formula.IngredientOverlays.IsNullOrEmpty())
                     {
                         // Only overlays whose ingredient permission resolved to false are removed.
-                        var overlayIngrients = formula.IngredientOverlays.Where(v => materialPermissions.GetValueForKey(BestmixDomainType.Ingredient.Name).GetValueForKey(v.IngredientId) == false).ToList();
+                        var overlayIngrients = formula.IngredientOverlays.Where(v => materialPermissions.GetValueForKey(BestmixDomainType.Ingredient.Name)?.GetValueForKey(v.IngredientId) == false).ToList();
                         formula.IngredientOverlays.RemoveRange(overlayIngrients);
                     }
 
@@ -409,8 +426,10 @@ namespace Bestmix.Business.Helpers
                     {
                         foreach (var cmp in bunch.Composition)
                         {
-                            // Empty slots keep their place.
-                            if (cmp.Id == 0) continue;
+                            // Fixed components, non-material rows and empty slots keep their
+                            // material even without permission. Fixed rows are handled by
+                            // ReplaceFillerMaterialWithFixedMaterial instead.
+                            if (cmp.IsMaterial == false || cmp.IsFixed || cmp.Id == 0) continue;
 
                             Dictionary<int, bool> materials = materialPermissions.GetValueForKey(cmp.MaterialTypeName); // Get the materials for this domain type
 
@@ -420,7 +439,9 @@ namespace Bestmix.Business.Helpers
                             if (materials == null || materials.GetValueForKey(cmp.Id) == false)
                             {
                                 cmp.AmountAbsolute = 0;
+                                cmp.PreviousSolutionAmountAbsolute = 0;
                                 cmp.Id = 0;
+                                cmp.PremixTypeName = null;
                                 cmp.MaterialTypeName = null;
 
                                 materialsRemoved = true;
@@ -428,13 +449,49 @@ namespace Bestmix.Business.Helpers
                         }
                     }
 
+                    // Replace the filler material by a fixed material if possible.
+                    void ReplaceFillerMaterialWithFixedMaterial(Formula bunch)
+                    {
+                        // Get any fixed materials that originally were a filler material.
+                        var fixedMaterialsFormerlyFillerMaterial = bunch.Composition.Where(m => !m.IsFillerMaterial && m.IsFixed && m.HasFixedValueFromFillerMaterialOptions());
+                        // The query is lazy and is evaluated again here and in the loop below. It
+                        // still holds the same rows because the loop does not change IsFixed or
+                        // the filler flags.
+                        if (!fixedMaterialsFormerlyFillerMaterial.Any()) return;
+
+                        // Get any allowed material.
+                        var allowedComposition = bunch.Composition.Where(m => m.Id > 0 && !m.IsFixed).ToList();
+                        if (!allowedComposition.Any()) return;
+
+                        // Order the allowed materials on weight ascending and select first in line.
+                        var replacementComposition = allowedComposition.OrderBy(m => m.AmountAbsolute).First();
+
+                        // Replace material values for all formerly filler materials by the selected material.
+                        foreach (var item in fixedMaterialsFormerlyFillerMaterial)
+                        {
+                            item.AmountAbsolute = replacementComposition.AmountAbsolute;
+                            item.Id = replacementComposition.Id;
+                            item.PreviousSolutionAmountAbsolute = replacementComposition.PreviousSolutionAmountAbsolute;
+                            item.PremixTypeName = replacementComposition.PremixTypeName;
+                            item.MaterialTypeName = replacementComposition.MaterialTypeName;
+                        }
+
+                        // Remove the allowed material.
+                        bunch.Composition.Remove(replacementComposition);
+                    }
                 }
             }
             else
             {
-                // The materials stay; the formula is marked as holding materials without permission.
-                mainFormulas.ForEach(x => x.HasMaterialsWithoutPermission = x.Composition.Any(cmp =>
-                    materialPermissions.GetValueForKey(cmp.MaterialTypeName)?.GetValueForKey(cmp.Id) == false));
+                mainFormulas.ForEach(PrefixMaterialNames);
+            }
+
+            // The materials without permission stay in the formula; the formula is marked as holding
+            // such materials, which the declaration screen shows as blocked materials.
+            void PrefixMaterialNames(Formula bunch)
+            {
+                bunch.HasMaterialsWithoutPermission = bunch.Composition.Any(cmp => cmp.IsMaterial && cmp.Id > 0 &&
+                    (materialPermissions.GetValueForKey(cmp.MaterialTypeName) is not { } materials || materials.GetValueForKey(cmp.Id) == false));
             }
 
             // Keep this code block in here so we always collect all material ids based on domain type type for caching.
@@ -443,7 +500,7 @@ namespace Bestmix.Business.Helpers
             {
                 // Only used components with a real material id are collected. Each typed id is
                 // stored once because of the HashSet.
-                foreach (var cmp in bunch.Composition)
+                foreach (var cmp in bunch.Composition.WithoutEmpty())
                 {
                     if (cmp.Id > 0)
                     {
