@@ -175,16 +175,16 @@ public sealed partial class FormulaDataHelper
 
     /// <summary>
     /// Brings a main formula in line after its composition changed: it is registered in the lookup,
-    /// lacking external constraints are filled in, its analysis is recalculated (unless disabled) and,
-    /// when synchronizeVisualValueToExternalConstraint is set, its visual values, with the external
-    /// sums, and its visual nutrient constraints are recalculated.
+    /// lacking external constraints are filled in and its analysis is recalculated (unless disabled).
+    /// The first commit's version of this member (constraint regeneration with the UsePrice
+    /// permission, per-base fix-up) is kept in FormulaDataHelper.OtherVersions.cs.
     /// </summary>
     public async Task AfterChangedComposition(RecipeMultiblend entity, FormulaData mainFormula,
         RecipeMultiblendFormulaRelatedData globalFormulaRelatedData,
         RecipeMultiblendDimensionFormulaRelatedData dimensionFormulaRelatedData,
         IDictionary<NorrorelTypedId, FormulaData> formulasByTypedId,
         IDictionary<int, ExternalConstraint> externalConstraintsById, Dictionary<int, INutrient> nutrientsById, bool disableCalculateAnalysisAndPrices = false, bool automaticRunEvaluationEquation = true,
-        bool automaticRunFinancialEquation = true, bool synchronizeVisualValueToExternalConstraint = false)
+        bool automaticRunFinancialEquation = true)
     {
         var mainFormulas = new List<FormulaData> { mainFormula };
         // TryAdd keeps an instance that is already registered under this id, so the dictionary may
@@ -198,16 +198,7 @@ public sealed partial class FormulaDataHelper
             await CalculateAnalysis(entity, mainFormulas, globalFormulaRelatedData, dimensionFormulaRelatedData, formulasByTypedId, nutrientsById, false);
         }
 
-        if (synchronizeVisualValueToExternalConstraint)
-        {
-            await new FormulaDataVisualizeDataHelper(_businessServices).VisualizeAllData(entity, mainFormulas, globalFormulaRelatedData.MultiblendFormulaCache,
-                dimensionFormulaRelatedData, formulasByTypedId, externalConstraintsById, calculateAnalysisDisplayValues: !disableCalculateAnalysisAndPrices);
-        }
-
-        if (!disableCalculateAnalysisAndPrices)
-        {
-            await CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation);
-        }
+        await CalculateAnalysisAndPrices(mainFormula, automaticRunEvaluationEquation, automaticRunFinancialEquation);
     }
 
     public async Task CalculateAnalysisAndPrices(FormulaData mainFormula, bool automaticRunEvaluationEquation, bool automaticRunFinancialEquation)

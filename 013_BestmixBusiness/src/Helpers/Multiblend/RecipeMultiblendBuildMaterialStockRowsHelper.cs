@@ -107,7 +107,7 @@ public static class RecipeMultiblendBuildMaterialStockRowsHelper
         {
             // Product consumption is kept per site because it belongs at the place where
             // consumption is expected.
-            visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateVisualProductConsumptions(currentDimensionId);
+            visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(currentDimensionId);
         }
         else
         {
@@ -230,7 +230,7 @@ public static class RecipeMultiblendBuildMaterialStockRowsHelper
             Dictionary<NorrorelTypedId, Dictionary<int, double?>> visualProductConsumptionBySiteIdByMaterialTypedId;
             if (compareWithProduction && solutionAvailable)
             {
-                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateVisualProductConsumptions(dimensionId);
+                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(dimensionId);
             }
             else
             {

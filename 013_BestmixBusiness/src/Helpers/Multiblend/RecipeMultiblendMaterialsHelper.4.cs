@@ -188,22 +188,6 @@ public partial class RecipeMultiblendMaterialsHelper
 
 
     /// <summary>
-    /// Visual production consumption per main-level material and site for the given dimension.
-    /// </summary>
-    public async Task<Dictionary<NorrorelTypedId, Dictionary<int, double?>>> CalculateVisualProductConsumptions(int currentDimensionId)
-    {
-        return await GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(currentDimensionId);
-    }
-
-    /// <summary>
-    /// Consolidated version: every ingredient of the linked products' material trees, per site.
-    /// </summary>
-    public async Task<Dictionary<NorrorelTypedId, Dictionary<int, double?>>> CalculateConsolidatedVisualProductConsumptions(int currentDimensionId)
-    {
-        return await GetSyncedMaterialIdsByMainTypedIdAndMainRecipeId(currentDimensionId);
-    }
-
-    /// <summary>
     /// Adds productConsumption under siteId in both dictionaries and to both running totals. A null
     /// amount turns each of those into null.
     /// </summary>

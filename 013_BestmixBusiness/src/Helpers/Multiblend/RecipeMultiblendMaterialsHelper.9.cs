@@ -13,7 +13,7 @@ public partial class RecipeMultiblendMaterialsHelper
 	/// Builds consumption per material and per recipe for every dimension from the primary one
 	/// onward, but returns only the map for the requested dimension.
 	/// </summary>
-	private async Task<Dictionary<NorrorelTypedId, Dictionary<int, double?>>> GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(int currentDimensionId)
+	public async Task<Dictionary<NorrorelTypedId, Dictionary<int, double?>>> GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(int currentDimensionId)
 	{
 		await EnsureSyncedMaterialsCache();
 

@@ -64,7 +64,7 @@ public class RecipeMultiblendBuildConsolidatedMaterialOverviewRows : BestmixShar
     // lookups need no null check and the product-only pass finds no keys.
     Dictionary<NorrorelTypedId, Dic> visualProductConsumptionBySiteIdByMaterialTypedId;
     if (compareWithProduction && solutionAvailable)
-      visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateConsolidatedVisualProductConsumptions(sharedState.CurrentDimensionId);
+      visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetSyncedMaterialIdsByMainTypedIdAndMainRecipeId(sharedState.CurrentDimensionId);
     else
       visualProductConsumptionBySiteIdByMaterialTypedId = new Dictionary<NorrorelTypedId, Dic>();
 

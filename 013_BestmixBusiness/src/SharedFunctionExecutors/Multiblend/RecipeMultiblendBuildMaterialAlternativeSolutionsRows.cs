@@ -93,7 +93,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             bool compareWithProduction = RecipeMultiblendDataHelper.CheckCompareWithProduction(BusinessServices.Context.Permissions, Entity);
             if (compareWithProduction)
             {
-                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateVisualProductConsumptions(dimensionId);
+                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(dimensionId);
             }
             else
             {

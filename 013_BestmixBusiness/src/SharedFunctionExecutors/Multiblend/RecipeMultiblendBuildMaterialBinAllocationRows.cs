@@ -63,7 +63,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
             // exists. Otherwise an empty map gives null spreads for every material.
             if (RecipeMultiblendDataHelper.CheckCompareWithProduction(BusinessServices.Context.Permissions, Entity) && isSolutionAvailable)
             {
-                visualProductConsumptionByMaterialIdBySiteId = await materialsHelper.CalculateVisualProductConsumptions(currentDimensionId);
+                visualProductConsumptionByMaterialIdBySiteId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(currentDimensionId);
             }
             else
             {

@@ -90,7 +90,7 @@ namespace Bestmix.Business.SharedFunctionExecutors.Multiblend
                 // values.
                 if (compareWithProduction && solutionAvailable)
                 {
-                    visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateVisualProductConsumptions(dimensionId);
+                    visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(dimensionId);
                 }
                 else
                 {

@@ -85,7 +85,7 @@ public sealed class
         // Production consumption is only calculated when it may be compared and a solution exists;
         // otherwise an empty map makes every lookup below come back empty.
         var productConsumptions = compareWithProduction && solutionAvailable
-            ? await materialsHelper.CalculateVisualProductConsumptions(dimensionId)
+            ? await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(dimensionId)
             : new Dictionary<NorrorelTypedId, Dictionary<int, double?>>();
         // Only materials occurring on the main recipe level get rows; materials used only in sub
         // recipes are skipped.

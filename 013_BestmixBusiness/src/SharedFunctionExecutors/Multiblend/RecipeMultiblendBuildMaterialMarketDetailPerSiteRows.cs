@@ -89,7 +89,7 @@ public class RecipeMultiblendBuildMaterialMarketDetailPerSiteRows : BestmixShare
             // exists; otherwise an empty map is used, so per-site lookups find nothing.
             if (compareWithProduction && solutionAvailable)
             {
-                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.CalculateVisualProductConsumptions(dimensionId);
+                visualProductConsumptionBySiteIdByMaterialTypedId = await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(dimensionId);
             }
             else
             {

@@ -74,7 +74,7 @@ public class RecipeMultiblendBuildMaterialMarketOverviewRows : BestmixSharedFunc
         // Production consumptions are computed only when comparison is permitted and a solution
         // exists; otherwise an empty map means no product-only rows are added.
         var visualProductConsumptions = compareWithProduction && solutionAvailable
-            ? await materialsHelper.CalculateVisualProductConsumptions(currentDimensionId)
+            ? await materialsHelper.GetMaterialConsumptionByFormulaTypedIdByCachedModelDimensionIdAsync(currentDimensionId)
             : new Dictionary<NorrorelTypedId, Dictionary<int, double?>>();
 
         // Only materials occurring at the main recipe level get overview rows; their ids also
