@@ -626,11 +626,13 @@ public sealed partial class Optimizer
     }
 
     /// <summary>
-    /// A pinned constraint holds the stored absolute amount, so it is always taken as absolute.
+    /// The constraint type a pinned amount is read in: the main-level constraint's type when one
+    /// overlays the material (on a fixed formula it is carried with its type only), otherwise the
+    /// type of the stored amount itself, which is absolute.
     /// </summary>
     private static BestmixFormulaMaterialConstraintType ReThinkConstraintType(ref MainMaterialConstraint? mainMaterialConstraint, ref double amount)
     {
-        return BestmixFormulaMaterialConstraintType.Absolute;
+        return mainMaterialConstraint?.ConstraintType ?? BestmixFormulaMaterialConstraintType.Absolute;
     }
 
     /// <summary>
