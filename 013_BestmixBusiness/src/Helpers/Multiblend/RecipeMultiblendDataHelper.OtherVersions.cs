@@ -1,3 +1,6 @@
+// QueryContracts as the first commit has it (from RecipeMultiblendDataHelper.10.cs): built on contract-row members that exist
+// nowhere in the tree (ConstraintOrValue, ConstraintQuantityId, ConstraintQuantityValue, ConstraintTypeId, ContractNo, Contractor,
+// Deliverer ...); RecipeMultiblendDataHelper.10.cs holds the version that builds.
 // GetRecipeDataForOptimize, HydrateAddedContractIds and HydrateRelatedMaterialData of another generation of
 // RecipeMultiblendDataHelper, kept here unchanged from RecipeMultiblendDataHelper.cs: built on names that exist nowhere in the tree
 // (AllSiteWithParentIds, AllSiteWithoutParentIds, DefaultValues, ObjectIdComparer, OrgContractIds, HasRecipeIdsWithOnlyFamily,
@@ -164,4 +167,102 @@ public class RecipeMultiblendDataHelper
             await _formulaCache.UpdateSitesWithoutParent(addedSiteWithoutParentIds, loadedRecipeIds);
         }
     }
+
+        /// <summary>
+        /// Loads the contracts in addedContractIds, merges the returned details with cached list
+        /// data, converts their quantities and constraints, and adds them to
+        /// multiblendContractsById.
+        /// </summary>
+        public async Task QueryContracts(HashSet<int> addedContractIds, Dictionary<int, Contract> multiblendContractsById)
+        {
+            // Contracts are only loaded when the project template applies them and the
+            // MultiblendSilver feature is licensed; an empty id set skips the remote call
+            // entirely.
+            if (_sharedState.ProjectTemplate?.ApplyContract == true
+                && _businessServices.Context.Permissions.HasFeature((Norrorel.Framework.NorrorelEnums.NorrorelFeature)Bestmix.Domain.NorrorelEnums.BestmixFeature.MultiblendSilver)
+                && addedContractIds.Any())
+            {
+                var arg = new RecipeMultiblendGetContractForOptimizeArg(addedContractIds.ToList());
+                var response = await _businessServices.ExecuteFunction(ApiFunction.RecipeMultiblendGetContractForOptimize, _entity, arg);
+
+                // A failed remote call aborts the whole load, so the caller never receives a
+                // partial set of contracts.
+                if (!response.Success)
+                    throw new Norrorel.Framework.Exceptions.NorrorelException(Norrorel.Framework.NorrorelEnums.NorrorelExceptionCode.Enums, response.ReasonFailure);
+
+                var responseResult = response.Result.Json.FromJson<RecipeMultiblendGetContractForOptimizeResult>();
+
+                if (responseResult.Contracts.Any())
+                {
+                    // Every id the function returns must have a cached ListContract, because the
+                    // lookup inside the loop uses the indexer and throws KeyNotFoundException for
+                    // a missing id.
+                    var listContractById = _businessServices.ListObjectCache.Get<ListContract>(responseResult.Contracts.Select(x => x.Id)).ToDictionary(x => x.Id);
+
+                    // The loop body runs on several threads, so results go into a concurrent
+                    // dictionary; a duplicate id from the function keeps whichever copy was
+                    // written last.
+                    var contractsById = new ConcurrentDictionary<int, Contract>();
+                    Parallel.ForEach(responseResult.Contracts, new ParallelOptions(), rcc =>
+                    {
+                        var multiblendContract = new Contract();
+                        multiblendContract.Id = rcc.Id;
+                        multiblendContract.Var = rcc.Var;
+                        multiblendContract.ConstraintOrValue = rcc.ConstraintOrValue;
+                        multiblendContract.MinMax = rcc.MinMax;
+                        multiblendContract.ConstraintQuantityId = rcc.ConstraintQuantityId;
+                        multiblendContract.ConstraintQuantityValue = rcc.ConstraintQuantityValue;
+                        multiblendContract.ConstraintTypeId = rcc.ConstraintTypeId;
+                        multiblendContract.ConstraintValue = rcc.ConstraintValue;
+                        multiblendContract.ContractType = rcc.ContractType;
+                        multiblendContract.Date = rcc.Date;
+                        multiblendContract.PriceQuantityId = rcc.PriceQuantityId;
+                        multiblendContract.PriceQuantityValue = rcc.PriceQuantityValue;
+                        multiblendContract.PriceValue = rcc.PriceValue;
+                        multiblendContract.HideInOutput = rcc.HideInOutput;
+                        multiblendContract.Title = rcc.Title;
+
+                        var listObject = listContractById[rcc.Id];
+
+                        multiblendContract.Contractor = listObject.Contractor;
+                        multiblendContract.Product = listObject.Product;
+                        multiblendContract.Deliverer = listObject.Deliverer;
+                        multiblendContract.SalesUnit = listObject.SalesUnit;
+                        multiblendContract.Code = listObject.Code;
+                        multiblendContract.ExternalId = listObject.ExternalId;
+                        multiblendContract.ContractNo = listObject.ContractNo;
+                        multiblendContract.QuantityUnit = listObject.QuantityUnit;
+                        multiblendContract.QuantitySelection = listObject.QuantitySelection;
+                        multiblendContract.TakenByGroup = listObject.TakenByGroup;
+                        multiblendContract.TakenByLane = listObject.TakenByLane;
+                        multiblendContract.TakenByRecipe = listObject.TakenByRecipe;
+                        multiblendContract.Quantity = listObject.Quantity;
+                        multiblendContract.Unit = listObject.Unit;
+                        multiblendContract.Price = listObject.Price;
+                        multiblendContract.Currency = listObject.Currency;
+                        multiblendContract.ForeignCurrencyPrice = listObject.ForeignCurrencyPrice;
+                        contractsById[multiblendContract.Id] = multiblendContract;
+                    });
+
+                    // Conversion needs every contract fully populated, so it waits until the
+                    // parallel loop has finished; Parallel.ForEach only returns once all bodies
+                    // are done.
+                    var unitConverterHelper = await UnitConverterFactory.BuildUnitConverter(_businessServices);
+
+                    var multiblendContracts = contractsById.Values;
+                    // These helpers run over the same contract objects that are then stored, so
+                    // the converted quantities and constraints are what end up in the shared set.
+                    ContractQuantityHelper.CalculateVisualQuantities(unitConverterHelper, _businessServices.WorkingDataSet, multiblendContracts);
+                    ContractConstraintHelper.CalculateVisualConstraints(unitConverterHelper, _businessServices.WorkingDataSet, multiblendContracts);
+
+                    foreach (var multiblendContract in multiblendContracts)
+                    {
+                        // The caller's dictionary is written from this single thread only, after
+                        // the parallel work; an id already present is overwritten with the freshly
+                        // loaded contract.
+                        multiblendContractsById[multiblendContract.Id] = multiblendContract;
+                    }
+                }
+            }
+        }
 }
