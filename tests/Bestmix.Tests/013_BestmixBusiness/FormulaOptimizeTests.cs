@@ -98,7 +98,7 @@ public class FormulaOptimizeTests : IClassFixture<DomainCatalogueFixture>
         var lists = new Lists(
             new ListUnit { Id = Kg, Code = "kg", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.WeightUnit.Name },
             new ListUnit { Id = Euro, Code = "EUR", Factor = 1, IsBaseUnit = true, DomainSubTypeName = BestmixUnitType.CurrencyUnit.Name },
-            new ListUnitSystem { Id = UnitSystemId, Code = "SI", CompositionUnitId = Kg, WeightBaseForAnalysisUnitId = Kg },
+            new ListUnitSystem { Id = UnitSystemId, Code = "SI", CompositionUnitId = Kg, WeightBaseForAnalysisUnitId = Kg, ParameterDecimalsValues = new() },
             ListNutrient(ProteinId), ListNutrient(DryMatterId), ListNutrient(MoistureId),
             new ListIngredientPricelist { Id = PricelistId, Code = "P" });
         OverwritableObjectWithListObjects.GetListObjectRetrieverOverride.Value = lists;

@@ -68,7 +68,8 @@ public static class FormulaScrapHelper
 		HashSet<(NorrorelTypedId, int?)> materials = new HashSet<(NorrorelTypedId, int?)>();
 		if (formula.Composition != null)
 		{
-			foreach (CompositionValue item in formula.Composition)
+			// Empty slots (rows whose material was removed for lack of permission) hold no material.
+			foreach (CompositionValue item in formula.Composition.Where(x => x.IsMaterial))
 			{
 				materials.Add((NorrorelTypedId.Create(item.MaterialType, item.Id), item.CloneFromId));
 			}
