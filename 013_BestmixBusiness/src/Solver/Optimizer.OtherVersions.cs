@@ -1,3 +1,11 @@
+// CreateMaterialConstraint as the first commit has it (from Optimizer.6.cs): built on members that exist nowhere in the tree
+// (GetRefDefinition, IsOutput, ObjectForeignId, ObjectForeignName, RawMaterialId); Optimizer.6.cs holds the version that builds.
+// CreateDeclarationPriorityConstraints as the first commit has it (from Optimizer.13.cs): built on labelling members that exist
+// nowhere in the tree (LabelingDetailRow.PriorityRows, IsThisAnEqualCompositionsConstraint, TermsForSolver, GetLabel); Optimizer.13.cs
+// holds the version that builds.
+// GetMaterialAmountsForEntity as the first commit has it (from Optimizer.17.cs): built on members that exist nowhere in the tree
+// (IHasMainConstraint.MainConstraintType, MainConstraintType.FixCalcultatedContentOrKeepMainRatio, DomainModel.Recipe.DomainClassId,
+// GetMaterialConstraintId/GetMainMaterialConstraintId); Optimizer.17.cs holds the version that builds.
 // ApplyStepValue as the first commit has it (from Optimizer.8.cs): built on solver-variable members that exist nowhere in
 // the tree (BaseConstraintList, SetColumnBounds, NorrorelType, UpperBound.GetValueOrDefaultByNorrorelType); Optimizer.8.cs holds the
 // version that builds.
@@ -869,4 +877,919 @@ public sealed partial class Optimizer
             }
         }
     }
+
+    public void GetMaterialAmountsForEntity(SolverModel model, int? mappedDimensionId, ICanOptimize mainEntity, string parentEntityIds, ICanOptimize entity, bool useSolution, SolverSolution? solverSolution, double total,
+        Action<ICanOptimize>? changedEntity, Action<ICanOptimize>? mainChangedEntity, bool isBlocked,
+        HashSet<NorrorelTypedId> optimizableRecipesThatOccurMultipleTimes, ConcurrentDictionary<NorrorelTypedId, double> optimizableRecipesThatOccurMultipleTimesTotalAmount,
+        Dictionary<NorrorelTypedId, NorrorelTypedId> optimizableRecipesThatOccurMultipleTimesHavingLargestAmounts)
+    {
+        // Blocking is inherited, so once a parent is blocked every nested sub-formula reached
+        // through the recursion is treated as blocked too.
+        isBlocked |= IsBlocked(entity);
+        bool isFixed = IsFixed(BestmixFormulaOptimizationOn.OptimizationOnTotal, false, mainEntity, entity, isBlocked);
+        var mainEntityId = mainEntity.GetTypedId();
+        var entityTypedId = entity.GetTypedId();
+        var entityIds = $"{parentEntityIds}|{entityTypedId}";
+        // factor1 turns solver amounts into fractions of this entity's total. For example, total
+        // 200 gives 0.005. A zero total yields 0, so every amount becomes 0 instead of dividing by
+        // zero.
+        var factor1 = total == 0 ? 0 : 1 / total;
+
+        //hier wordt voor geoptimaliseerde formules die meerdere keren voorkomen de correcte wijze bepaald
+        var components = new Dictionary<NorrorelTypedId, ICanOptimize>();
+        var hasChanges = false;
+        var blockingValues = new Dictionary<SolverVariable, double>(); //hier wordt een lijst opgebouwd van correctietermen die gebruikt kunnen worden om correcties op basis van foutbijdragen te doen
+        if (useSolution && solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
+        {
+            var priorities = model.DeclarationPriorityTermsForEntity(mappedDimensionId, mainEntity.GetTypedId(), false);
+            if (priorities != null)
+            {
+                foreach (var (lhsTerms, rhsTerms) in priorities)
+                {
+                    double maxTermValue = 0;
+                    SolverVariable? maxTermVariable = null;
+                    double requirementTotal = 0;
+                    foreach (var (coefficient, variable) in lhsTerms)
+                    {
+                        var termValue = solverSolution.VariableValue(variable);
+                        if (maxTermVariable == null || termValue > maxTermValue)
+                        {
+                            maxTermVariable = variable;
+                            maxTermValue = termValue;
+                        }
+
+                        requirementTotal += coefficient * termValue;
+                    }
+
+                    double lhsTotal = 0;
+                    foreach (var (coefficient, variable) in rhsTerms)
+                    {
+                        var termValue = solverSolution.VariableValue(variable);
+                        lhsTotal += coefficient * termValue;
+                    }
+
+                    // A priority counts as just met when its right-hand side is non-zero, the
+                    // requirement does not exceed it, and the gap is below 1e-5. For example,
+                    // lhsTotal 10 and requirementTotal 9.999995 give a gap of 5e-6, so the formula
+                    // is blocked.
+                    var shouldBlockFormula = Math.Abs(lhsTotal) > 1e-9 && requirementTotal <= lhsTotal && lhsTotal - requirementTotal < 1e-5;
+                    if (maxTermVariable != null && shouldBlockFormula)
+                    {
+                        var blockingValue = blockingValues.GetValueForKey(maxTermVariable);
+                        // The correction is the gap plus 1e-10. It is later added to the largest
+                        // term variable so that the written amount meets the requirement rather
+                        // than falling just short.
+                        var newBlockingValue = lhsTotal - requirementTotal + 1e-10;
+                        // Several priorities can share a largest variable, so only the biggest
+                        // correction per variable is kept and corrections never add up.
+                        if (newBlockingValue > blockingValue)
+                        {
+                            blockingValues[maxTermVariable] = newBlockingValue;
+                        }
+                    }
+                }
+            }
+        }
+
+        if (!isFixed)
+        {
+            var unprocessedCompositionValues = entity.Composition.Where(x => (x as IHasMainConstraint)?.MainConstraintType == MainConstraintType.FixCalcultatedContentOrKeepMainRatio)
+                .ToDictionary(x => x.MaterialTypedId);
+
+            var solverColumns = new HashSet<(int MaterialTypedIdId, int? ContractId)>();
+            var columnsForEntity = model.ColumnsForMainEntity(mappedDimensionId, mainEntityId);
+
+            foreach (var solverColumnForMaterial in columnsForEntity.Where(x => x.SolverVariable != null).Where(x => x.MaterialTypedId.Id != ((Domain.Domain.DomainModel)model.DomainModel).Recipe.DomainClassId))
+            {
+                var tpl = (solverColumnForMaterial.MaterialTypedId.Id, solverColumnForMaterial.Contract?.Id);
+                if (!solverColumns.Contains(tpl))
+                {
+                    var compositionValue = GetCompositionValue(mainEntity, entity, solverColumnForMaterial.MaterialConstraint,
+                        solverColumnForMaterial.MainMaterialConstraint ?? solverColumnForMaterial.MaterialConstraint,
+                        unprocessedCompositionValues, changedEntity);
+
+                    double? amountAbsolute;
+                    if (useSolution && solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
+                    {
+                        var bv = EvaporationFactorLowerLevels(mainEntityId, mainEntity, components, entityTypedId, entity, solverColumnForMaterial);
+                        // The blocking correction is added on top of the raw solver value. A
+                        // variable with no entry in blockingValues adds nothing.
+                        amountAbsolute = solverSolution.VariableValue(solverColumnForMaterial.SolverVariable!) + blockingValues.GetValueForKey(solverColumnForMaterial.SolverVariable!);
+                        // Values within 1e-10 of zero are snapped to exactly 0 so solver noise is
+                        // not written as a tiny amount.
+                        if (amountAbsolute != null && Math.Abs((double)amountAbsolute) <= 1e-10)
+                        {
+                            amountAbsolute = 0;
+                        }
+
+                        // The amount is scaled by factor1 and then divided by the evaporation
+                        // factor of lower levels. For example, a value of 50 with total 200 and bv
+                        // 1 becomes 0.25.
+                        amountAbsolute *= factor1 / bv;
+                        // The material/contract pair is marked done only when its amount exceeds
+                        // _tol. A later column for the same pair can still set the amount when an
+                        // earlier one came out as zero.
+                        if (Math.Abs(amountAbsolute ?? 0) > _tol)
+                        {
+                            solverColumns.Add(tpl);
+                        }
+                    }
+                    else
+                    {
+                        amountAbsolute = 0;
+                    }
+
+                    // Contract columns store their own share per contract id. The composition
+                    // value then holds the sum over all contracts of that material, so the order
+                    // of columns only affects the running total.
+                    if (solverColumnForMaterial.Contract != null)
+                    {
+                        if (entity.AmountsByContractId != null)
+                        {
+                            entity.AmountsByContractId[solverColumnForMaterial.Contract.Id] = amountAbsolute ?? 0;
+                        }
+
+                        amountAbsolute += compositionValue.AmountAbsolute ?? 0;
+                    }
+
+                    SetAmountAbsolute(compositionValue, amountAbsolute, ref hasChanges);
+                }
+            }
+
+            // Entries kept on their main ratio that no solver column touched are set to 0 rather
+            // than left with a stale amount.
+            entity.Composition
+                .Where(x => unprocessedCompositionValues.ContainsKey(x.MaterialTypedId))
+                .ForEach(x => SetAmountAbsolute(x, 0, ref hasChanges));
+        }
+
+        {
+            // Recipe entries are tracked the same way. Any that no constraint reaches are zeroed
+            // after the loop. When the entity is fixed nothing is tracked or written.
+            var unprocessedCompositionValues = isFixed ? null : entity.Composition.Where(x => x.MaterialTypeName == nameof(Recipe)).ToDictionary(x => x.MaterialTypedId);
+
+            var mainConstraints = isFixed ? new() : mainEntity.MainMaterialConstraints;
+            // Each recipe constraint is paired with the main entity's matching constraint. When
+            // there is none, DefaultIfEmpty makes the entity's own constraint stand in. That
+            // substitution is what GetCompositionValue later detects by reference.
+            foreach (var materialConstraintAndConstraint in entity.MaterialConstraints.Where(x => x.MaterialTypeName == nameof(Recipe)).GroupJoin(mainConstraints, x => GetMaterialConstraintId(x.MaterialTypeId, x.ContractId), GetMainMaterialConstraintId,
+                (lhs, rhs) => new { MaterialConstraint = lhs, Constraint = rhs }).SelectMany(x => x.Constraint.DefaultIfEmpty(), (x, y) => new
+                {
+                    x.MaterialConstraint,
+                    Constraint = (IHasMaterialConstraint)(y ?? x.MaterialConstraint),
+                }))
+            {
+                var materialTypedId = materialConstraintAndConstraint.MaterialConstraint.MaterialTypedId;
+                double? amountAbsolute2 = 0;
+                if (useSolution && solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
+                {
+                    // A column belongs to this recipe through its main constraint, or through its
+                    // own constraint when it has no main constraint. The recipe amount is the sum
+                    // over all such columns, each divided by its evaporation factor.
+                    var solverColumnsForMaterial =
+                        model.ColumnsForMainEntity(mappedDimensionId, mainEntityId).Where(x => x.MainMaterialConstraint?.MaterialTypedId == materialTypedId ||
+                                                                                               x.MaterialConstraint.MaterialTypedId == materialTypedId && x.MainMaterialConstraint == null);
+                    foreach (var solverColumn in solverColumnsForMaterial)
+                    {
+                        var bv = EvaporationFactorLowerLevels(mainEntityId, mainEntity, components, entityTypedId, entity, solverColumn);
+                        amountAbsolute2 += solverSolution.VariableValue(solverColumn.SolverVariable) / bv;
+                    }
+                }
+
+                var dictMat = mainEntity.GetSelfOrInclude(materialTypedId);
+                if (!isFixed)
+                {
+                    var compositionValue = GetCompositionValue(mainEntity, entity, materialConstraintAndConstraint.MaterialConstraint, materialConstraintAndConstraint.Constraint,
+                        unprocessedCompositionValues!, changedEntity);
+                    SetAmountAbsolute(compositionValue, amountAbsolute2 * factor1, ref hasChanges);
+                }
+
+                // Sub-formulas are processed recursively with the path extended in entityIds and
+                // the blocked state inherited. A percentual sub-formula receives its summed amount
+                // as total. Any other receives 1, so its solver values are taken unscaled.
+                GetMaterialAmounts(model, mappedDimensionId, mainEntity, entityIds, dictMat, useSolution, solverSolution,
+                    dictMat.IsPercentual ? amountAbsolute2 ?? 0 : 1, changedEntity, mainChangedEntity, isBlocked, optimizableRecipesThatOccurMultipleTimes, optimizableRecipesThatOccurMultipleTimesTotalAmount
+                    , optimizableRecipesThatOccurMultipleTimesHavingLargestAmounts);
+            }
+
+            if (!isFixed)
+            {
+                entity.Composition.Where(x => unprocessedCompositionValues!.ContainsKey(x.MaterialTypedId))
+                    .ForEach(unprocessedCompositionValue => SetAmountAbsolute(unprocessedCompositionValue, 0, ref hasChanges));
+                // Callbacks fire only for nested entities, never for the main one. changedEntity
+                // always fires for a non-fixed nested entity, while mainChangedEntity fires only
+                // when an amount actually changed.
+                if (!mainEntity.IsMain(entity))
+                {
+                    if (changedEntity != null)
+                    {
+                        changedEntity(entity);
+                    }
+
+                    if (hasChanges && mainChangedEntity != null)
+                    {
+                        mainChangedEntity(entity);
+                    }
+                }
+            }
+
+            if (!isFixed)
+            {
+                // Constraints without a composition entry get an empty percentage entry, so every
+                // constrained material appears in the composition.
+                entity
+                    .Composition.AddRange(entity.MaterialConstraints.Select(x => x.MaterialTypedId).Except(entity.Composition.Select(x => x.MaterialTypedId)).Select(mid => new CompositionValue
+                    {
+                        Id = mid.Id,
+                        MaterialTypeName = mid.TypeName,
+                        AmountBaseName = BestmixAmountBase.Percentage.Name
+                    }).ToList());
+            }
+        }
+    }
+
+        private void CreateDeclarationPriorityConstraints(SolverModel model, SolverSubModel subModel, ICanOptimize mainEntity, int? mappedDimensionId, List<SolverColumn> solverColumns, double toleranceOnTotal, string prefix, string postfix, List<DeclarationConstraint> declarationConstraints, List<LabelingListOfIngredientDetailExtraConstraint> extraDeclarationConstraints, SubOptimal subOptimal, Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId)
+        {
+
+            // Rows with Factor 1 are skipped. The remaining rows are grouped by priority key, so
+            // each group describes one label ordering. A constraint with several priority rows can
+            // appear in more than one group.
+            var declarationConstraintsWithPriority = (from ailod in declarationConstraints
+                                                      from priority in ailod.LabelingDetailRow.PriorityRows
+                                                      where priority.Factor != 1
+                                                      group (LabelingDetailPriorityRow: priority, Constraint: ailod) by priority.Key into g
+                                                      where g.Any()
+                                                      select g).ToList();
+
+            if (declarationConstraintsWithPriority.Any())
+            {
+                var topColumns = new HashSet<SolverColumn>();
+                var columnsWithWater = new List<(double, SolverColumn)>(); // multiplied by its quotient
+                // Only the first equal-compositions constraint is used. Its participating columns
+                // are collected into topColumns, and water-bearing columns are collected together
+                // with their summed water participation, so both sets can be referred to in the
+                // priority sums below.
+                var equalCompositionsConstraint = declarationConstraints.FirstOrDefault(e => e.IsThisAnEqualCompositionsConstraint); // make sure that the colums with equalCompositionsConstraint are included
+                if (equalCompositionsConstraint != null)
+                {
+                    foreach (var solverColumn in solverColumns)
+                    {
+                        var declarationValue = equalCompositionsConstraint.MaterialsParticipationRehydrated.GetValueForKey(solverColumn.DeclarationKey);
+                        if (declarationValue != 0)
+                        {
+                            topColumns.Add(solverColumn);
+                        }
+                        // Water participation is summed over all water constraints for this
+                        // column; columns where the sum is zero are left out.
+                        declarationValue = declarationConstraints
+                                            .Where(ec => ec.Water)
+                                            .Sum(ec => ec.MaterialsParticipationRehydrated.GetValueForKey(solverColumn.DeclarationKey));
+                        if (declarationValue != 0)
+                        {
+                            columnsWithWater.Add((declarationValue, solverColumn));
+                        }
+                    }
+                }
+                // Evaporation-dependent priority constraints may be relaxed as objective terms
+                // when that sub-optimal option is set; otherwise they are not relaxed.
+                RelaxType evaporationDependentMaterials = subOptimal.Contains(SubOptimal.EvaporationIngredientEqualsEvaporationIngredientOfFormula) ? RelaxType.TermInObjectiveFunction | RelaxType.Declaration : RelaxType.None;
+                var declarationPriorityTerms = model.DeclarationPriorityTermsForEntity(mappedDimensionId, mainEntity.GetTypedId(), true);
+                foreach (var priorityColumn in declarationConstraintsWithPriority)
+                {
+                    int numberOfOccurrences = priorityColumn.Count();
+                    // do not relax when this declarationconstraint is also an extra constraint 
+                    LabelingListOfIngredientDetailExtraConstraint declarationPriorityWithConstraint = extraDeclarationConstraints?.FirstOrDefault(e => e.PriorityId == priorityColumn.Key) ?? new LabelingListOfIngredientDetailExtraConstraint()
+                    {
+                        PriorityId = priorityColumn.Key,
+                    };
+                    // Cost bounds are always cleared, including on an extra constraint supplied by
+                    // the caller, so priority ordering never carries a cost restriction.
+                    declarationPriorityWithConstraint.VisualCostTill = null;
+                    declarationPriorityWithConstraint.VisualCostFrom = null;
+                    declarationPriorityWithConstraint.VisualCostUnit = null;
+                    declarationPriorityWithConstraint.CostTill = null;
+                    declarationPriorityWithConstraint.CostFrom = null;
+                    declarationPriorityWithConstraint.CostUnit = null;
+
+                    // Rows are bucketed by priority level in ascending order. Every constraint on
+                    // one level is compared pairwise with every constraint on the next level, so
+                    // levels 1,2,3 give the pairs 1-2 and 2-3 but not 1-3.
+                    var equalPriorityDeclarationConstraints = priorityColumn.GroupBy(e => e.LabelingDetailPriorityRow.Priority, e => (e.Constraint, e.LabelingDetailPriorityRow.Priority)).OrderBy(e => e.Key).ToArray();
+                    for (var index = 0; index < equalPriorityDeclarationConstraints.Length - 1; index++)
+                    {
+                        foreach (var equalPriorityDeclarationConstraint1 in equalPriorityDeclarationConstraints[index])
+                        {
+                            var declarationConstraint1 = equalPriorityDeclarationConstraint1.Constraint;
+                            var id = equalPriorityDeclarationConstraint1.Priority;
+                            foreach (var equalPriorityDeclarationConstraint2 in equalPriorityDeclarationConstraints[index + 1])
+                            {
+                                var declarationConstraint2 = equalPriorityDeclarationConstraint2.Constraint;
+                                // en nu bouwen we de sommen:
+                                //       \ deel constraint prioriteit 1  \    \ deel constraint prioriteit 2  \   \deel constraint prioriteit 3 \ ... 
+                                //     Som(d(1)xv(1) ... d(n)xv(n))  min  Som(d(m)xv(m) ... d(n)xv(n))  min  Som(d(m)xv(m)  ... d(n)xv(n))  min  ...
+                                List<(double, SolverVariable)> varCol1 = new List<(double, SolverVariable)>(solverColumns.Count);
+                                List<(double, SolverVariable)> varCol2 = new List<(double, SolverVariable)>(solverColumns.Count);
+                                List<(DeclarationConstraint, List<(double, SolverVariable)>)> declarationConstraintWithTerms = new List<(DeclarationConstraint, List<(double, SolverVariable)>)>();
+                                declarationConstraintWithTerms.Add((declarationConstraint1, varCol1));
+                                declarationConstraintWithTerms.Add((declarationConstraint2, varCol2));
+                                foreach (var declarationConstraintWithTerm in declarationConstraintWithTerms)
+                                {
+                                    declarationConstraintWithTerm.Item1.MaterialsParticipationRehydrated.ForEach(materialPart =>
+                                    {
+                                        foreach (var column in solverColumns)
+                                        {
+                                            if (column.DeclarationKey == materialPart.Key)
+                                            {
+                                                declarationConstraintWithTerm.Item2.Add((materialPart.Value, column.SolverVariable));
+                                            }
+                                        }
+                                    });
+                                    if (declarationConstraintWithTerm.Item1.Water)
+                                    {
+                                        foreach (var (factor, solverColumn) in columnsWithWater)
+                                        {
+                                            // we add these with -1. In other words the formula must contain this amount of water more than the product
+                                            declarationConstraintWithTerm.Item2.Add((-factor * ResolveInvEvaporationFactor(solverColumn, mainEntity), solverColumn.SolverVariable));
+                                        }
+                                    }
+                                }
+                                // create sums and constraints if needed:
+                                TermsForSolver term = null;
+                                // A null term accumulates through the += operator; the result is
+                                // sum(level n) minus sum(level n+1).
+                                varCol1.ForEach(e => term += e);
+                                varCol2.ForEach(e => term -= e);
+                                var tol = declarationPriorityWithConstraint.MinimumDifferencePerc ?? default;
+                                if (tol != 0)
+                                {
+                                    // Tolerances are snapped: up to about 1e-10 counts as no
+                                    // minimum difference at all, and values below about 1e-6 are
+                                    // raised to _tol so the solver is not handed a gap smaller
+                                    // than its own precision.
+                                    if (tol <= 1.01E-10)
+                                    {
+                                        tol = 0;
+                                    }
+                                    else if (tol < 1.01E-06)
+                                    {
+                                        tol = _tol;
+                                    }
+                                }
+                                // only if need to add some restriction: otherwise its empty
+                                if (tol != 0)
+                                {
+                                    // Both sides of a priority comparison must scale to hundred on
+                                    // the same key; mixing keys makes the constraint quadratic, so
+                                    // the sub-model gets an error and building stops for the whole
+                                    // method, not just this pair.
+                                    if (declarationConstraint1.RecalculateToHundredKey != declarationConstraint2.RecalculateToHundredKey)
+                                    {
+                                        subModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeRecalculateToHundredQuadratic2);
+                                        return;
+                                    }
+                                    var processSolverColumns = (IEnumerable<SolverColumn>)null;
+                                    var recalculateToHundred = declarationConstraint1.RecalculateToHundred;
+                                    var recalculateToHundredKey = declarationConstraint1.RecalculateToHundredKey;
+                                    {
+                                        var hasTotal = mainEntity.HasEvaporationTill || mainEntity.HasTotalOnSub;
+                                        var absTol = 1.0;
+                                        if (!recalculateToHundred && recalculateToHundredKey == null && !hasTotal)
+                                        {
+                                            hasTotal = mainEntity.HasAbsoluteComposition;
+                                            if (hasTotal)
+                                            {
+                                                if (toleranceOnTotal < _tol)
+                                                {
+                                                    var totalWeight = mainEntity.TotalWeight;
+                                                    if (totalWeight != null)
+                                                    {
+                                                        hasTotal = false;
+                                                        absTol = (double)totalWeight;
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        if (!hasTotal)
+                                        {
+                                            // Without a total to scale against, the percentage
+                                            // becomes an absolute gap. When an absolute
+                                            // composition has a near-zero tolerance on a known
+                                            // TotalWeight, the gap is scaled by that weight, e.g.
+                                            // 0.02 with a total of 500 gives a gap of 10;
+                                            // otherwise absTol stays 1.
+                                            tol = tol * absTol;
+                                        }
+                                        if (recalculateToHundredKey != null)
+                                        {
+                                            // A key-based recalculation cannot be combined with
+                                            // recalculate-to-hundred or with a total, since both
+                                            // would make the term quadratic.
+                                            if (recalculateToHundred || hasTotal)
+                                            {
+                                                subModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeRecalculateToHundredQuadratic1);
+                                                return;
+                                            }
+                                            var key = recalculateToHundredKey + "|";
+                                            processSolverColumns = solverColumns.Where(e => e.DeclarationKey.StartsWith(key)).ToList();
+                                        }
+                                        else if (recalculateToHundred || hasTotal)
+                                        {
+                                            processSolverColumns = solverColumns;
+                                        }
+                                    }
+                                    if (processSolverColumns != null)
+                                    {
+                                        // The scaled gap moves into the term itself: each
+                                        // processed column is added with coefficient 1 (all
+                                        // columns, or only those whose key starts with the
+                                        // recalculate key plus "|"), and tol is then zeroed so the
+                                        // bound stays linear.
+                                        processSolverColumns.ForEach(subSolverColumn => term += (1, subSolverColumn.SolverVariable));
+                                        if (recalculateToHundred && processSolverColumns.Any(topColumns.Contains))
+                                        {
+                                            // Water is taken back out of the total only when the
+                                            // processed set contains a column of the
+                                            // equal-compositions constraint.
+                                            columnsWithWater.ForEach(columnWithWater => term += (columnWithWater.Item1 * -1, columnWithWater.Item2.SolverVariable));
+                                        }
+                                        tol = 0;
+                                    }
+                                }
+                                // The lower and upper bounds are both tol. The extra constraint is
+                                // passed only when the priority key has exactly two rows or
+                                // evaporation relaxing is on; otherwise null is passed.
+                                AddConstraintToModel<DeclarationPriorityWithConstraint>(subModel, mainEntity, mainEntity, mappedDimensionId, prefix + "RC" + mainEntity.Id + "DeclarationPrio_" + priorityColumn.First().LabelingDetailPriorityRow.DomainKey + "_" + declarationConstraint1.DomainKey + "_" + declarationConstraint2.DomainKey + postfix, tol, null, tol, null,
+                                    evaporationDependentMaterials, dontRelaxByFormulaTypedId,
+                                    () => $"Prioriteit {id}/{id + 1} in {mainEntity.GetLabel()}", declarationConstraint1.DomainKey + "|" + declarationConstraint2.DomainKey, term,
+                                    (numberOfOccurrences == 2 || evaporationDependentMaterials == (RelaxType.TermInObjectiveFunction | RelaxType.Declaration)) ? declarationPriorityWithConstraint : null,
+                                    declarationConstraints, true);
+                                // Each pair's raw term lists are also kept on the model, which is
+                                // why they are added even when no minimum difference applies.
+                                declarationPriorityTerms.Add((varCol1, varCol2));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds one material's lower/upper limit row to the sub-model. When nothing yields a
+        /// minimum or maximum, no row is added and no restart data is recorded. Restart data is
+        /// recorded only when restartLocalMaterialDatas is supplied and the constraint is not
+        /// fixed.
+        /// </summary>
+        private void CreateMaterialConstraint(
+           SolverSubModel subModel,
+           List<SolverColumn> allSolverColumnsForEntity,
+           List<SolverColumn> solverColumns,
+           ICanOptimize mainEntity,
+           ICanOptimize entity,
+           int? mappedDimensionId,
+           string prefix,
+           string postfix,
+           bool relative,
+           SubOptimal subOptimal,
+           Dictionary<NorrorelTypedId, HashSet<(RelaxType, string)>> dontRelaxByFormulaTypedId,
+           bool isMainEntity,
+           string entityIds,
+           bool hasAbsoluteComposition,
+           MaterialConstraint materialConstraint,
+           Dictionary<NorrorelTypedId, SwingMaterialConstraint>? swingMaterialConstraintsByMaterialTypedId,
+           IHasMaterialConstraint hasMaterialConstraint,
+           bool isFixed,
+           int fixedCompositionScaleFactor,
+           bool hasEvaporationTill,
+           bool hasEvaporationTillSub,
+           bool isSwingOnlyConstraint,
+           Dictionary<MaterialConstraint, SlackMaterialConstraint>? slackMaterialConstraintsDic,
+           // For automatically solve infeasible optmizations
+           ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalMaterialData>? restartLocalMaterialDatas = null,
+           ConcurrentDictionary<RestartLocalMaterialKey, RestartLocalSwingData>? restartLocalMaterialSwingDatas = null
+           )
+        {
+            // A fixed material is pinned to its current share. The constraint type is Absolute
+            // only for the main entity of an absolute composition formulated as a concentrate;
+            // otherwise it is AmountRecipe.
+            var lowerBound = isFixed
+                ? mainEntity.HasAbsoluteComposition && mainEntity.FormulateAsConcentrate && mainEntity.IsMain(entity) ? BestmixFormulaMaterialConstraintType.Absolute : BestmixFormulaMaterialConstraintType.AmountRecipe
+                : materialConstraint.Constraint.ConstraintType;
+
+            var uomTypeName = isFixed
+                ? lowerBound.Name
+                : materialConstraint.Constraint.ConstraintTypeName;
+
+            double? actualMinimum;
+            double? actualMaximum;
+            bool relaxAllowed = true;
+            double invEvaporationFactor = 1;
+            var mainEntityTypedId = mainEntity.GetTypedId();
+            var entityTypedId = entity.GetTypedId();
+
+            RestartLocalMaterialKey restartLocalMaterialKey = default;
+            RestartLocalMaterialData restartLocalMaterialData = null;
+            RestartLocalSwingData? restartLocalMaterialSwingData = null;
+
+            if (isFixed)
+            {
+                double totalAbsolute;
+
+                // With Absolute, AmountAbsolute already holds the share, so the divisor is 1.
+                // Otherwise the share is the material's amount over the recipe total.
+                if (uomTypeName == BestmixFormulaMaterialConstraintType.Absolute.Name)
+                {
+                    // Relevant composition
+                    totalAbsolute = 1;
+                }
+                else
+                {
+                    // Recipe composition
+                    totalAbsolute = entity.Composition.Sum(x => Math.Abs(x.AmountAbsolute ?? 0) > _tol ? x.AmountAbsolute ?? 0 : 0);
+                }
+
+                var materialValueAbsolute = entity.Composition.GetByDomainKey(materialConstraint.DomainKey)?.AmountAbsolute;
+
+                // A zero total or a zero material amount gives a share of 0 and avoids dividing by
+                // a near-zero total.
+                if (Math.Abs(totalAbsolute) < _tol || Math.Abs(materialValueAbsolute.GetValueOrDefault()) < _tol)
+                {
+                    actualMinimum = 0;
+                }
+                else
+                {
+                    // Example: 20 of a material in a recipe totalling 80 gives 20 / 80 = 0.25,
+                    // used as both the minimum and the maximum.
+                    actualMinimum = materialValueAbsolute / totalAbsolute;
+                }
+
+                actualMaximum = actualMinimum;
+
+                // In relative mode the fixed share is scaled by fixedCompositionScaleFactor and
+                // cannot be relaxed, so the pinned value stays as computed.
+                if (relative)
+                {
+                    invEvaporationFactor = fixedCompositionScaleFactor;
+                    relaxAllowed = false;
+                }
+            }
+            else
+            {
+                actualMinimum = _hasMaterialMinMaxLowerUpperLimit.ActualMinimum(materialConstraint.Constraint);
+
+                actualMaximum = _hasMaterialMinMaxLowerUpperLimit.ActualMaximum(materialConstraint.Constraint);
+
+                // The key identifies the row by main entity, entity and material. An infeasible
+                // run can then find this constraint again and retry it.
+                if (restartLocalMaterialDatas != null)
+                {
+                    restartLocalMaterialKey = new RestartLocalMaterialKey(mainEntityTypedId, entityTypedId, materialConstraint.MaterialTypedId);
+                    restartLocalMaterialData = new RestartLocalMaterialData(invEvaporationFactor);
+                }
+
+                // Swing limits apply only to Amount constraints. A swing minimum or maximum is
+                // combined with the regular one through ActualMinimum and ActualMaximum.
+                if (swingMaterialConstraintsByMaterialTypedId != null &&
+                    uomTypeName == BestmixFormulaMaterialConstraintType.Amount.Name)
+                {
+                    if (swingMaterialConstraintsByMaterialTypedId.GetValueForKey(materialConstraint.MaterialConstraint.MaterialTypedId) is SwingMaterialConstraint swingMaterialConstraint)
+                    {
+                        // The original swing limits are stored before they are merged, and only
+                        // when at least one of them is set.
+                        if (restartLocalMaterialSwingDatas != null && restartLocalMaterialData != null && (swingMaterialConstraint.Minimum != null || swingMaterialConstraint.Maximum != null))
+                        {
+                            restartLocalMaterialSwingData = new RestartLocalSwingData(swingMaterialConstraint.Minimum, swingMaterialConstraint.Maximum);
+                        }
+
+                        actualMinimum = _hasMaterialMinMaxLowerUpperLimit.ActualMinimum(actualMinimum, swingMaterialConstraint.Minimum);
+                        actualMaximum =
+                            _hasMaterialMinMaxLowerUpperLimit.ActualMaximum(actualMaximum, swingMaterialConstraint.Maximum);
+
+                        // Removing the entry marks the swing constraint as consumed, so it is not
+                        // handled again for this material. This changes the caller's dictionary.
+                        swingMaterialConstraintsByMaterialTypedId.Remove(materialConstraint.MaterialConstraint.MaterialTypedId);
+                    }
+                }
+            }
+
+
+            if (actualMinimum != null || actualMaximum != null)
+            {
+                var isMainConstraint = hasMaterialConstraint is MainMaterialConstraint;
+
+                // A main constraint cannot be combined with evaporation on a sub level. The
+                // sub-model gets an error and no row is added.
+                if ((actualMinimum != null || actualMaximum != null) && isMainConstraint && hasEvaporationTillSub)
+                {
+                    subModel.Error = new TokenWithParameters(BestmixToken.ErrMsg_OptimizeMainConstraintAndEvaporationTill);
+                    return;
+                }
+
+                var materialType = materialConstraint.Constraint.MaterialType.GetRefDefinition();
+
+                var materialCode = materialConstraint.MaterialConstraint.IsIngredient
+                    ? "Ing"
+                    : materialConstraint.MaterialConstraint.IsLot
+                    ? "Lot"
+                    : "RC";
+
+                // The id concatenates prefix, entity id, postfix, material kind, constraint type
+                // and constraint id. Any of these parts may change the id, so the parts and their
+                // order must stay the same for ids to match.
+                var constraintId = $"{prefix}RC{entity.Id}{postfix}{materialCode}{uomTypeName}{materialConstraint.MaterialConstraint.Id}";
+
+                IEnumerable<SolverColumn> variableNames;
+
+                // Ingredient and lot columns are matched by foreign object type and id. Raw
+                // material columns are matched by RawMaterialId.
+                if (materialConstraint.MaterialConstraint.IsIngredient || materialConstraint.MaterialConstraint.IsLot)
+                {
+                    variableNames = solverColumns.Where(x => x.ObjectForeignName == materialType && x.ObjectForeignId == materialConstraint.Constraint.MaterialId);
+                }
+                else
+                {
+                    variableNames = solverColumns.Where(x => x.RawMaterialId == materialConstraint.Constraint.MaterialId);
+                }
+
+                // Main-type constraints are measured against all columns of the entity, not only
+                // the columns passed for this level.
+                var solverColumnForConstraint = lowerBound.IsMainConstraint() ? allSolverColumnsForEntity : solverColumns;
+
+                var slackMaterialConstraint = slackMaterialConstraintsDic?.GetValueForKey(materialConstraint.MaterialConstraint);
+
+                // Slack takes priority over input swing. Without either, the row cannot be relaxed
+                // by default.
+                var defaultRelaxType = slackMaterialConstraint != null
+                    ? RelaxType.Slack
+                    : subModel.SubOptimal.Contains(SubOptimal.AllowInputSwing)
+                    ? RelaxType.Swing
+                    : RelaxType.None;
+
+                ConstraintResponse constraintResponse = null;
+
+                if (uomTypeName == BestmixFormulaMaterialConstraintType.Absolute.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AmountRecipe.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteRecipe.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.Amount.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AmountConcentrate.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteConcentrate.Name ||
+                    (!isMainEntity && uomTypeName == BestmixFormulaMaterialConstraintType.Amount.Name))
+                {
+                    // Here the share is measured against the entity's own total. Every other type
+                    // in this group is measured against the denominator columns passed in the
+                    // second call.
+                    if (uomTypeName == BestmixFormulaMaterialConstraintType.Absolute.Name ||
+                        (uomTypeName == BestmixFormulaMaterialConstraintType.Amount.Name && !(!isMainConstraint && relative) && !mainEntity.HasAbsoluteComposition && !mainEntity.HasEvaporationTill) ||
+                        (!hasAbsoluteComposition && !relative))
+                    {
+                        Func<SolverColumn, ICanOptimize, string?, string?, object, double> invEvaporationFactorAction;
+
+                        if (uomTypeName == BestmixFormulaMaterialConstraintType.Absolute.Name)
+                        {
+                            invEvaporationFactorAction = ResolveInvEvaporationFactorLowerLevels;
+                        }
+                        else
+                        {
+                            invEvaporationFactorAction = ResolveInvEvaporationFactor;
+                        }
+
+                        // The subject is the entity itself only when the constraint belongs
+                        // directly to the material and the entity is not a concentrate; otherwise
+                        // it is the main entity.
+                        constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
+                            subModel,
+                            mainEntity,
+                            mappedDimensionId,
+                            constraintId,
+                            isFixed,
+                            actualMinimum,
+                            actualMaximum,
+                            invEvaporationFactor,
+                            invEvaporationFactor,
+                            relaxAllowed,
+                            defaultRelaxType,
+                            dontRelaxByFormulaTypedId,
+                            materialConstraint.GetConstraintDetailInfo,
+                            ReferenceEquals(materialConstraint.Constraint, materialConstraint.MaterialConstraint) && !entity.IsConcentrate ? entity : mainEntity,
+                            materialConstraint.DomainKey,
+                            null,
+                            variableNames,
+                            invEvaporationFactorAction,
+                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            false,
+                            false);
+                    }
+                    else
+                    {
+                        Func<SolverColumn, ICanOptimize, string?, string?, object, double> invEvaporationFactorAction;
+
+                        bool rebalanceNutrientValues;
+
+                        // Both branches set rebalanceNutrientValues to true. Only the non-absolute
+                        // branch limits the denominator to output columns.
+                        if (uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteRecipe.Name ||
+                            uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteConcentrate.Name)
+                        {
+                            invEvaporationFactorAction = ResolveInvEvaporationFactorLowerLevels;
+                            rebalanceNutrientValues = true;
+                        }
+                        else
+                        {
+                            invEvaporationFactorAction = ResolveInvEvaporationFactor;
+                            rebalanceNutrientValues = true;
+                            // A new list is built so that the Where filter does not change the
+                            // list shared with the caller.
+                            solverColumnForConstraint = new List<SolverColumn>(solverColumnForConstraint.Where(x => x.IsOutput));
+                        }
+
+                        constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
+                            subModel,
+                            mainEntity,
+                            mappedDimensionId,
+                            constraintId,
+                            isFixed,
+                            actualMinimum,
+                            actualMaximum,
+                            invEvaporationFactor,
+                            invEvaporationFactor,
+                            relaxAllowed,
+                            defaultRelaxType,
+                            dontRelaxByFormulaTypedId,
+                            materialConstraint.GetConstraintDetailInfo,
+                            ReferenceEquals(materialConstraint.Constraint, materialConstraint.MaterialConstraint) ? entity : mainEntity,
+                            materialConstraint.DomainKey,
+                            null,
+                            variableNames,
+                            invEvaporationFactorAction,
+                            null,
+                            solverColumnForConstraint,
+                            ResolveInvEvaporationFactor,
+                            rebalanceNutrientValues: rebalanceNutrientValues,
+                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            null,
+                            null,
+                            false,
+                            false,
+                            null);
+                    }
+                }
+                else if (uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteDM.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteRef.Name)
+                {
+
+                    // AbsoluteDM uses dry matter. AbsoluteRef uses the main entity's reference
+                    // nutrient. If no nutrient id exists, no row is added.
+                    var referenceNutrientId = uomTypeName == BestmixFormulaMaterialConstraintType.AbsoluteDM.Name
+                        ? _nutrientDryMatterId
+                        : mainEntity.ReferenceNutrientId;
+
+                    if (referenceNutrientId != null)
+                    {
+                        constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
+                            subModel,
+                            mainEntity,
+                            mappedDimensionId,
+                            constraintId,
+                            isFixed,
+                            actualMinimum,
+                            actualMaximum,
+                            invEvaporationFactor,
+                            invEvaporationFactor,
+                            relaxAllowed,
+                            defaultRelaxType,
+                            dontRelaxByFormulaTypedId,
+                            materialConstraint.GetConstraintDetailInfo,
+                            entity,
+                            materialConstraint.DomainKey,
+                            referenceNutrientId.ToString(),
+                            variableNames,
+                            ResolveNutrientValueFactor,
+                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            false,
+                            false);
+                    }
+                }
+                else if (uomTypeName == BestmixFormulaMaterialConstraintType.AmountDMRecipe.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AmountRefRecipe.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AmountDM.Name ||
+                    uomTypeName == BestmixFormulaMaterialConstraintType.AmountRef.Name)
+                {
+                    int? referenceNutrientId;
+
+                    // The DM types use dry matter. AmountRefRecipe uses the entity's reference
+                    // nutrient; AmountRef uses the main entity's reference nutrient.
+                    if (uomTypeName == BestmixFormulaMaterialConstraintType.AmountDMRecipe.Name ||
+                        uomTypeName == BestmixFormulaMaterialConstraintType.AmountDM.Name)
+                    {
+                        referenceNutrientId = _nutrientDryMatterId;
+                    }
+                    else if (uomTypeName == BestmixFormulaMaterialConstraintType.AmountRefRecipe.Name)
+                    {
+                        referenceNutrientId = entity.ReferenceNutrientId;
+                    }
+                    else
+                    {
+                        referenceNutrientId = mainEntity.ReferenceNutrientId;
+                    }
+
+                    if (referenceNutrientId != null)
+                    {
+                        constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
+                            subModel,
+                            mainEntity,
+                            mappedDimensionId,
+                            constraintId,
+                            isFixed,
+                            actualMinimum,
+                            actualMaximum,
+                            invEvaporationFactor,
+                            invEvaporationFactor,
+                            relaxAllowed,
+                            defaultRelaxType,
+                            dontRelaxByFormulaTypedId,
+                            materialConstraint.GetConstraintDetailInfo,
+                            entity,
+                            materialConstraint.DomainKey,
+                            referenceNutrientId.ToString(),
+                            variableNames,
+                            ResolveNutrientValueFactor,
+                            referenceNutrientId.ToString(),
+                            solverColumnForConstraint,
+                            ResolveNutrientValueFactor,
+                            rebalanceNutrientValues: false,
+                            restrictionSensitivity: materialConstraint.MaterialConstraint,
+                            null,
+                            null,
+                            false,
+                            false,
+                            null);
+                    }
+                }
+                else if (uomTypeName == BestmixFormulaMaterialConstraintType.AmountExternalSum.Name &&
+                    _referenceExternalConstraintId != null)
+                {
+                    // This branch is taken only when a reference external constraint id is set. It
+                    // then expects that id to be in _externalConstraintsById.
+                    var externalConstraint = _externalConstraintsById[_referenceExternalConstraintId.Value];
+
+                    constraintResponse = AddConstraintToModel<MaterialWithConstraint>(
+                        subModel,
+                        mainEntity,
+                        mappedDimensionId,
+                        constraintId,
+                        isFixed,
+                        actualMinimum,
+                        actualMaximum,
+                        invEvaporationFactor,
+                        invEvaporationFactor,
+                        relaxAllowed,
+                        defaultRelaxType,
+                        dontRelaxByFormulaTypedId,
+                        materialConstraint.GetConstraintDetailInfo,
+                        entity,
+                        _referenceExternalConstraintId.Value.ToString(),
+                        null,
+                        variableNames,
+                        ResolveInvEvaporationFactorLowerLevels,
+                        null,
+                        solverColumnForConstraint,
+                        ResolveExternalMaterialConstraintFactorNumeratorWithInvEvaporationFactorLowerLevels,
+                        rebalanceNutrientValues: false,
+                        restrictionSensitivity: materialConstraint.MaterialConstraint,
+                        null,
+                        null,
+                        false,
+                        false,
+                        null);
+                }
+
+                if (constraintResponse != null)
+                {
+                    if (slackMaterialConstraint != null)
+                    {
+                        // Each relax variable created for the row becomes a slack variable. Each
+                        // one is bounded by the slack constraint's minimum and maximum.
+                        slackMaterialConstraint.SlackSolverVariables = constraintResponse.Relax.Select(x => x.SolverVariable).ToList();
+                        foreach (var slackSolverVariable in slackMaterialConstraint.SlackSolverVariables)
+                        {
+                            subModel.SolverMatrix.SetVariableBound(slackSolverVariable, slackMaterialConstraint.Minimum, slackMaterialConstraint.Maximum);
+                        }
+                    }
+
+                    constraintResponse.IsSwingOnlyConstraint = isSwingOnlyConstraint;
+                }
+
+                // Remember for automatically solving infeasible optmizations
+                if (constraintResponse != null && restartLocalMaterialData != null)
+                {
+                    restartLocalMaterialData.ConstraintResponse = constraintResponse;
+                    // TryAdd keeps the first entry, so a key that is already present is not
+                    // overwritten.
+                    restartLocalMaterialDatas.TryAdd(restartLocalMaterialKey, restartLocalMaterialData);
+                    if (restartLocalMaterialSwingData != null)
+                    {
+                        restartLocalMaterialSwingDatas.TryAdd(restartLocalMaterialKey, restartLocalMaterialSwingData);
+                    }
+                }
+            }
+        }
 }

@@ -1,3 +1,9 @@
+// UpdateGlobalComposition as the first commit has it (from MultiblendOptimizer_OptimiseFixed.cs): built on material-calculation
+// members that exist nowhere in the tree (MaterialCalculation(s), MaterialsById, NetPrice, PurchaseCost); that file holds the version
+// that builds.
+// SetPriorityRuleConstraints as the first commit has it (from MultiblendOptimizer.15.cs): built on solver-constraint members that
+// exist nowhere in the tree (GetBySolverConstraintName, HasSolverConstraint, OutgoingTransferConst, RemoveSolverConstraintFromVariable);
+// MultiblendOptimizer.15.cs holds the version that builds.
 // CreateConsumptionDimensionConstraints of another generation of MultiblendOptimizer, kept here unchanged from
 // MultiblendOptimizer.13.cs: built on consumption-adjustment members that exist nowhere in the tree (AutoConsumptionAdjustment,
 // ActiveAutoConsumptionAdjustment, ActiveMaxLowerLimit, ActiveMinUpperLimit, IngredientsWithSubFormulas ...). The version in
@@ -392,5 +398,333 @@ namespace Bestmix.Business.Helpers.Multiblend
                 }
             }
         }
+
+    private void SetPriorityRuleConstraints(SolverModel model, SolverSubModel subModel, int? mappedDimensionId, FormulaProjectMaterialStockConstraintCollection? materialStockConstraints,
+        FormulaProjectMaterialStockConstraintCollection? materialContractStockConstraints, FormulaProjectContractMaterialConstraintCollection? contractMaterialConstraints,
+        FormulaProjectMaterialMarketTransferConstraintCollection? materialMarketTransferConstraints, FormulaProjectMaterialStockTransferConstraintCollection? materialStockTransferConstraints,
+        List<MultiblendOptimizerGlobalConsumptionMaterialData> globalConsumptionMaterialDatas, Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> stockDataByMaterialTypedIdAndSiteIdAndDimensionId,
+        Dictionary<MultiblendOptimizerDimensionGlobalUsedMaterial, StockData> contractStockDataByMaterialTypedIdAndSiteIdAndDimensionId, ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double> fixedAmountsMaterials, bool subOptimal, Optimizer optimizer, double maxCost,
+        List<SolverVariable?> relaxVariables, Dictionary<SolverVariable, SolverConstraint> globalConstraintsAsConstraint, double totalForecast)
+    {
+        if (_usePriorityRule)
+        {
+            if (materialStockConstraints != null || materialContractStockConstraints != null || contractMaterialConstraints != null)
+            {
+                // The minima are gathered per material and site for this dimension only. A missing
+                // minimum counts as 0.
+                var materialMarketTransferConstraintsMinimaByMaterialAndSite = materialMarketTransferConstraints
+                    .Where(x => x.DimensionId == mappedDimensionId)
+                    .GroupBy(x => (x.MaterialTypedId, x.SiteId))
+                    .ToDictionary(x => x.Key, x => x.Select(y => _hasMinMaxLowerUpperLimit.ActualMinimum(y) ?? 0));
+
+                var materialContractStockTransferConstraintsMinimaByMaterialAndSite = materialStockTransferConstraints
+                    .Where(x => x.DimensionId == mappedDimensionId)
+                    .GroupBy(x => (x.MaterialTypedId, x.SiteId))
+                    .ToDictionary(x => x.Key, x => x.Select(y => _hasMinMaxLowerUpperLimit.ActualMinimum(y) ?? 0));
+
+                // Entries qualify when they belong to this dimension, map into it, or are
+                // site-level entries with no target dimension.
+                var multiblendOptimizerGlobalConsumptionMaterialDatas = globalConsumptionMaterialDatas.Where(z =>
+                    (z.MappedToDimensionId is null && z.SiteId != -1) || z.DimensionId == mappedDimensionId || z.MappedToDimensionId == mappedDimensionId);
+
+                // Formula, recipe and contract entries are keyed by MaterialTypedId, and all other
+                // types by IngredientTypedId, so transfers group with the material they carry.
+                multiblendOptimizerGlobalConsumptionMaterialDatas
+                    .Where(x => x.MultiblendOptimizerGlobalConsumptionMaterialDataType is MultiblendOptimizerGlobalConsumptionMaterialDataType.FormulaMaterial or MultiblendOptimizerGlobalConsumptionMaterialDataType.RecipeMaterial or MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractMaterial)
+                    .Select(x => (MaterialTypedId: x.MaterialTypedId, SiteId: x.SiteId, MaterialData: x))
+                    .Concat(multiblendOptimizerGlobalConsumptionMaterialDatas
+                        .Where(x => x.MultiblendOptimizerGlobalConsumptionMaterialDataType is not (MultiblendOptimizerGlobalConsumptionMaterialDataType.FormulaMaterial or MultiblendOptimizerGlobalConsumptionMaterialDataType.RecipeMaterial or MultiblendOptimizerGlobalConsumptionMaterialDataType.ContractMaterial))
+                        .Select(x => (MaterialTypedId: x.IngredientTypedId, SiteId: x.SiteId, MaterialData: x)))
+                    .GroupBy(x => (x.MaterialTypedId, x.SiteId), x => x.MaterialData)
+                    .Where(x => x.Any(y => y.SolverVariable is not null))
+                    .ForEach(group =>
+                    {
+                        foreach (var item in group.ToList())
+                        {
+                            IEnumerable<SolverVariable?> subList;
+                            switch (item.MultiblendOptimizerGlobalConsumptionMaterialDataType)
+                            {
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfFormulaMarketOfferMaterial:
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfRecipeMarketOfferMaterial:
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfContractMaterial:
+                                // Outgoing site-stock transfers come here only when neither this
+                                // entry nor any other entry in its group is a priority-rule
+                                // variable. Those cases go to the next branch instead. The three
+                                // cases above fall through with no such condition.
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfSiteStockMaterial when !item.IsPriorityRuleSolverVariable && group.None(y => y.IsPriorityRuleSolverVariable):
+                                {
+                                    var newGroup = group.Where(x => XContractConstraint(x, item)).ToList();
+
+                                    if (item.MappedToDimensionId is not null && item.SiteId != -1)
+                                    {
+                                        var fixedAmount = fixedAmountsMaterials.GetValueOrDefault(item);
+                                        var maxBound = GetMaxVariableValue(model.Solver, item.SolverVariable);
+                                        // The rule cap is the smaller of the fixed amount and the
+                                        // variable's current upper bound, so the rule never raises
+                                        // a limit that is already tighter. With a fixed amount of
+                                        // 40 and a bound of 25, the cap is 25.
+                                        var maxRuleAmount = new[] { fixedAmount, maxBound }.Min();
+
+                                        // Variables whose coefficient rounds to zero at four
+                                        // decimals add nothing to the sum, so they are dropped
+                                        // before the combinations are searched.
+                                        var filteredGroup = newGroup.Select(x => (Coefficient: model.Solver.GetCoefficientFromVariable(x.SolverVariable), SolverVariable: x.SolverVariable))
+                                                                    .Where(x => Math.Round(x.Coefficient, 4) != 0);
+
+                                        // The target is shaved by the shared tolerance so that
+                                        // rounding in the coefficients does not rule out a
+                                        // combination that reaches the amount. With an amount of
+                                        // 100 and a tolerance of 0.001, the target is 99.9.
+                                        var minimalSum = maxRuleAmount - (maxRuleAmount * CommonConstant.Tolerance);
+                                        var constraints = HighestOfCombinations(filteredGroup, minimalSum);
+                                        subList = constraints.highestCombination;
+
+                                        if (subOptimal)
+                                        {
+                                            // In sub-optimal mode the hard bound is widened to a
+                                            // thousand times the fixed amount and the real cap is
+                                            // moved into a relax constraint, so going over it
+                                            // costs a penalty instead of making the model
+                                            // infeasible. A fixed amount of 0 gives an upper bound
+                                            // of 0 here, unlike the other branches, which fall
+                                            // back to 1000.
+                                            var maxBoundRelax = fixedAmount * 1000;
+                                            model.Solver.SetVariableBound(item.SolverVariable, 0, maxBoundRelax);
+                                            CreateRelaxConstraint(item.SolverVariable, 0, maxRuleAmount, subModel, optimizer, maxCost, relaxVariables, globalConstraintsAsConstraint);
+                                        }
+                                        else
+                                        {
+                                            model.Solver.SetVariableBound(item.SolverVariable, 0, maxRuleAmount);
+                                        }
+                                    }
+                                    else if (item.SiteId != -1)
+                                    {
+                                        newGroup.AsParallel().ForEach(x =>
+                                        {
+                                            var findStockConstraint = x.DimensionId is null ? XStockTransferConstraint(x, materialStockTransferConstraints) : XStockConstraint(x, materialStockConstraints);
+
+                                            // The first argument picks the search mode: 1 when a
+                                            // stock or stock-transfer constraint matches this
+                                            // entry, 2 when the minimum comes from the market
+                                            // constraint instead. A missing minimum counts as 0.
+                                            HighestOfCombinations(findStockConstraint is not null ? 1 : 2, findStockConstraint is not null ? _hasMinMaxLowerUpperLimit.ActualMinimum(findStockConstraint) ?? 0 : _hasMinMaxLowerUpperLimit.ActualMinimum(XMarketConstraint(x)) ?? 0, model.Solver, newGroup, out var highestCombinations);
+                                            foreach (var (Coefficient, SolverVariable) in highestCombinations)
+                                            {
+                                                if (subOptimal)
+                                                {
+                                                    // A variable can appear in more than one group, so
+                                                    // an existing relax constraint named for it means it
+                                                    // was already relaxed; skipping avoids a duplicate
+                                                    // constraint and a second bound reset.
+                                                    if (!model.Solver.HasSolverConstraint(subModel.Constraints.GetBySolverConstraintName($"relax_constraint_{SolverVariable.Name}_0")))
+                                                    {
+                                                        var fixedAmount = fixedAmountsMaterials.GetValueOrDefault(item);
+                                                        var maxBoundRelax = fixedAmount == 0 ? 1000 : fixedAmount * 1000;
+                                                        model.Solver.SetVariableBound(SolverVariable!, 0, maxBoundRelax);
+                                                        CreateRelaxConstraint(SolverVariable!, 0, 0, subModel, optimizer, maxCost, relaxVariables, globalConstraintsAsConstraint);
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    model.Solver.SetVariableBound(SolverVariable!, 0, 0);
+                                                }
+                                            }
+                                        });
+
+                                        subList = newGroup.Select(x => x.SolverVariable);
+                                    }
+                                    else
+                                    {
+                                        subList = newGroup.Select(x => x.SolverVariable);
+
+                                        newGroup.AsParallel().ForEach(x =>
+                                        {
+                                            // Missing minima give an empty sequence, and
+                                            // DefaultIfEmpty makes the sum 0 rather than failing.
+                                            var minimum = materialContractStockTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((x.MaterialTypedId, x.SiteId)).DefaultIfEmpty().Sum();
+                                            var maximum = _hasMinMaxLowerUpperLimit.ActualMaximum(XContractStockConstraint(x), x.Amount);
+
+                                            if (maximum == null)
+                                            {
+                                                model.Solver.SetVariableBound(x.SolverVariable!, minimum, null);
+                                            }
+                                            else
+                                            {
+                                                if (subOptimal)
+                                                {
+                                                    model.Solver.SetVariableBound(x.SolverVariable!, null, null);
+                                                    // The pattern "maximum is 0 or var _" matches any
+                                                    // value, so in effect only the data type decides
+                                                    // whether the maximum is scaled by ten. A maximum of
+                                                    // 0 is replaced by ten times CheckMaxBoundDouble.
+                                                    if (maximum is 0 or var _ && InvoiceConstants.OutgoingStockTransferMaterialDataTypes.Contains(x.MultiblendOptimizerGlobalConsumptionMaterialDataType))
+                                                    {
+                                                        maximum = maximum == 0 ? CheckMaxBoundDouble * 10 : maximum.Value * 10;
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    model.Solver.SetVariableBound(x.SolverVariable!, 0, 0);
+                                                }
+                                            }
+
+                                            if (subOptimal && (minimum != null || maximum != null))
+                                            {
+                                                CreateRelaxConstraint(x.SolverVariable!, minimum, maximum, subModel, optimizer, maxCost, relaxVariables, globalConstraintsAsConstraint);
+                                            }
+                                            else
+                                            {
+                                                model.Solver.SetVariableRestrictions(x.SolverVariable!, 0, maximum);
+                                            }
+                                        });
+                                    }
+
+                                    break;
+                                }
+
+                                // This handles the priority-rule variant of outgoing site-stock
+                                // transfers. The stock minimum becomes a lower bound on the chosen
+                                // combination.
+                                case MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfSiteStockMaterial when item.IsPriorityRuleSolverVariable && group.Any(y => y.IsPriorityRuleSolverVariable):
+                                {
+                                    var newGroup = group.Where(x => XContractConstraint(x, item)).ToList();
+                                    subList = newGroup.Select(x => x.SolverVariable);
+
+                                    var findStockConstraint = newGroup.Where(x => x.IsPriorityRuleSolverVariable).Where(x => x.MultiblendOptimizerGlobalConsumptionMaterialDataType == MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfSiteStockMaterial).Select(XStockConstraint).FirstOrDefault();
+                                    var stockMinRestriction = _hasMinMaxLowerUpperLimit.ActualMinimum(findStockConstraint) ?? 0;
+
+                                    HighestOfCombinations(1, stockMinRestriction, model.Solver, newGroup, out var highestCombinations);
+
+                                    double? maximumFilteredMinimum = null;
+                                    // When market-transfer minima exist for this material and
+                                    // site, they take the place of the stock-based combination.
+                                    // The largest coefficient among the new picks is then
+                                    // recorded.
+                                    if (materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((item.MaterialTypedId, item.SiteId)).Any())
+                                    {
+                                        HighestOfCombinations(1, materialMarketTransferConstraintsMinimaByMaterialAndSite.GetValueOrDefault((item.MaterialTypedId, item.SiteId)).DefaultIfEmpty().Sum(), model.Solver, newGroup, out highestCombinations);
+                                        maximumFilteredMinimum = highestCombinations.Max(x => x.Coefficient);
+                                    }
+                                    foreach (var (Coefficient, SolverVariable) in highestCombinations)
+                                    {
+                                        var hasFixedAmount = fixedAmountsMaterials.TryGetValue(item, out var fixedAmount);
+                                        // The relaxed upper bound is a thousand times the fixed
+                                        // amount, or 1000 when no fixed amount is stored or it is
+                                        // zero, so the bound is never zero.
+                                        var maxBoundRelax = hasFixedAmount && fixedAmount != 0.0 ? fixedAmount * 1000 : 1000;
+                                        if (subOptimal)
+                                        {
+                                            maximumFilteredMinimum ??= Coefficient;
+                                            model.Solver.SetVariableBound(SolverVariable!, stockMinRestriction, maxBoundRelax);
+                                            CreateRelaxConstraint(SolverVariable!, stockMinRestriction, null, subModel, optimizer, maxCost, relaxVariables, globalConstraintsAsConstraint);
+                                        }
+                                        else
+                                        {
+                                            model.Solver.SetVariableBound(SolverVariable!, stockMinRestriction, null);
+                                        }
+                                    }
+
+                                    break;
+                                }
+
+                                default:
+                                    subList = new List<SolverVariable?> { item.SolverVariable };
+                                    break;
+                            }
+
+                            // A per-group outgoing-transfer constraint is checked only when the
+                            // base outgoing-transfer constraint exists. The variables chosen in
+                            // subList are then taken out of it, because the rule above now governs
+                            // them.
+                            if (model.Solver.HasSolverConstraint(OutgoingTransferConst))
+                            {
+                                var findStockTransferConstraintName = OutgoingTransferConst + "_" + group.Key;
+                                if (model.Solver.HasSolverConstraint(findStockTransferConstraintName))
+                                {
+                                    model.Solver.RemoveSolverConstraintFromVariable(findStockTransferConstraintName, subList);
+                                }
+                            }
+                        }
+
+                        return;
+
+                        bool XContractConstraint(MultiblendOptimizerGlobalConsumptionMaterialData mo, MultiblendOptimizerGlobalConsumptionMaterialData current)
+                        {
+                            // Contract-material transfers stay grouped only with the same contract
+                            // number. Every other type always matches.
+                            return mo.MultiblendOptimizerGlobalConsumptionMaterialDataType != MultiblendOptimizerGlobalConsumptionMaterialDataType.OutgoingTransferOfContractMaterial || mo.ContractNumber == current.ContractNumber;
+                        }
+                    });
+            }
+        }
     }
+
+    /// <summary>
+    /// Adds the formula's material amounts, weighted by forecast, into either the global or the
+    /// consolidated composition, depending on the solver status.
+    /// </summary>
+    private static void UpdateGlobalComposition(MultiblendFormula mainFormula,
+                                                double forecast,
+                                                SolverStatus solverStatus,
+                                                ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double>? globalComposition,
+                                                ConcurrentDictionary<MultiblendOptimizerGlobalUsedMaterial, double>? globalConsolidatedComposition,
+                                                HashSet<NorrorelTypedId>? usedIngredients = null)
+    {
+        int? siteId = mainFormula.FormulaData.SiteId;
+        var calculateGlobalComposition = (IDictionary<MultiblendOptimizerGlobalUsedMaterial, double> globalComposition, MaterialCalculation materialCalculation) =>
+        {
+            // A null usedIngredients means every ingredient is counted.
+            if (usedIngredients is not null && !usedIngredients.Contains(materialCalculation.MaterialTypedId))
+            {//global composition is just used for display purposes, to skip calculations for from a perspective of multiple formula compositions unused ingredients.
+                return;
+            }
+
+            var key = new MultiblendOptimizerGlobalUsedMaterial(materialCalculation.MaterialTypedId,
+                                                                siteId,
+                                                                null);
+
+            // The indexer throws if a material calculation refers to a material missing from
+            // MaterialsById, so the two collections must stay in step.
+            var material = mainFormula.FormulaData.MaterialsById[key.MaterialTypedId];
+
+            // The material's cost minus the formula's net price; a null on either side counts as
+            // 0. When the two match there is no adjustment and the raw amount is used.
+            var profitCost = (materialCalculation.Cost ?? 0.0) - (mainFormula.FormulaData.NetPrice ?? 0.0);
+
+            var value = (materialCalculation.Amount ?? 0.0);
+
+            if (profitCost != 0.0)
+            {
+                // Scales the amount by the ratio of effective cost to purchase cost. Example:
+                // purchase cost 200 and profitCost 20 give a factor of 220/200 = 1.1, so an amount
+                // of 5 becomes 5.5. A purchase cost of zero would divide by zero, so this relies
+                // on materials with a non-zero profitCost having a positive purchase cost.
+                value = value * ((material.PriceData!.PurchaseCost!.Value + profitCost) / material.PriceData!.PurchaseCost!.Value);
+            }
+
+            value = value * forecast;
+
+            // Sums this formula's forecast-weighted amount into the shared total per material and
+            // site. AddOrUpdate retries the update delegate on contention, so it must stay
+            // side-effect free, which it is because it only returns value + oldvalue.
+            globalComposition.AddOrUpdate(key, key => { return value; }, (key, oldvalue) => { return value + oldvalue; });
+        };
+
+        mainFormula.FormulaData.MaterialCalculations.ForEach(materialCalculation =>
+        {
+            // Optimal solutions feed the primary composition and every other status feeds the
+            // consolidated one. The null-forgiving operators mean the caller must pass whichever
+            // dictionary the status selects. The caller only checks that at least one of the two
+            // is non-null.
+            if (solverStatus == SolverStatus.Optimal)
+            {
+                calculateGlobalComposition(globalComposition!, materialCalculation);
+            }
+            else
+            {
+                calculateGlobalComposition(globalConsolidatedComposition!, materialCalculation);
+            }
+        });
+    }
+}
 }

@@ -1,3 +1,6 @@
+// SynchronizeFormulaData as the first commit has it (from RecipeMultiblendDataHelper.11.cs): built on members that exist nowhere in
+// the tree (ActiveRecipeMasterId, DisplayedSiteParentIds, ListProductsById, ListRecipesById, RecipeIdsByActiveRecipeMaster ...);
+// RecipeMultiblendDataHelper.11.cs holds the version that builds.
 // QueryContracts as the first commit has it (from RecipeMultiblendDataHelper.10.cs): built on contract-row members that exist
 // nowhere in the tree (ConstraintOrValue, ConstraintQuantityId, ConstraintQuantityValue, ConstraintTypeId, ContractNo, Contractor,
 // Deliverer ...); RecipeMultiblendDataHelper.10.cs holds the version that builds.
@@ -265,4 +268,159 @@ public class RecipeMultiblendDataHelper
                 }
             }
         }
+
+    /// <summary>
+    /// Loads product and recipe data for the given recipes, locks them and the new recipe
+    /// dimensions, then merges them into the dimension data and loads related material, declaration
+    /// and price data. Returns early, leaving dimension data partly hydrated, when any lock group
+    /// conflicts.
+    /// </summary>
+    public async Task SynchronizeFormulaData(List<int> recipeIds)
+    {
+        var multiblendLockMode = _sharedState.MultiblendLockMode;
+        var newSiteIds = new HashSet<int>();
+        var newIngredientIds = new HashSet<int>();
+        var allSiteWithParentIds = new HashSet<int>();
+        var allSiteWithoutParentIds = new HashSet<int>();
+        var addedSiteWithoutParentIds = new HashSet<int>();
+        var addedSiteWithParentIds = new HashSet<int>();
+        var addedIngredientIds = new HashSet<int>();
+        var addedContractIds = new HashSet<int>();
+
+        // The ingredient price list is always queried; stock and contract stock lists only when
+        // the project template applies them and the id is set.
+        var priceListIds = new HashSet<int> { _dimensionData.IngredientPricelistId };
+        if (_sharedState.ProjectTemplate?.ApplyStock == true &&
+            _dimensionData.StockPricelistId.HasValue)
+        {
+            priceListIds.Add(_dimensionData.StockPricelistId.Value);
+        }
+        if (_sharedState.ProjectTemplate?.ApplyContractStock == true &&
+            _dimensionData.ContractStockPricelistId.HasValue)
+        {
+            priceListIds.Add(_dimensionData.ContractStockPricelistId.Value);
+        }
+        if (_dimensionData.TransferPricelistId.HasValue)
+        {
+            priceListIds.Add(_dimensionData.TransferPricelistId.Value);
+        }
+
+        var dimensionHelper = new RecipeMultiblendDimensionHelper(_entity);
+        var mappedDimensionId = dimensionHelper.GetMappedDimensionId(_dimensionId);
+
+        // Snapshot of sites, included recipes/products and ingredients before this call, used
+        // later to tell which sites and ingredients are new.
+        var orgAddedSiteIds = _dimensionData.Formulas.Values.Select(x => x.SiteId).ToHashSet();
+        // Lazy; a site with no entry in DisplayedSiteParentIds stands for itself. Evaluated only
+        // at the Except further down.
+        var allSiteIdsAsParentArray =
+            orgAddedSiteIds.SelectMany(siteId => _sharedState.DisplayedSiteParentIds.GetValueOrDefault(siteId) ?? [siteId]);
+
+        var allOrgIncludedRecipeIds = _dimensionData.Formulas.Values
+            .SelectMany(x => x.MaterialConstraints.Where(y =>
+                y.MaterialType.Name == BestmixDomainType.Recipe.Name).Select(z => z.Id)).ToHashSet();
+        var allOrgIncludedProductIds = _dimensionData.Formulas.Values
+            .SelectMany(x => x.MaterialConstraints.Where(y =>
+                y.MaterialType.Name == BestmixDomainType.Product.Name).Select(z => z.Id)).ToHashSet();
+        var orgIngredientIdArray = _formulaCache.IngredientsById.Keys.ToHashSet();
+
+        List<int> loadedRecipeIds = null;
+        List<int> loadedProductIds = null;
+        using (var timer = new StopWatchTimer("RecipeMultiblendGetRecipeDataForOptimize - Get recipe details")) {
+            var getProductDataArg = new RecipeMultiblendGetProductDataForOptimizeArg(recipeIds, _sharedState.SideLoadHistoricalAnalysisForMainProducts);
+
+            var getProductDataResponse = await _businessServices.ExecuteFunction(ApiFunction.RecipeMultiblendGetProductDataForOptimize, _entity, getProductDataArg);
+            if (!getProductDataResponse.Success) {
+                throw new NorrorelException(NorrorelExceptionCode.Enums, getProductDataResponse.ReasonFailure);
+            }
+            var getProductDataResult = getProductDataResponse.Result.Json.FromJson<RecipeMultiblendGetProductDataForOptimizeResult>();
+            var loadedRMProductModels = getProductDataResult.Products;
+
+            loadedProductIds = loadedRMProductModels
+                .Select(x => x.Id).ToList();
+
+            var typedIds = new List<NorrorelTypedId>();
+            HydrateRecipesToLock(typedIds, recipeIds?.Select(id => NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, id)), multiblendLockMode);
+            // The lock request is started but not awaited, so it runs alongside the recipe data
+            // fetch below; it is awaited before any lock that depends on the fetched recipes.
+            var lockRecipesTask = TryToLockTypedIds(typedIds);
+
+            var arg = new RecipeMultiblendGetRecipeDataForOptimizeArg(recipeIds, loadedProductIds, _dimensionId);
+
+            var response = await _businessServices.ExecuteFunction(ApiFunction.RecipeMultiblendGetRecipeDataForOptimize, _entity, arg);
+            if (!response.Success) {
+                throw new NorrorelException(NorrorelExceptionCode.Enums, response.ReasonFailure);
+            }
+            var result = response.Result.Json.FromJson<RecipeMultiblendGetRecipeDataForOptimizeResult>();
+            var loadedRecipeModels = result.Recipes;
+
+            // ToListRecipe fills newSiteIds and newIngredientIds as a side effect; the site and
+            // ingredient deltas computed further down depend on this running first.
+            var listRecipesById = loadedRecipeModels.Select(x => _dimensionData.ToListRecipe(x, newSiteIds, newIngredientIds)).ToDictionary(y => y.Id);
+
+            await lockRecipesTask;
+
+            // The list is reused for the second lock round, so recipes already locked above are
+            // not sent again.
+            typedIds.Clear();
+            // Lazy query evaluated against ListRecipesById each time it is enumerated. It must be
+            // consumed before the Parallel.ForEach below adds the loaded recipes, or it would
+            // yield nothing.
+            var newRecipeModels = result.Recipes.Where(x => !_dimensionData.ListRecipesById.ContainsKey(x.Id));
+            HydrateDimensionData(_dimensionData, newRecipeModels, multiblendLockMode);
+            HydrateRecipesToLock(typedIds, newRecipeModels.Select(x => NorrorelTypedId.Create(BestmixDomainType.Recipe.Name, x.Id)), multiblendLockMode);
+            HydrateRecipeDimensionsToLock(typedIds, newRecipeModels.Where(x => x.RecipeDimensionId.HasValue).Select(x => NorrorelTypedId.Create(BestmixDomainType.RecipeDimension.Name, x.RecipeDimensionId.Value)), multiblendLockMode);
+            await TryToLockTypedIds(typedIds);
+
+            // Stops before any loaded recipe or product is added to the dimension data, so a
+            // conflicting lock leaves those collections unchanged.
+            if (_sharedState.ConflictingLockGroups.Any()) return;
+
+            if (_entity.IsMultiDimension && _sharedState.DuringInitialLoad == false) {
+                await SyncConstraintsIfNeededAfterAddRecipes(loadedRecipeModels);
+            }
+
+            Parallel.ForEach(loadedRecipeModels, new ParallelOptions(), recipeRowModel =>
+            {
+                // TryAdd keeps an existing entry, so a recipe already in the dimension keeps its
+                // current list object and its master mapping is not overwritten.
+                if (_dimensionData.ListRecipesById.TryAdd(recipeRowModel.Id, listRecipesById[recipeRowModel.Id]))
+                {
+                    _dimensionData.RecipeIdsByActiveRecipeMasterIds.TryAdd(recipeRowModel.ActiveRecipeMasterId, recipeRowModel.Id);
+                }
+            });
+
+            loadedRecipeIds = loadedRecipeModels.Select(x => x.Id).ToList();
+
+            // Products returned with the recipe data are merged with those from the product call.
+            // ToDictionary below throws if the same product id appears in both.
+            loadedRMProductModels.AddRange(result.Products);
+            var listProductsById = loadedRMProductModels.Select(x => _dimensionData.ToListProduct(x, newSiteIds, newIngredientIds))
+                .ToDictionary(y => y.Id);
+            Parallel.ForEach(loadedRMProductModels, new ParallelOptions(), productRowModel =>
+            {
+                _dimensionData.ListProductsById.TryAdd(productRowModel.Id, listProductsById[productRowModel.Id]);
+            });
+
+            foreach (var keyValuePair in result.ActiveProductTypedIdByProductMasterId)
+            {
+                _dimensionData.ActiveProductTypedIdByProductMasterId.TryAdd(keyValuePair.Key, keyValuePair.Value);
+            }
+
+            allSiteWithoutParentIds = newSiteIds.Union(orgAddedSiteIds).ToHashSet();
+            // Same expansion as the snapshot: each site maps to its displayed parents, or to
+            // itself when none are listed. E.g. sites {3,7}, with 3 → [1,2], give {1,2,7}.
+            allSiteWithParentIds = allSiteWithoutParentIds.SelectMany(siteId => _sharedState.DisplayedSiteParentIds.GetValueOrDefault(siteId) ?? [siteId]).ToHashSet();
+            addedSiteWithoutParentIds = allSiteWithoutParentIds.Except(orgAddedSiteIds).ToHashSet();
+            // Parent-level additions are taken against the expanded snapshot, so a new child whose
+            // parent was already present adds nothing here.
+            addedSiteWithParentIds = allSiteWithParentIds.Except(allSiteIdsAsParentArray).ToHashSet();
+            addedIngredientIds = newIngredientIds.Except(orgIngredientIdArray).ToHashSet();
+        }
+        await GetDeclarationData(recipeIds);
+        HydrateAddedContractIds(addedContractIds);
+        await HydrateRelatedMaterialData(mappedDimensionId, addedSiteWithParentIds, orgIngredientIdArray,
+            allOrgIncludedRecipeIds, allOrgIncludedProductIds, priceListIds, addedSiteWithoutParentIds,
+            addedIngredientIds, allSiteWithParentIds, allSiteWithoutParentIds, loadedRecipeIds, loadedProductIds, addedContractIds);
+    }
 }
