@@ -153,8 +153,16 @@ public sealed partial class Optimizer
             fixedTotalAmount = 1;
         }
 
+        // The main formula's constraint is looked up under its own key (material, concentrate,
+        // formula), as the column loop below does.
         var materialConstraints = entity.MaterialConstraints
-            .Where(x => x.Use)
+            .Where(x => mainEntity.MainMaterialConstraints is not null &&
+                        MaterialConstraintOverlayFilter.ShouldOverlay(
+                            x,
+                            mainEntity.MainMaterialConstraints.GetByDomainKey(
+                                new MainMaterialConstraint(x.MaterialTypeName, x.Id, x.IsConcentrate,
+                                    entityTypedId.DomainTypeName, entity.Id).DomainKey))
+            )
             .ToList();
 
         if (unavailableMaterialsToReport is not null)
@@ -166,9 +174,9 @@ public sealed partial class Optimizer
                 _recipeReportUnavailableMaterials && !mainTypedId.IsRation() && entityTypedId.IsRecipe() ||
                 _productionOrderReportUnavailableMaterials && entityTypedId.IsProductionOrder())
             {
-                // Only constraints filtered out above are considered, that is the unused ones.
-                // Constraints with Use set get the "with min constraints" warning instead of the
-                // plain one.
+                // Only constraints filtered out above are considered, and of those only the unused
+                // ones. Constraints with Use set get the "with min constraints" warning instead of
+                // the plain one.
                 foreach (var materialConstraint in entity.MaterialConstraints.Except(materialConstraints)
                              .Where(x => !x.Use)
                         )
@@ -519,8 +527,8 @@ public sealed partial class Optimizer
             subModel.Columns.Add(solverColumn);
         }
 
-        // Includes are taken from the unfiltered list, so the Use filter above does not remove
-        // them.
+        // Includes are taken from the unfiltered list, so the overlay filter above does not
+        // remove them.
         var recipeMaterialConstraints = entity.MaterialConstraints.Where(x => x.IsInclude);
 
         var newEntityTree = $"{parentEntityIds}|{entityTypedId}";

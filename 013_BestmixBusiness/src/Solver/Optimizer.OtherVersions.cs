@@ -14,13 +14,15 @@
 // BestmixExternalConstraintProperty, a CreateMaterialsRestriction overload with fixed denominators); Optimizer.ExternalMaterials.cs
 // holds the version that builds.
 // CreateVariables of Optimizer as the first commit has it, kept here unchanged from Optimizer.CreateVariables.cs: its
-// material-constraint filter keeps a constraint when the main formula's constraint overlays it
-// (MaterialConstraintOverlayFilter.ShouldOverlay) or when UseMixtureTypes(constraintType, mainEntity.OnlyOptimizeOnMixtureTypes,
-// entityTypedId) allows its type; it reports the constraints left out whose machinery type cannot be optimised or used for supply
-// (_machineryTypeService.CanOptimize/CanUseForSupplyOptimization, Material.MachineryType); and it takes the included formulas
-// from the constraints UseMixtureTypes allows. None of these names exist anywhere in the tree, and the include walk cannot be
-// built on a filter by constraint type: ingredients and includes share the constraint types, and GetSelfOrInclude throws for an
-// ingredient. Optimizer.CreateVariables.cs builds with the constraints that are used (Use) and the includes (IsInclude).
+// material-constraint filter keeps a constraint when MaterialConstraintOverlayFilter.ShouldOverlay allows it or when
+// UseMixtureTypes(constraintType, mainEntity.OnlyOptimizeOnMixtureTypes, entityTypedId) allows its type; it reports the
+// constraints left out whose machinery type cannot be optimised or used for supply (_machineryTypeService.CanOptimize/
+// CanUseForSupplyOptimization, Material.MachineryType); and it takes the included formulas from the constraints
+// UseMixtureTypes allows. Optimizer.CreateVariables.cs builds the overlay filter (MaterialConstraintOverlayFilter.cs, with
+// the main constraint looked up under its own key, as the column loop does); nothing in the tree holds a machinery type, an
+// only-optimise-on-mixture-types setting or a set of mixture constraint types, and the include walk cannot rest on a filter
+// by constraint type (ingredients and includes share the constraint types and GetSelfOrInclude throws for an ingredient), so
+// it reports the unused constraints and walks the includes (IsInclude).
 // This file is left out of the build.
 using System.Collections.Concurrent;
 using Norrorel.Framework.Core;

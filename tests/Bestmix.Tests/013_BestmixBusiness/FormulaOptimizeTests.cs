@@ -220,4 +220,21 @@ public class FormulaOptimizeTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal([0, 1, 0], recipe.Composition.OrderBy(x => x.Id).Select(x => Math.Round(x.AmountAbsolute!.Value, 6)));
         Assert.Equal(0, recipe.VisualTotalPriceOnProduct);
     }
+
+    [Fact]
+    public async Task AMaterialTheOptimizerMayNotUseGetsNoColumnThoughItIsUsed()
+    {
+        // B is used but marked unavailable: the overlay filter leaves it out, so only A and C remain.
+        // 0.10a + 0.20c >= 0.20 with a + c = 1 needs c = 1: C alone at 2.50 per kg (with B it was 2.00).
+        var recipe = Recipe(0.20, (A, 0.10, 1.00), (B, 0.40, 4.00), (C, 0.20, 2.50));
+        recipe.MaterialConstraints.Single(x => x.Id == B).UserAvailable = false;
+
+        var response = await Optimize(recipe);
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(BestmixFormulaOptimizationStatus.Optimal.Name, recipe.OptimizationStatusName);
+        // B got no column, so its amount is not written.
+        Assert.Equal([0, null, 1], recipe.Composition.OrderBy(x => x.Id).Select(x => x.AmountAbsolute is { } amount ? Math.Round(amount, 6) : (double?)null));
+        Assert.Equal(2.50, recipe.VisualTotalPriceOnProduct!.Value, 6);
+    }
 }
