@@ -227,8 +227,7 @@ public static class RationChangeCompositionDataHelper
         // before concentrates become sub recipes, so later steps work on normalised rations.
         await new BatchWeightHelper(bestmixSharedBusinessServices).VisualizeBatchWeight(rations);
         await new FormulaDimensionHelper(bestmixSharedBusinessServices).ApplyFormulaDimensionFromWds(rations);
-        // (Another generation filled the rations' internal constraints with an empty material here;
-        // no such step exists in this one.)
+        rations.ForEach(r => r.FillFormulaInternalConstraintsWithEmptyMaterial());
 
         var productMasterToActiveProductMap =
             await FormulaChangeCompostionIncludesHelper.GetProductMasterToActiveProductMap(rations,
