@@ -177,9 +177,8 @@ public sealed partial class RecipeMultiblendEditViewModel : EditViewModelBase<Re
 
     /// <summary>
     /// Resets the post-processing state, so the screen leaves the in-progress mode when starting the
-    /// post processing failed. (Another generation also wrote a "post processing failed" audit entry
-    /// through a misc audit-trail shared function; no such shared function or audit-log types exist
-    /// in this generation, so no audit entry is written.)
+    /// post processing failed. The first commit's version, which then also writes a "post processing
+    /// failed" audit entry, is kept unchanged in RecipeMultiblendEditViewModel.OtherVersions.cs.
     /// </summary>
     private Task OnPostProcessingFaulted()
     {

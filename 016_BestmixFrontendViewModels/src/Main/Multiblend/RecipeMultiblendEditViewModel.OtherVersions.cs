@@ -259,5 +259,145 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
                     entityCreationLog);
             });
         }
+
+        // From RecipeMultiblendEditViewModel.11.cs (moved here unchanged): its OnPostProcessingFaulted writes a
+        // "post processing failed" audit entry, and its FinalizePostProcessing (same signature as the .13 one
+        // above, also called only by ExecutePostProcessingInTask) downloads documents and reports and writes the
+        // "post processing executed" audit entry. The audit write goes through DialogProvider.TryExecuteIfUserSettingEnabled,
+        // ApiClient.Execute, SharedFunction.AuditTrailLoggingMisc, AuditTrailLoggingMiscArg, AuditLogType, AuditTrailLogArgs,
+        // AuditLogStatus and AuditTrailReasonForChange.Unknown, which exist nowhere in the tree (no client path runs a shared
+        // function through the API client, and no server function or store for misc audit entries exists).
+    /// <summary>
+    /// State is reset before the audit write, so the screen leaves the in-progress mode even if the
+    /// audit call is slow or throws.
+    /// </summary>
+    private async Task OnPostProcessingFaulted()
+    {
+        ResetPostProcessingState();
+        // The audit entry is only written when the related user setting is enabled. The reason is
+        // always recorded as Unknown.
+        await DialogProvider.TryExecuteIfUserSettingEnabled(
+            () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                AuditLogType.MultiblendPostProcessing,
+                new AuditTrailLogArgs(
+                    Audit_ServiceId: Entity.Id,
+                    Status: AuditLogStatus.Failed,
+                    ReasonForChange: AuditTrailReasonForChange.Unknown,
+                    AuditRecordDescription: "Post processing failed during batch processing")))());
+    }
+
+    private async Task FinalizePostProcessing(
+        Configuration defaultConfiguration,
+        SharedPostProcessingInfo sharedPostProcessingInfo,
+        bool shouldProcessReportForMainRecipes,
+        bool shouldProcessReportForSubs,
+        ProductReportProcessor productReportProcessorForMainRecipes,
+        ProductReportProcessor productReportProcessorForSubs,
+        List<ProductIdWithDomainKey> savedProductIdsWithDomainKey,
+        EntityCreationLog entityCreationLog)
+    {
+        // With nothing created, no tags and no reports to fetch, the job still counts as
+        // succeeded. It writes the success audit entry and resets state without fetching anything.
+        if (entityCreationLog.IsEmpty &&
+            sharedPostProcessingInfo.LinkedTags.Count == 0 &&
+            shouldProcessReportForMainRecipes == false &&
+            shouldProcessReportForSubs == false)
+        {
+            await DialogProvider.TryExecuteIfUserSettingEnabled(
+                () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                    AuditLogType.MultiblendPostProcessing,
+                    new AuditTrailLogArgs(
+                        Audit_ServiceId: Entity.Id,
+                        Status: AuditLogStatus.Succeeded,
+                        ReasonForChange: AuditTrailReasonForChange.Unknown,
+                        AuditRecordDescription: "Post processing executed during batch processing")))());
+
+            ResetPostProcessingState();
+            return;
+        }
+
+        // Allowed auto-print topics are read once from the default configuration and shared by
+        // every document download below.
+        var topics = await GetAllowedAutoPrintTopicsForPostProcessing(defaultConfiguration);
+
+        // Tag PU
+        foreach (var entry in entityCreationLog.ForTags)
+        {
+            await DownloadDocument(entry, topics);
+        }
+
+        // Part
+        if (shouldProcessReportForMainRecipes == false)
+        {
+            if (sharedPostProcessingInfo.SaveIngredient)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                foreach (var entry in entityCreationLog.ForPart)
+                {
+                    await DownloadDocument(entry, topics);
+                }
+            }
+        }
+        else
+        {
+            foreach (var entry in entityCreationLog.ForPart)
+            {
+                await DownloadDocument(entry, topics);
+            }
+        }
+
+        // Subpart
+        if (shouldProcessReportForSubs == false)
+        {
+            if (sharedPostProcessingInfo.SubSaveIngredient)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(2));
+                foreach (var entry in entityCreationLog.ForSubPart)
+                {
+                    await DownloadDocument(entry, topics);
+                }
+            }
+
+        }
+        else
+        {
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            foreach (var entry in entityCreationLog.ForSubPart)
+            {
+                await DownloadDocument(entry, topics);
+            }
+        }
+
+        // Report
+        var reportGenerationTimeout = 8;
+        // Main-recipe reports are requested whatever shouldProcessReportForMainRecipes says. Only
+        // products of domain type RecipeUmo are passed, and an empty list is passed through as is.
+        await productReportProcessorForMainRecipes.DownloadReportsForProducts(
+            savedProductIdsWithDomainKey.Where(it => it.DomainTypeId == (int)BestmixDomainType.RecipeUmo).ToList(),
+            timeout: TimeSpan.FromSeconds(reportGenerationTimeout));
+
+        if (shouldProcessReportForSubs)
+        {
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            // Subs are matched by domain type RecipeIngredientMaster, so a product saved under
+            // another type gets no report here.
+            await productReportProcessorForSubs.DownloadReportsForProducts(
+                savedProductIdsWithDomainKey.Where(it => it.DomainTypeId == (int)BestmixDomainType.RecipeIngredientMaster).ToList(),
+                timeout: TimeSpan.FromSeconds(reportGenerationTimeout));
+        }
+
+        // Success is logged only after all document and report downloads have been awaited. If one
+        // throws, neither this entry nor the reset happens here.
+        await DialogProvider.TryExecuteIfUserSettingEnabled(
+                () => ApiClient.Execute(SharedFunction.AuditTrailLoggingMisc, new AuditTrailLoggingMiscArg(
+                    AuditLogType.MultiblendPostProcessing,
+                    new AuditTrailLogArgs(
+                        Audit_ServiceId: Entity.Id,
+                        Status: AuditLogStatus.Succeeded,
+                        ReasonForChange: AuditTrailReasonForChange.Unknown,
+                        AuditRecordDescription: "Post processing executed during batch processing")))());
+        ResetPostProcessingState();
+    }
+
     }
 }
