@@ -96,7 +96,7 @@ public sealed partial class Optimizer
             var solverColumns = new HashSet<(int MaterialTypedIdId, int? ContractId)>();
             var columnsForEntity = model.ColumnsForMainEntity(mappedDimensionId, mainEntityId);
 
-            foreach (var solverColumnForMaterial in columnsForEntity.Where(x => x.SolverVariable != null).Where(x => x.MaterialTypedId.DomainTypeName != nameof(Recipe)))
+            foreach (var solverColumnForMaterial in columnsForEntity.Where(x => x.SolverVariable != null && x.EntityTypedId == entityTypedId).Where(x => x.MaterialTypedId.DomainTypeName != nameof(Recipe)))
             {
                 var tpl = (solverColumnForMaterial.MaterialTypedId.Id, solverColumnForMaterial.Contract?.Id);
                 if (!solverColumns.Contains(tpl))
@@ -180,12 +180,11 @@ public sealed partial class Optimizer
                 double? amountAbsolute2 = 0;
                 if (useSolution && solverSolution != null && solverSolution.Status == SolverStatus.Optimal)
                 {
-                    // A column belongs to this recipe through its main constraint, or through its
-                    // own constraint when it has no main constraint. The recipe amount is the sum
-                    // over all such columns, each divided by its evaporation factor.
+                    // A column belongs to this recipe when the recipe, included here, lies on its
+                    // path: its own columns and those of the formulas it includes. The recipe
+                    // amount is the sum over all such columns, each divided by its evaporation factor.
                     var solverColumnsForMaterial =
-                        model.ColumnsForMainEntity(mappedDimensionId, mainEntityId).Where(x => x.MainMaterialConstraint?.MaterialTypedId == materialTypedId ||
-                                                                                               x.MaterialConstraint.MaterialTypedId == materialTypedId && x.MainMaterialConstraint == null);
+                        model.ColumnsForMainEntity(mappedDimensionId, mainEntityId).Where(x => !x.IsSlack && x.UsedByEntity(entityIds, materialTypedId));
                     foreach (var solverColumn in solverColumnsForMaterial)
                     {
                         var bv = EvaporationFactorLowerLevels(mainEntityId, mainEntity, components, entityTypedId, entity, solverColumn);

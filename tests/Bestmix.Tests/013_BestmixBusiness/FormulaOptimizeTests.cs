@@ -237,4 +237,29 @@ public class FormulaOptimizeTests : IClassFixture<DomainCatalogueFixture>
         Assert.Equal([0, null, 1], recipe.Composition.OrderBy(x => x.Id).Select(x => x.AmountAbsolute is { } amount ? Math.Round(amount, 6) : (double?)null));
         Assert.Equal(2.50, recipe.VisualTotalPriceOnProduct!.Value, 6);
     }
+
+    [Fact]
+    public async Task AnIncludedSubRecipeIsOptimizedWithTheMainRecipeAndItsAmountsWritten()
+    {
+        // The main recipe chooses between A (0.10 protein, 1.00 per kg) and sub-recipe 2, which is
+        // B alone (0.40 protein, 4.00 per kg), under at least 0.20 protein: as with A and B above,
+        // 2/3 A and 1/3 sub-recipe at 2.00 per kg, and the sub-recipe is all B.
+        var recipe = Recipe(0.20, (A, 0.10, 1.00), (B, 0.40, 4.00));
+        var sub = new Recipe { Id = 2, Code = "S", CustomerId = -1, SiteId = -1, DomainSubTypeName = BestmixRecipeSubType.PercentualRecipe.Name, IngredientPricelistIdOverride = PricelistId };
+        sub.InitializeFormula();
+        sub.EvaporationFactor = 1.0;
+        sub.MaterialConstraints.Add(recipe.MaterialConstraints.Single(x => x.Id == B));
+        recipe.MaterialConstraints.Remove(recipe.MaterialConstraints.Single(x => x.Id == B));
+        recipe.MaterialConstraints.Add(new MaterialConstraint(BestmixDomainType.Recipe.Name, sub.Id, false) { Use = true });
+        recipe.IncludedSubRecipes = [sub];
+
+        var response = await Optimize(recipe);
+
+        Assert.True(response.Success, response.ReasonFailure?.Token);
+        Assert.Equal(BestmixFormulaOptimizationStatus.Optimal.Name, recipe.OptimizationStatusName);
+        Assert.Equal(0.666667, recipe.Composition.Single(x => x.Id == A).AmountAbsolute!.Value, 6);
+        Assert.Equal(0.333333, recipe.Composition.Single(x => x.Id == sub.Id && x.MaterialTypeName == nameof(Recipe)).AmountAbsolute!.Value, 6);
+        Assert.Equal(1, sub.Composition.Single(x => x.Id == B).AmountAbsolute!.Value, 6);
+        Assert.Equal(2.00, recipe.VisualTotalPriceOnProduct!.Value, 6);
+    }
 }
