@@ -110,6 +110,21 @@ namespace Bestmix.Domain.Blobs
 			}
 		}
 
+		/// <summary>
+		/// Original values of the properties registered as changed, keyed by property name.
+		/// </summary>
+		[JsonIgnore]
+		public Dictionary<string, double?> ChangedInPropertyBag { get; } = new();
+
+		/// <summary>
+		/// Registers Value as changed, keeping the value it had before the first registered
+		/// change.
+		/// </summary>
+		public void RegisterChangedInPropertyBag(double? originalValue)
+		{
+			ChangedInPropertyBag.TryAdd(nameof(Value), originalValue);
+		}
+
 		#region ICanBeBlockedBySecurity Members
 
 		/// <summary>

@@ -82,6 +82,11 @@ public class ProductionOrderProjectFormFieldKey : BestmixFormFieldKey
     [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
     public static ProductionOrderProjectFormFieldKey OptimizationType;
 
+    [DefaultTranslation("Allowed deviation")]
+    [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.AllowedDeviation))]
+    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    public static ProductionOrderProjectFormFieldKey AllowedDeviation;
+
     /// <summary>
     /// Looks up a key of this class by name through the generic base lookup.
     /// </summary>

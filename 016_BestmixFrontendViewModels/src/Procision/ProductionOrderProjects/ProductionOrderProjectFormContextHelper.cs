@@ -180,12 +180,12 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrderProjects
                 ).WithKey(ProductionOrderProjectFormFieldKey.OptimizationType);
 
 
-            ctx.AddFieldNumeric(
+            ctx.AddFieldNumericInt(
                 NorrorelTranslateToken.FromText(BestmixToken.UILabel_AllowedDeviation + " (g)"),
                 x => x.Entity.VisualAllowedDeviation,
                 DisplayWidth.W300,
                 onFieldUserEdited: allowedDeviation => AllowedDeviationChanged(ownerViewModel, allowedDeviation)
-                )
+                ).WithKey(FormFieldKeys.ProductionOrderProjectFormFieldKey.AllowedDeviation)
                 .WithIsVisible(ownerViewModel.ShowAllowedDeviation);
 
         }

@@ -150,7 +150,7 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
     [AlsoNotifyFor(nameof(AddRecipeLinksPerProduct))]
     public Dictionary<string, bool> AddRecipeLinksPerProduct { get; set; } = [];
 
-    [AlsoNotifyFor(nameof(ValidFromLocal))]
+    [AlsoNotifyFor(nameof(ValidFromLocal), nameof(ValidFrom))]
     public DateTime? ValidFrom { get; set; }
 
     /// <summary>
@@ -167,7 +167,7 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
         }
     }
 
-    [AlsoNotifyFor(nameof(ValidTillLocal))]
+    [AlsoNotifyFor(nameof(ValidTillLocal), nameof(ValidTill))]
     public DateTime? ValidTill { get; set; }
 
     /// <summary>

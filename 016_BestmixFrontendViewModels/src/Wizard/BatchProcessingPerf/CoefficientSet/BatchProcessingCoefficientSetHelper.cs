@@ -146,14 +146,21 @@ public class BatchProcessingCoefficientSetHelper
 
                 var coefficientValue = coefficientSet.CoefficientValues.GetByDomainKey(update.CoefficientId.ToString());
 
+                // Captured before the overwrite so the change can be registered with the old base
+                // value.
+                var originalValue = coefficientValue.Value;
+
                 // A value equal to the entity's current visual value is not converted back, which
                 // avoids a unit round-trip on untouched cells.
                 if (value == coefficientValue.VisualValue)
                     continue;
                 
                 coefficientValue.Value = _unitCalculator.ConvertValueFromUnitSystemToBase(value, update.CoefficientId);
-                // No change registration here: the Value setter raises the change notice itself and
-                // nothing keeps a bag of old values.
+
+                // Only a real change in the base value is registered. A converted value that
+                // rounds back to the original is not marked as changed.
+                if (coefficientValue.Value != originalValue)
+                    coefficientValue.RegisterChangedInPropertyBag(originalValue);
             }
 
             
