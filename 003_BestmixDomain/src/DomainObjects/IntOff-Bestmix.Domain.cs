@@ -363,6 +363,35 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
+        /// <summary>
+        /// Kind, number and batch number are the parts of a product's version information, which
+        /// the product intermediate screen settings hold under one form field key; each of the
+        /// three is mandatory when that key is.
+        /// </summary>
+        [JsonIgnore]
+        public bool KindMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.VersionInformation);
+
+        [JsonIgnore]
+        public bool NumberMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.VersionInformation);
+
+        [JsonIgnore]
+        public bool BatchNumberMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.VersionInformation);
+
+        [JsonIgnore]
+        public bool ValidFromMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidFrom);
+
+        [JsonIgnore]
+        public bool ValidTillMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidTill);
+
+        [JsonIgnore]
+        public bool TagsMandatory => IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.Tags);
+
+        /// <summary>
+        /// A key with no stored setting (or no settings at all) is not mandatory.
+        /// </summary>
+        private bool IsProductIntermediateScreenPropertyMandatory(NorrorelEnums.FormFieldKeys.FormulaFormFieldKey key) =>
+            TemplateSettings?.ProductIntermediateScreenSettings?.IsPropertyMandatory(key, BestmixDomainType.Product) == true;
+
         [DatabaseField]
         [RefMapId(107)]
         public ParameterSelectionValueCollection ParameterSelections

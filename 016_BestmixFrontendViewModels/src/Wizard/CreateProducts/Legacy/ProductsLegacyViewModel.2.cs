@@ -253,16 +253,13 @@ namespace Bestmix.Frontend.ViewModels.Wizard.CreateProducts.Legacy
         {
             SharedState.ProductMasterTemplates.Values.ForEach(x =>
             {
-                // Version info is mandatory when any template makes the version information or
-                // either validity date user-mandatory. Flags are only ever OR-ed, so once true they stay true
+                // Version info is mandatory when any template requires kind, number, batch number
+                // or either validity date. Flags are only ever OR-ed, so once true they stay true
                 // for later templates and later calls.
-                var settings = x.TemplateSettings.ProductIntermediateScreenSettings;
-                bool IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey key) =>
-                    settings.FirstOrDefault(setting => setting.PropertyName == key.Name)?.IsUserMandatory == true;
-                VersionInfoMandatory = VersionInfoMandatory || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.VersionInformation) || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidFrom) || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidTill);
-                ValidFromMandatory = ValidFromMandatory || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidFrom);
-                ValidTillMandatory = ValidTillMandatory || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.ValidTill);
-                TagsMandatory = TagsMandatory || IsUserMandatory(Bestmix.Domain.NorrorelEnums.FormFieldKeys.FormulaFormFieldKey.Tags);
+                VersionInfoMandatory = VersionInfoMandatory || x.KindMandatory || x.NumberMandatory || x.BatchNumberMandatory || x.ValidFromMandatory || x.ValidTillMandatory;
+                ValidFromMandatory = ValidFromMandatory || x.ValidFromMandatory;
+                ValidTillMandatory = ValidTillMandatory || x.ValidTillMandatory;
+                TagsMandatory = TagsMandatory || x.TagsMandatory;
             });
         }
 
