@@ -31,7 +31,7 @@ namespace Bestmix.Domain.Blobs
                 .Where(x => x.IsDefault)
                 .Select(x => x.AllergenSelectionTableId)
                 .Distinct(),
-              NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+              NorrorelForeignKeyDeleteAction.Cascade));
 
             collection.Merge(new EntityBlobReferenceCollection(
               blobFieldName,
@@ -40,7 +40,7 @@ namespace Bestmix.Domain.Blobs
                 .Where(x => !x.IsDefault)
                 .Select(x => x.AllergenSelectionTableId)
                 .Distinct(),
-              NorrorelForeignKeyDeleteAction.Nullable));
+              NorrorelForeignKeyDeleteAction.SetNull));
 
             return collection;
         }

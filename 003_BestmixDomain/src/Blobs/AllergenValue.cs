@@ -78,7 +78,7 @@ namespace Bestmix.Domain.Blobs
 
 
         [JsonIgnore]
-        [ReportProperty("Allergen", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Allergen", ReportPropertyAttribute.ShowReportProperty.LookUp)]
         public ListAllergen Allergen => GetListObject<ListAllergen>(AllergenId, true);
 
         [JsonIgnore]

@@ -28,10 +28,10 @@ namespace Bestmix.Domain.Blobs
 			EntityBlobReferenceCollection result = new EntityBlobReferenceCollection();
 			// Default tables get a cascade that also clears default on other blobs, so removing
 			// the default table does not leave a second default behind.
-			result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ClaimSelectionTable, this.Where(x => x.IsDefault).Select(x => x.ClaimSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+			result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ClaimSelectionTable, this.Where(x => x.IsDefault).Select(x => x.ClaimSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.CascadeAndSetOtherBlobsNonDefault));
 			// Non-default tables simply cascade; both groups use distinct ids so a table appears
 			// once per group.
-			result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ClaimSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.ClaimSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+			result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ClaimSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.ClaimSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Cascade));
 			return result;
 		}
 

@@ -19,7 +19,7 @@ namespace Bestmix.Domain.Blobs
             // Each referenced parameter id is reported once, even if it appears in several lists.
             return new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter,
                                                     this.SelectMany(x => x.ParameterValues, (x, y)=>y.ParameterId)
-                                                    .Distinct(), NorrorelForeignKeyDeleteAction.Ignore);
+                                                    .Distinct(), NorrorelForeignKeyDeleteAction.Both);
         }
 
         /// <summary>

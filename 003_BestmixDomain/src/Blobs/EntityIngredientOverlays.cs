@@ -94,6 +94,12 @@ namespace Bestmix.Domain.Blobs
         }
 
         /// <summary>
+        /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+        /// </summary>
+        [JsonIgnore]
+        public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
+        /// <summary>
         /// Reference nutrient data is not serialized and is lost on a JSON round trip.
         /// </summary>
         [JsonIgnore]

@@ -36,7 +36,7 @@ namespace Bestmix.Domain.Blobs
                     blobFieldName,
                     NorrorelDomainType.GetByType(group.Key.DomainObjectType),
                     group.Value.Distinct(),
-                    NorrorelForeignKeyDeleteAction.Ignore));
+                    NorrorelForeignKeyDeleteAction.None));
             }
 
             return returnValue;

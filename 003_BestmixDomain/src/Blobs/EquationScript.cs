@@ -63,7 +63,7 @@ namespace Bestmix.Domain.Blobs
                     returnValue.Merge(new EntityBlobReferenceCollection(blobFieldName,
                         NorrorelDomainType.GetByName(group.Key),
                         group.Select(x => x.Item2),
-                        NorrorelForeignKeyDeleteAction.Ignore));
+                        NorrorelForeignKeyDeleteAction.None));
                 }
             }
 

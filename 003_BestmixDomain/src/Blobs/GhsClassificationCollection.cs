@@ -24,13 +24,13 @@ namespace Bestmix.Domain.Blobs
                 var texts = this.Select(x => x.Texts).SelectMany(x => x.EntityIds).Distinct();
                 if (texts.Any())
                 {
-                    result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Library, texts, NorrorelForeignKeyDeleteAction.Nullable));
+                    result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Library, texts, NorrorelForeignKeyDeleteAction.Nullify));
                 }
             }
 
             // Ingredient references are always merged, even when the collection is empty;
             // duplicates are removed with Distinct.
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, this.Select(x => x.IngredientId).Distinct(), NorrorelForeignKeyDeleteAction.Nullable));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, this.Select(x => x.IngredientId).Distinct(), NorrorelForeignKeyDeleteAction.Nullify));
 
             return result;
         }

@@ -50,7 +50,7 @@ namespace Bestmix.Domain.Blobs
 
             foreach (var usedEntity in this.UsedEntities.GroupBy(x => x.DomainTypeName))
             {
-                result.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(usedEntity.Key), usedEntity.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Ignore));
+                result.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(usedEntity.Key), usedEntity.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Keep));
             }
             
             return result;

@@ -46,9 +46,9 @@ namespace Bestmix.Domain.Blobs
             var result = new EntityBlobReferenceCollection();
             // SetNull means deleting a referenced parameter or nutrient clears the reference and
             // does not delete this table.
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(x => x.InputParameterValues).Select(x=> x.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.Nullable));
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(x => x.ResultParameterValues).Select(x=> x.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.Nullable));
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, this.SelectMany(x=>x.NutrientConstraintValues).Select(x => x.NutrientConstraint.NutrientId).Distinct(), NorrorelForeignKeyDeleteAction.Nullable));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(x => x.InputParameterValues).Select(x=> x.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.SetNull));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(x => x.ResultParameterValues).Select(x=> x.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.SetNull));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, this.SelectMany(x=>x.NutrientConstraintValues).Select(x => x.NutrientConstraint.NutrientId).Distinct(), NorrorelForeignKeyDeleteAction.SetNull));
             return result;
         }
 

@@ -46,7 +46,7 @@ public class NutrientExpression : BlobObject, IHasCustomBlobReferences
             if (ids.Any())
                 result.Merge(new EntityBlobReferenceCollection(
                     blobFieldName, BestmixDomainType.Nutrient, ids,
-                    NorrorelForeignKeyDeleteAction.Blocking));
+                    NorrorelForeignKeyDeleteAction.RestrictDelete));
         }
 
         return result;

@@ -131,10 +131,10 @@ namespace Bestmix.Domain.Blobs
             // Default tables are referenced with Restrict, so deleting a default table is blocked
             // while this collection links it; non-default links use Cascade and are removed along
             // with the table.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Blocking));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Restrict));
             // A table can appear in both groups only if duplicate entries with different IsDefault
             // flags exist; Distinct removes repeats within one group only.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.NutrientSelectionTable, this.Where(x => !x.IsDefault).Select(x => x.NutrientSelectionTableId).Distinct(), NorrorelForeignKeyDeleteAction.Cascade));
             return references;
         }
 

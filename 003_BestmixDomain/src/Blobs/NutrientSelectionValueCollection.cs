@@ -164,14 +164,14 @@ namespace Bestmix.Domain.Blobs
                 blobFieldName,
                 BestmixDomainType.Nutrient,
                 this.Select(x => x.NutrientId).Distinct(),
-                NorrorelForeignKeyDeleteAction.Nullable));
+                NorrorelForeignKeyDeleteAction.SetNull));
 
             // add blob references for the animal types
             blobReferences.Merge(new EntityBlobReferenceCollection(
                 blobFieldName,
                 BestmixDomainType.AnimalType,
                 animalTypes,
-                NorrorelForeignKeyDeleteAction.Nullable));
+                NorrorelForeignKeyDeleteAction.SetNull));
 
             return blobReferences;
         }

@@ -55,7 +55,7 @@ namespace Bestmix.Domain.Blobs
             // keeps one reference per parameter id even if an id appears twice.
             result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter,
                 this.ParameterIds.EntityIds.Distinct(),
-                NorrorelForeignKeyDeleteAction.Ignore));
+                NorrorelForeignKeyDeleteAction.Intercept));
             return result;
         }
 

@@ -23,7 +23,7 @@ public sealed class ProductMasterFolderSelectionValueCollection : BlobValueColle
     public ProductMasterFolderSelectionValueCollection(IEnumerable<ProductMasterFolderSelectionValue> content) : base(content) { }
 
     public EntityBlobReferenceCollection GetCustomBlobReferences(string blobFieldName) =>
-        new(blobFieldName, BestmixDomainType.Folder, this.Select(x => x.FolderId), NorrorelForeignKeyDeleteAction.Nullable);
+        new(blobFieldName, BestmixDomainType.Folder, this.Select(x => x.FolderId), NorrorelForeignKeyDeleteAction.SetNull);
 
     /// <summary>
     /// Returns how many entries were removed: 0 or 1, since domain keys are unique within the

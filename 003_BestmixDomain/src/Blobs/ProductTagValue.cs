@@ -22,7 +22,7 @@ namespace Bestmix.Domain.Blobs
 		[DomainKeyField(1)]
 		[ProtectedField]
 		[RequiredField]
-		[ForeignKeyId("Product", NorrorelForeignKeyDeleteAction.Ignore)]
+		[ForeignKeyId("Product", NorrorelForeignKeyDeleteAction.LeaveForeignKeyValueAsIs)]
 		public Int32 ProductId
 		{
 			get

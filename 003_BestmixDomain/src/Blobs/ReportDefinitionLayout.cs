@@ -41,7 +41,7 @@ namespace Bestmix.Domain.Blobs
 				list.Merge(new EntityBlobReferenceCollection(blobFieldName,
 					NorrorelDomainType.GetByName(entityCollection.Key),
 					entityCollection.Select(x => x.Id),
-					NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+					NorrorelForeignKeyDeleteAction.ExecuteOnParent));
 			}
 			return list;
 		}

@@ -170,8 +170,8 @@ namespace Bestmix.Domain.Blobs
         public EntityBlobReferenceCollection GetCustomBlobReferences(string blobFieldName)
         {
             EntityBlobReferenceCollection references = new EntityBlobReferenceCollection();
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.RecipeTemplate, this.Where(x => x.IsDefault).Select(x => x.TemplateId).Distinct(), NorrorelForeignKeyDeleteAction.Ignore));
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.RecipeTemplate, this.Where(x => !x.IsDefault).Select(x => x.TemplateId).Distinct(), NorrorelForeignKeyDeleteAction.Blocking));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.RecipeTemplate, this.Where(x => x.IsDefault).Select(x => x.TemplateId).Distinct(), NorrorelForeignKeyDeleteAction.UpdateR));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.RecipeTemplate, this.Where(x => !x.IsDefault).Select(x => x.TemplateId).Distinct(), NorrorelForeignKeyDeleteAction.Restrict));
             return references;
         }
 

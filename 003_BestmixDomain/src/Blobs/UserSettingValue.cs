@@ -193,7 +193,7 @@ namespace Bestmix.Domain.Blobs
             {
                 // On delete of the referenced entity the reference is set to null rather than
                 // blocking the delete.
-                fkReferenceCollection.Add(new ForeignKeyReference(i.Value, NorrorelForeignKeyDeleteAction.Nullable));
+                fkReferenceCollection.Add(new ForeignKeyReference(i.Value, NorrorelForeignKeyDeleteAction.SetNull));
             }
 
             d.Add(

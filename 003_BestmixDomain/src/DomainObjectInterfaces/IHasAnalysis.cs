@@ -1,8 +1,17 @@
+using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using System.Collections.Generic;
 
 namespace Bestmix.Domain.DomainObjectInterfaces;
+
+/// <summary>
+/// Optional reference nutrient, stored by id and resolved on read.
+/// </summary>
+public partial interface IHasReferenceNutrient
+{
+    ListNutrient? ReferenceNutrient { get; }
+}
 
 /// <summary>
 /// Analysis data; DryMatterValue is settable while the base is read-only here.

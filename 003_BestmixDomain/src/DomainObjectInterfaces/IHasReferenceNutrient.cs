@@ -5,7 +5,7 @@ namespace Bestmix.Domain.DomainObjectInterfaces;
 /// <summary>
 /// Reference nutrient with its value; null id means none is set.
 /// </summary>
-public interface IHasReferenceNutrient
+public partial interface IHasReferenceNutrient
 {
     int? ReferenceNutrientId { get; set; }
 

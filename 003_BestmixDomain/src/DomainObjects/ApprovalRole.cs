@@ -271,11 +271,11 @@ namespace Bestmix.Domain.DomainObjects
                     "ConditionsFilterJson",
                     NorrorelDomainType.GetByName(entities.Key),
                     entities.Select(x => x.Id),
-                    NorrorelForeignKeyDeleteAction.Blocking));
+                    NorrorelForeignKeyDeleteAction.NoAction));
             }
             // The owning folder is always added as a reference, even when the filter references
             // nothing.
-            entityBlobReferences.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new int[] { FolderId }, NorrorelForeignKeyDeleteAction.Blocking));
+            entityBlobReferences.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new int[] { FolderId }, NorrorelForeignKeyDeleteAction.NoAction));
 
             return entityBlobReferences;
         }

@@ -248,12 +248,12 @@ namespace Bestmix.Domain.DomainObjects
             var conditionsUsedEntities = FilterReferenceHelper.GetUsedEntities(ConditionsFilterJson, BestmixQueryDefinitionType.ProductQueryDefinition.Name);
             foreach (var group in conditionsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
             }
 
             // The folder reference is recorded under the ConditionsFilterJson field name, not
             // FolderId.
-            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
 
             blobRefs.Merge(CompendiumLibraries.GetCustomBlobReferences(nameof(CompendiumLibraries)));
 

@@ -285,17 +285,17 @@ namespace Bestmix.Domain.DomainObjects
             // domain type gives one id collection per type and field.
             foreach (var group in settingsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("SettingsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+                blobRefs.Merge(new EntityBlobReferenceCollection("SettingsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
             }
 
             foreach (var group in conditionsUsedEntities.GroupBy((x) => x.DomainTypeName))
             {
-                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+                blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", NorrorelDomainType.GetByName(group.Key), group.Select((x) => x.Id), NorrorelForeignKeyDeleteAction.CascadeDelete));
             }
 
             // The folder reference is attributed to the ConditionsFilterJson field. No compendium
             // libraries exist on this type, so only filter entities and the folder block deletion.
-            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            blobRefs.Merge(new EntityBlobReferenceCollection("ConditionsFilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
 
 
             return blobRefs;

@@ -305,6 +305,12 @@ namespace Bestmix.Domain.DomainObjects
             }
         }
 
+        /// <summary>
+        /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+        /// </summary>
+        [JsonIgnore]
+        public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
         [JsonIgnore]
         public int? ReferenceNutrientId
         {

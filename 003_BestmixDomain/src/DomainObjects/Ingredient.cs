@@ -258,6 +258,12 @@ namespace Bestmix.Domain.DomainObjects
     [JsonIgnore]
     public bool PerBaseForAnalysisUnit => true;
 
+    /// <summary>
+    /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+    /// </summary>
+    [JsonIgnore]
+    public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
     /// <inheritdoc />
     [JsonIgnore]
     public int? ReferenceNutrientId

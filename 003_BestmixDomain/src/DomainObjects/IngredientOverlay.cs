@@ -78,6 +78,12 @@ namespace Bestmix.Domain.DomainObjects
         [JsonIgnore]
         public double? AnalysisBaseValue => null;
 
+        /// <summary>
+        /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+        /// </summary>
+        [JsonIgnore]
+        public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
         [JsonIgnore]
         public int? ReferenceNutrientId
         {

@@ -125,7 +125,7 @@ namespace Bestmix.Domain.DomainObjects
         [OverviewField(12, "DescriptionOrNoDescription")]
         [LookupEditField(12, "DescriptionOrNoDescription")]
         [FieldToken(nameof(BestmixToken.Field_Currency))]
-        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.ForAllLib)]
         public ListUnit Unit => GetListObject<ListUnit>(UnitId);
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace Bestmix.Domain.DomainObjects
         [OverviewField(12, new[] { "DescriptionOrNoDescription" })]
         [LookupEditField(12, new[] { "DescriptionOrNoDescription" })]
         [FieldToken("Field_Currency")]
-        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Currency", ReportPropertyAttribute.ShowReportProperty.CodeAndDesc)]
         public ListUnit Unit
         {
             get { return this.GetListObject<ListUnit>(this.UnitId, true); }

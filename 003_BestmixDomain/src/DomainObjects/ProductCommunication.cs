@@ -62,7 +62,7 @@ namespace Bestmix.Domain.DomainObjects
 		/// <summary>Column: ProductId</summary>
 		[DatabaseField()]
 		[DomainKeyField(1)]
-		[ForeignKeyId( nameof(Product), NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild )]
+		[ForeignKeyId( nameof(Product), NorrorelForeignKeyDeleteAction.Cascade )]
 		[AlwaysAvailableField()]
 		[RequiredField()]
 		[FieldToken( "Field_Product" )]

@@ -42,7 +42,7 @@ namespace Bestmix.Domain.DomainObjects
         /// delete.
         /// </summary>
         [ProtectedField]
-        [ForeignKeyId(nameof(Product), NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild)]
+        [ForeignKeyId(nameof(Product), NorrorelForeignKeyDeleteAction.Delete)]
         [DomainKeyField(1)]
         [RequiredField]
         [DatabaseField]

@@ -258,11 +258,11 @@ namespace Bestmix.Domain.DomainObjects
             // all of its ids, for example three ingredients and one folder giving two merges.
             var groupings = UsedEntities.GroupBy(x => x.DomainTypeName);
             foreach (var grouping in groupings)
-                customBlobReferenceCollection.Merge(new EntityBlobReferenceCollection("FilterJson", NorrorelDomainType.GetByName(grouping.Key), grouping.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
+                customBlobReferenceCollection.Merge(new EntityBlobReferenceCollection("FilterJson", NorrorelDomainType.GetByName(grouping.Key), grouping.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Block));
 
             // The folder is blocked as well, so a folder cannot be deleted while a framework is
             // stored in it.
-            customBlobReferenceCollection.Merge(new EntityBlobReferenceCollection("FilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.Blocking));
+            customBlobReferenceCollection.Merge(new EntityBlobReferenceCollection("FilterJson", BestmixDomainType.Folder, new[] { FolderId }, NorrorelForeignKeyDeleteAction.Block));
 
             return customBlobReferenceCollection;
         }

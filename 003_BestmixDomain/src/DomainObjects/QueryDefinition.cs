@@ -290,7 +290,7 @@ namespace Bestmix.Domain.DomainObjects
             // user is expected to delete the definition, not block the deletion.
             if (UserId.HasValue)
                 returnObj.Merge(new EntityBlobReferenceCollection(nameof(FilterJson), BestmixDomainType.User,
-                    new[] { UserId.Value }, NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+                    new[] { UserId.Value }, NorrorelForeignKeyDeleteAction.Cascade));
 
             return returnObj;
         }

@@ -393,6 +393,12 @@ namespace Bestmix.Domain.DomainObjects
         }
 
         /// <summary>
+        /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+        /// </summary>
+        [JsonIgnore]
+        public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
+        /// <summary>
         /// Excluded from JSON and has no DatabaseField attribute, so this value is not stored with
         /// the record.
         /// </summary>

@@ -245,11 +245,11 @@ public class Workflow : DomainObjectWithCodeDescFolder, IHasDomainSubType<Bestmi
         // entities while this workflow refers to them.
         foreach (var grouped in UsedEntities.GroupBy(x => x.DomainTypeName))
         {
-            blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), NorrorelDomainType.GetByName(grouped.Key), grouped.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
+            blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), NorrorelDomainType.GetByName(grouped.Key), grouped.Select(x => x.Id), NorrorelForeignKeyDeleteAction.NoAction));
         }
 
         // Add a blocked blob reference to the FolderId
-        blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), BestmixDomainType.Folder, [FolderId], NorrorelForeignKeyDeleteAction.Blocking));
+        blobReferences.Merge(new EntityBlobReferenceCollection(nameof(ConditionsJson), BestmixDomainType.Folder, [FolderId], NorrorelForeignKeyDeleteAction.NoAction));
 
         return blobReferences;
     }

@@ -35,7 +35,7 @@ namespace Bestmix.Domain.Helpers
         [JsonIgnore] public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
         [JsonIgnore]
-        [ReportPropertyAttribute("Unit system", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportPropertyAttribute("Unit system", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
         public ListUnitSystem UnitSystem => GetListObject<ListUnitSystem>(UnitSystemId);
         [JsonIgnore] public ListUnit ConsumptionWeightUnit => GetListObject<ListUnit>(ConsumptionWeightUnitId);
         [JsonIgnore] public ListForecastList ForecastList => GetListObject<ListForecastList>(ForecastListId);
@@ -61,7 +61,7 @@ namespace Bestmix.Domain.Helpers
         [JsonIgnore] public ListDataLanguage DataLanguage => GetListObject<ListDataLanguage>(DataLanguageId);
         [JsonIgnore] public ListNutrientSelectionTable NutrientSelectionTable => GetListObject<ListNutrientSelectionTable>(NutrientSelectionTableId);
         [JsonIgnore]
-        [ReportPropertyAttribute("Currency", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportPropertyAttribute("Currency", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
         public ListUnit Currency => GetListObject<ListUnit>(CurrencyId);
         [JsonIgnore] public ListUnit UserSettingsCurrency => GetListObject<ListUnit>(UserSettingsCurrencyId);
         [JsonIgnore] public ListUnit? CustomerCurrency => GetListObject<ListUnit>(CustomerCurrencyId);
@@ -69,14 +69,14 @@ namespace Bestmix.Domain.Helpers
 
 
         [JsonIgnore]
-        [ReportPropertyAttribute("Price weight unit", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportPropertyAttribute("Price weight unit", Norrorel.Framework.Attributes.DomainPropertyAttributes.ReportPropertyAttribute.ShowReportProperty.Detailed)]
         public ListUnit PriceWeightUnit => GetListObject<ListUnit>(PriceWeightUnitId);
         [JsonIgnore] public ListUnit CustomerPriceWeightUnit => GetListObject<ListUnit>(CustomerPriceWeightUnitId);
         [JsonIgnore] public ListUnit SitePriceWeightUnit => GetListObject<ListUnit>(SitePriceWeightUnitId);
         [JsonIgnore] public ListUnit UserSettingsPriceWeightUnit => GetListObject<ListUnit>(UserSettingsPriceWeightUnitId);
         [JsonIgnore] public ListDimension Dimension => GetListObject<ListDimension>(DimensionId);
 
-        [ForeignKeyId("Site", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("Site", NorrorelForeignKeyDeleteAction.Restrict)]
         public int SiteId
         {
             get
@@ -107,7 +107,7 @@ namespace Bestmix.Domain.Helpers
         }
 
      
-        [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Restrict)]
         public int CustomerId
         {
             get
@@ -134,7 +134,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("UnitSystem", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("UnitSystem", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? UnitSystemId
         {
             get
@@ -156,7 +156,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("ConsumptionWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("ConsumptionWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? ConsumptionWeightUnitId
         {
             get
@@ -177,7 +177,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("DataLanguage", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("DataLanguage", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? DataLanguageId
         {
             get
@@ -198,7 +198,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [RequiredField]
-        [ForeignKeyId("InterfaceLanguageCode", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("InterfaceLanguageCode", NorrorelForeignKeyDeleteAction.Restrict)]
         public string? InterfaceLanguageCode
         {
             get
@@ -217,7 +217,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("NutrientSelectionTable", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("NutrientSelectionTable", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? NutrientSelectionTableId
         {
             get
@@ -238,7 +238,7 @@ namespace Bestmix.Domain.Helpers
         }
 
         [JsonIgnore]
-        [ForeignKeyId("Currency", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("Currency", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? CurrencyId
         {
             // Effective currency falls back customer, then site, then the user-settings value
@@ -248,7 +248,7 @@ namespace Bestmix.Domain.Helpers
             get => CustomerCurrencyId ?? SiteCurrencyId ?? (int?)_context?.WorkingDataset[BestmixWorkingDatasetKey.CurrencyId];
         }
 
-        [ForeignKeyId("UserSettingsCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("UserSettingsCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? UserSettingsCurrencyId
         {
             get
@@ -271,7 +271,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("CustomerCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("CustomerCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? CustomerCurrencyId
         {
             get
@@ -295,7 +295,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("SiteCurrency", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("SiteCurrency", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? SiteCurrencyId
         {
             get
@@ -321,7 +321,7 @@ namespace Bestmix.Domain.Helpers
 
 
         [JsonIgnore]
-        [ForeignKeyId("PriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("PriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? PriceWeightUnitId
         {
             // Effective price weight unit uses the same customer, site, user-settings fallback as
@@ -329,7 +329,7 @@ namespace Bestmix.Domain.Helpers
             get => CustomerPriceWeightUnitId ?? SitePriceWeightUnitId ?? (int?)_context?.WorkingDataset[BestmixWorkingDatasetKey.PriceWeightUnitId];
         }
 
-        [ForeignKeyId("UserSettingsPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("UserSettingsPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? UserSettingsPriceWeightUnitId
         {
             get
@@ -351,7 +351,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? CustomerPriceWeightUnitId
         {
             get
@@ -376,7 +376,7 @@ namespace Bestmix.Domain.Helpers
         }
 
 
-        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("CustomerPriceWeightUnit", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? SitePriceWeightUnitId
         {
             get
@@ -399,7 +399,7 @@ namespace Bestmix.Domain.Helpers
         }
 
 
-        [ForeignKeyId("Dimension", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("Dimension", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? DimensionId
         {
             get
@@ -445,7 +445,7 @@ namespace Bestmix.Domain.Helpers
             }
         }
 
-        [ForeignKeyId("ForecastList", NorrorelForeignKeyDeleteAction.Blocking)]
+        [ForeignKeyId("ForecastList", NorrorelForeignKeyDeleteAction.Restrict)]
         public int? ForecastListId
         {
             get

@@ -52,8 +52,16 @@ public enum NorrorelForeignKeyDeleteAction
   SetNullVariable,
 
   Ignorevariable,
-  // Other names the callers use for the members above.
-  SetNullOnDelete = Nullable, SetToNull = Nullable,
-  NoAction = Ignore,
-  Restrict = Blocking, PreventDeleteOnForeignRecord = Blocking
+  // Other names the callers use for the members above (one meaning per name).
+  SetNullOnDelete = Nullable, SetToNull = Nullable, SetNull = Nullable, Nullify = Nullable, SetToZero = Nullable,
+  SetToNoneOnParentDelete = Nullable,
+  // NoAction, as in SQL: the referenced entity cannot be deleted while it is referenced.
+  NoAction = Blocking,
+  Restrict = Blocking, PreventDeleteOnForeignRecord = Blocking, RestrictDelete = Blocking, Block = Blocking, Cancel = Blocking,
+  // Deleting the referenced entity deletes the referring relation with it.
+  CascadeDelete = CascadeDeleteRelatedChild, Cascade = CascadeDeleteRelatedChild, Delete = CascadeDeleteRelatedChild,
+  ExecuteOnParent = CascadeDeleteRelatedChild,
+  CascadeReference = DeleteBlobRow, CascadeAndSetOtherBlobsNonDefault = DeleteBlobRow,
+  DoNothing = Ignore, DoNotInclude = Ignore, Keep = Ignore, LeaveForeignKeyValueAsIs = Ignore, None = Ignore,
+  Intercept = Ignore, UpdateR = Ignore, Both = Ignore
 }

@@ -21,7 +21,7 @@ namespace Bestmix.Domain.Blobs.FormulaTemplate
 
             // Distinct keeps one reference per nutrient even when several groups or constraint
             // types use it.
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, this.SelectMany(i => i.NutrientInfoValues.Select(v => v.NutrientId)).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, this.SelectMany(i => i.NutrientInfoValues.Select(v => v.NutrientId)).Distinct(), NorrorelForeignKeyDeleteAction.CascadeReference));
 
             return result;
         }

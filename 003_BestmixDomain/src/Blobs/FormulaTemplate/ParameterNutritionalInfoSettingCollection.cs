@@ -19,11 +19,11 @@ namespace Bestmix.Domain.Blobs.FormulaTemplate
         {
             EntityBlobReferenceCollection result = new EntityBlobReferenceCollection();
 
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.Select(i => i.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.Select(i => i.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.CascadeReference));
             // Colour settings can name parameters other than the setting's own, so they are
             // collected as a separate set; a parameter found in both places appears in both merged
             // sets.
-            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(i => i.ParameterNutritionalInfoColorSettings, (x, y) => y.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+            result.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.SelectMany(i => i.ParameterNutritionalInfoColorSettings, (x, y) => y.ParameterId).Distinct(), NorrorelForeignKeyDeleteAction.CascadeReference));
 
             return result;
         }

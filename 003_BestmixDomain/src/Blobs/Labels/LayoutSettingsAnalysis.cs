@@ -799,12 +799,12 @@ namespace Bestmix.Domain.Blobs.Labels
 
             // UnitId is always added, even when it is 0. Only the nutrient below is skipped when
             // unset.
-            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new[] { UnitId }, NorrorelForeignKeyDeleteAction.Blocking));
+            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new[] { UnitId }, NorrorelForeignKeyDeleteAction.Block));
 
             // A null or 0 NutrientId means no nutrient is chosen, so no reference is added and no
             // nutrient deletion is blocked.
             if(NutrientId.HasValue && NutrientId != 0)
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, new[] { NutrientId.Value }, NorrorelForeignKeyDeleteAction.Blocking));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Nutrient, new[] { NutrientId.Value }, NorrorelForeignKeyDeleteAction.Block));
 
             return references;
         }

@@ -1736,7 +1736,7 @@ namespace Bestmix.Domain.Blobs.Labels
 
             if (this.OverwriteDeclarationSetId.HasValue)
             {
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { this.OverwriteDeclarationSetId.Value }, NorrorelForeignKeyDeleteAction.Nullable));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { this.OverwriteDeclarationSetId.Value }, NorrorelForeignKeyDeleteAction.SetToNull));
             }
 
             return references;

@@ -277,7 +277,7 @@ namespace Bestmix.Domain.Blobs.Labels
             {
 				// NoAction makes each reference block deletion of the entity it names.
 				// RemoveCustomBlobReference refuses to drop such a link.
-				references.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(type.Key), type.Select(x => x.Id), NorrorelForeignKeyDeleteAction.Blocking));
+				references.Merge(new EntityBlobReferenceCollection(blobFieldName, NorrorelDomainType.GetByName(type.Key), type.Select(x => x.Id), NorrorelForeignKeyDeleteAction.NoAction));
             }
 
 			if (!this.EmbeddedParameterSettings.IsNullOrEmpty())
@@ -289,21 +289,21 @@ namespace Bestmix.Domain.Blobs.Labels
 				// Empty id lists are skipped so that no empty reference collection is merged.
 				if (parameterIds.Any())
 				{
-					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, parameterIds, NorrorelForeignKeyDeleteAction.Blocking));
+					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, parameterIds, NorrorelForeignKeyDeleteAction.NoAction));
 				}
 
 				// Unit ids are filtered the same way as parameter ids, with 0 meaning no unit.
 				var unitIds = this.EmbeddedParameterSettings.Select(x => x.UnitId).Where(x => x != 0).Distinct();
 				if (unitIds.Any())
 				{
-					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, unitIds, NorrorelForeignKeyDeleteAction.Blocking));
+					references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, unitIds, NorrorelForeignKeyDeleteAction.NoAction));
 				}
 			}
 			
 			if (this.QueryDefinitionId.HasValue)
 			{
 				references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.QueryDefinition,
-					new[] { this.QueryDefinitionId.Value }, NorrorelForeignKeyDeleteAction.Blocking));
+					new[] { this.QueryDefinitionId.Value }, NorrorelForeignKeyDeleteAction.NoAction));
 			}
 
 			return references;

@@ -63,7 +63,7 @@ namespace Bestmix.Domain.Blobs.Labels
                 // deleting the parent record does not block on these library texts.
                 result.Merge(new EntityBlobReferenceCollection(blobFieldName,
                         BestmixDomainType.Library, selectIds,
-                            NorrorelForeignKeyDeleteAction.Nullable));
+                            NorrorelForeignKeyDeleteAction.SetToNoneOnParentDelete));
             }
 
             return result;

@@ -857,7 +857,7 @@ namespace Bestmix.Domain.Blobs.Labels
             // The single unit reference uses a Cancel delete action, so deleting the referenced
             // unit is refused while this layout is stored. The analysis volume unit is not
             // registered here and carries no such guard.
-            rc.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new int[] { UnitId }, NorrorelForeignKeyDeleteAction.Blocking));
+            rc.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Unit, new int[] { UnitId }, NorrorelForeignKeyDeleteAction.Cancel));
             return rc;
         }
 

@@ -61,12 +61,12 @@ namespace Bestmix.Domain.Blobs.Labels
             var refs = new EntityBlobReferenceCollection();
             foreach (ListIngredientsSettingValue listIngredientsSettingValue in this)
             {
-                refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.LabelDefinition, new[] { listIngredientsSettingValue.LabelDefinitionId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
-                refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { listIngredientsSettingValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+                refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.LabelDefinition, new[] { listIngredientsSettingValue.LabelDefinitionId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
+                refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { listIngredientsSettingValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.CascadeDelete));
                 // A null alternative set means none was chosen, so no reference is added for it.
                 if (listIngredientsSettingValue.AlternativeSetId.HasValue)
                 {
-                    refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.AlternativeSet, new[] { listIngredientsSettingValue.AlternativeSetId.Value }, NorrorelForeignKeyDeleteAction.DeleteBlobRow));
+                    refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.AlternativeSet, new[] { listIngredientsSettingValue.AlternativeSetId.Value }, NorrorelForeignKeyDeleteAction.CascadeDelete));
                 }
 
                 // Unlike Details below, Collection is not null-checked here; a null list would
@@ -75,7 +75,7 @@ namespace Bestmix.Domain.Blobs.Labels
                 {
                     refs.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.LayoutComponent,
                                                                  new[] { value.LayoutComponentId },
-                                                                 NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+                                                                 NorrorelForeignKeyDeleteAction.CascadeDelete));
                     // Details or its rows may be absent; treat that as no rows.
                     var detailRows = value.Details?.DetailRows ?? new List<LabelingListOfIngredientDetailRow>();
                     foreach (LabelingListOfIngredientDetailRow row in detailRows)
@@ -84,18 +84,18 @@ namespace Bestmix.Domain.Blobs.Labels
                         // point at different material kinds.
                         refs.Merge(new EntityBlobReferenceCollection(blobFieldName, row.MaterialTypedId.DomainType,
                                                                      new[] { row.MaterialId },
-                                                                     NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+                                                                     NorrorelForeignKeyDeleteAction.CascadeDelete));
                         if (row.DeclarationCategoryId.HasValue)
                             refs.Merge(new EntityBlobReferenceCollection(blobFieldName,
                                                           BestmixDomainType.DeclarationCategory,
                                                           new[] { row.DeclarationCategoryId.Value },
-                                                          NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+                                                          NorrorelForeignKeyDeleteAction.CascadeDelete));
                         if (row.VisualMaterialId.HasValue)
                         {
                             refs.Merge(new EntityBlobReferenceCollection(blobFieldName,
                                                           BestmixDomainType.DeclarationIngredient,
                                                           new[] { row.VisualMaterialId.Value },
-                                                          NorrorelForeignKeyDeleteAction.CascadeDeleteRelatedChild));
+                                                          NorrorelForeignKeyDeleteAction.CascadeDelete));
                         }
                     }
                 }

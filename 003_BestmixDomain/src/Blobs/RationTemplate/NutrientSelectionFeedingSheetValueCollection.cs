@@ -42,7 +42,7 @@ namespace Bestmix.Domain.Blobs.RationTemplate
             // Each distinct nutrient id is reported once, even when several values share it.
             // SetToZero asks that a deleted nutrient leave its id here set to zero rather than
             // remove this value.
-            result.Merge(new Norrorel.Framework.Blobs.EntityBlobReferenceCollection(blobFieldName,  DomainTypes.BestmixDomainType.Nutrient, this.Select(x => x.NutrientId).Distinct(), Norrorel.Framework.Enums.NorrorelForeignKeyDeleteAction.Nullable));
+            result.Merge(new Norrorel.Framework.Blobs.EntityBlobReferenceCollection(blobFieldName,  DomainTypes.BestmixDomainType.Nutrient, this.Select(x => x.NutrientId).Distinct(), Norrorel.Framework.Enums.NorrorelForeignKeyDeleteAction.SetToZero));
 
             return result;
         }

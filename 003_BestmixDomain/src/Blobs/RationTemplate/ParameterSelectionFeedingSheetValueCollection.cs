@@ -21,7 +21,7 @@ namespace Bestmix.Domain.Blobs.RationTemplate
         {
             // The distinct parameter ids are reported as references on the given blob field. A
             // deleted parameter has its id here set to zero.
-            return new Norrorel.Framework.Blobs.EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.Select(x => x.ParameterId).Distinct(),Norrorel.Framework.Enums.NorrorelForeignKeyDeleteAction.Nullable);
+            return new Norrorel.Framework.Blobs.EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Parameter, this.Select(x => x.ParameterId).Distinct(),Norrorel.Framework.Enums.NorrorelForeignKeyDeleteAction.SetToZero);
         }
 
         /// <summary>

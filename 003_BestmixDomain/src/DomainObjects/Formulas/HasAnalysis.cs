@@ -1,3 +1,5 @@
+using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.Blobs;
 using Bestmix.Domain.DomainObjectInterfaces;
@@ -17,6 +19,12 @@ public class HasAnalysis(BestmixAnalysisBase analysisBase, bool perBaseForAnalys
     public bool PerBaseForAnalysisUnit { get; private set; } = perBaseForAnalysisUnit;
     public double? AnalysisBaseValue { get; private set; } = analysisBaseValue;
     public double? ReferenceNutrientBase { get; private set; } = referenceNutrientBase;
+    /// <summary>
+    /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up in the list object cache on read.
+    /// </summary>
+    [JsonIgnore]
+    public ListNutrient? ReferenceNutrient => ReferenceNutrientId == null ? null : NorrorelApplication.CurrentApplication.GetListObjectCache().Get(typeof(ListNutrient), ReferenceNutrientId.Value, true) as ListNutrient;
+
     public int? ReferenceNutrientId { get; set; } = referenceNutrientId;
     public double? ReferenceNutrientValue { get; set; } = referenceNutrientValue;
     public double? VisualReferenceNutrientValue { get; set; }

@@ -1357,6 +1357,12 @@ namespace Bestmix.Domain.DomainObjects.Procision
       }
     }
 
+    /// <summary>
+    /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up on read.
+    /// </summary>
+    [JsonIgnore]
+    public ListNutrient ReferenceNutrient => GetListObject<ListNutrient>(ReferenceNutrientId);
+
     [JsonIgnore]
     public int? ReferenceNutrientId
     {

@@ -21,7 +21,7 @@ public class BatchProcessingSampleDetailRow : BatchProcessingRowBase
     [JsonIgnore] 
     public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
-    [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.Ignore)]
+    [ForeignKeyId("Customer", NorrorelForeignKeyDeleteAction.DoNotInclude)]
     public int CustomerId { get; set; }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.ListObjects;
 using System;
 using System.Collections.Immutable;
 
@@ -156,6 +158,12 @@ namespace Bestmix.Domain.Dtos.Formulas
         public double? AnalysisBaseValue { get; set; }
 
         public double? ReferenceNutrientBase { get; set; }
+
+        /// <summary>
+        /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up in the list object cache on read.
+        /// </summary>
+        [JsonIgnore]
+        public ListNutrient? ReferenceNutrient => ReferenceNutrientId == null ? null : NorrorelApplication.CurrentApplication.GetListObjectCache().Get(typeof(ListNutrient), ReferenceNutrientId.Value, true) as ListNutrient;
 
         public int? ReferenceNutrientId { get; set; }
 

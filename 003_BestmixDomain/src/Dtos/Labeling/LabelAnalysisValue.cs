@@ -363,7 +363,7 @@ namespace Bestmix.Domain.Dtos.Labeling
         /// <summary>
         /// The report attribute makes this property always show in report layouts.
         /// </summary>
-        [ReportProperty("Unit on weight base", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Unit on weight base", ReportPropertyAttribute.ShowReportProperty.Always)]
         [JsonProperty("UWB")]
         public LabelLocaleValues UnitOnWeightBaseDescription
         {

@@ -1,3 +1,4 @@
+using Bestmix.Domain.ListObjects;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Norrorel.Framework.NorrorelEnums;
@@ -458,6 +459,12 @@ public sealed class FormulaData : ICanOptimize, IHasId, IHasCustomerIdAndSiteId,
     /// </summary>
     [JsonIgnore]
     public double OptimizationEvaporationFactor => !HasEvaporation ? 1 : Model.EvaporationFactor;
+
+    /// <summary>
+    /// The reference nutrient of ReferenceNutrientId (IHasReferenceNutrient), looked up in the list object cache on read.
+    /// </summary>
+    [JsonIgnore]
+    public ListNutrient? ReferenceNutrient => ReferenceNutrientId == null ? null : NorrorelApplication.CurrentApplication.GetListObjectCache().Get(typeof(ListNutrient), ReferenceNutrientId.Value, true) as ListNutrient;
 
     [JsonIgnore]
     public int? ReferenceNutrientId

@@ -9,5 +9,10 @@ namespace Bestmix.Domain.Dtos.Projects
     public class ScriptRationProjectRationValue : ScriptFormulaProjectFormulaValue
     {
         public override string DomainSubTypeName { get; set; }
+
+        /// <summary>
+        /// The partial ration of this ration, which the script Ration wraps as its PartialRation.
+        /// </summary>
+        public ScriptRationProjectRationValue PartialRation { get; set; }
     }
 }

@@ -53,7 +53,7 @@ public class ReportFormulaAllergensValue : BlobValue{
     /// </summary>
     [JsonIgnore]
 
-    [ReportProperty("Allergen", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+    [ReportProperty("Allergen", showInLayout: ReportPropertyAttribute.ShowReportProperty.TreeTable)]
     public ListAllergen Allergen => GetListObject<ListAllergen>(AllergenId);
 
     private string calculatedStatus;
@@ -61,7 +61,7 @@ public class ReportFormulaAllergensValue : BlobValue{
     /// Report-only and not serialized; shown only when the Recipe dimension is presented.
     /// </summary>
     [JsonIgnore]
-    [ReportProperty("Calculated status", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Calculated status", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public string CalculatedStatus{
         get => calculatedStatus;
         set{
@@ -77,7 +77,7 @@ public class ReportFormulaAllergensValue : BlobValue{
 
     private string declarationStatus;
     [JsonIgnore]
-    [ReportProperty("Declaration status", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Declaration status", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public string DeclarationStatus{
         get => declarationStatus;
         set{
@@ -92,7 +92,7 @@ public class ReportFormulaAllergensValue : BlobValue{
 
     private double? allergenValue;
     [JsonIgnore]
-    [ReportProperty("Value", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Value", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public double? AllergenValue{
         get => allergenValue;
         set{
@@ -112,7 +112,7 @@ public class ReportFormulaAllergensValue : BlobValue{
     /// </summary>
     private double? allergenMaxCCValue;
     [JsonIgnore]
-    [ReportProperty("Max CC value", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Max CC value", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public double? AllergenMaxCCValue{
         get => allergenMaxCCValue;
         set{
@@ -127,7 +127,7 @@ public class ReportFormulaAllergensValue : BlobValue{
 
     private double? allergenParticulateValue;
     [JsonIgnore]
-    [ReportProperty("Particulate value", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Particulate value", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public double? AllergenParticulateValue{
         get => allergenParticulateValue;
         set{
@@ -142,7 +142,7 @@ public class ReportFormulaAllergensValue : BlobValue{
 
     private double? allergenTotalCcValue;
     [JsonIgnore]
-    [ReportProperty("Total CC value", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+    [ReportProperty("Total CC value", showInLayout: ReportPropertyAttribute.ShowReportProperty.WhenDimensionPresented, dimensionNames:"Recipe")]
     public double? AllergenTotalCcValue{
         get => allergenTotalCcValue;
         set{

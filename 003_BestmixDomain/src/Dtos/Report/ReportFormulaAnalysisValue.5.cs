@@ -10,6 +10,7 @@ namespace Bestmix.Domain.Dtos.Report
 { public partial class ReportFormulaAnalysisValue : BlobValue
     {
         #region Properties
+
         #region Fields
 
         /// <summary>
@@ -17,12 +18,12 @@ namespace Bestmix.Domain.Dtos.Report
         /// from NutrientId when read, and only the ids and the base name are serialized.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.NAME)]
         public ListNutrient Nutrient => GetListObject<ListNutrient>(NutrientId, true);
 
         // Used to display the nutrient unit and notation.
         [JsonIgnore]
-        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.NAME)]
         public NutrientDisplayFormatter NutrientDisplayFormatter =>
             GetListObject<ListUnitSystem>(UnitSystemId, true)?.GetFormatter(NutrientId, AnalysisBaseName);
 
@@ -447,8 +448,7 @@ namespace Bestmix.Domain.Dtos.Report
                 NotifyOfPropertyChange("ProductAnalysisValue");
             }
         }
-        #region ProductAnalysisValue
-        #endregion
+
 
         #endregion
 

@@ -15,7 +15,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// stored twice.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportValueOnReferenceNutrientUnformatted
         {
             // The displayed supply value comes first. The star value is used only when there is no
@@ -29,7 +29,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// unformatted variant below, so that both columns agree for the same basis.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportValueOptionFormatted
         {
             get
@@ -50,7 +50,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// identical to the formatted variant.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportValueOptionUnformatted
         {
             get
@@ -71,7 +71,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// used for product, dry matter and reference nutrient.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? ReportValueOnVolumeFormatted
         {
             // The unformatted value already falls back to the star value. The star formatted text
@@ -80,7 +80,7 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Value on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public double? ReportValueOnVolumeUnformatted
         {
             // Supply value on volume first, star value second. Both can be null, and then the
@@ -93,7 +93,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// differs from the value and target options.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Remark (option)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark (option)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOption
         {
             // Depends on all five remark properties. Each remark setter therefore also raises a
@@ -101,7 +101,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, RemarkAbsolute, RemarkOnProduct, RemarkOnDM, RemarkOnRefNutrient, RemarkOnVolume);
         }
         [JsonIgnore]
-        [ReportProperty("Remark absolute", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark absolute", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkAbsolute
         {
             get => dkf;
@@ -121,7 +121,7 @@ namespace Bestmix.Domain.Dtos.Report
             }
         }
         [JsonIgnore]
-        [ReportProperty("Remark on dry matter", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark on dry matter", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnDM
         {
             get => dkg;
@@ -138,7 +138,7 @@ namespace Bestmix.Domain.Dtos.Report
             }
         }
         [JsonIgnore]
-        [ReportProperty("Remark on product", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark on product", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnProduct
         {
             get => dkh;
@@ -155,7 +155,7 @@ namespace Bestmix.Domain.Dtos.Report
             }
         }
         [JsonIgnore]
-        [ReportProperty("Remark on reference nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark on reference nutrient", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnRefNutrient
         {
             get => dki;
@@ -172,7 +172,7 @@ namespace Bestmix.Domain.Dtos.Report
             }
         }
         [JsonIgnore]
-        [ReportProperty("Remark on volume", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Remark on volume", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? RemarkOnVolume
         {
             get => dkj;
@@ -190,7 +190,7 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportTargetAbsoluteFormatted
         {
             // Absolute figures use their own decimal setting. Every other basis uses weight-base
@@ -198,7 +198,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportTargetAbsoluteUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportTargetAbsoluteUnformatted
         {
             // Null when no absolute constraint is set.
@@ -206,20 +206,20 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportTargetOnProductFormatted
         {
             get => ReportTargetOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportTargetOnProductUnformatted
         {
             get => NutrientConstraintOnProduct?.VisualTarget;
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value ingoing on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new string[] { "Recipe" })]
+        [ReportProperty("Target value ingoing on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, new string[] { "Recipe" })]
         [ReportPropertyFeatures("Food")]
         public string? ReportTargetIngoingOnProductFormatted
         {
@@ -228,7 +228,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportTargetIngoingOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value ingoing on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new string[] { "Recipe" })]
+        [ReportProperty("Target value ingoing on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, new string[] { "Recipe" })]
         [ReportPropertyFeatures("Food")]
         public double? ReportTargetIngoingOnProductUnformatted
         {
@@ -238,7 +238,7 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Target value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public string? ReportTargetOnEndProductFormatted
         {
@@ -247,7 +247,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportTargetOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Target value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportTargetOnEndProductUnformatted
         {
@@ -264,14 +264,14 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportTargetOnDryMatterFormatted
         {
             // Dry matter uses the weight-base decimals.
             get => ReportTargetOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportTargetOnDryMatterUnformatted
         {
             // Null when no dry matter constraint is set.
@@ -279,28 +279,28 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportTargetOnReferenceNutrientFormatted
         {
             // Reference nutrient figures are rounded with the weight-base decimals.
             get => ReportTargetOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportTargetOnReferenceNutrientUnformatted
         {
             get => NutrientConstraintOnReferenceNutrient?.VisualTarget;
         }
 
         [JsonIgnore]
-        [ReportProperty("Target value on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Target value on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public string? ReportTargetOnVolumeFormatted
         {
             // Volume targets use the volume-base decimals, like the volume value.
             get => ReportTargetOnVolumeUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.VolumeBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Target value on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Target value on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         public double? ReportTargetOnVolumeUnformatted
         {
             get => NutrientConstraintOnVolume?.VisualTarget;
@@ -311,7 +311,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// for the chosen basis.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportTargetOptionFormatted
         {
             get
@@ -331,7 +331,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Raw counterpart of the formatted target option, with the same argument order.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportTargetOptionUnformatted
         {
             get
@@ -348,34 +348,34 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMinimumAbsoluteFormatted
         {
             // Absolute decimals, matching the absolute target.
             get => ReportMinimumAbsoluteUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Minimum value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMinimumAbsoluteUnformatted
         {
             get => NutrientConstraintAbsolute?.VisualMinimum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMinimumOnProductFormatted
         {
             get => ReportMinimumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMinimumOnProductUnformatted
         {
             get => NutrientConstraintOnProduct?.VisualMinimum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Minimum value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public string? ReportMinimumOnEndProductFormatted
         {
@@ -383,7 +383,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportMinimumOnEndProductUnFormatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Minimum value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Minimum value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportMinimumOnEndProductUnFormatted
         {
@@ -399,26 +399,26 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMinimumOnDryMatterFormatted
         {
             get => ReportMinimumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMinimumOnDryMatterUnformatted
         {
             get => NutrientConstraintOnDryMatter?.VisualMinimum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMinimumOnReferenceNutrientFormatted
         {
             get => ReportMinimumOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Minimum value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMinimumOnReferenceNutrientUnformatted
         {
             get => NutrientConstraintOnReferenceNutrient?.VisualMinimum;
@@ -429,7 +429,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// has no volume minimum. The cast picks the string overload of the helper.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMinimumOptionFormatted
         {
             get
@@ -445,7 +445,7 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMinimumOptionUnformatted
         {
             get
@@ -463,33 +463,33 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Maximum value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMaximumAbsoluteFormatted
         {
             get => ReportMaximumAbsoluteUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Maximum value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMaximumAbsoluteUnformatted
         {
             get => NutrientConstraintAbsolute?.VisualMaximum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMaximumOnProductFormatted
         {
             get => ReportMaximumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMaximumOnProductUnformatted
         {
             get => NutrientConstraintOnProduct?.VisualMaximum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Maximum value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public string? ReportMaximumOnEndProductFormatted
         {
@@ -497,7 +497,7 @@ namespace Bestmix.Domain.Dtos.Report
             get => ReportMaximumOnEndProductUnFormatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Maximum value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Maximum value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportMaximumOnEndProductUnFormatted
         {
@@ -513,20 +513,20 @@ namespace Bestmix.Domain.Dtos.Report
         }
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMaximumOnDryMatterFormatted
         {
             get => ReportMaximumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
         }
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public double? ReportMaximumOnDryMatterUnformatted
         {
             get => NutrientConstraintOnDryMatter?.VisualMaximum;
         }
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ShowReport)]
         public string? ReportMaximumOnReferenceNutrientFormatted
         {
             // Reference nutrient maximums share the weight-base decimals with the target and

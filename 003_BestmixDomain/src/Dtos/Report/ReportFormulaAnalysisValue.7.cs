@@ -17,7 +17,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// blob.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Maximum value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportMaximumOnReferenceNutrientUnformatted =>
             NutrientConstraintOnReferenceNutrient?.VisualMaximum;
 
@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// rounding.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportMaximumOptionFormatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMaximumAbsoluteFormatted, ReportMaximumOnProductFormatted, ReportMaximumOnDryMatterFormatted, ReportMaximumOnReferenceNutrientFormatted);
 
@@ -38,7 +38,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// end-product argument, so a premix-scaled value is never selected here.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportMaximumOptionUnformatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMaximumAbsoluteUnformatted, ReportMaximumOnProductUnformatted, ReportMaximumOnDryMatterUnformatted, ReportMaximumOnReferenceNutrientUnformatted);
 
@@ -51,7 +51,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// with a null count.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedAbsoluteFormatted =>
             ReportMinimumGuaranteedAbsoluteUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
@@ -61,18 +61,18 @@ namespace Bestmix.Domain.Dtos.Report
         /// absolute constraint is set.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedAbsoluteUnformatted =>
             NutrientConstraintAbsolute?.VisualMinimumGuaranteed;
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedOnProductFormatted =>
             ReportMinimumGuaranteedOnProductUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedOnProductUnformatted =>
             NutrientConstraintOnProduct?.VisualMinimumGuaranteed;
 
@@ -82,7 +82,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// </summary>
         [JsonIgnore]
         [ReportPropertyApplicationSettingKey("UsePremix")]
-        [ReportProperty("Minimum guaranteed value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedOnEndProductFormatted =>
             ReportMinimumGuaranteedOnEndProductUnFormatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
@@ -94,28 +94,28 @@ namespace Bestmix.Domain.Dtos.Report
         /// </summary>
         [JsonIgnore]
         [ReportPropertyApplicationSettingKey("UsePremix")]
-        [ReportProperty("Minimum guaranteed value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedOnEndProductUnFormatted => NutrientConstraintOnProduct?.VisualMinimumGuaranteed * InclusionRate;
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedOnDryMatterFormatted =>
             ReportMinimumGuaranteedOnDryMatterUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedOnDryMatterUnformatted =>
             NutrientConstraintOnDryMatter?.VisualMinimumGuaranteed;
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedOnReferenceNutrientFormatted =>
             ReportMinimumGuaranteedOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedOnReferenceNutrientUnformatted =>
             NutrientConstraintOnReferenceNutrient?.VisualMinimumGuaranteed;
 
@@ -125,7 +125,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// nutrient order.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMinimumGuaranteedOptionFormatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMinimumGuaranteedAbsoluteFormatted, ReportMinimumGuaranteedOnProductFormatted, ReportMinimumGuaranteedOnDryMatterFormatted, ReportMinimumGuaranteedOnReferenceNutrientFormatted);
 
@@ -135,35 +135,35 @@ namespace Bestmix.Domain.Dtos.Report
         /// would disagree.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Minimum guaranteed value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Minimum guaranteed value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMinimumGuaranteedOptionUnformatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMinimumGuaranteedAbsoluteUnformatted, ReportMinimumGuaranteedOnProductUnformatted, ReportMinimumGuaranteedOnDryMatterUnformatted, ReportMinimumGuaranteedOnReferenceNutrientUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedAbsoluteFormatted =>
             ReportMaximumGuaranteedAbsoluteUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedAbsoluteUnformatted =>
             NutrientConstraintAbsolute?.VisualMaximumGuaranteed;
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedOnProductFormatted =>
             ReportMaximumGuaranteedOnProductUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedOnProductUnformatted =>
             NutrientConstraintOnProduct?.VisualMaximumGuaranteed;
 
         [JsonIgnore]
         [ReportPropertyApplicationSettingKey("UsePremix")]
-        [ReportProperty("Maximum guaranteed value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedOnEndProductFormatted =>
             ReportMaximumGuaranteedOnEndProductUnFormatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
@@ -174,28 +174,28 @@ namespace Bestmix.Domain.Dtos.Report
         /// </summary>
         [JsonIgnore]
         [ReportPropertyApplicationSettingKey("UsePremix")]
-        [ReportProperty("Maximum guaranteed value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedOnEndProductUnFormatted => NutrientConstraintOnProduct?.VisualMaximumGuaranteed * InclusionRate;
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedOnDryMatterFormatted =>
             ReportMaximumGuaranteedOnDryMatterUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedOnDryMatterUnformatted =>
             NutrientConstraintOnDryMatter?.VisualMaximumGuaranteed;
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedOnReferenceNutrientFormatted =>
             ReportMaximumGuaranteedOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedOnReferenceNutrientUnformatted =>
             NutrientConstraintOnReferenceNutrient?.VisualMaximumGuaranteed;
 
@@ -204,12 +204,12 @@ namespace Bestmix.Domain.Dtos.Report
         /// option properties.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public string ReportMaximumGuaranteedOptionFormatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMaximumGuaranteedAbsoluteFormatted, ReportMaximumGuaranteedOnProductFormatted, ReportMaximumGuaranteedOnDryMatterFormatted, ReportMaximumGuaranteedOnReferenceNutrientFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum guaranteed value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Maximum guaranteed value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         public double? ReportMaximumGuaranteedOptionUnformatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportMaximumGuaranteedAbsoluteUnformatted, ReportMaximumGuaranteedOnProductUnformatted, ReportMaximumGuaranteedOnDryMatterUnformatted, ReportMaximumGuaranteedOnReferenceNutrientUnformatted);
 
@@ -219,23 +219,23 @@ namespace Bestmix.Domain.Dtos.Report
         /// guaranteed values are.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Lower limit value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportLowerLimitAbsoluteFormatted =>
             ReportLowerLimitAbsoluteUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportLowerLimitAbsoluteUnformatted =>
             NutrientConstraintAbsolute?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportLowerLimitOnProductFormatted =>
             ReportLowerLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportLowerLimitOnProductUnformatted =>
             NutrientConstraintOnProduct?.VisualLowerLimit;
 
@@ -244,7 +244,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Attribute order has no effect on the lookup by type.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Lower limit value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Lower limit value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public string ReportLowerLimitOnEndProductFormatted =>
             ReportLowerLimitOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -256,29 +256,29 @@ namespace Bestmix.Domain.Dtos.Report
         /// where the UsePremix setting applies.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Lower limit value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Lower limit value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportLowerLimitOnEndProductUnformatted => ReportLowerLimitOnProductUnformatted * InclusionRate;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportLowerLimitOnDryMatterFormatted =>
             ReportLowerLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportLowerLimitOnDryMatterUnformatted =>
             NutrientConstraintOnDryMatter?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportLowerLimitOnReferenceNutrientFormatted =>
             ReportLowerLimitOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportLowerLimitOnReferenceNutrientUnformatted =>
             NutrientConstraintOnReferenceNutrient?.VisualLowerLimit;
 
@@ -287,38 +287,38 @@ namespace Bestmix.Domain.Dtos.Report
         /// in the other option properties.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportLowerLimitOptionFormatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportLowerLimitAbsoluteFormatted, ReportLowerLimitOnProductFormatted, ReportLowerLimitOnDryMatterFormatted, ReportLowerLimitOnReferenceNutrientFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportLowerLimitOptionUnformatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, ReportLowerLimitAbsoluteUnformatted, ReportLowerLimitOnProductUnformatted, ReportLowerLimitOnDryMatterUnformatted, ReportLowerLimitOnReferenceNutrientUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportUpperLimitAbsoluteFormatted =>
             ReportUpperLimitAbsoluteUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportUpperLimitAbsoluteUnformatted =>
             NutrientConstraintAbsolute?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportUpperLimitOnProductFormatted =>
             ReportUpperLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public double? ReportUpperLimitOnProductUnformatted =>
             NutrientConstraintOnProduct?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Upper limit value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public string ReportUpperLimitOnEndProductFormatted =>
             ReportUpperLimitOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -329,12 +329,12 @@ namespace Bestmix.Domain.Dtos.Report
         /// 0.025 gives 1. Changing the on-product value therefore changes this value too.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, new[] { "Recipe", "Product" })]
+        [ReportProperty("Upper limit value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly, new[] { "Recipe", "Product" })]
         [ReportPropertyApplicationSettingKey("UsePremix")]
         public double? ReportUpperLimitOnEndProductUnformatted => ReportUpperLimitOnProductUnformatted * InclusionRate;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.EndProductOnly)]
         public string ReportUpperLimitOnDryMatterFormatted =>
             ReportUpperLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(
                 NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);

@@ -15,28 +15,28 @@ namespace Bestmix.Domain.Dtos.Report
         /// Upper limit value on dry matter (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public double? ReportUpperLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualUpperLimit;
 
         /// <summary>
         /// Upper limit value on reference nutrient (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public string ReportUpperLimitOnReferenceNutrientFormatted => ReportUpperLimitOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Upper limit value on reference nutrient (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public double? ReportUpperLimitOnReferenceNutrientUnformatted => NutrientConstraintOnReferenceNutrient?.VisualUpperLimit;
 
         /// <summary>
         /// Upper limit value (option) (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public string ReportUpperLimitOptionFormatted =>  ReportOptionHelper.GetReportOptionValue(AnalysisBaseName,
                                                                 ReportUpperLimitAbsoluteFormatted,
                                                                 ReportUpperLimitOnProductFormatted,
@@ -48,7 +48,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Upper limit value (option) (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public double? ReportUpperLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName,
                                                                 ReportUpperLimitAbsoluteUnformatted,
                                                                 ReportUpperLimitOnProductUnformatted,
@@ -60,14 +60,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Calculated minimum value on product (formatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Calculated minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Calculated minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public string ReportCalculatedMinimumOnProductFormatted => ReportCalculatedMinimumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Calculated minimum value on product (unformatted)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Calculated minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Calculated minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.Any)]
         public double? ReportCalculatedMinimumOnProductUnformatted => CalculatedMinMaxNutrientConstraintOnProduct?.CalculatedMinimum;
 
         #endregion

@@ -225,35 +225,35 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value 
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueStarAbsoluteFormatted => ReportValueStarAbsoluteUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Returns the nutrient value 
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueStarAbsoluteUnformatted => DisplayValueAbsolute?.Value;
 
         /// <summary>
         /// Returns the nutrient value on product
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueStarOnProductFormatted => ReportValueStarOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Returns the nutrient value on product
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueStarOnProductUnformatted => DisplayValueOnProduct?.Value;
 
         /// <summary>
         /// Returns the nutrient value on the end product (on the product * inclusion rate)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKeyAttribute("UsePremix")]
         public string ReportValueStarOnEndProductFormatted => ReportValueStarOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
@@ -261,7 +261,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value on the end product (on the product * inclusion rate)
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKeyAttribute("UsePremix")]
         public double? ReportValueStarOnEndProductUnformatted
         {
@@ -285,49 +285,49 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value on dry matter
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueStarOnDryMatterFormatted => ReportValueStarOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Returns the nutrient value on dry matter
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueStarOnDryMatterUnformatted => DisplayValueOnDryMatter?.Value;
 
         /// <summary>
         /// Returns the nutrient value on reference nutrient
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueStarOnReferenceNutrientFormatted => ReportValueStarOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Returns the nutrient value on reference nutrient
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value* on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueStarOnReferenceNutrientUnformatted => DisplayValueOnReferenceNutrient?.Value;
 
         /// <summary>
         /// Returns the nutrient value on volume
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* on volume (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         public string ReportValueStarOnVolumeFormatted => ReportValueStarOnVolumeUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.VolumeBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Returns the nutrient value on volume
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* on volume (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         public double? ReportValueStarOnVolumeUnformatted => DisplayValueOnVolume?.Value;
 
         /// <summary>
         /// Returns the nutrient value based on selected option
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         public string ReportValueStarOptionFormatted => ReportOptionHelper.GetReportOptionValue(
             AnalysisBaseName,
             ReportValueStarAbsoluteFormatted,
@@ -340,7 +340,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value based on selected option
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value* (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value* (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         public double? ReportValueStarOptionUnformatted =>
             ReportOptionHelper.GetReportOptionValue(AnalysisBaseName,
                 ReportValueStarAbsoluteUnformatted,
@@ -355,35 +355,35 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value, if exists otherwise value* 
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value absolute (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueAbsoluteFormatted => ReportValueAbsoluteUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.AbsoluteNumberOfDecimalsOnReport) ?? ReportValueStarAbsoluteFormatted;
 
         /// <summary>
         /// Returns the nutrient value, if exists otherwise value* 
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value absolute (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueAbsoluteUnformatted => DisplaySupplyValueAbsolute?.Value ?? ReportValueStarAbsoluteUnformatted;
 
         /// <summary>
         /// Returns the nutrient value on product, otherwise value* on the product.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueOnProductFormatted => ReportValueOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport) ?? ReportValueStarOnProductFormatted;
 
         /// <summary>
         /// Returns the nutrient value on product, otherwise value* on the product
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueOnProductUnformatted => DisplaySupplyValueOnProduct?.Value ?? ReportValueStarOnProductUnformatted;
 
         /// <summary>
         /// Returns the nutrient value ingoing on product
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value ingoing on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+        [ReportProperty("Value ingoing on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe")]
         [ReportPropertyFeatures("Food")]
         public string ReportValueIngoingOnProductFormatted => DisplayValueIngoingOnProduct?.Value.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
@@ -391,7 +391,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Returns the nutrient value ingoing on product
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value ingoing on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe")]
+        [ReportProperty("Value ingoing on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe")]
         [ReportPropertyFeatures("Food")]
         public double? ReportValueIngoingOnProductUnformatted => DisplayValueIngoingOnProduct?.Value;
 
@@ -400,7 +400,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// if value* is missing then ReportValueStarOnEndProduct is returned
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value on end product (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKeyAttribute("UsePremix")]
         public string ReportValueOnEndProductFormatted => ReportValueOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport) ?? ReportValueStarOnEndProductFormatted;
 
@@ -409,7 +409,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// if value* is missing then ReportValueStarOnEndProduct is returned
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas, "Recipe", "Product")]
+        [ReportProperty("Value on end product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue, "Recipe", "Product")]
         [ReportPropertyApplicationSettingKeyAttribute("UsePremix")]
         public double? ReportValueOnEndProductUnformatted
         {
@@ -435,7 +435,7 @@ namespace Bestmix.Domain.Dtos.Report
         ///	if value* is missing then ReportValueStarOnDryMatter is returned
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueOnDryMatterFormatted => ReportValueOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport) ?? ReportValueStarOnDryMatterFormatted;
 
         /// <summary>
@@ -443,7 +443,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// if value* is missing then ReportValueStarOnDryMatter is returned
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public double? ReportValueOnDryMatterUnformatted => DisplaySupplyValueOnDryMatter?.Value ?? ReportValueStarOnDryMatterUnformatted;
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// if value* is missing then ReportValueStarOnReferenceNutrient is returned
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ReportValue)]
         public string ReportValueOnReferenceNutrientFormatted => ReportValueOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport) ?? ReportValueStarOnReferenceNutrientFormatted;
     }
 }

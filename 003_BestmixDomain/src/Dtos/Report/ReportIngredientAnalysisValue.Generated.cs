@@ -128,7 +128,7 @@ namespace Bestmix.Domain.Dtos.Report
 		/// Reference from: NutrientId
 		/// </summary>
 		[JsonIgnore]
-		[ReportProperty(@"Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+		[ReportProperty(@"Nutrient", ReportPropertyAttribute.ShowReportProperty.YesTableOnly)]
 		public Bestmix.Domain.ListObjects.ListNutrient Nutrient
 		{
 			get
@@ -229,7 +229,7 @@ namespace Bestmix.Domain.Dtos.Report
 		/// NutrientDisplayFormatter
 		/// </summary>
 		[JsonIgnore]
-		[ReportProperty(@"Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+		[ReportProperty(@"Notation", ReportPropertyAttribute.ShowReportProperty.YesTableOnly)]
 		public Bestmix.Domain.Blobs.NutrientDisplayFormatter NutrientDisplayFormatter
 		{
 			get

@@ -19,6 +19,10 @@ namespace Norrorel.Framework.Scripting.Compiling
     {
         public Type Extends { get; set; }
         public bool ExtendsInitialization { get; set; }
+        /// <summary>
+        /// The type that deconstructs the wrapper's script value (the project formula wrappers name one).
+        /// </summary>
+        public Type Deconstruction { get; set; }
     }
 
     /// <summary>

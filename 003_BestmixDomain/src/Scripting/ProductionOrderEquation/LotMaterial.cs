@@ -20,7 +20,7 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		}
 
 		public double? AllocatedQuantity {
-			get { return GetProperty<double?>(this.Source.AllocatedQuantity, "AllocatedQuantity"); }
+			get { return GetProperty<double?>(this.Source.AllocatedQuantity); }
 		}
 
 		private LotAnalysis _scriptAnalysisValues;
@@ -31,37 +31,37 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		}
 
 		public DateTime? DateAvailable {
-			get { return GetProperty<DateTime?>(this.Source.DateAvailable, "DateAvailable"); }
+			get { return GetProperty<DateTime?>(this.Source.DateAvailable); }
 		}
 
 		public DateTime? DateIntake {
-			get { return GetProperty<DateTime?>(this.Source.DateIntake, "DateIntake"); }
+			get { return GetProperty<DateTime?>(this.Source.DateIntake); }
 		}
 
 		public DateTime? DateShelfLife {
-			get { return GetProperty<DateTime?>(this.Source.DateShelfLife, "DateShelfLife"); }
+			get { return GetProperty<DateTime?>(this.Source.DateShelfLife); }
 		}
 
 		public string LotCode {
-			get { return GetProperty<string>(this.Source.LotCode, "LotCode"); }
+			get { return GetProperty<string>(this.Source.LotCode); }
 		}
 		public string LotDescription {
-			get { return GetProperty<string>(this.Source.LotDescription, "LotDescription"); }
+			get { return GetProperty<string>(this.Source.LotDescription); }
 		}
 		public int? LotSite {
-			get { return GetProperty<int?>(this.Source.LotSite, "LotSite"); }
+			get { return GetProperty<int?>(this.Source.LotSite); }
 		}
 		public string MaterialCode {
-			get { return GetProperty<string>(this.Source.MaterialCode, "MaterialCode"); }
+			get { return GetProperty<string>(this.Source.MaterialCode); }
 		}
 		public string MaterialDescription {
-			get { return GetProperty<string>(this.Source.MaterialDescription, "MaterialDescription"); }
+			get { return GetProperty<string>(this.Source.MaterialDescription); }
 		}
 		public int? MaterialSite {
-			get { return GetProperty<int?>(this.Source.MaterialSite, "MaterialSite"); }
+			get { return GetProperty<int?>(this.Source.MaterialSite); }
 		}
 		public int? MaterialVersion {
-			get { return GetProperty<int?>(this.Source.MaterialVersion, "MaterialVersion"); }
+			get { return GetProperty<int?>(this.Source.MaterialVersion); }
 		}
 
 		private ParameterValues _scriptParameterValues;
@@ -73,11 +73,11 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		}
 
 		public double? QuantityBatch {
-			get { return GetProperty<double?>(this.Source.QuantityBatch, "QuantityBatch"); }
+			get { return GetProperty<double?>(this.Source.QuantityBatch); }
 		}
 
 		public string Status {
-			get { return GetProperty<string>(this.Source.Status, "Status"); }
+			get { return GetProperty<string>(this.Source.Status); }
 		}
 	}
 }

@@ -50,37 +50,37 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 
 
 		public int Template {
-			get { return GetProperty<int>(Source.TemplateId, "Template"); }
-			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId, "Template"); }
+			get { return GetProperty<int>(Source.TemplateId); }
+			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId); }
 		}
 
 		public int PONumber {
-			get { return GetProperty<int>(this.Source.PONumber, "PONumber"); }
+			get { return GetProperty<int>(this.Source.PONumber); }
 		}
 
 		public int Site {
-			get { return GetProperty<int>(Source.SiteId, "Site"); }
-			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId, "Site"); }
+			get { return GetProperty<int>(Source.SiteId); }
+			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId); }
 		}
 
 		public int? ProductionLine {
-			get { return GetProperty<int?>(Source.ProductionLineId, "ProductionLine"); }
-			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId, "ProductionLine"); }
+			get { return GetProperty<int?>(Source.ProductionLineId); }
+			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId); }
 		}
 
 		public double? BatchWeight {
-			get { return GetProperty<double?>(this.Source.VisualBatchWeight, "BatchWeight"); }
+			get { return GetProperty<double?>(this.Source.VisualBatchWeight); }
 		}
 
 		public string InternalReference {
-			get { return GetProperty<string>(this.Source.InternalReference, "InternalReference"); }
+			get { return GetProperty<string>(this.Source.InternalReference); }
 		}
 
 		public OptimizationStatus? OptimizationStatus {
 			// The enum is stored by name on the source, and a name that does not parse leaves the
 			// value to GetEnum.
-			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName, "OptimizationStatus"); }
-			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName, "OptimizationStatus"); }
+			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName); }
+			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName); }
 		}
 
 		private ParameterValues _scriptParameters;

@@ -32,12 +32,12 @@ public sealed class Material : Base.Dtos.Material
     /// </summary>
     public double? AmountConcentrate
     {
-        get => GetProperty(Source.AmountConcentrate, "AmountConcentrate");
+        get => GetProperty(Source.AmountConcentrate);
     }
 
     public bool OwnMaterial
     {
-        get => GetProperty(Source.IsOwnMaterial, "OwnMaterial");
+        get => GetProperty(Source.IsOwnMaterial);
     }
 
     #endregion

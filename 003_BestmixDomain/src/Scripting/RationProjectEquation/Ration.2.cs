@@ -1,17 +1,16 @@
 using System;
-using System.ComponentModel;
 using Bestmix.Domain.Scripting.Base.Dtos;
+using Norrorel.Framework.Demystification;
 using Norrorel.Framework.Scripting.Helpers;
 using Bestmix.Domain.Scripting.Common.Enums;
 using Bestmix.Domain.Scripting.RationEquation;
 using Norrorel.Framework.Core;
+using Bestmix.Domain.Equations.Converters;
 using Bestmix.Domain.DomainObjects.Formulas;
 using Norrorel.Framework.Extensions;
 using Bestmix.Domain.Dtos.Projects;
 using Bestmix.Domain.Dtos.Formulas;
 using Bestmix.Domain.NorrorelEnums;
-using Norrorel.Framework.Demystification;
-using Bestmix.Domain.Equations.Converters;
 
 namespace Bestmix.Domain.Scripting.RationProjectEquation
 {
@@ -21,26 +20,11 @@ namespace Bestmix.Domain.Scripting.RationProjectEquation
 	/// entry.
 	/// </summary>
 	[Demystify]
-	public sealed class Ration : FormulaProjectFormula<ScriptRationProjectRationValue>
+	public sealed partial class Ration : FormulaProjectFormula<ScriptRationProjectRationValue>
 	{
         private ITotalWeightScriptConverter _scriptConverter;
         private AnalysisValues _scriptAnalysisValue;
         private Composition _scriptComposition;
-
-        [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-        public static new void RegisterScriptObjectClass(NorrorelScriptRuntime runtime)
-        {
-            // Returns at once when Ration is already registered, so a call from Rations and one from
-            // here do not run the work twice.
-            if (runtime.AddScriptObjectType(typeof(Ration), null))
-            {
-                FormulaProjectFormula<ScriptRationProjectRationValue>.RegisterScriptObjectClass(runtime);
-                AnalysisValues.RegisterScriptObjectClass(runtime);
-                Composition.RegisterScriptObjectClass(runtime);
-
-                runtime.AddScriptEnum(typeof(RationType));
-            }
-        }
 
         public ITotalWeightScriptConverter Converter => NorrorelLazy.Use(ref _scriptConverter, () => (ITotalWeightScriptConverter)Runtime.GetConverter(typeof(ITotalWeightScriptConverter)));
         /// <summary>

@@ -8,7 +8,7 @@ using Norrorel.Framework.Demystification;
 namespace Bestmix.Domain.Scripting.RationProjectEquation
 {
     [Demystify]
-    public sealed class RationProject : Base.Objects.FormulaProject
+    public sealed partial class RationProject : Base.Objects.FormulaProject
     {
         private Rations _scriptRations;
 

@@ -56,43 +56,43 @@ public sealed class Recipe : Base.Objects.RecipeBase
 
     public AnalysisValues Analysis
     {
-        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
     }
 
     public Composition Composition
     {
-        get => LazyGetProperty(ref _scriptComposition, "Composition", Source.ScriptComposition);
+        get => LazyGetProperty(ref _scriptComposition, Source.ScriptComposition);
     }
 
     public int Template
     {
-        get => GetProperty(Source.TemplateId, "Template");
+        get => GetProperty(Source.TemplateId);
     }
 
     public DateTime? ValidFrom
     {
         // Only a Product carries validity dates; for any other recipe the value reads as null.
-        get => GetProperty(Source is Product product ? product.ValidFrom : null, "ValidFrom");
+        get => GetProperty(Source is Product product ? product.ValidFrom : null);
 
         set
         {
             // On a non-product recipe, setting this is silently ignored.
             if (Source is Product productSource)
             {
-                SetProperty(x => productSource.ValidFrom = x, value, productSource.ValidFrom, "ValidFrom");
+                SetProperty(x => productSource.ValidFrom = x, value, productSource.ValidFrom);
             }
         }
     }
 
     public DateTime? ValidTill
     {
-        get => GetProperty(Source is Product product ? product.ValidTill : null, "ValidTill");
+        get => GetProperty(Source is Product product ? product.ValidTill : null);
 
         set
         {
             if (Source is Product productSource)
             {
-                SetProperty(x => productSource.ValidTill = x, value, productSource.ValidTill, "ValidTill");
+                SetProperty(x => productSource.ValidTill = x, value, productSource.ValidTill);
             }
         }
     }

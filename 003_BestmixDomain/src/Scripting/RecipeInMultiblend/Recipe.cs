@@ -49,12 +49,12 @@ public sealed class Recipe : NorrorelScriptObject
     public ReadOnlyParameterValues Parameters
     {
         // Parameters come from the formula's model, not from the formula data itself.
-        get => LazyGetProperty(ref _scriptParameters, "Parameters", Source.Model.ParameterValues);
+        get => LazyGetProperty(ref _scriptParameters, Source.Model.ParameterValues);
     }
 
     public AnalysisValues Analysis
     {
-        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.String)]
@@ -62,31 +62,31 @@ public sealed class Recipe : NorrorelScriptObject
     {
         // The code, folder, type, template, version and active flag all come from the list formula
         // on the model.
-        get => GetProperty(Source.Model.ListFormula.Code, "Code");
+        get => GetProperty(Source.Model.ListFormula.Code);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Site
     {
-        get => GetProperty(Source.SiteId, "Site");
+        get => GetProperty(Source.SiteId);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Customer
     {
-        get => GetProperty(Source.CustomerId, "Customer");
+        get => GetProperty(Source.CustomerId);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Folder
     {
-        get => GetProperty(Source.Model.ListFormula.FolderId, "Folder");
+        get => GetProperty(Source.Model.ListFormula.FolderId);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int AnimalType
     {
-        get => GetProperty(Source.AnimalTypeId, "AnimalType");
+        get => GetProperty(Source.AnimalTypeId);
     }
 
     /// <summary>
@@ -96,50 +96,50 @@ public sealed class Recipe : NorrorelScriptObject
     [NorrorelScriptEnumProperty(NorrorelValueType.Subtype, typeof(RecipeType))]
     public RecipeType? Type
     {
-        get => GetEnum<RecipeType>(Source.Model.ListFormula.DomainSubTypeName, "Type");
+        get => GetEnum<RecipeType>(Source.Model.ListFormula.DomainSubTypeName);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int? Template
     {
-        get => GetProperty(Source.Model.ListFormula.TemplateId, "Template");
+        get => GetProperty(Source.Model.ListFormula.TemplateId);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int Version
     {
-        get => GetProperty(Source.Model.ListFormula.Version, "Version");
+        get => GetProperty(Source.Model.ListFormula.Version);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Bool)]
     public bool ActiveVersion
     {
-        get => GetProperty(Source.Model.ListFormula.ActiveVersion, "ActiveVersion");
+        get => GetProperty(Source.Model.ListFormula.ActiveVersion);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Int32)]
     public int? ReferenceNutrient
     {
-        get => GetProperty(Source.ReferenceNutrientId, "ReferenceNutrient");
+        get => GetProperty(Source.ReferenceNutrientId);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? ReferenceNutrientValue
     {
         // These come from the visual values, not from the raw stored ones.
-        get => GetProperty(Source.VisualReferenceNutrientValue, "ReferenceNutrientValue");
+        get => GetProperty(Source.VisualReferenceNutrientValue);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? BatchWeight
     {
-        get => GetProperty(Source.VisualBatchWeight, "BatchWeight");
+        get => GetProperty(Source.VisualBatchWeight);
     }
 
     [NorrorelScriptProperty(NorrorelValueType.Double)]
     public double? InclusionRate
     {
-        get => GetProperty(Source.InclusionRate, "InclusionRate");
+        get => GetProperty(Source.InclusionRate);
     }
 
     #endregion

@@ -44,7 +44,7 @@ public sealed class PriceCalculationRecipe : NorrorelScriptObject
     {
         // The cache is reset only through ResetSourceObject, so it stays bound to the recipe that
         // was set then.
-        get => LazyGetProperty(ref _scriptParameters, "Parameters", Source.ParameterValues);
+        get => LazyGetProperty(ref _scriptParameters, Source.ParameterValues);
     }
 
     #endregion

@@ -44,7 +44,7 @@ public sealed class ReadOnlyRecipePricelist : NorrorelScriptObject
     {
         // While the same source stays in place, the first wrapper is returned even if
         // RecipePriceValues is replaced later.
-        get => LazyGetProperty(ref _scriptRecipePriceValue, "Price", Source.RecipePriceValues);
+        get => LazyGetProperty(ref _scriptRecipePriceValue, Source.RecipePriceValues);
     }
 
     #endregion

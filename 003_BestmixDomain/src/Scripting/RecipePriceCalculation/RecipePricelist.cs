@@ -46,7 +46,7 @@ public sealed class RecipePricelist : NorrorelScriptObject
                 _scriptRecipePriceValue = null;
             }
 
-            return LazyGetProperty(ref _scriptRecipePriceValue, "Price", _recipePriceValues);
+            return LazyGetProperty(ref _scriptRecipePriceValue, _recipePriceValues);
         }
     }
 

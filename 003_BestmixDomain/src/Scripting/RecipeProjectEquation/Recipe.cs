@@ -10,9 +10,11 @@ using Norrorel.Framework.Scripting.Compiling;
 namespace Bestmix.Domain.Scripting.RecipeProjectEquation;
 
 /// <summary>
-/// ExtendsInitialization ties this script class to its base formula type.
+/// ExtendsInitialization and Deconstruction tie this script class to its base formula type and to
+/// the deconstruction of recipe values.
 /// </summary>
-[NorrorelScriptClass(Extends = typeof(FormulaProjectFormula<ScriptRecipeProjectRecipeValue>), ExtendsInitialization = true)]
+[NorrorelScriptClass(Extends = typeof(FormulaProjectFormula<ScriptRecipeProjectRecipeValue>), ExtendsInitialization = true,
+                  Deconstruction = typeof(RecipeProjectRecipeDeconstruction))]
 [CompileWithDynamicStubs]
 public sealed class Recipe : FormulaProjectFormula<ScriptRecipeProjectRecipeValue>
 {
@@ -32,26 +34,26 @@ public sealed class Recipe : FormulaProjectFormula<ScriptRecipeProjectRecipeValu
         // GetEnum parses the stored subtype name into the enum; a script reads null when the parse
         // gives no value.
         [NorrorelScriptPropertyGetter]
-        get => GetEnum<RecipeType>(Source.DomainSubTypeName, "Type");
+        get => GetEnum<RecipeType>(Source.DomainSubTypeName);
 
         // SetEnum receives the current name as well as the new value, so it can compare the two
         // before it writes back.
         [NorrorelScriptPropertySetter]
-        set => SetEnum(x => Source.DomainSubTypeName = x, value, Source.DomainSubTypeName, "Type");
+        set => SetEnum(x => Source.DomainSubTypeName = x, value, Source.DomainSubTypeName);
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.BlobObject)]
     public AnalysisValues Analysis
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis);
+        get => LazyGetProperty(ref _scriptAnalysisValue, Source.Analysis);
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.ObjectCollection)]
     public Composition Composition
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptComposition, "Composition", Source.ScriptComposition);
+        get => LazyGetProperty(ref _scriptComposition, Source.ScriptComposition);
     }
 
     #endregion

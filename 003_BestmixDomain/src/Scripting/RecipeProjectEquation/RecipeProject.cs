@@ -37,19 +37,19 @@ public sealed class RecipeProject : FormulaProject
     public int Template
     {
         [NorrorelScriptPropertyGetter]
-        get => GetProperty(Source.ProjectTemplateId, "Template");
+        get => GetProperty(Source.ProjectTemplateId);
 
         // The current template id is passed along with the new value so that SetProperty can
         // compare them before it assigns.
         [NorrorelScriptPropertySetter]
-        set => SetProperty(x => Source.ProjectTemplateId = x, value, Source.ProjectTemplateId, "Template");
+        set => SetProperty(x => Source.ProjectTemplateId = x, value, Source.ProjectTemplateId);
     }
 
     [NorrorelScriptProperty(Norrorel.Framework.Dtos.NorrorelValueType.ObjectCollection)]
     public Recipes Recipes
     {
         [NorrorelScriptPropertyGetter]
-        get => LazyGetProperty(ref _scriptRecipes, "Recipes", Source.ScriptRecipes);
+        get => LazyGetProperty(ref _scriptRecipes, Source.ScriptRecipes);
     }
 
     #endregion

@@ -21,7 +21,27 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
             // Values the callers use that no member above means; AllAreas leaves it out.
             AdminOrHigher = 4,
             OnProductLevel = 8,
-            Custom = 16
+            Custom = 16,
+            // The names the domain's report properties give (first commit); the readers (field list, smart tags) ask
+            // only for InFieldList/InSmartTag, so each of them shows its property in both areas.
+            ShowReport = AllAreas,
+            ValueAndReport = AllAreas,
+            ReportValue = AllAreas,
+            EndProductOnly = AllAreas,
+            AnalyseOnly = AllAreas,
+            Any = AllAreas,
+            Both = AllAreas,
+            Always = AllAreas,
+            NAME = AllAreas,
+            CodeAndDesc = AllAreas,
+            Detailed = AllAreas,
+            ForAllLib = AllAreas,
+            LookUp = AllAreas,
+            OnlyDescription = AllAreas,
+            OnlyValue = AllAreas,
+            TreeTable = AllAreas,
+            WhenDimensionPresented = AllAreas,
+            YesTableOnly = AllAreas
         }
 
         public string ReportPropertyName { get; set; }
@@ -31,19 +51,19 @@ namespace Norrorel.Framework.Attributes.DomainPropertyAttributes
         /// </summary>
         public List<string> OnlyForDomainTypeNames { get; }
 
-        public ReportPropertyAttribute(string reportPropertyName, ShowReportProperty showReportProperty = ShowReportProperty.AllAreas,
-                                       params string[] onlyForDomainTypeNames)
+        public ReportPropertyAttribute(string reportPropertyName, ShowReportProperty showInLayout = ShowReportProperty.AllAreas,
+                                       params string[] dimensionNames)
         {
             ReportPropertyName = reportPropertyName;
-            ShowProperty = showReportProperty;
+            ShowProperty = showInLayout;
             // Null given explicitly for the params array throws here.
-            OnlyForDomainTypeNames = onlyForDomainTypeNames.ToList();
+            OnlyForDomainTypeNames = dimensionNames.ToList();
         }
 
-        public ReportPropertyAttribute(string reportPropertyName, ShowReportProperty showReportProperty = ShowReportProperty.AllAreas)
+        public ReportPropertyAttribute(string reportPropertyName, ShowReportProperty showInLayout = ShowReportProperty.AllAreas)
         {
             ReportPropertyName = reportPropertyName;
-            ShowProperty = showReportProperty;
+            ShowProperty = showInLayout;
             OnlyForDomainTypeNames = new List<string>();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
@@ -105,10 +106,20 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     /// <summary>
+    ///     The form the wrappers compiled with dynamic stubs call: the script property name is the calling property's.
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public T LazyGetProperty<T>(ref T scriptPropertyObject, object sourcePropertyObject, [CallerMemberName] string scriptPropertyName = "")
+        where T : INorrorelScriptObject, new()
+    {
+        return LazyGetProperty(ref scriptPropertyObject, scriptPropertyName, sourcePropertyObject);
+    }
+
+    /// <summary>
     ///     For generating code, refer to templates for NorrorelScriptAutoCompiled
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public T? GetEnum<T>(string value, string name)
+    public T? GetEnum<T>(string value, [CallerMemberName] string name = "")
         where T : struct, Enum
     {
         AppendToOutputLog(
@@ -123,7 +134,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     ///     For generating code, refer to templates for NorrorelScriptAutoCompiled
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void SetEnum<T>(Action<string> property, T? value, string oldValue, string name)
+    public void SetEnum<T>(Action<string> property, T? value, string oldValue, [CallerMemberName] string name = "")
         where T : struct, Enum
     {
         AppendToOutputLog(
@@ -134,7 +145,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public T GetProperty<T>(T value, string name)
+    public T GetProperty<T>(T value, [CallerMemberName] string name = "")
     {
         AppendToOutputLog(
             $"Get '{ScriptPropertyName}.{name}': '{FormatValue(value)}' ('{value?.GetType().Name}')"
@@ -143,7 +154,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void SetProperty<T>(Action<T> property, T value, T oldValue, string name)
+    public void SetProperty<T>(Action<T> property, T value, T oldValue, [CallerMemberName] string name = "")
     {
         AppendToOutputLog(
             $"Set '{ScriptPropertyName}.{name}': '{FormatValue(value)}' (oldValue: '{FormatValue(oldValue)}' dataType: '{value?.GetType().Name}')"

@@ -437,7 +437,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         }
 
         [JsonIgnore]
-        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.OnlyDescription)]
         public ListNutrient? Nutrient => GetListObject<ListNutrient>(NutrientId, true);
 
         /// <summary>
@@ -446,19 +446,19 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// FormatWithNumberOfDecimals.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.OnlyDescription)]
         public NutrientDisplayFormatter? NutrientDisplayFormatter => GetListObject<ListUnitSystem>(UnitSystemId, true)?.GetFormatter(NutrientId, AnalysisBaseName);
 
         [JsonIgnore]
-        [ReportProperty("Code", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Code", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
         public string? NutrientCode => Nutrient?.Code;
 
         [JsonIgnore]
-        [ReportProperty("Description", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Description", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
         public IMultiLanguageTextRead? NutrientDescription => Nutrient?.Description;
 
         [JsonIgnore]
-        [ReportProperty("Extended description", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Extended description", ReportPropertyAttribute.ShowReportProperty.OnlyValue)]
         public IMultiLanguageTextRead? NutrientExtendedDescription => Nutrient?.ExtendedDescription;
 
         [JsonIgnore]
@@ -613,123 +613,123 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         public double? DifferencePercentageOption => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), DifferencePercentageOnProduct, DifferencePercentageOnDryMatter);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportLowerLimitOnProductFormatted => ReportLowerLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportLowerLimitOnProductUnformatted => NutrientConstraintOnProduct?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportLowerLimitOnDryMatterFormatted => ReportLowerLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportLowerLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualLowerLimit;
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportLowerLimitOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportLowerLimitOnProductFormatted, ReportLowerLimitOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Lower limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportLowerLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportLowerLimitOnProductUnformatted, ReportLowerLimitOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportUpperLimitOnProductFormatted => ReportUpperLimitOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportUpperLimitOnProductUnformatted => NutrientConstraintOnProduct?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportUpperLimitOnDryMatterFormatted => ReportUpperLimitOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportUpperLimitOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualUpperLimit;
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportUpperLimitOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportUpperLimitOnProductFormatted, ReportUpperLimitOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Upper limit value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportUpperLimitOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportUpperLimitOnProductUnformatted, ReportUpperLimitOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMinimumOnProductFormatted => ReportMinimumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMinimumOnProductUnformatted => NutrientConstraintOnProduct?.VisualMinimum;
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMinimumOnDryMatterFormatted => ReportMinimumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMinimumOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualMinimum;
 
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMinimumOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportMinimumOnProductFormatted, ReportMinimumOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Minimum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMinimumOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportMinimumOnProductUnformatted, ReportMinimumOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMaximumOnProductFormatted => ReportMaximumOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMaximumOnProductUnformatted => NutrientConstraintOnProduct?.VisualMaximum;
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMaximumOnDryMatterFormatted => ReportMaximumOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMaximumOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualMaximum;
 
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportMaximumOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportMaximumOnProductFormatted, ReportMaximumOnDryMatterFormatted);
 
         [JsonIgnore]
-        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Maximum value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportMaximumOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportMaximumOnProductUnformatted, ReportMaximumOnDryMatterUnformatted);
 
         [JsonIgnore]
-        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportTargetOnProductFormatted => ReportTargetOnProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportTargetOnProductUnformatted => NutrientConstraintOnProduct?.VisualTarget;
 
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportTargetOnDryMatterFormatted => ReportTargetOnDryMatterUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportTargetOnDryMatterUnformatted => NutrientConstraintOnDryMatter?.VisualTarget;
 
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on reference nutrient (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportTargetOnReferenceNutrientFormatted => ReportTargetOnReferenceNutrientUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         [JsonIgnore]
-        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value on reference nutrient (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportTargetOnReferenceNutrientUnformatted => NutrientConstraintOnReferenceNutrient?.VisualTarget;
 
         /// <summary>
@@ -738,7 +738,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// slot yields null.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public string? ReportTargetOptionFormatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, (string?)null, ReportTargetOnProductFormatted, ReportTargetOnDryMatterFormatted, ReportTargetOnReferenceNutrientFormatted, (string?)null);
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace Bestmix.Domain.Dtos.Report.ProductionOrder
         /// must stay the same as in the formatted version so both pick the same basis.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Target value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.ValueAndReport)]
         public double? ReportTargetOptionUnformatted => ReportOptionHelper.GetReportOptionValue(AnalysisBaseName, default(double?), ReportTargetOnProductUnformatted, ReportTargetOnDryMatterUnformatted, ReportTargetOnReferenceNutrientUnformatted, default(double?));
 
         [JsonIgnore]

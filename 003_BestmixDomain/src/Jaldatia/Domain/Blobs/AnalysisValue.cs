@@ -77,7 +77,7 @@ namespace Bestmix.Domain.Blobs {
         public override string DomainKey => CreateDomainKey(NutrientId);
 
         [JsonIgnore]
-        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Nutrient", ReportPropertyAttribute.ShowReportProperty.Both)]
         public ListNutrient Nutrient => GetListObject<ListNutrient>(NutrientId, true);
 
         #region Supply
@@ -1931,7 +1931,7 @@ namespace Bestmix.Domain.Blobs {
         /// Used to show value on dry matter formatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on dry matter (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public string ReportValueOnDryMatterFormatted =>
             DisplayValueOnDryMatter?.Value
                 .FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -1940,14 +1940,14 @@ namespace Bestmix.Domain.Blobs {
         /// Used to show value on dry matter unformatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on dry matter (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public double? ReportValueOnDryMatterUnformatted => DisplayValueOnDryMatter?.Value;
 
         /// <summary>
         /// Used to show value on product formatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on product (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public string ReportValueOnProductFormatted =>
             DisplayValueOnProduct?.Value
                 .FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
@@ -1956,7 +1956,7 @@ namespace Bestmix.Domain.Blobs {
         /// Used to show value on product unformatted in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value on product (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public double? ReportValueOnProductUnformatted => DisplayValueOnProduct?.Value;
 
         /// <summary>
@@ -1977,7 +1977,7 @@ namespace Bestmix.Domain.Blobs {
         /// unit system does not resolve.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Notation", ReportPropertyAttribute.ShowReportProperty.Both)]
         public NutrientDisplayFormatter NutrientDisplayFormatter =>
             GetListObject<ListUnitSystem>(UnitSystemId, true)?
                 .GetFormatter(NutrientId, ReportAnalysisBaseName);
@@ -1986,7 +1986,7 @@ namespace Bestmix.Domain.Blobs {
         /// Used to show value formatted (option) in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public string ReportValueOptionFormatted =>
             Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductFormatted, ReportValueOnDryMatterFormatted, null, null, ReportValueIngoingOnProductFormatted);
 
@@ -1994,7 +1994,7 @@ namespace Bestmix.Domain.Blobs {
         /// Used to show value unformatted (option) in report and if chart component is used.
         /// </summary>
         [JsonIgnore]
-        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AllAreas)]
+        [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public double? ReportValueOptionUnformatted =>
             Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductUnformatted, ReportValueOnDryMatterUnformatted, null, null, ReportValueIngoingOnProductUnformatted);
 

@@ -33,7 +33,7 @@ namespace Bestmix.Domain.Blobs
 		{
 			// Yields no references when the type is unknown or the list is null or empty;
 			// otherwise every id is reported with delete action Block.
-			return DomainType is null || EntityIds.IsNullOrEmpty() ? null : new EntityBlobReferenceCollection(blobfieldname, DomainType, EntityIds, NorrorelForeignKeyDeleteAction.Blocking);
+			return DomainType is null || EntityIds.IsNullOrEmpty() ? null : new EntityBlobReferenceCollection(blobfieldname, DomainType, EntityIds, NorrorelForeignKeyDeleteAction.Block);
 		}
 
 		public override int RemoveCustomBlobReference(NorrorelDomainType domaintype, int id)

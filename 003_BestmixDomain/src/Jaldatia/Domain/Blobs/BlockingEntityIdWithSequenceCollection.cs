@@ -33,7 +33,7 @@ namespace Bestmix.Domain.Blobs
             // Yields no references when the type is unknown or the list is empty; only the entity
             // ids are reported, and sequence is ignored.
             return DomainType is null || this.IsNullOrEmpty() ? null :
-                new EntityBlobReferenceCollection(blobfieldname, DomainType, this.Select(x => x.EntityId), NorrorelForeignKeyDeleteAction.Blocking);
+                new EntityBlobReferenceCollection(blobfieldname, DomainType, this.Select(x => x.EntityId), NorrorelForeignKeyDeleteAction.Block);
         }
 
         public override int RemoveCustomBlobReference(NorrorelDomainType domaintype, int id)

@@ -58,7 +58,7 @@ namespace Bestmix.Domain.Blobs
             {
                 // Each declaration set entry is registered with DoNothing, so the set cannot be
                 // deleted while this blob still points to it.
-                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { recipeDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.Ignore));
+                references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { recipeDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.DoNothing));
 
                 foreach (RecipeDeclarationCompositionValue compositionValue in recipeDeclarationValue.RecipeDeclarationCompositionValues)
                 {
@@ -68,23 +68,23 @@ namespace Bestmix.Domain.Blobs
                     switch (compositionValue.MaterialTypeName)
                     {
                         case "Ingredient":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Ingredient, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
                             break;
                         case "Recipe":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Recipe, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Recipe, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
                             break;
                         case "Product":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Product, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.Product, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
                             break;
                         case "ProductMaster":
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ProductMaster, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.ProductMaster, new[] { compositionValue.Id }, NorrorelForeignKeyDeleteAction.DoNothing));
                             break;
                     }
 
                     // Add a reference towards declaration ingredients
                     if (compositionValue.DeclarationIngredientId != null && compositionValue.DeclarationIngredientId != 0)
                     {
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { compositionValue.DeclarationIngredientId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { compositionValue.DeclarationIngredientId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
                     }
 
 
@@ -92,22 +92,22 @@ namespace Bestmix.Domain.Blobs
                     foreach (IngredientDeclarationValue ingredientDeclarationValue in compositionValue.OverwrittenDeclarationValues ?? new List<IngredientDeclarationValue>())
                     {
                         // Add a reference towards declaration ingredients
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { ingredientDeclarationValue.DeclarationIngredientId }, NorrorelForeignKeyDeleteAction.Ignore));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationIngredient, new[] { ingredientDeclarationValue.DeclarationIngredientId }, NorrorelForeignKeyDeleteAction.DoNothing));
 
 
                         if (ingredientDeclarationValue.DefaultCategoryId != null)
                         {
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationCategory, new[] { ingredientDeclarationValue.DefaultCategoryId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationCategory, new[] { ingredientDeclarationValue.DefaultCategoryId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
                         }
 
                         if (ingredientDeclarationValue.DeclarationMethodId != null)
                         {
-                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationMethod, new[] { ingredientDeclarationValue.DeclarationMethodId.Value }, NorrorelForeignKeyDeleteAction.Ignore));
+                            references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationMethod, new[] { ingredientDeclarationValue.DeclarationMethodId.Value }, NorrorelForeignKeyDeleteAction.DoNothing));
                         }
 
                         // An overwritten value can name a declaration set other than its parent
                         // entry, so it is registered separately.
-                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { ingredientDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.Ignore));
+                        references.Merge(new EntityBlobReferenceCollection(blobFieldName, BestmixDomainType.DeclarationSet, new[] { ingredientDeclarationValue.DeclarationSetId }, NorrorelForeignKeyDeleteAction.DoNothing));
                     }
                 }
             }

@@ -38,65 +38,65 @@ namespace Bestmix.Domain.Scripting.Base.Dtos
 
         #region Properties
 
-        public bool Concentrate => GetProperty(Source!.Concentrate, "Concentrate");
+        public bool Concentrate => GetProperty(Source!.Concentrate);
 
-        public int IngredientCustomer => GetProperty(Source!.IngredientCustomer, "IngredientCustomer");
+        public int IngredientCustomer => GetProperty(Source!.IngredientCustomer);
 
-        public string IngredientCode => GetProperty(Source!.IngredientCode, "IngredientCode");
+        public string IngredientCode => GetProperty(Source!.IngredientCode);
 
-        public string IngredientDescription => GetProperty(Source!.IngredientDescription, "IngredientDescription");
+        public string IngredientDescription => GetProperty(Source!.IngredientDescription);
 
-        public int? FormulaSite => GetProperty(Source!.FormulaSite, "FormulaSite");
+        public int? FormulaSite => GetProperty(Source!.FormulaSite);
         
-        public int? FormulaCustomer => GetProperty(Source!.FormulaCustomer, "FormulaCustomer");
+        public int? FormulaCustomer => GetProperty(Source!.FormulaCustomer);
 
-        public int? FormulaVersion => GetProperty(Source!.FormulaVersion, "FormulaVersion");
+        public int? FormulaVersion => GetProperty(Source!.FormulaVersion);
 
-        public string FormulaCode => GetProperty(Source!.FormulaCode, "FormulaCode");
+        public string FormulaCode => GetProperty(Source!.FormulaCode);
 
-        public string FormulaDescription => GetProperty(Source!.FormulaDescription, "FormulaDescription");
+        public string FormulaDescription => GetProperty(Source!.FormulaDescription);
 
         /// <summary>
         /// Reads SafePrice rather than a raw price field, so scripts see the same price value the
         /// source exposes as safe.
         /// </summary>
-        public double? Price => GetProperty(Source!.SafePrice, "Price");
+        public double? Price => GetProperty(Source!.SafePrice);
 
-        public bool HasPrice => GetProperty(Source!.HasPrice, "HasPrice");
+        public bool HasPrice => GetProperty(Source!.HasPrice);
 
-        public double? OverlayPrice => GetProperty(Source!.OverlayPrice, "OverlayPrice");
+        public double? OverlayPrice => GetProperty(Source!.OverlayPrice);
 
-        public bool HasAmount => GetProperty(Source!.HasAmount, "HasAmount");
+        public bool HasAmount => GetProperty(Source!.HasAmount);
 
-        public double? Absolute => GetProperty(Source!.Absolute, "Absolute");
+        public double? Absolute => GetProperty(Source!.Absolute);
 
-        public double? OnDryMatter => GetProperty(Source!.OnDM, "OnDryMatter");
+        public double? OnDryMatter => GetProperty(Source!.OnDM);
         
-        public double? OnReferenceNutrient => GetProperty(Source!.OnRef, "OnReferenceNutrient");
+        public double? OnReferenceNutrient => GetProperty(Source!.OnRef);
         
-        public double? Amount => GetProperty(Source!.Amount, "Amount");
+        public double? Amount => GetProperty(Source!.Amount);
 
-        public double? AmountDryMatter => GetProperty(Source!.AmountDM, "AmountDryMatter");
+        public double? AmountDryMatter => GetProperty(Source!.AmountDM);
 
-        public double? AmountReferenceNutrient => GetProperty(Source!.AmountRef, "AmountReferenceNutrient");
+        public double? AmountReferenceNutrient => GetProperty(Source!.AmountRef);
 
         /// <summary>
         /// The wrapper is created on first access and cached in the field, so scripts keep getting
         /// the same instance.
         /// </summary>
-        public Scripting.Common.Blobs.CoefficientValues Coefficients => LazyGetProperty(ref _scriptCoefficientValues, "Coefficients", Source!.CoefficientValues);
+        public Scripting.Common.Blobs.CoefficientValues Coefficients => LazyGetProperty(ref _scriptCoefficientValues, Source!.CoefficientValues);
 
-        public Scripting.Common.Blobs.ParameterValues Parameters => LazyGetProperty(ref _scriptParameterValues, "Parameters", Source!.ParameterValues);
+        public Scripting.Common.Blobs.ParameterValues Parameters => LazyGetProperty(ref _scriptParameterValues, Source!.ParameterValues);
         
-        public Scripting.Common.Blobs.OriginValues Origins => LazyGetProperty(ref _scriptOriginValues, "Origins", Source!.OriginValues);
+        public Scripting.Common.Blobs.OriginValues Origins => LazyGetProperty(ref _scriptOriginValues, Source!.OriginValues);
 
         /// <summary>
         /// Same lazy caching as the other blob wrappers; the field stays null until a script first
         /// reads Analysis.
         /// </summary>
-        public Scripting.Common.Dtos.Analysis Analysis => LazyGetProperty(ref _scriptAnalysisValues, "Analysis", Source!.Analysis);
+        public Scripting.Common.Dtos.Analysis Analysis => LazyGetProperty(ref _scriptAnalysisValues, Source!.Analysis);
 
-        public double? Sequence => GetProperty(Source!.DisplaySequence, "Sequence");
+        public double? Sequence => GetProperty(Source!.DisplaySequence);
 
         #endregion
     }

@@ -12,14 +12,14 @@ public sealed class FeedingSheetNutrient
 	: NorrorelScriptListObject<ScriptFormulaFeedingSheetNutrient>
 {
 	public int Nutrient =>
-		GetProperty<int>(Source!.Id, "Nutrient");
+		GetProperty<int>(Source!.Id);
 
 	public bool Show =>
-		GetProperty<bool>(Source!.Show, "Show");
+		GetProperty<bool>(Source!.Show);
 
 	/// <summary>
 	/// The constraint is converted from its stored name into the script enum.
 	/// </summary>
 	public FeedingSheetNutrientConstraint? ConstraintType =>
-		GetEnum<FeedingSheetNutrientConstraint>(Source!.BestmixFeedingSheetNutrientConstraintName, "ConstraintType");
+		GetEnum<FeedingSheetNutrientConstraint>(Source!.BestmixFeedingSheetNutrientConstraintName);
 }
