@@ -27,6 +27,9 @@ namespace Bestmix.Domain.DomainObjects
     /// ordered list of compendium libraries; everything its filters, folder and libraries reference
     /// is reported as blocking so those entities cannot be deleted while in use.
     /// </summary>
+    [DomainType(nameof(BestmixDomainType.CompendiumRule))]
+    [ExcludeOfGenericDbOperations(typeof(IBestmixRestDriverOperations))]
+    [ExcludeOfGenericDbOperations(typeof(NorrorelDataStructureDbDriver))]
     [Serializable]
     public class CompendiumRule : DomainObjectWithCodeDescFolder, ICanBeBlockedBySecurity, IHasCustomBlobReferences
     {

@@ -28,6 +28,9 @@ namespace Bestmix.Domain.DomainObjects
     /// plus an active flag, a compliance level and a settings object; both filters and the folder
     /// are reported as blocking references.
     /// </summary>
+    [DomainType(nameof(BestmixDomainType.ComplianceFramework))]
+    [ExcludeOfGenericDbOperations(typeof(IBestmixRestDriverOperations))]
+    [ExcludeOfGenericDbOperations(typeof(NorrorelDataStructureDbDriver))]
     [Serializable]
     public sealed class ComplianceFramework : DomainObjectWithCodeDescFolder, ICanBeBlockedBySecurity, IHasCustomBlobReferences
     {

@@ -1,5 +1,6 @@
 using Norrorel.Framework.Attributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
+using Norrorel.Framework.AttributesExtensions;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
@@ -22,6 +23,16 @@ namespace Bestmix.Domain.DomainObjects
 	/// model animal groups and livestock data. Every collection is created in the constructor, so a
 	/// new template never starts with a null collection.
 	/// </summary>
+	[Root]
+	[Subdomain(ApplicationRootSubdomain.Values)]
+	[History(HistoryType.CreatedModified)]
+	[Clone]
+	[Compare]
+	[Remark]
+	[RootDisplayName("Title_CustomerTemplate")]
+	[Credential("Role_CustomerTemplate_Edit")]
+	[DomainObjectEnablement(DomainObjectEnablementType.BeforeUserRoleDefinition)]
+	[PropertyMaxClusterOrder(310000)]
 	public sealed class CustomerTemplate : DomainObjectWithCodeDescFolder, IHasParameterValues
 	{
 		/// <summary>

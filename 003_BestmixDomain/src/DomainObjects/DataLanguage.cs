@@ -8,7 +8,7 @@ using Bestmix.Domain.NorrorelEnums;
 using Bestmix.Domain.DomainObjectInterfaces;
 using Newtonsoft.Json;
 using System;
-using Norrorel.Framework;
+using Norrorel.Framework.AttributesExtensions;
 
 namespace Bestmix.Domain.DomainObjects
 {
@@ -16,6 +16,16 @@ namespace Bestmix.Domain.DomainObjects
     /// <b>Entity:</b> A data language. This object provides a flexible way to translate descriptions for objects (like example parameter descriptions) to different languages.
     /// In order to do this, the Data Language has to be assigned to the object.
     /// </summary>
+    [Root]
+    [Subdomain(ApplicationRootSubdomain.Values)]
+    [History(HistoryType.CreatedModified)]
+    [Clone]
+    [Compare]
+    [DefaultOrderLegacy(nameof(DisplaySequence))]
+    [Remark(Constants.Remark.DataLanguage)]
+    [RootDisplayName(Constants.DomainKeys.DataLanguage)]
+    [Credential(Constants.Role.DataLanguageEdit)]
+    [PropertyMaxClusterOrder(1000)]
     public sealed class DataLanguage : DomainObjectWithCodeDescFolder, IDataLanguage
     {
 	    /// <summary>

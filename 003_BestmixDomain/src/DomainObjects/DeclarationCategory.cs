@@ -14,13 +14,22 @@ using Bestmix.Domain.DomainObjectInterfaces;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Newtonsoft.Json;
 using Norrorel.Framework.Extensions;
-using Norrorel.Framework;
+using Norrorel.Framework.AttributesExtensions;
 
 namespace Bestmix.Domain.DomainObjects
 {
     /// <summary>
     /// <b>Entity:</b> A declaration category contains a collection of certain ingredients (like raw material, commodity group, ...)
     /// </summary>
+    [Root]
+    [Subdomain(ApplicationRootSubdomain.Values)]
+    [History(HistoryType.CreatedModified)]
+    [Compare]
+    [Remark(Constants.Remark.DeclarationCategory)]
+    [RootDisplayName(Constants.DomainKeys.DeclarationCategory)]
+    [Credential(Constants.Role.DeclarationCategoryEdit)]
+    [PropertyMaxClusterOrder(3000)]
+    [Realm(nameof(DeclarationSetId))]
     public sealed class DeclarationCategory : DomainObject, IHasCode, IHasFolder, IHasPrintValue, IHasThreshold
 	{
 	    /// <summary>

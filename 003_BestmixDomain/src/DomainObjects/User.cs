@@ -23,6 +23,8 @@ namespace Bestmix.Domain.DomainObjects
 	/// <summary>
 	/// Class <see cref="User"/> contains all data for an user who can use this system
 	/// </summary>
+    [DatabaseTable(@"S_USER", NorrorelSite.Supply, DatabaseBundle.Secondary, DomainTypes.BestmixDomainTypeRefMapIdEnum.User, ListObjectNames.User, AuditType.ForeignKeyForCreatedAndModified)]
+    [Translate]
     public sealed class User : DomainObject,
         IUserWithSecurityRoles,
         IHasFolder,

@@ -3,8 +3,10 @@ using System;
 namespace Norrorel.Framework.Attributes
 {
     /// <summary>
-    /// No AttributeUsage, so it can be placed on any target and only once.
+    /// On a field or property: its ref map id. A domain class may name the ref map ids of its blob fields too, more
+    /// than one (RationTemplate).
     /// </summary>
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class RefMapIdAttribute : Attribute
     {
         public short RefMapId { get; }

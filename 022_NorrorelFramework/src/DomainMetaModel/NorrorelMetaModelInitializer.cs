@@ -168,10 +168,20 @@ namespace Norrorel.Framework.DomainMetaModel
             }
         }
 
+        /// <summary>
+        /// A domain class can flag its fields in class-level attributes that name the property (as RationTemplate does
+        /// for [ProtectedField("...")] and [AlwaysAvailableField("...")]); those count for the named property.
+        /// </summary>
+        private static bool IsNamedByClassAttribute<T>(PropertyInfo propInfo, Func<T, string> propertyName) where T : Attribute
+        {
+            return propInfo.ReflectedType?.GetCustomAttributes<T>(true).Any(x => propertyName(x) == propInfo.Name) == true;
+        }
+
         private static void FillFieldInfo(MetaModelFieldInfo fieldInfo, NorrorelDomainType domainType)
         {
             fieldInfo.IsDomainKeyField = (fieldInfo.FieldPropInfo.GetAttribute<DomainKeyFieldAttribute>() != null);
-            fieldInfo.IsProtectedField = (fieldInfo.FieldPropInfo.GetAttribute<ProtectedFieldAttribute>() != null);
+            fieldInfo.IsProtectedField = (fieldInfo.FieldPropInfo.GetAttribute<ProtectedFieldAttribute>() != null)
+                || IsNamedByClassAttribute<ProtectedFieldAttribute>(fieldInfo.FieldPropInfo, x => x.PropertyName);
             fieldInfo.IsJsonIgnoredField = fieldInfo.FieldPropInfo.GetAttribute<JsonIgnoreAttribute>() != null;
             if (!fieldInfo.IsJsonIgnoredField)
             {
@@ -183,7 +193,8 @@ namespace Norrorel.Framework.DomainMetaModel
             fieldInfo.ForEnumField = fieldInfo.FieldPropInfo.GetAttribute<EnumNameFieldAttribute>()?.ForEnumField;
             fieldInfo.IsDatabaseField = fieldInfo.FieldPropInfo.GetAttribute<DatabaseFieldAttribute>() != null;
             fieldInfo.IsNonDatabaseField = fieldInfo.FieldPropInfo.GetAttribute<NonDatabaseFieldAttribute>() != null;
-            fieldInfo.IsAlwaysAvailableField = fieldInfo.FieldPropInfo.GetAttribute<AlwaysAvailableFieldAttribute>() != null;
+            fieldInfo.IsAlwaysAvailableField = fieldInfo.FieldPropInfo.GetAttribute<AlwaysAvailableFieldAttribute>() != null
+                || IsNamedByClassAttribute<AlwaysAvailableFieldAttribute>(fieldInfo.FieldPropInfo, x => x.PropertyName);
             fieldInfo.IgnoreWhenDiffPatching = fieldInfo.FieldPropInfo.GetAttribute<IgnoreWhenDiffPatchingAttribute>() != null;
             fieldInfo.ParticipatesInHasChanges = fieldInfo.FieldPropInfo.GetAttribute<ParticipatesInHasChangesAttribute>() != null;
             fieldInfo.IsDoNotSendToClientField = fieldInfo.FieldPropInfo.GetAttribute<DoNotSendToClientAttribute>() != null;

@@ -23,8 +23,10 @@ public static class AttributeExtensions
             if (member.DeclaringType.GetPropertiesWithAttribute<T>().TryGetValue(member.Name, out var attValue))
             {
                 // SingleOrDefault throws when the member carries more than one T, so use
-                // GetAttributes for attributes that allow multiples.
-                return attValue.SingleOrDefault();
+                // GetAttributes for attributes that allow multiples. An override repeats the equal
+                // attribute of the property it overrides when T allows multiples (ProtectedField,
+                // AlwaysAvailableField): equal ones count once.
+                return attValue.Distinct().SingleOrDefault();
             }
         }
         else if (member.MemberType == MemberTypes.Field)

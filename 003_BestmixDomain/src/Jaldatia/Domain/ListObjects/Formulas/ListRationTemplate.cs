@@ -106,6 +106,117 @@ namespace Bestmix.Domain.ListObjects.Formulas
             }
         }
 
+        // The fields RationTemplate names always available (class-level [AlwaysAvailableField]); the meta model
+        // requires each of them on the list object.
+
+        private double? _TotalBalancedMinimum;
+        public double? TotalBalancedMinimum
+        {
+            get { return _TotalBalancedMinimum; }
+            set
+            {
+                if (_TotalBalancedMinimum == value) return;
+                _TotalBalancedMinimum = value;
+                NotifyOfPropertyChange("TotalBalancedMinimum");
+            }
+        }
+
+        private double? _TotalBalancedMaximum;
+        public double? TotalBalancedMaximum
+        {
+            get { return _TotalBalancedMaximum; }
+            set
+            {
+                if (_TotalBalancedMaximum == value) return;
+                _TotalBalancedMaximum = value;
+                NotifyOfPropertyChange("TotalBalancedMaximum");
+            }
+        }
+
+        private string _TotalBalancedConstraintTypeName;
+        public string TotalBalancedConstraintTypeName
+        {
+            get { return _TotalBalancedConstraintTypeName; }
+            set
+            {
+                if (_TotalBalancedConstraintTypeName == value) return;
+                _TotalBalancedConstraintTypeName = value;
+                NotifyOfPropertyChange("TotalBalancedConstraintTypeName");
+            }
+        }
+
+        private double? _RobotFeedingMinimum;
+        public double? RobotFeedingMinimum
+        {
+            get { return _RobotFeedingMinimum; }
+            set
+            {
+                if (_RobotFeedingMinimum == value) return;
+                _RobotFeedingMinimum = value;
+                NotifyOfPropertyChange("RobotFeedingMinimum");
+            }
+        }
+
+        private double? _RobotFeedingMaximum;
+        public double? RobotFeedingMaximum
+        {
+            get { return _RobotFeedingMaximum; }
+            set
+            {
+                if (_RobotFeedingMaximum == value) return;
+                _RobotFeedingMaximum = value;
+                NotifyOfPropertyChange("RobotFeedingMaximum");
+            }
+        }
+
+        private double? _RobotFeedingTotalMinimum;
+        public double? RobotFeedingTotalMinimum
+        {
+            get { return _RobotFeedingTotalMinimum; }
+            set
+            {
+                if (_RobotFeedingTotalMinimum == value) return;
+                _RobotFeedingTotalMinimum = value;
+                NotifyOfPropertyChange("RobotFeedingTotalMinimum");
+            }
+        }
+
+        private double? _RobotFeedingTotalMaximum;
+        public double? RobotFeedingTotalMaximum
+        {
+            get { return _RobotFeedingTotalMaximum; }
+            set
+            {
+                if (_RobotFeedingTotalMaximum == value) return;
+                _RobotFeedingTotalMaximum = value;
+                NotifyOfPropertyChange("RobotFeedingTotalMaximum");
+            }
+        }
+
+        private string _AnalysisViewName;
+        public string AnalysisViewName
+        {
+            get { return _AnalysisViewName; }
+            set
+            {
+                if (_AnalysisViewName == value) return;
+                _AnalysisViewName = value;
+                NotifyOfPropertyChange("AnalysisViewName");
+            }
+        }
+
+        private string _OptimizationOnName;
+        public string OptimizationOnName
+        {
+            get { return _OptimizationOnName; }
+            set
+            {
+                if (_OptimizationOnName == value) return;
+                _OptimizationOnName = value;
+                NotifyOfPropertyChange("OptimizationOnName");
+            }
+        }
+
         /// <summary>
         /// This limit is a short? and ranges from -32768 to 32767.
         /// VisualFeedingSheetMaxComplementMaterials is an Int32?, so a value such as 40000 fits in
