@@ -16,11 +16,19 @@ using Bestmix.Domain.Attributes;
 using System.ComponentModel.DataAnnotations;
 using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.NorrorelEnums.PermissionVersions;
+using Bestmix.Domain.Services;
 using Norrorel.Framework.ListObjects;
 using Norrorel.Framework.DomainObjects;
+using Norrorel.Framework.Attributes;
 
 namespace Bestmix.Domain.ListObjects
 {
+    [DomainObject("ListProductMaster", "NorrorelProductMaster", NorrorelDomainBaseType.Bestmix, RetrieveServiceType = typeof(ProductMasterService),
+        DefaultSearchOrder = "Folder.Description ASC,Code ASC", DefaultViewType = DefaultViewSetting.Defaultview_TiledView, ParentListObjectType = typeof(ListFolder),
+        BrowseCombinationItemsType = typeof(NorrorelBrowseCombinationItem),
+        DefaultClientFilterOptions = DefaultClientFilterOption.ShowCustomerToUsers)]
+    [ListObject("P49CEE14D-C1C1-4F2B-A58C-E7CE09A5A066")]
+    [BrowseCombination(typeof(ListProductMasterAdvancedSearchFilter))]
     public sealed class ListProductMaster : ListObjectWithCodeDescFolder<Bestmix.Domain.DomainObjects.ProductMaster>, IMaterial, IListProductMaster, IHasDomainSubType<BestmixProductMasterSubType>,
         IHasSite, IHasCustomer, IHasHistoricalPrice, IHasPermissionVersion, IHasCustomerIdDescription, IHasSiteDescription, IHasArticle, IPermissionNoneAllowed, IHasScrap, ISupportPreviousSelection
     {
@@ -59,6 +67,9 @@ namespace Bestmix.Domain.ListObjects
         public string DisplayProductMasterDetails => string.Join("_", new[] { Code, Site.Code }) + (CustomerId == -1 ? string.Empty : "_" + Customer.Code) + "_" + DescriptionOrNoDescription;
 
         [Required]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_DomainSubType")]
+        [TableColumnWidth(50)]
         public string DomainSubTypeName
         {
             get => domainSubTypeName;
@@ -82,6 +93,15 @@ namespace Bestmix.Domain.ListObjects
 
         private int customerId;
 
+        [ForeignKeyId(nameof(Customer), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_Customer")]
+        [ApplyToProperties("ListCustomerId")]
+        [ShowCheckBox]
+        [ShowCheckBoxes(false)]
+        [SortOrder(1002)]
+        [SetterParameters(SetValueAlways = true)]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int CustomerId
         {
             get =>customerId;
@@ -114,6 +134,9 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListCustomer))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
+        [SortOrder(1003)]
         public ListCustomer Customer => GetListObject<ListCustomer>(CustomerId);
 
         [JsonIgnore]
@@ -125,6 +148,11 @@ namespace Bestmix.Domain.ListObjects
 
         private int? reportCustomerId;
 
+        [ForeignKeyId(nameof(ReportCustomer), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_CustomerForReport")]
+        [ClientOnlyEditControl(ClientOnlyEditValue.HideWhenNoCustomer)]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? ReportCustomerId
         {
             get => reportCustomerId;
@@ -144,9 +172,12 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListCustomer))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListCustomer ReportCustomer => GetListObject<ListCustomer>(ReportCustomerId);
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public ListCustomer CustomerForReport => DomainReportHelper.GetCustomerForReport(ReportCustomer ?? Customer);
 
         #endregion
@@ -156,6 +187,15 @@ namespace Bestmix.Domain.ListObjects
         private int siteId;
 
         [Required]
+        [ForeignKeyId(nameof(Site), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_Site")]
+        [ApplyToProperties("ListSiteId")]
+        [ShowCheckBox]
+        [ShowCheckBoxes(false)]
+        [SortOrder(1001)]
+        [SetterParameters(SetValueAlways = true)]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int SiteId
         {
             get => siteId;
@@ -181,10 +221,14 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListSite))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
+        [SortOrder(1003)]
         public ListSite Site => GetListObject<ListSite>(SiteId);
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.None)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
+        [ListviewField(11, ListViewFormatSetting.AutomizedAsReferenceField_DontShowIfZero)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         #endregion
@@ -193,6 +237,10 @@ namespace Bestmix.Domain.ListObjects
 
         private int? templateId;
 
+        [ForeignKeyId(nameof(ProductMasterTemplate), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_ProductMasterTemplate")]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? TemplateId
         {
             get => templateId;
@@ -209,10 +257,14 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListProductMasterTemplate))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListProductMasterTemplate ProductMasterTemplate => GetListObject<ListProductMasterTemplate>(TemplateId);
 
         private int? animalTypeId;
 
+        [ForeignKeyId(nameof(AnimalType), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public int? AnimalTypeId
         {
             get => animalTypeId;
@@ -229,6 +281,8 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListAnimalType))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListAnimalType AnimalType => GetListObject<ListAnimalType>(AnimalTypeId);
 
         #endregion
@@ -237,6 +291,7 @@ namespace Bestmix.Domain.ListObjects
 
         private int? ingredientPricelistId;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public int? IngredientPricelistId
         {
             get => ingredientPricelistId;
@@ -251,6 +306,11 @@ namespace Bestmix.Domain.ListObjects
 
         private int? productMasterConfigurationMainId;
 
+        [ForeignKeyId(nameof(ProductMasterConfigurationMain), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_ProductMasterConfigurationMain")]
+        [DomainFieldTooltip("Field_Domain_ProductMasterConfigurationMain_Tooltip")]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? ProductMasterConfigurationMainId
         {
             get => productMasterConfigurationMainId;
@@ -265,10 +325,17 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListConfiguration))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListConfiguration ProductMasterConfigurationMain => GetListObject<ListConfiguration>(ProductMasterConfigurationMainId);
 
         private int? productMasterConfigurationSubId;
 
+        [ForeignKeyId(nameof(ProductMasterConfigurationSub), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_ProductMasterConfigurationSub")]
+        [DomainFieldTooltip("Field_Domain_ProductMasterConfigurationSub_Tooltip")]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? ProductMasterConfigurationSubId
         {
             get => productMasterConfigurationSubId;
@@ -283,6 +350,8 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListConfiguration))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListConfiguration ProductMasterConfigurationSub => GetListObject<ListConfiguration>(ProductMasterConfigurationSubId);
 
         #endregion
@@ -291,6 +360,12 @@ namespace Bestmix.Domain.ListObjects
 
         private int? recipeId;
 
+        [ForeignKeyId(nameof(Recipe), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [DomainFieldName("Base")]
+        [FieldToken("Field_Domain_Recipe")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Recipe")]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? RecipeId
         {
             get => recipeId; 
@@ -307,9 +382,12 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListRecipe), LookUpRequestType = typeof(ListProductMaster), LookUpOperator = Operators.GreaterOrEqual)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListRecipe Recipe => RecipeId.HasValue ? GetListObject<ListRecipe>(RecipeId) : null;
 
         private List<int> recipeIds;
+        [DomainPropertyType(NorrorelDomainPropertyType.Dummy)]
         public List<int> RecipeIds
         {
             get => recipeIds;
@@ -324,6 +402,9 @@ namespace Bestmix.Domain.ListObjects
             }
         }
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Delivered)]
+        [FieldToken("Field_Domain_Recipe")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Recipe")]
         [JsonIgnore]
         public string RecipeDisplayValue => Recipe?.DisplayValue;
 
@@ -335,6 +416,10 @@ namespace Bestmix.Domain.ListObjects
         private string usePriceOptionName;
 
         [Required]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [TableColumnWidth(300)]
+        [FieldToken("Field_Domain_ProductMaster_UsePriceOption")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_UsePriceOption_Tooltip")]
         public string UsePriceOptionName
         {
             get => usePriceOptionName;
@@ -354,6 +439,10 @@ namespace Bestmix.Domain.ListObjects
         private string useAnalysisOptionName;
 
         [Required]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [TableColumnWidth(300)]
+        [FieldToken("Field_Domain_ProductMaster_UseAnalysisOption")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_UseAnalysisOption_Tooltip")]
         public string UseAnalysisOptionName
         {
             get => useAnalysisOptionName;
@@ -374,10 +463,13 @@ namespace Bestmix.Domain.ListObjects
 
         #region IHasCustomerPermissionVersion
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public string CustomerPermissionVersionName => CustomerId == 0 ? null : CustomerId == -1 ? HasCustomerPermissionVersion.General.Name : HasCustomerPermissionVersion.Customer.Name;
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public HasCustomerPermissionVersion CustomerPermissionVersion => HasCustomerPermissionVersion.GetByName(CustomerPermissionVersionName);
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.Delivered), DomainFieldHidden]
         public string PermissionVersionName => CustomerPermissionVersionName;
         #endregion IHasCustomerPermissionVersion
 
@@ -385,6 +477,7 @@ namespace Bestmix.Domain.ListObjects
 
         private bool performGhsClassification;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
         public bool PerformGhsClassification
         {
             get => performGhsClassification;
@@ -400,6 +493,11 @@ namespace Bestmix.Domain.ListObjects
 
         private int? articleId;
 
+        [ForeignKeyId(nameof(Article), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_Article")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_Tooltip_Article")]
+        [FkConstraint(FkConstraintAttribute.FkType.MustBeSameSite, typeof(IHasSite), DisplayValueToken = nameof(BestmixToken.Field_Site))]
         public int? ArticleId
         {
             get => articleId;
@@ -418,12 +516,16 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListArticle))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListArticle Article => GetListObject<ListArticle>(ArticleId);
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string ArticleCode => Article?.Code;
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string ArticleDescription => Article?.Description?.ToString();
             #endregion
 
@@ -431,6 +533,8 @@ namespace Bestmix.Domain.ListObjects
 
         private int? statusId;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [ForeignKeyId(nameof(Status), NorrorelForeignKeyDeleteAction.Ignore)]
         public int? StatusId
         {
             get => statusId;
@@ -447,14 +551,19 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListStatus), LookUpRequestType = typeof(ListProductMaster), LookUpUserIdPropertyName = nameof(CustomerId))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListStatus Status => GetListObject<ListStatus>(StatusId);
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
         public string StatusDescription => Status?.DescriptionOrNoDescription;
         #endregion
 
         private int? sequence;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [TableColumnWidth(80)]
         public int? Sequence
         {
             get => sequence;
@@ -467,10 +576,15 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.DeliveredObject)]
+        [DomainFieldHidden]
         public string MaterialTypeName => GetTypedId().DomainTypeName;
 
         private bool hasHistoricalPrice;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_HasHistoricalPrice")]
+        [DomainFieldTooltip("Field_Domain_HasHistoricalPrice_Tooltip")]
         public bool HasHistoricalPrice
         {
             get => hasHistoricalPrice;
@@ -484,6 +598,11 @@ namespace Bestmix.Domain.ListObjects
 
         private  double? scrap;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_ProductMaster_Scrap")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_Scrap_Tooltip")]
+        [Double5Format]
+        [DomainPropertyBaseStructureAttribute("Float")]
         [Range(0, 1)]
         public double? Scrap
         {
@@ -502,9 +621,17 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [DomainPropertyType(NorrorelDomainPropertyType.Delivered)]
+        [FieldToken("Field_Domain_ProductMaster_Scrap")]
+        [DomainFieldTooltip("Field_Domain_ProductMaster_Scrap_Tooltip")]
+        [Double0Format]
+        [TableColumnWidth(120)]
         public double? VisualScrap => Scrap * 100;
 
         private double? batchWeight;
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [DomainPropertyBaseStructure("Float")]
+        [Double5Format()]
 
         public double? BatchWeight
         {
@@ -523,6 +650,9 @@ namespace Bestmix.Domain.ListObjects
 
         private bool activateNewProduct;
 
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_ActivateNewProduct")]
+        [DomainFieldTooltip("Field_Domain_ActivateNewProduct_Tooltip")]
         public bool ActivateNewProduct
         {
             get => activateNewProduct;
@@ -538,6 +668,9 @@ namespace Bestmix.Domain.ListObjects
 
         private int? packagingSetId;
 
+        [ForeignKeyId(nameof(PackagingSet), NorrorelForeignKeyDeleteAction.Ignore)]
+        [DomainPropertyType(NorrorelDomainPropertyType.Domain)]
+        [FieldToken("Field_Domain_PackagingSet")]
         public int? PackagingSetId
         {
             get => packagingSetId;
@@ -553,6 +686,8 @@ namespace Bestmix.Domain.ListObjects
         }
 
         [JsonIgnore]
+        [BmxObject(typeof(ListPackagingSet))]
+        [DomainPropertyType(NorrorelDomainPropertyType.Object)]
         public ListPackagingSet PackagingSet => GetListObject<ListPackagingSet>(PackagingSetId);
 
         #endregion PackagingSet

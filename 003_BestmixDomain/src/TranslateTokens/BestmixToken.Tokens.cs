@@ -5046,5 +5046,21 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Customer origins")] public static NorrorelTranslateToken Button_CustomerOrigins;
         [DefaultTranslation("Calculation of percentage")] public static NorrorelTranslateToken Field_CalculationOfPercentage;
         [DefaultTranslation("There are no declaration ingredients in declaration set {0} - {1}")] public static NorrorelTranslateToken MsgBox_ThereAreNoDeclarationIngredientsInDeclarationSet;
+        // The display names ListProductMaster gives its fields.
+        [DefaultTranslation("Domain sub type")] public static NorrorelTranslateToken Field_DomainSubType;
+        [DefaultTranslation("Activate new product")] public static NorrorelTranslateToken Field_Domain_ActivateNewProduct;
+        [DefaultTranslation("Article")] public static NorrorelTranslateToken Field_Domain_Article;
+        [DefaultTranslation("Customer")] public static NorrorelTranslateToken Field_Domain_Customer;
+        [DefaultTranslation("Customer for report")] public static NorrorelTranslateToken Field_Domain_CustomerForReport;
+        [DefaultTranslation("Has historical price")] public static NorrorelTranslateToken Field_Domain_HasHistoricalPrice;
+        [DefaultTranslation("Packaging set")] public static NorrorelTranslateToken Field_Domain_PackagingSet;
+        [DefaultTranslation("Product master configuration main")] public static NorrorelTranslateToken Field_Domain_ProductMasterConfigurationMain;
+        [DefaultTranslation("Product master configuration sub")] public static NorrorelTranslateToken Field_Domain_ProductMasterConfigurationSub;
+        [DefaultTranslation("Product master template")] public static NorrorelTranslateToken Field_Domain_ProductMasterTemplate;
+        [DefaultTranslation("Product master scrap")] public static NorrorelTranslateToken Field_Domain_ProductMaster_Scrap;
+        [DefaultTranslation("Product master use analysis option")] public static NorrorelTranslateToken Field_Domain_ProductMaster_UseAnalysisOption;
+        [DefaultTranslation("Product master use price option")] public static NorrorelTranslateToken Field_Domain_ProductMaster_UsePriceOption;
+        [DefaultTranslation("Recipe")] public static NorrorelTranslateToken Field_Domain_Recipe;
+        [DefaultTranslation("Site")] public static NorrorelTranslateToken Field_Domain_Site;
     }
 }

@@ -21,5 +21,12 @@ public enum ListViewFormatSetting
   Header = Bold,
   Footer = Italic,
   NormalWithDashAndItalic = ItalicWithDash,
-  BrackedFooter = Greyed
+  BrackedFooter = Greyed,
+  // The domain's other formats; the list view has no style of its own for them and shows them plain.
+  AutomizedAsReferenceField_DontShowIfZero,
+  ToStringOrHtmlRender,
+  ShortText,
+  RightBorder,
+  Normal = None,
+  Tertiary = Greyed
 }
