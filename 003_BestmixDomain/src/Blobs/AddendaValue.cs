@@ -42,9 +42,9 @@ namespace Bestmix.Domain.Blobs
 
                 // Library and DomainKey both derive from TextId, so bindings to them are told of
                 // the change as well.
-                this.NotifyOfPropertyChange(() => this.Library);
-                this.NotifyOfPropertyChange(() => this.DomainKey);
-                this.NotifyOfPropertyChange(() => this.TextId);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.Library));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DomainKey));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.TextId));
             }
         }
 
@@ -70,8 +70,8 @@ namespace Bestmix.Domain.Blobs
                 _displayOption = value;
 
                 // The typed option derives from the name, so both are notified.
-                this.NotifyOfPropertyChange(() => this.DisplayOption);
-                this.NotifyOfPropertyChange(() => this.DisplayOptionName);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOption));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOptionName));
             }
         }
 
@@ -88,7 +88,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 // A null option stores a null name.
                 this.DisplayOptionName = value?.Name;
-                this.NotifyOfPropertyChange(() => this.DisplayOption);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DisplayOption));
             }
         }
 

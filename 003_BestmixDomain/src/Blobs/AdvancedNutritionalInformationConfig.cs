@@ -21,7 +21,7 @@ namespace Bestmix.Domain.Blobs
                 // Strings are compared ordinally, so a change in case alone counts as a change.
                 if (string.Equals(_type, value, StringComparison.Ordinal)) return;
                 _type = value;
-                this.NotifyOfPropertyChange(() => this.Type);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.Type));
             }
         }
 
@@ -33,7 +33,7 @@ namespace Bestmix.Domain.Blobs
             {
                 if (string.Equals(_chartType, value, StringComparison.Ordinal)) return;
                 _chartType = value;
-                this.NotifyOfPropertyChange(() => this.ChartType);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.ChartType));
             }
         }
 
@@ -45,7 +45,7 @@ namespace Bestmix.Domain.Blobs
             {
                 if (string.Equals(_chartModel, value, StringComparison.Ordinal)) return;
                 _chartModel = value;
-                this.NotifyOfPropertyChange(() => this.ChartModel);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.ChartModel));
             }
         }
 
@@ -59,7 +59,7 @@ namespace Bestmix.Domain.Blobs
                 // collection raises no notification here.
                 if (Equals(this._entities, value)) return;
                 this._entities = value;
-                this.NotifyOfPropertyChange(() => this.Entities);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.Entities));
             }
         }
     }

@@ -29,9 +29,9 @@ namespace Bestmix.Domain.Blobs
 
                 // The key and the looked-up allergen both derive from AllergenId, so they are
                 // notified together.
-                this.NotifyOfPropertyChange(() => this.DomainKey);
-                this.NotifyOfPropertyChange(() => this.Allergen);
-                this.NotifyOfPropertyChange(() => this.AllergenId);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DomainKey));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.Allergen));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.AllergenId));
             }
         }
         [JsonIgnore]

@@ -36,10 +36,10 @@ namespace Bestmix.Domain.Blobs
 
                 // DomainKey, the looked-up table and EntityId all derive from the id, so each is
                 // notified.
-                this.NotifyOfPropertyChange(() => this.DomainKey);
-                this.NotifyOfPropertyChange(() => this.AllergenSelectionTable);
-                this.NotifyOfPropertyChange(() => this.EntityId);
-                this.NotifyOfPropertyChange(() => this.AllergenSelectionTableId);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.DomainKey));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.AllergenSelectionTable));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.EntityId));
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.AllergenSelectionTableId));
             }
         }
 
@@ -65,7 +65,7 @@ namespace Bestmix.Domain.Blobs
             {
                 if (_isDefault == value) return;
                 _isDefault = value;
-                this.NotifyOfPropertyChange(() => this.IsDefault);
+                this.NotifyOfPropertyChange(CoreExtensions.GetPropertyName(() => this.IsDefault));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		public LotAnalysis Analysis {
 			// The wrapper is created once and cached in the field; later reads reuse it for the
 			// same source.
-			get { return LazyGetProperty(ref _scriptAnalysisValues, "Analysis", this.Source.Analysis); }
+			get { return LazyGetProperty(lazyGetter: () => new LotAnalysis(), fieldForCaching: ref _scriptAnalysisValues, propertyValue: this.Source.Analysis); }
 		}
 
 		public DateTime? DateAvailable {
@@ -68,7 +68,10 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		public ParameterValues Parameters {
 			get {
 				return
-					LazyGetProperty(ref _scriptParameterValues, "Parameters", this.Source.ParameterValues);
+					LazyGetProperty(
+						lazyGetter: () => new ParameterValues(),
+						fieldForCaching: ref _scriptParameterValues,
+						propertyValue: this.Source.ParameterValues);
 			}
 		}
 

@@ -85,22 +85,30 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 
 		private ParameterValues _scriptParameters;
 		public ParameterValues Parameters {
-			get { return LazyGetProperty(ref _scriptParameters, "Parameters", Source.ParameterValues); }
+			get { return LazyGetProperty(lazyGetter: () => new ParameterValues(),
+                    fieldForCaching: ref _scriptParameters,
+                    propertyValue: Source.ParameterValues); }
 		}
 
 		private AnalysisValues _scriptAnalysisValue;
 		public AnalysisValues Analysis {
-			get { return LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis); }
+			get { return LazyGetProperty(lazyGetter: () => new AnalysisValues(),
+                fieldForCaching: ref _scriptAnalysisValue,
+                propertyValue: Source.Analysis); }
 			}
 
 		private LotComposition _scriptLotComposition;
 		public LotComposition LotComposition {
-			get { return LazyGetProperty(ref _scriptLotComposition, "LotComposition", Source.ScriptLotComposition); }
+			get { return LazyGetProperty(lazyGetter: () => new LotComposition(),
+                fieldForCaching: ref _scriptLotComposition,
+                propertyValue: Source.ScriptLotComposition); }
 		}
 
 		private NutrientConstraintsForSameType _scriptAnalysisOnProduct;
 		public NutrientConstraintsForSameType AnalysisConstraintsOnProduct {
-			get { return LazyGetProperty(ref _scriptAnalysisOnProduct, "AnalysisConstraintsOnProduct", Source.AnalysisConstraintsOnProduct); }
+			get { return LazyGetProperty(lazyGetter: () => new NutrientConstraintsForSameType(),
+                fieldForCaching: ref _scriptAnalysisOnProduct,
+                propertyValue: Source.AnalysisConstraintsOnProduct); }
 		}
 
 		private TableParameters _scriptTableParameters;
@@ -110,7 +118,9 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		/// </summary>
 		public TableParameters TableParameters {
 			get {
-				return LazyGetProperty(ref _scriptTableParameters, "TableParameters", Source.ParameterValues);
+				return LazyGetProperty(lazyGetter: () => new TableParameters(),
+					fieldForCaching: ref _scriptTableParameters,
+					propertyValue: Source.ParameterValues);
 			}
 		}
 	}

@@ -106,6 +106,26 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     /// <summary>
+    ///     The form that creates the wrapper with the caller's getter (the production order wrappers); the script
+    ///     property name is the calling property's. Created once and kept through the caller's field, like the other form.
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public T LazyGetProperty<T>(Func<T> lazyGetter, ref T fieldForCaching, object propertyValue, [CallerMemberName] string scriptPropertyName = "")
+        where T : INorrorelScriptObject
+    {
+        if (fieldForCaching == null)
+        {
+            fieldForCaching = lazyGetter();
+            fieldForCaching.SourceObject = propertyValue;
+            fieldForCaching.ParentSourceObject = SourceObject;
+            fieldForCaching.ScriptPropertyName = scriptPropertyName;
+            Runtime.AddSubObject(fieldForCaching);
+        }
+
+        return fieldForCaching;
+    }
+
+    /// <summary>
     ///     The form the wrappers compiled with dynamic stubs call: the script property name is the calling property's.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]

@@ -39,11 +39,11 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _recipeId = value;
-                NotifyOfPropertyChange(() => Recipe);
-                NotifyOfPropertyChange(() => DomainKey);
-                NotifyOfPropertyChange(() => IsAbsoluteRecipe);
-                NotifyOfPropertyChange(() => HasWorkflow);
-                NotifyOfPropertyChange(() => RecipeId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Recipe));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DomainKey));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => IsAbsoluteRecipe));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => HasWorkflow));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeId));
             }
         }
 
@@ -69,9 +69,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _siteId = value;
-                NotifyOfPropertyChange(() => DomainKey);
-                NotifyOfPropertyChange(() => Site);
-                NotifyOfPropertyChange(() => SiteId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DomainKey));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Site));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => SiteId));
             }
         }
 
@@ -91,8 +91,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _animalTypeId = value;
-                NotifyOfPropertyChange(() => AnimalType);
-                NotifyOfPropertyChange(() => AnimalTypeId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AnimalType));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AnimalTypeId));
             }
         }
 
@@ -112,8 +112,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _templateId = value;
-                NotifyOfPropertyChange(() => RecipeTemplate);
-                NotifyOfPropertyChange(() => TemplateId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeTemplate));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => TemplateId));
             }
         }
 
@@ -137,8 +137,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _priceListId = value;
-                NotifyOfPropertyChange(() => PriceList);
-                NotifyOfPropertyChange(() => PriceListId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => PriceList));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => PriceListId));
             }
         }
 
@@ -161,7 +161,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _formulaMasterGuid = value;
-                NotifyOfPropertyChange(() => FormulaMasterGuid);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => FormulaMasterGuid));
             }
         }
 
@@ -185,7 +185,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 EvaporationMethodName = value?.Name;
                 EvaporationTill = null;
                 EvaporationPercent = null;
-                NotifyOfPropertyChange(() => EvaporationMethod);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethod));
             }
         }
 
@@ -206,10 +206,10 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationMethodName = value;
-                NotifyOfPropertyChange(() => EvaporationMethod);
-                NotifyOfPropertyChange(() => EvaporationPercentReadOnly);
-                NotifyOfPropertyChange(() => EvaporationTillReadOnly);
-                NotifyOfPropertyChange(() => EvaporationMethodName);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethod));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationPercentReadOnly));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationTillReadOnly));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationMethodName));
             }
         }
 
@@ -226,7 +226,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationPercent = value;
-                NotifyOfPropertyChange(() => EvaporationPercent);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationPercent));
             }
         }
 
@@ -243,7 +243,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _evaporationTill = value;
-                NotifyOfPropertyChange(() => EvaporationTill);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => EvaporationTill));
             }
         }
 
@@ -268,8 +268,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _typeWhenUsedInMultiblendName = value;
-                NotifyOfPropertyChange(() => WhenUsedInMultiblend);
-                NotifyOfPropertyChange(() => TypeWhenUsedInMultiblendName);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WhenUsedInMultiblend));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => TypeWhenUsedInMultiblendName));
             }
         }
 
@@ -286,7 +286,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 TypeWhenUsedInMultiblendName = value?.Name;
-                NotifyOfPropertyChange(() => WhenUsedInMultiblend);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WhenUsedInMultiblend));
             }
         }
 
@@ -303,7 +303,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _batchWeight = value;
-                NotifyOfPropertyChange(() => BatchWeight);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => BatchWeight));
             }
         }
 
@@ -324,11 +324,11 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _referenceNutrientId = value;
-                NotifyOfPropertyChange(() => ReferenceNutrient);
-                NotifyOfPropertyChange(() => ReferenceNutrientUnitDescription);
-                NotifyOfPropertyChange(() => ReferenceNutrientDisplayFormatter);
-                NotifyOfPropertyChange(() => ReferenceNutrientValueReadOnly);
-                NotifyOfPropertyChange(() => ReferenceNutrientId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrient));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientUnitDescription));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientDisplayFormatter));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientValueReadOnly));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientId));
             }
         }
 
@@ -351,7 +351,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _referenceNutrientValue = value;
-                NotifyOfPropertyChange(() => ReferenceNutrientValue);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientValue));
             }
         }
 
@@ -368,8 +368,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _unitSystemId = value;
-                NotifyOfPropertyChange(() => ReferenceNutrientDisplayFormatter);
-                NotifyOfPropertyChange(() => UnitSystemId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ReferenceNutrientDisplayFormatter));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => UnitSystemId));
             }
         }
 
@@ -393,7 +393,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _productionCost = value;
-                NotifyOfPropertyChange(() => ProductionCost);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ProductionCost));
             }
         }
 
@@ -410,7 +410,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _margin = value;
-                NotifyOfPropertyChange(() => Margin);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Margin));
             }
         }
 
@@ -427,7 +427,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _addedCost = value;
-                NotifyOfPropertyChange(() => AddedCost);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => AddedCost));
             }
         }
 
@@ -444,7 +444,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _blockedRecipe = value;
-                NotifyOfPropertyChange(() => BlockedRecipe);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => BlockedRecipe));
             }
         }
 
@@ -461,8 +461,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _compositionStateName = value;
-                NotifyOfPropertyChange(() => CompositionState);
-                NotifyOfPropertyChange(() => CompositionStateName);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateName));
             }
         }
 
@@ -479,7 +479,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 CompositionStateName = value?.Name;
-                NotifyOfPropertyChange(() => CompositionState);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionState));
             }
         }
 
@@ -496,8 +496,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _compositionStateIncName = value;
-                NotifyOfPropertyChange(() => CompositionStateInc);
-                NotifyOfPropertyChange(() => CompositionStateIncName);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateInc));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateIncName));
             }
         }
 
@@ -514,7 +514,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 CompositionStateIncName = value?.Name;
-                NotifyOfPropertyChange(() => CompositionStateInc);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => CompositionStateInc));
             }
         }
 
@@ -531,7 +531,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _defaultVersion = value;
-                NotifyOfPropertyChange(() => DefaultVersion);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => DefaultVersion));
             }
         }
 
@@ -548,8 +548,8 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _statusId = value;
-                NotifyOfPropertyChange(() => Status);
-                NotifyOfPropertyChange(() => StatusId);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => Status));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => StatusId));
             }
         }
 
@@ -637,9 +637,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnProduct = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NoUpdateRightsOnProduct);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnProduct));
             }
         }
 
@@ -656,9 +656,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _notUnique = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NotUnique);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NotUnique));
             }
         }
 
@@ -675,9 +675,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _productMasterNotUnique = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => ProductMasterNotUnique);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ProductMasterNotUnique));
             }
         }
 
@@ -694,9 +694,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnProductMaster = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NoUpdateRightsOnProductMaster);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnProductMaster));
             }
         }
 
@@ -713,9 +713,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRights = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NoUpdateRights);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRights));
             }
         }
 
@@ -732,9 +732,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noChangedFields = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NoChangedFields);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoChangedFields));
             }
         }
 
@@ -751,9 +751,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _labelNotUnique = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => LabelNotUnique);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => LabelNotUnique));
             }
         }
 
@@ -770,9 +770,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _noUpdateRightsOnLabel = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => NoUpdateRightsOnLabel);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => NoUpdateRightsOnLabel));
             }
         }
 
@@ -789,9 +789,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _hasProductsInRecipe = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => HasProductsInRecipe);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => HasProductsInRecipe));
             }
         }
 
@@ -808,9 +808,9 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _wrongTemplate = value;
-                NotifyOfPropertyChange(() => ValidationState);
-                NotifyOfPropertyChange(() => ValidationStateImage);
-                NotifyOfPropertyChange(() => WrongTemplate);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationState));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => ValidationStateImage));
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => WrongTemplate));
             }
         }
 
@@ -830,7 +830,7 @@ namespace Bestmix.Domain.Dtos.BatchProcessing.FormulaDetail
                 }
 
                 _recipeChanges = value;
-                NotifyOfPropertyChange(() => RecipeChanges);
+                NotifyOfPropertyChange(NorrorelProperty.GetPropertyName(() => RecipeChanges));
             }
         }
 
