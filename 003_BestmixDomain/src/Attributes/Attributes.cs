@@ -26,6 +26,14 @@ public class FormFieldSettingAttribute : Attribute
         AlsoApplyCheckedForFieldNames = alsoApplyCheckedForFieldNames?.ToList();
     }
 
+    /// <summary>
+    /// The form that gives only the mandatory setting: availability for new and for edit is decided by it.
+    /// </summary>
+    public FormFieldSettingAttribute(MandatorySetting mandatory)
+        : this(mandatory, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)
+    {
+    }
+
     public virtual MandatorySetting Mandatory { get; }
     public virtual AvailabilitySetting AvailabilityForNew { get; }
     public virtual AvailabilitySetting AvailabilityForEdit { get; }
@@ -69,6 +77,14 @@ public class OverridableFormFieldSettingAttribute : FormFieldSettingAttribute
         OverrideMandatory = mandatory;
         OverrideAvailabilityForNew = availabilityForNew;
         OverrideAvailabilityForEdit = availabilityForEdit;
+    }
+
+    /// <summary>
+    /// The form that gives only the mandatory setting: availability for new and for edit is decided by it.
+    /// </summary>
+    public OverridableFormFieldSettingAttribute(MandatorySetting mandatory)
+        : this(mandatory, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)
+    {
     }
 
     public override MandatorySetting Mandatory => MandatoryOverriden ? OverrideMandatory : base.Mandatory;

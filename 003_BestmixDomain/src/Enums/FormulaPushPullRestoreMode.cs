@@ -26,4 +26,8 @@ public enum FormulaPushPullRestoreMode
 	Upper_Lower = RestoreLimits,
 	LowerUpperLimit = RestoreLimits,
 	Guaranteed = RestoreMinMaxGuaranteed,
+	// The names the deviation rows give RestoreLimits.
+	RestoreLowerUpperLimit = RestoreLimits,
+	RestoreLowerUpper = RestoreLimits,
+	RestoreUpperLower = RestoreLimits,
 }

@@ -78,14 +78,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Calculated Minimum on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public string ReportCalculatedMinimumOnEndProductFormatted => ReportCalculatedMinimumOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Report Calculated Minimum on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? ReportCalculatedMinimumOnEndProductUnformatted => ReportCalculatedMinimumOnProductUnformatted * InclusionRate;
 
         #endregion
@@ -113,14 +113,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Calculated Maximum on end product
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public string ReportCalculatedMaximumOnEndProductFormatted => ReportCalculatedMaximumOnEndProductUnformatted.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         /// Report Calculated Maximum on end product
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? ReportCalculatedMaximumOnEndProductUnformatted => ReporCalculatedtMaximumOnProductUnformatted * InclusionRate;
 
         #endregion
@@ -162,14 +162,14 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Difference Absolute on end product(formating)
         /// </summary> 
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public string ReportDifferenceAbsOnEndProductFormatted => ReportDifferenceAbsOnEndProductUnformatted?.FormatWithNumberOfDecimals(NutrientDisplayFormatter?.WeightBaseNumberOfDecimalsOnReport);
 
         /// <summary>
         ///  Report Difference Absolute on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? ReportDifferenceAbsOnEndProductUnformatted => ReportValueOnEndProductUnformatted - ReportTargetOnEndProductUnformatted;
         #endregion
 
@@ -263,7 +263,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// The Difference on Percentage on end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? DifferencePercentageOnEndProduct => DifferencePercentageOnProduct;
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Cost per unit on-end product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? CostPerUnitOnEndProduct => CostPerUnitOnProduct * InclusionRate;
 
         /// <summary>
@@ -437,7 +437,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report From on end  product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? FromOnEndProduct => FromOnProduct * InclusionRate;
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace Bestmix.Domain.Dtos.Report
         /// Report Till on end  product 
         /// </summary>
         [JsonIgnore]
-        [ReportPropertyApplicationSettingKey("UsePremix")]
+        [ReportPropertyApplicationSettingKey(ReportPropertyApplicationKeys.UsePremix)]
         public double? TillOnEndProduct => TillOnProduct * InclusionRate;
 
         /// <summary>

@@ -23,12 +23,12 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Description))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey Descr;
 
     [DefaultTranslation("Extended description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ExtendedDescription))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey ExtDescr;
 
     [DefaultTranslation("Folder")]
@@ -74,22 +74,22 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Memo")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Memo))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey Memo;
 
     [DefaultTranslation("Price list")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.IngredientPricelist))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey Pricelist;
 
     [DefaultTranslation("Production line")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ProductionLine))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey ProductionLine;
 
     [DefaultTranslation("Production date")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.ProductionDate))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey ProductionDate;
 
     /// <summary>
@@ -108,7 +108,7 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
     /// </summary>
     [DefaultTranslation("Ingoing quantity")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.IngoingQuantity))]
-    [OverridableFormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [OverridableFormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey IngoingQuantity;
 
     /// <summary>
@@ -132,12 +132,12 @@ public class ProductionOrderFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Internal reference")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.InternalReference))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey InternalReference;
 
     [DefaultTranslation("Sequence")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrder), nameof(DomainObjects.Procision.ProductionOrder.Sequence))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderFormFieldKey Sequence;
 
     [DefaultTranslation("Reference nutrient")]

@@ -22,12 +22,12 @@ public class ProductionOrderProjectFormFieldKey : BestmixFormFieldKey
 
     [DefaultTranslation("Description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.Description))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey Descr;
 
     [DefaultTranslation("Extended description")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.ExtendedDescription))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey ExtDescr;
 
     [DefaultTranslation("Folder")]
@@ -55,22 +55,22 @@ public class ProductionOrderProjectFormFieldKey : BestmixFormFieldKey
     /// </summary>
     [DefaultTranslation("Use nutrient selection of animal type")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.AnimalType))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey AnimalType;
 
     [DefaultTranslation("Memo")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.Memo))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey Memo;
 
     [DefaultTranslation("Price list")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.IngredientPricelist))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey Pricelist;
 
     [DefaultTranslation("Production line")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.ProductionLine))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey ProductionLine;
 
     /// <summary>
@@ -79,7 +79,7 @@ public class ProductionOrderProjectFormFieldKey : BestmixFormFieldKey
     /// </summary>
     [DefaultTranslation("Optimization type")]
     [RepresentsProperty(typeof(DomainObjects.Procision.ProductionOrderProject), nameof(DomainObjects.Procision.ProductionOrderProject.OptimizationType))]
-    [FormFieldSetting(MandatorySetting.Enabled, AvailabilitySetting.DecidedByMandatory, AvailabilitySetting.DecidedByMandatory)]
+    [FormFieldSetting(MandatorySetting.Enabled)]
     public static ProductionOrderProjectFormFieldKey OptimizationType;
 
     /// <summary>

@@ -508,7 +508,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(NutrientValue, Minimum, Maximum, false);
                 PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(NutrientValue, Minimum, Maximum, true);
             }
-            else if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
+            else if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLowerUpperLimit)
             {
                 LowerLimit = frameworkNutrientConstraint.VisualLowerLimit;
                 UpperLimit = frameworkNutrientConstraint.VisualUpperLimit;

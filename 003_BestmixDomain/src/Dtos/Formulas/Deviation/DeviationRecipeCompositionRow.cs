@@ -920,7 +920,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 return;
             }
 
-            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
+            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLowerUpper)
             {
                 LowerLimit =
                     frameworkNutrientConstraint.LowerLimit * factor;

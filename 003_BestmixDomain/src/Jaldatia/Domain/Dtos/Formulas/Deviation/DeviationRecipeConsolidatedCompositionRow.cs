@@ -506,7 +506,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 return;
             }
 
-            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreLimits)
+            if (formulaPushPullRestoreMode == FormulaPushPullRestoreMode.RestoreUpperLower)
             {
                 // Same scaling as above for the lower and upper limits; min/max and their
                 // deviations are kept.
