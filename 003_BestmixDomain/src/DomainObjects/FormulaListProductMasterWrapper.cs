@@ -197,7 +197,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => ProductMaster.Site;
 
         [JsonIgnore]
-        [ListviewField(11.0, ListViewFormatSetting.None)]
+        [ListviewField(11.0, ListViewFormatSetting.ShortText)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]

@@ -217,7 +217,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => Ration.Site;
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.Greyed)]
+        [ListviewField(11, ListViewFormatSetting.Tertiary)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]

@@ -222,7 +222,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => Recipe.Site;
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.None)]
+        [ListviewField(11, ListViewFormatSetting.RightBorder)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         [JsonIgnore]

@@ -256,7 +256,7 @@ namespace Bestmix.Domain.DomainObjects
         public ListSite Site => GetListObject<ListSite>(SiteId, true);
 
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.None)]
+        [ListviewField(11, ListViewFormatSetting.Normal)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         /// <summary>

@@ -314,7 +314,7 @@ public class RecipeMultiblendListRecipeWrapper : DomainObject, IListObject, IHas
     /// lookup fields.
     /// </summary>
     [JsonIgnore] 
-    [ListviewField(11, Norrorel.Framework.Enums.ListViewFormatSetting.None)] 
+    [ListviewField(11, Norrorel.Framework.Enums.ListViewFormatSetting.Auto)] 
     public string? SiteDescription => Site?.DescriptionOrNoDescription;
     #endregion
 

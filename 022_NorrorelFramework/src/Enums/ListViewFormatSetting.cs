@@ -28,5 +28,7 @@ public enum ListViewFormatSetting
   ShortText,
   RightBorder,
   Normal = None,
-  Tertiary = Greyed
+  Tertiary = Greyed,
+  GroupNames,
+  Auto
 }

@@ -431,7 +431,7 @@ namespace Bestmix.Domain.DomainObjects.Formulas
 
         #region SiteDescription
         [JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.None)]
+        [ListviewField(11, ListViewFormatSetting.ToStringOrHtmlRender)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
         #endregion
 

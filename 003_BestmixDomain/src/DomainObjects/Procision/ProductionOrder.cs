@@ -324,7 +324,7 @@ namespace Bestmix.Domain.DomainObjects.Procision
         public ListSite Site => GetListObject<ListSite>(SiteId);
 
         [Newtonsoft.Json.JsonIgnore]
-        [ListviewField(11, ListViewFormatSetting.None)]
+        [ListviewField(11, ListViewFormatSetting.GroupNames)]
         public string SiteDescription => Site?.DescriptionOrNoDescription;
 
         /// <summary>
