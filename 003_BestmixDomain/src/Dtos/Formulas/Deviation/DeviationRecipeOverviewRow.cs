@@ -122,11 +122,11 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             // (default argument). They are stored once here, so later changes to the limits do not
             // update them.
             AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
-            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum);
+            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
             AbsoluteDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, false);
-            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit);
+            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, true);
             AbsoluteDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, false);
-            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum);
+            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, true);
 
             // The key is computed last because it reads fields assigned above. Moving this call
             // earlier would key the row on unset values.
@@ -154,9 +154,9 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             UpperLimit = compositionRow?.UpperLimit;
 
             AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
-            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum);
+            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
             AbsoluteDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, false);
-            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit);
+            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, true);
 
             SetHierarchicalKey();
         }
@@ -184,11 +184,11 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             SwingMaximum = analysisRow.SwingMaximum;
 
             AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
-            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum);
+            PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
             AbsoluteDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, false);
-            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit);
+            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, true);
             AbsoluteDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, false);
-            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum);
+            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, true);
 
             SetHierarchicalKey();
         }
@@ -223,18 +223,18 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             if (sourceTab == DeviationOverviewSourceTab.ExternalCombination.Name)
             {
                 AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(IngredientsUsed, Minimum, Maximum, false);
-                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(IngredientsUsed, Minimum, Maximum);
+                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(IngredientsUsed, Minimum, Maximum, true);
             }
             else
             {
                 AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
-                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum);
+                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
             }
 
             AbsoluteDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, false);
-            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit);
+            PercentualDeviationLowerUpper = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, LowerLimit, UpperLimit, true);
             AbsoluteDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, false);
-            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum);
+            PercentualDeviationSwing = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, SwingMinimum, SwingMaximum, true);
 
             SetHierarchicalKey();
         }
@@ -293,7 +293,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
                 Maximum = declarationRow.VisualMaximum;
 
                 AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
-                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum);
+                PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
             }
 
             // The non-water value and limits are copied for every QUID rule. Their deviations are
