@@ -2,6 +2,8 @@ using System.Linq;
 using System.Reflection;
 using Norrorel.Framework.Attributes;
 using Bestmix.Domain.Blobs;
+using Bestmix.Domain.DomainObjects.Formulas;
+using Bestmix.Domain.ListObjects.Formulas;
 using Bestmix.Domain.DomainTypes;
 using Bestmix.Domain.NorrorelEnums;
 using Norrorel.Framework.DomainMetaModel;
@@ -137,5 +139,16 @@ public class DomainTypeCatalogueTests : IClassFixture<DomainCatalogueFixture>
         Assert.Contains(nameof(NutrientConstraint.Minimum), databaseFields);
         Assert.Contains(nameof(NutrientConstraint.Maximum), databaseFields);
         Assert.DoesNotContain(nameof(NutrientConstraint.VisualMinimum), databaseFields);
+    }
+
+    [Fact]
+    public void MetaModel_CountsTheFieldFlagsADomainClassGivesByName()
+    {
+        // RationTemplate names its always-available fields in class-level [AlwaysAvailableField("...")]: the meta model
+        // counts the flag for the named property and ties it to the list object's property of that name.
+        var field = typeof(RationTemplate).GetClassInfo().GetFieldInfo(nameof(RationTemplate.TotalBalancedMinimum));
+
+        Assert.True(field.IsAlwaysAvailableField);
+        Assert.Equal(nameof(ListRationTemplate.TotalBalancedMinimum), field.FieldPropInfoListObject?.Name);
     }
 }
