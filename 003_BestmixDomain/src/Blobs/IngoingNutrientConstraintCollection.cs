@@ -35,7 +35,7 @@ namespace Bestmix.Domain.Blobs
                 }
 
                 _formulaId = value;
-                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
+                OnPropertyChanged(nameof(FormulaId));
             }
         }
 

@@ -42,8 +42,8 @@ namespace Bestmix.Domain.Blobs
                 this.currentLanguage = value;
                 // Text is read through the current language, so switching language changes what
                 // Text returns even though no entry changed.
-                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(this.Text)));
-                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(this.CurrentLanguage)));
+                this.OnPropertyChanged(nameof(this.Text));
+                this.OnPropertyChanged(nameof(this.CurrentLanguage));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Bestmix.Domain.Blobs
                 }
 
                 this.SetText(value);
-                this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(this.Text)));
+                this.OnPropertyChanged(nameof(this.Text));
             }
         }
 

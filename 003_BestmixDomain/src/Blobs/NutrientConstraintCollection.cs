@@ -37,7 +37,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _formulaId = value;
-                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
+                OnPropertyChanged(NorrorelPropertyNames.FormulaId);
             }
         }
 

@@ -27,7 +27,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _constraintType = value;
-                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(ConstraintType)));
+                OnPropertyChanged(NorrorelPropertyNames.ConstraintType);
             }
         }
 
@@ -50,7 +50,7 @@ namespace Bestmix.Domain.Blobs
                     return;
                 }
                 _formulaId = value;
-                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(FormulaId)));
+                OnPropertyChanged(NorrorelPropertyNames.FormulaId);
             }
         }
 

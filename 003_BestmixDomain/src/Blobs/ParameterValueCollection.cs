@@ -26,7 +26,7 @@ namespace Bestmix.Domain.Blobs
             {
                 if (_formulaId.Equals(value)) return;
                 _formulaId = value;
-                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(this.FormulaId)));
+                OnPropertyChanged(nameof(this.FormulaId));
             }
         }
 

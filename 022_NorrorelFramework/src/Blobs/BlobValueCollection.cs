@@ -35,6 +35,14 @@ public abstract class BlobValueCollection<TBlobValue> :
 
     }              
 
+    /// <summary>
+    /// Raises PropertyChanged for the named property of the collection (the collections call it with a name).
+    /// </summary>
+    protected void OnPropertyChanged(string propertyName)
+    {
+        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+    }
+
 
     /// <summary>
     /// The default keeps all items. Subclasses can override this to drop empty entries before

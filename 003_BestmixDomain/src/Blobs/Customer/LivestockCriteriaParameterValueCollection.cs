@@ -49,7 +49,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityRequired = value;
-        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityRequired"));
+        OnPropertyChanged("ValidationPriorityRequired");
       }
     }
 
@@ -68,7 +68,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityUnique = value;
-        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityUnique"));
+        OnPropertyChanged("ValidationPriorityUnique");
       }
     }
   }

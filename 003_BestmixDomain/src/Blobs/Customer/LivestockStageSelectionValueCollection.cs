@@ -29,7 +29,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityRequired = value;
-        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityRequired"));
+        OnPropertyChanged("ValidationPriorityRequired");
       }
     }
 
@@ -48,7 +48,7 @@ namespace Bestmix.Domain.Blobs.Customer
         }
 
         validationPriorityUnique = value;
-        OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("ValidationPriorityUnique"));
+        OnPropertyChanged("ValidationPriorityUnique");
       }
     }
   }
