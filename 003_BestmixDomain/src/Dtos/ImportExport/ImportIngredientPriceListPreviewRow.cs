@@ -2,7 +2,7 @@ using System;
 using Bestmix.Domain.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.CodeGenerationAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
@@ -72,6 +72,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string IngredientPriceListCode
         {
             get
@@ -90,6 +91,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.MultiLanguageText, DefaultPropertyValue = "new MultiLanguageText()")]
         public MultiLanguageText IngredientPriceListDescription
         {
             get
@@ -108,6 +110,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CustomerId
         {
             get
@@ -186,6 +189,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int OverlaySiteId
         {
             get
@@ -212,6 +216,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int OverlayCustomerId
         {
             get
@@ -238,6 +243,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CurrencyUnitId
         {
             get
@@ -267,6 +273,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int PriceWeightUnitId
         {
             get
@@ -308,6 +315,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
         }
 
         [CanBeNull]
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? NewValue
         {
             get
@@ -331,6 +339,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
         }
 
         [CanBeNull]
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? Value
         {
             get

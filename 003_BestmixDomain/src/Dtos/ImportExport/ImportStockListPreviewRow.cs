@@ -2,7 +2,7 @@ using System;
 using Bestmix.Domain.Helpers;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using Norrorel.Framework.NorrorelEnums;
+using Bestmix.Domain.CodeGenerationAttributes;
 using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
@@ -66,6 +66,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string StockListCode
         {
             get
@@ -83,6 +84,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string StockListDescription
         {
             get
@@ -99,6 +101,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int CustomerId
         {
             get
@@ -153,6 +156,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int UnitId
         {
             get
@@ -183,6 +187,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
         /// The attribute sets no default here, unlike the price row, which marks null as the
         /// default.
         /// </summary>
+        [CodeGeneration(NorrorelDataType.Numeric)]
         public double? NewValue
         {
             get
@@ -205,6 +210,7 @@ namespace Bestmix.Domain.Dtos.ImportExport
             }
         }
 
+        [CodeGeneration(NorrorelDataType.Numeric)]
         public double? Value
         {
             get
