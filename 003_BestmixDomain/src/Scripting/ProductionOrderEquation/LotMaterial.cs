@@ -20,64 +20,67 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		}
 
 		public double? AllocatedQuantity {
-			get { return GetProperty<double?>(this.Source.AllocatedQuantity, "AllocatedQuantity"); }
+			get { return GetProperty<double?>(this.Source.AllocatedQuantity); }
 		}
 
 		private LotAnalysis _scriptAnalysisValues;
 		public LotAnalysis Analysis {
 			// The wrapper is created once and cached in the field; later reads reuse it for the
 			// same source.
-			get { return LazyGetProperty(ref _scriptAnalysisValues, "Analysis", this.Source.Analysis); }
+			get { return LazyGetProperty(lazyGetter: () => new LotAnalysis(), fieldForCaching: ref _scriptAnalysisValues, propertyValue: this.Source.Analysis); }
 		}
 
 		public DateTime? DateAvailable {
-			get { return GetProperty<DateTime?>(this.Source.DateAvailable, "DateAvailable"); }
+			get { return GetProperty<DateTime?>(this.Source.DateAvailable); }
 		}
 
 		public DateTime? DateIntake {
-			get { return GetProperty<DateTime?>(this.Source.DateIntake, "DateIntake"); }
+			get { return GetProperty<DateTime?>(this.Source.DateIntake); }
 		}
 
 		public DateTime? DateShelfLife {
-			get { return GetProperty<DateTime?>(this.Source.DateShelfLife, "DateShelfLife"); }
+			get { return GetProperty<DateTime?>(this.Source.DateShelfLife); }
 		}
 
 		public string LotCode {
-			get { return GetProperty<string>(this.Source.LotCode, "LotCode"); }
+			get { return GetProperty<string>(this.Source.LotCode); }
 		}
 		public string LotDescription {
-			get { return GetProperty<string>(this.Source.LotDescription, "LotDescription"); }
+			get { return GetProperty<string>(this.Source.LotDescription); }
 		}
 		public int? LotSite {
-			get { return GetProperty<int?>(this.Source.LotSite, "LotSite"); }
+			get { return GetProperty<int?>(this.Source.LotSite); }
 		}
 		public string MaterialCode {
-			get { return GetProperty<string>(this.Source.MaterialCode, "MaterialCode"); }
+			get { return GetProperty<string>(this.Source.MaterialCode); }
 		}
 		public string MaterialDescription {
-			get { return GetProperty<string>(this.Source.MaterialDescription, "MaterialDescription"); }
+			get { return GetProperty<string>(this.Source.MaterialDescription); }
 		}
 		public int? MaterialSite {
-			get { return GetProperty<int?>(this.Source.MaterialSite, "MaterialSite"); }
+			get { return GetProperty<int?>(this.Source.MaterialSite); }
 		}
 		public int? MaterialVersion {
-			get { return GetProperty<int?>(this.Source.MaterialVersion, "MaterialVersion"); }
+			get { return GetProperty<int?>(this.Source.MaterialVersion); }
 		}
 
 		private ParameterValues _scriptParameterValues;
 		public ParameterValues Parameters {
 			get {
 				return
-					LazyGetProperty(ref _scriptParameterValues, "Parameters", this.Source.ParameterValues);
+					LazyGetProperty(
+						lazyGetter: () => new ParameterValues(),
+						fieldForCaching: ref _scriptParameterValues,
+						propertyValue: this.Source.ParameterValues);
 			}
 		}
 
 		public double? QuantityBatch {
-			get { return GetProperty<double?>(this.Source.QuantityBatch, "QuantityBatch"); }
+			get { return GetProperty<double?>(this.Source.QuantityBatch); }
 		}
 
 		public string Status {
-			get { return GetProperty<string>(this.Source.Status, "Status"); }
+			get { return GetProperty<string>(this.Source.Status); }
 		}
 	}
 }

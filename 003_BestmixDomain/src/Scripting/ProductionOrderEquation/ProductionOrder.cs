@@ -50,57 +50,65 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 
 
 		public int Template {
-			get { return GetProperty<int>(Source.TemplateId, "Template"); }
-			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId, "Template"); }
+			get { return GetProperty<int>(Source.TemplateId); }
+			set { SetProperty<int>(x => { Source.TemplateId = x; }, value, Source.TemplateId); }
 		}
 
 		public int PONumber {
-			get { return GetProperty<int>(this.Source.PONumber, "PONumber"); }
+			get { return GetProperty<int>(this.Source.PONumber); }
 		}
 
 		public int Site {
-			get { return GetProperty<int>(Source.SiteId, "Site"); }
-			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId, "Site"); }
+			get { return GetProperty<int>(Source.SiteId); }
+			set { SetProperty<int>(x => { Source.SiteId = x; }, value, Source.SiteId); }
 		}
 
 		public int? ProductionLine {
-			get { return GetProperty<int?>(Source.ProductionLineId, "ProductionLine"); }
-			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId, "ProductionLine"); }
+			get { return GetProperty<int?>(Source.ProductionLineId); }
+			set { SetProperty<int?>(x => { Source.ProductionLineId = x; }, value, Source.ProductionLineId); }
 		}
 
 		public double? BatchWeight {
-			get { return GetProperty<double?>(this.Source.VisualBatchWeight, "BatchWeight"); }
+			get { return GetProperty<double?>(this.Source.VisualBatchWeight); }
 		}
 
 		public string InternalReference {
-			get { return GetProperty<string>(this.Source.InternalReference, "InternalReference"); }
+			get { return GetProperty<string>(this.Source.InternalReference); }
 		}
 
 		public OptimizationStatus? OptimizationStatus {
 			// The enum is stored by name on the source, and a name that does not parse leaves the
 			// value to GetEnum.
-			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName, "OptimizationStatus"); }
-			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName, "OptimizationStatus"); }
+			get { return GetEnum<OptimizationStatus>(Source.OptimizationStatusName); }
+			set { SetEnum<OptimizationStatus>(x => Source.OptimizationStatusName = x, value, Source.OptimizationStatusName); }
 		}
 
 		private ParameterValues _scriptParameters;
 		public ParameterValues Parameters {
-			get { return LazyGetProperty(ref _scriptParameters, "Parameters", Source.ParameterValues); }
+			get { return LazyGetProperty(lazyGetter: () => new ParameterValues(),
+                    fieldForCaching: ref _scriptParameters,
+                    propertyValue: Source.ParameterValues); }
 		}
 
 		private AnalysisValues _scriptAnalysisValue;
 		public AnalysisValues Analysis {
-			get { return LazyGetProperty(ref _scriptAnalysisValue, "Analysis", Source.Analysis); }
+			get { return LazyGetProperty(lazyGetter: () => new AnalysisValues(),
+                fieldForCaching: ref _scriptAnalysisValue,
+                propertyValue: Source.Analysis); }
 			}
 
 		private LotComposition _scriptLotComposition;
 		public LotComposition LotComposition {
-			get { return LazyGetProperty(ref _scriptLotComposition, "LotComposition", Source.ScriptLotComposition); }
+			get { return LazyGetProperty(lazyGetter: () => new LotComposition(),
+                fieldForCaching: ref _scriptLotComposition,
+                propertyValue: Source.ScriptLotComposition); }
 		}
 
 		private NutrientConstraintsForSameType _scriptAnalysisOnProduct;
 		public NutrientConstraintsForSameType AnalysisConstraintsOnProduct {
-			get { return LazyGetProperty(ref _scriptAnalysisOnProduct, "AnalysisConstraintsOnProduct", Source.AnalysisConstraintsOnProduct); }
+			get { return LazyGetProperty(lazyGetter: () => new NutrientConstraintsForSameType(),
+                fieldForCaching: ref _scriptAnalysisOnProduct,
+                propertyValue: Source.AnalysisConstraintsOnProduct); }
 		}
 
 		private TableParameters _scriptTableParameters;
@@ -110,7 +118,9 @@ namespace Bestmix.Domain.Scripting.ProductionOrderEquation
 		/// </summary>
 		public TableParameters TableParameters {
 			get {
-				return LazyGetProperty(ref _scriptTableParameters, "TableParameters", Source.ParameterValues);
+				return LazyGetProperty(lazyGetter: () => new TableParameters(),
+					fieldForCaching: ref _scriptTableParameters,
+					propertyValue: Source.ParameterValues);
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Norrorel.Framework.NorrorelEnums;
 using Norrorel.Framework.Blobs;
@@ -105,10 +106,40 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     /// <summary>
+    ///     The form that creates the wrapper with the caller's getter (the production order wrappers); the script
+    ///     property name is the calling property's. Created once and kept through the caller's field, like the other form.
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public T LazyGetProperty<T>(Func<T> lazyGetter, ref T fieldForCaching, object propertyValue, [CallerMemberName] string scriptPropertyName = "")
+        where T : INorrorelScriptObject
+    {
+        if (fieldForCaching == null)
+        {
+            fieldForCaching = lazyGetter();
+            fieldForCaching.SourceObject = propertyValue;
+            fieldForCaching.ParentSourceObject = SourceObject;
+            fieldForCaching.ScriptPropertyName = scriptPropertyName;
+            Runtime.AddSubObject(fieldForCaching);
+        }
+
+        return fieldForCaching;
+    }
+
+    /// <summary>
+    ///     The form the wrappers compiled with dynamic stubs call: the script property name is the calling property's.
+    /// </summary>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public T LazyGetProperty<T>(ref T scriptPropertyObject, object sourcePropertyObject, [CallerMemberName] string scriptPropertyName = "")
+        where T : INorrorelScriptObject, new()
+    {
+        return LazyGetProperty(ref scriptPropertyObject, scriptPropertyName, sourcePropertyObject);
+    }
+
+    /// <summary>
     ///     For generating code, refer to templates for NorrorelScriptAutoCompiled
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public T? GetEnum<T>(string value, string name)
+    public T? GetEnum<T>(string value, [CallerMemberName] string name = "")
         where T : struct, Enum
     {
         AppendToOutputLog(
@@ -123,7 +154,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     ///     For generating code, refer to templates for NorrorelScriptAutoCompiled
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void SetEnum<T>(Action<string> property, T? value, string oldValue, string name)
+    public void SetEnum<T>(Action<string> property, T? value, string oldValue, [CallerMemberName] string name = "")
         where T : struct, Enum
     {
         AppendToOutputLog(
@@ -134,7 +165,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public T GetProperty<T>(T value, string name)
+    public T GetProperty<T>(T value, [CallerMemberName] string name = "")
     {
         AppendToOutputLog(
             $"Get '{ScriptPropertyName}.{name}': '{FormatValue(value)}' ('{value?.GetType().Name}')"
@@ -143,7 +174,7 @@ public abstract class NorrorelScriptObject : INorrorelScriptObject
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public void SetProperty<T>(Action<T> property, T value, T oldValue, string name)
+    public void SetProperty<T>(Action<T> property, T value, T oldValue, [CallerMemberName] string name = "")
     {
         AppendToOutputLog(
             $"Set '{ScriptPropertyName}.{name}': '{FormatValue(value)}' (oldValue: '{FormatValue(oldValue)}' dataType: '{value?.GetType().Name}')"
