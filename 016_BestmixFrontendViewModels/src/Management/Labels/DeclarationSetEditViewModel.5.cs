@@ -80,6 +80,17 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                 Tag = alternativeSet.Id
             }.WithHasDynamicUserSetting(alternativeSetMnemonic);
 
+            // The column decorators paint each cell in this set's colour; the description is also
+            // bold, as in the category grid's bands.
+            NorrorelGridCellDecoration DecoratorForHighlight(RowCellValue<DeclarationIngredientRow> cell) =>
+                ApplyDecoration(cell, alternativeSet.ColorObject).WithApplyRichTextStyle(NorrorelTextStyle.Bold);
+            NorrorelGridCellDecoration DecoratorForFullAllergenHighlight(RowCellValue<DeclarationIngredientRow> cell) =>
+                ApplyDecoration(cell, alternativeSet.ColorObject);
+            NorrorelGridCellDecoration DecoratorForThreshold(RowCellValue<DeclarationIngredientRow> cell) =>
+                ApplyDecoration(cell, alternativeSet.ColorObject);
+            NorrorelGridCellDecoration DecoratorForActionWhenThreshold(RowCellValue<DeclarationIngredientRow> cell) =>
+                ApplyDecoration(cell, alternativeSet.ColorObject);
+
             // The header color is set after the builder chain because the chain ends on a property
             // assignment; every column repeats the band color.
             ctx.AddFieldMultiLanguage(
@@ -88,9 +99,9 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     isEditable: true)
                 .WithMaxLength(300)
                 .WithFooterText(DescriptionInfoToken)
-                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Description)
+                .WithDecorator<DeclarationIngredientRow>(DecoratorForHighlight, x => x.AlternativeSetOverlays[id].Description)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                .WithAllowRichTextFormat(true)
+                .WithAllowRichTextFormat()
                 .WithUseMultiLanguageTextLabel()
                 .WithIsEditable(true)
                 .WithIsHighlighted<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
@@ -101,7 +112,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
             ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight,
                     x => x.AlternativeSetOverlays[id].FullAllergenHighlight,
                     isEditable: true)
-                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
+                .WithDecorator<DeclarationIngredientRow>(DecoratorForFullAllergenHighlight, x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_FullAllergenHighlight.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;
@@ -110,7 +121,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     x => x.AlternativeSetOverlays[id].Threshold,
                     isEditable: true,
                     numberOfDecimals: 2)
-                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].Threshold)
+                .WithDecorator<DeclarationIngredientRow>(DecoratorForThreshold, x => x.AlternativeSetOverlays[id].Threshold)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ThresholdWithPercent.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;
@@ -121,7 +132,7 @@ public partial class DeclarationSetEditViewModel : EditViewModelBase<Declaration
                     x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold,
                     NorrorelEnum.GetAll<DeclarationIngredientActionForThreshold>())
                 .WithDynamicIsReadonly<DeclarationIngredientRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
-                .WithDecorator<DeclarationIngredientRow>(_ => new NorrorelGridCellDecoration(alternativeSet.ColorObject), x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
+                .WithDecorator<DeclarationIngredientRow>(DecoratorForActionWhenThreshold, x => x.AlternativeSetOverlays[id].ActionForIngredientThreshold)
                 .WithHasDynamicUserSetting(alternativeSetMnemonic, BestmixToken.Field_ActionForThreshold.Name)
                 .WithBand(band)
                 .HeaderBackgroundColor = alternativeSet.ColorObject;

@@ -85,13 +85,15 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithDecorator<DeclarationCategoryRow>(x =>
                     {
 
-                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration()
+                            .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
+                            .WithBackgroundColor(alternativeSet.ColorObject);
 
                     }, x => x.AlternativeSetOverlays[id].Description)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                    .WithAllowRichTextFormat(true)
+                    .WithAllowRichTextFormat()
                     .WithUseMultiLanguageTextLabel()
-                    .WithIsEditable(true)
+                    .WithIsEditable()
                     .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_Description.Name);
@@ -105,12 +107,14 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithFooterText(DescriptionInfoToken)
                     .WithDecorator<DeclarationCategoryRow>(x =>
                     {
-                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration()
+                            .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
+                            .WithBackgroundColor(alternativeSet.ColorObject);
                     }, x => x.AlternativeSetOverlays[id].PluralDescription)
                     .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
-                    .WithAllowRichTextFormat(true)
+                    .WithAllowRichTextFormat()
                     .WithUseMultiLanguageTextLabel()
-                    .WithIsEditable(true)
+                    .WithIsEditable()
                     .WithIsHighlighted<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].FullAllergenHighlight)
 
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_PluralDescription.Name);
@@ -123,21 +127,26 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                 var fullAllergenHighlightField = ctx.AddFieldCheckBox(BestmixToken.Field_FullAllergenHighlight, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight, isEditable: true)
                     .WithDecorator<DeclarationCategoryRow>(x =>
                     {
-                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration()
+                            .WithBackgroundColor(alternativeSet.ColorObject);
 
                     }, x => (object)x.AlternativeSetOverlays[id].FullAllergenHighlight)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_FullAllergenHighlight.Name);
                 fullAllergenHighlightField.Band = alternativeSetBand;
                 fullAllergenHighlightField.HeaderBackgroundColor = alternativeSet.ColorObject;
 
-                // The percentage has two decimal places; an edit only writes back through the
-                // binding.
+                // numericParts is 2, so the percentage has two decimal places. The value-changed
+                // handler is empty, so an edit only writes back through the binding.
                 var thresholdField = ctx.AddFieldNumeric(BestmixToken.Field_ThresholdWithPercent, x => (object)x.AlternativeSetOverlays[id].Threshold,
                         isEditable: true,
-                        numberOfDecimals: 2)
+                        numberOfDecimals: 2,
+                        onGridCellUserEdited: async value =>
+                        {
+                        })
                     .WithDecorator<DeclarationCategoryRow>(x =>
                     {
-                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration()
+                            .WithBackgroundColor(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].Threshold)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_ThresholdWithPercent.Name);
                 thresholdField.Band = alternativeSetBand;
@@ -151,7 +160,8 @@ namespace Bestmix.Frontend.ViewModels.Management.Labels
                     .WithDynamicIsReadonly<DeclarationCategoryRow>(x => x.AlternativeSetOverlays[id].IsThresholdNull)
                     .WithDecorator<DeclarationCategoryRow>(x =>
                     {
-                        return new NorrorelGridCellDecoration(alternativeSet.ColorObject);
+                        return new NorrorelGridCellDecoration()
+                            .WithBackgroundColor(alternativeSet.ColorObject);
                     }, x => (object)x.AlternativeSetOverlays[id].ActionForCategoryThreshold)
                     .WithHasDynamicUserSetting(count, BestmixToken.Field_ActionForThreshold.Name);
                 actionForThresholdField.Band = alternativeSetBand;

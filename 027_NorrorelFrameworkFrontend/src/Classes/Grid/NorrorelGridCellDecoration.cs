@@ -66,6 +66,22 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         public NorrorelTranslateToken TriangleTooltip { get; set; }
         public double BorderOpacity { get; set; }
         /// <summary>
+        /// Text style for the decorated cell; null when no decorator set one.
+        /// </summary>
+        public NorrorelTextStyle RichTextStyle { get; set; }
+
+        public NorrorelGridCellDecoration WithApplyRichTextStyle(NorrorelTextStyle textStyle)
+        {
+            RichTextStyle = textStyle;
+            return this;
+        }
+
+        public NorrorelGridCellDecoration WithBackgroundColor(NorrorelColor backgroundColor)
+        {
+            BackgroundColor = backgroundColor;
+            return this;
+        }
+        /// <summary>
         /// True only while every field checked here still holds its constructor default; opacities
         /// and Postfix are not checked.
         /// </summary>

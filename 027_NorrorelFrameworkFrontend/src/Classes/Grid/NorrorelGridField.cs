@@ -143,7 +143,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="allowRichText">Wether the rich text should be allowed</param>
         /// <returns>the NorrorelGridField instance</returns>
-        public NorrorelGridField WithAllowRichTextFormat(bool allowRichText)
+        public NorrorelGridField WithAllowRichTextFormat(bool allowRichText = true)
         {
             AllowRichTextFormat = allowRichText;
 
@@ -280,7 +280,7 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
         /// </summary>
         /// <param name="isEditable">Can be edited by user</param>
         /// <returns>The NorrorelGridField instance</returns>
-        public NorrorelGridField WithIsEditable(bool isEditable)
+        public NorrorelGridField WithIsEditable(bool isEditable = true)
         {
             IsEditable = isEditable;
             return this;
