@@ -132,6 +132,11 @@ namespace Norrorel.Framework.Frontend.WpfControls.Controls.GridControl
             // No border colour means zero thickness, so the cell keeps its layout without a
             // visible line.
             this._border.BorderThickness = new Thickness(cellDecoration.BorderColor == NorrorelColor.None ? 0 : 1);
+
+            // A decoration's rich-text style goes to the cell's label the way the field's own style does.
+            if (cellDecoration.RichTextStyle != null)
+                foreach (NorrorelLabel label in Children.OfType<NorrorelLabel>())
+                    label.TextStyleForCustomFormat = cellDecoration.RichTextStyle;
         }
     }
 }
