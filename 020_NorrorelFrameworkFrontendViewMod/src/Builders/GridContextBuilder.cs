@@ -94,7 +94,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                     // double, float) uses the decimals configured in the metamodel.
                     if (type.Is<long>() || type.Is<int>() || type.Is<short>() || type.Is<byte>())
                     {
-                        grid.AddFieldNumericInt(token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right);
+                        grid.AddFieldNumericInt(token, bindingPath).WithAlignment(NorrorelGridFieldAlignment.Right);
                     }
                     else
                     {

@@ -52,7 +52,7 @@ internal static class PasteHelper
 
             if (columnIndexFromHops == null)
             {
-                dialogProvider.ShowMessageBox(ownerViewModel, NorrorelTranslateToken.MsgBox_CannotPasteColumnHeaderNotFound.WithParams(columnHeader), NorrorelTranslateToken.UILabel_EntitySelection.WithParamsToLower(norrorelDomainType.TranslateTokenPlural), MsgBoxButton.Ok, MsgBoxImage.Information);
+                dialogProvider.ShowMessageBox(ownerViewModel, NorrorelTranslateToken.MsgBox_CannotPasteColumnHeaderNotFound.WithParams(columnHeader), NorrorelTranslateToken.UILabel_EntitySelection.WithParamsToLower(norrorelDomainType.TranslateTokenPlural), MsgBoxButton.OK, MsgBoxImage.Information);
                 return [];
             }
 
