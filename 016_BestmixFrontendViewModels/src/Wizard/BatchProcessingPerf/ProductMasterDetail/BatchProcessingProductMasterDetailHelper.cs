@@ -83,6 +83,11 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.ProductMasterDe
             });
         }
 
+        /// <summary>
+        /// Sends the rows with the save-changes argument. The first commit's version, which runs the
+        /// updates through an in-process product master executor, is kept unchanged in
+        /// BatchProcessingProductMasterDetailHelper.OtherVersions.cs.
+        /// </summary>
         public async Task<bool> SaveChanges(List<BatchProcessingProductMasterDetailRow> processingRows)
         {
             // Rows the user may not update are not sent; the rest go in groups of 100 rows.
