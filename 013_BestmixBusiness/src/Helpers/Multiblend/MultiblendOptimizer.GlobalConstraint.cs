@@ -148,7 +148,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                                     _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site != -1, site => site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false))
                                     : CreateConsumptionIncludeConstraints(_sharedState.SolverModel, subModel, mappedDimensionId,
                                     new List<FormulaProjectMaterialConstraint>(), materialConstraints,
-                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => siteId == -1 || site == siteId, site => siteId == -1 ? -1 : site, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false));
+                                    _sharedState.GlobalConsumptionMaterialDatas, multiblendFormulaIngredientDatas, site => site == -1, site => siteId, GetFixedAmountsMaterials(siteId, fixedAmountsMaterials, false));
 
                                 // The include builder reports false when the constraint cannot be
                                 // expressed on the current model; the staged sub-model is then
