@@ -278,11 +278,11 @@ namespace Bestmix.Business.Helpers.Multiblend
             // dimension are counted.
             if (mappedDimensionId == -1)
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x is not IHasTransfer transfer || transfer.FromDimensionId == transfer.ToDimensionId);
             }
             else
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => (x is IHasTransfer transfer ? transfer.ToDimensionId : x.DimensionId) == mappedDimensionId);
             }
 
             // With siteId -1, only rows already marked global are summed, not the per-site rows.
@@ -331,7 +331,7 @@ namespace Bestmix.Business.Helpers.Multiblend
                 materialConstraint.CostTill = x.Sum(y => y.CostTill.GetValueOrDefault());
                 if (materialConstraint is IHasLowerUpperPrice hasLowerUpperPrice)
                 {
-                    hasLowerUpperPrice.LowerPrice = x.Sum(y => ((IHasLowerUpperPrice)y).LowerPrice.GetValueOrDefault());
+                    hasLowerUpperPrice.LowerPrice = x.Sum(y => ((IHasLowerUpperPrice)y).UpperPrice.GetValueOrDefault());
                     hasLowerUpperPrice.UpperPrice = x.Sum(y => ((IHasLowerUpperPrice)y).UpperPrice.GetValueOrDefault());
                 }
             });
@@ -345,11 +345,11 @@ namespace Bestmix.Business.Helpers.Multiblend
             var localMaterialConstraints = materialConstraints.Where(x => x.SiteId != -1);
             if (mappedDimensionId == -1)
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => x is not IHasTransfer transfer || transfer.FromDimensionId == transfer.ToDimensionId);
             }
             else
             {
-                localMaterialConstraints = localMaterialConstraints.Where(x => x.DimensionId == mappedDimensionId);
+                localMaterialConstraints = localMaterialConstraints.Where(x => (x is IHasTransfer transfer ? transfer.ToDimensionId : x.DimensionId) == mappedDimensionId);
             }
 
             foreach (var constraintsByMaterial in localMaterialConstraints.GroupBy(x => x.MaterialTypedId))
