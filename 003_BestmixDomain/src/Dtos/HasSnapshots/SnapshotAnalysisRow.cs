@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Bestmix.Domain.NorrorelEnums;
+using Bestmix.Domain.CodeGenerationAttributes;
 using Bestmix.Domain.ListObjects;
 using Bestmix.Domain.TranslateTokens;
 using JetBrains.Annotations;
@@ -12,6 +13,8 @@ using Norrorel.Framework.Attributes.DomainPropertyAttributes;
 using Norrorel.Framework.Blobs;
 using Norrorel.Framework.Core;
 using Norrorel.Framework.DomainObjectInterfaces;
+// The DataType property gives the framework's data type; the code-generation attributes name their own enum of that name.
+using NorrorelDataType = Norrorel.Framework.NorrorelEnums.NorrorelDataType;
 
 namespace Bestmix.Domain.Dtos.HasSnapshots
 {
@@ -87,6 +90,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [DomainKeyField(2)]
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.String, DefaultPropertyValue = "String.Empty")]
         public string NutrientTypeName
         {
             get
@@ -116,6 +120,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Numeric, DefaultPropertyValue = "Int32.MinValue")]
         public int UnitId
         {
             get
@@ -143,6 +148,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [CanBeNull]
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public int? NrOfDecimals
         {
             get
@@ -161,6 +167,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool HasConstraints
         {
             get
@@ -177,6 +184,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool ToggleDecoration
         {
             get
@@ -193,6 +201,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Boolean, DefaultPropertyValue = "false")]
         public bool IsOptimizationStatusRow
         {
             get
@@ -222,6 +231,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
             }
         }
 
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.BlobValueCollection, DefaultPropertyValue = "collection")]
         public List<SnapshotAnalysisValue> AnalysisValues
         {
             get
@@ -243,6 +253,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
 
         [JsonIgnore]
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Boolean, DefaultPropertyValue = "true")]
         public bool BlockedBySecurity
         {
             get
@@ -274,6 +285,7 @@ namespace Bestmix.Domain.Dtos.HasSnapshots
         }
         
         [CanBeNull]
+        [CodeGeneration(CodeGenerationAttributes.NorrorelDataType.Numeric, DefaultPropertyValue = "null")]
         public double? DisplaySequence
         {
             get
