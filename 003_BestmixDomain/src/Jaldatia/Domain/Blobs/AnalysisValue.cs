@@ -1988,7 +1988,13 @@ namespace Bestmix.Domain.Blobs {
         [JsonIgnore]
         [ReportProperty("Value (option) (formatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public string ReportValueOptionFormatted =>
-            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductFormatted, ReportValueOnDryMatterFormatted, null, null, ReportValueIngoingOnProductFormatted);
+            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName,
+                reportAbsoluteFormatted: ReportValueOnProductFormatted,
+                reportOnProductFormatted: ReportValueOnProductFormatted,
+                reportOnDryMatterFormatted: ReportValueOnDryMatterFormatted,
+                reportOnReferenceNutrientFormatted: ReportValueOnProductFormatted,
+                reportOnVolumeFormatted: ReportValueOnProductFormatted,
+                reportIngoingOnProductFormatted: ReportValueIngoingOnProductFormatted);
 
         /// <summary>
         /// Used to show value unformatted (option) in report and if chart component is used.
@@ -1996,7 +2002,13 @@ namespace Bestmix.Domain.Blobs {
         [JsonIgnore]
         [ReportProperty("Value (option) (unformatted)", ReportPropertyAttribute.ShowReportProperty.AnalyseOnly)]
         public double? ReportValueOptionUnformatted =>
-            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName, null, ReportValueOnProductUnformatted, ReportValueOnDryMatterUnformatted, null, null, ReportValueIngoingOnProductUnformatted);
+            Helpers.ReportOptionHelper.GetReportOptionValue(ReportAnalysisBaseName,
+                reportAbsoluteUnformatted: ReportValueOnProductUnformatted,
+                reportOnProductUnformatted: ReportValueOnProductUnformatted,
+                reportOnDryMatterUnformatted: ReportValueOnDryMatterUnformatted,
+                reportOnReferenceNutrientUnformatted: ReportValueOnProductUnformatted,
+                reportOnVolumeUnformatted: ReportValueOnProductUnformatted,
+                reportIngoingOnProductUnformatted: ReportValueIngoingOnProductUnformatted);
 
         /// <summary>
         /// Dereferences DisplayValueOnProduct directly, which is safe only because its getter
