@@ -119,7 +119,7 @@ namespace Bestmix.Domain.Dtos.Formulas.Deviation
             SwingMaximum = compositionRow?.SwingMaximum;
 
             // Each limit pair produces an absolute figure (last argument false) and a percentage
-            // (default argument). They are stored once here, so later changes to the limits do not
+            // (last argument true). They are stored once here, so later changes to the limits do not
             // update them.
             AbsoluteDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, false);
             PercentualDeviationMinMax = DeviationReportHelper.CalculateDeviation(VisualAmountOnType, Minimum, Maximum, true);
