@@ -421,7 +421,7 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
                 // refreshing with it.
                 NotifyOfPropertyChange(nameof(NumberOfPackagings));
                 NotifyOfPropertyChange(nameof(NumberOfPackagingsPerBatch));
-                NotifyOfPropertyChange("IsAveragePackagingWeightEmpty");
+                NotifyOfPropertyChange(nameof(IsAveragePackagingWeightEmpty));
                 NotifyOfPropertyChange(nameof(AveragePackagingWeight));
             }
         }
@@ -690,8 +690,8 @@ namespace Bestmix.Domain.Dtos.Procision.Rows
         {
             Use                 = materialConstraint?.Use ?? false;
             ConstraintTypeName  = materialConstraint?.ConstraintTypeName ?? BestmixFormulaMaterialConstraintType.Absolute.Name;
-            lotMaterialConstraintHelper.SetVisualMinimum(materialConstraint?.VisualMinimum, this);
-            lotMaterialConstraintHelper.SetVisualMaximum(materialConstraint?.VisualMaximum, this);
+            lotMaterialConstraintHelper.SetVisualMinimumQuantity(materialConstraint?.VisualMinimum, this);
+            lotMaterialConstraintHelper.SetVisualMaximumQuantity(materialConstraint?.VisualMaximum, this);
 
             return this;
         }
