@@ -42,6 +42,16 @@ namespace Norrorel.Framework.Extensions
         }
 
         /// <summary>
+        /// Stores the value and notifies the calling property, unless the value is unchanged.
+        /// </summary>
+        public static void SetAndNotifyIfDifferent<T>(this OverwritableObject target, ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            target.NotifyOfPropertyChange(propertyName);
+        }
+
+        /// <summary>
         /// Strings compare ordinally, so a change in casing alone is stored and notified.
         /// </summary>
         public static void SetAndNotifyIfDifferentString(this OverwritableObject target, ref string field, string value, [CallerMemberName] string propertyName = null)

@@ -131,7 +131,7 @@ namespace Bestmix.Domain.ListObjects
 		{
 			if (!permissionSet.HasFeature(BestmixFeature.ManageDeclaration))
 			{
-				libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEquals, BestmixLibraryType.Compendium.Name, NorrorelFilterFieldParenthesisMode.None);
+				libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEqual, BestmixLibraryType.Compendium.Name, NorrorelFilterFieldParenthesisMode.None);
 			}
 			if (!permissionSet.HasFeature(BestmixFeature.GHS))
 			{
@@ -139,7 +139,7 @@ namespace Bestmix.Domain.ListObjects
 				// own.
 				foreach (BestmixLibraryType ghs in BestmixLibraryType.GetGhs())
 				{
-					libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEquals, ghs.Name, NorrorelFilterFieldParenthesisMode.None);
+					libraryFilter.AddFilterField(NorrorelBooleanOperator.And, (ListLibrary x) => x.DomainSubTypeName, NorrorelFilterOperator.NotEqual, ghs.Name, NorrorelFilterFieldParenthesisMode.None);
 				}
 			}
 		}

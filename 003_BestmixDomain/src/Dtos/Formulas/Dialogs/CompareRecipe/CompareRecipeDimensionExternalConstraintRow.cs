@@ -55,7 +55,7 @@ public class CompareRecipeDimensionExternalConstraintRow : OverwritableObject
     public int Id
     {
         get => _id;
-        set => this.SetAndNotifyIfChanged(nameof(Id), ref _id, value);
+        set => this.SetAndNotifyIfDifferent(ref _id, value);
     }
 
     private string _code;
