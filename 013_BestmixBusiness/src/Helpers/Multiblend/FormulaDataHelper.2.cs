@@ -181,7 +181,7 @@ public sealed partial class FormulaDataHelper
                                           , RecipeMultiblendDimensionFormulaRelatedData dimensionFormulaRelatedData
                                           , IDictionary<int, ExternalConstraint> externalConstraintsById
                                           , Dictionary<int, INutrient>           nutrientsById
-                                          , bool entityFullyInitialized)
+                                          , bool entityFullyInitialized = false)
    {
       using (StopWatchTimer timer = new StopWatchTimer(description: nameof(InitializeRecipeModels), overrideCategory: NorrorelTrackCategory.Calculation))
       {

@@ -101,7 +101,7 @@ public static class ExportFormulaProjectDataForDimensionMapper
             // The recipe models must be initialized before the mapper reads them below. Only main
             // formulas whose recipe participates in the dimension forecast are kept. dimensionData
             // is assumed non-null whenever dimensionId is not -1.
-            await formulaDataHelper.InitializeRecipeModels(recipeMultiblend, formulasInDimensionMain, dimensionData!.Formulas, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, sharedState.ExternalConstraintsById, sharedState.INutrientsById, false);
+            await formulaDataHelper.InitializeRecipeModels(recipeMultiblend, formulasInDimensionMain, dimensionData!.Formulas, sharedState.GlobalFormulaRelatedData, dimensionData.DimensionFormulaRelatedData, sharedState.ExternalConstraintsById, sharedState.INutrientsById);
 
             var exportRecipeMultiblendFormulas = new ConcurrentBag<ImportExportRecipeMultiblendFormulaData>();
             Dictionary<int, FormulaData>? productFormulasByRecipeId = null;
