@@ -212,7 +212,7 @@ public class CopyService
                 copyTarget.SetPropertyValue("CreatedOn", copyToExistingEntityFromDb.CreatedOn);
             }
 
-            if (createWorkingCopy) _services.WorkingCopyManager.Create(copyTarget, true);
+            if (createWorkingCopy) _services.WorkingCopyManager.Create(copyTarget);
         }
 
         return copyTarget;

@@ -10,7 +10,10 @@ public interface IWorkingCopyManager
 {
 	bool UsesMemoryCache { get; }
 	int LoggedInUserId { get; }
-	void Create(IDomainObject domainObject, bool includeFullJson);
+	/// <summary>
+	/// A working copy of a new entity (the copy service's call) keeps its full JSON.
+	/// </summary>
+	void Create(IDomainObject domainObject, bool includeFullJson = true);
 	void Create(IEnumerable<IDomainObject> domainObjects, bool includeFullJson);
 	/// <summary>
 	/// Throws by default when the id is unknown; pass false to skip the throw.
