@@ -103,6 +103,8 @@ namespace Bestmix.Domain.Enums
 		Changed = 0x40000,
 		// The recipe screen marks this after the evaluation optimisation it runs when saving.
 		TargetsControlDirty = 0x80000,
+		// The recipe's parameter screen marks this when the user edits the recipe's own information fields.
+		Information = 0x100000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

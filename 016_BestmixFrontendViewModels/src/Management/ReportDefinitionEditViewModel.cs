@@ -588,7 +588,7 @@ public class ReportDefinitionEditViewModel : EditViewModelBase<ReportDefinition>
             }
             else if (Entity.DomainSubTypeName == BestmixReportDefinitionType.RationLivestockFeedingReport.Name)
             {
-                this.ReportTypeLabel = ReportTypeLabel.OverviewRation;
+                this.ReportTypeLabel = ReportTypeLabel.OverviewLivestockFeedingRations;
                 var configurationFilter = new NorrorelFilter<ListConfiguration>();
                 configurationFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.IsPublic, NorrorelFilterOperator.Equal, true);
                 configurationFilter.AddFilterField(NorrorelBooleanOperator.And, x => x.HasReadPermission, NorrorelFilterOperator.Equal, true);

@@ -1,3 +1,9 @@
+// IsProduct/IsRecipe/IsRation, OnInitialized and HasPendingChanges of FormulaEditViewModel.2.cs as the first commit has them (moved here unchanged,
+// below ActivateItemFromBaseAsync): OnInitialized starts with DetermineLinkedActiveMasterData, and HasPendingChanges asks
+// every sub-view for DataChanged and the product approval status view for ApprovalStatusChanged. None of these members
+// exists anywhere in the tree and no part sets such a flag (the linked product comes with RecipeEditViewModel's
+// initialization data; the sub-views record their edits on the entity's change tracker), so the compiled .2.cs builds
+// OnInitialized on base.OnInitialized and HasPendingChanges on HasChangesGuard.
 // ApplyTemplateSettings(formContext) of another generation of FormulaEditViewModel: it keys the header form's code,
 // description, extended description and folder fields and applies the template settings to them, and calls
 // ApplyRevisionCodeSettingsAsync, which exists nowhere. Nothing calls ApplyTemplateSettings (the header form is built by
@@ -315,4 +321,73 @@ public abstract partial class FormulaEditViewModel<TFormula>
 
         await base.ActivateItemFromBaseAsync(newItem, closePrevious, cancellationToken);
     }
+
+    // ---- FormulaEditViewModel.2.cs (first commit text) ----
+        // .2's IsProduct/IsRecipe/IsRation read the entity's runtime type; FormulaEditViewModel.cs sets the same three
+        // flags in the constructor from the generic argument, so those build and these stay here.
+        private bool IsProduct => Entity is Product;
+        private bool IsRecipe => Entity is Recipe;
+        private bool IsRation => Entity is Ration;
+
+        public override async Task OnInitialized()
+        {
+            FormulaPerformanceTimer.Report($"{GetType().Name}-OnInitialized");
+            // The linked master data is determined before the settings are read, which keeps the
+            // original order of these steps.
+            await DetermineLinkedActiveMasterData();
+
+            // A missing setting falls back to Always, so constraints are saved by default until
+            // the user picks another option.
+            var constraintSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.ConstraintSaving.Name).FromJson<string>()
+                                   ?? BestmixConstraintSaving.Always.Name;
+            AlwaysSaveConstraints = BestmixConstraintSaving.GetByName(constraintSaving) == BestmixConstraintSaving.Always;
+            // For recipes the swing saving choice can only narrow the result, because &= cannot
+            // turn a false from the constraint setting back into true.
+            if (IsRecipe)
+            {
+                // A missing swing setting falls back to UseConstraintSettings, so the swing choice
+                // follows the general constraint setting unless the user sets it separately.
+                var swingSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.SwingSaving.Name).FromJson<string>()
+                                  ?? BestmixSwingSaving.UseConstraintSettings.Name;
+                AlwaysSaveConstraints &= BestmixSwingSaving.SaveAlwaysSwingConstraints(BestmixConstraintSaving.GetByName(constraintSaving), BestmixSwingSaving.GetByName(swingSaving));
+            }
+        }
+
+        #region Override methods
+        
+        #region HasPendingChanges
+        public override async Task<bool> HasPendingChanges()
+        {
+            // Each sub-view is tested with a property pattern, so a tab that was never created
+            // counts as unchanged instead of throwing; the first changed one short-circuits the
+            // rest, and the base check runs last.
+            return ProductApprovalStatusViewModel is { ApprovalStatusChanged: true }
+                || BatchSetViewModel is { DataChanged: true }
+                || PriceComparisonViewModel is { DataChanged: true }
+                || FormulaGeneralViewModel is { DataChanged: true }
+                || FormulaConsolidatedInternalConstraintsViewModel is { DataChanged: true }
+                || FormulaExternalConstraintsViewModel is { DataChanged: true }
+                || FormulaSwingViewModel is { DataChanged: true }
+                || FormulaCostConstraintsViewModel is { DataChanged: true }
+                || FormulaNutrientDeviationViewModel is { DataChanged: true }
+                || FormulaGhsViewModel is { DataChanged: true }
+                || FormulaGeneralConstraintsViewModel is { DataChanged: true }
+                || FormulaServingsViewModel is { DataChanged: true }
+                || FormulaAllergensViewModel is { DataChanged: true }
+                || FormulaClaimsViewModel is { DataChanged: true }
+                || FormulaProductMastersViewModel is { DataChanged: true }
+                || FormulaDeclarationViewModel is { DataChanged: true }
+                || FormulaPackagingSetsViewModel is { DataChanged: true }
+                || FormulaFeedingSheetViewModel is { DataChanged: true }
+                || FormulaCommunicationStatusViewModel is { DataChanged: true }
+                || FormulaLibraryValuesViewModel is { DataChanged: true }
+                || FormulaLinkValuesViewModel is { DataChanged: true }
+                || FormulaCompositionViewModel is { DataChanged: true }
+                || MeasuresViewModel is { DataChanged: true }
+                // last one not null check needed due to FormulaFrameworkViewModel which tries to check hasPendingChanges after lockstuff is done (which has a form with wg needing jsdataservice)
+                || FrameworkViewModel is { DataChanged: true }
+                || (await base.HasPendingChanges());
+        }
+        #endregion
+        #endregion
 }

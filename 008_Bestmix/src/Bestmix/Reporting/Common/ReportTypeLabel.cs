@@ -27,6 +27,8 @@ namespace Bestmix.Reporting.Common
     StandardRecipe,
     StandardProduct,
     ProductionOrderReport,
-    BestmixReport
+    BestmixReport,
+    // The overview report of the livestock feeding rations (ReportDefinitionEditViewModel).
+    OverviewLivestockFeedingRations
   }
 }
