@@ -743,6 +743,7 @@ namespace Bestmix.Domain.TranslateTokens
         [DefaultTranslation("Err msg push framework no rights")] public static NorrorelTranslateToken ErrMsg_PushFrameworkNoRights;
         [DefaultTranslation("Err msg push framework not possible")] public static NorrorelTranslateToken ErrMsg_PushFrameworkNotPossible;
         [DefaultTranslation("Err msg push framework not selected")] public static NorrorelTranslateToken ErrMsg_PushFrameworkNotSelected;
+        [DefaultTranslation("Err msg ingredient push framework not selected")] public static NorrorelTranslateToken ErrMsg_IngredientPushFrameworkNotSelected;
         [DefaultTranslation("Err msg push framework not succeeded")] public static NorrorelTranslateToken ErrMsg_PushFrameworkNotSucceeded;
         [DefaultTranslation("Err msg push framework recipe includes product version")] public static NorrorelTranslateToken ErrMsg_PushFrameworkRecipeIncludesProductVersion;
         [DefaultTranslation("Err msg push framework insufficient rights")] public static NorrorelTranslateToken ErrMsg_PushFramework_InsufficientRights;

@@ -2462,7 +2462,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
         {
             if (!Entity.PushPullFrameworkId.HasValue)
             {
-                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_PushFrameworkNotSelected,
+                DialogProvider.ShowMessageBox(this, BestmixToken.ErrMsg_IngredientPushFrameworkNotSelected,
                     BestmixToken.UiLabel_PushFramework, MsgBoxButton.Ok, MsgBoxImage.Warning);
                 return;
             }
