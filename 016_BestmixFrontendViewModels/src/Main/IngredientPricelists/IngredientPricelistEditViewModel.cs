@@ -672,7 +672,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
         
             // The overlay dialog works on saved data. If the user declines to resolve pending
             // changes, the dialog is not opened.
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(denyAction: RevertChanges))
             {
                 return;
             }
@@ -695,7 +695,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
                 return;
             }
 
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(denyAction: RevertChanges))
             {
                 return;
             }
@@ -717,7 +717,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
             }
         
             if (await this.HasPendingChanges() &&
-                !await this.HandlePendingChanges(confirmAction: async () => await RefreshData(false, false)))
+                !await this.HandlePendingChanges(denyAction: async () => await RefreshData(false, false)))
             {
                 return;
             }
@@ -1282,7 +1282,7 @@ namespace Bestmix.Frontend.ViewModels.Main.IngredientPricelists
 
             // Pending changes must be saved or reverted first, because the backend works on the
             // stored price list, not the unsaved edits.
-            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(confirmAction: RevertChanges))
+            if (await this.HasPendingChanges() && !await this.HandlePendingChanges(denyAction: RevertChanges))
             {
                 return;
             }
