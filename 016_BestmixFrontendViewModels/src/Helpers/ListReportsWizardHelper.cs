@@ -1169,7 +1169,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
             // reflects the current site and customer choice.
             WorkingDataSet workingDataSet = new WorkingDataSet(_viewModelBase.ClientContext);
             var filters = new List<INorrorelFilter>();
-            filters.Add(new NorrorelFilter<TList>(x => ((ISecurityItem)x).HasReadPermission, NorrorelFilterOperator.Equal, true));
+            filters.Add((NorrorelFilter<TList>)ExpressionHelper.CreateFilter<TList, bool, ISecurityItem>(x => x.HasReadPermission, NorrorelFilterOperator.Equal, true));
 
             if (typeof(TList).Is<IHasSite>())
             {
