@@ -404,7 +404,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         /// </summary>
         private static NorrorelReportDataSource CreateTableParameterDataSource(IEnumerable<ParameterValue> tableParameters)
         {
-            var source = new NorrorelReportDataSource(BestmixDomainType.Parameter.Name, NorrorelApplication.CurrentApplication.GetListObjectCache());
+            var source = new NorrorelReportDataSource();
 
             foreach (var tableParameter in tableParameters)
             {

@@ -1,3 +1,4 @@
+using System;
 using Norrorel.Framework.Core;
 
 namespace Norrorel.Framework.Queue;
@@ -14,4 +15,9 @@ public class QueuedFunctionResult
     public string? ExceptionMessage { get; set; }
 
     public string? ExceptionStackTrace { get; set; }
+
+    /// <summary>
+    /// When the job ended, with a response or a fault; null while it still runs.
+    /// </summary>
+    public DateTime? FinishedOn { get; set; }
 }

@@ -40,6 +40,14 @@ namespace Norrorel.Framework.Reporting
         public Dictionary<string, DynamicPropertyDescriptor> DynamicPropertyDescriptors { get; } = new Dictionary<string, DynamicPropertyDescriptor>();
         public List<Tuple<string, string>> PropertiesToChange { get; set; } = new List<Tuple<string, string>>();
 
+        /// <summary>
+        /// A source for rows added by hand (such as graph data), bound to no domain type and no list object retriever.
+        /// </summary>
+        public NorrorelReportDataSource()
+        {
+            Name = "ReportDataSource";
+        }
+
         public NorrorelReportDataSource([NotNull] string forDomainTypeName, IListObjectRetriever listObjectRetriever, Dictionary<string, IApplicationSetting> applicationSettingsByKey = null, PermissionSet permissions = null, List<Tuple<string, string>> propertiesToReplace = null)
         {
             ForDomainTypeName = forDomainTypeName;

@@ -162,7 +162,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
                 job.LastTimeNotifiedOrPolled = DateTime.UtcNow;
                 job.IsCurrentlyProcessing100Percent = true;
                 // A completed notification does not always mean the result is ready. The result is
-                // confirmed with a server fetch and only counts once it holds a response or a fault.
+                // confirmed with a server fetch and only counts once FinishedOn is set.
                 var completedAndResultFetched = await FillQueuedFunctionResultInNotification(notification);
                 // Another path may already have completed the job while this one waited or
                 // fetched.
@@ -206,7 +206,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers.QueuedBackend
                 var queuedFunctionResult = await _apiClient.GetQueuedFunctionResult(guid);
 
                 
-                if (queuedFunctionResult?.FunctionResponse != null || queuedFunctionResult?.IsFaulted == true)
+                if (queuedFunctionResult?.FinishedOn != null)
                 {
                     notification.Message = queuedFunctionResult.ToJson();
                     notification.QueuedFunctionResult = queuedFunctionResult;
