@@ -19,4 +19,5 @@ public enum FormulaOpenedFrom : byte
     Multiblend_MainRecipe,
     Multiblend_SubRecipe,
     CopyWizardWithoutSaving,
+    NewVersion,
 }

@@ -64,7 +64,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 var ctx = new NorrorelGridContext<CompositionRow>();
 
                 // indicates whether new composition is added, if false existing one is edited/copied
-                bool isNewCompositionAdded = _formulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving;
+                bool isNewCompositionAdded = _formulaOpenedFrom == FormulaOpenedFrom.NewVersion ||
+                                             _formulaOpenedFrom == FormulaOpenedFrom.CopyWizardWithoutSaving;
 
                 // indicates whether new button holding the new material should be shown.
                 bool showNewColumn = !_formulaOpenedFrom.IsNoneOf([ FormulaOpenedFrom.CreateProduct
