@@ -332,9 +332,9 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         #endregion
 
         #region Properties
-        private bool IsProduct => Entity is Product;
-        private bool IsRecipe => Entity is Recipe;
-        private bool IsRation => Entity is Ration;
+        private bool IsProduct { get; }
+        private bool IsRecipe { get; }
+        private bool IsRation { get; }
 
         /// <summary>
         /// Equation functions count only with the UseEquations feature and at least one of the

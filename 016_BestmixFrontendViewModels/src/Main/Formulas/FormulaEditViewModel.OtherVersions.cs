@@ -315,4 +315,152 @@ public abstract partial class FormulaEditViewModel<TFormula>
 
         await base.ActivateItemFromBaseAsync(newItem, closePrevious, cancellationToken);
     }
+
+    // From FormulaEditViewModel.2.cs: TryLoadCompositionViewModel, OnInitialized and HasPendingChanges of another
+    // generation. They load the tabs through LoadDataAsync and register them in Handlers, determine the linked master data
+    // (DetermineLinkedActiveMasterData) and ask every tab for DataChanged/ApprovalStatusChanged (and a BatchSetViewModel),
+    // all of which exist nowhere; the compiled .2 initializes the parts through OnInitialized, calls base.OnInitialized and
+    // reads the entity's change tracker through HasChangesGuard.
+    /// <summary>
+    /// load the composition and if the composition is null create the overview to get there
+    /// as this is what happens in the desktop as well.
+    /// </summary>
+    /// <returns></returns>
+    public async Task TryLoadCompositionViewModel()
+    {
+        // An already loaded composition is left as it is, so calling this again never reloads
+        // or replaces it.
+        if (FormulaCompositionViewModel != null)
+        {
+            return;
+        }
+        // Load general tab first, so you do not get stuck with the other all allergens.
+        await FormulaGeneralViewModel.LoadDataAsync().ConfigureAwait(continueOnCapturedContext: false);
+        // FormulaCompositionViewModel was null at the guard above and nothing in this method
+        // assigns it, so this call only works if loading the general tab set it as a side
+        // effect; otherwise it throws a NullReferenceException before the null check below is
+        // reached.
+        await FormulaCompositionViewModel.LoadDataAsync();
+        // Registering only when no FormulaCompositionViewModel handler is present keeps
+        // repeated loads from adding a second handler that would receive every message twice.
+        if (FormulaCompositionViewModel != null && !Handlers.Any(p => p is FormulaCompositionViewModel))
+        {
+            Handlers.Add(FormulaCompositionViewModel);
+        }
+    }
+
+    public override async Task OnInitialized()
+    {
+        FormulaPerformanceTimer.Report($"{GetType().Name}-OnInitialized");
+        // The linked master data is determined before the settings are read, which keeps the
+        // original order of these steps.
+        await DetermineLinkedActiveMasterData();
+
+        // A missing setting falls back to Always, so constraints are saved by default until
+        // the user picks another option.
+        var constraintSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.ConstraintSaving.Name).FromJson<string>()
+                               ?? BestmixConstraintSaving.Always.Name;
+        AlwaysSaveConstraints = BestmixConstraintSaving.GetByName(constraintSaving) == BestmixConstraintSaving.Always;
+        // For recipes the swing saving choice can only narrow the result, because &= cannot
+        // turn a false from the constraint setting back into true.
+        if (IsRecipe)
+        {
+            // A missing swing setting falls back to UseConstraintSettings, so the swing choice
+            // follows the general constraint setting unless the user sets it separately.
+            var swingSaving = UserSettingsService.Data.GetValueForKey(UserSettingKey.SwingSaving.Name).FromJson<string>()
+                              ?? BestmixSwingSaving.UseConstraintSettings.Name;
+            AlwaysSaveConstraints &= BestmixSwingSaving.SaveAlwaysSwingConstraints(BestmixConstraintSaving.GetByName(constraintSaving), BestmixSwingSaving.GetByName(swingSaving));
+        }
+    }
+
+    public override async Task<bool> HasPendingChanges()
+    {
+        // Each sub-view is tested with a property pattern, so a tab that was never created
+        // counts as unchanged instead of throwing; the first changed one short-circuits the
+        // rest, and the base check runs last.
+        return ProductApprovalStatusViewModel is { ApprovalStatusChanged: true }
+            || BatchSetViewModel is { DataChanged: true }
+            || PriceComparisonViewModel is { DataChanged: true }
+            || FormulaGeneralViewModel is { DataChanged: true }
+            || FormulaConsolidatedInternalConstraintsViewModel is { DataChanged: true }
+            || FormulaExternalConstraintsViewModel is { DataChanged: true }
+            || FormulaSwingViewModel is { DataChanged: true }
+            || FormulaCostConstraintsViewModel is { DataChanged: true }
+            || FormulaNutrientDeviationViewModel is { DataChanged: true }
+            || FormulaGhsViewModel is { DataChanged: true }
+            || FormulaGeneralConstraintsViewModel is { DataChanged: true }
+            || FormulaServingsViewModel is { DataChanged: true }
+            || FormulaAllergensViewModel is { DataChanged: true }
+            || FormulaClaimsViewModel is { DataChanged: true }
+            || FormulaProductMastersViewModel is { DataChanged: true }
+            || FormulaDeclarationViewModel is { DataChanged: true }
+            || FormulaPackagingSetsViewModel is { DataChanged: true }
+            || FormulaFeedingSheetViewModel is { DataChanged: true }
+            || FormulaCommunicationStatusViewModel is { DataChanged: true }
+            || FormulaLibraryValuesViewModel is { DataChanged: true }
+            || FormulaLinkValuesViewModel is { DataChanged: true }
+            || FormulaCompositionViewModel is { DataChanged: true }
+            || MeasuresViewModel is { DataChanged: true }
+            // last one not null check needed due to FormulaFrameworkViewModel which tries to check hasPendingChanges after lockstuff is done (which has a form with wg needing jsdataservice)
+            || FrameworkViewModel is { DataChanged: true }
+            || (await base.HasPendingChanges());
+    }
+
+    // From FormulaEditViewModel.16.cs: its declarations of ShowReportWizard, ProductApprovalStatusViewModel,
+    // _resultParametersWindow and FormulaInfeasibleConstraintsDialogViewModel (declared again in FormulaEditViewModel.cs,
+    // .2 and .12) and its OptimizeToken/OptimizeWithCostConstraintsToken/OptimizeImage of another generation (on the swing
+    // results' AreSwingUseConstraintsApplied); the compiled versions of the Optimize* members are .9's.
+    protected abstract Task ShowReportWizard(bool isItemReport);
+    public ProductApprovalStatusViewModel ProductApprovalStatusViewModel { get; set; }
+
+    /// <summary>
+    /// The three Optimize* properties below all switch on the same swing-use-constraints check, so
+    /// HandleAsync raises change notifications for all three together. When the constraints are
+    /// applied, the optimise action shows "with cost constraints" and its companion action becomes
+    /// Clear Results.
+    /// </summary>
+    public NorrorelTranslateToken OptimizeToken => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
+        ? NorrorelTranslateToken.Optimize_With_Cost_Constraints_
+        : NorrorelTranslateToken.Optimize;
+
+    public NorrorelTranslateToken OptimizeWithCostConstraintsToken => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
+        ? NorrorelTranslateToken.Clear_Results
+        : NorrorelTranslateToken.Optimize_With_Cost_Constraints_;
+
+    public NorrorelImage OptimizeImage => Entity is Recipe recipe && recipe.SwingHelper.Results.AreSwingUseConstraintsApplied()
+        ? NorrorelImage.Clear
+        : NorrorelImage.OptimizeFormula;
+
+    private FormulaResultParametersViewModel<TFormula> _resultParametersWindow;
+
+    private FormulaInfeasibleConstraintsDialogViewModel FormulaInfeasibleConstraintsDialogViewModel { get; set; }
+
+    // From FormulaEditViewModel.3.cs: OpenEntity of another generation, fetching through FormulaEditCommandFetcher and
+    // ApiClient.FormulaEditCommandClientApi, which exist nowhere; the compiled .3 opens through Open(entityId).
+    public override async Task OpenEntity(int entityId, string entityPassword) =>
+        await OpenEntityUsingFetcher(entityId, async () =>
+        {
+            var fetcher = new FormulaEditCommandFetcher<TFormula>(ApiClient.FormulaEditCommandClientApi);
+            // Three fetch shapes: shallow when opened from another entity (carrying the sub recipe
+            // it came from), recipe-specific for recipes, full hydrate otherwise.
+            var cmd = IsOpenedFromOtherEntity ? fetcher.ShallowHydrateFetch(entityId, ApplicationContext.UtcNow, Context.OpenedFromSubRecipeId) :
+                IsRecipe ? fetcher.RecipeHydrateFetch(entityId, ApplicationContext.UtcNow) :
+                fetcher.HydrateFetch(entityId, ApplicationContext.UtcNow);
+
+            var getFormulaResult = await ApiClient.FormulaEditCommandClientApi.FormulaHydrateFetch<TFormula>(cmd);
+            // The client data result is kept before validation. OnAfterEntityOpened applies it to
+            // the entity later.
+            _formulaDataForClientResult = getFormulaResult.FormulaDataForClientResult;
+
+            ValidateResult(getFormulaResult);
+
+            return getFormulaResult.Entity;
+        }
+        );
+
+    // From FormulaEditViewModel.2.cs: IsProduct/IsRecipe/IsRation read from the entity's runtime type. FormulaEditViewModel.cs's
+    // constructor sets the same three flags from TFormula, so the compiled .2 declares them get-only for that constructor.
+        private bool IsProduct => Entity is Product;
+        private bool IsRecipe => Entity is Recipe;
+        private bool IsRation => Entity is Ration;
 }
