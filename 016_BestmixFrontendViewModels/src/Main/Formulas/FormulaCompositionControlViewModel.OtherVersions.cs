@@ -181,5 +181,28 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         {
             await Controller.CompositionRowScrapValuesChanged(args);
         }
+
+        // From FormulaCompositionControlViewModel.6.cs: OpenAssignDosingPlaceDialog of another generation, through
+        // IOC/AppViewModelFactory, DosingPlaceAssignmentViewData/-ViewModel and GetParentRecipeAsRecipeBase, which exist nowhere;
+        // the compiled version (.22) shows AssignDosingPlaceDialogViewModel.
+        private async Task OpenAssignDosingPlaceDialog(CompositionRow compositionRow)
+        {
+            if (CanHaveDosingPlacesAssigned(compositionRow))
+            {
+                var recipeBase = GetParentRecipeAsRecipeBase(compositionRow);
+                await Dispatcher.CurrentDispatcher.InvokeAsync(async () =>
+                {
+                    var vmFactory = IOC.Get<AppViewModelFactory>();
+                    var viewData = DosingPlaceAssignmentViewData.Create(recipeBase);
+                    var result = await vmFactory.DialogFromFactory<DosingPlaceAssignmentViewModel>(viewData);
+                    // The analysis is recalculated only when the dialog reports success. A
+                    // cancelled dialog changes nothing.
+                    if (result.Success)
+                    {
+                        await AnalysisChanged();
+                    }
+                });
+            }
+        }
     }
 }
