@@ -399,5 +399,36 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend
         ResetPostProcessingState();
     }
 
+        // From RecipeMultiblendEditViewModel.5.cs: OnAfterEntityOpened of another generation. After the open function it set
+        // up the project itself (InitializeProject, InitializeLists, a RecipeMultiblendLockViewModelHelper built from the
+        // view model helper, SetReverse, and the premix/project views' SetColorReverse, SyncColSpan and
+        // FixColumnWidthAfterDataChanged, which exist nowhere); the compiled .5 runs the open function and then
+        // HandleProjectTemplateUpdate (.15), which does the project set-up of this generation.
+        public override async Task OnAfterEntityOpened()
+        {
+            // The open function runs first, so everything below works on the project as the server
+            // prepared it.
+            await ExecuteFunction(ApiFunction.RecipeMultiblendOpen);
+            // Project initialization precedes the lists, and the dimension sequence handler runs only
+            // after the lists exist, because it repopulates the filter dimensions from them.
+            await InitializeProject();
+
+            await InitializeLists();
+            await OnDimensionSequenceForProjectChanged();
+
+            _lockViewModelHelper = new RecipeMultiblendLockViewModelHelper(_viewModelHelper);
+            // The returned task is discarded, so opening does not wait for the lock groups; a failure
+            // there does not surface here.
+            _ = _lockViewModelHelper.AddLockGroups();
+
+            _viewModelHelper.SetReverse(Entity.DimensionSelectionsForProject);
+            if (_viewModelHelper.ColorSetup != null)
+                ViewState.PremixView.SetColorReverse(_viewModelHelper.ColorSetup.ColorReverse);
+
+            // The argument is passed through unchanged to SyncColSpan.
+            ViewState.PremixView.SyncColSpan(500);
+
+            ViewState.ProjectView.Formula.FormulaView.AutoColumnWidthGridViewBehaviourEx.FixColumnWidthAfterDataChanged = true;
+        }
     }
 }
