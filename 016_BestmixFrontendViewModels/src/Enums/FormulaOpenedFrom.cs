@@ -20,4 +20,6 @@ public enum FormulaOpenedFrom : byte
     Multiblend_SubRecipe,
     CopyWizardWithoutSaving,
     NewVersion,
+    ManageMsrSrView,
+    ManageMsrSrViewRecipeLevelCompsView,
 }

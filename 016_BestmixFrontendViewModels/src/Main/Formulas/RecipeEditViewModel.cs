@@ -201,6 +201,8 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             {
                 FormulaOpenedFrom.Formula => true,
                 FormulaOpenedFrom.ManageSubRecipe => true,
+                FormulaOpenedFrom.ManageMsrSrView => true,
+                FormulaOpenedFrom.ManageMsrSrViewRecipeLevelCompsView => true,
                 _ => false
             };
             // The switch marks the opened-from contexts that suppress the status control; the
