@@ -19,4 +19,7 @@ public enum FormulaOpenedFrom : byte
     Multiblend_MainRecipe,
     Multiblend_SubRecipe,
     CopyWizardWithoutSaving,
+    NewVersion,
+    ManageMsrSrView,
+    ManageMsrSrViewRecipeLevelCompsView,
 }
