@@ -65,7 +65,7 @@ public static class DeclarationViewModelHelper
             // only a code and no label definition passes this check.
             if (row.LabelDefinitionId.HasValue && row.Code.ContainsAny(Constants.InvalidCodeCharacters))
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: NorrorelTranslateToken.InvalidCharacters);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: NorrorelTranslateToken.InvalidCharacters);
             }
         }
 
@@ -75,7 +75,7 @@ public static class DeclarationViewModelHelper
             // row therefore shows no errors.
             if (row.SiteId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -83,7 +83,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -91,7 +91,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -100,7 +100,7 @@ public static class DeclarationViewModelHelper
             // ProductMasterId is not nullable here, so 0 counts as "not set".
             if (row.ProductMasterId != 0 && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -108,7 +108,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -116,7 +116,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -124,14 +124,14 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && row.Code.IsNullOrEmpty())
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         // Reached only when none of the Code error checks matched.
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.Code) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
         }
 
         // The key fields follow the same rule in the other direction. Each one is required once
@@ -140,7 +140,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -148,7 +148,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -156,7 +156,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -164,7 +164,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -172,7 +172,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -180,7 +180,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -188,26 +188,26 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.SiteId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.SiteId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
         }
 
         // CustomerId has no required-value check, only the override highlight.
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.CustomerId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.FolderId) && row.Code.IsNotNullOrEmpty())
         {
             if (!row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -215,7 +215,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -223,7 +223,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -231,7 +231,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -239,7 +239,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -247,7 +247,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -255,7 +255,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.FolderId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -263,7 +263,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -271,7 +271,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -279,7 +279,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -287,7 +287,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -295,7 +295,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -303,7 +303,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -311,7 +311,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.LabelDefinitionId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -319,7 +319,7 @@ public static class DeclarationViewModelHelper
         {
             if (!row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -327,7 +327,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -335,7 +335,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -343,7 +343,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -351,7 +351,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -359,7 +359,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -367,20 +367,20 @@ public static class DeclarationViewModelHelper
         {
             if (row.Language1Id.HasValue && !row.DeclarationSetId.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.DeclarationSetId) && isOverridden.GetValueOrDefault())
         {
-            return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+            return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
         }
 
         if (fieldName == nameof(ProductMasterLabelDefinitionRow.Language1Id) && row.Code.IsNotNullOrEmpty())
         {
             if (!row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -388,7 +388,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -396,7 +396,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.CustomerId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -404,7 +404,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.FolderId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -412,7 +412,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.ProductMasterId != 0 && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -420,7 +420,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.LabelDefinitionId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -428,7 +428,7 @@ public static class DeclarationViewModelHelper
         {
             if (row.DeclarationSetId.HasValue && !row.Language1Id.HasValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.LightRed, image: NorrorelImage.Cancel, token: BestmixToken.Tooltip_RequiredValueNotFilled);
+                return new NorrorelGridCellDecoration(foregroundColor: BestmixColor.LightRed, icon: NorrorelImage.Cancel, toolTipToken: BestmixToken.Tooltip_RequiredValueNotFilled);
             }
         }
 
@@ -457,17 +457,17 @@ public static class DeclarationViewModelHelper
 
             if (fieldName == nameof(ListOfIngredientDetailRow.PrintValue) && row.HasSetPrintValue)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
             }
 
             if (fieldName == nameof(ListOfIngredientDetailRow.SplitCategory) && row.HasSetSplitCategory)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
             }
 
             if (fieldName == nameof(ListOfIngredientDetailRow.Remove) && row.HasSetRemove)
             {
-                return new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow);
+                return new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow);
             }
         }
 
@@ -476,7 +476,7 @@ public static class DeclarationViewModelHelper
 
     public static NorrorelGridCellDecoration? HighlightOverride(bool isOverridden)
     {
-        return isOverridden ? new NorrorelGridCellDecoration(backColor: BestmixColor.GridCellColorYellow) : null;
+        return isOverridden ? new NorrorelGridCellDecoration(backgroundColor: BestmixColor.GridCellColorYellow) : null;
     }
 
     /// <summary>

@@ -56,6 +56,25 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
             BackgroundColor = backColor;
             Icons.Add(new NorrorelGridIcon(image, tooltip, (IList<NorrorelMenuItem>)null));
         }
+        /// <summary>
+        /// Named form used by the screens: a background colour, a text (foreground) colour and an
+        /// icon with its tooltip; whatever is left out keeps the default.
+        /// </summary>
+        public NorrorelGridCellDecoration(NorrorelColor backgroundColor = null, NorrorelColor foregroundColor = null, NorrorelImage icon = null, NorrorelTranslateToken toolTipToken = null) : this()
+        {
+            if (backgroundColor != null)
+            {
+                BackgroundColor = backgroundColor;
+            }
+            if (foregroundColor != null)
+            {
+                TextColor = foregroundColor;
+            }
+            if (icon != null)
+            {
+                Icons.Add(new NorrorelGridIcon(icon, toolTipToken, (IList<NorrorelMenuItem>)null));
+            }
+        }
         public NorrorelColor BackgroundColor { get; set; }
         public double BackgroundOpacity { get; set; }
         public NorrorelColor TextColor { get; set; }
