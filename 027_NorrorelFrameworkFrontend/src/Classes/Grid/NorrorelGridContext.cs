@@ -1086,16 +1086,50 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             fieldBindingPath?.PropertyPath(), isEditable, (int?)null,
             (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!);
 
+    /// <summary>
+    /// isSorting: false builds the column as not sortable.
+    /// </summary>
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,
         Expression<Func<T, object>> fieldBindingPath,
         bool isEditable = false,
         int? numberOfDecimals = null,
-        int? forcePosition = null!)
+        int? forcePosition = null!,
+        bool isSorting = true)
         => AddFieldNumeric(headerToken,
             fieldBindingPath?.PropertyPath(), isEditable, numberOfDecimals,
             (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!,
-            forcePosition);
+            forcePosition).WithIsSortable(isSorting);
+
+    /// <summary>
+    /// Read-only numeric column whose decimals come from the row. hideIfEmptyColumn says whether
+    /// the column may be hidden when every row is empty; false keeps it shown.
+    /// </summary>
+    public NorrorelGridField AddFieldNumeric(NorrorelTranslateToken headerToken,
+        Expression<Func<T, object>> fieldBindingPath, bool? hideIfEmptyColumn,
+        Expression<Func<T, int?>> numberOfDecimalsBindingPath)
+    {
+        var field = AddFieldNumeric(headerToken,
+            fieldBindingPath?.PropertyPath(), false,
+            numberOfDecimalsBindingPath?.PropertyPath(), null!,
+            null!);
+        field.HideIfEmptyColumn = hideIfEmptyColumn ?? false;
+        return field;
+    }
+
+    /// <summary>
+    /// Read-only numeric column with a fixed number of decimals. hideIfEmptyColumn as above.
+    /// </summary>
+    public NorrorelGridField AddFieldNumeric(NorrorelTranslateToken headerToken,
+        Expression<Func<T, object>> fieldBindingPath, bool? hideIfEmptyColumn,
+        int? numberOfDecimals)
+    {
+        var field = AddFieldNumeric(headerToken,
+            fieldBindingPath?.PropertyPath(), false, numberOfDecimals,
+            (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!);
+        field.HideIfEmptyColumn = hideIfEmptyColumn ?? false;
+        return field;
+    }
 
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,

@@ -791,6 +791,11 @@ namespace Norrorel.Framework.Frontend.Classes.Grid
 
         public bool IsHiddenColumn { get; set; }
 
+        /// <summary>
+        /// Set by the AddFieldNumeric forms that take hideIfEmptyColumn.
+        /// </summary>
+        public bool HideIfEmptyColumn { get; set; }
+
         public bool IsVisible { get; set; }
 
         public Expression<Func<bool>> DynamicIsVisible { get; set; }

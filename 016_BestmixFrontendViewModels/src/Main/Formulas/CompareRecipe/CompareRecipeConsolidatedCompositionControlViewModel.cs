@@ -128,16 +128,16 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         ingoingWeightWeightBand
             .WithDynamicIsVisible(() => IsIngoingWeightVisible);
         gridContext.GridBands.Add(ingoingWeightWeightBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualAmountAbsoluteMain).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsIngoingWeightVisible).WithBand(ingoingWeightWeightBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualAmountAbsoluteMain, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsIngoingWeightVisible).WithBand(ingoingWeightWeightBand);
         // Only the target column of each pair carries the compare image. The same pattern is
         // repeated in every band below.
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualAmountAbsoluteMain).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsIngoingWeightVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(ingoingWeightWeightBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualAmountAbsoluteMain, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsIngoingWeightVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(ingoingWeightWeightBand);
         // The absolute and percentage difference columns follow the shared difference flags from
         // the base class, not the band's own flag.
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualAmountAbsoluteMainDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(ingoingWeightWeightBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualAmountAbsoluteMainDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(ingoingWeightWeightBand);
         // Percentage differences always use 2 decimals, whatever the user's composition decimals
         // setting is.
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualAmountAbsoluteMainDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(ingoingWeightWeightBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualAmountAbsoluteMainDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(ingoingWeightWeightBand);
 
 
         // The override display type wins over the stored one. Only OnBatchWeight gives the Batch
@@ -149,10 +149,10 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         percentBatchBand
             .WithDynamicIsVisible(() => IsPercentBatchVisible);
         gridContext.GridBands.Add(percentBatchBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualAmountPercentageMain).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsPercentBatchVisible).WithBand(percentBatchBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualAmountPercentageMain).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsPercentBatchVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(percentBatchBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualAmountPercentageMainDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(percentBatchBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualAmountPercentageMainDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(percentBatchBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualAmountPercentageMain, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsPercentBatchVisible).WithBand(percentBatchBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualAmountPercentageMain, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsPercentBatchVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(percentBatchBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualAmountPercentageMainDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(percentBatchBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualAmountPercentageMainDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(percentBatchBand);
 
 
         var minimumBand = new NorrorelGridBand(BestmixToken.Field_Minimum)
@@ -164,11 +164,11 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
         // target. These columns follow IsTypeVisible rather than the band's own flag, so the Type
         // setting applies to all four limit bands at once.
         gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(minimumBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualMinimum).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualMinimum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(minimumBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualMinimum).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualMinimumDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(minimumBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualMinimumDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(minimumBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualMinimum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMinimumVisible).WithBand(minimumBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualMinimumDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(minimumBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualMinimumDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(minimumBand);
 
 
         var maximumBand = new NorrorelGridBand(BestmixToken.Field_Maximum)
@@ -177,11 +177,11 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             .WithDynamicIsVisible(() => IsMaximumVisible);
         gridContext.GridBands.Add(maximumBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(maximumBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualMaximum).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualMaximum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(maximumBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualMaximum).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualMaximumDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(maximumBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualMaximumDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(maximumBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualMaximum, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsMaximumVisible).WithBand(maximumBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualMaximumDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(maximumBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualMaximumDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(maximumBand);
 
 
         var lowerLimitBand = new NorrorelGridBand(BestmixToken.Field_LowerLimit)
@@ -190,11 +190,11 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             .WithDynamicIsVisible(() => IsLowerLimitVisible);
         gridContext.GridBands.Add(lowerLimitBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(lowerLimitBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualLowerLimit).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualLowerLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(lowerLimitBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualLowerLimit).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualLowerLimitDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(lowerLimitBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualLowerLimitDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(lowerLimitBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualLowerLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsLowerLimitVisible).WithBand(lowerLimitBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualLowerLimitDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(lowerLimitBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualLowerLimitDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(lowerLimitBand);
 
 
         var upperLimitBand = new NorrorelGridBand(BestmixToken.Field_UpperLimit)
@@ -203,11 +203,11 @@ public class CompareRecipeConsolidatedCompositionControlViewModel : CompareRecip
             .WithDynamicIsVisible(() => IsUpperlimitVisible);
         gridContext.GridBands.Add(upperLimitBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.SourceTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithBand(upperLimitBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualUpperLimit).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.SourceHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.SourceVisualUpperLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
         gridContext.AddFieldLabel(fieldBindingPath: x => x.TargetTranslatedConstraintType, headerToken: NorrorelTranslateToken.Field_Type).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsTypeVisible).WithHeaderImage(BestmixImage.CompareReport).WithBand(upperLimitBand);
-        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualUpperLimit).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualUpperLimitDifference).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(upperLimitBand);
-        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualUpperLimitDifferencePerc).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(upperLimitBand);
+        gridContext.AddFieldNumeric(ViewModelHelper.TargetHeaderToken, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.TargetVisualUpperLimit, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsUpperlimitVisible).WithBand(upperLimitBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_Difference, numberOfDecimals: _compositionDecimals, fieldBindingPath: x => x.VisualUpperLimitDifference, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferenceAbsoluteVisible).WithBand(upperLimitBand);
+        gridContext.AddFieldNumeric(BestmixToken.Field_DifferencePerc, numberOfDecimals: 2, fieldBindingPath: x => x.VisualUpperLimitDifferencePerc, isSorting: false).WithIsSortable(false).WithAllowMoving(false).WithDynamicIsVisible(() => IsDifferencePercentualVisible).WithBand(upperLimitBand);
 
 
         // The grid reads Rows through this delegate rather than a captured collection, so
