@@ -229,10 +229,11 @@ namespace Bestmix.Frontend.ViewModels.Builders
         /// <param name="enumList">Available enum values for the combobox.</param>
         /// <param name="selectedItemChanged">Optional async handler invoked when selection changes.</param>
         /// <param name="allowNullInput">Whether null input is allowed.</param>
+        /// <param name="isReadonly">Builds the combobox as not editable.</param>
         /// <returns>The configured <see cref="Norrorel.Framework.Frontend.Classes.Grid.NorrorelGridField"/>.</returns>
-        public static NorrorelGridField AddFieldEnumLookup<TEntity, TEnum>(this NorrorelGridContext<TEntity> ctx, NorrorelTranslateToken label, Expression<Func<TEntity, TEnum>> enumNameProperty, IEnumerable<TEnum> enumList, Func<TEntity, TEnum, Task> selectedItemChanged = null, bool allowNullInput = false) where TEntity : class where TEnum : NorrorelEnum, IHasTranslateToken
+        public static NorrorelGridField AddFieldEnumLookup<TEntity, TEnum>(this NorrorelGridContext<TEntity> ctx, NorrorelTranslateToken label, Expression<Func<TEntity, TEnum>> enumNameProperty, IEnumerable<TEnum> enumList, Func<TEntity, TEnum, Task> selectedItemChanged = null, bool allowNullInput = false, bool isReadonly = false) where TEntity : class where TEnum : NorrorelEnum, IHasTranslateToken
         {
-            return ctx.AddFieldLookup<TEnum>(label, enumNameProperty, GridContextBuilder.CreateComboBoxContext<TEnum>(enumList, null, x => x.TranslateToken.TokenTranslatedValue, x => x).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithOnlyEmptyAndNoResultState()), true, async r => { if (selectedItemChanged != null) { await selectedItemChanged((TEntity)r?.CurrentRow, (TEnum)r?.CellValue); } }, null).WithAllowNullInput(allowNullInput);
+            return ctx.AddFieldLookup<TEnum>(label, enumNameProperty, GridContextBuilder.CreateComboBoxContext<TEnum>(enumList, null, x => x.TranslateToken.TokenTranslatedValue, x => x).WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager.WithOnlyEmptyAndNoResultState()), !isReadonly, async r => { if (selectedItemChanged != null) { await selectedItemChanged((TEntity)r?.CurrentRow, (TEnum)r?.CellValue); } }, null).WithAllowNullInput(allowNullInput);
         }
 
         /// <summary>

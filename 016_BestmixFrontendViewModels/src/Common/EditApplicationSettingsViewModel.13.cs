@@ -217,7 +217,7 @@ public sealed partial class EditApplicationSettingsViewModel : DialogViewModelBa
         var gridCtx = new NorrorelGridContext<CodeSettingsValue>();
 
         gridCtx.AddFieldText(BestmixToken.Field_Item, x => x.DomainTypeTranslation, isEditable: true);
-        gridCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.CreationType, CodeCreationType.GetAll(), CodeSettingsCreationTypeChanged, allowNullInput: false);
+        gridCtx.AddFieldEnumLookup(NorrorelTranslateToken.Field_Type, x => x.CreationType, CodeCreationType.GetAll(), CodeSettingsCreationTypeChanged, isReadonly: false);
         gridCtx.AddFieldText(BestmixToken.Field_URL, x => x.Url, true)
             .WithDynamicIsReadonly<CodeSettingsValue>(x => x.AreApiDetailsNotRequired)
             .WithDecorator<CodeSettingsValue>(cell => {

@@ -93,11 +93,11 @@ public sealed partial class ConfigurationSettingsViewModel : EditViewModelPartBa
 		norrorelGridContext.AddFieldForeignKeyLookup(this, BestmixToken.Field_MainLanguage, (RecipeLabelSettingsValue x) => x.Language1, languages, OnLanguage1Changed, isRequired: true);
 		// The extra language and servings cells are edited through dialogs, so they are one-way
 		// bound and read-only whenever the row says so.
-		norrorelGridContext.AddFieldMultiSelect(BestmixToken.Field_ExtraLanguages, (RecipeLabelSettingsValue x) => x.ExtraLanguagesDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectExtraLanguages(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearExtraLanguages), isTextEditable: true).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
+		norrorelGridContext.AddFieldMultiSelect(BestmixToken.Field_ExtraLanguages, (RecipeLabelSettingsValue x) => x.ExtraLanguagesDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectExtraLanguages(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearExtraLanguages), isReadOnly: false).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
 		// The servings column exists only when the food or pet food feature is enabled.
 		if (base.Permissions.HasFeature(BestmixFeature.FoodOrPetFood))
 		{
-			norrorelGridContext.AddFieldMultiSelect(BestmixToken.Navigation_Servings, (RecipeLabelSettingsValue x) => x.ServingsDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectServings(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearServings), isTextEditable: true).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
+			norrorelGridContext.AddFieldMultiSelect(BestmixToken.Navigation_Servings, (RecipeLabelSettingsValue x) => x.ServingsDisplayValue, CommandBuilder.CreateAsync((object x) => LabelSelectionCommandProvider.SelectServings(this, x)), CommandBuilder.CreateAsync(LabelSelectionCommandProvider.ClearServings), isReadOnly: false).WithIsOneWayBinding(isOneWayBinding: true).WithDynamicIsReadonly((RecipeLabelSettingsValue x) => x.IsMultiSelectReadOnly);
 		}
 		norrorelGridContext.EmptyStatesManager.ViewSize = EEmptyStatesViewSize.Small;
 		norrorelGridContext.ShowEditorButtonsAlways = true;

@@ -2162,12 +2162,15 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     }
 
     public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, ICommand command,
-        bool isTextEditable = false)
-        => AddFieldCommandEdit(headerToken, fieldBindingPath?.PropertyPath(), command, isTextEditable);
+        bool isTextEditable = false, bool isReadonly = false)
+        => AddFieldCommandEdit(headerToken, fieldBindingPath?.PropertyPath(), command, isTextEditable, isReadonly);
 
-    public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, string? fieldBindingPath, ICommand command, bool isTextEditable = false)
+    /// <summary>
+    /// isReadonly builds the field as not editable.
+    /// </summary>
+    public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, string? fieldBindingPath, ICommand command, bool isTextEditable = false, bool isReadonly = false)
     {
-        var field = new NorrorelGridField(NorrorelGridFieldType.CommandEdit, headerToken, fieldBindingPath, true)
+        var field = new NorrorelGridField(NorrorelGridFieldType.CommandEdit, headerToken, fieldBindingPath, !isReadonly)
         {
             Command = command, IsCommandEditTextEditable = isTextEditable
         };
@@ -2175,11 +2178,14 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return field;
     }
 
+    /// <summary>
+    /// isReadOnly builds the field as not editable.
+    /// </summary>
     public NorrorelGridField AddFieldMultiSelect(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath,
-        ICommand selectCommand, ICommand? clearCommand = null, bool isTextEditable = false)
+        ICommand selectCommand, ICommand? clearCommand = null, bool isTextEditable = false, bool isReadOnly = false)
     {
         var field = new NorrorelGridField(NorrorelGridFieldType.MultiSelect, headerToken,
-            fieldBindingPath.PropertyPath(), true)
+            fieldBindingPath.PropertyPath(), !isReadOnly)
         {
             Command = selectCommand, AdditionalCommand = clearCommand, IsCommandEditTextEditable = isTextEditable
         };

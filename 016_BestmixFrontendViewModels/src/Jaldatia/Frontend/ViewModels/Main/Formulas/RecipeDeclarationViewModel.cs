@@ -61,19 +61,20 @@ public partial class RecipeDeclarationViewModel : FormulaDeclarationViewModelBas
         gridContext.AddFieldCommandEdit(
                     BestmixToken.Field_DeclarationIngredientOrCategory, x => x.DeclarationIngredientOrCategoryDisplayValue,
                     CommandBuilder.CreateAsync(EditDeclaration, CanExecuteEditDeclaration),
-                    isTextEditable: true)
+                    isReadonly: false)
                 .WithDynamicCommandButtonImage<RecipeDeclarationCompositionValue>(x => x.DeclarationIngredientOrCategoryImage)
                 .WithDynamicTooltipBindingPath<RecipeDeclarationCompositionValue>(x => x.DeclarationIngredientOrCategoryDisplayValue)
                 .WithApplyRichTextStyle(NorrorelTextStyle.Bold)
                 .WithIsOneWayBinding(true);
 
-        gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, allowNullInput: false)
+        gridContext.AddFieldEnumLookup(BestmixToken.Field_DeclareAs, x => x.DeclareAs, RecipeDeclarationDeclareAs.GetAll(), DeclareAsWasSelected, isReadonly: false)
                     .WithShowClearButton(true)
                     .WithDynamicIsReadonly<RecipeDeclarationCompositionValue>(x => x.IsDeclareAsReadonly);
 
         gridContext.AddFieldEnumLookup(BestmixToken.Field_CalculationOfPercentage, x => x.CalculationOfPercentage,
                         RecipeDeclarationCalculationOfPercentage.GetAll(),
-                        CalculationOfPercentageChanged)
+                        CalculationOfPercentageChanged,
+                        isReadonly: false)
                     .WithDynamicIsReadonly<RecipeDeclarationCompositionValue>(x => x.IsCalculationOfPercentageReadonly);
 
         // Bulk column replacement for the method column acts on the rows currently selected in
