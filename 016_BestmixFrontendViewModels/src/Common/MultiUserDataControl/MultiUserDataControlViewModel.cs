@@ -172,7 +172,7 @@ namespace Bestmix.Frontend.ViewModels.Common.MultiUserDataControl
                 .WithWidthInPixels(150);
 
             entityLocksGridContext
-                .AddFieldDate(BestmixToken.Field_LockingDate, x => x.LockingDateLocal, isEditable: true)
+                .AddFieldDate(BestmixToken.Field_LockingDate, x => x.LockingDateLocal, showFullDateTime: true)
                 .WithWidthInPixels(150);
 
             entityLocksGridContext

@@ -23,7 +23,7 @@ namespace Bestmix.Frontend.ViewModels.Overview.Builders
          Context.AddFieldLabel(BestmixToken.Field_Lab, "LabDescription");
          Context.AddFieldLabel(BestmixToken.Field_LabReference, "LabReference");
          // The sampling date is shown without a time part.
-         Context.AddFieldDate(BestmixToken.Field_SamplingDate, "SamplingDate", isEditable: false);
+         Context.AddFieldDate(BestmixToken.Field_SamplingDate, "SamplingDate", showFullDateTime: false);
          // Named after the translated status value, so the displayed text is translated.
          Context.AddFieldLabel(BestmixToken.Field_SampleStatus, "Status").WithName("StatusTranslateTokenTokenTranslatedValue");
          // Only the first line of the memo appears in the grid.
