@@ -103,6 +103,9 @@ namespace Bestmix.Domain.Enums
 		Changed = 0x40000,
 		// The recipe screen marks this after the evaluation optimisation it runs when saving.
 		TargetsControlDirty = 0x80000,
+		// The recipe parameter screen marks this when a general information field (density, scrap,
+		// swing period, inclusion or feeding rate, price source, save-as ingredient) changes.
+		Information = 0x100000,
 		CALCULATE_PRICES = Prices,
 		FormulaPrices = Prices,
 		OwnMaterialValueChanged = OwnMaterials,

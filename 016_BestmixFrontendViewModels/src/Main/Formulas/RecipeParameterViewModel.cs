@@ -195,7 +195,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 				NotifyOfPropertyChange("IsPriceReadOnly");
 				await base.FormulaEditViewModel.OnAfterPricelistEdited();
 				await base.FormulaEditViewModel.InitializeExtraInformation();
-				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 			}).WithKey(FormFieldKeys.FormulaFormFieldKey.UsePriceListFrom);
 		}
 	}
@@ -214,14 +214,14 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			string postfixToken = _workingDataSet.UnitSystem?.DensityUnit?.DescriptionOrNoDescription;
 			ctx.AddFieldNumeric(BestmixToken.Field_Density, (Recipe x) => x.VisualDensity, DisplayWidth.Width125, async delegate(double? a)
 			{
-				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 			}).WithNumberOfDecimals(2)
 				.WithPostfixToken(postfixToken.AsToken())
 				.WithKey(FormFieldKeys.FormulaFormFieldKey.Density);
 		}
 		ctx.AddFieldNumeric(BestmixToken.Field_Scrap, (Recipe x) => x.VisualScrap, DisplayWidth.Width125, async delegate(double? a)
 		{
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithNumberOfDecimals(2)
 			.WithPostfixToken("%".AsToken())
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.Scrap);
@@ -279,13 +279,13 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			// Rounded weights are recalculated locally without queueing a formula function. The
 			// recipe is then marked changed.
 			await _calculateProductionPropertiesHelper.CalculateRoundedWeights(x, roundProduct: false);
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(base.DomainType.Image, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_ApplyProductionParameters), BestmixToken.Field_ApplyProductionParametersInfo, this))
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.ApplyProductionParameters)
 			.WithIsReadOnly(IsReadOnly);
 		ctx.AddFieldCheckBox(BestmixToken.Field_BlockedRecipe, (Recipe x) => x.BlockedRecipe, async delegate(bool x)
 		{
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithIsReadOnly(!base.Permissions.HasFunctionPermission(BestmixFunctionPermission.RecipeFunction_ManageBlockedRecipe, throwExceptionIfNoPermission: false) || IsReadOnly)
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.BlockedRecipe);
 		// Each flag holds if the user may switch to that composition state in either its
@@ -303,7 +303,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 				base.Entity.SwingUseConstraints = x;
 				NotifyOfPropertyChange("ShowSwingPeriod");
 				_recipeSwingHelper.PublishSwingUseConstraintsChanged();
-				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+				base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 			}).WithKey(FormFieldKeys.FormulaFormFieldKey.UseSwingConstraints)
 				.WithIsReadOnly(IsReadOnly);
 			ctx.AddFieldNumericInt(BestmixToken.Field_SwingPeriod, (Recipe x) => x.VisualSwingPeriod, DisplayWidth.Width125, async delegate(double? x)
@@ -326,7 +326,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		ctx.AddFieldEnumLookup(this, BestmixToken.Field_CompositionState, (Recipe x) => x.CompositionStateName, compositionStates, NorrorelApiFunction.Nothing, async delegate(BestmixFormulaCompositionState norrorelEnum)
 		{
 			await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetCompositionState, base.Entity, new FunctionArgument().WithEnum(norrorelEnum));
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithInformationTokenDialogCommand(FieldInformationDialogViewModel.CreateDialogCommand(BestmixImage.Recipe, BestmixToken.Tooltip_FieldInformation.WithParams(BestmixToken.Field_CompositionState), BestmixToken.Field_CompositionStateInfo, this))
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.CompositionState)
 			.WithIsReadOnly(IsRecipeCompositionStateReadOnly());
@@ -350,7 +350,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			.WithIsReadOnly(IsReadOnly);
 		ctx.AddFieldNumeric(BestmixToken.Field_InclusionRateDM, (Recipe x) => x.VisualInclusionRateDM, DisplayWidth.Width125, async delegate(double? a)
 		{
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithPostfixToken("%".AsToken())
 			.WithNumberOfDecimals(2)
 			.WithIsReadOnly(true)
@@ -397,7 +397,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			.WithIsReadOnly(IsReadOnly);
 		ctx.AddFieldCheckBox(BestmixToken.Field_ApplyIngredientPriceWhenIncluded, (Recipe x) => x.ApplyIngredientPriceWhenIncluded, async delegate(bool x)
 		{
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithKey(FormFieldKeys.FormulaFormFieldKey.ApplyIngredientPriceWhenIncluded)
 			.WithIsReadOnly(IsReadOnly)
 			.WithIndentation(25.0)
@@ -408,7 +408,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		NorrorelFilter<ListRecipe> filter3 = new NorrorelFilter<ListRecipe>((ListRecipe x) => x.HasReadPermission, NorrorelFilterOperator.Equal, value: true);
 		ctx.AddFieldForeignKeyLookup(this, this, BestmixToken.Field_ReferenceRecipe, (Recipe x) => x.ReferenceRecipe, list2, filter3, null, async delegate(ListRecipe x)
 		{
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.General);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}).WithDisplayWidth(DisplayWidth.Width600)
 			.WithKey(FormFieldKeys.FormulaFormFieldKey.ReferenceRecipe)
 			.WithIsReadOnly(IsReadOnly);
@@ -447,14 +447,14 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		base.Entity.SaveAsIngredientId = arg?.Id;
 		NotifyOfPropertyChange("ShowApplyIngredientPriceWhenIncluded");
 		await base.FormulaEditViewModel.HandleSaveAsIngredientChanged(arg);
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 	}
 
 	private async Task SetCompositionStateInc(BestmixFormulaCompositionState compositionState)
 	{
 		// Sent with a list holding only this recipe's typed id, together with the chosen state.
 		await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetCompositionStateInc, base.Entity, new FunctionArgument().WithTypedIdList([base.Entity.GetTypedId()]).WithEnum(compositionState));
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 	}
 
 	/// <summary>
@@ -469,7 +469,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			base.Entity.VisualSwingPeriod = _workingDataSet.SwingPeriod;
 		}
 		_recipeSwingHelper.SetSwingPeriod(base.Entity);
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 	}
 
 	/// <summary>
@@ -478,13 +478,13 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 	/// </summary>
 	public async Task SetInclusionRate(double? arg)
 	{
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		await ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetInclusionRate, base.Entity, new FunctionArgument().WithDouble(arg));
 	}
 
 	private Task SetVisualFeedingRate(BestmixFormulaFeedingRateType type, double? value)
 	{
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		return ExecuteSharedFunction<Recipe>(SharedFunction.FormulaSetFeedingRate, base.Entity, new FormulaSetFeedingRateArgs(type, value));
 	}
 
@@ -501,7 +501,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 		await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 		await base.FormulaEditViewModel.InitializeExtraInformation();
 		await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
-		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+		base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 	}
 
 	public async Task SetEvaporation(double? arg)
@@ -520,7 +520,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();
 			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}
 	}
 
@@ -538,7 +538,7 @@ public class RecipeParameterViewModel : FormulaParameterViewModel<Recipe>
 			await base.FormulaEditViewModel.OnAfterExecutedFormulaFunction(btfsResult);
 			await base.FormulaEditViewModel.InitializeExtraInformation();
 			await base.FormulaEditViewModel.RefreshInformationOnTopCompositionAndAnalysis(rebuildCompositionGrid: false);
-			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Prices);
+			base.Entity.ChangeManagement.FormulaChanges.MakeDirty(SingleFormulaChanges.Information);
 		}
 	}
 
