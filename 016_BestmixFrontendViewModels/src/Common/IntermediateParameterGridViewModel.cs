@@ -115,7 +115,7 @@ public class IntermediateParameterGridViewModel<T> : ViewModelBase, IHasEntity<T
         }
     }
     
-    public IntermediateParameterGridViewModel(T entity, IHasParameterSelectionValues template, NorrorelUserSettingKey parameterGridSettingKey, bool isCustomerSpecific, NorrorelTranslateToken loadCustomerParameterValuesToken = null)
+    public IntermediateParameterGridViewModel(T entity, IHasParameterSelectionValues template, NorrorelUserSettingKey parameterGridSettingKey, bool isCustomerSpecific = false, NorrorelTranslateToken loadCustomerParameterValuesToken = null)
     {
         Entity = entity;
         // The working data set is created once here and reused by every required-value check in

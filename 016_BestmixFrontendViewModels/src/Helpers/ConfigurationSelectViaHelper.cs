@@ -34,7 +34,7 @@ public class ConfigurationSelectViaHelper
 
 	public async Task UpdateConfigurationSelection(Configuration configuration, ConfigurationObjectIndex objectIndex,
 
-		string domainTypeName, bool isListControlViewModelInitialized)
+		string domainTypeName, bool isListControlViewModelInitialized = false)
 	{
 		// Once the list control is initialized, only an explicit RefreshSelection request rebuilds
 		// the list. The flag is cleared before the await.

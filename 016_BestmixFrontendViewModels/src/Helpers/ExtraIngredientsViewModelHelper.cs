@@ -62,7 +62,7 @@ public class ExtraIngredientsViewModelHelper
         get { return SelectedIngredientActionName == nameof(BestmixExtraIngredientAction.ReplaceEntireComposition); }
     }
 
-    public ExtraIngredientsViewModelHelper(ProductMaster productMaster, ViewModelBase viewModelBase, bool fromPostProcessing, List<int> ingredientIdsInComposition = null, bool isRationContext = false)
+    public ExtraIngredientsViewModelHelper(ProductMaster productMaster, ViewModelBase viewModelBase, bool fromPostProcessing = false, List<int> ingredientIdsInComposition = null, bool isRationContext = false)
     {
         ProductMaster = productMaster;
         ViewModelBase = viewModelBase;

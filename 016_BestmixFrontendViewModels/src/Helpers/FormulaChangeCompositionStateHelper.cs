@@ -464,7 +464,7 @@ public class FormulaChangeCompositionStateHelper<TFormula> where TFormula : Form
 
         // The field name must equal the composition value property name, and nameof keeps it in
         // step when the property is renamed.
-        var arg = new FormulaSetMaterialPriceArg(nameof(CompositionRow.CompositionValue.VisualPrice), args, _viewModel.AutomaticRunFinancialEquation, false);
+        var arg = new FormulaSetMaterialPriceArg(nameof(CompositionRow.CompositionValue.VisualPrice), args, _viewModel.AutomaticRunFinancialEquation);
 
         if (_isUsedInProject)
         {

@@ -221,7 +221,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
                     productionOrder,
                     new FunctionArgument
                     {
-                        Json = new ProductionOrderInitializeOnClientArg(productionOrderId, false).ToJson(),
+                        Json = new ProductionOrderInitializeOnClientArg(productionOrderId).ToJson(),
                         PassThroughObject = sharedState,
                     });
                 await _ownerViewModel.ExecuteSharedFunction(

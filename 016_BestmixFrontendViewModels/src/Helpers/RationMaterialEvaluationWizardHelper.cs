@@ -50,7 +50,7 @@ public class RationMaterialEvaluationWizardHelper
             new SelectConfigurationViewModel(this._sharedState, defaultConfiguration, configurations, selectedEntities, selectConfigurationUserSettingKeys, this._rationEditViewModel.TabManager,
                 this.SetPendingChangesForMaterialEvaluationOptimization),
             new SettingsViewModel(this._sharedState, BestmixToken.UiLabel_Settings),
-            new RationWizardIngredientEvaluationViewModel(this._rationEditViewModel.Entity, this._sharedState, false),
+            new RationWizardIngredientEvaluationViewModel(this._rationEditViewModel.Entity, this._sharedState),
             new RationWizardIngredientEvaluationViewModel(this._rationEditViewModel.Entity, this._sharedState, true),
             new MaterialEvaluationReportPreviewViewModel<Domain.DomainObjects.Formulas.Ration>(this._sharedState, this._rationEditViewModel.Entity)
         ];

@@ -124,7 +124,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
         /// to the given object when <see cref="Confirm"/> is called.
         /// </param>
         /// <param name="isNewTile">True when the tile is newly created, which makes it editable.</param>
-        public DashboardTileEditDialogViewModel(NorrorelDashboardTile tile, bool isNewTile)
+        public DashboardTileEditDialogViewModel(NorrorelDashboardTile tile, bool isNewTile = false)
         {
             UseModernStyle = false;
             _originalTile = tile;

@@ -489,7 +489,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
 
     private async Task OnTileEdited(NorrorelDashboardTile tile)
     {
-      DashboardTileEditDialogViewModel dialog = new DashboardTileEditDialogViewModel(tile, false);
+      DashboardTileEditDialogViewModel dialog = new DashboardTileEditDialogViewModel(tile);
       if (await DialogProvider.ShowDialog(dialog))
       {
         // Reprocess only the edited tile so its data and permissions reflect the dialog changes.

@@ -9,7 +9,7 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
 	/// </summary>
 	public class FormulaCalculateAnalysisAndPricesArg : CustomFunctionArgument
 	{
-		public FormulaCalculateAnalysisAndPricesArg(bool automaticRunEvaluationEquation, bool automaticRunFinancialEquation, bool refreshActiveProduct)
+		public FormulaCalculateAnalysisAndPricesArg(bool automaticRunEvaluationEquation, bool automaticRunFinancialEquation, bool refreshActiveProduct = false)
 		{
 			AutomaticRunEvaluationEquation = automaticRunEvaluationEquation;
 			AutomaticRunFinancialEquation = automaticRunFinancialEquation;

@@ -42,7 +42,7 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
       string fieldName,
       List<ValueArg> valueArgs,
       bool executeFinancialEquation,
-      bool setPricesToRevert)
+      bool setPricesToRevert = false)
     {
       FieldName = fieldName;
 

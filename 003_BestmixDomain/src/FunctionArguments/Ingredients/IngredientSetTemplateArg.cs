@@ -9,7 +9,7 @@ namespace Bestmix.Domain.FunctionArguments.Ingredients;
 /// </summary>
 public class IngredientSetTemplateArg : CustomFunctionArgument
 {
-    public IngredientSetTemplateArg(int? templateId, bool isCopyIngredient)
+    public IngredientSetTemplateArg(int? templateId, bool isCopyIngredient = false)
     {
         TemplateId = templateId;
         IsCopyIngredient = isCopyIngredient;

@@ -10,7 +10,7 @@ public class RecipeMultiblendBuildMaterialConsumptionDetailPerRecipeRowsArg : Cu
 {
     public RecipeMultiblendBuildMaterialConsumptionDetailPerRecipeRowsArg(
         NorrorelTypedId materialTypedId,
-        bool isConcentrate)
+        bool isConcentrate = false)
     {
         MaterialTypedId = materialTypedId;
         IsConcentrate = isConcentrate;

@@ -463,7 +463,7 @@ public class ProductionOrderInitializeLinkedProductForIncludeArg : CustomFunctio
 
 public class ProductionOrderInitializeOnClientArg : CustomFunctionArgument
 {
-    public ProductionOrderInitializeOnClientArg(Int32 entityId, Boolean productHasChanged)
+    public ProductionOrderInitializeOnClientArg(Int32 entityId, Boolean productHasChanged = false)
     {
         this.EntityId = entityId;
         this.ProductHasChanged = productHasChanged;

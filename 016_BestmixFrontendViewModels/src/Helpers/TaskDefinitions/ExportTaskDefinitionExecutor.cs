@@ -56,9 +56,9 @@ public class ExportTaskDefinitionExecutor : ITaskDefinitionActionExecutor
         // Selections are refreshed before filtering so the permission check sees the current list
         // objects.
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName, false);
+            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName);
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName, false);
+            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName);
 
         FilterEntityCollection(_configuration, _configuration.Selections.ObjectCollection1);
         FilterEntityCollection(_configuration, _configuration.Selections.ObjectCollection2);

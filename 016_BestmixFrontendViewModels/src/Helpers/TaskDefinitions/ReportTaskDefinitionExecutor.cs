@@ -42,11 +42,11 @@ public class ReportTaskDefinitionExecutor : ITaskDefinitionActionExecutor
         // All three selections are refreshed before filtering so permissions apply to current
         // objects.
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName, false);
+            ConfigurationObjectIndex.Main, _configuration.Selections.ObjectCollection1.DomainTypeName);
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName, false);
+            ConfigurationObjectIndex.Index2, _configuration.Selections.ObjectCollection2.DomainTypeName);
         await _configurationSelectViaHelper.UpdateConfigurationSelection(_configuration,
-            ConfigurationObjectIndex.Index3, _configuration.Selections.ObjectCollection3.DomainTypeName, false);
+            ConfigurationObjectIndex.Index3, _configuration.Selections.ObjectCollection3.DomainTypeName);
 
         TaskDefinitionReportHelper.RemoveEntitiesNoReadPermission(_configuration.Selections.ObjectCollection1);
         TaskDefinitionReportHelper.RemoveEntitiesNoReadPermission(_configuration.Selections.ObjectCollection2);

@@ -116,7 +116,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             // One argument carries all edited rows, so a multi-cell paste becomes a single
             // function call.
-            var arg = new FormulaSetMaterialPriceArg(fieldName, materials, AutomaticRunFinancialEquation, false);
+            var arg = new FormulaSetMaterialPriceArg(fieldName, materials, AutomaticRunFinancialEquation);
 
             // Inside a project the project-scoped function runs; otherwise the shared function
             // runs on the formula itself.

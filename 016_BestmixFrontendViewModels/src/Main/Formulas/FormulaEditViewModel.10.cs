@@ -392,7 +392,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 // Analysis and prices are recalculated after relinking, honouring the automatic
                 // evaluation and financial equation switches.
                 var args = new FormulaCalculateAnalysisAndPricesArg(
-                    AutomaticRunEvaluationEquation, AutomaticRunFinancialEquation, false);
+                    AutomaticRunEvaluationEquation, AutomaticRunFinancialEquation);
 
                 var executedFormulaFunctionResult = (await ExecuteSharedFunction(
                     SharedFunction.FormulaCalculateAnalysisAndPrices,

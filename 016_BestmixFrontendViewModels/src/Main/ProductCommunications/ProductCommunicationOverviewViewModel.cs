@@ -459,7 +459,7 @@ namespace Bestmix.Frontend.ViewModels.Main.ProductCommunications
         {
             // With no selection the id list is null and the dialog receives null.
             var productIds = OverviewContext.SelectedItems?.Select(x => x.ProductId).ToList();
-            var dialog = new ProductApproveRejectDialogViewModel(isApprove, productIds, false);
+            var dialog = new ProductApproveRejectDialogViewModel(isApprove, productIds);
 
             var okButtonClicked = await DialogProvider.ShowDialog(dialog, this);
 

@@ -118,7 +118,7 @@ public class ProductMasterExtraIngredientsViewModel : EditViewModelPartBase<Prod
     {
         await base.OnInitialized();
 
-        var extraIngredientsViewModelHelper = new ExtraIngredientsViewModelHelper(Entity, this, false);
+        var extraIngredientsViewModelHelper = new ExtraIngredientsViewModelHelper(Entity, this);
 
         await extraIngredientsViewModelHelper.Initialize();
         ActionFormContext = extraIngredientsViewModelHelper.CreateActionFormContext();

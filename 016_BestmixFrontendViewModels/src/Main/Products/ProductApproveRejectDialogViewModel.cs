@@ -141,7 +141,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
         /// The selected ids are copied to a list here, so later changes to the caller's sequence do
         /// not change which products the dialog loads.
         /// </summary>
-        public ProductApproveRejectDialogViewModel(bool isApprove, IEnumerable<int> selectedProductIds, bool canLoadProducts) : base()
+        public ProductApproveRejectDialogViewModel(bool isApprove, IEnumerable<int> selectedProductIds, bool canLoadProducts = false) : base()
         {
             UseModernStyle = false;
             _isApprove = isApprove;

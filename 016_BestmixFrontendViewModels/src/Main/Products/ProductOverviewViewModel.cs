@@ -594,7 +594,7 @@ public class ProductOverviewViewModel : BestmixOverviewViewModel<ListProduct>, I
     private async Task ShowApproveRejectDialog(bool isApprove)
     {
         var selectedIds = GetSelectedIds();
-        var dialog = new ProductApproveRejectDialogViewModel(isApprove, selectedIds, false);
+        var dialog = new ProductApproveRejectDialogViewModel(isApprove, selectedIds);
         await DialogProvider.ShowDialog(dialog, this);
     }
 

@@ -291,7 +291,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
 
             FormContext = await CreateFormContext();
 
-            IntermediateParameterGridViewModel = new IntermediateParameterGridViewModel<ProductionOrder>(Entity, Template, UserSettingKey.UserSettingsProductionOrder_Intermediate_InputParametersGrid, false);
+            IntermediateParameterGridViewModel = new IntermediateParameterGridViewModel<ProductionOrder>(Entity, Template, UserSettingKey.UserSettingsProductionOrder_Intermediate_InputParametersGrid);
 
             // The starting production date is remembered so that a rejected date change can be
             // reverted to it.

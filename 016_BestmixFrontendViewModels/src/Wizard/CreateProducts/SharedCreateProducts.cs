@@ -276,7 +276,7 @@ public class SharedCreateProducts : SharedConfiguration, ISharedCreateProducts
                     new ApiFunctionWithArgument(NorrorelApiFunction.SetCode,
                         new FunctionArgument().WithString(product.Code)),
                     new ApiFunctionWithArgument(ApiFunction.IngredientSetTemplate,
-                        new IngredientSetTemplateArg(configuration?.Settings.SaveAsIngredientTemplateId, false)),
+                        new IngredientSetTemplateArg(configuration?.Settings.SaveAsIngredientTemplateId)),
                     new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey,
                         new FunctionArgument {String = "CustomerId", Int = product.CustomerId}),
                 }.ComposeChainedFunctionArgument());

@@ -33,7 +33,7 @@ public class RationWizardIngredientEvaluationViewModel : WizardIngredientEvaluat
 
     protected override Norrorel.Framework.NorrorelEnums.NorrorelSharedFunction MaterialEvaluationCalculateWizardRows => SharedFunction.RationMaterialEvaluationCalculateWizardRows;
 
-    public RationWizardIngredientEvaluationViewModel(Ration ration, SharedMaterialEvaluation sharedState, bool functionalityAfterCalculatingResult)
+    public RationWizardIngredientEvaluationViewModel(Ration ration, SharedMaterialEvaluation sharedState, bool functionalityAfterCalculatingResult = false)
         : base(ration, sharedState, functionalityAfterCalculatingResult)
     {
     }

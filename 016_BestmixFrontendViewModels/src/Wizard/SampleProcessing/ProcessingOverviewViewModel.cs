@@ -659,7 +659,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SampleProcessing
                     await ExecuteFunction(
                         ApiFunction.IngredientSetTemplate,
                         SharedState.NewIngredient,
-                        new IngredientSetTemplateArg(tp?.Id, false));
+                        new IngredientSetTemplateArg(tp?.Id));
                     await PrepareTemplateContext(tp, isCustomerSpecific);
                 });
 

@@ -113,7 +113,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.SaveAsIngredient
                 }
             }
 
-            arg.Add(new ApiFunctionWithArgument(ApiFunction.IngredientSetTemplate, new IngredientSetTemplateArg(SelectedEntity!.Id, false)));
+            arg.Add(new ApiFunctionWithArgument(ApiFunction.IngredientSetTemplate, new IngredientSetTemplateArg(SelectedEntity!.Id)));
 
             // A general ingredient gets customer -1. A customer-specific one gets the given id,
             // unless that id is -1, in which case no customer is set at all.

@@ -11,7 +11,7 @@ namespace Bestmix.Domain.FunctionArguments.Multiblend.FormulaData;
 public class FormulaDataMaterialArg : CustomFunctionArgument
 {
 	public FormulaDataMaterialArg(NorrorelTypedId mainFormulaTypedId, NorrorelTypedId materialParentFormulaTypedId,
-		NorrorelTypedId materialTypedId, bool isConcentrate)
+		NorrorelTypedId materialTypedId, bool isConcentrate = false)
 	{
 		// Both formula ids are checked before they are stored. The material id is not checked.
 		Ensure.NotNull(mainFormulaTypedId, "The mainFormula typedId cannot be null.");

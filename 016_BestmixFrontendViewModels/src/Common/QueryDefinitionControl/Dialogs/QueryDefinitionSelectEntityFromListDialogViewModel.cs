@@ -171,7 +171,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.Dialogs
         /// <param name="isLogicalOperatorVisible">Determines the logical and/or operator is shown</param>
         /// <param name="selections">Should narrow the select options to eg only ingredients from a defined selection</param>
         /// <param name="isMultiSelectMode">True uses checkbox for selection, false a single click to pick</param>
-        public QueryDefinitionSelectEntityFromListDialogViewModel(NorrorelFilter<TList> filter, SelectFromListContext<TList> selectContext, bool isLogicalOperatorVisible, IEnumerable<int> preselectedIds = null, IEnumerable<ISelection> selections = null, IEnumerable<IQueryDefinition> queryDefinitions = null, bool isMultiSelectMode = true, string selectedDialogLogicalOperatorName = null, NorrorelTranslateToken overrideDisplayToken = null, bool limitNumberOfMaterials = false)
+        public QueryDefinitionSelectEntityFromListDialogViewModel(NorrorelFilter<TList> filter, SelectFromListContext<TList> selectContext, bool isLogicalOperatorVisible = false, IEnumerable<int> preselectedIds = null, IEnumerable<ISelection> selections = null, IEnumerable<IQueryDefinition> queryDefinitions = null, bool isMultiSelectMode = true, string selectedDialogLogicalOperatorName = null, NorrorelTranslateToken overrideDisplayToken = null, bool limitNumberOfMaterials = false)
         {
             _preselectedIds = preselectedIds;
             _isMultiSelectMode = isMultiSelectMode;

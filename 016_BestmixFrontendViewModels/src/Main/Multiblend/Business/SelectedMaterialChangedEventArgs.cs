@@ -9,7 +9,7 @@ public class SelectedMaterialChangedEventArgs : EventArgs
   /// <summary>
   /// The concentrate flag goes with the material id, as in the constraint events.
   /// </summary>
-  public SelectedMaterialChangedEventArgs(NorrorelTypedId materialTypedId, bool isConcentrate)
+  public SelectedMaterialChangedEventArgs(NorrorelTypedId materialTypedId, bool isConcentrate = false)
   {
     MaterialTypedId = materialTypedId;
     IsConcentrate = isConcentrate;

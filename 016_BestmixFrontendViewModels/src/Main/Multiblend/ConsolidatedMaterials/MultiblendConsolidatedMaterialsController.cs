@@ -225,7 +225,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.ConsolidatedMaterials
             {
                 var functionResponse = await _viewModelHelper.ExecuteFunctionPassingSharedState(
                     SharedFunction.RecipeMultiblendBuildConsolidatedMaterialDetailPerRecipeRows,
-                    new RecipeMultiblendBuildMaterialConsumptionDetailPerRecipeRowsArg(materialTypedId, false));
+                    new RecipeMultiblendBuildMaterialConsumptionDetailPerRecipeRowsArg(materialTypedId));
                 return functionResponse.Result.Json.FromJson<RecipeMultiblendConsolidatedMaterialDetailPerRecipeRowCollection>();
             }
         }

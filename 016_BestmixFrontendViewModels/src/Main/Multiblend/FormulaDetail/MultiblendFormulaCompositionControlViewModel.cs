@@ -652,7 +652,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
             {
             // Identifies the material by the formula, the parent formula and the material ids. The
             // same material can appear under more than one parent.
-            var materialArg = new FormulaDataMaterialArg(Formula.Model.TypedId, row.MaterialParentFormulaTypedId, row.MaterialTypedId, false);
+            var materialArg = new FormulaDataMaterialArg(Formula.Model.TypedId, row.MaterialParentFormulaTypedId, row.MaterialTypedId);
             var valueArg = new FormulaDataSetMaterialConstraintValueArg(materialArg, fieldName, arg.CellValue, row.ConstraintTypeName);
                 var result = await _controller.OnMaterialConstraintValueEdited(valueArg);
 
@@ -680,7 +680,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Multiblend.FormulaDetail
         private async Task MaterialConstraintTypeChanged(RecipeMultiblendFormulaDetailCompositionRow row, BestmixFormulaMaterialConstraintType constraintType)
         {
             using var conditionalFormattingDisabler = new ConditionalFormattingDisabler(CompositionContext);
-            var materialArg = new FormulaDataMaterialArg(Formula.Model.TypedId, row.MaterialParentFormulaTypedId, row.MaterialTypedId, false);
+            var materialArg = new FormulaDataMaterialArg(Formula.Model.TypedId, row.MaterialParentFormulaTypedId, row.MaterialTypedId);
             // Sends the previous type name along with the new one. This gives the controller both
             // sides of the change.
             var formulaDataSetMaterialConstraintTypeArg = new FormulaDataSetMaterialConstraintTypeArg(row.RecipeNodeId, materialArg,

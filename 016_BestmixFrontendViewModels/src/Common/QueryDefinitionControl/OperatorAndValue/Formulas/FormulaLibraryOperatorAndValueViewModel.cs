@@ -193,7 +193,7 @@ public class FormulaLibraryOperatorAndValueViewModel :
             new NorrorelFilter<ListLibrary>(
                 p => p.DomainSubTypeName, NorrorelFilterOperator.Equal, BestmixLibraryType.TextFormattedTypeFieldList));
         var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListLibrary>(
-            filter, selectDialogContext, false);
+            filter, selectDialogContext);
         
         if (await _dialogProvider.ShowDialog(dialog))
         {

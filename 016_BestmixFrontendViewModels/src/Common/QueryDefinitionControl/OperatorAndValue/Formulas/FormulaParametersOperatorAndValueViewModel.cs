@@ -124,7 +124,7 @@ public class FormulaParametersOperatorAndValueViewModel : IOperatorAndValueViewM
             new NorrorelFilter<ListParameter>(p => p.DomainSubTypeName, NorrorelFilterOperator.Equals, BestmixParameterType.NumericParameter)
         ]);
 
-        var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListParameter>(customFilter, context, false);
+        var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListParameter>(customFilter, context);
 
         var result = await _dialogProvider.ShowDialog(dialog);
 

@@ -132,7 +132,7 @@ namespace Bestmix.Frontend.ViewModels.Common.QueryDefinitionControl.OperatorAndV
                 HideSelectedItemsPane = true
             };
 
-            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListForecastList>(null, context, false);
+            var dialog = new QueryDefinitionSelectEntityFromListDialogViewModel<ListForecastList>(null, context);
 
             if (!await _dialogProvider.ShowDialog(dialog, null)) return;
             RecipeForecastValue = new RecipeForecastValueViewModel(dialog.SelectedItem);

@@ -771,7 +771,7 @@ public class MultiblendMaterialsMarketOverviewControlViewModel : ViewModelBase, 
 
         if (row is not null)
         {
-            OnSelectedMaterialChanged?.Invoke(this, new SelectedMaterialChangedEventArgs(row.MaterialTypedId, false));
+            OnSelectedMaterialChanged?.Invoke(this, new SelectedMaterialChangedEventArgs(row.MaterialTypedId));
         }
 
         await Task.CompletedTask;

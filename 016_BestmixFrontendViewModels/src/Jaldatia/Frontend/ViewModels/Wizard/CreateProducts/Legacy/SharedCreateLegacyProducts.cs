@@ -781,7 +781,7 @@ public class SharedCreateLegacyProducts : SharedConfiguration, ISharedCreateLega
             var args = new ApiFunctionWithArgumentCollection();
             args.Add(new ApiFunctionWithArgument(NorrorelApiFunction.SetCode, new FunctionArgument().WithString(ingredientCode)));
             args.Add(new ApiFunctionWithArgument(ApiFunction.IngredientSetTemplate,
-                new IngredientSetTemplateArg(ingredientTemplateId, false)));
+                new IngredientSetTemplateArg(ingredientTemplateId)));
             args.Add(new ApiFunctionWithArgument(NorrorelApiFunction.SetForeignKey, new FunctionArgument { String = "CustomerId", Int = product.CustomerId })); // this will create a specific ingredient instead of a general ingredient
 
             var apiArgument = args.ComposeChainedFunctionArgument();
