@@ -67,7 +67,7 @@ namespace Bestmix.Domain.Helpers
         /// Any other value, including null, gives percentage labels. Recipes get ingoing-weight
         /// labels; every other Formula gets plain weight labels.
         /// </summary>
-        public FormulaTranslatedEnumHelper(Formula formula, string unitDescription, string externalConstraintDescription)
+        public FormulaTranslatedEnumHelper(Formula formula, string unitDescription, string externalConstraintDescription = null)
             : this(formula.CompositionDisplayTypeNameOverride == BestmixCompositionDisplayType.OnBatchWeight.Name, unitDescription, externalConstraintDescription, formula is RecipeBase)
         {
         }

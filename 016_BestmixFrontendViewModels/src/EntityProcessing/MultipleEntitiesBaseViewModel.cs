@@ -528,7 +528,7 @@ public abstract class MultipleEntitiesBaseViewModel<TListSelection, TListSubEnti
 
         // SubEntityFolderNavigation is created in InitializeDataTab. This line throws if the
         // selection is edited before the data tab has been initialized once.
-        await SubEntityFolderNavigation!.Repopulate(GetSubEntitiesForFolderNavigation(), null);
+        await SubEntityFolderNavigation!.Repopulate(GetSubEntitiesForFolderNavigation());
     }
 
     private void ClearChanges()

@@ -96,7 +96,7 @@ public class EquationModelViewValidateScriptHelper {
 		// Any logged line with error left true latches _errors for the helper's lifetime, so later
 		// validation steps are skipped; only informational lines pass error false.
 		_errors |= error;
-		_outputLog.Add(new NorrorelScriptLogLine(_equation.Code, line, 0, text, null));
+		_outputLog.Add(new NorrorelScriptLogLine(_equation.Code, line, 0, text));
 	}
 
 	/// <summary>

@@ -226,7 +226,7 @@ public class MaterialPriceListCustomerOverlayPricesHelper
                 
         // The indexer throws if customerId has no overlay entry. AddMissingOverlays ensures one
         // exists for each requested customer. A non-double cell value becomes null.
-        model.OverlaysByCustomerId[customerId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+        model.OverlaysByCustomerId[customerId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
         // Inheritance is recomputed for the whole row, so descendants of the edited customer pick
         // up the new value right away.
         ApplyOverlayInheritance(model.OverlaysByCustomerId);

@@ -277,7 +277,7 @@ public class MaterialPriceListSiteOverlayPricesHelper
     public Task FixedCostValueEdited(RowCellValue rowCellValue, int siteId)
     {
         ((SitePriceOverlayMaterialRow<ListIngredient>)rowCellValue.CurrentRow).OverlaysBySiteId[siteId]
-                                                                              .ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+                                                                              .ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
         return Task.CompletedTask;
     }
     /// <summary>
@@ -314,7 +314,7 @@ public class MaterialPriceListSiteOverlayPricesHelper
         where TListObject : class, IListObject
     {
         var row = (SitePriceOverlayMaterialRow<TListObject>)rowCellValue.CurrentRow;
-        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
         ApplyOverlayInheritance(row.OverlaysBySiteId);
         return Task.CompletedTask;
     }

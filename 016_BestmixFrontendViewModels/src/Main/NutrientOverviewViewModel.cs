@@ -128,7 +128,7 @@ public class NutrientOverviewViewModel : BestmixOverviewViewModel<ListNutrient>
         {
             // The entity must be opened before the usage check, which reads nutvm.Entity.
             await nutvm.OnInitialized();
-            await nutvm.OpenEntity(selectedNutrient.Id, null);
+            await nutvm.OpenEntity(selectedNutrient.Id);
 
             if (!await CheckForUsage(nutvm.Entity, selectedType))
             {

@@ -190,7 +190,7 @@ namespace Bestmix.Frontend.ViewModels.Startup
       if (entityToOpen != null)
       {
         // Edit the entity
-        await ((ICanEditEntity)overview).EditEntity(entityToOpen, null);
+        await ((ICanEditEntity)overview).EditEntity(entityToOpen);
       }
     }
 

@@ -488,7 +488,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Base
             return busyItems;
         }
 
-        public async virtual Task OpenEntity(int entityId, string entityPassword) {
+        public async virtual Task OpenEntity(int entityId, string entityPassword = null) {
             Task<T> Fetcher() => ApiClient.Open<T>(entityId, entityPassword);
             await OpenEntityUsingFetcher(entityId, Fetcher);
         }

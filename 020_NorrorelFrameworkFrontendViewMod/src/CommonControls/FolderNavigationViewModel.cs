@@ -1345,7 +1345,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
         SelectedFolder = DefaultSelectedFolderId.HasValue ? FolderSelectionValues.FirstOrDefault(sv => sv.EntityId == DefaultSelectedFolderId) ?? RootFolderSelectionValue : RootFolderSelectionValue;
     }
 
-    public async Task Repopulate(IList<TList> filteredEntities, IEnumerable<SelectionValue<TList>> filteredEntitySelectionValues)
+    public async Task Repopulate(IList<TList> filteredEntities, IEnumerable<SelectionValue<TList>> filteredEntitySelectionValues = null)
     {
         // Entity maps are rebuilt before the folders, because the filter for empty folders reads
         // them.

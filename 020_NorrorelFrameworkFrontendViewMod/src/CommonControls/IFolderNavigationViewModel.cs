@@ -33,7 +33,7 @@ public interface IFolderNavigationViewModel<TList> : IHandle<EntityNotification>
     /// Rebuilds the tree from an already filtered entity list together with the selection value for
     /// each entity.
     /// </summary>
-    Task Repopulate(IList<TList> filteredEntities, IEnumerable<SelectionValue<TList>> filteredEntitySelectionValues);
+    Task Repopulate(IList<TList> filteredEntities, IEnumerable<SelectionValue<TList>> filteredEntitySelectionValues = null);
     bool RootFolderIsChecked { get; }
     void SetCurrentHierarchical(string domainKey);
     void SelectRootFolder();

@@ -113,7 +113,7 @@ namespace Bestmix.Domain.Dtos.IngredientPricelistOverlays
 		/// </summary>
 		public bool HasChanges => !OriginalPersistedValue.EqualsWithinTolerance(CurrentPersistedValue, 1e-06);
 		public void ReplacePriceValue(string selectedReplaceOptionName, double? numericDoubleInput,
-			double? numericDoubleOldValue)
+			double? numericDoubleOldValue = null)
 		{
 			// This overload uses the current displayed value as the starting point for the replace
 			// rule.

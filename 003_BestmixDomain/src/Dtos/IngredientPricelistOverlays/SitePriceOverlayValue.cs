@@ -314,7 +314,7 @@ public class SitePriceOverlayValue : OverwritableObjectWithListObjects
     /// <summary>
     /// Uses the current displayed price as the value the replace option is applied to.
     /// </summary>
-    public void ReplacePriceValue(string selectedReplaceOptionName, double? numericDoubleInput, double? numericDoubleOldValue)
+    public void ReplacePriceValue(string selectedReplaceOptionName, double? numericDoubleInput, double? numericDoubleOldValue = null)
     {
         ReplacePriceValue(VisualValue, selectedReplaceOptionName, numericDoubleInput, numericDoubleOldValue);
     }
@@ -336,7 +336,7 @@ public class SitePriceOverlayValue : OverwritableObjectWithListObjects
     /// <summary>
     /// Same flow as ReplacePriceValue, but it leaves InheritedFromSiteId untouched.
     /// </summary>
-    public void ReplaceFixedCostValue(string selectedReplaceOptionName, double? numericDoubleInput, double? numericDoubleOldValue)
+    public void ReplaceFixedCostValue(string selectedReplaceOptionName, double? numericDoubleInput, double? numericDoubleOldValue = null)
     {
         double? replacedValue = Norrorel.Framework.Helpers.GridValueReplaceLogicHelper.Replace(VisualFixedCostValue, selectedReplaceOptionName, numericDoubleInput, numericDoubleOldValue);
 

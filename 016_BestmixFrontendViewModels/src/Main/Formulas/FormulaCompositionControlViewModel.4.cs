@@ -118,8 +118,8 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
 
     private async Task ApplyFiltering()
     {
-        await OnMaterialViewFilterFieldEdited(new FilterArgs(MaterialViewName, null));
-        await OnAvailabilityFilterFieldEdited(new FilterArgs(MaterialAvailabilityName, null));
+        await OnMaterialViewFilterFieldEdited(new FilterArgs(MaterialViewName));
+        await OnAvailabilityFilterFieldEdited(new FilterArgs(MaterialAvailabilityName));
     }
 
     private async Task ShowExtraIngredientsDialog()

@@ -253,7 +253,7 @@ public abstract partial class FormulaEditViewModel<TFormula> :
 		TabValidator.StartListeningToTabChanges();
 	}
 
-	public override async Task OpenEntity(int entityId, string entityPassword) =>
+	public override async Task OpenEntity(int entityId, string entityPassword = null) =>
 		await OpenEntityUsingFetcher(entityId, () => Open(entityId));
 
 	public override async Task OnWhileEntityOpen(int entityId)

@@ -57,7 +57,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
             _ingredient = await ApiClient.Get<Ingredient>(_includedIngredientId);
             if (_ingredient != null)
             {
-                await OpenEntity(_includedIngredientId, null);
+                await OpenEntity(_includedIngredientId);
             }
         }
 

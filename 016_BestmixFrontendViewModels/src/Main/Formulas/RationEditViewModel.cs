@@ -277,7 +277,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         /// </summary>
         /// <param name="entityId"> The entity id. </param>
         /// <param name="entityPassword"> The entity password. </param>
-        public override Task OpenEntity(int entityId, string entityPassword)
+        public override Task OpenEntity(int entityId, string entityPassword = null)
         {
             return OpenEntityUsingFetcher(entityId, async () =>
             {
@@ -1292,7 +1292,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
                 await viewModel.TabManager.CloseTab(viewModel);
 
                 await newVm.TabManager.OpenTab(newVm, newVm.DomainType, copy.Id);
-                await newVm.OpenEntity(copy.Id, null);
+                await newVm.OpenEntity(copy.Id);
 
                 if (constraintsHaveChanged)
                 {
@@ -1546,7 +1546,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
 
             ingredientViewModel = new IngredientEditViewModel { TabManager = TabManager };
             await TabManager.OpenTab(ingredientViewModel, NorrorelDomainType.GetByType<Bestmix.Domain.DomainObjects.Ingredient>(), ingredientId);
-            await ingredientViewModel.OpenEntity(ingredientId, null);
+            await ingredientViewModel.OpenEntity(ingredientId);
         }
 
         private NorrorelFilter<ListCustomer> CreateCustomerFilterForSaveAsNewIngredient(int rationCustomerId)

@@ -382,8 +382,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
 		grid.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
 		// Old and new values are rendered by each row's DataType, so one column can hold values of
 		// several types, including multi-language text.
-		grid.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, null).WithUseMultiLanguageTextLabel(true);
-		grid.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, null).WithUseMultiLanguageTextLabel(true);
+		grid.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType).WithUseMultiLanguageTextLabel(true);
+		grid.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType).WithUseMultiLanguageTextLabel(true);
 
 		// Rows are read through a delegate, so the grid shows the current GeneralInformationRows
 		// each time it asks, rather than a copy taken here.

@@ -63,8 +63,8 @@ public partial class RecipeAuditTrailViewModel : DialogViewModelBase, ICanConfir
         gridContext.AddFieldLabel(NorrorelTranslateToken.Field_ExtendedDescription, x => x.ExtendedDescription).WithIsVisible(false);
         gridContext.AddFieldLabel(BestmixToken.Field_Field, x => x.Field);
         // Unlike allergens, claim values get no fixed decimal count.
-        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType, null);
-        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType, null);
+        gridContext.AddFieldVariableType("OldValue", NorrorelTranslateToken.Field_OldValue, x => x.VisualOldValue, x => x.DataType);
+        gridContext.AddFieldVariableType("NewValue", NorrorelTranslateToken.Field_NewValue, x => x.VisualNewValue, x => x.DataType);
         gridContext.DynamicItems = () => ClaimRows;
 
         gridContext.UserSettings = UserSettingsService.Controls.GetOrCreateUserSetting(

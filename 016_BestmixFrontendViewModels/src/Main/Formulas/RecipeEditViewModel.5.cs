@@ -196,7 +196,7 @@ public partial class RecipeEditViewModel : FormulaEditViewModel<Recipe>, ICanSav
             // The tab is opened before the entity is loaded into the view model.
             var vm = new IngredientEditViewModel { TabManager = TabManager };
             await TabManager.OpenTab(vm, ingredient.GetMappedDomainType(), ingredient.Id);
-            await vm.OpenEntity(ingredient.Id, null);
+            await vm.OpenEntity(ingredient.Id);
         }
     }
 

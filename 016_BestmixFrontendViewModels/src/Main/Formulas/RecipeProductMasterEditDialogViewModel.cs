@@ -40,7 +40,7 @@ public class RecipeProductMasterEditDialogViewModel : ProductMasterEditViewModel
 		// If the record cannot be fetched, no entity is opened.
 		if (_productMaster != null)
 		{
-			await OpenEntity(_productMaster.Id, null);
+			await OpenEntity(_productMaster.Id);
 		}
 	}
 

@@ -298,7 +298,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
         SelectedCustomers.AddRange(_selectionUserSettings);
 
         await CustomerSelectionViewModel.ApplyCheckedStateForSelection(SelectedCustomers.ToList());
-        await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems, null);
+        await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems);
 
         SelectedTabIndex = _selectionUserSettings.Any() ? TabIndexData : TabIndexSelection;
         await SelectedTabChanged();
@@ -401,7 +401,7 @@ public class EditIngredientCustomerOriginViewModel : ViewModelBase, ICanHaveMult
             SelectedCustomers.Clear();
             SelectedCustomers.AddRange(CustomerSelectionViewModel.SelectedItems.Select(entity => entity.Id));
 
-            await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems, null);
+            await CustomerFolderNavigationViewModel.Repopulate(CustomerSelectionViewModel.SelectedItems);
         }
     }
 

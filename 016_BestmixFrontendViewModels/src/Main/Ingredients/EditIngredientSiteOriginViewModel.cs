@@ -280,7 +280,7 @@ public class EditIngredientSiteOriginViewModel : ViewModelBase, IHasEntity<Ingre
 		SelectedSites.Clear();
 		SelectedSites.AddRange(_selectionUserSettings);
 		await SiteSelectionViewModel.ApplyCheckedStateForSelection(SelectedSites.ToList());
-		await SiteFolderNavigationViewModel.Repopulate(SiteSelectionViewModel.SelectedItems, null);
+		await SiteFolderNavigationViewModel.Repopulate(SiteSelectionViewModel.SelectedItems);
 
 		SelectedTabIndex = _selectionUserSettings.Any() ? TabIndexData : TabIndexSelection;
 		await SelectedTabChanged();
@@ -358,7 +358,7 @@ public class EditIngredientSiteOriginViewModel : ViewModelBase, IHasEntity<Ingre
 		{
 			SelectedSites.Clear();
 			SelectedSites.AddRange(SiteSelectionViewModel.SelectedItems.Select(entity => entity.Id));
-			await SiteFolderNavigationViewModel.Repopulate(SiteSelectionViewModel.SelectedItems, null);
+			await SiteFolderNavigationViewModel.Repopulate(SiteSelectionViewModel.SelectedItems);
 		}
 	}
 

@@ -35,6 +35,6 @@ public class EditLinkedProductDialogViewModel : ProductEditViewModel, IHasWindow
     public override async Task OnViewLoaded()
     {
         await base.OnViewLoaded();
-        await OpenEntity(_productId, null);
+        await OpenEntity(_productId);
     }
 }

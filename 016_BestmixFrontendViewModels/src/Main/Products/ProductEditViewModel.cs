@@ -1032,7 +1032,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Products
                 }
                 IngredientEditViewModel vm = new IngredientEditViewModel { TabManager = TabManager };
                 await TabManager.OpenTab(vm, ingredient.GetMappedDomainType(), ingredient.Id);
-                await vm.OpenEntity(ingredient.Id, null);
+                await vm.OpenEntity(ingredient.Id);
             }
             else
             {

@@ -169,7 +169,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Samples
                 {
                     var ingrEditPage = new IngredientEditViewModel { TabManager = TabManager };
                     await TabManager.OpenTab(ingrEditPage, ingrEditPage.DomainType);
-                    await ingrEditPage.OpenEntity(wizardCtx.NewIngredientId.Value, null);
+                    await ingrEditPage.OpenEntity(wizardCtx.NewIngredientId.Value);
                 }
                 else if (wizardCtx.ProcessingConfiguration.IsOverlay && wizardCtx.IngredientOverlayWorkingCopy?.Id != null)
                 {

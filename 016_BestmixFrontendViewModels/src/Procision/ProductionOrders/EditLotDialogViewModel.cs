@@ -81,7 +81,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
         {
             // The base load runs first so the view is ready before the lot is opened into it.
             await base.OnViewLoaded();
-            await OpenEntity(_lotId, null);
+            await OpenEntity(_lotId);
         }
     }
 }

@@ -800,7 +800,7 @@ namespace Bestmix.Frontend.ViewModels.Procision.ProductionOrders
             return Task.CompletedTask;
         }
 
-        public override async Task OpenEntity(int entityId, string entityPassword)
+        public override async Task OpenEntity(int entityId, string entityPassword = null)
         {
             await OpenEntityUsingFetcher(entityId, () => OpenProductionOrderOnClient(entityId));
         }

@@ -23,7 +23,7 @@ namespace Norrorel.Framework.Scripting.Helpers
 
         public long? ElapsedTime { get; set; }
 
-        public NorrorelScriptLogLine(string scriptName, int? scriptLine, int? scriptNestedLevel, string text, long? elapsedTime)
+        public NorrorelScriptLogLine(string scriptName, int? scriptLine, int? scriptNestedLevel, string text, long? elapsedTime = null)
         {
             ScriptLine = scriptLine;
             ScriptName = scriptName;

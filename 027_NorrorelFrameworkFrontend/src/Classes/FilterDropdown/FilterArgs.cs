@@ -18,7 +18,7 @@ namespace Norrorel.Framework.Frontend.Classes.FilterDropdown
         /// <summary>
         /// Both values are stored as given; neither is validated or parsed here.
         /// </summary>
-        public FilterArgs(string filterFieldName, string serializedValue)
+        public FilterArgs(string filterFieldName, string serializedValue = null)
         {
             FilterFieldName = filterFieldName;
             SerializedValue = serializedValue;

@@ -1713,7 +1713,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
 
     public NorrorelGridField AddFieldVariableType(string name, NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath,
         Expression<Func<T, NorrorelDataType>> typeBindingPath,
-        Expression<Func<T, object>> listValuesBindingPath, int? maxLength = null!, bool isEditable = true, Func<RowCellValue, Task> onGridCellUserEdited = null!,
+        Expression<Func<T, object>> listValuesBindingPath = null, int? maxLength = null!, bool isEditable = true, Func<RowCellValue, Task> onGridCellUserEdited = null!,
         int? forcePosition = null,
         Expression<Func<NorrorelTranslateToken>>? dynamictoken = null, IControlUserSetting? settingForListValuesGrid = null, IControlUserSetting? settingForListValuesLookup = null)
         => AddFieldVariableType(name, headerToken, fieldBindingPath?.PropertyPath(),

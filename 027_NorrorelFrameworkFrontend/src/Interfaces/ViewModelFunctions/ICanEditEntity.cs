@@ -8,5 +8,5 @@ public interface ICanEditEntity
     /// <summary>
     /// Edits the entity behind a list row, given the entity password.
     /// </summary>
-    Task EditEntity(IListObject dto, string entityPassword);
+    Task EditEntity(IListObject dto, string entityPassword = null);
 }

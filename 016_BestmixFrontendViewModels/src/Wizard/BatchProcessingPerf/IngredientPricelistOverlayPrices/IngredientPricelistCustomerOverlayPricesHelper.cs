@@ -189,7 +189,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessingPerf.IngredientPrice
 
             // When we replace the base price to customer
             editedIngredientRow.OverlaysByCustomerId[customerId]
-                               .ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+                               .ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
 
             // Then we need to reset inherit all higher customer prices
             ApplyOverlayInheritance(editedIngredientRow.OverlaysByCustomerId);

@@ -296,7 +296,7 @@ public class IngredientPricelistSiteOverlayPricesHelper
         var row = (SitePriceOverlayIngredientRow)rowCellValue.CurrentRow;
         // A direct cell edit is treated as a plain "replace with" of the new value. A null or
         // non-double cell value is passed on as null.
-        row.OverlaysBySiteId[siteId].ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+        row.OverlaysBySiteId[siteId].ReplaceFixedCostValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
         
         return Task.CompletedTask;
     }
@@ -332,7 +332,7 @@ public class IngredientPricelistSiteOverlayPricesHelper
     public Task ValueEdited(RowCellValue rowCellValue, int siteId)
     {
         var row = (SitePriceOverlayIngredientRow)rowCellValue.CurrentRow;
-        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?, null);
+        row.OverlaysBySiteId[siteId].ReplacePriceValue(NorrorelReplaceDialogOption.ReplaceWith.Name, rowCellValue.CellValue as double?);
         // After a price edit, inheritance is recalculated for the whole row, because sites below
         // the edited one may take their value from it.
         ApplyOverlayInheritance(row.OverlaysBySiteId);

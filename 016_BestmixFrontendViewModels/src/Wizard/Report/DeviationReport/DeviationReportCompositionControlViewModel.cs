@@ -240,7 +240,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.Report.DeviationReport
             this.TargetFormula = targetFormula;
 
             var compositionUnit = this._wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-            this.FormulaTranslatedEnumHelper = new FormulaTranslatedEnumHelper(this.SourceFormula, compositionUnit, null);
+            this.FormulaTranslatedEnumHelper = new FormulaTranslatedEnumHelper(this.SourceFormula, compositionUnit);
             this.FormulaTranslatedEnumHelper.RegisterTranslatedFormulaMaterialConstraintEnums();
         }
 

@@ -150,7 +150,7 @@ public abstract class DeviationReportExternalConstraintViewModel : DeviationRepo
         // If the unit system or composition unit is missing, an empty unit string is used instead
         // of failing.
         var compositionUnit = _wds.UnitSystem?.CompositionUnit?.DescriptionOrNoDescription ?? string.Empty;
-        FormulaTranslatedEnumHelper = new FormulaTranslatedEnumHelper(SourceFormula, compositionUnit, null);
+        FormulaTranslatedEnumHelper = new FormulaTranslatedEnumHelper(SourceFormula, compositionUnit);
         CompositionDisplayTypeName = _wds.CompositionDisplayTypeName;
     }
 

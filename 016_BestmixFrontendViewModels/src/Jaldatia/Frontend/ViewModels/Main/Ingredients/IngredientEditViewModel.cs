@@ -2017,7 +2017,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                         TabManager = TabManager
                     };
                     await TabManager.OpenTab(vm, vm.DomainType);
-                    await vm.OpenEntity(wizardCtx.NewIngredientId.Value, null);
+                    await vm.OpenEntity(wizardCtx.NewIngredientId.Value);
                 }
                 else
                 {
@@ -2450,7 +2450,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Ingredients
                 await viewModel.TabManager.CloseTab(viewModel).ContinueWith(x =>
                     newVm.TabManager.OpenTab(newVm, newVm.DomainType, copy.Id));
 
-                await newVm.OpenEntity(copy.Id, null);
+                await newVm.OpenEntity(copy.Id);
             }
         }
 
