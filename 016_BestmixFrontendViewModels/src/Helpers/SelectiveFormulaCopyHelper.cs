@@ -321,7 +321,7 @@ namespace Bestmix.Frontend.ViewModels.Helpers
         /// </summary>
         public INorrorelGridContext CreateTreeViewContext(
             IEnumerable<FormulaSelectionItem> formulaSelectionItems,
-            FormulaCopyContext<TFormula> formulaCopyContext, Func<Task> selectionChangedHandler = null)
+            FormulaCopyContext<TFormula> formulaCopyContext = null, Func<Task> selectionChangedHandler = null)
         {
             var gridContext =
                 _viewModelBase.GridContextBuilder.CreateTreeContext(() => formulaSelectionItems, null, null, true);

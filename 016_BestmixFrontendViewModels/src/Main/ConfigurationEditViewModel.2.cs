@@ -455,7 +455,7 @@ namespace Bestmix.Frontend.ViewModels.Main
             // DisplaySequence.
             selectiveCopyHelper.SetSequence(Entity.Selections.FormulaSelectionItems);
 
-            return selectiveCopyHelper.CreateTreeViewContext(Entity.Selections.FormulaSelectionItems.OrderBy(x => x.DisplaySequence), null);
+            return selectiveCopyHelper.CreateTreeViewContext(Entity.Selections.FormulaSelectionItems.OrderBy(x => x.DisplaySequence));
         }
 
         private void SetFormulaSelectionItems(SelectiveFormulaCopyHelper<Formula> selectiveFormulaCopyHelper)

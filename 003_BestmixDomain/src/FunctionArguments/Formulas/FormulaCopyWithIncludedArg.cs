@@ -21,7 +21,7 @@ namespace Bestmix.Domain.FunctionArguments.Formulas
 		public void AddCopyItem(
 			CopyRecipeDto copyItem,
 			CodeOrigin codeOrigin,
-			int? workingCopyId,
+			int? workingCopyId = null,
 			bool isCopyToNewVersion = false)
 		{
 			ChangedCopyFieldsById.Add(copyItem.RecipeId, new ChangedCopyFields

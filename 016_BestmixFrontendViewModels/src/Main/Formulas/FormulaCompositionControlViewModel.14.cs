@@ -215,7 +215,7 @@ public partial class FormulaCompositionControlViewModel<TFormula> : ViewModelBas
         internal int? Index;
         internal List<RowCellValue> RowCellValues = [];
 
-        internal PasteColumnInfo(string headerName, string compositionPropertyName)
+        internal PasteColumnInfo(string headerName, string compositionPropertyName = null)
         {
             HeaderName = headerName;
             CompositionPropertyName = compositionPropertyName;

@@ -56,7 +56,7 @@ namespace Bestmix.Frontend.ViewModels.Main.Formulas
         var headerPercentage = _pasteFieldPercentage.ActualHeaderDisplayValue.TrimEnd();
         var headerWeight = _pasteFieldWeight.ActualHeaderDisplayValue.TrimEnd();
 
-        var columnCode = new PasteColumnInfo(headerCode, null);
+        var columnCode = new PasteColumnInfo(headerCode);
         var pasteColumns = new List<PasteColumnInfo>
         {
             new(headerMinimum, nameof(CompositionRow.MaterialConstraint.VisualMinimum)),

@@ -175,7 +175,7 @@ namespace Bestmix.Frontend.ViewModels.Wizard.BatchProcessing
             var selectHelper = new SelectiveFormulaCopyHelper<TFormula>(this);
             selectHelper.AddMissingSelectionItems(_sharedConfiguration.Configuration);
             selectHelper.SetSequence(_sharedConfiguration.Configuration.Selections.FormulaSelectionItems);
-            GridContext = selectHelper.CreateTreeViewContext(_sharedConfiguration.Configuration.Selections.FormulaSelectionItems.OrderBy(x=>x.DisplaySequence), null);
+            GridContext = selectHelper.CreateTreeViewContext(_sharedConfiguration.Configuration.Selections.FormulaSelectionItems.OrderBy(x=>x.DisplaySequence));
             // Runs after the grid is built, using the same item list, so the info messages match
             // what is shown.
             selectHelper.SetInfoTokenVisibility(_sharedConfiguration.Configuration.Selections.FormulaSelectionItems);

@@ -208,7 +208,7 @@ public class PostProcessingSelectionsViewModel : WizardExPageViewModelBase, IHas
         selectiveFormulaCopyHelper.SetSequence(_sharedCreateProductsMultipleSites.FormulaSelectionItems);
 
         // The grid shows the items sorted by DisplaySequence, which SetSequence has just assigned.
-        GridContext = selectiveFormulaCopyHelper.CreateTreeViewContext(_sharedCreateProductsMultipleSites.FormulaSelectionItems.OrderBy(x => x.DisplaySequence), null);
+        GridContext = selectiveFormulaCopyHelper.CreateTreeViewContext(_sharedCreateProductsMultipleSites.FormulaSelectionItems.OrderBy(x => x.DisplaySequence));
         selectiveFormulaCopyHelper.SetInfoTokenVisibility(_sharedCreateProductsMultipleSites.FormulaSelectionItems);
     }
     

@@ -348,7 +348,7 @@ public class ChangeMultipleRecipesWithIncludedViewModel : ViewModelBase
                 // recipe's domain key is seen, so a main recipe that occurs twice is copied once.
                 foreach (var child in copyItems.Where(x => x.MainRecipeId == mainCopyItem.RecipeId))
                 {
-                    functionArgument.AddCopyItem(child, codeOrigin, null);
+                    functionArgument.AddCopyItem(child, codeOrigin);
                 }
                 
                 functionArgument.SetReasonForChange(ReasonForChange);
