@@ -1086,16 +1086,50 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
             fieldBindingPath?.PropertyPath(), isEditable, (int?)null,
             (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!);
 
+    /// <summary>
+    /// isSorting: false builds the column as not sortable.
+    /// </summary>
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,
         Expression<Func<T, object>> fieldBindingPath,
         bool isEditable = false,
         int? numberOfDecimals = null,
-        int? forcePosition = null!)
+        int? forcePosition = null!,
+        bool isSorting = true)
         => AddFieldNumeric(headerToken,
             fieldBindingPath?.PropertyPath(), isEditable, numberOfDecimals,
             (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!,
-            forcePosition);
+            forcePosition).WithIsSortable(isSorting);
+
+    /// <summary>
+    /// Read-only numeric column whose decimals come from the row. hideIfEmptyColumn says whether
+    /// the column may be hidden when every row is empty; false keeps it shown.
+    /// </summary>
+    public NorrorelGridField AddFieldNumeric(NorrorelTranslateToken headerToken,
+        Expression<Func<T, object>> fieldBindingPath, bool? hideIfEmptyColumn,
+        Expression<Func<T, int?>> numberOfDecimalsBindingPath)
+    {
+        var field = AddFieldNumeric(headerToken,
+            fieldBindingPath?.PropertyPath(), false,
+            numberOfDecimalsBindingPath?.PropertyPath(), null!,
+            null!);
+        field.HideIfEmptyColumn = hideIfEmptyColumn ?? false;
+        return field;
+    }
+
+    /// <summary>
+    /// Read-only numeric column with a fixed number of decimals. hideIfEmptyColumn as above.
+    /// </summary>
+    public NorrorelGridField AddFieldNumeric(NorrorelTranslateToken headerToken,
+        Expression<Func<T, object>> fieldBindingPath, bool? hideIfEmptyColumn,
+        int? numberOfDecimals)
+    {
+        var field = AddFieldNumeric(headerToken,
+            fieldBindingPath?.PropertyPath(), false, numberOfDecimals,
+            (Func<List<RowCellValue>, Task>)null!, (Func<List<RowCellValue>, Task>)null!);
+        field.HideIfEmptyColumn = hideIfEmptyColumn ?? false;
+        return field;
+    }
 
     public NorrorelGridField AddFieldNumeric(
         NorrorelTranslateToken headerToken,
@@ -1679,7 +1713,7 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
 
     public NorrorelGridField AddFieldVariableType(string name, NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath,
         Expression<Func<T, NorrorelDataType>> typeBindingPath,
-        Expression<Func<T, object>> listValuesBindingPath, int? maxLength = null!, bool isEditable = true, Func<RowCellValue, Task> onGridCellUserEdited = null!,
+        Expression<Func<T, object>> listValuesBindingPath = null, int? maxLength = null!, bool isEditable = true, Func<RowCellValue, Task> onGridCellUserEdited = null!,
         int? forcePosition = null,
         Expression<Func<NorrorelTranslateToken>>? dynamictoken = null, IControlUserSetting? settingForListValuesGrid = null, IControlUserSetting? settingForListValuesLookup = null)
         => AddFieldVariableType(name, headerToken, fieldBindingPath?.PropertyPath(),
@@ -2128,12 +2162,15 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
     }
 
     public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath, ICommand command,
-        bool isTextEditable = false)
-        => AddFieldCommandEdit(headerToken, fieldBindingPath?.PropertyPath(), command, isTextEditable);
+        bool isTextEditable = false, bool isReadonly = false)
+        => AddFieldCommandEdit(headerToken, fieldBindingPath?.PropertyPath(), command, isTextEditable, isReadonly);
 
-    public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, string? fieldBindingPath, ICommand command, bool isTextEditable = false)
+    /// <summary>
+    /// isReadonly builds the field as not editable.
+    /// </summary>
+    public NorrorelGridField AddFieldCommandEdit(NorrorelTranslateToken headerToken, string? fieldBindingPath, ICommand command, bool isTextEditable = false, bool isReadonly = false)
     {
-        var field = new NorrorelGridField(NorrorelGridFieldType.CommandEdit, headerToken, fieldBindingPath, true)
+        var field = new NorrorelGridField(NorrorelGridFieldType.CommandEdit, headerToken, fieldBindingPath, !isReadonly)
         {
             Command = command, IsCommandEditTextEditable = isTextEditable
         };
@@ -2141,11 +2178,14 @@ public class NorrorelGridContext<T> : INorrorelGridContext<T>
         return field;
     }
 
+    /// <summary>
+    /// isReadOnly builds the field as not editable.
+    /// </summary>
     public NorrorelGridField AddFieldMultiSelect(NorrorelTranslateToken headerToken, Expression<Func<T, object>> fieldBindingPath,
-        ICommand selectCommand, ICommand? clearCommand = null, bool isTextEditable = false)
+        ICommand selectCommand, ICommand? clearCommand = null, bool isTextEditable = false, bool isReadOnly = false)
     {
         var field = new NorrorelGridField(NorrorelGridFieldType.MultiSelect, headerToken,
-            fieldBindingPath.PropertyPath(), true)
+            fieldBindingPath.PropertyPath(), !isReadOnly)
         {
             Command = selectCommand, AdditionalCommand = clearCommand, IsCommandEditTextEditable = isTextEditable
         };
