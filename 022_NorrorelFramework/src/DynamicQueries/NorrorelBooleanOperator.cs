@@ -8,7 +8,7 @@ namespace Norrorel.Framework.DynamicQueries
         And,
         Or,
         // Other names the callers use for the members above.
-        AND = And, OpAnd = And, and = And, AndAlso = And, AndBrackedOr = And, None = And,
+        AND = And, OpAnd = And, and = And, AndAlso = And, AndBrackedOr = And, None = And, All = And,
         OR = Or, OrOperator = Or, or = Or, OrElse = Or
     }
 }

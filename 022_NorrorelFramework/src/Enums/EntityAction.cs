@@ -15,7 +15,7 @@ namespace Norrorel.Framework.Enums
     // Actions the callers use that no member above means.
     Copied = 5,
     // More names the callers use for the members above.
-    Created = Add, Added = Add,
+    Created = Add, Added = Add, Inserted = Add,
     Save = Update, Saved = Update,
     Deleted = Remove
   }

@@ -13,7 +13,7 @@ namespace Norrorel.Framework.Enums
     DependsOnUserMyselfOtherSystem,
     DependsOnForeignObjectPermissions,
     PerEnumValue,
-    Explicit = PerInstanceForeignKeyId,
+    Explicit = PerInstanceForeignKeyId, ForOneInstance = PerInstanceForeignKeyId,
     ImplicitFixed = ForAllInstances,
     // Modes the callers use that no member above means.
     Normal = 5, Default = 6, NotSet = 7, List = 8,

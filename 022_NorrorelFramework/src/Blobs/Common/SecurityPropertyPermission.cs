@@ -677,13 +677,13 @@ namespace Norrorel.Framework.Blobs.Common
         {
             // Only single-instance rows take part in the tree; every other row is a root at
             // position 0.
-            get { return Mode != SecurityPropertyMode.PerInstanceForeignKeyId ? 0 : (SecurityPropertyListObject as IHierarchical)?.HierarchicalId ?? 0; }
+            get { return Mode != SecurityPropertyMode.ForOneInstance ? 0 : (SecurityPropertyListObject as IHierarchical)?.HierarchicalId ?? 0; }
         }
 
         [JsonIgnore]
         public int? ParentId
         {
-            get { return Mode != SecurityPropertyMode.PerInstanceForeignKeyId ? null : (SecurityPropertyListObject as IHierarchical)?.ParentId; }
+            get { return Mode != SecurityPropertyMode.ForOneInstance ? null : (SecurityPropertyListObject as IHierarchical)?.ParentId; }
             set
             {
                 // The setter writes through to the list object, which GetListObject may build
@@ -691,7 +691,7 @@ namespace Norrorel.Framework.Blobs.Common
                 if (ParentId == value)
                     return;
 
-                if (Mode == SecurityPropertyMode.PerInstanceForeignKeyId && SecurityPropertyListObject is IHierarchical)
+                if (Mode == SecurityPropertyMode.ForOneInstance && SecurityPropertyListObject is IHierarchical)
                     (SecurityPropertyListObject as IHierarchical).ParentId = value;
 
                 NotifyOfPropertyChange("ParentId");
@@ -701,13 +701,13 @@ namespace Norrorel.Framework.Blobs.Common
         [JsonIgnore]
         public int SiblingPosition
         {
-            get { return Mode != SecurityPropertyMode.PerInstanceForeignKeyId ? 0 : (SecurityPropertyListObject as IHierarchical)?.SiblingPosition ?? 0; }
+            get { return Mode != SecurityPropertyMode.ForOneInstance ? 0 : (SecurityPropertyListObject as IHierarchical)?.SiblingPosition ?? 0; }
             set
             {
                 if (SiblingPosition == value)
                     return;
 
-                if (Mode == SecurityPropertyMode.PerInstanceForeignKeyId && SecurityPropertyListObject is IHierarchical)
+                if (Mode == SecurityPropertyMode.ForOneInstance && SecurityPropertyListObject is IHierarchical)
                     (SecurityPropertyListObject as IHierarchical).SiblingPosition = value;
 
                 NotifyOfPropertyChange("SiblingPosition");

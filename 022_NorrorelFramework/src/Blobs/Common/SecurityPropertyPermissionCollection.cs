@@ -37,7 +37,7 @@ namespace Norrorel.Framework.Blobs.Common
 
             // Only single-instance rows whose target type resolves give references, grouped per
             // type so each type makes one reference collection.
-            foreach (var group in this.Where(x => x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId && x.SecurityPropertyDomainType != null).GroupBy(x => x.SecurityPropertyDomainType))
+            foreach (var group in this.Where(x => x.Mode == SecurityPropertyMode.ForOneInstance && x.SecurityPropertyDomainType != null).GroupBy(x => x.SecurityPropertyDomainType))
             {
                 // A row whose value cannot be parsed adds int.MinValue as its id.
                 result.Merge(new EntityBlobReferenceCollection(blobfieldname, group.Key, group.Select(x => x.SecurityPropertyValueAsInt), NorrorelForeignKeyDeleteAction.DeleteBlobRow));
@@ -53,7 +53,7 @@ namespace Norrorel.Framework.Blobs.Common
             // would fail.
             var toRemove = new List<SecurityPropertyPermission>();
 
-            foreach (var item in this.Where(x => x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId && x.SecurityPropertyDomainType == domaintype && x.SecurityPropertyValueAsInt == idToRemove))
+            foreach (var item in this.Where(x => x.Mode == SecurityPropertyMode.ForOneInstance && x.SecurityPropertyDomainType == domaintype && x.SecurityPropertyValueAsInt == idToRemove))
             {
                 toRemove.Add(item);
             }
@@ -67,7 +67,7 @@ namespace Norrorel.Framework.Blobs.Common
             var idsToRemoveHash = idsToRemove.ToHashSet();
             var toRemove = new List<SecurityPropertyPermission>();
 
-            foreach (var item in this.Where(x => x.Mode == SecurityPropertyMode.PerInstanceForeignKeyId && x.SecurityPropertyDomainType == domaintype && idsToRemoveHash.Contains(x.SecurityPropertyValueAsInt)))
+            foreach (var item in this.Where(x => x.Mode == SecurityPropertyMode.ForOneInstance && x.SecurityPropertyDomainType == domaintype && idsToRemoveHash.Contains(x.SecurityPropertyValueAsInt)))
             {
                 toRemove.Add(item);
             }
