@@ -212,7 +212,7 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
             return true;
         }
 
-        var direction = index < WizardContext.CurrentPage.PageIndex ? WizardPageDirection.Backward : WizardPageDirection.Forward;
+        var direction = index < WizardContext.CurrentPage.PageIndex ? WizardPageDirection.Previous : WizardPageDirection.Next;
 
         // The current page may veto leaving, in either direction; then nothing moves and the
         // progress bar is not refreshed.
@@ -225,7 +225,7 @@ public abstract class WizardViewModelBase : ViewModelBase, IDialog
         // exist or are valid before the target is checked.
         await WizardContext.SyncPages(true);
 
-        if (direction == WizardPageDirection.Backward)
+        if (direction == WizardPageDirection.Previous)
         {
             // Moving backwards hides user messages so errors from later pages are not shown on an
             // earlier one.

@@ -1403,7 +1403,7 @@ public class FolderNavigationViewModel<TList> : ViewModelBase, IFolderNavigation
                 await PopulateNavigationCollections();
             }
         }
-        else if (notification.Action == EntityAction.Add)
+        else if (notification.Action == EntityAction.Inserted)
         {
             SelectedFolderChanged(SelectedFolder);
         }

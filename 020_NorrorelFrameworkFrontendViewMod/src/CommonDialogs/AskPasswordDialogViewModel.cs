@@ -113,7 +113,7 @@ public class AskPasswordDialogViewModel : DialogViewModelBase, ICanConfirm, ICan
         {
             Entity = this,
         };
-        passwordContext.AddFieldPassword(NorrorelTranslateToken.Field_Password, x => x.Password, DisplayWidth.Medium);
+        passwordContext.AddFieldPassword(NorrorelTranslateToken.Field_Password, x => x.Password, DisplayWidth.Width300);
         PasswordContext = passwordContext;
 
         // Focus goes straight to the password field so the user can type at once.

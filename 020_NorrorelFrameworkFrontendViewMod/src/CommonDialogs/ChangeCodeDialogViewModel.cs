@@ -154,7 +154,7 @@ public class ChangeCodeDialogViewModel<TEntity> : DialogViewModelBase, ICanConfi
 
         // Codes shorter than 50 characters get a narrow field, for example 20 gives 150 and 60
         // gives 600.
-        var displayWidth = maxLength < 50 ? DisplayWidth.Small : DisplayWidth.Large;
+        var displayWidth = maxLength < 50 ? DisplayWidth.Width150 : DisplayWidth.Width600;
 
         formContext.AddFieldText(NorrorelTranslateToken.Field_OldCode, x => x.OldCode, displayWidth).WithIsReadOnly(true);
         formContext.AddFieldText(NorrorelTranslateToken.Field_NewCode, x => x.NewCode, displayWidth).WithMaxLength(maxLength);

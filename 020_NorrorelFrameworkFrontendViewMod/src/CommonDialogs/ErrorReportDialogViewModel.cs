@@ -134,14 +134,14 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonDialogs
         {
             var formCtx = new NorrorelFormContext<SupportTicket>();
             formCtx.AddFieldTitle(NorrorelTranslateToken.UILabel_ErrorReportWindowCaption);
-            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Large);
+            var titleField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketTitle, x => x.Title, DisplayWidth.Extra);
             // Title length is capped at 255 characters.
             titleField.MaxLength = 255;
             titleField.ShowFailureIndicator = false;
-            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Large);
+            var messageField = formCtx.AddFieldText(NorrorelTranslateToken.UILabel_ErrorReportTicketMessage, x => x.Message, DisplayWidth.Extra);
             messageField.DisplayHeightInPixels = 200;
             messageField.ShowFailureIndicator = false;
-            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Medium)
+            formCtx.AddFieldText(NorrorelTranslateToken.UILabel_CreateFreshdeskItemUser, x => x.UserEmail, DisplayWidth.Normal)
                    .WithIsReadOnly(true);
 
             var priorityField = formCtx.AddFieldLookupedit(NorrorelTranslateToken.UILabel_ErrorReportPriority, x => x.TicketPriority, CreateTicketPriorityContext(), DisplayWidth.Medium);

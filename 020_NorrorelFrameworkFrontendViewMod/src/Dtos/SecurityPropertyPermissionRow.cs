@@ -23,7 +23,7 @@ public class SecurityPropertyPermissionRow
     /// </summary>
     public SecurityPropertyPermissionRow CalculateMaxPermission()
     {
-        var maxPermission = EntityPermission.Full;
+        var maxPermission = EntityPermission.All;
 
         foreach (var grouping in SecurityProperties.GroupBy(x => x.SecurityPropertyFieldName))
         {

@@ -83,7 +83,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 ItemsContext = gridContext.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
                     .WithAllDefaultStatesConfigured(
                         DetermineCurrentEmptyStateCallback,
-                        EEmptyStatesViewSize.Large
+                        EEmptyStatesViewSize.Medium
                         )
                     );
                 
@@ -174,7 +174,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.All,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -196,7 +196,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.All,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -223,7 +223,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             }
 
             RowFilter = new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.All,
                 FixedSelectionValueFilter,
                 entityFilter
             );
@@ -248,7 +248,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
             );
 
             return new NorrorelFilter<SelectionValue<TRow>>(
-                NorrorelBooleanOperator.And,
+                NorrorelBooleanOperator.All,
                 FixedSelectionValueFilter,
                 filterByDomainKeys
             );

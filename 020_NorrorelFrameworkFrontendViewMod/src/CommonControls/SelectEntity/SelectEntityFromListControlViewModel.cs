@@ -138,7 +138,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 SelectionValues = EntitySelectionValues;
 
                 var gridContextBuilder = GridContextBuilder.CreateEntitySelectionContext<SelectionValue<TList>, TList>(
-                    MetaModelGridFieldType.OverviewField,
+                    MetaModelGridFieldType.None,
                     null,
                     null,
                     _selectContext?.CustomContext);
@@ -174,7 +174,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.CommonControls.SelectEntity
                 }
 
                 ItemsContext = gridContextBuilder.WithEmptyStatesManager(NorrorelGridControlEmptyStatesManager
-                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Large));
+                    .WithAllDefaultStatesConfigured(DetermineCurrentEmptyStateCallback, EEmptyStatesViewSize.Medium));
 
                 if (IsFolderNavigationShown)
                 {
