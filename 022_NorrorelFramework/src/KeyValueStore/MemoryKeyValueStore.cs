@@ -10,9 +10,10 @@ namespace Norrorel.Framework.KeyValueStore
     public class MemoryKeyValueStore : IKeyValueStore
     {
         /// <summary>
-        /// Static like the dictionary it guards, so all instances exclude each other.
+        /// The lock object is per instance while the dictionary is static, so two instances do not
+        /// exclude each other.
         /// </summary>
-        private static readonly object _syncroot = new object();
+        private readonly object _syncroot = new object();
 
         /// <summary>
         /// Static: every instance shares one dictionary, so data written by one store is seen by
