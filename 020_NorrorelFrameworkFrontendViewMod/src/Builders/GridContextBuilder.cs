@@ -184,7 +184,7 @@ namespace Norrorel.Framework.Frontend.ViewModels.Builders
                 {
                     // All numeric types, decimals included, use the integer column type in merged
                     // grids.
-                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, token, bindingPath, false).WithAlignment(NorrorelGridFieldAlignment.Right));
+                    gridFields.Add(new NorrorelGridField(NorrorelGridFieldType.Numeric, token, bindingPath, false) { IsInteger = true }.WithAlignment(NorrorelGridFieldAlignment.Right));
                 }
                 else if (token == NorrorelTranslateToken.Field_ExtendedDescription)
                 {
