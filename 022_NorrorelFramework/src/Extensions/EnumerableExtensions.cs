@@ -86,6 +86,11 @@ public static class EnumerableExtensions
         return source.SequenceEqual(other, comparer);
     }
 
+    public static bool IsNotEqualTo<T>(this IEnumerable<T> source, IEnumerable<T> other, IEqualityComparer<T> comparer = null)
+    {
+        return !source.IsEqualTo(other, comparer);
+    }
+
     /// <summary>
     /// True when no two items differ (also for an empty sequence).
     /// </summary>

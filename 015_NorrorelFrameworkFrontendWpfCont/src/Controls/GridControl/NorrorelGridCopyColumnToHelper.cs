@@ -51,7 +51,7 @@ public static class NorrorelGridCopyColumnToHelper
                     }
 
                     var fromItemsSource = copyFromField.GridContext.DynamicItems?.Compile()() as IEnumerable<object>;
-                    if (fromItemsSource == null || !itemsSource.IsEqualTo(fromItemsSource))
+                    if (fromItemsSource == null || itemsSource.IsNotEqualTo(fromItemsSource))
                     {
                         continue;
                     }
